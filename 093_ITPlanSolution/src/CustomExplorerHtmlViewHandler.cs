@@ -180,7 +180,7 @@ public class CustomExplorerHtmlViewHandler : AlfaExecutable
 		anObj.EnableAllButtons(false);
 		
 		string sState = Cntx.GetStrValue(aStepRef, "State", false);
-		if (sState != AlfaWorkflowStep.States.Active.ToString())
+		if (sState != AlfaWorkflowStep.States.Pending.ToString())
 			return;
 
 		int iButtons = Cntx.GetIntValue(aStepRef, "Buttons");		

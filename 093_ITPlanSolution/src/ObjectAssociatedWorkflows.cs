@@ -131,7 +131,7 @@ namespace ITPlanSolution
 					stepRow.Values[resultSet.GetColIndex("State")].Set(dataSet.GetString(i, "WorkflowStep.State"));
 					stepRow.Values[resultSet.GetColIndex("Start")].Set(dataSet.GetDate(i, "WorkflowStep.Start"));
 					stepRow.Values[resultSet.GetColIndex("End")].Set(dataSet.GetDate(i, "WorkflowStep.End"));
-					bool isPerforming = dataSet.GetString(i, "WorkflowStep.State", false).Equals(AlfaWorkflowStep.States.Perform.ToString());
+					bool isPerforming = dataSet.GetString(i, "WorkflowStep.State", false).Equals(AlfaWorkflowStep.States.Pending.ToString());
 					signOnUsers = dataSet.GetRefArray(i, "WorkflowStep.SignOnUsers");
 					signOffUsers = dataSet.GetRefArray(i, "WorkflowStep.SignOffUsers");
 					// A step is "mine" only while it is performing and the user has signed on but

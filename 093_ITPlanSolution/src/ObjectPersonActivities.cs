@@ -47,7 +47,7 @@ namespace ITPlanSolution
 					AlfaRefArray signOnUsers = dsWF.GetRefArray(i, "WorkflowStep.SignOnUsers");
 					AlfaRefArray signOffUsers = dsWF.GetRefArray(i, "WorkflowStep.SignOffUsers");
 
-					if (state.Equals(AlfaWorkflowStep.States.Active.ToString()) &&
+					if (state.Equals(AlfaWorkflowStep.States.Pending.ToString()) &&
 						signOnUsers.Contains(userRef) &&
 						!signOffUsers.Contains(userRef))
 					{

@@ -348,14 +348,14 @@ namespace ITPlanSolution
                                 message += " 	WHERE W.REFSTR = WS.WORKFLOW  ";
                                 message += " 	AND W.TEMPLATE = '" + wfTemplate.Reference.ToString() + "' AND W.SOURCEARTIFACT = '" + aView.BaseReference.ToString() + "'  ";
                                 message += " 	AND WS.STATE IN ( ";
-                                message += " '" + AlfaWorkflowStep.States.STARTED.ToString() + "', ";
-                                message += " '" + AlfaWorkflowStep.States.PAUSED.ToString() + "', ";
-                                message += " '" + AlfaWorkflowStep.States.SUSPENDED.ToString() + "', ";
-                                message += " '" + AlfaWorkflowStep.States.WAITING.ToString() + "', ";
-                                message += " '" + AlfaWorkflowStep.States.DOING.ToString() + "', ";
-                                message += " '" + AlfaWorkflowStep.States.TODO.ToString() + "', ";
-                                message += " '" + AlfaWorkflowStep.States.FAILED.ToString() + "', ";
-                                message += " '" + AlfaWorkflowStep.States.DELAYED.ToString() + "' ";
+                                message += " '" + AlfaWorkflowStep.States.Started.ToString() + "', ";
+                                message += " '" + AlfaWorkflowStep.States.Suspended.ToString() + "', ";
+                                message += " '" + AlfaWorkflowStep.States.Suspended.ToString() + "', ";
+                                message += " '" + AlfaWorkflowStep.States.Pending.ToString() + "', ";
+                                message += " '" + AlfaWorkflowStep.States.Running.ToString() + "', ";
+                                message += " '" + AlfaWorkflowStep.States.Pending.ToString() + "', ";
+                                message += " '" + AlfaWorkflowStep.States.Error.ToString() + "', ";
+                                message += " '" + AlfaWorkflowStep.States.Expired.ToString() + "' ";
                                 message += ") ";
                                 // The union also finds a started workflow that has no open step,
                                 // so the warning covers every running instance for this object and

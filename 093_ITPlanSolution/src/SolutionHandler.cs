@@ -133,7 +133,7 @@ namespace ITPlanSolution
 
                     alfaSql = new AlfaSql("WorkflowStep");
                     alfaSql.Join = "InnerJoin Workflow ON Workflow.RefStr = WorkflowStep.Workflow";
-                    alfaSql.Where = "(AND WorkflowStep.SignOnUsers CONTAINS " + fullPersonList[i].ToSqlString() + " WorkflowStep.SignOffUsers NOT CONTAINS " + fullPersonList[i].ToSqlString() + " Workflow.State LIKE '" + AlfaWorkflow.States.Running + "' WorkflowStep.State LIKE '" + AlfaWorkflowStep.States.Active + "' " + subcat + ")";
+                    alfaSql.Where = "(AND WorkflowStep.SignOnUsers CONTAINS " + fullPersonList[i].ToSqlString() + " WorkflowStep.SignOffUsers NOT CONTAINS " + fullPersonList[i].ToSqlString() + " Workflow.State LIKE '" + AlfaWorkflow.States.Running + "' WorkflowStep.State LIKE '" + AlfaWorkflowStep.States.Pending + "' " + subcat + ")";
                     ds = Cntx.GetDataSet(alfaSql);
                     // Counts are summed per person and never de-duplicated. A step that is open
                     // for both the user and a proxied person is therefore counted once for each of
@@ -464,7 +464,7 @@ namespace ITPlanSolution
                     // CONTAINSOR is used here, where the panel count uses CONTAINS. Only the user
                     // is checked; proxied persons and group rules are left out.
                     alfaSql.Where = "(AND WorkflowStep.SignOnUsers CONTAINSOR " + userRef.ToSqlString() + " WorkflowStep.SignOffUsers NOT CONTAINSOR " + userRef.ToSqlString() +
-                        " Workflow.State LIKE '" + AlfaWorkflow.States.Running + "' WorkflowStep.State LIKE '" + AlfaWorkflowStep.States.Active + "' WorkflowStep.Artifact CONTAINS " + aRef.ToSqlString() + ")";
+                        " Workflow.State LIKE '" + AlfaWorkflow.States.Running + "' WorkflowStep.State LIKE '" + AlfaWorkflowStep.States.Pending + "' WorkflowStep.Artifact CONTAINS " + aRef.ToSqlString() + ")";
                     AlfaDataSet ds = Cntx.GetDataSet(alfaSql);
                     if (!(AlfaDataSet.IsNullOrEmpty(ds)))
                     {
@@ -841,7 +841,7 @@ namespace ITPlanSolution
                     AlfaSql alfaSql = new AlfaSql("WorkflowStep");
                     alfaSql.Join = "InnerJoin Workflow ON Workflow.RefStr = WorkflowStep.Workflow";
                     alfaSql.Where = "(AND WorkflowStep.SignOnUsers CONTAINSOR " + userRef.ToSqlString() + " WorkflowStep.SignOffUsers NOT CONTAINSOR " + userRef.ToSqlString() +
-                        " Workflow.State LIKE '" + AlfaWorkflow.States.Running + "' WorkflowStep.State LIKE '" + AlfaWorkflowStep.States.Active + "' WorkflowStep.Artifact CONTAINS " + aRef.ToSqlString() + ")";
+                        " Workflow.State LIKE '" + AlfaWorkflow.States.Running + "' WorkflowStep.State LIKE '" + AlfaWorkflowStep.States.Pending + "' WorkflowStep.Artifact CONTAINS " + aRef.ToSqlString() + ")";
                     AlfaDataSet ds = Cntx.GetDataSet(alfaSql);
                     if (!(AlfaDataSet.IsNullOrEmpty(ds)))
                     {

@@ -135,7 +135,7 @@ namespace ITPlanSolution
 						sql.Join = "InnerJoin " + ModelDefinitions.ClassName.Workflow + 
 							" ON " + ModelDefinitions.ClassName.Workflow + ".RefStr = " + 
 							ModelDefinitions.ClassName.WorkflowStep + ".Workflow";
-						sql.Where= "(AND " + ModelDefinitions.ClassName.WorkflowStep + ".State LIKE '" + AlfaWorkflowStep.States.Active.ToString() + "' " + 
+						sql.Where= "(AND " + ModelDefinitions.ClassName.WorkflowStep + ".State LIKE '" + AlfaWorkflowStep.States.Pending.ToString() + "' " + 
 							ModelDefinitions.ClassName.WorkflowStep + ".SignOnUsers CONTAINS " +
 							allUsers[i].ToSqlString() + " " + ModelDefinitions.ClassName.WorkflowStep + ".SignOffUsers NOT CONTAINS " +
 							allUsers[i].ToSqlString() + filter + categoryPart + ")";
@@ -307,7 +307,7 @@ namespace ITPlanSolution
                                     sql.Where = "(AND " + ModelDefinitions.ClassName.WorkflowStep + ".SignOnUsers CONTAINS " +
 										allUsers[j].ToSqlString() + " " + ModelDefinitions.ClassName.WorkflowStep + ".SignOffUsers NOT CONTAINS " +
 										allUsers[j].ToSqlString()  + filter +
-										" " + ModelDefinitions.ClassName.WorkflowStep + ".State LIKE '" + AlfaWorkflowStep.States.Active.ToString() + "'" +
+										" " + ModelDefinitions.ClassName.WorkflowStep + ".State LIKE '" + AlfaWorkflowStep.States.Pending.ToString() + "'" +
 										templatesPattern + orPart + categoryPart + ")";
                                                   
 

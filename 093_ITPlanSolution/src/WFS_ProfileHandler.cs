@@ -49,7 +49,7 @@ namespace ITPlanSolution
 				int buttons = Cntx.GetIntValue(anObject.BaseReference, "Buttons");
 
 				// Only the current step, unlocked or locked by this user, can be acted on.
-				bool enabled = state.Equals(AlfaWorkflowStep.States.Current.ToString()) &&
+				bool enabled = state.Equals(AlfaWorkflowStep.States.Pending.ToString()) &&
 					(locker.IsEmpty || locker.Equals(userRef));
 				
 				if (enabled)

@@ -406,11 +406,11 @@ namespace ITPlanSolution
 								// Only open steps get a row; finished or other steps are skipped.
 								// The workflow row above has already been created and counted by
 								// this point.
-								if (stepState != AlfaWorkflowStep.States.Plan.ToString() &&
-								    stepState != AlfaWorkflowStep.States.ReAssigning.ToString() &&
-                                    stepState != AlfaWorkflowStep.States.ProcessingTask.ToString() &&
-                                    stepState != AlfaWorkflowStep.States.InProgress.ToString() &&
-                                    stepState != AlfaWorkflowStep.States.Arrived.ToString() &&
+								if (stepState != AlfaWorkflowStep.States.Prepared.ToString() &&
+								    stepState != AlfaWorkflowStep.States.Pending.ToString() &&
+                                    stepState != AlfaWorkflowStep.States.Running.ToString() &&
+                                    stepState != AlfaWorkflowStep.States.Running.ToString() &&
+                                    stepState != AlfaWorkflowStep.States.Entering.ToString() &&
                                     stepState != AlfaWorkflowStep.States.Suspended.ToString()
 								   )
 									continue;

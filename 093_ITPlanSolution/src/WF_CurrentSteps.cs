@@ -94,13 +94,13 @@ namespace ITPlanSolution
 					// Only steps in one of the listed states are shown; start steps still appear
 					// when their state matches.
 					asql.Where = "(AND WorkflowStep.Workflow CONTAINS " + anObject.BaseReference.ToSqlString();
-					asql.Where += "(OR  WorkflowStep.State = '" + AlfaWorkflowStep.States.CanceledActive.ToString() + "'";
+					asql.Where += "(OR  WorkflowStep.State = '" + AlfaWorkflowStep.States.Canceled.ToString() + "'";
 					asql.Where += " WorkflowStep.State = '" + AlfaWorkflowStep.States.Suspended.ToString() + "'";
-					asql.Where += " WorkflowStep.State = '" + AlfaWorkflowStep.States.SuspendedActive.ToString() + "'";
-					asql.Where += " WorkflowStep.State = '" + AlfaWorkflowStep.States.SuspendedExpired.ToString() + "'";
-					asql.Where += " WorkflowStep.State = '" + AlfaWorkflowStep.States.SuspendedWithdrawn.ToString() + "'";
-					asql.Where += " WorkflowStep.State = '" + AlfaWorkflowStep.States.SuspendedWithdrawnActive.ToString() + "'";
-					asql.Where += " WorkflowStep.State = '" + AlfaWorkflowStep.States.Active.ToString() + "'";
+					asql.Where += " WorkflowStep.State = '" + AlfaWorkflowStep.States.Suspended.ToString() + "'";
+					asql.Where += " WorkflowStep.State = '" + AlfaWorkflowStep.States.Suspended.ToString() + "'";
+					asql.Where += " WorkflowStep.State = '" + AlfaWorkflowStep.States.Suspended.ToString() + "'";
+					asql.Where += " WorkflowStep.State = '" + AlfaWorkflowStep.States.Suspended.ToString() + "'";
+					asql.Where += " WorkflowStep.State = '" + AlfaWorkflowStep.States.Pending.ToString() + "'";
 					asql.Where += "))";
 
 					AlfaDataSet ds = Cntx.GetDataSet(asql);

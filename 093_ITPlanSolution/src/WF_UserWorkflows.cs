@@ -255,13 +255,13 @@ namespace ITPlanSolution
                     // other state do not appear in the tree.
                     wsql.Where = "(AND Workflow CONTAINSOR " + wids2.ToSqlString() + " " +
                         "(OR " +
-                        "State = '" + AlfaWorkflowStep.States.Created.ToString() + "' " +
-                        "State = '" + AlfaWorkflowStep.States.InProgress.ToString() + "' " +
-                        "State = '" + AlfaWorkflowStep.States.FinishingOther.ToString() + "' " +
-                        "State = '" + AlfaWorkflowStep.States.FinishingOwn.ToString() + "' " +
+                        "State = '" + AlfaWorkflowStep.States.Prepared.ToString() + "' " +
+                        "State = '" + AlfaWorkflowStep.States.Running.ToString() + "' " +
+                        "State = '" + AlfaWorkflowStep.States.Exiting.ToString() + "' " +
+                        "State = '" + AlfaWorkflowStep.States.Exiting.ToString() + "' " +
                         "State = '" + AlfaWorkflowStep.States.Started.ToString() + "' " +
                         "State = '" + AlfaWorkflowStep.States.Withdrawn.ToString() + "' " +
-                        "State = '" + AlfaWorkflowStep.States.Wrong.ToString() + "'" +
+                        "State = '" + AlfaWorkflowStep.States.Error.ToString() + "'" +
                         "))";
                     AlfaDataSet steps = Cntx.GetDataSet(wsql);
                     // Objects of both workflows and steps are gathered so each one is looked up
@@ -428,7 +428,7 @@ namespace ITPlanSolution
                                 }
                             }
 
-                            if (aState.Equals(AlfaWorkflowStep.States.InProgress.ToString()))
+                            if (aState.Equals(AlfaWorkflowStep.States.Running.ToString()))
                             {
                                 // A step locked by someone else offers no actions; the user may
                                 // act on a step that is unlocked or locked by himself.

@@ -37,16 +37,6 @@ namespace AlfaCore
 			MailError = 19,
 			Completed = 20,
 			Cancelled = 21,
-			/// <summary>Names that the callers use for Pending (the step waits for its performer).</summary>
-			Perform = Pending, WAITING = Pending, TODO = Pending, Current = Pending, ReAssigning = Pending,
-			/// <summary>Names that the callers use for Running / Started (the step is being processed).</summary>
-			InProgress = Running, Processing = Running, ProcessingTask = Running, DOING = Running, STARTED = Started,
-			/// <summary>Names that the callers use for Suspended, Canceled, Expired, Error, Entering, Exiting and Prepared.</summary>
-			PAUSED = Suspended, SUSPENDED = Suspended, SuspendedActive = Suspended, SuspendedExpired = Suspended,
-			SuspendedWithdrawn = Suspended, SuspendedWithdrawnActive = Suspended, CanceledActive = Canceled,
-			DELAYED = Expired, FAILED = Error, Wrong = Error, Arrived = Entering, FinishingOther = Exiting, FinishingOwn = Exiting,
-			Created = Prepared,
-			Active = Pending, Plan = Prepared,
 		};
 		/// <summary>
 		/// Matches the columns that SetAttributes reads, besides the row reference.
