@@ -211,7 +211,7 @@ public class CustomExplorerHtmlViewHandler : AlfaExecutable
 		bool isReadOnlyUser = Cntx.ModelSource.User.IsReadOnlyUser;		
 		
 		AlfaWorkflowStepTemplate.Buttons actButtons = (AlfaWorkflowStepTemplate.Buttons) iButtons;
-		if (actButtons.HasFlag(AlfaWorkflowStepTemplate.Buttons.PerformWorkflowStep))
+		if (actButtons.HasFlag(AlfaWorkflowStepTemplate.Buttons.BTN_PERFORM))
 		{
 			AlfaButton aButton = anObj.FindButtonByName("PerformWorkflowStep");
 			if(aButton != null)
@@ -230,7 +230,7 @@ public class CustomExplorerHtmlViewHandler : AlfaExecutable
 				aButton.Enabled = false;
 		}
 		
-		if (actButtons.HasFlag(AlfaWorkflowStepTemplate.Buttons.ConfirmWorkflowStep))
+		if (actButtons.HasFlag(AlfaWorkflowStepTemplate.Buttons.BTN_CONFIRM))
 		{
 			AlfaButton aButton = anObj.FindButtonByName("ConfirmWorkflowStep");
 			if(aButton != null)
@@ -247,7 +247,7 @@ public class CustomExplorerHtmlViewHandler : AlfaExecutable
 				aButton.Enabled = false;
 		}
 		
-		if (actButtons.HasFlag(AlfaWorkflowStepTemplate.Buttons.CompleteWorkflowStep))
+		if (actButtons.HasFlag(AlfaWorkflowStepTemplate.Buttons.BTN_COMPLETE))
 		{
 			AlfaButton aButton = anObj.FindButtonByName("CompleteWorkflowStep");
 			if(aButton != null)
@@ -268,7 +268,7 @@ public class CustomExplorerHtmlViewHandler : AlfaExecutable
 		bool isStart = Cntx.GetBoolValue(aStepRef, "StartStep");
 		if (!isStart)
 		{
-			if (actButtons.HasFlag(AlfaWorkflowStepTemplate.Buttons.RefuseWorkflowStep))
+			if (actButtons.HasFlag(AlfaWorkflowStepTemplate.Buttons.BTN_REFUSE))
 			{
 				AlfaButton aButton = anObj.FindButtonByName("RefuseWorkflowStep");
 				
@@ -286,7 +286,7 @@ public class CustomExplorerHtmlViewHandler : AlfaExecutable
 					aButton.Enabled = false;
 			}
 			
-			if (actButtons.HasFlag(AlfaWorkflowStepTemplate.Buttons.DelegateWorkflowStep))
+			if (actButtons.HasFlag(AlfaWorkflowStepTemplate.Buttons.BTN_DELEGATE))
 			{
 				AlfaButton aButton = anObj.FindButtonByName("DelegateWorkflowStep");
 				if(aButton != null)

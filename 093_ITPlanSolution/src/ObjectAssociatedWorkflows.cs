@@ -180,26 +180,26 @@ namespace ITPlanSolution
 						{
 							AlfaWorkflowStepTemplate.Buttons buttons = (AlfaWorkflowStepTemplate.Buttons)dataSet.GetInt(i, "WorkflowStep.Buttons");
 							AlfaStrArray buttonNames = new AlfaStrArray();
-							if (buttons.HasFlag(AlfaWorkflowStepTemplate.Buttons.Perform))
+							if (buttons.HasFlag(AlfaWorkflowStepTemplate.Buttons.BTN_PERFORM))
 							{
 								buttonNames.Add("Perform");
 							}
-							if (buttons.HasFlag(AlfaWorkflowStepTemplate.Buttons.Confirm))
+							if (buttons.HasFlag(AlfaWorkflowStepTemplate.Buttons.BTN_CONFIRM))
 							{
 								buttonNames.Add("Confirm");
 							}
-							if (buttons.HasFlag(AlfaWorkflowStepTemplate.Buttons.Complete))
+							if (buttons.HasFlag(AlfaWorkflowStepTemplate.Buttons.BTN_COMPLETE))
 							{
 								buttonNames.Add("Complete");
 							}
 							// Refuse and Delegate are never offered on a start step.
 							if (!dataSet.GetBool(i, "WorkflowStep.StartStep"))
 							{
-								if (buttons.HasFlag(AlfaWorkflowStepTemplate.Buttons.Refuse))
+								if (buttons.HasFlag(AlfaWorkflowStepTemplate.Buttons.BTN_REFUSE))
 								{
 									buttonNames.Add("Refuse");
 								}
-								if (buttons.HasFlag(AlfaWorkflowStepTemplate.Buttons.Delegate))
+								if (buttons.HasFlag(AlfaWorkflowStepTemplate.Buttons.BTN_DELEGATE))
 								{
 									buttonNames.Add("Delegate");
 								}

@@ -474,22 +474,22 @@ namespace ITPlanSolution
 
 								AlfaStrArray bNames = new AlfaStrArray();
 
-								if( bts.HasFlag(AlfaWorkflowStepTemplate.Buttons.Execute) )
+								if( bts.HasFlag(AlfaWorkflowStepTemplate.Buttons.BTN_PERFORM) )
 									bNames.Add("Perform");
 
-								if( bts.HasFlag(AlfaWorkflowStepTemplate.Buttons.Confirm) )
+								if( bts.HasFlag(AlfaWorkflowStepTemplate.Buttons.BTN_CONFIRM) )
 									bNames.Add("Confirm");
 
-								if( bts.HasFlag(AlfaWorkflowStepTemplate.Buttons.Complete) )
+								if( bts.HasFlag(AlfaWorkflowStepTemplate.Buttons.BTN_COMPLETE) )
 									bNames.Add("Complete");
 
 								// A start step cannot be refused or delegated.
 								if(!allDs.GetBool(i, ModelDefinitions.ClassName.WorkflowStep + ".StartStep") )
 								{ 
-									if( bts.HasFlag(AlfaWorkflowStepTemplate.Buttons.Refuse) )
+									if( bts.HasFlag(AlfaWorkflowStepTemplate.Buttons.BTN_REFUSE) )
 										bNames.Add("Refuse");
 
-									if( bts.HasFlag(AlfaWorkflowStepTemplate.Buttons.Delegate) )
+									if( bts.HasFlag(AlfaWorkflowStepTemplate.Buttons.BTN_DELEGATE) )
 										bNames.Add("Delegate");
 									
 									// The comma separates the actions from a category that is

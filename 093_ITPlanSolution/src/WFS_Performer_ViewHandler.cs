@@ -312,7 +312,7 @@ namespace ITPlanSolution
       // The integer is read as a flags set, so several buttons can be enabled at once.
       AlfaWorkflowStepTemplate.Buttons wfButtons = (AlfaWorkflowStepTemplate.Buttons)buttons;
 
-      if( wfButtons.HasFlag(AlfaWorkflowStepTemplate.Buttons.Perform) )
+      if( wfButtons.HasFlag(AlfaWorkflowStepTemplate.Buttons.BTN_PERFORM) )
       {
         AlfaButton aButton = anObj.FindButtonByName("PerformWorkflowStep");
         if( aButton!=null )
@@ -334,7 +334,7 @@ namespace ITPlanSolution
           aButton.Enabled = false;
       }
 
-      if( wfButtons.HasFlag(AlfaWorkflowStepTemplate.Buttons.Confirm) )
+      if( wfButtons.HasFlag(AlfaWorkflowStepTemplate.Buttons.BTN_CONFIRM) )
       {
         AlfaButton aButton = anObj.FindButtonByName("ConfirmWorkflowStep");
         if( aButton!=null )
@@ -353,7 +353,7 @@ namespace ITPlanSolution
           aButton.Enabled = false;
       }
 
-      if( wfButtons.HasFlag(AlfaWorkflowStepTemplate.Buttons.Complete) )
+      if( wfButtons.HasFlag(AlfaWorkflowStepTemplate.Buttons.BTN_COMPLETE) )
       {
         AlfaButton aButton = anObj.FindButtonByName("CompleteWorkflowStep");
         if( aButton!=null )
@@ -376,7 +376,7 @@ namespace ITPlanSolution
       if( !Cntx.GetBoolValue(aStepRef, "StartStep") )
       {
 
-        if( wfButtons.HasFlag(AlfaWorkflowStepTemplate.Buttons.Refuse) )
+        if( wfButtons.HasFlag(AlfaWorkflowStepTemplate.Buttons.BTN_REFUSE) )
         {
           AlfaButton aButton = anObj.FindButtonByName("RefuseWorkflowStep");
           if( aButton!=null )
@@ -395,7 +395,7 @@ namespace ITPlanSolution
             aButton.Enabled = false;
         }
 
-        if( wfButtons.HasFlag(AlfaWorkflowStepTemplate.Buttons.Delegate) )
+        if( wfButtons.HasFlag(AlfaWorkflowStepTemplate.Buttons.BTN_DELEGATE) )
         {
           AlfaButton aButton = anObj.FindButtonByName("DelegateWorkflowStep");
           if( aButton!=null )

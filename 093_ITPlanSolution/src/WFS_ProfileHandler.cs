@@ -88,22 +88,22 @@ namespace ITPlanSolution
 			bool startStep =  Cntx.GetBoolValue(anObject.BaseReference, "StartStep");
 
 			AlfaButton btn = anObject.FindButtonByName("PerformWorkflowStep");
-			if (btn != null) btn.Enabled = bEnabled && buttons.HasFlag(AlfaWorkflowStepTemplate.Buttons.btnPerform);
+			if (btn != null) btn.Enabled = bEnabled && buttons.HasFlag(AlfaWorkflowStepTemplate.Buttons.BTN_PERFORM);
 
 			btn = anObject.FindButtonByName("ConfirmWorkflowStep");
-			if (btn != null) btn.Enabled = bEnabled && buttons.HasFlag(AlfaWorkflowStepTemplate.Buttons.btnConfirm);
+			if (btn != null) btn.Enabled = bEnabled && buttons.HasFlag(AlfaWorkflowStepTemplate.Buttons.BTN_CONFIRM);
 
 			btn = anObject.FindButtonByName("DelegateWorkflowStep");
 			// Delegate and refuse are never offered on the start step.
 			if (btn != null)
-				btn.Enabled = bEnabled && !startStep && buttons.HasFlag(AlfaWorkflowStepTemplate.Buttons.btnDelegate);
+				btn.Enabled = bEnabled && !startStep && buttons.HasFlag(AlfaWorkflowStepTemplate.Buttons.BTN_DELEGATE);
 			
 			btn = anObject.FindButtonByName("RefuseWorkflowStep");
 			if (btn != null) 
-				btn.Enabled = bEnabled && !startStep && buttons.HasFlag(AlfaWorkflowStepTemplate.Buttons.btnRefuse);
+				btn.Enabled = bEnabled && !startStep && buttons.HasFlag(AlfaWorkflowStepTemplate.Buttons.BTN_REFUSE);
 
 			btn = anObject.FindButtonByName("CompleteWorkflowStep");
-			if (btn != null) btn.Enabled = bEnabled && buttons.HasFlag(AlfaWorkflowStepTemplate.Buttons.btnComplete);
+			if (btn != null) btn.Enabled = bEnabled && buttons.HasFlag(AlfaWorkflowStepTemplate.Buttons.BTN_COMPLETE);
 
 			btn = anObject.FindButtonByName("ReleaseLock");
 			// Release is the inverse case: offered only when the step cannot be worked and the

@@ -172,7 +172,7 @@ namespace ITPlanSolution
 						if (!mainDs.GetBool(i, "WorkflowStep.StartStep"))
 						{
 							AlfaWorkflowStepTemplate.Buttons buttons = (AlfaWorkflowStepTemplate.Buttons)mainDs.GetInt(i, "WorkflowStep.Buttons");
-							if (buttons.HasFlag(AlfaWorkflowStepTemplate.Buttons.Delegate))
+							if (buttons.HasFlag(AlfaWorkflowStepTemplate.Buttons.BTN_DELEGATE))
 							{
 								if (String.IsNullOrWhiteSpace(mainDs[i].Category))
 									mainDs[i].Category = "Delegate";

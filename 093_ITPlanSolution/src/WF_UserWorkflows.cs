@@ -439,11 +439,11 @@ namespace ITPlanSolution
                                     AlfaWorkflowStepTemplate.Buttons buttons = (AlfaWorkflowStepTemplate.Buttons)step_rows[j].GetInt(steps.GetColIndex("Buttons"));
                                     if (isStepInitForUser)
                                     {
-                                        if (buttons.HasFlag(AlfaWorkflowStepTemplate.Buttons.Perform))
+                                        if (buttons.HasFlag(AlfaWorkflowStepTemplate.Buttons.BTN_PERFORM))
                                         {
                                             cats.Add("Perform");
                                         }
-                                        if (buttons.HasFlag(AlfaWorkflowStepTemplate.Buttons.Confirm))
+                                        if (buttons.HasFlag(AlfaWorkflowStepTemplate.Buttons.BTN_CONFIRM))
                                         {
                                             cats.Add("Confirm");
                                         }

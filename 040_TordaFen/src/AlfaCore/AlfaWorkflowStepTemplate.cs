@@ -12,15 +12,7 @@ namespace AlfaCore
     {
         public const string XMLTAG = "AlfaWorkflowStep";
 
-        [Flags] public enum Buttons {
-            BTN_PERFORM = 0x01, BTN_CONFIRM = 0x02, BTN_REFUSE = 0x04, BTN_DELEGATE = 0x08, BTN_COMPLETE = 0x10,
-            /// <summary>Names that the callers use for the buttons of a workflow step (the flag values stay).</summary>
-            Perform = BTN_PERFORM, PerformWorkflowStep = BTN_PERFORM, btnPerform = BTN_PERFORM, Execute = BTN_PERFORM,
-            Confirm = BTN_CONFIRM, ConfirmWorkflowStep = BTN_CONFIRM, btnConfirm = BTN_CONFIRM,
-            Refuse = BTN_REFUSE, RefuseWorkflowStep = BTN_REFUSE, btnRefuse = BTN_REFUSE,
-            Delegate = BTN_DELEGATE, DelegateWorkflowStep = BTN_DELEGATE, btnDelegate = BTN_DELEGATE,
-            Complete = BTN_COMPLETE, CompleteWorkflowStep = BTN_COMPLETE, btnComplete = BTN_COMPLETE
-        };
+        [Flags] public enum Buttons { BTN_PERFORM = 0x01, BTN_CONFIRM = 0x02, BTN_REFUSE = 0x04, BTN_DELEGATE = 0x08, BTN_COMPLETE = 0x10 };
         public enum CompletionTypes { AutoConfirm = 0, ConfirmPrompt = 1, NotSpecified = 2 };
         public enum ConfirmTypes {
             AllUsers = 0, SingleUser = 1, SingleUserOfEachUserGroup = 2,
