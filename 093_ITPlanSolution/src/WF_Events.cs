@@ -74,11 +74,11 @@ namespace ITPlanSolution
 		{
 			switch( confirmationType )
 			{
-				case AlfaWorkflowStepTemplate.ConfirmTypes.Single:
+				case AlfaWorkflowStepTemplate.ConfirmTypes.SingleUser:
 					return SolTr.Translate("Single User");
-				case AlfaWorkflowStepTemplate.ConfirmTypes.All:
+				case AlfaWorkflowStepTemplate.ConfirmTypes.AllUsers:
 					return SolTr.Translate("All Users");
-				case AlfaWorkflowStepTemplate.ConfirmTypes.EachGroup:
+				case AlfaWorkflowStepTemplate.ConfirmTypes.SingleUserOfEachUserGroup:
 					return SolTr.Translate("Single User Of Each User Group");
 			}
 			return confirmationType.ToString();

@@ -14,11 +14,7 @@ namespace AlfaCore
 
         [Flags] public enum Buttons { BTN_PERFORM = 0x01, BTN_CONFIRM = 0x02, BTN_REFUSE = 0x04, BTN_DELEGATE = 0x08, BTN_COMPLETE = 0x10 };
         public enum CompletionTypes { AutoConfirm = 0, ConfirmPrompt = 1, NotSpecified = 2 };
-        public enum ConfirmTypes {
-            AllUsers = 0, SingleUser = 1, SingleUserOfEachUserGroup = 2,
-            /// <summary>Names that the callers use for AllUsers, SingleUser and SingleUserOfEachUserGroup.</summary>
-            All = AllUsers, Single = SingleUser, EachGroup = SingleUserOfEachUserGroup
-        };
+        public enum ConfirmTypes { AllUsers = 0, SingleUser = 1, SingleUserOfEachUserGroup = 2 };
         public enum SubworkflowStopTypes { NoStop = 0, StopAll = 1 };
         public enum SubworkflowSynchTypes { NoWait = 0, WaitForFirstFinished = 1, WaitForAllCompleted = 2, WaitForUserConfirmation = 3 };
         public enum Types {
