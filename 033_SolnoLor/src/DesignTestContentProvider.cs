@@ -722,7 +722,7 @@ namespace SolnoLor
 			{
 				switch (sTemplate.Type)
 				{
-					case AlfaWorkflowStepTemplate.Types.Screen:
+					case AlfaWorkflowStepTemplate.Types.Editor:
 						AlfaHtmlOperation oper = new AlfaHtmlOperation();
 						// A synthetic query is built so the editor path can be reused with the
 						// step's view as its target.
@@ -739,7 +739,7 @@ namespace SolnoLor
 						rOper.Parse("?Design_CustomizeReport=" + sTemplate.View, App.ModelSource);
 						CustomizeReport(rOper, sTemplate.ViewScheme, AlfaViewTestMode.CustomizeWFView);
 						break;
-					case AlfaWorkflowStepTemplate.Types.ObjectView:
+					case AlfaWorkflowStepTemplate.Types.Navigate:
 						AlfaHtmlOperation oOper = new AlfaHtmlOperation();
 						oOper.Parse("?Design_CustomizeObjectView=" + sTemplate.View, App.ModelSource);
 						CustomizeObjectView(oOper, sTemplate.ViewScheme, AlfaViewTestMode.CustomizeWFView);

@@ -406,7 +406,7 @@ namespace SolnoLor
               AlfaReport rep = this.App.ModelSource.ReportManager.GetReport(wfs.View);
               this.CustomizeReport(rep, wfs.ViewScheme, AlfaViewTestMode.CustomizeWFView);
               break;
-            case AlfaWorkflowStepTemplate.Types.ObjectView:
+            case AlfaWorkflowStepTemplate.Types.Navigate:
               AlfaObjectViewDef oview = this.App.ModelSource.ViewManager.GetObjectViewDef(wfs.View);
               this.CustomizeObjectView(oview, wfs.ViewScheme, AlfaViewTestMode.CustomizeWFView);
               break;

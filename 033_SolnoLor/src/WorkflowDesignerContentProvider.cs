@@ -306,11 +306,11 @@ namespace SolnoLor
                     step = aDesigner.SelectedNode.Tag as AlfaWorkflowStepTemplate;
                     switch (step.Type)
                     {
-                        case AlfaWorkflowStepTemplate.Types.Form:
+                        case AlfaWorkflowStepTemplate.Types.Editor:
                             viewDef = App.ModelSource.ViewManager.GetEditViewDef(step.View);
                             CustomizeEditor(viewDef, step.ViewScheme, AlfaViewTestMode.CustomizeWFView, step.CustomEditor);
                             break;
-                        case AlfaWorkflowStepTemplate.Types.Graph:
+                        case AlfaWorkflowStepTemplate.Types.GraphicView:
                             graphicViewDef = App.ModelSource.ViewManager.GetGraphicViewDef(step.View);
                             CustomizeGraphicView(graphicViewDef, step.ViewScheme, AlfaViewTestMode.CustomizeWFView);
                             break;
@@ -318,7 +318,7 @@ namespace SolnoLor
                             report = App.ModelSource.ReportManager.GetReport(step.View);
                             CustomizeReport(report, step.ViewScheme, AlfaViewTestMode.CustomizeWFView);
                             break;
-                        case AlfaWorkflowStepTemplate.Types.Object:
+                        case AlfaWorkflowStepTemplate.Types.Navigate:
                             objectView = App.ModelSource.ViewManager.GetObjectViewDef(step.View);
                             CustomizeObjectView(objectView, step.ViewScheme, AlfaViewTestMode.CustomizeWFView);
                             break;

@@ -42,8 +42,8 @@ namespace ZendeLin
         /// </summary>
         protected void EnableByType(AlfaWorkflowStepTemplate.Types aType)
         {
-            bool gateway = (aType == AlfaWorkflowStepTemplate.Types.Gateway);
-            bool create = (aType == AlfaWorkflowStepTemplate.Types.Create);
+            bool gateway = (aType == AlfaWorkflowStepTemplate.Types.Dynamic);
+            bool create = (aType == AlfaWorkflowStepTemplate.Types.Wizard);
             for(int i = 0; i < Members.Count; i++)
             {
                 AlfaMemberDescriptor myMember = (AlfaMemberDescriptor)Members[i];
@@ -78,21 +78,21 @@ namespace ZendeLin
                         myMember.IsEnabled = (!gateway);
                         break;
                     case "TargetContentArea":
-                        myMember.IsEnabled = (aType == AlfaWorkflowStepTemplate.Types.UpdateContentAreas);
+                        myMember.IsEnabled = (aType == AlfaWorkflowStepTemplate.Types.ContentArea);
                         break;
                     case "TargetGDV":
-                        myMember.IsEnabled = (aType == AlfaWorkflowStepTemplate.Types.Manual || aType == AlfaWorkflowStepTemplate.Types.VisualizationContentArea);
+                        myMember.IsEnabled = (aType == AlfaWorkflowStepTemplate.Types.Editor || aType == AlfaWorkflowStepTemplate.Types.VisualizationContentArea);
                         break;
                     case "CustomEditor":
-                        myMember.IsEnabled = (aType == AlfaWorkflowStepTemplate.Types.Manual);
+                        myMember.IsEnabled = (aType == AlfaWorkflowStepTemplate.Types.Editor);
                         break;
                     case "ViewScheme":
                         // ViewScheme is the only member disabled for Update steps while the rest
                         // stay enabled.
-                        myMember.IsEnabled = (!gateway) && (aType != AlfaWorkflowStepTemplate.Types.Update);
+                        myMember.IsEnabled = (!gateway) && (aType != AlfaWorkflowStepTemplate.Types.System);
                         break;
                     case "TypeQuery":
-                        myMember.IsEnabled = (aType == AlfaWorkflowStepTemplate.Types.ExpressionAggregator);
+                        myMember.IsEnabled = (aType == AlfaWorkflowStepTemplate.Types.System);
                         break;
                 }
             }
@@ -241,7 +241,7 @@ namespace ZendeLin
                 // end reaches the base.
                 switch (myObj.Type)
                 {
-                    case AlfaWorkflowStepTemplate.Types.Manual:
+                    case AlfaWorkflowStepTemplate.Types.Editor:
                         // Manual and Update lists are kept in source order and have no empty
                         // entry, unlike Visualization and Report, which are sorted and start with
                         // "".
@@ -253,21 +253,21 @@ namespace ZendeLin
                                 editorsTypes.Add( v.Name);
                         }
                         return new StandardValuesCollection(editorsTypes);
-                    case AlfaWorkflowStepTemplate.Types.Update:
+                    case AlfaWorkflowStepTemplate.Types.System:
                         AlfaStrArray wizards = new AlfaStrArray(myView.Wizards.Count);
                         for (int i = 0; i < myView.Wizards.Count; i++)
                         {
                             wizards.Add(myView.Wizards[i].Name);
                         }
                         return new StandardValuesCollection(wizards);
-                    case AlfaWorkflowStepTemplate.Types.Create:
+                    case AlfaWorkflowStepTemplate.Types.Wizard:
                         AlfaStrArray names = new AlfaStrArray();
                         for (int i = 0; i < myView.ObjectViews.Count; i++)
                         {
                             names.Add(myView.ObjectViews[i].Name);
                         }
                         return new StandardValuesCollection(names);
-                    case AlfaWorkflowStepTemplate.Types.Visualization:
+                    case AlfaWorkflowStepTemplate.Types.GraphicView:
                         AlfaStrArray viewsNames = new AlfaStrArray();
                         for (int i = 0; i < myView.Views.Count; i++)
                         {
@@ -301,7 +301,7 @@ namespace ZendeLin
                         repsNames.Insert(0, "");
                         return new StandardValuesCollection(repsNames);
                     }
-                    case AlfaWorkflowStepTemplate.Types.UpdateContentAreas:
+                    case AlfaWorkflowStepTemplate.Types.ContentArea:
                         AlfaStrArray contentAreasNames = new AlfaStrArray(myView.GuidedDataViews.Count);
                         for (int i = 0; i < myView.GuidedDataViews.Count; i++)
                         {
@@ -340,7 +340,7 @@ namespace ZendeLin
             // Custom editors are listed only for a Manual step with a view chosen. That view must
             // be an edit view with a class, and only editors of the same class are offered;
             // otherwise the request falls through to the base.
-            if ((md.Name == "CustomEditor") && (myObj.View != "") && (myObj.Type == AlfaWorkflowStepTemplate.Types.Manual))
+            if ((md.Name == "CustomEditor") && (myObj.View != "") && (myObj.Type == AlfaWorkflowStepTemplate.Types.Editor))
             {
                 AlfaViewDef viewDef = ms.ViewManager.EditViews.FindByName(myObj.View);
                 if ((viewDef != null) && (viewDef.ClassName != ""))

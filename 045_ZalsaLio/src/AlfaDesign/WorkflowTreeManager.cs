@@ -1776,10 +1776,10 @@ namespace AlfaDesign
                                                                 && !step.WorkflowTemplate.Reference.IsEmpty
                                                                 && step.WorkflowTemplate.IsPlan
 																&& step.View != ""
-                                                                && (step.Type == AlfaCore.AlfaWorkflowStepTemplate.Types.EditView 
+                                                                && (step.Type == AlfaCore.AlfaWorkflowStepTemplate.Types.Editor 
                                                                 || step.Type == AlfaCore.AlfaWorkflowStepTemplate.Types.GraphicView 
                                                                 || step.Type == AlfaCore.AlfaWorkflowStepTemplate.Types.View
-																|| step.Type == AlfaCore.AlfaWorkflowStepTemplate.Types.ObjectView);
+																|| step.Type == AlfaCore.AlfaWorkflowStepTemplate.Types.Navigate);
 		}
 
         protected void CmCustomizeView(AlfaUniEntry anEntry)
@@ -1789,7 +1789,7 @@ namespace AlfaDesign
 				AlfaWorkflowStepTemplate step						= (AlfaWorkflowStepTemplate) SelectedNode.Tag;
 				switch(step.Type)
 				{
-					case AlfaWorkflowStepTemplate.Types.EditView:
+					case AlfaWorkflowStepTemplate.Types.Editor:
 					{
 						AlfaViewDef viewdef							= ms.ViewManager.GetEditViewDef(step.View);
 						if (viewdef != null)
@@ -1843,7 +1843,7 @@ namespace AlfaDesign
 						}
 						break;
 					}
-					case AlfaWorkflowStepTemplate.Types.ObjectView:
+					case AlfaWorkflowStepTemplate.Types.Navigate:
 					{
 						AlfaObjectViewDef viewdef					= ms.ViewManager.GetObjectViewDef(step.View);
 						if (viewdef != null)
