@@ -553,9 +553,9 @@ namespace ZalraNo
 		private void EnableActualizationControls(Authentication.ActualizationModes aMode)
 		{
 			actualizationExtSrc.Enabled = false;
-			if (aMode != Authentication.ActualizationModes.Internal)
+			if (aMode != Authentication.ActualizationModes.None)
 			{
-				if (aMode == Authentication.ActualizationModes.External)
+				if (aMode == Authentication.ActualizationModes.ExternalSource)
 				{
 					actualizationExtSrc.Enabled = true;
 					actualizationSiteClient.Enabled = false;

@@ -163,7 +163,7 @@ namespace ZalraNo
 				EnableAuthenticationControls(authConfig.AuthenticationMode);
 
 				actualizationModes.Items.Add(ActualizationModes.None);
-				actualizationModes.Items.Add(ActualizationModes.External);
+				actualizationModes.Items.Add(ActualizationModes.ExternalSource);
 				actualizationModes.SelectedItem = authConfig.ActualizationMode;
 				actualizationExtSrc.Text = authConfig.ActualizationExternalSource;
 				if (authConfig.ActualizationSite == ExecutionSites.Client)

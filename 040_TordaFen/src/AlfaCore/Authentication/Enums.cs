@@ -10,8 +10,6 @@ namespace AlfaCore.Authentication
         /// </summary>
         None,
         ExternalSource,
-        /// <summary>Names that the callers use for ExternalSource and None (internal: no actualization from outside).</summary>
-        External = ExternalSource, Internal = None,
     }
 
     public enum ExecutionSites
