@@ -260,10 +260,10 @@ internal class AssociatedObjectPropertiesService : IAssociatedObjectPropertiesSe
 
         // The search covers only the classes the role type permits; with neither flag set the list
         // searches no class.
-        if (roleControlDefTraits.HasFlag(RoleTypeTraitsFlags.Person))
+        if (roleControlDefTraits.HasFlag(RoleTypeTraitsFlags.PersonAllowed))
             searcheableClassesNames.Add(PERSON_CLASS_NAME);
 
-        if (roleControlDefTraits.HasFlag(RoleTypeTraitsFlags.OrgaUnit))
+        if (roleControlDefTraits.HasFlag(RoleTypeTraitsFlags.OrganizationUnitAllowed))
             searcheableClassesNames.Add(ORGAUNIT_CLASS_NAME);
 
         AutoSuggestSearchList personListControlProvider = _autoSuggestSearchListFactory.Create();
@@ -302,7 +302,7 @@ internal class AssociatedObjectPropertiesService : IAssociatedObjectPropertiesSe
 
         // Any removal is refused for a non-purgeable role type, even when the same call also adds
         // values.
-        if (roleTypeTraits.HasFlag(RoleTypeTraitsFlags.NotPurgeable) && deletedVals.Length != 0)
+        if (roleTypeTraits.HasFlag(RoleTypeTraitsFlags.DisableDeletingRole) && deletedVals.Length != 0)
             throw new PrideRenException(Tr.Translate(AlfaError.R_PurgeNotPermitted));
 
         // Responsibles are counted per class so the multiplicity rules apply to Persons and
@@ -323,15 +323,15 @@ internal class AssociatedObjectPropertiesService : IAssociatedObjectPropertiesSe
 
             if (classId == personClassId)
             {
-                if (!roleTypeTraits.HasFlag(RoleTypeTraitsFlags.Person))
+                if (!roleTypeTraits.HasFlag(RoleTypeTraitsFlags.PersonAllowed))
                     throw new PrideRenException(Tr.Translate(AlfaError.R_PersonNotPermittedForRoleType));
 
-                if (!roleTypeTraits.HasFlag(RoleTypeTraitsFlags.MultipleValues) && classStorageCount > 1)
+                if (!roleTypeTraits.HasFlag(RoleTypeTraitsFlags.SeveralRolesOfTypeAllowed) && classStorageCount > 1)
                     throw new PrideRenException(Tr.Translate(AlfaError.R_MultiplicityNotPermitted));
             }
             else if (classId == orgaUnitClassId)
             {
-                if (!roleTypeTraits.HasFlag(RoleTypeTraitsFlags.OrgaUnit))
+                if (!roleTypeTraits.HasFlag(RoleTypeTraitsFlags.OrganizationUnitAllowed))
                     throw new PrideRenException(Tr.Translate(AlfaError.R_OrgaUnitNotPermittedForRoleType));
 
                 if (!roleTypeTraits.HasFlag(RoleTypeTraitsFlags.MultipleResponsibles) && classStorageCount > 1)

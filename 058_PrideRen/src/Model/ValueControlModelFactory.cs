@@ -462,7 +462,7 @@ namespace PrideRen.Model
 
             var vfm = new ValueFieldModel();
 
-            var isMultiSelector = (roleCtrlDef.RoleTypeTraits.HasFlag(RoleTypeTraitsFlags.MultiSelector) && roleCtrlDef.RoleTypeTraits.HasFlag(RoleTypeTraitsFlags.MultipleValuesAllowed));
+            var isMultiSelector = (roleCtrlDef.RoleTypeTraits.HasFlag(RoleTypeTraitsFlags.MultiSelector) && roleCtrlDef.RoleTypeTraits.HasFlag(RoleTypeTraitsFlags.SeveralRolesOfTypeAllowed));
             _valueFieldFactoryHelper.SetObjectSelectorModelProperties(vfm, control.GetRoleValue(), null, isMultiSelector);
             vfm.IsMultiSelect = RoleTypeUtility.MultipleValuesAllowed(roleCtrlDef.RoleTypeTraits);
 

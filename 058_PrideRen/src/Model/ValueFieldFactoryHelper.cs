@@ -951,7 +951,7 @@ public class ValueFieldFactoryHelper
         }
         //Test:
         //rolul e organizational unit sau persoana (interne)       
-        if (roleCtrlDef.RoleTypeTraits.HasFlag(RoleTypeTraitsFlags.OrgaUnit) && roleCtrlDef.RoleTypeTraits.HasFlag(RoleTypeTraitsFlags.Person))
+        if (roleCtrlDef.RoleTypeTraits.HasFlag(RoleTypeTraitsFlags.OrganizationUnitAllowed) && roleCtrlDef.RoleTypeTraits.HasFlag(RoleTypeTraitsFlags.PersonAllowed))
         {
             var selecName = ms.ViewManager.GetSelectorAliasName(AlfaControlDef.default_RoleEditorSearch_ObjectSelector);
             //if the tenant has not defined a selector:
@@ -966,15 +966,15 @@ public class ValueFieldFactoryHelper
         }
 
         // Any group or relation flag turns on multi-select, whichever type is chosen.
-        selInfo.MultiSelect = roleCtrlDef.RoleTypeTraits.HasFlag( RoleTypeTraitsFlags.PersonGroup ) ||
-                              roleCtrlDef.RoleTypeTraits.HasFlag( RoleTypeTraitsFlags.OrgaUnitGroup ) ||
+        selInfo.MultiSelect = roleCtrlDef.RoleTypeTraits.HasFlag( RoleTypeTraitsFlags.SeveralPersonsAllowed ) ||
+                              roleCtrlDef.RoleTypeTraits.HasFlag( RoleTypeTraitsFlags.SeveralOrganizationsAllowed ) ||
                               roleCtrlDef.RoleTypeTraits.HasFlag( RoleTypeTraitsFlags.Relation );
         }
         else
         {
             //Test:
             //rolul e organizational unit sau persoana (interne)       
-            var stType = roleCtrlDef.RoleTypeTraits.HasFlag(RoleTypeTraitsFlags.OrgaUnit) ? "OrgaUnit" : "Person";
+            var stType = roleCtrlDef.RoleTypeTraits.HasFlag(RoleTypeTraitsFlags.OrganizationUnitAllowed) ? "OrgaUnit" : "Person";
             var className = ms.Solution.GetClassSelector(stType);
             if (!string.IsNullOrEmpty(className))
             {
@@ -995,8 +995,8 @@ public class ValueFieldFactoryHelper
             // Only the group flag of the chosen type matters. OrgaUnitGroup on a Person role does
             // not turn on multi-select.
             selInfo.MultiSelect = (stType == "OrgaUnit"
-                                      ? roleCtrlDef.RoleTypeTraits.HasFlag(RoleTypeTraitsFlags.OrgaUnitGroup)
-                                      : roleCtrlDef.RoleTypeTraits.HasFlag(RoleTypeTraitsFlags.PersonGroup)) ||
+                                      ? roleCtrlDef.RoleTypeTraits.HasFlag(RoleTypeTraitsFlags.SeveralOrganizationsAllowed)
+                                      : roleCtrlDef.RoleTypeTraits.HasFlag(RoleTypeTraitsFlags.SeveralPersonsAllowed)) ||
                                   roleCtrlDef.RoleTypeTraits.HasFlag(RoleTypeTraitsFlags.Relation);
         }
 

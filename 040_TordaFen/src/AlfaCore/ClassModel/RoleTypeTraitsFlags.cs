@@ -28,13 +28,6 @@ namespace AlfaCore.ClassModel
         MultipleResponsibles       = 0b01000000,
         MultiSelector              = 0b10000000,
         Relation                   = 0b100000000,
-        Person                     = PersonAllowed,
-        OrgaUnit                   = OrganizationUnitAllowed,
-        PersonGroup                = SeveralPersonsAllowed,
-        OrgaUnitGroup              = SeveralOrganizationsAllowed,
-        MultipleValues             = SeveralRolesOfTypeAllowed,
-        MultipleValuesAllowed      = SeveralRolesOfTypeAllowed,
-        NotPurgeable               = DisableDeletingRole,
         TypeTraitsMask             = 0b111111111,
 	}
 }
