@@ -70,7 +70,7 @@ namespace ITPlanSolution
                 var iqQueryDef = aView.FindControl("mQueryDef");
                 // DML actions are defined by a query, others by an event template; only the field
                 // that applies stays editable.
-                if(aType.Equals(DataActionType.DML.ToString()) == true)
+                if(aType.Equals(DataActionType.SQLQuery.ToString()) == true)
                 {
                     cmbET.Enabled = false;
                     iqQueryDef.Enabled = true;

@@ -9,8 +9,6 @@ namespace AlfaCore.DataActionRules
         /// SQLQuery is 0 and therefore the default action type.
         /// </summary>
         SQLQuery,
-        EventTemplate,
-        /// <summary>Names that the callers use for SQLQuery.</summary>
-        DML = SQLQuery
+        EventTemplate
     }
 }
