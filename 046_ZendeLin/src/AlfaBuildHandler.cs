@@ -401,7 +401,7 @@ public class AlfaBuildHandler
         // Must run after the connection is opened and before the restore manager runs.
         db.BeforeRestoreDatabase();
 
-        AlfaDBRestoreManager restoreMan = new AlfaDBRestoreManager(db, AlfaCore.Design.DeveloperMode.Adif);
+        AlfaDBRestoreManager restoreMan = new AlfaDBRestoreManager(db, AlfaCore.Design.DeveloperMode.Developer);
         restoreMan.Audit = false;
         restoreMan.SqueezeAudit = false;
         restoreMan.IgnoreCaseSensitivity = false;
@@ -459,7 +459,7 @@ public class AlfaBuildHandler
             // The password check is disabled, so only the alias credentials are needed to start.
             Ms.Start(loginInfo, true, true);
 
-            Ms.CreateExpandManager(AlfaCore.Design.DeveloperMode.None);
+            Ms.CreateExpandManager(AlfaCore.Design.DeveloperMode.Developer);
         }
         else
         {
@@ -513,7 +513,7 @@ public class AlfaBuildHandler
         loginInfo.Alias = alias;
         loginInfo.IsCheckPassword = false;
         ms.Start(loginInfo, true, true);
-        ms.CreateExpandManager(AlfaCore.Design.DeveloperMode.None);
+        ms.CreateExpandManager(AlfaCore.Design.DeveloperMode.Developer);
 
         return ms;
     }

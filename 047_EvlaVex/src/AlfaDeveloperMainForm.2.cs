@@ -121,7 +121,7 @@ namespace EvlaVex
 			splashScreen.TabStop = false;
 
 			Assembly thisExe = GetType().Module.Assembly;
-			if(devMode == AlfaCore.Design.DeveloperMode.None)
+			if(devMode == AlfaCore.Design.DeveloperMode.Developer)
 				splashScreen.Image = AlfaEmbeddedResources.GetEmbeddedResourceAsImage(thisExe, "EvlaVex.Resources.BriritorDeveloperStudio.png");
 			else 
 				splashScreen.Image = AlfaEmbeddedResources.GetEmbeddedResourceAsImage(thisExe, "EvlaVex.Resources.BriritorExpand.png");

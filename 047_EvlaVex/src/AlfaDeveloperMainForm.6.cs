@@ -336,7 +336,7 @@ namespace EvlaVex
             AlfaModelSource modelSource = MS;
             try
             {
-                MS.ExpandManager.Mode = AlfaCore.Design.DeveloperMode.DevelopMetaModel;
+                MS.ExpandManager.Mode = AlfaCore.Design.DeveloperMode.Developer;
 
                 AlfaLoginInfo li = null;
                 // The current user's credentials are reused only in meta-model mode with a
@@ -436,8 +436,8 @@ namespace EvlaVex
 
                 // Both non-presentation branches yield the DevelopMetaModel product. Only
                 // DevelopPresentationModel selects the web application product.
-                modelSource.AlfaProduct = (AlfaCore.Design.DeveloperMode.DevelopPresentationModel == devMode) ? AlfaCore.AlfaProducts.EvlaVex_WebApplication :
-                    AlfaCore.Design.DeveloperMode.DevelopMetaModel == devMode ? AlfaCore.AlfaProducts.Developer :
+                modelSource.AlfaProduct = (AlfaCore.Design.DeveloperMode.Developer == devMode) ? AlfaCore.AlfaProducts.EvlaVex_WebApplication :
+                    AlfaCore.Design.DeveloperMode.Developer == devMode ? AlfaCore.AlfaProducts.Developer :
                     AlfaCore.AlfaProducts.Developer;
 
                 AlfaMetaModel mmul = new AlfaMetaModel(modelSource);
@@ -657,8 +657,8 @@ namespace EvlaVex
 
                 // read the file
                 AlfaModelSource modelSource = new AlfaModelSource(true);
-                modelSource.AlfaProduct = (AlfaCore.Design.DeveloperMode.DevelopPresentationModel == devMode) ? AlfaCore.AlfaProducts.EvlaVex_WebApplication :
-                  AlfaCore.Design.DeveloperMode.DevelopMetaModel == devMode ? AlfaCore.AlfaProducts.Developer :
+                modelSource.AlfaProduct = (AlfaCore.Design.DeveloperMode.Developer == devMode) ? AlfaCore.AlfaProducts.EvlaVex_WebApplication :
+                  AlfaCore.Design.DeveloperMode.Developer == devMode ? AlfaCore.AlfaProducts.Developer :
                   AlfaCore.AlfaProducts.Developer;
 
                 // read the XML

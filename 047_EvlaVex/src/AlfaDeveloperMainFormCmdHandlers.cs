@@ -409,7 +409,7 @@ namespace EvlaVex
 			// Always enabled when there is no database. Otherwise it requires no pending changes
 			// and metamodel menu access, plus either MetaModelDefined mode, or MetaModelUseful
 			// mode with master update files permitted for the alias.
-			anItem.Enabled = (MS.DB == null) || (_isUnchanged && _hasMetaModelMenuAccess && ((devMode == AlfaCore.Design.DeveloperMode.MetaModelDefined) || ((devMode == AlfaCore.Design.DeveloperMode.MetaModelUseful) && (MS.Alias.MasterUpdateFileBasedPermitted))));
+			anItem.Enabled = (MS.DB == null) || (_isUnchanged && _hasMetaModelMenuAccess && ((devMode == AlfaCore.Design.DeveloperMode.Developer) || ((devMode == AlfaCore.Design.DeveloperMode.Expand) && (MS.Alias.MasterUpdateFileBasedPermitted))));
 		}
 
 		private void OnExportViewBaseClasses(object sender, EventArgs e)

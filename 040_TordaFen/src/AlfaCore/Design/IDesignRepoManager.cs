@@ -20,11 +20,6 @@ namespace AlfaCore.Design
 		/// and shows its login options), and the administrator's mode (005 logs in and creates its Expand
 		/// manager with it).</summary>
 		OFF, BriritorSQLMode,
-		/// <summary>Names that the callers use for Developer (design access to the model; None is the default 0).</summary>
-		None = Developer, Design = Developer, DESIGN = Developer, DevelopMetaModel = Developer, DevelopPresentationModel = Developer,
-		MetaModelDefined = Developer, Adif = Developer, Internal = Developer,
-		/// <summary>Names that the callers use for Expand (the run-time / production side).</summary>
-		RUNTIME = Expand, ProductionMode = Expand, DesignLight = Expand, MetaModelUseful = Expand,
 	}
 
     public interface IDesignRepoManager
