@@ -349,16 +349,16 @@ public partial class AlfaAdminAliasDialog : Form
 			if (edtDocStoragePath.Text.Trim() == "") {
 				var errorText = "";
 				switch(alias.DocStorageType) {
-					case DocStorageType.Filesystem:
+					case DocStorageType.DefaultIDocFolder:
 						errorText = Tr.Translate("Enter the name of the default document folder.");
 						break;
-					case DocStorageType.ExternalFilesystem:
+					case DocStorageType.ExternalFileSystem:
 						errorText = Tr.Translate("Enter a path to the external file system.");
 						break;
 				}
 				throw new Exception(errorText);
 			}
-			if (alias.DocStorageType == DocStorageType.Filesystem) {
+			if (alias.DocStorageType == DocStorageType.DefaultIDocFolder) {
 				// Only a local file-system path is checked for validity. An external file-system
 				// path is stored as entered.
 				AlfaDocMan.CheckPathNameValidity(edtDocStoragePath.Text);

@@ -438,9 +438,9 @@ namespace ZalraNo
 		private void EnableStorageTypeControls()
 		{
 			DocStorageType type = StorageTypeComboItems.GetTypeByItemString((string)this.cmbDocStorageType.SelectedItem);
-			this.edtDocStoragePath.Enabled = type != DocStorageType.Briritor;
-			this.btnBrowseDocStoragePath.Enabled = type == DocStorageType.FileSystem;
-			if (type == DocStorageType.Briritor)
+			this.edtDocStoragePath.Enabled = type != DocStorageType.InternalStorage;
+			this.btnBrowseDocStoragePath.Enabled = type == DocStorageType.ExternalFileSystem;
+			if (type == DocStorageType.InternalStorage)
 			{
 				this.edtDocStoragePath.Text = "";
 			}

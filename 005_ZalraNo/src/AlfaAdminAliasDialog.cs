@@ -189,7 +189,7 @@ namespace ZalraNo
 					cmbHistoryUserName.SelectedIndex = 0;
 				}
 
-				cmbDocStorageType.Items.Add(StorageTypeComboItems.GetItemStringByType(DocStorageType.FileSystem));
+				cmbDocStorageType.Items.Add(StorageTypeComboItems.GetItemStringByType(DocStorageType.ExternalFileSystem));
 				cmbDocStorageType.Items.Add(StorageTypeComboItems.GetItemStringByType(DocStorageType.AzureBlob));
 				cmbDocStorageType.Items.Add(StorageTypeComboItems.GetItemStringByType(DocStorageType.GoogleBucket));
 

@@ -36,10 +36,10 @@ namespace ZalraNo
                 var fileSyncStateString = "";
                 switch (aType)
                 {
-                    case DocStorageType.INTERNAL_DB:
+                    case DocStorageType.InternalStorage:
                         fileSyncStateString = InternalStorage;
                         break;
-                    case DocStorageType.EXTERNAL_FILE_SYSTEM:
+                    case DocStorageType.ExternalFileSystem:
                         fileSyncStateString = ExternalFileSystem;
                         break;
                     case DocStorageType.DefaultIDocFolder:
@@ -53,14 +53,14 @@ namespace ZalraNo
             static public DocStorageType GetTypeByItemString(string aStr)
             {
                 // Any string that matches no case, including null, yields INTERNAL_DB.
-                var fileSyncStateString = DocStorageType.INTERNAL_DB;
+                var fileSyncStateString = DocStorageType.InternalStorage;
                 switch (aStr)
                 {
                     case InternalStorage:
-                        fileSyncStateString = DocStorageType.INTERNAL_DB;
+                        fileSyncStateString = DocStorageType.InternalStorage;
                         break;
                     case ExternalFileSystem:
-                        fileSyncStateString = DocStorageType.EXTERNAL_FILE_SYSTEM;
+                        fileSyncStateString = DocStorageType.ExternalFileSystem;
                         break;
                     case DefaultIDocFolder:
                         fileSyncStateString = DocStorageType.DefaultIDocFolder;

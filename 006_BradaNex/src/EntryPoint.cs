@@ -1535,7 +1535,7 @@ namespace BradaNex
 				, TestEmdeddedWebServer = true
 				, TestWebServer = "CUSTOMER_WEBSERVER_PLACEHOLDER"
 				, Broadcasting = true
-				, DocStorageType = DocStorageType.FileSystem
+				, DocStorageType = DocStorageType.ExternalFileSystem
 				, DocStoragePath = "AttachmentFileStorage"
 				, CustomLogoLocation = CustomLogoLocation.ClientBrowser
 				, LicenseKey = "expand_web_placeholder"

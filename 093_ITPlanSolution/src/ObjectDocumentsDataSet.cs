@@ -270,7 +270,7 @@ namespace ITPlanSolution
                     }
                     // With Path storage the node Id is not the folder path. Because of this, the
                     // root check compares nodeInfo.Path with the default storage path.
-                    if (Cntx.ModelSource.DocManager.StorageType == DocStorageType.Path) // NodeInfo Id is not the Path in this case
+                    if (Cntx.ModelSource.DocManager.StorageType == DocStorageType.ExternalFileSystem) // NodeInfo Id is not the Path in this case
                     {
                         bIsRoot = nodeInfo != null && nodeInfo.Path == Cntx.ModelSource.DocManager.DefaultStoragePath;
                     }
@@ -464,7 +464,7 @@ namespace ITPlanSolution
             if(item != null)
             {
                 // With ExplorerAPI storage, documents can only be deleted, never detached.
-                if (Cntx.ModelSource.DocManager.StorageType == DocStorageType.ExplorerAPI)
+                if (Cntx.ModelSource.DocManager.StorageType == DocStorageType.InternalStorage)
                 {
                     item.CanDetach = false;
                     item.CanDelete = true;
