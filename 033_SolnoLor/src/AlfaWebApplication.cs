@@ -985,7 +985,7 @@ namespace SolnoLor
                     try
                     {
                         _mainMS.EventManager.RegisterEvent("MonitoringEventCyclic", AlfaReference.Empty, AlfaReference.Empty, AlfaReference.Empty,
-                            null, "", new DateTime(), 0, false, EventTriggerTypes.NONE, "", "", null);
+                            null, "", new DateTime(), 0, false, EventTriggerTypes.BRIRITOR, "", "", null);
                     }
                     catch (Exception ex)
                     {

@@ -542,7 +542,7 @@ namespace ITPlanSolution
                         {
                             anImport.Database.ModelSource.EventManager.RegisterEvent("GetAutomatedTranslations_For_Instance",
                                         inst_ref, AlfaReference.Empty, AlfaReference.Empty, ev_params,
-                                        "", DateTime.MinValue, 0, false, EventTriggerTypes.External, "");
+                                        "", DateTime.MinValue, 0, false, EventTriggerTypes.OFFLINE_EXECUTION, "");
                         }
                         catch (Exception ex)
                         {

@@ -366,7 +366,7 @@ namespace ITPlanSolution
                 nativeString += " FROM ALFA_EVENT_BUS S WHERE 1 = 1 ";
                 // Only user-triggered events are listed. System-triggered rows of the same table
                 // never reach the view.
-                nativeString += " AND TRIGGER_TYPE = '" + EventTriggerTypes.UserDefined.ToString() + "' ";
+                nativeString += " AND TRIGGER_TYPE = '" + EventTriggerTypes.BRIRITOR.ToString() + "' ";
 
                 if (!bAdminMode)
                 {

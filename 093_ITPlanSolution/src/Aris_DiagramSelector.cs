@@ -372,7 +372,7 @@ namespace ITPlanSolution
 					try
 					{
 						Cntx.ModelSource.EventManager.RegisterEvent("GetAutomatedTranslations_For_Class", AlfaReference.Empty, AlfaReference.Empty, AlfaReference.Empty,
-							eventParams, "", DateTime.MinValue, 0, false, Events.EventTriggerTypes.Immediately, "", "", null, null);
+							eventParams, "", DateTime.MinValue, 0, false, Events.EventTriggerTypes.BRIRITOR, "", "", null, null);
 						success = true;
 					}
 					catch (Exception ex)

@@ -271,7 +271,7 @@ public class Technopedia_ICT_HW_ProductSelector : Technopedia_ICT_SW_ProductSele
                     {
                         Cntx.ModelSource.EventManager.RegisterEvent("GetAutomatedTranslations_For_Class",
                             AlfaReference.Empty, AlfaReference.Empty, AlfaReference.Empty,
-                            context, string.Empty, default(DateTime), 0, false, EventTriggerTypes.Default);
+                            context, string.Empty, default(DateTime), 0, false, EventTriggerTypes.BRIRITOR);
                         bCommit = true;
                     }
                     catch (Exception ex)

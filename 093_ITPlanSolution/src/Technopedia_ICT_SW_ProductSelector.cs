@@ -263,7 +263,7 @@ public class Technopedia_ICT_SW_ProductSelector : Technopedia_ProductSelector
                     {
                         Cntx.ModelSource.EventManager.RegisterEvent("GetAutomatedTranslations_For_Class",
                             AlfaReference.Empty, AlfaReference.Empty, AlfaReference.Empty,
-                            context, string.Empty, default(DateTime), 0, false, EventTriggerTypes.Default);
+                            context, string.Empty, default(DateTime), 0, false, EventTriggerTypes.BRIRITOR);
                         bCommit = true;
                     }
                     catch (Exception ex)

@@ -132,7 +132,7 @@ namespace ITPlanMigration
                 "",
                 default,
                 0,
-                EventTriggerTypes.DirectStart,
+                EventTriggerTypes.BRIRITOR,
                 "",
                 "",
                 false,

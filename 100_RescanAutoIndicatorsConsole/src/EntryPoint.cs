@@ -97,7 +97,7 @@ namespace RescanAutoIndicatorsConsole
             if (adifScheme == null) throw new AlfaCore.AlfaSystemException(string.Format(AlfaCore.Tr.Translate("Provided ADIF scheme {0} does not exist."), adifArgs.Scheme));
 
             AlfaCore.Events.AEMF_AdifImportEventTemplate evTemplate = AlfaCore.ADIF_SchemeManager.CreateAdifImportEventTemplate(adifScheme, adifArgs);
-            ms.EventManager.RegisterEvent(evTemplate, null, null, null, adifArgs.GetUserArgs(), "", default(DateTime), 0, AlfaCore.Events.EventTriggerTypes.OS_EVENT, "", "", false);
+            ms.EventManager.RegisterEvent(evTemplate, null, null, null, adifArgs.GetUserArgs(), "", default(DateTime), 0, AlfaCore.Events.EventTriggerTypes.OFFLINE_EXECUTION, "", "", false);
             this.logWriter.WriteInfo(AlfaCore.Tr.Translate("Import will be executed asynchronously."));
 
             return 0;

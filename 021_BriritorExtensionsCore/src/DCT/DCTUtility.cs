@@ -330,7 +330,7 @@ namespace Briritor.Extensions.Core.DCT
             tablesToBeUsed.RemoveAll(t => t.UsageMode == DatabaseTableUsageEntry.TableUsageMode.Read);
             DatabaseTablesUsage AlfaTableUsage = AlfaTableUsageManager.GetAlfaTableUsage(tablesToBeUsed);
             eventTemplate.TablesUsage.Add(AlfaTableUsage);
-            aCntx.ModelSource.EventManager.RegisterEvent(eventTemplate, dct, null, null, macros, "", new DateTime(), 0, EventTriggerTypes.Manual);
+            aCntx.ModelSource.EventManager.RegisterEvent(eventTemplate, dct, null, null, macros, "", new DateTime(), 0, EventTriggerTypes.DATA_CAPTURE);
         }
 
         public static void CreateDCTExportEvent(IAlfaContext aCntx, AlfaReference dct)
@@ -360,7 +360,7 @@ namespace Briritor.Extensions.Core.DCT
             tablesToBeUsed.RemoveAll(t => !(t.UsageMode == DatabaseTableUsageEntry.TableUsageMode.Read));
             DatabaseTablesUsage AlfaTableUsage = AlfaTableUsageManager.GetAlfaTableUsage(tablesToBeUsed);
             eventTemplate.TablesUsage.Add(AlfaTableUsage);
-            aCntx.ModelSource.EventManager.RegisterEvent(eventTemplate, dct, null, null, macros, "", new DateTime(), 0, EventTriggerTypes.Manual);
+            aCntx.ModelSource.EventManager.RegisterEvent(eventTemplate, dct, null, null, macros, "", new DateTime(), 0, EventTriggerTypes.DATA_CAPTURE);
         }
 
         public static string DownloadStatusReportExcel(IAlfaContext Cntx, AlfaReference status)

@@ -72,7 +72,7 @@ namespace Briritor.Extensions.Core.JobSchedule
                         String.Empty,
                         default(DateTime),
                         jobSchedule.ExpectedExecutionTime,
-                        EventTriggerTypes.TimeRelated,
+                        EventTriggerTypes.JOB_SCHEDULER,
                         execUserLogin,
                         execUserProfile,
                         useJobThread: false,
@@ -90,7 +90,7 @@ namespace Briritor.Extensions.Core.JobSchedule
                         String.Empty,
                         default(DateTime),
                         jobSchedule.ExpectedExecutionTime,
-                        EventTriggerTypes.TimeRelated,
+                        EventTriggerTypes.JOB_SCHEDULER,
                         execUserLogin,
                         execUserProfile,
                         useJobThread: false,
@@ -108,7 +108,7 @@ namespace Briritor.Extensions.Core.JobSchedule
                         String.Empty,
                         default(DateTime),
                         jobSchedule.ExpectedExecutionTime,
-                        EventTriggerTypes.TimeRelated,
+                        EventTriggerTypes.JOB_SCHEDULER,
                         execUserLogin,
                         execUserProfile,
                         useJobThread: false,
@@ -126,7 +126,7 @@ namespace Briritor.Extensions.Core.JobSchedule
                         String.Empty,
                         default(DateTime),
                         jobSchedule.ExpectedExecutionTime,
-                        EventTriggerTypes.TimeRelated,
+                        EventTriggerTypes.JOB_SCHEDULER,
                         execUserLogin,
                         execUserProfile,
                         useJobThread: false,
@@ -178,7 +178,7 @@ namespace Briritor.Extensions.Core.JobSchedule
                                    nextRuntime,
                                    0,
                                    false,
-                                   EventTriggerTypes.TimeRelated,
+                                   EventTriggerTypes.JOB_SCHEDULER,
                                    execUserLogin,
                                    execUserProfile);
             // A null result from RegisterEvent gives the empty reference and skips the log entry.
@@ -221,7 +221,7 @@ namespace Briritor.Extensions.Core.JobSchedule
                                    nextRuntime,
                                    0,
                                    false,
-                                   EventTriggerTypes.TimeRelated,
+                                   EventTriggerTypes.JOB_SCHEDULER,
                                    execUserLogin,
                                    execUserProfile);
             if (jobScheduleWakeUpEvent == null) return wakeUpEventRef;
@@ -289,7 +289,7 @@ namespace Briritor.Extensions.Core.JobSchedule
                                    startTime,
                                    0,
                                    false,
-                                   EventTriggerTypes.TimeRelated,
+                                   EventTriggerTypes.JOB_SCHEDULER,
                                    execUserLogin,
                                    execUserProfile);
             return jobScheduleWakeUpEvent;
@@ -317,7 +317,7 @@ namespace Briritor.Extensions.Core.JobSchedule
                                    new DateTime(),
                                    0,
                                    false,
-                                   EventTriggerTypes.TimeRelated,
+                                   EventTriggerTypes.JOB_SCHEDULER,
                                    String.Empty,
                                    String.Empty);
             string msg = "JSLog:Registered Shifting Execution Time Event:" + ev.Reference;

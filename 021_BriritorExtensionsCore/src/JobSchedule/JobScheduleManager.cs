@@ -280,7 +280,7 @@ namespace Briritor.Extensions.Core.JobSchedule
                     FileHelper.WriteLogs(string.Format("RestartEvents:JobSchedule wakeup event:'{0}'.", exeEvent.Reference), Cntx.LogWriter, AlfaLogEntryType.Debug, null);
                     RestartJobSchedulerEvent(exeEvent.BaseObject, row.Reference);
                 }
-                else if (exeEvent.TriggerType == EventTriggerTypes.Triggered)
+                else if (exeEvent.TriggerType == EventTriggerTypes.JOB_SCHEDULER)
                 {
                     // A triggered event's base object is itself an event, so one more read is
                     // needed to reach the job schedule behind it. Triggered events whose parent is

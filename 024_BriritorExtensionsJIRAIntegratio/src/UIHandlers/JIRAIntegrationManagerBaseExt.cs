@@ -55,7 +55,7 @@ namespace Briritor.Extensions.JIRAIntegration.UIHandlers
                 dic.Add("@BASE", anObject.BaseReference.ToSqlString());
                 // Events are only queued here; the message reports queuing, not completion.
                 Cntx.ModelSource.EventManager.RegisterEvent(evntTemplate, anObject.BaseReference, anObject.ContextReference, null,
-                                                            dic, String.Empty, default(DateTime), 0, false, EventTriggerTypes.Normal);
+                                                            dic, String.Empty, default(DateTime), 0, false, EventTriggerTypes.BRIRITOR);
             }
             anInfo.NextOperation = ButtonOperation.Refresh;
             anInfo.Message = ExtensionsTr.Tr(Constants.Messages.Info.EventsQueuedSucessfully);

@@ -182,7 +182,7 @@ namespace TalriVio.Code
                         {
                             // Failure to register the cyclic monitoring event is only logged and
                             // does not stop start-up.
-                            _mainMs.EventManager.RegisterEvent("MonitoringEventCyclic", AlfaReference.Empty, AlfaReference.Empty, AlfaReference.Empty, null, "", new DateTime(), 0, false, AlfaCore.Events.EventTriggerTypes.Cyclic);
+                            _mainMs.EventManager.RegisterEvent("MonitoringEventCyclic", AlfaReference.Empty, AlfaReference.Empty, AlfaReference.Empty, null, "", new DateTime(), 0, false, AlfaCore.Events.EventTriggerTypes.JOB_SCHEDULER);
                         }
                         catch (Exception ex)
                         {

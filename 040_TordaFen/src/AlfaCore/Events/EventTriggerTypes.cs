@@ -6,11 +6,6 @@ namespace AlfaCore.Events
         BRIRITOR, JOB_SCHEDULER, DATA_CAPTURE, OFFLINE_EXECUTION, DATA_ACTION,
         objectButton = 5,
         ObjectCreated = 6,
-        /// Names that the callers use for the trigger of an event, by the feature that registers it.
-        TimeRelated = JOB_SCHEDULER, Cyclic = JOB_SCHEDULER, Triggered = JOB_SCHEDULER, Never = JOB_SCHEDULER,
-        Manual = DATA_CAPTURE, OS_EVENT = OFFLINE_EXECUTION, External = OFFLINE_EXECUTION,
-        /// Names that the callers use for BRIRITOR (registered from the application, the default).
-        Default = BRIRITOR, Normal = BRIRITOR, NONE = BRIRITOR, Immediately = BRIRITOR, DirectStart = BRIRITOR, UserDefined = BRIRITOR,
     }
 
     /// <summary>
