@@ -192,7 +192,7 @@ namespace ADIF_Console
 						// Only in synchronous event mode is the event reference kept; it is needed
 						// later to locate the export file.
 						EventExecStatus eventExecStatus = ms.EventManager.CheckWaitEventResult(ev.Reference, idleTime);
-						exitCode = (eventExecStatus.State == EventStates.Completed) ? 0 : 1;
+						exitCode = (eventExecStatus.State == EventStates.FINISHED) ? 0 : 1;
 						if (exitCode == 1)
 						{
                             if (!string.IsNullOrWhiteSpace(eventExecStatus.Message))

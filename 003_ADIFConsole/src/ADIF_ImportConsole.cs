@@ -232,7 +232,7 @@ namespace ADIF_Console
                     if (bSynch)
                         {
                         EventExecStatus status = ms.EventManager.CheckWaitEventResult(ev.Reference, idleTime);
-                        exitCode = status.State != EventStates.ECMD_Success ? 1 : 0;
+                        exitCode = status.State != EventStates.FINISHED ? 1 : 0;
 
                         if (exitCode == 1)
                             {

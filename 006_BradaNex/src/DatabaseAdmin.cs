@@ -834,7 +834,7 @@ namespace BradaNex
             string state = arguments.GetArgument("state");
             if (string.IsNullOrWhiteSpace(state))
             {
-                state = EventStates.RUNNING.ToString();
+                state = EventStates.EXECUTING.ToString();
             }
             // As with maxExecutionMin, a missing or unparsable "reregistermin" leaves
             // reregisterMin at 0, not at the -1 it was initialised with.

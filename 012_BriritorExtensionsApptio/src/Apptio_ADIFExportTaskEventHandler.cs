@@ -63,7 +63,7 @@ namespace Briritor.Extensions.Apptio
                 // A positive ReregisterMin means the upload or build is still pending, so the
                 // event is scheduled again instead of finishing.
                 this.Cntx.ModelSource.EventManager.ReregisterEvent(dctEvent, null, "");
-                arg.Event.NextState_RT = EventStates.EventState_Registered;
+                arg.Event.NextState_RT = EventStates.PENDING;
                 FileHelper.WriteToLogHelper("Registering event :" + dctEvent.Reference, LogSubjects.ADIF, LogHelperType.Info);
             }
             FileHelper.WriteToLogHelper(anResDetail.Detail, LogSubjects.ADIF, LogHelperType.Error);

@@ -523,8 +523,8 @@ public sealed partial class RestModelSource : AlfaSecondaryModelSource
 		// determine state
 		EventExecStatus status = new EventExecStatus()
 		{
-			State = request.Error ? EventStates.Error : EventStates.Done,
-			CallbackState = request.Error ? EventStates.Failed : EventStates.Done,
+			State = request.Error ? EventStates.ERROR : EventStates.FINISHED,
+			CallbackState = request.Error ? EventStates.Failed : EventStates.FINISHED,
 			CallbackMessage = request.Message
 		};
 		eventManager.FinishEvent(evt, status);

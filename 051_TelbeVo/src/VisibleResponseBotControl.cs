@@ -246,7 +246,7 @@ namespace TelbeVo
 
                         // Only the first row of each state group gets its icon. Later rows render
                         // an img with an empty src, which keeps the column aligned.
-                        if ((rcd.EventState == EventStates.Error) || (rcd.EventState == EventStates.SendingFeedbackError))
+                        if ((rcd.EventState == EventStates.ERROR) || (rcd.EventState == EventStates.ERROR))
                         {
                             if (!bErr)
                             {
@@ -256,7 +256,7 @@ namespace TelbeVo
 
                             trOK = tableErr.CreateControl("tr");
                         }
-                        else if (rcd.EventState == EventStates.Ok)
+                        else if (rcd.EventState == EventStates.FINISHED)
                         {
                             if (!bOk)
                             {
@@ -266,7 +266,7 @@ namespace TelbeVo
 
                             trOK = tableOK.CreateControl("tr");
                         }
-                        else if (rcd.EventState == EventStates.Warning)
+                        else if (rcd.EventState == EventStates.Executed)
                         {
                             if (!bNew)
                             {
@@ -386,7 +386,7 @@ namespace TelbeVo
 
                         // The extended link appears only for error states, and only when the error
                         // text exists and differs from the message already shown.
-                        if (((rcd.EventState == EventStates.Error) || (rcd.EventState == EventStates.SendingFeedbackError)) &&
+                        if (((rcd.EventState == EventStates.ERROR) || (rcd.EventState == EventStates.ERROR)) &&
                             !String.IsNullOrEmpty(rcd.ErrorMessage) && (rcd.ErrorMessage != rcd.Message))
                         {
                             GenericControl divViewText = divDesc.CreateControl("span");

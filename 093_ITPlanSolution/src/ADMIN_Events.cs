@@ -79,13 +79,13 @@ namespace ITPlanSolution
 		// Cleared first so that calling Init again does not leave stale entries. Keys are
 		// untranslated state labels, values are the stored enum strings.
 		statuses.Clear();
-		    statuses["Executing"] = EventStates.Executing.ToString();
-            statuses["Pending"] = EventStates.Pending.ToString();
-            statuses["Error"] = EventStates.Error.ToString();
-            statuses["Canceled"] = EventStates.Canceled.ToString();
-            statuses["Execution Error"] = EventStates.ExecutionError.ToString();
-            statuses["Finished"] = EventStates.Finished.ToString();
-            statuses["Execution Forcefully Terminated"] = EventStates.ExecutionForcefullyTerminated.ToString();
+		    statuses["Executing"] = EventStates.EXECUTING.ToString();
+            statuses["Pending"] = EventStates.PENDING.ToString();
+            statuses["Error"] = EventStates.ERROR.ToString();
+            statuses["Canceled"] = EventStates.CANCELED.ToString();
+            statuses["Execution Error"] = EventStates.EXECUTION_ERROR.ToString();
+            statuses["Finished"] = EventStates.FINISHED.ToString();
+            statuses["Execution Forcefully Terminated"] = EventStates.EXECUTION_FORCEFULLY_TERMINATED.ToString();
         }
 
         [AlfaMethod("PresentationObjectHandler", "OnGetData"),]
@@ -184,7 +184,7 @@ namespace ITPlanSolution
                             // States arrive as translated display labels. Each one is mapped back
                             // to the stored enum string by comparing it with the translation of
                             // each key, for example the translated "Execution Error" becomes
-                            // EventStates.ExecutionError.ToString(). A label with no match is only
+                            // EventStates.EXECUTION_ERROR.ToString(). A label with no match is only
                             // upper-cased.
                             if (Tr.TranslateMM(etec) == state_lcl)
                             {
@@ -721,14 +721,14 @@ namespace ITPlanSolution
                     string callback_state = records.GetString(i, "CALLBACK_STATE");
                     // A row is marked as an error when either the event or its callback ended in
                     // error, execution error, cancel or forced termination.
-                    if (eventState == EventStates.Error.ToString()
-                        || callback_state == EventStates.Error.ToString()
-                        || eventState == EventStates.ExecutionError.ToString()
-                        || callback_state == EventStates.ExecutionError.ToString()
-                        || eventState == EventStates.Canceled.ToString()
-                        || callback_state == EventStates.Canceled.ToString()
-                        || eventState == EventStates.ExecutionForcefullyTerminated.ToString()
-                        || callback_state == EventStates.ExecutionForcefullyTerminated.ToString())
+                    if (eventState == EventStates.ERROR.ToString()
+                        || callback_state == EventStates.ERROR.ToString()
+                        || eventState == EventStates.EXECUTION_ERROR.ToString()
+                        || callback_state == EventStates.EXECUTION_ERROR.ToString()
+                        || eventState == EventStates.CANCELED.ToString()
+                        || callback_state == EventStates.CANCELED.ToString()
+                        || eventState == EventStates.EXECUTION_FORCEFULLY_TERMINATED.ToString()
+                        || callback_state == EventStates.EXECUTION_FORCEFULLY_TERMINATED.ToString())
                     {
                         row.Category = "Error";
                     }
@@ -905,7 +905,7 @@ namespace ITPlanSolution
                                 props += properties[i];
                             }
                             Cntx.ModelSource.CopyInstance(refEvent, newEvent, props);
-                            newEvent.PutValue("STATE", EventStates.Pending);
+                            newEvent.PutValue("STATE", EventStates.PENDING);
                             newEvent.ClearValue("MESSAGE", false);
                             newEvent.ClearValue("CALLBACK_MESSAGE", false);
                             newEvent.ClearValue("CALLBACK_STATE", false);

@@ -603,7 +603,7 @@ namespace Briritor.Extensions.Core.JobSchedule
                         {
                             eventSerialRow.Category = curState;
                         }
-                        else if (EventStates.WAITING.ToString().Equals(curState) && startTime > dbtime)
+                        else if (EventStates.PENDING.ToString().Equals(curState) && startTime > dbtime)
                         {
                             eventSerialRow.Category = curState;
                         }
@@ -631,7 +631,7 @@ namespace Briritor.Extensions.Core.JobSchedule
                                 }
                                 else
                                 {
-                                    if (curState.ToEnum<EventStates>().Equals(EventStates.COMPLETED))
+                                    if (curState.ToEnum<EventStates>().Equals(EventStates.FINISHED))
                                     {
                                         ArrayExtensions.RemoveObject(renderTextRow.Rows, eventSerialRow);
                                     }
@@ -801,7 +801,7 @@ namespace Briritor.Extensions.Core.JobSchedule
                         jobScheduleInfo.WkEvents.Add(wakeupEventInfo);
                         jobScheduleInfo.Include = true;
                     }
-                    else if (!EventStates.COMPLETED.ToString().Equals(strState))
+                    else if (!EventStates.FINISHED.ToString().Equals(strState))
                     {
                         jobScheduleInfo.WkEvents.Add(wakeupEventInfo);
                         jobScheduleInfo.Include = true;
@@ -865,7 +865,7 @@ namespace Briritor.Extensions.Core.JobSchedule
                         {
                             jobScheduleInfo.Failed = jobScheduleInfo.Failed + 1;
                         }
-                        else if (EventStates.COMPLETED.ToString().Equals(strState))
+                        else if (EventStates.FINISHED.ToString().Equals(strState))
                         {
                             jobScheduleInfo.Success = jobScheduleInfo.Success + 1;
                         }
@@ -1021,7 +1021,7 @@ namespace Briritor.Extensions.Core.JobSchedule
                         jobScheduleInfo.WkEvents.Add(wakeupEventInfo);
                         jobScheduleInfo.Include = true;
                     }
-                    else if (!EventStates.COMPLETED.ToString().Equals(strState))
+                    else if (!EventStates.FINISHED.ToString().Equals(strState))
                     {
                         jobScheduleInfo.WkEvents.Add(wakeupEventInfo);
                         jobScheduleInfo.Include = true;
@@ -1073,7 +1073,7 @@ namespace Briritor.Extensions.Core.JobSchedule
                         {
                             jobScheduleInfo.Failed = jobScheduleInfo.Failed + 1;
                         }
-                        else if (EventStates.COMPLETED.ToString().Equals(strState))
+                        else if (EventStates.FINISHED.ToString().Equals(strState))
                         {
                             jobScheduleInfo.Success = jobScheduleInfo.Success + 1;
                         }
@@ -1219,7 +1219,7 @@ namespace Briritor.Extensions.Core.JobSchedule
                         jobScheduleInfo.WkEvents.Add(wakeupEventInfo);
                         jobScheduleInfo.Include = true;
                     }
-                    else if (!EventStates.COMPLETED.ToString().Equals(strState))
+                    else if (!EventStates.FINISHED.ToString().Equals(strState))
                     {
                         jobScheduleInfo.WkEvents.Add(wakeupEventInfo);
                         jobScheduleInfo.Include = true;
@@ -1270,7 +1270,7 @@ namespace Briritor.Extensions.Core.JobSchedule
                         {
                             jobScheduleInfo.Failed = jobScheduleInfo.Failed + 1;
                         }
-                        else if (EventStates.COMPLETED.ToString().Equals(strState))
+                        else if (EventStates.FINISHED.ToString().Equals(strState))
                         {
                             jobScheduleInfo.Success = jobScheduleInfo.Success + 1;
                         }
@@ -1330,7 +1330,7 @@ namespace Briritor.Extensions.Core.JobSchedule
                     jobScheduleInfo.WkEvents.Add(wakeupEventInfo);
                     jobScheduleInfo.Include = true;
                 }
-                else if (!EventStates.COMPLETED.ToString().Equals(strState))
+                else if (!EventStates.FINISHED.ToString().Equals(strState))
                 {
                     jobScheduleInfo.WkEvents.Add(wakeupEventInfo);
                     jobScheduleInfo.Include = true;
@@ -1378,7 +1378,7 @@ namespace Briritor.Extensions.Core.JobSchedule
                     {
                         jobScheduleInfo.Failed = jobScheduleInfo.Failed + 1;
                     }
-                    else if (EventStates.COMPLETED.ToString().Equals(strState))
+                    else if (EventStates.FINISHED.ToString().Equals(strState))
                     {
                         jobScheduleInfo.Success = jobScheduleInfo.Success + 1;
                     }
@@ -1942,7 +1942,7 @@ namespace Briritor.Extensions.Core.JobSchedule
         {
             string msg = "Event terminated by RestartEvents";
             // The state and message are written directly to the event row.
-            string strSql = $"UPDATE ALFA_EVENT_BUS SET STATE = '{EventStates.STOPPED}'," +
+            string strSql = $"UPDATE ALFA_EVENT_BUS SET STATE = '{EventStates.CANCELED}'," +
                 $" MESSAGE='{msg}' " +
                 $" WHERE REFSTR='{eventRef.ToString()}'";
             aCntx.ModelSource.DB.ExecuteSql(strSql);

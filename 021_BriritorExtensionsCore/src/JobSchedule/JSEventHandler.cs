@@ -209,7 +209,7 @@ namespace Briritor.Extensions.Core.JobSchedule
             {
                 JSUtility.UpdateNextRunTime(Cntx, jsReference, true);
                 JSManager.RegisterWakeUpEvent(Cntx, jsReference, null);
-                arg.Event.NextState_RT = EventStates.Postponed_RT;
+                arg.Event.NextState_RT = EventStates.PENDING;
                 error.Error = AppError.Error;
                 error.Message = JSErrorMsg.WaitTime;
                 FileHelper.WriteToLogHelper(string.Format(JSErrorMsg.WaitTimeRef, Cntx.GetStrValue(jsReference, "Name")).GetExceptionMessage(AlfaExtensions.CORE), LogSubjects.Internal, LogHelperType.Warning);
@@ -249,7 +249,7 @@ namespace Briritor.Extensions.Core.JobSchedule
             arg.Event.ReregisterMin = delayMinute;
             JSManager.ReregisterWakeUpEvent(Cntx, arg.Event, argList, error.Message);
             arg.Event.ReregisterMin = 0;
-            arg.Event.NextState_RT = EventStates.BackReg_RT;
+            arg.Event.NextState_RT = EventStates.PENDING;
             error.Error = AppError.Ok;
             error.Message = string.Format(JSErrorMsg.DependentRunnig, nextRuntime);
             FileHelper.WriteToLogHelper(string.Format(JSErrorMsg.DependentRunnigREF, arg.Event.Reference, nextRuntime).GetExceptionMessage(AlfaExtensions.CORE), LogSubjects.Internal, LogHelperType.Warning);

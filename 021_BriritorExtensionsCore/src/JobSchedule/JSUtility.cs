@@ -753,7 +753,7 @@ namespace Briritor.Extensions.Core.JobSchedule
             {
                 var eventRef = events.Rows[rowCount].Reference;
                 var eventInstance = aCntx.GetInstanceForUpdate(eventRef);
-                eventInstance.PutValue("STATE", EventStates.Cancelled);
+                eventInstance.PutValue("STATE", EventStates.CANCELED);
                 if(!string.IsNullOrWhiteSpace(message))
                     eventInstance.PutValue("MESSAGE", message);
 
@@ -765,7 +765,7 @@ namespace Briritor.Extensions.Core.JobSchedule
                 {
                     var dependEventRef = dependentEvents.Rows[rowCntr].Reference;
                     var dependEventInstance = aCntx.GetInstanceForUpdate(dependEventRef);
-                    dependEventInstance.PutValue("STATE", EventStates.Cancelled);
+                    dependEventInstance.PutValue("STATE", EventStates.CANCELED);
                     if (!string.IsNullOrWhiteSpace(message))
                         dependEventInstance.PutValue("MESSAGE", message);
                 }
@@ -778,7 +778,7 @@ namespace Briritor.Extensions.Core.JobSchedule
         /// </summary>
         public static void CancelEvent(IAlfaContext aCntx, AlfaReference refEvent)
         {
-            aCntx.GetInstanceForUpdate(refEvent).PutValue("STATE", EventStates.Cancelled);
+            aCntx.GetInstanceForUpdate(refEvent).PutValue("STATE", EventStates.CANCELED);
 
             CancelAllSchedule(aCntx, refEvent);
         }
@@ -788,7 +788,7 @@ namespace Briritor.Extensions.Core.JobSchedule
         /// </summary>
         public static void UnCancelEvent(IAlfaContext aCntx, AlfaReference refEvent)
         {
-            aCntx.GetInstanceForUpdate(refEvent).PutValue("STATE", EventStates.Waiting);
+            aCntx.GetInstanceForUpdate(refEvent).PutValue("STATE", EventStates.PENDING);
         }
 
         /// <summary>
@@ -1396,7 +1396,7 @@ namespace Briritor.Extensions.Core.JobSchedule
         public static AlfaStrArray GetEventStates()
         {
             var states = (List<string>)new AlfaStrArray(typeof(EventStates).SelectListFor());
-            states.Remove(EventStates.WakeUpEvent.ToString());
+            states.Remove(EventStates.PENDING.ToString());
             AlfaStrArray titleCaseList = new AlfaStrArray();
             foreach (string state in states)
             {
@@ -1528,7 +1528,7 @@ namespace Briritor.Extensions.Core.JobSchedule
         public static AlfaDataSet GetExecutingJobs(IAlfaContext aCntx, AlfaReference jobRef)
         {
             var eventRefs = GetDependentJobs(aCntx, jobRef);
-            return JSDBQuery.GetEventsByBaseObject(aCntx, eventRefs, EventStates.Executing);
+            return JSDBQuery.GetEventsByBaseObject(aCntx, eventRefs, EventStates.EXECUTING);
         }
 
         public static bool IsAnyDependentJobRuning(IAlfaContext aCntx, AlfaReference jobRef)
@@ -2184,9 +2184,9 @@ namespace Briritor.Extensions.Core.JobSchedule
         /// </summary>
         public static bool IsErrorState(EventStates state)
         {
-            if (state == EventStates.FailedWithError ||
-                state == EventStates.SuccessfulWithErrors ||
-                state == EventStates.SuccessfulWithFatalErrors)
+            if (state == EventStates.Failed ||
+                state == EventStates.Executed ||
+                state == EventStates.ERROR)
             {
                 return true;
             }

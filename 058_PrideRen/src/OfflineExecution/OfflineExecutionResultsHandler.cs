@@ -53,7 +53,7 @@ namespace PrideRen.OfflineExecution
             var eventState = anEvent.CallbackState;
             // A run that finished but stored a failed result is reported as Failed, so no view or
             // download link is offered.
-            if (eventState == EventStates.Finished && !record.IsSuccessful)
+            if (eventState == EventStates.FINISHED && !record.IsSuccessful)
             {
                 eventState = EventStates.Failed;
             }
