@@ -141,7 +141,7 @@ namespace ZendeLin {
                 AEMF_EventTemplate parent = aNode.Parent.Parent.Tag as AEMF_EventTemplate;
                 if (parent != null) {
                     // The last flag is false only for ADIF import task events.
-                    descr = new AlfaParameterDefDescriptor(grid, def, parent.Parameters, true, parent.EventType != EventTypes.AdifImportTaskEvent);
+                    descr = new AlfaParameterDefDescriptor(grid, def, parent.Parameters, true, parent.EventType != EventTypes.Briritor_StartAdifImport);
                 }
             } else if (aNode.Tag is DatabaseTableUsageEntry) {
                 // Table usage entries sit under the "Table Usage" group, which sits under the

@@ -227,7 +227,7 @@ namespace TelbeVo
 
                         // Counts only events that have a template and are not file events. A count
                         // above zero adds the "Open User Events View" link.
-                        if ((rcd.EventTemplate != null) && (rcd.EventType != EventTypes.File))
+                        if ((rcd.EventTemplate != null) && (rcd.EventType != EventTypes.None))
                         {
                             nUserEventsCount++;
                         }

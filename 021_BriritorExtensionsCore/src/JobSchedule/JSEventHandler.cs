@@ -69,7 +69,7 @@ namespace Briritor.Extensions.Core.JobSchedule
                     error = ShifExecutionTime(arg);
                     return error;
                 }
-                else if (arg.Event.EventType == EventTypes.Timed && arg.Parameters.Keys.Contains("ShiftTime"))
+                else if (arg.Event.EventType == EventTypes.WAKEUP && arg.Parameters.Keys.Contains("ShiftTime"))
                 {
                     string val = arg.Parameters["ShiftTime"];
                     int valueToShift = 0;
@@ -139,7 +139,7 @@ namespace Briritor.Extensions.Core.JobSchedule
                 }
                 // Only timed events need a valid user profile. Events that are not timed skip this
                 // check.
-                if (arg.Event.EventType == EventTypes.Timed && !JSUtility.ValidateUserProfile(Cntx, jsReference))
+                if (arg.Event.EventType == EventTypes.WAKEUP && !JSUtility.ValidateUserProfile(Cntx, jsReference))
                 {
                     JSUtility.UpdateEventVisibleResponse(Cntx, arg.Event.Reference);
                     var atMsg = JSErrorMsg.NoUserProfile.Tr();

@@ -157,7 +157,7 @@ namespace Briritor.Extensions.Core.JobSchedule
                 // Every job event ever recorded for this schedule counts toward the limit,
                 // whatever its state. With NumberOfOccurrences = 5 and five existing events, the
                 // result is MinValue even if the generator found a later date.
-                if (JSDBQuery.GetEventsByBaseObject(aCntx, refJobSchedule, EventTypes.Job.ToString()).Count >= recurrencePattern.Range.NumberOfOccurrences)
+                if (JSDBQuery.GetEventsByBaseObject(aCntx, refJobSchedule, EventTypes.WAKEUP.ToString()).Count >= recurrencePattern.Range.NumberOfOccurrences)
                 {
                     //This job is deactivated/not scheduled any further
                     return DateTime.MinValue;

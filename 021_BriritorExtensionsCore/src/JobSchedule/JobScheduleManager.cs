@@ -175,7 +175,7 @@ namespace Briritor.Extensions.Core.JobSchedule
             if (JSUtility.HasError(ev))
             {
                 string eventName = ev.Name;
-                if (ev.EventType == AlfaCore.Events.EventTypes.PendingEvent)
+                if (ev.EventType == AlfaCore.Events.EventTypes.WAKEUP)
                 {
                     // For a pending event the event's own name is replaced by the base object's
                     // "Name" value.

@@ -303,7 +303,7 @@ namespace AlfaDesign
         AEMF_EventTemplate owner = GetOwnerTemplate(aNode);
         // Only ADIF import task events keep their parameters read-only.
         if (owner != null)
-          descr = new AlfaParameterDefDescriptor(propGrid, def, owner.Parameters, true, owner.EventType != EventTypes.AdifImportTaskEvent);
+          descr = new AlfaParameterDefDescriptor(propGrid, def, owner.Parameters, true, owner.EventType != EventTypes.Briritor_StartAdifImport);
       }
       else if (aNode.Tag is DatabaseTableUsageEntry entry)
       {

@@ -13,11 +13,7 @@ namespace AlfaCore.Events
         ReportExecution = 8,
         /// New member: the wake-up event of a job schedule (a kind of its own; the job scheduler looks
         /// events up by this name); Timed, Job and PendingEvent are the names its callers use for it.
-        WAKEUP = 9, Timed = WAKEUP, Job = WAKEUP, PendingEvent = WAKEUP,
-        /// Names that the callers use for Briritor_StartAdifImport.
-        AdifImportTaskEvent = Briritor_StartAdifImport,
-        /// No meaning readable from the callers: None.
-        File = None,
+        WAKEUP = 9,
     }
 
     public enum EventCompletionStatusType
