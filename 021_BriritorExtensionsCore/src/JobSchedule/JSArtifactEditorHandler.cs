@@ -285,7 +285,7 @@ namespace Briritor.Extensions.Core.JobSchedule
                 }
                 else
                 {
-                    notificationTypeDataSet.Select(AlfaCore.Events.NotificationType.Both.ToString(), true);
+                    notificationTypeDataSet.Select(AlfaCore.Events.NotificationType.All.ToString(), true);
                 }
             }
             else

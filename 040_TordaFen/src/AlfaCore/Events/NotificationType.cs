@@ -13,7 +13,5 @@ namespace AlfaCore.Events
         None,
         [Description("Send only on error")]
         Error,
-        /// Names that the callers use for All.
-        Both = All,
     }
 }
