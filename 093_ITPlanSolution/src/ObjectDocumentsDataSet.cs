@@ -264,7 +264,7 @@ namespace ITPlanSolution
                 if(!aPARENT.IsEmpty) // normally can't have an empty entry
                 {
                     DocNodeInfo nodeInfo = Cntx.ModelSource.DocManager.GetNodeInfoFromRef(aPARENT);
-                    if (nodeInfo != null && HasRightsOnNode(nodeInfo, IDocRights.ExpUserFull))
+                    if (nodeInfo != null && HasRightsOnNode(nodeInfo, IDocRights.All))
                     {
                         dsRow.Category = "Public";
                     }
@@ -825,7 +825,7 @@ namespace ITPlanSolution
 
         private bool CanManageFolder(DocNodeInfo aNode)
         {
-            return HasRightsOnNode(aNode, IDocRights.CtxChangeNode) && HasRightsOnNode(aNode, IDocRights.CtxChangeNodeRights);
+            return HasRightsOnNode(aNode, IDocRights.Modify) && HasRightsOnNode(aNode, IDocRights.ManageItems);
         }
 
         /// <summary>

@@ -22,6 +22,6 @@ namespace AlfaCore
         Manage = 130,
         Download = 131,
         /// Names that the callers use for the rights they check (each asks for at least the rights it names).
-        ReadOnly = Visible | OpenItems, ExpUserFull = All, CtxChangeNode = Modify, CtxChangeNodeRights = ManageItems,
+        ReadOnly = Visible | OpenItems,
     }
 }
