@@ -49,7 +49,7 @@ namespace ITPlanMigration
                 // below.
                 ms.GetInstancesForUpdate(orcRefs);
 
-                foreach (var instance in orcRefs.Cast<AlfaInstRef>().Where(irf => irf.Flag == IRFlag.Ok).Select(irf => irf.Instance))
+                foreach (var instance in orcRefs.Cast<AlfaInstRef>().Where(irf => irf.Flag == IRFlag.Success).Select(irf => irf.Instance))
                 {
                     string definition = ms.Context.GetStrValue(instance, "Definition");
                     if (definition.IsEmptyOrNull())

@@ -21,8 +21,6 @@ namespace AlfaCore
 		Changed   = 32,
 		IRAvailable = 33,
 		Delete = 34,
-		/// Names that the callers use for Success.
-		Ok = Success,
 	}
 	//==========================
 	public interface IReportDesignManager: IReportRuntimeManager, IAlfaXmlSerializable 
