@@ -7,8 +7,6 @@ namespace AlfaCore
     {
         Default, 
         Yes,
-        No,
-        /// Names that the callers use for Default (not set) and Yes.
-        None = Default, All = Yes,
+        No, 
     }
 }

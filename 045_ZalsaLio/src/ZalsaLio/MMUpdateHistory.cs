@@ -66,11 +66,11 @@ namespace AlfaDesign
             InitializeComponent();
 
             // Fetch Include Filter Summary preference from user settings
-            IncludeFilterSummary iIncludeFilterSummary = IncludeFilterSummary.None;
+            IncludeFilterSummary iIncludeFilterSummary = IncludeFilterSummary.Default;
 			// The preference falls back in order: user setting, then default settings, then All.
 			// Only Yes checks the menu item, so All leaves it unchecked; e.g. user None and
 			// default Yes gives checked, user None and default None gives All and unchecked.
-			if (this.ms != null && this.ms.User != null && this.ms.User.UserSettings.IncludeFilterSummary != IncludeFilterSummary.None)
+			if (this.ms != null && this.ms.User != null && this.ms.User.UserSettings.IncludeFilterSummary != IncludeFilterSummary.Default)
 			{
                 iIncludeFilterSummary = this.ms.User.UserSettings.IncludeFilterSummary;
 			}
@@ -78,9 +78,9 @@ namespace AlfaDesign
 			{
                 iIncludeFilterSummary = AlfaUserSettings.GetDefaultUserSettings(this.ms).IncludeFilterSummary;
 			}
-			if (iIncludeFilterSummary == IncludeFilterSummary.None)
+			if (iIncludeFilterSummary == IncludeFilterSummary.Default)
 			{
-                iIncludeFilterSummary = IncludeFilterSummary.All;
+                iIncludeFilterSummary = IncludeFilterSummary.Yes;
 			}
             bool bIncludeFilterSummaryNew = false;
 			if (iIncludeFilterSummary == IncludeFilterSummary.Yes)
