@@ -290,7 +290,7 @@ namespace ITPlanSolution
                 if (string.IsNullOrEmpty(viewType))
                 {
                     // An empty ViewType is shown as Basic.
-                    viewType = IndicatorType.Visualizaitons.Basic.ToString();
+                    viewType = IndicatorType.Visualizaitons.Default.ToString();
                 }
 
                 ds.Select(viewType);

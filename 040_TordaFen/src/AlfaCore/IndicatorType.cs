@@ -116,10 +116,6 @@ namespace AlfaCore
 			Default = 7,
 			Chart = 8,
 			Card = 9,
-			/// Names that the callers use for Widget and Default.
-			Gauge = Widget, Basic = Default,
-			/// No meaning readable from the callers: Default (the documented default).
-			IndicatorView = Default, ViewAndDrillDown = Default,
 		}
 
 		public IndicatorType() : base()

@@ -646,7 +646,7 @@ public partial class PresentationModelTreeManager : DesignTreeManager
         // false.
         return evt.IndicatorTypes.Cast<IndicatorType>().Any(indt =>
             indt.ViewType == IndicatorType.Visualizaitons.Chart ||
-            indt.ViewType == IndicatorType.Visualizaitons.Gauge);
+            indt.ViewType == IndicatorType.Visualizaitons.Widget);
     }
 
 }
