@@ -234,7 +234,7 @@ namespace TelbeVo
             PageableDataSetBasedPO presDs = ev.Sender as PageableDataSetBasedPO;
 
             // Empty filter -> may not require a roundtrip.
-            if (cmd == InplaceColumnFilter.ClienCommand.RESET)
+            if (cmd == InplaceColumnFilter.ClienCommand.ClearAll)
             {
                 aFilter.Clear();
                 // Client fields are reset only when the request came from the filter control
@@ -262,7 +262,7 @@ namespace TelbeVo
 
                 // SELECT only records the ticked values and keeps the current candidate list;
                 // every other command rebuilds the list from the data.
-                if (cmd == InplaceColumnFilter.ClienCommand.SELECT)
+                if (cmd == InplaceColumnFilter.ClienCommand.FilterChanged)
                 {
                     value = filterEl.GetAttribute("sel");
                     aFilter.SetSelection(value);

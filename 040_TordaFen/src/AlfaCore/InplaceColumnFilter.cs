@@ -349,9 +349,7 @@ namespace AlfaCore
             FilterChanged,
             Clear,
             ClearAll,
-            Submit,
-            /// Names that the callers use for the client commands.
-            Show = ShowFilter, RESET = ClearAll, SELECT = FilterChanged,
+            Submit
         }
 
         /// <summary>
