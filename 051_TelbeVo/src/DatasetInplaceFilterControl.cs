@@ -98,12 +98,12 @@ namespace TelbeVo
             string rbgrp = "dshf_rb";
             // Both radios share one group name, so only one mode can be checked; the "strt" and
             // "cnt" attributes tell the client script which mode each one stands for.
-            GenericControl rb = CreateRadioButton(ctrl, rbgrp + "_st", rbgrp, Tr.Translate("Starts With"), filter.PatternMode == InplaceColumnFilter.FilterPatternMode.STARTSWITH);
+            GenericControl rb = CreateRadioButton(ctrl, rbgrp + "_st", rbgrp, Tr.Translate("Starts With"), filter.PatternMode == InplaceColumnFilter.FilterPatternMode.StartsWith);
             rb.Attributes["strt"] = "true";
             rb.SetTabIndexAttribute(tabIndex++);
             rb.AddClass(FocusMarkerClass);
 
-            rb = CreateRadioButton(ctrl, rbgrp + "_cnt", rbgrp, Tr.Translate("Contains"), filter.PatternMode == InplaceColumnFilter.FilterPatternMode.CONTAINS);
+            rb = CreateRadioButton(ctrl, rbgrp + "_cnt", rbgrp, Tr.Translate("Contains"), filter.PatternMode == InplaceColumnFilter.FilterPatternMode.Contains);
             rb.Attributes["cnt"] = "true";
             rb.SetTabIndexAttribute(tabIndex++);
             rb.AddClass(FocusMarkerClass);
@@ -404,7 +404,7 @@ namespace TelbeVo
         {
             string jsPoVarName = DatasetInplaceFilterControl.GetJSVarName(presDs, aFilter.ColIndex);
             // The client expects "s" for STARTSWITH and "c" for any other mode.
-            string pmode = (aFilter.PatternMode == InplaceColumnFilter.FilterPatternMode.STARTSWITH) ? "s" : "c";
+            string pmode = (aFilter.PatternMode == InplaceColumnFilter.FilterPatternMode.StartsWith) ? "s" : "c";
             anOwner.AddContentObject("", null, jsPoVarName + ".ResetFields(\"" + pmode + "\", " + aFilter.ShowPreselection.ToString(CultureInfo.InvariantCulture).ToLowerInvariant() + ")");
         }
 

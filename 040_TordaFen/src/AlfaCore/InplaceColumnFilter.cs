@@ -358,9 +358,7 @@ namespace AlfaCore
         public enum FilterPatternMode
         {
             StartsWith,
-            Contains,
-            /// Names that the callers use for StartsWith and Contains.
-            STARTSWITH = StartsWith, CONTAINS = Contains,
+            Contains
         }
 
         /// <summary>
