@@ -1514,7 +1514,7 @@ namespace BradaNex
 				, Audit = true
 				, Collaboration = false
 				, TeamsWebhookNoAuth = false
-				, JobsQueue = JobsQueueTypes.Inline
+				, JobsQueue = JobsQueueTypes.AppServer
 				, SearchIndexDir = "D:\\Program Files (x86)\\ZensaZo\\Briritor\\Programs\\Help\\IndexDir"
 				, GuiMode = AlfaGuiMode.Gui_30
 				, EnableUserActivityTracking = true
@@ -1692,7 +1692,7 @@ namespace BradaNex
 				, Audit = true
 				, Collaboration = true
 				, TeamsWebhookNoAuth = false
-				, JobsQueue = JobsQueueTypes.Queued
+				, JobsQueue = JobsQueueTypes.EventBus
 				, SearchIndexDir = "D:\\Program Files (x86)\\ZensaZo\\Briritor\\Programs\\Help\\IndexDir"
 				, GuiMode = AlfaGuiMode.Gui_30
 				, EnableUserActivityTracking = true
@@ -1824,7 +1824,7 @@ namespace BradaNex
 				, Audit = false
 				, Collaboration = true
 				, TeamsWebhookNoAuth = false
-				, JobsQueue = JobsQueueTypes.Queued
+				, JobsQueue = JobsQueueTypes.EventBus
 				, GuiMode = AlfaGuiMode.Gui_30
 				, EnableUserActivityTracking = false
 				, TrackUsageDir = ""
@@ -1952,7 +1952,7 @@ namespace BradaNex
 				, Audit = true
 				, Collaboration = true
 				, TeamsWebhookNoAuth = false
-				, JobsQueue = JobsQueueTypes.Queued
+				, JobsQueue = JobsQueueTypes.EventBus
 				, SearchIndexDir = "D:\\Program Files (x86)\\ZensaZo\\Briritor\\Programs\\Help\\IndexDir"
 				, GuiMode = AlfaGuiMode.Gui_30
 				, EnableUserActivityTracking = true

@@ -7,7 +7,5 @@ namespace AlfaCore
     {
         EventBus,
         AppServer,
-        /// Names that the callers use for EventBus (queued jobs) and AppServer (run inline by the server).
-        Queued = EventBus, Inline = AppServer,
     }
 }
