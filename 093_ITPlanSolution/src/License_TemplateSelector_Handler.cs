@@ -89,7 +89,7 @@ namespace ITPlanSolution
             }
 
             var anLicMode = GetSelectedLicenseMode(anObject.View);
-            if (anLicMode == LicenseMode.Void)
+            if (anLicMode == LicenseMode.None)
             {
                 return;
             }
@@ -337,7 +337,7 @@ namespace ITPlanSolution
 
             if (!Enum.TryParse(sLicCategory, out LicenseMode anSelectedMode))
             {
-                return LicenseMode.Void;
+                return LicenseMode.None;
             }
 
             return anSelectedMode;

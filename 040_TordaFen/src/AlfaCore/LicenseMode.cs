@@ -15,7 +15,6 @@ namespace AlfaCore
         QA,
         Support,
         Evaluation,
-        /// Names that the callers use for None (no valid licence).
-        Void = None,
+
     }
 }
