@@ -1161,7 +1161,7 @@ namespace Briritor.Extensions.APIIntegration
         /// <returns></returns>
         public static AlfaDataSet GetAPIReports(IAlfaContext aCntx, MMUseCaseManager.UseCases apiReportCategory)
         {  
-            AlfaStrArray categories = MMUseCaseManager.GetCategories(aCntx.ModelSource, apiReportCategory, MMUseCaseManager.Scopes.Page);
+            AlfaStrArray categories = MMUseCaseManager.GetCategories(aCntx.ModelSource, apiReportCategory, MMUseCaseManager.Scopes.Report);
             return AlfaReportExtensions.GetReports(aCntx, categories).GetReportDataSet(); 
         }
 

@@ -146,7 +146,7 @@ namespace ZendeLin
 
 			// Categories are sorted and then given a leading empty entry, so the first choice in
 			// the list clears the category.
-			cats = AlfaCore.MMUseCaseManager.GetAllCategories(ms, AlfaCore.MMUseCaseManager.Scopes.ExportScheme);
+			cats = AlfaCore.MMUseCaseManager.GetAllCategories(ms, AlfaCore.MMUseCaseManager.Scopes.ADIF);
 			cats.Sort();
 			cats.Insert(0, "");
 

@@ -36,7 +36,7 @@ public class ADIF_ImportSchemeDescriptor : AlfaObjDescriptor
 
         // Categories are sorted, then an empty entry is inserted first so the user can clear the
         // value.
-        cats = MMUseCaseManager.GetAllCategories(ms, MMUseCaseManager.Scopes.User | MMUseCaseManager.Scopes.App);
+        cats = MMUseCaseManager.GetAllCategories(ms, MMUseCaseManager.Scopes.ADIF | MMUseCaseManager.Scopes.ADIF);
         cats.Sort();
         cats.Insert(0, "");
     }

@@ -64,7 +64,7 @@ namespace ZendeLin
 
             // Categories are read once per descriptor and cached, so categories added while the
             // grid is open do not appear until a new descriptor is built.
-            cats = MMUseCaseManager.GetAllCategories(ms, MMUseCaseManager.Scopes.ActiveWorkspace);
+            cats = MMUseCaseManager.GetAllCategories(ms, MMUseCaseManager.Scopes.Workflow);
             cats.Sort();
             // The empty first entry lets the user clear the category; it is inserted after sorting
             // so it stays at the top.

@@ -193,7 +193,7 @@ namespace ZendeLin
 
         private StandardValuesCollection GetContentRepoSections()
         {
-            return new StandardValuesCollection(MMUseCaseManager.GetCategories(ms, MMUseCaseManager.UseCases.ContentRepository, MMUseCaseManager.Scopes.Class));
+            return new StandardValuesCollection(MMUseCaseManager.GetCategories(ms, MMUseCaseManager.UseCases.ContentRepository, MMUseCaseManager.Scopes.CategorizedVisualItem));
         }
         
     }

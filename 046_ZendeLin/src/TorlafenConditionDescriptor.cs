@@ -301,7 +301,7 @@ namespace ZendeLin
             {
                 if (this.cats == null)
                 {
-                    this.cats = MMUseCaseManager.GetCategories(ms, MMUseCaseManager.UseCases.Conditions, MMUseCaseManager.Scopes.Reporting);
+                    this.cats = MMUseCaseManager.GetCategories(ms, MMUseCaseManager.UseCases.Conditions, MMUseCaseManager.Scopes.Condition);
                 }
                 // Only reports in the condition use case's reporting categories are offered,
                 // sorted, with a blank first.

@@ -66,7 +66,7 @@ namespace Briritor.Extensions.Core.JobSchedule
             // Only schemes whose category is allowed for the scheme views, and whose XML tag
             // equals the tag given, are listed.
             AlfaStrArray categories = MMUseCaseManager.GetCategories(aCntx.ModelSource, MMUseCaseManager.UseCases.Views,
-                MMUseCaseManager.Scopes.ADIFScheme);
+                MMUseCaseManager.Scopes.ADIF);
 
             ADIF_SchemeArray schemes = ADIF_SchemeManager.ReadLicensedSchemes(aCntx);
             schemes.Sort();
@@ -149,7 +149,7 @@ namespace Briritor.Extensions.Core.JobSchedule
         public static AlfaDataSet GetJobScheduleReports(IAlfaContext aCntx)
         {
             AlfaStrArray jobScheduleCategories = MMUseCaseManager.GetCategories(aCntx.ModelSource,
-                MMUseCaseManager.UseCases.Views, MMUseCaseManager.Scopes.JobSchedule);
+                MMUseCaseManager.UseCases.Views, MMUseCaseManager.Scopes.Report);
 
             ExReportArray reports = AlfaReportExtensions.GetReports(aCntx, jobScheduleCategories, null);
             ExReportArray jobScheduleReports = new ExReportArray();
@@ -182,7 +182,7 @@ namespace Briritor.Extensions.Core.JobSchedule
             try
             {
                 AlfaStrArray categories = MMUseCaseManager.GetCategories(aCntx.ModelSource, MMUseCaseManager.UseCases.Views,
-                    MMUseCaseManager.Scopes.ADIFScheme);
+                    MMUseCaseManager.Scopes.ADIF);
 
                 ADIF_SchemeArray dctschemes = ADIF_SchemeManager.ReadFromDatabase(aCntx);
 

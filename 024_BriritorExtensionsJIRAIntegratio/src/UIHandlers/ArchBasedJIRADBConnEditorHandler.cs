@@ -745,7 +745,7 @@ namespace Briritor.Extensions.JIRAIntegration.UIHandlers
         {
             // The same read-scope report list feeds all three level report controls. Only the
             // stored selection differs between them.
-            var objectFilterReports = JIRAContext.GetJIRAUseCaseCategoryReports(Cntx, MMUseCaseManager.Scopes.Read);
+            var objectFilterReports = JIRAContext.GetJIRAUseCaseCategoryReports(Cntx, MMUseCaseManager.Scopes.Report);
             var colheadersName = new AlfaStrArray
             {
                 "Name"
@@ -769,7 +769,7 @@ namespace Briritor.Extensions.JIRAIntegration.UIHandlers
         [AlfaMethod("EditorHandler", "OnGetControlData")]
         public virtual void GetLevel2ObjectFilterReports(IAlfaView view, IAlfaControl ctrl)
         {
-            var objectFilterReports = JIRAContext.GetJIRAUseCaseCategoryReports(Cntx, MMUseCaseManager.Scopes.Read);
+            var objectFilterReports = JIRAContext.GetJIRAUseCaseCategoryReports(Cntx, MMUseCaseManager.Scopes.Report);
             var colheadersName = new AlfaStrArray
             {
                 "Name"
@@ -793,7 +793,7 @@ namespace Briritor.Extensions.JIRAIntegration.UIHandlers
         [AlfaMethod("EditorHandler", "OnGetControlData")]
         public virtual void GetLevel3ObjectFilterReports(IAlfaView view, IAlfaControl ctrl)
         {
-            var objectFilterReports = JIRAContext.GetJIRAUseCaseCategoryReports(Cntx, MMUseCaseManager.Scopes.Read);
+            var objectFilterReports = JIRAContext.GetJIRAUseCaseCategoryReports(Cntx, MMUseCaseManager.Scopes.Report);
             var colheadersName = new AlfaStrArray
             {
                 "Name"

@@ -664,7 +664,7 @@ namespace Briritor.Extensions.JIRAIntegration.UIHandlers
         public virtual void GetLevel1ObjectFilterReports(IAlfaView view, IAlfaControl ctrl)
         {
             // Reports are taken from the user scope. The key is stored and the value is displayed.
-            Dictionary<string, string> reports = JIRAContext.GetJIRAUseCaseCategoryReports(Cntx, MMUseCaseManager.Scopes.ScopeUser);
+            Dictionary<string, string> reports = JIRAContext.GetJIRAUseCaseCategoryReports(Cntx, MMUseCaseManager.Scopes.Report);
             AlfaStrArray columnArray = new AlfaStrArray();
             columnArray.Add("Name");
             AlfaDataSet dsReports = new AlfaDataSet(columnArray);
@@ -688,7 +688,7 @@ namespace Briritor.Extensions.JIRAIntegration.UIHandlers
         public virtual void GetLevel2ObjectFilterReports(IAlfaView view, IAlfaControl ctrl)
         {
             // Same list as level 1; only the stored property differs.
-            Dictionary<string, string> reports = JIRAContext.GetJIRAUseCaseCategoryReports(Cntx, MMUseCaseManager.Scopes.ScopeUser);
+            Dictionary<string, string> reports = JIRAContext.GetJIRAUseCaseCategoryReports(Cntx, MMUseCaseManager.Scopes.Report);
             AlfaStrArray columnArray = new AlfaStrArray();
             columnArray.Add("Name");
             AlfaDataSet dsReports = new AlfaDataSet(columnArray);
@@ -707,7 +707,7 @@ namespace Briritor.Extensions.JIRAIntegration.UIHandlers
         public virtual void GetLevel3ObjectFilterReports(IAlfaView view, IAlfaControl ctrl)
         {
             // Same list as level 1; only the stored property differs.
-            Dictionary<string, string> reports = JIRAContext.GetJIRAUseCaseCategoryReports(Cntx, MMUseCaseManager.Scopes.ScopeUser);
+            Dictionary<string, string> reports = JIRAContext.GetJIRAUseCaseCategoryReports(Cntx, MMUseCaseManager.Scopes.Report);
             AlfaStrArray columnArray = new AlfaStrArray();
             columnArray.Add("Name");
             AlfaDataSet dsReports = new AlfaDataSet(columnArray);

@@ -17,12 +17,6 @@ namespace AlfaCore
         {
             Unspecified = 0, Report, Workflow, ADIF, Event, Condition, CategorizedVisualItem,
             Selection = 7,
-            /// Names that the callers use for the scopes (aliases by meaning of the calling feature).
-            ADIFScheme = ADIF, ExportScheme = ADIF, User = ADIF, App = ADIF,
-            JobSchedule = Report, Page = Report, Read = Report, ScopeUser = Report, All = Report, Object = Report, CompDictionaries = Report, Local = Report,
-            Processes = Workflow, ActiveWorkspace = Workflow, Class = CategorizedVisualItem, Reporting = Condition,
-            /// No meaning readable from the callers: Unspecified.
-            Current = Unspecified, BriritorUI = Unspecified, Manage = Unspecified, Target = Unspecified,
         }
 
         /// <summary>
