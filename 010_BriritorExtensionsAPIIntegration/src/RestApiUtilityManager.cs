@@ -44,7 +44,7 @@ namespace Briritor.Extensions.APIIntegration
                 Cntx = aCntx,
                 OAS = GetOpenApiDocument(aCntx, fileInfo),
                 RPXml = GetResponseProcessXML(aCntx, "AzureDevOpsServicesRPConfig"),
-                ReportCategory = MMUseCaseManager.UseCases.APIReport,
+                ReportCategory = MMUseCaseManager.UseCases.GenericOASIntegration,
                 FileInfo = fileInfo
             };
             return apiCntx;

@@ -413,7 +413,7 @@ namespace Briritor.Extensions.Apptio
                 AlfaReport anReport = _oAnAlfaReportArray[i];
                 // Only reports in the print use case and in the valid state can be exported;
                 // reports in any other state are never listed.
-                if (MMUseCaseManager.CheckReportCategory(Cntx!.ModelSource, MMUseCaseManager.UseCases.cuInPrint,
+                if (MMUseCaseManager.CheckReportCategory(Cntx!.ModelSource, MMUseCaseManager.UseCases.ApptioExport,
                   anReport.Category) && anReport.State == AlfaReport.States.rsValid)
                 {
                     sValidReports.Add(anReport.Name);

@@ -15,7 +15,7 @@ namespace Briritor.Extensions.AzureDevOpsInterface
         /// </summary>
         public static AlfaDataSet GetADOReports(IAlfaContext aCntx)
         {
-            AlfaStrArray reportCategoryStrArray = AlfaCore.MMUseCaseManager.GetCategories(aCntx.ModelSource, AlfaCore.MMUseCaseManager.UseCases.ADO_REPORT, AlfaCore.MMUseCaseManager.Scopes.Report);
+            AlfaStrArray reportCategoryStrArray = AlfaCore.MMUseCaseManager.GetCategories(aCntx.ModelSource, AlfaCore.MMUseCaseManager.UseCases.ADOIntegration, AlfaCore.MMUseCaseManager.Scopes.Report);
             return Helpers.AlfaDataSetExtensions.GetReportDataSet(aCntx, reportCategoryStrArray);
         }
 

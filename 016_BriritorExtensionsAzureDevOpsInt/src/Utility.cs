@@ -105,7 +105,7 @@ namespace Briritor.Extensions.AzureDevOpsInterface
             adoCntx.aCntx = aCntx;
             adoCntx.ADOConfig = GetConfig(aCntx);
             adoCntx.DBConnections = GetDBConnectionInfo(aCntx, adoCntx.ADOConfig);
-            adoCntx.ReportCategory = MMUseCaseManager.UseCases.StrString;
+            adoCntx.ReportCategory = MMUseCaseManager.UseCases.ADOIntegration;
             if (String.IsNullOrWhiteSpace(dbConName))
             {
                 return adoCntx;
@@ -152,7 +152,7 @@ namespace Briritor.Extensions.AzureDevOpsInterface
             }
 
             adoCntx.DBConnections = GetDBConnectionInfo(aCntx, dbConRef, adoCntx.ADOConfig);
-            adoCntx.ReportCategory = MMUseCaseManager.UseCases.StrString;
+            adoCntx.ReportCategory = MMUseCaseManager.UseCases.ADOIntegration;
             if (adoCntx.DBConnections.Count == 0)
             {
                 return adoCntx;

@@ -89,7 +89,7 @@ namespace ZendeLin
 				case "ConnectionReport":
 					if (cats == null)
 					{
-						cats = MMUseCaseManager.GetCategories(ms, MMUseCaseManager.UseCases.AlfaEvents, MMUseCaseManager.Scopes.Report);
+						cats = MMUseCaseManager.GetCategories(ms, MMUseCaseManager.UseCases.Events, MMUseCaseManager.Scopes.Report);
 					}
 
 					AlfaStrArray reports = ms.ReportManager.Reports.GetReportNamesByCategories(cats);

@@ -317,7 +317,7 @@ namespace ZendeLin
                 if (viewLinks == null)
                 {
                     AlfaStrArray categories = AlfaCore.MMUseCaseManager.GetCategories(ms,
-                       AlfaCore.MMUseCaseManager.UseCases.OpenDiagram, AlfaCore.MMUseCaseManager.Scopes.Unspecified);
+                       AlfaCore.MMUseCaseManager.UseCases.Diagrams, AlfaCore.MMUseCaseManager.Scopes.Unspecified);
                     // An empty category list means no filter at all: setting it to null lets every
                     // report with the "DiagramViewReport" template pass, instead of none of them.
                     if (categories.Count == 0)

@@ -153,7 +153,7 @@ namespace ZendeLin
             {
                 // The categories are loaded on first use and cached for the life of the
                 // descriptor; report names are read fresh each time.
-                cats ??= MMUseCaseManager.GetCategories(MS, MMUseCaseManager.UseCases.dataCapture, MMUseCaseManager.Scopes.Unspecified);
+                cats ??= MMUseCaseManager.GetCategories(MS, MMUseCaseManager.UseCases.DataCaptureTemplates, MMUseCaseManager.Scopes.Unspecified);
                 AlfaStrArray _values = ms.ReportManager.Reports.GetReportNamesByCategories(cats);
                 _values.Sort();
                 // The leading empty entry lets the user clear the status report; it is added after

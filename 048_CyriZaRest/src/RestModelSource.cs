@@ -258,7 +258,7 @@ public sealed partial class RestModelSource : AlfaSecondaryModelSource
 		ADIF_Scheme scheme = ADIF_SchemeManager.ReadScheme(Context, aScheme);
 		if (scheme == null)
 			throw new AlfaSystemException(string.Format(Tr.Translate("The ADIF scheme {0} has not been found."), aScheme));
-		if (AlfaCore.MMUseCaseManager.CheckADIFCategory(this, AlfaCore.MMUseCaseManager.UseCases.CanRunImportWithCategory, scheme.Category))
+		if (AlfaCore.MMUseCaseManager.CheckADIFCategory(this, AlfaCore.MMUseCaseManager.UseCases.ADIFSchemes, scheme.Category))
 		{
 			CheckRestMethodAccess(RestEndPointMethods.adifImportAction, AlfaError.REST_ERROR_ADIF_API_ACCESS_DENIED);
 		}

@@ -47,7 +47,7 @@ namespace ITPlanSolution
         {
           // Failures here are swallowed and treated as no categories; CompliancePrioritization is
           // then always added, so the list is never empty.
-          categories = MMUseCaseManager.GetCategories(Cntx.ModelSource, MMUseCaseManager.UseCases.ModelManager, MMUseCaseManager.Scopes.Unspecified);
+          categories = MMUseCaseManager.GetCategories(Cntx.ModelSource, MMUseCaseManager.UseCases.Compliance, MMUseCaseManager.Scopes.Unspecified);
         }
         catch (Exception)
         {//if categories are empty then catch exception 

@@ -106,7 +106,7 @@ namespace ITPlanSolution
           // Compliance, are offered.
           if (report.Type == AlfaReport.Types.Query)
             if (MMUseCaseManager.CheckReportCategory(
-                  Cntx.ModelSource, MMUseCaseManager.UseCases.ModelManager, report.Category) || 
+                  Cntx.ModelSource, MMUseCaseManager.UseCases.Compliance, report.Category) || 
                 report.Category == "Compliance")
                   ds.AddEmptyRow(report.Reference).Values[0].Set(report.Name);
         }
@@ -140,7 +140,7 @@ namespace ITPlanSolution
           AlfaReport report = reports[i];
           if (report.Type == AlfaReport.Types.Query)
             if (MMUseCaseManager.CheckReportCategory(
-                    Cntx.ModelSource, MMUseCaseManager.UseCases.ModelManager, report.Category) ||
+                    Cntx.ModelSource, MMUseCaseManager.UseCases.Compliance, report.Category) ||
                 report.Category == "Compliance")
                   ds.AddEmptyRow(report.Reference).Values[0].Set(report.Name);
         }

@@ -323,7 +323,7 @@ namespace ITPlanSolution
       try
       {
         // Only reports whose category the user may edit and manage are listed.
-        AlfaStrArray useCategories = MMUseCaseManager.GetCategories(Cntx.ModelSource, MMUseCaseManager.UseCases.Edit, MMUseCaseManager.Scopes.Unspecified);
+        AlfaStrArray useCategories = MMUseCaseManager.GetCategories(Cntx.ModelSource, MMUseCaseManager.UseCases.Unspecified, MMUseCaseManager.Scopes.Unspecified);
 
         string sql =
               @"SELECT REFSTR, NAME

@@ -73,7 +73,7 @@ namespace ITPlanSolution
                         {
                             rm.ReadFromDatabase();
                         }
-                        _relevantCategories = MMUseCaseManager.GetCategories(_cntx.ModelSource, MMUseCaseManager.UseCases.DatasetProviders, MMUseCaseManager.Scopes.Report);
+                        _relevantCategories = MMUseCaseManager.GetCategories(_cntx.ModelSource, MMUseCaseManager.UseCases.Unspecified, MMUseCaseManager.Scopes.Report);
 
                         _rm = rm;
                     }

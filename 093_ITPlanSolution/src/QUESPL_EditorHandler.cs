@@ -220,7 +220,7 @@ namespace ITPlanSolution
                     // match it.
                     if (report.Type == AlfaReport.Types.SystemQuery || report.Type == AlfaReport.Types.CQLQuery)
                     {
-                        if (MMUseCaseManager.CheckReportCategory(Cntx.ModelSource, MMUseCaseManager.UseCases.Tasks, report.Category))
+                        if (MMUseCaseManager.CheckReportCategory(Cntx.ModelSource, MMUseCaseManager.UseCases.QuestionnairePolicies, report.Category))
                         {
                             dataSet.AddEmptyRow(report.Reference).Values[0].Set(report.Name);
                         }
@@ -261,7 +261,7 @@ namespace ITPlanSolution
                     var report = reports[i];
                     if (report.Type == AlfaReport.Types.SystemQuery || report.Type == AlfaReport.Types.CQLQuery)
                     {
-                        if (MMUseCaseManager.CheckReportCategory(Cntx.ModelSource, MMUseCaseManager.UseCases.Tasks, report.Category))
+                        if (MMUseCaseManager.CheckReportCategory(Cntx.ModelSource, MMUseCaseManager.UseCases.QuestionnairePolicies, report.Category))
                         {
                             dataSet.AddEmptyRow(report.Reference).Values[0].Set(report.Name);
                         }

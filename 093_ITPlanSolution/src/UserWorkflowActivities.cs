@@ -661,7 +661,7 @@ namespace ITPlanSolution
 						button.MenuItems.Clear();
 
 						// The menu is rebuilt on every data load, after the list itself.
-						templates = AlfaWorkflowManager.GetUserWorkflowTemplates(Cntx.ModelSource, Cntx.GetCurrentUser(), MMUseCaseManager.UseCases.Manually);
+						templates = AlfaWorkflowManager.GetUserWorkflowTemplates(Cntx.ModelSource, Cntx.GetCurrentUser(), MMUseCaseManager.UseCases.Unspecified);
 						
 
 						AlfaDataSet dsMnu = Cntx.CreateDataSet();

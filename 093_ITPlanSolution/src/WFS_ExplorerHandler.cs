@@ -101,7 +101,7 @@ namespace ITPlanSolution
                     String[] statesName = new String[6] { SolTr.Translate("Open Activities"), SolTr.Translate("Finished Activities"), SolTr.Translate("Cancelled Activities"), SolTr.Translate("Withdrawn Activities"), SolTr.Translate("Refused Activities"), SolTr.Translate("Expired Activities") };
 
                     IAlfaExplNode mainGroupNode = null;
-                    if (AlfaWorkflowManager.UserCanStartWorkflows(Cntx.ModelSource, Cntx.GetCurrentUser(), MMUseCaseManager.UseCases.StartWorkflow))
+                    if (AlfaWorkflowManager.UserCanStartWorkflows(Cntx.ModelSource, Cntx.GetCurrentUser(), MMUseCaseManager.UseCases.Unspecified))
                     {
                         string txt = SolTr.Translate("Start New Workflow");
                         mainGroupNode = aNode.CreateNode(txt);

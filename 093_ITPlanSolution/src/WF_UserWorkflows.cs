@@ -498,7 +498,7 @@ namespace ITPlanSolution
 
                     // Templates are those available to the current user, not to the person being
                     // shown.
-                    AlfaWorkflowTemplateArray templates = AlfaWorkflowManager.GetUserWorkflowTemplates(Cntx.ModelSource, Cntx.GetCurrentUser(), MMUseCaseManager.UseCases.VisualInspection);
+                    AlfaWorkflowTemplateArray templates = AlfaWorkflowManager.GetUserWorkflowTemplates(Cntx.ModelSource, Cntx.GetCurrentUser(), MMUseCaseManager.UseCases.Unspecified);
                     count_to_show = 0;
                     count = 0;
 

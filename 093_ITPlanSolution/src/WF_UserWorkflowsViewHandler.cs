@@ -18,7 +18,7 @@ namespace ITPlanSolution
       try 
       {
         AlfaRefArray templRefs = Cntx.GetRefArrayValue(aView.ContextReference, "Templates");
-        AlfaWorkflowTemplateArray wfTemplates = AlfaWorkflowManager.GetUserWorkflowTemplates(Cntx.ModelSource, Cntx.GetCurrentUser(), MMUseCaseManager.UseCases.InAll);
+        AlfaWorkflowTemplateArray wfTemplates = AlfaWorkflowManager.GetUserWorkflowTemplates(Cntx.ModelSource, Cntx.GetCurrentUser(), MMUseCaseManager.UseCases.Unspecified);
         
         AlfaDataSet dSet = Cntx.CreateDataSet("", "");
         dSet.AddColumn("Name", AlfaValueType.MLString, true);

@@ -620,7 +620,7 @@ namespace Briritor.Extensions.Core.DCT
 
         public static AlfaStrArray GetDataCaptureReportCategories(IAlfaContext aCntx)
         {
-            return MMUseCaseManager.GetCategories(aCntx.ModelSource, MMUseCaseManager.UseCases.DataCapture, MMUseCaseManager.Scopes.Report);
+            return MMUseCaseManager.GetCategories(aCntx.ModelSource, MMUseCaseManager.UseCases.DataCaptureTemplates, MMUseCaseManager.Scopes.Report);
         }
 
         public static ExReportArray GetDCTReportArray(IAlfaContext aCntx)

@@ -65,7 +65,7 @@ namespace Briritor.Extensions.Core.JobSchedule
         {
             // Only schemes whose category is allowed for the scheme views, and whose XML tag
             // equals the tag given, are listed.
-            AlfaStrArray categories = MMUseCaseManager.GetCategories(aCntx.ModelSource, MMUseCaseManager.UseCases.Views,
+            AlfaStrArray categories = MMUseCaseManager.GetCategories(aCntx.ModelSource, MMUseCaseManager.UseCases.JobScheduler,
                 MMUseCaseManager.Scopes.ADIF);
 
             ADIF_SchemeArray schemes = ADIF_SchemeManager.ReadLicensedSchemes(aCntx);
@@ -149,7 +149,7 @@ namespace Briritor.Extensions.Core.JobSchedule
         public static AlfaDataSet GetJobScheduleReports(IAlfaContext aCntx)
         {
             AlfaStrArray jobScheduleCategories = MMUseCaseManager.GetCategories(aCntx.ModelSource,
-                MMUseCaseManager.UseCases.Views, MMUseCaseManager.Scopes.Report);
+                MMUseCaseManager.UseCases.JobScheduler, MMUseCaseManager.Scopes.Report);
 
             ExReportArray reports = AlfaReportExtensions.GetReports(aCntx, jobScheduleCategories, null);
             ExReportArray jobScheduleReports = new ExReportArray();
@@ -181,7 +181,7 @@ namespace Briritor.Extensions.Core.JobSchedule
         {
             try
             {
-                AlfaStrArray categories = MMUseCaseManager.GetCategories(aCntx.ModelSource, MMUseCaseManager.UseCases.Views,
+                AlfaStrArray categories = MMUseCaseManager.GetCategories(aCntx.ModelSource, MMUseCaseManager.UseCases.JobScheduler,
                     MMUseCaseManager.Scopes.ADIF);
 
                 ADIF_SchemeArray dctschemes = ADIF_SchemeManager.ReadFromDatabase(aCntx);

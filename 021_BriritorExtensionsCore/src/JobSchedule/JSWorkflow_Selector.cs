@@ -35,7 +35,7 @@ namespace Briritor.Extensions.Core.JobSchedule
                     return;
                 }
 
-                AlfaStrArray categories = MMUseCaseManager.GetCategories(Cntx.ModelSource, MMUseCaseManager.UseCases.StartWorkFlow, MMUseCaseManager.Scopes.Workflow);
+                AlfaStrArray categories = MMUseCaseManager.GetCategories(Cntx.ModelSource, MMUseCaseManager.UseCases.Unspecified, MMUseCaseManager.Scopes.Workflow);
                 // With no permitted categories nothing could pass the filter below, so no data set
                 // is produced at all.
                 if (categories.Count == 0)

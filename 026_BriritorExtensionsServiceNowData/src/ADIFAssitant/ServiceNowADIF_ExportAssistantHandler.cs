@@ -1512,7 +1512,7 @@ namespace Briritor.Extensions.ServiceNowDataGetter.ADIFAssitant
         AlfaStrArray GetValidReports(string sReportCategory)
         {
             AlfaStrArray oValidReports = new();
-            var useCaseCategories = MMUseCaseManager.GetCategories(Cntx!.ModelSource!, MMUseCaseManager.UseCases.ReportManager, MMUseCaseManager.Scopes.Report);
+            var useCaseCategories = MMUseCaseManager.GetCategories(Cntx!.ModelSource!, MMUseCaseManager.UseCases.ServiceNowExport, MMUseCaseManager.Scopes.Report);
             useCaseCategories.CaseInsensitive = true;
             for (int iReportCounter = 0; iReportCounter < _oAnAlfaReportArray!.Count; iReportCounter++)
             {

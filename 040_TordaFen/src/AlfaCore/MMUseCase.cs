@@ -44,14 +44,6 @@ namespace AlfaCore
             GenericOASIntegration,
             ContentRepository,
             Undefined = 19,
-            /// Names that the callers use for the use cases (aliases by meaning of the calling feature).
-            ADO_REPORT = ADOIntegration, StrString = ADOIntegration, Views = JobScheduler, Publication = JobScheduler,
-            APIReport = GenericOASIntegration, AlfaEvents = Events, CanRunImportWithCategory = ADIFSchemes,
-            DataCapture = DataCaptureTemplates, dataCapture = DataCaptureTemplates, ModelManager = Compliance, Tasks = QuestionnairePolicies,
-            OpenDiagram = Diagrams, ReportManager = ServiceNowExport, cuInPrint = ApptioExport,
-            /// No meaning readable from the callers (no use case of its own here): Unspecified.
-            None = Unspecified, InAll = Unspecified, Manually = Unspecified, StartWorkFlow = Unspecified, StartWorkflow = Unspecified,
-            VisualInspection = Unspecified, DatasetProviders = Unspecified, Edit = Unspecified,
         }
 
         public enum StandardCategories

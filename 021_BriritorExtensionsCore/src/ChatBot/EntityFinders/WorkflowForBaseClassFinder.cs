@@ -22,7 +22,7 @@ namespace Briritor.Extensions.Core.ChatBot.EntityFinders
         public override List<Workflow> Find()
         {
             List<Workflow> result = new List<Workflow>();
-            List<AlfaWorkflowTemplate> templates = AlfaWorkflowManager.GetUserWorkflowTemplates(MS, MS.User, MMUseCaseManager.UseCases.None);
+            List<AlfaWorkflowTemplate> templates = AlfaWorkflowManager.GetUserWorkflowTemplates(MS, MS.User, MMUseCaseManager.UseCases.Unspecified);
             foreach (AlfaWorkflowTemplate template in templates)
             {
                 // Only active templates that can be started manually are considered. Each must
