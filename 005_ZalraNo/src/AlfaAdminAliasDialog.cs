@@ -82,12 +82,12 @@ namespace ZalraNo
 			}
 
 			cmbMasterUpdateMode.Items.Add(new NamedTObject<MasterUpdateModes>(Tr.Translate("Complete Updates"),
-				MasterUpdateModes.CompleteDbUpdates));
+				MasterUpdateModes.CompleteUpdates));
 			cmbMasterUpdateMode.Items.Add(new NamedTObject<MasterUpdateModes>(Tr.Translate("Selective Updates"),
-				MasterUpdateModes.SelectiveDbUpdates));
+				MasterUpdateModes.SelectiveUpdates));
 			// The index depends on the order of the two Add calls above. Any mode other than
 			// CompleteDbUpdates shows as Selective Updates.
-			cmbMasterUpdateMode.SelectedIndex = alias.MasterUpdateMode == MasterUpdateModes.CompleteDbUpdates ? 0 : 1;
+			cmbMasterUpdateMode.SelectedIndex = alias.MasterUpdateMode == MasterUpdateModes.CompleteUpdates ? 0 : 1;
 			cbxMasterUpdateFileBasedPermitted.Checked = alias.MasterUpdateFileBasedPermitted;
 			chkEnableMasterDatabaseConfig.Checked = alias.MasterDatabasePermitted;
 

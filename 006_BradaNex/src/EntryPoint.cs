@@ -1526,7 +1526,7 @@ namespace BradaNex
 				, TrackMMChanges = false, TrackMMChangesPeriod = 1
 				, TrackUserLogin = true
 				, MasterAlias = ""
-				, MasterUpdateMode = MasterUpdateModes.FileRecord
+				, MasterUpdateMode = MasterUpdateModes.CompleteUpdates
 				, MasterUpdateFileBasedPermitted = true
 				, MasterDatabasePermitted = false
 				, ScanUploadedFilesForMalware = true
@@ -1704,7 +1704,7 @@ namespace BradaNex
 				, TrackMMChanges = false, TrackMMChangesPeriod = 1
 				, TrackUserLogin = true
 				, MasterAlias = ""
-				, MasterUpdateMode = MasterUpdateModes.FileRecord
+				, MasterUpdateMode = MasterUpdateModes.CompleteUpdates
 				, MasterUpdateFileBasedPermitted = false
 				, MasterDatabasePermitted = false
 				, ScanUploadedFilesForMalware = true
@@ -1835,7 +1835,7 @@ namespace BradaNex
 				, TrackMMChanges = false, TrackMMChangesPeriod = 1
 				, TrackUserLogin = false
 				, MasterAlias = ""
-				, MasterUpdateMode = MasterUpdateModes.FileRecord
+				, MasterUpdateMode = MasterUpdateModes.CompleteUpdates
 				, MasterUpdateFileBasedPermitted = true
 				, MasterDatabasePermitted = false
 				, ScanUploadedFilesForMalware = true
@@ -1964,7 +1964,7 @@ namespace BradaNex
 				, TrackMMChanges = false, TrackMMChangesPeriod = 1
 				, TrackUserLogin = true
 				, MasterAlias = ""
-				, MasterUpdateMode = MasterUpdateModes.FileRecord
+				, MasterUpdateMode = MasterUpdateModes.CompleteUpdates
 				, MasterUpdateFileBasedPermitted = false
 				, MasterDatabasePermitted = false
 				, ScanUploadedFilesForMalware = true

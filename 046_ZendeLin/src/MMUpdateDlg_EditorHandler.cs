@@ -71,7 +71,7 @@ namespace ZendeLin
 
 			// In FullReplace mode every content option is forced on and locked, so the user cannot
 			// produce a partial replace; tag selection is hidden because all content is taken.
-			if (_masterUpdateMode == MasterUpdateModes.FullReplace)
+			if (_masterUpdateMode == MasterUpdateModes.CompleteUpdates)
 			{
 				view.SetControlVisible("TagsToUpdate", false);
 
@@ -119,9 +119,9 @@ namespace ZendeLin
 
 			// In FullReplace mode the Save column is read-only and every start page and start view
 			// is pre-checked, so all of them are always included.
-			gpDataSet = CreateGPDataset(Cntx, _masterUpdateMode == MasterUpdateModes.FullReplace);
+			gpDataSet = CreateGPDataset(Cntx, _masterUpdateMode == MasterUpdateModes.CompleteUpdates);
 			GPProject p = GPProject.GetProjectForTopMenu(masterMS);
-			bool bChecked = _masterUpdateMode == MasterUpdateModes.FullReplace;
+			bool bChecked = _masterUpdateMode == MasterUpdateModes.CompleteUpdates;
 			// Start pages and start views share one dataset; the row Tag keeps the object so
 			// OnExitView can tell the two kinds apart.
 			for (int i = 0; i < p.StartPages.Count; i++)
@@ -174,11 +174,11 @@ namespace ZendeLin
 						r.Tag = arr[i];
 						// In FullReplace mode all tags are preselected; the control is editable
 						// only in TagsUpdate mode.
-						r.IsSelected = _masterUpdateMode == MasterUpdateModes.FullReplace;
+						r.IsSelected = _masterUpdateMode == MasterUpdateModes.CompleteUpdates;
 					}
 				}
 
-				aCtrl.Enabled = _masterUpdateMode == MasterUpdateModes.TagsUpdate;
+				aCtrl.Enabled = _masterUpdateMode == MasterUpdateModes.SelectiveUpdates;
 
 				aCtrl.DataSet = tagDataSet;
 			}
@@ -412,7 +412,7 @@ namespace ZendeLin
 				mmInfo.ContainsDbExtensions = bSaveDB;
 				// A tag filter is created only when at least one tag is selected; with none
 				// selected, Filter stays null and no tag filtering applies.
-				if (_masterUpdateMode == MasterUpdateModes.TagsUpdate)
+				if (_masterUpdateMode == MasterUpdateModes.SelectiveUpdates)
 				{
 					AlfaDataSet tags = aView.GetControlDataSet("TagsToUpdate");
 					for (int i = 0; i < tags.Count; i++)

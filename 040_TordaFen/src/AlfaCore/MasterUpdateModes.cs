@@ -12,10 +12,5 @@ namespace AlfaCore
         /// </summary>
         CompleteUpdates,
         SelectiveUpdates,
-        /// Names that the callers use for CompleteUpdates and SelectiveUpdates.
-        CompleteDbUpdates = CompleteUpdates, FullReplace = CompleteUpdates, All = CompleteUpdates,
-        SelectiveDbUpdates = SelectiveUpdates, TagsUpdate = SelectiveUpdates,
-        /// No meaning readable from the callers: CompleteUpdates (0).
-        FileRecord = CompleteUpdates,
     }
 }

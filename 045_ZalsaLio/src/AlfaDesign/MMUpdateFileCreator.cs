@@ -388,7 +388,7 @@ namespace AlfaDesign
 
                         // In any other master mode the checkboxes keep their designer defaults and
                         // stay editable.
-                        if (_masterUpdateMode == MasterUpdateModes.All)
+                        if (_masterUpdateMode == MasterUpdateModes.CompleteUpdates)
 						{
 							chkListTags.Visible = false;
 							labelListTags.Visible = false;
