@@ -222,7 +222,7 @@ namespace ITPlanSolution
               colInfo.ShowName = Tr.TranslateMM(caption);
             }
 
-            if (showPropDetails.TypeTag != ObjectDataSetDef.ShowPropDetailsType.Default)
+            if (showPropDetails.TypeTag != ObjectDataSetDef.ShowPropDetailsType.None)
             {
               propBinaryTypes.Add(colName, showPropDetails.TypeTag);
             }
@@ -256,7 +256,7 @@ namespace ITPlanSolution
             {
               foreach (KeyValuePair<string, ObjectDataSetDef.ShowPropDetailsType> kvp in propBinaryTypes)
               {
-                if (kvp.Value == ObjectDataSetDef.ShowPropDetailsType.Image)
+                if (kvp.Value == ObjectDataSetDef.ShowPropDetailsType.ShowInstanceImage)
                 {
                   // Instances are loaded in one batch on the first image column, before
                   // GetRefImage is called for each row.

@@ -53,9 +53,7 @@ namespace AlfaCore
         public enum ShowPropDetailsType
         {
             None,
-            ShowInstanceImage,
-            /// Names that the callers use for None and ShowInstanceImage.
-            Default = None, Image = ShowInstanceImage,
+            ShowInstanceImage
         }
 
         public ObjectDataSetDef(IAlfaContext aCntx)
