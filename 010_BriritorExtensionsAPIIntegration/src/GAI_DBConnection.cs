@@ -68,7 +68,7 @@ public class GAI_DBConnection : ArtifactEditorHandler
     public virtual void GetOASResourceBundle(IAlfaView aView, IAlfaControl aCtrl)
     {
         var resBundle = Cntx.GetRefValue(aView.BaseReference, nameof(OASResourceBundleSet));
-        var allSets = Cntx.ModelSource.ResourceBundleManager.GetAllResourceBundleSet(ResourceBundleTypes.OpenAPI);
+        var allSets = Cntx.ModelSource.ResourceBundleManager.GetAllResourceBundleSet(ResourceBundleTypes.OpenAPISpecification);
         // With no OpenAPI bundle sets stored, the control keeps no data set and no error is
         // raised.
         if (allSets == null || !allSets.Any())

@@ -181,7 +181,7 @@ namespace ZendeLin
             if ((bundle != null) && !(aNode.Tag is OASResourceBundleSet))
             {
                 if (!string.IsNullOrWhiteSpace(bundle.Assistant)
-                   && bundle.ResBundleType == ResourceBundleTypes.OAS)
+                   && bundle.ResBundleType == ResourceBundleTypes.OpenAPISpecification)
                 {
                     string txtToDisplay = _astManager.GetDisplayName(bundle.Assistant);
                     cMenu.AddItem(string.Format(Tr.Translate("Create using {0}"), txtToDisplay), mnuItemTxt);
@@ -195,7 +195,7 @@ namespace ZendeLin
             if (set != null)
             {
                 if (!string.IsNullOrWhiteSpace(set.Assistant)
-                   && set.ResBundleType == ResourceBundleTypes.OAS)
+                   && set.ResBundleType == ResourceBundleTypes.OpenAPISpecification)
                 {
                     string txtToDisplay = _astManager.GetDisplayName(set.Assistant);
                     cMenu.AddItem(string.Format(Tr.Translate("Update using {0}"), txtToDisplay), mnuItemTxt);
@@ -401,12 +401,12 @@ namespace ZendeLin
             // class.
             if ((selBundle != null)
                 && _baseDesigner.SelectedNode.Tag is ResourceBundleSetGrid
-                && selBundle.ResBundleType == ResourceBundleTypes.OAS)
+                && selBundle.ResBundleType == ResourceBundleTypes.OpenAPISpecification)
             {
                 OASResourceBundleSet newOasSet = (OASResourceBundleSet)_baseDesigner.ModelSource.ResourceBundleManager.CreateBundleSet("OpenAPISpecification");
 
                 newOasSet.Name = selBundle.Name;
-                newOasSet.ResBundleType = ResourceBundleTypes.OAS;
+                newOasSet.ResBundleType = ResourceBundleTypes.OpenAPISpecification;
                 newOasSet.Assistant = selBundle.Assistant;
                 newOasSet.Reference = selBundle.Reference;
                 newOasSet.Changed = true;
@@ -630,7 +630,7 @@ namespace ZendeLin
             }
             // An OAS-typed bundle that is not an OAS set instance falls through and is shown as a
             // grid set.
-            if (itmResBundle.ResBundleType == ResourceBundleTypes.OAS)
+            if (itmResBundle.ResBundleType == ResourceBundleTypes.OpenAPISpecification)
             {
                 OASResourceBundleSet oasSet = itmResBundle as OASResourceBundleSet;
                 if (oasSet != null)

@@ -81,7 +81,7 @@ public class ResourceBundles_TreeManager : DesignTreeManager, ISubTree
             // bundle using the proper Assistant, updating the resource's description and switching it back to
             // LibraryBundle (so that it can be again used as a 'manual' resource bundle - so that new content can then
             // be added). (See TorlafenAssistantManager:IsBundleSetValidForUpdate for validation verbiage).
-            if (!string.IsNullOrWhiteSpace(aBundleSet.Assistant) && aBundleSet.ResBundleType == ResourceBundleTypes.GeneratedBundle)
+            if (!string.IsNullOrWhiteSpace(aBundleSet.Assistant) && aBundleSet.ResBundleType == ResourceBundleTypes.OpenAPISpecification)
             {
                 // The assistant's display name is only looked up when Assistant is non-blank. A
                 // generated bundle without an assistant gets no create entry.
@@ -97,7 +97,7 @@ public class ResourceBundles_TreeManager : DesignTreeManager, ISubTree
         if (aNode.Tag is OASResourceBundleSet aBundleSetOAS)
         {
             // The following logic allows an 'update' to been done on a GenResourceBundles (see explanation above).
-            if (!string.IsNullOrWhiteSpace(aBundleSetOAS.Assistant) && aBundleSetOAS.ResBundleType == ResourceBundleTypes.GeneratedBundle)
+            if (!string.IsNullOrWhiteSpace(aBundleSetOAS.Assistant) && aBundleSetOAS.ResBundleType == ResourceBundleTypes.OpenAPISpecification)
             {
                 string displayName = _astManager.GetDisplayName(aBundleSetOAS.Assistant);
                 cMenu.Add(string.Format(Tr.Translate("Update using {0}"), displayName), CmUpdateBundleSpec);
@@ -445,14 +445,14 @@ public class ResourceBundles_TreeManager : DesignTreeManager, ISubTree
             return;
         }
 
-        if (_SelectedNode.Tag is ResourceBundleSet aBundleSet && aBundleSet.ResBundleType == ResourceBundleTypes.GeneratedBundle)
+        if (_SelectedNode.Tag is ResourceBundleSet aBundleSet && aBundleSet.ResBundleType == ResourceBundleTypes.OpenAPISpecification)
         {
             // The grid set is replaced by a fresh OAS set that keeps its name, assistant,
             // reference, access and comment. It is switched on the node's Tag, and UpdateObject
             // swaps it in the manager before the assistant starts.
             OASResourceBundleSet aOASResSetNew = (OASResourceBundleSet)_aMS.ResourceBundleManager.CreateBundleSet("OpenAPISpecification");
             aOASResSetNew.Name = aBundleSet.Name;
-            aOASResSetNew.ResBundleType = ResourceBundleTypes.GeneratedBundle;
+            aOASResSetNew.ResBundleType = ResourceBundleTypes.OpenAPISpecification;
             aOASResSetNew.Assistant = aBundleSet.Assistant;
             aOASResSetNew.Reference = aBundleSet.Reference;
             aOASResSetNew.Changed = true;
@@ -474,7 +474,7 @@ public class ResourceBundles_TreeManager : DesignTreeManager, ISubTree
             return;
         }
 
-        if (_SelectedNode.Tag is ResourceBundleSet aBundleSet && aBundleSet.ResBundleType == ResourceBundleTypes.GeneratedBundle)
+        if (_SelectedNode.Tag is ResourceBundleSet aBundleSet && aBundleSet.ResBundleType == ResourceBundleTypes.OpenAPISpecification)
         {
             FindDesignExplorer("Reusable Elements").CmStartAssistant(null);
         }
@@ -544,7 +544,7 @@ public class ResourceBundles_TreeManager : DesignTreeManager, ISubTree
 
         // Only generated OAS sets get item child nodes. Other sets that are grid sets get a plain
         // node, and anything else gets no node at all.
-        if (itmResBundle.ResBundleType == ResourceBundleTypes.GeneratedBundle)
+        if (itmResBundle.ResBundleType == ResourceBundleTypes.OpenAPISpecification)
         {
             if (itmResBundle is OASResourceBundleSet aSet)
             { 
