@@ -1715,7 +1715,7 @@ namespace BradaNex
 				, Broadcasting = true
 				, CustomLogoLocation = CustomLogoLocation.ClientBrowser
 				, LicenseKey = "expand_web_placeholder"
-				, RestAPIPermissions = new RestPermissions() { AllowedMethods = RestEndPointMethods.OPTIONS }
+				, RestAPIPermissions = new RestPermissions() { AllowedMethods = RestEndPointMethods.None }
 				, ApplicationServer = {
 					ServerAlias = ""
 					, FullTextSearch = true
@@ -1975,7 +1975,7 @@ namespace BradaNex
 				, Broadcasting = true
 				, CustomLogoLocation = CustomLogoLocation.ClientBrowser
 				, LicenseKey = "expand_web_placeholder"
-				, RestAPIPermissions = new RestPermissions() { AllowedMethods = RestEndPointMethods.NONE}
+				, RestAPIPermissions = new RestPermissions() { AllowedMethods = RestEndPointMethods.None}
 				, ApplicationServer = {
 					ServerAlias = "Production-Remote"
 					, FullTextSearch = false

@@ -19,7 +19,7 @@ namespace CyriZa.Rest
         [AlfaMethod("RestApi", "OnExecuteRestMethod")]
         public RestUpdateMMResponse Rest_UpdateMM(RestUpdateMMRequest request)
         {
-            CheckRestMethodAccess(RestEndPointMethods.UpdateModel, AlfaError.REST_ERROR_UPDATE_MM_API_ACCESS_DENIED);
+            CheckRestMethodAccess(RestEndPointMethods.UpdateMM, AlfaError.REST_ERROR_UPDATE_MM_API_ACCESS_DENIED);
 
             var args = new AlfaInterfaceArguments();
             var response = new RestUpdateMMResponse();
@@ -46,7 +46,7 @@ namespace CyriZa.Rest
         [AlfaMethod("RestApi", "OnExecuteRestMethod")]
         public RestVarListResponse Rest_VarList(RestVarListRequest request)
         {
-            CheckRestMethodAccess(RestEndPointMethods.ReadServerVars, AlfaError.REST_ERROR_VAR_ACCESS_DENIED);
+            CheckRestMethodAccess(RestEndPointMethods.VarAccess, AlfaError.REST_ERROR_VAR_ACCESS_DENIED);
             string xml = File.ReadAllText(request.FileName);
             var serverVars = new AlfaServerVars();
             XmlSerializableUtils.ReadXml(serverVars, "ServerVars", xml);
@@ -56,7 +56,7 @@ namespace CyriZa.Rest
         [AlfaMethod("RestApi", "OnExecuteRestMethod")]
         public RestVarUpdateResponse Rest_VarUpdate(RestVarUpdateRequest request)
         {
-            CheckRestMethodAccess(RestEndPointMethods.ReadServerVars, AlfaError.REST_ERROR_VAR_ACCESS_DENIED);
+            CheckRestMethodAccess(RestEndPointMethods.VarAccess, AlfaError.REST_ERROR_VAR_ACCESS_DENIED);
             string xml = File.ReadAllText(request.FileName);
             var serverVars = new AlfaServerVars();
             XmlSerializableUtils.ReadXml(serverVars, "ServerVars", xml);

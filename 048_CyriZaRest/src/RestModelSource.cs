@@ -260,11 +260,11 @@ public sealed partial class RestModelSource : AlfaSecondaryModelSource
 			throw new AlfaSystemException(string.Format(Tr.Translate("The ADIF scheme {0} has not been found."), aScheme));
 		if (AlfaCore.MMUseCaseManager.CheckADIFCategory(this, AlfaCore.MMUseCaseManager.UseCases.ADIFSchemes, scheme.Category))
 		{
-			CheckRestMethodAccess(RestEndPointMethods.adifImportAction, AlfaError.REST_ERROR_ADIF_API_ACCESS_DENIED);
+			CheckRestMethodAccess(RestEndPointMethods.ADIFAPI, AlfaError.REST_ERROR_ADIF_API_ACCESS_DENIED);
 		}
 		else
 		{
-			CheckRestMethodAccess(RestEndPointMethods.adifExportAction, AlfaError.REST_ERROR_ADIF_API_ACCESS_DENIED);
+			CheckRestMethodAccess(RestEndPointMethods.ADIFAPI, AlfaError.REST_ERROR_ADIF_API_ACCESS_DENIED);
 		}
 		if (scheme.ApplicableForApi == false)
 			throw new AlfaSystemException(string.Format(Tr.Translate("The ADIF scheme {0} is not applicable for REST API."), aScheme));
@@ -274,7 +274,7 @@ public sealed partial class RestModelSource : AlfaSecondaryModelSource
 	[AlfaMethod("RestApi", "OnExecuteRestMethod")]
 	public RestWorkflowResponse Rest_Workflow(RestWorkflowRequest aRequest)
 	{
-		CheckRestMethodAccess(RestEndPointMethods.workflowAction, AlfaError.REST_ERROR_WORKFLOWAPI_ACCESS_DENIED);
+		CheckRestMethodAccess(RestEndPointMethods.WorkflowAPI, AlfaError.REST_ERROR_WORKFLOWAPI_ACCESS_DENIED);
 		AlfaWorkflowTemplate wft = AlfaWorkflowManager.ReadFromDatabase(this, aRequest.WorkflowTemplate);
 		if (wft == null)
 			throw new AlfaSystemException(string.Format(Tr.Translate("Workflow template {0} has not been found."), aRequest.WorkflowTemplate));
@@ -431,7 +431,7 @@ public sealed partial class RestModelSource : AlfaSecondaryModelSource
 	public RestAdifSessionStatusResponse Rest_AdifSessionStatus(RestAdifSessionStatusRequest request)
 	{
 
-		CheckRestMethodAccess(RestEndPointMethods.adifExportAction, AlfaError.REST_ERROR_ADIF_API_ACCESS_DENIED); // same right as export for status check
+		CheckRestMethodAccess(RestEndPointMethods.ADIFAPI, AlfaError.REST_ERROR_ADIF_API_ACCESS_DENIED); // same right as export for status check
 
 		RestAdifSessionStatusResponse res = new RestAdifSessionStatusResponse();
 
@@ -488,7 +488,7 @@ public sealed partial class RestModelSource : AlfaSecondaryModelSource
 	[AlfaMethod("RestApi", "OnExecuteRestMethod")]
 	public RestAdifLogResponse Rest_AdifLog(RestAdifLogRequest request, string targetDir)
 	{
-		CheckRestMethodAccess(RestEndPointMethods.adifExportAction, AlfaError.REST_ERROR_ADIF_API_ACCESS_DENIED); // same right as export for status check
+		CheckRestMethodAccess(RestEndPointMethods.ADIFAPI, AlfaError.REST_ERROR_ADIF_API_ACCESS_DENIED); // same right as export for status check
 
 		string sql = @"SELECT REFSTR,LOG 
 									FROM ALFA_ADIF_SESSION
@@ -533,7 +533,7 @@ public sealed partial class RestModelSource : AlfaSecondaryModelSource
 	[AlfaMethod("RestApi", "OnExecuteRestMethod")]
 	public RestIDocUploadResponse Rest_IDocUpload(RestIDocUploadRequest request, string localFile)
 	{
-		CheckRestMethodAccess(RestEndPointMethods.iDocUploadAction, AlfaError.REST_ERROR_IDOCUPLOAD_API_ACCESS_DENIED);
+		CheckRestMethodAccess(RestEndPointMethods.IDocUpload, AlfaError.REST_ERROR_IDOCUPLOAD_API_ACCESS_DENIED);
 
 		RestIDocUploadResponse res = new RestIDocUploadResponse();
 
@@ -634,7 +634,7 @@ public sealed partial class RestModelSource : AlfaSecondaryModelSource
 	[AlfaMethod("RestApi", "OnExecuteRestMethod")]
 	public RestIDocDownloadResponse Rest_IDocDownload(RestIDocDownloadRequest request, string targetDir)
 	{
-		CheckRestMethodAccess(RestEndPointMethods.iDocDoanloadAction, AlfaError.REST_ERROR_IDOCDOWNLOAD_API_ACCESS_DENIED);
+		CheckRestMethodAccess(RestEndPointMethods.IDocDownload, AlfaError.REST_ERROR_IDOCDOWNLOAD_API_ACCESS_DENIED);
 		if (String.IsNullOrWhiteSpace(request.Path))
 		{
 			throw new Exception(Tr.Translate("Document path not specified."));
@@ -674,7 +674,7 @@ public sealed partial class RestModelSource : AlfaSecondaryModelSource
 	[AlfaMethod("RestApi", "OnExecuteRestMethod")]
 	public RestIDocFileListResponse Rest_IDocFileList(RestIDocFileListRequest request)
 	{
-		CheckRestMethodAccess(RestEndPointMethods.iDocFileListAction, AlfaError.REST_ERROR_IDOCFILELIST_API_ACCESS_DENIED);
+		CheckRestMethodAccess(RestEndPointMethods.IDocFileList, AlfaError.REST_ERROR_IDOCFILELIST_API_ACCESS_DENIED);
 		DocNodeInfo folder = DocManager.FindFolderByPath(request.Path);
 		if (folder == null)
 		{
@@ -708,7 +708,7 @@ public sealed partial class RestModelSource : AlfaSecondaryModelSource
 	[AlfaMethod("RestApi", "OnExecuteRestMethod")]
 	public RestTaskEventResponse Rest_TaskEvent(RestTaskEventRequest request)
 	{
-		CheckRestMethodAccess(RestEndPointMethods.taskEventAction, AlfaError.AccessDeniedToTaskEventExecution);
+		CheckRestMethodAccess(RestEndPointMethods.WorkflowAPI, AlfaError.AccessDeniedToTaskEventExecution);
 
 		RestTaskEventResponse res = new RestTaskEventResponse();
 		ErrorState st = AlfaCore.Events.EventCodeExecutor.RunMethod(this.EventManager, request.AssemblyName, request.AssemblyClass, request.Parameters, new AlfaMethod(request.MethodName, "OnExecute"), null); 

@@ -408,7 +408,7 @@ namespace ITPlanSolution
 			AlfaUser user = Cntx.GetCurrentUser();
 			// Visible only when the reference data manager is active and both the user and the
 			// alias allow REST POST.
-			button.Visible = (aRefDataMgr.IsActive && user.RestUsage.HasAccess(RestEndPointMethods.POST) && Cntx.ModelSource.Alias.RestAPIPermissions.HasAccess(RestEndPointMethods.POST));
+			button.Visible = (aRefDataMgr.IsActive && user.RestUsage.HasAccess(RestEndPointMethods.UpdateObjects) && Cntx.ModelSource.Alias.RestAPIPermissions.HasAccess(RestEndPointMethods.UpdateObjects));
 		}
 	}
 

@@ -33,7 +33,7 @@ namespace ITPlanSolution
                     var currentUser = Cntx.GetCurrentUser();
                     // Shown only when reference data is active and both the user and the alias
                     // allow REST updates.
-                    btnRef.Visible = refDataManager.IsActive && currentUser.RestUsage.HasAccess(RestEndPointMethods.Update) && Cntx.ModelSource.Alias.RestAPIPermissions.HasAccess(RestEndPointMethods.Update);
+                    btnRef.Visible = refDataManager.IsActive && currentUser.RestUsage.HasAccess(RestEndPointMethods.UpdateObjects) && Cntx.ModelSource.Alias.RestAPIPermissions.HasAccess(RestEndPointMethods.UpdateObjects);
                 }
             }
         }

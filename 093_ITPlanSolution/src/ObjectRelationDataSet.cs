@@ -351,8 +351,8 @@ namespace ITPlanSolution
 
           var user = Cntx.GetCurrentUser();
           // Check that the user has permissions to access this functionality
-          refDataBut.Visible = refDataMgr.IsActive && user.RestUsage.HasAccess(RestEndPointMethods.POST)
-                                                   && Cntx.ModelSource.Alias.RestAPIPermissions.HasAccess(RestEndPointMethods.POST);
+          refDataBut.Visible = refDataMgr.IsActive && user.RestUsage.HasAccess(RestEndPointMethods.UpdateObjects)
+                                                   && Cntx.ModelSource.Alias.RestAPIPermissions.HasAccess(RestEndPointMethods.UpdateObjects);
         }
       }
     }

@@ -580,8 +580,8 @@ namespace ITPlanSolution
 
                     AlfaUser user = Cntx.GetCurrentUser();
                     but.Visible = refDataMngr.IsActive &&
-                                    user.RestUsage.HasAccess(AlfaCore.Rest.RestEndPointMethods.yPOST) &&
-                                    Cntx.ModelSource.Alias.RestAPIPermissions.HasAccess(AlfaCore.Rest.RestEndPointMethods.yPOST);
+                                    user.RestUsage.HasAccess(AlfaCore.Rest.RestEndPointMethods.UpdateObjects) &&
+                                    Cntx.ModelSource.Alias.RestAPIPermissions.HasAccess(AlfaCore.Rest.RestEndPointMethods.UpdateObjects);
                 }
             }
         }

@@ -60,7 +60,7 @@ namespace TalriVio.Controllers
 				var endpoints = RestEndPoints.All;
 
 				rms = CreateModelSource(endpoints);
-				rms.CheckRestMethodAccess(RestEndPointMethods.Post, AlfaError.REST_ERROR_METHOD_FORBIDDEN);
+				rms.CheckRestMethodAccess(RestEndPointMethods.CreateObjects, AlfaError.REST_ERROR_METHOD_FORBIDDEN);
 				var externalUserClass = rms.FindClassByName("ALFA_EXTERNAL_USER");
 				if (externalUserClass == null)
 				{
@@ -126,7 +126,7 @@ namespace TalriVio.Controllers
 				var endpoints = RestEndPoints.All;
 
 				rms = CreateModelSource(endpoints);
-				rms.CheckRestMethodAccess(RestEndPointMethods.Post, AlfaError.REST_ERROR_METHOD_FORBIDDEN);
+				rms.CheckRestMethodAccess(RestEndPointMethods.CreateObjects, AlfaError.REST_ERROR_METHOD_FORBIDDEN);
 				List<ScimUser> users = scimUpdateUsers.Users;
 				var externalUserClass = rms.FindClassByName("ALFA_EXTERNAL_USER");
 				if (externalUserClass == null)
@@ -450,7 +450,7 @@ namespace TalriVio.Controllers
 				var endpoints = RestEndPoints.All;
 
 				rms = CreateModelSource(endpoints);
-				rms.CheckRestMethodAccess(RestEndPointMethods.Post, AlfaError.REST_ERROR_METHOD_FORBIDDEN);
+				rms.CheckRestMethodAccess(RestEndPointMethods.CreateObjects, AlfaError.REST_ERROR_METHOD_FORBIDDEN);
 				var externalGroupClass = rms.FindClassByName("ALFA_EXTERNAL_USERGROUP");
 				if (externalGroupClass == null)
 				{
@@ -701,8 +701,8 @@ END
 				var endpoints = RestEndPoints.All;
 
 				rms = CreateModelSource(endpoints);
-				rms.CheckRestMethodAccess(RestEndPointMethods.Post, AlfaError.REST_ERROR_METHOD_FORBIDDEN);
-				rms.CheckRestMethodAccess(RestEndPointMethods.Transaction, AlfaError.REST_ERROR_METHOD_FORBIDDEN);
+				rms.CheckRestMethodAccess(RestEndPointMethods.CreateObjects, AlfaError.REST_ERROR_METHOD_FORBIDDEN);
+				rms.CheckRestMethodAccess(RestEndPointMethods.UpdateObjects, AlfaError.REST_ERROR_METHOD_FORBIDDEN);
 
 				// write import results to class external user
 				// that is: through temporary table

@@ -45,12 +45,12 @@ namespace SolnoLor.Controllers {
                 res.Name = "Briritor WebApplication";
                 res.State = "OK";
 
-                if (!ms.Alias.RestAPIPermissions.HasAccess(RestEndPointMethods.Get)) {
+                if (!ms.Alias.RestAPIPermissions.HasAccess(RestEndPointMethods.MonitoringAPI)) {
                     res.State = "Error";
                     sb.Clear();
                     sb.AppendLine(Tr.Translate("No access to MonitoringAPI REST API endpoint."));
                 }
-                else if (!ms.RestUser.RestUsage.HasAccess(RestEndPointMethods.Get)) {
+                else if (!ms.RestUser.RestUsage.HasAccess(RestEndPointMethods.MonitoringAPI)) {
                     res.State = "Error";
                     sb.Clear();
                     sb.AppendLine(Tr.Translate("No access to MonitoringAPI REST API endpoint."));

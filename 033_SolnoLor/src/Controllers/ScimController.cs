@@ -54,7 +54,7 @@ namespace SolnoLor.Controllers
                 LogHelper.WriteDebug(LogSubjects.REST, "REST: update scim");
                 RestEndPoints restEndpoint = RestEndPoints.briritor;
                 ms = CreateModelSource(restEndpoint);
-                ms.CheckRestMethodAccess(RestEndPointMethods.DataUpdate, AlfaError.REST_ERROR_UPDATE_ACCESS_DENIED);
+                ms.CheckRestMethodAccess(RestEndPointMethods.UpdateObjects, AlfaError.REST_ERROR_UPDATE_ACCESS_DENIED);
                 ms.DB.Connection.Close();
                 ms.DB.Connection.Open();
 
@@ -126,7 +126,7 @@ namespace SolnoLor.Controllers
             {
                 RestEndPoints restEndpoint = RestEndPoints.briritor;
                 ms = CreateModelSource( restEndpoint );
-                ms.CheckRestMethodAccess( RestEndPointMethods.DataUpdate, AlfaError.REST_ERROR_UPDATE_ACCESS_DENIED );
+                ms.CheckRestMethodAccess( RestEndPointMethods.UpdateObjects, AlfaError.REST_ERROR_UPDATE_ACCESS_DENIED );
                 ms.DB.Connection.Close();
                 ms.DB.Connection.Open();
                 List<ScimUser> usersToUpdate = scimUpdateUsers.Users;
@@ -475,7 +475,7 @@ namespace SolnoLor.Controllers
             {
                 RestEndPoints restEndpoint = RestEndPoints.briritor;
                 ms = CreateModelSource(restEndpoint);
-                ms.CheckRestMethodAccess(RestEndPointMethods.DataUpdate, AlfaError.REST_ERROR_UPDATE_ACCESS_DENIED);
+                ms.CheckRestMethodAccess(RestEndPointMethods.UpdateObjects, AlfaError.REST_ERROR_UPDATE_ACCESS_DENIED);
                 ms.DB.Connection.Close();
                 ms.DB.Connection.Open();
 
@@ -722,8 +722,8 @@ END
             {
                 RestEndPoints restEndpoint = RestEndPoints.briritor;
                 ms = CreateModelSource( restEndpoint);
-                ms.CheckRestMethodAccess(RestEndPointMethods.DataUpdate, AlfaError.REST_ERROR_UPDATE_ACCESS_DENIED);
-                ms.CheckRestMethodAccess(RestEndPointMethods.DataDelete, AlfaError.REST_ERROR_UPDATE_ACCESS_DENIED);
+                ms.CheckRestMethodAccess(RestEndPointMethods.UpdateObjects, AlfaError.REST_ERROR_UPDATE_ACCESS_DENIED);
+                ms.CheckRestMethodAccess(RestEndPointMethods.DeleteObjects, AlfaError.REST_ERROR_UPDATE_ACCESS_DENIED);
                 ms.DB.Connection.Close();
                 ms.DB.Connection.Open();
                 sw.Stop();

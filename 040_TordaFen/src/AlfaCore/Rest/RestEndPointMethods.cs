@@ -60,15 +60,6 @@ namespace AlfaCore.Rest
         /// 262144 is 2^18. The next right added needs the next power of two.
         /// </summary>
         [Description("Has GetObjectsByFilter Access")]
-        GetObjectsByFilter = 262144,
-        /// Names that the callers use for the rights they check (each onto the right of the same action;
-        /// none onto None, so that no check passes that did not pass before).
-        adifImportAction = ADIFAPI, adifExportAction = ADIFAPI, workflowAction = WorkflowAPI, taskEventAction = WorkflowAPI,
-        iDocUploadAction = IDocUpload, iDocDoanloadAction = IDocDownload, iDocFileListAction = IDocFileList,
-        UpdateModel = UpdateMM, ReadServerVars = VarAccess, Get = MonitoringAPI, UseBookmarkFilter = GetObjectsByFilter,
-        Post = CreateObjects, DataUpdate = UpdateObjects, Update = UpdateObjects, POST = UpdateObjects, yPOST = UpdateObjects,
-        Transaction = UpdateObjects, DataDelete = DeleteObjects,
-        /// Names that the callers use for None (no rights granted; only assigned, never checked).
-        NONE = None, OPTIONS = None,
+        GetObjectsByFilter = 262144
     }
 }
