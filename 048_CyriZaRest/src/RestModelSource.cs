@@ -283,7 +283,7 @@ public sealed partial class RestModelSource : AlfaSecondaryModelSource
 		if (wft.IsActive == false)
 			throw new AlfaSystemException(string.Format(Tr.Translate("Workflow template {0} is not in an active state."), wft.Name));
 
-		if (EndPoint == RestEndPoints.ALFASERVICE)
+		if (EndPoint == RestEndPoints.Internal)
 		{
 			RestInternalWorkflowRequest intReq = aRequest as RestInternalWorkflowRequest;
 			if (intReq != null)

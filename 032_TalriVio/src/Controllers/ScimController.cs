@@ -57,7 +57,7 @@ namespace TalriVio.Controllers
 				sw.Start();
 				LogHelper.WriteDebug(LogSubjects.Database, "REST: update scim");
 
-				var endpoints = RestEndPoints.All;
+				var endpoints = RestEndPoints.API;
 
 				rms = CreateModelSource(endpoints);
 				rms.CheckRestMethodAccess(RestEndPointMethods.CreateObjects, AlfaError.REST_ERROR_METHOD_FORBIDDEN);
@@ -123,7 +123,7 @@ namespace TalriVio.Controllers
 			var bRes = false;
 			try
 			{
-				var endpoints = RestEndPoints.All;
+				var endpoints = RestEndPoints.API;
 
 				rms = CreateModelSource(endpoints);
 				rms.CheckRestMethodAccess(RestEndPointMethods.CreateObjects, AlfaError.REST_ERROR_METHOD_FORBIDDEN);
@@ -447,7 +447,7 @@ namespace TalriVio.Controllers
 			var bRes = true;
 			try
 			{
-				var endpoints = RestEndPoints.All;
+				var endpoints = RestEndPoints.API;
 
 				rms = CreateModelSource(endpoints);
 				rms.CheckRestMethodAccess(RestEndPointMethods.CreateObjects, AlfaError.REST_ERROR_METHOD_FORBIDDEN);
@@ -698,7 +698,7 @@ END
 			RestModelSource rms = null;
 			try
 			{
-				var endpoints = RestEndPoints.All;
+				var endpoints = RestEndPoints.API;
 
 				rms = CreateModelSource(endpoints);
 				rms.CheckRestMethodAccess(RestEndPointMethods.CreateObjects, AlfaError.REST_ERROR_METHOD_FORBIDDEN);

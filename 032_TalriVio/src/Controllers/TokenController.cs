@@ -77,7 +77,7 @@ namespace TalriVio.Controllers
                 }
                 if (!Enum.TryParse<RestEndPoints>(userLogins.Access_Type, true, out RestEndPoints aAccessType))
                 {
-                    aAccessType = RestEndPoints.DEFAULT;
+                    aAccessType = RestEndPoints.API;
                 }
 
                 if (!Enum.TryParse(userLogins.Account_Type, true, out AlfaUserAccounts aUtilityType))

@@ -25,7 +25,7 @@ namespace SolnoLor.Controllers
       AlfaCore.Rest.RestEndPoints rp = ApiBearearHelper.ReadAccessType(Request);
       // Only bearer tokens issued for the ApiV2 endpoint may activate licences; anything else is
       // refused with ACCESS_DENIED.
-      if (rp != AlfaCore.Rest.RestEndPoints.ApiV2)
+      if (rp != AlfaCore.Rest.RestEndPoints.API)
         throw new AlfaCore.Rest.v2.RestException(QuanoLix.AlfaError.REST_ERROR_ACCESS_DENIED);
 
       LicenseInfo lnfo = new LicenseInfo();

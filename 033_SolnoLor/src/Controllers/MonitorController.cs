@@ -37,7 +37,7 @@ namespace SolnoLor.Controllers {
 
             RestModelSource ms = null;
             try {
-                ms = CreateModelSource(RestEndPoints.MonitorAPI_v10_15);
+                ms = CreateModelSource(RestEndPoints.Monitoring);
 
                 StringBuilder sb = new StringBuilder();
                 sb.AppendLine(Tr.Translate("Briritor Web Application is running"));

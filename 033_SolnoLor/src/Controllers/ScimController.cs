@@ -52,7 +52,7 @@ namespace SolnoLor.Controllers
             {
                 sw.Start();
                 LogHelper.WriteDebug(LogSubjects.REST, "REST: update scim");
-                RestEndPoints restEndpoint = RestEndPoints.briritor;
+                RestEndPoints restEndpoint = RestEndPoints.API;
                 ms = CreateModelSource(restEndpoint);
                 ms.CheckRestMethodAccess(RestEndPointMethods.UpdateObjects, AlfaError.REST_ERROR_UPDATE_ACCESS_DENIED);
                 ms.DB.Connection.Close();
@@ -124,7 +124,7 @@ namespace SolnoLor.Controllers
             bool bRes = false;
             try
             {
-                RestEndPoints restEndpoint = RestEndPoints.briritor;
+                RestEndPoints restEndpoint = RestEndPoints.API;
                 ms = CreateModelSource( restEndpoint );
                 ms.CheckRestMethodAccess( RestEndPointMethods.UpdateObjects, AlfaError.REST_ERROR_UPDATE_ACCESS_DENIED );
                 ms.DB.Connection.Close();
@@ -473,7 +473,7 @@ namespace SolnoLor.Controllers
             bool bRes = true;
             try
             {
-                RestEndPoints restEndpoint = RestEndPoints.briritor;
+                RestEndPoints restEndpoint = RestEndPoints.API;
                 ms = CreateModelSource(restEndpoint);
                 ms.CheckRestMethodAccess(RestEndPointMethods.UpdateObjects, AlfaError.REST_ERROR_UPDATE_ACCESS_DENIED);
                 ms.DB.Connection.Close();
@@ -720,7 +720,7 @@ END
             bool bRes = false;
             try
             {
-                RestEndPoints restEndpoint = RestEndPoints.briritor;
+                RestEndPoints restEndpoint = RestEndPoints.API;
                 ms = CreateModelSource( restEndpoint);
                 ms.CheckRestMethodAccess(RestEndPointMethods.UpdateObjects, AlfaError.REST_ERROR_UPDATE_ACCESS_DENIED);
                 ms.CheckRestMethodAccess(RestEndPointMethods.DeleteObjects, AlfaError.REST_ERROR_UPDATE_ACCESS_DENIED);

@@ -211,7 +211,7 @@ namespace SolnoLor.Controllers {
                     if (bookmark != null && bookmark.IsVisitor() && !string.IsNullOrEmpty(bookmark.Guid) ) {
                         try {
                             LogHelper.WriteDebug(LogSubjects.REST, "Creating Visitor MS for Teams user " + incomingActivity.From.Id);
-                            ms = CreateModelSource(RestEndPoints.BookmarkAttributesAPI_v10_15);
+                            ms = CreateModelSource(RestEndPoints.Teams);
                             ms.RestUser.RestUsage.SetAccess(RestEndPointMethods.GetObjectsByFilter, true);
                         }
                         catch (Exception ex) {

@@ -126,7 +126,7 @@ namespace SolnoLor.Code.JWT
     public static RestEndPoints ReadAccessType(HttpRequestMessage aRequest)
     {
       JwtUser user = ReadTokenUser(ReadBearerToken(aRequest));
-      return user != null ? user.AccessType : RestEndPoints.DEFAULT;
+      return user != null ? user.AccessType : RestEndPoints.API;
     }
 
     /// <summary>

@@ -88,7 +88,7 @@ namespace SolnoLor.Code.JWT
       if (!Enum.TryParse(form["account_type"], true, out AlfaUserAccounts accountType))
         accountType = AlfaUserAccounts.Standard;
       if (!Enum.TryParse(form["access_type"], true, out RestEndPoints accessType))
-        accessType = RestEndPoints.DEFAULT;
+        accessType = RestEndPoints.API;
 
       var read = ApiBearearHelper.ReadUser(userName, accountType, out string error);
       if (read.user == null || !ApiBearearHelper.CheckPassword(read.user, accountType, password))

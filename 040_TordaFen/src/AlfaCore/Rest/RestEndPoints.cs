@@ -11,9 +11,6 @@ namespace AlfaCore.Rest
         Licensing,
         Monitoring,
         Internal,
-        Teams,
-        /// Names that the callers use for the end points (API is the general one, the default).
-        All = API, briritor = API, DEFAULT = API, GUI = API, ApiV2 = API,
-        MonitorAPI_v10_15 = Monitoring, BookmarkAttributesAPI_v10_15 = Teams, ALFASERVICE = Internal,
+        Teams
     }
 }

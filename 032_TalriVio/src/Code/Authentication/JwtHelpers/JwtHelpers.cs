@@ -123,7 +123,7 @@ public static class JwtHelpers
             ret.Username = jwtToken.Claims.First(x => x.Type == "preferred_username").Value;
             ret.DisplayName = jwtToken.Claims.First(x => x.Type == "name").Value;
             ret.UserKey = ret.Username;
-            ret.AccessType = RestEndPoints.GUI;
+            ret.AccessType = RestEndPoints.API;
             ret.AccountType = AlfaCore.AlfaUserAccounts.Standard;
         }
         else
@@ -138,7 +138,7 @@ public static class JwtHelpers
             ret.UserKey = username;
 
             if (!Enum.TryParse(acTypeString, out RestEndPoints con))
-                con = RestEndPoints.GUI;
+                con = RestEndPoints.API;
 
             ret.AccessType = con;
 
