@@ -60,12 +60,12 @@ namespace SolnoLor.api.v1
             }
             catch (Exception e)
             {
-                throw new AlfaCore.Rest.v2.RestException(AlfaCore.Rest.v1.RestErrorCode.QueryError, "select", e.Message);
+                throw new AlfaCore.Rest.v2.RestException(AlfaCore.Rest.v1.RestErrorCode.SQL_ERROR, "select", e.Message);
             }
 
             if (ds.Columns.Count == 0)
             {
-                throw new AlfaCore.Rest.v2.RestException(AlfaCore.Rest.v1.RestErrorCode.QueryError, "select", "no select columns");
+                throw new AlfaCore.Rest.v2.RestException(AlfaCore.Rest.v1.RestErrorCode.SQL_ERROR, "select", "no select columns");
             }
 
             System.Text.StringBuilder sb = new System.Text.StringBuilder();

@@ -63,9 +63,7 @@ namespace AlfaCore.Rest.v1
         PROFILE_NOT_DEFINED = 996,
         PROFILE_NOT_FOUND = 997,
         PROFILE_API_ACCESS_DENIED = 998,
-        ACCESS_DENIED = 999,
-        /// Names that the callers use for SQL_ERROR.
-        QueryError = SQL_ERROR,
+        ACCESS_DENIED = 999
     }
 
     /// <summary>
