@@ -77,7 +77,7 @@ namespace TelbeVo
     {
       // The cast throws unless the graphic object derives from
       // TorlafenFusionChartsBusinessGraphicBase, and both script paths rely on it.
-      if (((AlfaFusionChartsBusinessGraphicBase)bg.GraphicObject).WebClientVendor == SolutionOptions.ChartWebClientVendor.FUSIONCHARTS_RENDERING_ENGINE)
+      if (((AlfaFusionChartsBusinessGraphicBase)bg.GraphicObject).WebClientVendor == SolutionOptions.ChartWebClientVendor.FusionCharts)
         AddEmbeddedScriptsFusionCharts();
       else
         AddEmbeddedScriptsDevExpress();

@@ -46,8 +46,6 @@ namespace AlfaCore
             DevExpress = 2,
             FusionTools = 3,
             AnyServer = 4,
-            /// Names that the callers use for FusionCharts.
-            FUSIONCHARTS_RENDERING_ENGINE = FusionCharts,
         }
         #endregion
 
