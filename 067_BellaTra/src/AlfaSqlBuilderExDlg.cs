@@ -2064,7 +2064,7 @@ namespace BellaTra
 				switch (selNode.Type)
 				{
 					case SqlNodeType.Distinct:
-					case SqlNodeType.None:
+					case SqlNodeType.Unknown:
 						// has no sub menu
 						break;
 					case SqlNodeType.Class:

@@ -25,8 +25,6 @@ namespace AlfaCore
 		OrNode = 17,
 		WhereNode = 18,
 		AndNode = 19,
-		/// Names that the callers use for Unknown.
-		None = Unknown,
 		/// New member: the DISTINCT node (a switch handles it next to None, so it needs a value of its own).
 		Distinct = 20,
 	}
