@@ -405,7 +405,7 @@ namespace TelbeVo
                             {
                                 GenericControl img = th.CreateControl("img");
                                 img.Style["margin-left"] = "6px";
-                                if (Ds.SortOrder == SqlSortOrder.soAscending)
+                                if (Ds.SortOrder == SqlSortOrder.Ascending)
                                     img.Attributes["src"] = AlfaCore.AlfaRunTimeEnv.GetSystemIconFullPath("SortDown.gif");
                                 else
                                     img.Attributes["src"] = AlfaCore.AlfaRunTimeEnv.GetSystemIconFullPath("SortUp.gif");

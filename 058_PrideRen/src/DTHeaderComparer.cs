@@ -46,7 +46,7 @@ namespace PrideRen
 				else if (v1 is null)
 				{
 					// A missing value sorts first in ascending and last in descending order.
-					if (index.SortOrder == SqlSortOrder.Asc)
+					if (index.SortOrder == SqlSortOrder.Ascending)
 						retval = -1;
 					else
 						retval = 1;
@@ -55,7 +55,7 @@ namespace PrideRen
 				}
 				else if (v2 is null)
 				{
-					if (index.SortOrder == SqlSortOrder.Asc)
+					if (index.SortOrder == SqlSortOrder.Ascending)
 						retval = 1;
 					else
 						retval = -1;
@@ -74,7 +74,7 @@ namespace PrideRen
 						
 						if (retval != 0)
 						{
-							if (index.SortOrder == SqlSortOrder.Asc)
+							if (index.SortOrder == SqlSortOrder.Ascending)
 								return retval;
 							else
 								return -retval;
@@ -86,7 +86,7 @@ namespace PrideRen
 					}
 					else if (!v1.Defined())
 					{
-						if (index.SortOrder == SqlSortOrder.Asc)
+						if (index.SortOrder == SqlSortOrder.Ascending)
 							retval = -1;
 						else
 							retval = 1;
@@ -95,7 +95,7 @@ namespace PrideRen
 					}
 					else if (!v2.Defined())
 					{
-						if (index.SortOrder == SqlSortOrder.Asc)
+						if (index.SortOrder == SqlSortOrder.Ascending)
 							retval = 1;
 						else
 							retval = -1;
@@ -141,7 +141,7 @@ namespace PrideRen
 
 						if (retval != 0)
 						{
-							if (index.SortOrder == SqlSortOrder.Desc)
+							if (index.SortOrder == SqlSortOrder.Descending)
 								retval = -retval;
 							return retval;
 						}
@@ -159,7 +159,7 @@ namespace PrideRen
 	public class DTHeaderComparer : IComparer<DTHeader>
 	{
 		// sorteervolgorde bepalen als er gesorteerd moet worden.
-		private SqlSortOrder sortOrder = SqlSortOrder.Asc;
+		private SqlSortOrder sortOrder = SqlSortOrder.Ascending;
 
 
 		public DTHeaderComparer(SqlSortOrder aSortOrder)
@@ -185,7 +185,7 @@ namespace PrideRen
 					return 0;
 				else
 				{
-					if (sortOrder == SqlSortOrder.Asc)
+					if (sortOrder == SqlSortOrder.Ascending)
 						return retval;
 					else
 						return -retval;
@@ -197,7 +197,7 @@ namespace PrideRen
 			}
 			else if (!v1.Defined())
 			{
-				if (sortOrder == SqlSortOrder.Asc)
+				if (sortOrder == SqlSortOrder.Ascending)
 					retval = -1;
 				else
 					retval = 1;
@@ -206,7 +206,7 @@ namespace PrideRen
 			}
 			else if (!v2.Defined())
 			{
-				if (sortOrder == SqlSortOrder.Asc)
+				if (sortOrder == SqlSortOrder.Ascending)
 					retval = 1;
 				else
 					retval = -1;
@@ -247,7 +247,7 @@ namespace PrideRen
 				}
 				if (retval != 0)
 				{
-					if (sortOrder == SqlSortOrder.Desc)
+					if (sortOrder == SqlSortOrder.Descending)
 						retval = -retval;
 				}
 				return retval;

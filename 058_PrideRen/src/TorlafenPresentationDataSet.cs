@@ -1044,13 +1044,13 @@ namespace PrideRen
                         this.dataSet.CurrentSortColumn = o.SortColumn;
                     }
 
-                    if (o.SortOrder == SqlSortOrder.Asc)
+                    if (o.SortOrder == SqlSortOrder.Ascending)
                     {
-                        this.dataSet.SortOrder = SqlSortOrder.Desc;
+                        this.dataSet.SortOrder = SqlSortOrder.Descending;
                     }
                     else
                     {
-                        this.dataSet.SortOrder = SqlSortOrder.Asc;
+                        this.dataSet.SortOrder = SqlSortOrder.Ascending;
                     }
 
                     this.dataSet.SortByColumn(o.SortColumn);

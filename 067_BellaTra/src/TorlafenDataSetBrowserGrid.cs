@@ -752,7 +752,7 @@ namespace BellaTra
 				// Images 2 and 3 of the image list are the ascending and descending sort arrows;
 				// descending is the default.
 				Image sortImage = imageList.Images[3];
-				if (dataSet.SortOrder == SqlSortOrder.Asc)
+				if (dataSet.SortOrder == SqlSortOrder.Ascending)
 				{
 					sortImage = imageList.Images[2];
 				}

@@ -476,7 +476,7 @@ namespace BellaTra
             {
                 // Image 1 is used for any order other than ASC; image 0 is used for ASC.
                 Image img = sortImageList.Images[1];
-                if (ds.SortOrder == SqlSortOrder.ASC)
+                if (ds.SortOrder == SqlSortOrder.Ascending)
                 {
                     img = sortImageList.Images[0];
                 }

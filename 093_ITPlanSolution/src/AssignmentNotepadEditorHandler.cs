@@ -150,7 +150,7 @@ namespace ITPlanSolution
 
         AlfaSql    aSql = new AlfaSql("AssignmentNotepad", "NoteDate,NoteAssignmentID,NoteUser,NoteText", "NoteDate");
         aSql.Where    = "RootAssignment Contains '" + this.rootAssignmentRef.ToString() + "'";
-        aSql.SortOrder = SqlSortOrder.SqlSortOrderAsc;
+        aSql.SortOrder = SqlSortOrder.Ascending;
         AlfaDataSet  aDs = this.Cntx.GetDataSet(aSql);
         if (aDs.Count > 0)
         {

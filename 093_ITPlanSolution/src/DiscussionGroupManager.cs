@@ -58,7 +58,7 @@ namespace ITPlanSolution
       // History is filtered by both artifact and group and sorted by ChangeDate descending, so the
       // newest entry comes first.
       sql.Where = "(AND Object Contains " + aBaseRef.ToSqlString() + " Group Contains " + aGroupRef.ToSqlString() + ")";
-      sql.SortOrder = SqlSortOrder.DESC;
+      sql.SortOrder = SqlSortOrder.Descending;
       return Cntx.GetDataSet(sql);
     }
     #endregion

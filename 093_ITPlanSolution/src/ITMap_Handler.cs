@@ -2051,7 +2051,7 @@ namespace ITPlanSolution
             // note.
             AlfaSql sql = new AlfaSql("ITMapNotepad", "NoteText,XObject,YObject,NoteDate", "NoteDate");
             sql.Where = $"Object = '{nRef}'";
-            sql.SortOrder = SqlSortOrder.Desc;
+            sql.SortOrder = SqlSortOrder.Descending;
             AlfaDataSet ds = Cntx.GetDataSet(sql);
             if (ds.Count == 0)
             {

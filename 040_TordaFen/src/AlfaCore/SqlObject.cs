@@ -23,10 +23,6 @@ namespace AlfaCore
         Ascending = 0,
         Descending = 1,
         None = 2,
-        Asc = Ascending,
-        Desc = Descending,
-        /// Names that the callers use for Ascending, Descending and None.
-        soAscending = Ascending, ASC = Ascending, SqlSortOrderAsc = Ascending, DESC = Descending, NONE = None,
     }
 
     public enum SqlStringCase

@@ -517,7 +517,7 @@ public class DataTableControl : GenericControl
           td1 = tr1.CreateControl("td");
           GenericControl img1 = td1.CreateControl("img");
           img1.ClassName = "dtSortImg";
-          if (f.SortOrder == SqlSortOrder.Asc)
+          if (f.SortOrder == SqlSortOrder.Ascending)
            { img1.Attributes["src"] = GenerateSVGIconPath("DTC_arrow_up"); }
           else
            { img1.Attributes["src"] = GenerateSVGIconPath("DTC_arrow_down"); }
@@ -1037,7 +1037,7 @@ public class DataTableControl : GenericControl
           GenericControl td1 = tr1.CreateControl("td");
           GenericControl img = td1.CreateControl("img");
           img.ClassName = "dtSortImg";
-          if (f.SortOrder == SqlSortOrder.Asc)
+          if (f.SortOrder == SqlSortOrder.Ascending)
            { img.Attributes["src"] = GenerateSVGIconPath("DTC_arrow_up"); }
           else
            { img.Attributes["src"] = GenerateSVGIconPath("DTC_arrow_down"); }
@@ -4096,10 +4096,10 @@ public class DataTableControl : GenericControl
        if(f == null)
         { return; }
        
-       if (f.SortOrder == SqlSortOrder.Asc)
-        { f.SortOrder = SqlSortOrder.Desc; }
+       if (f.SortOrder == SqlSortOrder.Ascending)
+        { f.SortOrder = SqlSortOrder.Descending; }
        else
-        { f.SortOrder = SqlSortOrder.Asc; }
+        { f.SortOrder = SqlSortOrder.Ascending; }
 
        if(owner.App.TestMode == AlfaViewTestMode.CustomizeReport)
         {

@@ -467,7 +467,7 @@ namespace ITPlanSolution
 			qr.Mandates = Cntx.UserMandateMask;
 			qr.SearchRoot.SetMatchCase(false);
 			// Match case is switched off and the result is left unsorted.
-			qr.SortOrder = SqlSortOrder.NONE;
+			qr.SortOrder = SqlSortOrder.None;
 			
 			AlfaClass cl = null;
 			
