@@ -2886,7 +2886,7 @@ namespace BellaTra
 						anItem.StringCase = SqlStringCase.Lower;
 						break;
 					case "DONTCARE" :
-						anItem.StringCase = SqlStringCase.Unspecified;
+						anItem.StringCase = SqlStringCase.DontCare;
 						break;
 				}
 				RescanQuery(query);

@@ -30,7 +30,5 @@ namespace AlfaCore
         DontCare = 0,
         Upper = 1,
         Lower = 2,
-        /// Names that the callers use for DontCare.
-        Unspecified = DontCare,
     }
 }
