@@ -1163,11 +1163,11 @@ namespace AlfaCore
                             break;
                         prop.ShowName = currentToken.Value;
                         break;
-                    case SqlTokenType.COUNT:
-                    case SqlTokenType.SUM:
-                    case SqlTokenType.AVG:
-                    case SqlTokenType.MAX:
-                    case SqlTokenType.MIN:
+                    case SqlTokenType.Count:
+                    case SqlTokenType.Sum:
+                    case SqlTokenType.Avg:
+                    case SqlTokenType.Max:
+                    case SqlTokenType.Min:
                         string sFunc = currentToken.Type.ToString().ToUpperInvariant();
                         if (!NextToken() || currentToken.Type != SqlTokenType.LeftPar)
                             throw new AlfaSqlParserException(AlfaError.E_PARSERTOKENEXPECTED, Tr.Translate("Left parenthesis expected."));

@@ -84,11 +84,6 @@ namespace AlfaCore
         /// Eof and ListEnd are the last two members, so ListEnd holds the highest value.
         /// </summary>
         Eof,
-        ListEnd,
-        SUM = Sum,
-        MIN = Min,
-        MAX = Max,
-        COUNT = Count,
-        AVG = Avg,
+        ListEnd
     }
 }
