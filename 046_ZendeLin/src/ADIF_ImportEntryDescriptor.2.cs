@@ -29,8 +29,8 @@ namespace ZendeLin
 			if (anObject.DataType != ADIF_DataType.WChar)
 			{
 				// not string data type - there is no need to set conversion
-				anObject.InputTextFormat = TextFormat.Default;
-				anObject.OutputTextFormat = TextFormat.Default;
+				anObject.InputTextFormat = TextFormat.None;
+				anObject.OutputTextFormat = TextFormat.None;
 				SetMemberEnabled(eInTextFormat, false);
 				SetMemberEnabled(eOutTextFormat, false);
 			}
@@ -90,7 +90,7 @@ namespace ZendeLin
 				{
 					// The output format only matters once the input format converts something, so
 					// it is enabled just for non-Default input.
-					if (result == TextFormat.Default)
+					if (result == TextFormat.None)
 					{
 						SetMemberEnabled(eOutTextFormat, false);
 					}
@@ -131,8 +131,8 @@ namespace ZendeLin
 			}
 			else
 			{
-				a.InputTextFormat = TextFormat.Default;
-				a.OutputTextFormat = TextFormat.Default;
+				a.InputTextFormat = TextFormat.None;
+				a.OutputTextFormat = TextFormat.None;
 			}
 			return enableEditorButon;
 		}

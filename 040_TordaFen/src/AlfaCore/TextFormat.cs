@@ -6,8 +6,6 @@ namespace AlfaCore
     public enum TextFormat {
         None, 
         PlainText, 
-        HTML,
-        /// Names that the callers use for None (no conversion, the default).
-        Default = None,
+        HTML 
     }
 }
