@@ -103,7 +103,7 @@ namespace TelbeVo
         {
             aViewParent.AddClass("cb_main");
             int topOffset = 0;
-            ThirdPartyServiceDataSecurityInfo info = ThirdPartyServiceDataSecurityInfo.ReadFromDb(owner.ModelSource, ThirdPartyServiceDataSecurityInfo.UseCaseType.ChatBot);
+            ThirdPartyServiceDataSecurityInfo info = ThirdPartyServiceDataSecurityInfo.ReadFromDb(owner.ModelSource, ThirdPartyServiceDataSecurityInfo.UseCaseType.AlfaBot);
             if (info != null)
             {
                 // The security info banner takes the top 60 pixels, so the feed starts below it;

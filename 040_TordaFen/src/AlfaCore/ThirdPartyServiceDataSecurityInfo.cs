@@ -33,8 +33,6 @@ namespace AlfaCore
         public enum UseCaseType : int
         {
             AlfaBot,
-            /// Names that the callers use for AlfaBot.
-            ChatBot = AlfaBot,
         };
 
         private UseCaseType useCase;
