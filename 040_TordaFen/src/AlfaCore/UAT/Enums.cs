@@ -8,8 +8,6 @@ namespace AlfaCore.UAT
         None,
         Old,
         New,
-        /// Names that the callers use for None.
-        LicenseModelNone = None,
         /// New members: licence models that the evaluation tells apart and that none of the existing
         /// members means (new values, so that no evaluation or check matches them by accident).
         LicenseModelUsage = 3, LicenseModelEnvironment_Combined = 4, Planningit = 5, Briritor = 6,

@@ -70,7 +70,7 @@ namespace AlfaDesign.UAT
 
                 LicenseModels model = searchPanel.SelectedModel;
 
-                if (model == LicenseModels.LicenseModelNone)
+                if (model == LicenseModels.None)
                     return;
 
                 DateTime dateFrom = searchPanel.FromDate;
