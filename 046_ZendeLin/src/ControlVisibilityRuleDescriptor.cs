@@ -131,7 +131,7 @@ namespace ZendeLin
 				viewArray.ForEach(delegate( UIStyleGroup aStyleGrp)
 				{
 					// Only record style groups are offered.
-					if (aStyleGrp.Type != UIStyleGroupType.Record)
+					if (aStyleGrp.Type != UIStyleGroupType.RelatedToPresentationObjects)
 						return;
 					tmp.Add(aStyleGrp.Name);
 				});

@@ -43,7 +43,7 @@ namespace ZendeLin
         styleGroupList.ForEach(aStyleGrp => {
           // Only enumeration style groups are offered. A leading blank entry allows clearing the
           // group.
-          if (aStyleGrp.Type != UIStyleGroupType.EnumStyleGroup)
+          if (aStyleGrp.Type != UIStyleGroupType.Enum)
             return;
           res.Add (aStyleGrp.Name);
         });

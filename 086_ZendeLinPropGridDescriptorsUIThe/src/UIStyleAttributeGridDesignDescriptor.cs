@@ -80,7 +80,7 @@ namespace ZendeLin.PropGridDescriptors.UIThemes
                 }
 
                 //enable type only for CustomAtrributes
-                if (parentGroup.Type == UIStyleGroupType.CustomAttributes)
+                if (parentGroup.Type == UIStyleGroupType.Custom)
                 {
                     alfaMemberType.IsEnabled = true;
                 }

@@ -120,7 +120,7 @@ namespace ZendeLin.PropGridDescriptors.UIThemes
                 if (val is UIStyleGroupType)
                 {
                     UIStyleGroupType item = (UIStyleGroupType)val;
-                    if (item == UIStyleGroupType.NotDefined)
+                    if (item == UIStyleGroupType.Undefined)
                         return null;
                     else
                         return item.ToString();

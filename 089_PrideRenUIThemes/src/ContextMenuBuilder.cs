@@ -76,7 +76,7 @@ namespace PrideRen.UIThemes
                 return alfaRefs;
             }
             // Style creation is offered on every group type except the "all" group.
-            if (grid.Type != UIStyleGroupType.all)
+            if (grid.Type != UIStyleGroupType.Undefined)
             {
                 ThemeContextMenuModel cm = new ThemeContextMenuModel
                 {

@@ -28,9 +28,5 @@ namespace AlfaCore.UIThemes.Models
         Custom = 200,
         Undefined = 201,
         RelatedToPresentationObjects = 202,
-        /// Names that the callers use for Enum, Custom, RelatedToPresentationObjects and Undefined.
-        EnumStyleGroup = Enum, CustomAttributes = Custom, Record = RelatedToPresentationObjects, NotDefined = Undefined,
-        /// No meaning readable from the callers: Undefined.
-        all = Undefined,
     }
 }
