@@ -590,7 +590,7 @@ namespace SolnoLor
 
         ev.SetEventTab(ev.XmlAttributes["keys"]);
         target = target + "&tab=" + ev.NewTab;
-        if (subSession.Application.UrlSecurityMode == UrlSecurityMode.Protect)
+        if (subSession.Application.UrlSecurityMode == UrlSecurityMode.High)
           target = AlfaRunTimeEnv.HostServiceProvider.GetRequiredService<AlfaUrlManager>().EncryptUrlDataString(target);
         target = "Application.aspx" + target;
 

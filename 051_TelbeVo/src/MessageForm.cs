@@ -260,7 +260,7 @@ namespace TelbeVo
                 if (!String.IsNullOrEmpty(subjObjView))
                 {
                     GPProject project = new GPProject();
-                    project.SecMode = UrlSecurityMode.Old;
+                    project.SecMode = UrlSecurityMode.None;
                     GPAppLink appLink = new GPAppLink(project);
                     appLink.AppLinkType = GPAppLinkType.ObjectView;
                     appLink.ObjectView = subjObjView;

@@ -349,7 +349,7 @@ namespace SolnoLor.Common
 
             app = new AlfaPresentationApp(ms);
             app.AppClientType = appClientType;
-            app.UrlSecurityMode = UrlSecurityMode.REF_PARAM_WITHOUT_PW;
+            app.UrlSecurityMode = UrlSecurityMode.Low;
             if (appClientType == AppClientType.WebExpand)
                 app.WebAppMode = AlfaWebAppMode.Expand;
             else
