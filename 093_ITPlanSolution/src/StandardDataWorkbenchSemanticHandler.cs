@@ -979,7 +979,7 @@ namespace ITPlanSolution
 						}
 					}
 					else
-					if (bIsDataSet && this._workbench.Def.EnableClassOperations && this.Cntx.ModelSource.User.CurrentProfile.Type == UserProfileType.User)
+					if (bIsDataSet && this._workbench.Def.EnableClassOperations && this.Cntx.ModelSource.User.CurrentProfile.Type == UserProfileType.ReadWrite)
 					{
 						// here we have to add the auto created operation for a class
 						// Check if has a new instance

@@ -2089,7 +2089,7 @@ namespace Briritor.Extensions.Core.JobSchedule
                             foreach (AlfaUserProfileInfo pInfo in info)
                             {
                                 var userProfile = aCntx.ModelSource.UserManager.ReadProfile(pInfo.Reference);
-                                if (userProfile.Active && userProfile.Type == UserProfileType.Standard)
+                                if (userProfile.Active && userProfile.Type == UserProfileType.ReadWrite)
                                 {
                                     selectedUserProfile = userProfile.Reference;
                                     break;

@@ -13,7 +13,5 @@ namespace AlfaCore
         ReadWrite = 1,
         DESIGNER = 2,
         Anonymous = 3,
-        /// Names that the callers use for ReadWrite and ReadOnly.
-        Standard = ReadWrite, User = ReadWrite, Simple = ReadOnly,
     }
 }

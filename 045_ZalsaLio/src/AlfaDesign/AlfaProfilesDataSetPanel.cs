@@ -47,7 +47,7 @@ namespace AlfaDesign {
 				AlfaDataSetRow row = ds[i];
 				AlfaIntValue intVal = (AlfaIntValue) row[typeidx];
 				// A row whose TYPE is undefined is shown as Simple rather than left blank.
-				string typename = UserProfileType.Simple.ToString();
+				string typename = UserProfileType.ReadOnly.ToString();
 				if (intVal.Defined()) {
 					typename = ((UserProfileType) intVal.Datum).ToString();
 				}
