@@ -2025,7 +2025,7 @@ namespace ZalraNo
 
 				// The session user type is raised to SystemAdmin before the archive dialog; the
 				// shown code never sets it back.
-				ms.User.Type = UserType.SystemAdmin; // SystemAdmin
+				ms.User.Type = UserType.Master; // SystemAdmin
 
 				AlfaDBArchiveDlg dlg = new AlfaDBArchiveDlg(new AlfaDBArchiveManager(this.ms.DB));
 				dlg.ShowDialog();
@@ -2080,7 +2080,7 @@ namespace ZalraNo
 					msOpenedLocally = true;
 				}
 
-				ms.User.Type = UserType.SystemAdmin; // SystemAdmin
+				ms.User.Type = UserType.Master; // SystemAdmin
 
 				AlfaDBArchiveDlg dlg = new AlfaDBArchiveDlg(new AlfaDBArchiveManager(this.ms.DB));
 				// This is the only difference from CmArchiveDB.

@@ -56,7 +56,7 @@ namespace SolnoLor {
                     return;
                 }
 
-                if (this.App.ModelSource.User.Type == UserType.MasterUser || this.App.ModelSource.User.Type == UserType.NamedUser) {
+                if (this.App.ModelSource.User.Type == UserType.Master || this.App.ModelSource.User.Type == UserType.NamedUser) {
                     if (string.IsNullOrEmpty(this.App.ModelSource.User.teamsInfo.TeamsUserId)) {
                         LogHelper.WriteDebug(LogSubjects.WebApplication, "CheckTeamsUserToken TeamsUserId is empty");
                         return;

@@ -208,9 +208,9 @@ namespace TelbeVo
 				GenericControl anRow = aTableDiv.CreateControl("tr");
 
 				GenericControl aColDiv = anRow.CreateControl("td");
-				if (owner.App.ModelSource.User.Type == UserType.anonymous)
+				if (owner.App.ModelSource.User.Type == UserType.Anonymous)
 					aColDiv.InnerText = Tr.Translate("Anonymous");
-				else if (owner.App.ModelSource.User.Type == UserType.visitor)
+				else if (owner.App.ModelSource.User.Type == UserType.Visitor)
 					aColDiv.InnerText = Tr.Translate("Visitor");
 				else
 					aColDiv.InnerText = Tr.Translate("Named");

@@ -448,7 +448,7 @@ namespace TelbeVo
 					}
 					if (viewToBeChecked != null && viewToBeChecked.ViewDef != null)
 					{
-						if (ms.User.Type != UserType.AlfaStudio)
+						if (ms.User.Type != UserType.System)
 						{
 							if (!(viewToBeChecked.ViewType != AlfaViewType.PivotTable && viewToBeChecked.ViewType != AlfaViewType.Document) || viewToBeChecked.ViewType == AlfaViewType.AlfaInbox)
 							{

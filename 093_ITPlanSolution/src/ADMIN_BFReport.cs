@@ -75,7 +75,7 @@ namespace ITPlanSolution
                     // The query is limited to USER and PARTNER types and to logins within the last
                     // 12 months, so nothing older than d12m reaches the bucketing below.
                     // ContainsOR matches users holding any of the row's profiles.
-                    fSql.Where = "(AND (OR TYPE = " + ((int) UserType.USER).ToString() + " TYPE = " + ((int) UserType.PARTNER).ToString() + 
+                    fSql.Where = "(AND (OR TYPE = " + ((int) UserType.NamedUser).ToString() + " TYPE = " + ((int) UserType.x_alfacollab).ToString() + 
                         ")  LASTLOGIN >= '" + Cntx.GetDateSqlString(d12m) + "'  LASTLOGIN <= '" + Cntx.GetDateSqlString(now) +
                         "'  PROFILES ContainsOR '" + profs.ToCommaString() + "')";
 
@@ -93,7 +93,7 @@ namespace ITPlanSolution
 
                         switch ((UserType) users2.GetInt(j, "TYPE"))
                         {
-                            case UserType.USER:
+                            case UserType.NamedUser:
                             {
                                 // The buckets are exclusive. A login inside the last 3 months is
                                 // counted only in the 3 month column, not also in the 6 or 12
@@ -111,7 +111,7 @@ namespace ITPlanSolution
                                 break;
                             }
 
-                            case UserType.PARTNER:
+                            case UserType.x_alfacollab:
                             {
                                 // Partners are counted as anonymous, which is the column one to
                                 // the right of each named column.

@@ -142,15 +142,15 @@ namespace ITPlanSolution
                 AlfaStrArray fields = new AlfaStrArray(EnumCommonExtensions.GetEnumDescriptions<UserType>());
                 // Unknown and administrator are never offered, and the collaboration type is also
                 // removed in trial mode.
-                fields.Remove(UserType.unknown.ToString());
-                fields.Remove(UserType.administrator.ToString());
+                fields.Remove(UserType.None.ToString());
+                fields.Remove(UserType.Master.ToString());
                 if (bTrial)
                 {
                     fields.Remove(UserType.x_alfacollab.ToString());
                 }
 
                 AlfaDataSet userTypeDS = Cntx.CreateStringDataSet(fields, false, false, false);
-                string str = UserType.regular_user.ToString();
+                string str = UserType.NamedUser.ToString();
                 // On the first call the stored TYPE preselects the list; later calls keep whatever
                 // the combo currently shows, so a rebuild does not reset the user's choice.
                 if (bInit == true)
@@ -336,11 +336,11 @@ namespace ITPlanSolution
                 if (bRes == false)
                     return;
 
-                UserType type = UserType.regular_user;
+                UserType type = UserType.NamedUser;
                 Enum.TryParse<UserType>(Cntx.GetStrValue(aView.BaseReference, "TYPE"), out type);
 
                 string userName;
-                UserType userType = UserType.unknown;
+                UserType userType = UserType.None;
                 // Setting TYPE to (int)userType relies on the numeric enum value, which matches
                 // the byte cast used when reading it.
                 if (aView.FindControl("cmbType") != null)
@@ -371,7 +371,7 @@ namespace ITPlanSolution
                 {
                     // Regular users must not have batch, diagram designer, API or module access
                     // switched on; any one of these aborts the save with an error.
-                    case UserType.regular_user:
+                    case UserType.NamedUser:
                         var control3 = aView.FindControlByProperty("BatchAccess");
                         if (control3 != null && control3.Data == "True")
                             throw new AlfaCoreException(Tr.Translate("Elevated rights cannot be assigned to Anonymous users."));

@@ -63,7 +63,7 @@ namespace ITPlanSolution
 
                 // Only regular and rooted users load and store settings in the database; everyone
                 // else starts from a fresh ObjectPublishInfo.
-                if(currentUser.Type == UserType.Regular || currentUser.Type == UserType.Rooted)
+                if(currentUser.Type == UserType.NamedUser || currentUser.Type == UserType.Master)
                 {
                     AlfaSql sql = new AlfaSql("ALFA_OBJDOC_SETTINGS", "XMLDEF");
                     // Settings are keyed by user, user profile, class and object view name. An
@@ -1238,7 +1238,7 @@ namespace ITPlanSolution
                     // Regular and rooted users persist to their own ALFA_OBJDOC_SETTINGS instance.
                     // Any other user only keeps the XML in the activator's globals for the
                     // session, and OnEnterView does not read it back for them.
-                    if(currentUser.Type == UserType.Regular || currentUser.Type == UserType.Rooted)
+                    if(currentUser.Type == UserType.NamedUser || currentUser.Type == UserType.Master)
                         Cntx.PutValue(docRef, "XMLDEF", strDoc);
                     else
                         aView.Activator.Globals["ALFA_OBJDOC_SETTINGS"] = strDoc;

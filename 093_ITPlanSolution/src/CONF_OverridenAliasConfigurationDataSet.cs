@@ -103,7 +103,7 @@ namespace ITPlanSolution
                 // a missing or guest user.
                 if (anObject.Application.WebAppMode != AlfaWebAppMode.View && Cntx.ModelSource.ExpandManager == null)
                     enable = false;
-                if (Cntx.ModelSource.User == null || Cntx.ModelSource.User.Type == UserType.Guest)
+                if (Cntx.ModelSource.User == null || Cntx.ModelSource.User.Type == UserType.Anonymous)
                     enable = false;
 
                 var btn = anObject.FindButtonByName(SolBt.Edit);

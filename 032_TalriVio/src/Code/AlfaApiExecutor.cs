@@ -164,7 +164,7 @@ namespace TalriVio.Code
                     throw new RestException(AlfaError.REST_ERROR_NOACCESS_USER_DENIED);
                 }
 
-                if (user.Type == UserType.Internal)
+                if (user.Type == UserType.System)
                 {
                     LogHelper.WriteInfo(LogSubjects.REST, "User : " + userName + " ACCESS DENIED");
                     throw new RestException(AlfaError.API_InvalidUserType);

@@ -51,12 +51,5 @@ namespace AlfaCore
         /// New member: the collaboration (partner) user, a kind of its own that the user editor offers
         /// and removes in trial mode and that the user report lists apart from the named users.
         x_alfacollab = 13,
-        /// Names that the callers use for the existing kinds of user.
-        regular_user = NamedUser, Regular = NamedUser, USER = NamedUser, PARTNER = x_alfacollab,
-        MasterUser = Master, SystemAdmin = Master, administrator = Master, Rooted = Master,
-        anonymous = Anonymous, AnonUser = Anonymous, Guest = Anonymous, visitor = Visitor,
-        SAPUser = System, Internal = System, AlfaStudio = System,
-        /// No meaning readable from the callers: None.
-        unknown = None, Group = None,
     }
 }

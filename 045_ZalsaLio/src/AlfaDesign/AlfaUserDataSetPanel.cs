@@ -353,7 +353,7 @@ namespace AlfaDesign
             {
                 AlfaReference userRef = grid.DataSet[selRow].Reference;
                 AlfaUser user = userManager.ReadUser(userRef);
-                if (user.Type == UserType.Group)
+                if (user.Type == UserType.None)
                 {
                     AlfaGui.ShowWarning(
                         Tr.Translate("User profiles can only be attached to named users."));
@@ -991,7 +991,7 @@ namespace AlfaDesign
                 // The caller's filter is inlined last inside the AND group. An empty sqlWhere
                 // leaves only the two fixed conditions.
                 sql.Where = $"(AND " +
-                            $"(OR Person.TYPE IS NULL Person.TYPE <> {UserType.SAPUser.GetHashCode()} ) " +
+                            $"(OR Person.TYPE IS NULL Person.TYPE <> {UserType.System.GetHashCode()} ) " +
                             $"(OR Person.Stereotype = '{AlfaUserManager.STEREORYPE_USER}' Person.Stereotype IS NULL) " +
                             $"{sqlWhere})";
 
@@ -1267,7 +1267,7 @@ namespace AlfaDesign
                     {
                         userRemoveList.Add(usersDs.Rows[i].Reference);
                     }
-                    else if (user.Type == UserType.SAPUser)
+                    else if (user.Type == UserType.System)
                     {
                         userRemoveList.Add(usersDs.Rows[i].Reference);
                     }

@@ -107,7 +107,7 @@ namespace AlfaDesign
             {
               // Anonymous users are never added. They are only collected so they can be named in
               // the warning.
-              if (T.Type == UserType.AnonUser)
+              if (T.Type == UserType.Anonymous)
               {
                 wrongUserNames.Add(T.Name);
 
