@@ -871,7 +871,7 @@ namespace ITPlanSolution
             }
 
             // check wizard by access validations
-            if (Cntx.ModelSource.Solution.ValidateObjectsByAccess == ValidateObjectsByAccess.OnDisplay)
+            if (Cntx.ModelSource.Solution.ValidateObjectsByAccess == ValidateObjectsByAccess.Yes)
             {
                 PrideRen.EventMessageArray validations = ValidateObjectByAccess(aPresObject);
 

@@ -7,8 +7,6 @@ namespace AlfaCore
     {
         Default, 
         Yes,
-        No,
-        /// Names that the callers use for Yes.
-        OnDisplay = Yes,
+        No, 
     }
 }
