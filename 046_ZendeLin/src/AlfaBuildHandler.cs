@@ -231,7 +231,7 @@ public class AlfaBuildHandler
 
             scanCompil = scanCompil.GetStandardCompilation();
 
-            const VocFiles exportedVocFiles = VocFiles.CSharp;
+            const VocFiles exportedVocFiles = VocFiles.Voc;
             VocabularyUtils.Export(Ms, scanCompil, trVocs, exportedVocFiles, outputPath, true);
 
 

@@ -968,7 +968,7 @@ namespace ZendeLin
             vocabList.Add(vocabulary);
             AlfaVocCompilation compilation = trMan.ReadOriginals(null, true, false, AlfaTranslationManager.ScanExecutedBy.Caches, false);
 
-            AlfaStrArray filenames = VocabularyUtils.Export(ms, compilation, vocabList, VocFiles.Vocabulary, AlfaRunTimeEnv.TmpPhysicalPath, true);
+            AlfaStrArray filenames = VocabularyUtils.Export(ms, compilation, vocabList, VocFiles.Voc, AlfaRunTimeEnv.TmpPhysicalPath, true);
             if (filenames.Count > 0)
             {
               this.TmpFiles.Add(filenames[0]);
@@ -1001,7 +1001,7 @@ namespace ZendeLin
             vocabList.Add(vocabulary);
             AlfaVocCompilation compilation = trMan.ReadOriginals(null, true, false, AlfaTranslationManager.ScanExecutedBy.Caches, false);
 
-            AlfaStrArray filenames = VocabularyUtils.Export(ms, compilation, vocabList, VocFiles.Vocabulary, AlfaRunTimeEnv.TmpPhysicalPath, false);
+            AlfaStrArray filenames = VocabularyUtils.Export(ms, compilation, vocabList, VocFiles.Voc, AlfaRunTimeEnv.TmpPhysicalPath, false);
             if (filenames.Count > 0)
             {
               this.TmpFiles.Add(filenames[0]);

@@ -79,7 +79,7 @@ namespace ZendeLin
                 AlfaVocabularyArray al = kv.Value;
                 AlfaDataSet dataSet = new AlfaDataSet("", "");
 
-                if (format == VocFiles.Xls)
+                if (format == VocFiles.Excel)
                 {
                     // For an empty culture list no file name is set, so fileName keeps the
                     // previous culture's path and the later write goes to that same file.
@@ -177,7 +177,7 @@ namespace ZendeLin
                     }
                 }
 
-                if (format == VocFiles.Xls)
+                if (format == VocFiles.Excel)
                 {
                     // Rows follow the dictionary's insertion order, which is culture order and
                     // then sorted originals.
@@ -246,7 +246,7 @@ namespace ZendeLin
 
             try
             {
-                if (format == VocFiles.Binary) // put counter on top in order onto to all vocs
+                if (format == VocFiles.Bin) // put counter on top in order onto to all vocs
                 {
                     fileName = Path.Combine(trgDir, QuanoLix.Utils.CreateFileNameWithTime("AlfaVoc", "bin"));
                     FileInfo fi = new FileInfo(fileName);
@@ -297,7 +297,7 @@ namespace ZendeLin
                     //exportance per file or per the same file one after another just appended
                     switch (format)
                     {
-                        case VocFiles.XML:
+                        case VocFiles.Voc:
                             fileName = QuanoLix.Utils.CreateFileNameWithTime("AlfaVoc_" + vocOrigin.Culture + "_" + vocOrigin.Source, "voc");
                             fileName = Path.Combine(trgDir, fileName);
                             filesUsed.Add(fileName);
@@ -306,7 +306,7 @@ namespace ZendeLin
                             // vocabulary to the single shared stream.
                             vocOrigin.WriteXml(fileName, includeAutoTrans);
                             break;
-                        case VocFiles.Xls:
+                        case VocFiles.Excel:
                             {
                                 fileName = QuanoLix.Utils.CreateFileNameWithTime("AlfaVoc_" + vocOrigin.Culture + "_" + vocOrigin.Source, "xlsx");
                                 fileName = Path.Combine(trgDir, fileName);
@@ -353,7 +353,7 @@ namespace ZendeLin
 
                         // The Binary case always passes false for the auto flag here, whatever
                         // includeAutoTrans says.
-                        case VocFiles.Binary:
+                        case VocFiles.Bin:
                             vocOrigin.PutIntoStream(bt, false, true);
                             break;
                     }
@@ -492,7 +492,7 @@ namespace ZendeLin
             string fileName = "";
             try
             {
-                if (format == VocFiles.Binary) // put counter on top in order onto to all vocs
+                if (format == VocFiles.Bin) // put counter on top in order onto to all vocs
                 {
                     fileName = Path.Combine(trgDir, QuanoLix.Utils.CreateFileNameWithTime("AlfaVoc", "bin"));
                     FileInfo fi = new FileInfo(fileName);
@@ -539,12 +539,12 @@ namespace ZendeLin
                     //exportance per file or per the same file one after another just appended
                     switch (format)
                     {
-                        case VocFiles.XML:
+                        case VocFiles.Voc:
                             fileName = QuanoLix.Utils.CreateFileNameWithTime("AlfaVoc_" + toExport.Culture + "_" + toExport.Source, "voc");
                             fileName = Path.Combine(trgDir, fileName);
                             toExport.WriteXml(fileName, exportAuto);
                             break;
-                        case VocFiles.Xls:
+                        case VocFiles.Excel:
                             {
                                 fileName = QuanoLix.Utils.CreateFileNameWithTime("AlfaVoc_" + toExport.Culture + "_" + toExport.Source, "xlsx");
                                 fileName = Path.Combine(trgDir, fileName);
@@ -615,7 +615,7 @@ namespace ZendeLin
                                 break;
                             }
 
-                        case VocFiles.Binary:
+                        case VocFiles.Bin:
                             // In this overload the auto flag passed to the binary stream follows
                             // exportAuto.
                             toExport.PutIntoStream(bt, exportAuto, true);
@@ -697,7 +697,7 @@ namespace ZendeLin
                 AlfaVocabularyArray al = kv.Value;
                 AlfaDataSet dataSet = new AlfaDataSet("", "");
 
-                if (format == VocFiles.Xls)
+                if (format == VocFiles.Excel)
                 {
                     if (al != null && al.Count > 0)
                     {
@@ -824,7 +824,7 @@ namespace ZendeLin
                     }
                 }
 
-                if (format == VocFiles.Xls)
+                if (format == VocFiles.Excel)
                 {
                     // write multiple rows
                     foreach (KeyValuePair<string, string> kv2 in usedHashIds)

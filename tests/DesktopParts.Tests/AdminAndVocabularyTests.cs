@@ -47,7 +47,7 @@ namespace DesktopParts.Tests
             Directory.CreateDirectory(dir);
             try
             {
-                int count = VocabularyUtils.Export(ms, originals, new AlfaVocabularyArray { german }, VocFiles.VocPerCulture, dir, false);
+                int count = VocabularyUtils.Export(ms, originals, new AlfaVocabularyArray { german }, VocFiles.Voc, dir, false);
 
                 Assert.Equal(1, count);
                 AlfaVocabulary written = new AlfaVocabulary();

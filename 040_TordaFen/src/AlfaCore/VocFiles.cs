@@ -9,12 +9,5 @@ namespace AlfaCore
         Excel = 1,
         Bin = 2,
         Properties = 3,
-        /// Names that the callers use for Voc (vocabulary XML file), Excel and Bin (binary vocabulary).
-        Xml = Voc, XML = Voc, Vocabulary = Voc, VocabularyFile = Voc, Vocabularies = Voc, VocPerCulture = Voc,
-        Xls = Excel, ExcelFile = Excel, Binary = Bin, BinaryVocab = Bin,
-        /// Names that the callers use for Properties (string resources).
-        XStrings = Properties,
-        /// No meaning readable from the callers: Voc.
-        CSharp = Voc,
     }
 }

@@ -31,7 +31,7 @@ namespace AlfaDesign
 
         try
         {
-            if (format == VocFiles.BinaryVocab)
+            if (format == VocFiles.Bin)
             {
                 filePath = Path.Combine(trgDir, Utils.CreateFileNameWithTime("AlfaVoc", "bin"));
                 var vocInfo = new FileInfo(filePath);
@@ -76,12 +76,12 @@ namespace AlfaDesign
 
                 switch (format)
                 {
-                    case VocFiles.VocPerCulture:
+                    case VocFiles.Voc:
                         filePath = Utils.CreateFileNameWithTime("AlfaVoc_" + exportVoc.Culture.ToString() + "_" + exportVoc.Source, "voc");
                         filePath = Path.Combine(trgDir, filePath);
                         exportVoc.WriteXml(filePath , exportAuto);
                         break;
-                    case VocFiles.ExcelFile:
+                    case VocFiles.Excel:
                         {
                             filePath = Utils.CreateFileNameWithTime("AlfaVoc_" + exportVoc.Culture.ToString() + "_" + exportVoc.Source, "xlsx");
 
@@ -153,7 +153,7 @@ namespace AlfaDesign
                             dsw.WriteXls(filePath, exportDS);
                             break;
                         }
-                    case VocFiles.BinaryVocab:
+                    case VocFiles.Bin:
                         exportVoc.PutIntoStream(vocWriter, exportAuto, true);
                         break;
                 }
@@ -222,7 +222,7 @@ namespace AlfaDesign
                }
                result++;
             }
-            else if (format == VocFiles.ExcelFile)
+            else if (format == VocFiles.Excel)
             {
                if (translateVocArray is not null && translateVocArray.Count > 0)
                {
@@ -333,7 +333,7 @@ namespace AlfaDesign
                using (StreamWriter propertiesWriter = new StreamWriter(filePath))
                   propertiesWriter.WriteLine(content.ToString());
             }
-            else if (format == VocFiles.ExcelFile)
+            else if (format == VocFiles.Excel)
             {
                foreach (KeyValuePair<String, String> entryKvp in uniqueEntriesDictionary)
                {

@@ -279,7 +279,7 @@ namespace AlfaDesign
 
                 vocComp.GetAllVocabularies(allVocabularies);
                 vocComp = vocComp.GetStandardCompilation();
-                VocabularyUtils.Export(Ms, vocComp, allVocabularies, VocFiles.VocabularyFile, outputPath, true);
+                VocabularyUtils.Export(Ms, vocComp, allVocabularies, VocFiles.Voc, outputPath, true);
                 // The array is cleared and refilled from the standard compilation only, so one
                 // timestamped .voc file is written per source.
                 allVocabularies.Clear();

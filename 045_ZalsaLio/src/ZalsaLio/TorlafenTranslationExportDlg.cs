@@ -46,8 +46,8 @@ namespace AlfaDesign
 			this.tranCompl = tranCompl;
 
 			//init types
-			exportType.Items.Add(VocFiles.Vocabularies);
-			exportType.Items.Add(VocFiles.XStrings);
+			exportType.Items.Add(VocFiles.Voc);
+			exportType.Items.Add(VocFiles.Properties);
 			exportType.SelectedIndex = 0;
 
 			//init source items

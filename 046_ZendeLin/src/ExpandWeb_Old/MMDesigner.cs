@@ -794,7 +794,7 @@ namespace ZendeLin.ExpandWeb_Old
 						vocs.Add(voc);
 
 						AlfaVocCompilation originals = trMan.ReadOriginals(null, true, false, AlfaTranslationManager.ScanExecutedBy.Undefined, false);
-						AlfaStrArray files = VocabularyUtils.Export(ms, originals, vocs, VocFiles.Xml, AlfaRunTimeEnv.TmpPhysicalPath, true);
+						AlfaStrArray files = VocabularyUtils.Export(ms, originals, vocs, VocFiles.Voc, AlfaRunTimeEnv.TmpPhysicalPath, true);
 						if (files.Count > 0)
 						{
 							TmpFiles.Add(files[0]);
@@ -826,7 +826,7 @@ namespace ZendeLin.ExpandWeb_Old
 						vocs.Add(voc);
 
 						AlfaVocCompilation originals = trMan.ReadOriginals(null, true, false, AlfaTranslationManager.ScanExecutedBy.Undefined, false);
-						AlfaStrArray files = VocabularyUtils.Export(ms, originals, vocs, VocFiles.Xml, AlfaRunTimeEnv.TmpPhysicalPath, false);
+						AlfaStrArray files = VocabularyUtils.Export(ms, originals, vocs, VocFiles.Voc, AlfaRunTimeEnv.TmpPhysicalPath, false);
 						if (files.Count > 0)
 						{
 							TmpFiles.Add(files[0]);
