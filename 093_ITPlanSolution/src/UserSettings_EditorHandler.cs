@@ -170,9 +170,9 @@ namespace ITPlanSolution
 				CommonUtil.TranslateMMDataSet(dsWFGui);
 				if(us.WFGuiVersion == WFGuiVersion.Default)
 					dsWFGui.Select(0, true);
-				else if(us.WFGuiVersion == WFGuiVersion.WFGui3)
+				else if(us.WFGuiVersion == WFGuiVersion.Version_1)
 					dsWFGui.Select(1, true);
-				else if(us.WFGuiVersion == WFGuiVersion.WFGui4)
+				else if(us.WFGuiVersion == WFGuiVersion.Version_2)
 					dsWFGui.Select(2, true);
 
 
@@ -688,8 +688,8 @@ namespace ITPlanSolution
 						switch(arr[0])
 						{
 							case 0: us.WFGuiVersion = WFGuiVersion.Default; break;
-							case 1: us.WFGuiVersion = WFGuiVersion.WFGui3; break;
-							case 2: us.WFGuiVersion = WFGuiVersion.WFGui4; break;
+							case 1: us.WFGuiVersion = WFGuiVersion.Version_1; break;
+							case 2: us.WFGuiVersion = WFGuiVersion.Version_2; break;
 						}
 					}
 				}

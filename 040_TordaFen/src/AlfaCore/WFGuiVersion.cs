@@ -8,8 +8,6 @@ namespace AlfaCore
         Default = 0,
         Version_1 = 1,
         Version_2 = 2,
-        /// Names that the callers use for Version_1 and Version_2.
-        WFGui3 = Version_1, WFGui4 = Version_2,
         /// New member: the workflow station GUI, a version of its own.
         WFS = 3,
     }
