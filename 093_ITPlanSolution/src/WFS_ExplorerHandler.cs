@@ -9,7 +9,7 @@ namespace ITPlanSolution
     [AlfaClass("ExplorerHandler")]
     public class WFS_ExplorerHandler : AlfaExecutable
     {
-        WFS_Explorer_SortModes _sortMode = WFS_Explorer_SortModes.ByRemainDay;
+        WFS_Explorer_SortModes _sortMode = WFS_Explorer_SortModes.ByRemainDays;
         public static string ByStepName = SolTr.Translate("By Workflow Activity Caption");
         public static string ByRemainDays = SolTr.Translate("By Days Remaining for Workflow Activity");
         public static string ByObject = SolTr.Translate("By Object Targeted by Workflow Activity");
@@ -64,7 +64,7 @@ namespace ITPlanSolution
                         case WFS_Explorer_SortModes.ByStepName:
                             aNode.Text = caption + " (" + SolTr.Translate(ByStepName) + ")";
                             break;
-                        case WFS_Explorer_SortModes.ByRemainDay:
+                        case WFS_Explorer_SortModes.ByRemainDays:
                             aNode.Text = caption + " (" + SolTr.Translate(ByRemainDays) + ")";
                             break;
                         case WFS_Explorer_SortModes.ByObject:
@@ -483,7 +483,7 @@ namespace ITPlanSolution
                 // filter is appended inside that AND, so it narrows the result rather than
                 // widening it.
                 sql.Where = sql.Where + whereWfSubCat + ")";
-                if (_sortMode == WFS_Explorer_SortModes.ByRemainDay)
+                if (_sortMode == WFS_Explorer_SortModes.ByRemainDays)
                     sql.SortOrder = SqlSortOrder.Ascending;
                 var ds = Cntx.GetDataSet(sql);
 
@@ -627,7 +627,7 @@ namespace ITPlanSolution
                 case WFS_Explorer_SortModes.ByObject:
                     dsWFA.SortByColumn("ArtifactName");
                     break;
-                case WFS_Explorer_SortModes.ByRemainDay:
+                case WFS_Explorer_SortModes.ByRemainDays:
                     dsWFA.SortByColumn("FormattedDate");
                     break;
                 default:

@@ -8,7 +8,5 @@ namespace AlfaCore
         ByStepName = 0,
         ByRemainDays = 1,
         ByObject = 2,
-        /// Names that the callers use for ByRemainDays.
-        ByRemainDay = ByRemainDays,
     }
 }
