@@ -165,7 +165,7 @@ namespace ITPlanSolution
 							mainDs[i].Values[mainDs.GetColIndex("PreviousStepComment")].Set(true);
 						// Categories drive row-specific actions; a row can carry both, joined as
 						// "ResolveResponsibleNotFound,Delegate".
-						if (mainDs.GetString(i, "WorkflowStep.LastError").Equals(WorkflowErrors.ResolvingResponsibleNotFound.ToString()))
+						if (mainDs.GetString(i, "WorkflowStep.LastError").Equals(WorkflowErrors.StepResponsiblesNotFound.ToString()))
 							mainDs[i].Category = "ResolveResponsibleNotFound";
 						// Start steps never get the Delegate category, even when the button flag
 						// is set.

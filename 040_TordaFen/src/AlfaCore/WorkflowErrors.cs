@@ -7,8 +7,6 @@ namespace AlfaCore
     {
         None = 0,
         StepResponsiblesNotFound = 1,
-        /// Names that the callers use for StepResponsiblesNotFound.
-        ResolvingResponsibleNotFound = StepResponsiblesNotFound,
         /// New member: the step may not be executed, an error of its own that the delegation editor tests for.
         NoExecutionAllowed = 2,
     }
