@@ -403,7 +403,7 @@ namespace BradaNex
         if (set.Count == 0)
           return;
 
-        WorkflowRescanModes rescanMode = WorkflowRescanModes.ScanUncompletedSteps;
+        WorkflowRescanModes rescanMode = WorkflowRescanModes.SkipDelegatedSteps;
         String sRescanMode = ((NameValueCollection)arguments.ResultArguments)["RescanMode"];
         // Without RescanMode, uncompleted steps are scanned. Enum.TryParse is case-sensitive here
         // and also accepts numeric strings. An unparseable value throws before any workflow is

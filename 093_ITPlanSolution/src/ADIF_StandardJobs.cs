@@ -350,7 +350,7 @@ namespace ITPlanSolution
                 lArgument = anImport.Arguments.UserArgs["@RescanResponsibility"];
                 if (!string.IsNullOrEmpty(lArgument) && !lArgument.Equals("NULL"))
                 {
-                    WorkflowRescanModes lMode = WorkflowRescanModes.Complete;
+                    WorkflowRescanModes lMode = WorkflowRescanModes.SkipDelegatedSteps;
 
                     string lModeArgument = anImport.Arguments.UserArgs["@RescanResponsibilityMode"];
                     // The mode stays Complete only when the argument is absent. A value that is

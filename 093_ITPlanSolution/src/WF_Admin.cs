@@ -711,13 +711,13 @@ namespace ITPlanSolution
 					anInfo.NextOperation = ButtonOperation.Refresh;
                     break;
         		case "ResetDelegation":
-                    RescanResponsibility(anInfo, WorkflowRescanModes.ReEvaluateAndClearSteps);
+                    RescanResponsibility(anInfo, WorkflowRescanModes.ResetDelegation);
                     break;
         		case "ReapplyStepDelegation":
-                    RescanResponsibility(anInfo, WorkflowRescanModes.ReApplyStepProcessors);
+                    RescanResponsibility(anInfo, WorkflowRescanModes.ReapplyStepDelegation);
                     break;
         		case "SkipDelegatedSteps":
-                    RescanResponsibility(anInfo, WorkflowRescanModes.ReEvaluateAndSkipSteps);
+                    RescanResponsibility(anInfo, WorkflowRescanModes.SkipDelegatedSteps);
                     break;
         		case "WithdrawWorkflows":
                     // Workflows that cannot be read are skipped and left out of successCount.
