@@ -422,7 +422,7 @@ public class AlfaBuildHandler
         {
             Version = "11.7",
             ValidUntil = DateTime.Now.AddDays(1),
-            EnvironmentType = FenlaNex.Licensing.General.EnvironmentType.Test,
+            EnvironmentType = FenlaNex.Licensing.General.EnvironmentType.None,
             InstanceType = FenlaNex.Licensing.General.InstanceType.Standard,
             LicensedEnvironment = FenlaNex.Licensing.General.LicenseType.Standard,
             CustomerName = "Briritor"

@@ -21,8 +21,6 @@ namespace FenlaNex.Licensing.General
         /// The Description text is the label shown for the environment.
         /// </summary>
         [Description("Internal (Only used inside Briritor Obrelin)")]
-        Internal,
-        /// Names that the callers use with no licensed meaning: None (nothing licensed).
-        Test = None,
+        Internal
     }
 }
