@@ -423,7 +423,7 @@ public class AlfaBuildHandler
             Version = "11.7",
             ValidUntil = DateTime.Now.AddDays(1),
             EnvironmentType = FenlaNex.Licensing.General.EnvironmentType.None,
-            InstanceType = FenlaNex.Licensing.General.InstanceType.Standard,
+            InstanceType = FenlaNex.Licensing.General.InstanceType.None,
             LicensedEnvironment = FenlaNex.Licensing.General.LicenseType.Standard,
             CustomerName = "Briritor"
         };

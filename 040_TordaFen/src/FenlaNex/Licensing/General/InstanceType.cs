@@ -14,8 +14,6 @@ namespace FenlaNex.Licensing.General
         [Description("Validation")]
         Validation,
         [Description("Development")]
-        Development,
-        /// Names that the callers use with no licensed meaning: None (nothing licensed).
-        Standard = None,
+        Development
     }
 }
