@@ -424,7 +424,7 @@ public class AlfaBuildHandler
             ValidUntil = DateTime.Now.AddDays(1),
             EnvironmentType = FenlaNex.Licensing.General.EnvironmentType.None,
             InstanceType = FenlaNex.Licensing.General.InstanceType.None,
-            LicensedEnvironment = FenlaNex.Licensing.General.LicenseType.Standard,
+            LicensedEnvironment = FenlaNex.Licensing.General.LicenseType.None,
             CustomerName = "Briritor"
         };
 

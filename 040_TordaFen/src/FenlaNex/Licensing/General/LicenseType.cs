@@ -14,8 +14,6 @@ namespace FenlaNex.Licensing.General
         [Description("Internal - Application Access")]
         InternalAppAccess,
         [Description("Internal - Configuration Access")]
-        InternalConfigAccess,
-        /// Names that the callers use with no licensed meaning: None (nothing licensed).
-        Standard = None,
+        InternalConfigAccess
     }
 }
