@@ -84,7 +84,7 @@ namespace ITPlanSolution
                 // selector callbacks always find a known target.
                 if (string.IsNullOrEmpty(Cntx.GetStrValue(aView.BaseReference, "NotificationTarget")))
                 {
-                    Cntx.PutValue(aView.BaseReference, "NotificationTarget", DataQualityRulesManager.NoticationTargetEnum.ROLETYPE.ToString());
+                    Cntx.PutValue(aView.BaseReference, "NotificationTarget", DataQualityRulesManager.NoticationTargetEnum.DirectObjectRoles.ToString());
                 }
 
                 // This has to be set before any control data callback runs, because
@@ -446,13 +446,13 @@ namespace ITPlanSolution
         public void OnGetControlSelector(IAlfaView aView, IAlfaControl aCtrl)
         {
             string aTarget = Cntx.GetStrValue(aView.BaseReference, "NotificationTarget");
-            if(aTarget == DataQualityRulesManager.NoticationTargetEnum.DOMAIN.ToString())
+            if(aTarget == DataQualityRulesManager.NoticationTargetEnum.AssignedCapabilities.ToString())
             {
                 aCtrl.ControlDef.ObjectSelector = "StandardSelector:DOM_SelectorDef";
                 aCtrl.ControlDef.SelectedClass = "Domain";
                 aCtrl.Enabled = true;
             }
-            else if (aTarget == DataQualityRulesManager.NoticationTargetEnum.ORGAUNIT.ToString())
+            else if (aTarget == DataQualityRulesManager.NoticationTargetEnum.AssignedOwningOrganization.ToString())
             {
                 aCtrl.ControlDef.ObjectSelector = "StandardSelector:ORG_SelectorDef";
                 aCtrl.ControlDef.SelectedClass = "OrgaUnit";
@@ -476,11 +476,11 @@ namespace ITPlanSolution
         public void OnGetControlSelector_UserGroup(IAlfaView aView, IAlfaControl aCtrl)
         {
             string aTarget = Cntx.GetStrValue(aView.BaseReference, "NotificationTarget");
-            if (aTarget == DataQualityRulesManager.NoticationTargetEnum.DOMAIN.ToString())
+            if (aTarget == DataQualityRulesManager.NoticationTargetEnum.AssignedCapabilities.ToString())
             {
                 aCtrl.Enabled = true;
             }
-            else if (aTarget == DataQualityRulesManager.NoticationTargetEnum.ORGAUNIT.ToString())
+            else if (aTarget == DataQualityRulesManager.NoticationTargetEnum.AssignedOwningOrganization.ToString())
             {
                 aCtrl.Enabled = true;
             }
@@ -503,13 +503,13 @@ namespace ITPlanSolution
             ds.AddColumn("Name", AlfaValueType.String, false);
             ds.AddEmptyRow();
 
-            ds.PutValue(ds.Count - 1, "Name", new AlfaCore.AlfaStrValue(DataQualityRulesManager.NoticationTargetEnum.ROLETYPE.ToString(), EnumCommonExtensions.GetDescription(DataQualityRulesManager.NoticationTargetEnum.ROLETYPE).TranslateMM()));
+            ds.PutValue(ds.Count - 1, "Name", new AlfaCore.AlfaStrValue(DataQualityRulesManager.NoticationTargetEnum.DirectObjectRoles.ToString(), EnumCommonExtensions.GetDescription(DataQualityRulesManager.NoticationTargetEnum.DirectObjectRoles).TranslateMM()));
 
             ds.AddEmptyRow();
-            ds.PutValue(ds.Count - 1, "Name", new AlfaCore.AlfaStrValue(DataQualityRulesManager.NoticationTargetEnum.ORGAUNIT.ToString(), EnumCommonExtensions.GetDescription(DataQualityRulesManager.NoticationTargetEnum.ORGAUNIT).TranslateMM()));
+            ds.PutValue(ds.Count - 1, "Name", new AlfaCore.AlfaStrValue(DataQualityRulesManager.NoticationTargetEnum.AssignedOwningOrganization.ToString(), EnumCommonExtensions.GetDescription(DataQualityRulesManager.NoticationTargetEnum.AssignedOwningOrganization).TranslateMM()));
 
             ds.AddEmptyRow();
-            ds.PutValue(ds.Count - 1, "Name", new AlfaCore.AlfaStrValue(DataQualityRulesManager.NoticationTargetEnum.DOMAIN.ToString(), EnumCommonExtensions.GetDescription(DataQualityRulesManager.NoticationTargetEnum.DOMAIN).TranslateMM()));
+            ds.PutValue(ds.Count - 1, "Name", new AlfaCore.AlfaStrValue(DataQualityRulesManager.NoticationTargetEnum.AssignedCapabilities.ToString(), EnumCommonExtensions.GetDescription(DataQualityRulesManager.NoticationTargetEnum.AssignedCapabilities).TranslateMM()));
 
             ds.Select(notiTarget, true);
 
@@ -530,15 +530,15 @@ namespace ITPlanSolution
                 QuanoLix.AlfaStrArray sourceClassNames = new QuanoLix.AlfaStrArray();
                 // For role type targets, the role types come from the rule's own target classes.
                 // For org unit or domain targets, they come from that single class.
-                if (notiTarget == DataQualityRulesManager.NoticationTargetEnum.ROLETYPE.ToString())
+                if (notiTarget == DataQualityRulesManager.NoticationTargetEnum.DirectObjectRoles.ToString())
                 {
                     sourceClassNames = Cntx.GetStrArrayValue(aView.BaseReference, "TargetClasses");
                 }
-                else if (notiTarget == DataQualityRulesManager.NoticationTargetEnum.ORGAUNIT.ToString())
+                else if (notiTarget == DataQualityRulesManager.NoticationTargetEnum.AssignedOwningOrganization.ToString())
                 {
                     sourceClassNames.Add("OrgaUnit");
                 }
-                else if (notiTarget == DataQualityRulesManager.NoticationTargetEnum.DOMAIN.ToString())
+                else if (notiTarget == DataQualityRulesManager.NoticationTargetEnum.AssignedCapabilities.ToString())
                 {
                     sourceClassNames.Add("Domain");
                 }

@@ -42,9 +42,7 @@ namespace AlfaCore.DataQualityRules
            [Description("Assigned Owning Organization")]
            AssignedOwningOrganization = 1,
            [Description("Assigned Capabilities")]
-           AssignedCapabilities = 2,
-           /// Names that the callers use for the notification targets.
-           ROLETYPE = DirectObjectRoles, ORGAUNIT = AssignedOwningOrganization, DOMAIN = AssignedCapabilities,
+           AssignedCapabilities = 2
         }
 
         private Hashtable violatedDataQualityRulesHash = new Hashtable();
