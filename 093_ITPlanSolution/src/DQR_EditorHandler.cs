@@ -1159,7 +1159,7 @@ namespace ITPlanSolution
                     {
                         // Contains is used rather than equality, so any severity whose native
                         // value includes the "unknown" name is hidden.
-                        if (item.NativeValue.Contains(DataQualityRulesManager.DataQualityRuleSeverity.unknown.ToString()))
+                        if (item.NativeValue.Contains(DataQualityRulesManager.DataQualityRuleSeverity.None.ToString()))
                         {
                             //Skip the unknown option
                             continue;

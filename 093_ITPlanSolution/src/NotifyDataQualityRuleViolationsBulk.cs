@@ -155,7 +155,7 @@ namespace ITPlanSolution
 				DataQualityRulesManager.DataQualityRuleSeverity thresholdSeverity = DataQualityRulesManager.GetSeverityEnum(minSeverity);
 				// Critical is rejected as a threshold. Any other value decides below which
 				// severities are kept.
-				if (thresholdSeverity == DataQualityRulesManager.DataQualityRuleSeverity.Critical)
+				if (thresholdSeverity == DataQualityRulesManager.DataQualityRuleSeverity.Error)
 				{
 					sMessage = string.Format(Tr.Translate(AlfaError.ADIF_INVALIDSEVERITY.GetDescription()), minSeverity);
 					throw new AlfaCoreException(sMessage);
@@ -213,28 +213,28 @@ namespace ITPlanSolution
 
 					AlfaStrArray saSeveritiesToNotify = new AlfaStrArray();
 
-					saSeveritiesToNotify.Add(DataQualityRulesManager.GetEnumName(ms, DataQualityRulesManager.DataQualityRuleSeverity.Critical));
-					saSeveritiesToNotify.Add(DataQualityRulesManager.GetEnumName(ms, DataQualityRulesManager.DataQualityRuleSeverity.Serious));
+					saSeveritiesToNotify.Add(DataQualityRulesManager.GetEnumName(ms, DataQualityRulesManager.DataQualityRuleSeverity.Error));
 					saSeveritiesToNotify.Add(DataQualityRulesManager.GetEnumName(ms, DataQualityRulesManager.DataQualityRuleSeverity.Warning));
-					saSeveritiesToNotify.Add(DataQualityRulesManager.GetEnumName(ms, DataQualityRulesManager.DataQualityRuleSeverity.Information));
+					saSeveritiesToNotify.Add(DataQualityRulesManager.GetEnumName(ms, DataQualityRulesManager.DataQualityRuleSeverity.Warning));
+					saSeveritiesToNotify.Add(DataQualityRulesManager.GetEnumName(ms, DataQualityRulesManager.DataQualityRuleSeverity.Hint));
 
 					// The list starts with all four severities, and entries are removed based on
 					// the threshold. With Serious, Critical is dropped. With Warning, Serious and
 					// Critical are dropped. With Information, only Information remains.
-					if (thresholdSeverity == DataQualityRulesManager.DataQualityRuleSeverity.Serious)
+					if (thresholdSeverity == DataQualityRulesManager.DataQualityRuleSeverity.Warning)
 					{
-						saSeveritiesToNotify.Remove(DataQualityRulesManager.GetEnumName(ms, DataQualityRulesManager.DataQualityRuleSeverity.Critical));
+						saSeveritiesToNotify.Remove(DataQualityRulesManager.GetEnumName(ms, DataQualityRulesManager.DataQualityRuleSeverity.Error));
 					}
 					else if (thresholdSeverity == DataQualityRulesManager.DataQualityRuleSeverity.Warning)
 					{
-						saSeveritiesToNotify.Remove(DataQualityRulesManager.GetEnumName(ms, DataQualityRulesManager.DataQualityRuleSeverity.Serious));
-						saSeveritiesToNotify.Remove(DataQualityRulesManager.GetEnumName(ms, DataQualityRulesManager.DataQualityRuleSeverity.Critical));
+						saSeveritiesToNotify.Remove(DataQualityRulesManager.GetEnumName(ms, DataQualityRulesManager.DataQualityRuleSeverity.Warning));
+						saSeveritiesToNotify.Remove(DataQualityRulesManager.GetEnumName(ms, DataQualityRulesManager.DataQualityRuleSeverity.Error));
 					}
-					else if (thresholdSeverity == DataQualityRulesManager.DataQualityRuleSeverity.Information)
+					else if (thresholdSeverity == DataQualityRulesManager.DataQualityRuleSeverity.Hint)
 					{
 						saSeveritiesToNotify.Remove(DataQualityRulesManager.GetEnumName(ms, DataQualityRulesManager.DataQualityRuleSeverity.Warning));
-						saSeveritiesToNotify.Remove(DataQualityRulesManager.GetEnumName(ms, DataQualityRulesManager.DataQualityRuleSeverity.Serious));
-						saSeveritiesToNotify.Remove(DataQualityRulesManager.GetEnumName(ms, DataQualityRulesManager.DataQualityRuleSeverity.Critical));
+						saSeveritiesToNotify.Remove(DataQualityRulesManager.GetEnumName(ms, DataQualityRulesManager.DataQualityRuleSeverity.Warning));
+						saSeveritiesToNotify.Remove(DataQualityRulesManager.GetEnumName(ms, DataQualityRulesManager.DataQualityRuleSeverity.Error));
 					}
 
 					// We create a new table with all findings

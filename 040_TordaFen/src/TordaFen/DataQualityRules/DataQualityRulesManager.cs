@@ -54,8 +54,6 @@ namespace AlfaCore.DataQualityRules
             Hint,
             Warning,
             Error,
-            /// Names that the callers use for Error, Warning, Hint and None.
-            Critical = Error, Serious = Warning, Information = Hint, unknown = None,
         }
 
         static Lazy<AlfaEnum>? _severityEnumCollection;
