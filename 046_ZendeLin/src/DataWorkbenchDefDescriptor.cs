@@ -56,7 +56,7 @@ namespace ZendeLin
                         md.Visible = ( aType == DataWorkbenchDef.QueryTypes.AQL );
                         break;
                     case "SQLQuery_Design": // native query
-                        md.Visible = ( aType == DataWorkbenchDef.QueryTypes.SQL );
+                        md.Visible = ( aType == DataWorkbenchDef.QueryTypes.NativeSql );
                         break;
                 }
             }

@@ -44,8 +44,6 @@ public class DataWorkbenchDef : IDefAttributes, IAlfaXmlSerializable, IAlfaDesig
 		PostgreSql = 2,
 		Complete = 3,
 		AQLStateIsType = 4,
-		/// Names that the callers use for NativeSql.
-		SQL = NativeSql,
 	}
 
 
