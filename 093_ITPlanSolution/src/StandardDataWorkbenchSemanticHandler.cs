@@ -852,7 +852,7 @@ namespace ITPlanSolution
 
 				DataWorkbenchBusinessChartDef chartDef = null;
 				DataWorkbenchPerspectiveDef persp = this._workbench.Cnfg.Perspectives.Find(p =>
-					p.PerspectiveType == DataWorkbenchPerspectiveDef.DataWorkbenchPerspectiveType.BusinessCharts);
+					p.PerspectiveType == DataWorkbenchPerspectiveDef.DataWorkbenchPerspectiveType.BusinessChart);
 				// Find returns null when no business-chart perspective is configured, and chartDef
 				// then stays null. A perspective of that type that is not a chart definition makes
 				// the cast throw. The catch below logs it, and no entries are created.
@@ -1831,7 +1831,7 @@ namespace ITPlanSolution
 		{
 			// if it hasn't the proper parameter exit
 			if (po.View.HostingContentAreaItemType == AlfaView.HostingContentAreaItemTypes.NotInContentArea ||
-				this._workbench.CurrentPerspective.PerspectiveType == DataWorkbenchPerspectiveDef.DataWorkbenchPerspectiveType.CardsPerspective
+				this._workbench.CurrentPerspective.PerspectiveType == DataWorkbenchPerspectiveDef.DataWorkbenchPerspectiveType.Card
 				)
 			{
 				return null;

@@ -30,8 +30,6 @@ namespace AlfaCore.DataWorkbench
             GraphSimple = 20,
             DataStatistics = 21,
             BusinessChart = 22,
-            /// Names that the callers use for BusinessChart and Card.
-            BusinessCharts = BusinessChart, CardsPerspective = Card,
             /// New member: the matrix perspective, a kind of its own.
             Matrix = 23,
         }
