@@ -212,7 +212,7 @@ namespace ZendeLin
 			{
 				AlfaStrArray names = new AlfaStrArray();
 
-				if (dwtd.RelationalConnectionType == DataWorkbenchSubEntryDef.RelationalConnectionTypes.ByReference)
+				if (dwtd.RelationalConnectionType == DataWorkbenchSubEntryDef.RelationalConnectionTypes.FromUpToDown)
 				{
 					// For ByReference, the offered classes are the types that the parent class's
 					// own properties point to.
@@ -299,7 +299,7 @@ namespace ZendeLin
 			{
 				AlfaStrArray names = new AlfaStrArray();
 
-				if (dwtd.RelationalConnectionType == DataWorkbenchSubEntryDef.RelationalConnectionTypes.ByReference)
+				if (dwtd.RelationalConnectionType == DataWorkbenchSubEntryDef.RelationalConnectionTypes.FromUpToDown)
 				{
 					string parentClassName = this.parentClassStereotypeName.Split(':')[0];
 					// A stereotype suffix is removed because properties are typed by class. For

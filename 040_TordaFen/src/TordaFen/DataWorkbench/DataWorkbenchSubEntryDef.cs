@@ -70,8 +70,6 @@ namespace AlfaCore.DataWorkbench
 			FromUpToDown = 0, // from parent to child
 			FromDownToUp = 1,  // from child to parent
 			UpToDown = 2,
-			/// No meaning readable from the callers: FromUpToDown (0).
-			ByReference = FromUpToDown,
 		}
 					
 		public RelationalConnectionTypes RelationalConnectionType { get; set; }
