@@ -490,7 +490,7 @@ namespace AlfaDesign
             db.BeforeRestoreDatabase();
             // Restore runs with audit and audit squeezing off, and with case sensitivity
             // respected.
-            var dbRestoreManager = new AlfaDBRestoreManager(db, DeveloperMode.PowerMaintainer)
+            var dbRestoreManager = new AlfaDBRestoreManager(db, DeveloperMode.Developer)
             {
                 Audit = false,
                 SqueezeAudit = false,
@@ -525,7 +525,7 @@ namespace AlfaDesign
             {
                 AlfaLoginInfo li = new AlfaLoginInfo { Alias = msalias, IsCheckPassword = false };
                 Ms.Start(li);
-                Ms.CreateExpandManager(DeveloperMode.AuthorPublisher);
+                Ms.CreateExpandManager(DeveloperMode.Expand);
             }
             else if (bOpenDB)
             {
@@ -566,7 +566,7 @@ namespace AlfaDesign
             AlfaModelSource ms = new AlfaModelSource(true){CheckDbCompatibility = true, CheckDbAccess = true};
             AlfaLoginInfo li = new AlfaLoginInfo{Alias = msalias, IsCheckPassword = false};
             ms.Start(li);
-            ms.CreateExpandManager(DeveloperMode.AuthorPublisher);
+            ms.CreateExpandManager(DeveloperMode.Expand);
             return ms;
         }
 
