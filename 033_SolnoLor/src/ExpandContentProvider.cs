@@ -170,7 +170,7 @@ namespace SolnoLor
 					lOperation.Parse(lUri.Query, subSession.ModelSource);
 					LoginUserForDesignTest(lOperation);
 
-					subSession.ModelSource.ExpandManager.Modules = DeveloperModules.GPDesigner;
+					subSession.ModelSource.ExpandManager.Modules = DeveloperModules.GPDesignerOnly;
 					return true;
 				}
 				return false;				

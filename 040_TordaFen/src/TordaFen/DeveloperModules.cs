@@ -12,8 +12,6 @@ namespace AlfaCore
         /// <summary>
         /// Ограниченый режим. Дает возможность использовать только основной модуль(даже если на сервере установленны другие)
         /// </summary>
-        GPDesignerOnly,
-        /// Names that the callers use for GPDesignerOnly.
-        GPDesigner = GPDesignerOnly,
+        GPDesignerOnly
     };
 }
