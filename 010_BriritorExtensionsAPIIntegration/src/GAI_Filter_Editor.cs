@@ -560,7 +560,7 @@ namespace Briritor.Extensions.APIIntegration
 							AlfaDataSet newDs = Cntx.CreateStringDataSet(prop.TypeInfo, false, true, false);
 
 							AlfaDataSetCellInfo rowCell = row.CreateCellInfo(ExportMappingDataSetColumn.SubClass.Index, newDs);
-							rowCell.ValueChangeBehaviour = DsInfoBase.ValueChangeAction.Highlight;
+							rowCell.ValueChangeBehaviour = DsInfoBase.ValueChangeAction.None;
 							rowCell.ReadOnly = false;
 						}
 						else if (!string.IsNullOrWhiteSpace(subClass))
@@ -613,7 +613,7 @@ namespace Briritor.Extensions.APIIntegration
 				AlfaDataSet ds = Cntx.CreateStringDataSet(names, true, true, false);
 
 				AlfaDataSetCellInfo rowCell = row.CreateCellInfo(ExportMappingDataSetColumn.SubClassProperty.Index, ds);
-				rowCell.ValueChangeBehaviour = DsInfoBase.ValueChangeAction.Highlight;
+				rowCell.ValueChangeBehaviour = DsInfoBase.ValueChangeAction.None;
 
 				return;
 			}
@@ -629,7 +629,7 @@ namespace Briritor.Extensions.APIIntegration
 				AlfaDataSet newDs = Cntx.CreateStringDataSet(subProp.TypeInfo, false, true, false);
 
 				AlfaDataSetCellInfo rowCell = r.CreateCellInfo(ExportMappingDataSetColumn.SubClass.Index, newDs);
-				rowCell.ValueChangeBehaviour = DsInfoBase.ValueChangeAction.Highlight;
+				rowCell.ValueChangeBehaviour = DsInfoBase.ValueChangeAction.None;
 
 				newRows.Add(r);
 				return;

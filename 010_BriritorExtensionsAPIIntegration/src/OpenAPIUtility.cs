@@ -64,7 +64,7 @@ namespace Briritor.Extensions.APIIntegration
                   rowOperationP.Values[keyIndex].Set(value);
                   // ValueUnique marks this cell as a single choice from the enum list. A change to
                   // it can trigger a refill of the payload rows through FillPayload.
-                  rowOperationP.CreateCellInfo(valueIndx, dsEnums).ValueChangeBehaviour = DsInfoBase.ValueChangeAction.ValueUnique;
+                  rowOperationP.CreateCellInfo(valueIndx, dsEnums).ValueChangeBehaviour = DsInfoBase.ValueChangeAction.None;
                   var op = operationType.Value;
                   if (op.Extensions.TryGetValue("x-pagination", out var extPagination))
                   {
@@ -1264,11 +1264,11 @@ namespace Briritor.Extensions.APIIntegration
                }
                // An array row gets a secondary report picker. Its own column lists stay read-only
                // until ReFillReportColumns attaches that report's columns.
-               row.CreateCellInfo(GAIExportReportMappingDSColumn.SecondaryReport.Index, dsReports).ValueChangeBehaviour = DsInfoBase.ValueChangeAction.ValueUnique;
+               row.CreateCellInfo(GAIExportReportMappingDSColumn.SecondaryReport.Index, dsReports).ValueChangeBehaviour = DsInfoBase.ValueChangeAction.None;
             }
             else
             {
-               row.CreateCellInfo(GAIExportReportMappingDSColumn.ReportColumn.Index, dsRange).ValueChangeBehaviour = DsInfoBase.ValueChangeAction.ValueUnique;
+               row.CreateCellInfo(GAIExportReportMappingDSColumn.ReportColumn.Index, dsRange).ValueChangeBehaviour = DsInfoBase.ValueChangeAction.None;
                if (row.Parent == null)
                {
                   path += "." + paramName;
@@ -1629,7 +1629,7 @@ namespace Briritor.Extensions.APIIntegration
             AlfaDataSetRow row = dsRet.AddEmptyRow();
             row.Values[dsRet.GetColIndex("ParameterName")].Set(attr.Name);
             row.Values[dsRet.GetColIndex("ParameterType")].Set(attr.DataType);
-            row.CreateCellInfo(dsRet.GetColIndex("ClassProperty"), ds).ValueChangeBehaviour = DsInfoBase.ValueChangeAction.ValueUnique;
+            row.CreateCellInfo(dsRet.GetColIndex("ClassProperty"), ds).ValueChangeBehaviour = DsInfoBase.ValueChangeAction.None;
          }
 
          CommonUtils.CreateDummyRowReference(APICntx.Cntx, dsRet, null);

@@ -2640,11 +2640,11 @@ namespace Briritor.Extensions.APIIntegration
                         // The primary report column is offered for arrays but stays read-only
                         // until a secondary report is chosen. ReFillReportColumns then unlocks it.
                         row.CreateCellInfo((int)ExportReportMappingDataSetColumn.PrimaryReportColumn.Index, dsRange).ReadOnly = true;
-                        row.CreateCellInfo(ExportReportMappingDataSetColumn.SecondaryReport.Index, dsReports).ValueChangeBehaviour = DsInfoBase.ValueChangeAction.ResetCellInformation;
+                        row.CreateCellInfo(ExportReportMappingDataSetColumn.SecondaryReport.Index, dsReports).ValueChangeBehaviour = DsInfoBase.ValueChangeAction.None;
 
                         break;
                     default:
-                        row.CreateCellInfo(ExportReportMappingDataSetColumn.ParameterReportColumn.Index, dsRange).ValueChangeBehaviour = DsInfoBase.ValueChangeAction.ResetCellInformation;
+                        row.CreateCellInfo(ExportReportMappingDataSetColumn.ParameterReportColumn.Index, dsRange).ValueChangeBehaviour = DsInfoBase.ValueChangeAction.None;
                         if (row.Parent == null)
                             strPath = strPath + "." + strShemaParameterName;
                         else

@@ -167,8 +167,8 @@ namespace Briritor.Extensions.Apptio
                                  string.Equals(item.sColName, "xColumn_Date", StringComparison.OrdinalIgnoreCase) || string.Equals(item.sColName, "xColumn_Value", StringComparison.OrdinalIgnoreCase);
                 if (!ignoreEdit)
                 {
-                    anRow.CreateCellInfo(iColIdx_ColType, anColTypes).ValueChangeBehaviour = DsInfoBase.ValueChangeAction.CheckContextFunctionEnabled;
-                    anRow.CreateCellInfo(iColIdx_ColType, false).ValueChangeBehaviour = DsInfoBase.ValueChangeAction.CheckContextFunctionEnabled;
+                    anRow.CreateCellInfo(iColIdx_ColType, anColTypes).ValueChangeBehaviour = DsInfoBase.ValueChangeAction.None;
+                    anRow.CreateCellInfo(iColIdx_ColType, false).ValueChangeBehaviour = DsInfoBase.ValueChangeAction.None;
                 }
                 // Settings saved earlier for a column take priority over the defaults from the
                 // service; a column counts as known only when its stored type is not Unknow.

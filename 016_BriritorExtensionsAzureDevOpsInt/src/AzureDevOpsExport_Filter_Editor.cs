@@ -718,7 +718,7 @@ namespace Briritor.Extensions.AzureDevOpsInterface
                 {
                     AlfaDataSet ds = Cntx.CreateStringDataSet(prop.TypeInfo, false, true);
                     AlfaDataSetCellInfo ci = row.CreateCellInfo(ExportMappingDataSetColumn.SubClass.Index, ds);
-                    ci.ValueChangeBehaviour = DsInfoBase.ValueChangeAction.Clear;
+                    ci.ValueChangeBehaviour = DsInfoBase.ValueChangeAction.None;
                     ci.ReadOnly = false;
                 }
                 else if (!string.IsNullOrWhiteSpace(subClass))
@@ -770,7 +770,7 @@ namespace Briritor.Extensions.AzureDevOpsInterface
             {
                 AlfaStrArray subClassProperty1 = subClass.GetGlobalPropertiesNames();
                 AlfaDataSet ds1 = Cntx.CreateStringDataSet(subClassProperty1, true, true);
-                row.CreateCellInfo(ExportMappingDataSetColumn.SubClassProperty.Index, ds1).ValueChangeBehaviour = DsInfoBase.ValueChangeAction.Clear;
+                row.CreateCellInfo(ExportMappingDataSetColumn.SubClassProperty.Index, ds1).ValueChangeBehaviour = DsInfoBase.ValueChangeAction.None;
                 return;
             }
 
@@ -784,7 +784,7 @@ namespace Briritor.Extensions.AzureDevOpsInterface
             {
                 AlfaDataSetRow newRow = row.CreateSubRow();
                 AlfaDataSet ds = Cntx.CreateStringDataSet(prop.TypeInfo, false, true);
-                newRow.CreateCellInfo(ExportMappingDataSetColumn.SubClass.Index, ds).ValueChangeBehaviour = DsInfoBase.ValueChangeAction.Clear;
+                newRow.CreateCellInfo(ExportMappingDataSetColumn.SubClass.Index, ds).ValueChangeBehaviour = DsInfoBase.ValueChangeAction.None;
                 newRows.Add(newRow);
 
                 return;

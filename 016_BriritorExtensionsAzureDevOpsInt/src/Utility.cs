@@ -1262,12 +1262,12 @@ namespace Briritor.Extensions.AzureDevOpsInterface
                     primColumnCInfo.ReadOnly = true;
 
                     AlfaDataSetCellInfo primRepCInfo = row.CreateCellInfo(ADOExportReportMappingDSColumn.SecondaryReport.Index, dsReports);
-                    primRepCInfo.ValueChangeBehaviour = DsInfoBase.ValueChangeAction.RefreshIfRequired;
+                    primRepCInfo.ValueChangeBehaviour = DsInfoBase.ValueChangeAction.SubmitDataSet;
                 }
                 else
                 {
                     AlfaDataSetCellInfo cInfo = row.CreateCellInfo(ADOExportReportMappingDSColumn.ReportColumn.Index, dsRange);
-                    cInfo.ValueChangeBehaviour = DsInfoBase.ValueChangeAction.RefreshIfRequired;
+                    cInfo.ValueChangeBehaviour = DsInfoBase.ValueChangeAction.SubmitDataSet;
                     if (row.Parent == null)
                     {
                         path = path + "." + paramSimpleName;

@@ -202,7 +202,7 @@ namespace Briritor.Extensions.Core
             AlfaDataSetCellInfo info = ds.GetCellInfo(0, ds.GetColIndex("ValueImage"));
             info.ChoicePresentationStyle = QuanoLix.InplaceEditChoicePresentationStyle.Table;
             info.ObjectSelector = "StandardSelector:APP_SelectorDef";
-            info.ValueChangeBehaviour = DsInfoBase.ValueChangeAction.VC_SubmitOnChange;
+            info.ValueChangeBehaviour = DsInfoBase.ValueChangeAction.SubmitDataSet;
             anObject.DataSet = ds;
         }
     }

@@ -68,7 +68,7 @@ namespace Briritor.Extensions.Core
 
                 arow1[0].Set(false);
                 arow2[0].Set(false);
-                info.ValueChangeBehaviour = DsInfoBase.ValueChangeAction.VC_SubmitOnChange;
+                info.ValueChangeBehaviour = DsInfoBase.ValueChangeAction.SubmitDataSet;
                 _presentationDataSet = ds;
             }
         }

@@ -1224,14 +1224,14 @@ namespace Briritor.Extensions.MPPIntegration
                     // With the Refresh behaviour, a change to the name cell raises the
                     // master-property-changed event, and PrtStererotypeUpdate then rebuilds the
                     // rows below.
-                    oRow.CreateCellInfo(iStNameIndex, _oNaDataSet).ValueChangeBehaviour = DsInfoBase.ValueChangeAction.Refresh;
-                    oRow.CreateCellInfo(iStNameIndex, false).ValueChangeBehaviour = DsInfoBase.ValueChangeAction.Refresh;
+                    oRow.CreateCellInfo(iStNameIndex, _oNaDataSet).ValueChangeBehaviour = DsInfoBase.ValueChangeAction.SubmitDataSet;
+                    oRow.CreateCellInfo(iStNameIndex, false).ValueChangeBehaviour = DsInfoBase.ValueChangeAction.SubmitDataSet;
                     oRow.Values[iStNameIndex].Set("NA");
                     continue;
                 }
                 var oStDataSet = GetLevelBasedStereotypes(string.Empty, oPrjStereoType);
-                oRow.CreateCellInfo(iStNameIndex, oStDataSet).ValueChangeBehaviour = DsInfoBase.ValueChangeAction.Refresh;
-                oRow.CreateCellInfo(iStNameIndex, false).ValueChangeBehaviour = DsInfoBase.ValueChangeAction.Refresh;
+                oRow.CreateCellInfo(iStNameIndex, oStDataSet).ValueChangeBehaviour = DsInfoBase.ValueChangeAction.SubmitDataSet;
+                oRow.CreateCellInfo(iStNameIndex, false).ValueChangeBehaviour = DsInfoBase.ValueChangeAction.SubmitDataSet;
             }
         }
 
@@ -1263,8 +1263,8 @@ namespace Briritor.Extensions.MPPIntegration
                 {
                     oLevelBasedStereotypes = GetLevelBasedStereotypes(sPreviousStereotypeName, oPrjStereoType);
                 }
-                oRow.CreateCellInfo(iName, oLevelBasedStereotypes).ValueChangeBehaviour = DsInfoBase.ValueChangeAction.Refresh;
-                oRow.CreateCellInfo(iName, false).ValueChangeBehaviour = DsInfoBase.ValueChangeAction.Refresh;
+                oRow.CreateCellInfo(iName, oLevelBasedStereotypes).ValueChangeBehaviour = DsInfoBase.ValueChangeAction.SubmitDataSet;
+                oRow.CreateCellInfo(iName, false).ValueChangeBehaviour = DsInfoBase.ValueChangeAction.SubmitDataSet;
                 int iSelIndex = oLevelBasedStereotypes.FindRowIndexByValue("Name", item.StereoTypeName);
                 if (iSelIndex != -1)
                 {
@@ -1297,14 +1297,14 @@ namespace Briritor.Extensions.MPPIntegration
                 oRow.CreateCellInfo(iStatus, false);
                 if (iLevel != iCounter)
                 {
-                    oRow.CreateCellInfo(iName, _oNaDataSet).ValueChangeBehaviour = DsInfoBase.ValueChangeAction.Refresh;
-                    oRow.CreateCellInfo(iName, false).ValueChangeBehaviour = DsInfoBase.ValueChangeAction.Refresh;
+                    oRow.CreateCellInfo(iName, _oNaDataSet).ValueChangeBehaviour = DsInfoBase.ValueChangeAction.SubmitDataSet;
+                    oRow.CreateCellInfo(iName, false).ValueChangeBehaviour = DsInfoBase.ValueChangeAction.SubmitDataSet;
                     oRow.Values[iName].Set("NA");
                     continue;
                 }
                 var oLevelBasedStereotypes = GetLevelBasedStereotypes(sPreviousStereotypeName, oPrjStereoType);
-                oRow.CreateCellInfo(iName, oLevelBasedStereotypes).ValueChangeBehaviour = DsInfoBase.ValueChangeAction.Refresh;
-                oRow.CreateCellInfo(iName, false).ValueChangeBehaviour = DsInfoBase.ValueChangeAction.Refresh;
+                oRow.CreateCellInfo(iName, oLevelBasedStereotypes).ValueChangeBehaviour = DsInfoBase.ValueChangeAction.SubmitDataSet;
+                oRow.CreateCellInfo(iName, false).ValueChangeBehaviour = DsInfoBase.ValueChangeAction.SubmitDataSet;
             }
         }
 

@@ -106,7 +106,7 @@ namespace ITPlanSolution
 
                         if(styleAttributeType == "Color")
                         {
-                            cellInfo.ValueChangeBehaviour = AlfaCore.DsInfoBase.ValueChangeAction.UpdateObject;
+                            cellInfo.ValueChangeBehaviour = AlfaCore.DsInfoBase.ValueChangeAction.SubmitDataSet;
                             cellInfo.ReadOnly = false;
                             cellInfo.SubType = AlfaDataSetColSubType.Color;
 
@@ -123,7 +123,7 @@ namespace ITPlanSolution
                         }
                         else if (styleAttributeType == "Image")
                         {
-                            cellInfo.ValueChangeBehaviour = AlfaCore.DsInfoBase.ValueChangeAction.UpdateObject;
+                            cellInfo.ValueChangeBehaviour = AlfaCore.DsInfoBase.ValueChangeAction.SubmitDataSet;
                             cellInfo.ReadOnly = false;
                             cellInfo.SubType = AlfaDataSetColSubType.Image;
 
@@ -150,11 +150,11 @@ namespace ITPlanSolution
                         {
                             // Number and text rows write straight back to the object when edited
                             // but keep their default read-only setting.
-                            cellInfo.ValueChangeBehaviour = AlfaCore.DsInfoBase.ValueChangeAction.UpdateObject;
+                            cellInfo.ValueChangeBehaviour = AlfaCore.DsInfoBase.ValueChangeAction.SubmitDataSet;
                         }
                         else if (styleAttributeType == "String")
                         {
-                            cellInfo.ValueChangeBehaviour = AlfaCore.DsInfoBase.ValueChangeAction.UpdateObject;
+                            cellInfo.ValueChangeBehaviour = AlfaCore.DsInfoBase.ValueChangeAction.SubmitDataSet;
                         }
                     }
                 }

@@ -134,7 +134,7 @@ namespace ITPlanSolution
                                 // The look-ahead picker for Reference uses the selector chosen in
                                 // GetClassSelector for this object's class.
                                 info.ObjectSelector = classSelector;
-                                info.ValueChangeBehaviour = DsInfoBase.ValueChangeAction.EXCLUSIVE;
+                                info.ValueChangeBehaviour = DsInfoBase.ValueChangeAction.None;
                                 break;
                         }                        
                     }

@@ -2049,7 +2049,7 @@ namespace ITPlanSolution
                             {
                                 cellInfo = rowDataToShow.CreateCellInfo(j, false);
                             }
-                            cellInfo.ValueChangeBehaviour = DsInfoBase.ValueChangeAction.OnCellDeactivated;
+                            cellInfo.ValueChangeBehaviour = DsInfoBase.ValueChangeAction.TriggerValueChanged;
                             cellInfo.Tag = "Comment";
                             iCreatedInputCells++;
                           }
@@ -2250,7 +2250,7 @@ namespace ITPlanSolution
                                     GenericInlineEditHelper editHelper =
                                         Cntx.ModelSource.ServiceProvider.GetService(typeof(GenericInlineEditHelper)) as GenericInlineEditHelper;
 
-                                    ci1.ValueChangeBehaviour = DsInfoBase.ValueChangeAction.OnCellDeactivated;
+                                    ci1.ValueChangeBehaviour = DsInfoBase.ValueChangeAction.TriggerValueChanged;
 
                                     if (bMultiselectAns)
                                     {
@@ -2348,7 +2348,7 @@ namespace ITPlanSolution
                                 {
                                     cell = rowDataToShow.CreateCellInfo(j, false);
                                 }
-                                cell.ValueChangeBehaviour = DsInfoBase.ValueChangeAction.OnCellDeactivated;
+                                cell.ValueChangeBehaviour = DsInfoBase.ValueChangeAction.TriggerValueChanged;
                                 cell.Tag = propName;
                                 cell.ReadOnly = false;
 
@@ -2365,7 +2365,7 @@ namespace ITPlanSolution
                                         {
                                             cell.ChoicePresentationStyle = InplaceEditChoicePresentationStyle.TypeAheadWithSelector;
                                             cell.ObjectSelector = strSel;
-                                            cell.ValueChangeBehaviour = DsInfoBase.ValueChangeAction.Immediately;
+                                            cell.ValueChangeBehaviour = DsInfoBase.ValueChangeAction.TriggerValueChanged;
                                             cell.ReadOnly = false;
                                         }
                                     }
@@ -2455,7 +2455,7 @@ namespace ITPlanSolution
                                         {
                                             cellInfo = rowDataToShow.CreateCellInfo(j, false);
                                         }
-                                        cellInfo.ValueChangeBehaviour = DsInfoBase.ValueChangeAction.OnCellDeactivated;
+                                        cellInfo.ValueChangeBehaviour = DsInfoBase.ValueChangeAction.TriggerValueChanged;
                                         cellInfo.Tag = "AnswerText";
                                         iCreatedInputCells++;
                                     }

@@ -151,7 +151,7 @@ namespace ITPlanSolution
 
                 // Change behavior == notify locally
                 // The selected value is supplied in anInfo.Argument as AlfaValue
-                c1.ValueChangeBehaviour = DsInfoBase.ValueChangeAction.NotifyLocal;
+                c1.ValueChangeBehaviour = DsInfoBase.ValueChangeAction.TriggerValueChanged;
 
                 // Second column with DSE controles - initial value is empty
                 AlfaDataSetColInfo c2 = info.CreateColInfo("Dependent on MasterValue", changedOnMasterValueColumnIndex, 20, false);

@@ -325,7 +325,7 @@ namespace ITPlanSolution
                 var rowRangeDs = FillReferenceDataSet(refDs, aRow.Reference);
                 var cellInf = aRow.CreateCellInfo(aColumnIndex, rowRangeDs);
                 cellInf.ValueChangeBehaviour = bSetTriggerPropertyValueChanged
-                    ? DsInfoBase.ValueChangeAction.TriggerPropertyValueChanged
+                    ? DsInfoBase.ValueChangeAction.TriggerValueChanged
                     : DsInfoBase.ValueChangeAction.None;
 
                 cellInf.ReadOnly = false;
@@ -408,7 +408,7 @@ namespace ITPlanSolution
             // Despite its name, this variable holds the ValueChangeAction itself and not a bool.
             var bSetTriggerPropertyValueChanged = reportDef.IsMasterProperty(
                     aProperty.Name, EditableClassViewReportDef.EditableFieldType.ClassProperty)
-                ? DsInfoBase.ValueChangeAction.TriggerPropertyValueChanged
+                ? DsInfoBase.ValueChangeAction.TriggerValueChanged
                 : DsInfoBase.ValueChangeAction.None;
 
             InplaceEditChoicePresentationStyle choicePresentationStyle = GetListPresentationStyleForClassProperty(aProperty.Name);
@@ -473,7 +473,7 @@ namespace ITPlanSolution
                 var cellInf = aDataSet.Info.GetColInfo(aColumnIndex);
                 cellInf.ChoicePresentationStyle = choicePresentationStyle;
                 cellInf.ValueChangeBehaviour = bSetTriggerPropertyValueChanged
-                    ? DsInfoBase.ValueChangeAction.TriggerPropertyValueChanged
+                    ? DsInfoBase.ValueChangeAction.TriggerValueChanged
                     : DsInfoBase.ValueChangeAction.None;
                 return;
             }

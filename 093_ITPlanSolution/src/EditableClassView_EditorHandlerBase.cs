@@ -254,7 +254,7 @@ namespace ITPlanSolution
                         var colInfo = aDataSet.Info.GetColInfo(aColumnIndex);
                         colInfo.Range = rangeDs;
                         colInfo.ValueChangeBehaviour = bSetTriggerValueChangedEvent
-                            ? DsInfoBase.ValueChangeAction.Trigger
+                            ? DsInfoBase.ValueChangeAction.TriggerValueChanged
                             : DsInfoBase.ValueChangeAction.None;
                         // The column-level range already covers all rows, so the remaining rows
                         // need no cell infos.
@@ -263,7 +263,7 @@ namespace ITPlanSolution
 
                     var cellInfo = row.CreateCellInfo(aColumnIndex, rangeDs);
                     cellInfo.ValueChangeBehaviour = bSetTriggerValueChangedEvent
-                        ? DsInfoBase.ValueChangeAction.Trigger
+                        ? DsInfoBase.ValueChangeAction.TriggerValueChanged
                         : DsInfoBase.ValueChangeAction.None;
                     cellInfo.ReadOnly = false;
                 }
@@ -578,7 +578,7 @@ namespace ITPlanSolution
                         // so we have to create copy here, otherwise changes made by event handlers will be altered by refilling ctr ranges on next display
                         var cellInfo = _row.CreateCellInfo(colIndex, false);
                         // Values the range can't map become null instead of being rejected.
-                        cellInfo.ValueChangeBehaviour = DsInfoBase.ValueChangeAction.ConvertToNullValue;
+                        cellInfo.ValueChangeBehaviour = DsInfoBase.ValueChangeAction.None;
                         if (ctr.DataSet != null)
                         {
                             var copyCtrRange = new AlfaDataSet();

@@ -89,7 +89,7 @@ namespace ITPlanSolution
                 _idxColMakeMaster = iCol;
                 AlfaDataSetColInfo dsInfoMakeMaster = new AlfaDataSetColInfo(_colMakeMaster, iCol);
                 dsInfoMakeMaster.ReadOnly = false;
-                dsInfoMakeMaster.ValueChangeBehaviour = DsInfoBase.ValueChangeAction.PushByClient;
+                dsInfoMakeMaster.ValueChangeBehaviour = DsInfoBase.ValueChangeAction.SubmitDataSet;
                 anDatast.Info.Columns.Add(dsInfoMakeMaster);
                 anDatast.Columns.Add(_colMakeMaster);
                 //Value Type

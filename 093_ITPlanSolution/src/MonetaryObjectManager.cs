@@ -279,7 +279,7 @@ namespace ITPlanSolution {
                     ds.AddColumn(costColumn + "Ref", AlfaValueType.Reference, false);
                     AlfaDataSetColInfo costColInfo = yColInfo.CreateColInfo(mci.Caption, dsIndex, 14, ro);
                     if (!ro) {
-                        costColInfo.ValueChangeBehaviour = DsInfoBase.ValueChangeAction.UpdateRow;
+                        costColInfo.ValueChangeBehaviour = DsInfoBase.ValueChangeAction.SubmitDataSet;
                     }
                     // The value column is followed by its "Ref" column, so the next value column
                     // is two further on.
@@ -293,7 +293,7 @@ namespace ITPlanSolution {
                     ds.AddColumn(costColumn + "Ref", AlfaValueType.Reference, false);
                     AlfaDataSetColInfo costColInfo = yColInfo.CreateColInfo(mci.Caption, dsIndex, 14, ro);
                     if (!ro) {
-                        costColInfo.ValueChangeBehaviour = DsInfoBase.ValueChangeAction.UpdateRow;
+                        costColInfo.ValueChangeBehaviour = DsInfoBase.ValueChangeAction.SubmitDataSet;
                     }
                     dsIndex += 2;
                 }
@@ -305,7 +305,7 @@ namespace ITPlanSolution {
                     ds.AddColumn(costColumn + "Ref", AlfaValueType.Reference, false);
                     AlfaDataSetColInfo costColInfo = yColInfo.CreateColInfo(mci.Caption, dsIndex, 14, ro);
                     if (!ro) {
-                        costColInfo.ValueChangeBehaviour = DsInfoBase.ValueChangeAction.UpdateRow;
+                        costColInfo.ValueChangeBehaviour = DsInfoBase.ValueChangeAction.SubmitDataSet;
                     }
                     dsIndex += 2;
                 }
@@ -317,7 +317,7 @@ namespace ITPlanSolution {
                     ds.AddColumn(costColumn + "Ref", AlfaValueType.Reference, false);
                     AlfaDataSetColInfo costColInfo = yColInfo.CreateColInfo(mci.Caption, dsIndex, 14, ro);
                     if (!ro) {
-                        costColInfo.ValueChangeBehaviour = DsInfoBase.ValueChangeAction.UpdateRow;
+                        costColInfo.ValueChangeBehaviour = DsInfoBase.ValueChangeAction.SubmitDataSet;
                     }
                     dsIndex += 2;
                 }

@@ -54,7 +54,7 @@ namespace ITPlanSolution
             if (ci != null && ci.Range != null)
             {
               ci.ChoicePresentationStyle = InplaceEditChoicePresentationStyle.FixedList;
-              ci.ValueChangeBehaviour = DsInfoBase.ValueChangeAction.Modify;
+              ci.ValueChangeBehaviour = DsInfoBase.ValueChangeAction.None;
               AlfaValue val = dsEval[i].Values[iValInd];
               if (val != null && val.Defined())
               {

@@ -1576,7 +1576,7 @@ namespace ITPlanSolution
                             cellInfo = aRow.CreateCellInfo(i);
                         }
 
-                        ((AlfaDataSetCellInfo)cellInfo).ValueChangeBehaviour = DsInfoBase.ValueChangeAction.FireValueApplied;
+                        ((AlfaDataSetCellInfo)cellInfo).ValueChangeBehaviour = DsInfoBase.ValueChangeAction.TriggerValueChanged;
                         ((AlfaDataSetCellInfo)cellInfo).Tag = "Comment";
                         ((AlfaDataSetCellInfo)cellInfo).ReadOnly = false;
                     }
@@ -1623,7 +1623,7 @@ namespace ITPlanSolution
                         if (dsInfo != null)
                         {
                             var cache = Cntx.ModelSource.ServiceProvider.GetService(typeof(GenericInlineEditHelper)) as GenericInlineEditHelper;
-                            dsInfo.ValueChangeBehaviour = DsInfoBase.ValueChangeAction.FireValueApplied;
+                            dsInfo.ValueChangeBehaviour = DsInfoBase.ValueChangeAction.TriggerValueChanged;
 
                             if (bIsMultiChoice)
                             {
@@ -1655,7 +1655,7 @@ namespace ITPlanSolution
                                 cellInfo = aRow.CreateCellInfo(i);
                             }
 
-                            ((AlfaDataSetCellInfo)cellInfo).ValueChangeBehaviour = DsInfoBase.ValueChangeAction.FireValueApplied;
+                            ((AlfaDataSetCellInfo)cellInfo).ValueChangeBehaviour = DsInfoBase.ValueChangeAction.TriggerValueChanged;
                             ((AlfaDataSetCellInfo)cellInfo).Tag = "AnswerText";
                             ((AlfaDataSetCellInfo)cellInfo).ReadOnly = false;
 
@@ -1727,7 +1727,7 @@ namespace ITPlanSolution
                                     cellInfo = aRow.CreateCellInfo(i);
                                 }
 
-                                ((AlfaDataSetCellInfo)cellInfo).ValueChangeBehaviour = DsInfoBase.ValueChangeAction.FireValueApplied;
+                                ((AlfaDataSetCellInfo)cellInfo).ValueChangeBehaviour = DsInfoBase.ValueChangeAction.TriggerValueChanged;
                                 ((AlfaDataSetCellInfo)cellInfo).Tag = nameCol;
                                 ((AlfaDataSetCellInfo)cellInfo).ReadOnly = false;
                                 // Reference cells stay read-only unless the target class has an
@@ -1743,7 +1743,7 @@ namespace ITPlanSolution
                                         {
                                             cellInfo.ChoicePresentationStyle = InplaceEditChoicePresentationStyle.ComoboboxAndSelectorDialog;
                                             cellInfo.ObjectSelector = strObjSelector;
-                                            cellInfo.ValueChangeBehaviour = DsInfoBase.ValueChangeAction.FireValueApplied;
+                                            cellInfo.ValueChangeBehaviour = DsInfoBase.ValueChangeAction.TriggerValueChanged;
                                             cellInfo.ReadOnly = false;
                                         }
                                     }

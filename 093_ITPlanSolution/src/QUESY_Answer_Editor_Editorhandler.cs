@@ -1148,7 +1148,7 @@ namespace ITPlanSolution
                             }
                             cInfo1.ReadOnly = false;
                             cInfo1.Tag = "AnswerText";
-                            cInfo1.ValueChangeBehaviour = AlfaCore.DsInfoBase.ValueChangeAction.Immediate;
+                            cInfo1.ValueChangeBehaviour = AlfaCore.DsInfoBase.ValueChangeAction.TriggerValueChanged;
                         }
                         else
                         {
@@ -1242,7 +1242,7 @@ namespace ITPlanSolution
                             GenericInlineEditHelper inlineEditHelper = Cntx.ModelSource.ServiceProvider.GetService(typeof(GenericInlineEditHelper)) as GenericInlineEditHelper;
 
                             // Set ValueChangeBehaviour to immediate in order to reset the automatic comboboxes after removing a parent value
-                            cInfo1.ValueChangeBehaviour = AlfaCore.DsInfoBase.ValueChangeAction.Immediate;
+                            cInfo1.ValueChangeBehaviour = AlfaCore.DsInfoBase.ValueChangeAction.TriggerValueChanged;
                             if (multiSelect)
                             {
                                 cInfo1.ChoicePresentationStyle = QuanoLix.InplaceEditChoicePresentationStyle.MultiselectFixedList;
@@ -1283,7 +1283,7 @@ namespace ITPlanSolution
                         }
                         // Comment cells save at once and are always editable; their Tag is what
                         // ActualizeUpdateInfo checks.
-                        cInfo2.ValueChangeBehaviour = AlfaCore.DsInfoBase.ValueChangeAction.Immediate;
+                        cInfo2.ValueChangeBehaviour = AlfaCore.DsInfoBase.ValueChangeAction.TriggerValueChanged;
                         cInfo2.ReadOnly = false;
                         cInfo2.Tag = "Comment";
                     }

@@ -135,11 +135,11 @@ namespace Briritor.Extensions.Core.DCT
        // Mandatory and Include are editable. Each change goes to the server, so dependent state
        // can be recomputed there.
        lMandatoryDesc.ReadOnly = false;
-       lMandatoryDesc.ValueChangeBehaviour = DsInfoBase.ValueChangeAction.CallServer;
+       lMandatoryDesc.ValueChangeBehaviour = DsInfoBase.ValueChangeAction.SubmitDataSet;
        pPropertyDs.Info.CreateColInfo(ExtensionsTr.Tr(DCTPropertyDataSetColumn.Property.Header), 3);
        AlfaDataSetColInfo lUsedDesc = pPropertyDs.Info.CreateColInfo(ExtensionsTr.Tr(DCTPropertyDataSetColumn.Include.Header), 4);
        lUsedDesc.ReadOnly = false;
-       lUsedDesc.ValueChangeBehaviour = DsInfoBase.ValueChangeAction.CallServer;
+       lUsedDesc.ValueChangeBehaviour = DsInfoBase.ValueChangeAction.SubmitDataSet;
        pPropertyDs.Info.CreateColInfo(ExtensionsTr.Tr(DCTPropertyDataSetColumn.PropertyType.Header), 5);
 
        AlfaDataSetColInfo lPropertyDetailsDesc = pPropertyDs.Info.CreateColInfo(ExtensionsTr.Tr(DCTPropertyDataSetColumn.PropertyDetails.Header), 6);

@@ -455,7 +455,7 @@ namespace Briritor.Extensions.Core.DCT
                 // there; column 10 always gets a fresh cell info.
                 var cellInfo = oARow.GetCellInfo(7);
                 if (cellInfo != null)
-                    cellInfo.ValueChangeBehaviour = DsInfoBase.ValueChangeAction.Refresh;
+                    cellInfo.ValueChangeBehaviour = DsInfoBase.ValueChangeAction.SubmitDataSet;
                 oARow.CreateCellInfo(10, false);
             }
         }

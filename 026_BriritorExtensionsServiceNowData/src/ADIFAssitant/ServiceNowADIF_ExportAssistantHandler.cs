@@ -666,7 +666,7 @@ namespace Briritor.Extensions.ServiceNowDataGetter.ADIFAssitant
                 AlfaDataSet oReportClasses = GetCellInfoDataSet(item, oSNOWExeInst.AlfaClasslst!.AlfaClassInfo, iReportDisplayOption);
                 oReportClasses.SelectionMode = DataSetSelMode.Single;
                 AlfaDataSetCellInfo oCellInfoSel = aDSRow.CreateCellInfo(_iColIdxAlfaClassPropertyName, oReportClasses);
-                oCellInfoSel.ValueChangeBehaviour = DsInfoBase.ValueChangeAction.UpdateCurrentCellInfo;
+                oCellInfoSel.ValueChangeBehaviour = DsInfoBase.ValueChangeAction.SubmitDataSet;
                 // The stored mapping is always looked up in class.property form, whatever the
                 // current display option. The display option only controls how it is shown.
                 BriritorClassPropertyDetail? oAlfaClassInfo = GetAlfaReportPropDetail(oSNOWExeInst.AlfaClasslst?.AlfaClassInfo!, $"{item.BriritorClassName}.{item.BriritorPropertyName}", (int)ReportPropDisplayOptions.DefinedClassAndPropertyNames);

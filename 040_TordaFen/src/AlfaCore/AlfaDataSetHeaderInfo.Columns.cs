@@ -54,7 +54,7 @@ public class AlfaDataSetColInfo : DsInfoBase
     /// The setter ignores the value and always selects TriggerValueChanged, so assigning false also
     /// switches that behaviour on.
     /// </summary>
-    [Obsolete("TriggerValueChangedEvent property is obsolete. Use ValueChangeBehaviour = ValueChangeAction.TriggerVlaueChanged instead")]
+    [Obsolete("TriggerValueChangedEvent property is obsolete. Use ValueChangeBehaviour = ValueChangeAction.TriggerValueChanged instead")]
     public bool TriggerValueChangedEvent
     {
         get { return this.ValueChangeBehaviour == ValueChangeAction.TriggerValueChanged; }

@@ -20,21 +20,6 @@ namespace AlfaCore
             Submit = 5,
             FirePropertyChanged = 6,
             PostEdit = 7,
-            /// Names that the callers use for TriggerValueChanged (raise the value-changed event on the server).
-            TriggerVlaueChanged = TriggerValueChanged, TriggerPropertyValueChanged = TriggerValueChanged, Trigger = TriggerValueChanged,
-            FireValueApplied = TriggerValueChanged, NotifyLocal = TriggerValueChanged, OnCellDeactivated = TriggerValueChanged,
-            Immediate = TriggerValueChanged, Immediately = TriggerValueChanged,
-            /// Names that the callers use for SubmitDataSet (send the data set and refresh from the server).
-            Refresh = SubmitDataSet, RefreshIfRequired = SubmitDataSet, UpdateObject = SubmitDataSet, UpdateRow = SubmitDataSet,
-            ForceUpdate = SubmitDataSet, CallServer = SubmitDataSet, VC_SubmitOnChange = SubmitDataSet, PushByClient = SubmitDataSet,
-            UpdateCurrentCellInfo = SubmitDataSet,
-            /// Names that the callers use for the web variants (recalculated in the web client only / and submitted).
-            RecalcWebOnly = V_TriggerValueChanged, RecalcWebUpdateAndFlush = V_SubmitDataset,
-            /// Names that the callers use for PostEdit (finish the edit of the cell).
-            EndEdit = PostEdit, Accept = PostEdit,
-            /// No meaning readable from the callers: None.
-            Clear = None, ConvertToNullValue = None, ResetCellInformation = None, ValueUnique = None, Highlight = None,
-            EXCLUSIVE = None, CheckContextFunctionEnabled = None, Modify = None,
         }
 
         /// <summary>

@@ -58,7 +58,7 @@ namespace AlfaCore
         public ValueChangeAction ValueChangeBehaviour { get; set; }
         public AlfaStrArray SelectorSingleSelectionClassNames { get; set; } = new AlfaStrArray();
         public bool SelectorDisableDeletion { get; set; }
-        [Obsolete("TriggerPropertyValueChangedEvent property is obsolete. Use ValueChangeBehaviour = ValueChangeAction.TriggerVlaueChanged instead")]
+        [Obsolete("TriggerPropertyValueChangedEvent property is obsolete. Use ValueChangeBehaviour = ValueChangeAction.TriggerValueChanged instead")]
         public bool TriggerPropertyValueChangedEvent { get { return ValueChangeBehaviour == ValueChangeAction.TriggerValueChanged; } set { ValueChangeBehaviour = ValueChangeAction.TriggerValueChanged; } }
         public bool IsInherited { get; set; }
         public bool FailedToApplyChanges { get; set; }

@@ -41,7 +41,7 @@ namespace ITPlanSolution
                     // The access column is editable only outside read-only mode. Edits are
                     // accepted in the grid, but only the grant and revoke buttons write to the
                     // database.
-                    tmpds.Info.CreateColInfo(colTitle, iListenCol, 10, false).ValueChangeBehaviour = DsInfoBase.ValueChangeAction.Accept;
+                    tmpds.Info.CreateColInfo(colTitle, iListenCol, 10, false).ValueChangeBehaviour = DsInfoBase.ValueChangeAction.PostEdit;
                 }
 
                 // refill tags
