@@ -131,7 +131,7 @@ namespace EvlaVex
 
 				// Both settings are applied before RegisterEvent so the registration uses them.
 				et.ExecuteImmediately = true;
-				et.ConnectionType = AEMF_EventTemplate.ConnectionTypes.Database;
+				et.ConnectionType = AEMF_EventTemplate.ConnectionTypes.None;
 
 				MS.EventManager.RegisterEvent(et);
 				AlfaGui.ShowInfo(Tr.Translate("Cyclic monitoring event was successfully executed."));

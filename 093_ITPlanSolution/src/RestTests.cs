@@ -123,7 +123,7 @@ public class RestTests : AlfaExecutable
             FolderPath = "IDOC:\\WSDL\\",
             FinishingMode = AEMF_EventTemplate.FinishingModes.WithoutError,
             Verbose = true,
-            ConnectionType = AEMF_EventTemplate.ConnectionTypes.NonQueued,
+            ConnectionType = AEMF_EventTemplate.ConnectionTypes.None,
             State = DefStates.Active,
             ExecuteImmediately = true
         };

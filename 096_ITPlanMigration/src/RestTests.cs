@@ -116,7 +116,7 @@ namespace ITPlanMigration
                 FolderPath = @"IDOC:\WSDL\",
                 FinishingMode = AEMF_EventTemplate.FinishingModes.AfterAllJobsHaveFinished,
                 Verbose = true,
-                ConnectionType = AEMF_EventTemplate.ConnectionTypes.ObjectServer,
+                ConnectionType = AEMF_EventTemplate.ConnectionTypes.None,
                 State = DefStates.Active,
                 ExecuteImmediately = true
             };

@@ -313,7 +313,7 @@ namespace Briritor.Extensions.Core.DCT
             var eventTemplate = new AEMF_AdifImportEventTemplate();
             eventTemplate.Scheme = scheme.Name;
             eventTemplate.Name = scheme.Name;
-            eventTemplate.ConnectionType = AEMF_EventTemplate.ConnectionTypes.UserLoggedOn;
+            eventTemplate.ConnectionType = AEMF_EventTemplate.ConnectionTypes.None;
             eventTemplate.FinishingMode = AEMF_EventTemplate.FinishingModes.FinishImmediately;
             eventTemplate.SupportResulFeedback = true;
             eventTemplate.State = DefStates.Active;
@@ -339,7 +339,7 @@ namespace Briritor.Extensions.Core.DCT
             var eventTemplate = new AEMF_AdifExportEventTemplate();
             eventTemplate.Scheme = scheme.Name;
             eventTemplate.Name = scheme.Name;
-            eventTemplate.ConnectionType = AEMF_EventTemplate.ConnectionTypes.UserLoggedOn;
+            eventTemplate.ConnectionType = AEMF_EventTemplate.ConnectionTypes.None;
             eventTemplate.FinishingMode = AEMF_EventTemplate.FinishingModes.FinishImmediately;
             eventTemplate.SupportResulFeedback = true;
             eventTemplate.WithoutCommit = true;

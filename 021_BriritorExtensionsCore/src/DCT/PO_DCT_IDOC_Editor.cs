@@ -140,7 +140,7 @@ public class PO_DCT_IDOC_Editor:ArtifactEditorHandler
 			AEMF_AdifExportEventTemplate template = new AEMF_AdifExportEventTemplate();
 			template.Scheme = scheme.Name;
 			template.Name = scheme.Name;
-			template.ConnectionType = AEMF_EventTemplate.ConnectionTypes.cNTNew;
+			template.ConnectionType = AEMF_EventTemplate.ConnectionTypes.None;
 			template.FinishingMode = AEMF_EventTemplate.FinishingModes.fmWaitAndFinish;
 			template.WithoutCommit = true;
 			template.ExecuteImmediately = false;

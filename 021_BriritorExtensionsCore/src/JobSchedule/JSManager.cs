@@ -21,7 +21,7 @@ namespace Briritor.Extensions.Core.JobSchedule
             EventManager em = new EventManager(aCntx.ModelSource);            
             AEMF_EventTemplate evTemplate;
             evTemplate = new AEMF_AdifImportEventTemplate();
-            evTemplate.ConnectionType = AEMF_EventTemplate.ConnectionTypes.Internal;
+            evTemplate.ConnectionType = AEMF_EventTemplate.ConnectionTypes.SelfReflective;
         }
         /// <summary> 
         /// Registers event for DO related to Job Schedule 

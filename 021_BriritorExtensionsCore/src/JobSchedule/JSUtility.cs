@@ -2546,7 +2546,7 @@ namespace Briritor.Extensions.Core.JobSchedule
             var eventTemplate = new AEMF_AdifImportEventTemplate();
             eventTemplate.AssemblyName = "Briritor.Extensions.Core";
             eventTemplate.AssemblyClass = "Briritor.Extensions.Core.JobSchedule.JSEventHandler";
-            eventTemplate.ConnectionType = AEMF_EventTemplate.ConnectionTypes.Web;
+            eventTemplate.ConnectionType = AEMF_EventTemplate.ConnectionTypes.None;
             eventTemplate.FinishingMode = AEMF_EventTemplate.FinishingModes.Manual;
             eventTemplate.SupportResulFeedback = true;
             eventTemplate.State = DefStates.Active;
@@ -2582,7 +2582,7 @@ namespace Briritor.Extensions.Core.JobSchedule
             var eventTemplate = new AEMF_AdifExportEventTemplate();
             eventTemplate.AssemblyName = "Briritor.Extensions.Core";
             eventTemplate.AssemblyClass = "Briritor.Extensions.Core.JobSchedule.JSEventHandler";
-            eventTemplate.ConnectionType = AEMF_EventTemplate.ConnectionTypes.Web;
+            eventTemplate.ConnectionType = AEMF_EventTemplate.ConnectionTypes.None;
             eventTemplate.FinishingMode = AEMF_EventTemplate.FinishingModes.Manual;
             eventTemplate.SupportResulFeedback = true;
             eventTemplate.State = DefStates.Active;

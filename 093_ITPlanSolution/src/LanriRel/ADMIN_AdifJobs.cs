@@ -1085,7 +1085,7 @@ namespace ITPlanSolution
 			eventTemplate.Scheme = anExport.Name;
 			eventTemplate.Verbose = bVerbose;
 			eventTemplate.Name = eventTemplateName;
-			eventTemplate.ConnectionType = AEMF_EventTemplate.ConnectionTypes.DefaultConnection;
+			eventTemplate.ConnectionType = AEMF_EventTemplate.ConnectionTypes.None;
 			eventTemplate.FinishingMode = AEMF_EventTemplate.FinishingModes.Manual;
 			// The caller passes whether to commit; the template stores the inverse.
 			eventTemplate.WithoutCommit = !bCommit;
@@ -1126,7 +1126,7 @@ namespace ITPlanSolution
 			eventTemplate.Scheme = anImport.Name;
 			eventTemplate.Verbose = bVerbose;
 			eventTemplate.Name = eventTemplateName;
-			eventTemplate.ConnectionType = AEMF_EventTemplate.ConnectionTypes.DefaultConnection;
+			eventTemplate.ConnectionType = AEMF_EventTemplate.ConnectionTypes.None;
 			eventTemplate.FinishingMode = AEMF_EventTemplate.FinishingModes.Manual;
 			eventTemplate.WithoutCommit = !bCommit;
 			eventTemplate.ExecuteImmediately = false;

@@ -182,7 +182,7 @@ namespace ITPlanSolution
                 _oExportEvent.Scheme = schemeName;
                 _oExportEvent.Verbose = Cntx.GetBoolValue(aView.BaseReference, "Verbose");
                 _oExportEvent.Name = Cntx.GetStrValue(aView.BaseReference, "Name");
-                _oExportEvent.ConnectionType = AEMF_EventTemplate.ConnectionTypes.NoConnection;
+                _oExportEvent.ConnectionType = AEMF_EventTemplate.ConnectionTypes.None;
                 // The event finishes only when external feedback reports completion, not when the
                 // handler returns.
                 _oExportEvent.FinishingMode = AEMF_EventTemplate.FinishingModes.DependOnExtFinishedFeedback;

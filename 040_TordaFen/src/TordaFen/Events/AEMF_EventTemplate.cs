@@ -16,11 +16,7 @@ namespace AlfaCore.Events
         {
             None = 0,
             SelfReflective = 1, // unused
-            Query = 2,
-            /// Names that the callers use for None and SelfReflective.
-            NoConnection = None, DefaultConnection = None, Internal = SelfReflective,
-            /// No meaning readable from the callers: None.
-            UserLoggedOn = None, Web = None, cNTNew = None, download = None, NonQueued = None, ObjectServer = None, Database = None,
+            Query = 2
         }
 
         public enum FinishingModes

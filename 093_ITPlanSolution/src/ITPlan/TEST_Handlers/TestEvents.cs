@@ -14,7 +14,7 @@ namespace ITPlan.TEST_Handlers
 			// application indicators, without exclusive database access.
 			AEMF_AdifImportEventTemplate imp = new AEMF_AdifImportEventTemplate();
 			imp.Name = "RescanIndicators for Applications";
-			imp.ConnectionType = AEMF_EventTemplate.ConnectionTypes.download;
+			imp.ConnectionType = AEMF_EventTemplate.ConnectionTypes.None;
 			imp.ExclusiveDbAccess = false;
 		}
 	}
