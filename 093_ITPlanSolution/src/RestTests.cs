@@ -121,7 +121,7 @@ public class RestTests : AlfaExecutable
             Scheme = "Export_Applications",
             FileName = "Test.zip",
             FolderPath = "IDOC:\\WSDL\\",
-            FinishingMode = AEMF_EventTemplate.FinishingModes.WithoutError,
+            FinishingMode = AEMF_EventTemplate.FinishingModes.FinishAfterDispatch,
             Verbose = true,
             ConnectionType = AEMF_EventTemplate.ConnectionTypes.None,
             State = DefStates.Active,

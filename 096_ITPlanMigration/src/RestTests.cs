@@ -114,7 +114,7 @@ namespace ITPlanMigration
                 Scheme = "Export_Applications",
                 FileName = "Test.zip",
                 FolderPath = @"IDOC:\WSDL\",
-                FinishingMode = AEMF_EventTemplate.FinishingModes.AfterAllJobsHaveFinished,
+                FinishingMode = AEMF_EventTemplate.FinishingModes.FinishAfterCallback,
                 Verbose = true,
                 ConnectionType = AEMF_EventTemplate.ConnectionTypes.None,
                 State = DefStates.Active,

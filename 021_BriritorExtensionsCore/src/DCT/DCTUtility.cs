@@ -314,7 +314,7 @@ namespace Briritor.Extensions.Core.DCT
             eventTemplate.Scheme = scheme.Name;
             eventTemplate.Name = scheme.Name;
             eventTemplate.ConnectionType = AEMF_EventTemplate.ConnectionTypes.None;
-            eventTemplate.FinishingMode = AEMF_EventTemplate.FinishingModes.FinishImmediately;
+            eventTemplate.FinishingMode = AEMF_EventTemplate.FinishingModes.FinishAfterDispatch;
             eventTemplate.SupportResulFeedback = true;
             eventTemplate.State = DefStates.Active;
             eventTemplate.ExecuteImmediately = false;
@@ -340,7 +340,7 @@ namespace Briritor.Extensions.Core.DCT
             eventTemplate.Scheme = scheme.Name;
             eventTemplate.Name = scheme.Name;
             eventTemplate.ConnectionType = AEMF_EventTemplate.ConnectionTypes.None;
-            eventTemplate.FinishingMode = AEMF_EventTemplate.FinishingModes.FinishImmediately;
+            eventTemplate.FinishingMode = AEMF_EventTemplate.FinishingModes.FinishAfterDispatch;
             eventTemplate.SupportResulFeedback = true;
             eventTemplate.WithoutCommit = true;
             eventTemplate.ExecuteImmediately = false;

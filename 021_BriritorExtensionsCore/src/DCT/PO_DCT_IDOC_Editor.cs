@@ -141,7 +141,7 @@ public class PO_DCT_IDOC_Editor:ArtifactEditorHandler
 			template.Scheme = scheme.Name;
 			template.Name = scheme.Name;
 			template.ConnectionType = AEMF_EventTemplate.ConnectionTypes.None;
-			template.FinishingMode = AEMF_EventTemplate.FinishingModes.fmWaitAndFinish;
+			template.FinishingMode = AEMF_EventTemplate.FinishingModes.FinishAfterCallback;
 			template.WithoutCommit = true;
 			template.ExecuteImmediately = false;
 			template.State = DefStates.Active;

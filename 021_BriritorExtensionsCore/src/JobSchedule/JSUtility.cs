@@ -2547,7 +2547,7 @@ namespace Briritor.Extensions.Core.JobSchedule
             eventTemplate.AssemblyName = "Briritor.Extensions.Core";
             eventTemplate.AssemblyClass = "Briritor.Extensions.Core.JobSchedule.JSEventHandler";
             eventTemplate.ConnectionType = AEMF_EventTemplate.ConnectionTypes.None;
-            eventTemplate.FinishingMode = AEMF_EventTemplate.FinishingModes.Manual;
+            eventTemplate.FinishingMode = AEMF_EventTemplate.FinishingModes.FinishExternally;
             eventTemplate.SupportResulFeedback = true;
             eventTemplate.State = DefStates.Active;
             eventTemplate.ExecuteImmediately = false;
@@ -2583,7 +2583,7 @@ namespace Briritor.Extensions.Core.JobSchedule
             eventTemplate.AssemblyName = "Briritor.Extensions.Core";
             eventTemplate.AssemblyClass = "Briritor.Extensions.Core.JobSchedule.JSEventHandler";
             eventTemplate.ConnectionType = AEMF_EventTemplate.ConnectionTypes.None;
-            eventTemplate.FinishingMode = AEMF_EventTemplate.FinishingModes.Manual;
+            eventTemplate.FinishingMode = AEMF_EventTemplate.FinishingModes.FinishExternally;
             eventTemplate.SupportResulFeedback = true;
             eventTemplate.State = DefStates.Active;
             eventTemplate.ExecuteImmediately = false;

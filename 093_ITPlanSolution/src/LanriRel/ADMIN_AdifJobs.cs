@@ -1086,7 +1086,7 @@ namespace ITPlanSolution
 			eventTemplate.Verbose = bVerbose;
 			eventTemplate.Name = eventTemplateName;
 			eventTemplate.ConnectionType = AEMF_EventTemplate.ConnectionTypes.None;
-			eventTemplate.FinishingMode = AEMF_EventTemplate.FinishingModes.Manual;
+			eventTemplate.FinishingMode = AEMF_EventTemplate.FinishingModes.FinishExternally;
 			// The caller passes whether to commit; the template stores the inverse.
 			eventTemplate.WithoutCommit = !bCommit;
 			eventTemplate.ExecuteImmediately = false;
@@ -1127,7 +1127,7 @@ namespace ITPlanSolution
 			eventTemplate.Verbose = bVerbose;
 			eventTemplate.Name = eventTemplateName;
 			eventTemplate.ConnectionType = AEMF_EventTemplate.ConnectionTypes.None;
-			eventTemplate.FinishingMode = AEMF_EventTemplate.FinishingModes.Manual;
+			eventTemplate.FinishingMode = AEMF_EventTemplate.FinishingModes.FinishExternally;
 			eventTemplate.WithoutCommit = !bCommit;
 			eventTemplate.ExecuteImmediately = false;
 			eventTemplate.State = DefStates.Plan;

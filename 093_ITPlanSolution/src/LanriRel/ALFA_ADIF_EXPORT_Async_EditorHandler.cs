@@ -185,7 +185,7 @@ namespace ITPlanSolution
                 _oExportEvent.ConnectionType = AEMF_EventTemplate.ConnectionTypes.None;
                 // The event finishes only when external feedback reports completion, not when the
                 // handler returns.
-                _oExportEvent.FinishingMode = AEMF_EventTemplate.FinishingModes.DependOnExtFinishedFeedback;
+                _oExportEvent.FinishingMode = AEMF_EventTemplate.FinishingModes.FinishExternally;
                 _oExportEvent.WithoutCommit = Cntx.GetBoolValue(aView.BaseReference, "WithoutCommit");
                 // With ExecuteImmediately false and state Running, the event manager runs the job
                 // in the background after registration.

@@ -27,11 +27,6 @@ namespace AlfaCore.Events
             FinishAfterCallback = 1,
             [System.ComponentModel.Description("Finish Externally")]
             FinishExternally = 2,
-            /// Names that the callers use for the finishing modes.
-            FinishImmediately = FinishAfterDispatch, fmWaitAndFinish = FinishAfterCallback, AfterAllJobsHaveFinished = FinishAfterCallback,
-            DependOnExtFinishedFeedback = FinishExternally, Manual = FinishExternally,
-            /// No meaning readable from the callers: FinishAfterDispatch (0).
-            WithoutError = FinishAfterDispatch,
         }
         public enum ResultFeedbackNavigationTypes
         {
