@@ -75,7 +75,7 @@ namespace ITPlanSolution
                     objectDs,
                     includedProperties,
                     true,
-                    ExtendedDataSetHelper.DataSetFillOptions.RangeAccept,
+                    ExtendedDataSetHelper.DataSetFillOptions.FillRoles,
                     false,
                     false
                 );

@@ -139,7 +139,7 @@ namespace ITPlanSolution
                     objectDs,
                     this.includedProperties,
                     fillPlain: true,
-                    fillOptions: ExtendedDataSetHelper.DataSetFillOptions.FillEnumDataSetsIfDefinitionAvailable,
+                    fillOptions: ExtendedDataSetHelper.DataSetFillOptions.FillRoles,
                     bMakeReadOnly: false,
                     bRefreshRanges: false);
             }

@@ -29,8 +29,6 @@ namespace AlfaCore
 			/// checks for either of those also succeed when this option is passed.
 			/// </summary>
 			RefImageArrayAsValues = 0x03,
-			/// No meaning readable from the callers: FillRoles (0).
-			RangeAccept = FillRoles, FillEnumDataSetsIfDefinitionAvailable = FillRoles,
 		}
 
 		/// <summary>
