@@ -444,7 +444,7 @@ public partial class AlfaAdminAliasDialog : Form
 			alias.ArchiveRestorePresentationUsage = cbxArchiveRestorePresUsage.Checked;
 			alias.TrackPresentaitonUsageUserID = cbxPresTrackUserID.Checked;
 		} else
-			alias.TrackPresentationUsage = PresentationUsageManager.StorageTypes.MongoDB;
+			alias.TrackPresentationUsage = PresentationUsageManager.StorageTypes.None;
 
 		alias.Audit = cbxAudit.Checked;
 

@@ -748,7 +748,7 @@ namespace ZalraNo
 				return;
 			}
 
-			txtTrackPresUsageConn.Enabled = type.Object == PresentationUsageManager.StorageTypes.Database;
+			txtTrackPresUsageConn.Enabled = type.Object == PresentationUsageManager.StorageTypes.LocalDB;
 			cbxArchiveRestorePresUsage.Enabled = true;
         }
     }

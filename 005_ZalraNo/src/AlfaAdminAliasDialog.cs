@@ -270,15 +270,15 @@ namespace ZalraNo
 				cmbPresUsageTrack.Items.Add(new NamedTObject<PresentationUsageManager.StorageTypes>(Tr.Translate("Deactivated"),
 					PresentationUsageManager.StorageTypes.None));
 				cmbPresUsageTrack.Items.Add(new NamedTObject<PresentationUsageManager.StorageTypes>(Tr.Translate("Local Database"),
-					PresentationUsageManager.StorageTypes.Database));
+					PresentationUsageManager.StorageTypes.LocalDB));
 				cmbPresUsageTrack.Items.Add(new NamedTObject<PresentationUsageManager.StorageTypes>(Tr.Translate("Briritor REST Service"),
-					PresentationUsageManager.StorageTypes.RestApi));
+					PresentationUsageManager.StorageTypes.AlfaRest));
 
 				// Indices follow the Add order: None 0, Database 1, RestApi 2. Any other stored
 				// value shows as Deactivated.
-				if (alias.TrackPresentationUsage == PresentationUsageManager.StorageTypes.Database)
+				if (alias.TrackPresentationUsage == PresentationUsageManager.StorageTypes.LocalDB)
 					cmbPresUsageTrack.SelectedIndex = 1;
-				else if (alias.TrackPresentationUsage == PresentationUsageManager.StorageTypes.RestApi)
+				else if (alias.TrackPresentationUsage == PresentationUsageManager.StorageTypes.AlfaRest)
 					cmbPresUsageTrack.SelectedIndex = 2;
 				else
 					cmbPresUsageTrack.SelectedIndex = 0;
@@ -286,7 +286,7 @@ namespace ZalraNo
 				txtTrackPresUsageConn.Text = alias.TrackPresentationUsageConnection;
 				// The connection field is editable only for the REST storage. The archive and user
 				// ID options below are available whenever tracking is not None.
-				txtTrackPresUsageConn.Enabled = (alias.TrackPresentationUsage == PresentationUsageManager.StorageTypes.RestApi);
+				txtTrackPresUsageConn.Enabled = (alias.TrackPresentationUsage == PresentationUsageManager.StorageTypes.AlfaRest);
 				cbxArchiveRestorePresUsage.Checked = alias.ArchiveRestorePresentationUsage;
 				cbxArchiveRestorePresUsage.Enabled = (alias.TrackPresentationUsage != PresentationUsageManager.StorageTypes.None);
 				cbxPresTrackUserID.Checked = alias.TrackPresentaitonUsageUserID;

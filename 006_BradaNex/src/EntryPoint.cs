@@ -1519,7 +1519,7 @@ namespace BradaNex
 				, GuiMode = AlfaGuiMode.Gui_30
 				, EnableUserActivityTracking = true
 				, TrackUsageDir = "D:\\_UsageTracking"
-				, TrackPresentationUsage = PresentationUsageManager.StorageTypes.AfterConfirmation
+				, TrackPresentationUsage = PresentationUsageManager.StorageTypes.None
 				, TrackPresentationUsageConnection = ""
 				, TrackPresentaitonUsageUserID = true
 				, ArchiveRestorePresentationUsage = false
@@ -1697,7 +1697,7 @@ namespace BradaNex
 				, GuiMode = AlfaGuiMode.Gui_30
 				, EnableUserActivityTracking = true
 				, TrackUsageDir = "D:\\_UsageTracking"
-				, TrackPresentationUsage = PresentationUsageManager.StorageTypes.Server
+				, TrackPresentationUsage = PresentationUsageManager.StorageTypes.None
 				, TrackPresentationUsageConnection = ""
 				, TrackPresentaitonUsageUserID = true
 				, ArchiveRestorePresentationUsage = false
@@ -1828,7 +1828,7 @@ namespace BradaNex
 				, GuiMode = AlfaGuiMode.Gui_30
 				, EnableUserActivityTracking = false
 				, TrackUsageDir = ""
-				, TrackPresentationUsage = PresentationUsageManager.StorageTypes.Server
+				, TrackPresentationUsage = PresentationUsageManager.StorageTypes.None
 				, TrackPresentationUsageConnection = ""
 				, TrackPresentaitonUsageUserID = true
 				, ArchiveRestorePresentationUsage = false
@@ -1957,7 +1957,7 @@ namespace BradaNex
 				, GuiMode = AlfaGuiMode.Gui_30
 				, EnableUserActivityTracking = true
 				, TrackUsageDir = "D:\\_UsageTracking"
-				, TrackPresentationUsage = PresentationUsageManager.StorageTypes.Server
+				, TrackPresentationUsage = PresentationUsageManager.StorageTypes.None
 				, TrackPresentationUsageConnection = ""
 				, TrackPresentaitonUsageUserID = true
 				, ArchiveRestorePresentationUsage = false

@@ -27,7 +27,7 @@ namespace ITPlanSolution
             {
                 // Tracking counts as on only when a storage type other than NoTracking is set and
                 // tracking by user ID is enabled; both are needed because the lists are per user.
-                _EnableUsageTrack = Cntx.ModelSource.Alias.TrackPresentationUsage != PresentationUsageManager.StorageTypes.NoTracking && 
+                _EnableUsageTrack = Cntx.ModelSource.Alias.TrackPresentationUsage != PresentationUsageManager.StorageTypes.None && 
                                                         Cntx.ModelSource.Alias.TrackPresentaitonUsageUserID;
 
                 // When tracking is off, the usage manager and settings stay unset, and both

@@ -45,10 +45,6 @@ namespace AlfaCore
         private AlfaCore.Rest.v2.AlfaRestClient restClient;
         private AlfaCore.Rest.v2.AlfaRestConnectionInfo restClientConn;
         public enum StorageTypes { None, LocalDB, AlfaRest,
-            /// Names that the callers use for LocalDB, AlfaRest and None (no tracking).
-            Database = LocalDB, RestApi = AlfaRest, NoTracking = None,
-            /// No meaning readable from the callers: None.
-            Server = None, MongoDB = None, AfterConfirmation = None,
         };
         public enum EntryPoints { None, GlobalSearch, GuidePage, GuideView, SplashScreen, MastheadMenu, MainMenu, Bookmark, Bot, ExternalLink, ExtendedAccess, WebMessage, Login, ServerLinkMessage = 13,
             /// Names that the callers use for ExternalLink.
