@@ -599,7 +599,7 @@ namespace SolnoLor
         ev.SubType = ButtonOperation.New;        // this is for the GuidePage - so it can find out the navigation target
         toProcess = ev;
 
-        App.ModelSource.PresUsageManager.SetCurrentEntryPoint(PresentationUsageManager.EntryPoints.URL, "");
+        App.ModelSource.PresUsageManager.SetCurrentEntryPoint(PresentationUsageManager.EntryPoints.ExternalLink, "");
 
       }
 

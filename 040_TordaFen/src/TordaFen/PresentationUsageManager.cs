@@ -47,8 +47,6 @@ namespace AlfaCore
         public enum StorageTypes { None, LocalDB, AlfaRest,
         };
         public enum EntryPoints { None, GlobalSearch, GuidePage, GuideView, SplashScreen, MastheadMenu, MainMenu, Bookmark, Bot, ExternalLink, ExtendedAccess, WebMessage, Login, ServerLinkMessage = 13,
-            /// Names that the callers use for ExternalLink.
-            URL = ExternalLink,
         };
         public EntryPoints CurrentEntryPoint = EntryPoints.None;
         public string CurrentEntryPointID = "";
