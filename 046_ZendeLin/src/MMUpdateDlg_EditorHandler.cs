@@ -228,7 +228,7 @@ namespace ZendeLin
 			{
 				// General is used when the selector control is missing or has no selected row; if
 				// several rows are selected, the last one wins.
-				ReferenceDataCollection.Types eType = ReferenceDataCollection.Types.General;
+				ReferenceDataCollection.Types eType = ReferenceDataCollection.Types.Evaluation;
 				AlfaControl ctrl = view.FindControlByName("cmbRefDataType");
 				if (ctrl != null)
 				{

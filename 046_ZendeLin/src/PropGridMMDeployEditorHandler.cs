@@ -393,7 +393,7 @@ namespace ZendeLin
             {
                 // Groups is the default when the combo is missing or nothing is selected. If
                 // several items are selected, the last one wins.
-                ReferenceDataCollection.Types type = ReferenceDataCollection.Types.Groups;
+                ReferenceDataCollection.Types type = ReferenceDataCollection.Types.Evaluation;
                 var ctrl = view.FindControlByName("cmbRefDataType") as AlfaControl;
                 if (ctrl != null)
                 {

@@ -36,9 +36,7 @@ namespace AlfaCore.ReferenceData
 			ContentAreaDefaultView = 22,
 			HelpContextContent = 23,
 			UITheme = 24,
-			UIStyleGroup = 25,
-			/// No meaning readable from the callers: the default Evaluation (0).
-			General = Evaluation, Groups = Evaluation,
+			UIStyleGroup = 25
 		};
 
 		private AlfaModelSource ms;
