@@ -276,7 +276,7 @@ namespace ZendeLin
 			{
 				// Assistant names are read fresh on each call, sorted, and given a leading empty
 				// entry to allow "no assistant".
-				AlfaStrArray a = astMan.Assistans.GetAllNamesByCategory(AlfaAssistant.Categories.ADIF_Export);
+				AlfaStrArray a = astMan.Assistans.GetAllNamesByCategory(AlfaAssistant.Categories.AdifExport);
 				a.Sort();
 				a.Insert(0, "");
 				return new System.ComponentModel.TypeConverter.StandardValuesCollection(a);

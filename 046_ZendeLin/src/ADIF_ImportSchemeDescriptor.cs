@@ -231,7 +231,7 @@ public class ADIF_ImportSchemeDescriptor : AlfaObjDescriptor
         {
             // The assistant list is rebuilt on each request, sorted, with an empty first entry
             // meaning "no assistant".
-            AlfaStrArray assistList = astMan.Assistans.GetAllNamesByCategory(AlfaAssistant.Categories.ADIFSchemes);
+            AlfaStrArray assistList = astMan.Assistans.GetAllNamesByCategory(AlfaAssistant.Categories.AdifImport);
             assistList.Sort();
             assistList.Insert(0, "");
             return new TypeConverter.StandardValuesCollection(assistList);

@@ -106,7 +106,7 @@ namespace ZendeLin
 			{
 				// Only assistants in the ResourceBundle category are offered, with a blank at the
 				// top so the assistant can be cleared.
-				AlfaStrArray arr = _astMan.Assistans.GetAllNamesByCategory(AlfaAssistant.Categories.ResourceBundle);
+				AlfaStrArray arr = _astMan.Assistans.GetAllNamesByCategory(AlfaAssistant.Categories.BundleResource);
 				arr.Sort();
 				arr.Insert(0, "");
 				return new TypeConverter.StandardValuesCollection(arr);

@@ -26,9 +26,7 @@ namespace AlfaCore
             AdifImport,
             Report,
             XmlObject,
-            BundleResource,
-            /// Names that the callers use for the assistant categories.
-            ADIF_Export = AdifExport, ADIFSchemes = AdifImport, ResourceBundle = BundleResource,
+            BundleResource
         }
 
         public const string XMLTAG = "Assistant";
