@@ -93,7 +93,7 @@ namespace ZendeLin
                         ctrl.Caption = Tr.Translate("AQL Query");
                         try
                         {
-                            (aView as AlfaView).HelpFile = AlfaHelpManager.GetSystemDialogHelpFile(this.Cntx.ModelSource, AlfaHelpManager.SystemDialogHelp.aqlHelpAttributeCommand);
+                            (aView as AlfaView).HelpFile = AlfaHelpManager.GetSystemDialogHelpFile(this.Cntx.ModelSource, AlfaHelpManager.SystemDialogHelp.AQLEditor);
                             // A parse failure is only logged, so the dialog still opens with an
                             // empty statement and instructions.
                             AlfaSqlQuery aqlQuery = AlfaSqlParser.GetParser(query, this.Cntx.ModelSource).CreateQuery(query);

@@ -43,7 +43,7 @@ namespace ITPlanSolution
 				us = user.UserSettings;
 
 				if(aView is AlfaView)
-					((AlfaView)aView).HelpFile = AlfaHelpManager.GetSystemDialogHelpFile(Cntx.ModelSource, AlfaHelpManager.SystemDialogHelp.UserOptions);
+					((AlfaView)aView).HelpFile = AlfaHelpManager.GetSystemDialogHelpFile(Cntx.ModelSource, AlfaHelpManager.SystemDialogHelp.UserSettings);
 
 				//Executable profiles dataset
 				AlfaStrArray arr = new AlfaStrArray(user.ExecutableProfiles);

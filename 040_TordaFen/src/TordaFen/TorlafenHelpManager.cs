@@ -55,9 +55,7 @@ namespace AlfaCore
         {
             UserSettings,
             WorkflowComplete,
-            AQLEditor,
-            /// Names that the callers use for AQLEditor and UserSettings.
-            aqlHelpAttributeCommand = AQLEditor, UserOptions = UserSettings,
+            AQLEditor
         }
 
         public AlfaHelpManager(AlfaModelSource aMS)
