@@ -131,7 +131,7 @@ namespace ZendeLin
                     // Objects that the update info marks as Removed are deleted here. A system
                     // update deletes them at any accessibility; otherwise only public ones are
                     // deleted. Each deletion is logged.
-                    if (objInfo.Mode == AlfaMMUpdateObjectInfo.Modes.Removed)
+                    if (objInfo.Mode == AlfaMMUpdateObjectInfo.Modes.Delete)
                     {
                         AEMF_EventTemplate curr = ms.EventManager.EventTemplates.Find(delegate (AEMF_EventTemplate t) { return t.Name == objInfo.Name; });
 
@@ -244,7 +244,7 @@ namespace ZendeLin
                 IEnumerable<AlfaMMUpdateObjectInfo> metaObjectListAr = objectInfoArray.GetInfos("ADIFScheme");
                 foreach (AlfaMMUpdateObjectInfo objInfo in metaObjectListAr)
                 {
-                    if (objInfo.Mode == AlfaMMUpdateObjectInfo.Modes.Removed)
+                    if (objInfo.Mode == AlfaMMUpdateObjectInfo.Modes.Delete)
                     {
                         ADIF_Scheme curr = trgSchemes.FindByName(objInfo.Name);
 

@@ -216,7 +216,7 @@ namespace ZendeLin
                         // Overwrite: the config class replaces the standard one wholesale (else
                         // branch). Every other combination merges attribute by attribute and
                         // member by member.
-                        if (!(stndClass.IsPublic() && srcClass.IsPublic() && (objInfo == null || objInfo.Mode == AlfaMMUpdateObjectInfo.Modes.Overwrite)))
+                        if (!(stndClass.IsPublic() && srcClass.IsPublic() && (objInfo == null || objInfo.Mode == AlfaMMUpdateObjectInfo.Modes.Replace)))
                         {
                             CompareMMObjectAttributes(diffObj, true);
                             

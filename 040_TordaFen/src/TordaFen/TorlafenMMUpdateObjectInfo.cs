@@ -14,9 +14,7 @@ namespace AlfaCore
 
         public string Type = "";
         public string Name = "";
-        public enum Modes {NotSpecified, None, Merge, Replace, Delete,
-            /// Names that the callers use for Replace and Delete.
-            Overwrite = Replace, Removed = Delete };
+        public enum Modes {NotSpecified, None, Merge, Replace, Delete};
         public Modes Mode;
         public string XmlElementTag { get { return XMLTAG; } }
         /// <summary>
