@@ -233,7 +233,7 @@ namespace ZendeLin
 			
 
 				AlfaMemberDescriptor useNewLineProp = this.FindMember("UseNewLineForEachRow");
-				((AlfaObjPropDescriptor)formatStringProp).Visible = (sType == AlfaMappingInfo.MappingSourceType.NativeSql);
+				((AlfaObjPropDescriptor)formatStringProp).Visible = (sType == AlfaMappingInfo.MappingSourceType.NativeQuery);
 				((AlfaObjPropDescriptor)useNewLineProp).Visible = false;
 				((AlfaObjPropDescriptor)delimiterProp).Visible = false;
 			}
@@ -309,7 +309,7 @@ namespace ZendeLin
 			if (aMappingInfo.SourceType != AlfaMappingInfo.MappingSourceType.SourceQueryMultiple_nsql && aMappingInfo.SourceType != AlfaMappingInfo.MappingSourceType.SourceQueryMultiple_sql)
 			{
 				stringDelimiter.Visible = false;
-				stringFormat.Visible = (aMappingInfo.SourceType == AlfaMappingInfo.MappingSourceType.NativeSql);
+				stringFormat.Visible = (aMappingInfo.SourceType == AlfaMappingInfo.MappingSourceType.NativeQuery);
 				useNewLine.Visible = false;
 			}
 			else
@@ -372,7 +372,7 @@ namespace ZendeLin
 					delimiter.Visible = true;
 					propertyPathProp.Visible = false;
 					break;
-				case AlfaMappingInfo.MappingSourceType.Column:
+				case AlfaMappingInfo.MappingSourceType.Property:
 				case AlfaMappingInfo.MappingSourceType.Column_sql:
 					applyToClassProp.Visible = false;
 					reportProp.Visible = false;
@@ -385,7 +385,7 @@ namespace ZendeLin
 					delimiter.Visible = false;
 					propertyPathProp.Visible = false;
 					break;
-				case AlfaMappingInfo.MappingSourceType.Option:
+				case AlfaMappingInfo.MappingSourceType.Parameter:
 					applyToClassProp.Visible = false;
 					reportProp.Visible = false;
 					columnProp.Visible = false;
@@ -398,7 +398,7 @@ namespace ZendeLin
 					propertyPathProp.Visible = true;
 					break;
 
-				case AlfaMappingInfo.MappingSourceType.NativeSql:
+				case AlfaMappingInfo.MappingSourceType.NativeQuery:
 					applyToClassProp.Visible = false;
 					reportProp.Visible = false;
 					columnProp.Visible = false;
@@ -447,10 +447,10 @@ namespace ZendeLin
 				if (parentPublication.DocType == AlfaPublicationDef.DocumentType.PowerPoint)
 				{
 					if (mapping.Parent != null && (mapping.Parent.SourceType  == AlfaMappingInfo.MappingSourceType.Report ||
-						mapping.Parent.SourceType == AlfaMappingInfo.MappingSourceType.Column))
+						mapping.Parent.SourceType == AlfaMappingInfo.MappingSourceType.Property))
 					{
-						collection.Add(AlfaMappingInfo.MappingSourceType.NativeSql.ToString());
-						collection.Add(AlfaMappingInfo.MappingSourceType.Option.ToString());
+						collection.Add(AlfaMappingInfo.MappingSourceType.NativeQuery.ToString());
+						collection.Add(AlfaMappingInfo.MappingSourceType.Parameter.ToString());
 						collection.Add(AlfaMappingInfo.MappingSourceType.SourceQueryMultiple_sql.ToString());
 						collection.Add(AlfaMappingInfo.MappingSourceType.SourceQueryMultiple_nsql.ToString());
 						collection.Add(AlfaMappingInfo.MappingSourceType.ConfluenceTable.ToString());
@@ -458,9 +458,9 @@ namespace ZendeLin
 					}
 					else
 					{
-						collection.Add(AlfaMappingInfo.MappingSourceType.NativeSql.ToString());
-						collection.Add(AlfaMappingInfo.MappingSourceType.Option.ToString());
-						collection.Add(AlfaMappingInfo.MappingSourceType.Column.ToString());
+						collection.Add(AlfaMappingInfo.MappingSourceType.NativeQuery.ToString());
+						collection.Add(AlfaMappingInfo.MappingSourceType.Parameter.ToString());
+						collection.Add(AlfaMappingInfo.MappingSourceType.Property.ToString());
 						collection.Add(AlfaMappingInfo.MappingSourceType.Report.ToString());
 						collection.Add(AlfaMappingInfo.MappingSourceType.SourceQueryMultiple_sql.ToString());
 						collection.Add(AlfaMappingInfo.MappingSourceType.SourceQueryMultiple_nsql.ToString());
@@ -469,9 +469,9 @@ namespace ZendeLin
 				}
 				else
 				{
-					collection.Add(AlfaMappingInfo.MappingSourceType.NativeSql.ToString());
-					collection.Add(AlfaMappingInfo.MappingSourceType.Option.ToString());
-					collection.Add(AlfaMappingInfo.MappingSourceType.Column.ToString());
+					collection.Add(AlfaMappingInfo.MappingSourceType.NativeQuery.ToString());
+					collection.Add(AlfaMappingInfo.MappingSourceType.Parameter.ToString());
+					collection.Add(AlfaMappingInfo.MappingSourceType.Property.ToString());
 					collection.Add(AlfaMappingInfo.MappingSourceType.Column_sql.ToString());
 					collection.Add(AlfaMappingInfo.MappingSourceType.Report.ToString());
 					collection.Add(AlfaMappingInfo.MappingSourceType.Report_sql.ToString());
@@ -515,7 +515,7 @@ namespace ZendeLin
 						}
 					}
 				}
-				else if (mapping.SourceType == AlfaMappingInfo.MappingSourceType.Column || mapping.SourceType == AlfaMappingInfo.MappingSourceType.Column_sql)
+				else if (mapping.SourceType == AlfaMappingInfo.MappingSourceType.Property || mapping.SourceType == AlfaMappingInfo.MappingSourceType.Column_sql)
 				{
 					for (int i = 0; i < ms.ViewManager.Views.Count; i++)
 					{

@@ -58,8 +58,6 @@ namespace AlfaCore
             /// New members: the SQL variants of Report and Column (a switch of the designer handles each next to
             /// Report / Column, so each needs a value of its own).
             Report_sql = 32, Column_sql = 33,
-            /// Names that the callers use for existing sources.
-            NativeSql = NativeQuery, Column = Property, Option = Parameter,
         }
         //Sync enums with TorlafenMapping
         public enum MappingStringFormatting : byte
