@@ -279,17 +279,17 @@ namespace ZendeLin
 			// Formatting types without a case here leave visibility unchanged.
 			switch (aFormattingType)
 			{
-				case AlfaMappingInfo.MappingStringFormatting.None:
+				case AlfaMappingInfo.MappingStringFormatting.DataSet:
 					stringDelimiter.Visible = false;
 					stringFormat.Visible = false;
 					useNewLine.Visible = false;
 					break;
-				case AlfaMappingInfo.MappingStringFormatting.Concatenate:
+				case AlfaMappingInfo.MappingStringFormatting.DelimitedString:
 					stringDelimiter.Visible = true;
 					stringFormat.Visible = false;		
 					useNewLine.Visible = true;
 					break;
-				case AlfaMappingInfo.MappingStringFormatting.FormatString:
+				case AlfaMappingInfo.MappingStringFormatting.FormattedString:
 					stringDelimiter.Visible = false;
 					stringFormat.Visible = true;
 					useNewLine.Visible = true;

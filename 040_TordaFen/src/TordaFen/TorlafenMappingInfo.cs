@@ -71,10 +71,6 @@ namespace AlfaCore
             Formatted = 6,
             Delimited = 7,
             ColumnFormatting = 8,
-            /// Names that the callers use for DelimitedString and FormattedString.
-            Concatenate = DelimitedString, FormatString = FormattedString,
-            /// No meaning readable from the callers: DataSet (0).
-            None = DataSet,
         }
         #endregion
 
