@@ -92,33 +92,7 @@ public class AlfaMetaModelInfo : IAlfaXmlSerializable
         /// </summary>
         All = EnvOptions | MultiCultures | ClassModel | PresentationModel | Icons | Diagrams | Publications | Reports
               | Workflows | ADIFSchemes | DbExtensions | Vocabularies | ReferenceData | APICultures | AEMF_Templates
-              | License_Templates | ResourceBundles | DataWorkbenches | GlobalFilterParams | UIThemes | UIGroups | MultiWSConfigurations,
-
-        // Spellings the provider files (054_FenriDorProviders) use; each stands for the flag it names.
-        EnvironmentOption = EnvOptions,
-        MultiCulture = MultiCultures,
-        IconArray = Icons,
-        Publication = Publications,
-        Report = Reports,
-        ADIF_Scheme = ADIFSchemes,
-        DbExtension = DbExtensions,
-        AEMF_Template = AEMF_Templates,
-        DataWorkbench = DataWorkbenches,
-        ApiMultiCultures = APICultures,
-        // The in-memory providers check these against the content routed to them by the cache
-        // provider (Reports, PresentationModel, ...), so they name the same flags.
-        ReportsMetaModelCultureData = Reports,
-        PresentationMetaModelCultureData = PresentationModel,
-        VocabulariesMetaModelCultureData = Vocabularies,
-        ReferenceDataMetaModelCultureData = ReferenceData,
-        // Screen messages go to the multi-culture handler, which accepts MultiCultures and the API
-        // cultures; MMCultures is the Redis handler's name for that second kind.
-        ScreenMessage = APICultures,
-        MMCultures = APICultures,
-        // The meta-model info is stored as one whole set.
-        MetaModelInfo = All,
-        /// Names that the callers use for None.
-        Nothing = None,
+              | License_Templates | ResourceBundles | DataWorkbenches | GlobalFilterParams | UIThemes | UIGroups | MultiWSConfigurations
     }
 
     [JsonIgnore]

@@ -136,7 +136,7 @@ namespace AlfaDesign
         };
         // When every object type is unchecked, the content is Nothing; the method warns and
         // returns with the grid unchanged.
-        if (AMMI.Content == AlfaMetaModelInfo.Contents.Nothing)
+        if (AMMI.Content == AlfaMetaModelInfo.Contents.None)
         {
           AlfaGui.ShowWarning("You have to select at least one object type.");
           this.Cursor = Cursors.Default;
@@ -199,7 +199,7 @@ namespace AlfaDesign
         ContainsDiagrams = this.cbxDiagrams.Checked,
         ContainsDataWorkbenches = this.cbxDataWorkbenches.Checked
       };
-      if (AMMI.Content == AlfaMetaModelInfo.Contents.Nothing)
+      if (AMMI.Content == AlfaMetaModelInfo.Contents.None)
       {
         AlfaGui.ShowWarning("You have to select at least one object type.");
         this.Cursor = Cursors.Default;

@@ -65,17 +65,17 @@ namespace FenriDor.Providers.InMemoryCache
             {
                 // The meta-model info is treated as one set and cannot be written as a single
                 // value, so it always throws here.
-                case AlfaMetaModelInfo.Contents.MetaModelInfo: // 일단은 무조건 한 세트로 저장
+                case AlfaMetaModelInfo.Contents.All: // 일단은 무조건 한 세트로 저장
                     throw new NotImplementedException();    // 한 개의 값으로 생성하지 않음
 
-                case AlfaMetaModelInfo.Contents.EnvironmentOption:
+                case AlfaMetaModelInfo.Contents.EnvOptions:
                     return _envOptionsProvider.CreateAsync<T>(content, value, key);
 
                 // MultiCulture and ScreenMessage share one handler. That handler is given the
                 // original content value and must accept both.
-                case AlfaMetaModelInfo.Contents.MultiCulture:
+                case AlfaMetaModelInfo.Contents.MultiCultures:
                     return _multiCulturesProvider.CreateAsync<T>(content, value, key);
-                case AlfaMetaModelInfo.Contents.ScreenMessage:
+                case AlfaMetaModelInfo.Contents.APICultures:
                     return _multiCulturesProvider.CreateAsync<T>(content, value, key);
 
                 case AlfaMetaModelInfo.Contents.ClassModel:
@@ -134,16 +134,16 @@ namespace FenriDor.Providers.InMemoryCache
             switch ((AlfaMetaModelInfo.Contents)content)
             {
                 // Deleting the meta-model info as a single item is not supported either.
-                case AlfaMetaModelInfo.Contents.MetaModelInfo: // 일단은 무조건 한 세트로 저장
+                case AlfaMetaModelInfo.Contents.All: // 일단은 무조건 한 세트로 저장
                     throw new NotImplementedException();    // 한 개의 값으로 생성하지 않음
 
-                case AlfaMetaModelInfo.Contents.EnvironmentOption:
+                case AlfaMetaModelInfo.Contents.EnvOptions:
                     return _envOptionsProvider.DeleteAsync(content, key);
 
-                case AlfaMetaModelInfo.Contents.MultiCulture:
+                case AlfaMetaModelInfo.Contents.MultiCultures:
                     return _multiCulturesProvider.DeleteAsync(content, key);
                 // Deletes for ScreenMessage reach the same handler as MultiCulture.
-                case AlfaMetaModelInfo.Contents.ScreenMessage:
+                case AlfaMetaModelInfo.Contents.APICultures:
                     return _multiCulturesProvider.DeleteAsync(content, key);
 
                 case AlfaMetaModelInfo.Contents.ClassModel:
@@ -198,16 +198,16 @@ namespace FenriDor.Providers.InMemoryCache
             switch ((AlfaMetaModelInfo.Contents)content)
             {
                 // The meta-model info cannot be read as a single item through this path.
-                case AlfaMetaModelInfo.Contents.MetaModelInfo: // 일단은 무조건 한 세트로 저장
+                case AlfaMetaModelInfo.Contents.All: // 일단은 무조건 한 세트로 저장
                     throw new NotImplementedException();    // 한 개의 값으로 생성하지 않음
 
-                case AlfaMetaModelInfo.Contents.EnvironmentOption:
+                case AlfaMetaModelInfo.Contents.EnvOptions:
                     return _envOptionsProvider.RetrieveAsync<T>(content, key, defType);
 
-                case AlfaMetaModelInfo.Contents.MultiCulture:
+                case AlfaMetaModelInfo.Contents.MultiCultures:
                     return _multiCulturesProvider.RetrieveAsync<T>(content, key, defType);
                 // Reads for ScreenMessage are served by the MultiCulture handler.
-                case AlfaMetaModelInfo.Contents.ScreenMessage:
+                case AlfaMetaModelInfo.Contents.APICultures:
                     return _multiCulturesProvider.RetrieveAsync<T>(content, key, defType);
 
                 case AlfaMetaModelInfo.Contents.ClassModel:
@@ -260,18 +260,18 @@ namespace FenriDor.Providers.InMemoryCache
             switch ((AlfaMetaModelInfo.Contents)content)
             {
                 // Updating the meta-model info piecewise is rejected, the same as creating it.
-                case AlfaMetaModelInfo.Contents.MetaModelInfo: // 일단은 무조건 한 세트로 저장
+                case AlfaMetaModelInfo.Contents.All: // 일단은 무조건 한 세트로 저장
                     throw new NotImplementedException();    // 한 개의 값으로 생성하지 않음
 
-                case AlfaMetaModelInfo.Contents.EnvironmentOption:
+                case AlfaMetaModelInfo.Contents.EnvOptions:
                     return _envOptionsProvider.UpdateAsync<T>(content, value, key);
 
-                case AlfaMetaModelInfo.Contents.MultiCulture:
+                case AlfaMetaModelInfo.Contents.MultiCultures:
                     return _multiCulturesProvider.UpdateAsync<T>(content, value, key);
 
                 // Updates for ScreenMessage also go to the MultiCulture handler, keeping all four
                 // operations consistent for this content.
-                case AlfaMetaModelInfo.Contents.ScreenMessage:
+                case AlfaMetaModelInfo.Contents.APICultures:
                     return _multiCulturesProvider.UpdateAsync<T>(content, value, key);
 
                 case AlfaMetaModelInfo.Contents.ClassModel:

@@ -19,7 +19,7 @@ namespace FenriDor.Providers.InMemoryCache.MetaModels
 
         public override Task CreateAsync<T>(AlfaMetaModelInfo.Contents content, T value, string key)
         {
-            if (content != AlfaMetaModelInfo.Contents.ADIF_Scheme)
+            if (content != AlfaMetaModelInfo.Contents.ADIFSchemes)
             {
                 throw new InvalidOperationException();
             }
@@ -36,7 +36,7 @@ namespace FenriDor.Providers.InMemoryCache.MetaModels
 
         public override Task DeleteAsync(AlfaMetaModelInfo.Contents content, string key)
         {
-            if (content != AlfaMetaModelInfo.Contents.ADIF_Scheme)
+            if (content != AlfaMetaModelInfo.Contents.ADIFSchemes)
             {
                 throw new InvalidOperationException();
             }
@@ -51,7 +51,7 @@ namespace FenriDor.Providers.InMemoryCache.MetaModels
 
         public override Task<T> RetrieveAsync<T>(AlfaMetaModelInfo.Contents content, string key, string defType)
         {
-            if (content != AlfaMetaModelInfo.Contents.ADIF_Scheme)
+            if (content != AlfaMetaModelInfo.Contents.ADIFSchemes)
             {
                 throw new InvalidOperationException();
             }
@@ -71,7 +71,7 @@ namespace FenriDor.Providers.InMemoryCache.MetaModels
 
         public override Task UpdateAsync<T>(AlfaMetaModelInfo.Contents content, T value, string key)
         {
-            if (content != AlfaMetaModelInfo.Contents.ADIF_Scheme)
+            if (content != AlfaMetaModelInfo.Contents.ADIFSchemes)
             {
                 throw new InvalidOperationException();
             }

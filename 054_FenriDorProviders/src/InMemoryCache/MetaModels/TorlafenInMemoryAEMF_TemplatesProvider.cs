@@ -20,7 +20,7 @@ namespace FenriDor.Providers.InMemoryCache.MetaModels
 
         public override Task CreateAsync<T>(AlfaMetaModelInfo.Contents content, T value, string key)
         {
-            if (content != AlfaMetaModelInfo.Contents.AEMF_Template)
+            if (content != AlfaMetaModelInfo.Contents.AEMF_Templates)
             {
                 throw new InvalidOperationException();
             }
@@ -37,7 +37,7 @@ namespace FenriDor.Providers.InMemoryCache.MetaModels
 
         public override Task DeleteAsync(AlfaMetaModelInfo.Contents content, string key)
         {
-            if (content != AlfaMetaModelInfo.Contents.AEMF_Template)
+            if (content != AlfaMetaModelInfo.Contents.AEMF_Templates)
             {
                 throw new InvalidOperationException();
             }
@@ -52,7 +52,7 @@ namespace FenriDor.Providers.InMemoryCache.MetaModels
 
         public override Task<T> RetrieveAsync<T>(AlfaMetaModelInfo.Contents content, string key, string defType)
         {
-            if (content != AlfaMetaModelInfo.Contents.AEMF_Template)
+            if (content != AlfaMetaModelInfo.Contents.AEMF_Templates)
             {
                 throw new InvalidOperationException();
             }
@@ -71,7 +71,7 @@ namespace FenriDor.Providers.InMemoryCache.MetaModels
 
         public override Task UpdateAsync<T>(AlfaMetaModelInfo.Contents content, T value, string key)
         {
-            if (content != AlfaMetaModelInfo.Contents.AEMF_Template)
+            if (content != AlfaMetaModelInfo.Contents.AEMF_Templates)
             {
                 throw new InvalidOperationException();
             }

@@ -19,7 +19,7 @@ namespace FenriDor.Providers.InMemoryCache.MetaModels
 
         public override Task CreateAsync<T>(AlfaMetaModelInfo.Contents content, T value, string key)
         {
-            if (content != AlfaMetaModelInfo.Contents.DbExtension)
+            if (content != AlfaMetaModelInfo.Contents.DbExtensions)
             {
                 throw new InvalidOperationException();
             }
@@ -35,7 +35,7 @@ namespace FenriDor.Providers.InMemoryCache.MetaModels
 
         public override Task DeleteAsync(AlfaMetaModelInfo.Contents content, string key)
         {
-            if (content != AlfaMetaModelInfo.Contents.DbExtension)
+            if (content != AlfaMetaModelInfo.Contents.DbExtensions)
             {
                 throw new InvalidOperationException();
             }
@@ -50,7 +50,7 @@ namespace FenriDor.Providers.InMemoryCache.MetaModels
 
         public override Task<T> RetrieveAsync<T>(AlfaMetaModelInfo.Contents content, string key, string defType)
         {
-            if (content != AlfaMetaModelInfo.Contents.DbExtension)
+            if (content != AlfaMetaModelInfo.Contents.DbExtensions)
             {
                 throw new InvalidOperationException();
             }
@@ -69,7 +69,7 @@ namespace FenriDor.Providers.InMemoryCache.MetaModels
 
         public override Task UpdateAsync<T>(AlfaMetaModelInfo.Contents content, T value, string key)
         {
-            if (content != AlfaMetaModelInfo.Contents.DbExtension)
+            if (content != AlfaMetaModelInfo.Contents.DbExtensions)
             {
                 throw new InvalidOperationException();
             }

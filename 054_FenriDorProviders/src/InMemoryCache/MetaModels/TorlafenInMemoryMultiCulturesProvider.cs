@@ -31,7 +31,7 @@ namespace FenriDor.Providers.InMemoryCache.MetaModels
             // Both the plain and the API multi-culture content kinds share one collection, so
             // either one is accepted here.
             if (AlfaCore.AlfaMetaModelInfo.Contents.MultiCultures != content
-                && AlfaCore.AlfaMetaModelInfo.Contents.ApiMultiCultures != content)
+                && AlfaCore.AlfaMetaModelInfo.Contents.APICultures != content)
             {
                 throw new InvalidOperationException();
             }
@@ -64,7 +64,7 @@ namespace FenriDor.Providers.InMemoryCache.MetaModels
         public override Task DeleteAsync(AlfaCore.AlfaMetaModelInfo.Contents content, string key)
         {
             if (AlfaCore.AlfaMetaModelInfo.Contents.MultiCultures != content
-                && AlfaCore.AlfaMetaModelInfo.Contents.ApiMultiCultures != content)
+                && AlfaCore.AlfaMetaModelInfo.Contents.APICultures != content)
             {
                 throw new InvalidOperationException();
             }
@@ -79,7 +79,7 @@ namespace FenriDor.Providers.InMemoryCache.MetaModels
         public override Task<T> RetrieveAsync<T>(AlfaCore.AlfaMetaModelInfo.Contents content, string key, string defType)
         {
             if (AlfaCore.AlfaMetaModelInfo.Contents.MultiCultures != content
-                && AlfaCore.AlfaMetaModelInfo.Contents.ApiMultiCultures != content)
+                && AlfaCore.AlfaMetaModelInfo.Contents.APICultures != content)
             {
                 throw new InvalidOperationException();
             }
@@ -96,7 +96,7 @@ namespace FenriDor.Providers.InMemoryCache.MetaModels
         public override Task UpdateAsync<T>(AlfaCore.AlfaMetaModelInfo.Contents content, T value, string key)
         {
             if (AlfaCore.AlfaMetaModelInfo.Contents.MultiCultures != content
-                && AlfaCore.AlfaMetaModelInfo.Contents.ApiMultiCultures != content)
+                && AlfaCore.AlfaMetaModelInfo.Contents.APICultures != content)
             {
                 throw new InvalidOperationException();
             }

@@ -29,7 +29,7 @@ namespace FenriDor.Providers.InMemoryCache.MetaModels
         {
             // Every presentation definition kind shares this single content kind. The runtime type
             // of the value picks the collection.
-            if (AlfaCore.AlfaMetaModelInfo.Contents.PresentationMetaModelCultureData != content)
+            if (AlfaCore.AlfaMetaModelInfo.Contents.PresentationModel != content)
             {
                 throw new InvalidOperationException();
             }
@@ -142,7 +142,7 @@ namespace FenriDor.Providers.InMemoryCache.MetaModels
         public override Task DeleteAsync(AlfaCore.AlfaMetaModelInfo.Contents content, string key)
         {
 
-            if (AlfaCore.AlfaMetaModelInfo.Contents.PresentationMetaModelCultureData != content)
+            if (AlfaCore.AlfaMetaModelInfo.Contents.PresentationModel != content)
             {
                 throw new InvalidOperationException();
             }
@@ -181,7 +181,7 @@ namespace FenriDor.Providers.InMemoryCache.MetaModels
         public override Task<T> RetrieveAsync<T>(AlfaCore.AlfaMetaModelInfo.Contents content, string key, string defType)
         {
 
-            if (AlfaCore.AlfaMetaModelInfo.Contents.PresentationMetaModelCultureData != content)
+            if (AlfaCore.AlfaMetaModelInfo.Contents.PresentationModel != content)
             {
                 throw new InvalidOperationException();
             }
@@ -221,7 +221,7 @@ namespace FenriDor.Providers.InMemoryCache.MetaModels
         /// <inheritdoc/>
         public override Task UpdateAsync<T>(AlfaCore.AlfaMetaModelInfo.Contents content, T value, string key)
         {
-            if (content != AlfaCore.AlfaMetaModelInfo.Contents.PresentationMetaModelCultureData)
+            if (content != AlfaCore.AlfaMetaModelInfo.Contents.PresentationModel)
             {
                 throw new InvalidOperationException();
             }

@@ -27,7 +27,7 @@ namespace FenriDor.Providers.InMemoryCache.MetaModels
         {
             // Only reference-data content is accepted, and the value must be a
             // ReferenceDataObjectArray.
-            if (AlfaCore.AlfaMetaModelInfo.Contents.ReferenceDataMetaModelCultureData != content) { throw new InvalidOperationException(); }
+            if (AlfaCore.AlfaMetaModelInfo.Contents.ReferenceData != content) { throw new InvalidOperationException(); }
             if (value is not ReferenceDataObjectArray) { throw new InvalidOperationException(); }
 
             // Add is used here, so creating a key that already exists does not replace its entry.
@@ -39,7 +39,7 @@ namespace FenriDor.Providers.InMemoryCache.MetaModels
         /// <inheritdoc/>
         public override Task DeleteAsync(AlfaCore.AlfaMetaModelInfo.Contents content, string key)
         {
-            if (AlfaCore.AlfaMetaModelInfo.Contents.ReferenceDataMetaModelCultureData != content) { throw new InvalidOperationException(); }
+            if (AlfaCore.AlfaMetaModelInfo.Contents.ReferenceData != content) { throw new InvalidOperationException(); }
 
             // Deleting a key that is absent leaves the storage unchanged and does not throw.
             if (_storage.ReferenceDataObjectArray.ContainsKey(key)) { _storage.ReferenceDataObjectArray.Remove(key); }
@@ -50,7 +50,7 @@ namespace FenriDor.Providers.InMemoryCache.MetaModels
         /// <inheritdoc/>
         public override Task<T> RetrieveAsync<T>(AlfaCore.AlfaMetaModelInfo.Contents content, string key, string defType)
         {
-            if (AlfaCore.AlfaMetaModelInfo.Contents.ReferenceDataMetaModelCultureData != content) { throw new InvalidOperationException(); }
+            if (AlfaCore.AlfaMetaModelInfo.Contents.ReferenceData != content) { throw new InvalidOperationException(); }
             // "ReferenceDataObject" is the only defType accepted. Any other name throws before the
             // lookup.
             if (!defType.Equals("ReferenceDataObject")) { throw new InvalidOperationException(); }
@@ -61,7 +61,7 @@ namespace FenriDor.Providers.InMemoryCache.MetaModels
         /// <inheritdoc/>
         public override Task UpdateAsync<T>(AlfaCore.AlfaMetaModelInfo.Contents content, T value, string key)
         {
-            if (AlfaCore.AlfaMetaModelInfo.Contents.ReferenceDataMetaModelCultureData != content) { throw new InvalidOperationException(); }
+            if (AlfaCore.AlfaMetaModelInfo.Contents.ReferenceData != content) { throw new InvalidOperationException(); }
             if (value is not ReferenceDataObjectArray) { throw new InvalidOperationException(); }
 
             // The indexer upserts, so updating an unknown key creates it.

@@ -25,7 +25,7 @@ namespace FenriDor.Providers.InMemoryCache.MetaModels
         /// <inheritdoc/>
         public override Task CreateAsync<T>(AlfaCore.AlfaMetaModelInfo.Contents content, T value, string key)
         {
-            if (AlfaCore.AlfaMetaModelInfo.Contents.ReportsMetaModelCultureData != content) { throw new InvalidOperationException(); }
+            if (AlfaCore.AlfaMetaModelInfo.Contents.Reports != content) { throw new InvalidOperationException(); }
 
             // The runtime type of the value chooses between the report collection and the report
             // folder collection. Any other type is rejected.
@@ -39,7 +39,7 @@ namespace FenriDor.Providers.InMemoryCache.MetaModels
         /// <inheritdoc/>
         public override Task DeleteAsync(AlfaCore.AlfaMetaModelInfo.Contents content, string key)
         {
-            if (AlfaCore.AlfaMetaModelInfo.Contents.ReportsMetaModelCultureData != content) { throw new InvalidOperationException(); }
+            if (AlfaCore.AlfaMetaModelInfo.Contents.Reports != content) { throw new InvalidOperationException(); }
 
             // Reports are searched before folders. If a key exists in both, only the report entry
             // is removed, and a second delete is needed to remove the folder.
@@ -52,7 +52,7 @@ namespace FenriDor.Providers.InMemoryCache.MetaModels
         /// <inheritdoc/>
         public override Task<T> RetrieveAsync<T>(AlfaCore.AlfaMetaModelInfo.Contents content, string key, string defType)
         {
-            if (AlfaCore.AlfaMetaModelInfo.Contents.ReportsMetaModelCultureData != content) { throw new InvalidOperationException(); }
+            if (AlfaCore.AlfaMetaModelInfo.Contents.Reports != content) { throw new InvalidOperationException(); }
 
             // defType picks the collection: "Report" or "ReportFolder". Any other name throws.
             return defType switch
@@ -66,7 +66,7 @@ namespace FenriDor.Providers.InMemoryCache.MetaModels
         /// <inheritdoc/>
         public override Task UpdateAsync<T>(AlfaCore.AlfaMetaModelInfo.Contents content, T value, string key)
         {
-            if (AlfaCore.AlfaMetaModelInfo.Contents.ReportsMetaModelCultureData != content) { throw new InvalidOperationException(); }
+            if (AlfaCore.AlfaMetaModelInfo.Contents.Reports != content) { throw new InvalidOperationException(); }
 
             // The indexer inserts or overwrites the entry in the collection that matches the value
             // type.

@@ -28,7 +28,7 @@ namespace FenriDor.Providers.InMemoryCache.MetaModels
         {
             // Three value types share the vocabulary content kind, and each one goes to its own
             // collection.
-            if (AlfaCore.AlfaMetaModelInfo.Contents.VocabulariesMetaModelCultureData != content) { throw new InvalidOperationException(); }
+            if (AlfaCore.AlfaMetaModelInfo.Contents.Vocabularies != content) { throw new InvalidOperationException(); }
 
             if (value is AlfaVocabularyArray) { _storage.VocabularyArray.Add(key, (value as AlfaVocabularyArray)!); }
             else if (value is AlfaVocUpdateHistoryInfoArray) { _storage.VocUpdateHistoryInfoArray.Add(key, (value as AlfaVocUpdateHistoryInfoArray)!); }
@@ -41,7 +41,7 @@ namespace FenriDor.Providers.InMemoryCache.MetaModels
         /// <inheritdoc/>
         public override Task DeleteAsync(AlfaCore.AlfaMetaModelInfo.Contents content, string key)
         {
-            if (AlfaCore.AlfaMetaModelInfo.Contents.VocabulariesMetaModelCultureData != content) { throw new InvalidOperationException(); }
+            if (AlfaCore.AlfaMetaModelInfo.Contents.Vocabularies != content) { throw new InvalidOperationException(); }
 
             // The collections are searched in this order and only the first match is removed. With
             // the same key in several collections, a single delete removes only the vocabulary
@@ -56,7 +56,7 @@ namespace FenriDor.Providers.InMemoryCache.MetaModels
         /// <inheritdoc/>
         public override Task<T> RetrieveAsync<T>(AlfaCore.AlfaMetaModelInfo.Contents content, string key, string defType)
         {
-            if (AlfaCore.AlfaMetaModelInfo.Contents.VocabulariesMetaModelCultureData != content) { throw new InvalidOperationException(); }
+            if (AlfaCore.AlfaMetaModelInfo.Contents.Vocabularies != content) { throw new InvalidOperationException(); }
 
             // defType names the collection to read. The strings must match exactly, including
             // "Vocabularie". Unknown names throw.
@@ -72,7 +72,7 @@ namespace FenriDor.Providers.InMemoryCache.MetaModels
         /// <inheritdoc/>
         public override Task UpdateAsync<T>(AlfaCore.AlfaMetaModelInfo.Contents content, T value, string key)
         {
-            if (AlfaCore.AlfaMetaModelInfo.Contents.VocabulariesMetaModelCultureData != content) { throw new InvalidOperationException(); }
+            if (AlfaCore.AlfaMetaModelInfo.Contents.Vocabularies != content) { throw new InvalidOperationException(); }
 
             // The indexer inserts or overwrites, using the same type routing as CreateAsync.
             if (value is AlfaVocabularyArray) { _storage.VocabularyArray[key] = (value as AlfaVocabularyArray)!; }

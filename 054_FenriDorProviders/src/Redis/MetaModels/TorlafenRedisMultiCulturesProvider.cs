@@ -20,7 +20,7 @@ namespace FenriDor.Providers.Redis.MetaModels
         public override Task CreateAsync<T>(AlfaMetaModelInfo.Contents content, T value, string key)
         {
             // Either of the two culture content kinds passes this check; any other kind throws.
-            if (AlfaMetaModelInfo.Contents.MultiCultures != content && AlfaMetaModelInfo.Contents.MMCultures != content) throw new InvalidOperationException();
+            if (AlfaMetaModelInfo.Contents.MultiCultures != content && AlfaMetaModelInfo.Contents.APICultures != content) throw new InvalidOperationException();
 
             if (value is not AlfaMultiCultureManager) throw new InvalidOperationException();
 
@@ -35,7 +35,7 @@ namespace FenriDor.Providers.Redis.MetaModels
         /// </summary>
         public override Task DeleteAsync(AlfaMetaModelInfo.Contents content, string key)
         {
-            if (AlfaMetaModelInfo.Contents.MultiCultures != content && AlfaMetaModelInfo.Contents.MMCultures != content) throw new InvalidOperationException();
+            if (AlfaMetaModelInfo.Contents.MultiCultures != content && AlfaMetaModelInfo.Contents.APICultures != content) throw new InvalidOperationException();
 
 
             if (_storage.MultiCultureManager.ContainsKey(key)) _storage.MultiCultureManager.Remove(key);
@@ -51,7 +51,7 @@ namespace FenriDor.Providers.Redis.MetaModels
         /// </summary>
         public override Task<T> RetrieveAsync<T>(AlfaMetaModelInfo.Contents content, string key, string defType)
         {
-            if (AlfaMetaModelInfo.Contents.MultiCultures != content && AlfaMetaModelInfo.Contents.MMCultures != content) throw new InvalidOperationException();
+            if (AlfaMetaModelInfo.Contents.MultiCultures != content && AlfaMetaModelInfo.Contents.APICultures != content) throw new InvalidOperationException();
 
             if (!defType.Equals("APICulture") && !defType.Equals("MMCulture")) throw new InvalidOperationException();
 
@@ -64,7 +64,7 @@ namespace FenriDor.Providers.Redis.MetaModels
         /// </summary>
         public override Task UpdateAsync<T>(AlfaMetaModelInfo.Contents content, T value, string key)
         {
-            if (AlfaMetaModelInfo.Contents.MultiCultures != content && AlfaMetaModelInfo.Contents.MMCultures != content) throw new InvalidOperationException();
+            if (AlfaMetaModelInfo.Contents.MultiCultures != content && AlfaMetaModelInfo.Contents.APICultures != content) throw new InvalidOperationException();
 
             if (value is not AlfaMultiCultureManager) throw new InvalidOperationException();
 

@@ -19,7 +19,7 @@ namespace FenriDor.Providers.Redis.MetaModels
 
         public override Task CreateAsync<T>(AlfaMetaModelInfo.Contents content, T value, string key)
         {
-            if (AlfaMetaModelInfo.Contents.Publication != content) throw new InvalidOperationException();
+            if (AlfaMetaModelInfo.Contents.Publications != content) throw new InvalidOperationException();
 
             // The value type is checked after the content kind. Null and any other type throw
             // before storage is touched.
@@ -35,7 +35,7 @@ namespace FenriDor.Providers.Redis.MetaModels
         /// </summary>
         public override Task DeleteAsync(AlfaMetaModelInfo.Contents content, string key)
         {
-            if (AlfaMetaModelInfo.Contents.Publication != content) throw new InvalidOperationException();
+            if (AlfaMetaModelInfo.Contents.Publications != content) throw new InvalidOperationException();
 
 
             if (_storage.PublicationArray.ContainsKey(key)) _storage.PublicationArray.Remove(key);
@@ -50,7 +50,7 @@ namespace FenriDor.Providers.Redis.MetaModels
         /// </summary>
         public override Task<T> RetrieveAsync<T>(AlfaMetaModelInfo.Contents content, string key, string defType)
         {
-            if (AlfaMetaModelInfo.Contents.Publication != content) throw new InvalidOperationException();
+            if (AlfaMetaModelInfo.Contents.Publications != content) throw new InvalidOperationException();
 
             if (!defType.Equals("Publication")) throw new InvalidOperationException();
 
@@ -63,7 +63,7 @@ namespace FenriDor.Providers.Redis.MetaModels
         /// </summary>
         public override Task UpdateAsync<T>(AlfaMetaModelInfo.Contents content, T value, string key)
         {
-            if (AlfaMetaModelInfo.Contents.Publication != content) throw new InvalidOperationException();
+            if (AlfaMetaModelInfo.Contents.Publications != content) throw new InvalidOperationException();
 
             if (value is not AlfaPublicationDefArray) throw new InvalidOperationException();
 

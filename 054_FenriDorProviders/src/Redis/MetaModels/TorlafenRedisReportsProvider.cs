@@ -19,7 +19,7 @@ namespace FenriDor.Providers.Redis.MetaModels
 
         public override Task CreateAsync<T>(AlfaMetaModelInfo.Contents content, T value, string key)
         {
-            if (AlfaMetaModelInfo.Contents.Report != content) throw new InvalidOperationException();
+            if (AlfaMetaModelInfo.Contents.Reports != content) throw new InvalidOperationException();
 
             // The value's type picks the collection. Anything other than the two report array
             // types, including null, throws.
@@ -37,7 +37,7 @@ namespace FenriDor.Providers.Redis.MetaModels
         /// </summary>
         public override Task DeleteAsync(AlfaMetaModelInfo.Contents content, string key)
         {
-            if (AlfaMetaModelInfo.Contents.Report != content) throw new InvalidOperationException();
+            if (AlfaMetaModelInfo.Contents.Reports != content) throw new InvalidOperationException();
 
 
             if (_storage.ReportArray.ContainsKey(key)) _storage.ReportArray.Remove(key);
@@ -53,7 +53,7 @@ namespace FenriDor.Providers.Redis.MetaModels
         /// </summary>
         public override Task<T> RetrieveAsync<T>(AlfaMetaModelInfo.Contents content, string key, string defType)
         {
-            if (AlfaMetaModelInfo.Contents.Report != content) throw new InvalidOperationException();
+            if (AlfaMetaModelInfo.Contents.Reports != content) throw new InvalidOperationException();
 
             T result;
             switch (defType)
@@ -77,7 +77,7 @@ namespace FenriDor.Providers.Redis.MetaModels
         /// </summary>
         public override Task UpdateAsync<T>(AlfaMetaModelInfo.Contents content, T value, string key)
         {
-            if (AlfaMetaModelInfo.Contents.Report != content) throw new InvalidOperationException();
+            if (AlfaMetaModelInfo.Contents.Reports != content) throw new InvalidOperationException();
 
             if (value is AlfaReportArray) _storage.ReportArray[key] = value as AlfaReportArray;
             else if (value is AlfaReportFolderArray) _storage.ReportFolderArray[key] = value as AlfaReportFolderArray;
