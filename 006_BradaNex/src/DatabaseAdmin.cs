@@ -570,7 +570,7 @@ namespace BradaNex
                 storage.LoadIsolatedStorageFileToApplicationDomain("ITPlanMigration.dll");
                 storage.LoadIsolatedStorageFileToApplicationDomain("ITPlan.dll");
 
-                var metaModel = new AlfaMetaModelInfo(AlfaMetaModelInfo.Types.PackageExport)
+                var metaModel = new AlfaMetaModelInfo(AlfaMetaModelInfo.Types.StandardAndConfig)
                 {
                     ContainsClassModel = true,
                     ContainsPresentationModel = true,
@@ -635,7 +635,7 @@ namespace BradaNex
                 {
                     this.logWriter.WriteInfo("Creates Full Configuration Update " + ms.Alias.Name + " database Update File " + mmUpdateOutputFile);
 
-                    metaModel = new AlfaMetaModelInfo(AlfaMetaModelInfo.Types.PackageExport)
+                    metaModel = new AlfaMetaModelInfo(AlfaMetaModelInfo.Types.StandardAndConfig)
                                     {
                                         ContainsADIFSchemes = true,
                                         ContainsClassModel = true,
@@ -668,7 +668,7 @@ namespace BradaNex
                     guidePages = new AlfaStrArray(updateInfo.GuidePages);
                     guideViews = new AlfaStrArray(updateInfo.GuideViews);
                     metaModel = updateInfo.MetaModelInfo;
-                    metaModel.Type = AlfaMetaModelInfo.Types.PackageExport;
+                    metaModel.Type = AlfaMetaModelInfo.Types.StandardAndConfig;
                     updateInfo.Mode = AlfaMMUpdateInfo.Modes.Run;
                 }
                 

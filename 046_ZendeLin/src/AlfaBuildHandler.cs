@@ -346,7 +346,7 @@ public class AlfaBuildHandler
         OpenDatabase(true, false, true);
         try
         {
-            AlfaMetaModelInfo mmInfo = new AlfaMetaModelInfo(AlfaMetaModelInfo.Types.Full);
+            AlfaMetaModelInfo mmInfo = new AlfaMetaModelInfo(AlfaMetaModelInfo.Types.StandardAndConfig);
             mmInfo.ContainsClassModel = true;
             mmInfo.ContainsPresentationModel = true;
             mmInfo.ContainsReports = true;

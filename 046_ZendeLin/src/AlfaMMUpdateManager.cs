@@ -155,7 +155,7 @@ namespace ZendeLin
         /// </summary>
         public static void CreateExtensionsUpdateFile(AlfaModelSource aMS, string anExtensions, string aTag, string anOutputFile)
         {
-            AlfaMetaModelInfo mmInfo = new AlfaMetaModelInfo(AlfaMetaModelInfo.Types.Selection)
+            AlfaMetaModelInfo mmInfo = new AlfaMetaModelInfo(AlfaMetaModelInfo.Types.StandardAndConfig)
             {
                 ContainsADIFSchemes = true,
                 ContainsClassModel = true,

@@ -173,7 +173,7 @@ namespace ZendeLin
 			if (bGetPendingChanges)
 			{
 				var mmInfo = new AlfaMetaModelInfo();
-				mmInfo.Type = ms.ExpandManager.IsDeveloper ? AlfaMetaModelInfo.Types.Developer : AlfaMetaModelInfo.Types.EndUser;
+				mmInfo.Type = ms.ExpandManager.IsDeveloper ? AlfaMetaModelInfo.Types.Standard : AlfaMetaModelInfo.Types.Config;
 				mmInfo.ContainsClassModel = true;
                 mmInfo.ContainsMultiCultures = true;
                 mmInfo.ContainsDbExtensions = true;
@@ -203,7 +203,7 @@ namespace ZendeLin
 		{
 			changeSet = null;
 			var mmInfo = new AlfaMetaModelInfo();
-			mmInfo.Type = ms.ExpandManager.IsDeveloper ? AlfaMetaModelInfo.Types.Developer : AlfaMetaModelInfo.Types.EndUser;
+			mmInfo.Type = ms.ExpandManager.IsDeveloper ? AlfaMetaModelInfo.Types.Standard : AlfaMetaModelInfo.Types.Config;
 			mmInfo.ContainsClassModel = true;
             mmInfo.ContainsMultiCultures = true;
             mmInfo.ContainsDbExtensions = true;

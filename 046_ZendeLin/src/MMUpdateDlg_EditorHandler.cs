@@ -389,16 +389,16 @@ namespace ZendeLin
 				if (_mode == AlfaMMUpdateInfo.Modes.UpdateConfig)
 				{
 					if (bSaveConfig)
-						mmInfo.Type = AlfaMetaModelInfo.Types.Configuration;
+						mmInfo.Type = AlfaMetaModelInfo.Types.Config;
 					else
-						mmInfo.Type = AlfaMetaModelInfo.Types.WorkbenchRunTime;
+						mmInfo.Type = AlfaMetaModelInfo.Types.StandardAndConfig;
 
 					mmInfo.ContainsClassModel = true;
 					mmInfo.ContainsPresentationModel = true;
 				}
 				else
 				{
-					mmInfo.Type = AlfaMetaModelInfo.Types.Model;
+					mmInfo.Type = AlfaMetaModelInfo.Types.Standard;
 					mmInfo.ContainsClassModel = bSaveConfig;
 					mmInfo.ContainsPublications = bSavePubs;
 					mmInfo.ContainsPresentationModel = bSaveConfig;

@@ -70,7 +70,7 @@ namespace ZendeLin
 
                 AlfaMMUpdateInfo updateInfo = null;
 
-                mmInfo = new AlfaMetaModelInfo(AlfaMetaModelInfo.Types.PackageUpdate);
+                mmInfo = new AlfaMetaModelInfo(AlfaMetaModelInfo.Types.StandardAndConfig);
                 // The package editor offers every kind of model object. The config editor offers
                 // only UI groups, UI themes and multi-workspace configurations, and it hides the
                 // model page.

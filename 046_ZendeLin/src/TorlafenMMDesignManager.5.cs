@@ -41,7 +41,7 @@ namespace ZendeLin
             // Fast path: an unfiltered label export copies the whole source model through the
             // constructor and adds only ADIF schemes and vocabularies, skipping every per-object
             // match below.
-            if ((anInfo.Type == AlfaMetaModelInfo.Types.LABEL_EXPORT) && anInfo.IsFilterEmpty)
+            if ((anInfo.Type == AlfaMetaModelInfo.Types.StandardAndConfig) && anInfo.IsFilterEmpty)
             {
                 // Optimiertes Kopieren ohne Version und offene Datenbankverbindung:
                 trgMM = new AlfaMetaModel(srcMS);
@@ -95,7 +95,7 @@ namespace ZendeLin
 
             // Im Export im Entwicklermodus werden Klassen nicht zusaetzlich ueber ihre Attribute,
             // Schluessel und lokalen Einstellungen ausgewaehlt
-            if ((anInfo.Type == AlfaMetaModelInfo.Types.EXPORT) && (aDevMode == DeveloperMode.DESIGN))
+            if ((anInfo.Type == AlfaMetaModelInfo.Types.Config) && (aDevMode == DeveloperMode.DESIGN))
             {
                 bApplyParametersSelectively = false;
             }
@@ -156,7 +156,7 @@ namespace ZendeLin
                         clone.Set(cl);
                         trgMS.Classes.Add(clone);
 
-                        if (anInfo.Type == AlfaMetaModelInfo.Types.STANDARD)
+                        if (anInfo.Type == AlfaMetaModelInfo.Types.Standard)
                         {
                             // Alle oeffentlichen Attribute geschuetzter Klassen muessen aus dem
                             // Standard-MetaModell herausgefiltert werden. Diese besondere Logik gilt
@@ -558,7 +558,7 @@ namespace ZendeLin
 
                 // Sofern die Flag bIncludeHidden auf False gesetzt ist, Objekte filtern, die im Entwicklermodus
                 // versteckt sind:
-                if (!bIncludeHidden && (anInfo.Type == AlfaMetaModelInfo.Types.EXPORT) && (aDevMode == DeveloperMode.DESIGN) && ((anObj is IAlfaDesignLightInfo designLightInfoInstance) && (designLightInfoInstance.Visibility == Visibility.Hidden)))
+                if (!bIncludeHidden && (anInfo.Type == AlfaMetaModelInfo.Types.Config) && (aDevMode == DeveloperMode.DESIGN) && ((anObj is IAlfaDesignLightInfo designLightInfoInstance) && (designLightInfoInstance.Visibility == Visibility.Hidden)))
                 {
                     return false;
                 }
@@ -576,8 +576,8 @@ namespace ZendeLin
                         // CONFIG objects pass only in STANDARD and LABEL_EXPORT, so
                         // configuration-level content never enters a plain EXPORT model.
                         case AlfaAccessibility.Standard:
-                            bSucceed = (anInfo.Type == AlfaMetaModelInfo.Types.STANDARD) ||
-                                (anInfo.Type == AlfaMetaModelInfo.Types.LABEL_EXPORT);
+                            bSucceed = (anInfo.Type == AlfaMetaModelInfo.Types.Standard) ||
+                                (anInfo.Type == AlfaMetaModelInfo.Types.StandardAndConfig);
                             break;
                         case AlfaAccessibility.Private:
                             bSucceed = true;
@@ -586,8 +586,8 @@ namespace ZendeLin
                         // CONFIG rule, LABEL_EXPORT is the only type that admits all three
                         // accessibility levels.
                         case AlfaAccessibility.Public:
-                            bSucceed = (anInfo.Type == AlfaMetaModelInfo.Types.EXPORT) ||
-                                (anInfo.Type == AlfaMetaModelInfo.Types.LABEL_EXPORT);
+                            bSucceed = (anInfo.Type == AlfaMetaModelInfo.Types.Config) ||
+                                (anInfo.Type == AlfaMetaModelInfo.Types.StandardAndConfig);
                             break;
                         // Any other accessibility value leaves bSucceed false, so such objects are
                         // dropped in every model type.
@@ -605,7 +605,7 @@ namespace ZendeLin
                         // every model type; they are still subject to the filter above.
                         bSucceed = true;
                     }
-                    else if (anObj is DefConfigSet && anInfo.Type == AlfaMetaModelInfo.Types.EXPORT)
+                    else if (anObj is DefConfigSet && anInfo.Type == AlfaMetaModelInfo.Types.Config)
                     {
                         // DefConfigSet owners reach this method via item.Owner, so this branch
                         // applies to the owner objects handed in, not the sets themselves.
@@ -640,7 +640,7 @@ namespace ZendeLin
                 }
 
                 // Konfigurations-Vokabelinhalte werden im Export und im MM-LabelExport benutzt:
-                bool bGuidVocsNeeded = (anInfo.Type == AlfaMetaModelInfo.Types.EXPORT) || (anInfo.Type == AlfaMetaModelInfo.Types.LABEL_EXPORT);
+                bool bGuidVocsNeeded = (anInfo.Type == AlfaMetaModelInfo.Types.Config) || (anInfo.Type == AlfaMetaModelInfo.Types.StandardAndConfig);
 
                 // Uebersetzungsvokabeln werden ueberall beim Erstellen eines Metamodells gebraucht, weil
                 // diese in die aktiven Vokabelstrukturen uebernommen werden sollen:
@@ -663,7 +663,7 @@ namespace ZendeLin
                     // type adds nothing.
                     switch (anInfo.Type)
                     {
-                        case AlfaMetaModelInfo.Types.STANDARD:
+                        case AlfaMetaModelInfo.Types.Standard:
                             // Jetzt die Standardvokabeln:
                             AlfaVocabulary standardVoc = vocs[i].GetStandardVocabulary();
                             if (standardVoc.Count > 0)
@@ -672,10 +672,10 @@ namespace ZendeLin
                             }
 
                             continue;
-                        case AlfaMetaModelInfo.Types.LABEL_EXPORT:
+                        case AlfaMetaModelInfo.Types.StandardAndConfig:
                             trgMM.Vocabularies.Add(vocs[i]);
                             continue;
-                        case AlfaMetaModelInfo.Types.EXPORT:
+                        case AlfaMetaModelInfo.Types.Config:
                             break;
                         default:
                             continue;
@@ -781,7 +781,7 @@ namespace ZendeLin
             public static AlfaMetaModel SetConfigName(AlfaModelSource ms)
             {
                 // Alle Strukturen werden mit der Export-Option verwendet.
-                AlfaMetaModelInfo info = new AlfaMetaModelInfo(AlfaMetaModelInfo.Types.EXPORT)
+                AlfaMetaModelInfo info = new AlfaMetaModelInfo(AlfaMetaModelInfo.Types.Config)
                 {
                     ContainsADIFSchemes = true,
                     ContainsClassModel = true,

@@ -115,7 +115,7 @@ namespace ZendeLin
                 AlfaMetaModel originalConfigMetaModel = null;
                 AlfaModelSource newStndMMAMS = newStndMM.ModelSource;
 
-                AlfaMetaModelInfo metaModelInfo = new AlfaMetaModelInfo(AlfaMetaModelInfo.Types.MetaModelUpdate);
+                AlfaMetaModelInfo metaModelInfo = new AlfaMetaModelInfo(AlfaMetaModelInfo.Types.StandardAndConfig);
                 metaModelInfo.ContainsADIFSchemes = true;
                 metaModelInfo.ContainsClassModel = true;
                 metaModelInfo.ContainsDbExtensions = true;

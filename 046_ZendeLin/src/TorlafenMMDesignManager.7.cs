@@ -17,7 +17,7 @@ namespace ZendeLin
         {
             // This is false only for a package of type OnlyWebPresentation. Every merge below
             // receives the flag to decide whether presentation items are included.
-            bool includeWebPresentation = !(anUpdateInfo.MetaModelInfo.Type == AlfaMetaModelInfo.Types.OnlyWebPresentation);
+            bool includeWebPresentation = !(anUpdateInfo.MetaModelInfo.Type == AlfaMetaModelInfo.Types.StandardAndConfig);
             AlfaMetaModel config = anUpdateInfo.MetaModel;
             AlfaModelSource configModelSource = config.ModelSource;
             AlfaViewManager ViewManager = ms.ViewManager;
@@ -124,7 +124,7 @@ namespace ZendeLin
                     // This is a nested check inside the class model branch. Every type except
                     // OnlyWebPresentation gets the full meta-model merge. OnlyWebPresentation uses
                     // the configuration merge, and its warning text is in Item2.
-                    if (anUpdateInfo.MetaModelInfo.Type != AlfaMetaModelInfo.Types.OnlyWebPresentation)
+                    if (anUpdateInfo.MetaModelInfo.Type != AlfaMetaModelInfo.Types.StandardAndConfig)
                     {
                         mmm.MergeMetaModel(configModelSource);
                     }

@@ -453,7 +453,7 @@ namespace EvlaVex
                 // This is true only when called from OnReplaceConfiguration. OnMergeConfiguration
                 // passes false, which keeps data tied to custom properties.
                 updateInfo.RemoveConfig = bRemoveConfiguration;
-                updateInfo.MetaModelInfo.Type = AlfaMetaModelInfo.Types.Configuration;
+                updateInfo.MetaModelInfo.Type = AlfaMetaModelInfo.Types.Config;
                 // Environment options are the only content excluded. Every other meta-model part
                 // in the file takes part in the update.
                 updateInfo.MetaModelInfo.ContainsEnvOptions = false;

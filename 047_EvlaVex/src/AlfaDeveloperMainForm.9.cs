@@ -386,7 +386,7 @@ namespace EvlaVex
                 }
 
                 Cursor = Cursors.WaitCursor;
-                AlfaCore.AlfaMetaModelInfo anInfo2 = new AlfaMetaModelInfo(AlfaMetaModelInfo.Types.Forced);
+                AlfaCore.AlfaMetaModelInfo anInfo2 = new AlfaMetaModelInfo(AlfaMetaModelInfo.Types.StandardAndConfig);
                 anInfo2.ContainsADIFSchemes = true;
                 anInfo2.ContainsClassModel = true;
                 anInfo2.ContainsDiagrams = true;
@@ -489,7 +489,7 @@ namespace EvlaVex
                 // The master model is read in DeveloperMode.None.
                 aeMasterMs.ExpandManager.Mode = DeveloperMode.None;
 
-                AlfaCore.AlfaMetaModelInfo anInfo2 = new AlfaMetaModelInfo(AlfaMetaModelInfo.Types.Forced)
+                AlfaCore.AlfaMetaModelInfo anInfo2 = new AlfaMetaModelInfo(AlfaMetaModelInfo.Types.StandardAndConfig)
                 {
                     ContainsADIFSchemes = true,
                     ContainsClassModel = true,

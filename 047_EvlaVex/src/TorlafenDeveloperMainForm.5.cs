@@ -177,7 +177,7 @@ namespace EvlaVex
 
 					AlfaMetaModelInfo mmInfo = new AlfaMetaModelInfo()
 					{
-						Type = MS.ExpandManager.IsDeveloper ? AlfaMetaModelInfo.Types.DBD : AlfaMetaModelInfo.Types.SDG,
+						Type = MS.ExpandManager.IsDeveloper ? AlfaMetaModelInfo.Types.Standard : AlfaMetaModelInfo.Types.Config,
 						ContainsClassModel = true,
 						ContainsDbExtensions = true,
 						ContainsMultiCultures = true,

@@ -110,17 +110,7 @@ public class AlfaMetaModelInfo : IAlfaXmlSerializable
     {
         Standard,
         StandardAndConfig,
-        Config,
-        /// Names that the callers use for Standard (the standard model only: developer side).
-        STANDARD = Standard, Developer = Standard, DevMetaModel = Standard, DBD = Standard, Model = Standard, ClassModel = Standard,
-        /// Names that the callers use for Config (the configuration part only: end user side, export of the config step).
-        Configuration = Config, EXPORT = Config, ReferenceData = Config, EndUser = Config, Expander = Config, AdoMetaModel = Config, SDG = Config,
-        /// Names that the callers use for StandardAndConfig (the whole model, the default).
-        LABEL_EXPORT = StandardAndConfig, Full = StandardAndConfig,
-        /// No meaning readable from the callers: the default StandardAndConfig.
-        Forced = StandardAndConfig, MetaModelUpdate = StandardAndConfig, PackageUpdate = StandardAndConfig, PackageExport = StandardAndConfig,
-        Custom = StandardAndConfig, Selection = StandardAndConfig, Class = StandardAndConfig, Basic = StandardAndConfig,
-        Function = StandardAndConfig, WorkbenchRunTime = StandardAndConfig, OnlyWebPresentation = StandardAndConfig,
+        Config
     }
 
     [JsonIgnore]

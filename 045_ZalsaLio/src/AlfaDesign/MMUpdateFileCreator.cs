@@ -944,9 +944,9 @@ namespace AlfaDesign
 				// Allgemeine Infos
 				if (this._mode == AlfaMMUpdateInfo.Modes.Standard) {
 					if (this.cbxSaveConfigBaseObjects.Checked) {
-						this.mmInfo.Type = AlfaMetaModelInfo.Types.Basic;
+						this.mmInfo.Type = AlfaMetaModelInfo.Types.StandardAndConfig;
 					} else {
-						this.mmInfo.Type = AlfaMetaModelInfo.Types.Class;
+						this.mmInfo.Type = AlfaMetaModelInfo.Types.StandardAndConfig;
 					}
 
 					// Standard updates always carry the class and presentation model. The checkbox

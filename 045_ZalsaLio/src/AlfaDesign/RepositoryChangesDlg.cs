@@ -120,7 +120,7 @@ namespace AlfaDesign
         // and reports.
         AlfaMetaModelInfo AMMI = new AlfaMetaModelInfo()
         {
-          Type = this.ms.ExpandManager.IsDeveloper ? AlfaMetaModelInfo.Types.Developer : AlfaMetaModelInfo.Types.Expander,
+          Type = this.ms.ExpandManager.IsDeveloper ? AlfaMetaModelInfo.Types.Standard : AlfaMetaModelInfo.Types.Config,
           ContainsClassModel = this.cbxClasses.Checked,
           ContainsDbExtensions = this.cbxClasses.Checked,
           ContainsMultiCultures = this.cbxClasses.Checked,
@@ -185,7 +185,7 @@ namespace AlfaDesign
       this.Cursor = Cursors.WaitCursor;
       AlfaMetaModelInfo AMMI = new AlfaMetaModelInfo()
       {
-        Type = this.ms.ExpandManager.IsDeveloper ? AlfaMetaModelInfo.Types.Developer : AlfaMetaModelInfo.Types.Expander,
+        Type = this.ms.ExpandManager.IsDeveloper ? AlfaMetaModelInfo.Types.Standard : AlfaMetaModelInfo.Types.Config,
         ContainsClassModel = this.cbxClasses.Checked,
         ContainsDbExtensions = this.cbxClasses.Checked,
         ContainsMultiCultures = this.cbxClasses.Checked,

@@ -637,7 +637,7 @@ public partial class ClassTreeManager : DesignTreeManager
 			AlfaGui.ShowError(ex.Message);
 			return;
 		}
-		AlfaMetaModelInfo alfaMetaModelInfo = new AlfaMetaModelInfo(AlfaMetaModelInfo.Types.ClassModel);
+		AlfaMetaModelInfo alfaMetaModelInfo = new AlfaMetaModelInfo(AlfaMetaModelInfo.Types.Standard);
 		alfaMetaModelInfo.Filter = new IxviDexInfoFilter();
 		alfaMetaModelInfo.Filter.UpdatedAfter = today;
 		alfaMetaModelInfo.ContainsClassModel = true;

@@ -75,7 +75,7 @@ namespace AlfaDesign
             OpenDatabase(true, false, true, true);
             try
             {
-                var flt = new AlfaMetaModelInfo(AlfaMetaModelInfo.Types.Custom)
+                var flt = new AlfaMetaModelInfo(AlfaMetaModelInfo.Types.StandardAndConfig)
                 {
                     ContainsADIFSchemes = true,
                     ContainsClassModel = true,
@@ -411,7 +411,7 @@ namespace AlfaDesign
             OpenDatabase(true, false, true, true);
             try
             {
-                AlfaMetaModelInfo flt = new AlfaMetaModelInfo(AlfaMetaModelInfo.Types.Selection)
+                AlfaMetaModelInfo flt = new AlfaMetaModelInfo(AlfaMetaModelInfo.Types.StandardAndConfig)
                 {
                     ContainsClassModel = true,
                     ContainsPresentationModel = true,

@@ -143,7 +143,7 @@ namespace AlfaDesign
                     }
                     else
                     {
-                        mm.Type = AlfaMetaModelInfo.Types.Function;
+                        mm.Type = AlfaMetaModelInfo.Types.StandardAndConfig;
                     }
 					// Diagrams are written only for a standard save, never for a configuration
 					// save.
@@ -151,7 +151,7 @@ namespace AlfaDesign
                 }
                 else
                 {
-                    mm.Type = AlfaMetaModelInfo.Types.Configuration;
+                    mm.Type = AlfaMetaModelInfo.Types.Config;
                 }
                 
                 Cursor = Cursors.WaitCursor;

@@ -101,7 +101,7 @@ namespace EvlaVex.RedisService
             {
                 _metaModelInfo = new AlfaMetaModelInfo()
                 {
-                    Type = _modelSource.ExpandManager.IsDeveloper ? AlfaMetaModelInfo.Types.DevMetaModel : AlfaMetaModelInfo.Types.AdoMetaModel,
+                    Type = _modelSource.ExpandManager.IsDeveloper ? AlfaMetaModelInfo.Types.Standard : AlfaMetaModelInfo.Types.Config,
                     ContainsEnvOptions = Equals(cmbxMetaModel.SelectedItem, "ContainsEnvOptions") ? true : false,
                     ContainsClassModel = Equals(cmbxMetaModel.SelectedItem, "ContainsClassModel") ? true : false,
                     ContainsDbExtensions = Equals(cmbxMetaModel.SelectedItem, "ContainsDbExtensions") ? true : false,
