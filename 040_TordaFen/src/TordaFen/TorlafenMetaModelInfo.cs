@@ -124,8 +124,6 @@ public class AlfaMetaModelInfo : IAlfaXmlSerializable
         Single,
         MultipleByTree,
         MultipleByType,
-        /// Names that the callers use for MultipleByTree (several files).
-        Multiple = MultipleByTree,
     }
 
     [JsonIgnore]

@@ -134,7 +134,7 @@ namespace AlfaDesign
                 mm.ContainsDiagrams = false;
                 // Must match the constructor's mode: in multiple-file mode the text box holds a
                 // folder, otherwise a file path.
-                mm.FileMode = bMultipleFiles ? AlfaMetaModelInfo.FileModes.Multiple : AlfaMetaModelInfo.FileModes.Single;
+                mm.FileMode = bMultipleFiles ? AlfaMetaModelInfo.FileModes.MultipleByTree : AlfaMetaModelInfo.FileModes.Single;
                 if (bStandard)
                 {
                     if (cbxSaveMMConfig.Checked)
