@@ -303,7 +303,7 @@ namespace ZendeLin
             // Both values are taken before the base call changes the property. They are needed
             // afterwards to rename in views and to fix the automated translation list.
             string oldName = alfaProp.Name;    // memory old name
-            bool oldAutoTranslatable = alfaClass.EnableInstanceTranslation && alfaProp.DataTranslation == AlfaProperty.DataTranslatableOption.DataTranslatable;
+            bool oldAutoTranslatable = alfaClass.EnableInstanceTranslation && alfaProp.DataTranslation == AlfaProperty.DataTranslatableOption.ManualAndAutomated;
 
             if (md.Name == "Name")
             {
@@ -362,7 +362,7 @@ namespace ZendeLin
             // Without rich text the limit is 25 characters; with rich text it is 23, and each data
             // culture adds one rich-text column. For example, with 3 cultures, rich text, and
             // translation not yet active, 3 + 3 = 6 new columns are checked against the maximum.
-            if (md.Name == "DataTranslation" && ((AlfaProperty.DataTranslatableOption)aVal) != AlfaProperty.DataTranslatableOption.NotDataTranslatable)
+            if (md.Name == "DataTranslation" && ((AlfaProperty.DataTranslatableOption)aVal) != AlfaProperty.DataTranslatableOption.None)
             {
                 int maxNameLength = 25;
                 string errStr = Tr.Translate("Technical name {0} is too long for property enabled for data translation.");
@@ -381,7 +381,7 @@ namespace ZendeLin
                 // Culture columns are counted only if translation was not already active for this
                 // class and property, because otherwise they are already included in
                 // CalculateDBColumns.
-                if (alfaProp.DataTranslation == AlfaProperty.DataTranslatableOption.NotDataTranslatable || !alfaClass.EnableInstanceTranslation)
+                if (alfaProp.DataTranslation == AlfaProperty.DataTranslatableOption.None || !alfaClass.EnableInstanceTranslation)
                 {
                     newColumns += ms.MultiCultureManager.DataCultures.Count;
                 }
@@ -397,7 +397,7 @@ namespace ZendeLin
             {
                 int maxNameLength = 27;
                 String errStr = Tr.Translate("Technical name {0} is too long for property enabled for rich text.");
-                if (alfaClass.EnableInstanceTranslation && alfaProp.DataTranslation != AlfaProperty.DataTranslatableOption.NotDataTranslatable)
+                if (alfaClass.EnableInstanceTranslation && alfaProp.DataTranslation != AlfaProperty.DataTranslatableOption.None)
                 {
                     maxNameLength -= 4;
                     errStr = Tr.Translate("Technical name {0} is too long for property enabled for data translation and rich text.");
@@ -408,7 +408,7 @@ namespace ZendeLin
                         string.Format(errStr, alfaProp.TechName) + "\r\n" + string.Format(Tr.Translate("{0} characters are allowed"), maxNameLength));
                 }
                 int newColumns = 1;
-                if (alfaClass.EnableInstanceTranslation && alfaProp.DataTranslation != AlfaProperty.DataTranslatableOption.NotDataTranslatable)
+                if (alfaClass.EnableInstanceTranslation && alfaProp.DataTranslation != AlfaProperty.DataTranslatableOption.None)
                 {
                     newColumns += ms.MultiCultureManager.DataCultures.Count;
                 }
@@ -691,7 +691,7 @@ namespace ZendeLin
                 }
                 else
                 {
-                    aProp.DataTranslation = AlfaProperty.DataTranslatableOption.NotDataTranslatable;
+                    aProp.DataTranslation = AlfaProperty.DataTranslatableOption.None;
                     ((AlfaObjPropDescriptor)md).Visible = false;
                 }
             }
@@ -705,7 +705,7 @@ namespace ZendeLin
         protected void RefreshClassAutoTransProperties(bool oldAutoTranslatable, string oldName = null)
         {
             // oldname != null, when property is create or name of existing property is changed
-            bool newAutoTranslatable = alfaClass.EnableInstanceTranslation && alfaProp.DataTranslation == AlfaProperty.DataTranslatableOption.DataTranslatable;
+            bool newAutoTranslatable = alfaClass.EnableInstanceTranslation && alfaProp.DataTranslation == AlfaProperty.DataTranslatableOption.ManualAndAutomated;
             string oldPropName = alfaProp.Name;
             // Nothing is done when the flag is unchanged and there was no rename. A null or empty
             // oldName, or one equal to the current name, counts as no rename.
@@ -747,7 +747,7 @@ namespace ZendeLin
         protected void EnableEncrypted()
         {
             bool enable = (!alfaClass.EnableInstanceTranslation ||
-                alfaProp.DataTranslation == AlfaProperty.DataTranslatableOption.NotDataTranslatable) &&
+                alfaProp.DataTranslation == AlfaProperty.DataTranslatableOption.None) &&
                 alfaProp.Type == AlfaValueType.String;
             if (!enable)
             {

@@ -16,7 +16,7 @@ namespace Briritor.Extensions.Core.DCT
                 return false;
             }
 
-            if (property.DataTranslation == AlfaProperty.DataTranslatableOption.otTransDisable)
+            if (property.DataTranslation == AlfaProperty.DataTranslatableOption.None)
             {
                 return false;
             }

@@ -1716,8 +1716,6 @@ namespace AlfaCore
 			Manual = 1,
 			ManualAndAutomated = 2,
 			NotTranslatable = 3,
-			/// Names that the callers use for None (not translatable) and ManualAndAutomated.
-			NotDataTranslatable = None, otTransDisable = None, DataTranslatable = ManualAndAutomated,
 		}
 	} // class
 }    // namespace
