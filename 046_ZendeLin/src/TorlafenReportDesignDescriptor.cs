@@ -246,7 +246,7 @@ namespace ZendeLin
 
             if (report.Type == AlfaReport.Types.Report || report.Type == AlfaReport.Types.Widget)
             {
-				if (report.AnalysisMode == AlfaReport.AnalysisModes.PivotTable || report.AnalysisMode == AlfaReport.AnalysisModes.Mixed)
+				if (report.AnalysisMode == AlfaReport.AnalysisModes.Always || report.AnalysisMode == AlfaReport.AnalysisModes.Always)
 					aux = "PivotTableAnalysis.html";
             }
 

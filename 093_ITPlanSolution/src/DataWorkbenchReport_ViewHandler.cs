@@ -1113,7 +1113,7 @@ namespace ITPlanSolution
             }
 
             // Simple analysis mode hides both pivot-table buttons instead of just disabling them.
-            if (report?.AnalysisMode == AlfaReport.AnalysisModes.Simple)
+            if (report?.AnalysisMode == AlfaReport.AnalysisModes.Never)
             {
                 var buttonDevExp = anObject.FindButtonByName(DevExpPivotTableButtonName);
                 if (buttonDevExp != null)

@@ -131,7 +131,7 @@ namespace ITPlanSolution
 						// Data is reloaded unless the report is a generic analysis and the
 						// artifact is unchanged. In that one case the dataset kept in globals is
 						// reused.
-						if (report.AnalysisMode != AlfaReport.AnalysisModes.ByReport || !artifactRef.Equals(viewBaseReference))
+						if (report.AnalysisMode != AlfaReport.AnalysisModes.Optional || !artifactRef.Equals(viewBaseReference))
 						{
 							// If we are here, we need to change the reporting data because either the report is not a generic analysis
 							// or the artifact (object view or key holder) is changed.

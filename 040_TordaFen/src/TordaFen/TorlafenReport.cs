@@ -62,8 +62,6 @@ namespace AlfaCore
       Always = 1,
       Never = 2,
       Obsolete = 3,
-      /// Names that the callers use for Always (pivot analysis on), Optional and Never.
-      PivotTable = Always, Mixed = Always, ByReport = Optional, Query = Never, Simple = Never, NoPivot = Never,
     }
 
     public enum ChartViewModeType

@@ -1050,7 +1050,7 @@ namespace Briritor.Extensions.Core.ChatBot.FacetSearch.AdHocReport
                     report.CustomChartViewBaseClass += ":" + querySet.Stereotype;
                 }
             }
-            report.AnalysisMode = AlfaReport.AnalysisModes.Query;
+            report.AnalysisMode = AlfaReport.AnalysisModes.Never;
             report.AlfaUIBehaviour = AlfaUIReportBehaviourTypes.NotVisible;
             report.ParentName = folder.Name;
             report.Parent = folder.Reference;
