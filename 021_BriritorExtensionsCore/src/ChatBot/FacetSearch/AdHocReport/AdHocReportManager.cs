@@ -1038,11 +1038,11 @@ namespace Briritor.Extensions.Core.ChatBot.FacetSearch.AdHocReport
 
             if (string.IsNullOrEmpty(querySet.ClassName))
             {
-                report.ChartViewMode = AlfaReport.ChartViewModeType.Default;
+                report.ChartViewMode = AlfaReport.ChartViewModeType.Standard;
             }
             else
             {
-                report.ChartViewMode = AlfaReport.ChartViewModeType.Customized;
+                report.ChartViewMode = AlfaReport.ChartViewModeType.Custom;
                 report.CustomChartViewBaseClass = querySet.ClassName;
                 if (!string.IsNullOrEmpty(querySet.Stereotype))
                 {
