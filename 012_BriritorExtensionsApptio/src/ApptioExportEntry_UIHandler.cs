@@ -414,7 +414,7 @@ namespace Briritor.Extensions.Apptio
                 // Only reports in the print use case and in the valid state can be exported;
                 // reports in any other state are never listed.
                 if (MMUseCaseManager.CheckReportCategory(Cntx!.ModelSource, MMUseCaseManager.UseCases.ApptioExport,
-                  anReport.Category) && anReport.State == AlfaReport.States.rsValid)
+                  anReport.Category) && anReport.State == AlfaReport.States.Active)
                 {
                     sValidReports.Add(anReport.Name);
                 }

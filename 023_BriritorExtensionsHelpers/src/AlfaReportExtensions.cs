@@ -62,7 +62,7 @@ namespace Briritor.Extensions.Helpers
                 reportsSql = new AlfaSql("ALFA_REPORT", "NAME,STATE,TYPE,CAPTION," + additionalPropertiesAsCommaString, "NAME");
             }
             // Only reports whose state is Applicable are returned.
-            reportsSql.Where = $"(AND CATEGORY IN ({categ}) STATE='{AlfaReport.States.Applicable}')";
+            reportsSql.Where = $"(AND CATEGORY IN ({categ}) STATE='{AlfaReport.States.Active}')";
             AlfaDataSet reportsDS = aCntx.GetDataSet(reportsSql);
             for (int i = 0; i < reportsDS.Count; i++)
             {

@@ -91,7 +91,7 @@ namespace ZendeLin
 		protected void EnableMembers()
 		{
 			// Once the owning report is Released, every row is disabled and made read-only.
-			bool bLock = ((AlfaPublicationEntry)baseObject).TopParent.State == AlfaReport.States.Released;
+			bool bLock = ((AlfaPublicationEntry)baseObject).TopParent.State == AlfaReport.States.Active;
 
 			for (int i = 0; i < Members.Count; i++)
 			{

@@ -564,7 +564,7 @@ namespace ZendeLin
 
 		protected void EnableMembers()
 		{
-			bool isAccepted = (this.parentPublication.State == AlfaReport.States.Accepted);
+			bool isAccepted = (this.parentPublication.State == AlfaReport.States.Active);
 
 			for (int i = 0; i < this.Members.Count; i++)
 			{

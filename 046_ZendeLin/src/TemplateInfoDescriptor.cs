@@ -55,7 +55,7 @@ namespace ZendeLin
 		{
 			// Every member is locked while the parent publication is in the Accepted state, and
 			// all are unlocked otherwise.
-			bool isAccepted = (parentPublication.State == AlfaReport.States.Accepted);
+			bool isAccepted = (parentPublication.State == AlfaReport.States.Active);
 
 			for (int i = 0; i < this.Members.Count; i++)
 			{

@@ -276,7 +276,7 @@ namespace ZendeLin
             AlfaReport.Types type = report.Type;
 			// Outside the Design state, members can be edited only by developers. State itself is
 			// skipped in the loop so it can always be changed back.
-			bool bEnabled = report.State == AlfaReport.States.Design || ms.ExpandManager.IsDeveloper;
+			bool bEnabled = report.State == AlfaReport.States.Plan || ms.ExpandManager.IsDeveloper;
 
 			for (int i = 0; i < Members.Count; i++)
 			{

@@ -178,7 +178,7 @@ public sealed partial class RestModelSource : AlfaSecondaryModelSource
 		AlfaReportUsageArray usageArray = AlfaReportManager.ReadUsageForUser(Context, userRef, profileRef, userGroupsArray);
 		if (Context.IsA(aReport, "ALFA_REPORT"))
 		{
-			AlfaReport.States state = AlfaReport.States.Design;
+			AlfaReport.States state = AlfaReport.States.Plan;
 			Enum.TryParse(aState, out state);
 			if (state != AlfaReport.States.Active)
 				return false;

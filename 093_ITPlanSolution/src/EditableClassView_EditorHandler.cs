@@ -301,7 +301,7 @@ namespace ITPlanSolution
                 var report = ms.ReportManager.GetReport(providerName);
                 // A missing report or one that is not activated leaves the column without per-row
                 // ranges.
-                if (report is null || report.State != AlfaReport.States.Activated)
+                if (report is null || report.State != AlfaReport.States.Active)
                 {
                     return;
                 }
@@ -519,7 +519,7 @@ namespace ITPlanSolution
             {
                 var provName = aProv.ProviderName;
                 var report = ms.ReportManager.GetReport(provName);
-                if (report is null || report.State != AlfaReport.States.Activated)
+                if (report is null || report.State != AlfaReport.States.Active)
                 {
                     continue;
                 }

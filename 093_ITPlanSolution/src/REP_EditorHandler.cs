@@ -199,9 +199,9 @@ namespace ITPlanSolution
             try
             {
                 AlfaStrArray options = new AlfaStrArray();
-                options.Add(AlfaReport.States.DRAFT.ToString());
-                options.Add(AlfaReport.States.VALIDATED.ToString());
-                options.Add(AlfaReport.States.DEPRECATED.ToString());
+                options.Add(AlfaReport.States.Plan.ToString());
+                options.Add(AlfaReport.States.Active.ToString());
+                options.Add(AlfaReport.States.Retired.ToString());
 
                 AlfaDataSet ds = Cntx.CreateStringDataSet(options, false, false);
                 // Only the display text is translated. The stored STATE stays the enum name so it

@@ -542,7 +542,7 @@ namespace ITPlanSolution
 			 AlfaReport.States state = 0;
 			 // An unparsable state leaves zero, which then must equal Released to pass.
 			 Enum.TryParse(aState, out state);
-			 if(state != AlfaReport.States.Released){return false;}
+			 if(state != AlfaReport.States.Active){return false;}
 			 if(bCheckRights && Cntx.RightsManager.GetInstanceRights(aReport) != AccessRights.Read){return false;}
 		  }  
 		  

@@ -1591,7 +1591,7 @@ namespace ITPlanSolution
 
 			foreach (AlfaReport aReport in this.Cntx.ModelSource.DataWorkbenchManager.ReportConfig)
 			{
-				if (aReport.State == AlfaReport.States.Enabled && !string.IsNullOrEmpty(aReport.DataWorkbenchGroup))
+				if (aReport.State == AlfaReport.States.Active && !string.IsNullOrEmpty(aReport.DataWorkbenchGroup))
 				{
 					// Reports in groups that belong neither to the class nor to its extensions are
 					// ignored.
@@ -1672,7 +1672,7 @@ namespace ITPlanSolution
 					if (clsRpt.AccessRight == DataWorkbenchReportAccessRight.Undefined)
 					{
 						AlfaReport aReport = this.Cntx.ModelSource.DataWorkbenchManager.ReportConfig.Find(clsRpt.ReportName);
-						if (aReport != null && aReport.State == AlfaReport.States.Enabled)
+						if (aReport != null && aReport.State == AlfaReport.States.Active)
 						{
 							string grpName = clsRpt.Group;
 							if (string.IsNullOrEmpty(grpName))

@@ -667,7 +667,7 @@ namespace ITPlanMigration
                                 AlfaReport entryReport = Cntx.ModelSource.ReportManager.GetReport(oldEntry.Name);
                                 // Reports that are missing, not ACTIVE or run offline cannot be
                                 // embedded and get a placeholder.
-                                if (entryReport == null || entryReport.State != AlfaReport.States.ACTIVE || entryReport.ExecuteOffline)
+                                if (entryReport == null || entryReport.State != AlfaReport.States.Active || entryReport.ExecuteOffline)
                                 {
                                     newDef.Entries.Add(CreateErrorItem(entryCaption, oldDef));
                                 }
@@ -773,7 +773,7 @@ namespace ITPlanMigration
                                 break;
                             case AlfaViewType.Report:
                                 AlfaReport report = Cntx.ModelSource.ReportManager.GetReport(link);
-                                if (report == null || report.State != AlfaReport.States.ACTIVE || report.ExecuteOffline)
+                                if (report == null || report.State != AlfaReport.States.Active || report.ExecuteOffline)
                                 {
                                     newDef.Entries.Add(CreateErrorItem(caption, oldDef));
                                 }

@@ -162,7 +162,7 @@ namespace Briritor.Extensions.Core.JobSchedule
                 {
                     continue;
                 }
-                if (exReport.State != AlfaReport.States.Enabled)
+                if (exReport.State != AlfaReport.States.Active)
                 {
                     continue;
                 }

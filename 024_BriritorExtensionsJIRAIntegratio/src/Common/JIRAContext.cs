@@ -245,7 +245,7 @@ namespace Briritor.Extensions.JIRAIntegration.Common
                 AlfaSql sql = new AlfaSql("ALFA_REPORT", "NAME,CAPTION", "NAME");
                 sql.Where = "(AND CATEGORY = @CATEGORY STATE = @STATE)";
                 sql.SetParam("@CATEGORY", ToSqlValue(category));
-                sql.SetParam("@STATE", ToSqlValue(AlfaReport.States.Applicable.ToString()));
+                sql.SetParam("@STATE", ToSqlValue(AlfaReport.States.Active.ToString()));
 
                 AlfaDataSet ds = aCntx.ModelSource.GetDataSet(sql);
                 for (int i = 0; i < ds.Count; i++)

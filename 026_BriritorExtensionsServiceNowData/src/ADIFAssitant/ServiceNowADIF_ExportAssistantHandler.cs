@@ -1520,7 +1520,7 @@ namespace Briritor.Extensions.ServiceNowDataGetter.ADIFAssitant
                 bool bCategoryStatus = CheckReportConfigCategories(oReport.Category!, sReportCategory, useCaseCategories!);
                 // Only AQL, Web and ADF reports in the Modified state whose category passes the
                 // filter are offered.
-                if ((oReport.Type == AlfaReport.Types.AQL || oReport.Type == AlfaReport.Types.Web || oReport.Type == AlfaReport.Types.ADF) && bCategoryStatus && oReport.State == AlfaReport.States.Modified)
+                if ((oReport.Type == AlfaReport.Types.AQL || oReport.Type == AlfaReport.Types.Web || oReport.Type == AlfaReport.Types.ADF) && bCategoryStatus && oReport.State == AlfaReport.States.Plan)
                 {
                     oValidReports.Add(oReport.Name!);
                 }

@@ -85,10 +85,6 @@ namespace AlfaCore
       Initialized = 6,
       Completed = 7,
       Actual = 8,
-      /// Names that the callers use for Plan, Active and Retired (the life-cycle state of a report).
-      PLAN = Plan, DRAFT = Plan, Design = Plan, Modified = Plan,
-      ACTIVE = Active, Activated = Active, Accepted = Active, Applicable = Active, Enabled = Active, Released = Active, VALIDATED = Active, rsValid = Active,
-      RETIRED = Retired, DEPRECATED = Retired,
     }
 
     public enum Types

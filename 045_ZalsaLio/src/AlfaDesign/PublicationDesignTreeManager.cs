@@ -351,13 +351,13 @@ namespace AlfaDesign
             string imgKey = string.Empty;
             switch (aState)
             {
-                case AlfaReport.States.ACTIVE:
+                case AlfaReport.States.Active:
                     imgKey = "PublicationDefActive";
                     break;
-                case AlfaReport.States.PLAN:
+                case AlfaReport.States.Plan:
                     imgKey = "PublicationDefPlan";
                     break;
-                case AlfaReport.States.RETIRED:
+                case AlfaReport.States.Retired:
                     imgKey = "PublicationDefRetired";
                     break;
             }
@@ -690,7 +690,7 @@ namespace AlfaDesign
                 entry = new AlfaUniEntry("addPublicationEntry", Tr.Translate("Add Publication Entry"), null, false);
                 entry.Handler += CmAddPublicationEntry;
                 // ACTIVE publications are locked, so adding entries is disabled on them.
-                entry.Enabled = pubDef.State != AlfaReport.States.ACTIVE;
+                entry.Enabled = pubDef.State != AlfaReport.States.Active;
                 aMenu.AddEntry(entry);
                 aMenu.AddSeparator();
             }
@@ -699,14 +699,14 @@ namespace AlfaDesign
                 AlfaPublicationDef def = GetParentPublication(SelectedNode);
                 entry = new AlfaUniEntry("addPublicationEntry", Tr.Translate("Add Publication Entry"), null, false);
                 entry.Handler += CmAddPublicationEntry;
-                entry.Enabled = def.State != AlfaReport.States.ACTIVE;
+                entry.Enabled = def.State != AlfaReport.States.Active;
                 aMenu.AddEntry(entry);
 
                 if (def.DocType == AlfaPublicationDef.DocumentType.PowerPoint)
                 {
                     entry = new AlfaUniEntry("addMapping", Tr.Translate("Add Slide Mapping"), null, false);
                     entry.Handler += CmAddSlideMapping;
-                    entry.Enabled = def.State != AlfaReport.States.ACTIVE;
+                    entry.Enabled = def.State != AlfaReport.States.Active;
                     aMenu.Entries.Add(entry);
                 }
 
@@ -731,7 +731,7 @@ namespace AlfaDesign
                 {
                     entry = new AlfaUniEntry("addMapping", Tr.Translate("Add Slide Mapping"), null, false);
                     entry.Handler += CmAddSlideMapping;
-                    entry.Enabled = def.State != AlfaReport.States.ACTIVE;
+                    entry.Enabled = def.State != AlfaReport.States.Active;
                     aMenu.Entries.Add(entry);
                 }
             }
@@ -753,7 +753,7 @@ namespace AlfaDesign
                     {
                         entry = new AlfaUniEntry("addMapping", Tr.Translate("Add Slide Mapping"), null, false);
                         entry.Handler += CmAddSlideMapping;
-                        entry.Enabled = def.State != AlfaReport.States.ACTIVE;
+                        entry.Enabled = def.State != AlfaReport.States.Active;
                         aMenu.Entries.Add(entry);
                     }
                 }
@@ -1641,7 +1641,7 @@ namespace AlfaDesign
             {
                 AlfaPublicationDef parentPub = GetParentPublication(SelectedNode);
                 if (parentPub != null)
-                    entry.Enabled = parentPub.State != AlfaReport.States.ACTIVE;
+                    entry.Enabled = parentPub.State != AlfaReport.States.Active;
                 else
                     entry.Enabled = true;
             }
@@ -2326,7 +2326,7 @@ namespace AlfaDesign
             {
                 // Publications that are ACTIVE are locked against edits. Nodes that lie outside
                 // any publication also count as not changeable.
-                res = pubDef.State != AlfaReport.States.ACTIVE;
+                res = pubDef.State != AlfaReport.States.Active;
             }
             return res;
         }
@@ -2368,7 +2368,7 @@ namespace AlfaDesign
                 if (SelectedNode.Tag is AlfaPublicationDef)
                 {
                     AlfaPublicationDef pubDef = (AlfaPublicationDef)SelectedNode.Tag;
-                    pubDef.State = AlfaReport.States.ACTIVE;
+                    pubDef.State = AlfaReport.States.Active;
                     SetPublicationImage(SelectedNode);
                     // The single publication is persisted at once with its new state, and the
                     // report tree is then told about the new state image through
@@ -2408,7 +2408,7 @@ namespace AlfaDesign
                                 if (pd.IsPrivate() && IsDesignLightMode)
                                     continue;
 
-                                pd.State = AlfaReport.States.ACTIVE;
+                                pd.State = AlfaReport.States.Active;
                                 pd.Changed = true;
                                 publicationManager.SaveIntoDatabase(pd, true);
                             }
@@ -2447,7 +2447,7 @@ namespace AlfaDesign
                                 if (pd.IsPrivate() && IsDesignLightMode)
                                     continue;
 
-                                pd.State = AlfaReport.States.ACTIVE;
+                                pd.State = AlfaReport.States.Active;
                                 pd.Changed = true;
                                 publicationManager.SaveIntoDatabase(pd, true);
                             }
@@ -2492,7 +2492,7 @@ namespace AlfaDesign
                 if (SelectedNode.Tag is AlfaPublicationDef)
                 {
                     AlfaPublicationDef pubDef = (AlfaPublicationDef)SelectedNode.Tag;
-                    pubDef.State = AlfaReport.States.PLAN;
+                    pubDef.State = AlfaReport.States.Plan;
                     SetPublicationImage(SelectedNode);
                     pubDef.Changed = true;
                     publicationManager.SaveIntoDatabase(pubDef, true);
@@ -2518,7 +2518,7 @@ namespace AlfaDesign
                                 if (pd.IsPrivate() && IsDesignLightMode)
                                     continue;
 
-                                pd.State = AlfaReport.States.PLAN;
+                                pd.State = AlfaReport.States.Plan;
                                 pd.Changed = true;
                                 publicationManager.SaveIntoDatabase(pd, true);
                             }
@@ -2556,7 +2556,7 @@ namespace AlfaDesign
                             if (pd.IsPrivate() && IsDesignLightMode)
                                 continue;
 
-                            pd.State = AlfaReport.States.PLAN;
+                            pd.State = AlfaReport.States.Plan;
                             pd.Changed = true;
                             publicationManager.SaveIntoDatabase(pd, true);
                         }
@@ -2596,7 +2596,7 @@ namespace AlfaDesign
                 if (SelectedNode.Tag is AlfaPublicationDef)
                 {
                     AlfaPublicationDef pubDef = (AlfaPublicationDef)SelectedNode.Tag;
-                    pubDef.State = AlfaReport.States.RETIRED;
+                    pubDef.State = AlfaReport.States.Retired;
                     SetPublicationImage(SelectedNode);
                     pubDef.Changed = true;
                     publicationManager.SaveIntoDatabase(pubDef, true);
@@ -2624,7 +2624,7 @@ namespace AlfaDesign
                                 if (pd.IsPrivate() && IsDesignLightMode)
                                     continue;
 
-                                pd.State = AlfaReport.States.RETIRED;
+                                pd.State = AlfaReport.States.Retired;
                                 pd.Changed = true;
                                 publicationManager.SaveIntoDatabase(pd, true);
                             }
@@ -2660,7 +2660,7 @@ namespace AlfaDesign
                                 if (pd.IsPrivate() && IsDesignLightMode)
                                     continue;
 
-                                pd.State = AlfaReport.States.RETIRED;
+                                pd.State = AlfaReport.States.Retired;
                                 pd.Changed = true;
                                 publicationManager.SaveIntoDatabase(pd, true);
                             }
@@ -2699,14 +2699,14 @@ namespace AlfaDesign
             }
             else
             {
-                AlfaReport.States state = AlfaReport.States.ACTIVE;
+                AlfaReport.States state = AlfaReport.States.Active;
                 if (SelectedNode.Tag is AlfaPublicationDef)
                 {
                     AlfaPublicationDef pubDef = (AlfaPublicationDef)SelectedNode.Tag;
                     state = pubDef.State;
                 }
                 // A single publication can move only to a state that differs from its current one.
-                entry.Enabled = state != AlfaReport.States.ACTIVE;
+                entry.Enabled = state != AlfaReport.States.Active;
             }
         }
 
@@ -2730,13 +2730,13 @@ namespace AlfaDesign
             }
             else
             {
-                AlfaReport.States state = AlfaReport.States.PLAN;
+                AlfaReport.States state = AlfaReport.States.Plan;
                 if (SelectedNode.Tag is AlfaPublicationDef)
                 {
                     AlfaPublicationDef pubDef = (AlfaPublicationDef)SelectedNode.Tag;
                     state = pubDef.State;
                 }
-                entry.Enabled = state != AlfaReport.States.PLAN;
+                entry.Enabled = state != AlfaReport.States.Plan;
             }
         }
 
@@ -2748,13 +2748,13 @@ namespace AlfaDesign
             }
             else
             {
-                AlfaReport.States state = AlfaReport.States.RETIRED;
+                AlfaReport.States state = AlfaReport.States.Retired;
                 if (SelectedNode.Tag is AlfaPublicationDef)
                 {
                     AlfaPublicationDef pubDef = (AlfaPublicationDef)SelectedNode.Tag;
                     state = pubDef.State;
                 }
-                entry.Enabled = state != AlfaReport.States.RETIRED;
+                entry.Enabled = state != AlfaReport.States.Retired;
             }
         }
 
