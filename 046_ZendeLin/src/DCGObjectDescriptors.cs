@@ -324,7 +324,7 @@ namespace ZendeLin
                         categories = null;
 
                     var reportLinks = ms.ReportManager.Reports.Cast<AlfaCore.AlfaReport>()
-                       .Where(r => (r.Type == AlfaCore.AlfaReport.Types.Report) &&
+                       .Where(r => (r.Type == AlfaCore.AlfaReport.Types.Query) &&
                           (r.Template == "DiagramViewReport") &&
                           ((categories == null) || categories.Contains(r.Category)))
                        .Select(r => AlfaObjectDef.CreateViewLink(AlfaViewType.Report, r.Name));

@@ -505,10 +505,10 @@ namespace ZendeLin
 
 						// Only reports of these four types and of the same ApplyToClass are
 						// offered; an empty class matches only reports with an empty class.
-						if (report.Type == AlfaReport.Types.ObjectPropertyReport ||
-							report.Type == AlfaReport.Types.ProcessFlowReport ||
-							report.Type == AlfaReport.Types.QueryReport ||
-							report.Type == AlfaReport.Types.StaticReport)
+						if (report.Type == AlfaReport.Types.ObjectView ||
+							report.Type == AlfaReport.Types.Custom ||
+							report.Type == AlfaReport.Types.Query ||
+							report.Type == AlfaReport.Types.Custom)
 						{
 							if (report.ApplyToClass == mapping.ApplyToClass)
 								collection.Add(report.Name);

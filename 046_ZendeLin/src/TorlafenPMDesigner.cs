@@ -495,11 +495,11 @@ namespace ZendeLin
                                     // Only these report types are offered for an object view. The
                                     // unfiltered branch below ignores the type.
                                     AlfaStrArray listOfReportTypes = new AlfaStrArray();
-                                    listOfReportTypes.Add(AlfaReport.Types.PdfReport.ToString());
-                                    listOfReportTypes.Add(AlfaReport.Types.Report.ToString());
-                                    listOfReportTypes.Add(AlfaReport.Types.EmailTemplate.ToString());
-                                    listOfReportTypes.Add(AlfaReport.Types.TextReport.ToString());
-                                    listOfReportTypes.Add(AlfaReport.Types.HtmlReport.ToString());
+                                    listOfReportTypes.Add(AlfaReport.Types.Custom.ToString());
+                                    listOfReportTypes.Add(AlfaReport.Types.Query.ToString());
+                                    listOfReportTypes.Add(AlfaReport.Types.Custom.ToString());
+                                    listOfReportTypes.Add(AlfaReport.Types.Custom.ToString());
+                                    listOfReportTypes.Add(AlfaReport.Types.Custom.ToString());
                                     for (int x = 0; x < ModelSource.ReportManager.Reports.Count; x++)
                                     {
                                         AlfaReport report = ModelSource.ReportManager.Reports[x];

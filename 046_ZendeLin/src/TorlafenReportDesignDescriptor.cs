@@ -128,7 +128,7 @@ namespace ZendeLin
 
             // Widget queries skip this SQL check. For other types, Query is also checked in
             // ValidateMember with the flag set to true, and here with it set to false.
-            if(md.Name == "Query" && report.Type != AlfaReport.Types.Widget)
+            if(md.Name == "Query" && report.Type != AlfaReport.Types.Custom)
             {
                 string sqlStr = (string)aVal;
                 AlfaSql.CheckSql(ms, sqlStr, false);
@@ -143,8 +143,8 @@ namespace ZendeLin
 				// the query and the restricted database user bound to it.
 				switch(type)
                 {
-                    case AlfaReport.Types.Report:
-                    case AlfaReport.Types.Widget:
+                    case AlfaReport.Types.Query:
+                    case AlfaReport.Types.Custom:
                         break;
                     default:
                         report.Query = "";
@@ -155,7 +155,7 @@ namespace ZendeLin
 
                 // A Url is kept only for the Url type or for a widget report, so a stale link
                 // never stays on another type.
-                if(type != AlfaReport.Types.Url && !report.IsWidgetReport)
+                if(type != AlfaReport.Types.Extern && !report.IsWidgetReport)
                 {
                     report.Url = "";
                 }
@@ -163,15 +163,15 @@ namespace ZendeLin
                 // report.Type still holds the old value here, because base.ChangeMember has not
                 // run yet. The view is cleared only when moving into or out of View, so
                 // re-selecting View keeps the chosen view.
-                if(type == AlfaReport.Types.View)
+                if(type == AlfaReport.Types.Custom)
                 {
-                    if(report.Type != AlfaReport.Types.View)
+                    if(report.Type != AlfaReport.Types.Custom)
                     {
                         report.View = "";
                         report.ViewDef = null;
                     }
                 }
-                else if(report.Type == AlfaReport.Types.View)
+                else if(report.Type == AlfaReport.Types.Custom)
                 {
                     report.View = "";
                 }
@@ -179,7 +179,7 @@ namespace ZendeLin
 
             if(md.Name == "AnalysisMode")
             {
-                if(report.Type == AlfaReport.Types.Report || report.Type == AlfaReport.Types.Widget)
+                if(report.Type == AlfaReport.Types.Query || report.Type == AlfaReport.Types.Custom)
                 {
                     AlfaReport.AnalysisModes aMode = (AlfaReport.AnalysisModes) aVal;
 					bHelpIndexUpdate = true;
@@ -244,7 +244,7 @@ namespace ZendeLin
 			if(!bRefresh)
 				return report.HelpIndex;
 
-            if (report.Type == AlfaReport.Types.Report || report.Type == AlfaReport.Types.Widget)
+            if (report.Type == AlfaReport.Types.Query || report.Type == AlfaReport.Types.Custom)
             {
 				if (report.AnalysisMode == AlfaReport.AnalysisModes.Always || report.AnalysisMode == AlfaReport.AnalysisModes.Always)
 					aux = "PivotTableAnalysis.html";
@@ -264,7 +264,7 @@ namespace ZendeLin
 
 		private bool IsEligibleForOfflineExec(AlfaReport.Types aType)
 		{
-			return aType == AlfaReport.Types.Report || aType == AlfaReport.Types.Widget;
+			return aType == AlfaReport.Types.Query || aType == AlfaReport.Types.Custom;
 		}
 
         /// <summary>
@@ -311,7 +311,7 @@ namespace ZendeLin
 
 
 				// Set all false except for type
-				if (type == AlfaReport.Types.Undefined)
+				if (type == AlfaReport.Types.Unknown)
 				{
 					((PrideRen.AlfaObjPropDescriptor)md).Visible = md.Name == "Type";
 				}
@@ -322,27 +322,27 @@ namespace ZendeLin
 					switch (md.Name)
 					{
 						case "View":
-							((PrideRen.AlfaObjPropDescriptor)md).Visible = type != AlfaReport.Types.View;
+							((PrideRen.AlfaObjPropDescriptor)md).Visible = type != AlfaReport.Types.Custom;
 							break;
 						case "ObjectView":
-							((PrideRen.AlfaObjPropDescriptor)md).Visible = type == AlfaReport.Types.View;
+							((PrideRen.AlfaObjPropDescriptor)md).Visible = type == AlfaReport.Types.Custom;
 							break;
 						case "Url":
-							((PrideRen.AlfaObjPropDescriptor)md).Visible = type == AlfaReport.Types.Url;
+							((PrideRen.AlfaObjPropDescriptor)md).Visible = type == AlfaReport.Types.Extern;
 							break;
 						case "BaseClasses":
 						case "ApplyToClass":
 							((PrideRen.AlfaObjPropDescriptor)md).Visible = true;
 							break;
 						case "NativeSql":
-							((PrideRen.AlfaObjPropDescriptor)md).Visible = type == AlfaReport.Types.SimpleReport || type == AlfaReport.Types.MobileReport;
+							((PrideRen.AlfaObjPropDescriptor)md).Visible = type == AlfaReport.Types.Query || type == AlfaReport.Types.Query;
 							break;
 						case "Query":
-							((PrideRen.AlfaObjPropDescriptor)md).Visible = type == AlfaReport.Types.Report || type == AlfaReport.Types.MobileReport;
+							((PrideRen.AlfaObjPropDescriptor)md).Visible = type == AlfaReport.Types.Query || type == AlfaReport.Types.Query;
 							break;
 						case "AnalysisMode":
 						case "DbRestrictedUser":
-							((PrideRen.AlfaObjPropDescriptor)md).Visible = type == AlfaReport.Types.Report || type == AlfaReport.Types.SimpleReport;
+							((PrideRen.AlfaObjPropDescriptor)md).Visible = type == AlfaReport.Types.Query || type == AlfaReport.Types.Query;
 							break;
 						case "ExecuteOffline":
 							((PrideRen.AlfaObjPropDescriptor)md).Visible = IsEligibleForOfflineExec(type);
@@ -356,11 +356,11 @@ namespace ZendeLin
 							((PrideRen.AlfaObjPropDescriptor)md).Visible = !IsEligibleForOfflineExec(type) || !report.ExecuteOffline;
 							break;
 						case "ChartViewMode":
-							((PrideRen.AlfaObjPropDescriptor)md).Visible = type == AlfaReport.Types.Report || type == AlfaReport.Types.SimpleReport;
+							((PrideRen.AlfaObjPropDescriptor)md).Visible = type == AlfaReport.Types.Query || type == AlfaReport.Types.Query;
 							break;
 
 						case "CustomChartViewBaseClass":
-							bool displayCustomChart = (type == AlfaReport.Types.Report || type == AlfaReport.Types.SimpleReport)
+							bool displayCustomChart = (type == AlfaReport.Types.Query || type == AlfaReport.Types.Query)
 								&& report.ChartViewMode == AlfaReport.ChartViewModeType.Custom;
 
 							((PrideRen.AlfaObjPropDescriptor)md).Visible = displayCustomChart;
@@ -458,7 +458,7 @@ namespace ZendeLin
                 AlfaStrArray arr = new AlfaStrArray();
                 // Object views are listed only for View reports. Any other type gets just the
                 // empty entry.
-                if(report.Type == AlfaReport.Types.View)
+                if(report.Type == AlfaReport.Types.Custom)
                 {
                     for(int i = 0; i < viewMngr.ObjectViews.Count; i ++)
                     {

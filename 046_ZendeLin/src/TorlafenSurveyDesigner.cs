@@ -535,11 +535,11 @@ namespace ZendeLin
                                     throw new Exception(string.Format(Tr.Translate("The class {0} has not been found."), className));
 
                                 AlfaStrArray matchedTypes = new AlfaStrArray();
-                                matchedTypes.Add(AlfaReport.Types.Table.ToString());
-                                matchedTypes.Add(AlfaReport.Types.Cockpit.ToString());
-                                matchedTypes.Add(AlfaReport.Types.BigCockpit.ToString());
-                                matchedTypes.Add(AlfaReport.Types.WebCockpit.ToString());
-                                matchedTypes.Add(AlfaReport.Types.WebCockpitTile.ToString());
+                                matchedTypes.Add(AlfaReport.Types.Query.ToString());
+                                matchedTypes.Add(AlfaReport.Types.Custom.ToString());
+                                matchedTypes.Add(AlfaReport.Types.Custom.ToString());
+                                matchedTypes.Add(AlfaReport.Types.Custom.ToString());
+                                matchedTypes.Add(AlfaReport.Types.Custom.ToString());
 
                                 for (int i = 0; i < ModelSource.ReportManager.Reports.Count; i++)
                                 {

@@ -165,9 +165,9 @@ namespace ITPlanSolution
             // List reports write parameters as ":Name", while the executor expects "@Name". Only
             // markers that follow a space are rewritten, so "WHERE ID = :Obj" becomes "WHERE ID =
             // @Obj", but "(:Obj" is left unchanged.
-            if (lReport.Type == AlfaReport.Types.List)
+            if (lReport.Type == AlfaReport.Types.Query)
                 lQueryString = lReport.Query.Replace(" :", " @");
-            else if (lReport.Type == AlfaReport.Types.SQLQuery)
+            else if (lReport.Type == AlfaReport.Types.NativeSql)
                 lQueryString = lReport.Query;
             else
                 throw new AlfaSystemException(SolTr.Translate("Report type not supported"));
@@ -200,9 +200,9 @@ namespace ITPlanSolution
 			if (lReport == null) throw new AlfaSystemException(string.Format(SolTr.Translate("Report {0} not found"), lReportName));
 
 			string lQueryString;
-			if (lReport.Type == AlfaReport.Types.List)
+			if (lReport.Type == AlfaReport.Types.Query)
 				lQueryString = lReport.Query.Replace(" :", " @");
-			else if (lReport.Type == AlfaReport.Types.SQLQuery)
+			else if (lReport.Type == AlfaReport.Types.NativeSql)
 				lQueryString = lReport.Query;
 			else
 				throw new AlfaSystemException(SolTr.Translate("Report type not supported"));

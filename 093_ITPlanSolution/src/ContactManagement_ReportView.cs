@@ -438,7 +438,7 @@ namespace ITPlanSolution
       AlfaPresentationDataSet anObject)
     {
       AlfaReport report = this.GetReport(anObject);
-      if (report.Type == AlfaReport.Types.CustomReport)
+      if (report.Type == AlfaReport.Types.Custom)
       {
         AlfaControl aControl1 = anObject.View.FindControlByName(":chkUsersNoPass");
         if (aControl1 != null)
@@ -509,7 +509,7 @@ namespace ITPlanSolution
       else
       {
         anObject.CaptionBarString = "";
-        if (report.Type == AlfaReport.Types.CustomReport)
+        if (report.Type == AlfaReport.Types.Custom)
         {
           // The report definition is parsed from the control XML only once and then cached in the
           // reportDef field.
@@ -535,7 +535,7 @@ namespace ITPlanSolution
           AlfaDataSet alfaDataSet = null;
           // Custom reports run the definition's query together with its instructions. Other report
           // types run the report's own query with no instructions.
-          alfaDataSet = report.Type != AlfaReport.Types.CustomReport ? reportExecutor.ExecuteQuery(anObject, report.Query, (string) null, this.baseArtifact, AlfaReference.Empty) : reportExecutor.ExecuteQuery(anObject, this.reportDef.Query, this.reportDef.QueryInstructions, this.baseArtifact, AlfaReference.Empty);
+          alfaDataSet = report.Type != AlfaReport.Types.Custom ? reportExecutor.ExecuteQuery(anObject, report.Query, (string) null, this.baseArtifact, AlfaReference.Empty) : reportExecutor.ExecuteQuery(anObject, this.reportDef.Query, this.reportDef.QueryInstructions, this.baseArtifact, AlfaReference.Empty);
           // When the result is null or empty, the presentation keeps its previous data set.
           if (AlfaDataSet.IsNullOrEmpty(alfaDataSet))
             return;

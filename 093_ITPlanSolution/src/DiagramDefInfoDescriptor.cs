@@ -79,7 +79,7 @@ namespace ITPlanSolution
                 {
                     AlfaCore.AlfaReport r = rm.Reports[i];
 
-                    if (r.Type == AlfaCore.AlfaReport.Types.Presentation && r.Template == "DiagramViewReport")
+                    if (r.Type == AlfaCore.AlfaReport.Types.Custom && r.Template == "DiagramViewReport")
                     {
                         sa.Add(r.Name);
                     }

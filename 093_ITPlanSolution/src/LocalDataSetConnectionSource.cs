@@ -101,7 +101,7 @@ namespace ITPlanSolution
             bool noCategories = cats.Count == 0;
             // Only ReportQuery or Query reports with a non-empty query are offered. The caption
             // here is the raw report caption, not GetItemCaption.
-            return GetReportManager().Reports.OfType<AlfaReport>().Where(r => (r.Type == AlfaReport.Types.ReportQuery || r.Type == AlfaReport.Types.Query) && r.Query.HasContent() && (noCategories || r.Category.HasContent() && cats.Contains(r.Category))).Select(r => new NameCaptionRef { Name = r.Name, Caption = r.Caption, AlfaRef = r.Reference });
+            return GetReportManager().Reports.OfType<AlfaReport>().Where(r => (r.Type == AlfaReport.Types.Query || r.Type == AlfaReport.Types.Query) && r.Query.HasContent() && (noCategories || r.Category.HasContent() && cats.Contains(r.Category))).Select(r => new NameCaptionRef { Name = r.Name, Caption = r.Caption, AlfaRef = r.Reference });
         }
 
         internal override AlfaDataSet GetDataSet(AlfaPresentationObject anObject, string aSourceItemName)

@@ -38,10 +38,10 @@ namespace ITPlanSolution
                 // require one of the five engine report types.
                 if (sStereotype == "")
                     sWhere = "(AND APPLYTOCLASS = '" + sClassName +
-                             "' (OR " + "TYPE = '" + AlfaReport.Types.REP_ENGINE.ToString() + "' TYPE = '" + AlfaReport.Types.REP_ENGINE_XLSX.ToString() + "' TYPE = '" + AlfaReport.Types.REP_EXCELJS.ToString() + "' TYPE = '" + AlfaReport.Types.REP_XSL.ToString() + "' TYPE = '" + AlfaReport.Types.REP_INFO.ToString() + "'))";
+                             "' (OR " + "TYPE = '" + AlfaReport.Types.Custom.ToString() + "' TYPE = '" + AlfaReport.Types.Custom.ToString() + "' TYPE = '" + AlfaReport.Types.Custom.ToString() + "' TYPE = '" + AlfaReport.Types.Custom.ToString() + "' TYPE = '" + AlfaReport.Types.Custom.ToString() + "'))";
                 else
                     sWhere = "(AND (OR APPLYTOCLASS = '" + className + "' APPLYTOCLASS = '" + sClassName +
-                             "') (OR " + "TYPE = '" + AlfaReport.Types.REP_ENGINE.ToString() + "' TYPE = '" + AlfaReport.Types.REP_ENGINE_XLSX.ToString() + "' TYPE = '" + AlfaReport.Types.REP_EXCELJS.ToString() + "' TYPE = '" + AlfaReport.Types.REP_XSL.ToString() + "' TYPE = '" + AlfaReport.Types.REP_INFO.ToString() + "'))";
+                             "') (OR " + "TYPE = '" + AlfaReport.Types.Custom.ToString() + "' TYPE = '" + AlfaReport.Types.Custom.ToString() + "' TYPE = '" + AlfaReport.Types.Custom.ToString() + "' TYPE = '" + AlfaReport.Types.Custom.ToString() + "' TYPE = '" + AlfaReport.Types.Custom.ToString() + "'))";
 
                 anInfo.SelectorInfo.AddClassSql("ALFA_REPORT", sWhere);
             }

@@ -77,7 +77,7 @@ namespace ITPlanSolution
 					
                     // Only SQL and AQL reports can feed the grid, so anything else fails
                     // initialization here.
-                    if ((report == null) || ((report.Type != AlfaReport.Types.SqlReport) && (report.Type != AlfaReport.Types.AqlReport)))
+                    if ((report == null) || ((report.Type != AlfaReport.Types.NativeSql) && (report.Type != AlfaReport.Types.Query)))
                     {
                         throw new AlfaSolutionException(SolTr.Translate("No report found to create Pivot Grid from"));
                     }
@@ -125,8 +125,8 @@ namespace ITPlanSolution
                 // this call throws into the catch below.
                 switch (report.Type)
                 {
-                    case AlfaReport.Types.AqlReport:
-                    case AlfaReport.Types.SqlReport:
+                    case AlfaReport.Types.Query:
+                    case AlfaReport.Types.NativeSql:
                         var viewBaseReference = GetBaseArtifactFromSelector(anObject.View);
 						// Data is reloaded unless the report is a generic analysis and the
 						// artifact is unchanged. In that one case the dataset kept in globals is

@@ -991,7 +991,7 @@ namespace ITPlanSolution
                 var report = Cntx.ModelSource.ReportManager.GetReport(anInfo.Reference);
                 if (report == null)
                     return;
-                if (report.Type != AlfaReport.Types.ReportForAnalysis)
+                if (report.Type != AlfaReport.Types.Query)
                     return;
                 if (!"CustomPivotTable".Equals(report.Template))
                     return;

@@ -218,7 +218,7 @@ namespace ITPlanSolution
                     // Only system and CQL queries whose category passes the Tasks use-case check
                     // are listed; each row keeps the report reference so saved selections can
                     // match it.
-                    if (report.Type == AlfaReport.Types.SystemQuery || report.Type == AlfaReport.Types.CQLQuery)
+                    if (report.Type == AlfaReport.Types.Query || report.Type == AlfaReport.Types.Query)
                     {
                         if (MMUseCaseManager.CheckReportCategory(Cntx.ModelSource, MMUseCaseManager.UseCases.QuestionnairePolicies, report.Category))
                         {
@@ -259,7 +259,7 @@ namespace ITPlanSolution
                 for (int i = 0; i < reports.Count; i++)
                 {
                     var report = reports[i];
-                    if (report.Type == AlfaReport.Types.SystemQuery || report.Type == AlfaReport.Types.CQLQuery)
+                    if (report.Type == AlfaReport.Types.Query || report.Type == AlfaReport.Types.Query)
                     {
                         if (MMUseCaseManager.CheckReportCategory(Cntx.ModelSource, MMUseCaseManager.UseCases.QuestionnairePolicies, report.Category))
                         {

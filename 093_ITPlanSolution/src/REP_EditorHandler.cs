@@ -37,7 +37,7 @@ namespace ITPlanSolution
 				{
 					// Enum.Parse throws on a TYPE string that is not a member of AlfaReport.Types,
 					// and the catch then reports it as a severe error.
-					if ((AlfaReport.Types)Enum.Parse(typeof(AlfaReport.Types), type) == AlfaReport.Types.EXTERNAL)
+					if ((AlfaReport.Types)Enum.Parse(typeof(AlfaReport.Types), type) == AlfaReport.Types.Extern)
 					{
 						// The single Content control is shared. External reports edit the URL and
 						// every other type edits the query.
@@ -104,13 +104,13 @@ namespace ITPlanSolution
                 // Options are the enum member names, so a stored TYPE always parses back with
                 // Enum.Parse in OnExitView.
                 AlfaStrArray options = new AlfaStrArray();
-                options.Add(AlfaReport.Types.INTERNAL.ToString());
-                options.Add(AlfaReport.Types.EXTERNAL.ToString());
-                options.Add(AlfaReport.Types.SQL.ToString());
-                options.Add(AlfaReport.Types.IAL.ToString());
-                options.Add(AlfaReport.Types.SPARQL.ToString());
-                options.Add(AlfaReport.Types.CC.ToString());
-                options.Add(AlfaReport.Types.JSON.ToString());
+                options.Add(AlfaReport.Types.Query.ToString());
+                options.Add(AlfaReport.Types.Extern.ToString());
+                options.Add(AlfaReport.Types.NativeSql.ToString());
+                options.Add(AlfaReport.Types.Unknown.ToString());
+                options.Add(AlfaReport.Types.Unknown.ToString());
+                options.Add(AlfaReport.Types.Unknown.ToString());
+                options.Add(AlfaReport.Types.Unknown.ToString());
 
                 AlfaDataSet ds = Cntx.CreateStringDataSet(options, false, false);
 
@@ -336,7 +336,7 @@ namespace ITPlanSolution
                 // OnEnterView read it.
                 string content = aView.GetControlValue("Content", true);
 
-                if (report.Type == AlfaReport.Types.EXTERNAL)
+                if (report.Type == AlfaReport.Types.Extern)
                 {
                     Cntx.PutValue(aView.BaseReference, "URL", content);
                 }

@@ -466,14 +466,14 @@ namespace ITPlanSolution
         /// </summary>
         private bool IsRelevant(AlfaReference aReport, string type, string applyToClass)
         {
-            AlfaReport.Types reportType = AlfaReport.Types.List;
+            AlfaReport.Types reportType = AlfaReport.Types.Query;
             if (!Enum.TryParse(type, out reportType))
                 return false; 
             if (!bObjectReports)
                 return true;
-            if (reportType != AlfaReport.Types.Object && reportType != AlfaReport.Types.Tree &&
-                reportType != AlfaReport.Types.RootTree && reportType != AlfaReport.Types.Models &&
-                reportType != AlfaReport.Types.Group)
+            if (reportType != AlfaReport.Types.ObjectView && reportType != AlfaReport.Types.Navigation &&
+                reportType != AlfaReport.Types.Navigation && reportType != AlfaReport.Types.Navigation &&
+                reportType != AlfaReport.Types.Navigation)
                 return false;
             
             // In object-report mode a report needs an apply-to class equal to the base object's

@@ -38,7 +38,7 @@ namespace FenmeTo
             currentPerspective = workbench.CurrentPerspective as DataWorkbenchBusinessChartDef;
 
             alfaReport = new AlfaReport();
-            alfaReport.Type = AlfaReport.Types.Chart;
+            alfaReport.Type = AlfaReport.Types.Custom;
             alfaReport.Template = "BusinessChartReport";
             report = new BusinessChartDataWorkbenchReportDef(workbench);
 

@@ -96,7 +96,7 @@ namespace FenmeTo
             }
             alfaReport = new AlfaReport()
             {
-                Type = AlfaReport.Types.biDW,
+                Type = AlfaReport.Types.Custom,
                 Template = "BusinessChartReport"
             };
             //report design def

@@ -471,7 +471,7 @@ namespace ITPlanMigration
             for (int i = 0; i < Cntx.ModelSource.ReportManager.Reports.Count; i++)
             {
                 AlfaReport report = Cntx.ModelSource.ReportManager.Reports[i];
-                if (report.Type == AlfaReport.Types.Compound)
+                if (report.Type == AlfaReport.Types.Custom)
                 {
                     AlfaViewDef viewDef = report.ViewDef;
                     if (viewDef == null)

@@ -45,7 +45,7 @@ namespace ITPlanMigration
 					{
 						// Grid and matrix diagram reports, and data-entry reports without a
 						// template, are exempt from the name check.
-						if (lsSource != "ObjectGridReport" && soControl.Source != "ObjectMatrixDiagramReport" && !(loReport.Type == AlfaReport.Types.DataEntry && string.IsNullOrWhiteSpace(loReport.Template)))
+						if (lsSource != "ObjectGridReport" && soControl.Source != "ObjectMatrixDiagramReport" && !(loReport.Type == AlfaReport.Types.Custom && string.IsNullOrWhiteSpace(loReport.Template)))
 						{
 							errors.AddRow(
 								new Dictionary<string, object>
@@ -84,7 +84,7 @@ namespace ITPlanMigration
 						if (sReport != null)
 						{
 							// The same report exemptions as in the name check apply here.
-							if(soControl.Source != "ObjectGridReport" && soControl.Source != "ObjectMatrixDiagramReport" && !(sReport.Type == AlfaReport.Types.DataEntry && string.IsNullOrWhiteSpace(sReport.Template)))
+							if(soControl.Source != "ObjectGridReport" && soControl.Source != "ObjectMatrixDiagramReport" && !(sReport.Type == AlfaReport.Types.Custom && string.IsNullOrWhiteSpace(sReport.Template)))
 							{
 								errors.AddRow(
 									new Dictionary<string, object>

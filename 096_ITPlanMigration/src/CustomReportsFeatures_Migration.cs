@@ -30,7 +30,7 @@ public class CustomReportsFeatures_Migration : AlfaExecutable
     {
         bool IsEligibleForUpgrade(AlfaReport aReport)
         {
-            if (aReport.Type != AlfaReport.Types.ListReport || aReport.Template != "GridReport")
+            if (aReport.Type != AlfaReport.Types.Query || aReport.Template != "GridReport")
             {
                 return false;
             }
@@ -70,7 +70,7 @@ public class CustomReportsFeatures_Migration : AlfaExecutable
 
         bool IsEligibleForUpgrade(AlfaReport aReport)
         {
-            if (aReport.Type != AlfaReport.Types.ListReport || !eligibleTemplateNames.Contains(aReport.Template))
+            if (aReport.Type != AlfaReport.Types.Query || !eligibleTemplateNames.Contains(aReport.Template))
             {
                 return false;
             }

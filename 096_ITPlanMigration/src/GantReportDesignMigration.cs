@@ -24,7 +24,7 @@ namespace ITPlanMigration
       foreach(AlfaReport r in ms.ReportManager.Reports)
       {
         // Get all custom gantt reports        
-        if(r.Type == AlfaReport.Types.Report
+        if(r.Type == AlfaReport.Types.Query
           && r.Template.Contains("Gantt")
           && r.ViewDef != null)
         {

@@ -31,7 +31,7 @@ namespace ITPlanMigration
             bool iChanged = false;
             foreach (AlfaReport report in ms.ReportManager.Reports)
             {
-                if (report.Type == AlfaReport.Types.View && report.Template == "NodeArcReport" && report.ViewDef != null)
+                if (report.Type == AlfaReport.Types.Custom && report.Template == "NodeArcReport" && report.ViewDef != null)
                 {
                     AlfaViewDef def = report.ViewDef;
                     AlfaControlDef c = def.TraverseControlDefs().FirstOrDefault(
@@ -91,7 +91,7 @@ namespace ITPlanMigration
             bool iChanged = false;
             foreach (AlfaReport report in ms.ReportManager.Reports)
             {
-                if (report.Type == AlfaReport.Types.View && report.Template == "DiagramViewReport" && report.ViewDef != null)
+                if (report.Type == AlfaReport.Types.Custom && report.Template == "DiagramViewReport" && report.ViewDef != null)
                 {
                     AlfaViewDef def = report.ViewDef;
                     AlfaControlDef c = def.TraverseControlDefs().FirstOrDefault(
@@ -190,7 +190,7 @@ namespace ITPlanMigration
             bool iChanged = false;
             foreach (AlfaReport report in ms.ReportManager.Reports)
             {
-                if (report.Type == AlfaReport.Types.View && report.Template == "DiagramViewReport" && report.ViewDef != null)
+                if (report.Type == AlfaReport.Types.Custom && report.Template == "DiagramViewReport" && report.ViewDef != null)
                 {
                     AlfaViewDef def = report.ViewDef;
                     AlfaControlDef c = def.TraverseControlDefs().FirstOrDefault(
@@ -291,7 +291,7 @@ namespace ITPlanMigration
             }
             foreach (AlfaReport template in ms.ReportManager.Reports)
             {
-                if (template.Type == AlfaReport.Types.View && template.Template != "" && template.ViewDef != null)
+                if (template.Type == AlfaReport.Types.Custom && template.Template != "" && template.ViewDef != null)
                 {
                     if (templates.TryGetValue(template.Template, out AlfaViewDef sdef))
                     {
@@ -460,7 +460,7 @@ namespace ITPlanMigration
                             {
                                 oRep.ViewDef = null;
 
-                                if (oRep.Type == AlfaReport.Types.HTML)
+                                if (oRep.Type == AlfaReport.Types.Custom)
                                 {
                                     oRep.View = "";
                                 }
@@ -587,7 +587,7 @@ namespace ITPlanMigration
             bool iChanged = false;         
             foreach (AlfaReport report in ms.ReportManager.Reports)
             {
-                if (report.Type == AlfaReport.Types.View)
+                if (report.Type == AlfaReport.Types.Custom)
                 {
                     // Only reports with an empty template or TreeMapReport have their presentation
                     // sources remapped.

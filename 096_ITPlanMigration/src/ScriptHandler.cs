@@ -284,7 +284,7 @@ WHERE r.{"EVENT_REF"} = b.{"REFSTR"}
 
 			var aReports = mgr.Reports
 				.OfType<AlfaReport>()
-				.Where(rep => rep.Type == AlfaReport.Types.View && rep.Template == "NodeArcReport");
+				.Where(rep => rep.Type == AlfaReport.Types.Custom && rep.Template == "NodeArcReport");
 
 			foreach (var report in aReports) {
 				try {

@@ -166,8 +166,8 @@ namespace Briritor.Extensions.Core.JobSchedule
                 {
                     continue;
                 }
-                if (exReport.Type != AlfaReport.Types.STReport &&
-                    exReport.Type != AlfaReport.Types.DPReport)
+                if (exReport.Type != AlfaReport.Types.Custom &&
+                    exReport.Type != AlfaReport.Types.Custom)
                 {
                     continue;
                 }

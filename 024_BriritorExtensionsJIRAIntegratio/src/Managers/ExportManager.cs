@@ -497,7 +497,7 @@ namespace Briritor.Extensions.JIRAIntegration.Managers
                 // example, "a\r\n\r\nb" gives [a, b].
                 if (dataType.CompatibleAlfaDataTypes.ToLowerInvariant().Equals("stringarray") || dataType.CompatibleAlfaDataTypes.ToLowerInvariant().Equals("integerarray"))
                 {
-                    if (_primaryBriritorReport.Type == AlfaReport.Types.SQL)
+                    if (_primaryBriritorReport.Type == AlfaReport.Types.NativeSql)
                     {
                         exportIssueField.Values = GetStrArrayFromReport(primaryReportRow, mappingRow.BriritorReportColumnName);
                     }

@@ -392,7 +392,7 @@ namespace Briritor.Extensions.JIRAIntegration.UIHandlers
             // Property-column sorting only applies to query reports with class properties. SQL
             // reports drop those two options, which shifts the indexes used for the defaults
             // below.
-            if (selectedReport.Type == AlfaReport.Types.SQLQuery)
+            if (selectedReport.Type == AlfaReport.Types.NativeSql)
             {
                 strArr.Remove("Sort Property Columns as Defined in Report");
                 strArr.Remove("Sort Property Columns with Lexicographic Sorting");
@@ -408,7 +408,7 @@ namespace Briritor.Extensions.JIRAIntegration.UIHandlers
             if (string.IsNullOrEmpty(selectedValue) || !optionExists)
             {
                 var selVal = string.Empty;
-                if (selectedReport.Type == AlfaReport.Types.SQLQuery)
+                if (selectedReport.Type == AlfaReport.Types.NativeSql)
                 {
                     // Index 0 holds the first option left after the SQL removals. Non-SQL reports
                     // default to index 2 of the full enumeration list.
@@ -955,7 +955,7 @@ namespace Briritor.Extensions.JIRAIntegration.UIHandlers
             var selectedAlfaReport = report;
             // Column matching is only implemented for SQL and query reports. Any other report type
             // yields an empty list, so the row shows the no-compatible-columns text.
-            if (selectedAlfaReport.Type != AlfaReport.Types.SQLQuery && selectedAlfaReport.Type != AlfaReport.Types.AQLQuery)
+            if (selectedAlfaReport.Type != AlfaReport.Types.NativeSql && selectedAlfaReport.Type != AlfaReport.Types.AQLQuery)
             {
                 return Cntx.CreateStringDataSet(new AlfaStrArray());
             }
@@ -965,7 +965,7 @@ namespace Briritor.Extensions.JIRAIntegration.UIHandlers
             {
                 compatibleAlfaReportColsDS = GetReportColumnsForAQLReport(row.CompatibleBriritorDataTypes, reportPropDisplayOption, selectedAlfaReport);
             }
-            else if (selectedAlfaReport.Type == AlfaReport.Types.SQLQuery)
+            else if (selectedAlfaReport.Type == AlfaReport.Types.NativeSql)
             {
                 compatibleAlfaReportColsDS = GetReportColumnsForSQLReport(row.CompatibleBriritorDataTypes, reportPropDisplayOption, reportDataSet);
             }
@@ -1152,7 +1152,7 @@ namespace Briritor.Extensions.JIRAIntegration.UIHandlers
                 var defaultSelectedDispOption = GetReportPropertyDisplayOptionsDataSet(view, "SecondaryBriritorExportReport", "SecondaryReportDisplayOption", string.Empty);
                 var secondaryReportDisplayOption = string.Empty;
 
-                if (secondaryBriritorReport.Type == AlfaReport.Types.SQLQuery)
+                if (secondaryBriritorReport.Type == AlfaReport.Types.NativeSql)
                 {
                     secondaryReportDisplayOption = defaultSelectedDispOption.GetString(0, "Name");
                 }

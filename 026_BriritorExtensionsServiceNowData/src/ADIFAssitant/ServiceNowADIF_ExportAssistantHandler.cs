@@ -1180,7 +1180,7 @@ namespace Briritor.Extensions.ServiceNowDataGetter.ADIFAssitant
             }
             // ADF reports are read through their result columns, and all other types through their
             // query's show properties.
-            List<BriritorClassPropertyDetail> lstCldClasses = oAnAlfaReport.Type != AlfaReport.Types.ADF ? ReadPropertiesForAQL(oAnAlfaReport) : ReadPropertiesForSQL(oAnAlfaReport);
+            List<BriritorClassPropertyDetail> lstCldClasses = oAnAlfaReport.Type != AlfaReport.Types.Unknown ? ReadPropertiesForAQL(oAnAlfaReport) : ReadPropertiesForSQL(oAnAlfaReport);
             // A pseudo-property NA.PageSetREFSTR is always appended so it can be mapped like a
             // report column.
             BriritorClassPropertyDetail oClassProdetail = new()
@@ -1294,7 +1294,7 @@ namespace Briritor.Extensions.ServiceNowDataGetter.ADIFAssitant
                 return false;
             }
             // ADF reports skip the ShowAsIcon clean-up and never trigger the icon note.
-            if (oCurrentExeInst.SelectedReport.Type == AlfaReport.Types.ADF)
+            if (oCurrentExeInst.SelectedReport.Type == AlfaReport.Types.Unknown)
             {
                 return false;
             }
@@ -1520,7 +1520,7 @@ namespace Briritor.Extensions.ServiceNowDataGetter.ADIFAssitant
                 bool bCategoryStatus = CheckReportConfigCategories(oReport.Category!, sReportCategory, useCaseCategories!);
                 // Only AQL, Web and ADF reports in the Modified state whose category passes the
                 // filter are offered.
-                if ((oReport.Type == AlfaReport.Types.AQL || oReport.Type == AlfaReport.Types.Web || oReport.Type == AlfaReport.Types.ADF) && bCategoryStatus && oReport.State == AlfaReport.States.Plan)
+                if ((oReport.Type == AlfaReport.Types.Query || oReport.Type == AlfaReport.Types.Extern || oReport.Type == AlfaReport.Types.Unknown) && bCategoryStatus && oReport.State == AlfaReport.States.Plan)
                 {
                     oValidReports.Add(oReport.Name!);
                 }

@@ -53,8 +53,8 @@ namespace AlfaCore
                 if (report.ApplyToClass != plainClassName && report.ApplyToClass != className)
                     continue;
                 AlfaReport.Types type = report.Type;
-                if (type == AlfaReport.Types.REP_ENGINE || type == AlfaReport.Types.REP_ENGINE_XLSX || type == AlfaReport.Types.REP_EXCELJS
-                    || type == AlfaReport.Types.REP_XSL || type == AlfaReport.Types.REP_INFO)
+                if (type == AlfaReport.Types.Custom || type == AlfaReport.Types.Custom || type == AlfaReport.Types.Custom
+                    || type == AlfaReport.Types.Custom || type == AlfaReport.Types.Custom)
                     return true;
             }
             return false;

@@ -99,31 +99,6 @@ namespace AlfaCore
       Navigation = 7,
       NativeQuery = 8,
       AQLQuery = 9,
-      /// Names that the callers use for the report types, by meaning (aliases).
-      /// Unknown (no type set):
-      Undefined = Unknown,
-      /// Query (the model query report, whose query is kept, AQL):
-      Report = Query, SimpleReport = Query, MobileReport = Query, List = Query, ListReport = Query, Table = Query, TableReport = Query,
-      QueryReport = Query, ReportQuery = Query, ReportForAnalysis = Query, ReportDefinition = Query, INTERNAL = Query,
-      AQL = Query, Aql = Query, AqlReport = Query, Alfa = Query, CQLQuery = Query, SystemQuery = Query,
-      /// NativeSql (a report on a native SQL statement):
-      SQL = NativeSql, SQLQuery = NativeSql, SqlReport = NativeSql,
-      /// Custom (reports recognised by their template: widgets, views, charts, documents, cockpits):
-      Widget = Custom, CustomReport = Custom, UserDefined = Custom, View = Custom, Presentation = Custom, Cockpit = Custom,
-      BigCockpit = Custom, BlindCockpit = Custom, WebCockpit = Custom, WebCockpitTile = Custom, Chart = Custom, ChartReport = Custom,
-      Diagram = Custom, Gantt = Custom, Map = Custom, ParentChildSemanticView = Custom, QueryFilterAssistant = Custom, Form = Custom,
-      FormletteReport = Custom, Flow = Custom, Mind = Custom, UniGrid = Custom, TemplateReport = Custom, RTF = Custom,
-      RichTextReport = Custom, PdfReport = Custom, EmailTemplate = Custom, TextReport = Custom, HtmlReport = Custom, HTML = Custom,
-      DataEntry = Custom, Compound = Custom, ProcessFlowReport = Custom, StaticReport = Custom, STReport = Custom, DPReport = Custom,
-      REP_ENGINE = Custom, REP_ENGINE_XLSX = Custom, REP_EXCELJS = Custom, REP_INFO = Custom, REP_XSL = Custom, biDW = Custom,
-      /// ObjectView (a report on one object):
-      Object = ObjectView, ObjectPropertyReport = ObjectView, InstanceReport = ObjectView,
-      /// Extern (a report outside the model: URL or web page):
-      EXTERNAL = Extern, Url = Extern, Web = Extern,
-      /// Navigation (tree and group navigation reports):
-      Tree = Navigation, RootTree = Navigation, Models = Navigation, Group = Navigation,
-      /// No meaning readable from the callers: Unknown.
-      ADF = Unknown, CC = Unknown, IAL = Unknown, SPARQL = Unknown, JSON = Unknown,
     }
 
     protected Types type = Types.Unknown;

@@ -584,11 +584,11 @@ namespace AlfaDesign
                 // The dialog is scoped to the class and gets the existing repository items.
                 SelectReportDlg reportDlg = new SelectReportDlg(MS, CLSet.ClassName, CLSet.SystemContentRepoItems);
                 // Only these report types are offered for selection.
-                reportDlg.ReportTypes.Add(AlfaReport.Types.ReportDefinition.ToString());
-                reportDlg.ReportTypes.Add(AlfaReport.Types.InstanceReport.ToString());
-                reportDlg.ReportTypes.Add(AlfaReport.Types.FormletteReport.ToString());
-                reportDlg.ReportTypes.Add(AlfaReport.Types.TemplateReport.ToString());
-                reportDlg.ReportTypes.Add(AlfaReport.Types.RTF.ToString());
+                reportDlg.ReportTypes.Add(AlfaReport.Types.Query.ToString());
+                reportDlg.ReportTypes.Add(AlfaReport.Types.ObjectView.ToString());
+                reportDlg.ReportTypes.Add(AlfaReport.Types.Custom.ToString());
+                reportDlg.ReportTypes.Add(AlfaReport.Types.Custom.ToString());
+                reportDlg.ReportTypes.Add(AlfaReport.Types.Custom.ToString());
                 DialogResult result = reportDlg.ShowDialog(tree);
                 reportDlg.Dispose();
                 if (result != DialogResult.OK)

@@ -40,11 +40,11 @@ namespace AlfaDesign
 
 
                 SelectReportDlg dlg = new SelectReportDlg(MS, caView.ClassName, currentEntries);
-                dlg.ReportTypes.Add(AlfaReport.Types.TableReport.ToString());
-                dlg.ReportTypes.Add(AlfaReport.Types.Diagram.ToString());
-                dlg.ReportTypes.Add(AlfaReport.Types.ChartReport.ToString());
-                dlg.ReportTypes.Add(AlfaReport.Types.RichTextReport.ToString());
-                dlg.ReportTypes.Add(AlfaReport.Types.BlindCockpit.ToString());
+                dlg.ReportTypes.Add(AlfaReport.Types.Query.ToString());
+                dlg.ReportTypes.Add(AlfaReport.Types.Custom.ToString());
+                dlg.ReportTypes.Add(AlfaReport.Types.Custom.ToString());
+                dlg.ReportTypes.Add(AlfaReport.Types.Custom.ToString());
+                dlg.ReportTypes.Add(AlfaReport.Types.Custom.ToString());
 
 
                 DialogResult result = dlg.ShowDialog(tree);

@@ -805,11 +805,11 @@ namespace AlfaDesign
                 GuidedDataViewDef gdv = (GuidedDataViewDef)SelectedNode.Tag;
 
                 SelectReportDlg repDlg = new SelectReportDlg(MS, gdv.ClassName);
-                repDlg.ReportTypes.Add(AlfaReport.Types.UniGrid.ToString());
-                repDlg.ReportTypes.Add(AlfaReport.Types.Form.ToString());
-                repDlg.ReportTypes.Add(AlfaReport.Types.Flow.ToString());
-                repDlg.ReportTypes.Add(AlfaReport.Types.Mind.ToString());
-                repDlg.ReportTypes.Add(AlfaReport.Types.Map.ToString());
+                repDlg.ReportTypes.Add(AlfaReport.Types.Custom.ToString());
+                repDlg.ReportTypes.Add(AlfaReport.Types.Custom.ToString());
+                repDlg.ReportTypes.Add(AlfaReport.Types.Custom.ToString());
+                repDlg.ReportTypes.Add(AlfaReport.Types.Custom.ToString());
+                repDlg.ReportTypes.Add(AlfaReport.Types.Custom.ToString());
 
                 DialogResult result = repDlg.ShowDialog(tree);
                 repDlg.Dispose();

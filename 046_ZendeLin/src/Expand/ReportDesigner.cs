@@ -1168,7 +1168,7 @@ namespace ZendeLin.Expand {
                         {
                             // List, parent-child semantic view and map reports get an SQL view.
                             // Every other type gets a configured view.
-                            if (report.Type == AlfaReport.Types.List || report.Type == AlfaReport.Types.ParentChildSemanticView || report.Type == AlfaReport.Types.Map)
+                            if (report.Type == AlfaReport.Types.Query || report.Type == AlfaReport.Types.Custom || report.Type == AlfaReport.Types.Custom)
                             {
                                 aMenu.AddItem(Tr.Translate("Create SQL Report View"), "CmCreateSqlReportView");
                             }
@@ -1469,11 +1469,11 @@ namespace ZendeLin.Expand {
         {
             AlfaReport report = (AlfaReport)SelectedNode.Tag;
             anEntry.Enabled = (!report.Changed) && (!report.Reference.IsEmpty)
-                && (report.Type == AlfaReport.Types.List
-                    || report.Type == AlfaReport.Types.ParentChildSemanticView
-                    || report.Type == AlfaReport.Types.Map
-                    || report.Type == AlfaReport.Types.Gantt
-                    || report.Type == AlfaReport.Types.QueryFilterAssistant);
+                && (report.Type == AlfaReport.Types.Query
+                    || report.Type == AlfaReport.Types.Custom
+                    || report.Type == AlfaReport.Types.Custom
+                    || report.Type == AlfaReport.Types.Custom
+                    || report.Type == AlfaReport.Types.Custom);
         }
 
         void CeDetachAllPublications(WebDesignerMenuItem anEntry)
@@ -2429,7 +2429,7 @@ namespace ZendeLin.Expand {
         {
             AlfaReport newReport = new AlfaReport(aNamePrefix);
             newReport.ParentName = aParentName;
-            newReport.Type = AlfaReport.Types.List;
+            newReport.Type = AlfaReport.Types.Query;
             newReport.HelpIndex = "PivotTableAnalysis.html";
             reportMan.AddReport(newReport);
             newReport.State = AlfaReport.States.Plan;

@@ -541,7 +541,7 @@ namespace ITPlanSolution
 			var reportModelObj = this.GetReport(anObject);
 
 			#region ON START PARAMETERS
-			if (reportModelObj.Type == AlfaCore.AlfaReport.Types.UserDefined)
+			if (reportModelObj.Type == AlfaCore.AlfaReport.Types.Custom)
 			{
 				var alfaControl = anObject.View.FindControlByName(":chkUsersNoPass");
 				if (alfaControl != null)
@@ -643,7 +643,7 @@ namespace ITPlanSolution
 
 			anObject.CaptionBarString = "";
 
-			if (reportModelObj.Type == AlfaCore.AlfaReport.Types.UserDefined)
+			if (reportModelObj.Type == AlfaCore.AlfaReport.Types.Custom)
 			{
 				// The report definition is read once per handler instance from the control's XML.
 				// Empty XML leaves it null, and the caption bar then shows the message below
@@ -674,7 +674,7 @@ namespace ITPlanSolution
 
 				switch (reportModelObj.Type)
 				{
-					case AlfaCore.AlfaReport.Types.UserDefined:
+					case AlfaCore.AlfaReport.Types.Custom:
 						dataSet = exec.ExecuteQuery(anObject, reportDef.Query, reportDef.QueryInstructions, baseArtifact, QuanoLix.AlfaReference.Empty);
 						break;
 					default:

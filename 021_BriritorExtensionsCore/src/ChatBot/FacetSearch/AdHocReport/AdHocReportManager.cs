@@ -1032,9 +1032,9 @@ namespace Briritor.Extensions.Core.ChatBot.FacetSearch.AdHocReport
             // DB view sets carry native SQL, so the report type follows the query kind built by
             // BuildQuery.
             if (querySet.IsDBView)
-                report.Type = AlfaReport.Types.Aql;
+                report.Type = AlfaReport.Types.Query;
             else
-                report.Type = AlfaReport.Types.Alfa;
+                report.Type = AlfaReport.Types.Query;
 
             if (string.IsNullOrEmpty(querySet.ClassName))
             {
