@@ -241,9 +241,9 @@ namespace ZendeLin
                 AlfaWorkflowTemplate aWFTemplate = GetCurrentTemplate(aNode);
                 AlfaWorkflowCheck.Types aCheckType = (AlfaWorkflowCheck.Types)aNode.Tag;
                 AlfaWorkflowStepTemplate wfStepTemplate = (AlfaWorkflowStepTemplate)aNode.Parent.Tag;
-                if (aCheckType == AlfaWorkflowCheck.Types.PostCondition)
+                if (aCheckType == AlfaWorkflowCheck.Types.POST)
                     aDescriptor = new AlfaWorkflowStepPostConditionsDescriptor(grid, wfStepTemplate);
-                else if (aCheckType == AlfaWorkflowCheck.Types.PreCondition)
+                else if (aCheckType == AlfaWorkflowCheck.Types.PRE)
                     aDescriptor = new AlfaWorkflowStepPreConditionsDescriptor(grid, wfStepTemplate);
             }
 
@@ -1059,12 +1059,12 @@ namespace ZendeLin
 
             #region Pre processing conditions
             aSubNode = (AlfaExplNode)aNode.CreateNode(Tr.Translate("Pre-Conditions"));
-            aSubNode.Tag = AlfaWorkflowCheck.Types.PreCondition;
+            aSubNode.Tag = AlfaWorkflowCheck.Types.PRE;
             aSubNode.Picture = "Event";
             aSubNode.HasMenu = true;
             for (int i = 0; i < aStep.Checks.Count; i++)
             {
-                if (aStep.Checks[i].Type == AlfaWorkflowCheck.Types.PreCondition)
+                if (aStep.Checks[i].Type == AlfaWorkflowCheck.Types.PRE)
                     CreateCheckNode(aSubNode, aStep.Checks[i]);
             }
             #endregion
@@ -1092,12 +1092,12 @@ namespace ZendeLin
 
             #region Post processing conditions
             aSubNode = (AlfaExplNode)aNode.CreateNode(Tr.Translate("Post-Conditions"));
-            aSubNode.Tag = AlfaWorkflowCheck.Types.PostCondition;
+            aSubNode.Tag = AlfaWorkflowCheck.Types.POST;
             aSubNode.HasMenu = true;
             aSubNode.Picture = "Event";
             for (int i = 0; i < aStep.Checks.Count; i++)
             {
-                if (aStep.Checks[i].Type == AlfaWorkflowCheck.Types.PostCondition)
+                if (aStep.Checks[i].Type == AlfaWorkflowCheck.Types.POST)
                     CreateCheckNode(aSubNode, aStep.Checks[i]);
             }
             #endregion
@@ -1982,9 +1982,9 @@ namespace ZendeLin
             {
                 AlfaWorkflowTemplate aWFTemplate = GetCurrentTemplate(aNode);
                 AlfaWorkflowCheck.Types aCheckType = (AlfaWorkflowCheck.Types)aNode.Tag;
-                if (aCheckType == AlfaWorkflowCheck.Types.PreCondition)
+                if (aCheckType == AlfaWorkflowCheck.Types.PRE)
                     aMenu.AddItem(Tr.Translate("Add New Pre-Condition"), "CmCreateCondition");
-                else if (aCheckType == AlfaWorkflowCheck.Types.PostCondition)
+                else if (aCheckType == AlfaWorkflowCheck.Types.POST)
                     aMenu.AddItem(Tr.Translate("Add New Post-Condition"), "CmCreateCondition");
                 else
                     aMenu.AddItem(Tr.Translate("Add New Condition"), "CmCreateCondition");

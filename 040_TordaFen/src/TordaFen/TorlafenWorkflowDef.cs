@@ -129,10 +129,7 @@ public class AlfaWorkflowCheck : IAlfaXmlSerializable
 	public enum Types
 	{
 		PRE,
-		POST,
-		/// Names that the callers use for PRE and POST (check before / after the step).
-		Pre = PRE, PreCondition = PRE, PreStep = PRE,
-		Post = POST, PostCondition = POST, PostStep = POST,
+		POST
 	}
 
 	public enum ResultTypes
@@ -453,12 +450,7 @@ public class AlfaWorkflowStepAction : IAlfaXmlSerializable
 		FinishWorkflow,
 		WithdrawWorkflow,
 		StopWorkflow,
-		AutoClosureSubworkflowSteps,
-		/// Names that the callers use for the step actions (aliases by meaning).
-		actExecScript = Script, actBlockAndExecSql = SQL, StartWorkflow = TriggerWorkflow, actTrigerWorkflow = TriggerWorkflow,
-		actTriggerEvent = TriggerEvent, Notify = Notification, actSendMessage = Notification,
-		/// No meaning readable from the callers: None.
-		Alfa = None, Assignment = None,
+		AutoClosureSubworkflowSteps
 	}
 
 	public const string XMLTAG = "AlfaWorkflowStepAction";

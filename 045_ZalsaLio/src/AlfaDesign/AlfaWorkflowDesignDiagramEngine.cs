@@ -790,7 +790,7 @@ namespace AlfaDesign
 					AlfaWorkflowStepTemplate wfStep = (AlfaWorkflowStepTemplate)obj.SystemTag;
 
 					AlfaWorkflowCheck newCheck = new AlfaWorkflowCheck();
-					newCheck.Type = AlfaWorkflowCheck.Types.Pre;
+					newCheck.Type = AlfaWorkflowCheck.Types.PRE;
 					// The check is added to the step before the tree node is made, so the tree
 					// shows a condition that already exists in the template.
 					wfStep.Checks.Add(newCheck);
@@ -818,7 +818,7 @@ namespace AlfaDesign
 				{
 					AlfaWorkflowStepTemplate wfStep = (AlfaWorkflowStepTemplate)obj.SystemTag;
 					AlfaWorkflowCheck newCheck = new AlfaWorkflowCheck();
-					newCheck.Type = AlfaWorkflowCheck.Types.Post;
+					newCheck.Type = AlfaWorkflowCheck.Types.POST;
 					wfStep.Checks.Add(newCheck);
 					wfTree.SetChanges(wfTemplate);
 

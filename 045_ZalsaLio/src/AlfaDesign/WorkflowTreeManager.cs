@@ -356,14 +356,14 @@ namespace AlfaDesign
 
 			// Create Pre-Conditions node
 			TreeNode conditionsNode					= aNode.Nodes.Add(AlfaCore.Tr.Translate("Pre-Conditions"));
-			conditionsNode.Tag						= AlfaCore.AlfaWorkflowCheck.Types.PreStep;
+			conditionsNode.Tag						= AlfaCore.AlfaWorkflowCheck.Types.PRE;
 			conditionsNode.ImageKey					= "Event";
 			conditionsNode.SelectedImageKey			= conditionsNode.ImageKey;
 			// Checks are held in one list on the step and are split here by type, so one check
 			// appears under exactly one of the two condition groups.
 			for (int i=0; i<step.Checks.Count; i++)
 			{
-				if (step.Checks[i].Type == AlfaCore.AlfaWorkflowCheck.Types.PreStep)
+				if (step.Checks[i].Type == AlfaCore.AlfaWorkflowCheck.Types.PRE)
 					CreateCheckNode(conditionsNode, step.Checks[i], aSelObj);
 			}
 
@@ -384,12 +384,12 @@ namespace AlfaDesign
 
 			// Create Post-Conditions node
 			conditionsNode							= aNode.Nodes.Add(AlfaCore.Tr.Translate("Post-Conditions"));
-			conditionsNode.Tag						= AlfaCore.AlfaWorkflowCheck.Types.PostStep;
+			conditionsNode.Tag						= AlfaCore.AlfaWorkflowCheck.Types.POST;
 			conditionsNode.ImageKey					= "Event";
 			conditionsNode.SelectedImageKey			= conditionsNode.ImageKey;
 			for (int i=0; i<step.Checks.Count; i++)
 			{
-				if (step.Checks[i].Type == AlfaCore.AlfaWorkflowCheck.Types.PostStep)
+				if (step.Checks[i].Type == AlfaCore.AlfaWorkflowCheck.Types.POST)
 					CreateCheckNode(conditionsNode, step.Checks[i], aSelObj);
 			}
 
@@ -526,9 +526,9 @@ namespace AlfaDesign
                 AlfaWorkflowCheck.Types chType              = (AlfaWorkflowCheck.Types) aNode.Tag;
                 AlfaWorkflowStepTemplate step               = (AlfaWorkflowStepTemplate) aNode.Parent.Tag;
     
-                if (chType == AlfaWorkflowCheck.Types.PostStep)
+                if (chType == AlfaWorkflowCheck.Types.POST)
 				    descriptor						        = new ZendeLin.AlfaWorkflowStepPostConditionsDescriptor(propGrid, step);    
-                else if (chType == AlfaWorkflowCheck.Types.PreStep)
+                else if (chType == AlfaWorkflowCheck.Types.PRE)
 				    descriptor						        = new ZendeLin.AlfaWorkflowStepPreConditionsDescriptor(propGrid, step);    
             }
 
@@ -944,9 +944,9 @@ namespace AlfaDesign
 			    if (wfTmpl.IsPlan)
 			    {
 			        //Add new (Step condition)
-                    if (chkType == AlfaCore.AlfaWorkflowCheck.Types.PreStep)
+                    if (chkType == AlfaCore.AlfaWorkflowCheck.Types.PRE)
 				        cMenu.Add(AlfaCore.Tr.Translate("Add New Pre-Condition"), new ActionHandler(CmCreateCondition));
-                    else if (chkType == AlfaCore.AlfaWorkflowCheck.Types.PostStep)
+                    else if (chkType == AlfaCore.AlfaWorkflowCheck.Types.POST)
 					    cMenu.Add(AlfaCore.Tr.Translate("Add New Post-Condition"), new ActionHandler(CmCreateCondition));
                     else 
 				        cMenu.Add(AlfaCore.Tr.Translate("Add New Condition"), new ActionHandler(CmCreateCondition));
