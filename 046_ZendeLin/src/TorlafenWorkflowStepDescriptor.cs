@@ -224,7 +224,7 @@ namespace ZendeLin
                     AlfaStrArray visibilities = new AlfaStrArray();
                     visibilities.Add(WorkflowButtonInfo.Visibilities.StepMasterRecordWrite.ToString());
                     visibilities.Add(WorkflowButtonInfo.Visibilities.StepRecordWrite.ToString());
-                    visibilities.Add(WorkflowButtonInfo.Visibilities.Always.ToString());
+                    visibilities.Add(WorkflowButtonInfo.Visibilities.Visible.ToString());
                     return new StandardValuesCollection(visibilities);
                 }
                 else

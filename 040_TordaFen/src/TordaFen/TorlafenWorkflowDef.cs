@@ -1038,8 +1038,6 @@ public class WorkflowButtonInfo : IAlfaXmlSerializable
 		Hidden,
 		Inherited,
 		Detail = 3,
-		/// Names that the callers use for Visible.
-		Always = Visible,
 		/// New members: visibility conditions of their own kind that the designer offers.
 		Control = 4, Security = 5, StepMasterRecordWrite = 6, StepRecordWrite = 7,
 	}
