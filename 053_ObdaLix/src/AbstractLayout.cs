@@ -29,9 +29,6 @@ namespace ObdaLix
         FDL = 18,
         ComponentFDL = 19,
         Circular = 20,
-        /// Names that the callers use for the layouters.
-        SmartOrganic = SmartOrganicLayouter, Hierarchic = HierarchicLayouter, Orthogonal = OrthogonalLayouter, GenericTree = GenericTreeLayouter, Balloon = BalloonLayouter,
-        SingleCycle = SingleCycleLayouter, Ellipse = CircularLayouter, CircularBalloon = CircularLayouter, RadialTreeBalloon = RadialTree, GraphViz = HierarchicLayouter,
     }
     /// <summary>
     /// None is 0, so an unset restriction means no shape limit.

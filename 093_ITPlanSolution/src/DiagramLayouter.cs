@@ -74,7 +74,7 @@ namespace ITPlanSolution
             if (aDescr == null)
                 aDescr = new ObdaLixDescr();
 
-            if (aDescr.LayouterType == CoreLayouterType.Ellipse)
+            if (aDescr.LayouterType == CoreLayouterType.CircularLayouter)
             {
                 // Assumes an Ellipse layouter always carries a CircularLayouterDef; otherwise the
                 // cast throws.

@@ -13,14 +13,14 @@ namespace ITPlanSolution
     [AlfaClass("ViewHandler")]
     public class NodeArcReportWithBundling : NodeArcReport
     {
-        private static string DefaultLayout = CoreLayouterType.SingleCycle.ToString();
+        private static string DefaultLayout = CoreLayouterType.SingleCycleLayouter.ToString();
 
         private static Dictionary<CoreLayouterType, string> _compactLayouts =
             new Dictionary<CoreLayouterType, string>
             {
-                { CoreLayouterType.SingleCycle, "Single Cycle" },
-                { CoreLayouterType.CircularBalloon, "Circular" },
-                { CoreLayouterType.RadialTreeBalloon, "Radial" }
+                { CoreLayouterType.SingleCycleLayouter, "Single Cycle" },
+                { CoreLayouterType.CircularLayouter, "Circular" },
+                { CoreLayouterType.RadialTree, "Radial" }
             };
 
         public static void CreateView(AlfaModelSource ms, AlfaReport aReport)

@@ -78,7 +78,7 @@ namespace ITPlanSolution
 			DiagramLayouter lyter = new DiagramLayouter(Cntx);
 
 			ObdaLixDescr descr = new ObdaLixDescr();
-			descr.LayouterType = CoreLayouterType.GraphViz;
+			descr.LayouterType = CoreLayouterType.HierarchicLayouter;
 			Size size = aDiagram.GetLogInitSize();
 			RectangleD rect = new RectangleD(0, 0, (double)size.Width, (double)size.Height);
 			lyter.MakeLayout(aDiagram, descr, rect, objectForInfo);

@@ -59,12 +59,12 @@ public class ObdaLixDescrDescriptor : AlfaObjDescriptor
         // These names must match the property names on ObdaLixDescrDesign and the member names
         // in ObdaLixDescrTemplate, or the group is not found.
         SetMemberVisible("CircularLayouter", ltype == CoreLayouterType.Circular);
-        SetMemberVisible("SmartOrganicLayouter", ltype == CoreLayouterType.SmartOrganic);
-        SetMemberVisible("HierarchicLayouter", ltype == CoreLayouterType.Hierarchic);
-        SetMemberVisible("OrthogonalLayouter", ltype == CoreLayouterType.Orthogonal);
-        SetMemberVisible("GenericTreeLayouter", ltype == CoreLayouterType.GenericTree);
-        SetMemberVisible("BalloonLayouter", ltype == CoreLayouterType.Balloon);
-        SetMemberVisible("SingleCycleLayouter", ltype == CoreLayouterType.SingleCycle);
+        SetMemberVisible("SmartOrganicLayouter", ltype == CoreLayouterType.SmartOrganicLayouter);
+        SetMemberVisible("HierarchicLayouter", ltype == CoreLayouterType.HierarchicLayouter);
+        SetMemberVisible("OrthogonalLayouter", ltype == CoreLayouterType.OrthogonalLayouter);
+        SetMemberVisible("GenericTreeLayouter", ltype == CoreLayouterType.GenericTreeLayouter);
+        SetMemberVisible("BalloonLayouter", ltype == CoreLayouterType.BalloonLayouter);
+        SetMemberVisible("SingleCycleLayouter", ltype == CoreLayouterType.SingleCycleLayouter);
 
     }
 

@@ -81,25 +81,25 @@ public class ObdaLixDescrDesign : ObdaLixDescr
         CanonicMultiStageLayouterDef l = null;
         switch (aLayoutType)
         {
-            case CoreLayouterType.Balloon:
+            case CoreLayouterType.BalloonLayouter:
                 l = balloonLayouter;
                 break;
             case CoreLayouterType.Circular:
                 l = circularLayouter;
                 break;
-            case CoreLayouterType.GenericTree:
+            case CoreLayouterType.GenericTreeLayouter:
                 l = genericTreeLayouter;
                 break;
-            case CoreLayouterType.Hierarchic:
+            case CoreLayouterType.HierarchicLayouter:
                 l = hierarchicLayouter;
                 break;
-            case CoreLayouterType.Orthogonal:
+            case CoreLayouterType.OrthogonalLayouter:
                 l = orthogonalLayouter;
                 break;
-            case CoreLayouterType.SingleCycle:
+            case CoreLayouterType.SingleCycleLayouter:
                 l = singleCycleLayouter;
                 break;
-            case CoreLayouterType.SmartOrganic:
+            case CoreLayouterType.SmartOrganicLayouter:
                 l = smartOrganicLayouter;
                 break;
         }
