@@ -374,7 +374,7 @@ namespace ZendeLin
         {
             // Enable is offered only while the item has no design changes; Disable and Reset only
             // once it has. Checked marks the state that is already active.
-            bool enabled = currentHandler.CurrentCstmItem.DesignChanges == AlfaCustomizeHandler.DesignChanges.NO;
+            bool enabled = currentHandler.CurrentCstmItem.DesignChanges == AlfaCustomizeHandler.DesignChanges.Unchanged;
             AlfaButton btn = anObject.FindButtonByName("&Edit");
             if (btn != null)
             {

@@ -37,8 +37,6 @@ namespace PrideRen
       Inherited,
       Unchanged,
       Changed,
-      /// Names that the callers use for Unchanged.
-      NO = Unchanged,
       }
     /// <summary>
     /// One configurable level, for one view scheme and one base class ("All Classes", a class, or a
