@@ -261,7 +261,7 @@ namespace ZendeLin
                         propNode.Picture = "Attribute";
                     // Mandatory properties are shown in bold.
                     if (propI.Mandatory)
-                        propNode.TextSpanStyle = AlfaExplNode.TextSpanStyles.Bold;
+                        propNode.TextSpanStyle = AlfaExplNode.TextSpanStyles.MandatoryProperty;
                 }
             }
 

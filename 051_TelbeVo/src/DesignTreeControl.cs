@@ -389,7 +389,7 @@ namespace TelbeVo
 
 
 
-            if (aNode.TextSpanStyle == AlfaExplNode.TextSpanStyles.MandatoryPropery)
+            if (aNode.TextSpanStyle == AlfaExplNode.TextSpanStyles.MandatoryProperty)
                 captionDiv.AddClass("tree_node_name_mandatory_prop");
 
             // The tooltip falls back to the node text when there is no comment.

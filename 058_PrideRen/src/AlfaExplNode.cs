@@ -14,9 +14,7 @@ namespace PrideRen
 		public enum TextSpanStyles
 		{
 			None,
-			MandatoryProperty,
-			/// Names that the callers use for MandatoryProperty (the highlighted style); Italics has no readable meaning and is None.
-			MandatoryPropery = MandatoryProperty, Bold = MandatoryProperty, Italics = None,
+			MandatoryProperty
 		}
 
 		private AlfaExplNode  parent;

@@ -240,7 +240,7 @@ namespace ZendeLin.Expand
 							newProp.Picture = "Attribute";
 						// Mandatory properties are shown in italics.
 						if (prop.Mandatory)
-							newProp.TextSpanStyle = AlfaExplNode.TextSpanStyles.Italics;
+							newProp.TextSpanStyle = AlfaExplNode.TextSpanStyles.None;
 					}
 				}
 			}
