@@ -971,7 +971,7 @@ namespace Briritor.Extensions.Core
             aGraphicObject.ShowTooltip = true;
             aGraphicObject.SelectionEnabled = true;
             aGraphicObject.Header = name;
-            aGraphicObject.SubType = AlfaPiechartGraphics.ChartSubType.Donut;
+            aGraphicObject.SubType = AlfaPiechartGraphics.ChartSubType.Doughnut;
             ColumnValuelist.OrderBy(o => o.Range).ToList().ForEach((columnvalue) =>
              {
                  var anItem = new PrideRen.AlfaPiechartItem(columnvalue.Count);

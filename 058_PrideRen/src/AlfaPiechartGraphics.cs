@@ -80,9 +80,7 @@ namespace PrideRen
 			/// <summary>
 			/// Identifies the doughnut chart type
 			/// </summary>
-			Doughnut = 3,
-			/// Names that the callers use for Doughnut and MultiLevel.
-			Donut = Doughnut, SunBurst = MultiLevel,
+			Doughnut = 3
 		}
 
 		private ChartSubType subType = ChartSubType.Standard;

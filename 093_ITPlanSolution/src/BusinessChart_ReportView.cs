@@ -1179,7 +1179,7 @@ namespace ITPlanSolution
         }
       }
 
-      pieChart.SubType = AlfaPiechartGraphics.ChartSubType.SunBurst;
+      pieChart.SubType = AlfaPiechartGraphics.ChartSubType.MultiLevel;
       pieChart.PieBorderColor = reportDef.PieBorderColor;
       pieChart.PieBorderThickness = reportDef.PieBorderThickness;
       pieChart.PieRadius = reportDef.PieRadius;
