@@ -396,10 +396,6 @@ namespace PrideRen
 			CategorizedVisualItem,	// group/widget, resp. workspace/properties group
 			None = 7,
 			NotApplicableType = 8,
-			/// Names that the callers use for NotEmbedded (the view is not hosted in a content area item).
-			Unknown = NotEmbedded, NotSet = NotEmbedded, Undefined = NotEmbedded, NotInContentArea = NotEmbedded, Standard = NotEmbedded, Main = NotEmbedded, Master = NotEmbedded,
-			/// No meaning readable from the callers (they only decide whether to show row numbers): the default NotEmbedded.
-			TreeContentArea = NotEmbedded, Page = NotEmbedded, NonTreeView = NotEmbedded, INDEPENDENT_SET = NotEmbedded, DataSource = NotEmbedded, LeftPanel = NotEmbedded, ContentPageHost = NotEmbedded, CONTENT_AREA_ITEM_TYPE_GENERIC = NotEmbedded, SlaveAssociationArea = NotEmbedded, _htPresentationObjectPane = NotEmbedded, Navigator = NotEmbedded, CABMainPage = NotEmbedded, PresentationPane = NotEmbedded, Dialog = NotEmbedded,
 		}
 		#endregion
 

@@ -323,7 +323,7 @@ namespace ITPlanSolution
               ds.TreeInfoType = DSTreeInfoType.RowId;
               ds.Info.TreeLevel = 4;
               // Row numbers are shown only when the view is hosted in a tree content area.
-              ds.Info.ShowRowNumbers = (anObject.View.HostingContentAreaItemType == AlfaView.HostingContentAreaItemTypes.TreeContentArea);
+              ds.Info.ShowRowNumbers = (anObject.View.HostingContentAreaItemType == AlfaView.HostingContentAreaItemTypes.NotEmbedded);
               ds.Info.CreateColInfo(SolTr.Translate(" "), ds.GetColIndex("TreeNode"));
                 AlfaClass eblClass = Cntx.ModelSource.FindClassByTechName("ALFA_EVENT_BUS");
 

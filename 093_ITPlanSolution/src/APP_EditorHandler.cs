@@ -160,7 +160,7 @@ namespace ITPlanSolution
                 anObject.DataSet.JoinColumns("Name,Version","Name", " v.");
 
                 // Row numbers only when the editor is hosted as a page.
-                anObject.DataSet.Info.ShowRowNumbers = anObject.View.HostingContentAreaItemType == AlfaView.HostingContentAreaItemTypes.Page;
+                anObject.DataSet.Info.ShowRowNumbers = anObject.View.HostingContentAreaItemType == AlfaView.HostingContentAreaItemTypes.NotEmbedded;
             }
             catch (Exception e)
             {

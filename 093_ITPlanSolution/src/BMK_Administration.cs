@@ -435,7 +435,7 @@ namespace ITPlanSolution
         ds.Info = new AlfaDataSetInfo();
         ds.Info.CreateColInfo(Tr.Translate("Folder Name"), ds.GetColIndex("NAME"), 50); // locales given for sniffer
         ds.Info.CreateColInfo(Tr.Translate("Description"), ds.GetColIndex("DESCRIPTION"), 50); // locales given for sniffer
-        ds.Info.ShowRowNumbers = (anObject.View.HostingContentAreaItemType == AlfaView.HostingContentAreaItemTypes.Main);
+        ds.Info.ShowRowNumbers = (anObject.View.HostingContentAreaItemType == AlfaView.HostingContentAreaItemTypes.NotEmbedded);
         ds.Info.AllowReorder = true;
         ds.Info.AllowReorderDropInsideRow = true;
 

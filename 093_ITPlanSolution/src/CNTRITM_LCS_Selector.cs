@@ -142,7 +142,7 @@ namespace ITPlanSolution {
 				}
 
 				if (results.Info != null) {
-					results.Info.ShowRowNumbers = (anObject.View.HostingContentAreaItemType == AlfaView.HostingContentAreaItemTypes.NonTreeView);
+					results.Info.ShowRowNumbers = (anObject.View.HostingContentAreaItemType == AlfaView.HostingContentAreaItemTypes.NotEmbedded);
 				}
 
 				results.SortColumns.Set(results.Columns);

@@ -49,7 +49,7 @@ namespace ITPlanSolution
                 if (ds !=null)
                 {
                     ds.SetRowsCategory("Level1");
-                    ds.Info.ShowRowNumbers = anObject.View.HostingContentAreaItemType == AlfaView.HostingContentAreaItemTypes.INDEPENDENT_SET;
+                    ds.Info.ShowRowNumbers = anObject.View.HostingContentAreaItemType == AlfaView.HostingContentAreaItemTypes.NotEmbedded;
                 }
 
                 //- Add IFL from components

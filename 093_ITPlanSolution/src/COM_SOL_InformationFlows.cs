@@ -251,7 +251,7 @@ namespace ITPlanSolution
 					ds.Info.CreateColInfo(caption, ds.Columns.IndexOf(props[i]), defWidth);
 				}
                 // Row numbers are only shown when the view is not hosted in a content area item.
-                ds.Info.ShowRowNumbers = anObject.View.HostingContentAreaItemType == AlfaView.HostingContentAreaItemTypes.Undefined;
+                ds.Info.ShowRowNumbers = anObject.View.HostingContentAreaItemType == AlfaView.HostingContentAreaItemTypes.NotEmbedded;
                 anObject.DataSet = ds;
             }
             catch (Exception ex)

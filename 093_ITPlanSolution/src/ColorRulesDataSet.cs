@@ -39,7 +39,7 @@ namespace ITPlanSolution {
 				ds.IsTree = true;
 				ds.Info = new AlfaDataSetInfo();
 				// Row numbers appear only when the view is hosted as a data source.
-				ds.Info.ShowRowNumbers = anObject.View.HostingContentAreaItemType == AlfaView.HostingContentAreaItemTypes.DataSource;
+				ds.Info.ShowRowNumbers = anObject.View.HostingContentAreaItemType == AlfaView.HostingContentAreaItemTypes.NotEmbedded;
 				ds.Info.TreeLevel = 2;
 				ds.TreeInfoType = DSTreeInfoType.RowId;
 				ds.Info.CreateColInfo(SolTr.Translate("Group"), ds.GetColIndex("ColorRuleGroup.Name"), 55);

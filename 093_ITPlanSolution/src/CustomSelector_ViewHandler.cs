@@ -405,7 +405,7 @@ namespace ITPlanSolution
 
 				// Row numbers are shown only when the view is hosted in the left panel.
 				if (ds.Info != null)
-					ds.Info.ShowRowNumbers = (anObject.View.HostingContentAreaItemType == AlfaView.HostingContentAreaItemTypes.LeftPanel);
+					ds.Info.ShowRowNumbers = (anObject.View.HostingContentAreaItemType == AlfaView.HostingContentAreaItemTypes.NotEmbedded);
 
 				ds.SortColumns.Set(ds.Columns);
 				anObject.CaptionBarString = string.Format(SolTr.Translate("Found: {0}"), ds.Count.ToString());

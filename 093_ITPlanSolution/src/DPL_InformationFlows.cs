@@ -46,7 +46,7 @@ namespace ITPlanSolution
 				{
 					ds.Info.FixedColCount = vx.NumberOfFixedColumns;
 					// Row numbers appear only when the view is hosted in a content page.
-					ds.Info.ShowRowNumbers = anObject.View.HostingContentAreaItemType == AlfaView.HostingContentAreaItemTypes.ContentPageHost;
+					ds.Info.ShowRowNumbers = anObject.View.HostingContentAreaItemType == AlfaView.HostingContentAreaItemTypes.NotEmbedded;
 				}
 				anObject.DataSet = ds;
 			}

@@ -1066,7 +1066,7 @@ namespace ITPlanSolution
 
                     // Row numbers are shown only when hosted in a generic content area. Test
                     // results always show them.
-                    ds.Info.ShowRowNumbers = anObject.View.HostingContentAreaItemType == AlfaView.HostingContentAreaItemTypes.CONTENT_AREA_ITEM_TYPE_GENERIC;
+                    ds.Info.ShowRowNumbers = anObject.View.HostingContentAreaItemType == AlfaView.HostingContentAreaItemTypes.NotEmbedded;
 
                     invalidObjectsDS = ds;
                 }

@@ -984,7 +984,7 @@ namespace ITPlanSolution
                     info.ShowRowNumbers = true;
                     // The row-number column is visible only when the view is not hosted in a
                     // content area item.
-                    info.IsRowNumberColVisible = anObject.View.HostingContentAreaItemType == AlfaView.HostingContentAreaItemTypes.NotSet;
+                    info.IsRowNumberColVisible = anObject.View.HostingContentAreaItemType == AlfaView.HostingContentAreaItemTypes.NotEmbedded;
                     info.ShowSelectRowColumn = true;
 
                     anObject.CaptionBarString = string.Format(SolTr.Translate("{0} records have been found."), dsRes.Count);
@@ -1001,7 +1001,7 @@ namespace ITPlanSolution
             if (info != null)
             {
                 info.ShowRowNumbers = true;
-                info.IsRowNumberColVisible = anObject.View.HostingContentAreaItemType == AlfaView.HostingContentAreaItemTypes.NotSet;
+                info.IsRowNumberColVisible = anObject.View.HostingContentAreaItemType == AlfaView.HostingContentAreaItemTypes.NotEmbedded;
             }
             if (sqlType == SqlType.AQL_50)
             {
@@ -1221,7 +1221,7 @@ namespace ITPlanSolution
             if (dsRes.Info != null)
             {
                 dsRes.Info.ShowRowNumbers = true;
-                dsRes.Info.IsRowNumberColVisible = anObject.View.HostingContentAreaItemType == AlfaView.HostingContentAreaItemTypes.NotSet;
+                dsRes.Info.IsRowNumberColVisible = anObject.View.HostingContentAreaItemType == AlfaView.HostingContentAreaItemTypes.NotEmbedded;
                 dsRes.Info.ShowSelectRowColumn = true;
             }
 
@@ -1264,7 +1264,7 @@ namespace ITPlanSolution
             if (dsRes.Info != null)
             {
                 dsRes.Info.ShowRowNumbers = true;
-                dsRes.Info.IsRowNumberColVisible = anObject.View.HostingContentAreaItemType == AlfaView.HostingContentAreaItemTypes.NotSet;
+                dsRes.Info.IsRowNumberColVisible = anObject.View.HostingContentAreaItemType == AlfaView.HostingContentAreaItemTypes.NotEmbedded;
                 dsRes.Info.ShowSelectRowColumn = true;
             }
 
@@ -1634,7 +1634,7 @@ namespace ITPlanSolution
             if (dsRes.Info != null)
             {
                 dsRes.Info.ShowRowNumbers = true;
-                dsRes.Info.IsRowNumberColVisible = anObject.View.HostingContentAreaItemType == AlfaView.HostingContentAreaItemTypes.NotSet;
+                dsRes.Info.IsRowNumberColVisible = anObject.View.HostingContentAreaItemType == AlfaView.HostingContentAreaItemTypes.NotEmbedded;
                 dsRes.Info.ShowSelectRowColumn = true;
 
                 anObject.CaptionBarString = string.Format(SolTr.Translate("{0} records have been found."), dsRes.Count);

@@ -110,7 +110,7 @@ namespace ITPlanSolution
                 if (dataSet != null && dataSet.Info != null)
                 {
                     // Row numbers are shown only when the list sits in a slave association area.
-                    dataSet.Info.ShowRowNumbers = anObject.View.HostingContentAreaItemType == AlfaView.HostingContentAreaItemTypes.SlaveAssociationArea;
+                    dataSet.Info.ShowRowNumbers = anObject.View.HostingContentAreaItemType == AlfaView.HostingContentAreaItemTypes.NotEmbedded;
                 }
                 anObject.DataSet = dataSet;
             }

@@ -60,7 +60,7 @@ namespace ITPlanSolution
               if (ds.Info != null)
               {
                 // Row numbers are shown only when the list is hosted as a master item.
-                ds.Info.ShowRowNumbers = anObject.View.HostingContentAreaItemType == AlfaView.HostingContentAreaItemTypes.Master;
+                ds.Info.ShowRowNumbers = anObject.View.HostingContentAreaItemType == AlfaView.HostingContentAreaItemTypes.NotEmbedded;
                 ds.Info.FixedColCount = vx.NumberOfFixedColumns;
               }
             }
@@ -163,7 +163,7 @@ namespace ITPlanSolution
 
           if (ds.Info != null)
           {
-            ds.Info.ShowRowNumbers = anObject.View.HostingContentAreaItemType == AlfaView.HostingContentAreaItemTypes.Master;
+            ds.Info.ShowRowNumbers = anObject.View.HostingContentAreaItemType == AlfaView.HostingContentAreaItemTypes.NotEmbedded;
           }
         }
 

@@ -103,7 +103,7 @@ namespace ITPlanSolution
 				ds.AddColumn("Services", AlfaValueType.String, false);
 				ds.AddColumn("Application", AlfaValueType.String, false);
 				ds.Info = new AlfaDataSetInfo();
-				ds.Info.ShowRowNumbers = ((AlfaPresentationObject)anObject).View.HostingContentAreaItemType == PrideRen.AlfaView.HostingContentAreaItemTypes.Navigator;
+				ds.Info.ShowRowNumbers = ((AlfaPresentationObject)anObject).View.HostingContentAreaItemType == PrideRen.AlfaView.HostingContentAreaItemTypes.NotEmbedded;
 				for (int i = 0; i < level; i++)
 					ds.Info.CreateColInfo(SolTr.Translate("Business Process"), i, 40);
 				if (repType == "2")

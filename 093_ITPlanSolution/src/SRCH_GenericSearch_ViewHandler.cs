@@ -354,7 +354,7 @@ namespace ITPlanSolution
 				CommonUtil.TranslateStereotype(Cntx, ds, "Stereotype");
 				ds.RemoveColumn("LevelIDNum");
 				ds.Info = new AlfaDataSetInfo();
-				ds.Info.ShowRowNumbers = anObject.View.HostingContentAreaItemType == PrideRen.AlfaView.HostingContentAreaItemTypes.Standard;
+				ds.Info.ShowRowNumbers = anObject.View.HostingContentAreaItemType == PrideRen.AlfaView.HostingContentAreaItemTypes.NotEmbedded;
 				ds.Info.FixedColCount = fixedColCount;
 				for(int i = 0; i < ds.Columns.Count; i++)
 				{

@@ -30,7 +30,7 @@ namespace ITPlanSolution
 
             // Row numbers appear only when the view sits on the main page content area.
             dataSet.Info.ShowRowNumbers = anObject.View.HostingContentAreaItemType ==
-                                          AlfaView.HostingContentAreaItemTypes.CABMainPage;
+                                          AlfaView.HostingContentAreaItemTypes.NotEmbedded;
 
             dataSet.Info.NavigateOnRow = true;
 

@@ -440,7 +440,7 @@ namespace ITPlanSolution
 
 				dataSet.Info = new AlfaDataSetInfo();
 				// Row numbers appear only when the view is hosted in a presentation pane.
-				dataSet.Info.ShowRowNumbers = (anObject.View.HostingContentAreaItemType == AlfaView.HostingContentAreaItemTypes.PresentationPane);
+				dataSet.Info.ShowRowNumbers = (anObject.View.HostingContentAreaItemType == AlfaView.HostingContentAreaItemTypes.NotEmbedded);
 				dataSet.Info.FixedColCount = fixedColCount;
 				//Set up column widths
 				for (int i = 0; i < dataSet.Columns.Count; i++)

@@ -958,17 +958,17 @@ namespace ITPlanSolution
 			AlfaDataSetInfo info = dsRes.Info;
 			if (info != null)
 			{
-				if (anObject.View.HostingContentAreaItemType == AlfaView.HostingContentAreaItemTypes.Unknown)
+				if (anObject.View.HostingContentAreaItemType == AlfaView.HostingContentAreaItemTypes.NotEmbedded)
 				{
 					// Both branches set ShowRowNumbers from the same test, which is true only in
 					// the first branch; the row number column is visible only when the hosting
 					// area type is Unknown.
-					info.ShowRowNumbers = anObject.View.HostingContentAreaItemType == AlfaView.HostingContentAreaItemTypes.Unknown;
+					info.ShowRowNumbers = anObject.View.HostingContentAreaItemType == AlfaView.HostingContentAreaItemTypes.NotEmbedded;
 					info.IsRowNumberColVisible = true;
 				}
 				else
 				{
-					info.ShowRowNumbers = anObject.View.HostingContentAreaItemType == AlfaView.HostingContentAreaItemTypes.Unknown;
+					info.ShowRowNumbers = anObject.View.HostingContentAreaItemType == AlfaView.HostingContentAreaItemTypes.NotEmbedded;
 					info.IsRowNumberColVisible = false;
 				}
 			}
@@ -1233,7 +1233,7 @@ namespace ITPlanSolution
 
 			anObject.ProcessDataSetWebLinks(ds1);
 			if (ds1.Info != null)
-				ds1.Info.ShowRowNumbers = anObject.View.HostingContentAreaItemType == AlfaView.HostingContentAreaItemTypes.Unknown;
+				ds1.Info.ShowRowNumbers = anObject.View.HostingContentAreaItemType == AlfaView.HostingContentAreaItemTypes.NotEmbedded;
 
 			SetResult(anObject, ds1, query.MaxRecCount);
 
@@ -1270,7 +1270,7 @@ namespace ITPlanSolution
 			AlfaDataSet ds1 = SqlReportHelper.GetDataSet_NativeSql(anObject, wj, artifactRef, Cntx);
 
 			if (ds1.Info != null)
-				ds1.Info.ShowRowNumbers = anObject.View.HostingContentAreaItemType == AlfaView.HostingContentAreaItemTypes.Unknown;
+				ds1.Info.ShowRowNumbers = anObject.View.HostingContentAreaItemType == AlfaView.HostingContentAreaItemTypes.NotEmbedded;
 
 			SetResult(anObject, ds1, -1);
 
@@ -1655,7 +1655,7 @@ namespace ITPlanSolution
 
 			if (ds.Info != null)
 			{
-				ds.Info.ShowRowNumbers = anObject.View.HostingContentAreaItemType == AlfaView.HostingContentAreaItemTypes.Unknown;
+				ds.Info.ShowRowNumbers = anObject.View.HostingContentAreaItemType == AlfaView.HostingContentAreaItemTypes.NotEmbedded;
 				anObject.CaptionBarString = string.Format(SolTr.Translate("{0} records have been found."), ds.Count);
 			}
 

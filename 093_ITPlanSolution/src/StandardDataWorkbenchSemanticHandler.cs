@@ -1830,7 +1830,7 @@ namespace ITPlanSolution
 		public AlfaButton CreateRestoreDwbContentButton(AlfaPresentationObject po, ref int btnCounter)
 		{
 			// if it hasn't the proper parameter exit
-			if (po.View.HostingContentAreaItemType == AlfaView.HostingContentAreaItemTypes.NotInContentArea ||
+			if (po.View.HostingContentAreaItemType == AlfaView.HostingContentAreaItemTypes.NotEmbedded ||
 				this._workbench.CurrentPerspective.PerspectiveType == DataWorkbenchPerspectiveDef.DataWorkbenchPerspectiveType.Card
 				)
 			{

@@ -139,7 +139,7 @@ namespace ITPlanSolution
                 result_ds.Info = new AlfaDataSetInfo();
                 result_ds.TreeInfoType = DSTreeInfoType.RowId;
                 result_ds.Info.TreeLevel = 3;
-                result_ds.Info.ShowRowNumbers = (anObject.View.HostingContentAreaItemType == AlfaView.HostingContentAreaItemTypes.Dialog);
+                result_ds.Info.ShowRowNumbers = (anObject.View.HostingContentAreaItemType == AlfaView.HostingContentAreaItemTypes.NotEmbedded);
                 result_ds.Info.CreateColInfo(SolTr.Translate("Workflow"), result_ds.GetColIndex("Workflow.Caption"), 100);
                 result_ds.Info.CreateColInfo(SolTr.Translate("Workflow ID"), result_ds.GetColIndex("Workflow.ID"));
                 result_ds.Info.CreateColInfo(SolTr.Translate("Current Workflow Step"), result_ds.GetColIndex("WorkflowStep.Caption"));

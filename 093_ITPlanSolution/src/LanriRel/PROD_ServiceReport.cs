@@ -99,7 +99,7 @@ namespace ITPlanSolution
                 ds.Info = new AlfaDataSetInfo();
                 // Row numbers are shown only when the report is hosted in a presentation object
                 // pane.
-                ds.Info.ShowRowNumbers = (anObject.View.HostingContentAreaItemType == AlfaView.HostingContentAreaItemTypes._htPresentationObjectPane);
+                ds.Info.ShowRowNumbers = (anObject.View.HostingContentAreaItemType == AlfaView.HostingContentAreaItemTypes.NotEmbedded);
                 ds.Info.CreateColInfo(SolTr.Translate("Market Product"), 0, 40);
                 if (reportType == "1") // services only
                 {
