@@ -192,7 +192,7 @@ namespace SolnoLor
         {
             subSession.LogoutUser(bWriteLog);
             string strReferrer = "home";
-            if (App.AppClientType == AppClientType.CommonMobile)
+            if (App.AppClientType == AppClientType.Mobile)
             {
                 strReferrer = "expand";
             }

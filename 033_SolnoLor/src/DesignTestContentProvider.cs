@@ -58,7 +58,7 @@ namespace SolnoLor
 						{
 							//New session
 							if (oper.Type == PresentationEventType.DesignCustomizeApplication)
-								this.appClientType = AppClientType.Web;
+								this.appClientType = AppClientType.Standard;
 							else
 								this.appClientType = AppClientType.Design;
 						}
@@ -68,7 +68,7 @@ namespace SolnoLor
 							// an application run switches it to Web, so a Runtime run from a
 							// design page still renders as the web client.
 							if (oper.Type == PresentationEventType.DesignCustomizeApplication)
-								this.appClientType = AppClientType.Web;
+								this.appClientType = AppClientType.Standard;
 							else
 								this.appClientType = subsession.AppClientType;
 						}

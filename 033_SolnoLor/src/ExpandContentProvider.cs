@@ -39,12 +39,12 @@ namespace SolnoLor
 		{
 			// Both constructors tag the provider as the Expand designer client so shared base code
 			// can tell it apart from runtime providers.
-			appClientType = AppClientType.ExpandDesigner;
+			appClientType = AppClientType.Expand;
 		}
 
 		public ExpandContentProvider(SolnoLor.Common.ContentProvider aProvider) : base(aProvider)
 		{
-			appClientType = AppClientType.ExpandDesigner;
+			appClientType = AppClientType.Expand;
 		}
 
 		public override bool IsExpandContentProvider

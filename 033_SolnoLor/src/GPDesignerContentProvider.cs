@@ -26,13 +26,13 @@ namespace SolnoLor
       : base(aContext, aSessionState)
     {
       // The designer always runs as a desktop client, whichever constructor is used.
-      this.appClientType = AppClientType.Desktop;
+      this.appClientType = AppClientType.Standard;
     }
 
     public GPDesignerContentProvider(ContentProvider aProvider)
       : base(aProvider)
     {
-      this.appClientType = AppClientType.Desktop;
+      this.appClientType = AppClientType.Standard;
     }
 
     #endregion

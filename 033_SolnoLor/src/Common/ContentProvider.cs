@@ -42,7 +42,7 @@ namespace SolnoLor.Common
 		public const string HomeSourceUrlParamName = "home_source";
 		[ThreadStatic]
 		private static PrideRen.IPresentationObject _operatingPresentationObject = null;
-		protected AppClientType appClientType = AppClientType.Full;
+		protected AppClientType appClientType = AppClientType.Standard;
 		protected IAlfaRequestContext context = null;
 		protected IAlfaSessionState session = null;
 		protected SubSession subSession = null;
@@ -1701,7 +1701,7 @@ namespace SolnoLor.Common
 					bRes = true;
 					return false;
 				}
-				if (bm == null && subSession.LoginInfo.IsVisitor && this.App.AppClientType == AppClientType.Full)
+				if (bm == null && subSession.LoginInfo.IsVisitor && this.App.AppClientType == AppClientType.Standard)
 				{
 					bRes = true;
 					return false;

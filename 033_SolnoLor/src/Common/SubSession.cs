@@ -48,7 +48,7 @@ namespace SolnoLor.Common
 
 
         private string uid = "";
-        private AppClientType appClientType = AppClientType.WebCommon;
+        private AppClientType appClientType = AppClientType.Standard;
         public AppClientType AppClientType
         {
             get { return appClientType; }
@@ -295,16 +295,16 @@ namespace SolnoLor.Common
 
             switch (appClientType)
             {
-                case AppClientType.WebCommon:
+                case AppClientType.Standard:
                     currMs = new AlfaWebModelSource(mainMs);
                     currMs.AlfaProduct = AlfaProducts.WebApplication;
                     break;
-                case AppClientType.WebExpand:
+                case AppClientType.Expand:
                     if (!bDesignTest && !AlfaWebApplication.CanCreateNewExpandSubSession()) throw new AlfaCore.AlfaException(AlfaError.WEB_WEB_EXPAND_SESSION_LIMIT, Tr.Translate("Web Expand sessions limit has been exhausted."));
                     currMs = new AlfaModelSource(true) { ServiceProvider = mainMs.ServiceProvider };
                     currMs.AlfaProduct = AlfaProducts.ExpandWeb;
                     break;
-                case AppClientType.WebStateless:
+                case AppClientType.Stateless:
                     currMs = new AlfaStatelessModelSource(mainMs);
                     currMs.AlfaProduct = AlfaProducts.WebApplication;
                     break;
@@ -326,7 +326,7 @@ namespace SolnoLor.Common
 
 
             AlfaLoginInfo li = AlfaLoginInfo.CreateSysAdminLoginInfo(aka);
-            currMs.Start(li, appClientType == AppClientType.WebExpand, false, false, "");
+            currMs.Start(li, appClientType == AppClientType.Expand, false, false, "");
 
             // When the meta-model differs from the application's, the whole application is
             // restarted and this request fails.
@@ -337,7 +337,7 @@ namespace SolnoLor.Common
                 throw new Exception(Tr.Translate("The meta-model has been changed outside of the scope of the current Web application. The current Web application has been restarted."));
             }
 
-            if (appClientType == AppClientType.WebExpand)
+            if (appClientType == AppClientType.Expand)
             {
                 if (AlfaRunTimeEnv.License.HasDeveloper)
                     currMs.CreateExpandManager(DeveloperMode.Design);
@@ -350,7 +350,7 @@ namespace SolnoLor.Common
             app = new AlfaPresentationApp(ms);
             app.AppClientType = appClientType;
             app.UrlSecurityMode = UrlSecurityMode.Low;
-            if (appClientType == AppClientType.WebExpand)
+            if (appClientType == AppClientType.Expand)
                 app.WebAppMode = AlfaWebAppMode.Expand;
             else
                 app.WebAppMode = AlfaWebApplication.AppMode;
@@ -428,7 +428,7 @@ namespace SolnoLor.Common
 
             switch (appClientType)
             {
-                case AppClientType.WebCommon:
+                case AppClientType.Standard:
                     if (!anInfo.IsVisitor)
                         user = app.SetUser(anInfo);
                     else
@@ -437,11 +437,11 @@ namespace SolnoLor.Common
                     if (user.CurrentProfile != null)
                         profileId = user.CurrentProfile.Reference.InstanceId.ToString();
                     break;
-                case AppClientType.WebExpand:
+                case AppClientType.Expand:
                     user = app.SetExpandUser(anInfo);
 
                     break;
-                case AppClientType.WebStateless:
+                case AppClientType.Stateless:
                     user = app.SetStatelessUser(anInfo);
 
                     break;
