@@ -867,7 +867,7 @@ namespace TelbeVo
 
                     // Left bands grow from the bottom-left corner; Right bands grow from the
                     // top-right corner and use the distance left to the far edge as their radius.
-                    if (info.Orientation == BackgroundPortfolioOrientation.Left)
+                    if (info.Orientation == BackgroundPortfolioOrientation.Left2Right)
                     {
                         areaRect = new AlfaDRect(0, realYPos, realRadius, realRadius);
                         center = new AlfaDPoint(0, contentHeight);
@@ -877,7 +877,7 @@ namespace TelbeVo
                         p0 = areaRect.TopRight;
                     }
 
-                    if (info.Orientation == BackgroundPortfolioOrientation.Right)
+                    if (info.Orientation == BackgroundPortfolioOrientation.Right2Left)
                     {
                         areaRect = new AlfaDRect(realRadius,0,contentWidth - realRadius, contentWidth - realRadius);
                         center = new AlfaDPoint(contentWidth, 0);
@@ -901,7 +901,7 @@ namespace TelbeVo
                                 AlfaDPoint pB = center.GetLinePoint(angle1, radius);
                                 // For Right the arc end points are swapped so that, with sweep
                                 // flag 0, the arc bulges the right way.
-                                if(info.Orientation==BackgroundPortfolioOrientation.Right){
+                                if(info.Orientation==BackgroundPortfolioOrientation.Right2Left){
                                     AlfaDPoint temp = pA;
                                     pA  = pB;
                                     pB = temp;
@@ -957,7 +957,7 @@ namespace TelbeVo
                 // For Left, every element after the first is reversed. This reorders the sectors
                 // so the shapes drawn last in the loop are painted first, in reverse, and the
                 // first child (the back rectangle) stays at the bottom.
-                if (info.Orientation == BackgroundPortfolioOrientation.Left)
+                if (info.Orientation == BackgroundPortfolioOrientation.Left2Right)
                 {
                     HtmlGenericControl[] hControls = new HtmlGenericControl[aGroup.Controls.Count];
                     aGroup.Controls.CopyTo(hControls,0);
@@ -1003,7 +1003,7 @@ namespace TelbeVo
 			realXPos[count + 1] = 0 + this.contentWidth;
 			realYPos[count + 1] = 0;
 
-			if (info.Orientation == BackgroundPortfolioOrientation.Left)
+			if (info.Orientation == BackgroundPortfolioOrientation.Left2Right)
 			{
 				for (int yIndex = 0; yIndex < count+1; yIndex++)
 				{
@@ -1024,7 +1024,7 @@ namespace TelbeVo
 			}
 			else
 			{
-				if (info.Orientation == BackgroundPortfolioOrientation.Right)
+				if (info.Orientation == BackgroundPortfolioOrientation.Right2Left)
 				{
 					for (int yIndex = count; yIndex >= 1; yIndex--)
 					{
@@ -1112,7 +1112,7 @@ namespace TelbeVo
         {
             AlfaDPoint anRes = AlfaDPoint.Empty;
 
-            if (anOrientation == BackgroundPortfolioOrientation.Left)
+            if (anOrientation == BackgroundPortfolioOrientation.Left2Right)
             {
                 if (anAngle > 45)
                 {
@@ -1135,7 +1135,7 @@ namespace TelbeVo
             }
             else
             {
-                if (anOrientation == BackgroundPortfolioOrientation.Right)
+                if (anOrientation == BackgroundPortfolioOrientation.Right2Left)
                 {
                     if (anAngle > 225)
                     {

@@ -6,8 +6,6 @@ namespace PrideRen
 	public enum BackgroundPortfolioOrientation
 	{
 		Left2Right = 1, // заполнять портфолио слева направо
-		Right2Left = 2,  // заполнять портфолио справа налево
-		/// Names that the callers use for the fill directions.
-		Left = Left2Right, Right = Right2Left,
+		Right2Left = 2  // заполнять портфолио справа налево
 	}
 }
