@@ -896,7 +896,7 @@ namespace TelbeVo
 
                         switch(info.Type)
                         {
-                            case BackgroundPortfolioType.Ring:
+                            case BackgroundPortfolioType.NestedSquare:
                                 AlfaDPoint pA = center.GetLinePoint(angle0, radius);
                                 AlfaDPoint pB = center.GetLinePoint(angle1, radius);
                                 // For Right the arc end points are swapped so that, with sweep
@@ -912,7 +912,7 @@ namespace TelbeVo
                                 data += " Z";
                                 break;
 
-                            case BackgroundPortfolioType.Radar:
+                            case BackgroundPortfolioType.Wave:
                                 AlfaDPoint pA1 = GetConnectionPoint(angle0, areaRect, info.Orientation);
                                 AlfaDPoint pB1 = GetConnectionPoint(angle1, areaRect, info.Orientation);
 

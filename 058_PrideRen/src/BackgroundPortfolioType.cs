@@ -7,8 +7,6 @@ namespace PrideRen
 	{		
 		Wave = 1, // волнообразное портфолио
 		NestedSquare = 2, // вложенные квадраты
-		CheckerBoard = 3, // шахматная доска
-		/// Names that the callers use for the backgrounds (nested rings, radar-like waves).
-		Ring = NestedSquare, Radar = Wave,
+		CheckerBoard = 3 // шахматная доска
 	}
 }
