@@ -79,7 +79,7 @@ namespace Briritor.Extensions.Core {
             // A confirmation message is shown once, then cleared so a later refresh does not show
             // it again.
             if(!string.IsNullOrWhiteSpace(anObject.View.ConfirmMessage)) {
-                anObject.CaptionBarType = CaptionBarType.Message;
+                anObject.CaptionBarType = CaptionBarType.Info;
                 anObject.CaptionBarString = anObject.View.ConfirmMessage;
                 anObject.View.ConfirmMessage = string.Empty;
             }

@@ -133,7 +133,7 @@ namespace ZendeLin
 						// Download is enabled only after a generation that threw nothing.
 						button.Enabled = true;
 						anObject.CaptionBarString = message;
-						anObject.CaptionBarType = CaptionBarType.Message;
+						anObject.CaptionBarType = CaptionBarType.Info;
 					}
 					else
 					{

@@ -248,7 +248,7 @@ namespace ITPlanSolution
                     // never match.
                     if (dataSet.Count > 0 && dataSet.Count == maxRecCount)
                     {
-                        anObject.CaptionBarType = CaptionBarType.Hint;
+                        anObject.CaptionBarType = CaptionBarType.Info;
                         anObject.CaptionBarString += " " + string.Format(SolTr.Translate("The first {0} results are displayed."), maxRecCount);
                     }
                 }

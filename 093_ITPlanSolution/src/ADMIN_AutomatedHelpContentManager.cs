@@ -582,7 +582,7 @@ namespace ITPlanSolution
                 // 300 are drawn. The summary reads, for example, "Records found: 300(301)".
                 if ( total31 > 300 )
                 {
-                    anObject.CaptionBarType = CaptionBarType.Comment;
+                    anObject.CaptionBarType = CaptionBarType.Warning;
                     anObject.CaptionBarString =  " " + string.Format( SolTr.Translate( "The first {0} results are displayed." ), 300);
                     cont31 = 300;
                 }

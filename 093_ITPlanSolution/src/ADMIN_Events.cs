@@ -483,7 +483,7 @@ namespace ITPlanSolution
                 if (records.Count > 300)
                 {
                     // Display caption bar notice if table has too many entries and store the fact in the parent presentation object
-                    anObject.CaptionBarType = CaptionBarType.CommunicationPopup;
+                    anObject.CaptionBarType = CaptionBarType.Warning;
                     anObject.CaptionBarString = " " + string.Format(SolTr.Translate("The first {0} results are displayed."), 300);
                 }
 

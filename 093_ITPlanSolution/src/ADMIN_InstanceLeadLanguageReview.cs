@@ -347,7 +347,7 @@ namespace ITPlanSolution
                 // results" text set just above.
                 if (actualSize > 300)
                 {
-                    anObject.CaptionBarType = CaptionBarType.cbtTextBar;
+                    anObject.CaptionBarType = CaptionBarType.Info;
                     anObject.CaptionBarString = " " + string.Format(SolTr.Translate("The first {0} results are displayed."), 300);
                     resultSize = 300;
                 }

@@ -370,7 +370,7 @@ namespace ITPlanSolution
         }
         else
         {
-          anObject.CaptionBarType = CaptionBarType.General;
+          anObject.CaptionBarType = CaptionBarType.Info;
           anObject.CaptionBarString = string.Format(SolTr.Translate("Total results {0}"), recordCount);
         }
 

@@ -498,7 +498,7 @@ namespace ITPlanSolution
         // Errors during execution and drawing are reported through CaptionBarException further
         // down.
         anObject.CaptionBarString = exc.Message;
-        anObject.CaptionBarType = CaptionBarType.WARNING;
+        anObject.CaptionBarType = CaptionBarType.Warning;
         return;
       }
 

@@ -137,7 +137,7 @@ namespace ITPlanSolution {
 
 				if (AlfaDataSet.IsNullOrEmpty(results) || results.Columns.Count == 0) {
 					anObject.CaptionBarString = SolTr.Translate("No objects have been found.");
-					anObject.CaptionBarType = CaptionBarType.Normal;
+					anObject.CaptionBarType = CaptionBarType.Info;
 					return;
 				}
 
@@ -148,7 +148,7 @@ namespace ITPlanSolution {
 				results.SortColumns.Set(results.Columns);
 
 				anObject.CaptionBarString = string.Format(SolTr.Translate("Found: {0}"), results.Count.ToString());
-				anObject.CaptionBarType = CaptionBarType.Normal;
+				anObject.CaptionBarType = CaptionBarType.Info;
 				// Example: with MaxRecCount 500 and 500 rows, the caption becomes "Found: 500"
 				// plus "The first 500 results are displayed." as a warning.
 				if(results.Count > 0 && results.Count == classEntry.MaxRecCount) {
@@ -371,7 +371,7 @@ namespace ITPlanSolution {
 					anObject.CaptionBarString = string.Format(SolTr.Translate("{0} objects have been found."),
 						searchRes.Count);
 				}
-				anObject.CaptionBarType = CaptionBarType.Normal;
+				anObject.CaptionBarType = CaptionBarType.Info;
 				anObject.DataSet = searchRes.DataSet;
 				EnableButtons(anObject);
 			}

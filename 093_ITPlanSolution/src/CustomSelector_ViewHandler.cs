@@ -329,7 +329,7 @@ namespace ITPlanSolution
 			}
 
 			// Set the caption bar string...
-			anObject.CaptionBarType = CaptionBarType.Normal;
+			anObject.CaptionBarType = CaptionBarType.Info;
 			// The total covers both recent and clipboard rows. An object found in both lists is
 			// counted twice.
 			anObject.CaptionBarString = string.Format(SolTr.Translate("{0} objects have been found."), resultCount);
@@ -399,7 +399,7 @@ namespace ITPlanSolution
 				if (AlfaCore.AlfaDataSet.IsNullOrEmpty(ds) || ds.Columns.Count == 0)
 				{
 					anObject.CaptionBarString = SolTr.Translate("No objects have been found.");
-					anObject.CaptionBarType = CaptionBarType.Normal;
+					anObject.CaptionBarType = CaptionBarType.Info;
 					return;
 				}
 
@@ -409,7 +409,7 @@ namespace ITPlanSolution
 
 				ds.SortColumns.Set(ds.Columns);
 				anObject.CaptionBarString = string.Format(SolTr.Translate("Found: {0}"), ds.Count.ToString());
-				anObject.CaptionBarType = CaptionBarType.Normal;
+				anObject.CaptionBarType = CaptionBarType.Info;
 
 				// A result exactly at the limit may be cut off, so the caption warns that only the
 				// first results are shown.
@@ -732,7 +732,7 @@ namespace ITPlanSolution
 				{
 					anObject.CaptionBarString = string.Format(SolTr.Translate("{0} objects have been found."), searchRes.Count);
 				}
-				anObject.CaptionBarType = CaptionBarType.Normal;
+				anObject.CaptionBarType = CaptionBarType.Info;
 
 				// Set the data set
 				anObject.DataSet = searchRes.DataSet;

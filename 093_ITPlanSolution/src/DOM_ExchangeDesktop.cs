@@ -76,7 +76,7 @@ namespace ITPlanSolution
         if (stereo == null)
         {
           anObject.CaptionBarString = SolTr.Translate("The domain stereotype does not exist.");
-          anObject.CaptionBarType = CaptionBarType.ERROR;
+          anObject.CaptionBarType = CaptionBarType.Error;
           return;
         }
 

@@ -37,7 +37,7 @@ namespace ITPlanSolution
                 if (appRef.IsEmpty)
                 {
                     anObject.CaptionBarString = SolTr.Translate("Please select an application.");
-                    anObject.CaptionBarType = CaptionBarType.Information;
+                    anObject.CaptionBarType = CaptionBarType.Info;
                     anObject.EnableAllButtons(false);
                 }
                 else

@@ -49,7 +49,7 @@ public class PRJ_BusinessComparisonReport : AlfaExecutable
             if (SrcApps.Count == 0 || TrgApps.Count == 0)
             {
                 anObject.CaptionBarString = SolTr.Translate("No application has been found in the source/target project. Therefore, the comparison report cannot be generated.");
-                anObject.CaptionBarType = CaptionBarType.CBT_Error;
+                anObject.CaptionBarType = CaptionBarType.Error;
                 return;
             }
             else

@@ -45,7 +45,7 @@ namespace ITPlanSolution
         {
           anObject.ObjectDef.HasCaptionBar = true;
           anObject.CaptionBarString = ds.Caption;
-          anObject.CaptionBarType = CaptionBarType.CollapsedState;
+          anObject.CaptionBarType = CaptionBarType.Info;
         }
       }
       catch (Exception e)

@@ -815,7 +815,7 @@ namespace ITPlanSolution
                 int cDataSetCount = aDataSet.Count;
                 if (cDataSetCount > 300)
                 {
-                    anObject.CaptionBarType = CaptionBarType.Information;
+                    anObject.CaptionBarType = CaptionBarType.Info;
                     anObject.CaptionBarString = " " + String.Format(SolTr.Translate("The first {0} results are displayed."), 300);
                 }
                 int countFound = cDataSetCount;

@@ -779,7 +779,7 @@ namespace ITPlanSolution
 			anObject.DataSet = ds;
 			anObject.MultiSelect = false;
 			anObject.CaptionBarString = string.Format(SolTr.Translate("{0} objects have been found."), ds.Count);
-			anObject.CaptionBarType = CaptionBarType.Information;	        		
+			anObject.CaptionBarType = CaptionBarType.Info;	        		
 		}
 
 		protected virtual void GetNativeQueryDataSet(AlfaPresentationDataSet anObject, string aQueryStr)

@@ -45,7 +45,7 @@ namespace ITPlanSolution
             else if (!string.IsNullOrWhiteSpace(searchText))
                 searchResult = string.Format(SolTr.Translate("Search Result for: '{0}'."), searchText);
 
-            anObject.CaptionBarType = CaptionBarType.VisibleNonEditable;
+            anObject.CaptionBarType = CaptionBarType.Info;
             anObject.CaptionBarString = searchResult;
 
             anObject.DataSet = dataSet;

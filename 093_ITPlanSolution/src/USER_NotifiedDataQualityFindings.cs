@@ -648,7 +648,7 @@ namespace ITPlanSolution
                 }
                 else
                 {
-                    anObject.CaptionBarType = CaptionBarType.Information;
+                    anObject.CaptionBarType = CaptionBarType.Info;
                     anObject.CaptionBarString = string.Format(Tr.Translate(AlfaInfo.ALFA_DS_RESULTS.GetDescription()), ds.Count);
                 }
 

@@ -380,7 +380,7 @@ namespace ITPlanSolution
             if (anObject.DataSet == null || anObject.DataSet.Rows.Count <= 0)
             {
                 anObject.CaptionBarString = SolTr.Translate("No records for the current selection.");
-                anObject.CaptionBarType = CaptionBarType.Message;
+                anObject.CaptionBarType = CaptionBarType.Info;
             }
         }
 

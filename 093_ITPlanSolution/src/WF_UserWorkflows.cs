@@ -215,7 +215,7 @@ namespace ITPlanSolution
                 // leave fewer than 300 rows, and stay hidden when they still match 300.
                 if (count > 300)
                 {
-                    anObject.CaptionBarType = CaptionBarType.Text;
+                    anObject.CaptionBarType = CaptionBarType.Info;
                     anObject.CaptionBarString = " " + string.Format(SolTr.Translate("The first {0} results are displayed."), 300);
                 }
 

@@ -50,7 +50,7 @@ namespace Briritor.Extensions.Core.ServiceIntegration
             {
                 anObject.MultiSelect = selInfo.MultiSelect;
                 anObject.CaptionBarString = String.Format(SolTr.Translate("{0} objects have been found."), anObject.DataSet.Count);
-                anObject.CaptionBarType = CaptionBarType.Message;
+                anObject.CaptionBarType = CaptionBarType.Info;
                 // The result is stored on the dialog's Tag so the dialog can read the listed
                 // services.
                 selDlg.Tag = anObject.DataSet;

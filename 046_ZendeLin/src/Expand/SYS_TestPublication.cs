@@ -105,7 +105,7 @@ namespace ZendeLin.Expand
 						buttonName = Tr.Translate("Publication generated.");
 						dwButton.Enabled = true;
 						anObject.CaptionBarString = buttonName;
-						anObject.CaptionBarType = CaptionBarType.Normal;
+						anObject.CaptionBarType = CaptionBarType.Info;
 					}
 					else {
 						buttonName = genEx.Message;

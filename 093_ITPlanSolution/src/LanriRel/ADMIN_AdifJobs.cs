@@ -433,7 +433,7 @@ namespace ITPlanSolution
 				// results is shown.
 				if (anzahl > 300)
 				{
-					((AlfaPresentationObject)anObject).CaptionBarType = CaptionBarType.Caption;
+					((AlfaPresentationObject)anObject).CaptionBarType = CaptionBarType.Info;
 					anObject.CaptionBarString = " " + string.Format(SolTr.Translate("The first {0} results are displayed."), 300);
 				}
 

@@ -321,13 +321,13 @@ namespace ITPlanSolution
                 }
                 if (rowCount > 300)
                 {
-                    anObject.CaptionBarType = CaptionBarType.Flickering;
+                    anObject.CaptionBarType = CaptionBarType.Warning;
                     anObject.CaptionBarString = string.Format(SolTr.Translate("Total results {0}"), rowCount) + " " + string.Format(SolTr.Translate("The first {0} results are displayed."), 300);
 
                 }
                 else
                 {
-                    anObject.CaptionBarType = CaptionBarType.Standard;
+                    anObject.CaptionBarType = CaptionBarType.Info;
                     anObject.CaptionBarString = string.Format(SolTr.Translate("Total results {0}"), rowCount);
                 }
 

@@ -338,12 +338,12 @@ namespace ITPlanSolution
                 }
                 if (total > 300)
                 {
-                    anObject.CaptionBarType = CaptionBarType.ERROR;
+                    anObject.CaptionBarType = CaptionBarType.Error;
                     anObject.CaptionBarString = string.Format(SolTr.Translate("Total results {0}"), total) + " " + string.Format(SolTr.Translate("The first {0} results are displayed."), 300);
                 }
                 else
                 {
-                    anObject.CaptionBarType = CaptionBarType.INFO;
+                    anObject.CaptionBarType = CaptionBarType.Info;
                     anObject.CaptionBarString = string.Format(SolTr.Translate("Total results {0}"), total);
                 }
                 for (int l = 0; l < shown; l++)

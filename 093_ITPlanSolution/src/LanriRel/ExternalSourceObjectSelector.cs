@@ -637,7 +637,7 @@ namespace ITPlanSolution
                 if (totalCount > totalCountExt)
                 {
                     anObject.CaptionBarString += " " + SolTr.Translate("A record count constraint has been applied. You may need to refine your search.");
-                    anObject.CaptionBarType = CaptionBarType.YELLOW;
+                    anObject.CaptionBarType = CaptionBarType.Warning;
                 }
             }
             catch (Exception ex)

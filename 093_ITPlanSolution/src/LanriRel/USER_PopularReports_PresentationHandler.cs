@@ -60,7 +60,7 @@ namespace ITPlanSolution
                 // Set to the error caption first, so any early return or exception below leaves
                 // this warning showing; OnGetData replaces it once tracking is on.
                 anObject.CaptionBarString = "Please enable tracking !";
-                anObject.CaptionBarType = CaptionBarType.eError;
+                anObject.CaptionBarType = CaptionBarType.Error;
 
                 _objPrtUsageMgr = new PresentationUsageReporting(Cntx.ModelSource);
                 // The config is read only once per handler instance and reused on later inits.
@@ -127,12 +127,12 @@ namespace ITPlanSolution
                 if (Cntx.ModelSource.Alias.TrackPresentationUsage == PresentationUsageManager.StorageTypes.None)
                 {
                     anObject.CaptionBarString = SolTr.Translate("Enable usage tracking to show the report.");
-                    anObject.CaptionBarType = PrideRen.CaptionBarType.eError;
+                    anObject.CaptionBarType = PrideRen.CaptionBarType.Error;
                     return;
                 }
 
                 anObject.CaptionBarString = Tr.Translate("Popular Reports");
-                anObject.CaptionBarType = PrideRen.CaptionBarType.eInfo;
+                anObject.CaptionBarType = PrideRen.CaptionBarType.Info;
 
                 // Lazy init runs only while _initialized is false, which nothing shown sets to
                 // true, so the definition is reread on each call.

@@ -659,7 +659,7 @@ namespace ITPlanSolution
 				catch (Exception e)
 				{
 					anObject.CaptionBarString = e.Message;
-					anObject.CaptionBarType = PrideRen.CaptionBarType.MessageCaption;
+					anObject.CaptionBarType = PrideRen.CaptionBarType.Info;
 					return;
 				}
 			}
