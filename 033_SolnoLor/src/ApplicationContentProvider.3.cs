@@ -755,7 +755,7 @@ namespace SolnoLor
           AuxiliaryInstruction auxInstruction = response.AuxInstructions[i];
           switch (auxInstruction.Type)
           {
-            case AuxiliaryInstruction.InstructionType.HelpBot:
+            case AuxiliaryInstruction.InstructionType.FAQBot:
               // A HelpBot-typed instruction is expected to be a FAQBotInstruction. Any other type
               // gives null here, and the next line throws.
               var fHelpBotInst = auxInstruction as FAQBotInstruction;

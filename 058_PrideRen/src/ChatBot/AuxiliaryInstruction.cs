@@ -10,9 +10,7 @@ namespace PrideRen.ChatBot
     {
         public enum InstructionType
         {   
-            FAQBot,
-            /// Names that the callers use for FAQBot.
-            HelpBot = FAQBot,
+            FAQBot
         }
 
         public AuxiliaryInstruction() { }
