@@ -22,7 +22,7 @@ namespace SolnoLor
       ChatBotResponseForWeb response = gnc.ExecuteCommand(ev);
       switch (response.Command)
       {
-        case ChatItemBase.Commands.Update:
+        case ChatItemBase.Commands.Edit:
           {
             global::TelbeVo.GuidedNavigationControl navControl = new global::TelbeVo.GuidedNavigationControl(this);
             navControl.UpdateFeed(this, gnc);
@@ -31,14 +31,14 @@ namespace SolnoLor
             ev = null;
             break;
           }
-        case ChatItemBase.Commands.NavigateToReference:
+        case ChatItemBase.Commands.NavigateArtefact:
           {
             MakeNavigateReferenceEvent(this, ev, response.Reference);
 
             HandleNavigationEvent(ev);
             break;
           }
-        case ChatItemBase.Commands.NavigateToView:
+        case ChatItemBase.Commands.NavigateGraphicView:
           {
             AlfaButton button = new AlfaButton(ButtonOperation.CallClassAction);
 
@@ -52,14 +52,14 @@ namespace SolnoLor
             NavigateGPAppLink(ev);
             break;
           }
-        case ChatItemBase.Commands.NavigateToCustomReport:
+        case ChatItemBase.Commands.NavigateReport:
           {
             CustomReportExecutor.SetupNavigateReportEvent(ev, App.ChatBot, "_chat_bot_popup", response.Reference, response.BaseReference);
 
             HandleNavigationEvent(ev);
             break;
           }
-        case ChatItemBase.Commands.NavigateToGuidedNavigationView:
+        case ChatItemBase.Commands.NavigateBusinessFunction:
           {
             AlfaButton button = new AlfaButton(ButtonOperation.CallClassAction);
 
@@ -569,14 +569,14 @@ namespace SolnoLor
 
       switch (response.Command)
       {
-        case ChatItemBase.Commands.Update:
+        case ChatItemBase.Commands.Edit:
           {
             ChatBotControl.UpdateFeed(this, cbc);
             // Returning null tells the caller there is nothing more to handle.
             ev = null;
             break;
           }
-        case ChatItemBase.Commands.NavigateToReference:
+        case ChatItemBase.Commands.NavigateArtefact:
           {
             MakeNavigateReferenceEvent(this, ev, response.Reference);
 
@@ -590,7 +590,7 @@ namespace SolnoLor
             }
             break;
           }
-        case ChatItemBase.Commands.NavigateToView:
+        case ChatItemBase.Commands.NavigateGraphicView:
           {
             AlfaButton button = new AlfaButton(ButtonOperation.CallClassAction);
 
@@ -602,14 +602,14 @@ namespace SolnoLor
             NavigateGPAppLink(ev);
             break;
           }
-        case ChatItemBase.Commands.NavigateToCustomReport:
+        case ChatItemBase.Commands.NavigateReport:
           {
             CustomReportExecutor.SetupNavigateReportEvent(ev, App.ChatBot, "_chat_bot_popup", response.Reference, response.BaseReference);
 
             HandleNavigationEvent(ev);
             break;
           }
-        case ChatItemBase.Commands.CreateNewObject:
+        case ChatItemBase.Commands.Create:
           {
             // New objects are created through the popup button named "_chat_bot_popup", with a
             // transaction, and opened for editing after creation.
@@ -663,7 +663,7 @@ namespace SolnoLor
             HandlePresentationManagerResponse(ev);
             break;
           }
-        case ChatItemBase.Commands.ExecuteWorkflow:
+        case ChatItemBase.Commands.StartWorkflow:
           {
             ev.Type = PresentationEventType.ActionRequested;
             ev.SubType = ButtonOperation.Workflow;

@@ -20,8 +20,6 @@ namespace PrideRen.ChatBot
             Edit,
             Create,
             StartWorkflow,
-            /// Names that the callers use for the chat commands, by meaning.
-            None = Void, NavigateToReference = NavigateArtefact, NavigateToObject = NavigateArtefact, NavigateToCustomReport = NavigateReport, ComputeReport = NavigateReport, NavigateToView = NavigateGraphicView, NavigateToGraphicvView = NavigateGraphicView, NavigateToGuidedNavigationView = NavigateBusinessFunction, Update = Edit, EditObject = Edit, CreateNewObject = Create, CreateObject = Create, CreateArtifact = Create, ExecuteWorkflow = StartWorkflow,
             /// Commands of their own (new values): run an action on the instance, format the answer.
             ExecuteInstance = 8, Format = 9,
         }

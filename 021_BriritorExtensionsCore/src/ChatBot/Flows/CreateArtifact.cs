@@ -169,7 +169,7 @@ public class CreateArtifact : Flow
             Response.MessageText = string.Format(ExtensionsTr.Tr(BotResponse.CreateContextDependentObjectViewOpened), Context.Params.ContextClassParam.SelectedContextAspect.ViewCaption, Context.Params.ObjParam.SelectedObject.Caption);
             Response.SetupNavigateGraphicView(Context.Params.ObjParam.SelectedObject.Ref, Context.Params.ContextClassParam.SelectedContextAspect.ViewName);
             var botInstruction = new FAQBotInstruction();
-            botInstruction.InitialIntent = ChatItemBase.Commands.CreateArtifact;
+            botInstruction.InitialIntent = ChatItemBase.Commands.Create;
             botInstruction.ClassName = Context.Params.ClassParam.SelectedClassOrStereotype.ClassName;
             botInstruction.StereotypeName = Context.Params.ClassParam.SelectedClassOrStereotype.StereotypeName;
             botInstruction.ViewName = Context.Params.ContextClassParam.SelectedContextAspect.ViewName;

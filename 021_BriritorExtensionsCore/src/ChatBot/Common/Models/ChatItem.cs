@@ -193,9 +193,9 @@ namespace Briritor.Extensions.Core.ChatBot.Common.Models
             xmlWriter.WriteAttributeString("ItemOwner", Enum.GetName(typeof(Owner), itemOwner));
             xmlWriter.WriteAttributeString("TimeStamp", XmlConvert.ToString(TimeStamp, XmlDateTimeSerializationMode.Utc));
 
-            // Default values (Commands.None, index -1, empty tag or message, no options) are left
+            // Default values (Commands.Void, index -1, empty tag or message, no options) are left
             // out to keep the XML small; the reader leaves the matching fields untouched.
-            if (command != Commands.None)
+            if (command != Commands.Void)
                 xmlWriter.WriteAttributeString("Command", Enum.GetName(typeof(Commands), command));
             // ReadXml restores SelectedIndex only when present, so -1 must stay the "nothing
             // selected" value.
