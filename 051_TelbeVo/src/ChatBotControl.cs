@@ -261,7 +261,7 @@ namespace TelbeVo
                     selectDiv.AddClass("cb_sel_link");
                     switch (currOption.Type)
                     {
-                        case ChatItemBase.OptionType.OptOption:
+                        case ChatItemBase.OptionType.Option:
                             // The attribute records the option type for the script; other types
                             // get neither marker.
                             optionCell.Attributes["_opt"] = "";

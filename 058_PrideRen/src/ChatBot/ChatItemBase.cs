@@ -49,9 +49,8 @@ namespace PrideRen.ChatBot
         public enum OptionType
         {
             Option,
-            Intent,
-            /// Names that the callers use for Option and Intent.
-            Standard = Option, OptOption = Option, Info = Intent,
+            Intent
+
         }
         public enum Owner
         {

@@ -18,7 +18,7 @@ namespace Briritor.Extensions.Core.ChatBot.Common.Models
             Intent = intent;
             // The display type is fixed here from the intent, so assigning Intent later leaves
             // Type as it was.
-            Type = IsStandardOption() ? ChatItemBase.OptionType.Standard : ChatItemBase.OptionType.Info;
+            Type = IsStandardOption() ? ChatItemBase.OptionType.Option : ChatItemBase.OptionType.Intent;
         }
 
         public SelectionOption(SelectionOption so)
