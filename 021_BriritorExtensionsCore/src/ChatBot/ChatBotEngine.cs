@@ -24,7 +24,7 @@ namespace Briritor.Extensions.Core.ChatBot
 
         ; private FlowContext _flowContext;
         public PrideRen.ChatBot.FacetedSearch FacetedSearch { get; set; } = new PrideRen.ChatBot.FacetedSearch();
-        private PrideRen.ChatBot.ChatItemBase _response = new PrideRen.ChatBot.ChatItemBase(PrideRen.ChatBot.ChatItemBase.Owner.System);
+        private PrideRen.ChatBot.ChatItemBase _response = new PrideRen.ChatBot.ChatItemBase(PrideRen.ChatBot.ChatItemBase.Owner.Bot);
         private Dictionary<string, Conversation> _sessionConversations;
         private Conversation _conversation = new Conversation();
         /// <summary>

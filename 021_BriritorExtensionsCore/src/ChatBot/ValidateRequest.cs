@@ -19,7 +19,7 @@ namespace Briritor.Extensions.Core.ChatBot
             }
             else
             {
-                reqContext.Response = new ChatResponse(ChatItemBase.Owner.System);
+                reqContext.Response = new ChatResponse(ChatItemBase.Owner.Bot);
                 reqContext.ReqState = (RequestState)new SaveConversation();
                 reqContext.FlowContext.IntentResponse.DontSave = true;
             }

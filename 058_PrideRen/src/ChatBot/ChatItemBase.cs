@@ -56,11 +56,7 @@ namespace PrideRen.ChatBot
         {
             Unknown,
             Bot,
-            User,
-            /// Names that the callers use for Bot and User (System: the engine's own answer).
-            BOT = Bot, System = Bot, USER = User,
-            /// A placeholder owner replaced when the item is read: the neutral Unknown.
-            Chat = Unknown,
+            User
         }
 
         protected Owner itemOwner;

@@ -28,7 +28,7 @@ namespace Briritor.Extensions.Core.ChatBot.ProcessedPhrasesReview
             for (var i = 0; i < conversation.Count; i++)
             {
                 var chatItem = conversation[i]; 
-                if (chatItem.ItemOwner == ChatItemBase.Owner.USER)
+                if (chatItem.ItemOwner == ChatItemBase.Owner.User)
                 {
                     convFormatted.Append(userName + " : ");
                 }

@@ -268,7 +268,7 @@ namespace Briritor.Extensions.Core.ChatBot.ProcessedPhrasesReview
         /// </summary>
         private string GetBotResponseFromXml(string botResponse)
         {
-            var chatItemFromXml = new Common.Models.ChatItem(ChatItemBase.Owner.BOT);
+            var chatItemFromXml = new Common.Models.ChatItem(ChatItemBase.Owner.Bot);
             chatItemFromXml.ReadXml(botResponse);
 
             if (chatItemFromXml.Options.Count > 0)

@@ -154,7 +154,7 @@ namespace Briritor.Extensions.Core.ChatBot.Common.Models
                             {
                                 // Owner Chat is a placeholder; ReadXml replaces it when ItemOwner
                                 // is present.
-                                var anItem = new ChatItem(ChatItemBase.Owner.Chat);
+                                var anItem = new ChatItem(ChatItemBase.Owner.Unknown);
                                 // Added before reading, so an item that fails to parse stays in
                                 // the list partly filled.
                                 Add(anItem);
