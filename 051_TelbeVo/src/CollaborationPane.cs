@@ -112,7 +112,7 @@ namespace TelbeVo
 
             // The bookmark link is shown only for object collaborations, and it points at
             // BaseReference.
-            if (poCollObj.CollaborationType == CollaborationType.ctObject &&
+            if (poCollObj.CollaborationType == CollaborationType.ObjectBased &&
                 collInfo.ObjectBookmark != null)
             {
               // The empty cell separates the owner name from the bookmark link.

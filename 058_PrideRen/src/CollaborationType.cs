@@ -6,8 +6,6 @@ namespace PrideRen
 	public enum CollaborationType
 	{
 		Standalone,
-		ObjectBased,
-		/// Names that the callers use for ObjectBased.
-		ctObject = ObjectBased,
+		ObjectBased
 	}
 }
