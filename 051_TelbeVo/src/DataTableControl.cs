@@ -3562,7 +3562,7 @@ namespace TelbeVo
                                 if (prop2 != null) 
                                 { 
                                     DTField fld = new DTField(colDef[i], aFieldType);
-                                    fld.FieldSubType = DTFieldSubType.QueryClassGroupProp;
+                                    fld.FieldSubType = DTFieldSubType.AQLProperty;
                                     fld.Caption = cl.Caption + "." + ms.Context.GetPropertyCaption(cl, prop2, true);
                                     result.Add(fld);
                                 }

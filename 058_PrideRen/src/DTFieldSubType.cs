@@ -6,8 +6,6 @@ namespace PrideRen
 	public enum DTFieldSubType
 	{
 		DSColumn = 0,
-		AQLProperty = 1,
-		/// Names that the callers use for AQLProperty.
-		QueryClassGroupProp = AQLProperty,
+		AQLProperty = 1
 	}
 }
