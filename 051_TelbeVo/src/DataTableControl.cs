@@ -2454,7 +2454,7 @@ namespace TelbeVo
                 if (!String.IsNullOrEmpty(arg2))
                     arg2 = ConvertArgumentToUserCulture(aField, arg2);
                 string op = DTFilterItem.OperationPrintName(fIt.Operation);
-                if(fIt.ItemType == DTFilterItemType.Icon)
+                if(fIt.ItemType == DTFilterItemType.PictureRule)
                     td.InnerText = fIt.ItemType.ToString() + ": " + fIt.Icon + " " + op + " " + arg1;
                 else
                     td.InnerText = fIt.ItemType.ToString() + ": " + op + " " + arg1;

@@ -9,7 +9,5 @@ namespace PrideRen
 		ColorRule = 1,
 		PictureRule = 2,
 		CellFilter = 3,
-		/// Names that the callers use for PictureRule.
-		Icon = PictureRule,
 	}
 }
