@@ -800,7 +800,7 @@ namespace ITPlanSolution
 			string chartTypeName, string pictureName, ref int btnCounter)
 		{
 			AlfaButton btn = _workbench.CreateToolbarButton(anObject, this.btnShowBusinessGraphics,
-				AlfaDataWorkbench.EventType.ShowBusinessGraphics, buttonCaption, buttonHint, ref btnCounter,
+				AlfaDataWorkbench.EventType.OnSwitchToChart, buttonCaption, buttonHint, ref btnCounter,
 				false);
 			btn.Tag1 = chartTypeName;
 			// An entry is checked when it matches the configured chart type, or when the chart XML
@@ -1011,7 +1011,7 @@ namespace ITPlanSolution
 						if (bAddNewInstanceOperationForClass)
 						{
 							string sNewInstanceOfClassCaption = string.Format(Tr.Translate(AlfaUIControlTexts.CreateNew), sClassCaption);
-							btnNewClassOperationChild = this._workbench.CreateToolbarButton(anObject, anObject.RootButton, AlfaDataWorkbench.EventType.GetFromITPedia, SolTr.Translate("New"), sNewInstanceOfClassCaption, ref btnCounter);
+							btnNewClassOperationChild = this._workbench.CreateToolbarButton(anObject, anObject.RootButton, AlfaDataWorkbench.EventType.ImportFromITPedia, SolTr.Translate("New"), sNewInstanceOfClassCaption, ref btnCounter);
 							btnNewClassOperationChild.Picture = "alfa alfa-icon-new";
 							btnNewClassOperationChild.Operation = ButtonOperation.New;
 							btnNewClassOperationChild.ApplyTo = "BaseInstance";
@@ -1036,12 +1036,12 @@ namespace ITPlanSolution
 				// The existing perspectives menu is removed, and its index is remembered so the
 				// rebuilt menu is inserted at the same place. When none exists, the index stays
 				// -1.
-				AlfaButton btnShowPerspMenuItem = anObject.RootButton.MenuItems.Find(b => b.Name == AlfaDataWorkbench.EventType.MenuPerspectives.ToString());
+				AlfaButton btnShowPerspMenuItem = anObject.RootButton.MenuItems.Find(b => b.Name == AlfaDataWorkbench.EventType.OnShowPerspectivePane.ToString());
 				if (btnShowPerspMenuItem != null)
 				{
 					for (int i = 0; i < anObject.RootButton.MenuItems.Count; i++)
 					{
-						if (anObject.RootButton.MenuItems[i].Name == AlfaDataWorkbench.EventType.MenuPerspectives.ToString())
+						if (anObject.RootButton.MenuItems[i].Name == AlfaDataWorkbench.EventType.OnShowPerspectivePane.ToString())
 						{
 							index = i;
 							break;
@@ -1052,7 +1052,7 @@ namespace ITPlanSolution
 
 				// Create the perspective
 				btnShowPerspMenuItem = this._workbench.CreateToolbarButton(anObject, anObject.RootButton,
-					AlfaDataWorkbench.EventType.MenuPerspectives, Tr.Translate(AlfaUIControlTexts.Visualize.GetDescription()), SolTr.Translate("Choose a data visualization to display."), ref btnCounter, !bFromDWBView, index);
+					AlfaDataWorkbench.EventType.OnShowPerspectivePane, Tr.Translate(AlfaUIControlTexts.Visualize.GetDescription()), SolTr.Translate("Choose a data visualization to display."), ref btnCounter, !bFromDWBView, index);
 				btnShowPerspMenuItem.Picture = "alfa alfa-icon-visualize";
 				btnShowPerspMenuItem.Location = ButtonLocation.MainToolbar;
 
@@ -1075,7 +1075,7 @@ namespace ITPlanSolution
 				}
 
 				// Create the data set button
-				btnShowDataSet = this._workbench.CreateToolbarButton(anObject, btnShowPerspMenuItem, AlfaDataWorkbench.EventType.ShowDataSet, Tr.Translate(AlfaUIControlTexts.DataTable.GetDescription()),
+				btnShowDataSet = this._workbench.CreateToolbarButton(anObject, btnShowPerspMenuItem, AlfaDataWorkbench.EventType.OnSwitchToDataSet, Tr.Translate(AlfaUIControlTexts.DataTable.GetDescription()),
 					SolTr.Translate("Display the data in a table format."), ref btnCounter);
 				btnShowDataSet.RescanAfterExecution = false;
 				btnShowDataSet.Picture = "alfa alfa-icon-data-table";
@@ -1094,17 +1094,17 @@ namespace ITPlanSolution
 				{
 					btnShowDataSet.Operation = ButtonOperation.DataWorkbenchSwitchVisualization;
 					btnShowDataSet.Name = anObject.View.HostingContentAreaItemButton.Id;
-					btnShowDataSet.View = AlfaDataWorkbench.CreateContItemVisualizeMenuCommandArgument(AlfaDataWorkbench.EventType.ShowDataSet);
+					btnShowDataSet.View = AlfaDataWorkbench.CreateContItemVisualizeMenuCommandArgument(AlfaDataWorkbench.EventType.OnSwitchToDataSet);
 				}
 
 				// Create the business chart button
-				btnShowBusinessGraphics = this._workbench.CreateToolbarButton(anObject, btnShowPerspMenuItem, AlfaDataWorkbench.EventType.ShowBusinessGraphics, Tr.Translate(AlfaUIControlTexts.BusinessCharts.GetDescription()), SolTr.Translate("Display the data as a business chart."), ref btnCounter);
+				btnShowBusinessGraphics = this._workbench.CreateToolbarButton(anObject, btnShowPerspMenuItem, AlfaDataWorkbench.EventType.OnSwitchToChart, Tr.Translate(AlfaUIControlTexts.BusinessCharts.GetDescription()), SolTr.Translate("Display the data as a business chart."), ref btnCounter);
 				btnShowBusinessGraphics.RescanAfterExecution = false;
 				btnShowBusinessGraphics.Picture = "alfa alfa-icon-business-charts";
 				this.CreateSubChartOptions(anObject, btnShowBusinessGraphics, ref btnCounter);
 
 				// Create the kanban button
-				btnShowKanban = this._workbench.CreateToolbarButton(anObject, btnShowPerspMenuItem, AlfaDataWorkbench.EventType.ShowKanbanReport,
+				btnShowKanban = this._workbench.CreateToolbarButton(anObject, btnShowPerspMenuItem, AlfaDataWorkbench.EventType.OnSwitchToKanban,
 					Tr.Translate(AlfaUIControlTexts.MatrixReport.GetDescription()), Tr.Translate(AlfaUIControlTexts.MatrixReportHint.GetDescription()), ref btnCounter);
 				btnShowKanban.RescanAfterExecution = false;
 				btnShowKanban.Picture = "alfa alfa-icon-matrix-visualization";
@@ -1120,10 +1120,10 @@ namespace ITPlanSolution
 				{
 					btnShowKanban.Operation = ButtonOperation.DataWorkbenchSwitchVisualization;
 					btnShowKanban.Name = anObject.View.HostingContentAreaItemButton.Id;
-					btnShowKanban.View = AlfaDataWorkbench.CreateContItemVisualizeMenuCommandArgument(AlfaDataWorkbench.EventType.ShowKanbanReport);
+					btnShowKanban.View = AlfaDataWorkbench.CreateContItemVisualizeMenuCommandArgument(AlfaDataWorkbench.EventType.OnSwitchToKanban);
 				}
 				// Create the gantt button 
-				btnShowGantt = this._workbench.CreateToolbarButton(anObject, btnShowPerspMenuItem, AlfaDataWorkbench.EventType.ShowGanttReport, 
+				btnShowGantt = this._workbench.CreateToolbarButton(anObject, btnShowPerspMenuItem, AlfaDataWorkbench.EventType.OnSwitchToGantt, 
 					Tr.Translate(AlfaUIControlTexts.GanttChart.GetDescription()), SolTr.Translate("Display the data as a Gantt chart."), ref btnCounter);
 				btnShowGantt.RescanAfterExecution = false;
 				btnShowGantt.Picture = "alfa alfa-icon-gantt-chart";
@@ -1138,11 +1138,11 @@ namespace ITPlanSolution
 				{
 					btnShowGantt.Operation = ButtonOperation.DataWorkbenchSwitchVisualization;
 					btnShowGantt.Name = anObject.View.HostingContentAreaItemButton.Id;
-					btnShowGantt.View = AlfaDataWorkbench.CreateContItemVisualizeMenuCommandArgument(AlfaDataWorkbench.EventType.ShowGanttReport);
+					btnShowGantt.View = AlfaDataWorkbench.CreateContItemVisualizeMenuCommandArgument(AlfaDataWorkbench.EventType.OnSwitchToGantt);
 				}
 
 				// Create the portfolio button
-				btnShowPortfolioReport = this._workbench.CreateToolbarButton(anObject, btnShowPerspMenuItem, AlfaDataWorkbench.EventType.ShowPortfolioReport, 
+				btnShowPortfolioReport = this._workbench.CreateToolbarButton(anObject, btnShowPerspMenuItem, AlfaDataWorkbench.EventType.OnSwitchToPortfolioReport, 
 					Tr.Translate(AlfaUIControlTexts.PortfolioReport.GetDescription()), SolTr.Translate("Display the data as a Portfolio report."), ref btnCounter);
 				btnShowPortfolioReport.RescanAfterExecution = false;
 				btnShowPortfolioReport.Picture = "alfa alfa-icon-portfolio-chart";
@@ -1158,13 +1158,13 @@ namespace ITPlanSolution
 				{
 					btnShowPortfolioReport.Operation = ButtonOperation.DataWorkbenchSwitchVisualization;
 					btnShowPortfolioReport.Name = anObject.View.HostingContentAreaItemButton.Id;
-					btnShowPortfolioReport.View = AlfaDataWorkbench.CreateContItemVisualizeMenuCommandArgument(AlfaDataWorkbench.EventType.ShowPortfolioReport);
+					btnShowPortfolioReport.View = AlfaDataWorkbench.CreateContItemVisualizeMenuCommandArgument(AlfaDataWorkbench.EventType.OnSwitchToPortfolioReport);
 				}
 
 				// The card perspective is never offered inside a content-area host.
 				if (!isContainedDwbView)
 				{
-					btnShowCard = this._workbench.CreateToolbarButton(anObject, btnShowPerspMenuItem, AlfaDataWorkbench.EventType.ShowCard,
+					btnShowCard = this._workbench.CreateToolbarButton(anObject, btnShowPerspMenuItem, AlfaDataWorkbench.EventType.OnSwitchToCard,
 						Tr.Translate(AlfaUIControlTexts.Card.GetDescription()), SolTr.Translate("Display the data as a card."), ref btnCounter);
 					btnShowCard.RescanAfterExecution = false;
 					btnShowCard.Picture = "alfa alfa-icon-card-visualization";
@@ -1179,7 +1179,7 @@ namespace ITPlanSolution
 				}
 
 				// Data Quality
-				btnShowDataQuality = this._workbench.CreateToolbarButton(anObject, btnShowPerspMenuItem, AlfaDataWorkbench.EventType.ShowDataQuality, 
+				btnShowDataQuality = this._workbench.CreateToolbarButton(anObject, btnShowPerspMenuItem, AlfaDataWorkbench.EventType.OnSwitchToDataQuality, 
 					Tr.Translate(AlfaUIControlTexts.DataQuality.GetDescription()), SolTr.Translate(""), ref btnCounter);
 				btnShowDataQuality.RescanAfterExecution = false;
 				btnShowDataQuality.Picture = "alfa alfa-icon-data-quality";
@@ -1195,7 +1195,7 @@ namespace ITPlanSolution
 				{
 					btnShowDataQuality.Operation = ButtonOperation.DataWorkbenchSwitchVisualization;
 					btnShowDataQuality.Name = anObject.View.HostingContentAreaItemButton.Id;
-					btnShowDataQuality.View = AlfaDataWorkbench.CreateContItemVisualizeMenuCommandArgument(AlfaDataWorkbench.EventType.ShowDataQuality);
+					btnShowDataQuality.View = AlfaDataWorkbench.CreateContItemVisualizeMenuCommandArgument(AlfaDataWorkbench.EventType.OnSwitchToDataQuality);
 				}
 
 				// Report folders are listed only when the workbench is not hosted in a content
@@ -1249,7 +1249,7 @@ namespace ITPlanSolution
 					if (bIsGantt)
 					{
 						this.btnEditPhaseLifeCycle = this._workbench.CreateToolbarButton(anObject, anObject.RootButton,
-							AlfaDataWorkbench.EventType.EditPhaseDefinition, SolTr.Translate("Edit Lifecycle"), "", ref btnCounter);
+							AlfaDataWorkbench.EventType.EditPhaseLifeCycle, SolTr.Translate("Edit Lifecycle"), "", ref btnCounter);
 						this.btnEditPhaseLifeCycle.Picture = "alfa alfa-icon-edit";
 						this.btnEditPhaseLifeCycle.Operation = ButtonOperation.Edit;
 						this.btnEditPhaseLifeCycle.Type = AlfaButtonType.MENU;
@@ -1276,7 +1276,7 @@ namespace ITPlanSolution
 						}
 
 						this.btnHideShowPhaseLifeCycle = this._workbench.CreateToolbarButton(anObject, anObject.RootButton,
-							AlfaDataWorkbench.EventType.HideShowPhaseLifecycle, caption, "", ref btnCounter);
+							AlfaDataWorkbench.EventType.HideShowPhaseLifeCycle, caption, "", ref btnCounter);
 						if (def.ShowPhaseLifeCycle)
 						{
 							this.btnHideShowPhaseLifeCycle.Picture = "alfa alfa-icon-hide-view";
@@ -1301,7 +1301,7 @@ namespace ITPlanSolution
 							if (currentUser != null && currentUser.HasExpandAccess)
 							{
 								btnSaveAsDefaultView = this._workbench.CreateToolbarButton(anObject, anObject.RootButton,
-									AlfaDataWorkbench.EventType.UpdateDefaultDataSetView, SolTr.Translate("Save as Default View..."), SolTr.Translate(""), ref btnCounter);
+									AlfaDataWorkbench.EventType.SaveAsDefaultView, SolTr.Translate("Save as Default View..."), SolTr.Translate(""), ref btnCounter);
 								btnSaveAsDefaultView.Picture = "alfa alfa-icon-save-as-default-view";
 								btnSaveAsDefaultView.Location = ButtonLocation.MoreGroup;
 

@@ -180,10 +180,6 @@ namespace PrideRen.DataWorkbench
             MergeDuplicatesITPedia,
             Export,
             None = 40,
-            /// Names that the callers use for the workbench events (toolbar buttons and their menu commands).
-            MenuPerspectives = OnShowPerspectivePane, ShowDataSet = OnSwitchToDataSet, ShowBusinessGraphics = OnSwitchToChart, ShowKanbanReport = OnSwitchToKanban, ShowGanttReport = OnSwitchToGantt,
-            ShowPortfolioReport = OnSwitchToPortfolioReport, ShowDataQuality = OnSwitchToDataQuality, ShowCard = OnSwitchToCard, BackToUserView = SwitchToDefaultView, GetFromITPedia = ImportFromITPedia,
-            EditPhaseDefinition = EditPhaseLifeCycle, HideShowPhaseLifecycle = HideShowPhaseLifeCycle, UpdateDefaultDataSetView = SaveAsDefaultView,
         }
 
         public static class BGChartNames

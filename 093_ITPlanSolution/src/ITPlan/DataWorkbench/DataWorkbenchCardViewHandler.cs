@@ -199,7 +199,7 @@ internal class DataWorkbenchCardViewHandler
             // The target is the workbench view adjusted to its configuration, with the
             // BackToUserView event name so navigation can return to the user view.
             var viewName = AlfaViewDef.AdjustViewNameToConfiguration(dataWorkbenchDef.Name, dataWorkbenchDef.ConfigName,
-                                                                      true, AlfaDataWorkbench.EventType.BackToUserView.ToString());
+                                                                      true, AlfaDataWorkbench.EventType.SwitchToDefaultView.ToString());
             var globals = anObject.View.Application.SaveGlobals(anObject.View);
                 var url = AlfaHtmlOperation.CreateViewNavigationLink(_ms, AlfaViewType.DataWorkbench, viewName,
                                                                             anObject.BaseReference, string.Empty,
