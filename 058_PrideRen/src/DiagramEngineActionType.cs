@@ -10,9 +10,7 @@ namespace PrideRen
 		SubstituteNode = 3,
 		GenerateNet = 4,
 		GenerateDefaultObjects = 5,
-		/// Names that the callers use for the engine actions, by meaning.
-		Substitute = SubstituteNode, DACReplace = SubstituteNode, AddLinksToDiagram = GenerateNet, Execute = Rescan,
 		/// Actions of their own that the diagram handlers switch on (new values).
-		DACCopyToClipboard = 6, Copy = DACCopyToClipboard, DACGenerateModelDocument = 7, DACPrint = 8,
+		DACCopyToClipboard = 6, DACGenerateModelDocument = 7, DACPrint = 8,
 	}
 }

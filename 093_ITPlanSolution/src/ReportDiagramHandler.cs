@@ -434,18 +434,18 @@ namespace ITPlanSolution
                     DiagramEngineActionExecutor theExecutor = null;
                     switch (aType)
                     {
-                        case DiagramEngineActionType.Substitute:
+                        case DiagramEngineActionType.SubstituteNode:
                             theExecutor = new DPL_EngineActionExecutor(anEngine);
                             break;
-                        case DiagramEngineActionType.Execute:
+                        case DiagramEngineActionType.Rescan:
                             theExecutor = new DPL_EngineActionExecutor(anEngine);
                             break;
-                        case DiagramEngineActionType.Copy:
+                        case DiagramEngineActionType.DACCopyToClipboard:
                             theExecutor = new DPL_EngineActionExecutor(anEngine);
                             break;
                         // Adding links to a Deployment diagram uses the generic substitute
                         // executor; other action types not listed here return null.
-                        case DiagramEngineActionType.AddLinksToDiagram:
+                        case DiagramEngineActionType.GenerateNet:
                             theExecutor = new DiagramSubstituteExecutor(anEngine);
                             break;
                     }

@@ -214,7 +214,7 @@ namespace ITPlanSolution
             case DiagramEngineActionType.DACPrint:
                executor = new DPL_EngineActionExecutor(anEngine);
                break;
-            case DiagramEngineActionType.DACReplace:
+            case DiagramEngineActionType.SubstituteNode:
                executor = new DiagramSubstituteExecutor(anEngine);
                break;
          }
