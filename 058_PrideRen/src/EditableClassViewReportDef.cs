@@ -15,10 +15,7 @@ namespace PrideRen
 	{
 		#region nested types
 
-		public enum PropDataSetFillMode { Design, Runtime,
-		    /// Names that the callers use for Design and Runtime.
-		    Report = Design, FullNames = Design, OrderBy = Design, SelectedOnly = Runtime, OnlyForShowingInView = Runtime,
-		   }
+		public enum PropDataSetFillMode { Design, Runtime }
 		public enum EditableFieldType { ClassProperty, RoleType, Indicator,
 		    /// Names that the callers use for the field kinds.
 		    Property = ClassProperty, Default = ClassProperty, Role = RoleType,

@@ -511,7 +511,7 @@ namespace ITPlanSolution
 						var configData = new EditableClassView_ConfigurationData()
 						{
 						    ReportDef = _editableReportDef,
-                            PropertiesDs = _editableReportDef.CreatePropsDataSet(Cntx.ModelSource, _editableReportDef.ClassName, EditableClassViewReportDef.PropDataSetFillMode.SelectedOnly),
+                            PropertiesDs = _editableReportDef.CreatePropsDataSet(Cntx.ModelSource, _editableReportDef.ClassName, EditableClassViewReportDef.PropDataSetFillMode.Runtime),
                             ConfigurationManager = new EditableClassView_UserConfigurationManager(Cntx, wj.Name),
 						    NumberOfFrozenColumns = _editableReportDef.NumberOfFrozenColumns
 						};
@@ -711,7 +711,7 @@ namespace ITPlanSolution
             {
                 return null;
             }
-            var preparedArgumentsDs = _editableReportDef.CreatePropsDataSet(Cntx.ModelSource, Cntx.FindClassByName(_editableReportDef.ClassName), EditableClassViewReportDef.PropDataSetFillMode.SelectedOnly);
+            var preparedArgumentsDs = _editableReportDef.CreatePropsDataSet(Cntx.ModelSource, Cntx.FindClassByName(_editableReportDef.ClassName), EditableClassViewReportDef.PropDataSetFillMode.Runtime);
             var selectedRefs = new AlfaRefArray(AlfaCoreClassesExtensions.Enumerate(ds.DataSet.Rows).Where(r => r.IsSelected).Select(r => r.Reference));
             var boDs = EditableClassViewReportHandler.CreatePresentationData(Cntx, selectedRefs, _editableReportDef, preparedArgumentsDs, _editableReportDef.NumberOfFrozenColumns);
             // Every row in the new data set is selected, because each object chosen for editing

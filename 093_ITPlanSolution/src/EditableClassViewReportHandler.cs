@@ -294,7 +294,7 @@ namespace ITPlanSolution
 				// The property dataset is built from the report definition and then overlaid with
 				// the saved user configuration, which may replace both the columns and the
 				// frozen-column count.
-				var propDataSet = reportDef.CreatePropsDataSet(Cntx.ModelSource, reportDef.ClassName, EditableClassViewReportDef.PropDataSetFillMode.FullNames);
+				var propDataSet = reportDef.CreatePropsDataSet(Cntx.ModelSource, reportDef.ClassName, EditableClassViewReportDef.PropDataSetFillMode.Design);
 				// read number of frozen columns
 				var numberOfFrozenColumns = reportDef.NumberOfFrozenColumns;
 

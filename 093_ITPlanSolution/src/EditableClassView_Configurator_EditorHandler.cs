@@ -188,7 +188,7 @@ namespace ITPlanSolution
 			// frozen column count; the shared data is only updated on OK.
 			propertiesDs = reportDef.CreatePropsDataSet(Cntx.ModelSource,
 				reportDef.ClassName,
-				EditableClassViewReportDef.PropDataSetFillMode.OnlyForShowingInView);
+				EditableClassViewReportDef.PropDataSetFillMode.Runtime);
 			configurationData.NumberOfFrozenColumns = configurationData.ReportDef.NumberOfFrozenColumns;
 		}
 

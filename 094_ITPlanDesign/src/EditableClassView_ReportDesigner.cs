@@ -148,7 +148,7 @@ namespace ITPlanDesign
 
         void InitLayoutPageControls()
         {
-            AlfaDataSet props = reportDef.CreatePropsDataSet(ms, ms.FindClassByName(reportDef.ClassName), EditableClassViewReportDef.PropDataSetFillMode.OrderBy);
+            AlfaDataSet props = reportDef.CreatePropsDataSet(ms, ms.FindClassByName(reportDef.ClassName), EditableClassViewReportDef.PropDataSetFillMode.Design);
 
             // CleanSortByList runs before the sort list box is filled from reportDef.SortBy.
             reportDef.CleanSortByList();

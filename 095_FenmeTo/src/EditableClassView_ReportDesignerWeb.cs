@@ -117,7 +117,7 @@ namespace FenmeTo {
 		}
 
 		private void CreateLayoutDs() {
-			layoutDs = reportDef.CreatePropsDataSet(ms, reportDef.ClassName, EditableClassViewReportDef.PropDataSetFillMode.Report);
+			layoutDs = reportDef.CreatePropsDataSet(ms, reportDef.ClassName, EditableClassViewReportDef.PropDataSetFillMode.Design);
 		}
 
 		[AlfaMethod("EditorHandler", "OnGetPresentationData")]
@@ -546,7 +546,7 @@ namespace FenmeTo {
 					reportDef.ClassName = aClass.Name;
 					reportDef.RescanClassDefinition(ms);
 				}
-				layoutDs = reportDef.CreatePropsDataSet(ms, aClass, EditableClassViewReportDef.PropDataSetFillMode.Report);
+				layoutDs = reportDef.CreatePropsDataSet(ms, aClass, EditableClassViewReportDef.PropDataSetFillMode.Design);
 				CreateSortByDataSet();
 				// The check comes after CreateSortByDataSet, so an empty result still ends in the
 				// reset done by the catch.
