@@ -16,10 +16,7 @@ namespace PrideRen
 		#region nested types
 
 		public enum PropDataSetFillMode { Design, Runtime }
-		public enum EditableFieldType { ClassProperty, RoleType, Indicator,
-		    /// Names that the callers use for the field kinds.
-		    Property = ClassProperty, Default = ClassProperty, Role = RoleType,
-		   }
+		public enum EditableFieldType { ClassProperty, RoleType, Indicator }
 		public enum EditableClassViewEnumProviderType { Simple, LookAhead, Dependent,
 		    /// Names that the callers use for the providers; Reference has no readable meaning and is the default Simple.
 		    EnumProvider = Simple, Autocomplete = LookAhead, MasterField = Dependent, Reference = Simple,

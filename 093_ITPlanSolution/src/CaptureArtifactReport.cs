@@ -630,11 +630,11 @@ namespace ITPlanSolution
                 { EditableViewEditRoles, SolTr.Translate("Set Same Value for Select Roles") }, 
                 { EditableViewEditIndicators, SolTr.Translate("Set Same Value for Select Indicators") }
             };
-            if (!hasBulkEditable(EditableClassViewReportDef.EditableFieldType.Property))
+            if (!hasBulkEditable(EditableClassViewReportDef.EditableFieldType.ClassProperty))
             {
                 mods.Remove(EditableViewEditProperties);
             }
-            if (!hasBulkEditable(EditableClassViewReportDef.EditableFieldType.Role))
+            if (!hasBulkEditable(EditableClassViewReportDef.EditableFieldType.RoleType))
             {
                 mods.Remove(EditableViewEditRoles);
             }

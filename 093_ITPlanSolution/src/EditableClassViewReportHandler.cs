@@ -364,13 +364,13 @@ namespace ITPlanSolution
 				// Each child button's visibility is assigned and then OR-ed into the parent flag;
 				// the parent "Set All" button is shown only if at least one child is visible.
 				enableBtnSetAll |= btnSetAllProperties.Visible = reportDef.EnableSetAllProperties &&
-																 currentFieldTypes.Contains(EditableClassViewReportDef.EditableFieldType.Default);
+																 currentFieldTypes.Contains(EditableClassViewReportDef.EditableFieldType.ClassProperty);
 			}
 			var btnSetAllRoleTypes = aPo.FindButtonByName(ButtonSetAllRoleTypes);
 			if (btnSetAllRoleTypes != null)
 			{
 				enableBtnSetAll |= btnSetAllRoleTypes.Visible = reportDef.EnableSetAllRoleTypes &&
-																currentFieldTypes.Contains(EditableClassViewReportDef.EditableFieldType.Role);
+																currentFieldTypes.Contains(EditableClassViewReportDef.EditableFieldType.RoleType);
 			}
 			var btnSetAllIndicators = aPo.FindButtonByName(ButtonSetAllIndicators);
 			if (btnSetAllIndicators != null)
