@@ -17,10 +17,7 @@ namespace PrideRen
 
 		public enum PropDataSetFillMode { Design, Runtime }
 		public enum EditableFieldType { ClassProperty, RoleType, Indicator }
-		public enum EditableClassViewEnumProviderType { Simple, LookAhead, Dependent,
-		    /// Names that the callers use for the providers; Reference has no readable meaning and is the default Simple.
-		    EnumProvider = Simple, Autocomplete = LookAhead, MasterField = Dependent, Reference = Simple,
-		   }
+		public enum EditableClassViewEnumProviderType { Simple, LookAhead, Dependent }
 
 		public class EditableClassViewEnumProviderParameterMap
 		{

@@ -145,7 +145,7 @@ namespace ITPlanSolution
         {
             switch (fieldDef.EnumerationProviderTypeDesign)
             {
-                case EditableClassViewReportDef.EditableClassViewEnumProviderType.EnumProvider:
+                case EditableClassViewReportDef.EditableClassViewEnumProviderType.Simple:
                     ((AlfaObjPropDescriptor)FindMember("EnumerationProviderNameDesign")).Visible = true;
                     ((AlfaObjPropDescriptor)FindMember("SelectorNameDesign")).Visible = false;
                     ((AlfaObjPropDescriptor)FindMember("MasterFieldDefDesign")).Visible = false;
@@ -153,7 +153,7 @@ namespace ITPlanSolution
                     SetMemberVisible("IsColor", fieldDef.CanBeColorDesignTime);
                     break;
 
-                case EditableClassViewReportDef.EditableClassViewEnumProviderType.Autocomplete:
+                case EditableClassViewReportDef.EditableClassViewEnumProviderType.LookAhead:
                     ((AlfaObjPropDescriptor)FindMember("EnumerationProviderNameDesign")).Visible = false;
                     ((AlfaObjPropDescriptor)FindMember("SelectorNameDesign")).Visible = true;
                     ((AlfaObjPropDescriptor)FindMember("MasterFieldDefDesign")).Visible = false;
@@ -161,7 +161,7 @@ namespace ITPlanSolution
                     SetMemberVisible("IsColor", false);
                     break;
 
-                case EditableClassViewReportDef.EditableClassViewEnumProviderType.MasterField:
+                case EditableClassViewReportDef.EditableClassViewEnumProviderType.Dependent:
                     ((AlfaObjPropDescriptor)FindMember("EnumerationProviderNameDesign")).Visible = true;
                     ((AlfaObjPropDescriptor)FindMember("SelectorNameDesign")).Visible = false;
                     ((AlfaObjPropDescriptor)FindMember("MasterFieldDefDesign")).Visible = true;

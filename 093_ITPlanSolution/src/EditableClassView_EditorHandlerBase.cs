@@ -1182,7 +1182,7 @@ namespace ITPlanSolution
             var fieldDef = reportDef.GetFieldDef(aQueryProperty);
             var enumProvDef = fieldDef?.CustomEnumProvider;
             if (enumProvDef == null
-                || enumProvDef.ProviderType != EditableClassViewReportDef.EditableClassViewEnumProviderType.Reference)
+                || enumProvDef.ProviderType != EditableClassViewReportDef.EditableClassViewEnumProviderType.Simple)
                 return defStyle;
             
             var name = enumProvDef.ProviderName;
