@@ -14,8 +14,6 @@ namespace PrideRen
 			Exclude = 1 << 0, // Excluded by the Role
 			ViewOnly = 1 << 1, // View only by Role
 			ShowInEditor = 1 << 2,  // Special settings 
-			/// Names that the callers use for None and ShowInEditor (flags).
-			Regular = None, ShowOnlyInEditor = ShowInEditor,
 		}
 
 		[Flags]

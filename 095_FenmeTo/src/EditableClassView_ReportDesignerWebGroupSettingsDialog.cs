@@ -83,18 +83,18 @@ namespace FenmeTo
                 int colId = correctTypesData.GetColIndex("AttributeType");
                 var newRow = correctTypesData.AddEmptyRow();
                 newRow[colId].Set(new AlfaStrValue("Exclude", SolTr.Translate("Exclude")));
-                newRow.Tag = EditableClassView_GroupSettingsData.RoleInEditableView.Regular;
+                newRow.Tag = EditableClassView_GroupSettingsData.RoleInEditableView.None;
                 // A row is pre-selected when its flag is set in the stored Role value; the visible
                 // text "Exclude" maps to the Regular flag.
-                newRow.IsSelected = curAttrType.HasFlag(EditableClassView_GroupSettingsData.RoleInEditableView.Regular);
+                newRow.IsSelected = curAttrType.HasFlag(EditableClassView_GroupSettingsData.RoleInEditableView.None);
                 var newRow2 = correctTypesData.AddEmptyRow();
                 newRow2[colId].Set(new AlfaStrValue("View Only", SolTr.Translate("View Only")));
                 newRow2.Tag = EditableClassView_GroupSettingsData.RoleInEditableView.ViewOnly;
                 newRow2.IsSelected = curAttrType.HasFlag(EditableClassView_GroupSettingsData.RoleInEditableView.ViewOnly);
                 var newRow3 = correctTypesData.AddEmptyRow();
                 newRow3[colId].Set(new AlfaStrValue("Show in Editor", SolTr.Translate("Show in Editor")));
-                newRow3.Tag = EditableClassView_GroupSettingsData.RoleInEditableView.ShowOnlyInEditor;
-                newRow3.IsSelected = curAttrType.HasFlag(EditableClassView_GroupSettingsData.RoleInEditableView.ShowOnlyInEditor);
+                newRow3.Tag = EditableClassView_GroupSettingsData.RoleInEditableView.ShowInEditor;
+                newRow3.IsSelected = curAttrType.HasFlag(EditableClassView_GroupSettingsData.RoleInEditableView.ShowInEditor);
                 aCtrl.DataSet = correctTypesData;
             }
             catch (Exception ex)
