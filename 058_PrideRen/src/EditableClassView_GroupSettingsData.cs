@@ -24,8 +24,6 @@ namespace PrideRen
 			RoleType = 1 << 1,
 			IndicatorType = 1 << 2,
 			Indicator = 8,
-			/// Names that the callers use for the attribute kinds (flags).
-			Property = ClassProperty, Class = ClassProperty, Role = RoleType,
 		}
 
 		public RoleInEditableView Role { get; set; }

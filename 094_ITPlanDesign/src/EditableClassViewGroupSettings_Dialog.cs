@@ -46,8 +46,8 @@ namespace ITPlanDesign
             // radio button chosen.
             _data.IsIncludeAll = null;
 
-            ckbProperties.Checked = _data.AttrType.HasFlag(EditableClassView_GroupSettingsData.AttributeType.Property);
-            ckbRoleTypes.Checked = _data.AttrType.HasFlag(EditableClassView_GroupSettingsData.AttributeType.Role);
+            ckbProperties.Checked = _data.AttrType.HasFlag(EditableClassView_GroupSettingsData.AttributeType.ClassProperty);
+            ckbRoleTypes.Checked = _data.AttrType.HasFlag(EditableClassView_GroupSettingsData.AttributeType.RoleType);
             ckbIndicatorTypes.Checked = _data.AttrType.HasFlag(EditableClassView_GroupSettingsData.AttributeType.Indicator);
 
             ckbExclude.Checked = _data.Role.HasFlag(EditableClassView_GroupSettingsData.RoleInEditableView.Exclude);
@@ -80,12 +80,12 @@ namespace ITPlanDesign
 
             if (ckbProperties.Checked)
             {
-                _data.AttrType |= EditableClassView_GroupSettingsData.AttributeType.Property;
+                _data.AttrType |= EditableClassView_GroupSettingsData.AttributeType.ClassProperty;
             }
 
             if (ckbRoleTypes.Checked)
             {
-                _data.AttrType |= EditableClassView_GroupSettingsData.AttributeType.Role;
+                _data.AttrType |= EditableClassView_GroupSettingsData.AttributeType.RoleType;
             }
 
             if (ckbIndicatorTypes.Checked)

@@ -50,14 +50,14 @@ namespace FenmeTo
                 int colId = correctTypesData.GetColIndex("AttributeType");
                 var newRow = correctTypesData.AddEmptyRow();
                 newRow[colId].Set(new AlfaStrValue("Class Properties", SolTr.Translate("Class Properties")));
-                newRow.Tag = EditableClassView_GroupSettingsData.AttributeType.Class;
+                newRow.Tag = EditableClassView_GroupSettingsData.AttributeType.ClassProperty;
                 // Each row's Tag holds its own flag, and OnExitView ORs the tags of the selected
                 // rows back together, so a row's Tag and IsSelected must use the same enum value.
-                newRow.IsSelected = curAttrType.HasFlag(EditableClassView_GroupSettingsData.AttributeType.Class);
+                newRow.IsSelected = curAttrType.HasFlag(EditableClassView_GroupSettingsData.AttributeType.ClassProperty);
                 var newRow2 = correctTypesData.AddEmptyRow();
                 newRow2[colId].Set(new AlfaStrValue("Role Types", SolTr.Translate("Role Types")));
-                newRow2.Tag = EditableClassView_GroupSettingsData.AttributeType.Role;
-                newRow2.IsSelected = curAttrType.HasFlag(EditableClassView_GroupSettingsData.AttributeType.Role);
+                newRow2.Tag = EditableClassView_GroupSettingsData.AttributeType.RoleType;
+                newRow2.IsSelected = curAttrType.HasFlag(EditableClassView_GroupSettingsData.AttributeType.RoleType);
                 var newRow3 = correctTypesData.AddEmptyRow();
                 newRow3[colId].Set(new AlfaStrValue("Indicator Types", SolTr.Translate("Indicator Types")));
                 newRow3.Tag = EditableClassView_GroupSettingsData.AttributeType.Indicator;
