@@ -8,8 +8,6 @@ namespace PrideRen.Facets
     Text,
     Range,
     SingleSelect,
-    Multiselect,
-    /// Names that the callers use for Multiselect.
-    IncludeExclude = Multiselect,
+    Multiselect
   }
 }

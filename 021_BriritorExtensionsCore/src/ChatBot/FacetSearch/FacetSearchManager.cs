@@ -362,7 +362,7 @@ namespace Briritor.Extensions.Core.ChatBot.FacetSearch
             foreach(SearchFacet sf in facets)
             {
                 Facet f = new Facet(sf.Caption);
-                f.Type = FacetType.IncludeExclude;
+                f.Type = FacetType.Multiselect;
                 f.Id = AlfaGuid.New();
 
 
