@@ -7,8 +7,6 @@ namespace PrideRen
 	{
 		Start = 1,
 		End = 2,
-		Date = 3,
-		/// Names that the callers use for End (the right end of a bar).
-		Right = End,
+		Date = 3
 	}
 }

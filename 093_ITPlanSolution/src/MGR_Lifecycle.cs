@@ -154,8 +154,8 @@ namespace ITPlanSolution
                             // entering the right of the other.
                             connection.FromDate = time;
                             connection.ToDate = time;
-                            connection.FromPosition = PrideRen.GanttConnectionPosition.Right;
-                            connection.ToPosition = PrideRen.GanttConnectionPosition.Right;
+                            connection.FromPosition = PrideRen.GanttConnectionPosition.End;
+                            connection.ToPosition = PrideRen.GanttConnectionPosition.End;
 
                             anObject.GanttDiagram.Connections.Add(connection);
                         }
