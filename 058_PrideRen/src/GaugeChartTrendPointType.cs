@@ -7,8 +7,6 @@ namespace PrideRen
 	{
 		Marker = 1,
 		Arc = 2,
-		Sector = 3,
-		/// Names that the callers use for Marker.
-		Vertical = Marker,
+		Sector = 3
 	}
 }

@@ -286,7 +286,7 @@ namespace ITPlanSolution
                         if (val != double.MinValue)
                         {
                             var trendPoint = new GaugeChartTrendPoint();
-                            trendPoint.Type = GaugeChartTrendPointType.Vertical;
+                            trendPoint.Type = GaugeChartTrendPointType.Marker;
                             // The row value is placed in MinValue, which positions the marker.
                             trendPoint.MinValue = val;
                             trendPoint.Caption = caption;
