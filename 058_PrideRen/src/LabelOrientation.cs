@@ -7,8 +7,6 @@ namespace PrideRen
     /// </summary>
     Auto = 1,
     Vertical,
-    Diagonal,
-    /// Names that the callers use for the orientations.
-    Horizontal = Auto, horizontal_Rot_180 = Auto, RotateByCategories = Auto, Ro270 = Vertical,
+    Diagonal
   }
 }

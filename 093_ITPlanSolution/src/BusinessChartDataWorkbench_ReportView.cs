@@ -211,7 +211,7 @@ namespace ITPlanSolution
             this.reportDef.Width = 500;
             this.reportDef.DefaultSorting = false;
             this.reportDef.HideValueLabels = true;
-            this.reportDef.LabelOrientation = LabelOrientation.horizontal_Rot_180;
+            this.reportDef.LabelOrientation = LabelOrientation.Auto;
             this.reportDef.ValueTagVertical = false;
             this.reportDef.BarSeriesPlacement = AlfaBarchartGraphics.BarSeriesPlacementType.StackedBarChart;
             // Saved before and after the query is built, the same way as for business charts.
@@ -280,7 +280,7 @@ namespace ITPlanSolution
                         this.reportDef.ViewColumn = DataWorkbenchManager.CHART_NAV_TO_COLUMN;
                         this.reportDef.Height = 500;
                         this.reportDef.Width = 800;
-                        this.reportDef.LabelOrientation = LabelOrientation.horizontal_Rot_180;
+                        this.reportDef.LabelOrientation = LabelOrientation.Auto;
 
                         // Only chart types outside this list get axis titles and default sorting
                         // forced on. Listed types keep the sorting from the saved XML.

@@ -53,7 +53,7 @@ namespace ITPlanSolution
 		private bool bValueTagVertical = false;
 		private bool bHideValueLabels = false;
 		private bool bShowTotalDWB = true;
-		private LabelOrientation labelOrientation = LabelOrientation.RotateByCategories;
+		private LabelOrientation labelOrientation = LabelOrientation.Auto;
 		private string sumCol = "";
 		private bool bShowConnectors = true;
 		private Color connectorColor = Color.Empty;

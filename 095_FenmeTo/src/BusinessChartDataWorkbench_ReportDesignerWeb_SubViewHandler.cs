@@ -146,7 +146,7 @@ namespace FenmeTo
                 report.DefaultSorting = true;
                 report.AscSortingDW = false;
             }
-            report.LabelOrientation = LabelOrientation.Horizontal;
+            report.LabelOrientation = LabelOrientation.Auto;
 
             AlfaControl graphicsTab = aView.FindControl("pgBGDef") as AlfaControl;
             if (graphicsTab is not null)

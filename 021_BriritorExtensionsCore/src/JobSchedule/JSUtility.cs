@@ -1964,7 +1964,7 @@ namespace Briritor.Extensions.Core.JobSchedule
                 EnableNavigation = true,
                 SelectionEnabled = true,
                 WriteValues = true,
-                LabelOrientation = LabelOrientation.Ro270,
+                LabelOrientation = LabelOrientation.Vertical,
             };
 
             return graph;
