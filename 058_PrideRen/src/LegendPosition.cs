@@ -6,8 +6,6 @@ namespace PrideRen
   public enum LegendPosition
   {
     Right,
-    Below,
-    /// Names that the callers use for Below; Left has no member of its own and is the default Right.
-    Bottom = Below, Left = Right,
+    Below
   }
 }

@@ -33,7 +33,7 @@ namespace ITPlanSolution
 			renderSettings.ExportType = AlfaExportType.Export;
 			renderSettings.RenderFormat = AlfaRenderFormat.Png;
 			renderSettings.Size = new Size(280, 160);
-			renderSettings.LegendPosition = LegendPosition.Bottom;
+			renderSettings.LegendPosition = LegendPosition.Below;
 			renderSettings.ImageFormat = ImageFormat.Png;
 			renderSettings.ExternalLegend = false;
 		}

@@ -111,7 +111,7 @@ namespace ITPlanSolution
       // Every chart and diagram in the publication is rendered as a 280 by 160 PNG with its legend
       // drawn inside the image.
       renderSettings.Size = new System.Drawing.Size( 280, 160 );
-      renderSettings.LegendPosition = LegendPosition.Bottom;
+      renderSettings.LegendPosition = LegendPosition.Below;
       renderSettings.ImageFormat = ImageFormat.Png;
       renderSettings.ExternalLegend = false;
     }

@@ -37,7 +37,7 @@ namespace ITPlanSolution
             rs.ExportType = AlfaExportType.Word;
             rs.RenderFormat = AlfaRenderFormat.Png;
             rs.Size = new System.Drawing.Size(280, 160);
-            rs.LegendPosition = LegendPosition.Left;
+            rs.LegendPosition = LegendPosition.Right;
             rs.ImageFormat = ImageFormat.Png;
             rs.ExternalLegend = false;
         }
