@@ -139,21 +139,21 @@ namespace TelbeVo
 
             CreateSectionDiv(parentDiv, MainSlideInToolbar.SectionType.HotActions);
 
-            CreateSectionDiv(parentDiv, MainSlideInToolbar.SectionType.HelpButtons);
-            CreateSectionDiv(parentDiv, MainSlideInToolbar.SectionType.FeedbackButton);
+            CreateSectionDiv(parentDiv, MainSlideInToolbar.SectionType.HelpAssistanst);
+            CreateSectionDiv(parentDiv, MainSlideInToolbar.SectionType.FeedbackBot);
 
             CreateSectionDiv(parentDiv, MainSlideInToolbar.SectionType.ReportsPool);
 
             CreateSectionDiv(parentDiv, MainSlideInToolbar.SectionType.Notifications);
 
-            CreateSectionDiv(parentDiv, MainSlideInToolbar.SectionType.EditingFeedback);
-            CreateSectionDiv(parentDiv, MainSlideInToolbar.SectionType.CommonFeedbackActions);
+            CreateSectionDiv(parentDiv, MainSlideInToolbar.SectionType.EventFeedback);
+            CreateSectionDiv(parentDiv, MainSlideInToolbar.SectionType.CheckFeedbackObject);
 
-            CreateSectionDiv(parentDiv, MainSlideInToolbar.SectionType.BroadcastMessages);
+            CreateSectionDiv(parentDiv, MainSlideInToolbar.SectionType.BroadcastMessage);
 
-            CreateSectionDiv(parentDiv, MainSlideInToolbar.SectionType.MandatoryLastEntryField);
-            CreateSectionDiv(parentDiv, MainSlideInToolbar.SectionType.GuidedNavigationButtons);
-            CreateSectionDiv(parentDiv, MainSlideInToolbar.SectionType.GuidedNavigationButtonsNoCancel);
+            CreateSectionDiv(parentDiv, MainSlideInToolbar.SectionType.MyLastEventFeedbackBot);
+            CreateSectionDiv(parentDiv, MainSlideInToolbar.SectionType.RecordGuidedNavFlow);
+            CreateSectionDiv(parentDiv, MainSlideInToolbar.SectionType.PlayGuidedNavFlow);
 
             if (bInsertScript)
                 AddEmbededScripts();
@@ -187,19 +187,19 @@ namespace TelbeVo
                     case MainSlideInToolbar.SectionType.Evaluation:
                         classAttribute = "css_eva";
                         break;
-                    case MainSlideInToolbar.SectionType.HelpButtons:
+                    case MainSlideInToolbar.SectionType.HelpAssistanst:
                         classAttribute = "css_hb";
                         break;
-                    case MainSlideInToolbar.SectionType.FeedbackButton:
+                    case MainSlideInToolbar.SectionType.FeedbackBot:
                         classAttribute = "css_fb";
                         break;
                     case MainSlideInToolbar.SectionType.Notifications:
                         classAttribute = "css_nt";
                         break;
-                    case MainSlideInToolbar.SectionType.EditingFeedback:
+                    case MainSlideInToolbar.SectionType.EventFeedback:
                         classAttribute = "css_ef";
                         break;
-                    case MainSlideInToolbar.SectionType.CommonFeedbackActions:
+                    case MainSlideInToolbar.SectionType.CheckFeedbackObject:
                         classAttribute = "css_cfo";
                         break;
                     case MainSlideInToolbar.SectionType.HotActions:
@@ -208,14 +208,14 @@ namespace TelbeVo
                     case MainSlideInToolbar.SectionType.ReportsPool:
                         classAttribute = "css_rp";
                         break;
-                    case MainSlideInToolbar.SectionType.BroadcastMessages:
+                    case MainSlideInToolbar.SectionType.BroadcastMessage:
                         classAttribute = "css_brm";
                         break;
-                    case MainSlideInToolbar.SectionType.MandatoryLastEntryField:
+                    case MainSlideInToolbar.SectionType.MyLastEventFeedbackBot:
                         classAttribute = "css_mlef";
                         break;
-                    case MainSlideInToolbar.SectionType.GuidedNavigationButtons:
-                    case MainSlideInToolbar.SectionType.GuidedNavigationButtonsNoCancel:
+                    case MainSlideInToolbar.SectionType.RecordGuidedNavFlow:
+                    case MainSlideInToolbar.SectionType.PlayGuidedNavFlow:
                         classAttribute = "css_rbpn";
                         break;
                 }
@@ -278,7 +278,7 @@ namespace TelbeVo
                             skin_name = AlfaGuiScheme.AutomatedWinSkinType.EventFeedback.ToString();
                             div.AddClass("msi_hb_btn");
                             break;
-                        case MainSlideInToolbar.SectionType.HelpButtons:
+                        case MainSlideInToolbar.SectionType.HelpAssistanst:
                             skin_name = AlfaGuiScheme.AutomatedWinSkinType.HelpBot.ToString();
                             div.AddClass("msi_helpb_btn");
                             bool isAutoHelp = false;
@@ -290,7 +290,7 @@ namespace TelbeVo
                             bAutoShow = true;
                             break;
 
-                        case MainSlideInToolbar.SectionType.FeedbackButton:
+                        case MainSlideInToolbar.SectionType.FeedbackBot:
                             skin_name = AlfaGuiScheme.AutomatedWinSkinType.FeedbackBot.ToString();
                             div.AddClass("msi_feedbackb_btn");
                             break;
@@ -316,7 +316,7 @@ namespace TelbeVo
                             bAutoShow = true;
                             div.AddClass("msi_nt_btn");
                             break;
-                        case MainSlideInToolbar.SectionType.EditingFeedback:
+                        case MainSlideInToolbar.SectionType.EventFeedback:
                             bAutoShow = true;
                             bool isAuto_ef = false;
                             bool.TryParse(btn.Tag as string, out isAuto_ef);
@@ -327,11 +327,11 @@ namespace TelbeVo
                                 anOwner.ModelSource.GuiScheme.GetWinSkin(AlfaGuiScheme.AutomatedWinSkinType.EventFeedback);
                             skin_name = skinEf.WinClass.ToString();
                             break;
-                        case MainSlideInToolbar.SectionType.MandatoryLastEntryField:
+                        case MainSlideInToolbar.SectionType.MyLastEventFeedbackBot:
                             skin_name = AlfaGuiScheme.AutomatedWinSkinType.MyLastEventFeedbackBot.ToString();
                             div.AddClass("msi_mlef_btn");
                             break;
-                        case MainSlideInToolbar.SectionType.CommonFeedbackActions:
+                        case MainSlideInToolbar.SectionType.CheckFeedbackObject:
                             bAutoShow = true;
                             bool isAuto_cfo = false;
                             bool.TryParse(btn.Tag as string, out isAuto_cfo);
@@ -342,12 +342,12 @@ namespace TelbeVo
                                 anOwner.ModelSource.GuiScheme.GetWinSkin(AlfaGuiScheme.AutomatedWinSkinType.CheckFeedbackObject);
                             skin_name = skinCfo.WinClass.ToString();
                             break;
-                        case MainSlideInToolbar.SectionType.BroadcastMessages:
+                        case MainSlideInToolbar.SectionType.BroadcastMessage:
                             skin_name = AlfaGuiScheme.AutomatedWinSkinType.BroadcastMessage.ToString();
                             div.AddClass("msi_brdcmsg_btn");
                             break;
-                        case MainSlideInToolbar.SectionType.GuidedNavigationButtons:
-                        case MainSlideInToolbar.SectionType.GuidedNavigationButtonsNoCancel:
+                        case MainSlideInToolbar.SectionType.RecordGuidedNavFlow:
+                        case MainSlideInToolbar.SectionType.PlayGuidedNavFlow:
                             bAutoShow = true;
                             skin_name = AlfaGuiScheme.AutomatedWinSkinType.GuidedNavigation.ToString();
                             div.AddClass("msi_guidednav_btn");

@@ -29,8 +29,6 @@ namespace PrideRen
             MyLastEventFeedbackBot,
             RecordGuidedNavFlow,
             PlayGuidedNavFlow,
-            /// Names that the callers use for the existing sections, by meaning.
-            AfterSeperator = SecondaryViews, HelpButtons = HelpAssistanst, AutomatedHelp = HelpBot, FeedbackButton = FeedbackBot, EditingFeedback = EventFeedback, CommonFeedbackActions = CheckFeedbackObject, CheckFeedbackObj = CheckFeedbackObject, BroadcastMessages = BroadcastMessage, MandatoryLastEntryField = MyLastEventFeedbackBot, MyLastEvenTodayBot = MyLastEventFeedbackBot, GuidedNavigationButtons = RecordGuidedNavFlow, GuidedNavRec = RecordGuidedNavFlow, GuidedNavigationButtonsNoCancel = PlayGuidedNavFlow, GuidedNavPlay = PlayGuidedNavFlow,
             /// Sections of their own that the slide-in control creates and switches on (new values).
             ContentBrowser = 13, Evaluation = 14, HotActions = 15, ReportsPool = 16,
         }

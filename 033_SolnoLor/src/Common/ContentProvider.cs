@@ -619,13 +619,13 @@ namespace SolnoLor.Common
 			}
 
 			//There will be only one view with secondary view or none
-			App.MainSlideIn.ClearSection(MainSlideInToolbar.SectionType.AfterSeperator);
+			App.MainSlideIn.ClearSection(MainSlideInToolbar.SectionType.SecondaryViews);
 			if (av != null)
 			{
 				App.MainSlideIn.AddSecondaryViews(av);
-				MainSlideInToolbar.Section s = App.MainSlideIn.GetSection(MainSlideInToolbar.SectionType.AfterSeperator);
+				MainSlideInToolbar.Section s = App.MainSlideIn.GetSection(MainSlideInToolbar.SectionType.SecondaryViews);
 			}
-			MainSlideInToolbarControl.UpdateSection(this, MainSlideInToolbar.SectionType.AfterSeperator);
+			MainSlideInToolbarControl.UpdateSection(this, MainSlideInToolbar.SectionType.SecondaryViews);
 		}
 
 		protected void ShowHideBroadcastMessage()
@@ -880,7 +880,7 @@ namespace SolnoLor.Common
 
 			try
 			{
-				MainSlideInToolbar.Section s = App.MainSlideIn.GetSection(MainSlideInToolbar.SectionType.CheckFeedbackObj);
+				MainSlideInToolbar.Section s = App.MainSlideIn.GetSection(MainSlideInToolbar.SectionType.CheckFeedbackObject);
 				if (s != null && s.Count > 0)
 				{
 					try
@@ -892,8 +892,8 @@ namespace SolnoLor.Common
 						LogHelper.WriteDebug(LogSubjects.Presentation, ex.Message);
 					}
 				}
-				App.MainSlideIn.ClearSection(MainSlideInToolbar.SectionType.CheckFeedbackObj);
-				MainSlideInToolbarControl.UpdateSection(this, MainSlideInToolbar.SectionType.CheckFeedbackObj);
+				App.MainSlideIn.ClearSection(MainSlideInToolbar.SectionType.CheckFeedbackObject);
+				MainSlideInToolbarControl.UpdateSection(this, MainSlideInToolbar.SectionType.CheckFeedbackObject);
 			}
 			catch (Exception ex)
 			{
@@ -923,7 +923,7 @@ namespace SolnoLor.Common
 				App.MainSlideIn.AddCheckFeedbackForObject(currentViewName, "false");
 
 			if (bUpdateSection)
-				MainSlideInToolbarControl.UpdateSection(this, MainSlideInToolbar.SectionType.CheckFeedbackObj);
+				MainSlideInToolbarControl.UpdateSection(this, MainSlideInToolbar.SectionType.CheckFeedbackObject);
 		}
 		/// <summary>
 		/// Always clears the help bot section first. The button is added back only when an
@@ -965,7 +965,7 @@ namespace SolnoLor.Common
 		protected void CheckGuidedNavRecordTool()
 		{
 			App.MainSlideIn.AddGuidedNavRecordTool();
-			MainSlideInToolbarControl.UpdateSection(this, MainSlideInToolbar.SectionType.GuidedNavRec);
+			MainSlideInToolbarControl.UpdateSection(this, MainSlideInToolbar.SectionType.RecordGuidedNavFlow);
 		}
 		protected void CheckGuidedNavPlayTool()
 		{
@@ -973,7 +973,7 @@ namespace SolnoLor.Common
 				return;
 
 			App.MainSlideIn.AddGuidedNavPlayTool();
-			MainSlideInToolbarControl.UpdateSection(this, MainSlideInToolbar.SectionType.GuidedNavPlay);
+			MainSlideInToolbarControl.UpdateSection(this, MainSlideInToolbar.SectionType.PlayGuidedNavFlow);
 		}
 		public void ShowPopupViewWindow(PrideRen.AlfaView aView, string aCaption, AlfaGuiScheme.AutomatedWinSkinType skinType, AlfaGuiScheme.AutomatedHelpWindowPos winPos, bool bAutoShow, int addtotop = 0)
 		{
@@ -1007,8 +1007,8 @@ namespace SolnoLor.Common
 					App.MainSlideIn.AddHelpAssistantButton(aHelpEntry.Key);					
 				}
 				else
-					App.MainSlideIn.ClearSection(MainSlideInToolbar.SectionType.AutomatedHelp);
-				MainSlideInToolbarControl.UpdateSection(this, MainSlideInToolbar.SectionType.AutomatedHelp);
+					App.MainSlideIn.ClearSection(MainSlideInToolbar.SectionType.HelpBot);
+				MainSlideInToolbarControl.UpdateSection(this, MainSlideInToolbar.SectionType.HelpBot);
 			}
 		}
 		//------------------------------------------------------------------------
