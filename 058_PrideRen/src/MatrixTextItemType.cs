@@ -10,9 +10,6 @@ namespace PrideRen
     TopLeft,
     TopRight,
     BottomLeft,
-    BottomRight,
-    /// Names that the callers use for Caption, Details and the corner positions.
-    mtiTop = Caption, Text = Details, mtiLeft = Details, DecorationTL = TopLeft, Decoration = TopRight,
-    Mandatory = TopLeft, LeftBottom = BottomLeft, FromLeftBottom = BottomLeft, RightBottom = BottomRight, DecorationBR = BottomRight,
+    BottomRight
   }
 }

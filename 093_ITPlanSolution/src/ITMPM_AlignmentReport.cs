@@ -689,11 +689,11 @@ namespace ITPlanSolution
          }
 
          MatrixTextItem
-            mti = new MatrixTextItem( this.Cntx.ModelSource.GuiScheme, "", MatrixTextItemType.mtiTop );
+            mti = new MatrixTextItem( this.Cntx.ModelSource.GuiScheme, "", MatrixTextItemType.Caption );
 
          if ( this.map.Orientation != "Process" )
          {
-            mti = new MatrixTextItem( this.Cntx.ModelSource.GuiScheme, "", MatrixTextItemType.mtiLeft );
+            mti = new MatrixTextItem( this.Cntx.ModelSource.GuiScheme, "", MatrixTextItemType.Details );
          }
 
          anItem.TextItems.Add( mti );
@@ -723,7 +723,7 @@ namespace ITPlanSolution
          }
 
          MatrixTextItem
-            mti2 = new MatrixTextItem( this.Cntx.ModelSource.GuiScheme, ".", MatrixTextItemType.mtiLeft );
+            mti2 = new MatrixTextItem( this.Cntx.ModelSource.GuiScheme, ".", MatrixTextItemType.Details );
          anItem.TextItems.Add( mti2 );
          DateTime
             dtStart = this.map.States.GetDate( iRow, "StartDate" ),

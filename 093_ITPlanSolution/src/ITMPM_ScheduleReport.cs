@@ -486,7 +486,7 @@ namespace ITPlanSolution
 				}
 			}
 			MatrixTextItem textItem = new MatrixTextItem(
-				this.Cntx.ModelSource.GuiScheme, "l", MatrixTextItemType.Text );
+				this.Cntx.ModelSource.GuiScheme, "l", MatrixTextItemType.Details );
 			item.TextItems.Add( textItem );
 			textItem.FColor = Color.White;
 			if ( found )

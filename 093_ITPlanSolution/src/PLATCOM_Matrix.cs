@@ -889,7 +889,7 @@ namespace ITPlanSolution
 		{
 			// The compliance mark sits at the lower right, so it does not overlap the mandatory
 			// mark.
-			MatrixTextItem textItem = new MatrixTextItem(Cntx.ModelSource.GuiScheme, "X", MatrixTextItemType.RightBottom);
+			MatrixTextItem textItem = new MatrixTextItem(Cntx.ModelSource.GuiScheme, "X", MatrixTextItemType.BottomRight);
 
 			if (bComplient)
 			{
@@ -915,7 +915,7 @@ namespace ITPlanSolution
 			// Only mandatory components get the "!" mark at the lower left.
 			if (!bMandatory) return;
 
-			MatrixTextItem textItem = new MatrixTextItem(Cntx.ModelSource.GuiScheme, "!", MatrixTextItemType.LeftBottom);
+			MatrixTextItem textItem = new MatrixTextItem(Cntx.ModelSource.GuiScheme, "!", MatrixTextItemType.BottomLeft);
 			textItem.BColor = Color.Yellow;
 			textItem.BorderColor = Color.Red;
 

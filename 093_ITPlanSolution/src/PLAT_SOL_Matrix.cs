@@ -268,7 +268,7 @@ namespace ITPlanSolution
 		/// </summary>
 		private void CreateComplientDecoration(AlfaMatrixItem anItem, bool bComplient)
 		{
-			MatrixTextItem ti = new MatrixTextItem(Cntx.ModelSource.GuiScheme, "X", MatrixTextItemType.FromLeftBottom);
+			MatrixTextItem ti = new MatrixTextItem(Cntx.ModelSource.GuiScheme, "X", MatrixTextItemType.BottomLeft);
 			if (bComplient)
 			{
 				ti.BColor = Color.Green;

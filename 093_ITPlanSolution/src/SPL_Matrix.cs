@@ -647,7 +647,7 @@ namespace ITPlanSolution {
         }
 
         private void CreateComplientDecoration(AlfaMatrixItem anItem, bool bComplient) {
-            MatrixTextItem item1 = new MatrixTextItem(Cntx.ModelSource.GuiScheme, "X", MatrixTextItemType.Decoration);
+            MatrixTextItem item1 = new MatrixTextItem(Cntx.ModelSource.GuiScheme, "X", MatrixTextItemType.TopRight);
 
             if (bComplient) {
                 item1.BColor = Color.Green;
@@ -662,7 +662,7 @@ namespace ITPlanSolution {
 
         private void CreateMandatoryDecoration(AlfaMatrixItem anItem, bool bMandatory) {
             if (bMandatory) {
-                MatrixTextItem item1 = new MatrixTextItem(Cntx.ModelSource.GuiScheme, "!", MatrixTextItemType.Mandatory);
+                MatrixTextItem item1 = new MatrixTextItem(Cntx.ModelSource.GuiScheme, "!", MatrixTextItemType.TopLeft);
                 item1.BColor = Color.Yellow;
                 item1.BorderColor = Color.Red;
                 anItem.TextItems.Add(item1);

@@ -786,7 +786,7 @@ namespace ITPlanSolution
 		{
 			// The compliance mark is drawn at the bottom-right corner, and the mandatory mark at
 			// the top-left, so both can appear on one item.
-			MatrixTextItem txtItem = new MatrixTextItem(Cntx.ModelSource.GuiScheme, "X", MatrixTextItemType.DecorationBR);
+			MatrixTextItem txtItem = new MatrixTextItem(Cntx.ModelSource.GuiScheme, "X", MatrixTextItemType.BottomRight);
 			if(bComplient)
 			{
 				txtItem.BColor = Color.Green;
@@ -803,7 +803,7 @@ namespace ITPlanSolution
 		{
 			if(bMandatory)
 			{
-				MatrixTextItem txtItem = new MatrixTextItem(Cntx.ModelSource.GuiScheme, "!", MatrixTextItemType.DecorationTL);
+				MatrixTextItem txtItem = new MatrixTextItem(Cntx.ModelSource.GuiScheme, "!", MatrixTextItemType.TopLeft);
 				txtItem.BColor = Color.Yellow;
 				txtItem.BorderColor = Color.Red;
 				anItem.TextItems.Add(txtItem);
