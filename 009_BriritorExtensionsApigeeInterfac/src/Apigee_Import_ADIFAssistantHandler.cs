@@ -849,9 +849,9 @@ namespace Briritor.Extensions.ApigeeInterface
             // The message list is cleared before each panel, so that each one shows only this
             // error.
             lstDisplayMessages.Clear();
-            ShowProcessingMessage("htmProcessingMessage", ExtensionsTr.Translate("Error while creating the Apigee import entries: ") + exp.GetCombinedMessageFromAllExceptions(), aView, msgType: MessageType.mt_Error);
+            ShowProcessingMessage("htmProcessingMessage", ExtensionsTr.Translate("Error while creating the Apigee import entries: ") + exp.GetCombinedMessageFromAllExceptions(), aView, msgType: MessageType.Error);
             lstDisplayMessages.Clear();
-            ShowProcessingMessage("htmProcessingMessage2", ExtensionsTr.Translate("Error while creating the Apigee import entries: ") + exp.GetCombinedMessageFromAllExceptions(), aView, msgType: MessageType.mt_Error);
+            ShowProcessingMessage("htmProcessingMessage2", ExtensionsTr.Translate("Error while creating the Apigee import entries: ") + exp.GetCombinedMessageFromAllExceptions(), aView, msgType: MessageType.Error);
         }
 
         private void ClearErrorMsg(IAlfaView aView)

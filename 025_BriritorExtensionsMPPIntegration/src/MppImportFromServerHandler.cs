@@ -76,7 +76,7 @@ namespace Briritor.Extensions.MPPIntegration
                 string strErrorMsg = string.Format(ExtensionsTr.Translate("Error on loading Microsoft Project Plan server project processing assistant : {0}"), ex.GetCombinedMessageFromAllExceptions());
                 aView.ErrorState.SetError(strErrorMsg);
                 aView.ErrorState.Error = AppError.Warning;
-                ShowProcessingMessage(MPPIntegrationConstants.MPP_MESSAGECONTROL, strErrorMsg, aView, MessageType.ERROR);
+                ShowProcessingMessage(MPPIntegrationConstants.MPP_MESSAGECONTROL, strErrorMsg, aView, MessageType.Error);
             }
         }
 
@@ -105,7 +105,7 @@ namespace Briritor.Extensions.MPPIntegration
                 string strErrorMsg = string.Format(ExtensionsTr.Translate("Error on loading the MS Project Server connections : {0}"), ex.GetCombinedMessageFromAllExceptions());
                 aView.ErrorState.SetError(strErrorMsg);
                 aView.ErrorState.Error = AppError.Warning;
-                ShowProcessingMessage(MPPIntegrationConstants.MPP_MESSAGECONTROL, strErrorMsg, aView, MessageType.ERROR);
+                ShowProcessingMessage(MPPIntegrationConstants.MPP_MESSAGECONTROL, strErrorMsg, aView, MessageType.Error);
             }
         }
 
@@ -182,7 +182,7 @@ namespace Briritor.Extensions.MPPIntegration
                 FileHelper.WriteToLogHelper(strErrMsg + "-" + ex.GetCombinedMessageFromAllExceptions());
                 anObject.View.ErrorState.SetError(strErrMsg);
                 anObject.View.ErrorState.Error = AppError.Warning;
-                ShowProcessingMessage(MPPIntegrationConstants.MPP_MESSAGECONTROL, strErrMsg, anObject.View, MessageType.ERROR);
+                ShowProcessingMessage(MPPIntegrationConstants.MPP_MESSAGECONTROL, strErrMsg, anObject.View, MessageType.Error);
             }
         }
 
@@ -230,7 +230,7 @@ namespace Briritor.Extensions.MPPIntegration
                 string strErrorMsg = string.Format(ExtensionsTr.Translate("Error on loading preview data set : {0}"), ex.GetCombinedMessageFromAllExceptions());
                 aPo.View.ErrorState.SetError(strErrorMsg);
                 aPo.View.ErrorState.Error = AppError.Warning;
-                ShowProcessingMessage(MPPIntegrationConstants.MPP_MESSAGECONTROL, strErrorMsg, aPo.View, MessageType.ERROR);
+                ShowProcessingMessage(MPPIntegrationConstants.MPP_MESSAGECONTROL, strErrorMsg, aPo.View, MessageType.Error);
             }
         }
 
@@ -248,7 +248,7 @@ namespace Briritor.Extensions.MPPIntegration
                 _oSelDataCon = GetSelectedProjectServerDetails(aView);
                 if (_oSelDataCon == null)
                 {
-                    ShowProcessingMessage(MPPIntegrationConstants.MPP_MESSAGECONTROL, ExtensionsTr.Translate("Please select any MS Project Server to search."), aView, MessageType.WARNING);
+                    ShowProcessingMessage(MPPIntegrationConstants.MPP_MESSAGECONTROL, ExtensionsTr.Translate("Please select any MS Project Server to search."), aView, MessageType.Warning);
                     return;
                 }
                 string strSearchTxt = aView.GetControlValue("txtSerach");
@@ -264,7 +264,7 @@ namespace Briritor.Extensions.MPPIntegration
                 // false; the grid later treats it as empty.
                 if (_lstFilteredProjMeta?.Count <= 0)
                 {
-                    ShowProcessingMessage(MPPIntegrationConstants.MPP_MESSAGECONTROL, ExtensionsTr.Translate("No project details were received from the MS Project Server."), aView, MessageType.WARNING);
+                    ShowProcessingMessage(MPPIntegrationConstants.MPP_MESSAGECONTROL, ExtensionsTr.Translate("No project details were received from the MS Project Server."), aView, MessageType.Warning);
                 }
             }
             catch (Exception ex)
@@ -276,7 +276,7 @@ namespace Briritor.Extensions.MPPIntegration
                 FileHelper.WriteToLogHelper(strErrMsg + "-OnSearchButtonClick()-" + ex.GetCombinedMessageFromAllExceptions());
                 aView.ErrorState.SetError(strErrMsg);
                 aView.ErrorState.Error = AppError.Warning;
-                ShowProcessingMessage(MPPIntegrationConstants.MPP_MESSAGECONTROL, strErrMsg, aView, MessageType.ERROR);
+                ShowProcessingMessage(MPPIntegrationConstants.MPP_MESSAGECONTROL, strErrMsg, aView, MessageType.Error);
             }
         }
 

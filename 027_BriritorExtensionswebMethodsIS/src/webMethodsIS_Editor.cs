@@ -80,7 +80,7 @@ namespace Briritor.Extensions.webMethodsIS
             }
             catch (Exception aEx)
             {
-                this.ShowProcessingMessage("htmProcessingMessage", "Error while creating the webMethods IS Integration import entries. Failed to fetch connection name ".Translate() + aEx.GetCombinedMessageFromAllExceptions(), aView, MessageType.eError);
+                this.ShowProcessingMessage("htmProcessingMessage", "Error while creating the webMethods IS Integration import entries. Failed to fetch connection name ".Translate() + aEx.GetCombinedMessageFromAllExceptions(), aView, MessageType.Error);
             }
         }
 
@@ -143,7 +143,7 @@ namespace Briritor.Extensions.webMethodsIS
             }
             catch (Exception aEx)
             {
-                this.ShowProcessingMessage("htmProcessingMessage", "Error while creating the webMethods IS import entries ".Translate() + aEx.GetCombinedMessageFromAllExceptions(), aView, MessageType.eError);
+                this.ShowProcessingMessage("htmProcessingMessage", "Error while creating the webMethods IS import entries ".Translate() + aEx.GetCombinedMessageFromAllExceptions(), aView, MessageType.Error);
             }
         }
     }

@@ -127,7 +127,7 @@ namespace Briritor.Extensions.webMethodsTN
             }
             catch (Exception ex)
             {
-                this.ShowProcessingMessage("htmProcessingMessage", ExtensionsTr.Translate("Error while creating the webMethods TN import entries. Failed to fetch connection name ", true) + ex.GetCombinedMessageFromAllExceptions(), aView, MessageType.MT_Error);
+                this.ShowProcessingMessage("htmProcessingMessage", ExtensionsTr.Translate("Error while creating the webMethods TN import entries. Failed to fetch connection name ", true) + ex.GetCombinedMessageFromAllExceptions(), aView, MessageType.Error);
             }
         }
 
@@ -190,7 +190,7 @@ namespace Briritor.Extensions.webMethodsTN
             }
             catch (Exception ex)
             {
-                this.ShowProcessingMessage("htmProcessingMessage",ExtensionsTr.Translate("Error while creating the webMethods TN import entries ", true) + ex.GetCombinedMessageFromAllExceptions(), aView, MessageType.MT_Error);
+                this.ShowProcessingMessage("htmProcessingMessage",ExtensionsTr.Translate("Error while creating the webMethods TN import entries ", true) + ex.GetCombinedMessageFromAllExceptions(), aView, MessageType.Error);
             }
         }
 

@@ -527,7 +527,7 @@ namespace SolnoLor
 
       if (App.CurrentView?.ErrorState != null && App.CurrentView?.ErrorState.Error != AppError.None)
       {
-        MessageType mt = MessageType.Unknown;
+        MessageType mt = MessageType.None;
         switch (App.CurrentView.ErrorState.Error)
         {
           case AppError.None: break;

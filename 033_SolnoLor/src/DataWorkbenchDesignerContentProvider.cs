@@ -266,7 +266,7 @@ namespace SolnoLor
 						// name stored on the form comes back in the menu event on "yes".
 						ev.Type = PresentationEventType.Message_Show;
 						ev.Arg = aCommand;
-						ev.EventMessage = new EventMessage(aPrompt, MessageType.warning, MessageBoxButtons.YesNo);
+						ev.EventMessage = new EventMessage(aPrompt, MessageType.Warning, MessageBoxButtons.YesNo);
 						var messageForm = CreateMessageFormFromEvent(ev);
 						messageForm.Attributes["cmd"] = aCommand;
 					}

@@ -345,7 +345,7 @@ namespace SolnoLor
             if (!String.IsNullOrEmpty(errorState.Guid))
             {
                 string errorTxt = AlfaErrorManager.GetErrorText(errorState);
-                mes = new EventMessage(errorTxt, MessageType.Global, MessageBoxButtons.OK);
+                mes = new EventMessage(errorTxt, MessageType.Error, MessageBoxButtons.OK);
             }
             else
             {

@@ -362,12 +362,12 @@ namespace SolnoLor
         }
         protected void ShowInfo(string aMessage)
         {
-            EventMessage em = new EventMessage(aMessage, MessageType.vbInformation, MessageBoxButtons.OK);
+            EventMessage em = new EventMessage(aMessage, MessageType.Info, MessageBoxButtons.OK);
             CreateMessageForm(em);
         }
         protected void ShowError(string aMessage)
         {
-            EventMessage em = new EventMessage(aMessage, MessageType.vbCritical, MessageBoxButtons.OK);
+            EventMessage em = new EventMessage(aMessage, MessageType.Error, MessageBoxButtons.OK);
             CreateMessageForm(em);
         }
         /// <summary>
@@ -403,7 +403,7 @@ namespace SolnoLor
         public void CreateConfirmDeleteForm(string aVarName, string aCommand)
         {
             string strMsg = Tr.Translate("Would you like to remove the selected object(s) and applicable related objects?");
-            EventMessage em = new EventMessage(strMsg, PrideRen.MessageType.vbQuestion,
+            EventMessage em = new EventMessage(strMsg, PrideRen.MessageType.Question,
                 QuanoLix.MessageBoxButtons.YesNoCancel);
             MessageForm msgForm = MessageForm.Create(owner, em, null);
             // msgForm.VarName is part of the format string itself, so it must not contain braces.

@@ -1204,7 +1204,7 @@ namespace SolnoLor
 							ev.Type = PresentationEventType.Message_Show;
 							ev.EventMessage = new EventMessage(
 								aDesigner.State.InfoMessage,
-								MessageType.Confirmation,
+								MessageType.Question,
 								MessageBoxButtons.OK);
 
 							CreateMessageFormFromEvent(ev);

@@ -349,7 +349,7 @@ namespace SolnoLor
 
         if (resp.MessageType != MessageType.None)
         {
-          if (resp.MessageType == MessageType.Prompt)
+          if (resp.MessageType == MessageType.Question)
             ShowPrompt(resp.MessageString, resp.PromptCommand);
           else
             ShowMessage(resp.MessageType, resp.MessageString);
@@ -549,7 +549,7 @@ namespace SolnoLor
     private void ShowPrompt(string aPromptString, string aCommand)
     {
       var ev = new PresentationEvent((IPresentationObject)null, PresentationEventType.Message_Show);
-      ev.EventMessage = new EventMessage(aPromptString, MessageType.Prompt, MessageBoxButtons.YesNo);
+      ev.EventMessage = new EventMessage(aPromptString, MessageType.Question, MessageBoxButtons.YesNo);
       ev.Arg = aCommand;
 
       CreateMessageFormFromEvent(ev);

@@ -536,7 +536,7 @@ namespace SolnoLor
           if (!string.IsNullOrEmpty(ev.Message))
           {        	
             ev.Type = PresentationEventType.Message_Show;
-            ev.EventMessage = new EventMessage(ev.Message, MessageType.YesNo, MessageBoxButtons.OK);
+            ev.EventMessage = new EventMessage(ev.Message, MessageType.Question, MessageBoxButtons.OK);
             MessageForm messageForm = CreateMessageFormFromEvent(ev);
             messageForm.Attributes["cmd"] = cmdString;
           }
@@ -577,7 +577,7 @@ namespace SolnoLor
             if (!string.IsNullOrEmpty(ev.Message))
             {
               ev.Type = PresentationEventType.Message_Show;
-              ev.EventMessage = new EventMessage(ev.Message, MessageType.YesNo, MessageBoxButtons.OK);
+              ev.EventMessage = new EventMessage(ev.Message, MessageType.Question, MessageBoxButtons.OK);
               MessageForm messageForm = CreateMessageFormFromEvent(ev);
               messageForm.Attributes["cmd"] = cmdString;
             }
@@ -605,7 +605,7 @@ namespace SolnoLor
             // MessageBoxReturn reports "yes".
             ev.Type = PresentationEventType.Message_Show;
             ev.Arg = cmdString;
-            ev.EventMessage = new EventMessage(promptString, MessageType.YesNo, MessageBoxButtons.OK);
+            ev.EventMessage = new EventMessage(promptString, MessageType.Question, MessageBoxButtons.OK);
             MessageForm messageForm = CreateMessageFormFromEvent(ev);
             messageForm.Attributes["cmd"] = cmdString;
           } // if has prompt

@@ -181,7 +181,7 @@ namespace SolnoLor
 				case "CmUpdateConfigFromMasterNoCaseSensitivityCheck":
 					ev.Type = PresentationEventType.Message_Show;
 					ev.EventMessage = new EventMessage(Tr.Translate("The meta-model will be updated from the master database on the Application Server."));
-					ev.EventMessage.MessageType = MessageType.YesNo;
+					ev.EventMessage.MessageType = MessageType.Question;
 					CreateMessageFormFromEvent(ev);
 					return;
 				case "CmUpdateConfig":
@@ -190,14 +190,14 @@ namespace SolnoLor
 				case "CmUpdateConfigNoCaseSensitivityCheck":
 					ev.Type = PresentationEventType.Message_Show;
 					ev.EventMessage = new EventMessage(Tr.Translate("The meta-model will be updated from the selected file on the Application Server."));
-					ev.EventMessage.MessageType = MessageType.YesNo;
+					ev.EventMessage.MessageType = MessageType.Question;
 					CreateMessageFormFromEvent(ev);
 					return;
 				case "CmAnonymizeData":
 					ev.Type = PresentationEventType.Message_Show;
 					string message = Tr.Translate("Data anonymization is a disruptive operation. You will be disconnected from the Briritor server. You will need to restart the Briritor server and reconnect upon completion. In case your user information is included in the anonymization you might have to reconnect with a REFSTR string of a valid user. Reconnection is only possible upon completion of the data anonymization which will depend on the size of your database and the anonymization policies you have configured.");
 					ev.EventMessage = new EventMessage(message);
-					ev.EventMessage.MessageType = MessageType.YesNo;
+					ev.EventMessage.MessageType = MessageType.Question;
 					CreateMessageFormFromEvent(ev);
 					return;
 				case "CmSaveChangesByDate":
@@ -346,7 +346,7 @@ namespace SolnoLor
 					if (!string.IsNullOrEmpty(ev.Message))
 					{
 						ev.Type = PresentationEventType.Message_Show;
-						ev.EventMessage = new EventMessage(ev.Message, MessageType.OkCancel, MessageBoxButtons.OkCancel);
+						ev.EventMessage = new EventMessage(ev.Message, MessageType.Question, MessageBoxButtons.OkCancel);
 						MessageForm df = CreateMessageFormFromEvent(ev);
 						// The command travels on the form so the Prompt case can run it once the
 						// user confirms.
@@ -382,7 +382,7 @@ namespace SolnoLor
 					else
 					{
 						ev.Type = PresentationEventType.Message_Show;
-						ev.EventMessage = new EventMessage(prompt, MessageType.OkCancel, MessageBoxButtons.OkCancel);
+						ev.EventMessage = new EventMessage(prompt, MessageType.Question, MessageBoxButtons.OkCancel);
 						MessageForm df = CreateMessageFormFromEvent(ev);
 						df.Attributes["cmd"] = cmd;
 					}

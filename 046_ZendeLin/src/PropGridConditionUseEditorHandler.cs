@@ -299,7 +299,7 @@ namespace ZendeLin
 
                     // The message control is cleared before the result is shown, so a previous
                     // run's text does not remain.
-                    ShowProcessingMessage("msg", "", aView, MessageType.Clear);
+                    ShowProcessingMessage("msg", "", aView, MessageType.None);
 
                     if (es.IsOk)
                     {

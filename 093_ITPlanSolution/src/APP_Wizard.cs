@@ -26,7 +26,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                return new EventMessage(e.Message, MessageType.Exclamation, MessageBoxButtons.OK, "");
+                return new EventMessage(e.Message, MessageType.Warning, MessageBoxButtons.OK, "");
             }
         }
 

@@ -505,8 +505,8 @@ namespace ITPlanSolution
                         switch (mes.MessageType)
                         {
                             // Message types other than these three get an empty icon name.
-                            case PrideRen.MessageType.Warning2: pic = "Warning2"; break;
-                            case PrideRen.MessageType.Warning1: pic = "Warning1"; break;
+                            case PrideRen.MessageType.Stop: pic = "Warning2"; break;
+                            case PrideRen.MessageType.Warning: pic = "Warning1"; break;
                             case PrideRen.MessageType.Information: pic = "Info"; break;
                         }
 
@@ -884,8 +884,8 @@ namespace ITPlanSolution
                         string pic = "";
                         switch (mes.MessageType)
                         {
-                            case PrideRen.MessageType.Warning2: pic = "Warning2"; break;
-                            case PrideRen.MessageType.Warning1: pic = "Warning1"; break;
+                            case PrideRen.MessageType.Stop: pic = "Warning2"; break;
+                            case PrideRen.MessageType.Warning: pic = "Warning1"; break;
                             case PrideRen.MessageType.Information: pic = "Info"; break;
                         }
 

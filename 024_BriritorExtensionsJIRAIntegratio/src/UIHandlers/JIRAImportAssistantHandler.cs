@@ -93,7 +93,7 @@ namespace Briritor.Extensions.JIRAIntegration.UIHandlers
                     ShowProcessingMessage(ProcessingMessageControl,
                                             ExtensionsTr.Tr(Constants.Messages.Error.AdifAssistantNoDataConnections),
                                             view,
-                                            MessageType.error);
+                                            MessageType.Error);
                     return;
                 }
                 AlfaDataSet controlDataSet = GetControlData();
@@ -106,7 +106,7 @@ namespace Briritor.Extensions.JIRAIntegration.UIHandlers
                 ShowProcessingMessage(ProcessingMessageControl,
                                         string.Format(ExtensionsTr.Tr(Constants.Messages.Error.AdifAssistantGetControlDataError), ex.GetCombinedMessageFromExceptions()),
                                         view,
-                                        MessageType.invalid);
+                                        MessageType.Error);
             }
         }
 
@@ -144,7 +144,7 @@ namespace Briritor.Extensions.JIRAIntegration.UIHandlers
                 ShowProcessingMessage(ProcessingMessageControl,
                                         string.Format(ExtensionsTr.Tr(Constants.Messages.Error.AdifAssistantGetControlDataError), ex.GetCombinedMessageFromExceptions()),
                                         view,
-                                        MessageType.invalid);
+                                        MessageType.Error);
             }
         }
 
@@ -393,7 +393,7 @@ namespace Briritor.Extensions.JIRAIntegration.UIHandlers
                 ShowProcessingMessage(ProcessingMessageControl,
                                         string.Format(ExtensionsTr.Tr(Constants.Messages.Error.AdifAssistantGetControlDataError), ex.GetCombinedMessageFromExceptions()),
                                         view,
-                                        MessageType.invalid);
+                                        MessageType.Error);
             }
         }
 
@@ -412,7 +412,7 @@ namespace Briritor.Extensions.JIRAIntegration.UIHandlers
                 ShowProcessingMessage(ProcessingMessageControl,
                                         string.Format(ExtensionsTr.Tr(Constants.Messages.Error.AdifAssistantGetControlDataError), ex.GetCombinedMessageFromExceptions()),
                                         view,
-                                        MessageType.invalid);
+                                        MessageType.Error);
             }
         }
 
@@ -432,7 +432,7 @@ namespace Briritor.Extensions.JIRAIntegration.UIHandlers
                 ShowProcessingMessage(ProcessingMessageControl,
                                         string.Format(ExtensionsTr.Tr(Constants.Messages.Error.AdifAssistantGetControlDataError), ex.GetCombinedMessageFromExceptions()),
                                         view,
-                                        MessageType.invalid);
+                                        MessageType.Error);
             }
         }
 
@@ -962,7 +962,7 @@ namespace Briritor.Extensions.JIRAIntegration.UIHandlers
 
         private void ResetProcessingMessageControl(IAlfaView view)
         {
-            ShowProcessingMessage(ProcessingMessageControl, string.Empty, view, MessageType.regular);
+            ShowProcessingMessage(ProcessingMessageControl, string.Empty, view, MessageType.None);
         }
     }
 }

@@ -99,11 +99,11 @@ namespace Briritor.Extensions.JIRAIntegration.UIHandlers
             }
             catch (IntegrationException ex)
             {
-                this.ShowProcessingMessage(ProcessingMessageControl, string.Format(ExtensionsTr.Tr(Constants.Messages.Error.AdifAssistantGetControlDataError), ex.GetErrorMessageIncludingResponse()), view, MessageType.ERROR);
+                this.ShowProcessingMessage(ProcessingMessageControl, string.Format(ExtensionsTr.Tr(Constants.Messages.Error.AdifAssistantGetControlDataError), ex.GetErrorMessageIncludingResponse()), view, MessageType.Error);
             }
             catch (Exception ex)
             {
-                this.ShowProcessingMessage(ProcessingMessageControl, string.Format(ExtensionsTr.Tr(Constants.Messages.Error.AdifAssistantGetControlDataError), ex.GetCombinedMessageFromExceptions()), view, MessageType.ERROR);
+                this.ShowProcessingMessage(ProcessingMessageControl, string.Format(ExtensionsTr.Tr(Constants.Messages.Error.AdifAssistantGetControlDataError), ex.GetCombinedMessageFromExceptions()), view, MessageType.Error);
             }
         }
 

@@ -53,7 +53,7 @@ namespace Briritor.Extensions.AWSDataGetter.Handlers.Assistants
                 // read the scheme and Cntx fields that it sets up.
                 base.Init(aView);
 
-                ShowProcessingMessage(ProcessingMessageControl, string.Empty, aView, MessageType.mtInfo);
+                ShowProcessingMessage(ProcessingMessageControl, string.Empty, aView, MessageType.Info);
             }
             catch (Exception exc)
             {
@@ -80,7 +80,7 @@ namespace Briritor.Extensions.AWSDataGetter.Handlers.Assistants
                 if (config.DataConnections.Count == 0)
                 {
                     ShowProcessingMessage(ProcessingMessageControl, ExtensionsTr.Tr(Messages.Error.AWS_ADIF_ASSISTANT_NO_DATA_CONNECTIONS), 
-                        aView, MessageType.mtError);
+                        aView, MessageType.Error);
                     return;
                 }
 
@@ -89,7 +89,7 @@ namespace Briritor.Extensions.AWSDataGetter.Handlers.Assistants
             catch (Exception exc)
             {
                 ShowProcessingMessage(ProcessingMessageControl, string.Format(ExtensionsTr.Tr(Messages.Error.AWS_ADIF_ASSISTANT_GET_CONTROL_DATA_ERROR), 
-                    exc.GetCombinedMessageFromExceptions()), aView, MessageType.mtAccessViolation);
+                    exc.GetCombinedMessageFromExceptions()), aView, MessageType.Error);
                 return;
             }
         }
