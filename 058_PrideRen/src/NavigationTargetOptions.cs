@@ -14,7 +14,5 @@ public enum NavigationTargetOptions
   PartialReplace,
   Undefined = 6,
   ExecuteOnTransferedState = 7,
-  /// Names that the callers use for SameWindow (a plain link navigation).
-  HREF_NAVIGATION = SameWindow,
 }
 }

@@ -367,7 +367,7 @@ namespace QualeRex.Integrated
                     .CreateDesignPresentationEvent(ev, pm);
                 string sessionId = userSession.SessionID;
                 presentationEvent.SubSession = sessionId;
-                presentationEvent.NavigationTarget = NavigationTargetOptions.HREF_NAVIGATION;
+                presentationEvent.NavigationTarget = NavigationTargetOptions.SameWindow;
                 response = await HandlePresentationEventAsync(pm, presentationEvent, userSession);
             }
             finally
@@ -538,7 +538,7 @@ namespace QualeRex.Integrated
                                         Type = PresentationEventType.HANDLE_LOGIN_RESPONSE
                                     };
                                 }
-                                presentationEvent.NavigationTarget = NavigationTargetOptions.HREF_NAVIGATION;
+                                presentationEvent.NavigationTarget = NavigationTargetOptions.SameWindow;
                                 BaseResponseModel response = await HandlePresentationEventAsync(pm, presentationEvent, userSession);
 
                                 // When navigating to history, NavigateUrlModel parts are removed
@@ -736,7 +736,7 @@ namespace QualeRex.Integrated
 
                 string sessionId = newUserSession.SessionID;
                 pe.SubSession = sessionId;
-                pe.NavigationTarget = NavigationTargetOptions.HREF_NAVIGATION;
+                pe.NavigationTarget = NavigationTargetOptions.SameWindow;
                 response = await HandlePresentationEventAsync(pm, pe, newUserSession);
                 response.ServerLocale = _localeConfigurationModelFactory.Create();
                 response.ThemeContent = _themeContentModelFactory.Create(newUserSession.UserModelSource);
