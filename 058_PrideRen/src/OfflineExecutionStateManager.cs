@@ -764,11 +764,6 @@ namespace PrideRen
       Procurement,
       Presentation,
       ExecutionResultExpired,
-      /// Names that the callers use for None (no offline execution).
-      NoOffline = None, NotOffline = None,
-      /// Names that the callers use for the stages of an offline execution.
-      RequestOfflineExecution = Preparation, FilterRequested = Preparation, ConfigurationRequested = Preparation, SaveInfo = Preparation, ExecuteOffline = SubmittedForOfflineExecution,
-      GetResult = Procurement, OfflineExecuted = Procurement, Executed = Procurement, DataAvailable = Presentation, Expired = ExecutionResultExpired,
       /// A stage of its own (new value): an offline report with no execution info yet; the report
       /// handlers switch on it beside NotOffline.
       Unknown = 6,

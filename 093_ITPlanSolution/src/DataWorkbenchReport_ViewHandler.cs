@@ -713,8 +713,8 @@ namespace ITPlanSolution
                 // If no information for OfflineExecution then force user interaction
                 // This handles MasterReference (nav cntx) not being set when navigating from Report to ReportResults view
                 var offlineExecutionStage = report.ExecuteOffline
-                    ? offlineExecutionInfo?.Stage ?? OfflineExecutionStateManager.OfflineExecutionStage.FilterRequested
-                    : OfflineExecutionStateManager.OfflineExecutionStage.NoOffline;
+                    ? offlineExecutionInfo?.Stage ?? OfflineExecutionStateManager.OfflineExecutionStage.Preparation
+                    : OfflineExecutionStateManager.OfflineExecutionStage.None;
 
                 // The stage only passes when it is in _stagesAffectedSqlDataSet. Otherwise the
                 // user sees a request to supply a filter, and nothing is queried.
@@ -726,7 +726,7 @@ namespace ITPlanSolution
 
                 switch (offlineExecutionStage)
                 {
-                    case OfflineExecutionStateManager.OfflineExecutionStage.NoOffline:
+                    case OfflineExecutionStateManager.OfflineExecutionStage.None:
                         {
                             var resData = GetSqlDataSet(anObject);
                             // In Portfolio view mode set references from rows into context variable
@@ -758,21 +758,21 @@ namespace ITPlanSolution
                             ApplySqlDataSetToPresentationObject(resData, anObject);
                         }
                         break;
-                    case OfflineExecutionStateManager.OfflineExecutionStage.ConfigurationRequested:
+                    case OfflineExecutionStateManager.OfflineExecutionStage.Preparation:
                         {
                             var aName = offlineExecutionInfo.ExecutionName ?? string.Empty;
                             anObject.CaptionBarString = SolTr.Translate("The report has been queued for offline execution as ") + aName;
                         }
                         break;
-                    case OfflineExecutionStateManager.OfflineExecutionStage.Expired:
+                    case OfflineExecutionStateManager.OfflineExecutionStage.ExecutionResultExpired:
                         anObject.CaptionBarString = SolTr.Translate(
                             "The previously executed and viewed report has expired. You must execute the report again to see the relevant information.");
                         break;
 
-                    case OfflineExecutionStateManager.OfflineExecutionStage.OfflineExecuted:
+                    case OfflineExecutionStateManager.OfflineExecutionStage.Procurement:
                         ExecuteSqlOffline(anObject);
                         break;
-                    case OfflineExecutionStateManager.OfflineExecutionStage.DataAvailable:
+                    case OfflineExecutionStateManager.OfflineExecutionStage.Presentation:
                         // The offline result is disposed when the block ends, so the
                         // deserialization must finish inside the using block.
                         var dataStore = anObject.View.OfflineExecutionInfo.DataStore;
@@ -1671,9 +1671,9 @@ namespace ITPlanSolution
         /// </summary>
         private static readonly OfflineExecutionStateManager.OfflineExecutionStage[] _stagesAffectedSqlDataSet =
         {
-            OfflineExecutionStateManager.OfflineExecutionStage.NoOffline,
-            OfflineExecutionStateManager.OfflineExecutionStage.OfflineExecuted,
-            OfflineExecutionStateManager.OfflineExecutionStage.DataAvailable
+            OfflineExecutionStateManager.OfflineExecutionStage.None,
+            OfflineExecutionStateManager.OfflineExecutionStage.Procurement,
+            OfflineExecutionStateManager.OfflineExecutionStage.Presentation
         };
     }
 }
