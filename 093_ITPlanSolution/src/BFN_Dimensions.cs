@@ -103,7 +103,7 @@ namespace ITPlanSolution
                 ds.Info.TreeLevel = 2;
 
                 AlfaDataSetColInfo infoName = ds.Info.CreateColInfo(SolTr.Translate("Name"), ds.GetColIndex("Name"), 50);
-                if (anObject.View.RescanMode == PORescanMode.Used)
+                if (anObject.View.RescanMode == PORescanMode.Normal)
                 {
                     infoName.SubType = AlfaDataSetColSubType.Picture;
                 }
@@ -189,7 +189,7 @@ namespace ITPlanSolution
                 {
                     ds.ExpandAllRows();
                 }
-                if (anObject.View.RescanMode == PORescanMode.Used)
+                if (anObject.View.RescanMode == PORescanMode.Normal)
                 {
                     ds.CreateRefImageColumn("Dimension", "Name");
                 }

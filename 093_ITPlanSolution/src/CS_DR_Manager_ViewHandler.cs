@@ -327,7 +327,7 @@ namespace ITPlanSolution
         // remove sorting
         ds.SortColumns.Clear();
         // Rows are only expanded on the first load, so later rescans keep what the user collapsed.
-        if (anObject.View.RescanMode == PORescanMode.Initial)
+        if (anObject.View.RescanMode == PORescanMode.Normal)
           ds.ExpandAllRows();
 
 

@@ -88,7 +88,7 @@ namespace ITPlanSolution
                 AlfaDataSetColInfo nameCol = ds.Info.CreateColInfo(SolTr.Translate("Name"), ds.GetColIndex("Name"), 50);
                 // The class link subtype is applied only on a complete rescan, matching the image
                 // column created at the end.
-                if (anObject.View.RescanMode == PORescanMode.Complete)
+                if (anObject.View.RescanMode == PORescanMode.Normal)
                     nameCol.SubType = AlfaDataSetColSubType.LinkToObject;
                 ds.Info.CreateColInfo(SolTr.Translate("ID"), ds.GetColIndex("ID"), 10);
                 AlfaDataSetRowInfo catInfo = DSStyle.GetCategoryInfo(ds);
@@ -147,7 +147,7 @@ namespace ITPlanSolution
                     }
                 }
 
-                if (anObject.View.RescanMode == PORescanMode.Complete)
+                if (anObject.View.RescanMode == PORescanMode.Normal)
                 {
                     ds.CreateRefImageColumn("Object", "Name");
                 }

@@ -99,7 +99,7 @@ namespace ITPlanSolution
 				{
 					AlfaDataSetColInfo objColInfo = res.Info.CreateColInfo(SolTr.Translate("Name"), res.GetColIndex("Name"), 50);
 					// Rename is not good if we are in a composite architec screen - its supported though.
-					if (anObject.View.RescanMode == PORescanMode.Properties)
+					if (anObject.View.RescanMode == PORescanMode.Normal)
 						objColInfo.SubType = AlfaDataSetColSubType.None;
 				}
 				if (objShowProps.Contains("ID"))
@@ -178,7 +178,7 @@ namespace ITPlanSolution
 				else
 					res.ExpandAllRows();
 
-				if (anObject.View.RescanMode == PORescanMode.Properties)
+				if (anObject.View.RescanMode == PORescanMode.Normal)
 				{
 					res.CreateRefImageColumn("Object", "Name");
 				}

@@ -109,7 +109,7 @@ namespace ITPlanSolution {
 
 				if ( SmartCols.Contains( "Name" ) ) {
 					AlfaDataSetColInfo clinfoName = result.Info.CreateColInfo( SolTr.Translate( "Name" ), result.GetColIndex( "Name" ), 50 );
-					if ( anObject.View.RescanMode == PORescanMode.Hot ) {
+					if ( anObject.View.RescanMode == PORescanMode.Normal ) {
 						clinfoName.SubType = AlfaDataSetColSubType.Image;
 					}
 				}
@@ -192,7 +192,7 @@ namespace ITPlanSolution {
 					result.ExpandAllRows();
 				}
 
-				if ( anObject.View.RescanMode == PORescanMode.Hot ) {
+				if ( anObject.View.RescanMode == PORescanMode.Normal ) {
 					result.CreateRefImageColumn( "Object", "Name" );
 				}
 				anObject.DataSet = result;

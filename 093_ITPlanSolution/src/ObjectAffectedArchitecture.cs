@@ -115,7 +115,7 @@ namespace ITPlanSolution
                 ds.Info.TreeLevel = 2;
 
                 var infName = ds.Info.CreateColInfo(SolTr.Translate("Name"), ds.GetColIndex("Name"), 50);
-                if (((AlfaPresentationObject)anObject).View.RescanMode == PORescanMode.Selected)
+                if (((AlfaPresentationObject)anObject).View.RescanMode == PORescanMode.Normal)
                 {
                     infName.SubType = AlfaDataSetColSubType.Image;
                 }
@@ -197,7 +197,7 @@ namespace ITPlanSolution
                 {
                     ds.ExpandAllRows();
                 }
-                if (((AlfaPresentationObject)anObject).View.RescanMode == PORescanMode.Selected)
+                if (((AlfaPresentationObject)anObject).View.RescanMode == PORescanMode.Normal)
                 {
                     ds.CreateRefImageColumn("Object", "Name");
                 }

@@ -149,7 +149,7 @@ namespace ITPlanSolution
                 }
 
                 // Profile filtering is skipped when the rescan only refreshes indicator names.
-                if (anObject.View.RescanMode != PORescanMode.IndicatorsNames)
+                if (anObject.View.RescanMode != PORescanMode.Normal)
                 {
                     evMgr.FilterIndicatorDataSetByUserProfiles(anObject.DataSet);
                 }

@@ -497,7 +497,7 @@ namespace ITPlanSolution
             AlfaButton btnPerson = anObject.FindButtonByName("&Person");
             AlfaButton btnOrgaUnit = anObject.FindButtonByName("&OrgaUnit");
 
-            if (bCreateMenu && anObject.View.RescanMode != PORescanMode.AllRows)
+            if (bCreateMenu && anObject.View.RescanMode != PORescanMode.Normal)
             {
                 bCreateMenu = false;
                 dsTypes = RoleManager.GetRoleTypesInfo(Cntx, aClassName);

@@ -103,7 +103,7 @@ namespace ITPlanSolution
 				// The tree has two levels: a type header and its elements.
 				ds.Info.TreeLevel = 2;
 				AlfaDataSetColInfo info = ds.Info.CreateColInfo(archTitle + " " + SolTr.Translate("Name"), ds.GetColIndex("Name"), 50);
-				if (anObject.View.RescanMode == PORescanMode.List)
+				if (anObject.View.RescanMode == PORescanMode.Normal)
 				{
 					info.SubType = AlfaDataSetColSubType.LinkToObject;
 				}
@@ -288,7 +288,7 @@ namespace ITPlanSolution
 					ds.ExpandAllRows();
 				}
 
-				if (anObject.View.RescanMode == PORescanMode.List)
+				if (anObject.View.RescanMode == PORescanMode.Normal)
 				{
 					ds.CreateRefImageColumn("Object", "Name");
 				}

@@ -106,7 +106,7 @@ namespace ITPlanSolution
 
                 AlfaDataSetColInfo nameColumn = ds.Info.CreateColInfo(SolTr.Translate("Name"), ds.GetColIndex("Name"), 50);
 
-                if (anObject.View.RescanMode == PORescanMode.View)
+                if (anObject.View.RescanMode == PORescanMode.Normal)
                     nameColumn.SubType = AlfaDataSetColSubType.IconText;
 
                 ds.Info.CreateColInfo(SolTr.Translate("ID"), ds.GetColIndex("ID"), 10);
@@ -193,7 +193,7 @@ namespace ITPlanSolution
                 else
                     ds.ExpandAllRows();
 
-                if (anObject.View.RescanMode == PORescanMode.View)
+                if (anObject.View.RescanMode == PORescanMode.Normal)
                     ds.CreateRefImageColumn("Object", "Name");
 
                 ((PageableDataSetBasedPO)anObject).DataSet = ds;

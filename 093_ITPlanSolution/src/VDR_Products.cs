@@ -511,7 +511,7 @@ namespace ITPlanSolution
                 treeDs.Info.FixedColCount = this.vx.NumberOfFixedColumns;
                 treeDs.Info.TreeLevel = 2;
                 AlfaDataSetColInfo nameCol1 = treeDs.Info.CreateColInfo(SolTr.Translate("Name"), treeDs.GetColIndex("Name"), 50);
-                if (anObject.View.RescanMode == PORescanMode.Full)
+                if (anObject.View.RescanMode == PORescanMode.Normal)
                 {
                     nameCol1.SubType = AlfaDataSetColSubType.Text;
                 }
@@ -585,7 +585,7 @@ namespace ITPlanSolution
                 {
                     treeDs.ExpandAllRows();
                 }
-                if (anObject.View.RescanMode == PORescanMode.Full)
+                if (anObject.View.RescanMode == PORescanMode.Normal)
                 {
                     treeDs.CreateRefImageColumn("Object", "Name");
                 }

@@ -291,7 +291,7 @@ namespace ITPlanSolution
                 if (wecols.Contains("Name"))
                 {
                     AlfaDataSetColInfo nameSofi = aresds.Info.CreateColInfo(SolTr.Translate("Architecture Element"), aresds.GetColIndex("Name"), 50);
-                    if (anObject.View.RescanMode == PORescanMode.AllRescan)
+                    if (anObject.View.RescanMode == PORescanMode.Normal)
                         nameSofi.SubType = AlfaDataSetColSubType.Url;
                 }
 
