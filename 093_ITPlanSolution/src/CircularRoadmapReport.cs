@@ -400,7 +400,7 @@ namespace ITPlanSolution
 			string powerValueColumn = CheckReportColumn(ds, CircularRoadmapReportDef.DefPowerValueColumn);
 			string powerSemValueColumn = CheckReportColumn(ds, CircularRoadmapReportDef.DefPowerSemValueColumn);
 
-			string shapeNameCol = shapeSourceDef.ItemShapeType == PortfolioItemShapeType.Shape &&
+			string shapeNameCol = shapeSourceDef.ItemShapeType == PortfolioItemShapeType.GeometricShape &&
 			                      shapeSourceDef.ItemShapeSource == PortfolioItemShapeSource.Query &&
 			                      !shapeSourceDef.ItemShapeNameColumn.IsEmptyOrNull() &&
 			                      ds.Columns.Contains(shapeSourceDef.ItemShapeNameColumn)
@@ -494,7 +494,7 @@ namespace ITPlanSolution
 
 				// A shape fixed in the definition wins over any shape name from the query. A shape
 				// name that does not parse as an AlfaMilestoneShape leaves the default shape.
-				if (shapeSourceDef.ItemShapeType == PortfolioItemShapeType.Shape &&
+				if (shapeSourceDef.ItemShapeType == PortfolioItemShapeType.GeometricShape &&
 				    shapeSourceDef.ItemShapeSource == PortfolioItemShapeSource.ReportDefinition)
 				{
 					bShape = shapeSourceDef.FixedItemShape;

@@ -658,7 +658,7 @@ namespace ITPlanSolution
                     // discarded.
                     this.ShapeSourceDef = new PortfolioShapeSourceDef()
                     {
-                        ItemShapeType       = PortfolioItemShapeType.VariableShape,
+                        ItemShapeType       = PortfolioItemShapeType.GeometricShape,
                         ItemShapeSource     = PortfolioItemShapeSource.Query,
                         ItemShapeNameColumn = reader.Value
                     };

@@ -238,7 +238,7 @@ namespace ITPlanSolution
 
             bool hasPValue = shapeSourceDef.ItemShapeType != PortfolioItemShapeType.Icon && ds.Columns.Contains(this.pValColumn);
             bool hasTooltip = ds.Columns.Contains(this.tooltipColumn);
-            bool hasShapeName = shapeSourceDef.ItemShapeType == PortfolioItemShapeType.Milestone
+            bool hasShapeName = shapeSourceDef.ItemShapeType == PortfolioItemShapeType.GeometricShape
                                 && shapeSourceDef.ItemShapeSource == PortfolioItemShapeSource.Query
                                 && ds.Columns.Contains(shapeSourceDef.ItemShapeNameColumn);
             bool hasIconName = shapeSourceDef.ItemShapeType == PortfolioItemShapeType.Icon
@@ -385,7 +385,7 @@ namespace ITPlanSolution
 
                     switch (shapeSourceDef.ItemShapeType)
                     {
-                        case PortfolioItemShapeType.Milestone:
+                        case PortfolioItemShapeType.GeometricShape:
                             {
                                 item.ShapeSource = AlfaPortfolioItem.ItemShapeSource.FixedSource;
 
@@ -773,8 +773,8 @@ namespace ITPlanSolution
             {
                 switch (this.reportDef.ShapeSourceDef.ItemShapeType)
                 {
-                    case PortfolioItemShapeType.HardCoded:
-                    case PortfolioItemShapeType.Milestone:
+                    case PortfolioItemShapeType.FixedShape:
+                    case PortfolioItemShapeType.GeometricShape:
                         CreateLegendForShapes(anObject, ds);
                         break;
 

@@ -578,7 +578,7 @@ namespace ITPlanSolution
                 reportDef.Height = 700;
                 reportDef.Width = 900;
                 reportDef.TransparencyColumn = "ALFA_TRANSPARENCY_COL";
-                reportDef.ShapeSourceDef.ItemShapeType = PortfolioItemShapeType.angle;
+                reportDef.ShapeSourceDef.ItemShapeType = PortfolioItemShapeType.None;
 
                 // Init runs once per instance; on the later call it is skipped when the define
                 // branch already ran it.

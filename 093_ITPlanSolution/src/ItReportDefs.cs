@@ -245,19 +245,19 @@ namespace ITPlanSolution
 		/// </summary>
 		public AlfaMilestoneShape FixedItemShape { get; set; } = AlfaMilestoneShape.Circle;
 		/// <summary>
-		/// Gets or sets shape name column if <see cref="ItemShapeType"/> equals to <see cref="PortfolioItemShapeType.ShapeFromQuery"/>.
+		/// Gets or sets shape name column if <see cref="ItemShapeType"/> equals to <see cref="PortfolioItemShapeType.GeometricShape"/>.
 		/// </summary>
 		public string ItemShapeNameColumn { get; set; } = string.Empty;
 		/// <summary>
-		/// Gets or sets icon name column if <see cref="ItemShapeType"/> equals to <see cref="PortfolioItemShapeType.IconFromQuery"/>.
+		/// Gets or sets icon name column if <see cref="ItemShapeType"/> equals to <see cref="PortfolioItemShapeType.Icon"/>.
 		/// </summary>
 		public string ItemIconNameColumn { get; set; } = string.Empty;
 		/// <summary>
-		/// Gets or sets shape source for the item <see cref="ItemShapeType"/> equals to <see cref="PortfolioItemShapeType.ShapeFromQuery"/>.
+		/// Gets or sets shape source for the item <see cref="ItemShapeType"/> equals to <see cref="PortfolioItemShapeType.GeometricShape"/>.
 		/// </summary>
 		public PortfolioItemShapeSource ItemShapeSource { get; set; } = PortfolioItemShapeSource.ReportDefinition;
 		/// <summary>
-		/// Gets or sets icon source if <see cref="ItemShapeType"/> equals to <see cref="PortfolioItemShapeType.IconFromQuery"/>.
+		/// Gets or sets icon source if <see cref="ItemShapeType"/> equals to <see cref="PortfolioItemShapeType.Icon"/>.
 		/// </summary>
 		public PortfolioItemIconSource ItemIconSource { get; set; } = PortfolioItemIconSource.Object;
 		#endregion
@@ -269,11 +269,11 @@ namespace ITPlanSolution
 			{
 				case PortfolioItemShapeType.FixedShape:
 					return FixedItemShape.ToString();
-				case PortfolioItemShapeType.ShapeFromQuery:
+				case PortfolioItemShapeType.GeometricShape:
 					// With the report definition as source, the fixed shape is shown, as for
 					// FixedShape; otherwise the translated label is followed by the column name.
 					return ItemShapeSource == PortfolioItemShapeSource.ReportDefinition ? FixedItemShape.ToString() : SolTr.Translate("Shape from Query") + ": " + ItemShapeNameColumn;
-				case PortfolioItemShapeType.IconFromQuery:
+				case PortfolioItemShapeType.Icon:
 					return ItemIconSource == PortfolioItemIconSource.Object ? "Object Icon" : SolTr.Translate("Icon Name from Query") + ": " + ItemIconNameColumn;
 				default:
 					return base.ToString();
@@ -289,9 +289,9 @@ namespace ITPlanSolution
 			{
 				// A column is required only when the chosen source is the query. Report-definition
 				// shapes and object icons need no column, and FixedShape never throws.
-				case PortfolioItemShapeType.ShapeFromQuery when ItemShapeSource == PortfolioItemShapeSource.Query && ItemShapeNameColumn.IsEmptyOrNull():
+				case PortfolioItemShapeType.GeometricShape when ItemShapeSource == PortfolioItemShapeSource.Query && ItemShapeNameColumn.IsEmptyOrNull():
 					throw new AlfaSolutionException(SolTr.Translate("Shape Name Column must be defined."));
-				case PortfolioItemShapeType.IconFromQuery when ItemIconSource == PortfolioItemIconSource.Query && ItemIconNameColumn.IsEmptyOrNull():
+				case PortfolioItemShapeType.Icon when ItemIconSource == PortfolioItemIconSource.Query && ItemIconNameColumn.IsEmptyOrNull():
 					throw new AlfaSolutionException(SolTr.Translate("The Icon Name Column attribute must be defined."));
 			}
 		}
@@ -474,7 +474,7 @@ namespace ITPlanSolution
 				case PortfolioItemShapeType.FixedShape:
 					SetMemberVisible(new[] { nameof(PortfolioShapeSourceDef.ItemShapeNameColumn), nameof(PortfolioShapeSourceDef.ItemIconNameColumn), nameof(PortfolioShapeSourceDef.ItemIconSource), nameof(PortfolioShapeSourceDef.ItemShapeSource), nameof(PortfolioShapeSourceDef.FixedItemShape) }, false);
 					break;
-				case PortfolioItemShapeType.ShapeFromQuery:
+				case PortfolioItemShapeType.GeometricShape:
 					SetMemberVisible(nameof(PortfolioShapeSourceDef.ItemShapeSource), true);
 					switch (baseObject.ItemShapeSource)
 					{
@@ -488,7 +488,7 @@ namespace ITPlanSolution
 							break;
 					}
 					break;
-				case PortfolioItemShapeType.IconFromQuery:
+				case PortfolioItemShapeType.Icon:
 					SetMemberVisible(new[] { nameof(PortfolioShapeSourceDef.ItemShapeNameColumn), nameof(PortfolioShapeSourceDef.ItemShapeSource), nameof(PortfolioShapeSourceDef.FixedItemShape) }, false);
 					SetMemberVisible(nameof(PortfolioShapeSourceDef.ItemIconSource), true);
 					// The icon name column is shown only when icons come from the query; with
