@@ -8,8 +8,6 @@ namespace PrideRen
 public enum PresentationProfileType
 {
   Profile = 1,
-  Preview = 2,
-  /// Names that the callers use for Profile.
-  ALFA_ProfLayoutDocs = Profile,
+  Preview = 2
 }
 }

@@ -74,7 +74,7 @@ namespace ITPlanSolution
 		/// </remarks>
 		protected virtual void Init( AlfaPresentationProfile anObject )
 		{
-			if ( anObject.Type == PresentationProfileType.ALFA_ProfLayoutDocs )
+			if ( anObject.Type == PresentationProfileType.Profile )
 				return;
 
 			// Init runs once per handler instance, so artifactManager and artifactClass keep the
