@@ -177,7 +177,7 @@ namespace SolnoLor
 
         protected void CreateSelectorForm(PresentationEvent ev)
         {
-            if (ev.SelectorType == SelectorType.SELECTOR_UPLOAD_FILE) {
+            if (ev.SelectorType == SelectorType.File) {
                 CreateUploadFileForm(ev);
                 return;
             }

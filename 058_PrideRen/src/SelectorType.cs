@@ -10,8 +10,6 @@ namespace PrideRen
     None,
     Instance,
     IDocument,
-    File,
-    /// Names that the callers use for File.
-    SELECTOR_UPLOAD_FILE = File,
+    File
   }
 }
