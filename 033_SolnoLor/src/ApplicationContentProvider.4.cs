@@ -604,13 +604,13 @@ namespace SolnoLor
 						ev.NewTab = 1;
 						// Files not shown in the built-in doc or image viewer are served through a
 						// stream file path.
-						if (ev.ShowViewerType != ShowViewerType.DocViewer && ev.ShowViewerType != ShowViewerType.ImageViewer)
+						if (ev.ShowViewerType != ShowViewerType.IDocument && ev.ShowViewerType != ShowViewerType.File)
 						{
 							string fileName = Path.GetFileName(ev.ActionInfo.ResultFile);
 							ev.ActionInfo.ResultFile = Common.FileExportHandler.CreateStreamFilePath(this, fileName, "", true);
 						}
 						ev.Arg = ev.ActionInfo.ResultFile;
-						if (ev.ShowViewerType == ShowViewerType.DocViewer)
+						if (ev.ShowViewerType == ShowViewerType.IDocument)
 						{
 							string url = (string)ev.Arg;
 							if (IsFirefox) // Hack for DocViewer in FF - does not work via dataprovider.aspx?dataorder= path.split by / makes three (file:, null and filename) that fails

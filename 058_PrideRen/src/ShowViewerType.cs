@@ -9,8 +9,6 @@ public enum ShowViewerType
   Instance,
   IDocument,
   Url,
-  File,
-  /// Names that the callers use for IDocument and File.
-  DocViewer = IDocument, ImageViewer = File,
+  File
 }
 }
