@@ -26,9 +26,7 @@ namespace PrideRen
             HideLabels,
             InsidePlotArea,
             InsideShell,
-            OutsidePlotArea,
-            /// Names that the callers use for the placements.
-            Center = InsidePlotArea, RotatedLeft = InsideShell, RotatedRight = OutsidePlotArea,
+            OutsidePlotArea
         }
 
         /// <summary>

@@ -91,7 +91,7 @@ public class TechnologyAdoptionPhaseDiagramReportDef : IAlfaXmlSerializable
     ///     Gets or sets placeholder per le labels verticali all'interno dei cerchi bianchi.
     /// </summary>
     public TechnologyAdoptionPhaseDiagramGraphics.LabelsPlacement VerticalShellsLabelsPlacement { get; set; } =
-        TechnologyAdoptionPhaseDiagramGraphics.LabelsPlacement.Center;
+        TechnologyAdoptionPhaseDiagramGraphics.LabelsPlacement.InsidePlotArea;
 
     /// <summary>
     ///     Gets or sets alignment orizzontale delle labels verticali.

@@ -119,8 +119,8 @@ namespace ITPlanSolution
 
 			// Alignment applies only to rotated vertical labels, so every other placement hides
 			// the row.
-			bool Value = artReport.VerticalShellsLabelsPlacement == TechnologyAdoptionPhaseDiagramGraphics.LabelsPlacement.RotatedLeft ||
-							 artReport.VerticalShellsLabelsPlacement == TechnologyAdoptionPhaseDiagramGraphics.LabelsPlacement.RotatedRight;
+			bool Value = artReport.VerticalShellsLabelsPlacement == TechnologyAdoptionPhaseDiagramGraphics.LabelsPlacement.InsideShell ||
+							 artReport.VerticalShellsLabelsPlacement == TechnologyAdoptionPhaseDiagramGraphics.LabelsPlacement.OutsidePlotArea;
 
 			SetMemberVisible("VerticalShellsLabelsAlignment", Value);
 
