@@ -580,7 +580,7 @@ namespace PrideRen
 
       GlobalInformationArea = 8,
       /// Names that the callers use for the areas to rescan; RefreshAll is all of them.
-      Content = CurrentContentItem, UpdateListAndSelectors = WholeContentArea, RefreshAll = WholeContentArea | CurrentContentItem | NavigationMenu | GlobalInformationArea,
+      RefreshAll = WholeContentArea | CurrentContentItem | NavigationMenu | GlobalInformationArea,
     }
 
     public ClassOperationEndInfo ClassOperationEndInfo { get; set; }

@@ -937,7 +937,7 @@ namespace ITPlanSolution
       }
       Cntx.ModelSource.UserManager.SaveUserBookmarksOrder(Cntx.GetCurrentUser(), newOrder);
       ds.ExpandRowToReference(rowToMove.Reference);
-      anInfo.AreaToRescan = AlfaActionInfo.AreaToRescanType.UpdateListAndSelectors;
+      anInfo.AreaToRescan = AlfaActionInfo.AreaToRescanType.WholeContentArea;
     }
 
     [AlfaMethod("PresentationObjectHandler", "OnSelectionCommited")]

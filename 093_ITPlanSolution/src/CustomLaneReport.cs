@@ -400,7 +400,7 @@ namespace ITPlanSolution
 							}
 							// Content rescan triggers OnGetReportData again, which renders the
 							// connected-item highlight.
-							anInfo.AreaToRescan = AlfaActionInfo.AreaToRescanType.Content;
+							anInfo.AreaToRescan = AlfaActionInfo.AreaToRescanType.CurrentContentItem;
 						}
 						break;
 					case "GenerateSLXML": //FOUND_ACTION
