@@ -25,9 +25,7 @@ namespace PrideRen
         public enum ChartAppearances
         {
             As2D,
-            As3D,
-            /// Names that the callers use for As2D and As3D.
-            Flat = As2D, Clustered = As2D, Colored3D = As3D,
+            As3D
         }
         /// <summary>
         /// Stored in View3D, so this property and View3D always agree.

@@ -1956,7 +1956,7 @@ namespace Briritor.Extensions.Core.JobSchedule
                 Series = series.ToArray(),
                 Header = ExtensionsTr.Tr("Execution Statistics".Translate(false)),
                 XAxis = xaxis,
-                ChartAppearance= AlfaCombinationchartBusinessGraphic.ChartAppearances.Clustered,
+                ChartAppearance= AlfaCombinationchartBusinessGraphic.ChartAppearances.As2D,
                 ShowLegend = true,
                 ShowTooltip = true,
                 XAxisTitle = ExtensionsTr.Tr("Execution Date".Translate(false)),
