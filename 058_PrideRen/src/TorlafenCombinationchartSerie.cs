@@ -52,8 +52,6 @@ namespace PrideRen
             Line = 1,
             Area = 2,
             Bar = 3,
-            /// Names that the callers use for Bar and Line.
-            Column = Bar, Scatter = Line,
         }
 
         /// <summary>

@@ -1831,7 +1831,7 @@ namespace Briritor.Extensions.Core.JobSchedule
 
             var serieSuccess = new AlfaCombinationchartSerie()
             {
-                ChartType = AlfaCombinationchartSerie.ChartTypes.Column,
+                ChartType = AlfaCombinationchartSerie.ChartTypes.Bar,
                 Name = ExtensionsTr.Tr("Successful Events".Translate()),
                 Color = Color.Green,
             };
@@ -1839,7 +1839,7 @@ namespace Briritor.Extensions.Core.JobSchedule
 
             var serieFailed = new AlfaCombinationchartSerie()
             {
-                ChartType = AlfaCombinationchartSerie.ChartTypes.Column,
+                ChartType = AlfaCombinationchartSerie.ChartTypes.Bar,
                 Name = ExtensionsTr.Tr("Failed Events".Translate()),
                 Color = Color.Red,
             };
