@@ -113,9 +113,7 @@ namespace PrideRen
         public enum DashboardPresentationMode
         {
             View,
-            Edit,
-            /// Names that the callers use for View and Edit.
-            DataView = View, PlanPresentation = View, DesignMode = Edit,
+            Edit
         }
 
        

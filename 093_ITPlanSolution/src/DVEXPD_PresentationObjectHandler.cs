@@ -37,7 +37,7 @@ namespace ITPlanSolution
       {
         _ms                             = Cntx.ModelSource;
         _dashboardDef                   = null;
-        anObject.DashboardMode          = AlfaDevExpDashboardPresentationObject.DashboardPresentationMode.DataView;
+        anObject.DashboardMode          = AlfaDevExpDashboardPresentationObject.DashboardPresentationMode.View;
         AlfaReference lDashboardInstRef = anObject.BaseReference;
 
         if (AlfaReference.IsNullOrEmpty(lDashboardInstRef))
@@ -67,8 +67,8 @@ namespace ITPlanSolution
         // By this point definition is non-empty, so a loaded dashboard always opens in DesignMode.
         // DataView stays only for the early returns.
         anObject.DashboardMode = definition.HasContent()
-                                   ? AlfaDevExpDashboardPresentationObject.DashboardPresentationMode.DesignMode
-                                   : AlfaDevExpDashboardPresentationObject.DashboardPresentationMode.DataView;
+                                   ? AlfaDevExpDashboardPresentationObject.DashboardPresentationMode.Edit
+                                   : AlfaDevExpDashboardPresentationObject.DashboardPresentationMode.View;
       }
       catch (Exception ex)
       {

@@ -187,7 +187,7 @@ namespace SolnoLor.DevExpressDashboard
             AlfaDevExpDashboardPresentationObject po = FindSenderByID(_presentationObjectId) as AlfaDevExpDashboardPresentationObject;
             if (po != null)
             {
-                bool inPlanMode = po.DashboardMode == AlfaDevExpDashboardPresentationObject.DashboardPresentationMode.PlanPresentation;
+                bool inPlanMode = po.DashboardMode == AlfaDevExpDashboardPresentationObject.DashboardPresentationMode.View;
                 // Only plan presentation opens the designer; every other mode gets a viewer
                 // without editing tools.
                 dashboard.WorkingMode = inPlanMode ? WorkingMode.Designer : WorkingMode.ViewerOnly;
