@@ -17,9 +17,7 @@ namespace PrideRen
         public enum ItemShapeSource
         {
             Enumeration,
-            Icon,
-            /// Names that the callers use for Enumeration and Icon.
-            FixedSource = Enumeration, FixedIcon = Icon,
+            Icon
         }
 
         private string symbolInside = " ";

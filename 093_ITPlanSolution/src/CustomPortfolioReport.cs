@@ -387,7 +387,7 @@ namespace ITPlanSolution
                     {
                         case PortfolioItemShapeType.GeometricShape:
                             {
-                                item.ShapeSource = AlfaPortfolioItem.ItemShapeSource.FixedSource;
+                                item.ShapeSource = AlfaPortfolioItem.ItemShapeSource.Enumeration;
 
                                 if (hasShapeName)
                                 {
@@ -410,7 +410,7 @@ namespace ITPlanSolution
                             }
                         case PortfolioItemShapeType.Icon:
                             {
-                                item.ShapeSource = AlfaPortfolioItem.ItemShapeSource.FixedIcon;
+                                item.ShapeSource = AlfaPortfolioItem.ItemShapeSource.Icon;
 
                                 if (hasIconName)
                                 {
@@ -602,7 +602,7 @@ namespace ITPlanSolution
                 {
                     foreach (var item in itemsByItemReference[pair.Key])
                     {
-                        item.ShapeSource = AlfaPortfolioItem.ItemShapeSource.FixedIcon;
+                        item.ShapeSource = AlfaPortfolioItem.ItemShapeSource.Icon;
                         item.ItemIcon = pair.Value;
                     }
                 }
