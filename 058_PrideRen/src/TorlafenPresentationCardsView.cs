@@ -52,8 +52,6 @@ namespace PrideRen
         {
             Stack,
             Flow,
-            /// Names that the callers use for Stack.
-            OneLineCardV = Stack,
         }
         #endregion
 

@@ -216,7 +216,7 @@ namespace Briritor.Extensions.Core.ChatBot.FacetSearch
             newSearch.ResultDataset = CreateCardsViewDataSet(reports);
 
             newSearch.ReportDef = new CardsViewReportDef();
-            newSearch.ReportDef.ControlLayout = AlfaPresentationCardsView.LayoutType.OneLineCardV;
+            newSearch.ReportDef.ControlLayout = AlfaPresentationCardsView.LayoutType.Stack;
             newSearch.ReportDef.CardWidth = 300;
             newSearch.ReportDef.ApplyCommonContainerSkin = true;
             newSearch.ReportDef.MaxValueItemWidth = 250;
