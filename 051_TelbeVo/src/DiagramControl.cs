@@ -356,10 +356,10 @@ public class DiagramControl : POControl
 		{
 			AlfaPresentationDiagram.ConnectorsDisplayModeType aMode = poDiagram.ConnectorsDisplayMode;
 			
-			if (aMode == AlfaPresentationDiagram.ConnectorsDisplayModeType.Disable)
+			if (aMode == AlfaPresentationDiagram.ConnectorsDisplayModeType.HideAll)
 				return false;
 			
-			else if (aMode == AlfaPresentationDiagram.ConnectorsDisplayModeType.All)
+			else if (aMode == AlfaPresentationDiagram.ConnectorsDisplayModeType.ShowAll)
 				return true;
 		
 			AlfaReference poRef = poDiagram.SelectedRef;
@@ -367,10 +367,10 @@ public class DiagramControl : POControl
 			if (AlfaReference.IsNullOrEmpty(poRef))
 				return false;
 		
-			if (aMode == AlfaPresentationDiagram.ConnectorsDisplayModeType.Entering && aLink.To != null)
+			if (aMode == AlfaPresentationDiagram.ConnectorsDisplayModeType.ShowIncomingForSelection && aLink.To != null)
 				return poRef.Equals(aLink.To.ObjRef);
 
-			if (aMode == AlfaPresentationDiagram.ConnectorsDisplayModeType.Leaving && aLink.From != null)
+			if (aMode == AlfaPresentationDiagram.ConnectorsDisplayModeType.ShowOutgoingForSelection && aLink.From != null)
 				return poRef.Equals(aLink.From.ObjRef);
 
 			if ((aLink.From != null) && (poRef.Equals(aLink.From.ObjRef)))
@@ -1124,8 +1124,8 @@ public class DiagramControl : POControl
       // The modes All and Disable fix connector visibility when the page is rendered, so they
       // never need a per-selection script.
       if (d.Diagram == null || d.Diagram.ConnectionsRendering != ConnectionsRenderingType.Automatic
-        || d.ConnectorsDisplayMode == AlfaPresentationDiagram.ConnectorsDisplayModeType.All
-        || d.ConnectorsDisplayMode == AlfaPresentationDiagram.ConnectorsDisplayModeType.Disable)
+        || d.ConnectorsDisplayMode == AlfaPresentationDiagram.ConnectorsDisplayModeType.ShowAll
+        || d.ConnectorsDisplayMode == AlfaPresentationDiagram.ConnectorsDisplayModeType.HideAll)
         return;
 
       // A temporary control is built only to get the same script variable name, so the script
@@ -1179,7 +1179,7 @@ public class DiagramControl : POControl
 
 			// Selected mode returns both the inputs and the outputs of a node. Entering returns
 			// only inputs, and Leaving returns only outputs.
-			if (mode == AlfaPresentationDiagram.ConnectorsDisplayModeType.Selected || mode == AlfaPresentationDiagram.ConnectorsDisplayModeType.Entering)
+			if (mode == AlfaPresentationDiagram.ConnectorsDisplayModeType.ShowAllForSelection || mode == AlfaPresentationDiagram.ConnectorsDisplayModeType.ShowIncomingForSelection)
 			{
 				foreach (AlfaDiagramLink currLink in dgrmobj.Inputs.Cast<AlfaDiagramLink>())
 				{
@@ -1187,7 +1187,7 @@ public class DiagramControl : POControl
 				}
 			}
 
-			if (mode == AlfaPresentationDiagram.ConnectorsDisplayModeType.Selected || mode == AlfaPresentationDiagram.ConnectorsDisplayModeType.Leaving)
+			if (mode == AlfaPresentationDiagram.ConnectorsDisplayModeType.ShowAllForSelection || mode == AlfaPresentationDiagram.ConnectorsDisplayModeType.ShowOutgoingForSelection)
 			{
 				foreach (AlfaDiagramLink currLink in dgrmobj.Outputs.Cast<AlfaDiagramLink>())
 				{

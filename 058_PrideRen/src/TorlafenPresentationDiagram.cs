@@ -36,12 +36,6 @@ namespace PrideRen
             ShowAllForSelection,
             ShowIncomingForSelection,
             ShowOutgoingForSelection,
-            /// Names that the callers use for HideAll and ShowAll.
-            None = HideAll, Disable = HideAll, HideAllConnectors = HideAll, Hidden = HideAll, ShowAllConnectors = ShowAll,
-            All = ShowAll, Shown = ShowAll, QueryBased = ShowAll,
-            /// Names that the callers use for the modes that show connectors of the selection.
-            Selected = ShowAllForSelection, AllOnSelection = ShowAllForSelection, Entering = ShowIncomingForSelection, IncomingOnSelection = ShowIncomingForSelection, Leaving = ShowOutgoingForSelection,
-            OutgoingOnSelection = ShowOutgoingForSelection,
         }
 
         public class NodeLegend

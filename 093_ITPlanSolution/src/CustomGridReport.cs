@@ -451,11 +451,11 @@ namespace ITPlanSolution
 		{
 			get
 			{
-				return this.reportSettings.ConnectionsDisplayMode == AlfaPresentationDiagram.ConnectorsDisplayModeType.ShowAllConnectors;
+				return this.reportSettings.ConnectionsDisplayMode == AlfaPresentationDiagram.ConnectorsDisplayModeType.ShowAll;
 			}
 			set
 			{
-				reportSettings.ConnectionsDisplayMode = value ? AlfaPresentationDiagram.ConnectorsDisplayModeType.ShowAllConnectors : AlfaPresentationDiagram.ConnectorsDisplayModeType.HideAllConnectors;
+				reportSettings.ConnectionsDisplayMode = value ? AlfaPresentationDiagram.ConnectorsDisplayModeType.ShowAll : AlfaPresentationDiagram.ConnectorsDisplayModeType.HideAll;
 			}
 		}
 
@@ -473,7 +473,7 @@ namespace ITPlanSolution
 				{
 					// Toggles between show-all and hide-all, applies it to the open diagram at
 					// once and stores it for this report name.
-					reportSettings.ConnectionsDisplayMode = reportSettings.ConnectionsDisplayMode == AlfaPresentationDiagram.ConnectorsDisplayModeType.ShowAllConnectors ? AlfaPresentationDiagram.ConnectorsDisplayModeType.HideAllConnectors : AlfaPresentationDiagram.ConnectorsDisplayModeType.ShowAllConnectors;
+					reportSettings.ConnectionsDisplayMode = reportSettings.ConnectionsDisplayMode == AlfaPresentationDiagram.ConnectorsDisplayModeType.ShowAll ? AlfaPresentationDiagram.ConnectorsDisplayModeType.HideAll : AlfaPresentationDiagram.ConnectorsDisplayModeType.ShowAll;
 					anObject.ConnectorsDisplayMode = reportSettings.ConnectionsDisplayMode;
 					reportSettings.Save(this.Cntx, reportDef.Name);
 				}

@@ -135,11 +135,11 @@ namespace ITPlanSolution
         private static readonly IDictionary<string, AlfaPresentationDiagram.ConnectorsDisplayModeType> _mapConnectionButtonNameToConnectorDisplayMode =
             new Dictionary<string, AlfaPresentationDiagram.ConnectorsDisplayModeType>
                 {
-                    { ConnectionsShowAllButtonName, AlfaPresentationDiagram.ConnectorsDisplayModeType.All },
-                    { ConnectionsHideAllButtonName, AlfaPresentationDiagram.ConnectorsDisplayModeType.None },
-                    { ConnectionsShowAllOnSelButtonName, AlfaPresentationDiagram.ConnectorsDisplayModeType.AllOnSelection },
-                    { ConnectionsShowIncomingOnSelButtonName, AlfaPresentationDiagram.ConnectorsDisplayModeType.IncomingOnSelection },
-                    { ConnectionsShowOutgoingOnSelButtonName, AlfaPresentationDiagram.ConnectorsDisplayModeType.OutgoingOnSelection },
+                    { ConnectionsShowAllButtonName, AlfaPresentationDiagram.ConnectorsDisplayModeType.ShowAll },
+                    { ConnectionsHideAllButtonName, AlfaPresentationDiagram.ConnectorsDisplayModeType.HideAll },
+                    { ConnectionsShowAllOnSelButtonName, AlfaPresentationDiagram.ConnectorsDisplayModeType.ShowAllForSelection },
+                    { ConnectionsShowIncomingOnSelButtonName, AlfaPresentationDiagram.ConnectorsDisplayModeType.ShowIncomingForSelection },
+                    { ConnectionsShowOutgoingOnSelButtonName, AlfaPresentationDiagram.ConnectorsDisplayModeType.ShowOutgoingForSelection },
                 };
 
         public static AlfaPresentationDiagram.ConnectorsDisplayModeType ExecuteConnectionActionIfAny(string aButtonName, AlfaPresentationDiagram aDiagram, AlfaPresentationDiagram.ConnectorsDisplayModeType aCurrentConnectionsDisplayMode)

@@ -135,7 +135,7 @@ namespace ITPlanSolution
                     case "btnShowHideConnections":
                         // Toggles between Shown and Hidden, applies it to the open diagram and
                         // saves it under the report name so it persists.
-                        reportSettings.ConnectionsDisplayMode = (reportSettings.ConnectionsDisplayMode == AlfaPresentationDiagram.ConnectorsDisplayModeType.Shown ? AlfaPresentationDiagram.ConnectorsDisplayModeType.Hidden : AlfaPresentationDiagram.ConnectorsDisplayModeType.Shown);    
+                        reportSettings.ConnectionsDisplayMode = (reportSettings.ConnectionsDisplayMode == AlfaPresentationDiagram.ConnectorsDisplayModeType.ShowAll ? AlfaPresentationDiagram.ConnectorsDisplayModeType.HideAll : AlfaPresentationDiagram.ConnectorsDisplayModeType.ShowAll);    
                         anObject.ConnectorsDisplayMode = reportSettings.ConnectionsDisplayMode;
                         reportSettings.Save(Cntx, reportDef.Name);
                         break;
