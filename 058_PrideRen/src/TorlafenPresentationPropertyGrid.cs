@@ -33,8 +33,6 @@ namespace PrideRen
             Memebers,
             Methods,
             Properties = 2,
-            /// Names that the callers use for Properties.
-            ctProperties = Properties,
             }
         //
         public enum ViewTypes
