@@ -87,7 +87,7 @@ public class IntegrationConnectionDetails_Editor : AlfaExecutable
         try
         {
             anObject.IsOneValueEditor = true;
-            anObject.ViewType = AlfaPresentationPropertyGrid.ViewTypes.AttributesInCategories;
+            anObject.ViewType = AlfaPresentationPropertyGrid.ViewTypes.Categorized;
 
             var dict = new GenericAttributeDictionary
             {

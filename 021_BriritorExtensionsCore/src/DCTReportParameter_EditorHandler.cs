@@ -118,7 +118,7 @@ namespace Briritor.Extensions.Core
                 }
             }
              anObject.Caption = report.Caption;
-            anObject.ViewType = PrideRen.AlfaPresentationPropertyGrid.ViewTypes.Attributes;
+            anObject.ViewType = PrideRen.AlfaPresentationPropertyGrid.ViewTypes.Alphabetical;
             anObject.HasMethodTab = false;
             // The grid edits a descriptor over the technical dictionary built from attrs. Values
             // reach attrs only as far as that dictionary shares its attribute objects.

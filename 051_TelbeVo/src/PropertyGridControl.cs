@@ -130,7 +130,7 @@ namespace TelbeVo
 			button.AddClass("po_toolbar_btn fcs pg_switchView");
 			button.Attributes["oper"] = "PropertyGrid_SwitchView";
 			GenericControl img = button.CreateControl("img");
-			if(this.poPropGrid.ViewType == AlfaPresentationPropertyGrid.ViewTypes.ptSorted)
+			if(this.poPropGrid.ViewType == AlfaPresentationPropertyGrid.ViewTypes.Alphabetical)
 			{
 				img.Attributes["src"] = AlfaRunTimeEnv.GetSystemIconFullPath("pg_toolbtn_cat.gif");
 				button.Attributes["title"] = AlfaCore.Tr.Translate("Switch to Categories");
@@ -224,7 +224,7 @@ namespace TelbeVo
 			//... end
 
 			//check if sorted or without categories and display ...
-			if(anObj.Parent != null || this.poPropGrid.ViewType == AlfaPresentationPropertyGrid.ViewTypes.ptSorted)
+			if(anObj.Parent != null || this.poPropGrid.ViewType == AlfaPresentationPropertyGrid.ViewTypes.Alphabetical)
 			{
 				for(int i = 0; i < allPropDescriptors.Count; i++)
 					this.CreatePropertyRow(allPropDescriptors[i]);

@@ -38,10 +38,7 @@ namespace PrideRen
         public enum ViewTypes
             {
             Categorized,
-            Alphabetical,
-            /// Names that the callers use for Categorized and Alphabetical.
-            AttributesInCategories = Categorized, MIXED = Categorized, Settings = Categorized, ptSorted = Alphabetical, Attributes = Alphabetical,
-            ATTRIBUTES_ONLY = Alphabetical, List = Alphabetical,
+            Alphabetical
             }
         //
         public const string EventTag = "prop_grid";

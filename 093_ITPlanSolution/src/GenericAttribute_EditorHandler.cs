@@ -167,7 +167,7 @@ namespace ITPlanSolution {
             {
                 //Separate to value editor, but include them in properties
                 anObject.IsOneValueEditor = true;
-                anObject.ViewType = AlfaPresentationPropertyGrid.ViewTypes.ATTRIBUTES_ONLY;
+                anObject.ViewType = AlfaPresentationPropertyGrid.ViewTypes.Alphabetical;
                 // make a dictionary with all attributes
                 GenericAttributeDictionary attrs = new GenericAttributeDictionary();
                 attrs.Add(attr.Name, attr);

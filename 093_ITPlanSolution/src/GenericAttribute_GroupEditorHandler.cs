@@ -73,7 +73,7 @@ namespace ITPlanSolution {
             try
             {
                 //Include both Value + Properties in one editor
-                anObject.ViewType = AlfaPresentationPropertyGrid.ViewTypes.MIXED;
+                anObject.ViewType = AlfaPresentationPropertyGrid.ViewTypes.Categorized;
                 anObject.HasMethodTab = false;
 
                 // turn UI to tech

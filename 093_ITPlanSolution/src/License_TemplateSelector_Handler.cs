@@ -99,7 +99,7 @@ namespace ITPlanSolution
             _attrs = GetAttributesForEdit(anRefTemplate, anExistingGenericAttribute, anLicMode);
 
             anObject.Caption = GetTemplateDescription(anRefTemplate);
-            anObject.ViewType = AlfaPresentationPropertyGrid.ViewTypes.List;
+            anObject.ViewType = AlfaPresentationPropertyGrid.ViewTypes.Alphabetical;
             anObject.HasMethodTab = false;
 
             anObject.SelectedObject = null;

@@ -195,7 +195,7 @@ namespace ITPlanSolution
                     anObject.LastEditedValue = null;
                 }
                 anObject.IsOneValueEditor = true;
-                anObject.ViewType = AlfaPresentationPropertyGrid.ViewTypes.Settings;
+                anObject.ViewType = AlfaPresentationPropertyGrid.ViewTypes.Categorized;
                 UIStyleAttributeDictionary aDict = new UIStyleAttributeDictionary();
                 aDict.Add(attr.Name, attr);
                 // Image attributes get an extra Upload entry beside the value.
