@@ -116,7 +116,7 @@ namespace TelbeVo {
 
             GenericControl l1 = this.CreateToolBars(divPubObjectsPanel);
 
-            if (publication.PublicationViewMode == AlfaPresentationPublication.PublicationViewModes.IndividualFiles) {
+            if (publication.PublicationViewMode == AlfaPresentationPublication.PublicationViewModes.Details) {
                 AlfaDataSet indDocuments = publication.DataSet;
                 if (!AlfaDataSet.IsNullOrEmpty(indDocuments)) {
                     // A result of -1 means the dataset has no Legacy column, and then every tile
@@ -173,7 +173,7 @@ namespace TelbeVo {
 
             // In individual-files mode the selection is rebuilt from ev.Result. An empty result
             // clears it, and the toolbar enabler script is then refreshed.
-            if (publication.PublicationViewMode == AlfaPresentationPublication.PublicationViewModes.IndividualFiles) {
+            if (publication.PublicationViewMode == AlfaPresentationPublication.PublicationViewModes.Details) {
                 if (!string.IsNullOrEmpty(ev.Result)) {
                     publication.DataSet.ClearSelect();
                     // ev.Result is expected to hold references separated by single spaces, one per

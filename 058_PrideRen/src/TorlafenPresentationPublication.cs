@@ -844,9 +844,7 @@ namespace PrideRen
         public enum PublicationViewModes
         {
             Icons = 0,
-            Details = 1,
-            /// Names that the callers use for Details (one line per file).
-            IndividualFiles = Details,
+            Details = 1
         }
 
         /// <summary>
