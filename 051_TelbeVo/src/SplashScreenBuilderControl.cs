@@ -211,7 +211,7 @@ namespace TelbeVo
             rtrn.ID = GetPageDivId(aBuilder);
             rtrn.AddClass("ssb_page");
             rtrn.AddClass("ssb_selectable");
-            rtrn.Attributes[SelTypeClientAttibuteName] = PrideRen.AlfaPresentationSplashScreenBuilder.SelectionType.PageDiv.ToString();
+            rtrn.Attributes[SelTypeClientAttibuteName] = PrideRen.AlfaPresentationSplashScreenBuilder.SelectionType.PagePane.ToString();
 
             GenericControl ctrlsDiv = rtrn.CreateControl("div");
 
@@ -223,7 +223,7 @@ namespace TelbeVo
                 ctrlDiv.ID = GetCtrlDivId(viewCtrl);
                 ctrlDiv.Attributes["name"] = viewCtrl.Def.Name;
                 ctrlDiv.InnerText = StringExtensions.CleanInvalidXmlChars(viewCtrl.Caption);
-                ctrlDiv.Attributes[SelTypeClientAttibuteName] = PrideRen.AlfaPresentationSplashScreenBuilder.SelectionType.ViewControl.ToString();
+                ctrlDiv.Attributes[SelTypeClientAttibuteName] = PrideRen.AlfaPresentationSplashScreenBuilder.SelectionType.ViewCtrl.ToString();
             }
             GenericControl resizeDiv = ctrlsDiv.CreateControl("div");
             resizeDiv.AddClass("ssb_resize_div");
@@ -395,17 +395,17 @@ namespace TelbeVo
                 oc.HtmlSourceType = HtmlSourceType.InnerHtml;
                 AddClientSetupMouseEventsScript(anOwner, sender);
             }
-            if (resp.Selection != PrideRen.AlfaPresentationSplashScreenBuilder.SelectionType.None)
+            if (resp.Selection != PrideRen.AlfaPresentationSplashScreenBuilder.SelectionType.Unknown)
             {
                 switch (resp.Selection)
                 {
                     case PrideRen.AlfaPresentationSplashScreenBuilder.SelectionType.DesignPane:
                         SelectDesignPane(anOwner, sender);
                         break;
-                    case PrideRen.AlfaPresentationSplashScreenBuilder.SelectionType.PageDiv:
+                    case PrideRen.AlfaPresentationSplashScreenBuilder.SelectionType.PagePane:
                         SelectPagePane(anOwner, sender);
                         break;
-                    case PrideRen.AlfaPresentationSplashScreenBuilder.SelectionType.ViewControl:
+                    case PrideRen.AlfaPresentationSplashScreenBuilder.SelectionType.ViewCtrl:
                         SelectViewControl(anOwner, sender);
                         break;
                 }

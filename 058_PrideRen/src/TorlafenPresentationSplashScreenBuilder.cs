@@ -35,9 +35,7 @@ namespace PrideRen
 			Unknown,
 			DesignPane,
 			PagePane,
-			ViewCtrl,
-			/// Names that the callers use for the selection kinds.
-			None = Unknown, PageDiv = PagePane, ViewControl = ViewCtrl,
+			ViewCtrl
 		}
 
 		/// <summary>
