@@ -40,10 +40,7 @@ namespace PrideRen
         /// <summary>
         /// Radar chart render type definition enumeration
         /// </summary>
-        public enum RenderTypeEnum : byte { Radar = 1, RadarLine, Polar,
-            /// Names that the callers use for Radar and RadarLine.
-            Stacked = Radar, Line = RadarLine,
-           }
+        public enum RenderTypeEnum : byte { Radar = 1, RadarLine, Polar }
 
         /// <summary>
         /// Creates new instance of <see cref="TorlafenRadarchartGraphics"/> 

@@ -1402,9 +1402,9 @@ namespace ITPlanSolution
         return;
 
       var radarChart = new AlfaRadarchartGraphics();
-      radarChart.RenderType = AlfaRadarchartGraphics.RenderTypeEnum.Stacked;
+      radarChart.RenderType = AlfaRadarchartGraphics.RenderTypeEnum.Radar;
       if (bAsLine)
-        radarChart.RenderType = AlfaRadarchartGraphics.RenderTypeEnum.Line;
+        radarChart.RenderType = AlfaRadarchartGraphics.RenderTypeEnum.RadarLine;
 
       for (int i = 0; i < bgObject.XValues.Count; i++)
         radarChart.ChartData.XAxis.Add(bgObject.XValues[i].Image);
