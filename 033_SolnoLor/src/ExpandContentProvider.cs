@@ -1345,7 +1345,7 @@ namespace SolnoLor
 				lPDataSet.Id = "dummy";
 				lPDataSet.Init();
 				lPDataSet.DataSet = lDataSet;
-				lPDataSet.RenderForWebExport = WebExportRenderingOptions.Report;
+				lPDataSet.RenderForWebExport = WebExportRenderingOptions.DisableAll;
 
 				DataSetControl lControl = new DataSetControl(this, lPDataSet);
 				lControl.ActiveDS = false;

@@ -39,7 +39,7 @@ namespace TelbeVo
       
         // The fitted size is used only for image export with FitToRenderingSize set. It marks the
         // object for a temporary resize and PreRender in CreateContent.
-        if (bg.RenderForWebExport.HasFlag(WebExportRenderingOptions.AsImage) && settings.FitToRenderingSize)
+        if (bg.RenderForWebExport.HasFlag(WebExportRenderingOptions.DisableAdjustingSize) && settings.FitToRenderingSize)
         {
           _controlSize = settings.GetFittedSize(bgObject.Width, bgObject.Height);
           objectWidth = _controlSize.Width;
@@ -93,7 +93,7 @@ namespace TelbeVo
         {"poID", bg.Id},
         {"mainDiv", contentDivId},
         {"modalLevel", owner.PresentationManager.ModalLevel },
-        {"renderForExport", presObj.RenderForWebExport.HasFlag(WebExportRenderingOptions.AsImage)},
+        {"renderForExport", presObj.RenderForWebExport.HasFlag(WebExportRenderingOptions.DisableAdjustingSize)},
         {"needCommitSelection", presObj.Control.IsMaster },
         {"devExpressJsonOptions", jsonOptions }
       };
@@ -127,7 +127,7 @@ namespace TelbeVo
           {"poID", bg.Id},
           {"mainDiv", contentDivId},
           {"modalLevel", owner.PresentationManager.ModalLevel },
-          {"renderForExport", presObj.RenderForWebExport.HasFlag(WebExportRenderingOptions.AsImage)},
+          {"renderForExport", presObj.RenderForWebExport.HasFlag(WebExportRenderingOptions.DisableAdjustingSize)},
           {"needCommitSelection", presObj.Control.IsMaster }
         };
 
@@ -195,7 +195,7 @@ namespace TelbeVo
 
           // The hidden POTool gives the client toolbar its legend and print actions, and it exists
           // only for native rendering.
-          if (presObj.RenderForWebExport == WebExportRenderingOptions.Native)
+          if (presObj.RenderForWebExport == WebExportRenderingOptions.None)
           {
             POTool poTool = new POTool(owner, PO, ID);
             poTool.HasLegend = PO.HasLegend;
@@ -218,7 +218,7 @@ namespace TelbeVo
 
           //2023.06.20 - ccstatistical charts cannot fit inside the client screen area and require a SVG generated inside owner
           //The sizes must be retrieved after the SVG generation.
-          if (presObj.RenderForWebExport != WebExportRenderingOptions.Native)
+          if (presObj.RenderForWebExport != WebExportRenderingOptions.None)
           {
             // Exports read back the size actually used, which may differ from the stored size
             // after clamping or fitting.

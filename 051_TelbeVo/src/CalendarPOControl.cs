@@ -89,7 +89,7 @@ namespace TelbeVo
       GenericControl container = this;
 
       // With bPrintVersion false this is always true, so the toolbar container is always used.
-      if (presObj.RenderForWebExport == WebExportRenderingOptions.Native || bPrintVersion == false)
+      if (presObj.RenderForWebExport == WebExportRenderingOptions.None || bPrintVersion == false)
         container = CreateToolBars();
 
       // The toolbars are still created when no calendar exists, but nothing else is rendered.
@@ -108,7 +108,7 @@ namespace TelbeVo
         //ContentDiv
         GenericControl contentDiv = CreateContentDiv(container);
 
-        if (presObj.RenderForWebExport == WebExportRenderingOptions.Native || bPrintVersion == false)
+        if (presObj.RenderForWebExport == WebExportRenderingOptions.None || bPrintVersion == false)
         {
           POTool poTool = new POTool(owner, PO, ID);
           poTool.HasLegend = PO.HasLegend;

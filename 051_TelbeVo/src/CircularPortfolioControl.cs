@@ -32,7 +32,7 @@ namespace TelbeVo {
 
        // For HTML export with fit-to-size, the fitted size is stored here and applied to the
        // graphics only while rendering.
-       if (presObj.RenderForWebExport.HasFlag(WebExportRenderingOptions.Html) && renderSettings.FitToRenderingSize) {
+       if (presObj.RenderForWebExport.HasFlag(WebExportRenderingOptions.DisableAdjustingSize) && renderSettings.FitToRenderingSize) {
             Size matrixSize = renderSettings.GetFittedSize(this.portfolio.Width, this.portfolio.Height);
             this.contentWidth = matrixSize.Width;
             this.contentHeight = matrixSize.Height;
@@ -154,7 +154,7 @@ namespace TelbeVo {
               { "selectionOutlineColor",   this.portfolio.SelectionOutlineColor != Color.Empty ?
                                            AlfaColorTranslator.ToHtml(this.portfolio.SelectionOutlineColor) : string.Empty},
               { "selectionOutlineWidth",   this.portfolio.SelectionOutlineWidth},
-              { "isWebExport",             presObj.RenderForWebExport.HasFlag(WebExportRenderingOptions.Html)},
+              { "isWebExport",             presObj.RenderForWebExport.HasFlag(WebExportRenderingOptions.DisableAdjustingSize)},
               { "isAnimation",             _bAnimate },
           };
 

@@ -232,7 +232,7 @@ namespace TelbeVo
             bool isDefault = false;
 
             bool showTool = dataTablePO.HasLegend || isDefault || (dataTablePO as PageableDataSetBasedPO).Pager.PageCount >= 1 ;
-            if (!showTool && dataTablePO.RenderForWebExport != WebExportRenderingOptions.Include)
+            if (!showTool && dataTablePO.RenderForWebExport != WebExportRenderingOptions.None)
                 return null;
             POTool tool = new POTool(owner, this.PO, this.ID);
             tool.HasLegend = dataTablePO.HasLegend;

@@ -154,7 +154,7 @@ public class DiagramControl : POControl
           // Selector ids are joined with "|" into one attribute.
           Attributes["selectors"] = selectors.ToString("|");
 					
-          if (PO.RenderForWebExport == WebExportRenderingOptions.Interactive)
+          if (PO.RenderForWebExport == WebExportRenderingOptions.None)
           {
             POTool tool = new POTool(owner, PO, ID);
             tool.HasLegend = PO.HasLegend;

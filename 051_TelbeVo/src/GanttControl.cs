@@ -61,7 +61,7 @@ namespace TelbeVo
 
 			// Animation is turned off when rendering outer HTML for web export, because that
 			// output has no client script to run the transition.
-			bAnimate = PO.IsAnimationEnabled && (PO.RenderForWebExport & WebExportRenderingOptions.OuterHTML) == 0;
+			bAnimate = PO.IsAnimationEnabled && (PO.RenderForWebExport & WebExportRenderingOptions.DisableAnimation) == 0;
 		}
 
 		#endregion

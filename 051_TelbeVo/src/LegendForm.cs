@@ -64,7 +64,7 @@ namespace TelbeVo
                 // The fade is added only when the presentation object has animations enabled and
                 // the export options do not disable them; with no presentation object the dialog
                 // never fades.
-                if (!legend.PresObject.RenderForWebExport.HasFlag(WebExportRenderingOptions.WebExportDisableAnimations) && legend.PresObject.IsAnimationEnabled)
+                if (!legend.PresObject.RenderForWebExport.HasFlag(WebExportRenderingOptions.DisableAnimation) && legend.PresObject.IsAnimationEnabled)
                     dlgFrame.Style["transition"] = "opacity 1s linear";
             }
             GenericControl div = aViewDiv.CreateControl("div");

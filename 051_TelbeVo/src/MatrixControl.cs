@@ -183,7 +183,7 @@ namespace TelbeVo
 
                     // The tool is added only when there are cells and the matrix renders to the
                     // view.
-                    if (matrix.Cells.Count > 0 && matrix.RenderForWebExport == WebExportRenderingOptions.RenderToView)
+                    if (matrix.Cells.Count > 0 && matrix.RenderForWebExport == WebExportRenderingOptions.None)
                     {
                         POTool tool = new POTool(owner, PO, this.ID);
                         tool.HasLegend = PO.HasLegend;

@@ -36,7 +36,7 @@ namespace TelbeVo
                 PORenderSettings ps = presObj.RenderSettings;
                 // Scaled web exports fit the graphic into the render size; the fitted size is
                 // pushed into the graphic only while content is being built.
-                if (presObj.RenderForWebExport.HasFlag(PrideRen.WebExportRenderingOptions.Scaled) && ps.FitToRenderingSize)
+                if (presObj.RenderForWebExport.HasFlag(PrideRen.WebExportRenderingOptions.DisableAdjustingSize) && ps.FitToRenderingSize)
                 {
                     var size = ps.GetFittedSize(_gr.Width, _gr.Height);
                     this.contentWidth = size.Width;

@@ -42,7 +42,7 @@ namespace TelbeVo
 
                 PORenderSettings settings = presObj.RenderSettings;
 
-                if (this.presObj.RenderForWebExport.HasFlag(WebExportRenderingOptions.WebExportPO) && settings.FitToRenderingSize)
+                if (this.presObj.RenderForWebExport.HasFlag(WebExportRenderingOptions.DisableAdjustingSize) && settings.FitToRenderingSize)
                 {
                     _fittedSize = settings.GetFittedSize(portfolio.Width, portfolio.Height);
                     _needResize = true;
@@ -194,7 +194,7 @@ namespace TelbeVo
                     { "mainDiv", mainDiv},
                     { "selectionOutlineColor", portfolio.SelectionOutlineColor != System.Drawing.Color.Empty ? AlfaColorTranslator.ToHtml(portfolio.SelectionOutlineColor) : string.Empty },
                     { "selectionOutlineWidth", portfolio.SelectionOutlineWidth },
-                    { "isWebExport", PO.RenderForWebExport.HasFlag(WebExportRenderingOptions.WebExportPO) },
+                    { "isWebExport", PO.RenderForWebExport.HasFlag(WebExportRenderingOptions.DisableAdjustingSize) },
                     { "isAnimationEnabled", (PO.IsAnimationEnabled && PO.RenderForWebExport == WebExportRenderingOptions.None) }
                 };
                 scr.AppendLine("alfapublicationservices.registerRenderingObject();");
@@ -214,7 +214,7 @@ namespace TelbeVo
 		/// </summary>
 		protected void CreatePortfolio(GenericControl aParent)
 		{
-            this.bFixedSize = PO.RenderForWebExport.HasFlag(WebExportRenderingOptions.WebExportPO) && viewMode != ObjectViewMode.Print;
+            this.bFixedSize = PO.RenderForWebExport.HasFlag(WebExportRenderingOptions.DisableAdjustingSize) && viewMode != ObjectViewMode.Print;
 		    using (new TemporaryCultureSwitcher(null))
 		    {
                 int minTextHeight = this.minTextHeight;

@@ -41,7 +41,7 @@ namespace TelbeVo
                 var settings = presObj.RenderSettings;
                 // Fitting applies only when the export is responsive and the settings ask for it.
                 // The flag tells CreateContent to draw temporarily at the fitted size.
-                if (presObj.RenderForWebExport.HasFlag(WebExportRenderingOptions.Responsive) && settings.FitToRenderingSize)
+                if (presObj.RenderForWebExport.HasFlag(WebExportRenderingOptions.DisableAdjustingSize) && settings.FitToRenderingSize)
                 {
                     var renderSize = settings.GetFittedSize(_plotData.Width, _plotData.Height);
                     contentWidth = renderSize.Width;
@@ -107,7 +107,7 @@ namespace TelbeVo
 
                         // The hidden tool is added only when rendering outside web export, since
                         // exported pages have no print or legend handling.
-                        if (PO.RenderForWebExport == WebExportRenderingOptions.Off)
+                        if (PO.RenderForWebExport == WebExportRenderingOptions.None)
                         {
                             POTool poTool = new POTool(owner, PO, ID);
                             poTool.HasLegend = PO.HasLegend;
@@ -127,7 +127,7 @@ namespace TelbeVo
                     if (bInsertScript)
                         AddEmbeddedScripts();
 
-                    if (presObj.RenderForWebExport != WebExportRenderingOptions.Off)
+                    if (presObj.RenderForWebExport != WebExportRenderingOptions.None)
                     {
                         // Exported pages record the size actually used, before the finally block
                         // restores the original width and height.
@@ -160,7 +160,7 @@ namespace TelbeVo
                     {"mainDiv", _mainDiv},
                     {"selectionOutlineColor", _plotData.SelectionOutlineColor != System.Drawing.Color.Empty? AlfaColorTranslator.ToHtml(_plotData.SelectionOutlineColor) : string.Empty},
                     {"selectionOutlineWidth", _plotData.SelectionOutlineWidth},
-                    {"isWebExport", presObj.RenderForWebExport.HasFlag(WebExportRenderingOptions.Responsive) ? true : false },
+                    {"isWebExport", presObj.RenderForWebExport.HasFlag(WebExportRenderingOptions.DisableAdjustingSize) ? true : false },
                 };
 
                 string scr = string.Format("{0} = new SunrayDiagram({1});\n", varName, JsonConvert.SerializeObject(paramters));

@@ -41,7 +41,7 @@ public class TechnologyAdoptionPhaseDiagramControl : POControl
             var renderSettings = presObj.RenderSettings;
             // Fitting to the rendering size applies only to web export with scripts included;
             // every other mode keeps the graphic's own size.
-            if (presObj.RenderForWebExport.HasFlag(WebExportRenderingOptions.IncludeScripts) && renderSettings.FitToRenderingSize)
+            if (presObj.RenderForWebExport.HasFlag(WebExportRenderingOptions.DisableAdjustingSize) && renderSettings.FitToRenderingSize)
             {
                 var fittedSize = renderSettings.GetFittedSize(_gr.Width, _gr.Height);
 

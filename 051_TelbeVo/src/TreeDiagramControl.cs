@@ -38,7 +38,7 @@ namespace TelbeVo
 			pageSize = anOwner.ScreenSize;
 			ClassName = "jsobj po";
 			// Animation is only applied when rendering for web export with animation enabled.
-			bAnimate = PO.IsAnimationEnabled && PO.RenderForWebExport == WebExportRenderingOptions.Yes;
+			bAnimate = PO.IsAnimationEnabled && PO.RenderForWebExport == WebExportRenderingOptions.None;
 		}
 		public Size PageSize
 		{
@@ -97,7 +97,7 @@ namespace TelbeVo
 
 				GenericControl divContainer = CreateContentDiv(jsPOControl);
 
-				if (PO.RenderForWebExport == WebExportRenderingOptions.Yes)
+				if (PO.RenderForWebExport == WebExportRenderingOptions.None)
 				{
 					POTool poTool = new POTool(owner, PO, ID);
 					poTool.HasLegend = PO.HasLegend;
