@@ -75,7 +75,7 @@ namespace PrideRen.LegacyHTML
         /// <summary>
         /// Blocks are kept in the order they are added, and GetModel emits them in that order.
         /// </summary>
-        public void AddHTMLBlock(string aSourceId, GenericControl control, LegacyHtmlInsertType insertType = LegacyHtmlInsertType.ReplaceContent)
+        public void AddHTMLBlock(string aSourceId, GenericControl control, LegacyHtmlInsertType insertType = LegacyHtmlInsertType.InnerHtml)
         {
             HtmlBlock el = new HtmlBlock(aSourceId, control, insertType);
             blocks.Add(el);

@@ -21,8 +21,5 @@ namespace MibeNor.Model.Common
         AfterEnd = 4,
         Update = 5,
         BeforeEnd = 6,
-        ReplaceContent = InnerHtml,
-        /// Names that the callers use for AddItem.
-        ItemAdd = AddItem,
     }
 }

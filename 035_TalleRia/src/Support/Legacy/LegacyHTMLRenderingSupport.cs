@@ -25,7 +25,7 @@ namespace TalleRia.Support.Legacy
                 case LegacyHtmlInsertType.OuterHtmlKeepStyle:
                     insType = "outer-keep-style";
                     break;
-                case LegacyHtmlInsertType.ItemAdd:
+                case LegacyHtmlInsertType.AddItem:
                     insType = "additem";
                     break;
             }
