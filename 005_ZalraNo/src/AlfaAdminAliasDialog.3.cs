@@ -503,7 +503,7 @@ namespace ZalraNo
 			httpVariable.Enabled = false;
 			switch (aMode)
 			{
-				case AuthenticationModes.External:
+				case AuthenticationModes.ExternalSource:
 					authenticationExtSrc.Enabled = true;
 					authenticationSiteClient.Enabled = true;
 					authenticationSiteServer.Enabled = false;
@@ -513,16 +513,16 @@ namespace ZalraNo
 						authenticationSiteClient.Checked = true;
 					}
 					break;
-				case AuthenticationModes.HTTPVariable:
+				case AuthenticationModes.SSO_Portal:
 					httpVariable.Enabled = true;
 					break;
-				case AuthenticationModes.ClientCertificate:
+				case AuthenticationModes.SSO_Certificates:
 					certFormat.Enabled = true;
 					certAttr.Enabled = true;
 					certPrefix.Enabled = true;
 					certSuffix.Enabled = true;
 					break;
-				case AuthenticationModes.Redirect:
+				case AuthenticationModes.SSO_FederatedAuthentication:
 					edtRequestCredentialsUrl.Enabled = true;
 					break;
 			}

@@ -1567,7 +1567,7 @@ namespace BradaNex
 					, RunAdif = false
 					, UpdateWFT = true
 				}
-				, AuthConfiguration = { AuthenticationMode = AuthenticationModes.Default
+				, AuthConfiguration = { AuthenticationMode = AuthenticationModes.Standard
 				, AuthenticationSite = ExecutionSites.None
 				, AuthenticationExternalSource = ""
 				, CertificateAttribute = ""
@@ -1722,7 +1722,7 @@ namespace BradaNex
 					, RunAdif = true
 					, UpdateWFT = true
 				}
-				, AuthConfiguration = { AuthenticationMode = AuthenticationModes.Default
+				, AuthConfiguration = { AuthenticationMode = AuthenticationModes.Standard
 				, AuthenticationSite = ExecutionSites.None
 				, AuthenticationExternalSource = ""
 				, CertificateAttribute = ""
@@ -1864,7 +1864,7 @@ namespace BradaNex
 					, RunAdif = false
 					, UpdateWFT = true
 				}
-				, AuthConfiguration = { AuthenticationMode = AuthenticationModes.Default
+				, AuthConfiguration = { AuthenticationMode = AuthenticationModes.Standard
 				, AuthenticationSite = ExecutionSites.None
 				, AuthenticationExternalSource = ""
 				, CertificateAttribute = ""
@@ -1983,7 +1983,7 @@ namespace BradaNex
 					, UpdateWFT = true
 				}
 				
-				, AuthConfiguration = { AuthenticationMode = AuthenticationModes.Default
+				, AuthConfiguration = { AuthenticationMode = AuthenticationModes.Standard
 				, AuthenticationSite = ExecutionSites.None
 				, AuthenticationExternalSource = ""
 				, CertificateAttribute = ""

@@ -1015,7 +1015,7 @@ namespace SolnoLor
                 InitExtensions();
 
                 // A failure here is only logged as a warning, because the table may already exist.
-                if (_alias.AuthConfiguration.AuthenticationMode == AuthenticationModes.AzureAD)
+                if (_alias.AuthConfiguration.AuthenticationMode == AuthenticationModes.SSO_AAD)
                 {
                     try
                     {

@@ -273,7 +273,7 @@ namespace SolnoLor
                         {
                             // Applies only to forms and Azure AD sign-in; other modes keep the
                             // session here.
-                            if ((FormsAuthentication.IsEnabled && AlfaRunTimeEnv.Alias.AuthConfiguration.AuthenticationMode == AuthenticationModes.Forms) || AlfaRunTimeEnv.Alias.AuthConfiguration.AuthenticationMode == AuthenticationModes.AzureAD)
+                            if ((FormsAuthentication.IsEnabled && AlfaRunTimeEnv.Alias.AuthConfiguration.AuthenticationMode == AuthenticationModes.Standard) || AlfaRunTimeEnv.Alias.AuthConfiguration.AuthenticationMode == AuthenticationModes.SSO_AAD)
                             {
                                 // Removed from the registry first so a later request with this
                                 // session id no longer finds a pending logout.

@@ -151,7 +151,7 @@ namespace ZalvaLix
                 // Unless the mode is AlfaNetDefault (case-insensitive), attribute-routed
                 // controllers are mapped with anonymous access; a missing mode counts as not
                 // default.
-                if (string.IsNullOrWhiteSpace(authenticationMode) || !authenticationMode.Equals(AuthenticationModes.AlfaNetDefault.ToString(), StringComparison.OrdinalIgnoreCase))
+                if (string.IsNullOrWhiteSpace(authenticationMode) || !authenticationMode.Equals(AuthenticationModes.Standard.ToString(), StringComparison.OrdinalIgnoreCase))
                 {
                     app.UseEndpoints(endpoints =>
                     {

@@ -192,7 +192,7 @@ namespace TelbeVo
             // When not in integrated mode, the forgot-password button is hidden unless single
             // sign-on is on and relogin is allowed. The check further down can only hide it
             // further.
-            if (this.owner.MainModelSource.Alias.AuthConfiguration.AuthenticationMode != MibeNor.Model.Configuration.AuthenticationModes.Integrated &&
+            if (this.owner.MainModelSource.Alias.AuthConfiguration.AuthenticationMode != MibeNor.Model.Configuration.AuthenticationModes.Windows &&
                 (!this.owner.MainModelSource.Alias.SingleSignOn || !this.owner.MainModelSource.Alias.ServerOptions.AllowRelogin))
             {
                 btn2.Disabled = true;

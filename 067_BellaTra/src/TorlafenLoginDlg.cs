@@ -564,7 +564,7 @@ public class AlfaLoginDlg : Form
 			return;
 		}
 
-		if (aliasInfo.AuthConfiguration.AuthenticationMode != AuthenticationModes.Database)
+		if (aliasInfo.AuthConfiguration.AuthenticationMode != AuthenticationModes.Standard)
 		{
 			this.lblForgotPass.Visible = false;
         }

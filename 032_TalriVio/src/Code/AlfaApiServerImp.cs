@@ -203,7 +203,7 @@ namespace TalriVio.Code
                     AlfaMSTeamsConfigurationManager.Reset();
                     InitExtensions();
 
-                    if (_alias.AuthConfiguration.AuthenticationMode == AuthenticationModes.AzureAD)
+                    if (_alias.AuthConfiguration.AuthenticationMode == AuthenticationModes.SSO_AAD)
                     {
                         try
                         {

@@ -392,7 +392,7 @@ namespace SolnoLor.Common
 					}
 					else if (PageUrl.Contains(BriritorPageStructure.EnforceStandardLoginUrlParam + "=true"))
 					{
-						subSession.ModelSource.Alias.AuthConfiguration.AuthenticationMode = authcfgMode == MibeNor.Model.Configuration.AuthenticationModes.ActiveDirectory ? MibeNor.Model.Configuration.AuthenticationModes.ActiveDirectory : MibeNor.Model.Configuration.AuthenticationModes.ByUsername;
+						subSession.ModelSource.Alias.AuthConfiguration.AuthenticationMode = authcfgMode == MibeNor.Model.Configuration.AuthenticationModes.SSO_WinUser ? MibeNor.Model.Configuration.AuthenticationModes.SSO_WinUser : MibeNor.Model.Configuration.AuthenticationModes.Standard;
 					}
 					SetWebDeviceContext();
 				}

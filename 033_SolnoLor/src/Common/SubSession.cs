@@ -416,11 +416,11 @@ namespace SolnoLor.Common
             // before the user is set.
             if (FormsAuthentication.IsEnabled)
             {
-                if(AlfaWebApplication.Alias.AuthConfiguration.AuthenticationMode == AuthenticationModes.SAML)
+                if(AlfaWebApplication.Alias.AuthConfiguration.AuthenticationMode == AuthenticationModes.SamlSSO)
                 {
                     GetUpdateFromSamlDetails(anInfo);
                 }
-                if(AlfaWebApplication.Alias.AuthConfiguration.AuthenticationMode == AuthenticationModes.AAD)
+                if(AlfaWebApplication.Alias.AuthConfiguration.AuthenticationMode == AuthenticationModes.SSO_AAD)
                 {
                     GetUpdateFromAadDetails(anInfo);
                 }

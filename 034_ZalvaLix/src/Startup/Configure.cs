@@ -451,7 +451,7 @@ namespace ZalvaLix.Startup
             
             // The mode is compared case-insensitively with the enum names. A value matching
             // neither WINDOWS nor OAUTH registers nothing.
-            if (authenticationMode.Equals(AuthenticationModes.WINDOWS.ToString(), StringComparison.OrdinalIgnoreCase))
+            if (authenticationMode.Equals(AuthenticationModes.Windows.ToString(), StringComparison.OrdinalIgnoreCase))
             {
                 services.AddAuthentication(option =>
                 {
@@ -467,7 +467,7 @@ namespace ZalvaLix.Startup
                 return; // Pull out of method bc of processing.
             }
 
-            if (authenticationMode.Equals(AuthenticationModes.OAUTH.ToString(), StringComparison.OrdinalIgnoreCase))
+            if (authenticationMode.Equals(AuthenticationModes.OAuthSSO.ToString(), StringComparison.OrdinalIgnoreCase))
             {
                 RegisterOAUTHServices(services, configRoot, builder);
                 return;

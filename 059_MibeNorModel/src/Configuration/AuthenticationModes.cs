@@ -25,11 +25,5 @@ namespace MibeNor.Model.Configuration
         NoAuthentication = 14,
         Legacy = 15,
         Internal = 16,
-        /// Names that the callers use for Standard (user name and password checked by the application).
-        Default = Standard, AlfaNetDefault = Standard, Forms = Standard, Database = Standard, ByUsername = Standard,
-        /// Names that the callers use for the single sign-on modes, by the method they name.
-        External = ExternalSource, SAML = SamlSSO, AzureAD = SSO_AAD, AAD = SSO_AAD, AAD_Seamless = SSO_AAD,
-        ActiveDirectory = SSO_WinUser, WINDOWS = Windows, Integrated = Windows, OAUTH = OAuthSSO,
-        ClientCertificate = SSO_Certificates, HTTPVariable = SSO_Portal, CAIAM = SSO_Portal, Redirect = SSO_FederatedAuthentication,
     }
 }
