@@ -148,7 +148,7 @@ namespace ITPlanSolution
 
                 ds.SelectionMode = DataSetSelMode.None;
                 anObject.DataSet = ds;
-                anObject.DataProvidingMode = DataFeedMode.Full;                
+                anObject.DataProvidingMode = DataFeedMode.Immediate;                
             }
             catch (Exception ex)
             {

@@ -14,7 +14,5 @@ namespace MibeNor.Model.Configuration.DataSetConfiguration
         JsonHttpClient = 4,
         Client = 5,
         WithPaging = 6,
-        /// Names that the callers use for Immediate (all data at once).
-        Full = Immediate,
     }
 }
