@@ -337,7 +337,7 @@ namespace TalleRia.PresentationResponseConverters.PresentationObjectsModelsConve
 
 			private static Dictionary<DataScrollingMode, DxTreeListScrollMode> _scrollingModesMap = new Dictionary<DataScrollingMode, DxTreeListScrollMode>
 			{
-				{DataScrollingMode.Pages, DxTreeListScrollMode.standard},
+				{DataScrollingMode.Standard, DxTreeListScrollMode.standard},
 				{DataScrollingMode.Virtual, DxTreeListScrollMode.@virtual},
 				{DataScrollingMode.Infinite, DxTreeListScrollMode.infinite},
 			};

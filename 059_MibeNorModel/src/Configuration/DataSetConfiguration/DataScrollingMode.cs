@@ -10,8 +10,6 @@ namespace MibeNor.Model.Configuration.DataSetConfiguration
         /// </summary>
         Standard = 0,
         Virtual = 1,
-        Infinite = 2,
-        /// Names that the callers use for Standard (paged).
-        Pages = Standard,
+        Infinite = 2
     }
 }
