@@ -43,8 +43,8 @@ namespace TalleRia.PresentationResponseConverters
                                 Id = cbItem.ID,
                                 Value = cbItem.Value switch
                                 {
-                                    CheckboxControlToolbarItem.CheckboxValue.True => true,
-                                    CheckboxControlToolbarItem.CheckboxValue.False => false,
+                                    CheckboxControlToolbarItem.CheckboxValue.Checked => true,
+                                    CheckboxControlToolbarItem.CheckboxValue.Unchecked => false,
                                     _ => null
                                 },
                                 Text = cbItem.Caption

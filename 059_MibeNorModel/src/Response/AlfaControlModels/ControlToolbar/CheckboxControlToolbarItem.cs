@@ -28,8 +28,6 @@ namespace MibeNor.Model.Response.AlfaControlModels.ControlToolbar
             /// </summary>
             Undefined = 2,
             Indeterminate = 3,
-            /// Names that the callers use for Checked and Unchecked.
-            True = Checked, False = Unchecked,
         }
 
         /// <summary>
