@@ -42,7 +42,7 @@ namespace TalleRia.PresentationResponseConverters
             if (!string.IsNullOrEmpty(model.BackgroundColor)) result.Add($"background-color:{model.BackgroundColor}");
             if (model.BorderRadiusPixels > 0) result.Add($"border-radius:{model.BorderRadiusPixels.ToString(CultureInfo.InvariantCulture)}px");
             if (model.LineHeightPixels > 0) result.Add($"line-height:{model.LineHeightPixels.ToString(CultureInfo.InvariantCulture)}px");
-            if (model.HorizontalAlignment != HorizontalAlignmentStyle.NotSet){
+            if (model.HorizontalAlignment != HorizontalAlignmentStyle.None){
                 // Any value other than NotSet, Center, Left or Right throws.
                 string txtAlign = model.HorizontalAlignment switch {
                     HorizontalAlignmentStyle.Center=>"center",

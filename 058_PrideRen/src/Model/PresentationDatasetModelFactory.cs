@@ -61,9 +61,9 @@ public class PresentationDatasetModelFactory : AlfaPresObjectModelFactory
     /// </summary>
     private readonly Dictionary<AlfaDataSetColSubType, HorizontalAlignmentStyle> _colSubtypeToHorAlignmentMap = new()
         {
-            { AlfaDataSetColSubType.Progress, HorizontalAlignmentStyle.LeftAlign },
-            { AlfaDataSetColSubType.Action, HorizontalAlignmentStyle.CenterAlign },
-            { AlfaDataSetColSubType.Icon, HorizontalAlignmentStyle.RightAlign },
+            { AlfaDataSetColSubType.Progress, HorizontalAlignmentStyle.Left },
+            { AlfaDataSetColSubType.Action, HorizontalAlignmentStyle.Center },
+            { AlfaDataSetColSubType.Icon, HorizontalAlignmentStyle.Right },
         };
     /// <summary>
     /// Creates an instance of the <see cref="PresentationDatasetModelFactory"/> class.
@@ -507,7 +507,7 @@ public class PresentationDatasetModelFactory : AlfaPresObjectModelFactory
             HorizontalAlignmentStyle? valHorAlignment = col.IsAlignmentExplicitlySet
                 ? _intenralHorAlignmentToPresModelHorAlignmentMap[col.Alignment]
                 : (valueType == AlfaValueType.Integer || valueType == AlfaValueType.Real)
-                ? HorizontalAlignmentStyle.RightAlign
+                ? HorizontalAlignmentStyle.Right
                 : null;
 
             HorizontalAlignmentStyle? captionHorAlignment = col.IsCaptionAlignmentExplicitlySet
@@ -1095,15 +1095,15 @@ public class PresentationDatasetModelFactory : AlfaPresObjectModelFactory
                             // takes precedence over AlfaDataSetColSubType icon position
                             if (subType == AlfaDataSetColSubType.Center)
                             {
-                                aCell.IconPosition = HorizontalAlignmentStyle.LeftAlign;
+                                aCell.IconPosition = HorizontalAlignmentStyle.Left;
                             }
                             else if (subType == AlfaDataSetColSubType.Left)
                             {
-                                aCell.IconPosition = HorizontalAlignmentStyle.CenterAlign;
+                                aCell.IconPosition = HorizontalAlignmentStyle.Center;
                             }
                             else if (subType == AlfaDataSetColSubType.Right)
                             {
-                                aCell.IconPosition = HorizontalAlignmentStyle.RightAlign;
+                                aCell.IconPosition = HorizontalAlignmentStyle.Right;
                             }
                         }
                     }
@@ -1233,7 +1233,7 @@ public class PresentationDatasetModelFactory : AlfaPresObjectModelFactory
         if (aVal is not null && aVal.Type == AlfaValueType.Picture && aVal.Defined())
         {
             var datum = ((AlfaPicValue)aVal).Datum;
-            aCell.IconPosition = HorizontalAlignmentStyle.LeftAlign;
+            aCell.IconPosition = HorizontalAlignmentStyle.Left;
             aCell.IconAltText = datum.Name;
             aCell.MayHaveIcon = true;
             if (aCell.Value is not null && aCell.Value is string)
@@ -1597,9 +1597,9 @@ public class PresentationDatasetModelFactory : AlfaPresObjectModelFactory
     /// </summary>
     private static readonly Dictionary<HorizontalAlignment, HorizontalAlignmentStyle> _intenralHorAlignmentToPresModelHorAlignmentMap = new()
     {
-        { HorizontalAlignment.Left, HorizontalAlignmentStyle.LeftAlign },
-        { HorizontalAlignment.Right, HorizontalAlignmentStyle.RightAlign },
-        { HorizontalAlignment.Center, HorizontalAlignmentStyle.CenterAlign },
+        { HorizontalAlignment.Left, HorizontalAlignmentStyle.Left },
+        { HorizontalAlignment.Right, HorizontalAlignmentStyle.Right },
+        { HorizontalAlignment.Center, HorizontalAlignmentStyle.Center },
     };
     /// <summary>
     /// GetSelectionMode must return one of these three modes, or building the model throws

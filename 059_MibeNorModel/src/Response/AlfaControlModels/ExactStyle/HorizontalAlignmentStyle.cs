@@ -8,11 +8,6 @@ namespace MibeNor.Model.Response.AlfaControlModels.ExactStyle
         None = 0,
         Left = 1,
         Center = 2,
-        Right = 3,
-        RightAlign = Right,
-        LeftAlign = Left,
-        CenterAlign = Center,
-        /// Names that the callers use for None.
-        NotSet = None,
+        Right = 3
     }
 }
