@@ -45,7 +45,7 @@ public class SystemMessageToastConverter : IPresentationModelToClientModelConver
 
         // Top places the toast 50 pixels below the top edge; any other position, including unset,
         // falls to the bottom, 50 pixels above the edge.
-        if(aModel.Position == MibeNor.Model.Response.AlfaControlModels.PositionType.Top)
+        if(aModel.Position == MibeNor.Model.Response.AlfaControlModels.PositionType.TopCenter)
         {
             result.Options.Position = new DxPositionConfig {  My = "top center", At = "top center", Offset = "0 50" };
         }

@@ -11,8 +11,6 @@ namespace MibeNor.Model.Response.AlfaControlModels
         RightBottom = 3,
         Relative = 4,
         TopCenter = 5,
-        BottomCenter = 6,
-        /// Names that the callers use for TopCenter.
-        Top = TopCenter,
+        BottomCenter = 6
     }
 }
