@@ -168,13 +168,13 @@ namespace TalleRia.Support
             {
                 switch (item)
                 {
-                    case TextFormattingTypes.Italics:
+                    case TextFormattingTypes.Italic:
                         classesList.Add("text-italic");
                         break;
                     case TextFormattingTypes.Bold:
                         classesList.Add("text-bold");
                         break;
-                    case TextFormattingTypes.Strikethrough:
+                    case TextFormattingTypes.StrikeThrough:
                         classesList.Add("text-strike-through");
                         break;
                 }

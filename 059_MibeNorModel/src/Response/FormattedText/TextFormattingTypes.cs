@@ -9,8 +9,6 @@ namespace MibeNor.Model.Response.FormattedText
 		Bold,
 		Italic,
 		Underline,
-		StrikeThrough,
-		/// Names that the callers use for Italic and StrikeThrough.
-		Italics = Italic, Strikethrough = StrikeThrough,
+		StrikeThrough
 	}
 }
