@@ -17,9 +17,9 @@ namespace TalleRia.PresentationResponseConverters
         private readonly Dictionary<IconModel.IconSourceTypes, string> _mapIconSourceTypeToClientSourceType =
             new Dictionary<IconModel.IconSourceTypes, string>
             {
-                { IconModel.IconSourceTypes.StockImageFont, "StockFontIcon" },
-                { IconModel.IconSourceTypes.RelativeLink, "IconRelativePath" },
-                { IconModel.IconSourceTypes.Embedded, "Embedded" }
+                { IconModel.IconSourceTypes.StockFontIcon, "StockFontIcon" },
+                { IconModel.IconSourceTypes.IconRelativePath, "IconRelativePath" },
+                { IconModel.IconSourceTypes.Base64Icon, "Embedded" }
             };
 
         public AlfaIconElementModelConverter(IconSourceConverter sourceConverter)

@@ -48,7 +48,7 @@ namespace TalleRia.PresentationResponseConverters
             if (icon == null)
                 return null;
 
-            return icon.IconSourceType != IconModel.IconSourceTypes.Font ? _iconSourceUrlProvider.GetIconSourceUrl(icon.IconSource) : icon.IconSource;
+            return icon.IconSourceType != IconModel.IconSourceTypes.StockFontIcon ? _iconSourceUrlProvider.GetIconSourceUrl(icon.IconSource) : icon.IconSource;
         }
     }
 }

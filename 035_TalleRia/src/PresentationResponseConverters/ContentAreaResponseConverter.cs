@@ -120,8 +120,8 @@ public class ContentAreaResponseConverter : IPresentationModelToClientModelConve
 		// Icons that are neither SVG definitions nor URL paths are resolved to a URL through the
 		// provider. This writes back into the incoming model.
 		if (model.InfoIcon != null &&
-			model.InfoIcon.IconSourceType != IconModel.IconSourceTypes.SvgDefinition &&
-			model.InfoIcon.IconSourceType != IconModel.IconSourceTypes.UrlPath)
+			model.InfoIcon.IconSourceType != IconModel.IconSourceTypes.Svgtxt &&
+			model.InfoIcon.IconSourceType != IconModel.IconSourceTypes.Url)
 		{
 			model.InfoIcon.IconSource = this._iconUrlProvider.GetIconSourceUrl(model.InfoIcon.IconSource);
 		}

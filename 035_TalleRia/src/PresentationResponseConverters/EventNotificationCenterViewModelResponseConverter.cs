@@ -140,8 +140,8 @@ public class EventNotificationCenterViewModelResponseConverter : IPresentationMo
     /// </summary>
     private void UpdateIconSource(MibeNor.Model.Response.IconModel icon)
     {
-        if (icon != null && icon.IconSourceType != MibeNor.Model.Response.IconModel.IconSourceTypes.Image &&
-            icon.IconSourceType != MibeNor.Model.Response.IconModel.IconSourceTypes.ManifestedIcon)
+        if (icon != null && icon.IconSourceType != MibeNor.Model.Response.IconModel.IconSourceTypes.Base64Icon &&
+            icon.IconSourceType != MibeNor.Model.Response.IconModel.IconSourceTypes.InternalResource)
         {
             icon.IconSource = _iconUrlProvider.GetIconSourceUrl(icon.IconSource);
         }

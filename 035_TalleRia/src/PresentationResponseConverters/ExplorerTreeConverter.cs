@@ -40,7 +40,7 @@ public class ExplorerTreeConverter :
     {
         // Font and None icons are used as given; any other source type is rewritten into a URL
         // through the icon provider.
-        if (treeModel.ContextMenuIcon is { IconSourceType: not IconModel.IconSourceTypes.Font and not IconModel.IconSourceTypes.None })
+        if (treeModel.ContextMenuIcon is { IconSourceType: not IconModel.IconSourceTypes.StockFontIcon and not IconModel.IconSourceTypes.None })
         {
             treeModel.ContextMenuIcon.IconSource = _iconUrlProvider.GetIconSourceUrl(treeModel.ContextMenuIcon.IconSource);
         }
@@ -233,7 +233,7 @@ public class ExplorerTreeConverter :
         {
             // Icon is treated as a font icon and RelativeImagePath as a relative image, and Icon
             // wins when both are set.
-            var nodeIcon = nodeModel.Icon is null ? IconModel.IconSourceTypes.Relative : IconModel.IconSourceTypes.Font;
+            var nodeIcon = nodeModel.Icon is null ? IconModel.IconSourceTypes.IconRelativePath : IconModel.IconSourceTypes.StockFontIcon;
             var icon = new IconModel
             {
                 IconSourceType = nodeIcon,

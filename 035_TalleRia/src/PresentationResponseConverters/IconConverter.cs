@@ -21,7 +21,7 @@ namespace TalleRia.PresentationResponseConverters
         {
             IconClientModel client = new()
             {
-                Src = aModel.IconSourceType != IconModel.IconSourceTypes.Font && !string.IsNullOrEmpty(aModel.IconSource)
+                Src = aModel.IconSourceType != IconModel.IconSourceTypes.StockFontIcon && !string.IsNullOrEmpty(aModel.IconSource)
                     ? _iconSourceUrlProvider.GetIconSourceUrl(aModel.IconSource)
                     : aModel.IconSource,
                 IconSourceType = aModel.IconSourceType.ToString(),

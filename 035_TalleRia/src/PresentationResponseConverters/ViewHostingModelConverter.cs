@@ -127,7 +127,7 @@ namespace TalleRia.PresentationResponseConverters
         {
             // Icons given as base64 or as a full URL are used as they are; any other source is
             // resolved to a URL, and this changes the incoming model in place.
-            if (contentModel.InfoIcon != null && contentModel.InfoIcon.IconSourceType != IconModel.IconSourceTypes.Base64 && contentModel.InfoIcon.IconSourceType != IconModel.IconSourceTypes.Url)
+            if (contentModel.InfoIcon != null && contentModel.InfoIcon.IconSourceType != IconModel.IconSourceTypes.Base64Icon && contentModel.InfoIcon.IconSourceType != IconModel.IconSourceTypes.Url)
                 contentModel.InfoIcon.IconSource = _iconUrlProvider.GetIconSourceUrl(contentModel.InfoIcon.IconSource);
             AlfaControlClientModelBase? result = await _contentAreaConverter.Convert(contentModel).FirstAsync();
 

@@ -17,7 +17,7 @@ namespace TalleRia.Support
             // provider; other types return IconSource as stored.
             if (icon != null)
             {
-                if (icon.IconSourceType == IconModel.IconSourceTypes.FileNameFromIconTable)
+                if (icon.IconSourceType == IconModel.IconSourceTypes.Name)
                 {
                     return _iconUrlProvider.GetIconSourceUrl(icon.IconSource);
                 }

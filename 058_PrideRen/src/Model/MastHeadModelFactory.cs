@@ -224,7 +224,7 @@ namespace PrideRen.Model
                 {
                     Icon = new IconModel
                     {
-                        IconSourceType = IconModel.IconSourceTypes.IconFont,
+                        IconSourceType = IconModel.IconSourceTypes.StockFontIcon,
                         IconSource = "alfa alfa-icon-add-to-favorites"
                     },
                     Id = "CreateBookmark",
@@ -290,7 +290,7 @@ namespace PrideRen.Model
                 IsNewItem = hasNewItems,
                 Icon = new IconModel()
                 {
-                    IconSourceType = IconModel.IconSourceTypes.IconFont,
+                    IconSourceType = IconModel.IconSourceTypes.StockFontIcon,
                     IconSource = "alfa alfa-icon-notifications"
                 },
                 Id = "MastHeadNotificationsButton",

@@ -249,7 +249,7 @@ public class PresentationDatasetModelFactory : AlfaPresObjectModelFactory
         var alertLogoModel =
            new IconModel
            {
-               IconSourceType = IconModel.IconSourceTypes.RelativePathImg,
+               IconSourceType = IconModel.IconSourceTypes.IconRelativePath,
                IconSource = _pathManager.GetGalleryIconVirtualPath("alert-triangle", AlfaIconType.LIGHT),
                BgColor = errorLevelColor,
                PercentOfContainer = 100,
@@ -296,7 +296,7 @@ public class PresentationDatasetModelFactory : AlfaPresObjectModelFactory
             },
             UploadFileIcon = new IconModel
             {
-                IconSourceType = IconModel.IconSourceTypes.RelativePathImg,
+                IconSourceType = IconModel.IconSourceTypes.IconRelativePath,
                 IconSource = _pathManager.GetSystemIconVirtualPath("upload_file.png"),
                 AltText = Tr.Translate("Upload File")
             },

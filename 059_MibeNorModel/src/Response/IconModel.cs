@@ -58,13 +58,6 @@ namespace MibeNor.Model.Response
             FIM = 14,
             AbsoluteUri = 15,
             InternalResource = 16,
-            RelativePathImg = IconRelativePath,
-            IconFont = StockFontIcon,
-            FontIcon = StockFontIcon,
-            /// Names that the callers use for the icon sources, by meaning.
-            Font = StockFontIcon, StockImageFont = StockFontIcon, Relative = IconRelativePath, RelativeLink = IconRelativePath, Picture = Base64Icon,
-            Base64 = Base64Icon, Embedded = Base64Icon, Image = Base64Icon, Svg = Svgtxt, SvgDefinition = Svgtxt,
-            UrlPath = Url, FileNameFromIconTable = Name, ManifestedIcon = InternalResource,
         }
 
         /// <summary>

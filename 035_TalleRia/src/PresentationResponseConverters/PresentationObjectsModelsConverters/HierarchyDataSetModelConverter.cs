@@ -250,7 +250,7 @@ namespace TalleRia.PresentationResponseConverters.PresentationObjectsModelsConve
 		{
 			// Picture icons have their source changed to a URL in place on the presentation model.
 			// The same instance is changed again if it is converted a second time.
-			if (poModel.UploadFileIcon != null && poModel.UploadFileIcon.IconSourceType is IconModel.IconSourceTypes.Picture)
+			if (poModel.UploadFileIcon != null && poModel.UploadFileIcon.IconSourceType is IconModel.IconSourceTypes.Base64Icon)
 			{
 				poModel.UploadFileIcon.IconSource = _iconSourceUrlProvider.GetIconSourceUrl(poModel.UploadFileIcon.IconSource);
 			}
@@ -264,7 +264,7 @@ namespace TalleRia.PresentationResponseConverters.PresentationObjectsModelsConve
 
 		private async Task<DxTreeListDataCollectionClientModel> ConvertDataImpl(PresentationDatasetModel poModel, bool bDataUpdate)
 		{
-			if (poModel.UploadFileIcon != null && poModel.UploadFileIcon.IconSourceType is IconModel.IconSourceTypes.Picture)
+			if (poModel.UploadFileIcon != null && poModel.UploadFileIcon.IconSourceType is IconModel.IconSourceTypes.Base64Icon)
 			{
 				poModel.UploadFileIcon.IconSource = _iconSourceUrlProvider.GetIconSourceUrl(poModel.UploadFileIcon.IconSource);
 			}
@@ -894,7 +894,7 @@ namespace TalleRia.PresentationResponseConverters.PresentationObjectsModelsConve
 				{
 					// Svg and Font icons are kept as they are. Every other icon source type has
 					// its source turned into a URL.
-					if (poModel.NavigateIcon.IconSourceType != IconModel.IconSourceTypes.Svg && poModel.NavigateIcon.IconSourceType != IconModel.IconSourceTypes.Font)
+					if (poModel.NavigateIcon.IconSourceType != IconModel.IconSourceTypes.Svgtxt && poModel.NavigateIcon.IconSourceType != IconModel.IconSourceTypes.StockFontIcon)
 					{
 						poModel.NavigateIcon.IconSource = this.parent._iconSourceUrlProvider.GetIconSourceUrl(poModel.NavigateIcon.IconSource);
 					}

@@ -109,7 +109,7 @@ public class LifeCycleEditorControlConverter : IPresentationModelToClientModelCo
   private string GetIconSrc(MibeNor.Model.Response.IconModel icon)
   {
     if (icon != null)
-      return icon.IconSourceType != MibeNor.Model.Response.IconModel.IconSourceTypes.Font ? _urlHelper.Content("~/" + icon.IconSource) : icon.IconSource;
+      return icon.IconSourceType != MibeNor.Model.Response.IconModel.IconSourceTypes.StockFontIcon ? _urlHelper.Content("~/" + icon.IconSource) : icon.IconSource;
 
     return null;
   }

@@ -77,7 +77,7 @@ namespace PrideRen.NextGen.PresentationModelFactories
                     Icon = !string.IsNullOrWhiteSpace(item.Icon) ?
                         new IconModel()
                         {
-                            IconSourceType = IconModel.IconSourceTypes.FontIcon,
+                            IconSourceType = IconModel.IconSourceTypes.StockFontIcon,
                             IconSource = item.Icon
                         } :
                         !string.IsNullOrWhiteSpace(item.Picture) ?
@@ -151,7 +151,7 @@ namespace PrideRen.NextGen.PresentationModelFactories
                         // The fixed menu holds a single item that opens the node's object in a new
                         // tab.
                         Caption = Tr.Translate("Open in new tab"),
-                        Icon = new IconModel(){ IconSourceType = IconModel.IconSourceTypes.FontIcon, IconSource = "alfa alfa-icon-new-tab"},
+                        Icon = new IconModel(){ IconSourceType = IconModel.IconSourceTypes.StockFontIcon, IconSource = "alfa alfa-icon-new-tab"},
 
                         ServerEventTypeName = PresentationEventType.Explorer_OpenNodeObjectInNewTab.ToString()
                     }
