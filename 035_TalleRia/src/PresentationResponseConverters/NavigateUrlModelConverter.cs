@@ -31,7 +31,7 @@ namespace TalleRia.PresentationResponseConverters
             // Only Standard addresses pass through unchanged; every other nature becomes a session
             // file link, which throws when there is no HttpContext or no
             // AlfaAuthenticationFeature.
-            url = presModel.UrlNature == NavigateUrlModel.NavigationUrlNature.Standard ? presModel.Url : CreateSessionFileUrl(presModel.Url);
+            url = presModel.UrlNature == NavigateUrlModel.NavigationUrlNature.Normal ? presModel.Url : CreateSessionFileUrl(presModel.Url);
 
             // An empty result from either branch falls back to the default action. The query is
             // appended as it stands, so it must carry its own leading '?'.

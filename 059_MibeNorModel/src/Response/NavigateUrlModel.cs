@@ -24,8 +24,6 @@ namespace MibeNor.Model.Response
             TargetViaNextGenPortal = 4,
             FileStore = 5,
             Application = 6,
-            /// Names that the callers use for Normal.
-            Standard = Normal,
         }
 
         /// <summary>
