@@ -52,7 +52,7 @@ namespace TalleRia.PresentationResponseConverters
                 };
                 result.Add($"text-align:{txtAlign}");
             }
-            if (model.VerticalAlignment != VerticalAlignmentStyle.NotSet){
+            if (model.VerticalAlignment != VerticalAlignmentStyle.None){
                 if (!bVerticalAlignmentWithFlex)
                 {
                     string vAlign = model.VerticalAlignment switch

@@ -10,7 +10,5 @@ namespace MibeNor.Model.Response.AlfaControlModels.ExactStyle
 		Middle,
 		Bottom,
 		Default = 4,
-		/// Names that the callers use for None.
-		NotSet = None,
 	}
 }
