@@ -39,7 +39,7 @@ namespace TalleRia.PresentationResponseConverters
                 IsEditable = valueModel.IsEditable,
                 IsNavigationItem = isNavigationItem,
                 NavigationItemIds = valueModel.RefUrls,
-                IsObjectSelector = valueModel.ObjectSelectorMode is ValueFieldModelBase.ObjectSelectorModes.DropDownBox or ValueFieldModelBase.ObjectSelectorModes.Lookup,
+                IsObjectSelector = valueModel.ObjectSelectorMode is ValueFieldModelBase.ObjectSelectorModes.SearchComboDropdown or ValueFieldModelBase.ObjectSelectorModes.SimpleSelector,
                 IsSwitch = valueModel.IsSwitch,
                 IsTextArea = valueModel.IsTextArea,
                 IsRichText = valueModel.IsRichText,

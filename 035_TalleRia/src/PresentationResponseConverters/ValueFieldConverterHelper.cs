@@ -110,8 +110,8 @@ namespace TalleRia.PresentationResponseConverters
             }
             else
             {
-                if (cell.ObjectSelectorMode == ValueFieldModelBase.ObjectSelectorModes.Combined ||
-                    cell.ObjectSelectorMode == ValueFieldModelBase.ObjectSelectorModes.MultiSelect)
+                if (cell.ObjectSelectorMode == ValueFieldModelBase.ObjectSelectorModes.SearchComboFullscreen ||
+                    cell.ObjectSelectorMode == ValueFieldModelBase.ObjectSelectorModes.SelectorWithAdvancedSearch)
                 {
                     // The cast throws InvalidCastException when the mode is Combined or
                     // MultiSelect but the value is not a multi-value model; a null value was
@@ -372,7 +372,7 @@ namespace TalleRia.PresentationResponseConverters
             };
             // The advanced search button is added only for MultiSelect mode; Combined mode gets
             // just the clear button.
-            if (selectorMode == ValueFieldModelBase.ObjectSelectorModes.MultiSelect)
+            if (selectorMode == ValueFieldModelBase.ObjectSelectorModes.SelectorWithAdvancedSearch)
             {
                 var advancedSearchButton = new ToolbarItemButtonClientModel
                 {

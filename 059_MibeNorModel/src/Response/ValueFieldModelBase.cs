@@ -142,8 +142,6 @@ namespace MibeNor.Model.Response
             SelectorDefined = 4,
             SearchComboFullscreen = 5,
             SearchComboDropdown = 6,
-            /// Names that the callers use for the selector modes.
-            Lookup = SimpleSelector, MultiSelect = SelectorWithAdvancedSearch, DropDownBox = SearchComboDropdown, Combined = SearchComboFullscreen,
         }
         public ObjectSelectorModes? ObjectSelectorMode { get; set; }
 
