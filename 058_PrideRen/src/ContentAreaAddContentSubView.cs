@@ -85,7 +85,7 @@ namespace PrideRen
                     // the layout.
                     if (aView.Explorer != null)
                     {
-                        viewHostingLocation = ViewHostingLocation.EXPLORER;
+                        viewHostingLocation = ViewHostingLocation.Explorer;
                     }
 
                     //Recreate the tree

@@ -68,16 +68,16 @@ namespace TalleRia.PresentationResponseConverters
             string viewName = string.Empty;
             switch (aModel.Location)
             {
-                case ViewHostingLocation.Main:
-                case ViewHostingLocation.AdditionalView:
+                case ViewHostingLocation.MainContent:
+                case ViewHostingLocation.SubView:
                     viewName = "AlfaView";
                     break;
                 // An update renders only the item view, since the hosting element already exists
                 // on the page.
-                case ViewHostingLocation.Update:
+                case ViewHostingLocation.ContentArea:
                     viewName = "ContentAreaItemView";
                     break;
-                case ViewHostingLocation.OuterUpdate:
+                case ViewHostingLocation.ContentAreaItem:
                     viewName = "AlfaView";
                     break;
             }
@@ -86,7 +86,7 @@ namespace TalleRia.PresentationResponseConverters
             string html = await _viewRender.RenderAsync(viewName, aModel.ViewModel, true);
             AlfaHtmlBlockClientModel contentModel = new AlfaHtmlBlockClientModel()
             {
-                inserttype = aModel.Location == ViewHostingLocation.OuterUpdate ? "outer" : "inner",
+                inserttype = aModel.Location == ViewHostingLocation.ContentAreaItem ? "outer" : "inner",
                 sourceid = targetId,
                 content = html,
             };
@@ -144,7 +144,7 @@ namespace TalleRia.PresentationResponseConverters
         /// </summary>
         private string GetTargetId(ViewHostingModel aModel)
         {
-            if (aModel.Location == ViewHostingLocation.Main)
+            if (aModel.Location == ViewHostingLocation.MainContent)
                 return "ContentDiv";
 
             return aModel.HostingElementId;

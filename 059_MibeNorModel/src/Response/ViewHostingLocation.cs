@@ -32,8 +32,5 @@ namespace MibeNor.Model.Response
         Error = 24,
         DockView = 25,
         ContainerViewContentArea = 26,
-        EXPLORER = Explorer,
-        /// Names that the callers use for the locations.
-        Main = MainContent, AdditionalView = SubView, Update = ContentArea, OuterUpdate = ContentAreaItem,
     }
 }
