@@ -1361,7 +1361,7 @@ namespace Briritor.Extensions.Windows
                         for (int i = classNameArray.Count - 1; i >= 0; i--)
                         {
                             AlfaClass cl = AlfaRunTimeEnv.ModelSource.FindClassByName(classNameArray[i]);
-                            if (cl == null || cl.Visibility == Visibility.Extension)
+                            if (cl == null || cl.Visibility == Visibility.Visible)
                             {
                                 classNameArray.RemoveAt(i);
                             }

@@ -11,7 +11,5 @@ namespace QuanoLix
         AwayFromZero = 0,
         ToEven = 1,
         ToZero = 2,
-
-        // the names of the .NET Framework platform service and its tests
     }
 }

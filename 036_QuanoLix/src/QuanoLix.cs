@@ -549,16 +549,6 @@ namespace QuanoLix
         Public = 5,
         None = 6,
         Always = 7,
-
-        /// <summary>
-        /// The names the designers' member attributes (EditInExpand) use, each an alias of the
-        /// value the reader (AlfaObjDescriptor) acts on: a name that says not editable, hidden,
-        /// disabled or read-only is None (never editable); one that says editable, write, edit,
-        /// always, yes or both is Always; one with Public is Public, one with Protected is
-        /// Protected; a name whose meaning gives no edit rule is ReadOnly, the zero value, which
-        /// the reader treats as not editable.
-        /// </summary>
-
     }
 
     /// <summary>

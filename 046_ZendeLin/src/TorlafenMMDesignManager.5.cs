@@ -34,7 +34,7 @@ namespace ZendeLin
         /// <returns>Meta-Model.</returns>
         public static AlfaMetaModel GetFilteredMetaModel(AlfaModelSource srcMS, AlfaMetaModelInfo anInfo, bool bIncludeHidden = true)
         {
-            DeveloperMode aDevMode = (srcMS.ExpandManager != null) ? srcMS.ExpandManager.Mode : DeveloperMode.DESIGN;
+            DeveloperMode aDevMode = (srcMS.ExpandManager != null) ? srcMS.ExpandManager.Mode : DeveloperMode.Developer;
             bool bDBOpen = (srcMS.DB != null) && srcMS.DB.IsOpen();
 
             AlfaMetaModel trgMM;
@@ -95,7 +95,7 @@ namespace ZendeLin
 
             // Im Export im Entwicklermodus werden Klassen nicht zusaetzlich ueber ihre Attribute,
             // Schluessel und lokalen Einstellungen ausgewaehlt
-            if ((anInfo.Type == AlfaMetaModelInfo.Types.Config) && (aDevMode == DeveloperMode.DESIGN))
+            if ((anInfo.Type == AlfaMetaModelInfo.Types.Config) && (aDevMode == DeveloperMode.Developer))
             {
                 bApplyParametersSelectively = false;
             }
@@ -258,7 +258,7 @@ namespace ZendeLin
                 foreach (AlfaObjectDef orgDef in srcMS.ViewManager.GetAllObjectsInSingleArray())
                 {
                     // Anwendungs- und Explorer-Definitionen nur im Laufzeitmodus uebernehmen
-                    if ((aDevMode == DeveloperMode.RUNTIME) || ((orgDef is not AlfaAppDef) && (orgDef is not AlfaExplorerDef)))
+                    if ((aDevMode == DeveloperMode.Expand) || ((orgDef is not AlfaAppDef) && (orgDef is not AlfaExplorerDef)))
                     {
                         if (IsMetaModelObjectMatched(anInfo, orgDef, orgDef.Name, aDevMode, bIncludeHidden))
                         {
@@ -558,7 +558,7 @@ namespace ZendeLin
 
                 // Sofern die Flag bIncludeHidden auf False gesetzt ist, Objekte filtern, die im Entwicklermodus
                 // versteckt sind:
-                if (!bIncludeHidden && (anInfo.Type == AlfaMetaModelInfo.Types.Config) && (aDevMode == DeveloperMode.DESIGN) && ((anObj is IAlfaDesignLightInfo designLightInfoInstance) && (designLightInfoInstance.Visibility == Visibility.Hidden)))
+                if (!bIncludeHidden && (anInfo.Type == AlfaMetaModelInfo.Types.Config) && (aDevMode == DeveloperMode.Developer) && ((anObj is IAlfaDesignLightInfo designLightInfoInstance) && (designLightInfoInstance.Visibility == Visibility.Hidden)))
                 {
                     return false;
                 }
@@ -614,7 +614,7 @@ namespace ZendeLin
                     else
                     {
                         // Alle sonstigen Objekte werden nur im Laufzeitmodus geliefert.
-                        bSucceed = aDevMode == DeveloperMode.RUNTIME;
+                        bSucceed = aDevMode == DeveloperMode.Expand;
                     }
                 }
 

@@ -106,7 +106,7 @@ namespace ZendeLin
             // Expansion runs in Internal developer mode for the whole update. The finally block
             // restores the caller's mode on both success and failure.
             DeveloperMode previousDeveloperMode = ms.ExpandManager.Mode;
-            this.ms.ExpandManager.Mode = DeveloperMode.Internal;
+            this.ms.ExpandManager.Mode = DeveloperMode.Developer;
 
             tracer.ReportProgress(0, Tr.Translate("Update Standard Meta-Model"));
 

@@ -175,7 +175,7 @@ namespace ZendeLin
       try
       {
         //set design mode
-        designMan.ModelSource.ExpandManager.Mode = DeveloperMode.Design;
+        designMan.ModelSource.ExpandManager.Mode = DeveloperMode.Developer;
 
         AlfaMMDesignHelper mmm = new AlfaMMDesignHelper(designMan, resMM);
         // The design script gets exactly one argument, the helper.

@@ -261,7 +261,7 @@ namespace ZendeLin
         /// <summary>
         /// The only member shown read-only in Expand; its Description is deliberately empty.
         /// </summary>
-        [AlfaDMember("Preview Property Group", "PreviewPropertyGroup", EditInExpand = ExpandEditModes.@readonly, DesignEditorType = AlfaPropGridEditorTypes.CollectionEdit, Description = "")]
+        [AlfaDMember("Preview Property Group", "PreviewPropertyGroup", EditInExpand = ExpandEditModes.None, DesignEditorType = AlfaPropGridEditorTypes.CollectionEdit, Description = "")]
         public AlfaStrArray previewPropertyGroup;
 
         #endregion

@@ -1159,7 +1159,7 @@ namespace ZendeLin
             aNode.Text = aStepAction.ToString();
             switch (aStepAction.Type)
             {
-                case AlfaWorkflowStepAction.Types.StartWorkflow:
+                case AlfaWorkflowStepAction.Types.TriggerWorkflow:
                     aNode.Picture = "StartWorkflow";
                     break;
                 case AlfaWorkflowStepAction.Types.Notification:
@@ -1347,7 +1347,7 @@ namespace ZendeLin
                 aStepAction.EventType = aType;
                 // A new action starts as an assignment. Its event type comes from the event node
                 // it was created on.
-                aStepAction.Type = AlfaWorkflowStepAction.Types.Assignment;
+                aStepAction.Type = AlfaWorkflowStepAction.Types.None;
                 aStep.Actions.Add(aStepAction);
 
                 SetChanges(aStep.WorkflowTemplate);

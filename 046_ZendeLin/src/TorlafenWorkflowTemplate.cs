@@ -502,22 +502,22 @@ namespace ZendeLin
                     md.Visible = false;
                     switch(aType)
                     {
-                        case AlfaWorkflowStepAction.Types.actTrigerWorkflow:
+                        case AlfaWorkflowStepAction.Types.TriggerWorkflow:
                             // Example: a trigger-workflow action shows Type, Name, TechComment,
                             // Sql, WorkflowTemplate and WaitForTrigerredWorkflows, six rows in
                             // all.
                             md.Visible = md.Name == "Sql" || md.Name == "WorkflowTemplate" || md.Name == "WaitForTrigerredWorkflows";
                             break;
-                        case AlfaWorkflowStepAction.Types.actSendMessage:
+                        case AlfaWorkflowStepAction.Types.Notification:
                             md.Visible = md.Name == "Sql" || md.Name == "TextTemplate" || md.Name == "CcSql" || md.Name == "BccSql";
                             break;
-                        case AlfaWorkflowStepAction.Types.actExecScript:
+                        case AlfaWorkflowStepAction.Types.Script:
                             md.Visible = md.Name == "Statements";
                             break;
-                        case AlfaWorkflowStepAction.Types.actBlockAndExecSql:
+                        case AlfaWorkflowStepAction.Types.SQL:
                             md.Visible = md.Name == "Sql";
                             break;
-                        case AlfaWorkflowStepAction.Types.actTriggerEvent:
+                        case AlfaWorkflowStepAction.Types.TriggerEvent:
                             md.Visible = md.Name == "EventTemplate";
                             break;
                         default:

@@ -1764,7 +1764,7 @@ namespace TelbeVo
                 ClienCommand cmd = (ClienCommand)Enum.Parse(typeof(ClienCommand), ev.XmlAttributes["cmd"]);
                 switch (cmd)
                 {
-                    case ClienCommand.Show:
+                    case ClienCommand.ShowFilter:
                         ShowColHeadInplaceFilter(anOwner, ev);
                         break;
                     case ClienCommand.ClearAll:

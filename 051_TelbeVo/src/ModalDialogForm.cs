@@ -36,7 +36,7 @@ namespace TelbeVo
         private bool bDisableCloseCross = false;
         protected bool bCloseCross = true;
 
-        protected QuanoLix.AlfaGuiScheme.WindowsCaptionStyles.CaptionStyle captionRenderingStyle = CaptionStyle.Solid;
+        protected QuanoLix.AlfaGuiScheme.WindowsCaptionStyles.CaptionStyle captionRenderingStyle = CaptionStyle.ClassicWindowCaption;
         #endregion //Members
 
         #region Construvtors
@@ -122,7 +122,7 @@ namespace TelbeVo
             GenericControl dlgCont = dlgFrame;
             // In the BorderAccent style, the caption colour goes onto a separate accent bar, and
             // the header, view and footer are nested inside dlg_main_cont.
-            if (captionRenderingStyle == CaptionStyle.BorderAccent)
+            if (captionRenderingStyle == CaptionStyle.AccentBar)
             {
                 GenericControl dlgAccControl = dlgFrame.CreateControl("div");
                 dlgAccControl.AddClass("dlg_acc_bar");
@@ -138,7 +138,7 @@ namespace TelbeVo
                 dlgHeader = new GenericControl(owner, "div");
                 dlgHeader.ClassName = "edt_header";
 
-                if (captionRenderingStyle == CaptionStyle.Solid)
+                if (captionRenderingStyle == CaptionStyle.ClassicWindowCaption)
                 {
                     dlgHeader.Style["background-color"] = ColorTranslator.ToHtml(captionColors.Item1);
                     dlgHeader.Style["color"] = ColorTranslator.ToHtml(captionColors.Item2);
@@ -161,7 +161,7 @@ namespace TelbeVo
                     closeBtn.Attributes["result"] = DlgResCancel;
                     closeBtn.Attributes["Title"] = Tr.Translate("Click here to exit without saving data");
                     closeBtn.AddClass("torlafen_fright");
-                    closeBtn.Attributes["src"] = captionRenderingStyle == CaptionStyle.Solid ? AlfaRunTimeEnv.GetGalleryIconFullPath("wh_CloseWhite") : AlfaRunTimeEnv.GetGalleryIconFullPath("wh_CloseGrey");
+                    closeBtn.Attributes["src"] = captionRenderingStyle == CaptionStyle.ClassicWindowCaption ? AlfaRunTimeEnv.GetGalleryIconFullPath("wh_CloseWhite") : AlfaRunTimeEnv.GetGalleryIconFullPath("wh_CloseGrey");
 
                     if (bDisableCloseCross)
                     {
@@ -176,7 +176,7 @@ namespace TelbeVo
                 dlgHelpButton = dlgHeader.CreateControl("img");
                 dlgHelpButton.ClassName = "help_btn";
                 dlgHelpButton.AddClass("torlafen_fright");
-                dlgHelpButton.Attributes["src"] = captionRenderingStyle == CaptionStyle.Solid ?  AlfaRunTimeEnv.GetGalleryIconFullPath("wh_HelpWhite") : AlfaRunTimeEnv.GetGalleryIconFullPath("wh_HelpGrey");
+                dlgHelpButton.Attributes["src"] = captionRenderingStyle == CaptionStyle.ClassicWindowCaption ?  AlfaRunTimeEnv.GetGalleryIconFullPath("wh_HelpWhite") : AlfaRunTimeEnv.GetGalleryIconFullPath("wh_HelpGrey");
                 // The help button is always rendered hidden, and ShowHelpButton reveals it. Both
                 // that call and SetDlgCaption assume the header was built, so bDialogHeader must
                 // be true.
@@ -187,7 +187,7 @@ namespace TelbeVo
             Size frameSize = GetFrameSize();
             if (!frameSize.IsEmpty)
             {
-                if (captionRenderingStyle == CaptionStyle.BorderAccent) //in order to leave width for 6px border
+                if (captionRenderingStyle == CaptionStyle.AccentBar) //in order to leave width for 6px border
                     frameSize.Width += 6;
                 dlgFrame.Style["width"] = frameSize.Width.ToString(CultureInfo.InvariantCulture) + "px";
                 dlgFrame.Style["height"] = frameSize.Height.ToString(CultureInfo.InvariantCulture) + "px";

@@ -276,10 +276,10 @@ namespace PrideRen
 			// throws.
 			AlfaReference reference = new AlfaReference(ev.EventPayload["rowId"].ToString());
 
-			ev.ActionInfo = new AlfaActionInfo("editdependency", Action_Edit_Dependency);
+			ev.ActionInfo = new AlfaActionInfo("editdependency", EditDependency);
 			ev.ActionInfo.Reference = reference;
 			ev.Type = PresentationEventType.Action;
-			ev.SubType = Action_Edit_Dependency;
+			ev.SubType = EditDependency;
 			ev.Arg = reference.ToString();
 
 			ev = HandleEvent(ev); //ev is cloned in HandleEvent
@@ -290,9 +290,9 @@ namespace PrideRen
 		private void MakeNavigateReferenceEvent(PresentationEvent ev, AlfaReference aRef)
 		{
 			ev.Type = PresentationEventType.Action;
-			ev.SubType = Action_Nav;
+			ev.SubType = Navigate;
 
-			ev.ActionInfo = new AlfaActionInfo("Navigate", Action_Nav);
+			ev.ActionInfo = new AlfaActionInfo("Navigate", Navigate);
 			ev.ActionInfo.Reference = aRef;
 
 			AlfaInstance instance = ModelSource.GetInstance(ev.ActionInfo.Reference);
@@ -734,7 +734,7 @@ namespace PrideRen
 		{
 			if (e.Sender != null && e.Sender is AlfaPresentationObject po)
 			{
-				ShowPresSubview(e, po, Show_CustomizeColumnsPane, false);
+				ShowPresSubview(e, po, DataSetCustomizeColumns, false);
 			}
 		}
 
@@ -742,7 +742,7 @@ namespace PrideRen
 		{
 			if (e.Sender != null && e.Sender is AlfaPresentationObject po)
 			{
-				ShowPresSubview(e, po, Show_CustomizeDWColumnsPane, true);
+				ShowPresSubview(e, po, GridCustomizer, true);
 			}
 		}
 
@@ -750,7 +750,7 @@ namespace PrideRen
 		{
 			if (e.Sender != null && e.Sender is AlfaPresentationObject po)
 			{
-				ShowPresSubview(e, po, Show_CustomizeBusinessChartSettingsPane, true);
+				ShowPresSubview(e, po, BizChartSettings, true);
 			}
 		}
 
@@ -758,7 +758,7 @@ namespace PrideRen
 		{
 			if (e.Sender != null && e.Sender is AlfaPresentationObject po)
 			{
-				ShowPresSubview(e, po, Show_CustomizeGanttSettingsPane, true);
+				ShowPresSubview(e, po, ButtonOperation.GanttSettings, true);
 			}
 		}
 
@@ -766,7 +766,7 @@ namespace PrideRen
 		{
 			if (e.Sender != null && e.Sender is AlfaPresentationObject po)
 			{
-				ShowPresSubview(e, po, Show_CustomizeDataQualitySettingsPane, true);
+				ShowPresSubview(e, po, DataQualitySettings, true);
 			}
 		}
 
@@ -774,7 +774,7 @@ namespace PrideRen
 		{
 			if (e.Sender != null && e.Sender is AlfaProfileToolBar tb)
 			{
-				ShowPresSubview(e, tb, Profile_ContentArea_ShowHide_Menu, false);
+				ShowPresSubview(e, tb, ShowHidePage, false);
 			}
 		}
 
@@ -782,7 +782,7 @@ namespace PrideRen
 		{
 			if (e.Sender != null && e.Sender is AlfaProfileToolBar tb)
 			{
-				ShowPresSubview(e, tb, Profile_ContentArea_AddPage, false);
+				ShowPresSubview(e, tb, AddPageToContentArea, false);
 			}
 		}
 
@@ -791,7 +791,7 @@ namespace PrideRen
 		{
 			if (e.Sender != null && e.Sender is AlfaProfileToolBar tb)
 			{
-				ShowPresSubview(e, tb, Profile_ContentArea_EditPage, false);
+				ShowPresSubview(e, tb, EditPageOfContentArea, false);
 			}
 		}
 
@@ -799,7 +799,7 @@ namespace PrideRen
 		{
 			if (e.Sender != null && e.Sender is AlfaProfileToolBar tb)
 			{
-				ShowPresSubview(e, tb, Profile_ContentArea_AddContent, false);
+				ShowPresSubview(e, tb, ContentAreaAddContent, false);
 			}
 		}
 
@@ -809,7 +809,7 @@ namespace PrideRen
 		{
 			if (e.Sender != null && e.Sender is AlfaPresentationObject po)
 			{
-				ShowPresSubview(e, po, Triggerable_Settings, false);
+				ShowPresSubview(e, po, Design_POSettings, false);
 			}
 		}
 
@@ -819,7 +819,7 @@ namespace PrideRen
 		{
 			if (e.Sender != null && e.Sender is AlfaPresentationObject po)
 			{
-				ShowPresSubview(e, po, Show_CustomizeKanbanSettingsPane, true);
+				ShowPresSubview(e, po, KanbanSettings, true);
 			}
 		}
 
@@ -828,7 +828,7 @@ namespace PrideRen
 		{
 			if (e.Sender != null && e.Sender is AlfaPresentationObject po)
 			{
-				ShowPresSubview(e, po, Show_PortfolioSettingsPane, true);
+				ShowPresSubview(e, po, PortfolioChartSettings, true);
 			}
 		}
 
@@ -836,7 +836,7 @@ namespace PrideRen
 		{
 			if (e.Sender != null && e.Sender is AlfaPresentationObject po)
 			{
-				ShowPresSubview(e, po, Show_CardSettingsPane, true);
+				ShowPresSubview(e, po, CardCustomizer, true);
 			}
 		}
 

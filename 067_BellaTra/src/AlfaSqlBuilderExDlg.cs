@@ -3119,7 +3119,7 @@ namespace BellaTra
 				for (int i = allClasses.Count - 1; i >= 0; i--)
 				{
 					AlfaClass theClass = ms.FindClassByName(allClasses[i]);
-					if (theClass == null || theClass.Visibility == Visibility.none)
+					if (theClass == null || theClass.Visibility == Visibility.Hidden)
 						allClasses.RemoveAt(i);
 				}
 				allClasses.Add("ALFA_IDOCUMENT");

@@ -30,7 +30,7 @@ namespace ITPlanSolution
           for (int i = stla.Count - 1; i >= 0; i--)
           {
             AlfaClass cl = ms.FindClassByName(stla[i]);
-            if( cl  == null || cl.Visibility == Visibility.Firewall)
+            if( cl  == null || cl.Visibility == Visibility.Visible)
               stla.RemoveAt(i);
           }
         }

@@ -429,7 +429,7 @@ namespace ITPlanSolution
 			}
 		}
 
-		public ChartTypes DefaultChartType => ChartTypes.Scatter;
+		public ChartTypes DefaultChartType => ChartTypes.Line;
 
 		#region Class constructors
 		public BusinessChartReportDef()

@@ -33,7 +33,7 @@ namespace ITPlanSolution {
         /// <summary>
         /// The default mode for displaying connectors.
         /// </summary>
-        internal const ConnectorsDisplayModeType DefaultConnectorsDisplayMode = ConnectorsDisplayModeType.None;
+        internal const ConnectorsDisplayModeType DefaultConnectorsDisplayMode = ConnectorsDisplayModeType.HideAll;
 
         /// <summary>
         /// Gets the XML tag for the report definition.
@@ -608,7 +608,7 @@ namespace ITPlanSolution {
                     case "ShowInterItemConnectionsByDefault":
                         try {
                             var bShow = XmlConvert.ToBoolean(reader.Value);
-                            InitialConnectorsDisplayMode = bShow ? ConnectorsDisplayModeType.QueryBased : ConnectorsDisplayModeType.None;
+                            InitialConnectorsDisplayMode = bShow ? ConnectorsDisplayModeType.ShowAll : ConnectorsDisplayModeType.HideAll;
                         }
                         catch (Exception) {
                             //nothing

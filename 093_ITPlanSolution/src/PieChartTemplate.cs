@@ -598,9 +598,9 @@ namespace ITPlanSolution
 		/// </summary>
 		private static readonly KeyValuePair<ChartAppearances, string>[] _chartAppearanceConversionMap = new[]
 
-       {new KeyValuePair<ChartAppearances, string>(ChartAppearances.Flat, "2-D"),
+       {new KeyValuePair<ChartAppearances, string>(ChartAppearances.As2D, "2-D"),
 
-            new KeyValuePair<ChartAppearances, string>(ChartAppearances.Colored3D, "3-D")
+            new KeyValuePair<ChartAppearances, string>(ChartAppearances.As3D, "3-D")
 
             };
 

@@ -31,7 +31,7 @@ namespace ITPlanSolution
         private const string DevExpPivotTableButtonName = "ShowDevExpPivotTable";
         private const string DynamicWebLinksButtonName = "OpenDynamicWebLink";
 
-        private static readonly OfflineExecutionStage[] _stagesAffectedSqlDataSet = new OfflineExecutionStage[] { OfflineExecutionStage.SaveInfo, OfflineExecutionStage.RequestOfflineExecution, OfflineExecutionStage.Executed, OfflineExecutionStage.Expired, OfflineExecutionStage.ExecuteOffline, OfflineExecutionStage.GetResult  };
+        private static readonly OfflineExecutionStage[] _stagesAffectedSqlDataSet = new OfflineExecutionStage[] { OfflineExecutionStage.Preparation, OfflineExecutionStage.Preparation, OfflineExecutionStage.Procurement, OfflineExecutionStage.ExecutionResultExpired, OfflineExecutionStage.SubmittedForOfflineExecution, OfflineExecutionStage.Procurement  };
 
         public SqlReport_ViewHandler() { }
 
@@ -709,7 +709,7 @@ namespace ITPlanSolution
 				// Reports not marked for offline execution always get NotOffline whatever the
 				// view's offline info says; offline reports with no execution info count as
 				// Unknown.
-				OfflineExecutionStage currentStage = wj.ExecuteOffline ? (offlineExecInfo?.Stage ?? OfflineExecutionStage.Unknown) : OfflineExecutionStage.NotOffline;
+				OfflineExecutionStage currentStage = wj.ExecuteOffline ? (offlineExecInfo?.Stage ?? OfflineExecutionStage.Unknown) : OfflineExecutionStage.None;
 				// NotOffline is part of this list, so reports that are not offline always
 				// continue; only an offline report with a stage not in the list, including Unknown
 				// when no execution info exists yet, stops here with the prompt for a filter.
@@ -721,7 +721,7 @@ namespace ITPlanSolution
 
 				switch (currentStage)
 				{
-					case OfflineExecutionStage.NotOffline:
+					case OfflineExecutionStage.None:
 						{
 							AlfaDataSet ds = this.GetSqlDataSet(anObject);
 
@@ -753,18 +753,18 @@ namespace ITPlanSolution
 					case OfflineExecutionStage.Unknown:
 						break;
 
-					case OfflineExecutionStage.RequestOfflineExecution:
+					case OfflineExecutionStage.Preparation:
 						{
 							string executionName = (offlineExecInfo.ExecutionName ?? string.Empty);
 							anObject.CaptionBarString = SolTr.Translate("The report has been queued for offline execution as ") + executionName;
 						}
 						break;
 
-					case OfflineExecutionStage.ExecuteOffline:
+					case OfflineExecutionStage.SubmittedForOfflineExecution:
 						ExecuteSqlOffline(anObject);
 						break;
 
-					case OfflineExecutionStage.GetResult:
+					case OfflineExecutionStage.Procurement:
 						IOfflineDataStore offlineDataStore = anObject.View.OfflineExecutionInfo.DataStore;
 						using (OfflineExecutionResult executionResult = offlineDataStore.GetResult())
 						{
@@ -811,7 +811,7 @@ namespace ITPlanSolution
 						}
 						break;
 
-					case OfflineExecutionStage.Expired:
+					case OfflineExecutionStage.ExecutionResultExpired:
 						anObject.CaptionBarString = SolTr.Translate("The previously executed and viewed report has expired. You must execute the report again to see the relevant information.");
 						break;
 
@@ -1124,7 +1124,7 @@ namespace ITPlanSolution
 
             // Pivot buttons are hidden entirely for reports whose analysis mode forbids pivot
             // tables.
-            if(wj != null && wj.AnalysisMode == AnalysisModes.NoPivot)
+            if(wj != null && wj.AnalysisMode == AnalysisModes.Never)
             {
                 {
                     AlfaButton btnShowPivot = anObject.FindButtonByName(DevExpPivotTableButtonName);

@@ -237,7 +237,7 @@ namespace ITPlanDesign
                         for (int i = classNames1.Count - 1; i >= 0; i--)
                         {
                             AlfaClass databaseClass = AlfaRunTimeEnv.ModelSource.FindClassByName(classNames1[i]);
-                            if (databaseClass == null || databaseClass.Visibility == Visibility.VISIBILITY_DEL)
+                            if (databaseClass == null || databaseClass.Visibility == Visibility.Hidden)
                             {
                                 classNames1.RemoveAt(i);
                             }

@@ -155,7 +155,7 @@ public partial class ContactManagement_ReportDesigner : ReportDesignerBase
 				if (ms.ExpandManager.IsExpand)
 					for (int i=strs.Count - 1; i>=0; i--) {
 						AlfaClass c = AlfaRunTimeEnv.ModelSource.FindClassByName((string)strs[i]);
-						if (c == null || c.Visibility == Visibility.invisible)
+						if (c == null || c.Visibility == Visibility.Hidden)
 							strs.RemoveAt(i);
 					}
 				strs.Sort();

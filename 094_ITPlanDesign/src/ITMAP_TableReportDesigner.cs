@@ -287,7 +287,7 @@ namespace ITPlanDesign
                         for (int i = sa.Count - 1; i >= 0; i--)
                         {
                             AlfaClass alfaClass = AlfaRunTimeEnv.ModelSource.FindClassByName(sa[i]);
-                            if (alfaClass == null || alfaClass.Visibility == Visibility.NonVisible)
+                            if (alfaClass == null || alfaClass.Visibility == Visibility.Hidden)
                                 sa.RemoveAt(i);
                         }
                     }

@@ -231,7 +231,7 @@ namespace ITPlanDesign
                                 AlfaRunTimeEnv.ModelSource.FindClassByName(aspectList[i]);
 
                             if ((aClass == null) ||
-                                (aClass.Visibility != Visibility.Local))
+                                (aClass.Visibility != Visibility.Private))
                             {
                                 aspectList.RemoveAt(i);
                             }

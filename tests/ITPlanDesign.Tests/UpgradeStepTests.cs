@@ -19,7 +19,7 @@ namespace ITPlanDesign.Tests
         {
             public InMemoryModelSource() : base(true)
             {
-                expandManager = new ExpandManager(this) { Mode = DeveloperMode.Design };
+                expandManager = new ExpandManager(this) { Mode = DeveloperMode.Developer };
             }
         }
 

@@ -89,7 +89,7 @@ namespace Briritor.Extensions.Core.JobSchedule
             // rows.
             if (aCtrl.DataSet.Count == 0)
             {
-                aCtrl.DataSet = CommonUtils.GetReportsByCatogory(base.Cntx, UseCases.Publication, Scopes.Object);
+                aCtrl.DataSet = CommonUtils.GetReportsByCatogory(base.Cntx, UseCases.JobScheduler, Scopes.Report);
             }
             string selectedValue = JSUtility.GetJobScheduleUserArg(exJS, "@Report");
             if (!string.IsNullOrWhiteSpace(selectedValue))
@@ -106,7 +106,7 @@ namespace Briritor.Extensions.Core.JobSchedule
         {
             if (aCtrl.DataSet.Count == 0)
             {
-                aCtrl.DataSet = CommonUtils.GetReportsByCatogory(base.Cntx, UseCases.Publication, Scopes.Object);
+                aCtrl.DataSet = CommonUtils.GetReportsByCatogory(base.Cntx, UseCases.JobScheduler, Scopes.Report);
             }
             string selectedValue = JSUtility.GetJobScheduleUserArg(exJS, "@AttachToObjectsReport");
             if (!string.IsNullOrWhiteSpace(selectedValue))

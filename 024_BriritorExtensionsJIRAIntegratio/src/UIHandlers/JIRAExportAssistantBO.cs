@@ -100,7 +100,7 @@ namespace Briritor.Extensions.JIRAIntegration.UIHandlers
             }
             else
             {
-                reportNameCaptionDict = JIRAContext.GetJIRAUseCaseCategoryReports(_cntx, Scopes.All);
+                reportNameCaptionDict = JIRAContext.GetJIRAUseCaseCategoryReports(_cntx, Scopes.Report);
             }
 
             foreach (var reportName in reportNameCaptionDict)

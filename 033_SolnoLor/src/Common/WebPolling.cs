@@ -75,9 +75,9 @@ namespace SolnoLor.Common
           anOwner.App.MainSlideIn.AddMyLastEventFeedbackBotButton();
         }
         else
-          anOwner.App.MainSlideIn.ClearSection(SectionType.MyLastEvenTodayBot);
+          anOwner.App.MainSlideIn.ClearSection(SectionType.MyLastEventFeedbackBot);
 
-        MainSlideInToolbarControl.UpdateSection(anOwner, SectionType.MyLastEvenTodayBot);
+        MainSlideInToolbarControl.UpdateSection(anOwner, SectionType.MyLastEventFeedbackBot);
       }
     }
 

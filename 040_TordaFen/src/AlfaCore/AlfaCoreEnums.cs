@@ -194,8 +194,6 @@ namespace AlfaCore
         ITPlan_Export,
         /// Service-registry extensions of their own that GenericServiceRegistryManager registers beside Briritor (new values).
         NLobito = 23, LDE = 24, MioPro = 25,
-        /// Names that the callers use for APIP, APIG, APIGEE, CentraSite, JIRA, MSPP and ADO.
-
     }
 
     public enum AlfaGuiMode

@@ -441,10 +441,10 @@ namespace AlfaDesign
 			aNode.Text									= action.ToString();
 			switch(action.Type)
 			{
-				case AlfaCore.AlfaWorkflowStepAction.Types.StartWorkflow:
+				case AlfaCore.AlfaWorkflowStepAction.Types.TriggerWorkflow:
 					aNode.ImageKey						= "StartWorkflow";
 					break;
-				case AlfaCore.AlfaWorkflowStepAction.Types.Notify:
+				case AlfaCore.AlfaWorkflowStepAction.Types.Notification:
 					aNode.ImageKey						= "Notify";
 					break;
 				default :
@@ -1746,7 +1746,7 @@ namespace AlfaDesign
 
                 action.EventType                                = evType;
 				// New actions start with the Alfa type.
-				action.Type				                        = AlfaWorkflowStepAction.Types.Alfa;
+				action.Type				                        = AlfaWorkflowStepAction.Types.None;
                 wfTmplStep.Actions.Add(action);
                 SetChanges(wfTmplStep.WorkflowTemplate);
 

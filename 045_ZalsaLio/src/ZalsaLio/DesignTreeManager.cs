@@ -59,8 +59,8 @@ namespace AlfaDesign
 			}
 		}
         public AlfaModelSource MS { get { return ms; } }
-		public bool IsDesignMode { get { return ms.ExpandManager.Mode == DeveloperMode.Design; } }
-        public bool IsDesignLightMode { get { return ms.ExpandManager.Mode == DeveloperMode.DesignLight; } }
+		public bool IsDesignMode { get { return ms.ExpandManager.Mode == DeveloperMode.Developer; } }
+        public bool IsDesignLightMode { get { return ms.ExpandManager.Mode == DeveloperMode.Expand; } }
         /// <summary>Designing with the class model manager of the expand manager (as 046's remote designers do).</summary>
         public bool IsRemoteDesign { get { return MMManager != null; } }
         public bool IsRootManager { get { return bRootManager; } set { bRootManager = value; } }

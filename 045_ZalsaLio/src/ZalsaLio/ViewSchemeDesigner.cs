@@ -550,7 +550,7 @@ namespace AlfaDesign
 				{
 					newClsSettings.Accessibility = AlfaAccessibility.Protected;
 					// иначе не видны в Control Panel на клиентах
-                    newClsSettings.Visibility = Visibility.Client;
+                    newClsSettings.Visibility = Visibility.Visible;
 				}
 
 				viewManager.ClassSettingsArray.Add(newClsSettings);

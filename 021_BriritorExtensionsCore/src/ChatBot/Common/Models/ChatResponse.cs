@@ -29,7 +29,7 @@ namespace Briritor.Extensions.Core.ChatBot.Common.Models
         /// <param name="baseRef">Base node reference as starting point</param>
         public void SetupNavigateReport(AlfaReference reportRef, AlfaReference baseRef = null)
         {
-            command = Commands.ComputeReport;
+            command = Commands.NavigateReport;
             reference = reportRef;
             // An empty or null base keeps any base reference already set.
             if (!AlfaReference.IsNullOrEmpty(baseRef))
@@ -43,7 +43,7 @@ namespace Briritor.Extensions.Core.ChatBot.Common.Models
         /// <param name="objRef">Instance reference</param>
         public void SetupNavigateArtifact(AlfaReference objRef)
         {
-            command = Commands.NavigateToObject;
+            command = Commands.NavigateArtefact;
             reference = objRef;
         }
         /// <summary>
@@ -53,7 +53,7 @@ namespace Briritor.Extensions.Core.ChatBot.Common.Models
         /// <param name="viewName">Graphic view designer name</param>
         public void SetupNavigateGraphicView(AlfaReference objRef, string viewName)
         {
-            command = Commands.NavigateToGraphicvView;
+            command = Commands.NavigateGraphicView;
             this.viewName = viewName;
             this.reference = objRef;
         }
@@ -71,7 +71,7 @@ namespace Briritor.Extensions.Core.ChatBot.Common.Models
         /// </summary>
         public void SetupCreateArtifact(string className, string stereotypeName = "")
         {
-            command = Commands.CreateObject;
+            command = Commands.Create;
             this.className = className;
             // Empty stereotype means the class itself, with no stereotype filter.
             this.stereotypeName = stereotypeName;
@@ -81,7 +81,7 @@ namespace Briritor.Extensions.Core.ChatBot.Common.Models
         /// </summary>
         public void SetupEditArtifact(AlfaReference objRef)
         {
-            command = Commands.EditObject;
+            command = Commands.Edit;
             this.reference = objRef;
         }
         /// <summary>
