@@ -327,7 +327,7 @@ public partial class AlfaAdminAliasDialog : Form
 			// Enum.TryParse accepts the member name or a numeric string. If the selected text is
 			// neither, the mode falls back to ReadAndWrite.
 			if (!Enum.TryParse(cmbDbAccess.SelectedItem.ToString(), out alias.DatabaseAccess)) {
-				alias.DatabaseAccess = DatabaseAccessMode.ReadAndWrite;
+				alias.DatabaseAccess = DatabaseAccessMode.ReadWrite;
 			}
 		}
 
@@ -349,16 +349,16 @@ public partial class AlfaAdminAliasDialog : Form
 			if (edtDocStoragePath.Text.Trim() == "") {
 				var errorText = "";
 				switch(alias.DocStorageType) {
-					case DocStorageType.Filesystem:
+					case DocStorageType.DefaultIDocFolder:
 						errorText = Tr.Translate("Enter the name of the default document folder.");
 						break;
-					case DocStorageType.ExternalFilesystem:
+					case DocStorageType.ExternalFileSystem:
 						errorText = Tr.Translate("Enter a path to the external file system.");
 						break;
 				}
 				throw new Exception(errorText);
 			}
-			if (alias.DocStorageType == DocStorageType.Filesystem) {
+			if (alias.DocStorageType == DocStorageType.DefaultIDocFolder) {
 				// Only a local file-system path is checked for validity. An external file-system
 				// path is stored as entered.
 				AlfaDocMan.CheckPathNameValidity(edtDocStoragePath.Text);
@@ -444,7 +444,7 @@ public partial class AlfaAdminAliasDialog : Form
 			alias.ArchiveRestorePresentationUsage = cbxArchiveRestorePresUsage.Checked;
 			alias.TrackPresentaitonUsageUserID = cbxPresTrackUserID.Checked;
 		} else
-			alias.TrackPresentationUsage = PresentationUsageManager.StorageTypes.MongoDB;
+			alias.TrackPresentationUsage = PresentationUsageManager.StorageTypes.None;
 
 		alias.Audit = cbxAudit.Checked;
 
@@ -515,7 +515,7 @@ public partial class AlfaAdminAliasDialog : Form
 			// A level text that is not an enum name or number is stored as Off.
 			if (!Enum.TryParse(logConfigRow.GetString(logConfigData.GetColIndex("Level"), true),
 				out logItem.Level))
-				logItem.Level = QuanoLix.LogLevelDepth.Off;
+				logItem.Level = QuanoLix.LogLevelDepth.None;
 			logItem.File = logConfigRow.GetBool(logConfigData.GetColIndex("File"));
 			logItem.External = logConfigRow.GetBool(logConfigData.GetColIndex("External"));
 			logItem.Event = logConfigRow.GetBool(logConfigData.GetColIndex("Event"));

@@ -82,12 +82,12 @@ namespace ZalraNo
 			}
 
 			cmbMasterUpdateMode.Items.Add(new NamedTObject<MasterUpdateModes>(Tr.Translate("Complete Updates"),
-				MasterUpdateModes.CompleteDbUpdates));
+				MasterUpdateModes.CompleteUpdates));
 			cmbMasterUpdateMode.Items.Add(new NamedTObject<MasterUpdateModes>(Tr.Translate("Selective Updates"),
-				MasterUpdateModes.SelectiveDbUpdates));
+				MasterUpdateModes.SelectiveUpdates));
 			// The index depends on the order of the two Add calls above. Any mode other than
 			// CompleteDbUpdates shows as Selective Updates.
-			cmbMasterUpdateMode.SelectedIndex = alias.MasterUpdateMode == MasterUpdateModes.CompleteDbUpdates ? 0 : 1;
+			cmbMasterUpdateMode.SelectedIndex = alias.MasterUpdateMode == MasterUpdateModes.CompleteUpdates ? 0 : 1;
 			cbxMasterUpdateFileBasedPermitted.Checked = alias.MasterUpdateFileBasedPermitted;
 			chkEnableMasterDatabaseConfig.Checked = alias.MasterDatabasePermitted;
 
@@ -110,21 +110,21 @@ namespace ZalraNo
 				// Each item is selected only if it matches the stored mode; a value matching none
 				// of the three leaves the combo without a selection.
 				NamedTObject<ExternalAccess> item = new NamedTObject<ExternalAccess>(Tr.Translate("Not Allowed"),
-					ExternalAccess.Forbidden);
+					ExternalAccess.NotAllowed);
 				cmbExternalAccess.Items.Add(item);
-				if (options.ExternalAccess == ExternalAccess.Forbidden)
+				if (options.ExternalAccess == ExternalAccess.NotAllowed)
 					cmbExternalAccess.SelectedItem = item;
 
-				item = new NamedTObject<ExternalAccess>(Tr.Translate("Allowed as Visitor"), ExternalAccess.AsVisitor);
+				item = new NamedTObject<ExternalAccess>(Tr.Translate("Allowed as Visitor"), ExternalAccess.AllowedAsVisitor);
 				cmbExternalAccess.Items.Add(item);
-				if (options.ExternalAccess == ExternalAccess.AsVisitor)
+				if (options.ExternalAccess == ExternalAccess.AllowedAsVisitor)
 					cmbExternalAccess.SelectedItem = item;
 
 				item = new NamedTObject<ExternalAccess>(Tr.Translate("Allowed as Authenticated User"),
-					ExternalAccess.AsAuthenticated);
+					ExternalAccess.AllowedAsAuthenticatedUser);
 
 				cmbExternalAccess.Items.Add(item);
-				if (options.ExternalAccess == ExternalAccess.AsAuthenticated)
+				if (options.ExternalAccess == ExternalAccess.AllowedAsAuthenticatedUser)
 					cmbExternalAccess.SelectedItem = item;
 
 				cbxServerSettingsAllowAnonymousUsers.Checked = options.AllowAnonymousUser;
@@ -163,7 +163,7 @@ namespace ZalraNo
 				EnableAuthenticationControls(authConfig.AuthenticationMode);
 
 				actualizationModes.Items.Add(ActualizationModes.None);
-				actualizationModes.Items.Add(ActualizationModes.External);
+				actualizationModes.Items.Add(ActualizationModes.ExternalSource);
 				actualizationModes.SelectedItem = authConfig.ActualizationMode;
 				actualizationExtSrc.Text = authConfig.ActualizationExternalSource;
 				if (authConfig.ActualizationSite == ExecutionSites.Client)
@@ -189,7 +189,7 @@ namespace ZalraNo
 					cmbHistoryUserName.SelectedIndex = 0;
 				}
 
-				cmbDocStorageType.Items.Add(StorageTypeComboItems.GetItemStringByType(DocStorageType.FileSystem));
+				cmbDocStorageType.Items.Add(StorageTypeComboItems.GetItemStringByType(DocStorageType.ExternalFileSystem));
 				cmbDocStorageType.Items.Add(StorageTypeComboItems.GetItemStringByType(DocStorageType.AzureBlob));
 				cmbDocStorageType.Items.Add(StorageTypeComboItems.GetItemStringByType(DocStorageType.GoogleBucket));
 
@@ -270,15 +270,15 @@ namespace ZalraNo
 				cmbPresUsageTrack.Items.Add(new NamedTObject<PresentationUsageManager.StorageTypes>(Tr.Translate("Deactivated"),
 					PresentationUsageManager.StorageTypes.None));
 				cmbPresUsageTrack.Items.Add(new NamedTObject<PresentationUsageManager.StorageTypes>(Tr.Translate("Local Database"),
-					PresentationUsageManager.StorageTypes.Database));
+					PresentationUsageManager.StorageTypes.LocalDB));
 				cmbPresUsageTrack.Items.Add(new NamedTObject<PresentationUsageManager.StorageTypes>(Tr.Translate("Briritor REST Service"),
-					PresentationUsageManager.StorageTypes.RestApi));
+					PresentationUsageManager.StorageTypes.AlfaRest));
 
 				// Indices follow the Add order: None 0, Database 1, RestApi 2. Any other stored
 				// value shows as Deactivated.
-				if (alias.TrackPresentationUsage == PresentationUsageManager.StorageTypes.Database)
+				if (alias.TrackPresentationUsage == PresentationUsageManager.StorageTypes.LocalDB)
 					cmbPresUsageTrack.SelectedIndex = 1;
-				else if (alias.TrackPresentationUsage == PresentationUsageManager.StorageTypes.RestApi)
+				else if (alias.TrackPresentationUsage == PresentationUsageManager.StorageTypes.AlfaRest)
 					cmbPresUsageTrack.SelectedIndex = 2;
 				else
 					cmbPresUsageTrack.SelectedIndex = 0;
@@ -286,7 +286,7 @@ namespace ZalraNo
 				txtTrackPresUsageConn.Text = alias.TrackPresentationUsageConnection;
 				// The connection field is editable only for the REST storage. The archive and user
 				// ID options below are available whenever tracking is not None.
-				txtTrackPresUsageConn.Enabled = (alias.TrackPresentationUsage == PresentationUsageManager.StorageTypes.RestApi);
+				txtTrackPresUsageConn.Enabled = (alias.TrackPresentationUsage == PresentationUsageManager.StorageTypes.AlfaRest);
 				cbxArchiveRestorePresUsage.Checked = alias.ArchiveRestorePresentationUsage;
 				cbxArchiveRestorePresUsage.Enabled = (alias.TrackPresentationUsage != PresentationUsageManager.StorageTypes.None);
 				cbxPresTrackUserID.Checked = alias.TrackPresentaitonUsageUserID;
@@ -477,7 +477,7 @@ namespace ZalraNo
 
 				// Azure and proxy fields are filled only in OAuth mode; in other modes they keep
 				// whatever they held.
-				if (options.EmailMode == EmailModes.EmailModesEnum.OAuth)
+				if (options.EmailMode == EmailModes.EmailModesEnum.MSGraphAPI)
 				{
 					edtAzureTenantID.Text = options.AzureApp.TenantID;
 					edtAzureClientID.Text = options.AzureApp.ClientID;

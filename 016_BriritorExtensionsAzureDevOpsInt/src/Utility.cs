@@ -105,7 +105,7 @@ namespace Briritor.Extensions.AzureDevOpsInterface
             adoCntx.aCntx = aCntx;
             adoCntx.ADOConfig = GetConfig(aCntx);
             adoCntx.DBConnections = GetDBConnectionInfo(aCntx, adoCntx.ADOConfig);
-            adoCntx.ReportCategory = MMUseCaseManager.UseCases.StrString;
+            adoCntx.ReportCategory = MMUseCaseManager.UseCases.ADOIntegration;
             if (String.IsNullOrWhiteSpace(dbConName))
             {
                 return adoCntx;
@@ -152,7 +152,7 @@ namespace Briritor.Extensions.AzureDevOpsInterface
             }
 
             adoCntx.DBConnections = GetDBConnectionInfo(aCntx, dbConRef, adoCntx.ADOConfig);
-            adoCntx.ReportCategory = MMUseCaseManager.UseCases.StrString;
+            adoCntx.ReportCategory = MMUseCaseManager.UseCases.ADOIntegration;
             if (adoCntx.DBConnections.Count == 0)
             {
                 return adoCntx;
@@ -1262,12 +1262,12 @@ namespace Briritor.Extensions.AzureDevOpsInterface
                     primColumnCInfo.ReadOnly = true;
 
                     AlfaDataSetCellInfo primRepCInfo = row.CreateCellInfo(ADOExportReportMappingDSColumn.SecondaryReport.Index, dsReports);
-                    primRepCInfo.ValueChangeBehaviour = DsInfoBase.ValueChangeAction.RefreshIfRequired;
+                    primRepCInfo.ValueChangeBehaviour = DsInfoBase.ValueChangeAction.SubmitDataSet;
                 }
                 else
                 {
                     AlfaDataSetCellInfo cInfo = row.CreateCellInfo(ADOExportReportMappingDSColumn.ReportColumn.Index, dsRange);
-                    cInfo.ValueChangeBehaviour = DsInfoBase.ValueChangeAction.RefreshIfRequired;
+                    cInfo.ValueChangeBehaviour = DsInfoBase.ValueChangeAction.SubmitDataSet;
                     if (row.Parent == null)
                     {
                         path = path + "." + paramSimpleName;

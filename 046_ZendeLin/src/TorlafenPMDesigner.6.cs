@@ -517,12 +517,12 @@ public partial class AlfaPMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
             // Only PreActions and PostActions are tested. Every other event type gets the cancel
             // actions descriptor.
             if (((AlfaWizardActionArray)aNode.Tag).EventType
- == WizardActionEventType.PreActions)
+ == WizardActionEventType.StepEntered)
             {
                 actionDescr = new AlfaWizardStepPreActionsDescriptor(grid, wizardStep);
             }
             else if (((AlfaWizardActionArray)aNode.Tag).EventType
- == WizardActionEventType.PostActions)
+ == WizardActionEventType.StepExited)
             {
                 actionDescr = new AlfaWizardStepPostActionsDescriptor(grid, wizardStep);
             }
@@ -713,7 +713,7 @@ public partial class AlfaPMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
             // no change handler is attached.
             switch (entry.Type)
             {
-                case AlfaViewEntry.Types.WorkSpace:
+                case AlfaViewEntry.Types.Workspace:
                     AlfaWorkSpaceDef wsDef = ms.ViewManager.GetWorkSpaceDef(entry.Name);
                     if (wsDef != null)
                     {
@@ -750,15 +750,15 @@ public partial class AlfaPMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
                     // v2015_01. Version is read only when light mode is on, because the && stops
                     // evaluation early.
                     descr = new AlfaViewEntryDescriptor
-                        (grid, entry, objectView, IsDesignLightMode && objectView.Version == AlfaObjectViewDef.Versions.v2015_01, parentEntry);
+                        (grid, entry, objectView, IsDesignLightMode && objectView.Version == AlfaObjectViewDef.Versions.V110, parentEntry);
                     break;
                 case AlfaViewEntry.Types.Button:
                     descr = new AlfaViewEntryDescriptor
-                        (grid, entry, objectView, IsDesignLightMode && objectView.Version == AlfaObjectViewDef.Versions.v2015_01, parentEntry);
+                        (grid, entry, objectView, IsDesignLightMode && objectView.Version == AlfaObjectViewDef.Versions.V110, parentEntry);
                     break;
                 case AlfaViewEntry.Types.Selector:
                     descr = new AlfaViewEntryDescriptor
-                        (grid, entry, objectView, IsDesignLightMode && objectView.Version == AlfaObjectViewDef.Versions.v2015_01, parentEntry);
+                        (grid, entry, objectView, IsDesignLightMode && objectView.Version == AlfaObjectViewDef.Versions.V110, parentEntry);
                     break;
             }
             if (descr != null)

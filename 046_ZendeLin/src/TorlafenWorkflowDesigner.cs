@@ -225,15 +225,15 @@ namespace ZendeLin
                 AlfaWorkflowTemplate aWFTemplate = GetCurrentTemplate(aNode);
                 AlfaWorkflowEvent.Types aEventType = (AlfaWorkflowEvent.Types)aNode.Tag;
                 AlfaWorkflowStepTemplate wfStepTemplate = (AlfaWorkflowStepTemplate)aNode.Parent.Tag;
-                if (aEventType == AlfaWorkflowEvent.Types.Entered)
+                if (aEventType == AlfaWorkflowEvent.Types.StepEntered)
                     aDescriptor = new AlfaWorkflowStepEnterActionsDescriptor(grid, wfStepTemplate);
-                else if (aEventType == AlfaWorkflowEvent.Types.Refused)
+                else if (aEventType == AlfaWorkflowEvent.Types.StepRefused)
                     aDescriptor = new AlfaWorkflowStepRefuseActionsDescriptor(grid, wfStepTemplate);
-                else if (aEventType == AlfaWorkflowEvent.Types.Expired)
+                else if (aEventType == AlfaWorkflowEvent.Types.StepExpired)
                     aDescriptor = new AlfaWorkflowStepExpireActionsDescriptor(grid, wfStepTemplate);
-                else if (aEventType == AlfaWorkflowEvent.Types.Exited)
+                else if (aEventType == AlfaWorkflowEvent.Types.StepExited)
                     aDescriptor = new AlfaWorkflowStepExitActionsDescriptor(grid, wfStepTemplate);
-                else if (aEventType == AlfaWorkflowEvent.Types.Timeout)
+                else if (aEventType == AlfaWorkflowEvent.Types.StepExpired)
                     aDescriptor = new AlfaWorkflowStepExitActionsDescriptor(grid, wfStepTemplate);
             }
             else if (aNode.Tag is AlfaWorkflowCheck.Types)
@@ -241,9 +241,9 @@ namespace ZendeLin
                 AlfaWorkflowTemplate aWFTemplate = GetCurrentTemplate(aNode);
                 AlfaWorkflowCheck.Types aCheckType = (AlfaWorkflowCheck.Types)aNode.Tag;
                 AlfaWorkflowStepTemplate wfStepTemplate = (AlfaWorkflowStepTemplate)aNode.Parent.Tag;
-                if (aCheckType == AlfaWorkflowCheck.Types.PostCondition)
+                if (aCheckType == AlfaWorkflowCheck.Types.POST)
                     aDescriptor = new AlfaWorkflowStepPostConditionsDescriptor(grid, wfStepTemplate);
-                else if (aCheckType == AlfaWorkflowCheck.Types.PreCondition)
+                else if (aCheckType == AlfaWorkflowCheck.Types.PRE)
                     aDescriptor = new AlfaWorkflowStepPreConditionsDescriptor(grid, wfStepTemplate);
             }
 
@@ -1059,52 +1059,52 @@ namespace ZendeLin
 
             #region Pre processing conditions
             aSubNode = (AlfaExplNode)aNode.CreateNode(Tr.Translate("Pre-Conditions"));
-            aSubNode.Tag = AlfaWorkflowCheck.Types.PreCondition;
+            aSubNode.Tag = AlfaWorkflowCheck.Types.PRE;
             aSubNode.Picture = "Event";
             aSubNode.HasMenu = true;
             for (int i = 0; i < aStep.Checks.Count; i++)
             {
-                if (aStep.Checks[i].Type == AlfaWorkflowCheck.Types.PreCondition)
+                if (aStep.Checks[i].Type == AlfaWorkflowCheck.Types.PRE)
                     CreateCheckNode(aSubNode, aStep.Checks[i]);
             }
             #endregion
 
             #region Action on entered step
             aSubNode = (AlfaExplNode)aNode.CreateNode(Tr.Translate("Action on Entered Step"));
-            aSubNode.Tag = AlfaWorkflowEvent.Types.Entered;
+            aSubNode.Tag = AlfaWorkflowEvent.Types.StepEntered;
             aSubNode.HasMenu = true;
             CreateStepActionsNode(aSubNode, aStep);
             #endregion
 
             #region Action on refused step
             aSubNode = (AlfaExplNode)aNode.CreateNode(Tr.Translate("Action on Refused Step"));
-            aSubNode.Tag = AlfaWorkflowEvent.Types.Refused;
+            aSubNode.Tag = AlfaWorkflowEvent.Types.StepRefused;
             aSubNode.HasMenu = true;
             CreateStepActionsNode(aSubNode, aStep);
             #endregion
 
             #region Action on expired step
             aSubNode = (AlfaExplNode)aNode.CreateNode(Tr.Translate("Action on Expired Step"));
-            aSubNode.Tag = AlfaWorkflowEvent.Types.Expired;
+            aSubNode.Tag = AlfaWorkflowEvent.Types.StepExpired;
             aSubNode.HasMenu = true;
             CreateStepActionsNode(aSubNode, aStep);
             #endregion
 
             #region Post processing conditions
             aSubNode = (AlfaExplNode)aNode.CreateNode(Tr.Translate("Post-Conditions"));
-            aSubNode.Tag = AlfaWorkflowCheck.Types.PostCondition;
+            aSubNode.Tag = AlfaWorkflowCheck.Types.POST;
             aSubNode.HasMenu = true;
             aSubNode.Picture = "Event";
             for (int i = 0; i < aStep.Checks.Count; i++)
             {
-                if (aStep.Checks[i].Type == AlfaWorkflowCheck.Types.PostCondition)
+                if (aStep.Checks[i].Type == AlfaWorkflowCheck.Types.POST)
                     CreateCheckNode(aSubNode, aStep.Checks[i]);
             }
             #endregion
 
             #region Action on exited step
             aSubNode = (AlfaExplNode)aNode.CreateNode(Tr.Translate("Action on Exited Step"));
-            aSubNode.Tag = AlfaWorkflowEvent.Types.Exited;
+            aSubNode.Tag = AlfaWorkflowEvent.Types.StepExited;
             aSubNode.HasMenu = true;
             CreateStepActionsNode(aSubNode, aStep);
             #endregion
@@ -1159,7 +1159,7 @@ namespace ZendeLin
             aNode.Text = aStepAction.ToString();
             switch (aStepAction.Type)
             {
-                case AlfaWorkflowStepAction.Types.StartWorkflow:
+                case AlfaWorkflowStepAction.Types.TriggerWorkflow:
                     aNode.Picture = "StartWorkflow";
                     break;
                 case AlfaWorkflowStepAction.Types.Notification:
@@ -1347,7 +1347,7 @@ namespace ZendeLin
                 aStepAction.EventType = aType;
                 // A new action starts as an assignment. Its event type comes from the event node
                 // it was created on.
-                aStepAction.Type = AlfaWorkflowStepAction.Types.Assignment;
+                aStepAction.Type = AlfaWorkflowStepAction.Types.None;
                 aStep.Actions.Add(aStepAction);
 
                 SetChanges(aStep.WorkflowTemplate);
@@ -1703,7 +1703,7 @@ namespace ZendeLin
             // view, and one of the listed step types.
             entry.Enabled = aWfStep.WorkflowTemplate != null && !aWfStep.WorkflowTemplate.Changed && !aWfStep.WorkflowTemplate.Reference.IsEmpty
                             && aWfStep.WorkflowTemplate.IsPlan && aWfStep.View != String.Empty
-                            && (aWfStep.Type == AlfaWorkflowStepTemplate.Types.ViewOrApprove || aWfStep.Type == AlfaWorkflowStepTemplate.Types.Start || aWfStep.Type == AlfaWorkflowStepTemplate.Types.ReedirectToSurveyEvaluationPage || aWfStep.Type == AlfaWorkflowStepTemplate.Types.ReedirectToApproveSurveyEvaluationPage);
+                            && (aWfStep.Type == AlfaWorkflowStepTemplate.Types.View || aWfStep.Type == AlfaWorkflowStepTemplate.Types.Start || aWfStep.Type == AlfaWorkflowStepTemplate.Types.Navigate || aWfStep.Type == AlfaWorkflowStepTemplate.Types.Navigate);
         }
 
         /// <summary>
@@ -1965,13 +1965,13 @@ namespace ZendeLin
                 AlfaWorkflowEvent.Types aEventType = (AlfaWorkflowEvent.Types)aNode.Tag;
                 if (aWFTemplate.IsPlan)
                 {
-                    if (aEventType == AlfaWorkflowEvent.Types.Entered)
+                    if (aEventType == AlfaWorkflowEvent.Types.StepEntered)
                         aMenu.AddItem(Tr.Translate("New Action on Entered Step"), "CmCreateStepAction");
-                    else if (aEventType == AlfaWorkflowEvent.Types.Refused)
+                    else if (aEventType == AlfaWorkflowEvent.Types.StepRefused)
                         aMenu.AddItem(Tr.Translate("New Action on Refused Step"), "CmCreateStepAction");
-                    else if (aEventType == AlfaWorkflowEvent.Types.Expired)
+                    else if (aEventType == AlfaWorkflowEvent.Types.StepExpired)
                         aMenu.AddItem(Tr.Translate("New Action on Expired Step"), "CmCreateStepAction");
-                    else if (aEventType == AlfaWorkflowEvent.Types.Exited)
+                    else if (aEventType == AlfaWorkflowEvent.Types.StepExited)
                         aMenu.AddItem(Tr.Translate("New Action on Exited Step"), "CmCreateStepAction");
                     else
                         aMenu.AddItem(Tr.Translate("Add New Step Action"), "CmCreateStepAction");
@@ -1982,9 +1982,9 @@ namespace ZendeLin
             {
                 AlfaWorkflowTemplate aWFTemplate = GetCurrentTemplate(aNode);
                 AlfaWorkflowCheck.Types aCheckType = (AlfaWorkflowCheck.Types)aNode.Tag;
-                if (aCheckType == AlfaWorkflowCheck.Types.PreCondition)
+                if (aCheckType == AlfaWorkflowCheck.Types.PRE)
                     aMenu.AddItem(Tr.Translate("Add New Pre-Condition"), "CmCreateCondition");
-                else if (aCheckType == AlfaWorkflowCheck.Types.PostCondition)
+                else if (aCheckType == AlfaWorkflowCheck.Types.POST)
                     aMenu.AddItem(Tr.Translate("Add New Post-Condition"), "CmCreateCondition");
                 else
                     aMenu.AddItem(Tr.Translate("Add New Condition"), "CmCreateCondition");

@@ -336,7 +336,7 @@ namespace EvlaVex
             AlfaModelSource modelSource = MS;
             try
             {
-                MS.ExpandManager.Mode = AlfaCore.Design.DeveloperMode.DevelopMetaModel;
+                MS.ExpandManager.Mode = AlfaCore.Design.DeveloperMode.Developer;
 
                 AlfaLoginInfo li = null;
                 // The current user's credentials are reused only in meta-model mode with a
@@ -436,8 +436,8 @@ namespace EvlaVex
 
                 // Both non-presentation branches yield the DevelopMetaModel product. Only
                 // DevelopPresentationModel selects the web application product.
-                modelSource.AlfaProduct = (AlfaCore.Design.DeveloperMode.DevelopPresentationModel == devMode) ? AlfaCore.AlfaProducts.EvlaVex_WebApplication :
-                    AlfaCore.Design.DeveloperMode.DevelopMetaModel == devMode ? AlfaCore.AlfaProducts.Developer :
+                modelSource.AlfaProduct = (AlfaCore.Design.DeveloperMode.Developer == devMode) ? AlfaCore.AlfaProducts.EvlaVex_WebApplication :
+                    AlfaCore.Design.DeveloperMode.Developer == devMode ? AlfaCore.AlfaProducts.Developer :
                     AlfaCore.AlfaProducts.Developer;
 
                 AlfaMetaModel mmul = new AlfaMetaModel(modelSource);
@@ -453,7 +453,7 @@ namespace EvlaVex
                 // This is true only when called from OnReplaceConfiguration. OnMergeConfiguration
                 // passes false, which keeps data tied to custom properties.
                 updateInfo.RemoveConfig = bRemoveConfiguration;
-                updateInfo.MetaModelInfo.Type = AlfaMetaModelInfo.Types.Configuration;
+                updateInfo.MetaModelInfo.Type = AlfaMetaModelInfo.Types.Config;
                 // Environment options are the only content excluded. Every other meta-model part
                 // in the file takes part in the update.
                 updateInfo.MetaModelInfo.ContainsEnvOptions = false;
@@ -657,8 +657,8 @@ namespace EvlaVex
 
                 // read the file
                 AlfaModelSource modelSource = new AlfaModelSource(true);
-                modelSource.AlfaProduct = (AlfaCore.Design.DeveloperMode.DevelopPresentationModel == devMode) ? AlfaCore.AlfaProducts.EvlaVex_WebApplication :
-                  AlfaCore.Design.DeveloperMode.DevelopMetaModel == devMode ? AlfaCore.AlfaProducts.Developer :
+                modelSource.AlfaProduct = (AlfaCore.Design.DeveloperMode.Developer == devMode) ? AlfaCore.AlfaProducts.EvlaVex_WebApplication :
+                  AlfaCore.Design.DeveloperMode.Developer == devMode ? AlfaCore.AlfaProducts.Developer :
                   AlfaCore.AlfaProducts.Developer;
 
                 // read the XML

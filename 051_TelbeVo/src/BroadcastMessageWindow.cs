@@ -10,7 +10,7 @@ namespace TelbeVo
     {
         private BroadcastMsg message = null;
 
-        public BroadcastMessageWindow(IContentProvider anOwner, BroadcastMsg aMsg) : base(anOwner, AlfaGuiScheme.AutomatedWinSkinType.Broadcasting)
+        public BroadcastMessageWindow(IContentProvider anOwner, BroadcastMsg aMsg) : base(anOwner, AlfaGuiScheme.AutomatedWinSkinType.BroadcastMessage)
         {
             this.message = aMsg;
 
@@ -48,7 +48,7 @@ namespace TelbeVo
         protected override AlfaGuiScheme.AutomatedHelpWindowPos GetWindowPos()
         {
             AlfaGuiScheme gui = owner.ModelSource.GuiScheme;
-            AlfaGuiScheme.AutomatedHelpWindowPos rv = gui.GetAutWinPos(AutomatedHelpOwner.BROADCASTING);
+            AlfaGuiScheme.AutomatedHelpWindowPos rv = gui.GetAutWinPos(AutomatedHelpOwner.BroadcastMessage);
             return rv;
         }
 

@@ -41,7 +41,7 @@ namespace TelbeVo
         ChatBotClient chatBot = null;
         List<IConversation> conv = null;
 
-        public ChatBotControl(IContentProvider anOwner) : base(anOwner, AlfaGuiScheme.AutomatedWinSkinType.Chat)
+        public ChatBotControl(IContentProvider anOwner) : base(anOwner, AlfaGuiScheme.AutomatedWinSkinType.ChatBot)
         {
             chatBot = owner.App.ChatBot;
 
@@ -70,7 +70,7 @@ namespace TelbeVo
         protected override AlfaGuiScheme.AutomatedHelpWindowPos GetWindowPos()
         {
             AlfaGuiScheme gui = owner.ModelSource.GuiScheme;
-            AlfaGuiScheme.AutomatedHelpWindowPos aiwp = gui.GetAutWinPos(AutomatedHelpOwner.TableOfParts);
+            AlfaGuiScheme.AutomatedHelpWindowPos aiwp = gui.GetAutWinPos(AutomatedHelpOwner.Default);
             return aiwp;
         }
 
@@ -103,7 +103,7 @@ namespace TelbeVo
         {
             aViewParent.AddClass("cb_main");
             int topOffset = 0;
-            ThirdPartyServiceDataSecurityInfo info = ThirdPartyServiceDataSecurityInfo.ReadFromDb(owner.ModelSource, ThirdPartyServiceDataSecurityInfo.UseCaseType.ChatBot);
+            ThirdPartyServiceDataSecurityInfo info = ThirdPartyServiceDataSecurityInfo.ReadFromDb(owner.ModelSource, ThirdPartyServiceDataSecurityInfo.UseCaseType.AlfaBot);
             if (info != null)
             {
                 // The security info banner takes the top 60 pixels, so the feed starts below it;
@@ -261,7 +261,7 @@ namespace TelbeVo
                     selectDiv.AddClass("cb_sel_link");
                     switch (currOption.Type)
                     {
-                        case ChatItemBase.OptionType.OptOption:
+                        case ChatItemBase.OptionType.Option:
                             // The attribute records the option type for the script; other types
                             // get neither marker.
                             optionCell.Attributes["_opt"] = "";

@@ -14,7 +14,7 @@ namespace TelbeVo
 		/// The frame shows the agent's URL and uses the external-agent window skin.
 		/// </summary>
 		public ExternalVirtualAgentPopup(IContentProvider anOwner, ExternalVirtualAgent anAgent)
-			: base(anOwner, anAgent.Url, AlfaGuiScheme.AutomatedWinSkinType.ExternalVitualAgent)
+			: base(anOwner, anAgent.Url, AlfaGuiScheme.AutomatedWinSkinType.ChatBot)
 		{
 			agent = anAgent;
 		}
@@ -40,7 +40,7 @@ namespace TelbeVo
 		{
 			AlfaGuiScheme scheme = owner.App.ModelSource.GuiScheme;
 			// The window position comes from the GUI scheme entry for the external virtual agent.
-			AlfaGuiScheme.AutomatedHelpWindowPos pos = scheme.GetAutWinPos(AutomatedHelpOwner.ExternalVirtualAgent);
+			AlfaGuiScheme.AutomatedHelpWindowPos pos = scheme.GetAutWinPos(AutomatedHelpOwner.ChatBot);
 			return pos;
 		}
 

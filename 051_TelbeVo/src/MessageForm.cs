@@ -260,7 +260,7 @@ namespace TelbeVo
                 if (!String.IsNullOrEmpty(subjObjView))
                 {
                     GPProject project = new GPProject();
-                    project.SecMode = UrlSecurityMode.Old;
+                    project.SecMode = UrlSecurityMode.None;
                     GPAppLink appLink = new GPAppLink(project);
                     appLink.AppLinkType = GPAppLinkType.ObjectView;
                     appLink.ObjectView = subjObjView;
@@ -313,7 +313,7 @@ namespace TelbeVo
                     SetBtnColors(btn);
                     break;
 
-                case (int)MessageBoxButtons.NoDefault:
+                case (int)MessageBoxButtons.NoYes:
                     btn = CreateButton(aFooter, "no", Tr.Translate("No"));
                     SetBtnColors(btn);
                     btn = CreateButton(aFooter, "yes", Tr.Translate("Yes"));

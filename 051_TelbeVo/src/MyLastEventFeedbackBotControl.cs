@@ -19,7 +19,7 @@ namespace TelbeVo
         public static string JsVarName { get { return "js_mlvr_bot_popup"; } }
 
         public MyLastEventFeedbackBotControl(IContentProvider anOwner)
-            : base(anOwner, AlfaGuiScheme.AutomatedWinSkinType.Generic)
+            : base(anOwner, AlfaGuiScheme.AutomatedWinSkinType.Default)
         {
             bShowTodaysEvents = true;
         }
@@ -28,7 +28,7 @@ namespace TelbeVo
         {
             AlfaGuiScheme aScheme = owner.App.ModelSource.GuiScheme;
             // Reuses the window position configured for the help stream owner.
-            AlfaGuiScheme.AutomatedHelpWindowPos aPos = aScheme.GetAutWinPos(AutomatedHelpOwner.HelpStream);
+            AlfaGuiScheme.AutomatedHelpWindowPos aPos = aScheme.GetAutWinPos(AutomatedHelpOwner.HelpBot);
    
             return aPos;
         }

@@ -158,7 +158,7 @@ namespace PrideRen
             menuClassOperConfig.Picture = !string.IsNullOrWhiteSpace(buttonIcon) ? buttonIcon : menuClassOperConfig.Picture;
 
             // DEFAULT in the setting means "no override", so the operation's own location is kept.
-            menuClassOperConfig.Location = classOperationSetting.Location == ButtonLocation.DEFAULT ? menuClassOperConfig.Location : classOperationSetting.Location;
+            menuClassOperConfig.Location = classOperationSetting.Location == ButtonLocation.NoPreference ? menuClassOperConfig.Location : classOperationSetting.Location;
             return InitializeButton(button, menuClassOperConfig);
         }
 
@@ -192,7 +192,7 @@ namespace PrideRen
                 case "DataWorkbench":
                     // The general path is taken when the operation is object-based or there is no
                     // base instance. An id of 0 or less counts as no instance.
-                    if (classOperation.ObjectBasedMode != ClassOperObjectBasedModes.NONE || baseRef.IsEmpty || baseRef.InstanceId <= 0) //general
+                    if (classOperation.ObjectBasedMode != ClassOperObjectBasedModes.None || baseRef.IsEmpty || baseRef.InstanceId <= 0) //general
                     {
                         if (classOperation.SourceClass.IsEmptyOrNull() && classOperation.TargetClass.IsEmptyOrNull()) //only class
                         {
@@ -261,7 +261,7 @@ namespace PrideRen
                             {
                                 // In a matching context class, ADD always works on the selection.
                                 if (classOperation.Type == ButtonOperation.Add)
-                                    source = ClassOperSources.SELECTED;
+                                    source = ClassOperSources.Selection;
                                 else
                                     source = classOperation.SelectionBasedMode == ClassOperSelectionModes.SELECTED ? ClassOperSources.ROW : ClassOperSources.ALL;
 
@@ -286,7 +286,7 @@ namespace PrideRen
                         {
                             if (sourceBaseClass == classOperation.SourceClass)
                             {
-                                source = ClassOperSources.SELECTED;
+                                source = ClassOperSources.Selection;
                                 sourceClass = classOperation.SourceClass;
                                 className = classOperation.SourceClass;
                             }
@@ -308,7 +308,7 @@ namespace PrideRen
                             if (sourceBaseClass == classOperation.SourceClass)
                             {
                                 sourceClass = classOperation.SourceClass;
-                                source = ClassOperSources.SELECTED;
+                                source = ClassOperSources.Selection;
 
                                 if (!String.IsNullOrWhiteSpace(stereotype))
                                     className = classOperation.TargetClass;

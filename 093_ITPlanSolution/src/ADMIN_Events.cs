@@ -79,13 +79,13 @@ namespace ITPlanSolution
 		// Cleared first so that calling Init again does not leave stale entries. Keys are
 		// untranslated state labels, values are the stored enum strings.
 		statuses.Clear();
-		    statuses["Executing"] = EventStates.Executing.ToString();
-            statuses["Pending"] = EventStates.Pending.ToString();
-            statuses["Error"] = EventStates.Error.ToString();
-            statuses["Canceled"] = EventStates.Canceled.ToString();
-            statuses["Execution Error"] = EventStates.ExecutionError.ToString();
-            statuses["Finished"] = EventStates.Finished.ToString();
-            statuses["Execution Forcefully Terminated"] = EventStates.ExecutionForcefullyTerminated.ToString();
+		    statuses["Executing"] = EventStates.EXECUTING.ToString();
+            statuses["Pending"] = EventStates.PENDING.ToString();
+            statuses["Error"] = EventStates.ERROR.ToString();
+            statuses["Canceled"] = EventStates.CANCELED.ToString();
+            statuses["Execution Error"] = EventStates.EXECUTION_ERROR.ToString();
+            statuses["Finished"] = EventStates.FINISHED.ToString();
+            statuses["Execution Forcefully Terminated"] = EventStates.EXECUTION_FORCEFULLY_TERMINATED.ToString();
         }
 
         [AlfaMethod("PresentationObjectHandler", "OnGetData"),]
@@ -184,7 +184,7 @@ namespace ITPlanSolution
                             // States arrive as translated display labels. Each one is mapped back
                             // to the stored enum string by comparing it with the translation of
                             // each key, for example the translated "Execution Error" becomes
-                            // EventStates.ExecutionError.ToString(). A label with no match is only
+                            // EventStates.EXECUTION_ERROR.ToString(). A label with no match is only
                             // upper-cased.
                             if (Tr.TranslateMM(etec) == state_lcl)
                             {
@@ -323,7 +323,7 @@ namespace ITPlanSolution
               ds.TreeInfoType = DSTreeInfoType.RowId;
               ds.Info.TreeLevel = 4;
               // Row numbers are shown only when the view is hosted in a tree content area.
-              ds.Info.ShowRowNumbers = (anObject.View.HostingContentAreaItemType == AlfaView.HostingContentAreaItemTypes.TreeContentArea);
+              ds.Info.ShowRowNumbers = (anObject.View.HostingContentAreaItemType == AlfaView.HostingContentAreaItemTypes.NotEmbedded);
               ds.Info.CreateColInfo(SolTr.Translate(" "), ds.GetColIndex("TreeNode"));
                 AlfaClass eblClass = Cntx.ModelSource.FindClassByTechName("ALFA_EVENT_BUS");
 
@@ -366,7 +366,7 @@ namespace ITPlanSolution
                 nativeString += " FROM ALFA_EVENT_BUS S WHERE 1 = 1 ";
                 // Only user-triggered events are listed. System-triggered rows of the same table
                 // never reach the view.
-                nativeString += " AND TRIGGER_TYPE = '" + EventTriggerTypes.UserDefined.ToString() + "' ";
+                nativeString += " AND TRIGGER_TYPE = '" + EventTriggerTypes.BRIRITOR.ToString() + "' ";
 
                 if (!bAdminMode)
                 {
@@ -483,7 +483,7 @@ namespace ITPlanSolution
                 if (records.Count > 300)
                 {
                     // Display caption bar notice if table has too many entries and store the fact in the parent presentation object
-                    anObject.CaptionBarType = CaptionBarType.CommunicationPopup;
+                    anObject.CaptionBarType = CaptionBarType.Warning;
                     anObject.CaptionBarString = " " + string.Format(SolTr.Translate("The first {0} results are displayed."), 300);
                 }
 
@@ -721,14 +721,14 @@ namespace ITPlanSolution
                     string callback_state = records.GetString(i, "CALLBACK_STATE");
                     // A row is marked as an error when either the event or its callback ended in
                     // error, execution error, cancel or forced termination.
-                    if (eventState == EventStates.Error.ToString()
-                        || callback_state == EventStates.Error.ToString()
-                        || eventState == EventStates.ExecutionError.ToString()
-                        || callback_state == EventStates.ExecutionError.ToString()
-                        || eventState == EventStates.Canceled.ToString()
-                        || callback_state == EventStates.Canceled.ToString()
-                        || eventState == EventStates.ExecutionForcefullyTerminated.ToString()
-                        || callback_state == EventStates.ExecutionForcefullyTerminated.ToString())
+                    if (eventState == EventStates.ERROR.ToString()
+                        || callback_state == EventStates.ERROR.ToString()
+                        || eventState == EventStates.EXECUTION_ERROR.ToString()
+                        || callback_state == EventStates.EXECUTION_ERROR.ToString()
+                        || eventState == EventStates.CANCELED.ToString()
+                        || callback_state == EventStates.CANCELED.ToString()
+                        || eventState == EventStates.EXECUTION_FORCEFULLY_TERMINATED.ToString()
+                        || callback_state == EventStates.EXECUTION_FORCEFULLY_TERMINATED.ToString())
                     {
                         row.Category = "Error";
                     }
@@ -905,7 +905,7 @@ namespace ITPlanSolution
                                 props += properties[i];
                             }
                             Cntx.ModelSource.CopyInstance(refEvent, newEvent, props);
-                            newEvent.PutValue("STATE", EventStates.Pending);
+                            newEvent.PutValue("STATE", EventStates.PENDING);
                             newEvent.ClearValue("MESSAGE", false);
                             newEvent.ClearValue("CALLBACK_MESSAGE", false);
                             newEvent.ClearValue("CALLBACK_STATE", false);

@@ -371,7 +371,7 @@ namespace ITPlanSolution
       viewDef.Caption = Tr.TranslateMM(aReport.Caption);
       viewDef.SaveContext = true;
       viewDef.Type = AlfaViewDef.Types.Standard;
-      viewDef.DesignType = AlfaViewDef.DesignTypes.Portlet;
+      viewDef.DesignType = AlfaViewDef.DesignTypes.Undefined;
       viewDef.Accessibility = AlfaAccessibility.Public;
       viewDef.AssemblyName = "ITPlan";
       // The handler is located by assembly and class name strings; renaming or moving this class
@@ -498,7 +498,7 @@ namespace ITPlanSolution
         // Errors during execution and drawing are reported through CaptionBarException further
         // down.
         anObject.CaptionBarString = exc.Message;
-        anObject.CaptionBarType = CaptionBarType.WARNING;
+        anObject.CaptionBarType = CaptionBarType.Warning;
         return;
       }
 
@@ -1179,7 +1179,7 @@ namespace ITPlanSolution
         }
       }
 
-      pieChart.SubType = AlfaPiechartGraphics.ChartSubType.SunBurst;
+      pieChart.SubType = AlfaPiechartGraphics.ChartSubType.MultiLevel;
       pieChart.PieBorderColor = reportDef.PieBorderColor;
       pieChart.PieBorderThickness = reportDef.PieBorderThickness;
       pieChart.PieRadius = reportDef.PieRadius;
@@ -1402,9 +1402,9 @@ namespace ITPlanSolution
         return;
 
       var radarChart = new AlfaRadarchartGraphics();
-      radarChart.RenderType = AlfaRadarchartGraphics.RenderTypeEnum.Stacked;
+      radarChart.RenderType = AlfaRadarchartGraphics.RenderTypeEnum.Radar;
       if (bAsLine)
-        radarChart.RenderType = AlfaRadarchartGraphics.RenderTypeEnum.Line;
+        radarChart.RenderType = AlfaRadarchartGraphics.RenderTypeEnum.RadarLine;
 
       for (int i = 0; i < bgObject.XValues.Count; i++)
         radarChart.ChartData.XAxis.Add(bgObject.XValues[i].Image);

@@ -209,7 +209,7 @@ namespace ITPlanSolution
             // Names the view after the report instance, giving each report its own view name.
             avd.Name = "Report_" + aReport.InstanceId;
             avd.Caption = Tr.TranslateMM(aReport.Caption);
-            avd.DesignType = AlfaViewDef.DesignTypes.Dynamic;
+            avd.DesignType = AlfaViewDef.DesignTypes.Undefined;
             avd.Height = 600;
 
             aReport.ViewDef = avd;
@@ -267,7 +267,7 @@ namespace ITPlanSolution
                         // Normal, are dropped without error.
                         if (dictDiagrams.TryGetValue(defName, out desc))
                         {
-                            if (desc.Visibility == Visibility.Normal)
+                            if (desc.Visibility == Visibility.Visible)
                             {
                                 availableDefs.Add(desc);
                             }

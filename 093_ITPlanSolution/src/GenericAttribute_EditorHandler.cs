@@ -52,7 +52,7 @@ namespace ITPlanSolution {
                 attr.Name = "Value";
 
                 defaultRange = Cntx.GetStrValue(aView.BaseReference, "Range");
-				if (Cntx.GetStrValue(aView.BaseReference, "Type")!= AttributeType.ENUMERATION.ToString())
+				if (Cntx.GetStrValue(aView.BaseReference, "Type")!= AttributeType.Enumeration.ToString())
 					Cntx.ClearValue(aView.BaseReference, "Range");
 
 			}
@@ -96,7 +96,7 @@ namespace ITPlanSolution {
         {
             try
             {
-				if (aView.GetCntxStrValue("Type") != AttributeType.ENUMERATION.ToString())
+				if (aView.GetCntxStrValue("Type") != AttributeType.Enumeration.ToString())
 				{
 					((AlfaControl)aCtrl).ClearData();
 					aCtrl.Enabled = false;
@@ -167,7 +167,7 @@ namespace ITPlanSolution {
             {
                 //Separate to value editor, but include them in properties
                 anObject.IsOneValueEditor = true;
-                anObject.ViewType = AlfaPresentationPropertyGrid.ViewTypes.ATTRIBUTES_ONLY;
+                anObject.ViewType = AlfaPresentationPropertyGrid.ViewTypes.Alphabetical;
                 // make a dictionary with all attributes
                 GenericAttributeDictionary attrs = new GenericAttributeDictionary();
                 attrs.Add(attr.Name, attr);

@@ -114,7 +114,7 @@ namespace ITPlanSolution
             view.Caption = aReport.Caption;
             view.SaveContext = true;
             view.Type = AlfaViewDef.Types.Standard;
-            view.DesignType = AlfaViewDef.DesignTypes.Assembly;
+            view.DesignType = AlfaViewDef.DesignTypes.Undefined;
             view.Accessibility = AlfaAccessibility.Public;
             view.AssemblyName = "ITPlan";
             view.AssemblyClass = "ITPlanSolution.ITMAP_TableReportView";
@@ -400,7 +400,7 @@ namespace ITPlanSolution
                     vert.Info.BooleanColor = Color.FromArgb(128, 0, 0);
                 }
 
-                vert.SelectionMode = DataSetSelMode.NoSelection;
+                vert.SelectionMode = DataSetSelMode.None;
 
                 // The cell info is created before GetBusinessSupport so that SetCellValue can
                 // attach hints to existing cells.
@@ -742,7 +742,7 @@ namespace ITPlanSolution
             // optional length limit.
             if (val != -1)					// Only end columns
             {
-                info.CaptionOrientation = TextOrientation.DownUp;
+                info.CaptionOrientation = TextOrientation.BottomToTop;
                 // For example, with MaxColLength of 10, "Finance Department" is shown as "Finance
                 // De". A value of -1 means no limit.
                 if (reportDef.MaxColLength != -1)

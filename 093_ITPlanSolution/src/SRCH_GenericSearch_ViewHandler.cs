@@ -354,7 +354,7 @@ namespace ITPlanSolution
 				CommonUtil.TranslateStereotype(Cntx, ds, "Stereotype");
 				ds.RemoveColumn("LevelIDNum");
 				ds.Info = new AlfaDataSetInfo();
-				ds.Info.ShowRowNumbers = anObject.View.HostingContentAreaItemType == PrideRen.AlfaView.HostingContentAreaItemTypes.Standard;
+				ds.Info.ShowRowNumbers = anObject.View.HostingContentAreaItemType == PrideRen.AlfaView.HostingContentAreaItemTypes.NotEmbedded;
 				ds.Info.FixedColCount = fixedColCount;
 				for(int i = 0; i < ds.Columns.Count; i++)
 				{
@@ -779,7 +779,7 @@ namespace ITPlanSolution
 			anObject.DataSet = ds;
 			anObject.MultiSelect = false;
 			anObject.CaptionBarString = string.Format(SolTr.Translate("{0} objects have been found."), ds.Count);
-			anObject.CaptionBarType = CaptionBarType.Information;	        		
+			anObject.CaptionBarType = CaptionBarType.Info;	        		
 		}
 
 		protected virtual void GetNativeQueryDataSet(AlfaPresentationDataSet anObject, string aQueryStr)

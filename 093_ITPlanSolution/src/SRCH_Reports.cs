@@ -466,14 +466,14 @@ namespace ITPlanSolution
         /// </summary>
         private bool IsRelevant(AlfaReference aReport, string type, string applyToClass)
         {
-            AlfaReport.Types reportType = AlfaReport.Types.List;
+            AlfaReport.Types reportType = AlfaReport.Types.Query;
             if (!Enum.TryParse(type, out reportType))
                 return false; 
             if (!bObjectReports)
                 return true;
-            if (reportType != AlfaReport.Types.Object && reportType != AlfaReport.Types.Tree &&
-                reportType != AlfaReport.Types.RootTree && reportType != AlfaReport.Types.Models &&
-                reportType != AlfaReport.Types.Group)
+            if (reportType != AlfaReport.Types.ObjectView && reportType != AlfaReport.Types.Navigation &&
+                reportType != AlfaReport.Types.Navigation && reportType != AlfaReport.Types.Navigation &&
+                reportType != AlfaReport.Types.Navigation)
                 return false;
             
             // In object-report mode a report needs an apply-to class equal to the base object's
@@ -511,7 +511,7 @@ namespace ITPlanSolution
                 AlfaReportUsage usage = new AlfaReportUsage();
                 usage.Report = anInfo.Reference;
                 usage.Owner = userRef; 
-                usage.Type = AlfaReportUsage.Types.Include;
+                usage.Type = AlfaReportUsage.Types.Included;
                 AlfaReportManager.UpdateUsage(Cntx, usage);
             }
             catch (Exception e)
@@ -525,7 +525,7 @@ namespace ITPlanSolution
             for (int i =  0; i < userUsage.Count; i++)
             {
                 AlfaReportUsage usage = userUsage[i];
-                if (usage.Report.Equals(aReport) && usage.Type == AlfaReportUsage.Types.Include)
+                if (usage.Report.Equals(aReport) && usage.Type == AlfaReportUsage.Types.Included)
                     return true;
             }
             return false; 
@@ -542,8 +542,8 @@ namespace ITPlanSolution
 			 AlfaReport.States state = 0;
 			 // An unparsable state leaves zero, which then must equal Released to pass.
 			 Enum.TryParse(aState, out state);
-			 if(state != AlfaReport.States.Released){return false;}
-			 if(bCheckRights && Cntx.RightsManager.GetInstanceRights(aReport) != AccessRights.Execute){return false;}
+			 if(state != AlfaReport.States.Active){return false;}
+			 if(bCheckRights && Cntx.RightsManager.GetInstanceRights(aReport) != AccessRights.Read){return false;}
 		  }  
 		  
 		  
@@ -558,10 +558,10 @@ namespace ITPlanSolution
             
             // An exclude on the profile or the user wins over any group setting.
             AlfaReportUsage usage = reportUsage.FindByOwner(curProfile);
-            if (usage != null && usage.Type == AlfaReportUsage.Types.Exclude)
+            if (usage != null && usage.Type == AlfaReportUsage.Types.Excluded)
                 return false;
             usage = reportUsage.FindByOwner(userRef);
-            if (usage != null && usage.Type == AlfaReportUsage.Types.Exclude)
+            if (usage != null && usage.Type == AlfaReportUsage.Types.Excluded)
                 return false;
             // With no groups the report is accessible once no profile or user exclude applies.
             if (userGroups.Count == 0)
@@ -571,7 +571,7 @@ namespace ITPlanSolution
             for (int i = 0; i < userGroups.Count; i++)
             {
                 usage = reportUsage.FindByOwner(userGroups[i]);
-                if (usage == null || usage.Type != AlfaReportUsage.Types.Exclude)
+                if (usage == null || usage.Type != AlfaReportUsage.Types.Excluded)
                 {
                     accessible = true;
                     break;

@@ -66,7 +66,7 @@ namespace ITPlanSolution
 
 					// This starts with a space because it is appended directly after the user
 					// reference in both WHERE clauses below.
-					string filter = " Workflow.State LIKE '" + AlfaWorkflow.States.Active.ToString() + "'";
+					string filter = " Workflow.State LIKE '" + AlfaWorkflow.States.Running.ToString() + "'";
 
 					AlfaStrArray templateNames = new AlfaStrArray();
 
@@ -88,7 +88,7 @@ namespace ITPlanSolution
 						 // The proxies are fetched only when proxy steps are shown. Every later
 						 // use of them is guarded by the same flag, so they are never read while
 						 // null.
-						 proxies = Cntx.RightsManager.Proxies.Get(AlfaPersonProxy.Categories.Person, templateNames, true);
+						 proxies = Cntx.RightsManager.Proxies.Get(AlfaPersonProxy.Categories.General, templateNames, true);
 						AlfaRefArray proxyPersons = proxies.GetAllPersons();
 
 						(allUsers as System.Collections.ArrayList).AddRange(proxyPersons);
@@ -135,7 +135,7 @@ namespace ITPlanSolution
 						sql.Join = "InnerJoin " + ModelDefinitions.ClassName.Workflow + 
 							" ON " + ModelDefinitions.ClassName.Workflow + ".RefStr = " + 
 							ModelDefinitions.ClassName.WorkflowStep + ".Workflow";
-						sql.Where= "(AND " + ModelDefinitions.ClassName.WorkflowStep + ".State LIKE '" + AlfaWorkflowStep.States.Active.ToString() + "' " + 
+						sql.Where= "(AND " + ModelDefinitions.ClassName.WorkflowStep + ".State LIKE '" + AlfaWorkflowStep.States.Pending.ToString() + "' " + 
 							ModelDefinitions.ClassName.WorkflowStep + ".SignOnUsers CONTAINS " +
 							allUsers[i].ToSqlString() + " " + ModelDefinitions.ClassName.WorkflowStep + ".SignOffUsers NOT CONTAINS " +
 							allUsers[i].ToSqlString() + filter + categoryPart + ")";
@@ -307,7 +307,7 @@ namespace ITPlanSolution
                                     sql.Where = "(AND " + ModelDefinitions.ClassName.WorkflowStep + ".SignOnUsers CONTAINS " +
 										allUsers[j].ToSqlString() + " " + ModelDefinitions.ClassName.WorkflowStep + ".SignOffUsers NOT CONTAINS " +
 										allUsers[j].ToSqlString()  + filter +
-										" " + ModelDefinitions.ClassName.WorkflowStep + ".State LIKE '" + AlfaWorkflowStep.States.Active.ToString() + "'" +
+										" " + ModelDefinitions.ClassName.WorkflowStep + ".State LIKE '" + AlfaWorkflowStep.States.Pending.ToString() + "'" +
 										templatesPattern + orPart + categoryPart + ")";
                                                   
 
@@ -474,22 +474,22 @@ namespace ITPlanSolution
 
 								AlfaStrArray bNames = new AlfaStrArray();
 
-								if( bts.HasFlag(AlfaWorkflowStepTemplate.Buttons.Execute) )
+								if( bts.HasFlag(AlfaWorkflowStepTemplate.Buttons.BTN_PERFORM) )
 									bNames.Add("Perform");
 
-								if( bts.HasFlag(AlfaWorkflowStepTemplate.Buttons.Confirm) )
+								if( bts.HasFlag(AlfaWorkflowStepTemplate.Buttons.BTN_CONFIRM) )
 									bNames.Add("Confirm");
 
-								if( bts.HasFlag(AlfaWorkflowStepTemplate.Buttons.Complete) )
+								if( bts.HasFlag(AlfaWorkflowStepTemplate.Buttons.BTN_COMPLETE) )
 									bNames.Add("Complete");
 
 								// A start step cannot be refused or delegated.
 								if(!allDs.GetBool(i, ModelDefinitions.ClassName.WorkflowStep + ".StartStep") )
 								{ 
-									if( bts.HasFlag(AlfaWorkflowStepTemplate.Buttons.Refuse) )
+									if( bts.HasFlag(AlfaWorkflowStepTemplate.Buttons.BTN_REFUSE) )
 										bNames.Add("Refuse");
 
-									if( bts.HasFlag(AlfaWorkflowStepTemplate.Buttons.Delegate) )
+									if( bts.HasFlag(AlfaWorkflowStepTemplate.Buttons.BTN_DELEGATE) )
 										bNames.Add("Delegate");
 									
 									// The comma separates the actions from a category that is
@@ -661,7 +661,7 @@ namespace ITPlanSolution
 						button.MenuItems.Clear();
 
 						// The menu is rebuilt on every data load, after the list itself.
-						templates = AlfaWorkflowManager.GetUserWorkflowTemplates(Cntx.ModelSource, Cntx.GetCurrentUser(), MMUseCaseManager.UseCases.Manually);
+						templates = AlfaWorkflowManager.GetUserWorkflowTemplates(Cntx.ModelSource, Cntx.GetCurrentUser(), MMUseCaseManager.UseCases.Unspecified);
 						
 
 						AlfaDataSet dsMnu = Cntx.CreateDataSet();

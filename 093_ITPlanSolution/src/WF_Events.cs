@@ -48,7 +48,7 @@ namespace ITPlanSolution
 					return SolTr.Translate("Step Performed");
 				case AlfaWorkflowEvent.Types.StepRefused:
 					return SolTr.Translate("Step Refused");
-				case AlfaWorkflowEvent.Types.StepResolvedResponsibleNotFound:
+				case AlfaWorkflowEvent.Types.Resolved_StepResponsiblesNotFound:
 					return SolTr.Translate("Resolved Step Responsibles Not Found");
 				case AlfaWorkflowEvent.Types.WorkflowFinished:
 					return SolTr.Translate("Workflow Finished");
@@ -74,11 +74,11 @@ namespace ITPlanSolution
 		{
 			switch( confirmationType )
 			{
-				case AlfaWorkflowStepTemplate.ConfirmTypes.Single:
+				case AlfaWorkflowStepTemplate.ConfirmTypes.SingleUser:
 					return SolTr.Translate("Single User");
-				case AlfaWorkflowStepTemplate.ConfirmTypes.All:
+				case AlfaWorkflowStepTemplate.ConfirmTypes.AllUsers:
 					return SolTr.Translate("All Users");
-				case AlfaWorkflowStepTemplate.ConfirmTypes.EachGroup:
+				case AlfaWorkflowStepTemplate.ConfirmTypes.SingleUserOfEachUserGroup:
 					return SolTr.Translate("Single User Of Each User Group");
 			}
 			return confirmationType.ToString();
@@ -163,7 +163,7 @@ namespace ITPlanSolution
 
 					// For this event the removed actors are stored in AffectedObjectsInfo, so both
 					// lists are combined into the Affected Users cell.
-					if (eventOrigin == AlfaWorkflowEvent.Types.AffectedActorsUpdated.ToString())
+					if (eventOrigin == AlfaWorkflowEvent.Types.StepResponsibilityRescanned.ToString())
 					{
 						string removedObjects = ds.GetString(i, "WorkflowEventTable.AffectedObjectsInfo");
 						string addedObjects = ds.GetString(i, "WorkflowEventTable.AffectedActorsInfo");
@@ -220,7 +220,7 @@ namespace ITPlanSolution
 			// States not listed leave every button disabled.
 			switch (workflow.State)
 			{
-				case AlfaWorkflow.States.Active:
+				case AlfaWorkflow.States.Running:
 					{
 						if (pauseButton != null)
 							pauseButton.Enabled = true;

@@ -112,7 +112,7 @@ namespace Briritor.Extensions.ServiceNowDataGetter.ADIFAssitant
                     }
                 });
                 AlfaDataSet oDataConntDataSet = Cntx!.CreateStringDataSet(oDataConNameArray, false, false, false);
-                oDataConntDataSet.SelectionMode = DataSetSelMode.ByRow;
+                oDataConntDataSet.SelectionMode = DataSetSelMode.Single;
                 aCtrl.DataSet = oDataConntDataSet;
             }
             catch (Exception oEx)
@@ -187,7 +187,7 @@ namespace Briritor.Extensions.ServiceNowDataGetter.ADIFAssitant
                     }
                 });
                 AlfaDataSet entryEditUpdateDataSet = Cntx!.CreateStringDataSet(oDataConNameArray, false, false, false);
-                entryEditUpdateDataSet.SelectionMode = DataSetSelMode.ByRow;
+                entryEditUpdateDataSet.SelectionMode = DataSetSelMode.Single;
                 aCtrl.DataSet = entryEditUpdateDataSet;
             }
             catch (Exception oEx)
@@ -242,7 +242,7 @@ namespace Briritor.Extensions.ServiceNowDataGetter.ADIFAssitant
                 {
                     ds.Select(iSelectedIndex, true);
                 }
-                ds.SelectionMode = DataSetSelMode.ByRow;
+                ds.SelectionMode = DataSetSelMode.Single;
                 aCtrl.DataSet = ds;
                 UpdateButtonsCaption(aView);
 
@@ -664,9 +664,9 @@ namespace Briritor.Extensions.ServiceNowDataGetter.ADIFAssitant
                 iRowIndex++;
                 aDSRow.Values[_iColIdxSNOWWSColumnName].Set(item.WSFieldName!);
                 AlfaDataSet oReportClasses = GetCellInfoDataSet(item, oSNOWExeInst.AlfaClasslst!.AlfaClassInfo, iReportDisplayOption);
-                oReportClasses.SelectionMode = DataSetSelMode.ByRow;
+                oReportClasses.SelectionMode = DataSetSelMode.Single;
                 AlfaDataSetCellInfo oCellInfoSel = aDSRow.CreateCellInfo(_iColIdxAlfaClassPropertyName, oReportClasses);
-                oCellInfoSel.ValueChangeBehaviour = DsInfoBase.ValueChangeAction.UpdateCurrentCellInfo;
+                oCellInfoSel.ValueChangeBehaviour = DsInfoBase.ValueChangeAction.SubmitDataSet;
                 // The stored mapping is always looked up in class.property form, whatever the
                 // current display option. The display option only controls how it is shown.
                 BriritorClassPropertyDetail? oAlfaClassInfo = GetAlfaReportPropDetail(oSNOWExeInst.AlfaClasslst?.AlfaClassInfo!, $"{item.BriritorClassName}.{item.BriritorPropertyName}", (int)ReportPropDisplayOptions.DefinedClassAndPropertyNames);
@@ -1148,7 +1148,7 @@ namespace Briritor.Extensions.ServiceNowDataGetter.ADIFAssitant
             {
                 oFilteredNetChangeParams.Rows![iSelectedIndex].IsSelected = true;
             }
-            oFilteredNetChangeParams.SelectionMode = DataSetSelMode.ByRow;
+            oFilteredNetChangeParams.SelectionMode = DataSetSelMode.Single;
             return oFilteredNetChangeParams;
         }
 
@@ -1180,7 +1180,7 @@ namespace Briritor.Extensions.ServiceNowDataGetter.ADIFAssitant
             }
             // ADF reports are read through their result columns, and all other types through their
             // query's show properties.
-            List<BriritorClassPropertyDetail> lstCldClasses = oAnAlfaReport.Type != AlfaReport.Types.ADF ? ReadPropertiesForAQL(oAnAlfaReport) : ReadPropertiesForSQL(oAnAlfaReport);
+            List<BriritorClassPropertyDetail> lstCldClasses = oAnAlfaReport.Type != AlfaReport.Types.Unknown ? ReadPropertiesForAQL(oAnAlfaReport) : ReadPropertiesForSQL(oAnAlfaReport);
             // A pseudo-property NA.PageSetREFSTR is always appended so it can be mapped like a
             // report column.
             BriritorClassPropertyDetail oClassProdetail = new()
@@ -1294,7 +1294,7 @@ namespace Briritor.Extensions.ServiceNowDataGetter.ADIFAssitant
                 return false;
             }
             // ADF reports skip the ShowAsIcon clean-up and never trigger the icon note.
-            if (oCurrentExeInst.SelectedReport.Type == AlfaReport.Types.ADF)
+            if (oCurrentExeInst.SelectedReport.Type == AlfaReport.Types.Unknown)
             {
                 return false;
             }
@@ -1512,7 +1512,7 @@ namespace Briritor.Extensions.ServiceNowDataGetter.ADIFAssitant
         AlfaStrArray GetValidReports(string sReportCategory)
         {
             AlfaStrArray oValidReports = new();
-            var useCaseCategories = MMUseCaseManager.GetCategories(Cntx!.ModelSource!, MMUseCaseManager.UseCases.ReportManager, MMUseCaseManager.Scopes.Report);
+            var useCaseCategories = MMUseCaseManager.GetCategories(Cntx!.ModelSource!, MMUseCaseManager.UseCases.ServiceNowExport, MMUseCaseManager.Scopes.Report);
             useCaseCategories.CaseInsensitive = true;
             for (int iReportCounter = 0; iReportCounter < _oAnAlfaReportArray!.Count; iReportCounter++)
             {
@@ -1520,7 +1520,7 @@ namespace Briritor.Extensions.ServiceNowDataGetter.ADIFAssitant
                 bool bCategoryStatus = CheckReportConfigCategories(oReport.Category!, sReportCategory, useCaseCategories!);
                 // Only AQL, Web and ADF reports in the Modified state whose category passes the
                 // filter are offered.
-                if ((oReport.Type == AlfaReport.Types.AQL || oReport.Type == AlfaReport.Types.Web || oReport.Type == AlfaReport.Types.ADF) && bCategoryStatus && oReport.State == AlfaReport.States.Modified)
+                if ((oReport.Type == AlfaReport.Types.Query || oReport.Type == AlfaReport.Types.Extern || oReport.Type == AlfaReport.Types.Unknown) && bCategoryStatus && oReport.State == AlfaReport.States.Plan)
                 {
                     oValidReports.Add(oReport.Name!);
                 }

@@ -57,10 +57,10 @@ namespace TalriVio.Controllers
 				sw.Start();
 				LogHelper.WriteDebug(LogSubjects.Database, "REST: update scim");
 
-				var endpoints = RestEndPoints.All;
+				var endpoints = RestEndPoints.API;
 
 				rms = CreateModelSource(endpoints);
-				rms.CheckRestMethodAccess(RestEndPointMethods.Post, AlfaError.REST_ERROR_METHOD_FORBIDDEN);
+				rms.CheckRestMethodAccess(RestEndPointMethods.CreateObjects, AlfaError.REST_ERROR_METHOD_FORBIDDEN);
 				var externalUserClass = rms.FindClassByName("ALFA_EXTERNAL_USER");
 				if (externalUserClass == null)
 				{
@@ -123,10 +123,10 @@ namespace TalriVio.Controllers
 			var bRes = false;
 			try
 			{
-				var endpoints = RestEndPoints.All;
+				var endpoints = RestEndPoints.API;
 
 				rms = CreateModelSource(endpoints);
-				rms.CheckRestMethodAccess(RestEndPointMethods.Post, AlfaError.REST_ERROR_METHOD_FORBIDDEN);
+				rms.CheckRestMethodAccess(RestEndPointMethods.CreateObjects, AlfaError.REST_ERROR_METHOD_FORBIDDEN);
 				List<ScimUser> users = scimUpdateUsers.Users;
 				var externalUserClass = rms.FindClassByName("ALFA_EXTERNAL_USER");
 				if (externalUserClass == null)
@@ -447,10 +447,10 @@ namespace TalriVio.Controllers
 			var bRes = true;
 			try
 			{
-				var endpoints = RestEndPoints.All;
+				var endpoints = RestEndPoints.API;
 
 				rms = CreateModelSource(endpoints);
-				rms.CheckRestMethodAccess(RestEndPointMethods.Post, AlfaError.REST_ERROR_METHOD_FORBIDDEN);
+				rms.CheckRestMethodAccess(RestEndPointMethods.CreateObjects, AlfaError.REST_ERROR_METHOD_FORBIDDEN);
 				var externalGroupClass = rms.FindClassByName("ALFA_EXTERNAL_USERGROUP");
 				if (externalGroupClass == null)
 				{
@@ -698,11 +698,11 @@ END
 			RestModelSource rms = null;
 			try
 			{
-				var endpoints = RestEndPoints.All;
+				var endpoints = RestEndPoints.API;
 
 				rms = CreateModelSource(endpoints);
-				rms.CheckRestMethodAccess(RestEndPointMethods.Post, AlfaError.REST_ERROR_METHOD_FORBIDDEN);
-				rms.CheckRestMethodAccess(RestEndPointMethods.Transaction, AlfaError.REST_ERROR_METHOD_FORBIDDEN);
+				rms.CheckRestMethodAccess(RestEndPointMethods.CreateObjects, AlfaError.REST_ERROR_METHOD_FORBIDDEN);
+				rms.CheckRestMethodAccess(RestEndPointMethods.UpdateObjects, AlfaError.REST_ERROR_METHOD_FORBIDDEN);
 
 				// write import results to class external user
 				// that is: through temporary table

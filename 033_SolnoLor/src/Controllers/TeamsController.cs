@@ -211,8 +211,8 @@ namespace SolnoLor.Controllers {
                     if (bookmark != null && bookmark.IsVisitor() && !string.IsNullOrEmpty(bookmark.Guid) ) {
                         try {
                             LogHelper.WriteDebug(LogSubjects.REST, "Creating Visitor MS for Teams user " + incomingActivity.From.Id);
-                            ms = CreateModelSource(RestEndPoints.BookmarkAttributesAPI_v10_15);
-                            ms.RestUser.RestUsage.SetAccess(RestEndPointMethods.UseBookmarkFilter, true);
+                            ms = CreateModelSource(RestEndPoints.Teams);
+                            ms.RestUser.RestUsage.SetAccess(RestEndPointMethods.GetObjectsByFilter, true);
                         }
                         catch (Exception ex) {
                             LogHelper.WriteError(LogSubjects.REST, "TeamsController.GetResponseActivity - " + ex.Message, ex);

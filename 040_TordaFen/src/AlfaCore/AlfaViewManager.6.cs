@@ -558,7 +558,7 @@ namespace AlfaCore
 			returnScheme = new AlfaViewScheme();
 			returnScheme.Name = aName;
 			returnScheme.Accessibility = AlfaAccessibility.VisibleInGadgetBuilder;
-			returnScheme.Visibility = QuanoLix.Visibility.Invisible;
+			returnScheme.Visibility = QuanoLix.Visibility.Hidden;
 
 			AlfaClass? classDef = ms.FindClassByName(VIEW_CLASS);
 			SaveInstance(classDef, returnScheme, returnScheme.Name, "ViewScheme");
@@ -780,7 +780,7 @@ namespace AlfaCore
 
 			anObjViewDef!.Entries!.ForEach(item =>
 			{
-				if (item.Type != AlfaViewEntry.Types.WorkSpace)
+				if (item.Type != AlfaViewEntry.Types.Workspace)
 					return;
 
 				workSpaces.ForEach(itmWrkSpace =>

@@ -92,33 +92,7 @@ public class AlfaMetaModelInfo : IAlfaXmlSerializable
         /// </summary>
         All = EnvOptions | MultiCultures | ClassModel | PresentationModel | Icons | Diagrams | Publications | Reports
               | Workflows | ADIFSchemes | DbExtensions | Vocabularies | ReferenceData | APICultures | AEMF_Templates
-              | License_Templates | ResourceBundles | DataWorkbenches | GlobalFilterParams | UIThemes | UIGroups | MultiWSConfigurations,
-
-        // Spellings the provider files (054_FenriDorProviders) use; each stands for the flag it names.
-        EnvironmentOption = EnvOptions,
-        MultiCulture = MultiCultures,
-        IconArray = Icons,
-        Publication = Publications,
-        Report = Reports,
-        ADIF_Scheme = ADIFSchemes,
-        DbExtension = DbExtensions,
-        AEMF_Template = AEMF_Templates,
-        DataWorkbench = DataWorkbenches,
-        ApiMultiCultures = APICultures,
-        // The in-memory providers check these against the content routed to them by the cache
-        // provider (Reports, PresentationModel, ...), so they name the same flags.
-        ReportsMetaModelCultureData = Reports,
-        PresentationMetaModelCultureData = PresentationModel,
-        VocabulariesMetaModelCultureData = Vocabularies,
-        ReferenceDataMetaModelCultureData = ReferenceData,
-        // Screen messages go to the multi-culture handler, which accepts MultiCultures and the API
-        // cultures; MMCultures is the Redis handler's name for that second kind.
-        ScreenMessage = APICultures,
-        MMCultures = APICultures,
-        // The meta-model info is stored as one whole set.
-        MetaModelInfo = All,
-        /// Names that the callers use for None.
-        Nothing = None,
+              | License_Templates | ResourceBundles | DataWorkbenches | GlobalFilterParams | UIThemes | UIGroups | MultiWSConfigurations
     }
 
     [JsonIgnore]
@@ -136,17 +110,7 @@ public class AlfaMetaModelInfo : IAlfaXmlSerializable
     {
         Standard,
         StandardAndConfig,
-        Config,
-        /// Names that the callers use for Standard (the standard model only: developer side).
-        STANDARD = Standard, Developer = Standard, DevMetaModel = Standard, DBD = Standard, Model = Standard, ClassModel = Standard,
-        /// Names that the callers use for Config (the configuration part only: end user side, export of the config step).
-        Configuration = Config, EXPORT = Config, ReferenceData = Config, EndUser = Config, Expander = Config, AdoMetaModel = Config, SDG = Config,
-        /// Names that the callers use for StandardAndConfig (the whole model, the default).
-        LABEL_EXPORT = StandardAndConfig, Full = StandardAndConfig,
-        /// No meaning readable from the callers: the default StandardAndConfig.
-        Forced = StandardAndConfig, MetaModelUpdate = StandardAndConfig, PackageUpdate = StandardAndConfig, PackageExport = StandardAndConfig,
-        Custom = StandardAndConfig, Selection = StandardAndConfig, Class = StandardAndConfig, Basic = StandardAndConfig,
-        Function = StandardAndConfig, WorkbenchRunTime = StandardAndConfig, OnlyWebPresentation = StandardAndConfig,
+        Config
     }
 
     [JsonIgnore]
@@ -160,8 +124,6 @@ public class AlfaMetaModelInfo : IAlfaXmlSerializable
         Single,
         MultipleByTree,
         MultipleByType,
-        /// Names that the callers use for MultipleByTree (several files).
-        Multiple = MultipleByTree,
     }
 
     [JsonIgnore]

@@ -353,7 +353,7 @@ namespace AlfaDesign
             {
                 AlfaReference userRef = grid.DataSet[selRow].Reference;
                 AlfaUser user = userManager.ReadUser(userRef);
-                if (user.Type == UserType.Group)
+                if (user.Type == UserType.None)
                 {
                     AlfaGui.ShowWarning(
                         Tr.Translate("User profiles can only be attached to named users."));
@@ -487,7 +487,7 @@ namespace AlfaDesign
                 {
                     // Registers a server-side bulk event rather than looping here, so the result
                     // is asynchronous and the grid may not yet show it after OnUpdate.
-                    userManager.RegisterAdminUserPasswordsEvent(AdminUserFunctionsBulk.Reset, null, "AdminUserPasswords");
+                    userManager.RegisterAdminUserPasswordsEvent(AdminUserFunctionsBulk.ClearAllPasswords, null, "AdminUserPasswords");
                 }
                 catch (Exception ex)
                 {
@@ -632,7 +632,7 @@ namespace AlfaDesign
             {
                 try
                 {
-                    userManager.RegisterAdminUserPasswordsEvent(AdminUserFunctionsBulk.RegenerateUnset, null, "AdminUserPasswords");
+                    userManager.RegisterAdminUserPasswordsEvent(AdminUserFunctionsBulk.RegenerateEmptyPasswords, null, "AdminUserPasswords");
                 }
                 catch (Exception ex)
                 {
@@ -652,7 +652,7 @@ namespace AlfaDesign
             {
                 try
                 {
-                    userManager.RegisterAdminUserPasswordsEvent(AdminUserFunctionsBulk.RegenerateAll, null, "AdminUserPasswords");
+                    userManager.RegisterAdminUserPasswordsEvent(AdminUserFunctionsBulk.RegenerateAllPasswords, null, "AdminUserPasswords");
                 }
                 catch (Exception ex)
                 {
@@ -991,7 +991,7 @@ namespace AlfaDesign
                 // The caller's filter is inlined last inside the AND group. An empty sqlWhere
                 // leaves only the two fixed conditions.
                 sql.Where = $"(AND " +
-                            $"(OR Person.TYPE IS NULL Person.TYPE <> {UserType.SAPUser.GetHashCode()} ) " +
+                            $"(OR Person.TYPE IS NULL Person.TYPE <> {UserType.System.GetHashCode()} ) " +
                             $"(OR Person.Stereotype = '{AlfaUserManager.STEREORYPE_USER}' Person.Stereotype IS NULL) " +
                             $"{sqlWhere})";
 
@@ -1267,7 +1267,7 @@ namespace AlfaDesign
                     {
                         userRemoveList.Add(usersDs.Rows[i].Reference);
                     }
-                    else if (user.Type == UserType.SAPUser)
+                    else if (user.Type == UserType.System)
                     {
                         userRemoveList.Add(usersDs.Rows[i].Reference);
                     }

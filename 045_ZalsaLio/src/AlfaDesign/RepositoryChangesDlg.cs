@@ -120,7 +120,7 @@ namespace AlfaDesign
         // and reports.
         AlfaMetaModelInfo AMMI = new AlfaMetaModelInfo()
         {
-          Type = this.ms.ExpandManager.IsDeveloper ? AlfaMetaModelInfo.Types.Developer : AlfaMetaModelInfo.Types.Expander,
+          Type = this.ms.ExpandManager.IsDeveloper ? AlfaMetaModelInfo.Types.Standard : AlfaMetaModelInfo.Types.Config,
           ContainsClassModel = this.cbxClasses.Checked,
           ContainsDbExtensions = this.cbxClasses.Checked,
           ContainsMultiCultures = this.cbxClasses.Checked,
@@ -136,7 +136,7 @@ namespace AlfaDesign
         };
         // When every object type is unchecked, the content is Nothing; the method warns and
         // returns with the grid unchanged.
-        if (AMMI.Content == AlfaMetaModelInfo.Contents.Nothing)
+        if (AMMI.Content == AlfaMetaModelInfo.Contents.None)
         {
           AlfaGui.ShowWarning("You have to select at least one object type.");
           this.Cursor = Cursors.Default;
@@ -185,7 +185,7 @@ namespace AlfaDesign
       this.Cursor = Cursors.WaitCursor;
       AlfaMetaModelInfo AMMI = new AlfaMetaModelInfo()
       {
-        Type = this.ms.ExpandManager.IsDeveloper ? AlfaMetaModelInfo.Types.Developer : AlfaMetaModelInfo.Types.Expander,
+        Type = this.ms.ExpandManager.IsDeveloper ? AlfaMetaModelInfo.Types.Standard : AlfaMetaModelInfo.Types.Config,
         ContainsClassModel = this.cbxClasses.Checked,
         ContainsDbExtensions = this.cbxClasses.Checked,
         ContainsMultiCultures = this.cbxClasses.Checked,
@@ -199,7 +199,7 @@ namespace AlfaDesign
         ContainsDiagrams = this.cbxDiagrams.Checked,
         ContainsDataWorkbenches = this.cbxDataWorkbenches.Checked
       };
-      if (AMMI.Content == AlfaMetaModelInfo.Contents.Nothing)
+      if (AMMI.Content == AlfaMetaModelInfo.Contents.None)
       {
         AlfaGui.ShowWarning("You have to select at least one object type.");
         this.Cursor = Cursors.Default;

@@ -248,7 +248,7 @@ namespace ITPlanSolution
 				// filter allSchemes
 				for (int i = 0; i < allSchemes.Count; ++i)
 				{
-					if (allSchemes[i].Visibility == Visibility.Shown && allSchemes[i].AlfaUIBehaviour != AlfaUIBehaviourTypes.NotVisible)
+					if (allSchemes[i].Visibility == Visibility.Visible && allSchemes[i].AlfaUIBehaviour != AlfaUIBehaviourTypes.NotVisible)
 					{
 						existingSchemes.Add(allSchemes[i]);
 					}
@@ -359,7 +359,7 @@ namespace ITPlanSolution
 				{
 					// check if scheme has been deleted
 					ADIF_Scheme scheme = schemes.FindByName(dst.GetString(i, "SCHEME_NAME"));
-					if (scheme == null || scheme.Visibility == Visibility.Notvisible || scheme.AlfaUIBehaviour == AlfaUIBehaviourTypes.NotVisible)
+					if (scheme == null || scheme.Visibility == Visibility.Hidden || scheme.AlfaUIBehaviour == AlfaUIBehaviourTypes.NotVisible)
 					{
 						dst.Rows.RemoveAt(i);
 						continue;
@@ -433,7 +433,7 @@ namespace ITPlanSolution
 				// results is shown.
 				if (anzahl > 300)
 				{
-					((AlfaPresentationObject)anObject).CaptionBarType = CaptionBarType.Caption;
+					((AlfaPresentationObject)anObject).CaptionBarType = CaptionBarType.Info;
 					anObject.CaptionBarString = " " + string.Format(SolTr.Translate("The first {0} results are displayed."), 300);
 				}
 
@@ -1085,12 +1085,12 @@ namespace ITPlanSolution
 			eventTemplate.Scheme = anExport.Name;
 			eventTemplate.Verbose = bVerbose;
 			eventTemplate.Name = eventTemplateName;
-			eventTemplate.ConnectionType = AEMF_EventTemplate.ConnectionTypes.DefaultConnection;
-			eventTemplate.FinishingMode = AEMF_EventTemplate.FinishingModes.Manual;
+			eventTemplate.ConnectionType = AEMF_EventTemplate.ConnectionTypes.None;
+			eventTemplate.FinishingMode = AEMF_EventTemplate.FinishingModes.FinishExternally;
 			// The caller passes whether to commit; the template stores the inverse.
 			eventTemplate.WithoutCommit = !bCommit;
 			eventTemplate.ExecuteImmediately = false;
-			eventTemplate.State = DefStates.NoTransactionControl;
+			eventTemplate.State = DefStates.Plan;
 			eventTemplate.SupportResulFeedback = true;
 			if (anExport != null)
 			{
@@ -1106,7 +1106,7 @@ namespace ITPlanSolution
 				/* CommipmentString = */"",
 				/* StartTime = */DateTime.MinValue,
 				/* Sigma = */0,
-				/* Trigger = */EventTriggerTypes.Never,
+				/* Trigger = */EventTriggerTypes.JOB_SCHEDULER,
 				/* Info = */"",
 				/* Comment = */"",
 				/* ReadOnlyArguments = */false,
@@ -1126,11 +1126,11 @@ namespace ITPlanSolution
 			eventTemplate.Scheme = anImport.Name;
 			eventTemplate.Verbose = bVerbose;
 			eventTemplate.Name = eventTemplateName;
-			eventTemplate.ConnectionType = AEMF_EventTemplate.ConnectionTypes.DefaultConnection;
-			eventTemplate.FinishingMode = AEMF_EventTemplate.FinishingModes.Manual;
+			eventTemplate.ConnectionType = AEMF_EventTemplate.ConnectionTypes.None;
+			eventTemplate.FinishingMode = AEMF_EventTemplate.FinishingModes.FinishExternally;
 			eventTemplate.WithoutCommit = !bCommit;
 			eventTemplate.ExecuteImmediately = false;
-			eventTemplate.State = DefStates.NoTransactionControl;
+			eventTemplate.State = DefStates.Plan;
 			eventTemplate.SupportResulFeedback = true;
 			if (anImport != null)
 			{
@@ -1146,7 +1146,7 @@ namespace ITPlanSolution
 				/* CommipmentString = */"",
 				/* StartTime = */DateTime.MinValue,
 				/* Sigma = */0,
-				/* Trigger = */EventTriggerTypes.Never,
+				/* Trigger = */EventTriggerTypes.JOB_SCHEDULER,
 				/* Info = */"",
 				/* Comment = */"",
 				/* ReadOnlyArguments = */false,

@@ -182,15 +182,15 @@ namespace ITPlanSolution
                 _oExportEvent.Scheme = schemeName;
                 _oExportEvent.Verbose = Cntx.GetBoolValue(aView.BaseReference, "Verbose");
                 _oExportEvent.Name = Cntx.GetStrValue(aView.BaseReference, "Name");
-                _oExportEvent.ConnectionType = AEMF_EventTemplate.ConnectionTypes.NoConnection;
+                _oExportEvent.ConnectionType = AEMF_EventTemplate.ConnectionTypes.None;
                 // The event finishes only when external feedback reports completion, not when the
                 // handler returns.
-                _oExportEvent.FinishingMode = AEMF_EventTemplate.FinishingModes.DependOnExtFinishedFeedback;
+                _oExportEvent.FinishingMode = AEMF_EventTemplate.FinishingModes.FinishExternally;
                 _oExportEvent.WithoutCommit = Cntx.GetBoolValue(aView.BaseReference, "WithoutCommit");
                 // With ExecuteImmediately false and state Running, the event manager runs the job
                 // in the background after registration.
                 _oExportEvent.ExecuteImmediately = false;
-                _oExportEvent.State = DefStates.Running;
+                _oExportEvent.State = DefStates.Active;
                 _oExportEvent.SupportResulFeedback = true;
 
                 if (oAdifScheme != null)

@@ -6,11 +6,6 @@ namespace AlfaCore.Events
         BRIRITOR, JOB_SCHEDULER, DATA_CAPTURE, OFFLINE_EXECUTION, DATA_ACTION,
         objectButton = 5,
         ObjectCreated = 6,
-        /// Names that the callers use for the trigger of an event, by the feature that registers it.
-        TimeRelated = JOB_SCHEDULER, Cyclic = JOB_SCHEDULER, Triggered = JOB_SCHEDULER, Never = JOB_SCHEDULER,
-        Manual = DATA_CAPTURE, OS_EVENT = OFFLINE_EXECUTION, External = OFFLINE_EXECUTION,
-        /// Names that the callers use for BRIRITOR (registered from the application, the default).
-        Default = BRIRITOR, Normal = BRIRITOR, NONE = BRIRITOR, Immediately = BRIRITOR, DirectStart = BRIRITOR, UserDefined = BRIRITOR,
     }
 
     /// <summary>
@@ -32,19 +27,5 @@ namespace AlfaCore.Events
         Failed = 11,
         Executed = 12,
         INITIAL = 13,
-        Finished = FINISHED,
-        /// Names that the callers use for FINISHED (the event ran to its end).
-        COMPLETED = FINISHED, Completed = FINISHED, Done = FINISHED, ECMD_Success = FINISHED, Ok = FINISHED,
-        /// Names that the callers use for Executed (ran, with remarks).
-        Warning = Executed, SuccessfulWithErrors = Executed,
-        /// Names that the callers use for ERROR, EXECUTION_ERROR and Failed.
-        Error = ERROR, SendingFeedbackError = ERROR, SuccessfulWithFatalErrors = ERROR,
-        ExecutionError = EXECUTION_ERROR, FailedWithError = Failed,
-        /// Names that the callers use for CANCELED and EXECUTION_FORCEFULLY_TERMINATED.
-        Cancelled = CANCELED, Canceled = CANCELED, STOPPED = CANCELED,
-        ExecutionForcefullyTerminated = EXECUTION_FORCEFULLY_TERMINATED, Timeout = EXECUTION_FORCEFULLY_TERMINATED,
-        /// Names that the callers use for EXECUTING and PENDING (registered, waiting or postponed).
-        Executing = EXECUTING, RUNNING = EXECUTING, Pending = PENDING, WAITING = PENDING, Waiting = PENDING,
-        EventState_Registered = PENDING, Postponed_RT = PENDING, BackReg_RT = PENDING, WakeUpEvent = PENDING,
     }
 }

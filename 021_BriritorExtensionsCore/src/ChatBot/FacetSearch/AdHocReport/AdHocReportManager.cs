@@ -421,7 +421,7 @@ namespace Briritor.Extensions.Core.ChatBot.FacetSearch.AdHocReport
             foreach (var adHocView in adHocViews)
             {
                 var querySet = new QuerySet();
-                if (adHocView.AlfaView.Type == AlfaDbView.Types.AQLReport)
+                if (adHocView.AlfaView.Type == AlfaDbView.Types.AQL)
                 {
                     querySet = CreateAqlDBViewQuerySet(adHocView);
                 }
@@ -949,7 +949,7 @@ namespace Briritor.Extensions.Core.ChatBot.FacetSearch.AdHocReport
                 if (querySetQuery.Equals(reportQuery))
                 {
                     // Report exists
-                    if (usageType.Equals(AlfaReportUsage.Types.NonCreatorProfile.ToString()))
+                    if (usageType.Equals(AlfaReportUsage.Types.Excluded.ToString()))
                     {
                         IncludeUserProfileInReportUsage(usageRef);
                     }
@@ -996,7 +996,7 @@ namespace Briritor.Extensions.Core.ChatBot.FacetSearch.AdHocReport
             }
 
             var usageInstance = _cntx.GetInstanceForUpdate(usageRef);
-            usageInstance.PutValue("TYPE", AlfaReportUsage.Types.CreatorProfile.ToString());
+            usageInstance.PutValue("TYPE", AlfaReportUsage.Types.Included.ToString());
 
             if (mustCommitTransaction)
                 _cntx.EndTransaction(mustCommitTransaction);
@@ -1032,17 +1032,17 @@ namespace Briritor.Extensions.Core.ChatBot.FacetSearch.AdHocReport
             // DB view sets carry native SQL, so the report type follows the query kind built by
             // BuildQuery.
             if (querySet.IsDBView)
-                report.Type = AlfaReport.Types.Aql;
+                report.Type = AlfaReport.Types.Query;
             else
-                report.Type = AlfaReport.Types.Alfa;
+                report.Type = AlfaReport.Types.Query;
 
             if (string.IsNullOrEmpty(querySet.ClassName))
             {
-                report.ChartViewMode = AlfaReport.ChartViewModeType.Default;
+                report.ChartViewMode = AlfaReport.ChartViewModeType.Standard;
             }
             else
             {
-                report.ChartViewMode = AlfaReport.ChartViewModeType.Customized;
+                report.ChartViewMode = AlfaReport.ChartViewModeType.Custom;
                 report.CustomChartViewBaseClass = querySet.ClassName;
                 if (!string.IsNullOrEmpty(querySet.Stereotype))
                 {
@@ -1050,7 +1050,7 @@ namespace Briritor.Extensions.Core.ChatBot.FacetSearch.AdHocReport
                     report.CustomChartViewBaseClass += ":" + querySet.Stereotype;
                 }
             }
-            report.AnalysisMode = AlfaReport.AnalysisModes.Query;
+            report.AnalysisMode = AlfaReport.AnalysisModes.Never;
             report.AlfaUIBehaviour = AlfaUIReportBehaviourTypes.NotVisible;
             report.ParentName = folder.Name;
             report.Parent = folder.Reference;
@@ -1150,11 +1150,11 @@ namespace Briritor.Extensions.Core.ChatBot.FacetSearch.AdHocReport
                 _cntx.PutValue(instance.Reference, "REPORT", report.Reference);
                 if (profile.Name == _cntx.ModelSource.User.CurrentProfile.Name)
                 {
-                    _cntx.PutValue(instance.Reference, "TYPE", AlfaReportUsage.Types.CreatorProfile.ToString());
+                    _cntx.PutValue(instance.Reference, "TYPE", AlfaReportUsage.Types.Included.ToString());
                 }
                 else
                 {
-                    _cntx.PutValue(instance.Reference, "TYPE", AlfaReportUsage.Types.NonCreatorProfile.ToString());
+                    _cntx.PutValue(instance.Reference, "TYPE", AlfaReportUsage.Types.Excluded.ToString());
                 }
                 instances.Add(instance);
             }
@@ -1258,7 +1258,7 @@ namespace Briritor.Extensions.Core.ChatBot.FacetSearch.AdHocReport
             {
                 var alfaClass = _cntx.ModelSource.FindClassByName(className);
                 // Only visible classes that have a table are indexed.
-                if (alfaClass.AnalysisIntentMode == AnalysisIntentMode.Visible && alfaClass.HasTable)
+                if (alfaClass.AnalysisIntentMode == AnalysisIntentMode.Full && alfaClass.HasTable)
                 {
                     var captionSingular = Tr.TranslateMM(alfaClass.Caption);
                     var captionPlural = Tr.TranslateMM(alfaClass.CaptionPlural);
