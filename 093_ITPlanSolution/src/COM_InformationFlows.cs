@@ -173,8 +173,8 @@ namespace ITPlanSolution
 
                     // Each half is sorted on its own so that sorting never moves an output row
                     // above an input row.
-                    ds.SortRows(0, firstOutputIndex);
-                    ds.SortRows(firstOutputIndex, ds.Count - firstOutputIndex);
+                    ds.SortRows(0, firstOutputIndex, false);
+                    ds.SortRows(firstOutputIndex, ds.Count - firstOutputIndex, false);
                 }
             }
 
@@ -192,7 +192,7 @@ namespace ITPlanSolution
             // With no configured show-properties, ID is the only displayed column. StartDate,
             // EndDate and ObjectState are then added if they are absent, because the date
             // highlighting below reads them.
-            var classProps = new AlfaStrArray(StaticMethods.GetClassShowProps(className), ',');
+            var classProps = new AlfaStrArray(vx.GetClassShowProps(className), ',');
             if (classProps.Count == 0)
             {
                 classProps = new AlfaStrArray(TaggedProperty.ID, ',');
@@ -267,7 +267,7 @@ namespace ITPlanSolution
             newDs.AddColumn(TaggedProperty.ToOwner, AlfaValueType.Reference, false);
 
             newDs.Info = new AlfaDataSetInfo();
-            newDs.Info.FixedColCount = StaticMethods.NumberOfFixedColumns;
+            newDs.Info.FixedColCount = vx.NumberOfFixedColumns;
             newDs.Info.ShowRowNumbers = true;
 
             var retiredStateName = ObjectStateManager.GetRetiredStateName(Cntx);
@@ -449,7 +449,7 @@ namespace ITPlanSolution
             AlfaClass cls = Cntx.ModelSource.FindClassById(aBaseRef.ClassId);
             if (cls != null)
             {
-                col = newDs.Info.CreateColInfo(cls.GetClassTrCaption(), newDs.Columns.IndexOf(TaggedClasses.Object), 21);
+                col = newDs.Info.CreateColInfo(Tr.TranslateMM(cls.Caption), newDs.Columns.IndexOf(TaggedClasses.Object), 21);
             }
             col.Alignment = HorizontalAlignment.CENTER;
 

@@ -485,7 +485,7 @@ namespace ITPlanSolution
         // This maps invariant name to localized caption (keyed by Item2), the reverse of the save
         // path. Duplicate keys keep the first entry, so ToDictionary cannot throw on repeated
         // names.
-        var lCapToColNameMap = lDs.GetMapLocalizedColNamesToInvariantColNames()
+        var lCapToColNameMap = AlfaDataSetConverter.GetMapLocalizedColNamesToInvariantColNames(lDs)
                                   .GroupBy(t => t.Item2)
                                   .ToDictionary(g => g.Key, g => g.First().Item1);
         ReplaceDataMemberNamesByMap(el, lCapToColNameMap);
@@ -515,7 +515,7 @@ namespace ITPlanSolution
         }
 
         // data member name is a column local caption, need to map it to data member name from the dashboard
-        var lCapToColNameMap = lDs.GetMapLocalizedColNamesToInvariantColNames()
+        var lCapToColNameMap = AlfaDataSetConverter.GetMapLocalizedColNamesToInvariantColNames(lDs)
                                   .GroupBy(t => t.Item1)
                                   .ToDictionary(g => g.Key, g => g.First().Item2);
         ReplaceDataMemberNamesByMap(anEl, lCapToColNameMap);
@@ -567,7 +567,7 @@ namespace ITPlanSolution
         DataSet lDs = GetOrLoadDataSet(anObject, lDsName, _loadedDataSets);
         if (lDs != null)
         {
-          var lCapToColNameMap = lDs.GetMapLocalizedColNamesToInvariantColNames()
+          var lCapToColNameMap = AlfaDataSetConverter.GetMapLocalizedColNamesToInvariantColNames(lDs)
                                     .GroupBy(t => t.Item1)
                                     .ToDictionary(g => g.Key, g => g.First().Item2);
           ReplaceDataMemberNamesByMap(el, lCapToColNameMap);
@@ -619,7 +619,7 @@ namespace ITPlanSolution
           if (!aDataSetsHash.TryGetValue(aDsName, out lResult))
           {
             var lAlfaSet = _connSource.GetDataSet(anObject, aDsName);
-            lResult = lAlfaSet.AlfaDataSetToDotNetDataSet(true);
+            lResult = AlfaDataSetConverter.AlfaDataSetToDotNetDataSet(lAlfaSet, true);
             aDataSetsHash.Add(aDsName, lResult);
           }
         }

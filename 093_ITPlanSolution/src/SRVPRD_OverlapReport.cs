@@ -76,8 +76,8 @@ namespace ITPlanSolution
                 dataSet.SetTreeColumns("");
                 // The two GroupBy calls build the tree: base product, then overlapping product,
                 // then the shared item rows.
-                dataSet.GroupByEx("SP1.REFSTR", "SP2.REFSTR", "SP1", Ascending.True);
-                dataSet.GroupByEx("SP2.REFSTR", "ITM2.REFSTR", "SP2", Ascending.False);
+                dataSet.GroupByEx("SP1.REFSTR", "SP2.REFSTR", "SP1", 0);
+                dataSet.GroupByEx("SP2.REFSTR", "ITM2.REFSTR", "SP2", 1);
                 dataSet.IsTree = true;
                 dataSet.ExpandAllRows();
 

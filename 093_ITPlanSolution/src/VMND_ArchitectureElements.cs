@@ -225,7 +225,7 @@ namespace ITPlanSolution
         {
             try
             {
-                AlfaFont af = Cntx.ModelSource.GuiScheme.AppFont;
+                TextAttributes af = Cntx.ModelSource.GuiScheme.AppFont;
 
                 if (demMngr == null)
                 {
@@ -258,7 +258,7 @@ namespace ITPlanSolution
                     wecols = AlfaStrArray.FromCommaString(artifactve.ShowProps);
 
                 AlfaSql nsql = new AlfaSql("ValueNodeArch");
-                nsql.ColumnNames = properies.ToCommaString();
+                nsql.Show = properies.ToCommaString();
                 nsql.Where = "ValueNode CONTAINS " + anObject.BaseReference.ToSqlString();
 
                 AlfaDataSet archnodeds = Cntx.GetDataSet(nsql);
@@ -278,9 +278,9 @@ namespace ITPlanSolution
                 aresds.IsTree = true;
                 aresds.TreeInfoType = DSTreeInfoType.RowId;
 
-                aresds.AddColumn("Name", (byte)AlfaObject.Tstring, false);
-                aresds.AddColumn("ID", (byte)AlfaObject.Tstring, false);
-                aresds.AddColumn("ValueNodeArch", (byte)AlfaObject.Tref, false);
+                aresds.AddColumn("Name", AlfaValueType.String, false);
+                aresds.AddColumn("ID", AlfaValueType.String, false);
+                aresds.AddColumn("ValueNodeArch", AlfaValueType.Reference, false);
 
                 aresds.Info = new AlfaDataSetInfo();
                 aresds.Info.FixedColCount = vx.NumberOfFixedColumns;
@@ -375,7 +375,7 @@ namespace ITPlanSolution
             try
             {
                 AlfaSql regsql = new AlfaSql("ValueNodeArch");
-                regsql.ColumnNames = "Object";
+                regsql.Show = "Object";
                 regsql.Where = "ValueNode CONTAINS '" + anObject.BaseReference?.ToString() + "'";
                 AlfaDataSet regs = Cntx.GetDataSet(regsql);
                 AlfaRefArray arr = regs.GetColumnRefArray("Object");
@@ -403,7 +403,7 @@ namespace ITPlanSolution
             try
             {
                 AlfaSql regsql = new AlfaSql("ValueNodeArch");
-                regsql.ColumnNames = "Object";
+                regsql.Show = "Object";
                 regsql.Where = "ValueNode CONTAINS '" + anObject.BaseReference?.ToString() + "'";
                 AlfaDataSet regs = Cntx.GetDataSet(regsql);
                 AlfaRefArray arr = regs.GetColumnRefArray("Object");
