@@ -223,6 +223,9 @@ namespace QuanoLix
     /// </summary>
     public class MetamodelObjectIdentifier : Tuple<string, string, string>
     {
+        /// <summary>The type of a diagram definition (AlfaDiagramDescription) among the used objects.</summary>
+        public const string DiagramDefinition = "DiagramDefinition";
+
         /// <summary>
         /// Initializes a new instance of the <see cref="MetamodelObjectIdentifier" /> class.
         /// </summary>

@@ -86,6 +86,13 @@ namespace QuanoLix
             }
             return aStr;
         }
+        /// <summary>Creates a child button at the end (as CreateChildButton()) of the button type aType.</summary>
+        public AlfaButton CreateChildButton(AlfaButtonType aType)
+        {
+            AlfaButton btn = CreateChildButton();
+            btn.Type = aType;
+            return btn;
+        }
         public AlfaButton CreateChildButton(AlfaButton aBtnDef)
         {
             // The copy comes from the copy constructor, which also copies the source's children.

@@ -37,6 +37,8 @@ namespace QuanoLix
         public const string PUBLICATION = "Publication";
         public const string EmbeddedHtml = "EmbeddedHtml";
         public const string ExternalHtml = "ExternalHtml";
+        /// <summary>Sub type of the control that opens the view's diagram in the designer (AlfaView hides it outside data entry mode).</summary>
+        public const string OPENDIAGRAM = "OpenDiagram";
 
         /// <summary>
         /// Sub types of input controls, written into SubType by name.

@@ -599,7 +599,7 @@ namespace ITPlanSolution
             AlfaButton b = anObject.FindButtonByName(AlfaArtifacts.ButtonInfo.New);
             if (b == null)
             {
-                b = anObject.RootButton.CreateChildButton(AlfaButton.Types.Group);
+                b = anObject.RootButton.CreateChildButton(AlfaButtonType.GROUP);
                 b.Name = AlfaArtifacts.ButtonInfo.New;
                 b.Caption = Tr.TranslateMM("Action");
                 b.Picture = "Action";
@@ -607,7 +607,7 @@ namespace ITPlanSolution
 
             if (b.FindButtonByName("EditDiagram") == null)
             {
-                AlfaButton b1 = b.CreateChildButton(AlfaButton.Types.Group);
+                AlfaButton b1 = b.CreateChildButton(AlfaButtonType.GROUP);
                 b1.Name = "EditDiagram";
                 b1.Operation = ButtonOperation.Design_OpenPresentationDiagram;
                 b1.ApplyTo = AlfaArtifacts.bsChoiceBaseInstance;
