@@ -449,7 +449,7 @@ namespace ITPlanSolution
             AlfaClass cls = Cntx.ModelSource.FindClassById(aBaseRef.ClassId);
             if (cls != null)
             {
-                col = newDs.Info.CreateColInfo(Tr.TranslateMM(cls.Caption), newDs.Columns.IndexOf(TaggedClasses.Object), 21);
+                col = newDs.Info.CreateColInfo(CommonUtil.GetClassTrCaption(cls), newDs.Columns.IndexOf(TaggedClasses.Object), 21);
             }
             col.Alignment = HorizontalAlignment.CENTER;
 
