@@ -73,12 +73,12 @@ namespace ITPlanSolution
             aRow.GetReal(YColumnIndex) : (double?)null;
         var series = GetFormattedValue(aRow, SeriesColumnIndex);
         var color = ColorColumnIndex >= 0 ?
-            aRow.GetString(ColorColumnIndex, translate: true) : string.Empty;
+            aRow.GetString(ColorColumnIndex, bGetTranslated: true) : string.Empty;
 
         // A view taken from the row reference takes precedence over the view column. The same
         // precedence applies to the reference just below.
         var view = UseRowReferenceForView ? aRow.Reference.ToRefString() :
-            ViewColumnIndex >= 0 ? aRow.GetString(ViewColumnIndex, translate:true) : string.Empty;
+            ViewColumnIndex >= 0 ? aRow.GetString(ViewColumnIndex, bGetTranslated: true) : string.Empty;
         var reference = UseRowReference ? aRow.Reference :
             (RefColumnIndex >= 0 ? aRow.GetReference(RefColumnIndex) : AlfaReference.Empty);
 
@@ -887,19 +887,19 @@ namespace ITPlanSolution
             item.Reference = currDsRow.GetReference(colInfo.RefCol);
 
           if (colInfo.ColorCol != -1)
-            item.Color = currDsRow.GetString(colInfo.ColorCol, translate: true).ColorFromHtml();
+            item.Color = AlfaColorTranslator.FromHtml(currDsRow.GetString(colInfo.ColorCol, bGetTranslated: true));
           else if (reportDef is BusinessChartDataWorkbenchReportDef dwr)
           {
             var c = dwr.GetEnumBasedColor(item.Text);
             if (!string.IsNullOrEmpty(c))
-              item.Color = c.ColorFromHtml();
+              item.Color = AlfaColorTranslator.FromHtml(c);
           }
 
           if (colInfo.ViewCol != -1)
-            item.View = currDsRow.GetString(colInfo.ViewCol, translate: true);
+            item.View = currDsRow.GetString(colInfo.ViewCol, bGetTranslated: true);
 
           if (colInfo.SumCol != -1)
-            item.SubType = currDsRow.GetString(colInfo.SumCol, translate: true).ToUpperInvariant();
+            item.SubType = currDsRow.GetString(colInfo.SumCol, bGetTranslated: true).ToUpperInvariant();
 
           waterFallChart.ChartData.Add(item);
         }
@@ -1268,11 +1268,11 @@ namespace ITPlanSolution
               else if (val is AlfaRealValue aRealVal)
                 item.Value = aRealVal.Datum.ToString(CultureInfo.InvariantCulture);
               else
-                item.Value = aRow.GetString(yCol, translate: true);
+                item.Value = aRow.GetString(yCol, bGetTranslated: true);
             }
           }
           if (xCol >= 0)
-            item.Text = aRow.GetString(xCol, translate: true);
+            item.Text = aRow.GetString(xCol, bGetTranslated: true);
           if (refCol >= 0)
             item.Reference = aRow.GetReference(refCol);
           else if (reportDef.RefColumn == "Row Reference")
@@ -1318,11 +1318,11 @@ namespace ITPlanSolution
               else if (val is AlfaRealValue aRealVal)
                 item.Value = aRealVal.Datum.ToString(CultureInfo.InvariantCulture);
               else
-                item.Value = aRow.GetString(yCol, translate: true);
+                item.Value = aRow.GetString(yCol, bGetTranslated: true);
             }
           }
           if (xCol >= 0)
-            item.Text = aRow.GetString(xCol, translate: true);
+            item.Text = aRow.GetString(xCol, bGetTranslated: true);
           if (refCol >= 0)
             item.Reference = aRow.GetReference(refCol);
           else if (reportDef.RefColumn == "Row Reference")
@@ -1547,7 +1547,7 @@ namespace ITPlanSolution
           var item = new AlfaScatterChartBusinessGraphic.AlfaScatterChartCategoryItem
           {
             X = row.GetReal(xValueColumnIdx),
-            Text = row.GetString(xLabelColumnIdx, translate: true),
+            Text = row.GetString(xLabelColumnIdx, bGetTranslated: true),
             ShowVerticalLine = (xShowVertLineColumnIdx >= 0) && row.GetBool(xShowVertLineColumnIdx)
           };
 
@@ -1725,7 +1725,7 @@ namespace ITPlanSolution
         return SD.Color.Empty;
       try
       {
-        return aColorStr.ColorFromHtml();
+        return AlfaColorTranslator.FromHtml(aColorStr);
       }
       catch
       {
