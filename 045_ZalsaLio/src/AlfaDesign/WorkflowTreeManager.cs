@@ -277,23 +277,6 @@ namespace AlfaDesign
 			}
 		}
 
-		private void SetVisualizationImage(TreeNode aNode)
-		{
-			if (aNode.Tag is QuanoLix.VisualizationItem)
-			{
-                QuanoLix.VisualizationItem item              = ((QuanoLix.VisualizationItem) aNode.Tag);
-				aNode.ImageKey								    = "Visualization" + item.State.ToString();
-				aNode.SelectedImageKey						    = aNode.ImageKey;
-			}
-			else
-			{
-				foreach (TreeNode node in aNode.Nodes)
-				{
-					SetVisualizationImage(node);
-				}
-			}
-		}
-		
 		/// <summary>
 		/// The migration definition node, when present, is created first and is always inserted at
 		/// index 0, ahead of the step nodes.
@@ -2410,20 +2393,6 @@ namespace AlfaDesign
 				view.Name								    = wfTmpl.Name;
 				designManager.AddDocument(view);
 				view.FocusDiagram();
-			}
-		}
-
-		private void CmOpenDebugger(AlfaUniEntry anEntry)
-		{
-			try
-			{
-				WorkflowDebugger.MainForm md					= new WorkflowDebugger.MainForm((AlfaCore.AlfaWorkflowTemplate) SelectedNode.Tag);
-				md.ShowDialog(tree);
-				md.Dispose();
-			}
-			catch (Exception e)
-			{
-				AlfaGui.ShowError(tree, e);
 			}
 		}
 
