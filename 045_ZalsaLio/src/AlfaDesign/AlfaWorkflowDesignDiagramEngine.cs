@@ -228,7 +228,7 @@ namespace AlfaDesign
 					{
 						// An item flagged noOut can never be dragged out of its group, whatever
 						// the target.
-						if ((item.CheckPersistentFlags(AlfaDiagramObjectPersistentState.None)))
+						if ((item.CheckPersistentFlags(AlfaDiagramObjectPersistentState.CannotLeaveGroup)))
 						{
 							ok = false;
 						}
@@ -292,7 +292,7 @@ namespace AlfaDesign
 			if ((grNewOwner != null && grNewOwner != grOwner && (!groupItemTouch || grNewOwner.HasGroupParent(grOwner)))||!groupItemTouch)
 			{
 				//Only move if not set as no out movement
-				if (anObject.CheckPersistentFlags(AlfaDiagramObjectPersistentState.None)) return;
+				if (anObject.CheckPersistentFlags(AlfaDiagramObjectPersistentState.CannotLeaveGroup)) return;
 				grOwner.RemoveGroupItem(anObject);
 			}
 			else 
