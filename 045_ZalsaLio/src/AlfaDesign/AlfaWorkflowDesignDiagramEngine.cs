@@ -704,7 +704,7 @@ namespace AlfaDesign
 				if (objDiagram.Modified)
 				{
 					SaveDiagram(objDiagram);
-					objDiagram.SetStateFlags(AlfaDiagramState.NotModified, false);
+					objDiagram.SetStateFlags(AlfaDiagramState.Modified, false);
 				}
 			}
 		}
