@@ -1,3 +1,5 @@
+using System.ComponentModel;
+using System.Windows.Forms;
 using AlfaCore;
 using AlfaDesign;
 using QuanoLix;
@@ -8,7 +10,7 @@ namespace DesktopParts.Tests
     /// <summary>
     /// 045's workflow design engine on a diagram of a workflow template the test builds: the engine
     /// follows the diagram's moves (its event subscriptions), so a step dropped into a pool joins
-    /// it and a step dragged out of the pool leaves it.
+    /// it and a step dragged out of the pool leaves it; the workflow tree's image list.
     /// </summary>
     public class WorkflowDesignEngineTests
     {
@@ -30,6 +32,18 @@ namespace DesktopParts.Tests
                 Move(step, new AlfaDSize(400, 400));
                 Assert.Null(step.GroupOwner);
             }
+        }
+
+        [Fact]
+        public void TheWorkflowTreeFindsItsImageListWithAnImageForEveryKeyItNames()
+        {
+            // AlfaWorkflowTree's InitializeComponent names images 0 to 235 of this stream.
+            ComponentResourceManager resources = new ComponentResourceManager(typeof(AlfaWorkflowTree));
+            ImageList list = new ImageList();
+
+            list.ImageStream = (ImageListStreamer)resources.GetObject("fullImageList.ImageStream");
+
+            Assert.True(list.Images.Count >= 236, list.Images.Count + " images");
         }
 
         /// <summary>As the diagram control's left-button-up for MoveOneItem.</summary>

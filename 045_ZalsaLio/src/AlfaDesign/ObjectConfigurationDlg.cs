@@ -151,6 +151,13 @@ namespace AlfaDesign
     private void ShowLevel()
     {
       AlfaCustomizeHandler.CstmItemInfo item = handler.CurrentCstmItem;
+      if (item != null && item.DS != null && item.DS.Info != null)
+      {
+        // The grid shows the level's own data set: no row selection, navigation or quality column.
+        item.DS.Info.ShowSelectRowColumn = false;
+        item.DS.Info.NavigateOnRow = false;
+        item.DS.Info.ShowDataQualityCol = false;
+      }
       grid.DataSet = item != null ? item.DS : null;
       lblInherited.Text = item != null ? item.InheritedExclusion : "";
 
