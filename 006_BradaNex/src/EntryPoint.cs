@@ -1092,7 +1092,7 @@ namespace BradaNex
 				if (arguments.ResultArguments.ContainsKey("smtp_usetls") ? useTls : false)
 				{
 					targetMsAlias.ServerOptions.SMTPConfig.EnableSSL = true;
-					targetMsAlias.ServerOptions.SMTPConfig.SslMode = SMTPSSLModes.SMTPSSLModesEnum.StartTlsAlways;
+					targetMsAlias.ServerOptions.SMTPConfig.SslMode = SMTPSSLModes.SMTPSSLModesEnum.TLS;
 				}
 				else
 				{
@@ -1464,7 +1464,7 @@ namespace BradaNex
 				, RestServer= "CUSTOMER_WEBSERVER_PLACEHOLDER"
 				, SuggestionUrl = "https://ideas.product.example/"
 				, SupportUrl = "https://product.example/support/"
-				, EmailMode  = EmailModes.EmailModesEnum.SendMailNow
+				, EmailMode  = EmailModes.EmailModesEnum.SMTP
 				, DefaultExecutionTimeout = 60
 				, ReportExecutionTimeout = 60
 				, ADIFExecutionTimeout = 3600
@@ -1483,7 +1483,7 @@ namespace BradaNex
 				, SendWebMessageDirect = false
 				, AllowRuntimeFonts = true
 				, AllowRelogin = true
-				, ExternalAccess = ExternalAccess.AnonymousUser
+				, ExternalAccess = ExternalAccess.AllowedAsVisitor
 				, AllowAnonymousUser = true
 				, UseRecipientsProfileForExpressViews =true
 				, UserPOConfiguration = false
@@ -1514,19 +1514,19 @@ namespace BradaNex
 				, Audit = true
 				, Collaboration = false
 				, TeamsWebhookNoAuth = false
-				, JobsQueue = JobsQueueTypes.Inline
+				, JobsQueue = JobsQueueTypes.AppServer
 				, SearchIndexDir = "D:\\Program Files (x86)\\ZensaZo\\Briritor\\Programs\\Help\\IndexDir"
 				, GuiMode = AlfaGuiMode.Gui_30
 				, EnableUserActivityTracking = true
 				, TrackUsageDir = "D:\\_UsageTracking"
-				, TrackPresentationUsage = PresentationUsageManager.StorageTypes.AfterConfirmation
+				, TrackPresentationUsage = PresentationUsageManager.StorageTypes.None
 				, TrackPresentationUsageConnection = ""
 				, TrackPresentaitonUsageUserID = true
 				, ArchiveRestorePresentationUsage = false
 				, TrackMMChanges = false, TrackMMChangesPeriod = 1
 				, TrackUserLogin = true
 				, MasterAlias = ""
-				, MasterUpdateMode = MasterUpdateModes.FileRecord
+				, MasterUpdateMode = MasterUpdateModes.CompleteUpdates
 				, MasterUpdateFileBasedPermitted = true
 				, MasterDatabasePermitted = false
 				, ScanUploadedFilesForMalware = true
@@ -1535,7 +1535,7 @@ namespace BradaNex
 				, TestEmdeddedWebServer = true
 				, TestWebServer = "CUSTOMER_WEBSERVER_PLACEHOLDER"
 				, Broadcasting = true
-				, DocStorageType = DocStorageType.FileSystem
+				, DocStorageType = DocStorageType.ExternalFileSystem
 				, DocStoragePath = "AttachmentFileStorage"
 				, CustomLogoLocation = CustomLogoLocation.ClientBrowser
 				, LicenseKey = "expand_web_placeholder"
@@ -1567,7 +1567,7 @@ namespace BradaNex
 					, RunAdif = false
 					, UpdateWFT = true
 				}
-				, AuthConfiguration = { AuthenticationMode = AuthenticationModes.Default
+				, AuthConfiguration = { AuthenticationMode = AuthenticationModes.Standard
 				, AuthenticationSite = ExecutionSites.None
 				, AuthenticationExternalSource = ""
 				, CertificateAttribute = ""
@@ -1646,7 +1646,7 @@ namespace BradaNex
 				IgnoreUserDomain = false, StackedWizards = true
 				, HelpServer = "CUSTOMER_HELPSERVER_PLACEHOLDER"
 				, WebServer= "CUSTOMER_WEBSERVER_PLACEHOLDER"
-				, EmailMode  = EmailModes.EmailModesEnum.SendMailNow
+				, EmailMode  = EmailModes.EmailModesEnum.SMTP
 				, DefaultExecutionTimeout = 0
 				, ReportExecutionTimeout = 120
 				, RebuildIndicesOnServerStart = false
@@ -1661,7 +1661,7 @@ namespace BradaNex
 				, SendWebMessageDirect = true
 				, AllowRuntimeFonts = true
 				, AllowRelogin = false
-				, ExternalAccess = ExternalAccess.Anonymous
+				, ExternalAccess = ExternalAccess.AllowedAsVisitor
 				, AllowAnonymousUser = false
 				, UseRecipientsProfileForExpressViews =true
 				, UserPOConfiguration = false
@@ -1692,19 +1692,19 @@ namespace BradaNex
 				, Audit = true
 				, Collaboration = true
 				, TeamsWebhookNoAuth = false
-				, JobsQueue = JobsQueueTypes.Queued
+				, JobsQueue = JobsQueueTypes.EventBus
 				, SearchIndexDir = "D:\\Program Files (x86)\\ZensaZo\\Briritor\\Programs\\Help\\IndexDir"
 				, GuiMode = AlfaGuiMode.Gui_30
 				, EnableUserActivityTracking = true
 				, TrackUsageDir = "D:\\_UsageTracking"
-				, TrackPresentationUsage = PresentationUsageManager.StorageTypes.Server
+				, TrackPresentationUsage = PresentationUsageManager.StorageTypes.None
 				, TrackPresentationUsageConnection = ""
 				, TrackPresentaitonUsageUserID = true
 				, ArchiveRestorePresentationUsage = false
 				, TrackMMChanges = false, TrackMMChangesPeriod = 1
 				, TrackUserLogin = true
 				, MasterAlias = ""
-				, MasterUpdateMode = MasterUpdateModes.FileRecord
+				, MasterUpdateMode = MasterUpdateModes.CompleteUpdates
 				, MasterUpdateFileBasedPermitted = false
 				, MasterDatabasePermitted = false
 				, ScanUploadedFilesForMalware = true
@@ -1715,14 +1715,14 @@ namespace BradaNex
 				, Broadcasting = true
 				, CustomLogoLocation = CustomLogoLocation.ClientBrowser
 				, LicenseKey = "expand_web_placeholder"
-				, RestAPIPermissions = new RestPermissions() { AllowedMethods = RestEndPointMethods.OPTIONS }
+				, RestAPIPermissions = new RestPermissions() { AllowedMethods = RestEndPointMethods.None }
 				, ApplicationServer = {
 					ServerAlias = ""
 					, FullTextSearch = true
 					, RunAdif = true
 					, UpdateWFT = true
 				}
-				, AuthConfiguration = { AuthenticationMode = AuthenticationModes.Default
+				, AuthConfiguration = { AuthenticationMode = AuthenticationModes.Standard
 				, AuthenticationSite = ExecutionSites.None
 				, AuthenticationExternalSource = ""
 				, CertificateAttribute = ""
@@ -1786,7 +1786,7 @@ namespace BradaNex
 				FavoriteMenuMaxCount = 20, MaxDataSetSize = 100, IDocChunk = 4,
 				ServerOptions = {
 				IgnoreUserDomain = false, StackedWizards = false
-				, EmailMode  = EmailModes.EmailModesEnum.SendMailNow
+				, EmailMode  = EmailModes.EmailModesEnum.SMTP
 				, DefaultExecutionTimeout = 0
 				, RebuildIndicesOnServerStart = false
 				, SendEMailTimeout = 100000
@@ -1799,7 +1799,7 @@ namespace BradaNex
 				, SendWebMessageDirect = false
 				, AllowRuntimeFonts = false
 				, AllowRelogin = true
-				, ExternalAccess = ExternalAccess.Anonymous
+				, ExternalAccess = ExternalAccess.AllowedAsVisitor
 				, AllowAnonymousUser = false
 				, UseRecipientsProfileForExpressViews = false
 				, UserPOConfiguration = false
@@ -1824,18 +1824,18 @@ namespace BradaNex
 				, Audit = false
 				, Collaboration = true
 				, TeamsWebhookNoAuth = false
-				, JobsQueue = JobsQueueTypes.Queued
+				, JobsQueue = JobsQueueTypes.EventBus
 				, GuiMode = AlfaGuiMode.Gui_30
 				, EnableUserActivityTracking = false
 				, TrackUsageDir = ""
-				, TrackPresentationUsage = PresentationUsageManager.StorageTypes.Server
+				, TrackPresentationUsage = PresentationUsageManager.StorageTypes.None
 				, TrackPresentationUsageConnection = ""
 				, TrackPresentaitonUsageUserID = true
 				, ArchiveRestorePresentationUsage = false
 				, TrackMMChanges = false, TrackMMChangesPeriod = 1
 				, TrackUserLogin = false
 				, MasterAlias = ""
-				, MasterUpdateMode = MasterUpdateModes.FileRecord
+				, MasterUpdateMode = MasterUpdateModes.CompleteUpdates
 				, MasterUpdateFileBasedPermitted = true
 				, MasterDatabasePermitted = false
 				, ScanUploadedFilesForMalware = true
@@ -1864,7 +1864,7 @@ namespace BradaNex
 					, RunAdif = false
 					, UpdateWFT = true
 				}
-				, AuthConfiguration = { AuthenticationMode = AuthenticationModes.Default
+				, AuthConfiguration = { AuthenticationMode = AuthenticationModes.Standard
 				, AuthenticationSite = ExecutionSites.None
 				, AuthenticationExternalSource = ""
 				, CertificateAttribute = ""
@@ -1904,7 +1904,7 @@ namespace BradaNex
 				IgnoreUserDomain = false, StackedWizards = true
 				, HelpServer = "CUSTOMER_HELPSERVER_PLACEHOLDER"
 				, WebServer= "CUSTOMER_WEBSERVER_PLACEHOLDER"
-				, EmailMode  = EmailModes.EmailModesEnum.SendMailNow
+				, EmailMode  = EmailModes.EmailModesEnum.SMTP
 				, DefaultExecutionTimeout = 60
 				, ReportExecutionTimeout = 120
 				, ADIFExecutionTimeout = 3600
@@ -1921,7 +1921,7 @@ namespace BradaNex
 				, SendWebMessageDirect = true
 				, AllowRuntimeFonts = true
 				, AllowRelogin = false
-				, ExternalAccess = ExternalAccess.Anonymous
+				, ExternalAccess = ExternalAccess.AllowedAsVisitor
 				, AllowAnonymousUser = false
 				, UseRecipientsProfileForExpressViews =true
 				, UserPOConfiguration = false
@@ -1952,19 +1952,19 @@ namespace BradaNex
 				, Audit = true
 				, Collaboration = true
 				, TeamsWebhookNoAuth = false
-				, JobsQueue = JobsQueueTypes.Queued
+				, JobsQueue = JobsQueueTypes.EventBus
 				, SearchIndexDir = "D:\\Program Files (x86)\\ZensaZo\\Briritor\\Programs\\Help\\IndexDir"
 				, GuiMode = AlfaGuiMode.Gui_30
 				, EnableUserActivityTracking = true
 				, TrackUsageDir = "D:\\_UsageTracking"
-				, TrackPresentationUsage = PresentationUsageManager.StorageTypes.Server
+				, TrackPresentationUsage = PresentationUsageManager.StorageTypes.None
 				, TrackPresentationUsageConnection = ""
 				, TrackPresentaitonUsageUserID = true
 				, ArchiveRestorePresentationUsage = false
 				, TrackMMChanges = false, TrackMMChangesPeriod = 1
 				, TrackUserLogin = true
 				, MasterAlias = ""
-				, MasterUpdateMode = MasterUpdateModes.FileRecord
+				, MasterUpdateMode = MasterUpdateModes.CompleteUpdates
 				, MasterUpdateFileBasedPermitted = false
 				, MasterDatabasePermitted = false
 				, ScanUploadedFilesForMalware = true
@@ -1975,7 +1975,7 @@ namespace BradaNex
 				, Broadcasting = true
 				, CustomLogoLocation = CustomLogoLocation.ClientBrowser
 				, LicenseKey = "expand_web_placeholder"
-				, RestAPIPermissions = new RestPermissions() { AllowedMethods = RestEndPointMethods.NONE}
+				, RestAPIPermissions = new RestPermissions() { AllowedMethods = RestEndPointMethods.None}
 				, ApplicationServer = {
 					ServerAlias = "Production-Remote"
 					, FullTextSearch = false
@@ -1983,7 +1983,7 @@ namespace BradaNex
 					, UpdateWFT = true
 				}
 				
-				, AuthConfiguration = { AuthenticationMode = AuthenticationModes.Default
+				, AuthConfiguration = { AuthenticationMode = AuthenticationModes.Standard
 				, AuthenticationSite = ExecutionSites.None
 				, AuthenticationExternalSource = ""
 				, CertificateAttribute = ""

@@ -118,7 +118,7 @@ namespace Briritor.Extensions.Core
                 }
             }
              anObject.Caption = report.Caption;
-            anObject.ViewType = PrideRen.AlfaPresentationPropertyGrid.ViewTypes.Attributes;
+            anObject.ViewType = PrideRen.AlfaPresentationPropertyGrid.ViewTypes.Alphabetical;
             anObject.HasMethodTab = false;
             // The grid edits a descriptor over the technical dictionary built from attrs. Values
             // reach attrs only as far as that dictionary shares its attribute objects.
@@ -179,16 +179,16 @@ namespace Briritor.Extensions.Core
             PrideRen.AttributeValue value;
 
             value = new PrideRen.AttributeValue();
-            value.Def = new PrideRen.AttributeDef("Date", AlfaCore.AttributeType.ATT_DATE);
+            value.Def = new PrideRen.AttributeDef("Date", AlfaCore.AttributeType.Date);
             value.Def.SetTrCaption("Date");
-            value.Def.Type = AlfaCore.AttributeType.ATT_DATE;
+            value.Def.Type = AlfaCore.AttributeType.Date;
             values.Add(value);
 
             value = new PrideRen.AttributeValue();
-            value.Def = new PrideRen.AttributeDef("APP_SelectorDef", AlfaCore.AttributeType.ATT_APPLICATION_SELECTOR);
+            value.Def = new PrideRen.AttributeDef("APP_SelectorDef", AlfaCore.AttributeType.Selector);
             value.Def.SetTrCaption("APP_SelectorDef");
             value.Def.ControlInfo = "StandardSelector:APP_SelectorDef";
-            value.Def.Type = AlfaCore.AttributeType.ATT_APPLICATION_SELECTOR;
+            value.Def.Type = AlfaCore.AttributeType.Selector;
 
             values.Add(value);
             // The empty data set is discarded at once; only the populated one is used.
@@ -202,7 +202,7 @@ namespace Briritor.Extensions.Core
             AlfaDataSetCellInfo info = ds.GetCellInfo(0, ds.GetColIndex("ValueImage"));
             info.ChoicePresentationStyle = QuanoLix.InplaceEditChoicePresentationStyle.Table;
             info.ObjectSelector = "StandardSelector:APP_SelectorDef";
-            info.ValueChangeBehaviour = DsInfoBase.ValueChangeAction.VC_SubmitOnChange;
+            info.ValueChangeBehaviour = DsInfoBase.ValueChangeAction.SubmitDataSet;
             anObject.DataSet = ds;
         }
     }

@@ -985,7 +985,7 @@ namespace SolnoLor
                     try
                     {
                         _mainMS.EventManager.RegisterEvent("MonitoringEventCyclic", AlfaReference.Empty, AlfaReference.Empty, AlfaReference.Empty,
-                            null, "", new DateTime(), 0, false, EventTriggerTypes.NONE, "", "", null);
+                            null, "", new DateTime(), 0, false, EventTriggerTypes.BRIRITOR, "", "", null);
                     }
                     catch (Exception ex)
                     {
@@ -1015,7 +1015,7 @@ namespace SolnoLor
                 InitExtensions();
 
                 // A failure here is only logged as a warning, because the table may already exist.
-                if (_alias.AuthConfiguration.AuthenticationMode == AuthenticationModes.AzureAD)
+                if (_alias.AuthConfiguration.AuthenticationMode == AuthenticationModes.SSO_AAD)
                 {
                     try
                     {

@@ -243,7 +243,7 @@ namespace SolnoLor
 					AlfaView view = explorer.RightView() as AlfaView;
 					if (view != null)
 					{
-						Tuple<string, string, AutomatedHelpOwner> help = new Tuple<string, string, AutomatedHelpOwner>("", "", AutomatedHelpOwner.System);
+						Tuple<string, string, AutomatedHelpOwner> help = new Tuple<string, string, AutomatedHelpOwner>("", "", AutomatedHelpOwner.Default);
 						string scr = "";
 						string cfg = "";
 						AutomatedHelpOwner owner;
@@ -379,7 +379,7 @@ namespace SolnoLor
 				if (view.ErrorState.IsError)
 				{
 					ev.Type = PresentationEventType.Message_Show;
-					ev.EventMessage = new EventMessage(view.ErrorState.Message, PrideRen.MessageType.Error, MessageBoxButtons.Ok);
+					ev.EventMessage = new EventMessage(view.ErrorState.Message, PrideRen.MessageType.Error, MessageBoxButtons.OK);
 					CreateMessageFormFromEvent(ev);
 					return null;
 				}
@@ -402,7 +402,7 @@ namespace SolnoLor
 					string param = "?ref=" + newDiagramRef + ControlRenderingHelper.GetLinkProfileParam(this) + "&tab=1&";
 					// In full-query-string security mode the whole parameter string, including
 					// "?", is encrypted.
-					if (App.UrlSecurityMode == UrlSecurityMode.FullQueryString)
+					if (App.UrlSecurityMode == UrlSecurityMode.Visible)
 						param = AlfaRunTimeEnv.HostServiceProvider.GetRequiredService<AlfaUrlManager>().EncryptUrlDataString(param);
 					ev.Arg = "DD.aspx" + param;
 				}
@@ -414,7 +414,7 @@ namespace SolnoLor
 					ev.NewTab = 1;
 					AlfaReference diagramRef = opInfo.OpenInfo.DiagramRef;
 					string param = "?ref=" + diagramRef + ControlRenderingHelper.GetLinkProfileParam(this) + "&tab=1";
-					if (App.UrlSecurityMode == UrlSecurityMode.FullQueryString)
+					if (App.UrlSecurityMode == UrlSecurityMode.Visible)
 						param = AlfaRunTimeEnv.HostServiceProvider.GetRequiredService<AlfaUrlManager>().EncryptUrlDataString(param);
 					ev.Arg = "DD.aspx" + param;
 				}
@@ -604,13 +604,13 @@ namespace SolnoLor
 						ev.NewTab = 1;
 						// Files not shown in the built-in doc or image viewer are served through a
 						// stream file path.
-						if (ev.ShowViewerType != ShowViewerType.DocViewer && ev.ShowViewerType != ShowViewerType.ImageViewer)
+						if (ev.ShowViewerType != ShowViewerType.IDocument && ev.ShowViewerType != ShowViewerType.File)
 						{
 							string fileName = Path.GetFileName(ev.ActionInfo.ResultFile);
 							ev.ActionInfo.ResultFile = Common.FileExportHandler.CreateStreamFilePath(this, fileName, "", true);
 						}
 						ev.Arg = ev.ActionInfo.ResultFile;
-						if (ev.ShowViewerType == ShowViewerType.DocViewer)
+						if (ev.ShowViewerType == ShowViewerType.IDocument)
 						{
 							string url = (string)ev.Arg;
 							if (IsFirefox) // Hack for DocViewer in FF - does not work via dataprovider.aspx?dataorder= path.split by / makes three (file:, null and filename) that fails

@@ -590,7 +590,7 @@ namespace SolnoLor
 
         ev.SetEventTab(ev.XmlAttributes["keys"]);
         target = target + "&tab=" + ev.NewTab;
-        if (subSession.Application.UrlSecurityMode == UrlSecurityMode.Protect)
+        if (subSession.Application.UrlSecurityMode == UrlSecurityMode.High)
           target = AlfaRunTimeEnv.HostServiceProvider.GetRequiredService<AlfaUrlManager>().EncryptUrlDataString(target);
         target = "Application.aspx" + target;
 
@@ -599,7 +599,7 @@ namespace SolnoLor
         ev.SubType = ButtonOperation.New;        // this is for the GuidePage - so it can find out the navigation target
         toProcess = ev;
 
-        App.ModelSource.PresUsageManager.SetCurrentEntryPoint(PresentationUsageManager.EntryPoints.URL, "");
+        App.ModelSource.PresUsageManager.SetCurrentEntryPoint(PresentationUsageManager.EntryPoints.ExternalLink, "");
 
       }
 

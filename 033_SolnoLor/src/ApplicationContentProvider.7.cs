@@ -248,7 +248,7 @@ namespace SolnoLor
                                                         AlfaBFunction bFnc = App.ModelSource.ViewManager.GetBusinessFunctionDef(links[i].Bookmark.Function);
                                                         if (bFnc != null)
                                                         {
-                                                            if (bFnc.FunctionType == BusinessFunctionType.Explorer)
+                                                            if (bFnc.FunctionType == BusinessFunctionType.CustomExplorer)
                                                             {
                                                                 // If the explorer definition XML cannot be read,
                                                                 // only the name part is lost. The error is logged at
@@ -392,7 +392,7 @@ namespace SolnoLor
             if (srView.View != null)
             {
                 AlfaGuiScheme.AutomatedHelpWindowSkin window = App.ModelSource.GuiScheme.GetWinSkinForSecondaryViewRow(srView.SecondaryViewDefDef.Role);
-                AlfaGuiScheme.AutomatedHelpWindowPos position = new AlfaGuiScheme.AutomatedHelpWindowPos(AutomatedHelpOwner.SecondaryView);
+                AlfaGuiScheme.AutomatedHelpWindowPos position = new AlfaGuiScheme.AutomatedHelpWindowPos(AutomatedHelpOwner.Default);
                 position.WindowPos = srView.SecondaryViewDefDef.Position;
                 // The defined size is the content area only. The window frame adds 24 px of width
                 // and 28 px of height for borders and the header, so a 400x300 view opens as a
@@ -447,8 +447,8 @@ namespace SolnoLor
             // The event feedback state in the slide-in is reset before the new control is created.
             App.MainSlideIn.ResetEventFeedback();
 
-            AlfaGuiScheme.AutomatedHelpWindowSkin skin = App.ModelSource.GuiScheme.GetWinSkin(AlfaGuiScheme.AutomatedWinSkinType.VisibleResponsesFeedbackWindow);
-            AlfaGuiScheme.AutomatedHelpWindowPos position = App.ModelSource.GuiScheme.GetAutWinPos(AutomatedHelpOwner.VisibleResponsesFeedbackWindow);
+            AlfaGuiScheme.AutomatedHelpWindowSkin skin = App.ModelSource.GuiScheme.GetWinSkin(AlfaGuiScheme.AutomatedWinSkinType.EventFeedbackWindow);
+            AlfaGuiScheme.AutomatedHelpWindowPos position = App.ModelSource.GuiScheme.GetAutWinPos(AutomatedHelpOwner.EventFeedback);
 
             VisibleResponseBotControl bot = new VisibleResponseBotControl(this);
             bot.CreateContent(true);
@@ -468,8 +468,8 @@ namespace SolnoLor
             // The feedback-for-object state is reset before the control is created.
             App.MainSlideIn.ResetFeedbackForObject();
 
-            AlfaGuiScheme.AutomatedHelpWindowSkin skin = App.ModelSource.GuiScheme.GetWinSkin(AlfaGuiScheme.AutomatedWinSkinType.VisibleResponseFeedbackForObjectWindow);
-            AlfaGuiScheme.AutomatedHelpWindowPos position = App.ModelSource.GuiScheme.GetAutWinPos(AutomatedHelpOwner.VisibleResponseFeedbackForObjectWindow);
+            AlfaGuiScheme.AutomatedHelpWindowSkin skin = App.ModelSource.GuiScheme.GetWinSkin(AlfaGuiScheme.AutomatedWinSkinType.CheckFeedbackObjectWindow);
+            AlfaGuiScheme.AutomatedHelpWindowPos position = App.ModelSource.GuiScheme.GetAutWinPos(AutomatedHelpOwner.CheckFeedbackObject);
 
             FeedbackSameObjectBotControl bot = new FeedbackSameObjectBotControl(this);
             bot.CreateContent(true);

@@ -115,7 +115,7 @@ namespace SolnoLor
       aQuery = aQuery.Trim ();
       string url = aPrefix + aQuery;
 
-      if (!String.IsNullOrWhiteSpace(aQuery) && App.UrlSecurityMode == UrlSecurityMode.AES256) url = aPrefix + AlfaRunTimeEnv.HostServiceProvider.GetRequiredService<AlfaUrlManager>().EncryptUrlDataString(aQuery);
+      if (!String.IsNullOrWhiteSpace(aQuery) && App.UrlSecurityMode == UrlSecurityMode.Encrypt) url = aPrefix + AlfaRunTimeEnv.HostServiceProvider.GetRequiredService<AlfaUrlManager>().EncryptUrlDataString(aQuery);
 
       ControlRenderingHelper.AddReplaceUrlScriptScrip(this, url);
     }
@@ -388,7 +388,7 @@ namespace SolnoLor
       pageDiv.Style["bottom"] = "0px";
       pageDiv.ID = "_GP_container";
 
-      if (GuiScheme.SlideInMode == QuanoLix.SlideInToolbarMode.SeparateNotch)
+      if (GuiScheme.SlideInMode == QuanoLix.SlideInToolbarMode.Outside)
         MainSlideInToolbarControl.CreateNotch(this, aRoot, top);
 
       ClientKeyNavHelper.EnableKeyNavigation(pageDiv, "", Tr.Translate("Guide Page"));
@@ -527,7 +527,7 @@ namespace SolnoLor
 
       if (App.CurrentView?.ErrorState != null && App.CurrentView?.ErrorState.Error != AppError.None)
       {
-        MessageType mt = MessageType.Unknown;
+        MessageType mt = MessageType.None;
         switch (App.CurrentView.ErrorState.Error)
         {
           case AppError.None: break;
@@ -555,7 +555,7 @@ namespace SolnoLor
 
       AlfaDBException e = db.LastException as AlfaDBException;
 
-      bool bConStateBad = (db.AccessMode == DatabaseAccessMode.Briritor) && (e == null);
+      bool bConStateBad = (db.AccessMode == DatabaseAccessMode.Restricted) && (e == null);
 
       if (bConStateBad)
       {

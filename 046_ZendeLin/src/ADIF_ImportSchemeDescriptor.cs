@@ -36,7 +36,7 @@ public class ADIF_ImportSchemeDescriptor : AlfaObjDescriptor
 
         // Categories are sorted, then an empty entry is inserted first so the user can clear the
         // value.
-        cats = MMUseCaseManager.GetAllCategories(ms, MMUseCaseManager.Scopes.User | MMUseCaseManager.Scopes.App);
+        cats = MMUseCaseManager.GetAllCategories(ms, MMUseCaseManager.Scopes.ADIF | MMUseCaseManager.Scopes.ADIF);
         cats.Sort();
         cats.Insert(0, "");
     }
@@ -231,7 +231,7 @@ public class ADIF_ImportSchemeDescriptor : AlfaObjDescriptor
         {
             // The assistant list is rebuilt on each request, sorted, with an empty first entry
             // meaning "no assistant".
-            AlfaStrArray assistList = astMan.Assistans.GetAllNamesByCategory(AlfaAssistant.Categories.ADIFSchemes);
+            AlfaStrArray assistList = astMan.Assistans.GetAllNamesByCategory(AlfaAssistant.Categories.AdifImport);
             assistList.Sort();
             assistList.Insert(0, "");
             return new TypeConverter.StandardValuesCollection(assistList);

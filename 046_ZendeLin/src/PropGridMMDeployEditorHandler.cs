@@ -70,7 +70,7 @@ namespace ZendeLin
 
                 AlfaMMUpdateInfo updateInfo = null;
 
-                mmInfo = new AlfaMetaModelInfo(AlfaMetaModelInfo.Types.PackageUpdate);
+                mmInfo = new AlfaMetaModelInfo(AlfaMetaModelInfo.Types.StandardAndConfig);
                 // The package editor offers every kind of model object. The config editor offers
                 // only UI groups, UI themes and multi-workspace configurations, and it hides the
                 // model page.
@@ -393,7 +393,7 @@ namespace ZendeLin
             {
                 // Groups is the default when the combo is missing or nothing is selected. If
                 // several items are selected, the last one wins.
-                ReferenceDataCollection.Types type = ReferenceDataCollection.Types.Groups;
+                ReferenceDataCollection.Types type = ReferenceDataCollection.Types.Evaluation;
                 var ctrl = view.FindControlByName("cmbRefDataType") as AlfaControl;
                 if (ctrl != null)
                 {

@@ -35,7 +35,7 @@ namespace ZendeLin
 		[AlfaDMember("Bundle Type", "ResBundleType", EditInExpand = ExpandEditModes.None, Description = "")]
 		public ResourceBundleTypes ResBundleType;
 
-        [AlfaDMember("Accessibility", "Accessibility", Group = "Protection Info", Accessibilities = Accessibilities.Plain, Description = "Select one of the predefined types")]
+        [AlfaDMember("Accessibility", "Accessibility", Group = "Protection Info", Accessibilities = Accessibilities.All, Description = "Select one of the predefined types")]
         public AlfaAccessibility accessibility;
 
         [AlfaDMember("Visibility", "Visibility", Group = "Protection Info", Description = "Specifies whether the configuration object is visible in Briritor Expand.")]
@@ -106,7 +106,7 @@ namespace ZendeLin
 			{
 				// Only assistants in the ResourceBundle category are offered, with a blank at the
 				// top so the assistant can be cleared.
-				AlfaStrArray arr = _astMan.Assistans.GetAllNamesByCategory(AlfaAssistant.Categories.ResourceBundle);
+				AlfaStrArray arr = _astMan.Assistans.GetAllNamesByCategory(AlfaAssistant.Categories.BundleResource);
 				arr.Sort();
 				arr.Insert(0, "");
 				return new TypeConverter.StandardValuesCollection(arr);

@@ -106,7 +106,7 @@ namespace ZendeLin
             // Expansion runs in Internal developer mode for the whole update. The finally block
             // restores the caller's mode on both success and failure.
             DeveloperMode previousDeveloperMode = ms.ExpandManager.Mode;
-            this.ms.ExpandManager.Mode = DeveloperMode.Internal;
+            this.ms.ExpandManager.Mode = DeveloperMode.Developer;
 
             tracer.ReportProgress(0, Tr.Translate("Update Standard Meta-Model"));
 
@@ -115,7 +115,7 @@ namespace ZendeLin
                 AlfaMetaModel originalConfigMetaModel = null;
                 AlfaModelSource newStndMMAMS = newStndMM.ModelSource;
 
-                AlfaMetaModelInfo metaModelInfo = new AlfaMetaModelInfo(AlfaMetaModelInfo.Types.MetaModelUpdate);
+                AlfaMetaModelInfo metaModelInfo = new AlfaMetaModelInfo(AlfaMetaModelInfo.Types.StandardAndConfig);
                 metaModelInfo.ContainsADIFSchemes = true;
                 metaModelInfo.ContainsClassModel = true;
                 metaModelInfo.ContainsDbExtensions = true;

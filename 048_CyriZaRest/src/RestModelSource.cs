@@ -178,18 +178,18 @@ public sealed partial class RestModelSource : AlfaSecondaryModelSource
 		AlfaReportUsageArray usageArray = AlfaReportManager.ReadUsageForUser(Context, userRef, profileRef, userGroupsArray);
 		if (Context.IsA(aReport, "ALFA_REPORT"))
 		{
-			AlfaReport.States state = AlfaReport.States.Design;
+			AlfaReport.States state = AlfaReport.States.Plan;
 			Enum.TryParse(aState, out state);
 			if (state != AlfaReport.States.Active)
 				return false;
 			if (bCheckRights == true &&
-				Context.RightsManager.GetInstanceRights(aReport) != AccessRights.SRUD) //no general permission on the report itself
+				Context.RightsManager.GetInstanceRights(aReport) != AccessRights.Master) //no general permission on the report itself
 			{
 				return false;
 			}
 		}
 
-		Visibility visibility = Visibility.Anyone;
+		Visibility visibility = Visibility.All;
 		Enum.TryParse(aVisibility, out visibility);
 		if (visibility == Visibility.Hidden)
 			return false;
@@ -201,12 +201,12 @@ public sealed partial class RestModelSource : AlfaSecondaryModelSource
 
 		//search for profile rights
 		AlfaReportUsage map = aArray.FindByOwner(profileRef);
-		if (map != null && map.Type == AlfaReportUsage.Types.Deny)
+		if (map != null && map.Type == AlfaReportUsage.Types.Excluded)
 			return false;
 
 		//search for personal rights
 		map = aArray.FindByOwner(userRef);
-		if (map != null && map.Type == AlfaReportUsage.Types.Deny)
+		if (map != null && map.Type == AlfaReportUsage.Types.Excluded)
 			return false;
 
 		//verify no deny ack from groups
@@ -217,7 +217,7 @@ public sealed partial class RestModelSource : AlfaSecondaryModelSource
 		for (int i = 0; i < userGroupsArray.Count; i++)
 		{
 			map = aArray.FindByOwner(userGroupsArray[i]);
-			if (map != null && map.Type == AlfaReportUsage.Types.Deny)
+			if (map != null && map.Type == AlfaReportUsage.Types.Excluded)
 				continue;
 			else
 			{
@@ -258,13 +258,13 @@ public sealed partial class RestModelSource : AlfaSecondaryModelSource
 		ADIF_Scheme scheme = ADIF_SchemeManager.ReadScheme(Context, aScheme);
 		if (scheme == null)
 			throw new AlfaSystemException(string.Format(Tr.Translate("The ADIF scheme {0} has not been found."), aScheme));
-		if (AlfaCore.MMUseCaseManager.CheckADIFCategory(this, AlfaCore.MMUseCaseManager.UseCases.CanRunImportWithCategory, scheme.Category))
+		if (AlfaCore.MMUseCaseManager.CheckADIFCategory(this, AlfaCore.MMUseCaseManager.UseCases.ADIFSchemes, scheme.Category))
 		{
-			CheckRestMethodAccess(RestEndPointMethods.adifImportAction, AlfaError.REST_ERROR_ADIF_API_ACCESS_DENIED);
+			CheckRestMethodAccess(RestEndPointMethods.ADIFAPI, AlfaError.REST_ERROR_ADIF_API_ACCESS_DENIED);
 		}
 		else
 		{
-			CheckRestMethodAccess(RestEndPointMethods.adifExportAction, AlfaError.REST_ERROR_ADIF_API_ACCESS_DENIED);
+			CheckRestMethodAccess(RestEndPointMethods.ADIFAPI, AlfaError.REST_ERROR_ADIF_API_ACCESS_DENIED);
 		}
 		if (scheme.ApplicableForApi == false)
 			throw new AlfaSystemException(string.Format(Tr.Translate("The ADIF scheme {0} is not applicable for REST API."), aScheme));
@@ -274,7 +274,7 @@ public sealed partial class RestModelSource : AlfaSecondaryModelSource
 	[AlfaMethod("RestApi", "OnExecuteRestMethod")]
 	public RestWorkflowResponse Rest_Workflow(RestWorkflowRequest aRequest)
 	{
-		CheckRestMethodAccess(RestEndPointMethods.workflowAction, AlfaError.REST_ERROR_WORKFLOWAPI_ACCESS_DENIED);
+		CheckRestMethodAccess(RestEndPointMethods.WorkflowAPI, AlfaError.REST_ERROR_WORKFLOWAPI_ACCESS_DENIED);
 		AlfaWorkflowTemplate wft = AlfaWorkflowManager.ReadFromDatabase(this, aRequest.WorkflowTemplate);
 		if (wft == null)
 			throw new AlfaSystemException(string.Format(Tr.Translate("Workflow template {0} has not been found."), aRequest.WorkflowTemplate));
@@ -283,7 +283,7 @@ public sealed partial class RestModelSource : AlfaSecondaryModelSource
 		if (wft.IsActive == false)
 			throw new AlfaSystemException(string.Format(Tr.Translate("Workflow template {0} is not in an active state."), wft.Name));
 
-		if (EndPoint == RestEndPoints.ALFASERVICE)
+		if (EndPoint == RestEndPoints.Internal)
 		{
 			RestInternalWorkflowRequest intReq = aRequest as RestInternalWorkflowRequest;
 			if (intReq != null)
@@ -431,7 +431,7 @@ public sealed partial class RestModelSource : AlfaSecondaryModelSource
 	public RestAdifSessionStatusResponse Rest_AdifSessionStatus(RestAdifSessionStatusRequest request)
 	{
 
-		CheckRestMethodAccess(RestEndPointMethods.adifExportAction, AlfaError.REST_ERROR_ADIF_API_ACCESS_DENIED); // same right as export for status check
+		CheckRestMethodAccess(RestEndPointMethods.ADIFAPI, AlfaError.REST_ERROR_ADIF_API_ACCESS_DENIED); // same right as export for status check
 
 		RestAdifSessionStatusResponse res = new RestAdifSessionStatusResponse();
 
@@ -488,7 +488,7 @@ public sealed partial class RestModelSource : AlfaSecondaryModelSource
 	[AlfaMethod("RestApi", "OnExecuteRestMethod")]
 	public RestAdifLogResponse Rest_AdifLog(RestAdifLogRequest request, string targetDir)
 	{
-		CheckRestMethodAccess(RestEndPointMethods.adifExportAction, AlfaError.REST_ERROR_ADIF_API_ACCESS_DENIED); // same right as export for status check
+		CheckRestMethodAccess(RestEndPointMethods.ADIFAPI, AlfaError.REST_ERROR_ADIF_API_ACCESS_DENIED); // same right as export for status check
 
 		string sql = @"SELECT REFSTR,LOG 
 									FROM ALFA_ADIF_SESSION
@@ -523,8 +523,8 @@ public sealed partial class RestModelSource : AlfaSecondaryModelSource
 		// determine state
 		EventExecStatus status = new EventExecStatus()
 		{
-			State = request.Error ? EventStates.Error : EventStates.Done,
-			CallbackState = request.Error ? EventStates.Failed : EventStates.Done,
+			State = request.Error ? EventStates.ERROR : EventStates.FINISHED,
+			CallbackState = request.Error ? EventStates.Failed : EventStates.FINISHED,
 			CallbackMessage = request.Message
 		};
 		eventManager.FinishEvent(evt, status);
@@ -533,7 +533,7 @@ public sealed partial class RestModelSource : AlfaSecondaryModelSource
 	[AlfaMethod("RestApi", "OnExecuteRestMethod")]
 	public RestIDocUploadResponse Rest_IDocUpload(RestIDocUploadRequest request, string localFile)
 	{
-		CheckRestMethodAccess(RestEndPointMethods.iDocUploadAction, AlfaError.REST_ERROR_IDOCUPLOAD_API_ACCESS_DENIED);
+		CheckRestMethodAccess(RestEndPointMethods.IDocUpload, AlfaError.REST_ERROR_IDOCUPLOAD_API_ACCESS_DENIED);
 
 		RestIDocUploadResponse res = new RestIDocUploadResponse();
 
@@ -634,7 +634,7 @@ public sealed partial class RestModelSource : AlfaSecondaryModelSource
 	[AlfaMethod("RestApi", "OnExecuteRestMethod")]
 	public RestIDocDownloadResponse Rest_IDocDownload(RestIDocDownloadRequest request, string targetDir)
 	{
-		CheckRestMethodAccess(RestEndPointMethods.iDocDoanloadAction, AlfaError.REST_ERROR_IDOCDOWNLOAD_API_ACCESS_DENIED);
+		CheckRestMethodAccess(RestEndPointMethods.IDocDownload, AlfaError.REST_ERROR_IDOCDOWNLOAD_API_ACCESS_DENIED);
 		if (String.IsNullOrWhiteSpace(request.Path))
 		{
 			throw new Exception(Tr.Translate("Document path not specified."));
@@ -674,7 +674,7 @@ public sealed partial class RestModelSource : AlfaSecondaryModelSource
 	[AlfaMethod("RestApi", "OnExecuteRestMethod")]
 	public RestIDocFileListResponse Rest_IDocFileList(RestIDocFileListRequest request)
 	{
-		CheckRestMethodAccess(RestEndPointMethods.iDocFileListAction, AlfaError.REST_ERROR_IDOCFILELIST_API_ACCESS_DENIED);
+		CheckRestMethodAccess(RestEndPointMethods.IDocFileList, AlfaError.REST_ERROR_IDOCFILELIST_API_ACCESS_DENIED);
 		DocNodeInfo folder = DocManager.FindFolderByPath(request.Path);
 		if (folder == null)
 		{
@@ -708,7 +708,7 @@ public sealed partial class RestModelSource : AlfaSecondaryModelSource
 	[AlfaMethod("RestApi", "OnExecuteRestMethod")]
 	public RestTaskEventResponse Rest_TaskEvent(RestTaskEventRequest request)
 	{
-		CheckRestMethodAccess(RestEndPointMethods.taskEventAction, AlfaError.AccessDeniedToTaskEventExecution);
+		CheckRestMethodAccess(RestEndPointMethods.WorkflowAPI, AlfaError.AccessDeniedToTaskEventExecution);
 
 		RestTaskEventResponse res = new RestTaskEventResponse();
 		ErrorState st = AlfaCore.Events.EventCodeExecutor.RunMethod(this.EventManager, request.AssemblyName, request.AssemblyClass, request.Parameters, new AlfaMethod(request.MethodName, "OnExecute"), null); 

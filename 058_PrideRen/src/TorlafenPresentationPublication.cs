@@ -729,7 +729,7 @@ namespace PrideRen
                 e.Type = PresentationEventType.Message_Show;
 
                 string eventSubmittedMessage = string.Format(Tr.Translate("{0} has been submitted for asynchronous execution. You will receive an event feedback message upon completion."), eventText);
-                e.EventMessage = new EventMessage(eventSubmittedMessage, MessageType.Info, MessageBoxButtons.Ok);
+                e.EventMessage = new EventMessage(eventSubmittedMessage, MessageType.Info, MessageBoxButtons.OK);
                 this.errorState.SetInfo(eventSubmittedMessage);
             }
 
@@ -844,9 +844,7 @@ namespace PrideRen
         public enum PublicationViewModes
         {
             Icons = 0,
-            Details = 1,
-            /// Names that the callers use for Details (one line per file).
-            IndividualFiles = Details,
+            Details = 1
         }
 
         /// <summary>

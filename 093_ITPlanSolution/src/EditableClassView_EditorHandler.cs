@@ -75,7 +75,7 @@ namespace ITPlanSolution
                     objectDs,
                     includedProperties,
                     true,
-                    ExtendedDataSetHelper.DataSetFillOptions.RangeAccept,
+                    ExtendedDataSetHelper.DataSetFillOptions.FillRoles,
                     false,
                     false
                 );
@@ -301,7 +301,7 @@ namespace ITPlanSolution
                 var report = ms.ReportManager.GetReport(providerName);
                 // A missing report or one that is not activated leaves the column without per-row
                 // ranges.
-                if (report is null || report.State != AlfaReport.States.Activated)
+                if (report is null || report.State != AlfaReport.States.Active)
                 {
                     return;
                 }
@@ -325,7 +325,7 @@ namespace ITPlanSolution
                 var rowRangeDs = FillReferenceDataSet(refDs, aRow.Reference);
                 var cellInf = aRow.CreateCellInfo(aColumnIndex, rowRangeDs);
                 cellInf.ValueChangeBehaviour = bSetTriggerPropertyValueChanged
-                    ? DsInfoBase.ValueChangeAction.TriggerPropertyValueChanged
+                    ? DsInfoBase.ValueChangeAction.TriggerValueChanged
                     : DsInfoBase.ValueChangeAction.None;
 
                 cellInf.ReadOnly = false;
@@ -408,7 +408,7 @@ namespace ITPlanSolution
             // Despite its name, this variable holds the ValueChangeAction itself and not a bool.
             var bSetTriggerPropertyValueChanged = reportDef.IsMasterProperty(
                     aProperty.Name, EditableClassViewReportDef.EditableFieldType.ClassProperty)
-                ? DsInfoBase.ValueChangeAction.TriggerPropertyValueChanged
+                ? DsInfoBase.ValueChangeAction.TriggerValueChanged
                 : DsInfoBase.ValueChangeAction.None;
 
             InplaceEditChoicePresentationStyle choicePresentationStyle = GetListPresentationStyleForClassProperty(aProperty.Name);
@@ -473,7 +473,7 @@ namespace ITPlanSolution
                 var cellInf = aDataSet.Info.GetColInfo(aColumnIndex);
                 cellInf.ChoicePresentationStyle = choicePresentationStyle;
                 cellInf.ValueChangeBehaviour = bSetTriggerPropertyValueChanged
-                    ? DsInfoBase.ValueChangeAction.TriggerPropertyValueChanged
+                    ? DsInfoBase.ValueChangeAction.TriggerValueChanged
                     : DsInfoBase.ValueChangeAction.None;
                 return;
             }
@@ -519,7 +519,7 @@ namespace ITPlanSolution
             {
                 var provName = aProv.ProviderName;
                 var report = ms.ReportManager.GetReport(provName);
-                if (report is null || report.State != AlfaReport.States.Activated)
+                if (report is null || report.State != AlfaReport.States.Active)
                 {
                     continue;
                 }

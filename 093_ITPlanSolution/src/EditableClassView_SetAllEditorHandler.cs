@@ -139,7 +139,7 @@ namespace ITPlanSolution
                     objectDs,
                     this.includedProperties,
                     true,
-                    ExtendedDataSetHelper.DataSetFillOptions.FillEnumDataSetsIfDefinitionAvailable,
+                    ExtendedDataSetHelper.DataSetFillOptions.FillRoles,
                     false,
                     false);
             }

@@ -89,7 +89,7 @@ namespace ITPlanSolution
             }
 
             var anLicMode = GetSelectedLicenseMode(anObject.View);
-            if (anLicMode == LicenseMode.Void)
+            if (anLicMode == LicenseMode.None)
             {
                 return;
             }
@@ -99,7 +99,7 @@ namespace ITPlanSolution
             _attrs = GetAttributesForEdit(anRefTemplate, anExistingGenericAttribute, anLicMode);
 
             anObject.Caption = GetTemplateDescription(anRefTemplate);
-            anObject.ViewType = AlfaPresentationPropertyGrid.ViewTypes.List;
+            anObject.ViewType = AlfaPresentationPropertyGrid.ViewTypes.Alphabetical;
             anObject.HasMethodTab = false;
 
             anObject.SelectedObject = null;
@@ -337,7 +337,7 @@ namespace ITPlanSolution
 
             if (!Enum.TryParse(sLicCategory, out LicenseMode anSelectedMode))
             {
-                return LicenseMode.Void;
+                return LicenseMode.None;
             }
 
             return anSelectedMode;

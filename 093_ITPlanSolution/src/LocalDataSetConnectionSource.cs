@@ -73,7 +73,7 @@ namespace ITPlanSolution
                         {
                             rm.ReadFromDatabase();
                         }
-                        _relevantCategories = MMUseCaseManager.GetCategories(_cntx.ModelSource, MMUseCaseManager.UseCases.DatasetProviders, MMUseCaseManager.Scopes.Local);
+                        _relevantCategories = MMUseCaseManager.GetCategories(_cntx.ModelSource, MMUseCaseManager.UseCases.Unspecified, MMUseCaseManager.Scopes.Report);
 
                         _rm = rm;
                     }
@@ -101,7 +101,7 @@ namespace ITPlanSolution
             bool noCategories = cats.Count == 0;
             // Only ReportQuery or Query reports with a non-empty query are offered. The caption
             // here is the raw report caption, not GetItemCaption.
-            return GetReportManager().Reports.OfType<AlfaReport>().Where(r => (r.Type == AlfaReport.Types.ReportQuery || r.Type == AlfaReport.Types.Query) && r.Query.HasContent() && (noCategories || r.Category.HasContent() && cats.Contains(r.Category))).Select(r => new NameCaptionRef { Name = r.Name, Caption = r.Caption, AlfaRef = r.Reference });
+            return GetReportManager().Reports.OfType<AlfaReport>().Where(r => (r.Type == AlfaReport.Types.Query || r.Type == AlfaReport.Types.Query) && r.Query.HasContent() && (noCategories || r.Category.HasContent() && cats.Contains(r.Category))).Select(r => new NameCaptionRef { Name = r.Name, Caption = r.Caption, AlfaRef = r.Reference });
         }
 
         internal override AlfaDataSet GetDataSet(AlfaPresentationObject anObject, string aSourceItemName)
@@ -181,7 +181,7 @@ namespace ITPlanSolution
             // Briritor views run their AQL query, and every other type runs its native query with
             // no parameters. Both queries are preprocessed by the presentation object first, and
             // an empty query gives null.
-            if (v.Type == AlfaDbView.Types.Briritor)
+            if (v.Type == AlfaDbView.Types.AQL)
             {
                 string q = v.AQLQuery;
                 if (q.IsEmptyOrNull())

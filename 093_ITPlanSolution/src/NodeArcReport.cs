@@ -244,7 +244,7 @@ namespace ITPlanSolution
             // definition.
             vdef.Name = "Report_" + aReport.InstanceId;
             vdef.Caption = AlfaCore.Tr.TranslateMM(aReport.Caption);
-            vdef.DesignType = AlfaViewDef.DesignTypes.Internal;
+            vdef.DesignType = AlfaViewDef.DesignTypes.Undefined;
             vdef.Height = 600;
             aReport.ViewDef = vdef;
 
@@ -882,7 +882,7 @@ namespace ITPlanSolution
                 Cntx.EndTransaction(isTransStarted);
             }
 
-            anInfo.Parameters = DiagramUtility.GetOpenDiagramData(Cntx, newDiagramRef, AlfaDiagramOpenInfo.OpenMode.ReadOnly);
+            anInfo.Parameters = DiagramUtility.GetOpenDiagramData(Cntx, newDiagramRef, AlfaDiagramOpenInfo.OpenMode.Plain);
         }
         
         protected virtual string ReportSpecificLayoutName => reportDef.LayoutName;
@@ -1228,14 +1228,14 @@ namespace ITPlanSolution
                 changeLayoutBtn.Caption = isSharedLayout ? AlfaCore.Tr.Translate("Change Shared Layout") : AlfaCore.Tr.Translate("Change Layout");
                 // A button without a location is moved to the right, and one that already has a
                 // location keeps it.
-                changeLayoutBtn.Location = changeLayoutBtn.Location == ButtonLocation.NONE ? ButtonLocation.RIGHT : changeLayoutBtn.Location;
+                changeLayoutBtn.Location = changeLayoutBtn.Location == ButtonLocation.None ? ButtonLocation.Right : changeLayoutBtn.Location;
             }
             var deleteLayoutBtn = anObject.FindButtonByName(DeleteLayoutActionName);
             if (deleteLayoutBtn != null)
             {
                 deleteLayoutBtn.Caption = isSharedLayout ? AlfaCore.Tr.Translate("Delete Shared Layout") : AlfaCore.Tr.Translate("Delete Saved Layout");
                 deleteLayoutBtn.Enabled = canDeleteSavedLayout;
-                deleteLayoutBtn.Location = deleteLayoutBtn.Location == ButtonLocation.NONE ? ButtonLocation.RIGHT : deleteLayoutBtn.Location;
+                deleteLayoutBtn.Location = deleteLayoutBtn.Location == ButtonLocation.None ? ButtonLocation.Right : deleteLayoutBtn.Location;
             }
         }
 
@@ -1309,7 +1309,7 @@ namespace ITPlanSolution
             bool shareLayout = reportDef.IsSavedDiagramShared && this.HasEditRightsOnBaseObject;
             newDiagInstance.PutValue(IsSharedPropName, shareLayout);
 
-            anInfo.Parameters = DiagramUtility.GetOpenDiagramData(Cntx, diagramRef, AlfaDiagramOpenInfo.OpenMode.ReadOnly);
+            anInfo.Parameters = DiagramUtility.GetOpenDiagramData(Cntx, diagramRef, AlfaDiagramOpenInfo.OpenMode.Plain);
             anInfo.NextOperation = ButtonOperation.Design_OpenPresentationDiagram;
             // The next data request must return this exact diagram so the editor opens what was
             // saved. Clearing anObject.Diagram forces that request.

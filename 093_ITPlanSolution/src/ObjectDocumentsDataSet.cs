@@ -264,13 +264,13 @@ namespace ITPlanSolution
                 if(!aPARENT.IsEmpty) // normally can't have an empty entry
                 {
                     DocNodeInfo nodeInfo = Cntx.ModelSource.DocManager.GetNodeInfoFromRef(aPARENT);
-                    if (nodeInfo != null && HasRightsOnNode(nodeInfo, IDocRights.ExpUserFull))
+                    if (nodeInfo != null && HasRightsOnNode(nodeInfo, IDocRights.All))
                     {
                         dsRow.Category = "Public";
                     }
                     // With Path storage the node Id is not the folder path. Because of this, the
                     // root check compares nodeInfo.Path with the default storage path.
-                    if (Cntx.ModelSource.DocManager.StorageType == DocStorageType.Path) // NodeInfo Id is not the Path in this case
+                    if (Cntx.ModelSource.DocManager.StorageType == DocStorageType.ExternalFileSystem) // NodeInfo Id is not the Path in this case
                     {
                         bIsRoot = nodeInfo != null && nodeInfo.Path == Cntx.ModelSource.DocManager.DefaultStoragePath;
                     }
@@ -464,7 +464,7 @@ namespace ITPlanSolution
             if(item != null)
             {
                 // With ExplorerAPI storage, documents can only be deleted, never detached.
-                if (Cntx.ModelSource.DocManager.StorageType == DocStorageType.ExplorerAPI)
+                if (Cntx.ModelSource.DocManager.StorageType == DocStorageType.InternalStorage)
                 {
                     item.CanDetach = false;
                     item.CanDelete = true;
@@ -825,7 +825,7 @@ namespace ITPlanSolution
 
         private bool CanManageFolder(DocNodeInfo aNode)
         {
-            return HasRightsOnNode(aNode, IDocRights.CtxChangeNode) && HasRightsOnNode(aNode, IDocRights.CtxChangeNodeRights);
+            return HasRightsOnNode(aNode, IDocRights.Modify) && HasRightsOnNode(aNode, IDocRights.ManageItems);
         }
 
         /// <summary>

@@ -57,10 +57,10 @@ namespace ITPlanSolution
         private DashStyle dashStyle;
 		private ReportLineCap startCapStyle;
 		private ReportLineCap endCapStyle;
-		private CaptionAlignment captionAlignment = CaptionAlignment.Right;
-		private VerticalPosition verticalPositionTo = VerticalPosition.Middle;
+		private CaptionAlignment captionAlignment = CaptionAlignment.Above;
+		private VerticalPosition verticalPositionTo = VerticalPosition.Center;
 		private HorizontalPosition horizontalPositionTo = HorizontalPosition.Middle;
-		private VerticalPosition verticalPositionFrom = VerticalPosition.Middle;
+		private VerticalPosition verticalPositionFrom = VerticalPosition.Center;
 		private HorizontalPosition horizontalPositionFrom = HorizontalPosition.Middle;
 
 		#region IAlfaXmlSerializable interface

@@ -30,7 +30,7 @@ namespace ITPlanSolution
 
             // Row numbers appear only when the view sits on the main page content area.
             dataSet.Info.ShowRowNumbers = anObject.View.HostingContentAreaItemType ==
-                                          AlfaView.HostingContentAreaItemTypes.CABMainPage;
+                                          AlfaView.HostingContentAreaItemTypes.NotEmbedded;
 
             dataSet.Info.NavigateOnRow = true;
 
@@ -45,7 +45,7 @@ namespace ITPlanSolution
             else if (!string.IsNullOrWhiteSpace(searchText))
                 searchResult = string.Format(SolTr.Translate("Search Result for: '{0}'."), searchText);
 
-            anObject.CaptionBarType = CaptionBarType.VisibleNonEditable;
+            anObject.CaptionBarType = CaptionBarType.Info;
             anObject.CaptionBarString = searchResult;
 
             anObject.DataSet = dataSet;

@@ -377,12 +377,12 @@ namespace ITPlanSolution
                                 string state = workflowsData.GetString(k, "Workflow.State", false);
                                 // Responsibility rescans and withdrawal are offered only for
                                 // workflows that are in progress.
-                                if (state == AlfaWorkflow.States.InProgress.ToString())
+                                if (state == AlfaWorkflow.States.Running.ToString())
                                 {
                                     rowCats.Add("RescanResponsibility");
                                 }
 
-                                if (state == AlfaWorkflow.States.InProgress.ToString())
+                                if (state == AlfaWorkflow.States.Running.ToString())
                                 {
                                     rowCats.Add("WithdrawWorkflows");
                                 }
@@ -406,11 +406,11 @@ namespace ITPlanSolution
 								// Only open steps get a row; finished or other steps are skipped.
 								// The workflow row above has already been created and counted by
 								// this point.
-								if (stepState != AlfaWorkflowStep.States.Plan.ToString() &&
-								    stepState != AlfaWorkflowStep.States.ReAssigning.ToString() &&
-                                    stepState != AlfaWorkflowStep.States.ProcessingTask.ToString() &&
-                                    stepState != AlfaWorkflowStep.States.InProgress.ToString() &&
-                                    stepState != AlfaWorkflowStep.States.Arrived.ToString() &&
+								if (stepState != AlfaWorkflowStep.States.Prepared.ToString() &&
+								    stepState != AlfaWorkflowStep.States.Pending.ToString() &&
+                                    stepState != AlfaWorkflowStep.States.Running.ToString() &&
+                                    stepState != AlfaWorkflowStep.States.Running.ToString() &&
+                                    stepState != AlfaWorkflowStep.States.Entering.ToString() &&
                                     stepState != AlfaWorkflowStep.States.Suspended.ToString()
 								   )
 									continue;
@@ -711,13 +711,13 @@ namespace ITPlanSolution
 					anInfo.NextOperation = ButtonOperation.Refresh;
                     break;
         		case "ResetDelegation":
-                    RescanResponsibility(anInfo, WorkflowRescanModes.ReEvaluateAndClearSteps);
+                    RescanResponsibility(anInfo, WorkflowRescanModes.ResetDelegation);
                     break;
         		case "ReapplyStepDelegation":
-                    RescanResponsibility(anInfo, WorkflowRescanModes.ReApplyStepProcessors);
+                    RescanResponsibility(anInfo, WorkflowRescanModes.ReapplyStepDelegation);
                     break;
         		case "SkipDelegatedSteps":
-                    RescanResponsibility(anInfo, WorkflowRescanModes.ReEvaluateAndSkipSteps);
+                    RescanResponsibility(anInfo, WorkflowRescanModes.SkipDelegatedSteps);
                     break;
         		case "WithdrawWorkflows":
                     // Workflows that cannot be read are skipped and left out of successCount.

@@ -69,7 +69,7 @@ namespace Briritor.Extensions.Core.JobSchedule
                     error = ShifExecutionTime(arg);
                     return error;
                 }
-                else if (arg.Event.EventType == EventTypes.Timed && arg.Parameters.Keys.Contains("ShiftTime"))
+                else if (arg.Event.EventType == EventTypes.WAKEUP && arg.Parameters.Keys.Contains("ShiftTime"))
                 {
                     string val = arg.Parameters["ShiftTime"];
                     int valueToShift = 0;
@@ -139,7 +139,7 @@ namespace Briritor.Extensions.Core.JobSchedule
                 }
                 // Only timed events need a valid user profile. Events that are not timed skip this
                 // check.
-                if (arg.Event.EventType == EventTypes.Timed && !JSUtility.ValidateUserProfile(Cntx, jsReference))
+                if (arg.Event.EventType == EventTypes.WAKEUP && !JSUtility.ValidateUserProfile(Cntx, jsReference))
                 {
                     JSUtility.UpdateEventVisibleResponse(Cntx, arg.Event.Reference);
                     var atMsg = JSErrorMsg.NoUserProfile.Tr();
@@ -209,7 +209,7 @@ namespace Briritor.Extensions.Core.JobSchedule
             {
                 JSUtility.UpdateNextRunTime(Cntx, jsReference, true);
                 JSManager.RegisterWakeUpEvent(Cntx, jsReference, null);
-                arg.Event.NextState_RT = EventStates.Postponed_RT;
+                arg.Event.NextState_RT = EventStates.PENDING;
                 error.Error = AppError.Error;
                 error.Message = JSErrorMsg.WaitTime;
                 FileHelper.WriteToLogHelper(string.Format(JSErrorMsg.WaitTimeRef, Cntx.GetStrValue(jsReference, "Name")).GetExceptionMessage(AlfaExtensions.CORE), LogSubjects.Internal, LogHelperType.Warning);
@@ -249,7 +249,7 @@ namespace Briritor.Extensions.Core.JobSchedule
             arg.Event.ReregisterMin = delayMinute;
             JSManager.ReregisterWakeUpEvent(Cntx, arg.Event, argList, error.Message);
             arg.Event.ReregisterMin = 0;
-            arg.Event.NextState_RT = EventStates.BackReg_RT;
+            arg.Event.NextState_RT = EventStates.PENDING;
             error.Error = AppError.Ok;
             error.Message = string.Format(JSErrorMsg.DependentRunnig, nextRuntime);
             FileHelper.WriteToLogHelper(string.Format(JSErrorMsg.DependentRunnigREF, arg.Event.Reference, nextRuntime).GetExceptionMessage(AlfaExtensions.CORE), LogSubjects.Internal, LogHelperType.Warning);

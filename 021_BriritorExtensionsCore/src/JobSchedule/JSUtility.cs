@@ -157,7 +157,7 @@ namespace Briritor.Extensions.Core.JobSchedule
                 // Every job event ever recorded for this schedule counts toward the limit,
                 // whatever its state. With NumberOfOccurrences = 5 and five existing events, the
                 // result is MinValue even if the generator found a later date.
-                if (JSDBQuery.GetEventsByBaseObject(aCntx, refJobSchedule, EventTypes.Job.ToString()).Count >= recurrencePattern.Range.NumberOfOccurrences)
+                if (JSDBQuery.GetEventsByBaseObject(aCntx, refJobSchedule, EventTypes.WAKEUP.ToString()).Count >= recurrencePattern.Range.NumberOfOccurrences)
                 {
                     //This job is deactivated/not scheduled any further
                     return DateTime.MinValue;
@@ -753,7 +753,7 @@ namespace Briritor.Extensions.Core.JobSchedule
             {
                 var eventRef = events.Rows[rowCount].Reference;
                 var eventInstance = aCntx.GetInstanceForUpdate(eventRef);
-                eventInstance.PutValue("STATE", EventStates.Cancelled);
+                eventInstance.PutValue("STATE", EventStates.CANCELED);
                 if(!string.IsNullOrWhiteSpace(message))
                     eventInstance.PutValue("MESSAGE", message);
 
@@ -765,7 +765,7 @@ namespace Briritor.Extensions.Core.JobSchedule
                 {
                     var dependEventRef = dependentEvents.Rows[rowCntr].Reference;
                     var dependEventInstance = aCntx.GetInstanceForUpdate(dependEventRef);
-                    dependEventInstance.PutValue("STATE", EventStates.Cancelled);
+                    dependEventInstance.PutValue("STATE", EventStates.CANCELED);
                     if (!string.IsNullOrWhiteSpace(message))
                         dependEventInstance.PutValue("MESSAGE", message);
                 }
@@ -778,7 +778,7 @@ namespace Briritor.Extensions.Core.JobSchedule
         /// </summary>
         public static void CancelEvent(IAlfaContext aCntx, AlfaReference refEvent)
         {
-            aCntx.GetInstanceForUpdate(refEvent).PutValue("STATE", EventStates.Cancelled);
+            aCntx.GetInstanceForUpdate(refEvent).PutValue("STATE", EventStates.CANCELED);
 
             CancelAllSchedule(aCntx, refEvent);
         }
@@ -788,7 +788,7 @@ namespace Briritor.Extensions.Core.JobSchedule
         /// </summary>
         public static void UnCancelEvent(IAlfaContext aCntx, AlfaReference refEvent)
         {
-            aCntx.GetInstanceForUpdate(refEvent).PutValue("STATE", EventStates.Waiting);
+            aCntx.GetInstanceForUpdate(refEvent).PutValue("STATE", EventStates.PENDING);
         }
 
         /// <summary>
@@ -1396,7 +1396,7 @@ namespace Briritor.Extensions.Core.JobSchedule
         public static AlfaStrArray GetEventStates()
         {
             var states = (List<string>)new AlfaStrArray(typeof(EventStates).SelectListFor());
-            states.Remove(EventStates.WakeUpEvent.ToString());
+            states.Remove(EventStates.PENDING.ToString());
             AlfaStrArray titleCaseList = new AlfaStrArray();
             foreach (string state in states)
             {
@@ -1528,7 +1528,7 @@ namespace Briritor.Extensions.Core.JobSchedule
         public static AlfaDataSet GetExecutingJobs(IAlfaContext aCntx, AlfaReference jobRef)
         {
             var eventRefs = GetDependentJobs(aCntx, jobRef);
-            return JSDBQuery.GetEventsByBaseObject(aCntx, eventRefs, EventStates.Executing);
+            return JSDBQuery.GetEventsByBaseObject(aCntx, eventRefs, EventStates.EXECUTING);
         }
 
         public static bool IsAnyDependentJobRuning(IAlfaContext aCntx, AlfaReference jobRef)
@@ -1831,7 +1831,7 @@ namespace Briritor.Extensions.Core.JobSchedule
 
             var serieSuccess = new AlfaCombinationchartSerie()
             {
-                ChartType = AlfaCombinationchartSerie.ChartTypes.Column,
+                ChartType = AlfaCombinationchartSerie.ChartTypes.Bar,
                 Name = ExtensionsTr.Tr("Successful Events".Translate()),
                 Color = Color.Green,
             };
@@ -1839,7 +1839,7 @@ namespace Briritor.Extensions.Core.JobSchedule
 
             var serieFailed = new AlfaCombinationchartSerie()
             {
-                ChartType = AlfaCombinationchartSerie.ChartTypes.Column,
+                ChartType = AlfaCombinationchartSerie.ChartTypes.Bar,
                 Name = ExtensionsTr.Tr("Failed Events".Translate()),
                 Color = Color.Red,
             };
@@ -1956,7 +1956,7 @@ namespace Briritor.Extensions.Core.JobSchedule
                 Series = series.ToArray(),
                 Header = ExtensionsTr.Tr("Execution Statistics".Translate(false)),
                 XAxis = xaxis,
-                ChartAppearance= AlfaCombinationchartBusinessGraphic.ChartAppearances.Clustered,
+                ChartAppearance= AlfaCombinationchartBusinessGraphic.ChartAppearances.As2D,
                 ShowLegend = true,
                 ShowTooltip = true,
                 XAxisTitle = ExtensionsTr.Tr("Execution Date".Translate(false)),
@@ -1964,7 +1964,7 @@ namespace Briritor.Extensions.Core.JobSchedule
                 EnableNavigation = true,
                 SelectionEnabled = true,
                 WriteValues = true,
-                LabelOrientation = LabelOrientation.Ro270,
+                LabelOrientation = LabelOrientation.Vertical,
             };
 
             return graph;
@@ -2089,7 +2089,7 @@ namespace Briritor.Extensions.Core.JobSchedule
                             foreach (AlfaUserProfileInfo pInfo in info)
                             {
                                 var userProfile = aCntx.ModelSource.UserManager.ReadProfile(pInfo.Reference);
-                                if (userProfile.Active && userProfile.Type == UserProfileType.Standard)
+                                if (userProfile.Active && userProfile.Type == UserProfileType.ReadWrite)
                                 {
                                     selectedUserProfile = userProfile.Reference;
                                     break;
@@ -2184,9 +2184,9 @@ namespace Briritor.Extensions.Core.JobSchedule
         /// </summary>
         public static bool IsErrorState(EventStates state)
         {
-            if (state == EventStates.FailedWithError ||
-                state == EventStates.SuccessfulWithErrors ||
-                state == EventStates.SuccessfulWithFatalErrors)
+            if (state == EventStates.Failed ||
+                state == EventStates.Executed ||
+                state == EventStates.ERROR)
             {
                 return true;
             }
@@ -2546,8 +2546,8 @@ namespace Briritor.Extensions.Core.JobSchedule
             var eventTemplate = new AEMF_AdifImportEventTemplate();
             eventTemplate.AssemblyName = "Briritor.Extensions.Core";
             eventTemplate.AssemblyClass = "Briritor.Extensions.Core.JobSchedule.JSEventHandler";
-            eventTemplate.ConnectionType = AEMF_EventTemplate.ConnectionTypes.Web;
-            eventTemplate.FinishingMode = AEMF_EventTemplate.FinishingModes.Manual;
+            eventTemplate.ConnectionType = AEMF_EventTemplate.ConnectionTypes.None;
+            eventTemplate.FinishingMode = AEMF_EventTemplate.FinishingModes.FinishExternally;
             eventTemplate.SupportResulFeedback = true;
             eventTemplate.State = DefStates.Active;
             eventTemplate.ExecuteImmediately = false;
@@ -2582,8 +2582,8 @@ namespace Briritor.Extensions.Core.JobSchedule
             var eventTemplate = new AEMF_AdifExportEventTemplate();
             eventTemplate.AssemblyName = "Briritor.Extensions.Core";
             eventTemplate.AssemblyClass = "Briritor.Extensions.Core.JobSchedule.JSEventHandler";
-            eventTemplate.ConnectionType = AEMF_EventTemplate.ConnectionTypes.Web;
-            eventTemplate.FinishingMode = AEMF_EventTemplate.FinishingModes.Manual;
+            eventTemplate.ConnectionType = AEMF_EventTemplate.ConnectionTypes.None;
+            eventTemplate.FinishingMode = AEMF_EventTemplate.FinishingModes.FinishExternally;
             eventTemplate.SupportResulFeedback = true;
             eventTemplate.State = DefStates.Active;
             eventTemplate.ExecuteImmediately = false;

@@ -52,9 +52,9 @@ namespace SolnoLor.Controllers
             {
                 sw.Start();
                 LogHelper.WriteDebug(LogSubjects.REST, "REST: update scim");
-                RestEndPoints restEndpoint = RestEndPoints.briritor;
+                RestEndPoints restEndpoint = RestEndPoints.API;
                 ms = CreateModelSource(restEndpoint);
-                ms.CheckRestMethodAccess(RestEndPointMethods.DataUpdate, AlfaError.REST_ERROR_UPDATE_ACCESS_DENIED);
+                ms.CheckRestMethodAccess(RestEndPointMethods.UpdateObjects, AlfaError.REST_ERROR_UPDATE_ACCESS_DENIED);
                 ms.DB.Connection.Close();
                 ms.DB.Connection.Open();
 
@@ -124,9 +124,9 @@ namespace SolnoLor.Controllers
             bool bRes = false;
             try
             {
-                RestEndPoints restEndpoint = RestEndPoints.briritor;
+                RestEndPoints restEndpoint = RestEndPoints.API;
                 ms = CreateModelSource( restEndpoint );
-                ms.CheckRestMethodAccess( RestEndPointMethods.DataUpdate, AlfaError.REST_ERROR_UPDATE_ACCESS_DENIED );
+                ms.CheckRestMethodAccess( RestEndPointMethods.UpdateObjects, AlfaError.REST_ERROR_UPDATE_ACCESS_DENIED );
                 ms.DB.Connection.Close();
                 ms.DB.Connection.Open();
                 List<ScimUser> usersToUpdate = scimUpdateUsers.Users;
@@ -473,9 +473,9 @@ namespace SolnoLor.Controllers
             bool bRes = true;
             try
             {
-                RestEndPoints restEndpoint = RestEndPoints.briritor;
+                RestEndPoints restEndpoint = RestEndPoints.API;
                 ms = CreateModelSource(restEndpoint);
-                ms.CheckRestMethodAccess(RestEndPointMethods.DataUpdate, AlfaError.REST_ERROR_UPDATE_ACCESS_DENIED);
+                ms.CheckRestMethodAccess(RestEndPointMethods.UpdateObjects, AlfaError.REST_ERROR_UPDATE_ACCESS_DENIED);
                 ms.DB.Connection.Close();
                 ms.DB.Connection.Open();
 
@@ -720,10 +720,10 @@ END
             bool bRes = false;
             try
             {
-                RestEndPoints restEndpoint = RestEndPoints.briritor;
+                RestEndPoints restEndpoint = RestEndPoints.API;
                 ms = CreateModelSource( restEndpoint);
-                ms.CheckRestMethodAccess(RestEndPointMethods.DataUpdate, AlfaError.REST_ERROR_UPDATE_ACCESS_DENIED);
-                ms.CheckRestMethodAccess(RestEndPointMethods.DataDelete, AlfaError.REST_ERROR_UPDATE_ACCESS_DENIED);
+                ms.CheckRestMethodAccess(RestEndPointMethods.UpdateObjects, AlfaError.REST_ERROR_UPDATE_ACCESS_DENIED);
+                ms.CheckRestMethodAccess(RestEndPointMethods.DeleteObjects, AlfaError.REST_ERROR_UPDATE_ACCESS_DENIED);
                 ms.DB.Connection.Close();
                 ms.DB.Connection.Open();
                 sw.Stop();

@@ -62,8 +62,6 @@ namespace AlfaCore
       Always = 1,
       Never = 2,
       Obsolete = 3,
-      /// Names that the callers use for Always (pivot analysis on), Optional and Never.
-      PivotTable = Always, Mixed = Always, ByReport = Optional, Query = Never, Simple = Never, NoPivot = Never,
     }
 
     public enum ChartViewModeType
@@ -71,8 +69,6 @@ namespace AlfaCore
       None = 0,
       Standard = 1,
       Custom = 2,
-      /// Names that the callers use for Standard and Custom.
-      Default = Standard, Customized = Custom,
       /// New members: chart view modes of their own kind that the report handlers tell apart.
       OnlyCharts = 3, ChartViewWithDataSet = 4, DataWorkbench = 5, Portfolio = 6,
     }
@@ -89,10 +85,6 @@ namespace AlfaCore
       Initialized = 6,
       Completed = 7,
       Actual = 8,
-      /// Names that the callers use for Plan, Active and Retired (the life-cycle state of a report).
-      PLAN = Plan, DRAFT = Plan, Design = Plan, Modified = Plan,
-      ACTIVE = Active, Activated = Active, Accepted = Active, Applicable = Active, Enabled = Active, Released = Active, VALIDATED = Active, rsValid = Active,
-      RETIRED = Retired, DEPRECATED = Retired,
     }
 
     public enum Types
@@ -107,31 +99,6 @@ namespace AlfaCore
       Navigation = 7,
       NativeQuery = 8,
       AQLQuery = 9,
-      /// Names that the callers use for the report types, by meaning (aliases).
-      /// Unknown (no type set):
-      Undefined = Unknown,
-      /// Query (the model query report, whose query is kept, AQL):
-      Report = Query, SimpleReport = Query, MobileReport = Query, List = Query, ListReport = Query, Table = Query, TableReport = Query,
-      QueryReport = Query, ReportQuery = Query, ReportForAnalysis = Query, ReportDefinition = Query, INTERNAL = Query,
-      AQL = Query, Aql = Query, AqlReport = Query, Alfa = Query, CQLQuery = Query, SystemQuery = Query,
-      /// NativeSql (a report on a native SQL statement):
-      SQL = NativeSql, SQLQuery = NativeSql, SqlReport = NativeSql,
-      /// Custom (reports recognised by their template: widgets, views, charts, documents, cockpits):
-      Widget = Custom, CustomReport = Custom, UserDefined = Custom, View = Custom, Presentation = Custom, Cockpit = Custom,
-      BigCockpit = Custom, BlindCockpit = Custom, WebCockpit = Custom, WebCockpitTile = Custom, Chart = Custom, ChartReport = Custom,
-      Diagram = Custom, Gantt = Custom, Map = Custom, ParentChildSemanticView = Custom, QueryFilterAssistant = Custom, Form = Custom,
-      FormletteReport = Custom, Flow = Custom, Mind = Custom, UniGrid = Custom, TemplateReport = Custom, RTF = Custom,
-      RichTextReport = Custom, PdfReport = Custom, EmailTemplate = Custom, TextReport = Custom, HtmlReport = Custom, HTML = Custom,
-      DataEntry = Custom, Compound = Custom, ProcessFlowReport = Custom, StaticReport = Custom, STReport = Custom, DPReport = Custom,
-      REP_ENGINE = Custom, REP_ENGINE_XLSX = Custom, REP_EXCELJS = Custom, REP_INFO = Custom, REP_XSL = Custom, biDW = Custom,
-      /// ObjectView (a report on one object):
-      Object = ObjectView, ObjectPropertyReport = ObjectView, InstanceReport = ObjectView,
-      /// Extern (a report outside the model: URL or web page):
-      EXTERNAL = Extern, Url = Extern, Web = Extern,
-      /// Navigation (tree and group navigation reports):
-      Tree = Navigation, RootTree = Navigation, Models = Navigation, Group = Navigation,
-      /// No meaning readable from the callers: Unknown.
-      ADF = Unknown, CC = Unknown, IAL = Unknown, SPARQL = Unknown, JSON = Unknown,
     }
 
     protected Types type = Types.Unknown;
@@ -3398,7 +3365,7 @@ namespace AlfaCore
           Query = this.baseRefQuery,
           ErrCode = QueryInfo.ErrorCodes.Error,
           OwnerType = QueryInfo.OwnerTypes.Report,
-          Type = QueryInfo.QueryType.Aql
+          Type = QueryInfo.QueryType.AQL
         };
         var q = result;
         if (result == null)

@@ -48,8 +48,8 @@ namespace AlfaDesign
             // designer must be set before this line, because the CheckedChanged handler reads it.
             // That handler runs only when the value actually changes, so only for Card.
             chkReportType.Checked = designer.ReportType == AlfaReportDesignerOptions.Type.Card;
-            this.cmbFilterType.Items.Add(new CmbItem(AlfaCore.Tr.Translate("Simple Filter"), AlfaReportDesignerOptions.FilterType.SimpleFilter));
-            this.cmbFilterType.Items.Add(new CmbItem(AlfaCore.Tr.Translate("Complex Filter"), AlfaReportDesignerOptions.FilterType.ComplexFilter));
+            this.cmbFilterType.Items.Add(new CmbItem(AlfaCore.Tr.Translate("Simple Filter"), AlfaReportDesignerOptions.FilterType.Simple));
+            this.cmbFilterType.Items.Add(new CmbItem(AlfaCore.Tr.Translate("Complex Filter"), AlfaReportDesignerOptions.FilterType.Complex));
             // Selecting index 0 fires FilterTypeChanged. That sets designer.Filter to SimpleFilter
             // and fills the page layout and result combos for the first time.
             this.cmbFilterType.SelectedIndex = 0;
@@ -76,12 +76,12 @@ namespace AlfaDesign
             this.cmbPageLayout.Items.Clear();
             // Single Page is offered unless the report is a DataReport with a ComplexFilter. In
             // that case Two Pages is the only entry and the index is clamped to 0.
-            if (designer.ReportType != AlfaReportDesignerOptions.Type.DataReport || designer.Filter != AlfaReportDesignerOptions.FilterType.ComplexFilter)
+            if (designer.ReportType != AlfaReportDesignerOptions.Type.Report || designer.Filter != AlfaReportDesignerOptions.FilterType.Complex)
             {
-                this.cmbPageLayout.Items.Add(new CmbItem(AlfaCore.Tr.Translate("Single Page"), AlfaReportDesignerOptions.PageLayoutType.SinglePage));
-                ind = designer.PageLayout != AlfaReportDesignerOptions.PageLayoutType.SinglePage ? 1 : 0;
+                this.cmbPageLayout.Items.Add(new CmbItem(AlfaCore.Tr.Translate("Single Page"), AlfaReportDesignerOptions.PageLayoutType.Single));
+                ind = designer.PageLayout != AlfaReportDesignerOptions.PageLayoutType.Single ? 1 : 0;
             }
-            this.cmbPageLayout.Items.Add(new CmbItem(AlfaCore.Tr.Translate("Two Pages"), AlfaReportDesignerOptions.PageLayoutType.TwoPages));
+            this.cmbPageLayout.Items.Add(new CmbItem(AlfaCore.Tr.Translate("Two Pages"), AlfaReportDesignerOptions.PageLayoutType.Double));
             this.cmbPageLayout.SelectedIndex = Math.Min(ind, this.cmbPageLayout.Items.Count - 1);
 
             // Gantt at index 2 becomes Dataset at index 0 after switching to Card, since Card gets
@@ -89,7 +89,7 @@ namespace AlfaDesign
             ind = Math.Max(0, this.cmbResultPOType.SelectedIndex);
             this.cmbResultPOType.Items.Clear();
             this.cmbResultPOType.Items.Add(new CmbItem(AlfaCore.Tr.Translate("Dataset"), AlfaReportDesignerOptions.ResultPOType.Dataset));
-            if (designer.ReportType == AlfaReportDesignerOptions.Type.DataReport)
+            if (designer.ReportType == AlfaReportDesignerOptions.Type.Report)
             {
                 this.cmbResultPOType.Items.Add(new CmbItem(AlfaCore.Tr.Translate("Matrix"), AlfaReportDesignerOptions.ResultPOType.Matrix));
                 this.cmbResultPOType.Items.Add(new CmbItem(AlfaCore.Tr.Translate("Gantt"), AlfaReportDesignerOptions.ResultPOType.Gantt));
@@ -100,7 +100,7 @@ namespace AlfaDesign
         }
         private void ReportTypeChanged(object sender, System.EventArgs e)
         {
-            designer.ReportType = chkReportType.Checked ? AlfaReportDesignerOptions.Type.Card : AlfaReportDesignerOptions.Type.DataReport;
+            designer.ReportType = chkReportType.Checked ? AlfaReportDesignerOptions.Type.Card : AlfaReportDesignerOptions.Type.Report;
             this.EnableControls();
             this.AdjustComboContents();
         }

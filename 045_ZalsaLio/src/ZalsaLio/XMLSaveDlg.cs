@@ -134,7 +134,7 @@ namespace AlfaDesign
                 mm.ContainsDiagrams = false;
                 // Must match the constructor's mode: in multiple-file mode the text box holds a
                 // folder, otherwise a file path.
-                mm.FileMode = bMultipleFiles ? AlfaMetaModelInfo.FileModes.Multiple : AlfaMetaModelInfo.FileModes.Single;
+                mm.FileMode = bMultipleFiles ? AlfaMetaModelInfo.FileModes.MultipleByTree : AlfaMetaModelInfo.FileModes.Single;
                 if (bStandard)
                 {
                     if (cbxSaveMMConfig.Checked)
@@ -143,7 +143,7 @@ namespace AlfaDesign
                     }
                     else
                     {
-                        mm.Type = AlfaMetaModelInfo.Types.Function;
+                        mm.Type = AlfaMetaModelInfo.Types.StandardAndConfig;
                     }
 					// Diagrams are written only for a standard save, never for a configuration
 					// save.
@@ -151,7 +151,7 @@ namespace AlfaDesign
                 }
                 else
                 {
-                    mm.Type = AlfaMetaModelInfo.Types.Configuration;
+                    mm.Type = AlfaMetaModelInfo.Types.Config;
                 }
                 
                 Cursor = Cursors.WaitCursor;

@@ -128,7 +128,7 @@ namespace ZendeLin.Expand
 			v.Name = vm.GetWidgetUniqueName("widget");
 			v.Accessibility = AlfaAccessibility.Private;
 			v.TechInfo.ChangeTechInfoAsCreated(false);
-			AlfaWidget widget = new AlfaWidget() { Type = AlfaWidget.Types.WidgetView };
+			AlfaWidget widget = new AlfaWidget() { Type = AlfaWidget.Types.View };
 			// The widget copies its data from the view. For that reason the name, accessibility
 			// and tech info are set on the view before this call.
 			widget.SetFromView(v);
@@ -262,7 +262,7 @@ namespace ZendeLin.Expand
 				if (IsDesignLightMode)
 				{
 					v2.Accessibility = AlfaAccessibility.Private;
-					v2.Visibility = Visibility.Default;
+					v2.Visibility = Visibility.Visible;
 					v2.PropagateDesignLightInfo();
 				}
 				v2.AddCustomEditor = false;
@@ -699,7 +699,7 @@ namespace ZendeLin.Expand
             if (IsDesignLightMode)
             {
                 w.Accessibility = AlfaAccessibility.Private;
-                w.Visibility = Visibility.Default;
+                w.Visibility = Visibility.Visible;
             }
             vm.Wizards.Add(w);
             vm.Wizards.Sort();
@@ -721,7 +721,7 @@ namespace ZendeLin.Expand
                 if (IsDesignLightMode)
                 {
                     w2.Accessibility = AlfaAccessibility.Private;
-                    w2.Visibility = Visibility.Default;
+                    w2.Visibility = Visibility.Visible;
                 }
                 vm.Wizards.Add(w2);
                 vm.Wizards.Sort();

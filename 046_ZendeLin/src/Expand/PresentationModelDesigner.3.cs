@@ -15,7 +15,7 @@ namespace ZendeLin.Expand
     private void CreateMonitorNode(AlfaExplNode aParentNode, AlfaStateMonitorDef aDef, object aSelObj)
     {
       // In light design mode, only protected monitors are shown.
-      if (IsDesignLightMode && aDef.Visibility != QuanoLix.Visibility.Protected)
+      if (IsDesignLightMode && aDef.Visibility != QuanoLix.Visibility.Private)
         return;
       AlfaExplNode node = aParentNode.CreateNode(aDef.Name) as AlfaExplNode;
       node.Tag = aDef;
@@ -83,7 +83,7 @@ namespace ZendeLin.Expand
 
     private void CreateTextTemplateNode(AlfaExplNode aParentNode, AlfaTextTemplate aDef, object aSelObj)
     {
-      if (IsDesignLightMode && aDef.Visibility != QuanoLix.Visibility.Protected)
+      if (IsDesignLightMode && aDef.Visibility != QuanoLix.Visibility.Private)
         return;
       AlfaExplNode node = aParentNode.CreateNode(aDef.Name) as AlfaExplNode;
       node.Tag = aDef;
@@ -126,7 +126,7 @@ namespace ZendeLin.Expand
 
     private void CreateLocaleTextNode(AlfaExplNode aParentNode, AlfaLocaleTextTemplate aTextDef, object aSelObj)
     {
-      if (IsDesignLightMode && aTextDef.Visibility != QuanoLix.Visibility.Protected)
+      if (IsDesignLightMode && aTextDef.Visibility != QuanoLix.Visibility.Private)
         return;
       AlfaExplNode node = aParentNode.CreateNode(aTextDef.DisplayName) as AlfaExplNode;
       node.Tag = aTextDef;
@@ -215,7 +215,7 @@ namespace ZendeLin.Expand
           {
             AlfaExplNodeDef pen = (AlfaExplNodeDef)parentNode.Tag;
             // A negative index means no workspace entry has the old name, and no entry is renamed.
-            int ind = pen.Entries.IndexOf(AlfaViewEntry.Types.WorkSpace, aNode.Text);
+            int ind = pen.Entries.IndexOf(AlfaViewEntry.Types.Workspace, aNode.Text);
             if (ind >= 0)
               pen.Entries[ind].Name = wsDef.Name;
             aNode.Text = wsDef.Name;
@@ -473,7 +473,7 @@ namespace ZendeLin.Expand
     /// </summary>
     public void CreateConditionNode(AlfaConditionDef anObj, object aSelObj)
     {
-      if (IsDesignLightMode && anObj.Visibility != QuanoLix.Visibility.Protected)
+      if (IsDesignLightMode && anObj.Visibility != QuanoLix.Visibility.Private)
         return;
       AlfaExplNode parentNode = null;
       if (anObj.Group != "")
@@ -609,7 +609,7 @@ namespace ZendeLin.Expand
         AlfaExecObjectDef eod = SelectedNode.Tag as AlfaExecObjectDef;
         if (eod != null)
         {
-          eod.State = DefStates.Inactive;
+          eod.State = DefStates.Retired;
           eod.Changed = true;
           ms.ViewManager.SaveIntoDatabase();
           SetNodeImage(SelectedNode);
@@ -620,7 +620,7 @@ namespace ZendeLin.Expand
           {
             if (!ms.ViewManager.Conditions[i].IsPrivate() || !IsDesignLightMode)
             {
-              ms.ViewManager.Conditions[i].State = DefStates.Inactive;
+              ms.ViewManager.Conditions[i].State = DefStates.Retired;
               ms.ViewManager.Conditions[i].Changed = true;
             }
           }

@@ -48,7 +48,7 @@ namespace ZendeLin.Expand
                         {
                             // && binds tighter than ||, so design mode alone is enough; otherwise
                             // the area must be non-private and of version Ver2.
-                            if (IsDesignMode || !AView.IsPrivate() && AView.Version == AlfaObjectViewDef.Versions.Ver2)
+                            if (IsDesignMode || !AView.IsPrivate() && AView.Version == AlfaObjectViewDef.Versions.V110)
                             {
                                 cMenu.AddItem(Tr.Translate("Show Usage..."), "CmShowObjectUsage");
                                 cMenu.AddSeparator();
@@ -411,9 +411,9 @@ namespace ZendeLin.Expand
                 if (IsDesignMode || IsDesignLightMode && !((AlfaWizardDef)wNode.Tag).IsPrivate)
                 {
                     // Any event type other than enter and exit falls through to the cancel action.
-                    if (ActArray.EventType == QuanoLix.WizardActionEventType.OnEnterStep)
+                    if (ActArray.EventType == QuanoLix.WizardActionEventType.StepEntered)
                         cMenu.AddItem(Tr.Translate("New Action on Entered Step..."), "CmNewWizardOnEnterStepAction");
-                    else if (ActArray.EventType == QuanoLix.WizardActionEventType.OnExitStep)
+                    else if (ActArray.EventType == QuanoLix.WizardActionEventType.StepExited)
                         cMenu.AddItem(Tr.Translate("New Action on Exited Step..."), "CmNewWizardOnExitStepAction");
                     else
                         cMenu.AddItem(Tr.Translate("New Action on Cancelled Step..."), "CmNewWizardOnCancelStepAction");
@@ -788,7 +788,7 @@ namespace ZendeLin.Expand
                 {
                     cMenu.AddItem(Tr.Translate("Show Usage..."), "CmShowObjectUsage");
                     // Testing is offered only for search conditions whose content is not blank.
-                    if (aCondition.Type == AlfaConditionDef.Types.SearchCondition && !String.IsNullOrWhiteSpace(aCondition.Content))
+                    if (aCondition.Type == AlfaConditionDef.Types.Report && !String.IsNullOrWhiteSpace(aCondition.Content))
                     {
                         cMenu.AddItem(Tr.Translate("Test Condition..."), "CmTestCondition");
                     }

@@ -635,7 +635,7 @@ namespace PrideRen.PresentationEventHandlers
 
                             EventMessageArray msgs = new EventMessageArray();
                             string msgWrn = Tr.Translate("You have changed strings that have been automatically translated.\r\n Do you want to propagate these changes and trigger the automated translation for all other languages? This is recommended only if the change was not a minor correction to the translation.");
-                            msgs.Add(new EventMessage(msgWrn, MessageType.Question, MessageBoxButtons.NoYesCancel, ""));
+                            msgs.Add(new EventMessage(msgWrn, MessageType.Question, MessageBoxButtons.YesNoCancel, ""));
                             // The list was just filled with one message, so this test always
                             // holds; e always becomes the question-show event unless an exception
                             // was raised earlier.
@@ -1385,7 +1385,7 @@ namespace PrideRen.PresentationEventHandlers
                 e.ActionInfo.SelectorInfo.Activator = sender;
                 e.ActionInfo.SelectorInfo.Caption = Tr.Translate("Internal Document Selector");
                 e.ActionInfo.SelectorInfo.SelectableClasses.Add("ALFA_IDOCUMENT");
-                if (ms.DocManager.StorageType != DocStorageType.DataBase)
+                if (ms.DocManager.StorageType != DocStorageType.Database)
                 {
                     e.SelectorType = SelectorType.File;
                 }
@@ -2154,7 +2154,7 @@ namespace PrideRen.PresentationEventHandlers
 
                 case PresentationEventType.Selector_Close:
                     // selector for documents
-                    if (ms.DocManager.StorageType != DocStorageType.DataBase)
+                    if (ms.DocManager.StorageType != DocStorageType.Database)
                     {
                         var refPath = ms.DocManager.StorageType == DocStorageType.ExternalStorage ? AlfaDocMan.ExternalStorageFolderPath : ms.DocManager.DefaultStoragePath;
                         var folderInfo = ms.DocManager.FindFolderByPath(refPath);

@@ -71,7 +71,7 @@ namespace ITPlanSolution
             def.Caption = Tr.TranslateMM(aReport.Caption);
             def.SaveContext = true;
             def.Type = AlfaViewDef.Types.Graphic;
-            def.DesignType = AlfaViewDef.DesignTypes.MDI;
+            def.DesignType = AlfaViewDef.DesignTypes.Undefined;
             def.Accessibility = AlfaAccessibility.Public;
 
             aReport.ViewDef = def;
@@ -286,7 +286,7 @@ namespace ITPlanSolution
                         if (val != double.MinValue)
                         {
                             var trendPoint = new GaugeChartTrendPoint();
-                            trendPoint.Type = GaugeChartTrendPointType.Vertical;
+                            trendPoint.Type = GaugeChartTrendPointType.Marker;
                             // The row value is placed in MinValue, which positions the marker.
                             trendPoint.MinValue = val;
                             trendPoint.Caption = caption;

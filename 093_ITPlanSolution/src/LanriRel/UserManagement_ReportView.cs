@@ -492,7 +492,7 @@ namespace ITPlanSolution
 						{
 							// The password work is only registered as an event here and runs
 							// asynchronously, so the view is not refreshed.
-							Cntx.ModelSource.UserManager.RegisterAdminUserPasswordsEvent(AlfaCore.AdminUserFunctionsBulk.RegeneratePasswordsAll, users, "AdminUserPasswords");
+							Cntx.ModelSource.UserManager.RegisterAdminUserPasswordsEvent(AlfaCore.AdminUserFunctionsBulk.RegenerateAllPasswords, users, "AdminUserPasswords");
 							anInfo.Message = SolTr.Translate("The passwords will be regenerated asynchronously.");
 						}
 						anInfo.NextOperation = QuanoLix.ButtonOperation.NoAction;
@@ -503,7 +503,7 @@ namespace ITPlanSolution
 						users = GetUserRefsFromDataset();
 						if (users.Count > 0)
 						{
-							Cntx.ModelSource.UserManager.RegisterAdminUserPasswordsEvent(AlfaCore.AdminUserFunctionsBulk.RegeneratePasswordsEmpty, users, "AdminUserPasswords");
+							Cntx.ModelSource.UserManager.RegisterAdminUserPasswordsEvent(AlfaCore.AdminUserFunctionsBulk.RegenerateEmptyPasswords, users, "AdminUserPasswords");
 							anInfo.Message = SolTr.Translate("The passwords will be regenerated asynchronously.");
 						}
 						anInfo.NextOperation = QuanoLix.ButtonOperation.NoAction;
@@ -516,7 +516,7 @@ namespace ITPlanSolution
 						users = GetUserRefsFromDataset();
 						if (users.Count > 0)
 						{
-							Cntx.ModelSource.UserManager.RegisterAdminUserPasswordsEvent(AlfaCore.AdminUserFunctionsBulk.Reset, users, "AdminUserPasswords");
+							Cntx.ModelSource.UserManager.RegisterAdminUserPasswordsEvent(AlfaCore.AdminUserFunctionsBulk.ClearAllPasswords, users, "AdminUserPasswords");
 							anInfo.Message = SolTr.Translate("The passwords will be cleared asynchronously.");
 						}
 						anInfo.NextOperation = QuanoLix.ButtonOperation.NoAction;
@@ -541,7 +541,7 @@ namespace ITPlanSolution
 			var reportModelObj = this.GetReport(anObject);
 
 			#region ON START PARAMETERS
-			if (reportModelObj.Type == AlfaCore.AlfaReport.Types.UserDefined)
+			if (reportModelObj.Type == AlfaCore.AlfaReport.Types.Custom)
 			{
 				var alfaControl = anObject.View.FindControlByName(":chkUsersNoPass");
 				if (alfaControl != null)
@@ -643,7 +643,7 @@ namespace ITPlanSolution
 
 			anObject.CaptionBarString = "";
 
-			if (reportModelObj.Type == AlfaCore.AlfaReport.Types.UserDefined)
+			if (reportModelObj.Type == AlfaCore.AlfaReport.Types.Custom)
 			{
 				// The report definition is read once per handler instance from the control's XML.
 				// Empty XML leaves it null, and the caption bar then shows the message below
@@ -659,7 +659,7 @@ namespace ITPlanSolution
 				catch (Exception e)
 				{
 					anObject.CaptionBarString = e.Message;
-					anObject.CaptionBarType = PrideRen.CaptionBarType.MessageCaption;
+					anObject.CaptionBarType = PrideRen.CaptionBarType.Info;
 					return;
 				}
 			}
@@ -674,7 +674,7 @@ namespace ITPlanSolution
 
 				switch (reportModelObj.Type)
 				{
-					case AlfaCore.AlfaReport.Types.UserDefined:
+					case AlfaCore.AlfaReport.Types.Custom:
 						dataSet = exec.ExecuteQuery(anObject, reportDef.Query, reportDef.QueryInstructions, baseArtifact, QuanoLix.AlfaReference.Empty);
 						break;
 					default:
