@@ -61,9 +61,6 @@ namespace QuanoLix
         /// Diagram da bulunan tüm şekiller tekrardan idealizasyon edilip hepsi aynı şekile getirir..
         /// </summary>
         ConsistentShapes = 4096,
-        /// Names that the callers use for the existing flags.
-
-        NotModified = 0,
         /// New members: kinds of their own that the callers name and no existing member holds.
         HideTypeInName = 8192, DploLoading = 16384,
     }

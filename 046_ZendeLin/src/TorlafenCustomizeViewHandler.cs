@@ -372,9 +372,9 @@ namespace ZendeLin
 
         private void EnableButtons(AlfaPresentationDataSet anObject)
         {
-            // Enable is offered only while the item has no design changes; Disable and Reset only
-            // once it has. Checked marks the state that is already active.
-            bool enabled = currentHandler.CurrentCstmItem.DesignChanges == AlfaCustomizeHandler.DesignChanges.Unchanged;
+            // Enable is offered only while the level inherits (no item of its own); Disable and Reset only
+            // once it has one. Checked marks the state that is already active.
+            bool enabled = currentHandler.CurrentCstmItem.DesignChanges == AlfaCustomizeHandler.DesignChanges.Inherited;
             AlfaButton btn = anObject.FindButtonByName("&Edit");
             if (btn != null)
             {
