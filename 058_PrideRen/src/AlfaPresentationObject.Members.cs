@@ -691,12 +691,17 @@ namespace PrideRen
 
         #region Overridable behaviour
         /// <summary>
-        /// Whether the views above this object are rescanned after an event of it. A plain
-        /// object changes what its parents show, so they are rescanned.
+        /// Whether the views above this object are rescanned after its events (true by default:
+        /// a plain object changes what its parents show). A handler that fills the object sets it.
+        /// </summary>
+        public bool RescanParent { get; set; } = true;
+
+        /// <summary>
+        /// Whether the views above this object are rescanned after an event of it: RescanParent.
         /// </summary>
         public virtual bool MustRescanParentViews(PresentationEvent e)
         {
-            return true;
+            return RescanParent;
         }
 
         /// <summary>
