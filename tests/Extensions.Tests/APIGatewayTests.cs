@@ -1,0 +1,44 @@
+using AlfaCore;
+using Briritor.Extensions.APIGatewayInterface;
+using Briritor.Extensions.Helpers;
+using Xunit;
+
+namespace Extensions.Tests
+{
+    /// <summary>
+    /// 008: the API Gateway import handler, found as the engine finds the import handler of the
+    /// extension APIG, takes the execution instructions of the scheme's own assistant set and
+    /// stops with the name of the configuration it lacks before it signs in anywhere.
+    /// </summary>
+    public class APIGatewayTests
+    {
+        [Fact]
+        public void ImportStopsNamingTheMissingGatewayConfiguration()
+        {
+            var host = new ExtensionHost();
+            host.DefineExtension(AlfaExtensions.APIG, typeof(APIGatewayManager).Assembly);
+            AlfaExecutable handler = host.Extensions.CreateCodeHandler<AlfaExecutable>(AlfaExtensions.APIG, "ADIF_ImportHandler", "");
+
+            var scheme = new ADIF_ImportScheme { Name = "API Gateway import", Assistant = "APIGateway" };
+            var other = new ADIF_XmlImportSet(scheme) { Assistant = "Other" };
+            var gateway = new ADIF_XmlImportSet(scheme) { Assistant = "APIGateway", ExecutionInstructions = "Gateway1", ImportFile = "apig.json" };
+            scheme.Items.Add(other);
+            scheme.Items.Add(gateway);
+
+            // the instructions are the assistant set's, whichever set of the scheme runs
+            var refused = Assert.Throws<AlfaDataGetterException>(() =>
+                ExtensionHost.CallJob(handler, "ADIF_ImportHandler", "OnGetImportData", new LoggedImport(host.MS), other, "."));
+            Assert.DoesNotContain("execution instructions", refused.Message, System.StringComparison.OrdinalIgnoreCase);
+            Assert.Contains("APIGatewayConfig", refused.Message);
+        }
+    }
+
+    /// <summary>An import whose session log the handler writes to, as the ADIF run gives it.</summary>
+    internal class LoggedImport : ADIF_Import
+    {
+        public LoggedImport(AlfaModelSource aMS)
+        {
+            logWriter = new ADIF_LogWriter(aMS, null, Arguments);
+        }
+    }
+}
