@@ -32,9 +32,9 @@ namespace Briritor.Extensions.Apptio
         public override ErrorState PreprocessStartAssistant(ADIF_Scheme oCurrentAdifScheme)
         {
             ErrorState oState = new ErrorState() { Error = AppError.None };
-            // Starting with an existing scheme that has items passes silently; a null or empty
-            // scheme still returns, but as a warning rather than an error.
-            if (oCurrentAdifScheme != null && oCurrentAdifScheme.Items?.Count > 0)
+            // A new scheme (null or without items) starts silently; an existing scheme with items
+            // gets the warning that the assistant may make it unusable.
+            if (oCurrentAdifScheme == null || !(oCurrentAdifScheme.Items?.Count > 0))
                 return oState;
 
             oState.Error = AppError.Warning;

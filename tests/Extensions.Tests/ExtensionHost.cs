@@ -38,6 +38,23 @@ namespace Extensions.Tests
         }
 
         /// <summary>
+        /// Starts the ADIF assistant whose editor view the handler type serves, as the engine's
+        /// assistant manager starts it: the AssistantManager XML object names the assistant and its
+        /// view, the view names the handler; the answer is the handler's PreprocessStartAssistant.
+        /// </summary>
+        public ErrorState StartAssistant(string anAssistant, Type aHandlerType, ADIF_Scheme aScheme)
+        {
+            MS.AssemblyManager.AddAssembly(aHandlerType.Assembly);
+            AddXmlObject(AlfaAssistantManager.XMLOBJECT, "<AssistantManager><Assistant Name=\"" + anAssistant + "\" View=\"" + anAssistant
+                + "_View\" ViewType=\"Editor\" Category=\"AdifImport\"/></AssistantManager>");
+            MS.ViewManager.EditViews.Add(new AlfaViewDef { Name = anAssistant + "_View", AssemblyName = aHandlerType.Assembly.GetName().Name, AssemblyClass = aHandlerType.FullName });
+            var assistants = new AlfaAssistantManager(MS);
+            assistants.ReadFromDatabase();
+            aScheme.Assistant = anAssistant;
+            return assistants.PreprocessStartAssistant(aScheme);
+        }
+
+        /// <summary>
         /// Calls the handler's method that carries [AlfaMethod(classType, methodType)] (the first
         /// one, as the engine's code handler does); an exception of the job is thrown as it is.
         /// </summary>
