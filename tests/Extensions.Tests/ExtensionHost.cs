@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Reflection;
 using AlfaCore;
+using PrideRen;
 using QuanoLix;
 
 namespace Extensions.Tests
@@ -52,6 +53,22 @@ namespace Extensions.Tests
             assistants.ReadFromDatabase();
             aScheme.Assistant = anAssistant;
             return assistants.PreprocessStartAssistant(aScheme);
+        }
+
+        /// <summary>
+        /// The editor handler that a view naming the handler type gets, as the view's code handler
+        /// finds it (the view's assembly and class, methods by their EditorHandler types).
+        /// </summary>
+        public AlfaCodeHandler_AutoMethods EditorHandler(Type aHandlerType)
+        {
+            MS.AssemblyManager.AddAssembly(aHandlerType.Assembly);
+            var handler = new AlfaCodeHandler_AutoMethods("EditorHandler", "OnEnterView,OnGetControlData,OnButtonClick,OnExitView")
+            {
+                AssemblyName = aHandlerType.Assembly.GetName().Name,
+                AssemblyClass = aHandlerType.FullName
+            };
+            handler.InitCodeExecutor(MS.AssemblyManager);
+            return handler;
         }
 
         /// <summary>
