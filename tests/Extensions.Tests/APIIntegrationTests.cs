@@ -1,0 +1,41 @@
+using AlfaCore;
+using Briritor.Extensions.APIIntegration;
+using Xunit;
+
+namespace Extensions.Tests
+{
+    /// <summary>
+    /// 010: the REST API integration import handler, found as ADIF finds a scheme's code (the
+    /// scheme's assembly and class), writes into the import's log that the scheme's instructions
+    /// name no database connection, and calls no service.
+    /// </summary>
+    public class APIIntegrationTests
+    {
+        /// <summary>An import of the given scheme with its session log, as the ADIF run starts it.</summary>
+        private class LoggedSchemeImport : ADIF_Import
+        {
+            public LoggedSchemeImport(AlfaModelSource aMS, ADIF_ImportScheme aScheme)
+            {
+                scheme = aScheme;
+                logWriter = new ADIF_LogWriter(aMS, null, Arguments);
+                logWriter.Open();
+            }
+        }
+
+        [Fact]
+        public void ImportWithoutDatabaseConnectionIsLoggedAndStops()
+        {
+            var host = new ExtensionHost();
+            host.MS.AssemblyManager.AddAssembly(typeof(GAI_ADIF_ImportHandler).Assembly);
+            var scheme = new ADIF_ImportScheme { Name = "REST import", ExecutionInstructions = "{\"APIExecInfo\":null}" };
+            AlfaExecutable handler = (AlfaExecutable)System.Activator.CreateInstance(host.MS.AssemblyManager.GetClass(
+                typeof(GAI_ADIF_ImportHandler).Assembly.GetName().Name, typeof(GAI_ADIF_ImportHandler).FullName));
+            handler.SetContext(host.MS.Context);
+            var import = new LoggedSchemeImport(host.MS, scheme);
+
+            ExtensionHost.CallJob(handler, "ADIF_ImportHandler", "OnGetImportData", import, new ADIF_XmlImportSet(scheme) { ImportFile = "rest.json" }, ".");
+
+            Assert.Contains(import.LogWriter.Errors, e => e.Contains("doesn't exist"));
+        }
+    }
+}
