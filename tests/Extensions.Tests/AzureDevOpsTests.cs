@@ -1,6 +1,8 @@
 using System;
 using AlfaCore;
 using AzureDevOpsInterface;
+using Briritor.Extensions.AzureDevOpsInterface;
+using PrideRen;
 using Xunit;
 
 namespace Extensions.Tests
@@ -33,6 +35,26 @@ namespace Extensions.Tests
             var ex = Assert.ThrowsAny<Exception>(() =>
                 ExtensionHost.CallJob(handler, "ADIF_ImportHandler", "OnGetImportData", new SchemeImport(scheme), importSet, "."));
             Assert.Contains("AzureDevOpsConfig", ex.Message);
+        }
+
+        /// <summary>
+        /// The import assistant's resource filter list, as its view's code handler fills it for a
+        /// scheme without saved instructions: the two filter columns and no resource, and the views
+        /// above the list are rescanned after its events.
+        /// </summary>
+        [Fact]
+        public void AssistantsResourceFiltersOfANewSchemeAreEmptyAndRescanTheirParents()
+        {
+            var host = new ExtensionHost();
+            AlfaCodeHandler_AutoMethods handler = host.EditorHandler(typeof(AzureDevOps_Import_ADIFAssistantHandler));
+            var filters = new AlfaPresentationDataSet { RescanParent = false };
+
+            handler.Execute(host.MS.Context, "OnGetPresentationData", new object[] { filters });
+
+            Assert.Equal(0, filters.DataSet.Count);
+            Assert.Equal(0, filters.DataSet.GetColIndex("ResourceName"));
+            Assert.Equal(1, filters.DataSet.GetColIndex("InputType"));
+            Assert.True(filters.MustRescanParentViews(new PresentationEvent()));
         }
     }
 }

@@ -62,7 +62,7 @@ namespace Extensions.Tests
         public AlfaCodeHandler_AutoMethods EditorHandler(Type aHandlerType)
         {
             MS.AssemblyManager.AddAssembly(aHandlerType.Assembly);
-            var handler = new AlfaCodeHandler_AutoMethods("EditorHandler", "OnEnterView,OnGetControlData,OnButtonClick,OnExitView")
+            var handler = new AlfaCodeHandler_AutoMethods("EditorHandler", "OnEnterView,OnGetControlData,OnGetPresentationData,OnButtonClick,OnExitView")
             {
                 AssemblyName = aHandlerType.Assembly.GetName().Name,
                 AssemblyClass = aHandlerType.FullName
