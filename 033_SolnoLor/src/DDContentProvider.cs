@@ -1868,7 +1868,7 @@ namespace SolnoLor
 				diagram.UndoManager.AddCommand(c);
 				
 				dc.UpdateDiagramObject(obj, node);
-				node.ImageScaling = DiagramShapeImageScaling.Size;
+				node.ImageScaling = DiagramShapeImageScaling.AutoSize;
 				// resize to image size
 				AlfaDiagramNodeShape shape = node.Shape as AlfaDiagramNodeShape;
 				if (shape.Image != null)
@@ -3011,7 +3011,7 @@ namespace SolnoLor
 
 			// With URL encryption on, the whole query string including its leading "?" is
 			// encrypted as one value.
-			if(App.UrlSecurityMode==UrlSecurityMode.UseUrlEncryption) sRef = AlfaRunTimeEnv.HostServiceProvider.GetRequiredService<AlfaUrlManager>().EncryptUrlDataString(sRef);
+			if(App.UrlSecurityMode==UrlSecurityMode.Encrypt) sRef = AlfaRunTimeEnv.HostServiceProvider.GetRequiredService<AlfaUrlManager>().EncryptUrlDataString(sRef);
             pev.Arg = "DD.aspx"+sRef;
 
 			return pev;

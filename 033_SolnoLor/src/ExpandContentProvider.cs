@@ -39,12 +39,12 @@ namespace SolnoLor
 		{
 			// Both constructors tag the provider as the Expand designer client so shared base code
 			// can tell it apart from runtime providers.
-			appClientType = AppClientType.ExpandDesigner;
+			appClientType = AppClientType.Expand;
 		}
 
 		public ExpandContentProvider(SolnoLor.Common.ContentProvider aProvider) : base(aProvider)
 		{
-			appClientType = AppClientType.ExpandDesigner;
+			appClientType = AppClientType.Expand;
 		}
 
 		public override bool IsExpandContentProvider
@@ -170,7 +170,7 @@ namespace SolnoLor
 					lOperation.Parse(lUri.Query, subSession.ModelSource);
 					LoginUserForDesignTest(lOperation);
 
-					subSession.ModelSource.ExpandManager.Modules = DeveloperModules.GPDesigner;
+					subSession.ModelSource.ExpandManager.Modules = DeveloperModules.GPDesignerOnly;
 					return true;
 				}
 				return false;				
@@ -1204,8 +1204,8 @@ namespace SolnoLor
 							ev.Type = PresentationEventType.Message_Show;
 							ev.EventMessage = new EventMessage(
 								aDesigner.State.InfoMessage,
-								MessageType.Confirmation,
-								MessageBoxButtons.Ok);
+								MessageType.Question,
+								MessageBoxButtons.OK);
 
 							CreateMessageFormFromEvent(ev);
 						}
@@ -1255,7 +1255,7 @@ namespace SolnoLor
 					if (!string.IsNullOrEmpty(aDesigner.State.Error))
 					{
 						ev.Type = PresentationEventType.Message_Show;
-						ev.EventMessage = new EventMessage(aDesigner.State.Error, MessageType.Error, MessageBoxButtons.Ok);
+						ev.EventMessage = new EventMessage(aDesigner.State.Error, MessageType.Error, MessageBoxButtons.OK);
 						CreateMessageFormFromEvent(ev);
 						aDesigner.State.Error = "";
 					}
@@ -1345,7 +1345,7 @@ namespace SolnoLor
 				lPDataSet.Id = "dummy";
 				lPDataSet.Init();
 				lPDataSet.DataSet = lDataSet;
-				lPDataSet.RenderForWebExport = WebExportRenderingOptions.Report;
+				lPDataSet.RenderForWebExport = WebExportRenderingOptions.DisableAll;
 
 				DataSetControl lControl = new DataSetControl(this, lPDataSet);
 				lControl.ActiveDS = false;

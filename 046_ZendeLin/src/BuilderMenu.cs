@@ -206,7 +206,7 @@ namespace ZendeLin
                {
                   AlfaBFunction rec = (AlfaBFunction)designer.ModelSource.ViewManager.BusinessFunctions[i];
                   // Only public business functions are offered.
-                  if (rec.Visibility == Visibility.vsPublic)
+                  if (rec.Visibility == Visibility.Public)
                      sa.Add(rec.Name);
                }
             }
@@ -236,7 +236,7 @@ namespace ZendeLin
                   for (int i = 0; i < designer.ModelSource.ViewManager.Views.Count; i++)
                   {
                      AlfaViewDef view = (AlfaViewDef)designer.ModelSource.ViewManager.Views[i];
-                     if (view.Visibility == Visibility.vsPublic)
+                     if (view.Visibility == Visibility.Public)
                         sa.Add(view.Name);
                   }
 
@@ -556,7 +556,7 @@ namespace ZendeLin
             {
                // A null type falls back to the graphic view type. On a real change the targets are
                // cleared and the fields are rebuilt before the refresh.
-               GPIncludedObjectType type = aVal == null ? GPIncludedObjectType.glkGraphicView : (GPIncludedObjectType)aVal;
+               GPIncludedObjectType type = aVal == null ? GPIncludedObjectType.GraphicView : (GPIncludedObjectType)aVal;
                if (type != topic.InclObjType)
                {
                   topic.Arguments = "";
@@ -611,7 +611,7 @@ namespace ZendeLin
                for (int i = 0; i < designer.ModelSource.ViewManager.Views.Count; i++)
                {
                   AlfaViewDef view = (AlfaViewDef)designer.ModelSource.ViewManager.Views[i];
-                  if (view.Visibility == Visibility.vsPublic)
+                  if (view.Visibility == Visibility.Public)
                      sa.Add(view.Name);
                }
             }
@@ -684,10 +684,10 @@ namespace ZendeLin
          GPTopic topic = (GPTopic)baseObject;
 
          md = (AlfaMemberDescriptor)Members.Find("Report", false);
-         md.Visible = objType == GPIncludedObjectType.glkReport;
+         md.Visible = objType == GPIncludedObjectType.Report;
 
          md = (AlfaMemberDescriptor)Members.Find("GraphicView", false);
-         md.Visible = objType == GPIncludedObjectType.glkGraphicView;
+         md.Visible = objType == GPIncludedObjectType.GraphicView;
          
       }
 

@@ -317,14 +317,14 @@ namespace ZendeLin
                 if (viewLinks == null)
                 {
                     AlfaStrArray categories = AlfaCore.MMUseCaseManager.GetCategories(ms,
-                       AlfaCore.MMUseCaseManager.UseCases.OpenDiagram, AlfaCore.MMUseCaseManager.Scopes.BriritorUI);
+                       AlfaCore.MMUseCaseManager.UseCases.Diagrams, AlfaCore.MMUseCaseManager.Scopes.Unspecified);
                     // An empty category list means no filter at all: setting it to null lets every
                     // report with the "DiagramViewReport" template pass, instead of none of them.
                     if (categories.Count == 0)
                         categories = null;
 
                     var reportLinks = ms.ReportManager.Reports.Cast<AlfaCore.AlfaReport>()
-                       .Where(r => (r.Type == AlfaCore.AlfaReport.Types.Report) &&
+                       .Where(r => (r.Type == AlfaCore.AlfaReport.Types.Query) &&
                           (r.Template == "DiagramViewReport") &&
                           ((categories == null) || categories.Contains(r.Category)))
                        .Select(r => AlfaObjectDef.CreateViewLink(AlfaViewType.Report, r.Name));

@@ -202,7 +202,7 @@ namespace ZendeLin
             bool checkTag = false;
             switch (aViewEntry.Type)
             {
-                case AlfaViewEntry.Types.WorkSpace:
+                case AlfaViewEntry.Types.Workspace:
                     AlfaWorkSpaceDef spaceDef = vm.GetWorkSpaceDef(aViewEntry.Name);
                     if (spaceDef != null)
                         explNode = CreateWorkSpaceNode(aParentNode, spaceDef, aViewEntry, aSelObj);
@@ -717,7 +717,7 @@ namespace ZendeLin
         {
             // In light design mode only objects with normal visibility get a node. The rest are
             // skipped without selection, so a hidden selected object leaves nothing selected.
-            if ((this.IsDesignLightMode) && (anObj.Visibility != QuanoLix.Visibility.NORMAL))
+            if ((this.IsDesignLightMode) && (anObj.Visibility != QuanoLix.Visibility.Visible))
             {
                 return;
             }

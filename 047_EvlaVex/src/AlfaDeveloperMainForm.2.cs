@@ -121,7 +121,7 @@ namespace EvlaVex
 			splashScreen.TabStop = false;
 
 			Assembly thisExe = GetType().Module.Assembly;
-			if(devMode == AlfaCore.Design.DeveloperMode.None)
+			if(devMode == AlfaCore.Design.DeveloperMode.Developer)
 				splashScreen.Image = AlfaEmbeddedResources.GetEmbeddedResourceAsImage(thisExe, "EvlaVex.Resources.BriritorDeveloperStudio.png");
 			else 
 				splashScreen.Image = AlfaEmbeddedResources.GetEmbeddedResourceAsImage(thisExe, "EvlaVex.Resources.BriritorExpand.png");
@@ -759,7 +759,7 @@ namespace EvlaVex
 				// A profile in use takes precedence; otherwise the configured startup application
 				// is used. For user "admin" and profile "Sales" the query is
 				// "?Design_RunApplication=Design&UserName=admin&UserProfile=Sales".
-				if(MS.User.CurrentProfile.UserActivityType == FunctionUsageType.ProfileUse)
+				if(MS.User.CurrentProfile.UserActivityType == FunctionUsageType.SwitchOnce)
 				{
 					profile = MS.User.CurrentProfile.Name;
 				}

@@ -131,7 +131,7 @@ namespace EvlaVex
 
 				// Both settings are applied before RegisterEvent so the registration uses them.
 				et.ExecuteImmediately = true;
-				et.ConnectionType = AEMF_EventTemplate.ConnectionTypes.Database;
+				et.ConnectionType = AEMF_EventTemplate.ConnectionTypes.None;
 
 				MS.EventManager.RegisterEvent(et);
 				AlfaGui.ShowInfo(Tr.Translate("Cyclic monitoring event was successfully executed."));
@@ -177,7 +177,7 @@ namespace EvlaVex
 
 					AlfaMetaModelInfo mmInfo = new AlfaMetaModelInfo()
 					{
-						Type = MS.ExpandManager.IsDeveloper ? AlfaMetaModelInfo.Types.DBD : AlfaMetaModelInfo.Types.SDG,
+						Type = MS.ExpandManager.IsDeveloper ? AlfaMetaModelInfo.Types.Standard : AlfaMetaModelInfo.Types.Config,
 						ContainsClassModel = true,
 						ContainsDbExtensions = true,
 						ContainsMultiCultures = true,

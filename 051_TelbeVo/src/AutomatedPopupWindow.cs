@@ -52,7 +52,7 @@ namespace TelbeVo
         protected string dontBtnText = "";
 
        
-        protected QuanoLix.AlfaGuiScheme.AutomatedWinSkinType winType = AlfaGuiScheme.AutomatedWinSkinType.HelpOnPOBase;
+        protected QuanoLix.AlfaGuiScheme.AutomatedWinSkinType winType = AlfaGuiScheme.AutomatedWinSkinType.AutomatedHelpAssistant;
 
         
         public AutomatedPopupWindow(IContentProvider anOwner, QuanoLix.AlfaGuiScheme.AutomatedWinSkinType aWinType)
@@ -86,7 +86,7 @@ namespace TelbeVo
             hdr.Attributes["hdr"] = "";
             // With visible secondary captions, the caption color becomes a thick leading border.
             // The side is chosen by page direction, and the header stays transparent.
-            if (owner.GuiScheme.WinCaptStyles.SecWin ==  AlfaGuiScheme.WindowsCaptionStyles.CaptionStyle.Visible)
+            if (owner.GuiScheme.WinCaptStyles.SecWin ==  AlfaGuiScheme.WindowsCaptionStyles.CaptionStyle.ClassicWindowCaption)
             {
                 Style[PageDirectionSupport.BorderLeftStyleProperty(owner)]= "Solid 4px " + ColorTranslator.ToHtml(skin.CaptionBackColor) + " !important";
                 hdr.Style["background-color"] = "transparent !important" ;
@@ -168,16 +168,16 @@ namespace TelbeVo
                 posType = "c";
                 switch (pos.WindowPos)
                 {
-                    case AlfaGuiScheme.AutomatedHelpWindowPos.Position.DownLeft:
+                    case AlfaGuiScheme.AutomatedHelpWindowPos.Position.LowerLeft:
                         posType = "ll";
                         break;
-                    case AlfaGuiScheme.AutomatedHelpWindowPos.Position.DownRight:
+                    case AlfaGuiScheme.AutomatedHelpWindowPos.Position.LowerRight:
                         posType = "lr";
                         break;
-                    case AlfaGuiScheme.AutomatedHelpWindowPos.Position.UpLeft:
+                    case AlfaGuiScheme.AutomatedHelpWindowPos.Position.UpperLeft:
                         posType = "ul";
                         break;
-                    case AlfaGuiScheme.AutomatedHelpWindowPos.Position.UpRight:
+                    case AlfaGuiScheme.AutomatedHelpWindowPos.Position.UpperRight:
                         posType = "ur";
                         break;
 

@@ -29,8 +29,6 @@ namespace PrideRen
             MyLastEventFeedbackBot,
             RecordGuidedNavFlow,
             PlayGuidedNavFlow,
-            /// Names that the callers use for the existing sections, by meaning.
-            AfterSeperator = SecondaryViews, HelpButtons = HelpAssistanst, AutomatedHelp = HelpBot, FeedbackButton = FeedbackBot, EditingFeedback = EventFeedback, CommonFeedbackActions = CheckFeedbackObject, CheckFeedbackObj = CheckFeedbackObject, BroadcastMessages = BroadcastMessage, MandatoryLastEntryField = MyLastEventFeedbackBot, MyLastEvenTodayBot = MyLastEventFeedbackBot, GuidedNavigationButtons = RecordGuidedNavFlow, GuidedNavRec = RecordGuidedNavFlow, GuidedNavigationButtonsNoCancel = PlayGuidedNavFlow, GuidedNavPlay = PlayGuidedNavFlow,
             /// Sections of their own that the slide-in control creates and switches on (new values).
             ContentBrowser = 13, Evaluation = 14, HotActions = 15, ReportsPool = 16,
         }
@@ -140,6 +138,18 @@ namespace PrideRen
             this.Add(sect.Type, sect);
 
             sect = new Section(SectionType.PlayGuidedNavFlow);
+            this.Add(sect.Type, sect);
+
+            sect = new Section(SectionType.ContentBrowser);
+            this.Add(sect.Type, sect);
+
+            sect = new Section(SectionType.Evaluation);
+            this.Add(sect.Type, sect);
+
+            sect = new Section(SectionType.HotActions);
+            this.Add(sect.Type, sect);
+
+            sect = new Section(SectionType.ReportsPool);
             this.Add(sect.Type, sect);
         }
 

@@ -79,7 +79,7 @@ namespace ITPlanSolution
                 {
                     AlfaClass class2 = db.ModelSource.FindClassByName(className);
                     if (class2 == null || !class2.EnableInstanceTranslation || !class2.HasAutoTranslatableProperties ||
-                        class2.Visibility == Visibility.NotVisible || class2.Accessibility == AlfaAccessibility.None)
+                        class2.Visibility == Visibility.Hidden || class2.Accessibility == AlfaAccessibility.None)
                     {
                         throw new Exception(String.Format(SolTr.Translate("Argument '{0}' not valid '{1}'"), "ClassName", className) + ": " +
                                                         SolTr.Translate("There is nothing to translate."));
@@ -120,7 +120,7 @@ namespace ITPlanSolution
                 {
                     AlfaClass class2 = classes[j];
                     if (!class2.EnableInstanceTranslation || AlfaTranslationManager.MMClassesForTranslations.Contains(class2.Name) ||
-                            class2.Visibility == Visibility.NotVisible || class2.Accessibility == AlfaAccessibility.None ||
+                            class2.Visibility == Visibility.Hidden || class2.Accessibility == AlfaAccessibility.None ||
                         !class2.HasTable || !class2.HasAutoTranslatableProperties)
                         continue;
                     AlfaPropertyArray autoProperties = class2.GetAutoTranslatableProperties();
@@ -169,7 +169,7 @@ namespace ITPlanSolution
             string returnStr = "";
 
             string str = "SELECT T.A_CLASS_ID, T.PROP_NAME, T.CULTURE, T.IS_RICH_TEXT " +
-                         "FROM " + tmpTable + " A, " + AlfaCoreLibTables.ALFA_INSTANCE_VOC_AUTO + " T ";
+                         "FROM " + tmpTable + " A, " + AlfaTranslationManager.AUTO_TRANS_TABLE + " T ";
             str = str + " WHERE T.A_TR_REF = A.REFSTR ";
             str = str + " GROUP BY T.A_CLASS_ID, T.PROP_NAME, T.CULTURE, T.IS_RICH_TEXT ";
             str = str + " ORDER BY T.A_CLASS_ID, T.PROP_NAME, T.CULTURE, T.IS_RICH_TEXT ";
@@ -188,7 +188,7 @@ namespace ITPlanSolution
                     class2 = ms.FindClassById(classId);
                     lastClassId = classId;
                     if (class2 == null || AlfaTranslationManager.MMClassesForTranslations.Contains(class2.Name) || !class2.EnableInstanceTranslation ||
-                        class2.Visibility == Visibility.NotVisible || class2.Accessibility == AlfaAccessibility.None ||
+                        class2.Visibility == Visibility.Hidden || class2.Accessibility == AlfaAccessibility.None ||
                         !class2.HasTable || !class2.HasAutoTranslatableProperties)
                         continue;
                 }
@@ -240,7 +240,7 @@ namespace ITPlanSolution
                         qry += "\t\t\t\t\t  SELECT A." + newTranslationField + " \r\n ";
                 }
 
-                qry += "                FROM " + tmpTable + " A, " + AlfaCoreLibTables.ALFA_INSTANCE_VOC_AUTO + " T \r\n";
+                qry += "                FROM " + tmpTable + " A, " + AlfaTranslationManager.AUTO_TRANS_TABLE + " T \r\n";
                 qry += "                WHERE " + class2.DBTableName + ".REFSTR = T.A_REF \r\n";
                 qry += $"                AND T.CULTURE = {culture1} AND T.A_TR_REF = A.REFSTR AND T.A_CLASS_ID = {classId} AND T.PROP_NAME = '{sqlPropName}' ";
                 if (sufix == "plain")
@@ -253,7 +253,7 @@ namespace ITPlanSolution
 
                 qry += " ) \r\n";
 
-                qry += " WHERE EXISTS ( SELECT 1 FROM " + tmpTable + " A, " + AlfaCoreLibTables.ALFA_INSTANCE_VOC_AUTO + " T \r\n";
+                qry += " WHERE EXISTS ( SELECT 1 FROM " + tmpTable + " A, " + AlfaTranslationManager.AUTO_TRANS_TABLE + " T \r\n";
                 qry += "                WHERE " + class2.DBTableName + ".REFSTR = T.A_REF \r\n";
                 qry += $"                AND T.CULTURE = {culture1} AND T.A_TR_REF = A.REFSTR AND T.A_CLASS_ID = {classId} AND T.PROP_NAME = '{sqlPropName}' ";
                 if (sufix == "plain")

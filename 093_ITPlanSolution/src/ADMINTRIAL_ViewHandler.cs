@@ -100,7 +100,7 @@ namespace ITPlanSolution
                 // it.
                 anObject.DataSet.AddColumn("LASTLOGIN", AlfaValueType.Date, true);
 
-                AlfaColInfo colInfo = anObject.DataSet.Info.CreateColInfo(SolTr.Translate("Last Login"), anObject.DataSet.GetColIndex("LASTLOGIN"));
+                AlfaDataSetColInfo colInfo = anObject.DataSet.Info.CreateColInfo(SolTr.Translate("Last Login"), anObject.DataSet.GetColIndex("LASTLOGIN"));
 
                 // Create a dataset to get LASTLOGIN attribute
                 string strSql = "SELECT LASTLOGIN, A_USER, FAILEDLOGINCOUNT FROM ALFA_USERLOGIN_DETAIL";
@@ -248,7 +248,7 @@ namespace ITPlanSolution
                     // never match.
                     if (dataSet.Count > 0 && dataSet.Count == maxRecCount)
                     {
-                        anObject.CaptionBarType = CaptionBarType.Hint;
+                        anObject.CaptionBarType = CaptionBarType.Info;
                         anObject.CaptionBarString += " " + string.Format(SolTr.Translate("The first {0} results are displayed."), maxRecCount);
                     }
                 }
@@ -565,8 +565,8 @@ namespace ITPlanSolution
 
                                 // The history entry is created with a "Pending" message before the
                                 // job is registered, and its reference is handed to the job.
-                                AlfaReference logRef = AlfaAnonymizationManager.CreateAnonymizeHistoryEntry(Cntx.ModelSource, logMessage: "Pending", true);
-                                AlfaAnonymizationManager.RegisterAnonymizePersonJob(Cntx.ModelSource, logRef, anRefsNexcluded, modifyMetaModel: false, mmChangesReflective);
+                                AlfaReference logRef = AlfaAnonymizationManager.CreateAnonymizeHistoryEntry(Cntx.ModelSource, "Pending", true);
+                                AlfaAnonymizationManager.RegisterAnonymizePersonJob(Cntx.ModelSource, logRef, anRefsNexcluded, false, mmChangesReflective);
                             }
 
                         }
@@ -609,12 +609,12 @@ namespace ITPlanSolution
                     case "RegenerateAllPasswords":
                         // The bulk actions only register an event and return, so the message says
                         // the work happens asynchronously and no selection is read.
-                        Cntx.ModelSource.UserManager.RegisterAdminUserPasswordsEvent(AdminUserFunctionsBulk.FullRegenerate, null, "AdminUserPasswords");
+                        Cntx.ModelSource.UserManager.RegisterAdminUserPasswordsEvent(AdminUserFunctionsBulk.RegenerateAllPasswords, null, "AdminUserPasswords");
                         anInfo.Message = Tr.Translate("The passwords will be regenerated asynchronously.");
                         anInfo.NextOperation = ButtonOperation.Refresh;
                         break;
                     case "RegenerateEmptyPasswords":
-                        Cntx.ModelSource.UserManager.RegisterAdminUserPasswordsEvent(AdminUserFunctionsBulk.EmptyRegenerate, null, "AdminUserPasswords");
+                        Cntx.ModelSource.UserManager.RegisterAdminUserPasswordsEvent(AdminUserFunctionsBulk.RegenerateEmptyPasswords, null, "AdminUserPasswords");
                         anInfo.Message = Tr.Translate("The passwords will be regenerated asynchronously.");
                         anInfo.NextOperation = ButtonOperation.Refresh;
                         break;
@@ -688,7 +688,7 @@ namespace ITPlanSolution
                         break;
 
                     case "ResetAllPasswords":
-                        Cntx.ModelSource.UserManager.RegisterAdminUserPasswordsEvent(AdminUserFunctionsBulk.ClearAll, null, "AdminUserPasswords");
+                        Cntx.ModelSource.UserManager.RegisterAdminUserPasswordsEvent(AdminUserFunctionsBulk.ClearAllPasswords, null, "AdminUserPasswords");
                         anInfo.Message = Tr.Translate("The passwords will be cleared asynchronously.");
                         anInfo.NextOperation = ButtonOperation.Refresh;
                         break;

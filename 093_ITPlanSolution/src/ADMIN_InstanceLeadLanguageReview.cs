@@ -157,17 +157,17 @@ namespace ITPlanSolution
                 AlfaDataSet ds = Cntx.CreateDataSet("", "");
                 ds.IsTree = true;
 
-                ds.AddColumn("NAME", ValueTypes.avString);
-                ds.AddColumn("ID", ValueTypes.avString);
-                ds.AddColumn("LEADLANGUAGE", ValueTypes.avString);
-                ds.AddColumn("Data Source", ValueTypes.avString);
+                ds.AddColumn("NAME", AlfaValueType.String);
+                ds.AddColumn("ID", AlfaValueType.String);
+                ds.AddColumn("LEADLANGUAGE", AlfaValueType.String);
+                ds.AddColumn("Data Source", AlfaValueType.String);
 
                 ds.Info = new AlfaDataSetInfo();
                 ds.TreeInfoType = DSTreeInfoType.RowId;
                 ds.Info.TreeLevel = 0;
-                ds.Info.CreateColInfo(SolTr.Translate("Name"), ds.GetColIndex("NAME"), (int)DataSetColWidth.dcWMidString);
-                ds.Info.CreateColInfo(SolTr.Translate("ID"), ds.GetColIndex("ID"), (int)DataSetColWidth.dcWMidString);
-                ds.Info.CreateColInfo(SolTr.Translate("Statutory Language"), ds.GetColIndex("LEADLANGUAGE"), (int)DataSetColWidth.dcWMidString);
+                ds.Info.CreateColInfo(SolTr.Translate("Name"), ds.GetColIndex("NAME"));
+                ds.Info.CreateColInfo(SolTr.Translate("ID"), ds.GetColIndex("ID"));
+                ds.Info.CreateColInfo(SolTr.Translate("Statutory Language"), ds.GetColIndex("LEADLANGUAGE"));
                 DSStyle.GetObjectGroupInfo(ds);
 
                 AlfaDataSet rows = null;
@@ -347,7 +347,7 @@ namespace ITPlanSolution
                 // results" text set just above.
                 if (actualSize > 300)
                 {
-                    anObject.CaptionBarType = CaptionBarType.cbtTextBar;
+                    anObject.CaptionBarType = CaptionBarType.Info;
                     anObject.CaptionBarString = " " + string.Format(SolTr.Translate("The first {0} results are displayed."), 300);
                     resultSize = 300;
                 }

@@ -12,6 +12,17 @@ namespace ITPlanSolution
 	public class AssignmentManager
 	{
 		/// <summary>
+		/// Names of the assignment list actions: close, return or reassign the selected assignments
+		/// or all listed ones (the sent-assignments list names its close actions the same way).
+		/// </summary>
+		public const string CLOSE_ASSIGNMENTS = "CloseAssignments";
+		public const string CLOSE_ALL_ASSIGNMENTS = "CloseAllAssignments";
+		public const string RETURN_ASSIGNMENTS = "ReturnAssignments";
+		public const string RETURN_ALL_ASSIGNMENTS = "ReturnAllAssignments";
+		public const string REASSIGN_ASSIGNMENTS = "ReassignAssignments";
+		public const string REASSIGN_ALL_ASSIGNMENTS = "ReassignAllAssignments";
+
+		/// <summary>
 		/// Comma list of the properties serialised into each audit trail entry; the close, return
 		/// and reassign queries start from this list and adjoin their extra columns, so a name
 		/// removed here also drops out of those selects.
@@ -922,7 +933,7 @@ namespace ITPlanSolution
 			AppBookMark aBookMark = new AppBookMark();
 			aBookMark.Version = 5;
 			string anObjectCaption = aCntx.GetClassName(aRef);
-			BookmarkType bmType = BookmarkType.Object;
+			BookmarkType bmType = BookmarkType.ObjectView;
 			// Without a given view the class's navigation view is used, and a query view turns the
 			// bookmark into a query bookmark.
 			if (anObjectView == "")
@@ -930,7 +941,7 @@ namespace ITPlanSolution
 				(AlfaViewType viewType, string defaultViewName) = aCntx.ModelSource.Solution.GetClassNavigationView(anObjectCaption);
 				anObjectView = defaultViewName;
 				if (viewType == AlfaViewType.SqlQuery)
-					bmType = BookmarkType.Query;
+					bmType = BookmarkType.Report;
 			}
 
 			if (aCntx.ModelSource.Solution.CurrentFunction != null)

@@ -146,9 +146,9 @@ namespace ITPlanSolution
                 }
                 anObject.View.Globals["last-selected-cell"] = null;
 
-                ds.SelectionMode = DataSetSelMode.Legacy;
+                ds.SelectionMode = DataSetSelMode.None;
                 anObject.DataSet = ds;
-                anObject.DataProvidingMode = DataFeedMode.Full;                
+                anObject.DataProvidingMode = DataFeedMode.Immediate;                
             }
             catch (Exception ex)
             {

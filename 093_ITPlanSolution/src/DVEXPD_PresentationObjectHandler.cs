@@ -37,7 +37,7 @@ namespace ITPlanSolution
       {
         _ms                             = Cntx.ModelSource;
         _dashboardDef                   = null;
-        anObject.DashboardMode          = AlfaDevExpDashboardPresentationObject.DashboardPresentationMode.DataView;
+        anObject.DashboardMode          = AlfaDevExpDashboardPresentationObject.DashboardPresentationMode.View;
         AlfaReference lDashboardInstRef = anObject.BaseReference;
 
         if (AlfaReference.IsNullOrEmpty(lDashboardInstRef))
@@ -67,8 +67,8 @@ namespace ITPlanSolution
         // By this point definition is non-empty, so a loaded dashboard always opens in DesignMode.
         // DataView stays only for the early returns.
         anObject.DashboardMode = definition.HasContent()
-                                   ? AlfaDevExpDashboardPresentationObject.DashboardPresentationMode.DesignMode
-                                   : AlfaDevExpDashboardPresentationObject.DashboardPresentationMode.DataView;
+                                   ? AlfaDevExpDashboardPresentationObject.DashboardPresentationMode.Edit
+                                   : AlfaDevExpDashboardPresentationObject.DashboardPresentationMode.View;
       }
       catch (Exception ex)
       {
@@ -485,7 +485,7 @@ namespace ITPlanSolution
         // This maps invariant name to localized caption (keyed by Item2), the reverse of the save
         // path. Duplicate keys keep the first entry, so ToDictionary cannot throw on repeated
         // names.
-        var lCapToColNameMap = lDs.GetMapLocalizedColNamesToInvariantColNames()
+        var lCapToColNameMap = AlfaDataSetConverter.GetMapLocalizedColNamesToInvariantColNames(lDs)
                                   .GroupBy(t => t.Item2)
                                   .ToDictionary(g => g.Key, g => g.First().Item1);
         ReplaceDataMemberNamesByMap(el, lCapToColNameMap);
@@ -515,7 +515,7 @@ namespace ITPlanSolution
         }
 
         // data member name is a column local caption, need to map it to data member name from the dashboard
-        var lCapToColNameMap = lDs.GetMapLocalizedColNamesToInvariantColNames()
+        var lCapToColNameMap = AlfaDataSetConverter.GetMapLocalizedColNamesToInvariantColNames(lDs)
                                   .GroupBy(t => t.Item1)
                                   .ToDictionary(g => g.Key, g => g.First().Item2);
         ReplaceDataMemberNamesByMap(anEl, lCapToColNameMap);
@@ -567,7 +567,7 @@ namespace ITPlanSolution
         DataSet lDs = GetOrLoadDataSet(anObject, lDsName, _loadedDataSets);
         if (lDs != null)
         {
-          var lCapToColNameMap = lDs.GetMapLocalizedColNamesToInvariantColNames()
+          var lCapToColNameMap = AlfaDataSetConverter.GetMapLocalizedColNamesToInvariantColNames(lDs)
                                     .GroupBy(t => t.Item1)
                                     .ToDictionary(g => g.Key, g => g.First().Item2);
           ReplaceDataMemberNamesByMap(el, lCapToColNameMap);
@@ -619,7 +619,7 @@ namespace ITPlanSolution
           if (!aDataSetsHash.TryGetValue(aDsName, out lResult))
           {
             var lAlfaSet = _connSource.GetDataSet(anObject, aDsName);
-            lResult = lAlfaSet.AlfaDataSetToDotNetDataSet(true);
+            lResult = AlfaDataSetConverter.AlfaDataSetToDotNetDataSet(lAlfaSet, true);
             aDataSetsHash.Add(aDsName, lResult);
           }
         }

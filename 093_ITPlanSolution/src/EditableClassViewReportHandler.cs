@@ -294,7 +294,7 @@ namespace ITPlanSolution
 				// The property dataset is built from the report definition and then overlaid with
 				// the saved user configuration, which may replace both the columns and the
 				// frozen-column count.
-				var propDataSet = reportDef.CreatePropsDataSet(Cntx.ModelSource, reportDef.ClassName, EditableClassViewReportDef.PropDataSetFillMode.FullNames);
+				var propDataSet = reportDef.CreatePropsDataSet(Cntx.ModelSource, reportDef.ClassName, EditableClassViewReportDef.PropDataSetFillMode.Design);
 				// read number of frozen columns
 				var numberOfFrozenColumns = reportDef.NumberOfFrozenColumns;
 
@@ -364,13 +364,13 @@ namespace ITPlanSolution
 				// Each child button's visibility is assigned and then OR-ed into the parent flag;
 				// the parent "Set All" button is shown only if at least one child is visible.
 				enableBtnSetAll |= btnSetAllProperties.Visible = reportDef.EnableSetAllProperties &&
-																 currentFieldTypes.Contains(EditableClassViewReportDef.EditableFieldType.Default);
+																 currentFieldTypes.Contains(EditableClassViewReportDef.EditableFieldType.ClassProperty);
 			}
 			var btnSetAllRoleTypes = aPo.FindButtonByName(ButtonSetAllRoleTypes);
 			if (btnSetAllRoleTypes != null)
 			{
 				enableBtnSetAll |= btnSetAllRoleTypes.Visible = reportDef.EnableSetAllRoleTypes &&
-																currentFieldTypes.Contains(EditableClassViewReportDef.EditableFieldType.Role);
+																currentFieldTypes.Contains(EditableClassViewReportDef.EditableFieldType.RoleType);
 			}
 			var btnSetAllIndicators = aPo.FindButtonByName(ButtonSetAllIndicators);
 			if (btnSetAllIndicators != null)

@@ -670,7 +670,7 @@ namespace ITPlanSolution
                     }
 
 
-                    if (masterAtts[i].gA.Type == AttributeType.STRENUM)
+                    if (masterAtts[i].gA.Type == AttributeType.StringEnum)
                     {
                         bool enumPropOK = false;
 
@@ -1608,7 +1608,7 @@ namespace ITPlanSolution
                 aClassName = aClass.Name;
             }
 
-            if (aClass.Visibility == Visibility.SYSTEM) {
+            if (aClass.Visibility == Visibility.Private) {
                 ds.InsertRow(ds.Count);
                 ds.AddColumn("Name", AlfaValueType.EnumString, false);
                 ds.AddColumn("Type", AlfaValueType.EnumString, false);

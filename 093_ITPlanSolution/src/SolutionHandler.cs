@@ -43,7 +43,7 @@ namespace ITPlanSolution
                 // Assignments are counted for every person the user stands in for through a Person
                 // proxy, and the user is added to that list. Adjoin is used here so the user's own
                 // reference is added to the set of people.
-                AlfaRefArray persons = proxies.Get(AlfaPersonProxy.Categories.Person).GetAllPersons();
+                AlfaRefArray persons = proxies.Get(AlfaPersonProxy.Categories.General).GetAllPersons();
                 persons.Adjoin(userRef);
 
                 AlfaReleaseStatusManager statusMgr = new AlfaReleaseStatusManager();
@@ -102,7 +102,7 @@ namespace ITPlanSolution
                 LogHelper.WriteDebug(LogSubjects.General, "Check Workflows");
                 // Workflow counting uses the Rule proxy category, not the Person category used for
                 // assignments, so the two links can cover different sets of people.
-                AlfaPersonProxyArray workflowProxies = proxies.Get(AlfaPersonProxy.Categories.Rule);
+                AlfaPersonProxyArray workflowProxies = proxies.Get(AlfaPersonProxy.Categories.Workflows);
                 AlfaRefArray fullPersonList = workflowProxies.GetAllPersons();
                 fullPersonList.Adjoin(userRef);
                 cnt = 0;
@@ -133,7 +133,7 @@ namespace ITPlanSolution
 
                     alfaSql = new AlfaSql("WorkflowStep");
                     alfaSql.Join = "InnerJoin Workflow ON Workflow.RefStr = WorkflowStep.Workflow";
-                    alfaSql.Where = "(AND WorkflowStep.SignOnUsers CONTAINS " + fullPersonList[i].ToSqlString() + " WorkflowStep.SignOffUsers NOT CONTAINS " + fullPersonList[i].ToSqlString() + " Workflow.State LIKE '" + AlfaWorkflow.States.Running + "' WorkflowStep.State LIKE '" + AlfaWorkflowStep.States.Active + "' " + subcat + ")";
+                    alfaSql.Where = "(AND WorkflowStep.SignOnUsers CONTAINS " + fullPersonList[i].ToSqlString() + " WorkflowStep.SignOffUsers NOT CONTAINS " + fullPersonList[i].ToSqlString() + " Workflow.State LIKE '" + AlfaWorkflow.States.Running + "' WorkflowStep.State LIKE '" + AlfaWorkflowStep.States.Pending + "' " + subcat + ")";
                     ds = Cntx.GetDataSet(alfaSql);
                     // Counts are summed per person and never de-duplicated. A step that is open
                     // for both the user and a proxied person is therefore counted once for each of
@@ -464,7 +464,7 @@ namespace ITPlanSolution
                     // CONTAINSOR is used here, where the panel count uses CONTAINS. Only the user
                     // is checked; proxied persons and group rules are left out.
                     alfaSql.Where = "(AND WorkflowStep.SignOnUsers CONTAINSOR " + userRef.ToSqlString() + " WorkflowStep.SignOffUsers NOT CONTAINSOR " + userRef.ToSqlString() +
-                        " Workflow.State LIKE '" + AlfaWorkflow.States.Running + "' WorkflowStep.State LIKE '" + AlfaWorkflowStep.States.Active + "' WorkflowStep.Artifact CONTAINS " + aRef.ToSqlString() + ")";
+                        " Workflow.State LIKE '" + AlfaWorkflow.States.Running + "' WorkflowStep.State LIKE '" + AlfaWorkflowStep.States.Pending + "' WorkflowStep.Artifact CONTAINS " + aRef.ToSqlString() + ")";
                     AlfaDataSet ds = Cntx.GetDataSet(alfaSql);
                     if (!(AlfaDataSet.IsNullOrEmpty(ds)))
                     {
@@ -505,8 +505,8 @@ namespace ITPlanSolution
                         switch (mes.MessageType)
                         {
                             // Message types other than these three get an empty icon name.
-                            case PrideRen.MessageType.Warning2: pic = "Warning2"; break;
-                            case PrideRen.MessageType.Warning1: pic = "Warning1"; break;
+                            case PrideRen.MessageType.Stop: pic = "Warning2"; break;
+                            case PrideRen.MessageType.Warning: pic = "Warning1"; break;
                             case PrideRen.MessageType.Information: pic = "Info"; break;
                         }
 
@@ -841,7 +841,7 @@ namespace ITPlanSolution
                     AlfaSql alfaSql = new AlfaSql("WorkflowStep");
                     alfaSql.Join = "InnerJoin Workflow ON Workflow.RefStr = WorkflowStep.Workflow";
                     alfaSql.Where = "(AND WorkflowStep.SignOnUsers CONTAINSOR " + userRef.ToSqlString() + " WorkflowStep.SignOffUsers NOT CONTAINSOR " + userRef.ToSqlString() +
-                        " Workflow.State LIKE '" + AlfaWorkflow.States.Running + "' WorkflowStep.State LIKE '" + AlfaWorkflowStep.States.Active + "' WorkflowStep.Artifact CONTAINS " + aRef.ToSqlString() + ")";
+                        " Workflow.State LIKE '" + AlfaWorkflow.States.Running + "' WorkflowStep.State LIKE '" + AlfaWorkflowStep.States.Pending + "' WorkflowStep.Artifact CONTAINS " + aRef.ToSqlString() + ")";
                     AlfaDataSet ds = Cntx.GetDataSet(alfaSql);
                     if (!(AlfaDataSet.IsNullOrEmpty(ds)))
                     {
@@ -871,7 +871,7 @@ namespace ITPlanSolution
             }
 
             // check wizard by access validations
-            if (Cntx.ModelSource.Solution.ValidateObjectsByAccess == ValidateObjectsByAccess.OnDisplay)
+            if (Cntx.ModelSource.Solution.ValidateObjectsByAccess == ValidateObjectsByAccess.Yes)
             {
                 PrideRen.EventMessageArray validations = ValidateObjectByAccess(aPresObject);
 
@@ -884,8 +884,8 @@ namespace ITPlanSolution
                         string pic = "";
                         switch (mes.MessageType)
                         {
-                            case PrideRen.MessageType.Warning2: pic = "Warning2"; break;
-                            case PrideRen.MessageType.Warning1: pic = "Warning1"; break;
+                            case PrideRen.MessageType.Stop: pic = "Warning2"; break;
+                            case PrideRen.MessageType.Warning: pic = "Warning1"; break;
                             case PrideRen.MessageType.Information: pic = "Info"; break;
                         }
 
@@ -1109,7 +1109,7 @@ namespace ITPlanSolution
             QueryInfoObject aFolder = new QueryInfoObject();
             aFolder.Name = "IndicatorTypes";
             aFolder.Caption = SolTr.Translate("Indicator Types");
-            aFolder.State = QueryInfo.ErrorCodes.Ok;
+            aFolder.State = QueryInfo.ErrorCodes.None;
 
             // Rows are sorted by evaluation type, then indicator type, then rule name. The
             // grouping below relies on that order and starts a new node only when the pair
@@ -1168,7 +1168,7 @@ namespace ITPlanSolution
                                     caption = ": " + caption;
                                 }
                                 aQuery.Caption = rulename + " Query " + caption;
-                                aQuery.OwnerType = QueryInfo.OwnerTypes.SQL;
+                                aQuery.OwnerType = QueryInfo.OwnerTypes.Unknown;
                                 aQuery.Query = aQueryNode.Value;
                                 anEvalInfo.AddChildInfo(aQuery);
                             }
@@ -1188,7 +1188,7 @@ namespace ITPlanSolution
             QueryInfoObject aFolder = new QueryInfoObject();
             aFolder.Name = "ColorRules";
             aFolder.Caption = Tr.Translate("Color Rules");
-            aFolder.State = QueryInfo.ErrorCodes.Ok;
+            aFolder.State = QueryInfo.ErrorCodes.None;
 
             // The sort list has an empty middle entry. Rows are meant to group by colour rule
             // group, then by colour rule.
@@ -1262,7 +1262,7 @@ namespace ITPlanSolution
                                         caption = ": " + caption;
                                     }
                                     aQuery.Caption = "Query " + caption;
-                                    aQuery.OwnerType = QueryInfo.OwnerTypes.SQL;
+                                    aQuery.OwnerType = QueryInfo.OwnerTypes.Unknown;
                                     aQuery.Query = aQueryNode.Value;
                                     anColorRuleInfo.AddChildInfo(aQuery);
                                 }

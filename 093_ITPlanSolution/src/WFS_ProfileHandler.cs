@@ -49,7 +49,7 @@ namespace ITPlanSolution
 				int buttons = Cntx.GetIntValue(anObject.BaseReference, "Buttons");
 
 				// Only the current step, unlocked or locked by this user, can be acted on.
-				bool enabled = state.Equals(AlfaWorkflowStep.States.Current.ToString()) &&
+				bool enabled = state.Equals(AlfaWorkflowStep.States.Pending.ToString()) &&
 					(locker.IsEmpty || locker.Equals(userRef));
 				
 				if (enabled)
@@ -57,7 +57,7 @@ namespace ITPlanSolution
 					enabled = false;
 					// Candidates are the members of the logical group named after the workflow
 					// plus the user, with duplicates removed so each is checked once.
-					AlfaRefArray candidates = Cntx.ModelSource.RightsManager.Proxies.Get(AlfaPersonProxy.Categories.LogicalGroups, workflowName, true).GetAllPersons();
+					AlfaRefArray candidates = Cntx.ModelSource.RightsManager.Proxies.Get(AlfaPersonProxy.Categories.Workflows, workflowName, true).GetAllPersons();
 					candidates.Add(userRef);
 					candidates.RemoveDuplications();
 					for (int i = 0; i < candidates.Count; i++)
@@ -88,22 +88,22 @@ namespace ITPlanSolution
 			bool startStep =  Cntx.GetBoolValue(anObject.BaseReference, "StartStep");
 
 			AlfaButton btn = anObject.FindButtonByName("PerformWorkflowStep");
-			if (btn != null) btn.Enabled = bEnabled && buttons.HasFlag(AlfaWorkflowStepTemplate.Buttons.btnPerform);
+			if (btn != null) btn.Enabled = bEnabled && buttons.HasFlag(AlfaWorkflowStepTemplate.Buttons.BTN_PERFORM);
 
 			btn = anObject.FindButtonByName("ConfirmWorkflowStep");
-			if (btn != null) btn.Enabled = bEnabled && buttons.HasFlag(AlfaWorkflowStepTemplate.Buttons.btnConfirm);
+			if (btn != null) btn.Enabled = bEnabled && buttons.HasFlag(AlfaWorkflowStepTemplate.Buttons.BTN_CONFIRM);
 
 			btn = anObject.FindButtonByName("DelegateWorkflowStep");
 			// Delegate and refuse are never offered on the start step.
 			if (btn != null)
-				btn.Enabled = bEnabled && !startStep && buttons.HasFlag(AlfaWorkflowStepTemplate.Buttons.btnDelegate);
+				btn.Enabled = bEnabled && !startStep && buttons.HasFlag(AlfaWorkflowStepTemplate.Buttons.BTN_DELEGATE);
 			
 			btn = anObject.FindButtonByName("RefuseWorkflowStep");
 			if (btn != null) 
-				btn.Enabled = bEnabled && !startStep && buttons.HasFlag(AlfaWorkflowStepTemplate.Buttons.btnRefuse);
+				btn.Enabled = bEnabled && !startStep && buttons.HasFlag(AlfaWorkflowStepTemplate.Buttons.BTN_REFUSE);
 
 			btn = anObject.FindButtonByName("CompleteWorkflowStep");
-			if (btn != null) btn.Enabled = bEnabled && buttons.HasFlag(AlfaWorkflowStepTemplate.Buttons.btnComplete);
+			if (btn != null) btn.Enabled = bEnabled && buttons.HasFlag(AlfaWorkflowStepTemplate.Buttons.BTN_COMPLETE);
 
 			btn = anObject.FindButtonByName("ReleaseLock");
 			// Release is the inverse case: offered only when the step cannot be worked and the

@@ -139,7 +139,7 @@ namespace ITPlanSolution
                 result_ds.Info = new AlfaDataSetInfo();
                 result_ds.TreeInfoType = DSTreeInfoType.RowId;
                 result_ds.Info.TreeLevel = 3;
-                result_ds.Info.ShowRowNumbers = (anObject.View.HostingContentAreaItemType == AlfaView.HostingContentAreaItemTypes.Dialog);
+                result_ds.Info.ShowRowNumbers = (anObject.View.HostingContentAreaItemType == AlfaView.HostingContentAreaItemTypes.NotEmbedded);
                 result_ds.Info.CreateColInfo(SolTr.Translate("Workflow"), result_ds.GetColIndex("Workflow.Caption"), 100);
                 result_ds.Info.CreateColInfo(SolTr.Translate("Workflow ID"), result_ds.GetColIndex("Workflow.ID"));
                 result_ds.Info.CreateColInfo(SolTr.Translate("Current Workflow Step"), result_ds.GetColIndex("WorkflowStep.Caption"));
@@ -215,7 +215,7 @@ namespace ITPlanSolution
                 // leave fewer than 300 rows, and stay hidden when they still match 300.
                 if (count > 300)
                 {
-                    anObject.CaptionBarType = CaptionBarType.Text;
+                    anObject.CaptionBarType = CaptionBarType.Info;
                     anObject.CaptionBarString = " " + string.Format(SolTr.Translate("The first {0} results are displayed."), 300);
                 }
 
@@ -255,13 +255,13 @@ namespace ITPlanSolution
                     // other state do not appear in the tree.
                     wsql.Where = "(AND Workflow CONTAINSOR " + wids2.ToSqlString() + " " +
                         "(OR " +
-                        "State = '" + AlfaWorkflowStep.States.Created.ToString() + "' " +
-                        "State = '" + AlfaWorkflowStep.States.InProgress.ToString() + "' " +
-                        "State = '" + AlfaWorkflowStep.States.FinishingOther.ToString() + "' " +
-                        "State = '" + AlfaWorkflowStep.States.FinishingOwn.ToString() + "' " +
+                        "State = '" + AlfaWorkflowStep.States.Prepared.ToString() + "' " +
+                        "State = '" + AlfaWorkflowStep.States.Running.ToString() + "' " +
+                        "State = '" + AlfaWorkflowStep.States.Exiting.ToString() + "' " +
+                        "State = '" + AlfaWorkflowStep.States.Exiting.ToString() + "' " +
                         "State = '" + AlfaWorkflowStep.States.Started.ToString() + "' " +
                         "State = '" + AlfaWorkflowStep.States.Withdrawn.ToString() + "' " +
-                        "State = '" + AlfaWorkflowStep.States.Wrong.ToString() + "'" +
+                        "State = '" + AlfaWorkflowStep.States.Error.ToString() + "'" +
                         "))";
                     AlfaDataSet steps = Cntx.GetDataSet(wsql);
                     // Objects of both workflows and steps are gathered so each one is looked up
@@ -398,8 +398,8 @@ namespace ITPlanSolution
 
                             // The workflow row category is set while steps are looped, so a
                             // workflow without listed steps gets no Withdraw category.
-                            if (state.Equals(AlfaWorkflow.States.InProgress.ToString())
-                                || state.Equals(AlfaWorkflow.States.Wrong.ToString())
+                            if (state.Equals(AlfaWorkflow.States.Running.ToString())
+                                || state.Equals(AlfaWorkflow.States.Error.ToString())
                                 || state.Equals(AlfaWorkflow.States.Withdrawn.ToString()))
                             {
                                 // Assigning Category replaces any earlier value; WithdrawWorkflows
@@ -407,7 +407,7 @@ namespace ITPlanSolution
                                 // workflows in progress.
                                 id_row.Category = "Withdraw";
                             }
-                            if (state.Equals(AlfaWorkflow.States.InProgress.ToString()))
+                            if (state.Equals(AlfaWorkflow.States.Running.ToString()))
                             {
                                 id_row.AddCategory("WithdrawWorkflows");
                             }
@@ -428,7 +428,7 @@ namespace ITPlanSolution
                                 }
                             }
 
-                            if (aState.Equals(AlfaWorkflowStep.States.InProgress.ToString()))
+                            if (aState.Equals(AlfaWorkflowStep.States.Running.ToString()))
                             {
                                 // A step locked by someone else offers no actions; the user may
                                 // act on a step that is unlocked or locked by himself.
@@ -439,11 +439,11 @@ namespace ITPlanSolution
                                     AlfaWorkflowStepTemplate.Buttons buttons = (AlfaWorkflowStepTemplate.Buttons)step_rows[j].GetInt(steps.GetColIndex("Buttons"));
                                     if (isStepInitForUser)
                                     {
-                                        if (buttons.HasFlag(AlfaWorkflowStepTemplate.Buttons.Perform))
+                                        if (buttons.HasFlag(AlfaWorkflowStepTemplate.Buttons.BTN_PERFORM))
                                         {
                                             cats.Add("Perform");
                                         }
-                                        if (buttons.HasFlag(AlfaWorkflowStepTemplate.Buttons.Confirm))
+                                        if (buttons.HasFlag(AlfaWorkflowStepTemplate.Buttons.BTN_CONFIRM))
                                         {
                                             cats.Add("Confirm");
                                         }
@@ -453,8 +453,8 @@ namespace ITPlanSolution
 
                             // Withdraw goes onto the step row from the workflow state, so every
                             // listed step of a withdrawable workflow carries it.
-                            if (state.Equals(AlfaWorkflow.States.InProgress.ToString())
-                                || state.Equals(AlfaWorkflow.States.Wrong.ToString())
+                            if (state.Equals(AlfaWorkflow.States.Running.ToString())
+                                || state.Equals(AlfaWorkflow.States.Error.ToString())
                                 || state.Equals(AlfaWorkflow.States.Withdrawn.ToString()))
                             {
                                 cats.Add("Withdraw");
@@ -498,7 +498,7 @@ namespace ITPlanSolution
 
                     // Templates are those available to the current user, not to the person being
                     // shown.
-                    AlfaWorkflowTemplateArray templates = AlfaWorkflowManager.GetUserWorkflowTemplates(Cntx.ModelSource, Cntx.GetCurrentUser(), MMUseCaseManager.UseCases.VisualInspection);
+                    AlfaWorkflowTemplateArray templates = AlfaWorkflowManager.GetUserWorkflowTemplates(Cntx.ModelSource, Cntx.GetCurrentUser(), MMUseCaseManager.UseCases.Unspecified);
                     count_to_show = 0;
                     count = 0;
 

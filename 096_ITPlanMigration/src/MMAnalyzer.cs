@@ -84,8 +84,8 @@ namespace ITPlanMigration {
       bool allPropTN = CheckPropertyTechName(aHelper);
       // Oracle is handled first. There the SQL standard is forced to OracleNet before any
       // tech-name failure throws, so the exception leaves the environment already set for Oracle.
-      if (ms.DB.Platform == SqlStandards.OracleNet) {
-        ms.EnvOptions.SqlStandard = SqlStandards.OracleNet;
+      if (ms.DB.Platform == SqlStandards.Oracle) {
+        ms.EnvOptions.SqlStandard = SqlStandards.Oracle;
         if (allPropTN) {
           throw new AlfaModelSourceException(AlfaError.TechNameNotSupportedForOracle);
         }
@@ -867,7 +867,7 @@ namespace ITPlanMigration {
     private void CheckNative(QueryInfo anInfo) {
       if (anInfo is QueryInfoObject) {
         QueryInfoObject qio = (QueryInfoObject)anInfo;
-        QueryInfo.ErrorCodes state = QueryInfo.ErrorCodes.OK;
+        QueryInfo.ErrorCodes state = QueryInfo.ErrorCodes.None;
         if (qio.Query != "") {
           CheckNativeSql(qio);
           state = qio.State;
@@ -880,7 +880,7 @@ namespace ITPlanMigration {
             state = qi.State;
           }
         }
-        if (state != QueryInfo.ErrorCodes.OK) {
+        if (state != QueryInfo.ErrorCodes.None) {
           qio.State = state;
         }
       } else {
@@ -895,7 +895,7 @@ namespace ITPlanMigration {
     /// matches.
     /// </summary>
     private void CheckNativeSql(QueryInfo anInfo) {
-      if (anInfo.Type != QueryInfo.QueryType.MOSQL) return;
+      if (anInfo.Type != QueryInfo.QueryType.Unknown) return;
       if (anInfo.Query == "") return;
       AlfaStrArray columns = new AlfaStrArray();
       AlfaStrArray relations = new AlfaStrArray();
@@ -958,7 +958,7 @@ namespace ITPlanMigration {
         row = parentRow.CreateSubRow();
       }
       row.Values[errorDS.GetColIndex("Caption")].Set(anInfo.Caption);
-      if (anInfo.Type != QueryInfo.QueryType.HIDE) {
+      if (anInfo.Type != QueryInfo.QueryType.Unknown) {
         row.Values[errorDS.GetColIndex("Error")].Set(anInfo.Type);
       }
       if (anInfo.Message != "") {

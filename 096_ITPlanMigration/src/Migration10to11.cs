@@ -111,17 +111,17 @@ namespace ITPlanMigration
             {
                 // Only FORMS81 views are touched, so running this step again leaves views that
                 // already have a newer version alone.
-                if (ovDef.Version == AlfaObjectViewDef.Versions.FORMS81)
+                if (ovDef.Version == AlfaObjectViewDef.Versions.V100)
                 {
                     // Views with cockpits, embedded views or workspaces keep a tab layout
                     // (TABPOSITIONING); all others become plain content areas.
                     if (ovDef.Cockpits.Count > 0 || ovDef.Entries.Where(e => e.Type == AlfaViewEntry.Types.ObjectView || e.Type == AlfaViewEntry.Types.Workspace).Count() > 0)
                     {
-                        ovDef.Version = AlfaObjectViewDef.Versions.TABPOSITIONING;
+                        ovDef.Version = AlfaObjectViewDef.Versions.V110;
                     }
                     else
                     {
-                        ovDef.Version = AlfaObjectViewDef.Versions.CONTENTS;
+                        ovDef.Version = AlfaObjectViewDef.Versions.V110;
                     }
                     vm.ChangeObject(ovDef);
                 }
@@ -551,9 +551,9 @@ namespace ITPlanMigration
                 var vm = Cntx.ModelSource.ViewManager;
                 // The old view is set to TABPOSITIONING before it is copied; the copy then gets
                 // CONTENTS.
-                oldDef.Version = AlfaObjectViewDef.Versions.TABPOSITIONING;
+                oldDef.Version = AlfaObjectViewDef.Versions.V110;
                 AlfaObjectViewDef newDef = new AlfaObjectViewDef(oldDef);
-                newDef.Version = AlfaObjectViewDef.Versions.CONTENTS;
+                newDef.Version = AlfaObjectViewDef.Versions.V110;
                 newDef.Profile = oldDef.Profile;
                 if (oldDef.Name.Contains("ObjectView"))
                 {
@@ -667,7 +667,7 @@ namespace ITPlanMigration
                                 AlfaReport entryReport = Cntx.ModelSource.ReportManager.GetReport(oldEntry.Name);
                                 // Reports that are missing, not ACTIVE or run offline cannot be
                                 // embedded and get a placeholder.
-                                if (entryReport == null || entryReport.State != AlfaReport.States.ACTIVE || entryReport.ExecuteOffline)
+                                if (entryReport == null || entryReport.State != AlfaReport.States.Active || entryReport.ExecuteOffline)
                                 {
                                     newDef.Entries.Add(CreateErrorItem(entryCaption, oldDef));
                                 }
@@ -773,7 +773,7 @@ namespace ITPlanMigration
                                 break;
                             case AlfaViewType.Report:
                                 AlfaReport report = Cntx.ModelSource.ReportManager.GetReport(link);
-                                if (report == null || report.State != AlfaReport.States.ACTIVE || report.ExecuteOffline)
+                                if (report == null || report.State != AlfaReport.States.Active || report.ExecuteOffline)
                                 {
                                     newDef.Entries.Add(CreateErrorItem(caption, oldDef));
                                 }
@@ -1179,7 +1179,7 @@ namespace ITPlanMigration
                 }
                 // Excluded controls become Excluded button settings; selectors below set only the
                 // selector and keep the access right.
-                bs.AccessRight = ButtonAccessRight.Excluded;
+                bs.AccessRight = ButtonAccessRight.NoAccess;
                 vm.ChangeObject(globalCS);
             }
             foreach (AlfaSelectorUsageCstm selCstm in poCstm.Selectors)
@@ -1291,7 +1291,7 @@ namespace ITPlanMigration
                     {
                         Name = entCstm.Name,
                         Caption = entCstm.Caption,
-                        AccessRight = entCstm.IsExcluded ? ViewAccessRight.Excluded : ViewAccessRight.Allowed
+                        AccessRight = entCstm.IsExcluded ? ViewAccessRight.NoAccess : ViewAccessRight.Access
                     };
                     foreach (AlfaViewEntryCstm item in entCstm.Entries)
                     {
@@ -1299,7 +1299,7 @@ namespace ITPlanMigration
                         {
                             Name = item.Name,
                             Caption = item.Caption,
-                            AccessRight = item.IsExcluded ? ViewAccessRight.Excluded : ViewAccessRight.Allowed
+                            AccessRight = item.IsExcluded ? ViewAccessRight.NoAccess : ViewAccessRight.Access
                         };
                         // Empty entries are dropped, and the content area settings are stored only
                         // if anything remains.
@@ -1319,7 +1319,7 @@ namespace ITPlanMigration
                 var p = new ClassContentPageSettings
                 {
                     Name = cockpit,
-                    AccessRight = ViewAccessRight.Excluded
+                    AccessRight = ViewAccessRight.NoAccess
                 };
                 cntAreaSettings.Pages.Add(p);
             }
@@ -1350,7 +1350,7 @@ namespace ITPlanMigration
             var csWs = new ClassObjectViewWorkspaceSettings
             {
                 Name = wsCstm.Name,
-                AccessRight = wsCstm.IsExcluded ? ViewAccessRight.Excluded : ViewAccessRight.Allowed
+                AccessRight = wsCstm.IsExcluded ? ViewAccessRight.NoAccess : ViewAccessRight.Access
             };
             foreach (AlfaViewEntryCstm entCstm in wsCstm.Entries)
             {
@@ -1358,7 +1358,7 @@ namespace ITPlanMigration
                 {
                     Name = entCstm.Name,
                     Caption = entCstm.Caption,
-                    AccessRight = entCstm.IsExcluded ? ViewAccessRight.Excluded : ViewAccessRight.Allowed
+                    AccessRight = entCstm.IsExcluded ? ViewAccessRight.NoAccess : ViewAccessRight.Access
                 };
                 if (!cont.IsEmpty)
                 {
@@ -1491,7 +1491,7 @@ namespace ITPlanMigration
                 ClassViewControlSettings bs = new ClassViewControlSettings
                 {
                     Name = exclBtn,
-                    AccessRight = ViewAccessRight.Excluded
+                    AccessRight = ViewAccessRight.NoAccess
                 };
                 viewSet.Controls.Add(bs);
             }
@@ -1569,7 +1569,7 @@ namespace ITPlanMigration
                         };
                         poch.ButtonSettings.Add(bs);
                     }
-                    bs.AccessRight = ButtonAccessRight.Excluded;
+                    bs.AccessRight = ButtonAccessRight.NoAccess;
                     vm.ChangeObject(globalCS);
                 }
                 foreach (AlfaSelectorUsageCstm selCstm in poCstm.Selectors)
@@ -1613,7 +1613,7 @@ namespace ITPlanMigration
                     ClassViewControlSettings cs = new ClassViewControlSettings
                     {
                         Name = controlName,
-                        AccessRight = ViewAccessRight.Excluded
+                        AccessRight = ViewAccessRight.NoAccess
                     };
                     rs.Controls.Add(cs);
                 }
@@ -1680,7 +1680,7 @@ namespace ITPlanMigration
                                 Stereotype = stName,
                                 IsDefault = false,
                                 Accessibility = AlfaAccessibility.Private,
-                                Visibility = QuanoLix.Visibility.Off
+                                Visibility = QuanoLix.Visibility.Hidden
                             };
                             vm.ClassSettingsArray.Add(clsSet);
                         }
@@ -1855,42 +1855,42 @@ namespace ITPlanMigration
                                             // allow only what the class grants, so READONLY gives
                                             // READONLY and FULL gives both.
                                             List<string> accessRights = new List<string>();
-                                            accessRights.Add(PropAccessRight.INHERITED.ToString());
+                                            accessRights.Add(PropAccessRight.NoAccess.ToString());
                                             if (prop.IsPrivate)
                                             {
-                                                if (realclassPropAccess == PropAccessRight.READONLY)
+                                                if (realclassPropAccess == PropAccessRight.ReadAccess)
                                                 {
-                                                    accessRights.Add(PropAccessRight.READONLY.ToString());
+                                                    accessRights.Add(PropAccessRight.ReadAccess.ToString());
                                                 }
-                                                else if (realclassPropAccess == PropAccessRight.FULL)
+                                                else if (realclassPropAccess == PropAccessRight.ReadWrite)
                                                 {
-                                                    accessRights.Add(PropAccessRight.READONLY.ToString());
-                                                    accessRights.Add(PropAccessRight.FULL.ToString());
+                                                    accessRights.Add(PropAccessRight.ReadAccess.ToString());
+                                                    accessRights.Add(PropAccessRight.ReadWrite.ToString());
                                                 }
                                             }
                                             else
                                             {
-                                                accessRights.Add(PropAccessRight.READONLY.ToString());
-                                                accessRights.Add(PropAccessRight.FULL.ToString());
+                                                accessRights.Add(PropAccessRight.ReadAccess.ToString());
+                                                accessRights.Add(PropAccessRight.ReadWrite.ToString());
                                             }
 
                                             // A read-only control sets READONLY when that is
                                             // allowed; otherwise FULL is set when allowed.
                                             // Example: a private property with class access
                                             // READONLY on a writable control stays unchanged.
-                                            if (ctrlDef.ReadOnly && accessRights.Contains(PropAccessRight.READONLY.ToString()))
+                                            if (ctrlDef.ReadOnly && accessRights.Contains(PropAccessRight.ReadAccess.ToString()))
                                             {
-                                                if (classPropDef.AccessRight != PropAccessRight.READONLY)
+                                                if (classPropDef.AccessRight != PropAccessRight.ReadAccess)
                                                 {
-                                                    classPropDef.AccessRight = PropAccessRight.READONLY;
+                                                    classPropDef.AccessRight = PropAccessRight.ReadAccess;
                                                     changed = true;
                                                 }
                                             }
-                                            else if (accessRights.Contains(PropAccessRight.FULL.ToString()))
+                                            else if (accessRights.Contains(PropAccessRight.ReadWrite.ToString()))
                                             {
-                                                if (classPropDef.AccessRight != PropAccessRight.FULL)
+                                                if (classPropDef.AccessRight != PropAccessRight.ReadWrite)
                                                 {
-                                                    classPropDef.AccessRight = PropAccessRight.FULL;
+                                                    classPropDef.AccessRight = PropAccessRight.ReadWrite;
                                                     changed = true;
                                                 }
                                             }

@@ -114,10 +114,10 @@ namespace ITPlanMigration
                 Scheme = "Export_Applications",
                 FileName = "Test.zip",
                 FolderPath = @"IDOC:\WSDL\",
-                FinishingMode = AEMF_EventTemplate.FinishingModes.AfterAllJobsHaveFinished,
+                FinishingMode = AEMF_EventTemplate.FinishingModes.FinishAfterCallback,
                 Verbose = true,
-                ConnectionType = AEMF_EventTemplate.ConnectionTypes.ObjectServer,
-                State = DefStates.VALID,
+                ConnectionType = AEMF_EventTemplate.ConnectionTypes.None,
+                State = DefStates.Active,
                 ExecuteImmediately = true
             };
             // The dictionary is passed empty, so the event gets no arguments.
@@ -132,7 +132,7 @@ namespace ITPlanMigration
                 "",
                 default,
                 0,
-                EventTriggerTypes.DirectStart,
+                EventTriggerTypes.BRIRITOR,
                 "",
                 "",
                 false,

@@ -92,7 +92,7 @@ namespace Briritor.Extensions.Core.DCT
                         break;
                     case AttributeType.Date:
                     case AttributeType.String:
-                    case AttributeType.PartialDateTime:
+                    case AttributeType.atDate:
                     case AttributeType.DateTime:
                     case AttributeType.Reference:
                         // The value is quoted as is, so a value that itself contains a quote is
@@ -152,7 +152,7 @@ namespace Briritor.Extensions.Core.DCT
                         break;
                     case QuanoLix.AlfaValueType.String:
                         // String parameters are mapped to the Time attribute type.
-                        property.Type = AlfaCore.AttributeType.Time;
+                        property.Type = AlfaCore.AttributeType.DateTime;
                         break;
                     default:
                         break;
@@ -313,8 +313,8 @@ namespace Briritor.Extensions.Core.DCT
             var eventTemplate = new AEMF_AdifImportEventTemplate();
             eventTemplate.Scheme = scheme.Name;
             eventTemplate.Name = scheme.Name;
-            eventTemplate.ConnectionType = AEMF_EventTemplate.ConnectionTypes.UserLoggedOn;
-            eventTemplate.FinishingMode = AEMF_EventTemplate.FinishingModes.FinishImmediately;
+            eventTemplate.ConnectionType = AEMF_EventTemplate.ConnectionTypes.None;
+            eventTemplate.FinishingMode = AEMF_EventTemplate.FinishingModes.FinishAfterDispatch;
             eventTemplate.SupportResulFeedback = true;
             eventTemplate.State = DefStates.Active;
             eventTemplate.ExecuteImmediately = false;
@@ -330,7 +330,7 @@ namespace Briritor.Extensions.Core.DCT
             tablesToBeUsed.RemoveAll(t => t.UsageMode == DatabaseTableUsageEntry.TableUsageMode.Read);
             DatabaseTablesUsage AlfaTableUsage = AlfaTableUsageManager.GetAlfaTableUsage(tablesToBeUsed);
             eventTemplate.TablesUsage.Add(AlfaTableUsage);
-            aCntx.ModelSource.EventManager.RegisterEvent(eventTemplate, dct, null, null, macros, "", new DateTime(), 0, EventTriggerTypes.Manual);
+            aCntx.ModelSource.EventManager.RegisterEvent(eventTemplate, dct, null, null, macros, "", new DateTime(), 0, EventTriggerTypes.DATA_CAPTURE);
         }
 
         public static void CreateDCTExportEvent(IAlfaContext aCntx, AlfaReference dct)
@@ -339,8 +339,8 @@ namespace Briritor.Extensions.Core.DCT
             var eventTemplate = new AEMF_AdifExportEventTemplate();
             eventTemplate.Scheme = scheme.Name;
             eventTemplate.Name = scheme.Name;
-            eventTemplate.ConnectionType = AEMF_EventTemplate.ConnectionTypes.UserLoggedOn;
-            eventTemplate.FinishingMode = AEMF_EventTemplate.FinishingModes.FinishImmediately;
+            eventTemplate.ConnectionType = AEMF_EventTemplate.ConnectionTypes.None;
+            eventTemplate.FinishingMode = AEMF_EventTemplate.FinishingModes.FinishAfterDispatch;
             eventTemplate.SupportResulFeedback = true;
             eventTemplate.WithoutCommit = true;
             eventTemplate.ExecuteImmediately = false;
@@ -360,7 +360,7 @@ namespace Briritor.Extensions.Core.DCT
             tablesToBeUsed.RemoveAll(t => !(t.UsageMode == DatabaseTableUsageEntry.TableUsageMode.Read));
             DatabaseTablesUsage AlfaTableUsage = AlfaTableUsageManager.GetAlfaTableUsage(tablesToBeUsed);
             eventTemplate.TablesUsage.Add(AlfaTableUsage);
-            aCntx.ModelSource.EventManager.RegisterEvent(eventTemplate, dct, null, null, macros, "", new DateTime(), 0, EventTriggerTypes.Manual);
+            aCntx.ModelSource.EventManager.RegisterEvent(eventTemplate, dct, null, null, macros, "", new DateTime(), 0, EventTriggerTypes.DATA_CAPTURE);
         }
 
         public static string DownloadStatusReportExcel(IAlfaContext Cntx, AlfaReference status)
@@ -620,7 +620,7 @@ namespace Briritor.Extensions.Core.DCT
 
         public static AlfaStrArray GetDataCaptureReportCategories(IAlfaContext aCntx)
         {
-            return MMUseCaseManager.GetCategories(aCntx.ModelSource, MMUseCaseManager.UseCases.DataCapture, MMUseCaseManager.Scopes.Report);
+            return MMUseCaseManager.GetCategories(aCntx.ModelSource, MMUseCaseManager.UseCases.DataCaptureTemplates, MMUseCaseManager.Scopes.Report);
         }
 
         public static ExReportArray GetDCTReportArray(IAlfaContext aCntx)

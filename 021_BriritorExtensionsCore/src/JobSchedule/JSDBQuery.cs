@@ -29,7 +29,7 @@ namespace Briritor.Extensions.Core.JobSchedule
                 // Schemes with no parsed definition, invisible ones and ones hidden on view are
                 // dropped from the list.
                 if (scheme == null ||
-                    scheme.Visibility == QuanoLix.Visibility.Invisible ||
+                    scheme.Visibility == QuanoLix.Visibility.Hidden ||
                     scheme.AlfaUIBehaviour == AlfaUIBehaviourTypes.NotVisible)
                 {
                     // After RemoveAt the next row moves into slot i. Decrementing i makes the loop
@@ -65,8 +65,8 @@ namespace Briritor.Extensions.Core.JobSchedule
         {
             // Only schemes whose category is allowed for the scheme views, and whose XML tag
             // equals the tag given, are listed.
-            AlfaStrArray categories = MMUseCaseManager.GetCategories(aCntx.ModelSource, MMUseCaseManager.UseCases.Views,
-                MMUseCaseManager.Scopes.ADIFScheme);
+            AlfaStrArray categories = MMUseCaseManager.GetCategories(aCntx.ModelSource, MMUseCaseManager.UseCases.JobScheduler,
+                MMUseCaseManager.Scopes.ADIF);
 
             ADIF_SchemeArray schemes = ADIF_SchemeManager.ReadLicensedSchemes(aCntx);
             schemes.Sort();
@@ -83,7 +83,7 @@ namespace Briritor.Extensions.Core.JobSchedule
                 string schemeName = schemeDs.GetString(i, "NAME");
                 ADIF_Scheme scheme = schemes.FindByName(schemeName);
                 if (scheme == null ||
-                    scheme.Visibility == QuanoLix.Visibility.Invisible ||
+                    scheme.Visibility == QuanoLix.Visibility.Hidden ||
                     scheme.AlfaUIBehaviour == AlfaUIBehaviourTypes.NotVisible ||
                     !categories.Contains(scheme.Category))
                 {
@@ -132,7 +132,7 @@ namespace Briritor.Extensions.Core.JobSchedule
             {
                 ADIF_Scheme scheme = schemes.FindByName(schemeDs.GetString(i, "NAME"));
                 if(scheme == null ||
-                    scheme.Visibility == QuanoLix.Visibility.Invisible ||
+                    scheme.Visibility == QuanoLix.Visibility.Hidden ||
                     scheme.AlfaUIBehaviour == AlfaUIBehaviourTypes.NotVisible)
                 {
                     schemeDs.Rows.RemoveAt(i);
@@ -149,7 +149,7 @@ namespace Briritor.Extensions.Core.JobSchedule
         public static AlfaDataSet GetJobScheduleReports(IAlfaContext aCntx)
         {
             AlfaStrArray jobScheduleCategories = MMUseCaseManager.GetCategories(aCntx.ModelSource,
-                MMUseCaseManager.UseCases.Views, MMUseCaseManager.Scopes.JobSchedule);
+                MMUseCaseManager.UseCases.JobScheduler, MMUseCaseManager.Scopes.Report);
 
             ExReportArray reports = AlfaReportExtensions.GetReports(aCntx, jobScheduleCategories, null);
             ExReportArray jobScheduleReports = new ExReportArray();
@@ -162,12 +162,12 @@ namespace Briritor.Extensions.Core.JobSchedule
                 {
                     continue;
                 }
-                if (exReport.State != AlfaReport.States.Enabled)
+                if (exReport.State != AlfaReport.States.Active)
                 {
                     continue;
                 }
-                if (exReport.Type != AlfaReport.Types.STReport &&
-                    exReport.Type != AlfaReport.Types.DPReport)
+                if (exReport.Type != AlfaReport.Types.Custom &&
+                    exReport.Type != AlfaReport.Types.Custom)
                 {
                     continue;
                 }
@@ -181,8 +181,8 @@ namespace Briritor.Extensions.Core.JobSchedule
         {
             try
             {
-                AlfaStrArray categories = MMUseCaseManager.GetCategories(aCntx.ModelSource, MMUseCaseManager.UseCases.Views,
-                    MMUseCaseManager.Scopes.ADIFScheme);
+                AlfaStrArray categories = MMUseCaseManager.GetCategories(aCntx.ModelSource, MMUseCaseManager.UseCases.JobScheduler,
+                    MMUseCaseManager.Scopes.ADIF);
 
                 ADIF_SchemeArray dctschemes = ADIF_SchemeManager.ReadFromDatabase(aCntx);
 
@@ -206,7 +206,7 @@ namespace Briritor.Extensions.Core.JobSchedule
                     string schemeName = schemeDs.GetString(i, "NAME");
                     ADIF_Scheme scheme = dctschemes.FindByName(schemeName);
                     if (scheme == null ||
-                        scheme.Visibility == QuanoLix.Visibility.Invisible ||
+                        scheme.Visibility == QuanoLix.Visibility.Hidden ||
                         scheme.AlfaUIBehaviour == AlfaUIBehaviourTypes.NotVisible ||
                         !categories.Contains(scheme.Category))
                     {
@@ -603,7 +603,7 @@ namespace Briritor.Extensions.Core.JobSchedule
                         {
                             eventSerialRow.Category = curState;
                         }
-                        else if (EventStates.WAITING.ToString().Equals(curState) && startTime > dbtime)
+                        else if (EventStates.PENDING.ToString().Equals(curState) && startTime > dbtime)
                         {
                             eventSerialRow.Category = curState;
                         }
@@ -631,7 +631,7 @@ namespace Briritor.Extensions.Core.JobSchedule
                                 }
                                 else
                                 {
-                                    if (curState.ToEnum<EventStates>().Equals(EventStates.COMPLETED))
+                                    if (curState.ToEnum<EventStates>().Equals(EventStates.FINISHED))
                                     {
                                         ArrayExtensions.RemoveObject(renderTextRow.Rows, eventSerialRow);
                                     }
@@ -801,7 +801,7 @@ namespace Briritor.Extensions.Core.JobSchedule
                         jobScheduleInfo.WkEvents.Add(wakeupEventInfo);
                         jobScheduleInfo.Include = true;
                     }
-                    else if (!EventStates.COMPLETED.ToString().Equals(strState))
+                    else if (!EventStates.FINISHED.ToString().Equals(strState))
                     {
                         jobScheduleInfo.WkEvents.Add(wakeupEventInfo);
                         jobScheduleInfo.Include = true;
@@ -865,7 +865,7 @@ namespace Briritor.Extensions.Core.JobSchedule
                         {
                             jobScheduleInfo.Failed = jobScheduleInfo.Failed + 1;
                         }
-                        else if (EventStates.COMPLETED.ToString().Equals(strState))
+                        else if (EventStates.FINISHED.ToString().Equals(strState))
                         {
                             jobScheduleInfo.Success = jobScheduleInfo.Success + 1;
                         }
@@ -1021,7 +1021,7 @@ namespace Briritor.Extensions.Core.JobSchedule
                         jobScheduleInfo.WkEvents.Add(wakeupEventInfo);
                         jobScheduleInfo.Include = true;
                     }
-                    else if (!EventStates.COMPLETED.ToString().Equals(strState))
+                    else if (!EventStates.FINISHED.ToString().Equals(strState))
                     {
                         jobScheduleInfo.WkEvents.Add(wakeupEventInfo);
                         jobScheduleInfo.Include = true;
@@ -1073,7 +1073,7 @@ namespace Briritor.Extensions.Core.JobSchedule
                         {
                             jobScheduleInfo.Failed = jobScheduleInfo.Failed + 1;
                         }
-                        else if (EventStates.COMPLETED.ToString().Equals(strState))
+                        else if (EventStates.FINISHED.ToString().Equals(strState))
                         {
                             jobScheduleInfo.Success = jobScheduleInfo.Success + 1;
                         }
@@ -1219,7 +1219,7 @@ namespace Briritor.Extensions.Core.JobSchedule
                         jobScheduleInfo.WkEvents.Add(wakeupEventInfo);
                         jobScheduleInfo.Include = true;
                     }
-                    else if (!EventStates.COMPLETED.ToString().Equals(strState))
+                    else if (!EventStates.FINISHED.ToString().Equals(strState))
                     {
                         jobScheduleInfo.WkEvents.Add(wakeupEventInfo);
                         jobScheduleInfo.Include = true;
@@ -1270,7 +1270,7 @@ namespace Briritor.Extensions.Core.JobSchedule
                         {
                             jobScheduleInfo.Failed = jobScheduleInfo.Failed + 1;
                         }
-                        else if (EventStates.COMPLETED.ToString().Equals(strState))
+                        else if (EventStates.FINISHED.ToString().Equals(strState))
                         {
                             jobScheduleInfo.Success = jobScheduleInfo.Success + 1;
                         }
@@ -1330,7 +1330,7 @@ namespace Briritor.Extensions.Core.JobSchedule
                     jobScheduleInfo.WkEvents.Add(wakeupEventInfo);
                     jobScheduleInfo.Include = true;
                 }
-                else if (!EventStates.COMPLETED.ToString().Equals(strState))
+                else if (!EventStates.FINISHED.ToString().Equals(strState))
                 {
                     jobScheduleInfo.WkEvents.Add(wakeupEventInfo);
                     jobScheduleInfo.Include = true;
@@ -1378,7 +1378,7 @@ namespace Briritor.Extensions.Core.JobSchedule
                     {
                         jobScheduleInfo.Failed = jobScheduleInfo.Failed + 1;
                     }
-                    else if (EventStates.COMPLETED.ToString().Equals(strState))
+                    else if (EventStates.FINISHED.ToString().Equals(strState))
                     {
                         jobScheduleInfo.Success = jobScheduleInfo.Success + 1;
                     }
@@ -1942,7 +1942,7 @@ namespace Briritor.Extensions.Core.JobSchedule
         {
             string msg = "Event terminated by RestartEvents";
             // The state and message are written directly to the event row.
-            string strSql = $"UPDATE ALFA_EVENT_BUS SET STATE = '{EventStates.STOPPED}'," +
+            string strSql = $"UPDATE ALFA_EVENT_BUS SET STATE = '{EventStates.CANCELED}'," +
                 $" MESSAGE='{msg}' " +
                 $" WHERE REFSTR='{eventRef.ToString()}'";
             aCntx.ModelSource.DB.ExecuteSql(strSql);

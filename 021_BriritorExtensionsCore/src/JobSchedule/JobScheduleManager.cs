@@ -175,7 +175,7 @@ namespace Briritor.Extensions.Core.JobSchedule
             if (JSUtility.HasError(ev))
             {
                 string eventName = ev.Name;
-                if (ev.EventType == AlfaCore.Events.EventTypes.PendingEvent)
+                if (ev.EventType == AlfaCore.Events.EventTypes.WAKEUP)
                 {
                     // For a pending event the event's own name is replaced by the base object's
                     // "Name" value.
@@ -280,7 +280,7 @@ namespace Briritor.Extensions.Core.JobSchedule
                     FileHelper.WriteLogs(string.Format("RestartEvents:JobSchedule wakeup event:'{0}'.", exeEvent.Reference), Cntx.LogWriter, AlfaLogEntryType.Debug, null);
                     RestartJobSchedulerEvent(exeEvent.BaseObject, row.Reference);
                 }
-                else if (exeEvent.TriggerType == EventTriggerTypes.Triggered)
+                else if (exeEvent.TriggerType == EventTriggerTypes.JOB_SCHEDULER)
                 {
                     // A triggered event's base object is itself an event, so one more read is
                     // needed to reach the job schedule behind it. Triggered events whose parent is

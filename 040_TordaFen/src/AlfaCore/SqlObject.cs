@@ -23,10 +23,6 @@ namespace AlfaCore
         Ascending = 0,
         Descending = 1,
         None = 2,
-        Asc = Ascending,
-        Desc = Descending,
-        /// Names that the callers use for Ascending, Descending and None.
-        soAscending = Ascending, ASC = Ascending, SqlSortOrderAsc = Ascending, DESC = Descending, NONE = None,
     }
 
     public enum SqlStringCase
@@ -34,7 +30,5 @@ namespace AlfaCore
         DontCare = 0,
         Upper = 1,
         Lower = 2,
-        /// Names that the callers use for DontCare.
-        Unspecified = DontCare,
     }
 }

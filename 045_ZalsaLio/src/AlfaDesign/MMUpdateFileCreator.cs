@@ -365,7 +365,7 @@ namespace AlfaDesign
 						cbxSaveEvents.Enabled = mm.EventManager.EventTemplates.Count > 0;
 
 						cbxResourceBundles.Checked = mmInfo.ContainsResourceBundles || mmInfo.ContainsGlobalFilterParams || mmInfo.ContainsUIGroups || mmInfo.ContainsUIThemes;
-						cbxResourceBundles.Enabled = mm.ResourceBundleMgr.ResourceBundleSets.Count > 0 || mm.GlobalFilterParamMgr.GlobalFilterParametersDef.Count > 0 || mm.UIThemeManager.StyleGroups.Count > 0 || mm.UIThemeManager.Themes.Count > 0;
+						cbxResourceBundles.Enabled = mm.ModelSource.ResourceBundleManager.ResourceBundleSets.Count > 0 || mm.ModelSource.GlobalFilterManager_design.GlobalFilterParametersDef.Count > 0 || mm.ModelSource.ThemeManager.StyleGroups.Count > 0 || mm.ModelSource.ThemeManager.Themes.Count > 0;
 
 						cbxSaveDataWorkbenches.Checked = mmInfo.ContainsDataWorkbenches;
 						cbxSaveDataWorkbenches.Enabled = false;
@@ -388,7 +388,7 @@ namespace AlfaDesign
 
                         // In any other master mode the checkboxes keep their designer defaults and
                         // stay editable.
-                        if (_masterUpdateMode == MasterUpdateModes.All)
+                        if (_masterUpdateMode == MasterUpdateModes.CompleteUpdates)
 						{
 							chkListTags.Visible = false;
 							labelListTags.Visible = false;
@@ -944,9 +944,9 @@ namespace AlfaDesign
 				// Allgemeine Infos
 				if (this._mode == AlfaMMUpdateInfo.Modes.Standard) {
 					if (this.cbxSaveConfigBaseObjects.Checked) {
-						this.mmInfo.Type = AlfaMetaModelInfo.Types.Basic;
+						this.mmInfo.Type = AlfaMetaModelInfo.Types.StandardAndConfig;
 					} else {
-						this.mmInfo.Type = AlfaMetaModelInfo.Types.Class;
+						this.mmInfo.Type = AlfaMetaModelInfo.Types.StandardAndConfig;
 					}
 
 					// Standard updates always carry the class and presentation model. The checkbox

@@ -79,7 +79,7 @@ namespace AlfaDesign
                         // Outside design mode, usage, button and page creation are offered only
                         // for content areas that are not private and are at version V2. The
                         // designer and copy entries below are offered in every mode.
-                        if (IsDesignMode || (!((AlfaObjectDef)objectView).IsPrivate && objectView.Version == AlfaObjectViewDef.Versions.V2))
+                        if (IsDesignMode || (!((AlfaObjectDef)objectView).IsPrivate && objectView.Version == AlfaObjectViewDef.Versions.V110))
                         {
                             cMenu.Add(Tr.Translate("Show Usage..."), CmShowObjectUsage);
                             cMenu.AddSeparator();
@@ -701,7 +701,7 @@ namespace AlfaDesign
             {
                 // Only adaptive card widgets have variables to rescan. Other widget types get no
                 // entry from this block.
-                if(aWidget.Type == AlfaWidget.Types.AdaptiveCard)
+                if(aWidget.Type == AlfaWidget.Types.Card)
                 {
                     cMenu.Add(Tr.Translate("Rescan Adaptive Card Variables.."), CmRescanWidgetItems);
                     cMenu.AddSeparator();
@@ -966,18 +966,18 @@ namespace AlfaDesign
                     // An unlisted event type gets no entry, but the separator is still added.
                     switch (actArray.EventType)
                     {
-                        case WizardActionEventType.AfterEnterEvent:
+                        case WizardActionEventType.StepEntered:
                             entry = new AlfaUniEntry("newWizardOnEnterStepAction", Tr.Translate("New Action on Entered Step..."), null, false);
                             entry.Handler += CmNewWizardOnEnterStepAction;
                             cMenu.AddEntry(entry);
                             break;
 
-                        case WizardActionEventType.AfterExitEvent:
+                        case WizardActionEventType.StepExited:
                             entry = new AlfaUniEntry("newWizardOnExitStepAction", Tr.Translate("New Action on Exited Step..."), null, false);
                             entry.Handler += CmNewWizardOnExitStepAction;
                             cMenu.AddEntry(entry);
                             break;
-                        case WizardActionEventType.AfterCancelEvent:
+                        case WizardActionEventType.StepCanceled:
                             entry = new AlfaUniEntry("newWizardOnCancelStepAction", Tr.Translate("New Action on Cancelled Step..."), null, false);
                             entry.Handler += CmNewWizardOnCancelStepAction;
                             cMenu.AddEntry(entry);
@@ -1494,7 +1494,7 @@ namespace AlfaDesign
 
                 // Testing is offered only for SQL WHERE conditions that have non-blank content to
                 // run.
-                if (aCon.Type == AlfaConditionDef.Types.SQLWhere && !string.IsNullOrWhiteSpace(aCon.Content))
+                if (aCon.Type == AlfaConditionDef.Types.Report && !string.IsNullOrWhiteSpace(aCon.Content))
                 {
                     cMenu.Add(Tr.Translate("Test Condition..."), CmTestCondition);
                 }

@@ -324,7 +324,7 @@ namespace ZendeLin.Expand
         /// </summary>
         public void CmSaveChangesByDate(PresentationEvent ev)
         {
-            CreateEditEvent(ev, "CmSaveChangesByDate", "SaveChangesByDate", DefaultEditorType.EditString);
+            CreateEditEvent(ev, "CmSaveChangesByDate", "SaveChangesByDate", DefaultEditorType.Textual);
 
             tmpInstance.PutValue("Date", DateTime.Today); 
         }
@@ -359,7 +359,7 @@ namespace ZendeLin.Expand
         /// </summary>
         public void CmManageAppExplorers(PresentationEvent ev)
         {
-            CreateEditEvent(ev, "CmManageAppExplorers", "PM_Multi_Selector", DefaultEditorType.EditString);
+            CreateEditEvent(ev, "CmManageAppExplorers", "PM_Multi_Selector", DefaultEditorType.Textual);
             AlfaExplorerDefArray defs = ModelSource.ViewManager.Explorers;
             // This sorts the view manager's own explorer array in place, not a copy, so the order
             // stays changed after the dialog closes.
@@ -495,7 +495,7 @@ namespace ZendeLin.Expand
         /// </summary>
         public AlfaExplNode CreateClassSettingsNode(AlfaExplNode aParentNode, AlfaClassSettings aDef, object aSelObj)
         {
-            if (IsDesignLightMode && (aDef.Visibility == Visibility.InternalOnly))
+            if (IsDesignLightMode && (aDef.Visibility == Visibility.Private))
                 return null;
             AlfaExplNode node = aParentNode.CreateNode(aDef.Name) as AlfaExplNode;
             node.Tag = aDef;
@@ -569,7 +569,7 @@ namespace ZendeLin.Expand
         /// </summary>
         public AlfaExplNode CreateWizardNode(AlfaExplNode aParentNode, AlfaWizardDef aDef, object aSelObj)
         {
-            if (IsDesignLightMode && (aDef.Visibility != Visibility.Everywhere))
+            if (IsDesignLightMode && (aDef.Visibility != Visibility.All))
                 return null;
             AlfaViewManager aVM = ms.ViewManager;
             AlfaExplNode node = aParentNode.CreateNode(aDef.Name) as AlfaExplNode;

@@ -216,7 +216,7 @@ namespace Briritor.Extensions.Core.ChatBot.FacetSearch
             newSearch.ResultDataset = CreateCardsViewDataSet(reports);
 
             newSearch.ReportDef = new CardsViewReportDef();
-            newSearch.ReportDef.ControlLayout = AlfaPresentationCardsView.LayoutType.OneLineCardV;
+            newSearch.ReportDef.ControlLayout = AlfaPresentationCardsView.LayoutType.Stack;
             newSearch.ReportDef.CardWidth = 300;
             newSearch.ReportDef.ApplyCommonContainerSkin = true;
             newSearch.ReportDef.MaxValueItemWidth = 250;
@@ -362,7 +362,7 @@ namespace Briritor.Extensions.Core.ChatBot.FacetSearch
             foreach(SearchFacet sf in facets)
             {
                 Facet f = new Facet(sf.Caption);
-                f.Type = FacetType.IncludeExclude;
+                f.Type = FacetType.Multiselect;
                 f.Id = AlfaGuid.New();
 
 

@@ -42,9 +42,7 @@ namespace AlfaCore.DataQualityRules
            [Description("Assigned Owning Organization")]
            AssignedOwningOrganization = 1,
            [Description("Assigned Capabilities")]
-           AssignedCapabilities = 2,
-           /// Names that the callers use for the notification targets.
-           ROLETYPE = DirectObjectRoles, ORGAUNIT = AssignedOwningOrganization, DOMAIN = AssignedCapabilities,
+           AssignedCapabilities = 2
         }
 
         private Hashtable violatedDataQualityRulesHash = new Hashtable();
@@ -56,8 +54,6 @@ namespace AlfaCore.DataQualityRules
             Hint,
             Warning,
             Error,
-            /// Names that the callers use for Error, Warning, Hint and None.
-            Critical = Error, Serious = Warning, Information = Hint, unknown = None,
         }
 
         static Lazy<AlfaEnum>? _severityEnumCollection;

@@ -70,8 +70,6 @@ namespace AlfaCore.DataWorkbench
 			FromUpToDown = 0, // from parent to child
 			FromDownToUp = 1,  // from child to parent
 			UpToDown = 2,
-			/// No meaning readable from the callers: FromUpToDown (0).
-			ByReference = FromUpToDown,
 		}
 					
 		public RelationalConnectionTypes RelationalConnectionType { get; set; }
@@ -93,7 +91,7 @@ namespace AlfaCore.DataWorkbench
 		public void SetToPublicVisible()
 		{
 			this.Accessibility = AlfaAccessibility.Public;
-			this.Visibility = Visibility.visible;
+			this.Visibility = Visibility.Visible;
 
 			foreach (var subEntry in SubEntries)
 			{
@@ -148,7 +146,7 @@ namespace AlfaCore.DataWorkbench
 			// Missing attributes default to System accessibility, visible, visualised and
 			// FromUpToDown.
 			this.Accessibility = XmlSerializableUtils.GetEnum<AlfaAccessibility>(reader, "Accessibility", AlfaAccessibility.System);
-			this.Visibility = XmlSerializableUtils.GetEnum<Visibility>(reader, "Visibility", Visibility.visible);
+			this.Visibility = XmlSerializableUtils.GetEnum<Visibility>(reader, "Visibility", Visibility.Visible);
 
 			// Attribute reads may leave the reader on an attribute node; IsEmptyElement is only
 			// correct on the element node.
