@@ -50,7 +50,7 @@ namespace SolnoLor.Controllers {
                     sb.Clear();
                     sb.AppendLine(Tr.Translate("No access to MonitoringAPI REST API endpoint."));
                 }
-                else if (!ms.RestUser.RestUsage.HasAccess(RestEndPointMethods.Get)) {
+                else if (!ms.User.RestUsage.HasAccess(RestEndPointMethods.Get)) {
                     res.State = "Error";
                     sb.Clear();
                     sb.AppendLine(Tr.Translate("No access to MonitoringAPI REST API endpoint."));

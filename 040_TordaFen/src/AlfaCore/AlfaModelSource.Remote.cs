@@ -13,5 +13,31 @@ namespace AlfaCore
 		{
 			return false;
 		}
+
+		AlfaServerBridge appServerBridge;
+
+		/// <summary>
+		/// Connects this model source to the application server of the given server alias (the
+		/// monitor checks the server this way). The bridge is kept only once the connection stands;
+		/// CloseServerConnection ends it.
+		/// </summary>
+		public void OpenServerConnection(AlfaMSAlias aServerAlias)
+		{
+			AlfaServerBridge bridge = new AlfaServerBridge(this);
+			bridge.ConnectServer(aServerAlias);
+			appServerBridge = bridge;
+		}
+
+		/// <summary>
+		/// Ends the connection OpenServerConnection made; without one it does nothing.
+		/// </summary>
+		public void CloseServerConnection()
+		{
+			if (appServerBridge == null)
+				return;
+			AlfaServerBridge bridge = appServerBridge;
+			appServerBridge = null;
+			bridge.Disconnect();
+		}
 	}
 }
