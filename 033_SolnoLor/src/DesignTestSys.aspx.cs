@@ -23,7 +23,7 @@ namespace SolnoLor
             AlfaHtmlOperation op = new AlfaHtmlOperation();
             op.Parse(Request.Url.Query, AlfaWebApplication.MainMS);
 
-            if (op.Type == AlfaAtom.AlfaDesignCommand)
+            if (op.Type == PresentationEventType.Design_System)
             {
                 switch (op.Target)
                 {

@@ -69,7 +69,7 @@ namespace SolnoLor.SAML
             catch (SAMLErrorStatusException exInner)
             {
                 LogHelper.WriteError(LogSubjects.SSO, "AssertionConsumerService, User Session ID : " + sessionIdSAML + ", SAML Exception " + exInner.Message, exInner);
-                AlfaException exTmp = new AlfaException(ErrorCode.SolutionError, Tr.Translate("Error in communication with SSO system, see log for detailed message"));
+                AlfaException exTmp = new AlfaException(AlfaError.USER_LOGIN_FAILED_TECHERROR, Tr.Translate("Error in communication with SSO system, see log for detailed message"));
                 SystemError.RedirectToErrorPage(Response, exTmp, true);
                 return;
             }
@@ -81,7 +81,7 @@ namespace SolnoLor.SAML
             catch (Exception exOuter)
             {
                 LogHelper.WriteError(LogSubjects.SSO, "AssertionConsumerService, User Session ID : " + sessionIdSAML + ", " + exOuter.Message, exOuter);
-                AlfaException exTmp = new AlfaException(ErrorCode.SolutionError, Tr.Translate("General Error in communication with SSO system, see log for detailed message"));
+                AlfaException exTmp = new AlfaException(AlfaError.USER_LOGIN_FAILED_TECHERROR, Tr.Translate("General Error in communication with SSO system, see log for detailed message"));
                 SystemError.RedirectToErrorPage(Response, exTmp, true);
                 return;
             }
@@ -173,7 +173,7 @@ namespace SolnoLor.SAML
             else
             {
                 LogHelper.WriteError(LogSubjects.SSO, "SSO, User Session ID : " + sessionIdSAML + ", UserName is empty");
-                AlfaException exTmp = new AlfaLoginException(ErrorCode.LoginError, Tr.Translate("SSO UserName is empty."), "");
+                AlfaException exTmp = new AlfaLoginException(AlfaError.USER_SSO_FA_NAME_NOTDEFINED, Tr.Translate("SSO UserName is empty."), "");
                 SystemError.RedirectToErrorPage(Response, exTmp, true);
             }
         }
