@@ -7,6 +7,8 @@ using System.Web;
 using QuanoLix;
 using QuanoLix.Browser;
 using QuanoLix.Utilities;
+using QuanoLix.Cryptography;
+using ObveVo;
 using SolnoLor.Common;
 using AlfaCore;
 using TelbeVo;
@@ -252,7 +254,7 @@ namespace SolnoLor
             var sessionModelSource = subSession.ModelSource;
             sessionModelSource.SetDataCulture(ctxData.DataCulture);
             sessionModelSource.SetMMCulture(ctxData.MMCulture);
-            var script = AjaxReflection.AjaxReflectionMap.GetClienAssignContentProviderScript(typeof(PubSourceContentProvider));
+            var script = TelbeVo.AjaxReflection.AjaxReflectionMap.GetClienAssignContentProviderScript(typeof(PubSourceContentProvider));
             AddContentObject("", null, script);
         }
 
