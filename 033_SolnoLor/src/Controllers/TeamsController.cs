@@ -212,7 +212,7 @@ namespace SolnoLor.Controllers {
                         try {
                             LogHelper.WriteDebug(LogSubjects.REST, "Creating Visitor MS for Teams user " + incomingActivity.From.Id);
                             ms = CreateModelSource(RestEndPoints.BookmarkAttributesAPI_v10_15);
-                            ms.RestUser.RestUsage.SetAccess(RestEndPointMethods.UseBookmarkFilter, true);
+                            ms.User.RestUsage.SetAccess(RestEndPointMethods.UseBookmarkFilter, true);
                         }
                         catch (Exception ex) {
                             LogHelper.WriteError(LogSubjects.REST, "TeamsController.GetResponseActivity - " + ex.Message, ex);
