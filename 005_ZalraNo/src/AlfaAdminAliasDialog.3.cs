@@ -438,9 +438,9 @@ namespace ZalraNo
 		private void EnableStorageTypeControls()
 		{
 			DocStorageType type = StorageTypeComboItems.GetTypeByItemString((string)this.cmbDocStorageType.SelectedItem);
-			this.edtDocStoragePath.Enabled = type != DocStorageType.Briritor;
-			this.btnBrowseDocStoragePath.Enabled = type == DocStorageType.FileSystem;
-			if (type == DocStorageType.Briritor)
+			this.edtDocStoragePath.Enabled = type != DocStorageType.InternalStorage;
+			this.btnBrowseDocStoragePath.Enabled = type == DocStorageType.ExternalFileSystem;
+			if (type == DocStorageType.InternalStorage)
 			{
 				this.edtDocStoragePath.Text = "";
 			}
@@ -503,7 +503,7 @@ namespace ZalraNo
 			httpVariable.Enabled = false;
 			switch (aMode)
 			{
-				case AuthenticationModes.External:
+				case AuthenticationModes.ExternalSource:
 					authenticationExtSrc.Enabled = true;
 					authenticationSiteClient.Enabled = true;
 					authenticationSiteServer.Enabled = false;
@@ -513,16 +513,16 @@ namespace ZalraNo
 						authenticationSiteClient.Checked = true;
 					}
 					break;
-				case AuthenticationModes.HTTPVariable:
+				case AuthenticationModes.SSO_Portal:
 					httpVariable.Enabled = true;
 					break;
-				case AuthenticationModes.ClientCertificate:
+				case AuthenticationModes.SSO_Certificates:
 					certFormat.Enabled = true;
 					certAttr.Enabled = true;
 					certPrefix.Enabled = true;
 					certSuffix.Enabled = true;
 					break;
-				case AuthenticationModes.Redirect:
+				case AuthenticationModes.SSO_FederatedAuthentication:
 					edtRequestCredentialsUrl.Enabled = true;
 					break;
 			}
@@ -553,9 +553,9 @@ namespace ZalraNo
 		private void EnableActualizationControls(Authentication.ActualizationModes aMode)
 		{
 			actualizationExtSrc.Enabled = false;
-			if (aMode != Authentication.ActualizationModes.Internal)
+			if (aMode != Authentication.ActualizationModes.None)
 			{
-				if (aMode == Authentication.ActualizationModes.External)
+				if (aMode == Authentication.ActualizationModes.ExternalSource)
 				{
 					actualizationExtSrc.Enabled = true;
 					actualizationSiteClient.Enabled = false;
@@ -748,7 +748,7 @@ namespace ZalraNo
 				return;
 			}
 
-			txtTrackPresUsageConn.Enabled = type.Object == PresentationUsageManager.StorageTypes.Database;
+			txtTrackPresUsageConn.Enabled = type.Object == PresentationUsageManager.StorageTypes.LocalDB;
 			cbxArchiveRestorePresUsage.Enabled = true;
         }
     }

@@ -44,7 +44,7 @@ namespace Briritor.Extensions.APIIntegration
                 Cntx = aCntx,
                 OAS = GetOpenApiDocument(aCntx, fileInfo),
                 RPXml = GetResponseProcessXML(aCntx, "AzureDevOpsServicesRPConfig"),
-                ReportCategory = MMUseCaseManager.UseCases.APIReport,
+                ReportCategory = MMUseCaseManager.UseCases.GenericOASIntegration,
                 FileInfo = fileInfo
             };
             return apiCntx;
@@ -853,16 +853,16 @@ namespace Briritor.Extensions.APIIntegration
                         attribute.Type =AttributeType.Text;
                         break;
                     case AlfaValueType.Numeric:
-                        attribute.Type = AttributeType.Double;
+                        attribute.Type = AttributeType.Real;
                         break;
                     case AlfaValueType.Real:
-                        attribute.Type = AttributeType.Int32;
+                        attribute.Type = AttributeType.Integer;
                         break;
                     case AlfaValueType.Reference:
-                        attribute.Type = AttributeType.Object;
+                        attribute.Type = AttributeType.Reference;
                         break;
                     case AlfaValueType.Array:
-                        attribute.Type = AttributeType.Dropdown;
+                        attribute.Type = AttributeType.Select;
                         // For a list parameter, the default value holds the choices of the
                         // drop-down.
                         var array = param.DefaultValue.ToStringArray();
@@ -1161,7 +1161,7 @@ namespace Briritor.Extensions.APIIntegration
         /// <returns></returns>
         public static AlfaDataSet GetAPIReports(IAlfaContext aCntx, MMUseCaseManager.UseCases apiReportCategory)
         {  
-            AlfaStrArray categories = MMUseCaseManager.GetCategories(aCntx.ModelSource, apiReportCategory, MMUseCaseManager.Scopes.Page);
+            AlfaStrArray categories = MMUseCaseManager.GetCategories(aCntx.ModelSource, apiReportCategory, MMUseCaseManager.Scopes.Report);
             return AlfaReportExtensions.GetReports(aCntx, categories).GetReportDataSet(); 
         }
 
@@ -2640,11 +2640,11 @@ namespace Briritor.Extensions.APIIntegration
                         // The primary report column is offered for arrays but stays read-only
                         // until a secondary report is chosen. ReFillReportColumns then unlocks it.
                         row.CreateCellInfo((int)ExportReportMappingDataSetColumn.PrimaryReportColumn.Index, dsRange).ReadOnly = true;
-                        row.CreateCellInfo(ExportReportMappingDataSetColumn.SecondaryReport.Index, dsReports).ValueChangeBehaviour = DsInfoBase.ValueChangeAction.ResetCellInformation;
+                        row.CreateCellInfo(ExportReportMappingDataSetColumn.SecondaryReport.Index, dsReports).ValueChangeBehaviour = DsInfoBase.ValueChangeAction.None;
 
                         break;
                     default:
-                        row.CreateCellInfo(ExportReportMappingDataSetColumn.ParameterReportColumn.Index, dsRange).ValueChangeBehaviour = DsInfoBase.ValueChangeAction.ResetCellInformation;
+                        row.CreateCellInfo(ExportReportMappingDataSetColumn.ParameterReportColumn.Index, dsRange).ValueChangeBehaviour = DsInfoBase.ValueChangeAction.None;
                         if (row.Parent == null)
                             strPath = strPath + "." + strShemaParameterName;
                         else

@@ -58,7 +58,7 @@ namespace SolnoLor
 						{
 							//New session
 							if (oper.Type == PresentationEventType.DesignCustomizeApplication)
-								this.appClientType = AppClientType.Web;
+								this.appClientType = AppClientType.Standard;
 							else
 								this.appClientType = AppClientType.Design;
 						}
@@ -68,7 +68,7 @@ namespace SolnoLor
 							// an application run switches it to Web, so a Runtime run from a
 							// design page still renders as the web client.
 							if (oper.Type == PresentationEventType.DesignCustomizeApplication)
-								this.appClientType = AppClientType.Web;
+								this.appClientType = AppClientType.Standard;
 							else
 								this.appClientType = subsession.AppClientType;
 						}
@@ -345,7 +345,7 @@ namespace SolnoLor
             if (!String.IsNullOrEmpty(errorState.Guid))
             {
                 string errorTxt = AlfaErrorManager.GetErrorText(errorState);
-                mes = new EventMessage(errorTxt, MessageType.Global, MessageBoxButtons.OK);
+                mes = new EventMessage(errorTxt, MessageType.Error, MessageBoxButtons.OK);
             }
             else
             {
@@ -722,7 +722,7 @@ namespace SolnoLor
 			{
 				switch (sTemplate.Type)
 				{
-					case AlfaWorkflowStepTemplate.Types.Screen:
+					case AlfaWorkflowStepTemplate.Types.Editor:
 						AlfaHtmlOperation oper = new AlfaHtmlOperation();
 						// A synthetic query is built so the editor path can be reused with the
 						// step's view as its target.
@@ -739,7 +739,7 @@ namespace SolnoLor
 						rOper.Parse("?Design_CustomizeReport=" + sTemplate.View, App.ModelSource);
 						CustomizeReport(rOper, sTemplate.ViewScheme, AlfaViewTestMode.CustomizeWFView);
 						break;
-					case AlfaWorkflowStepTemplate.Types.ObjectView:
+					case AlfaWorkflowStepTemplate.Types.Navigate:
 						AlfaHtmlOperation oOper = new AlfaHtmlOperation();
 						oOper.Parse("?Design_CustomizeObjectView=" + sTemplate.View, App.ModelSource);
 						CustomizeObjectView(oOper, sTemplate.ViewScheme, AlfaViewTestMode.CustomizeWFView);

@@ -37,9 +37,7 @@ namespace QuanoLix
 	{
 		Above,
 		On,
-		Below,
-		/// No meaning readable from the callers: these names map to the neutral Above.
-		Right = Above,
+		Below
 	}
 
 	/// <summary>
@@ -63,10 +61,7 @@ namespace QuanoLix
 		File,
 		SerialNumber,
 		Thumbprint,
-		SubjectName,
-		/// Names that the callers use for the existing store types.
-		CertificateFile = File, CertificateStore_SerialNumber = SerialNumber,
-		CertificateStore_Thumbprint = Thumbprint, CertificateStore_SubjectName = SubjectName,
+		SubjectName
 	}
 
 	public enum CheckBoxStyle
@@ -81,9 +76,6 @@ namespace QuanoLix
 		Check = 7,
 		AsCheckBox = 8,
 		RadioButton = 9,
-		Checkbox = CheckBox,
-		/// Names that the callers use for Switch.
-		TOGGLE_BUTTON = Switch,
 		/// New members: kinds of their own that the callers name and no existing member holds.
 		Drop = 10,
 	}
@@ -100,7 +92,6 @@ namespace QuanoLix
         Static = 4,
         None = 5,
         DISTRIBUTED = 6,
-        NONE = None,
         /// New members: kinds of their own that the callers name and no existing member holds.
         ifExists = 7,
     }
@@ -149,9 +140,6 @@ namespace QuanoLix
         ALL = 16,
         FromSpace = 17,
         CreateEmpty = 18,
-        Single = SingleSelection,
-        SELECTED = Selection,
-        Base = BaseInstance,
 
     }
 
@@ -222,8 +210,6 @@ namespace QuanoLix
         Center,
         ReplaceDefault,
         Top = 4,
-        /// Names that the callers use for ReplaceDefault.
-        OnlyCustomLogo = ReplaceDefault,
         /// New members: kinds of their own that the callers name and no existing member holds.
         ClientBrowser = 5, DropdownMenu = 6, LoginScreen = 7, RightsAndLogin = 8,
     }
@@ -265,8 +251,6 @@ namespace QuanoLix
         [Description("No Access")]
         NoAccess,
         None = 3,
-        /// Names that the callers use for Undefined.
-        Inherited = Undefined, Inherit = Undefined,
     }
 
     public enum DatabaseAccessMode
@@ -278,10 +262,6 @@ namespace QuanoLix
         Write = 4,
         ReadWrite = 5,
         CachedOnly = 6,
-        /// Names that the callers use for ReadWrite.
-        Standard = ReadWrite, ReadAndWrite = ReadWrite,
-        /// No meaning readable from the callers: these names map to the neutral Restricted.
-        Savebase = Restricted, Briritor = Restricted,
     }
 
     /// <summary>
@@ -298,8 +278,6 @@ namespace QuanoLix
         CaseInsensitive,
         Unknown = 3,
         Insensitive = 4,
-        /// Names that the callers use for the existing settings.
-        NotSet = Unspecified, Sensitive = CaseSensitive,
     }
 
     /// <summary>
@@ -313,8 +291,6 @@ namespace QuanoLix
         Anonymization,
         NoOp = 4,
         AliasUpdate = 5,
-        /// Names that the callers use for None (no operation known).
-        DboUnknown = None,
     }
 
     /// <summary>
@@ -339,8 +315,6 @@ namespace QuanoLix
         WizardStep = 2,
         DecisionTree_IntellectorAuthoring = 3,
         Stereotype = 4,
-        /// No meaning readable from the callers: these names map to the neutral StereotypeSelector.
-        Description = StereotypeSelector, InsertionDecision = StereotypeSelector,
     }
 
     /// <summary>
@@ -368,13 +342,6 @@ namespace QuanoLix
         ST_RETIRED = 6,
         ST_NEW = 7,
         Activated = 8,
-        ACTIVE = Active,
-        /// Names that the callers use for the existing states.
-        Free = Plan, inPlan = Plan, planned = Plan, New = Plan, Open = Plan, PreRelease = Plan,
-        retired = Retired, Inactive = Retired, active = Active, E_DS_ACTIVE = Active, Running = Active,
-        VALID = Active, Forced = Active,
-        /// No meaning readable from the callers: these names map to the neutral Plan.
-        NoTransactionControl = Plan,
     }
 
     /// <summary>
@@ -393,13 +360,8 @@ namespace QuanoLix
         Dialog = 8,
         Default = 9,
         DefEdExistingWindow = 10,
-        /// Names that the callers use for the existing editors.
-        TextBox = Textual, EditString = Textual, Text = Textual, BMDefaultRUDEditor = Default,
-        Assistant = Wizard, Modal = Dialog, UNDEFINED = Undefined,
         /// New members: kinds of their own that the callers name and no existing member holds.
-        ClassSelection = 11, ClassSelector = ClassSelection, ObjectView = 12,
-        /// No meaning readable from the callers: these names map to the neutral Undefined.
-        UPGRADE = Undefined,
+        ClassSelection = 11, ObjectView = 12,
     }
 
     /// <summary>
@@ -478,9 +440,7 @@ namespace QuanoLix
         ArrowAnchor,
         DiamondAnchor,
         RoundAnchor,
-        SquareAnchor,
-        /// Names that the callers use for None (a line end without anchor).
-        NoAnchor = None,
+        SquareAnchor
     }
 
     public enum DiagramLineCapSize
@@ -510,8 +470,6 @@ namespace QuanoLix
         MasterName = 2,
         PrimaryMasterName = 3,
         None = 0,
-        NameOfPrimaryBaseObject = PrimaryMasterName,
-        NameOfBaseObject = MasterName,
     }
 
     /// <summary>
@@ -536,12 +494,6 @@ namespace QuanoLix
         DiagonalGradiant = 15,
         DblstepVerticalBrush = 16,
         DblstepHorizontalBrush = 17,
-        solid = Solid,
-        radial = Radial,
-        /// Names that the callers use for the existing brushes.
-        Plain = Solid, FillColor = Solid,
-        /// New members: kinds of their own that the callers name and no existing member holds.
-        LinearFromState = DefLinear, RadialFromState = DefRadial,
     }
 
     /// <summary>
@@ -556,8 +508,6 @@ namespace QuanoLix
         Proportional = 5,
         ProportionalClip = 6,
         AutoSize = 7,
-        /// Names that the callers use for AutoSize.
-        Size = AutoSize,
     }
 
     /// <summary>
@@ -585,12 +535,8 @@ namespace QuanoLix
         String = 0,
         Integer = 1,
         IntegerValueCaption = 2,
-        /// Names that the callers use for the existing types.
-        IntegerValue = Integer, IntEnum = Integer, StringValue = String, Native = String,
         /// New members: kinds of their own that the callers name and no existing member holds.
         BinaryEnum = 3,
-        /// No meaning readable from the callers: these names map to the neutral String.
-        cDisplayWithWhitespace = String,
     }
 
     public enum ExpandEditModes
@@ -603,17 +549,6 @@ namespace QuanoLix
         Public = 5,
         None = 6,
         Always = 7,
-
-        /// <summary>
-        /// The names the designers' member attributes (EditInExpand) use, each an alias of the
-        /// value the reader (AlfaObjDescriptor) acts on: a name that says not editable, hidden,
-        /// disabled or read-only is None (never editable); one that says editable, write, edit,
-        /// always, yes or both is Always; one with Public is Public, one with Protected is
-        /// Protected; a name whose meaning gives no edit rule is ReadOnly, the zero value, which
-        /// the reader treats as not editable.
-        /// </summary>
-
-         @readonly = None,
     }
 
     /// <summary>
@@ -625,8 +560,6 @@ namespace QuanoLix
         List,
         AlphabetControl,
         Empty,
-        /// Names that the callers use for AlphabetControl (the character list).
-        CharList = AlphabetControl,
     }
 
     /// <summary>
@@ -657,11 +590,8 @@ namespace QuanoLix
         View = 32,
         SingleSource = 64,
         ShowInExpertMode = 128,
-        /// Names that the callers use for the existing flags.
-        FxEdit = DataEntry, FxView = Viewer, Explorer = Viewer, FxAdmin = Expert,
-        Action = Functional,
         /// No meaning readable from the callers: these names map to the neutral 0 (no flag).
-        SwitchOnce = 0, ProfileUse = 0,
+        SwitchOnce = 0,
         /// Analysis (functional expert use) is the combination Functional | Expert: a switch tells it apart from FxAdmin.
         Analysis = Functional | Expert,
     }
@@ -706,10 +636,6 @@ namespace QuanoLix
         Right,
         Unknown = 4,
         ALIGN_CENTER = 5,
-        LEFT = Left,
-        CENTER = Center,
-        /// Names that the callers use for Center.
-        taCenter = Center,
     }
 
 	/// <summary>
@@ -736,10 +662,6 @@ namespace QuanoLix
 		None = 3,
 		Auto = 4,
 		Justify = 5,
-		center = Center,
-		/// Names that the callers use for the existing alignments.
-		Middle = Center, CENTER = Center, HCenter = Center, AlignCenter = Center, HLeft = Left, AlignLeft = Left,
-		LeftAlign = Left, LEFT = Left, HRight = Right, AlignRight = Right, RightAlign = Right, General = Auto,
 	}
 
     /// <summary>
@@ -1523,12 +1445,6 @@ namespace QuanoLix
         DUPLICATE = 131072,
         Save = 262144,
         ACCESS = 524288,
-        EDIT = Edit,
-        DETACH = Detach,
-        DELETE = Delete,
-        CREATE = Create,
-        /// Names that the callers use for the existing operations.
-        Insert = Add, View = Show,
     }
 
     /// <summary>
@@ -1547,12 +1463,8 @@ namespace QuanoLix
         Gecko,
         iPad,
         Android,
-        /// Names that the callers use for the existing browsers.
-        OperaMini = Opera, Firefox = Mozilla,
         /// New members: kinds of their own that the callers name and no existing member holds.
-        Safari = 11, WebSafari = Safari,
-        /// No meaning readable from the callers: these names map to the neutral Legacy.
-        NA = Legacy, Unknown = Legacy,
+        Safari = 11,
     }
 
     /// <summary>
@@ -1565,8 +1477,6 @@ namespace QuanoLix
         Rectangle = 2,
         Polygon = 3,
         SvgShape = 4,
-        /// Names that the callers use for SvgShape.
-        Svg = SvgShape,
     }
 
     /// <summary>
@@ -1600,10 +1510,6 @@ namespace QuanoLix
         //     Błąd.
         Error = 5,
         Best = 2,
-        Standard = Information,
-        Max = Debug,
-        /// Names that the callers use for the existing depths.
-        Infinity = Max, VERBOSE = Debug, High = Best, Normal = Standard, Off = None,
     }
 
     /// <summary>
@@ -1672,12 +1578,9 @@ namespace QuanoLix
         RightsRules = 2251799813685248UL,
         Port = 4503599627370496UL,
 
-        Task = Jobs,
 
         All = ulong.MaxValue,
 
-        /// Names that the callers use for Core (the core, framework and business logic).
-         QuanoLix = Core,
     }
 
     public enum MMContent
@@ -1707,13 +1610,8 @@ namespace QuanoLix
         NoYes = 11,
         None = 9,
         Close = 10,
-        Ok = OK,
-        NoYesCancel = YesNoCancel,
-        /// Names that the callers use for the existing button sets.
-        Default = OK, boOK = OK, AlfaOK = OK, QuestionYesNo = YesNo, YES_NO = YesNo,
         /// One OK button that answers "yes" (the web message form shows it apart from YesNo).
         YesDefault = 13,
-        NoDefault = NoYes,
     }
 
     /// <summary>
@@ -1808,9 +1706,6 @@ namespace QuanoLix
         Horizonatl = 1,
         Vertical = 2,
         Left = 3,
-        /// Names that the callers use for the existing orientations.
-        Horizontal = Horizonatl, oHorizontalLR = Horizonatl, Horisontal = Horizonatl,
-        POOR_Horizontal = Horizonatl, VERTICAL = Vertical, oVerticalLR = Vertical, POOR_Vertical = Vertical,
     }
 
     /// <summary>
@@ -1822,7 +1717,5 @@ namespace QuanoLix
         BMP, GIF, JPEG, PNG, TIFF, EMF, SVG, UNKNOWN = 100,
         Snapshot = 101,
         PNGI = 102,
-        /// Names that the callers use for JPEG.
-        DeferredMngJpg = JPEG,
     }
 }

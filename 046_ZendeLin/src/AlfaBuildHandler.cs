@@ -231,7 +231,7 @@ public class AlfaBuildHandler
 
             scanCompil = scanCompil.GetStandardCompilation();
 
-            const VocFiles exportedVocFiles = VocFiles.CSharp;
+            const VocFiles exportedVocFiles = VocFiles.Voc;
             VocabularyUtils.Export(Ms, scanCompil, trVocs, exportedVocFiles, outputPath, true);
 
 
@@ -346,7 +346,7 @@ public class AlfaBuildHandler
         OpenDatabase(true, false, true);
         try
         {
-            AlfaMetaModelInfo mmInfo = new AlfaMetaModelInfo(AlfaMetaModelInfo.Types.Full);
+            AlfaMetaModelInfo mmInfo = new AlfaMetaModelInfo(AlfaMetaModelInfo.Types.StandardAndConfig);
             mmInfo.ContainsClassModel = true;
             mmInfo.ContainsPresentationModel = true;
             mmInfo.ContainsReports = true;
@@ -401,7 +401,7 @@ public class AlfaBuildHandler
         // Must run after the connection is opened and before the restore manager runs.
         db.BeforeRestoreDatabase();
 
-        AlfaDBRestoreManager restoreMan = new AlfaDBRestoreManager(db, AlfaCore.Design.DeveloperMode.Adif);
+        AlfaDBRestoreManager restoreMan = new AlfaDBRestoreManager(db, AlfaCore.Design.DeveloperMode.Developer);
         restoreMan.Audit = false;
         restoreMan.SqueezeAudit = false;
         restoreMan.IgnoreCaseSensitivity = false;
@@ -422,9 +422,9 @@ public class AlfaBuildHandler
         {
             Version = "11.7",
             ValidUntil = DateTime.Now.AddDays(1),
-            EnvironmentType = FenlaNex.Licensing.General.EnvironmentType.Test,
-            InstanceType = FenlaNex.Licensing.General.InstanceType.Standard,
-            LicensedEnvironment = FenlaNex.Licensing.General.LicenseType.Standard,
+            EnvironmentType = FenlaNex.Licensing.General.EnvironmentType.None,
+            InstanceType = FenlaNex.Licensing.General.InstanceType.None,
+            LicensedEnvironment = FenlaNex.Licensing.General.LicenseType.None,
             CustomerName = "Briritor"
         };
 
@@ -459,7 +459,7 @@ public class AlfaBuildHandler
             // The password check is disabled, so only the alias credentials are needed to start.
             Ms.Start(loginInfo, true, true);
 
-            Ms.CreateExpandManager(AlfaCore.Design.DeveloperMode.None);
+            Ms.CreateExpandManager(AlfaCore.Design.DeveloperMode.Developer);
         }
         else
         {
@@ -513,7 +513,7 @@ public class AlfaBuildHandler
         loginInfo.Alias = alias;
         loginInfo.IsCheckPassword = false;
         ms.Start(loginInfo, true, true);
-        ms.CreateExpandManager(AlfaCore.Design.DeveloperMode.None);
+        ms.CreateExpandManager(AlfaCore.Design.DeveloperMode.Developer);
 
         return ms;
     }

@@ -155,7 +155,7 @@ namespace ZendeLin
         /// </summary>
         public static void CreateExtensionsUpdateFile(AlfaModelSource aMS, string anExtensions, string aTag, string anOutputFile)
         {
-            AlfaMetaModelInfo mmInfo = new AlfaMetaModelInfo(AlfaMetaModelInfo.Types.Selection)
+            AlfaMetaModelInfo mmInfo = new AlfaMetaModelInfo(AlfaMetaModelInfo.Types.StandardAndConfig)
             {
                 ContainsADIFSchemes = true,
                 ContainsClassModel = true,
@@ -400,7 +400,7 @@ namespace ZendeLin
             evtTemplate.AssemblyName = typeof(AlfaMMUpdateManager).Assembly.GetName().Name;
             evtTemplate.ConnectionType = AlfaCore.Events.AEMF_EventTemplate.ConnectionTypes.None;
             evtTemplate.FinishingMode = AlfaCore.Events.AEMF_EventTemplate.FinishingModes.FinishAfterCallback;
-            evtTemplate.State = DefStates.ACTIVE;
+            evtTemplate.State = DefStates.Active;
             evtTemplate.AddOnExecuteMethod("DoUpdateConfigurationEvent");
 
             Dictionary<string, string> parameters = new Dictionary<string, string>();

@@ -92,7 +92,7 @@ namespace ZendeLin
             : base(aGrid, anObj, "Adif Import Event Template", typeof(AlfaConditionDesignTemplate).FullName + "," + MethodInfo.GetCurrentMethod().ReflectedType.Assembly.GetName().Name, true, null)
         {
             // Fields are editable only while the definition is in PreRelease.
-            EnableByState(anObj.State == DefStates.PreRelease);
+            EnableByState(anObj.State == DefStates.Plan);
             EnableByAccesibility();
             EnableByType(anObj.Type);
         }
@@ -205,12 +205,12 @@ namespace ZendeLin
                     SetMemberVisible("Report", true);
                     SetMemberVisible("ResultType", true);
                     break;
-                case AlfaConditionDef.Types.ByExpression:
+                case AlfaConditionDef.Types.Expression:
                     SetMemberVisible("ResultType", true);
                     SetMemberVisible("Content", true);
                     break;
                 // Only assembly conditions expose assembly fields and enable OnExecute.
-                case AlfaConditionDef.Types.ByAssembly:
+                case AlfaConditionDef.Types.Method:
                     SetMemberVisible("ResultType", true);
                     SetMemberVisible("AssemblyName", true);
                     SetMemberVisible("AssemblyClass", true);
@@ -301,7 +301,7 @@ namespace ZendeLin
             {
                 if (this.cats == null)
                 {
-                    this.cats = MMUseCaseManager.GetCategories(ms, MMUseCaseManager.UseCases.Conditions, MMUseCaseManager.Scopes.Reporting);
+                    this.cats = MMUseCaseManager.GetCategories(ms, MMUseCaseManager.UseCases.Conditions, MMUseCaseManager.Scopes.Condition);
                 }
                 // Only reports in the condition use case's reporting categories are offered,
                 // sorted, with a blank first.

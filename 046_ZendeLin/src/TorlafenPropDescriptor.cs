@@ -30,9 +30,9 @@ namespace ZendeLin
         /// </summary>
         private static readonly System.ComponentModel.TypeConverter.StandardValuesCollection _accessRights = new TypeConverter.StandardValuesCollection(new List<PropAccessRight>()
         {
-                PropAccessRight.None,
-                PropAccessRight.ReadOnly,
-                PropAccessRight.WriteOnly
+                PropAccessRight.NoAccess,
+                PropAccessRight.ReadAccess,
+                PropAccessRight.WriteAccess
         });
 
         private readonly AlfaViewManager vm;
@@ -254,7 +254,7 @@ namespace ZendeLin
             var allSelectorNames = new AlfaStrArray();
             var typeInfos = prop.TypeInfo;
             var hasTypeInfos = typeInfos.Any();
-            foreach (var selDef in allSelectors.Where(selDef => isDesign || selDef.Visibility == Visibility.IsPublic))
+            foreach (var selDef in allSelectors.Where(selDef => isDesign || selDef.Visibility == Visibility.Public))
             {
                 var addSelName = true;
                 if (hasTypeInfos && selDef.ClassEntries.Any())
@@ -303,7 +303,7 @@ namespace ZendeLin
             // Both values are taken before the base call changes the property. They are needed
             // afterwards to rename in views and to fix the automated translation list.
             string oldName = alfaProp.Name;    // memory old name
-            bool oldAutoTranslatable = alfaClass.EnableInstanceTranslation && alfaProp.DataTranslation == AlfaProperty.DataTranslatableOption.DataTranslatable;
+            bool oldAutoTranslatable = alfaClass.EnableInstanceTranslation && alfaProp.DataTranslation == AlfaProperty.DataTranslatableOption.ManualAndAutomated;
 
             if (md.Name == "Name")
             {
@@ -362,7 +362,7 @@ namespace ZendeLin
             // Without rich text the limit is 25 characters; with rich text it is 23, and each data
             // culture adds one rich-text column. For example, with 3 cultures, rich text, and
             // translation not yet active, 3 + 3 = 6 new columns are checked against the maximum.
-            if (md.Name == "DataTranslation" && ((AlfaProperty.DataTranslatableOption)aVal) != AlfaProperty.DataTranslatableOption.NotDataTranslatable)
+            if (md.Name == "DataTranslation" && ((AlfaProperty.DataTranslatableOption)aVal) != AlfaProperty.DataTranslatableOption.None)
             {
                 int maxNameLength = 25;
                 string errStr = Tr.Translate("Technical name {0} is too long for property enabled for data translation.");
@@ -381,7 +381,7 @@ namespace ZendeLin
                 // Culture columns are counted only if translation was not already active for this
                 // class and property, because otherwise they are already included in
                 // CalculateDBColumns.
-                if (alfaProp.DataTranslation == AlfaProperty.DataTranslatableOption.NotDataTranslatable || !alfaClass.EnableInstanceTranslation)
+                if (alfaProp.DataTranslation == AlfaProperty.DataTranslatableOption.None || !alfaClass.EnableInstanceTranslation)
                 {
                     newColumns += ms.MultiCultureManager.DataCultures.Count;
                 }
@@ -397,7 +397,7 @@ namespace ZendeLin
             {
                 int maxNameLength = 27;
                 String errStr = Tr.Translate("Technical name {0} is too long for property enabled for rich text.");
-                if (alfaClass.EnableInstanceTranslation && alfaProp.DataTranslation != AlfaProperty.DataTranslatableOption.NotDataTranslatable)
+                if (alfaClass.EnableInstanceTranslation && alfaProp.DataTranslation != AlfaProperty.DataTranslatableOption.None)
                 {
                     maxNameLength -= 4;
                     errStr = Tr.Translate("Technical name {0} is too long for property enabled for data translation and rich text.");
@@ -408,7 +408,7 @@ namespace ZendeLin
                         string.Format(errStr, alfaProp.TechName) + "\r\n" + string.Format(Tr.Translate("{0} characters are allowed"), maxNameLength));
                 }
                 int newColumns = 1;
-                if (alfaClass.EnableInstanceTranslation && alfaProp.DataTranslation != AlfaProperty.DataTranslatableOption.NotDataTranslatable)
+                if (alfaClass.EnableInstanceTranslation && alfaProp.DataTranslation != AlfaProperty.DataTranslatableOption.None)
                 {
                     newColumns += ms.MultiCultureManager.DataCultures.Count;
                 }
@@ -691,7 +691,7 @@ namespace ZendeLin
                 }
                 else
                 {
-                    aProp.DataTranslation = AlfaProperty.DataTranslatableOption.NotDataTranslatable;
+                    aProp.DataTranslation = AlfaProperty.DataTranslatableOption.None;
                     ((AlfaObjPropDescriptor)md).Visible = false;
                 }
             }
@@ -705,7 +705,7 @@ namespace ZendeLin
         protected void RefreshClassAutoTransProperties(bool oldAutoTranslatable, string oldName = null)
         {
             // oldname != null, when property is create or name of existing property is changed
-            bool newAutoTranslatable = alfaClass.EnableInstanceTranslation && alfaProp.DataTranslation == AlfaProperty.DataTranslatableOption.DataTranslatable;
+            bool newAutoTranslatable = alfaClass.EnableInstanceTranslation && alfaProp.DataTranslation == AlfaProperty.DataTranslatableOption.ManualAndAutomated;
             string oldPropName = alfaProp.Name;
             // Nothing is done when the flag is unchanged and there was no rename. A null or empty
             // oldName, or one equal to the current name, counts as no rename.
@@ -747,7 +747,7 @@ namespace ZendeLin
         protected void EnableEncrypted()
         {
             bool enable = (!alfaClass.EnableInstanceTranslation ||
-                alfaProp.DataTranslation == AlfaProperty.DataTranslatableOption.NotDataTranslatable) &&
+                alfaProp.DataTranslation == AlfaProperty.DataTranslatableOption.None) &&
                 alfaProp.Type == AlfaValueType.String;
             if (!enable)
             {
@@ -900,7 +900,7 @@ namespace ZendeLin
                     {
                         EnumerationValuePropertyType valueType;
                         if (alfaProp.Type == AlfaValueType.Enum)
-                            valueType = EnumerationValuePropertyType.IntEnum;
+                            valueType = EnumerationValuePropertyType.Integer;
                         else
                             valueType = EnumerationValuePropertyType.BinaryEnum;
 
@@ -930,9 +930,9 @@ namespace ZendeLin
                     AlfaStrArray enums = new AlfaStrArray();
                     foreach (AlfaEnum alfaEnum in mmm.ModelSource.EnumManager.Enums)
                     {
-                        if (alfaEnum.Visibility == Visibility.IsPublic)
+                        if (alfaEnum.Visibility == Visibility.Public)
                         {
-                            if ((alfaProp.Type == AlfaValueType.Enum && alfaEnum.EnumerationValuePropertyType == EnumerationValuePropertyType.IntEnum) ||
+                            if ((alfaProp.Type == AlfaValueType.Enum && alfaEnum.EnumerationValuePropertyType == EnumerationValuePropertyType.Integer) ||
                                 ((alfaProp.Type == AlfaValueType.EnumSet && alfaEnum.EnumerationValuePropertyType == EnumerationValuePropertyType.BinaryEnum)
                                || (alfaProp.Type != AlfaValueType.Enum && alfaProp.Type != AlfaValueType.EnumSet)))
                             {
@@ -955,7 +955,7 @@ namespace ZendeLin
                 else
                 {
                     mmm.ModelSource.ClassModelManager.PropertyGroups.ForEach(item => {
-                        if (item.Visibility != Visibility.IsPublic)
+                        if (item.Visibility != Visibility.Public)
                             return;
                         propgrpNames.Add(item.Name); });
                 }

@@ -419,7 +419,7 @@ namespace ZendeLin
     {
       // A configuration update file carries env options and reference data only. Every other
       // content flag is switched off, and the tag lists start empty.
-      updateConfigInfo = new AlfaMMUpdateInfo(AlfaMMUpdateInfo.Modes.UpdateConfig, new AlfaMetaModelInfo(AlfaMetaModelInfo.Types.ReferenceData), null);
+      updateConfigInfo = new AlfaMMUpdateInfo(AlfaMMUpdateInfo.Modes.UpdateConfig, new AlfaMetaModelInfo(AlfaMetaModelInfo.Types.Config), null);
       updateConfigInfo.MetaModel = new AlfaMetaModel();
       updateConfigInfo.MetaModelInfo.Filter = IxviDexInfoFilter.Empty;
       updateConfigInfo.MetaModelInfo.ContainsEnvOptions = true;
@@ -512,7 +512,7 @@ namespace ZendeLin
       try
       {
         // Unlike the configuration file, a fresh deployment starts with env options off.
-        updateInfo = new AlfaMMUpdateInfo(AlfaMMUpdateInfo.Modes.UpdateConfig, new AlfaMetaModelInfo(AlfaMetaModelInfo.Types.ReferenceData), null);
+        updateInfo = new AlfaMMUpdateInfo(AlfaMMUpdateInfo.Modes.UpdateConfig, new AlfaMetaModelInfo(AlfaMetaModelInfo.Types.Config), null);
         updateInfo.MetaModel = new AlfaMetaModel();
         updateInfo.MetaModelInfo.Filter = IxviDexInfoFilter.Empty;
         updateInfo.MetaModelInfo.ContainsEnvOptions = false;
@@ -968,7 +968,7 @@ namespace ZendeLin
             vocabList.Add(vocabulary);
             AlfaVocCompilation compilation = trMan.ReadOriginals(null, true, false, AlfaTranslationManager.ScanExecutedBy.Caches, false);
 
-            AlfaStrArray filenames = VocabularyUtils.Export(ms, compilation, vocabList, VocFiles.Vocabulary, AlfaRunTimeEnv.TmpPhysicalPath, true);
+            AlfaStrArray filenames = VocabularyUtils.Export(ms, compilation, vocabList, VocFiles.Voc, AlfaRunTimeEnv.TmpPhysicalPath, true);
             if (filenames.Count > 0)
             {
               this.TmpFiles.Add(filenames[0]);
@@ -1001,7 +1001,7 @@ namespace ZendeLin
             vocabList.Add(vocabulary);
             AlfaVocCompilation compilation = trMan.ReadOriginals(null, true, false, AlfaTranslationManager.ScanExecutedBy.Caches, false);
 
-            AlfaStrArray filenames = VocabularyUtils.Export(ms, compilation, vocabList, VocFiles.Vocabulary, AlfaRunTimeEnv.TmpPhysicalPath, false);
+            AlfaStrArray filenames = VocabularyUtils.Export(ms, compilation, vocabList, VocFiles.Voc, AlfaRunTimeEnv.TmpPhysicalPath, false);
             if (filenames.Count > 0)
             {
               this.TmpFiles.Add(filenames[0]);
@@ -1668,7 +1668,7 @@ namespace ZendeLin
       grid.Id = id + "_grid";
 
       // Update meta-model configuration info
-      updateInfo = new AlfaMMUpdateInfo(AlfaMMUpdateInfo.Modes.UpdateConfig, new AlfaMetaModelInfo(AlfaMetaModelInfo.Types.ReferenceData), null);
+      updateInfo = new AlfaMMUpdateInfo(AlfaMMUpdateInfo.Modes.UpdateConfig, new AlfaMetaModelInfo(AlfaMetaModelInfo.Types.Config), null);
       updateInfo.MetaModel = new AlfaMetaModel();
       updateInfo.MetaModelInfo.Filter = IxviDexInfoFilter.Empty;
         

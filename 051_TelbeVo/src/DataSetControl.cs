@@ -352,7 +352,7 @@ namespace TelbeVo
                 // colspan covers every visible leaf column under this header. For example, a group
                 // with 3 leaves, one of them hidden, spans 2 columns.
                 th.Attributes["colspan"] = nlist.Count.ToString();
-                if (col.CaptionOrientation == TextOrientation.fuVerticalText || col.CaptionOrientation == TextOrientation.fuVerticalUpsideDown)
+                if (col.CaptionOrientation == TextOrientation.TopToBottom || col.CaptionOrientation == TextOrientation.BottomToTop)
                 {
                     GenericControl div = th.CreateControl("div");
                     div.Style["width"] = "27px";
@@ -405,7 +405,7 @@ namespace TelbeVo
                             {
                                 GenericControl img = th.CreateControl("img");
                                 img.Style["margin-left"] = "6px";
-                                if (Ds.SortOrder == SqlSortOrder.soAscending)
+                                if (Ds.SortOrder == SqlSortOrder.Ascending)
                                     img.Attributes["src"] = AlfaCore.AlfaRunTimeEnv.GetSystemIconFullPath("SortDown.gif");
                                 else
                                     img.Attributes["src"] = AlfaCore.AlfaRunTimeEnv.GetSystemIconFullPath("SortUp.gif");
@@ -1105,13 +1105,13 @@ namespace TelbeVo
                 {
                     switch (aCellInfo.Alignment)
                     {
-                        case HorizontalAlignment.HLeft:
+                        case HorizontalAlignment.Left:
                             td.AddClass("torlafen_tal");
                             break;
-                        case HorizontalAlignment.HCenter:
+                        case HorizontalAlignment.Center:
                             td.Style["text-align"] = "center";
                             break;
-                        case HorizontalAlignment.HRight:
+                        case HorizontalAlignment.Right:
                             td.AddClass("torlafen_tar");
                             if (tr.Owner.IsRTL)
                                 td.Style["padding-left"] = 2 + "px";
@@ -1155,13 +1155,13 @@ namespace TelbeVo
                             string alg = System.Web.UI.WebControls.HorizontalAlign.Center.ToString().ToLower();
                             switch (aCellInfo.Alignment)
                             {
-                                case HorizontalAlignment.HLeft:
+                                case HorizontalAlignment.Left:
                                     alg = PageDirectionSupport.LeftStyleProperty(tr.Owner);
                                     break;
-                                case HorizontalAlignment.HCenter:
+                                case HorizontalAlignment.Center:
                                     alg = System.Web.UI.WebControls.HorizontalAlign.Center.ToString().ToLower();
                                     break;
-                                case HorizontalAlignment.HRight:
+                                case HorizontalAlignment.Right:
                                     alg = PageDirectionSupport.RightStyleProperty(tr.Owner);
                                     break;
                             }
@@ -1602,7 +1602,7 @@ namespace TelbeVo
                 if (aPO.ErrorState != null && aPO.ErrorState.IsError)
                 {
                     anEvent.Type = PresentationEventType.Message_Show;
-                    anEvent.EventMessage = new EventMessage(aPO.ErrorState.Message, MessageType.Error, MessageBoxButtons.boOK);
+                    anEvent.EventMessage = new EventMessage(aPO.ErrorState.Message, MessageType.Error, MessageBoxButtons.OK);
                     if (aPO.LatestUpdateInfo != null && aPO.LatestUpdateInfo.Count > 0)
                     {
                         CellUpdateInfo updateInfo = aPO.LatestUpdateInfo.ElementAt(0);
@@ -1626,7 +1626,7 @@ namespace TelbeVo
             if (ai.EnableAction && QuanoLix.Utilities.StringExtensions.HasContent(ai.Message))
             {
                 anEvent.Type = PresentationEventType.Message_Show;
-                anEvent.EventMessage = new EventMessage(ai.Message, MessageType.Error, MessageBoxButtons.boOK);
+                anEvent.EventMessage = new EventMessage(ai.Message, MessageType.Error, MessageBoxButtons.OK);
             }
         }
 
@@ -1764,7 +1764,7 @@ namespace TelbeVo
                 ClienCommand cmd = (ClienCommand)Enum.Parse(typeof(ClienCommand), ev.XmlAttributes["cmd"]);
                 switch (cmd)
                 {
-                    case ClienCommand.Show:
+                    case ClienCommand.ShowFilter:
                         ShowColHeadInplaceFilter(anOwner, ev);
                         break;
                     case ClienCommand.ClearAll:

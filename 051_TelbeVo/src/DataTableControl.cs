@@ -232,7 +232,7 @@ namespace TelbeVo
             bool isDefault = false;
 
             bool showTool = dataTablePO.HasLegend || isDefault || (dataTablePO as PageableDataSetBasedPO).Pager.PageCount >= 1 ;
-            if (!showTool && dataTablePO.RenderForWebExport != WebExportRenderingOptions.Include)
+            if (!showTool && dataTablePO.RenderForWebExport != WebExportRenderingOptions.None)
                 return null;
             POTool tool = new POTool(owner, this.PO, this.ID);
             tool.HasLegend = dataTablePO.HasLegend;
@@ -2454,7 +2454,7 @@ namespace TelbeVo
                 if (!String.IsNullOrEmpty(arg2))
                     arg2 = ConvertArgumentToUserCulture(aField, arg2);
                 string op = DTFilterItem.OperationPrintName(fIt.Operation);
-                if(fIt.ItemType == DTFilterItemType.Icon)
+                if(fIt.ItemType == DTFilterItemType.PictureRule)
                     td.InnerText = fIt.ItemType.ToString() + ": " + fIt.Icon + " " + op + " " + arg1;
                 else
                     td.InnerText = fIt.ItemType.ToString() + ": " + op + " " + arg1;
@@ -3562,7 +3562,7 @@ namespace TelbeVo
                                 if (prop2 != null) 
                                 { 
                                     DTField fld = new DTField(colDef[i], aFieldType);
-                                    fld.FieldSubType = DTFieldSubType.QueryClassGroupProp;
+                                    fld.FieldSubType = DTFieldSubType.AQLProperty;
                                     fld.Caption = cl.Caption + "." + ms.Context.GetPropertyCaption(cl, prop2, true);
                                     result.Add(fld);
                                 }

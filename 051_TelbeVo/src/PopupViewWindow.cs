@@ -13,7 +13,7 @@ namespace TelbeVo
 		private string caption = "";
 		private int width = 400;
 		private int height = 300;
-		private AutomatedHelpWindowPos.Position position = AutomatedHelpWindowPos.Position.center_center;
+		private AutomatedHelpWindowPos.Position position = AutomatedHelpWindowPos.Position.Center;
 
 		#endregion
 
@@ -53,9 +53,9 @@ namespace TelbeVo
 		
 		protected override AutomatedHelpWindowPos GetWindowPos()
 		{
-			AutomatedHelpWindowPos winpos = new AutomatedHelpWindowPos(AutomatedHelpOwner.none);
+			AutomatedHelpWindowPos winpos = new AutomatedHelpWindowPos(AutomatedHelpOwner.None);
 			winpos.WindowPos = position;
-			winpos.Units = AutomatedHelpWindowPos.MeasureUnits.pixels;
+			winpos.Units = AutomatedHelpWindowPos.MeasureUnits.Px;
 			winpos.Width = width;
 			winpos.Height = height;
 			return winpos;

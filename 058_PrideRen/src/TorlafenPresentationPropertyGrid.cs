@@ -33,17 +33,12 @@ namespace PrideRen
             Memebers,
             Methods,
             Properties = 2,
-            /// Names that the callers use for Properties.
-            ctProperties = Properties,
             }
         //
         public enum ViewTypes
             {
             Categorized,
-            Alphabetical,
-            /// Names that the callers use for Categorized and Alphabetical.
-            AttributesInCategories = Categorized, MIXED = Categorized, Settings = Categorized, ptSorted = Alphabetical, Attributes = Alphabetical,
-            ATTRIBUTES_ONLY = Alphabetical, List = Alphabetical,
+            Alphabetical
             }
         //
         public const string EventTag = "prop_grid";

@@ -2064,7 +2064,7 @@ namespace BellaTra
 				switch (selNode.Type)
 				{
 					case SqlNodeType.Distinct:
-					case SqlNodeType.None:
+					case SqlNodeType.Unknown:
 						// has no sub menu
 						break;
 					case SqlNodeType.Class:
@@ -2886,7 +2886,7 @@ namespace BellaTra
 						anItem.StringCase = SqlStringCase.Lower;
 						break;
 					case "DONTCARE" :
-						anItem.StringCase = SqlStringCase.Unspecified;
+						anItem.StringCase = SqlStringCase.DontCare;
 						break;
 				}
 				RescanQuery(query);
@@ -3119,7 +3119,7 @@ namespace BellaTra
 				for (int i = allClasses.Count - 1; i >= 0; i--)
 				{
 					AlfaClass theClass = ms.FindClassByName(allClasses[i]);
-					if (theClass == null || theClass.Visibility == Visibility.none)
+					if (theClass == null || theClass.Visibility == Visibility.Hidden)
 						allClasses.RemoveAt(i);
 				}
 				allClasses.Add("ALFA_IDOCUMENT");

@@ -54,7 +54,7 @@ namespace ITPlanSolution
                 objInst = Cntx.GetInstance(objRef);
                 // Users without full mandate rights get the mandate show type, which limits the
                 // profile properties listed in FillDataSet.
-                if (Cntx.RightsManager.MandateMode && Cntx.ModelSource.MandateManager.CheckInstanceMandates(objInst.Mandates, Cntx.ModelSource.User.MandateMask) != AccessRights.Full)
+                if (Cntx.RightsManager.MandateMode && Cntx.ModelSource.MandateManager.CheckInstanceMandates(objInst.Mandates, Cntx.ModelSource.User.MandateMask) != AccessRights.Master)
                     showType = AlfaShowType.MandateProfile;
 
                 docInfo = new ObjectPublishInfo();
@@ -63,7 +63,7 @@ namespace ITPlanSolution
 
                 // Only regular and rooted users load and store settings in the database; everyone
                 // else starts from a fresh ObjectPublishInfo.
-                if(currentUser.Type == UserType.Regular || currentUser.Type == UserType.Rooted)
+                if(currentUser.Type == UserType.NamedUser || currentUser.Type == UserType.Master)
                 {
                     AlfaSql sql = new AlfaSql("ALFA_OBJDOC_SETTINGS", "XMLDEF");
                     // Settings are keyed by user, user profile, class and object view name. An
@@ -465,9 +465,9 @@ namespace ITPlanSolution
 
             HorizontalAlignment alignment = HorizontalAlignment.Center;
             if (aStyle.Font.HorAlign == HorAlignment.Left)
-                alignment = HorizontalAlignment.LeftAlign;
+                alignment = HorizontalAlignment.Left;
             else if (aStyle.Font.HorAlign == HorAlignment.Right)
-                alignment = HorizontalAlignment.RightAlign;
+                alignment = HorizontalAlignment.Right;
 
             cellInfo.Alignment = alignment;
             cellInfo.Font = aStyle.Font.CreateFont();
@@ -625,7 +625,7 @@ namespace ITPlanSolution
             // For AlfaViewEntry tags, sName stays empty and buttonTag becomes the entry name
             // string, so the lookups below search with an empty name and the workspace recursion
             // never runs for them.
-            AlfaViewEntry.Types type = AlfaViewEntry.Types.WorkSpace;
+            AlfaViewEntry.Types type = AlfaViewEntry.Types.Workspace;
             string sName = "";
             string sTranslatedName = aBtn.Caption;
             object buttonTag = aBtn.Tag;
@@ -633,7 +633,7 @@ namespace ITPlanSolution
             // determine type and name:
             if (buttonTag is AlfaWorkSpaceDef)
             {
-                type = AlfaViewEntry.Types.WorkSpace;
+                type = AlfaViewEntry.Types.Workspace;
                 sName = ((AlfaWorkSpaceDef)buttonTag).Name;
             }
             else if (buttonTag is AlfaViewDef)
@@ -1238,7 +1238,7 @@ namespace ITPlanSolution
                     // Regular and rooted users persist to their own ALFA_OBJDOC_SETTINGS instance.
                     // Any other user only keeps the XML in the activator's globals for the
                     // session, and OnEnterView does not read it back for them.
-                    if(currentUser.Type == UserType.Regular || currentUser.Type == UserType.Rooted)
+                    if(currentUser.Type == UserType.NamedUser || currentUser.Type == UserType.Master)
                         Cntx.PutValue(docRef, "XMLDEF", strDoc);
                     else
                         aView.Activator.Globals["ALFA_OBJDOC_SETTINGS"] = strDoc;

@@ -49,7 +49,7 @@ namespace ITPlanSolution
                 if (ds !=null)
                 {
                     ds.SetRowsCategory("Level1");
-                    ds.Info.ShowRowNumbers = anObject.View.HostingContentAreaItemType == AlfaView.HostingContentAreaItemTypes.INDEPENDENT_SET;
+                    ds.Info.ShowRowNumbers = anObject.View.HostingContentAreaItemType == AlfaView.HostingContentAreaItemTypes.NotEmbedded;
                 }
 
                 //- Add IFL from components
@@ -173,8 +173,8 @@ namespace ITPlanSolution
 
                     // Each half is sorted on its own so that sorting never moves an output row
                     // above an input row.
-                    ds.SortRows(0, firstOutputIndex);
-                    ds.SortRows(firstOutputIndex, ds.Count - firstOutputIndex);
+                    ds.SortRows(0, firstOutputIndex, false);
+                    ds.SortRows(firstOutputIndex, ds.Count - firstOutputIndex, false);
                 }
             }
 
@@ -192,7 +192,7 @@ namespace ITPlanSolution
             // With no configured show-properties, ID is the only displayed column. StartDate,
             // EndDate and ObjectState are then added if they are absent, because the date
             // highlighting below reads them.
-            var classProps = new AlfaStrArray(StaticMethods.GetClassShowProps(className), ',');
+            var classProps = new AlfaStrArray(vx.GetClassShowProps(className), ',');
             if (classProps.Count == 0)
             {
                 classProps = new AlfaStrArray(TaggedProperty.ID, ',');
@@ -267,7 +267,7 @@ namespace ITPlanSolution
             newDs.AddColumn(TaggedProperty.ToOwner, AlfaValueType.Reference, false);
 
             newDs.Info = new AlfaDataSetInfo();
-            newDs.Info.FixedColCount = StaticMethods.NumberOfFixedColumns;
+            newDs.Info.FixedColCount = vx.NumberOfFixedColumns;
             newDs.Info.ShowRowNumbers = true;
 
             var retiredStateName = ObjectStateManager.GetRetiredStateName(Cntx);
@@ -438,10 +438,10 @@ namespace ITPlanSolution
             }
 
             var col = newDs.Info.CreateColInfo(SolTr.Translate("From (Source)"), newDs.Columns.IndexOf("Inputs"), 21);
-            col.Alignment = HorizontalAlignment.LEFT;
+            col.Alignment = HorizontalAlignment.Left;
 
             col = newDs.Info.CreateColInfo("", newDs.Columns.IndexOf("I"), 3);
-            col.Alignment = HorizontalAlignment.CENTER;
+            col.Alignment = HorizontalAlignment.Center;
 
             // If the class of the base object is not found, col still refers to the "I" column
             // info. The Alignment line below then sets that column's alignment again instead of
@@ -449,12 +449,12 @@ namespace ITPlanSolution
             AlfaClass cls = Cntx.ModelSource.FindClassById(aBaseRef.ClassId);
             if (cls != null)
             {
-                col = newDs.Info.CreateColInfo(cls.GetClassTrCaption(), newDs.Columns.IndexOf(TaggedClasses.Object), 21);
+                col = newDs.Info.CreateColInfo(CommonUtil.GetClassTrCaption(cls), newDs.Columns.IndexOf(TaggedClasses.Object), 21);
             }
-            col.Alignment = HorizontalAlignment.CENTER;
+            col.Alignment = HorizontalAlignment.Center;
 
             col = newDs.Info.CreateColInfo("", newDs.Columns.IndexOf("O"), 3);
-            col.Alignment = HorizontalAlignment.CENTER;
+            col.Alignment = HorizontalAlignment.Center;
 
             newDs.Info.CreateColInfo(SolTr.Translate("To (Target)"), newDs.Columns.IndexOf("Outputs"), 21);
 

@@ -93,7 +93,7 @@ public class CustomExplorerHtmlViewHandler : AlfaExecutable
 				return;
 			// The current user is always added, so a user who is signed on personally still counts
 			// even when the proxy group does not contain them.
-			AlfaRefArray wfUsers = Cntx.RightsManager.Proxies.Get(AlfaPersonProxy.Categories.Workflow, userName, true).GetAllPersons();
+			AlfaRefArray wfUsers = Cntx.RightsManager.Proxies.Get(AlfaPersonProxy.Categories.Workflows, userName, true).GetAllPersons();
 			wfUsers.Adjoin(userRef);
 			AlfaPresentationExplorer parentExplorer = anObject.GetParentExplorer();
 			CustomExplorerNodeHtmlTemplate anXHTMLDoc = new CustomExplorerNodeHtmlTemplate(Cntx.ModelSource, aPORef);
@@ -180,7 +180,7 @@ public class CustomExplorerHtmlViewHandler : AlfaExecutable
 		anObj.EnableAllButtons(false);
 		
 		string sState = Cntx.GetStrValue(aStepRef, "State", false);
-		if (sState != AlfaWorkflowStep.States.Active.ToString())
+		if (sState != AlfaWorkflowStep.States.Pending.ToString())
 			return;
 
 		int iButtons = Cntx.GetIntValue(aStepRef, "Buttons");		
@@ -211,7 +211,7 @@ public class CustomExplorerHtmlViewHandler : AlfaExecutable
 		bool isReadOnlyUser = Cntx.ModelSource.User.IsReadOnlyUser;		
 		
 		AlfaWorkflowStepTemplate.Buttons actButtons = (AlfaWorkflowStepTemplate.Buttons) iButtons;
-		if (actButtons.HasFlag(AlfaWorkflowStepTemplate.Buttons.PerformWorkflowStep))
+		if (actButtons.HasFlag(AlfaWorkflowStepTemplate.Buttons.BTN_PERFORM))
 		{
 			AlfaButton aButton = anObj.FindButtonByName("PerformWorkflowStep");
 			if(aButton != null)
@@ -230,7 +230,7 @@ public class CustomExplorerHtmlViewHandler : AlfaExecutable
 				aButton.Enabled = false;
 		}
 		
-		if (actButtons.HasFlag(AlfaWorkflowStepTemplate.Buttons.ConfirmWorkflowStep))
+		if (actButtons.HasFlag(AlfaWorkflowStepTemplate.Buttons.BTN_CONFIRM))
 		{
 			AlfaButton aButton = anObj.FindButtonByName("ConfirmWorkflowStep");
 			if(aButton != null)
@@ -247,7 +247,7 @@ public class CustomExplorerHtmlViewHandler : AlfaExecutable
 				aButton.Enabled = false;
 		}
 		
-		if (actButtons.HasFlag(AlfaWorkflowStepTemplate.Buttons.CompleteWorkflowStep))
+		if (actButtons.HasFlag(AlfaWorkflowStepTemplate.Buttons.BTN_COMPLETE))
 		{
 			AlfaButton aButton = anObj.FindButtonByName("CompleteWorkflowStep");
 			if(aButton != null)
@@ -268,7 +268,7 @@ public class CustomExplorerHtmlViewHandler : AlfaExecutable
 		bool isStart = Cntx.GetBoolValue(aStepRef, "StartStep");
 		if (!isStart)
 		{
-			if (actButtons.HasFlag(AlfaWorkflowStepTemplate.Buttons.RefuseWorkflowStep))
+			if (actButtons.HasFlag(AlfaWorkflowStepTemplate.Buttons.BTN_REFUSE))
 			{
 				AlfaButton aButton = anObj.FindButtonByName("RefuseWorkflowStep");
 				
@@ -286,7 +286,7 @@ public class CustomExplorerHtmlViewHandler : AlfaExecutable
 					aButton.Enabled = false;
 			}
 			
-			if (actButtons.HasFlag(AlfaWorkflowStepTemplate.Buttons.DelegateWorkflowStep))
+			if (actButtons.HasFlag(AlfaWorkflowStepTemplate.Buttons.BTN_DELEGATE))
 			{
 				AlfaButton aButton = anObj.FindButtonByName("DelegateWorkflowStep");
 				if(aButton != null)

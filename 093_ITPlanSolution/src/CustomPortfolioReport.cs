@@ -68,7 +68,7 @@ namespace ITPlanSolution
             view.Caption = Tr.TranslateMM(aReport.Caption);
             view.SaveContext = true;
             view.Type = AlfaViewDef.Types.Standard;
-            view.DesignType = AlfaViewDef.DesignTypes.Multiple_Instances;
+            view.DesignType = AlfaViewDef.DesignTypes.Undefined;
             view.Accessibility = AlfaAccessibility.Private;
             aReport.ViewDef = view;
             aReport.View = XmlSerializableUtils.WriteXml(view);
@@ -238,7 +238,7 @@ namespace ITPlanSolution
 
             bool hasPValue = shapeSourceDef.ItemShapeType != PortfolioItemShapeType.Icon && ds.Columns.Contains(this.pValColumn);
             bool hasTooltip = ds.Columns.Contains(this.tooltipColumn);
-            bool hasShapeName = shapeSourceDef.ItemShapeType == PortfolioItemShapeType.Milestone
+            bool hasShapeName = shapeSourceDef.ItemShapeType == PortfolioItemShapeType.GeometricShape
                                 && shapeSourceDef.ItemShapeSource == PortfolioItemShapeSource.Query
                                 && ds.Columns.Contains(shapeSourceDef.ItemShapeNameColumn);
             bool hasIconName = shapeSourceDef.ItemShapeType == PortfolioItemShapeType.Icon
@@ -385,9 +385,9 @@ namespace ITPlanSolution
 
                     switch (shapeSourceDef.ItemShapeType)
                     {
-                        case PortfolioItemShapeType.Milestone:
+                        case PortfolioItemShapeType.GeometricShape:
                             {
-                                item.ShapeSource = AlfaPortfolioItem.ItemShapeSource.FixedSource;
+                                item.ShapeSource = AlfaPortfolioItem.ItemShapeSource.Enumeration;
 
                                 if (hasShapeName)
                                 {
@@ -410,7 +410,7 @@ namespace ITPlanSolution
                             }
                         case PortfolioItemShapeType.Icon:
                             {
-                                item.ShapeSource = AlfaPortfolioItem.ItemShapeSource.FixedIcon;
+                                item.ShapeSource = AlfaPortfolioItem.ItemShapeSource.Icon;
 
                                 if (hasIconName)
                                 {
@@ -602,7 +602,7 @@ namespace ITPlanSolution
                 {
                     foreach (var item in itemsByItemReference[pair.Key])
                     {
-                        item.ShapeSource = AlfaPortfolioItem.ItemShapeSource.FixedIcon;
+                        item.ShapeSource = AlfaPortfolioItem.ItemShapeSource.Icon;
                         item.ItemIcon = pair.Value;
                     }
                 }
@@ -773,8 +773,8 @@ namespace ITPlanSolution
             {
                 switch (this.reportDef.ShapeSourceDef.ItemShapeType)
                 {
-                    case PortfolioItemShapeType.HardCoded:
-                    case PortfolioItemShapeType.Milestone:
+                    case PortfolioItemShapeType.FixedShape:
+                    case PortfolioItemShapeType.GeometricShape:
                         CreateLegendForShapes(anObject, ds);
                         break;
 

@@ -199,7 +199,7 @@ namespace ITPlanSolution
             vDef.Caption = Tr.TranslateMM(aReport.Caption);
             vDef.SaveContext = true;
             vDef.Type = AlfaViewDef.Types.Standard;
-            vDef.DesignType = AlfaViewDef.DesignTypes.Manual;
+            vDef.DesignType = AlfaViewDef.DesignTypes.Undefined;
             vDef.Accessibility = AlfaAccessibility.Read;
 
             vDef.AssemblyName = "ITPlan";
@@ -2049,7 +2049,7 @@ namespace ITPlanSolution
                             {
                                 cellInfo = rowDataToShow.CreateCellInfo(j, false);
                             }
-                            cellInfo.ValueChangeBehaviour = DsInfoBase.ValueChangeAction.OnCellDeactivated;
+                            cellInfo.ValueChangeBehaviour = DsInfoBase.ValueChangeAction.TriggerValueChanged;
                             cellInfo.Tag = "Comment";
                             iCreatedInputCells++;
                           }
@@ -2250,12 +2250,12 @@ namespace ITPlanSolution
                                     GenericInlineEditHelper editHelper =
                                         Cntx.ModelSource.ServiceProvider.GetService(typeof(GenericInlineEditHelper)) as GenericInlineEditHelper;
 
-                                    ci1.ValueChangeBehaviour = DsInfoBase.ValueChangeAction.OnCellDeactivated;
+                                    ci1.ValueChangeBehaviour = DsInfoBase.ValueChangeAction.TriggerValueChanged;
 
                                     if (bMultiselectAns)
                                     {
                                         ci1.ChoicePresentationStyle = InplaceEditChoicePresentationStyle.MultiselectFixedList;
-                                        answerSetValues.SelectionMode = DataSetSelMode.MultiSelect;
+                                        answerSetValues.SelectionMode = DataSetSelMode.Multiple;
                                         AlfaValue visualValue = AlfaValue.MakeValue(AlfaValueType.Text);
                                         // The cell shows the selected choice names as text. The
                                         // CheckCollection flag tells the helper to use the
@@ -2348,7 +2348,7 @@ namespace ITPlanSolution
                                 {
                                     cell = rowDataToShow.CreateCellInfo(j, false);
                                 }
-                                cell.ValueChangeBehaviour = DsInfoBase.ValueChangeAction.OnCellDeactivated;
+                                cell.ValueChangeBehaviour = DsInfoBase.ValueChangeAction.TriggerValueChanged;
                                 cell.Tag = propName;
                                 cell.ReadOnly = false;
 
@@ -2365,7 +2365,7 @@ namespace ITPlanSolution
                                         {
                                             cell.ChoicePresentationStyle = InplaceEditChoicePresentationStyle.TypeAheadWithSelector;
                                             cell.ObjectSelector = strSel;
-                                            cell.ValueChangeBehaviour = DsInfoBase.ValueChangeAction.Immediately;
+                                            cell.ValueChangeBehaviour = DsInfoBase.ValueChangeAction.TriggerValueChanged;
                                             cell.ReadOnly = false;
                                         }
                                     }
@@ -2382,7 +2382,7 @@ namespace ITPlanSolution
                                     if (p.Type == AlfaValueType.StringArray)
                                     {
                                         cell.ChoicePresentationStyle = InplaceEditChoicePresentationStyle.MultiselectFixedList;
-                                        enumDS.SelectionMode = DataSetSelMode.MultiSelect;
+                                        enumDS.SelectionMode = DataSetSelMode.Multiple;
                                     }
                                     else
                                     {
@@ -2455,7 +2455,7 @@ namespace ITPlanSolution
                                         {
                                             cellInfo = rowDataToShow.CreateCellInfo(j, false);
                                         }
-                                        cellInfo.ValueChangeBehaviour = DsInfoBase.ValueChangeAction.OnCellDeactivated;
+                                        cellInfo.ValueChangeBehaviour = DsInfoBase.ValueChangeAction.TriggerValueChanged;
                                         cellInfo.Tag = "AnswerText";
                                         iCreatedInputCells++;
                                     }

@@ -84,7 +84,7 @@ namespace ITPlanSolution
                 // selector callbacks always find a known target.
                 if (string.IsNullOrEmpty(Cntx.GetStrValue(aView.BaseReference, "NotificationTarget")))
                 {
-                    Cntx.PutValue(aView.BaseReference, "NotificationTarget", DataQualityRulesManager.NoticationTargetEnum.ROLETYPE.ToString());
+                    Cntx.PutValue(aView.BaseReference, "NotificationTarget", DataQualityRulesManager.NoticationTargetEnum.DirectObjectRoles.ToString());
                 }
 
                 // This has to be set before any control data callback runs, because
@@ -101,7 +101,7 @@ namespace ITPlanSolution
                     AlfaClass cl = Cntx.ModelSource.FindClassByName(clName);
                     // FindClassByName can return null for a supported name that is missing from
                     // the model. Such names are skipped rather than failing the view.
-                    if (cl != null && cl.HasTable && cl.Visibility == Visibility.VN_VISIBLE)
+                    if (cl != null && cl.HasTable && cl.Visibility == Visibility.Visible)
                     {
                         availableClasses.Add(cl);
                     }
@@ -446,13 +446,13 @@ namespace ITPlanSolution
         public void OnGetControlSelector(IAlfaView aView, IAlfaControl aCtrl)
         {
             string aTarget = Cntx.GetStrValue(aView.BaseReference, "NotificationTarget");
-            if(aTarget == DataQualityRulesManager.NoticationTargetEnum.DOMAIN.ToString())
+            if(aTarget == DataQualityRulesManager.NoticationTargetEnum.AssignedCapabilities.ToString())
             {
                 aCtrl.ControlDef.ObjectSelector = "StandardSelector:DOM_SelectorDef";
                 aCtrl.ControlDef.SelectedClass = "Domain";
                 aCtrl.Enabled = true;
             }
-            else if (aTarget == DataQualityRulesManager.NoticationTargetEnum.ORGAUNIT.ToString())
+            else if (aTarget == DataQualityRulesManager.NoticationTargetEnum.AssignedOwningOrganization.ToString())
             {
                 aCtrl.ControlDef.ObjectSelector = "StandardSelector:ORG_SelectorDef";
                 aCtrl.ControlDef.SelectedClass = "OrgaUnit";
@@ -476,11 +476,11 @@ namespace ITPlanSolution
         public void OnGetControlSelector_UserGroup(IAlfaView aView, IAlfaControl aCtrl)
         {
             string aTarget = Cntx.GetStrValue(aView.BaseReference, "NotificationTarget");
-            if (aTarget == DataQualityRulesManager.NoticationTargetEnum.DOMAIN.ToString())
+            if (aTarget == DataQualityRulesManager.NoticationTargetEnum.AssignedCapabilities.ToString())
             {
                 aCtrl.Enabled = true;
             }
-            else if (aTarget == DataQualityRulesManager.NoticationTargetEnum.ORGAUNIT.ToString())
+            else if (aTarget == DataQualityRulesManager.NoticationTargetEnum.AssignedOwningOrganization.ToString())
             {
                 aCtrl.Enabled = true;
             }
@@ -503,13 +503,13 @@ namespace ITPlanSolution
             ds.AddColumn("Name", AlfaValueType.String, false);
             ds.AddEmptyRow();
 
-            ds.PutValue(ds.Count - 1, "Name", new AlfaCore.AlfaStrValue(DataQualityRulesManager.NoticationTargetEnum.ROLETYPE.ToString(), EnumCommonExtensions.GetDescription(DataQualityRulesManager.NoticationTargetEnum.ROLETYPE).TranslateMM()));
+            ds.PutValue(ds.Count - 1, "Name", new AlfaCore.AlfaStrValue(DataQualityRulesManager.NoticationTargetEnum.DirectObjectRoles.ToString(), EnumCommonExtensions.GetDescription(DataQualityRulesManager.NoticationTargetEnum.DirectObjectRoles).TranslateMM()));
 
             ds.AddEmptyRow();
-            ds.PutValue(ds.Count - 1, "Name", new AlfaCore.AlfaStrValue(DataQualityRulesManager.NoticationTargetEnum.ORGAUNIT.ToString(), EnumCommonExtensions.GetDescription(DataQualityRulesManager.NoticationTargetEnum.ORGAUNIT).TranslateMM()));
+            ds.PutValue(ds.Count - 1, "Name", new AlfaCore.AlfaStrValue(DataQualityRulesManager.NoticationTargetEnum.AssignedOwningOrganization.ToString(), EnumCommonExtensions.GetDescription(DataQualityRulesManager.NoticationTargetEnum.AssignedOwningOrganization).TranslateMM()));
 
             ds.AddEmptyRow();
-            ds.PutValue(ds.Count - 1, "Name", new AlfaCore.AlfaStrValue(DataQualityRulesManager.NoticationTargetEnum.DOMAIN.ToString(), EnumCommonExtensions.GetDescription(DataQualityRulesManager.NoticationTargetEnum.DOMAIN).TranslateMM()));
+            ds.PutValue(ds.Count - 1, "Name", new AlfaCore.AlfaStrValue(DataQualityRulesManager.NoticationTargetEnum.AssignedCapabilities.ToString(), EnumCommonExtensions.GetDescription(DataQualityRulesManager.NoticationTargetEnum.AssignedCapabilities).TranslateMM()));
 
             ds.Select(notiTarget, true);
 
@@ -530,15 +530,15 @@ namespace ITPlanSolution
                 QuanoLix.AlfaStrArray sourceClassNames = new QuanoLix.AlfaStrArray();
                 // For role type targets, the role types come from the rule's own target classes.
                 // For org unit or domain targets, they come from that single class.
-                if (notiTarget == DataQualityRulesManager.NoticationTargetEnum.ROLETYPE.ToString())
+                if (notiTarget == DataQualityRulesManager.NoticationTargetEnum.DirectObjectRoles.ToString())
                 {
                     sourceClassNames = Cntx.GetStrArrayValue(aView.BaseReference, "TargetClasses");
                 }
-                else if (notiTarget == DataQualityRulesManager.NoticationTargetEnum.ORGAUNIT.ToString())
+                else if (notiTarget == DataQualityRulesManager.NoticationTargetEnum.AssignedOwningOrganization.ToString())
                 {
                     sourceClassNames.Add("OrgaUnit");
                 }
-                else if (notiTarget == DataQualityRulesManager.NoticationTargetEnum.DOMAIN.ToString())
+                else if (notiTarget == DataQualityRulesManager.NoticationTargetEnum.AssignedCapabilities.ToString())
                 {
                     sourceClassNames.Add("Domain");
                 }
@@ -718,7 +718,7 @@ namespace ITPlanSolution
 
                 // A toggle-button checklist shows its selected items first, so the list is built
                 // in two sorted passes. Other controls get one sorted pass.
-                bool isSelectorChklistAlt = aCtrl.ControlDef.Type == "CheckedListBox" && aCtrl.ControlDef.CheckBoxStyle == QuanoLix.CheckBoxStyle.TOGGLE_BUTTON;
+                bool isSelectorChklistAlt = aCtrl.ControlDef.Type == "CheckedListBox" && aCtrl.ControlDef.CheckBoxStyle == QuanoLix.CheckBoxStyle.Switch;
 
                 int times = 1;
                 if (isSelectorChklistAlt)
@@ -1066,7 +1066,7 @@ namespace ITPlanSolution
 
                     // Row numbers are shown only when hosted in a generic content area. Test
                     // results always show them.
-                    ds.Info.ShowRowNumbers = anObject.View.HostingContentAreaItemType == AlfaView.HostingContentAreaItemTypes.CONTENT_AREA_ITEM_TYPE_GENERIC;
+                    ds.Info.ShowRowNumbers = anObject.View.HostingContentAreaItemType == AlfaView.HostingContentAreaItemTypes.NotEmbedded;
 
                     invalidObjectsDS = ds;
                 }
@@ -1159,7 +1159,7 @@ namespace ITPlanSolution
                     {
                         // Contains is used rather than equality, so any severity whose native
                         // value includes the "unknown" name is hidden.
-                        if (item.NativeValue.Contains(DataQualityRulesManager.DataQualityRuleSeverity.unknown.ToString()))
+                        if (item.NativeValue.Contains(DataQualityRulesManager.DataQualityRuleSeverity.None.ToString()))
                         {
                             //Skip the unknown option
                             continue;
@@ -1279,7 +1279,7 @@ namespace ITPlanSolution
                             // and it must also be visible.
                             if (prop.SupportsSqlSearch() || prop.Type == AlfaValueType.Bindata)
                             {
-                                if (prop.Visibility == Visibility.VN_VISIBLE)
+                                if (prop.Visibility == Visibility.Visible)
                                 {
                                     sProps.Add(prop.Name);
                                     selectableProps.Add(prop);
@@ -1303,7 +1303,7 @@ namespace ITPlanSolution
                     .Where(w => listOfLists.TrueForAll(t => t.Contains(w)))
                     .ToList();
 
-                bool isSelectorChklistAlt = aCtrl.ControlDef.Type == "CheckedListBox" && aCtrl.ControlDef.CheckBoxStyle == QuanoLix.CheckBoxStyle.TOGGLE_BUTTON;
+                bool isSelectorChklistAlt = aCtrl.ControlDef.Type == "CheckedListBox" && aCtrl.ControlDef.CheckBoxStyle == QuanoLix.CheckBoxStyle.Switch;
 
                 int times = 1;
                 if (isSelectorChklistAlt)
@@ -1473,7 +1473,7 @@ namespace ITPlanSolution
                     for (int i = 0; i < Cntx.ModelSource.ViewManager.Views.Count; i++)
                     {
                         AlfaViewDef viewDef = Cntx.ModelSource.ViewManager.Views[i];
-                        if (viewDef.Visibility != Visibility.VN_INVISIBLE && viewDef.Type == AlfaViewDef.Types.Standard)
+                        if (viewDef.Visibility != Visibility.Hidden && viewDef.Type == AlfaViewDef.Types.Standard)
                         {
                             rvNames.Add(viewDef.Name);
                             rvCaptions[viewDef.Name] = viewDef.Caption;
@@ -1496,7 +1496,7 @@ namespace ITPlanSolution
                     for (int i = 0; i < Cntx.ModelSource.ReportManager.Reports.Count; i++)
                     {
                         AlfaCore.AlfaReport reportDef = Cntx.ModelSource.ReportManager.Reports[i];
-                        if (reportDef.Visibility != Visibility.VN_INVISIBLE)
+                        if (reportDef.Visibility != Visibility.Hidden)
                         {
                             // Reports with no class apply to all classes. Class-specific reports
                             // are only offered when their class is one of the targets.
@@ -1513,7 +1513,7 @@ namespace ITPlanSolution
                     for (int i = 0; i < Cntx.ModelSource.DataWorkbenchManager.DataWorkbenches.Count; i++)
                     {
                         AlfaCore.DataWorkbench.DataWorkbenchDef dqwDef = Cntx.ModelSource.DataWorkbenchManager.DataWorkbenches[i];
-                        if (dqwDef.Visibility != Visibility.VN_INVISIBLE)
+                        if (dqwDef.Visibility != Visibility.Hidden)
                         {
                             rvNames.Add(dqwDef.Name);
                             rvCaptions[dqwDef.Name] = dqwDef.Caption;

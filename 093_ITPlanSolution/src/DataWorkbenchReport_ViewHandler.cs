@@ -713,8 +713,8 @@ namespace ITPlanSolution
                 // If no information for OfflineExecution then force user interaction
                 // This handles MasterReference (nav cntx) not being set when navigating from Report to ReportResults view
                 var offlineExecutionStage = report.ExecuteOffline
-                    ? offlineExecutionInfo?.Stage ?? OfflineExecutionStateManager.OfflineExecutionStage.FilterRequested
-                    : OfflineExecutionStateManager.OfflineExecutionStage.NoOffline;
+                    ? offlineExecutionInfo?.Stage ?? OfflineExecutionStateManager.OfflineExecutionStage.Preparation
+                    : OfflineExecutionStateManager.OfflineExecutionStage.None;
 
                 // The stage only passes when it is in _stagesAffectedSqlDataSet. Otherwise the
                 // user sees a request to supply a filter, and nothing is queried.
@@ -726,7 +726,7 @@ namespace ITPlanSolution
 
                 switch (offlineExecutionStage)
                 {
-                    case OfflineExecutionStateManager.OfflineExecutionStage.NoOffline:
+                    case OfflineExecutionStateManager.OfflineExecutionStage.None:
                         {
                             var resData = GetSqlDataSet(anObject);
                             // In Portfolio view mode set references from rows into context variable
@@ -758,21 +758,21 @@ namespace ITPlanSolution
                             ApplySqlDataSetToPresentationObject(resData, anObject);
                         }
                         break;
-                    case OfflineExecutionStateManager.OfflineExecutionStage.ConfigurationRequested:
+                    case OfflineExecutionStateManager.OfflineExecutionStage.Preparation:
                         {
                             var aName = offlineExecutionInfo.ExecutionName ?? string.Empty;
                             anObject.CaptionBarString = SolTr.Translate("The report has been queued for offline execution as ") + aName;
                         }
                         break;
-                    case OfflineExecutionStateManager.OfflineExecutionStage.Expired:
+                    case OfflineExecutionStateManager.OfflineExecutionStage.ExecutionResultExpired:
                         anObject.CaptionBarString = SolTr.Translate(
                             "The previously executed and viewed report has expired. You must execute the report again to see the relevant information.");
                         break;
 
-                    case OfflineExecutionStateManager.OfflineExecutionStage.OfflineExecuted:
+                    case OfflineExecutionStateManager.OfflineExecutionStage.Procurement:
                         ExecuteSqlOffline(anObject);
                         break;
-                    case OfflineExecutionStateManager.OfflineExecutionStage.DataAvailable:
+                    case OfflineExecutionStateManager.OfflineExecutionStage.Presentation:
                         // The offline result is disposed when the block ends, so the
                         // deserialization must finish inside the using block.
                         var dataStore = anObject.View.OfflineExecutionInfo.DataStore;
@@ -984,7 +984,7 @@ namespace ITPlanSolution
                     info.ShowRowNumbers = true;
                     // The row-number column is visible only when the view is not hosted in a
                     // content area item.
-                    info.IsRowNumberColVisible = anObject.View.HostingContentAreaItemType == AlfaView.HostingContentAreaItemTypes.NotSet;
+                    info.IsRowNumberColVisible = anObject.View.HostingContentAreaItemType == AlfaView.HostingContentAreaItemTypes.NotEmbedded;
                     info.ShowSelectRowColumn = true;
 
                     anObject.CaptionBarString = string.Format(SolTr.Translate("{0} records have been found."), dsRes.Count);
@@ -1001,7 +1001,7 @@ namespace ITPlanSolution
             if (info != null)
             {
                 info.ShowRowNumbers = true;
-                info.IsRowNumberColVisible = anObject.View.HostingContentAreaItemType == AlfaView.HostingContentAreaItemTypes.NotSet;
+                info.IsRowNumberColVisible = anObject.View.HostingContentAreaItemType == AlfaView.HostingContentAreaItemTypes.NotEmbedded;
             }
             if (sqlType == SqlType.AQL_50)
             {
@@ -1113,7 +1113,7 @@ namespace ITPlanSolution
             }
 
             // Simple analysis mode hides both pivot-table buttons instead of just disabling them.
-            if (report?.AnalysisMode == AlfaReport.AnalysisModes.Simple)
+            if (report?.AnalysisMode == AlfaReport.AnalysisModes.Never)
             {
                 var buttonDevExp = anObject.FindButtonByName(DevExpPivotTableButtonName);
                 if (buttonDevExp != null)
@@ -1221,7 +1221,7 @@ namespace ITPlanSolution
             if (dsRes.Info != null)
             {
                 dsRes.Info.ShowRowNumbers = true;
-                dsRes.Info.IsRowNumberColVisible = anObject.View.HostingContentAreaItemType == AlfaView.HostingContentAreaItemTypes.NotSet;
+                dsRes.Info.IsRowNumberColVisible = anObject.View.HostingContentAreaItemType == AlfaView.HostingContentAreaItemTypes.NotEmbedded;
                 dsRes.Info.ShowSelectRowColumn = true;
             }
 
@@ -1264,7 +1264,7 @@ namespace ITPlanSolution
             if (dsRes.Info != null)
             {
                 dsRes.Info.ShowRowNumbers = true;
-                dsRes.Info.IsRowNumberColVisible = anObject.View.HostingContentAreaItemType == AlfaView.HostingContentAreaItemTypes.NotSet;
+                dsRes.Info.IsRowNumberColVisible = anObject.View.HostingContentAreaItemType == AlfaView.HostingContentAreaItemTypes.NotEmbedded;
                 dsRes.Info.ShowSelectRowColumn = true;
             }
 
@@ -1634,7 +1634,7 @@ namespace ITPlanSolution
             if (dsRes.Info != null)
             {
                 dsRes.Info.ShowRowNumbers = true;
-                dsRes.Info.IsRowNumberColVisible = anObject.View.HostingContentAreaItemType == AlfaView.HostingContentAreaItemTypes.NotSet;
+                dsRes.Info.IsRowNumberColVisible = anObject.View.HostingContentAreaItemType == AlfaView.HostingContentAreaItemTypes.NotEmbedded;
                 dsRes.Info.ShowSelectRowColumn = true;
 
                 anObject.CaptionBarString = string.Format(SolTr.Translate("{0} records have been found."), dsRes.Count);
@@ -1671,9 +1671,9 @@ namespace ITPlanSolution
         /// </summary>
         private static readonly OfflineExecutionStateManager.OfflineExecutionStage[] _stagesAffectedSqlDataSet =
         {
-            OfflineExecutionStateManager.OfflineExecutionStage.NoOffline,
-            OfflineExecutionStateManager.OfflineExecutionStage.OfflineExecuted,
-            OfflineExecutionStateManager.OfflineExecutionStage.DataAvailable
+            OfflineExecutionStateManager.OfflineExecutionStage.None,
+            OfflineExecutionStateManager.OfflineExecutionStage.Procurement,
+            OfflineExecutionStateManager.OfflineExecutionStage.Presentation
         };
     }
 }

@@ -131,7 +131,7 @@ namespace ITPlanSolution
 					stepRow.Values[resultSet.GetColIndex("State")].Set(dataSet.GetString(i, "WorkflowStep.State"));
 					stepRow.Values[resultSet.GetColIndex("Start")].Set(dataSet.GetDate(i, "WorkflowStep.Start"));
 					stepRow.Values[resultSet.GetColIndex("End")].Set(dataSet.GetDate(i, "WorkflowStep.End"));
-					bool isPerforming = dataSet.GetString(i, "WorkflowStep.State", false).Equals(AlfaWorkflowStep.States.Perform.ToString());
+					bool isPerforming = dataSet.GetString(i, "WorkflowStep.State", false).Equals(AlfaWorkflowStep.States.Pending.ToString());
 					signOnUsers = dataSet.GetRefArray(i, "WorkflowStep.SignOnUsers");
 					signOffUsers = dataSet.GetRefArray(i, "WorkflowStep.SignOffUsers");
 					// A step is "mine" only while it is performing and the user has signed on but
@@ -180,26 +180,26 @@ namespace ITPlanSolution
 						{
 							AlfaWorkflowStepTemplate.Buttons buttons = (AlfaWorkflowStepTemplate.Buttons)dataSet.GetInt(i, "WorkflowStep.Buttons");
 							AlfaStrArray buttonNames = new AlfaStrArray();
-							if (buttons.HasFlag(AlfaWorkflowStepTemplate.Buttons.Perform))
+							if (buttons.HasFlag(AlfaWorkflowStepTemplate.Buttons.BTN_PERFORM))
 							{
 								buttonNames.Add("Perform");
 							}
-							if (buttons.HasFlag(AlfaWorkflowStepTemplate.Buttons.Confirm))
+							if (buttons.HasFlag(AlfaWorkflowStepTemplate.Buttons.BTN_CONFIRM))
 							{
 								buttonNames.Add("Confirm");
 							}
-							if (buttons.HasFlag(AlfaWorkflowStepTemplate.Buttons.Complete))
+							if (buttons.HasFlag(AlfaWorkflowStepTemplate.Buttons.BTN_COMPLETE))
 							{
 								buttonNames.Add("Complete");
 							}
 							// Refuse and Delegate are never offered on a start step.
 							if (!dataSet.GetBool(i, "WorkflowStep.StartStep"))
 							{
-								if (buttons.HasFlag(AlfaWorkflowStepTemplate.Buttons.Refuse))
+								if (buttons.HasFlag(AlfaWorkflowStepTemplate.Buttons.BTN_REFUSE))
 								{
 									buttonNames.Add("Refuse");
 								}
-								if (buttons.HasFlag(AlfaWorkflowStepTemplate.Buttons.Delegate))
+								if (buttons.HasFlag(AlfaWorkflowStepTemplate.Buttons.BTN_DELEGATE))
 								{
 									buttonNames.Add("Delegate");
 								}

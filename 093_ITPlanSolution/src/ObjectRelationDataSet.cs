@@ -60,7 +60,7 @@ namespace ITPlanSolution
               if (ds.Info != null)
               {
                 // Row numbers are shown only when the list is hosted as a master item.
-                ds.Info.ShowRowNumbers = anObject.View.HostingContentAreaItemType == AlfaView.HostingContentAreaItemTypes.Master;
+                ds.Info.ShowRowNumbers = anObject.View.HostingContentAreaItemType == AlfaView.HostingContentAreaItemTypes.NotEmbedded;
                 ds.Info.FixedColCount = vx.NumberOfFixedColumns;
               }
             }
@@ -163,7 +163,7 @@ namespace ITPlanSolution
 
           if (ds.Info != null)
           {
-            ds.Info.ShowRowNumbers = anObject.View.HostingContentAreaItemType == AlfaView.HostingContentAreaItemTypes.Master;
+            ds.Info.ShowRowNumbers = anObject.View.HostingContentAreaItemType == AlfaView.HostingContentAreaItemTypes.NotEmbedded;
           }
         }
 
@@ -222,7 +222,7 @@ namespace ITPlanSolution
               colInfo.ShowName = Tr.TranslateMM(caption);
             }
 
-            if (showPropDetails.TypeTag != ObjectDataSetDef.ShowPropDetailsType.Default)
+            if (showPropDetails.TypeTag != ObjectDataSetDef.ShowPropDetailsType.None)
             {
               propBinaryTypes.Add(colName, showPropDetails.TypeTag);
             }
@@ -256,7 +256,7 @@ namespace ITPlanSolution
             {
               foreach (KeyValuePair<string, ObjectDataSetDef.ShowPropDetailsType> kvp in propBinaryTypes)
               {
-                if (kvp.Value == ObjectDataSetDef.ShowPropDetailsType.Image)
+                if (kvp.Value == ObjectDataSetDef.ShowPropDetailsType.ShowInstanceImage)
                 {
                   // Instances are loaded in one batch on the first image column, before
                   // GetRefImage is called for each row.
@@ -351,8 +351,8 @@ namespace ITPlanSolution
 
           var user = Cntx.GetCurrentUser();
           // Check that the user has permissions to access this functionality
-          refDataBut.Visible = refDataMgr.IsActive && user.RestUsage.HasAccess(RestEndPointMethods.POST)
-                                                   && Cntx.ModelSource.Alias.RestAPIPermissions.HasAccess(RestEndPointMethods.POST);
+          refDataBut.Visible = refDataMgr.IsActive && user.RestUsage.HasAccess(RestEndPointMethods.UpdateObjects)
+                                                   && Cntx.ModelSource.Alias.RestAPIPermissions.HasAccess(RestEndPointMethods.UpdateObjects);
         }
       }
     }

@@ -136,7 +136,7 @@ namespace ITPlanSolution
 			viewDef.Caption = aReport.Caption;
 			viewDef.SaveContext = true;
 			viewDef.Type = AlfaViewDef.Types.Standard;
-			viewDef.DesignType = AlfaViewDef.DesignTypes.FixedLayout;
+			viewDef.DesignType = AlfaViewDef.DesignTypes.Undefined;
 			viewDef.Accessibility = AlfaAccessibility.Public;
 			viewDef.AssemblyName = "ITPlan";
 			viewDef.AssemblyClass = "ITPlanSolution.Relationship_ReportView";
@@ -330,7 +330,7 @@ namespace ITPlanSolution
 
 				vertDataSet.Info.SetColInfoLevel();
 				vertDataSet.Info.BooleanColor = Color.FromArgb(128, 0, 0);
-				vertDataSet.SelectionMode = DataSetSelMode.Cells;
+				vertDataSet.SelectionMode = DataSetSelMode.selTable;
 
 				//Prepare reserved cells for the remaining artifacts
 				CreateCellInfo(vertDataSet);
@@ -645,7 +645,7 @@ namespace ITPlanSolution
 			//and the columns length if it's set from the report definition
 			if (colNum != -1)
 			{
-				currChildCol.CaptionOrientation = TextOrientation.Reversal90;
+				currChildCol.CaptionOrientation = TextOrientation.RotatedByAngle90;
 				// MaxColLength -1 means no limit. Otherwise the caption is cut, for example to 10
 				// characters when it is longer. Names shorter than the limit are kept whole.
 				if (reportDef.MaxColLength != -1)
@@ -1025,7 +1025,7 @@ namespace ITPlanSolution
 				sql += string.Format(clause, itmve.DBFieldName("Type"), val);
 			}
 			AlfaNativeSql cmd = new AlfaNativeSql(sql);
-			cmd.ExecutionType = AQLExecutionType.Native;
+			cmd.ExecutionType = AQLExecutionType.DBMS;
 			Cntx.ModelSource.ExecuteCommandSql(cmd);
 		}
 	}

@@ -632,7 +632,7 @@ namespace ITPlanSolution
 
 						if (query.Type == "GenericAttribute")
 						{
-							if (this._workbench.GenericAttributeTypeMatch(query, AttributeType.Numeric))
+							if (this._workbench.GenericAttributeTypeMatch(query, AttributeType.Decimal))
 							{
 								columns.Add(query);
 							}
@@ -700,7 +700,7 @@ namespace ITPlanSolution
 
 						else if (query.Type == "GenericAttribute")
 						{
-							if (this._workbench.GenericAttributeTypeMatch(query, AttributeType.Numeric))
+							if (this._workbench.GenericAttributeTypeMatch(query, AttributeType.Decimal))
 							{
 								columns.Add(query);
 							}
@@ -800,7 +800,7 @@ namespace ITPlanSolution
 			string chartTypeName, string pictureName, ref int btnCounter)
 		{
 			AlfaButton btn = _workbench.CreateToolbarButton(anObject, this.btnShowBusinessGraphics,
-				AlfaDataWorkbench.EventType.ShowBusinessGraphics, buttonCaption, buttonHint, ref btnCounter,
+				AlfaDataWorkbench.EventType.OnSwitchToChart, buttonCaption, buttonHint, ref btnCounter,
 				false);
 			btn.Tag1 = chartTypeName;
 			// An entry is checked when it matches the configured chart type, or when the chart XML
@@ -852,7 +852,7 @@ namespace ITPlanSolution
 
 				DataWorkbenchBusinessChartDef chartDef = null;
 				DataWorkbenchPerspectiveDef persp = this._workbench.Cnfg.Perspectives.Find(p =>
-					p.PerspectiveType == DataWorkbenchPerspectiveDef.DataWorkbenchPerspectiveType.BusinessCharts);
+					p.PerspectiveType == DataWorkbenchPerspectiveDef.DataWorkbenchPerspectiveType.BusinessChart);
 				// Find returns null when no business-chart perspective is configured, and chartDef
 				// then stays null. A perspective of that type that is not a chart definition makes
 				// the cast throw. The catch below logs it, and no entries are created.
@@ -979,7 +979,7 @@ namespace ITPlanSolution
 						}
 					}
 					else
-					if (bIsDataSet && this._workbench.Def.EnableClassOperations && this.Cntx.ModelSource.User.CurrentProfile.Type == UserProfileType.User)
+					if (bIsDataSet && this._workbench.Def.EnableClassOperations && this.Cntx.ModelSource.User.CurrentProfile.Type == UserProfileType.ReadWrite)
 					{
 						// here we have to add the auto created operation for a class
 						// Check if has a new instance
@@ -1002,7 +1002,7 @@ namespace ITPlanSolution
 							ClassOperSettings settings = this.Cntx.ModelSource.Solution.GetClassOperationSettings(this._workbench.Def.ClassName, newOper.Name);
 							// When the class's own New operation has no access right, no generated
 							// New button is added either.
-							if (settings.AccessRight == ButtonAccessRight.None)
+							if (settings.AccessRight == ButtonAccessRight.NoAccess)
 							{
 								bAddNewInstanceOperationForClass = false;
 							}
@@ -1011,14 +1011,14 @@ namespace ITPlanSolution
 						if (bAddNewInstanceOperationForClass)
 						{
 							string sNewInstanceOfClassCaption = string.Format(Tr.Translate(AlfaUIControlTexts.CreateNew), sClassCaption);
-							btnNewClassOperationChild = this._workbench.CreateToolbarButton(anObject, anObject.RootButton, AlfaDataWorkbench.EventType.GetFromITPedia, SolTr.Translate("New"), sNewInstanceOfClassCaption, ref btnCounter);
+							btnNewClassOperationChild = this._workbench.CreateToolbarButton(anObject, anObject.RootButton, AlfaDataWorkbench.EventType.ImportFromITPedia, SolTr.Translate("New"), sNewInstanceOfClassCaption, ref btnCounter);
 							btnNewClassOperationChild.Picture = "alfa alfa-icon-new";
 							btnNewClassOperationChild.Operation = ButtonOperation.New;
 							btnNewClassOperationChild.ApplyTo = "BaseInstance";
 							btnNewClassOperationChild.ClassName = this._workbench.Def.ClassName;
 							btnNewClassOperationChild.EditAfterCreate = true;
 							btnNewClassOperationChild.Transaction = true;
-							btnNewClassOperationChild.Location = ButtonLocation.ShowInToolbar;
+							btnNewClassOperationChild.Location = ButtonLocation.MainToolbar;
 						}
 					}
 
@@ -1036,12 +1036,12 @@ namespace ITPlanSolution
 				// The existing perspectives menu is removed, and its index is remembered so the
 				// rebuilt menu is inserted at the same place. When none exists, the index stays
 				// -1.
-				AlfaButton btnShowPerspMenuItem = anObject.RootButton.MenuItems.Find(b => b.Name == AlfaDataWorkbench.EventType.MenuPerspectives.ToString());
+				AlfaButton btnShowPerspMenuItem = anObject.RootButton.MenuItems.Find(b => b.Name == AlfaDataWorkbench.EventType.OnShowPerspectivePane.ToString());
 				if (btnShowPerspMenuItem != null)
 				{
 					for (int i = 0; i < anObject.RootButton.MenuItems.Count; i++)
 					{
-						if (anObject.RootButton.MenuItems[i].Name == AlfaDataWorkbench.EventType.MenuPerspectives.ToString())
+						if (anObject.RootButton.MenuItems[i].Name == AlfaDataWorkbench.EventType.OnShowPerspectivePane.ToString())
 						{
 							index = i;
 							break;
@@ -1052,9 +1052,9 @@ namespace ITPlanSolution
 
 				// Create the perspective
 				btnShowPerspMenuItem = this._workbench.CreateToolbarButton(anObject, anObject.RootButton,
-					AlfaDataWorkbench.EventType.MenuPerspectives, Tr.Translate(AlfaUIControlTexts.Visualize.GetDescription()), SolTr.Translate("Choose a data visualization to display."), ref btnCounter, !bFromDWBView, index);
+					AlfaDataWorkbench.EventType.OnShowPerspectivePane, Tr.Translate(AlfaUIControlTexts.Visualize.GetDescription()), SolTr.Translate("Choose a data visualization to display."), ref btnCounter, !bFromDWBView, index);
 				btnShowPerspMenuItem.Picture = "alfa alfa-icon-visualize";
-				btnShowPerspMenuItem.Location = ButtonLocation.ShowInToolbar;
+				btnShowPerspMenuItem.Location = ButtonLocation.MainToolbar;
 
 				// The perspectives menu is hidden in wizards, when switching is not allowed, and
 				// for card views hosted in a content area.
@@ -1075,7 +1075,7 @@ namespace ITPlanSolution
 				}
 
 				// Create the data set button
-				btnShowDataSet = this._workbench.CreateToolbarButton(anObject, btnShowPerspMenuItem, AlfaDataWorkbench.EventType.ShowDataSet, Tr.Translate(AlfaUIControlTexts.DataTable.GetDescription()),
+				btnShowDataSet = this._workbench.CreateToolbarButton(anObject, btnShowPerspMenuItem, AlfaDataWorkbench.EventType.OnSwitchToDataSet, Tr.Translate(AlfaUIControlTexts.DataTable.GetDescription()),
 					SolTr.Translate("Display the data in a table format."), ref btnCounter);
 				btnShowDataSet.RescanAfterExecution = false;
 				btnShowDataSet.Picture = "alfa alfa-icon-data-table";
@@ -1094,17 +1094,17 @@ namespace ITPlanSolution
 				{
 					btnShowDataSet.Operation = ButtonOperation.DataWorkbenchSwitchVisualization;
 					btnShowDataSet.Name = anObject.View.HostingContentAreaItemButton.Id;
-					btnShowDataSet.View = AlfaDataWorkbench.CreateContItemVisualizeMenuCommandArgument(AlfaDataWorkbench.EventType.ShowDataSet);
+					btnShowDataSet.View = AlfaDataWorkbench.CreateContItemVisualizeMenuCommandArgument(AlfaDataWorkbench.EventType.OnSwitchToDataSet);
 				}
 
 				// Create the business chart button
-				btnShowBusinessGraphics = this._workbench.CreateToolbarButton(anObject, btnShowPerspMenuItem, AlfaDataWorkbench.EventType.ShowBusinessGraphics, Tr.Translate(AlfaUIControlTexts.BusinessCharts.GetDescription()), SolTr.Translate("Display the data as a business chart."), ref btnCounter);
+				btnShowBusinessGraphics = this._workbench.CreateToolbarButton(anObject, btnShowPerspMenuItem, AlfaDataWorkbench.EventType.OnSwitchToChart, Tr.Translate(AlfaUIControlTexts.BusinessCharts.GetDescription()), SolTr.Translate("Display the data as a business chart."), ref btnCounter);
 				btnShowBusinessGraphics.RescanAfterExecution = false;
 				btnShowBusinessGraphics.Picture = "alfa alfa-icon-business-charts";
 				this.CreateSubChartOptions(anObject, btnShowBusinessGraphics, ref btnCounter);
 
 				// Create the kanban button
-				btnShowKanban = this._workbench.CreateToolbarButton(anObject, btnShowPerspMenuItem, AlfaDataWorkbench.EventType.ShowKanbanReport,
+				btnShowKanban = this._workbench.CreateToolbarButton(anObject, btnShowPerspMenuItem, AlfaDataWorkbench.EventType.OnSwitchToKanban,
 					Tr.Translate(AlfaUIControlTexts.MatrixReport.GetDescription()), Tr.Translate(AlfaUIControlTexts.MatrixReportHint.GetDescription()), ref btnCounter);
 				btnShowKanban.RescanAfterExecution = false;
 				btnShowKanban.Picture = "alfa alfa-icon-matrix-visualization";
@@ -1120,10 +1120,10 @@ namespace ITPlanSolution
 				{
 					btnShowKanban.Operation = ButtonOperation.DataWorkbenchSwitchVisualization;
 					btnShowKanban.Name = anObject.View.HostingContentAreaItemButton.Id;
-					btnShowKanban.View = AlfaDataWorkbench.CreateContItemVisualizeMenuCommandArgument(AlfaDataWorkbench.EventType.ShowKanbanReport);
+					btnShowKanban.View = AlfaDataWorkbench.CreateContItemVisualizeMenuCommandArgument(AlfaDataWorkbench.EventType.OnSwitchToKanban);
 				}
 				// Create the gantt button 
-				btnShowGantt = this._workbench.CreateToolbarButton(anObject, btnShowPerspMenuItem, AlfaDataWorkbench.EventType.ShowGanttReport, 
+				btnShowGantt = this._workbench.CreateToolbarButton(anObject, btnShowPerspMenuItem, AlfaDataWorkbench.EventType.OnSwitchToGantt, 
 					Tr.Translate(AlfaUIControlTexts.GanttChart.GetDescription()), SolTr.Translate("Display the data as a Gantt chart."), ref btnCounter);
 				btnShowGantt.RescanAfterExecution = false;
 				btnShowGantt.Picture = "alfa alfa-icon-gantt-chart";
@@ -1138,11 +1138,11 @@ namespace ITPlanSolution
 				{
 					btnShowGantt.Operation = ButtonOperation.DataWorkbenchSwitchVisualization;
 					btnShowGantt.Name = anObject.View.HostingContentAreaItemButton.Id;
-					btnShowGantt.View = AlfaDataWorkbench.CreateContItemVisualizeMenuCommandArgument(AlfaDataWorkbench.EventType.ShowGanttReport);
+					btnShowGantt.View = AlfaDataWorkbench.CreateContItemVisualizeMenuCommandArgument(AlfaDataWorkbench.EventType.OnSwitchToGantt);
 				}
 
 				// Create the portfolio button
-				btnShowPortfolioReport = this._workbench.CreateToolbarButton(anObject, btnShowPerspMenuItem, AlfaDataWorkbench.EventType.ShowPortfolioReport, 
+				btnShowPortfolioReport = this._workbench.CreateToolbarButton(anObject, btnShowPerspMenuItem, AlfaDataWorkbench.EventType.OnSwitchToPortfolioReport, 
 					Tr.Translate(AlfaUIControlTexts.PortfolioReport.GetDescription()), SolTr.Translate("Display the data as a Portfolio report."), ref btnCounter);
 				btnShowPortfolioReport.RescanAfterExecution = false;
 				btnShowPortfolioReport.Picture = "alfa alfa-icon-portfolio-chart";
@@ -1158,13 +1158,13 @@ namespace ITPlanSolution
 				{
 					btnShowPortfolioReport.Operation = ButtonOperation.DataWorkbenchSwitchVisualization;
 					btnShowPortfolioReport.Name = anObject.View.HostingContentAreaItemButton.Id;
-					btnShowPortfolioReport.View = AlfaDataWorkbench.CreateContItemVisualizeMenuCommandArgument(AlfaDataWorkbench.EventType.ShowPortfolioReport);
+					btnShowPortfolioReport.View = AlfaDataWorkbench.CreateContItemVisualizeMenuCommandArgument(AlfaDataWorkbench.EventType.OnSwitchToPortfolioReport);
 				}
 
 				// The card perspective is never offered inside a content-area host.
 				if (!isContainedDwbView)
 				{
-					btnShowCard = this._workbench.CreateToolbarButton(anObject, btnShowPerspMenuItem, AlfaDataWorkbench.EventType.ShowCard,
+					btnShowCard = this._workbench.CreateToolbarButton(anObject, btnShowPerspMenuItem, AlfaDataWorkbench.EventType.OnSwitchToCard,
 						Tr.Translate(AlfaUIControlTexts.Card.GetDescription()), SolTr.Translate("Display the data as a card."), ref btnCounter);
 					btnShowCard.RescanAfterExecution = false;
 					btnShowCard.Picture = "alfa alfa-icon-card-visualization";
@@ -1179,7 +1179,7 @@ namespace ITPlanSolution
 				}
 
 				// Data Quality
-				btnShowDataQuality = this._workbench.CreateToolbarButton(anObject, btnShowPerspMenuItem, AlfaDataWorkbench.EventType.ShowDataQuality, 
+				btnShowDataQuality = this._workbench.CreateToolbarButton(anObject, btnShowPerspMenuItem, AlfaDataWorkbench.EventType.OnSwitchToDataQuality, 
 					Tr.Translate(AlfaUIControlTexts.DataQuality.GetDescription()), SolTr.Translate(""), ref btnCounter);
 				btnShowDataQuality.RescanAfterExecution = false;
 				btnShowDataQuality.Picture = "alfa alfa-icon-data-quality";
@@ -1195,7 +1195,7 @@ namespace ITPlanSolution
 				{
 					btnShowDataQuality.Operation = ButtonOperation.DataWorkbenchSwitchVisualization;
 					btnShowDataQuality.Name = anObject.View.HostingContentAreaItemButton.Id;
-					btnShowDataQuality.View = AlfaDataWorkbench.CreateContItemVisualizeMenuCommandArgument(AlfaDataWorkbench.EventType.ShowDataQuality);
+					btnShowDataQuality.View = AlfaDataWorkbench.CreateContItemVisualizeMenuCommandArgument(AlfaDataWorkbench.EventType.OnSwitchToDataQuality);
 				}
 
 				// Report folders are listed only when the workbench is not hosted in a content
@@ -1210,20 +1210,20 @@ namespace ITPlanSolution
 					// Move the create operation
 					if (btnEmpty != null)
 					{
-						btnEmpty.Location = ButtonLocation.ShowInToolbar;
+						btnEmpty.Location = ButtonLocation.MainToolbar;
 					}
 
 					if (btnNavigate != null)
 					{
-						btnNavigate.Location = ButtonLocation.ShowInToolbarAsSubMenuItem;
+						btnNavigate.Location = ButtonLocation.MoreGroup;
 					}
 					if (btnDelete != null)
 					{
-						btnDelete.Location = ButtonLocation.ShowInToolbarAsSubMenuItem;
+						btnDelete.Location = ButtonLocation.MoreGroup;
 					}
 					if (btnExportAll != null)
 					{
-						btnExportAll.Location = ButtonLocation.ShowInToolbarAsSubMenuItem;
+						btnExportAll.Location = ButtonLocation.MoreGroup;
 					}
 					if (bIsChart)
 					{
@@ -1249,7 +1249,7 @@ namespace ITPlanSolution
 					if (bIsGantt)
 					{
 						this.btnEditPhaseLifeCycle = this._workbench.CreateToolbarButton(anObject, anObject.RootButton,
-							AlfaDataWorkbench.EventType.EditPhaseDefinition, SolTr.Translate("Edit Lifecycle"), "", ref btnCounter);
+							AlfaDataWorkbench.EventType.EditPhaseLifeCycle, SolTr.Translate("Edit Lifecycle"), "", ref btnCounter);
 						this.btnEditPhaseLifeCycle.Picture = "alfa alfa-icon-edit";
 						this.btnEditPhaseLifeCycle.Operation = ButtonOperation.Edit;
 						this.btnEditPhaseLifeCycle.Type = AlfaButtonType.MENU;
@@ -1276,7 +1276,7 @@ namespace ITPlanSolution
 						}
 
 						this.btnHideShowPhaseLifeCycle = this._workbench.CreateToolbarButton(anObject, anObject.RootButton,
-							AlfaDataWorkbench.EventType.HideShowPhaseLifecycle, caption, "", ref btnCounter);
+							AlfaDataWorkbench.EventType.HideShowPhaseLifeCycle, caption, "", ref btnCounter);
 						if (def.ShowPhaseLifeCycle)
 						{
 							this.btnHideShowPhaseLifeCycle.Picture = "alfa alfa-icon-hide-view";
@@ -1301,20 +1301,20 @@ namespace ITPlanSolution
 							if (currentUser != null && currentUser.HasExpandAccess)
 							{
 								btnSaveAsDefaultView = this._workbench.CreateToolbarButton(anObject, anObject.RootButton,
-									AlfaDataWorkbench.EventType.UpdateDefaultDataSetView, SolTr.Translate("Save as Default View..."), SolTr.Translate(""), ref btnCounter);
+									AlfaDataWorkbench.EventType.SaveAsDefaultView, SolTr.Translate("Save as Default View..."), SolTr.Translate(""), ref btnCounter);
 								btnSaveAsDefaultView.Picture = "alfa alfa-icon-save-as-default-view";
-								btnSaveAsDefaultView.Location = ButtonLocation.ShowInToolbarAsSubMenuItem;
+								btnSaveAsDefaultView.Location = ButtonLocation.MoreGroup;
 
 								if (btnExport != null)
 								{
 									btnExport.Picture = "alfa alfa-icon-export";
-									btnExport.Location = ButtonLocation.ShowInToolbarAsSubMenuItem;
+									btnExport.Location = ButtonLocation.MoreGroup;
 								}
 							}
 							btnSwitchToDefaultView = this._workbench.CreateToolbarButton(anObject, anObject.RootButton,
 								AlfaDataWorkbench.EventType.SwitchToDefaultView, SolTr.Translate("Switch to Default View..."), SolTr.Translate(""), ref btnCounter);
 							btnSwitchToDefaultView.Picture = "alfa alfa-icon-restore-content-page";
-							btnSwitchToDefaultView.Location = ButtonLocation.ShowInToolbarAsSubMenuItem;
+							btnSwitchToDefaultView.Location = ButtonLocation.MoreGroup;
 						}
 						this.btnRescanIndicators = CreateRescanIndicatorsButton(anObject, ref btnCounter);
 						// The rescan button is null when nothing needs rescanning. It is hidden
@@ -1422,7 +1422,7 @@ namespace ITPlanSolution
 				// Default value
 				btnChild.Caption = exportTypes[i];
 				btnChild.Operation = ButtonOperation.Export;
-				btnChild.Location = ButtonLocation.ShowInToolbarAsSubMenuItem;
+				btnChild.Location = ButtonLocation.MoreGroup;
 				btnChild.Type = AlfaButtonType.MENU;
 				btnChild.ApplyTo = "BaseInstance";
 				btnChild.IsStandard = true;
@@ -1456,7 +1456,7 @@ namespace ITPlanSolution
 			btn.DisableInShowMode = false;
 			btn.ApplyTo = "System";
 			btn.Transaction = false;
-			btn.Location = ButtonLocation.ShowInToolbar;
+			btn.Location = ButtonLocation.MainToolbar;
 			btn.RescanAfterExecution = false;
 			return btn;
 		}
@@ -1591,7 +1591,7 @@ namespace ITPlanSolution
 
 			foreach (AlfaReport aReport in this.Cntx.ModelSource.DataWorkbenchManager.ReportConfig)
 			{
-				if (aReport.State == AlfaReport.States.Enabled && !string.IsNullOrEmpty(aReport.DataWorkbenchGroup))
+				if (aReport.State == AlfaReport.States.Active && !string.IsNullOrEmpty(aReport.DataWorkbenchGroup))
 				{
 					// Reports in groups that belong neither to the class nor to its extensions are
 					// ignored.
@@ -1609,7 +1609,7 @@ namespace ITPlanSolution
 						bool bCanViewReport = false;
 						// Without class settings, only reports with inherited accessibility are
 						// shown.
-						if (aReport.DataWorkbenchAccessibility == DataWorkbenchReportAccessRight.Inherited)
+						if (aReport.DataWorkbenchAccessibility == DataWorkbenchReportAccessRight.Undefined)
 						{
 							bCanViewReport = true;
 						}
@@ -1626,7 +1626,7 @@ namespace ITPlanSolution
 								{
 									bCanViewReport = false;
 								}
-								else if (extReport.AccessRight == DataWorkbenchReportAccessRight.Inherited)
+								else if (extReport.AccessRight == DataWorkbenchReportAccessRight.Undefined)
 								{
 									if (extReport.Group != aReport.DataWorkbenchGroup)
 									{
@@ -1669,10 +1669,10 @@ namespace ITPlanSolution
 				// group. The target group must still be one of this class's folders.
 				foreach (AlfaClassExtReportSettings clsRpt in clsSettings.ExtensionReports)
 				{
-					if (clsRpt.AccessRight == DataWorkbenchReportAccessRight.Inherited)
+					if (clsRpt.AccessRight == DataWorkbenchReportAccessRight.Undefined)
 					{
 						AlfaReport aReport = this.Cntx.ModelSource.DataWorkbenchManager.ReportConfig.Find(clsRpt.ReportName);
-						if (aReport != null && aReport.State == AlfaReport.States.Enabled)
+						if (aReport != null && aReport.State == AlfaReport.States.Active)
 						{
 							string grpName = clsRpt.Group;
 							if (string.IsNullOrEmpty(grpName))
@@ -1822,7 +1822,7 @@ namespace ITPlanSolution
 			btn.DisableInShowMode = true;
 			btn.ApplyTo = "System";
 			btn.Transaction = false;
-			btn.Location = ButtonLocation.ShowInToolbarAsSubMenuItem;
+			btn.Location = ButtonLocation.MoreGroup;
 			btn.RescanAfterExecution = false;
 			return btn;
 		}
@@ -1830,8 +1830,8 @@ namespace ITPlanSolution
 		public AlfaButton CreateRestoreDwbContentButton(AlfaPresentationObject po, ref int btnCounter)
 		{
 			// if it hasn't the proper parameter exit
-			if (po.View.HostingContentAreaItemType == AlfaView.HostingContentAreaItemTypes.NotInContentArea ||
-				this._workbench.CurrentPerspective.PerspectiveType == DataWorkbenchPerspectiveDef.DataWorkbenchPerspectiveType.CardsPerspective
+			if (po.View.HostingContentAreaItemType == AlfaView.HostingContentAreaItemTypes.NotEmbedded ||
+				this._workbench.CurrentPerspective.PerspectiveType == DataWorkbenchPerspectiveDef.DataWorkbenchPerspectiveType.Card
 				)
 			{
 				return null;
@@ -1864,7 +1864,7 @@ namespace ITPlanSolution
 			btn.DisableInShowMode = false;
 			btn.ApplyTo = "System";
 			btn.Transaction = false;
-			btn.Location = ButtonLocation.ShowInToolbarAsSubMenuItem;
+			btn.Location = ButtonLocation.MoreGroup;
 			btn.RescanAfterExecution = false;
 			btn.IsStandard = false;
 			return btn;

@@ -9,7 +9,7 @@ namespace ITPlanSolution
     [AlfaClass("ExplorerHandler")]
     public class WFS_ExplorerHandler : AlfaExecutable
     {
-        WFS_Explorer_SortModes _sortMode = WFS_Explorer_SortModes.ByRemainDay;
+        WFS_Explorer_SortModes _sortMode = WFS_Explorer_SortModes.ByRemainDays;
         public static string ByStepName = SolTr.Translate("By Workflow Activity Caption");
         public static string ByRemainDays = SolTr.Translate("By Days Remaining for Workflow Activity");
         public static string ByObject = SolTr.Translate("By Object Targeted by Workflow Activity");
@@ -64,7 +64,7 @@ namespace ITPlanSolution
                         case WFS_Explorer_SortModes.ByStepName:
                             aNode.Text = caption + " (" + SolTr.Translate(ByStepName) + ")";
                             break;
-                        case WFS_Explorer_SortModes.ByRemainDay:
+                        case WFS_Explorer_SortModes.ByRemainDays:
                             aNode.Text = caption + " (" + SolTr.Translate(ByRemainDays) + ")";
                             break;
                         case WFS_Explorer_SortModes.ByObject:
@@ -73,7 +73,7 @@ namespace ITPlanSolution
                     }
 
                     AlfaReference userRef = Cntx.GetCurrentUser().Reference;
-                    AlfaPersonProxyArray userProxies = Cntx.RightsManager.Proxies.Get(AlfaPersonProxy.Categories.User, "", true);
+                    AlfaPersonProxyArray userProxies = Cntx.RightsManager.Proxies.Get(AlfaPersonProxy.Categories.General, "", true);
 
                     AlfaRefArray wfPersons = userProxies.GetAllPersons();
                     // The current user is added to the represented persons, so one loop queries
@@ -101,7 +101,7 @@ namespace ITPlanSolution
                     String[] statesName = new String[6] { SolTr.Translate("Open Activities"), SolTr.Translate("Finished Activities"), SolTr.Translate("Cancelled Activities"), SolTr.Translate("Withdrawn Activities"), SolTr.Translate("Refused Activities"), SolTr.Translate("Expired Activities") };
 
                     IAlfaExplNode mainGroupNode = null;
-                    if (AlfaWorkflowManager.UserCanStartWorkflows(Cntx.ModelSource, Cntx.GetCurrentUser(), MMUseCaseManager.UseCases.StartWorkflow))
+                    if (AlfaWorkflowManager.UserCanStartWorkflows(Cntx.ModelSource, Cntx.GetCurrentUser(), MMUseCaseManager.UseCases.Unspecified))
                     {
                         string txt = SolTr.Translate("Start New Workflow");
                         mainGroupNode = aNode.CreateNode(txt);
@@ -436,18 +436,18 @@ namespace ITPlanSolution
                         // on by that person in the last month. That event must be a back, cancel,
                         // delegate, end or refuse event. The join can yield one row per matching
                         // event.
-                        sql.Where = sql.Where + " WorkflowStep.SignOffUsers CONTAINS " + wfPersons[u].ToSqlString() + " WorkflowEventTable.Actor CONTAINS " + wfPersons[u].ToSqlString() + " WorkflowEventTable.TimeStamp >= " + AlfaSql.GetDateTimeSql(DateTime.Today.AddMonths(-1), Cntx.ModelSource.DatabaseDriver) + " (OR WorkflowEventTable.Type LIKE '" + AlfaWorkflowEvent.Types.BackWfs + "' WorkflowEventTable.Type LIKE '" + AlfaWorkflowEvent.Types.StepCancel + "' WorkflowEventTable.Type LIKE '" + AlfaWorkflowEvent.Types.DelegateForSign + "' WorkflowEventTable.Type LIKE '" + AlfaWorkflowEvent.Types.End + "' WorkflowEventTable.Type LIKE '" + AlfaWorkflowEvent.Types.StepRefuse + "')";
+                        sql.Where = sql.Where + " WorkflowStep.SignOffUsers CONTAINS " + wfPersons[u].ToSqlString() + " WorkflowEventTable.Actor CONTAINS " + wfPersons[u].ToSqlString() + " WorkflowEventTable.TimeStamp >= " + AlfaSql.GetDateTimeSql(DateTime.Today.AddMonths(-1), Cntx.ModelSource.DatabaseDriver) + " (OR WorkflowEventTable.Type LIKE '" + AlfaWorkflowEvent.Types.None + "' WorkflowEventTable.Type LIKE '" + AlfaWorkflowEvent.Types.StepCanceled + "' WorkflowEventTable.Type LIKE '" + AlfaWorkflowEvent.Types.StepDelegated + "' WorkflowEventTable.Type LIKE '" + AlfaWorkflowEvent.Types.WorkflowFinished + "' WorkflowEventTable.Type LIKE '" + AlfaWorkflowEvent.Types.StepRefused + "')";
 
                         break;
                     default:
-                        AlfaWorkflowEvent.Types eType = AlfaWorkflowEvent.Types.Undefined;
+                        AlfaWorkflowEvent.Types eType = AlfaWorkflowEvent.Types.Unknown;
                         if (aState == AlfaWorkflowStep.States.Refused)
                         {
-                            eType = AlfaWorkflowEvent.Types.StepRefuse;
+                            eType = AlfaWorkflowEvent.Types.StepRefused;
                         }
                         else if (aState == AlfaWorkflowStep.States.Canceled)
                         {
-                            eType = AlfaWorkflowEvent.Types.StepCancel;
+                            eType = AlfaWorkflowEvent.Types.StepCanceled;
                         }
                         sql = new AlfaSql("WorkflowStep", "WorkflowStep.Name,WorkflowStep.Caption,WorkflowStep.DueDate,WorkflowStep.State,WorkflowStep.Artifact,WorkflowStep.Workflow", "WorkflowStep.DueDate");
                         sql.SetVersion5();
@@ -471,7 +471,7 @@ namespace ITPlanSolution
                         // Refused and cancelled steps must also have their matching event type.
                         // Withdrawn and expired steps map to Undefined and are filtered only by
                         // state.
-                        if (eType != AlfaWorkflowEvent.Types.Undefined)
+                        if (eType != AlfaWorkflowEvent.Types.Unknown)
                         {
                             sql.Where = sql.Where + " WorkflowEventTable.Type LIKE '" + eType + "'";
                         }
@@ -483,7 +483,7 @@ namespace ITPlanSolution
                 // filter is appended inside that AND, so it narrows the result rather than
                 // widening it.
                 sql.Where = sql.Where + whereWfSubCat + ")";
-                if (_sortMode == WFS_Explorer_SortModes.ByRemainDay)
+                if (_sortMode == WFS_Explorer_SortModes.ByRemainDays)
                     sql.SortOrder = SqlSortOrder.Ascending;
                 var ds = Cntx.GetDataSet(sql);
 
@@ -627,7 +627,7 @@ namespace ITPlanSolution
                 case WFS_Explorer_SortModes.ByObject:
                     dsWFA.SortByColumn("ArtifactName");
                     break;
-                case WFS_Explorer_SortModes.ByRemainDay:
+                case WFS_Explorer_SortModes.ByRemainDays:
                     dsWFA.SortByColumn("FormattedDate");
                     break;
                 default:

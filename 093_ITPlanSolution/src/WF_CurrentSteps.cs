@@ -94,13 +94,13 @@ namespace ITPlanSolution
 					// Only steps in one of the listed states are shown; start steps still appear
 					// when their state matches.
 					asql.Where = "(AND WorkflowStep.Workflow CONTAINS " + anObject.BaseReference.ToSqlString();
-					asql.Where += "(OR  WorkflowStep.State = '" + AlfaWorkflowStep.States.CanceledActive.ToString() + "'";
+					asql.Where += "(OR  WorkflowStep.State = '" + AlfaWorkflowStep.States.Canceled.ToString() + "'";
 					asql.Where += " WorkflowStep.State = '" + AlfaWorkflowStep.States.Suspended.ToString() + "'";
-					asql.Where += " WorkflowStep.State = '" + AlfaWorkflowStep.States.SuspendedActive.ToString() + "'";
-					asql.Where += " WorkflowStep.State = '" + AlfaWorkflowStep.States.SuspendedExpired.ToString() + "'";
-					asql.Where += " WorkflowStep.State = '" + AlfaWorkflowStep.States.SuspendedWithdrawn.ToString() + "'";
-					asql.Where += " WorkflowStep.State = '" + AlfaWorkflowStep.States.SuspendedWithdrawnActive.ToString() + "'";
-					asql.Where += " WorkflowStep.State = '" + AlfaWorkflowStep.States.Active.ToString() + "'";
+					asql.Where += " WorkflowStep.State = '" + AlfaWorkflowStep.States.Suspended.ToString() + "'";
+					asql.Where += " WorkflowStep.State = '" + AlfaWorkflowStep.States.Suspended.ToString() + "'";
+					asql.Where += " WorkflowStep.State = '" + AlfaWorkflowStep.States.Suspended.ToString() + "'";
+					asql.Where += " WorkflowStep.State = '" + AlfaWorkflowStep.States.Suspended.ToString() + "'";
+					asql.Where += " WorkflowStep.State = '" + AlfaWorkflowStep.States.Pending.ToString() + "'";
 					asql.Where += "))";
 
 					AlfaDataSet ds = Cntx.GetDataSet(asql);
@@ -165,14 +165,14 @@ namespace ITPlanSolution
 							mainDs[i].Values[mainDs.GetColIndex("PreviousStepComment")].Set(true);
 						// Categories drive row-specific actions; a row can carry both, joined as
 						// "ResolveResponsibleNotFound,Delegate".
-						if (mainDs.GetString(i, "WorkflowStep.LastError").Equals(WorkflowErrors.ResolvingResponsibleNotFound.ToString()))
+						if (mainDs.GetString(i, "WorkflowStep.LastError").Equals(WorkflowErrors.StepResponsiblesNotFound.ToString()))
 							mainDs[i].Category = "ResolveResponsibleNotFound";
 						// Start steps never get the Delegate category, even when the button flag
 						// is set.
 						if (!mainDs.GetBool(i, "WorkflowStep.StartStep"))
 						{
 							AlfaWorkflowStepTemplate.Buttons buttons = (AlfaWorkflowStepTemplate.Buttons)mainDs.GetInt(i, "WorkflowStep.Buttons");
-							if (buttons.HasFlag(AlfaWorkflowStepTemplate.Buttons.Delegate))
+							if (buttons.HasFlag(AlfaWorkflowStepTemplate.Buttons.BTN_DELEGATE))
 							{
 								if (String.IsNullOrWhiteSpace(mainDs[i].Category))
 									mainDs[i].Category = "Delegate";

@@ -140,8 +140,8 @@ public class PO_DCT_IDOC_Editor:ArtifactEditorHandler
 			AEMF_AdifExportEventTemplate template = new AEMF_AdifExportEventTemplate();
 			template.Scheme = scheme.Name;
 			template.Name = scheme.Name;
-			template.ConnectionType = AEMF_EventTemplate.ConnectionTypes.cNTNew;
-			template.FinishingMode = AEMF_EventTemplate.FinishingModes.fmWaitAndFinish;
+			template.ConnectionType = AEMF_EventTemplate.ConnectionTypes.None;
+			template.FinishingMode = AEMF_EventTemplate.FinishingModes.FinishAfterCallback;
 			template.WithoutCommit = true;
 			template.ExecuteImmediately = false;
 			template.State = DefStates.Active;

@@ -42,7 +42,7 @@ namespace SolnoLor.Common
 		public const string HomeSourceUrlParamName = "home_source";
 		[ThreadStatic]
 		private static PrideRen.IPresentationObject _operatingPresentationObject = null;
-		protected AppClientType appClientType = AppClientType.Full;
+		protected AppClientType appClientType = AppClientType.Standard;
 		protected IAlfaRequestContext context = null;
 		protected IAlfaSessionState session = null;
 		protected SubSession subSession = null;
@@ -55,7 +55,7 @@ namespace SolnoLor.Common
 		protected WebXmlObject reqXml = null;
 
 		private bool bMobileBrowser = false;
-		private InternetBrowser browser = InternetBrowser.NA;
+		private InternetBrowser browser = InternetBrowser.Legacy;
 		private Size screenSize = new Size(1920, 1080);
 		private Size windowSize = new Size(1920, 1080);
 		private string pageUrl = "";
@@ -70,7 +70,7 @@ namespace SolnoLor.Common
 			context = aContext;
 			session = aSession;
 			browser = WebUtils.GetBrowser(context.UserAgent);
-			bMobileBrowser = browser == InternetBrowser.WebSafari || browser == InternetBrowser.OperaMini;
+			bMobileBrowser = browser == InternetBrowser.Safari || browser == InternetBrowser.Opera;
 		}
 
 		public bool IsEmbeddedWebServer => AlfaWebApplication.IsEmbeddedWebServer;
@@ -392,7 +392,7 @@ namespace SolnoLor.Common
 					}
 					else if (PageUrl.Contains(BriritorPageStructure.EnforceStandardLoginUrlParam + "=true"))
 					{
-						subSession.ModelSource.Alias.AuthConfiguration.AuthenticationMode = authcfgMode == MibeNor.Model.Configuration.AuthenticationModes.ActiveDirectory ? MibeNor.Model.Configuration.AuthenticationModes.ActiveDirectory : MibeNor.Model.Configuration.AuthenticationModes.ByUsername;
+						subSession.ModelSource.Alias.AuthConfiguration.AuthenticationMode = authcfgMode == MibeNor.Model.Configuration.AuthenticationModes.SSO_WinUser ? MibeNor.Model.Configuration.AuthenticationModes.SSO_WinUser : MibeNor.Model.Configuration.AuthenticationModes.Standard;
 					}
 					SetWebDeviceContext();
 				}
@@ -619,13 +619,13 @@ namespace SolnoLor.Common
 			}
 
 			//There will be only one view with secondary view or none
-			App.MainSlideIn.ClearSection(MainSlideInToolbar.SectionType.AfterSeperator);
+			App.MainSlideIn.ClearSection(MainSlideInToolbar.SectionType.SecondaryViews);
 			if (av != null)
 			{
 				App.MainSlideIn.AddSecondaryViews(av);
-				MainSlideInToolbar.Section s = App.MainSlideIn.GetSection(MainSlideInToolbar.SectionType.AfterSeperator);
+				MainSlideInToolbar.Section s = App.MainSlideIn.GetSection(MainSlideInToolbar.SectionType.SecondaryViews);
 			}
-			MainSlideInToolbarControl.UpdateSection(this, MainSlideInToolbar.SectionType.AfterSeperator);
+			MainSlideInToolbarControl.UpdateSection(this, MainSlideInToolbar.SectionType.SecondaryViews);
 		}
 
 		protected void ShowHideBroadcastMessage()
@@ -801,7 +801,7 @@ namespace SolnoLor.Common
 										AlfaBFunction sff = App.ModelSource.ViewManager.GetBusinessFunctionDef(arLinks[i].Bookmark.Function);
 										if (sff != null)
 										{
-											if (sff.FunctionType == BusinessFunctionType.StaticView)
+											if (sff.FunctionType == BusinessFunctionType.CustomView)
 											{
 												try
 												{
@@ -819,7 +819,7 @@ namespace SolnoLor.Common
 										}
 									}
 								}
-								if (arLinks[i].Bookmark.BookmarkType == BookmarkType.Reports)
+								if (arLinks[i].Bookmark.BookmarkType == BookmarkType.Report)
 								{
 									if (!string.IsNullOrEmpty(arLinks[i].Bookmark.ReportReference))
 									{
@@ -880,7 +880,7 @@ namespace SolnoLor.Common
 
 			try
 			{
-				MainSlideInToolbar.Section s = App.MainSlideIn.GetSection(MainSlideInToolbar.SectionType.CheckFeedbackObj);
+				MainSlideInToolbar.Section s = App.MainSlideIn.GetSection(MainSlideInToolbar.SectionType.CheckFeedbackObject);
 				if (s != null && s.Count > 0)
 				{
 					try
@@ -892,8 +892,8 @@ namespace SolnoLor.Common
 						LogHelper.WriteDebug(LogSubjects.Presentation, ex.Message);
 					}
 				}
-				App.MainSlideIn.ClearSection(MainSlideInToolbar.SectionType.CheckFeedbackObj);
-				MainSlideInToolbarControl.UpdateSection(this, MainSlideInToolbar.SectionType.CheckFeedbackObj);
+				App.MainSlideIn.ClearSection(MainSlideInToolbar.SectionType.CheckFeedbackObject);
+				MainSlideInToolbarControl.UpdateSection(this, MainSlideInToolbar.SectionType.CheckFeedbackObject);
 			}
 			catch (Exception ex)
 			{
@@ -923,7 +923,7 @@ namespace SolnoLor.Common
 				App.MainSlideIn.AddCheckFeedbackForObject(currentViewName, "false");
 
 			if (bUpdateSection)
-				MainSlideInToolbarControl.UpdateSection(this, MainSlideInToolbar.SectionType.CheckFeedbackObj);
+				MainSlideInToolbarControl.UpdateSection(this, MainSlideInToolbar.SectionType.CheckFeedbackObject);
 		}
 		/// <summary>
 		/// Always clears the help bot section first. The button is added back only when an
@@ -965,7 +965,7 @@ namespace SolnoLor.Common
 		protected void CheckGuidedNavRecordTool()
 		{
 			App.MainSlideIn.AddGuidedNavRecordTool();
-			MainSlideInToolbarControl.UpdateSection(this, MainSlideInToolbar.SectionType.GuidedNavRec);
+			MainSlideInToolbarControl.UpdateSection(this, MainSlideInToolbar.SectionType.RecordGuidedNavFlow);
 		}
 		protected void CheckGuidedNavPlayTool()
 		{
@@ -973,7 +973,7 @@ namespace SolnoLor.Common
 				return;
 
 			App.MainSlideIn.AddGuidedNavPlayTool();
-			MainSlideInToolbarControl.UpdateSection(this, MainSlideInToolbar.SectionType.GuidedNavPlay);
+			MainSlideInToolbarControl.UpdateSection(this, MainSlideInToolbar.SectionType.PlayGuidedNavFlow);
 		}
 		public void ShowPopupViewWindow(PrideRen.AlfaView aView, string aCaption, AlfaGuiScheme.AutomatedWinSkinType skinType, AlfaGuiScheme.AutomatedHelpWindowPos winPos, bool bAutoShow, int addtotop = 0)
 		{
@@ -1007,8 +1007,8 @@ namespace SolnoLor.Common
 					App.MainSlideIn.AddHelpAssistantButton(aHelpEntry.Key);					
 				}
 				else
-					App.MainSlideIn.ClearSection(MainSlideInToolbar.SectionType.AutomatedHelp);
-				MainSlideInToolbarControl.UpdateSection(this, MainSlideInToolbar.SectionType.AutomatedHelp);
+					App.MainSlideIn.ClearSection(MainSlideInToolbar.SectionType.HelpBot);
+				MainSlideInToolbarControl.UpdateSection(this, MainSlideInToolbar.SectionType.HelpBot);
 			}
 		}
 		//------------------------------------------------------------------------
@@ -1505,7 +1505,7 @@ namespace SolnoLor.Common
 				aStr += " text-transform:uppercase !important;";
 			if (aStyle.Style.HasFlag(QuanoLix.AlfaGuiScheme.GSFontStyle.CharStyle.Italic))
 				aStr += " font-style: italic !important;";
-			if (aStyle.Style.HasFlag(QuanoLix.AlfaGuiScheme.GSFontStyle.CharStyle.Udnerlined))
+			if (aStyle.Style.HasFlag(QuanoLix.AlfaGuiScheme.GSFontStyle.CharStyle.Underline))
 				aStr += " text-decoration: underline !important;";
 
 			if (aStyle.Style.HasFlag(QuanoLix.AlfaGuiScheme.GSFontStyle.CharStyle.Bold))
@@ -1572,7 +1572,7 @@ namespace SolnoLor.Common
 				
 				s += Environment.NewLine + ".aut_popup_win_cont" + skinName + " {background-color:" + ColorTranslator.ToHtml(skin.WindowBackColor) + " !important;border-color:" + ColorTranslator.ToHtml(skin.BorderColor) + " !important;border-width:" + skin.BorderWidth.ToString(CultureInfo.InvariantCulture) + "px;}" + Environment.NewLine;
 				s += Environment.NewLine + ".aut_popup_win_cont" + skinName + " > div[hdr] {color:" + ColorTranslator.ToHtml(skin.CaptionForeColor) + " !important;background-color:" + ColorTranslator.ToHtml(skin.CaptionBackColor) + " !important;border-bottom-color:" + ColorTranslator.ToHtml(skin.BorderColor) + " !important;}" + Environment.NewLine;
-				if(anOwner.GuiScheme.WinCaptStyles.SecWin == AlfaGuiScheme.WindowsCaptionStyles.CaptionStyle.Style1)
+				if(anOwner.GuiScheme.WinCaptStyles.SecWin == AlfaGuiScheme.WindowsCaptionStyles.CaptionStyle.ClassicWindowCaption)
 				{
 					s += Environment.NewLine + ".slide_in_tab" + skinName + " {background-color:white !important;color:" + ColorTranslator.ToHtml(skin.CaptionForeColor) + " !important;border-color:" + ColorTranslator.ToHtml(skin.BorderColor) + ";border-width:" + skin.BorderWidth.ToString(CultureInfo.InvariantCulture) + "px;border-" + (anOwner.IsRTL ? "right" : "left") + "-color:" + ColorTranslator.ToHtml(skin.FlyInBackColor) + " !important;border-" + (anOwner.IsRTL ? "right" : "left") + "-width:4px !important;}" + Environment.NewLine;
 				}
@@ -1701,7 +1701,7 @@ namespace SolnoLor.Common
 					bRes = true;
 					return false;
 				}
-				if (bm == null && subSession.LoginInfo.IsVisitor && this.App.AppClientType == AppClientType.Full)
+				if (bm == null && subSession.LoginInfo.IsVisitor && this.App.AppClientType == AppClientType.Standard)
 				{
 					bRes = true;
 					return false;
@@ -2435,7 +2435,7 @@ namespace SolnoLor.Common
 			{
 				if (ev.ActionInfo.Button.ClassName == "ALFA_IDOCUMENT")
 				{
-					sector = (App.ModelSource.Alias.DocStorageType == DocStorageType.DataBase ? Tr.Translate("Default IDoc Folder") : Tr.Translate("External Document Storage"));
+					sector = (App.ModelSource.Alias.DocStorageType == DocStorageType.Database ? Tr.Translate("Default IDoc Folder") : Tr.Translate("External Document Storage"));
 				}
 				else
 				{

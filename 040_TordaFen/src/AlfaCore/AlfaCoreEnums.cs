@@ -8,16 +8,6 @@ namespace AlfaCore
         OnTransactionEnd,
         Update = 2,
         DBMS = 3,
-        /// Names that the callers use for DBMS (the statement is run directly against the database).
-        Online = DBMS, Immediate = DBMS, Native = DBMS, Execute = DBMS, EXECUTE = DBMS, ExecuteNonQuery = DBMS,
-        Nonquery = DBMS, NonQuery = DBMS, NonQueryResult = DBMS, yExecuteNonQuery = DBMS, ExecuteReader = DBMS,
-        ExecuteCommandSqlType = DBMS,
-        /// Names that the callers use for Update and OnTransactionEnd (deferred into the transaction).
-        Updates = Update, Offline = OnTransactionEnd, AddToTransaction = OnTransactionEnd,
-        /// No meaning readable from the callers: the documented default OnTransactionEnd.
-        All = OnTransactionEnd, aqlIgnoreAccessConstraints = OnTransactionEnd, Laconic = OnTransactionEnd,
-        Internal = OnTransactionEnd, ReadOnly = OnTransactionEnd, ForEachDbServerType = OnTransactionEnd,
-        None = OnTransactionEnd,
     }
 
     /// <summary>
@@ -49,12 +39,6 @@ namespace AlfaCore
         Fine = 16384,
         Deny = 32768,
         All = 65536,
-        READ = Read,
-        DELETE = Delete,
-        /// <summary>Names that the callers use for Edit (the right to change an object).</summary>
-        RIGHT_UPDATE = Edit, Modify = Edit, Update = Edit, Change = Edit, Customize = Edit, Rename = Edit,
-        /// <summary>Names that the callers use for Read, Master (all rights), NoAccess and Unknown (not determined).</summary>
-        ReadOnly = Read, Execute = Read, Full = Master, SRUD = Master, SI = Master, No = NoAccess, NotSet = Unknown,
     }
 
     public enum AdminUserFunctionsBulk
@@ -62,15 +46,7 @@ namespace AlfaCore
         None,
         ClearAllPasswords,
         RegenerateEmptyPasswords,
-        RegenerateAllPasswords,
-        /// <summary>Names that the callers use for ClearAllPasswords (reset: the passwords are removed).</summary>
-        Reset = ClearAllPasswords, ResetAllPasswords = ClearAllPasswords, ClearAll = ClearAllPasswords, Clear = ClearAllPasswords, ClearPwds = ClearAllPasswords,
-        /// <summary>Names that the callers use for RegenerateAllPasswords (new password and activation mail for every user).</summary>
-        RegenerateAll = RegenerateAllPasswords, FullRegenerate = RegenerateAllPasswords, RegeneratePasswordsAll = RegenerateAllPasswords,
-        ClearAndRegenerate = RegenerateAllPasswords, SendActivationEmailToAllUsers = RegenerateAllPasswords,
-        /// <summary>Names that the callers use for RegenerateEmptyPasswords (only the users without a password).</summary>
-        RegenerateEmpty = RegenerateEmptyPasswords, RegenerateUnset = RegenerateEmptyPasswords, EmptyRegenerate = RegenerateEmptyPasswords,
-        RegeneratePasswordsEmpty = RegenerateEmptyPasswords, SendActivationEmailToEmptyUsers = RegenerateEmptyPasswords,
+        RegenerateAllPasswords
     }
 
     /// <summary>
@@ -218,12 +194,6 @@ namespace AlfaCore
         ITPlan_Export,
         /// Service-registry extensions of their own that GenericServiceRegistryManager registers beside Briritor (new values).
         NLobito = 23, LDE = 24, MioPro = 25,
-        /// Names that the callers use for CORE (the core extension and its job scheduler and data capture templates; Briritor is the product).
-          DCT = CORE,   
-         Briritor = CORE,
-        /// Names that the callers use for APIP, APIG, APIGEE, CentraSite, JIRA, MSPP and ADO.
-
-          Utility = ADO,
     }
 
     public enum AlfaGuiMode
@@ -409,25 +379,6 @@ namespace AlfaCore
         EnumBoolean = 55,
         Enum = 56,
         Amount = 57,
-        color = Color,
-        boolean = Boolean,
-        BOOLEAN = Boolean,
-        date_time = DateTime,
-        INDICATOR = Indicator,
-        /// Names that the callers use for the scalar types.
-        Size = Integer, NaturalNumber = Integer, Int32 = Integer, Int = Integer, Double = Real, Number = Real,
-        Numeric = Decimal, ATT_DATE = Date, cpDate = Date, PartialDateTime = atDate, Time = DateTime,
-        cpDateTime = DateTime, YesNo = Boolean, cpBoolean = Boolean, Str = String, Memo = Text, otText = Text,
-        atText = Text, DrawColor = Color,
-        /// Names that the callers use for the choice and enumeration types.
-        SingleChoice = Enumeration, ENUMERATION = Enumeration, EnumerationType = Enumeration, alEnum = Enum,
-        otEnum = Enum, STRENUM = StringEnum, Dropdown = Select, Option = SingleValueList,
-        ATT_APPLICATION_SELECTOR = Selector,
-        /// Names that the callers use for the reference, range and image types.
-        Object = Reference, ObjectSet = SemRefArray, AttributeDef = Range, ImageAddress = Url, ImageBinary = Icon,
-        ImagePath = RefImage, ImageRelativePath = RefImage,
-        /// No meaning readable from the callers: String, the first member.
-        Controlled = String,
     }
 
     /// <summary>
@@ -457,9 +408,7 @@ namespace AlfaCore
         Test,
         DeepL,
         GoogleAdvanced,
-        AzureCognitive,
-        /// <summary>Names that the callers use for GoogleAdvanced.</summary>
-        GOOGLE_ADVANCED = GoogleAdvanced
+        AzureCognitive
     }
 
     public enum BookmarkDesktopViewType
@@ -467,8 +416,6 @@ namespace AlfaCore
         Icons,
         Details,
         Tree = 2,
-        /// <summary>Names that the callers use for Details (a list / grid of the bookmarks).</summary>
-        Grid = Details,
     }
 
     /// <summary>
@@ -495,9 +442,6 @@ namespace AlfaCore
         CustomFunction = 10,
         Workflow = 11,
         GuidedData = 12,
-        /// <summary>Names that the callers use for Explorer, Report, ObjectView, GraphicView and BusinessFunction.</summary>
-        BookmarkExplorer = Explorer, Reports = Report, Query = Report, Object = ObjectView,
-        SingleContainerOrg = GraphicView, SingleContainerNet = GraphicView, GenericWorkMenu = BusinessFunction,
         /// <summary>New kinds: bookmarks of a dashboard, of the home page and of a web link, which the callers keep apart.</summary>
         Dashboard = 13, Home = 14, WebLink = 15,
     }
@@ -512,9 +456,7 @@ namespace AlfaCore
     public enum CsvDelimiter
     {
         COMMA,
-        SEMICOLON,
-        /// <summary>Names that the callers use for COMMA (also the default delimiter) and SEMICOLON.</summary>
-        Comma = COMMA, CommaDelimiter = COMMA, DefaultDelimiter = COMMA, Semicolon = SEMICOLON, SemicolonDelimiter = SEMICOLON,
+        SEMICOLON
     }
 
     public enum DSRenderType
@@ -543,23 +485,13 @@ namespace AlfaCore
         MultiSel = 6,
         Multi = 7,
         ComplexSelection = 8,
-        SINGLE = Single,
-        MULTIPLE = Multiple,
-        /// <summary>Names that the callers use for Single (one row), Multiple (several rows), selTable (cells) and None.</summary>
-        ByRow = Single, SingleWithoutCheckboxes = Single,
-        MultiSelect = Multiple, MultiRows = Multiple, DiscontiguousRange = Multiple, OrderedMultiple_RW = Multiple,
-        Cells = selTable, NoSelection = None,
-        /// <summary>No meaning readable from the callers: the default mode.</summary>
-        Legacy = None,
     }
 
     public enum DbWriteOperation
     {
         Insert,
         InsertBatch,
-        Update,
-        /// <summary>Names that the callers use for Insert (a writer that inserts rows).</summary>
-        Create = Insert, DBWO_INSERT = Insert
+        Update
     }
 
     public enum DocErrorType
@@ -573,8 +505,6 @@ namespace AlfaCore
         UploadNotallowed = 6,
         OK = 7,
         IdenticalName = 8,
-        /// <summary>Names that the callers use for OK, Exist (a warning: the document is there already) and NotAllowed (an error).</summary>
-        Ok = OK, Warning = Exist, Error = NotAllowed,
     }
 
     public enum DocNodeType
@@ -590,19 +520,13 @@ namespace AlfaCore
         dntDocument = 8,
         File = 9,
         AFileNode = 10,
-        /// <summary>Names that the callers use for Document.</summary>
-        ARCHIVE_DOCUMENT = Document, Doc = Document,
     }
 
     public enum ExternalAccess
     {
         NotAllowed,
         AllowedAsVisitor,
-        AllowedAsAuthenticatedUser,
-        /// <summary>Names that the callers use for NotAllowed, AllowedAsVisitor (anonymous) and AllowedAsAuthenticatedUser.</summary>
-        Forbidden = NotAllowed, NoExternalAccess = NotAllowed,
-        AsVisitor = AllowedAsVisitor, Anonymous = AllowedAsVisitor, AnonymousUser = AllowedAsVisitor,
-        AsAuthenticated = AllowedAsAuthenticatedUser, AAD = AllowedAsAuthenticatedUser, UserProfileOnly = AllowedAsAuthenticatedUser,
+        AllowedAsAuthenticatedUser
     }
 
     public enum GPAlign
@@ -657,9 +581,7 @@ namespace AlfaCore
     public enum GPIncludedObjectType
     {
         Report,
-        GraphicView,
-        /// <summary>Names that the callers use for Report and GraphicView.</summary>
-        glkReport = Report, glkGraphicView = GraphicView
+        GraphicView
     }
 
     public enum GPValign

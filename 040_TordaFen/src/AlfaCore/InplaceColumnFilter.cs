@@ -349,9 +349,7 @@ namespace AlfaCore
             FilterChanged,
             Clear,
             ClearAll,
-            Submit,
-            /// Names that the callers use for the client commands.
-            Show = ShowFilter, RESET = ClearAll, SELECT = FilterChanged,
+            Submit
         }
 
         /// <summary>
@@ -360,9 +358,7 @@ namespace AlfaCore
         public enum FilterPatternMode
         {
             StartsWith,
-            Contains,
-            /// Names that the callers use for StartsWith and Contains.
-            STARTSWITH = StartsWith, CONTAINS = Contains,
+            Contains
         }
 
         /// <summary>

@@ -126,7 +126,7 @@ namespace AlfaDesign
 			act.GroupName = "WorkflowItems";
 			act.ObjectName = aName;
 			act.Image = anImage;
-			act.Operations = InstOperations.Insert;
+			act.Operations = InstOperations.Add;
 			act.Cursor = wfStepCursor;
 
 			AlfaButton b = aGroupButton.CreateChildButton();
@@ -147,7 +147,7 @@ namespace AlfaDesign
 			act.GroupName = "WorkflowItems";
 			act.ObjectName = aName;
 			act.Image = anImage;
-			act.Operations = InstOperations.Insert;
+			act.Operations = InstOperations.Add;
 			act.Cursor = wfLinkCursor;
 
 			AlfaButton b = aGroupButton.CreateChildButton();
@@ -228,7 +228,7 @@ namespace AlfaDesign
 					{
 						// An item flagged noOut can never be dragged out of its group, whatever
 						// the target.
-						if ((item.CheckPersistentFlags(AlfaDiagramObjectPersistentState.None)))
+						if ((item.CheckPersistentFlags(AlfaDiagramObjectPersistentState.CannotLeaveGroup)))
 						{
 							ok = false;
 						}
@@ -292,7 +292,7 @@ namespace AlfaDesign
 			if ((grNewOwner != null && grNewOwner != grOwner && (!groupItemTouch || grNewOwner.HasGroupParent(grOwner)))||!groupItemTouch)
 			{
 				//Only move if not set as no out movement
-				if (anObject.CheckPersistentFlags(AlfaDiagramObjectPersistentState.None)) return;
+				if (anObject.CheckPersistentFlags(AlfaDiagramObjectPersistentState.CannotLeaveGroup)) return;
 				grOwner.RemoveGroupItem(anObject);
 			}
 			else 
@@ -704,7 +704,7 @@ namespace AlfaDesign
 				if (objDiagram.Modified)
 				{
 					SaveDiagram(objDiagram);
-					objDiagram.SetStateFlags(AlfaDiagramState.NotModified, false);
+					objDiagram.SetStateFlags(AlfaDiagramState.Modified, false);
 				}
 			}
 		}
@@ -790,7 +790,7 @@ namespace AlfaDesign
 					AlfaWorkflowStepTemplate wfStep = (AlfaWorkflowStepTemplate)obj.SystemTag;
 
 					AlfaWorkflowCheck newCheck = new AlfaWorkflowCheck();
-					newCheck.Type = AlfaWorkflowCheck.Types.Pre;
+					newCheck.Type = AlfaWorkflowCheck.Types.PRE;
 					// The check is added to the step before the tree node is made, so the tree
 					// shows a condition that already exists in the template.
 					wfStep.Checks.Add(newCheck);
@@ -818,7 +818,7 @@ namespace AlfaDesign
 				{
 					AlfaWorkflowStepTemplate wfStep = (AlfaWorkflowStepTemplate)obj.SystemTag;
 					AlfaWorkflowCheck newCheck = new AlfaWorkflowCheck();
-					newCheck.Type = AlfaWorkflowCheck.Types.Post;
+					newCheck.Type = AlfaWorkflowCheck.Types.POST;
 					wfStep.Checks.Add(newCheck);
 					wfTree.SetChanges(wfTemplate);
 
@@ -834,12 +834,12 @@ namespace AlfaDesign
 
 		protected void CmCreateActionOnEnterStep(object sender, EventArgs ev)
 		{
-			CreateStepAction(AlfaWorkflowEvent.Types.EnterStep, sender, ev);
+			CreateStepAction(AlfaWorkflowEvent.Types.StepEntered, sender, ev);
 		}
 
 		protected void CmCreateActionOnRefuseStep(object sender, EventArgs ev)
 		{
-			CreateStepAction(AlfaWorkflowEvent.Types.RefuseStep, sender, ev);
+			CreateStepAction(AlfaWorkflowEvent.Types.StepRefused, sender, ev);
 		}
 
 		protected void CmCreateActionOnStepExpired(object sender, EventArgs ev)
@@ -849,7 +849,7 @@ namespace AlfaDesign
 
 		protected void CmCreateActionOnExitStep(object sender, EventArgs ev)
 		{
-			CreateStepAction(AlfaWorkflowEvent.Types.ExitStep, sender, ev);
+			CreateStepAction(AlfaWorkflowEvent.Types.StepExited, sender, ev);
 		}
 
 		/// <summary>

@@ -207,7 +207,7 @@ namespace AlfaDesign
 
             // PowerPoint entries always get a Mappings folder. Word entries get one only when a
             // template is assigned.
-            if (aPubEntry.TopParent.DocType == AlfaPublicationDef.DocumentType.Powerpoint)
+            if (aPubEntry.TopParent.DocType == AlfaPublicationDef.DocumentType.PowerPoint)
             {
                 TreeNode mapNode = CreateMappingsNode(aNode, aPubEntry, aSelObj);
             }
@@ -351,13 +351,13 @@ namespace AlfaDesign
             string imgKey = string.Empty;
             switch (aState)
             {
-                case AlfaReport.States.ACTIVE:
+                case AlfaReport.States.Active:
                     imgKey = "PublicationDefActive";
                     break;
-                case AlfaReport.States.PLAN:
+                case AlfaReport.States.Plan:
                     imgKey = "PublicationDefPlan";
                     break;
-                case AlfaReport.States.RETIRED:
+                case AlfaReport.States.Retired:
                     imgKey = "PublicationDefRetired";
                     break;
             }
@@ -443,7 +443,7 @@ namespace AlfaDesign
                 AlfaPublicationEntry entry = GetParentEntry(aNode);
                 // The mappings folder shows a property grid only for PowerPoint entries that
                 // already have mappings.
-                if (entry.TopParent.DocType == AlfaPublicationDef.DocumentType.Powerpoint && entry.Mappings != null && entry.Mappings.Count > 0)
+                if (entry.TopParent.DocType == AlfaPublicationDef.DocumentType.PowerPoint && entry.Mappings != null && entry.Mappings.Count > 0)
                 {
                     descr = new MappingInfoArrayDescriptor(propGrid, entry);
                 }    
@@ -518,7 +518,7 @@ namespace AlfaDesign
                 AlfaPublicationEntry pubEntry = (AlfaPublicationEntry)node.Tag;
                 if (e.Field.Name == nameof(AlfaPublicationEntry.TemplateName))
                 {
-                    if (pubEntry.TopParent.DocType != AlfaPublicationDef.DocumentType.Powerpoint)
+                    if (pubEntry.TopParent.DocType != AlfaPublicationDef.DocumentType.PowerPoint)
                     {
                         string oldVal = (string)e.OldValue;
                         if (oldVal != pubEntry.TemplateName)
@@ -558,7 +558,7 @@ namespace AlfaDesign
                 SetChanges(pd);
                 // The preview is refreshed only when one exists and the publication is a Word
                 // publication.
-                if (this.htmlControl != null && pd.DocType != AlfaPublicationDef.DocumentType.Powerpoint)
+                if (this.htmlControl != null && pd.DocType != AlfaPublicationDef.DocumentType.PowerPoint)
                 {
                     HtmlControl.Name = templInfo.Name;
                     designManager.RescanDocument(HtmlControl);
@@ -690,7 +690,7 @@ namespace AlfaDesign
                 entry = new AlfaUniEntry("addPublicationEntry", Tr.Translate("Add Publication Entry"), null, false);
                 entry.Handler += CmAddPublicationEntry;
                 // ACTIVE publications are locked, so adding entries is disabled on them.
-                entry.Enabled = pubDef.State != AlfaReport.States.ACTIVE;
+                entry.Enabled = pubDef.State != AlfaReport.States.Active;
                 aMenu.AddEntry(entry);
                 aMenu.AddSeparator();
             }
@@ -699,18 +699,18 @@ namespace AlfaDesign
                 AlfaPublicationDef def = GetParentPublication(SelectedNode);
                 entry = new AlfaUniEntry("addPublicationEntry", Tr.Translate("Add Publication Entry"), null, false);
                 entry.Handler += CmAddPublicationEntry;
-                entry.Enabled = def.State != AlfaReport.States.ACTIVE;
+                entry.Enabled = def.State != AlfaReport.States.Active;
                 aMenu.AddEntry(entry);
 
-                if (def.DocType == AlfaPublicationDef.DocumentType.Powerpoint)
+                if (def.DocType == AlfaPublicationDef.DocumentType.PowerPoint)
                 {
                     entry = new AlfaUniEntry("addMapping", Tr.Translate("Add Slide Mapping"), null, false);
                     entry.Handler += CmAddSlideMapping;
-                    entry.Enabled = def.State != AlfaReport.States.ACTIVE;
+                    entry.Enabled = def.State != AlfaReport.States.Active;
                     aMenu.Entries.Add(entry);
                 }
 
-                if (def.DocType != AlfaPublicationDef.DocumentType.Powerpoint)
+                if (def.DocType != AlfaPublicationDef.DocumentType.PowerPoint)
                 {
                     entry = new AlfaUniEntry("showAssignedTemplate", Tr.Translate("Show Assigned Publication Template"), null, false);
                     entry.Enabler += CeShowAssignedTemplate;
@@ -727,18 +727,18 @@ namespace AlfaDesign
             else if (IsNodeMappingsFolder(SelectedNode))
             {
                 AlfaPublicationDef def = GetParentPublication(SelectedNode);
-                if (def.DocType == AlfaPublicationDef.DocumentType.Powerpoint)
+                if (def.DocType == AlfaPublicationDef.DocumentType.PowerPoint)
                 {
                     entry = new AlfaUniEntry("addMapping", Tr.Translate("Add Slide Mapping"), null, false);
                     entry.Handler += CmAddSlideMapping;
-                    entry.Enabled = def.State != AlfaReport.States.ACTIVE;
+                    entry.Enabled = def.State != AlfaReport.States.Active;
                     aMenu.Entries.Add(entry);
                 }
             }
             else if (SelectedNode.Tag is AlfaMappingInfo)
             {
                 AlfaPublicationDef def = GetParentPublication(SelectedNode);
-                if (def.DocType != AlfaPublicationDef.DocumentType.Powerpoint)
+                if (def.DocType != AlfaPublicationDef.DocumentType.PowerPoint)
                 {
                     entry = new AlfaUniEntry("showBookmarkInTemplate", Tr.Translate("Show Bookmark in Publication Template"), null, false);
                     entry.Handler += CmShowBookmarkInTemplate;
@@ -753,7 +753,7 @@ namespace AlfaDesign
                     {
                         entry = new AlfaUniEntry("addMapping", Tr.Translate("Add Slide Mapping"), null, false);
                         entry.Handler += CmAddSlideMapping;
-                        entry.Enabled = def.State != AlfaReport.States.ACTIVE;
+                        entry.Enabled = def.State != AlfaReport.States.Active;
                         aMenu.Entries.Add(entry);
                     }
                 }
@@ -761,7 +761,7 @@ namespace AlfaDesign
             else if (SelectedNode.Tag is AlfaPublicationTemplateInfo)
             {
                 AlfaPublicationDef def = GetParentPublication(SelectedNode);
-                if (def.DocType != AlfaPublicationDef.DocumentType.Powerpoint)
+                if (def.DocType != AlfaPublicationDef.DocumentType.PowerPoint)
                 {
                     entry = new AlfaUniEntry("showTemplate", Tr.Translate("Show Publication Template"), null, false);
                     entry.Handler += CmShowTemplate;
@@ -807,7 +807,7 @@ namespace AlfaDesign
             else if (SelectedNode.Tag is AlfaMappingInfo)
             {
                 AlfaPublicationDef def = GetParentPublication(SelectedNode);
-                res = def.DocType == AlfaPublicationDef.DocumentType.Powerpoint;
+                res = def.DocType == AlfaPublicationDef.DocumentType.PowerPoint;
             }else if (aNode.Tag is string && ((string)aNode.Tag) == publicationGroupNodeTag)
                 res = false;
             else
@@ -828,7 +828,7 @@ namespace AlfaDesign
             else if (SelectedNode.Tag is AlfaMappingInfo)
             {
                 AlfaPublicationDef def = GetParentPublication(SelectedNode);
-                res = def.DocType == AlfaPublicationDef.DocumentType.Powerpoint;
+                res = def.DocType == AlfaPublicationDef.DocumentType.PowerPoint;
             }
             else if (IsNodePublicationGroupFolder(aNode))
                 res = false;
@@ -850,7 +850,7 @@ namespace AlfaDesign
             else if (SelectedNode.Tag is AlfaMappingInfo)
             {
                 AlfaPublicationDef def = GetParentPublication(SelectedNode);
-                res = def.DocType == AlfaPublicationDef.DocumentType.Powerpoint;
+                res = def.DocType == AlfaPublicationDef.DocumentType.PowerPoint;
             }
             else if (IsNodePublicationGroupFolder(aNode))
                 res = false;
@@ -873,12 +873,12 @@ namespace AlfaDesign
                 AlfaPublicationDef def = GetParentPublication(SelectedNode);
                 // A paste onto a mapping is allowed only for top-level PowerPoint mappings,
                 // because the pasted item becomes its child.
-                res = def.DocType == AlfaPublicationDef.DocumentType.Powerpoint && mapInfo.Parent == null;
+                res = def.DocType == AlfaPublicationDef.DocumentType.PowerPoint && mapInfo.Parent == null;
             }
             else if (IsNodeMappingsFolder(aNode))
             {
                 AlfaPublicationDef def = GetParentPublication(SelectedNode);
-                res = def.DocType == AlfaPublicationDef.DocumentType.Powerpoint;
+                res = def.DocType == AlfaPublicationDef.DocumentType.PowerPoint;
             }
             else if (IsNodePublicationGroupFolder(aNode))
                 res = false;
@@ -962,9 +962,9 @@ namespace AlfaDesign
                     docType = AlfaPublicationDef.DocumentType.Word;
                     break; 
                 }
-                case AlfaPublicationDef.DocumentType.Powerpoint:
+                case AlfaPublicationDef.DocumentType.PowerPoint:
                 {
-                    docType = AlfaPublicationDef.DocumentType.Powerpoint;
+                    docType = AlfaPublicationDef.DocumentType.PowerPoint;
                     break;
                 }
             }
@@ -999,7 +999,7 @@ namespace AlfaDesign
         {
             AlfaPublicationEntry parentPubEntry = GetParentEntry(SelectedNode);
             // Slide mappings exist only in PowerPoint publications.
-            if (parentPubEntry.TopParent.DocType != AlfaPublicationDef.DocumentType.Powerpoint)
+            if (parentPubEntry.TopParent.DocType != AlfaPublicationDef.DocumentType.PowerPoint)
                 return;
             AlfaPublicationDef topParent = GetParentPublication(SelectedNode);
             BeginUpdate();
@@ -1114,7 +1114,7 @@ namespace AlfaDesign
         protected void CeShowAssignedTemplate(AlfaUniEntry anEntry)
         {
             AlfaPublicationEntry tInfo = (AlfaPublicationEntry)SelectedNode.Tag;
-            anEntry.Enabled = tInfo.HasTemplate && tInfo.TopParent.DocType != AlfaPublicationDef.DocumentType.Powerpoint;
+            anEntry.Enabled = tInfo.HasTemplate && tInfo.TopParent.DocType != AlfaPublicationDef.DocumentType.PowerPoint;
         }
 
         protected void CmShowBookmarkInTemplate(AlfaUniEntry anEntry)
@@ -1416,7 +1416,7 @@ namespace AlfaDesign
             AlfaPublicationTemplateInfo tInfo = (AlfaPublicationTemplateInfo)SelectedNode.Tag;
             using (SaveFileDialog sf = new SaveFileDialog())
             {
-                if(tInfo.DocType == AlfaPublicationDef.DocumentType.Powerpoint)
+                if(tInfo.DocType == AlfaPublicationDef.DocumentType.PowerPoint)
                 {
                     sf.FileName = string.Format("{0}.pptx", tInfo.Name);
                     sf.Filter = "Microsoft PowerPoint files|*.pptx";
@@ -1435,7 +1435,7 @@ namespace AlfaDesign
                     sf.Filter = "Microsoft Word files|*.dot;*.doc;*.dotx;*.docx";
                     sf.OverwritePrompt = true;
 
-                    WordFormatType destType = WordFormatType.DOTM_DOT;
+                    WordFormatType destType = WordFormatType.Dot;
                     if (sf.ShowDialog() == DialogResult.OK)
                     {
                         string filePath = sf.FileName;
@@ -1445,7 +1445,7 @@ namespace AlfaDesign
                         // default DOTM_DOT format.
                         if (ext == ".doc")
                         {
-                            destType = WordFormatType.Word6_95;
+                            destType = WordFormatType.Doc;
                         }
                         else if (ext == ".docx")
                         {
@@ -1467,7 +1467,7 @@ namespace AlfaDesign
                             {
                                 // The stored template bytes are opened with Word6_95 as the source
                                 // format argument whatever extension was chosen.
-                                exporter.OpenDocument(ms, WordFormatType.Word6_95);
+                                exporter.OpenDocument(ms, WordFormatType.Doc);
                                 exporter.Save(filePath, destType);
                             }
                         }
@@ -1496,7 +1496,7 @@ namespace AlfaDesign
                 tmpltInfo.ReloadFromFile(ms, tmpltPath[0]);
                 // PowerPoint templates only refresh the slide manager; they have no bookmark
                 // mappings to rebuild.
-                if(parentPub.DocType == AlfaPublicationDef.DocumentType.Powerpoint)
+                if(parentPub.DocType == AlfaPublicationDef.DocumentType.PowerPoint)
                 {
                     slideManager.LoadTemplate(tmpltInfo);
                     SetChanges(parentPub);
@@ -1574,7 +1574,7 @@ namespace AlfaDesign
                     dlg.Filter = "Microsoft Word templates|*.dot;*.dotx";
                     break;
                 }
-                case AlfaPublicationDef.DocumentType.Powerpoint:
+                case AlfaPublicationDef.DocumentType.PowerPoint:
                 {
                     dlg.Filter = "Microsoft PowerPoint|*.pptx";
                     break;
@@ -1641,7 +1641,7 @@ namespace AlfaDesign
             {
                 AlfaPublicationDef parentPub = GetParentPublication(SelectedNode);
                 if (parentPub != null)
-                    entry.Enabled = parentPub.State != AlfaReport.States.ACTIVE;
+                    entry.Enabled = parentPub.State != AlfaReport.States.Active;
                 else
                     entry.Enabled = true;
             }
@@ -1652,7 +1652,7 @@ namespace AlfaDesign
             else if (SelectedNode.Tag is AlfaMappingInfo)
             {
                 AlfaPublicationDef def = GetParentPublication(SelectedNode);
-                entry.Enabled = def.DocType == AlfaPublicationDef.DocumentType.Powerpoint;
+                entry.Enabled = def.DocType == AlfaPublicationDef.DocumentType.PowerPoint;
             }
         }
 
@@ -1700,7 +1700,7 @@ namespace AlfaDesign
             else if (SelectedNode.Tag is AlfaMappingInfo)
             {
                 AlfaPublicationDef def = GetParentPublication(SelectedNode);
-                entry.Enabled = def.DocType == AlfaPublicationDef.DocumentType.Powerpoint;
+                entry.Enabled = def.DocType == AlfaPublicationDef.DocumentType.PowerPoint;
             }
             else
                 entry.Enabled = true;
@@ -2009,12 +2009,12 @@ namespace AlfaDesign
             {
                 AlfaMappingInfo mapInfo = SelectedNode.Tag as AlfaMappingInfo;
                 AlfaPublicationDef def = GetParentPublication(SelectedNode);
-                entry.Enabled = def.DocType == AlfaPublicationDef.DocumentType.Powerpoint && mapInfo.Parent == null;
+                entry.Enabled = def.DocType == AlfaPublicationDef.DocumentType.PowerPoint && mapInfo.Parent == null;
             }
             else if (IsNodeMappingsFolder(SelectedNode))
             {
                 AlfaPublicationDef def = GetParentPublication(SelectedNode);
-                entry.Enabled = def.DocType == AlfaPublicationDef.DocumentType.Powerpoint;
+                entry.Enabled = def.DocType == AlfaPublicationDef.DocumentType.PowerPoint;
             }
             else if (IsNodeTemplatesFolder(SelectedNode))
             {
@@ -2326,7 +2326,7 @@ namespace AlfaDesign
             {
                 // Publications that are ACTIVE are locked against edits. Nodes that lie outside
                 // any publication also count as not changeable.
-                res = pubDef.State != AlfaReport.States.ACTIVE;
+                res = pubDef.State != AlfaReport.States.Active;
             }
             return res;
         }
@@ -2350,7 +2350,7 @@ namespace AlfaDesign
             else if (SelectedNode.Tag is AlfaMappingInfo)
             {
                 AlfaPublicationDef def = GetParentPublication(SelectedNode);
-                entry.Enabled = def.DocType == AlfaPublicationDef.DocumentType.Powerpoint;
+                entry.Enabled = def.DocType == AlfaPublicationDef.DocumentType.PowerPoint;
             }
         }
 
@@ -2368,7 +2368,7 @@ namespace AlfaDesign
                 if (SelectedNode.Tag is AlfaPublicationDef)
                 {
                     AlfaPublicationDef pubDef = (AlfaPublicationDef)SelectedNode.Tag;
-                    pubDef.State = AlfaReport.States.ACTIVE;
+                    pubDef.State = AlfaReport.States.Active;
                     SetPublicationImage(SelectedNode);
                     // The single publication is persisted at once with its new state, and the
                     // report tree is then told about the new state image through
@@ -2408,7 +2408,7 @@ namespace AlfaDesign
                                 if (pd.IsPrivate() && IsDesignLightMode)
                                     continue;
 
-                                pd.State = AlfaReport.States.ACTIVE;
+                                pd.State = AlfaReport.States.Active;
                                 pd.Changed = true;
                                 publicationManager.SaveIntoDatabase(pd, true);
                             }
@@ -2447,7 +2447,7 @@ namespace AlfaDesign
                                 if (pd.IsPrivate() && IsDesignLightMode)
                                     continue;
 
-                                pd.State = AlfaReport.States.ACTIVE;
+                                pd.State = AlfaReport.States.Active;
                                 pd.Changed = true;
                                 publicationManager.SaveIntoDatabase(pd, true);
                             }
@@ -2492,7 +2492,7 @@ namespace AlfaDesign
                 if (SelectedNode.Tag is AlfaPublicationDef)
                 {
                     AlfaPublicationDef pubDef = (AlfaPublicationDef)SelectedNode.Tag;
-                    pubDef.State = AlfaReport.States.PLAN;
+                    pubDef.State = AlfaReport.States.Plan;
                     SetPublicationImage(SelectedNode);
                     pubDef.Changed = true;
                     publicationManager.SaveIntoDatabase(pubDef, true);
@@ -2518,7 +2518,7 @@ namespace AlfaDesign
                                 if (pd.IsPrivate() && IsDesignLightMode)
                                     continue;
 
-                                pd.State = AlfaReport.States.PLAN;
+                                pd.State = AlfaReport.States.Plan;
                                 pd.Changed = true;
                                 publicationManager.SaveIntoDatabase(pd, true);
                             }
@@ -2556,7 +2556,7 @@ namespace AlfaDesign
                             if (pd.IsPrivate() && IsDesignLightMode)
                                 continue;
 
-                            pd.State = AlfaReport.States.PLAN;
+                            pd.State = AlfaReport.States.Plan;
                             pd.Changed = true;
                             publicationManager.SaveIntoDatabase(pd, true);
                         }
@@ -2596,7 +2596,7 @@ namespace AlfaDesign
                 if (SelectedNode.Tag is AlfaPublicationDef)
                 {
                     AlfaPublicationDef pubDef = (AlfaPublicationDef)SelectedNode.Tag;
-                    pubDef.State = AlfaReport.States.RETIRED;
+                    pubDef.State = AlfaReport.States.Retired;
                     SetPublicationImage(SelectedNode);
                     pubDef.Changed = true;
                     publicationManager.SaveIntoDatabase(pubDef, true);
@@ -2624,7 +2624,7 @@ namespace AlfaDesign
                                 if (pd.IsPrivate() && IsDesignLightMode)
                                     continue;
 
-                                pd.State = AlfaReport.States.RETIRED;
+                                pd.State = AlfaReport.States.Retired;
                                 pd.Changed = true;
                                 publicationManager.SaveIntoDatabase(pd, true);
                             }
@@ -2660,7 +2660,7 @@ namespace AlfaDesign
                                 if (pd.IsPrivate() && IsDesignLightMode)
                                     continue;
 
-                                pd.State = AlfaReport.States.RETIRED;
+                                pd.State = AlfaReport.States.Retired;
                                 pd.Changed = true;
                                 publicationManager.SaveIntoDatabase(pd, true);
                             }
@@ -2699,14 +2699,14 @@ namespace AlfaDesign
             }
             else
             {
-                AlfaReport.States state = AlfaReport.States.ACTIVE;
+                AlfaReport.States state = AlfaReport.States.Active;
                 if (SelectedNode.Tag is AlfaPublicationDef)
                 {
                     AlfaPublicationDef pubDef = (AlfaPublicationDef)SelectedNode.Tag;
                     state = pubDef.State;
                 }
                 // A single publication can move only to a state that differs from its current one.
-                entry.Enabled = state != AlfaReport.States.ACTIVE;
+                entry.Enabled = state != AlfaReport.States.Active;
             }
         }
 
@@ -2730,13 +2730,13 @@ namespace AlfaDesign
             }
             else
             {
-                AlfaReport.States state = AlfaReport.States.PLAN;
+                AlfaReport.States state = AlfaReport.States.Plan;
                 if (SelectedNode.Tag is AlfaPublicationDef)
                 {
                     AlfaPublicationDef pubDef = (AlfaPublicationDef)SelectedNode.Tag;
                     state = pubDef.State;
                 }
-                entry.Enabled = state != AlfaReport.States.PLAN;
+                entry.Enabled = state != AlfaReport.States.Plan;
             }
         }
 
@@ -2748,13 +2748,13 @@ namespace AlfaDesign
             }
             else
             {
-                AlfaReport.States state = AlfaReport.States.RETIRED;
+                AlfaReport.States state = AlfaReport.States.Retired;
                 if (SelectedNode.Tag is AlfaPublicationDef)
                 {
                     AlfaPublicationDef pubDef = (AlfaPublicationDef)SelectedNode.Tag;
                     state = pubDef.State;
                 }
-                entry.Enabled = state != AlfaReport.States.RETIRED;
+                entry.Enabled = state != AlfaReport.States.Retired;
             }
         }
 

@@ -277,23 +277,6 @@ namespace AlfaDesign
 			}
 		}
 
-		private void SetVisualizationImage(TreeNode aNode)
-		{
-			if (aNode.Tag is QuanoLix.VisualizationItem)
-			{
-                QuanoLix.VisualizationItem item              = ((QuanoLix.VisualizationItem) aNode.Tag);
-				aNode.ImageKey								    = "Visualization" + item.State.ToString();
-				aNode.SelectedImageKey						    = aNode.ImageKey;
-			}
-			else
-			{
-				foreach (TreeNode node in aNode.Nodes)
-				{
-					SetVisualizationImage(node);
-				}
-			}
-		}
-		
 		/// <summary>
 		/// The migration definition node, when present, is created first and is always inserted at
 		/// index 0, ahead of the step nodes.
@@ -356,46 +339,46 @@ namespace AlfaDesign
 
 			// Create Pre-Conditions node
 			TreeNode conditionsNode					= aNode.Nodes.Add(AlfaCore.Tr.Translate("Pre-Conditions"));
-			conditionsNode.Tag						= AlfaCore.AlfaWorkflowCheck.Types.PreStep;
+			conditionsNode.Tag						= AlfaCore.AlfaWorkflowCheck.Types.PRE;
 			conditionsNode.ImageKey					= "Event";
 			conditionsNode.SelectedImageKey			= conditionsNode.ImageKey;
 			// Checks are held in one list on the step and are split here by type, so one check
 			// appears under exactly one of the two condition groups.
 			for (int i=0; i<step.Checks.Count; i++)
 			{
-				if (step.Checks[i].Type == AlfaCore.AlfaWorkflowCheck.Types.PreStep)
+				if (step.Checks[i].Type == AlfaCore.AlfaWorkflowCheck.Types.PRE)
 					CreateCheckNode(conditionsNode, step.Checks[i], aSelObj);
 			}
 
 			// Create Entered step actions node
 			TreeNode actlNode						= aNode.Nodes.Add(AlfaCore.Tr.Translate("Action on Entered Step"));
-			actlNode.Tag 							= AlfaCore.AlfaWorkflowEvent.Types.EnteredStep;
+			actlNode.Tag 							= AlfaCore.AlfaWorkflowEvent.Types.StepEntered;
             CreateStepActionsNode(actlNode, step, aSelObj);
 
 			// Create Refused step actions node
 			actlNode								= aNode.Nodes.Add(AlfaCore.Tr.Translate("Action on Refused Step"));
-			actlNode.Tag 							= AlfaCore.AlfaWorkflowEvent.Types.RefusedStep;
+			actlNode.Tag 							= AlfaCore.AlfaWorkflowEvent.Types.StepRefused;
             CreateStepActionsNode(actlNode, step, aSelObj);
 
 			// Create Expired step actions node
 			actlNode								= aNode.Nodes.Add(AlfaCore.Tr.Translate("Action on Expired Step"));
-			actlNode.Tag 							= AlfaCore.AlfaWorkflowEvent.Types.ExpiredStep;
+			actlNode.Tag 							= AlfaCore.AlfaWorkflowEvent.Types.StepExpired;
             CreateStepActionsNode(actlNode, step, aSelObj);
 
 			// Create Post-Conditions node
 			conditionsNode							= aNode.Nodes.Add(AlfaCore.Tr.Translate("Post-Conditions"));
-			conditionsNode.Tag						= AlfaCore.AlfaWorkflowCheck.Types.PostStep;
+			conditionsNode.Tag						= AlfaCore.AlfaWorkflowCheck.Types.POST;
 			conditionsNode.ImageKey					= "Event";
 			conditionsNode.SelectedImageKey			= conditionsNode.ImageKey;
 			for (int i=0; i<step.Checks.Count; i++)
 			{
-				if (step.Checks[i].Type == AlfaCore.AlfaWorkflowCheck.Types.PostStep)
+				if (step.Checks[i].Type == AlfaCore.AlfaWorkflowCheck.Types.POST)
 					CreateCheckNode(conditionsNode, step.Checks[i], aSelObj);
 			}
 
 			// Create Exit step actions node
 			actlNode								= aNode.Nodes.Add(AlfaCore.Tr.Translate("Action on Exited Step"));
-			actlNode.Tag 							= AlfaCore.AlfaWorkflowEvent.Types.ExitedStep;
+			actlNode.Tag 							= AlfaCore.AlfaWorkflowEvent.Types.StepExited;
             CreateStepActionsNode(actlNode, step, aSelObj);
 
 			// Select the current object
@@ -441,10 +424,10 @@ namespace AlfaDesign
 			aNode.Text									= action.ToString();
 			switch(action.Type)
 			{
-				case AlfaCore.AlfaWorkflowStepAction.Types.StartWorkflow:
+				case AlfaCore.AlfaWorkflowStepAction.Types.TriggerWorkflow:
 					aNode.ImageKey						= "StartWorkflow";
 					break;
-				case AlfaCore.AlfaWorkflowStepAction.Types.Notify:
+				case AlfaCore.AlfaWorkflowStepAction.Types.Notification:
 					aNode.ImageKey						= "Notify";
 					break;
 				default :
@@ -507,15 +490,15 @@ namespace AlfaDesign
                 GetCurrentTemplate(aNode);
                 AlfaWorkflowEvent.Types evType              = (AlfaWorkflowEvent.Types) aNode.Tag;
                 AlfaWorkflowStepTemplate step               = (AlfaWorkflowStepTemplate) aNode.Parent.Tag;
-                if (evType == AlfaWorkflowEvent.Types.EnteredStep)
+                if (evType == AlfaWorkflowEvent.Types.StepEntered)
 				    descriptor						        = new ZendeLin.AlfaWorkflowStepEnterActionsDescriptor(propGrid, step);    
-                else if (evType == AlfaWorkflowEvent.Types.RefusedStep)
+                else if (evType == AlfaWorkflowEvent.Types.StepRefused)
 				    descriptor						        = new ZendeLin.AlfaWorkflowStepRefuseActionsDescriptor(propGrid, step);    
-                else if (evType == AlfaWorkflowEvent.Types.ExpiredStep)
+                else if (evType == AlfaWorkflowEvent.Types.StepExpired)
 				    descriptor						        = new ZendeLin.AlfaWorkflowStepExpireActionsDescriptor(propGrid, step);    
-                else if (evType == AlfaWorkflowEvent.Types.ExitedStep)
+                else if (evType == AlfaWorkflowEvent.Types.StepExited)
 				    descriptor						        = new ZendeLin.AlfaWorkflowStepExitActionsDescriptor(propGrid, step);    
-                else if (evType == AlfaWorkflowEvent.Types.Resumed)
+                else if (evType == AlfaWorkflowEvent.Types.WorkflowResumed)
 				    descriptor						        = new ZendeLin.AlfaWorkflowStepExitActionsDescriptor(propGrid, step);    
             }
 
@@ -526,9 +509,9 @@ namespace AlfaDesign
                 AlfaWorkflowCheck.Types chType              = (AlfaWorkflowCheck.Types) aNode.Tag;
                 AlfaWorkflowStepTemplate step               = (AlfaWorkflowStepTemplate) aNode.Parent.Tag;
     
-                if (chType == AlfaWorkflowCheck.Types.PostStep)
+                if (chType == AlfaWorkflowCheck.Types.POST)
 				    descriptor						        = new ZendeLin.AlfaWorkflowStepPostConditionsDescriptor(propGrid, step);    
-                else if (chType == AlfaWorkflowCheck.Types.PreStep)
+                else if (chType == AlfaWorkflowCheck.Types.PRE)
 				    descriptor						        = new ZendeLin.AlfaWorkflowStepPreConditionsDescriptor(propGrid, step);    
             }
 
@@ -921,13 +904,13 @@ namespace AlfaDesign
 			    if (wfTmpl.IsPlan)
 			    {
 			        //Add new (Step Action)
-                    if (evType == AlfaCore.AlfaWorkflowEvent.Types.EnteredStep)
+                    if (evType == AlfaCore.AlfaWorkflowEvent.Types.StepEntered)
 				        cMenu.Add(AlfaCore.Tr.Translate("New Action on Entered Step"), new ActionHandler(CmCreateStepAction));
-                    else if (evType == AlfaCore.AlfaWorkflowEvent.Types.RefusedStep)
+                    else if (evType == AlfaCore.AlfaWorkflowEvent.Types.StepRefused)
 					    cMenu.Add(AlfaCore.Tr.Translate("New Action on Refused Step"), new ActionHandler(CmCreateStepAction));
-                    else if (evType == AlfaCore.AlfaWorkflowEvent.Types.ExpiredStep)
+                    else if (evType == AlfaCore.AlfaWorkflowEvent.Types.StepExpired)
 					    cMenu.Add(AlfaCore.Tr.Translate("New Action on Expired Step"), new ActionHandler(CmCreateStepAction));
-                    else if (evType == AlfaCore.AlfaWorkflowEvent.Types.ExitedStep)
+                    else if (evType == AlfaCore.AlfaWorkflowEvent.Types.StepExited)
 					    cMenu.Add(AlfaCore.Tr.Translate("New Action on Exited Step"),  new ActionHandler(CmCreateStepAction));
                     else 
 					    cMenu.Add(AlfaCore.Tr.Translate("Add New Step Action"),  new ActionHandler(CmCreateStepAction));
@@ -944,9 +927,9 @@ namespace AlfaDesign
 			    if (wfTmpl.IsPlan)
 			    {
 			        //Add new (Step condition)
-                    if (chkType == AlfaCore.AlfaWorkflowCheck.Types.PreStep)
+                    if (chkType == AlfaCore.AlfaWorkflowCheck.Types.PRE)
 				        cMenu.Add(AlfaCore.Tr.Translate("Add New Pre-Condition"), new ActionHandler(CmCreateCondition));
-                    else if (chkType == AlfaCore.AlfaWorkflowCheck.Types.PostStep)
+                    else if (chkType == AlfaCore.AlfaWorkflowCheck.Types.POST)
 					    cMenu.Add(AlfaCore.Tr.Translate("Add New Post-Condition"), new ActionHandler(CmCreateCondition));
                     else 
 				        cMenu.Add(AlfaCore.Tr.Translate("Add New Condition"), new ActionHandler(CmCreateCondition));
@@ -1746,7 +1729,7 @@ namespace AlfaDesign
 
                 action.EventType                                = evType;
 				// New actions start with the Alfa type.
-				action.Type				                        = AlfaWorkflowStepAction.Types.Alfa;
+				action.Type				                        = AlfaWorkflowStepAction.Types.None;
                 wfTmplStep.Actions.Add(action);
                 SetChanges(wfTmplStep.WorkflowTemplate);
 
@@ -1776,10 +1759,10 @@ namespace AlfaDesign
                                                                 && !step.WorkflowTemplate.Reference.IsEmpty
                                                                 && step.WorkflowTemplate.IsPlan
 																&& step.View != ""
-                                                                && (step.Type == AlfaCore.AlfaWorkflowStepTemplate.Types.EditView 
+                                                                && (step.Type == AlfaCore.AlfaWorkflowStepTemplate.Types.Editor 
                                                                 || step.Type == AlfaCore.AlfaWorkflowStepTemplate.Types.GraphicView 
                                                                 || step.Type == AlfaCore.AlfaWorkflowStepTemplate.Types.View
-																|| step.Type == AlfaCore.AlfaWorkflowStepTemplate.Types.ObjectView);
+																|| step.Type == AlfaCore.AlfaWorkflowStepTemplate.Types.Navigate);
 		}
 
         protected void CmCustomizeView(AlfaUniEntry anEntry)
@@ -1789,7 +1772,7 @@ namespace AlfaDesign
 				AlfaWorkflowStepTemplate step						= (AlfaWorkflowStepTemplate) SelectedNode.Tag;
 				switch(step.Type)
 				{
-					case AlfaWorkflowStepTemplate.Types.EditView:
+					case AlfaWorkflowStepTemplate.Types.Editor:
 					{
 						AlfaViewDef viewdef							= ms.ViewManager.GetEditViewDef(step.View);
 						if (viewdef != null)
@@ -1843,7 +1826,7 @@ namespace AlfaDesign
 						}
 						break;
 					}
-					case AlfaWorkflowStepTemplate.Types.ObjectView:
+					case AlfaWorkflowStepTemplate.Types.Navigate:
 					{
 						AlfaObjectViewDef viewdef					= ms.ViewManager.GetObjectViewDef(step.View);
 						if (viewdef != null)
@@ -2410,20 +2393,6 @@ namespace AlfaDesign
 				view.Name								    = wfTmpl.Name;
 				designManager.AddDocument(view);
 				view.FocusDiagram();
-			}
-		}
-
-		private void CmOpenDebugger(AlfaUniEntry anEntry)
-		{
-			try
-			{
-				WorkflowDebugger.MainForm md					= new WorkflowDebugger.MainForm((AlfaCore.AlfaWorkflowTemplate) SelectedNode.Tag);
-				md.ShowDialog(tree);
-				md.Dispose();
-			}
-			catch (Exception e)
-			{
-				AlfaGui.ShowError(tree, e);
 			}
 		}
 

@@ -586,7 +586,7 @@ namespace AlfaDesign
 
                 ClassOperation op = new ClassOperation();
                 op.Generic = true;
-                op.Access = ButtonAccessRight.cReadWrite;
+                op.Access = ButtonAccessRight.Access;
                 op.Type = ButtonOperation.ClassOperation;
                 // The class supplies the unique name, so adding several operations in a row does
                 // not give duplicate names.
@@ -694,7 +694,7 @@ namespace AlfaDesign
             TreeNode node = aParentNode.Nodes.Add(anItem.NativeValue);
             // The caption is appended only for the display-with-whitespace value type and a
             // non-blank caption, for example "A - Active".
-            if (enumerationValuePropertyType == EnumerationValuePropertyType.cDisplayWithWhitespace
+            if (enumerationValuePropertyType == EnumerationValuePropertyType.String
                 && !string.IsNullOrWhiteSpace(anItem.Caption))
             {
                 node.Text = anItem.NativeValue + " - " + anItem.Caption;

@@ -48,7 +48,7 @@ namespace AlfaDesign
             viewNode.Tag = viewSet;
             // Per-control child nodes are built only when the view's access is Control. For any
             // other access the controls in the list are not shown.
-            if (viewSet.AccessRight == ViewAccessRight.Control)
+            if (viewSet.AccessRight == ViewAccessRight.NoAccess)
             {
                 foreach (ClassViewControlSettings ctrlSet in viewSet.Controls)
                 {
@@ -108,11 +108,11 @@ namespace AlfaDesign
                 {
                     // In design light mode, properties whose visibility is Control are never
                     // offered.
-                    if (IsDesignLightMode && cp.Visibility == QuanoLix.Visibility.Control)
+                    if (IsDesignLightMode && cp.Visibility == QuanoLix.Visibility.Visible)
                         continue;
                     if (clsSet.Properties.HasProperty(cp.Name))
                         continue;
-                    newSet = new AlfaClassPropSettings { PropName = cp.Name, AccessRight = PropAccessRight.Off, ClassName = clsSet.ClassName };
+                    newSet = new AlfaClassPropSettings { PropName = cp.Name, AccessRight = PropAccessRight.NoAccess, ClassName = clsSet.ClassName };
                     clsSet.Properties.Add(newSet);
                     break;
                 }
@@ -245,7 +245,7 @@ namespace AlfaDesign
                 foreach (ClassOperation aOper in aClass.Operations)
                 {
                     // if Design Light Mode then skip developer operation
-                    if (IsDesignLightMode && aOper.Visibility == QuanoLix.Visibility.Control)
+                    if (IsDesignLightMode && aOper.Visibility == QuanoLix.Visibility.Visible)
                         continue;
                     if (clsSet.Operations.Any(b => b.OperName == aOper.Name))
                         continue;
@@ -285,7 +285,7 @@ namespace AlfaDesign
                         OperName = selectedOperation.Name,
                         AccessRight = selectedOperation.Access,
                         Caption = selectedOperation.Caption,
-                        Location = ButtonLocation.ToolBarAndContextMenu,
+                        Location = ButtonLocation.Both,
                         Picture = selectedOperation.Picture
                     };
                     clsSet.Operations.Add(operSet);
@@ -521,7 +521,7 @@ namespace AlfaDesign
 		            // class name. A class-specific entry is offered only areas bound to that exact
 		            // class, excluding Classic-version definitions.
 		            if ((string.IsNullOrEmpty(caDef.ClassName) && classSettings.IsGlobal)
-		                || (!string.IsNullOrEmpty(caDef.ClassName) && caDef.ClassName == classSettings.ClassName && caDef.Version != AlfaObjectViewDef.Versions.Classic))
+		                || (!string.IsNullOrEmpty(caDef.ClassName) && caDef.ClassName == classSettings.ClassName && caDef.Version != AlfaObjectViewDef.Versions.V100))
 		            {
 		                if (classSettings.ContentAreas.Find(caSet => caSet.Name == caDef.Name) == null)
 		                    availableContentAreas.Add(caDef.Name);

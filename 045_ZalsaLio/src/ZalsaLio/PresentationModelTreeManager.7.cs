@@ -329,9 +329,9 @@ namespace AlfaDesign
                 AlfaWizardStep wsDef = (AlfaWizardStep)aNode.Parent.Tag;                    // Nuvarande steps definition.
                 // Pre and Post get their own descriptors. Every other event type gets the
                 // cancel-actions descriptor.
-                if (((AlfaWizardActionArray)aNode.Tag).EventType == WizardActionEventType.Pre)
+                if (((AlfaWizardActionArray)aNode.Tag).EventType == WizardActionEventType.StepEntered)
                     iod = new AlfaWizardStepPreActionsDescriptor(propGrid, wsDef);          // Actions som ska köras "PreActions".
-                else if (((AlfaWizardActionArray)aNode.Tag).EventType == WizardActionEventType.Post)
+                else if (((AlfaWizardActionArray)aNode.Tag).EventType == WizardActionEventType.StepExited)
                     iod = new AlfaWizardStepPostActionsDescriptor(propGrid, wsDef);          // Actions som ska köras "PostActions".
                 else
                     iod = new AlfaWizardStepCancelActionsDescriptor(propGrid, wsDef);          // Actions som ska köras "CancelActions".
@@ -495,7 +495,7 @@ namespace AlfaDesign
                 }
                 switch (aEntry.Type)
                 {
-                    case AlfaViewEntry.Types.WorkSpace:
+                    case AlfaViewEntry.Types.Workspace:
                         // The workspace is looked up by the entry's name. If none is found the
                         // method returns, and the grid stays empty.
                         AlfaWorkSpaceDef wsd = VM.GetWorkSpaceDef(aEntry.Name);

@@ -75,7 +75,7 @@ namespace AlfaDesign
             OpenDatabase(true, false, true, true);
             try
             {
-                var flt = new AlfaMetaModelInfo(AlfaMetaModelInfo.Types.Custom)
+                var flt = new AlfaMetaModelInfo(AlfaMetaModelInfo.Types.StandardAndConfig)
                 {
                     ContainsADIFSchemes = true,
                     ContainsClassModel = true,
@@ -279,7 +279,7 @@ namespace AlfaDesign
 
                 vocComp.GetAllVocabularies(allVocabularies);
                 vocComp = vocComp.GetStandardCompilation();
-                VocabularyUtils.Export(Ms, vocComp, allVocabularies, VocFiles.VocabularyFile, outputPath, true);
+                VocabularyUtils.Export(Ms, vocComp, allVocabularies, VocFiles.Voc, outputPath, true);
                 // The array is cleared and refilled from the standard compilation only, so one
                 // timestamped .voc file is written per source.
                 allVocabularies.Clear();
@@ -411,7 +411,7 @@ namespace AlfaDesign
             OpenDatabase(true, false, true, true);
             try
             {
-                AlfaMetaModelInfo flt = new AlfaMetaModelInfo(AlfaMetaModelInfo.Types.Selection)
+                AlfaMetaModelInfo flt = new AlfaMetaModelInfo(AlfaMetaModelInfo.Types.StandardAndConfig)
                 {
                     ContainsClassModel = true,
                     ContainsPresentationModel = true,
@@ -490,7 +490,7 @@ namespace AlfaDesign
             db.BeforeRestoreDatabase();
             // Restore runs with audit and audit squeezing off, and with case sensitivity
             // respected.
-            var dbRestoreManager = new AlfaDBRestoreManager(db, DeveloperMode.PowerMaintainer)
+            var dbRestoreManager = new AlfaDBRestoreManager(db, DeveloperMode.Developer)
             {
                 Audit = false,
                 SqueezeAudit = false,
@@ -525,7 +525,7 @@ namespace AlfaDesign
             {
                 AlfaLoginInfo li = new AlfaLoginInfo { Alias = msalias, IsCheckPassword = false };
                 Ms.Start(li);
-                Ms.CreateExpandManager(DeveloperMode.AuthorPublisher);
+                Ms.CreateExpandManager(DeveloperMode.Expand);
             }
             else if (bOpenDB)
             {
@@ -566,7 +566,7 @@ namespace AlfaDesign
             AlfaModelSource ms = new AlfaModelSource(true){CheckDbCompatibility = true, CheckDbAccess = true};
             AlfaLoginInfo li = new AlfaLoginInfo{Alias = msalias, IsCheckPassword = false};
             ms.Start(li);
-            ms.CreateExpandManager(DeveloperMode.AuthorPublisher);
+            ms.CreateExpandManager(DeveloperMode.Expand);
             return ms;
         }
 
@@ -1104,7 +1104,7 @@ namespace AlfaDesign
                 ms.WorkflowManager.SaveIntoDatabase(false);
                 ms.EnvOptions.ConfigName = "OracleDB";
                 ms.EnvOptions.ConfigVersion = "10.15.6";
-                ms.EnvOptions.SqlStandard = SqlStandards.StandardExt;
+                ms.EnvOptions.SqlStandard = SqlStandards.Common;
                 ms.EnvOptions.SaveIntoDatabase(ms);
 
                 // Schemes are read into a separate array before deleting. Deletion then never

@@ -120,7 +120,7 @@ namespace ZendeLin.Expand
 
                 switch (entry.Type)
                 {
-                    case AlfaViewEntry.Types.WorkSpace:
+                    case AlfaViewEntry.Types.Workspace:
                         // The workspace definition is looked up by entry name. When none exists,
                         // descriptor stays null.
                         AlfaWorkSpaceDef worky = ms.ViewManager.GetWorkSpaceDef(entry.Name);
@@ -151,16 +151,16 @@ namespace ZendeLin.Expand
                         // The flag is true only in light design mode for a SpieceClassic view
                         // area.
                         descriptor = new AlfaViewEntryDescriptor(Grid, entry, viewArea,
-                            (IsDesignLightMode && viewArea.Version == AlfaObjectViewDef.Versions.SpieceClassic), parentEntry);
+                            (IsDesignLightMode && viewArea.Version == AlfaObjectViewDef.Versions.V100), parentEntry);
                         break;
 
                     case AlfaViewEntry.Types.GraphicView:
                         descriptor = new AlfaViewEntryDescriptor(Grid, entry, viewArea,
-                            (IsDesignLightMode && viewArea.Version == AlfaObjectViewDef.Versions.SpieceClassic), parentEntry);
+                            (IsDesignLightMode && viewArea.Version == AlfaObjectViewDef.Versions.V100), parentEntry);
                         break;
                     case AlfaViewEntry.Types.BshScript:
                         descriptor = new AlfaViewEntryDescriptor(Grid, entry, viewArea,
-                            (IsDesignLightMode && viewArea.Version == AlfaObjectViewDef.Versions.SpieceClassic), parentEntry);
+                            (IsDesignLightMode && viewArea.Version == AlfaObjectViewDef.Versions.V100), parentEntry);
                         break;
                 }
             }

@@ -108,24 +108,24 @@ internal class ExactControlStyleModelFactory
     {
         HorAlignment horAlign = ctrlStyle.Style.Font.HorAlign;
 
-        if (horAlign == HorAlignment.CENTER)
+        if (horAlign == HorAlignment.Center)
         {
             resultModel.HorizontalAlignment = HorizontalAlignmentStyle.Center;
         }
         else if (IsRtl())
         {
-            resultModel.HorizontalAlignment = horAlign == HorAlignment.LEFT ? HorizontalAlignmentStyle.Right : HorizontalAlignmentStyle.Left;
+            resultModel.HorizontalAlignment = horAlign == HorAlignment.Left ? HorizontalAlignmentStyle.Right : HorizontalAlignmentStyle.Left;
         }
         else
         {
-            resultModel.HorizontalAlignment = horAlign == HorAlignment.LEFT ? HorizontalAlignmentStyle.Left : HorizontalAlignmentStyle.Right;
+            resultModel.HorizontalAlignment = horAlign == HorAlignment.Left ? HorizontalAlignmentStyle.Left : HorizontalAlignmentStyle.Right;
         }
 
         resultModel.VerticalAlignment = ctrlStyle.Style.Font.VerAlign switch
         {
-            VerAlignment.MIDDLE => VerticalAlignmentStyle.Middle,
-            VerAlignment.BOTTOM => VerticalAlignmentStyle.Bottom,
-            VerAlignment.TOP => VerticalAlignmentStyle.Top,
+            VerAlignment.Middle => VerticalAlignmentStyle.Middle,
+            VerAlignment.Bottom => VerticalAlignmentStyle.Bottom,
+            VerAlignment.Top => VerticalAlignmentStyle.Top,
             _ => VerticalAlignmentStyle.Default
         };
     }
