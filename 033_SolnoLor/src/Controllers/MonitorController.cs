@@ -50,7 +50,7 @@ namespace SolnoLor.Controllers {
                     sb.Clear();
                     sb.AppendLine(Tr.Translate("No access to MonitoringAPI REST API endpoint."));
                 }
-                else if (!ms.RestUser.RestUsage.HasAccess(RestEndPointMethods.MonitoringAPI)) {
+                else if (!ms.User.RestUsage.HasAccess(RestEndPointMethods.MonitoringAPI)) {
                     res.State = "Error";
                     sb.Clear();
                     sb.AppendLine(Tr.Translate("No access to MonitoringAPI REST API endpoint."));
