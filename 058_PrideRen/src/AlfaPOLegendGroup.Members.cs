@@ -17,6 +17,14 @@ namespace PrideRen
             return item;
         }
 
+        /// <summary>As the three-argument border form, with the rectangle's size set to aSize.</summary>
+        public AlfaPOLegendItem CreateRectangleWithCaption(string aCaption, string aText, bool bDrawBorder, Size aSize)
+        {
+            AlfaPOLegendItem item = CreateRectangleWithCaption(aCaption, aText, bDrawBorder);
+            item.RectangleSize = aSize;
+            return item;
+        }
+
         /// <summary>A rectangle in aBackColor with the caption, followed by the text; the border as the group's.</summary>
         public AlfaPOLegendItem CreateRectangleWithCaption(string aCaption, string aText, Color aBackColor)
         {
