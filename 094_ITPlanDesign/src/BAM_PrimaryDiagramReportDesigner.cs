@@ -782,7 +782,7 @@ namespace ITPlanDesign
 			QueryRule aQueryRule = ( QueryRule )aNode.Tag;
 			while ( reader.Read() )
 			{
-				if ( reader.NodeType == XmlNodeType.Element && reader.Name == "ColorRule" )
+				if ( reader.NodeType == XmlNodeType.Element && reader.Name == "QueryRule" )
 				{
 					if ( AlfaGui.ShowWarningYesNo( "Would you like to replace the content of the color rule?" ) == false ) return;
 					QueryRule replacementRule = new QueryRule();
