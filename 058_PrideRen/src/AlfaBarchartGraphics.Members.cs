@@ -1,3 +1,5 @@
+using System;
+
 namespace PrideRen;
 
 public partial class AlfaBarchartGraphics
@@ -40,4 +42,19 @@ public partial class AlfaBarchartGraphics
 
     /// <summary>The placement of the bars of several series at one label.</summary>
     public BarSeriesPlacementType BarSeriesPlacement { get; set; } = BarSeriesPlacementType.Beside;
+
+    /// <summary>True when the values are written horizontally on the bars; false turns them upright.</summary>
+    public bool ValueTagHorizontal { get; set; } = true;
+
+    /// <summary>The smallest and the largest value of the bars (Double.MinValue: not set), as for the line chart.</summary>
+    public double MinValue { get; set; } = Double.MinValue;
+    public double MaxValue { get; set; } = Double.MinValue;
+
+    /// <summary>
+    /// The theme based background color, ex: "var(--torlafen-background-color-primary);", as for the line chart.
+    /// </summary>
+    public string ThemeBasedBackgroundColor { get; set; }
+
+    /// <summary>The axes and plot settings written into the chart definition.</summary>
+    public AlfaSvgChartBusinessGraphics.AxesAndPlotAppearanceDescr AxesAndPlotAppearance { get; set; } = new();
 }

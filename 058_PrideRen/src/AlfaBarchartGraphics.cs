@@ -152,8 +152,10 @@ public partial class AlfaBarchartGraphics : AlfaFusionChartsBusinessGraphicBase
                 {"bgcolor", bgHexValue},
                 {"showBorder", "0"},
                 {"showValues", writeValues ? "1" : "0"},
-                {"showToolTip", BoolToIntStr(bShowTooltip)}
+                {"showToolTip", BoolToIntStr(bShowTooltip)},
+                {"rotateValues", BoolToIntStr(!ValueTagHorizontal)}
             };
+            AxesAndPlotAppearance.SetJsonFusionProperties(chart);
             if (Decimals >= 0)
                 chart["decimals"] = Decimals.ToString("0");
         }

@@ -25,5 +25,11 @@ namespace PrideRen
 			get { return val; }
 			set { val = value; }
 		}
+
+		/// <summary>
+		/// The kind of bar, upper-cased text of the report's sum info column: a total or subtotal
+		/// bar (WaterfallchartGraphics.TotalSubTypes, SubtotalSubType), or a value bar (any other text).
+		/// </summary>
+		public string SubType { get; set; } = string.Empty;
 	}
 }

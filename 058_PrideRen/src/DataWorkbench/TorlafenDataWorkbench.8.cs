@@ -180,6 +180,11 @@ namespace PrideRen.DataWorkbench
             MergeDuplicatesITPedia,
             Export,
             None = 40,
+            /// <summary>
+            /// The perspective name of a workbench link that a business chart's drill-down opens
+            /// (BusinessChartDataWorkbench_ReportView); no perspective switch is made for it.
+            /// </summary>
+            ProcessCall,
         }
 
         public static class BGChartNames
