@@ -8,18 +8,22 @@ using Xunit;
 namespace ITPlanSolution.Tests
 {
     /// <summary>
-    /// A business chart report of type waterfall draws one bar per row of its query: the value
-    /// rows as steps, the rows whose sum info column says "Subtotal" or "Total" as sum bars.
+    /// The business chart report view draws its chart from the rows of its query. A waterfall:
+    /// the value rows as steps, the rows whose sum info column says "Subtotal" or "Total" as sum
+    /// bars. A scatter chart: one point per row, one series per value of the series column.
     /// </summary>
-    public class WaterfallChartTests
+    public class BusinessChartReportViewTests
     {
-        private class WaterfallReportView : BusinessChart_ReportView
+        private class ChartReportView : BusinessChart_ReportView
         {
             public AlfaFusionChartsBusinessGraphicBase Draw(BusinessChartReportDef aDef, AlfaDataSet ds)
             {
                 reportDef = aDef;
                 var po = new AlfaPresentationBusinessGraphics(null, null) { ModelSource = new AlfaModelSource(true) };
-                CreateWaterfallChart(po, ds);
+                if (aDef.BusinessGraphicType == BusinessChartReportType.WaterFallChart)
+                    CreateWaterfallChart(po, ds);
+                else
+                    CreateScatterChart(po, ds);
                 return (AlfaFusionChartsBusinessGraphicBase)po.GraphicObject;
             }
         }
@@ -41,7 +45,7 @@ namespace ITPlanSolution.Tests
             }
             var def = new BusinessChartReportDef { BusinessGraphicType = BusinessChartReportType.WaterFallChart, XColumns = "Step", YColumn = "Amount", SumColumn = "Kind" };
 
-            var chart = new WaterfallReportView().Draw(def, ds);
+            var chart = new ChartReportView().Draw(def, ds);
 
             JObject json = chart.CreateFusionChartsOptionsModel("c", 400, 300, true);
             Assert.Equal("waterfall2d", (string)json["type"]);
@@ -54,6 +58,31 @@ namespace ITPlanSolution.Tests
             Assert.Null(data[4]["cumulative"]);
             Assert.Null(data[0]["issum"]);
             Assert.Equal("0", (string)json["dataSource"]["chart"]["showSumAtEnd"]);
+        }
+
+        [Fact]
+        public void ScatterRowsBecomePointsOfTheirSeries()
+        {
+            AlfaRunTimeEnv.InitAssemblyManager();
+            var ds = new AlfaDataSet();
+            ds.AddColumn("Kind", AlfaValueType.String);
+            ds.AddColumn("Cost", AlfaValueType.Integer);
+            ds.AddColumn("Value", AlfaValueType.Integer);
+            foreach (var (kind, cost, value) in new[] { ("App", 1, 5), ("Infra", 2, 3), ("App", 4, 7) })
+            {
+                AlfaDataSetRow row = ds.AddEmptyRow();
+                row[0].Set(kind);
+                row[1].Set(cost);
+                row[2].Set(value);
+            }
+            var def = new BusinessChartReportDef { BusinessGraphicType = BusinessChartReportType.ScatterChart, SerieColumns = "Kind", XColumns = "Cost", YColumn = "Value" };
+
+            JObject json = new ChartReportView().Draw(def, ds).CreateFusionChartsOptionsModel("c", 400, 300, true);
+
+            Assert.Equal("scatter", (string)json["type"]);
+            JArray series = (JArray)json["dataSource"]["dataset"];
+            Assert.Equal(new[] { "App", "Infra" }, series.Select(d => (string)d["seriesname"]));
+            Assert.Equal(new[] { "1:5", "4:7" }, series[0]["data"].Select(p => (string)p["x"] + ":" + (string)p["y"]));
         }
     }
 }
