@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Reflection;
 using AlfaCore;
+using PrideRen;
 using QuanoLix;
 
 namespace Extensions.Tests
@@ -35,6 +36,39 @@ namespace Extensions.Tests
         public void AddXmlObject(string aName, string anXmlDef, string anXsd = "")
         {
             MS.ViewManager.XmlObjects.Add(new AlfaXmlObject { Name = aName, XmlDef = anXmlDef, XmlXsd = anXsd });
+        }
+
+        /// <summary>
+        /// Starts the ADIF assistant whose editor view the handler type serves, as the engine's
+        /// assistant manager starts it: the AssistantManager XML object names the assistant and its
+        /// view, the view names the handler; the answer is the handler's PreprocessStartAssistant.
+        /// </summary>
+        public ErrorState StartAssistant(string anAssistant, Type aHandlerType, ADIF_Scheme aScheme)
+        {
+            MS.AssemblyManager.AddAssembly(aHandlerType.Assembly);
+            AddXmlObject(AlfaAssistantManager.XMLOBJECT, "<AssistantManager><Assistant Name=\"" + anAssistant + "\" View=\"" + anAssistant
+                + "_View\" ViewType=\"Editor\" Category=\"AdifImport\"/></AssistantManager>");
+            MS.ViewManager.EditViews.Add(new AlfaViewDef { Name = anAssistant + "_View", AssemblyName = aHandlerType.Assembly.GetName().Name, AssemblyClass = aHandlerType.FullName });
+            var assistants = new AlfaAssistantManager(MS);
+            assistants.ReadFromDatabase();
+            aScheme.Assistant = anAssistant;
+            return assistants.PreprocessStartAssistant(aScheme);
+        }
+
+        /// <summary>
+        /// The editor handler that a view naming the handler type gets, as the view's code handler
+        /// finds it (the view's assembly and class, methods by their EditorHandler types).
+        /// </summary>
+        public AlfaCodeHandler_AutoMethods EditorHandler(Type aHandlerType)
+        {
+            MS.AssemblyManager.AddAssembly(aHandlerType.Assembly);
+            var handler = new AlfaCodeHandler_AutoMethods("EditorHandler", "OnEnterView,OnGetControlData,OnGetPresentationData,OnButtonClick,OnExitView")
+            {
+                AssemblyName = aHandlerType.Assembly.GetName().Name,
+                AssemblyClass = aHandlerType.FullName
+            };
+            handler.InitCodeExecutor(MS.AssemblyManager);
+            return handler;
         }
 
         /// <summary>
