@@ -202,6 +202,8 @@ namespace QuanoLix
 				xmlWriter.WriteAttributeString ("GenerateDefaultObjectsEnabled", XmlConvert.ToString (GenerateDefaultObjectsEnabled));
 			if (ConnectionsRendering != ConnectionsRenderingType.Automatic)
 				xmlWriter.WriteAttributeString ("ConnectionsRendering", ConnectionsRendering.ToString ());
+			if (!KeepSemanticIntegrity)
+				xmlWriter.WriteAttributeString ("KeepSemanticIntegrity", XmlConvert.ToString (KeepSemanticIntegrity));
 		}
 		//--------------------------------------------------------------------
 		/// <summary>
@@ -271,6 +273,8 @@ namespace QuanoLix
 			s = xmlReader.GetAttribute ("ConnectionsRendering");
 			ConnectionsRenderingType rendering;
 			if (s != null && Enum.TryParse (s, out rendering)) ConnectionsRendering = rendering;
+			s = xmlReader.GetAttribute ("KeepSemanticIntegrity");
+			if (s != null) KeepSemanticIntegrity = XmlConvert.ToBoolean (s);
 		}
 		//--------------------------------------------------------------------
 		/// <summary>
@@ -665,6 +669,12 @@ namespace QuanoLix
 			ObjectsCompleted
 		}
 		public ConnectionsRenderingType ConnectionsRendering { get; set; } = ConnectionsRenderingType.Automatic;
+		/// <summary>
+		/// Deleting a semantic object or link of the diagram removes its object or relation from the
+		/// model too (the diagram engine's semantic delete). Cleared on diagrams a report generates
+		/// and saves: deleting there only takes the object off the diagram.
+		/// </summary>
+		public bool KeepSemanticIntegrity { get; set; } = true;
 		/// <summary>The picture of the toolbox item this diagram defines.</summary>
 		public string Icon { get; set; } = "";
 		/// <summary>The source of the item drawn as the border of items made from this template.</summary>

@@ -29,6 +29,51 @@ namespace QuanoLix
 			SetLinkDecoration (aLink, aDecoration, StandardDiagramObjects.TextBox);
 		}
 		//--------------------------------------------------------------------
+		/// <summary>
+		/// Gives aLink a port on each of its nodes that has none yet for it, placed on the link's
+		/// end points.
+		/// </summary>
+		public void CreateConnectionPorts (AlfaDiagramLink aLink)
+		{
+			if (aLink.FromPort == null && aLink.From != null)
+				aLink.FromPort = aLink.From.CreatePort ();
+			if (aLink.ToPort == null && aLink.To != null)
+				aLink.ToPort = aLink.To.CreatePort ();
+			aLink.UpdatePortLocations ();
+		}
+		//--------------------------------------------------------------------
+		/// <summary>
+		/// Gives the node shapes of the custom-content user items the icons their ImageName names:
+		/// the diagram's XML keeps the name and type of such an icon (AlfaDiagramNodeShape writes
+		/// them for custom content), not its picture. Called after a saved diagram is read.
+		/// </summary>
+		public void SetCustomNodeImages ()
+		{
+			foreach (object item in objects)
+			{
+				AlfaDiagramUserItem userItem = item as AlfaDiagramUserItem;
+				if (userItem != null && userItem.HasCustomContent)
+					SetCustomNodeImages ((AlfaDiagramContainerShape) userItem.Shape);
+			}
+		}
+		private void SetCustomNodeImages (AlfaDiagramContainerShape aShape)
+		{
+			foreach (object inner in aShape.Shapes)
+			{
+				AlfaDiagramNodeShape nodeShape = inner as AlfaDiagramNodeShape;
+				if (nodeShape == null)
+					continue;
+				if (nodeShape is AlfaDiagramContainerShape container)
+					SetCustomNodeImages (container);
+				// Icons only: a static picture set from its data (SetIcon with an AlfaImage) is
+				// not kept by name and cannot be read back.
+				bool bSmall = nodeShape.ImageType == NodeImage.ImageType.SmallIcon;
+				bool bLarge = nodeShape.ImageType == NodeImage.ImageType.LargeIcon;
+				if (nodeShape.CustomContent && nodeShape.Image == null && !string.IsNullOrEmpty (nodeShape.ImageName) && (bSmall || bLarge))
+					nodeShape.Image = GetIconImage (nodeShape.ImageName, bLarge);
+			}
+		}
+		//--------------------------------------------------------------------
 		/// <summary>Removes anObjects with their group items, attached boxes and links.</summary>
 		public void DeleteItems (AlfaDiagramObjectArray anObjects)
 		{

@@ -29,6 +29,7 @@ namespace QuanoLix
 		protected int clipNumber = -1;
 		protected string designName = "";
 		protected string source = "";
+		protected string data = "";
 		protected object systemTag;
 		protected object tag2;
 		protected object genInfo;
@@ -74,6 +75,11 @@ namespace QuanoLix
 		public virtual string GetDesignNamePrefix() { return ObjectName; }
 		public virtual string Source { get { return source; } set { source = value; } }
 		public string DesignName { get { return designName; } set { designName = value; } }
+		/// <summary>
+		/// A free text the diagram's maker keeps with the object (a report marks with it, say, the
+		/// label boxes it made itself); saved with the object's XML.
+		/// </summary>
+		public string Data { get { return data; } set { data = value ?? ""; } }
 		/// <summary>Unique within the process; used as the key of the object in client views.</summary>
 		public int UniqueId { get { return uniqueId; } set { uniqueId = value; } }
 		public string UniqueIdStr { get { return uniqueId.ToString(System.Globalization.CultureInfo.InvariantCulture); } }
@@ -484,6 +490,12 @@ namespace QuanoLix
 			}
 		}
 		public virtual void MoveAttachedTextBox(AlfaDiagramTextBox tb, int tiePosRange, bool bAddCommand = true) { }
+		/// <summary>Attaches tb to this object (as the text box relation command does, without undo).</summary>
+		public void LinkAttachedTextBox(AlfaDiagramTextBox tb)
+		{
+			attachedBoxes.Add(tb);
+			tb.AttachedTo = this;
+		}
 		public virtual void SetTextBoxTiePosition(AlfaDiagramTextBox tb, int tiePosRange, bool bAddCommand) { }
 		/// <summary>Moves every attached text box to its tie position (all tie positions).</summary>
 		public void MoveTextBoxes()
@@ -613,6 +625,7 @@ namespace QuanoLix
 			persistentFlags = AlfaDiagramObjectPersistentState.None;
 			designName = "";
 			source = "";
+			data = "";
 		}
 		public virtual void PutIntoBuffer(AlfaBuffer buffer)
 		{
@@ -635,6 +648,8 @@ namespace QuanoLix
 			if (s != null) designName = s;
 			s = reader.GetAttribute("Source");
 			if (s != null) source = s;
+			s = reader.GetAttribute("Data");
+			if (s != null) data = s;
 		}
 		protected virtual void WriteXmlAttributes(AlfaXmlWriter writer)
 		{
@@ -644,6 +659,8 @@ namespace QuanoLix
 				writer.WriteAttributeString("DesignName", designName);
 			if (!string.IsNullOrEmpty(source))
 				writer.WriteAttributeString("Source", source);
+			if (!string.IsNullOrEmpty(data))
+				writer.WriteAttributeString("Data", data);
 		}
 		/// <summary>
 		/// Reads the "CrossRefInfo" child (the clipboard numbers of the related objects, which

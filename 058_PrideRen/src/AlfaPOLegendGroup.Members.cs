@@ -55,5 +55,27 @@ namespace PrideRen
             item.ArcItemDescr = new AlfaPOLegendArcItemDescr(aLink);
             return item;
         }
+
+        /// <summary>
+        /// As the three-argument form, with the item's text, background and border colours.
+        /// </summary>
+        public AlfaPOLegendItem CreateIcon(string anIconName, AlfaIconType anIconType, string aText, Color aForeColor, Color aBackColor, Color aBorderColor)
+        {
+            AlfaPOLegendItem item = CreateIcon(anIconName, anIconType, aText);
+            item.ForeColor = aForeColor;
+            item.BackgroundColor = aBackColor;
+            item.BorderColor = aBorderColor;
+            return item;
+        }
+
+        /// <summary>
+        /// As the three-argument form, with the item's text colour.
+        /// </summary>
+        public AlfaPOLegendItem CreateRectangle(string aText, Color aBackColor, Color aBorderColor, Color aForeColor)
+        {
+            AlfaPOLegendItem item = CreateRectangle(aText, aBackColor, aBorderColor);
+            item.ForeColor = aForeColor;
+            return item;
+        }
     }
 }

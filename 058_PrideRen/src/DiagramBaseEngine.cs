@@ -3283,6 +3283,8 @@ namespace PrideRen
         public virtual bool DeleteDesignerObject(AlfaDiagramObject anObject)
         {
             bool result = false;
+            if (!diagram.KeepSemanticIntegrity)
+                return result;
             if (anObject.IsLink)
             {
                 result = DeleteDesignerConnection((AlfaDiagramLink)anObject);

@@ -1676,7 +1676,7 @@ namespace ITPlanSolution
                 // shape.
                 item.RoundSize = (int)node.RoundSize;
                 item.Rounded = item.RoundSize > 0;
-                item.RenderToDiagramItem(node, renderAttachedBoxes: true, overrideItemShape: true, itemSizeInSPGraph: false, widthFactor: 1.0, truncateLongLabels: true, itemIndicatorsFillPolicy: reportDef.ItemIndicatorsFillPolicy);
+                item.RenderToDiagramItem(node, true, true, false, 1.0, true, reportDef.ItemIndicatorsFillPolicy);
 
                 AlfaDiagramContainerShape contShape = node.Shape as AlfaDiagramContainerShape;
                 if (contShape != null) contShape.CustomContent = true;
