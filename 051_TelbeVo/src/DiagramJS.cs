@@ -29,5 +29,11 @@ namespace TelbeVo {
 		/// The unique ids of the objects the browser deleted; a diagram sent in chunks collects those of every chunk.
 		/// </summary>
 		public List<string> Deleted = new List<string>();
+		/// <summary>
+		/// The space the browser's diagram script leaves between a shape's edge and its text, across
+		/// (hor) and down (vert); null (the default) leaves the script's own padding.
+		/// </summary>
+		public int? horTextPadding;
+		public int? vertTextPadding;
 	}
 }
