@@ -520,7 +520,7 @@ public class AlfaLinechartGraphic : AlfaFusionChartsBusinessGraphicBase
 
         // The comparison is an exact string match, including the trailing semicolon. Any other
         // background takes the font colour from the GUI scheme instead of the CSS variable.
-        if (this.ThemeBasedBackgroundColor != "var(--torlafen-background-color-primary);")
+        if (this.ThemeBasedBackgroundColor != "var(--alfa-background-color-primary);")
         {
             textColor = AlfaColorTranslator.ToHtmlHex(colors.AppFontColor);
         }

@@ -537,7 +537,7 @@ namespace PrideRen
             // The comparison includes the trailing semicolon. Any other background value,
             // including null, takes the font colour from the GUI scheme instead of the CSS
             // variable.
-            if (ThemeBasedBackgroundColor != "var(--torlafen-background-color-primary);")
+            if (ThemeBasedBackgroundColor != "var(--alfa-background-color-primary);")
             {
                 fontColor = AlfaColorTranslator.ToHtmlHex(guiScheme.AppFontColor);
             }
