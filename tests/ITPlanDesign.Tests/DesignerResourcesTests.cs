@@ -28,5 +28,15 @@ namespace ITPlanDesign.Tests
             Assert.True(list.Images.Count >= used, key + " holds " + list.Images.Count + " images");
             list.Images.SetKeyName(used - 1, "last");
         }
+
+        [Fact]
+        public void TheClassViewDesignersToolbarButtonsGetTheirPictures()
+        {
+            // The buttons show only their picture (DisplayStyle Image).
+            ComponentResourceManager resources = new ComponentResourceManager(typeof(EditableClassView_ReportDesigner));
+
+            Assert.IsAssignableFrom<System.Drawing.Image>(resources.GetObject("btnSortPropUp.Image"));
+            Assert.IsAssignableFrom<System.Drawing.Image>(resources.GetObject("btnPropAddToSortBy.Image"));
+        }
     }
 }
