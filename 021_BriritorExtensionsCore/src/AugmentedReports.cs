@@ -172,7 +172,7 @@ namespace Briritor.Extensions.Core
         {
             try
             {
-                reportDesigner = aView.Activator as ReportDesigner;
+                reportDesigner = (aView.Activator as AlfaPresentationDesignTree)?.Designer as ReportDesigner;
                 alfaReport = reportDesigner.SelectedNode.Tag as AlfaReport;
                 ms = Cntx.ModelSource;
                 ms = Cntx.ModelSource;

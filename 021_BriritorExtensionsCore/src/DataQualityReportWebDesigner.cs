@@ -60,7 +60,7 @@ namespace Briritor.Extensions.Core
             try
             {                
                     //Set up basic stuff and get access to the report designer
-                    reportDesigner = aView.Activator as ReportDesigner;
+                    reportDesigner = (aView.Activator as AlfaPresentationDesignTree)?.Designer as ReportDesigner;
                     // The selected node of the report designer must be an AlfaReport. Every later
                     // step reads from it.
                     alfaReport = reportDesigner.SelectedNode.Tag as AlfaReport;

@@ -22,7 +22,7 @@ namespace ZendeLin
         public void OnEnterView(IAlfaView aView){
             try
             {
-                ReportDesigner reportDesigner = aView.Activator as ReportDesigner;
+                ReportDesigner reportDesigner = (aView.Activator as AlfaPresentationDesignTree)?.Designer as ReportDesigner;
                 // A survey designer holds its report designer, so both kinds of activator lead to
                 // the same report.
                 if (reportDesigner == null && aView.Activator is AlfaSurveyDesigner)
@@ -180,7 +180,7 @@ namespace ZendeLin
             {
                 try
                 {
-                    ReportDesigner reportDesigner = aView.Activator as ReportDesigner;
+                    ReportDesigner reportDesigner = (aView.Activator as AlfaPresentationDesignTree)?.Designer as ReportDesigner;
                     if (reportDesigner == null && aView.Activator is AlfaSurveyDesigner)
                     {
                         reportDesigner = ((AlfaSurveyDesigner)aView.Activator).ReportDesigner;

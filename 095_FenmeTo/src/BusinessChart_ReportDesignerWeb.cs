@@ -33,7 +33,7 @@ namespace FenmeTo
                 if (aView is AlfaView)
                     (aView as AlfaView).HelpFile = "http://google.com";
 
-                reportDesigner = aView.Activator as ReportDesigner;
+                reportDesigner = (aView.Activator as AlfaPresentationDesignTree)?.Designer as ReportDesigner;
                 alfaReport = reportDesigner.SelectedNode.Tag as AlfaReport;
                 ms = Cntx.ModelSource;
                 AlfaViewDef viewDef = alfaReport.ViewDef;

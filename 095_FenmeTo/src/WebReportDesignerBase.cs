@@ -50,7 +50,7 @@ namespace FenmeTo
 
         protected virtual void InitBase(IAlfaView aView)
         {
-            reportDesigner = aView.Activator as ReportDesigner;
+            reportDesigner = (aView.Activator as AlfaPresentationDesignTree)?.Designer as ReportDesigner;
             // Assumes the designer's selected node is tagged with the report being edited;
             // anything else throws here, and the view handlers report it as a view error.
             alfaReport = (reportDesigner.SelectedNode as AlfaExplNode).Tag as AlfaReport;

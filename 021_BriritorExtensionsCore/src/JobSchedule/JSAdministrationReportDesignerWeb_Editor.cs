@@ -28,7 +28,7 @@ namespace Briritor.Extensions.Core.JobSchedule
         {
             try
             {
-                reportDesigner = ((AlfaPresentationObject)aView).Activator as ReportDesigner;
+                reportDesigner = (((AlfaPresentationObject)aView).Activator as AlfaPresentationDesignTree)?.Designer as ReportDesigner;
                 alfaReport = reportDesigner.SelectedNode.Tag as AlfaReport;
                 viewDef = alfaReport.ViewDef;
                 if (viewDef == null)
