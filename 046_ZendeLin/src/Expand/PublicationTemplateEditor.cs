@@ -35,7 +35,7 @@ namespace ZendeLin.Expand
 		public void OnEnterView(IAlfaView aView)
 		{
 			try {
-				pubDesigner = aView.Activator as PublicationDesigner;
+				pubDesigner = (aView.Activator as AlfaPresentationDesignTree)?.Designer as PublicationDesigner;
 				pubDef = aView.Globals["Publication"] as AlfaPublicationDef;
 				pubEntry = aView.Globals["Entry"] as AlfaPublicationEntry;
 				tInfo = aView.Globals["Template"] as AlfaPublicationTemplateInfo;
