@@ -144,6 +144,6 @@ class LDAPAccessHook : AlfaExecutable
             Cntx.PutValue(instRef, "Name", name);
         }
 
-        Cntx.PutValue(instRef, "TECH_NAME", "1234567789");
+        Cntx.PutValue(instRef, "TECH_NAME", techName);
     }
 }
