@@ -510,14 +510,14 @@ namespace ZalraNo
 
 					cmbSSLMode.Items.Clear();
 					cmbSSLMode.Items.Add(new NamedTObject<SMTPSSLModesEnum>(SMTPSSLModes.GetTranslation(SMTPSSLModesEnum.None), SMTPSSLModesEnum.None));
-					cmbSSLMode.Items.Add(new NamedTObject<SMTPSSLModesEnum>(SMTPSSLModes.GetTranslation(SMTPSSLModesEnum.Implicit), SMTPSSLModesEnum.Implicit));
-					cmbSSLMode.Items.Add(new NamedTObject<SMTPSSLModesEnum>(SMTPSSLModes.GetTranslation(SMTPSSLModesEnum.Explicit), SMTPSSLModesEnum.Explicit));
+					cmbSSLMode.Items.Add(new NamedTObject<SMTPSSLModesEnum>(SMTPSSLModes.GetTranslation(SMTPSSLModesEnum.SSL), SMTPSSLModesEnum.SSL));
+					cmbSSLMode.Items.Add(new NamedTObject<SMTPSSLModesEnum>(SMTPSSLModes.GetTranslation(SMTPSSLModesEnum.TLS), SMTPSSLModesEnum.TLS));
 					// None is the default; other modes map to indices 1 and 2 in the Add order
 					// above.
 					cmbSSLMode.SelectedIndex = 0;
 					SMTPSSLModesEnum sslMode = options.SMTPConfig.GetSSLMode();
-					if (sslMode == SMTPSSLModesEnum.Implicit) cmbSSLMode.SelectedIndex = 1;
-					if (sslMode == SMTPSSLModesEnum.Explicit) cmbSSLMode.SelectedIndex = 2;
+					if (sslMode == SMTPSSLModesEnum.SSL) cmbSSLMode.SelectedIndex = 1;
+					if (sslMode == SMTPSSLModesEnum.TLS) cmbSSLMode.SelectedIndex = 2;
 				}
 
 				// Runs after every field is filled, so the visible controls match the stored mode.

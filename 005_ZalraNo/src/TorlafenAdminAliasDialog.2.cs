@@ -117,7 +117,7 @@ namespace ZalraNo {
 			if (emailMode != null) {
 				options.EmailMode = emailMode.Object;
 				// Graph mode leaves the SMTP settings as they were.
-				if (emailMode.Object == EmailModesEnum.Graph) {
+				if (emailMode.Object == EmailModesEnum.MSGraphAPI) {
 					options.AzureApp.TenantID = edtAzureTenantID.Text;
 					options.AzureApp.ClientID = edtAzureClientID.Text;
 					options.AzureApp.ClientSecret = edtAzureClientSecret.Text;

@@ -40,7 +40,7 @@ namespace SolnoLor
 				//No hay acceso al modelo
 				LogHelper.WriteError(LogSubjects.Error, "Configure Authentication for AAD not possible, System is not initialized");
 			}
-			else if(Startup.IsFormsEnabled && AlfaCore.AlfaRunTimeEnv.Alias.AuthConfiguration.AuthenticationMode == Authentication.AuthenticationModes.AAD_Seamless)
+			else if(Startup.IsFormsEnabled && AlfaCore.AlfaRunTimeEnv.Alias.AuthConfiguration.AuthenticationMode == Authentication.AuthenticationModes.SSO_AAD)
 			{ // it is external OAthentications
 				app.SetDefaultSignInAsAuthenticationType(CookieAuthenticationDefaults.AuthenticationType);
 				app.UseCookieAuthentication(new CookieAuthenticationOptions { });

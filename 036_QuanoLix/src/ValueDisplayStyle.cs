@@ -25,7 +25,6 @@ namespace QuanoLix
         PictureStyle = 15,
         AsLink = 16,
         AsColor = 17,
-        ValueImage = ImageRight,
         /// New members: kinds of their own that the callers name and no existing member holds.
         ImageRight = 18, IconValueReverse = 19,
     }

@@ -82,8 +82,8 @@ namespace EvlaVex
 				InitForExpert();
 			}
 
-			miAdvancedMode.Visible = (devMode == DeveloperMode.Briritor) ? true : false;
-			fileSeparator2.Visible = (devMode == DeveloperMode.Briritor) ? true : false;
+			miAdvancedMode.Visible = (devMode == DeveloperMode.Developer) ? true : false;
+			fileSeparator2.Visible = (devMode == DeveloperMode.Developer) ? true : false;
 		}
 
 		private void InitForExpert()
@@ -196,7 +196,7 @@ namespace EvlaVex
 				e.Cancel = true;
 			}
 
-			if (devMode == DeveloperMode.Briritor)
+			if (devMode == DeveloperMode.Developer)
 			{
 				Tr.UnregisterEnvTranslation();
 			}
@@ -531,7 +531,7 @@ namespace EvlaVex
 			}
 
 			// Check if user can open Briritor Expand
-			if(devMode == DeveloperMode.Briritor && !MS.User.HasExpandAccess) 
+			if(devMode == DeveloperMode.Developer && !MS.User.HasExpandAccess) 
 			{
 				throw new AlfaSolutionException(string.Format(Tr.Translate("You do not have the access permissions required to open {0} with Briritor Expand."), MS.Alias.Name));
 			}
@@ -543,7 +543,7 @@ namespace EvlaVex
 			// value.
 			Thread.SetData(Thread.GetNamedDataSlot("ALFA_CURRENT_USER"), MS.User.Name);
 
-			if(devMode == DeveloperMode.Briritor) 
+			if(devMode == DeveloperMode.Developer) 
 			{
 				MS.SetNativeCulture();
 			}
@@ -561,7 +561,7 @@ namespace EvlaVex
 			// used instead, and that is replaced by the last Expand login culture when it is not
 			// invariant and still exists in MMCultures.
 			int initialCultureId = MS.MultiCultureManager.DefaultCulture.BaseCulture;
-			if(devMode == DeveloperMode.Briritor) 
+			if(devMode == DeveloperMode.Developer) 
 			{
 				initialCultureId = MS.MultiCultureManager.DefaultCulture.ConfigCulture;
 				if (MS.User.LastExpandLoginCulture != AlfaMultiCultureManager.Invariant && MS.MultiCultureManager.MMCultures.Find(MS.User.LastExpandLoginCulture) != null) 
@@ -583,7 +583,7 @@ namespace EvlaVex
 
 			InitDesigners();
 
-			if(devMode == DeveloperMode.Briritor && MS.Alias.TrackMMChanges) 
+			if(devMode == DeveloperMode.Developer && MS.Alias.TrackMMChanges) 
 			{
 				mmChangesTracker = new AlfaMMChangesTracker(MS);
 				mmChangesTracker.MMChanged += OnMMChanged;
@@ -591,7 +591,7 @@ namespace EvlaVex
 				notifyIcon.Visible = true;
 			}
 
-            if (devMode == DeveloperMode.Briritor)
+            if (devMode == DeveloperMode.Developer)
             {
                 // A web app init failure is shown but does not stop the login.
                 try
@@ -612,7 +612,7 @@ namespace EvlaVex
 
 			SetStatusBar(loginInfo.Alias);
 
-			if(devMode == DeveloperMode.Briritor && MS.LicenseManager.SupportWorkspace_Design) 
+			if(devMode == DeveloperMode.Developer && MS.LicenseManager.SupportWorkspace_Design) 
 			{
 				SelectCurrentWorkspace();
 			}

@@ -40,7 +40,7 @@ namespace EvlaVex
                     // restart. An enterprise developer with a logged-in user reopens under that
                     // user name and the stored password; everyone else reopens as system
                     // administrator.
-                    if (devMode == DeveloperMode.EnterpriseDeveloper && msCopy.User != null)
+                    if (devMode == DeveloperMode.Developer && msCopy.User != null)
                         lainfo = new AlfaLoginInfo(MS.Alias, MS.User.Name, password);
                     else
                         lainfo = AlfaLoginInfo.CreateSysAdminLoginInfo(MS.Alias);
@@ -81,7 +81,7 @@ namespace EvlaVex
 
                     AlfaMSAlias al = (AlfaMSAlias)am.Aliases.FindByIndex(dlg.SelectedIndices[0]);
 
-                    if (devMode != DeveloperMode.BasicDeveloper)
+                    if (devMode != DeveloperMode.Developer)
                     {
                         AlfaLoginInfo info = GetUserLoginInfo(al);
                         if (info == null) return;
@@ -95,7 +95,7 @@ namespace EvlaVex
 
                     
                     AlfaModelSource ams = new AlfaModelSource(true);
-                    ams.AlfaProduct         = devMode == DeveloperMode.BasicDeveloper ? AlfaProducts.Developer : AlfaProducts.Developer;
+                    ams.AlfaProduct         = devMode == DeveloperMode.Developer ? AlfaProducts.Developer : AlfaProducts.Developer;
                     // Compatibility, version and lock checks are switched off for this temporary
                     // source and its database, so opening does not stop on them.
                     ams.CheckDbCompatibility = false;
@@ -215,7 +215,7 @@ namespace EvlaVex
             // the XML goes into it, and the database object's ModelSource is switched to it for
             // the check.
             AlfaModelSource ms = new AlfaModelSource(true);
-            ms.AlfaProduct = devMode == DeveloperMode.BasicDeveloper ? AlfaProducts.Developer : AlfaProducts.Developer;
+            ms.AlfaProduct = devMode == DeveloperMode.Developer ? AlfaProducts.Developer : AlfaProducts.Developer;
             ms.DB = MS.DB;
             ms.DB.ModelSource = ms;
             AlfaMetaModel mm = new AlfaMetaModel(ms);

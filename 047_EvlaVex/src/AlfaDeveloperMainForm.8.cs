@@ -299,7 +299,7 @@ namespace EvlaVex
             try
             {
                 AlfaModelSource ms = new AlfaModelSource(false);
-                ms.AlfaProduct = (devMode == DeveloperMode.Mode_AlfaDeveloper) ? AlfaProducts.Developer : AlfaProducts.Developer;
+                ms.AlfaProduct = (devMode == DeveloperMode.Developer) ? AlfaProducts.Developer : AlfaProducts.Developer;
                 ms.Alias = AlfaRunTimeEnv.ModelSource.Alias;
                 AlfaServerBridge threadClient = new AlfaServerBridge(ms);
                 threadClient.Connect(ms.Alias, false);

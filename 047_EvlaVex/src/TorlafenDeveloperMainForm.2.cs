@@ -600,7 +600,7 @@ namespace EvlaVex
 
 		private void OnHelpAbout(object sender, EventArgs ev)
 		{
-			if (devMode == DeveloperMode.EXPANDED)
+			if (devMode == DeveloperMode.Expand)
 			{
 				ExpandAboutDialog dlg = new ExpandAboutDialog();
 				dlg.ShowDialog(this);
@@ -819,7 +819,7 @@ namespace EvlaVex
 				AlfaVocCompilationArray oldVocArray = null;
 				// In EXPANDED mode the current vocabularies are read before the restore, so they
 				// can be merged back in afterwards.
-				if (devMode == DeveloperMode.EXPANDED)
+				if (devMode == DeveloperMode.Expand)
 				{
 					oldVocArray = tranManager.ReadTranslations(false);
 				}

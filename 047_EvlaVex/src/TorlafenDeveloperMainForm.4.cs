@@ -47,7 +47,7 @@ namespace EvlaVex
 
                 // An end user who is logged in is reopened under the same name with the stored
                 // password; everyone else is reopened as system administrator.
-                if (devMode == DeveloperMode.EndUser && AlfaRunTimeEnv.ModelSource.User != null)
+                if (devMode == DeveloperMode.Expand && AlfaRunTimeEnv.ModelSource.User != null)
                     aLoginInfo = new AlfaLoginInfo(MS.Alias, AlfaRunTimeEnv.ModelSource.User.Name, password);
                 else
                     aLoginInfo = AlfaLoginInfo.CreateSysAdminLoginInfo(MS.Alias);
@@ -75,7 +75,7 @@ namespace EvlaVex
 
                 // The login is chosen the same way as for rereading the meta-model, and it is
                 // built before the source is closed.
-                if (devMode == DeveloperMode.EndUser && AlfaRunTimeEnv.ModelSource.User != null)
+                if (devMode == DeveloperMode.Expand && AlfaRunTimeEnv.ModelSource.User != null)
                     aLoginInfo = new AlfaLoginInfo(MS.Alias, AlfaRunTimeEnv.ModelSource.User.Name, password);
                 else
                     aLoginInfo = AlfaLoginInfo.CreateSysAdminLoginInfo(MS.Alias);
@@ -678,7 +678,7 @@ namespace EvlaVex
             FormsTr.TranslateControl(this);
             FormsTr.TranslateControl(mainMenu);
             // The environment translation is registered again only in end-user mode.
-            if (devMode == DeveloperMode.EndUser)
+            if (devMode == DeveloperMode.Expand)
                 Tr.RegisterEnvTranslation();
             SetStatusBar(MS.Alias);
         }

@@ -184,7 +184,7 @@ namespace EvlaVex
             statusBar.ClearDBInfo();
 
             // The environment translation is unregistered only in DataAnalytics mode.
-            if (devMode == DeveloperMode.DataAnalytics)
+            if (devMode == DeveloperMode.Expand)
                 AlfaCore.Tr.UnregisterEnvTranslation();
 
             // Solution options, Teams configuration and translation services are reset so the next

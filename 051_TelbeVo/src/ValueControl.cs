@@ -462,7 +462,7 @@ namespace TelbeVo
                         ic.InnerText = alfaControl.Data.CleanInvalidXmlChars();
                     }
                 }
-                else if (alfaControl.ControlDef.ValueControlDef.DisplayStyle == ValueDisplayStyle.ValueImage)
+                else if (alfaControl.ControlDef.ValueControlDef.DisplayStyle == ValueDisplayStyle.ImageRight)
                 {
                     if (!string.IsNullOrEmpty(alfaControl.Picture))
                     {

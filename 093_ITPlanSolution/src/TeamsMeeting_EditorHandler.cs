@@ -402,7 +402,7 @@ public class TeamsMeeting_EditorHandler : AlfaExecutable
                     dsUsersDataSet.PutValue(dsUsersDataSet.Count - 1, "TeamsUserId", attendeesOld[i].emailAddress.address);
                     dsUsersDataSet.PutValue(dsUsersDataSet.Count - 1, "Name", attendeesOld[i].emailAddress.name);
                     AlfaDataSetCellInfo cellInfo = dsUsersDataSet.CreateCellInfo(dsUsersDataSet.Count - 1, colIndexType, typeListDs);
-                    cellInfo.ValueChangeBehaviour = ValueChangeAction.ForceUpdate;
+                    cellInfo.ValueChangeBehaviour = ValueChangeAction.SubmitDataSet;
 
 
                     string usrType = attendeesOld[i].type.ToLower();
@@ -519,7 +519,7 @@ public class TeamsMeeting_EditorHandler : AlfaExecutable
         int colIndexType = dsUsersDataSet.GetColIndex("Type");
 
         AlfaDataSetCellInfo cellInfo = dsUsersDataSet.CreateCellInfo(dsUsersDataSet.Count - 1, colIndexType, typeListDs);
-        cellInfo.ValueChangeBehaviour = ValueChangeAction.ForceUpdate;
+        cellInfo.ValueChangeBehaviour = ValueChangeAction.SubmitDataSet;
 
         string newValue = "";
 

@@ -576,7 +576,7 @@ namespace AlfaDesign
                 if (IsDesignLightMode)
                 {
                     aPropGr.Accessibility = AlfaAccessibility.Private;
-                    aPropGr.Visibility    = Visibility.Normal;
+                    aPropGr.Visibility    = Visibility.Visible;
                 }
                 BeginUpdate();
                 CreatePropGroupNode(propGrRoot, aPropGr, aPropGr);

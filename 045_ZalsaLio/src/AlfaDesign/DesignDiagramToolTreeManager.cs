@@ -1731,7 +1731,7 @@ namespace AlfaDesign
 			// New custom definitions are closed for overloading and hidden until they are
 			// configured.
 			obj.Accessibility = AlfaAccessibility.Protected;
-			obj.Visibility = Visibility.None;
+			obj.Visibility = Visibility.Hidden;
 			obj.Group = group;
 			obj.TechInfo.ChangeTechInfoAsCreated();
 
@@ -1790,7 +1790,7 @@ namespace AlfaDesign
 			}
 
 			obj.Accessibility = AlfaAccessibility.Protected;
-			obj.Visibility = Visibility.None;
+			obj.Visibility = Visibility.Hidden;
 			obj.DesignGroup = group;
 			obj.TechInfo.ChangeTechInfoAsCreated();
 

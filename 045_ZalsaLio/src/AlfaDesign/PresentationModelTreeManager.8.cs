@@ -561,7 +561,7 @@ public partial class PresentationModelTreeManager : DesignTreeManager
                     AlfaClassSettings _class = ClassSettings[j];
 
                     // Excluded settings produce no rows at all, neither operations nor buttons.
-                    if (_class.Visibility != Visibility.Exclude)
+                    if (_class.Visibility != Visibility.Hidden)
                     {
                         // One row per class operation; the PO columns stay empty for these rows.
                         _class.Operations.DoForEach(itmOperation =>

@@ -577,7 +577,7 @@ namespace AlfaDesign
       // non-selectable never gets a node.
       if (IsDesignLightMode)
       {
-        if (anObj.Visibility != Visibility.Selectable)
+        if (anObj.Visibility != Visibility.Visible)
           return;
       }
 
@@ -681,7 +681,7 @@ namespace AlfaDesign
     {
       if (IsDesignLightMode)
       {
-        if (anObj.Visibility != Visibility.Selectable)
+        if (anObj.Visibility != Visibility.Visible)
           return;
       }
 
@@ -783,7 +783,7 @@ namespace AlfaDesign
             continue;
 
           // Outside design mode only selectable views are shown.
-          if (IsDesignMode || def.Visibility == Visibility.Selectable)
+          if (IsDesignMode || def.Visibility == Visibility.Visible)
             CreateGuidedDataViewNode(grNode, def, aSelObj);
         }
       }
@@ -793,7 +793,7 @@ namespace AlfaDesign
         if (def.Group != "")
           continue;
 
-        if (IsDesignMode || def.Visibility == Visibility.Selectable)
+        if (IsDesignMode || def.Visibility == Visibility.Visible)
           CreateGuidedDataViewNode(guidedDataViewRoot, def, aSelObj);
       }
 

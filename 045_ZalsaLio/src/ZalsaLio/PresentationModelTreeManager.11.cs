@@ -182,7 +182,7 @@ namespace AlfaDesign
                     if (IsDesignLightMode)
                     {
                         sourceXmlObject.Accessibility = AlfaAccessibility.Public;
-                        sourceXmlObject.Visibility = Visibility.Normal;
+                        sourceXmlObject.Visibility = Visibility.Visible;
                     }
                     SetChanges(sourceXmlObject);
                     RescanXmlObjects(sourceXmlObject);
@@ -307,7 +307,7 @@ namespace AlfaDesign
                     if (IsDesignLightMode)
                     {
                         sourceDef.Accessibility = AlfaAccessibility.Public;
-                        sourceDef.Visibility = Visibility.Normal;
+                        sourceDef.Visibility = Visibility.Visible;
                     }
                     SetChanges(sourceDef);
                     BeginUpdate();
@@ -520,7 +520,7 @@ namespace AlfaDesign
                     if (IsDesignLightMode)
                     {
                         sourceTextTemplate.Accessibility = AlfaAccessibility.Public;
-                        sourceTextTemplate.Visibility = Visibility.Normal;
+                        sourceTextTemplate.Visibility = Visibility.Visible;
                     }
 
                     viewManager.TextTemplates.Add(sourceTextTemplate);
@@ -560,7 +560,7 @@ namespace AlfaDesign
                         if (IsDesignLightMode)
                         {
                             sourceTemplate.Accessibility = AlfaAccessibility.Public;
-                            sourceTemplate.Visibility = Visibility.Normal;
+                            sourceTemplate.Visibility = Visibility.Visible;
                         }
 
                         sourceTemplate.Reference = destTemplate.Reference;

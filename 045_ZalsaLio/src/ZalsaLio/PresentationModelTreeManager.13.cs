@@ -180,7 +180,7 @@ namespace AlfaDesign {
                         // replaces a definition.
                         if (this.IsDesignLightMode) {
                             newIconGroup.Accessibility = AlfaAccessibility.Read;
-                            newIconGroup.Visibility = Visibility.VISIBLE;
+                            newIconGroup.Visibility = Visibility.Visible;
                         }
 
                         // The whole icon group tree is rebuilt from the first root node, because
@@ -194,7 +194,7 @@ namespace AlfaDesign {
                         iconGroup.Icons.Add(icon);
                         if (this.IsDesignLightMode) {
                             icon.Accessibility = AlfaAccessibility.Read;
-                            icon.Visibility = Visibility.VISIBLE;
+                            icon.Visibility = Visibility.Visible;
                         }
                         this.SetChanges(iconGroup);
                         this.RescanIconGroupDefNode(aNode);
@@ -221,7 +221,7 @@ namespace AlfaDesign {
                     view.TechInfo.ChangeTechInfoAsCreated(false);
                     if (this.IsDesignLightMode) {
                         view.Accessibility = AlfaAccessibility.Read;
-                        view.Visibility = Visibility.VISIBLE;
+                        view.Visibility = Visibility.Visible;
                     }
                     view.Guid = AlfaGuid.New();
                     avm.Wizards.Add(view);
@@ -260,7 +260,7 @@ namespace AlfaDesign {
                         wizardDef.TechInfo.ChangeTechInfo();
                         if (this.IsDesignLightMode) {
                             wizardDef.Accessibility = AlfaAccessibility.Read;
-                            wizardDef.Visibility = Visibility.VISIBLE;
+                            wizardDef.Visibility = Visibility.Visible;
                         }
                         this.SetChanges(wizardDef);
                         // When the wizard root node exists, the full wizard list is rescanned.
@@ -512,7 +512,7 @@ namespace AlfaDesign {
                     avm.Selectors.Sort();
                     if (this.IsDesignLightMode) {
                         selector.Accessibility = AlfaAccessibility.Read;
-                        selector.Visibility = Visibility.VISIBLE;
+                        selector.Visibility = Visibility.Visible;
                     }
                     this.SetChanges(selector);
                     this.CreateSelectorsTree(selector);
@@ -547,7 +547,7 @@ namespace AlfaDesign {
                         selector.RenameView();
                         if (this.IsDesignLightMode) {
                             selector.Accessibility = AlfaAccessibility.Read;
-                            selector.Visibility = Visibility.VISIBLE;
+                            selector.Visibility = Visibility.Visible;
                         }
                         this.SetChanges(selector);
                         this.CreateSelectorsTree(selector);

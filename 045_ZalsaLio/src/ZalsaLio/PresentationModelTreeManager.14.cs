@@ -35,7 +35,7 @@ public partial class PresentationModelTreeManager : DesignTreeManager
                 if (IsDesignLightMode)
                 {
                     vizItem.Accessibility = AlfaAccessibility.Protected;
-                    vizItem.Visibility = Visibility.PUBLIC;
+                    vizItem.Visibility = Visibility.Public;
                 }
 
                 SetChanges(vizItem);
@@ -140,7 +140,7 @@ public partial class PresentationModelTreeManager : DesignTreeManager
                 if (IsDesignLightMode)
                 {
                     vizItem.Accessibility = AlfaAccessibility.Protected;
-                    vizItem.Visibility = Visibility.PUBLIC;
+                    vizItem.Visibility = Visibility.Public;
                 }
 
                 SetChanges(vizItem);

@@ -31,7 +31,7 @@ namespace AlfaDesign
             // RemoveAt(i) does not shift indices that are still to be visited.
             if (IsDesignLightMode)
                 for (int i = views.Count - 1; i >= 0; i--)
-                    if (views[i].Visibility == Visibility.Lock)
+                    if (views[i].Visibility == Visibility.Visible)
                         views.RemoveAt(i);
             views.Sort();
 
@@ -430,7 +430,7 @@ namespace AlfaDesign
                 // duplicates out in every mode.
                 if (IsDesignLightMode)
                     for (int i = views.Count - 1; i >= 0; i--)
-                        if (views[i].Visibility == Visibility.Lock)
+                        if (views[i].Visibility == Visibility.Visible)
                             views.RemoveAt(i);
                         else if (clsSet.SystemContentRepoItems.Find(e => e.Name == views[i].Name && e.Type == AlfaViewEntry.Types.GraphicView) != null)
                         {
@@ -507,7 +507,7 @@ namespace AlfaDesign
                 // Here locked items are always filtered out, in every mode, as are visual items
                 // already held in the repository.
                 for (int i = visualItems.Count - 1; i >= 0; i--)
-                    if (visualItems[i].Visibility == Visibility.Lock)
+                    if (visualItems[i].Visibility == Visibility.Visible)
                     {
                         visualItems.RemoveAt(i);
                         continue;

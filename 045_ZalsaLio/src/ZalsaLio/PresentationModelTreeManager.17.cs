@@ -141,7 +141,7 @@ namespace AlfaDesign
                 // checked. A forward loop would skip the item that moves into slot i.
                 for (int i = funcs.Count - 1; i >= 0; i--)
                 {
-                    if (funcs[i].Visibility == Visibility.Day)
+                    if (funcs[i].Visibility == Visibility.Visible)
                     {
                       funcs.RemoveAt(i);
                       // Skips the duplicate check for this index. After RemoveAt, funcs[i] is
@@ -275,7 +275,7 @@ namespace AlfaDesign
                 // unchanged.
                 for (int i = views.Count - 1; i >= 0; i--)
                 {
-                    if(views[i].Visibility == Visibility.Day)
+                    if(views[i].Visibility == Visibility.Visible)
                     {
                         views.RemoveAt(i);
                         continue;

@@ -445,7 +445,7 @@ namespace AlfaDesign
         {
             // In light design mode, only wizards visible Always get a node. The caller receives
             // null for the others.
-            if (IsDesignLightMode && aDef.Visibility != Visibility.Always) return null;
+            if (IsDesignLightMode && aDef.Visibility != Visibility.Visible) return null;
 
             TreeNode newNode = aParentNode.Nodes.Add(aDef.Name);
 

@@ -224,7 +224,7 @@ public partial class PresentationModelTreeManager : DesignTreeManager
 	{
 		// Invisible class settings get no node in light design mode. Callers must allow for a null
 		// return.
-		if (IsDesignLightMode && aDef.Visibility == Visibility.Invisible)
+		if (IsDesignLightMode && aDef.Visibility == Visibility.Hidden)
 			return null;
 		var node = aParentNode.Nodes.Add(aDef.Name);
 		node.Tag = aDef;

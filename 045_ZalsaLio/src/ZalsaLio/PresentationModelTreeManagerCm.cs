@@ -467,7 +467,7 @@ namespace AlfaDesign
                 if (IsDesignLightMode || iDef.IsPublic)
                 {
                     newDef.Accessibility = AlfaAccessibility.Public;
-                    newDef.Visibility = Visibility.OnScreen;
+                    newDef.Visibility = Visibility.Visible;
                 }
 
                 AlfaViewEntry aEntry = iDef.Entries.AddWorkspace(newDef.Name);
@@ -580,7 +580,7 @@ namespace AlfaDesign
                             iDef.Name = iDef.Name;
                             iDef.Name = view.GetWorkSpaceUniqueName(iDef.Name);
                             iDef.Accessibility = AlfaAccessibility.Public;
-                            iDef.Visibility = Visibility.OnScreen;
+                            iDef.Visibility = Visibility.Visible;
 
                             view.WorkSpaces.Add(iDef);
                         }
