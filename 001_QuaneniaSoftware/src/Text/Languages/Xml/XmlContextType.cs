@@ -26,22 +26,10 @@ namespace QuaneniaSoftware.Text.Languages.Xml
 		/// <summary>The name of an end tag.</summary>
 		EndTagName,
 
-		/// <summary>Element content; the same as <see cref="Default"/>.</summary>
-		Value = Default,
 
-		/// <summary>A tag name being typed; the same as <see cref="StartTagName"/>.</summary>
-		Tag = StartTagName,
 
-		/// <summary>A start tag; the same as <see cref="StartTagName"/>.</summary>
-		StartTag = StartTagName,
 
-		/// <summary>An attribute name; the same as <see cref="StartTagAttributeName"/>.</summary>
-		AttributeName = StartTagAttributeName,
 
-		/// <summary>An attribute value; the same as <see cref="StartTagAttributeValue"/>.</summary>
-		AttributeValue = StartTagAttributeValue,
 
-		/// <summary>An end tag; the same as <see cref="EndTagName"/>.</summary>
-		EndTag = EndTagName,
 	}
 }

@@ -462,11 +462,11 @@ namespace QuaneniaSoftware.Text.Languages.Xml.Implementation
 			var registry = view.HighlightingStyleRegistry;
 			switch (context.Type)
 			{
-				case XmlContextType.Value:
-				case XmlContextType.Tag:
+				case XmlContextType.Default:
+				case XmlContextType.StartTagName:
 					// The Value and Tag cases share code; only Value checks for content facets
 					// first.
-					if (context.Type == XmlContextType.Value)
+					if (context.Type == XmlContextType.Default)
 					{
 						if ((context.ElementHierarchy != null) && (context.ElementHierarchy.Count > 0) && (context.SchemaResolver != null))
 						{
@@ -488,7 +488,7 @@ namespace QuaneniaSoftware.Text.Languages.Xml.Implementation
 					}
 
 					string qualifiedNameRoot = string.Empty;
-					if (context.Type == XmlContextType.Value)
+					if (context.Type == XmlContextType.Default)
 					{
 						// In text content the '<' has not been typed yet, so it is part of the
 						// inserted text and is allowed as a typed character.
@@ -503,11 +503,11 @@ namespace QuaneniaSoftware.Text.Languages.Xml.Implementation
 
 					AddCompletionItemsForTag(completionItems, registry, context, qualifiedNameRoot);
 					break;
-				case XmlContextType.EndTag:
+				case XmlContextType.EndTagName:
 					// Add a closing tag if one exists in the hierarchy
 					AddClosingElementsItem(completionItems, context, string.Empty, false);
 					break;
-				case XmlContextType.AttributeName:
+				case XmlContextType.StartTagAttributeName:
 					var canHaveAttributeCompletion = true;
 					var reader = view.GetReader();
 					if (reader.Token != null)
@@ -525,7 +525,7 @@ namespace QuaneniaSoftware.Text.Languages.Xml.Implementation
 
 					AddCompletionItemsForAttributeNameTargetElement(completionItems, registry, context, canHaveAttributeCompletion);
 					break;
-				case XmlContextType.AttributeValue:
+				case XmlContextType.StartTagAttributeValue:
 					AddCompletionItemsForAttributeValueTargetAttribute(completionItems, registry, context);
 					break;
 			}
@@ -553,7 +553,7 @@ namespace QuaneniaSoftware.Text.Languages.Xml.Implementation
 						completionSession.Open(view, context.InitializationSnapshotRange.Value.TextRange);
 						// In an end tag, a single matching item is committed at once, so typing
 						// "</" closes the open element with no popup.
-						if ((context.Type == XmlContextType.EndTag) && (completionSession.Items.Count == 1))
+						if ((context.Type == XmlContextType.EndTagName) && (completionSession.Items.Count == 1))
 						{
 							completionSession.Commit();
 						}

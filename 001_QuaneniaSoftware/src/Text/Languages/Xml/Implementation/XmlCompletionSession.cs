@@ -23,7 +23,7 @@ namespace QuaneniaSoftware.Text.Languages.Xml.Implementation
 			var context = this.View != null ? (this.Context as IXmlContext) : null;
 			if (context != null)
 			{
-				if (context.Type == XmlContextType.AttributeName)
+				if (context.Type == XmlContextType.StartTagAttributeName)
 				{
 					// Instantly trigger completion of the attribute value when choosing an attribute name in the popup window
 					this.View.IntelliPrompt.RequestCompletionSession();
@@ -60,7 +60,7 @@ namespace QuaneniaSoftware.Text.Languages.Xml.Implementation
 						return;
 					case "\"":
 						var context = this.Context as IXmlContext;
-						if ((context != null) && (context.Type == XmlContextType.AttributeName))
+						if ((context != null) && (context.Type == XmlContextType.StartTagAttributeName))
 						{
 							if ((this.Selection != null) && (this.Selection.State == CompletionSelectionState.Default))
 							{

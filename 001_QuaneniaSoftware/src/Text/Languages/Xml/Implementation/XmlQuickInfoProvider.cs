@@ -92,10 +92,10 @@ namespace QuaneniaSoftware.Text.Languages.Xml.Implementation
 					// leave the content null, and no session opens.
 					switch (xmlContext.Type)
 					{
-						case XmlContextType.StartTag:
+						case XmlContextType.StartTagName:
 							contentProvider = new XmlElementContentProvider(view.HighlightingStyleRegistry, xmlContext);
 							break;
-						case XmlContextType.AttributeName:
+						case XmlContextType.StartTagAttributeName:
 							contentProvider = new AttributeContentProvider(view.HighlightingStyleRegistry, xmlContext);
 							break;
 					}
