@@ -26,12 +26,6 @@ namespace QuanoLix
             SharedAndOwned = 2,
             Shared = 3,
 
-            AddedToRepository = Owner,
-            AddedToRepo = Owner,
-            SharedbyMe = SharedAndOwned,
-            Sharing = SharedAndOwned,
-            SharedByOthers = Shared,
-            SharedWithMe = Shared,
         }
 
         public ContRepoViewEntry()

@@ -473,9 +473,9 @@ namespace PrideRen
         {
             Dictionary<ContRepoViewEntry.EntrySharingMode, string> mode2image = new Dictionary<ContRepoViewEntry.EntrySharingMode, string>()
             {
-                { ContRepoViewEntry.EntrySharingMode.AddedToRepository, "Page-Added-to-Repository" },
-                { ContRepoViewEntry.EntrySharingMode.SharedbyMe, "Page-Shared-with-others" },
-                { ContRepoViewEntry.EntrySharingMode.SharedByOthers, "Page-Shared-with-me" }
+                { ContRepoViewEntry.EntrySharingMode.Owner, "Page-Added-to-Repository" },
+                { ContRepoViewEntry.EntrySharingMode.SharedAndOwned, "Page-Shared-with-others" },
+                { ContRepoViewEntry.EntrySharingMode.Shared, "Page-Shared-with-me" }
             };
 
             string img = "";

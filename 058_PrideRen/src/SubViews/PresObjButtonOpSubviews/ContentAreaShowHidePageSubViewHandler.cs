@@ -572,9 +572,9 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
         {
             Dictionary<ContRepoViewEntry.EntrySharingMode, string> icoMap = new Dictionary<ContRepoViewEntry.EntrySharingMode, string>()
             {
-                {ContRepoViewEntry.EntrySharingMode.AddedToRepo, "Page-Added-to-Repository" },
-                {ContRepoViewEntry.EntrySharingMode.Sharing, "Page-Shared-with-others" },
-                {ContRepoViewEntry.EntrySharingMode.SharedWithMe, "Page-Shared-with-me" }
+                {ContRepoViewEntry.EntrySharingMode.Owner, "Page-Added-to-Repository" },
+                {ContRepoViewEntry.EntrySharingMode.SharedAndOwned, "Page-Shared-with-others" },
+                {ContRepoViewEntry.EntrySharingMode.Shared, "Page-Shared-with-me" }
             };
             string iconName = "";
             switch (ps)
