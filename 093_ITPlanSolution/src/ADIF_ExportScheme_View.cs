@@ -121,16 +121,16 @@ namespace ITPlanSolution
                     // Required and optional attributes are listed at once, in schema order; KPI
                     // and responsibility attributes are collected to be shown afterwards as
                     // grouped sub-lists, and any other subtype is not shown.
-                    if (attr.SubType == ADIF_AttrSubType.Required ||
-                        attr.SubType == ADIF_AttrSubType.Optional)
+                    if (attr.SubType == ADIF_AttrSubType.Attribute ||
+                        attr.SubType == ADIF_AttrSubType.Attribute)
                     {
                         sb.AppendLine("<li><b>" + WebUtility.HtmlEncode(attrCaption) + "</b> - " + WebUtility.HtmlEncode(attrComments) + "</li>");
                     }
-                    else if (attr.SubType == ADIF_AttrSubType.Kpi)
+                    else if (attr.SubType == ADIF_AttrSubType.Indicator)
                     {
                         arrKpi.Add(attr);
                     }
-                    else if (attr.SubType == ADIF_AttrSubType.Responsibility)
+                    else if (attr.SubType == ADIF_AttrSubType.Role)
                     {
                         arrResponsibilities.Add(attr);
                     }

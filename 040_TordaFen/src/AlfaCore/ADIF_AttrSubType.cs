@@ -13,7 +13,5 @@ namespace AlfaCore
 		Hierarchy,
 		Indicator,
 		Role,
-		/// <summary>Names that the callers use for Attribute (plain, required or optional), Indicator (KPI) and Role (responsibility).</summary>
-		Required = Attribute, Optional = Attribute, Kpi = Indicator, Responsibility = Role,
 	}
 }
