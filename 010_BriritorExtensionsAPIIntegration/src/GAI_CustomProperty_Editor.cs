@@ -48,7 +48,7 @@ namespace Briritor.Extensions.APIIntegration
         [AlfaMethod("EditorHandler", "OnGetControlData")]
         public virtual void GetDataType(IAlfaView aView, IAlfaControl aCtrl)
         {
-            AlfaDataSet ds = AlfaDataSetExtensions.CreateEnumDataSet(ADIF_DataType.ADIF_DataType_Unknown,
+            AlfaDataSet ds = AlfaDataSetExtensions.CreateEnumDataSet(ADIF_DataType.None,
                         bSort: false, bEmptyLine: false);
 
             aCtrl.DataSet = ds;

@@ -45,19 +45,19 @@ namespace Briritor.Extensions.APIIntegration
             // Guid values are stored as strings. Any other kind, such as Object, Array, Null, Uri
             // or TimeSpan, falls through to ADIF_UNKNOWN.
             if (type == JTokenType.String)
-                return ADIF_DataType.ADIF_STRING;
+                return ADIF_DataType.String;
             else if (type == JTokenType.Float)
-                return ADIF_DataType.ADIF_LONGREAL;
+                return ADIF_DataType.Real;
             else if (type == JTokenType.Integer)
-                return ADIF_DataType.ADIF_LONGINT;
+                return ADIF_DataType.Integer;
             else if (type == JTokenType.Boolean)
-                return ADIF_DataType.ADIF_BOOLEAN;
+                return ADIF_DataType.Boolean;
             else if (type == JTokenType.Date)
-                return ADIF_DataType.ADIF_DATE;
+                return ADIF_DataType.Date;
             else if (type == JTokenType.Guid)
-                return ADIF_DataType.ADIF_STRING;
+                return ADIF_DataType.String;
 
-            return ADIF_DataType.ADIF_UNKNOWN;
+            return ADIF_DataType.None;
         }
 
         /// <summary>

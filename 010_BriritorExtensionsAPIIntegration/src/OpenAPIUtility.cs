@@ -1432,7 +1432,7 @@ namespace Briritor.Extensions.APIIntegration
                   JArray jParray = (JArray)token;
                   AlfaDataSetRow pRow = dsResource.FindRowInTree("FieldPath", jParray.Path);
                   pRow.Values[dsResource.GetColIndex("FieldPath")].Set(token.Path);
-                  pRow.Values[dsResource.GetColIndex("DataType")].Set(ADIF_DataType.ADIF_DT_XML.ToString());
+                  pRow.Values[dsResource.GetColIndex("DataType")].Set(ADIF_DataType.Text.ToString());
                   var mappingPath = GeneratePathValue(token.Path);
                   pRow.Values[dsResource.GetColIndex("MappingPath")].Set(mappingPath);
                   pRow.Values[dsResource.GetColIndex("PropertyName")].Set(pRow.GetString(dsResource.GetColIndex("FieldName"), false));

@@ -1104,7 +1104,7 @@ namespace Briritor.Extensions.APIIntegration
                 case OpenAPISchemaType.String:
                     return ADIF_DataType.String;
                 case OpenAPISchemaType.Number:
-                    return ADIF_DataType.Number;
+                    return ADIF_DataType.Real;
                 case OpenAPISchemaType.Bool:
                     return ADIF_DataType.Boolean;
                 case OpenAPISchemaType.Integer:

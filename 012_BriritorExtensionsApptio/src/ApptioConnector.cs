@@ -750,8 +750,8 @@ namespace Briritor.Extensions.Apptio
                     appendCol = new ApptioColumnInfo
                     {
                         sColName = "xDataDate_From",
-                        eColType = ADIF_DataType.StringType,
-                        eDefaultColType = ADIF_DataType.StringType,
+                        eColType = ADIF_DataType.String,
+                        eDefaultColType = ADIF_DataType.String,
                         bColInclude = true
                     };
                     objItemTable.TableColumns.Add(appendCol);
@@ -765,8 +765,8 @@ namespace Briritor.Extensions.Apptio
                     appendCol = new ApptioColumnInfo
                     {
                         sColName = "xDataDate_To",
-                        eColType = ADIF_DataType.StringType,
-                        eDefaultColType = ADIF_DataType.StringType,
+                        eColType = ADIF_DataType.String,
+                        eDefaultColType = ADIF_DataType.String,
                         bColInclude = true
                     };
                     objItemTable.TableColumns.Add(appendCol);
@@ -780,8 +780,8 @@ namespace Briritor.Extensions.Apptio
                     appendCol = new ApptioColumnInfo
                     {
                         sColName = "xExportTimePeriod",
-                        eColType = ADIF_DataType.StringType,
-                        eDefaultColType = ADIF_DataType.StringType,
+                        eColType = ADIF_DataType.String,
+                        eDefaultColType = ADIF_DataType.String,
                         bColInclude = true
                     };
                     objItemTable.TableColumns.Add(appendCol);
@@ -1287,7 +1287,7 @@ namespace Briritor.Extensions.Apptio
                 }
                 if (anReadTypeFromHere.StringColumns.Contains(item.sColName))
                 {
-                    item.eDefaultColType = ADIF_DataType.StringType;
+                    item.eDefaultColType = ADIF_DataType.String;
                 }
             });
         }

@@ -352,7 +352,7 @@ namespace Briritor.Extensions.Apptio
                 {
                     sColName = dsRow.GetString(_iColIdxColNameTable, true),
                     bColInclude = true,                    
-                    eColType = ADIF_DataType.ADIF_DT_string,
+                    eColType = ADIF_DataType.String,
                     ColSize = 256,
                 };
                 // Briritor report information
@@ -505,7 +505,7 @@ namespace Briritor.Extensions.Apptio
             ApptioColumnInfo anColInfo = new ApptioColumnInfo()
             {
                 bColInclude = true,
-                eDefaultColType = ADIF_DataType.ADIF_DT_int32,
+                eDefaultColType = ADIF_DataType.Integer,
             };
 
             if (_anApptioTableCurrentInfo == null)

@@ -453,7 +453,7 @@ namespace Briritor.Extensions.Apptio
 
             if (lstColInfoUpdated.Find(iUpdatedCol => string.Equals(iUpdatedCol.sColName, "xColumn_Date")) != null)
             {
-                ApptioColumnInfo anInfo = new ApptioColumnInfo { BriritorColumnName = "xColumn_Value", sColName = "xColumn_Value", eColType = ADIF_DataType.REAL, eDefaultColType = ADIF_DataType.REAL, bColInclude = true, };
+                ApptioColumnInfo anInfo = new ApptioColumnInfo { BriritorColumnName = "xColumn_Value", sColName = "xColumn_Value", eColType = ADIF_DataType.Real, eDefaultColType = ADIF_DataType.Real, bColInclude = true, };
                 // Places the value column two positions before the end of the list. With 5 columns
                 // it goes in at index 3, ahead of the last two. This assumes the last two columns
                 // are the ones that must stay at the end, such as the date-range columns.
@@ -472,8 +472,8 @@ namespace Briritor.Extensions.Apptio
                 return anColInfo;
             anColInfo.sColName = "xColumn_Date";
             anColInfo.BriritorColumnName = "xColumn_Date";
-            anColInfo.eColType = ADIF_DataType.DATETIME;
-            anColInfo.eDefaultColType = ADIF_DataType.DATETIME;
+            anColInfo.eColType = ADIF_DataType.DateTime;
+            anColInfo.eDefaultColType = ADIF_DataType.DateTime;
             return anColInfo;
         }
 

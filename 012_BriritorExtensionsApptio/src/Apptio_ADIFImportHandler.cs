@@ -543,7 +543,7 @@ namespace Briritor.Extensions.Apptio
             if (anDataTb == null || anImportEnt == null || string.IsNullOrWhiteSpace(sDestFormat) || anImportEnt.Property == null)
                 return;
 
-            List<Property> lstDateCols = anImportEnt.Property.FindAll((item) => string.Equals(item.DataType, EnumCommonExtensions.GetEnumName(ADIF_DataType.DateTime), StringComparison.OrdinalIgnoreCase) || string.Equals(item.DataType, EnumCommonExtensions.GetEnumName(ADIF_DataType.String), StringComparison.OrdinalIgnoreCase) || string.Equals(item.DataType, EnumCommonExtensions.GetEnumName(ADIF_DataType.Money), StringComparison.OrdinalIgnoreCase));
+            List<Property> lstDateCols = anImportEnt.Property.FindAll((item) => string.Equals(item.DataType, EnumCommonExtensions.GetEnumName(ADIF_DataType.DateTime), StringComparison.OrdinalIgnoreCase) || string.Equals(item.DataType, EnumCommonExtensions.GetEnumName(ADIF_DataType.String), StringComparison.OrdinalIgnoreCase) || string.Equals(item.DataType, EnumCommonExtensions.GetEnumName(ADIF_DataType.Real), StringComparison.OrdinalIgnoreCase));
             if (lstDateCols?.Count <= 0)
                 return;
 

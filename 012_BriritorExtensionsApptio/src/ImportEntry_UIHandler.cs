@@ -173,16 +173,16 @@ namespace Briritor.Extensions.Apptio
                 // Settings saved earlier for a column take priority over the defaults from the
                 // service; a column counts as known only when its stored type is not Unknow.
                 var existingDetails = GetExistingDetails(item.sColName);
-                ADIF_DataType dfColType = ADIF_DataType.Unknow;
-                if (existingDetails.eDefaultColType != ADIF_DataType.Unknow)
+                ADIF_DataType dfColType = ADIF_DataType.None;
+                if (existingDetails.eDefaultColType != ADIF_DataType.None)
                 {
                     dfColType = existingDetails.eDefaultColType;
                 }
-                else if (item.eDefaultColType != ADIF_DataType.Unknow)
+                else if (item.eDefaultColType != ADIF_DataType.None)
                 {
                     dfColType = item.eDefaultColType;
                 }
-                if (dfColType != ADIF_DataType.Unknow)
+                if (dfColType != ADIF_DataType.None)
                 {
                     var apColType = anColTypes.FindRowIndexByValue("Name", dfColType.GetEnumName());
                     if (apColType != -1)
@@ -195,7 +195,7 @@ namespace Briritor.Extensions.Apptio
                 var DBColName = string.Empty;
                 // A known column keeps its stored DB name even if normalisation would now produce
                 // a different one, so existing mappings stay stable.
-                if(existingDetails.eDefaultColType != ADIF_DataType.Unknow)
+                if(existingDetails.eDefaultColType != ADIF_DataType.None)
                 {
                     DBColName = existingDetails.BriritorColumnName;
                 }
@@ -235,7 +235,7 @@ namespace Briritor.Extensions.Apptio
                 anRow.Values[iColIdx_ColDateType].Set(fieldDateType.GetEnumName());
                 // New columns are included by default; known columns keep their stored include
                 // flag.
-                var bColInclude = existingDetails.eDefaultColType == ADIF_DataType.Unknow || existingDetails.bColInclude;
+                var bColInclude = existingDetails.eDefaultColType == ADIF_DataType.None || existingDetails.bColInclude;
                 anRow.Values[iColIdx_ColInclude].Set(bColInclude);
                 anRow.CreateCellInfo(iColIdx_ColInclude, ignoreEdit).ReadOnly = ignoreEdit;
             });
@@ -487,7 +487,7 @@ namespace Briritor.Extensions.Apptio
             ApptioColumnInfo anColInfo = new ApptioColumnInfo()
             {
                 bColInclude = true,
-                eDefaultColType = ADIF_DataType.Unknow
+                eDefaultColType = ADIF_DataType.None
             };
             if(_anApptioTableCurrentInfo == null)
             {

@@ -313,7 +313,7 @@ namespace Briritor.Extensions.ServiceNowDataGetter
                 // are offered as net-change fields.
                 ADIF_DataType dt = (ADIF_DataType)Enum.Parse(typeof(ADIF_DataType), sColumnType, true);
                 string sColumnName = aFoundSchemeDetail.Value.oImportDataSet.Rows[i].GetString(_iColIndexName);
-                if (dt == ADIF_DataType.Text || dt == ADIF_DataType.NText)
+                if (dt == ADIF_DataType.Text || dt == ADIF_DataType.Text)
                 {
                     lstScheme.Add(sColumnName);
                 }
@@ -1276,7 +1276,7 @@ namespace Briritor.Extensions.ServiceNowDataGetter
 
                 var rDataRow = dsSchemaColumn.AddEmptyRow();
                 rDataRow.Values[_iColIndexName].Set(item.ColName);
-                rDataRow.Values[_iColIndexType].Set(ADIF_DataType.Bool.ToString());
+                rDataRow.Values[_iColIndexType].Set(ADIF_DataType.Boolean.ToString());
                 rDataRow.CreateCellInfo(_iColIndexType, true);
                 rDataRow.CreateCellInfo(_iColIndexSize, true);
                 rDataRow.Values[_iColIndexSize].Set(item.ColSize);

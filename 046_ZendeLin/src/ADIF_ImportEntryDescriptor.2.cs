@@ -26,7 +26,7 @@ namespace ZendeLin
 
 			// Non-string attributes are forced back to Default formats on opening the grid, which
 			// changes the object itself, not only the editor state.
-			if (anObject.DataType != ADIF_DataType.WChar)
+			if (anObject.DataType != ADIF_DataType.String)
 			{
 				// not string data type - there is no need to set conversion
 				anObject.InputTextFormat = TextFormat.None;
@@ -125,7 +125,7 @@ namespace ZendeLin
 
 			// Only WChar attributes carry text conversion; any other data type resets both formats
 			// to Default so no stale conversion is kept.
-			if (result == ADIF_DataType.WChar)
+			if (result == ADIF_DataType.String)
 			{
 				enableEditorButon = true;
 			}

@@ -124,13 +124,13 @@ namespace ITPlanSolution
 			attr = new ADIF_Attribute();
 			attr.DBColumn = "FROMAPP";
 			attr.PropertyName = "FromOwner";
-			attr.DataType = ADIF_DataType.Alias;
+			attr.DataType = ADIF_DataType.Reference;
 			entry2.Attributes.Add(attr);
 
 			attr = new ADIF_Attribute();
 			attr.DBColumn = "TOAPP";
 			attr.PropertyName = "ToOwner";
-			attr.DataType = ADIF_DataType.Alias;
+			attr.DataType = ADIF_DataType.Reference;
 			entry2.Attributes.Add(attr);
 
 			attr = new ADIF_Attribute();
@@ -148,7 +148,7 @@ namespace ITPlanSolution
 			attr = new ADIF_Attribute();
 			attr.DBColumn = "STATE";
 			attr.PropertyName = "ObjectState";
-			attr.DataType = ADIF_DataType.Int;
+			attr.DataType = ADIF_DataType.Integer;
 			attr.Size = 64;
 			entry2.Attributes.Add(attr);
 

@@ -328,7 +328,7 @@ namespace ITPlanSolution
                     attrs.Add(CreateAttribute("INDREF", "INDREF", "IndicatorType", ADIF_DataType.Reference, true));
                     attrs.Add(CreateAttribute("EVREF", "EVREF", "EvaluationType", ADIF_DataType.Reference, true));
                     attrs.Add(CreateAttribute("OBJREF", "OBJREF", "Object", ADIF_DataType.Reference, true));
-                    attrs.Add(CreateAttribute("INDVAL", "INDVAL", "Value", ADIF_DataType.Int, false));
+                    attrs.Add(CreateAttribute("INDVAL", "INDVAL", "Value", ADIF_DataType.Integer, false));
                     attrs.Add(CreateAttribute("COMMENTS", "COMMENTS", "Comments", ADIF_DataType.String, false));
                     // The columns with an empty import column have no source column in the query;
                     // the entry editor hides them when they are mandatory.
@@ -355,7 +355,7 @@ namespace ITPlanSolution
                     attrs.Add(CreateAttribute("MAPREF", "MAPREF", "Map", ADIF_DataType.Reference, true));
                     attrs.Add(CreateAttribute("EVALUATORREF", "EVALUATORREF", "Evaluator", ADIF_DataType.Reference, true));
                     attrs.Add(CreateAttribute("INDFLAG", "INDFLAG", "Flag", ADIF_DataType.Color, true));
-                    attrs.Add(CreateAttribute("MAIN", "MAIN", "Main", ADIF_DataType.Bool, false));
+                    attrs.Add(CreateAttribute("MAIN", "MAIN", "Main", ADIF_DataType.Boolean, false));
                     break;
 
                 case "AspectIndicator":
@@ -382,8 +382,8 @@ namespace ITPlanSolution
 
                 case "ProjectIndicator":
                     attrs = GetAttributes("Indicator");
-                    attrs.Add(CreateAttribute("TARGETVALUE", "TARGETVALUE", "TargetValue", ADIF_DataType.Int, false));
-                    attrs.Add(CreateAttribute("CURRENTVALUE", "CURRENTVALUE", "CurrentValue", ADIF_DataType.Int, false));
+                    attrs.Add(CreateAttribute("TARGETVALUE", "TARGETVALUE", "TargetValue", ADIF_DataType.Integer, false));
+                    attrs.Add(CreateAttribute("CURRENTVALUE", "CURRENTVALUE", "CurrentValue", ADIF_DataType.Integer, false));
 		            attrs.Add(CreateAttribute("LAST_UPDATE_USER", "LAST_UPDATE_USER", "LAST_UPDATE_USER", ADIF_DataType.Text, false));
                     break;
 
