@@ -892,7 +892,7 @@ namespace ADIF_Debugger
 				EnableDebugStop(false);
 				EnableDebugDetach(false);
 				EnableDebugStepOver(false);
-				process.ContinueProcess(ADIF_DebugReturnCode.DetachProcess, null);
+				process.ContinueProcess(ADIF_DebugReturnCode.DetachDebugger, null);
 				// endNode has no Tag, so it is passed directly rather than searched from
 				// schemeNode.
 				SetDebugNode(endNode, null);
@@ -901,7 +901,7 @@ namespace ADIF_Debugger
 			if (aDebugInfo.DebugObject is ADIF_Process && aDebugInfo.Tag is Exception)
 			{
 				this.Refresh();
-				process.ContinueProcess(ADIF_DebugReturnCode.DetachProcess, null);
+				process.ContinueProcess(ADIF_DebugReturnCode.DetachDebugger, null);
 			}
 			if (aDebugInfo.DebugObject is ADIF_ImportSet)
 			{
@@ -951,7 +951,7 @@ namespace ADIF_Debugger
 			EnableDebugDetach(false);
 			if (process == null)
 				return;
-			process.ContinueProcess(ADIF_DebugReturnCode.NextStep, null);
+			process.ContinueProcess(ADIF_DebugReturnCode.Continue, null);
 			Cursor = Cursors.WaitCursor;
 			debugTimer.Start();
 		}
@@ -964,7 +964,7 @@ namespace ADIF_Debugger
 				return;
 			ADIF_DebugInfo info = new ADIF_DebugInfo(null, Tr.Translate("Import has been terminated."));
 			debugWnd.SetDebugInfo(info);
-			process.ContinueProcess(ADIF_DebugReturnCode.StopProcess, null);
+			process.ContinueProcess(ADIF_DebugReturnCode.Abort, null);
 			Cursor = Cursors.WaitCursor;
 			debugTimer.Start();
 		}
@@ -981,7 +981,7 @@ namespace ADIF_Debugger
 				return;
 			ADIF_DebugInfo info = new ADIF_DebugInfo(null, Tr.Translate("Debugger has been detached."));
 			debugWnd.SetDebugInfo(info);
-			process.ContinueProcess(ADIF_DebugReturnCode.DetachProcess, null);
+			process.ContinueProcess(ADIF_DebugReturnCode.DetachDebugger, null);
 			Cursor = Cursors.WaitCursor;
 		}
 		private void EnableDebugStart(bool aFlag)
@@ -1302,7 +1302,7 @@ namespace ADIF_Debugger
 			EnableDebugDetach(false);
 			if (process == null)
 				return;
-			process.ContinueProcess(ADIF_DebugReturnCode.NextStep, tn.Tag);
+			process.ContinueProcess(ADIF_DebugReturnCode.Continue, tn.Tag);
 			Cursor = Cursors.WaitCursor;
 			debugTimer.Start();
 		}

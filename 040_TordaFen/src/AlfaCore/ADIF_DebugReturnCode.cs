@@ -13,7 +13,5 @@ namespace AlfaCore
 		Continue,
 		Abort,
 		DetachDebugger,
-		/// <summary>Names that the callers use for Continue / Abort / DetachDebugger.</summary>
-		NextStep = Continue, StopProcess = Abort, DetachProcess = DetachDebugger,
 	}
 }
