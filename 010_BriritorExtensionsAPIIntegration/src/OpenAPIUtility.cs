@@ -657,7 +657,7 @@ namespace Briritor.Extensions.APIIntegration
 
          ADIF_ExportEntry apiIntegration = new ADIF_ExportEntry(exportScheme);
          apiIntegration.Name = name;
-         apiIntegration.ExportType = ADIF_ExportType.ADIF_ET_USER_DEFINED;
+         apiIntegration.ExportType = ADIF_ExportType.SYSTEM;
          apiIntegration.ExportTable = name;
 
          AlfaMethod method = new AlfaMethod();
@@ -1678,7 +1678,7 @@ namespace Briritor.Extensions.APIIntegration
 		{
 			ADIF_ExportEntry apiIntegration = new ADIF_ExportEntry(exportScheme);
 			apiIntegration.Name = "APIIntegrationExport";
-			apiIntegration.ExportType = ADIF_ExportType.ADIF_ET_USER_DEFINED;
+			apiIntegration.ExportType = ADIF_ExportType.SYSTEM;
 			apiIntegration.ExportTable = "APIIntegrationExport";
 
 			AlfaMethod method = new AlfaMethod();

@@ -246,7 +246,7 @@ namespace Briritor.Extensions.Apptio
                     {
                         entryToOperate = new ADIF_ExportEntry((ADIF_ExportScheme)scheme)
                         {
-                            ExportType = ADIF_ExportType.Custom,
+                            ExportType = ADIF_ExportType.SYSTEM,
                             Name = iEntryInfo.sEntryName,
                             ExportTable = iEntryInfo.sEntryName,
                             Accessibility = CommonUtils.GetAccessibility(Cntx),

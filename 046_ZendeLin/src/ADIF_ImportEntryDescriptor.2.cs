@@ -248,9 +248,9 @@ namespace ZendeLin
 				ADIF_ExportEntry et = (ADIF_ExportEntry)(parentEntry);
 
 				// Data type and XML settings are editable only for DataContract exports.
-				SetMemberEnabled("DataType", et.ExportType == ADIF_ExportType.DataContract);
-				SetMemberEnabled("XmlType", et.ExportType == ADIF_ExportType.DataContract);
-				SetMemberEnabled("XmlTag", et.ExportType == ADIF_ExportType.DataContract);
+				SetMemberEnabled("DataType", et.ExportType == ADIF_ExportType.XML);
+				SetMemberEnabled("XmlType", et.ExportType == ADIF_ExportType.XML);
+				SetMemberEnabled("XmlTag", et.ExportType == ADIF_ExportType.XML);
 			}
 			// Evaluation types are loaded once per descriptor, so types added while the grid is
 			// open are not offered until it is rebuilt.
@@ -633,7 +633,7 @@ namespace ZendeLin
 			// OnComplete commands of database imports.
 			SetMemberVisible("ApplyTo", false);
 			if (e != null && e is ADIF_ExportEntry &&
-				((ADIF_ExportEntry)e).ExportType == ADIF_ExportType.DataTable)
+				((ADIF_ExportEntry)e).ExportType == ADIF_ExportType.DB)
 			{
 				SetMemberVisible("ApplyTo", true);
 			}
@@ -648,7 +648,7 @@ namespace ZendeLin
 
 
 			// XML settings and sub-commands apply only to DataContract exports.
-			if (e != null && e is ADIF_ExportEntry && ((ADIF_ExportEntry)e).ExportType == ADIF_ExportType.DataContract)
+			if (e != null && e is ADIF_ExportEntry && ((ADIF_ExportEntry)e).ExportType == ADIF_ExportType.XML)
 			{
 				SetMemberVisible("ParamName", true);
 				SetMemberVisible("XmlTagName", true);

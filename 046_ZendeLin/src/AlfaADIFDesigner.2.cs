@@ -682,9 +682,9 @@ namespace ZendeLin
                     entry.Visibility = QuanoLix.Visibility.Visible;
                 }
                 if (this.SelectedNode.Tag is AlfaCore.ADIF_DatabaseExportSet)
-                    entry.ExportType = ADIF_ExportType.Table;
+                    entry.ExportType = ADIF_ExportType.DB;
                 if (this.SelectedNode.Tag is AlfaCore.ADIF_XmlExportSet)
-                    entry.ExportType = ADIF_ExportType.Elements;
+                    entry.ExportType = ADIF_ExportType.XML;
                 if (this.SelectedNode.Tag is AlfaCore.ADIF_ExportSet)
                 {
                     AlfaCore.ADIF_ExportEntryArray arr = ((AlfaCore.ADIF_ExportSet)this.SelectedNode.Tag).Entries;
@@ -780,7 +780,7 @@ namespace ZendeLin
                     if (par_classesArr.Count > 0)
                     {
                         ADIF_ExportEntry entry = new ADIF_ExportEntry(scheme);
-                        entry.ExportType = ADIF_ExportType.ExcelReport;
+                        entry.ExportType = ADIF_ExportType.XLSX;
                         // The unique name is checked against the scheme items, not set.Entries,
                         // although the entry goes into set.Entries. The same name is reused as the
                         // sheet file name, so class Person gives "Person.xlsx".

@@ -45,7 +45,7 @@ namespace ZendeLin
                 if (scheme == null) return;
                 ADIF_IBaseArray arr = scheme.Items;
                 ADIF_ExportEntry entry = new ADIF_ExportEntry(scheme);
-                entry.ExportType = ADIF_ExportType.XMLExport;
+                entry.ExportType = ADIF_ExportType.XML;
                 entry.XmlRootTag = "Objects";
                 // The name is made unique within the scheme's items. The export table file name
                 // follows from it, for example "XML Export" gives "XML Export.xml".

@@ -393,7 +393,7 @@ namespace ZendeLin
 			try
             {
 				ADIF_ExportEntry exportEntry = anEntry as ADIF_ExportEntry;
-				if (exportEntry != null && exportEntry.ExportType == ADIF_ExportType.File)
+				if (exportEntry != null && exportEntry.ExportType == ADIF_ExportType.CSV)
                     status = true;
 			}
 			catch (Exception) { }

@@ -187,25 +187,25 @@ namespace ZendeLin
 			SetMemberVisible("ExportStartColumn",obj.IsExcelType);
 
 			SetMemberVisible("XmlRootTag",obj.ExportType == ADIF_ExportType.XML);
-			SetMemberVisible("EmptyTableBeforeExport",obj.ExportType == ADIF_ExportType.SQL);
-			SetMemberVisible("DeleteTableAfterExport",obj.ExportType == ADIF_ExportType.SQL);
+			SetMemberVisible("EmptyTableBeforeExport",obj.ExportType == ADIF_ExportType.DB);
+			SetMemberVisible("DeleteTableAfterExport",obj.ExportType == ADIF_ExportType.DB);
 			// For SQL the export type is not offered for change, so the list below never has to
 			// hold it.
-			SetMemberVisible("ExportTypeAsString",obj.ExportType != ADIF_ExportType.SQL);
+			SetMemberVisible("ExportTypeAsString",obj.ExportType != ADIF_ExportType.DB);
 			SetMemberVisible("Delimiter",
-			                 obj.ExportType == ADIF_ExportType.CSV || obj.ExportType == ADIF_ExportType.UTL);
+			                 obj.ExportType == ADIF_ExportType.CSV || obj.ExportType == ADIF_ExportType.CSV);
 			// Date format applies only to text-like outputs, for example CSV, UTL and XML, and
 			// never to Excel or SQL.
 			SetMemberVisible("DateFormat",
-			                 !obj.IsExcelType && obj.ExportType != ADIF_ExportType.SQL);
+			                 !obj.IsExcelType && obj.ExportType != ADIF_ExportType.DB);
 			SetMemberVisible("NumberDecimalDigits",
-			                 obj.ExportType == ADIF_ExportType.CSV || obj.ExportType == ADIF_ExportType.UTL);
+			                 obj.ExportType == ADIF_ExportType.CSV || obj.ExportType == ADIF_ExportType.CSV);
 			SetMemberVisible("NumberDecimalSeparator",
-			                 obj.ExportType == ADIF_ExportType.CSV || obj.ExportType == ADIF_ExportType.UTL);
+			                 obj.ExportType == ADIF_ExportType.CSV || obj.ExportType == ADIF_ExportType.CSV);
 			SetMemberVisible("NumberGroupSeparator",
-			                 obj.ExportType == ADIF_ExportType.CSV || obj.ExportType == ADIF_ExportType.UTL);
-			SetMemberVisible("BooleanTrueValue",obj.ExportType != ADIF_ExportType.SQL);
-			SetMemberVisible("BooleanFalseValue",obj.ExportType != ADIF_ExportType.SQL);
+			                 obj.ExportType == ADIF_ExportType.CSV || obj.ExportType == ADIF_ExportType.CSV);
+			SetMemberVisible("BooleanTrueValue",obj.ExportType != ADIF_ExportType.DB);
+			SetMemberVisible("BooleanFalseValue",obj.ExportType != ADIF_ExportType.DB);
 			SetMemberVisible("GenerateDoc",obj.IsExcelType && IsDesign);						
 
 			// Visibility changes only show after a refresh of the grid.

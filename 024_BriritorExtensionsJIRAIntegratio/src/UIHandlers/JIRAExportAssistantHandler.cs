@@ -2006,7 +2006,7 @@ namespace Briritor.Extensions.JIRAIntegration.UIHandlers
             exportEntry.Accessibility = CommonUtils.GetAccessibility(Cntx);
             exportEntry.ExecutionInstructions = CreateExecutionInstructionsJson(item.Value);
 
-            exportEntry.ExportType = ADIF_ExportType.JiraExport;
+            exportEntry.ExportType = ADIF_ExportType.SYSTEM;
             // The entry name doubles as the export table name, so both stay identical.
             exportEntry.ExportTable = item.Key;
             // The entry is bound to the ExportToJira method as its OnProcess step. This name must

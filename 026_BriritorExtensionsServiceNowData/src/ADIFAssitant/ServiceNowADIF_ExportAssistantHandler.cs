@@ -1042,7 +1042,7 @@ namespace Briritor.Extensions.ServiceNowDataGetter.ADIFAssitant
             // give "Conn1_Users".
             ADIF_ExportEntry oCurrentExpEntry = new((ADIF_ExportScheme)scheme!)
             {
-                ExportType = ADIF_ExportType.Object,
+                ExportType = ADIF_ExportType.SYSTEM,
                 Name = $"{oCurrentExeInst.DataConnectionName}_{oCurrentExeInst.DataConnectionEntryName}",
                 ExportTable = oCurrentExeInst.DataConnectionEntryName,
                 Accessibility = CommonUtils.GetAccessibility(Cntx!),

@@ -16,13 +16,5 @@ namespace AlfaCore
 		XLSM,
 		XML,
 		SYSTEM,
-		/// <summary>Names that the callers use for DB (export into database tables).</summary>
-		SQL = DB, DataBaseExport = DB, Database = DB, Table = DB, DataTable = DB,
-		/// <summary>Names that the callers use for XML (XML file / data-contract export).</summary>
-		XmlExport = XML, XMLExport = XML, Xml = XML, ExportXml = XML, XMLSEQUENTIAL = XML, ClassExportXML = XML, DataContract = XML, Elements = XML,
-		/// <summary>Names that the callers use for CSV (delimited text file) and XLSX (Excel).</summary>
-		UTL = CSV, File = CSV, Excel = XLSX, ExcelReport = XLSX,
-		/// <summary>Names that the callers use for SYSTEM (export into another system through a handler / API).</summary>
-		ADIF_ET_USER_DEFINED = SYSTEM, Custom = SYSTEM, JiraExport = SYSTEM, Object = SYSTEM, WORKWISE_OBJECT = SYSTEM, Interface = SYSTEM,
 	}
 }

@@ -303,9 +303,9 @@ namespace AlfaDesign
 		        // Under a file export set, or at scheme level, ExportType keeps whatever default
 		        // ADIF_ExportEntry gives it.
 		        if (SelectedNode.Tag is ADIF_DatabaseExportSet)
-		        { entry.ExportType = ADIF_ExportType.DataBaseExport; }
+		        { entry.ExportType = ADIF_ExportType.DB; }
 		        if (SelectedNode.Tag is ADIF_XmlExportSet)
-		        { entry.ExportType = ADIF_ExportType.XmlExport; }
+		        { entry.ExportType = ADIF_ExportType.XML; }
 		        // The ExportSet test runs after the DB and XML checks, which only set ExportType.
 		        // Under any export set the entry joins that set's Entries; otherwise it goes into
 		        // the scheme's top-level items. Names are unique within whichever collection
@@ -406,7 +406,7 @@ namespace AlfaDesign
                           if (propertyNames.Count > 0)
                           {
                               ADIF_ExportEntry entry = new ADIF_ExportEntry(scheme);
-                              entry.ExportType = ADIF_ExportType.Excel;
+                              entry.ExportType = ADIF_ExportType.XLSX;
                               // The entry name is made unique against the scheme's top-level
                               // items, not against xmlSet.Entries where the entry is stored. The
                               // workbook file name follows the entry name, e.g. "Customer.xlsx".
@@ -471,7 +471,7 @@ namespace AlfaDesign
                 // and the root element is "Objects". The entry is added and saved even if no class
                 // yields a command.
                 ADIF_ExportEntry entry = new ADIF_ExportEntry(scheme);
-                entry.ExportType = ADIF_ExportType.XmlExport;
+                entry.ExportType = ADIF_ExportType.XML;
                 entry.XmlRootTag = "Objects";
                 entry.Name = items.GetUniqueName("XML Export");
                 entry.ExportTable = entry.Name + ".xml";

@@ -181,7 +181,7 @@ namespace AlfaDesign
       try
       {
         ADIF_ExportEntry exportEntry = anEntry as ADIF_ExportEntry;
-        if ((exportEntry != null) && (exportEntry.ExportType == ADIF_ExportType.XMLExport))
+        if ((exportEntry != null) && (exportEntry.ExportType == ADIF_ExportType.XML))
         {
           retVal = true;
         }

@@ -564,7 +564,7 @@ namespace AlfaDesign
                 // An SqlCommand is reparented under another SqlCommand only when its entry is an
                 // XMLSEQUENTIAL export entry. Otherwise nothing moves, but the scheme is still
                 // saved.
-                if (entry is ADIF_ExportEntry && ((ADIF_ExportEntry)entry).ExportType == ADIF_ExportType.XMLSEQUENTIAL)
+                if (entry is ADIF_ExportEntry && ((ADIF_ExportEntry)entry).ExportType == ADIF_ExportType.XML)
                 {
                     // Remove the ADIF_SqlCommand object from its old parent command
                     if (sqlCommand.Parent != null) sqlCommand.Parent.SqlCommands.RemoveObject(sqlCommand);

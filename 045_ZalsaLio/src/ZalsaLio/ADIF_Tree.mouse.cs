@@ -353,7 +353,7 @@ namespace AlfaDesign
 					// entry of the XML type. Any other attribute gets just the common entries
 					// below.
 					ADIF_Entry entry = GetCurrentEntry(node);
-					if (entry is ADIF_ExportEntry exportEntry && exportEntry.ExportType == ADIF_ExportType.ExportXml)
+					if (entry is ADIF_ExportEntry exportEntry && exportEntry.ExportType == ADIF_ExportType.XML)
 					{
 						ue = new AlfaUniEntry("createXmlAttribute", Tr.Translate("Create XML Attribute"), null, false);
 						ue.Handler += CmCreateXmlAttribute;

@@ -505,7 +505,7 @@ namespace ZendeLin.Expand
 
                 // XML attributes can be created only under an export entry whose export type is
                 // ClassExportXML; on other attributes this branch adds nothing.
-                if (entryItem is ADIF_ExportEntry { ExportType: ADIF_ExportType.ClassExportXML })
+                if (entryItem is ADIF_ExportEntry { ExportType: ADIF_ExportType.XML })
                 {
                     aMenu.AddItem(Tr.Translate("Create XML Attribute"), "CmCreateXmlAttribute");
                     aMenu.AddSeparator();

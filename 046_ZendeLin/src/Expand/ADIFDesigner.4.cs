@@ -707,10 +707,10 @@ public partial class ADIFDesigner : ExpandDesigner
             // The export type follows the kind of set selected. Under any other node, ExportType
             // keeps whatever the constructor set.
             if (SelectedNode.Tag is ADIF_DatabaseExportSet)
-                exportEntry.ExportType = ADIF_ExportType.Database;
+                exportEntry.ExportType = ADIF_ExportType.DB;
 
             if (SelectedNode.Tag is ADIF_XmlExportSet)
-                exportEntry.ExportType = ADIF_ExportType.Xml;
+                exportEntry.ExportType = ADIF_ExportType.XML;
 
             // This check sits after the two type checks on purpose: it sees the same selected node
             // and only picks the list the entry goes into.

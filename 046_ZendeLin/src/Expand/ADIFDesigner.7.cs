@@ -240,7 +240,7 @@ public partial class ADIFDesigner : ExpandDesigner
 		bool result = false;
 		try
 		{
-			if (anEntry is ADIF_ExportEntry aDIF_ExportEntry && aDIF_ExportEntry.ExportType == ADIF_ExportType.WORKWISE_OBJECT)
+			if (anEntry is ADIF_ExportEntry aDIF_ExportEntry && aDIF_ExportEntry.ExportType == ADIF_ExportType.SYSTEM)
 			{
 				result = true;
 			}

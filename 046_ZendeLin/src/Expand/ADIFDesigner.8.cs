@@ -371,7 +371,7 @@ namespace ZendeLin.Expand
                     if ((argArray.Count > 0))
                     {
                         ADIF_ExportEntry eEntry = new ADIF_ExportEntry(expScheme);
-                        eEntry.ExportType = ADIF_ExportType.Interface;
+                        eEntry.ExportType = ADIF_ExportType.SYSTEM;
                         // The entry name is made unique against the scheme items, not against the
                         // set's entries. The Excel file is then named after the entry, for example
                         // "Order.xlsx".
@@ -436,7 +436,7 @@ namespace ZendeLin.Expand
                 }
                 ADIF_IBaseArray items = expScheme.Items;
                 ADIF_ExportEntry eEntry = new ADIF_ExportEntry(expScheme);
-                eEntry.ExportType = ADIF_ExportType.Xml;
+                eEntry.ExportType = ADIF_ExportType.XML;
                 eEntry.XmlRootTag = "Objects";
                 eEntry.Name = items.GetUniqueName("XML Export");
                 eEntry.ExportTable = (eEntry.Name + ".xml");
