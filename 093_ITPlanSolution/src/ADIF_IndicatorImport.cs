@@ -265,7 +265,7 @@ namespace ITPlanSolution
       ADIF_SqlCommandArray cmds = null;
 
       ExecuteMethods(anEntry, "OnStart");
-      cmds = anEntry.SqlCommands.GetByType("OnStart", ADIF_SqlCommandType.All, ADIF_SqlCommandObject.Default);
+      cmds = anEntry.SqlCommands.GetByType("OnStart", ADIF_SqlCommandType.All, ADIF_SqlCommandObject.local);
       ExecuteCommands(cmds, db);
 
       AlfaStrArray srcColumns = anEntry.GetClassDBColumns();
@@ -436,7 +436,7 @@ namespace ITPlanSolution
 
       UpdateInvalidEmails(anEntry);
 
-      cmds = anEntry.SqlCommands.GetByType("OnComplete", ADIF_SqlCommandType.All, ADIF_SqlCommandObject.Default);
+      cmds = anEntry.SqlCommands.GetByType("OnComplete", ADIF_SqlCommandType.All, ADIF_SqlCommandObject.local);
       ExecuteCommands(cmds, db);
       ExecuteMethods(anEntry, "OnComplete");
     }

@@ -11,9 +11,5 @@ namespace AlfaCore
 	{
 		local,
 		external,
-		/// <summary>Names that the callers use for local (the Briritor database of the process).</summary>
-		Default = local, Self = local, Custom = local, ImportSet = local, AS = local,
-		/// <summary>Names that the callers use for external (the database of the set: source or target).</summary>
-		Source = external, EntryOutput = external, Table = external,
 	}
 }

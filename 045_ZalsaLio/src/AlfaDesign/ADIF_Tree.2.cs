@@ -604,7 +604,7 @@ namespace AlfaDesign {
             // A pasted command is always turned into an OnActivate script for the import set,
             // whatever type it had when copied.
             command.Type = "OnActivate";
-            command.ApplyTo = ADIF_SqlCommandObject.ImportSet;
+            command.ApplyTo = ADIF_SqlCommandObject.local;
             command.CommandType = ADIF_SqlCommandType.Script;
             currentSet.AddCommand(command);
             Save(scheme);

@@ -162,7 +162,7 @@ namespace AlfaDesign
 						// to AS, whatever settings the clipboard held.
 						aCommand.Name = aSource.SqlCommands.GetUniqueName(aCommand.Name);
 						aCommand.Type = "OnActivate";
-						aCommand.ApplyTo = ADIF_SqlCommandObject.AS;
+						aCommand.ApplyTo = ADIF_SqlCommandObject.local;
 						aCommand.CommandType = ADIF_SqlCommandType.SQL;
 
 						aSource.AddCommand(aCommand);
