@@ -224,7 +224,7 @@ namespace ADIF_Debugger
 						setNode.SelectedImageKey = menuPic;
 					}
 					setNode.StateImageKey = "Empty";
-					ADIF_SqlCommandArray cmds = set.SqlCommands.GetByType("OnActivate", ADIF_SqlCommandType.CommandList);
+					ADIF_SqlCommandArray cmds = set.SqlCommands.GetByType("OnActivate", ADIF_SqlCommandType.DMLStatement);
 					CreateCommandNodes(setNode, cmds);
 					for (int j = 0; j < set.Entries.Count; j++)
 						CreateEntryNode(setNode, set.Entries[j]);
@@ -243,7 +243,7 @@ namespace ADIF_Debugger
 				wfNode.ImageKey = menuPic;
 				wfNode.SelectedImageKey = menuPic;
 				wfNode.StateImageKey = "Empty";
-				ADIF_SqlCommandArray cmds = wfEntry.SqlCommands.GetByType("OnActivate", ADIF_SqlCommandType.CommandList);
+				ADIF_SqlCommandArray cmds = wfEntry.SqlCommands.GetByType("OnActivate", ADIF_SqlCommandType.DMLStatement);
 				CreateCommandNodes(wfNode, cmds);
 			}
 			endNode = schemeNode.Nodes.Add(Tr.Translate("End"));
@@ -273,11 +273,11 @@ namespace ADIF_Debugger
 			entryNode.SelectedImageKey = menuPic;
 			entryNode.StateImageKey = "Empty";
 			CreateMethodNodes(entryNode, anEntry, "OnStart");
-			CreateCommandNodes(entryNode, anEntry.SqlCommands.GetByType("OnStart", ADIF_SqlCommandType.SqlNoSelect));
-			CreateCommandNodes(entryNode, anEntry.SqlCommands.GetByType("OnStart", ADIF_SqlCommandType.SqlSelect));
+			CreateCommandNodes(entryNode, anEntry.SqlCommands.GetByType("OnStart", ADIF_SqlCommandType.DMLStatement));
+			CreateCommandNodes(entryNode, anEntry.SqlCommands.GetByType("OnStart", ADIF_SqlCommandType.DMLStatement));
 			CreateEntryBody(entryNode, anEntry);
-			CreateCommandNodes(entryNode, anEntry.SqlCommands.GetByType("OnComplete", ADIF_SqlCommandType.SqlSelect));
-			CreateCommandNodes(entryNode, anEntry.SqlCommands.GetByType("OnComplete", ADIF_SqlCommandType.SqlNoSelect));
+			CreateCommandNodes(entryNode, anEntry.SqlCommands.GetByType("OnComplete", ADIF_SqlCommandType.DMLStatement));
+			CreateCommandNodes(entryNode, anEntry.SqlCommands.GetByType("OnComplete", ADIF_SqlCommandType.DMLStatement));
 			CreateMethodNodes(entryNode, anEntry, "OnComplete");
 		}
 		private void CreateCommandNodes(TreeNode aParentNode, ADIF_SqlCommandArray commands)
@@ -325,7 +325,7 @@ namespace ADIF_Debugger
 		{
 			CreateMethodNodes(aParentNode, anEntry, "OnProcess");
 			// create load commands
-			ADIF_SqlCommandArray cmds = anEntry.SqlCommands.GetByType("DataUpload", ADIF_SqlCommandType.CommandList);
+			ADIF_SqlCommandArray cmds = anEntry.SqlCommands.GetByType("DataUpload", ADIF_SqlCommandType.DMLStatement);
 			for (int i = 0; i < cmds.Count; i++)
 				CreateSqlCommandNode(aParentNode, cmds[i]);
 			cmds = anEntry.SqlCommands.GetByType("DataBind");
@@ -483,7 +483,7 @@ namespace ADIF_Debugger
 						setNode.SelectedImageKey = menuPic;
 					}
 					setNode.StateImageKey = "Empty";
-					ADIF_SqlCommandArray cmds = set.SqlCommands.GetByType("OnActivate", ADIF_SqlCommandType.CommandList);
+					ADIF_SqlCommandArray cmds = set.SqlCommands.GetByType("OnActivate", ADIF_SqlCommandType.DMLStatement);
 					CreateCommandNodes(setNode, cmds);
 					for (int j = 0; j < set.Entries.Count; j++)
 						CreateEntryNode(setNode, set.Entries[j]);

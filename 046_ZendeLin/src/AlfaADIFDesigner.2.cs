@@ -794,7 +794,7 @@ namespace ZendeLin
                         set.Entries.Add(entry);
 
                         AlfaCore.ADIF_SqlCommand cmd = new ADIF_SqlCommand();
-                        cmd.CommandType = ADIF_SqlCommandType.Select;
+                        cmd.CommandType = ADIF_SqlCommandType.DMLStatement;
                         cmd.Name = "Export " + cls.Name;
                         cmd.Type = "DataExport";
                         cmd.XmlTagName = cls.Name;

@@ -93,7 +93,7 @@ namespace ZendeLin
                     if (columns.Count > 0)
                     {
                         ADIF_SqlCommand cmd = new ADIF_SqlCommand();
-                        cmd.CommandType = ADIF_SqlCommandType.Preparation;
+                        cmd.CommandType = ADIF_SqlCommandType.DDLStatement;
                         cmd.Name = "Export " + cls.Name;
                         cmd.Type = "DataExport";
                         cmd.XmlTagName = cls.Name;

@@ -279,7 +279,7 @@ namespace ZendeLin
 							// said.
 							sqlCommand.Type = "OnActivate";
 							sqlCommand.ApplyTo = ADIF_SqlCommandObject.local;
-							sqlCommand.CommandType = ADIF_SqlCommandType.Sql;
+							sqlCommand.CommandType = ADIF_SqlCommandType.DMLStatement;
 							importSet.AddCommand(sqlCommand);
 							Save(scheme);
 							BuildImportSetNode(aNode, importSet);

@@ -346,7 +346,7 @@ namespace ZendeLin {
               command.Name = exportSet.SqlCommands.GetUniqueName(command.Name);
               command.Type = "OnActivate";
               command.ApplyTo = ADIF_SqlCommandObject.external;
-              command.CommandType = ADIF_SqlCommandType.Assignment;
+              command.CommandType = ADIF_SqlCommandType.DMLStatement;
               exportSet.AddCommand(command);
               Save(aScheme);
               

@@ -115,7 +115,7 @@ namespace ITPlanSolution
 			ADIF_SqlCommand cmd = new ADIF_SqlCommand();
 			entry1.SqlCommands.Add(cmd);
 			cmd.Name = "Fill Second Table";
-			cmd.CommandType = ADIF_SqlCommandType.Command;
+			cmd.CommandType = ADIF_SqlCommandType.DMLStatement;
 			// Runs after Entry 1 has loaded the matrix, filling Entry 2's table before it is
 			// processed.
 			cmd.Type = "OnComplete";
@@ -155,7 +155,7 @@ namespace ITPlanSolution
 			cmd = new ADIF_SqlCommand();
 			entry2.SqlCommands.Add(cmd);
 			cmd.Name = "Delete existing IFs";
-			cmd.CommandType = ADIF_SqlCommandType.Command;
+			cmd.CommandType = ADIF_SqlCommandType.DMLStatement;
 			// All existing flows of every source application in the file are removed first, so the
 			// file fully replaces their outgoing flows.
 			cmd.Type = "OnStart";
@@ -165,7 +165,7 @@ namespace ITPlanSolution
 			cmd = new ADIF_SqlCommand();
 			entry2.SqlCommands.Add(cmd);
 			cmd.Name = "Bind Statement";
-			cmd.CommandType = ADIF_SqlCommandType.Command;
+			cmd.CommandType = ADIF_SqlCommandType.DMLStatement;
 			cmd.Type = "DataBind";
 			// Matches rows to existing flows by source and target so they bind rather than
 			// duplicate.

@@ -291,7 +291,7 @@ namespace ITPlanSolution
 
       ADIF_SqlCommand aCmd = null;
 
-      cmds = anEntry.SqlCommands.GetByType("DataBind", ADIF_SqlCommandType.Sql);
+      cmds = anEntry.SqlCommands.GetByType("DataBind", ADIF_SqlCommandType.DMLStatement);
 
       // The auto bind query is built only when at least one key attribute has both a column and a
       // property. Otherwise only the DataBind commands from the entry are run.
@@ -360,7 +360,7 @@ namespace ITPlanSolution
 
         aCmd = new ADIF_SqlCommand();
         aCmd.Text = sql;
-        aCmd.CommandType = ADIF_SqlCommandType.Sql;
+        aCmd.CommandType = ADIF_SqlCommandType.DMLStatement;
         aCmd.Type = "DataBind";
         aCmd.Name = "Auto generated DataBind query";
         cmds.Add(aCmd);
@@ -396,7 +396,7 @@ namespace ITPlanSolution
       // now come in without a value are deleted from the class table instead of being left with
       // their old value.
       aCmd.Text = $"DELETE FROM {valTableName} WHERE REFSTR IN (SELECT REFSTR FROM {dbTableName} WHERE REFSTR IS NOT NULL AND INDVAL IS NULL)";
-      aCmd.CommandType = ADIF_SqlCommandType.Sql;
+      aCmd.CommandType = ADIF_SqlCommandType.DMLStatement;
       aCmd.Type = "IndicatorProcessing";
       aCmd.Name = "Delete existing empty indicators query";
       ExecuteProcessSql(aCmd, SolTr.Translate("Execute query to delete existing empty indicators"));
@@ -413,7 +413,7 @@ namespace ITPlanSolution
         // old ones read by the bind query.
         aCmd.Text = $"DELETE FROM {dbTableName} WHERE INDVAL IS NULL OR (INDVAL = OLDVAL__ AND SEMVAL = OLDSEMVAL__ AND CURRENTVALUE = OLDCURRVAL__ AND TARGETVALUE = OLDTARGETVAL__)";
       }
-      aCmd.CommandType = ADIF_SqlCommandType.Sql;
+      aCmd.CommandType = ADIF_SqlCommandType.DMLStatement;
       aCmd.Type = "IndicatorProcessing";
       aCmd.Name = "Remove empty or unchanged indicators query";
       ExecuteProcessSql(aCmd, SolTr.Translate("Execute query to delete new indicator records not resulting in change to existing indicators"));
@@ -423,7 +423,7 @@ namespace ITPlanSolution
       // This runs after the deletes, so only rows that add or change a value get a new update
       // time.
       aCmd.Text = $"UPDATE {dbTableName} SET UPDATETIME = ALFA_SYSTIMESTAMP";
-      aCmd.CommandType = ADIF_SqlCommandType.Sql;
+      aCmd.CommandType = ADIF_SqlCommandType.DMLStatement;
       aCmd.Type = "IndicatorProcessing";
       aCmd.Name = "Set new update time query";
       ExecuteProcessSql(aCmd, SolTr.Translate("Set Update Time"));

@@ -30,7 +30,7 @@ namespace ITPlanSolution
 
 			// OnActivate custom commands are turned into active DataUpload commands so they run
 			// during the table upload.
-			var sqlCmds = anEntry.SqlCommands.GetByType("OnActivate", ADIF_SqlCommandType.Command, ADIF_SqlCommandObject.local);
+			var sqlCmds = anEntry.SqlCommands.GetByType("OnActivate", ADIF_SqlCommandType.DMLStatement, ADIF_SqlCommandObject.local);
 			foreach (ADIF_SqlCommand cmd in sqlCmds)
 			{
 				cmd.Type = "DataUpload";

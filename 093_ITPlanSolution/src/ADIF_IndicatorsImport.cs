@@ -533,7 +533,7 @@ namespace ITPlanSolution
                 else
                 {
                     aCommand = new ADIF_SqlCommand();
-                    aCommand.CommandType = ADIF_SqlCommandType.Sql;
+                    aCommand.CommandType = ADIF_SqlCommandType.DMLStatement;
                     aCommand.Type = "DataUpload";
                     aCommand.Name = "Upload Data Query";
                     entry.SqlCommands.Add(aCommand);

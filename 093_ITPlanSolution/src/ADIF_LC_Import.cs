@@ -110,7 +110,7 @@ namespace ITPlanSolution
             ADIF_SqlCommand cmd = new ADIF_SqlCommand();
             ((ADIF_Entry)tempEntry1).SqlCommands.Add(cmd);
             cmd.Name = "Fill Second Table";
-            cmd.CommandType = ADIF_SqlCommandType.ExecSql;
+            cmd.CommandType = ADIF_SqlCommandType.DMLStatement;
             cmd.Type = "OnComplete";
             cmd.Text = fillTempTableQuery;
 
@@ -144,14 +144,14 @@ namespace ITPlanSolution
             cmd = new ADIF_SqlCommand();
             ((ADIF_Entry)tempEntry2).SqlCommands.Add(cmd);
             cmd.Name = "Delete existing lc";
-            cmd.CommandType = ADIF_SqlCommandType.ExecSql;
+            cmd.CommandType = ADIF_SqlCommandType.DMLStatement;
             cmd.Type = "OnStart";
             cmd.Text = string.Format("DELETE FROM LOCALCOMPONENT FROM {0} WHERE LOCALCOMPONENT.OWNER = {0}.APP AND LOCALCOMPONENT.COMPONENT IS NOT NULL", tempEntry2.TempDBTable);
 
             cmd = new ADIF_SqlCommand();
             ((ADIF_Entry)tempEntry2).SqlCommands.Add(cmd);
             cmd.Name = "Bind Statement";
-            cmd.CommandType = ADIF_SqlCommandType.ExecSql;
+            cmd.CommandType = ADIF_SqlCommandType.DMLStatement;
             cmd.Type = "DataBind";
             // Links temp rows to existing LOCALCOMPONENT rows with the same owner and component.
             cmd.Text = string.Format("UPDATE {0} SET REFSTR = LOCALCOMPONENT.REFSTR FROM LOCALCOMPONENT WHERE LOCALCOMPONENT.OWNER = {0}.APP AND LOCALCOMPONENT.COMPONENT = {0}.COM", tempEntry2.TempDBTable);

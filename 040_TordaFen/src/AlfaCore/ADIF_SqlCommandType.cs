@@ -12,14 +12,7 @@ namespace AlfaCore
 		DMLStatement = 1,
 		DDLStatement = 2,
 		StoredProcedure = 4,
-		/// <summary>Names that the callers use for DMLStatement (a plain SQL statement, select or not).</summary>
-		Sql = DMLStatement, SQL = DMLStatement, ExecSql = DMLStatement, Command = DMLStatement, CommandList = DMLStatement,
-		SqlNoSelect = DMLStatement, SqlSelect = DMLStatement, Select = DMLStatement, DataExportSql = DMLStatement, Assignment = DMLStatement,
-		/// <summary>Names that the callers use for DDLStatement (scripts that prepare the database).</summary>
-		Script = DDLStatement, Preparation = DDLStatement,
 		/// <summary>Selection of every kind (a flags combination).</summary>
 		All = DMLStatement | DDLStatement | StoredProcedure,
-		/// <summary>No meaning readable from the callers: the default kind.</summary>
-		UNKNOWN = DMLStatement,
 	}
 }

@@ -605,7 +605,7 @@ namespace AlfaDesign {
             // whatever type it had when copied.
             command.Type = "OnActivate";
             command.ApplyTo = ADIF_SqlCommandObject.local;
-            command.CommandType = ADIF_SqlCommandType.Script;
+            command.CommandType = ADIF_SqlCommandType.DDLStatement;
             currentSet.AddCommand(command);
             Save(scheme);
 

@@ -419,7 +419,7 @@ namespace AlfaDesign
                               }
                               xmlSet.Entries.Add(entry);
                               ADIF_SqlCommand cmd = new ADIF_SqlCommand();
-                              cmd.CommandType = ADIF_SqlCommandType.DataExportSql;
+                              cmd.CommandType = ADIF_SqlCommandType.DMLStatement;
                               // Both command Name and XmlTagName derive from the class name, so
                               // the output element per class is named after the class.
                               cmd.Name = "Export " + class_type.Name;
@@ -516,7 +516,7 @@ namespace AlfaDesign
                         if (propertyNames.Count > 0)
                         {
                             ADIF_SqlCommand cmd = new ADIF_SqlCommand();
-                            cmd.CommandType = ADIF_SqlCommandType.DataExportSql;
+                            cmd.CommandType = ADIF_SqlCommandType.DMLStatement;
                             cmd.Name = "Export " + class_type.Name;
                             cmd.Type = "DataExport";
                             cmd.XmlTagName = class_type.Name;

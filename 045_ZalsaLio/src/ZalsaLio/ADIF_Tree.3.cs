@@ -163,7 +163,7 @@ namespace AlfaDesign
 						aCommand.Name = aSource.SqlCommands.GetUniqueName(aCommand.Name);
 						aCommand.Type = "OnActivate";
 						aCommand.ApplyTo = ADIF_SqlCommandObject.local;
-						aCommand.CommandType = ADIF_SqlCommandType.SQL;
+						aCommand.CommandType = ADIF_SqlCommandType.DMLStatement;
 
 						aSource.AddCommand(aCommand);
 						Save(scheme);

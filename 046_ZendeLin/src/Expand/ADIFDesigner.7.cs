@@ -138,7 +138,7 @@ public partial class ADIFDesigner : ExpandDesigner
 				aDIF_SqlCommand.Name = iSet.SqlCommands.GetUniqueName(aDIF_SqlCommand.Name);
 				aDIF_SqlCommand.Type = "OnActivate";
 				aDIF_SqlCommand.ApplyTo = ADIF_SqlCommandObject.external;
-				aDIF_SqlCommand.CommandType = ADIF_SqlCommandType.UNKNOWN;
+				aDIF_SqlCommand.CommandType = ADIF_SqlCommandType.DMLStatement;
 				iSet.AddCommand(aDIF_SqlCommand);
 				Save(currentImportScheme);
 				BuildImportSetNode(aNode, iSet);

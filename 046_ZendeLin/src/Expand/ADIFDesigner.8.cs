@@ -120,7 +120,7 @@ namespace ZendeLin.Expand
                         // command of type "OnActivate" applied to the source.
                         command.Type = "OnActivate";
                         command.ApplyTo = ADIF_SqlCommandObject.external;
-                        command.CommandType = ADIF_SqlCommandType.Sql;
+                        command.CommandType = ADIF_SqlCommandType.DMLStatement;
                         eSet.AddCommand(command);
                         this.Save(expScheme);
                         this.BuildExportSetNode(aNode, eSet);
@@ -384,7 +384,7 @@ namespace ZendeLin.Expand
                         }
                         eSet.Entries.Add(eEntry);
                         ADIF_SqlCommand command = new ADIF_SqlCommand();
-                        command.CommandType = ADIF_SqlCommandType.Sql;
+                        command.CommandType = ADIF_SqlCommandType.DMLStatement;
                         command.Name = ("Export " + acl.Name);
                         command.Type = "DataExport";
                         command.XmlTagName = acl.Name;
@@ -487,7 +487,7 @@ namespace ZendeLin.Expand
                     if ((argArray.Count > 0))
                     {
                         ADIF_SqlCommand command = new ADIF_SqlCommand();
-                        command.CommandType = ADIF_SqlCommandType.Sql;
+                        command.CommandType = ADIF_SqlCommandType.DMLStatement;
                         command.Name = ("Export " + acl.Name);
                         command.Type = "DataExport";
                         command.XmlTagName = acl.Name;
