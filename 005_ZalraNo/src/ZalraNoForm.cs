@@ -830,10 +830,10 @@ namespace ZalraNo
 						case AlfaExternalSource.Types.LDAP:
 							entries.Add("editExtSrc", Tr.Translate("Configure External Source"), this.CmEditExternalSource);
 							break;
-						case AlfaExternalSource.Types.SqlServer:
+						case AlfaExternalSource.Types.SQLServer:
 							entries.Add("editExtSrc", Tr.Translate("Configure External Source"), this.CmEditExternalSource);
 							break;
-						case AlfaExternalSource.Types.Oracle:
+						case AlfaExternalSource.Types.ORACLE:
 							entries.Add("editExtSrc", Tr.Translate("Configure External Source"), this.CmEditExternalSource);
 							break;
 					}
@@ -1501,15 +1501,15 @@ namespace ZalraNo
 		}
 		private void CmAddNewExternalSourceSqlServer(AlfaUniEntry entry)
 		{
-			this.AddNewExternalSource(AlfaExternalSource.Types.SqlServer);
+			this.AddNewExternalSource(AlfaExternalSource.Types.SQLServer);
 		}
 		private void CmAddNewExternalSourceOracle(AlfaUniEntry entry)
 		{
-			this.AddNewExternalSource(AlfaExternalSource.Types.Oracle);
+			this.AddNewExternalSource(AlfaExternalSource.Types.ORACLE);
 		}
 		private void CmAddNewExternalSourceAccess(AlfaUniEntry entry)
 		{
-			this.AddNewExternalSource(AlfaExternalSource.Types.Access);
+			this.AddNewExternalSource(AlfaExternalSource.Types.ACCESS);
 		}
 
 		private void AddNewExternalSource(AlfaExternalSource.Types aType)

@@ -19,8 +19,6 @@ namespace AlfaCore
             SQLServer,
             ORACLE,
             ACCESS,
-            /// <summary>Names that the callers use for SQLServer, ORACLE and ACCESS.</summary>
-            SqlServer = SQLServer, Oracle = ORACLE, Access = ACCESS
         }
 
         public const string XMLTAG = "ExternalSource";

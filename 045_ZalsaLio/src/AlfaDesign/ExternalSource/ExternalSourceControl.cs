@@ -270,7 +270,7 @@ namespace AlfaDesign.ExternalSource
                 // context.
                 if (extSrc.Type == AlfaExternalSource.Types.SQLServer && connTree.SelectedNode != null)
                     descr = new ExternalSourceDescriptors.ExternalObjectDescriptor(propGrid, extObj, connTree.Nodes[0]);
-                else if (extSrc.Type == AlfaExternalSource.Types.Oracle && connTree.SelectedNode != null)
+                else if (extSrc.Type == AlfaExternalSource.Types.ORACLE && connTree.SelectedNode != null)
                     descr = new ExternalSourceDescriptors.ExternalObjectDescriptor(propGrid, extObj, connTree.Nodes[0]);
                 else
                     descr = new ExternalSourceDescriptors.ExternalObjectDescriptor(propGrid, extObj);
@@ -286,7 +286,7 @@ namespace AlfaDesign.ExternalSource
                     AlfaStrArray colDesc = ((SQLServerDesignHandler)handler).GetColumnDescription(extObj.ExternalName);
                     descr = new ExternalSourceDescriptors.ExternalAttributeDescriptor(propGrid, extAttr, extObj, colDesc);
                 }
-                else if (extSrc.Type == AlfaExternalSource.Types.Oracle && handler != null && ((OracleServerDesignHandler)handler).IsConnected())
+                else if (extSrc.Type == AlfaExternalSource.Types.ORACLE && handler != null && ((OracleServerDesignHandler)handler).IsConnected())
                 {
                     AlfaStrArray colDesc = ((OracleServerDesignHandler)handler).GetColumnDescription(extObj.ExternalName);
                     descr = new ExternalSourceDescriptors.ExternalAttributeDescriptor(propGrid, extAttr, extObj, colDesc);

@@ -43,7 +43,7 @@ namespace AlfaDesign.ExternalSource
                 case AlfaExternalSource.Types.SQLServer:
                     extSourceDesignHandler = new SQLServerDesignHandler(extSrc);
                     break;
-                case AlfaExternalSource.Types.Oracle:
+                case AlfaExternalSource.Types.ORACLE:
                     extSourceDesignHandler = new OracleServerDesignHandler(extSrc);
                     break;
             }
