@@ -909,7 +909,7 @@ catch(err){console.log(err);}
       public static Unit GetMeasurmentUnits(AlfaModelSource ms)
       {
           AlfaMMCulture cult = ms.MultiCultureManager.MMCultures.Find(ms.MMCulture);
-          return cult.MeasurmentUnit == AlfaMMCulture.MeasurmentUnits.Metric ? Unit.Mm : Unit.Inch;
+          return cult.MeasurmentUnit == AlfaMMCulture.MeasurmentUnits.Centimeter ? Unit.Mm : Unit.Inch;
       }
     }
 	}

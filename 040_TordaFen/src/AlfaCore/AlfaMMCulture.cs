@@ -28,8 +28,6 @@ namespace AlfaCore
         {
             Centimeter = 0,
             Inch = 1,
-            /// <summary>Names that the callers use for Centimeter (metric units).</summary>
-            Metric = Centimeter
         }
 
         private int baseCulture = CultureInfo.InvariantCulture.LCID;
