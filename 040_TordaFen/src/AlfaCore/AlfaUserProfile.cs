@@ -29,8 +29,6 @@ namespace AlfaCore
 			All = 0,
 			Browser = 1,
 			App = 2,
-			/// <summary>Names that the callers use for All (every device).</summary>
-			Full = All,
 		}
 
 		private string name = "";

@@ -177,7 +177,7 @@ public class AlfaProfileDialog : Form
                 }
             }
             if (cmbDeviceType.SelectedIndex == -1)
-                cmbDeviceType.SelectedItem = AlfaUserProfile.ApplicableTypes.Full.ToString();
+                cmbDeviceType.SelectedItem = AlfaUserProfile.ApplicableTypes.All.ToString();
         }
         catch (Exception e)
         {
@@ -301,7 +301,7 @@ public class AlfaProfileDialog : Form
         try
         {
             // Full is the fallback when no device type item is selected.
-            profile.ApplicableType = AlfaUserProfile.ApplicableTypes.Full;
+            profile.ApplicableType = AlfaUserProfile.ApplicableTypes.All;
             NamedTObject<AlfaUserProfile.ApplicableTypes> TypeItem = cmbDeviceType.SelectedItem as NamedTObject<AlfaUserProfile.ApplicableTypes>;
             if (TypeItem != null)
                 profile.ApplicableType = TypeItem.Object;
