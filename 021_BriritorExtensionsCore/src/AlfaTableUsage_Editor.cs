@@ -38,7 +38,7 @@ namespace Briritor.Extensions.Core
         [AlfaMethod("EditorHandler", "OnGetControlData")]
         public void OnGetUsageMode(IAlfaView aView, IAlfaControl aCtrl)
         {
-            AlfaDataSet ds = Cntx.CreateIntegerEnumDataSet(AlfaCore.DatabaseTableUsageModel.DatabaseTableUsageEntry.TableUsageMode.APPLICATION_ASSOCIATED, true, false);
+            AlfaDataSet ds = Cntx.CreateIntegerEnumDataSet(AlfaCore.DatabaseTableUsageModel.DatabaseTableUsageEntry.TableUsageMode.Read, true, false);
             ds.Rows.RemoveAt(0);
             aCtrl.DataSet = ds; 
         }

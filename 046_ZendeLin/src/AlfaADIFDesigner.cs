@@ -433,7 +433,7 @@ namespace ZendeLin
             // Read-only tables get the read picture; written tables get the general usage picture
             // when indices are rebuilt after use and the write picture otherwise. The text suffix
             // says only Write or Read, so any mode other than Write is labelled Read.
-            entryNode.Picture = entry.UsageMode == DatabaseTableUsageEntry.TableUsageMode.ReadOnly
+            entryNode.Picture = entry.UsageMode == DatabaseTableUsageEntry.TableUsageMode.Read
                 ? "TableReadUsage.png"
                 : entry.RebuildIndicesAfterUsage
                     ? "TableUsage.png"

@@ -35,8 +35,8 @@ namespace ZendeLin
         /// typed.
         /// </summary>
         static readonly StandardValuesCollection _allowedUsageModes = new StandardValuesCollection(
-            new[] { DatabaseTableUsageEntry.TableUsageMode.OnlyRead.ToString(),
-                DatabaseTableUsageEntry.TableUsageMode.ReadWrite.ToString() });
+            new[] { DatabaseTableUsageEntry.TableUsageMode.Read.ToString(),
+                DatabaseTableUsageEntry.TableUsageMode.Write.ToString() });
 
         readonly StandardValuesCollection _tableNames;
         readonly DatabaseTableUsageOrderingProvider _orderingProvider;
@@ -78,7 +78,7 @@ namespace ZendeLin
             // Rebuilding indices is shown only for read-write usage, since reading alone does not
             // change the table.
             this.SetMemberVisible(nameof(DatabaseTableUsageEntry.RebuildIndicesAfterUsage),
-                 this.entry.UsageMode == DatabaseTableUsageEntry.TableUsageMode.ReadWrite);
+                 this.entry.UsageMode == DatabaseTableUsageEntry.TableUsageMode.Write);
         }
         
         public override bool ChangeMember(AlfaMemberDescriptor md, object aVal)
@@ -111,7 +111,7 @@ namespace ZendeLin
             {
                 if (md.Name == nameof(DatabaseTableUsageEntry.UsageModeDesignTime))
                 {
-                    if (this.entry.UsageMode == DatabaseTableUsageEntry.TableUsageMode.OnlyRead)
+                    if (this.entry.UsageMode == DatabaseTableUsageEntry.TableUsageMode.Read)
                     {
                         // Switching to read-only clears the rebuild flag, so a hidden member keeps
                         // no stale true value.

@@ -454,7 +454,7 @@ namespace ZendeLin
 				{
 					TableName = string.Empty,
 					IsManualEntry = true,
-					UsageMode = DatabaseTableUsageEntry.TableUsageMode.Updated,
+					UsageMode = DatabaseTableUsageEntry.TableUsageMode.Write,
 					TableNameEditable = true
 				};
 

@@ -59,7 +59,7 @@ namespace AlfaDesign
       {
         TableName = string.Empty,
         IsManualEntry = true,
-        UsageMode = DatabaseTableUsageEntry.TableUsageMode.SINGLE_TABLE,
+        UsageMode = DatabaseTableUsageEntry.TableUsageMode.Read,
         RebuildIndicesAfterUsage = false,
         TableNameEditable = true
       };

@@ -216,7 +216,7 @@ namespace ZendeLin.Expand
 				{
 					TableName = string.Empty,
 					IsManualEntry = true,
-					UsageMode = DatabaseTableUsageEntry.TableUsageMode.Input,
+					UsageMode = DatabaseTableUsageEntry.TableUsageMode.Read,
 					TableNameEditable = true
 				};
 				databaseTablesUsage.Add(entry);

@@ -18,10 +18,6 @@ namespace AlfaCore.DatabaseTableUsageModel
         {
             Read,
             Write,
-            /// <summary>Names that the callers use for Read (the table is only read) and Write (the table is written).</summary>
-            OnlyRead = Read, ReadOnly = Read, Input = Read, ReadWrite = Write, Updated = Write,
-            /// <summary>No meaning readable from the callers: the default mode.</summary>
-            APPLICATION_ASSOCIATED = Read, SINGLE_TABLE = Read,
         }
 
         /// <summary>
