@@ -391,20 +391,20 @@ namespace ZalraNo
 								case "ABTRX": check_New_WorkSp_RiskManagement.Checked = true; break;
 							}
 
-							check_New_Design_Class.Checked = license.HasExpandModule(ExpandModule.Types.Classes);
-							check_New_Design_Report.Checked = license.HasExpandModule(ExpandModule.Types.Reports);
-							check_New_Design_Presentation.Checked = license.HasExpandModule(ExpandModule.Types.Presentations);
-							check_New_Design_Icon.Checked = license.HasExpandModule(ExpandModule.Types.Icons);
-							check_New_Design_Publication.Checked = license.HasExpandModule(ExpandModule.Types.Publications);
-							check_New_Design_Workflow.Checked = license.HasExpandModule(ExpandModule.Types.Workflow);
-							check_New_Design_Survey.Checked = license.HasExpandModule(ExpandModule.Types.Surveys);
-							check_New_Design_Diagram.Checked = license.HasExpandModule(ExpandModule.Types.Diagrams);
-							check_New_Design_BusinessF.Checked = license.HasExpandModule(ExpandModule.Types.BusinessFlows);
-							check_New_Design_Adif.Checked = license.HasExpandModule(ExpandModule.Types.AdifClasses);
-							check_New_Design_Admin.Checked = license.HasExpandModule(ExpandModule.Types.Admin);
-							check_New_Design_Util.Checked = license.HasExpandModule(ExpandModule.Types.Utility);
+							check_New_Design_Class.Checked = license.HasExpandModule(ExpandModule.Types.ClassDesigner);
+							check_New_Design_Report.Checked = license.HasExpandModule(ExpandModule.Types.ReportDesigner);
+							check_New_Design_Presentation.Checked = license.HasExpandModule(ExpandModule.Types.PMDesigner);
+							check_New_Design_Icon.Checked = license.HasExpandModule(ExpandModule.Types.IconDesigner);
+							check_New_Design_Publication.Checked = license.HasExpandModule(ExpandModule.Types.PublicationDesigner);
+							check_New_Design_Workflow.Checked = license.HasExpandModule(ExpandModule.Types.WFDesigner);
+							check_New_Design_Survey.Checked = license.HasExpandModule(ExpandModule.Types.SRVDesigner);
+							check_New_Design_Diagram.Checked = license.HasExpandModule(ExpandModule.Types.DiagramDesigner);
+							check_New_Design_BusinessF.Checked = license.HasExpandModule(ExpandModule.Types.FunctionDesinger);
+							check_New_Design_Adif.Checked = license.HasExpandModule(ExpandModule.Types.ADIFDesigner);
+							check_New_Design_Admin.Checked = license.HasExpandModule(ExpandModule.Types.AdminDesigner);
+							check_New_Design_Util.Checked = license.HasExpandModule(ExpandModule.Types.UtilDesigner);
 							check_New_Design_ReusableElem.Checked = license.HasExpandModule(ExpandModule.Types.ReusableElements);
-							check_New_Design_DataWork.Checked = license.HasExpandModule(ExpandModule.Types.DataWorkspaces);
+							check_New_Design_DataWork.Checked = license.HasExpandModule(ExpandModule.Types.DataWorkbenchDesigner);
 						}
 						return;
 					}

@@ -44,7 +44,7 @@ namespace ZendeLin
         {
             this.settingsKey = "SurveyDesigner";
             // Publications are allowed only when the Reports expand module is present.
-            bAllowPublications = ms.ExpandManager.HasExpandModule(AlfaCore.Design.ExpandModule.Types.Reports, true);
+            bAllowPublications = ms.ExpandManager.HasExpandModule(AlfaCore.Design.ExpandModule.Types.ReportDesigner, true);
             this.surMan = new AlfaCore.SurveyManager(this.ms);
             this.ctm = new AlfaClassDesigner(aView, aControl);
             // Remote design means an MMManager is present. In that case custom editor generation

@@ -246,9 +246,9 @@ namespace EvlaVex
 		/// DeveloperMode.None grants everything. In any other mode MS.User must be set, because its
 		/// permissions are read directly.
 		/// </summary>
-		private bool _hasManagerMenuAccess => devMode == DeveloperMode.None || MS.User.UserPermissions.HasExpandAccess(ExpandModule.Types.Manager);
-		private bool _hasMetaModelMenuAccess => devMode == DeveloperMode.None || MS.User.UserPermissions.HasExpandAccess(ExpandModule.Types.MetaModel);
-		private bool _hasGlobalMenuAccess => devMode == DeveloperMode.None || MS.User.UserPermissions.HasExpandAccess(ExpandModule.Types.MetaModel);
+		private bool _hasManagerMenuAccess => devMode == DeveloperMode.None || MS.User.UserPermissions.HasExpandAccess(ExpandModule.Types.ManagersMenu);
+		private bool _hasMetaModelMenuAccess => devMode == DeveloperMode.None || MS.User.UserPermissions.HasExpandAccess(ExpandModule.Types.ClassDesigner);
+		private bool _hasGlobalMenuAccess => devMode == DeveloperMode.None || MS.User.UserPermissions.HasExpandAccess(ExpandModule.Types.ClassDesigner);
 
         /// <summary>
         /// Root menus are always enabled so their submenus can be opened. Each entry decides its

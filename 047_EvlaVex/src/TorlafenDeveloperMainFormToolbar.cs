@@ -214,7 +214,7 @@ namespace EvlaVex
                 // left out without stopping the others.
                 try
                 {
-                    if (MS.ExpandManager.HasExpandModule(ExpandModule.Types.MetaData, true))
+                    if (MS.ExpandManager.HasExpandModule(ExpandModule.Types.ClassDesigner, true))
                     {
                         clsTree = new AlfaClassTree(designManager);
                         clsTree.HelpRequested += new HelpEventHandler(ShowDesignExplorerHelp);
@@ -235,7 +235,7 @@ namespace EvlaVex
 
                 try
                 {
-                    if (MS.ExpandManager.HasExpandModule(ExpandModule.Types.Admin, true))
+                    if (MS.ExpandManager.HasExpandModule(ExpandModule.Types.AdminDesigner, true))
                     {
                         adminTree = new AlfaAdminTree(designManager);
                         adminTree.HelpRequested += new HelpEventHandler(ShowDesignExplorerHelp);
@@ -252,7 +252,7 @@ namespace EvlaVex
 
                 try
                 {
-                    if (MS.ExpandManager.HasExpandModule(ExpandModule.Types.UI, true))
+                    if (MS.ExpandManager.HasExpandModule(ExpandModule.Types.PMDesigner, true))
                     {
                         pmTree = new PresentationModelTree(designManager);
                         pmTree.HelpRequested += new HelpEventHandler(ShowDesignExplorerHelp);
@@ -269,7 +269,7 @@ namespace EvlaVex
 
                 try
                 {
-                    if (MS.ExpandManager.HasExpandModule(ExpandModule.Types.Functions, true))
+                    if (MS.ExpandManager.HasExpandModule(ExpandModule.Types.FunctionDesinger, true))
                     {
                         appTree = new AlfaApplicationTree(designManager);
                         appTree.HelpRequested += new HelpEventHandler(ShowDesignExplorerHelp);
@@ -287,10 +287,10 @@ namespace EvlaVex
 
             try
             {
-                if (MS.ExpandManager.HasExpandModule(ExpandModule.Types.Reporting, true))
+                if (MS.ExpandManager.HasExpandModule(ExpandModule.Types.ReportDesigner, true))
                 {
                     // The report tree is told whether the Publishing module is also available.
-                    reportTree = new AlfaReportDesignTree(designManager, MS.ExpandManager.HasExpandModule(ExpandModule.Types.Publishing, true));
+                    reportTree = new AlfaReportDesignTree(designManager, MS.ExpandManager.HasExpandModule(ExpandModule.Types.PublicationDesigner, true));
                     reportTree.HelpRequested += new HelpEventHandler(ShowDesignExplorerHelp);
                     reportTree.TreeContainer = designTreeContainer;
 
@@ -305,7 +305,7 @@ namespace EvlaVex
 
             try
             {
-                if (MS.ExpandManager.HasExpandModule(ExpandModule.Types.Publishing, true))
+                if (MS.ExpandManager.HasExpandModule(ExpandModule.Types.PublicationDesigner, true))
                 {
                     pubTree = new AlfaPublicationDesignTree(designManager);
                     pubTree.HelpRequested += new HelpEventHandler(ShowDesignExplorerHelp);
@@ -324,7 +324,7 @@ namespace EvlaVex
             {
                 // Besides the module, the Data Workbench tab needs the TORLAFEN_DATAWORKBENCH
                 // class to exist in the loaded model.
-                if (MS.User.IsExpert == false && MS.ExpandManager.HasExpandModule(ExpandModule.Types.DataWorkbench, true) && MS.FindClassByName("ALFA_DATAWORKBENCH") != null)
+                if (MS.User.IsExpert == false && MS.ExpandManager.HasExpandModule(ExpandModule.Types.DataWorkbenchDesigner, true) && MS.FindClassByName("ALFA_DATAWORKBENCH") != null)
                 {
                     dataWorkbenchTree = new DataWorkbench_DesignTree(designManager);
                     dataWorkbenchTree.HelpRequested += new HelpEventHandler(ShowDesignExplorerHelp);
@@ -343,7 +343,7 @@ namespace EvlaVex
             {
                 try
                 {
-                    if (MS.ExpandManager.HasExpandModule(ExpandModule.Types.Workflow, true))
+                    if (MS.ExpandManager.HasExpandModule(ExpandModule.Types.WFDesigner, true))
                     {
                         wfTree = new AlfaWorkflowTree(designManager);
                         wfTree.HelpRequested += new HelpEventHandler(ShowDesignExplorerHelp);
@@ -363,7 +363,7 @@ namespace EvlaVex
 
             try
             {
-                if (MS.User.IsExpert == false && MS.ExpandManager.HasExpandModule(ExpandModule.Types.Diagramming, true))
+                if (MS.User.IsExpert == false && MS.ExpandManager.HasExpandModule(ExpandModule.Types.DiagramDesigner, true))
                 {
                     var diagramDocument = new AlfaDiagramRTE(designManager);
                     diagramDocument.PrintDoc = printDoc;
@@ -420,9 +420,9 @@ namespace EvlaVex
 
             try
             {
-                if (MS.User.IsExpert == false && MS.ExpandManager.HasExpandModule(ExpandModule.Types.QuestionnaireEditor, true))
+                if (MS.User.IsExpert == false && MS.ExpandManager.HasExpandModule(ExpandModule.Types.SRVDesigner, true))
                 {
-                    qsolTree = new SurveyTree(designManager, MS.ExpandManager.HasExpandModule(ExpandModule.Types.Publishing, true));
+                    qsolTree = new SurveyTree(designManager, MS.ExpandManager.HasExpandModule(ExpandModule.Types.PublicationDesigner, true));
                     qsolTree.HelpRequested += new HelpEventHandler(ShowDesignExplorerHelp);
                     qsolTree.TreeContainer = designTreeContainer;
 

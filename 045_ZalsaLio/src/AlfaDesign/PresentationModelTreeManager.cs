@@ -207,7 +207,7 @@ namespace AlfaDesign
 
       // The Icon Gallery root exists only when that expand module is present; CreateIconGroupTree
       // still runs unconditionally below.
-      if (ms.ExpandManager.HasExpandModule(ExpandModule.Types.Expand_Icon_Gallery, true))
+      if (ms.ExpandManager.HasExpandModule(ExpandModule.Types.IconDesigner, true))
       {
         iconGroupRoot = _root.Nodes.Add(Tr.Translate("Icon Gallery"));
         iconGroupRoot.Tag = "Icon Gallery";

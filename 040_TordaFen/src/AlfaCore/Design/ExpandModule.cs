@@ -32,14 +32,6 @@ namespace AlfaCore.Design
 			DataWorkbenchDesigner,
 			SystemAdministrator,
 			ManagersMenu,
-			/// <summary>Names that the callers use for the designer module of the same meaning (a licence check for the name
-			/// asks for exactly that module; names whose module is not clear are left out).</summary>
-			Classes = ClassDesigner, MetaModel = ClassDesigner, MetaData = ClassDesigner, Presentations = PMDesigner, UI = PMDesigner,
-			Icons = IconDesigner, Expand_Icon_Gallery = IconDesigner, Reports = ReportDesigner, Reporting = ReportDesigner,
-			Publications = PublicationDesigner, Publishing = PublicationDesigner, Workflow = WFDesigner, Surveys = SRVDesigner, QuestionnaireEditor = SRVDesigner,
-			Diagrams = DiagramDesigner, Diagramming = DiagramDesigner, BusinessFlows = FunctionDesinger, Functions = FunctionDesinger,
-			AdifClasses = ADIFDesigner, Admin = AdminDesigner, Utility = UtilDesigner, DataWorkspaces = DataWorkbenchDesigner, DataWorkbench = DataWorkbenchDesigner,
-			Manager = ManagersMenu,
 		}
 
 		/// <summary>
