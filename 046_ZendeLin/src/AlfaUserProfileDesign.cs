@@ -81,10 +81,10 @@ namespace ZendeLin
             // reflected until a new descriptor is created.
             SetMemberVisible("Caption", menuItem.Type != ProfileMenuItem.Types.Separator);
             SetMemberVisible("Icon", menuItem.Type != ProfileMenuItem.Types.Separator);
-            SetMemberVisible("TargetType_Design", menuItem.Type == ProfileMenuItem.Types.Normal && menuItem.Items.Count == 0);
-            SetMemberVisible("Target", menuItem.Type == ProfileMenuItem.Types.Normal && menuItem.Items.Count == 0);
-            SetMemberVisible("Arguments", menuItem.Type == ProfileMenuItem.Types.Normal && menuItem.Items.Count == 0);
-            SetMemberVisible("Items", menuItem.Type == ProfileMenuItem.Types.Normal && menuItem.Items.Count > 0);
+            SetMemberVisible("TargetType_Design", menuItem.Type == ProfileMenuItem.Types.Item && menuItem.Items.Count == 0);
+            SetMemberVisible("Target", menuItem.Type == ProfileMenuItem.Types.Item && menuItem.Items.Count == 0);
+            SetMemberVisible("Arguments", menuItem.Type == ProfileMenuItem.Types.Item && menuItem.Items.Count == 0);
+            SetMemberVisible("Items", menuItem.Type == ProfileMenuItem.Types.Item && menuItem.Items.Count > 0);
         }
         
         public override bool ChangeMember(AlfaMemberDescriptor md, object aVal)

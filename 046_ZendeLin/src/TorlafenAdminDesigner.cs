@@ -192,7 +192,7 @@ namespace ZendeLin
                 AlfaCore.ProfileMenuItem item = profile.MenuItems[i];
                 // Only button-type menu items get tree nodes; other types stay in the profile but
                 // are not shown.
-                if (item.Type != AlfaCore.ProfileMenuItem.Types.Button) continue; // only buttons are shown
+                if (item.Type != AlfaCore.ProfileMenuItem.Types.Item) continue; // only buttons are shown
                 PrideRen.AlfaExplNode node = aProfileNode.CreateNode(item.Caption) as PrideRen.AlfaExplNode;
                 node.Tag = item;
                 this.BuildMenuItemNode(node);
@@ -208,7 +208,7 @@ namespace ZendeLin
             this.SetMenuItemNodeImage(aNode, item);
             for (int i = 0; i < item.Items.Count; i++)
             {
-                if (item.Items[i].Type != AlfaCore.ProfileMenuItem.Types.Button) continue;
+                if (item.Items[i].Type != AlfaCore.ProfileMenuItem.Types.Item) continue;
                 PrideRen.AlfaExplNode node = aNode.CreateNode(item.Items[i].Caption) as PrideRen.AlfaExplNode;
                 node.Tag = item.Items[i];
                 this.BuildMenuItemNode(node);
@@ -1177,7 +1177,7 @@ namespace ZendeLin
                 else
                 {
                     AlfaCore.ProfileMenuItem mi = (AlfaCore.ProfileMenuItem)aNode.Tag;
-                    AlfaCore.ProfileMenuItem newItem = mi.CreateSubItem("New Menu Item", AlfaCore.ProfileMenuItem.Types.Button);
+                    AlfaCore.ProfileMenuItem newItem = mi.CreateSubItem("New Menu Item", AlfaCore.ProfileMenuItem.Types.Item);
                     PrideRen.AlfaExplNode node = aNode.CreateNode(newItem.Caption) as PrideRen.AlfaExplNode;
                     node.Tag = newItem;
                     node.HasMenu = true;
@@ -1235,7 +1235,7 @@ namespace ZendeLin
                     {
                         QuanoLix.AlfaBFunction fun = vm.BusinessFunctions.FindByName(aFunNames[i]);
                         if (fun == null) continue;
-                        AlfaCore.ProfileMenuItem newMI = menuItem.CreateSubItem(AlfaCore.ProfileMenuItem.Types.Button);
+                        AlfaCore.ProfileMenuItem newMI = menuItem.CreateSubItem(AlfaCore.ProfileMenuItem.Types.Item);
                         newMI.Target = fun.Name;
                         newMI.Caption = fun.Caption;
                         PrideRen.AlfaExplNode node = aNode.CreateNode(fun.Caption) as PrideRen.AlfaExplNode;

@@ -21,8 +21,6 @@ namespace AlfaCore
 			Separator = 4,
 			Bookmarks = 5,
 			Continue = 6,
-			/// Names that the callers use for Item (a menu entry with a target).
-			Button = Item, Normal = Item,
 		}
 
 		private ProfileMenuItemArray items;
