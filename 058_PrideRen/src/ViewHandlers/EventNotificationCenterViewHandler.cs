@@ -164,7 +164,7 @@ public class EventNotificationCenterViewHandler : EventNotificationsBoxViewHandl
                         {
                             switch (action.ActionType)
                             {
-                                case NotificationAction.NotificationActionTypes.DownloadResultFile:
+                                case NotificationAction.NotificationActionTypes.DownloadResult:
                                     {
                                         // download signal document
                                         var fileForBatchDownload = CreateDownloadResultPhysicalFile(anObject, eventReference, false);
@@ -173,7 +173,7 @@ public class EventNotificationCenterViewHandler : EventNotificationsBoxViewHandl
                                         break;
                                     }
 
-                                case NotificationAction.NotificationActionTypes.DownloadLogFile:
+                                case NotificationAction.NotificationActionTypes.DownloadLog:
                                     {
                                         // create log file from notification service(no document involved)
                                         var logFileForBatchDownload = CreateLogPhysicalFile(anObject, eventReference, false);

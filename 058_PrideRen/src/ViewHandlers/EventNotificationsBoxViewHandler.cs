@@ -146,9 +146,9 @@ public class EventNotificationsBoxViewHandler : AlfaExecutable
     {
         var ds = anObject.DataSet ?? throw new InvalidOperationException("Events data set has not been provided");
 
-        var resutlActionInfo = EventNotificationsViewHelper.GetActionOfType(NotificationAction.NotificationActionTypes.DownloadResultFile, ds, eventRef);
+        var resutlActionInfo = EventNotificationsViewHelper.GetActionOfType(NotificationAction.NotificationActionTypes.DownloadResult, ds, eventRef);
         if (resutlActionInfo == null)
-            throw new InvalidOperationException($"action {NotificationAction.NotificationActionTypes.DownloadResultFile} has not been found.");
+            throw new InvalidOperationException($"action {NotificationAction.NotificationActionTypes.DownloadResult} has not been found.");
 
         var documentReference = new AlfaReference(resutlActionInfo.ID);
         if (AlfaReference.IsNullOrEmpty(documentReference))
@@ -188,9 +188,9 @@ public class EventNotificationsBoxViewHandler : AlfaExecutable
     {
         var ds = anObject.DataSet ?? throw new InvalidOperationException("Events data set has not been provided");
 
-        var logActionInfo = EventNotificationsViewHelper.GetActionOfType(NotificationAction.NotificationActionTypes.DownloadLogFile, ds, eventRef);
+        var logActionInfo = EventNotificationsViewHelper.GetActionOfType(NotificationAction.NotificationActionTypes.DownloadLog, ds, eventRef);
         if (logActionInfo == null)
-            throw new InvalidOperationException($"action {NotificationAction.NotificationActionTypes.DownloadLogFile} has not been found.");
+            throw new InvalidOperationException($"action {NotificationAction.NotificationActionTypes.DownloadLog} has not been found.");
 
         var rw = ds.FindRowsByReference(eventRef).FirstOrDefault();
 

@@ -15,10 +15,7 @@ namespace AlfaCore.UserNotifications
         {
             None = 0,
             DownloadResult = 1,
-            DownloadFile = DownloadResult,
-            DownloadResultFile = DownloadResult,
             DownloadLog = 2,
-            DownloadLogFile = DownloadLog,
             NavigateToResult = 3
         }
 

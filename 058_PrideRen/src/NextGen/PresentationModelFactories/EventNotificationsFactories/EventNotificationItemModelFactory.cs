@@ -337,7 +337,7 @@ namespace PrideRen.NextGen.PresentationModelFactories.EventNotificationsFactorie
             EventNotificationActionModelBase model;
             switch (action.ActionType)
             {
-                case NotificationAction.NotificationActionTypes.DownloadFile:
+                case NotificationAction.NotificationActionTypes.DownloadResult:
                     model = new EventNotificationDownloadFileActionModel
                     {
                         ActionID = eventItemID,
