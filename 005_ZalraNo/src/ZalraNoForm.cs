@@ -2507,7 +2507,7 @@ namespace ZalraNo
 				// afterwards.
 				ms.SetDataCulture(this.currentCulture);
 
-				AlfaDesign.MMUpdateFileCreator dlg = new AlfaDesign.MMUpdateFileCreator(ms, AlfaMMUpdateInfo.Modes.Config);
+				AlfaDesign.MMUpdateFileCreator dlg = new AlfaDesign.MMUpdateFileCreator(ms, AlfaMMUpdateInfo.Modes.Configuration);
 				dlg.ShowDialog(this);
 				dlg.Dispose();
 

@@ -112,7 +112,7 @@ public class AlfaBuildHandler
             mmInfo.ContainsUIGroups = true;
             mmInfo.ContainsUIThemes = true;
             mmInfo.ContainsMultiWSConfigurations = true;
-            AlfaMMUpdateInfo updInfo = new AlfaMMUpdateInfo(AlfaMMUpdateInfo.Modes.UpdateStandard, mmInfo, null);
+            AlfaMMUpdateInfo updInfo = new AlfaMMUpdateInfo(AlfaMMUpdateInfo.Modes.Standard, mmInfo, null);
             updInfo.AssemblyName = "ITPlanMigration.dll";
             updInfo.AssemblyClass = "ITPlanMigration.EntryPoint";
             updInfo.MethodName = "Update";
@@ -361,7 +361,7 @@ public class AlfaBuildHandler
             mmInfo.ContainsAPICultures = true;
             mmInfo.Filter = new IxviDexInfoFilter();
             mmInfo.Filter.Tags.Set(tags);
-            AlfaMMUpdateInfo updInfo = new AlfaMMUpdateInfo(AlfaMMUpdateInfo.Modes.UpdateConfig, mmInfo, null);
+            AlfaMMUpdateInfo updInfo = new AlfaMMUpdateInfo(AlfaMMUpdateInfo.Modes.Configuration, mmInfo, null);
             updInfo.MetaModel = AlfaMMDesignManager.GetFilteredMetaModel(Ms, mmInfo, true);
             updInfo.FileName = outputFile;
             AlfaMMUpdateManager.CreateUpdateFile(Ms, updInfo);

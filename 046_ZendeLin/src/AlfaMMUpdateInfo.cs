@@ -30,11 +30,6 @@ namespace ZendeLin
             Create,
             Installation,
             Run,
-            UpdateStandard = Standard,
-            StandardBuild = Standard,
-            Config = Configuration,
-            UpdateConfig = Configuration,
-            ConfigurationBuild = Configuration
         }
 
         /// <summary>

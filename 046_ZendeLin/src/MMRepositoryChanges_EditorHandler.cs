@@ -311,7 +311,7 @@ namespace ZendeLin
 				if (changeSet.RepoConflicts > 0)
 					sb.AppendLine(string.Format(Tr.Translate("{0} Conflicts found. Please solve the problems in the Pending Changes Dialog"), changeSet.RepoConflicts));
 			}
-			var mmUpdateInfo = new AlfaMMUpdateInfo(AlfaMMUpdateInfo.Modes.UpdateConfig, mmInfo, changeSet.MetaModel);
+			var mmUpdateInfo = new AlfaMMUpdateInfo(AlfaMMUpdateInfo.Modes.Configuration, mmInfo, changeSet.MetaModel);
 			mmUpdateInfo.Name = "Update from Repository";
 			mmUpdateInfo.Description = sb.ToString();
 			mmUpdateInfo.CreationType = AlfaMMUpdateInfo.CreationTypes.Repository;

@@ -56,7 +56,7 @@ namespace ZendeLin
 			// Creation type is fixed to FromMaster here, so the Deployment branches in OnExitView
 			// are not reached from this view.
 			this._createType = AlfaMMUpdateInfo.CreationTypes.FromMaster;
-			_mode = AlfaMMUpdateInfo.Modes.UpdateConfig;
+			_mode = AlfaMMUpdateInfo.Modes.Configuration;
 			_masterUpdateMode = Cntx.ModelSource.Alias.MasterUpdateMode;
 
 			bIgnoreCaseSensitivity = Cntx.GetBoolValue(aView.BaseReference, "IgnoreCaseSensitivity");
@@ -386,7 +386,7 @@ namespace ZendeLin
 			{
 				// UpdateConfig always carries class and presentation models; SaveConfig only
 				// chooses between a full configuration and a runtime-only type.
-				if (_mode == AlfaMMUpdateInfo.Modes.UpdateConfig)
+				if (_mode == AlfaMMUpdateInfo.Modes.Configuration)
 				{
 					if (bSaveConfig)
 						mmInfo.Type = AlfaMetaModelInfo.Types.Config;
@@ -462,7 +462,7 @@ namespace ZendeLin
 			updateInfo.MetaModel = mm;
 			updateInfo.Name = name;
 			updateInfo.Description = descr;
-			updateInfo.Mode = AlfaMMUpdateInfo.Modes.UpdateConfig;
+			updateInfo.Mode = AlfaMMUpdateInfo.Modes.Configuration;
 			updateInfo.CreationType = this._createType;
 			updateInfo.IgnoreCaseSensitivity = bIgnoreCaseSensitivity;
 			updateInfo.IgnoreConfigCulure = bIgnoreConfigCulture;

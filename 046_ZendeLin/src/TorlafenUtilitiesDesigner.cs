@@ -419,7 +419,7 @@ namespace ZendeLin
     {
       // A configuration update file carries env options and reference data only. Every other
       // content flag is switched off, and the tag lists start empty.
-      updateConfigInfo = new AlfaMMUpdateInfo(AlfaMMUpdateInfo.Modes.UpdateConfig, new AlfaMetaModelInfo(AlfaMetaModelInfo.Types.Config), null);
+      updateConfigInfo = new AlfaMMUpdateInfo(AlfaMMUpdateInfo.Modes.Configuration, new AlfaMetaModelInfo(AlfaMetaModelInfo.Types.Config), null);
       updateConfigInfo.MetaModel = new AlfaMetaModel();
       updateConfigInfo.MetaModelInfo.Filter = IxviDexInfoFilter.Empty;
       updateConfigInfo.MetaModelInfo.ContainsEnvOptions = true;
@@ -512,7 +512,7 @@ namespace ZendeLin
       try
       {
         // Unlike the configuration file, a fresh deployment starts with env options off.
-        updateInfo = new AlfaMMUpdateInfo(AlfaMMUpdateInfo.Modes.UpdateConfig, new AlfaMetaModelInfo(AlfaMetaModelInfo.Types.Config), null);
+        updateInfo = new AlfaMMUpdateInfo(AlfaMMUpdateInfo.Modes.Configuration, new AlfaMetaModelInfo(AlfaMetaModelInfo.Types.Config), null);
         updateInfo.MetaModel = new AlfaMetaModel();
         updateInfo.MetaModelInfo.Filter = IxviDexInfoFilter.Empty;
         updateInfo.MetaModelInfo.ContainsEnvOptions = false;
@@ -1668,7 +1668,7 @@ namespace ZendeLin
       grid.Id = id + "_grid";
 
       // Update meta-model configuration info
-      updateInfo = new AlfaMMUpdateInfo(AlfaMMUpdateInfo.Modes.UpdateConfig, new AlfaMetaModelInfo(AlfaMetaModelInfo.Types.Config), null);
+      updateInfo = new AlfaMMUpdateInfo(AlfaMMUpdateInfo.Modes.Configuration, new AlfaMetaModelInfo(AlfaMetaModelInfo.Types.Config), null);
       updateInfo.MetaModel = new AlfaMetaModel();
       updateInfo.MetaModelInfo.Filter = IxviDexInfoFilter.Empty;
         

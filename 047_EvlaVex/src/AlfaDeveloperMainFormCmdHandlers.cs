@@ -298,7 +298,7 @@ namespace EvlaVex
 		{
 			try
 			{
-				MMUpdateFileCreator dlg = new MMUpdateFileCreator(MS, AlfaMMUpdateInfo.Modes.StandardBuild);
+				MMUpdateFileCreator dlg = new MMUpdateFileCreator(MS, AlfaMMUpdateInfo.Modes.Standard);
 				dlg.ShowDialog(this);
 				dlg.Dispose();
 			}
@@ -312,7 +312,7 @@ namespace EvlaVex
 		{
 			try
 			{
-				MMUpdateFileCreator dlg = new MMUpdateFileCreator(MS, AlfaMMUpdateInfo.Modes.ConfigurationBuild);
+				MMUpdateFileCreator dlg = new MMUpdateFileCreator(MS, AlfaMMUpdateInfo.Modes.Configuration);
 				dlg.ShowDialog(this);
 				dlg.Dispose();
 			}

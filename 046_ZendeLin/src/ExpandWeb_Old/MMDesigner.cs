@@ -71,7 +71,7 @@ namespace ZendeLin.ExpandWeb_Old
 			grid.Id = id + "_grid";
 			// The deployment info is created in UpdateConfig mode with an empty filter, the same
 			// shape that CmResetAMMFile restores.
-			updateInfo = new AlfaMMUpdateInfo(AlfaMMUpdateInfo.Modes.UpdateConfig, new AlfaMetaModelInfo(AlfaMetaModelInfo.Types.Config), null);
+			updateInfo = new AlfaMMUpdateInfo(AlfaMMUpdateInfo.Modes.Configuration, new AlfaMetaModelInfo(AlfaMetaModelInfo.Types.Config), null);
 			updateInfo.MetaModel  = new AlfaMetaModel();
 			updateInfo.MetaModelInfo.Filter = IxviDexInfoFilter.Empty;
 			// Must run before RescanTree, because RescanTree attaches updateConfigInfo to the
@@ -377,7 +377,7 @@ namespace ZendeLin.ExpandWeb_Old
 		/// </summary>
 		public void InitializeUpdateConfigInfo()
 		{
-			updateConfigInfo = new AlfaMMUpdateInfo(AlfaMMUpdateInfo.Modes.UpdateConfig, new AlfaMetaModelInfo(AlfaMetaModelInfo.Types.Config), null);
+			updateConfigInfo = new AlfaMMUpdateInfo(AlfaMMUpdateInfo.Modes.Configuration, new AlfaMetaModelInfo(AlfaMetaModelInfo.Types.Config), null);
 			this.updateConfigInfo.MetaModel  = new AlfaMetaModel();
 			updateConfigInfo.MetaModelInfo.Filter = IxviDexInfoFilter.Empty;
 			updateConfigInfo.MetaModelInfo.ContainsEnvOptions = true;
@@ -447,7 +447,7 @@ namespace ZendeLin.ExpandWeb_Old
 			{
 				// This rebuilds the deployment info inline rather than through a shared helper,
 				// and it clears fewer Contains flags than InitializeUpdateConfigInfo.
-				updateInfo = new AlfaMMUpdateInfo(AlfaMMUpdateInfo.Modes.UpdateConfig, new AlfaMetaModelInfo(AlfaMetaModelInfo.Types.Config), null);
+				updateInfo = new AlfaMMUpdateInfo(AlfaMMUpdateInfo.Modes.Configuration, new AlfaMetaModelInfo(AlfaMetaModelInfo.Types.Config), null);
 				this.updateInfo.MetaModel  = new AlfaMetaModel();
 				updateInfo.MetaModelInfo.Filter = IxviDexInfoFilter.Empty;
 				updateInfo.MetaModelInfo.ContainsEnvOptions = false;
