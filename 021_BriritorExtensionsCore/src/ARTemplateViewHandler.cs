@@ -1044,7 +1044,7 @@ namespace Briritor.Extensions.Core
             });
 
             aGraphicObject.Horizontal = isHorizontal;
-            aGraphicObject.BarSeriesPlacement = PrideRen.AlfaBarchartGraphics.BarSeriesPlacementType.CLUSTERED;
+            aGraphicObject.BarSeriesPlacement = PrideRen.AlfaBarchartGraphics.BarSeriesPlacementType.Beside;
 
             aGraphicObject.WriteValues = true;
             aGraphicObject.CumulativeValues = true;
@@ -1180,7 +1180,7 @@ namespace Briritor.Extensions.Core
                 });
             }
 
-            aGraphicObject.BarSeriesPlacement = PrideRen.AlfaBarchartGraphics.BarSeriesPlacementType.CLUSTERED;
+            aGraphicObject.BarSeriesPlacement = PrideRen.AlfaBarchartGraphics.BarSeriesPlacementType.Beside;
             aGraphicObject.WriteValues = true;
 
             TextAttributes tChild = (TextAttributes)aGraphicObject.Style.ValueTagsTextAttributes.Clone();

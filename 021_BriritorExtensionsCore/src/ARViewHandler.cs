@@ -233,7 +233,7 @@ namespace Briritor.Extensions.Core
       });
 
       aGraphicObject.Horizontal = true;
-      aGraphicObject.BarSeriesPlacement = AlfaBarchartGraphics.BarSeriesPlacementType.Adjacent;
+      aGraphicObject.BarSeriesPlacement = AlfaBarchartGraphics.BarSeriesPlacementType.Beside;
       aGraphicObject.WriteValues = true;
       aGraphicObject.CumulativeValues = true;
       aGraphicObject.ValueTagFormat = "#0";

@@ -914,7 +914,7 @@ namespace Briritor.Extensions.Core
 
             });
             aGraphicObject.Horizontal = isHorizontal;
-            aGraphicObject.BarSeriesPlacement = AlfaBarchartGraphics.BarSeriesPlacementType.SideBySide;
+            aGraphicObject.BarSeriesPlacement = AlfaBarchartGraphics.BarSeriesPlacementType.Beside;
             aGraphicObject.WriteValues = true;
             aGraphicObject.CumulativeValues = true;
             aGraphicObject.ValueTagFormat = "#0";
@@ -1116,7 +1116,7 @@ namespace Briritor.Extensions.Core
                     oldvalue = range.rangeValue.ToString();
                 });
             }
-            aGraphicObject.BarSeriesPlacement = AlfaBarchartGraphics.BarSeriesPlacementType.SideBySide;
+            aGraphicObject.BarSeriesPlacement = AlfaBarchartGraphics.BarSeriesPlacementType.Beside;
             aGraphicObject.WriteValues = true;
             var style = (TextAttributes)aGraphicObject.Style.ValueTagsTextAttributes.Clone();
             aGraphicObject.Style.ValueTagsTextAttributes = style;

@@ -12,15 +12,6 @@ public partial class AlfaBarchartGraphics
         Stacked = 1,
         Overlapped = 2,
         Area = 3,
-        /// Names that the callers use for Beside (one bar per series, side by side).
-        beside = Beside, BESIDE = Beside, Side = Beside, SideBySide = Beside, Adjacent = Beside, Adjoined = Beside,
-        CLUSTERED = Beside, Grouped = Beside, Parallel = Beside, Independent = Beside, Unstacked = Beside,
-        NotStackedBySeriesCaption = Beside, Center = Beside, Horizontal = Beside, PushedTogether = Beside,
-        /// Names that the callers use for Stacked (the series' bars on top of each other).
-        STACK = Stacked, StackedBarChart = Stacked, StackedBySeriesCaption = Stacked, OnTop = Stacked,
-        PartialStacked = Stacked,
-        /// Names that the callers use for Overlapped (the series' bars one behind another).
-        Overlay = Overlapped, OneBehindAnother = Overlapped,
     }
 
     /// <summary>True when the bars run horizontally (categories on the vertical axis).</summary>

@@ -258,7 +258,7 @@ namespace ITPlanSolution
 				ShowTooltip = true,
 				SelectionEnabled = true,
 				Horizontal = true,
-				BarSeriesPlacement = AlfaBarchartGraphics.BarSeriesPlacementType.Center,
+				BarSeriesPlacement = AlfaBarchartGraphics.BarSeriesPlacementType.Beside,
 				WriteValues = true,
 				CumulativeValues = true,
 				ValueTagFormat = "#0"

@@ -129,7 +129,7 @@ namespace ITPlanSolution
 
         AlfaBarchartGraphics g = eb.CreateGraphicObject();
         g.Horizontal = true;
-        g.BarSeriesPlacement = AlfaBarchartGraphics.BarSeriesPlacementType.Side;
+        g.BarSeriesPlacement = AlfaBarchartGraphics.BarSeriesPlacementType.Beside;
         g.XAxisName = Tr.Translate("Quality");
 
         anObject.GraphicObject = (AlfaSvgChartBusinessGraphics)g;
@@ -265,7 +265,7 @@ namespace ITPlanSolution
 
       AlfaBarchartGraphics g = eb.CreateGraphicObject();
       g.Horizontal = true;
-      g.BarSeriesPlacement = AlfaBarchartGraphics.BarSeriesPlacementType.Side;
+      g.BarSeriesPlacement = AlfaBarchartGraphics.BarSeriesPlacementType.Beside;
       g.XAxisName = Tr.Translate("Quality");
 
       anObject.GraphicObject = (AlfaSvgChartBusinessGraphics)g;

@@ -333,8 +333,8 @@ namespace ITPlanSolution
 
                 // Partial stacking needs several series. With only one, the shared definition is
                 // switched to adjacent placement.
-                if(bgDef.BusinessGraphicType == BusinessChartReportType.BarChart && sColNames.Count == 0 && bgDef.BarSeriesPlacement == AlfaBarchartGraphics.BarSeriesPlacementType.PartialStacked)
-                    bgDef.BarSeriesPlacement = AlfaBarchartGraphics.BarSeriesPlacementType.Adjacent;
+                if(bgDef.BusinessGraphicType == BusinessChartReportType.BarChart && sColNames.Count == 0 && bgDef.BarSeriesPlacement == AlfaBarchartGraphics.BarSeriesPlacementType.Stacked)
+                    bgDef.BarSeriesPlacement = AlfaBarchartGraphics.BarSeriesPlacementType.Beside;
 
                 BG_Serie serie = new BG_Serie("", XValues.Count);
 

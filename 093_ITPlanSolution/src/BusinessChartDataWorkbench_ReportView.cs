@@ -213,7 +213,7 @@ namespace ITPlanSolution
             this.reportDef.HideValueLabels = true;
             this.reportDef.LabelOrientation = LabelOrientation.Auto;
             this.reportDef.ValueTagVertical = false;
-            this.reportDef.BarSeriesPlacement = AlfaBarchartGraphics.BarSeriesPlacementType.StackedBarChart;
+            this.reportDef.BarSeriesPlacement = AlfaBarchartGraphics.BarSeriesPlacementType.Stacked;
             // Saved before and after the query is built, the same way as for business charts.
             currentPerspective.BusinessChartXmlDef = this.reportDef.GetDefAsString();
             (this.reportDef.Query, this.reportDef.QueryInstructions) = this._workbench.GetQueryForDataQualityChart();

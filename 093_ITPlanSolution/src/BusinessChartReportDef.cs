@@ -1131,9 +1131,9 @@ namespace ITPlanSolution
 			// elements are read and only for bar charts.
 			if (bgType == BusinessChartReportType.BarChart && Stacked == true)
 			{// Backward compatibility support for the Stacked property.
-				if (BarSeriesPlacement == AlfaBarchartGraphics.BarSeriesPlacementType.NotStackedBySeriesCaption)
+				if (BarSeriesPlacement == AlfaBarchartGraphics.BarSeriesPlacementType.Beside)
 				{
-					BarSeriesPlacement = AlfaBarchartGraphics.BarSeriesPlacementType.StackedBySeriesCaption;
+					BarSeriesPlacement = AlfaBarchartGraphics.BarSeriesPlacementType.Stacked;
 					Stacked = false;
 				}
 			}

@@ -100,7 +100,7 @@ namespace ITPlanSolution
 				AlfaBarchartGraphics gr = barChart.CreateGraphicObject();
 				gr.Horizontal = true;
 				// Overlay draws the used bar over the potential bar.
-				gr.BarSeriesPlacement = AlfaBarchartGraphics.BarSeriesPlacementType.Overlay;
+				gr.BarSeriesPlacement = AlfaBarchartGraphics.BarSeriesPlacementType.Overlapped;
 				gr.XAxisName = SolTr.Translate("Quantity");
 				anObject.GraphicObject = gr;
 			}

@@ -86,7 +86,7 @@ namespace ITPlanSolution
 				}
 				AlfaBarchartGraphics graphicObject = barChart.CreateGraphicObject();
 				graphicObject.Horizontal = true;
-				graphicObject.BarSeriesPlacement = AlfaBarchartGraphics.BarSeriesPlacementType.Adjoined;
+				graphicObject.BarSeriesPlacement = AlfaBarchartGraphics.BarSeriesPlacementType.Beside;
 				graphicObject.XAxisName = SolTr.Translate("Number of ICT objects");
 				anObject.GraphicObject = graphicObject;
 			}

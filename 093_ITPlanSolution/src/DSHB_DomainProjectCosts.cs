@@ -112,7 +112,7 @@ namespace ITPlanSolution
 				AlfaBarchartGraphics	graph = chart.CreateGraphicObject();
 
 				graph.Horizontal = true;
-				graph.BarSeriesPlacement = AlfaBarchartGraphics.BarSeriesPlacementType.OneBehindAnother;
+				graph.BarSeriesPlacement = AlfaBarchartGraphics.BarSeriesPlacementType.Overlapped;
 				graph.XAxisName = SolTr.Translate("in thousand");
 				anObject.GraphicObject = graph;
 				anObject.RunTimeSettings.Clear();

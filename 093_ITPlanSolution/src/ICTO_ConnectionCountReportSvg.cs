@@ -38,7 +38,7 @@ namespace ITPlanSolution
                 anObject.GraphicObject = graph;
                 graph.Header = Tr.TranslateMM(anObject.Control.View.ViewDef.Caption);
                 graph.Horizontal = true;
-                graph.BarSeriesPlacement = AlfaBarchartGraphics.BarSeriesPlacementType.beside;
+                graph.BarSeriesPlacement = AlfaBarchartGraphics.BarSeriesPlacementType.Beside;
                 graph.XAxisName = SolTr.Translate("Count");
 
                 AlfaStrArray names = new AlfaStrArray();

@@ -184,7 +184,7 @@ namespace ITPlanSolution
                     anObject.GraphicObject = chart;
                     chart.Header = Tr.TranslateMM(anObject.Control.View.ViewDef.Caption);
                     chart.Horizontal = false;
-                    chart.BarSeriesPlacement = AlfaBarchartGraphics.BarSeriesPlacementType.OnTop;
+                    chart.BarSeriesPlacement = AlfaBarchartGraphics.BarSeriesPlacementType.Stacked;
                     chart.WriteValues = true;
                     // Cumulative values with on-top placement stack Opex and Capex in one bar per
                     // year.

@@ -68,7 +68,7 @@ namespace ITPlanSolution
 				anObject.GraphicObject = barchartGraphics;
 				barchartGraphics.Header = Tr.TranslateMM(anObject.Control.View.ViewDef.Caption);
 				barchartGraphics.Horizontal = true;
-				barchartGraphics.BarSeriesPlacement = AlfaBarchartGraphics.BarSeriesPlacementType.Independent;
+				barchartGraphics.BarSeriesPlacement = AlfaBarchartGraphics.BarSeriesPlacementType.Beside;
 
 				string xAxisLabel = SolTr.Translate("Operating Costs for {0} {1}/{2}");
 				

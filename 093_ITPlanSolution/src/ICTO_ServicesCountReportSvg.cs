@@ -35,7 +35,7 @@ namespace ITPlanSolution
 				anObject.GraphicObject = barchartGraphics;
 				barchartGraphics.Header = Tr.TranslateMM(anObject.Control.View.ViewDef.Caption);
 				barchartGraphics.Horizontal = true;
-				barchartGraphics.BarSeriesPlacement = AlfaBarchartGraphics.BarSeriesPlacementType.Independent;
+				barchartGraphics.BarSeriesPlacement = AlfaBarchartGraphics.BarSeriesPlacementType.Beside;
 				
 				barchartGraphics.XAxisName = SolTr.Translate("Count");
 

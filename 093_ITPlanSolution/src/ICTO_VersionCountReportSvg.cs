@@ -44,7 +44,7 @@ namespace ITPlanSolution
                 graphic.Header = Tr.TranslateMM(anObject.Control.View.ViewDef.Caption);
 
                 graphic.Horizontal = true;
-                graphic.BarSeriesPlacement = AlfaBarchartGraphics.BarSeriesPlacementType.Side;
+                graphic.BarSeriesPlacement = AlfaBarchartGraphics.BarSeriesPlacementType.Beside;
 
                 graphic.XAxisName = SolTr.Translate("Count");
                 

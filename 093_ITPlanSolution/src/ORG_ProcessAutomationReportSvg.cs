@@ -54,7 +54,7 @@ namespace ITPlanSolution
                 anObject.GraphicObject = chart;
                 chart.Header = Tr.TranslateMM(anObject.Control.View.ViewDef.Caption);
                 chart.Horizontal = true;
-                chart.BarSeriesPlacement = AlfaBarchartGraphics.BarSeriesPlacementType.PushedTogether;
+                chart.BarSeriesPlacement = AlfaBarchartGraphics.BarSeriesPlacementType.Beside;
                 chart.XAxisName = SolTr.Translate("%");
 
                 AlfaStrArray labels = new AlfaStrArray();

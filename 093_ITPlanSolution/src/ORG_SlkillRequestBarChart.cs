@@ -167,7 +167,7 @@ namespace ITPlanSolution
 
         AlfaBarchartGraphics gr = chart.CreateGraphicObject();
         gr.Horizontal = true;
-        gr.BarSeriesPlacement = AlfaBarchartGraphics.BarSeriesPlacementType.BESIDE;
+        gr.BarSeriesPlacement = AlfaBarchartGraphics.BarSeriesPlacementType.Beside;
         gr.XAxisName = SolTr.Translate("Count");       
         anObject.GraphicObject = gr;
       }

@@ -92,7 +92,7 @@ namespace ITPlanSolution
                 }
 
                 graphics.Horizontal = false;
-                graphics.BarSeriesPlacement = AlfaBarchartGraphics.BarSeriesPlacementType.Grouped;
+                graphics.BarSeriesPlacement = AlfaBarchartGraphics.BarSeriesPlacementType.Beside;
                 
                 graphics.Header = Cntx.GetStrValue(mr, "Name");
                 graphics.XAxisName = SolTr.Translate("Time");

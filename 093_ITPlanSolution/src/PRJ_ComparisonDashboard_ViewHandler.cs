@@ -708,7 +708,7 @@ namespace ITPlanSolution
 			graph.YAxisName = SolTr.Translate("Costs ") + aCurrency.Symbol;
 			
 			graph.Horizontal = false;
-			graph.BarSeriesPlacement = AlfaBarchartGraphics.BarSeriesPlacementType.STACK;
+			graph.BarSeriesPlacement = AlfaBarchartGraphics.BarSeriesPlacementType.Stacked;
 			
 			graph.WriteValues = true;
 			graph.CumulativeValues = true;

@@ -321,7 +321,7 @@ WHERE (/*INDTIMESERIES.A_GROUP = N'{1}' AND*/ INDTIMESERIES.VISIBLE = 1) ", objS
                 }
 
                 bargs.Horizontal = false;
-                bargs.BarSeriesPlacement = AlfaBarchartGraphics.BarSeriesPlacementType.Grouped;
+                bargs.BarSeriesPlacement = AlfaBarchartGraphics.BarSeriesPlacementType.Beside;
                 bargs.Header = Cntx.GetStrValue(anObject.BaseReference, "Name", true) + ": " + Cntx.GetStrValue(objref, "Name", true);
                 bargs.XAxisName = SolTr.Translate("Years");
                 bargs.YAxisName = Cntx.GetStrValue(objref, "Unit", true);

@@ -108,7 +108,7 @@ namespace ITPlanSolution
                 }
 
                 graphic.Horizontal = false;
-                graphic.BarSeriesPlacement = AlfaBarchartGraphics.BarSeriesPlacementType.Unstacked;
+                graphic.BarSeriesPlacement = AlfaBarchartGraphics.BarSeriesPlacementType.Beside;
 
                 graphic.Header = "Number of owned applications";
                 graphic.XAxisName = "ICT Objects";

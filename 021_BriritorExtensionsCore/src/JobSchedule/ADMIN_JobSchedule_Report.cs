@@ -239,7 +239,7 @@ namespace Briritor.Extensions.Core.JobSchedule {
 					ShowTooltip = true, //show tooltip.
 					SelectionEnabled = true,
 					Horizontal = true,
-					BarSeriesPlacement = AlfaBarchartGraphics.BarSeriesPlacementType.Parallel,
+					BarSeriesPlacement = AlfaBarchartGraphics.BarSeriesPlacementType.Beside,
 					WriteValues = true,
 					CumulativeValues = true,
 					XAxisName = "Date Time",
