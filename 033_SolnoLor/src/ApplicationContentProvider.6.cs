@@ -234,11 +234,11 @@ namespace SolnoLor
                             break;
 
                         case "HomeToSplach":
-                            GoHome(AlfaPresentationApp.HomePageSource.SourceType.Splash);
+                            GoHome(AlfaPresentationApp.HomePageSource.SourceType.SplashScreen);
                             break;
 
                         case "HomeToGV":
-                            GoHome(AlfaPresentationApp.HomePageSource.SourceType.GVBrowser);
+                            GoHome(AlfaPresentationApp.HomePageSource.SourceType.StartGuideView);
                             break;
                         
                         case "HomeToGP":
@@ -246,7 +246,7 @@ namespace SolnoLor
                             break;
 
                         case "HomeToDash":
-                            GoHome(AlfaPresentationApp.HomePageSource.SourceType.Dash);
+                            GoHome(AlfaPresentationApp.HomePageSource.SourceType.StartDashboard);
                             break;
 
                         // An empty message is passed, unlike the forced logout after too many
@@ -393,7 +393,7 @@ namespace SolnoLor
         /// Mobile clients and external-bookmark sessions always go to their own target, and the
         /// chosen home source is ignored for them.
         /// </summary>
-        private void GoHome(AlfaPresentationApp.HomePageSource.SourceType hs = AlfaPresentationApp.HomePageSource.SourceType.Home)
+        private void GoHome(AlfaPresentationApp.HomePageSource.SourceType hs = AlfaPresentationApp.HomePageSource.SourceType.Default)
         {
 			if (App.AppClientType == AppClientType.Mobile)
             {
@@ -407,7 +407,7 @@ namespace SolnoLor
             }
             else
             {
-                if (hs != AlfaPresentationApp.HomePageSource.SourceType.Home)
+                if (hs != AlfaPresentationApp.HomePageSource.SourceType.Default)
                 {
                     // A non-default home source is saved before navigating, so it stays in effect
                     // for later visits.
@@ -416,7 +416,7 @@ namespace SolnoLor
                 string hspar = "";
                 // Home and GPBrowser add no query parameter. Every other source is named in
                 // home_source.
-                if (hs != AlfaPresentationApp.HomePageSource.SourceType.Home && hs != AlfaPresentationApp.HomePageSource.SourceType.GPBrowser)
+                if (hs != AlfaPresentationApp.HomePageSource.SourceType.Default && hs != AlfaPresentationApp.HomePageSource.SourceType.GPBrowser)
                     hspar = "&home_source=" + hs.ToString();
                 AddContentObject(null, null, "document.location.href = \"" + "Home.aspx" + "?nc=" + System.DateTime.Now.Ticks + hspar + "\";");
             }

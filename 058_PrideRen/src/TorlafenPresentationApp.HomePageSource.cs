@@ -24,13 +24,9 @@ public partial class AlfaPresentationApp
         public enum SourceType
         {
             Default = 0,
-            Home = Default,
             SplashScreen = 1,
-            Splash = SplashScreen,
             StartDashboard = 2,
-            Dash = StartDashboard,
             StartGuideView = 3,
-            GVBrowser = StartGuideView,
             GPBrowser = 4,
             ApplicationLogo = 5,
         }
