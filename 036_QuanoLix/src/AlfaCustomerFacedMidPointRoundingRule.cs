@@ -10,6 +10,6 @@ namespace QuanoLix
         /// </summary>
         AwayFromZero = 0,
         ToEven = 1,
-        ToZero = 2,
+        ToZero = 2
     }
 }

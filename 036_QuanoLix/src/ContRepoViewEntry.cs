@@ -25,7 +25,6 @@ namespace QuanoLix
             Owner = 1,
             SharedAndOwned = 2,
             Shared = 3,
-
         }
 
         public ContRepoViewEntry()

@@ -63,7 +63,7 @@ namespace ITPlanSolution
             serie1.View = "View=GraphicView:ObjectAssignments";
 
             bmap.Horizontal = true;
-            bmap.BarSeriesPlacement = BarSeriesPlacementType.Horizontal;
+            bmap.BarSeriesPlacement = BarSeriesPlacementType.Beside;
             bmap.WriteValues = true;
             // With cumulative values the value tags show running totals, for example 1, 3 and 6
             // for the values 1, 2 and 3.

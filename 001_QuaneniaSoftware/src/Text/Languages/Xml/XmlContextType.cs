@@ -3,8 +3,7 @@ namespace QuaneniaSoftware.Text.Languages.Xml
 	/// <summary>Specifies where in XML text an <see cref="IXmlContext"/> stands.</summary>
 	/// <remarks>
 	/// The values from <see cref="StartTagName"/> to <see cref="StartTagOther"/> are the parts of a start tag and keep that order,
-	/// since callers test a start-tag context as a range. The short names are the same values under the names that the
-	/// completion and quick info providers use.
+	/// since callers test a start-tag context as a range.
 	/// </remarks>
 	public enum XmlContextType
 	{
@@ -25,11 +24,5 @@ namespace QuaneniaSoftware.Text.Languages.Xml
 
 		/// <summary>The name of an end tag.</summary>
 		EndTagName,
-
-
-
-
-
-
 	}
 }
