@@ -50,7 +50,7 @@ namespace EvlaVex
                 AlfaRunTimeEnv.ModelSource = modelSrc;
                 // DeveloperMode.None maps to Studio; every other mode maps to Expand.
                 // OpenModelSource uses the same mapping.
-                modelSrc.AlfaProduct = devMode == DeveloperMode.None ? AlfaProducts.Developer : AlfaProducts.ExpandWindows;
+                modelSrc.AlfaProduct = devMode == DeveloperMode.Developer ? AlfaProducts.Developer : AlfaProducts.ExpandWindows;
                 // GetService returns null when the accessor is not registered, so this line then
                 // throws.
                 modelSrc.ServiceProvider.GetService<IAdministrativeModelSourceAccessor>().AdministrativeModelSource = modelSrc;
@@ -270,7 +270,7 @@ namespace EvlaVex
 				{
 					AlfaDesignMenuItem item = (AlfaDesignMenuItem)mainMenu.Items[i];
 					if(item.BriritorDevelopmentOnly 
-						&& devMode != DeveloperMode.None) 
+						&& devMode != DeveloperMode.Developer) 
 					{
 						mainMenu.Items.RemoveAt(i);
 					}
@@ -286,14 +286,14 @@ namespace EvlaVex
 				if(standardToolBar.Items[i] is AlfaDesignToolButton)
 				{
 					if(((AlfaDesignToolButton)standardToolBar.Items[i]).BriritorDevelopmentOnly 
-						&& devMode != DeveloperMode.None) 
+						&& devMode != DeveloperMode.Developer) 
 					{
 						standardToolBar.Items.RemoveAt(i);
 					}
 				}
 				else if(standardToolBar.Items[i] is AlfaDesignMenuSeparator 
 					&& ((AlfaDesignMenuSeparator)standardToolBar.Items[i]).BriritorDevelopmentOnly 
-					&& devMode != DeveloperMode.None) 
+					&& devMode != DeveloperMode.Developer) 
 				{
 					standardToolBar.Items.RemoveAt(i);
 				}
@@ -311,7 +311,7 @@ namespace EvlaVex
 				{
 					AlfaDesignMenuItem item = (AlfaDesignMenuItem)anItem.DropDownItems[i];
 					if(item.BriritorDevelopmentOnly 
-						&& devMode != DeveloperMode.None) 
+						&& devMode != DeveloperMode.Developer) 
 					{  
 						anItem.DropDownItems.RemoveAt(i);
 					}
@@ -322,7 +322,7 @@ namespace EvlaVex
 				}
 				else if (anItem.DropDownItems[i] is AlfaDesignMenuSeparator 
 					&& ((AlfaDesignMenuSeparator)anItem.DropDownItems[i]).BriritorDevelopmentOnly 
-					&& devMode != DeveloperMode.None) 
+					&& devMode != DeveloperMode.Developer) 
 				{  
 					anItem.DropDownItems.RemoveAt(i);
 				}
@@ -492,7 +492,7 @@ namespace EvlaVex
 
             AlfaRunTimeEnv.InitAssemblyManager();
 
-			MS.AlfaProduct = (devMode == DeveloperMode.None) ? AlfaProducts.Developer : AlfaProducts.ExpandWindows;
+			MS.AlfaProduct = (devMode == DeveloperMode.Developer) ? AlfaProducts.Developer : AlfaProducts.ExpandWindows;
 			MS.ServiceProvider = serviceProvider;
 
 			try
@@ -505,7 +505,7 @@ namespace EvlaVex
 
 				// In DeveloperMode.None, the login skips the password check and is marked as
 				// developer.
-				if(devMode == DeveloperMode.None)
+				if(devMode == DeveloperMode.Developer)
 				{
 					loginInfo.IsCheckPassword = false;
 					loginInfo.IsDeveloper = true;
@@ -637,7 +637,7 @@ namespace EvlaVex
 
 			// The parser test toolbar is hidden in OnLoad and shown only after a successful
 			// Studio-mode login.
-			if (devMode == DeveloperMode.None)
+			if (devMode == DeveloperMode.Developer)
 			{
 				toolStripParserTest.Visible = true;
 				toolStripParserTest.Enabled = true;
@@ -676,7 +676,7 @@ namespace EvlaVex
 					MS.ServerAlias = null;
 				}
 
-				if(devMode == DeveloperMode.None)
+				if(devMode == DeveloperMode.Developer)
 				{
 					loginInfo.IsCheckPassword = false;
 					loginInfo.IsDeveloper = true;
@@ -730,7 +730,7 @@ namespace EvlaVex
 				// Only one indicator is shown, in priority order: MASTER prefix (Studio mode
 				// only), then tag, then configuration. StartsWith here is case- and
 				// culture-sensitive.
-				if(devMode == DeveloperMode.None && MS.Alias.Name.StartsWith("MASTER")) 
+				if(devMode == DeveloperMode.Developer && MS.Alias.Name.StartsWith("MASTER")) 
 				{
 					statusBar.SetDBInfo("MASTER", true);
 					return;

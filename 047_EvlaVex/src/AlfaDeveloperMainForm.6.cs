@@ -342,7 +342,7 @@ namespace EvlaVex
                 // The current user's credentials are reused only in meta-model mode with a
                 // logged-in user. Every other case reopens with a system-admin login for the same
                 // alias.
-                if (devMode == DeveloperMode.DevelopMetaModel && modelSource.User != null)
+                if (devMode == DeveloperMode.Developer && modelSource.User != null)
                 {
                     li = new AlfaLoginInfo(MS.Alias, MS.User.Name, password);
                 }
@@ -396,7 +396,7 @@ namespace EvlaVex
             {
                 // The mode switch is undone in the finally block, so the early returns after the
                 // file dialog or the warning also restore devMode.
-                MS.ExpandManager.Mode = DeveloperMode.DevelopMetaModel;
+                MS.ExpandManager.Mode = DeveloperMode.Developer;
 
                 Cursor.Current = Cursors.Default;
                 // Open design documents are cleared before the file dialog. Cancelling the dialog

@@ -234,7 +234,7 @@ namespace EvlaVex
 			// Needs a configured master alias and no pending expand changes. In Expand mode the
 			// alias must also permit access to the master database.
 			anItem.Enabled = _hasMetaModelMenuAccess && MS?.Alias != null && _isUnchanged && !string.IsNullOrWhiteSpace(MS.Alias.MasterAlias)
-				&& (devMode == DeveloperMode.None || MS.Alias.MasterDatabasePermitted);
+				&& (devMode == DeveloperMode.Developer || MS.Alias.MasterDatabasePermitted);
 		}
 
 		/// <summary>
@@ -246,9 +246,9 @@ namespace EvlaVex
 		/// DeveloperMode.None grants everything. In any other mode MS.User must be set, because its
 		/// permissions are read directly.
 		/// </summary>
-		private bool _hasManagerMenuAccess => devMode == DeveloperMode.None || MS.User.UserPermissions.HasExpandAccess(ExpandModule.Types.ManagersMenu);
-		private bool _hasMetaModelMenuAccess => devMode == DeveloperMode.None || MS.User.UserPermissions.HasExpandAccess(ExpandModule.Types.ClassDesigner);
-		private bool _hasGlobalMenuAccess => devMode == DeveloperMode.None || MS.User.UserPermissions.HasExpandAccess(ExpandModule.Types.ClassDesigner);
+		private bool _hasManagerMenuAccess => devMode == DeveloperMode.Developer || MS.User.UserPermissions.HasExpandAccess(ExpandModule.Types.ManagersMenu);
+		private bool _hasMetaModelMenuAccess => devMode == DeveloperMode.Developer || MS.User.UserPermissions.HasExpandAccess(ExpandModule.Types.ClassDesigner);
+		private bool _hasGlobalMenuAccess => devMode == DeveloperMode.Developer || MS.User.UserPermissions.HasExpandAccess(ExpandModule.Types.ClassDesigner);
 
         /// <summary>
         /// Root menus are always enabled so their submenus can be opened. Each entry decides its
@@ -335,7 +335,7 @@ namespace EvlaVex
 		{
             // Available only outside Expand mode, and only with no open database or with a
             // database whose full name has the given prefix.
-            anItem.Enabled = devMode == DeveloperMode.None && (MS == null || MS.DB == null || MS.Alias.DatabaseFullName.StartsWith(@"sqlhost01.example\ShowCase"));
+            anItem.Enabled = devMode == DeveloperMode.Developer && (MS == null || MS.DB == null || MS.Alias.DatabaseFullName.StartsWith(@"sqlhost01.example\ShowCase"));
         }
 
         private void OnUpdateStandardFromMasterRepo(object sender, EventArgs e)
@@ -487,7 +487,7 @@ namespace EvlaVex
 
                 aeMasterMs = AlfaModelSource.OpenMasterDatabase(aniAliasMaster, serviceProvider);
                 // The master model is read in DeveloperMode.None.
-                aeMasterMs.ExpandManager.Mode = DeveloperMode.None;
+                aeMasterMs.ExpandManager.Mode = DeveloperMode.Developer;
 
                 AlfaCore.AlfaMetaModelInfo anInfo2 = new AlfaMetaModelInfo(AlfaMetaModelInfo.Types.StandardAndConfig)
                 {

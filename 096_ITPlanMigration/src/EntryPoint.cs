@@ -111,7 +111,7 @@ public class EntryPoint : AlfaExecutable
         {
             // All migration steps run in production mode; the previous mode is restored in the
             // finally block.
-            ms.ExpandManager.Mode = DeveloperMode.ProductionMode;
+            ms.ExpandManager.Mode = DeveloperMode.Expand;
 
             mmUpdater = new ClassModel_Updater();
             // Each helper gets the same context before use; steps later call into these helpers,

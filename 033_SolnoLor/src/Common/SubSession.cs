@@ -340,7 +340,7 @@ namespace SolnoLor.Common
             if (appClientType == AppClientType.Expand)
             {
                 if (AlfaRunTimeEnv.License.HasDeveloper)
-                    currMs.CreateExpandManager(DeveloperMode.Design);
+                    currMs.CreateExpandManager(DeveloperMode.Developer);
                 else
                     currMs.CreateExpandManager(DeveloperMode.Expand);
             }
