@@ -87,7 +87,7 @@ namespace Briritor.Extensions.ApigeeInterface
             {
                 error = new ErrorState();
                 error.Message = APIExManager.GetExceptionMessage(e, AlfaExtensions.APIGEE);
-                error.Error = AppError.Critical;
+                error.Error = AppError.Error;
                 FileHelper.WriteLogs(error.Message, Cntx.LogWriter, QuanoLix.AlfaLogEntryType.ERROR, null);
             }
             return error;
@@ -1111,7 +1111,7 @@ namespace Briritor.Extensions.ApigeeInterface
             {
                 error = new ErrorState();
                 error.Message = APIExManager.GetExceptionMessage(e, AlfaExtensions.APIGEE);
-                error.Error = AppError.Critical;
+                error.Error = AppError.Error;
                 FileHelper.WriteLogs(error.Message, extLogWriter, AlfaLogEntryType.ERROR, null);
             }
 
@@ -1251,7 +1251,7 @@ namespace Briritor.Extensions.ApigeeInterface
             {
                 error = new ErrorState();
                 error.Message = APIExManager.GetExceptionMessage(e, AlfaExtensions.APIGEE);
-                error.Error = AppError.Critical;
+                error.Error = AppError.Error;
                 FileHelper.WriteLogs(error.Message, extLogWriter, AlfaLogEntryType.ERROR, null);
                 throw new AlfaSolutionException(error.Message);
             }

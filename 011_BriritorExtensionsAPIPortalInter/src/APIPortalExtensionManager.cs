@@ -209,7 +209,7 @@ namespace Briritor.Extensions.APIPortalInterface
 			{
 				errorState = new ErrorState();
 				errorState.Message = APIExManager.GetExceptionMessage(e, AlfaExtensions.APIP);
-				errorState.Error = AppError.FatalAppError;
+				errorState.Error = AppError.Error;
 				FileHelper.WriteLogs(errorState.Message, Cntx.LogWriter, AlfaLogEntryType.ERROR, null);
 			}
 
@@ -1146,7 +1146,7 @@ namespace Briritor.Extensions.APIPortalInterface
 	        {
 		        state = new ErrorState();
 		        state.Message = APIExManager.GetExceptionMessage(e, AlfaExtensions.APIP);
-		        state.Error = AppError.FatalAppError;
+		        state.Error = AppError.Error;
 		        FileHelper.WriteLogs(state.Message, extLogWriter, AlfaLogEntryType.ERROR, null);
 		        // The error is logged and then rethrown, so callers never receive the FatalError
 		        // state.
@@ -1470,7 +1470,7 @@ namespace Briritor.Extensions.APIPortalInterface
 	        {
 		        state = new ErrorState();
 		        state.Message = APIExManager.GetExceptionMessage(e, AlfaExtensions.APIP);
-		        state.Error = AppError.FatalAppError;
+		        state.Error = AppError.Error;
 		        FileHelper.WriteLogs(state.Message, extLogWriter, AlfaLogEntryType.ERROR);
 		        throw new AlfaSolutionException(state.Message);
 	        }

@@ -127,7 +127,7 @@ namespace Briritor.Extensions.Core
             {
                 // Any failure while loading leaves the view in a fatal error state rather than
                 // half initialised.
-                aView.ErrorState.Set(e, AppError.FatalAppError);
+                aView.ErrorState.Set(e, AppError.Error);
                 return;
             }
         }

@@ -33,7 +33,7 @@ namespace Briritor.Extensions.MPPIntegration
         #region Public Methods
         public override ErrorState PreprocessStartAssistant(ADIF_Scheme oCurrentAdifScheme)
         {
-            return new ErrorState() { Error = AppError.NoError };
+            return new ErrorState() { Error = AppError.None };
         }
 
         [AlfaMethod("EditorHandler", "OnEnterView")]

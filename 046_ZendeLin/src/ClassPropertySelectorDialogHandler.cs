@@ -29,7 +29,7 @@ namespace ZendeLin
          {
             // Any failure to read the dialog data is reported as fatal to the view rather than
             // thrown.
-            aView.ErrorState.Set(aEx, AppError.FatalAppError);
+            aView.ErrorState.Set(aEx, AppError.Error);
          }
       }
 
@@ -52,7 +52,7 @@ namespace ZendeLin
             }
             catch (System.Exception aEx)
             {
-               aView.ErrorState.Set(aEx, AppError.FatalAppError);
+               aView.ErrorState.Set(aEx, AppError.Error);
             }
          }
       }

@@ -34,7 +34,7 @@ namespace ZendeLin
          }
          catch (System.Exception ex)
          {
-            aView.ErrorState.Set(ex, AppError.FatalAppError);
+            aView.ErrorState.Set(ex, AppError.Error);
          }
       }
 
@@ -56,7 +56,7 @@ namespace ZendeLin
          }
          catch (System.Exception ex)
          {
-            aView.ErrorState.Set(ex, AppError.FatalAppError);
+            aView.ErrorState.Set(ex, AppError.Error);
          }
       }
 
@@ -79,7 +79,7 @@ namespace ZendeLin
          }
          catch (System.Exception ex)
          {
-            anObject.ErrorState.Set(ex, AppError.FatalAppError);
+            anObject.ErrorState.Set(ex, AppError.Error);
          }
       }
 

@@ -38,7 +38,7 @@ namespace ZendeLin
             }
             catch (Exception ex)
             {
-                aView.ErrorState.Set(ex, AppError.Ignore);
+                aView.ErrorState.Set(ex, AppError.Warning);
             }            
         }        
 
@@ -134,7 +134,7 @@ namespace ZendeLin
             }
             catch (Exception ex)
             {
-                aView.ErrorState.Set(ex, AppError.Ignore);
+                aView.ErrorState.Set(ex, AppError.Warning);
             }
         }
 
@@ -187,7 +187,7 @@ namespace ZendeLin
             }
             catch (Exception ex)
             {
-                aView.ErrorState.Set(ex, AppError.Ignore);
+                aView.ErrorState.Set(ex, AppError.Warning);
             }
         }
         /// <summary>
@@ -541,7 +541,7 @@ namespace ZendeLin
                 }
                 catch (Exception ex)
                 {
-                    aView.ErrorState.Set(ex, AppError.Ignore);
+                    aView.ErrorState.Set(ex, AppError.Warning);
                 }
             }            
         }

@@ -161,7 +161,7 @@ namespace ZendeLin
             }
             catch (Exception e)
             {
-                aView.ErrorState.Set(e, AppError.Severe);
+                aView.ErrorState.Set(e, AppError.Error);
             }
 
 
@@ -210,7 +210,7 @@ namespace ZendeLin
             }
             catch (Exception e)
             {
-                aView.ErrorState.Set(e, AppError.Severe);
+                aView.ErrorState.Set(e, AppError.Error);
             }
         }
 
@@ -234,7 +234,7 @@ namespace ZendeLin
             }
             catch (Exception e)
             {
-                aView.ErrorState.Set(e, AppError.Severe);
+                aView.ErrorState.Set(e, AppError.Error);
             }
         }
 
@@ -363,7 +363,7 @@ namespace ZendeLin
                 }
                 catch (Exception e)
                 {
-                    aView.ErrorState.Set(e, AppError.Severe);
+                    aView.ErrorState.Set(e, AppError.Error);
                 }
             }
 

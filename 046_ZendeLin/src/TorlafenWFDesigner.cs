@@ -454,7 +454,7 @@ namespace ZendeLin
 			}
 			catch (Exception e)
 			{
-				aView.ErrorState.Set(e, AppError.Severe);
+				aView.ErrorState.Set(e, AppError.Error);
 			}
 		}
 
@@ -475,7 +475,7 @@ namespace ZendeLin
 			}
 			catch (Exception e)
 			{
-				anObject.ErrorState.Set(e, AppError.Severe);
+				anObject.ErrorState.Set(e, AppError.Error);
 			}
 		}
 
@@ -500,7 +500,7 @@ namespace ZendeLin
 			}
 			catch (Exception e)
 			{
-				aView.ErrorState.Set(e, AppError.Severe);
+				aView.ErrorState.Set(e, AppError.Error);
 			}
 		}
 
@@ -529,7 +529,7 @@ namespace ZendeLin
 			}
 			catch (Exception e)
 			{
-				aView.ErrorState.Set(e, AppError.Severe);
+				aView.ErrorState.Set(e, AppError.Error);
 			}
 		}
 
@@ -555,7 +555,7 @@ namespace ZendeLin
 			}
 			catch (Exception e)
 			{
-				aView.ErrorState.Set(e, AppError.Severe);
+				aView.ErrorState.Set(e, AppError.Error);
 			}
 		}
 
@@ -599,7 +599,7 @@ namespace ZendeLin
 			}
 			catch (Exception e)
 			{
-				aView.ErrorState.Set(e, AppError.Severe);
+				aView.ErrorState.Set(e, AppError.Error);
 			}
 		}
 	}
@@ -621,7 +621,7 @@ namespace ZendeLin
 			}
 			catch (Exception e)
 			{
-				aView.ErrorState.Set(e, AppError.Severe);
+				aView.ErrorState.Set(e, AppError.Error);
 			}
 		}
 
@@ -647,7 +647,7 @@ namespace ZendeLin
 			}
 			catch (Exception e)
 			{
-				aView.ErrorState.Set(e, AppError.Severe);
+				aView.ErrorState.Set(e, AppError.Error);
 			}
 		}
 
@@ -682,7 +682,7 @@ namespace ZendeLin
 			}
 			catch (Exception e)
 			{
-				aView.ErrorState.Set(e, AppError.Severe);
+				aView.ErrorState.Set(e, AppError.Error);
 			}
 		}
 	}
@@ -705,7 +705,7 @@ namespace ZendeLin
 			}
 			catch (Exception e)
 			{
-				aView.ErrorState.Set(e, AppError.Severe);
+				aView.ErrorState.Set(e, AppError.Error);
 			}
 		}
 
@@ -747,7 +747,7 @@ namespace ZendeLin
 			}
 			catch (Exception e)
 			{
-				aView.ErrorState.Set(e, AppError.Severe);
+				aView.ErrorState.Set(e, AppError.Error);
 			}
 		}
 
@@ -774,7 +774,7 @@ namespace ZendeLin
 				}
 				catch (Exception e)
 				{
-					aView.ErrorState.Set(e, AppError.Severe);
+					aView.ErrorState.Set(e, AppError.Error);
 				}
 			}
 		}
@@ -812,7 +812,7 @@ namespace ZendeLin
             }
             catch (Exception e)
             {
-                aView.ErrorState.Set(e, AppError.Severe);
+                aView.ErrorState.Set(e, AppError.Error);
             }
         }
 

@@ -1310,8 +1310,8 @@ namespace TelbeVo {
 								// An error of the presentation object is copied to its view only
 								// if the view has none yet. Editing-not-available is not treated
 								// as a view error.
-								if (po.View.ErrorState.Error == AppError.NoError &&
-									po.ErrorState.Error != AppError.NoError &&
+								if (po.View.ErrorState.Error == AppError.None &&
+									po.ErrorState.Error != AppError.None &&
 									po.ErrorState.Error != AppError.Info) {
 									po.View.ErrorState.Error = po.ErrorState.Error;
 									po.View.ErrorState.Message = po.ErrorState.Message;

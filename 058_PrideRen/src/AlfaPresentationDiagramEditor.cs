@@ -529,7 +529,7 @@ namespace PrideRen
 					if (realException is ActionEnableException)
 						throw realException;
 
-					errorState.Set(realException, AppError.Alarm);
+					errorState.Set(realException, AppError.Error);
 				}
 
 				if (errorState.IsError)
@@ -539,7 +539,7 @@ namespace PrideRen
 				if (diagram.ErrorState.IsError)
 				{
 					if (diagram.ErrorState.Exception != null)
-						errorState.Set(diagram.ErrorState.Exception, AppError.Alarm);
+						errorState.Set(diagram.ErrorState.Exception, AppError.Error);
 					else
 						errorState.SetError(diagram.ErrorState.Message);
 					return false;

@@ -504,7 +504,7 @@ namespace PrideRen
 					}
 				catch (Exception e)
 					{
-					errorState.Set(e, AppError.Script);
+					errorState.Set(e, AppError.Error);
 					}
 				if (errorState.IsError)
 					return false;
@@ -532,7 +532,7 @@ namespace PrideRen
 					}
 				catch (Exception e)
 					{
-					errorState.Set(e, AppError.Script);
+					errorState.Set(e, AppError.Error);
 					}
 				finally
 					{
@@ -603,7 +603,7 @@ namespace PrideRen
 					}
 				catch (Exception e)
 					{
-					errorState.Set(e, AppError.Script);
+					errorState.Set(e, AppError.Error);
 					}
 				finally
 					{

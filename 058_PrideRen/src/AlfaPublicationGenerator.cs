@@ -653,7 +653,7 @@ namespace PrideRen
 
             try
             {
-                errorResult.Error = AppError.Accepted;
+                errorResult.Error = AppError.Ok;
                 errorResult.Message = string.Format(Tr.Translate("Publication {0} generated."), aPubName);
 
                 bool bSingleDocument = true;
@@ -774,7 +774,7 @@ namespace PrideRen
                         // Delete generated physical file
                         File.Delete(finalFilePath);
 
-                        errorResult.Error = AppError.Accepted;
+                        errorResult.Error = AppError.Ok;
                         errorResult.Message = Tr.Translate("Event processed.");
                     }
                 }
@@ -782,7 +782,7 @@ namespace PrideRen
                 {
                     LogHelper.WriteDebug(LogSubjects.Error, exc.Message);
 
-                    errorResult.Error = AppError.RuleError;
+                    errorResult.Error = AppError.Error;
                     errorResult.Message = String.Format(Tr.Translate("Error generating publication: '{0}'."), exc.Message);
 
                     // Delete generated physical file
@@ -795,7 +795,7 @@ namespace PrideRen
             }
             catch (Exception exc)
             {
-                errorResult.Error = AppError.RuleError;
+                errorResult.Error = AppError.Error;
                 errorResult.Message = String.Format(Tr.Translate("Error generating publication: '{0}'."), exc.Message);
             }
 

@@ -1560,7 +1560,7 @@ namespace PrideRen
 			}
 			catch (Exception ex)
 			{
-				ErrorState.Set(ex, AppError.SolutionError);
+				ErrorState.Set(ex, AppError.Error);
 			}
 		}
 

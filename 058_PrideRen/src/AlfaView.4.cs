@@ -499,7 +499,7 @@ namespace PrideRen
             }
             catch (Exception e)
             {
-                ErrorState.Set(e, AppError.AlfaApplicationError);
+                ErrorState.Set(e, AppError.Error);
             }
         }
 
@@ -570,7 +570,7 @@ namespace PrideRen
             }
             catch (Exception e)
             {
-                ErrorState.Set(e, AppError.AlfaApplicationError);
+                ErrorState.Set(e, AppError.Error);
 
                 return null;
             }
@@ -603,7 +603,7 @@ namespace PrideRen
             }
             catch (Exception e)
             {
-                ErrorState.Set(e, AppError.AlfaApplicationError);
+                ErrorState.Set(e, AppError.Error);
             }
         }
 
@@ -772,7 +772,7 @@ namespace PrideRen
             }
             catch (Exception e)
             {
-                ErrorState.Set(e, AppError.AlfaApplicationError);
+                ErrorState.Set(e, AppError.Error);
             }
         }
 
@@ -1049,10 +1049,10 @@ namespace PrideRen
             }
             catch (Exception e)
             {
-                ErrorState.Set(e, AppError.AlfaApplicationError);
+                ErrorState.Set(e, AppError.Error);
             }
 
-            if (ErrorState.Error == AppError.AlfaApplicationError)
+            if (ErrorState.Error == AppError.Error)
             {
                 tmpArray.Add(aControl);
             }

@@ -64,7 +64,7 @@ namespace PrideRen
 				catch (Exception ex)
 				{
 					// error in personalinfo: log only
-					ErrorState.Set(ex, AppError.Minimal);
+					ErrorState.Set(ex, AppError.Warning);
 				}
 			}
 			else if (aControl.SubType.Equals("Query"))
@@ -508,7 +508,7 @@ namespace PrideRen
 					}
 					catch (Exception ex)
 					{
-						ErrorState.Set(ex, AppError.Minimal);
+						ErrorState.Set(ex, AppError.Warning);
 					}
 					// The URL display style is set only when a link was produced, so a control
 					// without a link keeps its configured style.
@@ -794,7 +794,7 @@ namespace PrideRen
 			}
 			catch (System.Exception ex)
 			{
-				ErrorState.Set(ex, AppError.Minimal);
+				ErrorState.Set(ex, AppError.Warning);
 			}
 			return result;
 		}
@@ -818,7 +818,7 @@ namespace PrideRen
 			}
 			catch (System.Exception ex)
 			{
-				ErrorState.Set(ex, AppError.Minimal);
+				ErrorState.Set(ex, AppError.Warning);
 			}
 		}
 		private void GenerateLink(AlfaControl aControl, AlfaValueControlDef aDef, ArrayList views)

@@ -1046,7 +1046,7 @@ namespace PrideRen
 				// Any failure while initialising a control is recorded in errorState and reported
 				// through the return value instead of being thrown. Callers stop initialising the
 				// view when false comes back.
-				errorState.Set(ex, AppError.Undefined);
+				errorState.Set(ex, AppError.Error);
 				return false;
 			}
 

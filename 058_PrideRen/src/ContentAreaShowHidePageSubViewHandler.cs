@@ -170,7 +170,7 @@ namespace PrideRen
             }
             catch (Exception ex)
             {
-                aView.ErrorState.Set(ex, AppError.CONTENTAREA_ERROR);
+                aView.ErrorState.Set(ex, AppError.Error);
             }
 
             // Assumes the list control exists and carries a GenericListDef; otherwise the cast

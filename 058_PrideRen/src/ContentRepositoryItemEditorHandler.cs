@@ -418,7 +418,7 @@ $@"SELECT r.TOREF {sResName} FROM RELATIONS r WHERE r.PROPERTY = 'Persons' AND r
             }
             catch (Exception anException)
             {
-                aView.ErrorState.Set(anException, AppError.SolutionError);
+                aView.ErrorState.Set(anException, AppError.Error);
             }
         }
 
@@ -477,7 +477,7 @@ $@"SELECT r.TOREF {sResName} FROM RELATIONS r WHERE r.PROPERTY = 'Persons' AND r
             }
             catch (Exception anException)
             {
-                anObject.ErrorState.Set(anException, AppError.SolutionError);
+                anObject.ErrorState.Set(anException, AppError.Error);
             }
         }
 
@@ -518,7 +518,7 @@ $@"SELECT r.TOREF {sResName} FROM RELATIONS r WHERE r.PROPERTY = 'Persons' AND r
             }
             catch (Exception anException)
             {
-                anObject.ErrorState.Set(anException, AppError.SolutionError);
+                anObject.ErrorState.Set(anException, AppError.Error);
             }
         }
     }

@@ -77,7 +77,7 @@ namespace PrideRen
                 }
             anObject.Diagram = vDiagram;
             }
-        catch (Exception vE) { anObject.ErrorState.Set(vE, AppError.UnexpectedErrorInfo); }
+        catch (Exception vE) { anObject.ErrorState.Set(vE, AppError.Error); }
         }
    
       }

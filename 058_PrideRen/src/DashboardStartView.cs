@@ -61,7 +61,7 @@ namespace PrideRen
 			}
 			catch (Exception ex)
 			{
-				anObject.ErrorState.Set(ex, AppError.Severe);
+				anObject.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 

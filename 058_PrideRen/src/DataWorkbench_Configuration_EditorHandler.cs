@@ -280,7 +280,7 @@ namespace PrideRen
             }
             catch (Exception exception)
             {
-                aView.ErrorState.Set(exception, AppError.SystemException);
+                aView.ErrorState.Set(exception, AppError.Error);
             }
         }
         //====================================================================================
@@ -414,7 +414,7 @@ namespace PrideRen
             }
             catch (Exception exception)
             {
-                anObject.ErrorState.Set(exception, AppError.SystemException);
+                anObject.ErrorState.Set(exception, AppError.Error);
                 anObject.CaptionBarString = exception.Message;
             }
         }
@@ -657,7 +657,7 @@ namespace PrideRen
             }
             catch (Exception exception)
             {
-                aView.ErrorState.Set(exception, AppError.SystemException);
+                aView.ErrorState.Set(exception, AppError.Error);
             }
         }
 

@@ -59,7 +59,7 @@ namespace PrideRen
             }
             catch (Exception ex)
             {
-                aView.ErrorState.Set(ex, AppError.Currant);
+                aView.ErrorState.Set(ex, AppError.Error);
                 return;
             }
         }
@@ -228,7 +228,7 @@ namespace PrideRen
             }
             catch (Exception ex)
             {
-                aView.ErrorState.Set(ex, AppError.Currant);
+                aView.ErrorState.Set(ex, AppError.Error);
                 try
                 {
                     // A failure is passed on as a cancelled result, so the caller does not wait

@@ -50,7 +50,7 @@ namespace PrideRen
             }
             catch (Exception e)
             {
-                aView.ErrorState.Set(e, AppError.Message);
+                aView.ErrorState.Set(e, AppError.Info);
             }
         }
 
@@ -88,7 +88,7 @@ namespace PrideRen
             }
             catch (Exception e)
             {
-                anObject.ErrorState.Set(e, AppError.Message);
+                anObject.ErrorState.Set(e, AppError.Info);
                 anObject.CaptionBarString = e.Message;
             }
         }
@@ -142,7 +142,7 @@ namespace PrideRen
             }
             catch (Exception e)
             {
-                anObject.ErrorState.Set(e, AppError.Message);
+                anObject.ErrorState.Set(e, AppError.Info);
             }
         }
 
@@ -193,7 +193,7 @@ namespace PrideRen
             }
             catch (Exception e)
             {
-                aView.ErrorState.Set(e, AppError.Message);
+                aView.ErrorState.Set(e, AppError.Info);
             }
         }
         #endregion

@@ -258,7 +258,7 @@ namespace PrideRen
             }
             catch (Exception ex)
             {
-                ((AlfaView)aView).GetFirstDataSetPresentationObject().ErrorState.Set(ex, AppError.NONEXISTENTOBJECT);
+                ((AlfaView)aView).GetFirstDataSetPresentationObject().ErrorState.Set(ex, AppError.Error);
             }
         }
         /// <summary>

@@ -465,7 +465,7 @@ namespace PrideRen
             }
             catch (Exception e)
             {
-                ErrorState.Set(e, AppError.Attribute);
+                ErrorState.Set(e, AppError.Error);
             }
         }
 

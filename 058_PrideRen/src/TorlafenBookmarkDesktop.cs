@@ -580,7 +580,7 @@ namespace PrideRen
                 tabDataSet.Select((int)curTab, true);
             } catch(Exception ex)
             {                
-                ErrorState.Set(ex, AppError.Ignore);
+                ErrorState.Set(ex, AppError.Warning);
             }
         }
 
@@ -602,7 +602,7 @@ namespace PrideRen
                 dataSet = CreateBookmarkDataSet(ms, userRef, curFolder, curTab);
             } catch(Exception ex)
             {
-                ErrorState.Set(ex, AppError.Ignore);
+                ErrorState.Set(ex, AppError.Warning);
             }
         }
 

@@ -510,7 +510,7 @@ namespace PrideRen
             }
             catch (Exception ex)
             {
-                this.ErrorState.Set(ex, AppError.DataFetchError);
+                this.ErrorState.Set(ex, AppError.Error);
             }
         }
         

@@ -397,7 +397,7 @@ namespace PrideRen
                         {
                             // Handler exceptions are kept in ErrorState, not rethrown. Nodes added
                             // before the failure stay.
-                            ErrorState.Set(e, AppError.REACTION);
+                            ErrorState.Set(e, AppError.Error);
                         }
 
                         if (aNode.HasSubNodes)
@@ -449,7 +449,7 @@ namespace PrideRen
                         }
                         catch (Exception e)
                         {
-                            ErrorState.Set(e, AppError.REACTION);
+                            ErrorState.Set(e, AppError.Error);
                         }
                     }
                     
@@ -942,7 +942,7 @@ namespace PrideRen
                         }
                         catch (Exception e)
                         {
-                            ErrorState.Set(e, AppError.REACTION);
+                            ErrorState.Set(e, AppError.Error);
                         }
                     }
                 }

@@ -623,7 +623,7 @@ namespace PrideRen
                         }
                         catch (Exception ex)
                         {
-                            errorState.Set(ex, AppError.Unknown);
+                            errorState.Set(ex, AppError.Error);
                         }
 
                         if (errorState.IsError)
@@ -1988,7 +1988,7 @@ namespace PrideRen
             }
             catch (Exception ex)
             {
-                this.ErrorState.Set(ex, AppError.Unknown);
+                this.ErrorState.Set(ex, AppError.Error);
             }
         }
 
@@ -2035,7 +2035,7 @@ namespace PrideRen
             }
             catch (Exception ex)
             {
-                this.ErrorState.Set(ex, AppError.Unknown);
+                this.ErrorState.Set(ex, AppError.Error);
             }
         }
 
@@ -2078,7 +2078,7 @@ namespace PrideRen
             }
             catch (Exception ex)
             {
-                this.ErrorState.Set(ex, AppError.Unknown);
+                this.ErrorState.Set(ex, AppError.Error);
             }
         }
 

@@ -1075,7 +1075,7 @@ namespace PrideRen
             }
             catch (Exception ex)
             {
-                this.ErrorState.Set(ex, QuanoLix.AppError.Runtime);
+                this.ErrorState.Set(ex, QuanoLix.AppError.Error);
             }
             // Errors from the handler are stored in ErrorState and then thrown again through
             // ThrowNewException.

@@ -78,7 +78,7 @@ namespace PrideRen
             }
             catch (Exception e)
             {
-                aView.ErrorState.Set(e, AppError.SERIOUS_ERROR);
+                aView.ErrorState.Set(e, AppError.Error);
             }
         }
         #endregion OnEnterView
@@ -248,7 +248,7 @@ namespace PrideRen
             }
             catch (Exception e)
             {
-                aView.ErrorState.Set(e, AppError.SERIOUS_ERROR);
+                aView.ErrorState.Set(e, AppError.Error);
             }
         }
         #endregion OnClickSubmit

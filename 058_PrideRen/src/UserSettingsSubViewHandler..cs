@@ -192,7 +192,7 @@ namespace PrideRen
             }
             catch (Exception e)
             {
-                aView.ErrorState.Set(e, AppError.SERIOUS_ERROR);
+                aView.ErrorState.Set(e, AppError.Error);
             }
         }
 
@@ -286,7 +286,7 @@ namespace PrideRen
             }
             catch (Exception e)
             {
-                aView.ErrorState.Set(e, AppError.SERIOUS_ERROR);
+                aView.ErrorState.Set(e, AppError.Error);
             }
             return;
         }
@@ -304,7 +304,7 @@ namespace PrideRen
             }
             catch (Exception e)
             {
-                aView.ErrorState.Set(e, AppError.SERIOUS_ERROR);
+                aView.ErrorState.Set(e, AppError.Error);
             }
             return;
         }
@@ -341,7 +341,7 @@ namespace PrideRen
             }
             catch (Exception e)
             {
-                aView.ErrorState.Set(e, AppError.SERIOUS_ERROR);
+                aView.ErrorState.Set(e, AppError.Error);
             }
             return;
         }
@@ -565,7 +565,7 @@ namespace PrideRen
             }
             catch (Exception e)
             {
-                aView.ErrorState.Set(e, AppError.SERIOUS_ERROR);
+                aView.ErrorState.Set(e, AppError.Error);
             }
         }
         #endregion OnClickSubmit

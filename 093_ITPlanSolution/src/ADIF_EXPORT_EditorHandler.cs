@@ -47,7 +47,7 @@ namespace ITPlanSolution
 			}
 			catch ( Exception e )
 			{
-				aView.ErrorState.Set( e, AppError.FatalAppError );
+				aView.ErrorState.Set( e, AppError.Error );
 			}
 		}
 
@@ -114,7 +114,7 @@ namespace ITPlanSolution
 			}
 			catch ( Exception e )
 			{
-				aView.ErrorState.Set( e, AppError.FatalAppError );
+				aView.ErrorState.Set( e, AppError.Error );
 			}
 		}
 		#endregion
@@ -177,7 +177,7 @@ namespace ITPlanSolution
 			}
 			catch ( Exception e )
 			{
-				aView.ErrorState.Set( e, AppError.FatalAppError );
+				aView.ErrorState.Set( e, AppError.Error );
 			}
 		}
 		#endregion
@@ -233,7 +233,7 @@ namespace ITPlanSolution
 			}
 			catch ( Exception e )
 			{
-				aView.ErrorState.Set( e, AppError.FatalAppError );
+				aView.ErrorState.Set( e, AppError.Error );
 			}
 		}
 		#endregion
@@ -311,7 +311,7 @@ namespace ITPlanSolution
 			}
 			catch ( Exception e )
 			{
-				aView.ErrorState.Set( e, AppError.FatalAppError );
+				aView.ErrorState.Set( e, AppError.Error );
 			}
 		}
 		#endregion
@@ -337,7 +337,7 @@ namespace ITPlanSolution
 			}
 			catch ( Exception e )
 			{
-				aView.ErrorState.Set( e, AppError.FatalAppError );
+				aView.ErrorState.Set( e, AppError.Error );
 			}
 		}
 
@@ -403,7 +403,7 @@ namespace ITPlanSolution
 			}
 			catch ( Exception e )
 			{
-				aView.ErrorState.Set( e, AppError.FatalAppError );
+				aView.ErrorState.Set( e, AppError.Error );
 			}
 		}
 		#endregion
@@ -567,7 +567,7 @@ namespace ITPlanSolution
 			}
 			catch ( Exception e )
 			{
-				aView.ErrorState.Set( e, AppError.FatalAppError );
+				aView.ErrorState.Set( e, AppError.Error );
 			}
 		}
 		#endregion

@@ -660,7 +660,7 @@ namespace ITPlanSolution
             }
 			catch (Exception e_193)
 			{
-				anObject.ErrorState.Set( e_193 , AppError.Critical );
+				anObject.ErrorState.Set( e_193 , AppError.Error );
 			}
 		}
     

@@ -855,7 +855,7 @@ namespace ITPlanSolution
             {
                 // Any failure is reported as fatal on the presentation object rather than thrown.
                 // The cache is left as it was.
-                anObject.ErrorState.Set(ex, AppError.FatalAppError);
+                anObject.ErrorState.Set(ex, AppError.Error);
             }
         }
     }

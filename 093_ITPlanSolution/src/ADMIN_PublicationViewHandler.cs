@@ -48,7 +48,7 @@ namespace ITPlanSolution
             }
             catch (Exception aErr)
             {
-                aView.ErrorState.Set(aErr, AppError.FatalAppError);
+                aView.ErrorState.Set(aErr, AppError.Error);
             }
         }
 

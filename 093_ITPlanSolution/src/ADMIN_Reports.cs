@@ -316,7 +316,7 @@ namespace ITPlanSolution
       }
       catch (Exception ex)
       {
-        anObject.ErrorState.Set(ex, AppError.SolutionError);
+        anObject.ErrorState.Set(ex, AppError.Error);
       }
     }
 
@@ -356,7 +356,7 @@ namespace ITPlanSolution
       }
       catch (Exception ex)
       {
-        anObject.ErrorState.Set(ex, AppError.SolutionError);
+        anObject.ErrorState.Set(ex, AppError.Error);
       }
     }
 
@@ -611,7 +611,7 @@ namespace ITPlanSolution
       }
       catch (Exception ex)
       {
-        anObject.ErrorState.Set(ex, AppError.SolutionError);
+        anObject.ErrorState.Set(ex, AppError.Error);
       }
     }
   }

@@ -522,7 +522,7 @@ namespace ITPlanSolution
       {
         // Any failure while loading is reported as a fatal error on the presentation object rather
         // than thrown.
-        anObject.ErrorState.Set(e, AppError.FatalAppError);
+        anObject.ErrorState.Set(e, AppError.Error);
       }
     }
 
@@ -603,7 +603,7 @@ namespace ITPlanSolution
       }
       catch (Exception e)
       {
-        anObject.ErrorState.Set(e, AppError.FatalAppError);
+        anObject.ErrorState.Set(e, AppError.Error);
       }
     }
 

@@ -34,7 +34,7 @@ namespace ITPlanSolution
 
 				SetControlData(v.Datum.ToString(), aCtrl, parent);
 			} catch (Exception ex) {
-				aView.ErrorState.Set(ex, AppError.FatalAppError);
+				aView.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 

@@ -45,7 +45,7 @@ namespace ITPlanSolution
 				}
 				cmb.DataSet.Select(sel, true);
 			} catch (Exception ex) {
-				aView.ErrorState.Set(ex, AppError.FatalAppError);
+				aView.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 
@@ -59,7 +59,7 @@ namespace ITPlanSolution
 				AlfaValue v = cmb.DataSet.GetValue(cmb.DataSet.SelectedIndexes[0], "UseCase");
 				Cntx.PutValue(aView.BaseReference, "UseCase", v.ToString());
 			} catch (Exception ex) {
-				aView.ErrorState.Set(ex, AppError.FatalAppError);
+				aView.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 	}

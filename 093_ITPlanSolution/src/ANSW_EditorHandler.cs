@@ -25,7 +25,7 @@ namespace ITPlanSolution
 			try {
 				QuestionnaireIndicatorManager.UpdateAnswerSortNumber(Cntx, aView.BaseReference);
 			} catch (Exception ex) {
-				aView.ErrorState.Set(ex, AppError.FatalAppError);
+				aView.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 	}

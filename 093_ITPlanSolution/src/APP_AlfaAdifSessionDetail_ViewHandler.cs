@@ -53,7 +53,7 @@ namespace ITPlanSolution
             }
             catch (Exception aErr)
             {
-                anObject.ErrorState.Set(aErr, AppError.FatalAppError);
+                anObject.ErrorState.Set(aErr, AppError.Error);
             }
         }
     }

@@ -55,7 +55,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                aView.ErrorState.Set(e, AppError.Critical);
+                aView.ErrorState.Set(e, AppError.Error);
             }
         }
 
@@ -69,7 +69,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                aView.ErrorState.Set(e, AppError.Critical);
+                aView.ErrorState.Set(e, AppError.Error);
             }
         }
 
@@ -134,7 +134,7 @@ namespace ITPlanSolution
 				}
 				catch (Exception e)
 				{
-					aView.ErrorState.Set( e, AppError.Critical);
+					aView.ErrorState.Set( e, AppError.Error);
 				}
             }
         }
@@ -164,7 +164,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                anObject.ErrorState.Set(e, AppError.Critical);
+                anObject.ErrorState.Set(e, AppError.Error);
             }
         }
 
@@ -274,7 +274,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                anObj.ErrorState.Set(e, AppError.Critical);
+                anObj.ErrorState.Set(e, AppError.Error);
             }
         }
 
@@ -327,7 +327,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                anObj.ErrorState.Set(e, AppError.Critical);
+                anObj.ErrorState.Set(e, AppError.Error);
             }
         }
 

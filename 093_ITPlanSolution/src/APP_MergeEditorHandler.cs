@@ -180,7 +180,7 @@ public class APP_MergeEditorHandler : AlfaExecutable
 			CreatePropertiesDataSet();
         }
 		catch (Exception E) {
-			aView.ErrorState.Set(E, AppError.FatalAppError);
+			aView.ErrorState.Set(E, AppError.Error);
 		}
 	}
 
@@ -195,7 +195,7 @@ public class APP_MergeEditorHandler : AlfaExecutable
 			anObject.DataSet = dsIF;
         }
 		catch (Exception E) {
-			anObject.ErrorState.Set(E, AppError.FatalAppError);
+			anObject.ErrorState.Set(E, AppError.Error);
 			anObject.CaptionBarString = E.Message;
 		}
 	}
@@ -208,7 +208,7 @@ public class APP_MergeEditorHandler : AlfaExecutable
 			anObject.DataSet = dsBS;
         }
 		catch (Exception E) {
-			anObject.ErrorState.Set(E, AppError.FatalAppError);
+			anObject.ErrorState.Set(E, AppError.Error);
 			anObject.CaptionBarString = E.Message;
 		}
 	}
@@ -221,7 +221,7 @@ public class APP_MergeEditorHandler : AlfaExecutable
 			anObject.DataSet = dsBServ;
         }
 		catch (Exception E) {
-			anObject.ErrorState.Set(E, AppError.FatalAppError);
+			anObject.ErrorState.Set(E, AppError.Error);
 			anObject.CaptionBarString = E.Message;
 		}
 	}
@@ -234,7 +234,7 @@ public class APP_MergeEditorHandler : AlfaExecutable
 			anObject.DataSet = dsComp;
         }
 		catch(Exception E) {
-			anObject.ErrorState.Set(E, AppError.FatalAppError);
+			anObject.ErrorState.Set(E, AppError.Error);
 			anObject.CaptionBarString = E.Message;
 		}
 	}
@@ -247,7 +247,7 @@ public class APP_MergeEditorHandler : AlfaExecutable
 			anObject.DataSet = dsData;
         }
 		catch (Exception E) {
-			anObject.ErrorState.Set(E, AppError.FatalAppError);
+			anObject.ErrorState.Set(E, AppError.Error);
 			anObject.CaptionBarString = E.Message;
 		}
 	}
@@ -259,7 +259,7 @@ public class APP_MergeEditorHandler : AlfaExecutable
 			anObject.DataSet = dsVariants;
         }
 		catch (Exception E) {
-			anObject.ErrorState.Set(E, AppError.FatalAppError);
+			anObject.ErrorState.Set(E, AppError.Error);
 			anObject.CaptionBarString = E.Message;
 		}
 	}
@@ -271,7 +271,7 @@ public class APP_MergeEditorHandler : AlfaExecutable
 			anObject.DataSet = dsProps;
         }
 		catch (Exception E) {
-			anObject.ErrorState.Set(E, AppError.FatalAppError);
+			anObject.ErrorState.Set(E, AppError.Error);
 			anObject.CaptionBarString = E.Message;
 		}
 	}
@@ -323,7 +323,7 @@ public class APP_MergeEditorHandler : AlfaExecutable
 			ClearRunTimeSettings(aView);
         }
 		catch (Exception E) {
-			aView.ErrorState.Set(E, AppError.FatalAppError);
+			aView.ErrorState.Set(E, AppError.Error);
 		}
 	}
 
@@ -339,7 +339,7 @@ public class APP_MergeEditorHandler : AlfaExecutable
 			}
         }
 		catch (Exception E) {
-			aView.ErrorState.Set(E, AppError.FatalAppError);
+			aView.ErrorState.Set(E, AppError.Error);
 		}
 	}
 
@@ -354,7 +354,7 @@ public class APP_MergeEditorHandler : AlfaExecutable
 			}
         }
 		catch (Exception E) {
-			aView.ErrorState.Set(E, AppError.FatalAppError);
+			aView.ErrorState.Set(E, AppError.Error);
 		}
 	}
 
@@ -369,7 +369,7 @@ public class APP_MergeEditorHandler : AlfaExecutable
 			}
         }
 		catch (Exception E) {
-			aView.ErrorState.Set(E, AppError.FatalAppError);
+			aView.ErrorState.Set(E, AppError.Error);
 		}
 	}
 
@@ -385,7 +385,7 @@ public class APP_MergeEditorHandler : AlfaExecutable
 			}
         }
 		catch (Exception E) {
-			aView.ErrorState.Set(E, AppError.FatalAppError);
+			aView.ErrorState.Set(E, AppError.Error);
 		}
 	}
 
@@ -401,7 +401,7 @@ public class APP_MergeEditorHandler : AlfaExecutable
 			}
         }
 		catch (Exception E) {
-			aView.ErrorState.Set(E, AppError.FatalAppError);
+			aView.ErrorState.Set(E, AppError.Error);
 		}
 	}
 
@@ -416,7 +416,7 @@ public class APP_MergeEditorHandler : AlfaExecutable
 			}
         }
 		catch (Exception E) {
-			aView.ErrorState.Set(E, AppError.FatalAppError);
+			aView.ErrorState.Set(E, AppError.Error);
 		}
 	}
 
@@ -532,7 +532,7 @@ public class APP_MergeEditorHandler : AlfaExecutable
 			DemandManager.MergeDemandArch(Cntx, baseInst.Reference, new AlfaRefArray(fromInst.Reference));
         }
 		catch(Exception E) {
-			aView.ErrorState.Set(E, AppError.FatalAppError);
+			aView.ErrorState.Set(E, AppError.Error);
 		}
 	}
 

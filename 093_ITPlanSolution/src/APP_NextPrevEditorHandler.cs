@@ -52,7 +52,7 @@ public class APP_NextPrevEditorHandler : AlfaExecutable
         }
         catch (Exception E)
         {
-            aView.ErrorState.Set(E, AppError.FatalAppError);
+            aView.ErrorState.Set(E, AppError.Error);
         }
     }
 
@@ -112,7 +112,7 @@ public class APP_NextPrevEditorHandler : AlfaExecutable
         }
         catch (Exception E)
         {
-            aView.ErrorState.Set(E, AppError.FatalAppError);
+            aView.ErrorState.Set(E, AppError.Error);
         }
     }
 
@@ -132,7 +132,7 @@ public class APP_NextPrevEditorHandler : AlfaExecutable
         }
         catch (Exception E)
         {
-            aView.ErrorState.Set(E, AppError.FatalAppError);
+            aView.ErrorState.Set(E, AppError.Error);
         }
     }
 
@@ -153,7 +153,7 @@ public class APP_NextPrevEditorHandler : AlfaExecutable
 			}
         }
 		catch (Exception E) {
-			aView.ErrorState.Set(E, AppError.FatalAppError);
+			aView.ErrorState.Set(E, AppError.Error);
 		}
 	}
 

@@ -169,7 +169,7 @@ ORDER BY APP.NAME, APP.VERSION, COMP.NAME, COMP.VERSION";
             }
             catch (Exception aErr)
             {
-                aMatrix.ErrorState.Set(aErr, AppError.FatalAppError);
+                aMatrix.ErrorState.Set(aErr, AppError.Error);
             }
         }
 

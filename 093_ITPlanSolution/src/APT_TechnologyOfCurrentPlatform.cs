@@ -391,7 +391,7 @@ namespace ITPlanSolution
          }
          catch (Exception e)
          {
-            anObject.ErrorState.Set(e, AppError.FatalAppError);
+            anObject.ErrorState.Set(e, AppError.Error);
          }
       }
    }
@@ -432,7 +432,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-               anObject.ErrorState.Set(e, AppError.FatalAppError);
+               anObject.ErrorState.Set(e, AppError.Error);
             }
          }
       }
@@ -541,7 +541,7 @@ namespace ITPlanSolution
          }
          catch (Exception e)
          {
-            anObject.ErrorState.Set(e, AppError.FatalAppError);
+            anObject.ErrorState.Set(e, AppError.Error);
          }
       }
 
@@ -583,7 +583,7 @@ namespace ITPlanSolution
          }
          catch (Exception e)
          {
-            anObject.ErrorState.Set(e, AppError.FatalAppError);
+            anObject.ErrorState.Set(e, AppError.Error);
          }
       }
 
@@ -621,7 +621,7 @@ namespace ITPlanSolution
          }
          catch (Exception e)
          {
-            anObject.ErrorState.Set(e, AppError.FatalAppError);
+            anObject.ErrorState.Set(e, AppError.Error);
          }
       }
 
@@ -697,7 +697,7 @@ namespace ITPlanSolution
          }
          catch (Exception e)
          {
-            anObject.ErrorState.Set(e, AppError.FatalAppError);
+            anObject.ErrorState.Set(e, AppError.Error);
          }
       }
 

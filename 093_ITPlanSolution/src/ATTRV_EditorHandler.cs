@@ -48,7 +48,7 @@ namespace ITPlanSolution
          }
          catch (System.Exception err)
          {
-            aView.ErrorState.Set(err, AppError.FatalAppError);
+            aView.ErrorState.Set(err, AppError.Error);
          }
       }
 

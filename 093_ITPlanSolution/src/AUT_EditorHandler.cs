@@ -82,7 +82,7 @@ namespace ITPlanSolution
          }
          catch (System.Exception err)
          {
-            aView.ErrorState.Set(err, AppError.FatalAppError);
+            aView.ErrorState.Set(err, AppError.Error);
          }
       }
 
@@ -212,7 +212,7 @@ namespace ITPlanSolution
          }
          catch (System.Exception err)
          {
-            aView.ErrorState.Set(err, AppError.FatalAppError);
+            aView.ErrorState.Set(err, AppError.Error);
          }
       }
 
@@ -245,7 +245,7 @@ namespace ITPlanSolution
          }
          catch (System.Exception err)
          {
-            aView.ErrorState.Set(err, AppError.FatalAppError);
+            aView.ErrorState.Set(err, AppError.Error);
          }
       }
    }

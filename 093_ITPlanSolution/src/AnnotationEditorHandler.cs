@@ -63,7 +63,7 @@ namespace ITPlanSolution
 
 				SetNoteInfo(aView);
 			} catch (Exception ex) {
-				aView.ErrorState.Set(ex, AppError.FatalAppError);
+				aView.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 
@@ -73,7 +73,7 @@ namespace ITPlanSolution
 			try {
 				anObject.HtmlText = GetHtml();
 			} catch(Exception ex) {
-				anObject.ErrorState.Set(ex, AppError.FatalAppError);
+				anObject.ErrorState.Set(ex, AppError.Error);
 				anObject.CaptionBarString = ex.Message;
 			}
 		}
@@ -84,7 +84,7 @@ namespace ITPlanSolution
 			try {
 				anObject.HtmlText = GetHeaderHtml();
 			} catch(Exception ex) {
-				anObject.ErrorState.Set(ex, AppError.FatalAppError);
+				anObject.ErrorState.Set(ex, AppError.Error);
 				anObject.CaptionBarString = ex.Message;
 			}
 		}

@@ -36,7 +36,7 @@ namespace ITPlanSolution
             }
             catch (Exception aErr)
             {
-                aView.ErrorState.Set(aErr, AppError.FatalAppError);
+                aView.ErrorState.Set(aErr, AppError.Error);
             }
         }
 
@@ -59,7 +59,7 @@ namespace ITPlanSolution
             }
             catch (Exception aErr)
             {
-                aView.ErrorState.Set(aErr, AppError.FatalAppError);
+                aView.ErrorState.Set(aErr, AppError.Error);
             }
         }
 
@@ -80,7 +80,7 @@ namespace ITPlanSolution
             }
             catch (Exception aErr)
             {
-                aView.ErrorState.Set(aErr, AppError.FatalAppError);
+                aView.ErrorState.Set(aErr, AppError.Error);
             }
         }
 

@@ -32,7 +32,7 @@ namespace ITPlanSolution
             }
             catch (Exception aErr)
             {
-                aView.ErrorState.Set(aErr, AppError.FatalAppError);
+                aView.ErrorState.Set(aErr, AppError.Error);
             }
         }
 
@@ -56,7 +56,7 @@ namespace ITPlanSolution
             }
             catch (Exception aErr)
             {
-                aView.ErrorState.Set(aErr, AppError.FatalAppError);
+                aView.ErrorState.Set(aErr, AppError.Error);
             }
         }
 

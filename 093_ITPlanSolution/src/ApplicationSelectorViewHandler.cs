@@ -43,7 +43,7 @@ namespace ITPlanSolution
             }
             catch (Exception aErr)
             {
-                aView.ErrorState.Set(aErr, AppError.FatalAppError);
+                aView.ErrorState.Set(aErr, AppError.Error);
             }
         }
 
@@ -63,7 +63,7 @@ namespace ITPlanSolution
             }
             catch (Exception aErr)
             {
-                aView.ErrorState.Set(aErr, AppError.FatalAppError);
+                aView.ErrorState.Set(aErr, AppError.Error);
             }
         }
 

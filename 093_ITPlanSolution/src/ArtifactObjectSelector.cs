@@ -109,7 +109,7 @@ namespace ITPlanSolution {
 				base.OnEnterView(aView);
 			}
 			catch (Exception e) {
-				aView.ErrorState.Set(e, AppError.Critical);
+				aView.ErrorState.Set(e, AppError.Error);
 			}
 		}
     }

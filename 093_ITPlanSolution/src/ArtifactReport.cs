@@ -71,7 +71,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception e)
 			{
-				anObject.ErrorState.Set(e, AppError.FatalAppError);
+				anObject.ErrorState.Set(e, AppError.Error);
 			}
 		}
 
@@ -116,7 +116,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception e)
 			{
-				anObject.ErrorState.Set(e, AppError.FatalAppError);
+				anObject.ErrorState.Set(e, AppError.Error);
 			}
 		}
 	}

@@ -89,7 +89,7 @@ namespace ITPlanSolution
          }
          catch (System.Exception err)
          {
-            aView.ErrorState.Set(err, AppError.FatalAppError);
+            aView.ErrorState.Set(err, AppError.Error);
          }
       }
 
@@ -108,7 +108,7 @@ namespace ITPlanSolution
          }
          catch (System.Exception err)
          {
-            anObject.ErrorState.Set(err, AppError.FatalAppError);
+            anObject.ErrorState.Set(err, AppError.Error);
          }
       }
 
@@ -136,7 +136,7 @@ namespace ITPlanSolution
          }
          catch (System.Exception err)
          {
-            anObject.ErrorState.Set(err, AppError.FatalAppError);
+            anObject.ErrorState.Set(err, AppError.Error);
          }
       }
 
@@ -180,7 +180,7 @@ namespace ITPlanSolution
          }
          catch (System.Exception err)
          {
-            anObject.ErrorState.Set(err, AppError.FatalAppError);
+            anObject.ErrorState.Set(err, AppError.Error);
          }
       }
 
@@ -257,7 +257,7 @@ namespace ITPlanSolution
          }
          catch (System.Exception err)
          {
-            anObject.ErrorState.Set(err, AppError.FatalAppError);
+            anObject.ErrorState.Set(err, AppError.Error);
          }
       }
 
@@ -276,7 +276,7 @@ namespace ITPlanSolution
             }
             catch (System.Exception err)
             {
-               aView.ErrorState.Set(err, AppError.FatalAppError);
+               aView.ErrorState.Set(err, AppError.Error);
             }
          }
       }

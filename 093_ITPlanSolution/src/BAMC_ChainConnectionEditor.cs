@@ -29,7 +29,7 @@ namespace ITPlanSolution
          }
          catch (System.Exception err)
          {
-            aView.ErrorState.Set(err, AppError.FatalAppError);
+            aView.ErrorState.Set(err, AppError.Error);
          }
       }
 
@@ -47,7 +47,7 @@ namespace ITPlanSolution
          }
          catch (System.Exception err)
          {
-            aView.ErrorState.Set(err, AppError.FatalAppError);
+            aView.ErrorState.Set(err, AppError.Error);
          }
       }
 
@@ -64,7 +64,7 @@ namespace ITPlanSolution
          }
          catch (System.Exception err)
          {
-            aView.ErrorState.Set(err, AppError.FatalAppError);
+            aView.ErrorState.Set(err, AppError.Error);
          }
       }
 
@@ -92,7 +92,7 @@ namespace ITPlanSolution
          }
          catch (System.Exception err)
          {
-            aView.ErrorState.Set(err, AppError.FatalAppError);
+            aView.ErrorState.Set(err, AppError.Error);
          }
       }
    }

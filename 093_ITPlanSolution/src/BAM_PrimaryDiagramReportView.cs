@@ -145,7 +145,7 @@ namespace ITPlanSolution
 			}
 			catch( Exception ex)
 			{
-				aView.ErrorState.Set( ex, AppError.FatalAppError);
+				aView.ErrorState.Set( ex, AppError.Error);
 			}
 		}
 
@@ -182,7 +182,7 @@ namespace ITPlanSolution
 				} catch {}
 			}
 			catch (Exception ex) {
-				aView.ErrorState.Set( ex, AppError.FatalAppError);
+				aView.ErrorState.Set( ex, AppError.Error);
 			}
 		}			
 
@@ -234,7 +234,7 @@ namespace ITPlanSolution
 				}
 			}
 			catch( Exception ex) {
-        anObject.ErrorState.Set( ex, AppError.FatalAppError);
+        anObject.ErrorState.Set( ex, AppError.Error);
 			}
 		}
 

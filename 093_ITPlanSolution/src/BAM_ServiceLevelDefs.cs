@@ -103,7 +103,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                anObject.ErrorState.Set(ex, AppError.SystemError);
+                anObject.ErrorState.Set(ex, AppError.Error);
             }
         }
 
@@ -155,7 +155,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                anObject.ErrorState.Set(ex, AppError.SystemError);
+                anObject.ErrorState.Set(ex, AppError.Error);
             }
         }
     }

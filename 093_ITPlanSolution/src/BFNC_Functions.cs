@@ -29,7 +29,7 @@ namespace ITPlanSolution
 			}	
 			catch( Exception e )
 			{
-				anObject.ErrorState.Set( e, AppError.RuntimeError );
+				anObject.ErrorState.Set( e, AppError.Error );
 			}
 		}
 
@@ -60,7 +60,7 @@ namespace ITPlanSolution
 			}	
 			catch( Exception e )
 			{
-				anObject.ErrorState.Set( e, AppError.RuntimeError );
+				anObject.ErrorState.Set( e, AppError.Error );
 			}
 		}
     }

@@ -100,7 +100,7 @@ namespace ITPlanSolution
 			}	
 			catch( Exception e )
 			{
-				anObject.ErrorState.Set( e, AppError.RuntimeError );
+				anObject.ErrorState.Set( e, AppError.Error );
 			}
 		}
 
@@ -114,7 +114,7 @@ namespace ITPlanSolution
 			}	
 			catch( Exception e )
 			{
-				anObject.ErrorState.Set( e, AppError.RuntimeError );
+				anObject.ErrorState.Set( e, AppError.Error );
 			}
 		}
     }

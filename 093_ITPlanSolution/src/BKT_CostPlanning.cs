@@ -361,7 +361,7 @@ namespace ITPlanSolution
             }
             catch (System.Exception exc)
             {
-                anObject.ErrorState.Set(exc, AppError.FatalAppError);
+                anObject.ErrorState.Set(exc, AppError.Error);
             }
         }
 

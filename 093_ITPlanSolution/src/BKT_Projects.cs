@@ -63,7 +63,7 @@ namespace ITPlanSolution
             }
             catch (System.Exception exc)
             {
-                anObject.ErrorState.Set(exc, AppError.FatalAppError);
+                anObject.ErrorState.Set(exc, AppError.Error);
             }
         }
         [AlfaMethod("PresentationObjectHandler", "OnAddInstance")]
@@ -117,7 +117,7 @@ namespace ITPlanSolution
             }
             catch (System.Exception exc)
             {
-                anObject.ErrorState.Set(exc, AppError.FatalAppError);
+                anObject.ErrorState.Set(exc, AppError.Error);
             }
         }
         [AlfaMethod("PresentationObjectHandler", "OnExecuteAction")]
@@ -162,7 +162,7 @@ namespace ITPlanSolution
             }
             catch (System.Exception exc)
             {
-                anObject.ErrorState.Set(exc, AppError.FatalAppError);
+                anObject.ErrorState.Set(exc, AppError.Error);
             }
         }
         [AlfaMethod("PresentationObjectHandler", "OnAfterEdit")]
@@ -186,7 +186,7 @@ namespace ITPlanSolution
             }
             catch (System.Exception exc)
             {
-                anObject.ErrorState.Set(exc, AppError.FatalAppError);
+                anObject.ErrorState.Set(exc, AppError.Error);
             }
         }
 

@@ -36,7 +36,7 @@ namespace ITPlanSolution
             }
             catch (System.Exception exc)
             {
-                anObject.ErrorState.Set(exc, AppError.FatalAppError);
+                anObject.ErrorState.Set(exc, AppError.Error);
             }
         }
         [AlfaMethod("PresentationObjectHandler", "OnAddInstance")]
@@ -57,7 +57,7 @@ namespace ITPlanSolution
             }
             catch (System.Exception exc)
             {
-                anObject.ErrorState.Set(exc, AppError.FatalAppError);
+                anObject.ErrorState.Set(exc, AppError.Error);
             }
         }
         [AlfaMethod("PresentationObjectHandler", "OnDetachInstance")]
@@ -71,7 +71,7 @@ namespace ITPlanSolution
             }
             catch (System.Exception exc)
             {
-                anObject.ErrorState.Set(exc, AppError.FatalAppError);
+                anObject.ErrorState.Set(exc, AppError.Error);
             }
         }
         [AlfaMethod("PresentationObjectHandler", "OnMoveItem")]
@@ -116,7 +116,7 @@ namespace ITPlanSolution
             }
             catch (System.Exception exc)
             {
-                anObject.ErrorState.Set(exc, AppError.FatalAppError);
+                anObject.ErrorState.Set(exc, AppError.Error);
             }
         }
         #endregion

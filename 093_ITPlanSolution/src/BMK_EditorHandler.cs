@@ -76,7 +76,7 @@ namespace ITPlanSolution
             }
             catch (Exception exc)
             {
-                aView.ErrorState.Set(exc, AppError.Severe);
+                aView.ErrorState.Set(exc, AppError.Error);
             }
         }
 
@@ -104,7 +104,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                aView.ErrorState.Set(ex, AppError.Severe);
+                aView.ErrorState.Set(ex, AppError.Error);
             }
         }
 
@@ -135,7 +135,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                aView.ErrorState.Set(ex, AppError.Severe);
+                aView.ErrorState.Set(ex, AppError.Error);
             }
         }
 
@@ -179,7 +179,7 @@ namespace ITPlanSolution
             }
             catch (Exception exc)
             {
-                aView.ErrorState.Set(exc, AppError.Severe);
+                aView.ErrorState.Set(exc, AppError.Error);
             }
         }
 

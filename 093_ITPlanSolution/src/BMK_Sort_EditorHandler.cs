@@ -30,7 +30,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                aView.ErrorState.Set(ex, AppError.Severe);
+                aView.ErrorState.Set(ex, AppError.Error);
             }
         }
 
@@ -46,7 +46,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                anObject.ErrorState.Set(ex, AppError.Severe);
+                anObject.ErrorState.Set(ex, AppError.Error);
                 anObject.CaptionBarString = ex.Message;
             }
         }
@@ -82,7 +82,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                anObject.ErrorState.Set(ex, AppError.Severe);
+                anObject.ErrorState.Set(ex, AppError.Error);
             }
         }
 
@@ -113,7 +113,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                aView.ErrorState.Set(ex, AppError.Severe);
+                aView.ErrorState.Set(ex, AppError.Error);
             }
         }
 

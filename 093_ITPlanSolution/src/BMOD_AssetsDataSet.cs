@@ -45,7 +45,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                anObject.ErrorState.Set(ex, AppError.SystemError);
+                anObject.ErrorState.Set(ex, AppError.Error);
             }
 
         }
@@ -64,7 +64,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                anObject.ErrorState.Set(ex, AppError.SystemError);
+                anObject.ErrorState.Set(ex, AppError.Error);
             }
         }
     }

@@ -126,7 +126,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                anObject.ErrorState.Set(ex, AppError.SystemError);
+                anObject.ErrorState.Set(ex, AppError.Error);
             }
         }
 
@@ -169,7 +169,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                anObject.ErrorState.Set(ex, AppError.SystemError);
+                anObject.ErrorState.Set(ex, AppError.Error);
             }
         }
 
@@ -184,7 +184,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                anObject.ErrorState.Set(ex, AppError.SystemError);
+                anObject.ErrorState.Set(ex, AppError.Error);
             }
         }
 

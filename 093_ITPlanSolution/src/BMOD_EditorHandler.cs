@@ -31,7 +31,7 @@ namespace ITPlanSolution
             }
             catch (Exception exc)
             {
-                aView.ErrorState.Set(exc, AppError.Severe);
+                aView.ErrorState.Set(exc, AppError.Error);
             }
         }
 
@@ -53,7 +53,7 @@ namespace ITPlanSolution
                 }
                 catch (Exception exc)
                 {
-                    aView.ErrorState.Set(exc, AppError.Severe);
+                    aView.ErrorState.Set(exc, AppError.Error);
                 }
             }
         }

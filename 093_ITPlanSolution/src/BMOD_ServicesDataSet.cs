@@ -77,7 +77,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                anObject.ErrorState.Set(ex, AppError.SystemError);
+                anObject.ErrorState.Set(ex, AppError.Error);
             }
 
         }
@@ -91,11 +91,11 @@ namespace ITPlanSolution
                 // module.
                 CreateServiceFromFunction(anInfo.Name, anObject.BaseReference, aSrcRef, anInfo.Reference);
                 // Clears any error left over from an earlier call once the service is built.
-                anObject.ErrorState.Error = AppError.NoError;
+                anObject.ErrorState.Error = AppError.None;
             }
             catch (Exception ex)
             {
-                anObject.ErrorState.Set(ex, AppError.SystemError);
+                anObject.ErrorState.Set(ex, AppError.Error);
             }
         }
 

@@ -108,7 +108,7 @@ namespace ITPlanSolution
 			}	
 			catch( Exception e )
 			{
-				anObject.ErrorState.Set( e, AppError.RuntimeError );
+				anObject.ErrorState.Set( e, AppError.Error );
             }
 		}
 
@@ -130,7 +130,7 @@ namespace ITPlanSolution
 			}
 			catch( Exception e )
 			{
-				anObject.ErrorState.Set( e, AppError.RuntimeError );
+				anObject.ErrorState.Set( e, AppError.Error );
 			}
 		}
 
@@ -149,7 +149,7 @@ namespace ITPlanSolution
 			}
 			catch( Exception e )
 			{
-				anObject.ErrorState.Set( e, AppError.RuntimeError );
+				anObject.ErrorState.Set( e, AppError.Error );
 			}			
 		}
 
@@ -163,7 +163,7 @@ namespace ITPlanSolution
 			}
 			catch( Exception e )
 			{
-				anObject.ErrorState.Set( e, AppError.RuntimeError );
+				anObject.ErrorState.Set( e, AppError.Error );
 			}
 		}
 
@@ -178,7 +178,7 @@ namespace ITPlanSolution
 			}
 			catch( Exception e )
 			{
-				anObject.ErrorState.Set( e, AppError.RuntimeError );
+				anObject.ErrorState.Set( e, AppError.Error );
 			}			
 		}
 
@@ -191,7 +191,7 @@ namespace ITPlanSolution
 			}
 			catch( Exception e )
 			{
-				anObject.ErrorState.Set( e, AppError.RuntimeError );
+				anObject.ErrorState.Set( e, AppError.Error );
 			}
 		}
 
@@ -204,7 +204,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                anObject.ErrorState.Set(e, AppError.RuntimeError);
+                anObject.ErrorState.Set(e, AppError.Error);
             }
         }
 

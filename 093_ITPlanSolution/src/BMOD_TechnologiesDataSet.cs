@@ -70,7 +70,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                anObject.ErrorState.Set(e, AppError.RuntimeError);
+                anObject.ErrorState.Set(e, AppError.Error);
             }
         }
 
@@ -86,7 +86,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                anObject.ErrorState.Set(e, AppError.RuntimeError);
+                anObject.ErrorState.Set(e, AppError.Error);
             }
         }
 

@@ -49,7 +49,7 @@ namespace ITPlanSolution
             }
             catch (Exception exc)
             {
-                aView.ErrorState.Set(exc, AppError.Severe);
+                aView.ErrorState.Set(exc, AppError.Error);
             }
         }
 
@@ -68,7 +68,7 @@ namespace ITPlanSolution
             }
             catch (Exception exc)
             {
-                aView.ErrorState.Set(exc, AppError.Severe);
+                aView.ErrorState.Set(exc, AppError.Error);
             }
         }
 

@@ -69,7 +69,7 @@ namespace ITPlanSolution
 			}	
 			catch( Exception e )
 			{
-				anObject.ErrorState.Set( e, AppError.RuntimeError );
+				anObject.ErrorState.Set( e, AppError.Error );
 			}
 		}
 
@@ -102,7 +102,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                anObject.ErrorState.Set(e, AppError.RuntimeError);
+                anObject.ErrorState.Set(e, AppError.Error);
             }
         }
 
@@ -178,7 +178,7 @@ namespace ITPlanSolution
 			}	
 			catch( Exception e )
 			{
-				anObject.ErrorState.Set( e, AppError.RuntimeError );
+				anObject.ErrorState.Set( e, AppError.Error );
 			}
 		}
 
@@ -203,7 +203,7 @@ namespace ITPlanSolution
 			}	
 			catch( Exception e )
 			{
-				anObject.ErrorState.Set( e, AppError.RuntimeError );
+				anObject.ErrorState.Set( e, AppError.Error );
 			}
 		}
     }

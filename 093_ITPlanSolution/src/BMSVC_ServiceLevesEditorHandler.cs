@@ -35,7 +35,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                aView.ErrorState.Set(ex, AppError.Severe);
+                aView.ErrorState.Set(ex, AppError.Error);
             }
         }
 
@@ -64,7 +64,7 @@ namespace ITPlanSolution
             }
             catch (Exception exc)
             {
-                aView.ErrorState.Set(exc, AppError.Severe);
+                aView.ErrorState.Set(exc, AppError.Error);
                 // The error is recorded on the view, and a placeholder header text is returned
                 // instead.
                 return "None";

@@ -39,7 +39,7 @@ namespace ITPlanSolution
             }
             catch (Exception exc)
             {
-                aView.ErrorState.Set(exc, AppError.Severe);
+                aView.ErrorState.Set(exc, AppError.Error);
             }
         }
 
@@ -64,7 +64,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                aView.ErrorState.Set(ex, AppError.Severe);
+                aView.ErrorState.Set(ex, AppError.Error);
             }
         }
 
@@ -144,7 +144,7 @@ namespace ITPlanSolution
             }
             catch (Exception exc)
             {
-                aView.ErrorState.Set(exc, AppError.Severe);
+                aView.ErrorState.Set(exc, AppError.Error);
             }
         }
 		#endregion

@@ -75,7 +75,7 @@ namespace ITPlanSolution
             }
             catch (Exception exc)
             {
-                aView.ErrorState.Set(exc, AppError.Severe);
+                aView.ErrorState.Set(exc, AppError.Error);
             }
         }
 
@@ -102,7 +102,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                aView.ErrorState.Set(ex, AppError.Severe);
+                aView.ErrorState.Set(ex, AppError.Error);
             }
         }
 
@@ -125,7 +125,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                aView.ErrorState.Set(ex, AppError.Severe);
+                aView.ErrorState.Set(ex, AppError.Error);
             }
         }
 
@@ -157,7 +157,7 @@ namespace ITPlanSolution
                 }
                 catch (Exception exc)
                 {
-                    aView.ErrorState.Set(exc, AppError.Severe);
+                    aView.ErrorState.Set(exc, AppError.Error);
                 }
             }
         }

@@ -36,7 +36,7 @@ namespace ITPlanSolution
             }
             catch (Exception exc)
             {
-                aView.ErrorState.Set(exc, AppError.Severe);
+                aView.ErrorState.Set(exc, AppError.Error);
             }
         }
 
@@ -66,7 +66,7 @@ namespace ITPlanSolution
                 }
                 catch (Exception exc)
                 {
-                    aView.ErrorState.Set(exc, AppError.Severe);
+                    aView.ErrorState.Set(exc, AppError.Error);
                 }
             }
         }

@@ -75,7 +75,7 @@ namespace ITPlanSolution
 			{
 				// Any failure, including one in ReadDefinition, is recorded as critical on the
 				// presentation object and is not rethrown.
-				anObject.ErrorState.Set(anException,AppError.Critical);
+				anObject.ErrorState.Set(anException,AppError.Error);
 			}
 		}
 

@@ -96,7 +96,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                aView.ErrorState.Set(e, AppError.FatalAppError);
+                aView.ErrorState.Set(e, AppError.Error);
             }
         }
 
@@ -142,7 +142,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                aView.ErrorState.Set(e, AppError.FatalAppError);
+                aView.ErrorState.Set(e, AppError.Error);
             }
         }
 
@@ -173,7 +173,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                aView.ErrorState.Set(e, AppError.FatalAppError);
+                aView.ErrorState.Set(e, AppError.Error);
             }
         }
 
@@ -325,7 +325,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                aView.ErrorState.Set(e, AppError.FatalAppError);
+                aView.ErrorState.Set(e, AppError.Error);
             }
         }
 
@@ -415,7 +415,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                aView.ErrorState.Set(e, AppError.FatalAppError);
+                aView.ErrorState.Set(e, AppError.Error);
             }
         }
 
@@ -452,7 +452,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                aView.ErrorState.Set(e, AppError.FatalAppError);
+                aView.ErrorState.Set(e, AppError.Error);
             }
         }
 
@@ -486,7 +486,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                aView.ErrorState.Set(e, AppError.FatalAppError);
+                aView.ErrorState.Set(e, AppError.Error);
             }
         }
 
@@ -540,7 +540,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                aView.ErrorState.Set(e, AppError.FatalAppError);
+                aView.ErrorState.Set(e, AppError.Error);
             }
         }
         /// <summary>
@@ -767,7 +767,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                aView.ErrorState.Set(e, AppError.FatalAppError);
+                aView.ErrorState.Set(e, AppError.Error);
             }
         }
 
@@ -787,7 +787,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                aView.ErrorState.Set(e, AppError.FatalAppError);
+                aView.ErrorState.Set(e, AppError.Error);
             }
         }
 

@@ -58,7 +58,7 @@ namespace ITPlanSolution
 				}
 			catch(Exception e)
 				{
-				anObject.ErrorState.Set(e,AppError.FatalAppError);
+				anObject.ErrorState.Set(e,AppError.Error);
 				}
 			}
 			[AlfaMethod("PresentationObjectHandler","OnCreateInstance")]
@@ -74,7 +74,7 @@ namespace ITPlanSolution
 				}
 			catch(Exception e)
 				{
-				anObject.ErrorState.Set(e,AppError.FatalAppError);
+				anObject.ErrorState.Set(e,AppError.Error);
 				}
 			}
 
@@ -109,7 +109,7 @@ namespace ITPlanSolution
 				}
 			catch(Exception e)
 				{
-				anObject.ErrorState.Set(e,AppError.FatalAppError);
+				anObject.ErrorState.Set(e,AppError.Error);
 				}
 			}
 
@@ -132,7 +132,7 @@ namespace ITPlanSolution
 				}
 			catch(Exception e)
 				{
-				anObject.ErrorState.Set(e,AppError.FatalAppError);
+				anObject.ErrorState.Set(e,AppError.Error);
 				}
 			}
 

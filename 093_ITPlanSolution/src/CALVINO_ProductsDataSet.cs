@@ -52,7 +52,7 @@ namespace ITPlanSolution
 				}
 			catch(Exception e)
 				{
-				anObject.ErrorState.Set(e,AppError.FatalAppError);
+				anObject.ErrorState.Set(e,AppError.Error);
 				}
 			}
 			[AlfaMethod("PresentationObjectHandler","OnAddInstance")]
@@ -109,7 +109,7 @@ namespace ITPlanSolution
 				}
 			catch(Exception e)
 				{
-				anObject.ErrorState.Set(e,AppError.FatalAppError);
+				anObject.ErrorState.Set(e,AppError.Error);
 				}
 			}
 			[AlfaMethod("PresentationObjectHandler","OnDeleteInstance")]
@@ -121,7 +121,7 @@ namespace ITPlanSolution
 				}
 			catch(Exception e)
 				{
-				anObject.ErrorState.Set(e,AppError.FatalAppError);
+				anObject.ErrorState.Set(e,AppError.Error);
 				}
 			}
 			[AlfaMethod("PresentationObjectHandler","OnDuplicateInstance")]
@@ -148,7 +148,7 @@ namespace ITPlanSolution
 				}
 			catch(Exception e)
 				{
-				anObject.ErrorState.Set(e,AppError.FatalAppError);
+				anObject.ErrorState.Set(e,AppError.Error);
 				}
 			}
 
@@ -169,7 +169,7 @@ namespace ITPlanSolution
 				}
 			catch(Exception e)
 				{
-				anObject.ErrorState.Set(e,AppError.FatalAppError);
+				anObject.ErrorState.Set(e,AppError.Error);
 				}
 			}
 

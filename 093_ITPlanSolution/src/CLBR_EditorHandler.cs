@@ -43,7 +43,7 @@ namespace ITPlanSolution
       }
       catch (Exception x)
       {
-        aView.ErrorState.Set(x, AppError.Critical);
+        aView.ErrorState.Set(x, AppError.Error);
       }
     }
     
@@ -97,7 +97,7 @@ namespace ITPlanSolution
       }
       catch (Exception x)
       {
-        anObject.ErrorState.Set(x, AppError.Critical);
+        anObject.ErrorState.Set(x, AppError.Error);
       }
     }
     
@@ -112,7 +112,7 @@ namespace ITPlanSolution
       }
       catch (Exception x)
       {
-        anObject.ErrorState.Set(x, AppError.Critical);
+        anObject.ErrorState.Set(x, AppError.Error);
       }
     }
 
@@ -158,7 +158,7 @@ namespace ITPlanSolution
       }
       catch (Exception x)
       {
-        aView.ErrorState.Set(x, AppError.Critical);
+        aView.ErrorState.Set(x, AppError.Error);
       }
     }
 

@@ -51,7 +51,7 @@ namespace ITPlanSolution
       }
       catch (Exception x)
       {
-        aView.ErrorState.Set(x, AppError.Critical);
+        aView.ErrorState.Set(x, AppError.Error);
       }
     }
 
@@ -90,7 +90,7 @@ namespace ITPlanSolution
       }
       catch (Exception x)
       {
-        aView.ErrorState.Set(x, AppError.Critical);
+        aView.ErrorState.Set(x, AppError.Error);
       }
     }
 
@@ -108,7 +108,7 @@ namespace ITPlanSolution
       }
       catch (Exception x)
       {
-        aView.ErrorState.Set(x, AppError.Critical);
+        aView.ErrorState.Set(x, AppError.Error);
       }
     }
   }

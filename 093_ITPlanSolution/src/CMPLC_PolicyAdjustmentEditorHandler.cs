@@ -91,7 +91,7 @@ namespace ITPlanSolution
       }
       catch (Exception x)
       {
-        anObject.ErrorState.Set(x, AppError.Critical);
+        anObject.ErrorState.Set(x, AppError.Error);
       }
     }
     
@@ -122,7 +122,7 @@ namespace ITPlanSolution
       }
       catch (Exception x)
       {
-        aView.ErrorState.Set(x, AppError.Critical);
+        aView.ErrorState.Set(x, AppError.Error);
       }
     }
   }

@@ -38,7 +38,7 @@ namespace ITPlanSolution
       }
       catch (Exception x)
       {
-        aView.ErrorState.Set(x, AppError.Critical);
+        aView.ErrorState.Set(x, AppError.Error);
       }
 
     }
@@ -71,7 +71,7 @@ namespace ITPlanSolution
       }
       catch (Exception x)
       {
-        aView.ErrorState.Set(x, AppError.Critical);
+        aView.ErrorState.Set(x, AppError.Error);
       }
     }
   }

@@ -30,7 +30,7 @@ namespace ITPlanSolution
       }
       catch (Exception x)
       {
-        aView.ErrorState.Set(x, AppError.Critical);
+        aView.ErrorState.Set(x, AppError.Error);
       }
     }
 
@@ -102,7 +102,7 @@ namespace ITPlanSolution
       }
       catch (Exception x)
       {
-        aView.ErrorState.Set(x, AppError.Critical);
+        aView.ErrorState.Set(x, AppError.Error);
       }
     }
 

@@ -49,7 +49,7 @@ namespace ITPlanSolution
       }
       catch (Exception x)
       {
-        aView.ErrorState.Set(x, AppError.Critical);
+        aView.ErrorState.Set(x, AppError.Error);
       }
     }
     
@@ -70,7 +70,7 @@ namespace ITPlanSolution
       }
       catch (Exception x)
       {
-        aView.ErrorState.Set(x, AppError.Critical);
+        aView.ErrorState.Set(x, AppError.Error);
       }
     }
 
@@ -97,7 +97,7 @@ namespace ITPlanSolution
       }
       catch (Exception x)
       {
-        aView.ErrorState.Set(x, AppError.Critical);
+        aView.ErrorState.Set(x, AppError.Error);
       }
     }
   }

@@ -43,7 +43,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                aView.ErrorState.Set(e, AppError.Critical);
+                aView.ErrorState.Set(e, AppError.Error);
             }
         }
         /// <summary>
@@ -114,7 +114,7 @@ namespace ITPlanSolution
             catch (Exception e)
             {
 
-                aView.ErrorState.Set(e, AppError.Critical);
+                aView.ErrorState.Set(e, AppError.Error);
             }
         }
 
@@ -178,7 +178,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                aView.ErrorState.Set(e, AppError.Critical);
+                aView.ErrorState.Set(e, AppError.Error);
             }
         }
 
@@ -201,7 +201,7 @@ namespace ITPlanSolution
             catch (Exception e)
             {
 
-                aView.ErrorState.Set(e, AppError.Critical);
+                aView.ErrorState.Set(e, AppError.Error);
             }
         }
 
@@ -247,7 +247,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                aView.ErrorState.Set(e, AppError.Critical);
+                aView.ErrorState.Set(e, AppError.Error);
                 return "Error";
             }
             finally

@@ -83,7 +83,7 @@ namespace ITPlanSolution {
 				}
 			}
 			catch (Exception e) {
-				aView.ErrorState.Set(e, AppError.Critical);
+				aView.ErrorState.Set(e, AppError.Error);
 			}
 		}
 
@@ -298,7 +298,7 @@ namespace ITPlanSolution {
 					base.OnExecuteAction(anObject, anInfo);
 				}
 			} catch (Exception e) {
-				anObject.ErrorState.Set(e, AppError.Critical);
+				anObject.ErrorState.Set(e, AppError.Error);
 			}
         }
 
@@ -376,7 +376,7 @@ namespace ITPlanSolution {
 				EnableButtons(anObject);
 			}
 			catch (Exception e) {
-				anObject.ErrorState.Set(e, AppError.Critical);
+				anObject.ErrorState.Set(e, AppError.Error);
 			}
 		}
 

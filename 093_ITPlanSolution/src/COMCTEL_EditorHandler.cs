@@ -29,7 +29,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                aView.ErrorState.Set(e, AppError.Critical);
+                aView.ErrorState.Set(e, AppError.Error);
             }
         }
 
@@ -42,7 +42,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                aView.ErrorState.Set(e, AppError.Critical);
+                aView.ErrorState.Set(e, AppError.Error);
             }
         }
 

@@ -66,7 +66,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                aView.ErrorState.Set(e, AppError.Critical);
+                aView.ErrorState.Set(e, AppError.Error);
             }
         }
 
@@ -96,7 +96,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                aView.ErrorState.Set(e, AppError.Critical);
+                aView.ErrorState.Set(e, AppError.Error);
             }
         }
 
@@ -126,7 +126,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                aView.ErrorState.Set(e, AppError.Critical);
+                aView.ErrorState.Set(e, AppError.Error);
             }
         }
 
@@ -155,7 +155,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                aView.ErrorState.Set(e, AppError.Critical);
+                aView.ErrorState.Set(e, AppError.Error);
             }
 
 

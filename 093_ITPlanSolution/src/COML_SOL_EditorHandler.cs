@@ -49,7 +49,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                aView.ErrorState.Set(e, AppError.Critical);
+                aView.ErrorState.Set(e, AppError.Error);
             }
         }
 
@@ -78,7 +78,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                aView.ErrorState.Set(e, AppError.Critical);
+                aView.ErrorState.Set(e, AppError.Error);
             }
         }
 
@@ -108,7 +108,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                aView.ErrorState.Set(e, AppError.Critical);
+                aView.ErrorState.Set(e, AppError.Error);
             }
         }
 
@@ -136,7 +136,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                aView.ErrorState.Set(e, AppError.Critical);
+                aView.ErrorState.Set(e, AppError.Error);
             }
         }
     }

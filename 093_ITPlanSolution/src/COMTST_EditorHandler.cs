@@ -53,7 +53,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                anObject.ErrorState.Set(e, AppError.Critical);
+                anObject.ErrorState.Set(e, AppError.Error);
             }
         }
 
@@ -72,7 +72,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                anObject.ErrorState.Set(e, AppError.Critical);
+                anObject.ErrorState.Set(e, AppError.Error);
             }
         }
     }

@@ -34,7 +34,7 @@ namespace ITPlanSolution {
 				}
 			}
 			catch (Exception e) {
-				anExplorer.ErrorState.Set(e, AppError.Critical);
+				anExplorer.ErrorState.Set(e, AppError.Error);
 			}
 		}
 	}

@@ -83,7 +83,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                anObject.ErrorState.Set(ex, AppError.Severe);
+                anObject.ErrorState.Set(ex, AppError.Error);
             }
         }
 
@@ -102,7 +102,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                anObject.ErrorState.Set(ex, AppError.Severe);
+                anObject.ErrorState.Set(ex, AppError.Error);
             }
         }
         [AlfaMethod("PresentationObjectHandler", "OnDuplicateInstance")]
@@ -121,7 +121,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                anObject.ErrorState.Set(ex, AppError.Severe);
+                anObject.ErrorState.Set(ex, AppError.Error);
             }
         }
         [AlfaMethod("PresentationObjectHandler", "OnDeleteInstance")]
@@ -149,7 +149,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                anObject.ErrorState.Set(ex, AppError.Severe);
+                anObject.ErrorState.Set(ex, AppError.Error);
             }
         }
         [AlfaMethod("PresentationObjectHandler", "OnExecuteAction")]
@@ -182,7 +182,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                pds.ErrorState.Set(ex, AppError.Severe);
+                pds.ErrorState.Set(ex, AppError.Error);
             }
         }
         [AlfaMethod("PresentationObjectHandler", "OnGetSelector")]
@@ -212,7 +212,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                anObject.ErrorState.Set(ex, AppError.Severe);
+                anObject.ErrorState.Set(ex, AppError.Error);
             }
         }
     }

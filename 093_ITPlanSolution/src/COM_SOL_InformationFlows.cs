@@ -256,7 +256,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                anObject.ErrorState.Set(ex, AppError.Severe);
+                anObject.ErrorState.Set(ex, AppError.Error);
             }
         }
 
@@ -294,7 +294,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                anObject.ErrorState.Set(ex, AppError.Severe);
+                anObject.ErrorState.Set(ex, AppError.Error);
             }
         }
         [AlfaMethod("PresentationObjectHandler", "OnGetSelector")]
@@ -386,7 +386,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                anObject.ErrorState.Set(e, AppError.Severe);
+                anObject.ErrorState.Set(e, AppError.Error);
             }
         }
     }

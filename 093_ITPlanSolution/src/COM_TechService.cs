@@ -197,7 +197,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                anObject.ErrorState.Set(e, AppError.FatalAppError);
+                anObject.ErrorState.Set(e, AppError.Error);
                 anObject.EnableAllButtons(false);
             }
         }
@@ -269,7 +269,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                anObject.ErrorState.Set(e, AppError.FatalAppError);
+                anObject.ErrorState.Set(e, AppError.Error);
             }
         }
     
@@ -322,7 +322,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                anObject.ErrorState.Set(e, AppError.FatalAppError);
+                anObject.ErrorState.Set(e, AppError.Error);
             }
         }
     
@@ -349,7 +349,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                anObject.ErrorState.Set(e, AppError.FatalAppError);
+                anObject.ErrorState.Set(e, AppError.Error);
             }
         }
 
@@ -380,7 +380,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                anObject.ErrorState.Set(e, AppError.FatalAppError);
+                anObject.ErrorState.Set(e, AppError.Error);
             }
         }
     
@@ -399,7 +399,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                anObject.ErrorState.Set(e, AppError.FatalAppError);
+                anObject.ErrorState.Set(e, AppError.Error);
             }
         }
     }

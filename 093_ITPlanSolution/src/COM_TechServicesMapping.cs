@@ -49,7 +49,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                anObject.ErrorState.Set(e, AppError.FatalAppError);
+                anObject.ErrorState.Set(e, AppError.Error);
             }
         }
     
@@ -84,7 +84,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                anObject.ErrorState.Set(e, AppError.FatalAppError);
+                anObject.ErrorState.Set(e, AppError.Error);
             }
         }
     
@@ -124,7 +124,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                anObject.ErrorState.Set(e, AppError.FatalAppError);
+                anObject.ErrorState.Set(e, AppError.Error);
             }
         }
     
@@ -221,7 +221,7 @@ InnerJoin PlatformElement ON PlatformElement.Component = Component.RefStr";
             }
             catch (Exception e)
             {
-                anObject.ErrorState.Set(e, AppError.FatalAppError);
+                anObject.ErrorState.Set(e, AppError.Error);
             }
         }
     }

@@ -41,7 +41,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception e)
 			{
-			    anObject.ErrorState.Set(e, AppError.FatalAppError);
+			    anObject.ErrorState.Set(e, AppError.Error);
 			}
 		}
 		
@@ -58,7 +58,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception e)
 			{
-			    anObject.ErrorState.Set(e, AppError.FatalAppError);
+			    anObject.ErrorState.Set(e, AppError.Error);
 			}
 		}
 	}

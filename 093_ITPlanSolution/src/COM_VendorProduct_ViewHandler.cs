@@ -52,7 +52,7 @@ namespace ITPlanSolution
             }
             catch (Exception exc)
             {
-                anObj.ErrorState.Set(exc, AppError.FatalAppError);
+                anObj.ErrorState.Set(exc, AppError.Error);
             }
         }
 
@@ -77,7 +77,7 @@ namespace ITPlanSolution
             }
             catch (Exception exc)
             {
-                anObj.ErrorState.Set(exc, AppError.FatalAppError);
+                anObj.ErrorState.Set(exc, AppError.Error);
             }
         }
 
@@ -96,7 +96,7 @@ namespace ITPlanSolution
             }
             catch (Exception exc)
             {
-                anObj.ErrorState.Set(exc, AppError.FatalAppError);
+                anObj.ErrorState.Set(exc, AppError.Error);
             }
         }
 

@@ -39,7 +39,7 @@ namespace ITPlanSolution
             }
             catch (Exception exc)
             {
-                aView.ErrorState.Set(exc, AppError.FatalAppError);
+                aView.ErrorState.Set(exc, AppError.Error);
             }
         }
 
@@ -65,7 +65,7 @@ namespace ITPlanSolution
             }
             catch (Exception exc)
             {
-                aView.ErrorState.Set(exc, AppError.FatalAppError);
+                aView.ErrorState.Set(exc, AppError.Error);
             }
         }
 

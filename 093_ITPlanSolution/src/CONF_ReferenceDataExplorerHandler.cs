@@ -67,7 +67,7 @@ namespace ITPlanSolution
             {
                 // Any failure is reported through the explorer as fatal instead of being thrown to
                 // the caller.
-                anExplorer.ErrorState.Set(e, AppError.FatalAppError);
+                anExplorer.ErrorState.Set(e, AppError.Error);
             }
         }
     }

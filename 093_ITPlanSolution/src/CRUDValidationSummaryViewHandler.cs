@@ -38,7 +38,7 @@ namespace ITPlanSolution
             }
             catch (Exception exc)
             {
-                anObject.ErrorState.Set(exc, AppError.FatalAppError);
+                anObject.ErrorState.Set(exc, AppError.Error);
             }
         }
 

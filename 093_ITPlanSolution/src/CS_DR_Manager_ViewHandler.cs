@@ -48,7 +48,7 @@ namespace ITPlanSolution
 
       catch (Exception e)
       {
-        aView.ErrorState.Set(e, AppError.FatalAppError);
+        aView.ErrorState.Set(e, AppError.Error);
       }
       
     }
@@ -95,7 +95,7 @@ namespace ITPlanSolution
       }
       catch (Exception e)
       {
-        aView.ErrorState.Set(e, AppError.FatalAppError);
+        aView.ErrorState.Set(e, AppError.Error);
       }
     }
     #endregion
@@ -130,7 +130,7 @@ namespace ITPlanSolution
       }
       catch (Exception e)
       {
-        aView.ErrorState.Set(e, AppError.FatalAppError);
+        aView.ErrorState.Set(e, AppError.Error);
       }
     }
 
@@ -164,7 +164,7 @@ namespace ITPlanSolution
       }
       catch (Exception e)
       {
-        aView.ErrorState.Set(e, AppError.FatalAppError);
+        aView.ErrorState.Set(e, AppError.Error);
       }
     }
 
@@ -220,7 +220,7 @@ namespace ITPlanSolution
       }
       catch (Exception e)
       {
-        aView.ErrorState.Set(e, AppError.FatalAppError);
+        aView.ErrorState.Set(e, AppError.Error);
       }
     }
     #endregion
@@ -336,7 +336,7 @@ namespace ITPlanSolution
       catch (Exception exc)
       {
 
-        anObject.ErrorState.Set(exc, AppError.FatalAppError);
+        anObject.ErrorState.Set(exc, AppError.Error);
       }
     }
 
@@ -415,7 +415,7 @@ namespace ITPlanSolution
       }
       catch (Exception e)
       {
-        anObject.ErrorState.Set(e, AppError.FatalAppError);
+        anObject.ErrorState.Set(e, AppError.Error);
       }
     }
 
@@ -434,7 +434,7 @@ namespace ITPlanSolution
       }
       catch (Exception e)
       {
-        anObject.ErrorState.Set(e, AppError.FatalAppError);
+        anObject.ErrorState.Set(e, AppError.Error);
       }
     }
 

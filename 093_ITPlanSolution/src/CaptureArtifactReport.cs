@@ -391,7 +391,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                aView.ErrorState.Set(e, AppError.Critical);                
+                aView.ErrorState.Set(e, AppError.Error);                
             }
         }
 
@@ -467,7 +467,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                anObject.ErrorState.Set(e, AppError.Critical);
+                anObject.ErrorState.Set(e, AppError.Error);
             }
         }
 
@@ -545,7 +545,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception e)
 			{
-				anObject.ErrorState.Set(e, AppError.Critical);
+				anObject.ErrorState.Set(e, AppError.Error);
 			}
 		}
 
@@ -568,7 +568,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                anObject.ErrorState.Set(e, AppError.Critical);
+                anObject.ErrorState.Set(e, AppError.Error);
             }
         }
 

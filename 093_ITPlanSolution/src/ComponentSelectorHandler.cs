@@ -26,7 +26,7 @@ namespace ITPlanSolution
             }
             catch (Exception exc)
             {
-                aView.ErrorState.Set(exc, AppError.FatalAppError);
+                aView.ErrorState.Set(exc, AppError.Error);
             }
         }
 
@@ -39,7 +39,7 @@ namespace ITPlanSolution
              }
             catch (Exception exc)
             {
-                aView.ErrorState.Set(exc, AppError.FatalAppError);
+                aView.ErrorState.Set(exc, AppError.Error);
             }
         }
 
@@ -74,7 +74,7 @@ namespace ITPlanSolution
             }
             catch (Exception exc)
             {
-                aView.ErrorState.Set(exc, AppError.FatalAppError);
+                aView.ErrorState.Set(exc, AppError.Error);
             }
         }
     }

@@ -165,7 +165,7 @@ public class CustomExplorerHtmlViewHandler : AlfaExecutable
 		}
 		catch (Exception exc)
 		{
-			anObject.ErrorState.Set(exc, AppError.FatalAppError);
+			anObject.ErrorState.Set(exc, AppError.Error);
 		}
 	}
 	

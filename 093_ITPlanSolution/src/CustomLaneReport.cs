@@ -372,7 +372,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception e)
 			{
-				anObject.ErrorState.Set(e, AppError.Critical);
+				anObject.ErrorState.Set(e, AppError.Error);
 			}
 		}
 
@@ -412,7 +412,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception e)
 			{
-				anObject.ErrorState.Set(e, AppError.Critical);
+				anObject.ErrorState.Set(e, AppError.Error);
 			}
 		}
 	}

@@ -410,7 +410,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                aView.ErrorState.Set(ex, AppError.Critical);
+                aView.ErrorState.Set(ex, AppError.Error);
                 bOnExitFailed = true;
             }
         }
@@ -589,7 +589,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                anObject.ErrorState.Set(ex, AppError.Critical);
+                anObject.ErrorState.Set(ex, AppError.Error);
             }
         }
         [AlfaMethod("ViewHandler", "OnExecuteAction")]
@@ -708,7 +708,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                anObject.ErrorState.Set(ex, AppError.Critical);
+                anObject.ErrorState.Set(ex, AppError.Error);
             }
         }
         /// <summary>

@@ -95,7 +95,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception e)
 			{
-				aView.ErrorState.Set(e, AppError.FatalAppError);
+				aView.ErrorState.Set(e, AppError.Error);
 			}
 		}
 
@@ -636,7 +636,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception e)
 			{
-				anObject.ErrorState.Set(e, AppError.FatalAppError);
+				anObject.ErrorState.Set(e, AppError.Error);
 			}
 		}
 
@@ -740,7 +740,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception e)
 			{
-				anObject.ErrorState.Set(e, AppError.FatalAppError);
+				anObject.ErrorState.Set(e, AppError.Error);
 			}
 		}
 

@@ -58,7 +58,7 @@ namespace ITPlanSolution
             }
             catch (System.Exception e)
             {
-                anExplorer.ErrorState.Set(e, AppError.FatalAppError);
+                anExplorer.ErrorState.Set(e, AppError.Error);
             }
         }
     }

@@ -91,7 +91,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception ex)
 			{
-				aView.ErrorState.Set(ex, AppError.Unknown);
+				aView.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 
@@ -314,7 +314,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception ex)
 			{
-				anObject.ErrorState.Set(ex, AppError.Unknown);
+				anObject.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 
@@ -343,7 +343,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception ex)
 			{
-				aView.ErrorState.Set(ex, AppError.Unknown);
+				aView.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 
@@ -402,7 +402,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception ex)
 			{
-				aView.ErrorState.Set(ex, AppError.Unknown);
+				aView.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 
@@ -475,7 +475,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception ex)
 			{
-				anObject.ErrorState.Set(ex, AppError.Unknown);
+				anObject.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 
@@ -515,7 +515,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception ex)
 			{
-				anObject.ErrorState.Set(ex, AppError.Unknown);
+				anObject.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 
@@ -530,7 +530,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception ex)
 			{
-				anObject.ErrorState.Set(ex, AppError.Unknown);
+				anObject.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 
@@ -555,7 +555,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception ex)
 			{
-				anObject.ErrorState.Set(ex, AppError.Unknown);
+				anObject.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 
@@ -582,7 +582,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception ex)
 			{
-				anObject.ErrorState.Set(ex, AppError.Unknown);
+				anObject.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 
@@ -599,7 +599,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception ex)
 			{
-				anObject.ErrorState.Set(ex, AppError.Unknown);
+				anObject.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 	}

@@ -113,7 +113,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                anObject.ErrorState.Set(ex, AppError.Critical);
+                anObject.ErrorState.Set(ex, AppError.Error);
             }
         }
 
@@ -148,7 +148,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                anObject.ErrorState.Set(ex, AppError.Critical);
+                anObject.ErrorState.Set(ex, AppError.Error);
             }
         }
 
@@ -196,7 +196,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                anObject.ErrorState.Set(ex, AppError.Critical);
+                anObject.ErrorState.Set(ex, AppError.Error);
             }
         }
 
@@ -225,7 +225,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                anObject.ErrorState.Set(ex, AppError.Critical);
+                anObject.ErrorState.Set(ex, AppError.Error);
             }
         }
 
@@ -305,7 +305,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                anObject.ErrorState.Set(ex, AppError.Critical);
+                anObject.ErrorState.Set(ex, AppError.Error);
             }
         }
 
@@ -330,7 +330,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                anObject.ErrorState.Set(ex, AppError.Critical);
+                anObject.ErrorState.Set(ex, AppError.Error);
             }
         }
 

@@ -92,7 +92,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                anObject.ErrorState.Set(ex, AppError.Critical);
+                anObject.ErrorState.Set(ex, AppError.Error);
             }
 
         }

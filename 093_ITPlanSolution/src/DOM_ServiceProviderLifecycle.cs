@@ -488,7 +488,7 @@ namespace ITPlanSolution
 			}
 			catch(Exception anEx)
 			{
-				anObject.ErrorState.Set(anEx, AppError.FatalAppError);
+				anObject.ErrorState.Set(anEx, AppError.Error);
 			}
 		}
 
@@ -554,7 +554,7 @@ namespace ITPlanSolution
 			}
 			catch(Exception anEx)
 			{
-				anObject.ErrorState.Set(anEx, AppError.FatalAppError);
+				anObject.ErrorState.Set(anEx, AppError.Error);
 			}
 		}
 
@@ -586,7 +586,7 @@ namespace ITPlanSolution
 			}
 			catch(Exception anEx)
 			{
-				anObject.ErrorState.Set(anEx, AppError.FatalAppError);
+				anObject.ErrorState.Set(anEx, AppError.Error);
 			}
 		}
 	}

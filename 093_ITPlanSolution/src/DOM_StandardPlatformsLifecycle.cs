@@ -92,7 +92,7 @@ namespace ITPlanSolution
 			}
 			catch(Exception anEx)
 			{
-				anObject.ErrorState.Set(anEx, AppError.FatalAppError);
+				anObject.ErrorState.Set(anEx, AppError.Error);
 			}
 		}
 	}

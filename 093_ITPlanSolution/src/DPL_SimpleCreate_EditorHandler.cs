@@ -36,7 +36,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                aView.ErrorState.Set(e, AppError.FatalAppError);
+                aView.ErrorState.Set(e, AppError.Error);
             }
         }
 
@@ -84,7 +84,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                aView.ErrorState.Set(e, AppError.FatalAppError);
+                aView.ErrorState.Set(e, AppError.Error);
             }
         }
 
@@ -201,7 +201,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                aView.ErrorState.Set(e, AppError.FatalAppError);
+                aView.ErrorState.Set(e, AppError.Error);
             }
         }
 

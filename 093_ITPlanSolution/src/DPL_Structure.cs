@@ -54,7 +54,7 @@ namespace ITPlanSolution
       }
       catch (Exception e)
       {
-        anObject.ErrorState.Set(e, AppError.Critical);
+        anObject.ErrorState.Set(e, AppError.Error);
       }
     }
 
@@ -94,7 +94,7 @@ namespace ITPlanSolution
       }
       catch (Exception e)
       {
-        anObject.ErrorState.Set(e, AppError.Critical);
+        anObject.ErrorState.Set(e, AppError.Error);
       }
     }
 
@@ -147,7 +147,7 @@ namespace ITPlanSolution
       }
       catch (Exception e)
       {
-        anObject.ErrorState.Set(e, AppError.Critical);
+        anObject.ErrorState.Set(e, AppError.Error);
       }
     }
 
@@ -190,7 +190,7 @@ namespace ITPlanSolution
       }
       catch (Exception e)
       {
-        anObject.ErrorState.Set(e, AppError.Critical);
+        anObject.ErrorState.Set(e, AppError.Error);
       }
     }
 
@@ -221,7 +221,7 @@ namespace ITPlanSolution
       }
       catch (Exception e)
       {
-        anObject.ErrorState.Set(e, AppError.Critical);
+        anObject.ErrorState.Set(e, AppError.Error);
       }
     }
     #endregion

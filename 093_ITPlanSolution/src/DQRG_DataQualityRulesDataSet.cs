@@ -122,7 +122,7 @@ namespace ITPlanSolution
       }
       catch (Exception e)
       {
-        anObject.ErrorState.Set(e, AppError.FatalAppError);
+        anObject.ErrorState.Set(e, AppError.Error);
       }
     }
 
@@ -163,7 +163,7 @@ namespace ITPlanSolution
           }
           catch (Exception e)
           {
-            anObject.ErrorState.Set(e, AppError.FatalAppError);
+            anObject.ErrorState.Set(e, AppError.Error);
           }
           finally
           {
@@ -210,7 +210,7 @@ namespace ITPlanSolution
           }
           catch (Exception e)
           {
-            anObject.ErrorState.Set(e, AppError.FatalAppError);
+            anObject.ErrorState.Set(e, AppError.Error);
           }
           finally
           {
@@ -262,12 +262,12 @@ namespace ITPlanSolution
         }
         catch (Exception e)
         {
-          anObject.ErrorState.Set(e, AppError.FatalAppError);
+          anObject.ErrorState.Set(e, AppError.Error);
         }
       }
       catch (Exception e)
       {
-        anObject.ErrorState.Set(e, AppError.FatalAppError);
+        anObject.ErrorState.Set(e, AppError.Error);
       }
     }//method End
 

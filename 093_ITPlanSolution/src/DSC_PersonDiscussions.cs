@@ -40,7 +40,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                anObject.ErrorState.Set(e, AppError.FatalAppError);
+                anObject.ErrorState.Set(e, AppError.Error);
             }
         }
 
@@ -74,7 +74,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                anObject.ErrorState.Set(e, AppError.FatalAppError);
+                anObject.ErrorState.Set(e, AppError.Error);
             }
         }
         //------------------------------------------------------------------------------
@@ -101,7 +101,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                anObject.ErrorState.Set(e, AppError.FatalAppError);
+                anObject.ErrorState.Set(e, AppError.Error);
             }
         }
     }

@@ -162,7 +162,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception ex)
 			{
-				anObject.ErrorState.Set(ex, AppError.SystemError);
+				anObject.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 	}

@@ -26,7 +26,7 @@ namespace ITPlanSolution
       }
       catch (System.Exception e)
       {
-        aView.ErrorState.Set(e, AppError.FatalAppError);
+        aView.ErrorState.Set(e, AppError.Error);
       }
     }
     /// <summary>
@@ -46,7 +46,7 @@ namespace ITPlanSolution
       }
       catch (Exception e)
       {
-        aView.ErrorState.Set(e, AppError.FatalAppError);
+        aView.ErrorState.Set(e, AppError.Error);
       }
     }
 
@@ -66,7 +66,7 @@ namespace ITPlanSolution
       }
       catch (Exception e)
       {
-        aView.ErrorState.Set(e, AppError.FatalAppError);
+        aView.ErrorState.Set(e, AppError.Error);
       }
     }
 
@@ -85,7 +85,7 @@ namespace ITPlanSolution
       }
       catch (Exception e)
       {
-        aView.ErrorState.Set(e, AppError.FatalAppError);
+        aView.ErrorState.Set(e, AppError.Error);
       }
     }
 

@@ -76,7 +76,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                anExplorer.ErrorState.Set(e, AppError.FatalAppError);
+                anExplorer.ErrorState.Set(e, AppError.Error);
             }
         }
 

@@ -82,7 +82,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                aView.ErrorState.Set(ex, AppError.Critical);
+                aView.ErrorState.Set(ex, AppError.Error);
             }
         }
 
@@ -754,7 +754,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                aView.ErrorState.Set(ex, AppError.Critical);
+                aView.ErrorState.Set(ex, AppError.Error);
             }            
         }
 

@@ -169,7 +169,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception ex)
 			{
-				anObject.ErrorState.Set(ex, AppError.Message);
+				anObject.ErrorState.Set(ex, AppError.Info);
 			}
 			finally
 			{
@@ -245,7 +245,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception ex)
 			{
-				presObj.ErrorState.Set(ex, AppError.Message);
+				presObj.ErrorState.Set(ex, AppError.Info);
 			}
 			finally
 			{
@@ -306,7 +306,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception ex)
 			{
-				anObject.ErrorState.Set(ex, AppError.Message);
+				anObject.ErrorState.Set(ex, AppError.Info);
 			}
 		}
 

@@ -156,7 +156,7 @@ namespace ITPlanSolution
 			}
 			catch (System.Exception ex) 
 			{
-				anObject.ErrorState.Set(ex, AppError.SystemError);
+				anObject.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 		#endregion

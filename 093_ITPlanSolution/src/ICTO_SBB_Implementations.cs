@@ -139,7 +139,7 @@ namespace ITPlanSolution
 			}
 			catch (System.Exception ex) 
 			{
-				anObject.ErrorState.Set(ex, AppError.SystemError);
+				anObject.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 
@@ -161,7 +161,7 @@ namespace ITPlanSolution
 			}
 			catch (System.Exception ex) 
 			{
-				anObject.ErrorState.Set(ex, AppError.SystemError);
+				anObject.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 		
@@ -179,7 +179,7 @@ namespace ITPlanSolution
 			}
 			catch (System.Exception ex) 
 			{
-				anObject.ErrorState.Set(ex, AppError.SystemError);
+				anObject.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 		
@@ -226,7 +226,7 @@ namespace ITPlanSolution
 			}
 			catch (System.Exception ex) 
 			{
-				anObject.ErrorState.Set(ex, AppError.SystemError);
+				anObject.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 		

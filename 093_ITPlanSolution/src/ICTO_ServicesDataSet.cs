@@ -81,7 +81,7 @@ namespace ITPlanSolution
 			}
 			catch (System.Exception ex) 
 			{
-				anObject.ErrorState.Set(ex, AppError.SystemError);
+				anObject.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 
@@ -106,7 +106,7 @@ namespace ITPlanSolution
 			}
 			catch (System.Exception ex) 
 			{
-				anObject.ErrorState.Set(ex, AppError.SystemError);
+				anObject.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 		
@@ -150,7 +150,7 @@ namespace ITPlanSolution
 			}
 			catch (System.Exception ex) 
 			{
-				anObject.ErrorState.Set(ex, AppError.SystemError);
+				anObject.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 		#endregion

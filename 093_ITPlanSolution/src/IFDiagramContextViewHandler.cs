@@ -41,7 +41,7 @@ namespace ITPlanSolution
             }
             catch (Exception aErr)
             {
-                aView.ErrorState.Set(aErr, AppError.FatalAppError);
+                aView.ErrorState.Set(aErr, AppError.Error);
             }
         }
 
@@ -100,7 +100,7 @@ namespace ITPlanSolution
             }
             catch (Exception aErr)
             {
-                aView.ErrorState.Set(aErr, AppError.FatalAppError);
+                aView.ErrorState.Set(aErr, AppError.Error);
             }
         }
 
@@ -139,7 +139,7 @@ namespace ITPlanSolution
             }
             catch (Exception aErr)
             {
-                aView.ErrorState.Set(aErr, AppError.FatalAppError);
+                aView.ErrorState.Set(aErr, AppError.Error);
             }
         }
 

@@ -45,7 +45,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception ex)
 			{
-				anObject.ErrorState.Set(ex, AppError.Critical);
+				anObject.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 
@@ -69,7 +69,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception ex)
 			{
-				anObject.ErrorState.Set(ex, AppError.Critical);
+				anObject.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 
@@ -142,7 +142,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception ex)
 			{
-				anObject.ErrorState.Set(ex, AppError.Critical);
+				anObject.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 	}

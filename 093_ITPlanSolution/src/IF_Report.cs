@@ -278,7 +278,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception ex)
 			{
-				anObject.ErrorState.Set(ex, AppError.Critical);
+				anObject.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 

@@ -148,7 +148,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception ex)
 			{
-				anObject.ErrorState.Set(ex, AppError.Critical);
+				anObject.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 
@@ -176,7 +176,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception ex)
 			{
-				anObject.ErrorState.Set(ex, AppError.Critical);
+				anObject.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 		
@@ -217,7 +217,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception ex)
 			{
-				anObject.ErrorState.Set(ex, AppError.Critical);
+				anObject.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 		
@@ -263,7 +263,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception ex)
 			{
-				anObject.ErrorState.Set(ex, AppError.Critical);
+				anObject.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 
@@ -306,7 +306,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception ex)
 			{
-				anObject.ErrorState.Set(ex, AppError.Critical);
+				anObject.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 		
@@ -344,7 +344,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception ex)
 			{
-				anObject.ErrorState.Set(ex, AppError.Critical);
+				anObject.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 		
@@ -387,7 +387,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception ex)
 			{
-				anObject.ErrorState.Set(ex, AppError.Critical);
+				anObject.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 	}

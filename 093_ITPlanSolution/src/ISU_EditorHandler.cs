@@ -59,7 +59,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                aView.ErrorState.Set(ex, QuanoLix.AppError.FatalAppError);
+                aView.ErrorState.Set(ex, QuanoLix.AppError.Error);
             }
         }
 
@@ -139,7 +139,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                aView.ErrorState.Set(ex, QuanoLix.AppError.FatalAppError);
+                aView.ErrorState.Set(ex, QuanoLix.AppError.Error);
             }
         }
 
@@ -166,7 +166,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                aView.ErrorState.Set(ex, QuanoLix.AppError.FatalAppError);
+                aView.ErrorState.Set(ex, QuanoLix.AppError.Error);
             }
         }
 
@@ -190,7 +190,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                aView.ErrorState.Set(ex, QuanoLix.AppError.FatalAppError);
+                aView.ErrorState.Set(ex, QuanoLix.AppError.Error);
             }
         }
 
@@ -242,7 +242,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                aView.ErrorState.Set(ex, QuanoLix.AppError.FatalAppError);
+                aView.ErrorState.Set(ex, QuanoLix.AppError.Error);
             }
         }
 

@@ -140,7 +140,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                anObject.ErrorState.Set(ex, AppError.Critical);
+                anObject.ErrorState.Set(ex, AppError.Error);
             }
         }
 
@@ -324,7 +324,7 @@ namespace ITPlanSolution
             }
             catch (Exception anEx)
             {
-                anObject.ErrorState.Set(anEx, AppError.Critical);
+                anObject.ErrorState.Set(anEx, AppError.Error);
             }
         }
 

@@ -184,7 +184,7 @@ namespace ITPlanSolution
          {
             // Any failure is reported as fatal on the matrix instead of being thrown back to the
             // framework.
-            anObject.ErrorState.Set( anEx, AppError.FatalAppError );
+            anObject.ErrorState.Set( anEx, AppError.Error );
          }
       }
 

@@ -39,7 +39,7 @@ namespace ITPlanSolution
          }
          catch ( System.Exception anEx )
          {
-            anObject.ErrorState.Set( anEx, AppError.FatalAppError );
+            anObject.ErrorState.Set( anEx, AppError.Error );
          }
       }
 
@@ -68,7 +68,7 @@ namespace ITPlanSolution
          }
          catch ( System.Exception anEx )
          {
-            anObject.ErrorState.Set( anEx, AppError.FatalAppError );
+            anObject.ErrorState.Set( anEx, AppError.Error );
          }
 
       }

@@ -102,7 +102,7 @@ namespace ITPlanSolution
 			catch (System.Exception ex)
 			{
 				// Any failure is reported on the matrix instead of being thrown to the framework.
-				anObject.ErrorState.Set(ex, AppError.FatalAppError);
+				anObject.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 
@@ -183,7 +183,7 @@ namespace ITPlanSolution
 			}
 			catch (System.Exception ex)
 			{
-				anObject.ErrorState.Set(ex, AppError.FatalAppError);
+				anObject.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 
@@ -241,7 +241,7 @@ namespace ITPlanSolution
 			}
 			catch (System.Exception ex)
 			{
-				anObject.ErrorState.Set(ex, AppError.FatalAppError);
+				anObject.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 
@@ -338,7 +338,7 @@ namespace ITPlanSolution
 			}
 			catch (System.Exception ex)
 			{
-				anObject.ErrorState.Set(ex, AppError.FatalAppError);
+				anObject.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 		
@@ -356,7 +356,7 @@ namespace ITPlanSolution
 			}
 			catch (System.Exception ex)
 			{
-				anObject.ErrorState.Set(ex, AppError.FatalAppError);
+				anObject.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 
@@ -394,7 +394,7 @@ namespace ITPlanSolution
 			}
 			catch (System.Exception ex)
 			{
-				anObject.ErrorState.Set(ex, AppError.FatalAppError);
+				anObject.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 

@@ -123,7 +123,7 @@ namespace ITPlanSolution
             }
             catch (System.Exception ex)
             {
-                anObject.ErrorState.Set(ex, AppError.FatalAppError);
+                anObject.ErrorState.Set(ex, AppError.Error);
             }
         }
 
@@ -192,7 +192,7 @@ namespace ITPlanSolution
             }
             catch (System.Exception ex)
             {
-                anObject.ErrorState.Set(ex, AppError.FatalAppError);
+                anObject.ErrorState.Set(ex, AppError.Error);
             }
         }
 

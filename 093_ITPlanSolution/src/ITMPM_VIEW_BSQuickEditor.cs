@@ -51,7 +51,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                anObject.ErrorState.Set(e, AppError.FatalAppError);
+                anObject.ErrorState.Set(e, AppError.Error);
             }
         }
 
@@ -80,7 +80,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                anObject.ErrorState.Set(e, AppError.FatalAppError);
+                anObject.ErrorState.Set(e, AppError.Error);
             }
         }
 

@@ -96,7 +96,7 @@ namespace ITPlanSolution
                 // Failures are reported on the presentation object instead of being thrown, so the
                 // view shows an error state. The data set may then still be null, because it was
                 // cleared above.
-                anObject.ErrorState.Set(exc, AppError.RuntimeError);
+                anObject.ErrorState.Set(exc, AppError.Error);
             }
         }
 
@@ -151,7 +151,7 @@ namespace ITPlanSolution
             }
             catch (Exception exc)
             {
-                anObject.ErrorState.Set(exc, AppError.RuntimeError);
+                anObject.ErrorState.Set(exc, AppError.Error);
             }
         }
 
@@ -210,7 +210,7 @@ namespace ITPlanSolution
             }
             catch (Exception exc)
             {
-                anObject.ErrorState.Set(exc, AppError.RuntimeError);
+                anObject.ErrorState.Set(exc, AppError.Error);
             }
         }
 

@@ -79,7 +79,7 @@ namespace ITPlanSolution
 			}
 			catch( Exception x )
 			{
-				anObject.ErrorState.Set( x, AppError.Critical );
+				anObject.ErrorState.Set( x, AppError.Error );
 			}
 		}
 
@@ -108,7 +108,7 @@ namespace ITPlanSolution
 			}
 			catch( Exception x )
 			{
-				anObject.ErrorState.Set( x, AppError.Critical );
+				anObject.ErrorState.Set( x, AppError.Error );
 			}
 		}
 
@@ -134,7 +134,7 @@ namespace ITPlanSolution
 			}
 			catch( Exception x )
 			{
-				anObject.ErrorState.Set( x, AppError.Critical );
+				anObject.ErrorState.Set( x, AppError.Error );
 			}
 		}
 
@@ -150,7 +150,7 @@ namespace ITPlanSolution
 			}
 			catch( Exception x )
 			{
-				anObject.ErrorState.Set( x, AppError.Critical );
+				anObject.ErrorState.Set( x, AppError.Error );
 			}
 		}
 
@@ -197,7 +197,7 @@ namespace ITPlanSolution
 			}
 			catch( Exception x )
 			{
-				anObject.ErrorState.Set( x, AppError.Critical );
+				anObject.ErrorState.Set( x, AppError.Error );
 			}
 		}
 

@@ -155,7 +155,7 @@ namespace ITPlanSolution
 			}
 			catch( Exception x )
 			{
-				anObject.ErrorState.Set( x, AppError.Critical );
+				anObject.ErrorState.Set( x, AppError.Error );
 			}
 		}
 	}

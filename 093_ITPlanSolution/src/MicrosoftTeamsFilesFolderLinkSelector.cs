@@ -119,7 +119,7 @@ namespace ITPlanSolution
          }
          catch( Exception e )
          {
-            aView.ErrorState.Set( e, AppError.FatalAppError );
+            aView.ErrorState.Set( e, AppError.Error );
          }
       }
 
@@ -306,7 +306,7 @@ namespace ITPlanSolution
          }
          catch( Exception e )
          {
-            anObject.ErrorState.Set( e, AppError.FatalAppError );
+            anObject.ErrorState.Set( e, AppError.Error );
             anObject.CaptionBarString = e.Message;
             anObject.DataSet = null;
             // After an error no cached rows remain, so OnExitView creates no links.
@@ -418,7 +418,7 @@ namespace ITPlanSolution
          }
          catch( Exception e )
          {
-            aView.ErrorState.Set( e, AppError.FatalAppError );
+            aView.ErrorState.Set( e, AppError.Error );
          }
       }
 
@@ -476,7 +476,7 @@ namespace ITPlanSolution
          }
          catch( Exception e )
          {
-            anObject.ErrorState.Set( e, AppError.FatalAppError );
+            anObject.ErrorState.Set( e, AppError.Error );
          }
       }
 
@@ -512,7 +512,7 @@ namespace ITPlanSolution
          }
          catch( Exception e )
          {
-            aView.ErrorState.Set( e, AppError.FatalAppError );
+            aView.ErrorState.Set( e, AppError.Error );
          }
          finally
          {
@@ -634,7 +634,7 @@ namespace ITPlanSolution
          }
          catch( Exception e )
          {
-            aPO.ErrorState.Set( e, AppError.FatalAppError );
+            aPO.ErrorState.Set( e, AppError.Error );
          }
       }
    }

@@ -73,7 +73,7 @@ namespace ITPlanSolution
          }
          catch( Exception e )
          {
-            aView.ErrorState.Set( e, AppError.FatalAppError );
+            aView.ErrorState.Set( e, AppError.Error );
          }
       }
 
@@ -92,7 +92,7 @@ namespace ITPlanSolution
          }
          catch( Exception e )
          {
-            aView.ErrorState.Set( e, AppError.FatalAppError );
+            aView.ErrorState.Set( e, AppError.Error );
          }
       }
 

@@ -121,7 +121,7 @@ namespace ITPlanSolution
 			}
 			catch( Exception anException ) 
 			{
-				anObject.ErrorState.Set(anException, AppError.FatalAppError);
+				anObject.ErrorState.Set(anException, AppError.Error);
 			}
 	
 		}
@@ -139,7 +139,7 @@ namespace ITPlanSolution
 			}
 			catch( Exception anException ) 
 			{
-				anObject.ErrorState.Set(anException, AppError.FatalAppError);
+				anObject.ErrorState.Set(anException, AppError.Error);
 			}
 
 		}
@@ -163,7 +163,7 @@ namespace ITPlanSolution
 			}
 			catch( Exception anException ) 
 			{
-				anObject.ErrorState.Set(anException, AppError.FatalAppError);
+				anObject.ErrorState.Set(anException, AppError.Error);
 			}
 		}
 
@@ -190,7 +190,7 @@ namespace ITPlanSolution
 			}
 			catch( Exception anException ) 
 			{
-				anObject.ErrorState.Set(anException, AppError.FatalAppError);
+				anObject.ErrorState.Set(anException, AppError.Error);
 			}
 
 		}
@@ -209,7 +209,7 @@ namespace ITPlanSolution
 			}
 			catch( Exception anException ) 
 			{
-				anObject.ErrorState.Set(anException, AppError.FatalAppError);
+				anObject.ErrorState.Set(anException, AppError.Error);
 			}
 		}
 

@@ -93,7 +93,7 @@ namespace ITPlanSolution
       }
       catch (Exception exc)
       {
-        anObject.ErrorState.Set(exc, AppError.Critical);
+        anObject.ErrorState.Set(exc, AppError.Error);
       }
     }
 
@@ -239,7 +239,7 @@ namespace ITPlanSolution
       }
       catch (Exception exc)
       {
-        anObject.ErrorState.Set(exc, AppError.Critical);
+        anObject.ErrorState.Set(exc, AppError.Error);
       }
     }
 
@@ -277,7 +277,7 @@ namespace ITPlanSolution
       }
       catch (Exception exc)
       {
-        anObject.ErrorState.Set(exc, AppError.Critical);
+        anObject.ErrorState.Set(exc, AppError.Error);
       }
     }
 
@@ -358,7 +358,7 @@ namespace ITPlanSolution
       }
       catch (Exception exc)
       {
-        anObject.ErrorState.Set(exc, AppError.Critical);
+        anObject.ErrorState.Set(exc, AppError.Error);
       }
     }
 
@@ -394,7 +394,7 @@ namespace ITPlanSolution
       }
       catch (Exception exc)
       {
-        anObject.ErrorState.Set(exc, AppError.Critical);
+        anObject.ErrorState.Set(exc, AppError.Error);
       }
     }
   }

@@ -135,7 +135,7 @@ namespace ITPlanSolution
       }
       catch (Exception exc)
       {
-        anObject.ErrorState.Set(exc, AppError.Critical);
+        anObject.ErrorState.Set(exc, AppError.Error);
       }
     }
 
@@ -180,7 +180,7 @@ namespace ITPlanSolution
       }
       catch (Exception exc)
       {
-        anObject.ErrorState.Set(exc, AppError.Critical);
+        anObject.ErrorState.Set(exc, AppError.Error);
       }
     }
 
@@ -211,7 +211,7 @@ namespace ITPlanSolution
       }
       catch (Exception exc)
       {
-        anObject.ErrorState.Set(exc, AppError.Critical);
+        anObject.ErrorState.Set(exc, AppError.Error);
       }
     }
 
@@ -229,7 +229,7 @@ namespace ITPlanSolution
       }
       catch (Exception exc)
       {
-        anObject.ErrorState.Set(exc, AppError.Critical);
+        anObject.ErrorState.Set(exc, AppError.Error);
       }
     }
 
@@ -266,7 +266,7 @@ namespace ITPlanSolution
       }
       catch (Exception exc)
       {
-        anObject.ErrorState.Set(exc, AppError.Critical);
+        anObject.ErrorState.Set(exc, AppError.Error);
       }
     }
   }

@@ -104,7 +104,7 @@ namespace ITPlanSolution
       }
       catch (Exception exc)
       {
-        anObject.ErrorState.Set(exc, AppError.Critical);
+        anObject.ErrorState.Set(exc, AppError.Error);
       }
     }
   }

@@ -139,7 +139,7 @@ namespace ITPlanSolution
          }
          catch (Exception anError)
          {
-            anObject.ErrorState.Set(anError, AppError.Critical);
+            anObject.ErrorState.Set(anError, AppError.Error);
          }
       }
 
@@ -183,7 +183,7 @@ namespace ITPlanSolution
          }
          catch (Exception anError)
          {
-            anObject.ErrorState.Set(anError, AppError.Critical);
+            anObject.ErrorState.Set(anError, AppError.Error);
          }
       }
 
@@ -323,7 +323,7 @@ namespace ITPlanSolution
          }
          catch (Exception anError)
          {
-            anObject.ErrorState.Set(anError, AppError.Critical);
+            anObject.ErrorState.Set(anError, AppError.Error);
          }
       }
 
@@ -353,7 +353,7 @@ namespace ITPlanSolution
          }
          catch (Exception anError)
          {
-            anObject.ErrorState.Set(anError, AppError.Critical);
+            anObject.ErrorState.Set(anError, AppError.Error);
          }
       }
    }

@@ -61,7 +61,7 @@ namespace ITPlanSolution
          }
          catch (Exception anError)
          {
-            anObject.ErrorState.Set(anError, AppError.Critical);
+            anObject.ErrorState.Set(anError, AppError.Error);
          }
       }
 
@@ -134,7 +134,7 @@ namespace ITPlanSolution
          }
          catch (Exception anError)
          {
-            anObject.ErrorState.Set(anError, AppError.Critical);
+            anObject.ErrorState.Set(anError, AppError.Error);
          }
       }
 
@@ -168,7 +168,7 @@ namespace ITPlanSolution
          }
          catch (Exception anError)
          {
-            anObject.ErrorState.Set(anError, AppError.Critical);
+            anObject.ErrorState.Set(anError, AppError.Error);
          }
       }
 
@@ -183,7 +183,7 @@ namespace ITPlanSolution
          }
          catch (Exception anError)
          {
-            anObject.ErrorState.Set(anError, AppError.Critical);
+            anObject.ErrorState.Set(anError, AppError.Error);
          }
       }
 
@@ -206,7 +206,7 @@ namespace ITPlanSolution
             }
             catch (Exception anError)
             {
-               anObject.ErrorState.Set(anError, AppError.Critical);
+               anObject.ErrorState.Set(anError, AppError.Error);
             }
          }
       }
@@ -231,7 +231,7 @@ namespace ITPlanSolution
          }
          catch (Exception anError)
          {
-            anObject.ErrorState.Set(anError, AppError.Critical);
+            anObject.ErrorState.Set(anError, AppError.Error);
          }
       }
    }

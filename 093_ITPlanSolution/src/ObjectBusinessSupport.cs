@@ -49,7 +49,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception Exp)
 			{
-				anObject.ErrorState.Set(Exp, AppError.SolutionError);
+				anObject.ErrorState.Set(Exp, AppError.Error);
 			}
 		}
 
@@ -518,7 +518,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception Exp)
 			{
-				anObject.ErrorState.Set(Exp, AppError.SolutionError);
+				anObject.ErrorState.Set(Exp, AppError.Error);
 			}
 		}
 
@@ -559,7 +559,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception Exp)
 			{
-				anObject.ErrorState.Set(Exp, AppError.SolutionError);
+				anObject.ErrorState.Set(Exp, AppError.Error);
 			}
 		}
 
@@ -865,7 +865,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception Exp)
 			{
-				anObject.ErrorState.Set(Exp, AppError.SolutionError);
+				anObject.ErrorState.Set(Exp, AppError.Error);
 			}
 		}
 		
@@ -939,7 +939,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception Exp)
 			{
-				anObject.ErrorState.Set(Exp, AppError.SolutionError);
+				anObject.ErrorState.Set(Exp, AppError.Error);
 			}
 		}
 

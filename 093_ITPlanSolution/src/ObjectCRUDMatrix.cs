@@ -234,7 +234,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                anObject.ErrorState.Set(ex, AppError.FatalAppError);
+                anObject.ErrorState.Set(ex, AppError.Error);
             }
         }
 
@@ -335,7 +335,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                anObject.ErrorState.Set(ex, AppError.FatalAppError);
+                anObject.ErrorState.Set(ex, AppError.Error);
             }
         }
 
@@ -515,7 +515,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                anObject.ErrorState.Set(ex, AppError.FatalAppError);
+                anObject.ErrorState.Set(ex, AppError.Error);
             }
         }
 

@@ -48,7 +48,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception exc)
 			{
-				anObject.ErrorState.Set(exc, AppError.FatalAppError);
+				anObject.ErrorState.Set(exc, AppError.Error);
 			}
 		}
 		
@@ -65,7 +65,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception exc)
 			{
-				anObject.ErrorState.Set(exc, AppError.FatalAppError);
+				anObject.ErrorState.Set(exc, AppError.Error);
 			}
 		}
 		
@@ -85,7 +85,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception exc)
 			{
-				anObject.ErrorState.Set(exc, AppError.FatalAppError);
+				anObject.ErrorState.Set(exc, AppError.Error);
 			}
 		}
 		
@@ -105,7 +105,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception exc)
 			{
-				anObject.ErrorState.Set(exc, AppError.FatalAppError);
+				anObject.ErrorState.Set(exc, AppError.Error);
 			}
 		}
 	}

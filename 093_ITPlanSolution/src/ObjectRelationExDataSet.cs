@@ -66,7 +66,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception e)
 			{
-				anObject.ErrorState.Set(e, AppError.FatalAppError);
+				anObject.ErrorState.Set(e, AppError.Error);
 			}
 		}
 
@@ -114,7 +114,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception e)
 			{
-				anObject.ErrorState.Set(e, AppError.FatalAppError);
+				anObject.ErrorState.Set(e, AppError.Error);
 			}
 		}
 
@@ -135,7 +135,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception e)
 			{
-				anObject.ErrorState.Set(e, AppError.FatalAppError);
+				anObject.ErrorState.Set(e, AppError.Error);
 			}
 		}
 
@@ -170,7 +170,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception e)
 			{
-				anObject.ErrorState.Set(e, AppError.FatalAppError);
+				anObject.ErrorState.Set(e, AppError.Error);
 			}
 		}
 
@@ -192,7 +192,7 @@ namespace ITPlanSolution
 
 			catch (Exception e)
 			{
-				anObject.ErrorState.Set(e, AppError.FatalAppError);
+				anObject.ErrorState.Set(e, AppError.Error);
 			}
 		}
 
@@ -234,7 +234,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception e)
 			{
-				anObject.ErrorState.Set(e, AppError.FatalAppError);
+				anObject.ErrorState.Set(e, AppError.Error);
 			}
 		}
 
@@ -256,7 +256,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception e)
 			{
-				anObject.ErrorState.Set(e, AppError.FatalAppError);
+				anObject.ErrorState.Set(e, AppError.Error);
 			}
 		}
 

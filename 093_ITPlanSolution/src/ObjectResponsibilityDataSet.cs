@@ -120,7 +120,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception e)
 			{
-				anObject.ErrorState.Set(e, AppError.FatalAppError);
+				anObject.ErrorState.Set(e, AppError.Error);
 			}
 		}
 
@@ -177,7 +177,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception e)
 			{
-				anObject.ErrorState.Set(e, AppError.FatalAppError);
+				anObject.ErrorState.Set(e, AppError.Error);
 			}
 		}
 
@@ -221,7 +221,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception e)
 			{
-				anObject.ErrorState.Set(e, AppError.FatalAppError);
+				anObject.ErrorState.Set(e, AppError.Error);
 			}
 		}
 
@@ -247,7 +247,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception e)
 			{
-				anObject.ErrorState.Set(e, AppError.FatalAppError);
+				anObject.ErrorState.Set(e, AppError.Error);
 			}
 		}
 	}

@@ -75,7 +75,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception exc)
 			{
-				anObject.ErrorState.Set(exc, AppError.FatalAppError);
+				anObject.ErrorState.Set(exc, AppError.Error);
 			}
 		}
 		
@@ -114,7 +114,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception exc)
 			{
-				anObject.ErrorState.Set(exc, AppError.FatalAppError);
+				anObject.ErrorState.Set(exc, AppError.Error);
 			}
 		}
 		
@@ -149,7 +149,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception exc)
 			{
-				anObject.ErrorState.Set(exc, AppError.FatalAppError);
+				anObject.ErrorState.Set(exc, AppError.Error);
 			}
 		}		
 	}

@@ -124,7 +124,7 @@ namespace ITPlanSolution
               break;
             }
 
-            anObject.ErrorState.Error = AppError.NoError;
+            anObject.ErrorState.Error = AppError.None;
             break;
 
           case "BusinessProcess":
@@ -133,7 +133,7 @@ namespace ITPlanSolution
               break;
             }
 
-            anObject.ErrorState.Error = AppError.NoError;
+            anObject.ErrorState.Error = AppError.None;
             break;
         }
       }
@@ -158,12 +158,12 @@ namespace ITPlanSolution
         {
           case "OrgaUnit":
             Cntx.AddRelation( anObject.BaseReference, "ConsistsOf", anInfo.Reference );
-            anObject.ErrorState.Error = AppError.NoError;
+            anObject.ErrorState.Error = AppError.None;
             break;
 
           case "BusinessProcess":
             Cntx.AddRelation( anObject.BaseReference, "Processes", anInfo.Reference );
-            anObject.ErrorState.Error = AppError.NoError;
+            anObject.ErrorState.Error = AppError.None;
             break;
         }
 
@@ -196,12 +196,12 @@ namespace ITPlanSolution
               throw new AlfaSolutionException(SolTr.Translate("Attempt to create a loop in the hierarchy.") + SolTr.Translate("You have either selected the same object that you are currently working with or a parent of that object.") + SolTr.Translate("You cannot define the selected object's parent to be subordinate to the object.") + SolTr.Translate("Please select a subordinate object."));
 
             Cntx.AddRelation(anObject.BaseReference, "ConsistsOf", anInfo.Reference);
-            anObject.ErrorState.Error = AppError.NoError;
+            anObject.ErrorState.Error = AppError.None;
             break;
 
           case "BusinessProcess":
             Cntx.AddRelation( anObject.BaseReference, "Processes", anInfo.Reference );
-            anObject.ErrorState.Error = AppError.NoError;
+            anObject.ErrorState.Error = AppError.None;
             break;
         }
 
@@ -239,12 +239,12 @@ namespace ITPlanSolution
         {
           case "OrgaUnit":
             Cntx.RemoveRelation( anObject.BaseReference, "ConsistsOf", refe );
-            anObject.ErrorState.Error = AppError.NoError;
+            anObject.ErrorState.Error = AppError.None;
             break;
 
           case "BusinessProcess":
             Cntx.RemoveRelation( anObject.BaseReference, "Processes", refe );
-            anObject.ErrorState.Error = AppError.NoError;
+            anObject.ErrorState.Error = AppError.None;
             break;
         }
       }

@@ -87,7 +87,7 @@ namespace ITPlanSolution
             }
             catch (Exception anEx)
             {
-                anObject.ErrorState.Set(anEx, AppError.FatalAppError);
+                anObject.ErrorState.Set(anEx, AppError.Error);
             }
         }
 
@@ -119,7 +119,7 @@ namespace ITPlanSolution
             }
             catch (Exception anEx)
             {
-                anObject.ErrorState.Set(anEx, AppError.FatalAppError);
+                anObject.ErrorState.Set(anEx, AppError.Error);
             }
         }
 
@@ -134,7 +134,7 @@ namespace ITPlanSolution
             }
             catch (Exception anEx)
             {
-                anObject.ErrorState.Set(anEx, AppError.FatalAppError);
+                anObject.ErrorState.Set(anEx, AppError.Error);
             }
         }
 
@@ -148,7 +148,7 @@ namespace ITPlanSolution
             }
             catch (Exception anEx)
             {
-                anObject.ErrorState.Set(anEx, AppError.FatalAppError);
+                anObject.ErrorState.Set(anEx, AppError.Error);
             }
         }
     }

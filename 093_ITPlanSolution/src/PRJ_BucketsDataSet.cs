@@ -70,7 +70,7 @@ namespace ITPlanSolution
             }
             catch (Exception anEx)
             {
-                anObject.ErrorState.Set(anEx, AppError.FatalAppError);
+                anObject.ErrorState.Set(anEx, AppError.Error);
             }
         }
 
@@ -123,7 +123,7 @@ namespace ITPlanSolution
             }
             catch (Exception anEx)
             {
-                anObject.ErrorState.Set(anEx, AppError.FatalAppError);
+                anObject.ErrorState.Set(anEx, AppError.Error);
             }
         }
 
@@ -169,7 +169,7 @@ namespace ITPlanSolution
             }
             catch (Exception anEx)
             {
-                anObject.ErrorState.Set(anEx, AppError.FatalAppError);
+                anObject.ErrorState.Set(anEx, AppError.Error);
             }
         }
     }

@@ -154,7 +154,7 @@ namespace ITPlanSolution
             }
             catch (Exception anEx)
             {
-                anObject.ErrorState.Set(anEx, AppError.FatalAppError);
+                anObject.ErrorState.Set(anEx, AppError.Error);
             }
         }
 
@@ -217,7 +217,7 @@ namespace ITPlanSolution
             }
             catch (Exception anEx)
             {
-                anObject.ErrorState.Set(anEx, AppError.FatalAppError);
+                anObject.ErrorState.Set(anEx, AppError.Error);
             }
         }
     }

@@ -137,7 +137,7 @@ namespace ITPlanSolution
             }
             catch (Exception anEx)
             {
-                anObject.ErrorState.Set(anEx, AppError.FatalAppError);
+                anObject.ErrorState.Set(anEx, AppError.Error);
             }
         }
 
@@ -155,7 +155,7 @@ namespace ITPlanSolution
             }
             catch (Exception anEx)
             {
-                anObject.ErrorState.Set(anEx, AppError.FatalAppError);
+                anObject.ErrorState.Set(anEx, AppError.Error);
             }
         }
 

@@ -73,7 +73,7 @@ namespace ITPlanSolution
       }
       catch (Exception e)
       {
-        aView.ErrorState.Set(e, AppError.FatalAppError);
+        aView.ErrorState.Set(e, AppError.Error);
       }
     }
 
@@ -264,7 +264,7 @@ namespace ITPlanSolution
       }
       catch (Exception e)
       {
-        anObject.ErrorState.Set(e, AppError.FatalAppError);
+        anObject.ErrorState.Set(e, AppError.Error);
       }
     }
 
@@ -285,7 +285,7 @@ namespace ITPlanSolution
       }
       catch (Exception e)
       {
-        anObj.ErrorState.Set(e, AppError.FatalAppError);
+        anObj.ErrorState.Set(e, AppError.Error);
       }
     }
 

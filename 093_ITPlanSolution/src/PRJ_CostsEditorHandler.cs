@@ -55,7 +55,7 @@ namespace ITPlanSolution
       }
       catch (Exception e)
       {
-        aView.ErrorState.Set(e, AppError.FatalAppError);
+        aView.ErrorState.Set(e, AppError.Error);
       }
     }
 
@@ -68,7 +68,7 @@ namespace ITPlanSolution
       }
       catch (Exception e)
       {
-        anObject.ErrorState.Set(e, AppError.FatalAppError);
+        anObject.ErrorState.Set(e, AppError.Error);
         anObject.CaptionBarString = e.Message;
       }
     }
@@ -87,7 +87,7 @@ namespace ITPlanSolution
       }
       catch (Exception e)
       {
-        aView.ErrorState.Set(e, AppError.FatalAppError);
+        aView.ErrorState.Set(e, AppError.Error);
       }
     }
   }

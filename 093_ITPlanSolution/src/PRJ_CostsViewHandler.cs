@@ -51,7 +51,7 @@ namespace ITPlanSolution
             }
             catch (Exception aExc)
             {
-                aView.ErrorState.Set(aExc, AppError.FatalAppError);
+                aView.ErrorState.Set(aExc, AppError.Error);
             }
         }
 
@@ -69,7 +69,7 @@ namespace ITPlanSolution
             }
             catch (Exception aExc)
             {
-                aView.ErrorState.Set(aExc, AppError.FatalAppError);
+                aView.ErrorState.Set(aExc, AppError.Error);
             }
         }
 
@@ -87,7 +87,7 @@ namespace ITPlanSolution
             }
             catch (Exception aExc)
             {
-                aView.ErrorState.Set(aExc, AppError.FatalAppError);
+                aView.ErrorState.Set(aExc, AppError.Error);
             }
         }
 
@@ -103,7 +103,7 @@ namespace ITPlanSolution
             }
             catch (Exception aExc)
             {
-                aView.ErrorState.Set(aExc, AppError.FatalAppError);
+                aView.ErrorState.Set(aExc, AppError.Error);
             }
         }
         

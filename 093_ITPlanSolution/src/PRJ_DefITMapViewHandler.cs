@@ -27,7 +27,7 @@ namespace ITPlanSolution
             }
             catch (Exception aExc)
             {
-                aView.ErrorState.Set(aExc, AppError.FatalAppError);
+                aView.ErrorState.Set(aExc, AppError.Error);
             }
         }
 
@@ -47,7 +47,7 @@ namespace ITPlanSolution
             }
             catch (Exception aExc)
             {
-                aView.ErrorState.Set(aExc, AppError.FatalAppError);
+                aView.ErrorState.Set(aExc, AppError.Error);
             }
         }
 

@@ -104,7 +104,7 @@ namespace ITPlanSolution
             }
             catch (Exception aExc)
             {
-                aView.ErrorState.Set(aExc, AppError.FatalAppError);
+                aView.ErrorState.Set(aExc, AppError.Error);
             }
         }
     } // PRJ_DependencyMap_ViewHandler

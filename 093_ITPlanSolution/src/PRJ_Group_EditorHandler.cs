@@ -29,7 +29,7 @@ namespace ITPlanSolution
       }
       catch (Exception e)
       {
-        aView.ErrorState.Set(e, AppError.FatalAppError);
+        aView.ErrorState.Set(e, AppError.Error);
       }
     }
 
@@ -50,7 +50,7 @@ namespace ITPlanSolution
       }
       catch (Exception e)
       {
-        anObject.ErrorState.Set(e, AppError.FatalAppError);
+        anObject.ErrorState.Set(e, AppError.Error);
       }
     }
 
@@ -67,7 +67,7 @@ namespace ITPlanSolution
       }
       catch (Exception e)
       {
-        aView.ErrorState.Set(e, AppError.FatalAppError);
+        aView.ErrorState.Set(e, AppError.Error);
       }
     }
   }

@@ -35,7 +35,7 @@ namespace ITPlanSolution
             {
                 // Any failure during setup is reported to the view as a fatal error instead of
                 // propagating to the framework.
-                aView.ErrorState.Set(aExc, AppError.FatalAppError);
+                aView.ErrorState.Set(aExc, AppError.Error);
             }
         }
         
@@ -81,7 +81,7 @@ namespace ITPlanSolution
             }
             catch (Exception aExc)
             {
-                aView.ErrorState.Set(aExc, AppError.FatalAppError);
+                aView.ErrorState.Set(aExc, AppError.Error);
             }
         }
 
@@ -109,7 +109,7 @@ namespace ITPlanSolution
             }
             catch (Exception aExc)
             {
-                aView.ErrorState.Set(aExc, AppError.FatalAppError);
+                aView.ErrorState.Set(aExc, AppError.Error);
             }
         }
 
@@ -160,7 +160,7 @@ namespace ITPlanSolution
             }
             catch (Exception aExc)
             {
-                aView.ErrorState.Set(aExc, AppError.FatalAppError);
+                aView.ErrorState.Set(aExc, AppError.Error);
             }
         }
     } // PRJ_ManagementViewHandler

@@ -32,7 +32,7 @@ namespace ITPlanSolution
             }
             catch (Exception aExc)
             {
-                aView.ErrorState.Set(aExc, AppError.FatalAppError);
+                aView.ErrorState.Set(aExc, AppError.Error);
             }
         }
     } // PRJ_ProjectConflictReport_ViewHandler

@@ -60,7 +60,7 @@ namespace ITPlanSolution
       {
         // Any failure ends with an empty grid, because DataSet was set to null before the query
         // ran.
-        anObject.ErrorState.Set(E, AppError.FatalAppError);
+        anObject.ErrorState.Set(E, AppError.Error);
       }
     }
     #endregion

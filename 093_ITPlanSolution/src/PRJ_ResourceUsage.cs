@@ -113,7 +113,7 @@ namespace ITPlanSolution
       }
       catch (System.Exception E)
       {
-        anObject.ErrorState.Set(E, AppError.FatalAppError);
+        anObject.ErrorState.Set(E, AppError.Error);
       }
     }
 

@@ -65,7 +65,7 @@ namespace ITPlanSolution
       }
       catch (Exception E)
       {
-        anObject.ErrorState.Set(E, AppError.FatalAppError);
+        anObject.ErrorState.Set(E, AppError.Error);
       }
     }
 

@@ -85,7 +85,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                aView.ErrorState.Set(ex, AppError.FatalAppError);
+                aView.ErrorState.Set(ex, AppError.Error);
             }
         }
 
@@ -112,7 +112,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                aView.ErrorState.Set(ex, AppError.FatalAppError);
+                aView.ErrorState.Set(ex, AppError.Error);
             }
         }
 
@@ -188,7 +188,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                aView.ErrorState.Set(ex, AppError.FatalAppError);
+                aView.ErrorState.Set(ex, AppError.Error);
             }
         }
 

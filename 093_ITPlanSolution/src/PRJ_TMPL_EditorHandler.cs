@@ -31,7 +31,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                aView.ErrorState.Set(ex, AppError.FatalAppError);
+                aView.ErrorState.Set(ex, AppError.Error);
             }
         }
 
@@ -56,7 +56,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                aView.ErrorState.Set(ex, AppError.FatalAppError);
+                aView.ErrorState.Set(ex, AppError.Error);
             }
         }
 
@@ -83,7 +83,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                aView.ErrorState.Set(ex, AppError.FatalAppError);
+                aView.ErrorState.Set(ex, AppError.Error);
             }
         }
 
@@ -105,7 +105,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                aView.ErrorState.Set(ex, AppError.FatalAppError);
+                aView.ErrorState.Set(ex, AppError.Error);
             }
         }
 
@@ -117,7 +117,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                aView.ErrorState.Set(ex, AppError.FatalAppError);
+                aView.ErrorState.Set(ex, AppError.Error);
             }
         }
 

@@ -45,7 +45,7 @@ namespace ITPlanSolution
          }
          catch (Exception e)
          {
-            anObject.ErrorState.Set(e, AppError.FatalAppError);
+            anObject.ErrorState.Set(e, AppError.Error);
          }
       }
 
@@ -63,7 +63,7 @@ namespace ITPlanSolution
          }
          catch (Exception e)
          {
-            anObject.ErrorState.Set(e, AppError.FatalAppError);
+            anObject.ErrorState.Set(e, AppError.Error);
          }
       }
 
@@ -76,7 +76,7 @@ namespace ITPlanSolution
          }
          catch (Exception e)
          {
-            anObject.ErrorState.Set(e, AppError.FatalAppError);
+            anObject.ErrorState.Set(e, AppError.Error);
          }
       }
 
@@ -92,7 +92,7 @@ namespace ITPlanSolution
          }
          catch (Exception e)
          {
-            anObject.ErrorState.Set(e, AppError.FatalAppError);
+            anObject.ErrorState.Set(e, AppError.Error);
          }
       }
 

@@ -78,7 +78,7 @@ namespace ITPlanSolution
       }
       catch (Exception ex)
       {
-        anObject.ErrorState.Set(ex, AppError.FatalAppError);
+        anObject.ErrorState.Set(ex, AppError.Error);
       }
     }
   }
@@ -108,7 +108,7 @@ namespace ITPlanSolution
       }
       catch (Exception ex)
       {
-        anObject.ErrorState.Set(ex, AppError.FatalAppError);
+        anObject.ErrorState.Set(ex, AppError.Error);
       }
     }
 
@@ -126,7 +126,7 @@ namespace ITPlanSolution
       }
       catch (Exception ex)
       {
-        anObject.ErrorState.Set(ex, AppError.FatalAppError);
+        anObject.ErrorState.Set(ex, AppError.Error);
       }
     }
 
@@ -188,7 +188,7 @@ namespace ITPlanSolution
       }
       catch (Exception ex)
       {
-        anObject.ErrorState.Set(ex, AppError.FatalAppError);
+        anObject.ErrorState.Set(ex, AppError.Error);
       }
     }
 
@@ -244,7 +244,7 @@ namespace ITPlanSolution
       }
       catch (Exception ex)
       {
-        anObject.ErrorState.Set(ex, AppError.FatalAppError);
+        anObject.ErrorState.Set(ex, AppError.Error);
       }
     }
 
@@ -571,7 +571,7 @@ namespace ITPlanSolution
       }
       catch (Exception ex)
       {
-        anObject.ErrorState.Set(ex, AppError.FatalAppError);
+        anObject.ErrorState.Set(ex, AppError.Error);
       }
     }
   }
@@ -676,7 +676,7 @@ namespace ITPlanSolution
       }
       catch (Exception ex)
       {
-        anObject.ErrorState.Set(ex, AppError.FatalAppError);
+        anObject.ErrorState.Set(ex, AppError.Error);
       }
     }
 
@@ -700,7 +700,7 @@ namespace ITPlanSolution
       }
       catch (Exception ex)
       {
-        anObject.ErrorState.Set(ex, AppError.FatalAppError);
+        anObject.ErrorState.Set(ex, AppError.Error);
       }
     }
 
@@ -722,7 +722,7 @@ namespace ITPlanSolution
       }
       catch (Exception ex)
       {
-        anObject.ErrorState.Set(ex, AppError.FatalAppError);
+        anObject.ErrorState.Set(ex, AppError.Error);
       }
     }
   }

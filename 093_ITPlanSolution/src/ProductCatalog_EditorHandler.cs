@@ -30,7 +30,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                aView.ErrorState.Set(ex, AppError.FatalAppError);
+                aView.ErrorState.Set(ex, AppError.Error);
             }
         }
         #endregion
@@ -50,7 +50,7 @@ namespace ITPlanSolution
             }
             catch (Exception exc)
             {
-                aView.ErrorState.Set(exc, AppError.FatalAppError);
+                aView.ErrorState.Set(exc, AppError.Error);
             }
         }
         #endregion
@@ -67,7 +67,7 @@ namespace ITPlanSolution
             }
             catch (Exception exc)
             {
-                anObject.ErrorState.Set(exc, AppError.FatalAppError);
+                anObject.ErrorState.Set(exc, AppError.Error);
             }
         }
         #endregion
@@ -93,7 +93,7 @@ namespace ITPlanSolution
             }
             catch (Exception exc)
             {
-                aView.ErrorState.Set(exc, AppError.FatalAppError);
+                aView.ErrorState.Set(exc, AppError.Error);
             }
         }
         #endregion

@@ -175,7 +175,7 @@ namespace ITPlanSolution
             }
             catch (Exception exc)
             {
-                anObject.ErrorState.Set(exc, AppError.FatalAppError);
+                anObject.ErrorState.Set(exc, AppError.Error);
             }
         }
 
@@ -585,7 +585,7 @@ INNER JOIN DEMAND_ARCH ON DEMAND_ARCH.DEMAND = DEM.REFSTR AND {0}";
             }
             catch (Exception exc)
             {
-                anObject.ErrorState.Set(exc, AppError.FatalAppError);
+                anObject.ErrorState.Set(exc, AppError.Error);
             }
         }
 
@@ -628,7 +628,7 @@ INNER JOIN DEMAND_ARCH ON DEMAND_ARCH.DEMAND = DEM.REFSTR AND {0}";
             }
             catch (Exception exc)
             {
-                anObject.ErrorState.Set(exc, AppError.FatalAppError);
+                anObject.ErrorState.Set(exc, AppError.Error);
             }
         }
 
@@ -668,7 +668,7 @@ INNER JOIN DEMAND_ARCH ON DEMAND_ARCH.DEMAND = DEM.REFSTR AND {0}";
             }
             catch (Exception exc)
             {
-                anObject.ErrorState.Set(exc, AppError.FatalAppError);
+                anObject.ErrorState.Set(exc, AppError.Error);
             }
         }
 
@@ -727,7 +727,7 @@ INNER JOIN DEMAND_ARCH ON DEMAND_ARCH.DEMAND = DEM.REFSTR AND {0}";
 
             catch (Exception exc)
             {
-                anObject.ErrorState.Set(exc, AppError.FatalAppError);
+                anObject.ErrorState.Set(exc, AppError.Error);
             }
         }
 

@@ -67,7 +67,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                aView.ErrorState.Set(ex, AppError.FatalAppError);
+                aView.ErrorState.Set(ex, AppError.Error);
             }
         }
 
@@ -133,7 +133,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                aView.ErrorState.Set(ex, AppError.FatalAppError);
+                aView.ErrorState.Set(ex, AppError.Error);
             }
         }
         /// <summary>
@@ -179,7 +179,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                aView.ErrorState.Set(ex, AppError.FatalAppError);
+                aView.ErrorState.Set(ex, AppError.Error);
             }
         }
     }

@@ -589,7 +589,7 @@ namespace ITPlanSolution
 			}
             catch (Exception ex)
             {
-                aView.ErrorState.Set(ex, AppError.FatalAppError);
+                aView.ErrorState.Set(ex, AppError.Error);
             }
         }
 
@@ -1055,7 +1055,7 @@ namespace ITPlanSolution
             catch (Exception ex)
             {
                 LogHelper.WriteDebug(LogSubjects.Presentation, "OnExitView QUESI_EditorHandler " + ex.Message);
-                aView.ErrorState.Set(ex, AppError.FatalAppError);
+                aView.ErrorState.Set(ex, AppError.Error);
             }
         }
 

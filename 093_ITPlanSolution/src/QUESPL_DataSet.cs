@@ -32,7 +32,7 @@ namespace ITPlanSolution
             {
                 // Errors are recorded on the presentation object rather than rethrown, so the
                 // screen shows them instead of failing.
-                anObject.ErrorState.Set(ex, AppError.SystemError);
+                anObject.ErrorState.Set(ex, AppError.Error);
             }
         }
     }

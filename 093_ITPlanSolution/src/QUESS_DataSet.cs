@@ -70,7 +70,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                anObject.ErrorState.Set(ex, AppError.SystemError);
+                anObject.ErrorState.Set(ex, AppError.Error);
 
             }
         }
@@ -87,7 +87,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                anObject.ErrorState.Set(ex, AppError.SystemError);
+                anObject.ErrorState.Set(ex, AppError.Error);
 
             }
         }
@@ -179,7 +179,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                anObject.ErrorState.Set(ex, AppError.SystemError);
+                anObject.ErrorState.Set(ex, AppError.Error);
             }
         }
 
@@ -195,7 +195,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                anObject.ErrorState.Set(ex, AppError.SystemError);
+                anObject.ErrorState.Set(ex, AppError.Error);
             }
         }
 
@@ -215,7 +215,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                anObject.ErrorState.Set(ex, AppError.SystemError);
+                anObject.ErrorState.Set(ex, AppError.Error);
             }
         }
 

@@ -104,7 +104,7 @@ namespace ITPlanSolution
             {
                 // Every failure, including the refusal above, is shown as a fatal error on the
                 // view and is not thrown further.
-                anObject.ErrorState.Set(e, AppError.FatalAppError);
+                anObject.ErrorState.Set(e, AppError.Error);
             }
         }
 
@@ -176,7 +176,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                anObject.ErrorState.Set(e, AppError.FatalAppError);
+                anObject.ErrorState.Set(e, AppError.Error);
             }
         }
 
@@ -202,7 +202,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                anObject.ErrorState.Set(e, AppError.FatalAppError);
+                anObject.ErrorState.Set(e, AppError.Error);
             }
         }
 
@@ -217,7 +217,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                anObject.ErrorState.Set(e, AppError.FatalAppError);
+                anObject.ErrorState.Set(e, AppError.Error);
             }
         }
 
@@ -400,7 +400,7 @@ namespace ITPlanSolution
             }
             catch(Exception e)
 			{
-				anObject.ErrorState.Set(e, AppError.FatalAppError);
+				anObject.ErrorState.Set(e, AppError.Error);
 			}
 		}
 
@@ -416,7 +416,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                anObject.ErrorState.Set(e, AppError.FatalAppError);
+                anObject.ErrorState.Set(e, AppError.Error);
             }
         }
 

@@ -195,7 +195,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                anObject.ErrorState.Set(e, AppError.FatalAppError);
+                anObject.ErrorState.Set(e, AppError.Error);
             }
 
         }
@@ -208,7 +208,7 @@ namespace ITPlanSolution
              }
              catch (Exception e)
              {
-                 anObject.ErrorState.Set(e, AppError.FatalAppError);
+                 anObject.ErrorState.Set(e, AppError.Error);
              }
          }
 
@@ -274,7 +274,7 @@ namespace ITPlanSolution
              }
              catch (Exception e)
              {
-                 anObject.ErrorState.Set(e, AppError.FatalAppError);
+                 anObject.ErrorState.Set(e, AppError.Error);
              }
          }
 
@@ -287,7 +287,7 @@ namespace ITPlanSolution
              }
              catch (Exception e)
              {
-                 anObject.ErrorState.Set(e, AppError.FatalAppError);
+                 anObject.ErrorState.Set(e, AppError.Error);
              }
          }
 
@@ -300,7 +300,7 @@ namespace ITPlanSolution
              }
              catch (Exception e)
              {
-                 anObject.ErrorState.Set(e, AppError.FatalAppError);
+                 anObject.ErrorState.Set(e, AppError.Error);
              }
          }
     }

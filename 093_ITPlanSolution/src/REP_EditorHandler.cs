@@ -92,7 +92,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                aView.ErrorState.Set(ex, AppError.Severe);
+                aView.ErrorState.Set(ex, AppError.Error);
             }
         }
 
@@ -139,7 +139,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                aView.ErrorState.Set(e, AppError.Severe);
+                aView.ErrorState.Set(e, AppError.Error);
             }
         }
 
@@ -189,7 +189,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                aView.ErrorState.Set(e, AppError.Severe);
+                aView.ErrorState.Set(e, AppError.Error);
             }
         }
 
@@ -231,7 +231,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                aView.ErrorState.Set(e, AppError.Severe);
+                aView.ErrorState.Set(e, AppError.Error);
             }
         }
 
@@ -495,7 +495,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                aView.ErrorState.Set(e, AppError.Severe);
+                aView.ErrorState.Set(e, AppError.Error);
             }
         }
     }

@@ -35,7 +35,7 @@ namespace ITPlanSolution
             }
             catch (System.Exception e)
             {
-                aView.ErrorState.Set(e, AppError.Severe);
+                aView.ErrorState.Set(e, AppError.Error);
             }
         }
 
@@ -73,7 +73,7 @@ namespace ITPlanSolution
             }
             catch (System.Exception e)
             {
-                aView.ErrorState.Set(e, AppError.Severe);
+                aView.ErrorState.Set(e, AppError.Error);
             }
         }
 

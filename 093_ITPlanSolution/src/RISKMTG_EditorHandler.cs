@@ -74,7 +74,7 @@ namespace ITPlanSolution
             }
             catch (System.Exception e)
             {
-                aView.ErrorState.Set(e, AppError.Severe);
+                aView.ErrorState.Set(e, AppError.Error);
             }
         }
 

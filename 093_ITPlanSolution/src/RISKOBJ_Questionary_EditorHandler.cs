@@ -37,7 +37,7 @@ namespace ITPlanSolution
             } 
             catch (Exception ex)
             {
-                aView.ErrorState.Set(ex, AppError.FatalAppError);
+                aView.ErrorState.Set(ex, AppError.Error);
             }
         }
 
@@ -135,7 +135,7 @@ namespace ITPlanSolution
             } 
             catch (Exception ex)
             {
-                anObject.ErrorState.Set(ex, AppError.FatalAppError);
+                anObject.ErrorState.Set(ex, AppError.Error);
             }
         }
 
@@ -234,11 +234,11 @@ namespace ITPlanSolution
             catch (AlfaLockException)
             {
                 Exception ex = new AlfaSolutionException(SolTr.Translate("Another user is currently changing the same data. Try to save again later, or close the dialog box by clicking the Cancel button."));
-                aView.ErrorState.Set(ex, AppError.FatalAppError);
+                aView.ErrorState.Set(ex, AppError.Error);
             } 
             catch (Exception ex)
             {
-                aView.ErrorState.Set(ex, AppError.FatalAppError);
+                aView.ErrorState.Set(ex, AppError.Error);
             }
         }
     }

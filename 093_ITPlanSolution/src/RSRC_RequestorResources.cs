@@ -101,7 +101,7 @@ namespace ITPlanSolution
 			}
 			catch(Exception ex)
 			{
-				anObject.ErrorState.Set(ex, AppError.Critical);
+				anObject.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 
@@ -121,7 +121,7 @@ namespace ITPlanSolution
 			}
 			catch(Exception ex)
 			{
-				anObject.ErrorState.Set(ex, AppError.Critical);
+				anObject.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 
@@ -204,7 +204,7 @@ namespace ITPlanSolution
 			}
 			catch(Exception ex)
 			{
-				anObject.ErrorState.Set(ex, AppError.Critical);
+				anObject.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 

@@ -393,7 +393,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception ex)
 			{
-				anObject.ErrorState.Set(ex, AppError.FatalAppError);
+				anObject.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 
@@ -414,7 +414,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception ex)
 			{
-				anObject.ErrorState.Set(ex, AppError.FatalAppError);
+				anObject.ErrorState.Set(ex, AppError.Error);
 			}
 			finally
 			{

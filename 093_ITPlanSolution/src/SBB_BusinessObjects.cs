@@ -103,7 +103,7 @@ namespace ITPlanSolution
 			}
 			catch(Exception ex)
 			{
-				anObject.ErrorState.Set(ex, AppError.Critical );
+				anObject.ErrorState.Set(ex, AppError.Error );
 			}
 		}
 
@@ -146,7 +146,7 @@ namespace ITPlanSolution
 			}
 			catch(Exception ex)
 			{
-				anObject.ErrorState.Set(ex, AppError.Critical );
+				anObject.ErrorState.Set(ex, AppError.Error );
 			}
 		}
 
@@ -161,7 +161,7 @@ namespace ITPlanSolution
 			}
 			catch(Exception ex)
 			{
-				anObject.ErrorState.Set(ex, AppError.Critical );
+				anObject.ErrorState.Set(ex, AppError.Error );
 			}
 		}
 
@@ -193,7 +193,7 @@ namespace ITPlanSolution
 			}
 			catch(Exception ex)
 			{
-				anObject.ErrorState.Set(ex, AppError.Critical );
+				anObject.ErrorState.Set(ex, AppError.Error );
 			}
 		}
 
@@ -216,7 +216,7 @@ namespace ITPlanSolution
 			}
 			catch(Exception ex)
 			{
-				anObject.ErrorState.Set(ex, AppError.Critical );
+				anObject.ErrorState.Set(ex, AppError.Error );
 			}
 		}
 
@@ -287,7 +287,7 @@ namespace ITPlanSolution
 			}
 			catch(Exception ex)
 			{
-				anObject.ErrorState.Set(ex, AppError.Critical );
+				anObject.ErrorState.Set(ex, AppError.Error );
 			}
 		}
 
@@ -306,7 +306,7 @@ namespace ITPlanSolution
 			}
 			catch(Exception ex)
 			{
-				anObject.ErrorState.Set(ex, AppError.Critical );
+				anObject.ErrorState.Set(ex, AppError.Error );
 			}
 		}
 	}

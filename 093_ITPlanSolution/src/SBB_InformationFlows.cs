@@ -125,7 +125,7 @@ namespace ITPlanSolution
 			}
 			catch(Exception ex)
 			{
-				anObject.ErrorState.Set(ex, AppError.Critical );
+				anObject.ErrorState.Set(ex, AppError.Error );
 			}
 		}
 
@@ -163,7 +163,7 @@ namespace ITPlanSolution
 			}
 			catch(Exception ex)
 			{
-				anObject.ErrorState.Set(ex, AppError.Critical );
+				anObject.ErrorState.Set(ex, AppError.Error );
 			}
 		}
 	}

@@ -73,7 +73,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception ex)
 			{
-				aView.ErrorState.Set(ex, AppError.Critical);
+				aView.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 
@@ -96,7 +96,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception ex)
 			{
-				aView.ErrorState.Set(ex, AppError.Critical);
+				aView.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 
@@ -110,7 +110,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception ex)
 			{
-				aView.ErrorState.Set(ex, AppError.Critical);
+				aView.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 
@@ -140,7 +140,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception ex)
 			{
-				aView.ErrorState.Set(ex, AppError.Critical);
+				aView.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 
@@ -191,7 +191,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception ex)
 			{
-				aView.ErrorState.Set(ex, AppError.Critical);
+				aView.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 		#endregion Eventhandler
@@ -270,7 +270,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception ex)
 			{
-				aView.ErrorState.Set(ex, AppError.Critical);
+				aView.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 

@@ -35,7 +35,7 @@ namespace ITPlanSolution
 	            }
 	            catch (Exception ex)
 	            {
-	                aView.ErrorState.Set(ex, AppError.Critical);
+	                aView.ErrorState.Set(ex, AppError.Error);
 	            }
 	        }
 
@@ -51,7 +51,7 @@ namespace ITPlanSolution
 	            }
 	            catch (Exception ex)
 	            {
-	                aView.ErrorState.Set(ex, AppError.Critical);
+	                aView.ErrorState.Set(ex, AppError.Error);
 	            }
 	        }
 

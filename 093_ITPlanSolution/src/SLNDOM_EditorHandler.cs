@@ -42,7 +42,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception ex)
 			{
-				aView.ErrorState.Set(ex, AppError.Critical);
+				aView.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 
@@ -92,7 +92,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception ex)
 			{
-				aView.ErrorState.Set(ex, AppError.Critical);
+				aView.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 
@@ -113,7 +113,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception ex)
 			{
-				aView.ErrorState.Set(ex, AppError.Critical);
+				aView.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 

@@ -43,7 +43,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception ex)
 			{
-				aView.ErrorState.Set(ex, AppError.Critical);
+				aView.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 

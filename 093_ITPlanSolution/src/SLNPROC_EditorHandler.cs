@@ -25,7 +25,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception ex)
 			{
-				aView.ErrorState.Set(ex, AppError.Critical);
+				aView.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 		#endregion Eventhandler

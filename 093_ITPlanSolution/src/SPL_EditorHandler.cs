@@ -33,7 +33,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                aView.ErrorState.Set(ex, AppError.Critical);
+                aView.ErrorState.Set(ex, AppError.Error);
             }
         }
 
@@ -61,7 +61,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                aView.ErrorState.Set(ex, AppError.Critical);
+                aView.ErrorState.Set(ex, AppError.Error);
             }
         }
         #endregion Eventhandler

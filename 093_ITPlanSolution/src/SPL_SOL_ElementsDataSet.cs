@@ -155,7 +155,7 @@ namespace ITPlanSolution
 			}
 			catch(System.Exception ex)
 			{
-				anObject.ErrorState.Set(ex,AppError.RuntimeError);
+				anObject.ErrorState.Set(ex,AppError.Error);
 			}
 		}
 
@@ -231,7 +231,7 @@ namespace ITPlanSolution
 			}
 			catch(System.Exception ex)
 			{
-				anObject.ErrorState.Set(ex,AppError.RuntimeError);
+				anObject.ErrorState.Set(ex,AppError.Error);
 			}
 		}
 	
@@ -249,7 +249,7 @@ namespace ITPlanSolution
 			}
 			catch(System.Exception ex)
 			{
-				anObject.ErrorState.Set(ex,AppError.RuntimeError);
+				anObject.ErrorState.Set(ex,AppError.Error);
 			}
 		}
 
@@ -266,7 +266,7 @@ namespace ITPlanSolution
 			}
 			catch(System.Exception ex)
 			{
-				anObject.ErrorState.Set(ex,AppError.RuntimeError);
+				anObject.ErrorState.Set(ex,AppError.Error);
 			}
 		}
 
@@ -292,7 +292,7 @@ namespace ITPlanSolution
 			}
 			catch(System.Exception ex)
 			{
-				anObject.ErrorState.Set(ex,AppError.RuntimeError);
+				anObject.ErrorState.Set(ex,AppError.Error);
 			}
 		}
 
@@ -315,7 +315,7 @@ namespace ITPlanSolution
 			}
 			catch(System.Exception ex)
 			{
-				anObject.ErrorState.Set(ex,AppError.RuntimeError);
+				anObject.ErrorState.Set(ex,AppError.Error);
 			}
 		}
 
@@ -366,7 +366,7 @@ namespace ITPlanSolution
 			}
 			catch(System.Exception ex)
 			{
-				anObject.ErrorState.Set(ex,AppError.RuntimeError);
+				anObject.ErrorState.Set(ex,AppError.Error);
 			}
 		}
 

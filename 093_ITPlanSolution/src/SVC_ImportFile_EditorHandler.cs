@@ -48,7 +48,7 @@ namespace ITPlanSolution
             }
             catch (Exception exc)
             {
-                aView.ErrorState.Set(exc, AppError.FatalAppError);
+                aView.ErrorState.Set(exc, AppError.Error);
             }
         }
         #endregion
@@ -117,7 +117,7 @@ namespace ITPlanSolution
                         bRes = false;
                         string message = string.Format(SolTr.Translate("You must select a valid {0} file to import."), fileExt);
                         aView.ErrorState.SetError(message);
-                        aView.ErrorState.Error = AppError.FatalAppError;
+                        aView.ErrorState.Error = AppError.Error;
                         ((AlfaWizard)((AlfaPresentationObject)aView).Activator)?.Globals.Clear();
                         return;
                     }
@@ -127,7 +127,7 @@ namespace ITPlanSolution
                     bRes = false;
                     string message = string.Format(SolTr.Translate("You must select a valid {0} file to import."), fileExt);
                     aView.ErrorState.SetError(message);
-                    aView.ErrorState.Error = AppError.FatalAppError;
+                    aView.ErrorState.Error = AppError.Error;
                     ((AlfaWizard)((AlfaPresentationObject)aView).Activator)?.Globals.Clear();
                 }
                 
@@ -135,7 +135,7 @@ namespace ITPlanSolution
             catch (Exception exc)
             {
                 bRes = false;
-                aView.ErrorState.Set(exc, AppError.FatalAppError);
+                aView.ErrorState.Set(exc, AppError.Error);
                 ((AlfaWizard)((AlfaPresentationObject)aView).Activator)?.Globals.Clear();
             }
         }

@@ -32,7 +32,7 @@ namespace ITPlanSolution
             }
             catch (Exception exc)
             {
-                aView.ErrorState.Set(exc, AppError.FatalAppError);
+                aView.ErrorState.Set(exc, AppError.Error);
             }
         }
         #endregion
@@ -62,7 +62,7 @@ namespace ITPlanSolution
                 }
                 catch (Exception exc)
                 {
-                    aView.ErrorState.Set(exc, AppError.FatalAppError);
+                    aView.ErrorState.Set(exc, AppError.Error);
                 }
             }
         }

@@ -30,7 +30,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception ex)
 			{
-				aView.ErrorState.Set(ex, AppError.Critical);
+				aView.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 
@@ -47,7 +47,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception ex)
 			{
-				anObject.ErrorState.Set(ex, AppError.Critical);
+				anObject.ErrorState.Set(ex, AppError.Error);
 				anObject.CaptionBarString = ex.Message;
 			}
 		}
@@ -81,7 +81,7 @@ namespace ITPlanSolution
 				}
 				catch (Exception ex)
 				{
-					aView.ErrorState.Set(ex, AppError.Critical);
+					aView.ErrorState.Set(ex, AppError.Error);
 				}
 			}
 		}

@@ -53,7 +53,7 @@ namespace ITPlanSolution
          {
             // Any failure is reported on the view as fatal instead of propagating to the
             // framework.
-            aView.ErrorState.Set(ex, AppError.FatalAppError);
+            aView.ErrorState.Set(ex, AppError.Error);
          }
          
       }

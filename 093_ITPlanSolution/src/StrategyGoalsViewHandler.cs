@@ -34,7 +34,7 @@ namespace ITPlanSolution
          }
          catch (Exception ex)
          {
-            aView.ErrorState.Set(ex, AppError.FatalAppError);
+            aView.ErrorState.Set(ex, AppError.Error);
          }
 
       }
@@ -61,7 +61,7 @@ namespace ITPlanSolution
          }
          catch (Exception ex)
          {
-            aView.ErrorState.Set(ex, AppError.FatalAppError);
+            aView.ErrorState.Set(ex, AppError.Error);
          }
 
       }
@@ -165,7 +165,7 @@ namespace ITPlanSolution
          }
          catch (Exception ex)
          {
-            aView.ErrorState.Set(ex, AppError.FatalAppError);
+            aView.ErrorState.Set(ex, AppError.Error);
          }
 
       }
@@ -227,7 +227,7 @@ namespace ITPlanSolution
          }
          catch (Exception ex)
          {
-            aView.ErrorState.Set(ex, AppError.FatalAppError);
+            aView.ErrorState.Set(ex, AppError.Error);
          }
 
       }

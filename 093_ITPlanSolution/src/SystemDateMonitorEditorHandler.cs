@@ -46,7 +46,7 @@ namespace ITPlanSolution
             }
             catch (Exception exc)
             {
-                aView.ErrorState.Set(exc, AppError.FatalAppError);
+                aView.ErrorState.Set(exc, AppError.Error);
             }
         }
         #endregion
@@ -119,7 +119,7 @@ namespace ITPlanSolution
             }
             catch (Exception exc)
             {
-                aView.ErrorState.Set(exc, AppError.FatalAppError);
+                aView.ErrorState.Set(exc, AppError.Error);
             }
         }
         [AlfaMethod("EditorHandler", "OnGetControlData")]
@@ -180,7 +180,7 @@ namespace ITPlanSolution
             }
             catch (Exception exc)
             {
-                aView.ErrorState.Set(exc, AppError.FatalAppError);
+                aView.ErrorState.Set(exc, AppError.Error);
             }
         }
         #endregion
@@ -241,7 +241,7 @@ namespace ITPlanSolution
             }
             catch (Exception exc)
             {
-                aView.ErrorState.Set(exc, AppError.FatalAppError);
+                aView.ErrorState.Set(exc, AppError.Error);
             }
         }
         #endregion

@@ -59,7 +59,7 @@ namespace ITPlanSolution
 			{
 				// Any failure is reported on the presentation object rather than thrown, so the
 				// screen shows the error instead of breaking.
-				anObject.ErrorState.Set(error, AppError.Severe);
+				anObject.ErrorState.Set(error, AppError.Error);
 			}
 		}
 		#endregion
@@ -103,7 +103,7 @@ namespace ITPlanSolution
       }
 			catch (Exception error)
 			{
-				anObject.ErrorState.Set(error, AppError.Severe);
+				anObject.ErrorState.Set(error, AppError.Error);
 			}
 		}
 		#endregion
@@ -157,7 +157,7 @@ namespace ITPlanSolution
       }
 			catch (Exception error)
 			{
-				anObject.ErrorState.Set(error, AppError.Severe);
+				anObject.ErrorState.Set(error, AppError.Error);
 			}
 		}
 		#endregion

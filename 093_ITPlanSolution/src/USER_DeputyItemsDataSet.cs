@@ -141,7 +141,7 @@ namespace ITPlanSolution
       }
 			catch (Exception error)
 			{
-				anObject.ErrorState.Set(error, AppError.Severe);
+				anObject.ErrorState.Set(error, AppError.Error);
 			}
 		}
     #endregion
@@ -295,7 +295,7 @@ namespace ITPlanSolution
       }
 			catch (Exception error)
 			{
-				anObject.ErrorState.Set(error, AppError.Severe);
+				anObject.ErrorState.Set(error, AppError.Error);
 			}
 		}
 		#endregion
@@ -357,7 +357,7 @@ namespace ITPlanSolution
       }
 			catch (Exception error)
 			{
-				anObject.ErrorState.Set(error, AppError.Severe);
+				anObject.ErrorState.Set(error, AppError.Error);
 			}
 		}
 		#endregion

@@ -66,7 +66,7 @@ namespace ITPlanSolution
          }
          catch (Exception e)
          {
-            ((AlfaView)aView).GetFirstDataSetPresentationObject().ErrorState.Set(e, AppError.FatalAppError);
+            ((AlfaView)aView).GetFirstDataSetPresentationObject().ErrorState.Set(e, AppError.Error);
          }
       }
 

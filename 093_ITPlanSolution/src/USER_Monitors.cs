@@ -111,7 +111,7 @@ namespace ITPlanSolution
       }
       catch (Exception error)
       {
-        anObject.ErrorState.Set(error, AppError.Severe);
+        anObject.ErrorState.Set(error, AppError.Error);
       }
     }
 		#endregion
@@ -166,7 +166,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception error)
 			{
-				anObject.ErrorState.Set(error, AppError.Severe);
+				anObject.ErrorState.Set(error, AppError.Error);
 			}
     }
     #endregion

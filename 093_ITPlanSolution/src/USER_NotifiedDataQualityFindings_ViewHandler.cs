@@ -149,7 +149,7 @@ namespace ITPlanSolution
          }
          catch (Exception ex)
          {
-            aView.ErrorState.Set(ex, AppError.FatalAppError);
+            aView.ErrorState.Set(ex, AppError.Error);
          }
       }
 

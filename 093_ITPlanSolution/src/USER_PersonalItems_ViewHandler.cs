@@ -27,7 +27,7 @@ namespace ITPlanSolution
          }
          catch (Exception ex)
          {
-            aView.ErrorState.Set(ex, AppError.FatalAppError);
+            aView.ErrorState.Set(ex, AppError.Error);
          }
          
       }
@@ -76,7 +76,7 @@ namespace ITPlanSolution
          }
          catch (Exception ex)
          {
-            aView.ErrorState.Set(ex, AppError.FatalAppError);
+            aView.ErrorState.Set(ex, AppError.Error);
          }
 
       }

@@ -208,7 +208,7 @@ namespace ITPlanSolution
 			{
 				// Any failure is shown on the page as a severe error and is not thrown to the
 				// caller.
-				anObject.ErrorState.Set (e, AppError.Severe);
+				anObject.ErrorState.Set (e, AppError.Error);
 			}
 		}
 
@@ -301,7 +301,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception e)
 			{
-				anObject.ErrorState.Set (e, AppError.Severe);
+				anObject.ErrorState.Set (e, AppError.Error);
 			}
 		}
 
@@ -358,7 +358,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception e)
 			{
-				anObject.ErrorState.Set (e, AppError.Severe);
+				anObject.ErrorState.Set (e, AppError.Error);
 			}
 		}
 
@@ -411,7 +411,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception ex)
 			{
-				anObject.ErrorState.Set (ex, AppError.Severe);
+				anObject.ErrorState.Set (ex, AppError.Error);
 			}
 		}
 	}

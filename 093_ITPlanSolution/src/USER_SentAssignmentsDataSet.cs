@@ -57,7 +57,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception e)
 			{
-				anObject.ErrorState.Set (e, AppError.Severe);
+				anObject.ErrorState.Set (e, AppError.Error);
 			}
 		}
 
@@ -97,7 +97,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception e)
 			{
-				anObject.ErrorState.Set (e, AppError.Severe);
+				anObject.ErrorState.Set (e, AppError.Error);
 			}
 		}
 
@@ -119,7 +119,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception e)
 			{
-				anObject.ErrorState.Set (e, AppError.Severe);
+				anObject.ErrorState.Set (e, AppError.Error);
 			}
 		}
 
@@ -137,7 +137,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception e)
 			{
-				anObject.ErrorState.Set (e, AppError.Severe);
+				anObject.ErrorState.Set (e, AppError.Error);
 			}
 		}
 	}

@@ -25,7 +25,7 @@ public class USER_UserGroups : ObjectRelationDataSet
 		catch (Exception e)
 		{
 			// Errors from the base load are shown on the page instead of being thrown.
-			anObject.ErrorState.Set (e, AppError.Severe);
+			anObject.ErrorState.Set (e, AppError.Error);
 		}
 	}
 }

@@ -53,7 +53,7 @@ namespace ITPlanSolution
          }
          catch (Exception ex)
          {
-            anObject.ErrorState.Set(ex, AppError.FatalAppError);
+            anObject.ErrorState.Set(ex, AppError.Error);
          }
          finally
          {

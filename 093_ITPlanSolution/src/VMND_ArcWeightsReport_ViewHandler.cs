@@ -24,7 +24,7 @@ namespace ITPlanSolution
          }
          catch (Exception ex)
          {
-            aView.ErrorState.Set(ex, AppError.FatalAppError);
+            aView.ErrorState.Set(ex, AppError.Error);
          }
          
       }
@@ -73,7 +73,7 @@ namespace ITPlanSolution
          }
          catch (Exception ex)
          {
-            anObject.ErrorState.Set(ex, AppError.FatalAppError);
+            anObject.ErrorState.Set(ex, AppError.Error);
          }
          
       }

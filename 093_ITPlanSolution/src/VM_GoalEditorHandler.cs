@@ -30,7 +30,7 @@ namespace ITPlanSolution {
         base.OnEnterView(aView);
 
       } catch (Exception ex) {
-        aView.ErrorState.Set(ex, AppError.FatalAppError);
+        aView.ErrorState.Set(ex, AppError.Error);
       }
     }
 
@@ -46,7 +46,7 @@ namespace ITPlanSolution {
         base.OnExitView(aView, bRes);
 
       } catch (Exception ex) {
-        aView.ErrorState.Set(ex, AppError.FatalAppError);
+        aView.ErrorState.Set(ex, AppError.Error);
       }
     }
   }

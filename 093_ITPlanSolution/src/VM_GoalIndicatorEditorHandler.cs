@@ -22,7 +22,7 @@ namespace ITPlanSolution {
         }
 
       } catch (Exception ex) {
-        aView.ErrorState.Set(ex, AppError.FatalAppError);
+        aView.ErrorState.Set(ex, AppError.Error);
       }
     }
 
@@ -37,7 +37,7 @@ namespace ITPlanSolution {
         }
 
       } catch (Exception ex) {
-        aView.ErrorState.Set(ex, AppError.FatalAppError);
+        aView.ErrorState.Set(ex, AppError.Error);
       }
     }
   }

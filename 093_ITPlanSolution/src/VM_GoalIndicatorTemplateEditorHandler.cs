@@ -30,7 +30,7 @@ namespace ITPlanSolution {
         base.OnExitView(aView, bRes);
 
       } catch (Exception ex) {
-        aView.ErrorState.Set(ex, AppError.FatalAppError);
+        aView.ErrorState.Set(ex, AppError.Error);
       }
     }
   }

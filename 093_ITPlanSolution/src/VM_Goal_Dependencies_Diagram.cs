@@ -104,7 +104,7 @@ namespace ITPlanSolution
 			}
 			catch(Exception e) 
 			{
-				anObject.ErrorState.Set(e, AppError.Critical);
+				anObject.ErrorState.Set(e, AppError.Error);
 			}
 		}
 
@@ -188,7 +188,7 @@ namespace ITPlanSolution
 			}
 			catch(Exception e) 
 			{
-				anObject.ErrorState.Set(e, AppError.Critical);
+				anObject.ErrorState.Set(e, AppError.Error);
 			}
 		}
 

@@ -413,7 +413,7 @@ namespace ITPlanSolution
             }
 			catch (Exception e)
 			{
-				anObject.ErrorState.Set(e, AppError.Critical);
+				anObject.ErrorState.Set(e, AppError.Error);
 			}
 		}
 

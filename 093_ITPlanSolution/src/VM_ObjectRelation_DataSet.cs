@@ -200,7 +200,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception e)
 			{
-				anObject.ErrorState.Set(e, AppError.Critical);
+				anObject.ErrorState.Set(e, AppError.Error);
 			}
 		}
 
@@ -263,7 +263,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception e)
 			{
-				anObject.ErrorState.Set(e, AppError.Critical);
+				anObject.ErrorState.Set(e, AppError.Error);
 			}
 		}
 	}

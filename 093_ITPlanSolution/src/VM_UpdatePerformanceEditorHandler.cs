@@ -29,7 +29,7 @@ namespace ITPlanSolution {
         orgaUnit = aView.BaseReference;
 
       } catch (Exception ex) {
-        aView.ErrorState.Set(ex, AppError.FatalAppError);
+        aView.ErrorState.Set(ex, AppError.Error);
       }
     }
 
@@ -60,7 +60,7 @@ namespace ITPlanSolution {
         Cntx.PutValue(aView.BaseReference, "SelectedPeriod", periods.GetString(index, "Name"));
 
       } catch (Exception ex) {
-        aView.ErrorState.Set(ex, AppError.FatalAppError);
+        aView.ErrorState.Set(ex, AppError.Error);
       }
     }
 
@@ -215,7 +215,7 @@ namespace ITPlanSolution {
           }
         }
       } catch (Exception ex) {
-        aView.ErrorState.Set(ex, AppError.FatalAppError);
+        aView.ErrorState.Set(ex, AppError.Error);
       }
     }
 

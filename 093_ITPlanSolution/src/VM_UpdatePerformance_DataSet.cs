@@ -134,7 +134,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                anObject.ErrorState.Set(e, QuanoLix.AppError.FatalAppError);
+                anObject.ErrorState.Set(e, QuanoLix.AppError.Error);
             }
         }
         //-----------------------------------------------------------------------
@@ -299,7 +299,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                anObject.ErrorState.Set(e, QuanoLix.AppError.FatalAppError);
+                anObject.ErrorState.Set(e, QuanoLix.AppError.Error);
             }
         }
     }

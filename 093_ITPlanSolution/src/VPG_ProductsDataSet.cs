@@ -30,7 +30,7 @@ namespace ITPlanSolution
 				}
 			catch(Exception e)
 				{
-				anObject.ErrorState.Set(e,AppError.FatalAppError);
+				anObject.ErrorState.Set(e,AppError.Error);
 				}
 			}
 
@@ -75,7 +75,7 @@ namespace ITPlanSolution
 				}
 			catch(Exception e)
 				{
-				anObject.ErrorState.Set(e,AppError.FatalAppError);
+				anObject.ErrorState.Set(e,AppError.Error);
 				}
 			}
 			[AlfaMethod("PresentationObjectHandler","OnDeleteInstance")]
@@ -87,7 +87,7 @@ namespace ITPlanSolution
 				}
 			catch(Exception e)
 				{
-				anObject.ErrorState.Set(e,AppError.FatalAppError);
+				anObject.ErrorState.Set(e,AppError.Error);
 				}
 			}
 
@@ -108,7 +108,7 @@ namespace ITPlanSolution
 				}
 			catch(Exception e)
 				{
-				anObject.ErrorState.Set(e,AppError.FatalAppError);
+				anObject.ErrorState.Set(e,AppError.Error);
 				}
 			}
 

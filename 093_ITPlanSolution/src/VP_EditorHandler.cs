@@ -32,7 +32,7 @@ namespace ITPlanSolution {
           }
         }
       } catch (Exception ex) {
-        aView.ErrorState.Set(ex, AppError.FatalAppError);
+        aView.ErrorState.Set(ex, AppError.Error);
       }
     }
 
@@ -63,7 +63,7 @@ namespace ITPlanSolution {
             }            
           }
         } catch (Exception ex) {
-          aView.ErrorState.Set(ex, AppError.FatalAppError);
+          aView.ErrorState.Set(ex, AppError.Error);
         }
       }
     }

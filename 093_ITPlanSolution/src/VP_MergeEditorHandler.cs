@@ -55,7 +55,7 @@ namespace ITPlanSolution {
 
         CreatePropertiesDataSet();
       } catch (Exception ex) {
-        aView.ErrorState.Set(ex, AppError.FatalAppError);
+        aView.ErrorState.Set(ex, AppError.Error);
       }
     }
 
@@ -66,7 +66,7 @@ namespace ITPlanSolution {
         anObject.DataSet = dsVP;
 
       } catch (Exception ex) {
-        anObject.ErrorState.Set(ex, AppError.FatalAppError);
+        anObject.ErrorState.Set(ex, AppError.Error);
         anObject.CaptionBarString = ex.Message;
       }
     }
@@ -78,7 +78,7 @@ namespace ITPlanSolution {
         anObject.DataSet = dsSPL;
 
       } catch (Exception ex) {
-        anObject.ErrorState.Set(ex, AppError.FatalAppError);
+        anObject.ErrorState.Set(ex, AppError.Error);
         anObject.CaptionBarString = ex.Message;
       }
     }
@@ -90,7 +90,7 @@ namespace ITPlanSolution {
         anObject.DataSet = dsTechno;
 
       } catch (Exception ex) {
-        anObject.ErrorState.Set(ex, AppError.FatalAppError);
+        anObject.ErrorState.Set(ex, AppError.Error);
         anObject.CaptionBarString = ex.Message;
       }
     }
@@ -109,7 +109,7 @@ namespace ITPlanSolution {
           ctl.ClearCoreRunTimeSettings();
         }
       } catch (Exception ex) {
-        aView.ErrorState.Set(ex, AppError.FatalAppError);
+        aView.ErrorState.Set(ex, AppError.Error);
       }
     }
 
@@ -124,7 +124,7 @@ namespace ITPlanSolution {
           ctl.ClearCoreRunTimeSettings();
         }
       } catch (Exception ex) {
-        aView.ErrorState.Set(ex, AppError.FatalAppError);
+        aView.ErrorState.Set(ex, AppError.Error);
       }
     }
 
@@ -139,7 +139,7 @@ namespace ITPlanSolution {
           ctl.ClearCoreRunTimeSettings();
         }
       } catch (Exception ex) {
-        aView.ErrorState.Set(ex, AppError.FatalAppError);
+        aView.ErrorState.Set(ex, AppError.Error);
       }
     }
 
@@ -160,7 +160,7 @@ namespace ITPlanSolution {
           SelectDataSet(dsTechno, aBtn);
         }
       } catch (Exception ex) {
-        aView.ErrorState.Set(ex, AppError.FatalAppError);
+        aView.ErrorState.Set(ex, AppError.Error);
       }
     }
 
@@ -257,7 +257,7 @@ namespace ITPlanSolution {
         // Demands references (used in architectures)
         DemandManager.MergeDemandArch(Cntx, baseInst.Reference, new AlfaRefArray(fromInst.Reference));
       } catch (Exception ex) {
-        aView.ErrorState.Set(ex, AppError.FatalAppError);
+        aView.ErrorState.Set(ex, AppError.Error);
       }
     }
   }

@@ -158,7 +158,7 @@ namespace ITPlanSolution
       catch (Exception anException)
       {
         // Any other failure is reported as critical on the presentation object and not rethrown.
-        anObject.ErrorState.Set(anException, AppError.Critical);
+        anObject.ErrorState.Set(anException, AppError.Error);
       }
     }
 

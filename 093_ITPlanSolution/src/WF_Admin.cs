@@ -481,7 +481,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception ex)
 			{
-				anObject.ErrorState.Set(ex, AppError.Severe);
+				anObject.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 
@@ -570,7 +570,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception ex)
 			{
-				anObject.ErrorState.Set(ex, AppError.Severe);
+				anObject.ErrorState.Set(ex, AppError.Error);
 			}
 		}
         
@@ -740,7 +740,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception ex)
 			{
-				anObject.ErrorState.Set(ex, AppError.Severe);
+				anObject.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 

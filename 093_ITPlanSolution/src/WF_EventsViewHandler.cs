@@ -85,7 +85,7 @@ namespace ITPlanSolution
       } 
       catch (Exception anException) 
       {
-        aView.ErrorState.Set(anException, AppError.Critical);
+        aView.ErrorState.Set(anException, AppError.Error);
       }
     }
 
@@ -115,7 +115,7 @@ namespace ITPlanSolution
       }
       catch (Exception anException)
       {
-        aView.ErrorState.Set(anException, AppError.Critical);
+        aView.ErrorState.Set(anException, AppError.Error);
       }
     }
   }

@@ -30,7 +30,7 @@ namespace ITPlanSolution
       }
        catch (Exception anException)
        {
-         anObject.ErrorState.Set(anException, AppError.Critical);
+         anObject.ErrorState.Set(anException, AppError.Error);
        }
       }
 

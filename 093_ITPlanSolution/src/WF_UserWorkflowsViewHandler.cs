@@ -68,7 +68,7 @@ namespace ITPlanSolution
       } 
       catch (Exception anException) 
       {
-        aView.ErrorState.Set(anException, AppError.Critical);
+        aView.ErrorState.Set(anException, AppError.Error);
       }
     }
 
@@ -106,7 +106,7 @@ namespace ITPlanSolution
       } 
       catch (Exception anException) 
       {
-        aView.ErrorState.Set(anException, AppError.Critical);
+        aView.ErrorState.Set(anException, AppError.Error);
       }
     }
   }

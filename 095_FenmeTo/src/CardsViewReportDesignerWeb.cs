@@ -62,7 +62,7 @@ namespace FenmeTo
 			}
 			catch (Exception ex)
 			{
-				aView.ErrorState.Set(ex, AppError.FatalAppError);
+				aView.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 
@@ -86,7 +86,7 @@ namespace FenmeTo
 			}
 			catch (Exception ex)
 			{
-				aView.ErrorState.Set(ex, AppError.FatalAppError);
+				aView.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 
@@ -154,7 +154,7 @@ namespace FenmeTo
 			}
 			catch (Exception ex)
 			{
-				anObject.ErrorState.Set(ex, AppError.FatalAppError);
+				anObject.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 

@@ -38,7 +38,7 @@ namespace FenmeTo
 			}
 			catch (Exception ex)
 			{
-				aView.ErrorState.Set(ex, AppError.FatalAppError);
+				aView.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 
@@ -58,7 +58,7 @@ namespace FenmeTo
 			}
 			catch (Exception ex)
 			{
-				aView.ErrorState.Set(ex, AppError.FatalAppError);
+				aView.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 

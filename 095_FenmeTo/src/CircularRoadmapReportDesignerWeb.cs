@@ -52,7 +52,7 @@ namespace FenmeTo {
           report.Name = alfaReport.Name;
         }
       } catch (Exception exc) {
-        aView.ErrorState.Set(exc, AppError.Unknown);
+        aView.ErrorState.Set(exc, AppError.Error);
       }
     }
 
@@ -71,7 +71,7 @@ namespace FenmeTo {
           ((ExpandDesigner)reportDesigner).SetChanges(alfaReport); // this will trigger refreshing of view
         }
       } catch (Exception exc) {
-        aView.ErrorState.Set(exc, AppError.Unknown);
+        aView.ErrorState.Set(exc, AppError.Error);
       }
     }
 

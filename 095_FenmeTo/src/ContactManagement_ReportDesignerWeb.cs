@@ -51,7 +51,7 @@ namespace FenmeTo {
           SetInstanceValues((AlfaView)aView);
         }
       } catch (Exception exc) {
-        aView.ErrorState.Set(exc, AppError.Unknown);
+        aView.ErrorState.Set(exc, AppError.Error);
       }
     }
 
@@ -74,7 +74,7 @@ namespace FenmeTo {
           ((ExpandDesigner)reportDesigner).SetChanges(alfaReport); // this will trigger refreshing of view
         }
       } catch (Exception exc) {
-        aView.ErrorState.Set(exc, AppError.Unknown);
+        aView.ErrorState.Set(exc, AppError.Error);
       }
     }
 
@@ -104,7 +104,7 @@ namespace FenmeTo {
           }
         }
       } catch (Exception exc) {
-        aView.ErrorState.Set(exc, AppError.Unknown);
+        aView.ErrorState.Set(exc, AppError.Error);
       }
     }
 

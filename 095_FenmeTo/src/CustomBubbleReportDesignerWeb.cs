@@ -37,7 +37,7 @@ namespace FenmeTo {
           }
         }
       } catch (Exception exc) {
-        aView.ErrorState.Set(exc, AppError.Unknown);
+        aView.ErrorState.Set(exc, AppError.Error);
       }
     }
 
@@ -51,7 +51,7 @@ namespace FenmeTo {
         controlDef.XmlDef = XmlSerializableUtils.WriteXml(_reportDef);
         ((ExpandDesigner)reportDesigner).SetChanges(alfaReport); // this will trigger refreshing of view
       } catch (Exception exc) {
-        aView.ErrorState.Set(exc, AppError.Unknown);
+        aView.ErrorState.Set(exc, AppError.Error);
       }
     }
 

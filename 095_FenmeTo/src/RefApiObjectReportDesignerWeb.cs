@@ -56,7 +56,7 @@ namespace FenmeTo
 			}
 			catch (Exception e)
 			{
-				aView.ErrorState.Set(e, AppError.Message);
+				aView.ErrorState.Set(e, AppError.Info);
 			}
 		}
 
@@ -79,7 +79,7 @@ namespace FenmeTo
 			}
 			catch (Exception e)
 			{
-				aView.ErrorState.Set(e, AppError.Message);
+				aView.ErrorState.Set(e, AppError.Info);
 			}
 		}
 

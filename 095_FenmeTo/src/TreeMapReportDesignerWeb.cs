@@ -95,7 +95,7 @@ namespace FenmeTo
             }
             catch (Exception e)
             {
-                aView.ErrorState.Set(e, AppError.Critical);
+                aView.ErrorState.Set(e, AppError.Error);
             }
         }
 
@@ -119,7 +119,7 @@ namespace FenmeTo
             }
             catch (Exception e)
             {
-                aView.ErrorState.Set(e, AppError.Critical);
+                aView.ErrorState.Set(e, AppError.Error);
             }
         }
 
@@ -216,7 +216,7 @@ namespace FenmeTo
             }
             catch (Exception e)
             {
-                anObject.ErrorState.Set(e, AppError.Critical);
+                anObject.ErrorState.Set(e, AppError.Error);
             }
         }
 

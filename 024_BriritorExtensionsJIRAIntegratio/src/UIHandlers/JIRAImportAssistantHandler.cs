@@ -45,7 +45,7 @@ namespace Briritor.Extensions.JIRAIntegration.UIHandlers
         public override ErrorState PreprocessStartAssistant(ADIF_Scheme scheme)
         {
             // Check the item count of the scheme
-            ErrorState state = new ErrorState() { Error = AppError.NoError };
+            ErrorState state = new ErrorState() { Error = AppError.None };
             if (scheme.Items.Count == 0)
             {
                 return state;

@@ -94,7 +94,7 @@ namespace AlfaCore
 			}
 			catch (Exception e)
 			{
-				es.Set(e, AppError.OPERATIONAL);
+				es.Set(e, AppError.Error);
 				return es;
 			}
 		}

@@ -34,7 +34,7 @@ namespace AlfaCore
             }
 
             err = new ErrorState();
-            err.Error = AppError.ST_OK;
+            err.Error = AppError.Ok;
 
             return err;
         }
@@ -43,7 +43,7 @@ namespace AlfaCore
                                             AlfaReference baseRef, AlfaReference cntxRef, bool bTestMode = false)
         {
             ErrorState err = new ErrorState();
-            err.Error = AppError.ST_OK;
+            err.Error = AppError.Ok;
 
             AlfaConditionDef condDef = ViewManager.GetConditiontDef(usage.Name);
             if (condDef == null)
@@ -77,7 +77,7 @@ namespace AlfaCore
                         if (report == null)
                         {
                             LogHelper.WriteWarning(LogSubjects.Conditions, string.Format(Tr.Translate("An attempt to fetch a non-existent report {0} was made."), condDef.Report));
-                            err.Error = AppError.DB_FAILED;
+                            err.Error = AppError.Error;
                             return err;
                         }
 
@@ -85,7 +85,7 @@ namespace AlfaCore
                         if (viewDef == null)
                         {
                             LogHelper.WriteWarning(LogSubjects.Conditions, string.Format(Tr.Translate("Can't ceate view for report {0}."), condDef.Report));
-                            err.Error = AppError.DB_FAILED;
+                            err.Error = AppError.Error;
                             return err;
                         }
 

@@ -851,7 +851,7 @@ namespace AlfaCore
             }
             catch (System.Exception ex)
             {
-                err.Set(ex, AppError.SolutionError);
+                err.Set(ex, AppError.Error);
             }
 
             return err;

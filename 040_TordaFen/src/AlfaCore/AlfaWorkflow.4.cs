@@ -161,7 +161,7 @@ namespace AlfaCore
 			{
 				// Every failure, including the path validation errors above, is reported as
 				// SystemError.
-				res.Set(ex, QuanoLix.AppError.SystemError);
+				res.Set(ex, QuanoLix.AppError.Error);
 			}
 			return res;
 		}

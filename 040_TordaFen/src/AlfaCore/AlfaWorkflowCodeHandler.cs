@@ -82,7 +82,7 @@ namespace AlfaCore
       }
       catch (Exception e)
       {
-        err.Set(e, AppError.RuntimeError);
+        err.Set(e, AppError.Error);
       }
     return err;
   }
@@ -102,7 +102,7 @@ namespace AlfaCore
       }
       catch (Exception e)
       {
-        err.Set (e, AppError.RuntimeError);
+        err.Set (e, AppError.Error);
       }
     return err;
   }
@@ -125,7 +125,7 @@ namespace AlfaCore
       }
       catch (Exception e)
       {
-        err.Set (e, AppError.RuntimeError);
+        err.Set (e, AppError.Error);
       }
     return err;
   }
@@ -148,7 +148,7 @@ namespace AlfaCore
       }
       catch (Exception e)
       {
-        err.Set (e, AppError.RuntimeError);
+        err.Set (e, AppError.Error);
       }
     return err;
   }
@@ -172,7 +172,7 @@ namespace AlfaCore
       }
       catch (Exception e)
       {
-        err.Set(e, AppError.RuntimeError);
+        err.Set(e, AppError.Error);
       }
       return err;
     }
@@ -191,7 +191,7 @@ namespace AlfaCore
       }
       catch (Exception e)
       {
-        err.Set (e, AppError.RuntimeError);
+        err.Set (e, AppError.Error);
       }
     return err;
   }
@@ -214,7 +214,7 @@ namespace AlfaCore
       }
       catch (Exception e)
       {
-        err.Set (e, AppError.RuntimeError);
+        err.Set (e, AppError.Error);
       }
     return err;
   }

@@ -121,7 +121,7 @@ namespace AlfaCore
                 result = CodeExecutor.Execute(MS.Context, _methodPreprocessStartAssistant.MethodInfo, parameters, typeof(ErrorState)) as ErrorState;
                 // An error returned without a message gets the default ADIF warning text, so the
                 // caller always has something to show.
-                if (result != null && result.Error != AppError.NoError && String.IsNullOrWhiteSpace(result.Message))
+                if (result != null && result.Error != AppError.None && String.IsNullOrWhiteSpace(result.Message))
                 {
                     result.Message = Tr.Translate("Modifying an existing ADIF scheme using an assistant may make the ADIF scheme unusable. Are you sure that you want to modify the ADIF scheme via the assistant?");
                 }

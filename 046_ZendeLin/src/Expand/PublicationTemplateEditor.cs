@@ -42,7 +42,7 @@ namespace ZendeLin.Expand
 				ms = Cntx.ModelSource;
 			}
 			catch (Exception ex) {
-				aView.ErrorState.Set(ex, AppError.Critical);  
+				aView.ErrorState.Set(ex, AppError.Error);  
 			}
 
 		}
@@ -62,7 +62,7 @@ namespace ZendeLin.Expand
 				}
 			}
 			catch (Exception ex) {
-				aView.ErrorState.Set(ex, AppError.Critical);  
+				aView.ErrorState.Set(ex, AppError.Error);  
 			}
 		}
 
@@ -101,7 +101,7 @@ namespace ZendeLin.Expand
 				anObject.PublicationPath = resRelPath;
 			}
 			catch (Exception ex) {
-				anObject.ErrorState.Set(ex, AppError.Critical);  
+				anObject.ErrorState.Set(ex, AppError.Error);  
 			}
 		}
 
@@ -116,7 +116,7 @@ namespace ZendeLin.Expand
 				dTree.State_OLD.Node = null;
 			}
 			catch (Exception ex) {
-				anObject.ErrorState.Set(ex, AppError.Critical);  
+				anObject.ErrorState.Set(ex, AppError.Error);  
 			}
 		}
 

@@ -28,7 +28,7 @@ namespace ZendeLin.Expand
 					aView.Caption = Tr.Translate("Test Publication") + " : " + pubName;
 			}
 			catch (Exception ex) {
-				aView.ErrorState.Set(ex, AppError.Critical);  
+				aView.ErrorState.Set(ex, AppError.Error);  
 			}
 		}
 
@@ -119,7 +119,7 @@ namespace ZendeLin.Expand
 				}
 			}
 			catch (Exception ex) {
-				anObject.ErrorState.Set(ex, AppError.Critical);  
+				anObject.ErrorState.Set(ex, AppError.Error);  
 			}
 		}
 
@@ -133,7 +133,7 @@ namespace ZendeLin.Expand
 				}
 			}
 			catch (Exception ex) {
-				anObject.ErrorState.Set(ex, AppError.Critical);  
+				anObject.ErrorState.Set(ex, AppError.Error);  
 			}
 		}
 

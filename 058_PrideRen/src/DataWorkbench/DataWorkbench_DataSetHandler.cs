@@ -45,7 +45,7 @@ namespace PrideRen.DataWorkbench
             {
                 // When the lookup, toolbar or data set step fails, the data set keeps its previous
                 // value and the error is reported with the presentation error kind.
-                anObject.ErrorState.Set(ex, AppError.Presentation);
+                anObject.ErrorState.Set(ex, AppError.Error);
             }
         }
 
@@ -87,7 +87,7 @@ namespace PrideRen.DataWorkbench
             }
             catch (Exception ex)
             {
-                anObject.ErrorState.Set(ex, AppError.Presentation);
+                anObject.ErrorState.Set(ex, AppError.Error);
             }
         }
 

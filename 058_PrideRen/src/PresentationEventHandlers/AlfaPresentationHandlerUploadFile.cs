@@ -119,7 +119,7 @@ namespace PrideRen.PresentationEventHandlers
 							e.ActionInfo.Message = res.Message;
 							// Only a parse error is shown as an error; any other result is shown
 							// as info.
-							MessageType messageType = res.Error == AppError.ParseError ? MessageType.Error : MessageType.Info;
+							MessageType messageType = res.Error == AppError.Error ? MessageType.Error : MessageType.Info;
 							e.EventMessage = new EventMessage(e.Message, messageType);
 							return;
 						}

@@ -30,7 +30,7 @@ namespace PrideRen.PresentationEventHandlers
             }
             catch (System.Exception ex)
             {
-                aView.ErrorState.Set(ex, AppError.Exclamation);
+                aView.ErrorState.Set(ex, AppError.Warning);
             }
         }
 
@@ -53,7 +53,7 @@ namespace PrideRen.PresentationEventHandlers
             }
             catch (System.Exception ex)
             {
-                aView.ErrorState.Set(ex, AppError.Exclamation);
+                aView.ErrorState.Set(ex, AppError.Warning);
             }
         }
     }

@@ -289,7 +289,7 @@ namespace PrideRen.PresentationEventHandlers
             {
                 // Errors are reported through the view's error state rather than thrown out of the
                 // view callback.
-                aView.ErrorState.Set(ex, AppError.Critical);
+                aView.ErrorState.Set(ex, AppError.Error);
                 return;
             }
         }
@@ -310,7 +310,7 @@ namespace PrideRen.PresentationEventHandlers
             }
             catch (Exception ex)
             {
-                aView.ErrorState.Set(ex, AppError.Critical);
+                aView.ErrorState.Set(ex, AppError.Error);
                 return;
             }
         }

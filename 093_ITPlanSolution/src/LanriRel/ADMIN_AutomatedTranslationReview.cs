@@ -607,7 +607,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                anObject.ErrorState.Set(ex, AppError.FatalAppError);
+                anObject.ErrorState.Set(ex, AppError.Error);
             }
 
 

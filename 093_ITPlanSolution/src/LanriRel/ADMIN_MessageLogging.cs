@@ -384,7 +384,7 @@ namespace ITPlanSolution
             {
                 // Any failure, including a missing ALFA_EMAIL_BUS class, is reported as fatal on
                 // the presentation object instead of being thrown.
-                anObject.ErrorState.Set(ex, AppError.FatalAppError);
+                anObject.ErrorState.Set(ex, AppError.Error);
             }
 
         }

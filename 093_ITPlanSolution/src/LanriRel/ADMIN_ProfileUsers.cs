@@ -176,7 +176,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                anObject.ErrorState.Set(e, AppError.FatalAppError);
+                anObject.ErrorState.Set(e, AppError.Error);
             }
         }
 
@@ -250,7 +250,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                anObject.ErrorState.Set(e, AppError.FatalAppError);
+                anObject.ErrorState.Set(e, AppError.Error);
             }
         }
 

@@ -110,7 +110,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception x)
 			{
-				anObject.ErrorState.Set(x, AppError.FatalAppError);
+				anObject.ErrorState.Set(x, AppError.Error);
 			}
 		}
 

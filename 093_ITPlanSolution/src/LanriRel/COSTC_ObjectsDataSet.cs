@@ -73,7 +73,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception x)
 			{
-				anObject.ErrorState.Set(x, AppError.FatalAppError);
+				anObject.ErrorState.Set(x, AppError.Error);
 			}
 		}
 
@@ -101,7 +101,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception x)
 			{
-				anObject.ErrorState.Set(x, AppError.FatalAppError);
+				anObject.ErrorState.Set(x, AppError.Error);
 			}
 		}
 
@@ -136,7 +136,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception x)
 			{
-				anObject.ErrorState.Set(x, AppError.FatalAppError);
+				anObject.ErrorState.Set(x, AppError.Error);
 			}
 		}
 
@@ -179,7 +179,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception x)
 			{
-				anObject.ErrorState.Set(x, AppError.FatalAppError);
+				anObject.ErrorState.Set(x, AppError.Error);
 			}
 		}
 	}

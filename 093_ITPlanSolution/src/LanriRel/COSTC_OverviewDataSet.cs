@@ -118,7 +118,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception x)
 			{
-				anObject.ErrorState.Set(x, AppError.FatalAppError);
+				anObject.ErrorState.Set(x, AppError.Error);
 			}
 		}
 
@@ -139,7 +139,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception x)
 			{
-				anObject.ErrorState.Set(x, AppError.FatalAppError);
+				anObject.ErrorState.Set(x, AppError.Error);
 			}
 		}
 	}

@@ -33,7 +33,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception x)
 			{
-				anObject.ErrorState.Set(x, AppError.FatalAppError);
+				anObject.ErrorState.Set(x, AppError.Error);
 			}
 		}
 	}

@@ -46,7 +46,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception x)
 			{
-				anObject.ErrorState.Set(x, AppError.FatalAppError);
+				anObject.ErrorState.Set(x, AppError.Error);
 			}
 		}
 
@@ -68,7 +68,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception x)
 			{
-				anObject.ErrorState.Set(x, AppError.FatalAppError);
+				anObject.ErrorState.Set(x, AppError.Error);
 			}
 		}
 
@@ -105,7 +105,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception x)
 			{
-				anObject.ErrorState.Set(x, AppError.FatalAppError);
+				anObject.ErrorState.Set(x, AppError.Error);
 			}
 		}
 	}

@@ -28,7 +28,7 @@ namespace ITPlanSolution
             }
             catch (Exception x)
             {
-                anObject.ErrorState.Set(x, AppError.FatalAppError);
+                anObject.ErrorState.Set(x, AppError.Error);
             }
         }
 
@@ -92,7 +92,7 @@ namespace ITPlanSolution
             }
             catch (Exception x)
             {
-                anObject.ErrorState.Set(x, AppError.FatalAppError);
+                anObject.ErrorState.Set(x, AppError.Error);
             }
         }
         

@@ -30,7 +30,7 @@ namespace Briritor.Extensions.AWSDataGetter.Handlers.Assistants
         /// </summary>
         public override ErrorState PreprocessStartAssistant(ADIF_Scheme scheme)
         {
-            ErrorState result = new ErrorState { Error = AppError.NoError };
+            ErrorState result = new ErrorState { Error = AppError.None };
 
             if (scheme.Items.Count == 0)
                 return result; // OK

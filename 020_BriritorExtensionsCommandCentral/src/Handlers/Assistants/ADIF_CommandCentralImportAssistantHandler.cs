@@ -60,7 +60,7 @@ namespace Briritor.Extensions.CommandCentralDataImport.Handlers.Assistants
                     ExtensionsTr.Tr(Constants.Messages.Error.CommandCentralAdifAssistantLoadError),
                     exception.GetCombinedMessageFromAllExceptions()));
 
-                aView.ErrorState.Set(knownError, AppError.Critical);
+                aView.ErrorState.Set(knownError, AppError.Error);
             }
         }
 

@@ -205,7 +205,7 @@ namespace AlfaCore.Events
             {
                 // Exceptions from the handler are turned into an error state so callers see one
                 // result type.
-                retVal.Set(ex, AppError.regular);
+                retVal.Set(ex, AppError.Error);
             }
 
             return retVal;

@@ -602,7 +602,7 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
             }
             catch (Exception e)
             {
-                aView.ErrorState.Set(e, AppError.RuntimeError);
+                aView.ErrorState.Set(e, AppError.Error);
             }
 
             cboControl = aView.FindControl(ContentAreaAddContentSubView.CboControlName) as AlfaControl;

@@ -769,7 +769,7 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
             {
                 // Errors are recorded on the view, and setup still continues below so that the
                 // list control is bound.
-                aView.ErrorState.Set(eGeneric, AppError.FatalAppError);
+                aView.ErrorState.Set(eGeneric, AppError.Error);
             }
             var ctr = aView.FindControl(DataSetCustomizeColumnsSubView.ListControlName) as AlfaControl;
             var listDef = ctr.ControlDef as GenericListDef;
@@ -890,7 +890,7 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
             }
             catch (Exception eGeneric)
             {
-                anObject.ErrorState.Set(eGeneric, AppError.FatalAppError);
+                anObject.ErrorState.Set(eGeneric, AppError.Error);
                 anObject.CaptionBarString = eGeneric.Message;
             }
             return ds;
@@ -948,7 +948,7 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
             }
             catch (Exception eGeneric)
             {
-                anObject.ErrorState.Set(eGeneric, AppError.FatalAppError);
+                anObject.ErrorState.Set(eGeneric, AppError.Error);
                 anObject.CaptionBarString = eGeneric.Message;
             }
             return ds;

@@ -198,7 +198,7 @@ public class DataWorkbenchCustomizeCardSettingsSubViewHandler : AlfaExecutable {
                 aCtrl.DataSet = data;
             }
         } catch (Exception ex) {
-            aView.ErrorState.Set(ex, AppError.BAD);
+            aView.ErrorState.Set(ex, AppError.Error);
         }
     }
 
@@ -220,7 +220,7 @@ public class DataWorkbenchCustomizeCardSettingsSubViewHandler : AlfaExecutable {
             }
             aCtrl.DataSet = data;
         } catch (Exception ex) {
-            aView.ErrorState.Set(ex, AppError.BAD);
+            aView.ErrorState.Set(ex, AppError.Error);
         }
     }
 
@@ -241,7 +241,7 @@ public class DataWorkbenchCustomizeCardSettingsSubViewHandler : AlfaExecutable {
 
             aCtrl.DataSet = data;
         } catch (Exception ex) {
-            aView.ErrorState.Set(ex, AppError.BAD);
+            aView.ErrorState.Set(ex, AppError.Error);
         }
     }
 
@@ -274,7 +274,7 @@ public class DataWorkbenchCustomizeCardSettingsSubViewHandler : AlfaExecutable {
 
             aCtrl.DataSet = data;
         } catch (Exception ex) {
-            aView.ErrorState.Set(ex, AppError.BAD);
+            aView.ErrorState.Set(ex, AppError.Error);
         }
     }
 
@@ -377,7 +377,7 @@ SELECT REFSTR, NAME FROM MEASUREMENTUNIT";
                     ctrl.Data = currentPerspective.UseDefaultCurrencyAsMeasurementUnit.ToString();
                 }
             } catch (Exception ex) {
-                aView.ErrorState.Set(ex, AppError.BAD);
+                aView.ErrorState.Set(ex, AppError.Error);
             }
         }
     }

@@ -87,7 +87,7 @@ namespace ITPlan.Expand_Explorers
 			{
 				// Failures are reported on the explorer at Message severity instead of being
 				// thrown, so a failed expand leaves the tree as it was.
-				anExplorer.ErrorState.Set(exception, QuanoLix.AppError.Message);
+				anExplorer.ErrorState.Set(exception, QuanoLix.AppError.Info);
 			}
 		}
 	}
