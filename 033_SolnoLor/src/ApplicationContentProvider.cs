@@ -59,7 +59,7 @@ namespace SolnoLor
         else
         {
           if (AlfaWebApplication.Alias.ExternalAccess == AlfaCore.ExternalAccess.NotAllowed) throw new Exception (Tr.Translate ("External access to the application has been denied."));
-          if (String.IsNullOrWhiteSpace(bm.UserType) && PresentationManager.ModelSource.Alias.ExternalAccess == AlfaCore.ExternalAccess.AllowedAsAuthenticatedUser) bm.UserType = UserType.User.ToString().ToUpper();
+          if (String.IsNullOrWhiteSpace(bm.UserType) && PresentationManager.ModelSource.Alias.ExternalAccess == AlfaCore.ExternalAccess.AllowedAsAuthenticatedUser) bm.UserType = UserType.NamedUser.ToString().ToUpper();
         }
 
         if (LoginRequired (bm)) return;

@@ -1578,7 +1578,7 @@ public partial class AlfaPresentationApp : IPresentationObject, IDisposable
       return null;
 
     // No broadcasts are shown to an unknown user, a user with an empty name, or an expert user.
-    if (this.ms.User == null || this.ms.User.Name == "" || this.ms.User.Type == UserType.Expert)
+    if (this.ms.User == null || this.ms.User.Name == "" || this.ms.User.Type == UserType.Master)
       return null;
 
     AlfaDataSet ds = this.ms.GetBroadcastMessages(false);
@@ -2704,7 +2704,7 @@ public partial class AlfaPresentationApp : IPresentationObject, IDisposable
 
       if (bm.AccessType == "WorkMessage" && !string.IsNullOrEmpty(bm.Profile) && this.ModelSource.User != null)
       {
-        if(ModelSource.User.Type == UserType.Person || ModelSource.User.Type == UserType.Expert || ModelSource.User.Type == UserType.SuperUser )
+        if(ModelSource.User.Type == UserType.NamedUser || ModelSource.User.Type == UserType.Master || ModelSource.User.Type == UserType.Master )
         {
           if(!ModelSource.User.ExecutableProfiles.Contains(bm.Profile))
             throw new PrideRenException(
@@ -3261,7 +3261,7 @@ public partial class AlfaPresentationApp : IPresentationObject, IDisposable
         aBtn.Id = "2_3_4";
         aBtn.Caption = Tr.Translate("Request User Assistance");
         aBtn.Enabled = false;
-        if (ms.User.Type != UserType.Expert)
+        if (ms.User.Type != UserType.Master)
         {
           if (aView.ViewType == AlfaViewType.Report || aView.ViewType == AlfaViewType.Graphic || aView.ViewType == AlfaViewType.Object)
           {
@@ -3469,7 +3469,7 @@ public partial class AlfaPresentationApp : IPresentationObject, IDisposable
         aChildBtn2.Id = anId + "1_5a";
         aChildBtn2.Caption = Tr.Translate(AlfaUIControlTexts.MyContentItems.GetDescription());
       }
-      if (ms.Solution.PlatformConfiguration.ShowPersonalInfoMenu && ms.User != null && ms.User.Type != UserType.Expert)
+      if (ms.Solution.PlatformConfiguration.ShowPersonalInfoMenu && ms.User != null && ms.User.Type != UserType.Master)
       {
         aChildBtn2 = aChildBtn.CreateChildButton();
         aChildBtn2.RescanAfterExecution = false;
@@ -3528,7 +3528,7 @@ public partial class AlfaPresentationApp : IPresentationObject, IDisposable
 
           if (this.ms.User != null && !string.IsNullOrEmpty(this.ms.User.teamsInfo.TeamsUserId))
           {
-              if (this.ms.User.Type == UserType.Person || ms.User.Type == UserType.SuperUser)
+              if (this.ms.User.Type == UserType.NamedUser || ms.User.Type == UserType.Master)
               {
                   var WebServer = ModelSource.GetWebServer();
                   if (!string.IsNullOrEmpty(WebServer))
@@ -3755,7 +3755,7 @@ public partial class AlfaPresentationApp : IPresentationObject, IDisposable
                   aChildBtn.Picture = this.ModelSource.GuiScheme.AppHeaderMnuImgSendExprView;
                   aChildBtn.Enabled = false;
 
-                  if (ms.User.Type != UserType.Expert)
+                  if (ms.User.Type != UserType.Master)
                   {
                       if (aView.ViewType == AlfaViewType.Report || aView.ViewType == AlfaViewType.Graphic || aView.ViewType == AlfaViewType.Object)
                       {

@@ -189,7 +189,7 @@ namespace PrideRen
             // Change password
             if (pm.ModelSource.Alias.AuthConfiguration.AuthenticationMode == AuthenticationModes.Internal
                 && pm.ModelSource.User.Name != ""
-                && pm.ModelSource.User.Type != UserType.None)
+                && pm.ModelSource.User.Type != UserType.NoAccess)
             {
                 // - Change password pass
                 controlDef = new AlfaControlDef();

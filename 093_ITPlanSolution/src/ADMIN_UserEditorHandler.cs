@@ -142,7 +142,7 @@ namespace ITPlanSolution
                 AlfaStrArray fields = new AlfaStrArray(EnumCommonExtensions.GetEnumDescriptions<UserType>());
                 // Unknown and administrator are never offered, and the collaboration type is also
                 // removed in trial mode.
-                fields.Remove(UserType.None.ToString());
+                fields.Remove(UserType.NoAccess.ToString());
                 fields.Remove(UserType.Master.ToString());
                 if (bTrial)
                 {
@@ -340,7 +340,7 @@ namespace ITPlanSolution
                 Enum.TryParse<UserType>(Cntx.GetStrValue(aView.BaseReference, "TYPE"), out type);
 
                 string userName;
-                UserType userType = UserType.None;
+                UserType userType = UserType.NoAccess;
                 // Setting TYPE to (int)userType relies on the numeric enum value, which matches
                 // the byte cast used when reading it.
                 if (aView.FindControl("cmbType") != null)

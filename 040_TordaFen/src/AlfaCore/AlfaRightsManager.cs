@@ -474,7 +474,7 @@ namespace AlfaCore
         {
             if (ms.User != null)
             {
-                if (ms.User.Type == UserType.User || ms.User.Type == UserType.Anonymous)
+                if (ms.User.Type == UserType.NamedUser || ms.User.Type == UserType.Anonymous)
                     return false;
                 if (ms.User.CurrentProfile != null && ms.User.CurrentProfile.IsAdmin)
                     return true;

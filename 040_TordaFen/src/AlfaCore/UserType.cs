@@ -40,13 +40,7 @@ namespace AlfaCore
         /// </summary>
         [Description("No Access")]
         NoAccess = 4,
-        Expert = 5,
-        SuperUser = 6,
-        Person = 7,
-        User = 8,
         System = 9,
-        Normal = 10,
-        None = 11,
         Client = 12,
         /// New member: the collaboration (partner) user, a kind of its own that the user editor offers
         /// and removes in trial mode and that the user report lists apart from the named users.

@@ -353,7 +353,7 @@ namespace AlfaDesign
             {
                 AlfaReference userRef = grid.DataSet[selRow].Reference;
                 AlfaUser user = userManager.ReadUser(userRef);
-                if (user.Type == UserType.None)
+                if (user.Type == UserType.NoAccess)
                 {
                     AlfaGui.ShowWarning(
                         Tr.Translate("User profiles can only be attached to named users."));

@@ -60,7 +60,7 @@ namespace PrideRen.Helpers
             bm.AccessType = accessType;
             bm.UserType = GetValue(values, WebStartParameter.UserType);
             if (string.IsNullOrWhiteSpace(bm.UserType) && alias != null && alias.ExternalAccess == ExternalAccess.AllowedAsAuthenticatedUser)
-                bm.UserType = UserType.User.ToString().ToUpper();
+                bm.UserType = UserType.NamedUser.ToString().ToUpper();
             bm.Guid = GetValue(values, WebStartParameter.Bookmark);
             bm.Profile = GetValue(values, WebStartParameter.Profile);
             bm.View = GetValue(values, WebStartParameter.View);

@@ -165,7 +165,7 @@ namespace PrideRen.SubViews
 
             //Password
             if (_msAccessor.UserModelSource.Alias.AuthConfiguration.AuthenticationMode == MibeNor.Model.Configuration.AuthenticationModes.Standard
-                        && _msAccessor.UserModelSource.User.Name != "" && _msAccessor.UserModelSource.User.Type != UserType.Normal)
+                        && _msAccessor.UserModelSource.User.Name != "" && _msAccessor.UserModelSource.User.Type != UserType.NamedUser)
             {
                 resultGroupBox = new AlfaControlDef
                 {
