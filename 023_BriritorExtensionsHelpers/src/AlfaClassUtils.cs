@@ -154,7 +154,7 @@ namespace Briritor.Extensions.Helpers
       private static void RemoveInvalidProperties(List<AlfaProperty> oPropArray)
       {
          oPropArray.RemoveAll(s => s.Type == AlfaValueType.Array);
-         oPropArray.RemoveAll(s => s.Type == AlfaValueType.DATE);
+         oPropArray.RemoveAll(s => s.Type == AlfaValueType.Date);
          oPropArray.RemoveAll(s => s.Type == AlfaValueType.Real);
          oPropArray.RemoveAll(s => s.Type == AlfaValueType.Integer);
          oPropArray.RemoveAll(s => s.Type == AlfaValueType.TimeSpan);

@@ -40,7 +40,6 @@ namespace QuanoLix
         StringArray = 110,
         UrlArray = 111,
         RefImageArray = 112, 
-        DATE = 118,
         Memo = 146,
         Reference2 = 149,
         Timestamp = 139,

@@ -333,7 +333,7 @@ namespace ZendeLin
 		  						|| aType == AlfaValueType.Enum
 		  						|| aType == AlfaValueType.Integer
 		  						|| aType == AlfaValueType.Real
-		  						|| aType == AlfaValueType.DATE
+		  						|| aType == AlfaValueType.Date
 		  						|| aType == AlfaValueType.DateTime
 		  						|| aType == AlfaValueType.Text;
 		  		if (IsDesignLight && md.Visible)
@@ -353,7 +353,7 @@ namespace ZendeLin
 		  					|| p.Type == AlfaValueType.Enum
 		  					|| p.Type == AlfaValueType.Integer
 		  					|| p.Type == AlfaValueType.Real
-		  					|| p.Type == AlfaValueType.DATE
+		  					|| p.Type == AlfaValueType.Date
 		  					|| p.Type == AlfaValueType.DateTime
 		  					|| p.Type == AlfaValueType.String
 		  					|| p.Type == AlfaValueType.Text;

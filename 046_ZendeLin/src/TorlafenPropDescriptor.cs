@@ -764,7 +764,7 @@ namespace ZendeLin
                 ((AlfaObjPropDescriptor)md).Visible =
                 aType == AlfaValueType.Real
                 || aType == AlfaValueType.EnumSet || aType == AlfaValueType.Enum || aType == AlfaValueType.Real
-                || aType == AlfaValueType.DATE || aType == AlfaValueType.Time || aType == AlfaValueType.DateTime;
+                || aType == AlfaValueType.Date || aType == AlfaValueType.Time || aType == AlfaValueType.DateTime;
                 if (IsDesignLight && ((AlfaObjPropDescriptor)md).Visible) RescanMemberForDesignLight(md);
             }
         }
@@ -776,7 +776,7 @@ namespace ZendeLin
             {
                 AlfaProperty alfaProp = (AlfaProperty)(object)BaseObject;
                 ((AlfaObjPropDescriptor)md).Visible = alfaProp.Type == AlfaValueType.Real || alfaProp.Type == AlfaValueType.EnumSet || alfaProp.Type == AlfaValueType.Enum
-                   || alfaProp.Type == AlfaValueType.Real || alfaProp.Type == AlfaValueType.DATE
+                   || alfaProp.Type == AlfaValueType.Real || alfaProp.Type == AlfaValueType.Date
                    || alfaProp.Type == AlfaValueType.Time || alfaProp.Type == AlfaValueType.DateTime || alfaProp.Type == AlfaValueType.String;
                 if (IsDesignLight && ((AlfaObjPropDescriptor)md).Visible) RescanMemberForDesignLight(md);
             }

@@ -52,7 +52,7 @@ public sealed partial class RestModelSource
 				else if (double.TryParse(aNewVal.ToString(), out double dVal))
 					value.Set(dVal);
 				break;
-			case AlfaValueType.DATE:
+			case AlfaValueType.Date:
 				value.Set(windows ? ParseDateWindows(aNewVal.ToString()) : ParseDate(aNewVal.ToString()));
 				break;
 			case AlfaValueType.Time:

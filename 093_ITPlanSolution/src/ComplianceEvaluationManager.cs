@@ -196,7 +196,7 @@ namespace ITPlanSolution
             resultSet.AddColumn("Object", AlfaValueType.String, false);
             resultSet.AddColumn("SemanticValue", AlfaValueType.String, false);
             resultSet.AddColumn("Value", AlfaValueType.Real, false);
-            resultSet.AddColumn("ValidityDate", AlfaValueType.DATE, false);
+            resultSet.AddColumn("ValidityDate", AlfaValueType.Date, false);
 
             Hashtable addedObs = new Hashtable();
             for (int i = 0; i < indicatorSet.Count; i++)

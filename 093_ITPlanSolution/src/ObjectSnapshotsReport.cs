@@ -90,7 +90,7 @@ namespace ITPlanSolution
             try
             {
                 AlfaDataSet ds = Cntx.CreateDataSet( "", "" );
-                ds.AddColumn( "Date", AlfaValueType.DATE, false );
+                ds.AddColumn( "Date", AlfaValueType.Date, false );
 
                 // The loop includes end, so every month from start to the month after the last
                 // snapshot is offered.

@@ -626,7 +626,7 @@ namespace AlfaCore {
                         envAttr.Range = "ADIF_RANGE:\r\nx";
                         aName = aName + "[boolean]";
                     }
-                    if (prop.Type == AlfaValueType.DATE) {
+                    if (prop.Type == AlfaValueType.Date) {
                         aName = aName + "[date]";
                     }
                     aProperties = string.Format("OBJ.{0} \"{1}\"", aClass.DBFieldName(prop), prop.Name);

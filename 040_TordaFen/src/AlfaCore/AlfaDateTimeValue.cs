@@ -16,13 +16,13 @@ namespace AlfaCore
     public const int MinYear = 1754;
 		public const int MaxYear = 9999;
 
-    public AlfaDateTimeValue() : base(AlfaValueType.DATE)
+    public AlfaDateTimeValue() : base(AlfaValueType.Date)
     {
       datum = null;
     }
 
 
-    public AlfaDateTimeValue(DateTime aDate) : base(AlfaValueType.DATE)
+    public AlfaDateTimeValue(DateTime aDate) : base(AlfaValueType.Date)
     {
       datum = aDate;
     }
@@ -40,7 +40,7 @@ namespace AlfaCore
     }
 
 
-    public AlfaDateTimeValue(string aStr) : base(AlfaValueType.DATE)
+    public AlfaDateTimeValue(string aStr) : base(AlfaValueType.Date)
     {
       Set(aStr);
     }
@@ -134,7 +134,7 @@ namespace AlfaCore
 
     public void SetDateSubType(AlfaValueType aSubType)
     {
-      if (aSubType == AlfaValueType.DATE ||
+      if (aSubType == AlfaValueType.Date ||
                  aSubType == AlfaValueType.DATE_ONLY ||
                  aSubType == AlfaValueType.Time)
       {
@@ -190,7 +190,7 @@ namespace AlfaCore
               Clear();
             }
             break;
-          case AlfaValueType.DATE:
+          case AlfaValueType.Date:
             datum = ((AlfaDateTimeValue)aVal).Datum;
             break;
           case AlfaValueType.DATE_ONLY:
@@ -300,7 +300,7 @@ namespace AlfaCore
         case AlfaValueType.DATE_ONLY:
           s = ((DateTime)datum).ToShortDateString();
           break;
-        case AlfaValueType.DATE:
+        case AlfaValueType.Date:
           // DATE combines the short date with the long time pattern of the current culture. This
           // is the same pairing Parse tries first, so the text round-trips within one culture.
           s = ((DateTime)datum).ToShortDateString() + " " + Datum.ToLongTimeString();
@@ -399,7 +399,7 @@ namespace AlfaCore
           s = XmlConvert.ToString(Datum, XmlDateTimeSerializationMode.Unspecified);
           xmlWriter.WriteAttributeString("Datum", s);
           break;
-        case AlfaValueType.DATE:
+        case AlfaValueType.Date:
           s = XmlConvert.ToString(Datum, XmlDateTimeSerializationMode.Unspecified);
           xmlWriter.WriteAttributeString("Datum", s);
           break;
@@ -428,7 +428,7 @@ namespace AlfaCore
               Datum = XmlConvert.ToDateTime(xmlReader.Value, XmlDateTimeSerializationMode.Unspecified);
             }
             break;
-          case AlfaValueType.DATE:
+          case AlfaValueType.Date:
             if (xmlReader.Name == "DateTimeValue" || xmlReader.Name == "Datum" || xmlReader.Name == "Value")
             {
               Datum = XmlConvert.ToDateTime(xmlReader.Value, XmlDateTimeSerializationMode.Unspecified);

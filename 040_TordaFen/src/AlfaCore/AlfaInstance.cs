@@ -724,7 +724,7 @@ namespace AlfaCore
             for (i = 0; i < Class.GlobalProperties.Count; i++)
             {
                 AlfaProperty oProp = Class.GlobalProperties[i];
-                if (oProp.Type == AlfaValueType.DATE)
+                if (oProp.Type == AlfaValueType.Date)
                 {
                     AlfaValue v = GetValue(oProp.Name);
                     if (v != null)
@@ -884,7 +884,7 @@ namespace AlfaCore
         {
             AlfaValue aVal = GetValue(aName);
             if (aVal == null) return null;
-            if (aVal.Type != AlfaValueType.DATE &&
+            if (aVal.Type != AlfaValueType.Date &&
                 aVal.Type != AlfaValueType.DateTime &&
                 aVal.Type != AlfaValueType.Time) return null;
             return (AlfaDateTimeValue)aVal;
@@ -1056,7 +1056,7 @@ namespace AlfaCore
         {
             AlfaValue aVal = GetValue(aName);
             if (aVal != null)
-                if (aVal.Type == AlfaValueType.DATE ||
+                if (aVal.Type == AlfaValueType.Date ||
                     aVal.Type == AlfaValueType.DateTime ||
                     aVal.Type == AlfaValueType.Time)
                 {
@@ -1718,7 +1718,7 @@ namespace AlfaCore
                 switch (oPropVal.Type)
                 {
                     case AlfaValueType.DateTime:
-                    case AlfaValueType.DATE:
+                    case AlfaValueType.Date:
                     case AlfaValueType.Time:
                         {
                             aWriter.WriteProperty(prop.Name, ((AlfaDateTimeValue)oPropVal).Datum);

@@ -65,7 +65,7 @@ namespace AlfaCore
                         res = ((AlfaRealValue)av1).Datum.CompareTo(((AlfaRealValue)av2).Datum);
                         break;
 
-                    case QuanoLix.AlfaValueType.DATE:
+                    case QuanoLix.AlfaValueType.Date:
                     case QuanoLix.AlfaValueType.Time:
                     case QuanoLix.AlfaValueType.DateTime:
                         res = ((AlfaDateTimeValue)av1).Datum.CompareTo(((AlfaDateTimeValue)av2).Datum);

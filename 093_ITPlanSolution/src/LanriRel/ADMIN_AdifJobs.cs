@@ -293,8 +293,8 @@ namespace ITPlanSolution
 
 				ds.IsTree = true;
 				ds.AddColumn("ALFA_ADIF_SESSION.SESSION_ID", AlfaValueType.String, true);
-				ds.AddColumn("ALFA_ADIF_SESSION.START_TIME", AlfaValueType.DATE, true);
-				ds.AddColumn("ALFA_ADIF_SESSION.END_TIME", AlfaValueType.DATE, true);
+				ds.AddColumn("ALFA_ADIF_SESSION.START_TIME", AlfaValueType.Date, true);
+				ds.AddColumn("ALFA_ADIF_SESSION.END_TIME", AlfaValueType.Date, true);
 				ds.AddColumn("ALFA_ADIF_SESSION.STATUS", AlfaValueType.String, true);
 				ds.AddColumn("ALFA_ADIF_SESSION.ARGUMENTS", AlfaValueType.String, true);
 				ds.AddColumn("ALFA_ADIF_SESSION.EXECUTEDBY", AlfaValueType.String, true);

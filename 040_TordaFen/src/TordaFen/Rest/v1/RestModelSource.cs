@@ -325,7 +325,7 @@ namespace AlfaCore.Rest.v1
             {
                 switch (aVal.Type)
                 {
-                    case AlfaValueType.DATE:
+                    case AlfaValueType.Date:
                     case AlfaValueType.TimeSpan:
                         DateTime v = ((AlfaDateTimeValue)aVal).Datum;
                         string s = v.Year.ToString("D4") + "-" + v.Month.ToString("D2") + "-" + v.Day.ToString("D2");
@@ -747,7 +747,7 @@ namespace AlfaCore.Rest.v1
                         val.Set(sNum);
                     }
                     break;
-                case AlfaValueType.DATE:
+                case AlfaValueType.Date:
                     string sDate = aNewVal.ToString(); //yyyy-MM-dd (Iso for day)
                     DateTime dtDate = ParseDate(sDate);
                     val.Set(dtDate);

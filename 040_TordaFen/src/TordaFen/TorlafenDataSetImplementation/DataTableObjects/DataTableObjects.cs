@@ -612,7 +612,7 @@ namespace AlfaCore.AlfaDataSetImplementation.DataTableObjects
                             {
                                 colProp = dbProp.TechName;
                                 bool bIsNumber = dbProp.Type == AlfaValueType.Real || dbProp.Type == AlfaValueType.Integer;
-                                bool bIsDate = dbProp.Type == AlfaValueType.DATE || dbProp.Type == AlfaValueType.DateTime;
+                                bool bIsDate = dbProp.Type == AlfaValueType.Date || dbProp.Type == AlfaValueType.DateTime;
                                 return (dbPropTechName: colProp, isNumber: bIsNumber, isDate: bIsDate,isProp: true, isI_Prop: false, isRole_prop: false, isGA_Prop: false);
                             }
                         }
