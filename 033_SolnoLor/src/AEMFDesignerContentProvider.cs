@@ -293,7 +293,7 @@ namespace SolnoLor
                         // The command is also kept in Arg, so it is still available when the
                         // confirmation returns.
                         ev.Arg = cmd;
-                        ev.EventMessage = new EventMessage(prompt, MessageType.Question, MessageBoxButtons.OkCancel);
+                        ev.EventMessage = new EventMessage(prompt, MessageType.Question, MessageBoxButtons.OKCancel);
                         MessageForm df = CreateMessageFormFromEvent(ev);
                         df.Attributes["cmd"] = cmd;
                     }

@@ -346,7 +346,7 @@ namespace SolnoLor
 					if (!string.IsNullOrEmpty(ev.Message))
 					{
 						ev.Type = PresentationEventType.Message_Show;
-						ev.EventMessage = new EventMessage(ev.Message, MessageType.Question, MessageBoxButtons.OkCancel);
+						ev.EventMessage = new EventMessage(ev.Message, MessageType.Question, MessageBoxButtons.OKCancel);
 						MessageForm df = CreateMessageFormFromEvent(ev);
 						// The command travels on the form so the Prompt case can run it once the
 						// user confirms.
@@ -382,7 +382,7 @@ namespace SolnoLor
 					else
 					{
 						ev.Type = PresentationEventType.Message_Show;
-						ev.EventMessage = new EventMessage(prompt, MessageType.Question, MessageBoxButtons.OkCancel);
+						ev.EventMessage = new EventMessage(prompt, MessageType.Question, MessageBoxButtons.OKCancel);
 						MessageForm df = CreateMessageFormFromEvent(ev);
 						df.Attributes["cmd"] = cmd;
 					}

@@ -1606,7 +1606,6 @@ namespace QuanoLix
         Accept = 6,
         ConfirmYesNo = 7,
         OKDelete = 8,
-        OkCancel = 12,
         NoYes = 11,
         None = 9,
         Close = 10,

@@ -34,7 +34,7 @@ namespace PrideRen.PresentationEventHandlers
                             // reports one.
                             EvaluateClassOperationMessage(e);
                             e.Type = PresentationEventType.Message_Show;
-                            e.EventMessage = new EventMessage(e.Message, MessageType.Question, MessageBoxButtons.OkCancel,"")
+                            e.EventMessage = new EventMessage(e.Message, MessageType.Question, MessageBoxButtons.OKCancel,"")
                             {
                                 ButtonNames = e.ActionInfo.Button.ButtonNames
                             };

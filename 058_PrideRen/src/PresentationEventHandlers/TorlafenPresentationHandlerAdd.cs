@@ -70,7 +70,7 @@ namespace PrideRen.PresentationEventHandlers
                                     {
                                         e.ActionInfo.Message = ex.Message;
                                         e.Type = PresentationEventType.Message_Show;
-                                        e.EventMessage = new EventMessage(ex.Message, MessageType.Question, MessageBoxButtons.OkCancel,"");
+                                        e.EventMessage = new EventMessage(ex.Message, MessageType.Question, MessageBoxButtons.OKCancel,"");
                                         SetModalEvent(e);
                                         break;
                                     }
@@ -255,7 +255,7 @@ namespace PrideRen.PresentationEventHandlers
                                             {
                                                 e.ActionInfo.Message = ex.Message;
                                                 e.Type = PresentationEventType.Message_Show;
-                                                e.EventMessage = new EventMessage(ex.Message, MessageType.Question, MessageBoxButtons.OkCancel,"");
+                                                e.EventMessage = new EventMessage(ex.Message, MessageType.Question, MessageBoxButtons.OKCancel,"");
                                                 SetModalEvent(e);
                                                 break;
                                             }

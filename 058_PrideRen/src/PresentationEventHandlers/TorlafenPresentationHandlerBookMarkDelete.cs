@@ -77,7 +77,7 @@ namespace PrideRen.PresentationEventHandlers
                         {
                             e.ActionInfo.Message = ex.Message;
                             e.Type = PresentationEventType.Message_Show;
-                            e.EventMessage = new EventMessage(ex.Message, MessageType.Question, MessageBoxButtons.OkCancel,"");
+                            e.EventMessage = new EventMessage(ex.Message, MessageType.Question, MessageBoxButtons.OKCancel,"");
                             SetModalEvent(e);
                             break;
                         }
@@ -96,7 +96,7 @@ namespace PrideRen.PresentationEventHandlers
                     if (!string.IsNullOrEmpty(e.Message) && e.EventMessage == null)
                     {
                         e.Type = PresentationEventType.Message_Show;
-                        e.EventMessage = new EventMessage(e.Message, MessageType.Question, MessageBoxButtons.OkCancel,"");
+                        e.EventMessage = new EventMessage(e.Message, MessageType.Question, MessageBoxButtons.OKCancel,"");
                         e.CreateNextEvent(PresentationEventType.Message_Close);
                         SetModalEvent(e);
                         break;

@@ -266,7 +266,7 @@ namespace PrideRen.NextGen.PresentationModelFactories {
                     };
                     break;
                 // This set reports "cancel" for the Ok button and "yes" for the Delete button.
-                case MessageBoxButtons.OkCancel:
+                case MessageBoxButtons.OKDelete:
                     yield return new DialogButtonElementModel {
                         Result = "cancel",
                         Text = Tr.Translate("Ok"),
