@@ -12,12 +12,6 @@ namespace QuanoLix
 
         [Description("Access")]
         Access = 1,
-        Enabled = 2,
-        ALLOW = 3,
         HiddenButById = 4,
-        EnabledWithSelection = 5,
-        Disabled = 6,
-        DENY = 7,
-        DENIED = 8,
     }
 }

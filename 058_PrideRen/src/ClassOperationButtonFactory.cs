@@ -356,7 +356,7 @@ namespace PrideRen
                 }
                 else
                 {
-                    if (classOperationSetting.AccessRight == ButtonAccessRight.DENY)
+                    if (classOperationSetting.AccessRight == ButtonAccessRight.NoAccess)
                         buttonVisible = false;
                 }
 

@@ -50,7 +50,7 @@ namespace PrideRen
             ClassOperation operCreate = new ClassOperation()
             {
                 Generic = true,
-                Access = ButtonAccessRight.ALLOW,
+                Access = ButtonAccessRight.Access,
                 Type = ButtonOperation.Create,
                 Name = "Create" + aClass.Name,
                 Caption = aClass.Caption,
@@ -68,7 +68,7 @@ namespace PrideRen
             ClassOperation operEdit = new ClassOperation()
             {
                 Generic = true,
-                Access = ButtonAccessRight.ALLOW,
+                Access = ButtonAccessRight.Access,
                 Type = ButtonOperation.Edit,
                 Name = "Edit" + aClass.Name,
                 Caption = "Edit",
@@ -87,7 +87,7 @@ namespace PrideRen
             ClassOperation operDelete = new ClassOperation()
             {
                 Generic = true,
-                Access = ButtonAccessRight.ALLOW,
+                Access = ButtonAccessRight.Access,
                 Type = ButtonOperation.Delete,
                 Name = "Delete" + aClass.Name,
                 Caption = "Delete",

@@ -143,7 +143,7 @@ namespace PrideRen
                     {
                         stCfg = ConfigNames.Default;
                     }
-                    else if (btnSet.AccessRight == ButtonAccessRight.Enabled)
+                    else if (btnSet.AccessRight == ButtonAccessRight.Access)
                     {
                         stCfg = ConfigNames.Custom;
                     }
@@ -224,7 +224,7 @@ namespace PrideRen
                                 btn = new ClassButtonSettings() { OperName = opName,OwnerType= _ownerType,OwnerName=_ownerName };
                                 _poSet.ButtonSettings.Add(btn);
                             }
-                            btn.AccessRight = ButtonAccessRight.Enabled;                            
+                            btn.AccessRight = ButtonAccessRight.Access;                            
                             set = true;
                             break;
                         case ConfigNames.NoAccess:
@@ -234,7 +234,7 @@ namespace PrideRen
                                 bps = new ClassButtonSettings() { OperName = opName , OwnerType = _ownerType, OwnerName = _ownerName };
                                 _poSet.ButtonSettings.Add(bps);
                             }
-                            bps.AccessRight = ButtonAccessRight.Disabled;
+                            bps.AccessRight = ButtonAccessRight.NoAccess;
                             set = true;
                             break;
                     }

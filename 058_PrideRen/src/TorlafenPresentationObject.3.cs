@@ -286,7 +286,7 @@ namespace PrideRen
                         // even when Caption and Picture are left undefined. Any access right other
                         // than Enabled hides the button.
                         aBtn.Location = operSet.Location;
-                        aBtn.Visible = operSet.AccessRight == ButtonAccessRight.Enabled;
+                        aBtn.Visible = operSet.AccessRight == ButtonAccessRight.Access;
 
                     }
 
@@ -362,7 +362,7 @@ namespace PrideRen
                 alfaButton.Picture = buttonSettings.Picture;
 
             alfaButton.Location = buttonSettings.Location;
-            alfaButton.Visible = buttonSettings.AccessRight == ButtonAccessRight.Enabled;
+            alfaButton.Visible = buttonSettings.AccessRight == ButtonAccessRight.Access;
         }
 
         /// <summary>

@@ -47,7 +47,7 @@ namespace AlfaCore
           Type = bo;
       }
     }
-    public ButtonAccessRight Access { get; set; } = ButtonAccessRight.EnabledWithSelection;
+    public ButtonAccessRight Access { get; set; } = ButtonAccessRight.Access;
 
     public string Caption { get; set; } = string.Empty;
     public string Comment { get; set; } = string.Empty;

@@ -138,7 +138,7 @@ namespace PrideRen.Model
                     {
                         // Only classes with a create operation are checked for access; a class
                         // without one is not filtered out here.
-                        if (model.Solution.GetClassOperationSettings(profileClassName, createOperation.Name).AccessRight == ButtonAccessRight.DENIED)
+                        if (model.Solution.GetClassOperationSettings(profileClassName, createOperation.Name).AccessRight == ButtonAccessRight.NoAccess)
                         {
                             continue;
                         }
