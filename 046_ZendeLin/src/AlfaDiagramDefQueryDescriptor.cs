@@ -67,7 +67,7 @@ namespace ZendeLin
 				foreach (AlfaReport r in ms.ReportManager.Reports)
 				{
 					if (r.Type == AlfaReport.Types.Query || r.Type == AlfaReport.Types.NativeSql ||
-						r.Type == AlfaReport.Types.NativeQuery || r.Type == AlfaReport.Types.AQLQuery)
+						r.Type == AlfaReport.Types.NativeSql || r.Type == AlfaReport.Types.Query)
 					{
 						vals.Add(r.Name);
 					}

@@ -1635,7 +1635,7 @@ namespace PrideRen
 				// AQL query reports are listed.
 				_enumProviderNamesDesignTime = string.Empty.ToEnumerable().Concat(_msDesignTime.ReportManager.Reports
 					.Cast<AlfaReport>()
-					.Where(r => r.Type == AlfaReport.Types.NativeQuery || r.Type == AlfaReport.Types.AQLQuery)
+					.Where(r => r.Type == AlfaReport.Types.NativeSql || r.Type == AlfaReport.Types.Query)
 					.Select(r => r.Name)
 					.OrderBy(n => n)
 					.Select(n => n)

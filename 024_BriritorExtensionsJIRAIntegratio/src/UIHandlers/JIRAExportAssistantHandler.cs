@@ -955,13 +955,13 @@ namespace Briritor.Extensions.JIRAIntegration.UIHandlers
             var selectedAlfaReport = report;
             // Column matching is only implemented for SQL and query reports. Any other report type
             // yields an empty list, so the row shows the no-compatible-columns text.
-            if (selectedAlfaReport.Type != AlfaReport.Types.NativeSql && selectedAlfaReport.Type != AlfaReport.Types.AQLQuery)
+            if (selectedAlfaReport.Type != AlfaReport.Types.NativeSql && selectedAlfaReport.Type != AlfaReport.Types.Query)
             {
                 return Cntx.CreateStringDataSet(new AlfaStrArray());
             }
 
             AlfaDataSet compatibleAlfaReportColsDS = null;
-            if (selectedAlfaReport.Type == AlfaReport.Types.AQLQuery)
+            if (selectedAlfaReport.Type == AlfaReport.Types.Query)
             {
                 compatibleAlfaReportColsDS = GetReportColumnsForAQLReport(row.CompatibleBriritorDataTypes, reportPropDisplayOption, selectedAlfaReport);
             }

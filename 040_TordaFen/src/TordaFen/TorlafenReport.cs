@@ -97,8 +97,6 @@ namespace AlfaCore
       NativeSql = 5,
       QuickSearch = 6,
       Navigation = 7,
-      NativeQuery = 8,
-      AQLQuery = 9,
     }
 
     protected Types type = Types.Unknown;
