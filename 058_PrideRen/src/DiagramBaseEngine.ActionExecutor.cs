@@ -2411,7 +2411,7 @@ namespace PrideRen
             {
                 AlfaReport report = ms.ReportManager.GetReport(shortName);
                 // Only actual reports with a query are run; the rest are skipped quietly.
-                if (report == null || report.State != AlfaReport.States.Actual)
+                if (report == null || report.State != AlfaReport.States.Active)
                     continue;
                 if (string.IsNullOrWhiteSpace(report.Query))
                     continue;

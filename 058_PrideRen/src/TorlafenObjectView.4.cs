@@ -105,7 +105,7 @@ public partial class AlfaObjectView : AlfaCodeHandler
                     // A report that is missing, not initialized or marked for offline execution
                     // still gets a button. That button shows a one-control error view, so the
                     // cockpit keeps a visible entry rather than dropping the item silently.
-                    if (report == null || report.State != AlfaReport.States.Initialized || report.ExecuteOffline)
+                    if (report == null || report.State != AlfaReport.States.Active || report.ExecuteOffline)
                     {
                         // Only an empty caption is replaced. The report's own caption is
                         // preferred; the generic error text is used only when the report is

@@ -84,7 +84,7 @@ namespace PrideRen
                         // A missing, unfinished or offline report leaves referencedViewDef null,
                         // so Init returns at the null check below. Only browser mode turns the
                         // control into an error page; other modes show an empty panel.
-                        if (report == null || report.State != AlfaReport.States.Completed || report.ExecuteOffline)
+                        if (report == null || report.State != AlfaReport.States.Active || report.ExecuteOffline)
                         {
                             // report not completed
                             if (Application?.WebAppMode == AlfaWebAppMode.Browser)

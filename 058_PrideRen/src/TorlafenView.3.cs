@@ -568,7 +568,7 @@ namespace PrideRen
             AlfaViewDef? aViewDef;
             // A report that is not installed gets an error view and skips the caption and help
             // setup below. It is still recorded in user activity tracking.
-            if (aReport.State != AlfaReport.States.Installed)
+            if (aReport.State != AlfaReport.States.Active)
             {
                 aViewDef = AlfaReport.GetReportErrorView(aReport, aViewName, false);
             }

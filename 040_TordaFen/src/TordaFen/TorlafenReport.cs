@@ -80,11 +80,6 @@ namespace AlfaCore
       Active = 1,
       Retired = 2,
       Deleted = 3,
-      Ok = 4,
-      Installed = 5,
-      Initialized = 6,
-      Completed = 7,
-      Actual = 8,
     }
 
     public enum Types

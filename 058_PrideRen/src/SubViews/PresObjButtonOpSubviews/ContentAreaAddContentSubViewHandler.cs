@@ -1819,7 +1819,7 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
                             AlfaCore.AlfaReport reportDef = Cntx.ModelSource.ReportManager.GetReport(ref1);
                             // Broken, offline or missing reports are listed with a placeholder
                             // error view definition, so they can still be unticked.
-                            if (reportDef == null || reportDef.State != AlfaCore.AlfaReport.States.Ok || reportDef.ExecuteOffline)
+                            if (reportDef == null || reportDef.State != AlfaCore.AlfaReport.States.Active || reportDef.ExecuteOffline)
                             {
                                 if (string.IsNullOrEmpty(entryCaption))
                                 {
