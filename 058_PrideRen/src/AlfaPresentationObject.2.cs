@@ -196,7 +196,7 @@ namespace PrideRen
 				// An item that may be shown but not navigated opens in show mode.
 				if (!itemDef.CanNavigate && itemDef.CanShow)
 				{
-					anInfo.ViewMode = AppViewMode.Show;
+					anInfo.ViewMode = AppViewMode.ReadOnly;
 				}
 			}
 			if (anInfo.View == "")

@@ -70,7 +70,7 @@ namespace PrideRen
             // Show mode wins over every rights check below.
             if (bShowMode)
             {
-                viewMode = AppViewMode.Show;
+                viewMode = AppViewMode.ReadOnly;
                 return;
             }
 
@@ -83,7 +83,7 @@ namespace PrideRen
                 return;
 
             // A read-only owning view forces the same mode on the objects inside it.
-            if (view != null && view.ViewMode == AppViewMode.Show)
+            if (view != null && view.ViewMode == AppViewMode.ReadOnly)
             {
                 viewMode = view.viewMode;
                 return;
@@ -99,7 +99,7 @@ namespace PrideRen
                 // WRITE bit forces SHOW. An empty base reference or a missing rights manager
                 // leaves the mode as it is.
                 if ((itemRights != AccessRights.Read) && (itemRights & AccessRights.WRITE) == 0)
-                    viewMode = AppViewMode.Show;
+                    viewMode = AppViewMode.ReadOnly;
             }
         }
 
@@ -354,7 +354,7 @@ namespace PrideRen
         public AlfaButtonArray GetButtonsForProfile()
         {
             AlfaButtonArray buts = new AlfaButtonArray();
-            if (viewMode == AppViewMode.Show)
+            if (viewMode == AppViewMode.ReadOnly)
                 return buts;
 
             rootButton.GetAllChildren(buts);
@@ -934,7 +934,7 @@ namespace PrideRen
             if ((aBtn.MenuItems.Count > 0) && !aBtn.HasVisibleMenuItems())
                 return false;
 
-            if (viewMode == AppViewMode.Show && aBtn.DisableInShowMode)
+            if (viewMode == AppViewMode.ReadOnly && aBtn.DisableInShowMode)
                 return false;
 
             if (aBtn.IsStandard)
@@ -1022,7 +1022,7 @@ namespace PrideRen
             if (aBtn.IsStandard)
                 return IsStdButtonEnabled(aBtn);
 
-            if (ViewMode == AppViewMode.Show)
+            if (ViewMode == AppViewMode.ReadOnly)
             {
                 if (aBtn.DisableInShowMode || aBtn.Type == AlfaButtonType.GROUP_GRAPHICAL_BOX)
                     return false;

@@ -782,7 +782,7 @@ namespace PrideRen
 			{
 				viewMode = AppViewMode.autoMode;
 				if (bShowMode)
-					viewMode = AppViewMode.ShowMode;
+					viewMode = AppViewMode.ReadOnly;
 				else
 				{
 					if (viewDef.CheckRights)
@@ -790,7 +790,7 @@ namespace PrideRen
 						if (ms.RightsManager.GetInstanceRights(baseReference).HasFlag(AccessRights.Edit))
 							viewMode = AppViewMode.autoMode;
 						else
-							viewMode = AppViewMode.ShowMode;
+							viewMode = AppViewMode.ReadOnly;
 					}
 				}
 			}

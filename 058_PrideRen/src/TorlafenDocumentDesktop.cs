@@ -618,7 +618,7 @@ namespace PrideRen
             // parent is off when none of its items is visible.
             if (this.explorer.SelectedNode == null || this.explorer.SelectedNode.Tag == null || aBtn.MenuItems.Count > 0 && !aBtn.HasVisibleMenuItems())
                 return false;
-            if (this.viewMode == AppViewMode.Show && aBtn.DisableInShowMode)
+            if (this.viewMode == AppViewMode.ReadOnly && aBtn.DisableInShowMode)
                 return false;
             DocNodeInfo currentDocFolder = this.GetCurrentDocFolder();
             switch (aBtn.Name)

@@ -1091,7 +1091,7 @@ namespace PrideRen
                 if (!ms.Alias.ServerOptions.AllowEditObjectColors)
                     return false;
                 
-				if (ViewMode == AppViewMode.Show && aBtn.DisableInShowMode)
+				if (ViewMode == AppViewMode.ReadOnly && aBtn.DisableInShowMode)
 					return false;
 				
 				if (graphicObject == null || graphicObject.IsRefEmpty)

@@ -286,7 +286,7 @@ namespace PrideRen
         {
             if (aBtn.ApplyTo.Equals("System"))
             {
-                if (aBtn.DisableInShowMode && (this.viewMode == AppViewMode.ShowMode))
+                if (aBtn.DisableInShowMode && (this.viewMode == AppViewMode.ReadOnly))
                 {
                     return false;
                 }
@@ -2000,7 +2000,7 @@ namespace PrideRen
             try
             {
 
-                if (this.viewMode == AppViewMode.ShowMode)
+                if (this.viewMode == AppViewMode.ReadOnly)
                 {
                     return;
                 }

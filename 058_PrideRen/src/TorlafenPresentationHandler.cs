@@ -511,8 +511,8 @@ namespace PrideRen
 		{
 			IPresentationObject obj = e.Sender;
 			// A sender in show mode, or an event without action info, always yields Show.
-			if (obj.ViewMode == AppViewMode.Show) return AppViewMode.Show;
-			if (e.ActionInfo == null) return AppViewMode.Show;
+			if (obj.ViewMode == AppViewMode.ReadOnly) return AppViewMode.ReadOnly;
+			if (e.ActionInfo == null) return AppViewMode.ReadOnly;
 			return e.ActionInfo.ViewMode;
 		}
 
@@ -660,7 +660,7 @@ namespace PrideRen
 
 				view.BaseReferences = e.ActionInfo.RefImageBlock;
 				view.SetBaseReference(e.ActionInfo.Reference);
-				if (e.ActionInfo.ViewMode == AppViewMode.Show)
+				if (e.ActionInfo.ViewMode == AppViewMode.ReadOnly)
 				{
 					view.IsShowMode = true;
 				}
@@ -831,7 +831,7 @@ namespace PrideRen
 
 			wiz.IsCreateMode = bCreateMode;
 			wiz.BaseReference = e.ActionInfo.Reference;
-			if (e.ActionInfo.ViewMode == AppViewMode.Show) wiz.ViewMode = AppViewMode.Show;
+			if (e.ActionInfo.ViewMode == AppViewMode.ReadOnly) wiz.ViewMode = AppViewMode.ReadOnly;
 
 			wiz.Create(aWizardDef);
 

@@ -127,7 +127,7 @@ public partial class AlfaPresentationObject : IPresentationObject, IDisposable
         }
 
         if (bShowMode == true)
-            e.ActionInfo.ViewMode = AppViewMode.Presentation;
+            e.ActionInfo.ViewMode = AppViewMode.ReadOnly;
 
         AlfaRefArray t_ao = GetOperationObjects(actionInfo);
         // An explicitly set Reference wins; otherwise the first operation object becomes the

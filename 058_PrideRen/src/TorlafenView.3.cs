@@ -270,7 +270,7 @@ namespace PrideRen
                 if (shouldForceShowMode)
                 {
                     bShowMode = true;
-                    viewMode = AppViewMode.ShowMode;
+                    viewMode = AppViewMode.ReadOnly;
                     shouldForceShowMode = true;
                 }
             }

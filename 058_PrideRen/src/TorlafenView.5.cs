@@ -314,7 +314,7 @@ namespace PrideRen
         public bool ShowPadlockInCaption()
         {
             bool bRes = false;
-            if (ViewMode == AppViewMode.Show)
+            if (ViewMode == AppViewMode.ReadOnly)
             {
                 bool bConsiderViewObject = ObjectViewMode == ObjectViewMode.Edit;
                 AlfaControlArray ctrls = GetAllControls();

@@ -492,7 +492,7 @@ namespace ITPlanSolution
       // domain.
       if (bJoin)
       {
-        anObject.ViewMode = AppViewMode.Presentation;
+        anObject.ViewMode = AppViewMode.ReadOnly;
       }
       else if (Cntx.RightsManager.HasEditRights(leftDomain))
       {

@@ -120,7 +120,7 @@ namespace ITPlanSolution
 					objectManager.ResultCurrency = resultCurrencyRef;
 				}
 
-				bool isInShowMode = (anObject.View != null && anObject.View.ViewMode == AppViewMode.Show);
+				bool isInShowMode = (anObject.View != null && anObject.View.ViewMode == AppViewMode.ReadOnly);
 
 				AlfaDataSet ds = objectManager.CreateMaintenanceCostDataSet(anObject.BaseReference, isInShowMode, true, resultCurrencyRef, true);
 				anObject.Globals["CostStartYear"] = startYear;

@@ -79,7 +79,7 @@ namespace ITPlanSolution
 
                 AlfaRefImage prjImage = new AlfaRefImage(prjNode.Reference, prjNode.Name);
                 AlfaGanttDiagramRow prjRow = anObject.GanttDiagram.CreateRow(prjImage);
-                prjRow.IsReadOnly = anObject.ViewMode == AppViewMode.Presentation;
+                prjRow.IsReadOnly = anObject.ViewMode == AppViewMode.ReadOnly;
 
                 CreateProjectRow(anObject, prjNode, prjRow);
 

@@ -163,7 +163,7 @@ namespace ITPlanSolution
 						// Elements owned by another stack can be opened but not changed.
 						if (!Cntx.GetRefValue(anInfo.Reference, "Stack").Equals(anObject.BaseReference))
 						{
-							anInfo.ViewMode = AppViewMode.ShowOnly;
+							anInfo.ViewMode = AppViewMode.ReadOnly;
 						}
 						break;
 				}

@@ -19,7 +19,7 @@ namespace PrideRen.Model
 				(AlfaViewType linkTargetType, string linkTargerName) = AlfaObjectDef.ParseViewLink(anInfo.View);
 
 				result = GetLink(ms, linkTargetType, linkTargerName, anInfo.Reference, anInfo.Parameters,
-					anInfo.LocalVars, anInfo.ViewMode == AppViewMode.ViewReadOnly, aGlobals);
+					anInfo.LocalVars, anInfo.ViewMode == AppViewMode.ReadOnly, aGlobals);
 			}
 			catch { }
 
@@ -58,7 +58,7 @@ namespace PrideRen.Model
 			(AlfaViewType linkTargetType, string linkTargerName) = AlfaObjectDef.ParseViewLink(report);
 
 			return GetLink(ms, linkTargetType, linkTargerName, anInfo.Reference, anInfo.Parameters,
-				anInfo.LocalVars, anInfo.ViewMode == AppViewMode.ViewReadOnly, aGlobalsGuid);
+				anInfo.LocalVars, anInfo.ViewMode == AppViewMode.ReadOnly, aGlobalsGuid);
 		}
 
 		/// <summary>

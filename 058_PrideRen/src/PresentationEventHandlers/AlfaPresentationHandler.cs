@@ -865,11 +865,11 @@ namespace PrideRen.PresentationEventHandlers
         protected AppViewMode GetViewMode(PresentationEvent e)
         {
             // if the presentation object itself is in show only mode 
-            if (e.Sender.ViewMode == AppViewMode.ShowOnly)
-                return AppViewMode.ShowOnly;
+            if (e.Sender.ViewMode == AppViewMode.ReadOnly)
+                return AppViewMode.ReadOnly;
             // if no actioninfo
             if (e.ActionInfo == null)
-                return AppViewMode.ShowOnly;
+                return AppViewMode.ReadOnly;
             else
                 return e.ActionInfo.ViewMode;
         }
@@ -1105,7 +1105,7 @@ namespace PrideRen.PresentationEventHandlers
             view.SetBaseReference(e.ActionInfo.Reference);
 
             // gts view in shwo only mode for historical object
-            if (e.ActionInfo.ViewMode == AppViewMode.ShowOnly)
+            if (e.ActionInfo.ViewMode == AppViewMode.ReadOnly)
             {
                 view.IsShowMode = true;
             }
@@ -1338,7 +1338,7 @@ namespace PrideRen.PresentationEventHandlers
             wiz.IsCreateMode = bCreateMode;
             wiz.BaseReference = e.ActionInfo.Reference;
 
-            if (e.ActionInfo.ViewMode == AppViewMode.ShowOnly) wiz.ViewMode = AppViewMode.ShowOnly;
+            if (e.ActionInfo.ViewMode == AppViewMode.ReadOnly) wiz.ViewMode = AppViewMode.ReadOnly;
 
             wiz.Activator = sender;
             wiz.ActivatorAction = e.ActionInfo;

@@ -839,7 +839,7 @@ namespace ITPlanSolution
                   ctrl.Visible = false;
                }
             }
-            else if (((AlfaView)aView).ViewMode == AppViewMode.Show)
+            else if (((AlfaView)aView).ViewMode == AppViewMode.ReadOnly)
             {
                ctrl.Visible = false;
             }
