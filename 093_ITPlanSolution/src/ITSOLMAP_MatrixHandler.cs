@@ -284,7 +284,7 @@ public class ITSOLMAP_MatrixHandler : ITMap_Handler
                         throw new AlfaSolutionException(SolTr.Translate("Cannot find the object."));
                     }
 
-                    anInfo.ViewMode = AppViewMode.Show;
+                    anInfo.ViewMode = AppViewMode.ReadOnly;
                     anInfo.Reference = origAppRef;
                 }
             }

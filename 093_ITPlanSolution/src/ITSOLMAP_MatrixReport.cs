@@ -69,7 +69,7 @@ public class ITSOLMAP_MatrixReport : ITMPM_MatrixReport
                         throw new AlfaSolutionException(SolTr.Translate("Cannot find the object."));
                     }
 
-                    anInfo.ViewMode = AppViewMode.Show;
+                    anInfo.ViewMode = AppViewMode.ReadOnly;
                     anInfo.Reference = origAppRef;
                 }
             }

@@ -284,7 +284,7 @@ namespace ITPlanSolution
 				anInfo.Reference = evloc;
 				anInfo.NextOperation = ButtonOperation.Show;
 				anInfo.View = AlfaObjectDef.CreateViewLink(viewType, viewName);
-				anInfo.ViewMode = AppViewMode.Show;
+				anInfo.ViewMode = AppViewMode.ReadOnly;
 			}
 			catch (Exception ex)
 			{
