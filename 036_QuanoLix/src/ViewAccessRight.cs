@@ -12,11 +12,7 @@ namespace QuanoLix
         [Description("No Access")]
         NoAccess = 0,
         [Description("Access")]
-        Access = 1,
-        fortbidden = 2,
-        Visible = 3,
-        None = 4,
-        Deny = 5,
+        Access = 1
     }
 
     #endregion

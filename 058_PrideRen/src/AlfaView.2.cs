@@ -989,7 +989,7 @@ namespace PrideRen
                         {
                             // Only controls with no access right are removed; other access rights
                             // leave the control in place.
-                            if (cSet.AccessRight == ViewAccessRight.None)
+                            if (cSet.AccessRight == ViewAccessRight.NoAccess)
                             {
                                 var control = FindControlByName(cSet.Name);
                                 if (control != null && control.Parent != null)

@@ -656,7 +656,7 @@ public partial class AlfaObjectView : AlfaCodeHandler
                 if (wsDef != null)
                 {
                     AlfaViewEntryCstm wsEntryCstm = new AlfaViewEntryCstm(AlfaViewEntry.Types.Workspace, wsSetting.Name);
-                    wsEntryCstm.IsExcluded = wsSetting.AccessRight == ViewAccessRight.fortbidden;
+                    wsEntryCstm.IsExcluded = wsSetting.AccessRight == ViewAccessRight.NoAccess;
                     result.Entries.Add(wsEntryCstm);
                     foreach (ClassContentItemSettings item in wsSetting.Items)
                     {
@@ -664,7 +664,7 @@ public partial class AlfaObjectView : AlfaCodeHandler
                         if(wsEntry != null)
                         {
                             AlfaViewEntryCstm wsEntryItemCstm = new AlfaViewEntryCstm(wsEntry.Type, wsEntry.Name);
-                            wsEntryItemCstm.IsExcluded = item.AccessRight == ViewAccessRight.fortbidden;
+                            wsEntryItemCstm.IsExcluded = item.AccessRight == ViewAccessRight.NoAccess;
                             wsEntryCstm.Entries.Add(wsEntryItemCstm);
                         }
                     }
@@ -679,7 +679,7 @@ public partial class AlfaObjectView : AlfaCodeHandler
                 {
                     AlfaViewEntryCstm viewEntryCstm = new AlfaViewEntryCstm(AlfaViewEntry.Types.Page, pageSet.Name);
                     viewEntryCstm.Caption = pageSet.Caption;
-                    viewEntryCstm.IsExcluded = pageSet.AccessRight == ViewAccessRight.fortbidden;
+                    viewEntryCstm.IsExcluded = pageSet.AccessRight == ViewAccessRight.NoAccess;
                     result.Entries.Add(viewEntryCstm);
                     foreach (ClassContentItemSettings item in pageSet.Items)
                     {
@@ -687,7 +687,7 @@ public partial class AlfaObjectView : AlfaCodeHandler
                         if(itemEntry != null)
                         {
                             AlfaViewEntryCstm viewEntryItemCstm = new AlfaViewEntryCstm(itemEntry.Type, itemEntry.Name);
-                            viewEntryItemCstm.IsExcluded = item.AccessRight == ViewAccessRight.fortbidden;
+                            viewEntryItemCstm.IsExcluded = item.AccessRight == ViewAccessRight.NoAccess;
                             viewEntryCstm.Entries.Add(viewEntryItemCstm);
                         }
                     }
@@ -718,13 +718,13 @@ public partial class AlfaObjectView : AlfaCodeHandler
             {
                 AlfaWorkspaceCstm result = new AlfaWorkspaceCstm();
                 result.Name = workspace.Name;
-                result.IsExcluded = workspace.AccessRight == ViewAccessRight.fortbidden;
+                result.IsExcluded = workspace.AccessRight == ViewAccessRight.NoAccess;
                 wsCstm = result;
                 workspace.Items.ForEach(item =>
                 {
                     AlfaViewEntryCstm viewEntityCstm = new AlfaViewEntryCstm();
                     viewEntityCstm.Name = item.Name;
-                    viewEntityCstm.IsExcluded = item.AccessRight == ViewAccessRight.fortbidden;
+                    viewEntityCstm.IsExcluded = item.AccessRight == ViewAccessRight.NoAccess;
                     result.Entries.Add(viewEntityCstm);
                 });
             }

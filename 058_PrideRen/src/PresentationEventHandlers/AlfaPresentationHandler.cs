@@ -1069,7 +1069,7 @@ namespace PrideRen.PresentationEventHandlers
                             // Controls listed in the class settings are shown only for the Visible
                             // access right. A selector given there replaces the control's own
                             // selector.
-                            aCtrlDef.Visible = classCtrlSetting.AccessRight == ViewAccessRight.Visible;
+                            aCtrlDef.Visible = classCtrlSetting.AccessRight == ViewAccessRight.Access;
                             if (classCtrlSetting.Selector.IsDefined())
                                 aCtrlDef.ObjectSelector = classCtrlSetting.Selector;
                         }

@@ -976,7 +976,7 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
 
             var classSettings = mainOv?.ClassSettings;
             ClassContentItemSettings ccis = classSettings?.GetCAItemSettings(pageName, subEntry.Name);
-            if (ccis != null && ccis.AccessRight == ViewAccessRight.Deny)
+            if (ccis != null && ccis.AccessRight == ViewAccessRight.NoAccess)
             {
                 return false;
             }
