@@ -224,7 +224,7 @@ namespace ADIF_Debugger
 						setNode.SelectedImageKey = menuPic;
 					}
 					setNode.StateImageKey = "Empty";
-					ADIF_SqlCommandArray cmds = set.SqlCommands.GetByType("OnActivate", ADIF_SqlCommandType.CommandList);
+					ADIF_SqlCommandArray cmds = set.SqlCommands.GetByType("OnActivate", ADIF_SqlCommandType.DMLStatement);
 					CreateCommandNodes(setNode, cmds);
 					for (int j = 0; j < set.Entries.Count; j++)
 						CreateEntryNode(setNode, set.Entries[j]);
@@ -243,7 +243,7 @@ namespace ADIF_Debugger
 				wfNode.ImageKey = menuPic;
 				wfNode.SelectedImageKey = menuPic;
 				wfNode.StateImageKey = "Empty";
-				ADIF_SqlCommandArray cmds = wfEntry.SqlCommands.GetByType("OnActivate", ADIF_SqlCommandType.CommandList);
+				ADIF_SqlCommandArray cmds = wfEntry.SqlCommands.GetByType("OnActivate", ADIF_SqlCommandType.DMLStatement);
 				CreateCommandNodes(wfNode, cmds);
 			}
 			endNode = schemeNode.Nodes.Add(Tr.Translate("End"));
@@ -273,11 +273,11 @@ namespace ADIF_Debugger
 			entryNode.SelectedImageKey = menuPic;
 			entryNode.StateImageKey = "Empty";
 			CreateMethodNodes(entryNode, anEntry, "OnStart");
-			CreateCommandNodes(entryNode, anEntry.SqlCommands.GetByType("OnStart", ADIF_SqlCommandType.SqlNoSelect));
-			CreateCommandNodes(entryNode, anEntry.SqlCommands.GetByType("OnStart", ADIF_SqlCommandType.SqlSelect));
+			CreateCommandNodes(entryNode, anEntry.SqlCommands.GetByType("OnStart", ADIF_SqlCommandType.DMLStatement));
+			CreateCommandNodes(entryNode, anEntry.SqlCommands.GetByType("OnStart", ADIF_SqlCommandType.DMLStatement));
 			CreateEntryBody(entryNode, anEntry);
-			CreateCommandNodes(entryNode, anEntry.SqlCommands.GetByType("OnComplete", ADIF_SqlCommandType.SqlSelect));
-			CreateCommandNodes(entryNode, anEntry.SqlCommands.GetByType("OnComplete", ADIF_SqlCommandType.SqlNoSelect));
+			CreateCommandNodes(entryNode, anEntry.SqlCommands.GetByType("OnComplete", ADIF_SqlCommandType.DMLStatement));
+			CreateCommandNodes(entryNode, anEntry.SqlCommands.GetByType("OnComplete", ADIF_SqlCommandType.DMLStatement));
 			CreateMethodNodes(entryNode, anEntry, "OnComplete");
 		}
 		private void CreateCommandNodes(TreeNode aParentNode, ADIF_SqlCommandArray commands)
@@ -325,7 +325,7 @@ namespace ADIF_Debugger
 		{
 			CreateMethodNodes(aParentNode, anEntry, "OnProcess");
 			// create load commands
-			ADIF_SqlCommandArray cmds = anEntry.SqlCommands.GetByType("DataUpload", ADIF_SqlCommandType.CommandList);
+			ADIF_SqlCommandArray cmds = anEntry.SqlCommands.GetByType("DataUpload", ADIF_SqlCommandType.DMLStatement);
 			for (int i = 0; i < cmds.Count; i++)
 				CreateSqlCommandNode(aParentNode, cmds[i]);
 			cmds = anEntry.SqlCommands.GetByType("DataBind");
@@ -483,7 +483,7 @@ namespace ADIF_Debugger
 						setNode.SelectedImageKey = menuPic;
 					}
 					setNode.StateImageKey = "Empty";
-					ADIF_SqlCommandArray cmds = set.SqlCommands.GetByType("OnActivate", ADIF_SqlCommandType.CommandList);
+					ADIF_SqlCommandArray cmds = set.SqlCommands.GetByType("OnActivate", ADIF_SqlCommandType.DMLStatement);
 					CreateCommandNodes(setNode, cmds);
 					for (int j = 0; j < set.Entries.Count; j++)
 						CreateEntryNode(setNode, set.Entries[j]);
@@ -892,7 +892,7 @@ namespace ADIF_Debugger
 				EnableDebugStop(false);
 				EnableDebugDetach(false);
 				EnableDebugStepOver(false);
-				process.ContinueProcess(ADIF_DebugReturnCode.DetachProcess, null);
+				process.ContinueProcess(ADIF_DebugReturnCode.DetachDebugger, null);
 				// endNode has no Tag, so it is passed directly rather than searched from
 				// schemeNode.
 				SetDebugNode(endNode, null);
@@ -901,7 +901,7 @@ namespace ADIF_Debugger
 			if (aDebugInfo.DebugObject is ADIF_Process && aDebugInfo.Tag is Exception)
 			{
 				this.Refresh();
-				process.ContinueProcess(ADIF_DebugReturnCode.DetachProcess, null);
+				process.ContinueProcess(ADIF_DebugReturnCode.DetachDebugger, null);
 			}
 			if (aDebugInfo.DebugObject is ADIF_ImportSet)
 			{
@@ -951,7 +951,7 @@ namespace ADIF_Debugger
 			EnableDebugDetach(false);
 			if (process == null)
 				return;
-			process.ContinueProcess(ADIF_DebugReturnCode.NextStep, null);
+			process.ContinueProcess(ADIF_DebugReturnCode.Continue, null);
 			Cursor = Cursors.WaitCursor;
 			debugTimer.Start();
 		}
@@ -964,7 +964,7 @@ namespace ADIF_Debugger
 				return;
 			ADIF_DebugInfo info = new ADIF_DebugInfo(null, Tr.Translate("Import has been terminated."));
 			debugWnd.SetDebugInfo(info);
-			process.ContinueProcess(ADIF_DebugReturnCode.StopProcess, null);
+			process.ContinueProcess(ADIF_DebugReturnCode.Abort, null);
 			Cursor = Cursors.WaitCursor;
 			debugTimer.Start();
 		}
@@ -981,7 +981,7 @@ namespace ADIF_Debugger
 				return;
 			ADIF_DebugInfo info = new ADIF_DebugInfo(null, Tr.Translate("Debugger has been detached."));
 			debugWnd.SetDebugInfo(info);
-			process.ContinueProcess(ADIF_DebugReturnCode.DetachProcess, null);
+			process.ContinueProcess(ADIF_DebugReturnCode.DetachDebugger, null);
 			Cursor = Cursors.WaitCursor;
 		}
 		private void EnableDebugStart(bool aFlag)
@@ -1302,7 +1302,7 @@ namespace ADIF_Debugger
 			EnableDebugDetach(false);
 			if (process == null)
 				return;
-			process.ContinueProcess(ADIF_DebugReturnCode.NextStep, tn.Tag);
+			process.ContinueProcess(ADIF_DebugReturnCode.Continue, tn.Tag);
 			Cursor = Cursors.WaitCursor;
 			debugTimer.Start();
 		}

@@ -657,7 +657,7 @@ namespace Briritor.Extensions.APIIntegration
 
          ADIF_ExportEntry apiIntegration = new ADIF_ExportEntry(exportScheme);
          apiIntegration.Name = name;
-         apiIntegration.ExportType = ADIF_ExportType.ADIF_ET_USER_DEFINED;
+         apiIntegration.ExportType = ADIF_ExportType.SYSTEM;
          apiIntegration.ExportTable = name;
 
          AlfaMethod method = new AlfaMethod();
@@ -1432,7 +1432,7 @@ namespace Briritor.Extensions.APIIntegration
                   JArray jParray = (JArray)token;
                   AlfaDataSetRow pRow = dsResource.FindRowInTree("FieldPath", jParray.Path);
                   pRow.Values[dsResource.GetColIndex("FieldPath")].Set(token.Path);
-                  pRow.Values[dsResource.GetColIndex("DataType")].Set(ADIF_DataType.ADIF_DT_XML.ToString());
+                  pRow.Values[dsResource.GetColIndex("DataType")].Set(ADIF_DataType.Text.ToString());
                   var mappingPath = GeneratePathValue(token.Path);
                   pRow.Values[dsResource.GetColIndex("MappingPath")].Set(mappingPath);
                   pRow.Values[dsResource.GetColIndex("PropertyName")].Set(pRow.GetString(dsResource.GetColIndex("FieldName"), false));
@@ -1678,7 +1678,7 @@ namespace Briritor.Extensions.APIIntegration
 		{
 			ADIF_ExportEntry apiIntegration = new ADIF_ExportEntry(exportScheme);
 			apiIntegration.Name = "APIIntegrationExport";
-			apiIntegration.ExportType = ADIF_ExportType.ADIF_ET_USER_DEFINED;
+			apiIntegration.ExportType = ADIF_ExportType.SYSTEM;
 			apiIntegration.ExportTable = "APIIntegrationExport";
 
 			AlfaMethod method = new AlfaMethod();

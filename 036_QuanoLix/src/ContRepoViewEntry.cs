@@ -25,13 +25,6 @@ namespace QuanoLix
             Owner = 1,
             SharedAndOwned = 2,
             Shared = 3,
-
-            AddedToRepository = Owner,
-            AddedToRepo = Owner,
-            SharedbyMe = SharedAndOwned,
-            Sharing = SharedAndOwned,
-            SharedByOthers = Shared,
-            SharedWithMe = Shared,
         }
 
         public ContRepoViewEntry()

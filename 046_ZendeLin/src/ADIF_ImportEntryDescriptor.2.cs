@@ -26,7 +26,7 @@ namespace ZendeLin
 
 			// Non-string attributes are forced back to Default formats on opening the grid, which
 			// changes the object itself, not only the editor state.
-			if (anObject.DataType != ADIF_DataType.WChar)
+			if (anObject.DataType != ADIF_DataType.String)
 			{
 				// not string data type - there is no need to set conversion
 				anObject.InputTextFormat = TextFormat.None;
@@ -125,7 +125,7 @@ namespace ZendeLin
 
 			// Only WChar attributes carry text conversion; any other data type resets both formats
 			// to Default so no stale conversion is kept.
-			if (result == ADIF_DataType.WChar)
+			if (result == ADIF_DataType.String)
 			{
 				enableEditorButon = true;
 			}
@@ -248,9 +248,9 @@ namespace ZendeLin
 				ADIF_ExportEntry et = (ADIF_ExportEntry)(parentEntry);
 
 				// Data type and XML settings are editable only for DataContract exports.
-				SetMemberEnabled("DataType", et.ExportType == ADIF_ExportType.DataContract);
-				SetMemberEnabled("XmlType", et.ExportType == ADIF_ExportType.DataContract);
-				SetMemberEnabled("XmlTag", et.ExportType == ADIF_ExportType.DataContract);
+				SetMemberEnabled("DataType", et.ExportType == ADIF_ExportType.XML);
+				SetMemberEnabled("XmlType", et.ExportType == ADIF_ExportType.XML);
+				SetMemberEnabled("XmlTag", et.ExportType == ADIF_ExportType.XML);
 			}
 			// Evaluation types are loaded once per descriptor, so types added while the grid is
 			// open are not offered until it is rebuilt.
@@ -633,7 +633,7 @@ namespace ZendeLin
 			// OnComplete commands of database imports.
 			SetMemberVisible("ApplyTo", false);
 			if (e != null && e is ADIF_ExportEntry &&
-				((ADIF_ExportEntry)e).ExportType == ADIF_ExportType.DataTable)
+				((ADIF_ExportEntry)e).ExportType == ADIF_ExportType.DB)
 			{
 				SetMemberVisible("ApplyTo", true);
 			}
@@ -648,7 +648,7 @@ namespace ZendeLin
 
 
 			// XML settings and sub-commands apply only to DataContract exports.
-			if (e != null && e is ADIF_ExportEntry && ((ADIF_ExportEntry)e).ExportType == ADIF_ExportType.DataContract)
+			if (e != null && e is ADIF_ExportEntry && ((ADIF_ExportEntry)e).ExportType == ADIF_ExportType.XML)
 			{
 				SetMemberVisible("ParamName", true);
 				SetMemberVisible("XmlTagName", true);

@@ -45,7 +45,7 @@ namespace ZendeLin
                 if (scheme == null) return;
                 ADIF_IBaseArray arr = scheme.Items;
                 ADIF_ExportEntry entry = new ADIF_ExportEntry(scheme);
-                entry.ExportType = ADIF_ExportType.XMLExport;
+                entry.ExportType = ADIF_ExportType.XML;
                 entry.XmlRootTag = "Objects";
                 // The name is made unique within the scheme's items. The export table file name
                 // follows from it, for example "XML Export" gives "XML Export.xml".
@@ -93,7 +93,7 @@ namespace ZendeLin
                     if (columns.Count > 0)
                     {
                         ADIF_SqlCommand cmd = new ADIF_SqlCommand();
-                        cmd.CommandType = ADIF_SqlCommandType.Preparation;
+                        cmd.CommandType = ADIF_SqlCommandType.DDLStatement;
                         cmd.Name = "Export " + cls.Name;
                         cmd.Type = "DataExport";
                         cmd.XmlTagName = cls.Name;

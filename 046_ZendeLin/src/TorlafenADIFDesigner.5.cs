@@ -279,7 +279,7 @@ namespace ZendeLin
 							// said.
 							sqlCommand.Type = "OnActivate";
 							sqlCommand.ApplyTo = ADIF_SqlCommandObject.local;
-							sqlCommand.CommandType = ADIF_SqlCommandType.Sql;
+							sqlCommand.CommandType = ADIF_SqlCommandType.DMLStatement;
 							importSet.AddCommand(sqlCommand);
 							Save(scheme);
 							BuildImportSetNode(aNode, importSet);
@@ -393,7 +393,7 @@ namespace ZendeLin
 			try
             {
 				ADIF_ExportEntry exportEntry = anEntry as ADIF_ExportEntry;
-				if (exportEntry != null && exportEntry.ExportType == ADIF_ExportType.File)
+				if (exportEntry != null && exportEntry.ExportType == ADIF_ExportType.CSV)
                     status = true;
 			}
 			catch (Exception) { }

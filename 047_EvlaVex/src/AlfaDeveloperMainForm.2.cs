@@ -50,7 +50,7 @@ namespace EvlaVex
                 AlfaRunTimeEnv.ModelSource = modelSrc;
                 // DeveloperMode.None maps to Studio; every other mode maps to Expand.
                 // OpenModelSource uses the same mapping.
-                modelSrc.AlfaProduct = devMode == DeveloperMode.None ? AlfaProducts.Developer : AlfaProducts.ExpandWindows;
+                modelSrc.AlfaProduct = devMode == DeveloperMode.Developer ? AlfaProducts.Developer : AlfaProducts.ExpandWindows;
                 // GetService returns null when the accessor is not registered, so this line then
                 // throws.
                 modelSrc.ServiceProvider.GetService<IAdministrativeModelSourceAccessor>().AdministrativeModelSource = modelSrc;
@@ -82,8 +82,8 @@ namespace EvlaVex
 				InitForExpert();
 			}
 
-			miAdvancedMode.Visible = (devMode == DeveloperMode.Briritor) ? true : false;
-			fileSeparator2.Visible = (devMode == DeveloperMode.Briritor) ? true : false;
+			miAdvancedMode.Visible = (devMode == DeveloperMode.Developer) ? true : false;
+			fileSeparator2.Visible = (devMode == DeveloperMode.Developer) ? true : false;
 		}
 
 		private void InitForExpert()
@@ -196,7 +196,7 @@ namespace EvlaVex
 				e.Cancel = true;
 			}
 
-			if (devMode == DeveloperMode.Briritor)
+			if (devMode == DeveloperMode.Developer)
 			{
 				Tr.UnregisterEnvTranslation();
 			}
@@ -270,7 +270,7 @@ namespace EvlaVex
 				{
 					AlfaDesignMenuItem item = (AlfaDesignMenuItem)mainMenu.Items[i];
 					if(item.BriritorDevelopmentOnly 
-						&& devMode != DeveloperMode.None) 
+						&& devMode != DeveloperMode.Developer) 
 					{
 						mainMenu.Items.RemoveAt(i);
 					}
@@ -286,14 +286,14 @@ namespace EvlaVex
 				if(standardToolBar.Items[i] is AlfaDesignToolButton)
 				{
 					if(((AlfaDesignToolButton)standardToolBar.Items[i]).BriritorDevelopmentOnly 
-						&& devMode != DeveloperMode.None) 
+						&& devMode != DeveloperMode.Developer) 
 					{
 						standardToolBar.Items.RemoveAt(i);
 					}
 				}
 				else if(standardToolBar.Items[i] is AlfaDesignMenuSeparator 
 					&& ((AlfaDesignMenuSeparator)standardToolBar.Items[i]).BriritorDevelopmentOnly 
-					&& devMode != DeveloperMode.None) 
+					&& devMode != DeveloperMode.Developer) 
 				{
 					standardToolBar.Items.RemoveAt(i);
 				}
@@ -311,7 +311,7 @@ namespace EvlaVex
 				{
 					AlfaDesignMenuItem item = (AlfaDesignMenuItem)anItem.DropDownItems[i];
 					if(item.BriritorDevelopmentOnly 
-						&& devMode != DeveloperMode.None) 
+						&& devMode != DeveloperMode.Developer) 
 					{  
 						anItem.DropDownItems.RemoveAt(i);
 					}
@@ -322,7 +322,7 @@ namespace EvlaVex
 				}
 				else if (anItem.DropDownItems[i] is AlfaDesignMenuSeparator 
 					&& ((AlfaDesignMenuSeparator)anItem.DropDownItems[i]).BriritorDevelopmentOnly 
-					&& devMode != DeveloperMode.None) 
+					&& devMode != DeveloperMode.Developer) 
 				{  
 					anItem.DropDownItems.RemoveAt(i);
 				}
@@ -492,7 +492,7 @@ namespace EvlaVex
 
             AlfaRunTimeEnv.InitAssemblyManager();
 
-			MS.AlfaProduct = (devMode == DeveloperMode.None) ? AlfaProducts.Developer : AlfaProducts.ExpandWindows;
+			MS.AlfaProduct = (devMode == DeveloperMode.Developer) ? AlfaProducts.Developer : AlfaProducts.ExpandWindows;
 			MS.ServiceProvider = serviceProvider;
 
 			try
@@ -505,7 +505,7 @@ namespace EvlaVex
 
 				// In DeveloperMode.None, the login skips the password check and is marked as
 				// developer.
-				if(devMode == DeveloperMode.None)
+				if(devMode == DeveloperMode.Developer)
 				{
 					loginInfo.IsCheckPassword = false;
 					loginInfo.IsDeveloper = true;
@@ -531,7 +531,7 @@ namespace EvlaVex
 			}
 
 			// Check if user can open Briritor Expand
-			if(devMode == DeveloperMode.Briritor && !MS.User.HasExpandAccess) 
+			if(devMode == DeveloperMode.Developer && !MS.User.HasExpandAccess) 
 			{
 				throw new AlfaSolutionException(string.Format(Tr.Translate("You do not have the access permissions required to open {0} with Briritor Expand."), MS.Alias.Name));
 			}
@@ -543,7 +543,7 @@ namespace EvlaVex
 			// value.
 			Thread.SetData(Thread.GetNamedDataSlot("ALFA_CURRENT_USER"), MS.User.Name);
 
-			if(devMode == DeveloperMode.Briritor) 
+			if(devMode == DeveloperMode.Developer) 
 			{
 				MS.SetNativeCulture();
 			}
@@ -561,7 +561,7 @@ namespace EvlaVex
 			// used instead, and that is replaced by the last Expand login culture when it is not
 			// invariant and still exists in MMCultures.
 			int initialCultureId = MS.MultiCultureManager.DefaultCulture.BaseCulture;
-			if(devMode == DeveloperMode.Briritor) 
+			if(devMode == DeveloperMode.Developer) 
 			{
 				initialCultureId = MS.MultiCultureManager.DefaultCulture.ConfigCulture;
 				if (MS.User.LastExpandLoginCulture != AlfaMultiCultureManager.Invariant && MS.MultiCultureManager.MMCultures.Find(MS.User.LastExpandLoginCulture) != null) 
@@ -583,7 +583,7 @@ namespace EvlaVex
 
 			InitDesigners();
 
-			if(devMode == DeveloperMode.Briritor && MS.Alias.TrackMMChanges) 
+			if(devMode == DeveloperMode.Developer && MS.Alias.TrackMMChanges) 
 			{
 				mmChangesTracker = new AlfaMMChangesTracker(MS);
 				mmChangesTracker.MMChanged += OnMMChanged;
@@ -591,7 +591,7 @@ namespace EvlaVex
 				notifyIcon.Visible = true;
 			}
 
-            if (devMode == DeveloperMode.Briritor)
+            if (devMode == DeveloperMode.Developer)
             {
                 // A web app init failure is shown but does not stop the login.
                 try
@@ -612,7 +612,7 @@ namespace EvlaVex
 
 			SetStatusBar(loginInfo.Alias);
 
-			if(devMode == DeveloperMode.Briritor && MS.LicenseManager.SupportWorkspace_Design) 
+			if(devMode == DeveloperMode.Developer && MS.LicenseManager.SupportWorkspace_Design) 
 			{
 				SelectCurrentWorkspace();
 			}
@@ -637,7 +637,7 @@ namespace EvlaVex
 
 			// The parser test toolbar is hidden in OnLoad and shown only after a successful
 			// Studio-mode login.
-			if (devMode == DeveloperMode.None)
+			if (devMode == DeveloperMode.Developer)
 			{
 				toolStripParserTest.Visible = true;
 				toolStripParserTest.Enabled = true;
@@ -676,7 +676,7 @@ namespace EvlaVex
 					MS.ServerAlias = null;
 				}
 
-				if(devMode == DeveloperMode.None)
+				if(devMode == DeveloperMode.Developer)
 				{
 					loginInfo.IsCheckPassword = false;
 					loginInfo.IsDeveloper = true;
@@ -730,7 +730,7 @@ namespace EvlaVex
 				// Only one indicator is shown, in priority order: MASTER prefix (Studio mode
 				// only), then tag, then configuration. StartsWith here is case- and
 				// culture-sensitive.
-				if(devMode == DeveloperMode.None && MS.Alias.Name.StartsWith("MASTER")) 
+				if(devMode == DeveloperMode.Developer && MS.Alias.Name.StartsWith("MASTER")) 
 				{
 					statusBar.SetDBInfo("MASTER", true);
 					return;

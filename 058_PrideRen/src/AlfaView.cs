@@ -782,7 +782,7 @@ namespace PrideRen
 			{
 				viewMode = AppViewMode.autoMode;
 				if (bShowMode)
-					viewMode = AppViewMode.ShowMode;
+					viewMode = AppViewMode.ReadOnly;
 				else
 				{
 					if (viewDef.CheckRights)
@@ -790,7 +790,7 @@ namespace PrideRen
 						if (ms.RightsManager.GetInstanceRights(baseReference).HasFlag(AccessRights.Edit))
 							viewMode = AppViewMode.autoMode;
 						else
-							viewMode = AppViewMode.ShowMode;
+							viewMode = AppViewMode.ReadOnly;
 					}
 				}
 			}
@@ -1046,7 +1046,7 @@ namespace PrideRen
 				// Any failure while initialising a control is recorded in errorState and reported
 				// through the return value instead of being thrown. Callers stop initialising the
 				// view when false comes back.
-				errorState.Set(ex, AppError.Undefined);
+				errorState.Set(ex, AppError.Error);
 				return false;
 			}
 

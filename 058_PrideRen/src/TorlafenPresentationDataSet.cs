@@ -286,7 +286,7 @@ namespace PrideRen
         {
             if (aBtn.ApplyTo.Equals("System"))
             {
-                if (aBtn.DisableInShowMode && (this.viewMode == AppViewMode.ShowMode))
+                if (aBtn.DisableInShowMode && (this.viewMode == AppViewMode.ReadOnly))
                 {
                     return false;
                 }
@@ -623,7 +623,7 @@ namespace PrideRen
                         }
                         catch (Exception ex)
                         {
-                            errorState.Set(ex, AppError.Unknown);
+                            errorState.Set(ex, AppError.Error);
                         }
 
                         if (errorState.IsError)
@@ -1988,7 +1988,7 @@ namespace PrideRen
             }
             catch (Exception ex)
             {
-                this.ErrorState.Set(ex, AppError.Unknown);
+                this.ErrorState.Set(ex, AppError.Error);
             }
         }
 
@@ -2000,7 +2000,7 @@ namespace PrideRen
             try
             {
 
-                if (this.viewMode == AppViewMode.ShowMode)
+                if (this.viewMode == AppViewMode.ReadOnly)
                 {
                     return;
                 }
@@ -2035,7 +2035,7 @@ namespace PrideRen
             }
             catch (Exception ex)
             {
-                this.ErrorState.Set(ex, AppError.Unknown);
+                this.ErrorState.Set(ex, AppError.Error);
             }
         }
 
@@ -2078,7 +2078,7 @@ namespace PrideRen
             }
             catch (Exception ex)
             {
-                this.ErrorState.Set(ex, AppError.Unknown);
+                this.ErrorState.Set(ex, AppError.Error);
             }
         }
 

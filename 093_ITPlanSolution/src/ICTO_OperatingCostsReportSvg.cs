@@ -68,7 +68,7 @@ namespace ITPlanSolution
 				anObject.GraphicObject = barchartGraphics;
 				barchartGraphics.Header = Tr.TranslateMM(anObject.Control.View.ViewDef.Caption);
 				barchartGraphics.Horizontal = true;
-				barchartGraphics.BarSeriesPlacement = AlfaBarchartGraphics.BarSeriesPlacementType.Independent;
+				barchartGraphics.BarSeriesPlacement = AlfaBarchartGraphics.BarSeriesPlacementType.Beside;
 
 				string xAxisLabel = SolTr.Translate("Operating Costs for {0} {1}/{2}");
 				
@@ -156,7 +156,7 @@ namespace ITPlanSolution
 			}
 			catch (System.Exception ex) 
 			{
-				anObject.ErrorState.Set(ex, AppError.SystemError);
+				anObject.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 		#endregion

@@ -47,7 +47,7 @@ namespace ITPlanSolution
             }
             catch (Exception exc)
             {
-                anObject.ErrorState.Set(exc, AppError.FatalAppError);
+                anObject.ErrorState.Set(exc, AppError.Error);
             }
         }
 
@@ -92,7 +92,7 @@ namespace ITPlanSolution
                 }
 
                 graphics.Horizontal = false;
-                graphics.BarSeriesPlacement = AlfaBarchartGraphics.BarSeriesPlacementType.Grouped;
+                graphics.BarSeriesPlacement = AlfaBarchartGraphics.BarSeriesPlacementType.Beside;
                 
                 graphics.Header = Cntx.GetStrValue(mr, "Name");
                 graphics.XAxisName = SolTr.Translate("Time");
@@ -131,7 +131,7 @@ namespace ITPlanSolution
             }
             catch (Exception exc)
             {
-                anObject.ErrorState.Set(exc, AppError.FatalAppError);
+                anObject.ErrorState.Set(exc, AppError.Error);
             }
         }
     }

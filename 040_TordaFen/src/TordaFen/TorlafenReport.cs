@@ -80,11 +80,6 @@ namespace AlfaCore
       Active = 1,
       Retired = 2,
       Deleted = 3,
-      Ok = 4,
-      Installed = 5,
-      Initialized = 6,
-      Completed = 7,
-      Actual = 8,
     }
 
     public enum Types
@@ -97,8 +92,6 @@ namespace AlfaCore
       NativeSql = 5,
       QuickSearch = 6,
       Navigation = 7,
-      NativeQuery = 8,
-      AQLQuery = 9,
     }
 
     protected Types type = Types.Unknown;

@@ -604,8 +604,8 @@ namespace AlfaDesign {
             // A pasted command is always turned into an OnActivate script for the import set,
             // whatever type it had when copied.
             command.Type = "OnActivate";
-            command.ApplyTo = ADIF_SqlCommandObject.ImportSet;
-            command.CommandType = ADIF_SqlCommandType.Script;
+            command.ApplyTo = ADIF_SqlCommandObject.local;
+            command.CommandType = ADIF_SqlCommandType.DDLStatement;
             currentSet.AddCommand(command);
             Save(scheme);
 

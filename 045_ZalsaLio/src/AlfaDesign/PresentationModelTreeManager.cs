@@ -207,7 +207,7 @@ namespace AlfaDesign
 
       // The Icon Gallery root exists only when that expand module is present; CreateIconGroupTree
       // still runs unconditionally below.
-      if (ms.ExpandManager.HasExpandModule(ExpandModule.Types.Expand_Icon_Gallery, true))
+      if (ms.ExpandManager.HasExpandModule(ExpandModule.Types.IconDesigner, true))
       {
         iconGroupRoot = _root.Nodes.Add(Tr.Translate("Icon Gallery"));
         iconGroupRoot.Tag = "Icon Gallery";
@@ -577,7 +577,7 @@ namespace AlfaDesign
       // non-selectable never gets a node.
       if (IsDesignLightMode)
       {
-        if (anObj.Visibility != Visibility.Selectable)
+        if (anObj.Visibility != Visibility.Visible)
           return;
       }
 
@@ -681,7 +681,7 @@ namespace AlfaDesign
     {
       if (IsDesignLightMode)
       {
-        if (anObj.Visibility != Visibility.Selectable)
+        if (anObj.Visibility != Visibility.Visible)
           return;
       }
 
@@ -783,7 +783,7 @@ namespace AlfaDesign
             continue;
 
           // Outside design mode only selectable views are shown.
-          if (IsDesignMode || def.Visibility == Visibility.Selectable)
+          if (IsDesignMode || def.Visibility == Visibility.Visible)
             CreateGuidedDataViewNode(grNode, def, aSelObj);
         }
       }
@@ -793,7 +793,7 @@ namespace AlfaDesign
         if (def.Group != "")
           continue;
 
-        if (IsDesignMode || def.Visibility == Visibility.Selectable)
+        if (IsDesignMode || def.Visibility == Visibility.Visible)
           CreateGuidedDataViewNode(guidedDataViewRoot, def, aSelObj);
       }
 

@@ -162,8 +162,8 @@ namespace AlfaDesign
 						// to AS, whatever settings the clipboard held.
 						aCommand.Name = aSource.SqlCommands.GetUniqueName(aCommand.Name);
 						aCommand.Type = "OnActivate";
-						aCommand.ApplyTo = ADIF_SqlCommandObject.AS;
-						aCommand.CommandType = ADIF_SqlCommandType.SQL;
+						aCommand.ApplyTo = ADIF_SqlCommandObject.local;
+						aCommand.CommandType = ADIF_SqlCommandType.DMLStatement;
 
 						aSource.AddCommand(aCommand);
 						Save(scheme);

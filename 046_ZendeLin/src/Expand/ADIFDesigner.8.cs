@@ -120,7 +120,7 @@ namespace ZendeLin.Expand
                         // command of type "OnActivate" applied to the source.
                         command.Type = "OnActivate";
                         command.ApplyTo = ADIF_SqlCommandObject.external;
-                        command.CommandType = ADIF_SqlCommandType.Sql;
+                        command.CommandType = ADIF_SqlCommandType.DMLStatement;
                         eSet.AddCommand(command);
                         this.Save(expScheme);
                         this.BuildExportSetNode(aNode, eSet);
@@ -371,7 +371,7 @@ namespace ZendeLin.Expand
                     if ((argArray.Count > 0))
                     {
                         ADIF_ExportEntry eEntry = new ADIF_ExportEntry(expScheme);
-                        eEntry.ExportType = ADIF_ExportType.Interface;
+                        eEntry.ExportType = ADIF_ExportType.SYSTEM;
                         // The entry name is made unique against the scheme items, not against the
                         // set's entries. The Excel file is then named after the entry, for example
                         // "Order.xlsx".
@@ -384,7 +384,7 @@ namespace ZendeLin.Expand
                         }
                         eSet.Entries.Add(eEntry);
                         ADIF_SqlCommand command = new ADIF_SqlCommand();
-                        command.CommandType = ADIF_SqlCommandType.Sql;
+                        command.CommandType = ADIF_SqlCommandType.DMLStatement;
                         command.Name = ("Export " + acl.Name);
                         command.Type = "DataExport";
                         command.XmlTagName = acl.Name;
@@ -436,7 +436,7 @@ namespace ZendeLin.Expand
                 }
                 ADIF_IBaseArray items = expScheme.Items;
                 ADIF_ExportEntry eEntry = new ADIF_ExportEntry(expScheme);
-                eEntry.ExportType = ADIF_ExportType.Xml;
+                eEntry.ExportType = ADIF_ExportType.XML;
                 eEntry.XmlRootTag = "Objects";
                 eEntry.Name = items.GetUniqueName("XML Export");
                 eEntry.ExportTable = (eEntry.Name + ".xml");
@@ -487,7 +487,7 @@ namespace ZendeLin.Expand
                     if ((argArray.Count > 0))
                     {
                         ADIF_SqlCommand command = new ADIF_SqlCommand();
-                        command.CommandType = ADIF_SqlCommandType.Sql;
+                        command.CommandType = ADIF_SqlCommandType.DMLStatement;
                         command.Name = ("Export " + acl.Name);
                         command.Type = "DataExport";
                         command.XmlTagName = acl.Name;

@@ -602,7 +602,7 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
             }
             catch (Exception e)
             {
-                aView.ErrorState.Set(e, AppError.RuntimeError);
+                aView.ErrorState.Set(e, AppError.Error);
             }
 
             cboControl = aView.FindControl(ContentAreaAddContentSubView.CboControlName) as AlfaControl;
@@ -976,7 +976,7 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
 
             var classSettings = mainOv?.ClassSettings;
             ClassContentItemSettings ccis = classSettings?.GetCAItemSettings(pageName, subEntry.Name);
-            if (ccis != null && ccis.AccessRight == ViewAccessRight.Deny)
+            if (ccis != null && ccis.AccessRight == ViewAccessRight.NoAccess)
             {
                 return false;
             }
@@ -1819,7 +1819,7 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
                             AlfaCore.AlfaReport reportDef = Cntx.ModelSource.ReportManager.GetReport(ref1);
                             // Broken, offline or missing reports are listed with a placeholder
                             // error view definition, so they can still be unticked.
-                            if (reportDef == null || reportDef.State != AlfaCore.AlfaReport.States.Ok || reportDef.ExecuteOffline)
+                            if (reportDef == null || reportDef.State != AlfaCore.AlfaReport.States.Active || reportDef.ExecuteOffline)
                             {
                                 if (string.IsNullOrEmpty(entryCaption))
                                 {
