@@ -767,7 +767,7 @@ namespace PrideRen
                         }
                     }
                     break;
-                case AttributeType.atDate:
+                case AttributeType.Date:
                     {
                         string aGridStr = aValue.GetGridString();
                         ds.SetValue(aValueRow, "ValueImage", aGridStr);
@@ -778,8 +778,8 @@ namespace PrideRen
                         }
                     }
                     break;
-                case AttributeType.atInt:
-                case AttributeType.atReal:
+                case AttributeType.Integer:
+                case AttributeType.Real:
                 case AttributeType.atMoney:
                     {
                         string aGridStr = aValue.GetGridString();
@@ -791,7 +791,7 @@ namespace PrideRen
                         }
                     }
                     break;
-                case AttributeType.atMemo:
+                case AttributeType.Text:
                     {
                         string aStrVal = aValue.TextValue;
                         AlfaStrArray aMemoRows = new AlfaStrArray();
@@ -1018,8 +1018,8 @@ namespace PrideRen
                                     }
                                 }
                                 break;
-                            case AttributeType.atReal:
-                            case AttributeType.atInt:
+                            case AttributeType.Real:
+                            case AttributeType.Integer:
                             case AttributeType.atMoney:
                                 {
                                     double aValue2 = currDS.GetReal(i, "NumValue");
@@ -1037,7 +1037,7 @@ namespace PrideRen
                                     }
                                 }
                                 break;
-                            case AttributeType.atDate:
+                            case AttributeType.Date:
                                 {
                                     DateTime aValue2 = currDS.GetDate(i, "DateValue");
                                     aValue.DateValue = aValue2;
@@ -1281,7 +1281,7 @@ namespace PrideRen
                                             aRow.Rows[k].Reference = new AlfaReference(aRef.ClassId, aRef.InstanceId, k + 1);
                                         }
                                     }
-                                    if (valueType == AttributeType.atString || valueType == AttributeType.atReference)
+                                    if (valueType == AttributeType.String || valueType == AttributeType.atReference)
                                     {
                                         AlfaDataSetCellInfo aCellInfo = aRow.GetCellInfo(imageColIndex);
                                         int rangeCount = 0;

@@ -133,7 +133,7 @@ namespace PrideRen
                 case AlfaCore.AttributeType.decimal_number:
                     retVal = typeof(string);
                     break;
-                case AlfaCore.AttributeType.diapason:
+                case AlfaCore.AttributeType.Range:
                     retVal = typeof(string);
                     break;
                 case AlfaCore.AttributeType.flag:

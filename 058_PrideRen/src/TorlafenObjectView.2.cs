@@ -287,7 +287,7 @@ namespace PrideRen
                     def.PropertyName = genAttr.Name;
                     def.ValueControlDef.PropName = genAttr.Name;
                     def.Reference = genAttr.Reference;
-                    if (genAttr.Type == AttributeType.REF_URL)
+                    if (genAttr.Type == AttributeType.Url)
                     {
                         def.ValueControlDef.DisplayStyle = ValueDisplayStyle.HTML;
                         def.Width = 100;

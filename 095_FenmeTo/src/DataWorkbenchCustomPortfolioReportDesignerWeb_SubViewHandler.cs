@@ -169,7 +169,7 @@ namespace FenmeTo
 
                             // Generic attributes are offered only when typed memo or text; others
                             // are skipped entirely.
-                            if (ga == null || (ga.Type != AttributeType.atMemo && ga.Type != AttributeType.Text))
+                            if (ga == null || ga.Type != AttributeType.Text)
                             {
                                 continue;
                             }

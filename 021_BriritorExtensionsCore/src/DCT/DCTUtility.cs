@@ -92,7 +92,6 @@ namespace Briritor.Extensions.Core.DCT
                         break;
                     case AttributeType.Date:
                     case AttributeType.String:
-                    case AttributeType.atDate:
                     case AttributeType.DateTime:
                     case AttributeType.Reference:
                         // The value is quoted as is, so a value that itself contains a quote is

@@ -156,22 +156,17 @@ namespace AlfaCore
                 case AttributeType.flag:
                     return new AlfaBoolValue();
                 case AttributeType.Integer:
-                case AttributeType.atInteger:
-                case AttributeType.atInt:
                     return new AlfaIntValue();
                 case AttributeType.Real:
-                case AttributeType.atReal:
                 case AttributeType.atMoney:
                 case AttributeType.Decimal:
                 case AttributeType.decimal_number:
                     return new AlfaRealValue();
                 case AttributeType.Date:
-                case AttributeType.atDate:
                     return new AlfaDateTimeValue(AlfaValueType.Date);
                 case AttributeType.DateTime:
                     return new AlfaDateTimeValue();
                 case AttributeType.Text:
-                case AttributeType.atMemo:
                     return new AlfaTextValue();
                 default:
                     return new AlfaStrValue();

@@ -323,7 +323,7 @@ namespace PrideRen.DataWorkbench
                             // Def.ClassName, is used, and only when it is an integer or string
                             // attribute.
                             if (attrsByClass.TryGetValue(currClsName, out GenericAttributeDataWorkbench foundAttr) &&
-                                (((GenericAttribute)foundAttr).Type == AttributeType.atInteger || ((GenericAttribute)foundAttr).Type == AttributeType.atString))
+                                (((GenericAttribute)foundAttr).Type == AttributeType.Integer || ((GenericAttribute)foundAttr).Type == AttributeType.String))
                             {
                                 string attrDisplayName = ((GenericAttribute)foundAttr).Name;
                                 AlfaTrValueArray translationArray = ((GenericAttribute)foundAttr).NameTranslations;
