@@ -244,7 +244,7 @@ namespace PrideRen
 
             switch (aValue.Type)
             {
-                case AttributeType.EnumText:
+                case AttributeType.StringEnum:
                     {
                         int colIdx = ds.GetColIndex("ValueImage");
                         if (!aValue.MultipleValues)
@@ -264,7 +264,7 @@ namespace PrideRen
                         }
                         break;
                     }
-                case AttributeType.EnumReference:
+                case AttributeType.ObjectEnum:
                     {
                         int colIdx = ds.GetColIndex("RefValueRef");
                         if (!aValue.MultipleValues)
@@ -515,7 +515,7 @@ namespace PrideRen
 
             switch (attrValue.Type)
             {
-                case AttributeType.EnumBoolean:
+                case AttributeType.Boolean:
                     {
                         // Toggle: any positive NumValue counts as checked, and the new state is
                         // stored as 1 or 0 with "x" or an empty image.
@@ -536,7 +536,7 @@ namespace PrideRen
                         bChanged = true;
                         break;
                     }
-                case AttributeType.EnumText:
+                case AttributeType.StringEnum:
                     {
                         AlfaCore.AlfaDataSet dsRange = (AlfaCore.AlfaDataSet)editInfo.NewValue;
                         if (attrValue.MultipleValues)
@@ -564,7 +564,7 @@ namespace PrideRen
                         }
                         break;
                     }
-                case AttributeType.EnumReference:
+                case AttributeType.ObjectEnum:
                     {
                         AlfaCore.AlfaDataSet dsRange = (AlfaCore.AlfaDataSet)editInfo.NewValue;
                         if (attrValue.MultipleValues)
@@ -843,7 +843,7 @@ namespace PrideRen
 
             switch (attrValue.Type)
             {
-                case AttributeType.EnumText:
+                case AttributeType.StringEnum:
                     {
                         AlfaDataSetRowArray rows = parentRow.Rows;
                         int gridDSRows = 0;
@@ -914,7 +914,7 @@ namespace PrideRen
                         parentRow.Changed = true;
                         break;
                     }
-                case AttributeType.EnumReference:
+                case AttributeType.ObjectEnum:
                     {
 
                         AlfaDataSetRowArray rows = parentRow.Rows;

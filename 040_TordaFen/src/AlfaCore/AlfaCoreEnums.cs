@@ -347,8 +347,6 @@ namespace AlfaCore
         text_html = 23,
         dictionary = 24,
         atComplexReference = 25,
-        EnumText = 26,
-        EnumReference = 27,
         text_red = 28,
         atMoney = 31,
         ReferenceC = 34,
@@ -368,7 +366,6 @@ namespace AlfaCore
         ProgName = 52,
         GenericAttribute = 53,
         Enumeration = 54,
-        EnumBoolean = 55,
         Enum = 56,
         Amount = 57,
     }

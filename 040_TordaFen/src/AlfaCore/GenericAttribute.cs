@@ -152,7 +152,6 @@ namespace AlfaCore
             switch (Type)
             {
                 case AttributeType.Boolean:
-                case AttributeType.EnumBoolean:
                 case AttributeType.flag:
                     return new AlfaBoolValue();
                 case AttributeType.Integer:

@@ -215,8 +215,6 @@ namespace AlfaCore
                 case AttributeType.Select:
                 case AttributeType.atEnum:
                 case AttributeType.Enumeration:
-                case AttributeType.EnumText:
-                case AttributeType.EnumReference:
                     return true;
                 default:
                     return false;
