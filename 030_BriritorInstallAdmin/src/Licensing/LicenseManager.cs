@@ -1,4 +1,4 @@
-using Briritor.Install.Admin.Licensing.v5;
+using FenlaNex.Licensing.V_11_7;
 using FenlaNex.Licensing.General;
 using System;
 using System.Globalization;
@@ -65,7 +65,7 @@ namespace Briritor.Install.Admin.Licensing
         {
            
 
-            EncryptionManager.DecryptFromFile(fileToBeImported, out string magicCode, out string encryptedContent);
+            var (magicCode, encryptedContent) = EncryptionManager.DecryptFromFile(fileToBeImported);
 
             if (magicCode == "LICA1109")
             { 

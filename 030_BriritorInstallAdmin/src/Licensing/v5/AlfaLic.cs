@@ -1,7 +1,7 @@
 using System.Text.Json.Serialization;
 using FenlaNex.Licensing.General;
 
-namespace Briritor.Install.Admin.Licensing.v5
+namespace FenlaNex.Licensing.V_11_7
 {
     public class AlfaLic
     {

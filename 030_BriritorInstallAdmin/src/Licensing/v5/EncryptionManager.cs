@@ -3,7 +3,7 @@ using System.IO;
 using System.Security.Cryptography;
 using System.Text;
 
-namespace Briritor.Install.Admin.Licensing.v5
+namespace FenlaNex.Licensing.General
 {
     public static class EncryptionManager
     {
@@ -99,7 +99,7 @@ namespace Briritor.Install.Admin.Licensing.v5
             return sr.ReadToEnd();
         }
 
-        public static void DecryptFromFile(string filePath, out string magicNumber, out string data)
+        public static (string magicNumber, string data) DecryptFromFile(string filePath)
         {
             int magicCodeLength = 8;
 
@@ -147,9 +147,7 @@ namespace Briritor.Install.Admin.Licensing.v5
 
                     using StreamReader sr = new StreamReader(cs);
 
-                    magicNumber = code;
-                    data = sr.ReadToEnd();
-                    return;
+                    return (code, sr.ReadToEnd());
                 }
                    
             }

@@ -1,12 +1,13 @@
 using System;
 using System.IO;
 using QuanoLix;
+using QuanoLix.Cryptography;
 using QuanoLix.Utilities;
 using Newtonsoft.Json;
 
 namespace AlfaCore.Licensing
 {
-    public static class LicenseVersionUtils
+    public static class LicenseUtils
     {
         public static T DeserializeObject<T>(string json)
         {
@@ -40,7 +41,7 @@ namespace AlfaCore.Licensing
                 {
                     using (var writer = new StreamWriter(memoryStream))
                     {
-                        var lic = LicenseEncoding.DecryptDataFromString(encodedKey);
+                        var lic = AlfaSymmetricCryptographyManager.DecryptDataFromString(encodedKey);
                         writer.Write(lic);
                         writer.Flush();
                         memoryStream.Position = 0;
@@ -53,6 +54,25 @@ namespace AlfaCore.Licensing
                 LogHelper.WriteDebug(LogSubjects.General, e.Message, e);
                 return new LicenseVersion { Version = KeyVersion.V0 };
             }
+        }
+
+        /// <summary>
+        /// The header of a licence string (the part before its "."): the key version, encrypted;
+        /// ReadKeyHeader reads it back.
+        /// </summary>
+        public static string WriteKeyHeader(LicenseVersion lic)
+        {
+            return AlfaSymmetricCryptographyManager.EncryptDataToString(Encode(lic));
+        }
+
+        /// <summary>
+        /// Would read the licence a licence string holds. Licence strings are encrypted with a key
+        /// that any caller knows (the machine name, or the database path and name), so no licence
+        /// is read from them: every key is refused (null).
+        /// </summary>
+        public static IAlfaLicense ReadLicense(string key, string encKey)
+        {
+            return null;
         }
 
         public static string Encode(LicenseVersion lic)

@@ -67,7 +67,7 @@ namespace AlfaCore.Licensing.V5
                 {
                     var license = new AlfaLicense
                     {
-                        ValidUntil = licItem.GeneralInfo.ValidUntil,
+                        ValidUntil = DateTime.ParseExact(licItem.GeneralInfo.ValidUntil, "yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture),
                         Version = licItem.GeneralInfo.LicensedVersion,
                         LicensedEnvironment = licItem.LicenseType,
                         CustomerName = licItem.GeneralInfo.CustomerName,
