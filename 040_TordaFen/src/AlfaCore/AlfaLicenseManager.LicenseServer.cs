@@ -12,5 +12,15 @@ namespace AlfaCore
         {
             throw new NotSupportedException(Tr.Translate("Licences cannot be issued or applied here."));
         }
+
+        /// <summary>
+        /// Would ask the licence server for the product licence of info's serial number and
+        /// environment. Issuing licences is not part of this build: the call is refused, and
+        /// info.ProductLicense stays as it is.
+        /// </summary>
+        public void ActivateLicense(AlfaCore.Licensing.AlfaLicenseInfo info, AlfaCore.Licensing.ExecutionModes mode)
+        {
+            throw new NotSupportedException(Tr.Translate("Licences cannot be issued or applied here."));
+        }
     }
 }

@@ -173,21 +173,101 @@ namespace AlfaCore
         }
 
         /// <summary>
-        /// The signature of licence content: its XML, without the signature itself, encrypted.
+        /// Reads the licence content (XML) of a file into T; null when the file cannot be read.
+        /// </summary>
+        public T ReadLicenseInfoFromFile<T>(string sFileName) where T : class
+        {
+            try
+            {
+                return ReadLicenseInfo<T>(System.IO.File.ReadAllText(sFileName));
+            }
+            catch (Exception ex)
+            {
+                LogHelper.WriteWarning(LogSubjects.License, "Lic file could not be read: " + ex.Message);
+                return null;
+            }
+        }
+
+        /// <summary>
+        /// The licence content its signature holds (the signature keeps the content's XML,
+        /// encrypted), with the signature kept; null when there is no signature or it does not
+        /// read.
+        /// </summary>
+        public AlfaLicenseItems SwitchToSignature(AlfaLicenseItems oLicItems)
+        {
+            if (oLicItems == null || string.IsNullOrWhiteSpace(oLicItems.Signature)) return null;
+            try
+            {
+                AlfaLicenseItems signed = ReadLicenseInfo<AlfaLicenseItems>(AlfaSymmetricCryptographyManager.DecryptDataFromString(oLicItems.Signature, string.Empty));
+                if (signed != null) signed.Signature = oLicItems.Signature;
+                return signed;
+            }
+            catch (Exception ex)
+            {
+                LogHelper.WriteWarning(LogSubjects.License, "Lic signature could not be read: " + ex.Message);
+                return null;
+            }
+        }
+
+        /// <summary>
+        /// Would sign licence content (its XML, without the signature, encrypted), which makes a
+        /// licence row that the licence check accepts. Signing licences is not part of this build:
+        /// the call is refused.
         /// </summary>
         public string GetEncryptedLicenseContent(AlfaLicenseItems oLicItems)
         {
-            if (oLicItems == null) return string.Empty;
-            string sSignature = oLicItems.Signature;
+            throw new NotSupportedException(Tr.Translate("Licences cannot be issued or applied here."));
+        }
+
+        /// <summary>
+        /// Would check licence content before it is stored. Storing licences is not part of this
+        /// build: every content is refused, with the text that says so.
+        /// </summary>
+        public string ValidateLicenseContent(AlfaLicenseItems oLicItems)
+        {
+            return Tr.Translate("Licences cannot be issued or applied here.");
+        }
+
+        /// <summary>
+        /// The stored licences of the environment (without their content), the latest last; empty
+        /// when the licence class does not exist.
+        /// </summary>
+        public AlfaDataSet GetLicenseDataSet()
+        {
+            return ReadLicenseEntries(AlfaCore.Licensing.V3.LicenseCommon.GetLicProps(false, false)) ?? new AlfaDataSet();
+        }
+
+        /// <summary>
+        /// The usage of every stored licence and its policies, as JSON with its digest.
+        /// </summary>
+        public string LicenseConsumptionDetails()
+        {
+            return new AlfaLicenseUsageTracker(_ms).ReadCurrentLicenseUsage();
+        }
+
+        /// <summary>
+        /// Records a licence usage report (its file name, where it was uploaded to and the serial
+        /// numbers it covers) in LICENSECONSUMPTION_TRACKER; false when that class does not exist
+        /// or the record cannot be written.
+        /// </summary>
+        public bool CreateUsageTracker(string sFileName, string sUploadedTo, System.Collections.Generic.List<string> lstSerialNumbers)
+        {
+            AlfaClass trackerClass = _ms?.FindClassByName(AlfaCore.Licensing.V3.AlfaLicenseConstants.Class_LICENSECONSUMPTION_TRACKER);
+            if (trackerClass == null) return false;
             try
             {
-                oLicItems.Signature = string.Empty;
-                string sContent = XmlSerializableUtils.SerializeToXml(oLicItems, Encoding.UTF8);
-                return AlfaSymmetricCryptographyManager.EncryptDataToString(sContent);
+                _ms.StartInMemoryTransaction(true);
+                AlfaInstance inst = _ms.CreateInstance(trackerClass);
+                inst.PutValue("Name", System.IO.Path.GetFileName(sFileName));
+                inst.PutValue("UPLOADEDTO", sUploadedTo);
+                inst.PutValue("SERIALNUMBERS", string.Join(",", lstSerialNumbers));
+                _ms.EndInMemoryTransaction(true, false);
+                return true;
             }
-            finally
+            catch (Exception ex)
             {
-                oLicItems.Signature = sSignature;
+                LogHelper.WriteError(LogSubjects.License, "Lic usage tracker could not be written", ex);
+                return false;
             }
         }
 

@@ -31,5 +31,15 @@ namespace AlfaCore.Licensing
             int count = (current != null && current.Defined()) ? current.Datum : 0;
             ms.PutValue(aPolicyRef, AlfaLicenseConstants.ALFALIC_PROP_CHECKSUMCOUNT, count + anInstanceCount);
         }
+
+        /// <summary>
+        /// Would store uploaded licence content in ALFA_LICENSE. Storing licences is not part of
+        /// this build: the upload is refused, and the text returned says so (blank would mean
+        /// stored).
+        /// </summary>
+        public string SaveLicenseContentIntoDB(AlfaLicenseItems oLicItems)
+        {
+            return Tr.Translate("Licences cannot be issued or applied here.");
+        }
     }
 }
