@@ -809,7 +809,7 @@ public class AlfaBuildHandler
         try
         {
             //delete classeses
-            List<AlfaClass> classList = new AlfaClassArray();
+            List<AlfaClass> classList = new List<AlfaClass>();
             classList.AddRange(ms.Classes);
             foreach (AlfaClass cls in classList)
             {

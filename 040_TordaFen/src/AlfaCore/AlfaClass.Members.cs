@@ -101,6 +101,12 @@ namespace AlfaCore
 			return res;
 		}
 
+		/// <summary>Removes the local settings the class gives the property; none kept is no change.</summary>
+		public void DeletePropertyLocalSettings(string aPropName)
+		{
+			propertyLocalSettings.RemoveAll(s => string.Equals(s.Name, aPropName, StringComparison.OrdinalIgnoreCase));
+		}
+
 		/// <summary>
 		/// How a relation property stores its values: Shadow for shadow properties, SQL for
 		/// relations kept in the relation table, Embeded for references held in the instance

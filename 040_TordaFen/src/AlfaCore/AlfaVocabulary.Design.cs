@@ -82,9 +82,9 @@ namespace AlfaCore
 
         /// <summary>
         /// Writes the vocabulary to the file <paramref name="aFilePath"/>; automated translations
-        /// only with <paramref name="bWithAutomated"/>.
+        /// only with <paramref name="bWithAutomated"/> (by default the whole vocabulary).
         /// </summary>
-        public void WriteXml(string aFilePath, bool bWithAutomated)
+        public void WriteXml(string aFilePath, bool bWithAutomated = true)
         {
             AlfaVocabulary voc = bWithAutomated ? this : CopyEntries(e => !e.auto);
             XmlWriterSettings settings = new XmlWriterSettings();
