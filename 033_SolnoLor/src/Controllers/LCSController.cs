@@ -28,7 +28,7 @@ namespace SolnoLor.Controllers
       if (rp != AlfaCore.Rest.RestEndPoints.API)
         throw new AlfaCore.Rest.v2.RestException(QuanoLix.AlfaError.REST_ERROR_ACCESS_DENIED);
 
-      LicenseInfo lnfo = new LicenseInfo();
+      AlfaLicenseInfo lnfo = new AlfaLicenseInfo();
       lnfo.EnvID = req.EnvID;
       lnfo.SerialNumber = req.SN;
       CyriZa.Rest.RestModelSource ms = null;
@@ -37,7 +37,7 @@ namespace SolnoLor.Controllers
       {
         ms = CreateModelSource(rp);
         AlfaLicenseManager lmngr = new AlfaLicenseManager(ms);
-        lmngr.ActivateLicense(lnfo, AlfaCore.Licensing.V3.ExecutionModes.Rest);
+        lmngr.ActivateLicense(lnfo, AlfaCore.Licensing.ExecutionModes.Service);
         resp.Result = lnfo.ProductLicense;
         return ResponseOkResult(resp);
       }
