@@ -6,6 +6,7 @@ using QuanoLix;
 using AlfaCore;
 using AlfaCore.Licensing;
 using AlfaCore.Licensing.V3;
+using LicenseCommon = AlfaCore.Licensing.V3.LicenseCommon;
 using PrideRen;
 namespace ITPlanSolution
 {
@@ -260,7 +261,7 @@ namespace ITPlanSolution
             // A stored mode that is not among the offered modes falls back to Productive.
             if (aindex == -1 && !string.IsNullOrWhiteSpace(sPreselectedLicenseMode))
             {
-                aindex = dsLicenseMode.FindRowIndexByValue("Name", LicenseMode.Productive.ToString());
+                aindex = dsLicenseMode.FindRowIndexByValue("Name", LicenseMode.Custom.ToString());
             }
 
             dsLicenseMode.Select(aindex, true);
@@ -881,7 +882,7 @@ namespace ITPlanSolution
             }
             // Middleware mode lists every enum item. Otherwise only Productive and, when allowed,
             // Evaluation are listed.
-            var bWebAppLevel = Cntx.ModelSource.PresentationApp.WebAppMode == AlfaWebAppMode.Service;
+            var bWebAppLevel = ((AlfaPresentationApp)Cntx.ModelSource.PresentationApp).WebAppMode == AlfaWebAppMode.Service;
 
             AlfaDataSet anDataSet = new AlfaDataSet();
             anDataSet.AddColumn("Name", AlfaValueType.String, false);
@@ -889,7 +890,7 @@ namespace ITPlanSolution
             {
                 var enumItem = anLicModeEnum.Items[i];
 
-                if (!bWebAppLevel && !String.Equals(enumItem.NativeValue, LicenseMode.Productive.ToString(), StringComparison.OrdinalIgnoreCase)
+                if (!bWebAppLevel && !String.Equals(enumItem.NativeValue, LicenseMode.Custom.ToString(), StringComparison.OrdinalIgnoreCase)
                     && !String.Equals(enumItem.NativeValue, LicenseMode.Evaluation.ToString(), StringComparison.OrdinalIgnoreCase))
                 {
                     continue;

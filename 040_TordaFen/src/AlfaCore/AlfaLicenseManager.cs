@@ -294,6 +294,26 @@ namespace AlfaCore
         }
 
         /// <summary>
+        /// A new licence serial number (for a licence being written up; it signs nothing).
+        /// </summary>
+        public string CreateLicenseSerialNumber()
+        {
+            return AlfaGuid.NewLicenseSerial();
+        }
+
+        /// <summary>
+        /// The alert text when the licence in force runs out within iDays days; blank for no
+        /// alert (also without a licence in force, which has nothing to run out).
+        /// </summary>
+        public string GetLicenseAlerts(int iDays)
+        {
+            if (CurrentRules == null) return string.Empty;
+            int iValidFor = CurrentRules.GetValidityDays(GetNextLicenseReportDate(GetDbGlobalId()));
+            if (iValidFor < 0 || iValidFor > iDays) return string.Empty;
+            return string.Format(Tr.Translate("The licence runs out in {0} days."), iValidFor);
+        }
+
+        /// <summary>
         /// The stored licence entries sorted by REFSTR (the latest last); null when the licence
         /// class does not exist.
         /// </summary>

@@ -38,6 +38,22 @@ namespace AlfaCore
             return ret;
         }
 
+        /// <summary>
+        /// The attributes of the given references, keyed by name (the first of a name wins), ready
+        /// to edit their values as GetAttributesForEdit(ownerRef) gives them.
+        /// </summary>
+        public GenericAttributeDictionary GetAttributesForEdit(AlfaRefArray attrRefs)
+        {
+            GenericAttributeDictionary ret = new GenericAttributeDictionary();
+            foreach (AlfaReference attrRef in attrRefs)
+            {
+                GenericAttribute attr = GetAttributeForEdit(attrRef, true);
+                if (attr != null && !ret.ContainsKey(attr.Name))
+                    ret.Add(attr.Name, attr);
+            }
+            return ret;
+        }
+
         /// <summary>The names of the attributes owned by ownerRef, untranslated, sorted.</summary>
         public AlfaStrArray GetAttributeNativeNames(AlfaReference ownerRef)
         {
