@@ -274,6 +274,49 @@ CREATE TABLE person (
 );
 INSERT INTO person (refstr, instguid, user_name, tech_name, type, batchaccess, alfa_instid) VALUES ('23-1-0', md5(random()::text), 'BATCH', 'BATCH', 'NamedUser', 1, 1);
 
+-- The internal documents (AlfaDocMan: NAME, PATH, PARENT, USER, SIZE, SHOW_NAME, the dates, CATEGORY and the
+-- external storage's EXTERNAL_SOURCE_ID, EXTERNAL_SOURCE), which 052 moves into the database and 007's
+-- ExpiredReportDeletionJob deletes when expired. It starts empty.
+INSERT INTO alfaclass (classid, classname, classdef) VALUES (40, 'ALFA_IDOCUMENT',
+'<AlfaClass Name="ALFA_IDOCUMENT" Id="40" Caption="ALFA_IDOCUMENT" DBTableName="ALFA_IDOCUMENT" Guid="ALFA_IDOCUMENT" HasTable="true">'
+'<AlfaProp Name="NAME" TechName="NAME" Caption="NAME" Guid="ALFA_IDOCUMENT.NAME" Type="String" Size="255" IsPersistent="true" />'
+'<AlfaProp Name="PATH" TechName="PATH" Caption="PATH" Guid="ALFA_IDOCUMENT.PATH" Type="String" Size="1024" IsPersistent="true" />'
+'<AlfaProp Name="PARENT" TechName="PARENT" Caption="PARENT" Guid="ALFA_IDOCUMENT.PARENT" Type="Reference" IsPersistent="true" />'
+'<AlfaProp Name="USER" TechName="USER" Caption="USER" Guid="ALFA_IDOCUMENT.USER" Type="Reference" IsPersistent="true" />'
+'<AlfaProp Name="SIZE" TechName="SIZE" Caption="SIZE" Guid="ALFA_IDOCUMENT.SIZE" Type="Integer" IsPersistent="true" />'
+'<AlfaProp Name="SHOW_NAME" TechName="SHOW_NAME" Caption="SHOW_NAME" Guid="ALFA_IDOCUMENT.SHOW_NAME" Type="String" Size="255" IsPersistent="true" />'
+'<AlfaProp Name="CREATION_DATE" TechName="CREATION_DATE" Caption="CREATION_DATE" Guid="ALFA_IDOCUMENT.CREATION_DATE" Type="DateTime" IsPersistent="true" />'
+'<AlfaProp Name="CHANGE_DATE" TechName="CHANGE_DATE" Caption="CHANGE_DATE" Guid="ALFA_IDOCUMENT.CHANGE_DATE" Type="DateTime" IsPersistent="true" />'
+'<AlfaProp Name="EXPIRE_DATE" TechName="EXPIRE_DATE" Caption="EXPIRE_DATE" Guid="ALFA_IDOCUMENT.EXPIRE_DATE" Type="DateTime" IsPersistent="true" />'
+'<AlfaProp Name="DISK_CREATION_DATE" TechName="DISK_CREATION_DATE" Caption="DISK_CREATION_DATE" Guid="ALFA_IDOCUMENT.DISK_CREATION_DATE" Type="DateTime" IsPersistent="true" />'
+'<AlfaProp Name="DISK_CHANGE_DATE" TechName="DISK_CHANGE_DATE" Caption="DISK_CHANGE_DATE" Guid="ALFA_IDOCUMENT.DISK_CHANGE_DATE" Type="DateTime" IsPersistent="true" />'
+'<AlfaProp Name="CATEGORY" TechName="CATEGORY" Caption="CATEGORY" Guid="ALFA_IDOCUMENT.CATEGORY" Type="String" Size="255" IsPersistent="true" />'
+'<AlfaProp Name="EXTERNAL_SOURCE_ID" TechName="EXTERNAL_SOURCE_ID" Caption="EXTERNAL_SOURCE_ID" Guid="ALFA_IDOCUMENT.EXTERNAL_SOURCE_ID" Type="String" Size="1024" IsPersistent="true" />'
+'<AlfaProp Name="EXTERNAL_SOURCE" TechName="EXTERNAL_SOURCE" Caption="EXTERNAL_SOURCE" Guid="ALFA_IDOCUMENT.EXTERNAL_SOURCE" Type="String" Size="255" IsPersistent="true" />'
+'</AlfaClass>');
+INSERT INTO alfainstid (classid, instcounter) VALUES (40, 1);
+CREATE TABLE alfa_idocument (
+    refstr character varying(20) NOT NULL,
+    instguid character varying(33),
+    name character varying(256),
+    path character varying(1025),
+    parent character varying(20),
+    "user" character varying(20),
+    size integer,
+    show_name character varying(256),
+    creation_date timestamp,
+    change_date timestamp,
+    expire_date timestamp,
+    disk_creation_date timestamp,
+    disk_change_date timestamp,
+    category character varying(256),
+    external_source_id character varying(1025),
+    external_source character varying(256),
+    mandatemask integer,
+    alfa_instid integer NOT NULL,
+    CONSTRAINT alfa_idocument_key PRIMARY KEY (alfa_instid)
+);
+
 -- The instance export definitions (AlfaExportDef.AlfaClassName) that 039_MiteRex exports by name
 -- and the publication handlers read: NAME, COMMENTS and the definition as XML in XMLDEF.
 INSERT INTO alfaclass (classid, classname, classdef) VALUES (24, 'ALFA_INSTANCE_EXPORT_DEF',

@@ -42,8 +42,8 @@ namespace GaldaTo
                 AlfaSql sql = new AlfaSql("ALFA_IDOCUMENT","","");
                 // Reports expiring today are included because the comparison is <=. The path
                 // pattern is escaped and restricted to entries below the USER_PUBLICATIONS folder.
-                sql.Where = "(" + "EXPIRE_DATE <= '" + Cntx.GetDateSqlString(curDate) + "'" +
-                    " AND PATH LIKE '" + AlfaSql.GetSqlString("IDOC:\\SYSTEM\\USER_PUBLICATIONS\\%") + "'" + ")";
+                sql.Where = "(AND " + "EXPIRE_DATE <= '" + Cntx.GetDateSqlString(curDate) + "'" +
+                    " PATH LIKE '" + AlfaSql.GetSqlString("IDOC:\\SYSTEM\\USER_PUBLICATIONS\\%") + "'" + ")";
 
                 AlfaDataSet idocs = Cntx.GetDataSet(sql);
 
