@@ -162,7 +162,7 @@ namespace AlfaDeleteConsole
             object[] oParams = new Object[4];
             oParams[0] = logWriter;
             oParams[1] = arguments.ResultArguments["classes"];
-            oParams[2] = arguments.ResultArguments["where"];
+            oParams[2] = arguments.ResultArguments["where"] ?? arguments.ResultArguments["whereStatement"];
             oParams[3] = arguments.ResultArguments["query"];
 
             scriptCodeHandler.Execute(ms.Context, method.MethodInfo, oParams, null);

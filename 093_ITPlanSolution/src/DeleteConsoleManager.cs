@@ -39,7 +39,7 @@ namespace ITPlanSolution
 						AlfaDataSet results = null;
 						// A non-empty aQuery replaces the class-based select, and is run unchanged
 						// for every listed class, so whereStatement is ignored.
-						if (aQuery != "")
+						if (!string.IsNullOrEmpty(aQuery))
 						{
 							results = Cntx.ModelSource.GetDataSet(aQuery);
 						}
