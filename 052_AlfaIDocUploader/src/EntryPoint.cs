@@ -38,13 +38,13 @@ namespace AlfaIDocUploader
 
 		static void Main(string[] args)
 		{
-			using (PresentationServicesBuilder.CreateStandaloneAppScope("AlfaIDocUploader", null, null))
+			using (var scope = PresentationServicesBuilder.CreateStandaloneAppScope("AlfaIDocUploader", null, null))
 			{
-				RunApplication(args);
+				RunApplication(args, scope.ServiceProvider);
 			}
 		}
 
-		static void RunApplication(string[] args)
+		static void RunApplication(string[] args, IServiceProvider serviceProvider)
 		{
 			AlfaCore.AlfaLogWriter logW = new AlfaCore.AlfaLogWriter();
 			AlfaCore.AlfaModelSource msrc = null;
@@ -94,7 +94,7 @@ namespace AlfaIDocUploader
 				}
 
 				// Modelforrás elindítása
-				msrc = new AlfaCore.AlfaModelSource(true);
+				msrc = new AlfaCore.AlfaModelSource(true) { ServiceProvider = serviceProvider };
 				AlfaCore.AlfaLoginInfo li = AlfaCore.AlfaLoginInfo.CreateSysAdminLoginInfo(msa);
 				// The session is started with system administrator login info built from the
 				// alias.
