@@ -240,9 +240,12 @@ namespace AlfaServerServiceGenerator
                 // entry point                
                 CodeEntryPointMethod EntryPointMethod = new CodeEntryPointMethod();
                 EntryPointMethod.Statements.Add(new CodeSnippetStatement("System.ServiceProcess.ServiceBase[] ServicesToRun;"));
+                // The host set-up of AlfaServerService's Main: the services of the core (logging
+                // options, model source services) live while the service runs.
+                EntryPointMethod.Statements.Add(new CodeSnippetStatement("using (PrideRen.Infrastructure.PresentationServicesBuilder.CreateStandaloneAppScope(typeof(AlfaServerService.AlfaSService).Assembly.GetName().Name, null, null)) {"));
                 // The entry point runs exactly one instance of the generated service class.
                 EntryPointMethod.Statements.Add(new CodeSnippetStatement("ServicesToRun = new System.ServiceProcess.ServiceBase[] { new " + className + "() };"));
-                EntryPointMethod.Statements.Add(new CodeSnippetStatement("System.ServiceProcess.ServiceBase.Run(ServicesToRun);"));
+                EntryPointMethod.Statements.Add(new CodeSnippetStatement("System.ServiceProcess.ServiceBase.Run(ServicesToRun); }"));
                 codeTypeDcl.Members.Add(EntryPointMethod);
                 
                 
@@ -322,6 +325,9 @@ namespace AlfaServerServiceGenerator
                 compParameters.ReferencedAssemblies.Add("AlfaServerService.exe");
                 compParameters.ReferencedAssemblies.Add("System.Configuration.Install.dll");
                 compParameters.ReferencedAssemblies.Add("System.ServiceProcess.dll");
+                // the host set-up's assemblies, beside the generator
+                foreach (string hostAssembly in new string[] { "TordaFen.dll", "Microsoft.Extensions.DependencyInjection.Abstractions.dll", "Microsoft.Extensions.Hosting.Abstractions.dll" })
+                    compParameters.ReferencedAssemblies.Add(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, hostAssembly));
 
                 System.CodeDom.Compiler.CompilerResults compResults = codeDomProvider.CompileAssemblyFromFile(
                     compParameters,
