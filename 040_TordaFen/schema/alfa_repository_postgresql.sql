@@ -274,15 +274,39 @@ CREATE TABLE person (
 );
 INSERT INTO person (refstr, instguid, user_name, tech_name, type, batchaccess, alfa_instid) VALUES ('23-1-0', md5(random()::text), 'BATCH', 'BATCH', 'NamedUser', 1, 1);
 
--- The internal documents (AlfaDocMan: NAME, PATH, PARENT, USER, SIZE, SHOW_NAME, the dates, CATEGORY and the
--- external storage's EXTERNAL_SOURCE_ID, EXTERNAL_SOURCE), which 052 moves into the database and 007's
--- ExpiredReportDeletionJob deletes when expired. It starts empty.
+-- The internal documents and their folders (AlfaDocMan: a folder's NAME, PATH, PARENT, PROTECTED, CHANGE_DATE;
+-- a document's NAME, PATH, PARENT, USER, SIZE, SHOW_NAME, the dates, CATEGORY and the external storage's
+-- EXTERNAL_SOURCE_ID, EXTERNAL_SOURCE; USER in the column DOC_USER, as USER is a keyword of PostgreSQL): 052
+-- moves the external documents into a folder, 007's ExpiredReportDeletionJob deletes the expired reports.
+-- Both start empty.
+INSERT INTO alfaclass (classid, classname, classdef) VALUES (41, 'ALFA_IDOC_FOLDER',
+'<AlfaClass Name="ALFA_IDOC_FOLDER" Id="41" Caption="ALFA_IDOC_FOLDER" DBTableName="ALFA_IDOC_FOLDER" Guid="ALFA_IDOC_FOLDER" HasTable="true">'
+'<AlfaProp Name="NAME" TechName="NAME" Caption="NAME" Guid="ALFA_IDOC_FOLDER.NAME" Type="String" Size="255" IsPersistent="true" />'
+'<AlfaProp Name="PATH" TechName="PATH" Caption="PATH" Guid="ALFA_IDOC_FOLDER.PATH" Type="String" Size="1024" IsPersistent="true" />'
+'<AlfaProp Name="PARENT" TechName="PARENT" Caption="PARENT" Guid="ALFA_IDOC_FOLDER.PARENT" Type="Reference" TypeInfo="ALFA_IDOC_FOLDER" IsPersistent="true" />'
+'<AlfaProp Name="PROTECTED" TechName="PROTECTED" Caption="PROTECTED" Guid="ALFA_IDOC_FOLDER.PROTECTED" Type="Boolean" IsPersistent="true" />'
+'<AlfaProp Name="CHANGE_DATE" TechName="CHANGE_DATE" Caption="CHANGE_DATE" Guid="ALFA_IDOC_FOLDER.CHANGE_DATE" Type="DateTime" IsPersistent="true" />'
+'</AlfaClass>');
+INSERT INTO alfainstid (classid, instcounter) VALUES (41, 1);
+CREATE TABLE alfa_idoc_folder (
+    refstr character varying(20) NOT NULL,
+    instguid character varying(33),
+    name character varying(256),
+    path character varying(1025),
+    parent character varying(20),
+    protected smallint,
+    change_date timestamp,
+    mandatemask integer,
+    alfa_instid integer NOT NULL,
+    CONSTRAINT alfa_idoc_folder_key PRIMARY KEY (alfa_instid)
+);
+
 INSERT INTO alfaclass (classid, classname, classdef) VALUES (40, 'ALFA_IDOCUMENT',
 '<AlfaClass Name="ALFA_IDOCUMENT" Id="40" Caption="ALFA_IDOCUMENT" DBTableName="ALFA_IDOCUMENT" Guid="ALFA_IDOCUMENT" HasTable="true">'
 '<AlfaProp Name="NAME" TechName="NAME" Caption="NAME" Guid="ALFA_IDOCUMENT.NAME" Type="String" Size="255" IsPersistent="true" />'
 '<AlfaProp Name="PATH" TechName="PATH" Caption="PATH" Guid="ALFA_IDOCUMENT.PATH" Type="String" Size="1024" IsPersistent="true" />'
-'<AlfaProp Name="PARENT" TechName="PARENT" Caption="PARENT" Guid="ALFA_IDOCUMENT.PARENT" Type="Reference" IsPersistent="true" />'
-'<AlfaProp Name="USER" TechName="USER" Caption="USER" Guid="ALFA_IDOCUMENT.USER" Type="Reference" IsPersistent="true" />'
+'<AlfaProp Name="PARENT" TechName="PARENT" Caption="PARENT" Guid="ALFA_IDOCUMENT.PARENT" Type="Reference" TypeInfo="ALFA_IDOC_FOLDER" IsPersistent="true" />'
+'<AlfaProp Name="USER" TechName="DOC_USER" Caption="USER" Guid="ALFA_IDOCUMENT.USER" Type="Reference" TypeInfo="Person" IsPersistent="true" />'
 '<AlfaProp Name="SIZE" TechName="SIZE" Caption="SIZE" Guid="ALFA_IDOCUMENT.SIZE" Type="Integer" IsPersistent="true" />'
 '<AlfaProp Name="SHOW_NAME" TechName="SHOW_NAME" Caption="SHOW_NAME" Guid="ALFA_IDOCUMENT.SHOW_NAME" Type="String" Size="255" IsPersistent="true" />'
 '<AlfaProp Name="CREATION_DATE" TechName="CREATION_DATE" Caption="CREATION_DATE" Guid="ALFA_IDOCUMENT.CREATION_DATE" Type="DateTime" IsPersistent="true" />'
@@ -301,7 +325,7 @@ CREATE TABLE alfa_idocument (
     name character varying(256),
     path character varying(1025),
     parent character varying(20),
-    "user" character varying(20),
+    doc_user character varying(20),
     size integer,
     show_name character varying(256),
     creation_date timestamp,
