@@ -61,6 +61,24 @@ namespace Repository.Tests
 		}
 
 		/// <summary>
+		/// A LIKE pattern with backslashes (the document paths IDOC:\SYSTEM\..., 007's expired-report
+		/// job) matches as on SQL Server, where LIKE has no escape character.
+		/// </summary>
+		[Fact]
+		public void LikePatternTakesBackslashesAsTheyAre()
+		{
+			AlfaModelSource ms = OpenModelSource();
+			try
+			{
+				Assert.Equal(1, ms.DB.GetDataSet(@"SELECT 1 AS N WHERE 'IDOC:\SYSTEM\X' LIKE 'IDOC:\SYSTEM\%'").GetRowsCount());
+			}
+			finally
+			{
+				ms.Clear();
+			}
+		}
+
+		/// <summary>
 		/// The job: a mandate created through the model source's transaction is read back through a
 		/// query (AlfaSql, as the user manager reads the mandates) and deleted again.
 		/// </summary>
