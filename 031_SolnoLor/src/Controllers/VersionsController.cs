@@ -30,6 +30,7 @@ namespace SolnoLor.Controllers
             // V2
             if (lmsLocal.Alias.Enable_REST_API_v2)
                 sb.AppendLine("   \"V2\":\"" + apiUri + "api/V2/\"");
+            lmsLocal.DB.Close();
 
             sb.AppendLine("}");
 

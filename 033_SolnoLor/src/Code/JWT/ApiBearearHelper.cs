@@ -144,33 +144,42 @@ namespace SolnoLor.Code.JWT
         return (null, null);
       }
 
-      lock (lockObject)
+      lock (AlfaWebApplication.LockObject)
       {
-        AlfaUser user = null;
-        if (anAccountType == AlfaUserAccounts.System)
+        bool opened = OpenMainDB(ms);
+        try
         {
-          AlfaSystemUser systemUser = ms.UserManager.ReadSystemUser(aUserName);
-          if (systemUser != null)
-            user = AlfaUser.CreateSystemUser(systemUser);
-        }
-        else
-        {
-          user = ms.UserManager.ReadUser(aUserName);
-        }
+          AlfaUser user = null;
+          if (anAccountType == AlfaUserAccounts.System)
+          {
+            AlfaSystemUser systemUser = ms.UserManager.ReadSystemUser(aUserName);
+            if (systemUser != null)
+              user = AlfaUser.CreateSystemUser(systemUser);
+          }
+          else
+          {
+            user = ms.UserManager.ReadUser(aUserName);
+          }
 
-        if (user == null)
-        {
-          error = Tr.Translate("The user does not exist.");
-          return (null, null);
-        }
-        if (!user.HasApiAccess || user.DeletionRequested)
-        {
-          error = AlfaError.REST_ERROR_NOACCESS_USER_DENIED.ToString();
-          return (null, null);
-        }
+          if (user == null)
+          {
+            error = Tr.Translate("The user does not exist.");
+            return (null, null);
+          }
+          if (!user.HasApiAccess || user.DeletionRequested)
+          {
+            error = AlfaError.REST_ERROR_NOACCESS_USER_DENIED.ToString();
+            return (null, null);
+          }
 
-        AlfaDbRestrictedUser dbUser = AlfaDbExtManager.GetDbUser(ms, user, AlfaDbRestrictedUserType.REST, null);
-        return (user, dbUser);
+          AlfaDbRestrictedUser dbUser = AlfaDbExtManager.GetDbUser(ms, user, AlfaDbRestrictedUserType.REST, null);
+          return (user, dbUser);
+        }
+        finally
+        {
+          if (opened)
+            CloseMainDB(ms);
+        }
       }
     }
 
@@ -182,15 +191,45 @@ namespace SolnoLor.Code.JWT
       AlfaModelSource ms = AlfaWebApplication.MainMS;
       if (ms == null || aUser == null || aPassword == null)
         return false;
-      lock (lockObject)
+      lock (AlfaWebApplication.LockObject)
       {
-        if (anAccountType == AlfaUserAccounts.System)
+        bool opened = OpenMainDB(ms);
+        try
         {
-          AlfaSystemUser systemUser = ms.UserManager.ReadSystemUser(aUser.Name);
-          return systemUser != null && systemUser.CheckPassword(aPassword);
+          if (anAccountType == AlfaUserAccounts.System)
+          {
+            AlfaSystemUser systemUser = ms.UserManager.ReadSystemUser(aUser.Name);
+            return systemUser != null && systemUser.CheckPassword(aPassword);
+          }
+          return ms.UserManager.CheckPassword(aUser, aPassword, out bool _);
         }
-        return ms.UserManager.CheckPassword(aUser, aPassword, out bool _);
+        finally
+        {
+          if (opened)
+            CloseMainDB(ms);
+        }
       }
+    }
+
+    /// <summary>
+    /// Gives the main model source a database for a read: the web application closes its database
+    /// once it has started (AlfaWebApplication.CloseMainDB). True when one was opened here; the caller
+    /// holds AlfaWebApplication.LockObject, as the session reread does.
+    /// </summary>
+    private static bool OpenMainDB(AlfaModelSource ms)
+    {
+      if (ms.DB != null)
+        return false;
+      AlfaDatabase db = AlfaDatabase.CreateDatabaseObject(ms.Alias, "");
+      db.OpenBriritorConnection(false);
+      ms.DB = db;
+      return true;
+    }
+
+    private static void CloseMainDB(AlfaModelSource ms)
+    {
+      ms.DB.Close();
+      ms.DB = null;
     }
   }
 }

@@ -13,6 +13,7 @@ namespace SolnoLor.Code.JWT
   using AlfaCore.Rest;
   using Newtonsoft.Json;
   using QuanoLix;
+  using SolnoLor.Common;
 
   /// <summary>
   /// The bearer-token step of the Web API pipeline (WebApiConfig): a POST to api/token with the
@@ -53,7 +54,13 @@ namespace SolnoLor.Code.JWT
         ClaimsPrincipal principal = new ClaimsPrincipal(identity);
         Thread.CurrentPrincipal = principal;
         if (HttpContext.Current != null)
+        {
           HttpContext.Current.User = principal;
+          // the caller as ApiControllerBase.CreateModelSource reads it (HttpContextExtensions)
+          var read = ApiBearearHelper.ReadUser(user.Username, user.AccountType, out string _);
+          HttpContext.Current.SetUser(read.user);
+          HttpContext.Current.SetDbRestrictedUserr(read.restrictedUser);
+        }
         request.GetRequestContext().Principal = principal;
       }
 
