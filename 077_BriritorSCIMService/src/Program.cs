@@ -46,7 +46,12 @@ namespace Briritor.SCIM.Service
                 return mapping;
             });
             services.AddSingleton(configuration.GetSection(nameof(ScimMappingGroups)).Get<ScimMappingGroups>() ?? new ScimMappingGroups());
-            services.Configure<Dictionary<string, PropertyConfig>>(configuration.GetSection("BriritorMappings"));
+            // the mappings the page saves start from the mapping above (defaults with BriritorMappings over them)
+            services.AddOptions<Dictionary<string, PropertyConfig>>().Configure<ScimMappingUser>((options, mapping) =>
+            {
+                foreach (var pair in mapping.Mapping)
+                    options[pair.Key] = pair.Value;
+            });
             services.Configure<ScimMappingGroups>(configuration.GetSection(nameof(ScimMappingGroups)));
             services.AddTransient<IWritableOptions<Dictionary<string, PropertyConfig>>>(sp => new WritableOptions<Dictionary<string, PropertyConfig>>(
                 sp.GetRequiredService<IHostEnvironment>(), sp.GetRequiredService<IOptionsMonitor<Dictionary<string, PropertyConfig>>>(), (IConfigurationRoot)configuration, "BriritorMappings", "appsettings.json"));

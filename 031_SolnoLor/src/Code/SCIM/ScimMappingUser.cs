@@ -16,6 +16,7 @@ namespace SolnoLor.Code.SCIM
         {
             Mapping = new Dictionary<string, PropertyConfig>
             {
+                { "Active", new PropertyConfig {Enabled=false, Type = PropertyType.Boolean, BriritorColumn = "ACTIVE"} },
                 { "DisplayName", new PropertyConfig {Enabled=true, Type = PropertyType.String, BriritorColumn = "TECH_NAME"} },
                 { "UserType",  new PropertyConfig {Enabled=false, Type = PropertyType.String, BriritorColumn = "USERTYPE"} },
                 { "Title",  new PropertyConfig {Enabled=false, Type = PropertyType.String, BriritorColumn = "TITLE"} },
