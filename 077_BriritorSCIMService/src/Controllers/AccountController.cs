@@ -66,7 +66,7 @@ namespace Briritor.SCIM.Service.Controllers
         }
 
         [HttpGet]
-        public IActionResult Login(string returnUrl) => View();
+        public IActionResult Login() => View();
 
         [HttpPost]
         public async Task<IActionResult> Login(string userName, string password, string returnUrl)
