@@ -247,10 +247,13 @@ INSERT INTO alfa_guidef (refstr, instguid, name, type, content, alfa_instid) VAL
 
 -- The user class (AlfaUser.AlfaClass "Person") with the properties a named login reads
 -- (AlfaUserManager.CheckUser/ReadUser: USER_NAME; AlfaUser.ReadFromInstance: TECH_NAME, TYPE, BatchAccess;
--- CheckPassword: PASSWORD), and one user for the console jobs: BATCH, a named user with batch access
--- (AlfaInterface.Init asks HasBatchAccess) and no password set (CheckPassword takes an empty password
--- against an empty stored one): set one (-alfaLoginPassword then) or remove the row where the repository
--- is shared. No system administrator, no licence.
+-- CheckPassword: PASSWORD, PASSWORD_ID; the REST API asks ApiAccess), and one user for the console jobs:
+-- BATCH, a named user with batch access (AlfaInterface.Init asks HasBatchAccess) and no password set
+-- (CheckPassword takes an empty password against an empty stored one): set one (-alfaLoginPassword then)
+-- or remove the row where the repository is shared. And ADMIN, a named user for the web client and the
+-- REST API (ApiAccess), password "admin", stored as AlfaUserManager.ChangePassword stores one
+-- (AlfaPasswordCryptoUtils.EncryptNewPassword: the salted hash in PASSWORD, its salt in PASSWORD_ID):
+-- change it or remove the row where the repository is shared. No system administrator, no licence.
 INSERT INTO alfaclass (classid, classname, classdef) VALUES (23, 'Person',
 '<AlfaClass Name="Person" Id="23" Caption="Person" DBTableName="PERSON" Guid="Person" HasTable="true">'
 '<AlfaProp Name="USER_NAME" TechName="USER_NAME" Caption="USER_NAME" Guid="Person.USER_NAME" Type="String" Size="64" IsPersistent="true" />'
@@ -258,8 +261,10 @@ INSERT INTO alfaclass (classid, classname, classdef) VALUES (23, 'Person',
 '<AlfaProp Name="TYPE" TechName="TYPE" Caption="TYPE" Guid="Person.TYPE" Type="String" Size="64" IsPersistent="true" />'
 '<AlfaProp Name="BatchAccess" TechName="BATCHACCESS" Caption="BatchAccess" Guid="Person.BatchAccess" Type="Boolean" IsPersistent="true" />'
 '<AlfaProp Name="PASSWORD" TechName="PASSWORD" Caption="PASSWORD" Guid="Person.PASSWORD" Type="String" Size="255" IsPersistent="true" />'
+'<AlfaProp Name="PASSWORD_ID" TechName="PASSWORD_ID" Caption="PASSWORD_ID" Guid="Person.PASSWORD_ID" Type="String" Size="255" IsPersistent="true" />'
+'<AlfaProp Name="ApiAccess" TechName="APIACCESS" Caption="ApiAccess" Guid="Person.ApiAccess" Type="Boolean" IsPersistent="true" />'
 '</AlfaClass>');
-INSERT INTO alfainstid (classid, instcounter) VALUES (23, 2);
+INSERT INTO alfainstid (classid, instcounter) VALUES (23, 3);
 CREATE TABLE person (
     refstr character varying(20) NOT NULL,
     instguid character varying(33),
@@ -268,11 +273,15 @@ CREATE TABLE person (
     type character varying(65),
     batchaccess smallint,
     password character varying(256),
+    password_id character varying(256),
+    apiaccess smallint,
     mandatemask integer,
     alfa_instid integer NOT NULL,
     CONSTRAINT person_key PRIMARY KEY (alfa_instid)
 );
 INSERT INTO person (refstr, instguid, user_name, tech_name, type, batchaccess, alfa_instid) VALUES ('23-1-0', md5(random()::text), 'BATCH', 'BATCH', 'NamedUser', 1, 1);
+INSERT INTO person (refstr, instguid, user_name, tech_name, type, apiaccess, password, password_id, alfa_instid) VALUES ('23-2-0', md5(random()::text), 'ADMIN', 'ADMIN', 'NamedUser', 1,
+'jJQyXj8EVHY4db+6jdWUcYz2dHUUwLO5OXey53RiH7Y=', 'qZwBjHHPuRMdmjOqewZxvA==', 2);
 
 -- The instance export definitions (AlfaExportDef.AlfaClassName) that 039_MiteRex exports by name
 -- and the publication handlers read: NAME, COMMENTS and the definition as XML in XMLDEF.
