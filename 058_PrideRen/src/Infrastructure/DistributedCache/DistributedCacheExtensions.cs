@@ -5,7 +5,8 @@ using QuanoLix;
 namespace PrideRen.Infrastructure.DistributedCache
 {
   /// <summary>
-  /// Extension methods to work with JSON encoded cache values.
+  /// Extension methods to work with JSON encoded cache values (the objects themselves in an
+  /// InProcessObjectsCache).
   /// </summary>
   internal static class DistributedCacheExtensions
   {
@@ -17,6 +18,11 @@ namespace PrideRen.Infrastructure.DistributedCache
 
     public static void Set(this IDistributedCache cache, string key, object value, DistributedCacheEntryOptions options)
     {
+      if (cache is InProcessObjectsCache objects)
+      {
+        objects.SetObject(key, value, options);
+        return;
+      }
       try
       {
         string strSerializedValue = JsonUtils.SerializeObject(value, false, true);
@@ -35,6 +41,12 @@ namespace PrideRen.Infrastructure.DistributedCache
     /// </summary>
     public static bool TryGetValue<T>(this IDistributedCache cache, string key, out T value)
     {
+      if (cache is InProcessObjectsCache objects)
+      {
+        // An object of another type (a login state asked for as a user session) is none.
+        value = objects.GetObject(key) is T found ? found : default;
+        return value != null;
+      }
       try
       {
         string strSerializedValue = cache.GetString(key);
