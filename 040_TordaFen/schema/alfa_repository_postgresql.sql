@@ -252,8 +252,10 @@ INSERT INTO alfa_guidef (refstr, instguid, name, type, content, alfa_instid) VAL
 -- (CheckPassword takes an empty password against an empty stored one): set one (-alfaLoginPassword then)
 -- or remove the row where the repository is shared. And ADMIN, a named user for the web client and the
 -- REST API (ApiAccess), password "admin", stored as AlfaUserManager.ChangePassword stores one
--- (AlfaPasswordCryptoUtils.EncryptNewPassword: the salted hash in PASSWORD, its salt in PASSWORD_ID):
--- change it or remove the row where the repository is shared. No system administrator, no licence.
+-- (AlfaPasswordCryptoUtils.EncryptNewPassword: the salted hash in PASSWORD, its salt in PASSWORD_ID),
+-- and the API secret that api/token takes as its password in USER_HASH (as the user editor's
+-- AlfaTokenGenerator.GetSecretKey makes one: 64 hex digits): change both or remove the row where the
+-- repository is shared. No system administrator, no licence.
 INSERT INTO alfaclass (classid, classname, classdef) VALUES (23, 'Person',
 '<AlfaClass Name="Person" Id="23" Caption="Person" DBTableName="PERSON" Guid="Person" HasTable="true">'
 '<AlfaProp Name="USER_NAME" TechName="USER_NAME" Caption="USER_NAME" Guid="Person.USER_NAME" Type="String" Size="64" IsPersistent="true" />'
@@ -263,6 +265,7 @@ INSERT INTO alfaclass (classid, classname, classdef) VALUES (23, 'Person',
 '<AlfaProp Name="PASSWORD" TechName="PASSWORD" Caption="PASSWORD" Guid="Person.PASSWORD" Type="String" Size="255" IsPersistent="true" />'
 '<AlfaProp Name="PASSWORD_ID" TechName="PASSWORD_ID" Caption="PASSWORD_ID" Guid="Person.PASSWORD_ID" Type="String" Size="255" IsPersistent="true" />'
 '<AlfaProp Name="ApiAccess" TechName="APIACCESS" Caption="ApiAccess" Guid="Person.ApiAccess" Type="Boolean" IsPersistent="true" />'
+'<AlfaProp Name="USER_HASH" TechName="USER_HASH" Caption="USER_HASH" Guid="Person.USER_HASH" Type="String" Size="255" IsPersistent="true" />'
 '</AlfaClass>');
 INSERT INTO alfainstid (classid, instcounter) VALUES (23, 3);
 CREATE TABLE person (
@@ -275,13 +278,14 @@ CREATE TABLE person (
     password character varying(256),
     password_id character varying(256),
     apiaccess smallint,
+    user_hash character varying(256),
     mandatemask integer,
     alfa_instid integer NOT NULL,
     CONSTRAINT person_key PRIMARY KEY (alfa_instid)
 );
 INSERT INTO person (refstr, instguid, user_name, tech_name, type, batchaccess, alfa_instid) VALUES ('23-1-0', md5(random()::text), 'BATCH', 'BATCH', 'NamedUser', 1, 1);
-INSERT INTO person (refstr, instguid, user_name, tech_name, type, apiaccess, password, password_id, alfa_instid) VALUES ('23-2-0', md5(random()::text), 'ADMIN', 'ADMIN', 'NamedUser', 1,
-'jJQyXj8EVHY4db+6jdWUcYz2dHUUwLO5OXey53RiH7Y=', 'qZwBjHHPuRMdmjOqewZxvA==', 2);
+INSERT INTO person (refstr, instguid, user_name, tech_name, type, apiaccess, password, password_id, user_hash, alfa_instid) VALUES ('23-2-0', md5(random()::text), 'ADMIN', 'ADMIN', 'NamedUser', 1,
+'jJQyXj8EVHY4db+6jdWUcYz2dHUUwLO5OXey53RiH7Y=', 'qZwBjHHPuRMdmjOqewZxvA==', 'ccd9227ca8136d9280bf541f3f2b379d26ca41c57c823c825506473726e318b5', 2);
 
 -- The instance export definitions (AlfaExportDef.AlfaClassName) that 039_MiteRex exports by name
 -- and the publication handlers read: NAME, COMMENTS and the definition as XML in XMLDEF.
