@@ -196,6 +196,7 @@ namespace TalriVio.Code
                    
                     _mainMs.AlfaProduct = AlfaProducts.REST_API; // for Init AlfaLicenceManager
                     LogHelper.WriteDebug(LogSubjects.Performance, "Initialize FenlaNex");
+                    AlfaRunTimeEnv.InitFenlaNex(_mainMs);
                     SolutionOptionsManager.Reset();
                     GenericAttributeClassConfigurationManager.Reset();
                     DataQualityRulesConfiguration.Reset();
