@@ -247,7 +247,7 @@ INSERT INTO alfa_guidef (refstr, instguid, name, type, content, alfa_instid) VAL
 
 -- The user class (AlfaUser.AlfaClass "Person") with the properties a named login reads
 -- (AlfaUserManager.CheckUser/ReadUser: USER_NAME; AlfaUser.ReadFromInstance: TECH_NAME, TYPE, BatchAccess;
--- CheckPassword: PASSWORD, PASSWORD_ID; the REST API asks ApiAccess), and one user for the console jobs:
+-- CheckPassword: PASSWORD, PASSWORD_ID; the REST API asks ApiAccess; RescanProfiles: PROFILES), and one user for the console jobs:
 -- BATCH, a named user with batch access (AlfaInterface.Init asks HasBatchAccess) and no password set
 -- (CheckPassword takes an empty password against an empty stored one): set one (-alfaLoginPassword then)
 -- or remove the row where the repository is shared. And ADMIN, a named user for the web client and the
@@ -266,6 +266,7 @@ INSERT INTO alfaclass (classid, classname, classdef) VALUES (23, 'Person',
 '<AlfaProp Name="PASSWORD_ID" TechName="PASSWORD_ID" Caption="PASSWORD_ID" Guid="Person.PASSWORD_ID" Type="String" Size="255" IsPersistent="true" />'
 '<AlfaProp Name="ApiAccess" TechName="APIACCESS" Caption="ApiAccess" Guid="Person.ApiAccess" Type="Boolean" IsPersistent="true" />'
 '<AlfaProp Name="USER_HASH" TechName="USER_HASH" Caption="USER_HASH" Guid="Person.USER_HASH" Type="String" Size="255" IsPersistent="true" />'
+'<AlfaProp Name="PROFILES" TechName="PROFILES" Caption="PROFILES" Guid="Person.PROFILES" Type="ReferenceArray" IsPersistent="true" />'
 '</AlfaClass>');
 INSERT INTO alfainstid (classid, instcounter) VALUES (23, 3);
 CREATE TABLE person (
@@ -279,13 +280,46 @@ CREATE TABLE person (
     password_id character varying(256),
     apiaccess smallint,
     user_hash character varying(256),
+    profiles text,
     mandatemask integer,
     alfa_instid integer NOT NULL,
     CONSTRAINT person_key PRIMARY KEY (alfa_instid)
 );
 INSERT INTO person (refstr, instguid, user_name, tech_name, type, batchaccess, alfa_instid) VALUES ('23-1-0', md5(random()::text), 'BATCH', 'BATCH', 'NamedUser', 1, 1);
-INSERT INTO person (refstr, instguid, user_name, tech_name, type, apiaccess, password, password_id, user_hash, alfa_instid) VALUES ('23-2-0', md5(random()::text), 'ADMIN', 'ADMIN', 'NamedUser', 1,
-'jJQyXj8EVHY4db+6jdWUcYz2dHUUwLO5OXey53RiH7Y=', 'qZwBjHHPuRMdmjOqewZxvA==', 'ccd9227ca8136d9280bf541f3f2b379d26ca41c57c823c825506473726e318b5', 2);
+INSERT INTO person (refstr, instguid, user_name, tech_name, type, apiaccess, password, password_id, user_hash, profiles, alfa_instid) VALUES ('23-2-0', md5(random()::text), 'ADMIN', 'ADMIN', 'NamedUser', 1,
+'jJQyXj8EVHY4db+6jdWUcYz2dHUUwLO5OXey53RiH7Y=', 'qZwBjHHPuRMdmjOqewZxvA==', 'ccd9227ca8136d9280bf541f3f2b379d26ca41c57c823c825506473726e318b5', ' 27-1-0', 2);
+
+-- The user profile class (AlfaUser.RescanProfiles: the active profiles of the user's PROFILES, NAME,
+-- DESCRIPTION, MENU, GUIDE_PAGE, ADMINISTRATIVE; AlfaUserProfile.ReadFromInstance: TYPE, VIEW_SCHEME)
+-- with ADMIN's profile: a web login needs one (AlfaModelSource.LoginNamedUser).
+INSERT INTO alfaclass (classid, classname, classdef) VALUES (27, 'ALFA_USERPROFILE',
+'<AlfaClass Name="ALFA_USERPROFILE" Id="27" Caption="ALFA_USERPROFILE" DBTableName="ALFA_USERPROFILE" Guid="ALFA_USERPROFILE" HasTable="true">'
+'<AlfaProp Name="NAME" TechName="NAME" Caption="NAME" Guid="ALFA_USERPROFILE.NAME" Type="String" Size="255" IsPersistent="true" />'
+'<AlfaProp Name="DESCRIPTION" TechName="DESCRIPTION" Caption="DESCRIPTION" Guid="ALFA_USERPROFILE.DESCRIPTION" Type="Text" IsPersistent="true" />'
+'<AlfaProp Name="TYPE" TechName="TYPE" Caption="TYPE" Guid="ALFA_USERPROFILE.TYPE" Type="Integer" IsPersistent="true" />'
+'<AlfaProp Name="ACTIVE" TechName="ACTIVE" Caption="ACTIVE" Guid="ALFA_USERPROFILE.ACTIVE" Type="Boolean" IsPersistent="true" />'
+'<AlfaProp Name="ADMINISTRATIVE" TechName="ADMINISTRATIVE" Caption="ADMINISTRATIVE" Guid="ALFA_USERPROFILE.ADMINISTRATIVE" Type="Boolean" IsPersistent="true" />'
+'<AlfaProp Name="GUIDE_PAGE" TechName="GUIDE_PAGE" Caption="GUIDE_PAGE" Guid="ALFA_USERPROFILE.GUIDE_PAGE" Type="String" Size="255" IsPersistent="true" />'
+'<AlfaProp Name="VIEW_SCHEME" TechName="VIEW_SCHEME" Caption="VIEW_SCHEME" Guid="ALFA_USERPROFILE.VIEW_SCHEME" Type="String" Size="255" IsPersistent="true" />'
+'<AlfaProp Name="MENU" TechName="MENU" Caption="MENU" Guid="ALFA_USERPROFILE.MENU" Type="Text" IsPersistent="true" />'
+'</AlfaClass>');
+INSERT INTO alfainstid (classid, instcounter) VALUES (27, 2);
+CREATE TABLE alfa_userprofile (
+    refstr character varying(20) NOT NULL,
+    instguid character varying(33),
+    name character varying(256),
+    description text,
+    type integer,
+    active smallint,
+    administrative smallint,
+    guide_page character varying(256),
+    view_scheme character varying(256),
+    menu text,
+    mandatemask integer,
+    alfa_instid integer NOT NULL,
+    CONSTRAINT alfa_userprofile_key PRIMARY KEY (alfa_instid)
+);
+INSERT INTO alfa_userprofile (refstr, instguid, name, description, type, active, administrative, alfa_instid) VALUES ('27-1-0', md5(random()::text), 'ADMIN', 'ADMIN', 1, 1, 1, 1);
 
 -- The instance export definitions (AlfaExportDef.AlfaClassName) that 039_MiteRex exports by name
 -- and the publication handlers read: NAME, COMMENTS and the definition as XML in XMLDEF.

@@ -32,6 +32,9 @@ namespace AlfaCore
 			res.Add("REFSTR", new AlfaProperty("REFSTR", AlfaValueType.String, false));
 			res.Add("MANDATEMASK", new AlfaProperty("MANDATEMASK", AlfaValueType.Integer, false));
 			res.Add("COMPANYID", new AlfaProperty("COMPANYID", AlfaValueType.Integer, false));
+			// each is its own column (DBFieldName: a where on REFSTR names the column REFSTR)
+			foreach (AlfaProperty prop in res.Values)
+				prop.TechName = prop.Name;
 			return res;
 		}
 
