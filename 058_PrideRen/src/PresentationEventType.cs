@@ -563,7 +563,7 @@ namespace PrideRen
         replyOnTeams = 13314, replyOnTeamsWithSnapshot = 13315, PostOnTeams = 13316, ReadFromTeams = 13317,
         ZoomTo = 13318, SelectObject_NoUrlParsing = 13319, MnemoCode_NoUrlParsing = 13320,
         SolutionQueryParam = 13321, OpenRole_NoUrlParsing = 13322, RepresentObject_NoUrlParsing = 13323,
-        INITIALIZE = 13324, CHANGE_PASSWORD_INITIALIZE = 13325, EXCEPTION_HANDLED_LOG = 13326,
+        CHANGE_PASSWORD_INITIALIZE = 13325, EXCEPTION_HANDLED_LOG = 13326,
         EventFromObject = 13327, CompleteOperation = 13328, TemporaryVerificationOfData = 13329,
         EventMessage = 13330, MessageAndCompleteOperation = 13331,
     }

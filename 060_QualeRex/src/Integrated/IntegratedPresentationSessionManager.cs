@@ -523,7 +523,7 @@ namespace QualeRex.Integrated
                                 }
                                 else if (string.IsNullOrEmpty(ev.GetEventType()))
                                 {
-                                    ev.SetEventType(PresentationEventType.INITIALIZE.ToString());
+                                    ev.SetEventType(PresentationEventType.Empty.ToString());
                                 }
 
                                 PresentationEvent presentationEvent = pm.CreatePresentationEvent(ev, sessionId);
