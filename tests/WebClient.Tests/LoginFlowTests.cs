@@ -1,0 +1,83 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Text;
+using System.Text.RegularExpressions;
+using System.Threading.Tasks;
+using QuanoLix;
+using Microsoft.AspNetCore.Mvc.Testing;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+// The hosts of this project take their alias from environment settings (read before the host is
+// built), so their test classes run one after the other.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace WebClient.Tests
+{
+    /// <summary>
+    /// 034 against the local repository (the shipped alias file), driven with the requests its
+    /// client sends: the login content, the login event with the user ADMIN of the schema script,
+    /// then a content request of the new user session.
+    /// </summary>
+    public class LoginFlowTests : IClassFixture<LoginFlowTests.RepositoryHost>
+    {
+        public class RepositoryHost : WebApplicationFactory<ZalvaLix.Program>
+        {
+            public RepositoryHost()
+            {
+                Environment.SetEnvironmentVariable("BriritorPresentationSessionServiceConfig__alias", "LocalPostgreSQL");
+                Environment.SetEnvironmentVariable("BriritorPresentationSessionServiceConfig__msfile", Path.Combine(AppContext.BaseDirectory, "briritorms.xml"));
+                // the solution assembly ITPlan stands in 034's solutions/ (as SolutionAssemblyTests finds it)
+                DirectoryInfo output = new DirectoryInfo(AppContext.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar));
+                AlfaAssemblyManager.SolutionAssemblyPath = Path.Combine(output.Parent.Parent.Parent.Parent.Parent.FullName, "034_ZalvaLix", "bin", output.Parent.Name, output.Name, "solutions");
+            }
+        }
+
+        private readonly RepositoryHost _host;
+
+        public LoginFlowTests(RepositoryHost host) => _host = host;
+
+        private static async Task<HttpResponseMessage> PostAsync(HttpClient client, string action, string token, string sessionId, JObject body)
+        {
+            var request = new HttpRequestMessage(HttpMethod.Post, "/Briritor/" + action) { Content = new StringContent(body.ToString(), Encoding.UTF8, "application/json") };
+            request.Headers.Add("RequestVerificationToken", token);
+            if (sessionId != null)
+                request.Headers.Add("X-briritor-sessionid", sessionId);
+            return await client.SendAsync(request);
+        }
+
+        // as the login script sends a field: each character after ten others (EncryptedLoginData.DecryptString)
+        private static string Encode(string text) => string.Concat(text.Select(c => new string('x', 10) + c));
+
+        [Fact]
+        public async Task ADMIN_logs_in_and_the_new_session_answers_content()
+        {
+            var client = _host.CreateClient();
+            var page = await client.GetStringAsync("/");
+            var token = Regex.Match(page, "request-verification-token\" content=\"([^\"]+)\"").Groups[1].Value;
+
+            var login = await PostAsync(client, "CreateContent", token, null, new JObject { ["url"] = "http://localhost/" });
+            Assert.True(login.IsSuccessStatusCode, await login.Content.ReadAsStringAsync());
+            string loginSession = login.Headers.GetValues("X-briritor-sessionid").Single();
+            var loginScript = JObject.Parse(await login.Content.ReadAsStringAsync())["script"].First(s => (string)s["scriptType"] == "login");
+            string[] eData = ((string)loginScript["content"]["eData"]).Split(';');
+            // the login session asked again for content: the login content, not a user session's
+            var again = await PostAsync(client, "CreateContent", token, loginSession, new JObject { ["url"] = "http://localhost/" });
+            Assert.Equal(loginSession, again.Headers.GetValues("X-briritor-sessionid").Single());
+
+            var answer = await PostAsync(client, "HandleEvent", token, loginSession,
+                new JObject { ["type"] = "Login", [eData[0]] = Encode("ADMIN"), [eData[1]] = Encode("admin"), ["url"] = "http://localhost/" });
+            Assert.Equal(HttpStatusCode.OK, answer.StatusCode);
+            Assert.DoesNotContain("briritor-error-message", await answer.Content.ReadAsStringAsync());
+            string userSession = answer.Headers.GetValues("X-briritor-sessionid").Single();
+            Assert.NotEqual(loginSession, userSession);
+
+            var content = await PostAsync(client, "CreateContent", token, userSession, new JObject { ["url"] = "http://localhost/" });
+            Assert.Equal(HttpStatusCode.OK, content.StatusCode);
+            Assert.DoesNotContain("\"login\"", await content.Content.ReadAsStringAsync());
+        }
+    }
+}
