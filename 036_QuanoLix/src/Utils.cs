@@ -142,6 +142,15 @@ namespace QuanoLix
         }
 
         /// <summary>
+        /// The current local time as a file name suffix, e.g. "20240131_142501" (the time part of
+        /// CreateFileNameWithTime).
+        /// </summary>
+        public static string GetFileNameTimeStampSufix()
+        {
+            return DateTime.Now.ToString("yyyyMMdd_HHmmss", CultureInfo.InvariantCulture);
+        }
+
+        /// <summary>
         /// Returns the path of the sub directory aSubDir below aPath and creates it when it does
         /// not exist yet.
         /// </summary>

@@ -16,7 +16,70 @@ namespace AlfaCore.Authentication
     {
         public const string XMLTAG = "AuthConfiguration";
 
+        /// <summary>
+        /// How the certificate of a certificate login names the user: by its serial number, by
+        /// its issuer and serial number, or by its subject's common name.
+        /// </summary>
+        public enum CertFormat
+        {
+            Serial,
+            IssuerSerial,
+            CommonName,
+        }
+
         public string XmlElementTag => XMLTAG;
+
+        /// <summary>
+        /// The file the authentication steps log to; empty when they are not logged.
+        /// </summary>
+        public string LogFileName { get; set; } = "";
+
+        /// <summary>
+        /// The external source the users authenticate against (mode ExternalSource).
+        /// </summary>
+        public string AuthenticationExternalSource { get; set; } = "";
+
+        /// <summary>
+        /// Where the authentication against the external source runs.
+        /// </summary>
+        public ExecutionSites AuthenticationSite { get; set; } = ExecutionSites.Client;
+
+        /// <summary>
+        /// The HTTP variable that carries the user name of a portal login (mode SSO_Portal).
+        /// </summary>
+        public string HttpVariable { get; set; } = "";
+
+        /// <summary>
+        /// The certificate attribute that names the user (mode SSO_Certificates), with the format,
+        /// prefix and suffix of its value.
+        /// </summary>
+        public string CertificateAttribute { get; set; } = "";
+
+        public CertFormat CertificateFormat { get; set; } = CertFormat.Serial;
+
+        public string CertificatePrefix { get; set; } = "";
+
+        public string CertificateSuffix { get; set; } = "";
+
+        /// <summary>
+        /// Name of the method that authenticates a user; empty when none is used.
+        /// </summary>
+        public string AuthenticationMethod { get; set; } = "";
+
+        /// <summary>
+        /// The external source the user data is actualized from (ActualizationMode ExternalSource).
+        /// </summary>
+        public string ActualizationExternalSource { get; set; } = "";
+
+        /// <summary>
+        /// Where the actualization from the external source runs.
+        /// </summary>
+        public ExecutionSites ActualizationSite { get; set; } = ExecutionSites.Client;
+
+        /// <summary>
+        /// Name of the method that actualizes a user; empty when none is used.
+        /// </summary>
+        public string ActualizationMethod { get; set; } = "";
 
         public AuthenticationModes AuthenticationMode { get; set; } = AuthenticationModes.Standard;
 
@@ -96,6 +159,25 @@ namespace AlfaCore.Authentication
             s = xmlReader.GetAttribute("CompoundIDProperty");
             if (s != null)
                 CompoundIDProperty = s;
+
+            LogFileName = xmlReader.GetAttribute("LogFileName") ?? LogFileName;
+            AuthenticationExternalSource = xmlReader.GetAttribute("AuthenticationExternalSource") ?? AuthenticationExternalSource;
+            s = xmlReader.GetAttribute("AuthenticationSite");
+            if (!string.IsNullOrWhiteSpace(s) && Enum.TryParse(s, out ExecutionSites site))
+                AuthenticationSite = site;
+            HttpVariable = xmlReader.GetAttribute("HttpVariable") ?? HttpVariable;
+            CertificateAttribute = xmlReader.GetAttribute("CertificateAttribute") ?? CertificateAttribute;
+            s = xmlReader.GetAttribute("CertificateFormat");
+            if (!string.IsNullOrWhiteSpace(s) && Enum.TryParse(s, out CertFormat certFormat))
+                CertificateFormat = certFormat;
+            CertificatePrefix = xmlReader.GetAttribute("CertificatePrefix") ?? CertificatePrefix;
+            CertificateSuffix = xmlReader.GetAttribute("CertificateSuffix") ?? CertificateSuffix;
+            AuthenticationMethod = xmlReader.GetAttribute("AuthenticationMethod") ?? AuthenticationMethod;
+            ActualizationExternalSource = xmlReader.GetAttribute("ActualizationExternalSource") ?? ActualizationExternalSource;
+            s = xmlReader.GetAttribute("ActualizationSite");
+            if (!string.IsNullOrWhiteSpace(s) && Enum.TryParse(s, out site))
+                ActualizationSite = site;
+            ActualizationMethod = xmlReader.GetAttribute("ActualizationMethod") ?? ActualizationMethod;
         }
 
         public void WriteXml(AlfaXmlWriter xmlWriter)
@@ -106,6 +188,18 @@ namespace AlfaCore.Authentication
             xmlWriter.WriteAttributeString("AuthorizationMethod", AuthorizationMethod ?? "");
             xmlWriter.WriteAttributeString("AuthorizationXmlObject", AuthorizationXmlObject ?? "");
             xmlWriter.WriteAttributeString("CompoundIDProperty", CompoundIDProperty ?? "");
+            xmlWriter.WriteAttributeString("LogFileName", LogFileName ?? "");
+            xmlWriter.WriteAttributeString("AuthenticationExternalSource", AuthenticationExternalSource ?? "");
+            xmlWriter.WriteAttributeString("AuthenticationSite", AuthenticationSite.ToString());
+            xmlWriter.WriteAttributeString("HttpVariable", HttpVariable ?? "");
+            xmlWriter.WriteAttributeString("CertificateAttribute", CertificateAttribute ?? "");
+            xmlWriter.WriteAttributeString("CertificateFormat", CertificateFormat.ToString());
+            xmlWriter.WriteAttributeString("CertificatePrefix", CertificatePrefix ?? "");
+            xmlWriter.WriteAttributeString("CertificateSuffix", CertificateSuffix ?? "");
+            xmlWriter.WriteAttributeString("AuthenticationMethod", AuthenticationMethod ?? "");
+            xmlWriter.WriteAttributeString("ActualizationExternalSource", ActualizationExternalSource ?? "");
+            xmlWriter.WriteAttributeString("ActualizationSite", ActualizationSite.ToString());
+            xmlWriter.WriteAttributeString("ActualizationMethod", ActualizationMethod ?? "");
             xmlWriter.WriteEndElement();
         }
 
