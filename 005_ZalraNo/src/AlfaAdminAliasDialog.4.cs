@@ -477,7 +477,7 @@ public partial class AlfaAdminAliasDialog : Form
             {
                 // The license is imported against a key made of the database path and name joined
                 // by '+', so both must be filled before this point.
-                var (isSuccess, message) = Utils.ImportLicenseFromFile(openFileDialog.FileName, alias.DatabasePath + '+' + alias.DatabaseName, out var result);
+                var (isSuccess, message) = AlfaCore.Licensing.V5.Utils.ImportLicenseFromFile(openFileDialog.FileName, alias.DatabasePath + '+' + alias.DatabaseName, out var result);
 
                 if (isSuccess)
                 {

@@ -403,7 +403,7 @@ namespace ZalraNo
 							check_New_Design_Adif.Checked = license.HasExpandModule(ExpandModule.Types.ADIFDesigner);
 							check_New_Design_Admin.Checked = license.HasExpandModule(ExpandModule.Types.AdminDesigner);
 							check_New_Design_Util.Checked = license.HasExpandModule(ExpandModule.Types.UtilDesigner);
-							check_New_Design_ReusableElem.Checked = license.HasExpandModule(ExpandModule.Types.ReusableElements);
+							check_New_Design_ReusableElem.Checked = license.HasExpandModule(ExpandModule.Types.AEMFDesigner);
 							check_New_Design_DataWork.Checked = license.HasExpandModule(ExpandModule.Types.DataWorkbenchDesigner);
 						}
 						return;

@@ -5,6 +5,7 @@ using AlfaCore.Licensing;
 using AlfaCore.Licensing.V3;
 using AlfaDesign;
 using BellaTra;
+using QuanoLix.Cryptography;
 
 namespace ZalraNo
 {
@@ -74,7 +75,7 @@ namespace ZalraNo
             this.btnOK.StringAlignment = System.Drawing.StringAlignment.Center;
             this.btnOK.TabIndex = 1;
             this.btnOK.Text = "OK";
-            this.btnOK.Type = BellaTra.AlfaButtonControlType.Text;
+            this.btnOK.Type = BellaTra.AlfaButtonControlType.Simple;
             this.btnOK.UserData = null;
             this.btnOK.UseVisualStyleBackColor = false;
             // 

@@ -9,6 +9,7 @@ using AlfaCore;
 using AlfaCore.Licensing;
 using AlfaCore.Licensing.V3;
 using AlfaDesign;
+using EvlaVex.License;
 
 namespace ZalraNo
 {
@@ -32,13 +33,13 @@ namespace ZalraNo
             AlfaRunTimeEnv.InitFenlaNex(this.ms);
             DataSet = AlfaRunTimeEnv.LicenseManager.GetLicenseDataSet();
             // Evaluation mode skips the rules check and its error message.
-            if (AlfaRunTimeEnv.LicenseManager._CurrentLicMode == LicenseMode.Eval)
+            if (AlfaRunTimeEnv.LicenseManager._CurrentLicMode == LicenseMode.Evaluation)
                 return;
             // If no rules were loaded, an error is shown, but the panel still opens with whatever
             // GetLicenseDataSet returned.
             if (AlfaRunTimeEnv.LicenseManager?.CurrentRules == null)
             {
-                System.Windows.Forms.MessageBox.Show(AlfaLicenseConstants.ALFALIC_MSG_INVALIDLICCONTENT, AlfaLicenseConstants.ALFALIC_TXT_EDITHEADER,
+                System.Windows.Forms.MessageBox.Show(AlfaCore.Licensing.AlfaLicenseConstants.ALFALIC_MSG_INVALIDLICCONTENT, AlfaCore.Licensing.AlfaLicenseConstants.ALFALIC_TXT_EDITHEADER,
                         System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error);
                 return;
             }
@@ -66,7 +67,7 @@ namespace ZalraNo
         /// </summary>
         protected override void AddActionBarButtons()
         {
-            var viewbtn = AddButton(ButtonOperation.Confirm, AlfaLicenseConstants.ALFALIC_TXT_VIEWHEADER, Tr.Translate("View License Content"), false);
+            var viewbtn = AddButton(ButtonOperation.Confirm, AlfaCore.Licensing.AlfaLicenseConstants.ALFALIC_TXT_VIEWHEADER, Tr.Translate("View License Content"), false, false);
             viewbtn.Click += OnViewBtnClicked;
             var addLicbtn = AddButton(ButtonOperation.Confirm, Tr.Translate("Upload License"), Tr.Translate("Upload New License Content"), true,false);
             addLicbtn.Click += OnAddBtnClicked;
@@ -129,7 +130,7 @@ namespace ZalraNo
                 oAlfaLicenseItems = AlfaRunTimeEnv.LicenseManager.SwitchToSignature(oAlfaLicenseItems);
                 if (oAlfaLicenseItems == null || !oAlfaLicenseItems.Active)
                 {
-                    System.Windows.Forms.MessageBox.Show(AlfaLicenseConstants.ALFALIC_MSG_INVALIDLICCONTENT, AlfaLicenseConstants.ALFALIC_TXT_EDITHEADER,
+                    System.Windows.Forms.MessageBox.Show(AlfaCore.Licensing.AlfaLicenseConstants.ALFALIC_MSG_INVALIDLICCONTENT, AlfaCore.Licensing.AlfaLicenseConstants.ALFALIC_TXT_EDITHEADER,
                     System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error);
                 }
                 else
@@ -152,7 +153,7 @@ namespace ZalraNo
             string sError = AlfaRunTimeEnv.LicenseManager.ValidateLicenseContent(oAlfaLicenseItems);
             if (!string.IsNullOrWhiteSpace(sError))
             {
-                System.Windows.Forms.MessageBox.Show(sError, AlfaLicenseConstants.ALFALIC_TXT_EDITHEADER,
+                System.Windows.Forms.MessageBox.Show(sError, AlfaCore.Licensing.AlfaLicenseConstants.ALFALIC_TXT_EDITHEADER,
                     System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error);
             }
             else
@@ -163,8 +164,8 @@ namespace ZalraNo
                 string sExisitngLicenses = p.SaveLicenseContentIntoDB(oAlfaLicenseItems);
                 if (!string.IsNullOrWhiteSpace(sExisitngLicenses))
                 {
-                    System.Windows.Forms.MessageBox.Show(AlfaLicenseConstants.ALFALIC_MSG_UPLOADFAILED,
-                        AlfaLicenseConstants.ALFALIC_TXT_EDITHEADER, System.Windows.Forms.MessageBoxButtons.OK,
+                    System.Windows.Forms.MessageBox.Show(AlfaCore.Licensing.AlfaLicenseConstants.ALFALIC_MSG_UPLOADFAILED,
+                        AlfaCore.Licensing.AlfaLicenseConstants.ALFALIC_TXT_EDITHEADER, System.Windows.Forms.MessageBoxButtons.OK,
                         System.Windows.Forms.MessageBoxIcon.Error);
                 }
                 // Reloaded even after a failed upload, so the grid shows what the license manager

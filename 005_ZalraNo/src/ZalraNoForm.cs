@@ -208,7 +208,7 @@ namespace ZalraNo
 			else if (e.Node.Tag is AlfaMSAlias)
 			{
 				AlfaMSAlias alias = (AlfaMSAlias)e.Node.Tag;
-				AlfaAdminHtmlPanel htmlPanel = new AlfaAdminHtmlPanel(GetAliasHtmlReport(alias));
+				AlfaHtmlPanel htmlPanel = new AlfaHtmlPanel(GetAliasHtmlReport(alias));
 				SetRightPanelContent(htmlPanel);
 			}
 			else if (e.Node.Parent != null && e.Node.Parent.Tag is AlfaDbServerAlias)
@@ -217,7 +217,7 @@ namespace ZalraNo
 				// The report title is the server name, a backslash and the node text; server
 				// "SRV1" with node "Repo" gives "SRV1\Repo".
 				string dbName = dbServerAlias.ServerName + "\\" + e.Node.Text;
-				AlfaAdminHtmlPanel htmlPanel = new AlfaAdminHtmlPanel(GetDatabaseHtmlReport(dbServerAlias, dbName));
+				AlfaHtmlPanel htmlPanel = new AlfaHtmlPanel(GetDatabaseHtmlReport(dbServerAlias, dbName));
 				SetRightPanelContent(htmlPanel);
 			}
 			else if (e.Node.Text == domainConfigNodeName)
@@ -250,7 +250,7 @@ namespace ZalraNo
 			}
 			else if (e.Node.Text == userMngNodeName)
 			{
-				AlfaAdminHtmlPanel htmlPanel = new AlfaAdminHtmlPanel(GetAliasHtmlReport(this.connectedAlias));
+				AlfaHtmlPanel htmlPanel = new AlfaHtmlPanel(GetAliasHtmlReport(this.connectedAlias));
 				SetRightPanelContent(htmlPanel);
 			}
 
@@ -1620,7 +1620,7 @@ namespace ZalraNo
 			AlfaExternalSourcePool extSrcPool = extSrcNode.Tag as AlfaExternalSourcePool;
 			if (extSrcPool != null)
 			{
-				if (MessageBox.Show(Tr.Translate("Are you sure that you want to delete selected source pool?"), "Briritor", MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.No)
+				if (MessageBox.Show(Tr.Translate("Are you sure that you want to delete selected source pool?"), "Briritor", System.Windows.Forms.MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.No)
 				{
 					return;
 				}
@@ -1639,7 +1639,7 @@ namespace ZalraNo
 			AlfaExternalSource extSource = extSrcNode.Tag as AlfaExternalSource;
 			if (extSource != null)
 			{
-				if (MessageBox.Show(Tr.Translate("Are you sure that you want to delete the selected external source?"), "Briritor", MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.No)
+				if (MessageBox.Show(Tr.Translate("Are you sure that you want to delete the selected external source?"), "Briritor", System.Windows.Forms.MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.No)
 				{
 					return;
 				}
@@ -1671,7 +1671,7 @@ namespace ZalraNo
 			AlfaExternalSourceConnection extConn = extSrcNode.Tag as AlfaExternalSourceConnection;
 			if (extConn != null)
 			{
-				if (MessageBox.Show(Tr.Translate("Are you sure that you want to delete the selected external source connection?"), "Briritor", MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.No)
+				if (MessageBox.Show(Tr.Translate("Are you sure that you want to delete the selected external source connection?"), "Briritor", System.Windows.Forms.MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.No)
 				{
 					return;
 				}
@@ -1690,7 +1690,7 @@ namespace ZalraNo
 			AlfaExternalObject extObj = extSrcNode.Tag as AlfaExternalObject;
 			if (extObj != null)
 			{
-				if (MessageBox.Show(Tr.Translate("Are you sure that you want to delete the selected external object?"), "Briritor", MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.No)
+				if (MessageBox.Show(Tr.Translate("Are you sure that you want to delete the selected external object?"), "Briritor", System.Windows.Forms.MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.No)
 				{
 					return;
 				}
@@ -1708,7 +1708,7 @@ namespace ZalraNo
 			AlfaExternalAttribute extAttr = extSrcNode.Tag as AlfaExternalAttribute;
 			if (extAttr != null)
 			{
-				if (MessageBox.Show(Tr.Translate("Are you sure that you want to delete the selected external attribute?"), "Briritor", MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.No)
+				if (MessageBox.Show(Tr.Translate("Are you sure that you want to delete the selected external attribute?"), "Briritor", System.Windows.Forms.MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.No)
 				{
 					return;
 				}
