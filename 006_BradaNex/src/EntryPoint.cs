@@ -17,6 +17,8 @@ using AlfaCore.Rest;
 
 using AlfaInterfaceCommon;
 
+using ExternalSourceSyncronization;
+
 using PrideRen.Infrastructure;
 
 using MibeNor.Model.Configuration;
@@ -27,6 +29,9 @@ namespace BradaNex
 {
 	public class EntryPoint : AlfaInterface
 	{
+		/// <summary>The indent of the usage text's lines.</summary>
+		private const string Tab = "\t";
+
 		#region Public Methods
 
 		private static int Main(string[] args)
@@ -378,7 +383,7 @@ namespace BradaNex
 
 							this.ms = new AlfaModelSource(true)
 							{
-								AlfaProduct = AlfaProducts.Explorer,
+								AlfaProduct = AlfaProducts.Admin,
 								Context = { LogWriter = this.logWriter },
 								Alias = alsArchive,
 								ServiceProvider = this.serviceProvider
@@ -389,7 +394,7 @@ namespace BradaNex
 							AlfaRunTimeEnv.Alias = alsArchive;
 
 							AlfaRunTimeEnv.InitBriritorLogging(alsArchive);
-							this.ms.AlfaProduct = AlfaProducts.Explorer;
+							this.ms.AlfaProduct = AlfaProducts.Admin;
 							AlfaRunTimeEnv.AlfaMode = AlfaMode.Server;
 							this.ms.Start(liArchive, true, true, false);
 
@@ -473,7 +478,7 @@ namespace BradaNex
 							{
 								try
 								{
-									this.ms.AlfaProduct = AlfaProducts.Explorer;
+									this.ms.AlfaProduct = AlfaProducts.Admin;
 									AlfaRunTimeEnv.AlfaMode = AlfaMode.Server;
 									this.ms.Start(liRestore, true, true, false);
 								}
@@ -1228,7 +1233,7 @@ namespace BradaNex
 					throw new Exception(msg);
 				}
 
-				(bool success, string errorMessage) = Utils.ImportLicenseFromFile(licenseFile, targetMsAlias.DatabasePath + "+" + targetMsAlias.DatabaseName, out (string blobValue, string customerName, FenlaNex.Licensing.General.LicenseType licenseType, FenlaNex.Licensing.General.EnvironmentType environmentType, FenlaNex.Licensing.General.InstanceType instanceType, DateTime validUntil, string licensedVersion) outputTuple);
+				(bool success, string errorMessage) = AlfaCore.Licensing.V5.Utils.ImportLicenseFromFile(licenseFile, targetMsAlias.DatabasePath + "+" + targetMsAlias.DatabaseName, out (string blobValue, string customerName, FenlaNex.Licensing.General.LicenseType licenseType, FenlaNex.Licensing.General.EnvironmentType environmentType, FenlaNex.Licensing.General.InstanceType instanceType, DateTime validUntil, string licensedVersion) outputTuple);
 
 				if (success)
 				{
@@ -1258,7 +1263,7 @@ namespace BradaNex
 						// from the command line.
 						this.ms = new AlfaModelSource(true)
 						{
-							AlfaProduct = AlfaProducts.Explorer,
+							AlfaProduct = AlfaProducts.Admin,
 							Context = { LogWriter = this.logWriter },
 							Alias = targetMsAlias,
 							ServiceProvider = this.serviceProvider
@@ -1267,7 +1272,7 @@ namespace BradaNex
 						AlfaRunTimeEnv.Alias = targetMsAlias;
 
 						AlfaRunTimeEnv.InitBriritorLogging(targetMsAlias);
-						this.ms.AlfaProduct = AlfaProducts.Explorer;
+						this.ms.AlfaProduct = AlfaProducts.Admin;
 						AlfaRunTimeEnv.AlfaMode = AlfaMode.Server;
 						this.ms.Start(liLicenseRescan, true, true, true);
 						this.ms.RescanLicense();

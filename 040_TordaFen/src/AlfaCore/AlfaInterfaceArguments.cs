@@ -237,7 +237,7 @@ public virtual void ShowCommandLineHelp(string messageAtStart)
 /// Adds a new entry or replaces the description of an existing one. Passing false never removes a
 /// name already marked mandatory.
 /// </summary>
-public virtual void AddHelpArgument(string argName, string argDescription, bool bMandatory)
+public virtual void AddHelpArgument(string argName, string argDescription, bool bMandatory = false)
 {
 	if(helpInterfaceArgs[argName] == null)
 	{
