@@ -691,19 +691,19 @@ namespace BradaNex
 							op = rArgs[k];
 							this.Open(true);
 							DatabaseAdmin dbadminCrUp = new(this.ms);
-							_ = dbadminCrUp.CreateUpdateFile(this.arguments);
+							dbadminCrUp.CreateUpdateFile(this.arguments);
 							break;
 						case "rebuild_audit_triggers":
 							op = rArgs[k];
 							this.Open(true);
 							DatabaseAdmin dbadminReCrTr = new(this.ms);
-							_ = dbadminReCrTr.RebuildAuditTriggers(this.arguments);
+							dbadminReCrTr.RebuildAuditTriggers(this.arguments);
 							break;
 						case "mm_create_update_by_tag":
 							op = rArgs[k];
 							this.Open(true);
 							DatabaseAdmin dbadminCrUpByTag = new(this.ms);
-							_ = dbadminCrUpByTag.CreateUpdateFileByTag(this.arguments);
+							dbadminCrUpByTag.CreateUpdateFileByTag(this.arguments);
 							break;
 						case "editvariables":
 							op = rArgs[k];
@@ -736,11 +736,11 @@ namespace BradaNex
 							{
 								// The result of Add is discarded, so whether the variable was
 								// added or already existed is not reported.
-								_ = alfaMSAlias1.ServerOptions.ServerVars.Add(varName, varValue);
+								alfaMSAlias1.ServerOptions.ServerVars.Add(varName, varValue);
 							}
 							else
 							{
-								_ = alfaMSAlias1.ServerOptions.ServerVars.Remove(varName);
+								alfaMSAlias1.ServerOptions.ServerVars.Remove(varName);
 							}
 							alfaMSAliasManager.WriteXml();
 							break;
@@ -767,13 +767,13 @@ namespace BradaNex
 							this.Open(true);
 							op = rArgs[k];
 							DatabaseAdmin dbadminrestartevents = new(this.ms);
-							_ = dbadminrestartevents.RestartEvents(this.arguments);
+							dbadminrestartevents.RestartEvents(this.arguments);
 							break;
 						case "reschedulelockedjobs":
 							this.Open(true);
 							op = rArgs[k];
 							DatabaseAdmin dbadminreschedulelockedjobs = new(this.ms);
-							_ = dbadminreschedulelockedjobs.RescheduleLockedJobs(this.arguments);
+							dbadminreschedulelockedjobs.RescheduleLockedJobs(this.arguments);
 							break;
 						case "smtp_config_setup":
 							SetupSmtpConfigs(this.arguments);
