@@ -32,6 +32,8 @@ namespace AlfaCore
 			res.Add("REFSTR", new AlfaProperty("REFSTR", AlfaValueType.String, false));
 			res.Add("MANDATEMASK", new AlfaProperty("MANDATEMASK", AlfaValueType.Integer, false));
 			res.Add("COMPANYID", new AlfaProperty("COMPANYID", AlfaValueType.Integer, false));
+			foreach (AlfaProperty prop in res.Values)
+				prop.TechName = prop.Name;
 			return res;
 		}
 

@@ -19,8 +19,7 @@ namespace AlfaCore
 			Finished,
 			Withdrawn,
 			Stopped,
-			Error,
-			Undefined = 7,
+			Error
 		}
 
 		public static QuanoLix.AlfaReference WF_EXPLORER_ROOT_REF = new QuanoLix.AlfaReference(1, 1, 1);

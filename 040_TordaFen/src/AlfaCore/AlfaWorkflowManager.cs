@@ -3078,7 +3078,7 @@ namespace AlfaCore
                     // do exist.
                     if (!DesignTimeTemplates.Contains(allWfToStart[i]))
                     {
-                        ms.Context.LogWriter.WriteError(String.Format(Tr.Translate("Specified workflow template {0} does not exist."), allWfToStart[0]));
+                        ms.Context.LogWriter.WriteError(String.Format(Tr.Translate("Specified workflow template {0} does not exist."), allWfToStart[i]));
                     }
                 }
                 // E-mails are collected for the whole run and sent once at the end, so
@@ -3137,7 +3137,7 @@ namespace AlfaCore
             {
                 if (!DesignTimeTemplates.Contains(allWfToStart[i]))
                 {
-                    writer.WriteError(String.Format(Tr.Translate("Specified workflow template {0} does not exist."), allWfToStart[0]));
+                    writer.WriteError(String.Format(Tr.Translate("Specified workflow template {0} does not exist."), allWfToStart[i]));
                 }
             }
 
@@ -3277,7 +3277,7 @@ namespace AlfaCore
                 {
                     if (!DesignTimeTemplates.Contains(allWfToStart[i]))
                     {
-                        writer.WriteError(String.Format(Tr.Translate("Specified workflow template {0} does not exist."), allWfToStart[0]));
+                        writer.WriteError(String.Format(Tr.Translate("Specified workflow template {0} does not exist."), allWfToStart[i]));
                     }
                 }
 
@@ -3383,7 +3383,7 @@ namespace AlfaCore
                 {
                     if (!DesignTimeTemplates.Contains(allWfToStart[i]))
                     {
-                        writer.WriteError(String.Format(Tr.Translate("Specified workflow template {0} does not exist."), allWfToStart[0]));
+                        writer.WriteError(String.Format(Tr.Translate("Specified workflow template {0} does not exist."), allWfToStart[i]));
                     }
                 }
 
@@ -3469,7 +3469,7 @@ namespace AlfaCore
                 {
                     if (!DesignTimeTemplates.Contains(allWfToStart[i]))
                     {
-                        writer.WriteError(String.Format(Tr.Translate("Specified workflow template {0} does not exist."), allWfToStart[0]));
+                        writer.WriteError(String.Format(Tr.Translate("Specified workflow template {0} does not exist."), allWfToStart[i]));
                     }
                 }
 

@@ -274,8 +274,8 @@ namespace AlfaCore
 					throw new WorkflowException(msg);
 				}
 
-				// States.Undefined turns off the state check.
-				if ((allowedWorkflowState != States.Undefined) && (ads.GetString(0, "State", false) != allowedWorkflowState.ToString()))
+				// States.None turns off the state check.
+				if ((allowedWorkflowState != States.None) && (ads.GetString(0, "State", false) != allowedWorkflowState.ToString()))
 				{
 					string msg = String.Format(Tr.Translate("The workflow cannot be locked because it does not have the state {0}."), allowedWorkflowState);
 					QuanoLix.LogHelper.WriteError(LogSubjects.Workflow, msg);
