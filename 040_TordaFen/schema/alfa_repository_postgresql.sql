@@ -298,7 +298,8 @@ CREATE TABLE alfa_instance_export_def (
 -- the assemblies stored in the repository (AlfaProductInfo.GetProductFullVersionText: NAME, DATE; the
 -- dynamic code reads BUFFER), and the event bus, whose events left executing by a stopped server the start
 -- marks terminated (EventManager.CheckTerminatedEvents: STATE, EXECUTING_SERVER, OCCURRENCE_TIME order;
--- MESSAGE, COMPLETION_TIME written). Both start empty.
+-- MESSAGE, COMPLETION_TIME written), and with the rest of what Event.PutIntoInstance stores (the event's
+-- type, its arguments EVENT_ARGS and SYSTEM_ARGS, ...) the jobs the console programs queue. Both start empty.
 INSERT INTO alfaclass (classid, classname, classdef) VALUES (25, 'ALFA_ASSEMBLY',
 '<AlfaClass Name="ALFA_ASSEMBLY" Id="25" Caption="ALFA_ASSEMBLY" DBTableName="ALFA_ASSEMBLY" Guid="ALFA_ASSEMBLY" HasTable="true">'
 '<AlfaProp Name="NAME" TechName="NAME" Caption="NAME" Guid="ALFA_ASSEMBLY.NAME" Type="String" Size="255" IsPersistent="true" />'
@@ -324,6 +325,28 @@ INSERT INTO alfaclass (classid, classname, classdef) VALUES (26, 'ALFA_EVENT_BUS
 '<AlfaProp Name="EXECUTING_SERVER" TechName="EXECUTING_SERVER" Caption="EXECUTING_SERVER" Guid="ALFA_EVENT_BUS.EXECUTING_SERVER" Type="String" Size="255" IsPersistent="true" />'
 '<AlfaProp Name="MESSAGE" TechName="MESSAGE" Caption="MESSAGE" Guid="ALFA_EVENT_BUS.MESSAGE" Type="Text" IsPersistent="true" />'
 '<AlfaProp Name="COMPLETION_TIME" TechName="COMPLETION_TIME" Caption="COMPLETION_TIME" Guid="ALFA_EVENT_BUS.COMPLETION_TIME" Type="DateTime" IsPersistent="true" />'
+'<AlfaProp Name="COMMENT" TechName="COMMENT" Caption="COMMENT" Guid="ALFA_EVENT_BUS.COMMENT" Type="String" Size="1024" IsPersistent="true" />'
+'<AlfaProp Name="EVENT_TYPE" TechName="EVENT_TYPE" Caption="EVENT_TYPE" Guid="ALFA_EVENT_BUS.EVENT_TYPE" Type="String" Size="64" IsPersistent="true" />'
+'<AlfaProp Name="EVENT_ARGS" TechName="EVENT_ARGS" Caption="EVENT_ARGS" Guid="ALFA_EVENT_BUS.EVENT_ARGS" Type="Text" IsPersistent="true" />'
+'<AlfaProp Name="SYSTEM_ARGS" TechName="SYSTEM_ARGS" Caption="SYSTEM_ARGS" Guid="ALFA_EVENT_BUS.SYSTEM_ARGS" Type="Text" IsPersistent="true" />'
+'<AlfaProp Name="BASE_OBJECT" TechName="BASE_OBJECT" Caption="BASE_OBJECT" Guid="ALFA_EVENT_BUS.BASE_OBJECT" Type="Reference" IsPersistent="true" />'
+'<AlfaProp Name="CNTX_OBJECT" TechName="CNTX_OBJECT" Caption="CNTX_OBJECT" Guid="ALFA_EVENT_BUS.CNTX_OBJECT" Type="Reference" IsPersistent="true" />'
+'<AlfaProp Name="CONNECTION" TechName="CONNECTION" Caption="CONNECTION" Guid="ALFA_EVENT_BUS.CONNECTION" Type="String" Size="20" IsPersistent="true" />'
+'<AlfaProp Name="CONNECTION_ARGS" TechName="CONNECTION_ARGS" Caption="CONNECTION_ARGS" Guid="ALFA_EVENT_BUS.CONNECTION_ARGS" Type="Text" IsPersistent="true" />'
+'<AlfaProp Name="SENDER" TechName="SENDER" Caption="SENDER" Guid="ALFA_EVENT_BUS.SENDER" Type="String" Size="255" IsPersistent="true" />'
+'<AlfaProp Name="USER_ID" TechName="USER_ID" Caption="USER_ID" Guid="ALFA_EVENT_BUS.USER_ID" Type="String" Size="255" IsPersistent="true" />'
+'<AlfaProp Name="USER_INFO" TechName="USER_INFO" Caption="USER_INFO" Guid="ALFA_EVENT_BUS.USER_INFO" Type="String" Size="255" IsPersistent="true" />'
+'<AlfaProp Name="TRIGGER_TYPE" TechName="TRIGGER_TYPE" Caption="TRIGGER_TYPE" Guid="ALFA_EVENT_BUS.TRIGGER_TYPE" Type="String" Size="64" IsPersistent="true" />'
+'<AlfaProp Name="NOTIFICATION" TechName="NOTIFICATION" Caption="NOTIFICATION" Guid="ALFA_EVENT_BUS.NOTIFICATION" Type="String" Size="64" IsPersistent="true" />'
+'<AlfaProp Name="COMPLETION_EVENT" TechName="COMPLETION_EVENT" Caption="COMPLETION_EVENT" Guid="ALFA_EVENT_BUS.COMPLETION_EVENT" Type="String" Size="255" IsPersistent="true" />'
+'<AlfaProp Name="EXPECTED_EXECUTION_TIME" TechName="EXPECTED_EXECUTION_TIME" Caption="EXPECTED_EXECUTION_TIME" Guid="ALFA_EVENT_BUS.EXPECTED_EXECUTION_TIME" Type="Integer" IsPersistent="true" />'
+'<AlfaProp Name="REREGISTER_MIN" TechName="REREGISTER_MIN" Caption="REREGISTER_MIN" Guid="ALFA_EVENT_BUS.REREGISTER_MIN" Type="Integer" IsPersistent="true" />'
+'<AlfaProp Name="RESULT_VISIBLE_RESPONSE" TechName="RESULT_VISIBLE_RESPONSE" Caption="RESULT_VISIBLE_RESPONSE" Guid="ALFA_EVENT_BUS.RESULT_VISIBLE_RESPONSE" Type="Boolean" IsPersistent="true" />'
+'<AlfaProp Name="EXCLUSIVE_DBACCESS" TechName="EXCLUSIVE_DBACCESS" Caption="EXCLUSIVE_DBACCESS" Guid="ALFA_EVENT_BUS.EXCLUSIVE_DBACCESS" Type="Boolean" IsPersistent="true" />'
+'<AlfaProp Name="PRIORITY" TechName="PRIORITY" Caption="PRIORITY" Guid="ALFA_EVENT_BUS.PRIORITY" Type="Integer" IsPersistent="true" />'
+'<AlfaProp Name="ORIGINATED_USER_REF" TechName="ORIGINATED_USER_REF" Caption="ORIGINATED_USER_REF" Guid="ALFA_EVENT_BUS.ORIGINATED_USER_REF" Type="Reference" IsPersistent="true" />'
+'<AlfaProp Name="START_TIME" TechName="START_TIME" Caption="START_TIME" Guid="ALFA_EVENT_BUS.START_TIME" Type="DateTime" IsPersistent="true" />'
+'<AlfaProp Name="EXECUTION_TIME" TechName="EXECUTION_TIME" Caption="EXECUTION_TIME" Guid="ALFA_EVENT_BUS.EXECUTION_TIME" Type="DateTime" IsPersistent="true" />'
 '</AlfaClass>');
 INSERT INTO alfainstid (classid, instcounter) VALUES (26, 1);
 CREATE TABLE alfa_event_bus (
@@ -335,6 +358,28 @@ CREATE TABLE alfa_event_bus (
     executing_server character varying(256),
     message text,
     completion_time timestamp,
+    comment character varying(1025),
+    event_type character varying(65),
+    event_args text,
+    system_args text,
+    base_object character varying(20),
+    cntx_object character varying(20),
+    connection character varying(21),
+    connection_args text,
+    sender character varying(256),
+    user_id character varying(256),
+    user_info character varying(256),
+    trigger_type character varying(65),
+    notification character varying(65),
+    completion_event character varying(256),
+    expected_execution_time integer,
+    reregister_min integer,
+    result_visible_response smallint,
+    exclusive_dbaccess smallint,
+    priority integer,
+    originated_user_ref character varying(20),
+    start_time timestamp,
+    execution_time timestamp,
     mandatemask integer,
     alfa_instid integer NOT NULL,
     CONSTRAINT alfa_event_bus_key PRIMARY KEY (alfa_instid)

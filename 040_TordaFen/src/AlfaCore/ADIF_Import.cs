@@ -131,7 +131,8 @@ namespace AlfaCore
             if (!entries[i].IsRuntimeActive)
               continue;
             ExecuteEntryDDLCommands(entries[i]);
-            CreateTempDatabaseTable(entries[i]);
+            if (!string.IsNullOrEmpty(entries[i].TempDBTable))
+              CreateTempDatabaseTable(entries[i]);
           }
 
           UploadData(tempDir);
@@ -371,10 +372,13 @@ namespace AlfaCore
 
     /// <summary>
     /// Stages the file(s) of an entry from the given directory with the connector of its sub type,
-    /// then indexes the temp table.
+    /// then indexes the temp table. An entry without a temp table (SQL commands only) stages
+    /// nothing.
     /// </summary>
     protected void UploadEntry(string anImportDir, ADIF_ImportEntry anEntry, NameValueCollection aParams)
     {
+      if (string.IsNullOrEmpty(anEntry.TempDBTable))
+        return;
       IAdifConnector connector;
       switch (anEntry.SubType)
       {
@@ -395,8 +399,8 @@ namespace AlfaCore
     }
 
     /// <summary>
-    /// OnStart methods and commands, then OnComplete commands and methods of one entry; only
-    /// the commands on the local database run here.
+    /// OnStart methods and commands, the OnProcess methods, then OnComplete commands and methods
+    /// of one entry; only the commands on the local database run here.
     /// </summary>
     protected internal virtual void ProcessEntry(ADIF_ImportEntry anEntry)
     {
@@ -404,6 +408,8 @@ namespace AlfaCore
 
       ADIF_SqlCommandArray commands = anEntry.SqlCommands.GetByType("OnStart", ADIF_SqlCommandType.DMLStatement | ADIF_SqlCommandType.StoredProcedure, ADIF_SqlCommandObject.local);
       ExecuteCommands(commands);
+
+      ExecuteMethods(anEntry, "OnProcess");
 
       commands = anEntry.SqlCommands.GetByType("OnComplete", ADIF_SqlCommandType.DMLStatement | ADIF_SqlCommandType.StoredProcedure, ADIF_SqlCommandObject.local);
       ExecuteCommands(commands);

@@ -656,7 +656,7 @@ namespace AlfaCore.Events
             {
                 es = EventCodeExecutor.RunOnBeginMethod(this, ev);
                 if (!HasFailed(es))
-                    es = EventCodeExecutor.RunOnExecuteMethod(this, ev);
+                    es = ev.EventType == EventTypes.Briritor_StartAdifImport ? RunAdifImport(ev) : EventCodeExecutor.RunOnExecuteMethod(this, ev);
                 if (!HasFailed(es))
                     es = EventCodeExecutor.RunOnEndMethod(this, ev);
             }
@@ -693,6 +693,22 @@ namespace AlfaCore.Events
 
             if (ev.ReregisterMin > 0)
                 ReregisterEvent(ev, null, "");
+        }
+
+        /// <summary>
+        /// The import of an ADIF import event: the scheme the event is named after, with the user
+        /// arguments queued with it, run as ADIF_SchemeManager runs it without the event bus.
+        /// </summary>
+        private ErrorState RunAdifImport(Event ev)
+        {
+            ADIF_Arguments args = new ADIF_Arguments { Scheme = ev.Name };
+            if (ev.SystemArgs != null)
+                args.SetUserArgs(ev.SystemArgs.Args);
+            RemoteProcedureCall rpc = new RemoteProcedureCall("AlfaCore", "AlfaCore.ADIF_Import", "DoImport", args.GetXml(), true, "Event", ev.OriginatedUserRef);
+            ADIF_Import import = new ADIF_Import { Arguments = args };
+            import.SetContext(MS.Context);
+            import.DoImport(rpc);
+            return new ErrorState();
         }
 
         /// <summary>
