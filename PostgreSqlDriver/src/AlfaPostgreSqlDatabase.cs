@@ -349,6 +349,26 @@ namespace AlfaPostgreSqlDriver
 			return "SELECT UPPER(table_name) FROM information_schema.tables WHERE table_schema = current_schema() AND table_type = 'BASE TABLE'";
 		}
 
+		/// <summary>
+		/// The indexes of the audit table besides its primary key and its system indexes: the
+		/// custom audit indexes (PostgreSQL's form of the base class's query).
+		/// </summary>
+		public override AlfaStrArray GetClassAuditIndexes(string anAuditTableName)
+		{
+			AlfaStrArray ret = new AlfaStrArray();
+			using IDbCommand cmd = CreateCommandObject("SELECT i.relname FROM pg_index x JOIN pg_class i ON i.oid = x.indexrelid JOIN pg_class t ON t.oid = x.indrelid"
+				+ " WHERE t.relname = LOWER(@aTable) AND t.relnamespace = current_schema()::regnamespace AND NOT x.indisprimary");
+			cmd.Parameters.Add(new NpgsqlParameter("@aTable", NpgsqlDbType.Varchar) { Value = anAuditTableName });
+			using IDataReader reader = ExecuteReader(cmd, CommandBehavior.SequentialAccess);
+			while (reader.Read())
+			{
+				string name = reader.GetString(0);
+				if (!IsAuditSysIndexName(name))
+					ret.Add(name);
+			}
+			return ret;
+		}
+
 		public override bool IsOpen()
 		{
 			return conn != null && conn.State == ConnectionState.Open;

@@ -559,7 +559,7 @@ namespace AlfaCore
       return ret;
     }
 
-    private static bool IsAuditSysIndexName(string aName)
+    protected static bool IsAuditSysIndexName(string aName)
     {
       string n = aName.ToUpperInvariant();
       return n.StartsWith("AU_") && (n.EndsWith("_KEY") || n.EndsWith("_KEY1") || n.EndsWith("_KEY2"));

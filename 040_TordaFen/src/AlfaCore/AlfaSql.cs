@@ -819,7 +819,7 @@ namespace AlfaCore
 		{
 			var strDate = aDate.ToString("d", EnGbCultureInfo);
 
-			if (aType == AlfaDbDriverType.Oracle)
+			if (aType == AlfaDbDriverType.Oracle || aType == AlfaDbDriverType.PostgreSQL)
 			{
 				strDate = strDate + " " + aDate.ToString("HH:mm:ss") + "." + aDate.Millisecond.ToString();
 			}

@@ -49,6 +49,7 @@ namespace AlfaCore
                         break;
                     case TypeCode.Int16:
                     case TypeCode.Int32:
+                    case TypeCode.Int64:
                         ds.AddUniqueColumn(fieldName, AlfaValueType.Integer, false);
                         break;
                     case TypeCode.Single:
@@ -142,6 +143,7 @@ namespace AlfaCore
 
                             break;
                         case TypeCode.Int32:
+                        case TypeCode.Int64:
                             int intValue;
                             intValue = aReader.GetIntField(i, out recordIsEmpty);
                             if (!recordIsEmpty)
