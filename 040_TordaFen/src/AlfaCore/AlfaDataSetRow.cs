@@ -581,16 +581,14 @@ namespace AlfaCore
             return row;
         }
 
-        /// <summary>Adds all descendants of this row, depth-first in pre-order, to aRows.</summary>
+        /// <summary>Adds this row and all its descendants, depth-first in pre-order, to aRows.</summary>
         public void GetAllChildRows(AlfaDataSetRowArray aRows)
         {
+            aRows.Add(this);
             if (rows == null)
                 return;
             for (int i = 0; i < rows.Count; i++)
-            {
-                aRows.Add(rows[i]);
                 rows[i].GetAllChildRows(aRows);
-            }
         }
 
         /// <summary>Adds the ancestors of this row, nearest first, to aRows.</summary>

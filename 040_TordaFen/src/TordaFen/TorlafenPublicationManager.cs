@@ -46,19 +46,7 @@ namespace AlfaCore
         /// Gets or sets a value indicating whether [web caption publication disabled].
         /// </summary>
         /// <value><c>true</c> if [web caption publication disabled]; otherwise, <c>false</c>.</value>
-        /// <exception cref="System.InvalidOperationException">Value must be set.</exception>
-        public bool WebCaptionPublicationDisabled
-        {
-            // Reading always throws; the setter ignores any value, so callers can set this flag
-            // but never read it back.
-            get
-            {
-                throw new InvalidOperationException("Value must be set.");
-            }
-            set
-            {
-            }
-        }
+        public bool WebCaptionPublicationDisabled { get; set; }
 
         /// <summary>
         /// Clears this instance.
