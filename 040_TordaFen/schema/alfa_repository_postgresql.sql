@@ -299,7 +299,10 @@ CREATE TABLE alfa_instance_export_def (
 -- dynamic code reads BUFFER), and the event bus, whose events left executing by a stopped server the start
 -- marks terminated (EventManager.CheckTerminatedEvents: STATE, EXECUTING_SERVER, OCCURRENCE_TIME order;
 -- MESSAGE, COMPLETION_TIME written), and with the rest of what Event.PutIntoInstance stores (the event's
--- type, its arguments EVENT_ARGS and SYSTEM_ARGS, ...) the jobs the console programs queue. Both start empty.
+-- type, its arguments EVENT_ARGS and SYSTEM_ARGS, ...) and the callback state a waiting job reads
+-- (EventManager.CheckWaitEventResult), the jobs the console programs queue (a reference
+-- property needs a class in TypeInfo for the queries; the objects of an event may be of any class). Both
+-- start empty.
 INSERT INTO alfaclass (classid, classname, classdef) VALUES (25, 'ALFA_ASSEMBLY',
 '<AlfaClass Name="ALFA_ASSEMBLY" Id="25" Caption="ALFA_ASSEMBLY" DBTableName="ALFA_ASSEMBLY" Guid="ALFA_ASSEMBLY" HasTable="true">'
 '<AlfaProp Name="NAME" TechName="NAME" Caption="NAME" Guid="ALFA_ASSEMBLY.NAME" Type="String" Size="255" IsPersistent="true" />'
@@ -329,8 +332,8 @@ INSERT INTO alfaclass (classid, classname, classdef) VALUES (26, 'ALFA_EVENT_BUS
 '<AlfaProp Name="EVENT_TYPE" TechName="EVENT_TYPE" Caption="EVENT_TYPE" Guid="ALFA_EVENT_BUS.EVENT_TYPE" Type="String" Size="64" IsPersistent="true" />'
 '<AlfaProp Name="EVENT_ARGS" TechName="EVENT_ARGS" Caption="EVENT_ARGS" Guid="ALFA_EVENT_BUS.EVENT_ARGS" Type="Text" IsPersistent="true" />'
 '<AlfaProp Name="SYSTEM_ARGS" TechName="SYSTEM_ARGS" Caption="SYSTEM_ARGS" Guid="ALFA_EVENT_BUS.SYSTEM_ARGS" Type="Text" IsPersistent="true" />'
-'<AlfaProp Name="BASE_OBJECT" TechName="BASE_OBJECT" Caption="BASE_OBJECT" Guid="ALFA_EVENT_BUS.BASE_OBJECT" Type="Reference" IsPersistent="true" />'
-'<AlfaProp Name="CNTX_OBJECT" TechName="CNTX_OBJECT" Caption="CNTX_OBJECT" Guid="ALFA_EVENT_BUS.CNTX_OBJECT" Type="Reference" IsPersistent="true" />'
+'<AlfaProp Name="BASE_OBJECT" TechName="BASE_OBJECT" Caption="BASE_OBJECT" Guid="ALFA_EVENT_BUS.BASE_OBJECT" Type="Reference" TypeInfo="Person" IsPersistent="true" />'
+'<AlfaProp Name="CNTX_OBJECT" TechName="CNTX_OBJECT" Caption="CNTX_OBJECT" Guid="ALFA_EVENT_BUS.CNTX_OBJECT" Type="Reference" TypeInfo="Person" IsPersistent="true" />'
 '<AlfaProp Name="CONNECTION" TechName="CONNECTION" Caption="CONNECTION" Guid="ALFA_EVENT_BUS.CONNECTION" Type="String" Size="20" IsPersistent="true" />'
 '<AlfaProp Name="CONNECTION_ARGS" TechName="CONNECTION_ARGS" Caption="CONNECTION_ARGS" Guid="ALFA_EVENT_BUS.CONNECTION_ARGS" Type="Text" IsPersistent="true" />'
 '<AlfaProp Name="SENDER" TechName="SENDER" Caption="SENDER" Guid="ALFA_EVENT_BUS.SENDER" Type="String" Size="255" IsPersistent="true" />'
@@ -344,9 +347,12 @@ INSERT INTO alfaclass (classid, classname, classdef) VALUES (26, 'ALFA_EVENT_BUS
 '<AlfaProp Name="RESULT_VISIBLE_RESPONSE" TechName="RESULT_VISIBLE_RESPONSE" Caption="RESULT_VISIBLE_RESPONSE" Guid="ALFA_EVENT_BUS.RESULT_VISIBLE_RESPONSE" Type="Boolean" IsPersistent="true" />'
 '<AlfaProp Name="EXCLUSIVE_DBACCESS" TechName="EXCLUSIVE_DBACCESS" Caption="EXCLUSIVE_DBACCESS" Guid="ALFA_EVENT_BUS.EXCLUSIVE_DBACCESS" Type="Boolean" IsPersistent="true" />'
 '<AlfaProp Name="PRIORITY" TechName="PRIORITY" Caption="PRIORITY" Guid="ALFA_EVENT_BUS.PRIORITY" Type="Integer" IsPersistent="true" />'
-'<AlfaProp Name="ORIGINATED_USER_REF" TechName="ORIGINATED_USER_REF" Caption="ORIGINATED_USER_REF" Guid="ALFA_EVENT_BUS.ORIGINATED_USER_REF" Type="Reference" IsPersistent="true" />'
+'<AlfaProp Name="ORIGINATED_USER_REF" TechName="ORIGINATED_USER_REF" Caption="ORIGINATED_USER_REF" Guid="ALFA_EVENT_BUS.ORIGINATED_USER_REF" Type="Reference" TypeInfo="Person" IsPersistent="true" />'
 '<AlfaProp Name="START_TIME" TechName="START_TIME" Caption="START_TIME" Guid="ALFA_EVENT_BUS.START_TIME" Type="DateTime" IsPersistent="true" />'
 '<AlfaProp Name="EXECUTION_TIME" TechName="EXECUTION_TIME" Caption="EXECUTION_TIME" Guid="ALFA_EVENT_BUS.EXECUTION_TIME" Type="DateTime" IsPersistent="true" />'
+'<AlfaProp Name="CALLBACK_STATE" TechName="CALLBACK_STATE" Caption="CALLBACK_STATE" Guid="ALFA_EVENT_BUS.CALLBACK_STATE" Type="String" Size="64" IsPersistent="true" />'
+'<AlfaProp Name="CALLBACK_MESSAGE" TechName="CALLBACK_MESSAGE" Caption="CALLBACK_MESSAGE" Guid="ALFA_EVENT_BUS.CALLBACK_MESSAGE" Type="Text" IsPersistent="true" />'
+'<AlfaProp Name="CALLBACK_TIME" TechName="CALLBACK_TIME" Caption="CALLBACK_TIME" Guid="ALFA_EVENT_BUS.CALLBACK_TIME" Type="DateTime" IsPersistent="true" />'
 '</AlfaClass>');
 INSERT INTO alfainstid (classid, instcounter) VALUES (26, 1);
 CREATE TABLE alfa_event_bus (
@@ -380,6 +386,9 @@ CREATE TABLE alfa_event_bus (
     originated_user_ref character varying(20),
     start_time timestamp,
     execution_time timestamp,
+    callback_state character varying(65),
+    callback_message text,
+    callback_time timestamp,
     mandatemask integer,
     alfa_instid integer NOT NULL,
     CONSTRAINT alfa_event_bus_key PRIMARY KEY (alfa_instid)

@@ -192,8 +192,9 @@ namespace AlfaCore.Events
             CntxObject = ds.GetReference(iRow, EventCommon.EVPROP_CNTXOBJ);
             var encryptedData = ds.GetString(iRow, EventCommon.EVPROP_ARGS);
             // Read with no column check, unlike the optional fields, so the row must include
-            // EVENT_ARGS.
-            Args = QuanoLix.Cryptography.AlfaSymmetricCryptographyManager.DecryptDataFromString(encryptedData, "");
+            // EVENT_ARGS. Empty arguments are not written (PutIntoInstance), so there is nothing
+            // to decrypt.
+            Args = string.IsNullOrEmpty(encryptedData) ? "" : QuanoLix.Cryptography.AlfaSymmetricCryptographyManager.DecryptDataFromString(encryptedData, "");
             if (!Enum.TryParse(ds.GetString(iRow, EventCommon.EVPROP_STATE), out State))
             {
                 State = EventStates.NONE;
