@@ -630,11 +630,12 @@ namespace AlfaCore.Events
         }
 
         /// <summary>
-        /// Runs the event's OnBegin, OnExecute and OnEnd handlers in turn, stopping at the first
-        /// that fails. A failure leaves the event in EXECUTION_ERROR with the handler's message.
-        /// Otherwise an event whose template finishes after the callback (or externally) stays
-        /// EXECUTING until that finishes it; any other one is FINISHED. A finished event whose
-        /// template asks for reregistration is queued again.
+        /// Runs the event's OnBegin, OnExecute (for an ADIF import event: its import) and OnEnd
+        /// handlers in turn, stopping at the first that fails. A failure leaves the event in
+        /// EXECUTION_ERROR with the handler's message. Otherwise an event whose template finishes
+        /// after the callback (or externally) stays EXECUTING until that finishes it; any other
+        /// one is FINISHED. A finished event whose template asks for reregistration is queued
+        /// again.
         /// </summary>
         public void ExecuteEvent(Event ev)
         {
