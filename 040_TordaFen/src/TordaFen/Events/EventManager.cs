@@ -630,11 +630,12 @@ namespace AlfaCore.Events
         }
 
         /// <summary>
-        /// Runs the event's OnBegin, OnExecute and OnEnd handlers in turn, stopping at the first
-        /// that fails. A failure leaves the event in EXECUTION_ERROR with the handler's message.
-        /// Otherwise an event whose template finishes after the callback (or externally) stays
-        /// EXECUTING until that finishes it; any other one is FINISHED. A finished event whose
-        /// template asks for reregistration is queued again.
+        /// Runs the event's OnBegin, OnExecute (for an ADIF import event: its import) and OnEnd
+        /// handlers in turn, stopping at the first that fails. A failure leaves the event in
+        /// EXECUTION_ERROR with the handler's message. Otherwise an event whose template finishes
+        /// after the callback (or externally) stays EXECUTING until that finishes it; any other
+        /// one is FINISHED. A finished event whose template asks for reregistration is queued
+        /// again.
         /// </summary>
         public void ExecuteEvent(Event ev)
         {
@@ -656,7 +657,7 @@ namespace AlfaCore.Events
             {
                 es = EventCodeExecutor.RunOnBeginMethod(this, ev);
                 if (!HasFailed(es))
-                    es = EventCodeExecutor.RunOnExecuteMethod(this, ev);
+                    es = ev.EventType == EventTypes.Briritor_StartAdifImport ? RunAdifImport(ev) : EventCodeExecutor.RunOnExecuteMethod(this, ev);
                 if (!HasFailed(es))
                     es = EventCodeExecutor.RunOnEndMethod(this, ev);
             }
@@ -693,6 +694,22 @@ namespace AlfaCore.Events
 
             if (ev.ReregisterMin > 0)
                 ReregisterEvent(ev, null, "");
+        }
+
+        /// <summary>
+        /// The import of an ADIF import event: the scheme the event is named after, with the user
+        /// arguments queued with it, run as ADIF_SchemeManager runs it without the event bus.
+        /// </summary>
+        private ErrorState RunAdifImport(Event ev)
+        {
+            ADIF_Arguments args = new ADIF_Arguments { Scheme = ev.Name };
+            if (ev.SystemArgs != null)
+                args.SetUserArgs(ev.SystemArgs.Args);
+            RemoteProcedureCall rpc = new RemoteProcedureCall("AlfaCore", "AlfaCore.ADIF_Import", "DoImport", args.GetXml(), true, "Event", ev.OriginatedUserRef);
+            ADIF_Import import = new ADIF_Import { Arguments = args };
+            import.SetContext(MS.Context);
+            import.DoImport(rpc);
+            return new ErrorState();
         }
 
         /// <summary>
