@@ -453,3 +453,116 @@ CREATE TABLE alfa_event_bus (
     alfa_instid integer NOT NULL,
     CONSTRAINT alfa_event_bus_key PRIMARY KEY (alfa_instid)
 );
+
+-- The users' permissions (AlfaUserPermissions.ReadFromDatabase: the AlfaUserPermissions XML in CONTENT of
+-- the row whose USER is the user; USER in the column A_USER, as USER is a keyword of PostgreSQL) with
+-- ADMIN's: the REST methods the SCIM end points of 032 and 033 check (CreateObjects, UpdateObjects,
+-- DeleteObjects; the alias file grants them too).
+INSERT INTO alfaclass (classid, classname, classdef) VALUES (50, 'ALFA_USER_PERMISSIONS',
+'<AlfaClass Name="ALFA_USER_PERMISSIONS" Id="50" Caption="ALFA_USER_PERMISSIONS" DBTableName="ALFA_USER_PERMISSIONS" Guid="ALFA_USER_PERMISSIONS" HasTable="true">'
+'<AlfaProp Name="USER" TechName="A_USER" Caption="USER" Guid="ALFA_USER_PERMISSIONS.USER" Type="Reference" TypeInfo="Person" IsPersistent="true" />'
+'<AlfaProp Name="CONTENT" TechName="CONTENT" Caption="CONTENT" Guid="ALFA_USER_PERMISSIONS.CONTENT" Type="Text" IsPersistent="true" />'
+'</AlfaClass>');
+INSERT INTO alfainstid (classid, instcounter) VALUES (50, 2);
+CREATE TABLE alfa_user_permissions (
+    refstr character varying(20) NOT NULL,
+    instguid character varying(33),
+    a_user character varying(20),
+    content text,
+    mandatemask integer,
+    alfa_instid integer NOT NULL,
+    CONSTRAINT alfa_user_permissions_key PRIMARY KEY (alfa_instid)
+);
+INSERT INTO alfa_user_permissions (refstr, instguid, a_user, content, alfa_instid) VALUES ('50-1-0', md5(random()::text), '23-2-0',
+'<AlfaUserPermissions><RestPermissions AllowedMethods="CreateObjects, UpdateObjects, DeleteObjects" /></AlfaUserPermissions>', 1);
+
+-- The SCIM import's classes (032/033 api/scim: cleanimporttable empties ALFA_EXTERNAL_USER, updateuser and
+-- updategroup fill ALFA_EXTERNAL_USER and ALFA_EXTERNAL_USERGROUP from their staging tables), with the
+-- columns their SQL names, sizes as the staging tables give them. Both start empty.
+INSERT INTO alfaclass (classid, classname, classdef) VALUES (51, 'ALFA_EXTERNAL_USER',
+'<AlfaClass Name="ALFA_EXTERNAL_USER" Id="51" Caption="ALFA_EXTERNAL_USER" DBTableName="ALFA_EXTERNAL_USER" Guid="ALFA_EXTERNAL_USER" HasTable="true">'
+'<AlfaProp Name="EXTERNALID" TechName="EXTERNALID" Caption="EXTERNALID" Guid="ALFA_EXTERNAL_USER.EXTERNALID" Type="String" Size="36" IsPersistent="true" />'
+'<AlfaProp Name="PROVIDERID" TechName="PROVIDERID" Caption="PROVIDERID" Guid="ALFA_EXTERNAL_USER.PROVIDERID" Type="String" Size="32" IsPersistent="true" />'
+'<AlfaProp Name="USERNAME" TechName="USERNAME" Caption="USERNAME" Guid="ALFA_EXTERNAL_USER.USERNAME" Type="String" Size="64" IsPersistent="true" />'
+'<AlfaProp Name="DISPLAYNAME" TechName="DISPLAYNAME" Caption="DISPLAYNAME" Guid="ALFA_EXTERNAL_USER.DISPLAYNAME" Type="String" Size="64" IsPersistent="true" />'
+'<AlfaProp Name="FAMILYNAME" TechName="FAMILYNAME" Caption="FAMILYNAME" Guid="ALFA_EXTERNAL_USER.FAMILYNAME" Type="String" Size="64" IsPersistent="true" />'
+'<AlfaProp Name="GIVENNAME" TechName="GIVENNAME" Caption="GIVENNAME" Guid="ALFA_EXTERNAL_USER.GIVENNAME" Type="String" Size="64" IsPersistent="true" />'
+'<AlfaProp Name="ACTIVE" TechName="ACTIVE" Caption="ACTIVE" Guid="ALFA_EXTERNAL_USER.ACTIVE" Type="Boolean" IsPersistent="true" />'
+'<AlfaProp Name="EMAIL" TechName="EMAIL" Caption="EMAIL" Guid="ALFA_EXTERNAL_USER.EMAIL" Type="String" Size="512" IsPersistent="true" />'
+'<AlfaProp Name="USERTYPE" TechName="USERTYPE" Caption="USERTYPE" Guid="ALFA_EXTERNAL_USER.USERTYPE" Type="String" Size="32" IsPersistent="true" />'
+'<AlfaProp Name="TITLE" TechName="TITLE" Caption="TITLE" Guid="ALFA_EXTERNAL_USER.TITLE" Type="String" Size="128" IsPersistent="true" />'
+'<AlfaProp Name="MANAGER" TechName="MANAGER" Caption="MANAGER" Guid="ALFA_EXTERNAL_USER.MANAGER" Type="String" Size="64" IsPersistent="true" />'
+'<AlfaProp Name="COSTCENTER" TechName="COSTCENTER" Caption="COSTCENTER" Guid="ALFA_EXTERNAL_USER.COSTCENTER" Type="String" Size="64" IsPersistent="true" />'
+'<AlfaProp Name="DEPARTMENT" TechName="DEPARTMENT" Caption="DEPARTMENT" Guid="ALFA_EXTERNAL_USER.DEPARTMENT" Type="String" Size="64" IsPersistent="true" />'
+'<AlfaProp Name="DIVISION" TechName="DIVISION" Caption="DIVISION" Guid="ALFA_EXTERNAL_USER.DIVISION" Type="String" Size="64" IsPersistent="true" />'
+'<AlfaProp Name="EMPLOYEENUMBER" TechName="EMPLOYEENUMBER" Caption="EMPLOYEENUMBER" Guid="ALFA_EXTERNAL_USER.EMPLOYEENUMBER" Type="String" Size="24" IsPersistent="true" />'
+'<AlfaProp Name="ORGANIZATION" TechName="ORGANIZATION" Caption="ORGANIZATION" Guid="ALFA_EXTERNAL_USER.ORGANIZATION" Type="String" Size="64" IsPersistent="true" />'
+'<AlfaProp Name="ADDRESSCOUNTRY" TechName="ADDRESSCOUNTRY" Caption="ADDRESSCOUNTRY" Guid="ALFA_EXTERNAL_USER.ADDRESSCOUNTRY" Type="String" Size="64" IsPersistent="true" />'
+'<AlfaProp Name="ADDRESSPOSTALCODE" TechName="ADDRESSPOSTALCODE" Caption="ADDRESSPOSTALCODE" Guid="ALFA_EXTERNAL_USER.ADDRESSPOSTALCODE" Type="String" Size="64" IsPersistent="true" />'
+'<AlfaProp Name="ADDRESSLOCALITY" TechName="ADDRESSLOCALITY" Caption="ADDRESSLOCALITY" Guid="ALFA_EXTERNAL_USER.ADDRESSLOCALITY" Type="String" Size="64" IsPersistent="true" />'
+'<AlfaProp Name="ADDRESSREGION" TechName="ADDRESSREGION" Caption="ADDRESSREGION" Guid="ALFA_EXTERNAL_USER.ADDRESSREGION" Type="String" Size="64" IsPersistent="true" />'
+'<AlfaProp Name="ADDRESSSTREET" TechName="ADDRESSSTREET" Caption="ADDRESSSTREET" Guid="ALFA_EXTERNAL_USER.ADDRESSSTREET" Type="String" Size="64" IsPersistent="true" />'
+'<AlfaProp Name="ADDRESSFORMATTED" TechName="ADDRESSFORMATTED" Caption="ADDRESSFORMATTED" Guid="ALFA_EXTERNAL_USER.ADDRESSFORMATTED" Type="String" Size="128" IsPersistent="true" />'
+'<AlfaProp Name="PHONENUMBER" TechName="PHONENUMBER" Caption="PHONENUMBER" Guid="ALFA_EXTERNAL_USER.PHONENUMBER" Type="String" Size="64" IsPersistent="true" />'
+'<AlfaProp Name="EMPLOYEEHIREDATE" TechName="EMPLOYEEHIREDATE" Caption="EMPLOYEEHIREDATE" Guid="ALFA_EXTERNAL_USER.EMPLOYEEHIREDATE" Type="DateTime" IsPersistent="true" />'
+'<AlfaProp Name="MOBILENUMBER" TechName="MOBILENUMBER" Caption="MOBILENUMBER" Guid="ALFA_EXTERNAL_USER.MOBILENUMBER" Type="String" Size="64" IsPersistent="true" />'
+'</AlfaClass>');
+INSERT INTO alfainstid (classid, instcounter) VALUES (51, 1);
+CREATE TABLE alfa_external_user (
+    refstr character varying(20) NOT NULL,
+    instguid character varying(33),
+    externalid character varying(37),
+    providerid character varying(33),
+    username character varying(65),
+    displayname character varying(65),
+    familyname character varying(65),
+    givenname character varying(65),
+    active smallint,
+    email character varying(513),
+    usertype character varying(33),
+    title character varying(129),
+    manager character varying(65),
+    costcenter character varying(65),
+    department character varying(65),
+    division character varying(65),
+    employeenumber character varying(25),
+    organization character varying(65),
+    addresscountry character varying(65),
+    addresspostalcode character varying(65),
+    addresslocality character varying(65),
+    addressregion character varying(65),
+    addressstreet character varying(65),
+    addressformatted character varying(129),
+    phonenumber character varying(65),
+    employeehiredate timestamp,
+    mobilenumber character varying(65),
+    mandatemask integer,
+    alfa_instid integer NOT NULL,
+    CONSTRAINT alfa_external_user_key PRIMARY KEY (alfa_instid)
+);
+
+INSERT INTO alfaclass (classid, classname, classdef) VALUES (52, 'ALFA_EXTERNAL_USERGROUP',
+'<AlfaClass Name="ALFA_EXTERNAL_USERGROUP" Id="52" Caption="ALFA_EXTERNAL_USERGROUP" DBTableName="ALFA_EXTERNAL_USERGROUP" Guid="ALFA_EXTERNAL_USERGROUP" HasTable="true">'
+'<AlfaProp Name="EXTERNAL_ID" TechName="EXTERNAL_ID" Caption="EXTERNAL_ID" Guid="ALFA_EXTERNAL_USERGROUP.EXTERNAL_ID" Type="String" Size="36" IsPersistent="true" />'
+'<AlfaProp Name="GROUP_NAME" TechName="GROUP_NAME" Caption="GROUP_NAME" Guid="ALFA_EXTERNAL_USERGROUP.GROUP_NAME" Type="String" Size="320" IsPersistent="true" />'
+'<AlfaProp Name="PROFILE_NAME" TechName="PROFILE_NAME" Caption="PROFILE_NAME" Guid="ALFA_EXTERNAL_USERGROUP.PROFILE_NAME" Type="String" Size="32" IsPersistent="true" />'
+'<AlfaProp Name="USER_ID" TechName="USER_ID" Caption="USER_ID" Guid="ALFA_EXTERNAL_USERGROUP.USER_ID" Type="String" Size="36" IsPersistent="true" />'
+'<AlfaProp Name="ALFA_PERSON_REFSTR" TechName="ALFA_PERSON_REFSTR" Caption="ALFA_PERSON_REFSTR" Guid="ALFA_EXTERNAL_USERGROUP.ALFA_PERSON_REFSTR" Type="String" Size="19" IsPersistent="true" />'
+'<AlfaProp Name="ALFA_PROFILE_REFSTR" TechName="ALFA_PROFILE_REFSTR" Caption="ALFA_PROFILE_REFSTR" Guid="ALFA_EXTERNAL_USERGROUP.ALFA_PROFILE_REFSTR" Type="String" Size="19" IsPersistent="true" />'
+'<AlfaProp Name="UPDATE_ALLOWED" TechName="UPDATE_ALLOWED" Caption="UPDATE_ALLOWED" Guid="ALFA_EXTERNAL_USERGROUP.UPDATE_ALLOWED" Type="Boolean" IsPersistent="true" />'
+'</AlfaClass>');
+INSERT INTO alfainstid (classid, instcounter) VALUES (52, 1);
+CREATE TABLE alfa_external_usergroup (
+    refstr character varying(20) NOT NULL,
+    instguid character varying(33),
+    external_id character varying(37),
+    group_name character varying(321),
+    profile_name character varying(33),
+    user_id character varying(37),
+    alfa_person_refstr character varying(20),
+    alfa_profile_refstr character varying(20),
+    update_allowed smallint,
+    mandatemask integer,
+    alfa_instid integer NOT NULL,
+    CONSTRAINT alfa_external_usergroup_key PRIMARY KEY (alfa_instid)
+);

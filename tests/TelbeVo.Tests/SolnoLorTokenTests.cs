@@ -15,7 +15,7 @@ namespace TelbeVo.Tests
 	/// 033's Web API on the local repository as the application's start leaves it (the main model
 	/// source of the shipped alias, its database closed by CloseMainDB; the REST API v2 on with a key of
 	/// 64 bytes): api/token issues a bearer token to the schema's user ADMIN, and api/versions gives
-	/// back the connection each call opens. The repository is the shipped alias's (README: the schema
+	/// back the connection each call opens; a SCIM call with the token is answered. The repository is the shipped alias's (README: the schema
 	/// script's user ADMIN, password admin, with REST access).
 	/// </summary>
 	public class SolnoLorTokenTests
@@ -53,6 +53,11 @@ namespace TelbeVo.Tests
 						["grant_type"] = "password", ["username"] = "ADMIN", ["password"] = "admin"
 					})).Result;
 					Assert.Contains("\"access_token\":\"ey", token.Content.ReadAsStringAsync().Result);
+
+					// a SCIM call with the token: the alias file and ADMIN's permissions grant its REST methods
+					HttpRequestMessage scim = new HttpRequestMessage(HttpMethod.Post, "http://localhost/api/scim/cleanimporttable") { Content = new StringContent("") };
+					scim.Headers.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", (string)Newtonsoft.Json.Linq.JObject.Parse(token.Content.ReadAsStringAsync().Result)["access_token"]);
+					Assert.Equal(HttpStatusCode.OK, client.SendAsync(scim).Result.StatusCode);
 
 					// the web host hands each request a body, an empty one for a GET (the logging handler reads it)
 					long before = connections();

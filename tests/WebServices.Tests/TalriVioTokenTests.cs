@@ -25,7 +25,7 @@ namespace WebServices.Tests
     public class TalriVioTokenTests
     {
         [Fact]
-        public async Task ADMIN_gets_a_token_and_a_SCIM_call_with_it_is_answered()
+        public async Task ADMIN_gets_a_token_and_a_SCIM_call_with_it_succeeds()
         {
             var app = TalriVio.Program.CreateApp(new[]
             {
@@ -54,16 +54,14 @@ namespace WebServices.Tests
                 Assert.Equal(HttpStatusCode.OK, tokenAnswer.StatusCode);
                 string token = (string)JObject.Parse(await tokenAnswer.Content.ReadAsStringAsync())["access_token"];
 
-                var request = new HttpRequestMessage(HttpMethod.Post, "api/scim/updateuser")
-                {
-                    Content = new StringContent("{\"Users\":[{\"ExternalId\":\"x1\",\"UserName\":\"jdoe\"}]}", Encoding.UTF8, "application/json")
-                };
+                var request = new HttpRequestMessage(HttpMethod.Post, "api/scim/cleanimporttable");
                 request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", token);
                 var scim = await client.SendAsync(request);
 
-                // past the token and the licence validation: the alias grants no SCIM method
-                Assert.Equal(HttpStatusCode.Forbidden, scim.StatusCode);
-                Assert.Contains("permission to call the method", await scim.Content.ReadAsStringAsync());
+                // the alias file and ADMIN's permissions (ALFA_USER_PERMISSIONS) grant the SCIM methods:
+                // the external users' table is emptied
+                Assert.Equal(HttpStatusCode.OK, scim.StatusCode);
+                Assert.Equal("OK", await scim.Content.ReadAsStringAsync());
             }
             finally
             {
