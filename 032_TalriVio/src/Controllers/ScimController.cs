@@ -91,7 +91,7 @@ namespace TalriVio.Controllers
 			{
 				sw.Stop();
 				LogHelper.WriteInfo(LogSubjects.Database, $"REST call Time required {sw.Elapsed}");
-				var trans = rms?.DB.Transaction;
+				var trans = rms?.DB?.Transaction;
 				rms?.Clear();
 			}
 
@@ -412,7 +412,7 @@ namespace TalriVio.Controllers
 			}
 			finally
 			{
-				var trans = rms?.DB.Transaction;
+				var trans = rms?.DB?.Transaction;
 				rms?.Clear();
 				sw.Stop();
 				LogHelper.WriteInfo(LogSubjects.Database, $"REST call Time required until success {sw.Elapsed}");
@@ -663,7 +663,7 @@ END
 			{
 				// The transaction, when there is one, is ended with bRes. bRes starts as true and
 				// only a failed bulk write in FillTempGroupRow sets it to false.
-				if (rms?.DB.Transaction != null)
+				if (rms?.DB?.Transaction != null)
 				{
 					rms.DB.EndTransactionInternal(bRes);
 				}
