@@ -1392,7 +1392,7 @@ namespace ADIF_Debugger
 			ds.AddColumn("Property", AlfaValueType.String, true);
 			ds.AddColumn("TechName", AlfaValueType.String, true);
 			ds.AddColumn("Type", AlfaValueType.String, false);
-			ds.AddColumn("Size", AlfaValueType.Long, false);
+			ds.AddColumn("Size", AlfaValueType.Integer, false);
 			ds.AddColumn("TypeInfo", AlfaValueType.Unknown, false);
 			ds.AddColumn("BackRel", AlfaValueType.String, false);
 			ds.AddColumn("Mandatory", AlfaValueType.String, false);

@@ -133,7 +133,7 @@ namespace Briritor.Extensions.APIIntegration
                     case AlfaValueType.Integer:
                     case AlfaValueType.DateTime:
                     case AlfaValueType.Date:
-                    case AlfaValueType.Shorttime:
+                    case AlfaValueType.Time:
                         row.CreateCellInfo(4);
                         break;
                     case AlfaValueType.Text:

@@ -892,7 +892,7 @@ namespace Briritor.Extensions.Core
                                                   ((AlfaDateTimeValue) value).Datum,
                                                   FormatsHash.GetOrCreateFormatIndex(ref xls1, format));
                                 break;
-                            case AlfaValueType.VtDateTime:
+                            case AlfaValueType.DateTime:
                                 format = GetCellFormat(xls1, dsCellInfo, rowInfo, colInfo, iRow);
                                 format.Format =
                                     string.IsNullOrEmpty(colInfo?.ValueFormat)
@@ -918,8 +918,7 @@ namespace Briritor.Extensions.Core
                                 break;
                             case AlfaValueType.Picture:
                             case AlfaValueType.Text:
-                            case AlfaValueType.Link:
-                            case AlfaValueType.LongString:
+                            case AlfaValueType.String:
                                 format = GetCellFormat(xls1, dsCellInfo, rowInfo, colInfo, iRow);
                                 // "@" stores the value as text, so Excel does not reinterpret
                                 // identifiers or codes as numbers or dates.

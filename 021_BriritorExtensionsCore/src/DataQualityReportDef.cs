@@ -230,7 +230,6 @@ public class DataQualityReportDef :IAlfaXmlSerializable
         return
             aProp.Type == AlfaValueType.Real ||
             aProp.Type == AlfaValueType.Boolean ||
-            aProp.Type == AlfaValueType.Long ||
             aProp.Type == AlfaValueType.Integer ||
             (aProp.Type == AlfaValueType.String && aProp.Name != "ID") ||
             aProp.Type == AlfaValueType.DateTime;

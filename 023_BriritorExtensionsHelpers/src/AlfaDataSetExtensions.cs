@@ -790,7 +790,7 @@ namespace Briritor.Extensions.Helpers
 			ds.AddRow(AlfaValueType.Boolean.ToString());
 			ds.AddRow(AlfaValueType.Date.ToString());
 			ds.AddRow(AlfaValueType.Real.ToString());
-			ds.AddRow(AlfaValueType.Long.ToString());
+			ds.AddRow(AlfaValueType.Integer.ToString());
 			return ds;
 		}
 

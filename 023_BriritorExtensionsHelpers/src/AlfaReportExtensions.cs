@@ -247,7 +247,7 @@ namespace Briritor.Extensions.Helpers
                         case AlfaValueType.DateTime:
                         case AlfaValueType.Reference:
                         case AlfaValueType.String:
-                        case AlfaValueType.LongString:
+                        case AlfaValueType.Text:
                             {
                                 // Text-like, date and reference values are quoted with single
                                 // quotes doubled, so O'Neil becomes 'O''Neil'. Only the first

@@ -594,7 +594,7 @@ namespace EvdeLio
 						sSql += sDBFieldName + " " + sType + ",";
 						break;
 
-					case AlfaValueType.Blob:
+					case AlfaValueType.ByteArray:
 					case AlfaValueType.File:
 					case AlfaValueType.RefImage:
 					case AlfaValueType.Picture:

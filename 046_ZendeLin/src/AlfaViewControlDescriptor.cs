@@ -604,11 +604,11 @@ namespace ZendeLin
                     }
                     if (cDef.Type.Equals("Edit"))
                     {
-                        if (cDef.ValueType == AlfaValueType.CharString || cDef.ValueType == AlfaValueType.Url)
+                        if (cDef.ValueType == AlfaValueType.StringArray || cDef.ValueType == AlfaValueType.Url)
                         {
                             SetMemberVisible("AllowWildCard", true);
                         }
-                        if( cDef.ValueType == AlfaValueType.CharString )
+                        if( cDef.ValueType == AlfaValueType.StringArray )
                         {
                             // Look-ahead typing is offered only for character Edit controls
                             // outside popup dialogs and popup editors.

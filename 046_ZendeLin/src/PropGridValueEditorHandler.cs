@@ -69,7 +69,7 @@ namespace ZendeLin
                         aControl = cmbCtrl;//Enums - combobox
                     else aControl = edtCtrl;
                 }
-                else if (type == AlfaValueType.Text || type == AlfaValueType.RichText || type == AlfaValueType.HTMLText)
+                else if (type == AlfaValueType.Text || type == AlfaValueType.RichText)
                     aControl = memoCtrl;//Text
                 else if (type == AlfaValueType.DateTime)
                 { 
@@ -137,7 +137,7 @@ namespace ZendeLin
                     else
                         aControl.Data = val;
                 }
-                else if (type == AlfaValueType.Text || type == AlfaValueType.RichText || type == AlfaValueType.HTMLText)
+                else if (type == AlfaValueType.Text || type == AlfaValueType.RichText)
                     aControl.Data = val; //Text
                 else if (type == AlfaValueType.DateTime)
                     aControl.Data = val; //DateTime

@@ -31,9 +31,7 @@ public sealed partial class RestModelSource
 					break;
 				}
 			case AlfaValueType.Text:
-			case AlfaValueType.RTF:
 			case AlfaValueType.Memo:
-			case AlfaValueType.HTMLText:
 				value.Set(aNewVal.ToString());
 				break;
 			case AlfaValueType.Integer:

@@ -59,7 +59,6 @@ public sealed partial class RestModelSource : AlfaSecondaryModelSource
 					break;
 				}
 			case AlfaValueType.Memo:
-			case AlfaValueType.HTMLText:
 				{
 					string str = aNewVal.ToString();
 					if (value.TranslatedDatum == null)

@@ -883,7 +883,6 @@ namespace TelbeVo
                                 }
 
                             case AlfaValueType.DateTime: // Datum
-                            case AlfaValueType.VtDateTime: // datum och tid
                             case AlfaValueType.Time: // tid
                                 {
                                     if (!string.IsNullOrEmpty(cinf.ValueFormat))
@@ -901,8 +900,6 @@ namespace TelbeVo
                                     {
                                         if (val.Type == AlfaValueType.DateTime)
                                             dataValue = ((AlfaDateTimeValue)val).Datum.ToShortDateString();
-                                        if (val.Type == AlfaValueType.VtDateTime)
-                                            dataValue = ((AlfaDateTimeValue)val).Datum.ToShortDateString() + " " + ((AlfaDateTimeValue)val).Datum.ToLongTimeString();
                                         if (val.Type == AlfaValueType.Time)
                                             dataValue = ((AlfaDateTimeValue)val).Datum.ToLongTimeString();
                                     }

@@ -1457,7 +1457,7 @@ namespace BrasaTo
                     case AlfaValueType.String:
                     case AlfaValueType.Memo:
                     case AlfaValueType.DateTime:
-                    case AlfaValueType.Blob:
+                    case AlfaValueType.ByteArray:
                     case AlfaValueType.Text:
                     case AlfaValueType.RichText:
                         // SUBSTR truncates to the new size; for example a 100-character value
@@ -1469,7 +1469,7 @@ namespace BrasaTo
             }
 
             // ToMemo
-            if (newProp.Type == AlfaValueType.Memo || newProp.Type == AlfaValueType.RichText || newProp.Type == AlfaValueType.Blob || newProp.Type == AlfaValueType.Text)
+            if (newProp.Type == AlfaValueType.Memo || newProp.Type == AlfaValueType.RichText || newProp.Type == AlfaValueType.ByteArray || newProp.Type == AlfaValueType.Text)
             {
                 switch (oldProp.Type)
                 {
@@ -1484,8 +1484,7 @@ namespace BrasaTo
                     case AlfaValueType.String:
                     case AlfaValueType.Text:
                     case AlfaValueType.Memo:
-                    case AlfaValueType.Blob:
-                    case AlfaValueType.HTMLText:
+                    case AlfaValueType.ByteArray:
                     case AlfaValueType.RichText:
                         return $"TO_NCLOB({oldFieldName})";
                 }
@@ -1508,7 +1507,7 @@ namespace BrasaTo
                     case AlfaValueType.String:
                     case AlfaValueType.Memo:
                     case AlfaValueType.RichText:
-                    case AlfaValueType.Blob:
+                    case AlfaValueType.ByteArray:
                     case AlfaValueType.Reference:
                     case AlfaValueType.Date:
                         break;
@@ -1531,7 +1530,7 @@ namespace BrasaTo
                     case AlfaValueType.Decimal:
                     case AlfaValueType.Memo:
                     case AlfaValueType.RichText:
-                    case AlfaValueType.Blob:
+                    case AlfaValueType.ByteArray:
                     case AlfaValueType.Reference:
                         break;
                 }

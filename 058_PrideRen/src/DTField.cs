@@ -365,8 +365,6 @@ namespace PrideRen
       switch (valueType)
       {
         case AlfaValueType.Integer:
-        case AlfaValueType.Int32:
-        case AlfaValueType.Long:
         case AlfaValueType.String:
         case AlfaValueType.Real:
         case AlfaValueType.Currency:

@@ -152,7 +152,6 @@ namespace PrideRen {
             break;
           case AlfaValueType.Date:
           case AlfaValueType.DateTime:
-          case AlfaValueType.VT_TIMESTAMP:
 
 
             // A missing value or an empty date string leaves the new value as it came in, so these

@@ -1988,8 +1988,6 @@ namespace PrideRen
             switch (aProp.Type)
             {
                 case AlfaValueType.String:
-                case AlfaValueType.Data:
-                case AlfaValueType.Form:
                     response.Menu.AddItem("LIKE...", "OnCondition").UserString = "LIKE";
                     response.Menu.AddItem("NOT LIKE...", "OnCondition").UserString = "NOT LIKE";
                     response.Menu.AddItem("CONTAINS...", "OnCondition").UserString = "CONTAINS";

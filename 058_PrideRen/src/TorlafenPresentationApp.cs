@@ -4504,7 +4504,7 @@ public partial class AlfaPresentationApp : IPresentationObject, IDisposable
 
         if (aVal != null)
         {
-          if (aVal.Type == QuanoLix.AlfaValueType.PictureDefinition)
+          if (aVal.Type == QuanoLix.AlfaValueType.Picture)
           {
             // WriteTmpFile returns the relative path first and the file path second. The file path
             // is kept so Dispose can delete it.

@@ -1440,7 +1440,7 @@ namespace PrideRen
 
                         break;
                     }
-                case AlfaValueType.ImageArray:
+                case AlfaValueType.RefImageArray:
                     {
                         if (aResult.Count > 0)
                         {
@@ -2442,7 +2442,7 @@ namespace PrideRen
                                 this.FillSelectorInfo(aSelectorInfo, cellInfo.ObjectSelector, Array.Empty<string>(), classNames);
                             }
 
-                            if (this.DataSet.GetColumnType(iCol) == AlfaValueType.ImageArray)
+                            if (this.DataSet.GetColumnType(iCol) == AlfaValueType.RefImageArray)
                             {
                                 aSelectorInfo.MultiSelect = true;
                                 aSelectorInfo.SingleSelectionClasses = cellInfo.SelectorSingleSelectionClassNames;

@@ -575,7 +575,7 @@ namespace PrideRen
 							}
 							GenerateDataSetForMobileViewer(sb, dts, aPropDef);
 							break;
-						case QuanoLix.AlfaValueType.SmallText:
+						case QuanoLix.AlfaValueType.String:
 						case QuanoLix.AlfaValueType.Text:
 							string strv = val.ToString();
 							if (val.TranslationDefined())

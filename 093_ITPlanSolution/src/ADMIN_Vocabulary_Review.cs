@@ -158,7 +158,7 @@ namespace ITPlanSolution
         ds.IsTree = false;
 
         ds.AddColumn("Original", AlfaValueType.String, true);
-        ds.AddColumn("Length", AlfaValueType.AlfaIntValue, true);
+        ds.AddColumn("Length", AlfaValueType.Integer, true);
         ds.AddColumn("EndsWithBlanks", AlfaValueType.Boolean, true);
         ds.AddColumn("Source", AlfaValueType.Reference, true);
         ds.AddColumn("CreateDate", AlfaValueType.Date, true);

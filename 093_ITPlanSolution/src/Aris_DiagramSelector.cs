@@ -104,9 +104,9 @@ namespace ITPlanSolution
 
 					AlfaDataSet dset = Cntx.CreateDataSet();
 
-					dset.AddColumn("NAME", AlfaValueType.Long, true);
+					dset.AddColumn("NAME", AlfaValueType.Integer, true);
 					dset.AddColumn("DESCR", AlfaValueType.Text, true);
-					dset.AddColumn("TYPE", AlfaValueType.Long, true);
+					dset.AddColumn("TYPE", AlfaValueType.Integer, true);
 
 					int classId = Cntx.GetClassId("ArisDiagramLink");
 					

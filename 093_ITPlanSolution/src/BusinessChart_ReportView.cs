@@ -212,7 +212,7 @@ namespace ITPlanSolution
                 return dt.ToShortDateString();
               if (val.Type == AlfaValueType.Time)
                 return dt.ToLongTimeString();
-              if (val.Type == AlfaValueType.TimeStamp)
+              if (val.Type == AlfaValueType.DateTime)
                 return dt.ToShortDateString() + " " + dt.ToLongTimeString();
             }
           }

@@ -35,7 +35,7 @@ namespace ITPlanSolution
                 result.AddColumn("ICTObject", AlfaValueType.String);
                 result.AddColumn("Application", AlfaValueType.String);
                 result.AddColumn("Function", AlfaValueType.String);
-                result.AddColumn("Overlap", AlfaValueType.Blob);
+                result.AddColumn("Overlap", AlfaValueType.ByteArray);
                 for (int _index = 0; _index < _objectArray.Count; _index++)
                 {
                     // Each level adds its own row and fills only its own column, so an application

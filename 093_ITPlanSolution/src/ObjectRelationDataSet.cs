@@ -591,7 +591,7 @@ namespace ITPlanSolution
 
         case AlfaValueType.Integer :
         case AlfaValueType.Real :
-        case AlfaValueType.CharString :
+        case AlfaValueType.StringArray :
         case AlfaValueType.DateTime :
         case AlfaValueType.Boolean :
               return 10;

@@ -304,8 +304,8 @@ namespace ITPlanSolution
             evm.ComputeIndicators = true;
             AlfaDataSet ret = Cntx.CreateDataSet("", "");
             ret.AddColumn("Name", AlfaValueType.String, false);
-            ret.AddColumn("RankingCalculated", AlfaValueType.Int32, false);
-            ret.AddColumn("RankingManually", AlfaValueType.Int32, false);
+            ret.AddColumn("RankingCalculated", AlfaValueType.Integer, false);
+            ret.AddColumn("RankingManually", AlfaValueType.Integer, false);
             ret.AddColumn("RankRef", AlfaValueType.Reference, false);
             ret.AddColumn("Comment", AlfaValueType.Text, false);
             AlfaDataSetInfo info = new AlfaDataSetInfo();

@@ -100,7 +100,6 @@ namespace ITPlanSolution
 
                             if (prop.Type == AlfaValueType.Boolean ||
                                 prop.Type == AlfaValueType.String ||
-                                prop.Type == AlfaValueType.Int32 ||
                                 prop.Type == AlfaValueType.Integer ||
                                 prop.Type == AlfaValueType.Real ||
                                 prop.Type == AlfaValueType.Money ||
@@ -154,9 +153,7 @@ namespace ITPlanSolution
                 switch (aProp.Type)
                 {
                     case AlfaValueType.String:
-                    case AlfaValueType.ALFASTRING:
                     case AlfaValueType.Enum:
-                    case AlfaValueType.Int32:
                     case AlfaValueType.Integer:
                     case AlfaValueType.Real:
                     case AlfaValueType.Money:

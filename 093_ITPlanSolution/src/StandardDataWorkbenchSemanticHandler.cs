@@ -370,7 +370,7 @@ namespace ITPlanSolution
 								if (relProp == null)
 									continue;
 
-								if (relProp.Type == AlfaValueType.ImageArray)
+								if (relProp.Type == AlfaValueType.RefImageArray)
 								{
 									continue;
 								}
@@ -378,7 +378,7 @@ namespace ITPlanSolution
 							else
 							{
 								var localProp = dataClass.GetProperty(qryProp.Name);
-								if (localProp == null || localProp.Type == AlfaValueType.ImageArray)
+								if (localProp == null || localProp.Type == AlfaValueType.RefImageArray)
 								{
 									continue;
 								}
@@ -517,7 +517,7 @@ namespace ITPlanSolution
 									continue;
 
 								var relProp = relClass.GetProperty(qryProp.Name);
-								if (relProp == null || relProp.Type == AlfaValueType.ImageArray)
+								if (relProp == null || relProp.Type == AlfaValueType.RefImageArray)
 									continue;
 								// A calculated property is selected as its parenthesised query
 								// expression under the column name. It is still grouped by the
@@ -531,7 +531,7 @@ namespace ITPlanSolution
 							else
 							{
 								var localProp = dataClass.GetProperty(qryProp.Name);
-								if (localProp == null || localProp.Type == AlfaValueType.ImageArray)
+								if (localProp == null || localProp.Type == AlfaValueType.RefImageArray)
 								{
 									continue;
 								}

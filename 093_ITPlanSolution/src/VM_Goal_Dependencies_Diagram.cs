@@ -306,8 +306,8 @@ namespace ITPlanSolution
 			goalsRefs = goals.GetReferences();
 			AlfaDataSet result = Cntx.CreateDataSet("", "");
 			result.AddColumn("Name", AlfaValueType.String, false);
-			result.AddColumn("X", AlfaValueType.Int32, false);
-			result.AddColumn("Y", AlfaValueType.Int32, false);
+			result.AddColumn("X", AlfaValueType.Integer, false);
+			result.AddColumn("Y", AlfaValueType.Integer, false);
 			result.AddColumn("Type", AlfaValueType.String, false);
 			result.AddColumn("Strength", AlfaValueType.String, false);
 			result.AddColumn("ToolTip", AlfaValueType.String, false);

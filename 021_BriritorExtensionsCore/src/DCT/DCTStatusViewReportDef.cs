@@ -170,7 +170,7 @@ namespace Briritor.Extensions.Core.DCT
         /// </summary>
         public static bool IsEligible(AlfaProperty aProp)
         {
-            var isEligible = !aProp.IsStatic && aProp.IsPersistent && aProp.IsSimple() && aProp.Type != AlfaValueType.Blob;
+            var isEligible = !aProp.IsStatic && aProp.IsPersistent && aProp.IsSimple() && aProp.Type != AlfaValueType.ByteArray;
             return isEligible;
         }
 

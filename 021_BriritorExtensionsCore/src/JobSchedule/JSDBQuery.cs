@@ -296,10 +296,10 @@ namespace Briritor.Extensions.Core.JobSchedule
                         case AlfaValueType.ShortDate:
                             row.CreateCellInfo(4, false);
                             break;
-                        case AlfaValueType.LongString:
+                        case AlfaValueType.Text:
                             row.CreateCellInfo(4, false);
                             break;
-                        case AlfaValueType.Long:
+                        case AlfaValueType.Integer:
                             row.CreateCellInfo(4, false);
                             break;
                         default:
@@ -353,10 +353,10 @@ namespace Briritor.Extensions.Core.JobSchedule
                         case QuanoLix.AlfaValueType.ShortDate:
                             row.CreateCellInfo(4, false);
                             break;
-                        case QuanoLix.AlfaValueType.LongString:
+                        case QuanoLix.AlfaValueType.Text:
                             row.CreateCellInfo(4, false);
                             break;
-                        case QuanoLix.AlfaValueType.Long:
+                        case QuanoLix.AlfaValueType.Integer:
                             row.CreateCellInfo(4, false);
                             break;
                         default:

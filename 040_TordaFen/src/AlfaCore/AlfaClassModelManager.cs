@@ -48,7 +48,7 @@ namespace AlfaCore
             {
                 throw new AlfaCoreException(string.Format(Tr.Translate("Cannot initialize ALFA_CLASS_EXT because: Property '{0}' has not been found."), "CONTENT"));
             }
-            if (anContentProperty.Type != AlfaValueType.LongString)
+            if (anContentProperty.Type != AlfaValueType.Text)
             {
                 throw new AlfaCoreException(string.Format(Tr.Translate("Cannot initialize ALFA_CLASS_EXT because: Invalid Property '{0}' type."), "CONTENT"));
             }

@@ -299,7 +299,7 @@ namespace AlfaCore
 					}
 					else
 					{
-						if (val.Type == AlfaValueType.ImageArray)
+						if (val.Type == AlfaValueType.RefImageArray)
 						{
 							// Imls should be converted to string (their content are not interpreted).
 							AlfaStrValue v = new AlfaStrValue(val.ToString());

@@ -368,8 +368,6 @@ namespace AlfaCore
                         break;
 					case AlfaValueType.Bindata:
                         break;
-					case AlfaValueType.DateTime:
-                        break;
 					case AlfaValueType.VtMetaClass:
                         break;
 					case AlfaValueType.VtMetaStruct:
@@ -389,7 +387,7 @@ namespace AlfaCore
 					case AlfaValueType.Email:
                         ((AlfaEmailValue)value).SetFromText(this.GetString());
                         break;
-					case AlfaValueType.VtLink:
+					case AlfaValueType.SingleRelation:
                         AlfaReference dr = new AlfaReference(this.GetString());
                         value.Set(dr);
                         break;
@@ -403,7 +401,7 @@ namespace AlfaCore
                         value.Set(this.GetBoolean());
                         break;
 					case AlfaValueType.Date:
-					case AlfaValueType.VtDateTime:
+					case AlfaValueType.DateTime:
 					case AlfaValueType.Time:
 						long vTicks = this.GetLong();
                         // Rebuilt from ticks with Kind Unspecified.

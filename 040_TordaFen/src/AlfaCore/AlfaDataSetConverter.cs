@@ -277,7 +277,7 @@ namespace AlfaCore
         {
             { AlfaValueType.Boolean, typeof(bool) },
             { AlfaValueType.Date, typeof(DateTime) },
-            { AlfaValueType.VtDateTime, typeof(DateTime) },
+            { AlfaValueType.DateTime, typeof(DateTime) },
             { AlfaValueType.Bindata, typeof(byte[]) },
             { AlfaValueType.Integer, typeof(int) },
             { AlfaValueType.DateTime, typeof(byte[]) },

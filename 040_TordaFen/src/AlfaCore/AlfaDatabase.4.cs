@@ -760,9 +760,8 @@ namespace AlfaCore
 					case AlfaValueType.Real:
 					case AlfaValueType.Reference:
 					case AlfaValueType.String:
-					case AlfaValueType.THTMLText:
-					case AlfaValueType.Time:
 					case AlfaValueType.Text:
+					case AlfaValueType.Time:
 					case AlfaValueType.RichText:
 					case AlfaValueType.ReferenceArray:
 						return "CAST(" + aSourceField + " AS " + GetColumnTypeSqlName(
@@ -781,9 +780,8 @@ namespace AlfaCore
 					case AlfaValueType.Real:
 					case AlfaValueType.Reference:
 					case AlfaValueType.String:
-					case AlfaValueType.THTMLText:
-					case AlfaValueType.Time:
 					case AlfaValueType.Text:
+					case AlfaValueType.Time:
 					case AlfaValueType.RichText:
 					case AlfaValueType.ReferenceArray:
 						return "CAST(" + aSourceField + " AS " + GetColumnTypeSqlName(
@@ -791,7 +789,7 @@ namespace AlfaCore
 				}
 				return "";
 			}
-			if (newProp.Type == AlfaValueType.THTMLText ||
+			if (newProp.Type == AlfaValueType.Text ||
 				newProp.Type == AlfaValueType.ReferenceArray ||
 				newProp.Type == AlfaValueType.Text)
 			{
@@ -804,9 +802,8 @@ namespace AlfaCore
 					case AlfaValueType.Real:
 					case AlfaValueType.Reference:
 					case AlfaValueType.String:
-					case AlfaValueType.THTMLText:
-					case AlfaValueType.Time:
 					case AlfaValueType.Text:
+					case AlfaValueType.Time:
 					case AlfaValueType.RichText:
 					case AlfaValueType.Relation:
 					case AlfaValueType.ReferenceArray:

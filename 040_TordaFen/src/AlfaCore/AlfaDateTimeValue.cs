@@ -16,13 +16,13 @@ namespace AlfaCore
     public const int MinYear = 1754;
 		public const int MaxYear = 9999;
 
-    public AlfaDateTimeValue() : base(AlfaValueType.Date)
+    public AlfaDateTimeValue() : base(AlfaValueType.DateTime)
     {
       datum = null;
     }
 
 
-    public AlfaDateTimeValue(DateTime aDate) : base(AlfaValueType.Date)
+    public AlfaDateTimeValue(DateTime aDate) : base(AlfaValueType.DateTime)
     {
       datum = aDate;
     }
@@ -40,7 +40,7 @@ namespace AlfaCore
     }
 
 
-    public AlfaDateTimeValue(string aStr) : base(AlfaValueType.Date)
+    public AlfaDateTimeValue(string aStr) : base(AlfaValueType.DateTime)
     {
       Set(aStr);
     }
@@ -134,8 +134,8 @@ namespace AlfaCore
 
     public void SetDateSubType(AlfaValueType aSubType)
     {
-      if (aSubType == AlfaValueType.Date ||
-                 aSubType == AlfaValueType.DATE_ONLY ||
+      if (aSubType == AlfaValueType.DateTime ||
+                 aSubType == AlfaValueType.Date ||
                  aSubType == AlfaValueType.Time)
       {
         type = aSubType;
@@ -190,11 +190,11 @@ namespace AlfaCore
               Clear();
             }
             break;
-          case AlfaValueType.Date:
+          case AlfaValueType.DateTime:
             datum = ((AlfaDateTimeValue)aVal).Datum;
             break;
-          case AlfaValueType.DATE_ONLY:
-            if (type == AlfaValueType.DATE_ONLY)
+          case AlfaValueType.Date:
+            if (type == AlfaValueType.Date)
             {
               datum = ((AlfaDateTimeValue)aVal).Datum;
             }
@@ -297,10 +297,10 @@ namespace AlfaCore
       string s = "";
       switch (Type)
       {
-        case AlfaValueType.DATE_ONLY:
+        case AlfaValueType.Date:
           s = ((DateTime)datum).ToShortDateString();
           break;
-        case AlfaValueType.Date:
+        case AlfaValueType.DateTime:
           // DATE combines the short date with the long time pattern of the current culture. This
           // is the same pairing Parse tries first, so the text round-trips within one culture.
           s = ((DateTime)datum).ToShortDateString() + " " + Datum.ToLongTimeString();
@@ -395,11 +395,11 @@ namespace AlfaCore
       // all.
       switch (Type)
       {
-        case AlfaValueType.DATE_ONLY:
+        case AlfaValueType.Date:
           s = XmlConvert.ToString(Datum, XmlDateTimeSerializationMode.Unspecified);
           xmlWriter.WriteAttributeString("Datum", s);
           break;
-        case AlfaValueType.Date:
+        case AlfaValueType.DateTime:
           s = XmlConvert.ToString(Datum, XmlDateTimeSerializationMode.Unspecified);
           xmlWriter.WriteAttributeString("Datum", s);
           break;
@@ -422,13 +422,13 @@ namespace AlfaCore
         xmlReader.MoveToAttribute(i);
         switch (Type)
         {
-          case AlfaValueType.DATE_ONLY:
+          case AlfaValueType.Date:
             if (xmlReader.Name == "DateValue" || xmlReader.Name == "Datum" || xmlReader.Name == "Value")
             {
               Datum = XmlConvert.ToDateTime(xmlReader.Value, XmlDateTimeSerializationMode.Unspecified);
             }
             break;
-          case AlfaValueType.Date:
+          case AlfaValueType.DateTime:
             if (xmlReader.Name == "DateTimeValue" || xmlReader.Name == "Datum" || xmlReader.Name == "Value")
             {
               Datum = XmlConvert.ToDateTime(xmlReader.Value, XmlDateTimeSerializationMode.Unspecified);

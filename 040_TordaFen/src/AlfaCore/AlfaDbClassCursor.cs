@@ -841,7 +841,7 @@ public class AlfaDbClassCursor
           }
           break;
         }
-      case AlfaValueType.FstatC:
+      case AlfaValueType.ByteArray:
         {
           val.Clear();
 
@@ -1274,7 +1274,7 @@ public class AlfaDbClassCursor
             iField++;
             break;
 
-          case AlfaValueType.FstatC:
+          case AlfaValueType.ByteArray:
             aWriter.OpenBlob(iField);
             if (!val.Defined())
             {

@@ -449,7 +449,7 @@ namespace AlfaCore
                 }
                 if (innerObj.GetType() == typeof(int))
                 {
-                    if (aPropType == AlfaValueType._Layout)
+                    if (aPropType == AlfaValueType.Integer)
                     {
                         return (int)innerObj;
                     }

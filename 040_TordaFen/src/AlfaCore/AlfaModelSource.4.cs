@@ -601,9 +601,7 @@ namespace AlfaCore
 							alfaArray = new AlfaRealArray();
 							break;
 						case AlfaValueType.String:
-						case AlfaValueType.TaskKind:
 						case AlfaValueType.Color:
-						case AlfaValueType.DataMember:
 							alfaArray = new AlfaStrArray();
 							break;
 						case AlfaValueType.DateTime:
@@ -757,9 +755,7 @@ namespace AlfaCore
 							alfaArray = new AlfaRealArray();
 							break;
 						case AlfaValueType.String:
-						case AlfaValueType.TaskKind:
 						case AlfaValueType.Color:
-						case AlfaValueType.DataMember:
 							alfaArray = new AlfaStrArray();
 							alfaTrValueArray = new AlfaTrValueArray();
 							break;

@@ -353,7 +353,7 @@ namespace AlfaCore
             GetRefImagesHash(aRefs, null, refStImageDict, imageItemsSeparator);
 
             AlfaDataSet ds = this.Context.CreateDataSet();
-            ds.AddColumn("Image", AlfaValueType.Blob, false);
+            ds.AddColumn("Image", AlfaValueType.ByteArray, false);
             for (int i = 0; i < aRefs.Count; i++)
             {
                 Tuple<int, string> stereotypeAndRefImage;

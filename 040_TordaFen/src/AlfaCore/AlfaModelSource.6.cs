@@ -324,7 +324,7 @@ public partial class AlfaModelSource :
                 }
                   break;
                 case AlfaValueType.Memo:
-                case AlfaValueType.LongString:
+                case AlfaValueType.Text:
                 {
                   string str = reader.GetStringField(colCnt++, out isNull);
                   val = prop.MakeValue();
@@ -376,7 +376,7 @@ public partial class AlfaModelSource :
                   break;
                 case AlfaValueType.Date:
                 case AlfaValueType.Time:
-                case AlfaValueType.TimeStamp:
+                case AlfaValueType.DateTime:
                 {
                   DateTime date_value = reader.GetDateTimeField(colCnt++, out isNull);
                   val = AlfaValue.MakeValue(prop.Type);
@@ -428,7 +428,7 @@ public partial class AlfaModelSource :
                     ((AlfaEmailValue)val).SetFromText(str);
                 }
                   break;
-                case AlfaValueType.Blob:
+                case AlfaValueType.ByteArray:
                 {
                   using (AlfaBuffer buf = new AlfaBuffer())
                   {
@@ -717,7 +717,7 @@ public partial class AlfaModelSource :
                   }
                     break;
                   case AlfaValueType.Memo:
-                  case AlfaValueType.LongString:
+                  case AlfaValueType.Text:
                   {
                     string str = reader.GetStringField(colCnt++, out isNull);
                     // Sub-select fields have no schema property, so the value is made from the
@@ -771,7 +771,7 @@ public partial class AlfaModelSource :
                     break;
                   case AlfaValueType.Date:
                   case AlfaValueType.Time:
-                  case AlfaValueType.TimeStamp:
+                  case AlfaValueType.DateTime:
                   {
                     DateTime date_value = reader.GetDateTimeField(colCnt++, out isNull);
                     val = showProp.IsProperty ? AlfaValue.MakeValue(prop.Type) : AlfaValue.MakeValue(colType);
@@ -823,7 +823,7 @@ public partial class AlfaModelSource :
                       ((AlfaEmailValue)val).SetFromText(str);
                   }
                     break;
-                  case AlfaValueType.Blob:
+                  case AlfaValueType.ByteArray:
                   {
                     using (AlfaBuffer buf = new AlfaBuffer())
                     {

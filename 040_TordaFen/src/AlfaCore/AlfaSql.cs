@@ -638,10 +638,10 @@ namespace AlfaCore
 							{
 								switch (val.Type)
 								{
-									case AlfaValueType.Abstract:
+									case AlfaValueType.Reference:
 										replacement = "'" + val + "'";
 										break;
-									case AlfaValueType.ClosureSet:
+									case AlfaValueType.ReferenceArray:
 										AlfaRefArray refs = ((AlfaRefCValue)val).Datum;
 										replacement = "'" + refs.ToCommaString() + "'";
 										break;
@@ -649,8 +649,8 @@ namespace AlfaCore
 										var sqlParamValStr = GetDateSql(((AlfaDateTimeValue)val).Datum, aMS.DatabaseDriver);
 										replacement = sqlParamValStr;
 										break;
-									case AlfaValueType.SmallText:
-									case AlfaValueType.Longtext:
+									case AlfaValueType.String:
+									case AlfaValueType.Text:
 										replacement = "N'" + val.ToString().Replace("'", "''") + "'";
 										break;
 									default:
@@ -1070,7 +1070,7 @@ namespace AlfaCore
 						return aStr;
 					}
 
-				case AlfaValueType.Longtext:
+				case AlfaValueType.Text:
 					{
 						string aStr = aVal.ToString();
 						aStr = aStr.Replace("'", "''");
@@ -1123,7 +1123,6 @@ namespace AlfaCore
 					}
 				case AlfaValueType.Date:
 				case AlfaValueType.DateTime:
-				case AlfaValueType.TimeStamp:
 					{
 						DateTime val = ((AlfaDateTimeValue)aVal).Datum;
 
@@ -1138,7 +1137,7 @@ namespace AlfaCore
 						}
 					}
 
-				case AlfaValueType.Abstract:
+				case AlfaValueType.Reference:
 					{
 						AlfaReference val = ((AlfaRefValue)aVal).Datum;
 

@@ -269,12 +269,10 @@ namespace AlfaCore
 						switch (this.Property.Type)
 						{
 							case AlfaValueType.Integer:
-							case AlfaValueType.Long:
 							case AlfaValueType.Real:
-							case AlfaValueType.DoubleFloat:
 							case AlfaValueType.Currency:
 							case AlfaValueType.Yn:
-							case AlfaValueType.Blob:
+							case AlfaValueType.ByteArray:
 								break;
 
 							case AlfaValueType.Boolean:

@@ -428,7 +428,6 @@ namespace AlfaCore
                         throw new AlfaSqlParserException(AlfaError.E_PARSERINVALIDTYPE);
                     break;
                 case AlfaValueType.Real:
-                case AlfaValueType.avt_Decimal:
                     if (!IsNumber())
                         throw new AlfaSqlParserException(AlfaError.E_PARSERINVALIDTYPE);
                     break;

@@ -423,8 +423,7 @@ namespace AlfaCore
                     break;
                 }
 
-                case AlfaValueType.Real:
-                case AlfaValueType.clFloat: {
+                case AlfaValueType.Real: {
                     if (this.IsNumber() == false)
                     {
                         this.ErrorValueTypeMismatch();

@@ -32,18 +32,18 @@ namespace AlfaCore
             {
                 case AlfaValueType.String:
                 case AlfaValueType.Memo:
-                case AlfaValueType.LongString:
+                case AlfaValueType.Text:
                 case AlfaValueType.Boolean:
                 case AlfaValueType.Reference:
                 case AlfaValueType.Date:
                 case AlfaValueType.Time:
-                case AlfaValueType.TimeStamp:
+                case AlfaValueType.DateTime:
                 case AlfaValueType.Real:
                 case AlfaValueType.Integer:
                 case AlfaValueType.Enum:
                 case AlfaValueType.Url:
                 case AlfaValueType.Email:
-                case AlfaValueType.Blob:
+                case AlfaValueType.ByteArray:
                 case AlfaValueType.Picture:
                     return true;
             }
@@ -94,7 +94,7 @@ namespace AlfaCore
         {
             string column = aPrefix + "." + aClass.DBFieldName(aProp);
             string columns = ", " + column;
-            if (aProp.Type != AlfaValueType.Memo && aProp.Type != AlfaValueType.LongString)
+            if (aProp.Type != AlfaValueType.Memo && aProp.Type != AlfaValueType.Text)
             {
                 return columns;
             }

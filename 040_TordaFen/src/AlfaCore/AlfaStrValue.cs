@@ -235,7 +235,7 @@ namespace AlfaCore
 
                     // Only the text is taken from ALFASTRING, KEYWORD, RECORD, BOOLEAN, INTEGER,
                     // REAL and REFERENCE sources. transDatum is left unchanged.
-                    case AlfaValueType.ALFASTRING:
+                    case AlfaValueType.StringArray:
                         if (aVal.Datum != null)
                         {
                             this.datum = ((AlfaStrCValue)aVal).Datum.ToText();

@@ -35,12 +35,12 @@ namespace AlfaCore
                 switch (aProp.Type)
                 {
                     case AlfaValueType.Boolean:
-                    case AlfaValueType.CharString:
+                    case AlfaValueType.StringArray:
                     case AlfaValueType.Date:
-                    case AlfaValueType.InstanceSet:
+                    case AlfaValueType.Reference:
                     case AlfaValueType.InstanceCollection:
                     case AlfaValueType.Integer:
-                    case AlfaValueType.Measure:
+                    case AlfaValueType.DateTime:
                     case AlfaValueType.Real:
                     case AlfaValueType.String:
                     case AlfaValueType.Text:
@@ -707,7 +707,7 @@ namespace AlfaCore
                             }
                         case AlfaValueType.Date:
                         case AlfaValueType.Time:
-                        case AlfaValueType.Measure:
+                        case AlfaValueType.DateTime:
                             {
                                 type = AlfaDbColumnType.Date;
                                 break;
@@ -718,7 +718,7 @@ namespace AlfaCore
                                 break;
                             }
                         case AlfaValueType.Text:
-                        case AlfaValueType.CharString:
+                        case AlfaValueType.StringArray:
                             {
                                 if (bWriteTextAsBlob)
                                 {
@@ -738,7 +738,7 @@ namespace AlfaCore
                         // ColIndex.
                         case AlfaValueType.ReferenceArray:
                         case AlfaValueType.InstanceCollection:
-                        case AlfaValueType.InstanceSet:
+                        case AlfaValueType.Reference:
                             {
                                 // no need to create a column in the instance table
                                 break;
@@ -894,7 +894,7 @@ namespace AlfaCore
                                 }
                             case AlfaValueType.Date:
                             case AlfaValueType.Time:
-                            case AlfaValueType.Measure:
+                            case AlfaValueType.DateTime:
                                 {
                                     AlfaDateTimeValue val = (AlfaDateTimeValue)v;
                                     instWriter.PutDateTimeField(pe.ColIndex, val.Datum);
@@ -924,7 +924,7 @@ namespace AlfaCore
                                     }
                                     break;
                                 }
-                            case AlfaValueType.CharString:
+                            case AlfaValueType.StringArray:
                                 {
                                     AlfaStrCValue val = (AlfaStrCValue)v;
                                     // The lines of a char-string collection are joined with CRLF
@@ -944,7 +944,7 @@ namespace AlfaCore
                                     }
                                     break;
                                 }
-                            case AlfaValueType.InstanceSet:
+                            case AlfaValueType.Reference:
                                 {
                                     AlfaRefValue val = (AlfaRefValue)v;
                                     // The set's references are copied into an array so they can

@@ -413,7 +413,6 @@ namespace AlfaCore
 					switch (property.Type)
 					{
 						case QuanoLix.AlfaValueType.Integer:
-						case QuanoLix.AlfaValueType.Long:
 						case QuanoLix.AlfaValueType.Real:
 						case QuanoLix.AlfaValueType.DateTime:
 						case QuanoLix.AlfaValueType.Time:
@@ -655,7 +654,6 @@ namespace AlfaCore
 					switch (property.Type)
 					{
 						case QuanoLix.AlfaValueType.Integer:
-						case QuanoLix.AlfaValueType.Long:
 						case QuanoLix.AlfaValueType.Real:
 						case QuanoLix.AlfaValueType.DateTime:
 						case QuanoLix.AlfaValueType.Time:

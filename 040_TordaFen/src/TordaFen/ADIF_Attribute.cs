@@ -984,7 +984,7 @@ namespace AlfaCore
           DataType = ADIF_DataType.Boolean;
           break;
         
-        case AlfaValueType.Long:
+        case AlfaValueType.Integer:
           DataType = ADIF_DataType.Integer;
           break;
         

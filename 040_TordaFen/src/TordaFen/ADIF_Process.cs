@@ -715,7 +715,7 @@ namespace AlfaCore
                                 argValue = "true";
                             }
                         }
-                        else if (aParam.Type == AlfaValueType.Text || aParam.Type == AlfaValueType.HTMLText)
+                        else if (aParam.Type == AlfaValueType.Text)
                         {
                             // Turns the literal two-character sequences \r\n typed as text into
                             // real line breaks.
@@ -820,7 +820,6 @@ namespace AlfaCore
                             // array entry, which fits an IN (...) list. For example, entries A and
                             // B give 'A','B'.
                             case AlfaValueType.Text:
-                            case AlfaValueType.HTMLText:
                                 {
                                     AlfaStrArray arr = new AlfaStrArray();
                                     aParamValue = aParamValue.Replace("\\r\\n", "\r\n");

@@ -223,11 +223,6 @@ namespace AlfaCore
                             sql += fieldName + " " + fieldTypeName + ",";
                             break;
 
-                        case AlfaValueType.HtmlString:
-                            fieldTypeName = db.GetColumnTypeSqlName(AlfaDbColumnType.Text, 0, true);
-                            sql += fieldName + " " + fieldTypeName + ",";
-                            break;
-
                         case AlfaValueType.StringArray:
                             fieldTypeName = db.GetColumnTypeSqlName(AlfaDbColumnType.UnicodeString, 513, true);
                             sql += fieldName + " " + fieldTypeName + ",";
@@ -240,7 +235,6 @@ namespace AlfaCore
 
                         case AlfaValueType.ShortDate:
                         case AlfaValueType.Time:
-                        case AlfaValueType.Shorttime:
                         case AlfaValueType.MonthYear:
                         case AlfaValueType.DayMonth:
                         case AlfaValueType.Enum:

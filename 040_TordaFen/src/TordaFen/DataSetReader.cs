@@ -143,7 +143,7 @@ namespace AlfaCore
           default:
             if (aType == Type.GetType("System.Byte[]"))
             {
-              dataSet.AddUniqueColumn(aName, AlfaValueType.Blob);
+              dataSet.AddUniqueColumn(aName, AlfaValueType.ByteArray);
             }
             break;
         }

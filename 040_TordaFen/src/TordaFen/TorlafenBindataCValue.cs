@@ -20,10 +20,9 @@ namespace AlfaCore {
 					return this;
 				}
 				switch(aVal.Type) {
-					case AlfaValueType.BindataArray:
-					// Both collection kinds are copied through their string-array datum; any other
-					// type leaves the value unchanged.
-					case AlfaValueType.CCollectionVal: {
+					// The collection is copied through its string-array datum; any other type leaves
+					// the value unchanged.
+					case AlfaValueType.BindataArray: {
 						// The existing array is reused when present and filled by Set.
 						datum ??= new AlfaStrArray();
 						((AlfaStrArray)datum).Set((AlfaStrArray)aVal.Datum);

@@ -63,7 +63,7 @@ namespace AlfaCore
                     case AlfaValueType.IntegerArray:
                         this.datum = new AlfaIntArray(((AlfaIntCValue)aVal).Datum);
                         break;
-                    case AlfaValueType.AlfaIntValue:
+                    case AlfaValueType.Integer:
                         this.datum = new AlfaIntArray();
                         ((AlfaIntArray)this.datum).Add((double)((AlfaIntValue)aVal).Datum);
                         break;

@@ -86,7 +86,7 @@ namespace AlfaCore
                         // skipped.
                         if (fieldType == System.Type.GetType("System.Byte[]"))
                         {
-                            ds.AddUniqueColumn(fieldName, AlfaValueType.Blob, false);
+                            ds.AddUniqueColumn(fieldName, AlfaValueType.ByteArray, false);
                         }
 
                         break;
@@ -805,7 +805,6 @@ namespace AlfaCore
                                 colInd++;
                                 continue;
                             case AlfaValueType.String:
-                            case AlfaValueType.Link:
                                 string str = dbReader.GetStringField(colInd++, out recordIsEmpty);
                                 if (recordIsEmpty)
                                 {
@@ -817,7 +816,7 @@ namespace AlfaCore
                                 }
 
                                 continue;
-                            case AlfaValueType.Blob:
+                            case AlfaValueType.ByteArray:
                                 using (AlfaBuffer buffer = new AlfaBuffer())
                                 {
                                     // Each blob is opened and freed for its own field. The index

@@ -396,7 +396,7 @@ namespace AlfaCore
 		[JsonIgnore]
 		public bool IsNotAudiatableContainer =>
 			IsPersistent && !IsStatic &&
-			(type == AlfaValueType.Bindata || type == AlfaValueType.Picture || type == AlfaValueType.ContainerMIN);
+			(type == AlfaValueType.Bindata || type == AlfaValueType.Picture || type == AlfaValueType.ByteArray);
 
 		/// <summary>
 		/// Liefert true falls Änderungen der Property auditiert werden können.
@@ -785,9 +785,9 @@ namespace AlfaCore
 		/// </returns>
 		public bool IsContainer()
 		{
-			// Relies on the enum order: every value from ContainerMIN upward counts as a
-			// container.
-			if (type >= AlfaValueType.ContainerMIN)
+			// Relies on the enum order: every value from ByteArray, the first array code, upward
+			// counts as a container.
+			if (type >= AlfaValueType.ByteArray)
 				return true;
 			return false;
 		}

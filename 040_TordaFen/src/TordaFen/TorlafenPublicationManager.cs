@@ -153,8 +153,8 @@ namespace AlfaCore
                 }
                 // The columns are added before the query, so rows with no match or with empty
                 // texts still have the columns and read back as empty.
-                ds.AddColumn("CAPTION_CFG", AlfaValueType.FIELD);
-                ds.AddColumn("COMMENTS_CFG", AlfaValueType.FIELD);
+                ds.AddColumn("CAPTION_CFG", AlfaValueType.String);
+                ds.AddColumn("COMMENTS_CFG", AlfaValueType.String);
                 string sqlText = string.Format("SELECT REFSTR, CAPTION{0} AS CAPTION_CFG, COMMENTS{0} AS COMMENTS_CFG FROM {1} ", sBaseCultureSuffix, tableName);
                 if (!AlfaReference.IsNullOrEmpty(aRef))
                 {

@@ -554,7 +554,7 @@ namespace PrideRen.DataWorkbench
                 ds.PreloadInstances();
                 AlfaDataSet newDs = new AlfaDataSet();
                 newDs.CopyFrom(ds);
-                newDs.AddColumn(internalColumnName, AlfaValueType.avtRefCaption);
+                newDs.AddColumn(internalColumnName, AlfaValueType.String);
                 // Column infos are rebuilt from scratch. The caption column's info is created
                 // first, then the source infos are copied over.
                 newDs.Info.Columns.Clear();

@@ -261,7 +261,6 @@ namespace PrideRen.Excel
 								case AlfaValueType.Percent:
 								case AlfaValueType.Color:
 								case AlfaValueType.Text:
-								case AlfaValueType.Text_Long:
 								case AlfaValueType.Url:
 									string sValue = value.ToTranslatedString().Replace("\r\n", "\n");
 									xls.SetCellValue(curRow, curCol, sValue);
@@ -512,7 +511,6 @@ namespace PrideRen.Excel
 					case AlfaValueType.Percent:
 					case AlfaValueType.Color:
 					case AlfaValueType.Text:
-					case AlfaValueType.Text_Long:
 					case AlfaValueType.Url:
 					{
 						string sValue = value.ToTranslatedString().Replace("\r\n", "\n");

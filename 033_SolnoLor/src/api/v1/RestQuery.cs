@@ -125,7 +125,7 @@ namespace SolnoLor.api.v1
                         string strdate = dt.Year.ToString("D4") + "-" + dt.Month.ToString("D2") + "-" + dt.Day.ToString("D2");
                         sb.Append(fieldname + ": \"" + strdate + "\"");
                     }
-                    else if (av.Type == QuanoLix.AlfaValueType.Long ||
+                    else if (av.Type == QuanoLix.AlfaValueType.Integer ||
                         av.Type == QuanoLix.AlfaValueType.Integer)
                     {
                         string strint = av.ToString();

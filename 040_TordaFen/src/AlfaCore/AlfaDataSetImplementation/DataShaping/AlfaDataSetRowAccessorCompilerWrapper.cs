@@ -137,7 +137,7 @@ namespace AlfaCore.AlfaDataSetImplementation.DataShaping
                         var fldImg = ((AlfaRefImageValue)fldVal).Datum.Image;
                         return _bStringToLower ? fldImg.ToLower() : fldImg;
                     }
-                case AlfaValueType.FileArray:
+                case AlfaValueType.RefImageArray:
                     {
                         var fldImgs = ((AlfaRefImageArrayValue)fldVal).Datum;
                         var fldData = string.Join("\r\n", (from img in fldImgs select img.Image).Where(img => !string.IsNullOrEmpty(img)));
@@ -263,7 +263,7 @@ namespace AlfaCore.AlfaDataSetImplementation.DataShaping
                         var fileEmptyStringValue = Expression.Constant(string.Empty);
                         return Expression.Condition(fileDefinedExpr, fileRefImage, fileEmptyStringValue);
                     }
-                case AlfaValueType.FileArray:
+                case AlfaValueType.RefImageArray:
                     {
                         var fileArrDefinedExpr = GetDefinedExpression(rowVal);
                         var fileArrDatumExpr = GetDatumAccessExpression(rowVal, typeof(AlfaRefImageArrayValue));

@@ -337,7 +337,6 @@ namespace AlfaCore.Rest.v1
                         break;
                     case AlfaValueType.String:
                     case AlfaValueType.Text:
-                    case AlfaValueType.RTF:
                         string val = "";
                         if (DataCulture == CultureInfo.InvariantCulture.LCID)
                         {
@@ -711,7 +710,6 @@ namespace AlfaCore.Rest.v1
                     val.Set(sVal);
                     break;
                 case AlfaValueType.Text:
-                case AlfaValueType.RTF:
                     string txt = aNewVal.ToString();
                     val.Set(txt);
                     break;
@@ -798,7 +796,6 @@ namespace AlfaCore.Rest.v1
                     ((AlfaTrValueArray)val.TranslatedDatum).Add(sVal, iCulture);
                     break;
                 case AlfaValueType.Text:
-                case AlfaValueType.RTF:
                     string txt = aNewVal.ToString();
                     if (val.TranslatedDatum == null)
                         val.TranslatedDatum = new AlfaTrValueArray();
