@@ -876,7 +876,7 @@ namespace Briritor.Extensions.Core
                     {
                         switch (value.Type)
                         {
-                            case AlfaValueType.DateTime:
+                            case AlfaValueType.Date:
                                 format = GetCellFormat(xls1, dsCellInfo, rowInfo, colInfo, iRow);
                                 // Dates fall back to the regional date pattern when the column has
                                 // no ValueFormat. The ";@" section keeps text entries shown as
@@ -918,7 +918,6 @@ namespace Briritor.Extensions.Core
                                 break;
                             case AlfaValueType.Picture:
                             case AlfaValueType.Text:
-                            case AlfaValueType.String:
                                 format = GetCellFormat(xls1, dsCellInfo, rowInfo, colInfo, iRow);
                                 // "@" stores the value as text, so Excel does not reinterpret
                                 // identifiers or codes as numbers or dates.

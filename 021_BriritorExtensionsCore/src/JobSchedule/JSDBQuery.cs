@@ -299,9 +299,6 @@ namespace Briritor.Extensions.Core.JobSchedule
                         case AlfaValueType.Text:
                             row.CreateCellInfo(4, false);
                             break;
-                        case AlfaValueType.Integer:
-                            row.CreateCellInfo(4, false);
-                            break;
                         default:
                             break;
                     }
@@ -354,9 +351,6 @@ namespace Briritor.Extensions.Core.JobSchedule
                             row.CreateCellInfo(4, false);
                             break;
                         case QuanoLix.AlfaValueType.Text:
-                            row.CreateCellInfo(4, false);
-                            break;
-                        case QuanoLix.AlfaValueType.Integer:
                             row.CreateCellInfo(4, false);
                             break;
                         default:
