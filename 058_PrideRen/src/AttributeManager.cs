@@ -780,7 +780,6 @@ namespace PrideRen
                     break;
                 case AttributeType.Integer:
                 case AttributeType.Real:
-                case AttributeType.atMoney:
                     {
                         string aGridStr = aValue.GetGridString();
                         ds.SetValue(aValueRow, "ValueImage", aGridStr);
@@ -1020,7 +1019,6 @@ namespace PrideRen
                                 break;
                             case AttributeType.Real:
                             case AttributeType.Integer:
-                            case AttributeType.atMoney:
                                 {
                                     double aValue2 = currDS.GetReal(i, "NumValue");
                                     aValue.NumValue = aValue2;

@@ -130,7 +130,7 @@ namespace PrideRen
                 case AlfaCore.AttributeType.DateTime:
                     retVal = typeof(System.DateTime);
                     break;
-                case AlfaCore.AttributeType.decimal_number:
+                case AlfaCore.AttributeType.Real:
                     retVal = typeof(string);
                     break;
                 case AlfaCore.AttributeType.Range:

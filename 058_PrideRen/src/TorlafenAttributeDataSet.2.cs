@@ -172,8 +172,7 @@ namespace PrideRen
 				switch ( type )
 				{
 					case AlfaCore.AttributeType.Integer:
-					case AlfaCore.AttributeType.Decimal:
-					case AlfaCore.AttributeType.Amount:
+					case AlfaCore.AttributeType.Real:
 						return true;
 					default:
 						return false;

@@ -655,7 +655,7 @@ namespace PrideRen
                         // untouched.
                         CheckTypePicture(attrValue.Type, newValue, "", "", "");
                         if (attrValue.Type == AttributeType.Integer ||
-                            attrValue.Type == AttributeType.Decimal)
+                            attrValue.Type == AttributeType.Real)
                         {
                             // If parsing fails, NumValue is stored as double.MinValue while the
                             // cell still shows the text that was entered.
@@ -723,7 +723,7 @@ namespace PrideRen
                     case AttributeType.Integer:
                         int.Parse(aStr);
                         break;
-                    case AttributeType.Decimal:
+                    case AttributeType.Real:
                         // NumberStyles.Currency also accepts currency symbols and thousands
                         // separators.
                         double.Parse(aStr, NumberStyles.Currency, savedThreadCI.NumberFormat);
@@ -746,7 +746,7 @@ namespace PrideRen
                         throw new QuanoLix.AlfaSolutionException(Tr.Translate(
                                                        "The value you have specified could not be interpreted.") + "\r\n" +
                                                    Tr.Translate("Enter an integer."));
-                    case AttributeType.Decimal:
+                    case AttributeType.Real:
                         throw new QuanoLix.AlfaSolutionException(Tr.Translate(
                                                        "The value you have specified could not be interpreted.") + "\r\n" +
                                                    Tr.Translate("Enter a decimal number."));

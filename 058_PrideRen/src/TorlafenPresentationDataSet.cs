@@ -2312,7 +2312,7 @@ namespace PrideRen
             AlfaDataSetCellInfo cellInfo = AlfaDataSet.GetOrCreateCellInfo(aRow, aColInfo);
 
             if (cellInfo.SubType != AlfaDataSetColSubType.Link && aRow.Tag is not null && (aRow.Tag is AttributeValue) &&
-                cellInfo.ReadOnly == false && (((AttributeValue)aRow.Tag).Type == AttributeType.Enumeration))
+                cellInfo.ReadOnly == false && (((AttributeValue)aRow.Tag).Type == AttributeType.StringEnum))
             {
                 // This is special display type for enums, so that they are presented as combo box.
                 cellInfo.SubType = AlfaDataSetColSubType.ComboBoxOrHyperlink;

@@ -440,7 +440,7 @@ namespace ITPlanSolution
             AlfaStrArray strAr;
 
             //--
-            def = new AttributeDef("Type", AttributeType.Enum);
+            def = new AttributeDef("Type", AttributeType.StringEnum);
             def.SetTrCaption(SolTr.Translate("Type"));
             // The type list is comma-separated. These names must match the cases in
             // CheckVisibility and OnExitView.
@@ -531,7 +531,7 @@ namespace ITPlanSolution
 			defs.Add(def);
 
             //--
-            def = new AttributeDef("ModuleSource", AttributeType.Enum);
+            def = new AttributeDef("ModuleSource", AttributeType.StringEnum);
             def.SetTrCaption(SolTr.Translate("Module Item Source"));
             AlfaDataSet range = CreateUserItemSourceDataSet("BusinessModule", "BAM_ModuleDiagram");
             def.Range = range;
@@ -539,7 +539,7 @@ namespace ITPlanSolution
             defs.Add(def);
             
             //--
-            def = new AttributeDef("GroupSource", AttributeType.Enum);
+            def = new AttributeDef("GroupSource", AttributeType.StringEnum);
             def.SetTrCaption(SolTr.Translate("Group Item Source"));
             range = CreateUserItemSourceDataSet("BusinessModule", "BAM_ModuleDiagram");
             def.Range = range;
@@ -547,7 +547,7 @@ namespace ITPlanSolution
             defs.Add(def);
 
 			//--
-            def = new AttributeDef("ProcessSource", AttributeType.Enum);
+            def = new AttributeDef("ProcessSource", AttributeType.StringEnum);
             def.SetTrCaption(SolTr.Translate("Business Process Item Source"));
             range = CreateUserItemSourceDataSet("BusinessProcess", "BAM_ChainDiagram");
             def.Range = range;
@@ -555,7 +555,7 @@ namespace ITPlanSolution
             defs.Add(def);
             
             //--
-            def = new AttributeDef("SupportSource", AttributeType.Enum);
+            def = new AttributeDef("SupportSource", AttributeType.StringEnum);
             def.SetTrCaption(SolTr.Translate("Chain Support Item Source"));
             range = CreateUserItemSourceDataSet("BAMChainSupport", "BAM_ChainDiagram");
             def.Range = range;

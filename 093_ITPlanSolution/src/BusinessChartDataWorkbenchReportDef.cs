@@ -425,7 +425,7 @@ namespace ITPlanSolution
                 if (dwGATuple.Item1 != null && dwGATuple.Item2 != null)
                 {
                     AlfaCore.DataWorkbench.GenericAttributeDataWorkbench ga = dwGATuple.Item1;
-                    if (ga.Type == AttributeType.Enum)
+                    if (ga.Type == AttributeType.StringEnum)
                     {
                         string[] parts = ga.RawType.Split(':');
                         if (parts.Length > 1)

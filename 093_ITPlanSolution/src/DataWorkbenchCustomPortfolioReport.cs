@@ -379,7 +379,7 @@ namespace ITPlanSolution
                 var prop = qProp as AlfaDataWorkbencConfigProperty;
                 if ((avGenAtts?.TryGetValue(prop.GenericAttributeName, out var genDef) ?? false) && (genDef?.TryGetValue(stereotype, out var ga)) == true)
                 {
-                    if (ga.Type == AttributeType.Enum)
+                    if (ga.Type == AttributeType.StringEnum)
                     {
                         var rt = ga.RawType;
                         // Only a raw type of the form "x:EnumName" names an enumeration; the text
@@ -462,7 +462,7 @@ namespace ITPlanSolution
                     var prop = qProp as AlfaDataWorkbencConfigProperty;
                     if ((avGenAtts?.TryGetValue(prop.GenericAttributeName, out var genDef) ?? false) && (genDef?.TryGetValue(stereotype, out var ga)) == true)
                     {
-                        if (ga.Type == AttributeType.Enum)
+                        if (ga.Type == AttributeType.StringEnum)
                         {
                             return i;
                         }

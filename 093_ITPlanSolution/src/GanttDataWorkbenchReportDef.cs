@@ -498,7 +498,7 @@ namespace ITPlanSolution
                     }
                     else if (qp.Type == "GenericAttribute")
                     {
-                        List<AttributeType> possibleAttributeTypes = new List<AttributeType>() { AttributeType.DateTime, AttributeType.Real, AttributeType.Enumeration, AttributeType.Text, AttributeType.Boolean };
+                        List<AttributeType> possibleAttributeTypes = new List<AttributeType>() { AttributeType.DateTime, AttributeType.Real, AttributeType.StringEnum, AttributeType.Text, AttributeType.Boolean };
                         AlfaDataWorkbencConfigProperty dwcProp = qp as AlfaDataWorkbencConfigProperty;
                         if (dwcProp != null && dataWorkbench.GenericAttributeTypeMatch(qp, possibleAttributeTypes))
                             properties.Add(dwcProp.GenericAttributeName);
@@ -548,7 +548,7 @@ namespace ITPlanSolution
                     else if (qp.Type == "GenericAttribute")
                     {
                         AlfaDataWorkbencConfigProperty dwcProp = qp as AlfaDataWorkbencConfigProperty;
-                        List<AttributeType> possibleAttributeTypes = new List<AttributeType>() { AttributeType.DateTime, AttributeType.Real, AttributeType.Enumeration, AttributeType.Text, AttributeType.Boolean };
+                        List<AttributeType> possibleAttributeTypes = new List<AttributeType>() { AttributeType.DateTime, AttributeType.Real, AttributeType.StringEnum, AttributeType.Text, AttributeType.Boolean };
                         if(dwcProp != null && dataWorkbench.GenericAttributeTypeMatch(qp, possibleAttributeTypes))
                             allprops.Add(dwcProp.GenericAttributeName);
                     }

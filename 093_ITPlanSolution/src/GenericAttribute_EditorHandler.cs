@@ -52,7 +52,7 @@ namespace ITPlanSolution {
                 attr.Name = "Value";
 
                 defaultRange = Cntx.GetStrValue(aView.BaseReference, "Range");
-				if (Cntx.GetStrValue(aView.BaseReference, "Type")!= AttributeType.Enumeration.ToString())
+				if (Cntx.GetStrValue(aView.BaseReference, "Type")!= AttributeType.StringEnum.ToString())
 					Cntx.ClearValue(aView.BaseReference, "Range");
 
 			}
@@ -96,7 +96,7 @@ namespace ITPlanSolution {
         {
             try
             {
-				if (aView.GetCntxStrValue("Type") != AttributeType.Enumeration.ToString())
+				if (aView.GetCntxStrValue("Type") != AttributeType.StringEnum.ToString())
 				{
 					((AlfaControl)aCtrl).ClearData();
 					aCtrl.Enabled = false;

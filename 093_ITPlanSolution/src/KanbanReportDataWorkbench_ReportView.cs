@@ -1670,7 +1670,7 @@ namespace ITPlanSolution
                         }
 
                     }
-                    else if(_workbench.GenericAttributeTypeMatch(aQueryProp, AttributeType.Enum))
+                    else if(_workbench.GenericAttributeTypeMatch(aQueryProp, AttributeType.StringEnum))
                     {
                         AlfaDataWorkbencConfigProperty gAProp = aQueryProp as AlfaDataWorkbencConfigProperty;
                         //do not propagate user simulation to the helper methods

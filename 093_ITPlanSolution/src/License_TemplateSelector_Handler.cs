@@ -705,7 +705,7 @@ namespace ITPlanSolution
                 // A parameter with Options is edited as a string enum built from that option text.
                 if (!string.IsNullOrWhiteSpace(anParameter.Options) && !bIsUserLoginAdmin)
                 {
-                    anAttr.Type = AttributeType.Enum;
+                    anAttr.Type = AttributeType.StringEnum;
                     anAttr.RawType = $"StringEnum:{anParameter.Options}";
                 }
 

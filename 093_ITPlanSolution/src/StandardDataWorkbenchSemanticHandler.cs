@@ -632,7 +632,7 @@ namespace ITPlanSolution
 
 						if (query.Type == "GenericAttribute")
 						{
-							if (this._workbench.GenericAttributeTypeMatch(query, AttributeType.Decimal))
+							if (this._workbench.GenericAttributeTypeMatch(query, AttributeType.Real))
 							{
 								columns.Add(query);
 							}
@@ -700,7 +700,7 @@ namespace ITPlanSolution
 
 						else if (query.Type == "GenericAttribute")
 						{
-							if (this._workbench.GenericAttributeTypeMatch(query, AttributeType.Decimal))
+							if (this._workbench.GenericAttributeTypeMatch(query, AttributeType.Real))
 							{
 								columns.Add(query);
 							}

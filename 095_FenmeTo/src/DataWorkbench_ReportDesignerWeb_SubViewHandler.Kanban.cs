@@ -253,7 +253,7 @@ namespace FenmeTo
                                 GenericAttributeDataWorkbench first = workbench.GetFirstGenericAttributeFromStereotypeDictionary(GenericAttribute);
                                 if (first == null)
                                     continue;
-                                if (new List<AttributeType>() { AttributeType.Date, AttributeType.DateTime, AttributeType.Integer, AttributeType.Decimal, AttributeType.String }.Contains(first.Type) == false)
+                                if (new List<AttributeType>() { AttributeType.Date, AttributeType.DateTime, AttributeType.Integer, AttributeType.Real, AttributeType.String }.Contains(first.Type) == false)
                                     continue;
                                 AlfaTrValue trans = null;
                                 if (first.NameTranslations != null)

@@ -477,7 +477,7 @@ namespace Briritor.Extensions.Core.DCT
                 emptyRow.Values[(int)DCTColumnNo.PROPERTY_TYPE].Set(gAttr.Type);
                 emptyRow.Values[dsGenericAttributes.GetColIndex("PropertyGroup")].Set(PropertyGroup.GenericAttribute);
 
-                if (gAttr.Type == AttributeType.Enumeration)
+                if (gAttr.Type == AttributeType.StringEnum)
                 {
                     // Enumeration raw types split on ':' with the enum name second, e.g.
                     // "Enum:Colors" gives "Colors". Without a second part, or when the enum is

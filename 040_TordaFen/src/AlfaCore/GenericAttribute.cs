@@ -157,9 +157,6 @@ namespace AlfaCore
                 case AttributeType.Integer:
                     return new AlfaIntValue();
                 case AttributeType.Real:
-                case AttributeType.atMoney:
-                case AttributeType.Decimal:
-                case AttributeType.decimal_number:
                     return new AlfaRealValue();
                 case AttributeType.Date:
                     return new AlfaDateTimeValue(AlfaValueType.Date);

@@ -213,8 +213,6 @@ namespace AlfaCore
                 case AttributeType.StringEnum:
                 case AttributeType.ObjectEnum:
                 case AttributeType.Select:
-                case AttributeType.atEnum:
-                case AttributeType.Enumeration:
                     return true;
                 default:
                     return false;

@@ -768,7 +768,7 @@ namespace PrideRen.DataWorkbench
                             // Checks whether the generic attribute is an enum generic attribute
                             if (genericAttributes != null && genericAttributes.TryGetValue(dataWorkbenchProp.GenericAttributeName, out Dictionary<string, GenericAttributeDataWorkbench> genAttsByClass) &&
                                     genAttsByClass != null && genAttsByClass.TryGetValue(sTargetClassName, out GenericAttributeDataWorkbench genAttribute) &&
-                                    genAttribute.Type == AttributeType.Enum)
+                                    genAttribute.Type == AttributeType.StringEnum)
                             {
                                 arrEnums.Add(prop.ShowName);
                             }

@@ -55,7 +55,7 @@ namespace PrideRen.DataWorkbench
                         if (attribute == null || attributeNames == null)
                             return;
 
-                        if (attribute.Type == AttributeType.atEnum)
+                        if (attribute.Type == AttributeType.StringEnum)
                         {
                             // iterate through all rows and fillin possible values Cell infos
                             for (int rowIndex = 0; rowIndex < ds.Count; rowIndex++)

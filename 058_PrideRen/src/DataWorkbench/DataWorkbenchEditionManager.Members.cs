@@ -618,7 +618,7 @@ namespace PrideRen.DataWorkbench
             {
                 return null;
             }
-            if (attribute.Type == AttributeType.atEnum)
+            if (attribute.Type == AttributeType.StringEnum)
             {
                 return CreateCellInfoForEnumGenericAttribute(attribute, aRow, iCol);
             }
