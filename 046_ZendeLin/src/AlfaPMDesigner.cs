@@ -252,10 +252,10 @@ namespace ZendeLin
 							AlfaViewDef view = viewManager.Views.FindByName(((List<string>)strArray)[i]);
 							if ((view != null))
 							{
-								AlfaViewEntry viewEntry = ws.Entries.Find(AlfaViewEntry.Types.View, view.Name);
+								AlfaViewEntry viewEntry = ws.Entries.Find(AlfaViewEntry.Types.GraphicView, view.Name);
 								if ((viewEntry == null))
 								{
-									viewEntry = new AlfaViewEntry(view.Name, AlfaViewEntry.Types.View);
+									viewEntry = new AlfaViewEntry(view.Name, AlfaViewEntry.Types.GraphicView);
 									viewEntry.Accessibility = ws.Accessibility;
 									entries.Add(viewEntry);
 								}
@@ -285,10 +285,10 @@ namespace ZendeLin
 								AlfaViewDef view = viewManager.Views.FindByName(((List<string>)strArray)[i]);
 								if ((view != null))
 								{
-									AlfaViewEntry viewEntry = objView.Entries.Find(AlfaViewEntry.Types.View, view.Name);
+									AlfaViewEntry viewEntry = objView.Entries.Find(AlfaViewEntry.Types.GraphicView, view.Name);
 									if ((viewEntry == null))
 									{
-										viewEntry = new AlfaViewEntry(view.Name, AlfaViewEntry.Types.View);
+										viewEntry = new AlfaViewEntry(view.Name, AlfaViewEntry.Types.GraphicView);
 										viewEntry.Accessibility = objView.Accessibility;
 										entries.Add(viewEntry);
 									}

@@ -110,7 +110,7 @@ namespace ZendeLin
                 anEntry.Type == AlfaViewEntry.Types.JsButton);
 
             SetMemberVisible("AllowMoveContentPageItems", anEntry.Type == AlfaViewEntry.Types.ContentArea || 
-                anEntry.Type == AlfaViewEntry.Types.ContentAreaPage);
+                anEntry.Type == AlfaViewEntry.Types.Page);
 
             SetMemberVisible("Width", (anEntry.Type == AlfaViewEntry.Types.Button || 
                                        anEntry.Type == AlfaViewEntry.Types.Image || 
@@ -215,7 +215,7 @@ namespace ZendeLin
 
             if (md.Name == "Name")
             {
-                if (ent.Type == AlfaViewEntry.Types.ContentAreaPage)
+                if (ent.Type == AlfaViewEntry.Types.Page)
                 {
                     // This runs before base.ChangeMember, so ent.Name still holds the old page
                     // name while the new one is in aVal. ovDef is cast to AlfaObjectViewDef here
@@ -237,7 +237,7 @@ namespace ZendeLin
                 // page. parentEntry is only set by the constructor that takes a parent, so entries
                 // built otherwise skip this step. int.MinValue fills the height slot, which is not
                 // being changed here.
-                if (parentEntry != null && parentEntry.Type == AlfaViewEntry.Types.ContentAreaPage)
+                if (parentEntry != null && parentEntry.Type == AlfaViewEntry.Types.Page)
                 {
                     AlfaViewEntry contentArea = parentEntry;
                     ContentAreaRepository.CA_ExpandCustomizationManager.AdaptUserDefinedLayoutWidthHeight((AlfaObjectViewDef)ovDef, contentArea, ent, w, int.MinValue);
@@ -252,7 +252,7 @@ namespace ZendeLin
                 {
                     throw new ArgumentException(Tr.Translate("Item's height must be between 1 and 12."), "Height");
                 }
-                if (parentEntry != null && parentEntry.Type == AlfaViewEntry.Types.ContentAreaPage)
+                if (parentEntry != null && parentEntry.Type == AlfaViewEntry.Types.Page)
                 {
                     AlfaViewEntry contentArea = parentEntry;
                     ContentAreaRepository.CA_ExpandCustomizationManager.AdaptUserDefinedLayoutWidthHeight((AlfaObjectViewDef)ovDef, contentArea, ent, int.MinValue, h);

@@ -1028,7 +1028,7 @@ namespace ZendeLin
             IList list = aMS.ViewManager.GetObjectViewAllWorkspaces(ovDef);
             foreach (AlfaWorkSpaceDef ws in list)
             {
-                if (ws.Entries.Contains(AlfaViewEntry.Types.View, viewDef.Name))
+                if (ws.Entries.Contains(AlfaViewEntry.Types.GraphicView, viewDef.Name))
                 {
                     return ws;
                 }

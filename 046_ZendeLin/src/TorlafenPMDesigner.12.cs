@@ -39,7 +39,7 @@ namespace ZendeLin
             AlfaViewEntry viewEntry = (AlfaViewEntry) tag;
             switch (viewEntry.Type)
             {
-              case AlfaViewEntry.Types.View:
+              case AlfaViewEntry.Types.GraphicView:
                 tag = (object) viewManager.GetGraphicViewDef(viewEntry.Name);
                 break;
               case AlfaViewEntry.Types.Workspace:
@@ -302,7 +302,7 @@ namespace ZendeLin
 
               switch (entry.Type)
               {
-                case AlfaViewEntry.Types.View:
+                case AlfaViewEntry.Types.GraphicView:
                   // tag is reused only as a scratch variable here, because the branch has already
                   // been chosen.
                   tag = (object) viewManager.GetGraphicViewDef(entry.Name);
@@ -356,7 +356,7 @@ namespace ZendeLin
 
              // Unlike object views, cockpits export only their direct view entries. Workspace
              // entries are ignored.
-             if (entry.Type == AlfaViewEntry.Types.View)
+             if (entry.Type == AlfaViewEntry.Types.GraphicView)
              {
                tag = (object) viewManager.GetGraphicViewDef(entry.Name);
                if (tag != null)

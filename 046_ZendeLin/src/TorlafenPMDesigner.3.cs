@@ -217,7 +217,7 @@ namespace ZendeLin
                     // TorlafenWorkSpaceDef.
                     explNode.Tag = aViewEntry;
                     break;
-                case AlfaViewEntry.Types.View:
+                case AlfaViewEntry.Types.GraphicView:
                     AlfaViewDef viewDef = vm.GetGraphicViewDef(aViewEntry.Name);
                     if (viewDef != null)
                         explNode = CreateGraphicViewNode(aParentNode, viewDef, aViewEntry, aSelObj);

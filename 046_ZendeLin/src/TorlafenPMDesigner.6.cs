@@ -724,7 +724,7 @@ public partial class AlfaPMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
                             new AlfaWorkSpaceDescriptor(grid, wsDef, IsDesignLightMode);
                     }
                     break;
-                case AlfaViewEntry.Types.View:
+                case AlfaViewEntry.Types.GraphicView:
                     AlfaViewDef viewDef = ms.ViewManager.GetGraphicViewDef(entry.Name);
                     if (viewDef != null)
                     {

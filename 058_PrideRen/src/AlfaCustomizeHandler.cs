@@ -745,7 +745,7 @@ namespace PrideRen
             CreateProfileRow(entry.Profile, entry, entryCstm, ds, info);
             }
           break;
-        case AlfaViewEntry.Types.View:
+        case AlfaViewEntry.Types.GraphicView:
           AlfaViewDef viewDef = ms.ViewManager.GetGraphicViewDef(entry.Name);
           if (viewDef != null)
             {

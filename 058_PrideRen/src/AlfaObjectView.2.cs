@@ -548,7 +548,7 @@ namespace PrideRen
                 opts.ViewEntry?.Type == QuanoLix.AlfaViewEntry.Types.Widget)
                 return AlfaView.HostingContentAreaItemTypes.Widget;
 
-            if (opts.ViewEntry?.Type == QuanoLix.AlfaViewEntry.Types.CategorizedVisualization)
+            if (opts.ViewEntry?.Type == QuanoLix.AlfaViewEntry.Types.CategorizedVisualItem)
                 return AlfaView.HostingContentAreaItemTypes.CategorizedVisualItem;
 
             switch (opts.ViewDef.Name)

@@ -335,7 +335,7 @@ namespace PrideRen {
                         // "DataWorkbench_i_" prefix have their usage deleted; other sub-entries
                         // keep theirs.
                         if(ve.ConfigName.StartsWith("DataWorkbench_i_") &&
-                            ve.Type == AlfaViewEntry.Types.DataWorkbenchView) {
+                            ve.Type == AlfaViewEntry.Types.DataWorkbench) {
                             dwbConfigNames.Add(ve.ConfigName);
                         }
                     }
@@ -385,7 +385,7 @@ namespace PrideRen {
                     // Data workbench entries are removed from the first view-entry page found,
                     // without checking that page's SubEntries. That is why the hierarchy note
                     // below matters.
-                    if(entry != null && entry.Type == AlfaViewEntry.Types.DataWorkbenchView) {
+                    if(entry != null && entry.Type == AlfaViewEntry.Types.DataWorkbench) {
                         if(entry.ConfigName.StartsWith("DataWorkbench_i_")) {
                             toDelete.Add(entry.ConfigName);
                             ContentAreaRepository.CA_ExpandCustomizationManager.AddUserHiddenEntry(ms, objViewDef, layEntriesBtn, entry);

@@ -536,7 +536,7 @@ namespace PrideRen
                 if (!viewEntry.IsReport && !viewEntry.IsGraphicView)
                     continue;
 
-                if (viewEntry.Type == AlfaViewEntry.Types.View &&
+                if (viewEntry.Type == AlfaViewEntry.Types.GraphicView &&
                     ((LocalViewScheme != null && LocalViewScheme.IsViewExcluded(objViewDef.Entries[i].Name)) ||
                      ms.Solution.IsViewExcluded(objViewDef.Entries[i].Name)))
                 {

@@ -298,7 +298,7 @@ namespace PrideRen
                 AlfaViewEntry subEntry = entries[ii];
                 // Only View entries are checked against the local view scheme and the solution
                 // exclusions. Other entry types skip this check.
-                var viewExcluded = subEntry.Type == AlfaViewEntry.Types.View &&
+                var viewExcluded = subEntry.Type == AlfaViewEntry.Types.GraphicView &&
                                    (LocalViewScheme?.IsViewExcluded(subEntry.Name) == true || ms.Solution.IsViewExcluded(subEntry.Name));
                 if (!viewExcluded)
                 {

@@ -101,7 +101,7 @@ namespace AlfaCore
 		{
 			switch (anEntry.Type)
 			{
-			case QuanoLix.AlfaViewEntry.Types.View:
+			case QuanoLix.AlfaViewEntry.Types.GraphicView:
 				return this.GetGraphicViewDef(anEntry.Name);
 			case QuanoLix.AlfaViewEntry.Types.Report:
 				AlfaReport r = this.ms.ReportManager.GetReport(anEntry.Name);
@@ -977,9 +977,9 @@ namespace AlfaCore
 		{
 			switch (anEntry.Type)
 			{
-			case QuanoLix.AlfaViewEntry.Types.View:
+			case QuanoLix.AlfaViewEntry.Types.GraphicView:
 				return this.GetGraphicViewDef(anEntry.Name);
-			case QuanoLix.AlfaViewEntry.Types.Pivot:
+			case QuanoLix.AlfaViewEntry.Types.DataWorkbench:
 				return this.ms.DataWorkbenchManager.GetDataWorkbench(anEntry.Name);
 			case QuanoLix.AlfaViewEntry.Types.PropertyGroup:
 				return this.ms.ClassModelManager.PropertyGroups.Find(delegate(AlfaPropertyGroup pg) { return pg.Name == anEntry.Name; });

@@ -414,7 +414,7 @@ namespace AlfaCore
                 return;
             }
 
-            if (anEntry.Type == AlfaViewEntry.Types.EvaluationType)
+            if (anEntry.Type == AlfaViewEntry.Types.Evaluation)
             {
                 var evalData = GetEvaluationTypeViewEntryData(anEntry, baseRef);
                 if (!evalData.success)
@@ -566,7 +566,7 @@ namespace AlfaCore
                 return (indTypeRefs, baseRef);
             }
 
-            if (anEntry.Type == AlfaViewEntry.Types.EvaluationType)
+            if (anEntry.Type == AlfaViewEntry.Types.Evaluation)
             {
                 var evalData = GetEvaluationTypeViewEntryData(anEntry, baseRef);
                 baseRef = evalData.baseRef;
@@ -641,7 +641,7 @@ namespace AlfaCore
                 return (true, className, info);
                 #endregion
             }
-            else if (anEntry.Type == AlfaViewEntry.Types.EvaluationType)
+            else if (anEntry.Type == AlfaViewEntry.Types.Evaluation)
             {
                 #region evaluation type
                 string info = "";

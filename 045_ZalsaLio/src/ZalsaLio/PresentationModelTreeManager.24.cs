@@ -202,7 +202,7 @@ namespace AlfaDesign
         if(wspDef != null && viewDef != null) {
           if(e.Effect == DragDropEffects.Move) {
             // Move view from workspace to other
-            wspDef.Entries.Adjoin(AlfaViewEntry.Types.View, viewDef.Name);
+            wspDef.Entries.Adjoin(AlfaViewEntry.Types.GraphicView, viewDef.Name);
             // Remove old entry
             AlfaWorkSpaceDef oldWsp = (AlfaWorkSpaceDef)sourceNode.Parent.Tag;
             oldWsp.Entries.Remove(viewDef.Name);
@@ -211,14 +211,14 @@ namespace AlfaDesign
           if(e.Effect == DragDropEffects.Copy) {
             // Add new entry and copy view
             AlfaViewDef copyView = vm.CopyView(viewDef);
-            wspDef.Entries.Adjoin(AlfaViewEntry.Types.View, copyView.Name);
+            wspDef.Entries.Adjoin(AlfaViewEntry.Types.GraphicView, copyView.Name);
             // viewDef now points at the copy, so the selection below lands on the new view rather
             // than the original.
             viewDef = copyView;
           }
           if(e.Effect == DragDropEffects.Link) {
             // Add entry referent to the view
-            wspDef.Entries.Adjoin(AlfaViewEntry.Types.View, viewDef.Name);
+            wspDef.Entries.Adjoin(AlfaViewEntry.Types.GraphicView, viewDef.Name);
           }
           BeginUpdate();
           // All workspaces are rescanned from the root node, because the source and destination
@@ -341,11 +341,11 @@ namespace AlfaDesign
           viewDef = this.GetGraphicView(sourceNode);
           if(viewDef != null) {
             if(e.Effect == DragDropEffects.Move) {
-              destViewDef.Entries.Adjoin(AlfaViewEntry.Types.View, viewDef.Name);
+              destViewDef.Entries.Adjoin(AlfaViewEntry.Types.GraphicView, viewDef.Name);
               SetChanges(destViewDef);
               if(sourceNode.Parent.Tag is AlfaObjectViewDef) {
                 AlfaObjectViewDef part = (AlfaObjectViewDef)sourceNode.Parent.Tag;
-                part.Entries.Remove(AlfaViewEntry.Types.View, viewDef.Name);
+                part.Entries.Remove(AlfaViewEntry.Types.GraphicView, viewDef.Name);
                 SetChanges(part);
                 RescanContentAreaNode(sourceNode.Parent, null);
               }
@@ -353,13 +353,13 @@ namespace AlfaDesign
             }
             if(e.Effect == DragDropEffects.Copy) {
               AlfaViewDef view = vm.CopyView(viewDef);
-              destViewDef.Entries.Adjoin(AlfaViewEntry.Types.View, view.Name);
+              destViewDef.Entries.Adjoin(AlfaViewEntry.Types.GraphicView, view.Name);
               SetChanges(destViewDef);
               SetChanges(view);
               RescanContentAreaNode(destNode, destViewDef);
             }
             if(e.Effect == DragDropEffects.Link) {
-              destViewDef.Entries.Adjoin(AlfaViewEntry.Types.View, viewDef.Name);
+              destViewDef.Entries.Adjoin(AlfaViewEntry.Types.GraphicView, viewDef.Name);
               SetChanges(destViewDef);
               RescanContentAreaNode(destNode, destViewDef);
             }

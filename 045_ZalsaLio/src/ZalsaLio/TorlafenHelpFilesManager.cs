@@ -110,7 +110,7 @@ namespace AlfaDesign
 				{
 					switch (entry.Type)
 					{
-						case AlfaViewEntry.Types.View:
+						case AlfaViewEntry.Types.GraphicView:
 							// Entries naming views that no longer exist are silently skipped here,
 							// unlike business function items, which are logged as errors.
 							AlfaViewDef view = (AlfaViewDef)(am.Views.FindByName(entry.Name));

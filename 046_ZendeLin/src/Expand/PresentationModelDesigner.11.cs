@@ -37,7 +37,7 @@ namespace ZendeLin.Expand
             AlfaViewEntry entry = (AlfaViewEntry)nodeObj;
             switch (entry.Type)
             {
-              case AlfaViewEntry.Types.View: nodeObj = viewMgr.GetGraphicViewDef(entry.Name); break;
+              case AlfaViewEntry.Types.GraphicView: nodeObj = viewMgr.GetGraphicViewDef(entry.Name); break;
               case AlfaViewEntry.Types.Workspace: nodeObj = viewMgr.GetWorkSpaceDef(entry.Name); break;
             }
           }
@@ -315,7 +315,7 @@ namespace ZendeLin.Expand
               AlfaViewEntry entry = aView.Entries[i];
               switch (entry.Type)
               {
-                case AlfaViewEntry.Types.View:
+                case AlfaViewEntry.Types.GraphicView:
                   {
                     AlfaViewDef view = viewMgr.GetGraphicViewDef(entry.Name);
                     if (view != null)
@@ -371,7 +371,7 @@ namespace ZendeLin.Expand
               AlfaViewEntry entry = aView.Entries[i];
               // Only View entries of the cockpit pull in their graphic view definitions. Other
               // entry types are written only as part of the cockpit itself.
-              if(entry.Type == AlfaViewEntry.Types.View)
+              if(entry.Type == AlfaViewEntry.Types.GraphicView)
               {
                 AlfaViewDef view = viewMgr.GetGraphicViewDef(entry.Name);
                 if (view != null)

@@ -248,7 +248,7 @@ namespace PrideRen.ObjectPublication
             if (aTag is QuanoLix.AlfaViewDef viewDef)
                 return thisDocReport.Find(viewDef.Name, AlfaViewEntry.Types.Diagram);
             if (aTag is AlfaCore.AlfaReport report)
-                return thisDocReport.Find(report.Name, AlfaViewEntry.Types.AlfaReport);
+                return thisDocReport.Find(report.Name, AlfaViewEntry.Types.Report);
 
             return null;
         }
@@ -383,7 +383,7 @@ namespace PrideRen.ObjectPublication
                         docEntryCstm = docInfo.DocCstm.Entries.Find(((QuanoLix.AlfaViewDef)wsBtn.Tag).Name, AlfaViewEntry.Types.Diagram);
                     else
                         if (wsBtn.Tag is AlfaReport)
-                        docEntryCstm = docInfo.DocCstm.Entries.Find(((AlfaReport)wsBtn.Tag).Name, AlfaViewEntry.Types.AlfaReport);
+                        docEntryCstm = docInfo.DocCstm.Entries.Find(((AlfaReport)wsBtn.Tag).Name, AlfaViewEntry.Types.Report);
 
                     if (docEntryCstm != null)
                     {
@@ -421,7 +421,7 @@ namespace PrideRen.ObjectPublication
                     generalViewDef = cntx.ModelSource.ViewManager.GetGraphicViewDef(entry.Name);
                     break;
 
-                case QuanoLix.AlfaViewEntry.Types.AlfaReport:
+                case QuanoLix.AlfaViewEntry.Types.Report:
                     AlfaReport aReport = cntx.ModelSource.ReportManager.GetReport(entry.Name);
 
                     if (aReport == null)
@@ -817,7 +817,7 @@ namespace PrideRen.ObjectPublication
                 docEntryCstm = docInfo.DocCstm.Entries.Find(((QuanoLix.AlfaViewDef)wsBtn.Tag).Name, AlfaViewEntry.Types.Diagram);
             else
                 if (wsBtn.Tag is AlfaReport)
-                docEntryCstm = docInfo.DocCstm.Entries.Find(((AlfaReport)wsBtn.Tag).Name, AlfaViewEntry.Types.AlfaReport);
+                docEntryCstm = docInfo.DocCstm.Entries.Find(((AlfaReport)wsBtn.Tag).Name, AlfaViewEntry.Types.Report);
 
             return docEntryCstm;
         }

@@ -117,7 +117,7 @@ namespace PrideRen.ObjectPublication
 
                     // A workspace entry is visited both as itself and through its child entries,
                     // the same way the publish path does it.
-                    if (entry.EntryType == AlfaViewEntry.Types.AlfaWorkSpaceC)
+                    if (entry.EntryType == AlfaViewEntry.Types.Workspace)
                     {
                         foreach (var view in entry.Entries.Cast<AlfaViewEntryCstm>().Select(CreateViewForEntry).Where(v => v != null))
                             InitViewWithoutGetData(view);
@@ -248,7 +248,7 @@ namespace PrideRen.ObjectPublication
                     {
                         PublishEntry(executor.anExp, entry, wsBtn, true);
 
-                        if (entry.EntryType == AlfaViewEntry.Types.AlfaWorkSpaceC)
+                        if (entry.EntryType == AlfaViewEntry.Types.Workspace)
                         {
                             foreach (AlfaViewEntryCstm ent in entry.Entries)
                                 PublishEntry(executor.anExp, ent, wsBtn, false);
@@ -279,7 +279,7 @@ namespace PrideRen.ObjectPublication
                     {
                         await PublishEntryAsync(executor.anExp, docEntryCstm, wsBtn, true);
 
-                        if (docEntryCstm.EntryType == AlfaViewEntry.Types.AlfaWorkSpaceC)
+                        if (docEntryCstm.EntryType == AlfaViewEntry.Types.Workspace)
                         {
                             foreach (AlfaViewEntryCstm ent in docEntryCstm.Entries)
                                 await PublishEntryAsync(executor.anExp, ent, wsBtn, false);
@@ -382,7 +382,7 @@ namespace PrideRen.ObjectPublication
                 case AlfaViewEntry.Types.AlfaDiagramC:
                     viewDef = cntx.ModelSource.ViewManager.GetGraphicViewDef(entry.Name);
                     break;
-                case AlfaViewEntry.Types.AlfaReportC:
+                case AlfaViewEntry.Types.Report:
                     AlfaReport report = cntx.ModelSource.ReportManager.GetReport(entry.Name);
                     if (report == null)
                         return null;
@@ -713,11 +713,11 @@ namespace PrideRen.ObjectPublication
         {
             AlfaViewEntryCstm entry = null;
             if (wsBtn.Tag is AlfaWorkSpaceDef)
-                entry = docInfo.DocCstm.Entries.Find(((AlfaWorkSpaceDef)wsBtn.Tag).Name, AlfaViewEntry.Types.AlfaWorkSpaceC);
+                entry = docInfo.DocCstm.Entries.Find(((AlfaWorkSpaceDef)wsBtn.Tag).Name, AlfaViewEntry.Types.Workspace);
             else if (wsBtn.Tag is AlfaViewDef)
                 entry = docInfo.DocCstm.Entries.Find(((AlfaViewDef)wsBtn.Tag).Name, AlfaViewEntry.Types.AlfaDiagramC);
             else if (wsBtn.Tag is AlfaReport)
-                entry = docInfo.DocCstm.Entries.Find(((AlfaReport)wsBtn.Tag).Name, AlfaViewEntry.Types.AlfaReportC);
+                entry = docInfo.DocCstm.Entries.Find(((AlfaReport)wsBtn.Tag).Name, AlfaViewEntry.Types.Report);
             return entry;
         }
 

@@ -1813,7 +1813,7 @@ namespace AlfaCore.ContentAreaRepository
 			{ EntryType.View, AlfaViewEntry.Types.View },
 			{ EntryType.Report, AlfaViewEntry.Types.Report },
 			{ EntryType.DataWorkbench, AlfaViewEntry.Types.DataWorkbench },
-			{ EntryType.CAPage, AlfaViewEntry.Types.ContentAreaPage },
+			{ EntryType.CAPage, AlfaViewEntry.Types.Page },
 		};
 
 		/// <summary>
@@ -1824,7 +1824,7 @@ namespace AlfaCore.ContentAreaRepository
 			{ AlfaViewEntry.Types.View, EntryType.View },
 			{ AlfaViewEntry.Types.Report, EntryType.Report },
 			{ AlfaViewEntry.Types.DataWorkbench, EntryType.DataWorkbench },
-			{ AlfaViewEntry.Types.ContentAreaPage, EntryType.CAPage },
+			{ AlfaViewEntry.Types.Page, EntryType.CAPage },
 			{ AlfaViewEntry.Types.CategorizedVisualItem, EntryType.CategorizedVisualItem },
 		};
 

@@ -627,7 +627,7 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
                 cboDs.PutValue(cboDs.Count - 1, "Name", new AlfaCore.AlfaStrValue(AlfaViewEntry.Types.Report.ToString(),
                     Tr.Translate(AlfaUIControlTexts.ReportsSection.GetDescription())));
                 cboDs.AddEmptyRow();
-                cboDs.PutValue(cboDs.Count - 1, "Name", new AlfaCore.AlfaStrValue(AlfaViewEntry.Types.PropGroup.ToString(),
+                cboDs.PutValue(cboDs.Count - 1, "Name", new AlfaCore.AlfaStrValue(AlfaViewEntry.Types.PropertyGroup.ToString(),
                     Tr.Translate(AlfaUIControlTexts.PropGroupSection.GetDescription())));
                 cboDs.AddEmptyRow();
                 cboDs.PutValue(cboDs.Count - 1, "Name", new AlfaCore.AlfaStrValue(AlfaViewEntry.Types.View.ToString(),
@@ -1231,7 +1231,7 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
                             return false;
                         }
                         break;
-                    case AlfaViewEntry.Types.PropGroup:
+                    case AlfaViewEntry.Types.PropertyGroup:
                         {
                             AlfaPropertyGroup propGroup = Cntx.ModelSource.ClassModelManager.PropertyGroups.Find(p => p.Name == subEntry.Name);
 
@@ -1379,9 +1379,9 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
                         typesToAdd.Add(AlfaViewEntry.Types.Report);
                         typesToAdd.Add(AlfaViewEntry.Types.GraphicView);
                     }
-                    else if (selCategory.Datum == AlfaViewEntry.Types.PropGroup.ToString())
+                    else if (selCategory.Datum == AlfaViewEntry.Types.PropertyGroup.ToString())
                     {
-                        typesToAdd.Add(AlfaViewEntry.Types.PropGroup);
+                        typesToAdd.Add(AlfaViewEntry.Types.PropertyGroup);
                     }
                     else if (selCategory.Datum == AlfaViewEntry.Types.View.ToString())
                     {
@@ -1411,7 +1411,7 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
                 typesToAdd.Add(AlfaViewEntry.Types.Indicator);
                 typesToAdd.Add(AlfaViewEntry.Types.Evaluation);
                 typesToAdd.Add(AlfaViewEntry.Types.GraphicView);
-                typesToAdd.Add(AlfaViewEntry.Types.PropGroup);
+                typesToAdd.Add(AlfaViewEntry.Types.PropertyGroup);
                 typesToAdd.Add(AlfaViewEntry.Types.View);
                 typesToAdd.Add(AlfaViewEntry.Types.BusinessFunction);
                 typesToAdd.Add(AlfaViewEntry.Types.CategorizedVisualItem);
@@ -2250,7 +2250,7 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
 
                 if (typesToAdd.Contains(AlfaViewEntry.Types.BusinessFunction) ||
                     typesToAdd.Contains(AlfaViewEntry.Types.View) ||
-                    typesToAdd.Contains(AlfaViewEntry.Types.PropGroup) ||
+                    typesToAdd.Contains(AlfaViewEntry.Types.PropertyGroup) ||
                     typesToAdd.Contains(AlfaViewEntry.Types.DataWorkbench) ||
                     typesToAdd.Contains(AlfaViewEntry.Types.Evaluation) ||
                     typesToAdd.Contains(AlfaViewEntry.Types.Report) ||
@@ -2776,7 +2776,7 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
                 // form used for indicator list names.
                 return subEntry.Parameter + "/" + subEntry.Name;
             }
-            else if (subEntry.Type == AlfaViewEntry.Types.PropGroup)
+            else if (subEntry.Type == AlfaViewEntry.Types.PropertyGroup)
             {
                 AlfaCore.AlfaPropertyGroup propGr = ms.ClassModelManager.PropertyGroups.Find(p => p.Name == subEntry.Name);
 
