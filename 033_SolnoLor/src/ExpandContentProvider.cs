@@ -994,9 +994,9 @@ namespace SolnoLor
 				}
 				else
 				{
-					if (lView.Type == AlfaViewDef.Types.Editor)
+					if (lView.Type == AlfaViewDef.Types.InstanceEditor)
 						lViewExp = "Editor:" + lView.Name;
-					else if (lView.Type == AlfaViewDef.Types.Graphic)
+					else if (lView.Type == AlfaViewDef.Types.GraphicView)
 						lViewExp = "GraphicView:" + lView.Name;
 					else if (lView.Type == AlfaViewDef.Types.CustomEditor)
 						lViewExp = "Editor:CustomEditor:" + lView.Name;

@@ -80,8 +80,8 @@ namespace ZendeLin
                         // replacement goes into the list that holds the old one.
                         switch (newViewDef.Type)
                         {
-                            case AlfaViewDef.Types.EditView:
-                                if (viewDef.Type != AlfaViewDef.Types.EditView)
+                            case AlfaViewDef.Types.InstanceEditor:
+                                if (viewDef.Type != AlfaViewDef.Types.InstanceEditor)
                                     throw new AlfaSolutionException("Cannot paste into instance editor".Translate());
 
                                 // Removing and inserting at the same index keeps the list order.

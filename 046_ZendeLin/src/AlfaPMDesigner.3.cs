@@ -139,7 +139,7 @@ namespace ZendeLin
             // selection generates them for custom editors.
             if (this.SelectedNode == this.editViewRoot)
             {
-                createCount = editorManager.GenerateHTFEditors(AlfaViewDef.Types.EditView, null, this.IsDesignLightMode);
+                createCount = editorManager.GenerateHTFEditors(AlfaViewDef.Types.InstanceEditor, null, this.IsDesignLightMode);
 
                 if (createCount > 0)
                 {

@@ -650,7 +650,7 @@ namespace ZendeLin
 		{
 			AlfaViewManager viewManager = base.ModelSource.ViewManager;
 			AlfaViewDef view = new AlfaViewDef();
-			view.Type = AlfaViewDef.Types.EditView;
+			view.Type = AlfaViewDef.Types.InstanceEditor;
 			view.ClassName = aClassName;
 			view.Name = viewManager.GetEditViewUniqueName(aClassName + "Dialog");
 			view.Guid = AlfaGuid.New();

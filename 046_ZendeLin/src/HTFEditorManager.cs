@@ -53,13 +53,13 @@ namespace ZendeLin
         {
             // Only edit views and custom editors can be copies; the original is looked up in the
             // same kind of list.
-            if (aViewDef.Type != AlfaViewDef.Types.EditView && aViewDef.Type != AlfaViewDef.Types.CustomEditor)
+            if (aViewDef.Type != AlfaViewDef.Types.InstanceEditor && aViewDef.Type != AlfaViewDef.Types.CustomEditor)
                 return null;
             if (!aViewDef.Name.EndsWith(HTFSuffix))
                 return null;
             string sOrgName = aViewDef.Name.Substring(0, aViewDef.Name.Length - HTFSuffix.Length);
             AlfaViewDef result = null;
-            if (aViewDef.Type == AlfaViewDef.Types.EditView)
+            if (aViewDef.Type == AlfaViewDef.Types.InstanceEditor)
                 result = ms.ViewManager.GetEditViewDef(sOrgName);
             else
                 result = ms.ViewManager.GetCustomEditorDef(sOrgName);
@@ -121,7 +121,7 @@ namespace ZendeLin
                 bool bSetPublic = false)
         {
             int nCount = 0;
-            AlfaViewDefArray createdEditors = GenerateHTFEditorsInternal(AlfaViewDef.Types.EditView, aSourceClass, bPublicOnly);
+            AlfaViewDefArray createdEditors = GenerateHTFEditorsInternal(AlfaViewDef.Types.InstanceEditor, aSourceClass, bPublicOnly);
             // Access and visibility are set after creation, so bPublicOnly only filters sources
             // and does not affect this.
             if(bSetPublic)
@@ -646,7 +646,7 @@ namespace ZendeLin
                 bool bObjectChanged = false;
                 switch (aType)
                 {
-                    case AlfaViewDef.Types.EditView:
+                    case AlfaViewDef.Types.InstanceEditor:
                         if (clsSettings.EditView == anOrgName)
                         {
                             clsSettings.EditView = aNewName;
@@ -668,7 +668,7 @@ namespace ZendeLin
                 }
             }
 
-            if (aType == AlfaViewDef.Types.EditView)
+            if (aType == AlfaViewDef.Types.InstanceEditor)
             {
                 foreach (AlfaObjectViewDef objView in vm.ObjectViews)
                 {
@@ -722,7 +722,7 @@ namespace ZendeLin
                     {
                         switch (aType)
                         {
-                            case AlfaViewDef.Types.EditView:
+                            case AlfaViewDef.Types.InstanceEditor:
                                 if (wizStep.View == anOrgName)
                                 {
                                     wizStep.View = aNewName;
@@ -757,7 +757,7 @@ namespace ZendeLin
                     {
                         switch (aType)
                         {
-                            case AlfaViewDef.Types.EditView:
+                            case AlfaViewDef.Types.InstanceEditor:
                                 if (stepTemplate.View == anOrgName)
                                 {
                                     stepTemplate.View = aNewName;

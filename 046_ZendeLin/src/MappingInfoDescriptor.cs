@@ -521,7 +521,7 @@ namespace ZendeLin
 					{
 						AlfaViewDef view = ms.ViewManager.Views[i];
 
-						if (view.Type == AlfaViewDef.Types.View)
+						if (view.Type == AlfaViewDef.Types.GraphicView)
 							collection.Add(view.Name);
 					}
 				}

@@ -60,7 +60,7 @@ namespace ZendeLin
           if (tag is AlfaWorkSpaceDef) { str = "_WorkSpace"; }
           if (tag is AlfaXmlObject) { str = "_XmlObject"; }
           if (tag is AlfaGuiScheme) { str = "_GuiScheme"; }
-          if (tag is AlfaViewDef && ((AlfaViewDef) tag).Type == AlfaViewDef.Types.Editor) { str = "_Editor"; }
+          if (tag is AlfaViewDef && ((AlfaViewDef) tag).Type == AlfaViewDef.Types.InstanceEditor) { str = "_Editor"; }
           if (tag is AlfaTextTemplate) { str = "_TextTemplate"; }
           if (tag is AlfaStateMonitorDef) { str = "_MonitorTemplate"; }
           if (tag is AlfaIconGroupDef) { str = "_IconGroupDef"; }

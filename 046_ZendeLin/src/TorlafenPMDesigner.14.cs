@@ -508,7 +508,7 @@ namespace ZendeLin
                     AlfaViewDef newViewDef = new AlfaViewDef();
                     // Type is set before ReadXml and again after it. Whatever the pasted XML
                     // holds, the result is always an edit view.
-                    newViewDef.Type = AlfaViewDef.Types.EditView;
+                    newViewDef.Type = AlfaViewDef.Types.InstanceEditor;
                     newViewDef.ReadXml(xmlReader);
                     // Control names are checked before the view is added, so a failing check
                     // leaves the model unchanged.
@@ -517,7 +517,7 @@ namespace ZendeLin
                     newViewDef.Name = vm.GetEditViewUniqueName(newViewDef.Name);
                     newViewDef.TechInfo.ChangeTechInfoAsCreated();
 
-                    newViewDef.Type = AlfaViewDef.Types.EditView;
+                    newViewDef.Type = AlfaViewDef.Types.InstanceEditor;
                     newViewDef.Guid = AlfaGuid.New();
 
                     vm.EditViews.Add(newViewDef);

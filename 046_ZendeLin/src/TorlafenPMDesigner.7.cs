@@ -181,7 +181,7 @@ namespace ZendeLin
 
 				switch (definition.Type)
 				{
-					case AlfaViewDef.Types.EditView:
+					case AlfaViewDef.Types.InstanceEditor:
 						// When this is not the root manager there are no per-type roots, so the
 						// parent node is marked for redraw instead. This needs state.Node to have
 						// a non-null parent, or the cast throws.

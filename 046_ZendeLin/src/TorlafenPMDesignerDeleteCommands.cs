@@ -91,7 +91,7 @@ public partial class AlfaPMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD  {
         // routine. A view of any other type falls through and only changes the selection.
         switch (av2.Type) {
           case AlfaViewDef.Types.Form:
-          case AlfaViewDef.Types.View:
+          case AlfaViewDef.Types.InstanceEditor:
             CmDeleteEditorView();
             break;
           case AlfaViewDef.Types.Widget:

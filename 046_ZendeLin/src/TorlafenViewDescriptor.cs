@@ -48,7 +48,7 @@ namespace ZendeLin
 			// Editor views are grouped as "EditorHandler" and all other view types as
 			// "ViewHandler". Every member and method gets the same value.
 			string sHandler = "ViewHandler";
-			if(aView.Type == AlfaViewDef.Types.Editor)
+			if(aView.Type == AlfaViewDef.Types.InstanceEditor)
 				sHandler = "EditorHandler";
 			for(int i = 0; i < Members.Count; i++)
 				((AlfaMemberDescriptor)Members[i]).MemberAttribute.CodeClassType = sHandler;
@@ -91,7 +91,7 @@ namespace ZendeLin
 			SetMemberVisible("ViewEntry", aView.ViewEntry != null);
 			// Group is only shown for Editor and CustomEditor views, the two types whose Group
 			// pick-list is filled from existing definitions.
-			SetMemberVisible("Group", aView.Type == AlfaViewDef.Types.Editor || aView.Type == AlfaViewDef.Types.CustomEditor);
+			SetMemberVisible("Group", aView.Type == AlfaViewDef.Types.InstanceEditor || aView.Type == AlfaViewDef.Types.CustomEditor);
 			// KeepTraditionalLayout starts hidden and only the Editor and CustomEditor branches
 			// show it again, so every other type keeps it hidden.
 			SetMemberVisible("KeepTraditionalLayout", false);
@@ -100,7 +100,7 @@ namespace ZendeLin
 				{
 				SetMemberVisible("AutomatedHelpIndex", false);
 				}
-			else if(aView.Type == AlfaViewDef.Types.Editor)
+			else if(aView.Type == AlfaViewDef.Types.InstanceEditor)
 				{
 				SetMemberVisible("HasObjectCaption", false);
 				SetMemberVisible("CanCreateBookmark", false);
@@ -218,7 +218,7 @@ namespace ZendeLin
 			MMDesignUtils.CheckName(aName, false, 128);
 			AlfaViewDef aDef = (AlfaViewDef)((AlfaObjPropDescriptor)md).Owner.BaseObject;
 			AlfaViewDef nDef = null;
-			if(aDef.Type == AlfaViewDef.Types.Editor)
+			if(aDef.Type == AlfaViewDef.Types.InstanceEditor)
 				nDef = grid.ModelSource.ViewManager.EditViews.FindByName(aName);
 			else if(aDef.Type == AlfaViewDef.Types.CustomEditor)
 				nDef = grid.ModelSource.ViewManager.CustomEditors.FindByName(aName);
@@ -361,7 +361,7 @@ namespace ZendeLin
 				{
 				AlfaViewManager vm = grid.ModelSource.ViewManager;
 				AlfaStrArray sa = new AlfaStrArray();
-				if(vDef.Type == AlfaViewDef.Types.Editor)
+				if(vDef.Type == AlfaViewDef.Types.InstanceEditor)
 					{
 					for(int i = 0; i < vm.EditViews.Count; i++)
 						{

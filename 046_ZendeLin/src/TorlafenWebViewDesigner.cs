@@ -269,10 +269,10 @@ namespace ZendeLin
         {
           switch (view.Type)
           {
-            case AlfaViewDef.Types.Graphic:
+            case AlfaViewDef.Types.GraphicView:
               s = Tr.Translate("Graphic View") + ": " + view.Name;
               break;
-            case AlfaViewDef.Types.Editor:
+            case AlfaViewDef.Types.InstanceEditor:
               s = Tr.Translate("Editor") + ": " + view.Name;
               break;
             case AlfaViewDef.Types.CustomEditor:
@@ -653,7 +653,7 @@ namespace ZendeLin
         case "EditSearch": result = true; break;
         case "RoleEditSearch": result =
           (designView.ViewDef.Type == AlfaViewDef.Types.CustomEditor)
-          || (designView.ViewDef.Type == AlfaViewDef.Types.Editor); break;
+          || (designView.ViewDef.Type == AlfaViewDef.Types.InstanceEditor); break;
         case "TimePicker": result = !inCockpitOrGuideView; break;
         case "CharacterControl": result = !inCockpitOrGuideView && isDeveloper; break;
         case "FileSelector": result = !inCockpitOrGuideView && isDeveloper; break;

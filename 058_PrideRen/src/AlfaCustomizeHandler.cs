@@ -1121,7 +1121,7 @@ namespace PrideRen
     /// </summary>
     private AlfaDataSet CreateDataSet(AlfaViewDef aDef, AlfaViewCstm aCstm, CstmItemInfo info)
       {
-      bool gui = (aDef.Type == AlfaViewDef.Types.Editor || aDef.Type == AlfaViewDef.Types.Search);
+      bool gui = (aDef.Type == AlfaViewDef.Types.InstanceEditor || aDef.Type == AlfaViewDef.Types.Search);
       AlfaControlDefArray controlArr = aDef.Controls;
       if (aDef.Controls.Count == 0)
         return (null);
@@ -1327,7 +1327,7 @@ namespace PrideRen
               {
               viewCstm.ExcludedControls.Adjoin(rowName);
               }
-            if (aViewType != AlfaViewDef.Types.Graphic)
+            if (aViewType != AlfaViewDef.Types.GraphicView)
               {
               string cs = childRow.GetString(ds.GetColIndex("CustomSelector"));
               if (cs != "")

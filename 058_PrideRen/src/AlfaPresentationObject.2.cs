@@ -404,7 +404,7 @@ namespace PrideRen
 					string ownerName = View.ObjectView.ObjectViewDef.Name; // viewdef name of ObjectView
 					return (ownerType, ownerName);
 				}
-				else if (view?.ViewDef is not null && view.ViewDef.Type == AlfaViewDef.Types.View && !view.IsReportView)
+				else if (view?.ViewDef is not null && view.ViewDef.Type == AlfaViewDef.Types.GraphicView && !view.IsReportView)
 				{ // View directly
 					string ownerType = "View";
 					string ownerName = view.ViewDef.Name; // viewdef name of View

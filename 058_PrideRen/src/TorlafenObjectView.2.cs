@@ -643,7 +643,7 @@ namespace PrideRen
             AlfaViewDef viewDef = new AlfaViewDef();
             wsBtn.OvRuntimeOptions().PersistentNameForContentArea = OVButtonExtentions.EnsureValidId($"{Name}__{wsEntry.Type}_{wsEntry.Name}");
             viewDef.Name = "workspace_view_def";
-            viewDef.Type = AlfaViewDef.Types.View;
+            viewDef.Type = AlfaViewDef.Types.GraphicView;
 
             var childEntries = GetVisibleWorkspaceChildEntries(wsEntry);
             for (int i = 0; i < childEntries.Count; i++)

@@ -454,7 +454,7 @@ namespace ITPlanSolution
                             {
                                 AlfaViewDef aDef = base.Cntx.ModelSource.ViewManager.Views[ i_55 ];
 
-                                if ( aDef.Type != AlfaViewDef.Types.View )
+                                if ( aDef.Type != AlfaViewDef.Types.GraphicView )
                                     continue;
 
                                 if ( aDef.Name == nome11 )

@@ -86,7 +86,7 @@ namespace ITPlanSolution
         Caption = Tr.TranslateMM(aReport.Caption),
         Width = 800,
         Height = 600,
-        Type = AlfaViewDef.Types.View,
+        Type = AlfaViewDef.Types.GraphicView,
         DesignType = AlfaViewDef.DesignTypes.Presentation,
         Name = "CustomBubbleReport_View",
         ObjectViewMode = ObjectViewMode.Edit,

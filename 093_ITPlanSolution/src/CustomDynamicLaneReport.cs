@@ -141,7 +141,7 @@ namespace ITPlanSolution
             result.Name = "Report_View";
             result.Caption = AlfaCore.Tr.TranslateMM(aReport.Caption);
             result.SaveContext = true;
-            result.Type = AlfaViewDef.Types.Graphic;
+            result.Type = AlfaViewDef.Types.GraphicView;
             result.DesignType = AlfaViewDef.DesignTypes.GraphicView;
             result.Accessibility = AlfaAccessibility.Read;
 

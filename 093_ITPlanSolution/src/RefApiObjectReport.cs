@@ -132,7 +132,7 @@ namespace ITPlanSolution
             vdef.Name = "Report_View";
             vdef.Caption = AlfaCore.Tr.TranslateMM(aReport.Caption);
             vdef.SaveContext = true;
-            vdef.Type = QuanoLix.AlfaViewDef.Types.View;
+            vdef.Type = QuanoLix.AlfaViewDef.Types.GraphicView;
             vdef.DesignType = QuanoLix.AlfaViewDef.DesignTypes.Undefined; 
             vdef.Accessibility =  QuanoLix.AlfaAccessibility.Public;
             vdef.AssemblyName  = "ITPlan";

@@ -139,7 +139,7 @@ namespace ITPlanSolution
 				Name = "Report_View",
 				Caption = Tr.TranslateMM(aReport.Caption),
 				SaveContext = true,
-				Type = AlfaViewDef.Types.View,
+				Type = AlfaViewDef.Types.GraphicView,
 				DesignType = AlfaViewDef.DesignTypes.ReportView,
 				Accessibility = AlfaAccessibility.Private,
 				ObjectViewMode = ObjectViewMode.Edit,

@@ -182,7 +182,7 @@ namespace ITPlanSolution
                                     AlfaViewDef viewDef = Cntx.ModelSource.ViewManager.Views[j];
                                     // Only graphic views count; other view types with a class name
                                     // are ignored.
-                                    if (viewDef.Type == AlfaViewDef.Types.Graphic)
+                                    if (viewDef.Type == AlfaViewDef.Types.GraphicView)
                                     {
                                         if (!string.IsNullOrEmpty(viewDef.ClassName))
                                         {

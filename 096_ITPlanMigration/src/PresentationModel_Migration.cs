@@ -942,7 +942,7 @@ namespace ITPlanMigration
 			for (int i = 0; i < manager.Views.Count; i++)
 			{
 				AlfaViewDef viewDef = manager.Views[i];
-				if ((viewDef.Type == AlfaViewDef.Types.Graphic))
+				if ((viewDef.Type == AlfaViewDef.Types.GraphicView))
 				{
 					// Graphic views that allow bookmarks become protected. The others lose
 					// express-view creation. Every graphic view is marked changed.

@@ -475,7 +475,7 @@ namespace ITPlanMigration
                                 oRep.ViewDef = newView;
                                 newView.OwnerTag = oRep;
                                 newView.CanCreateBookmark = true;
-                                newView.Type = AlfaViewDef.Types.View;
+                                newView.Type = AlfaViewDef.Types.GraphicView;
                                 oRep.SetSubmitButtonAsDefault(newView);
                                 oRep.Changed = true;
                             }

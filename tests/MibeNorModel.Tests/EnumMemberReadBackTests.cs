@@ -33,4 +33,19 @@ public class EnumMemberReadBackTests
         Assert.Equal(changed, ((AlfaDateTimeValue)ds.Rows[0].Values[0]).Datum);
         Assert.Equal("Main", ds.Rows[0].Values[1].ToString());
     }
+
+    /// <summary>
+    /// A view definition is a graphic view (the type a new one has) and the designers list it in
+    /// a workspace under a graphic-view entry; the view manager filed only views typed View and
+    /// resolved only entries typed View, so such a view was stored nowhere and never listed.
+    /// </summary>
+    [Fact]
+    public void ViewManagerListsAGraphicViewUnderItsGraphicViewEntry()
+    {
+        AlfaViewManager vm = new AlfaViewManager();
+        AlfaViewDef view = new AlfaViewDef() { Name = "Portfolio" };
+        vm.AddDynamicObject(view);
+
+        Assert.Same(view, vm.GetObjectViewEntryView(new AlfaViewEntry("Portfolio", AlfaViewEntry.Types.GraphicView)));
+    }
 }

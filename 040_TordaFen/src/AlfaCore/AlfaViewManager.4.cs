@@ -602,7 +602,7 @@ namespace AlfaCore
 		public QuanoLix.AlfaViewDef GenerateEditor(AlfaClass aClass, AlfaPropertyArray props)
 		{
 			QuanoLix.AlfaViewDef viewDef = new QuanoLix.AlfaViewDef();
-			viewDef.Type = QuanoLix.AlfaViewDef.Types.Editor;
+			viewDef.Type = QuanoLix.AlfaViewDef.Types.InstanceEditor;
 			viewDef.ClassName = aClass.Name;
 			viewDef.Name = this.GetEditViewUniqueName(aClass.Name + "Dialog");
 			viewDef.Guid = QuanoLix.AlfaGuid.New();

@@ -520,7 +520,7 @@ public partial class AlfaViewManager : AlfaViewManagerDefs, AlfaCore.ModelSource
             AlfaClassSettings aDef1 = classSetArray[n];
             // Only edit views and custom editors are referenced from class settings. Other view
             // types leave the settings untouched.
-            if(aDef.Type == AlfaViewDef.Types.EditView && aDef1.EditView == anOldName) {
+            if(aDef.Type == AlfaViewDef.Types.InstanceEditor && aDef1.EditView == anOldName) {
                 aDef1.EditView = aNewName;
                 ChangeObject(aDef1);
             } else if(aDef.Type == AlfaViewDef.Types.CustomEditor && aDef1.CustomEditor == anOldName) {

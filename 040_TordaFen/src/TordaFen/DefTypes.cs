@@ -260,9 +260,9 @@ public class DefTypes
         if (obj is AlfaViewDef)
             switch (((AlfaViewDef)obj).Type)
             {
-                case AlfaViewDef.Types.View:
+                case AlfaViewDef.Types.GraphicView:
                     return View;
-                case AlfaViewDef.Types.Editor:
+                case AlfaViewDef.Types.InstanceEditor:
                     return EditView;
                 case AlfaViewDef.Types.CustomEditor:
                     return CustomEditor;
@@ -356,12 +356,12 @@ public class DefTypes
 
     public static bool IsGraphicView(object obj)
     {
-        return obj is AlfaViewDef && ((AlfaViewDef)obj).Type == AlfaViewDef.Types.View;
+        return obj is AlfaViewDef && ((AlfaViewDef)obj).Type == AlfaViewDef.Types.GraphicView;
     }
 
     public static bool IsEditor(object obj)
     {
-        return obj is AlfaViewDef && ((AlfaViewDef)obj).Type == AlfaViewDef.Types.Editor;
+        return obj is AlfaViewDef && ((AlfaViewDef)obj).Type == AlfaViewDef.Types.InstanceEditor;
     }
 
     public static bool IsCustomEditor(object obj)

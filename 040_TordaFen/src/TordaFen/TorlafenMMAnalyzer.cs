@@ -2207,7 +2207,7 @@ namespace AlfaCore
 						AlfaViewCstm cstm = (AlfaViewCstm)itm;
 						if (cstm.Type == AlfaViewDef.Types.Generic)
 							CheckObjectUsage(DefTypeString.View, itmArr[0], itm, cPath, "Name", vs);
-						else if (cstm.Type == AlfaViewDef.Types.Editor)
+						else if (cstm.Type == AlfaViewDef.Types.InstanceEditor)
 							CheckObjectUsage(DefTypeString.InstanceEditor, itmArr[0].Replace("_" + AlfaDocumentType.Customized.ToString(), ""), itm, cPath, "Name", vs);
 						else if (cstm.Type == AlfaViewDef.Types.CustomEditor)
 							CheckObjectUsage(DefTypeString.InstanceEditor, itmArr[0].Replace("_" + AlfaDocumentType.Customized.ToString(), ""), itm, cPath, "Name", vs);

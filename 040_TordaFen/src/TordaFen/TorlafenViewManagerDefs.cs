@@ -139,10 +139,10 @@ namespace AlfaCore
                 // method still returns true.
                 switch (view.Type)
                 {
-                    case AlfaViewDef.Types.View:
+                    case AlfaViewDef.Types.GraphicView:
                         views.Add(view);
                         break;
-                    case AlfaViewDef.Types.EditView:
+                    case AlfaViewDef.Types.InstanceEditor:
                         editViews.Add(view);
                         break;
                     case AlfaViewDef.Types.CustomEditor:

@@ -230,7 +230,7 @@ namespace AlfaDesign
                     this.EndUpdate();
                     switch (tag.Type)
                     {
-                        case AlfaViewDef.Types.EditView:
+                        case AlfaViewDef.Types.InstanceEditor:
                             ((List<AlfaViewDef>)viewManager.EditViews).Sort();
                             // The subtree is rebuilt when the view has been given a group but
                             // still sits directly under the root, or when it sits in a folder

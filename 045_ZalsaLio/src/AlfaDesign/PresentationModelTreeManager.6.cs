@@ -61,7 +61,7 @@ namespace AlfaDesign
                 if (tag is QuanoLix.AlfaViewDef)
                 {
                     QuanoLix.AlfaViewDef vd = (QuanoLix.AlfaViewDef)tag;
-                    if (vd.Type == QuanoLix.AlfaViewDef.Types.Editor) { text = "_Editor"; }
+                    if (vd.Type == QuanoLix.AlfaViewDef.Types.InstanceEditor) { text = "_Editor"; }
                 }
                 if (tag is QuanoLix.AlfaTextTemplate) { text = "_TextTemplate"; }
                 if (tag is QuanoLix.AlfaStateMonitorDef) { text = "_MonitorTemplate"; }

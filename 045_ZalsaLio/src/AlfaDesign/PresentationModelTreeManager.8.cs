@@ -117,7 +117,7 @@ public partial class PresentationModelTreeManager : DesignTreeManager
 
             // Editor views live in a separate collection and subtree from graphic views, so they
             // are looked up apart.
-            if (apo.ViewDef.Type == AlfaViewDef.Types.Editor)
+            if (apo.ViewDef.Type == AlfaViewDef.Types.InstanceEditor)
             {
                 //Editor view
                 def = VM.EditViews.FindByName(((AlfaPresentationObject)apo).ObjectDef.Name);

@@ -438,8 +438,8 @@ public partial class PresentationModelTreeManager : DesignTreeManager
           switch (aView.Type)
           {
             // The type checked here is the one just copied from the old view.
-            case AlfaViewDef.Types.Editor:
-              if (oldView.Type != AlfaViewDef.Types.Editor)
+            case AlfaViewDef.Types.InstanceEditor:
+              if (oldView.Type != AlfaViewDef.Types.InstanceEditor)
               {
                 AlfaGui.ShowError(Tr.Translate("Cannot paste into instance editor"));
                 return;
@@ -621,7 +621,7 @@ public partial class PresentationModelTreeManager : DesignTreeManager
             return;
           // Only graphic views can be added to a workspace. Other types are rejected after the
           // duplicate-name check.
-          if (aView.Type != AlfaViewDef.Types.Graphic)
+          if (aView.Type != AlfaViewDef.Types.GraphicView)
           {
             AlfaGui.ShowError(string.Format(Tr.Translate("Cannot paste a view of type '{0}'"), aView.Type));
             return;

@@ -138,7 +138,7 @@ namespace AlfaDesign
         {
             AlfaViewManager viewManager = VM;
             AlfaViewDef view = new AlfaViewDef();
-            view.Type = AlfaViewDef.Types.EditView;
+            view.Type = AlfaViewDef.Types.InstanceEditor;
             view.ClassName = aClassName;
             // The name is derived from the class, for example "Order" gives "OrderDialog". The
             // manager may change it if that name is already taken.

@@ -106,14 +106,14 @@ namespace ZendeLin.Expand
                     // to the parent.
                     switch (GetGraphicView(node).Type)
                     {
-                        case AlfaViewDef.Types.Editor:
+                        case AlfaViewDef.Types.InstanceEditor:
                         case AlfaViewDef.Types.CustomEditor:
                             CmDeleteEditorView();
                             break;
                         case AlfaViewDef.Types.Widget:
                             CmDeleteViewEntry(node);
                             break;
-                        case AlfaViewDef.Types.Graphic:
+                        case AlfaViewDef.Types.GraphicView:
                             CmDeleteGraphicView();
                             break;
                     }

@@ -434,13 +434,13 @@ namespace ZendeLin.Expand
 					AlfaViewDef viewDef = new AlfaViewDef();
 					// Type is set before ReadXml and again afterwards, so the result is always an
 					// edit view whatever the XML says.
-					viewDef.Type = AlfaViewDef.Types.EditView;
+					viewDef.Type = AlfaViewDef.Types.InstanceEditor;
 					viewDef.ReadXml(xmlReader);
 					CheckViewControlNames(viewDef);
 
 					viewDef.Name = viewManager.GetEditViewUniqueName(viewDef.Name);
 					viewDef.TechInfo.ChangeTechInfoAsCreated(false);
-					viewDef.Type = AlfaViewDef.Types.EditView;
+					viewDef.Type = AlfaViewDef.Types.InstanceEditor;
 
 					viewDef.Guid = AlfaGuid.New();
 					viewManager.EditViews.Add(viewDef);

@@ -70,7 +70,7 @@ namespace ITPlanSolution
             def.Name = "Report_View";
             def.Caption = Tr.TranslateMM(aReport.Caption);
             def.SaveContext = true;
-            def.Type = AlfaViewDef.Types.Graphic;
+            def.Type = AlfaViewDef.Types.GraphicView;
             def.DesignType = AlfaViewDef.DesignTypes.Undefined;
             def.Accessibility = AlfaAccessibility.Public;
 

@@ -30,7 +30,7 @@ internal class DataSetCustomizeColumnsSubviewFactory : IPresentationObjectButton
         AlfaViewDef popupDef = new AlfaViewDef()
         {
             Name = DataSetCustomizeColumnsSubView.CustomizeDataSetColumns,
-            Type = AlfaViewDef.Types.Editor,
+            Type = AlfaViewDef.Types.InstanceEditor,
             AssemblyName = typeof(DataSetCustomizeColumnsSubViewHandler).Assembly.GetName().Name!,
             AssemblyClass = typeof(DataSetCustomizeColumnsSubViewHandler).FullName!,
         };
