@@ -608,13 +608,13 @@ namespace SolnoLor
                 switch (cellInfo.LinkFilter.LinkType)
                 {
                     case AlfaViewType.Navigation:
-                    case AlfaViewType.ReportView:
+                    case AlfaViewType.Report:
                     case AlfaViewType.EditView:
                         if (cellInfo.Reference != null && !cellInfo.Reference.IsEmpty)
                             cellRef = cellInfo.Reference;
                         // A report view opens even without a reference; the other view types need
                         // a non-empty one.
-                        if (!cellRef.IsEmpty || cellInfo.LinkFilter.LinkType != AlfaViewType.ReportView)
+                        if (!cellRef.IsEmpty || cellInfo.LinkFilter.LinkType != AlfaViewType.Report)
                         {
                             AlfaActionInfo actInf = new AlfaActionInfo("DSCellNavigation", ButtonOperation.Open);
                             actInf.View = cellInfo.LinkFilter.Arg;
@@ -668,7 +668,7 @@ namespace SolnoLor
                         // Null tells the caller the response has already been produced.
                         ev = null;
                         break;
-                    case AlfaViewType.GuidedData:
+                    case AlfaViewType.GuidedDataView:
                         AlfaReference refDg = row.Reference;
                         if (cellInfo.LinkFilter.Name == "NAVIGATETORESOLUTION")
                         {

@@ -452,7 +452,7 @@ namespace ZendeLin
 
       switch (vt)
       {
-        case AlfaViewType.View:
+        case AlfaViewType.GraphicView:
           {
             aNode.Tag = vm.Views.FindByName(aName);
             aNode.Picture = "View.png";

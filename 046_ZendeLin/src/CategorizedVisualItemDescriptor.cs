@@ -133,7 +133,7 @@ namespace ZendeLin
         {
             List<string> res = new List<string>();
             res.Add(AlfaViewType.ObjectView.GetDescription());
-            res.Add(AlfaViewType.ReportView.GetDescription());
+            res.Add(AlfaViewType.Report.GetDescription());
             res.Add(AlfaViewType.DataWorkbench.GetDescription());
             res.Add(AlfaViewType.BusinessFunction.GetDescription());
             res.Add(AlfaViewType.ActionView.GetDescription());
@@ -159,7 +159,7 @@ namespace ZendeLin
                     res.Add(aView.Name);
                 }
                 break;
-                case AlfaViewType.ReportView:
+                case AlfaViewType.Report:
                 foreach(AlfaReport report in ms.ReportManager.Reports)
                 {
                     res.Add(report.Name);
@@ -180,7 +180,7 @@ namespace ZendeLin
                 // Action views and object view workspaces both draw their targets from the object
                 // view definitions.
                 case AlfaViewType.ActionView:
-                case AlfaViewType.WorkSpaceView:
+                case AlfaViewType.WorkSpace:
                 foreach(AlfaObjectViewDef objectView in ms.ViewManager.ObjectViews)
                 {
                     res.Add(objectView.Name);

@@ -125,7 +125,7 @@ namespace ZendeLin
                 switch (vt)
                 { 
                     case AlfaViewType.Undefined: rowBF.IsSelected = true; break;
-                    case AlfaViewType.View: rowView.IsSelected = true; break;
+                    case AlfaViewType.GraphicView: rowView.IsSelected = true; break;
                     case AlfaViewType.Report: rowRep.IsSelected = true; break;
                     // rowWorkbench is null unless UseWorkbenches() is true, so the guard must stay
                     // even though the link parsed as a workbench.
@@ -375,7 +375,7 @@ namespace ZendeLin
                         row.Tag = vDef;
                         // The stored value is a link, so it is compared against a link built from
                         // the name rather than against the raw name.
-                        if (AlfaObjectDef.CreateViewLink(AlfaViewType.View, vDef.Name).Equals(aValue))
+                        if (AlfaObjectDef.CreateViewLink(AlfaViewType.GraphicView, vDef.Name).Equals(aValue))
                         {
                             row.IsSelected = true;
                         }
@@ -397,7 +397,7 @@ namespace ZendeLin
                     row.Values[0].Set(vDef.Name);                    
                 }
                 row.Tag = vDef;
-                if (AlfaObjectDef.CreateViewLink(AlfaViewType.View, vDef.Name).Equals(aValue))
+                if (AlfaObjectDef.CreateViewLink(AlfaViewType.GraphicView, vDef.Name).Equals(aValue))
                 {
                     row.IsSelected = true;
                 }
@@ -517,7 +517,7 @@ namespace ZendeLin
                     // ParseViewLink reads back as Undefined.
                     if (objDef is AlfaViewDef)
                     {
-                        value = AlfaObjectDef.CreateViewLink(AlfaViewType.View, (objDef as AlfaViewDef).Name);
+                        value = AlfaObjectDef.CreateViewLink(AlfaViewType.GraphicView, (objDef as AlfaViewDef).Name);
                     }
                     else
                       if (objDef is AlfaPresentationDef)

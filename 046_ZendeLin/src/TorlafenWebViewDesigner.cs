@@ -151,7 +151,7 @@ namespace ZendeLin
             CreateDesignView(view);
             break;
           }
-        case AlfaViewType.Graphic:
+        case AlfaViewType.GraphicView:
           {
             AlfaViewDef view = ms.ViewManager.GetGraphicViewDef(viewName);
             if (view == null)

@@ -393,7 +393,7 @@ namespace TelbeVo
                         // together with the unparsed anInfo.View.
                         link = string.Format(AlfaHtmlOperation.GetNavigationParamPrefix(PresentationEventType.ShowTaskExe) + "0-0-0&View={0}", Uri.EscapeDataString(anInfo.View));
                         break;
-                    case AlfaViewType.ReportView:
+                    case AlfaViewType.Report:
                         link = string.Format(AlfaHtmlOperation.GetNavigationParamPrefix(PresentationEventType.ShowWebReportExe) + "{0}&View={1}", anInfo.Reference, Uri.EscapeDataString(sView));
                         break;
                     case AlfaViewType.GraphicView:
@@ -479,7 +479,7 @@ namespace TelbeVo
                     case AlfaViewType.ObjectGraphView:
                         link = string.Format(AlfaHtmlOperation.GetNavigationParamPrefix(PresentationEventType.ShowObjGraphViewExe) + "{0}&View={1}", anInfo.Reference, Uri.EscapeDataString(sView));
                         break;
-                    case AlfaViewType.ReportView:
+                    case AlfaViewType.Report:
                         link = string.Format(AlfaHtmlOperation.GetNavigationParamPrefix(PresentationEventType.ShowWebReportExe) + "{0}&View={1}", anInfo.Reference, Uri.EscapeDataString(sView));
                         break;
                     case AlfaViewType.ObjectView:

@@ -209,7 +209,7 @@ namespace PrideRen
             throw new PrideRenException(string.Format(AlfaCore.Tr.Translate("Object view '{0}' has not been found."),((QuanoLix.AlfaObjectDef)view.ViewDef).Name));
             }
           }
-        else if (view.ViewType == AlfaViewType.Graphic)
+        else if (view.ViewType == AlfaViewType.GraphicView)
           {
           mode = Modes.View;
           editObj = view.ViewDef;

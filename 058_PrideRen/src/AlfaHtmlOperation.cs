@@ -424,7 +424,7 @@ namespace PrideRen
                 case PresentationEventType.Navigate_OpenGraphicView:
                     return AlfaView.GetPrefixForViewName(AlfaViewType.GraphicView) + view;
                 case PresentationEventType.Navigate_OpenWorkSpace:
-                    return AlfaView.GetPrefixForViewName(AlfaViewType.WorkSpaceView) + view;
+                    return AlfaView.GetPrefixForViewName(AlfaViewType.WorkSpace) + view;
                 case PresentationEventType.Navigate_OpenObjectView:
                     return AlfaView.GetPrefixForViewName(AlfaViewType.ObjectCard) + view;
                 case PresentationEventType.Navigate_OpenReportView:
@@ -469,7 +469,7 @@ namespace PrideRen
         static readonly Dictionary<AlfaViewType, string> _navPrefixForViewsWithRef = new()
         {
             { AlfaViewType.ObjectCard, PresentationEventType.Navigate_OpenObjectView.ToString() },
-            { AlfaViewType.WorkSpaceView, PresentationEventType.Navigate_OpenWorkSpace.ToString() },
+            { AlfaViewType.WorkSpace, PresentationEventType.Navigate_OpenWorkSpace.ToString() },
             { AlfaViewType.GraphicView, PresentationEventType.Navigate_OpenGraphicView.ToString() },
             { AlfaViewType.ReportEditor, PresentationEventType.Navigate_OpenReportView.ToString() },
             { AlfaViewType.DataWorkbench, PresentationEventType.Navigate_OpenDataWorkbench.ToString() },
@@ -499,7 +499,7 @@ namespace PrideRen
                     result = AlfaViewType.GraphicView;
                     break;
                 case PresentationEventType.Navigate_OpenWorkSpace:
-                    result = AlfaViewType.WorkSpaceView;
+                    result = AlfaViewType.WorkSpace;
                     break;
                 case PresentationEventType.Navigate_OpenObjectView:
                     result = AlfaViewType.ObjectCard;

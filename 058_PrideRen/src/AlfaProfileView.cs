@@ -480,7 +480,7 @@ namespace PrideRen {
                                 PresentationEventType navigationType = PresentationEventType.Navigate_OpenObjectView;
                                 // Guided-data views need their own event. Every other view type
                                 // opens the plain object view.
-                                if (viewType == AlfaViewType.GuidedData)
+                                if (viewType == AlfaViewType.GuidedDataView)
                                     navigationType = PresentationEventType.Navigate_OpenGuidedDataView;
                                 // The host intercepts this pseudo-URL: the query key names the
                                 // event and the value is the target reference.

@@ -649,7 +649,7 @@ namespace PrideRen
                 case AlfaViewType.vtHtml:
                     aControl.Data = link;
                     break;
-                case AlfaViewType.vtIDocument:
+                case AlfaViewType.IDocument:
                     AlfaSql sql1 = new AlfaSql("ALFA_IDOCUMENT", "PATH", "");
                     // Same quote doubling as for the IDocument subtype; here it applies to the
                     // link after ParseViewLink has stripped its view-type prefix.
@@ -677,7 +677,7 @@ namespace PrideRen
 
                     }
                     break;
-                case AlfaViewType.vtSolutionDocument:
+                case AlfaViewType.SolutionDocument:
                     string helpPath = AlfaHelpManager.GetHelpPath(ms, false);
                     if (helpPath == "")
                     {

@@ -1384,12 +1384,12 @@ namespace PrideRen
 					string cockpitIcon = GetIcon("");
 					switch (AlfaObjectDef.ParseViewLink(ref text8))
 					{
-					case AlfaViewType.Graphic:
+					case AlfaViewType.GraphicView:
 					{
 						alfaViewDef = base.Cntx.ModelSource.ViewManager.GetGraphicViewDef(text8);
 						tag = alfaViewDef;
 						type = AlfaViewEntry.Types.GraphicView;
-						cockpitIcon = GetIcon(AlfaViewType.Graphic.ToString());
+						cockpitIcon = GetIcon(AlfaViewType.GraphicView.ToString());
 						break;
 					}
 					case AlfaViewType.Widget:

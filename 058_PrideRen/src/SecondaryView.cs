@@ -93,7 +93,7 @@ namespace PrideRen
 
             switch (secViewDef.ViewType)
             {
-                case QuanoLix.AlfaViewType.Graphic:
+                case QuanoLix.AlfaViewType.GraphicView:
 
                     AlfaViewDef viewDef = ms.ViewManager.GetGraphicViewDef(secViewDef.ViewName);
 

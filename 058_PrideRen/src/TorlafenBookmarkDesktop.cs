@@ -720,7 +720,7 @@ namespace PrideRen
                 // Report views are filtered by the report behind the view definition. A failure
                 // while reading it is logged, and filtering is then turned off for the report
                 // case.
-                if (aView.ViewType == AlfaViewType.ReportView)
+                if (aView.ViewType == AlfaViewType.Report)
                 {
                     try
                     {
@@ -738,7 +738,7 @@ namespace PrideRen
                         LogHelper.WriteDebug(LogSubjects.Data, e.Message);
                     }
                 }
-                else if (aView.ViewType == AlfaViewType.View) {
+                else if (aView.ViewType == AlfaViewType.GraphicView) {
                     objectViewName = aView.Name;
                     baseRef = aView.BaseReference;
                     filterBookmarks = true;
@@ -835,7 +835,7 @@ namespace PrideRen
                         bookmarkSql = new AlfaSql("ALFA_SHORTCUT", "NAME,BELONGSTO", "NAME");
                         bookmarkSql.Where = "(AND TYPE = 'Bookmark' USER CONTAINS '" + aUser.Reference + "' PROFILE = '" + curProf.Name + "' ";
 
-                        if (aView.ViewType == AlfaViewType.ReportView && !AlfaReference.IsNullOrEmpty(reportRef))
+                        if (aView.ViewType == AlfaViewType.Report && !AlfaReference.IsNullOrEmpty(reportRef))
                         {
                             bookmarkSql.Where += " BOOKMARK_TYPE = 'Report' CONTENT LIKE '";
                             if (!AlfaReference.IsNullOrEmpty(baseRef))
@@ -849,7 +849,7 @@ namespace PrideRen
                             }
                             bookmarkSql.Where += "%ReportReference=\"" + reportRef + "\"%'";
                         }
-                        else if (aView.ViewType == AlfaViewType.View && !string.IsNullOrEmpty(objectViewName))
+                        else if (aView.ViewType == AlfaViewType.GraphicView && !string.IsNullOrEmpty(objectViewName))
                         {
                             bookmarkSql.Where += " BOOKMARK_TYPE = 'GraphicView' CONTENT LIKE '";
                             if (!AlfaReference.IsNullOrEmpty(baseRef))

@@ -68,7 +68,7 @@ namespace PrideRen
                 {
                     case AlfaViewDef viewDefLinked:
                         linkViewName = viewDefLinked.Name;
-                        linkViewType = AlfaViewType.View;
+                        linkViewType = AlfaViewType.GraphicView;
                         break;
                     case AlfaReport reportLinked:
                         linkViewName = reportLinked.Name;
@@ -547,7 +547,7 @@ namespace PrideRen
                 try
                 {
                     viewType = AlfaObjectDef.ParseViewLink(ref bfItem);
-                    if (viewType == AlfaViewType.View)
+                    if (viewType == AlfaViewType.GraphicView)
                     {
                         string viewName = bfItem.Replace(viewType + ":", "");
                         AlfaViewDef viewDef = ms.ViewManager.Views.FindByName(viewName);

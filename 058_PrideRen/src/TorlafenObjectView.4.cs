@@ -91,7 +91,7 @@ public partial class AlfaObjectView : AlfaCodeHandler
             AlfaViewType vt = AlfaObjectDef.ParseViewLink(ref viewName);
             switch (vt)
             {
-                case AlfaViewType.Graphic:
+                case AlfaViewType.GraphicView:
                     viewDef = ms.ViewManager.GetGraphicViewDef(viewName);
                     viewObject = viewDef;
                     break;
@@ -348,8 +348,8 @@ public partial class AlfaObjectView : AlfaCodeHandler
             switch (options.ViewObject)
             {
                 case AlfaViewDef:
-                    viewType = AlfaViewType.Graphic;
-                    viewName = AdjustViewNameToConfiguration((options.ViewObject as AlfaViewDef).Name, aBtn, AlfaViewType.Graphic);
+                    viewType = AlfaViewType.GraphicView;
+                    viewName = AdjustViewNameToConfiguration((options.ViewObject as AlfaViewDef).Name, aBtn, AlfaViewType.GraphicView);
                     break;
                 case AlfaObjectViewDef:
                     viewType = AlfaViewType.ObjectView;
@@ -363,7 +363,7 @@ public partial class AlfaObjectView : AlfaCodeHandler
                     viewType = AlfaViewType.Report;
                     // Reports are adjusted as Graphic, so the workbench form of the configuration
                     // suffix is never applied to them.
-                    viewName = AdjustViewNameToConfiguration((options.ViewObject as AlfaReport).Name, aBtn, AlfaViewType.Graphic);
+                    viewName = AdjustViewNameToConfiguration((options.ViewObject as AlfaReport).Name, aBtn, AlfaViewType.GraphicView);
                     break;
                 case DataWorkbenchDef:
                     viewType = AlfaViewType.DataWorkbench;
@@ -384,7 +384,7 @@ public partial class AlfaObjectView : AlfaCodeHandler
     /// Without a view entry on the button there is no config name, so the name is returned
     /// unchanged. Only DataWorkbench switches the underlying call to its workbench form.
     /// </summary>
-    public static string AdjustViewNameToConfiguration(string viewName, AlfaButton aBtn, AlfaViewType aViewType = AlfaViewType.Graphic)
+    public static string AdjustViewNameToConfiguration(string viewName, AlfaButton aBtn, AlfaViewType aViewType = AlfaViewType.GraphicView)
     {
         if (aBtn.OvRuntimeOptions().ViewEntry == null)
             return viewName;

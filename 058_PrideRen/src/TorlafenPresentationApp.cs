@@ -853,7 +853,7 @@ public partial class AlfaPresentationApp : IPresentationObject, IDisposable
       case BookmarkType.GraphicView:
         // Only the view name is used for the lookup. Any configuration part added to the
         // bookmarked view name is stripped first.
-        string sViewname = AlfaObjectView.ParseViewNameForConfiguration(bm.View, AlfaViewType.Graphic).Item1;
+        string sViewname = AlfaObjectView.ParseViewNameForConfiguration(bm.View, AlfaViewType.GraphicView).Item1;
         if(GetGraphicViewDefForNavigation(this.ms, sViewname)==null)
           bCheckResult = false;
         break;
@@ -1220,7 +1220,7 @@ public partial class AlfaPresentationApp : IPresentationObject, IDisposable
       anOper.View = viewName;
       switch (aViewDefType)
       {
-        case AlfaViewType.Graphic:
+        case AlfaViewType.GraphicView:
           AlfaViewDef aViewDef = this.ms.ViewManager.GetGraphicViewDef(viewName);
 
           if (aViewDef == null || this.ms.Solution.IsViewExcluded(aViewDef))
@@ -1289,7 +1289,7 @@ public partial class AlfaPresentationApp : IPresentationObject, IDisposable
           oDef = aExplDef;          
           vPrefix = "Explorer:";
           break;
-        case AlfaViewType.GuidedData:
+        case AlfaViewType.GuidedDataView:
 
           GuidedDataViewDef aGuidedDataDef = this.ms.ViewManager.GetGuidedDataViewDef(viewName);
           
@@ -1385,7 +1385,7 @@ public partial class AlfaPresentationApp : IPresentationObject, IDisposable
     if (aDef is AlfaViewDef)
     {
       aViewDef = (AlfaViewDef)aDef;
-      aViewType = AlfaViewType.Graphic;
+      aViewType = AlfaViewType.GraphicView;
     }
 
     if (aDef is AlfaAppDef)
@@ -1700,7 +1700,7 @@ public partial class AlfaPresentationApp : IPresentationObject, IDisposable
         string auxObjName = sObjName;
         AlfaViewType aObjType = AlfaObjectDef.ParseViewLink(ref auxObjName);
 
-        if (aObjType == AlfaViewType.Graphic || aObjType == AlfaViewType.Report)
+        if (aObjType == AlfaViewType.GraphicView || aObjType == AlfaViewType.Report)
         {
           AlfaControlDef control = new AlfaControlDef();
           control.Source = sObjName;
@@ -1844,7 +1844,7 @@ public partial class AlfaPresentationApp : IPresentationObject, IDisposable
         if (pObjects[i] is AlfaView)
         {
           AlfaView alView = (AlfaView)pObjects[i];
-          if (alView.ViewType == AlfaViewType.Graphic &&
+          if (alView.ViewType == AlfaViewType.GraphicView &&
             !AlfaPresentationSplashScreenBuilder.IsSplashScreenView(alView.Name))
           {
             if (alView.ViewDef == null || !alView.ViewDef.CanCreateBookmark)
@@ -2121,12 +2121,12 @@ public partial class AlfaPresentationApp : IPresentationObject, IDisposable
           return aRes;
         }
 
-        if (aView.ViewType == AlfaViewType.Graphic || aView.ViewType == AlfaViewType.DataWorkbench)
+        if (aView.ViewType == AlfaViewType.GraphicView || aView.ViewType == AlfaViewType.DataWorkbench)
         {
           aRes.IsDataWorkbench = aView.ViewType == AlfaViewType.DataWorkbench;
           // Graphic views and data workbenches share this branch. IsDataWorkbench and BookmarkType
           // are set from the same view type.
-          aRes.BookmarkType = aView.ViewType == AlfaViewType.Graphic ? BookmarkType.GraphicView : BookmarkType.DataWorkbench;
+          aRes.BookmarkType = aView.ViewType == AlfaViewType.GraphicView ? BookmarkType.GraphicView : BookmarkType.DataWorkbench;
           aRes.BaseReference = aView.BaseReference.ToString();
           aRes.ViewCaption = Tr.TranslateMM(aView.Caption);
           aRes.Caption = aRes.ViewCaption;
@@ -2421,7 +2421,7 @@ public partial class AlfaPresentationApp : IPresentationObject, IDisposable
         
         case BookmarkType.GraphicView:
           {
-            string sViewname = AlfaObjectView.ParseViewNameForConfiguration(bm.View, AlfaViewType.Graphic).Item1;
+            string sViewname = AlfaObjectView.ParseViewNameForConfiguration(bm.View, AlfaViewType.GraphicView).Item1;
             
             AlfaViewDef aViewDef = GetGraphicViewDefForNavigation(this.ms, sViewname);
 
@@ -3263,7 +3263,7 @@ public partial class AlfaPresentationApp : IPresentationObject, IDisposable
         aBtn.Enabled = false;
         if (ms.User.Type != UserType.Master)
         {
-          if (aView.ViewType == AlfaViewType.Report || aView.ViewType == AlfaViewType.Graphic || aView.ViewType == AlfaViewType.Object)
+          if (aView.ViewType == AlfaViewType.Report || aView.ViewType == AlfaViewType.GraphicView || aView.ViewType == AlfaViewType.Object)
           {
             if (aView.ViewDef.OwnerTag is AlfaReport)
             {
@@ -3712,7 +3712,7 @@ public partial class AlfaPresentationApp : IPresentationObject, IDisposable
         aChildBtn.Picture = this.ModelSource.GuiScheme.AppHeaderMnuImgCreateBookmark;
         aChildBtn.Enabled = false;
 
-        if (aView.ViewType == AlfaViewType.Object || aView.ViewType == AlfaViewType.Graphic || aView.ViewType == AlfaViewType.Report || aView.ViewType == AlfaViewType.DataWorkbench)
+        if (aView.ViewType == AlfaViewType.Object || aView.ViewType == AlfaViewType.GraphicView || aView.ViewType == AlfaViewType.Report || aView.ViewType == AlfaViewType.DataWorkbench)
         {
           // An explorer that forbids bookmarks disables creation for every view inside it,
           // whatever the inner view allows.
@@ -3757,7 +3757,7 @@ public partial class AlfaPresentationApp : IPresentationObject, IDisposable
 
                   if (ms.User.Type != UserType.Master)
                   {
-                      if (aView.ViewType == AlfaViewType.Report || aView.ViewType == AlfaViewType.Graphic || aView.ViewType == AlfaViewType.Object)
+                      if (aView.ViewType == AlfaViewType.Report || aView.ViewType == AlfaViewType.GraphicView || aView.ViewType == AlfaViewType.Object)
                       {
                           AlfaCore.AlfaClass aClass = this.ModelSource.FindClassByName("CntxExplorerRoot");
 
@@ -3842,7 +3842,7 @@ public partial class AlfaPresentationApp : IPresentationObject, IDisposable
               aBtn.Caption = Tr.Translate("Bookmarks for Current Object Cockpit");
           }
         }
-        else if (currentView.ViewType == AlfaViewType.Graphic)
+        else if (currentView.ViewType == AlfaViewType.GraphicView)
           aBtn.Caption = Tr.Translate("Bookmarks for Current Page View");
         AlfaDataSet allBookmarksCVFolders = AlfaBookmarkDesktop.GetDataSetUserFoldersCurrentViewTree(this.ms, allBookmarksCV);
         AlfaDataSet aBmkCVDataset = AlfaBookmarkDesktop.CreateBookmarkDataSetCurrentView(this.ms, allBookmarksCVFolders);
@@ -4740,7 +4740,7 @@ public partial class AlfaPresentationApp : IPresentationObject, IDisposable
         }
         else
         {
-          aViewType = AlfaViewType.Graphic;
+          aViewType = AlfaViewType.GraphicView;
           aViewDefTargetName = this.CurrentView.ViewDef.Name;
         }
       }

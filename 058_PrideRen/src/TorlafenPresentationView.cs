@@ -79,7 +79,7 @@ namespace PrideRen
                         if (widget != null)
                             referencedViewDef = widget.ViewDef;
                         break;
-                    case AlfaViewType.ReportView:
+                    case AlfaViewType.Report:
                         AlfaReport report = ms.ReportManager.GetReport(source);
                         // A missing, unfinished or offline report leaves referencedViewDef null,
                         // so Init returns at the null check below. Only browser mode turns the

@@ -58,7 +58,7 @@ namespace PrideRen
 
             if (view.SplitOffFilter) 
             {
-                if ((view.IsReportView || view.ViewType == AlfaViewType.Graphic) && 
+                if ((view.IsReportView || view.ViewType == AlfaViewType.GraphicView) && 
                     !view.HostedByWizardOrEditor) 
                 {
                     var allControls = view.GetAllControls();

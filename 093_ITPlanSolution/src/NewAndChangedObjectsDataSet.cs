@@ -165,7 +165,7 @@ namespace ITPlanSolution
                 }
 
                 // A GuidedData view without a definition also gets no item.
-                if (viewType == AlfaViewType.GuidedData && base.Cntx.ModelSource.ViewManager.GetGuidedDataViewDef(view) == null)
+                if (viewType == AlfaViewType.GuidedDataView && base.Cntx.ModelSource.ViewManager.GetGuidedDataViewDef(view) == null)
                 {
                     continue;
                 }

@@ -227,7 +227,7 @@ namespace ITPlanSolution
                     AlfaViewType viewType;
                     String viewName;
                     (viewType, viewName) = Cntx.ModelSource.Solution.GetClassNavigationView(aClassNames[i]);
-                    if (viewType == AlfaViewType.View || viewType == AlfaViewType.HierarchyView)
+                    if (viewType == AlfaViewType.GraphicView || viewType == AlfaViewType.HierarchyView)
                     {
                         //Check that the navigation view for this class is actually available,
                         //if instead we have a default view it might be that the nav view def has been deleted

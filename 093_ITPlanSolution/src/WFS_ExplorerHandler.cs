@@ -319,7 +319,7 @@ namespace ITPlanSolution
                     }
                     else
                     {
-                        node.View = AlfaObjectDef.CreateViewLink(AlfaViewType.View, "WFS_Performer");
+                        node.View = AlfaObjectDef.CreateViewLink(AlfaViewType.GraphicView, "WFS_Performer");
                     }
 
                     node.Comment = dsWF.GetString(i, "ArtifactName");

@@ -709,11 +709,11 @@ namespace SolnoLor.Common
 							parentIsWizard = true;
 						}
 					}
-					if (view.ViewType != AlfaViewType.View
+					if (view.ViewType != AlfaViewType.GraphicView
 						&& !parentIsWizard)
 						continue;
 
-					if (view.ViewType == AlfaViewType.View)
+					if (view.ViewType == AlfaViewType.GraphicView)
 					{
 						CurrentId = view.Name;
 						if (!(view.Name).Contains(view.ViewType.ToString() + ":"))
@@ -745,7 +745,7 @@ namespace SolnoLor.Common
 			currentViewCaption = "";
 			if (currentView != null)
 			{
-				if (currentView.ViewType == AlfaViewType.View)
+				if (currentView.ViewType == AlfaViewType.GraphicView)
 				{
 					currentViewName = currentView.Name;
 					if (!(currentView.Name).Contains(currentView.ViewType.ToString() + ":"))

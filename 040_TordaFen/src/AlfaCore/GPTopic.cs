@@ -187,7 +187,7 @@ namespace AlfaCore
                 case GPIncludedObjectType.Report:
                     return report != "" ? AlfaObjectDef.CreateViewLink(AlfaViewType.Report, report) : "";
                 case GPIncludedObjectType.GraphicView:
-                    return graphicView != "" ? AlfaObjectDef.CreateViewLink(AlfaViewType.Graphic, graphicView) : "";
+                    return graphicView != "" ? AlfaObjectDef.CreateViewLink(AlfaViewType.GraphicView, graphicView) : "";
             }
             return "";
         }

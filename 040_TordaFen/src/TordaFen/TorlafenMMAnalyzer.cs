@@ -1211,7 +1211,7 @@ namespace AlfaCore
 						string tmpPath = aPrefix + NEXT + "Cockpit" + DEL + oc.Name + NEXT + "SecondaryView" + DEL + oc.ViewDef.SecondaryViews[k].Name;
 						if (oc.ViewDef.SecondaryViews[k].ViewType == AlfaViewType.Report)
 							CheckObjectUsage("Report", oc.ViewDef.SecondaryViews[k].ViewName, oc.ViewDef.SecondaryViews[k], tmpPath, nameof(SecondaryViewDef.ViewName), ovDef);
-						if (oc.ViewDef.SecondaryViews[k].ViewType == AlfaViewType.View)
+						if (oc.ViewDef.SecondaryViews[k].ViewType == AlfaViewType.GraphicView)
 							CheckObjectUsage("View", oc.ViewDef.SecondaryViews[k].ViewName, oc.ViewDef.SecondaryViews[k], tmpPath, nameof(SecondaryViewDef.ViewName), ovDef);
 					}
 
@@ -1308,7 +1308,7 @@ namespace AlfaCore
 				string tmpPath = aPrefix + NEXT + "SecondaryView" + DEL + itmSecView.Name;
 				if (itmSecView.ViewType == AlfaViewType.Report)
 					CheckObjectUsage("Report", itmSecView.ViewName, itmSecView, tmpPath, nameof(itmSecView.ViewName), wizardDef);
-				if (itmSecView.ViewType == AlfaViewType.View)
+				if (itmSecView.ViewType == AlfaViewType.GraphicView)
 					CheckObjectUsage("View", itmSecView.ViewName, itmSecView, tmpPath, nameof(itmSecView.ViewName), wizardDef);
 			}
 
@@ -1366,7 +1366,7 @@ namespace AlfaCore
 				{
 					if (itmSecView.ViewType == AlfaViewType.Report)
 						CheckObjectUsage("Report", itmSecView.ViewName, itmSecView, tmpStepPath, nameof(itmSecView.ViewName), wizardDef);
-					if (itmSecView.ViewType == AlfaViewType.View)
+					if (itmSecView.ViewType == AlfaViewType.GraphicView)
 						CheckObjectUsage("View", itmSecView.ViewName, itmSecView, tmpStepPath, nameof(itmSecView.ViewName), wizardDef);
 				}
 			}
@@ -1411,7 +1411,7 @@ namespace AlfaCore
 				string tmpPath = "Report" + DEL + aReport.Name + NEXT + "SecondaryView" + DEL + aReport.SecondaryViews[i].Name;
 				if (aReport.SecondaryViews[i].ViewType == AlfaViewType.Report)
 					CheckObjectUsage("Report", aReport.SecondaryViews[i].ViewName, aReport.SecondaryViews[i], tmpPath, nameof(SecondaryViewDef.ViewName), aReport);
-				if (aReport.SecondaryViews[i].ViewType == AlfaViewType.View)
+				if (aReport.SecondaryViews[i].ViewType == AlfaViewType.GraphicView)
 					CheckObjectUsage("View", aReport.SecondaryViews[i].ViewName, aReport.SecondaryViews[i], tmpPath, nameof(SecondaryViewDef.ViewName), aReport);
 			}
 			CheckObjectUsage(DefTypeString.ObjectView, aReport.ObjectView, aReport, DefDescrString.ObjectView);

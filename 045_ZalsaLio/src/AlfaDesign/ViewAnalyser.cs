@@ -1276,7 +1276,7 @@ public class ViewAnalyser
 
 					// OpenObjectView links that resolve to nothing are not reported.
 					case ButtonOperation.OpenObjectView	:		AlfaViewType nodeScope = AlfaObjectDef.ParseViewLink(ref viewString);
-																if(nodeScope == AlfaViewType.View)
+																if(nodeScope == AlfaViewType.GraphicView)
 																	{
 																	AlfaViewDef viewDef = vm.Views.FindByName(viewString);
 																	if(viewDef != null)

@@ -184,7 +184,7 @@ namespace AlfaDesign {
                     object rv = ((ControlSourceItem)cmbSources.SelectedItem).item;
                     AlfaViewDef view = rv as AlfaViewDef;
                     if(view != null) {
-                        editValue = AlfaObjectDef.CreateViewLink(AlfaViewType.View,view.Name);
+                        editValue = AlfaObjectDef.CreateViewLink(AlfaViewType.GraphicView,view.Name);
                     } else {
                         AlfaPresentationDef prd = rv as AlfaPresentationDef;
                         if(prd != null) {
@@ -502,7 +502,7 @@ namespace AlfaDesign {
                                 }
                                 break;
                             }
-                            case AlfaViewType.View: {
+                            case AlfaViewType.GraphicView: {
                                 if(rbViews.Enabled) {
                                     rbViews.Checked = true;
                                     OnViews(this, new EventArgs());

@@ -94,7 +94,7 @@ namespace AlfaDesign
                     break;
 
                 // Add  OV
-                case AlfaViewType.View:
+                case AlfaViewType.GraphicView:
                 {
                     AlfaViewDef view = vm.Views.FindByName(aName);
                     if (view != null)

@@ -538,7 +538,7 @@ namespace PrideRen.DataWorkbench
 
             string sResolutionView = "";
             string sResolutionViewArg = "";
-            AlfaViewType viewType = AlfaViewType.View;
+            AlfaViewType viewType = AlfaViewType.GraphicView;
             // A stored RESOLUTIONVIEW takes precedence. FindResolutionView is only evaluated when
             // none is stored, and only that path fills viewType, sResolutionView and
             // sResolutionViewArg.

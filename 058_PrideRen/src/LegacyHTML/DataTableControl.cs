@@ -4199,7 +4199,7 @@ public class DataTableControl : GenericControl
                          ttText = Tr.Translate("Single-click to navigate to object view...");
                          break;
 
-                       case AlfaViewType.View :
+                       case AlfaViewType.GraphicView :
                          ttText = Tr.Translate("Single-click to navigate to view...");
                          break;
 
