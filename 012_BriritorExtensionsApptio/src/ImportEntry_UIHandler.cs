@@ -62,7 +62,6 @@ namespace Briritor.Extensions.Apptio
                 AlfaValueType.String.GetEnumName(),
                 AlfaValueType.Date.GetEnumName(),
                 AlfaValueType.Integer.GetEnumName(),
-                AlfaValueType.Integer.GetEnumName(),
                 AlfaValueType.Real.GetEnumName()
             };
             aView.FindControl(_ctrlName_prtTableEntries).Caption = _anApptioTableCurrentInfo.Name + " " + "details".Tr();

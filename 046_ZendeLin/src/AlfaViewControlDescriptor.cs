@@ -604,11 +604,11 @@ namespace ZendeLin
                     }
                     if (cDef.Type.Equals("Edit"))
                     {
-                        if (cDef.ValueType == AlfaValueType.StringArray || cDef.ValueType == AlfaValueType.Url)
+                        if (cDef.ValueType == AlfaValueType.String || cDef.ValueType == AlfaValueType.Url)
                         {
                             SetMemberVisible("AllowWildCard", true);
                         }
-                        if( cDef.ValueType == AlfaValueType.StringArray )
+                        if( cDef.ValueType == AlfaValueType.String )
                         {
                             // Look-ahead typing is offered only for character Edit controls
                             // outside popup dialogs and popup editors.
