@@ -647,7 +647,7 @@ namespace SolnoLor
                             ev.Arg = ControlRenderingHelper.CreateViewNavigationLink(this, "Application.aspx", actInf, ev.NewTab, null);
                         }
                         break;
-                    case AlfaViewType.Edit:
+                    case AlfaViewType.Editor:
                         AlfaReference primRef = row.Reference;
                         if(cellInfo.LinkFilter.Name == "NAVIGATETORESOLUTION")
                         {

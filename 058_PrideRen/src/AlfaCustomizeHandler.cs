@@ -218,7 +218,7 @@ namespace PrideRen
             className = view.ViewDef.ClassName;
             }
           }
-        else if (view.ViewType == AlfaViewType.Edit)
+        else if (view.ViewType == AlfaViewType.Editor)
           {
           mode = Modes.Editor;
           editObj = view.ViewDef;

@@ -726,7 +726,7 @@ namespace PrideRen {
                     dbViewName = objViewDef.Name;
                     dbClassName = ms.Solution.GetClassGuidedDataView(FullClassName);
                     break;
-                case AlfaViewType.Content:
+                case AlfaViewType.ContentArea:
                     dbClassName = GuidedDataViewDef.Name;
                     dbViewName = ms.Solution.GetClassContentArea(FullClassName);
                     break;
@@ -744,7 +744,7 @@ namespace PrideRen {
             if(Toolbar == null) {
                 return; //there's something wrong anyway
             }
-            if(mainView == AlfaViewType.Content) {
+            if(mainView == AlfaViewType.ContentArea) {
                 // In content view, all existing toolbar buttons are cleared before the switch menu
                 // is added.
                 Toolbar.Buttons.Clear();
@@ -757,7 +757,7 @@ namespace PrideRen {
                     }
                 }
             }
-            string gdv = AlfaView.GetPrefixForViewName(AlfaViewType.Content) + dbClassName;
+            string gdv = AlfaView.GetPrefixForViewName(AlfaViewType.ContentArea) + dbClassName;
             string tva = AlfaView.GetPrefixForViewName(AlfaViewType.Classic) + objViewDef.Name;
 
             CreateViewSwitchMenu(mainView, ButtonOperation.ShowContentArea, gdv, tva);

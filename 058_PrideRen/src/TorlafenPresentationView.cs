@@ -74,7 +74,7 @@ namespace PrideRen
                     case AlfaViewType.GraphicView:
                         referencedViewDef = ms.ViewManager.GetGraphicViewDef(source);
                         break;
-                    case AlfaViewType.WidgetView:
+                    case AlfaViewType.Widget:
                         AlfaWidget widget = ms.ViewManager.GetWidgetDef(source);
                         if (widget != null)
                             referencedViewDef = widget.ViewDef;

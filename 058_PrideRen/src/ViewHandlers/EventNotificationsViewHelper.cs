@@ -72,7 +72,7 @@ namespace PrideRen.ViewHandlers
 
         internal static string CreateNotificationCenterViewLink(AlfaModelSource ms)
         {
-            return AlfaHtmlOperation.CreateViewNavigationLink(ms, AlfaViewType.Content,
+            return AlfaHtmlOperation.CreateViewNavigationLink(ms, AlfaViewType.ContentArea,
                         "NotificationCenterView");
         }
 
@@ -134,7 +134,7 @@ namespace PrideRen.ViewHandlers
                         if (!string.IsNullOrEmpty(wfVizInfo.StepTemplate) || ms.ViewManager.GetVisualizationItem(wfVizInfo.StepTemplate) != null)
                         {
                             viewName = "WFS_Performer"; //Try to find the WFS viz template by default.
-                            viewType = AlfaViewType.Content;
+                            viewType = AlfaViewType.ContentArea;
                         }
                     }
                 }

@@ -90,14 +90,14 @@ namespace AlfaCore.UserNotifications
             if (classSettings?.ObjectView != null && !String.IsNullOrEmpty(classSettings.ObjectView))
             {
                 resultInfo.NavigationCaption = Tr.Translate(AlfaNotificationText.OPEN_OBJECT);
-                resultInfo.NavigationPath = AlfaObjectDef.CreateViewLink(AlfaViewType.Edit, wfStep.Reference + "," + classSettings.ObjectView);
+                resultInfo.NavigationPath = AlfaObjectDef.CreateViewLink(AlfaViewType.Editor, wfStep.Reference + "," + classSettings.ObjectView);
             }
             else
             {
                 resultInfo.NavigationCaption = Tr.Translate(AlfaNotificationText.OPEN_OBJECT);
                 // Without a configured object view, the path ends with an empty view after the
                 // comma.
-                resultInfo.NavigationPath = AlfaViewType.Edit.ToString() + ":" + wfStep.Reference + ",";
+                resultInfo.NavigationPath = AlfaViewType.Editor.ToString() + ":" + wfStep.Reference + ",";
             }
 
             StoreEventResultNotification(resultInfo, Events.EventNotificationCategory.Workflow, Events.EventCompletionStatusType.SUCCESS, userRefs, wfStep.Reference, ms);

@@ -1805,7 +1805,7 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
                             entryType = AlfaViewEntry.Types.GraphicView;
                             picture = GetIcon(AlfaViewType.GraphicView.ToString());
                             break;
-                        case AlfaViewType.WidgetView:
+                        case AlfaViewType.Widget:
                             QuanoLix.Widgets.AlfaWidget widgetDef = Cntx.ModelSource.ViewManager.GetWidgetDef(ref1);
                             if (widgetDef != null && widgetDef.ViewDef != null)
                             {
