@@ -252,10 +252,10 @@ namespace ZendeLin
 							AlfaViewDef view = viewManager.Views.FindByName(((List<string>)strArray)[i]);
 							if ((view != null))
 							{
-								AlfaViewEntry viewEntry = ws.Entries.Find(AlfaViewEntry.Types.View, view.Name);
+								AlfaViewEntry viewEntry = ws.Entries.Find(AlfaViewEntry.Types.GraphicView, view.Name);
 								if ((viewEntry == null))
 								{
-									viewEntry = new AlfaViewEntry(view.Name, AlfaViewEntry.Types.View);
+									viewEntry = new AlfaViewEntry(view.Name, AlfaViewEntry.Types.GraphicView);
 									viewEntry.Accessibility = ws.Accessibility;
 									entries.Add(viewEntry);
 								}
@@ -285,10 +285,10 @@ namespace ZendeLin
 								AlfaViewDef view = viewManager.Views.FindByName(((List<string>)strArray)[i]);
 								if ((view != null))
 								{
-									AlfaViewEntry viewEntry = objView.Entries.Find(AlfaViewEntry.Types.View, view.Name);
+									AlfaViewEntry viewEntry = objView.Entries.Find(AlfaViewEntry.Types.GraphicView, view.Name);
 									if ((viewEntry == null))
 									{
-										viewEntry = new AlfaViewEntry(view.Name, AlfaViewEntry.Types.View);
+										viewEntry = new AlfaViewEntry(view.Name, AlfaViewEntry.Types.GraphicView);
 										viewEntry.Accessibility = objView.Accessibility;
 										entries.Add(viewEntry);
 									}
@@ -650,7 +650,7 @@ namespace ZendeLin
 		{
 			AlfaViewManager viewManager = base.ModelSource.ViewManager;
 			AlfaViewDef view = new AlfaViewDef();
-			view.Type = AlfaViewDef.Types.EditView;
+			view.Type = AlfaViewDef.Types.InstanceEditor;
 			view.ClassName = aClassName;
 			view.Name = viewManager.GetEditViewUniqueName(aClassName + "Dialog");
 			view.Guid = AlfaGuid.New();

@@ -209,7 +209,7 @@ namespace PrideRen
             throw new PrideRenException(string.Format(AlfaCore.Tr.Translate("Object view '{0}' has not been found."),((QuanoLix.AlfaObjectDef)view.ViewDef).Name));
             }
           }
-        else if (view.ViewType == AlfaViewType.Graphic)
+        else if (view.ViewType == AlfaViewType.GraphicView)
           {
           mode = Modes.View;
           editObj = view.ViewDef;
@@ -218,7 +218,7 @@ namespace PrideRen
             className = view.ViewDef.ClassName;
             }
           }
-        else if (view.ViewType == AlfaViewType.Edit)
+        else if (view.ViewType == AlfaViewType.Editor)
           {
           mode = Modes.Editor;
           editObj = view.ViewDef;
@@ -745,7 +745,7 @@ namespace PrideRen
             CreateProfileRow(entry.Profile, entry, entryCstm, ds, info);
             }
           break;
-        case AlfaViewEntry.Types.View:
+        case AlfaViewEntry.Types.GraphicView:
           AlfaViewDef viewDef = ms.ViewManager.GetGraphicViewDef(entry.Name);
           if (viewDef != null)
             {
@@ -1121,7 +1121,7 @@ namespace PrideRen
     /// </summary>
     private AlfaDataSet CreateDataSet(AlfaViewDef aDef, AlfaViewCstm aCstm, CstmItemInfo info)
       {
-      bool gui = (aDef.Type == AlfaViewDef.Types.Editor || aDef.Type == AlfaViewDef.Types.Search);
+      bool gui = (aDef.Type == AlfaViewDef.Types.InstanceEditor || aDef.Type == AlfaViewDef.Types.Search);
       AlfaControlDefArray controlArr = aDef.Controls;
       if (aDef.Controls.Count == 0)
         return (null);
@@ -1327,7 +1327,7 @@ namespace PrideRen
               {
               viewCstm.ExcludedControls.Adjoin(rowName);
               }
-            if (aViewType != AlfaViewDef.Types.Graphic)
+            if (aViewType != AlfaViewDef.Types.GraphicView)
               {
               string cs = childRow.GetString(ds.GetColIndex("CustomSelector"));
               if (cs != "")

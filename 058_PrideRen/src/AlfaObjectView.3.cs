@@ -335,7 +335,7 @@ namespace PrideRen {
                         // "DataWorkbench_i_" prefix have their usage deleted; other sub-entries
                         // keep theirs.
                         if(ve.ConfigName.StartsWith("DataWorkbench_i_") &&
-                            ve.Type == AlfaViewEntry.Types.DataWorkbenchView) {
+                            ve.Type == AlfaViewEntry.Types.DataWorkbench) {
                             dwbConfigNames.Add(ve.ConfigName);
                         }
                     }
@@ -385,7 +385,7 @@ namespace PrideRen {
                     // Data workbench entries are removed from the first view-entry page found,
                     // without checking that page's SubEntries. That is why the hierarchy note
                     // below matters.
-                    if(entry != null && entry.Type == AlfaViewEntry.Types.DataWorkbenchView) {
+                    if(entry != null && entry.Type == AlfaViewEntry.Types.DataWorkbench) {
                         if(entry.ConfigName.StartsWith("DataWorkbench_i_")) {
                             toDelete.Add(entry.ConfigName);
                             ContentAreaRepository.CA_ExpandCustomizationManager.AddUserHiddenEntry(ms, objViewDef, layEntriesBtn, entry);
@@ -726,7 +726,7 @@ namespace PrideRen {
                     dbViewName = objViewDef.Name;
                     dbClassName = ms.Solution.GetClassGuidedDataView(FullClassName);
                     break;
-                case AlfaViewType.Content:
+                case AlfaViewType.ContentArea:
                     dbClassName = GuidedDataViewDef.Name;
                     dbViewName = ms.Solution.GetClassContentArea(FullClassName);
                     break;
@@ -744,7 +744,7 @@ namespace PrideRen {
             if(Toolbar == null) {
                 return; //there's something wrong anyway
             }
-            if(mainView == AlfaViewType.Content) {
+            if(mainView == AlfaViewType.ContentArea) {
                 // In content view, all existing toolbar buttons are cleared before the switch menu
                 // is added.
                 Toolbar.Buttons.Clear();
@@ -757,7 +757,7 @@ namespace PrideRen {
                     }
                 }
             }
-            string gdv = AlfaView.GetPrefixForViewName(AlfaViewType.Content) + dbClassName;
+            string gdv = AlfaView.GetPrefixForViewName(AlfaViewType.ContentArea) + dbClassName;
             string tva = AlfaView.GetPrefixForViewName(AlfaViewType.Classic) + objViewDef.Name;
 
             CreateViewSwitchMenu(mainView, ButtonOperation.ShowContentArea, gdv, tva);

@@ -536,7 +536,7 @@ namespace PrideRen
                 if (!viewEntry.IsReport && !viewEntry.IsGraphicView)
                     continue;
 
-                if (viewEntry.Type == AlfaViewEntry.Types.View &&
+                if (viewEntry.Type == AlfaViewEntry.Types.GraphicView &&
                     ((LocalViewScheme != null && LocalViewScheme.IsViewExcluded(objViewDef.Entries[i].Name)) ||
                      ms.Solution.IsViewExcluded(objViewDef.Entries[i].Name)))
                 {
@@ -643,7 +643,7 @@ namespace PrideRen
             AlfaViewDef viewDef = new AlfaViewDef();
             wsBtn.OvRuntimeOptions().PersistentNameForContentArea = OVButtonExtentions.EnsureValidId($"{Name}__{wsEntry.Type}_{wsEntry.Name}");
             viewDef.Name = "workspace_view_def";
-            viewDef.Type = AlfaViewDef.Types.View;
+            viewDef.Type = AlfaViewDef.Types.GraphicView;
 
             var childEntries = GetVisibleWorkspaceChildEntries(wsEntry);
             for (int i = 0; i < childEntries.Count; i++)

@@ -68,7 +68,7 @@ namespace PrideRen
                 {
                     case AlfaViewDef viewDefLinked:
                         linkViewName = viewDefLinked.Name;
-                        linkViewType = AlfaViewType.View;
+                        linkViewType = AlfaViewType.GraphicView;
                         break;
                     case AlfaReport reportLinked:
                         linkViewName = reportLinked.Name;
@@ -298,7 +298,7 @@ namespace PrideRen
                 AlfaViewEntry subEntry = entries[ii];
                 // Only View entries are checked against the local view scheme and the solution
                 // exclusions. Other entry types skip this check.
-                var viewExcluded = subEntry.Type == AlfaViewEntry.Types.View &&
+                var viewExcluded = subEntry.Type == AlfaViewEntry.Types.GraphicView &&
                                    (LocalViewScheme?.IsViewExcluded(subEntry.Name) == true || ms.Solution.IsViewExcluded(subEntry.Name));
                 if (!viewExcluded)
                 {
@@ -547,7 +547,7 @@ namespace PrideRen
                 try
                 {
                     viewType = AlfaObjectDef.ParseViewLink(ref bfItem);
-                    if (viewType == AlfaViewType.View)
+                    if (viewType == AlfaViewType.GraphicView)
                     {
                         string viewName = bfItem.Replace(viewType + ":", "");
                         AlfaViewDef viewDef = ms.ViewManager.Views.FindByName(viewName);

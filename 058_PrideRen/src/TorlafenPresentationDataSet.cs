@@ -1440,7 +1440,7 @@ namespace PrideRen
 
                         break;
                     }
-                case AlfaValueType.ImageArray:
+                case AlfaValueType.RefImageArray:
                     {
                         if (aResult.Count > 0)
                         {
@@ -2312,7 +2312,7 @@ namespace PrideRen
             AlfaDataSetCellInfo cellInfo = AlfaDataSet.GetOrCreateCellInfo(aRow, aColInfo);
 
             if (cellInfo.SubType != AlfaDataSetColSubType.Link && aRow.Tag is not null && (aRow.Tag is AttributeValue) &&
-                cellInfo.ReadOnly == false && (((AttributeValue)aRow.Tag).Type == AttributeType.Enumeration))
+                cellInfo.ReadOnly == false && (((AttributeValue)aRow.Tag).Type == AttributeType.StringEnum))
             {
                 // This is special display type for enums, so that they are presented as combo box.
                 cellInfo.SubType = AlfaDataSetColSubType.ComboBoxOrHyperlink;
@@ -2442,7 +2442,7 @@ namespace PrideRen
                                 this.FillSelectorInfo(aSelectorInfo, cellInfo.ObjectSelector, Array.Empty<string>(), classNames);
                             }
 
-                            if (this.DataSet.GetColumnType(iCol) == AlfaValueType.ImageArray)
+                            if (this.DataSet.GetColumnType(iCol) == AlfaValueType.RefImageArray)
                             {
                                 aSelectorInfo.MultiSelect = true;
                                 aSelectorInfo.SingleSelectionClasses = cellInfo.SelectorSingleSelectionClassNames;

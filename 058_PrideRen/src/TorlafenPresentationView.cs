@@ -74,12 +74,12 @@ namespace PrideRen
                     case AlfaViewType.GraphicView:
                         referencedViewDef = ms.ViewManager.GetGraphicViewDef(source);
                         break;
-                    case AlfaViewType.WidgetView:
+                    case AlfaViewType.Widget:
                         AlfaWidget widget = ms.ViewManager.GetWidgetDef(source);
                         if (widget != null)
                             referencedViewDef = widget.ViewDef;
                         break;
-                    case AlfaViewType.ReportView:
+                    case AlfaViewType.Report:
                         AlfaReport report = ms.ReportManager.GetReport(source);
                         // A missing, unfinished or offline report leaves referencedViewDef null,
                         // so Init returns at the null check below. Only browser mode turns the

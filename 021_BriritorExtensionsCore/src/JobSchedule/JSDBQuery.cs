@@ -296,10 +296,7 @@ namespace Briritor.Extensions.Core.JobSchedule
                         case AlfaValueType.ShortDate:
                             row.CreateCellInfo(4, false);
                             break;
-                        case AlfaValueType.LongString:
-                            row.CreateCellInfo(4, false);
-                            break;
-                        case AlfaValueType.Long:
+                        case AlfaValueType.Text:
                             row.CreateCellInfo(4, false);
                             break;
                         default:
@@ -353,10 +350,7 @@ namespace Briritor.Extensions.Core.JobSchedule
                         case QuanoLix.AlfaValueType.ShortDate:
                             row.CreateCellInfo(4, false);
                             break;
-                        case QuanoLix.AlfaValueType.LongString:
-                            row.CreateCellInfo(4, false);
-                            break;
-                        case QuanoLix.AlfaValueType.Long:
+                        case QuanoLix.AlfaValueType.Text:
                             row.CreateCellInfo(4, false);
                             break;
                         default:

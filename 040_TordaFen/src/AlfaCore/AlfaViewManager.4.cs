@@ -101,7 +101,7 @@ namespace AlfaCore
 		{
 			switch (anEntry.Type)
 			{
-			case QuanoLix.AlfaViewEntry.Types.View:
+			case QuanoLix.AlfaViewEntry.Types.GraphicView:
 				return this.GetGraphicViewDef(anEntry.Name);
 			case QuanoLix.AlfaViewEntry.Types.Report:
 				AlfaReport r = this.ms.ReportManager.GetReport(anEntry.Name);
@@ -413,7 +413,6 @@ namespace AlfaCore
 					switch (property.Type)
 					{
 						case QuanoLix.AlfaValueType.Integer:
-						case QuanoLix.AlfaValueType.Long:
 						case QuanoLix.AlfaValueType.Real:
 						case QuanoLix.AlfaValueType.DateTime:
 						case QuanoLix.AlfaValueType.Time:
@@ -603,7 +602,7 @@ namespace AlfaCore
 		public QuanoLix.AlfaViewDef GenerateEditor(AlfaClass aClass, AlfaPropertyArray props)
 		{
 			QuanoLix.AlfaViewDef viewDef = new QuanoLix.AlfaViewDef();
-			viewDef.Type = QuanoLix.AlfaViewDef.Types.Editor;
+			viewDef.Type = QuanoLix.AlfaViewDef.Types.InstanceEditor;
 			viewDef.ClassName = aClass.Name;
 			viewDef.Name = this.GetEditViewUniqueName(aClass.Name + "Dialog");
 			viewDef.Guid = QuanoLix.AlfaGuid.New();
@@ -655,7 +654,6 @@ namespace AlfaCore
 					switch (property.Type)
 					{
 						case QuanoLix.AlfaValueType.Integer:
-						case QuanoLix.AlfaValueType.Long:
 						case QuanoLix.AlfaValueType.Real:
 						case QuanoLix.AlfaValueType.DateTime:
 						case QuanoLix.AlfaValueType.Time:
@@ -979,9 +977,9 @@ namespace AlfaCore
 		{
 			switch (anEntry.Type)
 			{
-			case QuanoLix.AlfaViewEntry.Types.View:
+			case QuanoLix.AlfaViewEntry.Types.GraphicView:
 				return this.GetGraphicViewDef(anEntry.Name);
-			case QuanoLix.AlfaViewEntry.Types.Pivot:
+			case QuanoLix.AlfaViewEntry.Types.DataWorkbench:
 				return this.ms.DataWorkbenchManager.GetDataWorkbench(anEntry.Name);
 			case QuanoLix.AlfaViewEntry.Types.PropertyGroup:
 				return this.ms.ClassModelManager.PropertyGroups.Find(delegate(AlfaPropertyGroup pg) { return pg.Name == anEntry.Name; });
