@@ -35,7 +35,7 @@ namespace SolnoLor
 				if(adifBut.Type.Equals("Export"))
 				{
 					but = new AlfaButton();
-					but.Type = AlfaButtonType.PresentationManager;
+					but.Type = AlfaButtonType.Action;
 					but.Operation = ButtonOperation.OpenDocument;
 					but.Tag1 = dataCaptureInfo;
 					ev = new PresentationEvent(ao, PresentationEventType.ShowFileEvent);
@@ -49,7 +49,7 @@ namespace SolnoLor
 					if(adifBut.FileRequired)
 					{
 						but = new AlfaButton(but);
-						but.Type = AlfaButtonType.PresentationManager;
+						but.Type = AlfaButtonType.Action;
 						but.Operation = ButtonOperation.UploadFile;
 						but.Tag1 = dataCaptureInfo;
 						PresentationManager.PendingEvent = new PresentationEvent(ao, but);
@@ -138,7 +138,7 @@ namespace SolnoLor
 						AlfaPresentationObject ao = ev.Sender as AlfaPresentationObject;
 						AlfaButton but = new AlfaButton();
 						but.Name = PresentationEventType.AdifExport.ToString();
-						but.Type = AlfaButtonType.PresentationManager;
+						but.Type = AlfaButtonType.Action;
 						but.Operation = ButtonOperation.OpenDocument;
 						ev = new PresentationEvent(ao, PresentationEventType.ShowFileEvent);
 						ev.ActionInfo = new AlfaActionInfo(but);
@@ -153,7 +153,7 @@ namespace SolnoLor
 					AlfaPresentationObject ap = ev.Sender as AlfaPresentationObject;
 					AlfaButton b = new AlfaButton();
 					b.Name = PresentationEventType.AdifImport.ToString();
-					b.Type = AlfaButtonType.PresentationManager;
+					b.Type = AlfaButtonType.Action;
 					b.Operation = ButtonOperation.UploadFile;
 					PresentationManager.PendingEvent = new PresentationEvent(ap, b);
 					PresentationManager.PendingEvent.FileExt = "";//No acepta aún tipo de archivo

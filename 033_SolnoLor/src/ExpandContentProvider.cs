@@ -1696,7 +1696,7 @@ namespace SolnoLor
 			//Create button to "process" the editor definition.
 			AlfaButton lBtn = new AlfaButton(aDef.ClassName);
 			lBtn.Operation = ButtonOperation.EditForm;
-			lBtn.Type = AlfaButtonType.Link;
+			lBtn.Type = AlfaButtonType.Action;
 			lBtn.ApplyTo = "System";
 			lBtn.Tag = lView;
 			lBtn.Transaction = false;
@@ -1727,7 +1727,7 @@ namespace SolnoLor
 			//Create button to "process" the editor definition.
 			AlfaButton lBtn = new AlfaButton(aDef.ClassName);
 			lBtn.Operation = ButtonOperation.EditForm;
-			lBtn.Type = AlfaButtonType.Link;
+			lBtn.Type = AlfaButtonType.Action;
 			lBtn.ApplyTo = "System";
 			lBtn.Transaction = false;
 
@@ -1799,7 +1799,7 @@ namespace SolnoLor
 			//Create button to "process" the editor definition.
 			AlfaButton lBtn = new AlfaButton(aReport.ApplyToClass);
 			lBtn.Operation = ButtonOperation.EditForm;
-			lBtn.Type = AlfaButtonType.Link;
+			lBtn.Type = AlfaButtonType.Action;
 			lBtn.ApplyTo = "System";
 			lBtn.Transaction = false;
 

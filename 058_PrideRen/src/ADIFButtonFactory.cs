@@ -21,14 +21,14 @@ namespace PrideRen
 
         protected override void SetButtonConfig(ButtonFactoryContext context, ButtonConfig buttonConfig)
         {
-            buttonConfig.Type = AlfaButtonType.Client;
+            buttonConfig.Type = AlfaButtonType.Action;
             buttonConfig.IsStandard = false;
             buttonConfig.Picture = "torlafen torlafen-icon-import";
             buttonConfig.MultiSelect = false;
             // ADIF buttons always act on the solution and never allow multiple selection, whatever
             // was configured before.
-            buttonConfig.ApplyTo = ClassOperSources.Solution.ToString();
-            buttonConfig.Location = buttonConfig.Location == ButtonLocation.None ? ButtonLocation.EndForm : buttonConfig.Location;
+            buttonConfig.ApplyTo = ClassOperSources.System.ToString();
+            buttonConfig.Location = buttonConfig.Location == ButtonLocation.NoPreference ? ButtonLocation.EndForm : buttonConfig.Location;
         }
         private static ADIF_Button CreateAdifButton(AlfaModelSource ms, string adifName)
         {

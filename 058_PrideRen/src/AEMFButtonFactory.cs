@@ -15,13 +15,13 @@ namespace PrideRen
 
         protected override void SetButtonConfig(ButtonFactoryContext context, ButtonConfig buttonConfig)
         {
-            buttonConfig.Type = AlfaButtonType.Client;
+            buttonConfig.Type = AlfaButtonType.Action;
             buttonConfig.IsStandard = false;
             buttonConfig.Picture = "torlafen torlafen-icon-import";
             // A configured ApplyTo is kept. Only a null, empty or whitespace value falls back to
             // the solution.
-            buttonConfig.ApplyTo = string.IsNullOrWhiteSpace(buttonConfig.ApplyTo) == true ? ClassOperSources.Solution.ToString() : buttonConfig.ApplyTo;
-            buttonConfig.Location = buttonConfig.Location == ButtonLocation.None ? ButtonLocation.EndForm : buttonConfig.Location;
+            buttonConfig.ApplyTo = string.IsNullOrWhiteSpace(buttonConfig.ApplyTo) == true ? ClassOperSources.System.ToString() : buttonConfig.ApplyTo;
+            buttonConfig.Location = buttonConfig.Location == ButtonLocation.NoPreference ? ButtonLocation.EndForm : buttonConfig.Location;
         }
         public override ButtonOperation OperationType => ButtonOperation.AEMF;
 

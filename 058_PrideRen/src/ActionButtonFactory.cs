@@ -18,7 +18,7 @@ namespace PrideRen
 
         protected override void SetButtonConfig(ButtonFactoryContext context, ButtonConfig buttonConfig)
         {
-            buttonConfig.Type = AlfaButtonType.Embedded;
+            buttonConfig.Type = AlfaButtonType.Action;
             buttonConfig.Picture = "torlafen torlafen-icon-edit";
             buttonConfig.IsStandard = false;
             buttonConfig.DisableInShowMode = false;
@@ -26,7 +26,7 @@ namespace PrideRen
             buttonConfig.EditAfterCreate = false;            
             // Keeps a location that is already set and falls back to the end of the form only when
             // it is None.
-            buttonConfig.Location = buttonConfig.Location == ButtonLocation.None ? ButtonLocation.EndForm : buttonConfig.Location;
+            buttonConfig.Location = buttonConfig.Location == ButtonLocation.NoPreference ? ButtonLocation.EndForm : buttonConfig.Location;
         }
         public override ButtonOperation OperationType => ButtonOperation.Action;
 

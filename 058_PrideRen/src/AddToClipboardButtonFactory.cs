@@ -17,7 +17,7 @@ namespace PrideRen
         }
         protected override void SetButtonConfig(ButtonFactoryContext context, ButtonConfig buttonConfig)
         {
-            buttonConfig.Type = AlfaButtonType.Client;
+            buttonConfig.Type = AlfaButtonType.Action;
             buttonConfig.Picture = "torlafen torlafen-icon-add-to-clipboard";
             buttonConfig.IsStandard = false;
             buttonConfig.DisableInShowMode = false;
@@ -27,7 +27,7 @@ namespace PrideRen
             buttonConfig.ApplyTo = ClassOperSources.FromSpace.ToString();            
             // Keeps a location that is already set and falls back to the end of the form only when
             // it is None.
-            buttonConfig.Location = buttonConfig.Location == ButtonLocation.None ? ButtonLocation.EndForm : buttonConfig.Location;
+            buttonConfig.Location = buttonConfig.Location == ButtonLocation.NoPreference ? ButtonLocation.EndForm : buttonConfig.Location;
 
         }
 

@@ -938,7 +938,7 @@ namespace PrideRen
 									// dispatch.
 									e.SubType = ButtonOperation.ExecuteScript;
 									btn.Operation = ButtonOperation.ExecuteScript;
-									btn.Type = AlfaButtonType.CommandList;
+									btn.Type = AlfaButtonType.Action;
 
 									var btnName = btn.Name;
 				
@@ -1231,7 +1231,7 @@ namespace PrideRen
 									var btn = po.FindButtonById(e.ButtonId);
 									e.SubType = ButtonOperation.ExecuteScript;
 									btn.Operation = ButtonOperation.ExecuteScript;
-									btn.Type = AlfaButtonType.CommandList;
+									btn.Type = AlfaButtonType.Action;
    
 									var btnName = btn.Name;
 				

@@ -146,7 +146,7 @@ namespace PrideRen
 					this.FindButtonById(aBtn.Id).Tag = null;
 
 					aBtn = new AlfaButton();
-					aBtn.Type = AlfaButtonType.ADIF;
+					aBtn.Type = AlfaButtonType.Action;
 
 					aBtn.Operation = ButtonOperation.ExportAdifData;
 					aBtn.Tag1 = dcInfo;
@@ -166,7 +166,7 @@ namespace PrideRen
 					if (btnInfo.FileRequired)
 						{
 						aBtn = new AlfaButton(aBtn);
-						aBtn.Type = AlfaButtonType.ADIF;
+						aBtn.Type = AlfaButtonType.Action;
 						
 						aBtn.Operation = ButtonOperation.ImportAdifData;
 							aBtn.Tag1 = dcInfo;

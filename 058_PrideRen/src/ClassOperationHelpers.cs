@@ -53,7 +53,7 @@ namespace PrideRen
                     newBtnGroup.Name = "&New";
                     newBtnGroup.Caption = Tr.TranslateMM("New");
                     newBtnGroup.Picture = "torlafen torlafen-icon-new";
-                    newBtnGroup.Type = AlfaButtonType.GROUP;
+                    newBtnGroup.Type = AlfaButtonType.Action;
                     newBtnGroup.Operation = ButtonOperation.Create;
                     newBtnGroup.ApplyTo = "System";
                     newBtnGroup.Tag = new ClassOperation { Name = "NewGroup" };

@@ -55,7 +55,7 @@ public partial class AlfaPresentationManager
                     if (string.IsNullOrEmpty(fileName))
                          return;
                     AlfaPresentationObject curObject = ev.Sender as AlfaPresentationObject;
-                    bt = new AlfaButton() { Name = PresentationEventType.ADIF_StandardExport.ToString(), Type = AlfaButtonType.Regular, Operation = ButtonOperation.ExportData };
+                    bt = new AlfaButton() { Name = PresentationEventType.ADIF_StandardExport.ToString(), Type = AlfaButtonType.Action, Operation = ButtonOperation.ExportData };
                     ev = new PresentationEvent(curObject, PresentationEventType.Download_File) { ActionInfo = new AlfaActionInfo(bt) };
                     ev.ActionInfo.ResultFile = fileName;
                     // Every dot is replaced, so only the ".zip" extension keeps one. For example,
@@ -66,7 +66,7 @@ public partial class AlfaPresentationManager
                     return;
                case PresentationEventType.ADIF_StandardImport:
                     AlfaPresentationObject curObject1 = ev.Sender as AlfaPresentationObject;
-                    AlfaButton bt1 = new AlfaButton() { Name = PresentationEventType.ADIF_StandardImport.ToString(), Type = AlfaButtonType.Regular, Operation = ButtonOperation.ImportData };
+                    AlfaButton bt1 = new AlfaButton() { Name = PresentationEventType.ADIF_StandardImport.ToString(), Type = AlfaButtonType.Action, Operation = ButtonOperation.ImportData };
                     // Import is not run in this request. It is parked as PendingEvent and later
                     // returned by TryGetPendingEvent when an ExecutePendingEvent request arrives.
                     // Setting the type to None stops the current event from doing anything else.

@@ -17,10 +17,10 @@ public class NavigateToReportUrlButtonFactory : ClassOperationButtonFactory
 
 	protected override void SetButtonConfig(ButtonFactoryContext context, ButtonConfig buttonConfig)
 	{
-		buttonConfig.Type = AlfaButtonType.Link;
+		buttonConfig.Type = AlfaButtonType.Action;
 		buttonConfig.Picture = "torlafen torlafen-icon-navigate-arrow";
 		buttonConfig.IsStandard = true;
-		buttonConfig.Location = buttonConfig.Location == ButtonLocation.NoPreference ? ButtonLocation.ActionToolbar : buttonConfig.Location;
+		buttonConfig.Location = buttonConfig.Location == ButtonLocation.NoPreference ? ButtonLocation.MainToolbar : buttonConfig.Location;
 		buttonConfig.View = context.ClassOperation.View;
 	}
 

@@ -82,7 +82,7 @@ namespace PrideRen
             // digits culture-independent.
             btn.Id = id + "btn" + (++aCounter).ToString(CultureInfo.InvariantCulture);
             btn.Operation = ButtonOperation.Run;
-            btn.Type = AlfaButtonType.Button;
+            btn.Type = AlfaButtonType.Action;
 
             return btn;
         }

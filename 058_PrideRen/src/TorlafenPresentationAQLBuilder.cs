@@ -104,7 +104,7 @@ namespace PrideRen
                 for (int i = classNames.Count - 1; i >= 0; i--)
                 {
                     AlfaClass cls = ms.FindClassByName(ClassNames[i]);
-                    if (cls == null || cls.Visibility == Visibility.Standard)
+                    if (cls == null || cls.Visibility == Visibility.Visible)
                         classNames.RemoveAt(i);
                 }
             }
@@ -141,7 +141,7 @@ namespace PrideRen
                 for (int i = classNames.Count - 1; i >= 0; i--)
                 {
                     AlfaClass cls = ms.FindClassByName(ClassNames[i]);
-                    if (cls == null || cls.Visibility == Visibility.Standard)
+                    if (cls == null || cls.Visibility == Visibility.Visible)
                         classNames.RemoveAt(i);
                 }
             }
@@ -585,7 +585,7 @@ namespace PrideRen
             // Example: with id "q1", the third button created gets the id "q1btn3".
             rez.Id = id + "btn" + (++aCounter).ToString(CultureInfo.InvariantCulture);
             rez.Operation = ButtonOperation.ExecuteMethod;
-            rez.Type = AlfaButtonType.Toolbar;
+            rez.Type = AlfaButtonType.Action;
 
             return rez;
         }
@@ -598,7 +598,7 @@ namespace PrideRen
             rez.Hint = aHint;
             rez.Id = id + "btn" + (++aCounter).ToString(CultureInfo.InvariantCulture);
             rez.Operation = aBtnOperation;
-            rez.Type = AlfaButtonType.Toolbar;
+            rez.Type = AlfaButtonType.Action;
 
             return rez;
         }
@@ -2069,7 +2069,7 @@ namespace PrideRen
                 for (int i = classes.Count - 1; i >= 0; i--)
                 {
                     AlfaClass cls = ms.FindClassByName(classes[i]);
-                    if (cls == null || cls.Visibility == Visibility.Standard)
+                    if (cls == null || cls.Visibility == Visibility.Visible)
                         classes.RemoveAt(i);
                 }
                 classes.Add("ALFA_IDOCUMENT");

@@ -3651,7 +3651,7 @@ public partial class AlfaPresentationApp : IPresentationObject, IDisposable
           Name = "addBookmark",
           Caption = Tr.Translate("Add to Favorites"),
           Hint = "",
-          Type = AlfaButtonType.Button,
+          Type = AlfaButtonType.Action,
           Picture = "FavoritesTeal"
       };
   }

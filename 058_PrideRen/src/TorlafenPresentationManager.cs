@@ -417,7 +417,7 @@ namespace PrideRen
                         po.FindButtonById(btn.Id).Tag = null;
 
                     btn = new AlfaButton();
-                    btn.Type = AlfaButtonType.Upload_File;
+                    btn.Type = AlfaButtonType.Action;
                     btn.Operation = ButtonOperation.ADIF_Export;
                     btn.Tag1 = dci;
 
@@ -438,7 +438,7 @@ namespace PrideRen
                     // pending event. ev.Type None keeps this round trip from doing anything else;
                     // the client asks for the file and then calls back with the pending event.
                     btn = new AlfaButton(btn);
-                    btn.Type = AlfaButtonType.Upload_File;
+                    btn.Type = AlfaButtonType.Action;
                     btn.Operation = ButtonOperation.ADIF_Import;
                     btn.Tag1 = dci;
 

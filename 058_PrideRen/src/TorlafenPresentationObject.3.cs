@@ -476,7 +476,7 @@ namespace PrideRen
             // The hint reuses the already translated caption.
             btnLeg.Hint = btnLeg.Caption;
 
-            btnLeg.Type = AlfaButtonType.Item;
+            btnLeg.Type = AlfaButtonType.Action;
             btnLeg.Picture = "torlafen torlafen-icon-show-legend";
         }
 
@@ -591,7 +591,7 @@ namespace PrideRen
             btn.Name = "addBookmark";
             btn.Caption = AlfaCore.Tr.Translate("Add to Favorites");
             btn.Hint = AlfaCore.Tr.Translate("Add the selected object(s) to the favorites.");
-            btn.Type = AlfaButtonType.Item;
+            btn.Type = AlfaButtonType.Action;
             btn.Picture = "torlafen torlafen-icon-add-to-favorites";
         }
 

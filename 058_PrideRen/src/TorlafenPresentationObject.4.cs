@@ -568,14 +568,14 @@ namespace PrideRen
             if (workflowGroup == null)
             {
                 workflowGroup = rootButton.CreateChildButton();
-                workflowGroup.Type = AlfaButtonType.Button;
+                workflowGroup.Type = AlfaButtonType.Action;
                 workflowGroup.Operation = ButtonOperation.ProcessWorkflow;
                 workflowGroup.ApplyTo = ClassOperSources.System.ToString();
                 workflowGroup.Name = "Workflow";
                 workflowGroup.Caption = "Workflow";
                 workflowGroup.Picture = "Workflow";
             }
-            List<AlfaWorkflowTemplate> workFlows = AlfaWorkflowManager.GetUserWorkflowTemplates(ms, ms.User, MMUseCaseManager.UseCases.Undefined);
+            List<AlfaWorkflowTemplate> workFlows = AlfaWorkflowManager.GetUserWorkflowTemplates(ms, ms.User, MMUseCaseManager.UseCases.Unspecified);
             string mmClass = ms.GetClassAndStereotypeName(baseReference);
             string mmClassWithoutStereotype = ms.GetClassName(baseReference);
             int cnt = 0;
@@ -711,7 +711,7 @@ namespace PrideRen
                             downloadTemplateBtn.DisableInShowMode = true;
                             downloadTemplateBtn.ApplyTo = report.DataCaptureInfo.ApplyTo;
                             downloadTemplateBtn.Name = "DataCapture_GenerateTemplate";
-                            downloadTemplateBtn.Type = AlfaButtonType.Button;
+                            downloadTemplateBtn.Type = AlfaButtonType.Action;
                             downloadTemplateBtn.Operation = ButtonOperation.GenerateCapturingTemplate;
                             downloadTemplateBtn.Caption = Tr.Translate("Generate XLSX File");
                             downloadTemplateBtn.Tag1 = report.DataCaptureInfo;
@@ -719,7 +719,7 @@ namespace PrideRen
                             downloadTemplateLinkBtn.DisableInShowMode = true;
                             downloadTemplateLinkBtn.ApplyTo = report.DataCaptureInfo.ApplyTo;
                             downloadTemplateLinkBtn.Name = "DataCapture_DownloadTemplate";
-                            downloadTemplateLinkBtn.Type = AlfaButtonType.Button;
+                            downloadTemplateLinkBtn.Type = AlfaButtonType.Action;
                             downloadTemplateLinkBtn.Operation = ButtonOperation.DownloadDataCaptureTemplate;
                             downloadTemplateLinkBtn.Caption = Tr.Translate("Download XLSX File");
                             downloadTemplateLinkBtn.Tag1 = report.DataCaptureInfo;
@@ -732,7 +732,7 @@ namespace PrideRen
                             // ApplyTo from the data capture settings.
                             uploadTemplateBtn.ApplyTo = "Action";
                             uploadTemplateBtn.Name = "DataCapture_UploadTemplate";
-                            uploadTemplateBtn.Type = AlfaButtonType.Button;
+                            uploadTemplateBtn.Type = AlfaButtonType.Action;
                             uploadTemplateBtn.Operation = ButtonOperation.UploadDataCaptureTemplate;
                             uploadTemplateBtn.Caption = Tr.Translate("Import Data from XLSX File");
                             uploadTemplateBtn.Tag1 = report.DataCaptureInfo;
@@ -748,7 +748,7 @@ namespace PrideRen
                                 openTemplateStatusReport.DisableInShowMode = true;
                                 openTemplateStatusReport.ApplyTo = report.DataCaptureInfo.ApplyTo;
                                 openTemplateStatusReport.Name = "DataCaptureTemplateStatusReport";
-                                openTemplateStatusReport.Type = AlfaButtonType.Button;
+                                openTemplateStatusReport.Type = AlfaButtonType.Action;
                                 openTemplateStatusReport.Operation = ButtonOperation.OpenView;
                                 openTemplateStatusReport.View = "Report:" + statusReport.Reference?.ToString();
                                 openTemplateStatusReport.Caption = Tr.Translate("Open Data Capture Status Report");

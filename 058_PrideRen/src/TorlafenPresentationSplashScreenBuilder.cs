@@ -427,7 +427,7 @@ namespace PrideRen
 			// View.
 			b.Id = id + "btn" + (++aCounter).ToString(CultureInfo.InvariantCulture);
 			b.Operation = ButtonOperation.SplashScreenBuilder_Cmd;
-			b.Type = AlfaButtonType.Execute;
+			b.Type = AlfaButtonType.Action;
 			b.Enabled = IsButtonEnabled(b);
 			return b;
 		}

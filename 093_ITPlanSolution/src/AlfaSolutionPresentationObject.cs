@@ -91,7 +91,7 @@ public class AlfaSolutionPresentationObject : AlfaExecutable
                 clipboardButton.Name = "_alfaToolsClipboard";
                 clipboardButton.Caption = SolTr.Translate("Add to Clipboard");
                 clipboardButton.Hint = SolTr.Translate("Add the selected object(s) to the clipboard.");
-                clipboardButton.Type = AlfaButtonType.CustomButton;
+                clipboardButton.Type = AlfaButtonType.Action;
                 clipboardButton.DisableInShowMode = false;
                 clipboardButton.Operation = ButtonOperation.AddToClipboard;
                 clipboardButton.ApplyTo = "Selection";
@@ -125,7 +125,7 @@ public class AlfaSolutionPresentationObject : AlfaExecutable
                     AlfaButton confBtn = new AlfaButton();
                     confBtn.Name = "Configure";
                     confBtn.Caption = SolTr.Translate("Configure");
-                    confBtn.Type = AlfaButtonType.CustomButton;
+                    confBtn.Type = AlfaButtonType.Action;
                     confBtn.Operation = ButtonOperation.ExecuteAction;
                     confBtn.Transaction = true;
                     confBtn.ApplyTo = "BaseInstance";
@@ -178,7 +178,7 @@ public class AlfaSolutionPresentationObject : AlfaExecutable
             _confBtn.Picture = "dlt-icon-layout-details_Teal";
         }
         _confBtn.Location = ButtonLocation.OnContentMenu;
-        _confBtn.Type = AlfaButtonType.CustomButton;
+        _confBtn.Type = AlfaButtonType.Action;
         _confBtn.Operation = ButtonOperation.ExecuteAction;
         _confBtn.ApplyTo = "BaseInstance";
         _confBtn.MultiSelect = true;

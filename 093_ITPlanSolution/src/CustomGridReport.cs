@@ -114,7 +114,7 @@ namespace ITPlanSolution
 				ApplyTo = "System",
 				DisableInShowMode = false,
 				Transaction = false,
-				Type = AlfaButtonType.Toggler
+				Type = AlfaButtonType.Action
 			};
 			presentation.Buttons.Add(btnConnections);
 			//Add submenu for show./hide button
@@ -127,7 +127,7 @@ namespace ITPlanSolution
 				ApplyTo = "System",
 				DisableInShowMode = false,
 				Transaction = false,
-				Type = AlfaButtonType.Toggler,
+				Type = AlfaButtonType.Action,
 				RescanAfterExecution = true
 			});
 			btnConnections.CreateChildButton(new AlfaButton()
@@ -139,7 +139,7 @@ namespace ITPlanSolution
 				ApplyTo = "System",
 				DisableInShowMode = false,
 				Transaction = false,
-				Type = AlfaButtonType.Toggler,
+				Type = AlfaButtonType.Action,
 				RescanAfterExecution = true
 			});
 			btnConnections.CreateChildButton(new AlfaButton()
@@ -151,7 +151,7 @@ namespace ITPlanSolution
 				ApplyTo = "System",
 				DisableInShowMode = false,
 				Transaction = false,
-				Type = AlfaButtonType.Toggler,
+				Type = AlfaButtonType.Action,
 				RescanAfterExecution = true
 			});
 			btnConnections.CreateChildButton(new AlfaButton()
@@ -163,7 +163,7 @@ namespace ITPlanSolution
 				ApplyTo = "System",
 				DisableInShowMode = false,
 				Transaction = false,
-				Type = AlfaButtonType.Toggler,
+				Type = AlfaButtonType.Action,
 				RescanAfterExecution = true
 			});
 			btnConnections.CreateChildButton(new AlfaButton()
@@ -175,7 +175,7 @@ namespace ITPlanSolution
 				ApplyTo = "System",
 				DisableInShowMode = false,
 				Transaction = false,
-				Type = AlfaButtonType.Toggler,
+				Type = AlfaButtonType.Action,
 				RescanAfterExecution = true
 			});
 

@@ -285,7 +285,7 @@ namespace ITPlanSolution
             btn.Name = "CopyAnswerToOtherObjects";
             btn.Caption = "Copy Answer to Other Objects";
             btn.Operation = QuanoLix.ButtonOperation.ExecuteAction;
-            btn.Type = AlfaButtonType.Execute;
+            btn.Type = AlfaButtonType.Action;
             btn.RescanAfterExecution = true;
             btn.ViewMode = QuanoLix.AppViewMode.Edit;
             btn.ApplyTo = "SingleSelection";
@@ -324,7 +324,7 @@ namespace ITPlanSolution
             btn.Operation = QuanoLix.ButtonOperation.Edit;
             btn.DisableInShowMode = true;
             btn.Picture = "MultiEdit";
-            btn.Type = AlfaButtonType.Execute;
+            btn.Type = AlfaButtonType.Action;
             btn.RescanAfterExecution = true;
             btn.Transaction = true;
             btn.ApplyTo = "Selection";

@@ -215,7 +215,7 @@ namespace ITPlanSolution
                 if (diagramRef.IsEmpty)
                     throw new AlfaSolutionException(SolTr.Translate("A new diagram object cannot be created."));
 
-                aCtrl.Data = DiagramUtility.GetOpenDiagramData(Cntx, diagramRef, AlfaDiagramOpenInfo.OpenMode.EditDiagram);
+                aCtrl.Data = DiagramUtility.GetOpenDiagramData(Cntx, diagramRef, AlfaDiagramOpenInfo.OpenMode.DiagramDesign);
             }
             catch (Exception exc)
             {
@@ -586,7 +586,7 @@ namespace ITPlanSolution
 
                 EnableButtons(anObject);
 
-                anInfo.Parameters = DiagramUtility.GetOpenDiagramData(Cntx, diagramRef, AlfaDiagramOpenInfo.OpenMode.EditDiagram);
+                anInfo.Parameters = DiagramUtility.GetOpenDiagramData(Cntx, diagramRef, AlfaDiagramOpenInfo.OpenMode.DiagramDesign);
             }
             catch (Exception exc)
             {
@@ -599,7 +599,7 @@ namespace ITPlanSolution
             AlfaButton b = anObject.FindButtonByName(AlfaArtifacts.ButtonInfo.New);
             if (b == null)
             {
-                b = anObject.RootButton.CreateChildButton(AlfaButtonType.GROUP);
+                b = anObject.RootButton.CreateChildButton(AlfaButtonType.Action);
                 b.Name = AlfaArtifacts.ButtonInfo.New;
                 b.Caption = Tr.TranslateMM("Action");
                 b.Picture = "Action";
@@ -607,7 +607,7 @@ namespace ITPlanSolution
 
             if (b.FindButtonByName("EditDiagram") == null)
             {
-                AlfaButton b1 = b.CreateChildButton(AlfaButtonType.GROUP);
+                AlfaButton b1 = b.CreateChildButton(AlfaButtonType.Action);
                 b1.Name = "EditDiagram";
                 b1.Operation = ButtonOperation.Design_OpenPresentationDiagram;
                 b1.ApplyTo = AlfaArtifacts.bsChoiceBaseInstance;

@@ -1252,7 +1252,7 @@ namespace ITPlanSolution
 							AlfaDataWorkbench.EventType.EditPhaseLifeCycle, SolTr.Translate("Edit Lifecycle"), "", ref btnCounter);
 						this.btnEditPhaseLifeCycle.Picture = "alfa alfa-icon-edit";
 						this.btnEditPhaseLifeCycle.Operation = ButtonOperation.Edit;
-						this.btnEditPhaseLifeCycle.Type = AlfaButtonType.MENU;
+						this.btnEditPhaseLifeCycle.Type = AlfaButtonType.Action;
 						this.btnEditPhaseLifeCycle.View = "ObjectLifecycleEditor";
 						this.btnEditPhaseLifeCycle.ApplyTo = "Selection";
 						this.btnEditPhaseLifeCycle.ClassName = this._workbench.GetClass().Name;
@@ -1423,7 +1423,7 @@ namespace ITPlanSolution
 				btnChild.Caption = exportTypes[i];
 				btnChild.Operation = ButtonOperation.Export;
 				btnChild.Location = ButtonLocation.MoreGroup;
-				btnChild.Type = AlfaButtonType.MENU;
+				btnChild.Type = AlfaButtonType.Action;
 				btnChild.ApplyTo = "BaseInstance";
 				btnChild.IsStandard = true;
 			}
@@ -1620,9 +1620,9 @@ namespace ITPlanSolution
 								clsSettings.ExtensionReports.Find(r => r.ReportName == aReport.Name);
 							if (extReport != null)
 							{
-								// A class setting overrides the report's own accessibility. None
+								// A class setting overrides the report's own accessibility. NoAccess
 								// hides the report. Inherited shows it only in its original group.
-								if (extReport.AccessRight == DataWorkbenchReportAccessRight.None)
+								if (extReport.AccessRight == DataWorkbenchReportAccessRight.NoAccess)
 								{
 									bCanViewReport = false;
 								}

@@ -718,7 +718,7 @@ namespace ITPlanSolution
 							part.Tag = dsMnu[i].Tag;
 							part.Transaction = false;
 							part.Caption = dsMnu.GetString( i, "Caption" );
-							part.Type = AlfaButtonType.Item;
+							part.Type = AlfaButtonType.Action;
 							part.ApplyTo = "BaseInstance";
 
 							button.MenuItems.Add(part);

@@ -58,7 +58,7 @@ namespace ITPlanMigration
                                 buttonMultiEdit.Operation = ButtonOperation.View;
                                 buttonMultiEdit.DisableInShowMode = true;
                                 buttonMultiEdit.Picture = "MultiEdit";
-                                buttonMultiEdit.Type = AlfaButtonType.Context;
+                                buttonMultiEdit.Type = AlfaButtonType.Action;
                                 buttonMultiEdit.RescanAfterExecution = true;
                                 buttonMultiEdit.Transaction = true;
                                 buttonMultiEdit.ApplyTo = "Selection";
@@ -107,7 +107,7 @@ namespace ITPlanMigration
                                     buttonCopyAnswerToOtherObjects.Name = "CopyAnswerToOtherObjects";
                                     buttonCopyAnswerToOtherObjects.Caption = "Copy Answer to Other Objects";
                                     buttonCopyAnswerToOtherObjects.Operation = ButtonOperation.ExecuteAction;
-                                    buttonCopyAnswerToOtherObjects.Type = AlfaButtonType.Context;
+                                    buttonCopyAnswerToOtherObjects.Type = AlfaButtonType.Action;
                                     buttonCopyAnswerToOtherObjects.RescanAfterExecution = true;
                                     buttonCopyAnswerToOtherObjects.ViewMode = AppViewMode.None;
                                     buttonCopyAnswerToOtherObjects.ApplyTo = "SingleSelection";

@@ -149,7 +149,7 @@ namespace AlfaCore
 
     public DefaultEditorType AssistantEditorType
     {
-      get { return DefaultEditorType.Textual; }
+      get { return DefaultEditorType.SimpleEditor; }
     }
 
     public bool AssistantTransactionRequired
@@ -1055,7 +1055,7 @@ namespace AlfaCore
         if (Enum.TryParse(str, out accessRight))
           DataWorkbenchAccessibility = accessRight;
         else
-          DataWorkbenchAccessibility = DataWorkbenchReportAccessRight.None;
+          DataWorkbenchAccessibility = DataWorkbenchReportAccessRight.NoAccess;
       }
       DataWorkbenchGroup = XmlSerializableUtils.GetString(reader, "DataWorkbenchGroup");
 
@@ -1324,7 +1324,7 @@ namespace AlfaCore
       view.Accessibility = AlfaAccessibility.ReadOnly;
       view.SaveContext = true;
       view.Type = AlfaViewDef.Types.Full_View; //0
-      view.DesignType = AlfaViewDef.DesignTypes.Logical_view; //1
+      view.DesignType = AlfaViewDef.DesignTypes.ReportView; //1
       view.AssemblyName = mngr.Assembly;
       view.AssemblyClass = mngr.SqlReportAssemblyClass;
 
@@ -1594,14 +1594,14 @@ namespace AlfaCore
 
       AlfaButton button = new AlfaButton()
       {
-        Creator = DefCreators.USER,
+        Creator = DefCreators.Custom,
         Name = "ShowDevExpPivotTable",
         Caption = "Pivot Grid",
         Picture = "PivotTable",
         Hint = "Creates/Opens Pivot Grid for result data set...",
         View = "GraphicView:PivotTable",
         Operation = ButtonOperation.OpenView,
-        Type = AlfaButtonType.ViewTool,
+        Type = AlfaButtonType.Action,
         ApplyTo = "BaseInstance",
         DisableInShowMode = false,
         Transaction = false
@@ -1618,7 +1618,7 @@ namespace AlfaCore
         button.Name = "_torlafenReportToolsClipboard";
         button.Caption = Tr.Translate("Add to Clipboard");
         button.Hint = Tr.Translate("Add the selected object(s) to the virtual clipboard to use them later when creating relationships via a selector.");
-        button.Type = AlfaButtonType.ReportTool;
+        button.Type = AlfaButtonType.Action;
         button.DisableInShowMode = false;
         button.Operation = ButtonOperation.ClipboardAdd;
         button.ApplyTo = "Selection";
@@ -1643,7 +1643,7 @@ namespace AlfaCore
       view.Accessibility = AlfaAccessibility.ReadOnly;
       view.SaveContext = true;
       view.Type = AlfaViewDef.Types.Full_View; //0
-      view.DesignType = AlfaViewDef.DesignTypes.Logical_view; //1
+      view.DesignType = AlfaViewDef.DesignTypes.ReportView; //1
       view.AssemblyName = mngr.Assembly;
       view.AssemblyClass = mngr.SqlReportAssemblyClass;
 
@@ -1958,7 +1958,7 @@ namespace AlfaCore
       view.Accessibility = AlfaAccessibility.ReadOnly;
       view.SaveContext = true;
       view.Type = AlfaViewDef.Types.Full_View; //0
-      view.DesignType = AlfaViewDef.DesignTypes.Logical_view; //1
+      view.DesignType = AlfaViewDef.DesignTypes.ReportView; //1
       view.AssemblyName = mngr.Assembly;
       view.AssemblyClass = mngr.SqlReportAssemblyClass;
       AlfaMethod meth = new AlfaMethod("OnEnterView", "OnEnterView");
@@ -2275,7 +2275,7 @@ namespace AlfaCore
       view.Accessibility = AlfaAccessibility.ReadOnly;
       view.SaveContext = true;
       view.Type = AlfaViewDef.Types.Full_View; //0
-      view.DesignType = AlfaViewDef.DesignTypes.Logical_view; //1
+      view.DesignType = AlfaViewDef.DesignTypes.ReportView; //1
       view.AssemblyName = mngr.Assembly;
       view.AssemblyClass = mngr.SqlReportAssemblyClass;
       AlfaMethod meth = new AlfaMethod("OnEnterView", "OnEnterView");
@@ -2427,7 +2427,7 @@ namespace AlfaCore
       view.Name = viewName;
       view.SaveContext = true;
       view.Type = AlfaViewDef.Types.Full_View; //0
-      view.DesignType = AlfaViewDef.DesignTypes.Logical_view;
+      view.DesignType = AlfaViewDef.DesignTypes.ReportView;
       view.Accessibility = AlfaAccessibility.None;
 
       AlfaControlDef panel = new AlfaControlDef();
@@ -2491,7 +2491,7 @@ namespace AlfaCore
       view.Caption = "";
       view.SaveContext = true;
       view.Type = AlfaViewDef.Types.Full_View; //0
-      view.DesignType = AlfaViewDef.DesignTypes.Logical_view; //1
+      view.DesignType = AlfaViewDef.DesignTypes.ReportView; //1
       view.Accessibility = AlfaAccessibility.None;
 
       AlfaControlDef tabCtrl = null;
@@ -3012,7 +3012,7 @@ namespace AlfaCore
             dexView.Type = AlfaViewDef.Types.Full_View;
             dexView.Set(pivotDef);
             dexView.Name = reportViewName;
-            dexView.DesignType = AlfaViewDef.DesignTypes.Logical_view_with_overlay;
+            dexView.DesignType = AlfaViewDef.DesignTypes.ReportView;
             dexView.Caption = Tr.TranslateMM(this.Caption);
             dexView.Comment = Tr.TranslateMM(this.Description);
             dexView.OwnerTag = this;
@@ -3039,7 +3039,7 @@ namespace AlfaCore
             av.Type = AlfaViewDef.Types.Full_View;
             av.Set(view);
             av.Name = reportViewName;
-            av.DesignType = AlfaViewDef.DesignTypes.Logical_view_with_overlay;
+            av.DesignType = AlfaViewDef.DesignTypes.ReportView;
             av.Caption = Tr.TranslateMM(this.Caption);
             av.Comment = Tr.TranslateMM(this.Description);
             av.OwnerTag = this;
@@ -3074,7 +3074,7 @@ namespace AlfaCore
           av.Type = AlfaViewDef.Types.Full_View;
           av.Set(view);
           av.Name = reportViewName;
-          av.DesignType = AlfaViewDef.DesignTypes.Logical_view_with_overlay;
+          av.DesignType = AlfaViewDef.DesignTypes.ReportView;
           av.Caption = Tr.TranslateMM(this.Caption);
           av.Comment = Tr.TranslateMM(this.Description);
           av.OwnerTag = this;
@@ -3102,7 +3102,7 @@ namespace AlfaCore
             av.Set(view);
             av.CanCreateBookmark = true;
             av.Name = reportViewName;
-            av.DesignType = AlfaViewDef.DesignTypes.Logical_view_with_overlay;
+            av.DesignType = AlfaViewDef.DesignTypes.ReportView;
             av.Caption = Tr.TranslateMM(this.Caption);
             av.Comment = Tr.TranslateMM(this.Description);
             av.OwnerTag = this;
@@ -3130,7 +3130,7 @@ namespace AlfaCore
           av.Parameters = "Class:" + applyToClass;
           av.CanCreateBookmark = false;
           av.Name = reportViewName;
-          av.DesignType = AlfaViewDef.DesignTypes.Logical_view_with_overlay;
+          av.DesignType = AlfaViewDef.DesignTypes.ReportView;
           av.ShowHeader = false;
           av.Caption = Tr.TranslateMM(this.Caption);
           av.Comment = Tr.TranslateMM(this.Description);
@@ -3157,7 +3157,7 @@ namespace AlfaCore
           av.Type = AlfaViewDef.Types.Full_View;
           av.CanCreateBookmark = false;
           av.Name = reportViewName;
-          av.DesignType = AlfaViewDef.DesignTypes.Logical_view_with_overlay;
+          av.DesignType = AlfaViewDef.DesignTypes.ReportView;
           av.ShowHeader = false;
           av.Caption = Tr.TranslateMM(this.Caption);
           av.Comment = Tr.TranslateMM(this.Description);
@@ -3437,7 +3437,7 @@ namespace AlfaCore
           AlfaButton b = abs[n];
           // Only user-added buttons count. A single modifying operation is enough to classify the
           // report as SingleSource.
-          if (b.Creator != DefCreators.SYSTEM)
+          if (b.Creator != DefCreators.Standard)
           {
             if (b.Operation == ButtonOperation.ObjectDelete || b.Operation == ButtonOperation.ObjectClear ||
                  b.Operation == ButtonOperation.ObjectUpdate || b.Operation == ButtonOperation.LoadDependent ||

@@ -387,7 +387,7 @@ namespace PrideRen.DataWorkbench
             pPresentationObject.Buttons.Add(btCreateObject);
 
             btCreateObject.Name = "&CreateObject";
-            btCreateObject.Type = AlfaButtonType.Button;
+            btCreateObject.Type = AlfaButtonType.Action;
             btCreateObject.ClassName = "";
             btCreateObject.Picture = "New";
             btCreateObject.Hint = "Create Object...";
@@ -402,7 +402,7 @@ namespace PrideRen.DataWorkbench
             pPresentationObject.Buttons.Add(btAddObject);
 
             btAddObject.Name = "&AddObject";
-            btAddObject.Type = AlfaButtonType.Button;
+            btAddObject.Type = AlfaButtonType.Action;
             btAddObject.ClassName = "";
             btAddObject.Picture = "AddObject";
             btAddObject.Hint = "Add Object...";
@@ -417,7 +417,7 @@ namespace PrideRen.DataWorkbench
             pPresentationObject.Buttons.Add(btEditObject);
 
             btEditObject.Name = "&EditObject";
-            btEditObject.Type = AlfaButtonType.MENU;
+            btEditObject.Type = AlfaButtonType.Action;
             btEditObject.ClassName = "";
             btEditObject.Picture = "Edit";
             btEditObject.Hint = "Edit Object...";
@@ -432,7 +432,7 @@ namespace PrideRen.DataWorkbench
             AlfaButton btDeleteObject = new AlfaButton();
             pPresentationObject.Buttons.Add(btDeleteObject);
             btDeleteObject.Name = "&DeleteObject";
-            btDeleteObject.Type = AlfaButtonType.MENU;
+            btDeleteObject.Type = AlfaButtonType.Action;
             btDeleteObject.ClassName = "";
             btDeleteObject.Picture = "Delete";
             btDeleteObject.Hint = "Delete Object...";
@@ -447,7 +447,7 @@ namespace PrideRen.DataWorkbench
             AlfaButton btDetachObject = new AlfaButton();
             pPresentationObject.Buttons.Add(btDetachObject);
             btDetachObject.Name = "&DetachObject";
-            btDetachObject.Type = AlfaButtonType.MENU;
+            btDetachObject.Type = AlfaButtonType.Action;
             btDetachObject.ClassName = "";
             btDetachObject.Picture = "Detach";
             btDetachObject.Hint = "Detach Object...";
@@ -584,7 +584,7 @@ namespace PrideRen.DataWorkbench
             // with the counter at 2 gets "obj1btn3".
             button.Id = anObject.Id + "btn" + (++aCounter).ToString(System.Globalization.CultureInfo.InvariantCulture);
             button.Operation = ButtonOperation.OP_INVOKE_WEB_SERVICE;
-            button.Type = AlfaButtonType.MENU;
+            button.Type = AlfaButtonType.Action;
             button.DisableInShowMode = false;
             button.ApplyTo = "BaseInstance";
 

@@ -21,7 +21,7 @@ namespace PrideRen.Model
         /// </summary>
         protected override void SetButtonConfig(ButtonConfig buttonConfig, ClassOperation classOperation)
         {
-            buttonConfig.Type = AlfaButtonType.RowButton;
+            buttonConfig.Type = AlfaButtonType.Action;
             buttonConfig.IsStandard = false;
             buttonConfig.Picture = "alfa alfa-icon-import";
             buttonConfig.MultiSelect = false;

@@ -17,7 +17,7 @@ namespace PrideRen.Model
 
         protected override void SetButtonConfig(ButtonConfig buttonConfig, ClassOperation classOperation)
         {
-            buttonConfig.Type = AlfaButtonType.RowButton;
+            buttonConfig.Type = AlfaButtonType.Action;
             buttonConfig.IsStandard = false;
             buttonConfig.Picture = "alfa alfa-icon-import";
             buttonConfig.ApplyTo = ClassOperSources.Source.ToString();

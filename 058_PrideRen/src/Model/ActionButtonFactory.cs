@@ -15,7 +15,7 @@ namespace PrideRen.Model
 
         protected override void SetButtonConfig(ButtonConfig buttonConfig, ClassOperation classOperation)
         {
-            buttonConfig.Type = AlfaButtonType.CustomButton;
+            buttonConfig.Type = AlfaButtonType.Action;
             buttonConfig.Picture = "torlafen torlafen-icon-edit";
             buttonConfig.IsStandard = false;
             buttonConfig.DisableInShowMode = false;

@@ -15,7 +15,7 @@ namespace PrideRen.Model
 
         protected override void SetButtonConfig(ButtonConfig buttonConfig, ClassOperation classOperation)
         {
-            buttonConfig.Type = AlfaButtonType.InterfaceButton;
+            buttonConfig.Type = AlfaButtonType.Action;
             buttonConfig.Picture = "torlafen torlafen-icon-add-to-clipboard";
             buttonConfig.IsStandard = false;
             buttonConfig.DisableInShowMode = false;

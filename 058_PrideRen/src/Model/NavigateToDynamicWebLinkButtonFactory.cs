@@ -17,7 +17,7 @@ namespace PrideRen.Model
 
         protected override void SetButtonConfig(ButtonConfig buttonConfig, ClassOperation classOperation)
         {
-            buttonConfig.Type = AlfaButtonType.RowButton;
+            buttonConfig.Type = AlfaButtonType.Action;
             buttonConfig.Picture = "alfa alfa-icon-navigate-arrow";
             buttonConfig.IsStandard = true;
             buttonConfig.Location = ButtonLocation.Both;

@@ -60,7 +60,7 @@ namespace PrideRen.PresentationEventHandlers
                     e.PendingEvent.Sender.Globals[SelectorData.GlobalsTag] = data;
 
                     AlfaButton button = new AlfaButton(ButtonOperation.Operation_Open);
-                    button.Type = AlfaButtonType.DialogOpen;
+                    button.Type = AlfaButtonType.Action;
                     button.Transaction = false;
                     e.ActionInfo = new AlfaActionInfo(button);
                     e.ActionInfo.View = viewDefName;

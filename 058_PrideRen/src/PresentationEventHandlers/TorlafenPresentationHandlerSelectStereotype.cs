@@ -173,7 +173,7 @@ namespace PrideRen.PresentationEventHandlers
                     // The editor runs on a temporary instance with a cancel-type button and no
                     // transaction, so nothing is saved by the dialog itself.
                     AlfaButton btn = new AlfaButton(ButtonOperation.Custom);
-                    btn.Type = AlfaButtonType.Cancel;
+                    btn.Type = AlfaButtonType.Action;
                     btn.Transaction = false;
                     e.ActionInfo = new AlfaActionInfo(btn);
 
