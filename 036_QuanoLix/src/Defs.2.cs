@@ -686,7 +686,6 @@ public class GuideViewLinkDef
         Collaborations,
         MSTeamsMeetings,
         Workflows,
-        AppLink = 10,
         /// A topic of the guide page, and the personal-info links of the topic's contact (e-mail,
         /// chat, call, the topic's own link): the web view panel opens each in a case of its own.
         Topic = 11,
@@ -694,14 +693,8 @@ public class GuideViewLinkDef
         PersInfoChatContact = 13,
         PersInfoCallContact = 14,
         PersInfoTopicLink = 15,
-        /// The link kinds the guide-view link descriptor offers and shows apart (an object's details,
-        /// a work item, an e-mail or web address, a file, a document, and for text elements the
-        /// Conjugate, OPM, TOGAF and reference links).
-        ObjectDetails = 16,
-        WorkItem = 17,
-        Email = 18,
-        File = 19,
-        Document = 20,
+        /// The link kinds the guide-view link descriptor offers text elements besides the others
+        /// (the Conjugate, OPM, TOGAF and reference links).
         Conjugate = 21,
         OPM = 22,
         TOGAF = 23,

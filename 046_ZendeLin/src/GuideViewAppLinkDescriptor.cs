@@ -58,11 +58,11 @@ namespace ZendeLin
 			{
 				AlfaStrArray linkTypes = new AlfaStrArray();
 				linkTypes.Add( GuideViewLinkDef.Type.Application.ToString() );
-				linkTypes.Add( GuideViewLinkDef.Type.ObjectDetails.ToString() );
-				linkTypes.Add( GuideViewLinkDef.Type.WorkItem.ToString() );
-				linkTypes.Add( GuideViewLinkDef.Type.Email.ToString() );
-				linkTypes.Add( GuideViewLinkDef.Type.File.ToString() );
-				linkTypes.Add( GuideViewLinkDef.Type.Document.ToString() );
+				linkTypes.Add( GuideViewLinkDef.Type.CreateObject.ToString() );
+				linkTypes.Add( GuideViewLinkDef.Type.StartNewWorkflow.ToString() );
+				linkTypes.Add( GuideViewLinkDef.Type.External.ToString() );
+				linkTypes.Add( GuideViewLinkDef.Type.Help.ToString() );
+				linkTypes.Add( GuideViewLinkDef.Type.IDoc.ToString() );
 
 				// The extra link kinds are offered only when the owning element is of type
 				// "GVText". Other owners get just the six base types.
@@ -98,7 +98,7 @@ namespace ZendeLin
 							// Only public business functions are offered. The same rule applies to
 							// views below, but not to object views, workbenches or project start
 							// views.
-							if( bf.Visibility == Visibility.Public )
+							if( bf.Visibility == Visibility.Visible )
 							{
 								objNames.Add( bf.Name );
 							}
@@ -112,7 +112,7 @@ namespace ZendeLin
 						{
 							AlfaViewDef viewDef = ms.ViewManager.Views[i];
 
-							if( viewDef.Visibility == Visibility.Public )
+							if( viewDef.Visibility == Visibility.Visible )
 							{
 								objNames.Add( viewDef.Name );
 							}
@@ -275,33 +275,33 @@ namespace ZendeLin
 			GuideViewLinkDef linkDef = baseObject as GuideViewLinkDef;
 
 			// Application LinkType ( aplication, guide view, project )
-			SetMemberVisible( "AppLinkDestination", linkDef.LinkType == GuideViewLinkDef.Type.Application || linkDef.LinkType == GuideViewLinkDef.Type.ObjectDetails || linkDef.LinkType == GuideViewLinkDef.Type.WorkItem );
+			SetMemberVisible( "AppLinkDestination", linkDef.LinkType == GuideViewLinkDef.Type.Application || linkDef.LinkType == GuideViewLinkDef.Type.CreateObject || linkDef.LinkType == GuideViewLinkDef.Type.StartNewWorkflow );
 			// ObjectName is shown for exactly the same three link types as AppLinkDestination.
-			SetMemberVisible( "ObjectName", linkDef.LinkType == GuideViewLinkDef.Type.Application || linkDef.LinkType == GuideViewLinkDef.Type.ObjectDetails || linkDef.LinkType == GuideViewLinkDef.Type.WorkItem );
+			SetMemberVisible( "ObjectName", linkDef.LinkType == GuideViewLinkDef.Type.Application || linkDef.LinkType == GuideViewLinkDef.Type.CreateObject || linkDef.LinkType == GuideViewLinkDef.Type.StartNewWorkflow );
 			// A Project destination uses neither a base reference nor arguments, so both are
 			// hidden for it.
 			SetMemberVisible( "BaseRef", linkDef.LinkType == GuideViewLinkDef.Type.Application && linkDef.AppLinkDestination != GPAppLinkType.StartView );
 			SetMemberVisible( "Arguments", linkDef.LinkType == GuideViewLinkDef.Type.Application && linkDef.AppLinkDestination != GPAppLinkType.StartView );
 			
 			// Object Link Type
-			SetMemberVisible( "ObjectClass", linkDef.LinkType == GuideViewLinkDef.Type.ObjectDetails );
-			SetMemberVisible( "ObjectStereotype", linkDef.LinkType == GuideViewLinkDef.Type.ObjectDetails );
+			SetMemberVisible( "ObjectClass", linkDef.LinkType == GuideViewLinkDef.Type.CreateObject );
+			SetMemberVisible( "ObjectStereotype", linkDef.LinkType == GuideViewLinkDef.Type.CreateObject );
 			
 			// Work Item Link Type
-			SetMemberVisible( "WfTemplateName", linkDef.LinkType == GuideViewLinkDef.Type.WorkItem );
+			SetMemberVisible( "WfTemplateName", linkDef.LinkType == GuideViewLinkDef.Type.StartNewWorkflow );
 			
 			// Email Link Type
-			SetMemberVisible( "EmailLink", linkDef.LinkType == GuideViewLinkDef.Type.Email );
+			SetMemberVisible( "EmailLink", linkDef.LinkType == GuideViewLinkDef.Type.External );
 			// Url and Email are mutually exclusive. The EmailLink flag picks which one an
 			// Email-type link shows.
-			SetMemberVisible( "Url", linkDef.LinkType == GuideViewLinkDef.Type.Email && !linkDef.EmailLink );
-			SetMemberVisible( "Email", linkDef.LinkType == GuideViewLinkDef.Type.Email && linkDef.EmailLink );
+			SetMemberVisible( "Url", linkDef.LinkType == GuideViewLinkDef.Type.External && !linkDef.EmailLink );
+			SetMemberVisible( "Email", linkDef.LinkType == GuideViewLinkDef.Type.External && linkDef.EmailLink );
 			
 			// File Link Type
-			SetMemberVisible( "FilePath", linkDef.LinkType == GuideViewLinkDef.Type.File );
+			SetMemberVisible( "FilePath", linkDef.LinkType == GuideViewLinkDef.Type.Help );
 
 			// Document Link Type
-			SetMemberVisible( "DocumentPath", linkDef.LinkType == GuideViewLinkDef.Type.Document );
+			SetMemberVisible( "DocumentPath", linkDef.LinkType == GuideViewLinkDef.Type.IDoc );
 		}
 	}
 }

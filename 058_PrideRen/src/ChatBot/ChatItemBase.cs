@@ -249,7 +249,7 @@ namespace PrideRen.ChatBot
                     else
                     {
                         GPStartView sView = sp as GPStartView;
-                        var viewLink = sView.GetAllViewLinkDefs().Find(x => x.LinkType == GuideViewLinkDef.Type.AppLink && x.AppLinkDestination == GPAppLinkType.BusinessFunction && x.ObjectName == aFuncName);
+                        var viewLink = sView.GetAllViewLinkDefs().Find(x => x.LinkType == GuideViewLinkDef.Type.Application && x.AppLinkDestination == GPAppLinkType.BusinessFunction && x.ObjectName == aFuncName);
                         if (viewLink != null)
                             result = true;
                         else
@@ -262,7 +262,7 @@ namespace PrideRen.ChatBot
                                 var view = ms.GPManager.MainRuntimeProject.GetViewByName(vwName);
                                 if (view != null)
                                 {
-                                    viewLink = view.GetAllViewLinkDefs().Find(x => x.LinkType == GuideViewLinkDef.Type.AppLink && x.AppLinkDestination == GPAppLinkType.BusinessFunction && x.ObjectName == aFuncName);
+                                    viewLink = view.GetAllViewLinkDefs().Find(x => x.LinkType == GuideViewLinkDef.Type.Application && x.AppLinkDestination == GPAppLinkType.BusinessFunction && x.ObjectName == aFuncName);
                                     if (viewLink != null)
                                     {
                                         result = true;
