@@ -123,7 +123,7 @@ namespace QuanoLix
 		public bool? PreventInplaceEditing { get; set; }
 
 		/// <summary>The editor type of the class; Default leaves the decision to the solution.</summary>
-		public DefaultEditorType DefaultEditorType { get; set; } = DefaultEditorType.Default;
+		public DefaultEditorType DefaultEditorType { get; set; } = DefaultEditorType.Undefined;
 
 		/// <summary>Editor rendering options; they replace the GUI scheme's only when OverrideGuiScheme is set.</summary>
 		public AlfaGuiScheme.EditorRenderingOptioins EditorStyle

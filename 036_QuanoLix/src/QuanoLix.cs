@@ -87,10 +87,6 @@ namespace QuanoLix
     {
         Disabled,
         Enabled,
-        Dynamic = 2,
-        Undefined = 3,
-        Static = 4,
-        None = 5,
         DISTRIBUTED = 6,
         /// New members: kinds of their own that the callers name and no existing member holds.
         ifExists = 7,
@@ -131,9 +127,6 @@ namespace QuanoLix
         SourceRequired = 7,
         SourceOptional = 8,
         Source = 9,
-        Solution = 10,
-        ROW = 11,
-        Multiple = 12,
         FORM = 13,
         ContentAreaInstance = 14,
         BothWSAndCO = 15,
@@ -151,7 +144,6 @@ namespace QuanoLix
 		None,
 		ExpandToUser,
 		Merged = 2,
-		Unpropagated = 3,
 	}
 
 	/// <summary>
@@ -250,7 +242,6 @@ namespace QuanoLix
         Access,
         [Description("No Access")]
         NoAccess,
-        None = 3,
     }
 
     public enum DatabaseAccessMode
@@ -259,7 +250,6 @@ namespace QuanoLix
         State,
         ReadOnly = 2,
         WriteCompetitive = 3,
-        Write = 4,
         ReadWrite = 5,
         CachedOnly = 6,
     }
@@ -289,7 +279,6 @@ namespace QuanoLix
         Updating,
         Restoring,
         Anonymization,
-        NoOp = 4,
         AliasUpdate = 5,
     }
 
@@ -324,8 +313,6 @@ namespace QuanoLix
     {
         Standard = 0,
         Custom,
-        USER = 2,
-        SYSTEM = 3,
     }
 
     /// <summary>
@@ -353,15 +340,8 @@ namespace QuanoLix
         SimpleEditor,
         Wizard,
         Runtime,
-        WindowsEditor = 4,
-        Textual = 5,
-        RichText = 6,
-        OwnHandler = 7,
-        Dialog = 8,
-        Default = 9,
-        DefEdExistingWindow = 10,
         /// New members: kinds of their own that the callers name and no existing member holds.
-        ClassSelection = 11, ObjectView = 12,
+        ObjectView = 12,
     }
 
     /// <summary>
@@ -659,7 +639,6 @@ namespace QuanoLix
 		Left,
 		Right,
 		Center,
-		None = 3,
 		Auto = 4,
 		Justify = 5,
 	}
@@ -1442,9 +1421,7 @@ namespace QuanoLix
         /// All lists every member except None and Message, so (All &amp; Message) is zero.
         /// </summary>
         All = Create | CreateAsCopy | Add | Delete | Detach | Edit | EditAfterCreate | ConfirmDelete | SetRights | Navigate | Move | Resize | Action | MultiSelect | Show | Click,
-        DUPLICATE = 131072,
         Save = 262144,
-        ACCESS = 524288,
     }
 
     /// <summary>
@@ -1608,7 +1585,6 @@ namespace QuanoLix
         OKDelete = 8,
         NoYes = 11,
         None = 9,
-        Close = 10,
         /// One OK button that answers "yes" (the web message form shows it apart from YesNo).
         YesDefault = 13,
     }
@@ -1714,7 +1690,5 @@ namespace QuanoLix
     public enum PicType : byte
     {
         BMP, GIF, JPEG, PNG, TIFF, EMF, SVG, UNKNOWN = 100,
-        Snapshot = 101,
-        PNGI = 102,
     }
 }

@@ -28,7 +28,7 @@ namespace ZendeLin
 
     private void CmAddBusinessFunction(PresentationEvent e)
     {
-      CreateEditEvent(e, "CmAddBusinessFunction", "PM_Multi_Selector", DefaultEditorType.Textual, true);
+      CreateEditEvent(e, "CmAddBusinessFunction", "PM_Multi_Selector", DefaultEditorType.SimpleEditor, true);
       AlfaViewManager vm = (AlfaViewManager)ModelSource.ViewManager;
       AlfaStrArray range = new AlfaStrArray();
       for (int i = 0; i < vm.BusinessFunctions.Count; i++)
@@ -48,7 +48,7 @@ namespace ZendeLin
 
     private void CmAddViews(PresentationEvent e)
     {
-      CreateEditEvent(e, "CmAddViews", "PM_Single_Selector", DefaultEditorType.Textual, true);
+      CreateEditEvent(e, "CmAddViews", "PM_Single_Selector", DefaultEditorType.SimpleEditor, true);
       AlfaViewManager vm = (AlfaViewManager)ModelSource.ViewManager;
       AlfaStrArray range = new AlfaStrArray();
       for (int i = 0; i < vm.Views.Count; i++)
@@ -61,7 +61,7 @@ namespace ZendeLin
 
     private void CmAddApplications(PresentationEvent e)
     {
-      CreateEditEvent(e, "CmAddApplications", "PM_Single_Selector", DefaultEditorType.Textual, true);
+      CreateEditEvent(e, "CmAddApplications", "PM_Single_Selector", DefaultEditorType.SimpleEditor, true);
       AlfaViewManager vm = (AlfaViewManager)ModelSource.ViewManager;
       AlfaStrArray range = new AlfaStrArray();
       for (int i = 0; i < vm.Applications.Count; i++)
@@ -74,7 +74,7 @@ namespace ZendeLin
 
     private void CmAddExplorers(PresentationEvent e)
     {
-      CreateEditEvent(e, "CmAddExplorers", "PM_Single_Selector", DefaultEditorType.Textual, true);
+      CreateEditEvent(e, "CmAddExplorers", "PM_Single_Selector", DefaultEditorType.SimpleEditor, true);
       AlfaViewManager vm = (AlfaViewManager)ModelSource.ViewManager;
       AlfaStrArray range = new AlfaStrArray();
       for (int i = 0; i < vm.Explorers.Count; i++)
@@ -87,7 +87,7 @@ namespace ZendeLin
 
     private void CmAddObjectView(PresentationEvent e)
     {
-      CreateEditEvent(e, "CmAddObjectView", "PM_Single_Selector", DefaultEditorType.Textual, true);
+      CreateEditEvent(e, "CmAddObjectView", "PM_Single_Selector", DefaultEditorType.SimpleEditor, true);
       AlfaViewManager vm = (AlfaViewManager)ModelSource.ViewManager;
       AlfaStrArray range = new AlfaStrArray();
       for (int i = 0; i < vm.ObjectViews.Count; i++)
@@ -1807,7 +1807,7 @@ namespace ZendeLin
 
         }
         View.Globals["EXP_ShowUsage"] = ds;
-        CreateEditEvent(ev, "CmShowObjectUsage", "EXP_ShowUsage", DefaultEditorType.Textual, true);
+        CreateEditEvent(ev, "CmShowObjectUsage", "EXP_ShowUsage", DefaultEditorType.SimpleEditor, true);
       }
       catch (Exception e)
       {

@@ -371,7 +371,7 @@ namespace ZendeLin
 							break;
 
 						case "DataWorkbenchGroup":
-							bool displayGroup = report.DataWorkbenchAccessibility != DataWorkbenchReportAccessRight.None;
+							bool displayGroup = report.DataWorkbenchAccessibility != DataWorkbenchReportAccessRight.NoAccess;
 							((PrideRen.AlfaObjPropDescriptor)md).Visible = displayGroup;
 							// The group is cleared whenever the report is kept out of the data
 							// workbench, in the same way as the chart base class above.

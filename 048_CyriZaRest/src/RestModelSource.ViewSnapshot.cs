@@ -58,7 +58,7 @@ namespace CyriZa.Rest
                 using (var stream = new MemoryStream())
                 {
                     bmScaled.Save(stream, ImageFormat.Png);
-                    return new AlfaImage("snapshot", stream.ToArray()) { SubType = PicType.Snapshot };
+                    return new AlfaImage("snapshot", stream.ToArray()) { SubType = PicType.PNG };
                 }
             }
         }

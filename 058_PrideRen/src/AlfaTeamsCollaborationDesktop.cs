@@ -539,7 +539,7 @@ namespace PrideRen
 				using (var stream = new MemoryStream())
 				{
 					bmScaled.Save(stream, ImageFormat.Png);
-					return new AlfaImage("snapshot", stream.ToArray()) { SubType=QuanoLix.PicType.Snapshot };
+					return new AlfaImage("snapshot", stream.ToArray()) { SubType=QuanoLix.PicType.PNG };
 				}
 			}
 

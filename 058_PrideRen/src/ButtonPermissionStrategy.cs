@@ -106,7 +106,7 @@ namespace PrideRen
             }
             // Operations with object mode None are hidden when the base reference points at a
             // concrete instance, that is, an InstanceId above zero.
-            if (classOperation.ObjectBasedMode == ClassOperObjectBasedModes.None && !baseReference.IsEmpty && baseReference.InstanceId > 0)
+            if (classOperation.ObjectBasedMode == ClassOperObjectBasedModes.Disabled && !baseReference.IsEmpty && baseReference.InstanceId > 0)
             {
                 return false;
             }

@@ -130,7 +130,7 @@ namespace PrideRen
             ObjectViewBaseDef rendDef = originalDef;
             var (userDef, userRef) = GetObjectDefinition<ObjectViewBaseDef>(anObjectView, originalDef, CA_CustomizationManagerDef.DefinitionSource.User);
 
-            ConfigPropagationType configType = ConfigPropagationType.Unpropagated;
+            ConfigPropagationType configType = ConfigPropagationType.None;
             // A user definition is used only together with the reference of its customization
             // record. Without that reference the original definition is rendered.
             if (userDef != null && !AlfaReference.IsNullOrEmpty(userRef))
@@ -172,7 +172,7 @@ namespace PrideRen
                 // LastUpdateVersion is lower than the original's. For example, user version 3 and
                 // original version 5 merge; 5 and 5 do not. configType is still Unpropagated here,
                 // so that part of the test always holds.
-                if (!bFromDesigner && userDef.LastUpdateVersion < originalDef.LastUpdateVersion && configType == ConfigPropagationType.Unpropagated)
+                if (!bFromDesigner && userDef.LastUpdateVersion < originalDef.LastUpdateVersion && configType == ConfigPropagationType.None)
                 {
                     configType = ConfigPropagationType.Merged;
                     caECm ??= new CA_ExpandCustomizationManager(ms);

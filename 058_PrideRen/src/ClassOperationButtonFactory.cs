@@ -192,7 +192,7 @@ namespace PrideRen
                 case "DataWorkbench":
                     // The general path is taken when the operation is object-based or there is no
                     // base instance. An id of 0 or less counts as no instance.
-                    if (classOperation.ObjectBasedMode != ClassOperObjectBasedModes.None || baseRef.IsEmpty || baseRef.InstanceId <= 0) //general
+                    if (classOperation.ObjectBasedMode != ClassOperObjectBasedModes.Disabled || baseRef.IsEmpty || baseRef.InstanceId <= 0) //general
                     {
                         if (classOperation.SourceClass.IsEmptyOrNull() && classOperation.TargetClass.IsEmptyOrNull()) //only class
                         {
@@ -242,12 +242,12 @@ namespace PrideRen
                         {
                             if (String.IsNullOrEmpty(classOperation.ContextClass))
                             {
-                                // ADD takes its source from the operation; other types use ROW for
+                                // ADD takes its source from the operation; other types use Selection for
                                 // a selected-row mode and ALL otherwise.
                                 if (classOperation.Type == ButtonOperation.Add)
                                     source = classOperation.GetSource();
                                 else
-                                    source = classOperation.SelectionBasedMode == ClassOperSelectionModes.SELECTED ? ClassOperSources.ROW : ClassOperSources.ALL;
+                                    source = classOperation.SelectionBasedMode == ClassOperSelectionModes.SELECTED ? ClassOperSources.Selection : ClassOperSources.ALL;
                                 sourceClass = classOperation.SourceClass;
 
                                 // Here the full class name is compared with TargetClass, whereas
@@ -263,7 +263,7 @@ namespace PrideRen
                                 if (classOperation.Type == ButtonOperation.Add)
                                     source = ClassOperSources.Selection;
                                 else
-                                    source = classOperation.SelectionBasedMode == ClassOperSelectionModes.SELECTED ? ClassOperSources.ROW : ClassOperSources.ALL;
+                                    source = classOperation.SelectionBasedMode == ClassOperSelectionModes.SELECTED ? ClassOperSources.Selection : ClassOperSources.ALL;
 
                                 if (!string.IsNullOrWhiteSpace(stereotype))
                                     className = classOperation.TargetClass;

@@ -27,7 +27,7 @@ namespace PrideRen
     private List<DTFilterItem> filterItems = new List<DTFilterItem>();
     private DTContentFilter contentFilter = new DTContentFilter();
     private bool bDummy = false;
-    private HorizontalAlignment alignment = HorizontalAlignment.None;
+    private HorizontalAlignment alignment = HorizontalAlignment.Auto;
 
     public DTField()
 		{

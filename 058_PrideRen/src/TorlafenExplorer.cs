@@ -1166,7 +1166,7 @@ namespace PrideRen
         /// <param name="aClassName">Der Name der Klasse.</param>
         public AlfaAppMenuItem CreateMenuItemCreateAsCopy(AlfaAppMenuItem aMenuItem, string aClassName)
         {
-            AlfaAppMenuItem item = aMenuItem.CreateSubItem(InstOperations.DUPLICATE, "CreateAsCopy" + aClassName, "Create " + aClassName + " as copy");
+            AlfaAppMenuItem item = aMenuItem.CreateSubItem(InstOperations.CreateAsCopy, "CreateAsCopy" + aClassName, "Create " + aClassName + " as copy");
             item.TargetClass = aClassName;
             return item;
         }
@@ -1182,7 +1182,7 @@ namespace PrideRen
             // Precondition: aRef.ClassId must resolve to a class in the model source. The same
             // holds for the Delete, Detach, Edit and Rights items below.
             string clsName = ms.FindClassById(aRef.ClassId).Name;
-            AlfaAppMenuItem item = aMenuItem.CreateSubItem(InstOperations.DUPLICATE, "Duplicate" + clsName, "Duplicate " + clsName + "...");
+            AlfaAppMenuItem item = aMenuItem.CreateSubItem(InstOperations.CreateAsCopy, "Duplicate" + clsName, "Duplicate " + clsName + "...");
             item.TargetClass = clsName;
             return item;
         }
@@ -1228,7 +1228,7 @@ namespace PrideRen
         public AlfaAppMenuItem CreateMenuItemRights(AlfaAppMenuItem aMenuItem, AlfaReference aRef)
         {
             string clsName = ms.FindClassById(aRef.ClassId).Name;
-            AlfaAppMenuItem item = aMenuItem.CreateSubItem(InstOperations.ACCESS, "SetRights" + clsName, "Set Access Permissions");
+            AlfaAppMenuItem item = aMenuItem.CreateSubItem(InstOperations.SetRights, "SetRights" + clsName, "Set Access Permissions");
             item.TargetClass = clsName;
             return item;
         }

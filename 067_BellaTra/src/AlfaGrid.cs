@@ -887,7 +887,7 @@ namespace BellaTra {
 					colInfo.FgColor = AlfaGuiScheme.CurrentScheme.DSHeaderForeColor1;
 					colInfo.TextFont = Font;
 					colInfo.CaptionAlignment = QuanoLix.HorizontalAlignment.Center;
-                    colInfo.Alignment = QuanoLix.HorizontalAlignment.None;
+                    colInfo.Alignment = QuanoLix.HorizontalAlignment.Auto;
 					colInfo.CaptionFont = Font;
 					
 					SetColInfoDefaultAttributes(colInfo, i % 2);

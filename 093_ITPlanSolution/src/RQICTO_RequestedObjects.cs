@@ -115,7 +115,7 @@ namespace ITPlanSolution
 					sCaption = SolTr.Translate("Create") + " " + tr + "...";
 					bCreate.Caption = sCaption;
 					// Modal default editors create and link in a dialog, otherwise on a page.
-					bCreate.Operation = (objSettings.DefaultEditorType == DefaultEditorType.Dialog) ? ButtonOperation.CreateAndAddRelation : ButtonOperation.CreateAndAddRelation;
+					bCreate.Operation = (objSettings.DefaultEditorType == DefaultEditorType.SimpleEditor) ? ButtonOperation.CreateAndAddRelation : ButtonOperation.CreateAndAddRelation;
 					bCreate.DisableInShowMode = true;
 					bCreate.Transaction = true;
 					bCreate.EditAfterCreate = true;

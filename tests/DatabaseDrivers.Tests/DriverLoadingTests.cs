@@ -21,7 +21,7 @@ public class DriverLoadingTests
     public void CreateDatabaseObjectLoadsTheDriverOfTheType(AlfaDbDriverType driverType, Type driverClass)
     {
         AlfaDatabase db = AlfaDatabase.CreateDatabaseObject(driverType, AlfaDbDriverSubType.MSSqlClient,
-            DatabaseAccessMode.Write, 30, "pool");
+            DatabaseAccessMode.ReadWrite, 30, "pool");
 
         Assert.IsType(driverClass, db);
         Assert.Equal(driverType, db.DriverType);

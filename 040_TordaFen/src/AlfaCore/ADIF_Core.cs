@@ -349,7 +349,7 @@ namespace AlfaCore
 			try
 			{
 				string applicationUniqueID = modelSource.ServiceProvider.GetRequiredService<AlfaCore.Infrastructure.IApplicationUniqueIDProvider>().ApplicationUniqueID;
-				this.exportDB = AlfaDatabase.CreateDatabaseObject(driverType, driverSubType, DatabaseAccessMode.Write, modelSource.Alias.ServerOptions.ADIFExecutionTimeout, applicationUniqueID);
+				this.exportDB = AlfaDatabase.CreateDatabaseObject(driverType, driverSubType, DatabaseAccessMode.ReadWrite, modelSource.Alias.ServerOptions.ADIFExecutionTimeout, applicationUniqueID);
 				this.exportDB.OpenConnection(connStr);
 				msg = Tr.Translate("Connection to database has been established.");
 				aProcess.DebugProcess(this, msg);

@@ -571,15 +571,15 @@ namespace AlfaCore
 		{
 			return GetClassSettingsAttrValue(aClassName,
 											 cs => cs.DefaultEditorType,
-											 cs => cs.DefaultEditorType != DefaultEditorType.Default,
-											 DefaultEditorType.WindowsEditor);
+											 cs => cs.DefaultEditorType != DefaultEditorType.Undefined,
+											 DefaultEditorType.SimpleEditor);
 		}
 
 		public string GetClassDefaultEditViewName(string aClassName)
 		{
-			// WindowsEditor is also the default when no setting is defined. A class without an
+			// SimpleEditor is also the default when no setting is defined. A class without an
 			// edit view then reaches .Name on null here.
-			if (GetClassDefaultEditorType(aClassName) == DefaultEditorType.WindowsEditor)
+			if (GetClassDefaultEditorType(aClassName) == DefaultEditorType.SimpleEditor)
 				return GetClassEditor(aClassName).Name;
 
 			return GetClassWizard(aClassName);
@@ -621,9 +621,9 @@ namespace AlfaCore
 			if (anInst is not null)
 			{
 				var edtSett = GetClassDefaultEditorType(sClassName);
-				// Only OwnHandler editors ask the class handler for a runtime editor. If no
+				// Only Runtime editors ask the class handler for a runtime editor. If no
 				// handler exists, or for any other editor type, the configured edit view is used.
-				if (edtSett == DefaultEditorType.OwnHandler)
+				if (edtSett == DefaultEditorType.Runtime)
 				{
 					IClassHandler handler = ms.Solution.CreateClassHandler(anInst.Class);
 					if (handler != null)

@@ -28,7 +28,7 @@ namespace AlfaCore
 
     public DefaultEditorType AssistantEditorType
     {
-      get { return DefaultEditorType.RichText; }
+      get { return DefaultEditorType.SimpleEditor; }
         
     }
 
@@ -75,7 +75,7 @@ namespace AlfaCore
       if (!Enum.TryParse<AlfaAccessibility>(aReader.GetAttribute("Accessibility"), true, out this.accessibility))
         this.accessibility = AlfaAccessibility.ReadOnly;
       if (!Enum.TryParse<Visibility>(aReader.GetAttribute("Visibility"), true, out this.visibility))
-        this.visibility = Visibility.All;
+        this.visibility = Visibility.Visible;
       s = aReader.GetAttribute("ExecutionInstructions");
       this.ExecutionInstructions = s == null ? "" : s;
       if (!Enum.TryParse<AlfaUIBehaviourTypes>(aReader.GetAttribute("AlfaUIBehaviour"), true, out this.alfaUIBehaviour))

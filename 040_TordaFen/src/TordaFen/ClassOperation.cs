@@ -107,7 +107,7 @@ namespace AlfaCore
         }
 
         // Converts the obsolete Source value into the two mode properties. None and SourceRequired
-        // both choose Static when SourceClass is empty and Dynamic otherwise, and both set an
+        // both choose Disabled when SourceClass is empty and Enabled otherwise, and both set an
         // Optional selection. CreateEmpty sets only the object mode, while Selection and
         // SourceOptional set only the selection mode. Source itself is left as it was read.
         if (Source != null)
@@ -116,16 +116,16 @@ namespace AlfaCore
           {
             case ClassOperSources.None:
               ObjectBasedMode = SourceClass.IsEmptyOrNull() ?
-                ClassOperObjectBasedModes.Static : ClassOperObjectBasedModes.Dynamic;
+                ClassOperObjectBasedModes.Disabled : ClassOperObjectBasedModes.Enabled;
               SelectionBasedMode = ClassOperSelectionModes.Optional;
               break;
             case ClassOperSources.SourceRequired:
               ObjectBasedMode = SourceClass.IsEmptyOrNull() ?
-                ClassOperObjectBasedModes.Static : ClassOperObjectBasedModes.Dynamic;
+                ClassOperObjectBasedModes.Disabled : ClassOperObjectBasedModes.Enabled;
               SelectionBasedMode = ClassOperSelectionModes.Optional;
               break;
             case ClassOperSources.CreateEmpty:
-              ObjectBasedMode = ClassOperObjectBasedModes.Dynamic; 
+              ObjectBasedMode = ClassOperObjectBasedModes.Enabled; 
               break;
             case ClassOperSources.Selection:
               SelectionBasedMode = ClassOperSelectionModes.MultipleObjects;

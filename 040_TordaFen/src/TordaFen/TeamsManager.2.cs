@@ -957,7 +957,7 @@ namespace AlfaCore
           // whatever format the server returned.
           newImage.SetResolution(200, 200);
           newImage.Save(ms, System.Drawing.Imaging.ImageFormat.Png);
-          AlfaImage simage = new AlfaImage("snapshot", ms.ToArray()) { SubType = PicType.PNGI };
+          AlfaImage simage = new AlfaImage("snapshot", ms.ToArray()) { SubType = PicType.PNG };
 
           var base64 = Convert.ToBase64String(simage.Bytes);
           ret = "data:" + simage.MimeType + ";base64," + base64;

@@ -294,7 +294,7 @@ public sealed class AlfaDbInfo
                 // Enum names are stored as text; Read parses them back by name, so renaming an
                 // enum member breaks older rows.
                 wr.PutStringField(COL_DBSTATE, State.ToString());
-                if (LastOperation != DatabaseOperations.NoOp)
+                if (LastOperation != DatabaseOperations.None)
                     wr.PutStringField(COL_LASTOPERATION, LastOperation.ToString());
                 else
                     wr.PutEmptyField(COL_LASTOPERATION);
@@ -372,7 +372,7 @@ public sealed class AlfaDbInfo
                         State = DatabaseStates.Empty;
 
                     if (!Enum.TryParse<DatabaseOperations>(rd.GetStringField(COL_LASTOPERATION, out b), out LastOperation))
-                        LastOperation = DatabaseOperations.NoOp;
+                        LastOperation = DatabaseOperations.None;
 
                     LastError = rd.GetStringField(COL_LASTERROR, out b);
                     Configuration = rd.GetStringField(COL_CONFIG, out b);
@@ -509,7 +509,7 @@ public sealed class AlfaDbInfo
                 State = DatabaseStates.Empty;
             LastError = aReader.ReadString();
             if (!Enum.TryParse<DatabaseOperations>(aReader.ReadString(), out LastOperation))
-                LastOperation = DatabaseOperations.NoOp;
+                LastOperation = DatabaseOperations.None;
         }
     }
     #region TableColumns

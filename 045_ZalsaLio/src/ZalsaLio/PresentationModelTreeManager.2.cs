@@ -206,11 +206,11 @@ namespace AlfaDesign
                 // report's own access level as its default.
                 foreach (AlfaReport ep in MS.ReportManager.Reports)
                 {
-                    if (ep.DataWorkbenchAccessibility == DataWorkbenchReportAccessRight.None)
+                    if (ep.DataWorkbenchAccessibility == DataWorkbenchReportAccessRight.NoAccess)
                         continue;
                     // Light mode also skips reports not visible to All and reports whose
                     // accessibility is Off.
-                    if (IsDesignLightMode && (ep.Visibility != QuanoLix.Visibility.All || ep.Accessibility == AlfaAccessibility.NotAccessible))
+                    if (IsDesignLightMode && (ep.Visibility != QuanoLix.Visibility.Visible || ep.Accessibility == AlfaAccessibility.NotAccessible))
                         continue;
                     if (clsSet.ExtensionReports.HasReport(ep.Name))
                         continue;
@@ -338,7 +338,7 @@ namespace AlfaDesign
                 // Only presentations visible to All and not yet overridden for this class are
                 // offered, matched by name.
                 foreach (AlfaPresentationDef poDef in MS.ViewManager.Presentations)
-                    if (poDef.Visibility  == QuanoLix.Visibility.All && !classSettings.POSettings.Exists(caSet => caSet.Name == poDef.Name))
+                    if (poDef.Visibility  == QuanoLix.Visibility.Visible && !classSettings.POSettings.Exists(caSet => caSet.Name == poDef.Name))
                         availablePOs.Add(poDef.Name);
 
                 using AlfaObjectSelectDlg dlg = new AlfaObjectSelectDlg();
@@ -375,7 +375,7 @@ namespace AlfaDesign
             try
             {
                 foreach (AlfaViewDef viewDef in MS.ViewManager.Views)
-                    if (viewDef.Visibility == QuanoLix.Visibility.All && !classSettings.Views.Exists(aSet => aSet.Name == viewDef.Name))
+                    if (viewDef.Visibility == QuanoLix.Visibility.Visible && !classSettings.Views.Exists(aSet => aSet.Name == viewDef.Name))
                         availableViews.Add(viewDef.Name);
                 using AlfaObjectSelectDlg dlg = new AlfaObjectSelectDlg();
                 dlg.Items = availableViews;
@@ -442,7 +442,7 @@ namespace AlfaDesign
             try
             {
                 foreach (AlfaViewDef editorDef in MS.ViewManager.CustomEditors)
-                    if (editorDef.Visibility == QuanoLix.Visibility.All && !classSettings.CustomEditors.Exists(aSet => aSet.Name == editorDef.Name))
+                    if (editorDef.Visibility == QuanoLix.Visibility.Visible && !classSettings.CustomEditors.Exists(aSet => aSet.Name == editorDef.Name))
                         availableEditors.Add(editorDef.Name);
 
                 using AlfaObjectSelectDlg dlg = new AlfaObjectSelectDlg();
@@ -480,7 +480,7 @@ namespace AlfaDesign
             try
             {
                 foreach (AlfaReport reportDef in MS.ReportManager.Reports)
-                    if (reportDef.Visibility == QuanoLix.Visibility.All && !classSettings.Reports.Exists(aSet => aSet.Name == reportDef.Name))
+                    if (reportDef.Visibility == QuanoLix.Visibility.Visible && !classSettings.Reports.Exists(aSet => aSet.Name == reportDef.Name))
                         availableReports.Add(reportDef.Name);
 
                 using AlfaObjectSelectDlg dlg = new AlfaObjectSelectDlg();

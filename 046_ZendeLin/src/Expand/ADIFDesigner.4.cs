@@ -809,7 +809,7 @@ public partial class ADIFDesigner : ExpandDesigner
 
     public void CmOpenXmlEditor(PresentationEvent ev)
     {
-        CreateEditEvent(ev, "CmOpenXmlEditor", "TextEditor", DefaultEditorType.Textual, true);
+        CreateEditEvent(ev, "CmOpenXmlEditor", "TextEditor", DefaultEditorType.SimpleEditor, true);
 
         // This relies on a scheme being found for the selected node; otherwise the null-forgiving
         // operator passes null to WriteXml.

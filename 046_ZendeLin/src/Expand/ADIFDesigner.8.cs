@@ -232,7 +232,7 @@ namespace ZendeLin.Expand
         /// </summary>
         protected void CmCreateClassExcelExportEntry(PresentationEvent ev)
         {
-            this.CreateEditEvent(ev, "CmCreateClassExcelExportEntry", "PM_Multi_Selector", DefaultEditorType.ClassSelection, true);
+            this.CreateEditEvent(ev, "CmCreateClassExcelExportEntry", "PM_Multi_Selector", DefaultEditorType.SimpleEditor, true);
             AlfaStrArray cls = new AlfaStrArray();
             for (int i = 0; (i < this.ms.Classes.Count); i++)
             {
@@ -248,7 +248,7 @@ namespace ZendeLin.Expand
         }
         protected void CmCreateClassXmlExportEntry(PresentationEvent ev)
         {
-            this.CreateEditEvent(ev, "CmCreateClassXmlExportEntry", "PM_Multi_Selector", DefaultEditorType.ClassSelection, true);
+            this.CreateEditEvent(ev, "CmCreateClassXmlExportEntry", "PM_Multi_Selector", DefaultEditorType.SimpleEditor, true);
             AlfaStrArray cls = new AlfaStrArray();
             for (int i = 0; (i < this.ms.Classes.Count); i++)
             {

@@ -552,7 +552,7 @@ namespace ZendeLin.Expand
 
 		protected void CmNewContentArea_ClassBased(PresentationEvent ev)
 		{
-			CreateEditEvent(ev, "CmNewObjectView_ClassBased", "PM_Single_Selector", DefaultEditorType.ClassSelection, true);
+			CreateEditEvent(ev, "CmNewObjectView_ClassBased", "PM_Single_Selector", DefaultEditorType.SimpleEditor, true);
 
 			AlfaViewManager vm = ModelSource.ViewManager;
 			AlfaStrArray classNames = new AlfaStrArray();

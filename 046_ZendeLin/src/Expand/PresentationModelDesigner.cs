@@ -324,7 +324,7 @@ namespace ZendeLin.Expand
         /// </summary>
         public void CmSaveChangesByDate(PresentationEvent ev)
         {
-            CreateEditEvent(ev, "CmSaveChangesByDate", "SaveChangesByDate", DefaultEditorType.Textual);
+            CreateEditEvent(ev, "CmSaveChangesByDate", "SaveChangesByDate", DefaultEditorType.SimpleEditor);
 
             tmpInstance.PutValue("Date", DateTime.Today); 
         }
@@ -359,7 +359,7 @@ namespace ZendeLin.Expand
         /// </summary>
         public void CmManageAppExplorers(PresentationEvent ev)
         {
-            CreateEditEvent(ev, "CmManageAppExplorers", "PM_Multi_Selector", DefaultEditorType.Textual);
+            CreateEditEvent(ev, "CmManageAppExplorers", "PM_Multi_Selector", DefaultEditorType.SimpleEditor);
             AlfaExplorerDefArray defs = ModelSource.ViewManager.Explorers;
             // This sorts the view manager's own explorer array in place, not a copy, so the order
             // stays changed after the dialog closes.
@@ -495,7 +495,7 @@ namespace ZendeLin.Expand
         /// </summary>
         public AlfaExplNode CreateClassSettingsNode(AlfaExplNode aParentNode, AlfaClassSettings aDef, object aSelObj)
         {
-            if (IsDesignLightMode && (aDef.Visibility == Visibility.Private))
+            if (IsDesignLightMode && (aDef.Visibility == Visibility.Hidden))
                 return null;
             AlfaExplNode node = aParentNode.CreateNode(aDef.Name) as AlfaExplNode;
             node.Tag = aDef;
@@ -569,7 +569,7 @@ namespace ZendeLin.Expand
         /// </summary>
         public AlfaExplNode CreateWizardNode(AlfaExplNode aParentNode, AlfaWizardDef aDef, object aSelObj)
         {
-            if (IsDesignLightMode && (aDef.Visibility != Visibility.All))
+            if (IsDesignLightMode && (aDef.Visibility != Visibility.Visible))
                 return null;
             AlfaViewManager aVM = ms.ViewManager;
             AlfaExplNode node = aParentNode.CreateNode(aDef.Name) as AlfaExplNode;

@@ -3153,7 +3153,7 @@ namespace ZendeLin.Expand {
 
         public void CmAddPublicationControl(PresentationEvent ev)
         {
-            CreateEditEvent(ev, "CmAddPublicationControl", "PublicationControlDialog", DefaultEditorType.Default);
+            CreateEditEvent(ev, "CmAddPublicationControl", "PublicationControlDialog", DefaultEditorType.Undefined);
         }
 
         /// <summary>
@@ -3189,7 +3189,7 @@ namespace ZendeLin.Expand {
             }
             Globals["PM_Selector_Range"] = range;
             tmpInstance.ClearValue("StringArray", false);
-            CreateEditEvent(ev, "CmAttachPublication", "PM_Multi_Selector", DefaultEditorType.Default);
+            CreateEditEvent(ev, "CmAttachPublication", "PM_Multi_Selector", DefaultEditorType.Undefined);
         }
 
         void CmDetachAllPublications(PresentationEvent ev)
@@ -3307,7 +3307,7 @@ namespace ZendeLin.Expand {
             var availableClassesWithCaption = AlfaReportClassPropertiesUsageInfo.GetAvailableClassesListWithCaptions(ms);
             var cpssData = new ClassPropertySelectorData(Tr.Translate("Select Properties"), availableClassesWithCaption, new AlfaPropPickerFilter(), true);
             Globals["classpropertyselectordlg"] = cpssData;
-            CreateEditEvent(ev, "CmSemAnAddProperties", "ClassPropertySelectorWithSearchDialog", DefaultEditorType.Default);
+            CreateEditEvent(ev, "CmSemAnAddProperties", "ClassPropertySelectorWithSearchDialog", DefaultEditorType.Undefined);
         }
 
         public void CmSemAnAddSingleClassProperties(PresentationEvent ev)
@@ -3318,7 +3318,7 @@ namespace ZendeLin.Expand {
             var cpssData = new ClassPropertySelectorData(Tr.Translate("Select Properties"), availableClassesWithCaption, AlfaReportClassPropertiesUsageInfo.PropertiesFilter, true);
 
             Globals["classpropertyselectordlg"] = cpssData;
-            CreateEditEvent(ev, "CmSemAnAddSingleClassProperties", "ClassPropertySelectorWithSearchDialog", DefaultEditorType.Default);
+            CreateEditEvent(ev, "CmSemAnAddSingleClassProperties", "ClassPropertySelectorWithSearchDialog", DefaultEditorType.Undefined);
         }
 
         /// <summary>

@@ -326,7 +326,7 @@ namespace PrideRen.Expand
                 if (edType == DefaultEditorType.Undefined)
                     AlfaPresentationObject.CreateEditEvent(ms, ev.PendingEvent, aBtnName, anEditorName, bOpenTransaction);
                 else
-                    AlfaPresentationObject.CreateEditEvent(ms, ev.PendingEvent, aBtnName, anEditorName, bOpenTransaction, DefaultEditorType.Dialog);
+                    AlfaPresentationObject.CreateEditEvent(ms, ev.PendingEvent, aBtnName, anEditorName, bOpenTransaction, DefaultEditorType.SimpleEditor);
             }
             catch (Exception ex)
             {

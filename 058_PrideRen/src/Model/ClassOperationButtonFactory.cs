@@ -206,7 +206,7 @@ namespace PrideRen.Model
                     // In DataWorkbench, operations with an undefined object mode only apply when
                     // there is no concrete base object: the reference is empty or has an instance
                     // id of 0 or less.
-                    if (classOperation.ObjectBasedMode != ClassOperObjectBasedModes.Undefined || _baseReference.IsEmpty || _baseReference.InstanceId <= 0)
+                    if (classOperation.ObjectBasedMode != ClassOperObjectBasedModes.Disabled || _baseReference.IsEmpty || _baseReference.InstanceId <= 0)
                     {
                         if (StringExtensions.IsEmptyOrNull(classOperation.SourceClass) && StringExtensions.IsEmptyOrNull(classOperation.TargetClass))
                         {
@@ -316,7 +316,7 @@ namespace PrideRen.Model
                     }
                     break;
                 case "DataWorkbench":
-                    if (oper.ObjectBasedMode != ClassOperObjectBasedModes.Undefined || _baseReference.IsEmpty || _baseReference.InstanceId <= 0)
+                    if (oper.ObjectBasedMode != ClassOperObjectBasedModes.Disabled || _baseReference.IsEmpty || _baseReference.InstanceId <= 0)
                     {
                         if (StringExtensions.IsEmptyOrNull(oper.SourceClass) && StringExtensions.IsEmptyOrNull(oper.TargetClass))
                         {
@@ -369,14 +369,14 @@ namespace PrideRen.Model
                             {
                                 // A ManyToOne operation always applies to the selection. Other
                                 // types follow the selection mode: Single gives Single, and any
-                                // other mode gives Multiple.
+                                // other mode gives Selection.
                                 if (oper.Type == ButtonOperation.ManyToOne)
                                 {
                                     _applyToSource = ClassOperSources.Selection;
                                 }
                                 else
                                 {
-                                    _applyToSource = oper.SelectionBasedMode == ClassOperSelectionModes.Single ? ClassOperSources.SingleSelection : ClassOperSources.Multiple;
+                                    _applyToSource = oper.SelectionBasedMode == ClassOperSelectionModes.Single ? ClassOperSources.SingleSelection : ClassOperSources.Selection;
                                 }
 
                                 _applyToClass = oper.SourceClass;
@@ -392,7 +392,7 @@ namespace PrideRen.Model
                                     }
                                     else
                                     {
-                                        _applyToSource = oper.SelectionBasedMode == ClassOperSelectionModes.Single ? ClassOperSources.SingleSelection : ClassOperSources.Multiple;
+                                        _applyToSource = oper.SelectionBasedMode == ClassOperSelectionModes.Single ? ClassOperSources.SingleSelection : ClassOperSources.Selection;
                                     }
 
                                     if (!string.IsNullOrWhiteSpace(_stereotype) && _className == oper.TargetClass)

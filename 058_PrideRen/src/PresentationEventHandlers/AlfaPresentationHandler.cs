@@ -1779,7 +1779,7 @@ namespace PrideRen.PresentationEventHandlers
             // returned instance, or a view on the operation, leads to editing next.
             if (((string)e.ActionInfo.ClassOperationEndInfo.Message).IsDefined())
             {
-                e.EventMessage = new EventMessage(e.ActionInfo.ClassOperationEndInfo.Message, MessageType.Info, MessageBoxButtons.Close, "");
+                e.EventMessage = new EventMessage(e.ActionInfo.ClassOperationEndInfo.Message, MessageType.Info, MessageBoxButtons.OK, "");
                 e.Type = PresentationEventType.Message_Show;
             }
 

@@ -104,7 +104,7 @@ namespace PrideRen.PresentationEventHandlers
                     if (!string.IsNullOrEmpty(e.EventMessage?.Message))
                     {
                         e.Type = PresentationEventType.Message_Show;
-                        e.EventMessage = new EventMessage(e.EventMessage.Message, MessageType.Info, MessageBoxButtons.Close,"");
+                        e.EventMessage = new EventMessage(e.EventMessage.Message, MessageType.Info, MessageBoxButtons.OK,"");
                         e.CreateNextEvent(PresentationEventType.Message_Close);
                         SetModalEvent(e);
                         break;

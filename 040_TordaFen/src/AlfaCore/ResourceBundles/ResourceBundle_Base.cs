@@ -35,7 +35,7 @@ namespace AlfaCore.ResourceBundles
         public QuanoLix.AlfaReference Reference { get; set; } = QuanoLix.AlfaReference.Empty;
 
         public abstract string XmlElementTag { get; }
-        public DefaultEditorType AssistantEditorType => DefaultEditorType.DefEdExistingWindow;
+        public DefaultEditorType AssistantEditorType => DefaultEditorType.SimpleEditor;
         public bool AssistantTransactionRequired => true;
 
         public abstract void ReadXml(System.Xml.XmlReader xmlReader);
