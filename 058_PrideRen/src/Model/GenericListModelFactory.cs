@@ -83,10 +83,10 @@ namespace PrideRen.Model
                         switch(cell.Type)
                         {
                             case GenericListDef.ListOptionsDef.ColumnType.Picture:
-                                cellType = GenericListModel.CellTypes.Icon;
+                                cellType = GenericListModel.CellTypes.Image;
                                 break;
                             case GenericListDef.ListOptionsDef.ColumnType.Checkbox:
-                                cellType = GenericListModel.CellTypes.Toggle;
+                                cellType = GenericListModel.CellTypes.Boolean;
                                 break;
                             case GenericListDef.ListOptionsDef.ColumnType.Text:
                                 cellType = GenericListModel.CellTypes.Text;
@@ -106,14 +106,14 @@ namespace PrideRen.Model
                                         // Only columns listed in SearchedColumns feed the row
                                         // search string.
                                         TryAddToSearch(listOptions, rowModel, cell.CellValueColName, values);
-                                        textModel.AddItem(values, CompositeTextModel.TextStyle.Regular);
+                                        textModel.AddItem(values, CompositeTextModel.TextStyle.MainText);
                                     }
 
                                     values = GetStrValueString(dataSet, iRow, cell.CellSubTextColName);
                                     if (!string.IsNullOrEmpty(values))
                                     {
                                         TryAddToSearch(listOptions, rowModel, cell.CellSubTextColName, values);
-                                        textModel.AddItem(values, CompositeTextModel.TextStyle.Small);
+                                        textModel.AddItem(values, CompositeTextModel.TextStyle.SubText);
                                     }
 
                                     // InfoText becomes an empty string when the column is missing
@@ -138,8 +138,7 @@ namespace PrideRen.Model
                                         iconModel.IconSource = imageData.imageSource; // для пользовательских иконок передаём путь не через сервис, а напрямую
                                     else
                                         iconModel.IconSource = _pathManager.GetGalleryIconVirtualPath(imageData.imageSource, currentIconType);
-                                    iconModel.IconSourceType = currentIconType == AlfaIconType.UserIcon ?
-                                        IconModel.IconSourceTypes.UserFile : IconModel.IconSourceTypes.GalleryIcon;
+                                    iconModel.IconSourceType = IconModel.IconSourceTypes.IconRelativePath;
                                     break;
 
                                 case CheckBoxModel boolModel:
@@ -219,14 +218,14 @@ namespace PrideRen.Model
                     // columns fails here.
                     labelEl.Id = aControl.Name + "_text_" + rowModel.Id + ds.Columns[0];
                     var value = GetStrValueString(ds, iRow, ds.Columns[0]);
-                    labelEl.AddItem(value, CompositeTextModel.TextStyle.Regular);
+                    labelEl.AddItem(value, CompositeTextModel.TextStyle.MainText);
                     if (ds.Columns.Count > 0)
                     {
                         // A null list definition makes TryAddToSearch accept every column.
                         TryAddToSearch(null, rowModel, ds.Columns[0], value);
                     }
 
-                    var swhitchEl = rowModel.AddEmptyCell(GenericListModel.CellTypes.Toggle) as CheckBoxModel;
+                    var swhitchEl = rowModel.AddEmptyCell(GenericListModel.CellTypes.Boolean) as CheckBoxModel;
                     swhitchEl.Id = aControl.Name + "_bidt_" + rowModel.Id + "Selected";
                         
                     if (isPrevCustomSelected)

@@ -223,13 +223,13 @@ public class PresentationDatasetModelFactory : AlfaPresObjectModelFactory
         }
 
         // Falls back to the built-in defaults when no runtime configuration is bound. Any feed
-        // mode other than JsonHttpClient is sent as WithPaging.
+        // mode other than JsonHttpClient is sent as OnDemand.
         var viewRuntimeDataSetConfiguration = this._runtimeOptions.Value?.DefaultDataSetConfiguration ?? DataSetVisualizationConfigurationOptions.Default;
         var viewDataSetConfiguration = new DataSetVisualizationConfigurationOptions
         {
             DefaultDataProvidingMode = poDataSet.DataProvidingMode == DataFeedMode.JsonHttpClient
                 ? DataFeedMode.JsonHttpClient
-                : DataFeedMode.WithPaging,
+                : DataFeedMode.OnDemand,
             RenderingModeForRows = viewRuntimeDataSetConfiguration.RenderingModeForRows,
             ScrollingMode = viewRuntimeDataSetConfiguration.ScrollingMode,
             ScrollingPageSizeForFlatDataSets = viewRuntimeDataSetConfiguration.ScrollingPageSizeForFlatDataSets,
@@ -290,7 +290,7 @@ public class PresentationDatasetModelFactory : AlfaPresObjectModelFactory
             NoAccessToInstanceEditionMessage = Tr.Translate(AlfaInfo.InstanceIsNotForEditing.GetDescription()),
             NavigateIcon = new IconModel
             {
-                IconSourceType = IconModel.IconSourceTypes.RelativePathCss,
+                IconSourceType = IconModel.IconSourceTypes.StockFontIcon,
                 IconSource = "alfa alfa-icon-navigate-arrow",
                 AltText = Tr.Translate("Navigate")
             },

@@ -93,12 +93,12 @@ namespace PrideRen.Model
 				// resolved to a solution icon path.
 				if (aIconName.StartsWith("stock:"))
 				{
-					iconType = IconModel.IconSourceTypes.StockProvider.ToString();
+					iconType = IconModel.IconSourceTypes.StockFontIcon.ToString();
 					iconSrc = aIconName.Substring("stock:".Length);
 				}
 				else
 				{
-					iconType = IconModel.IconSourceTypes.SolutionIcon.ToString();
+					iconType = IconModel.IconSourceTypes.IconRelativePath.ToString();
 					iconSrc = _pathManager.GetSystemIconVirtualPath(aIconName);
 				}
 			}

@@ -65,7 +65,7 @@ namespace PrideRen.Model
 
             valueControlModel.ValueModel = vfm;
             valueControlModel.UploadFileIcon = new IconModel {
-                IconSourceType = IconModel.IconSourceTypes.AbsoluteUri,
+                IconSourceType = IconModel.IconSourceTypes.IconRelativePath,
                 IconSource = _pathManager.GetSystemIconVirtualPath("upload_file.png"),
                 AltText = Tr.Translate("Upload File")
             };

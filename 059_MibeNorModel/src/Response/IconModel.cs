@@ -46,17 +46,9 @@ namespace MibeNor.Model.Response
             /// Svg icon content
             /// </summary>
             Svgtxt,
-            CssClass = 5,
             Url = 6,
-            UserFile = 7,
             SystemIcon = 8,
-            StockProvider = 9,
-            SolutionIcon = 10,
-            RelativePathCss = 11,
             Name = 12,
-            GalleryIcon = 13,
-            FIM = 14,
-            AbsoluteUri = 15,
             InternalResource = 16,
         }
 

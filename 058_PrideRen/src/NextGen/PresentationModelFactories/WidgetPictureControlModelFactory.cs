@@ -25,7 +25,7 @@ internal class WidgetPictureControlModelFactory : AlfaControlModelFactoryBase
     {
         var aWdgPict = aControl.ControlDef.WidgetPictureDef;
 
-        var modelImage = new WidgetPictureControlModel { Icon = new IconModel{ IconSourceType = IconModel.IconSourceTypes.FIM, IconSource = _runtimePathManager.GetGalleryIconVirtualPath(aWdgPict.IconName,aWdgPict.IconType)}};
+        var modelImage = new WidgetPictureControlModel { Icon = new IconModel{ IconSourceType = IconModel.IconSourceTypes.IconRelativePath, IconSource = _runtimePathManager.GetGalleryIconVirtualPath(aWdgPict.IconName,aWdgPict.IconType)}};
         modelImage.Style = _styleFactory.Create(aControl);
         // Interactive only when a reference image exists and is not empty; a null RefImage
         // compares as null, not false, and gives false.

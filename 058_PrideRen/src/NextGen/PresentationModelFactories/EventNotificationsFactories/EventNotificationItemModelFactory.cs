@@ -32,11 +32,11 @@ namespace PrideRen.NextGen.PresentationModelFactories.EventNotificationsFactorie
         static private readonly Dictionary<EventNotificationCategory, (string name, IconModel.IconSourceTypes type)> _catToTratsMap =
             new Dictionary<EventNotificationCategory, (string name, IconModel.IconSourceTypes type)>
             {
-                { EventNotificationCategory.Communication, ("dlt torlafen-icon-notifactions-in-view", IconModel.IconSourceTypes.CssClass) },
-                { EventNotificationCategory.System, ("dlt torlafen-icon-notifactions-in-view", IconModel.IconSourceTypes.CssClass) },
-                { EventNotificationCategory.Record, ("dlt torlafen-icon-notifactions-in-view", IconModel.IconSourceTypes.CssClass) },
-                { EventNotificationCategory.Task, ("dlt torlafen-icon-notifactions-in-view", IconModel.IconSourceTypes.CssClass) },
-                { EventNotificationCategory.UserNotification, ("dlt torlafen-icon-notifactions-in-view", IconModel.IconSourceTypes.CssClass) },
+                { EventNotificationCategory.Communication, ("dlt torlafen-icon-notifactions-in-view", IconModel.IconSourceTypes.StockFontIcon) },
+                { EventNotificationCategory.System, ("dlt torlafen-icon-notifactions-in-view", IconModel.IconSourceTypes.StockFontIcon) },
+                { EventNotificationCategory.Record, ("dlt torlafen-icon-notifactions-in-view", IconModel.IconSourceTypes.StockFontIcon) },
+                { EventNotificationCategory.Task, ("dlt torlafen-icon-notifactions-in-view", IconModel.IconSourceTypes.StockFontIcon) },
+                { EventNotificationCategory.UserNotification, ("dlt torlafen-icon-notifactions-in-view", IconModel.IconSourceTypes.StockFontIcon) },
             };
 
         #endregion
@@ -137,7 +137,7 @@ namespace PrideRen.NextGen.PresentationModelFactories.EventNotificationsFactorie
 
                 CaptionBadgeIcon = new IconModel
                 {
-                    IconSourceType = IconModel.IconSourceTypes.CssClass,
+                    IconSourceType = IconModel.IconSourceTypes.StockFontIcon,
                     IconSource = "dlt dlt-icon-circle"
                 },
 
@@ -151,12 +151,12 @@ namespace PrideRen.NextGen.PresentationModelFactories.EventNotificationsFactorie
                 Actions = actionsPm,
                 MarkAsReadIcon = new IconModel
                 {
-                    IconSourceType = IconModel.IconSourceTypes.CssClass,
+                    IconSourceType = IconModel.IconSourceTypes.StockFontIcon,
                     IconSource = "torlafen torlafen-icon-square-checkbox-checked"
                 },
                 UnReadIcon = new IconModel
                 {
-                    IconSourceType = IconModel.IconSourceTypes.CssClass,
+                    IconSourceType = IconModel.IconSourceTypes.StockFontIcon,
                     IconSource = "torlafen torlafen-icon-square-checkbox-empty"
                 },
                 MarkAsReadServerEventName = PresentationEventType.UserNotification_MarkAsRead.ToString(),
@@ -221,7 +221,7 @@ namespace PrideRen.NextGen.PresentationModelFactories.EventNotificationsFactorie
                     Caption = Tr.Translate(notifType.GetDescription()),
                     CaptionBadgeIcon = new IconModel
                     {
-                        IconSourceType = IconModel.IconSourceTypes.CssClass,
+                        IconSourceType = IconModel.IconSourceTypes.StockFontIcon,
                         IconSource = "dlt dlt-icon-circle"
                     },
 
@@ -235,12 +235,12 @@ namespace PrideRen.NextGen.PresentationModelFactories.EventNotificationsFactorie
                     Actions = actionsPm,
                     MarkAsReadIcon = new IconModel
                     {
-                        IconSourceType = IconModel.IconSourceTypes.CssClass,
+                        IconSourceType = IconModel.IconSourceTypes.StockFontIcon,
                         IconSource = "torlafen torlafen-icon-square-checkbox-checked" 
                     },
                     UnReadIcon = new IconModel
                     {
-                        IconSourceType = IconModel.IconSourceTypes.CssClass,
+                        IconSourceType = IconModel.IconSourceTypes.StockFontIcon,
                         IconSource = "torlafen torlafen-icon-square-checkbox-empty"
                     },
                     MarkAsReadServerEventName = PresentationEventType.UserNotification_MarkAsRead.ToString(),
@@ -264,7 +264,7 @@ namespace PrideRen.NextGen.PresentationModelFactories.EventNotificationsFactorie
 
                     CaptionBadgeIcon = new IconModel
                     {
-                        IconSourceType = IconModel.IconSourceTypes.CssClass,
+                        IconSourceType = IconModel.IconSourceTypes.StockFontIcon,
                         IconSource = "dlt dlt-icon-circle"
                     },
 
@@ -278,12 +278,12 @@ namespace PrideRen.NextGen.PresentationModelFactories.EventNotificationsFactorie
                     Actions = actionsPm,
                     MarkAsReadIcon = new IconModel
                     {
-                        IconSourceType = IconModel.IconSourceTypes.CssClass,
+                        IconSourceType = IconModel.IconSourceTypes.StockFontIcon,
                         IconSource = "torlafen torlafen-icon-square-checkbox-checked"
                     },
                     UnReadIcon = new IconModel
                     {
-                        IconSourceType = IconModel.IconSourceTypes.CssClass,
+                        IconSourceType = IconModel.IconSourceTypes.StockFontIcon,
                         IconSource = "torlafen torlafen-icon-square-checkbox-empty"
                     },
                     MarkAsReadServerEventName = PresentationEventType.UserNotification_MarkAsRead.ToString(),
@@ -344,7 +344,7 @@ namespace PrideRen.NextGen.PresentationModelFactories.EventNotificationsFactorie
                         ServerEventTypeName = PresentationEventType.UserNotification_DownloadFile.ToString(),
                         Icon = new IconModel
                         {
-                            IconSourceType = IconModel.IconSourceTypes.CssClass,
+                            IconSourceType = IconModel.IconSourceTypes.StockFontIcon,
                             IconSource = "dlt dlt-icon-download"
                         },
                         Caption = Tr.Translate(action.Caption)
@@ -358,7 +358,7 @@ namespace PrideRen.NextGen.PresentationModelFactories.EventNotificationsFactorie
                         ServerEventTypeName = PresentationEventType.UserNotification_DownloadLog.ToString(),
                         Icon = new IconModel
                         {
-                            IconSourceType = IconModel.IconSourceTypes.CssClass,
+                            IconSourceType = IconModel.IconSourceTypes.StockFontIcon,
                             IconSource = "dlt dlt-icon-download"
                         },
                         Caption = Tr.Translate(action.Caption)
@@ -372,7 +372,7 @@ namespace PrideRen.NextGen.PresentationModelFactories.EventNotificationsFactorie
                         ServerEventTypeName = PresentationEventType.UserNotification_NavigateToResult.ToString(),
                         Icon = new IconModel
                         {
-                            IconSourceType = IconModel.IconSourceTypes.CssClass,
+                            IconSourceType = IconModel.IconSourceTypes.StockFontIcon,
                             IconSource = "dlt dlt-icon-arrow-right"
                         },
                         Caption = Tr.Translate(action.Caption)

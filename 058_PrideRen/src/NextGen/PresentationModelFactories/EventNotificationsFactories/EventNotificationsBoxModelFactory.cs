@@ -91,7 +91,7 @@ namespace PrideRen.NextGen.PresentationModelFactories.EventNotificationsFactorie
                 SelectGroupServerEventName = PresentationEventType.UserNotification_SelectGroup.ToString(),
                 ConfigureIcon = new IconModel
                 {
-                    IconSourceType = IconModel.IconSourceTypes.CssClass,
+                    IconSourceType = IconModel.IconSourceTypes.StockFontIcon,
                     IconSource = "dlt dlt-icon-settings"
                 },
                 ConfigureServerEventName = PresentationEventType.UserNotification_Configure.ToString(),
