@@ -574,8 +574,8 @@ namespace PrideRen
             switch (aTcInfo.Orientation)
             {
                 case QuanoLix.TextOrientation.LeftToRight:
-                // Rotated-180 text is drawn horizontally, because DocIO has no matching direction.
-                case QuanoLix.TextOrientation.HorizontalRotated180:
+                // Right-to-left (rotated 180) text is drawn horizontally, because DocIO has no matching direction.
+                case QuanoLix.TextOrientation.RightToLeft:
                     cf.TextDirection = Syncfusion.DocIO.DLS.TextDirection.Horizontal;
                     break;
                 case QuanoLix.TextOrientation.BottomToTop:

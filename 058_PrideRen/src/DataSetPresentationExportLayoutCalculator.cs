@@ -1255,7 +1255,7 @@ namespace PrideRen
                 get
                 {
                     if (ColInfo == null)
-                        return TextOrientation.Standard;
+                        return TextOrientation.LeftToRight;
 
                     return ColInfo.CaptionOrientation;
                 }

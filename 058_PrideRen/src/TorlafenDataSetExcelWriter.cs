@@ -2114,7 +2114,7 @@ namespace PrideRen
                 }
                 switch (colInfo.CaptionOrientation)
                 {
-                    case TextOrientation.Flip:
+                    case TextOrientation.RightToLeft:
                         format.Rotation = 180;
                         break;
                     case TextOrientation.TopToBottom:

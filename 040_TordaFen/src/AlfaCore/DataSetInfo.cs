@@ -872,7 +872,7 @@ public class AlfaDataSetInfo
         for (int i = 0; i < columns.Count; i++)
         {
             if (columns[i].CaptionOrientation == TextOrientation.TopToBottom ||
-                columns[i].CaptionOrientation == TextOrientation.VerticalRotatedRight)
+                columns[i].CaptionOrientation == TextOrientation.BottomToTop)
                 return true;
         }
         return false;

@@ -463,12 +463,12 @@ namespace PrideRen.PowerPoint
             switch (anOrientation)
             {
                 case TextOrientation.LeftToRight: aCell.TextVerticalType = TextVerticalType.Horizontal; break;
-                case TextOrientation.VerticalLtoR: aCell.TextVerticalType = TextVerticalType.Vertical; break;
+                case TextOrientation.TopToBottom: aCell.TextVerticalType = TextVerticalType.Vertical; break;
 
-                case TextOrientation.VerticalRtoL: aCell.TextVerticalType = TextVerticalType.Vertical270; break;
-                // Horizontal_180 has no matching Aspose vertical type and is drawn as plain
+                case TextOrientation.BottomToTop: aCell.TextVerticalType = TextVerticalType.Vertical270; break;
+                // RightToLeft has no matching Aspose vertical type and is drawn as plain
                 // horizontal text.
-                case TextOrientation.Horizontal_180: aCell.TextVerticalType = TextVerticalType.Horizontal; break;
+                case TextOrientation.RightToLeft: aCell.TextVerticalType = TextVerticalType.Horizontal; break;
             }
 
             SetTextAttributes(aCell.TextFrame, defFontStyle, TextAlignment.Center, textColor);

@@ -212,7 +212,7 @@ namespace AlfaCore.AlfaBinaryExport
 				AlfaDataSetColInfo column = columns[i];
 				// Rotated captions run along the rectangle's height, so the height is used as the
 				// available width.
-				if (column.CaptionOrientation == TextOrientation.Degrees270 || column.CaptionOrientation == TextOrientation.Degrees90)
+				if (column.CaptionOrientation == TextOrientation.BottomToTop || column.CaptionOrientation == TextOrientation.TopToBottom)
 				{
 					horiontalWidths[i] = column.Rectangle.Height;
 				}
