@@ -9,17 +9,5 @@ namespace QuanoLix
         ToBeReplacedByKey = 1,
         ToBeNullified = 2,
         ToBeRandomized = 3,
-        None = 4,
-        UseId = 5,
-        Random = 6,
-        Delete = 7,
-        Anonymize = 8,
-        DoNotAnonymize = 9,
-        refs = 10,
-        empty = 11,
-        RandomChars = 12,
-        Portion = 13,
-        NoAnonym = 14,
-        All = 15,
     }
 }

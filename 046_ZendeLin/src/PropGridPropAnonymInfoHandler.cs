@@ -88,7 +88,7 @@ namespace ZendeLin
           AlfaDataSet range = Cntx.CreateStringDataSet(lst, false, false, false);
           AnonymizationType anType = AnonymizationTypeDef.GetAnonType(lst, paiArray[i].AnonymType.ToString());
           // TECH_NAME employs special handling.
-          if (aClass.Name == "Person" && prop.Name == "TECH_NAME" && Cntx.ModelSource.Alias.ServerOptions.UserTrackingName == prop.Name && anType != AnonymizationType.ToBeLeftUnchanged && anType != AnonymizationType.Portion)
+          if (aClass.Name == "Person" && prop.Name == "TECH_NAME" && Cntx.ModelSource.Alias.ServerOptions.UserTrackingName == prop.Name && anType != AnonymizationType.ToBeLeftUnchanged && anType != AnonymizationType.ToBeReplacedByKey)
             anType = AnonymizationType.ToBeLeftUnchanged;
           newRow.Values[6].Set(anType.ToString());
           AlfaDataSetCellInfo cellInf = newRow.GetCellInfo(6);

@@ -28,7 +28,7 @@ namespace AlfaCore
 			if (!aClass.EnableInstanceTranslation || !aProperty.IsTranslatable)
 				return aTrVal; //Not multi-culture instance	
 
-			if (anonymType == AnonymizationType.None)
+			if (anonymType == AnonymizationType.ToBeLeftUnchanged)
 				return aTrVal;
 
 			if (aTrVal == null || !aTrVal.Defined())
@@ -37,7 +37,7 @@ namespace AlfaCore
 			string refStr = "";
 			string aValStr = aTrVal.Datum.ToString();
 
-			if (anonymType == AnonymizationType.UseId)
+			if (anonymType == AnonymizationType.ToBeReplacedByKey)
 			{
 				refStr = aRef.ToString();
 
@@ -48,13 +48,13 @@ namespace AlfaCore
 				return aTrVal;
 			}
 
-			if (anonymType == AnonymizationType.Delete)
+			if (anonymType == AnonymizationType.ToBeNullified)
 			{
 				aTrVal.Datum = null;
 				return aTrVal;
 			}
 
-			if (anonymType == AnonymizationType.Anonymize)
+			if (anonymType == AnonymizationType.ToBeRandomized)
 			{
 				// The class id plus the property name is passed as a key, so the choice of text
 				// can differ per class and property.
@@ -70,7 +70,7 @@ namespace AlfaCore
 		{           
 			AlfaTrValue aTrVal = null;
 
-			if (anonymType == AnonymizationType.None)
+			if (anonymType == AnonymizationType.ToBeLeftUnchanged)
 				return aTrVal;
 			AlfaTextValue aTextVal = aVal as AlfaTextValue;
 			if (aTextVal == null)
@@ -84,7 +84,7 @@ namespace AlfaCore
 			string refStr = "";
 			string aValStr = aTrVal.Datum.ToString();
 
-			if (anonymType == AnonymizationType.UseId) {
+			if (anonymType == AnonymizationType.ToBeReplacedByKey) {
 				refStr = aRef.ToString();
 
 				if (refStr.Length > aProperty.Size)
@@ -94,12 +94,12 @@ namespace AlfaCore
 				return aTrVal;
 			}
 
-			if (anonymType == AnonymizationType.Delete) {
+			if (anonymType == AnonymizationType.ToBeNullified) {
 				aTrVal.Datum = null;
 				return aTrVal;
 			}
 
-			if (anonymType == AnonymizationType.Anonymize) {
+			if (anonymType == AnonymizationType.ToBeRandomized) {
 				refStr = this.GetRandomTextForProperty(aValStr, aProperty.Type, bAudit, aRef.ClassId.ToString() + aProperty.Name);
 				aTrVal.Datum = refStr;
 				return aTrVal;
@@ -135,7 +135,7 @@ namespace AlfaCore
 						// Properties with an enum list are skipped, since replacing them would
 						// store values that are not in the list. Properties set to None are also
 						// dropped, so callers only get work to do.
-						if (string.IsNullOrEmpty(aProp.EnumInfo) && aPropAnon.AnonymType != AnonymizationType.None)
+						if (string.IsNullOrEmpty(aProp.EnumInfo) && aPropAnon.AnonymType != AnonymizationType.ToBeLeftUnchanged)
 							aAnonProperties.Add(aPropAnon);
 					}
 				}
@@ -370,7 +370,7 @@ namespace AlfaCore
 											filter += " AND REFSTR IN " + personRefsToAnonymize.ToString_NativeSql();
 									}
 									
-									if (aAnonProps[i].AnonymType == AnonymizationType.UseId) {
+									if (aAnonProps[i].AnonymType == AnonymizationType.ToBeReplacedByKey) {
 										string newVal = "REFSTR";
 										if (aProp.Type == AlfaValueType.String) {
 											if (ms.Alias.DatabaseDriver == AlfaDbDriverType.SqlServer)
@@ -413,7 +413,7 @@ namespace AlfaCore
 
 											}
 										}
-									} else if (aAnonProps[i].AnonymType == AnonymizationType.Delete) {
+									} else if (aAnonProps[i].AnonymType == AnonymizationType.ToBeNullified) {
 										string aSqlStr = "UPDATE " + aClass.AuditTableName + " SET " + aClass.DBFieldName(aProp) + "=NULL WHERE " + aClass.DBFieldName(aProp) + " IS NOT NULL ";									
 										aSqlStr += filter;
 										ms.ExecuteNativeSqlDirect(aSqlStr, bOpenTrans);
@@ -446,7 +446,7 @@ namespace AlfaCore
 											}
 										}									
 									}
-									else if (aAnonProps[i].AnonymType == AnonymizationType.Anonymize) {
+									else if (aAnonProps[i].AnonymType == AnonymizationType.ToBeRandomized) {
 										UpdateTextFieldWithRandomValue(aClass, aProp, true, filter, bOpenTrans, AllCultures, randomNumber);	
 									}
 									startAtChunk += chunkSize;

@@ -913,7 +913,7 @@ public partial class AlfaAnonymizationManager : AlfaExecutable, IAlfaAnonymizati
         }
       }
 
-      if (pInfo.AnonymType == AnonymizationType.Portion) {
+      if (pInfo.AnonymType == AnonymizationType.ToBeReplacedByKey) {
         string pRefStr = "REFSTR";
         if (aProperty.Type == AlfaValueType.String) {
           if (ms.Alias.DatabaseDriver == AlfaDbDriverType.SqlServer) {
@@ -983,7 +983,7 @@ public partial class AlfaAnonymizationManager : AlfaExecutable, IAlfaAnonymizati
           + " IS NOT NULL ";
         sql += filter;
         ms.ExecuteNativeSqlDirect(sql, isRandom);
-      } else if (pInfo.AnonymType == AnonymizationType.All) {
+      } else if (pInfo.AnonymType == AnonymizationType.ToBeNullified) {
         string sql = "";
         if (aClass.GetEffectiveHasRichText(aProperty)) {
           for (int j = 0; j < instTransAndRichCodes.Count; j++) {
@@ -1034,7 +1034,7 @@ public partial class AlfaAnonymizationManager : AlfaExecutable, IAlfaAnonymizati
           + " IS NOT NULL ";
         sql += filter;
         ms.ExecuteNativeSqlDirect(sql, isRandom);
-      } else if (pInfo.AnonymType == AnonymizationType.Random) {
+      } else if (pInfo.AnonymType == AnonymizationType.ToBeRandomized) {
         UpdateTextFieldWithRandomValue(
           aClass,
           aProperty,

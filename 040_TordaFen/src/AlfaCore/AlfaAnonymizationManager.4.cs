@@ -24,7 +24,7 @@ namespace AlfaCore
                     for (int j = 0; j < anonProperties.Count; j++)
                     {
                         AlfaProperty prop = crtClass.GetProperty(anonProperties[j].PropName);
-                        if (anonProperties[j].AnonymType != global::QuanoLix.AnonymizationType.None)
+                        if (anonProperties[j].AnonymType != global::QuanoLix.AnonymizationType.ToBeLeftUnchanged)
                         {
                             anonymizeClass = true;
                             break;
@@ -41,7 +41,7 @@ namespace AlfaCore
                                 AlfaProperty prop = crtClass.GetProperty(anonProperties[k].PropName);
                                 if ((prop.Type == AlfaValueType.String) || (prop.Type == AlfaValueType.Text))
                                 {
-                                    if (anonProperties[k].AnonymType == AnonymizationType.RandomChars)
+                                    if (anonProperties[k].AnonymType == AnonymizationType.ToBeRandomized)
                                     {
                                         containsRandomTexts = true;
                                         break;
@@ -426,12 +426,12 @@ namespace AlfaCore
                     return tablesArray;
                 bool bUserNamesAnonymizable = personClass.ShouldBeAnonymized;
                 pi = GetClassAnonymizationProperties(personClass).GetItem("USER_NAME");
-                if ((pi == null) || (pi.AnonymType == AnonymizationType.None))
+                if ((pi == null) || (pi.AnonymType == AnonymizationType.ToBeLeftUnchanged))
                     bUserNamesAnonymizable = false;
 
                 bool bTechNamesAnonymizable = personClass.ShouldBeAnonymized;
                 pi = GetClassAnonymizationProperties(personClass).GetItem("TECH_NAME");
-                if ((pi == null) || (pi.AnonymType == AnonymizationType.None))
+                if ((pi == null) || (pi.AnonymType == AnonymizationType.ToBeLeftUnchanged))
                     bTechNamesAnonymizable = false;
 
                 // A non-bitwise OR on two bools; both checks above have already run.
@@ -445,11 +445,9 @@ namespace AlfaCore
                 {
                     for (int j = 0; j < anonProperties.Count; j++)
                     {
-                        // This second pass tests against DoNotAnonymize, while the check above
-                        // tested against None. Both must pass for a table group to be added.
-                        if ((anonProperties[j].PropName == "USER_NAME") && (anonProperties[j].AnonymType != AnonymizationType.DoNotAnonymize))
+                        if ((anonProperties[j].PropName == "USER_NAME") && (anonProperties[j].AnonymType != AnonymizationType.ToBeLeftUnchanged))
                             anonymizeUserName = true;
-                        if ((anonProperties[j].PropName == "TECH_NAME") && (anonProperties[j].AnonymType != AnonymizationType.DoNotAnonymize))
+                        if ((anonProperties[j].PropName == "TECH_NAME") && (anonProperties[j].AnonymType != AnonymizationType.ToBeLeftUnchanged))
                             anonymizeTechName = true;
                     }
                 }

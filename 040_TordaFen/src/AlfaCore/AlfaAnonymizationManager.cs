@@ -421,7 +421,7 @@ namespace AlfaCore
                                         oClassProperty.Type == QuanoLix.AlfaValueType.Almacenamiento || oClassProperty.Type == QuanoLix.AlfaValueType.Reference ||
                                         oClassProperty.Type == QuanoLix.AlfaValueType.Reference)
                                     {
-                                        if (string.IsNullOrEmpty(oClassProperty.EnumInfo) && oAlfaClass.PropertyAnonymization.GetItemAt(j).AnonymType != AnonymizationType.NoAnonym)
+                                        if (string.IsNullOrEmpty(oClassProperty.EnumInfo) && oAlfaClass.PropertyAnonymization.GetItemAt(j).AnonymType != AnonymizationType.ToBeLeftUnchanged)
                                         {
                                             lstAnonymProperties.Add(oAlfaClass.PropertyAnonymization.GetItemAt(j));
                                         }

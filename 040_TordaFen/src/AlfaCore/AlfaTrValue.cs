@@ -113,7 +113,7 @@ namespace AlfaCore
 		public static void ReadTranslationsFromRecord(AlfaModelSource ms, AlfaValue trVal, 
 			AlfaDbReader dbReader, ref int iField, bool bSql)
 		{
-			ReadTranslationsFromRecord(ms, trVal, dbReader, ref iField, bSql, false, AlfaReference.Empty, null, AnonymizationType.None, false);
+			ReadTranslationsFromRecord(ms, trVal, dbReader, ref iField, bSql, false, AlfaReference.Empty, null, AnonymizationType.ToBeLeftUnchanged, false);
 		}
 		public static void ReadTranslationsFromRecord(AlfaModelSource ms, AlfaValue trVal,
 			AlfaDbReader dbReader, ref int iField, bool bSql, bool bAnonymize, AlfaReference anIntanceRef, AlfaProperty prop, AnonymizationType type, bool useNewRandom)

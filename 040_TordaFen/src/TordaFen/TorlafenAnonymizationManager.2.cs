@@ -812,7 +812,7 @@ namespace AlfaCore
 		public AlfaTrValueArray AnonymizeValue(AlfaClass aClass, AlfaProperty aProperty, AlfaValue aVal, AnonymizationType anonymType, AlfaReference aRef, bool bNewRandomValue)
 		{
 			AlfaTrValueArray result = new AlfaTrValueArray();
-			if (anonymType == AnonymizationType.None)
+			if (anonymType == AnonymizationType.ToBeLeftUnchanged)
 			{
 				return result;
             }
@@ -873,7 +873,7 @@ namespace AlfaCore
 					break;
 			}
 
-			if (anonymType == AnonymizationType.refs)
+			if (anonymType == AnonymizationType.ToBeReplacedByKey)
 			{
 				// For example, a reference string of 20 characters with a property Size of 10 is
 				// cut to its first 10 characters.
@@ -897,12 +897,12 @@ namespace AlfaCore
 				}
 				return result;
             }
-			else if (anonymType == AnonymizationType.empty)
+			else if (anonymType == AnonymizationType.ToBeNullified)
 			{
 				aVal.Clear();
 				return result;
             }
-			else if (anonymType == AnonymizationType.Random)
+			else if (anonymType == AnonymizationType.ToBeRandomized)
 			{
 				if (aProperty != null)
 				{
@@ -940,7 +940,7 @@ namespace AlfaCore
 		public AlfaTrValueArray AnonymizeRichTextValue(AlfaProperty aProperty, AlfaValue aVal, AnonymizationType anonymType, AlfaReference aRef, bool bNewRandomValue,AlfaClass aClass)
 		{
 			AlfaTrValueArray result = new AlfaTrValueArray();
-			if (anonymType == AnonymizationType.None)
+			if (anonymType == AnonymizationType.ToBeLeftUnchanged)
 			{
 				return result;
             }

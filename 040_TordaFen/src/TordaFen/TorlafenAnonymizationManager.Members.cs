@@ -26,10 +26,11 @@ namespace AlfaCore
 
 		/// <summary>
 		/// Anonymizes a single text value (e.g. a translation read from the database) with the
-		/// rules of the instance AnonymizeValue: none leaves the value unchanged, refs/UseId gives
-		/// the reference string cut to the property size, empty/Delete gives an empty text and
-		/// random/Anonymize a random text of the same shape (letters, digits, the rest kept), cut to
-		/// the property size. Without a property, random falls back to the reference string.
+		/// rules of the instance AnonymizeValue: ToBeLeftUnchanged leaves the value unchanged,
+		/// ToBeReplacedByKey gives the reference string cut to the property size, ToBeNullified an
+		/// empty text and ToBeRandomized a random text of the same shape (letters, digits, the rest
+		/// kept), cut to the property size. Without a property, random falls back to the reference
+		/// string.
 		/// </summary>
 		public static object AnonymizeValue(string value, AlfaReference aRef, AlfaProperty aProperty, AnonymizationType anonymType, bool bNewRandomValue)
 		{
@@ -38,20 +39,13 @@ namespace AlfaCore
 
 			switch (anonymType)
 			{
-				case AnonymizationType.refs:
-				case AnonymizationType.UseId:
 				case AnonymizationType.ToBeReplacedByKey:
 					return CutToPropertySize(aRef.ToString(), aProperty);
 
-				case AnonymizationType.empty:
-				case AnonymizationType.Delete:
 				case AnonymizationType.ToBeNullified:
 					return "";
 
-				case AnonymizationType.Random:
-				case AnonymizationType.Anonymize:
 				case AnonymizationType.ToBeRandomized:
-				case AnonymizationType.RandomChars:
 					if (aProperty == null)
 						return CutToPropertySize(aRef.ToString(), null);
 					string key = aRef.ClassId.ToString() + aProperty.Name + "\u0001" + value;

@@ -287,7 +287,7 @@ namespace AlfaCore
 			{
                 PropertyAnonymizationInfoArray personProps = GetClassAnonymizationProperties(personClass);
                 PropertyAnonymizationInfo puntualProp = personProps.GetItem("USER_NAME");
-				if (puntualProp == null || puntualProp.AnonymType == AnonymizationType.None)
+				if (puntualProp == null || puntualProp.AnonymType == AnonymizationType.ToBeLeftUnchanged)
 					this.IsPersonAnonymized = false;
 			}
 
@@ -300,7 +300,7 @@ namespace AlfaCore
                 {
                     PropertyAnonymizationInfoArray personProps = GetClassAnonymizationProperties(personClass);
                     PropertyAnonymizationInfo puntualProp = personProps.GetItem("TECH_NAME");
-                    if (puntualProp == null || puntualProp.AnonymType == AnonymizationType.None)
+                    if (puntualProp == null || puntualProp.AnonymType == AnonymizationType.ToBeLeftUnchanged)
                         this.IsPersonAnonymizedByTechName = false;
                 }
             }
@@ -417,7 +417,7 @@ namespace AlfaCore
                         AlfaProperty prop = cls.GetProperty(info.PropName);
                         if (prop != null && prop.IsPersistent)
                         {
-                            if (info.AnonymType != AnonymizationType.None)
+                            if (info.AnonymType != AnonymizationType.ToBeLeftUnchanged)
                             {
                                 if (cls.Name == "Person" && prop.Name == "USER_NAME")
                                 {
@@ -429,9 +429,9 @@ namespace AlfaCore
                                     // When audit tracking uses TECH_NAME, its anonymization is
                                     // forced to Random on the shared property info, so building
                                     // the summary changes the configuration later used by the run.
-                                    if (ms.Alias.ServerOptions.UserTrackingName == prop.Name && info.AnonymType != AnonymizationType.Random)
+                                    if (ms.Alias.ServerOptions.UserTrackingName == prop.Name && info.AnonymType != AnonymizationType.ToBeRandomized)
                                     {
-                                        info.AnonymType = AnonymizationType.Random;
+                                        info.AnonymType = AnonymizationType.ToBeRandomized;
                                     }
                                 }
 

@@ -100,12 +100,12 @@ namespace AlfaDesign
 				if(aClassName == "Person" && p.Name == "TECH_NAME"
 					&& ModelSource.Alias.ServerOptions.UserTrackingName == p.Name
 					&& currentAnonType != AnonymizationType.ToBeReplacedByKey
-					&& currentAnonType != AnonymizationType.Anonymize)
+					&& currentAnonType != AnonymizationType.ToBeRandomized)
 				{
 					// The tracked user-name property of Person stays at least anonymized.
 					// GlobalIDReplace and Anonymize are kept and any other type becomes Anonymize.
 					// OnClose reads this cell back, so OK saves the forced value.
-					currentAnonType = AnonymizationType.Anonymize;
+					currentAnonType = AnonymizationType.ToBeRandomized;
 				}
 
 				dr.Values[6].Set(currentAnonType.ToString());
@@ -229,7 +229,7 @@ namespace AlfaDesign
 					for(int i=0;i<grid.DataSet.Count;i++)
 					{
 						PropertyAnonymizationInfo info = new PropertyAnonymizationInfo();
-						info.AnonymType = AnonymizationType.None;
+						info.AnonymType = AnonymizationType.ToBeLeftUnchanged;
 						info.PropName = grid.DataSet.GetString(i,"Property Name");
 						info.AnonymType = AnonymizationTypeDef.GetAnonType(null, (string)grid.DataSet.GetValue(i,"Anonymization Type").Datum);
 						props.Add(info);
