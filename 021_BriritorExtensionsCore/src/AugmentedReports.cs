@@ -543,7 +543,7 @@ namespace Briritor.Extensions.Core
                         {
                             AlfaClass artifactClass = AlfaRunTimeEnv.ModelSource.FindClassByName(objNames[i]);
 
-                            if (artifactClass == null || artifactClass.Visibility != Visibility.Standard)
+                            if (artifactClass == null || artifactClass.Visibility != Visibility.Visible)
                             {
                                 objNames.RemoveAt(i);
                             }

@@ -44,7 +44,7 @@ namespace Briritor.Extensions.Core
                     for (int i = result.Count - 1; i >= 0; i--)
                     {
                         AlfaClass _class = (AlfaClass)AlfaRunTimeEnv.ModelSource.FindClassByName(result[i]);
-                        if (_class == null || _class.Visibility == Visibility.Advanced)
+                        if (_class == null || _class.Visibility == Visibility.Hidden)
                             result.RemoveAt(i);
                     }
                 }

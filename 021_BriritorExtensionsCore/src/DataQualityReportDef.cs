@@ -224,7 +224,7 @@ public class DataQualityReportDef :IAlfaXmlSerializable
     /// </summary>
     public static bool IsEligible(AlfaProperty aProp)
     {
-        if (aProp.Visibility == Visibility.Private) return false;
+        if (aProp.Visibility == Visibility.Hidden) return false;
         if (aProp.IsStatic || aProp.IsPersistent == false) return false;
 
         return

@@ -21,7 +21,7 @@ namespace QuanoLix
 		private AlfaDiagramArray diagrams = new AlfaDiagramArray();
 		protected bool bModified = false;
 		protected AlfaAccessibility accessibility = AlfaAccessibility.ReadWrite;
-		protected Visibility visibility = Visibility.Public;
+		protected Visibility visibility = Visibility.Visible;
 		protected AlfaReference reference = AlfaReference.Empty;
 		protected string caption = "";
 		protected string description = "";

@@ -9,16 +9,8 @@ namespace QuanoLix
     {
         Visible = 0,
         Hidden = 1,
-        Public = 2,
         Undefined = 3,
-        Standard = 4,
-        Private = 5,
-        All = 6,
-        Advanced = 7,
-        Global = 8,
-        USERS = 9,
         NotTranslatable = 10,
-        Auto = 11,
     }
 
     #endregion

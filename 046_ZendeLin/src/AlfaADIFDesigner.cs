@@ -191,7 +191,7 @@ namespace ZendeLin
                 ADIF_Scheme objI = schemes[i];
                 // Developers see every scheme; other users see only schemes whose Visibility is
                 // PUBLIC. aParentNode is not used, nodes always go under adifRoot.
-                if (ms.ExpandManager.IsDeveloper || (objI.Visibility == Visibility.Public)) {
+                if (ms.ExpandManager.IsDeveloper || (objI.Visibility == Visibility.Visible)) {
                     CreateSchemeNode(objI);
                 }
             }

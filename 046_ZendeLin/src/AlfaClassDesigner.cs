@@ -47,7 +47,7 @@ namespace ZendeLin
                 {
                     AlfaClass aClass = ms.Classes[i];
                     // The design-light mode shows the public classes only.
-                    if (!IsDesignMode && aClass.Visibility != Visibility.Public) continue;
+                    if (!IsDesignMode && aClass.Visibility != Visibility.Visible) continue;
                     if (classRoot.CreateNode(aClass.Name) is AlfaExplNode node)
                     {
                         node.Tag = aClass;

@@ -109,7 +109,7 @@ namespace ZendeLin
             if (this.IsDesignLightMode)
             {
                 item.Accessibility = AlfaAccessibility.Local;
-                item.Visibility = QuanoLix.Visibility.Public;
+                item.Visibility = QuanoLix.Visibility.Visible;
             }
 
             // The item is added to the view manager before the change is recorded and the tree is
@@ -251,7 +251,7 @@ namespace ZendeLin
                 // Only settings that are both marked Public in visibility and flagged IsPublic are
                 // touched, and only when their Searchable value actually differs, so a repeated
                 // call with the same flag changes nothing.
-                if (classSettings.Visibility == Visibility.Public && classSettings.IsPublic && classSettings.Searchable != bSearchable)
+                if (classSettings.Visibility == Visibility.Visible && classSettings.IsPublic && classSettings.Searchable != bSearchable)
                 {
                     classSettings.Searchable = bSearchable;
                     bChanged = true;

@@ -40,7 +40,7 @@ namespace ZendeLin
 					
 						if(base.IsDesignLightMode||view.IsPublic){
 							ws.Accessibility = AlfaAccessibility.Public;
-							ws.Visibility = Visibility.All;
+							ws.Visibility = Visibility.Visible;
 						}
 						
 					AlfaViewEntry entry1 = view.Entries.AddWorkspace(ws.Name);
@@ -112,7 +112,7 @@ namespace ZendeLin
 							ws.Name = ws.Name;
 							ws.Name = viewManager.GetWorkSpaceUniqueName(ws.Name);
 							ws.Accessibility = AlfaAccessibility.Public;
-							ws.Visibility = Visibility.All;
+							ws.Visibility = Visibility.Visible;
 							viewManager.WorkSpaces.Add(ws);
 						}
 						AlfaViewEntry entry1 = view.Entries.AddWorkspace(ws.Name);
@@ -381,7 +381,7 @@ namespace ZendeLin
 				view.Type = AlfaViewDef.Types.GraphicView;
 				if(base.IsDesignLightMode){
 				view.Accessibility = AlfaAccessibility.Public;
-				view.Visibility = Visibility.All;
+				view.Visibility = Visibility.Visible;
 				}
 				viewManager.Views.Add(view);
 				viewManager.Views.Sort();
@@ -466,7 +466,7 @@ namespace ZendeLin
 					newObjView.OriginalObjectView = sourceObjView.Name;
 				}
 				newObjView.Accessibility = AlfaAccessibility.Public;
-				newObjView.Visibility = Visibility.All;
+				newObjView.Visibility = Visibility.Visible;
 				newObjView.Name = newObjView.Name;
 				newObjView.Name = viewManager.GetObjectViewUniqueName(newObjView.Name);
 				newObjView.TechInfo.ChangeTechInfoAsCreated(false);
@@ -488,7 +488,7 @@ namespace ZendeLin
 							newWS.Name = newWS.Name;
 							newWS.Name = viewManager.GetWorkSpaceUniqueName(newWS.Name);
 							newWS.Accessibility = AlfaAccessibility.Public;
-							newWS.Visibility = Visibility.All;
+							newWS.Visibility = Visibility.Visible;
 							int k = 0;
 							for (; (k < newWS.Entries.Count); k++)
 							{
@@ -508,7 +508,7 @@ namespace ZendeLin
 						for (; (j < controlDefs.Count); j++)
 						{
 							controlDefs[j].Accessibility = AlfaAccessibility.Public;
-							controlDefs[j].Visibility = Visibility.All;
+							controlDefs[j].Visibility = Visibility.Visible;
 						}
 					}
 				}

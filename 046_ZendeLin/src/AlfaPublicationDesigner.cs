@@ -258,7 +258,7 @@ namespace ZendeLin
       {
         AlfaPublicationDef publication = pubManager.Publications[i];
         // Private publications are never shown in this tree.
-        if (publication.Visibility == Visibility.Private) continue;
+        if (publication.Visibility == Visibility.Hidden) continue;
         AlfaExplNode group = pubRoot;
         // An empty group places the publication directly under pubRoot. A non-empty group that has
         // no folder makes GetPublicationGroupNode return null.

@@ -495,7 +495,7 @@ namespace ZendeLin
 				for (int i = 0; i < vm.VisualizationItems.Count; i++)
 				{
 					VisualizationItem ce = vm.VisualizationItems[i];
-                    if (!IsDesign && ce.Visibility == Visibility.Advanced)
+                    if (!IsDesign && ce.Visibility == Visibility.Hidden)
                         continue;
 
 					if (ce.SubType == VisualizationItem.SubTypes.Step || ce.SubType == VisualizationItem.SubTypes.Optional)

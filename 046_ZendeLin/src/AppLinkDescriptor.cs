@@ -178,7 +178,7 @@ namespace ZendeLin
 					{
                         AlfaBFunction lBF = designer.ModelSource.ViewManager.BusinessFunctions[i];
 						// Business functions not visible to all are left out of the list.
-						if (lBF.Visibility == Visibility.All)
+						if (lBF.Visibility == Visibility.Visible)
 							l.Add(lBF.Name);
 					}
 				}
@@ -204,7 +204,7 @@ namespace ZendeLin
 						for (int i = 0; i < designer.ModelSource.ViewManager.Views.Count; i++)
 						{
 							AlfaViewDef lVD = designer.ModelSource.ViewManager.Views[i];
-							if (lVD.Visibility == Visibility.All)
+							if (lVD.Visibility == Visibility.Visible)
 								l.Add(lVD.Name);
 						}
 					}

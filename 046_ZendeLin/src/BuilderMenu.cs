@@ -206,7 +206,7 @@ namespace ZendeLin
                {
                   AlfaBFunction rec = (AlfaBFunction)designer.ModelSource.ViewManager.BusinessFunctions[i];
                   // Only public business functions are offered.
-                  if (rec.Visibility == Visibility.Public)
+                  if (rec.Visibility == Visibility.Visible)
                      sa.Add(rec.Name);
                }
             }
@@ -236,7 +236,7 @@ namespace ZendeLin
                   for (int i = 0; i < designer.ModelSource.ViewManager.Views.Count; i++)
                   {
                      AlfaViewDef view = (AlfaViewDef)designer.ModelSource.ViewManager.Views[i];
-                     if (view.Visibility == Visibility.Public)
+                     if (view.Visibility == Visibility.Visible)
                         sa.Add(view.Name);
                   }
 
@@ -611,7 +611,7 @@ namespace ZendeLin
                for (int i = 0; i < designer.ModelSource.ViewManager.Views.Count; i++)
                {
                   AlfaViewDef view = (AlfaViewDef)designer.ModelSource.ViewManager.Views[i];
-                  if (view.Visibility == Visibility.Public)
+                  if (view.Visibility == Visibility.Visible)
                      sa.Add(view.Name);
                }
             }

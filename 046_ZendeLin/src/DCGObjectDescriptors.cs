@@ -299,7 +299,7 @@ namespace ZendeLin
                 AlfaStrArray vals = new AlfaStrArray();
 
                 foreach (AlfaDiagramDescription descr in ms.DiagramManager.DiagramDefs)
-                    if (ms.ExpandManager.IsDeveloper || (descr.Visibility == Visibility.Public))
+                    if (ms.ExpandManager.IsDeveloper || (descr.Visibility == Visibility.Visible))
                         vals.Add(descr.Name);
 
                 // The names are sorted so the drop-down order does not depend on the order in

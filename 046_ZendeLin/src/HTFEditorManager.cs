@@ -129,7 +129,7 @@ namespace ZendeLin
                 foreach (AlfaViewDef editor in createdEditors)
                 {
                     editor.Accessibility = AlfaAccessibility.ReadWrite;
-                    editor.Visibility = Visibility.Public;
+                    editor.Visibility = Visibility.Visible;
                 }
             }
             nCount += createdEditors.Count;
@@ -140,7 +140,7 @@ namespace ZendeLin
                 foreach (AlfaViewDef editor in createdEditors)
                 {
                     editor.Accessibility = AlfaAccessibility.ReadWrite;
-                    editor.Visibility = Visibility.Public;
+                    editor.Visibility = Visibility.Visible;
                 }
             }
             nCount += createdEditors.Count;

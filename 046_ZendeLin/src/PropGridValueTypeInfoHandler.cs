@@ -84,7 +84,7 @@ namespace ZendeLin
                                             AlfaClass cls = arr[i];
                                             // Private semantic classes are listed only when the
                                             // model is not in expand mode.
-                                            if (!ms.ExpandManager.IsExpand || cls.Visibility != QuanoLix.Visibility.Private)
+                                            if (!ms.ExpandManager.IsExpand || cls.Visibility != QuanoLix.Visibility.Hidden)
                                                 sarr.Add(cls.Name);
                                         }
                                     }

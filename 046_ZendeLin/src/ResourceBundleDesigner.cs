@@ -624,7 +624,7 @@ namespace ZendeLin
         {
             // Advanced bundles are hidden in light design mode, so they get no node and cannot be
             // selected there.
-            if (_baseDesigner.IsDesignLightMode && itmResBundle.Visibility == Visibility.Advanced)
+            if (_baseDesigner.IsDesignLightMode && itmResBundle.Visibility == Visibility.Hidden)
             {
                 return;
             }

@@ -781,7 +781,7 @@ namespace ZendeLin
                                 if (ms.ExpandManager.IsExpand)
                                 {
                                     o.Accessibility = AlfaAccessibility.ReadWrite;
-                                    o.Visibility = Visibility.Public;
+                                    o.Visibility = Visibility.Visible;
                                     if (o is ADIF_ImportScheme)
                                         ((ADIF_ImportScheme)o).PropagateAccessibility();
                                     else if (o is ADIF_ExportScheme)

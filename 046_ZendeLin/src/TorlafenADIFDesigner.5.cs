@@ -38,7 +38,7 @@ namespace ZendeLin
 							if (ms.ExpandManager.IsExpand)
 							{
 								newScheme.Accessibility = QuanoLix.AlfaAccessibility.ReadOnly;
-								newScheme.Visibility = QuanoLix.Visibility.Private;
+								newScheme.Visibility = QuanoLix.Visibility.Hidden;
 								// Pushes the read-only setting down to the children read from the
 								// XML; setting the property alone affects only this object.
 								newScheme.PropagateAccessibility();
@@ -60,7 +60,7 @@ namespace ZendeLin
 							if (ms.ExpandManager.IsExpand)
 							{
 								importSet.Accessibility = QuanoLix.AlfaAccessibility.ReadOnly;
-								importSet.Visibility = QuanoLix.Visibility.Private;
+								importSet.Visibility = QuanoLix.Visibility.Hidden;
 								importSet.PropagateAccessibility();
 							}
 							// The name is made unique before the item is added, so a copy pasted
@@ -80,7 +80,7 @@ namespace ZendeLin
 							if (ms.ExpandManager.IsExpand)
 							{
 								importSet.Accessibility = QuanoLix.AlfaAccessibility.ReadOnly;
-								importSet.Visibility = QuanoLix.Visibility.Private;
+								importSet.Visibility = QuanoLix.Visibility.Hidden;
 								importSet.PropagateAccessibility();
 							}
 							importSet.Name = importScheme.Items.GetUniqueName(importSet.Name);
@@ -96,7 +96,7 @@ namespace ZendeLin
 							if (ms.ExpandManager.IsExpand)
 							{
 								importSet.Accessibility = QuanoLix.AlfaAccessibility.ReadOnly;
-								importSet.Visibility = QuanoLix.Visibility.Private;
+								importSet.Visibility = QuanoLix.Visibility.Hidden;
 								importSet.PropagateAccessibility();
 							}
 							importSet.Name = importScheme.Items.GetUniqueName(importSet.Name);
@@ -112,7 +112,7 @@ namespace ZendeLin
 							if (ms.ExpandManager.IsExpand)
 							{
 								importSet.Accessibility = QuanoLix.AlfaAccessibility.ReadOnly;
-								importSet.Visibility = QuanoLix.Visibility.Private;
+								importSet.Visibility = QuanoLix.Visibility.Hidden;
 								importSet.PropagateAccessibility();
 							}
 							importSet.Name = importScheme.Items.GetUniqueName(importSet.Name);
@@ -130,7 +130,7 @@ namespace ZendeLin
 							if (ms.ExpandManager.IsExpand)
 							{
 								importEntry.Accessibility = QuanoLix.AlfaAccessibility.ReadOnly;
-								importEntry.Visibility = QuanoLix.Visibility.Private;
+								importEntry.Visibility = QuanoLix.Visibility.Hidden;
 							}
 							importEntry.Name = importScheme.Items.GetUniqueName(importEntry.Name);
 							importScheme.Items.Add(importEntry);
@@ -145,7 +145,7 @@ namespace ZendeLin
 							if (ms.ExpandManager.IsExpand)
 							{
 								workflow.Accessibility = QuanoLix.AlfaAccessibility.ReadOnly;
-								workflow.Visibility = QuanoLix.Visibility.Private;
+								workflow.Visibility = QuanoLix.Visibility.Hidden;
 							}
 							// The name is made unique against Items, but the workflow is added to
 							// Workflows. A name that is already used only among the workflows is
@@ -183,7 +183,7 @@ namespace ZendeLin
 							if (ms.ExpandManager.IsExpand)
 							{
 								newSet.Accessibility = QuanoLix.AlfaAccessibility.ReadOnly;
-								newSet.Visibility = QuanoLix.Visibility.Private;
+								newSet.Visibility = QuanoLix.Visibility.Hidden;
 								newSet.PropagateAccessibility();
 							}
 							// The replacing set keeps the old name. No uniqueness check is needed,
@@ -203,7 +203,7 @@ namespace ZendeLin
 							if (ms.ExpandManager.IsExpand)
 							{
 								newSet.Accessibility = QuanoLix.AlfaAccessibility.ReadOnly;
-								newSet.Visibility = QuanoLix.Visibility.Private;
+								newSet.Visibility = QuanoLix.Visibility.Hidden;
 								newSet.PropagateAccessibility();
 							}
 							newSet.Name = importSet.Name;
@@ -221,7 +221,7 @@ namespace ZendeLin
 							if (ms.ExpandManager.IsExpand)
 							{
 								newSet.Accessibility = QuanoLix.AlfaAccessibility.ReadOnly;
-								newSet.Visibility = QuanoLix.Visibility.Private;
+								newSet.Visibility = QuanoLix.Visibility.Hidden;
 								newSet.PropagateAccessibility();
 							}
 							newSet.Name = importSet.Name;
@@ -239,7 +239,7 @@ namespace ZendeLin
 							if (ms.ExpandManager.IsExpand)
 							{
 								newSet.Accessibility = QuanoLix.AlfaAccessibility.ReadOnly;
-								newSet.Visibility = QuanoLix.Visibility.Private;
+								newSet.Visibility = QuanoLix.Visibility.Hidden;
 								newSet.PropagateAccessibility();
 							}
 							newSet.Name = importSet.Name;
@@ -257,7 +257,7 @@ namespace ZendeLin
 							if (ms.ExpandManager.IsExpand)
 							{
 								importEntry.Accessibility = QuanoLix.AlfaAccessibility.ReadOnly;
-								importEntry.Visibility = QuanoLix.Visibility.Private;
+								importEntry.Visibility = QuanoLix.Visibility.Hidden;
 							}
 							importEntry.Name = importSet.Entries.GetUniqueName(importEntry.Name);
 							// The entry is linked back to its owning set before it is added to

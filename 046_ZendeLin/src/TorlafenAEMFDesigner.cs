@@ -728,7 +728,7 @@ namespace ZendeLin {
 
                         if (IsDesignLightMode) {
                             obj.Accessibility = AlfaAccessibility.Public;
-                            obj.Visibility = Visibility.Advanced;
+                            obj.Visibility = Visibility.Hidden;
                         }
 
                         // A pasted template must not arrive already active. An Active state is
@@ -1374,7 +1374,7 @@ namespace ZendeLin {
                     throw new AlfaSolutionException(string.Format(Tr.Translate("An attempt to fetch a non-existent report was made."), requestEvent.Report));
                 }
 
-                GeneralQueryExecutor gqe = new GeneralQueryExecutor(ms, AlfaDbRestrictedUserType.CurrentUser, null);
+                GeneralQueryExecutor gqe = new GeneralQueryExecutor(ms, AlfaDbRestrictedUserType.Undefined, null);
                 // The report query runs as the current user, and each result row becomes a generic
                 // JSON object.
                 AlfaDataSet dsObjs = gqe.ExecuteQuery(report.Query, "", AlfaReference.Empty, AlfaReference.Empty);

@@ -460,7 +460,7 @@ namespace ZendeLin
                 {
                     AlfaProperty p = arrProp[i];
                     // In the light mode only public properties are offered as key members.
-                    if (IsDesignLight && p.Visibility != Visibility.Public)
+                    if (IsDesignLight && p.Visibility != Visibility.Visible)
                     {
                         continue;
                     }

@@ -93,7 +93,7 @@ public class AlfaClassOperSettingsDescriptor : AlfaObjDescriptor
             if (cls != null)
                 foreach (ClassOperation op in cls.Operations)
                     if (!clsSet.Operations.HasOperation(op.Name)
-                        && (IsDesign || op.Visibility == Visibility.Public))
+                        && (IsDesign || op.Visibility == Visibility.Visible))
                         opers.Add(op.Name);
 
             // The empty entry goes first so the value can be cleared; it is added even when the
@@ -132,7 +132,7 @@ public class AlfaClassOperSettingsDescriptor : AlfaObjDescriptor
             for (int i = 0; i < vm.Selectors.Count; i++)
             {
                 AlfaSelectorDef sel = vm.Selectors[i];
-                if (IsDesign || sel.Visibility == Visibility.Public)
+                if (IsDesign || sel.Visibility == Visibility.Visible)
                     vals.Add(sel.Name);
             }
 

@@ -213,7 +213,7 @@ public class ClassButtonSettingsDescriptor : AlfaObjDescriptor
             for (int i = 0; i < vm.Selectors.Count; i++)
             {
                 AlfaSelectorDef sel = vm.Selectors[i];
-                if (IsDesign || sel.Visibility == Visibility.Public)
+                if (IsDesign || sel.Visibility == Visibility.Visible)
                     vals.Add(sel.Name);
             }
 

@@ -204,7 +204,7 @@ namespace ZendeLin
         for (int i = 0; i < props.Count; i++)
         {
           //Do not add a property that is not visible in Design Light mode
-          if (IsDesignLight && props[i].Visibility == Visibility.Private)
+          if (IsDesignLight && props[i].Visibility == Visibility.Hidden)
             continue;
 
           // Only simple, non-text properties are offered as image properties.
@@ -234,7 +234,7 @@ namespace ZendeLin
         for (int i = 0; i < allProps.Count; i++)
         {
           var prop = allProps[i];
-          if (IsDesignLight && prop.Visibility == Visibility.Private) //preview property must be always visible
+          if (IsDesignLight && prop.Visibility == Visibility.Hidden) //preview property must be always visible
             continue;
 
           if (prop.IsSimple() || prop.Type == AlfaValueType.Picture || prop.Type == AlfaValueType.Picture)
@@ -258,7 +258,7 @@ namespace ZendeLin
         for (int i = 0; i < allProps.Count; i++)
         {
           var prop = allProps[i];
-          if (IsDesignLight && prop.Visibility == Visibility.Private) //preview property must be always visible
+          if (IsDesignLight && prop.Visibility == Visibility.Hidden) //preview property must be always visible
             continue;
 
           if (prop.IsSimple() || prop.Type == AlfaValueType.Picture || prop.Type == AlfaValueType.Picture)
@@ -279,7 +279,7 @@ namespace ZendeLin
         for (int i = 0; i < props.Count; i++)
         {
           //Do not add a property that is not visible in Design Light mode
-          if (IsDesignLight && props[i].Visibility == Visibility.Private)
+          if (IsDesignLight && props[i].Visibility == Visibility.Hidden)
             continue;
 
           if (props[i].IsSortable)
@@ -299,7 +299,7 @@ namespace ZendeLin
         for (int i = 0; i < props.Count; i++)
         {
           //Do not add a property that is not visible in Design Light mode
-          if (IsDesignLight && props[i].Visibility == Visibility.Private)
+          if (IsDesignLight && props[i].Visibility == Visibility.Hidden)
             continue;
 
           if (props[i].IsSimple())
@@ -319,7 +319,7 @@ namespace ZendeLin
         for (int i = 0; i < props.Count; i++)
         {
           //Do not add a property that is not visible in Design Light mode
-          if (IsDesignLight && props[i].Visibility == Visibility.Private)
+          if (IsDesignLight && props[i].Visibility == Visibility.Hidden)
             continue;
 
           resArray.Add(props[i].Name);
@@ -592,7 +592,7 @@ namespace ZendeLin
         {
           AlfaSelectorDef selectorDef = vm.Selectors[i];
           // In design mode all selectors are offered; otherwise only public ones are.
-          if (IsDesign || selectorDef.Visibility == Visibility.Public)
+          if (IsDesign || selectorDef.Visibility == Visibility.Visible)
             res.Add(selectorDef.Name);
         }
         res.Sort();
@@ -624,7 +624,7 @@ namespace ZendeLin
         for (int i = 0; i < props.Count; i++)
         {
           //# ALF-20963: Don't show property if visibility is protected and it was not explicitlyt enabled with options
-          if (IsDesign && props[i].Visibility == Visibility.Private)
+          if (IsDesign && props[i].Visibility == Visibility.Hidden)
             continue;
 
           if (props[i].Type == AlfaValueType.ReferenceArray && !props[i].IsStatic)
@@ -643,7 +643,7 @@ namespace ZendeLin
         {
           var item = items[i];
           //Skip protected items in design mode
-          if (IsDesign && item.Visibility == Visibility.Private)
+          if (IsDesign && item.Visibility == Visibility.Hidden)
             continue;
 
           res.Add(item.Name);
@@ -677,7 +677,7 @@ namespace ZendeLin
         {
           ms.ClassModelManager.PropertyGroups.ForEach(item =>
           {
-            if (item.Visibility != Visibility.Public)
+            if (item.Visibility != Visibility.Visible)
               return;
 
             propgrpNames.Add(item.Name);

@@ -2603,7 +2603,7 @@ public partial class AlfaDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
 
             // Let's get read new Custom Template 
             diag.Accessibility = AlfaAccessibility.Public;
-            diag.Visibility = Visibility.All;
+            diag.Visibility = Visibility.Visible;
 
             SetChanges(diag);
             // The custom subtree is rebuilt with the new diagram as the selection object, so it
@@ -2649,7 +2649,7 @@ public partial class AlfaDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
             obj.Diagrams.Add(diag);
 
             diag.Accessibility = AlfaAccessibility.Public;
-            diag.Visibility = Visibility.All;
+            diag.Visibility = Visibility.Visible;
 
             SetChanges(diag);
 
@@ -2741,7 +2741,7 @@ public partial class AlfaDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
 
             // Let's get read new Custom Template 
             diagDef.Accessibility = AlfaAccessibility.Public;
-            diagDef.Visibility = Visibility.All;
+            diagDef.Visibility = Visibility.Visible;
 
             diagDef.Group = gr;
             diagDef.TechInfo.ChangeTechInfoAsCreated();
@@ -2750,7 +2750,7 @@ public partial class AlfaDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
             // root folder appears at the root until the next rescan.
             CreateDescriptionNode(SelectedNode, diagDef, diagDef);
             diagDef.Accessibility = AlfaAccessibility.Public;
-            diagDef.Visibility = Visibility.All;
+            diagDef.Visibility = Visibility.Visible;
 
             SetChanges(diagDef);
             PrepareTreeUpdate(pNode, diagDef);
@@ -4486,7 +4486,7 @@ public partial class AlfaDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
                 // Only definitions that are not Application-accessible and are visible to everyone
                 // can serve as a base. Custom definitions therefore cannot be based on other
                 // custom ones.
-                if (dd.Accessibility != QuanoLix.AlfaAccessibility.Public && dd.Visibility == QuanoLix.Visibility.All)
+                if (dd.Accessibility != QuanoLix.AlfaAccessibility.Public && dd.Visibility == QuanoLix.Visibility.Visible)
                 {
                     AlfaDataSetRow nRow = dset.AddEmptyRow();
                     // The name is stored in the Caption column as its raw value, while the
@@ -4516,7 +4516,7 @@ public partial class AlfaDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
         foreach (AlfaDiagramGroup dg in dm.Groups)
         {
             // add templates (Or toolbox items) from the group that are available for the user
-            if (dg.Visibility == Visibility.All)
+            if (dg.Visibility == Visibility.Visible)
             {
                 // The custom items group is skipped, because its entries appear only as sub-rows
                 // under their base item.
@@ -4527,7 +4527,7 @@ public partial class AlfaDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
 
                 foreach (AlfaDiagram diag in dg.Diagrams)
                 {
-                    if (diag.Visibility == Visibility.All)
+                    if (diag.Visibility == Visibility.Visible)
                     {
                         if (aBaseItemsFilter is null || aBaseItemsFilter(diag))
                         {
@@ -4830,11 +4830,11 @@ public partial class AlfaDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
         foreach (AlfaDiagramGroup dg in dm.Groups)
         {
             // add available templates from the group
-            if (dg.Visibility == Visibility.All)
+            if (dg.Visibility == Visibility.Visible)
             {
                 foreach (AlfaDiagram diag in dg.Diagrams)
                 {
-                    if (diag.Visibility == Visibility.All)
+                    if (diag.Visibility == Visibility.Visible)
                     {
                         if (bUserNodeOnly && !diag.UserNode)
                         {
@@ -4894,11 +4894,11 @@ public partial class AlfaDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
         foreach (AlfaDiagramGroup dg in dm.Groups)
         {
             // add available templates from the group
-            if (dg.Visibility == Visibility.All)
+            if (dg.Visibility == Visibility.Visible)
             {
                 foreach (AlfaDiagram diag in dg.Diagrams)
                 {
-                    if (diag.Visibility == Visibility.All && !String.IsNullOrEmpty(diag.BaseItem) && standardItems.ContainsKey(diag.BaseItem))   // for designable items
+                    if (diag.Visibility == Visibility.Visible && !String.IsNullOrEmpty(diag.BaseItem) && standardItems.ContainsKey(diag.BaseItem))   // for designable items
                     {
                         string nm = AlfaDiagramSource.GetSourceString(diag.DiagramGroupName, diag.ItemName);
                         retLst.Add(nm);
@@ -4925,7 +4925,7 @@ public partial class AlfaDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
         {
             foreach (AlfaClass cl in aCntx.ModelSource.Classes)
             {
-                if (cl.Visibility == Visibility.All)
+                if (cl.Visibility == Visibility.Visible)
                 {
                     ret.Add(cl.Name);
                 }

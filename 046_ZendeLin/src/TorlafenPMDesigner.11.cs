@@ -278,7 +278,7 @@ public partial class AlfaPMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
         if (IsDesignLightMode)
             {
             o.Accessibility = AlfaAccessibility.Public;
-            o.Visibility = Visibility.Private;
+            o.Visibility = Visibility.Hidden;
             }
 
         vm.ObjectViews.Add(o);
@@ -392,7 +392,7 @@ public partial class AlfaPMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
             if (IsDesignLightMode)
                 {
                 newStyle.Accessibility = AlfaAccessibility.Public;
-                newStyle.Visibility = Visibility.Private;
+                newStyle.Visibility = Visibility.Hidden;
                 }
 
             vm.GuiSchemes.Add(newStyle);

@@ -213,7 +213,7 @@ namespace ZendeLin
                     if (this.IsDesignLightMode)
                     {
                         newPresDef.Accessibility = AlfaAccessibility.Public;
-                        newPresDef.Visibility = Visibility.USERS;
+                        newPresDef.Visibility = Visibility.Visible;
                     }
 
                     SetChanges(newPresDef);
@@ -583,7 +583,7 @@ namespace ZendeLin
                     if (this.IsDesignLightMode)
                     {
                         newViewDef.Accessibility = AlfaAccessibility.Public;
-                        newViewDef.Visibility = Visibility.USERS;
+                        newViewDef.Visibility = Visibility.Visible;
                     }
 
                     SetChanges(newViewDef);
@@ -620,7 +620,7 @@ namespace ZendeLin
                     if (this.IsDesignLightMode)
                     {
                         newCS.Accessibility = AlfaAccessibility.Public;
-                        newCS.Visibility = Visibility.USERS;
+                        newCS.Visibility = Visibility.Visible;
                     }
 
                     SetChanges(newCS);
@@ -657,7 +657,7 @@ namespace ZendeLin
                     if (this.IsDesignLightMode)
                     {
                         newDef.Accessibility = AlfaAccessibility.Public;
-                        newDef.Visibility = Visibility.USERS;
+                        newDef.Visibility = Visibility.Visible;
                     }
 
                     SetChanges(newDef);

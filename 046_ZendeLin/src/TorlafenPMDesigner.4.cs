@@ -58,7 +58,7 @@ namespace ZendeLin
 		/// </summary>
 		private void CreateMonitorNode(AlfaExplNode aParentNode, AlfaStateMonitorDef aDef, object aSelObj)
 		{
-			if (IsDesignLightMode && aDef.Visibility != Visibility.Public)
+			if (IsDesignLightMode && aDef.Visibility != Visibility.Visible)
 				return;
 
 			AlfaExplNode node = aParentNode.CreateNode(aDef.Name) as AlfaExplNode;
@@ -148,7 +148,7 @@ namespace ZendeLin
 
 		private void CreateTextTemplateNode(AlfaExplNode aParentNode, AlfaTextTemplate aDef, object aSelObj)
 		{
-			if (IsDesignLightMode && aDef.Visibility != Visibility.Public)
+			if (IsDesignLightMode && aDef.Visibility != Visibility.Visible)
 				return;
 
 			AlfaExplNode node = aParentNode.CreateNode(aDef.Name) as AlfaExplNode;
@@ -201,7 +201,7 @@ namespace ZendeLin
 
 		private void CreateLocaleTextNode(AlfaExplNode aParentNode, AlfaLocaleTextTemplate aTextDef, object aSelObj)
 		{
-			if (IsDesignLightMode && aTextDef.Visibility != Visibility.Public)
+			if (IsDesignLightMode && aTextDef.Visibility != Visibility.Visible)
 				return;
 
 			// Locale text nodes are labelled by DisplayName, and their Text is not set again
@@ -374,7 +374,7 @@ namespace ZendeLin
 			for (int i = 0; i < viewManager.EditViews.Count; i++)
 			{
 				AlfaViewDef def = viewManager.EditViews[i];
-				if (IsDesignLightMode && def.Visibility == Visibility.Private)
+				if (IsDesignLightMode && def.Visibility == Visibility.Hidden)
 					continue;
 
 				if (def.Group != "")
@@ -398,7 +398,7 @@ namespace ZendeLin
 					if (def.Group != groups[i])
 						continue;
 
-					if (IsDesignLightMode && def.Visibility == Visibility.Private)
+					if (IsDesignLightMode && def.Visibility == Visibility.Hidden)
 						continue;
 
 					CreateEditViewNode(node, def, anObj);
@@ -411,7 +411,7 @@ namespace ZendeLin
 				if (def.Group != "")
 					continue;
 
-				if (IsDesignLightMode && def.Visibility == Visibility.Private)
+				if (IsDesignLightMode && def.Visibility == Visibility.Hidden)
 					continue;
 
 				CreateEditViewNode(editViewRoot, def, anObj);
@@ -636,7 +636,7 @@ namespace ZendeLin
 		/// </summary>
 		public void CreateConditionNode(AlfaConditionDef anObj, object aSelObj)
 		{
-			if (IsDesignLightMode && anObj.Visibility != Visibility.Public)
+			if (IsDesignLightMode && anObj.Visibility != Visibility.Visible)
 				return;
 
 			AlfaExplNode parentNode = null;

@@ -204,7 +204,7 @@ namespace ZendeLin
             for (int j = 0; j < vm.Selectors.Count; j++)
             {
                 AlfaSelectorDef selDef = vm.Selectors[j];
-                if (IsDesignMode || selDef.Visibility == Visibility.Public)
+                if (IsDesignMode || selDef.Visibility == Visibility.Visible)
                 {
                     CreateSelectorNode(selectorRoot, selDef, aSelNode);
                 }
@@ -228,7 +228,7 @@ namespace ZendeLin
                 AlfaSolutionManagerDef solutionManager = vm.SolutionManagers[j];
 
                 // Private solution managers are hidden only in design light mode.
-                if (!IsDesignLightMode || solutionManager.Visibility != Visibility.Private)
+                if (!IsDesignLightMode || solutionManager.Visibility != Visibility.Hidden)
                 {
                     AlfaExplNode solNode = (AlfaExplNode)objManagerRoot.CreateNode(solutionManager.Name);
                     solNode.Tag = solutionManager;

@@ -634,7 +634,7 @@ namespace ZendeLin {
           if (aNode.Tag is AlfaObjectViewDef)
           {
             var ov = (AlfaObjectViewDef) aNode.Tag;
-            if (IsDesignMode || ov.Visibility == Visibility.Public)
+            if (IsDesignMode || ov.Visibility == Visibility.Visible)
             {
               aMenu.AddItem(Tr.Translate("Show Usage..."), "CmShowObjectUsage");
               aMenu.AddSeparator();

@@ -454,7 +454,7 @@ namespace ZendeLin
                                 // that have not been checked yet.
                                 for (int x = remainingViews.Count - 1; x >= 0; x--)
                                 {
-                                    if (remainingViews[x].Visibility == Visibility.Public)
+                                    if (remainingViews[x].Visibility == Visibility.Visible)
                                     {
                                         remainingViews.RemoveAt(x);
                                     }

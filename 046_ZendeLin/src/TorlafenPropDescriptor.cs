@@ -254,7 +254,7 @@ namespace ZendeLin
             var allSelectorNames = new AlfaStrArray();
             var typeInfos = prop.TypeInfo;
             var hasTypeInfos = typeInfos.Any();
-            foreach (var selDef in allSelectors.Where(selDef => isDesign || selDef.Visibility == Visibility.Public))
+            foreach (var selDef in allSelectors.Where(selDef => isDesign || selDef.Visibility == Visibility.Visible))
             {
                 var addSelName = true;
                 if (hasTypeInfos && selDef.ClassEntries.Any())
@@ -930,7 +930,7 @@ namespace ZendeLin
                     AlfaStrArray enums = new AlfaStrArray();
                     foreach (AlfaEnum alfaEnum in mmm.ModelSource.EnumManager.Enums)
                     {
-                        if (alfaEnum.Visibility == Visibility.Public)
+                        if (alfaEnum.Visibility == Visibility.Visible)
                         {
                             if ((alfaProp.Type == AlfaValueType.Enum && alfaEnum.EnumerationValuePropertyType == EnumerationValuePropertyType.Integer) ||
                                 ((alfaProp.Type == AlfaValueType.EnumSet && alfaEnum.EnumerationValuePropertyType == EnumerationValuePropertyType.BinaryEnum)
@@ -955,7 +955,7 @@ namespace ZendeLin
                 else
                 {
                     mmm.ModelSource.ClassModelManager.PropertyGroups.ForEach(item => {
-                        if (item.Visibility != Visibility.Public)
+                        if (item.Visibility != Visibility.Visible)
                             return;
                         propgrpNames.Add(item.Name); });
                 }

@@ -457,7 +457,7 @@ namespace ZendeLin
                             {
                                 for (int i = views.Count - 1; i >= 0; i--)
                                 {
-                                    if (views[i].Visibility == QuanoLix.Visibility.Private)
+                                    if (views[i].Visibility == QuanoLix.Visibility.Hidden)
                                     {
                                         views.RemoveAt(i);
                                     }

@@ -141,7 +141,7 @@ namespace ZendeLin
                     AlfaProperty tp = apa[i];
                     // In full design mode every global property is offered; otherwise only public
                     // ones are listed.
-                    if ((IsDesign) || (tp.Visibility == Visibility.Public))
+                    if ((IsDesign) || (tp.Visibility == Visibility.Visible))
                         userCollection.Add(tp.Name);
                 }
 				

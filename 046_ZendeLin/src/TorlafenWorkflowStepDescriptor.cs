@@ -276,7 +276,7 @@ namespace ZendeLin
                             {
                                 // Outside design mode only public views are listed; the same rule
                                 // applies to reports and property groups.
-                                if (IsDesign || (ViewsDef.Visibility == Visibility.Public))
+                                if (IsDesign || (ViewsDef.Visibility == Visibility.Visible))
                                 {
                                     viewsNames.Add(myView.Views[i].Name);
                                 }
@@ -292,7 +292,7 @@ namespace ZendeLin
                         for (int i = 0; i < reps.Count; i++)
                         {
                             AlfaReport rep = reps[i];
-                            if (IsDesign || (rep.Visibility == Visibility.Public))
+                            if (IsDesign || (rep.Visibility == Visibility.Visible))
                             {
                                 repsNames.Add(rep.Name);
                             }
@@ -371,7 +371,7 @@ namespace ZendeLin
                 {
                     ms.ClassModelManager.PropertyGroups.ForEach(item =>
                     {
-                        if (item.Visibility != Visibility.Public)
+                        if (item.Visibility != Visibility.Visible)
                             return;
                         propgrpNames.Add(item.Name);
                     });

@@ -537,7 +537,7 @@ namespace ZendeLin
                                 // Outside design mode only public items are listed. The same
                                 // visibility filter applies to reports, decision trees and data
                                 // workbenches below.
-                                if (!IsDesign && view.Visibility != Visibility.Public)
+                                if (!IsDesign && view.Visibility != Visibility.Visible)
                                 {
                                     continue;
                                 }
@@ -557,7 +557,7 @@ namespace ZendeLin
                             {
                                 AlfaReport report = reportDefs[i];
 
-                                if (!IsDesign && report.Visibility != Visibility.Public)
+                                if (!IsDesign && report.Visibility != Visibility.Visible)
                                 {
                                     continue;
                                 }
@@ -579,7 +579,7 @@ namespace ZendeLin
                             {
                                 DecisionTreeDef dt = viewManager.DecisionTrees[i];
 
-                                if (!IsDesign && dt.Visibility != Visibility.Public)
+                                if (!IsDesign && dt.Visibility != Visibility.Visible)
                                 {
                                     continue;
                                 }
@@ -598,7 +598,7 @@ namespace ZendeLin
                             {
                                 DataWorkbenchDef dwDef = ms.DataWorkbenchManager.DataWorkbenches[i];
 
-                                if (!IsDesign && dwDef.Visibility != Visibility.Public)
+                                if (!IsDesign && dwDef.Visibility != Visibility.Visible)
                                 {
                                     continue;
                                 }

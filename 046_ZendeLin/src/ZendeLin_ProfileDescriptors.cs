@@ -243,7 +243,7 @@ namespace ZendeLin {
             strArray.Add("");
             for (int i = 0; i < ms.ViewManager.BusinessFunctions.Count; i++) {
                 AlfaBFunction bf = ms.ViewManager.BusinessFunctions[i];
-                if (bf.FunctionType != BusinessFunctionType.Standard && bf.Visibility == QuanoLix.Visibility.Public) {
+                if (bf.FunctionType != BusinessFunctionType.Standard && bf.Visibility == QuanoLix.Visibility.Visible) {
                     strArray.Add(bf.Name);
                 }
             }

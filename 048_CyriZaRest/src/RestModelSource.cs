@@ -189,7 +189,7 @@ public sealed partial class RestModelSource : AlfaSecondaryModelSource
 			}
 		}
 
-		Visibility visibility = Visibility.All;
+		Visibility visibility = Visibility.Visible;
 		Enum.TryParse(aVisibility, out visibility);
 		if (visibility == Visibility.Hidden)
 			return false;
@@ -524,7 +524,7 @@ public sealed partial class RestModelSource : AlfaSecondaryModelSource
 		EventExecStatus status = new EventExecStatus()
 		{
 			State = request.Error ? EventStates.ERROR : EventStates.FINISHED,
-			CallbackState = request.Error ? EventStates.Failed : EventStates.FINISHED,
+			CallbackState = request.Error ? EventStates.ERROR : EventStates.FINISHED,
 			CallbackMessage = request.Message
 		};
 		eventManager.FinishEvent(evt, status);

@@ -1370,7 +1370,7 @@ namespace PrideRen
       AlfaStrArray arr = new AlfaStrArray();
       for (int i = 0; i < ms.ViewManager.Selectors.Count; i++)
         {
-        if (ms.ExpandManager != null && (ms.ExpandManager.IsDeveloper) || ms.ViewManager.Selectors[i].Visibility == Visibility.Public)
+        if (ms.ExpandManager != null && (ms.ExpandManager.IsDeveloper) || ms.ViewManager.Selectors[i].Visibility == Visibility.Visible)
           arr.Add(ms.ViewManager.Selectors[i].Name);
         }
       return (ms.Context.CreateStringDataSet(arr, true, true, false));

@@ -97,7 +97,7 @@ namespace PrideRen
                 {
                     // Only themes that are active and visible to users are offered; names and
                     // captions are added in pairs and must stay aligned.
-                    if (ui.Visibility == Visibility.USERS && ui.IsActive)
+                    if (ui.Visibility == Visibility.Visible && ui.IsActive)
                     {
                         array.Add(ui.Name);
                         captions.Add(ui.Caption);

@@ -204,7 +204,7 @@ public partial class ADIF_AutomatedTranslationsImport : AlfaExecutable
         // neither ExtPrivate nor ReadOnly. These are the same rules RenewAllInstancesTranslations
         // applies to the class name it is given.
         if (xClass == null || !xClass.EnableInstanceTranslation || !xClass.HasAutoTranslatableProperties ||
-                        xClass.Visibility == Visibility.Private || xClass.Accessibility == AlfaAccessibility.ReadOnly)
+                        xClass.Visibility == Visibility.Hidden || xClass.Accessibility == AlfaAccessibility.ReadOnly)
         {
             throw new Exception(string.Format(SolTr.Translate("Argument '{0}' not valid '{1}'"), "ClassName", className));
         }
@@ -409,7 +409,7 @@ public partial class ADIF_AutomatedTranslationsImport : AlfaExecutable
         {
             return;
         }
-        if (xClass.Visibility == Visibility.Private)
+        if (xClass.Visibility == Visibility.Hidden)
         {
             return;
         }
@@ -656,7 +656,7 @@ public partial class ADIF_AutomatedTranslationsImport : AlfaExecutable
         {
             AlfaClass xClass = db.ModelSource.FindClassByName(className);
             if (xClass == null || !xClass.EnableInstanceTranslation || !xClass.HasAutoTranslatableProperties ||
-                        xClass.Visibility == Visibility.Private || xClass.Accessibility == AlfaAccessibility.ReadOnly)
+                        xClass.Visibility == Visibility.Hidden || xClass.Accessibility == AlfaAccessibility.ReadOnly)
             {
                 throw new Exception(string.Format(SolTr.Translate("Argument '{0}' not valid '{1}'"), "ClassName", className));
             }
@@ -713,7 +713,7 @@ public partial class ADIF_AutomatedTranslationsImport : AlfaExecutable
             // qualify are skipped quietly rather than causing a throw.
             if (xClass.EnableInstanceTranslation &&
                 !AlfaTranslationManager.MMClassesForTranslations.Contains(xClass.Name) &&
-                xClass.Visibility != Visibility.Private && xClass.Accessibility != AlfaAccessibility.ReadOnly
+                xClass.Visibility != Visibility.Hidden && xClass.Accessibility != AlfaAccessibility.ReadOnly
                 && xClass.HasTable && xClass.HasAutoTranslatableProperties)
             {
                 AlfaPropertyArray allAutoTrProps = xClass.GetAutoTranslatableProperties();

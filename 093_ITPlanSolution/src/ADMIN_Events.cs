@@ -263,7 +263,7 @@ namespace ITPlanSolution
                 // out later because they have no match in evts.
                 for (int m = 0; m < eTmp.Count; m++)
                 {
-                    if (eTmp[m].Visibility == Visibility.Public)
+                    if (eTmp[m].Visibility == Visibility.Visible)
                     {
                         evts1.Add(eTmp[m]);
                     }
@@ -429,7 +429,7 @@ namespace ITPlanSolution
                         continue;
                     }
                     // Hide events if not admin mode (but only for private events - public or system can safely be displayed)
-                    if (!bAdminMode && el.Visibility == Visibility.Private)
+                    if (!bAdminMode && el.Visibility == Visibility.Hidden)
                     {
                         records.Rows.RemoveAt(ind);
                         continue;

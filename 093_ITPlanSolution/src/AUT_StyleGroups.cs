@@ -52,7 +52,7 @@ namespace ITPlanSolution
                 itPlanSql += " AND T.REFSTR = '" + anObject.BaseReference.ToString().Replace("'", "''") + "' \r\n";
                 // Only rows of a public theme are returned; for any other theme the set is empty
                 // and the grid shows no rows.
-                itPlanSql += $" AND T.VISIBILITY = '{Visibility.Public}' ";
+                itPlanSql += $" AND T.VISIBILITY = '{Visibility.Visible}' ";
                 // Rows come grouped by style group, then style, then attribute, so the grid keeps
                 // a stable order.
                 itPlanSql += " ORDER BY SG.NAME, S.NAME, SA.NAME ";

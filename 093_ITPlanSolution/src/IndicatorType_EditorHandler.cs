@@ -290,7 +290,7 @@ namespace ITPlanSolution
                 if (string.IsNullOrEmpty(viewType))
                 {
                     // An empty ViewType is shown as Basic.
-                    viewType = IndicatorType.Visualizaitons.Default.ToString();
+                    viewType = IndicatorType.Visualizaitons.Widget.ToString();
                 }
 
                 ds.Select(viewType);
@@ -443,7 +443,7 @@ namespace ITPlanSolution
             {
                 var sql = new AlfaSql("ALFA_REPORT", String.Join(",", new string[] { "NAME", "CAPTION" }))
                 {
-                    Where = "VISIBILITY" + "='" + QuanoLix.Visibility.Public.ToString() + "'"
+                    Where = "VISIBILITY" + "='" + QuanoLix.Visibility.Visible.ToString() + "'"
                 };
                 var ds = Cntx.GetDataSet(sql);
                 if ( AlfaDataSet.IsNullOrEmpty(ds))
@@ -497,7 +497,7 @@ namespace ITPlanSolution
                         {
                             DataWorkbenchDef dw = new DataWorkbenchDef();
                             XmlSerializableUtils.ReadXml(dw, dw.XmlElementTag, content);
-                            if ( dw.Visibility == Visibility.Public )
+                            if ( dw.Visibility == Visibility.Visible )
                             {
                                 string name = row.GetString(nameIdx, false);
                                 yield return new DrillDownViewElement(name, name);
@@ -524,7 +524,7 @@ namespace ITPlanSolution
                 case AlfaViewType.ObjectView:
                     // Standard views are not cached here; the list is rebuilt from the view
                     // manager on every call.
-                    names = ms.ViewManager.Views.Where(vw => vw.Visibility == Visibility.Public)
+                    names = ms.ViewManager.Views.Where(vw => vw.Visibility == Visibility.Visible)
                         .Select(vw => new DrillDownViewElement(vw.Name, string.IsNullOrEmpty(vw.Caption) ? vw.Name : vw.Caption))
                         .OrderBy(itm => itm.Text);
                         

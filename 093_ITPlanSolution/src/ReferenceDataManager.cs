@@ -1608,7 +1608,7 @@ namespace ITPlanSolution
                 aClassName = aClass.Name;
             }
 
-            if (aClass.Visibility == Visibility.Private) {
+            if (aClass.Visibility == Visibility.Hidden) {
                 ds.InsertRow(ds.Count);
                 ds.AddColumn("Name", AlfaValueType.EnumString, false);
                 ds.AddColumn("Type", AlfaValueType.EnumString, false);

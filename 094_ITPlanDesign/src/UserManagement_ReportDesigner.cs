@@ -231,7 +231,7 @@ namespace ITPlanDesign
                                 AlfaRunTimeEnv.ModelSource.FindClassByName(aspectList[i]);
 
                             if ((aClass == null) ||
-                                (aClass.Visibility != Visibility.Private))
+                                (aClass.Visibility != Visibility.Hidden))
                             {
                                 aspectList.RemoveAt(i);
                             }

@@ -325,7 +325,7 @@ namespace ITPlanMigration
             {
                 // Only objects whose accessibility and visibility are both SystemInfo are
                 // considered. Objects with existing EmptyDB content are left unchanged.
-                if(xmlObject.Accessibility != AlfaAccessibility.System || xmlObject.Visibility != Visibility.Advanced)
+                if(xmlObject.Accessibility != AlfaAccessibility.System || xmlObject.Visibility != Visibility.Hidden)
                 {
                     continue;
                 }

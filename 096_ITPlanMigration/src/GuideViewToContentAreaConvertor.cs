@@ -413,7 +413,7 @@ namespace ITPlanMigration
 			contentArea.Caption = startView.Name;
 			contentArea.TechInfo.ChangeTechInfoAsCreated(false);
 			contentArea.Accessibility = AlfaAccessibility.Protected;
-			contentArea.Visibility = Visibility.USERS;
+			contentArea.Visibility = Visibility.Visible;
 			CreateContentAreaPage(startView, contentArea);
 
 			return contentArea;

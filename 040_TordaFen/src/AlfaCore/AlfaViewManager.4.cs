@@ -406,7 +406,7 @@ namespace AlfaCore
 			{
 				AlfaProperty property = properties[i];
 				if (property.Accessibility == QuanoLix.AlfaAccessibility.ReadWrite && 
-					property.Visibility == QuanoLix.Visibility.Global 
+					property.Visibility == QuanoLix.Visibility.Visible 
 					&& property.IsVisible)
 				{
 					QuanoLix.AlfaControlDef control = null;
@@ -649,7 +649,7 @@ namespace AlfaCore
 			for (int i=0; i<props.Count; i++)
 			{
 				AlfaProperty property = props[i];
-				if (property.Visibility == QuanoLix.Visibility.Global && property.IsVisible)
+				if (property.Visibility == QuanoLix.Visibility.Visible && property.IsVisible)
 				{
 					QuanoLix.AlfaControlDef control = null;
 					switch (property.Type)

@@ -28,7 +28,7 @@ namespace AlfaCore
     protected ADIF_SchemeBase ()
     {
       accessibility = AlfaAccessibility.ReadOnly;
-      visibility = Visibility.All;
+      visibility = Visibility.Visible;
     }
 
     // --- properties ------------------------------------------------------

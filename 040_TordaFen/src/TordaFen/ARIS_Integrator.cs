@@ -155,7 +155,7 @@ namespace AlfaCore
 					cac.TechName = ac.Name;
 					cac.CaptionRealValue = ArisHelper.GetTypeName(ac.Name);
 					cac.Accessibility = AlfaAccessibility.Edit;
-					cac.Visibility = Visibility.All;
+					cac.Visibility = Visibility.Visible;
 					needSave = true;
 				}
 				

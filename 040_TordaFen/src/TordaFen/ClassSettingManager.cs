@@ -44,7 +44,7 @@ namespace AlfaCore
 
       classSetting.Guid = AlfaGuid.New();
       classSetting.Accessibility = alfaAccessibility;
-      classSetting.Visibility = QuanoLix.Visibility.All;
+      classSetting.Visibility = QuanoLix.Visibility.Visible;
 
       // The record is added, the array is sorted, and then it is saved, so the saved array is in
       // sorted order.

@@ -153,7 +153,7 @@ namespace AlfaCore
             // Only public classes are mirrored. Capability, property, key and other child rows of
             // non-public classes are never touched, so they are removed as obsolete.
             for (int i = 0; i < ms.Classes.Count; i++)
-                if (ms.Classes[i].Visibility == Visibility.Public)
+                if (ms.Classes[i].Visibility == Visibility.Visible)
                     pubClasses.Add(ms.Classes[i]);
 
             pubClasses.Sort();
@@ -503,7 +503,7 @@ namespace AlfaCore
                             AlfaClass destinationClass = ms.Context.FindClassByName(info.ClassName);
 
                             if ((masterClass == null) || (destinationClass == null) || 
-                                (destinationClass.Visibility == Visibility.Private))
+                                (destinationClass.Visibility == Visibility.Hidden))
                                 continue;
 
                             // Rules aimed at a class outside the public set are dropped, so no row
@@ -528,7 +528,7 @@ namespace AlfaCore
 
                                 foreach (var mClass in masterClasses)
                                 {
-                                    if (mClass.Visibility == Visibility.Private || !mClass.HasTable)
+                                    if (mClass.Visibility == Visibility.Hidden || !mClass.HasTable)
                                         continue;
 
                                     // The key order must match the columns MASTER_CLASS_NAME,

@@ -97,15 +97,15 @@ namespace AlfaCore
                 {
                     if (anObject is AlfaReportBase)
                     {
-                        return (((AlfaReportBase)anObject).Accessibility != AlfaAccessibility.Locked || ((AlfaReportBase)anObject).Visibility == Visibility.Advanced);
+                        return (((AlfaReportBase)anObject).Accessibility != AlfaAccessibility.Locked || ((AlfaReportBase)anObject).Visibility == Visibility.Hidden);
                     }
                     else if (anObject is AlfaPublicationDef)
                     {
-                        return (((AlfaPublicationDef)anObject).Accessibility != AlfaAccessibility.Locked || ((AlfaPublicationDef)anObject).Visibility == Visibility.Advanced);
+                        return (((AlfaPublicationDef)anObject).Accessibility != AlfaAccessibility.Locked || ((AlfaPublicationDef)anObject).Visibility == Visibility.Hidden);
                     }
                     else if (anObject is AlfaWorkflowTemplate)
                     {
-                        return (((AlfaWorkflowTemplate)anObject).Accessibility != AlfaAccessibility.Locked || ((AlfaWorkflowTemplate)anObject).Visibility == Visibility.Advanced);
+                        return (((AlfaWorkflowTemplate)anObject).Accessibility != AlfaAccessibility.Locked || ((AlfaWorkflowTemplate)anObject).Visibility == Visibility.Hidden);
                     }
                 }
             }

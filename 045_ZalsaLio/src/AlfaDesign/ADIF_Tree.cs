@@ -169,7 +169,7 @@ namespace AlfaDesign
                ADIF_Scheme scheme = schemes[i];
                // Non-developers see only schemes whose visibility is Public. Hidden schemes get no
                // node and cannot be reselected.
-               if (!ms.ExpandManager.IsDeveloper && (scheme as ADIF_BaseObject).Visibility != Visibility.Public)
+               if (!ms.ExpandManager.IsDeveloper && (scheme as ADIF_BaseObject).Visibility != Visibility.Visible)
                   continue;
 
                CreateSchemeNode( scheme, aSelObj );

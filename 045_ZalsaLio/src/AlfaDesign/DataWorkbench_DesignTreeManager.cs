@@ -166,7 +166,7 @@ namespace AlfaDesign
       foreach (DataWorkbenchReportGroupDef reportGr in MS.DataWorkbenchManager.ReportGroups)
       {
         if (IsDesignMode ||
-            reportGr.Visibility == Visibility.Public)
+            reportGr.Visibility == Visibility.Visible)
           CreateReportGroupNode(repGrRoot, reportGr, aSelObj);
       }
     }
@@ -217,7 +217,7 @@ namespace AlfaDesign
     private void CreateObjectNode(System.Windows.Forms.TreeNode rootNode, DataWorkbenchDef anObj, object aSelObj)
     {
       if (IsDesignLightMode &&
-        anObj.Visibility == Visibility.Private)
+        anObj.Visibility == Visibility.Hidden)
         return;
 
       TreeNode grpRoot = null;
@@ -797,7 +797,7 @@ namespace AlfaDesign
                 if (IsDesignLightMode)
                 {
                   def.Accessibility = AlfaAccessibility.Public;
-                  def.Visibility = Visibility.Public;
+                  def.Visibility = Visibility.Visible;
                 }
                 def.SubEntries.SetToPublicVisible();
                 anoDef.Add(def);
@@ -812,7 +812,7 @@ namespace AlfaDesign
                 if (IsDesignLightMode)
                 {
                   subEntry.Accessibility = AlfaAccessibility.Public;
-                  subEntry.Visibility = Visibility.Public;
+                  subEntry.Visibility = Visibility.Visible;
                 }
                 subEntries.Add(subEntry);
 
@@ -827,7 +827,7 @@ namespace AlfaDesign
                 if (IsDesignLightMode)
                 {
                   repGroup.Accessibility = AlfaAccessibility.Public;
-                  repGroup.Visibility = Visibility.Public;
+                  repGroup.Visibility = Visibility.Visible;
                 }
                 anoReportGroup.Add(repGroup);
               }
@@ -1104,7 +1104,7 @@ namespace AlfaDesign
           if (IsDesignLightMode)
           {
             subEntry.Accessibility = AlfaAccessibility.Public;
-            subEntry.Visibility = Visibility.Public;
+            subEntry.Visibility = Visibility.Visible;
           }
           BeginUpdate();
           TreeNode newNode = this.SelectedNode;
@@ -1397,7 +1397,7 @@ namespace AlfaDesign
         if (IsDesignLightMode)
         {
           newGr.Accessibility = AlfaAccessibility.Public;
-          newGr.Visibility = Visibility.Public;
+          newGr.Visibility = Visibility.Visible;
         }
 
         BeginUpdate();

@@ -141,7 +141,7 @@ namespace AlfaDesign
             {
                 AlfaPublicationDef pubDef = publications[i];
                 // Private publications are hidden from users who are not developers.
-                if (!ms.ExpandManager.IsDeveloper && pubDef.Visibility == Visibility.Private)
+                if (!ms.ExpandManager.IsDeveloper && pubDef.Visibility == Visibility.Hidden)
                     continue;
 
                 // get groups' node

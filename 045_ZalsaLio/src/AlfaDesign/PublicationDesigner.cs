@@ -178,7 +178,7 @@ namespace AlfaDesign
                 // Non-developers never see private publications.
                 if (!ms.ExpandManager.IsDeveloper)
                 {
-                    if (publication.Visibility == Visibility.Private)
+                    if (publication.Visibility == Visibility.Hidden)
                     {
                         continue;
                     }

@@ -207,7 +207,7 @@ namespace AlfaDesign
                 for (int i = 0; i < ms.Classes.Count; i++)
                 {
                     AlfaClass aClass = ms.Classes[i];
-                    if (aClass.Visibility == Visibility.Public)
+                    if (aClass.Visibility == Visibility.Visible)
                     {
                         CreateClassNode(classRoot, aClass, aSelObj);
                     }
@@ -409,7 +409,7 @@ namespace AlfaDesign
             {
                 AlfaClassKey key = aClass.Keys[i];
                 // Outside design mode only public keys are shown.
-                if (IsDesignMode || key.Visibility == Visibility.Public)
+                if (IsDesignMode || key.Visibility == Visibility.Visible)
                 {
                     CreateKeyNode(aClassNode, key);
                 }
@@ -460,7 +460,7 @@ namespace AlfaDesign
             aPropsNode.Nodes.Clear();
 
             // Filtering is lazy; the visibility test runs as the nodes are created.
-            IEnumerable<AlfaProperty> propCol = collectionSource.Where(prop => IsDesignMode || prop.Visibility == Visibility.Public);
+            IEnumerable<AlfaProperty> propCol = collectionSource.Where(prop => IsDesignMode || prop.Visibility == Visibility.Visible);
             // This flag is never set in this class, so properties keep their source order unless
             // something else sets it.
             if (bSortPropertiesByName)
@@ -549,7 +549,7 @@ namespace AlfaDesign
             for (Int32 i = 0; i < aClass.Operations.Count; i++)
             {
                 ClassOperation oper = aClass.Operations[i];
-                if (!IsDesignLightMode || oper.Visibility != Visibility.Private)
+                if (!IsDesignLightMode || oper.Visibility != Visibility.Hidden)
                 {
                     // Keeps only operations whose Generic flag matches bGeneric.
                     if ((bGeneric && oper.Generic) || (!bGeneric && !oper.Generic))
@@ -666,7 +666,7 @@ namespace AlfaDesign
             for (Int32 i = 0; i < pListMan.Enums.Count; i++)
             {
                 AlfaEnum anEnum = pListMan.Enums[i];
-                if (IsDesignMode || anEnum.Visibility == Visibility.Public)
+                if (IsDesignMode || anEnum.Visibility == Visibility.Visible)
                 {
                     CreateEnumNode(enumRoot, anEnum, aSelObj);
                 }
@@ -744,7 +744,7 @@ namespace AlfaDesign
             aMS.ClassModelManager.PropertyGroups.Sort();
             foreach (AlfaPropertyGroup propGroup in aMS.ClassModelManager.PropertyGroups)
             {
-                if (IsDesignMode || propGroup.Visibility == Visibility.Public)
+                if (IsDesignMode || propGroup.Visibility == Visibility.Visible)
                 {
                     CreatePropGroupNode(propGrRoot, propGroup, aSelObj);
                 }
@@ -866,7 +866,7 @@ namespace AlfaDesign
             for (Int32 i = 0; i < this.dbExtManager.Views.Count; i++)
             {
                 AlfaDbView dbView = this.dbExtManager.Views[i];
-                if (IsDesignMode || dbView.Visibility == Visibility.Public)
+                if (IsDesignMode || dbView.Visibility == Visibility.Visible)
                 {
                     CreateDBViewNode(this.dbViewRoot, dbView, aSelObj);
                 }

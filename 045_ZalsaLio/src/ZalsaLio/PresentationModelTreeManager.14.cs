@@ -35,7 +35,7 @@ public partial class PresentationModelTreeManager : DesignTreeManager
                 if (IsDesignLightMode)
                 {
                     vizItem.Accessibility = AlfaAccessibility.Protected;
-                    vizItem.Visibility = Visibility.Public;
+                    vizItem.Visibility = Visibility.Visible;
                 }
 
                 SetChanges(vizItem);
@@ -140,7 +140,7 @@ public partial class PresentationModelTreeManager : DesignTreeManager
                 if (IsDesignLightMode)
                 {
                     vizItem.Accessibility = AlfaAccessibility.Protected;
-                    vizItem.Visibility = Visibility.Public;
+                    vizItem.Visibility = Visibility.Visible;
                 }
 
                 SetChanges(vizItem);

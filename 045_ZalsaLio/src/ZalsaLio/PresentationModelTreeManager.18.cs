@@ -342,7 +342,7 @@ namespace AlfaDesign
       if (IsDesignLightMode)
       {
         vdef.Accessibility = AlfaAccessibility.Public;
-        vdef.Visibility = QuanoLix.Visibility.All;
+        vdef.Visibility = QuanoLix.Visibility.Visible;
       }
 
       vm.Views.Add(vdef);
@@ -542,7 +542,7 @@ namespace AlfaDesign
         if (IsDesignLightMode)
         {
           ncvdef.Accessibility = AlfaAccessibility.Public;
-          ncvdef.Visibility = QuanoLix.Visibility.All;
+          ncvdef.Visibility = QuanoLix.Visibility.Visible;
           ncvdef.PropagateDesignLightInfo();
         }
 

@@ -323,7 +323,7 @@ namespace AlfaDesign
         if (this.IsDesignLightMode)
         {
           lItem.Accessibility = AlfaAccessibility.Private;
-          lItem.Visibility = Visibility.Public;
+          lItem.Visibility = Visibility.Visible;
         }
 
         lViewManager.XmlObjects.Add(lItem);
@@ -353,7 +353,7 @@ namespace AlfaDesign
       if (this.IsDesignLightMode)
       {
         lItem.Accessibility = AlfaAccessibility.Private;
-        lItem.Visibility = Visibility.Public;
+        lItem.Visibility = Visibility.Visible;
       }
       lItem.Name = lViewManager.GetXmlObjectUniqueName("XmlObject");
 
@@ -420,7 +420,7 @@ namespace AlfaDesign
       foreach (AlfaClass lClass in this.MS.Classes)
       {
         // Outside design mode only public classes are offered.
-        if (this.IsDesignMode || lClass.Visibility == Visibility.Public)
+        if (this.IsDesignMode || lClass.Visibility == Visibility.Visible)
         {
           classes.Add(lClass.Name);
         }
@@ -470,7 +470,7 @@ namespace AlfaDesign
 
         AlfaObjectViewDef lItem = new AlfaObjectViewDef((AlfaObjectViewDef)SelectedNode.Tag);
         lItem.Accessibility = AlfaAccessibility.Private;
-        lItem.Visibility = Visibility.Public;
+        lItem.Visibility = Visibility.Visible;
         lItem.Name = lViewManager.GetObjectViewUniqueName(lItem.Name);
         // Without a license manager the creation is not recorded as undoable; with one, it is
         // undoable only when workspace design is not supported.
@@ -499,7 +499,7 @@ namespace AlfaDesign
             lCopyWSDef.Name = lCopyWSDef.Name;
             lCopyWSDef.Name = lViewManager.GetWorkSpaceUniqueName(lCopyWSDef.Name);
             lCopyWSDef.Accessibility = AlfaAccessibility.Private;
-            lCopyWSDef.Visibility = Visibility.Public;
+            lCopyWSDef.Visibility = Visibility.Visible;
 
             for (int i = 0; i < lCopyWSDef.Entries.Count; i++)
             {
@@ -517,7 +517,7 @@ namespace AlfaDesign
             for (int i = 0; i < lAllControls.Count; i++)
             {
               lAllControls[i].Accessibility = AlfaAccessibility.Private;
-              lAllControls[i].Visibility = Visibility.Public;
+              lAllControls[i].Visibility = Visibility.Visible;
             }
           }
         }

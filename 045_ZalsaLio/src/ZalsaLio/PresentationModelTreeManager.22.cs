@@ -235,7 +235,7 @@ namespace AlfaDesign
             {
                 // In full design mode every class is offered; otherwise only classes with public
                 // visibility.
-                if (IsDesignMode || lClass.Visibility == Visibility.Public)
+                if (IsDesignMode || lClass.Visibility == Visibility.Visible)
                 {
                     lNames.Add(lClass.Name);
                 }
@@ -272,7 +272,7 @@ namespace AlfaDesign
                 if (IsDesignLightMode)
                 {
                     lView.Accessibility = AlfaAccessibility.Private;
-                    lView.Visibility = Visibility.Public;
+                    lView.Visibility = Visibility.Visible;
                 }
                 lVM.GuidedDataViews.Add(lView);
                 lVM.GuidedDataViews.Sort();
@@ -295,7 +295,7 @@ namespace AlfaDesign
             if (IsDesignLightMode)
             {
                 lCategorizedVisualItem.Accessibility = AlfaAccessibility.Private;
-                lCategorizedVisualItem.Visibility = Visibility.Public;
+                lCategorizedVisualItem.Visibility = Visibility.Visible;
             }
             lVM.CategorizedVisualItems.Add(lCategorizedVisualItem);
             lVM.CategorizedVisualItems.Sort();

@@ -11,7 +11,7 @@ namespace AlfaDesign
         {
             // In light mode only definitions visible in both modes are shown; skipping the monitor
             // also hides all its items.
-            if (IsDesignLightMode && aDef.Visibility != Visibility.All)
+            if (IsDesignLightMode && aDef.Visibility != Visibility.Visible)
                 return;
             var node = aParentNode.Nodes.Add(aDef.Name);
             node.Tag = aDef;
@@ -80,7 +80,7 @@ namespace AlfaDesign
         {
             // A hidden group also hides every icon in it, since icons are only created beneath
             // their group node.
-            if (IsDesignLightMode && aDef.Visibility != Visibility.All)
+            if (IsDesignLightMode && aDef.Visibility != Visibility.Visible)
                 return;
             var node = aParentNode.Nodes.Add(aDef.Name);
             node.Tag = aDef;
@@ -166,7 +166,7 @@ namespace AlfaDesign
         {
             // Skipping the template hides its locale texts and queries too, whatever their own
             // visibility.
-            if (IsDesignLightMode && aDef.Visibility != Visibility.All)
+            if (IsDesignLightMode && aDef.Visibility != Visibility.Visible)
                 return;
             var node = aParentNode.Nodes.Add(aDef.Name);
             node.Tag = aDef;
@@ -212,7 +212,7 @@ namespace AlfaDesign
         {
             // Locale texts have their own visibility check, so a visible template can still show
             // fewer languages in light mode.
-            if (IsDesignLightMode && aTextDef.Visibility != Visibility.All)
+            if (IsDesignLightMode && aTextDef.Visibility != Visibility.Visible)
                 return;
             var node = aParentNode.Nodes.Add(aTextDef.DisplayName);
             node.Tag = aTextDef;

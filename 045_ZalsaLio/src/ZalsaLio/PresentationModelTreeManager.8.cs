@@ -163,7 +163,7 @@ namespace AlfaDesign
             for (int i = 0; i < vm.EditViews.Count; i++)
             {
                 AlfaViewDef def = vm.EditViews[i];
-                if (IsDesignLightMode && def.Visibility == Visibility.Advanced)
+                if (IsDesignLightMode && def.Visibility == Visibility.Hidden)
                     continue;
 
                 if (def.Group != "")
@@ -186,7 +186,7 @@ namespace AlfaDesign
                     if (def.Group != groupArray[i])
                         continue;
                     
-                    if (IsDesignLightMode && def.Visibility == Visibility.Advanced)
+                    if (IsDesignLightMode && def.Visibility == Visibility.Hidden)
                         continue;
 
                     CreateEditViewNode(group, def, anObj);
@@ -200,7 +200,7 @@ namespace AlfaDesign
                 if (def.Group != "")
                     continue;
 
-                if (IsDesignLightMode && def.Visibility == Visibility.Advanced)
+                if (IsDesignLightMode && def.Visibility == Visibility.Hidden)
                     continue;
 
                 CreateEditViewNode(editViewRoot, def, anObj);
@@ -383,7 +383,7 @@ namespace AlfaDesign
             for (int i = 0; i < vm.SolutionManagers.Count; i++)
             {
                 AlfaSolutionManagerDef def = vm.SolutionManagers[i];
-                if (IsDesignLightMode && def.Visibility == Visibility.Advanced)
+                if (IsDesignLightMode && def.Visibility == Visibility.Hidden)
                     continue;
 
                 TreeNode root = objManagerRoot.Nodes.Add(def.Name);

@@ -406,7 +406,7 @@ namespace AlfaDesign
                 // expand mode get no row.
                 if (aClass == null) continue;
                 if (!aClass.HasTable) continue;
-                if (ms.ExpandManager.IsExpand && aClass.Visibility == Visibility.Private) continue;
+                if (ms.ExpandManager.IsExpand && aClass.Visibility == Visibility.Hidden) continue;
 
                 AlfaClassSettings settings = null;
                 bool isExcluded = false;

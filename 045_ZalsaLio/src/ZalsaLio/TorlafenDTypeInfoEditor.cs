@@ -258,7 +258,7 @@ namespace AlfaDesign
             for (int i = 0; i < cArr.Count; i++) {
                 // In expand mode private semantic classes are left out; otherwise every child is
                 // listed.
-                if (!ms.ExpandManager.IsExpand || cArr[i].Visibility != Visibility.Private) {
+                if (!ms.ExpandManager.IsExpand || cArr[i].Visibility != Visibility.Hidden) {
                     this.cmbClasses.Items.Add(cArr[i].Name);
                 }
             }

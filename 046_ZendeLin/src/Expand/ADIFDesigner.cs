@@ -150,7 +150,7 @@ namespace ZendeLin.Expand
 			foreach (ADIF_Scheme so in ms.ExpandManager.ADIFManager.Schemes)
 			{
 				// Developers see every scheme; everyone else sees only public ones.
-				if (ms.ExpandManager.IsDeveloper || so.Visibility == QuanoLix.Visibility.Public)
+				if (ms.ExpandManager.IsDeveloper || so.Visibility == QuanoLix.Visibility.Visible)
 				{
 					// The scheme node goes under adifRoot or one of its group folders, not under
 					// aParentNode.

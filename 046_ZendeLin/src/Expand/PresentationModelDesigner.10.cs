@@ -247,7 +247,7 @@ namespace ZendeLin.Expand
             if (IsDesignLightMode)
             {
                 ovd.Accessibility = AlfaAccessibility.ReadOnly;
-                ovd.Visibility = Visibility.Advanced;
+                ovd.Visibility = Visibility.Hidden;
             }
 
             viewManager.ObjectViews.Add(ovd);

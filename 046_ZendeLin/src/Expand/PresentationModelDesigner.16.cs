@@ -179,7 +179,7 @@ namespace ZendeLin.Expand
                     if (IsDesignLightMode)
                     {
                         Selector.Accessibility = AlfaAccessibility.Protected;
-                        Selector.Visibility = Visibility.Global;
+                        Selector.Visibility = Visibility.Visible;
                     }
 
                     SetChanges(Selector);
@@ -225,7 +225,7 @@ namespace ZendeLin.Expand
                         if (IsDesignLightMode)
                         {
                             Selector.Accessibility = AlfaAccessibility.Protected;
-                            Selector.Visibility = Visibility.Global;
+                            Selector.Visibility = Visibility.Visible;
                         }
 
                         SetChanges(Selector);
@@ -332,7 +332,7 @@ namespace ZendeLin.Expand
                     if (IsDesignLightMode)
                     {
                         visualItem.Accessibility = AlfaAccessibility.Protected;
-                        visualItem.Visibility = Visibility.Global;
+                        visualItem.Visibility = Visibility.Visible;
                     }
 
                     SetChanges(visualItem);
@@ -375,7 +375,7 @@ namespace ZendeLin.Expand
                         if (IsDesignLightMode)
                         {
                             VisualItem.Accessibility = AlfaAccessibility.Protected;
-                            VisualItem.Visibility = Visibility.Global;
+                            VisualItem.Visibility = Visibility.Visible;
                         }
 
                         SetChanges(VisualItem);
@@ -411,7 +411,7 @@ namespace ZendeLin.Expand
                     if (IsDesignLightMode)
                     {
                         ConditionDef.Accessibility = AlfaAccessibility.Protected;
-                        ConditionDef.Visibility = Visibility.Global;
+                        ConditionDef.Visibility = Visibility.Visible;
                     }
 
                     SetChanges(ConditionDef);
@@ -440,7 +440,7 @@ namespace ZendeLin.Expand
                     if (IsDesignLightMode)
                     {
                         condition.Accessibility = AlfaAccessibility.Protected;
-                        condition.Visibility = Visibility.Global;
+                        condition.Visibility = Visibility.Visible;
                     }
 
                     condition.Name = res.Conditions.GetUniqueName(condition.Name);
@@ -479,7 +479,7 @@ namespace ZendeLin.Expand
                 if (IsDesignLightMode)
                 {
                     aSelector.Accessibility = AlfaAccessibility.Protected;
-                    aSelector.Visibility = Visibility.Global;
+                    aSelector.Visibility = Visibility.Visible;
                 }
 
                 RescanSelectors(aSelector);
@@ -521,7 +521,7 @@ namespace ZendeLin.Expand
                 // a name.
                 classEntry.ViewDef = new AlfaViewDef();
                 classEntry.ViewDef.Accessibility = AlfaAccessibility.Protected;
-                classEntry.ViewDef.Visibility = Visibility.Global;
+                classEntry.ViewDef.Visibility = Visibility.Visible;
                 classEntry.ViewDef.Type = AlfaViewDef.Types.GraphicView;
                 classEntry.ViewDef.DesignType = AlfaViewDef.DesignTypes.Undefined;
                 classEntry.ViewDef.Name = AlfaGuid.New();
@@ -533,7 +533,7 @@ namespace ZendeLin.Expand
                 if (!ms.ExpandManager.IsDeveloper)
                 {
                     classEntry.ViewDef.Accessibility = AlfaAccessibility.Protected;
-                    classEntry.ViewDef.Visibility = Visibility.Global;
+                    classEntry.ViewDef.Visibility = Visibility.Visible;
                 }
 
                 var panel1 = new AlfaControlDef();
@@ -620,7 +620,7 @@ namespace ZendeLin.Expand
                 if (IsDesignLightMode)
                 {
                     aXmlObject.Accessibility = AlfaAccessibility.Protected;
-                    aXmlObject.Visibility = Visibility.Global;
+                    aXmlObject.Visibility = Visibility.Visible;
                 }
 
                 res.XmlObjects.Add(aXmlObject);
@@ -652,7 +652,7 @@ namespace ZendeLin.Expand
                 if (IsDesignLightMode)
                 {
                     aXmlObject.Accessibility = AlfaAccessibility.Protected;
-                    aXmlObject.Visibility = Visibility.Global;
+                    aXmlObject.Visibility = Visibility.Visible;
                 }
 
                 aXmlObject.Name = res.GetXmlObjectUniqueName("XmlObject");

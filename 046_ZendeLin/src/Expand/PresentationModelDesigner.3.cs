@@ -15,7 +15,7 @@ namespace ZendeLin.Expand
     private void CreateMonitorNode(AlfaExplNode aParentNode, AlfaStateMonitorDef aDef, object aSelObj)
     {
       // In light design mode, only protected monitors are shown.
-      if (IsDesignLightMode && aDef.Visibility != QuanoLix.Visibility.Private)
+      if (IsDesignLightMode && aDef.Visibility != QuanoLix.Visibility.Hidden)
         return;
       AlfaExplNode node = aParentNode.CreateNode(aDef.Name) as AlfaExplNode;
       node.Tag = aDef;
@@ -83,7 +83,7 @@ namespace ZendeLin.Expand
 
     private void CreateTextTemplateNode(AlfaExplNode aParentNode, AlfaTextTemplate aDef, object aSelObj)
     {
-      if (IsDesignLightMode && aDef.Visibility != QuanoLix.Visibility.Private)
+      if (IsDesignLightMode && aDef.Visibility != QuanoLix.Visibility.Hidden)
         return;
       AlfaExplNode node = aParentNode.CreateNode(aDef.Name) as AlfaExplNode;
       node.Tag = aDef;
@@ -126,7 +126,7 @@ namespace ZendeLin.Expand
 
     private void CreateLocaleTextNode(AlfaExplNode aParentNode, AlfaLocaleTextTemplate aTextDef, object aSelObj)
     {
-      if (IsDesignLightMode && aTextDef.Visibility != QuanoLix.Visibility.Private)
+      if (IsDesignLightMode && aTextDef.Visibility != QuanoLix.Visibility.Hidden)
         return;
       AlfaExplNode node = aParentNode.CreateNode(aTextDef.DisplayName) as AlfaExplNode;
       node.Tag = aTextDef;
@@ -246,7 +246,7 @@ namespace ZendeLin.Expand
         AlfaViewDef od = vm.EditViews[i];
         // Private views are hidden in light design mode, so they must not contribute group names
         // either. Otherwise empty group nodes would appear.
-        if (IsDesignLightMode && od.Visibility == QuanoLix.Visibility.Private)
+        if (IsDesignLightMode && od.Visibility == QuanoLix.Visibility.Hidden)
           continue;
         if (od.Group != "")
           gNames.Add(od.Group);
@@ -265,7 +265,7 @@ namespace ZendeLin.Expand
           AlfaViewDef od = vm.EditViews[i];
           if (od.Group != gNames[j])
             continue;
-          if (IsDesignLightMode && od.Visibility == QuanoLix.Visibility.Private)
+          if (IsDesignLightMode && od.Visibility == QuanoLix.Visibility.Hidden)
             continue;
           CreateEditViewNode(groupNode, od, anObj);
         }
@@ -277,7 +277,7 @@ namespace ZendeLin.Expand
         AlfaViewDef od = vm.EditViews[i];
         if (od.Group != "")
           continue;
-        if (IsDesignLightMode && od.Visibility == QuanoLix.Visibility.Private)
+        if (IsDesignLightMode && od.Visibility == QuanoLix.Visibility.Hidden)
           continue;
         CreateEditViewNode(editViewRoot, od, anObj);
       }
@@ -473,7 +473,7 @@ namespace ZendeLin.Expand
     /// </summary>
     public void CreateConditionNode(AlfaConditionDef anObj, object aSelObj)
     {
-      if (IsDesignLightMode && anObj.Visibility != QuanoLix.Visibility.Private)
+      if (IsDesignLightMode && anObj.Visibility != QuanoLix.Visibility.Hidden)
         return;
       AlfaExplNode parentNode = null;
       if (anObj.Group != "")

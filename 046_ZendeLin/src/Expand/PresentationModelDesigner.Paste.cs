@@ -171,7 +171,7 @@ namespace ZendeLin.Expand
 					if (IsDesignLightMode)
 					{
 						xmlObject.Accessibility = QuanoLix.AlfaAccessibility.ReadOnly;
-						xmlObject.Visibility = QuanoLix.Visibility.All;
+						xmlObject.Visibility = QuanoLix.Visibility.Visible;
 					}
 
 					SetChanges(xmlObject);
@@ -495,7 +495,7 @@ namespace ZendeLin.Expand
 					if (IsDesignLightMode)
 					{
 						viewDef.Accessibility = QuanoLix.AlfaAccessibility.ReadOnly;
-						viewDef.Visibility = QuanoLix.Visibility.All;
+						viewDef.Visibility = QuanoLix.Visibility.Visible;
 					}
 
 					SetChanges(viewDef);
@@ -528,7 +528,7 @@ namespace ZendeLin.Expand
 					if (IsDesignLightMode)
 					{
 						classSettings.Accessibility = QuanoLix.AlfaAccessibility.ReadOnly;
-						classSettings.Visibility = QuanoLix.Visibility.All;
+						classSettings.Visibility = QuanoLix.Visibility.Visible;
 					}
 
 					SetChanges(classSettings);
@@ -557,7 +557,7 @@ namespace ZendeLin.Expand
 					if (IsDesignLightMode)
 					{
 						viewScheme.Accessibility = QuanoLix.AlfaAccessibility.ReadOnly;
-						viewScheme.Visibility = QuanoLix.Visibility.All;
+						viewScheme.Visibility = QuanoLix.Visibility.Visible;
 					}
 
 					SetChanges(viewScheme);

@@ -332,7 +332,7 @@ namespace ITPlanSolution
           // Classes that are private, not accessible, have no table, have instance translation
           // turned off, have no auto-translatable properties, or are handled elsewhere as MM
           // classes are all skipped.
-          if ((aCurrentClass.Visibility == Visibility.Private) || (aCurrentClass.Accessibility == AlfaAccessibility.None) || !aCurrentClass.HasTable || !aCurrentClass.EnableInstanceTranslation || !aCurrentClass.HasAutoTranslatableProperties ||
+          if ((aCurrentClass.Visibility == Visibility.Hidden) || (aCurrentClass.Accessibility == AlfaAccessibility.None) || !aCurrentClass.HasTable || !aCurrentClass.EnableInstanceTranslation || !aCurrentClass.HasAutoTranslatableProperties ||
             	  AlfaTranslationManager.MMClassesForTranslations.Contains(aCurrentClass.Name)
             	  ) 
             continue;

@@ -101,7 +101,7 @@ namespace AlfaCore.DataActionRules
                 var cls = _ms.FindClassByName(name);
                 // Offers only Artifact subclasses that have a table, are private and define at
                 // least one operation, since rules target a class operation.
-                if (cls.HasTable && cls.Visibility == Visibility.Private && cls.Operations.Count > 0)
+                if (cls.HasTable && cls.Visibility == Visibility.Hidden && cls.Operations.Count > 0)
                 {
                     acArray.Add(cls);
                 }

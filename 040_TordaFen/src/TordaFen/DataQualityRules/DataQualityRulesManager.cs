@@ -1216,7 +1216,7 @@ namespace AlfaCore.DataQualityRules
 
             //if it is not linked for sure, we will check if the class is public and its visibility is public
             //if yes return yes it can have data quality rules
-            if (aClass.IsPublic() && aClass.Visibility == Visibility.Public)
+            if (aClass.IsPublic() && aClass.Visibility == Visibility.Visible)
             {
                 return aClass.HasTable;
             }

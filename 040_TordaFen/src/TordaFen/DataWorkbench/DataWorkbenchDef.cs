@@ -55,7 +55,7 @@ public class DataWorkbenchDef : IDefAttributes, IAlfaXmlSerializable, IAlfaDesig
 	/// <summary>
 	/// Видимость объекта для UI-разработчиков
 	/// </summary>
-	public Visibility Visibility { get; set; } = Visibility.Public;
+	public Visibility Visibility { get; set; } = Visibility.Visible;
 
 
 
@@ -354,7 +354,7 @@ public class DataWorkbenchDef : IDefAttributes, IAlfaXmlSerializable, IAlfaDesig
 		className = XmlSerializableUtils.GetString(reader, "ClassName");
 		query = XmlSerializableUtils.GetString(reader, "Query");
 		this.Accessibility = XmlSerializableUtils.GetEnum<AlfaAccessibility>(reader, "Accessibility", AlfaAccessibility.Always);
-		this.Visibility = XmlSerializableUtils.GetEnum<Visibility>(reader, "Visibility", Visibility.Public);
+		this.Visibility = XmlSerializableUtils.GetEnum<Visibility>(reader, "Visibility", Visibility.Visible);
 
 		// Read straight into the field, bypassing the negative clamp of MaxCount.
 		maxCount = XmlSerializableUtils.GetInt(reader, "MaxCount");

@@ -84,7 +84,7 @@ public class DataWorkbenchReportGroupDef : IAlfaXmlSerializable, IAlfaDesignLigh
 	/// <summary>
 	/// Видимость объекта
 	/// </summary>
-	public Visibility Visibility { get; set; } = Visibility.Public;
+	public Visibility Visibility { get; set; } = Visibility.Visible;
 
 
 	#region Общие свойства дефа
@@ -161,7 +161,7 @@ public class DataWorkbenchReportGroupDef : IAlfaXmlSerializable, IAlfaDesignLigh
 		this.ApplyToClass = XmlSerializableUtils.GetString(xmlReader, "ApplyToClass");
 
 		this.Accessibility = XmlSerializableUtils.GetEnum<AlfaAccessibility>(xmlReader, "Accessibility", AlfaAccessibility.Always);
-		this.Visibility = XmlSerializableUtils.GetEnum<Visibility>(xmlReader, "Visibility", Visibility.Public);
+		this.Visibility = XmlSerializableUtils.GetEnum<Visibility>(xmlReader, "Visibility", Visibility.Visible);
 
 		if (!xmlReader.IsEmptyElement)
 		{

@@ -93,13 +93,13 @@ namespace AlfaCore.Rest.v1
             for (int i = 0; i < Classes.Count; i++)
             {
                 AlfaClass cls = Classes[i];
-                if (cls.Visibility == Visibility.Public)
+                if (cls.Visibility == Visibility.Visible)
                     response.Classes.Add(cls);
             }
             for (int i = 0; i < EnumManager.Enums.Count; i++)
             {
                 AlfaEnum enm = EnumManager.Enums[i];
-                if (enm.Visibility == Visibility.Public)
+                if (enm.Visibility == Visibility.Visible)
                     response.Enums.Add(enm);
             }
             response.Cultures = new AlfaMMCultureArray();
@@ -121,7 +121,7 @@ namespace AlfaCore.Rest.v1
                 for (int i = 0; i < aRequest.Names.Count; i++)
                 {
                     AlfaClass cls = FindClassByName(aRequest.Names[i]);
-                    if ((cls != null) && (cls.Visibility == Visibility.Public))
+                    if ((cls != null) && (cls.Visibility == Visibility.Visible))
                         response.Classes.Add(cls);
                 }
             }
@@ -130,7 +130,7 @@ namespace AlfaCore.Rest.v1
                 for (int i = 0; i < Classes.Count; i++)
                 {
                     AlfaClass cls = Classes[i];
-                    if (cls.Visibility == Visibility.Public)
+                    if (cls.Visibility == Visibility.Visible)
                         response.Classes.Add(cls);
                 }
             }
@@ -147,7 +147,7 @@ namespace AlfaCore.Rest.v1
                 for (int i = 0; i < aRequest.Names.Count; i++)
                 {
                     AlfaEnum enm = EnumManager.FindEnum(aRequest.Names[i]);
-                    if ((enm != null) && (enm.Visibility == Visibility.Public))
+                    if ((enm != null) && (enm.Visibility == Visibility.Visible))
                         response.Enums.Add(enm);
                 }
             }
@@ -156,7 +156,7 @@ namespace AlfaCore.Rest.v1
                 for (int i = 0; i < EnumManager.Enums.Count; i++)
                 {
                     AlfaEnum enm = EnumManager.Enums[i];
-                    if (enm.Visibility == Visibility.Public)
+                    if (enm.Visibility == Visibility.Visible)
                         response.Enums.Add(enm);
                 }
             }
