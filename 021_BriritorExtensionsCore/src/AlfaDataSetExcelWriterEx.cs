@@ -50,7 +50,7 @@ namespace Briritor.Extensions.Core
         /// A writer with the render settings of an Excel export with filters (as the data capture
         /// sheets are written).
         /// </summary>
-        public AlfaDataSetExcelWriterEx(AlfaModelSource aMs) : this(aMs, new PORenderSettings { ExportType = AlfaExportType.ExcelFilter })
+        public AlfaDataSetExcelWriterEx(AlfaModelSource aMs) : this(aMs, new PORenderSettings { ExportType = AlfaExportType.Export })
         {
         }
 

@@ -5,8 +5,8 @@ namespace QuanoLix
 {
 	/// <summary>
 	/// A named rule of a view that decides whether the controls naming it are shown: either a
-	/// query (the control passes when the result is non-empty for Visible, empty otherwise) or a
-	/// property of the instance compared with PropValue (equal for Visible, different otherwise).
+	/// query (the control passes when the result is non-empty for Positive, empty otherwise) or a
+	/// property of the instance compared with PropValue (equal for Positive, different otherwise).
 	/// Stored as a "VisibilityRule" element of its view.
 	/// </summary>
 	public class AlfaVisibilityRule : IAlfaXmlSerializable
@@ -33,7 +33,7 @@ namespace QuanoLix
 		public string Property { get; set; } = "";
 		public string PropValue { get; set; } = "";
 		/// <summary>Visible shows the control when the rule holds; any other value hides it then.</summary>
-		public AlfaRuleResultType ResultType { get; set; } = AlfaRuleResultType.Visible;
+		public AlfaRuleResultType ResultType { get; set; } = AlfaRuleResultType.Positive;
 
 		public string XmlElementTag { get { return XMLTAG; } }
 
@@ -43,7 +43,7 @@ namespace QuanoLix
 			Query = XmlSerializableUtils.GetString(xmlReader, "Query");
 			Property = XmlSerializableUtils.GetString(xmlReader, "Property");
 			PropValue = XmlSerializableUtils.GetString(xmlReader, "PropValue");
-			ResultType = (AlfaRuleResultType)XmlSerializableUtils.GetEnum<AlfaRuleResultType>(xmlReader, "ResultType", AlfaRuleResultType.Visible);
+			ResultType = (AlfaRuleResultType)XmlSerializableUtils.GetEnum<AlfaRuleResultType>(xmlReader, "ResultType", AlfaRuleResultType.Positive);
 
 			// The rule has no children: the reader is moved to its end tag, where the callers'
 			// loops expect it.

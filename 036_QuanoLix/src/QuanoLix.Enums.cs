@@ -11,13 +11,7 @@ namespace QuanoLix
 		Export = 1,
 		Publishing = 2,
 		Html = 3,
-		Picture = 4,
 		Metafile = 5,
-		Injected = 6,
-		Pdf = 7,
-		Graphic = 8,
-		/// New members: kinds of their own that the callers name and no existing member holds.
-		Excel = 9, Excel2007plus = 10, ExcelFilter = 11, Word = 12,
 	}
 
 	/// <summary>
@@ -550,7 +544,6 @@ namespace QuanoLix
 		/// </summary>
 		Inside = 1,
 		Border = 2,
-		Outside = 4,
 	}
 
 	/// <summary>
@@ -727,13 +720,6 @@ namespace QuanoLix
 	{
 		Positive = 0,
 		Negative = 1,
-		NotEmpty = 2,
-		Empty = 3,
-		Visible = 4,
-		OnEquals = 5,
-		Error = 6,
-		/// New members: kinds of their own that the callers name and no existing member holds.
-		MinimumRows = 7, Value = 8, YesNo = 9, Double = 10, List = 11,
 	}
 
 	public enum AlfaShowType {

@@ -169,7 +169,7 @@ namespace QuanoLix
             // The cache is rebuilt for the plain or pen-inflated box, and this replaces
             // shapePoints for later callers.
             CreatePolygonPoints ( rc );
-            if (AlfaDiagramObjectShape.GetPointPosition(shapePoints, point) == AlfaPointPosition.Outside)
+            if (AlfaDiagramObjectShape.GetPointPosition(shapePoints, point) == AlfaPointPosition.Out)
             {
                 return false;
             }
@@ -193,10 +193,10 @@ namespace QuanoLix
             CreatePolygonPoints ( rc );
             // The rectangle counts as contained when all four of its corners are not outside.
             // Concave shapes are not checked further.
-            if (AlfaDiagramObjectShape.GetPointPosition(shapePoints, rect.TopLeft) != AlfaPointPosition.Outside &&
-                    AlfaDiagramObjectShape.GetPointPosition(shapePoints, rect.TopRight) != AlfaPointPosition.Outside &&
-                    AlfaDiagramObjectShape.GetPointPosition(shapePoints, rect.BottomRight) != AlfaPointPosition.Outside &&
-                    AlfaDiagramObjectShape.GetPointPosition(shapePoints, rect.BottomLeft) != AlfaPointPosition.Outside)
+            if (AlfaDiagramObjectShape.GetPointPosition(shapePoints, rect.TopLeft) != AlfaPointPosition.Out &&
+                    AlfaDiagramObjectShape.GetPointPosition(shapePoints, rect.TopRight) != AlfaPointPosition.Out &&
+                    AlfaDiagramObjectShape.GetPointPosition(shapePoints, rect.BottomRight) != AlfaPointPosition.Out &&
+                    AlfaDiagramObjectShape.GetPointPosition(shapePoints, rect.BottomLeft) != AlfaPointPosition.Out)
             {
                 return true;
             }

@@ -726,7 +726,7 @@ namespace ZendeLin
 			AlfaDataSet ds0 = AutomatedAssistantsDataSet(aMS);
 			ds0.CreateDefaultInfo();
 			PORenderSettings rs0 = new PORenderSettings();
-			rs0.ExportType = AlfaExportType.Excel;
+			rs0.ExportType = AlfaExportType.Export;
 			new AlfaDataSetExcelWriter(aMS, rs0).WriteXls(protFilePath, ds0);
 
 			return list;
@@ -750,7 +750,7 @@ namespace ZendeLin
 			// during import are kept on the rows themselves.
 			dsLog.CreateDefaultInfo();
 			PORenderSettings rs0 = new PORenderSettings();
-			rs0.ExportType = AlfaExportType.Excel;
+			rs0.ExportType = AlfaExportType.Export;
 			new AlfaDataSetExcelWriter(aMS, rs0).WriteXls(protFilePath, dsLog);
 
 			return list;

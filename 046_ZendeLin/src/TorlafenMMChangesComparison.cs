@@ -227,7 +227,7 @@ namespace ZendeLin
         public void CompareCommonMMObjects(string xlsFileName)
         {
             PORenderSettings renderSettings = new PORenderSettings();
-            renderSettings.ExportType = AlfaExportType.Excel;
+            renderSettings.ExportType = AlfaExportType.Export;
 
             AlfaDataSetExcelWriter sw = new AlfaDataSetExcelWriter(
                 ms1, renderSettings);

@@ -191,7 +191,7 @@ namespace ZendeLin
                     // saving all to XLS (all cultures in one file but different worksheets)
 
                     PORenderSettings xlsSettings = new PORenderSettings();
-                    xlsSettings.ExportType = AlfaExportType.Excel2007plus;
+                    xlsSettings.ExportType = AlfaExportType.Export;
                     AlfaDataSetExcelWriter xlr = new AlfaDataSetExcelWriter(aMS, xlsSettings);
                     xlr.WriteXls(fileName, dataSet);
                 }
@@ -345,7 +345,7 @@ namespace ZendeLin
                                 // saving all to XLS (all cultures in one file but different worksheets)
 
                                 PORenderSettings xlsSettings = new PORenderSettings();
-                                xlsSettings.ExportType = AlfaExportType.Excel2007plus;
+                                xlsSettings.ExportType = AlfaExportType.Export;
                                 AlfaDataSetExcelWriter xlr = new AlfaDataSetExcelWriter(aMS, xlsSettings);
                                 xlr.WriteXls(fileName, dataSet);
                                 break;
@@ -423,7 +423,7 @@ namespace ZendeLin
 
 
             PORenderSettings pr = new PORenderSettings();
-            pr.ExportType = AlfaExportType.Excel2007plus;
+            pr.ExportType = AlfaExportType.Export;
             AlfaDataSetExcelWriter xlr = new AlfaDataSetExcelWriter(manager.MS, pr);
             // Needs one sheet per project log plus one last sheet for the translation errors.
             int count = AlfaTranslationScanner.Logs.Count + 1;
@@ -609,7 +609,7 @@ namespace ZendeLin
                                 // saving all to XLS (all cultures in one file but different worksheets)
 
                                 PORenderSettings xlsSettings = new PORenderSettings();
-                                xlsSettings.ExportType = AlfaExportType.Excel2007plus;
+                                xlsSettings.ExportType = AlfaExportType.Export;
                                 AlfaDataSetExcelWriter xlr = new AlfaDataSetExcelWriter(aMS, xlsSettings);
                                 xlr.WriteXls(fileName, dataSet);
                                 break;
@@ -837,7 +837,7 @@ namespace ZendeLin
                     // saving all to XLS (all cultures in one file but different worksheets)
 
                     PORenderSettings xlsSettings = new PORenderSettings();
-                    xlsSettings.ExportType = AlfaExportType.Excel2007plus;
+                    xlsSettings.ExportType = AlfaExportType.Export;
                     AlfaDataSetExcelWriter xlr = new AlfaDataSetExcelWriter(aMS, xlsSettings);
                     xlr.WriteXls(fileName, dataSet);
                     

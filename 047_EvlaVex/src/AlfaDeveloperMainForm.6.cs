@@ -230,7 +230,7 @@ namespace EvlaVex
                 AlfaDataSet ds = AlfaDesignHelpManager.GenerateClassTemplateDocInfo();
 
                 PORenderSettings printInfo = new PORenderSettings();
-                printInfo.ExportType = AlfaExportType.Excel;
+                printInfo.ExportType = AlfaExportType.Export;
                 new AlfaDataSetExcelWriter(MS, printInfo).WriteXls(targetFN, ds);
 
                 Process excelProcess = new Process();
@@ -310,7 +310,7 @@ namespace EvlaVex
                 // Create the default (remaining) DataSetInfo key/value pairs
                 ds.CreateDefaultInfo();
                 PORenderSettings printInfo = new PORenderSettings();
-                printInfo.ExportType = AlfaExportType.Excel;
+                printInfo.ExportType = AlfaExportType.Export;
                 new AlfaDataSetExcelWriter(MS, printInfo).WriteXls(targetFN, ds);
 
                 Process excelProcess = new Process();

@@ -88,7 +88,7 @@ public partial class AlfaDeveloperMainForm : Form
             assistantsDS.CreateDefaultInfo();
 
             PORenderSettings ps = new PORenderSettings();
-            ps.ExportType = AlfaExportType.Excel;
+            ps.ExportType = AlfaExportType.Export;
             AlfaDataSetExcelWriter writer = new AlfaDataSetExcelWriter(MS, ps);
             writer.WriteXls(fileName, assistantsDS);
 

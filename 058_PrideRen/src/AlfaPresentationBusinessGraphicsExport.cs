@@ -46,7 +46,7 @@ namespace PrideRen
                     // persist on pbgObject after the export returns.
                     PORenderSettings renderSettings = pbgObject.RenderSettings;
 
-                    renderSettings.ExportType = AlfaExportType.Pdf;
+                    renderSettings.ExportType = AlfaExportType.Export;
                     renderSettings.FitToRenderingSize = true;
                     renderSettings.Size = pixelSize;
                 }

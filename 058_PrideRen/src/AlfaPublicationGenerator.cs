@@ -1335,7 +1335,7 @@ namespace PrideRen
                         if (irPO != null && irPO is AlfaPresentationObject)
                         {
                             pres = (AlfaPresentationObject)irPO;
-                            pres.RenderSettings.ExportType = AlfaExportType.Picture;
+                            pres.RenderSettings.ExportType = AlfaExportType.Publishing;
                             pres.RenderSettings.ExternalLegend = false;
                             break;
                         }
@@ -1456,7 +1456,7 @@ namespace PrideRen
                 if (irPO != null && irPO is AlfaPresentationObject)
                 {
                     po = (AlfaPresentationObject)irPO;
-                    po.RenderSettings.ExportType = AlfaExportType.Picture;
+                    po.RenderSettings.ExportType = AlfaExportType.Publishing;
                     po.RenderSettings.ExternalLegend = false;
                     break;
                 }
@@ -1525,7 +1525,7 @@ namespace PrideRen
                 if (irPO != null && irPO is AlfaPresentationObject)
                 {
                     pres = (AlfaPresentationObject)irPO;
-                    pres.RenderSettings.ExportType = AlfaExportType.Picture;
+                    pres.RenderSettings.ExportType = AlfaExportType.Publishing;
                     pres.RenderSettings.ExternalLegend = false;
                     break;
                 }
@@ -1708,7 +1708,7 @@ namespace PrideRen
                 var savedState = rs.GetCopy();
                 savedPOState.Add(p, savedState);
 
-                rs.ExportType = AlfaExportType.Picture;
+                rs.ExportType = AlfaExportType.Publishing;
                 rs.ExternalLegend = false;
                 p.RenderForWebExport = WebExportRenderingOptions.DisableAnimation;
             }
@@ -1720,7 +1720,7 @@ namespace PrideRen
                 HasToolBar = aView.HasToolBar
             };
 
-            aView.RenderSettings.ExportType = AlfaExportType.Picture;
+            aView.RenderSettings.ExportType = AlfaExportType.Publishing;
             aView.HasToolBar = false;
             aView.RenderForWebExport = WebExportRenderingOptions.DisableAnimation;
 
@@ -1752,7 +1752,7 @@ namespace PrideRen
 
             var rs = aPo.RenderSettings;
             var savedState = rs.GetCopy();
-            rs.ExportType = AlfaExportType.Picture;
+            rs.ExportType = AlfaExportType.Publishing;
             rs.ExternalLegend = false;
             aPo.RenderForWebExport = WebExportRenderingOptions.DisableAll;
 

@@ -539,10 +539,10 @@ namespace PrideRen
 						{
 							AlfaDataSet resultSet = ExecuteDataSetQuery(valCtrlDef.Sql, viewRef);
 							if (resultSet == null) return;
-							// For non-error checks the message appears when the query returns no
-							// rows. For error checks it appears when the query does return rows.
+							// For Positive checks the message appears when the query returns no
+							// rows. For Negative checks it appears when the query does return rows.
 							bool visible = (resultSet.Count > 0);
-							if (valCtrlDef.CheckResultType == AlfaRuleResultType.Error)
+							if (valCtrlDef.CheckResultType == AlfaRuleResultType.Negative)
 							{
 								visible = !visible;
 							}

@@ -185,7 +185,7 @@ namespace PrideRen
         protected override IDocumentExporter OpenTemplate(System.IO.Stream aStream, string aTemplateGuid)
         {
             IWordExporter export = AlfaWordExportFactory.GetExporter(ms);
-            export.OpenDocument(aStream, WordFormatType.Word2019);
+            export.OpenDocument(aStream, WordFormatType.Docx);
             return export as IDocumentExporter;
         }
 
@@ -668,7 +668,7 @@ namespace PrideRen
                             aPresObj = (AlfaPresentationObject)presObj;
                             // Forces a graphic export with no external legend, so the result is a
                             // single picture.
-                            aPresObj.RenderSettings.ExportType = AlfaExportType.Graphic;
+                            aPresObj.RenderSettings.ExportType = AlfaExportType.Publishing;
                             aPresObj.RenderSettings.ExternalLegend = false;
                             break;
                         }

@@ -1180,7 +1180,7 @@ namespace ITPlanSolution
 					trCond.Query = string.Format("BRIRITOR_QUERY_500 FIND SolutionBusinessSupport AS BS WHERE (AND BS.XObject = '{0}' BS.YObject = '{1}' BS.Object = '{2}' BS.Project = '{3}')", xRef, yRef, objRef, tgtRef);
 				}
 
-				trCond.ResultType = AlfaRuleResultType.YesNo;
+				trCond.ResultType = AlfaRuleResultType.Negative;
 				trans.AddPreCondition(trCond);
 
 				commit = true;

@@ -1258,7 +1258,7 @@ namespace ITPlanSolution
                         AlfaTACondition aCondition = new AlfaTACondition()
                         {
                             Query = string.Format($"BRIRITOR_QUERY_500 FIND StrategicBusinessSupport AS BS WHERE (AND BS.XObject = '{xRef}' BS.YObject = '{yRef}' BS.Object = '{zRef}' BS.ITStrategy = '{strategyRef}')"),
-                            ResultType = AlfaRuleResultType.MinimumRows
+                            ResultType = AlfaRuleResultType.Negative
                         };
                         // The precondition query checks for existing links with the same X, Y, Z
                         // and strategy, so that committing does not create a duplicate.
@@ -1297,7 +1297,7 @@ namespace ITPlanSolution
                         AlfaTACondition aCondition = new AlfaTACondition()
                         {
                             Query = string.Format($"BRIRITOR_QUERY_500 FIND TacticalBusinessSupport AS BS WHERE (AND BS.XObject = '{xRef}' BS.YObject = '{yRef}' BS.Object = '{zRef}' BS.ObjectState NOT LIKE '{retStateName}' BS.ITMasterPlan = '{planRef}')"),
-                            ResultType = AlfaRuleResultType.MinimumRows
+                            ResultType = AlfaRuleResultType.Negative
                         };
                         aTrans.AddPreCondition(aCondition);
 
@@ -1333,7 +1333,7 @@ namespace ITPlanSolution
                         AlfaTACondition aCondition = new AlfaTACondition()
                         {
                             Query = string.Format($"BRIRITOR_QUERY_500 FIND BusinessSupport AS BS WHERE (AND BS.XObject = '{xRef}' BS.YObject = '{yRef}' BS.Object = '{zRef}' BS.ObjectState NOT LIKE '{retStateName}')"),
-                            ResultType = AlfaRuleResultType.MinimumRows
+                            ResultType = AlfaRuleResultType.Negative
                         };
                         aTrans.AddPreCondition(aCondition);
 

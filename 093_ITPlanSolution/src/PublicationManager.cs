@@ -34,7 +34,7 @@ namespace ITPlanSolution
         /// </summary>
         public PublicationManager() : base()
         {
-            rs.ExportType = AlfaExportType.Word;
+            rs.ExportType = AlfaExportType.Publishing;
             rs.RenderFormat = AlfaRenderFormat.Png;
             rs.Size = new System.Drawing.Size(280, 160);
             rs.LegendPosition = LegendPosition.Right;

@@ -197,7 +197,7 @@ namespace ITPlanSolution
         private void CreateSnapshot(AlfaPresentationDataSet anObject)
         {
             PORenderSettings renderSettings = new PORenderSettings();
-            renderSettings.ExportType = AlfaExportType.Excel2007plus;
+            renderSettings.ExportType = AlfaExportType.Export;
             AlfaDataSetExcelWriter writer = new AlfaDataSetExcelWriter(Cntx.ModelSource, renderSettings);
             writer.StartDocument(1);
 

@@ -197,7 +197,7 @@ namespace ITPlanSolution
                                     AlfaMemTransaction tra = Cntx.ModelSource.GetActiveTransaction();
                                     AlfaTACondition tacondition = new AlfaTACondition();
                                     tacondition.Query = logCmd;
-                                    tacondition.ResultType = AlfaRuleResultType.Double;
+                                    tacondition.ResultType = AlfaRuleResultType.Negative;
                                     tra.AddPreCondition(tacondition);
                                 }
                             }

@@ -266,7 +266,7 @@ public class Technopedia_HardwareProductSelector : Technopedia_ProductSelector
                                         Query = String.Format(QueryFormat,
                                             technopediaId?.Replace("'", "''"),
                                             technopediaManager.GetTPTypePredicate(normalized["___TP_TYPE"])),
-                                        ResultType = AlfaRuleResultType.Value
+                                        ResultType = AlfaRuleResultType.Negative
                                     });
                                 }
 

@@ -242,7 +242,7 @@ public class Technopedia_ICT_HW_ProductSelector : Technopedia_ICT_SW_ProductSele
                                         Query = String.Format(QueryFormat,
                                             technopediaId?.Replace("'", "''"),
                                             technopediaManager.GetTPTypePredicate(normalized["___TP_TYPE"])),
-                                        ResultType = AlfaRuleResultType.Value
+                                        ResultType = AlfaRuleResultType.Negative
                                     });
                                 }
 

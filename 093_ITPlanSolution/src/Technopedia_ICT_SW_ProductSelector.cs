@@ -236,7 +236,7 @@ public class Technopedia_ICT_SW_ProductSelector : Technopedia_ProductSelector
                                         Query = String.Format(QueryFormat,
                                             technopediaId?.Replace("'", "''"),
                                             technopediaManager.GetTPTypePredicate(normalized["___TP_TYPE"])),
-                                        ResultType = AlfaRuleResultType.Value
+                                        ResultType = AlfaRuleResultType.Negative
                                     });
                                 }
 

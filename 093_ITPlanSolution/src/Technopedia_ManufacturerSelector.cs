@@ -511,7 +511,7 @@ namespace ITPlanSolution
                                     // literal. The check is registered as a fatal precondition on
                                     // the active transaction.
                                     lTACondition.Query = string.Format("SELECT REFSTR FROM VENDOR WHERE TP_ID = '{0}'", sId?.Replace("'", "''"));
-                                    lTACondition.ResultType = AlfaRuleResultType.Error;
+                                    lTACondition.ResultType = AlfaRuleResultType.Negative;
                                     lMemTransaction.AddPreCondition(lTACondition);
                                 }
                                 bCommit = true;

@@ -769,7 +769,7 @@ namespace ITPlanSolution
                                 // The id is quote-doubled for the SQL literal, with null treated
                                 // as "".
                                 con.Query = $"SELECT REFSTR FROM VENDORPRODUCT WHERE TP_ID = '{(id ?? "").Replace("'", "''")}' AND {manager.GetTPTypePredicate(nvc["___TP_TYPE"])}";
-                                con.ResultType = AlfaRuleResultType.List;
+                                con.ResultType = AlfaRuleResultType.Negative;
                                 tr.AddPreCondition(con);
 
                             }

@@ -412,7 +412,7 @@ namespace Briritor.Extensions.Core.DCT
                     fileName = dctCntx.tempDir + fileNameBase + AlfaGuid.New() + ".xlsx";
                 }
 
-                var aPORenderSettings = new PORenderSettings {ExportType = AlfaExportType.ExcelFilter};
+                var aPORenderSettings = new PORenderSettings {ExportType = AlfaExportType.Export};
                 var aExcelWriter = new AlfaDataSetExcelWriterEx(AlfaRunTimeEnv.ModelSource, aPORenderSettings) {DataValidation = true};
                 aExcelWriter.WriteDataSet(fileName, excelDataSetArray, customFileProperties,"Export");
             }
@@ -429,7 +429,7 @@ namespace Briritor.Extensions.Core.DCT
         {
             var fileName = "C:\\Temp\\temp.xlsx";
            
-            var aPORenderSettings = new PORenderSettings {ExportType = AlfaExportType.ExcelFilter};
+            var aPORenderSettings = new PORenderSettings {ExportType = AlfaExportType.Export};
             var aExcelWriter = new AlfaDataSetExcelWriterEx(AlfaRunTimeEnv.ModelSource, aPORenderSettings) {DataValidation = true};
             aExcelWriter.WriteDataSet(fileName, excelDataSetArray, new Dictionary<string, string>());
             return fileName;

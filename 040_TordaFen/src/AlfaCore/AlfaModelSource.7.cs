@@ -229,7 +229,7 @@ namespace AlfaCore
     {
       GeneralQueryExecutor executor = new GeneralQueryExecutor(this);
       AlfaDataSet dataSet = executor.ExecuteQuery(aCond.Query, "", aCond.BaseRef, aCond.ContextRef, aCond.SqlParams);
-      if (aCond.ResultType == AlfaRuleResultType.OnEquals)
+      if (aCond.ResultType == AlfaRuleResultType.Positive)
       {
         if (dataSet.Count == 0) throw new AlfaSolutionException(aCond.Message, aCond);
       }

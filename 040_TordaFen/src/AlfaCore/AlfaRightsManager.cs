@@ -112,7 +112,7 @@ namespace AlfaCore
                     // Full batch mode needs the rule records class; Partial enables only per-query
                     // batching of simple rules in GetRightsBySolutionHandler.
                     this._isBatchExecutionOfConvertedLocalRulesEnabled = (localRightsRulesBatchExecutionMode == BriritorRuntimeOptionsExperimentalFeatures.LocalRightsRulesBatchExecutionMode.Full) && this._isConvertedRulesInfoClassDefined;
-                    this._isBatchExecutionOfSimpleLocalRulesEnabled = (localRightsRulesBatchExecutionMode == BriritorRuntimeOptionsExperimentalFeatures.LocalRightsRulesBatchExecutionMode.Partial);
+                    this._isBatchExecutionOfSimpleLocalRulesEnabled = (localRightsRulesBatchExecutionMode == BriritorRuntimeOptionsExperimentalFeatures.LocalRightsRulesBatchExecutionMode.Simple);
                 }
                 
                 if (_isConvertedRulesInfoClassDefined)
@@ -1445,11 +1445,11 @@ namespace AlfaCore
                         continue;
                     }
 
-                    // NotEmpty rules grant their rights when the query returns rows, Empty rules
+                    // Positive rules grant their rights when the query returns rows, Negative rules
                     // when it returns none; otherwise a View rule still grants Read.
-                    if (ds.Count > 0 && rl.ResultType == QuanoLix.AlfaRuleResultType.NotEmpty)
+                    if (ds.Count > 0 && rl.ResultType == QuanoLix.AlfaRuleResultType.Positive)
                         assignRights = true;
-                    if (ds.Count == 0 && rl.ResultType == QuanoLix.AlfaRuleResultType.Empty)
+                    if (ds.Count == 0 && rl.ResultType == QuanoLix.AlfaRuleResultType.Negative)
                         assignRights = true;
                     
                     if (assignRights)
@@ -1877,9 +1877,9 @@ namespace AlfaCore
 
                     var contains = l.Contains(anInst.Reference);
 
-                    if (contains && rule.ResultType == QuanoLix.AlfaRuleResultType.NotEmpty)
+                    if (contains && rule.ResultType == QuanoLix.AlfaRuleResultType.Positive)
                         assignRights = true;
-                    if (!contains && rule.ResultType == QuanoLix.AlfaRuleResultType.Empty)
+                    if (!contains && rule.ResultType == QuanoLix.AlfaRuleResultType.Negative)
                         assignRights = true;
                     if (assignRights)
                     {
@@ -2075,9 +2075,9 @@ namespace AlfaCore
 
                         var registerRights = false;
 
-                        if (ds.Count > 0 && executableRule.ResultType == QuanoLix.AlfaRuleResultType.NotEmpty)
+                        if (ds.Count > 0 && executableRule.ResultType == QuanoLix.AlfaRuleResultType.Positive)
                             registerRights = true;
-                        if (ds.Count == 0 && executableRule.ResultType == QuanoLix.AlfaRuleResultType.Empty)
+                        if (ds.Count == 0 && executableRule.ResultType == QuanoLix.AlfaRuleResultType.Negative)
                             registerRights = true;
 
                         if (registerRights)
@@ -2181,9 +2181,9 @@ namespace AlfaCore
                                 errors.Add(string.Format(Tr.Translate("Invalid rights rule {0}:"), rl.Name) + "\r\n" + ex.Message);
                                 continue;
                             }
-                            if (ds.Count > 0 && rl.ResultType == QuanoLix.AlfaRuleResultType.NotEmpty)
+                            if (ds.Count > 0 && rl.ResultType == QuanoLix.AlfaRuleResultType.Positive)
                                 assignRights = true;
-                            if (ds.Count == 0 && rl.ResultType == QuanoLix.AlfaRuleResultType.Empty)
+                            if (ds.Count == 0 && rl.ResultType == QuanoLix.AlfaRuleResultType.Negative)
                                 assignRights = true;
                             if (assignRights)
                             {

@@ -432,7 +432,7 @@ namespace AlfaCore
 					{
 						LogHelper.WriteDebug(LogSubjects.Core, ex.Message, ex);
 					}
-					if (visRule.ResultType == AlfaRuleResultType.Visible)
+					if (visRule.ResultType == AlfaRuleResultType.Positive)
 					{
 						if (!AlfaDataSet.IsNullOrEmpty(lDS))
 							continue;
@@ -457,7 +457,7 @@ namespace AlfaCore
 					if (lVal != null && lVal.Type == AlfaValueType.String)
 					{
 						var sVal = lVal.ToString();
-						if (visRule.ResultType == AlfaRuleResultType.Visible)
+						if (visRule.ResultType == AlfaRuleResultType.Positive)
 						{
 							if (sVal != visRule.PropValue)
 							{

@@ -148,7 +148,7 @@ namespace AlfaDesign
                             }
 
                             PORenderSettings renderSettings = new PORenderSettings();
-                            renderSettings.ExportType = AlfaExportType.Excel;
+                            renderSettings.ExportType = AlfaExportType.Export;
                             AlfaDataSetExcelWriter dsw = new AlfaDataSetExcelWriter(aMS, renderSettings);
                             dsw.WriteXls(filePath, exportDS);
                             break;
@@ -343,7 +343,7 @@ namespace AlfaDesign
                }
 
                PORenderSettings renderSettings = new PORenderSettings();
-               renderSettings.ExportType = AlfaExportType.Excel;
+               renderSettings.ExportType = AlfaExportType.Export;
                AlfaDataSetExcelWriter dsw = new AlfaDataSetExcelWriter(aMS, renderSettings);
                dsw.WriteXls(filePath, exportDS);
             }
@@ -382,7 +382,7 @@ namespace AlfaDesign
          }
 
          PORenderSettings renderSettings = new PORenderSettings();
-         renderSettings.ExportType = AlfaExportType.Excel;
+         renderSettings.ExportType = AlfaExportType.Export;
          AlfaDataSetExcelWriter dsw = new AlfaDataSetExcelWriter(manager.MS, renderSettings);
          int initWorkSheetColl = AlfaTranslationScanner.Logs.Count + 1; //there will be a sheet for scan errors
          dsw.StartDocument(initWorkSheetColl);

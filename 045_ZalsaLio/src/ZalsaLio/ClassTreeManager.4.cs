@@ -775,7 +775,7 @@ public partial class ClassTreeManager : DesignTreeManager
 			{
 				new AlfaDataSetExcelWriter(MS, new PORenderSettings
 				{
-					ExportType = AlfaExportType.Excel
+					ExportType = AlfaExportType.Export
 				}).WriteXls(saveFileDialog.FileName, dataSet);
 				AlfaGui.ShowInfo("Missing Indices have been found base on Integrity Information. Report has been generated.");
 			}

@@ -205,7 +205,7 @@ namespace AlfaDesign
         public void ExportToExcel(string aFileName)
         {
             PORenderSettings settings = new PORenderSettings();
-            settings.ExportType = AlfaExportType.Excel;
+            settings.ExportType = AlfaExportType.Export;
             AlfaDataSetExcelWriter w = new AlfaDataSetExcelWriter(ms, settings);
             // The document is written on sheet 1 only, named "Classes".
             w.StartDocument(1);

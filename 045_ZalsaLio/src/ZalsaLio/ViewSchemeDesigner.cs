@@ -499,7 +499,7 @@ namespace AlfaDesign
 				string filename = saveDlg.FileName;
 
                 PORenderSettings resultViewerParams = new PORenderSettings();
-                resultViewerParams.ExportType = AlfaExportType.Excel;
+                resultViewerParams.ExportType = AlfaExportType.Export;
                 AlfaDataSetExcelWriter dsWriter = new AlfaDataSetExcelWriter(
                     AlfaRunTimeEnv.ModelSource, resultViewerParams);
                 dsWriter.WriteXls(filename, classGrid.DataSet);
@@ -713,7 +713,7 @@ namespace AlfaDesign
                 string filename = saveDlg.FileName;
 
                 PORenderSettings resultViewerParams = new PORenderSettings();
-                resultViewerParams.ExportType = AlfaExportType.Excel;
+                resultViewerParams.ExportType = AlfaExportType.Export;
                 AlfaDataSetExcelWriter dsWriter = new AlfaDataSetExcelWriter(
                     AlfaRunTimeEnv.ModelSource, resultViewerParams);
                 dsWriter.WriteXls(filename, objGrid.DataSet);

@@ -463,7 +463,7 @@ namespace PrideRen.ObjectPublication
                 if (aPO != null && aPO is AlfaPresentationObject)
                 {
                     aPresObj = (AlfaPresentationObject)aPO;
-                    aPresObj.RenderSettings.ExportType = AlfaExportType.Injected;
+                    aPresObj.RenderSettings.ExportType = AlfaExportType.Publishing;
                     aPresObj.RenderSettings.ExternalLegend = false;
                     break;
                 }
@@ -770,7 +770,7 @@ namespace PrideRen.ObjectPublication
                                 if (aPO != null && aPO is AlfaPresentationDiagram)
                                 {
                                     po = (AlfaPresentationObject)aPO;
-                                    po.RenderSettings.ExportType = AlfaExportType.Injected;
+                                    po.RenderSettings.ExportType = AlfaExportType.Publishing;
                                     po.RenderSettings.ExternalLegend = false;
                                     break;
                                 }
