@@ -193,7 +193,7 @@ namespace Briritor.Extensions.Core
                 Height = 2000,
                 Name = "AugmentedAIReports_View",
                 Type = AlfaViewDef.Types.GraphicView,
-                DesignType = AlfaViewDef.DesignTypes.Logical_view,
+                DesignType = AlfaViewDef.DesignTypes.ReportView,
                 ObjectViewMode = ObjectViewMode.Show,
                 AssemblyClass = typeof(ARTemplateViewHandler).FullName,
                 AssemblyName = typeof(ARTemplateViewHandler).Assembly.GetName().Name,

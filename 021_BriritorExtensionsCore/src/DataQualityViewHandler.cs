@@ -168,7 +168,7 @@ namespace Briritor.Extensions.Core
                 Height = 2000,
                 ObjectViewMode = ObjectViewMode.ContentArea,
                 Type = AlfaViewDef.Types.Standard,
-                DesignType = AlfaViewDef.DesignTypes.Logical_view,
+                DesignType = AlfaViewDef.DesignTypes.ReportView,
                 AssemblyClass = typeof(DataQualityViewHandler).FullName,
                 AssemblyName = typeof(DataQualityViewHandler).Assembly.GetName().Name,
                 SaveContext = true,

@@ -29,12 +29,7 @@ namespace QuanoLix
 			Temporary = 2,
 			Selector = 3,
 			GuidePageView = 4,
-			Logical_view_with_overlay = 5,
-			Logical_view = 6,
-			Presentation = 7,
-			None = 8,
 			GraphicView = 9,
-			Graphic = 10,
 			/// New members: kinds of their own that the callers name and no existing member holds.
 			Themize = 11, System_Admin = 12, Widget = 13,
 		}

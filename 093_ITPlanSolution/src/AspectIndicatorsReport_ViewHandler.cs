@@ -39,7 +39,7 @@ namespace ITPlanSolution
             viewDef.Caption = Tr.TranslateMM(aReport.Caption);
             viewDef.SaveContext = true;
             viewDef.Type = AlfaViewDef.Types.Standard;
-            viewDef.DesignType = AlfaViewDef.DesignTypes.Logical_view;
+            viewDef.DesignType = AlfaViewDef.DesignTypes.ReportView;
             viewDef.Accessibility = AlfaAccessibility.Public;
             viewDef.ObjectViewMode = ObjectViewMode.ObjectView;
             viewDef.AssemblyName = typeof(AspectIndicatorsReport_ViewHandler).Assembly.GetName().Name;

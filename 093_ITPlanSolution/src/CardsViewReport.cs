@@ -104,7 +104,7 @@ namespace ITPlanSolution
             viewDef.Caption=Tr.TranslateMM( aReport.Caption );
             viewDef.SaveContext=true;
             viewDef.Type=AlfaViewDef.Types.Standard;
-            viewDef.DesignType=AlfaViewDef.DesignTypes.Logical_view;
+            viewDef.DesignType=AlfaViewDef.DesignTypes.ReportView;
             viewDef.Accessibility=AlfaAccessibility.Public;
             viewDef.AssemblyName="ITPlan";
             // This must match this class's full name so the view's methods bind back to this

@@ -131,7 +131,7 @@ namespace ITPlanSolution
 				Caption = Tr.TranslateMM(aReport.Caption),
 				SaveContext = true,
 				Type = AlfaViewDef.Types.Standard,
-				DesignType = AlfaViewDef.DesignTypes.Logical_view,
+				DesignType = AlfaViewDef.DesignTypes.ReportView,
 				Accessibility = AlfaAccessibility.Public,
 				ObjectViewMode = ObjectViewMode.Workspace,
 				AssemblyName = typeof(ChordDiagramReport_ViewHandler).Assembly.GetName().Name,

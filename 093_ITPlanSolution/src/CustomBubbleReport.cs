@@ -87,7 +87,7 @@ namespace ITPlanSolution
         Width = 800,
         Height = 600,
         Type = AlfaViewDef.Types.View,
-        DesignType = AlfaViewDef.DesignTypes.Presentation,
+        DesignType = AlfaViewDef.DesignTypes.ReportView,
         Name = "CustomBubbleReport_View",
         ObjectViewMode = ObjectViewMode.Edit,
         AssemblyClass = typeof(CustomBubbleReportHandler).FullName,

@@ -150,7 +150,7 @@ namespace ITPlanSolution
             alfaViewDef.Caption = AlfaCore.Tr.TranslateMM(aReport.Caption);
             alfaViewDef.SaveContext = true;
             alfaViewDef.Type = AlfaViewDef.Types.Regular;
-            alfaViewDef.DesignType = AlfaViewDef.DesignTypes.Logical_view;
+            alfaViewDef.DesignType = AlfaViewDef.DesignTypes.ReportView;
             alfaViewDef.Accessibility = AlfaAccessibility.Public;
             aReport.ViewDef = alfaViewDef;
             aReport.View = XmlSerializableUtils.WriteXml(alfaViewDef);
@@ -348,7 +348,7 @@ namespace ITPlanSolution
             AlfaDataSet colDs = null;
             AlfaDataSet rowDs = null;
             CustomReportExecutor customReportExecutor 
-                = new CustomReportExecutor(Cntx.ModelSource, AlfaDbRestrictedUserType.System, GetReport(anObject));
+                = new CustomReportExecutor(Cntx.ModelSource, AlfaDbRestrictedUserType.Undefined, GetReport(anObject));
             customReportExecutor.AutoWildCard = Cntx.ModelSource.SearchManager.AutoWildCard;
             AlfaSqlStatementArray sqlStatementArray = reportDef.Commands.GetByType("ColumnQuery");
             for (int index = 0; index < sqlStatementArray.Count; ++index)

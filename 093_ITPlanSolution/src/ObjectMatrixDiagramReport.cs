@@ -35,7 +35,7 @@ namespace ITPlanSolution
             viewDef.SaveContext = true;
 
             viewDef.Type = QuanoLix.AlfaViewDef.Types.Standard;
-            viewDef.DesignType = QuanoLix.AlfaViewDef.DesignTypes.Logical_view;
+            viewDef.DesignType = QuanoLix.AlfaViewDef.DesignTypes.ReportView;
             viewDef.Accessibility = AlfaAccessibility.NotAccessible;
 
             viewDef.AssemblyName = "ITPlan";

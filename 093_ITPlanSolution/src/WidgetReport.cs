@@ -56,7 +56,7 @@ namespace ITPlanSolution
                 Width = 50,
                 Height = 50,
                 Type = AlfaViewDef.Types.Standard,
-                DesignType = AlfaViewDef.DesignTypes.Presentation,
+                DesignType = AlfaViewDef.DesignTypes.ReportView,
                 Name = "Widget_View",
                 ObjectViewMode = ObjectViewMode.Maximized,
                 AssemblyClass = typeof(WidgetReport).FullName,

@@ -488,7 +488,7 @@ public partial class AlfaViewManager : AlfaViewManagerDefs, AlfaCore.ModelSource
         // Non-graphic views fall back to the default entry type, so only entries of that type are
         // renamed for them.
         AlfaViewEntry.Types viewType = default(AlfaViewEntry.Types);
-        if(aDef.DesignType == AlfaViewDef.DesignTypes.Graphic) viewType = AlfaViewEntry.Types.GraphicView;
+        if(aDef.DesignType == AlfaViewDef.DesignTypes.GraphicView) viewType = AlfaViewEntry.Types.GraphicView;
 
         for(int n = 0; n < objectViews.Count; n++) {
             AlfaObjectViewDef aODef = objectViews[n];

@@ -51,9 +51,9 @@ namespace AlfaCore
                 }
                 for (int i = 0; i < this.views.Count; i++)
                 {
-                    // Only views whose DesignType is None are written as "View" rows. Other design
+                    // Only views whose DesignType is Undefined are written as "View" rows. Other design
                     // types are not stored by this loop.
-                    if (this.views[i].DesignType == AlfaViewDef.DesignTypes.None)
+                    if (this.views[i].DesignType == AlfaViewDef.DesignTypes.Undefined)
                     {
                         SaveInstance(viewClass, this.views[i], this.views[i].Name, "View");
                     }

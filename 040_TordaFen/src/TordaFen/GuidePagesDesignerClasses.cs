@@ -365,7 +365,7 @@ namespace AlfaCore
 		public GPStartView(GPProject aProject) : base(aProject)
 		{
 			viewDef						= new AlfaViewDef();
-			viewDef.DesignType			= AlfaViewDef.DesignTypes.Presentation;
+			viewDef.DesignType			= AlfaViewDef.DesignTypes.GuidePageView;
             viewDef.OwnerTag		    = this;
 			// The view definition name is derived from the node id, e.g. "guideView_" followed by
 			// the id.
