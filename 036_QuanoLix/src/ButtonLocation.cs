@@ -9,13 +9,9 @@ namespace QuanoLix
         MainToolbar = 1,
         MoreGroup = 2,
         OnContentMenu = 3,
-        ActionToolbar = 4,
         Both = 6,
         RightUnderTable = 8,
-        None = 9,
         EndForm = 10,
         Standard = 11,
-        Right = 12,
-        Left = 13,
     }
 }

@@ -1504,7 +1504,7 @@ namespace PrideRen
                 menuBtn.Hint = caItemButton.Hint;
                 menuBtn.View = caItemButton.View;
                 menuBtn.OperationInfo = caItemButton.Id;
-                menuBtn.Location = ButtonLocation.Right;
+                menuBtn.Location = ButtonLocation.MoreGroup;
                 foreach (AlfaButton itemEntry in caItemButton.MenuItems)
                     menuBtn.CreateChildButton(itemEntry);
                 po.FilterButtons(po.rootButton);

@@ -20,7 +20,7 @@ public class DeleteButtonFactory : ClassOperationButtonFactory
 		buttonConfig.EditAfterCreate = false;
 		buttonConfig.Hint = context.ClassOperation.Comment;
 		// A location that is already set is kept. Only Undefined falls back to the action toolbar.
-		buttonConfig.Location = buttonConfig.Location == ButtonLocation.NoPreference ? ButtonLocation.ActionToolbar : buttonConfig.Location;
+		buttonConfig.Location = buttonConfig.Location == ButtonLocation.NoPreference ? ButtonLocation.MainToolbar : buttonConfig.Location;
 		buttonConfig.ApplyToClass = null;
 		// Multi-select is on only in SupportMultiselect mode. Every other mode acts on a single
 		// object.

@@ -20,7 +20,7 @@ public class DetachButtonFactory : ClassOperationButtonFactory
 		buttonConfig.ObjectSelector = _alfaClassSettingsService.GetClassSelector(context.ClassOperation.SourceClass);
 		buttonConfig.ApplyToClass = context.ClassOperation.SourceClass;
 		// An explicit location is kept. Only Undefined becomes the action toolbar.
-		buttonConfig.Location = buttonConfig.Location == ButtonLocation.NoPreference ? ButtonLocation.ActionToolbar : buttonConfig.Location; 
+		buttonConfig.Location = buttonConfig.Location == ButtonLocation.NoPreference ? ButtonLocation.MainToolbar : buttonConfig.Location; 
 	}
 	
 	public override ButtonOperation OperationType => ButtonOperation.Detach;

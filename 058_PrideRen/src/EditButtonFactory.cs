@@ -22,7 +22,7 @@ public class EditButtonFactory : ClassOperationButtonFactory
 		// "PersonGroup". Only then is ChangePassword moved to the action toolbar.
 		if (buttonConfig.Name == Person_ChangePassword_BtnName && !string.IsNullOrEmpty(buttonConfig.ClassName) && (buttonConfig.ClassName + ":").StartsWith(Person_Class_Name + ":"))
 		{
-			buttonConfig.Location = ButtonLocation.ActionToolbar;			
+			buttonConfig.Location = ButtonLocation.MainToolbar;			
 		}
 
 	}

@@ -40,7 +40,7 @@ public class WorkflowCreateButtonFactory : ClassOperationButtonFactory
 			buttonConfig.Caption = caption; // заголовок процесса, а не операции!
 			buttonConfig.DisableInShowMode = false;
 			buttonConfig.ApplyTo = ClassOperSources.Both.ToString();
-			buttonConfig.Location = buttonConfig.Location == ButtonLocation.NoPreference ? ButtonLocation.ActionToolbar : buttonConfig.Location;
+			buttonConfig.Location = buttonConfig.Location == ButtonLocation.NoPreference ? ButtonLocation.MainToolbar : buttonConfig.Location;
 			buttonConfig.ApplyToClass = null;
 			buttonConfig.Tag = tag;
 

@@ -1248,14 +1248,14 @@ namespace ITPlanSolution
 			if (presButton != null && presButton.Operation == ButtonOperation.Delete)
 			{
 				presButton.Visible = false;
-				presButton.Location = presButton.Location == ButtonLocation.None ? ButtonLocation.MainToolbar : presButton.Location;
+				presButton.Location = presButton.Location == ButtonLocation.NoPreference ? ButtonLocation.MainToolbar : presButton.Location;
 			}
 			
 			// navigate
 			presButton = anObject.FindButtonByName("Navigate");
 			if (presButton != null && presButton.Operation == ButtonOperation.Navigate)
 			{
-				presButton.Location = presButton.Location == ButtonLocation.None ? ButtonLocation.MainToolbar : presButton.Location;
+				presButton.Location = presButton.Location == ButtonLocation.NoPreference ? ButtonLocation.MainToolbar : presButton.Location;
 			}
 
 			// create button
@@ -1321,7 +1321,7 @@ namespace ITPlanSolution
 					presButton.Hint = string.Format(SolTr.Translate("Delete {0}..."), TrClassName);
 				}
 				presButton.Visible = bVisible;
-				presButton.Location = presButton.Location == ButtonLocation.None ? ButtonLocation.MainToolbar : presButton.Location;
+				presButton.Location = presButton.Location == ButtonLocation.NoPreference ? ButtonLocation.MainToolbar : presButton.Location;
 			}
 			
 			// multilane buttons

@@ -1228,14 +1228,14 @@ namespace ITPlanSolution
                 changeLayoutBtn.Caption = isSharedLayout ? AlfaCore.Tr.Translate("Change Shared Layout") : AlfaCore.Tr.Translate("Change Layout");
                 // A button without a location is moved to the right, and one that already has a
                 // location keeps it.
-                changeLayoutBtn.Location = changeLayoutBtn.Location == ButtonLocation.None ? ButtonLocation.Right : changeLayoutBtn.Location;
+                changeLayoutBtn.Location = changeLayoutBtn.Location == ButtonLocation.NoPreference ? ButtonLocation.MoreGroup : changeLayoutBtn.Location;
             }
             var deleteLayoutBtn = anObject.FindButtonByName(DeleteLayoutActionName);
             if (deleteLayoutBtn != null)
             {
                 deleteLayoutBtn.Caption = isSharedLayout ? AlfaCore.Tr.Translate("Delete Shared Layout") : AlfaCore.Tr.Translate("Delete Saved Layout");
                 deleteLayoutBtn.Enabled = canDeleteSavedLayout;
-                deleteLayoutBtn.Location = deleteLayoutBtn.Location == ButtonLocation.None ? ButtonLocation.Right : deleteLayoutBtn.Location;
+                deleteLayoutBtn.Location = deleteLayoutBtn.Location == ButtonLocation.NoPreference ? ButtonLocation.MoreGroup : deleteLayoutBtn.Location;
             }
         }
 

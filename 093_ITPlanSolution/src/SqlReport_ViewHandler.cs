@@ -1104,22 +1104,22 @@ namespace ITPlanSolution
 
 			// Set the location of chart view buttons
 			anObject.Buttons.ForEach(itmButton => {
-				ButtonLocation mainLocation = ButtonLocation.Right;
+				ButtonLocation mainLocation = ButtonLocation.MoreGroup;
                 // A menu with more than one item keeps its location, or goes to the top right when
                 // it has none; single-item menus and the chart workspace toggle default to the top
                 // left.
                 if ((itmButton.Operation == ButtonOperation.Menu || itmButton.Operation == ButtonOperation.Menu) && itmButton.MenuItems.Count > 1)
                 {
-                    mainLocation = itmButton.Location == ButtonLocation.None ? ButtonLocation.Right : itmButton.Location;
+                    mainLocation = itmButton.Location == ButtonLocation.NoPreference ? ButtonLocation.MoreGroup : itmButton.Location;
                 }
                 else if(itmButton.Operation == ButtonOperation.Menu || itmButton.Operation == ButtonOperation.Customize || itmButton.Operation == ButtonOperation.Menu)
 				{
-                    mainLocation = ButtonLocation.Left;
+                    mainLocation = ButtonLocation.MainToolbar;
                 }
 
                 // Only buttons still at None receive a default location, so locations set earlier
                 // are kept.
-                itmButton.Location = itmButton.Location == ButtonLocation.None ? mainLocation : itmButton.Location;// default is None
+                itmButton.Location = itmButton.Location == ButtonLocation.NoPreference ? mainLocation : itmButton.Location;// default is NoPreference
 			});
 
             // Pivot buttons are hidden entirely for reports whose analysis mode forbids pivot

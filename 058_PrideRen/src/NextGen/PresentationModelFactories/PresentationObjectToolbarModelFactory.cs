@@ -101,12 +101,12 @@ namespace PrideRen.NextGen.PresentationModelFactories
                 // Buttons located Both go to the left group only; none of them reach the hamburger
                 // group.
                 leftSideItems = leftSideButtons
-                   .Where(b => b.Location == ButtonLocation.Both || b.Location == ButtonLocation.Left)
+                   .Where(b => b.Location == ButtonLocation.Both || b.Location == ButtonLocation.MainToolbar)
                    .Select(b => CreateMenuItem(b, stateCreator, po))
                    .ToArray();
 
                 dotsSideItems = leftSideButtons
-                    .Where(b => b.Location == ButtonLocation.Right)
+                    .Where(b => b.Location == ButtonLocation.MoreGroup)
                     .Select(b => CreateMenuItem(b, stateCreator, po))
                     .ToArray();
 
