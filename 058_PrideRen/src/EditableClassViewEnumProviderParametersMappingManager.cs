@@ -68,7 +68,7 @@ namespace PrideRen
 
         private
         EditableClassViewEnumProviderParametersMappingManager(AlfaModelSource aMs, AlfaReport aReport):
-            base(aMs, AlfaDbRestrictedUserType.OBJECTTYPE, aReport)
+            base(aMs, AlfaDbRestrictedUserType.Report, aReport)
         {
             _ms = aMs;
             _sqlText = aReport.Query;
@@ -86,7 +86,7 @@ namespace PrideRen
                                                        AreWildCardStrings      = c.ControlDef.AllowWildCard && (c.Type == "Edit"),
                                                        ControlType             = c.Type,
                                                        ControlDefinedValueType = c.ControlDef.ValueType,
-                                                       IsMandatory             = (c.ControlDef.Presence == QuanoLix.PropPresence.Mandatory),
+                                                       IsMandatory             = (c.ControlDef.Presence == QuanoLix.PropPresence.Always),
                                                        ControlCaption          = c.Caption,
                                                        ControlValue            = aView.GetCntxValue(c.Name)})
                            .Concat(new MapEntry {SourceName              = SelectionParameterName, 

@@ -698,7 +698,7 @@ public partial class AlfaPresentationObject : IPresentationObject, IDisposable
                 AlfaDataSet ds = 
                     new GeneralQueryExecutor(
                         this.ms, 
-                        AlfaDbRestrictedUserType.None,
+                        AlfaDbRestrictedUserType.Undefined,
                         null)
                     .ExecuteQuery(
                         dataCaptureInfo.TemplateQuery,
@@ -773,7 +773,7 @@ public partial class AlfaPresentationObject : IPresentationObject, IDisposable
                 AlfaReference baseRef = !this.BaseReference.IsEmpty ? this.BaseReference : e.ActionInfo.Reference;
 
                 AlfaDataSet ds =
-                    new GeneralQueryExecutor(this.ms, AlfaDbRestrictedUserType.None, null)
+                    new GeneralQueryExecutor(this.ms, AlfaDbRestrictedUserType.Undefined, null)
                     .ExecuteQuery(
                         dataCaptureInfo.TemplateQuery,
                         "",

@@ -843,7 +843,7 @@ namespace ITPlanSolution
 			// An empty query returns null, and callers treat that as "no matches".
 			if (aQuery == "") { return null; }
 
-			CustomReportExecutor exec = new CustomReportExecutor( Cntx.ModelSource, AlfaDbRestrictedUserType.CurrentUser, GetReport( anObject));
+			CustomReportExecutor exec = new CustomReportExecutor( Cntx.ModelSource, AlfaDbRestrictedUserType.Undefined, GetReport( anObject));
       exec.AutoWildCard = Cntx.ModelSource.SearchManager.AutoWildCard;
 			AlfaDataSet dset = null;
 			aQuery = AlfaSql.GetParametrizedSql( Cntx.ModelSource, aQuery, new AlfaRefArray(){ aBaseRef }, 

@@ -1863,7 +1863,7 @@ namespace ITPlanSolution
             {
                 localReport = this.pObject.View.ViewDef.OwnerTag as AlfaReport;
             }
-            CustomReportExecutor aExecutor = new CustomReportExecutor(cntx.ModelSource, AlfaDbRestrictedUserType.CurrentUser, localReport);
+            CustomReportExecutor aExecutor = new CustomReportExecutor(cntx.ModelSource, AlfaDbRestrictedUserType.Undefined, localReport);
 
             AlfaDataSet? ds = null;
             if (this.pObject != null)

@@ -77,12 +77,5 @@ namespace AlfaCore
         Report,
         ParallelMS,
         REST,
-        adrNone = 4,
-        System = 5,
-        ReadOnly = 6,
-        None = 7,
-        OBJECTTYPE = 8,
-        CurrentUser = 9,
-        ApplicationUser = 10,
     }
 }

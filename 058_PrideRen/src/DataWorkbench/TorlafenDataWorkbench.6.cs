@@ -485,7 +485,7 @@ namespace PrideRen.DataWorkbench
         /// <returns>the list of numeric values from the chosen column for all the rows</returns>
         public IEnumerable<double?> GetNumericColumnValues(string propName, string propType)
         {
-            CustomReportExecutor executor = new CustomReportExecutor(MS, AlfaDbRestrictedUserType.ReadOnly);
+            CustomReportExecutor executor = new CustomReportExecutor(MS, AlfaDbRestrictedUserType.Report);
             string query = GetQueryForCardGroupingOperation(propName, propType);
             AlfaDataSet dataset = GetDataSetFromDataWorkbenchQuery(executor, query, string.Empty);
 
@@ -520,7 +520,7 @@ namespace PrideRen.DataWorkbench
         {
             string sqlAux = GetQueryForCardGroupingOperation(propName, propTpye, values);
 
-            CustomReportExecutor executor = new CustomReportExecutor(MS, AlfaDbRestrictedUserType.ReadOnly);
+            CustomReportExecutor executor = new CustomReportExecutor(MS, AlfaDbRestrictedUserType.Report);
 
             AlfaDataSet ds = GetDataSetFromDataWorkbenchQuery(executor, sqlAux, string.Empty);
 

@@ -116,7 +116,7 @@ namespace PrideRen.FeedbackSameObjectBot
             {
                 try
                 {
-                    var executor = new GeneralQueryExecutor(ModelSource, AlfaDbRestrictedUserType.ApplicationUser, report);
+                    var executor = new GeneralQueryExecutor(ModelSource, AlfaDbRestrictedUserType.Undefined, report);
                     NameValueCollection paramValues = new NameValueCollection();
                     // Single quotes are doubled and the name is wrapped in quotes, so O'Brien
                     // becomes 'O''Brien'.

@@ -434,7 +434,7 @@ namespace PrideRen.InplaceEditing {
 
     private SClg.IEnumerable<T> ValidateValuesByInvariantQuery<T>(string queryDefinition, T[] sourceVals, ASys.Func<AlfaDataSetRow, int, T> valueGetter) {
       // The query runs with a system-restricted executor, not the user's own.
-      var gqe = _executorFactory.CreateGeneralQueryExecutor(AlfaDbRestrictedUserType.System);
+      var gqe = _executorFactory.CreateGeneralQueryExecutor(AlfaDbRestrictedUserType.Undefined);
       // Rows are read by column index only, so no row reference is needed.
       gqe.SetRowReference = false;
 
@@ -451,7 +451,7 @@ namespace PrideRen.InplaceEditing {
       // This set tracks the base references that have not yet appeared in any query result.
       SClg.HashSet<AlfaReference> brHash = new SClg.HashSet<AlfaReference>(baseReferences);
 
-      var gqe = _executorFactory.CreateGeneralQueryExecutor(AlfaDbRestrictedUserType.System);
+      var gqe = _executorFactory.CreateGeneralQueryExecutor(AlfaDbRestrictedUserType.Undefined);
       gqe.SetRowReference = false;
 
       // Base references are split into IN-expression slices sized by the database service, and the

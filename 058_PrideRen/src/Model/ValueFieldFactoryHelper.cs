@@ -1655,7 +1655,7 @@ public class ValueFieldFactoryHelper
                 {"@BASES", baseRef.ToSqlString()}
             } : null;
 
-            var qex = _generalQueryExecutorFactory.CreateGeneralQueryExecutor(AlfaDbRestrictedUserType.adrNone, null);
+            var qex = _generalQueryExecutorFactory.CreateGeneralQueryExecutor(AlfaDbRestrictedUserType.Undefined, null);
             qex.SetRowReference = false;
             rangeDS = qex.ExecuteQuery(stmt, instr, AlfaReference.Empty, AlfaReference.Empty, parms);
             //verificari
@@ -1709,7 +1709,7 @@ public class ValueFieldFactoryHelper
         (string stmt, string instr) = AlfaNativeSql.DeconstructStatementAndInstructions(queryText);
 
         //Linii aici: Range SQL    
-        var qex = _generalQueryExecutorFactory.CreateGeneralQueryExecutor(AlfaDbRestrictedUserType.adrNone, null);
+        var qex = _generalQueryExecutorFactory.CreateGeneralQueryExecutor(AlfaDbRestrictedUserType.Undefined, null);
         qex.SetRowReference = false;
         
         // The base references are split into IN expressions sized for the database. Each chunk

@@ -708,7 +708,7 @@ namespace ITPlanSolution
                 return null;
             }
 
-            CustomReportExecutor exec = new CustomReportExecutor(cntx.ModelSource, AlfaDbRestrictedUserType.None, report);
+            CustomReportExecutor exec = new CustomReportExecutor(cntx.ModelSource, AlfaDbRestrictedUserType.Undefined, report);
             exec.AutoWildCard = Cntx.ModelSource.SearchManager.AutoWildCard;
 
             AlfaDataSet ds = null;

@@ -666,7 +666,7 @@ namespace ITPlanSolution
 
 			try
 			{
-				PrideRen.CustomReportExecutor exec = new PrideRen.CustomReportExecutor(Cntx.ModelSource, AlfaCore.AlfaDbRestrictedUserType.ReadOnly, reportModelObj);
+				PrideRen.CustomReportExecutor exec = new PrideRen.CustomReportExecutor(Cntx.ModelSource, AlfaCore.AlfaDbRestrictedUserType.Report, reportModelObj);
 				// The model source's auto wildcard setting is copied to the executor, so report
 				// searches match the way normal searches do.
 				exec.AutoWildCard = Cntx.ModelSource.SearchManager.AutoWildCard;
