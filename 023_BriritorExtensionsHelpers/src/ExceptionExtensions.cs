@@ -194,10 +194,6 @@ namespace Briritor.Extensions.Helpers
 				case AlfaExtensions.CORE:
 					msg1 = msg1 + "Core: " + msg;
 					break;
-				// ITPlan_API is labelled "Core".
-				case AlfaExtensions.ITPlan_API:
-					msg1 = msg1 + "Core: " + msg;
-					break;
 				case AlfaExtensions.GAI:
 					msg1 = msg1 + "GAI: " + msg;
 					break;

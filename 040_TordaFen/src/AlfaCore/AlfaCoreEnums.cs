@@ -189,8 +189,7 @@ namespace AlfaCore
         APPTIO,
         GAI,
         AlfaInDev = 19,
-        ITPlan_API,
-        ITPlan_Import,
+        ITPlan_Import = 21,
         ITPlan_Export,
         /// Service-registry extensions of their own that GenericServiceRegistryManager registers beside Briritor (new values).
         NLobito = 23, LDE = 24, MioPro = 25,
