@@ -110,12 +110,9 @@ namespace AlfaCore
 			Value,
 			[System.ComponentModel.Description("Single and Grouped Item Cards")]
 			IconAndWidget,
-			Pictogram = 4,
 			Graphic = 5,
 			Report = 6,
-			Default = 7,
 			Chart = 8,
-			Card = 9,
 		}
 
 		public IndicatorType() : base()

@@ -705,7 +705,7 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
             {
                 return false;
             }
-            if (indicator.Object.ViewType != IndicatorType.Visualizaitons.Default && indicator.Object.ViewType != IndicatorType.Visualizaitons.Pictogram)
+            if (indicator.Object.ViewType != IndicatorType.Visualizaitons.Widget && indicator.Object.ViewType != IndicatorType.Visualizaitons.Icon)
             {
                 return false;
             }
@@ -733,7 +733,7 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
                 if (!evt.AddToContentRepository)
                     return false;
 
-                return evt.IndicatorTypes.Cast<IndicatorType>().Any(indt => indt.ViewType == IndicatorType.Visualizaitons.Card || indt.ViewType == IndicatorType.Visualizaitons.Pictogram);
+                return evt.IndicatorTypes.Cast<IndicatorType>().Any(indt => indt.ViewType == IndicatorType.Visualizaitons.Widget || indt.ViewType == IndicatorType.Visualizaitons.Icon);
             }
 
             IEnumerable<NamedTObject<EvaluationType>> listToRetrun;
@@ -787,7 +787,7 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
         /// </summary>
         private string GetPictureFromCurrentPerspective(AlfaCore.DataWorkbench.DataWorkbenchConfig.DataWorkbenchVisualizationTypes visualizationType)
         {
-            if (visualizationType == AlfaCore.DataWorkbench.DataWorkbenchConfig.DataWorkbenchVisualizationTypes.Grid)
+            if (visualizationType == AlfaCore.DataWorkbench.DataWorkbenchConfig.DataWorkbenchVisualizationTypes.DataSet)
             {
                 return GetIcon("");
             }

@@ -162,7 +162,7 @@ namespace ITPlan.ObjectViews.IndicatorWidgetViews
 							// Visible types are those with IndicatorView or ViewAndDrillDown; they
 							// are sorted by OrdinalNumber, then Name, so types 2 "B", 1 "Z", 1 "A"
 							// show as A, Z, B.
-							var indicatorTypes = indicatorValuesSorted.Select(indTypeRef => _evaluationManager.GetIndicatorType(indTypeRef)).Where(it => it is not null && (it.ViewType == IndicatorType.Visualizaitons.Default || it.ViewType == IndicatorType.Visualizaitons.Default)).OrderBy(it => it.OrdinalNumber).ThenBy(it => it.Name).Select(it => it.Reference);
+							var indicatorTypes = indicatorValuesSorted.Select(indTypeRef => _evaluationManager.GetIndicatorType(indTypeRef)).Where(it => it is not null && (it.ViewType == IndicatorType.Visualizaitons.Widget || it.ViewType == IndicatorType.Visualizaitons.Widget)).OrderBy(it => it.OrdinalNumber).ThenBy(it => it.Name).Select(it => it.Reference);
 							indicatorsToShow.AddRange(indicatorTypes);
 
 							AlfaRefCValue value = (AlfaRefCValue)AlfaValue.MakeValue(AlfaValueType.ReferenceArray);

@@ -100,7 +100,7 @@ namespace ITPlan.ObjectViews.IndicatorWidgetViews
 			}
 
 			// Verificar que exite el indType
-			if (indType == null || (indType.ViewType != default(IndicatorType.Visualizaitons) && indType.ViewType != IndicatorType.Visualizaitons.Default))
+			if (indType == null || (indType.ViewType != default(IndicatorType.Visualizaitons) && indType.ViewType != IndicatorType.Visualizaitons.Widget))
 			{
 				// The error names the indicator as "evaluation / indicator".
 				string indTypeFullName = string.Join(" / ", [evalTypeName, indTypeName]);
