@@ -10,11 +10,7 @@ namespace QuanoLix
         Always = 0,
         Desirable = 1,
         None = 2,
-        Mandatory = 3,
-        Obligatory = 4,
         Visible = 5,
-        Required = 6,
-        Optional = 7,
         NotPresent = 8,
     }
 

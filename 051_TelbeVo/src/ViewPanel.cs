@@ -857,7 +857,7 @@ namespace TelbeVo {
 					else AddHintSign(td, ctrl.Tooltip);
 				}
 			}
-			if (aControl.ControlDef.Presence == PropPresence.Mandatory) ctrl.SetAriaRequired();
+			if (aControl.ControlDef.Presence == PropPresence.Always) ctrl.SetAriaRequired();
 			ctrl.SetStyleFromControl(aControl);
 
 			SetStackedControlSize(ctrl, aControl);
@@ -887,7 +887,7 @@ namespace TelbeVo {
 
 			GenericControl capt = bGridStack ? html : html.CreateControl("span");
 			string capt_str = aControl.Caption.CleanInvalidXmlChars();
-			if (aControl.ControlDef.Presence == PropPresence.Mandatory) {
+			if (aControl.ControlDef.Presence == PropPresence.Always) {
 				capt.AddClass("ctrl_cap_mandatory");
 				// Mandatory captions get an asterisk and a distinct class; the title repeats the
 				// same text.
@@ -1883,7 +1883,7 @@ namespace TelbeVo {
 			if (!alfaControl.Visible) capt.Style["display"] = "none";
 			GenericControl span = capt.CreateControl("span");
 			string txt_cap = alfaControl.Caption.CleanInvalidXmlChars();
-			if (alfaControl.ControlDef.Presence == PropPresence.Mandatory) {
+			if (alfaControl.ControlDef.Presence == PropPresence.Always) {
 				span.ClassName = "ctrl_cap_mandatory";
 				txt_cap += "*";
 				aCtrl.SetAriaRequired();

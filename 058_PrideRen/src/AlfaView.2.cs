@@ -874,7 +874,7 @@ namespace PrideRen
                                 controlNameValues, BaseReference, ContextReference);
                                 // Presence is written to the shared ControlDef, so the result also
                                 // applies to other users of the same definition.
-                                control.ControlDef.Presence = res.IsOk ? QuanoLix.PropPresence.Mandatory : QuanoLix.PropPresence.None;
+                                control.ControlDef.Presence = res.IsOk ? QuanoLix.PropPresence.Always : QuanoLix.PropPresence.None;
                             }
 
                             if (control.PresentationObject != null)

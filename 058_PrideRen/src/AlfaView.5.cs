@@ -39,7 +39,7 @@ namespace PrideRen
             // control has no effect.
             string propertyName = aControl.ControlDef.PropertyName;
             if (propertyName != "" //Processing only the control having propertyname
-                && aControl.ControlDef.Presence == PropPresence.Required) //Processing attribute is required
+                && aControl.ControlDef.Presence == PropPresence.Always) //Processing attribute is required
             {
                 AlfaReference refer = GetViewReference(aControl);
                 AlfaValue val = ms.GetValue(refer, propertyName);

@@ -188,7 +188,7 @@ namespace PrideRen
                        SourceControlType = filterControl.Type,
                        SourceControlDefinedValueType = filterControl.ControlDef?.ValueType ?? parameter?.Type ?? AlfaValueType.Unknown,
                        ControlCaption = filterControl.Caption ?? string.Empty,
-                       IsValueMandatory = filterControl.ControlDef.Presence == PropPresence.Mandatory
+                       IsValueMandatory = filterControl.ControlDef.Presence == PropPresence.Always
                    };
         }
 
@@ -567,7 +567,7 @@ namespace PrideRen
                                        SourceControlType = filterControl.Type,
                                        SourceControlDefinedValueType = aValueType,
                                        ControlCaption = filterControl.Caption ?? string.Empty,
-                                       IsValueMandatory = filterControl.ControlDef.Presence == PropPresence.Mandatory
+                                       IsValueMandatory = filterControl.ControlDef.Presence == PropPresence.Always
                                    };
                 yield return parameterMap;
             }

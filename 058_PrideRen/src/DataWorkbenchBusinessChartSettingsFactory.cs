@@ -47,7 +47,7 @@ namespace PrideRen
                     }
                     else 
                     {
-                        lbxSeriesColumns.Presence = PropPresence.Optional;
+                        lbxSeriesColumns.Presence = PropPresence.None;
                     }
                 }
             }

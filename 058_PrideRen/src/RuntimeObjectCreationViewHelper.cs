@@ -230,7 +230,7 @@ namespace PrideRen
 
             if (aProp.Mandatory)
             {
-                aControlDef.Presence = PropPresence.Mandatory;
+                aControlDef.Presence = PropPresence.Always;
             }
 
             if (aProp.Type == AlfaValueType.Boolean)

@@ -299,7 +299,7 @@ namespace PrideRen
                     // A result is returned only when the property exists on the referenced class,
                     // the class enables instance translation, and the property is translatable. In
                     // every other case the result is null.
-                    if (prop != null && baseCls.EnableInstanceTranslation && prop.DataTranslation != AlfaProperty.DataTranslatableOption.NotTranslatable) {
+                    if (prop != null && baseCls.EnableInstanceTranslation && prop.DataTranslation != AlfaProperty.DataTranslatableOption.None) {
                         result = new Tuple<AlfaReference, AlfaClass, AlfaProperty>(baseRef, baseCls, prop);
                     }
                 }
@@ -418,7 +418,7 @@ namespace PrideRen
                     if (bSet)
                         aSummaryDef.Sign = CockpitEmbeddedFilteSummaryDef.FilterSign.Green;
                 }
-                if (ctrl != null && ctrl.ControlDef.Presence == PropPresence.Mandatory && !bSet)
+                if (ctrl != null && ctrl.ControlDef.Presence == PropPresence.Always && !bSet)
                 {
                     strFilterSummary.AppendLine(FormatCtrCaptionForFilterSummary(Tr.TranslateMM(ctrl.Caption), true));
                     strFilterSummary.AppendLine(sPaddin + Tr.Translate("Undefined"));

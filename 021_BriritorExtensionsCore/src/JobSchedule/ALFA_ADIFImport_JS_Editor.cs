@@ -101,29 +101,29 @@ namespace Briritor.Extensions.Core.JobSchedule
                     lblPresentationIdoc.Enabled = true;
                     // For repository locations the path box is disabled yet marked mandatory; for
                     // system locations it is enabled but optional.
-                    lblManualPath.ControlDef.Presence = PropPresence.Mandatory;
+                    lblManualPath.ControlDef.Presence = PropPresence.Always;
                     break;
                 case "IDOC Folder":
                     lblManualPath.Enabled = false;
                     lblPresentationIdoc.Enabled = true;
-                    lblManualPath.ControlDef.Presence = PropPresence.Mandatory;
+                    lblManualPath.ControlDef.Presence = PropPresence.Always;
                     break;
                 case "System File":
                     lblPresentationIdoc.Enabled = false;
                     lblManualPath.Enabled = true;
-                    lblManualPath.ControlDef.Presence = PropPresence.Optional;
+                    lblManualPath.ControlDef.Presence = PropPresence.None;
                     break;
                 case "System Folder":
                     lblPresentationIdoc.Enabled = false;
                     lblManualPath.Enabled = true;
-                    lblManualPath.ControlDef.Presence = PropPresence.Optional;
+                    lblManualPath.ControlDef.Presence = PropPresence.None;
                     break;
                 // Any unlisted value, including an empty one, is handled as server repository with
                 // both inputs enabled.
                 default: //Server Repository
                     lblPresentationIdoc.Enabled = true;
                     lblManualPath.Enabled = true;
-                    lblManualPath.ControlDef.Presence = PropPresence.Mandatory;
+                    lblManualPath.ControlDef.Presence = PropPresence.Always;
                     break;
             }
         }

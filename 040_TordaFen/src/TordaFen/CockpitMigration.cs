@@ -129,7 +129,7 @@ public class CockpitMigration
                                 captionCtrl = CreateCaptionControl(prop, "Ctrl" + ctrlNameCount++);
                                 captionCtrl.Accessibility = vd.Accessibility;
                                 tableCtrl.Controls.Add(captionCtrl);
-                                if (prop.Mandatory) captionCtrl.Presence = PropPresence.Obligatory;
+                                if (prop.Mandatory) captionCtrl.Presence = PropPresence.Always;
                                 captionCtrl.RowIndex = rowCount;
                                 captionCtrl.ColIndex = colIndex++;
                                 captionCtrl.ColSpan = 1;
@@ -166,7 +166,7 @@ public class CockpitMigration
                         var ctrl = CreateCaptionControl(prop, "Ctrl" + ctrlNameCount++);
                         ctrl.Accessibility = vd.Accessibility;
                         tableCtrl.Controls.Add(ctrl);
-                        if (prop.Mandatory) ctrl.Presence = PropPresence.Obligatory;
+                        if (prop.Mandatory) ctrl.Presence = PropPresence.Always;
                         ctrl.RowIndex = rowCount;
                         ctrl.ColIndex = 0;
                         ctrl.ColSpan = 4;

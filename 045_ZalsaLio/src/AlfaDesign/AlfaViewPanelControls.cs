@@ -149,11 +149,11 @@ using AlfaWin;
       bool isMandatory = false;
       string ctrlName = "";
       if(item is AlfaControl){
-        isMandatory = ( ((AlfaControl)item).ControlDef.Presence == PropPresence.Mandatory );
+        isMandatory = ( ((AlfaControl)item).ControlDef.Presence == PropPresence.Always );
         ctrlName = ((AlfaControl)item).Caption;
       }
       if(item is AlfaControlDef){
-        isMandatory = ( ((AlfaControlDef)item).Presence == PropPresence.Mandatory );
+        isMandatory = ( ((AlfaControlDef)item).Presence == PropPresence.Always );
         ctrlName = ((AlfaControlDef)item).Caption;
       }
       // The pseudo captions <CLEAR> and <BREAK> are marked with a Bisque background, compared

@@ -3891,11 +3891,11 @@ namespace AlfaDesign {
 				}
 			}
 
-			if (aControlDef.Presence != PropPresence.Mandatory && ml != null) {
+			if (aControlDef.Presence != PropPresence.Always && ml != null) {
 				aCtrl.Parent.Controls.Remove(ml);
 			}
 
-			if (aControlDef.Presence == PropPresence.Mandatory && ml == null) {
+			if (aControlDef.Presence == PropPresence.Always && ml == null) {
 				controlPanel.CreateMandatoryMark(aCtrl.Parent, aCtrl, aControlDef, aCtrl.Right);
 			}
 		}

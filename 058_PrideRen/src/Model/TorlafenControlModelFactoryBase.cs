@@ -25,7 +25,7 @@ namespace PrideRen.Model
             aModel.BriritorType = aControl.Type;
             aModel.BriritorSubType = aControl.SubType;
             aModel.Name = aControl.Name;
-            aModel.Mandatory = aControl.ControlDef.Presence == PropPresence.Mandatory;
+            aModel.Mandatory = aControl.ControlDef.Presence == PropPresence.Always;
 
             string caption = aControl.Caption;
             // A mandatory field gets a trailing asterisk, but only when it has a caption. For
