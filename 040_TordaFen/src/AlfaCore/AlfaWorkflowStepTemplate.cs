@@ -591,11 +591,11 @@ namespace AlfaCore
 
             // Legacy boolean button flags map true to Detail and false to Hidden; a missing
             // attribute leaves the button's visibility unchanged.
-            sVal = reader.GetAttribute("HasPerformButton"); if (sVal != null) { bool b = XmlConvert.ToBoolean(sVal); visualInfo.PerformButton.Visibility = (b ? WorkflowButtonInfo.Visibilities.Detail : WorkflowButtonInfo.Visibilities.Hidden); }
-            sVal = reader.GetAttribute("HasConfirmButton"); if (sVal != null) { bool b = XmlConvert.ToBoolean(sVal); visualInfo.ConfirmButton.Visibility = (b ? WorkflowButtonInfo.Visibilities.Detail : WorkflowButtonInfo.Visibilities.Hidden); }
-            sVal = reader.GetAttribute("HasRefuseButton"); if (sVal != null) { bool b = XmlConvert.ToBoolean(sVal); visualInfo.RefuseButton.Visibility = (b ? WorkflowButtonInfo.Visibilities.Detail : WorkflowButtonInfo.Visibilities.Hidden); }
-            sVal = reader.GetAttribute("HasDelegateButton"); if (sVal != null) { bool b = XmlConvert.ToBoolean(sVal); visualInfo.DelegateButton.Visibility = (b ? WorkflowButtonInfo.Visibilities.Detail : WorkflowButtonInfo.Visibilities.Hidden); }
-            sVal = reader.GetAttribute("HasCompleteButton"); if (sVal != null) { bool b = XmlConvert.ToBoolean(sVal); visualInfo.CompleteButton.Visibility = (b ? WorkflowButtonInfo.Visibilities.Detail : WorkflowButtonInfo.Visibilities.Hidden); }
+            sVal = reader.GetAttribute("HasPerformButton"); if (sVal != null) { bool b = XmlConvert.ToBoolean(sVal); visualInfo.PerformButton.Visibility = (b ? WorkflowButtonInfo.Visibilities.Visible : WorkflowButtonInfo.Visibilities.Hidden); }
+            sVal = reader.GetAttribute("HasConfirmButton"); if (sVal != null) { bool b = XmlConvert.ToBoolean(sVal); visualInfo.ConfirmButton.Visibility = (b ? WorkflowButtonInfo.Visibilities.Visible : WorkflowButtonInfo.Visibilities.Hidden); }
+            sVal = reader.GetAttribute("HasRefuseButton"); if (sVal != null) { bool b = XmlConvert.ToBoolean(sVal); visualInfo.RefuseButton.Visibility = (b ? WorkflowButtonInfo.Visibilities.Visible : WorkflowButtonInfo.Visibilities.Hidden); }
+            sVal = reader.GetAttribute("HasDelegateButton"); if (sVal != null) { bool b = XmlConvert.ToBoolean(sVal); visualInfo.DelegateButton.Visibility = (b ? WorkflowButtonInfo.Visibilities.Visible : WorkflowButtonInfo.Visibilities.Hidden); }
+            sVal = reader.GetAttribute("HasCompleteButton"); if (sVal != null) { bool b = XmlConvert.ToBoolean(sVal); visualInfo.CompleteButton.Visibility = (b ? WorkflowButtonInfo.Visibilities.Visible : WorkflowButtonInfo.Visibilities.Hidden); }
 
             sVal = reader.GetAttribute("BaseObjectQuery"); if (sVal != null) baseObjectQuery = sVal;
 

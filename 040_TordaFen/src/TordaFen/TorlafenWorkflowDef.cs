@@ -1037,7 +1037,6 @@ public class WorkflowButtonInfo : IAlfaXmlSerializable
 		Visible,
 		Hidden,
 		Inherited,
-		Detail = 3,
 		/// New members: visibility conditions of their own kind that the designer offers.
 		Control = 4, Security = 5, StepMasterRecordWrite = 6, StepRecordWrite = 7,
 	}
