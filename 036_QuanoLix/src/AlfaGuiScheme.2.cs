@@ -867,11 +867,11 @@ namespace QuanoLix
                         // catches it.
                         if (!string.IsNullOrEmpty(reader.Value))
                         {
-                            // true gives Bar and false gives Button. Because ShowNotch and
+                            // Either value gives SlideIn. Because ShowNotch and
                             // SlideInMode both write slideInMode, whichever attribute comes later
                             // in the document wins.
                             var showNotch = XmlConvert.ToBoolean(reader.Value);
-                            slideInMode = showNotch ? SlideInToolbarMode.Bar : SlideInToolbarMode.Button;
+                            slideInMode = SlideInToolbarMode.SlideIn;
                         }
                         break;
                     case "SlideInMode":

@@ -12,8 +12,6 @@ namespace QuanoLix
         Fixed = 2,
         Outside = 3,
         Inside = 4,
-        Button = 5,
-        Bar = 6,
         /// New members: kinds of their own that the callers name and no existing member holds.
         Expanded = 7,
     }
