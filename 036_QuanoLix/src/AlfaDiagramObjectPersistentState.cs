@@ -74,7 +74,6 @@ namespace QuanoLix
         /// </summary>
         NotSemantic = 8192,
         DisableAutoSize = 16384,
-        Unresizable = 32768,
         SubstituteMode = 65536,
         ImplicitLink = 131072,
         /// New members: kinds of their own that the callers name and no existing member holds.

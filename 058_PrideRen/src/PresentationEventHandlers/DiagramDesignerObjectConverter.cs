@@ -52,7 +52,7 @@ namespace PrideRen.PresentationEventHandlers {
                     // The designer learns that an item cannot be resized through the persistent
                     // flags, not through a separate property. This bit is added only to the
                     // outgoing copy, not to the node.
-                    result.PF |= (int)QuanoLix.AlfaDiagramObjectPersistentState.Unresizable;
+                    result.PF |= (int)QuanoLix.AlfaDiagramObjectPersistentState.NotResizable;
                 }
                 result.Source= dUserItem?.Source;
                 result.BGShapeVisible= dUserItem.VisibleBackgroundShape;
