@@ -10,10 +10,7 @@ public enum AlfaDiagramObjectCreationSteps : byte
     /// </summary>
     Single = 1,
     Multiple,
-    TwoSteps = 3,
-    TwoPointDefinition = 4,
     Second = 5,
-    LinkDrawing = 6,
 
     /// New members: kinds of their own that the callers name and no existing member holds.
     FreehandCreation = 7,

@@ -12,7 +12,7 @@ namespace QuanoLix
 
 		public static AlfaDiagramObjectCreateAction CreateAction
 		{
-			get { return new AlfaDiagramObjectCreateAction("Resources.GenericLink.bmp", "Resources.GenericLink.cur", AlfaDiagramObjectCreationSteps.LinkDrawing, "Generic Link"); }
+			get { return new AlfaDiagramObjectCreateAction("Resources.GenericLink.bmp", "Resources.GenericLink.cur", AlfaDiagramObjectCreationSteps.Multiple, "Generic Link"); }
 		}
 
 		public static string Name

@@ -11,7 +11,7 @@ namespace QuanoLix
 		//-----------------------------------------------------------------------
 		{
 			get
-			{return new AlfaDiagramObjectCreateAction("Resources.IOLink.bmp", "Resources.IOLink.cur",AlfaDiagramObjectCreationSteps.TwoSteps, Name);}
+			{return new AlfaDiagramObjectCreateAction("Resources.IOLink.bmp", "Resources.IOLink.cur",AlfaDiagramObjectCreationSteps.Multiple, Name);}
 		}
 		//-----------------------------------------------------------------------
 		public static string Name

@@ -10,7 +10,7 @@ namespace QuanoLix
 		//-----------------------------------------------------------------------
 		{
 			get
-			{return new AlfaDiagramObjectCreateAction("Resources.InputLink.bmp", "Resources.InputLink.cur",AlfaDiagramObjectCreationSteps.TwoSteps, Name);}
+			{return new AlfaDiagramObjectCreateAction("Resources.InputLink.bmp", "Resources.InputLink.cur",AlfaDiagramObjectCreationSteps.Multiple, Name);}
 		}
 		//-----------------------------------------------------------------------
 		public static string Name

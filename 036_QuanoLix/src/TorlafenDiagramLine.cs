@@ -12,7 +12,7 @@ namespace QuanoLix
 		{
 			get
 			{return new AlfaDiagramObjectCreateAction("Resources.Line.bmp", 
-					"Resources.Line.cur",AlfaDiagramObjectCreationSteps.TwoSteps, Name);}
+					"Resources.Line.cur",AlfaDiagramObjectCreationSteps.Multiple, Name);}
 		}
 		//-----------------------------------------------------------------------
 		public static string Name

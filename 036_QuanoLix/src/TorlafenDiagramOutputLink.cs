@@ -10,7 +10,7 @@ namespace QuanoLix
 		//-----------------------------------------------------------------------
 		{
 			get
-			{return new AlfaDiagramObjectCreateAction("Resources.OutputLink.bmp", "Resources.OutputLink.cur",AlfaDiagramObjectCreationSteps.TwoSteps, Name);}
+			{return new AlfaDiagramObjectCreateAction("Resources.OutputLink.bmp", "Resources.OutputLink.cur",AlfaDiagramObjectCreationSteps.Multiple, Name);}
 		}
 		//-----------------------------------------------------------------------
 		public static string Name

@@ -11,7 +11,7 @@ namespace QuanoLix
 		//-----------------------------------------------------------------------
 		{
 			get
-			{return new AlfaDiagramObjectCreateAction("Resources.Relation.bmp", "Resources.Relation.cur",AlfaDiagramObjectCreationSteps.TwoSteps, Name);}
+			{return new AlfaDiagramObjectCreateAction("Resources.Relation.bmp", "Resources.Relation.cur",AlfaDiagramObjectCreationSteps.Multiple, Name);}
 		}
 		//-----------------------------------------------------------------------
 		public static string Name

@@ -418,7 +418,7 @@ namespace PrideRen
                     AlfaDiagramObjectImageAction action = new AlfaDiagramDesignedShapeCreateAction("", "");
                     // Link-like designed shapes are drawn by two points instead of one rectangle.
                     if (toolboxItem.UserLink)
-                        action.Steps = AlfaDiagramObjectCreationSteps.TwoPointDefinition;
+                        action.Steps = AlfaDiagramObjectCreationSteps.Multiple;
 
                     AlfaButton button = btn.CreateChildButton();
                     button.Name = toolboxItem.ItemName; button.Caption = caption; button.Hint = hint;
