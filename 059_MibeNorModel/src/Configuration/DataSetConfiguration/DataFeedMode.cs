@@ -13,6 +13,5 @@ namespace MibeNor.Model.Configuration.DataSetConfiguration
         Server = 3,
         JsonHttpClient = 4,
         Client = 5,
-        WithPaging = 6,
     }
 }
