@@ -10,9 +10,5 @@ namespace AlfaCore
 		Widescreen_16x9,
 		Standard_4x3,
 		WidescreenX4,
-		Widescreen16_9 = 4,
-		Widescreen16_10 = 5,
-		Standard4_3 = 6,
-		NativeSize = 7,
 	}
 }

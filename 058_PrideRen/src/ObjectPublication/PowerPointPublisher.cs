@@ -40,7 +40,7 @@ namespace PrideRen.ObjectPublication
         {
             if (!Enum.TryParse(docInfo.PageSize, out PowerPointExportFormat pSize))
             {
-                pSize = PowerPointExportFormat.Widescreen16_9; // default
+                pSize = PowerPointExportFormat.Widescreen_16x9; // default
             }
             return AsposeSlidePresentation.GetSlideSize(pSize);
         }
@@ -48,7 +48,7 @@ namespace PrideRen.ObjectPublication
         /// <summary>
         /// Values and captions are added in the same order and matched by position, so a value
         /// added without its caption shifts every caption below it. With bAddDefault false the list
-        /// starts at Widescreen16_10.
+        /// starts at WidescreenX4.
         /// </summary>
         public static AlfaDataSet CreatePPTFormatsDataset(IAlfaContext aCntx, bool bAddDefault, bool bNativeAsNumber)
         {
@@ -60,18 +60,18 @@ namespace PrideRen.ObjectPublication
             if (bNativeAsNumber)
             {
                 if (bAddDefault)
-                    fValues.Add(((int)PowerPointExportFormat.NativeSize).ToString());
-                fValues.Add(((int)PowerPointExportFormat.Widescreen16_10).ToString());
-                fValues.Add(((int)PowerPointExportFormat.Widescreen16_9).ToString());
-                fValues.Add(((int)PowerPointExportFormat.Standard4_3).ToString());
+                    fValues.Add(((int)PowerPointExportFormat.Default).ToString());
+                fValues.Add(((int)PowerPointExportFormat.WidescreenX4).ToString());
+                fValues.Add(((int)PowerPointExportFormat.Widescreen_16x9).ToString());
+                fValues.Add(((int)PowerPointExportFormat.Standard_4x3).ToString());
             }
             else
             {
                 if (bAddDefault)
-                    fValues.Add(PowerPointExportFormat.NativeSize.ToString());
-                fValues.Add(PowerPointExportFormat.Widescreen16_10.ToString());
-                fValues.Add(PowerPointExportFormat.Widescreen16_9.ToString());
-                fValues.Add(PowerPointExportFormat.Standard4_3.ToString());
+                    fValues.Add(PowerPointExportFormat.Default.ToString());
+                fValues.Add(PowerPointExportFormat.WidescreenX4.ToString());
+                fValues.Add(PowerPointExportFormat.Widescreen_16x9.ToString());
+                fValues.Add(PowerPointExportFormat.Standard_4x3.ToString());
             }
 
             if (bAddDefault)

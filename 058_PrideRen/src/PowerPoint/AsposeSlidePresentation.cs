@@ -151,13 +151,10 @@ namespace PrideRen.PowerPoint
         {
             switch (aFormat)
             {
-                case PowerPointExportFormat.Widescreen16_9:
                 case PowerPointExportFormat.Widescreen_16x9:
                     return new SizeF(960f, 540f);
-                case PowerPointExportFormat.Widescreen16_10:
                 case PowerPointExportFormat.WidescreenX4:
                     return new SizeF(720f, 450f);
-                case PowerPointExportFormat.Standard4_3:
                 case PowerPointExportFormat.Standard_4x3:
                     return new SizeF(720f, 540f);
                 default:
