@@ -334,7 +334,7 @@ internal class AssociatedObjectPropertiesService : IAssociatedObjectPropertiesSe
                 if (!roleTypeTraits.HasFlag(RoleTypeTraitsFlags.OrganizationUnitAllowed))
                     throw new PrideRenException(Tr.Translate(AlfaError.R_OrgaUnitNotPermittedForRoleType));
 
-                if (!roleTypeTraits.HasFlag(RoleTypeTraitsFlags.MultipleResponsibles) && classStorageCount > 1)
+                if (!roleTypeTraits.HasFlag(RoleTypeTraitsFlags.SeveralOrganizationsAllowed) && classStorageCount > 1)
                     throw new PrideRenException(Tr.Translate(AlfaError.R_MultipleResponsiblesNotPermitted));
             }
             else

@@ -25,7 +25,6 @@ namespace AlfaCore.ClassModel
         // default: Person or OU are allowed, but not both , several entities are allowed in consequent rows, 
         // the roles do not need to have unique names
         Default                    = 0b00011111,
-        MultipleResponsibles       = 0b01000000,
         MultiSelector              = 0b10000000,
         Relation                   = 0b100000000,
         TypeTraitsMask             = 0b111111111,
