@@ -1808,7 +1808,7 @@ public class DataTableControl : GenericControl
                 GenericControl cntPage = dt.CreateContentPage(ev);
 
                 string id = GetContentPageDivId(dtPO);
-                cp.AddHTMLBlock(id, cntPage, LegacyHtmlInsertType.Update);
+                cp.AddHTMLBlock(id, cntPage, LegacyHtmlInsertType.OuterHtml);
                 int nX = (int)ev.EventPayload["offset_x"];
                 int nY = (int)ev.EventPayload["offset_y"];
 
@@ -1851,7 +1851,7 @@ public class DataTableControl : GenericControl
 
                 cntPage = dt.CreateContentPage1(ev, page);
                 id = GetContentPageDivId(dtPO);
-                cp.AddHTMLBlock(id, cntPage, LegacyHtmlInsertType.Update);
+                cp.AddHTMLBlock(id, cntPage, LegacyHtmlInsertType.OuterHtml);
                 string cnt_x = (string)ev.EventPayload["cnt_offset_x"];
                 string cnt_y = (string)ev.EventPayload["cnt_offset_y"];
 
@@ -2087,7 +2087,7 @@ public class DataTableControl : GenericControl
        FillRowHeadersTable(tb);
 
        id = "RowHeader_" + dataTablePO.Id;
-       owner.AddHTMLBlock(id, tb, LegacyHtmlInsertType.Update);
+       owner.AddHTMLBlock(id, tb, LegacyHtmlInsertType.OuterHtml);
 
        Dictionary<string, object> attrs = new Dictionary<string, object>
         {
@@ -2961,7 +2961,7 @@ public class DataTableControl : GenericControl
        RegisterFieldForm(poppup);
 
        GenericControl colorSelector = CreateColorSelector();
-       owner.AddHTMLBlock(fieldFormId, colorSelector, LegacyHtmlInsertType.BeforeEnd);
+       owner.AddHTMLBlock(fieldFormId, colorSelector, LegacyHtmlInsertType.AddItem);
       }
 
      private void CreatePictureRuleForm(PresentationEvent ev)
@@ -3080,7 +3080,7 @@ public class DataTableControl : GenericControl
 
       GenericControl pictureSelector =  CreatePictureSelector();
 
-      owner.AddHTMLBlock(fieldFormId, pictureSelector, LegacyHtmlInsertType.BeforeEnd);
+      owner.AddHTMLBlock(fieldFormId, pictureSelector, LegacyHtmlInsertType.AddItem);
      }
 
      private GenericControl CreateFieldPopupForm(string anItemType, DTField aField, XmlNode aNode)
@@ -3230,7 +3230,7 @@ public class DataTableControl : GenericControl
 
      private void RegisterFieldForm(GenericControl aForm)
      {
-       owner.AddHTMLBlock(fieldFormId, aForm, LegacyHtmlInsertType.BeforeEnd);
+       owner.AddHTMLBlock(fieldFormId, aForm, LegacyHtmlInsertType.AddItem);
        owner.AddScript(fieldFormId, "ShowPopupForm", false, null);
      }
 

@@ -19,7 +19,5 @@ namespace MibeNor.Model.Common
         //Used for ContentAreaItems that already exists and new items are added
         AddItem,
         AfterEnd = 4,
-        Update = 5,
-        BeforeEnd = 6,
     }
 }
