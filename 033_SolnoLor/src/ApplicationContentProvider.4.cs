@@ -402,7 +402,7 @@ namespace SolnoLor
 					string param = "?ref=" + newDiagramRef + ControlRenderingHelper.GetLinkProfileParam(this) + "&tab=1&";
 					// In full-query-string security mode the whole parameter string, including
 					// "?", is encrypted.
-					if (App.UrlSecurityMode == UrlSecurityMode.Visible)
+					if (App.UrlSecurityMode == UrlSecurityMode.None)
 						param = AlfaRunTimeEnv.HostServiceProvider.GetRequiredService<AlfaUrlManager>().EncryptUrlDataString(param);
 					ev.Arg = "DD.aspx" + param;
 				}
@@ -414,7 +414,7 @@ namespace SolnoLor
 					ev.NewTab = 1;
 					AlfaReference diagramRef = opInfo.OpenInfo.DiagramRef;
 					string param = "?ref=" + diagramRef + ControlRenderingHelper.GetLinkProfileParam(this) + "&tab=1";
-					if (App.UrlSecurityMode == UrlSecurityMode.Visible)
+					if (App.UrlSecurityMode == UrlSecurityMode.None)
 						param = AlfaRunTimeEnv.HostServiceProvider.GetRequiredService<AlfaUrlManager>().EncryptUrlDataString(param);
 					ev.Arg = "DD.aspx" + param;
 				}

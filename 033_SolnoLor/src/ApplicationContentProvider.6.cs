@@ -692,7 +692,7 @@ namespace SolnoLor
             string url = "?tab=0" + ControlRenderingHelper.GetLinkProfileParam(this);
             // In encrypted URL mode the query string must be encrypted before it is placed in the
             // navigation URL.
-            if (subSession.Application.UrlSecurityMode == UrlSecurityMode.Encrypt)
+            if (subSession.Application.UrlSecurityMode == UrlSecurityMode.High)
                 url = AlfaRunTimeEnv.HostServiceProvider.GetRequiredService<AlfaUrlManager>().EncryptUrlDataString(url);
 
             ev.Arg = "Application.aspx" + url;

@@ -115,7 +115,7 @@ namespace SolnoLor
       aQuery = aQuery.Trim ();
       string url = aPrefix + aQuery;
 
-      if (!String.IsNullOrWhiteSpace(aQuery) && App.UrlSecurityMode == UrlSecurityMode.Encrypt) url = aPrefix + AlfaRunTimeEnv.HostServiceProvider.GetRequiredService<AlfaUrlManager>().EncryptUrlDataString(aQuery);
+      if (!String.IsNullOrWhiteSpace(aQuery) && App.UrlSecurityMode == UrlSecurityMode.High) url = aPrefix + AlfaRunTimeEnv.HostServiceProvider.GetRequiredService<AlfaUrlManager>().EncryptUrlDataString(aQuery);
 
       ControlRenderingHelper.AddReplaceUrlScriptScrip(this, url);
     }

@@ -3011,7 +3011,7 @@ namespace SolnoLor
 
 			// With URL encryption on, the whole query string including its leading "?" is
 			// encrypted as one value.
-			if(App.UrlSecurityMode==UrlSecurityMode.Encrypt) sRef = AlfaRunTimeEnv.HostServiceProvider.GetRequiredService<AlfaUrlManager>().EncryptUrlDataString(sRef);
+			if(App.UrlSecurityMode==UrlSecurityMode.High) sRef = AlfaRunTimeEnv.HostServiceProvider.GetRequiredService<AlfaUrlManager>().EncryptUrlDataString(sRef);
             pev.Arg = "DD.aspx"+sRef;
 
 			return pev;

@@ -428,7 +428,7 @@ namespace TelbeVo
                     link += GetLinkProfileParam(aContentProvider);
                     // In encrypted mode the whole query built so far is encrypted. The prefix is
                     // added after that, so it stays readable.
-                    if (aContentProvider.App.UrlSecurityMode == UrlSecurityMode.Encrypt)
+                    if (aContentProvider.App.UrlSecurityMode == UrlSecurityMode.High)
                     {
                         link = Microsoft.Extensions.DependencyInjection.ServiceProviderServiceExtensions.GetRequiredService<AlfaUrlManager>(AlfaRunTimeEnv.HostServiceProvider).EncryptUrlDataString(link);
                     }
@@ -503,7 +503,7 @@ namespace TelbeVo
                         link += "&_externalVars_=" + Uri.EscapeDataString(exVars.ToString("|"));
                     // Unlike view links, report links carry no profile, read-only or globals
                     // parameters.
-                    if (aContentProvider.App.UrlSecurityMode == UrlSecurityMode.Encrypt)
+                    if (aContentProvider.App.UrlSecurityMode == UrlSecurityMode.High)
                     {
                         link = Microsoft.Extensions.DependencyInjection.ServiceProviderServiceExtensions.GetRequiredService<AlfaUrlManager>(AlfaRunTimeEnv.HostServiceProvider).EncryptUrlDataString(link);
                     }
@@ -648,7 +648,7 @@ namespace TelbeVo
             GPProject aGPProject = new GPProject();
             // Links are always built in encrypted security mode, whatever the application's own
             // setting is.
-            aGPProject.SecMode = UrlSecurityMode.Encrypt;
+            aGPProject.SecMode = UrlSecurityMode.High;
             GPAppLink aGppAppLink = new GPAppLink(aGPProject);
             if (appLinkTYpe == GPAppLinkType.ObjectGraphicView)
             {
@@ -717,7 +717,7 @@ namespace TelbeVo
         public static GenericControl CreateAppLinkImg(GenericControl aParentControl, AlfaModelSource ms, GPAppLinkType appLinkTYpe, string aViewName, AlfaReference aRef, string aText, string pathIco, bool bNewTab = true, string linkArguments = "")
         {
             GPProject aGPProject = new GPProject();
-            aGPProject.SecMode = UrlSecurityMode.Encrypt;
+            aGPProject.SecMode = UrlSecurityMode.High;
             GPAppLink aGppAppLink = new GPAppLink(aGPProject);
             if (appLinkTYpe == GPAppLinkType.ObjectGraphicView)
             {

@@ -121,7 +121,7 @@ namespace TelbeVo
 			// profile parameter is expected to bring its own "&" separator.
 			string UrlSuffix = "?ref=" + aDiagramRef + ControlRenderingHelper.GetLinkProfileParam(aProvider) + "&tab=1";
 			//Encrypt Url
-			if (aProvider.App.UrlSecurityMode == UrlSecurityMode.Encrypt)
+			if (aProvider.App.UrlSecurityMode == UrlSecurityMode.High)
 				UrlSuffix = Microsoft.Extensions.DependencyInjection.ServiceProviderServiceExtensions.GetRequiredService<AlfaUrlManager>(AlfaRunTimeEnv.HostServiceProvider).EncryptUrlDataString(UrlSuffix);
 
 			ev.Arg = DiagramLayoutEditorControl.ToolPageName + UrlSuffix;

@@ -234,7 +234,7 @@ namespace PrideRen
             // Encryption runs last, after the arguments are appended, so the whole query string
             // including arguments is encrypted as one value. The security mode comes from the
             // link's project, not from the model source passed in.
-            var useEncryptedAppUrls = aLink!.Project.SecMode == UrlSecurityMode.Encrypt;
+            var useEncryptedAppUrls = aLink!.Project.SecMode == UrlSecurityMode.High;
             if (useEncryptedAppUrls)
                 sHRef = ms.ServiceProvider.GetRequiredService<AlfaUrlManager>().EncryptUrlDataString(sHRef);
             

@@ -1539,7 +1539,7 @@ namespace PrideRen
 
         public static string CreateAppLink(AlfaModelSource ms, GPAppLinkType appLinkTYpe, string aViewName, AlfaReference aRef, string aText, bool bNewTab = false)
         {
-            GPAppLink appLink = new GPAppLink(new GPProject() { SecMode = UrlSecurityMode.Visible });
+            GPAppLink appLink = new GPAppLink(new GPProject() { SecMode = UrlSecurityMode.None });
             if (appLinkTYpe == GPAppLinkType.GraphicView)
             {
                 appLink.AppLinkType = appLinkTYpe;

@@ -9,7 +9,5 @@ namespace AlfaCore
         Low, 
         High,
         Pretty = 3,
-        Visible = 4,
-        Encrypt = 5,
     }
 }
