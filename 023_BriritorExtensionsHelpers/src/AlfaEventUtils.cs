@@ -43,7 +43,7 @@ public class AlfaEventUtils
 	/// <returns></returns>
 	public static bool IsErrorState(EventStates state)
 	{
-		if (state == EventStates.Failed || state == EventStates.CANCELED || state == EventStates.EXECUTION_FORCEFULLY_TERMINATED)
+		if (state == EventStates.ERROR || state == EventStates.CANCELED || state == EventStates.EXECUTION_FORCEFULLY_TERMINATED)
 			return true;
 		return false;
 	}

@@ -2184,7 +2184,7 @@ namespace Briritor.Extensions.Core.JobSchedule
         /// </summary>
         public static bool IsErrorState(EventStates state)
         {
-            if (state == EventStates.Failed ||
+            if (state == EventStates.ERROR ||
                 state == EventStates.Executed ||
                 state == EventStates.ERROR)
             {

@@ -55,7 +55,7 @@ namespace PrideRen.OfflineExecution
             // download link is offered.
             if (eventState == EventStates.FINISHED && !record.IsSuccessful)
             {
-                eventState = EventStates.Failed;
+                eventState = EventStates.ERROR;
             }
 
             var ret = new EventResultInfo
@@ -67,7 +67,7 @@ namespace PrideRen.OfflineExecution
             {
                 case OfflineExecutionType.Report:
                     ret.Message = message;
-                    if (eventState != EventStates.Failed)
+                    if (eventState != EventStates.ERROR)
                     {
                         ret.NavigationPath = OfflineExecutionStateManager.CreateViewLink(record.RecordRef, AlfaObjectDef.CreateViewLink(AlfaViewType.Toolbar, record.ExecutableRef.ToString()));
                         ret.NavigationCaption = record.Caption;
@@ -88,7 +88,7 @@ namespace PrideRen.OfflineExecution
                                      //which further use standard Get_Publication URL instead of Get_OfflineResult one.
                     }
 
-                    if (eventState != EventStates.Failed)
+                    if (eventState != EventStates.ERROR)
                     {
                         ret.Message = string.Join(" ", record.Message, Tr.Translate("has been generated."));
                         ret.DownloadCaption = record.Caption;

@@ -214,7 +214,7 @@ namespace PrideRen.OfflineExecution
                 IsSuccessful = false,
                 ErrorMessage = message
             }, null);
-            aResult.State = EventStates.Failed;
+            aResult.State = EventStates.ERROR;
             aResult.Message = message;
         }
 

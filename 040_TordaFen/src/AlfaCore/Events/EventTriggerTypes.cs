@@ -24,8 +24,6 @@ namespace AlfaCore.Events
         SOLVING_ERROR,
         SOLVING_EXECUTION_ERROR,
         CANCELED,
-        Failed = 11,
         Executed = 12,
-        INITIAL = 13,
     }
 }

@@ -54,7 +54,7 @@ namespace AlfaCore.UserNotifications
             string formatMessage;
             // Only an event that is FINISHED, with a callback that is FINISHED or still INITIAL,
             // counts as success. Any other combination uses the failure message.
-            if (ev.State == Events.EventStates.FINISHED && (ev.CallbackState == Events.EventStates.FINISHED || ev.CallbackState == Events.EventStates.INITIAL))
+            if (ev.State == Events.EventStates.FINISHED && (ev.CallbackState == Events.EventStates.FINISHED || ev.CallbackState == Events.EventStates.NONE))
             {
                 formatMessage = !String.IsNullOrWhiteSpace(templ?.ResultFeedbackSuccessMessage)
                     ? Tr.TranslateMM(templ.ResultFeedbackSuccessMessage)
