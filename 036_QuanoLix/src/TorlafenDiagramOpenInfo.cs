@@ -6,7 +6,7 @@ namespace QuanoLix
   // Information for diagram open operaion
   public class AlfaDiagramOpenInfo
   {
-    public enum OpenMode { DiagramDesign, LayoutEditor, ShapeDesign, WFDesign, Report = 4, Plain = 5, EditDiagram = 6,
+    public enum OpenMode { DiagramDesign, LayoutEditor, ShapeDesign, WFDesign, Report = 4, Plain = 5,
     };
 
     public OpenMode Mode { get; set; }

@@ -21,7 +21,7 @@ public class APP_StaticDiagramViewHandler : IFDiagramContextViewHandler
       // skipping the lookup by diagram definition.
       if ((srcClass != null) && (srcClass.HasParent("USERPROJECT")))
       {
-        aCtrl.Data = DiagramUtility.GetOpenDiagramData(Cntx, aView.BaseReference, AlfaDiagramOpenInfo.OpenMode.EditDiagram);
+        aCtrl.Data = DiagramUtility.GetOpenDiagramData(Cntx, aView.BaseReference, AlfaDiagramOpenInfo.OpenMode.DiagramDesign);
         return;
       }
 
@@ -33,7 +33,7 @@ public class APP_StaticDiagramViewHandler : IFDiagramContextViewHandler
       if (!diagramRef.IsEmpty)
       {
         //*** diagram has been built - open it
-        aCtrl.Data = DiagramUtility.GetOpenDiagramData(Cntx, diagramRef, AlfaDiagramOpenInfo.OpenMode.EditDiagram);
+        aCtrl.Data = DiagramUtility.GetOpenDiagramData(Cntx, diagramRef, AlfaDiagramOpenInfo.OpenMode.DiagramDesign);
       }
       else
       {

@@ -19,7 +19,7 @@ namespace ITPlanSolution
           AlfaClass? srcClass = Cntx.FindClassById(aView.BaseReference.ClassId);
           if ((srcClass != null) && (srcClass.HasParent("USERPROJECT")))
           {
-            aCtrl.Data = DiagramUtility.GetOpenDiagramData(Cntx, aView.BaseReference, AlfaDiagramOpenInfo.OpenMode.EditDiagram);
+            aCtrl.Data = DiagramUtility.GetOpenDiagramData(Cntx, aView.BaseReference, AlfaDiagramOpenInfo.OpenMode.DiagramDesign);
             return;
           }
 
@@ -32,7 +32,7 @@ namespace ITPlanSolution
           if (!diagramRef.IsEmpty)
           {
             //*** diagram has been built - open it
-            aCtrl.Data = DiagramUtility.GetOpenDiagramData(Cntx, diagramRef, AlfaDiagramOpenInfo.OpenMode.EditDiagram);
+            aCtrl.Data = DiagramUtility.GetOpenDiagramData(Cntx, diagramRef, AlfaDiagramOpenInfo.OpenMode.DiagramDesign);
           }
           else
           {

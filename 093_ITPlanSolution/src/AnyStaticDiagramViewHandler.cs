@@ -74,7 +74,7 @@ namespace ITPlanSolution
                 if (!reference.IsEmpty)
                 {
                     aCtrl.Data = DiagramUtility.GetOpenDiagramData
-                        (Cntx, reference, AlfaDiagramOpenInfo.OpenMode.EditDiagram);
+                        (Cntx, reference, AlfaDiagramOpenInfo.OpenMode.DiagramDesign);
                 }
 
             }

@@ -110,7 +110,7 @@ namespace ITPlanSolution
                     throw (new AlfaSolutionException(SolTr.Translate("The diagram has not been defined.")));
 
                 // The diagram opens in edit mode.
-                anInfo.Parameters = DiagramUtility.GetOpenDiagramData(Cntx, diagRef, AlfaDiagramOpenInfo.OpenMode.EditDiagram);
+                anInfo.Parameters = DiagramUtility.GetOpenDiagramData(Cntx, diagRef, AlfaDiagramOpenInfo.OpenMode.DiagramDesign);
             }
             catch (Exception Ex)
             {

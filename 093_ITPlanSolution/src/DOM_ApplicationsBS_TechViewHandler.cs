@@ -219,7 +219,7 @@ INNER JOIN COMPONENT COMP ON COMP.ICTOBJECT = ICTO.REFSTR ORDER BY COMPNAME, COM
         AlfaReference diagramRef = GetDiagramReference(aView.BaseReference);
         if (!diagramRef.IsEmpty)
         {
-          aCtrl.Data = DiagramUtility.GetOpenDiagramData(Cntx, diagramRef, AlfaDiagramOpenInfo.OpenMode.EditDiagram); 
+          aCtrl.Data = DiagramUtility.GetOpenDiagramData(Cntx, diagramRef, AlfaDiagramOpenInfo.OpenMode.DiagramDesign); 
         }
 
       }
@@ -266,7 +266,7 @@ INNER JOIN COMPONENT COMP ON COMP.ICTOBJECT = ICTO.REFSTR ORDER BY COMPNAME, COM
 
         if (!diagramRef.IsEmpty)
         {
-          aCtrl.Data = DiagramUtility.GetOpenDiagramData(Cntx, diagramRef, AlfaDiagramOpenInfo.OpenMode.EditDiagram); 
+          aCtrl.Data = DiagramUtility.GetOpenDiagramData(Cntx, diagramRef, AlfaDiagramOpenInfo.OpenMode.DiagramDesign); 
         }
 
       }
@@ -454,7 +454,7 @@ INNER JOIN COMPONENT COMP ON COMP.ICTOBJECT = ICTO.REFSTR ORDER BY COMPNAME, COM
         AlfaReference diagramRef = GetDiagramReference(aView.BaseReference);
         if (!diagramRef.IsEmpty)
         {
-          aCtrl.Data = DiagramUtility.GetOpenDiagramData(Cntx, diagramRef, AlfaDiagramOpenInfo.OpenMode.EditDiagram); 
+          aCtrl.Data = DiagramUtility.GetOpenDiagramData(Cntx, diagramRef, AlfaDiagramOpenInfo.OpenMode.DiagramDesign); 
         }
 
       }
@@ -496,7 +496,7 @@ INNER JOIN COMPONENT COMP ON COMP.ICTOBJECT = ICTO.REFSTR ORDER BY COMPNAME, COM
 
         if (!diagramRef.IsEmpty)
         {
-          aCtrl.Data = DiagramUtility.GetOpenDiagramData(Cntx, diagramRef, AlfaDiagramOpenInfo.OpenMode.EditDiagram); 
+          aCtrl.Data = DiagramUtility.GetOpenDiagramData(Cntx, diagramRef, AlfaDiagramOpenInfo.OpenMode.DiagramDesign); 
         }
 
       }

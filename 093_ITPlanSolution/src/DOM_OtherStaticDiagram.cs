@@ -63,7 +63,7 @@ namespace ITPlanSolution
 				AlfaReference aDiagramRef = GetDiagramReference(anObject.BaseReference);
 				// With an empty reference the parameters are not set, so no diagram opens.
 				if (!aDiagramRef.IsEmpty)
-					anInfo.Parameters = DiagramUtility.GetOpenDiagramData(Cntx, aDiagramRef, AlfaDiagramOpenInfo.OpenMode.EditDiagram);
+					anInfo.Parameters = DiagramUtility.GetOpenDiagramData(Cntx, aDiagramRef, AlfaDiagramOpenInfo.OpenMode.DiagramDesign);
 			}
 			catch (Exception e)
 			{

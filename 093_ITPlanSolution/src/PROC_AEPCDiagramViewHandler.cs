@@ -27,7 +27,7 @@ namespace ITPlanSolution
 				// lookup or creation below.
 				if (altClass != null && altClass.HasParent("USERPROJECT"))
 				{
-					aCtrl.Data = DiagramUtility.GetOpenDiagramData(Cntx, aView.BaseReference, AlfaDiagramOpenInfo.OpenMode.EditDiagram);
+					aCtrl.Data = DiagramUtility.GetOpenDiagramData(Cntx, aView.BaseReference, AlfaDiagramOpenInfo.OpenMode.DiagramDesign);
 				}
 				else
 				{
@@ -88,7 +88,7 @@ namespace ITPlanSolution
 					// If creation produced no reference, Data is left unset.
 					if (!diagramAlfaRef.IsEmpty)
 					{
-						aCtrl.Data = DiagramUtility.GetOpenDiagramData(Cntx, diagramAlfaRef, AlfaDiagramOpenInfo.OpenMode.EditDiagram);
+						aCtrl.Data = DiagramUtility.GetOpenDiagramData(Cntx, diagramAlfaRef, AlfaDiagramOpenInfo.OpenMode.DiagramDesign);
 					}
 				}
 			}

@@ -147,7 +147,7 @@ namespace ITPlanSolution
                     throw new AlfaSolutionException(SolTr.Translate("A new diagram object cannot be created."));
                 if (!diagramRef.IsEmpty)
                 {
-                    anInfo.Parameters = DiagramUtility.GetOpenDiagramData(Cntx, diagramRef, AlfaDiagramOpenInfo.OpenMode.EditDiagram);
+                    anInfo.Parameters = DiagramUtility.GetOpenDiagramData(Cntx, diagramRef, AlfaDiagramOpenInfo.OpenMode.DiagramDesign);
                 }
                 EnableButtons(anObject);
             }

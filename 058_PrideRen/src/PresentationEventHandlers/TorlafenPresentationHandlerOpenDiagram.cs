@@ -2668,7 +2668,7 @@ namespace PrideRen.PresentationEventHandlers
             // Parse request for the diagram open.
             AlfaDiagramOperationInfo opInfo = new AlfaDiagramOperationInfo();
             opInfo.SetXmlString(strData);
-            designerMode = AlfaDiagramOpenInfo.OpenMode.EditDiagram;
+            designerMode = AlfaDiagramOpenInfo.OpenMode.DiagramDesign;
             AlfaReference diaRef;
             // Create operations make a new diagram reference under the view's base reference and
             // always open in EditDiagram mode.
@@ -4050,7 +4050,7 @@ namespace PrideRen.PresentationEventHandlers
             // Narrow list of selected
             for (int i = selected.Count - 1; i >= 0; i--)
             {
-                if (!selected[i].IsValid(AlfaDiagramObjectCheck.Standard))
+                if (!selected[i].IsValid(AlfaDiagramObjectCheck.ForSelect))
                 {
                     selected.RemoveAt(i);
                 }
