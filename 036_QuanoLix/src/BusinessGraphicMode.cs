@@ -8,7 +8,6 @@ namespace QuanoLix
         SharpPlot = 0,
         Default = 2,
         FusionChart = 3,
-        None = 4,
         HighCharts = 5,
         GraphLinb = 6,
     }

@@ -139,7 +139,7 @@ namespace AlfaCore
         private string docStoragePath = "";
         public AlfaServerVars serverVars = new AlfaServerVars();
         private AlfaMSAliasWinAthorization authDef;
-        public BusinessGraphicMode businessGraphicMode = BusinessGraphicMode.None;
+        public BusinessGraphicMode businessGraphicMode = BusinessGraphicMode.Default;
         private bool bAudit = false;
         private bool bAllowEditObjectColors = true;
         private bool bCollaboration = true;
