@@ -9,8 +9,6 @@ namespace QuanoLix
         Desirable = 1,
         SystemError = 2,
         Info = 3,
-        Warning = 4,
-        WarnIfFalse = 5,
         Allowed = 6,
     }
 

@@ -419,7 +419,7 @@ namespace PrideRen
                                     iTrans++;
                                     e.Type = PresentationEventType.Wizard_Message_Show;
                                     EventMessage eMsg = new EventMessage(Tr.TranslateMM(taCondition.Message), MessageType.Error, MessageBoxButtons.OK);
-                                    if (taCondition.Presence == AlfaWizardCheckType.WarnIfFalse)
+                                    if (taCondition.Presence == AlfaWizardCheckType.Desirable)
                                     {
                                         eMsg.MessageType = MessageType.Warning;
                                         eMsg.Caption = Tr.Translate("Warning");

@@ -633,7 +633,7 @@ namespace PrideRen.PresentationEventHandlers
                                     e.Type = PresentationEventType.Wizard_Message_Show;
                                     EventMessage msg = new EventMessage(Tr.TranslateMM(postCondition.Message), MessageType.Error, MessageBoxButtons.OK);
 
-                                    if (postCondition.Presence == AlfaWizardCheckType.Warning)
+                                    if (postCondition.Presence == AlfaWizardCheckType.Desirable)
                                     {
                                         msg.MessageType = MessageType.Warning;
                                         msg.Caption = Tr.Translate("Warning");
