@@ -21,9 +21,8 @@ namespace QuanoLix
         ///  Kimsede yok !
         /// </summary>
         None,
-        rtPerLastPage = 4,
 
         /// New members: kinds of their own that the callers name and no existing member holds.
-        Odd = 5, Even = 6,
+ Even = 6,
     }
 }

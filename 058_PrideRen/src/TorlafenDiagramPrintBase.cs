@@ -372,7 +372,7 @@ namespace PrideRen
                         // only on the last one.
                         if (diagram.Attributes.RepeatHeader == AlfaDiagramRepeatTitle.EveryPage
                             || (diagram.Attributes.RepeatHeader == AlfaDiagramRepeatTitle.FirstPage && currentPage == 1)
-                            || (diagram.Attributes.RepeatHeader == AlfaDiagramRepeatTitle.rtPerLastPage && currentPage != 1))
+                            || (diagram.Attributes.RepeatHeader == AlfaDiagramRepeatTitle.ButFirstPage && currentPage != 1))
                         {
                             return true;
                         }
@@ -392,7 +392,7 @@ namespace PrideRen
                     {
                         if (diagram.Attributes.RepeatFooter == AlfaDiagramRepeatTitle.EveryPage
                             || (diagram.Attributes.RepeatFooter == AlfaDiagramRepeatTitle.FirstPage && currentPage == 1)
-                            || (diagram.Attributes.RepeatFooter == AlfaDiagramRepeatTitle.rtPerLastPage && currentPage != 1))
+                            || (diagram.Attributes.RepeatFooter == AlfaDiagramRepeatTitle.ButFirstPage && currentPage != 1))
                         {
                             return true;
                         }

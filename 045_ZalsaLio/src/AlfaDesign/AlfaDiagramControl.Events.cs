@@ -744,7 +744,7 @@ public partial class AlfaDiagramControl : Panel, IPresentationPanel {
 
                     if ( repeatHeaderDefined && ( this.diagram.Attributes.RepeatHeader != AlfaDiagramRepeatTitle.None ) ) {
                         if ( ( this.diagram.Attributes.RepeatHeader == AlfaDiagramRepeatTitle.EveryPage ) ||
-                            ( ( this.diagram.Attributes.RepeatHeader == AlfaDiagramRepeatTitle.Odd ) && ( page != 1 ) ) ||
+                            ( ( this.diagram.Attributes.RepeatHeader == AlfaDiagramRepeatTitle.ButFirstPage ) && ( page != 1 ) ) ||
                             ( ( this.diagram.Attributes.RepeatHeader == AlfaDiagramRepeatTitle.Even ) && ( page == 1 ) ) ) {
                             noShow = false;
                         }
@@ -762,7 +762,7 @@ public partial class AlfaDiagramControl : Panel, IPresentationPanel {
                     logRect.Bottom = Math.Min( logDiagramRect.Bottom, formatSize.Height - repeatHeaderMargin2 + x );
                     if ( repeatFooterDefined && ( this.diagram.Attributes.RepeatFooter != AlfaDiagramRepeatTitle.None ) ) {
                         if ( ( this.diagram.Attributes.RepeatFooter == AlfaDiagramRepeatTitle.EveryPage ) ||
-                            ( ( this.diagram.Attributes.RepeatFooter == AlfaDiagramRepeatTitle.Odd ) && ( page != 1 ) ) ||
+                            ( ( this.diagram.Attributes.RepeatFooter == AlfaDiagramRepeatTitle.ButFirstPage ) && ( page != 1 ) ) ||
                             ( ( this.diagram.Attributes.RepeatFooter == AlfaDiagramRepeatTitle.Even ) && ( page == 1 ) ) ) {
                             noShow = false;
                         }
