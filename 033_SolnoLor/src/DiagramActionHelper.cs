@@ -467,7 +467,7 @@ namespace SolnoLor
             for (int i = diagram.State.Selected.Count - 1; i >= 0; i--)
             {
                 AlfaDiagramObject obj = diagram.State.Selected[i];
-                if (!obj.IsValid(AlfaDiagramObjectCheck.Standard))
+                if (!obj.IsValid(AlfaDiagramObjectCheck.ForSelect))
                     diagram.State.Selected.RemoveAt(i);
             }
             // restore no clipboard numbers:

@@ -15,7 +15,6 @@ namespace QuanoLix
         ForSelect = 1,
         ForUse = 2,
         None = 3,
-        Standard = 4,
         ForEdit = 5,
     }
 }

@@ -796,7 +796,7 @@ public partial class AlfaDiagramControl : Panel, IPresentationPanel
 			    {
                     AlfaDiagramObject ado = diagram.Objects[i];
                     // Only objects that pass the full validity check are selected.
-                    if (ado.IsValid(AlfaDiagramObjectCheck.Standard))
+                    if (ado.IsValid(AlfaDiagramObjectCheck.ForSelect))
                         selObjects.Add(ado);
             }
 
@@ -834,7 +834,7 @@ public partial class AlfaDiagramControl : Panel, IPresentationPanel
             for (int i = 0; i < diagram.Objects.Count; i++)
 				{
                     AlfaDiagramObject ado = diagram.Objects[i];
-                if (ado.Enabled && ado.IsValid(AlfaDiagramObjectCheck.Standard))
+                if (ado.Enabled && ado.IsValid(AlfaDiagramObjectCheck.ForSelect))
                     selObjects.Add(ado);
             }
 
@@ -871,7 +871,7 @@ public partial class AlfaDiagramControl : Panel, IPresentationPanel
             for (int i = 0; i < diagram.Objects.Count; i++)
             {
                     AlfaDiagramObject ado = diagram.Objects[i];
-                if (!ado.Enabled && ado.IsValid(AlfaDiagramObjectCheck.Standard))
+                if (!ado.Enabled && ado.IsValid(AlfaDiagramObjectCheck.ForSelect))
                         selObjects.Add(ado);
                 }
 

@@ -207,7 +207,7 @@ namespace AlfaDesign
                 seCommand.Execute();
             }
             bool res = false;
-            if (item.IsValid(AlfaDiagramObjectCheck.Standard) && diagram.OnSelecting(item))
+            if (item.IsValid(AlfaDiagramObjectCheck.ForSelect) && diagram.OnSelecting(item))
             {
                 seCommand = new AlfaDiagramCommandSelect(diagram, item, true);
                 diagram.UndoManager.AddCommand(seCommand);
@@ -233,7 +233,7 @@ namespace AlfaDesign
                 AlfaDiagramObject aDiagramObject = diagram.Objects[i];
                 if (aDiagramObject.Inside(rect))
                     if (state.Selected.IndexOf(aDiagramObject) == -1)
-                        if (aDiagramObject.IsValid(AlfaDiagramObjectCheck.Standard))
+                        if (aDiagramObject.IsValid(AlfaDiagramObjectCheck.ForSelect))
                             if (diagram.OnSelecting(aDiagramObject))
                                 objectsSelected.Add(aDiagramObject);
             }
@@ -258,7 +258,7 @@ namespace AlfaDesign
             {
                 AlfaDiagramObject aDiagramObject = (AlfaDiagramObject)items[i];
                     if (state.Selected.IndexOf(aDiagramObject) == -1)
-                        if (aDiagramObject.IsValid(AlfaDiagramObjectCheck.Standard))
+                        if (aDiagramObject.IsValid(AlfaDiagramObjectCheck.ForSelect))
                             if (diagram.OnSelecting(aDiagramObject))
                                 objectsSelected.Add(aDiagramObject);
             }
@@ -474,7 +474,7 @@ namespace AlfaDesign
                 for (int i = state.Selected.Count - 1; i >= 0; i--)
                 {
                     anObject = state.Selected[i];
-                    if (!anObject.IsValid(AlfaDiagramObjectCheck.Standard))
+                    if (!anObject.IsValid(AlfaDiagramObjectCheck.ForSelect))
                         inValids.Add(anObject);
                 }
                 if (inValids.Count > 0)
@@ -575,7 +575,7 @@ namespace AlfaDesign
             {
                 AlfaDiagramObject anObject = diagram.Objects[i];
                 if (anObject.Contains(point))
-                    if (anObject.IsValid(AlfaDiagramObjectCheck.Standard))
+                    if (anObject.IsValid(AlfaDiagramObjectCheck.ForSelect))
                         return anObject;
             }
             return null;
