@@ -10,8 +10,6 @@ namespace MibeNor.Model.Response
             Text,
             Image,
             Shape,
-            Toggle = 4,
-            Icon = 5,
         }
 
         /// <summary>
