@@ -28,8 +28,6 @@ namespace MibeNor.Model.Response
 
             [EnumMember(Value = "SubText")]
             SubText, // sub text, (gray color, smaller size)
-            Regular = 2,
-            Small = 3,
         }
 
         public CompositeTextModel()
