@@ -1268,7 +1268,7 @@ namespace PrideRen.DataWorkbench
         [AlfaMethod("ViewHandler", "OnExecuteAction")]
         public void OnExecuteAction(AlfaPresentationObject anObject, AlfaActionInfo anInfo)
         {
-            if (AlfaDataWorkbench.GetEventType(anInfo.Name) != AlfaDataWorkbench.EventType.None)
+            if (AlfaDataWorkbench.GetEventType(anInfo.Name) != AlfaDataWorkbench.EventType.Unknown)
             {
 
                 try

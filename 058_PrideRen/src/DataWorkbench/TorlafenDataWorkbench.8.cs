@@ -88,7 +88,7 @@ namespace PrideRen.DataWorkbench
         internal IEnumerable<double?> GetCardGroupingValues(string propName, string propType)
         {
             string query = GetQueryForCardGroupingOperation(propName, propType, null);
-            CustomReportExecutor executor = new CustomReportExecutor(MS, AlfaCore.AlfaDbRestrictedUserType.CurrentUser, null);
+            CustomReportExecutor executor = new CustomReportExecutor(MS, AlfaCore.AlfaDbRestrictedUserType.Undefined, null);
             AlfaDataSet dataSet = GetDataSetFromDataWorkbenchQuery(executor, query, string.Empty);
             if (AlfaDataSet.IsNullOrEmpty(dataSet))
                 yield break;
@@ -179,12 +179,11 @@ namespace PrideRen.DataWorkbench
             ImportFromITPedia,
             MergeDuplicatesITPedia,
             Export,
-            None = 40,
             /// <summary>
             /// The perspective name of a workbench link that a business chart's drill-down opens
             /// (BusinessChartDataWorkbench_ReportView); no perspective switch is made for it.
             /// </summary>
-            ProcessCall,
+            ProcessCall = 41,
         }
 
         public static class BGChartNames
