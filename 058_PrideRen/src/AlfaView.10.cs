@@ -394,7 +394,6 @@ namespace PrideRen
 			Error,					// library | application | ??? > for testing mode
 			Widget,					// widget
 			CategorizedVisualItem,	// group/widget, resp. workspace/properties group
-			None = 7,
 			NotApplicableType = 8,
 		}
 		#endregion

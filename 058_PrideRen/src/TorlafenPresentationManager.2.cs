@@ -719,7 +719,7 @@ namespace PrideRen
                      // Data quality findings are read again only for a view with a base reference
                      // that is hosted directly in its content area.
                      if (cPresentationObj.View != null && (QuanoLix.AlfaReference.IsNullOrEmpty(cPresentationObj.View.BaseReference) == false) &&
-                        cPresentationObj.View.HostingContentAreaItemType == AlfaView.HostingContentAreaItemTypes.None
+                        cPresentationObj.View.HostingContentAreaItemType == AlfaView.HostingContentAreaItemTypes.NotEmbedded
                         /*doesn't make sense for embedded views*/)
                      {
                         cPresentationObj.View.ViolatedDataQualityRules = AlfaCore.DataQualityRules.DataQualityRulesManager.ReadDataQualityFromDB(cPresentationObj.View.BaseReference, cPresentationObj.View.ModelSource);

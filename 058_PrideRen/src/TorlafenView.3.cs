@@ -333,7 +333,7 @@ namespace PrideRen
 
             // Data quality violations are read only for a top-level view, not for one hosted
             // inside a content area item.
-            if (this.HostingContentAreaItemType == HostingContentAreaItemTypes.None)
+            if (this.HostingContentAreaItemType == HostingContentAreaItemTypes.NotEmbedded)
             {
                 this.ViolatedDataQualityRules = DataQualityRulesManager.ReadDataQualityFromDB(
                     this.BaseReference,
@@ -501,7 +501,7 @@ namespace PrideRen
             AlfaDataWorkbench? globalDataWorkbench = (AlfaDataWorkbench?)Globals["DataWorkbench_Object"];
             bool? initialEmbeddingMode = (bool?)Globals["Initial_DataWorkbench_Embedded"];
 
-            var embedded = HostingContentAreaItemType != HostingContentAreaItemTypes.None;
+            var embedded = HostingContentAreaItemType != HostingContentAreaItemTypes.NotEmbedded;
             bool createNewWorkBenchObject = true;
             if (!embedded)
             {

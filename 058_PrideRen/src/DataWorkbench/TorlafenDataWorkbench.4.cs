@@ -263,7 +263,7 @@ namespace PrideRen.DataWorkbench
             {
                 // The workbench counts as hosted by the display manager whenever the view's
                 // hosting item type is anything other than None.
-                bool bFromDataWorkbenchDispMgr = po.View.HostingContentAreaItemType != AlfaView.HostingContentAreaItemTypes.None;
+                bool bFromDataWorkbenchDispMgr = po.View.HostingContentAreaItemType != AlfaView.HostingContentAreaItemTypes.NotEmbedded;
                 AlfaDataWorkbench table = new AlfaDataWorkbench(MS, Def, bFromDataWorkbenchDispMgr,"", FromCard);
                 var dbCurrentPersp = table.GetPerspective(DataWorkbenchPerspectiveDef.DataWorkbenchPerspectiveType.Dataworkbench);
                 // The perspective is both set through the method and assigned to the property.

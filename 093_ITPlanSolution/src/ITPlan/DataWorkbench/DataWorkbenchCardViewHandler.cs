@@ -189,7 +189,7 @@ internal class DataWorkbenchCardViewHandler
         }
         // A drill-down link is only built when the view is hosted in a content area and the
         // workbench configuration is a card.
-        bool drillDown = (control.View.HostingContentAreaItemType != AlfaView.HostingContentAreaItemTypes.None) &&
+        bool drillDown = (control.View.HostingContentAreaItemType != AlfaView.HostingContentAreaItemTypes.NotEmbedded) &&
                          workbench.Cnfg.IsCard();
         AdaptiveCardControlData modelFromCombinedData = builder.BuildAdaptiveCardModel(widgetDef.Content,
                                                                                           propertyValues, drillDown, widgetDef.BackgroundColor );
