@@ -68,7 +68,7 @@ namespace PrideRen
 			{
 				if (!IsDevExpressChartImplemented)
 				{
-					return AlfaCore.SolutionOptions.ChartWebClientVendor.FusionTools;
+					return AlfaCore.SolutionOptions.ChartWebClientVendor.FusionCharts;
 				}
 
 				var options = AlfaCore.SolutionOptionsManager.GetOptions(presObject.ModelSource.Context);

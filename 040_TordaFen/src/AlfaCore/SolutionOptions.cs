@@ -44,7 +44,6 @@ namespace AlfaCore
             /// DevExpress charts are in use
             /// </summary>
             DevExpress = 2,
-            FusionTools = 3,
             AnyServer = 4,
         }
         #endregion
