@@ -628,7 +628,7 @@ namespace AlfaCore
 
 					string spName;
 
-					if (storedProcedureType == StoredProcedureType.Alfa)
+					if (storedProcedureType == StoredProcedureType.Briritor)
 					{
 						if (nativeSql.Statement.StartsWith("ALFA_STOREDPROCEDURE"))
 						{
@@ -655,7 +655,7 @@ namespace AlfaCore
 						}
 					}
 
-					if (storedProcedureType == StoredProcedureType.Alfa)
+					if (storedProcedureType == StoredProcedureType.Briritor)
 					{
 						// Alfa expects explicit parameters for stored procedures.
 						// Expects: storedProcedureName(@param1, @param2, @param3)

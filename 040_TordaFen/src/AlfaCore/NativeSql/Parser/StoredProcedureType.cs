@@ -14,7 +14,6 @@ namespace AlfaCore.NativeSql.Parser
         /// </summary>
         Sql,
         Unknown,
-        Alfa = 3,
         ExecuteInStatement = 4,
     }
 }
