@@ -101,7 +101,6 @@ namespace AlfaCore.AlfaBinaryExport
         // Summary:
         //     Unknown Format
         Unknown = 11,
-        Word2019 = 12,
         /// <summary>New kind: a PowerPoint presentation (.pptx); the callers keep it apart from the Word formats.</summary>
         PresentationPpX = 13,
     }
