@@ -47,8 +47,6 @@ namespace QuanoLix
             /// </summary>
             Positive,
             Negative,
-            RT_YES = 2,
-            RT_NO = 3,
         }
         /// <summary>Name of the code class for e.g. wizard validation. It is defined by Torlafen</summary>
         public const string CODECLASSTYPE = "ConditionTemplate";

@@ -123,8 +123,8 @@ namespace AlfaCore
                         GeneralQueryExecutor qe = new GeneralQueryExecutor(this, AlfaDbRestrictedUserType.Report, report);
                         AlfaDataSet ds = qe.ExecuteQuery(report.Query, "", baseRef, cntxRef, attrValues);
 
-                        if ((ds.Count == 0 && condDef.ResultType == AlfaConditionDef.ResultTypes.RT_YES)
-                            || (ds.Count > 0 && condDef.ResultType == AlfaConditionDef.ResultTypes.RT_NO))
+                        if ((ds.Count == 0 && condDef.ResultType == AlfaConditionDef.ResultTypes.Positive)
+                            || (ds.Count > 0 && condDef.ResultType == AlfaConditionDef.ResultTypes.Negative))
                         {
                             err.SetError(condDef.Message);
                         }
@@ -168,8 +168,8 @@ namespace AlfaCore
                         List<AEMF_ExprToken> postfix = ae.Parse();
 
                         bool bResult = ae.Evaluate(postfix, attrValues);
-                        if ((!bResult && condDef.ResultType == AlfaConditionDef.ResultTypes.RT_YES)
-                            || (bResult && condDef.ResultType == AlfaConditionDef.ResultTypes.RT_NO))
+                        if ((!bResult && condDef.ResultType == AlfaConditionDef.ResultTypes.Positive)
+                            || (bResult && condDef.ResultType == AlfaConditionDef.ResultTypes.Negative))
                         {
                             err.SetError(condDef.Message);
                         }
