@@ -9,8 +9,6 @@ namespace QuanoLix
         Common = 0,
         SqlServer = 1,
         Oracle = 2,
-        MsSql = 3,
-        Ansi = 4,
     }
     #endregion
 }

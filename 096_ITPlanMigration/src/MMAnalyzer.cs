@@ -91,7 +91,7 @@ namespace ITPlanMigration {
         }
       } else {
         if (allPropTN) {
-          ms.EnvOptions.SqlStandard = SqlStandards.MsSql;
+          ms.EnvOptions.SqlStandard = SqlStandards.SqlServer;
         }
       }
       //Check for Help Index .startswith "Custom" Check

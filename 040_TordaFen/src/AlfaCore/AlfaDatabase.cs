@@ -497,11 +497,11 @@ namespace AlfaCore
         {
           case AlfaDbDriverType.SqlServer:
             {
-              return SqlStandards.MsSql;
+              return SqlStandards.SqlServer;
             }
           default:
             {
-              return SqlStandards.Ansi;
+              return SqlStandards.Common;
             }
         }
       }
