@@ -126,7 +126,7 @@ internal class ExactControlStyleModelFactory
             VerAlignment.Middle => VerticalAlignmentStyle.Middle,
             VerAlignment.Bottom => VerticalAlignmentStyle.Bottom,
             VerAlignment.Top => VerticalAlignmentStyle.Top,
-            _ => VerticalAlignmentStyle.Default
+            _ => VerticalAlignmentStyle.None
         };
     }
 

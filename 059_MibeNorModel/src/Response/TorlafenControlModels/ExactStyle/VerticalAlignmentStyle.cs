@@ -9,6 +9,5 @@ namespace MibeNor.Model.Response.AlfaControlModels.ExactStyle
 		Top,
 		Middle,
 		Bottom,
-		Default = 4,
 	}
 }
