@@ -107,7 +107,7 @@ internal class EventNotificationCenterViewModelFactory : AlfaControlModelFactory
             Value = areAllItemsSelected
                 ? CheckboxControlToolbarItem.CheckboxValue.Checked
                 : selectedItemsCount > 0
-                    ? CheckboxControlToolbarItem.CheckboxValue.Indeterminate
+                    ? CheckboxControlToolbarItem.CheckboxValue.Undefined
                     : CheckboxControlToolbarItem.CheckboxValue.Unchecked
         };
 

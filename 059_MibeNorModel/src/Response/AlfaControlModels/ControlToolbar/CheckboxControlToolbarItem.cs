@@ -27,7 +27,6 @@ namespace MibeNor.Model.Response.AlfaControlModels.ControlToolbar
             /// Represents undefined value of the checkbox
             /// </summary>
             Undefined = 2,
-            Indeterminate = 3,
         }
 
         /// <summary>
