@@ -48,7 +48,6 @@ namespace MibeNor.Model.Configuration
             /// Simple batch processing + precalculation/usage of Source + Target sets of Localized right
             /// </summary>
             Full,
-            Partial = 3,
         }
         /// <summary>
         /// The property has no initializer, so Immediate, the 0 value, is the default.
