@@ -150,7 +150,7 @@ namespace TelbeVo
 				button.AddClass("po_toolbar_btn fcs pg_switchContent");
 				button.Attributes["oper"] = "PropertyGrid_SwitchContent";
 				img = button.CreateControl("img");
-				if(this.poPropGrid.ContentType == AlfaPresentationPropertyGrid.ContentTypes.Properties)
+				if(this.poPropGrid.ContentType == AlfaPresentationPropertyGrid.ContentTypes.Memebers)
 				{
 					img.Attributes["src"] = AlfaRunTimeEnv.GetSystemIconFullPath("pg_toolbtn_events.gif");
 					button.Attributes["title"] = AlfaCore.Tr.Translate("Switch to Events");
@@ -164,7 +164,7 @@ namespace TelbeVo
 			//... end
 
 			//add collapse all ...
-			if(this.poPropGrid.ContentType == AlfaPresentationPropertyGrid.ContentTypes.Properties && this.poPropGrid.SelectedObject != null &&
+			if(this.poPropGrid.ContentType == AlfaPresentationPropertyGrid.ContentTypes.Memebers && this.poPropGrid.SelectedObject != null &&
 				(this.poPropGrid.SelectedObject as AlfaObjDescriptor) != null && (this.poPropGrid.SelectedObject as AlfaObjDescriptor).HasCollapseButton)
 			{
 				button = toolbarWrapper.CreateControl("button");
@@ -304,7 +304,7 @@ namespace TelbeVo
 			//expand-collapse "toggle" ...
 			tr.Attributes["level"] = "-1";
 			bool bExp = true;
-			if(this.poPropGrid.ContentType == AlfaPresentationPropertyGrid.ContentTypes.Properties)
+			if(this.poPropGrid.ContentType == AlfaPresentationPropertyGrid.ContentTypes.Memebers)
 				bExp = anObj.MemberCategories[aCategory];
 			else
 				bExp = anObj.MethodCategories[aCategory];
@@ -688,7 +688,7 @@ namespace TelbeVo
 		{
 			List<AlfaObjPropDescriptor> propDescriptors = null;
 			
-			if(this.poPropGrid.ContentType == AlfaPresentationPropertyGrid.ContentTypes.Properties)
+			if(this.poPropGrid.ContentType == AlfaPresentationPropertyGrid.ContentTypes.Memebers)
 			{
 				propDescriptors = new List<AlfaObjPropDescriptor>(anObjDescr.Members.Count);
 				for(int i = 0; i < anObjDescr.Members.Count; i++)

@@ -32,7 +32,6 @@ namespace PrideRen
             {
             Memebers,
             Methods,
-            Properties = 2,
             }
         //
         public enum ViewTypes

@@ -624,7 +624,7 @@ namespace PrideRen.NextGen.PresentationModelFactories
             string collapseText = null;
             // Collapse All is offered only for properties of a descriptor that asks for it. It is
             // never offered in the events view.
-            if (poPropGrid.ContentType == AlfaPresentationPropertyGrid.ContentTypes.Properties &&
+            if (poPropGrid.ContentType == AlfaPresentationPropertyGrid.ContentTypes.Memebers &&
                 poPropGrid.SelectedObject != null)
             {
                 if (poPropGrid.SelectedObject is AlfaObjDescriptor descr && descr.HasCollapseButton)
