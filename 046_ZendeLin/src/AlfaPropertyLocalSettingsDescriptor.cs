@@ -91,7 +91,7 @@ namespace ZendeLin
         // also applies, e.g. a 25-character name passes alone but fails with translation.
         int maxTechNameLength = 27;
         string msgFormatForTooLongTechName = Tr.Translate("Technical name {0} is too long for property enabled for rich text.");
-        if (alfaClass.EnableInstanceTranslation && alfaProp.DataTranslation != AlfaProperty.DataTranslatableOption.NotTranslatable)
+        if (alfaClass.EnableInstanceTranslation && alfaProp.DataTranslation != AlfaProperty.DataTranslatableOption.None)
         {
           maxTechNameLength = maxTechNameLength - 4;
           msgFormatForTooLongTechName = Tr.Translate("Technical name {0} is too long for property enabled for data translation and rich text.");
@@ -104,7 +104,7 @@ namespace ZendeLin
         // Rich text adds one column, plus one column per data culture when translation applies;
         // e.g. with 3 cultures it adds 4 columns.
         int numColumns = 1; // representation for rich text
-        if (alfaClass.EnableInstanceTranslation && alfaProp.DataTranslation != AlfaProperty.DataTranslatableOption.NotTranslatable)
+        if (alfaClass.EnableInstanceTranslation && alfaProp.DataTranslation != AlfaProperty.DataTranslatableOption.None)
           numColumns = numColumns + ms.MultiCultureManager.DataCultures.Count; // representation for data translation: column for rich text for every culture
         if (propSet != null)
         {

@@ -319,7 +319,7 @@ namespace ZendeLin
 		  			return;
 		  		} // if 
 		  		
-		  		p.DataTranslation = AlfaProperty.DataTranslatableOption.NotTranslatable;
+		  		p.DataTranslation = AlfaProperty.DataTranslatableOption.None;
 		  		md.Visible = false;
 		  	} // if
 		} // EnableTranslatable()

@@ -1290,7 +1290,7 @@ namespace AlfaCore
 				}
 			}
 			accessibility = XmlSerializableUtils.GetEnum(reader, "Accessibility", AlfaAccessibility.Private);
-			visibility = XmlSerializableUtils.GetEnum(reader, "Visibility", QuanoLix.Visibility.Auto);
+			visibility = XmlSerializableUtils.GetEnum(reader, "Visibility", QuanoLix.Visibility.Visible);
 
 			AutomaticallyManaged = XmlSerializableUtils.GetBoolean(reader, "AutomaticallyManaged", false);
 
@@ -1715,7 +1715,6 @@ namespace AlfaCore
 			None = 0,
 			Manual = 1,
 			ManualAndAutomated = 2,
-			NotTranslatable = 3,
 		}
 	} // class
 }    // namespace
