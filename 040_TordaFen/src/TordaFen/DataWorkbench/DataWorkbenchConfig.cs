@@ -43,7 +43,6 @@ namespace AlfaCore.DataWorkbench
         {
              None,  PortfolioReport, Card, Gantt, Kanban, DataQuality, DataSet, BarChart, LineChart, PieChart, RadarChart, AreaChart, DoughnutChart,
              WaterFallChart, SplineAreaChart, SplineChart,
-             Grid = 16,
         }
 
         public DataWorkbenchConfig()
