@@ -149,7 +149,7 @@ namespace AlfaCore
 							instSecurity = mand.Security;
 				}
 			}
-			if((instSecurity == MandateSecurity.Top) || (instSecurity == MandateSecurity.Medium))
+			if((instSecurity == MandateSecurity.Heigh) || (instSecurity == MandateSecurity.Medium))
 				return AccessRights.Read;
 			return AccessRights.NoAccess;
 		}

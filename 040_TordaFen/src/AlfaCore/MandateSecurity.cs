@@ -8,6 +8,5 @@ namespace AlfaCore
         Low = 1,
         Medium = 2,
         Heigh = 3,
-        Top = 4,
     }
 }
