@@ -43,7 +43,6 @@ namespace AlfaCore
             ApptioExport,
             GenericOASIntegration,
             ContentRepository,
-            Undefined = 19,
         }
 
         public enum StandardCategories
