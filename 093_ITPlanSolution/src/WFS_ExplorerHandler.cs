@@ -440,7 +440,7 @@ namespace ITPlanSolution
 
                         break;
                     default:
-                        AlfaWorkflowEvent.Types eType = AlfaWorkflowEvent.Types.Unknown;
+                        AlfaWorkflowEvent.Types eType = AlfaWorkflowEvent.Types.None;
                         if (aState == AlfaWorkflowStep.States.Refused)
                         {
                             eType = AlfaWorkflowEvent.Types.StepRefused;
@@ -471,7 +471,7 @@ namespace ITPlanSolution
                         // Refused and cancelled steps must also have their matching event type.
                         // Withdrawn and expired steps map to Undefined and are filtered only by
                         // state.
-                        if (eType != AlfaWorkflowEvent.Types.Unknown)
+                        if (eType != AlfaWorkflowEvent.Types.None)
                         {
                             sql.Where = sql.Where + " WorkflowEventTable.Type LIKE '" + eType + "'";
                         }

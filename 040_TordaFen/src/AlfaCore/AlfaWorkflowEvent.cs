@@ -19,7 +19,6 @@ namespace AlfaCore
 			WorkflowWithdrawn, WorkflowTriggered, WorkflowTriggeredAndWait,
       StepEntered, StepExited, StepPerformed, StepConfirmed, StepConfirmedAsProxy, StepDelegated, StepRefused, 
       StepExpired, StepCanceled, StepResponsibilityRescanned, Resolved_StepResponsiblesNotFound,
-			Unknown = 21,
     };
     protected Types type;
     /// <summary>

@@ -988,7 +988,7 @@ namespace AlfaCore
                 " Message IS NOT NULL ";
 
             // Unknown means any event type; only events with a message are counted.
-            if (aType != AlfaWorkflowEvent.Types.Unknown)
+            if (aType != AlfaWorkflowEvent.Types.None)
                 sql.Where += " Type = '" + aType.ToString() + "'";
             sql.Where += ")";
 
