@@ -30,7 +30,6 @@ namespace AlfaCore
         Import_NoWaterSign,
         Import_InvalidWaterSign,
         Import_ErrorReadingSchema,
-        Import_NoError = 6,
     }
 
     /// <summary>

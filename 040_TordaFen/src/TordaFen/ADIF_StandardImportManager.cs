@@ -135,7 +135,7 @@ namespace AlfaCore
 				for (int i = 0; i < importJobFiles.Count; i++)
 				{
 					fi = new FileInfo(importJobFiles[i].FileName);
-					if (importJobFiles[i].Error == ADIF_StandardImportError.Import_NoError)
+					if (importJobFiles[i].Error == ADIF_StandardImportError.None)
 					{
                         string impFileMsg = string.Format(Tr.Translate("File {0} is accepted for import."), fi.Name);
 						msgs.Add(impFileMsg);
@@ -216,7 +216,7 @@ namespace AlfaCore
 					for (int i = 0; i < importJobFiles.Count; i++)
 					{
 						ADIF_StandardImportJob impJob = importJobFiles[i];
-						if (impJob.Error == ADIF_StandardImportError.Import_NoError)
+						if (impJob.Error == ADIF_StandardImportError.None)
 						{
 							FileInfo fi = new FileInfo(impJob.FileName);
 							// Fields are written by position, so they must follow the column order
@@ -669,7 +669,7 @@ namespace AlfaCore
 				int nRes = 0;
 				for (int i = 0; i < Count; i++)
 				{
-					if (this[i].Error == ADIF_StandardImportError.Import_NoError)
+					if (this[i].Error == ADIF_StandardImportError.None)
 					{
 						nRes++;
 					}
