@@ -96,7 +96,7 @@ namespace PrideRen
 
             // The base class itself is never offered, even when the view's list names it.
             classNames.Remove("SEMANTICCLASS");
-            // In expand mode only non-standard classes are kept; a name with no matching class is
+            // In expand mode hidden classes are dropped; a name with no matching class is
             // also dropped. The loop runs backwards so RemoveAt does not shift entries that are
             // still to be checked.
             if (ms.ExpandManager.IsExpand)
@@ -104,7 +104,7 @@ namespace PrideRen
                 for (int i = classNames.Count - 1; i >= 0; i--)
                 {
                     AlfaClass cls = ms.FindClassByName(ClassNames[i]);
-                    if (cls == null || cls.Visibility == Visibility.Visible)
+                    if (cls == null || cls.Visibility == Visibility.Hidden)
                         classNames.RemoveAt(i);
                 }
             }
@@ -141,7 +141,7 @@ namespace PrideRen
                 for (int i = classNames.Count - 1; i >= 0; i--)
                 {
                     AlfaClass cls = ms.FindClassByName(ClassNames[i]);
-                    if (cls == null || cls.Visibility == Visibility.Visible)
+                    if (cls == null || cls.Visibility == Visibility.Hidden)
                         classNames.RemoveAt(i);
                 }
             }
@@ -2069,7 +2069,7 @@ namespace PrideRen
                 for (int i = classes.Count - 1; i >= 0; i--)
                 {
                     AlfaClass cls = ms.FindClassByName(classes[i]);
-                    if (cls == null || cls.Visibility == Visibility.Visible)
+                    if (cls == null || cls.Visibility == Visibility.Hidden)
                         classes.RemoveAt(i);
                 }
                 classes.Add("ALFA_IDOCUMENT");
