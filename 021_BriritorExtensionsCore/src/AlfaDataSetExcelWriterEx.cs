@@ -806,13 +806,13 @@ namespace Briritor.Extensions.Core
             AlfaIcon icon = null;
 
             // With the default subtype, the icon is always looked up. Among other subtypes, only
-            // Image, Link and CalendarEvent look it up, so any other subtype yields no bitmap and
+            // Picture, Link and CalendarEvent look it up, so any other subtype yields no bitmap and
             // no image.
             if (subType != default(AlfaDataSetColSubType))
             {
                 switch (subType)
                 {
-                    case AlfaDataSetColSubType.Image:
+                    case AlfaDataSetColSubType.Picture:
                     case AlfaDataSetColSubType.Link:
                     case AlfaDataSetColSubType.CalendarEvent:
                         icon = aMs.IconManager.GetIcon(anIconName, AlfaIconType.Small);
@@ -937,8 +937,8 @@ namespace Briritor.Extensions.Core
                                 else if (dsCellInfo != null && dsCellInfo.Data != string.Empty)
                                 {
                                     similarMapString = dsCellInfo.Data.Replace("\r\n", "\n");
-                                    if (dsCellInfo.SubType == AlfaDataSetColSubType.Image ||
-                                                dsCellInfo.SubType == AlfaDataSetColSubType.Image)
+                                    if (dsCellInfo.SubType == AlfaDataSetColSubType.Picture ||
+                                                dsCellInfo.SubType == AlfaDataSetColSubType.Picture)
                                     {
                                         InsertImageIntoCell(xls1, firstColumn, j, ref colWidths, dsCellInfo,
                                                             similarMapString);
@@ -1028,8 +1028,8 @@ namespace Briritor.Extensions.Core
                                 if (dsCellInfo != null && dsCellInfo.Data != string.Empty)
                                 {
                                     string data = dsCellInfo.Data.Replace("\r\n", "\n");
-                                    if (dsCellInfo.SubType == AlfaDataSetColSubType.Image ||
-                                                dsCellInfo.SubType == AlfaDataSetColSubType.Image)
+                                    if (dsCellInfo.SubType == AlfaDataSetColSubType.Picture ||
+                                                dsCellInfo.SubType == AlfaDataSetColSubType.Picture)
                                     {
                                         InsertImageIntoCell(xls1, firstColumn, j, ref colWidths, dsCellInfo, data);
                                     }
@@ -1142,8 +1142,8 @@ namespace Briritor.Extensions.Core
                                 if (dsCellInfo != null && dsCellInfo.Data != string.Empty)
                                 {
                                     string data = dsCellInfo.Data.Replace("\r\n", "\n");
-                                    if (dsCellInfo.SubType == AlfaDataSetColSubType.Image ||
-                                                dsCellInfo.SubType == AlfaDataSetColSubType.Image)
+                                    if (dsCellInfo.SubType == AlfaDataSetColSubType.Picture ||
+                                                dsCellInfo.SubType == AlfaDataSetColSubType.Picture)
                                     {
                                         InsertImageIntoCell(xls1, firstColumn, j, ref colWidths, dsCellInfo, data);
                                     }
@@ -1210,8 +1210,8 @@ namespace Briritor.Extensions.Core
                                 string sheetValue = value.ToString().Replace("\r\n", "\n");
                                 if (dsCellInfo != null && dsCellInfo.Data != string.Empty)
                                 {
-                                    if (dsCellInfo.SubType == AlfaDataSetColSubType.Image ||
-                                                dsCellInfo.SubType == AlfaDataSetColSubType.Image)
+                                    if (dsCellInfo.SubType == AlfaDataSetColSubType.Picture ||
+                                                dsCellInfo.SubType == AlfaDataSetColSubType.Picture)
                                     {
                                         string data = dsCellInfo.Data.Replace("\r\n", "\n");
                                         InsertImageIntoCell(xls1, firstColumn, j, ref colWidths, dsCellInfo, data);
@@ -1333,7 +1333,7 @@ namespace Briritor.Extensions.Core
                 Bitmap bm = null;
                 if (aCellInfo == null)
                 {
-                    bm = GetIcon(_ms, AlfaDataSetColSubType.Image, aImgString);
+                    bm = GetIcon(_ms, AlfaDataSetColSubType.Picture, aImgString);
                 }
                 else
                 {

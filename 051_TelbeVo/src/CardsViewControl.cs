@@ -660,8 +660,7 @@ namespace TelbeVo
             bool writeValue = false;
             switch(subType)
               {
-              case AlfaDataSetColSubType.LeftIcon:
-              case AlfaDataSetColSubType.PictureOnly:
+              case AlfaDataSetColSubType.Icon:
                 {
                 // The icon subtypes replace anything already in the div.
                 aParentDiv.Controls.Clear();
@@ -708,7 +707,6 @@ namespace TelbeVo
                 break;
               // Icon first, then text. Text is added only when it is not empty.
               case AlfaDataSetColSubType.IconText:
-              case AlfaDataSetColSubType.PictureAndText:
                 {
                 aParentDiv.Controls.Clear();
                 DSIconInfo icon = AlfaDataSet.GetIconName(owner.App.ModelSource,aCellInfo,pictureString);
@@ -739,7 +737,6 @@ namespace TelbeVo
                 break;
               // Text first, then icon. Text is added only when it is not empty.
               case AlfaDataSetColSubType.TextIcon:
-              case AlfaDataSetColSubType.IconRight:
                 {
                 aParentDiv.Controls.Clear();
                 DSIconInfo icon = AlfaDataSet.GetIconName(owner.App.ModelSource,aCellInfo,pictureString);

@@ -1076,7 +1076,7 @@ namespace TelbeVo
                             break;
                         case AlfaValueType.Boolean:
                             bool bl = ((AlfaBoolValue)aVal).Datum;
-                            if (type == AlfaDataSetColSubType.Normal)
+                            if (type == AlfaDataSetColSubType.None)
                             {
                                 if (bl)
                                 {

@@ -1150,7 +1150,7 @@ namespace TelbeVo
                             }
                         } 
                         break;
-                    case AlfaDataSetColSubType.IconLeft:
+                    case AlfaDataSetColSubType.IconText:
                         {
                             DSIconInfo info = AlfaDataSet.GetIconName(ms, aCellInfo, aStr); // Lookup icon by name with given cell color
                             if (info == null || String.IsNullOrEmpty(info.picName))
@@ -1175,7 +1175,7 @@ namespace TelbeVo
 
                         }
                         break;
-                    case AlfaDataSetColSubType.IconRight:
+                    case AlfaDataSetColSubType.TextIcon:
                         {
                             aCtrl.Controls.Clear();
 
@@ -2098,7 +2098,6 @@ namespace TelbeVo
                                 img.Attributes["alt"] = info.altText;
                             return aCtrl;
                         }
-                    case AlfaDataSetColSubType.IconLeft:
                     case AlfaDataSetColSubType.IconText:
                         {
                             aCtrl.Controls.Clear();
@@ -2127,7 +2126,6 @@ namespace TelbeVo
 
                             return aCtrl;
                         }
-                    case AlfaDataSetColSubType.IconRight:
                     case AlfaDataSetColSubType.TextIcon:
                         {
                             aCtrl.Controls.Clear();
@@ -2157,7 +2155,7 @@ namespace TelbeVo
                                 img.Attributes["alt"] = info.altText;
                             return aCtrl;
                         }
-                    case AlfaDataSetColSubType.HtmlClr:
+                    case AlfaDataSetColSubType.Color:
                         {
                             Color clr = Color.Empty;
                             try

@@ -158,19 +158,19 @@ namespace PrideRen
 								if (filterInfo != null)
 								{
 									// Only the first column whose icon filter matches sets the
-									// picture. A PictureOnly filter keeps that column's text out
-									// of Data, and PictureAndText switches the control to show the
+									// picture. An Icon filter keeps that column's text out
+									// of Data, and IconText switches the control to show the
 									// value after the picture.
 									if ((filter = filterInfo.IconFilter) != null && !pictureHandled && filter.Evaluate(val1) && filter.Name.Equals("PICTUREASSIGNMENT"))
 									{
 										aControl.Picture = filter.Data;
 										pictureHandled = true;
 										aControl.Style.Alt = filter.IconAltText;
-										if (filter.SubType == AlfaDataSetColSubType.PictureOnly)
+										if (filter.SubType == AlfaDataSetColSubType.Icon)
 										{
 											handled = false;
 										}
-										else if (filter.SubType == AlfaDataSetColSubType.PictureAndText)
+										else if (filter.SubType == AlfaDataSetColSubType.IconText)
 										{
 											aControl.ControlDef.ValueControlDef.DisplayStyle = ValueDisplayStyle.ValueAfterPicture;
 										}

@@ -105,7 +105,7 @@ namespace PrideRen
 		private string fgColor = "";
 		private string icon = "";
 
-		private AlfaDataSetColSubType renderStyle = AlfaDataSetColSubType.Normal;
+		private AlfaDataSetColSubType renderStyle = AlfaDataSetColSubType.None;
 
 		private string legend = "";
 

@@ -903,8 +903,7 @@ namespace PrideRen
                         bool autoCalcCellWidth = true;
                         switch (cellInfo.SubType)
                         {
-                            case AlfaDataSetColSubType.LeftIcon:
-                            case AlfaDataSetColSubType.FullIcon:
+                            case AlfaDataSetColSubType.Icon:
                                 autoCalcCellWidth = false;
                                 DSIconInfo icon = AlfaDataSet.GetIconName(ms, cellInfo, strValue);
                                 if (icon != null && !string.IsNullOrEmpty(icon.picName))
@@ -1102,7 +1101,7 @@ namespace PrideRen
                         strValue = aVal.ToTranslatedString();
                         break;
                     case AlfaValueType.Boolean:
-                        if (((AlfaBoolValue)aVal).Datum && aSubType == AlfaDataSetColSubType.Standard)
+                        if (((AlfaBoolValue)aVal).Datum && aSubType == AlfaDataSetColSubType.None)
                             strValue = "X";
                         break;
                     case AlfaValueType.Integer:

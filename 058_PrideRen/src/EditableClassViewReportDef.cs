@@ -1900,7 +1900,7 @@ namespace PrideRen
 				aDs.PutValue(rowIndex, PropNameCol, ms.Context.GetPropertyCaption(aClass.Name, alfaProp, true));
 
 				aDs.CreateCellInfo(rowIndex, captionColIndex, 
-					AlfaDataSetColSubType.DisplayIcon
+					AlfaDataSetColSubType.Picture
 					).Data = "SqlPropProp.gif";
 
 				string propType = Enum.GetName(typeof(AlfaValueType), alfaProp.Type);
@@ -2166,7 +2166,7 @@ namespace PrideRen
 				}
 				aDs[rowIndex].Tag = aqp;
 				aDs.CreateCellInfo(rowIndex, captionColIndex, 
-					AlfaDataSetColSubType.DisplayIcon
+					AlfaDataSetColSubType.Picture
 					).Data = fieldType == EditableFieldType.RoleType ? "SqlPropRole.gif" : "SqlPropIndicator.gif";
 				aDs.PutValue(rowIndex, PropComputedCol, new AlfaBoolValue(isComputed));
 			}

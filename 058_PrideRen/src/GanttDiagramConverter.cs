@@ -2194,7 +2194,7 @@ namespace PrideRen
 				switch (subType)
 				{
 					case AlfaDataSetColSubType.CustomIcon:
-					case AlfaDataSetColSubType.StandardIcon:
+					case AlfaDataSetColSubType.Icon:
 						{
 							DSIconInfo dsIconInfo = AlfaDataSet.GetIconName(Matrix.ModelSource, aCellInfo, str);
 							if (dsIconInfo != null && !string.IsNullOrEmpty(dsIconInfo.picName))
@@ -2205,7 +2205,7 @@ namespace PrideRen
 							break;
 						}
 
-					case AlfaDataSetColSubType.ColorName:
+					case AlfaDataSetColSubType.Color:
 						{
 							DrawColorCell(graph, aCellRect, aCellInfo, str);
 							return;

@@ -400,7 +400,7 @@ public class MastheadSearchList : AutoSuggestList
 
             if (!string.IsNullOrEmpty(classSettings.Picture))
             {
-                cellInfo.SubType = AlfaDataSetColSubType.Image;
+                cellInfo.SubType = AlfaDataSetColSubType.Picture;
                 cellInfo.Data = classSettings.Picture;
             }
 

@@ -525,7 +525,7 @@ namespace PrideRen
                 }
             }
             ds.AddColumn("$Link$", AlfaValueType.String, false);
-            ds.Info.CreateColInfo(Tr.Translate("Link"), ds.GetColIndex("$Link$"), 10).SubType = AlfaDataSetColSubType.HTMLLink;
+            ds.Info.CreateColInfo(Tr.Translate("Link"), ds.GetColIndex("$Link$"), 10).SubType = AlfaDataSetColSubType.Url;
 
             for (int i = 0; i < ds.Count; i++)
             {

@@ -1033,7 +1033,7 @@ namespace PrideRen
 			// The column shows the picture itself only when both classes have custom icons.
 			// Otherwise the column is set to colour, and rows with a custom icon override it per
 			// cell.
-			AlfaDataSetColSubType fieldSubType = bHasFolderIcon && bHasBookmarkIcon ? AlfaDataSetColSubType.Self : AlfaDataSetColSubType.Color;
+			AlfaDataSetColSubType fieldSubType = bHasFolderIcon && bHasBookmarkIcon ? AlfaDataSetColSubType.Picture : AlfaDataSetColSubType.Color;
 			int imagecol = ds.GetColIndex("PIC");
 
 			ds.SortColumns.Clear();
@@ -1059,7 +1059,7 @@ namespace PrideRen
 				{
 					ds.PutValue(i, "PIC", bookmarkPicture);
 					if (fieldSubType == AlfaDataSetColSubType.Color && bHasBookmarkIcon)
-						ds[i].CreateCellInfo(imagecol).SubType = AlfaDataSetColSubType.Self;
+						ds[i].CreateCellInfo(imagecol).SubType = AlfaDataSetColSubType.Picture;
 					
 					// Bookmarks created today are highlighted. An explicit COLOR/BGCOLOR pair set
 					// afterwards takes precedence.
@@ -1086,7 +1086,7 @@ namespace PrideRen
 				{
 					ds.PutValue(i, "PIC", folderPicture);
                     if (fieldSubType == AlfaDataSetColSubType.Color && bHasFolderIcon )
-                        ds[i].CreateCellInfo(imagecol).SubType = AlfaDataSetColSubType.Self;
+                        ds[i].CreateCellInfo(imagecol).SubType = AlfaDataSetColSubType.Picture;
 				}
 			}
 
@@ -1235,7 +1235,7 @@ namespace PrideRen
 				bHasBookmarkIcon = true;
 			}
 						
-			AlfaDataSetColSubType fieldSubType = bHasFolderIcon && bHasBookmarkIcon ? AlfaDataSetColSubType.Self : AlfaDataSetColSubType.Color;
+			AlfaDataSetColSubType fieldSubType = bHasFolderIcon && bHasBookmarkIcon ? AlfaDataSetColSubType.Picture : AlfaDataSetColSubType.Color;
 			int imagecol = ds.GetColIndex("PIC");
 
 			ds.SortColumns.Clear();
@@ -1257,7 +1257,7 @@ namespace PrideRen
 				{
 					ds.PutValue(i, "PIC", bookmarkPicture);
 					if (fieldSubType == AlfaDataSetColSubType.Color && bHasBookmarkIcon)
-						ds[i].CreateCellInfo(imagecol).SubType = AlfaDataSetColSubType.Self;
+						ds[i].CreateCellInfo(imagecol).SubType = AlfaDataSetColSubType.Picture;
 					
 					if (ds.GetDate(i, "CREATION_DATE") == DateTime.Today)
 					{
@@ -1280,7 +1280,7 @@ namespace PrideRen
 				{
 					ds.PutValue(i, "PIC", folderPicture);
                     if (fieldSubType == AlfaDataSetColSubType.Color && bHasFolderIcon )
-                        ds[i].CreateCellInfo(imagecol).SubType = AlfaDataSetColSubType.Self;
+                        ds[i].CreateCellInfo(imagecol).SubType = AlfaDataSetColSubType.Picture;
 				}
 			}
 

@@ -1135,7 +1135,7 @@ namespace PrideRen
                             else if (cellInfo != null && cellInfo.Data != String.Empty)
                             {
                                 testStr = cellInfo.Data.Replace("\r\n", "\n");
-                                if (cellInfo.SubType == AlfaDataSetColSubType.ListImage || cellInfo.SubType == AlfaDataSetColSubType.GridImage)
+                                if (cellInfo.SubType == AlfaDataSetColSubType.Picture)
                                 {
                                     InsertImageIntoCell(xls1, firstColumn, j, ref colWidths, cellInfo, testStr);
                                 }
@@ -1215,7 +1215,7 @@ namespace PrideRen
                             if (cellInfo != null && cellInfo.Data != string.Empty)
                             {
                                 var testStrR = cellInfo.Data.Replace("\r\n", "\n");
-                                if (cellInfo.SubType == AlfaDataSetColSubType.ListImage || cellInfo.SubType == AlfaDataSetColSubType.GridImage)
+                                if (cellInfo.SubType == AlfaDataSetColSubType.Picture)
                                 {
                                     InsertImageIntoCell(xls1, firstColumn, j, ref colWidths, cellInfo, testStrR);
                                 }
@@ -1248,7 +1248,7 @@ namespace PrideRen
                             if (cellInfo != null && cellInfo.Data != String.Empty)
                             {
                                 var testStrB = cellInfo.Data.Replace("\r\n", "\n");
-                                if (cellInfo.SubType == AlfaDataSetColSubType.ListImage || cellInfo.SubType == AlfaDataSetColSubType.GridImage)
+                                if (cellInfo.SubType == AlfaDataSetColSubType.Picture)
                                 {
                                     InsertImageIntoCell(xls1, firstColumn, j, ref colWidths, cellInfo, testStrB);
                                 }
@@ -1342,7 +1342,7 @@ namespace PrideRen
                             if (cellInfo != null && cellInfo.Data != String.Empty)
                             {
                                 var testStrI = cellInfo.Data.Replace("\r\n", "\n");
-                                if (cellInfo.SubType == AlfaDataSetColSubType.ListImage || cellInfo.SubType == AlfaDataSetColSubType.GridImage)
+                                if (cellInfo.SubType == AlfaDataSetColSubType.Picture)
                                 {
                                     InsertImageIntoCell(xls1, firstColumn, j, ref colWidths, cellInfo, testStrI);
                                 }
@@ -1412,7 +1412,7 @@ namespace PrideRen
                             defStr = defStr.Replace("\r\n", "\n");
                             if (cellInfo != null && cellInfo.Data != String.Empty)
                             {
-                                if (cellInfo.SubType == AlfaDataSetColSubType.ListImage || cellInfo.SubType == AlfaDataSetColSubType.GridImage)
+                                if (cellInfo.SubType == AlfaDataSetColSubType.Picture)
                                 {
                                     var testStrD = cellInfo.Data.Replace("\r\n", "\n");
                                     InsertImageIntoCell(xls1, firstColumn, j, ref colWidths, cellInfo, testStrD);
@@ -1544,7 +1544,7 @@ namespace PrideRen
             try
             {
                 refgfx = Graphics.FromHwnd(IntPtr.Zero);
-                var sizedImg = (aCellInfo == null) ? GetIcon(_ms, AlfaDataSetColSubType.ListImage, aImgString) : GetIcon(_ms, aCellInfo.SubType, aImgString);
+                var sizedImg = (aCellInfo == null) ? GetIcon(_ms, AlfaDataSetColSubType.Picture, aImgString) : GetIcon(_ms, aCellInfo.SubType, aImgString);
                 if (sizedImg != null)
                 {
                     /**

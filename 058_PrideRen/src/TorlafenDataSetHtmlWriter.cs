@@ -523,9 +523,9 @@ namespace PrideRen
 
 					if(cellInfo != null )
 					{
-						if(cellInfo.SubType == AlfaDataSetColSubType.Hint
-							|| cellInfo.SubType == AlfaDataSetColSubType.Inline
-							|| cellInfo.SubType == AlfaDataSetColSubType.Right
+						if(cellInfo.SubType == AlfaDataSetColSubType.Icon
+							|| cellInfo.SubType == AlfaDataSetColSubType.IconText
+							|| cellInfo.SubType == AlfaDataSetColSubType.TextIcon
 							)
 						{
 							// The icon is looked up from the text before any Real, translation or
@@ -660,7 +660,7 @@ namespace PrideRen
 						{
 							switch (cellInfo.SubType)
 							{
-								case AlfaDataSetColSubType.Hint:
+								case AlfaDataSetColSubType.Icon:
 									// Icon subtypes without a resolved icon write nothing, not
 									// even the text.
 									if(iconName == "")
@@ -670,7 +670,7 @@ namespace PrideRen
 									cell = cell + "<img border=0 src='" + iconName + "'/>";
 									iconUrls.Adjoin(iconName);
 									continue;
-								case AlfaDataSetColSubType.Inline:
+								case AlfaDataSetColSubType.IconText:
 									if(iconName == "")
 									{
 										continue;
@@ -678,7 +678,7 @@ namespace PrideRen
 									cell = cell + "<img border=0 src='" + iconName + "'/>" + WebUtility.HtmlEncode(valueStr);
 									iconUrls.Adjoin(iconName);
 									continue;
-								case AlfaDataSetColSubType.Right:
+								case AlfaDataSetColSubType.TextIcon:
 									if(iconName == "")
 									{
 										continue;

@@ -453,7 +453,7 @@ namespace PrideRen
                     {
                         dataSet.AddEmptyRow(folder.Reference);
                         // Column 0 is PICTURE. Its cell carries the icon name from GetPicture.
-                        dataSet.CreateCellInfo(dataSet.Count - 1, 0, AlfaDataSetColSubType.Image).Data = this.GetPicture(folder);
+                        dataSet.CreateCellInfo(dataSet.Count - 1, 0, AlfaDataSetColSubType.Picture).Data = this.GetPicture(folder);
                         if (!string.IsNullOrEmpty(folder.ShowName))
                             dataSet.PutValue(dataSet.Count - 1, "NAME", folder.ShowName);
                         else
@@ -474,7 +474,7 @@ namespace PrideRen
                 {
                     DocNodeInfo document = docNodeInfo.Documents[index];
                     dataSet.AddEmptyRow(document.Reference);
-                    dataSet.CreateCellInfo(dataSet.Count - 1, 0, AlfaDataSetColSubType.Image).Data = this.GetPicture(document);
+                    dataSet.CreateCellInfo(dataSet.Count - 1, 0, AlfaDataSetColSubType.Picture).Data = this.GetPicture(document);
                     if (!string.IsNullOrEmpty(document.ShowName))
                         dataSet.PutValue(dataSet.Count - 1, "NAME", document.ShowName);
                     else

@@ -820,8 +820,7 @@ namespace PrideRen
                                     {
                                         switch (colType)
                                         {
-                                            case AlfaDataSetColSubType.ManagableIcon:
-                                            case AlfaDataSetColSubType.NotManagableIcon:
+                                            case AlfaDataSetColSubType.Icon:
                                                 {
                                                     DSIconInfo dSIconInfo2 = AlfaDataSet.GetIconName(ms, webInfo, showText);
                                                     string value = dSIconInfo2.picPath;
@@ -832,7 +831,6 @@ namespace PrideRen
                                                     break;
                                                 }
                                             case AlfaDataSetColSubType.BinDataAsIcon:
-                                            case AlfaDataSetColSubType.BinDataAsIconAilas:
                                                 {
                                                     AlfaIconType iconType = ms!.IconManager.GetIconType(webInfo.Data);
                                                     // The icon type is prefixed to the data as
@@ -869,8 +867,7 @@ namespace PrideRen
                                                         jObject.Add("titleExp" + j, "text~" + showText + "~" + bg);
                                                     break;
                                                 }
-                                            case AlfaDataSetColSubType.BinDataAsIconWithText:
-                                            case AlfaDataSetColSubType.BinDataAsIconAilasWithText:
+                                            case AlfaDataSetColSubType.TextIcon:
                                                 {
                                                     DSIconInfo dSIconInfo2 = AlfaDataSet.GetIconName(ms, webInfo, showText);
                                                     string iconPath = dSIconInfo2.picPath;
@@ -883,7 +880,7 @@ namespace PrideRen
                                                         jObject.Add("titleExp" + j, "text~" + showText + "~" + bg);
                                                     break;
                                                 }
-                                            case AlfaDataSetColSubType.TextAsColor:
+                                            case AlfaDataSetColSubType.Color:
                                                 {
                                                     Color color2 = Color.Empty;
                                                     try

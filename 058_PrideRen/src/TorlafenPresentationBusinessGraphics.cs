@@ -1048,9 +1048,9 @@ namespace PrideRen
 				ds.Info = new AlfaDataSetInfo();
 				ds.Info.CreateColInfo (Tr.Translate("Name"), ds.GetColIndex("Name"), 60);
 				AlfaDataSetColInfo colorInfo = ds.Info.CreateColInfo (Tr.Translate("Color"), ds.GetColIndex("Color"), 30);
-				colorInfo.SubType = AlfaDataSetColSubType.ColorDialog;
+				colorInfo.SubType = AlfaDataSetColSubType.Color;
 				colorInfo.ReadOnly = false;
-				ds.Info.CreateColInfo (Tr.Translate("Assigned Color"), ds.GetColIndex("AssignedColor"), 10).SubType = AlfaDataSetColSubType.ColorDialog;
+				ds.Info.CreateColInfo (Tr.Translate("Assigned Color"), ds.GetColIndex("AssignedColor"), 10).SubType = AlfaDataSetColSubType.Color;
 			}
 			
 			// Set even when there is no graphic; the editor then gets a null data set.

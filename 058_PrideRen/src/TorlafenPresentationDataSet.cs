@@ -2100,7 +2100,7 @@ namespace PrideRen
                     for (int i = 0; i < info.Count; ++i)
                     {
                         AlfaDataSetColInfo colInfo = info[i];
-                        if (colInfo.SubType == AlfaDataSetColSubType.Image)
+                        if (colInfo.SubType == AlfaDataSetColSubType.Picture)
                         {
                             return true;
                         }

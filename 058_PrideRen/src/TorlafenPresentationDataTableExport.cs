@@ -221,7 +221,7 @@ namespace PrideRen
 					if (ci is not null)
 					{
 						// required for correct RowSpanning.
-						if (!v.Defined() &&	!string.IsNullOrEmpty(ci.Data) && (ci.SubType == AlfaDataSetColSubType.Normal || ci.SubType == AlfaDataSetColSubType.Total))
+						if (!v.Defined() &&	!string.IsNullOrEmpty(ci.Data) && ci.SubType == AlfaDataSetColSubType.None)
 							CreateDummyValue(v);
 					}
 					else

@@ -238,7 +238,7 @@ namespace BellaTra
                             filter.SubType = AlfaDataSetColSubType.Picture;
                             break;
                         case 1:
-                            filter.SubType = AlfaDataSetColSubType.PictureAndText;
+                            filter.SubType = AlfaDataSetColSubType.IconText;
                             break;
                         case 2:
                             filter.SubType = AlfaDataSetColSubType.TextIcon;

@@ -1014,7 +1014,7 @@ namespace BellaTra
 					{
 						icon = icon.Substring(iconStr.Length);
 
-						if (colInfo.SubType == AlfaDataSetColSubType.Image)
+						if (colInfo.SubType == AlfaDataSetColSubType.Picture)
 						{
 							AlfaIcon image = ms.IconManager.GetIcon(icon, AlfaIconType.None);
 							DrawCustomIcon(graph, aCellRect, colInfo, image);

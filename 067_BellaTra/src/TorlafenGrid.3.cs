@@ -831,7 +831,7 @@ namespace BellaTra
 
                 // Se la cella contiene un immagine da visualizzare
                 // imposta il puntatore a mano
-                if (endColumns[hit.Col].SubType == AlfaDataSetColSubType.Image)
+                if (endColumns[hit.Col].SubType == AlfaDataSetColSubType.Picture)
                 {
                     AlfaValue cellValue = ds[hit.Row][hit.Col];
                     if (cellValue.Defined())

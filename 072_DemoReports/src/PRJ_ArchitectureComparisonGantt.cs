@@ -55,7 +55,7 @@ namespace DemoReports
 				// The Warning column has an empty header and width 5 and is shown as an image, so
 				// it holds icon keys such as "Icon:Warning".
 				AlfaDataSetColInfo colInfo = dsState.Info.CreateColInfo("", dsState.GetColIndex("Warning"), 5);
-				colInfo.SubType = AlfaDataSetColSubType.Image;
+				colInfo.SubType = AlfaDataSetColSubType.Picture;
 				colInfo = dsState.Info.CreateColInfo("Comment", dsState.GetColIndex("Comment"), 20);
 
 				// The state dataset has to be attached before rows are added, because rows are

@@ -55,11 +55,11 @@ namespace ITPlanSolution
 
                 AlfaDataSetColInfo ci;
                 ci = ds.Info.CreateColInfo(SolTr.Translate("Name"), 0, 70);
-                ci.SubType = AlfaDataSetColSubType.LinkToObject;
+                ci.SubType = AlfaDataSetColSubType.HotSpot;
                 ci.TextFont = ds.GetFont(ta.Name, ta.Size, System.Drawing.FontStyle.Underline);
 
                 ci = ds.Info.CreateColInfo(SolTr.Translate("Object State"), 1, 10);
-                ci.SubType = AlfaDataSetColSubType.Image;
+                ci.SubType = AlfaDataSetColSubType.Picture;
                 ci.Alignment = HorizontalAlignment.Center;
 
                 anObject.DataSet = ds;

@@ -125,7 +125,7 @@ namespace ITPlanSolution
                         {
                             cellInfo.ValueChangeBehaviour = AlfaCore.DsInfoBase.ValueChangeAction.SubmitDataSet;
                             cellInfo.ReadOnly = false;
-                            cellInfo.SubType = AlfaDataSetColSubType.Image;
+                            cellInfo.SubType = AlfaDataSetColSubType.Picture;
 
                             if (!string.IsNullOrEmpty(styleAttributeValueValue))
                             {

@@ -93,7 +93,7 @@ namespace ITPlanSolution
               AlfaDataSetColInfo colInfo = dsCaps.Info.CreateColInfo(strName, i + 1, colWidth);
               colInfo.Alignment = HorizontalAlignment.Center;
               if (bShowIndiactorAsPicture)
-                colInfo.SubType = AlfaDataSetColSubType.Image;
+                colInfo.SubType = AlfaDataSetColSubType.Picture;
             }
           }
         }

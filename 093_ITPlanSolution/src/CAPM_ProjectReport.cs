@@ -91,7 +91,7 @@ namespace ITPlanSolution
           // name.
           string colname = "_I_" + name;
           dsData.AddColumn(colname, AlfaValueType.String, false);
-          dsData.Info.CreateColInfo(name, dsData.GetColIndex(colname), 10).SubType = AlfaDataSetColSubType.Image;
+          dsData.Info.CreateColInfo(name, dsData.GetColIndex(colname), 10).SubType = AlfaDataSetColSubType.Picture;
         }
 
         string monUnit = Cntx.CustomUnitManager.MonetaryUnit;      

@@ -89,7 +89,7 @@ namespace ITPlanSolution
                 // The class link subtype is applied only on a complete rescan, matching the image
                 // column created at the end.
                 if (anObject.View.RescanMode == PORescanMode.Normal)
-                    nameCol.SubType = AlfaDataSetColSubType.LinkToObject;
+                    nameCol.SubType = AlfaDataSetColSubType.HotSpot;
                 ds.Info.CreateColInfo(SolTr.Translate("ID"), ds.GetColIndex("ID"), 10);
                 AlfaDataSetRowInfo catInfo = DSStyle.GetCategoryInfo(ds);
 

@@ -110,7 +110,7 @@ namespace ITPlanSolution {
 				if ( SmartCols.Contains( "Name" ) ) {
 					AlfaDataSetColInfo clinfoName = result.Info.CreateColInfo( SolTr.Translate( "Name" ), result.GetColIndex( "Name" ), 50 );
 					if ( anObject.View.RescanMode == PORescanMode.Normal ) {
-						clinfoName.SubType = AlfaDataSetColSubType.Image;
+						clinfoName.SubType = AlfaDataSetColSubType.Picture;
 					}
 				}
 				if ( SmartCols.Contains( "ID" ) ) {

@@ -254,13 +254,13 @@ namespace ITPlanSolution
 
                         if( item.folder != null )
                         {
-                           ds.CreateCellInfo( row, ds.GetColIndex( "ItemType" ), AlfaDataSetColSubType.Image ).Data = GetPicture( item.name, true );
+                           ds.CreateCellInfo( row, ds.GetColIndex( "ItemType" ), AlfaDataSetColSubType.Picture ).Data = GetPicture( item.name, true );
                            ds.PutValue( row, "ChildCount", item.folder.childCount );
                            ds.PutValue( row, "IsFile", false );
                         }
                         else
                         {
-                           ds.CreateCellInfo( row, ds.GetColIndex( "ItemType" ), AlfaDataSetColSubType.Image ).Data = GetPicture( item.name, false );
+                           ds.CreateCellInfo( row, ds.GetColIndex( "ItemType" ), AlfaDataSetColSubType.Picture ).Data = GetPicture( item.name, false );
                            ds.PutValue( row, "IsFile", true );
                         }
 

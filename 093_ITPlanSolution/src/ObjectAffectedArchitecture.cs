@@ -117,7 +117,7 @@ namespace ITPlanSolution
                 var infName = ds.Info.CreateColInfo(SolTr.Translate("Name"), ds.GetColIndex("Name"), 50);
                 if (((AlfaPresentationObject)anObject).View.RescanMode == PORescanMode.Normal)
                 {
-                    infName.SubType = AlfaDataSetColSubType.Image;
+                    infName.SubType = AlfaDataSetColSubType.Picture;
                 }
                 ds.Info.CreateColInfo(SolTr.Translate("ID"), ds.GetColIndex("ID"), 10);
 

@@ -105,7 +105,7 @@ namespace ITPlanSolution
 				AlfaDataSetColInfo info = ds.Info.CreateColInfo(archTitle + " " + SolTr.Translate("Name"), ds.GetColIndex("Name"), 50);
 				if (anObject.View.RescanMode == PORescanMode.Normal)
 				{
-					info.SubType = AlfaDataSetColSubType.LinkToObject;
+					info.SubType = AlfaDataSetColSubType.HotSpot;
 				}
 				ds.Info.CreateColInfo(archTitle + " " + SolTr.Translate("ID"), ds.GetColIndex("ID"), 10);
 

@@ -162,7 +162,7 @@ public class ProjectEvaluationManager: EvaluationManager
     public  void AddPictureColumn(AlfaDataSet ds, string aValueColName)
     {
         ds.AddColumn("Icon", AlfaValueType.Picture, false);
-        ds.Info.CreateColInfo(SolTr.Translate("Icon"), ds.GetColIndex("Icon"), 4).SubType = AlfaDataSetColSubType.PictureOnly;
+        ds.Info.CreateColInfo(SolTr.Translate("Icon"), ds.GetColIndex("Icon"), 4).SubType = AlfaDataSetColSubType.Icon;
         for (int i = 0; i < ds.Count; i++)
         {
             double val = ds.GetReal(i, aValueColName);

@@ -119,7 +119,7 @@ namespace ITPlanSolution
             {
                 case UIStyleAttributeValueType.Color:
                     // Color values get a color picker cell; other types keep the default editor.
-                    cellInfo.SubType = AlfaDataSetColSubType.ColorDialog;
+                    cellInfo.SubType = AlfaDataSetColSubType.Color;
                     break;
                 case UIStyleAttributeValueType.String:
                     break;

@@ -156,7 +156,7 @@ namespace Briritor.Extensions.Core.DCT
                 // SaveLayout later reads this column as the field name, so FieldDef.Name gets the
                 // caption, not the raw property name.
                 aDs.PutValue(rowIndex, PropNameCol, CommonUtil.GetPropTrCaption(ms.Context, aClass, alfaProp.Name));
-                aDs.CreateCellInfo(rowIndex, propColIndex, AlfaDataSetColSubType.Image).Data = "SqlPropProp.gif";
+                aDs.CreateCellInfo(rowIndex, propColIndex, AlfaDataSetColSubType.Picture).Data = "SqlPropProp.gif";
                 
                 var propType = System.Enum.GetName(typeof(AlfaValueType), alfaProp.Type);
                 aDs.PutValue(rowIndex, PropTypeCol, propType);

@@ -1948,7 +1948,7 @@ namespace Briritor.Extensions.Core.DCT
                         var row1 = dcRow.CreateSubRow();
                         row1.Values[ds.GetColIndex("TemplateName")].Set(dct.Name);
                         AlfaDataSetCellInfo cellInfo = row1.CreateCellInfo(ds.GetColIndex("TemplateName"));
-                        cellInfo.SubType = AlfaDataSetColSubType.Image;
+                        cellInfo.SubType = AlfaDataSetColSubType.Picture;
                         if (!string.IsNullOrWhiteSpace(classSettings.Picture))
                         {
                             string image = $"{Cntx.ModelSource.IconManager.GetIconType(classSettings.Picture)}:{classSettings.Picture}";

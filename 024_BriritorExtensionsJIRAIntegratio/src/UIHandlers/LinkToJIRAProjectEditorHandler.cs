@@ -272,7 +272,7 @@ namespace Briritor.Extensions.JIRAIntegration.UIHandlers
                 // last column then shows that object's icon and name, otherwise it stays empty.
                 if (integrationConnectionUsageDict.TryGetValue(key, out ictRef))
                 {
-                    ds.CreateCellInfo(ds.Rows.Count - 1, ALFA_OBJECT_COLUMN_INDEX, AlfaDataSetColSubType.Image).Data = GetInstanceIcon(ictRef);
+                    ds.CreateCellInfo(ds.Rows.Count - 1, ALFA_OBJECT_COLUMN_INDEX, AlfaDataSetColSubType.Picture).Data = GetInstanceIcon(ictRef);
                     string objName = AlfaView.GetBaseRefImage(Cntx.ModelSource, ictRef, settings.FormatString, "");
                     row.Values[ALFA_OBJECT_COLUMN_INDEX].Set(objName);
                 }

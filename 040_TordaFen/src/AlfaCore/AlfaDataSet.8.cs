@@ -380,12 +380,12 @@ namespace AlfaCore
 						}
 						break;
 
-					case AlfaDataSetColSubType.SystIconText:
-					case AlfaDataSetColSubType.SystTextIcon:
-					case AlfaDataSetColSubType.SystIcon:
+					case AlfaDataSetColSubType.SysIconText:
+					case AlfaDataSetColSubType.TextSysIcon:
+					case AlfaDataSetColSubType.SysIcon:
 						{
 							string subtype = aCellInfo.SubType.ToString() + ":";
-							// The "SystIcon:"-style prefix is removed before the system path is
+							// The "SysIcon:"-style prefix is removed before the system path is
 							// built.
 							if (iconName.IndexOf(subtype) == 0)
 								iconName = iconName.Substring(subtype.Length);

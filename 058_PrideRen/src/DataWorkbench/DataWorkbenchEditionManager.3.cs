@@ -254,7 +254,7 @@ namespace PrideRen.DataWorkbench
             if (!string.IsNullOrEmpty(enumItem.Icon))
             {
                 var qualifiedIconName = enumItem.Icon;
-                cellInfo.SubType = AlfaDataSetColSubType.Image;
+                cellInfo.SubType = AlfaDataSetColSubType.Picture;
                 cellInfo.AdditionalPicture = qualifiedIconName;
                 // The qualified icon name from the value helper replaces the raw icon name
                 // assigned just above.
@@ -262,7 +262,7 @@ namespace PrideRen.DataWorkbench
             }
             else
             {
-                cellInfo.SubType = AlfaDataSetColSubType.Image;
+                cellInfo.SubType = AlfaDataSetColSubType.Picture;
             }
 
 
@@ -549,12 +549,12 @@ namespace PrideRen.DataWorkbench
                             cellInfo = aRow.CreateCellInfo(iCol, true);
                            
 
-                        cellInfo.SubType = AlfaDataSetColSubType.Image;
+                        cellInfo.SubType = AlfaDataSetColSubType.Picture;
                         if (bAddStereotypePicure)
                         {
                             if (!string.IsNullOrEmpty(aClassSettings.Picture))
                             {
-                                cellInfo.SubType = AlfaDataSetColSubType.Image;
+                                cellInfo.SubType = AlfaDataSetColSubType.Picture;
                                 cellInfo.Data = aClassSettings.Picture;
                             }
                             CreateCellInfoIconNamesForMultiSelection(cellInfo, aRow, aSelectedRowClass);
@@ -691,12 +691,12 @@ namespace PrideRen.DataWorkbench
                     }
                 }
 
-                cellInfo.SubType = AlfaDataSetColSubType.Image;
+                cellInfo.SubType = AlfaDataSetColSubType.Picture;
                 if (bAddStereotypePicure)
                 {
                     if (!string.IsNullOrEmpty(aClassSettings.Picture))
                     {
-                        cellInfo.SubType = AlfaDataSetColSubType.Image;
+                        cellInfo.SubType = AlfaDataSetColSubType.Picture;
                         cellInfo.Data = aClassSettings.Picture;
                     }
                     CreateCellInfoIconNamesForMultiSelection(cellInfo, aRow, selectedRowClass);

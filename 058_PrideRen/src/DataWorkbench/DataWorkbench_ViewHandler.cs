@@ -579,7 +579,7 @@ namespace PrideRen.DataWorkbench
                 }
                 filter.ColumnName = nameColInfo.ShowName;
                 ch.LinkFilter = filter;
-                ch.SubType = AlfaDataSetColSubType.LinkToObject;
+                ch.SubType = AlfaDataSetColSubType.HotSpot;
                 // The cell info, subtype and filter are all set before ApplyNavigateToResolution
                 // is called on the row.
                 subRow.ApplyNavigateToResolution(filter, nameColInfo.ColIndex, curRef);

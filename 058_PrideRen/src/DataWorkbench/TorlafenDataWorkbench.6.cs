@@ -607,7 +607,7 @@ namespace PrideRen.DataWorkbench
                         if (cInfo == null)
                             cInfo = (AlfaDataSetCellInfo)newRow.CreateCellInfo(addedColumnIndex);
 
-                        cInfo.SubType = AlfaDataSetColSubType.Image;
+                        cInfo.SubType = AlfaDataSetColSubType.Picture;
                         if (!string.IsNullOrEmpty(settings.Picture))
                             cInfo.Data = settings.Picture;
 

@@ -1348,7 +1348,7 @@ public class DataTableControl : GenericControl
                { img.Attributes["alt"] = ico.altText; }
               return;
             }
-          case AlfaDataSetColSubType.IconRight:
+          case AlfaDataSetColSubType.IconText:
             {
               DSIconInfo ico = AlfaDataSet.GetIconName(ms, aCellInfo, aStr);
               if( ico == null || string.IsNullOrEmpty(ico.picName))
@@ -1373,7 +1373,7 @@ public class DataTableControl : GenericControl
                }
               return;
             }
-          case AlfaDataSetColSubType.IconLeft:
+          case AlfaDataSetColSubType.TextIcon:
             {
               aCtrl.Controls.Clear(); 
              
@@ -2299,7 +2299,7 @@ public class DataTableControl : GenericControl
               {
                 // True booleans in normal columns show a check icon. False ones stay empty, and
                 // the default branch returns before any text is written.
-                if(((AlfaBoolValue)aVal).Datum && cType == AlfaDataSetColSubType.Normal)
+                if(((AlfaBoolValue)aVal).Datum && cType == AlfaDataSetColSubType.None)
                  {
                      string imageName = "ico18 ico18-check";
                      GenericControl img = td.CreateControl("span");
@@ -2351,7 +2351,6 @@ public class DataTableControl : GenericControl
        switch (cType)
         {
            case AlfaDataSetColSubType.Icon:
-           case AlfaDataSetColSubType.Icon_Alt:
              {
                td.Controls.Clear();
                DSIconInfo ico = AlfaDataSet.GetIconName(ms, aCellInfo, s);
@@ -2374,8 +2373,7 @@ public class DataTableControl : GenericControl
                return td;
              }
 
-            case AlfaDataSetColSubType.IconRight:
-            case AlfaDataSetColSubType.IconRight_Alt:
+            case AlfaDataSetColSubType.IconText:
              {
                td.Controls.Clear(); 
 
@@ -2403,8 +2401,7 @@ public class DataTableControl : GenericControl
                }
                return td;
             }
-            case AlfaDataSetColSubType.IconLeft:
-            case AlfaDataSetColSubType.IconLeft_Alt:
+            case AlfaDataSetColSubType.TextIcon:
              {
                 td.Controls.Clear(); 
                 DSIconInfo ico = AlfaDataSet.GetIconName(ms, aCellInfo, s);
@@ -2431,7 +2428,7 @@ public class DataTableControl : GenericControl
                if (ico.altText != "") { img.Attributes["alt"] = ico.altText; }
                return td;
             }
-            case AlfaDataSetColSubType.HtmlClr:
+            case AlfaDataSetColSubType.Color:
                {
                  System.Drawing.Color c = System.Drawing.Color.Empty; 
                  try

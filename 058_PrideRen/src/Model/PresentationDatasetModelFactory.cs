@@ -1006,7 +1006,7 @@ public class PresentationDatasetModelFactory : AlfaPresObjectModelFactory
     /// </summary>
     private void CreateValueCell(DatasetCellModel aCell, AlfaDataSetCellInfo? aCellInfo, AlfaValue? aVal, AlfaPresentationDataSet poDataset, AlfaDataSetColInfo colInfo)
     {
-        var subType = AlfaDataSetColSubType.Normal;
+        var subType = AlfaDataSetColSubType.None;
         if (aCellInfo is not null)
             subType = aCellInfo.SubType;
         var text = this.SetCellModelValue(aCell, aVal, poDataset);
@@ -1067,14 +1067,14 @@ public class PresentationDatasetModelFactory : AlfaPresObjectModelFactory
         aCell.IconPosition = default(HorizontalAlignmentStyle);
         switch (subType)
         {
-            case AlfaDataSetColSubType.Left:
-            case AlfaDataSetColSubType.Center:
-            case AlfaDataSetColSubType.Right:
+            case AlfaDataSetColSubType.SysIcon:
+            case AlfaDataSetColSubType.SysIconText:
+            case AlfaDataSetColSubType.TextSysIcon:
                 {
                     string? icon = aCellInfo?.Data;
-                    // A Left cell without Data may carry its icon in the value itself, as
-                    // "Left:<name>".
-                    if (aCellInfo is not null && string.IsNullOrEmpty(icon) && subType == AlfaDataSetColSubType.Left && aCell.Value is not null)
+                    // A SysIcon cell without Data may carry its icon in the value itself, as
+                    // "SysIcon:<name>".
+                    if (aCellInfo is not null && string.IsNullOrEmpty(icon) && subType == AlfaDataSetColSubType.SysIcon && aCell.Value is not null)
                     {
                         if (aCell.Value is string l_str_check && l_str_check.StartsWith(aCellInfo.SubType.ToString() + ":"))
                         {
@@ -1093,15 +1093,15 @@ public class PresentationDatasetModelFactory : AlfaPresObjectModelFactory
                         {
                             aCell.IconPath = _pathManager.GetSystemIconVirtualPath(icon);
                             // takes precedence over AlfaDataSetColSubType icon position
-                            if (subType == AlfaDataSetColSubType.Center)
+                            if (subType == AlfaDataSetColSubType.SysIconText)
                             {
                                 aCell.IconPosition = HorizontalAlignmentStyle.Left;
                             }
-                            else if (subType == AlfaDataSetColSubType.Left)
+                            else if (subType == AlfaDataSetColSubType.SysIcon)
                             {
                                 aCell.IconPosition = HorizontalAlignmentStyle.Center;
                             }
-                            else if (subType == AlfaDataSetColSubType.Right)
+                            else if (subType == AlfaDataSetColSubType.TextSysIcon)
                             {
                                 aCell.IconPosition = HorizontalAlignmentStyle.Right;
                             }
@@ -1344,7 +1344,7 @@ public class PresentationDatasetModelFactory : AlfaPresObjectModelFactory
                     }
                 }
 
-                if (aCellInfo.SubType == AlfaDataSetColSubType.Normal && aCellInfo.ColorFilter is not null && aCellInfo.Tag == null)
+                if (aCellInfo.SubType == AlfaDataSetColSubType.None && aCellInfo.ColorFilter is not null && aCellInfo.Tag == null)
                 {
                     if (!(aCell.IsRange ?? false))
                     {
