@@ -27,13 +27,13 @@ namespace ZendeLin
         /// Defines the comments of the import set.
         /// </summary>
 		[AlfaDMember("Comments", "Comments", EditInExpand=ExpandEditModes.Always,
-			 DesignEditorType=AlfaPropGridEditorTypes.TextEdit)]
+			 DesignEditorType=AlfaPropGridEditorTypes.TextEditor)]
 		public string Comments;
         /// <summary>
         /// Defines the connection string of the import set.
         /// </summary>
 		[AlfaDMember("Connection String", "ConnectionString", EditInExpand=ExpandEditModes.Always,
-			 DesignEditorType=AlfaPropGridEditorTypes.TextEdit)]
+			 DesignEditorType=AlfaPropGridEditorTypes.TextEditor)]
 		public string ConnectionString;
         /// <summary>
         /// Defines the login name of the import set.
@@ -56,7 +56,7 @@ namespace ZendeLin
         /// </summary>
 		[AlfaDMember("Entries", "Entries", IsEditable=false,
 			 EditInExpand=ExpandEditModes.Always,
-			  DesignEditorType=AlfaPropGridEditorTypes.CollectionEdit,
+			  DesignEditorType=AlfaPropGridEditorTypes.CollectionEditor,
 			   Description="Defines an ordered list of entries.")]
 		public ADIF_ImportEntryArray entries;
         /// <summary>
@@ -81,7 +81,7 @@ namespace ZendeLin
         /// Defines the execution instructions of the import set.
         /// </summary>
 		[AlfaDMember("Execution Instructions", "ExecutionInstructions",
-			 DesignEditorType=AlfaPropGridEditorTypes.TextEdit, ShowInExpand=false,
+			 DesignEditorType=AlfaPropGridEditorTypes.TextEditor, ShowInExpand=false,
 			  Description="Updated based on creating entries from data connection.")]
 		public string executionInstructions;
         /// <summary>

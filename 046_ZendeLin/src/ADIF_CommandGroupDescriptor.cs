@@ -118,7 +118,7 @@ namespace ZendeLin
         /// </summary>
 		[AlfaDMember("Attributes", "Attributes", IsEditable=false,
 			 EditInExpand=ExpandEditModes.Always, 
-			  DesignEditorType=AlfaPropGridEditorTypes.CollectionEdit,
+			  DesignEditorType=AlfaPropGridEditorTypes.CollectionEditor,
 			   Description="Defines an ordered list of attributes.")]
 		public ADIF_AttributeArray attributes;
 	}

@@ -13,7 +13,7 @@ public class ADIF_EventEntryTemplate
 	/// </summary>
 	[AlfaDMember("(Name)", "Name", EditInExpand = ExpandEditModes.ReadOnly)]
 	public string? name;
-	[AlfaDMember("Comments", "Comments", Group = "Entry", EditInExpand = ExpandEditModes.ReadOnly, DesignEditorType = AlfaPropGridEditorTypes.TextEdit)]
+	[AlfaDMember("Comments", "Comments", Group = "Entry", EditInExpand = ExpandEditModes.ReadOnly, DesignEditorType = AlfaPropGridEditorTypes.TextEditor)]
 	public string? comments;
 	/// <summary>
 	/// Defines if object is active.

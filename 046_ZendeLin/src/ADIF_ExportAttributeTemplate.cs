@@ -16,7 +16,7 @@ public class ADIF_ExportAttributeTemplate
 	/// Range Query data connection templates.
 	/// </summary>
 	[AlfaDMember("Range Query", "Range", EditInExpand = ExpandEditModes.ReadOnly,
-		DesignEditorType = AlfaPropGridEditorTypes.TextEdit)]
+		DesignEditorType = AlfaPropGridEditorTypes.TextEditor)]
 	public string? RangeQuery;
 	/// <summary>
 	/// Property name.
@@ -27,7 +27,7 @@ public class ADIF_ExportAttributeTemplate
 	/// Comments
 	/// </summary>
 	[AlfaDMember("Comments", "Comments", Group = "Entry", EditInExpand = ExpandEditModes.ReadOnly,
-		DesignEditorType = AlfaPropGridEditorTypes.TextEdit)]
+		DesignEditorType = AlfaPropGridEditorTypes.TextEditor)]
 	public string? comments;
 	/// <summary>
 	/// Caption for attribute.

@@ -21,7 +21,7 @@ namespace ZendeLin
 		[AlfaDMember("(Name)", "Name", EditInExpand = QuanoLix.ExpandEditModes.Always)]
 		public bool Name;
 
-		[AlfaDMember("Description", "Description", EditInExpand = QuanoLix.ExpandEditModes.Always, DesignEditorType = AlfaPropGridEditorTypes.TextEdit)]
+		[AlfaDMember("Description", "Description", EditInExpand = QuanoLix.ExpandEditModes.Always, DesignEditorType = AlfaPropGridEditorTypes.TextEditor)]
 		public String description;
 
 		[AlfaDMember("Commit After Run", "CommitAfterRun", EditInExpand = QuanoLix.ExpandEditModes.None)]
@@ -54,7 +54,7 @@ namespace ZendeLin
 		[AlfaDMember("Group", "Group", HasConverter = true, EditInExpand = QuanoLix.ExpandEditModes.Always)]
 		public String group;
 
-		[AlfaDMember("Items", "Items", IsEditable = false, EditInExpand = QuanoLix.ExpandEditModes.Always, DesignEditorType = AlfaPropGridEditorTypes.CollectionEdit, Description = "Defines an ordered list of entries.")]
+		[AlfaDMember("Items", "Items", IsEditable = false, EditInExpand = QuanoLix.ExpandEditModes.Always, DesignEditorType = AlfaPropGridEditorTypes.CollectionEditor, Description = "Defines an ordered list of entries.")]
 		public ADIF_IBaseArray items;
 
 		[AlfaDMember("Open Database Transaction", "Transactional", ShowInExpand = false, Description = "")]
@@ -66,7 +66,7 @@ namespace ZendeLin
 		[AlfaDMember("Accessibility", "Accessibility", ShowInExpand = false, Description = "Select one of the predefined types.")]
 		public AlfaAccessibility accessibility;
 
-		[AlfaDMember("Execution Instructions", "ExecutionInstructions", DesignEditorType = AlfaPropGridEditorTypes.TextEdit, ShowInExpand = false, Description = "Updated based on creating entries from data connection.")]
+		[AlfaDMember("Execution Instructions", "ExecutionInstructions", DesignEditorType = AlfaPropGridEditorTypes.TextEditor, ShowInExpand = false, Description = "Updated based on creating entries from data connection.")]
 		public String executionInstructions;
 
 		[AlfaDMember("Assistant", "Assistant", HasConverter = true, EditInExpand = QuanoLix.ExpandEditModes.Always, Description = "For internal use only.")]
@@ -84,16 +84,16 @@ namespace ZendeLin
 		[AlfaDMember("Caption", "Caption", IsEditable = true, EditInExpand = QuanoLix.ExpandEditModes.None, Group = "Formatting")]
 		public String caption;
 
-		[AlfaDMember("Header", "Header", IsEditable = true, ShowInExpand = false, DesignEditorType = AlfaPropGridEditorTypes.TextEdit, Description = "For internal use only.", Group = "Formatting")]
+		[AlfaDMember("Header", "Header", IsEditable = true, ShowInExpand = false, DesignEditorType = AlfaPropGridEditorTypes.TextEditor, Description = "For internal use only.", Group = "Formatting")]
 		public String header;
 
-		[AlfaDMember("Footer", "Footer", IsEditable = true, ShowInExpand = false, DesignEditorType = AlfaPropGridEditorTypes.TextEdit, Description = "For internal use only.", Group = "Formatting")]
+		[AlfaDMember("Footer", "Footer", IsEditable = true, ShowInExpand = false, DesignEditorType = AlfaPropGridEditorTypes.TextEditor, Description = "For internal use only.", Group = "Formatting")]
 		public String footer;
 
 		[AlfaDMember("Parameters Backward Compatibility Mode", "ParamBackwardCompatibilityMode", EditInExpand = QuanoLix.ExpandEditModes.Always, Description = "", Group = "Advanced Settings")]
 		public Boolean bParamBackwardCompatibilityMode;
 
-		[AlfaDMember("Water Sign", "WaterSign", EditInExpand = QuanoLix.ExpandEditModes.Always, DesignEditorType = AlfaPropGridEditorTypes.TextEdit, Description = "For internal use only.")]
+		[AlfaDMember("Water Sign", "WaterSign", EditInExpand = QuanoLix.ExpandEditModes.Always, DesignEditorType = AlfaPropGridEditorTypes.TextEditor, Description = "For internal use only.")]
 		public String internalParams;
 
 		[AlfaDMember("Priority", "Priority", EditInExpand = QuanoLix.ExpandEditModes.Always, IsEditable = true, Group = "Execution Policy", Description = "")]

@@ -27,14 +27,14 @@ namespace ZendeLin
         /// Defines the comments of the import set.
         /// </summary>
 		[AlfaDMember("Comments", "Comments", EditInExpand=ExpandEditModes.Always,
-			 DesignEditorType=AlfaPropGridEditorTypes.TextEdit)]
+			 DesignEditorType=AlfaPropGridEditorTypes.TextEditor)]
 		public string Comments;
         /// <summary>
         /// Defines the entries of the import set.
         /// </summary>
 		[AlfaDMember("Entries", "Entries", IsEditable=false,
 			 EditInExpand=ExpandEditModes.Always,
-			  DesignEditorType=AlfaPropGridEditorTypes.CollectionEdit,
+			  DesignEditorType=AlfaPropGridEditorTypes.CollectionEditor,
 			   Description="Defines an ordered list of entries.")]
 		public ADIF_ImportEntryArray entries;
         /// <summary>
@@ -59,7 +59,7 @@ namespace ZendeLin
         /// Defines the execution instructions of the import set.
         /// </summary>
 		[AlfaDMember("Execution Instructions", "ExecutionInstructions",
-			 DesignEditorType=AlfaPropGridEditorTypes.TextEdit, ShowInExpand=false,
+			 DesignEditorType=AlfaPropGridEditorTypes.TextEditor, ShowInExpand=false,
 			  Description="Updated based on creating entries from data connection.")]
 		public string executionInstructions;
         /// <summary>

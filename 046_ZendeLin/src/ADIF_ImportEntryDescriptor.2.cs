@@ -524,7 +524,7 @@ namespace ZendeLin
 		[AlfaDMember("(Name)", "Name", EditInExpand = ExpandEditModes.Always)]
 		public string Name;
 
-		[AlfaDMember("Comments", "Comments", EditInExpand = ExpandEditModes.Always, DesignEditorType=AlfaPropGridEditorTypes.TextEdit)]
+		[AlfaDMember("Comments", "Comments", EditInExpand = ExpandEditModes.Always, DesignEditorType=AlfaPropGridEditorTypes.TextEditor)]
 		public string comments;
 
 		[AlfaDMember("Command Type", "CommandType", EditInExpand = ExpandEditModes.Always)]
@@ -546,7 +546,7 @@ namespace ZendeLin
 		[AlfaDMember("Execution Time", "Type", IsReadOnly = true)]
 		public string Type;
 
-		[AlfaDMember("Message", "Message", EditInExpand = ExpandEditModes.Always, DesignEditorType = AlfaPropGridEditorTypes.TextEdit)]
+		[AlfaDMember("Message", "Message", EditInExpand = ExpandEditModes.Always, DesignEditorType = AlfaPropGridEditorTypes.TextEditor)]
 		public string message;
 
 		[AlfaDMember("Check Result Type", "ResultType", EditInExpand = ExpandEditModes.Always)]
@@ -574,7 +574,7 @@ namespace ZendeLin
 		public bool bFlag2;
 
 		[AlfaDMember("Sub-Commands", "SqlCommands", IsEditable=false,
-			EditInExpand = ExpandEditModes.Always, DesignEditorType = AlfaPropGridEditorTypes.CollectionEdit,
+			EditInExpand = ExpandEditModes.Always, DesignEditorType = AlfaPropGridEditorTypes.CollectionEditor,
 			Description="Defines an ordered list of commands.")]
 		public ADIF_SqlCommandArray subCommands;
 
@@ -711,7 +711,7 @@ namespace ZendeLin
 		public string Type;
 
 		[AlfaDMember("Sub-Commands", "SqlCommands", IsEditable = false,
-			EditInExpand = ExpandEditModes.Always, DesignEditorType = AlfaPropGridEditorTypes.CollectionEdit,
+			EditInExpand = ExpandEditModes.Always, DesignEditorType = AlfaPropGridEditorTypes.CollectionEditor,
 			Description = "Defines an ordered list of commands.")]
 		public ADIF_SqlCommandArray subCommands;
 	}

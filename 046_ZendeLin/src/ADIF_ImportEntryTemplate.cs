@@ -17,7 +17,7 @@ public class ADIF_ImportEntryTemplate
 	/// Import Entry comments
 	/// </summary>
 	[AlfaDMember("Comments", "Comments", Group = "Entry", EditInExpand = ExpandEditModes.ReadOnly,
-		DesignEditorType = AlfaPropGridEditorTypes.TextEdit)]
+		DesignEditorType = AlfaPropGridEditorTypes.TextEditor)]
 	public string? comments;
 	/// <summary>
 	/// Defines if object is active.
@@ -60,7 +60,7 @@ public class ADIF_ImportEntryTemplate
 	/// events out and rebuilds them in order.
 	/// </summary>
 	[AlfaDMember("Events", "Events", IsEditable = false, EditInExpand = ExpandEditModes.ReadOnly,
-		DesignEditorType = AlfaPropGridEditorTypes.CollectionEdit,
+		DesignEditorType = AlfaPropGridEditorTypes.CollectionEditor,
 		Description = "Defines an ordered list of events.")]
 	public ADIF_EventEntryArray? events;
 	[AlfaDMember("Encoding", "Encoding", Group = "Formatting", EditInExpand = ExpandEditModes.ReadOnly)]
@@ -96,7 +96,7 @@ public class ADIF_ImportEntryTemplate
 	/// Kept out of the expanded view because it is filled when entries are created from a data
 	/// connection.
 	/// </summary>
-	[AlfaDMember("Execution Instructions", "ExecutionInstructions", DesignEditorType = AlfaPropGridEditorTypes.TextEdit,
+	[AlfaDMember("Execution Instructions", "ExecutionInstructions", DesignEditorType = AlfaPropGridEditorTypes.TextEditor,
 			ShowInExpand = false, Description = "Updated based on creating entries from data connection.")]
 	public string? executionInstructions;
 	/// <summary>

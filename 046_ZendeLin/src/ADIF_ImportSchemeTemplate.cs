@@ -21,7 +21,7 @@ public class ADIF_ImportSchemeTemplate
     [AlfaDMember("Caption", "Caption", IsEditable = true, EditInExpand = ExpandEditModes.ReadOnly, Group = "Formatting")]
     public string caption;
 
-    [AlfaDMember("Description", "Description", EditInExpand = ExpandEditModes.None, DesignEditorType = AlfaPropGridEditorTypes.CollectionEdit)]
+    [AlfaDMember("Description", "Description", EditInExpand = ExpandEditModes.None, DesignEditorType = AlfaPropGridEditorTypes.CollectionEditor)]
     public string description;
 
     [AlfaDMember("Commit After Run", "CommitAfterRun", EditInExpand = ExpandEditModes.ReadOnly)]
@@ -58,7 +58,7 @@ public class ADIF_ImportSchemeTemplate
     /// Shown only while AutoRun is true. The descriptor toggles its visibility in the constructor
     /// and on each AutoRun change.
     /// </summary>
-    [AlfaDMember("Auto-Run Dependencies", "AutoRunDependencies", DesignEditorType = AlfaPropGridEditorTypes.CollectionEdit, EditInExpand = ExpandEditModes.None)]
+    [AlfaDMember("Auto-Run Dependencies", "AutoRunDependencies", DesignEditorType = AlfaPropGridEditorTypes.CollectionEditor, EditInExpand = ExpandEditModes.None)]
     public AlfaStrArray bAutoRunDependencies;
 
     [AlfaDMember("Block Processing", "BlockProcessing", Group = "Advanced Settings", EditInExpand = ExpandEditModes.ReadOnly)]
@@ -90,10 +90,10 @@ public class ADIF_ImportSchemeTemplate
     [AlfaDMember("Group", "Group", HasConverter = true, EditInExpand = ExpandEditModes.None)]
     public string group;
 
-    [AlfaDMember("Items", "Items", IsEditable = false, EditInExpand = ExpandEditModes.None, DesignEditorType = AlfaPropGridEditorTypes.CollectionEdit, Description = "Defines an ordered list of items.")]
+    [AlfaDMember("Items", "Items", IsEditable = false, EditInExpand = ExpandEditModes.None, DesignEditorType = AlfaPropGridEditorTypes.CollectionEditor, Description = "Defines an ordered list of items.")]
     public ADIF_IBaseArray items;
 
-    [AlfaDMember("Workflows", "Workflows", IsEditable = false, EditInExpand = ExpandEditModes.ReadOnly, DesignEditorType = AlfaPropGridEditorTypes.CollectionEdit, Description = "Defines an ordered list of workflows.")]
+    [AlfaDMember("Workflows", "Workflows", IsEditable = false, EditInExpand = ExpandEditModes.ReadOnly, DesignEditorType = AlfaPropGridEditorTypes.CollectionEditor, Description = "Defines an ordered list of workflows.")]
     public ADIF_WorkflowEntryArray workflows;
 
     [AlfaDMember("Open Database Transaction", "Transactional", ShowInExpand = false, Description = "")]
@@ -105,7 +105,7 @@ public class ADIF_ImportSchemeTemplate
     [AlfaDMember("Accessibility", "Accessibility", ShowInExpand = false, Description = "Select one of the predefined types.")]
     public AlfaAccessibility accessibility;
 
-    [AlfaDMember("Execution Instructions", "ExecutionInstructions", DesignEditorType = AlfaPropGridEditorTypes.CollectionEdit, ShowInExpand = false, Description = "Updated based on creating entries from data connection.")]
+    [AlfaDMember("Execution Instructions", "ExecutionInstructions", DesignEditorType = AlfaPropGridEditorTypes.CollectionEditor, ShowInExpand = false, Description = "Updated based on creating entries from data connection.")]
     public string executionInstructions;
 
     /// <summary>
@@ -127,7 +127,7 @@ public class ADIF_ImportSchemeTemplate
     [AlfaDMember("Category", "Category", Group = "Common", HasConverter = true, EditInExpand = ExpandEditModes.ReadOnly, Description = "For internal use only.")]
     public string category;
 
-    [AlfaDMember("XSL Transformation", "Xslt", EditInExpand = ExpandEditModes.None, DesignEditorType = AlfaPropGridEditorTypes.CollectionEdit)]
+    [AlfaDMember("XSL Transformation", "Xslt", EditInExpand = ExpandEditModes.None, DesignEditorType = AlfaPropGridEditorTypes.CollectionEditor)]
     public string xslt;
 
     [AlfaDMember("Priority", "Priority", EditInExpand = ExpandEditModes.None, IsEditable = true, Group = "Execution Policy", Description = "")]

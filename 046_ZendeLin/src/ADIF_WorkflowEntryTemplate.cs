@@ -13,7 +13,7 @@ public class ADIF_WorkflowEntryTemplate
 	/// </summary>
 	[AlfaDMember("(Name)", "Name", EditInExpand = ExpandEditModes.ReadOnly)]
 	public string? name;
-	[AlfaDMember("Comments", "Comments", Group = "Entry", EditInExpand = ExpandEditModes.ReadOnly, DesignEditorType = AlfaPropGridEditorTypes.TextEdit)]
+	[AlfaDMember("Comments", "Comments", Group = "Entry", EditInExpand = ExpandEditModes.ReadOnly, DesignEditorType = AlfaPropGridEditorTypes.TextEditor)]
 	public string? comments;
 	/// <summary>
 	/// Defines if object is active.
@@ -39,7 +39,7 @@ public class ADIF_WorkflowEntryTemplate
 	/// <summary>
 	/// Kept out of the expanded view; filled when entries are created from a data connection.
 	/// </summary>
-	[AlfaDMember("Execution Instructions", "ExecutionInstructions", DesignEditorType = AlfaPropGridEditorTypes.TextEdit, 
+	[AlfaDMember("Execution Instructions", "ExecutionInstructions", DesignEditorType = AlfaPropGridEditorTypes.TextEditor, 
 		ShowInExpand = false, Description = "Updated based on creating entries from data connection.")]
 	public string? executionInstructions;
 	/// <summary>

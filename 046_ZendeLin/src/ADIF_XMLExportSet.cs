@@ -16,10 +16,10 @@ namespace ZendeLin
 		[AlfaDMember("(Name)", "Name", EditInExpand = QuanoLix.ExpandEditModes.Always)]
 		public String Name;
 
-		[AlfaDMember("Comments", "Comments", EditInExpand = QuanoLix.ExpandEditModes.Always, DesignEditorType = AlfaPropGridEditorTypes.TextEdit)]
+		[AlfaDMember("Comments", "Comments", EditInExpand = QuanoLix.ExpandEditModes.Always, DesignEditorType = AlfaPropGridEditorTypes.TextEditor)]
 		public String Comments;
 
-		[AlfaDMember("Entries", "Entries", IsEditable = false, EditInExpand = QuanoLix.ExpandEditModes.Always, DesignEditorType = AlfaPropGridEditorTypes.CollectionEdit, Description = "Defines an ordered list of entries.")]
+		[AlfaDMember("Entries", "Entries", IsEditable = false, EditInExpand = QuanoLix.ExpandEditModes.Always, DesignEditorType = AlfaPropGridEditorTypes.CollectionEditor, Description = "Defines an ordered list of entries.")]
 		public ADIF_ExportEntryArray entries;
 
         [AlfaDMember("Is Active", "IsActive", EditInExpand = QuanoLix.ExpandEditModes.Always, Description = "Defines if object is active.", IsEditable = true)]
@@ -31,7 +31,7 @@ namespace ZendeLin
 		[AlfaDMember("Accessibility", "Accessibility", ShowInExpand = false, Description = "Select one of the predefined types.")]
 		public AlfaAccessibility accessibility;
 
-		[AlfaDMember("Execution Instructions", "ExecutionInstructions", DesignEditorType = AlfaPropGridEditorTypes.TextEdit, ShowInExpand = false, Description = "Updated based on creating entries from data connection.")]
+		[AlfaDMember("Execution Instructions", "ExecutionInstructions", DesignEditorType = AlfaPropGridEditorTypes.TextEditor, ShowInExpand = false, Description = "Updated based on creating entries from data connection.")]
 		public String executionInstructions;
 
 		[AlfaDMember("Assistant", "Assistant", EditInExpand = QuanoLix.ExpandEditModes.None, Description = "For internal use only.")]

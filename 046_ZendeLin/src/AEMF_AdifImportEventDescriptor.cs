@@ -27,16 +27,16 @@ namespace ZendeLin
 		[AlfaDMember("Inherit ADIF Parameters", "SupportParameters", EditInExpand = ExpandEditModes.Always)]
 		public bool					bSupportParams;
 
-		[AlfaDMember("Values for Variables via Briritor Query", "VarAlfaSql_Design", IsReadOnly = true, EditInExpand = ExpandEditModes.Always, DesignEditorType = AlfaPropGridEditorTypes.AqlEdit)]
+		[AlfaDMember("Values for Variables via Briritor Query", "VarAlfaSql_Design", IsReadOnly = true, EditInExpand = ExpandEditModes.Always, DesignEditorType = AlfaPropGridEditorTypes.AQLEditor)]
 		public string				varQueryAlfaSql;
 
-		[AlfaDMember("Values for Variables via Native Query", "VarNativeSql_Design", IsReadOnly = true, EditInExpand = ExpandEditModes.Always, DesignEditorType = AlfaPropGridEditorTypes.NativeEdit)]
+		[AlfaDMember("Values for Variables via Native Query", "VarNativeSql_Design", IsReadOnly = true, EditInExpand = ExpandEditModes.Always, DesignEditorType = AlfaPropGridEditorTypes.SQLEditor)]
 		public string				varQueryNativeSql;
 
-		[AlfaDMember("Values for Variables via Query as Text", "VarSql", IsReadOnly = true, EditInExpand = ExpandEditModes.Always, DesignEditorType = AlfaPropGridEditorTypes.TextEdit)]
+		[AlfaDMember("Values for Variables via Query as Text", "VarSql", IsReadOnly = true, EditInExpand = ExpandEditModes.Always, DesignEditorType = AlfaPropGridEditorTypes.TextEditor)]
 		public string				VarQueryAsText;
 
-		[AlfaDMember("Variable Names", "VarNames", DesignEditorType = AlfaPropGridEditorTypes.TextEdit, EditInExpand = ExpandEditModes.Always)]
+		[AlfaDMember("Variable Names", "VarNames", DesignEditorType = AlfaPropGridEditorTypes.TextEditor, EditInExpand = ExpandEditModes.Always)]
 		public AlfaStrArray			VarNames;
 
 		[AlfaDMember("Verbose Logging for ADIF Job", "Verbose", IsReadOnly = true, EditInExpand = ExpandEditModes.Always)]
@@ -48,16 +48,16 @@ namespace ZendeLin
 		[AlfaDMember("Enabled for Event Feedback", "SupportResulFeedback", EditInExpand = ExpandEditModes.Always, IsEditable = true, Group = "Event Feedback")]
 		public bool					bSupportEventFeedback;
 
-		[AlfaDMember("Success Message", "ResultFeedbackSuccessMessage", EditInExpand = ExpandEditModes.Always, IsEditable = true, Group = "Event Feedback", DesignEditorType = AlfaPropGridEditorTypes.TextEdit)]
+		[AlfaDMember("Success Message", "ResultFeedbackSuccessMessage", EditInExpand = ExpandEditModes.Always, IsEditable = true, Group = "Event Feedback", DesignEditorType = AlfaPropGridEditorTypes.TextEditor)]
 		public string				bSuccessMessage;
 
-		[AlfaDMember("Failure Message", "ResultFeedbackFailureMessage", EditInExpand = ExpandEditModes.Always, IsEditable = true, Group = "Event Feedback", DesignEditorType = AlfaPropGridEditorTypes.TextEdit)]
+		[AlfaDMember("Failure Message", "ResultFeedbackFailureMessage", EditInExpand = ExpandEditModes.Always, IsEditable = true, Group = "Event Feedback", DesignEditorType = AlfaPropGridEditorTypes.TextEditor)]
 		public string				bFailureMessage;
 
-		[AlfaDMember("Download Caption", "ResultFeedbackDownloadCaption", EditInExpand = ExpandEditModes.Always, IsEditable = true, Group = "Event Feedback", DesignEditorType = AlfaPropGridEditorTypes.TextEdit)]
+		[AlfaDMember("Download Caption", "ResultFeedbackDownloadCaption", EditInExpand = ExpandEditModes.Always, IsEditable = true, Group = "Event Feedback", DesignEditorType = AlfaPropGridEditorTypes.TextEditor)]
 		public string				bDownloadCaption;
 
-		[AlfaDMember("Log Caption", "ResultFeedbackLogCaption", EditInExpand = ExpandEditModes.Always, IsEditable = true, Group = "Event Feedback", DesignEditorType = AlfaPropGridEditorTypes.TextEdit)]
+		[AlfaDMember("Log Caption", "ResultFeedbackLogCaption", EditInExpand = ExpandEditModes.Always, IsEditable = true, Group = "Event Feedback", DesignEditorType = AlfaPropGridEditorTypes.TextEditor)]
 		public string				bLogCaption;
 
 		[AlfaDMember("Reregister in Min", "ReregisterMin", EditInExpand = ExpandEditModes.Always)]

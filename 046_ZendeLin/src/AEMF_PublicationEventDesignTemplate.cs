@@ -23,13 +23,13 @@ namespace ZendeLin
         /// The three base query fields are alternative forms of one query; the descriptor enables
         /// them together from the current query text.
         /// </summary>
-        [AlfaDMember("Base Objects via Briritor Query", "BaseObjectsAlfaSql_Design", IsEditable = true, DesignEditorType = AlfaPropGridEditorTypes.AqlEdit, EditInExpand = ExpandEditModes.ReadOnly, Description = "")]
+        [AlfaDMember("Base Objects via Briritor Query", "BaseObjectsAlfaSql_Design", IsEditable = true, DesignEditorType = AlfaPropGridEditorTypes.AQLEditor, EditInExpand = ExpandEditModes.ReadOnly, Description = "")]
         public string baseAlfaSql;
 
-        [AlfaDMember("Base Objects via Native Query", "BaseObjectsNativeSql_Design", IsEditable = true, DesignEditorType = AlfaPropGridEditorTypes.NativeEdit, EditInExpand = ExpandEditModes.ReadOnly, Description = "")]
+        [AlfaDMember("Base Objects via Native Query", "BaseObjectsNativeSql_Design", IsEditable = true, DesignEditorType = AlfaPropGridEditorTypes.SQLEditor, EditInExpand = ExpandEditModes.ReadOnly, Description = "")]
         public string baseNativeSql;
 
-        [AlfaDMember("Base Objects via Query as Text", "BaseObjectsSql", DesignEditorType = AlfaPropGridEditorTypes.TextEdit, EditInExpand = ExpandEditModes.ReadOnly, Description = "")]
+        [AlfaDMember("Base Objects via Query as Text", "BaseObjectsSql", DesignEditorType = AlfaPropGridEditorTypes.TextEditor, EditInExpand = ExpandEditModes.ReadOnly, Description = "")]
         public string baseSqlAsText;
 
         [AlfaDMember("IDOC Folder", "IDocFolderName", IsEditable = false, Group = "File Name", HasConverter = true, EditInExpand = ExpandEditModes.ReadOnly, Description = "Select IDOC Folder to store the publication. (When no folder is selected the document will be stored by default in 'IDOC:\\PUBLICATION_EVT)' ")]

@@ -14,7 +14,7 @@ namespace ZendeLin
 	/// </summary>
 	public class AlfaDbExtManagerTemplate
 	{
-		[AlfaDMember("Database Views", "Views", IsEditable =false, EditInExpand = ExpandEditModes.ReadOnly, DesignEditorType = AlfaPropGridEditorTypes.ReorderEdit,Description="Specifies the sequence of the database views.")]
+		[AlfaDMember("Database Views", "Views", IsEditable =false, EditInExpand = ExpandEditModes.ReadOnly, DesignEditorType = AlfaPropGridEditorTypes.OrderObjectsDlg,Description="Specifies the sequence of the database views.")]
 		public AlfaDbViewArray views;
 	}
 	/// <summary>

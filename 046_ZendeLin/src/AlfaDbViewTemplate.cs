@@ -17,7 +17,7 @@ namespace ZendeLin
 		{
 			[AlfaDMember("Name","Name",EditInExpand=ExpandEditModes.ReadOnly,Description="")]
 			public string name=null;
-			[AlfaDMember("Description","Description",EditInExpand=ExpandEditModes.ReadOnly,Description="Provides information about the database view.",DesignEditorType=AlfaPropGridEditorTypes.TextEdit)]
+			[AlfaDMember("Description","Description",EditInExpand=ExpandEditModes.ReadOnly,Description="Provides information about the database view.",DesignEditorType=AlfaPropGridEditorTypes.TextEditor)]
 			public string comment = null;
 			[AlfaDMember("Technical Name","TechName",EditInExpand=ExpandEditModes.ReadOnly,HasConverter=true,Description="")]
 			public string techName = null;
@@ -25,16 +25,16 @@ namespace ZendeLin
 			/// Two entries bind to "Query": this editable one and the native SQL text view below.
 			/// Both show the same value.
 			/// </summary>
-			[AlfaDMember("Query","Query",Group="Query Definition",EditInExpand=ExpandEditModes.ReadOnly,DesignEditorType=AlfaPropGridEditorTypes.AqlEdit,Description="Define the query to create the database view.")]
+			[AlfaDMember("Query","Query",Group="Query Definition",EditInExpand=ExpandEditModes.ReadOnly,DesignEditorType=AlfaPropGridEditorTypes.AQLEditor,Description="Define the query to create the database view.")]
 			public string query = null;
 			/// <summary>
 			/// Two entries bind to "AQLQuery": this editor and the plain-text view below.
 			/// </summary>
-			[AlfaDMember("Query","AQLQuery",Group="Query Definition",IsEditable=true,EditInExpand=ExpandEditModes.ReadOnly,DesignEditorType=AlfaPropGridEditorTypes.AqlEdit,Description="Define the query to create the database view.")]
+			[AlfaDMember("Query","AQLQuery",Group="Query Definition",IsEditable=true,EditInExpand=ExpandEditModes.ReadOnly,DesignEditorType=AlfaPropGridEditorTypes.AQLEditor,Description="Define the query to create the database view.")]
 			public string aqlQuery = null;
-			[AlfaDMember("AQL Query as Text","AQLQuery",Group="Query Definition",EditInExpand=ExpandEditModes.ReadOnly,DesignEditorType=AlfaPropGridEditorTypes.TextEdit,Description="View the Briritor query that specifies the database view.")]
+			[AlfaDMember("AQL Query as Text","AQLQuery",Group="Query Definition",EditInExpand=ExpandEditModes.ReadOnly,DesignEditorType=AlfaPropGridEditorTypes.TextEditor,Description="View the Briritor query that specifies the database view.")]
 			public string queryAsText = null;
-			[AlfaDMember("Native SQL Query as Text","Query",Group="Query Definition",EditInExpand=ExpandEditModes.ReadOnly,DesignEditorType=AlfaPropGridEditorTypes.TextEdit,Description="View the native SQL query that specifies the database view.")]
+			[AlfaDMember("Native SQL Query as Text","Query",Group="Query Definition",EditInExpand=ExpandEditModes.ReadOnly,DesignEditorType=AlfaPropGridEditorTypes.TextEditor,Description="View the native SQL query that specifies the database view.")]
 			public string sqlQueryAsText = null;
 			[AlfaDMember("Type","Type",Group="Query Definition",EditInExpand=ExpandEditModes.ReadOnly,Description="Specifies the query type (AQL or SQL) specified for the database view.")]
 			public AlfaDbView.Types type = 0;

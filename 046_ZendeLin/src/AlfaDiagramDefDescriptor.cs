@@ -27,7 +27,7 @@ namespace ZendeLin
 		[AlfaDMemberAttribute("Icon", "Picture",
 		Group="Graphic",
 		IsEditable=true, HasPicture=true,EditStyle="DropDown",
-		DesignEditorType=AlfaPropGridEditorTypes.Icon,
+		DesignEditorType=AlfaPropGridEditorTypes.IconSelector,
 		Description="Defines the name of the icon (16x16).")]
 		public  int icon;
 		[AlfaDMemberAttribute("Hint", "Hint")]
@@ -83,7 +83,7 @@ namespace ZendeLin
 		[AlfaDMemberAttribute("Icon", "Picture",
 		Group="Graphic",
 		IsEditable=true, HasPicture=true,EditStyle="DropDown",
-		DesignEditorType=AlfaPropGridEditorTypes.Icon,
+		DesignEditorType=AlfaPropGridEditorTypes.IconSelector,
 		Description="Defines the name of the icon (16x16).")]
 		public  int icon;
 		[AlfaDMemberAttribute("Hint", "Hint")]

@@ -22,7 +22,7 @@ namespace ZendeLin
         /// FileMustExist is false, so a solution file that does not exist yet may be entered. The
         /// help files below require an existing file.
         /// </summary>
-        [QuanoLix.AlfaDMemberAttribute("Source", "Source", ShowInExpand = false, DesignEditorType = QuanoLix.AlfaPropGridEditorTypes.SelectFile, FileFilter = ".NET Solution (*.sln)|*.sln", FileMustExist = false)]
+        [QuanoLix.AlfaDMemberAttribute("Source", "Source", ShowInExpand = false, DesignEditorType = QuanoLix.AlfaPropGridEditorTypes.OpenFileDialog, FileFilter = ".NET Solution (*.sln)|*.sln", FileMustExist = false)]
 		public string solSrc;
 
 		[QuanoLix.AlfaDMemberAttribute("Namespace", "NameSpace", ShowInExpand = false)]
@@ -31,13 +31,13 @@ namespace ZendeLin
 		[QuanoLix.AlfaDMemberAttribute("Assembly Path: root version folder (C:\\CODE\\10.9)", "AssemblyPath", DesignEditorType = QuanoLix.AlfaPropGridEditorTypes.FolderBrowserDialog, ShowInExpand = false)]
 		public string solAssmPath;
 
-		[QuanoLix.AlfaDMemberAttribute("Help File", "HelpFile", ShowInExpand = false, DesignEditorType = QuanoLix.AlfaPropGridEditorTypes.SelectFile, FileFilter = "HtmlHelp Files (*.chm)|*.chm", FileMustExist = true)]
+		[QuanoLix.AlfaDMemberAttribute("Help File", "HelpFile", ShowInExpand = false, DesignEditorType = QuanoLix.AlfaPropGridEditorTypes.OpenFileDialog, FileFilter = "HtmlHelp Files (*.chm)|*.chm", FileMustExist = true)]
 		public string helpFile;
 
-		[QuanoLix.AlfaDMemberAttribute("Help Index File", "HelpIndexFile", ShowInExpand = false, DesignEditorType = QuanoLix.AlfaPropGridEditorTypes.SelectFile, FileFilter = "HtmlHelp Files (*.hhk)|*.hhk", FileMustExist = true)]
+		[QuanoLix.AlfaDMemberAttribute("Help Index File", "HelpIndexFile", ShowInExpand = false, DesignEditorType = QuanoLix.AlfaPropGridEditorTypes.OpenFileDialog, FileFilter = "HtmlHelp Files (*.hhk)|*.hhk", FileMustExist = true)]
 		public string helpIndexFile;
 
-		[QuanoLix.AlfaDMemberAttribute("Assemblies", "AssembliesAsString", ShowInExpand = false, DesignEditorType = QuanoLix.AlfaPropGridEditorTypes.TextEdit)]
+		[QuanoLix.AlfaDMemberAttribute("Assemblies", "AssembliesAsString", ShowInExpand = false, DesignEditorType = QuanoLix.AlfaPropGridEditorTypes.TextEditor)]
 		public string assemblies;
 
 		[QuanoLix.AlfaDMemberAttribute("Concurrent User Limit", "ConcurrentUserLimit", ShowInExpand = false)]
@@ -52,25 +52,25 @@ namespace ZendeLin
 		[QuanoLix.AlfaDMemberAttribute("Product Version", "ProductVersion", ShowInExpand = true, EditInExpand = ExpandEditModes.Always, Description = "Provides information about the product version.")]
 		public string productVersion;
 
-        [AlfaDMemberAttribute("Configuration Name", "ConfigName", EditInExpand = ExpandEditModes.ReadOnly, DesignEditorType = AlfaPropGridEditorTypes.TextEdit)]
+        [AlfaDMemberAttribute("Configuration Name", "ConfigName", EditInExpand = ExpandEditModes.ReadOnly, DesignEditorType = AlfaPropGridEditorTypes.TextEditor)]
         public string configName;
 
-        [AlfaDMemberAttribute("Configuration Version", "ConfigVersion", EditInExpand = ExpandEditModes.ReadOnly, DesignEditorType = AlfaPropGridEditorTypes.TextEdit)]
+        [AlfaDMemberAttribute("Configuration Version", "ConfigVersion", EditInExpand = ExpandEditModes.ReadOnly, DesignEditorType = AlfaPropGridEditorTypes.TextEditor)]
         public string configVersion;
 
 		[AlfaDMemberAttribute("Database Platform Compatibility", "SqlStandard", EditInExpand = ExpandEditModes.Always)]
 		public SqlStandards sqlStandard;
 
-		[QuanoLix.AlfaDMemberAttribute("Product Web Link", "ProductWebLink", ShowInExpand = false, DesignEditorType = QuanoLix.AlfaPropGridEditorTypes.TextEdit)]
+		[QuanoLix.AlfaDMemberAttribute("Product Web Link", "ProductWebLink", ShowInExpand = false, DesignEditorType = QuanoLix.AlfaPropGridEditorTypes.TextEditor)]
 		public string productWebLink;
 
-        [QuanoLix.AlfaDMemberAttribute("Add Assembly via Path", "AssemblyAddFromPath", ShowInExpand = false, DesignEditorType = QuanoLix.AlfaPropGridEditorTypes.SelectFile, FileFilter = ".NET Assembly Files (*.dll)|*.dll", FileMustExist = true)]
+        [QuanoLix.AlfaDMemberAttribute("Add Assembly via Path", "AssemblyAddFromPath", ShowInExpand = false, DesignEditorType = QuanoLix.AlfaPropGridEditorTypes.OpenFileDialog, FileFilter = ".NET Assembly Files (*.dll)|*.dll", FileMustExist = true)]
         public string assemblyAddFromPath;
 
-		[QuanoLix.AlfaDMemberAttribute("Solution Handler Assembly", "SolutionHandlerAssembly", ShowInExpand = false, DesignEditorType=AlfaPropGridEditorTypes.TextEdit)]
+		[QuanoLix.AlfaDMemberAttribute("Solution Handler Assembly", "SolutionHandlerAssembly", ShowInExpand = false, DesignEditorType=AlfaPropGridEditorTypes.TextEditor)]
 		public string solutionHandlerAssembly;
 
-		[QuanoLix.AlfaDMemberAttribute("Solution Handler Class", "SolutionHandlerClass", ShowInExpand = false, DesignEditorType=AlfaPropGridEditorTypes.TextEdit)]
+		[QuanoLix.AlfaDMemberAttribute("Solution Handler Class", "SolutionHandlerClass", ShowInExpand = false, DesignEditorType=AlfaPropGridEditorTypes.TextEditor)]
 		public string solutionHandlerClass;
 
 		/// <summary>

@@ -149,7 +149,7 @@ namespace ZendeLin
 		/// *.png, whatever the label in front of it says.
 		/// </summary>
 		[AlfaDMember("Custom Logo", "CustomLogoFileDesign", Group = "Logos",
-		  DesignEditorType = AlfaPropGridEditorTypes.SelectFile, FileMustExist = true, FileFilter = "Certificate Files (*.png)|*.png", EditInExpand = ExpandEditModes.None)]
+		  DesignEditorType = AlfaPropGridEditorTypes.OpenFileDialog, FileMustExist = true, FileFilter = "Certificate Files (*.png)|*.png", EditInExpand = ExpandEditModes.None)]
 		public string customLogoFile; //Picture Options
 		[AlfaDMember("Product Logo Tooltip", "ProductLogoTooltip", Group = "Logos", EditInExpand = ExpandEditModes.None)]
 		public string productLogoTooltip; //Picture Options
@@ -173,11 +173,11 @@ namespace ZendeLin
 		/// custom logo.
 		/// </summary>
 		[AlfaDMember("Expiration Page Image", "ExpireLogoFileDesign", Group = "Logos",
-		  DesignEditorType = AlfaPropGridEditorTypes.SelectFile, FileMustExist = true,
+		  DesignEditorType = AlfaPropGridEditorTypes.OpenFileDialog, FileMustExist = true,
 		  FileFilter = "Certificate Files (*.png)|*.png", EditInExpand = ExpandEditModes.None)]
 		public string expireLogoFile; //Picture Options
 		[AlfaDMember("Login Page Logo", "LoginLogoFileDesign", Group = "Logos",
-		  DesignEditorType = AlfaPropGridEditorTypes.SelectFile, FileMustExist = true,
+		  DesignEditorType = AlfaPropGridEditorTypes.OpenFileDialog, FileMustExist = true,
 		  FileFilter = "Certificate Files (*.png)|*.png", EditInExpand = ExpandEditModes.None)]
 		public string loginLogoFile; //Picture Options
 									 //---------------------------------------------------
@@ -229,31 +229,31 @@ namespace ZendeLin
 		/// editor show a preview next to the name.
 		/// </summary>
 		[AlfaDMember("Button Image: Home", "AppHeaderBtnImgHome", EditInExpand = ExpandEditModes.None, Group = "Application Header",
-		  HasPicture = true, DesignEditorType = AlfaPropGridEditorTypes.Icon, EditStyle = "DropDown",
+		  HasPicture = true, DesignEditorType = AlfaPropGridEditorTypes.IconSelector, EditStyle = "DropDown",
 		  Description = "Defines the name of the icon for 'Home' button.")]
 		public string appHeaderBtnImgHome;
 		[AlfaDMember("Button Image: Bookmark", "AppHeaderBtnImgBookmark", EditInExpand = ExpandEditModes.None, Group = "Application Header",
-		  HasPicture = true, DesignEditorType = AlfaPropGridEditorTypes.Icon, EditStyle = "DropDown",
+		  HasPicture = true, DesignEditorType = AlfaPropGridEditorTypes.IconSelector, EditStyle = "DropDown",
 		  Description = "Defines the name of the icon for 'Bookmark' button.")]
 		public string appHeaderBtnImgBookmark;
 		[AlfaDMember("Button Image: Bookmarks for Current View", "AppHeaderBtnImgBookmarkCurrentView", EditInExpand = ExpandEditModes.None, Group = "Application Header",
-		  HasPicture = true, DesignEditorType = AlfaPropGridEditorTypes.Icon, EditStyle = "DropDown",
+		  HasPicture = true, DesignEditorType = AlfaPropGridEditorTypes.IconSelector, EditStyle = "DropDown",
 		  Description = "Defines the name of the icon for 'Bookmarks for Current View' button.")]
 		public string appHeaderBtnImgBookmarkCurrentView;
 		[AlfaDMember("Button Image: Designers", "AppHeaderBtnImgDesigners", EditInExpand = ExpandEditModes.None, Group = "Application Header",
-		  HasPicture = true, DesignEditorType = AlfaPropGridEditorTypes.Icon, EditStyle = "DropDown",
+		  HasPicture = true, DesignEditorType = AlfaPropGridEditorTypes.IconSelector, EditStyle = "DropDown",
 		  Description = "Defines the name of the icon for 'Expand Designers' button.")]
 		public string appHeaderBtnImgDesigners;
 		[AlfaDMember("Button Image: Meta-Model", "AppHeaderBtnImgMetamodel", EditInExpand = ExpandEditModes.None, Group = "Application Header",
-		  HasPicture = true, DesignEditorType = AlfaPropGridEditorTypes.Icon, EditStyle = "DropDown",
+		  HasPicture = true, DesignEditorType = AlfaPropGridEditorTypes.IconSelector, EditStyle = "DropDown",
 		  Description = "Defines the name of the icon for 'Metamodel' button.")]
 		public string appHeaderBtnImgMetamodel;
 		[AlfaDMember("Button Image: User", "AppHeaderBtnImgUser", EditInExpand = ExpandEditModes.None, Group = "Application Header",
-		  HasPicture = true, DesignEditorType = AlfaPropGridEditorTypes.Icon, EditStyle = "DropDown",
+		  HasPicture = true, DesignEditorType = AlfaPropGridEditorTypes.IconSelector, EditStyle = "DropDown",
 		  Description = "Defines the name of the icon for 'User' button.")]
 		public string appHeaderBtnImgUser;
 		[AlfaDMember("Button Image: Help", "AppHeaderBtnImgHelp", EditInExpand = ExpandEditModes.None, Group = "Application Header",
-		  HasPicture = true, DesignEditorType = AlfaPropGridEditorTypes.Icon, EditStyle = "DropDown",
+		  HasPicture = true, DesignEditorType = AlfaPropGridEditorTypes.IconSelector, EditStyle = "DropDown",
 		  Description = "Defines the name of the icon for 'Help' button.")]
 		public string appHeaderBtnImgHelp;
 		/// <summary>
@@ -261,32 +261,32 @@ namespace ZendeLin
 		/// the size of the chosen image.
 		/// </summary>
 		[AlfaDMember("Drop-Down Sign Image (12x12)", "AppHeaderDDSignImg", EditInExpand = ExpandEditModes.None, Group = "Application Header",
-		  HasPicture = true, DesignEditorType = AlfaPropGridEditorTypes.Icon, EditStyle = "DropDown",
+		  HasPicture = true, DesignEditorType = AlfaPropGridEditorTypes.IconSelector, EditStyle = "DropDown",
 		  Description = "Defines the name of the icon for the drop-down sign image.")]
 		public string appHeaderDDSignImg;
 		[AlfaDMember("Sub-Menu Item Indicator Image (12x12)", "AppHeaderSubmenuRightArrowImg", EditInExpand = ExpandEditModes.None, Group = "Application Header",
-		  HasPicture = true, DesignEditorType = AlfaPropGridEditorTypes.Icon, EditStyle = "DropDown",
+		  HasPicture = true, DesignEditorType = AlfaPropGridEditorTypes.IconSelector, EditStyle = "DropDown",
 		  Description = "Defines the name of the icon for the indicator in the sub-menu.")]
 		public string appHeaderSubmenuRightArrowImg;
 
 		[AlfaDMember("Menu Item Image: Show Bookmarks", "AppHeaderMnuImgShowBookmark", EditInExpand = ExpandEditModes.None, Group = "Application Header",
-		  HasPicture = true, DesignEditorType = AlfaPropGridEditorTypes.Icon, EditStyle = "DropDown",
+		  HasPicture = true, DesignEditorType = AlfaPropGridEditorTypes.IconSelector, EditStyle = "DropDown",
 		  Description = "Defines the name of the icon for the menu item 'Show Bookmark'.")]
 		public string appHeaderMnuImgShowBookmark;
 		[AlfaDMember("Menu item Image: Bookmarks Tree Root", "AppHeaderMnuImgBmkTreeRoot", EditInExpand = ExpandEditModes.None, Group = "Application Header",
-		  HasPicture = true, DesignEditorType = AlfaPropGridEditorTypes.Icon, EditStyle = "DropDown",
+		  HasPicture = true, DesignEditorType = AlfaPropGridEditorTypes.IconSelector, EditStyle = "DropDown",
 		  Description = "Defines the name of the icon for the root item of the Bookmarks menu option.")]
 		public string appHeaderMnuImgBmkTreeRoot;
 		[AlfaDMember("Menu item Image: Create Bookmarks", "AppHeaderMnuImgCreateBookmark", EditInExpand = ExpandEditModes.None, Group = "Application Header",
-		  HasPicture = true, DesignEditorType = AlfaPropGridEditorTypes.Icon, EditStyle = "DropDown",
+		  HasPicture = true, DesignEditorType = AlfaPropGridEditorTypes.IconSelector, EditStyle = "DropDown",
 		  Description = "Defines the name of the icon for the menu item 'Create Bookmark'.")]
 		public string appHeaderMnuImgCreateBookmark;
 		[AlfaDMember("Menu item Image: Send Express View", "AppHeaderMnuImgSendExprView", EditInExpand = ExpandEditModes.None, Group = "Application Header",
-		  HasPicture = true, DesignEditorType = AlfaPropGridEditorTypes.Icon, EditStyle = "DropDown",
+		  HasPicture = true, DesignEditorType = AlfaPropGridEditorTypes.IconSelector, EditStyle = "DropDown",
 		  Description = "Defines the name of the icon for the menu item 'Send Express View'.")]
 		public string appHeaderMnuImgSendExprView;
 		[AlfaDMember("Menu item Image: Edit Splash Screen", "AppHeaderMnuImgEditSplashScreen", EditInExpand = ExpandEditModes.None, Group = "Application Header",
-		  HasPicture = true, DesignEditorType = AlfaPropGridEditorTypes.Icon, EditStyle = "DropDown",
+		  HasPicture = true, DesignEditorType = AlfaPropGridEditorTypes.IconSelector, EditStyle = "DropDown",
 		  Description = "Defines the name of the icon for the Edit Splash Screen menu option.")]
 		public string appHeaderMnuImgEditSplashScreen;
 

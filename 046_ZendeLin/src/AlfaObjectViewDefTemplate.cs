@@ -47,22 +47,22 @@ namespace ZendeLin
         [QuanoLix.AlfaDMemberAttribute("Caption", "Caption", HasConverter = false, EditInExpand = QuanoLix.ExpandEditModes.None)]
         public string caption;
 
-        [QuanoLix.AlfaDMemberAttribute("Format String", "FormatString", IsEditable = true, DesignEditorType = AlfaPropGridEditorTypes.TextEdit, EditInExpand = QuanoLix.ExpandEditModes.Always, Description = @"Enter a comma-separated list of the standard or custom properties that should be displayed in the header of the object profile.")]
+        [QuanoLix.AlfaDMemberAttribute("Format String", "FormatString", IsEditable = true, DesignEditorType = AlfaPropGridEditorTypes.TextEditor, EditInExpand = QuanoLix.ExpandEditModes.Always, Description = @"Enter a comma-separated list of the standard or custom properties that should be displayed in the header of the object profile.")]
         public string formatStr;
 
-        [QuanoLix.AlfaDMemberAttribute("Format SQL", "FormatSql", IsEditable = true, ShowInExpand = false, DesignEditorType = AlfaPropGridEditorTypes.TextEdit)]
+        [QuanoLix.AlfaDMemberAttribute("Format SQL", "FormatSql", IsEditable = true, ShowInExpand = false, DesignEditorType = AlfaPropGridEditorTypes.TextEditor)]
         public string formatSql;
 
         [QuanoLix.AlfaDMemberAttribute("Group", "Group", HasConverter = true, EditInExpand = QuanoLix.ExpandEditModes.Always, Description = @"Create a new object view group by entering a name in the field. The new object view group will be created and the selected object view will be automatically located below the new group. Or select an existing object view group in the selector. The selected object view will be automatically located below the existing group.")]
         public string group;
 
-        [QuanoLix.AlfaDMemberAttribute("Description", "Comment", DesignEditorType = AlfaPropGridEditorTypes.TextEdit, EditInExpand = QuanoLix.ExpandEditModes.Always, Description = @"Enter text in order to provide information about the object view.")]
+        [QuanoLix.AlfaDMemberAttribute("Description", "Comment", DesignEditorType = AlfaPropGridEditorTypes.TextEditor, EditInExpand = QuanoLix.ExpandEditModes.Always, Description = @"Enter text in order to provide information about the object view.")]
         public string comment;
 
         [QuanoLix.AlfaDMemberAttribute("Can Be Configured", "IsCustomizable", EditInExpand = QuanoLix.ExpandEditModes.ReadOnly, Group = "Expert")]
         public bool bCustomizable;  // can user use this view
 
-        [QuanoLix.AlfaDMemberAttribute("XML Definition", "XmlDef", ShowInExpand = false, DesignEditorType = AlfaPropGridEditorTypes.TextEdit)]
+        [QuanoLix.AlfaDMemberAttribute("XML Definition", "XmlDef", ShowInExpand = false, DesignEditorType = AlfaPropGridEditorTypes.TextEditor)]
         public string xmlDef;
 
         /// <summary>
@@ -112,7 +112,7 @@ namespace ZendeLin
         [QuanoLix.AlfaDMemberAttribute("Automatically Hide Content Page Tabs", "AutoHideContentPageTabs", EditInExpand = QuanoLix.ExpandEditModes.None, Description = "Select True if the content page tabs needs to be hidden when there is only one page.")]
         public bool bAutoHideContentPageTabs;
 
-        [QuanoLix.AlfaDMemberAttribute("Base Object Query", "BaseObjectQuery", DesignEditorType = AlfaPropGridEditorTypes.TextEdit, EditInExpand = QuanoLix.ExpandEditModes.None, Description = @"Define a SQL query to return an object from a related class table. Example: SELECT REFSTR FROM PERSON p WHERE p.REFSTR = @CURRENT_USER")]
+        [QuanoLix.AlfaDMemberAttribute("Base Object Query", "BaseObjectQuery", DesignEditorType = AlfaPropGridEditorTypes.TextEditor, EditInExpand = QuanoLix.ExpandEditModes.None, Description = @"Define a SQL query to return an object from a related class table. Example: SELECT REFSTR FROM PERSON p WHERE p.REFSTR = @CURRENT_USER")]
         public bool baseObjectQuery;
 
         [QuanoLix.AlfaDMemberAttribute("Enable Class Operations", "EnableClassOperations", EditInExpand = QuanoLix.ExpandEditModes.Always, Description = "")]
@@ -153,7 +153,7 @@ namespace ZendeLin
         /// <summary>
         /// With mode None, this member is not edited in the expanded view at all.
         /// </summary>
-        [QuanoLix.AlfaDMemberAttribute("Web Layout", "UserDefinedLayout", DesignEditorType = AlfaPropGridEditorTypes.TextEdit, EditInExpand = QuanoLix.ExpandEditModes.None)]
+        [QuanoLix.AlfaDMemberAttribute("Web Layout", "UserDefinedLayout", DesignEditorType = AlfaPropGridEditorTypes.TextEditor, EditInExpand = QuanoLix.ExpandEditModes.None)]
         public string userDefinedLayout;
     }
 }

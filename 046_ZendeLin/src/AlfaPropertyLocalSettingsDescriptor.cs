@@ -17,7 +17,7 @@ namespace ZendeLin
       "If no caption is defined, the value defined for the Name attribute is used.")]
     public string caption;
 
-    [AlfaDMemberAttribute("Hint", "Hint", EditInExpand = ExpandEditModes.ReadOnly, DesignEditorType = AlfaPropGridEditorTypes.TextEdit, 
+    [AlfaDMemberAttribute("Hint", "Hint", EditInExpand = ExpandEditModes.ReadOnly, DesignEditorType = AlfaPropGridEditorTypes.TextEditor, 
       Description = "Specifies the tooltip displayed for the property in the Attributes section of object views. A maximum of 600 characters is allowed." )]
     public string hint;
 

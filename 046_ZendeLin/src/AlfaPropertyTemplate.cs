@@ -44,15 +44,15 @@ namespace ZendeLin
         [AlfaDMemberAttribute("Alias", "Alias", EditInExpand = ExpandEditModes.ReadOnly)]
         public string alias;
 
-        [AlfaDMemberAttribute("Comments", "Comment", EditInExpand = ExpandEditModes.Always, DesignEditorType = AlfaPropGridEditorTypes.TextEdit, Description = "Provides information about the property.")]
+        [AlfaDMemberAttribute("Comments", "Comment", EditInExpand = ExpandEditModes.Always, DesignEditorType = AlfaPropGridEditorTypes.TextEditor, Description = "Provides information about the property.")]
         public string comment;
 
 
-        [AlfaDMemberAttribute("Validator Message", "ValidatorMessage", EditInExpand = ExpandEditModes.ReadOnly, Group = "Validator Definition", DesignEditorType = AlfaPropGridEditorTypes.TextEdit, Description = "")]
+        [AlfaDMemberAttribute("Validator Message", "ValidatorMessage", EditInExpand = ExpandEditModes.ReadOnly, Group = "Validator Definition", DesignEditorType = AlfaPropGridEditorTypes.TextEditor, Description = "")]
         public string validatorMessage;
 
 
-        [AlfaDMemberAttribute("Hint", "Hint", EditInExpand = ExpandEditModes.Always, DesignEditorType = AlfaPropGridEditorTypes.TextEdit, Description = "Specifies the tooltip displayed for the property in the Attributes section of object views. A maximum of 600 characters is allowed. Not valid for property type ReferenceArray.")]
+        [AlfaDMemberAttribute("Hint", "Hint", EditInExpand = ExpandEditModes.Always, DesignEditorType = AlfaPropGridEditorTypes.TextEditor, Description = "Specifies the tooltip displayed for the property in the Attributes section of object views. A maximum of 600 characters is allowed. Not valid for property type ReferenceArray.")]
         public string hint;
 
 
@@ -123,10 +123,10 @@ namespace ZendeLin
         [AlfaDMemberAttribute("Enumeration", "EnumInfo", Group = "Value Range Definition", EditInExpand = ExpandEditModes.Always, IsEditable = false, HasConverter = true, Description = "Specifies the enumeration associated with the property.")]
         public string enumInfo;
 
-        [AlfaDMemberAttribute("Range as Native SQL Query", "RangeAsNativeQuery", Group = "Value Range Definition", DesignEditorType = AlfaPropGridEditorTypes.NativeEdit, IsEditable = true, ShowInExpand = true, EditInExpand = ExpandEditModes.ReadOnly, Description = "Defines property values range as a native SQL query.")]
+        [AlfaDMemberAttribute("Range as Native SQL Query", "RangeAsNativeQuery", Group = "Value Range Definition", DesignEditorType = AlfaPropGridEditorTypes.SQLEditor, IsEditable = true, ShowInExpand = true, EditInExpand = ExpandEditModes.ReadOnly, Description = "Defines property values range as a native SQL query.")]
         public string rangeAsNativeQuery;
 
-        [AlfaDMemberAttribute("Range as Briritor Query", "RangeAsBriritorQuery", Group = "Value Range Definition", DesignEditorType = AlfaPropGridEditorTypes.AqlEdit, IsEditable = true, IsReadOnly = false, ShowInExpand = true, EditInExpand = ExpandEditModes.ReadOnly, Description = "Defines property values range as an AQL query.")]
+        [AlfaDMemberAttribute("Range as Briritor Query", "RangeAsBriritorQuery", Group = "Value Range Definition", DesignEditorType = AlfaPropGridEditorTypes.AQLEditor, IsEditable = true, IsReadOnly = false, ShowInExpand = true, EditInExpand = ExpandEditModes.ReadOnly, Description = "Defines property values range as an AQL query.")]
         public string rangeAsAQLQuery;
 
 
@@ -139,7 +139,7 @@ namespace ZendeLin
         /// editor. The member name spelling "deafultValue" is bound by field name only, so renaming
         /// the field does not change the grid member.
         /// </summary>
-        [AlfaDMemberAttribute("Default Value", "DefaultValueString", EditInExpand = ExpandEditModes.ReadOnly, IsEditable = false, DesignEditorType = AlfaPropGridEditorTypes.TextEdit, Description = "Specifies the default value for the property. A default value is highly recommended for properties of type Boolean. An enumeration item must be specified if the Enum attribute is defined.")]
+        [AlfaDMemberAttribute("Default Value", "DefaultValueString", EditInExpand = ExpandEditModes.ReadOnly, IsEditable = false, DesignEditorType = AlfaPropGridEditorTypes.TextEditor, Description = "Specifies the default value for the property. A default value is highly recommended for properties of type Boolean. An enumeration item must be specified if the Enum attribute is defined.")]
         public AlfaCore.AlfaValue deafultValue;
 
         [AlfaDMemberAttribute("Integrity", "IsIntegrity", EditInExpand = ExpandEditModes.Always)]
@@ -188,7 +188,7 @@ namespace ZendeLin
         [AlfaDMemberAttribute("Local Settings", "PropertyLocalSettings_DesignTime", EditInExpand = ExpandEditModes.ReadOnly, DesignTemplate="ZendeLin.AlfaPropertyLocalSettingsTemplate,ZendeLin", Description = "Contains information about the implementation.")]
         public int propLocalSettings;
 
-        [AlfaDMemberAttribute("Help File", "HelpFile", ShowInExpand = false, DesignEditorType = AlfaPropGridEditorTypes.TextEdit, Description = "Specifies the HTML file for the context-sensitive help.")]
+        [AlfaDMemberAttribute("Help File", "HelpFile", ShowInExpand = false, DesignEditorType = AlfaPropGridEditorTypes.TextEditor, Description = "Specifies the HTML file for the context-sensitive help.")]
         public string helpFile;
 
 

@@ -39,7 +39,7 @@ namespace ZendeLin
             Description = "For Briritor only. This information should not be edited.")]
         public string parameters;
 
-        [AlfaDMember("Sub-Items", "Items", DesignEditorType = AlfaPropGridEditorTypes.CollectionEdit,
+        [AlfaDMember("Sub-Items", "Items", DesignEditorType = AlfaPropGridEditorTypes.CollectionEditor,
             Description = "Specifies the sequence of the menu items displayed in the solution interface.")]
         public ProfileMenuItemArray items;
 
@@ -54,7 +54,7 @@ namespace ZendeLin
         public int techInfo;
 
         [AlfaDMember("Visibility Conditions", "VisibilityConditions", Group = "Conditions",
-            DesignEditorType = AlfaPropGridEditorTypes.CollectionEdit, Description = "")]
+            DesignEditorType = AlfaPropGridEditorTypes.CollectionEditor, Description = "")]
         public ExecutionObjectUseArray VisibilityConditions;
     }
 
@@ -272,7 +272,7 @@ namespace ZendeLin
         public bool bActive;
 
         [AlfaDMember("Description", "Description", EditInExpand = ExpandEditModes.ReadOnly,
-            DesignEditorType = AlfaPropGridEditorTypes.TextEdit)]
+            DesignEditorType = AlfaPropGridEditorTypes.TextEditor)]
         public string description;
 
         [AlfaDMember("Standard Context-Sensitive Help Index", "HelpIndex",
@@ -341,13 +341,13 @@ namespace ZendeLin
         /// The menu items are shown only while the guide page is empty.
         /// </summary>
         [AlfaDMember("Menu Items", "MenuItems", EditInExpand = ExpandEditModes.ReadOnly,
-            DesignEditorType = AlfaPropGridEditorTypes.CollectionEdit,
+            DesignEditorType = AlfaPropGridEditorTypes.CollectionEditor,
             Description =
                 "Specifies the sequence of the menu items in the menu bar of the solution interface. The menu items will be only shown if the Guide Page attribute is empty.")]
         public ProfileMenuItemArray menuItems;
 
         [AlfaDMember("Classes for New-Menu", "NewMenuClasses", EditInExpand = ExpandEditModes.ReadOnly,
-            DesignEditorType = AlfaPropGridEditorTypes.ViewSourceEdit, Description = "")]
+            DesignEditorType = AlfaPropGridEditorTypes.ViewSourceEditor, Description = "")]
         public AlfaStrArray newMenuClasses;
 
         [AlfaDMember("Workflow Template", "Workflow", HasConverter = true, EditInExpand = ExpandEditModes.ReadOnly,
@@ -371,7 +371,7 @@ namespace ZendeLin
         public string reportName;
 
         [AlfaDMember("Allowed Guide Views", "AllowedGuideViews", IsEditable = false,
-            DesignEditorType = AlfaPropGridEditorTypes.ViewSourceEdit,
+            DesignEditorType = AlfaPropGridEditorTypes.ViewSourceEditor,
             Description = "Specify guide views the user is allowed to navigate to.")]
         public AlfaStrArray allowedGuideViews;
 

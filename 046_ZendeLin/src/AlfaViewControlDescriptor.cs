@@ -432,11 +432,11 @@ namespace ZendeLin
                     {
                         if (cDef.SubType.Equals("Icon"))
                         {
-                            pictureMemberDescriptor.MemberAttribute.DesignEditorType = AlfaPropGridEditorTypes.Icon;
+                            pictureMemberDescriptor.MemberAttribute.DesignEditorType = AlfaPropGridEditorTypes.IconSelector;
                         }
                         if (cDef.SubType.Equals("IconLarge"))
                         {
-                            pictureMemberDescriptor.MemberAttribute.DesignEditorType = AlfaPropGridEditorTypes.LargeIcon;
+                            pictureMemberDescriptor.MemberAttribute.DesignEditorType = AlfaPropGridEditorTypes.SelectLargeIconDlg;
                         }
                         if (cDef.SubType.Equals("IconFree"))
                         {

@@ -23,11 +23,11 @@ namespace ZendeLin
     /// </summary>
     [AlfaDMember("(Name)", "Name", EditInExpand = ExpandEditModes.None, Description = "Enter a technical name for the interface control. This name must be unique for the custom editor. The name may not contain spaces or special characters. A unique default name is automatically generated.")]
     public string name;
-    [AlfaDMember("Caption", "Caption", EditInExpand = ExpandEditModes.None, DesignEditorType = AlfaPropGridEditorTypes.TextEdit, Description = "Enter the caption to display in the custom editor for the selected interface control. The caption is typically the same as the name of the associated custom property.")]
+    [AlfaDMember("Caption", "Caption", EditInExpand = ExpandEditModes.None, DesignEditorType = AlfaPropGridEditorTypes.TextEditor, Description = "Enter the caption to display in the custom editor for the selected interface control. The caption is typically the same as the name of the associated custom property.")]
     public string aText;
-    [AlfaDMember("Hint", "Hint", EditInExpand = ExpandEditModes.None, DesignEditorType = AlfaPropGridEditorTypes.TextEdit, Description = "Enter text providing the user with information about how to define the interface control. The Help text will be available in the user interface.")]
+    [AlfaDMember("Hint", "Hint", EditInExpand = ExpandEditModes.None, DesignEditorType = AlfaPropGridEditorTypes.TextEditor, Description = "Enter text providing the user with information about how to define the interface control. The Help text will be available in the user interface.")]
     public string hint;
-    [AlfaDMember("Validator Message", "ValidatorMessage", Group = "Validator Definition", EditInExpand = ExpandEditModes.None, DesignEditorType = AlfaPropGridEditorTypes.TextEdit, Description = "")]
+    [AlfaDMember("Validator Message", "ValidatorMessage", Group = "Validator Definition", EditInExpand = ExpandEditModes.None, DesignEditorType = AlfaPropGridEditorTypes.TextEditor, Description = "")]
     public string validatorMessage;
     [AlfaDMember("Placeholder", "Placeholder", EditInExpand = ExpandEditModes.None, Description = "Enter the text that will show as a placeholder in empty interface controls.")]
     public string placeholder;
@@ -36,7 +36,7 @@ namespace ZendeLin
     /// attribute name and its HTML editor. The second attribute argument is what tells them apart,
     /// so it must stay distinct.
     /// </summary>
-    [AlfaDMember("Placeholder", "PlaceholderMemo", EditInExpand = ExpandEditModes.None, DesignEditorType = AlfaPropGridEditorTypes.TextEdit, Description = "Enter the text that will show as a placeholder in empty interface controls.")]
+    [AlfaDMember("Placeholder", "PlaceholderMemo", EditInExpand = ExpandEditModes.None, DesignEditorType = AlfaPropGridEditorTypes.TextEditor, Description = "Enter the text that will show as a placeholder in empty interface controls.")]
     public string placeholderMemo;
     /// <summary>
     /// Marked IsReadOnly, so the grid shows the control type but does not offer it for editing.
@@ -61,11 +61,11 @@ namespace ZendeLin
     /// as plain text holding either. All three are IsEditable. Which one wins when several are set
     /// is not decided here.
     /// </summary>
-    [AlfaDMember("Base Object via Briritor Query", "BaseObjectAlfaSql_Design", IsEditable = true, DesignEditorType = AlfaPropGridEditorTypes.AqlEdit, Description = "Specifies the Briritor query to change the base object for the interface control in the object cockpit.")]
+    [AlfaDMember("Base Object via Briritor Query", "BaseObjectAlfaSql_Design", IsEditable = true, DesignEditorType = AlfaPropGridEditorTypes.AQLEditor, Description = "Specifies the Briritor query to change the base object for the interface control in the object cockpit.")]
     public string baseObjQuery;
-    [AlfaDMember("Base Object via SQL Query", "BaseObjectNativeSql_Design", IsEditable = true, DesignEditorType = AlfaPropGridEditorTypes.NativeEdit, Description = "Specifies the native SQL query to change the base object for the interface control in the object cockpit.")]
+    [AlfaDMember("Base Object via SQL Query", "BaseObjectNativeSql_Design", IsEditable = true, DesignEditorType = AlfaPropGridEditorTypes.SQLEditor, Description = "Specifies the native SQL query to change the base object for the interface control in the object cockpit.")]
     public string nativeObjQuery;
-    [AlfaDMember("Base Object via Query as Text", "BaseObjectQuery", IsEditable = true, DesignEditorType = AlfaPropGridEditorTypes.TextEdit, Description = "Specifies the Briritor query or native SQL query to change the base object for the interface control in the object cockpit.")]
+    [AlfaDMember("Base Object via Query as Text", "BaseObjectQuery", IsEditable = true, DesignEditorType = AlfaPropGridEditorTypes.TextEditor, Description = "Specifies the Briritor query or native SQL query to change the base object for the interface control in the object cockpit.")]
     public string baseObjQueryAsText;
     /// <summary>
     /// ValueType is the only setting typed as AlfaValueType rather than a string, so the grid edits
@@ -73,9 +73,9 @@ namespace ZendeLin
     /// </summary>
     [AlfaDMember("Value Type", "ValueType", EditInExpand = ExpandEditModes.None)]
     public AlfaValueType valueType;
-    [AlfaDMember("Parameter", "Parameters", EditInExpand = ExpandEditModes.None, DesignEditorType = AlfaPropGridEditorTypes.TextEdit, Description = "This attribute should not be edited.")]
+    [AlfaDMember("Parameter", "Parameters", EditInExpand = ExpandEditModes.None, DesignEditorType = AlfaPropGridEditorTypes.TextEditor, Description = "This attribute should not be edited.")]
     public string parameters;
-    [AlfaDMember("XML Definition", "XmlDef", EditInExpand = ExpandEditModes.None, DesignEditorType = AlfaPropGridEditorTypes.TextEdit, Description = "Displays the XML definition for the selected object.")]
+    [AlfaDMember("XML Definition", "XmlDef", EditInExpand = ExpandEditModes.None, DesignEditorType = AlfaPropGridEditorTypes.TextEditor, Description = "Displays the XML definition for the selected object.")]
     public string xmlDef;
     [AlfaDMember("Image Properties", "ImageProperties", EditInExpand = ExpandEditModes.None, DesignEditorType = AlfaPropGridEditorTypes.MultiSelection, Description = "Select the attributes to display for the values listed in, for example, a multi-select list box. Define the sequence of the attributes using the Up/Down button in the editor.")]
     public string imageProps;
@@ -179,7 +179,7 @@ namespace ZendeLin
     /// Per-language HTML goes inside tags named by a numeric language code, one pair of tags per
     /// language, following the example in the description.
     /// </summary>
-    [AlfaDMember("HTML Source", "HtmlSource", DesignEditorType = AlfaPropGridEditorTypes.TextEdit, Description = "Enter text and URL as HTML code to display formatted text or enter a fully-specified path to a document located in the Document Manager. If you require the HTML description in additional languages, each language text must be entered in the following tags: <1033>ENGLISH</1033> or <1031>DEUTSCH</1031>" )]
+    [AlfaDMember("HTML Source", "HtmlSource", DesignEditorType = AlfaPropGridEditorTypes.TextEditor, Description = "Enter text and URL as HTML code to display formatted text or enter a fully-specified path to a document located in the Document Manager. If you require the HTML description in additional languages, each language text must be entered in the following tags: <1033>ENGLISH</1033> or <1031>DEUTSCH</1031>" )]
     public string htmlSource;
 
     [AlfaDMember("Inline Edit", "InlineEdit", Description = "This attribute should not be edited.")]
@@ -202,15 +202,15 @@ namespace ZendeLin
     /// objects. For StringEnum it holds a comma-separated list, for example "Low,Medium,High" gives
     /// three choices.
     /// </summary>
-    [AlfaDMember("Range", "Range", DesignEditorType = AlfaPropGridEditorTypes.TextEdit, Description = "If the property SubType of the interface control is set to SqlEnum and the interface control allows objects referenced by a property of the type Reference or Reference Array to be selected, define an Briritor query to refine the field content. If the property SubType of the interface control is set to StringEnum, enter a comma-separated list of selectable strings.")]
+    [AlfaDMember("Range", "Range", DesignEditorType = AlfaPropGridEditorTypes.TextEditor, Description = "If the property SubType of the interface control is set to SqlEnum and the interface control allows objects referenced by a property of the type Reference or Reference Array to be selected, define an Briritor query to refine the field content. If the property SubType of the interface control is set to StringEnum, enter a comma-separated list of selectable strings.")]
     public string range;
     /// <summary>
     /// These two members hold the range as a query or as native SQL through dedicated editors.
     /// Range itself holds free HTML text.
     /// </summary>
-    [AlfaDMember("Range as Briritor Query", "RangeAsAQLQuery", DesignEditorType = AlfaPropGridEditorTypes.AqlEdit, Description = "Define an Briritor query for the field content.")]
+    [AlfaDMember("Range as Briritor Query", "RangeAsAQLQuery", DesignEditorType = AlfaPropGridEditorTypes.AQLEditor, Description = "Define an Briritor query for the field content.")]
     public string rangeAsAQLQuery;
-    [AlfaDMember("Range as Native SQL Query", "RangeAsNativeQuery", DesignEditorType = AlfaPropGridEditorTypes.NativeEdit, Description = "Define an native SQL query for the field content.")]
+    [AlfaDMember("Range as Native SQL Query", "RangeAsNativeQuery", DesignEditorType = AlfaPropGridEditorTypes.SQLEditor, Description = "Define an native SQL query for the field content.")]
     public string rangeAsNativeQuery;
     /// <summary>
     /// IsEditable is false while HasConverter is true: the value is chosen from the converter's
@@ -245,11 +245,11 @@ namespace ZendeLin
     public AlfaAccessibility accessibility;
     [AlfaDMember("Visibility", "Visibility", Description = "Select one of the predefined types.")]
     public Visibility visibility;
-    [AlfaDMember("Icon", "Picture", Group = "Graphic", IsEditable = true, HasPicture = true, EditStyle = "DropDown", DesignEditorType = AlfaPropGridEditorTypes.Icon, Description = "This attribute should not be edited.")]
+    [AlfaDMember("Icon", "Picture", Group = "Graphic", IsEditable = true, HasPicture = true, EditStyle = "DropDown", DesignEditorType = AlfaPropGridEditorTypes.IconSelector, Description = "This attribute should not be edited.")]
     public string picture;
     [AlfaDMember("Visibility Rules", "VisibilityRules", Group = "Rules", DesignEditorType = AlfaPropGridEditorTypes.MultiSelection, Description = "Select the visibility rules that should be used to determine the visibility of this tabbed page in the editor.")]
     public string visibilityRules;
-    [AlfaDMember("Java Script", "JavaScript", DesignEditorType = AlfaPropGridEditorTypes.TextEdit)]
+    [AlfaDMember("Java Script", "JavaScript", DesignEditorType = AlfaPropGridEditorTypes.TextEditor)]
     public string javaScript;
     /// <summary>
     /// A real-number factor where 1 means unscaled. For example, 0.9 shows the view at 90% and 1.5
@@ -260,7 +260,7 @@ namespace ZendeLin
     [AlfaDMember("Has Caption Frame", "HasCaptionFrame", Description = "For internal use only")]
     public bool bHasCaptionFrame;
 
-    [AlfaDMember("Custom Attribute", "CustomAttribute", DesignEditorType = AlfaPropGridEditorTypes.TextEdit, Description = "For controls of the type combo-box or checked combo-box, the content of the combo-box may depend on another attribute. For example, if the release status definition of a project is dependent on the project stereotype definition, enter the name of the stereotype to fill the control with the available release status definitions. Or, if the lifecycle status definition is dependent on the object class configuration, enter the name of the object class to fill the control with the class’ configured lifecycle status definitions.")]
+    [AlfaDMember("Custom Attribute", "CustomAttribute", DesignEditorType = AlfaPropGridEditorTypes.TextEditor, Description = "For controls of the type combo-box or checked combo-box, the content of the combo-box may depend on another attribute. For example, if the release status definition of a project is dependent on the project stereotype definition, enter the name of the stereotype to fill the control with the available release status definitions. Or, if the lifecycle status definition is dependent on the object class configuration, enter the name of the object class to fill the control with the class’ configured lifecycle status definitions.")]
     public string customAttribute;
     /// <summary>
     /// Six members share the caption "Value Definition". Each has its own attribute name and its

@@ -101,10 +101,10 @@ namespace ZendeLin
                     iconNameMember.MemberAttribute.DesignEditorType = AlfaPropGridEditorTypes.None;
                     break;
                 case AlfaIconType.System:
-                    iconNameMember.MemberAttribute.DesignEditorType = AlfaPropGridEditorTypes.Icon;
+                    iconNameMember.MemberAttribute.DesignEditorType = AlfaPropGridEditorTypes.IconSelector;
                     break;
                 case AlfaIconType.UserIcon:
-                    iconNameMember.MemberAttribute.DesignEditorType = AlfaPropGridEditorTypes.Icon;
+                    iconNameMember.MemberAttribute.DesignEditorType = AlfaPropGridEditorTypes.IconSelector;
                     break;
             }
         }
@@ -116,7 +116,7 @@ namespace ZendeLin
         [AlfaDMember("Icon Type", "IconTypeStr", IsEditable = false, HasConverter = true)]
         public string iconType;
 
-        [AlfaDMember("Icon Name", "IconName", IsEditable = false, HasConverter = true, DesignEditorType = AlfaPropGridEditorTypes.Icon, EditStyle = "DropDown")]
+        [AlfaDMember("Icon Name", "IconName", IsEditable = false, HasConverter = true, DesignEditorType = AlfaPropGridEditorTypes.IconSelector, EditStyle = "DropDown")]
         public string iconName;
     }
 }

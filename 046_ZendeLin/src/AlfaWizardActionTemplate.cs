@@ -14,17 +14,17 @@ namespace ZendeLin
     public AlfaWizardActionTemplate()
     {
     }
-        [AlfaDMember("Technical Name", "Name", Description = "Enter a technical name for the wizard step action.", DesignEditorType = AlfaPropGridEditorTypes.TextEdit)]
+        [AlfaDMember("Technical Name", "Name", Description = "Enter a technical name for the wizard step action.", DesignEditorType = AlfaPropGridEditorTypes.TextEditor)]
         public string name;
-        [AlfaDMember("Technical Comment", "Comments", Description = "Enter technical information regarding the configuration of the wizard step.", DesignEditorType = AlfaPropGridEditorTypes.TextEdit)]
+        [AlfaDMember("Technical Comment", "Comments", Description = "Enter technical information regarding the configuration of the wizard step.", DesignEditorType = AlfaPropGridEditorTypes.TextEditor)]
         public string comments;
-        [AlfaDMember("Parameter", "Parameters", Description = "", DesignEditorType = AlfaPropGridEditorTypes.TextEdit)]
+        [AlfaDMember("Parameter", "Parameters", Description = "", DesignEditorType = AlfaPropGridEditorTypes.TextEditor)]
         public string parameters;
         [AlfaDMember("Action Type", "ActionType", Description = "Defines the action type.")]
         public QuanoLix.WizardActionType actionType;
-        [AlfaDMember("Statement", "Text", Description = "Defines content of action (Script, SQL, etc.).", DesignEditorType = AlfaPropGridEditorTypes.TextEdit)]
+        [AlfaDMember("Statement", "Text", Description = "Defines content of action (Script, SQL, etc.).", DesignEditorType = AlfaPropGridEditorTypes.TextEditor)]
         public string text;
-        [AlfaDMember("Prompt", "Prompt", Description = "", DesignEditorType = AlfaPropGridEditorTypes.TextEdit)]
+        [AlfaDMember("Prompt", "Prompt", Description = "", DesignEditorType = AlfaPropGridEditorTypes.TextEditor)]
         public string prompt;
         /// <summary>
         /// The buttons apply to the prompt shown by a cancel-step message.
@@ -35,15 +35,15 @@ namespace ZendeLin
         /// The check fields share the Condition group. The action's check is evaluated through
         /// these settings and Check Result Type.
         /// </summary>
-        [AlfaDMember("Check Query as Text", "CheckSql", Description = "Enter an Briritor query or a native SQL query to return a set of properties. This attribute should not be defined if a property is defined in the Property attribute.", DesignEditorType = AlfaPropGridEditorTypes.TextEdit, EditInExpand=ExpandEditModes.Always, Group="Condition")]
+        [AlfaDMember("Check Query as Text", "CheckSql", Description = "Enter an Briritor query or a native SQL query to return a set of properties. This attribute should not be defined if a property is defined in the Property attribute.", DesignEditorType = AlfaPropGridEditorTypes.TextEditor, EditInExpand=ExpandEditModes.Always, Group="Condition")]
         public string sqlAsText;
         /// <summary>
         /// The query builder field is bound to a separate design property from the native query
         /// below, so the two hold different values.
         /// </summary>
-        [AlfaDMember("Check via Briritor Query", "CheckAlfaSql_Design", Description = "Define an Briritor query using the Briritor Query Builder to return a set of properties. This attribute should not be defined if a property is defined in the Property attribute.", DesignEditorType = AlfaPropGridEditorTypes.AqlEdit, IsEditable = true, EditInExpand=ExpandEditModes.Always, Group="Condition")]
+        [AlfaDMember("Check via Briritor Query", "CheckAlfaSql_Design", Description = "Define an Briritor query using the Briritor Query Builder to return a set of properties. This attribute should not be defined if a property is defined in the Property attribute.", DesignEditorType = AlfaPropGridEditorTypes.AQLEditor, IsEditable = true, EditInExpand=ExpandEditModes.Always, Group="Condition")]
         public string alfaSql;
-        [AlfaDMember("Check via Native Query", "CheckNativeSql_Design", Description = "Define an Briritor query using the Briritor Query Builder to return a set of properties. This attribute should not be defined if a property is defined in the Property attribute.", DesignEditorType = AlfaPropGridEditorTypes.NativeEdit, IsEditable = true, EditInExpand=ExpandEditModes.Always, Group="Condition")]
+        [AlfaDMember("Check via Native Query", "CheckNativeSql_Design", Description = "Define an Briritor query using the Briritor Query Builder to return a set of properties. This attribute should not be defined if a property is defined in the Property attribute.", DesignEditorType = AlfaPropGridEditorTypes.SQLEditor, IsEditable = true, EditInExpand=ExpandEditModes.Always, Group="Condition")]
         public string nativeSql;
         [AlfaDMember("Check Result Type", "CheckResultType", Description = "Select either Positive or Negative to define what constitutes a valid condition. Positive means that the condition is valid if the selected property has a value or the query has delivered a result (at least one row.) Negative means that the condition is valid if the selected property has no value or the query doesn't deliver any results.", EditInExpand = ExpandEditModes.Always, Group="Condition")]
         public QuanoLix.AlfaRuleResultType checkResultType;

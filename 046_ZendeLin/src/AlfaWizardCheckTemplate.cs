@@ -19,9 +19,9 @@ namespace ZendeLin
         /// </summary>
         [AlfaDMember("Technical Name", "Name", Description = "")]
         public string name;
-        [AlfaDMember("Technical Comment", "Comment", Description = "Enter technical information regarding the configuration of the wizard step.", DesignEditorType = AlfaPropGridEditorTypes.TextEdit)]
+        [AlfaDMember("Technical Comment", "Comment", Description = "Enter technical information regarding the configuration of the wizard step.", DesignEditorType = AlfaPropGridEditorTypes.TextEditor)]
         public string comment;
-        [AlfaDMember("Message", "Message", Description = "Enter the text that should appear as the message when the wizard check entry is violated.", DesignEditorType = AlfaPropGridEditorTypes.TextEdit, EditInExpand = ExpandEditModes.Always)]
+        [AlfaDMember("Message", "Message", Description = "Enter the text that should appear as the message when the wizard check entry is violated.", DesignEditorType = AlfaPropGridEditorTypes.TextEditor, EditInExpand = ExpandEditModes.Always)]
         public string message;
         [AlfaDMember("Properties", "Property", Description = "Define one ore more properties of the object class that should be processed in the wizard step. If a value is not defined for a property, the prompt message will be displayed. This attribute should not be defined if an Briritor query is defined in the Briritor Query attribute.", DesignEditorType = AlfaPropGridEditorTypes.MultiSelection, EditInExpand = ExpandEditModes.Always)]
         public string property;
@@ -29,9 +29,9 @@ namespace ZendeLin
         /// Query as Text and Query are both bound to Sql, as a text editor and as the query builder
         /// for one value. The descriptions say to set either a property or a query, not both.
         /// </summary>
-        [AlfaDMember("Query as Text", "Sql", Description = "Enter an Briritor query or a native SQL query to return a set of properties. This attribute should not be defined if a property is defined in the Property attribute.", DesignEditorType = AlfaPropGridEditorTypes.TextEdit, EditInExpand = ExpandEditModes.Always)]
+        [AlfaDMember("Query as Text", "Sql", Description = "Enter an Briritor query or a native SQL query to return a set of properties. This attribute should not be defined if a property is defined in the Property attribute.", DesignEditorType = AlfaPropGridEditorTypes.TextEditor, EditInExpand = ExpandEditModes.Always)]
         public string sqlAsText;
-        [AlfaDMember("Query", "Sql", Description = "Define an Briritor query using the Briritor Query Builder to return a set of properties. This attribute should not be defined if a property is defined in the Property attribute.", DesignEditorType = AlfaPropGridEditorTypes.AqlEdit, IsEditable = true, EditInExpand = ExpandEditModes.Always)]
+        [AlfaDMember("Query", "Sql", Description = "Define an Briritor query using the Briritor Query Builder to return a set of properties. This attribute should not be defined if a property is defined in the Property attribute.", DesignEditorType = AlfaPropGridEditorTypes.AQLEditor, IsEditable = true, EditInExpand = ExpandEditModes.Always)]
         public string sql;
         /// <summary>
         /// Presence is bound to the design-time variant Presence_Design, not to the run-time

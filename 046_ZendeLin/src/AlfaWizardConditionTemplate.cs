@@ -15,14 +15,14 @@ namespace ZendeLin
     }
         [AlfaDMember("Technical Name", "Name", Description = "")]
         public string name;
-        [AlfaDMember("Technical Comment", "Comment", Description = "Enter technical information regarding the configuration of the wizard step.", DesignEditorType = AlfaPropGridEditorTypes.TextEdit)]
+        [AlfaDMember("Technical Comment", "Comment", Description = "Enter technical information regarding the configuration of the wizard step.", DesignEditorType = AlfaPropGridEditorTypes.TextEditor)]
         public string commen;
         /// <summary>
         /// This text field and the query builder below are both bound to Sql and so edit one value.
         /// </summary>
-        [AlfaDMember("Query as Text", "Sql", Description = "Enter an Briritor query or SQL query that determines the check that is executed to ascertain whether the condition has been fulfilled using a text editor. An SQL query must be of the type SELECT.", DesignEditorType = AlfaPropGridEditorTypes.TextEdit, EditInExpand=ExpandEditModes.Always)]
+        [AlfaDMember("Query as Text", "Sql", Description = "Enter an Briritor query or SQL query that determines the check that is executed to ascertain whether the condition has been fulfilled using a text editor. An SQL query must be of the type SELECT.", DesignEditorType = AlfaPropGridEditorTypes.TextEditor, EditInExpand=ExpandEditModes.Always)]
         public string sqlAsText;
-        [AlfaDMember("Query", "Sql", Description = "Define an Briritor query using the Briritor Query Builder that determines the check that is executed to ascertain whether the condition has been fulfilled.", DesignEditorType = AlfaPropGridEditorTypes.AqlEdit, IsEditable = true, EditInExpand=ExpandEditModes.Always)]
+        [AlfaDMember("Query", "Sql", Description = "Define an Briritor query using the Briritor Query Builder that determines the check that is executed to ascertain whether the condition has been fulfilled.", DesignEditorType = AlfaPropGridEditorTypes.AQLEditor, IsEditable = true, EditInExpand=ExpandEditModes.Always)]
         public string sql;
         /// <summary>
         /// The result type decides whether a returned row counts as fulfilled (Positive) or not
@@ -38,7 +38,7 @@ namespace ZendeLin
     /// The handler receives four arguments: Wizard, Step, Condition and WizardOperation.
     /// </summary>
     [AlfaDMethod("WizardHandler", "OnCheckPrecondition", "Methods", Description = "Event fired to check precondition (4 arguments: Wizard, Step, Condition, WizardOperation).")]
-    [AlfaDMember("Message", "Message", Description = "Enter the text that should appear as the message in the control.", DesignEditorType = AlfaPropGridEditorTypes.TextEdit, EditInExpand = ExpandEditModes.Always)]
+    [AlfaDMember("Message", "Message", Description = "Enter the text that should appear as the message in the control.", DesignEditorType = AlfaPropGridEditorTypes.TextEditor, EditInExpand = ExpandEditModes.Always)]
     public string message;
   }
 }

@@ -52,7 +52,7 @@ namespace ZendeLin
         public string assemblyClass;
         [AlfaDMember("Exit Button Alias", "ExitButtonName", Description = "Enter the text that should appear on the wizard’s Exit button. The text you define here will replace the word Exit.", EditInExpand = ExpandEditModes.Always)]
         public string exitButtonName;
-        [AlfaDMember("Format String", "FormatString", Description = "Define the information to display about the object in the header of the wizard (for example, the identification number, name, and version of the object). In the text editor, enter a comma-separated list of the standard or custom properties to use in the format string on the first line. On the next line, define the content that should be displayed in the header of the wizard. All attributes in the second line must be enclosed in brackets: {attribute} and correctly spelled.", DesignEditorType = AlfaPropGridEditorTypes.TextEdit, EditInExpand = ExpandEditModes.None)]
+        [AlfaDMember("Format String", "FormatString", Description = "Define the information to display about the object in the header of the wizard (for example, the identification number, name, and version of the object). In the text editor, enter a comma-separated list of the standard or custom properties to use in the format string on the first line. On the next line, define the content that should be displayed in the header of the wizard. All attributes in the second line must be enclosed in brackets: {attribute} and correctly spelled.", DesignEditorType = AlfaPropGridEditorTypes.TextEditor, EditInExpand = ExpandEditModes.None)]
         public string formatStr;
         [AlfaDMember("Caption", "Caption", Description = "Enter a caption for the wizard. The caption will be displayed in the header of the wizard.", EditInExpand = ExpandEditModes.Always)]
         public string caption;
@@ -82,9 +82,9 @@ namespace ZendeLin
         /// Steps cannot be edited inline. Their order is changed only through the wizard step
         /// collection editor.
         /// </summary>
-        [AlfaDMember("Steps", "Steps", Description = "Order the sequence of the views that have been assigned to the wizard.", EditInExpand = ExpandEditModes.None, IsEditable = false, DesignEditorType=AlfaPropGridEditorTypes.CollectionEdit)]
+        [AlfaDMember("Steps", "Steps", Description = "Order the sequence of the views that have been assigned to the wizard.", EditInExpand = ExpandEditModes.None, IsEditable = false, DesignEditorType=AlfaPropGridEditorTypes.CollectionEditor)]
         public AlfaWizardStepArray steps;
-        [AlfaDMember("Description", "Comment", Description = "Enter text in order to provide technical information about the wizard.", EditInExpand = ExpandEditModes.Always, DesignEditorType = AlfaPropGridEditorTypes.TextEdit)]
+        [AlfaDMember("Description", "Comment", Description = "Enter text in order to provide technical information about the wizard.", EditInExpand = ExpandEditModes.Always, DesignEditorType = AlfaPropGridEditorTypes.TextEditor)]
         public string comment;
         [AlfaDMember("Technical Comment", "TechComment", Description = "Specify a comment for the wizard.")]
         public string techComment;

@@ -50,7 +50,7 @@ namespace ZendeLin
         public Color captionColor;
         [AlfaDMember("Custom Editor", "CustomEditor", Description = "Select a custom editor to include in the wizard step.", HasConverter = true, EditInExpand = ExpandEditModes.None)]
         public string customEditor;
-        [AlfaDMember("Description", "Comment", Description = "Enter text providing users with instructions for this wizard step. The instructions are displayed on the header of the wizard step.", EditInExpand = ExpandEditModes.None, DesignEditorType = AlfaPropGridEditorTypes.TextEdit)]
+        [AlfaDMember("Description", "Comment", Description = "Enter text providing users with instructions for this wizard step. The instructions are displayed on the header of the wizard step.", EditInExpand = ExpandEditModes.None, DesignEditorType = AlfaPropGridEditorTypes.TextEditor)]
         public string comment;
         [AlfaDMember("Technical Comment", "TechComment", Description = "Specify a comment for the wizard step.")]
         public string techComment;
@@ -58,9 +58,9 @@ namespace ZendeLin
         /// The raw XML definition is hidden from the expanded view and can be edited only in the
         /// grid's text editor.
         /// </summary>
-        [AlfaDMember("XML Definition", "XmlDef", ShowInExpand=false, DesignEditorType=AlfaPropGridEditorTypes.TextEdit)]
+        [AlfaDMember("XML Definition", "XmlDef", ShowInExpand=false, DesignEditorType=AlfaPropGridEditorTypes.TextEditor)]
         public string xmlDef;
-        [AlfaDMember("Header HTML", "HeaderHtml", Description = "Enter the text as XHTML code for the header of the wizard step. If you require the HTML description in additional languages for your user community, you must define each language text within the correct language tags. Please use the following tags: <1033>ENGLISH</1033> or <1031>DEUTSCH</1031>.",DesignEditorType=AlfaPropGridEditorTypes.TextEdit, EditInExpand=ExpandEditModes.None)]
+        [AlfaDMember("Header HTML", "HeaderHtml", Description = "Enter the text as XHTML code for the header of the wizard step. If you require the HTML description in additional languages for your user community, you must define each language text within the correct language tags. Please use the following tags: <1033>ENGLISH</1033> or <1031>DEUTSCH</1031>.",DesignEditorType=AlfaPropGridEditorTypes.TextEditor, EditInExpand=ExpandEditModes.None)]
         public string headerHtml;
         [AlfaDMember("Tab as Separate Step", "TabAsStep", Description = "Select True if each tab in the editor should be configured as a separate wizard step in the wizard process. Select False if all tabs in the editor should be configured as one wizard step. This attribute is only relevant if Editor is selected in the Step Type attribute.", EditInExpand = ExpandEditModes.None)]
         public bool bTabAsStep;
@@ -72,14 +72,14 @@ namespace ZendeLin
         /// This field and the next are both bound to BaseRefQuery. They offer a text editor and the
         /// query builder for the same value, so an edit in one shows in the other.
         /// </summary>
-        [AlfaDMember("Base Object via Query as Text", "BaseRefQuery", Description = "Enter an Briritor query or SQL query in order to change to a different object for the wizard step. The query must be entered for each wizard step for which it is relevant. If no query is defined for the wizard step, the wizard will return to the original object targeted by the wizard be documented.", DesignEditorType = AlfaPropGridEditorTypes.TextEdit, EditInExpand=ExpandEditModes.None)]
+        [AlfaDMember("Base Object via Query as Text", "BaseRefQuery", Description = "Enter an Briritor query or SQL query in order to change to a different object for the wizard step. The query must be entered for each wizard step for which it is relevant. If no query is defined for the wizard step, the wizard will return to the original object targeted by the wizard be documented.", DesignEditorType = AlfaPropGridEditorTypes.TextEditor, EditInExpand=ExpandEditModes.None)]
         public string baseRefQuery;
-        [AlfaDMember("Base Object via Query", "BaseRefQuery", Description = "Define an Briritor query using the Briritor Query Builder in order to change to a different object for the wizard step. The query must be entered for each wizard step for which it is relevant. If no query is defined for the wizard step, the wizard will return to the original object targeted by the wizard.", DesignEditorType = AlfaPropGridEditorTypes.AqlEdit, IsEditable = true, EditInExpand=ExpandEditModes.None)]
+        [AlfaDMember("Base Object via Query", "BaseRefQuery", Description = "Define an Briritor query using the Briritor Query Builder in order to change to a different object for the wizard step. The query must be entered for each wizard step for which it is relevant. If no query is defined for the wizard step, the wizard will return to the original object targeted by the wizard.", DesignEditorType = AlfaPropGridEditorTypes.AQLEditor, IsEditable = true, EditInExpand=ExpandEditModes.None)]
         public string baseObjectQuery;
         /// <summary>
         /// Sub-steps can only be reordered through the step collection editor, never edited inline.
         /// </summary>
-        [AlfaDMember("Steps", "Steps", Description = "Order the sequence of sub-steps.", DesignEditorType = AlfaPropGridEditorTypes.CollectionEdit, IsEditable = false, EditInExpand=ExpandEditModes.None)]
+        [AlfaDMember("Steps", "Steps", Description = "Order the sequence of sub-steps.", DesignEditorType = AlfaPropGridEditorTypes.CollectionEditor, IsEditable = false, EditInExpand=ExpandEditModes.None)]
         public QuanoLix.AlfaWizardStepArray steps;
         /// <summary>
         /// Tech Info uses the same nested template, looked up by type name, as the wizard

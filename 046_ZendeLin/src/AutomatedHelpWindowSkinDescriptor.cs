@@ -34,10 +34,10 @@ namespace ZendeLin
 		/// The member is bound as ButtonPicture even though the field is named chatBotBtnPicture.
 		/// The binding follows the attribute, not the field name.
 		/// </summary>
-		[AlfaDMember("Window Caption Button Image", "ButtonPicture", EditInExpand = ExpandEditModes.None, HasPicture = true, EditStyle = "DropDown", DesignEditorType = AlfaPropGridEditorTypes.Icon, Description = "Defines the name of the icon for the related slide-in button.")]
+		[AlfaDMember("Window Caption Button Image", "ButtonPicture", EditInExpand = ExpandEditModes.None, HasPicture = true, EditStyle = "DropDown", DesignEditorType = AlfaPropGridEditorTypes.IconSelector, Description = "Defines the name of the icon for the related slide-in button.")]
 		public string chatBotBtnPicture;
 
-		[AlfaDMember("Close Window Button Image", "CaptCrossPicture", EditInExpand = ExpandEditModes.None, HasPicture = true, EditStyle = "DropDown", DesignEditorType = AlfaPropGridEditorTypes.Icon, Description = "Defines the name of the icon for the window close button image.")]
+		[AlfaDMember("Close Window Button Image", "CaptCrossPicture", EditInExpand = ExpandEditModes.None, HasPicture = true, EditStyle = "DropDown", DesignEditorType = AlfaPropGridEditorTypes.IconSelector, Description = "Defines the name of the icon for the window close button image.")]
 		public string captCrossPicture;
 	}
 
@@ -69,10 +69,10 @@ namespace ZendeLin
 		[AlfaDMember("Window Background Color", "WindowBackColor", ConverterType = typeof(ColorConverter), DesignEditorType = AlfaPropGridEditorTypes.ColorEditor, EditInExpand = ExpandEditModes.None)]
 		public string windowBackColor;
 
-		[AlfaDMember("Slide-In Toolbar Button Image", "ButtonPicture", EditInExpand = ExpandEditModes.None, HasPicture = true, EditStyle = "DropDown", DesignEditorType = AlfaPropGridEditorTypes.Icon, Description = "Defines the name of the icon for the related slide-in button.")]
+		[AlfaDMember("Slide-In Toolbar Button Image", "ButtonPicture", EditInExpand = ExpandEditModes.None, HasPicture = true, EditStyle = "DropDown", DesignEditorType = AlfaPropGridEditorTypes.IconSelector, Description = "Defines the name of the icon for the related slide-in button.")]
 		public string chatBotBtnPicture;
 
-		[AlfaDMember("Close Window Button Image", "CaptCrossPicture", EditInExpand = ExpandEditModes.None, HasPicture = true, EditStyle = "DropDown", DesignEditorType = AlfaPropGridEditorTypes.Icon, Description = "Defines the name of the icon for the window close button image.")]
+		[AlfaDMember("Close Window Button Image", "CaptCrossPicture", EditInExpand = ExpandEditModes.None, HasPicture = true, EditStyle = "DropDown", DesignEditorType = AlfaPropGridEditorTypes.IconSelector, Description = "Defines the name of the icon for the window close button image.")]
 		public string captCrossPicture;
 	}
 }

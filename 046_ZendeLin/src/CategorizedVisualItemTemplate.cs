@@ -26,7 +26,7 @@ namespace ZendeLin
         public string comment;
 
         [AlfaDMember("Image", "Image", EditInExpand = ExpandEditModes.Always,
-            Description = "The image for the Categorized Visual Item.", DesignEditorType = AlfaPropGridEditorTypes.Icon)]
+            Description = "The image for the Categorized Visual Item.", DesignEditorType = AlfaPropGridEditorTypes.IconSelector)]
         public string image;
 
         [AlfaDMember("Category", "CategorizedVisualItemCategory", EditInExpand = ExpandEditModes.Always, 
@@ -62,7 +62,7 @@ namespace ZendeLin
         /// <summary>
         /// The XML definition is left out of expand mode and edited as multi-line text in the grid.
         /// </summary>
-        [AlfaDMember("XML Definition", "XmlDef", ShowInExpand = false, DesignEditorType = AlfaPropGridEditorTypes.TextEdit)]
+        [AlfaDMember("XML Definition", "XmlDef", ShowInExpand = false, DesignEditorType = AlfaPropGridEditorTypes.TextEditor)]
         public string xmlDef;
 
         [AlfaDMember("Visibility", "Visibility",

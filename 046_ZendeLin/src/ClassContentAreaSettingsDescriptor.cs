@@ -16,15 +16,15 @@ namespace ZendeLin
         public string caption;
 
         [AlfaDMember("Enable End User Created Pages", "EnableUserPagesConds", Group = "Conditions",
-            DesignEditorType = AlfaPropGridEditorTypes.ConditionsUseHnadlerEdit, Description = "")]
+            DesignEditorType = AlfaPropGridEditorTypes.ConditionsUseEditor, Description = "")]
         public ExecutionObjectUseArray EnableCustomPagesConds;
 
         [AlfaDMember("Enable Add Content to Page", "EnableAddContentConds", Group = "Conditions",
-            DesignEditorType = AlfaPropGridEditorTypes.ConditionsUseHnadlerEdit, Description = "")]
+            DesignEditorType = AlfaPropGridEditorTypes.ConditionsUseEditor, Description = "")]
         public ExecutionObjectUseArray EnableAddContentConds;
 
         [AlfaDMember("Show the 'Hide View' Option on Content Items", "HideViewVisibilityConditions", Group = "Conditions",
-            DesignEditorType = AlfaPropGridEditorTypes.ConditionsUseHnadlerEdit, Description = "")]
+            DesignEditorType = AlfaPropGridEditorTypes.ConditionsUseEditor, Description = "")]
         public ExecutionObjectUseArray HideViewVisibilityConditions;
     }
 

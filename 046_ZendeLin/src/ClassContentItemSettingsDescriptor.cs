@@ -22,7 +22,7 @@ namespace ZendeLin
               EditInExpand = ExpandEditModes.ReadOnly, Description = "")]
         public ViewAccessRight access;
 
-        [AlfaDMember("Properties", "Properties", DesignEditorType = AlfaPropGridEditorTypes.ReorderEdit,
+        [AlfaDMember("Properties", "Properties", DesignEditorType = AlfaPropGridEditorTypes.OrderObjectsDlg,
             Description = "Defines properties order.")]
         public AlfaStrArray props;
     }

@@ -103,7 +103,7 @@ namespace ZendeLin
                                 Description = "")]
         public bool bGeneric = false;
 
-        [AlfaDMemberAttribute("Comment", "Comment", ShowInExpand = true, DesignEditorType = AlfaPropGridEditorTypes.TextEdit)]
+        [AlfaDMemberAttribute("Comment", "Comment", ShowInExpand = true, DesignEditorType = AlfaPropGridEditorTypes.TextEditor)]
         public string Comment = null;
 
         [AlfaDMemberAttribute("Name", "Name", ShowInExpand = true,
@@ -117,7 +117,7 @@ namespace ZendeLin
         public string caption = null;
 
         [AlfaDMemberAttribute("Confirm Message", "ConfirmMessage",
-                        EditInExpand = ExpandEditModes.Always, DesignEditorType = AlfaPropGridEditorTypes.TextEdit)]
+                        EditInExpand = ExpandEditModes.Always, DesignEditorType = AlfaPropGridEditorTypes.TextEditor)]
         public string confirmMessage = null;
 
         [AlfaDMemberAttribute("Type", "Type_Design", ShowInExpand = true,
@@ -192,7 +192,7 @@ namespace ZendeLin
         public ClassOperSelectionModes selMode;
 
         [AlfaDMemberAttribute("Icon", "Picture", Group = "User Interface", EditInExpand = ExpandEditModes.Always,
-                IsEditable = true, HasPicture = true, DesignEditorType = AlfaPropGridEditorTypes.Icon,
+                IsEditable = true, HasPicture = true, DesignEditorType = AlfaPropGridEditorTypes.IconSelector,
                 Description = "Defines the name of the icon. For testing.")]
         public int icon;
 

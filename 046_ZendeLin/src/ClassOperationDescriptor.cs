@@ -44,7 +44,7 @@ namespace ZendeLin
       // for it because its editor type is no longer undefined.
       if (((AlfaObjPropDescriptor)md).Data.ToString() == nameof(ButtonOperation.Navigate))
       {
-        FindMember ("View").MemberAttribute.DesignEditorType = AlfaPropGridEditorTypes.ViewSourceEdit;
+        FindMember ("View").MemberAttribute.DesignEditorType = AlfaPropGridEditorTypes.ViewSourceEditor;
       }
     }
     public override bool ChangeMember(AlfaMemberDescriptor md, object aVal)
@@ -72,7 +72,7 @@ namespace ZendeLin
     public override bool HasMemberCollection (AlfaMemberDescriptor md)
     {
       // Members with an explicit design editor never offer a drop-down list, whatever their name.
-      if (md.MemberAttribute.DesignEditorType != AlfaPropGridEditorTypes.Undefined)
+      if (md.MemberAttribute.DesignEditorType != AlfaPropGridEditorTypes.None)
       {
         return false;
       }

@@ -29,7 +29,7 @@ namespace ZendeLin
         [QuanoLix.AlfaDMemberAttribute("Caption", "Caption", ShowInExpand = true, EditInExpand = QuanoLix.ExpandEditModes.Always, Description = "")]
         public string caption;
 
-        [QuanoLix.AlfaDMemberAttribute("Description", "Description", DesignEditorType = AlfaPropGridEditorTypes.TextEdit, EditInExpand = QuanoLix.ExpandEditModes.Always, Description = "")]
+        [QuanoLix.AlfaDMemberAttribute("Description", "Description", DesignEditorType = AlfaPropGridEditorTypes.TextEditor, EditInExpand = QuanoLix.ExpandEditModes.Always, Description = "")]
         public string description;
     }
 

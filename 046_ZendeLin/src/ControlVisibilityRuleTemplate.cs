@@ -16,7 +16,7 @@ namespace ZendeLin
         [AlfaDMember("Name", "Name", Description = "Enter a unique name for the visibility rule.")]
         public string name;
 
-        [AlfaDMember("Description", "Comments", DesignEditorType = AlfaPropGridEditorTypes.TextEdit, Description = "Enter text in order to provide information about the visibility rule. This text is not displayed in the Briritor interface.")]
+        [AlfaDMember("Description", "Comments", DesignEditorType = AlfaPropGridEditorTypes.TextEditor, Description = "Enter text in order to provide information about the visibility rule. This text is not displayed in the Briritor interface.")]
         public string comments;
 
         [AlfaDMember("Property", "Property", HasConverter = true, Description = "Select the custom property that the visibility rule is based on.")]
@@ -29,10 +29,10 @@ namespace ZendeLin
         /// Query and Query as Text both map to "Query": one is edited in the query builder, the
         /// other shown as plain text for the same value.
         /// </summary>
-        [AlfaDMember("Briritor Query", "Query", IsEditable = true, DesignEditorType = AlfaPropGridEditorTypes.AqlEdit, Description = "Define the Briritor query in the Briritor Query Builder that specifies the visibility rule.")]
+        [AlfaDMember("Briritor Query", "Query", IsEditable = true, DesignEditorType = AlfaPropGridEditorTypes.AQLEditor, Description = "Define the Briritor query in the Briritor Query Builder that specifies the visibility rule.")]
         public string sql;
 
-        [AlfaDMember("Briritor Query as Text", "Query", DesignEditorType = AlfaPropGridEditorTypes.TextEdit, Description = "View the query that specifies the visibility rule.")]
+        [AlfaDMember("Briritor Query as Text", "Query", DesignEditorType = AlfaPropGridEditorTypes.TextEditor, Description = "View the query that specifies the visibility rule.")]
         public string sqlAsText;
 
         /// <summary>

@@ -423,7 +423,7 @@ namespace ZendeLin
             DesignTemplate = "ZendeLin.AlfaDesignDTextAttributesTemplate,ZendeLin")]
         public string textAttr;
         [AlfaDMember("Text", "Text",
-            DesignEditorType = AlfaPropGridEditorTypes.TextEdit)]
+            DesignEditorType = AlfaPropGridEditorTypes.TextEditor)]
         public string content;
         [AlfaDMember("Rounded Box", "BoxRounded")]
         public bool rounded;
@@ -495,7 +495,7 @@ namespace ZendeLin
         public string designName;
         [AlfaDMember("Parameter", "Parameters",
             ShowInExpand = false,
-            DesignEditorType = AlfaPropGridEditorTypes.TextEdit)]
+            DesignEditorType = AlfaPropGridEditorTypes.TextEditor)]
         public string parameters;
         [AlfaDMember("Anchor", "Anchor",
             EditStyle = "DropDown",
@@ -528,7 +528,7 @@ namespace ZendeLin
         public string designName;
         [AlfaDMember("Parameter", "Parameters",
             ShowInExpand = false,
-            DesignEditorType = AlfaPropGridEditorTypes.TextEdit)]
+            DesignEditorType = AlfaPropGridEditorTypes.TextEditor)]
         public string parameters;
         [AlfaDMember("Anchor", "Anchor",
             EditStyle = "DropDown",
@@ -565,7 +565,7 @@ namespace ZendeLin
             DesignTemplate = "ZendeLin.AlfaDesignDTextAttributesTemplate,ZendeLin")]
         public string textAttr;
         [AlfaDMember("Text", "OriginalContentDesign",
-            DesignEditorType = AlfaPropGridEditorTypes.TextEdit)]
+            DesignEditorType = AlfaPropGridEditorTypes.TextEditor)]
         public string content;
         /// <summary>
         /// The design member, which has a converter, is shown for editing; the raw ContentType
@@ -620,12 +620,12 @@ namespace ZendeLin
         public bool IconSize;
         [AlfaDMember("Icon", "ImagePath",
             IsEditable = true, HasPicture = true, EditStyle = "DropDown", DesignEditorType =
-        AlfaPropGridEditorTypes.SmallIcon,
+        AlfaPropGridEditorTypes.SelectIconDlg,
             Description = "Defines an icon for the object.")]
         public string imagePath;
         [AlfaDMember("Icon", "DesignLargeImagePath",
             IsEditable = true, HasPicture = true, EditStyle = "DropDown", DesignEditorType =
-                AlfaPropGridEditorTypes.Icon,
+                AlfaPropGridEditorTypes.IconSelector,
             Description = "Defines an icon for the object.")]
         public string largeImagePath;
         [AlfaDMember("Icon", "DesignFreeImagePath",
@@ -656,7 +656,7 @@ namespace ZendeLin
             DesignTemplate = "ZendeLin.AlfaDesignDTextAttributesTemplate,ZendeLin")]
         public string textAttr;
         [AlfaDMember("Text", "OriginalContentDesign",
-            DesignEditorType = AlfaPropGridEditorTypes.TextEdit)]
+            DesignEditorType = AlfaPropGridEditorTypes.TextEditor)]
         public string content;
         [AlfaDMember("Shadow", "Shadow")]
         public string shadow;
@@ -751,10 +751,10 @@ namespace ZendeLin
         [AlfaDMember("Name", "Name")]
         public string name;
         [AlfaDMember("Description", "Description",
-            DesignEditorType = AlfaPropGridEditorTypes.TextEdit)]
+            DesignEditorType = AlfaPropGridEditorTypes.TextEditor)]
         public string Description;
         [AlfaDMember("Hint", "Hint",
-            DesignEditorType = AlfaPropGridEditorTypes.TextEdit)]
+            DesignEditorType = AlfaPropGridEditorTypes.TextEditor)]
         public string Hint;
         [AlfaDMember("Tech Info", "TechInfo",
             EditInExpand = ExpandEditModes.Always,

@@ -36,7 +36,7 @@ namespace ZendeLin
         /// EditInExpand = New makes the icon editable only when the group is first created, while
         /// Both also allows editing later.
         /// </summary>
-        [AlfaDMember("Icon", "Icon", EditInExpand = ExpandEditModes.ReadOnly, DesignEditorType = AlfaPropGridEditorTypes.SelectFile, Description = "Select an icon for the data workbench configured group in the Visualize menu in data workbenches.")]
+        [AlfaDMember("Icon", "Icon", EditInExpand = ExpandEditModes.ReadOnly, DesignEditorType = AlfaPropGridEditorTypes.OpenFileDialog, Description = "Select an icon for the data workbench configured group in the Visualize menu in data workbenches.")]
         public string icon;
 
         /// <summary>
@@ -68,7 +68,7 @@ namespace ZendeLin
         [AlfaDMember("Caption", "Caption", EditInExpand = ExpandEditModes.Always, Description = "Edit the caption of the data workbench.")]
         public string caption;
 
-        [AlfaDMember("Description", "Description", EditInExpand = ExpandEditModes.Always, DesignEditorType = AlfaPropGridEditorTypes.TextEdit, Description = "Edit the description of the data workbench.")]
+        [AlfaDMember("Description", "Description", EditInExpand = ExpandEditModes.Always, DesignEditorType = AlfaPropGridEditorTypes.TextEditor, Description = "Edit the description of the data workbench.")]
         public string description;
 
         [AlfaDMember("Data Workbench Group", "Group", EditInExpand = ExpandEditModes.Always, HasConverter = true, Description = "Defines the data workbench group folder that the data workbench is assigned to.")]
@@ -85,20 +85,20 @@ namespace ZendeLin
         /// This field and aqlQuery both bind to "AQLQuery_Design", so they are two editors over one
         /// stored query. Editing either one changes what the other shows.
         /// </summary>
-        [AlfaDMember("AQL Query as Text", "AQLQuery_Design", Group = "Query Definition", EditInExpand = ExpandEditModes.ReadOnly, DesignEditorType = AlfaPropGridEditorTypes.TextEdit, Description = "Enter an Briritor query for the data workbench.")]
+        [AlfaDMember("AQL Query as Text", "AQLQuery_Design", Group = "Query Definition", EditInExpand = ExpandEditModes.ReadOnly, DesignEditorType = AlfaPropGridEditorTypes.TextEditor, Description = "Enter an Briritor query for the data workbench.")]
         public string aqlQueryAsText;
 
-        [AlfaDMember("AQL Query", "AQLQuery_Design", Group = "Query Definition", EditInExpand = ExpandEditModes.ReadOnly, DesignEditorType = AlfaPropGridEditorTypes.TextEdit, Description = "Define an Briritor query for the data workbench using the Briritor Query Builder.")]
+        [AlfaDMember("AQL Query", "AQLQuery_Design", Group = "Query Definition", EditInExpand = ExpandEditModes.ReadOnly, DesignEditorType = AlfaPropGridEditorTypes.TextEditor, Description = "Define an Briritor query for the data workbench using the Briritor Query Builder.")]
         public string aqlQuery;
 
         /// <summary>
         /// sqlQuery and sqlQueryAsText share "SQLQuery_Design" in the same way, one through the SQL
         /// editor and one as plain text.
         /// </summary>
-        [AlfaDMember("SQL Query", "SQLQuery_Design", Group = "Query Definition", EditInExpand = ExpandEditModes.ReadOnly, DesignEditorType = AlfaPropGridEditorTypes.AqlEdit, Description = "Define a native SQL query for the data workbench using the native SQL Editor.")]
+        [AlfaDMember("SQL Query", "SQLQuery_Design", Group = "Query Definition", EditInExpand = ExpandEditModes.ReadOnly, DesignEditorType = AlfaPropGridEditorTypes.AQLEditor, Description = "Define a native SQL query for the data workbench using the native SQL Editor.")]
         public string sqlQuery;
 
-        [AlfaDMember("SQL Query as Text", "SQLQuery_Design", Group = "Query Definition", EditInExpand = ExpandEditModes.ReadOnly, DesignEditorType = AlfaPropGridEditorTypes.TextEdit, Description = "Enter the native SQL for the data workbench.")]
+        [AlfaDMember("SQL Query as Text", "SQLQuery_Design", Group = "Query Definition", EditInExpand = ExpandEditModes.ReadOnly, DesignEditorType = AlfaPropGridEditorTypes.TextEditor, Description = "Enter the native SQL for the data workbench.")]
         public string sqlQueryAsText;
 
         [AlfaDMember("Query Type", "QueryType", Group = "Query Definition", EditInExpand = ExpandEditModes.ReadOnly, Description = "Specifies the query type of the data workbench: AQL or Native SQL.")]

@@ -85,15 +85,15 @@ namespace ZendeLin
         /// The Memo editor allows multi-line text, unlike the single-line default used for the
         /// header.
         /// </summary>
-        [AlfaDMemberAttribute("Topic Page Text", "TopicPageText", DesignEditorType = AlfaPropGridEditorTypes.TextEdit, Group = "Topic Page Details")]
+        [AlfaDMemberAttribute("Topic Page Text", "TopicPageText", DesignEditorType = AlfaPropGridEditorTypes.TextEditor, Group = "Topic Page Details")]
         public string topicPageText;
         /// <summary>
         /// IsEditable = false blocks direct typing in the cell. The NavigatorItemList editor is
         /// then the route for changing the list.
         /// </summary>
-        [AlfaDMemberAttribute("Sub-Items", "Items", IsEditable = false, DesignEditorType = AlfaPropGridEditorTypes.CollectionEdit, Group = "Navigator Item Details")]
+        [AlfaDMemberAttribute("Sub-Items", "Items", IsEditable = false, DesignEditorType = AlfaPropGridEditorTypes.CollectionEditor, Group = "Navigator Item Details")]
         public string items;
-        [AlfaDMemberAttribute("Topics", "Topics", IsEditable = false, DesignEditorType = AlfaPropGridEditorTypes.CollectionEdit, Group = "Navigator Item Details")]
+        [AlfaDMemberAttribute("Topics", "Topics", IsEditable = false, DesignEditorType = AlfaPropGridEditorTypes.CollectionEditor, Group = "Navigator Item Details")]
         public string topics;
 
     } 
@@ -106,7 +106,7 @@ namespace ZendeLin
     [AlfaClassAttribute("AlfaDesignTemplate")]
     public class NavigatorTemplate : DesignerNodeTemplate
     {
-        [AlfaDMemberAttribute("Items", "Items", IsEditable = false, DesignEditorType = AlfaPropGridEditorTypes.CollectionEdit, Group = "Navigator Details")]
+        [AlfaDMemberAttribute("Items", "Items", IsEditable = false, DesignEditorType = AlfaPropGridEditorTypes.CollectionEditor, Group = "Navigator Details")]
         public string items;
         [AlfaDMemberAttribute("Not Shown", "NotShown", Group = "Navigator Details")]
         public bool bNotShown;    

@@ -71,7 +71,7 @@ namespace ZendeLin
         [AlfaDMember("Base Object", "BaseRef", Group = "Application Link Details", IsEditable = true)]
         public string baseRef;
         
-        [AlfaDMember("Application Link Arguments", "Arguments", Group = "Application Link Details", DesignEditorType = AlfaPropGridEditorTypes.TextEdit)]
+        [AlfaDMember("Application Link Arguments", "Arguments", Group = "Application Link Details", DesignEditorType = AlfaPropGridEditorTypes.TextEditor)]
         public string arguments;
     }
 
@@ -164,10 +164,10 @@ namespace ZendeLin
         [AlfaDMember("Topic Header", "Header", Group = "Topic Details")]
         public string topicHeader;
 
-        [AlfaDMember("Topic Text", "TopicText", Group = "Topic Details", DesignEditorType = AlfaPropGridEditorTypes.TextEdit)]
+        [AlfaDMember("Topic Text", "TopicText", Group = "Topic Details", DesignEditorType = AlfaPropGridEditorTypes.TextEditor)]
         public string topicPageText;
 
-        [AlfaDMember("Topic Picture", "PictureSource", Group = "Topic Details", DesignEditorType = AlfaPropGridEditorTypes.SelectFile, FileFilter = "Gif Files (*.gif)|*.gif|JPG Files (*.jpg)|*.jpg|JPE Files (*.jpe)|*.jpe|JPEG Files (*.jpeg)|*.jpeg|PNG Files (*.png)|*.png", FileMustExist = true)]
+        [AlfaDMember("Topic Picture", "PictureSource", Group = "Topic Details", DesignEditorType = AlfaPropGridEditorTypes.OpenFileDialog, FileFilter = "Gif Files (*.gif)|*.gif|JPG Files (*.jpg)|*.jpg|JPE Files (*.jpe)|*.jpe|JPEG Files (*.jpeg)|*.jpeg|PNG Files (*.png)|*.png", FileMustExist = true)]
         public string pictureSource;
 
         [AlfaDMember("Topic Picture Alt", "PictureAlt", Group = "Topic Details")]
@@ -208,7 +208,7 @@ namespace ZendeLin
         [AlfaDMember("Graphic View", "GraphicView", Group = "Included Object Details", IsEditable = false, HasConverter = true)]
         public string graphicView;
 
-        [AlfaDMember("Included Object Arguments", "Arguments", Group = "Included Object Details", DesignEditorType = AlfaPropGridEditorTypes.TextEdit)]
+        [AlfaDMember("Included Object Arguments", "Arguments", Group = "Included Object Details", DesignEditorType = AlfaPropGridEditorTypes.TextEditor)]
         public string arguments;
 
         [AlfaDMember("Included Object Height", "InclObjHeight", Group = "Included Object Details")]
@@ -222,16 +222,16 @@ namespace ZendeLin
     [AlfaClassAttribute("AlfaDesignTemplate")]
     public class PersInfoTopicTemplate : TopicBaseTemplate
     {
-        [AlfaDMember("Custom String for Assignments", "CustomStringAssignments", Group = "Personal Info Details", DesignEditorType = AlfaPropGridEditorTypes.TextEdit, Description = "Custom string for assignments. If you would like dynamic counter inserted into the string, insert placeholder for it as {count}.")]
+        [AlfaDMember("Custom String for Assignments", "CustomStringAssignments", Group = "Personal Info Details", DesignEditorType = AlfaPropGridEditorTypes.TextEditor, Description = "Custom string for assignments. If you would like dynamic counter inserted into the string, insert placeholder for it as {count}.")]
         public string customStringAssignments;
 
-        [AlfaDMember("Custom String for MS Teams Meetings", "CustomStringMSTeamMeeting", Group = "Personal Info Details", DesignEditorType = AlfaPropGridEditorTypes.TextEdit, Description = "Custom string for MS Teams meetings. If you would like dynamic counter inserted into the string, insert placeholder for it as {count}.")]
+        [AlfaDMember("Custom String for MS Teams Meetings", "CustomStringMSTeamMeeting", Group = "Personal Info Details", DesignEditorType = AlfaPropGridEditorTypes.TextEditor, Description = "Custom string for MS Teams meetings. If you would like dynamic counter inserted into the string, insert placeholder for it as {count}.")]
         public string customStringMSTeamMeeting;
 
-        [AlfaDMember("Custom String for Workflows", "CustomStringWorkflows", Group = "Personal Info Details", DesignEditorType = AlfaPropGridEditorTypes.TextEdit, Description = "Custom string for workflows. If you would like dynamic counter inserted into the string, insert placeholder for it as {count}.")]
+        [AlfaDMember("Custom String for Workflows", "CustomStringWorkflows", Group = "Personal Info Details", DesignEditorType = AlfaPropGridEditorTypes.TextEditor, Description = "Custom string for workflows. If you would like dynamic counter inserted into the string, insert placeholder for it as {count}.")]
         public string customStringWorkflows;
 
-        [AlfaDMember("Custom String for User Collaborations", "CustomStringCollaborations", Group = "Personal Info Details", DesignEditorType = AlfaPropGridEditorTypes.TextEdit, Description = "Custom string for collaborations. If you would like dynamic counter inserted into the string, insert placeholder for it as {count}.")]
+        [AlfaDMember("Custom String for User Collaborations", "CustomStringCollaborations", Group = "Personal Info Details", DesignEditorType = AlfaPropGridEditorTypes.TextEditor, Description = "Custom string for collaborations. If you would like dynamic counter inserted into the string, insert placeholder for it as {count}.")]
         public string customStringCollaborations;
     }
 }

@@ -471,7 +471,7 @@ namespace ZendeLin
         [AlfaDMember("Pool Text Attr.", "TextAttr", DesignTemplate = "ZendeLin.AlfaDesignDTextAttributesTemplate,ZendeLin")]
         public string textAttr;
 
-        [AlfaDMember("Pool Text", "OriginalContentDesign", DesignEditorType = AlfaPropGridEditorTypes.TextEdit)]
+        [AlfaDMember("Pool Text", "OriginalContentDesign", DesignEditorType = AlfaPropGridEditorTypes.TextEditor)]
         public string content;
 
         [AlfaDMember("Grid Pen Width", "GridPenWidth")]
@@ -634,7 +634,7 @@ namespace ZendeLin
     [AlfaClass("AlfaDesignTemplate")]
     public class AlfaDesignDiagramTableColumnTemplate
     {
-        [AlfaDMember("Text", "Text", DesignEditorType = AlfaPropGridEditorTypes.TextEdit)]
+        [AlfaDMember("Text", "Text", DesignEditorType = AlfaPropGridEditorTypes.TextEditor)]
         public string text;
 
         [AlfaDMember("Color", "Color")]

@@ -73,7 +73,7 @@ namespace ZendeLin
         [AlfaDMember("Shadow", "Shadow")]
         public string shadow;
 
-        [AlfaDMember("Text", "OriginalContent", DesignEditorType = AlfaPropGridEditorTypes.TextEdit)]
+        [AlfaDMember("Text", "OriginalContent", DesignEditorType = AlfaPropGridEditorTypes.TextEditor)]
         public string content;
 
         [AlfaDMember("Rounded Box", "BoxRounded")]
@@ -104,7 +104,7 @@ namespace ZendeLin
         [AlfaDMember("Shadow", "Shadow")]
         public string shadow;
 
-        [AlfaDMember("Text", "OriginalContent", DesignEditorType = AlfaPropGridEditorTypes.TextEdit)]
+        [AlfaDMember("Text", "OriginalContent", DesignEditorType = AlfaPropGridEditorTypes.TextEditor)]
         public string content;
 
         [AlfaDMember("Backgroundv Brush Type", "BackBrushType")]

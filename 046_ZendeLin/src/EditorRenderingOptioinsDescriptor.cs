@@ -39,7 +39,7 @@ namespace ZendeLin
 					 Description = "Show the button to collapse all tabs but one with the control in focus.")]
 		public string bShowCollapseTabsButton;
 
-		[AlfaDMember("Interface Control Hint Icon", "ControlHintIcon", HasPicture = true, EditStyle = "DropDown", DesignEditorType = AlfaPropGridEditorTypes.Icon,
+		[AlfaDMember("Interface Control Hint Icon", "ControlHintIcon", HasPicture = true, EditStyle = "DropDown", DesignEditorType = AlfaPropGridEditorTypes.IconSelector,
 					  EditInExpand = ExpandEditModes.None,
 					 Description = "Defines the name of the icon for interface control hint sign.")]
 		public string controlHintIcon;

@@ -19,14 +19,14 @@ namespace ZendeLin
         /// FileMustExist makes the file picker accept only an existing file.
         /// </summary>
         [AlfaDMember("Identity Provider Metadata File", "IdpConfigFile", Group = "Configuration Details", 
-            DesignEditorType = AlfaPropGridEditorTypes.SelectFile, FileFilter = "Idp Configuration Filee (*.xml)|*.xml", FileMustExist = true)]
+            DesignEditorType = AlfaPropGridEditorTypes.OpenFileDialog, FileFilter = "Idp Configuration Filee (*.xml)|*.xml", FileMustExist = true)]
         public string idpConfigFile;
 
         [AlfaDMember("Service Provider Certificate Password", "CertificatePassword", Group = "Configuration Details")]
         public string certificatePassword;
 
         [AlfaDMember("Service Provider Certificate File", "SpCertificateFile", Group = "Configuration Details", 
-            DesignEditorType = AlfaPropGridEditorTypes.SelectFile, FileFilter = "Certificate Files (*.pfx)|*.pfx", FileMustExist = true)]
+            DesignEditorType = AlfaPropGridEditorTypes.OpenFileDialog, FileFilter = "Certificate Files (*.pfx)|*.pfx", FileMustExist = true)]
         public string spCertificateFile;
     }
 

@@ -133,19 +133,19 @@ namespace ZendeLin
 			switch( pictureDef.IconType )
 			{
 				case AlfaIconType.Predefined:
-					iconNameMem.MemberAttribute.DesignEditorType = AlfaPropGridEditorTypes.Icon;
+					iconNameMem.MemberAttribute.DesignEditorType = AlfaPropGridEditorTypes.IconSelector;
 					break;
 
 				case AlfaIconType.App:
-					iconNameMem.MemberAttribute.DesignEditorType = AlfaPropGridEditorTypes.Icon;
+					iconNameMem.MemberAttribute.DesignEditorType = AlfaPropGridEditorTypes.IconSelector;
 					break;
 
 				case AlfaIconType.System:
-					iconNameMem.MemberAttribute.DesignEditorType = AlfaPropGridEditorTypes.Icon;
+					iconNameMem.MemberAttribute.DesignEditorType = AlfaPropGridEditorTypes.IconSelector;
 					break;
 
 				case AlfaIconType.UserIcon:
-					iconNameMem.MemberAttribute.DesignEditorType = AlfaPropGridEditorTypes.Icon;
+					iconNameMem.MemberAttribute.DesignEditorType = AlfaPropGridEditorTypes.IconSelector;
 					break;
 			}
 		}

@@ -30,13 +30,13 @@ namespace ZendeLin
         [AlfaDMember("Sub-Type", "valueSubType", HasConverter = true, EditInExpand = ExpandEditModes.ReadOnly, ShowInExpand = false, Description = "Select the type of values associated with the custom property defined in the Property attribute to determine the values that should be listed in, for example, a multi-select list box.  If the Property attribute is an enumeration, select Enum or if the Property attribute is a reference array, select SqlEnum. You may be required to enter a query in the Range property to determine the values to display in the multi-select list box.")]
         public string subType;
 
-        [AlfaDMember("Range", "range", ShowInExpand = false, DesignEditorType = AlfaPropGridEditorTypes.TextEdit, Description = "If the property SubType of the interface control is set to SqlEnum and the interface control allows objects referenced by a property of the type Reference or Reference Array to be selected, define an Briritor query to refine the field content. If the property SubType of the interface control is set to StringEnum, enter a comma-separated list of selectable strings.")]
+        [AlfaDMember("Range", "range", ShowInExpand = false, DesignEditorType = AlfaPropGridEditorTypes.TextEditor, Description = "If the property SubType of the interface control is set to SqlEnum and the interface control allows objects referenced by a property of the type Reference or Reference Array to be selected, define an Briritor query to refine the field content. If the property SubType of the interface control is set to StringEnum, enter a comma-separated list of selectable strings.")]
         public string range;
 
         [AlfaDMember("Object Selector", "selector", HasConverter = true, EditInExpand = ExpandEditModes.ReadOnly, ShowInExpand = false, Description = "Enter the technical name of the object selector to implement for the EditSearch interface control. Please open a ticket in the Empower eService for the specification of the relevant selector.")]
         public string objectSelector;
 
-        [AlfaDMember("Query", "query", EditInExpand = ExpandEditModes.ReadOnly, DesignEditorType = AlfaPropGridEditorTypes.TextEdit, ShowInExpand = false, Description = "Enter AQL or Native SQL that returns data set.")]
+        [AlfaDMember("Query", "query", EditInExpand = ExpandEditModes.ReadOnly, DesignEditorType = AlfaPropGridEditorTypes.TextEditor, ShowInExpand = false, Description = "Enter AQL or Native SQL that returns data set.")]
         public string sql;
 
         [AlfaDMember("Accessibility", "Accessibility", Group = "Protection Info", Accessibilities = Accessibilities.All, Description = "Select one of the predefined types")]

@@ -33,10 +33,10 @@ namespace ZendeLin
         [QuanoLix.AlfaDMemberAttribute("Caption", "Caption", HasConverter = false, EditInExpand = QuanoLix.ExpandEditModes.None)]
         public string caption;
 
-        [QuanoLix.AlfaDMemberAttribute("Format String", "FormatString", IsEditable = true, DesignEditorType = AlfaPropGridEditorTypes.TextEdit, EditInExpand = QuanoLix.ExpandEditModes.Always, Description = @"Enter a comma-separated list of the standard or custom properties that should be displayed in the header of the object profile.")]
+        [QuanoLix.AlfaDMemberAttribute("Format String", "FormatString", IsEditable = true, DesignEditorType = AlfaPropGridEditorTypes.TextEditor, EditInExpand = QuanoLix.ExpandEditModes.Always, Description = @"Enter a comma-separated list of the standard or custom properties that should be displayed in the header of the object profile.")]
         public string formatStr;
 
-        [QuanoLix.AlfaDMemberAttribute("Format SQL", "FormatSql", IsEditable = true, ShowInExpand = false, DesignEditorType = AlfaPropGridEditorTypes.TextEdit)]
+        [QuanoLix.AlfaDMemberAttribute("Format SQL", "FormatSql", IsEditable = true, ShowInExpand = false, DesignEditorType = AlfaPropGridEditorTypes.TextEditor)]
         public string formatSql;
 
         /// <summary>
@@ -45,13 +45,13 @@ namespace ZendeLin
         [QuanoLix.AlfaDMemberAttribute("Group", "Group", HasConverter = true, EditInExpand = QuanoLix.ExpandEditModes.Always, Description = @"Create a new guided data view group by entering a name in the field. The new object view group will be created and the selected guided data view will be automatically located below the new group. Or select an existing object view group in the selector. The selected guided data view will be automatically located below the existing group.")]
         public string group;
 
-        [QuanoLix.AlfaDMemberAttribute("Description", "Comment", DesignEditorType = AlfaPropGridEditorTypes.TextEdit, EditInExpand = QuanoLix.ExpandEditModes.Always, Description = @"Enter text in order to provide information about the guided data view.")]
+        [QuanoLix.AlfaDMemberAttribute("Description", "Comment", DesignEditorType = AlfaPropGridEditorTypes.TextEditor, EditInExpand = QuanoLix.ExpandEditModes.Always, Description = @"Enter text in order to provide information about the guided data view.")]
         public string comment;
 
         [QuanoLix.AlfaDMemberAttribute("Can Be Configured", "IsCustomizable", EditInExpand = QuanoLix.ExpandEditModes.ReadOnly, Group = "Expert")]
         public bool bCustomizable;  // can user use this view
 
-        [QuanoLix.AlfaDMemberAttribute("XML Definition", "XmlDef", ShowInExpand = false, DesignEditorType = AlfaPropGridEditorTypes.TextEdit)]
+        [QuanoLix.AlfaDMemberAttribute("XML Definition", "XmlDef", ShowInExpand = false, DesignEditorType = AlfaPropGridEditorTypes.TextEditor)]
         public string xmlDef;
 
         /// <summary>

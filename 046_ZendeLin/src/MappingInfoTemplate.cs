@@ -35,17 +35,17 @@ namespace ZendeLin
 		public AlfaMappingInfo.MappingStringFormatting FormattingType;
 		[AlfaDMember("Delimiter", "StringDelimiter", Group = "Source", IsEditable = true)]
 		public string StringDelimiter;
-		[AlfaDMember("Format String", "StringFormat", Group = "Source", IsEditable = true, DesignEditorType = AlfaPropGridEditorTypes.TextEdit)]
+		[AlfaDMember("Format String", "StringFormat", Group = "Source", IsEditable = true, DesignEditorType = AlfaPropGridEditorTypes.TextEditor)]
 		public string StringFormat;
 		[AlfaDMember("Use New Line for Each Row", "UseNewLineForEachRow", Group = "Source", IsEditable = true)]
 		public bool UseNewLineForEachRow;
-		[AlfaDMember("Briritor Query", "SourceValue", IsEditable = true, DesignEditorType = AlfaPropGridEditorTypes.AqlEdit, Group = "Source", Description = "Define an Briritor query for the publication using the Briritor Query Builder.")]
+		[AlfaDMember("Briritor Query", "SourceValue", IsEditable = true, DesignEditorType = AlfaPropGridEditorTypes.AQLEditor, Group = "Source", Description = "Define an Briritor query for the publication using the Briritor Query Builder.")]
 		public string Sql;
-		[AlfaDMember("Briritor Query as Text", "SourceValue", IsEditable = true, Group = "Source", DesignEditorType = AlfaPropGridEditorTypes.TextEdit, Description = "Define an Briritor query for the publication using a text editor.")]
+		[AlfaDMember("Briritor Query as Text", "SourceValue", IsEditable = true, Group = "Source", DesignEditorType = AlfaPropGridEditorTypes.TextEditor, Description = "Define an Briritor query for the publication using a text editor.")]
 		public string SqlAsText;
-		[AlfaDMember("Native SQL Query", "SourceValue", IsEditable = true, Group = "Source", DesignEditorType = AlfaPropGridEditorTypes.TextEdit, Description = "Define a native SQL query for the publication using a text editor.")]
+		[AlfaDMember("Native SQL Query", "SourceValue", IsEditable = true, Group = "Source", DesignEditorType = AlfaPropGridEditorTypes.TextEditor, Description = "Define a native SQL query for the publication using a text editor.")]
 		public string NativeSql;
-		[AlfaDMember("Property Path", "SourceValue", IsEditable = true, Group = "Source", DesignEditorType = AlfaPropGridEditorTypes.TextEdit)]
+		[AlfaDMember("Property Path", "SourceValue", IsEditable = true, Group = "Source", DesignEditorType = AlfaPropGridEditorTypes.TextEditor)]
 		public string PropertyPath;
 		/// <summary>
 		/// Apply to Class is needed for ObjectView reports, and for Custom or Query reports when

@@ -53,7 +53,7 @@ namespace ZendeLin
         /// text gives its size as 22x22.
         /// </summary>
         [AlfaDMember("Icon", "Picture", ShowInExpand = false,
-            IsEditable = false, HasPicture = true, EditStyle = "DropDown", DesignEditorType = AlfaPropGridEditorTypes.Icon,
+            IsEditable = false, HasPicture = true, EditStyle = "DropDown", DesignEditorType = AlfaPropGridEditorTypes.IconSelector,
             Description = "Defines the name of the icon (22x22).")]
         public string picture;
 
@@ -87,7 +87,7 @@ namespace ZendeLin
         public string caption;
 
         [AlfaDMember("Icon", "Picture", ShowInExpand = false,
-            IsEditable = false, HasPicture = true, EditStyle = "DropDown", DesignEditorType = AlfaPropGridEditorTypes.Icon,
+            IsEditable = false, HasPicture = true, EditStyle = "DropDown", DesignEditorType = AlfaPropGridEditorTypes.IconSelector,
             Description = "Defines the name of the icon (22x22).")]
         public string picture;
 

@@ -11,13 +11,13 @@ namespace ZendeLin
 		[AlfaDMemberAttribute("Name", "Name", Group = "Common")]
 		public string Name;
 
-		[AlfaDMemberAttribute("Briritor Query", "AQLEditor", Group = "Query", IsEditable = true, DesignEditorType=AlfaPropGridEditorTypes.AqlEdit, Description = "Use the Briritor Query Builder to define an Briritor query for a configured report for which the Type attribute is set to Query.")]
+		[AlfaDMemberAttribute("Briritor Query", "AQLEditor", Group = "Query", IsEditable = true, DesignEditorType=AlfaPropGridEditorTypes.AQLEditor, Description = "Use the Briritor Query Builder to define an Briritor query for a configured report for which the Type attribute is set to Query.")]
 		public string sql;
 
-		[AlfaDMemberAttribute("Native SQL Query", "NativeSqlEditor", Group = "Query", IsEditable = true, DesignEditorType=AlfaPropGridEditorTypes.TextEdit, Description = "Define a native SQL query for a report of the Type NativeSQL using a text editor.")]
+		[AlfaDMemberAttribute("Native SQL Query", "NativeSqlEditor", Group = "Query", IsEditable = true, DesignEditorType=AlfaPropGridEditorTypes.TextEditor, Description = "Define a native SQL query for a report of the Type NativeSQL using a text editor.")]
 		public string nativeSql;
 
-		[AlfaDMemberAttribute("Query as Text", "Query", Group = "Query", IsEditable = true, DesignEditorType = AlfaPropGridEditorTypes.TextEdit, Description = "Define a query for a report using a text editor.")]
+		[AlfaDMemberAttribute("Query as Text", "Query", Group = "Query", IsEditable = true, DesignEditorType = AlfaPropGridEditorTypes.TextEditor, Description = "Define a query for a report using a text editor.")]
 		public string sqlAsText;
 
 		[AlfaDMemberAttribute("Returns HTML", "ReturnsHTML", Group = "Query", Description = "If the 'Returns HMTL' attribute is set to True, " +

@@ -20,7 +20,7 @@ namespace ZendeLin
 		[AlfaDMember("Group", "Group", EditInExpand = ExpandEditModes.None, HasConverter = true)]
 		public string group;
 
-        [AlfaDMember("Description", "Comment", DesignEditorType = AlfaPropGridEditorTypes.TextEdit, EditInExpand = ExpandEditModes.None, Description = "Specifies a description. A maximum of 600 characters is allowed.")]
+        [AlfaDMember("Description", "Comment", DesignEditorType = AlfaPropGridEditorTypes.TextEditor, EditInExpand = ExpandEditModes.None, Description = "Specifies a description. A maximum of 600 characters is allowed.")]
         public string comment;
 
 		[AlfaDMember("Assistant", "Assistant", HasConverter = true, EditInExpand = ExpandEditModes.None, Description = "")]

@@ -16,10 +16,10 @@ namespace ZendeLin
 		[AlfaDMember("Name","Name", EditInExpand = ExpandEditModes.ReadOnly, Description = "")]
 		public string name;
 
-        [AlfaDMember("OAS Details", "OASDetails", DesignEditorType = AlfaPropGridEditorTypes.TextEdit, ShowInExpand = true, EditInExpand = ExpandEditModes.ReadOnly)]
+        [AlfaDMember("OAS Details", "OASDetails", DesignEditorType = AlfaPropGridEditorTypes.TextEditor, ShowInExpand = true, EditInExpand = ExpandEditModes.ReadOnly)]
         public string OASDetails;
 
-        [AlfaDMember("Response Configuration", "ResponseConfig", EditInExpand = ExpandEditModes.ReadOnly, ShowInExpand = true, DesignEditorType = AlfaPropGridEditorTypes.TextEdit)]
+        [AlfaDMember("Response Configuration", "ResponseConfig", EditInExpand = ExpandEditModes.ReadOnly, ShowInExpand = true, DesignEditorType = AlfaPropGridEditorTypes.TextEditor)]
         public string ResponseConfig;
     }
 

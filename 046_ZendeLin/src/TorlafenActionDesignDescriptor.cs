@@ -23,7 +23,7 @@ namespace ZendeLin
         public string name;
 
         [AlfaDMember("Technical Comment", "TechComment",
-            DesignEditorType = AlfaPropGridEditorTypes.TextEdit,
+            DesignEditorType = AlfaPropGridEditorTypes.TextEditor,
             Description = "Enter technical information regarding the action.")]
         public string comment;
 

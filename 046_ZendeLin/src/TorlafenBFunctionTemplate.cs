@@ -53,17 +53,17 @@ namespace ZendeLin
         [AlfaDMember("Group", "Group", Description = "Enter the name of the folder or select the folder that you want to structure the custom folder in.", EditInExpand = ExpandEditModes.ReadOnly, HasConverter = true)]
         public string group;
 
-        [AlfaDMember("Description", "Comment", DesignEditorType = AlfaPropGridEditorTypes.TextEdit, Description = "Enter text providing information about the custom explorer.", EditInExpand = ExpandEditModes.ReadOnly)]
+        [AlfaDMember("Description", "Comment", DesignEditorType = AlfaPropGridEditorTypes.TextEditor, Description = "Enter text providing information about the custom explorer.", EditInExpand = ExpandEditModes.ReadOnly)]
         public string comment;
 
-        [AlfaDMember("XML Definition", "XmlDef", DesignEditorType = AlfaPropGridEditorTypes.TextEdit,
+        [AlfaDMember("XML Definition", "XmlDef", DesignEditorType = AlfaPropGridEditorTypes.TextEditor,
             Description = "The XML definition defines the content of the business function.", EditInExpand = ExpandEditModes.ReadOnly)]
         public string xmlDef;
 
         /// <summary>
         /// Not editable and hidden from the expanded view; order is kept by OrderedNameList.
         /// </summary>
-        [AlfaDMember("Items", "Items", IsEditable = false, DesignEditorType = AlfaPropGridEditorTypes.ReorderEdit,
+        [AlfaDMember("Items", "Items", IsEditable = false, DesignEditorType = AlfaPropGridEditorTypes.OrderObjectsDlg,
             Description = "Click the Browse button to open the editor that allows you to sequence the graphic views, applications, explorers, and object views.",
             ShowInExpand = false)]
         public AlfaStrArray items;
@@ -82,7 +82,7 @@ namespace ZendeLin
         /// Uses the Icon editor with a drop-down, unlike buttons and icons that use Icon32.
         /// </summary>
         [AlfaDMember("Icon", "Icon", Description = "Defines the name of the icon (32x32).", EditInExpand = ExpandEditModes.ReadOnly,
-            DesignEditorType = AlfaPropGridEditorTypes.Icon, EditStyle = "DropDown", IsEditable = true, HasPicture = true)]
+            DesignEditorType = AlfaPropGridEditorTypes.IconSelector, EditStyle = "DropDown", IsEditable = true, HasPicture = true)]
         public int icon;
 
         [AlfaDMember("Function Type", "FunctionType", Description = "Displays the type of functionality. This attribute should not be edited.", EditInExpand = ExpandEditModes.ReadOnly)]

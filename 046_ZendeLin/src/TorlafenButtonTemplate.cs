@@ -49,7 +49,7 @@ namespace ZendeLin
         /// picture for that value.
         /// </summary>
         [AlfaDMember("Icon", "Picture", EditInExpand = ExpandEditModes.ReadOnly, Group = "User Interface", Description = "Defines the name of the icon.",
-            DesignEditorType = AlfaPropGridEditorTypes.LargeIcon, IsEditable = true, HasPicture = true)]
+            DesignEditorType = AlfaPropGridEditorTypes.SelectLargeIconDlg, IsEditable = true, HasPicture = true)]
         public int icon;
 
         [AlfaDMember("Button Location", "Location", Description = "Select one of the predefined values.", EditInExpand = ExpandEditModes.ReadOnly, Group = "User Interface")]
@@ -124,7 +124,7 @@ namespace ZendeLin
         /// The only one of the four view fields with its own NavigateView editor instead of a
         /// converter.
         /// </summary>
-        [AlfaDMember("View", "NavigateView", Description = "Defines the name of the edit/navigate view used to create/access an instance.", EditInExpand = ExpandEditModes.ReadOnly, DesignEditorType = AlfaPropGridEditorTypes.ViewSourceEdit)]
+        [AlfaDMember("View", "NavigateView", Description = "Defines the name of the edit/navigate view used to create/access an instance.", EditInExpand = ExpandEditModes.ReadOnly, DesignEditorType = AlfaPropGridEditorTypes.ViewSourceEditor)]
         public string navigateView;
 
         [AlfaDMember("View", "DataWorkbenchName", Description = "Defines the name of the edit/navigate view used to create/access an instance.", EditInExpand = ExpandEditModes.ReadOnly, HasConverter = true)]
@@ -145,7 +145,7 @@ namespace ZendeLin
         [AlfaDMember("Visible", "Visible", EditInExpand = ExpandEditModes.ReadOnly)]
         public bool bVisible;
 
-        [AlfaDMember("Confirm Message", "ConfirmMessage", EditInExpand = ExpandEditModes.ReadOnly, DesignEditorType = AlfaPropGridEditorTypes.TextEdit)]
+        [AlfaDMember("Confirm Message", "ConfirmMessage", EditInExpand = ExpandEditModes.ReadOnly, DesignEditorType = AlfaPropGridEditorTypes.TextEditor)]
         public string confirmMessage;
 
         [AlfaDMember("Disable in Show Mode", "DisableInShowMode", EditInExpand = ExpandEditModes.ReadOnly)]
@@ -161,24 +161,24 @@ namespace ZendeLin
         /// OrderedNameList keeps the sequence the user sets, so item order is significant here,
         /// unlike Base Classes which uses NameList.
         /// </summary>
-        [AlfaDMember("Menu Items", "MenuItemNames", EditInExpand = ExpandEditModes.ReadOnly, Description = "Defines an ordered list of menu items.", DesignEditorType = AlfaPropGridEditorTypes.ReorderEdit)]
+        [AlfaDMember("Menu Items", "MenuItemNames", EditInExpand = ExpandEditModes.ReadOnly, Description = "Defines an ordered list of menu items.", DesignEditorType = AlfaPropGridEditorTypes.OrderObjectsDlg)]
         public AlfaStrArray itemNames;
 
         [AlfaDMember("Base Classes", "BaseClasses", EditInExpand = ExpandEditModes.ReadOnly, Description = "Defines a list of classes required to open this view.", DesignEditorType = AlfaPropGridEditorTypes.AlfaStrArray)]
         public AlfaStrArray baseClasses;
 
-        [AlfaDMember("Java Script", "JavaScript", EditInExpand = ExpandEditModes.ReadOnly, DesignEditorType = AlfaPropGridEditorTypes.TextEdit, Group = "Advanced")]
+        [AlfaDMember("Java Script", "JavaScript", EditInExpand = ExpandEditModes.ReadOnly, DesignEditorType = AlfaPropGridEditorTypes.TextEditor, Group = "Advanced")]
         public string js;
 
         [AlfaDMember("Show Stereotype Dialog", "ShowStereotypeDlg", EditInExpand = ExpandEditModes.ReadOnly, Group = "Advanced",
             Description = "If True, a dialog box will be displayed asking the user to select the stereotype that the new object is based on before the object is created/created as copy.")]
         public bool bShowStereotypeDlg;
 
-        [AlfaDMember("XML Definition", "XmlDef", EditInExpand = ExpandEditModes.ReadOnly, DesignEditorType = AlfaPropGridEditorTypes.TextEdit,
+        [AlfaDMember("XML Definition", "XmlDef", EditInExpand = ExpandEditModes.ReadOnly, DesignEditorType = AlfaPropGridEditorTypes.TextEditor,
             Description = "For Briritor only.", Group = "Advanced")]
         public string xmlDef;
 
-        [AlfaDMember("Actions - XML", "ActionsXml", EditInExpand = ExpandEditModes.ReadOnly, DesignEditorType = AlfaPropGridEditorTypes.TextEdit,
+        [AlfaDMember("Actions - XML", "ActionsXml", EditInExpand = ExpandEditModes.ReadOnly, DesignEditorType = AlfaPropGridEditorTypes.TextEditor,
             Description = "For Briritor only.", Group = "Advanced")]
         public string actionsXml;
 

@@ -155,7 +155,7 @@ public class AlfaClassOperSettingsDescriptor : AlfaObjDescriptor
 public class AlfaClassOperSettingsGroupTemplate
 {
     [AlfaDMember("Sort Class Operations", "SortedOperations", IsEditable = false,
-        DesignEditorType = AlfaPropGridEditorTypes.CollectionEdit, Description = "To sort the class operations.")]
+        DesignEditorType = AlfaPropGridEditorTypes.CollectionEditor, Description = "To sort the class operations.")]
     public string opers;
 }
 

@@ -57,7 +57,7 @@ public class ClassPOButtonSettingsDescriptorTemplate
 
     [AlfaDMember("Icon", "Picture", Group = "User Interface",
         EditInExpand = ExpandEditModes.ReadOnly | ExpandEditModes.ReadOnly, IsEditable = true, HasPicture = true,
-        DesignEditorType = AlfaPropGridEditorTypes.Icon,
+        DesignEditorType = AlfaPropGridEditorTypes.IconSelector,
         Description = "Defines the name of the icon.")]
     public int icon;
 
@@ -300,7 +300,7 @@ public class ClassButtonSettingsDescriptor : AlfaObjDescriptor
     public class AlfaClassPOButtonSettingsGroupTemplate
     {
         [AlfaDMember("Sort Class Operations", "Operations", IsEditable = false,
-            DesignEditorType = AlfaPropGridEditorTypes.CollectionEdit, Description = "")]
+            DesignEditorType = AlfaPropGridEditorTypes.CollectionEditor, Description = "")]
         public string opers;
     }
 

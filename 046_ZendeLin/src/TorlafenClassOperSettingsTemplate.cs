@@ -28,19 +28,19 @@ namespace ZendeLin
         [AlfaDMember("Selector Definition", "Selector", EditInExpand = ExpandEditModes.ReadOnly, IsEditable = true, HasConverter = true)]
         public string selector;
 
-        [AlfaDMember("Visibility Conditions", "VisibilityConditions", Group = "Conditions", DesignEditorType = AlfaPropGridEditorTypes.ConditionsUseHnadlerEdit, Description = "")]
+        [AlfaDMember("Visibility Conditions", "VisibilityConditions", Group = "Conditions", DesignEditorType = AlfaPropGridEditorTypes.ConditionsUseEditor, Description = "")]
         public ExecutionObjectUseArray VisibilityConditions;
 
         /// <summary>
         /// Takes a single condition, unlike the visibility conditions, which take an array.
         /// </summary>
-        [AlfaDMember("Read-Only Condition", "ReadOnlyCondition", Group = "Conditions", DesignEditorType = AlfaPropGridEditorTypes.ConditionUseHnadlerEdit, Description = "")]
+        [AlfaDMember("Read-Only Condition", "ReadOnlyCondition", Group = "Conditions", DesignEditorType = AlfaPropGridEditorTypes.ConditionUseEditor, Description = "")]
         public AlfaExecObjectUsage ReadOnlyCondition;
 
         /// <summary>
         /// Icon is stored as an int and edited through the picture source editor.
         /// </summary>
-        [AlfaDMember("Icon", "Picture", Group = "User Interface", EditInExpand = ExpandEditModes.ReadOnly, IsEditable = true, HasPicture = true, DesignEditorType = AlfaPropGridEditorTypes.Icon, Description = "Defines the name of the icon.")]
+        [AlfaDMember("Icon", "Picture", Group = "User Interface", EditInExpand = ExpandEditModes.ReadOnly, IsEditable = true, HasPicture = true, DesignEditorType = AlfaPropGridEditorTypes.IconSelector, Description = "Defines the name of the icon.")]
         public int icon;
 
         [AlfaDMember("Button Location", "Location", Description = "Select one of the predefined values.",

@@ -23,7 +23,7 @@ namespace ZendeLin
         [AlfaDMember("Caption", "Caption", EditInExpand = ExpandEditModes.Always, Description = "Specify the property group which is intended to be shown on the property section of class-based content area.")]
         public string caption;
 
-        [AlfaDMember("Hint", "Hint", EditInExpand = ExpandEditModes.Always, DesignEditorType = AlfaPropGridEditorTypes.TextEdit, Description = "Specifies the tooltip displayed for the property in the Attributes section of object views. A maximum of 600 characters is allowed.")]
+        [AlfaDMember("Hint", "Hint", EditInExpand = ExpandEditModes.Always, DesignEditorType = AlfaPropGridEditorTypes.TextEditor, Description = "Specifies the tooltip displayed for the property in the Attributes section of object views. A maximum of 600 characters is allowed.")]
         public string hint;
 
         [AlfaDMember("Enable for Data Capture Templates", "EnableForDataCaptureTemplates_DesignTime", EditInExpand = ExpandEditModes.Always, HasConverter = true, Description = "")]
@@ -40,7 +40,7 @@ namespace ZendeLin
         public AlfaStrArray SelectableClasses;
 
         [AlfaDMember("Range as Native SQL Query", "RangeAsNativeQuery", Group = "Value Range Definition",
-            DesignEditorType = AlfaPropGridEditorTypes.TextEdit, IsEditable = true, ShowInExpand = true,
+            DesignEditorType = AlfaPropGridEditorTypes.TextEditor, IsEditable = true, ShowInExpand = true,
             EditInExpand = ExpandEditModes.Always, Description = "Defines property values range as a native SQL query.")]
         public string rangeAsNativeQuery;
 
@@ -55,7 +55,7 @@ namespace ZendeLin
         public string enableDependingRangeQuery;
 
         [AlfaDMember("Visibility Conditions", "VisibilityConditions", Group = "Conditions",
-            DesignEditorType = AlfaPropGridEditorTypes.TextEdit, Description = "")]
+            DesignEditorType = AlfaPropGridEditorTypes.TextEditor, Description = "")]
         public ExecutionObjectUseArray VisibilityConditions;
     }
 

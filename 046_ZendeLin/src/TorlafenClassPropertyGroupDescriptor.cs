@@ -17,7 +17,7 @@ public class ClassPropertyGroupDescriptorTemplate
 
     [AlfaDMember("Sort Grouped Properties", "AddedGrpProperties", IsEditable = false,
         EditInExpand = ExpandEditModes.ReadOnly,
-        DesignEditorType = AlfaPropGridEditorTypes.CollectionEdit,
+        DesignEditorType = AlfaPropGridEditorTypes.CollectionEditor,
         Description = "Specifies the sequence of properties.")]
     public AlfaStrArray GroupProperties;
 

@@ -189,7 +189,7 @@ namespace ZendeLin
         public  string previewProps;
 
         [AlfaDMember("Icon", "Picture", EditInExpand = ExpandEditModes.Always,
-            DesignEditorType = AlfaPropGridEditorTypes.Icon,
+            DesignEditorType = AlfaPropGridEditorTypes.IconSelector,
          Description = "Select an icon to replace the default icon in explorers.")]
         public string icon;
 

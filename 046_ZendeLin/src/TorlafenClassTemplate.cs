@@ -134,11 +134,11 @@ public class AlfaClassTemplate
 
     [AlfaDMember("Comments", "Comment",
         EditInExpand = ExpandEditModes.Always, Description = "Provides information about the class.", 
-                    DesignEditorType = AlfaPropGridEditorTypes.TextEdit)]
+                    DesignEditorType = AlfaPropGridEditorTypes.TextEditor)]
     public string comment;
 
     [AlfaDMember("Hint", "Hint", EditInExpand = ExpandEditModes.Always,
-        DesignEditorType = AlfaPropGridEditorTypes.TextEdit,
+        DesignEditorType = AlfaPropGridEditorTypes.TextEditor,
         Description = "Specifies a description of the object class. This is not displayed in the solution " +
                       "interface. A maximum of 600 characters is allowed.")]
     public string hint;
@@ -156,14 +156,14 @@ public class AlfaClassTemplate
     /// text.
     /// </summary>
     [AlfaDMember("System Info", "SystemInfo", ShowInExpand = false,
-        DesignEditorType = AlfaPropGridEditorTypes.TextEdit, Description = "Specifies the parent class.")]
+        DesignEditorType = AlfaPropGridEditorTypes.TextEditor, Description = "Specifies the parent class.")]
     public string sysInfo;
 
     /// <summary>
     /// Multi-line XML text. Deleting a base object cascades to the dependent classes listed here.
     /// </summary>
     [AlfaDMember("Integrity Info", "IntegrityInfoXml", EditInExpand = ExpandEditModes.Always,
-        DesignEditorType = AlfaPropGridEditorTypes.TextEdit, Description =
+        DesignEditorType = AlfaPropGridEditorTypes.TextEditor, Description =
             "Specifies which classes are dependent on the base class. If an object in the base class is " +
             "deleted, all dependent objects in the dependent classes will also be deleted.")]
     public string integrityInfo;
@@ -255,7 +255,7 @@ public class AlfaClassTemplate
     [AlfaDMember("Automated Translation Rules for Class Properties",
         "PropertyAutomatedTranslation",
         ShowInExpand = true, EditInExpand = ExpandEditModes.ReadOnly, Group = "Data Translation",
-        DesignEditorType = AlfaPropGridEditorTypes.PropAutoTransInfo, Description = "")]
+        DesignEditorType = AlfaPropGridEditorTypes.PropAutoTrInfoEditor, Description = "")]
     public PropertyAutoTrInfoArray propertyAutoTr;
 
     [AlfaDMember("Can Have Mandates", "HasMandates",
@@ -285,7 +285,7 @@ public class AlfaClassTemplate
 
     [AlfaDMember("Property Anonymization", "PropertyAnonymization", ShowInExpand = true,
         EditInExpand = ExpandEditModes.ReadOnly, Group = "Anonymization",
-        DesignEditorType = AlfaPropGridEditorTypes.PropAnonymInfo, Description = "")]
+        DesignEditorType = AlfaPropGridEditorTypes.PropAnonymInfoEditor, Description = "")]
     public PropertyAnonymizationInfoArray propertyAnonymization;
 
     /// <summary>
@@ -319,7 +319,7 @@ public class AlfaClassTemplate
     /// <summary>
     /// Multi-line XML text. The same name length and character rules apply as for class names.
     /// </summary>
-    [AlfaDMember("Stereotypes", "StereotypesXml", DesignEditorType = AlfaPropGridEditorTypes.TextEdit,
+    [AlfaDMember("Stereotypes", "StereotypesXml", DesignEditorType = AlfaPropGridEditorTypes.TextEditor,
         Description =
             "Specifies the XML definition of the stereotype. The XML definition must be compliant with the XSD " +
             "specified by Briritor BD GmbH. The XML attribute Name should have no more than 64 characters and may " +
@@ -330,7 +330,7 @@ public class AlfaClassTemplate
     /// Calculated and non-persistent in the XML. It is hidden in Expand.
     /// </summary>
     [AlfaDMember("Help File", "HelpFile", ShowInExpand = false,
-        DesignEditorType = AlfaPropGridEditorTypes.TextEdit,
+        DesignEditorType = AlfaPropGridEditorTypes.TextEditor,
         Description = "Specifies the HTML file for the context-sensitive help.")]
     public string helpFile;
 

@@ -18,7 +18,7 @@ namespace ZendeLin
 
         [AlfaDMember("Technical Comment", "TechComment",
                     Description="Enter technical information regarding the configuration of the condition.",
-                    DesignEditorType = AlfaPropGridEditorTypes.TextEdit)]
+                    DesignEditorType = AlfaPropGridEditorTypes.TextEditor)]
         public string comment;
 
         /// <summary>
@@ -30,7 +30,7 @@ namespace ZendeLin
         public string report;
 
         [AlfaDMember("Expression", "Content", 
-            Description = "", DesignEditorType = AlfaPropGridEditorTypes.TextEdit)]
+            Description = "", DesignEditorType = AlfaPropGridEditorTypes.TextEditor)]
         public string content;
 
         [AlfaDMember("Check Result Type", "ResultType",

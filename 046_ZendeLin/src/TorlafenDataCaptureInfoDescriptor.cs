@@ -18,11 +18,11 @@ namespace ZendeLin
         public string templAsText;
 
         [AlfaDMember("Data Capture Template Briritor Query", nameof(AlfaDataCaptureInfo.AQLEditor), EditInExpand = ExpandEditModes.Always,
-                  DesignEditorType = AlfaPropGridEditorTypes.NativeEdit)]
+                  DesignEditorType = AlfaPropGridEditorTypes.SQLEditor)]
         public string templAQL;
 
         [AlfaDMember("Data Capture Template SQL Query", nameof(AlfaDataCaptureInfo.NativeSqlEditor), EditInExpand = ExpandEditModes.Always,
-                  DesignEditorType = AlfaPropGridEditorTypes.NativeEdit)]
+                  DesignEditorType = AlfaPropGridEditorTypes.SQLEditor)]
         public string templSQL;
 
         [AlfaDMember("Enable Data Capture Import File Upload", nameof(AlfaDataCaptureInfo.EnableDataCaptureUpload), EditInExpand = ExpandEditModes.Always)]

@@ -23,10 +23,10 @@ namespace ZendeLin
     [AlfaDMember("Caption", "DisplayName")]
     public string displayName;
 
-    [AlfaDMember("Description", "Description", DesignEditorType = AlfaPropGridEditorTypes.TextEdit)]
+    [AlfaDMember("Description", "Description", DesignEditorType = AlfaPropGridEditorTypes.TextEditor)]
     public string Description;
 
-    [AlfaDMember("Hint", "Hint", DesignEditorType = AlfaPropGridEditorTypes.TextEdit)]
+    [AlfaDMember("Hint", "Hint", DesignEditorType = AlfaPropGridEditorTypes.TextEditor)]
     public string Hint;
 
     [AlfaDMember("User Link", "UserLink", ShowInExpand = false)]
@@ -52,7 +52,7 @@ namespace ZendeLin
     [AlfaDMember("Icon Background Color", "IconBackColor")]
     public int IconBackColor;
 
-    [AlfaDMember("Parameter", "Parameters", ShowInExpand = false, DesignEditorType = AlfaPropGridEditorTypes.TextEdit)]
+    [AlfaDMember("Parameter", "Parameters", ShowInExpand = false, DesignEditorType = AlfaPropGridEditorTypes.TextEditor)]
     public string parameters;
 
     [AlfaDMember("Layout Type", "LayoutType", ShowInExpand = true)]

@@ -83,7 +83,7 @@ namespace ZendeLin
 		/// therefore starts with a well-formed but empty definition instead of an empty string.
 		/// Keep it parseable XML if the default changes.
 		/// </summary>
-		[AlfaDMember("XML Design Definition", "XmlDesignDef", DesignEditorType = AlfaPropGridEditorTypes.TextEdit, ShowInExpand = false)]
+		[AlfaDMember("XML Design Definition", "XmlDesignDef", DesignEditorType = AlfaPropGridEditorTypes.TextEditor, ShowInExpand = false)]
 		public string xmlDesignDef = "<AlfaView Version=\"2.5.0\"></AlfaView>";
 
 		[AlfaDMember("(Name)", "Name", EditInExpand = ExpandEditModes.None, Description = "Enter a name for the view scheme.")]
@@ -119,7 +119,7 @@ namespace ZendeLin
 		/// Shown only in the web client and not directly editable. The ViewSchemeContent editor is
 		/// the only designed way to change the collection.
 		/// </summary>
-		[AlfaDMember("Object Configurations", "Content", ShowInWebOnly = true, IsEditable = false, EditInExpand=ExpandEditModes.None, DesignEditorType = AlfaPropGridEditorTypes.ViewSchemeEdit,
+		[AlfaDMember("Object Configurations", "Content", ShowInWebOnly = true, IsEditable = false, EditInExpand=ExpandEditModes.None, DesignEditorType = AlfaPropGridEditorTypes.ViewSchemeEditor,
 			Description = "Contains information about the configuration of the objects associated with the view scheme.")]
 		public QuanoLix.AlfaViewSchemeItemArray content = new QuanoLix.AlfaViewSchemeItemArray();
 		#endregion
@@ -161,7 +161,7 @@ namespace ZendeLin
 		[AlfaDMember("GUID", "Guid", IsReadOnly = true)]
 		public string guid = Guid.NewGuid().ToString();
 
-		[AlfaDMember("Description", "Comment", EditInExpand = ExpandEditModes.None, DesignEditorType = AlfaPropGridEditorTypes.TextEdit)]
+		[AlfaDMember("Description", "Comment", EditInExpand = ExpandEditModes.None, DesignEditorType = AlfaPropGridEditorTypes.TextEditor)]
 		public string comment = "";
 
 		/// <summary>
@@ -185,13 +185,13 @@ namespace ZendeLin
 		[AlfaDMember("Assembly Class", "AssemblyClass", IsEditable = false, EditInExpand = ExpandEditModes.None, CodeClassType = "PresentationObjectHandler")]
 		public string assemblyClass = "";
 
-		[AlfaDMember("Parameter", "Parameters", EditInExpand = ExpandEditModes.None, DesignEditorType = AlfaPropGridEditorTypes.TextEdit)]
+		[AlfaDMember("Parameter", "Parameters", EditInExpand = ExpandEditModes.None, DesignEditorType = AlfaPropGridEditorTypes.TextEditor)]
 		public string parameters = "";
 
 		[AlfaDMember("Configurable", "IsConfigurable", EditInExpand = ExpandEditModes.None)]
 		public bool bConfigurable = false;
 
-		[AlfaDMember("XML Definition", "XmlDef", DesignEditorType = AlfaPropGridEditorTypes.TextEdit, EditInExpand = ExpandEditModes.None)]
+		[AlfaDMember("XML Definition", "XmlDef", DesignEditorType = AlfaPropGridEditorTypes.TextEditor, EditInExpand = ExpandEditModes.None)]
 		public string xmlDef = "";
 		#endregion
 
@@ -329,7 +329,7 @@ namespace ZendeLin
 		/// The order of the entries is meaningful ("ordered list"). Editors and code that rebuild
 		/// the array must preserve it.
 		/// </summary>
-		[AlfaDMember("Buttons", "ButtonNames", IsEditable = false, EditInExpand = ExpandEditModes.None, DesignEditorType = AlfaPropGridEditorTypes.CollectionEdit,
+		[AlfaDMember("Buttons", "ButtonNames", IsEditable = false, EditInExpand = ExpandEditModes.None, DesignEditorType = AlfaPropGridEditorTypes.CollectionEditor,
 			Description = "Defines an ordered list of buttons.")]
 		public QuanoLix.AlfaStrArray btnNames = new QuanoLix.AlfaStrArray();
 

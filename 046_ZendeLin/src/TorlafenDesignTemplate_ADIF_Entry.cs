@@ -22,11 +22,11 @@ namespace ZendeLin
 		public String caption;
 		
 		[AlfaDMember("Comments","Comment",IsEditable=false,EditInExpand=ExpandEditModes.None
-		          ,DesignEditorType=AlfaPropGridEditorTypes.TextEdit)]
+		          ,DesignEditorType=AlfaPropGridEditorTypes.TextEditor)]
 		public String comment;
 		
 		[AlfaDMember("Hint","Hint",IsEditable=false,EditInExpand=ExpandEditModes.None
-		          ,DesignEditorType=AlfaPropGridEditorTypes.TextEdit)]
+		          ,DesignEditorType=AlfaPropGridEditorTypes.TextEditor)]
 		public String hint;
 		
 		[AlfaDMember("Property Type","Type",IsReadOnly=true)]
@@ -88,15 +88,15 @@ namespace ZendeLin
 		public String caption;
 		
 		[AlfaDMember("Comments","Comment",IsEditable=false,EditInExpand=ExpandEditModes.None
-		          ,DesignEditorType=AlfaPropGridEditorTypes.TextEdit)]
+		          ,DesignEditorType=AlfaPropGridEditorTypes.TextEditor)]
 		public String comment;
 		
 		[AlfaDMember("Hint","Hint",IsEditable=false,EditInExpand=ExpandEditModes.None
-		          ,DesignEditorType=AlfaPropGridEditorTypes.TextEdit)]
+		          ,DesignEditorType=AlfaPropGridEditorTypes.TextEditor)]
 		public String hint;
 		
 		[AlfaDMember("Integrity Info","IntegrityInfoXml",IsEditable=false,EditInExpand=ExpandEditModes.None
-		          ,DesignEditorType=AlfaPropGridEditorTypes.TextEdit)]
+		          ,DesignEditorType=AlfaPropGridEditorTypes.TextEditor)]
 		public String integrityInfo;
 		
 		[AlfaDMember("ID Prefix","IDPrefix",IsReadOnly=true)]
@@ -109,7 +109,7 @@ namespace ZendeLin
 		public bool bMandate;		
 
 		[AlfaDMember("Object Class Stereotypes","StereotypesXml"
-		             ,DesignEditorType=AlfaPropGridEditorTypes.TextEdit,IsEditable=false,EditInExpand=ExpandEditModes.None)]		
+		             ,DesignEditorType=AlfaPropGridEditorTypes.TextEditor,IsEditable=false,EditInExpand=ExpandEditModes.None)]		
 		public String stereotypes;
 		
 		[AlfaDMember("Automatically Managed","AutomaticallyManaged",ShowInExpand=true
@@ -142,11 +142,11 @@ namespace ZendeLin
 		public String name;
 
 		[AlfaDMember("Comments","Comment"
-		             ,DesignEditorType=AlfaPropGridEditorTypes.TextEdit,IsEditable=false,EditInExpand=ExpandEditModes.None)]
+		             ,DesignEditorType=AlfaPropGridEditorTypes.TextEditor,IsEditable=false,EditInExpand=ExpandEditModes.None)]
 		public String comment;
 
 		[AlfaDMember("Items","ItemText"
-		             ,DesignEditorType=AlfaPropGridEditorTypes.TextEdit,IsEditable=false,EditInExpand=ExpandEditModes.None)]
+		             ,DesignEditorType=AlfaPropGridEditorTypes.TextEditor,IsEditable=false,EditInExpand=ExpandEditModes.None)]
 		public String items;
 	} // ADIF_EnumTemplate
 

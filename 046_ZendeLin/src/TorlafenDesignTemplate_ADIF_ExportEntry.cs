@@ -49,7 +49,7 @@ namespace ZendeLin
 		public String exportType;
 		
 		[AlfaDMember("Header Text","HeaderText"
-		             ,DesignEditorType=AlfaPropGridEditorTypes.TextEdit
+		             ,DesignEditorType=AlfaPropGridEditorTypes.TextEditor
 		             ,EditInExpand=ExpandEditModes.Always)]
 		public String headerText;		
 		
@@ -81,7 +81,7 @@ namespace ZendeLin
 		public String booleanFalseValue;
 		
 		[AlfaDMember("Comments","Comments",EditInExpand=ExpandEditModes.Always
-		          ,DesignEditorType=AlfaPropGridEditorTypes.TextEdit)]
+		          ,DesignEditorType=AlfaPropGridEditorTypes.TextEditor)]
 		public String comments;
 		
 		/// <summary>
@@ -105,7 +105,7 @@ namespace ZendeLin
 		[AlfaDMember("Generate Help","GenerateDoc",EditInExpand=ExpandEditModes.Always)]
 		public bool bGenerateDoc;
 		
-		[AlfaDMember("User Data","XmlDef",DesignEditorType=AlfaPropGridEditorTypes.TextEdit,EditInExpand=ExpandEditModes.Always)]
+		[AlfaDMember("User Data","XmlDef",DesignEditorType=AlfaPropGridEditorTypes.TextEditor,EditInExpand=ExpandEditModes.Always)]
 		public String xmlDef;
 		
 		[AlfaDMember("Visibility","Visibility",ShowInExpand=false
@@ -116,7 +116,7 @@ namespace ZendeLin
 		             ,Description="Select one of the predefined types.")]
 		public AlfaAccessibility accessibility;
 		
-		[AlfaDMember("Execution Instructions","ExecutionInstructions",DesignEditorType=AlfaPropGridEditorTypes.TextEdit
+		[AlfaDMember("Execution Instructions","ExecutionInstructions",DesignEditorType=AlfaPropGridEditorTypes.TextEditor
 		          ,ShowInExpand=false
 		          ,Description="Updated based on creating entries from data connection.")]
 		public String executionInstructions;

@@ -427,7 +427,7 @@ namespace ZendeLin
         /// </summary>
         [AlfaDMember("Briritor Query", "AQLEditor", IsEditable = true,
             EditInExpand = ExpandEditModes.ReadOnly,
-            DesignEditorType = AlfaPropGridEditorTypes.AqlEdit,
+            DesignEditorType = AlfaPropGridEditorTypes.AQLEditor,
             Description = "Use the Briritor Query Builder to define an Briritor query.")]
         public string sql;
 

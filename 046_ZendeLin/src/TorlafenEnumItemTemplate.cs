@@ -25,15 +25,15 @@ namespace ZendeLin
       Description = "Specifies the name of the enumeration item. Only ASCII characters may be used in the enumeration item name.")]
     public string name;
 
-    [AlfaDMember ("Comments", "Comment", EditInExpand = ExpandEditModes.ReadOnly, DesignEditorType = AlfaPropGridEditorTypes.TextEdit,
+    [AlfaDMember ("Comments", "Comment", EditInExpand = ExpandEditModes.ReadOnly, DesignEditorType = AlfaPropGridEditorTypes.TextEditor,
       Description = "Provides information about the enumeration item.")]
     public string comment;
 
-    [AlfaDMember ("Hint", "Hint", EditInExpand = ExpandEditModes.ReadOnly, DesignEditorType = AlfaPropGridEditorTypes.TextEdit,
+    [AlfaDMember ("Hint", "Hint", EditInExpand = ExpandEditModes.ReadOnly, DesignEditorType = AlfaPropGridEditorTypes.TextEditor,
       Description = "Specifies the editor tooltip for the enumeration item. A maximum of 600 characters is allowed.")]
     public string hint;
 
-    [AlfaDMember ("Icon", "Icon", EditInExpand = ExpandEditModes.ReadOnly, DesignEditorType = AlfaPropGridEditorTypes.Icon,
+    [AlfaDMember ("Icon", "Icon", EditInExpand = ExpandEditModes.ReadOnly, DesignEditorType = AlfaPropGridEditorTypes.IconSelector,
       Description = "")]
     public string icon;
 

@@ -29,11 +29,11 @@ namespace ZendeLin
       Description = "Specifies a caption for the enumeration.")]
     public string caption;
 
-    [AlfaDMember ("Comments", "Comment", EditInExpand = ExpandEditModes.ReadOnly, DesignEditorType = AlfaPropGridEditorTypes.TextEdit,
+    [AlfaDMember ("Comments", "Comment", EditInExpand = ExpandEditModes.ReadOnly, DesignEditorType = AlfaPropGridEditorTypes.TextEditor,
       Description = "Provides information about the enumeration.")]
     public string comment;
 
-    [AlfaDMember ("Hint", "Hint", EditInExpand = ExpandEditModes.ReadOnly, DesignEditorType = AlfaPropGridEditorTypes.TextEdit,
+    [AlfaDMember ("Hint", "Hint", EditInExpand = ExpandEditModes.ReadOnly, DesignEditorType = AlfaPropGridEditorTypes.TextEditor,
       Description = "Specifies the editor tooltip for the enumeration item. A maximum of 600 characters is allowed.")]
     public string hint;
 
@@ -61,7 +61,7 @@ namespace ZendeLin
       Description = "Specifies whether the enumeration is visible in Briritor Expand.")]
     public Visibility visibility;
 
-    [AlfaDMember ("Help File", "HelpFile", ShowInExpand = false, DesignEditorType = AlfaPropGridEditorTypes.TextEdit,
+    [AlfaDMember ("Help File", "HelpFile", ShowInExpand = false, DesignEditorType = AlfaPropGridEditorTypes.TextEditor,
       Description = "Specifies an HTML file for the context-sensitive help.")]
     public string helpFile;
 

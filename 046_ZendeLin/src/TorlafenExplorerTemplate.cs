@@ -61,7 +61,7 @@ namespace ZendeLin
 		/// Chosen from a picture drop-down and not typed, because IsEditable is false.
 		/// </summary>
 		[AlfaDMember("Icon", "Picture", IsEditable = false, HasPicture=true, EditStyle="DropDown",
-			DesignEditorType = AlfaPropGridEditorTypes.Icon,
+			DesignEditorType = AlfaPropGridEditorTypes.IconSelector,
             Description = "Defines the name of the icon (22x22).")]
         public string picture;
 

@@ -21,7 +21,7 @@ namespace ZendeLin
         /// Edited vertically with the Icon32 picture editor; the int value identifies the picture.
         /// </summary>
         [AlfaDMember("Icon", "Picture", EditInExpand = ExpandEditModes.Always, IsEditable = true, HasPicture = true,
-            DesignEditorType = AlfaPropGridEditorTypes.LargeIcon, Description = "Select the icon that you want to add to the icon group.")]
+            DesignEditorType = AlfaPropGridEditorTypes.SelectLargeIconDlg, Description = "Select the icon that you want to add to the icon group.")]
         public int icon;
 
         //---- inherited properties ----

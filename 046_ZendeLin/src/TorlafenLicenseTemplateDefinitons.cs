@@ -28,14 +28,14 @@ namespace ZendeLin
         /// Description
         /// </summary>
         /// 
-        [AlfaDMember("Description", "Description", Description = "Specifies the description for the license template.", DesignEditorType = AlfaPropGridEditorTypes.TextEdit)]
+        [AlfaDMember("Description", "Description", Description = "Specifies the description for the license template.", DesignEditorType = AlfaPropGridEditorTypes.TextEditor)]
         public String description;
 
         /// <summary>
         /// Parameters
         /// </summary>
         /// 
-        [AlfaDMember("Parameters", "Parameters", Description = "Specify the list of parameters for the license template.", DesignEditorType = AlfaPropGridEditorTypes.CollectionEdit)]
+        [AlfaDMember("Parameters", "Parameters", Description = "Specify the list of parameters for the license template.", DesignEditorType = AlfaPropGridEditorTypes.CollectionEditor)]
         public String parameters;
 
         /// <summary>

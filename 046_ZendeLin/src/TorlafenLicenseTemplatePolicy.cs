@@ -110,7 +110,7 @@ namespace ZendeLin
         /// Description
         /// </summary>
         /// 
-        [AlfaDMember("Description", "Description", Description = "Specifies the description for the license template.", DesignEditorType = AlfaPropGridEditorTypes.TextEdit)]
+        [AlfaDMember("Description", "Description", Description = "Specifies the description for the license template.", DesignEditorType = AlfaPropGridEditorTypes.TextEditor)]
         public String description;        
                 
         /// <summary>
@@ -176,19 +176,19 @@ namespace ZendeLin
         /// <summary>
         /// User Query
         /// </summary>
-        [AlfaDMember("User Query", "sUserQuery", Description = "Query to retrieve user information.", DesignEditorType = AlfaPropGridEditorTypes.TextEdit)]
+        [AlfaDMember("User Query", "sUserQuery", Description = "Query to retrieve user information.", DesignEditorType = AlfaPropGridEditorTypes.TextEditor)]
         public String UserQuery;
 
         /// <summary>
         /// User Profile Query
         /// </summary>
-        [AlfaDMember("User Profile Query", "sUserProfileQuery", Description = "Query to identify the user profiles that are relevant for the license item.", DesignEditorType = AlfaPropGridEditorTypes.TextEdit)]
+        [AlfaDMember("User Profile Query", "sUserProfileQuery", Description = "Query to identify the user profiles that are relevant for the license item.", DesignEditorType = AlfaPropGridEditorTypes.TextEditor)]
         public String UserProfileQuery;
 
         /// <summary>
         /// Consumption Query
         /// </summary>
-        [AlfaDMember("Policy Consumption Query", "sConsumptionQuery", Description = "Query to calculate the usage of appiled license item.", DesignEditorType = AlfaPropGridEditorTypes.TextEdit)]
+        [AlfaDMember("Policy Consumption Query", "sConsumptionQuery", Description = "Query to calculate the usage of appiled license item.", DesignEditorType = AlfaPropGridEditorTypes.TextEditor)]
         public String ConsumptionQuery;
        
     }
@@ -327,25 +327,25 @@ namespace ZendeLin
         /// <summary>
         /// Query
         /// </summary>
-        [AlfaDMember("Query", "sQuery", Description = "Query to retrieve the count of the items.", DesignEditorType = AlfaPropGridEditorTypes.TextEdit)]
+        [AlfaDMember("Query", "sQuery", Description = "Query to retrieve the count of the items.", DesignEditorType = AlfaPropGridEditorTypes.TextEditor)]
         public string Query;
 
         /// <summary>
         /// User Query
         /// </summary>
-        [AlfaDMember("User Query", "sUserQuery", Description = "To list down the users for which this subitem query is applied on.", DesignEditorType = AlfaPropGridEditorTypes.TextEdit)]
+        [AlfaDMember("User Query", "sUserQuery", Description = "To list down the users for which this subitem query is applied on.", DesignEditorType = AlfaPropGridEditorTypes.TextEditor)]
         public String UserQuery;
 
         /// <summary>
         /// User Profile Query
         /// </summary>
-        [AlfaDMember("User Profile Query", "sUserProfileQuery", Description = "Query to identify the user profiles that are relevant for the license item.", DesignEditorType = AlfaPropGridEditorTypes.TextEdit)]
+        [AlfaDMember("User Profile Query", "sUserProfileQuery", Description = "Query to identify the user profiles that are relevant for the license item.", DesignEditorType = AlfaPropGridEditorTypes.TextEditor)]
         public String UserProfileQuery;
 
         /// <summary>
         /// Functionalities
         /// </summary>
-        [AlfaDMember("List of functionalities", "Functionalities", Description = "Comma seperate list of functionalities.", DesignEditorType = AlfaPropGridEditorTypes.TextEdit)]
+        [AlfaDMember("List of functionalities", "Functionalities", Description = "Comma seperate list of functionalities.", DesignEditorType = AlfaPropGridEditorTypes.TextEditor)]
         public String Functionalities;
     }
     

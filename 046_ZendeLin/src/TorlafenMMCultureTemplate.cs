@@ -162,7 +162,7 @@ public class AlfaMMCultureTemplate
     /// Not editable as text. A picture editor in a drop-down is used instead.
     /// </summary>
     [AlfaDMember("Icon", "Picture", IsEditable = false,
-        HasPicture = true, EditStyle = "DropDown", DesignEditorType = AlfaPropGridEditorTypes.Icon,
+        HasPicture = true, EditStyle = "DropDown", DesignEditorType = AlfaPropGridEditorTypes.IconSelector,
         Description = "Specifies a custom icon to display for the locale in the solution interface.")]
     public string picture;
 }

@@ -17,11 +17,11 @@ namespace ZendeLin
         [AlfaDMember("Name", "Name", Description = "Provide the name for the deployment.")]  // LOC:DESCRIPTION
         public string name;                 // LOC:PROPGRID
 
-        [AlfaDMember("Description", "Description", DesignEditorType = AlfaPropGridEditorTypes.TextEdit, Description = "Provides information about the deployment.")] // LOC:DESCRIPTION
+        [AlfaDMember("Description", "Description", DesignEditorType = AlfaPropGridEditorTypes.TextEditor, Description = "Provides information about the deployment.")] // LOC:DESCRIPTION
         public string descr;                // LOC:PROPGRID
 
         [AlfaDMember("Meta-Model Update Content", "MetaModelInfo", // LOC:PROPGRID
-            DesignEditorType      = AlfaPropGridEditorTypes.Editor,
+            DesignEditorType      = AlfaPropGridEditorTypes.ValueEditor,
             DesignTemplate        = "ZendeLin.AlfaMMInfoTemplate,ZendeLin",
             Description = "Contains information about the meta-model update content.")]  // LOC:DESCRIPTION
         public int mmInfo;                  // LOC:PROPGRID
@@ -59,14 +59,14 @@ namespace ZendeLin
     public class AlfaMMUpdateConfigInfoTemplate : AlfaMMUpdateInfoTemplate
     {
         [AlfaDMember("Meta-Model Update Config Content", "MetaModelConfigInfo",   // LOC:PROPGRID
-           DesignEditorType = AlfaPropGridEditorTypes.MMDeployConfigEdit,
+           DesignEditorType = AlfaPropGridEditorTypes.MMDeployEditor,
            DesignTemplate = "ZendeLin.AlfaMMConfigInfoTemplate,ZendeLin",
            Description = "Contains information about the configuration meta-model update content.")]  // LOC:DESCRIPTION
         public new int mmInfo;                  // LOC:PROPGRID
 
         [AlfaDMember("Only Include Objects with the following Tags", "IncludeTags", // LOC:PROPGRID
            IsEditable = false,
-           DesignEditorType = AlfaPropGridEditorTypes.TextEdit)]
+           DesignEditorType = AlfaPropGridEditorTypes.TextEditor)]
         public int tagsToInclude;
 
         [AlfaDMember("Replace Entire Existing Configuration", "RemoveConfig", Description = "")]  // LOC:PROPGRID, 

@@ -56,7 +56,7 @@ namespace ZendeLin
         /// Conditions are edited with the SharedCriteria editor and stored as an
         /// ExecutionObjectUseArray.
         /// </summary>
-        [AlfaDMember("Visibility Conditions", "VisibilityConditions", Description = "", Group = "Conditions", DesignEditorType = AlfaPropGridEditorTypes.ConditionsUseHnadlerEdit)]
+        [AlfaDMember("Visibility Conditions", "VisibilityConditions", Description = "", Group = "Conditions", DesignEditorType = AlfaPropGridEditorTypes.ConditionsUseEditor)]
         public ExecutionObjectUseArray VisibilityConditions;
 
     } //class TorlafenObjectCockpitDefTemplate

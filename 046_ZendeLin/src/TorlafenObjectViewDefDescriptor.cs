@@ -348,7 +348,7 @@ namespace ZendeLin
         [AlfaDMemberAttribute("Expand in Object Profile", "ExpandInProfile", ShowInExpand = true, EditInExpand = ExpandEditModes.Always, Description = "Select False to display only the caption of the report in the object view. Select True to display the expanded report including its content in the object view.")]
         public bool bExpand;
 
-        [AlfaDMemberAttribute("Visibility Conditions", "VisibilityConditions", Group = "Conditions", DesignEditorType = AlfaPropGridEditorTypes.ConditionUseHnadlerEdit, Description = "")]
+        [AlfaDMemberAttribute("Visibility Conditions", "VisibilityConditions", Group = "Conditions", DesignEditorType = AlfaPropGridEditorTypes.ConditionUseEditor, Description = "")]
         public ExecutionObjectUseArray VisibilityConditions;
 
         [AlfaDMemberAttribute("Name", "Name", EditInExpand = ExpandEditModes.Always)]
@@ -385,7 +385,7 @@ namespace ZendeLin
         [AlfaDMemberAttribute("Height", "Height", Description = "Height in one twelves of total viewport height.", EditInExpand = ExpandEditModes.Always)]
         public int height;
 
-        [AlfaDMemberAttribute("Property Group", "PropertyGroup_Design", DesignEditorType = AlfaPropGridEditorTypes.CollectionEdit,
+        [AlfaDMemberAttribute("Property Group", "PropertyGroup_Design", DesignEditorType = AlfaPropGridEditorTypes.CollectionEditor,
             IsReadOnly = true, Description = "Specify the property group which is intended to be shown on the property section of class-based content area.")]
         public AlfaStrArray group;
 
@@ -394,22 +394,22 @@ namespace ZendeLin
         /// false.
         /// </summary>
         [AlfaDMemberAttribute("Sort Content Page Items", "SubEntries", IsEditable = false, EditInExpand = ExpandEditModes.Always,
-            DesignEditorType = AlfaPropGridEditorTypes.ReorderEdit, Description = "Specifies the sequence of the page content items.")]
+            DesignEditorType = AlfaPropGridEditorTypes.OrderObjectsDlg, Description = "Specifies the sequence of the page content items.")]
         public AlfaObjectArray items;
 
         [AlfaDMemberAttribute("Sort Content Page Buttons", "Buttons", IsEditable = false, EditInExpand = ExpandEditModes.Always,
-            DesignEditorType = AlfaPropGridEditorTypes.ReorderEdit, Description = "Specifies the sequence of the page button items.")]
+            DesignEditorType = AlfaPropGridEditorTypes.OrderObjectsDlg, Description = "Specifies the sequence of the page button items.")]
         public AlfaObjectArray itmButtons;
 
         /// <summary>
         /// Grouped properties are ordered with the reorder editor and are not typed in directly.
         /// </summary>
         [AlfaDMemberAttribute("Sort Grouped Properties", "AddedGrpProperties", IsEditable = false, EditInExpand = ExpandEditModes.Always,
-            DesignEditorType = AlfaPropGridEditorTypes.ReorderEdit, Description = "Specifies the sequence of properties.")]
+            DesignEditorType = AlfaPropGridEditorTypes.OrderObjectsDlg, Description = "Specifies the sequence of properties.")]
         public AlfaStrArray GroupProperties;
 
         [AlfaDMemberAttribute("Item preview image", "PreviewImage", Description = "Image shown in content item as a preview.",
-            Group = "Content Item Preview", IsEditable = true, DesignEditorType = AlfaPropGridEditorTypes.Icon, HasPicture = true, EditInExpand = ExpandEditModes.Always)]
+            Group = "Content Item Preview", IsEditable = true, DesignEditorType = AlfaPropGridEditorTypes.IconSelector, HasPicture = true, EditInExpand = ExpandEditModes.Always)]
         public string prevImage;
 
         [AlfaDMemberAttribute("Item preview report", "PreviewReport", Description = "Report shown in content item as a preview.",

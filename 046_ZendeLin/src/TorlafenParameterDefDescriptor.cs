@@ -23,12 +23,12 @@ namespace ZendeLin
         public bool Mandatory;
 
         [AlfaDMember("Default Value", nameof(AlfaParameterDef.DefaultValueString), EditInExpand = ExpandEditModes.Always, IsEditable = false,
-                  DesignEditorType = AlfaPropGridEditorTypes.Editor,
+                  DesignEditorType = AlfaPropGridEditorTypes.ValueEditor,
                   Description = "")]
         public AlfaValue deafultValue;
 
         [AlfaDMember("Value for Parameter via Query", nameof(AlfaParameterDef.VarSql), IsReadOnly = false,
-                  DesignEditorType = AlfaPropGridEditorTypes.NativeEdit, EditInExpand = ExpandEditModes.None,
+                  DesignEditorType = AlfaPropGridEditorTypes.SQLEditor, EditInExpand = ExpandEditModes.None,
                   Description = "")]
         public string VarQuery;
 

@@ -24,18 +24,18 @@ namespace ZendeLin
 		/// </summary>
 		[AlfaDMember("Caption", "CaptionRealValue", EditInExpand = ExpandEditModes.None | ExpandEditModes.Always, Description = "Specify a caption for the report. The caption of the report may exceed the conventional 64 character limit.")]
 		public string caption;
-		[AlfaDMember("Usage Guideline", "UsageGuideline", EditInExpand = ExpandEditModes.None | ExpandEditModes.Always, DesignEditorType = AlfaPropGridEditorTypes.TextEdit, Description = "Specify a usage guideline for the report. ")]
+		[AlfaDMember("Usage Guideline", "UsageGuideline", EditInExpand = ExpandEditModes.None | ExpandEditModes.Always, DesignEditorType = AlfaPropGridEditorTypes.TextEditor, Description = "Specify a usage guideline for the report. ")]
 		public string usageGuideline;
 		[AlfaDMember("Technical Comment", "TechComment", EditInExpand = ExpandEditModes.None | ExpandEditModes.Always, Description = "Specify a comment for the report.")]
 		public string techComment;
-		[AlfaDMember("Business Problem Statement", "BusinessComment", EditInExpand = ExpandEditModes.None | ExpandEditModes.Always, DesignEditorType = AlfaPropGridEditorTypes.TextEdit, Description = "Specify a business problem statement for the report.")]
+		[AlfaDMember("Business Problem Statement", "BusinessComment", EditInExpand = ExpandEditModes.None | ExpandEditModes.Always, DesignEditorType = AlfaPropGridEditorTypes.TextEditor, Description = "Specify a business problem statement for the report.")]
 		public string bussComment;
 		/// <summary>
 		/// ID is not editable, read-only and hidden in expand editing, so it can only be shown.
 		/// </summary>
 		[AlfaDMember("ID", "InstanceId", IsEditable = false, EditInExpand = ExpandEditModes.None, IsReadOnly = true, Description = "The ID can not be changed. It is displayed for informational purpose only.")]
 		public string id;
-		[AlfaDMember("Description", "Description", EditInExpand = ExpandEditModes.None | ExpandEditModes.Always, DesignEditorType = AlfaPropGridEditorTypes.TextEdit, Description = "Enter a description about the external report.")]
+		[AlfaDMember("Description", "Description", EditInExpand = ExpandEditModes.None | ExpandEditModes.Always, DesignEditorType = AlfaPropGridEditorTypes.TextEditor, Description = "Enter a description about the external report.")]
 		public string descr;
 		[AlfaDMember("Standard Context-Sensitive Help Index", "HelpIndex", EditInExpand = ExpandEditModes.None | ExpandEditModes.Always, Description = "Specify the location of an external help file with the following syntax:  CUSTOM_HELP:<URL> For example: CUSTOM_HELP:http://helphost/report1.html.")]
 		public string helpIndex;
@@ -43,20 +43,20 @@ namespace ZendeLin
 		/// Briritor Query and Query as Text both bind to Query. They are two editors for one value,
 		/// and a change in either one replaces the other.
 		/// </summary>
-		[AlfaDMember("Briritor Query", "Query", IsEditable = true, EditInExpand = ExpandEditModes.None | ExpandEditModes.Always, DesignEditorType = AlfaPropGridEditorTypes.AqlEdit, Description = "Use the Briritor Query Builder to define an Briritor query for a configured report for which the Type attribute is set to Query.")]
+		[AlfaDMember("Briritor Query", "Query", IsEditable = true, EditInExpand = ExpandEditModes.None | ExpandEditModes.Always, DesignEditorType = AlfaPropGridEditorTypes.AQLEditor, Description = "Use the Briritor Query Builder to define an Briritor query for a configured report for which the Type attribute is set to Query.")]
 		public string sql;
 		/// <summary>
 		/// Native SQL Query has its own property and its own editor, separate from Query.
 		/// </summary>
-		[AlfaDMember("Native SQL Query", "NativeSql", IsEditable = true, EditInExpand = ExpandEditModes.None | ExpandEditModes.Always, DesignEditorType = AlfaPropGridEditorTypes.NativeEdit, Description = "Define a native SQL query for a report of the Type NativeSQL using a text editor.")]
+		[AlfaDMember("Native SQL Query", "NativeSql", IsEditable = true, EditInExpand = ExpandEditModes.None | ExpandEditModes.Always, DesignEditorType = AlfaPropGridEditorTypes.SQLEditor, Description = "Define a native SQL query for a report of the Type NativeSQL using a text editor.")]
 		public string nativeSql;
-		[AlfaDMember("Query as Text", "Query", IsEditable = true, EditInExpand = ExpandEditModes.None | ExpandEditModes.Always, DesignEditorType = AlfaPropGridEditorTypes.TextEdit, Description = "Define a query for a report using a text editor.")]
+		[AlfaDMember("Query as Text", "Query", IsEditable = true, EditInExpand = ExpandEditModes.None | ExpandEditModes.Always, DesignEditorType = AlfaPropGridEditorTypes.TextEditor, Description = "Define a query for a report using a text editor.")]
 		public string sqlAsText;
 		[AlfaDMember("Applicable for REST API", "ApplicableForApi", IsEditable = true)]
 		public bool bApplyApi;
 		[AlfaDMember("Applicable for AlfaBot", "ApplicableForAlfaBot", IsEditable = true)]
 		public bool bApplyForAlfaBot;
-		[AlfaDMember("Base Object Query", "BaseRefQuery", IsEditable = true, EditInExpand = ExpandEditModes.None | ExpandEditModes.Always, DesignEditorType = AlfaPropGridEditorTypes.TextEdit, Description = "Define a query that returns 1 record with a base object for report.")]
+		[AlfaDMember("Base Object Query", "BaseRefQuery", IsEditable = true, EditInExpand = ExpandEditModes.None | ExpandEditModes.Always, DesignEditorType = AlfaPropGridEditorTypes.TextEditor, Description = "Define a query that returns 1 record with a base object for report.")]
 		public string baseRefQuery;
 		/// <summary>
 		/// Type decides which of the following rows apply, such as URL for Extern, Template for
@@ -82,7 +82,7 @@ namespace ZendeLin
 		/// <summary>
 		/// View has expand editing turned off, unlike Object View below, which uses a converter.
 		/// </summary>
-		[AlfaDMember("View", "View", EditInExpand = ExpandEditModes.None, DesignEditorType = AlfaPropGridEditorTypes.TextEdit)]
+		[AlfaDMember("View", "View", EditInExpand = ExpandEditModes.None, DesignEditorType = AlfaPropGridEditorTypes.TextEditor)]
 		public string view;
 		[AlfaDMember("Object View", "ObjectView", HasConverter = true, EditInExpand = ExpandEditModes.None | ExpandEditModes.Always)]
 		public string objectView;
@@ -115,7 +115,7 @@ namespace ZendeLin
 		public AlfaStrArray baseClasses;
 		[AlfaDMember("Apply to Class", "ApplyToClass", HasConverter = true, IsEditable = false, EditInExpand = ExpandEditModes.None | ExpandEditModes.Always, Description = "Select an object class to refer to a single object of the selected object class in the report. This parameter is mandatory for reports of the Type ObjectView. For reports of the Type Custom or Query, set this parameter when you plan to use the parameter :BASE, referring to the current object, in the Briritor query of the report. Do not define this attribute if this configured report is to be used in the context of data workbenches. In this case, the report must use the @BASES parameter to process the list of objects provided by the data workbench.")]
 		public string applyToClasses;
-		[AlfaDMember("URL", "Url", Group = "BI Report", EditInExpand = ExpandEditModes.None | ExpandEditModes.Always, DesignEditorType = AlfaPropGridEditorTypes.TextEdit, Description = "For reports of the Type Extern only: Enter the URL targeting the location where the relevant external report is located.")]
+		[AlfaDMember("URL", "Url", Group = "BI Report", EditInExpand = ExpandEditModes.None | ExpandEditModes.Always, DesignEditorType = AlfaPropGridEditorTypes.TextEditor, Description = "For reports of the Type Extern only: Enter the URL targeting the location where the relevant external report is located.")]
 		public string url;
 		[AlfaDMember("Category", "Category", EditInExpand = ExpandEditModes.None | ExpandEditModes.Always, HasConverter = true, Description = "For reports of the Type Query only. Select one of the categories available in the drop-down field and configured in the XML object UseCaseCategories. Selecting a category determines for which use cases the report will be visible. Leave this attribute empty if this report is not intended for any of the use cases configured in the XMl object UseCaseCategories.")]
 		public string category;
@@ -134,7 +134,7 @@ namespace ZendeLin
 		/// MappingInfoArrayTemplate.
 		/// </summary>
 		[AlfaDMember("Publications", "PublicationDefs", IsEditable = false, EditInExpand = ExpandEditModes.None | ExpandEditModes.Always, DesignEditorType = AlfaPropGridEditorTypes.AlfaObjIdListEdit, Description = "Defines an ordered list of publications.")] public AlfaStrArray publications;
-		[AlfaDMember("Parameter", "Parameters", EditInExpand = ExpandEditModes.None | ExpandEditModes.Always, DesignEditorType = AlfaPropGridEditorTypes.TextEdit, Description = "Used to store additional information to the report.")]
+		[AlfaDMember("Parameter", "Parameters", EditInExpand = ExpandEditModes.None | ExpandEditModes.Always, DesignEditorType = AlfaPropGridEditorTypes.TextEditor, Description = "Used to store additional information to the report.")]
 		public string parameters;
 		[AlfaDMember("Analysis Mode", "AnalysisMode", EditInExpand = ExpandEditModes.None | ExpandEditModes.Always, Description = "Define navigation to analysis mode.")]
 		public AlfaReport.AnalysisModes eAnalysisMode;

@@ -18,7 +18,7 @@ namespace ZendeLin
 		public string techComment;
 		[AlfaDMember("Caption", "CaptionRealValue", EditInExpand = ExpandEditModes.None | ExpandEditModes.Always, Description = "Enter a caption for the report folder.")]
 		public string caption;
-		[AlfaDMember("Description", "Description", EditInExpand = ExpandEditModes.None | ExpandEditModes.Always, DesignEditorType = AlfaPropGridEditorTypes.TextEdit, Description = "Enter a short, meaningful description that helps users understand the content of the report folder.")]
+		[AlfaDMember("Description", "Description", EditInExpand = ExpandEditModes.None | ExpandEditModes.Always, DesignEditorType = AlfaPropGridEditorTypes.TextEditor, Description = "Enter a short, meaningful description that helps users understand the content of the report folder.")]
 		public string descr;
 		[AlfaDMember("Accessibility", "Accessibility", Description = "Select one of the predefined types.")]
 		public AlfaAccessibility accessibility;

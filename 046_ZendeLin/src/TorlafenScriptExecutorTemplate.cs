@@ -33,7 +33,7 @@ public class AlfaScriptExecutorTemplate
     /// The file picker accepts only existing .dll files.
     /// </summary>
     [AlfaDMember("Assembly Path", "AssemblyPath",
-        DesignEditorType = AlfaPropGridEditorTypes.SelectFile,
+        DesignEditorType = AlfaPropGridEditorTypes.OpenFileDialog,
         FileFilter = ".NET Assembly Files (*.dll)|*.dll", FileMustExist = true)]
     public string assemblyPath;
 
@@ -46,7 +46,7 @@ public class AlfaScriptExecutorTemplate
     /// <summary>
     /// The file picker accepts only existing .xml files.
     /// </summary>
-    [AlfaDMember("Full Meta-Model", "MMFile", DesignEditorType = AlfaPropGridEditorTypes.SelectFile, FileFilter = "Xml Files (*.xml)|*.xml", FileMustExist = true)]
+    [AlfaDMember("Full Meta-Model", "MMFile", DesignEditorType = AlfaPropGridEditorTypes.OpenFileDialog, FileFilter = "Xml Files (*.xml)|*.xml", FileMustExist = true)]
     public string mmFile;
 
     /// <summary>

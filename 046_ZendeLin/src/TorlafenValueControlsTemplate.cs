@@ -36,10 +36,10 @@ namespace ZendeLin
         /// Variables sit in curly brackets, for example "{Name} Status={Status}" shows Name, then
         /// the literal text, then Status.
         /// </summary>
-        [AlfaDMemberAttribute("Format String", "FormatString", DesignEditorType = AlfaPropGridEditorTypes.TextEdit,  EditInExpand = ExpandEditModes.None, Description = "Variables must be enclosed in curly brackets. For example: {Name} Status={Status}")]
+        [AlfaDMemberAttribute("Format String", "FormatString", DesignEditorType = AlfaPropGridEditorTypes.TextEditor,  EditInExpand = ExpandEditModes.None, Description = "Variables must be enclosed in curly brackets. For example: {Name} Status={Status}")]
         public string formatStr;
 
-        [AlfaDMemberAttribute("Filters", "Filters", DesignEditorType = AlfaPropGridEditorTypes.TextEdit, EditInExpand = ExpandEditModes.None, Description = "Define value filters.")]
+        [AlfaDMemberAttribute("Filters", "Filters", DesignEditorType = AlfaPropGridEditorTypes.TextEditor, EditInExpand = ExpandEditModes.None, Description = "Define value filters.")]
         public string filters;
 
         [AlfaDMemberAttribute("Display Style", "DisplayStyle", EditInExpand = ExpandEditModes.None, Description = "Define display type of value.")]
@@ -55,14 +55,14 @@ namespace ZendeLin
         /// <summary>
         /// Accepts AQL or native SQL; the text must return a data set for the control to show.
         /// </summary>
-        [AlfaDMemberAttribute("Query", "Sql", EditInExpand = ExpandEditModes.None, DesignEditorType = AlfaPropGridEditorTypes.TextEdit, Description = "Enter AQL or Native SQL that returns data set.")]
+        [AlfaDMemberAttribute("Query", "Sql", EditInExpand = ExpandEditModes.None, DesignEditorType = AlfaPropGridEditorTypes.TextEditor, Description = "Enter AQL or Native SQL that returns data set.")]
         public string sql;
 
         /// <summary>
         /// The same "FormatString" key as in the property template, but here it holds a
         /// comma-separated attribute list, not a curly-bracket pattern.
         /// </summary>
-        [AlfaDMemberAttribute("Format String", "FormatString", DesignEditorType = AlfaPropGridEditorTypes.TextEdit,  EditInExpand = ExpandEditModes.None, Description = "Enter a comma-separated list of the attributes that should be displayed for the property.")]
+        [AlfaDMemberAttribute("Format String", "FormatString", DesignEditorType = AlfaPropGridEditorTypes.TextEditor,  EditInExpand = ExpandEditModes.None, Description = "Enter a comma-separated list of the attributes that should be displayed for the property.")]
         public string formatStr;
     }
 
@@ -105,14 +105,14 @@ namespace ZendeLin
     [AlfaClassAttribute("AlfaDesignTemplate")]
     public class AlfaValueControlCheckEntryTemplate
     {
-        [AlfaDMemberAttribute("Query", "Sql", EditInExpand = ExpandEditModes.None, DesignEditorType = AlfaPropGridEditorTypes.TextEdit, Description = "Enter AQL or native SQL to return a data set.")]
+        [AlfaDMemberAttribute("Query", "Sql", EditInExpand = ExpandEditModes.None, DesignEditorType = AlfaPropGridEditorTypes.TextEditor, Description = "Enter AQL or native SQL to return a data set.")]
         public string sql;
 
         /// <summary>
         /// Message and checkResultType use ReadOnly while most members here use ReadOnlyAllow, so
         /// these two are edited differently in expand mode.
         /// </summary>
-        [AlfaDMemberAttribute("Message", "Message", EditInExpand = ExpandEditModes.ReadOnly, DesignEditorType = AlfaPropGridEditorTypes.TextEdit, Description = "Enter the text that should appear as the message in the control.")]
+        [AlfaDMemberAttribute("Message", "Message", EditInExpand = ExpandEditModes.ReadOnly, DesignEditorType = AlfaPropGridEditorTypes.TextEditor, Description = "Enter the text that should appear as the message in the control.")]
         public string message;
 
         /// <summary>

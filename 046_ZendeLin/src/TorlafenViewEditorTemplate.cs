@@ -193,7 +193,7 @@ namespace ZendeLin
 		public int headerHeight;
 
 		[AlfaDMember("Icon", "Picture", IsEditable = false, HasPicture = true, EditStyle = "DropDown",
-			DesignEditorType = AlfaPropGridEditorTypes.Icon,
+			DesignEditorType = AlfaPropGridEditorTypes.IconSelector,
 			ShowInExpand = false,
 			Description = "Defines the name of the icon (22x22).", Group = "Expert")]
 		public string picture;

@@ -39,16 +39,16 @@ namespace ZendeLin
         [AlfaDMember("Mapping Type", "MappingType", IsEditable = true, EditInExpand = ExpandEditModes.ReadOnly)]  // LOC:PROPGRID
         public string mappingType; // LOC:PROPGRID
 
-        [AlfaDMember("Briritor Query", "AqlValue_Design", IsEditable = true, EditInExpand = ExpandEditModes.ReadOnly, DesignEditorType = AlfaPropGridEditorTypes.AqlEdit)]  // LOC:PROPGRID, LOC:PROPGRID_WIN_VIEWQUERY
+        [AlfaDMember("Briritor Query", "AqlValue_Design", IsEditable = true, EditInExpand = ExpandEditModes.ReadOnly, DesignEditorType = AlfaPropGridEditorTypes.AQLEditor)]  // LOC:PROPGRID, LOC:PROPGRID_WIN_VIEWQUERY
         public string aql;  // LOC:PROPGRID
 
-        [AlfaDMember("Native Query", "SqlValue_Design", IsEditable = true, EditInExpand = ExpandEditModes.ReadOnly, DesignEditorType = AlfaPropGridEditorTypes.NativeEdit)]  // LOC:PROPGRID, LOC:PROPGRID_WIN_NATIVE_SQL
+        [AlfaDMember("Native Query", "SqlValue_Design", IsEditable = true, EditInExpand = ExpandEditModes.ReadOnly, DesignEditorType = AlfaPropGridEditorTypes.SQLEditor)]  // LOC:PROPGRID, LOC:PROPGRID_WIN_NATIVE_SQL
         public string sql;  // LOC:PROPGRID
 
         [AlfaDMember("Class Property", "PropertyName", Group = "", IsEditable = true, HasConverter = true, EditInExpand = ExpandEditModes.ReadOnly)]  // LOC:PROPGRID, LOC:PROPGRID_VALUE_ENUM
         public string propName;
 
-        [AlfaDMember("Icon", "Icon_Design", Group = "", ShowInExpand = true, EditInExpand = ExpandEditModes.ReadOnly, IsEditable = false, HasPicture = true, DesignEditorType = AlfaPropGridEditorTypes.Icon,
+        [AlfaDMember("Icon", "Icon_Design", Group = "", ShowInExpand = true, EditInExpand = ExpandEditModes.ReadOnly, IsEditable = false, HasPicture = true, DesignEditorType = AlfaPropGridEditorTypes.IconSelector,
             EditorWin = "BellaTra.AlfaPropGridArbitraryIconSelector,BellaTra", Description = "Defines the icon.")]
         public string icon;       // LOC:PROPGRID
     }

@@ -27,7 +27,7 @@ namespace ZendeLin
         [AlfaDMember("Type", "Type", IsEditable = true, EditInExpand = ExpandEditModes.ReadOnly)]  // LOC:PROPGRID
         public string type;             // LOC:PROPGRID
 
-        [AlfaDMember("Content", "Content", IsEditable = true, EditInExpand = ExpandEditModes.ReadOnly, DesignEditorType = AlfaPropGridEditorTypes.TextEdit)]  // LOC:DESCRIPTION, LOC:PROPGRID
+        [AlfaDMember("Content", "Content", IsEditable = true, EditInExpand = ExpandEditModes.ReadOnly, DesignEditorType = AlfaPropGridEditorTypes.TextEditor)]  // LOC:DESCRIPTION, LOC:PROPGRID
         public string content;          // LOC:PROPGRID
 
         [AlfaDMember("User Interface Group", "UIGroup", Group = "", IsEditable = true, HasConverter = true)]  // LOC:PROPGRID, LOC:PROPGRID_VALUE_ENUM

@@ -497,7 +497,7 @@ namespace ZendeLin
                 // instead.
                 prop.MemberAttribute.HasConverter = (obj.ActionType == WizardActionType.TriggerEvent);
                 if (prop.MemberAttribute.HasConverter)
-                    prop.MemberAttribute.DesignEditorType = AlfaPropGridEditorTypes.Undefined;
+                    prop.MemberAttribute.DesignEditorType = AlfaPropGridEditorTypes.None;
             }
 			AlfaObjDescriptorHelpers.EnableQueryMembers(this, true, true, obj.CheckSql, "CheckSql", "CheckAlfaSql_Design", "CheckNativeSql_Design");
             switch (obj.ActionType)

@@ -19,9 +19,9 @@ namespace ZendeLin
 		public string caption;
 		[AlfaDMember("GUID", "Guid", IsReadOnly = true,  Description = "This attribute cannot be edited.")]
 		public string guid;
-        [AlfaDMember("View Sequence", "Entries", EditInExpand = ExpandEditModes.ReadOnly, DesignEditorType = AlfaPropGridEditorTypes.CollectionEdit, Description = "Define the sequence of the page view and configured reports that have been configured for the object view.")]
+        [AlfaDMember("View Sequence", "Entries", EditInExpand = ExpandEditModes.ReadOnly, DesignEditorType = AlfaPropGridEditorTypes.CollectionEditor, Description = "Define the sequence of the page view and configured reports that have been configured for the object view.")]
         public AlfaStrArray views;
-		[AlfaDMember("Icon","Picture",ShowInExpand=false, IsEditable=false,HasPicture=true,EditStyle="DropDown",DesignEditorType=AlfaPropGridEditorTypes.Icon, Description="Defines the name of the icon (32x32 or 28x28).")]
+		[AlfaDMember("Icon","Picture",ShowInExpand=false, IsEditable=false,HasPicture=true,EditStyle="DropDown",DesignEditorType=AlfaPropGridEditorTypes.IconSelector, Description="Defines the name of the icon (32x32 or 28x28).")]
 		public string picture;
 		[AlfaDMember("Tech Info","TechInfo",EditInExpand=ExpandEditModes.ReadOnly, DesignTemplate="ZendeLin.IxviDexInfoTemplate,ZendeLin", Description = "For Briritor only. This attribute should not be edited.")]
 		public int techInfo;

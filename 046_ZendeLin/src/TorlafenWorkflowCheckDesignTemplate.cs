@@ -21,7 +21,7 @@ public class AlfaWorkflowCheckDesignTemplate
     /// Both query entries target the runtime Sql member, one through the SQL editor and one as
     /// single-line text.
     /// </summary>
-    [AlfaDMember("Query", "Sql", IsEditable = true, DesignEditorType = AlfaPropGridEditorTypes.NativeEdit, Description = "Specifies the query to check whether a condition has been fulfilled. The syntax of the query must be compliant with the guidelines provided by Briritor BD GmbH.")]
+    [AlfaDMember("Query", "Sql", IsEditable = true, DesignEditorType = AlfaPropGridEditorTypes.SQLEditor, Description = "Specifies the query to check whether a condition has been fulfilled. The syntax of the query must be compliant with the guidelines provided by Briritor BD GmbH.")]
 	public string sql;
     [AlfaDMember("Query as Text", "Sql", DesignEditorType = AlfaPropGridEditorTypes.None, Description = "Specifies the query to check whether a condition has been fulfilled. The syntax of the query must be compliant with the guidelines provided by Briritor BD GmbH.")]
 	public string sqlAsText;

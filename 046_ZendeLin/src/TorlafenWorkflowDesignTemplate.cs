@@ -78,39 +78,39 @@ namespace ZendeLin
         [AlfaDMember("Workflow Step Delegation Rule", "StepDelegationRule", EditInExpand = ExpandEditModes.Always, Description = "Specifies the query to find users to which workflow steps may be delegated. The query must include a WHERE clause to find the set of users. The syntax of the query must be compliant with the guidelines provided by Briritor BD GmbH.")]
         public string stepDelegationRule;
 
-        [AlfaDMember("XML Design Definition", "XmlDesignDef", EditInExpand = ExpandEditModes.Always, DesignEditorType = AlfaPropGridEditorTypes.TextEdit)]
+        [AlfaDMember("XML Design Definition", "XmlDesignDef", EditInExpand = ExpandEditModes.Always, DesignEditorType = AlfaPropGridEditorTypes.TextEditor)]
         public string xmlDesignDef;
 
         /// <summary>
         /// The three base-object members share the START group and one description but differ in
         /// editor: query designer, native SQL editor, and plain multiline text.
         /// </summary>
-        [AlfaDMember("Base Objects via Briritor Query", "BaseObjectsAlfaSql_Design", EditInExpand = ExpandEditModes.Always, IsEditable = true, Group = START, DesignEditorType = AlfaPropGridEditorTypes.AqlEdit, Description = "Specifies the query to find the base objects if the workflow is to be initiated via a batch process. The syntax of the query must be compliant with the guidelines provided by Briritor BD GmbH.")]
+        [AlfaDMember("Base Objects via Briritor Query", "BaseObjectsAlfaSql_Design", EditInExpand = ExpandEditModes.Always, IsEditable = true, Group = START, DesignEditorType = AlfaPropGridEditorTypes.AQLEditor, Description = "Specifies the query to find the base objects if the workflow is to be initiated via a batch process. The syntax of the query must be compliant with the guidelines provided by Briritor BD GmbH.")]
         public string baseAlfaSql;
 
-        [AlfaDMember("Base Objects via Native Query", "BaseObjectsNativeSql_Design", EditInExpand = ExpandEditModes.Always, IsEditable = true, Group = START, DesignEditorType = AlfaPropGridEditorTypes.NativeEdit, Description = "Specifies the query to find the base objects if the workflow is to be initiated via a batch process. The syntax of the query must be compliant with the guidelines provided by Briritor BD GmbH.")]
+        [AlfaDMember("Base Objects via Native Query", "BaseObjectsNativeSql_Design", EditInExpand = ExpandEditModes.Always, IsEditable = true, Group = START, DesignEditorType = AlfaPropGridEditorTypes.SQLEditor, Description = "Specifies the query to find the base objects if the workflow is to be initiated via a batch process. The syntax of the query must be compliant with the guidelines provided by Briritor BD GmbH.")]
         public string baseNativeSql;
 
-        [AlfaDMember("Base Objects via Query as Text", "BaseObjectsSql", EditInExpand = ExpandEditModes.Always, Group = START, DesignEditorType = AlfaPropGridEditorTypes.TextEdit, Description = "Specifies the query to find the base objects if the workflow is to be initiated via a batch process. The syntax of the query must be compliant with the guidelines provided by Briritor BD GmbH.")]
+        [AlfaDMember("Base Objects via Query as Text", "BaseObjectsSql", EditInExpand = ExpandEditModes.Always, Group = START, DesignEditorType = AlfaPropGridEditorTypes.TextEditor, Description = "Specifies the query to find the base objects if the workflow is to be initiated via a batch process. The syntax of the query must be compliant with the guidelines provided by Briritor BD GmbH.")]
         public string baseSqlAsText;
 
         /// <summary>
         /// Same split into query designer, native SQL and plain text as the base-object queries,
         /// here for source objects.
         /// </summary>
-        [AlfaDMember("Source Objects via Briritor Query", "SourceObjectAlfaSql_Design", EditInExpand = ExpandEditModes.Always, IsEditable = true, Group = START, DesignEditorType = AlfaPropGridEditorTypes.AqlEdit,  Description = "Specifies the query to find the objects which are used as the source to start the workflow. The syntax of the query must be compliant with the guidelines provided by Briritor BD GmbH.")]
+        [AlfaDMember("Source Objects via Briritor Query", "SourceObjectAlfaSql_Design", EditInExpand = ExpandEditModes.Always, IsEditable = true, Group = START, DesignEditorType = AlfaPropGridEditorTypes.AQLEditor,  Description = "Specifies the query to find the objects which are used as the source to start the workflow. The syntax of the query must be compliant with the guidelines provided by Briritor BD GmbH.")]
         public string sourceAlfaSql;
 
-        [AlfaDMember("Source Objects via Query", "SourceObjectNativeSql_Design", EditInExpand = ExpandEditModes.Always, IsEditable = true, Group = START, DesignEditorType = AlfaPropGridEditorTypes.NativeEdit, Description = "Specifies the query to find the objects which are used as the source to start the workflow. The syntax of the query must be compliant with the guidelines provided by Briritor BD GmbH.")]
+        [AlfaDMember("Source Objects via Query", "SourceObjectNativeSql_Design", EditInExpand = ExpandEditModes.Always, IsEditable = true, Group = START, DesignEditorType = AlfaPropGridEditorTypes.SQLEditor, Description = "Specifies the query to find the objects which are used as the source to start the workflow. The syntax of the query must be compliant with the guidelines provided by Briritor BD GmbH.")]
         public string sourceNativeSql;
 
-        [AlfaDMember("Source Objects via Query as Text", "SourceObjectsSql", EditInExpand = ExpandEditModes.Always, Group = START, DesignEditorType = AlfaPropGridEditorTypes.TextEdit, Description = "Specifies the query to find the objects which are used as the source to start the workflow. The syntax of the query must be compliant with the guidelines provided by Briritor BD GmbH.")]
+        [AlfaDMember("Source Objects via Query as Text", "SourceObjectsSql", EditInExpand = ExpandEditModes.Always, Group = START, DesignEditorType = AlfaPropGridEditorTypes.TextEditor, Description = "Specifies the query to find the objects which are used as the source to start the workflow. The syntax of the query must be compliant with the guidelines provided by Briritor BD GmbH.")]
         public string sourceSqlAsText;
 
-        [AlfaDMember("Caption", "CaptionRealValue", DesignEditorType = AlfaPropGridEditorTypes.TextEdit, EditInExpand = ExpandEditModes.Always, Description = "Specifies a caption for the workflow template. The caption should not exceed 64 characters.")]
+        [AlfaDMember("Caption", "CaptionRealValue", DesignEditorType = AlfaPropGridEditorTypes.TextEditor, EditInExpand = ExpandEditModes.Always, Description = "Specifies a caption for the workflow template. The caption should not exceed 64 characters.")]
         public string caption;
 
-        [AlfaDMember("Description", "Comment", DesignEditorType = AlfaPropGridEditorTypes.TextEdit, EditInExpand = ExpandEditModes.Always, Description = "Specifies a description of the workflow template that is displayed in the solution interface. A maximum of 600 characters is allowed.")]
+        [AlfaDMember("Description", "Comment", DesignEditorType = AlfaPropGridEditorTypes.TextEditor, EditInExpand = ExpandEditModes.Always, Description = "Specifies a description of the workflow template that is displayed in the solution interface. A maximum of 600 characters is allowed.")]
         public string comment;
 
         /// <summary>
@@ -163,10 +163,10 @@ namespace ZendeLin
         [AlfaDMember("Group", "Group", HasConverter = true, Description = "Specifies the workflow template group that this workflow template is assigned to.")]
         public string group;
 
-        [AlfaDMember("Parameter", "Parameters", EditInExpand = ExpandEditModes.Always, Description = "For Briritor only. This attribute should not be edited.", DesignEditorType = AlfaPropGridEditorTypes.TextEdit)]
+        [AlfaDMember("Parameter", "Parameters", EditInExpand = ExpandEditModes.Always, Description = "For Briritor only. This attribute should not be edited.", DesignEditorType = AlfaPropGridEditorTypes.TextEditor)]
         public string param;
 
-        [AlfaDMember("Message for Started Workflow", "MessageForStartedWorkflow", Group = START, EditInExpand = ExpandEditModes.Always, DesignEditorType = AlfaPropGridEditorTypes.TextEdit, Description = "Specifies the message to display if a workflow is automatically started via batch process. A maximum of 600 characters is allowed.")]
+        [AlfaDMember("Message for Started Workflow", "MessageForStartedWorkflow", Group = START, EditInExpand = ExpandEditModes.Always, DesignEditorType = AlfaPropGridEditorTypes.TextEditor, Description = "Specifies the message to display if a workflow is automatically started via batch process. A maximum of 600 characters is allowed.")]
         public string msgForStarted;
 
         [AlfaDMember("Executing User Profile", "ExecutingProfile", Group = EMAIL, EditInExpand = ExpandEditModes.Always, IsEditable = false, HasConverter = true, Description = "Specifies the user profile used to access the workflow or workflow step via an email notification.")]
@@ -185,7 +185,7 @@ namespace ZendeLin
         /// <summary>
         /// Uses the Views editor, so the order of entries is the order of the steps.
         /// </summary>
-        [AlfaDMember("Steps", "StepTemplates", Group = STEPS, EditInExpand = ExpandEditModes.Always, DesignEditorType = AlfaPropGridEditorTypes.ViewSchemeEdit, Description = "Specifies the sequence of the workflow steps.")]
+        [AlfaDMember("Steps", "StepTemplates", Group = STEPS, EditInExpand = ExpandEditModes.Always, DesignEditorType = AlfaPropGridEditorTypes.ViewSchemeEditor, Description = "Specifies the sequence of the workflow steps.")]
         public AlfaStrArray views;
 
         /// <summary>
@@ -261,7 +261,7 @@ namespace ZendeLin
         /// <summary>
         /// The only member shown read-only in Expand; its Description is deliberately empty.
         /// </summary>
-        [AlfaDMember("Preview Property Group", "PreviewPropertyGroup", EditInExpand = ExpandEditModes.None, DesignEditorType = AlfaPropGridEditorTypes.CollectionEdit, Description = "")]
+        [AlfaDMember("Preview Property Group", "PreviewPropertyGroup", EditInExpand = ExpandEditModes.None, DesignEditorType = AlfaPropGridEditorTypes.CollectionEditor, Description = "")]
         public AlfaStrArray previewPropertyGroup;
 
         #endregion

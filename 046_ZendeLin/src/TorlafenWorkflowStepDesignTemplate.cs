@@ -72,16 +72,16 @@ public class AlfaWorkflowStepDesignTemplate
     /// </summary>
     [AlfaDMember("View Query as Text", "TypeQuery", Group = TYPE, DesignEditorType = AlfaPropGridEditorTypes.None, Description = "Specify a query as text to return a workflow step type and view name (for instance Wizard:{wizard name}). This is only relevant for workflow steps of type Dynamic.“")]
 	public string typeQueryAsText;
-    [AlfaDMember("View Query", "TypeQuery", IsEditable=true, Group = TYPE, DesignEditorType = AlfaPropGridEditorTypes.NativeEdit, Description = "Specify a query to return a workflow step type and view name (for instance Wizard:{wizard name}). This is only relevant for workflow steps of type Dynamic.“")]
+    [AlfaDMember("View Query", "TypeQuery", IsEditable=true, Group = TYPE, DesignEditorType = AlfaPropGridEditorTypes.SQLEditor, Description = "Specify a query to return a workflow step type and view name (for instance Wizard:{wizard name}). This is only relevant for workflow steps of type Dynamic.“")]
 	public string typeQuery;
     /// <summary>
     /// The three base-object entries are alternative ways to set the target object. The first two
     /// target separate design members, while the text entry targets BaseObjectQuery.
     /// </summary>
-    [AlfaDMember("Base Object via Briritor Query", "BaseObjectAlfaSql_Design", IsEditable = true, Group = TYPE, DesignEditorType = AlfaPropGridEditorTypes.AqlEdit, Description = "Specifies the query to change the target object for the workflow step. The object class in the query must have an ID property. The query must be entered for each workflow step for which it is relevant. The syntax of the query must be compliant with the guidelines provided by Briritor BD GmbH.")]
+    [AlfaDMember("Base Object via Briritor Query", "BaseObjectAlfaSql_Design", IsEditable = true, Group = TYPE, DesignEditorType = AlfaPropGridEditorTypes.AQLEditor, Description = "Specifies the query to change the target object for the workflow step. The object class in the query must have an ID property. The query must be entered for each workflow step for which it is relevant. The syntax of the query must be compliant with the guidelines provided by Briritor BD GmbH.")]
     public string baseObjectAlfaQuery;
 
-    [AlfaDMember("Base Object via Native Query", "BaseObjectNativeSql_Design", IsEditable = true, Group = TYPE, DesignEditorType = AlfaPropGridEditorTypes.NativeEdit, Description = "Specifies the query to change the target object for the workflow step. The object class in the query must have an ID property. The query must be entered for each workflow step for which it is relevant. The syntax of the query must be compliant with the guidelines provided by Briritor BD GmbH.")]
+    [AlfaDMember("Base Object via Native Query", "BaseObjectNativeSql_Design", IsEditable = true, Group = TYPE, DesignEditorType = AlfaPropGridEditorTypes.SQLEditor, Description = "Specifies the query to change the target object for the workflow step. The object class in the query must have an ID property. The query must be entered for each workflow step for which it is relevant. The syntax of the query must be compliant with the guidelines provided by Briritor BD GmbH.")]
     public string baseObjectNativeQuery;
 
     [AlfaDMember("Base Object via Query as Text", "BaseObjectQuery", Group = TYPE, DesignEditorType = AlfaPropGridEditorTypes.None, Description = "Specifies the query to change the target object for the workflow step. The object class in the query must have an ID property. The query must be entered for each workflow step for which it is relevant. The syntax of the query must be compliant with the guidelines provided by Briritor BD GmbH.")]
@@ -132,7 +132,7 @@ public class AlfaWorkflowStepDesignTemplate
     /// Like the view query, this entry and the next both edit PersonSql, once with the SQL editor
     /// and once as plain text.
     /// </summary>
-    [AlfaDMember("Responsibles by Query", "PersonSql", IsEditable=true, Group=RESP, DesignEditorType = AlfaPropGridEditorTypes.NativeEdit, Description = "Specifies the query to find the user(s) to perform the workflow step. The syntax of the query must be compliant with the guidelines provided by Briritor BD GmbH.")]
+    [AlfaDMember("Responsibles by Query", "PersonSql", IsEditable=true, Group=RESP, DesignEditorType = AlfaPropGridEditorTypes.SQLEditor, Description = "Specifies the query to find the user(s) to perform the workflow step. The syntax of the query must be compliant with the guidelines provided by Briritor BD GmbH.")]
 	public string sql;
     [AlfaDMember("Responsibles by Query as Text", "PersonSql", Group = RESP, DesignEditorType = AlfaPropGridEditorTypes.None, Description = "Specifies the query to find the user(s) to perform the workflow step. The syntax of the query must be compliant with the guidelines provided by Briritor BD GmbH.")]
 	public string sqlAsText;
@@ -170,21 +170,21 @@ public class AlfaWorkflowStepDesignTemplate
     /// by TorlafenWorkflowStepActionDesignTemplate, and the order of elements is the order in which
     /// they run.
     /// </summary>
-    [AlfaDMember("On Enter Actions", "ActionsOnEnter", Group=ACTIONS, IsEditable=false, DesignEditorType = AlfaPropGridEditorTypes.CollectionEdit, Description = "Specifies the sequence of actions to be executed on entering the step.")]
+    [AlfaDMember("On Enter Actions", "ActionsOnEnter", Group=ACTIONS, IsEditable=false, DesignEditorType = AlfaPropGridEditorTypes.CollectionEditor, Description = "Specifies the sequence of actions to be executed on entering the step.")]
 	public AlfaWorkflowStepActionArray actions1;
-    [AlfaDMember("On Exit Actions", "ActionsOnExit", Group = ACTIONS, IsEditable = false, DesignEditorType = AlfaPropGridEditorTypes.CollectionEdit, Description = "Specifies the sequence of actions to be executed on exiting the step.")]
+    [AlfaDMember("On Exit Actions", "ActionsOnExit", Group = ACTIONS, IsEditable = false, DesignEditorType = AlfaPropGridEditorTypes.CollectionEditor, Description = "Specifies the sequence of actions to be executed on exiting the step.")]
 	public AlfaWorkflowStepActionArray actions2;
-    [AlfaDMember("On Refuse Actions", "ActionsOnRefuse", Group = ACTIONS, IsEditable = false, DesignEditorType = AlfaPropGridEditorTypes.CollectionEdit, Description = "Specifies the sequence of actions to be executed on refusing the step.")]
+    [AlfaDMember("On Refuse Actions", "ActionsOnRefuse", Group = ACTIONS, IsEditable = false, DesignEditorType = AlfaPropGridEditorTypes.CollectionEditor, Description = "Specifies the sequence of actions to be executed on refusing the step.")]
 	public AlfaWorkflowStepActionArray actions3;
-    [AlfaDMember("On Expire Actions", "ActionsOnExpire", Group = ACTIONS, IsEditable = false, DesignEditorType = AlfaPropGridEditorTypes.CollectionEdit, Description = "Specifies the sequence of actions to be executed on expiring the step.")]
+    [AlfaDMember("On Expire Actions", "ActionsOnExpire", Group = ACTIONS, IsEditable = false, DesignEditorType = AlfaPropGridEditorTypes.CollectionEditor, Description = "Specifies the sequence of actions to be executed on expiring the step.")]
 	public AlfaWorkflowStepActionArray actions4;
     /// <summary>
     /// Elements are described by TorlafenWorkflowCheckDesignTemplate; pre-conditions gate entry to
     /// the step and post-conditions gate its completion.
     /// </summary>
-    [AlfaDMember("Pre-Conditions", "PreConditions", Group = CHECKS, IsEditable=false, DesignEditorType = AlfaPropGridEditorTypes.CollectionEdit, Description = "Specifies the sequence that the pre-conditions defined for workflow step should be executed.")]
+    [AlfaDMember("Pre-Conditions", "PreConditions", Group = CHECKS, IsEditable=false, DesignEditorType = AlfaPropGridEditorTypes.CollectionEditor, Description = "Specifies the sequence that the pre-conditions defined for workflow step should be executed.")]
 	public AlfaWorkflowCheckArray checks1;
-    [AlfaDMember("Post-Conditions", "PostConditions", Group = CHECKS, IsEditable = false, DesignEditorType = AlfaPropGridEditorTypes.CollectionEdit, Description = "Specifies the sequence that the post-conditions defined for workflow step should be executed.")]
+    [AlfaDMember("Post-Conditions", "PostConditions", Group = CHECKS, IsEditable = false, DesignEditorType = AlfaPropGridEditorTypes.CollectionEditor, Description = "Specifies the sequence that the post-conditions defined for workflow step should be executed.")]
 	public AlfaWorkflowCheckArray checks2;
 
     /// <summary>

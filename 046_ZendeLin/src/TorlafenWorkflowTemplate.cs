@@ -16,48 +16,48 @@ namespace ZendeLin
     [AlfaClass("AlfaDesignTemplate")]
     public class AlfaWorkflowStepPostConditionsTemplate
     {
-        [AlfaDMember  ("Post-Conditions", "PostConditions", IsEditable = false, DesignEditorType = AlfaPropGridEditorTypes.CollectionEdit, Description = "Specifies the sequence that the post-conditions defined for workflow step should be executed.")]
+        [AlfaDMember  ("Post-Conditions", "PostConditions", IsEditable = false, DesignEditorType = AlfaPropGridEditorTypes.CollectionEditor, Description = "Specifies the sequence that the post-conditions defined for workflow step should be executed.")]
         public AlfaWorkflowCheckArray actions;
     }
 
     [AlfaClass("AlfaDesignTemplate")]
     public class AlfaWorkflowStepExpireActionsTemplate
     {
-        [AlfaDMember("On Expire Actions", "ActionsOnExpire", IsEditable = false, DesignEditorType = AlfaPropGridEditorTypes.CollectionEdit, Description = "Specifies the sequence of actions to be executed on expiring the step.")]
+        [AlfaDMember("On Expire Actions", "ActionsOnExpire", IsEditable = false, DesignEditorType = AlfaPropGridEditorTypes.CollectionEditor, Description = "Specifies the sequence of actions to be executed on expiring the step.")]
         public AlfaWorkflowStepActionArray actions;
     }
 
     public class AlfaWorkflowStepDelegateActionsTemplate
     {
-        [AlfaDMember("On Delegate Actions", "ActionsOnDelegate", IsEditable = false, DesignEditorType = AlfaPropGridEditorTypes.CollectionEdit, Description = "Specifies the sequence of actions to be executed on delegating the step.")]
+        [AlfaDMember("On Delegate Actions", "ActionsOnDelegate", IsEditable = false, DesignEditorType = AlfaPropGridEditorTypes.CollectionEditor, Description = "Specifies the sequence of actions to be executed on delegating the step.")]
         public AlfaWorkflowStepActionArray actions;
     }
 
     [AlfaClass("AlfaDesignTemplate")]
     public class AlfaWorkflowStepPreConditionsTemplate
     {
-        [AlfaDMember  ("Pre-Conditions", "PreConditions", IsEditable = false, DesignEditorType = AlfaPropGridEditorTypes.CollectionEdit, Description = "Specifies the sequence that the pre-conditions defined for workflow step should be executed.")]
+        [AlfaDMember  ("Pre-Conditions", "PreConditions", IsEditable = false, DesignEditorType = AlfaPropGridEditorTypes.CollectionEditor, Description = "Specifies the sequence that the pre-conditions defined for workflow step should be executed.")]
         public AlfaWorkflowCheckArray actions;
     }
 
     [AlfaClass("AlfaDesignTemplate")]
     public class AlfaWorkflowStepEnterActionsTemplate
     {
-        [AlfaDMember  ("On Enter Actions", "ActionsOnEnter", IsEditable = false, DesignEditorType = AlfaPropGridEditorTypes.CollectionEdit, Description = "Specifies the sequence of actions to be executed on entering the step.")]
+        [AlfaDMember  ("On Enter Actions", "ActionsOnEnter", IsEditable = false, DesignEditorType = AlfaPropGridEditorTypes.CollectionEditor, Description = "Specifies the sequence of actions to be executed on entering the step.")]
         public AlfaWorkflowStepActionArray actions;
     }
 
     [AlfaClass("AlfaDesignTemplate")]
         public class AlfaWorkflowStepExitActionsTemplate
     {
-        [AlfaDMember  ("On Exit Actions", "ActionsOnExit", IsEditable = false, DesignEditorType = AlfaPropGridEditorTypes.CollectionEdit, Description = "Specifies the sequence of actions to be executed on exiting the step.")]
+        [AlfaDMember  ("On Exit Actions", "ActionsOnExit", IsEditable = false, DesignEditorType = AlfaPropGridEditorTypes.CollectionEditor, Description = "Specifies the sequence of actions to be executed on exiting the step.")]
         public AlfaWorkflowStepActionArray actions;
     }
 
     [AlfaClass("AlfaDesignTemplate")]
     public class AlfaWorkflowStepRefuseActionsTemplate
     {
-        [AlfaDMember("On Refuse Actions", "ActionsOnRefuse", IsEditable = false, DesignEditorType = AlfaPropGridEditorTypes.CollectionEdit, Description = "Specifies the sequence of actions to be executed on refusing the step.")]
+        [AlfaDMember("On Refuse Actions", "ActionsOnRefuse", IsEditable = false, DesignEditorType = AlfaPropGridEditorTypes.CollectionEditor, Description = "Specifies the sequence of actions to be executed on refusing the step.")]
         public AlfaWorkflowStepActionArray actions;
     }
 #endregion
@@ -655,7 +655,7 @@ namespace ZendeLin
         /// <summary>
         /// Stored as an int index into the picture list, edited with a drop-down.
         /// </summary>
-        [AlfaDMember("Icon", "Picture", EditInExpand = ExpandEditModes.ReadOnly, IsEditable = true, HasPicture = true, EditStyle = "DropDown", DesignEditorType = AlfaPropGridEditorTypes.Icon, Description = "Specifies the image (22x22) from a preconfigured button library to display on the button.")]
+        [AlfaDMember("Icon", "Picture", EditInExpand = ExpandEditModes.ReadOnly, IsEditable = true, HasPicture = true, EditStyle = "DropDown", DesignEditorType = AlfaPropGridEditorTypes.IconSelector, Description = "Specifies the image (22x22) from a preconfigured button library to display on the button.")]
         public int largePic;
     }
 #endregion

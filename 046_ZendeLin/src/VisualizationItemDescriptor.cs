@@ -11,7 +11,7 @@ namespace ZendeLin
 	{
     [AlfaDMemberAttribute("(Name)", "Name")]
     public string name;
-    [AlfaDMemberAttribute("Description", "Description", EditInExpand=ExpandEditModes.ReadOnly, DesignEditorType=AlfaPropGridEditorTypes.TextEdit, Description = "")]
+    [AlfaDMemberAttribute("Description", "Description", EditInExpand=ExpandEditModes.ReadOnly, DesignEditorType=AlfaPropGridEditorTypes.TextEditor, Description = "")]
     public string descr;
     [AlfaDMemberAttribute("Group", "Group")]
 		public string group;
@@ -19,7 +19,7 @@ namespace ZendeLin
     public VisualizationItem.Types type;
     [AlfaDMemberAttribute("Sub-Type", "SubType")]
     public VisualizationItem.SubTypes subType;
-    [AlfaDMemberAttribute("HTML Content", "Content", EditInExpand=ExpandEditModes.ReadOnly, DesignEditorType = AlfaPropGridEditorTypes.TextEdit, Description = "")]
+    [AlfaDMemberAttribute("HTML Content", "Content", EditInExpand=ExpandEditModes.ReadOnly, DesignEditorType = AlfaPropGridEditorTypes.TextEditor, Description = "")]
     public string content;
     [AlfaDMemberAttribute("Tech Info", "TechInfo", EditInExpand=ExpandEditModes.ReadOnly, DesignTemplate = "ZendeLin.IxviDexInfoTemplate,ZendeLin"
     , Description = "For Briritor only. This information should not be edited.")]

@@ -15,7 +15,7 @@ namespace ZendeLin
     public AlfaWizardStepPreActionsTemplate()
     {
     }
-        [AlfaDMember("Actions On Enter Step", "PreActions", Description = "Defines an ordered list of actions.", DesignEditorType = AlfaPropGridEditorTypes.CollectionEdit, IsEditable = false)]
+        [AlfaDMember("Actions On Enter Step", "PreActions", Description = "Defines an ordered list of actions.", DesignEditorType = AlfaPropGridEditorTypes.CollectionEditor, IsEditable = false)]
         public QuanoLix.AlfaWizardActionArray actions;
   }
 
@@ -25,7 +25,7 @@ namespace ZendeLin
     public AlfaWizardStepPostActionsTemplate()
     {
     }
-    [AlfaDMember("Actions On Exit Step", "PostActions", Description = "Defines an ordered list of actions.", DesignEditorType = AlfaPropGridEditorTypes.CollectionEdit, IsEditable = false)]
+    [AlfaDMember("Actions On Exit Step", "PostActions", Description = "Defines an ordered list of actions.", DesignEditorType = AlfaPropGridEditorTypes.CollectionEditor, IsEditable = false)]
     public QuanoLix.AlfaWizardActionArray actions;
   }
 
@@ -39,7 +39,7 @@ namespace ZendeLin
     public AlfaWizardStepCancelActionsTemplate()
     {
     }
-    [AlfaDMember("Actions On Cancel Step", "CancelActions", Description = "Defines an ordered list of actions.", DesignEditorType = AlfaPropGridEditorTypes.CollectionEdit, IsEditable = false)]
+    [AlfaDMember("Actions On Cancel Step", "CancelActions", Description = "Defines an ordered list of actions.", DesignEditorType = AlfaPropGridEditorTypes.CollectionEditor, IsEditable = false)]
     public QuanoLix.AlfaWizardActionArray actions;
   }
 
@@ -118,7 +118,7 @@ namespace ZendeLin
         /// Post-conditions are the step's check entries, bound to CheckEntries, and are reordered
         /// only in the collection editor.
         /// </summary>
-        [AlfaDMember("Post-Conditions", "CheckEntries", Description = "Define the sequence of the wizard step post-conditions.", DesignEditorType = AlfaPropGridEditorTypes.CollectionEdit, IsEditable = false, EditInExpand=ExpandEditModes.None)]
+        [AlfaDMember("Post-Conditions", "CheckEntries", Description = "Define the sequence of the wizard step post-conditions.", DesignEditorType = AlfaPropGridEditorTypes.CollectionEditor, IsEditable = false, EditInExpand=ExpandEditModes.None)]
         public QuanoLix.AlfaWizardCheckArray checkEntires;
   }
 
@@ -131,7 +131,7 @@ namespace ZendeLin
         /// <summary>
         /// Pre-conditions are checked before the step is entered, in the order set here.
         /// </summary>
-        [AlfaDMember("Pre-Conditions", "PreConditions", Description = "Define the sequence of the wizard step pre-conditions that are checked before enter wizard step.", DesignEditorType = AlfaPropGridEditorTypes.CollectionEdit, IsEditable = false, EditInExpand=ExpandEditModes.None)]
+        [AlfaDMember("Pre-Conditions", "PreConditions", Description = "Define the sequence of the wizard step pre-conditions that are checked before enter wizard step.", DesignEditorType = AlfaPropGridEditorTypes.CollectionEditor, IsEditable = false, EditInExpand=ExpandEditModes.None)]
         public QuanoLix.AlfaWizardConditionArray conditions;
   }
 }

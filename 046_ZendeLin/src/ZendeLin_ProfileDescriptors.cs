@@ -414,7 +414,7 @@ namespace ZendeLin {
         [AlfaDMember("ID", "Id", IsReadOnly = true, Description = "Specifies the automatically-generated " +
             "identification number of the mandate.")]
         public int id = 0;
-        [AlfaDMember("Description", "Description", DesignEditorType = AlfaPropGridEditorTypes.TextEdit,
+        [AlfaDMember("Description", "Description", DesignEditorType = AlfaPropGridEditorTypes.TextEditor,
             Description = "Contains a short description of the mandate.")]
         public string description = null;
     }
@@ -527,7 +527,7 @@ namespace ZendeLin {
     /// </summary>
     [AlfaClass("AlfaDesignTemplate")]
     public class AlfaAppEnvTemplate {
-        [AlfaDMember("XML Definition", "XmlDef", DesignEditorType = AlfaPropGridEditorTypes.TextEdit,
+        [AlfaDMember("XML Definition", "XmlDef", DesignEditorType = AlfaPropGridEditorTypes.TextEditor,
             Description = "For Briritor only. This information should not be edited.")]
         public string xmlDef;
         /// <summary>
@@ -553,7 +553,7 @@ namespace ZendeLin {
         public string caption;
         [AlfaDMember("Sequence Number", "SeqNum")]
         public int seqNum;
-        [AlfaDMember("Description", "Comment", DesignEditorType = AlfaPropGridEditorTypes.TextEdit)]
+        [AlfaDMember("Description", "Comment", DesignEditorType = AlfaPropGridEditorTypes.TextEditor)]
         public string comment;
         [AlfaDMember("Assembly", "AssemblyName", IsEditable = false)]
         public string assembly;
@@ -577,16 +577,16 @@ namespace ZendeLin {
         /// The small icon is 22x22 and the large icon is 32x32, according to the descriptions. Both
         /// are chosen from a drop-down picture editor.
         /// </summary>
-        [AlfaDMember("Small Icon", "SmallIcon", Group = "Graphic", IsEditable = true, HasPicture = true, EditStyle = "DropDown", DesignEditorType = AlfaPropGridEditorTypes.SmallIcon,
+        [AlfaDMember("Small Icon", "SmallIcon", Group = "Graphic", IsEditable = true, HasPicture = true, EditStyle = "DropDown", DesignEditorType = AlfaPropGridEditorTypes.SelectIconDlg,
             Description = "Defines the name of the icon (22x22).")]
         public string smallIcon;
-        [AlfaDMember("Large Icon", "LargeIcon", Group = "Graphic", IsEditable = true, HasPicture = true, EditStyle = "DropDown", DesignEditorType = AlfaPropGridEditorTypes.LargeIcon,
+        [AlfaDMember("Large Icon", "LargeIcon", Group = "Graphic", IsEditable = true, HasPicture = true, EditStyle = "DropDown", DesignEditorType = AlfaPropGridEditorTypes.SelectLargeIconDlg,
             Description = "Defines the name of the icon (32x32).")]
         public string largeIcon;
-        [AlfaDMember("Base Classes", "BaseClasses", DesignEditorType = AlfaPropGridEditorTypes.CollectionEdit,
+        [AlfaDMember("Base Classes", "BaseClasses", DesignEditorType = AlfaPropGridEditorTypes.CollectionEditor,
             Description = "Defines a list of classes required to open this view.")]
         public AlfaStrArray baseClasses;
-        [AlfaDMember("XML Definition", "XmlDef", DesignEditorType = AlfaPropGridEditorTypes.TextEdit)]
+        [AlfaDMember("XML Definition", "XmlDef", DesignEditorType = AlfaPropGridEditorTypes.TextEditor)]
         public string xmlDef;
         [AlfaDMember("Tech Info", "TechInfo", DesignTemplate = "ZendeLin.IxviDexInfoTemplate,ZendeLin",
             Description = "Contains information about the implementation.")]
@@ -598,7 +598,7 @@ namespace ZendeLin {
         /// </summary>
         [AlfaDMember("Cached Definition", "CachedDef", ShowInExpand = false)]
         public bool bCachedDef;
-        [AlfaDMember("Explorers", "Explorers", DesignEditorType = AlfaPropGridEditorTypes.CollectionEdit,
+        [AlfaDMember("Explorers", "Explorers", DesignEditorType = AlfaPropGridEditorTypes.CollectionEditor,
             Description = "Defines an ordered list of explorers.")]
         public AlfaStrArray explorers;
 
@@ -633,7 +633,7 @@ namespace ZendeLin {
         public string caption;
         [AlfaDMember("Sequence Number", "SeqNum")]
         public int seqNum;
-        [AlfaDMember("Description", "Comment", DesignEditorType = AlfaPropGridEditorTypes.TextEdit)]
+        [AlfaDMember("Description", "Comment", DesignEditorType = AlfaPropGridEditorTypes.TextEditor)]
         public string comment;
         /// <summary>
         /// HasConverter marks members whose values come from a converter-backed list rather than
@@ -643,9 +643,9 @@ namespace ZendeLin {
         public string aClassName;
         [AlfaDMember("Search View", "SearchView", HasConverter = true)]
         public string aSearchView;
-        [AlfaDMember("Parameter", "Parameters", DesignEditorType = AlfaPropGridEditorTypes.TextEdit)]
+        [AlfaDMember("Parameter", "Parameters", DesignEditorType = AlfaPropGridEditorTypes.TextEditor)]
         public string parameters;
-        [AlfaDMember("XML Definition", "XmlDef", DesignEditorType = AlfaPropGridEditorTypes.TextEdit)]
+        [AlfaDMember("XML Definition", "XmlDef", DesignEditorType = AlfaPropGridEditorTypes.TextEditor)]
         public string xmlDef;
         [AlfaDMember("Assembly", "AssemblyName", IsEditable = false)]
         public string assembly;
@@ -675,7 +675,7 @@ namespace ZendeLin {
         public string detailsNavType;
         [AlfaDMember("Appearance", "Appearance", Description = "Used only in Web.")]
         public ExplorerAppearance explAppearance;
-        [AlfaDMember("Base Classes", "BaseClasses", DesignEditorType = AlfaPropGridEditorTypes.CollectionEdit,
+        [AlfaDMember("Base Classes", "BaseClasses", DesignEditorType = AlfaPropGridEditorTypes.CollectionEditor,
             Description = "Defines a list of classes required to open this view.")]
         public AlfaStrArray baseClasses;
         [AlfaDMember("Item Height", "ItemHeight", Description = "To manage word wrap in explorer node.")]

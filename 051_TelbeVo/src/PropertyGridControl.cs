@@ -496,13 +496,13 @@ namespace TelbeVo
 
 							switch(mpd.MemberAttribute.DesignEditorType)
 							{
-                                case AlfaPropGridEditorTypes.Icon:
+                                case AlfaPropGridEditorTypes.IconSelector:
                                 case AlfaPropGridEditorTypes.AlfaDecorationImageSelectionEdit:
                                 case AlfaPropGridEditorTypes.AlfaValueImageSelectionEdit:
                                 case AlfaPropGridEditorTypes.AlfaListImageSelectionEdit:
 									this.RenderIconValue(td, mpd, aValue);
 									break;
-                                case AlfaPropGridEditorTypes.SelectFile:
+                                case AlfaPropGridEditorTypes.OpenFileDialog:
 									{
 										if(!pd.IsReadOnly && bEditable)
 										{
@@ -591,7 +591,7 @@ namespace TelbeVo
 				case AlfaPropGridEditorTypes.AlfaDecorationImageSelectionEdit:
 					iconType = AlfaIconType.Large;
 					break;
-				case AlfaPropGridEditorTypes.Icon:
+				case AlfaPropGridEditorTypes.IconSelector:
 					iconType = AlfaIconType.Large32;
 					break;
 				case AlfaPropGridEditorTypes.AlfaValueImageSelectionEdit:
@@ -803,7 +803,7 @@ namespace TelbeVo
 						editor = cbo;
 					}
 					break;
-                case AlfaPropGridEditorTypes.Icon:
+                case AlfaPropGridEditorTypes.IconSelector:
                 case AlfaPropGridEditorTypes.AlfaDecorationImageSelectionEdit:
                 case AlfaPropGridEditorTypes.AlfaValueImageSelectionEdit:
                 case AlfaPropGridEditorTypes.AlfaListImageSelectionEdit:
@@ -813,7 +813,7 @@ namespace TelbeVo
 						case AlfaPropGridEditorTypes.AlfaDecorationImageSelectionEdit:
 							iconType = AlfaIconType.Large;
 							break;
-						case AlfaPropGridEditorTypes.Icon:
+						case AlfaPropGridEditorTypes.IconSelector:
 							iconType = AlfaIconType.Large32;
 							break;
 						case AlfaPropGridEditorTypes.AlfaValueImageSelectionEdit:
@@ -1020,19 +1020,17 @@ namespace TelbeVo
 			
 			switch(md.MemberAttribute.DesignEditorType)
 			{
-                case AlfaPropGridEditorTypes.MULTILINE_STRING:
-                case AlfaPropGridEditorTypes.TextEdit:
                 case AlfaPropGridEditorTypes.AlfaStrArray:
-                case AlfaPropGridEditorTypes.CollectionEdit:
-                case AlfaPropGridEditorTypes.AqlEditSimple:
+                case AlfaPropGridEditorTypes.CollectionEditor:
+                case AlfaPropGridEditorTypes.AQLEditorNoInstruction:
                 case AlfaPropGridEditorTypes.TextEditor:
                 case AlfaPropGridEditorTypes.ImgSelectFile:
                 case AlfaPropGridEditorTypes.EditFile:
-                case AlfaPropGridEditorTypes.SelectFile:
-                case AlfaPropGridEditorTypes.CheckCocllectionValue:
+                case AlfaPropGridEditorTypes.OpenFileDialog:
+                case AlfaPropGridEditorTypes.CheckObjectsDlg:
                 case AlfaPropGridEditorTypes.DatasourceDefTool:
                 case AlfaPropGridEditorTypes.MultiSelection:
-                case AlfaPropGridEditorTypes.NativeEdit:
+                case AlfaPropGridEditorTypes.SQLEditor:
 					return true;
 			}
 			return false;
@@ -1061,7 +1059,7 @@ namespace TelbeVo
 				// In external-file-picker mode, any event other than a key press or a click opens
 				// the upload form instead of a redraw. The return skips the redraw below.
 				if(ev.Type != PresentationEventType.petKeyDown && ev.Type != PresentationEventType.petClickIn && 
-					propGridPO.CurrentMember.MemberAttribute.DesignEditorType == AlfaPropGridEditorTypes.SelectFile)
+					propGridPO.CurrentMember.MemberAttribute.DesignEditorType == AlfaPropGridEditorTypes.OpenFileDialog)
 				{
 					PresentationEvent pe = new PresentationEvent();
 					pe.SenderId = propGridPO.Id;

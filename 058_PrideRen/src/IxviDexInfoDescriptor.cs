@@ -45,7 +45,7 @@ public class IxviDexInfoTemplate
 	/// This member represents implementation notes for a configuration object.
 	/// </summary>
 	[AlfaDMember ("Implementation Notes", "TechNotes", DesignEditorType =
-		AlfaPropGridEditorTypes.MULTILINE_STRING, Description = "Specifies technical information about the implementation.")]
+		AlfaPropGridEditorTypes.TextEditor, Description = "Specifies technical information about the implementation.")]
 	public string techNotes;
 
 	/// <summary>

@@ -301,7 +301,7 @@ namespace PrideRen
 
 			// A UI editor is only used when its window type name resolves; otherwise the default
 			// editor is returned.
-			if (attribute.DesignEditorType == AlfaPropGridEditorTypes.UIEditor && !string.IsNullOrEmpty(attribute.EditorWin))
+			if (attribute.DesignEditorType == AlfaPropGridEditorTypes.Custom && !string.IsNullOrEmpty(attribute.EditorWin))
 			{
 				if (Type.GetType(attribute.EditorWin!) != null)
 				{

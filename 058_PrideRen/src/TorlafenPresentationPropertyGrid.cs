@@ -362,7 +362,7 @@ namespace PrideRen
             // here open nothing and are committed through PutControlValue.
             switch (prop.MemberAttribute.DesignEditorType)
                 {
-                case AlfaPropGridEditorTypes.ValueTypeInfoEdit:  // Значение TorlafenValueType
+                case AlfaPropGridEditorTypes.PropTypeInfoEditor:  // Значение TorlafenValueType
                     {
                     curSysEditor = "PropGridValueTypeInfoDialog";
                     this.CreateEditEvent(ev, "btnPropGridEdit", curSysEditor);
@@ -371,84 +371,84 @@ namespace PrideRen
                     SetStopEditCommand(ev); // чтобы при одном клике по кнопке происходил и закрыть                    
                     break;
                     }
-                case AlfaPropGridEditorTypes.PropAnonymInfo: // Информация о свойстве и формуле
+                case AlfaPropGridEditorTypes.PropAnonymInfoEditor: // Информация о свойстве и формуле
                     {
                     curSysEditor = "PropGridPropAnonymInfoDialog";
                     this.CreateEditEvent(ev, "btnPropGridEdit", curSysEditor);
                     SetStopEditCommand(ev); // чтобы при одном клике по кнопке происходил и закрыть
                     break;
                     }
-                case AlfaPropGridEditorTypes.PropAutoTransInfo: // свойство пркседура автогенерации
+                case AlfaPropGridEditorTypes.PropAutoTrInfoEditor: // свойство пркседура автогенерации
                     {
                     curSysEditor = "PropGridPropAutoTrInfoDialog";
                     this.CreateEditEvent(ev, "btnPropGridEdit", curSysEditor);
                     SetStopEditCommand(ev); // чтобы при одном клике по кнопке происходил и закрыть
                     break;
                     }
-                case AlfaPropGridEditorTypes.ReorderEdit: // Переупорядочение списка объектов - oneless        
+                case AlfaPropGridEditorTypes.OrderObjectsDlg: // Переупорядочение списка объектов - oneless        
                     {
                     curSysEditor = "PropGridReorderDialog";
                     this.CreateEditEvent(ev, "btnPropGridEdit", curSysEditor);
                     SetStopEditCommand(ev); // чтобы при одном клике по кнопке происходил и закрыть
                     break;
                     }
-                case AlfaPropGridEditorTypes.CheckCocllectionValue: // чек коллекции экземпляров-пересечения групп - oneless        
+                case AlfaPropGridEditorTypes.CheckObjectsDlg: // чек коллекции экземпляров-пересечения групп - oneless        
                     {
                     curSysEditor = "PropGridCheckObjectsDialog";
                     this.CreateEditEvent(ev, "btnPropGridEdit", curSysEditor);
                     SetStopEditCommand(ev); // чтобы при одном клике по кнопке происходил и закрыть
                     break;
                     }
-                case AlfaPropGridEditorTypes.TextEdit:
+                case AlfaPropGridEditorTypes.TextEditor:
                     {
                     curSysEditor = "PropGridTextEditor";
                     this.CreateEditEvent(ev, "btnPropGridEdit", curSysEditor);
                     SetStopEditCommand(ev); // чтобы при одном клике по кнопке происходил и закрыть
                     break;
                     }
-                case AlfaPropGridEditorTypes.MMTagEdit:
+                case AlfaPropGridEditorTypes.MMTagEditor:
                     {
                     curSysEditor = "PropGridMMTagEditor";
                     this.CreateEditEvent(ev, "btnPropGridEdit", curSysEditor);
                     SetStopEditCommand(ev); // чтобы при одном клике по кнопке происходил и закрыть
                     break;
                     }
-                case AlfaPropGridEditorTypes.ControlSourceEdit: // контрол контена редактора
+                case AlfaPropGridEditorTypes.ControlSourceEditor: // контрол контена редактора
                     {
                     curSysEditor = "PropGridControlSourceEditor";
                     this.CreateEditEvent(ev, "btnPropGridEdit", curSysEditor);
                     SetStopEditCommand(ev); // чтобы при одном клике по кнопке происходил и закрыть
                     break;
                     }
-                case AlfaPropGridEditorTypes.ViewSourceEdit: // контрол контена редактора
+                case AlfaPropGridEditorTypes.ViewSourceEditor: // контрол контена редактора
                     {
                     curSysEditor = "PropGridViewSourceEditorHandler";
                     this.CreateEditEvent(ev, "btnPropGridEdit", curSysEditor);
                     SetStopEditCommand(ev); // чтобы при одном клике по кнопке происходил и закрыть
                     break;
                     }
-                case AlfaPropGridEditorTypes.ConditionUseHnadlerEdit: // одиночная  завпись условия атрибута
+                case AlfaPropGridEditorTypes.ConditionUseEditor: // одиночная  завпись условия атрибута
                     {
                     curSysEditor = "PropGridConditionUseEditor";
                     this.CreateEditEvent(ev, "btnPropGridEdit", curSysEditor);
                     SetStopEditCommand(ev); // чтобы при одном клике по кнопке происходил и закрыть
                     break;
                     }
-                case AlfaPropGridEditorTypes.ConditionsUseHnadlerEdit: // группа записей условий атрибута (здесь же используется для триггтера)
+                case AlfaPropGridEditorTypes.ConditionsUseEditor: // группа записей условий атрибута (здесь же используется для триггтера)
                     {
                     curSysEditor = "PropGridConditionsUseEditor";
                     this.CreateEditEvent(ev, "btnPropGridEdit", curSysEditor);
                     SetStopEditCommand(ev); // чтобы при одном клике по кнопке происходил и закрыть
                     break;
                     }
-                case AlfaPropGridEditorTypes.ClassLocSettingsHnadlerEdit: // регионные настройки класса
+                case AlfaPropGridEditorTypes.ClassLocalSettingsEditor: // регионные настройки класса
                     {
                     curSysEditor = "PropGridClassLocalSettingsEditor";
                     this.CreateEditEvent(ev, "btnPropGridEdit", curSysEditor);
                     SetStopEditCommand(ev); // чтобы при одном клике по кнопке происходил и закрыть
                     break;
                     }
-                case AlfaPropGridEditorTypes.AqlEdit:
+                case AlfaPropGridEditorTypes.AQLEditor:
                     {
                     curSysEditor = "PropGridAQLBuilder";
                     // The globals are set before CreateEditEvent so the builder dialog can read
@@ -459,7 +459,7 @@ namespace PrideRen
                     SetStopEditCommand(ev); // чтобы при одном клике по кнопке происходил и закрыть
                     break;
                     }
-                case AlfaPropGridEditorTypes.AqlEditSimple:   
+                case AlfaPropGridEditorTypes.AQLEditorNoInstruction:   
                     {
                     curSysEditor = "PropGridAQLBuilder";
                     Globals[AlfaPresentationAQLBuilder.GlobVar_SqlType] = "aql";
@@ -468,7 +468,7 @@ namespace PrideRen
                     SetStopEditCommand(ev); // чтобы при одном клике по кнопке происходил и закрыть
                     break;
                     }
-                case AlfaPropGridEditorTypes.NativeEdit:
+                case AlfaPropGridEditorTypes.SQLEditor:
                     {
                     curSysEditor = "PropGridQueryInstructionsEditor";
                     Globals[AlfaPresentationAQLBuilder.GlobVar_SqlType] = "native";
@@ -476,7 +476,7 @@ namespace PrideRen
                     SetStopEditCommand(ev); // чтобы при одном клике по кнопке происходил и закрыть
                     break;
                     }
-                case AlfaPropGridEditorTypes.NativeEditSimple: 
+                case AlfaPropGridEditorTypes.SQLEditorNoInstructions: 
                     {
                     curSysEditor = "PropGridQueryInstructionsEditor";
                     Globals[AlfaPresentationAQLBuilder.GlobVar_SqlType] = "native";
@@ -485,14 +485,14 @@ namespace PrideRen
                     SetStopEditCommand(ev); // чтобы при одном клике по кнопке происходил и закрыть
                     break;
                     }
-                case AlfaPropGridEditorTypes.Editor:
+                case AlfaPropGridEditorTypes.ValueEditor:
                     {
                     curSysEditor = "PropGridValueEditor";
                     this.CreateEditEvent(ev, "btnPropGridEdit", curSysEditor);
                     SetStopEditCommand(ev); // чтобы при одном клике по кнопке происходил и закрыть
                     break;
                     }
-                case AlfaPropGridEditorTypes.MMDeployConfigEdit:
+                case AlfaPropGridEditorTypes.MMDeployEditor:
                     {
                     curSysEditor = "PropGridMMDeployEditor";
                     // The deploy and update editors share one dialog, and this flag is the only
@@ -502,7 +502,7 @@ namespace PrideRen
                     SetStopEditCommand(ev); // чтобы при одном клике по кнопке происходил и закрыть
                     break;
                     }
-                case AlfaPropGridEditorTypes.MMUpdateConfigEdit:
+                case AlfaPropGridEditorTypes.MMConfigEditor:
                     {
                     curSysEditor = "PropGridMMDeployEditor";
                     Globals["IsUpdateMMConfigEditor"] = true;
@@ -510,14 +510,14 @@ namespace PrideRen
                     SetStopEditCommand(ev); // чтобы при одном клике по кнопке происходил и закрыть
                     break;
                     }
-                case AlfaPropGridEditorTypes.ViewSchemeEdit:
+                case AlfaPropGridEditorTypes.ViewSchemeEditor:
                     {
                     curSysEditor = "PropGridViewSchemeEditor";
                     this.CreateEditEvent(ev, "btnPropGridEdit", curSysEditor);
                     SetStopEditCommand(ev); // чтобы при одном клике по кнопке происходил и закрыть
                     break;
                     }
-                case AlfaPropGridEditorTypes.CollectionEdit:
+                case AlfaPropGridEditorTypes.CollectionEditor:
                     {
                     curSysEditor = "PropGridCollectionEditor";
                     this.CreateEditEvent(ev, "btnPropGridEdit", curSysEditor);
@@ -525,7 +525,7 @@ namespace PrideRen
                     break;
                     }
 
-                case AlfaPropGridEditorTypes.AlfaIconSelectionEdit:
+                case AlfaPropGridEditorTypes.IconSelector:
                     {
                     curSysEditor = "AlfaPropGridIconSelectorEditor";
                     this.CreateEditEvent(ev, "btnPropGridEdit", curSysEditor);
@@ -722,7 +722,7 @@ namespace PrideRen
                             res = GetSelIconName(val, AlfaIconType.AlfaDecorationsImage);
                             break;
                             }
-                        case AlfaPropGridEditorTypes.NoEditor:
+                        case AlfaPropGridEditorTypes.None:
                             {
                             // Only enum types reach this branch. An editable combobox sends the
                             // member name, while a fixed list sends a position in Enum.GetValues,

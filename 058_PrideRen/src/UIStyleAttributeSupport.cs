@@ -241,7 +241,7 @@ namespace PrideRen
             switch (attr.Type)
             {
                 case UIStyleAttributeValueType.Color:
-                    attribute.DesignEditorType = AlfaPropGridEditorTypes.ColorAttr;
+                    attribute.DesignEditorType = AlfaPropGridEditorTypes.ColorEditor;
                     break;
                 case UIStyleAttributeValueType.Image:
                     attribute.DesignEditorType = AlfaPropGridEditorTypes.EditFile;

@@ -71,7 +71,7 @@ namespace BellaTra
                         case AlfaPropGridEditorTypes.MMTagEditor: et = Type.GetType("AlfaDesign.MMTagEditor,AlfaDesign"); break;
                         case AlfaPropGridEditorTypes.MMWorkspaceSelector: et = Type.GetType("AlfaDesign.MMWorkspaceSelector,AlfaDesign"); break;
                         case AlfaPropGridEditorTypes.PropTypeInfoEditor: et = Type.GetType("AlfaDesign.AlfaDTypeInfoEditor,AlfaDesign"); break;
-                        case AlfaPropGridEditorTypes.PropAnonymInfo: et = Type.GetType("AlfaDesign.AlfaPropAnonymInfoEditor,AlfaDesign"); break;
+                        case AlfaPropGridEditorTypes.PropAnonymInfoEditor: et = Type.GetType("AlfaDesign.AlfaPropAnonymInfoEditor,AlfaDesign"); break;
                         case AlfaPropGridEditorTypes.PropAutoTrInfoEditor: et = Type.GetType("AlfaDesign.AlfaPropAutoTrInfoEditor,AlfaDesign"); break;
                         case AlfaPropGridEditorTypes.SelectIconDlg: et = Type.GetType("BellaTra.AlfaPropGridSelectIconEditor,BellaTra"); break;
                         case AlfaPropGridEditorTypes.SelectLargeIconDlg: et = Type.GetType("BellaTra.AlfaPropGridSelectLargeIconEditor,BellaTra"); break;

@@ -123,7 +123,7 @@ namespace ZendeLin.PropGridDescriptors.UIThemes
         public string name;
         [AlfaDMember ("Caption", "Caption", Description = "Enter a caption for the selected style.")]
         public string caption;
-        [AlfaDMember ("Sort style lists", "UIStyleAttributes", IsEditable = false, EditInExpand = ExpandEditModes.ReadOnly, DesignEditorType = AlfaPropGridEditorTypes.ReorderEdit, 
+        [AlfaDMember ("Sort style lists", "UIStyleAttributes", IsEditable = false, EditInExpand = ExpandEditModes.ReadOnly, DesignEditorType = AlfaPropGridEditorTypes.OrderObjectsDlg, 
             Description = "Order list of items.")]
         public UIStyleAttributeGridList uIStyles = null;
     }

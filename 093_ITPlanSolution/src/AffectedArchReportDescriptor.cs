@@ -64,9 +64,9 @@ namespace ITPlanSolution
 
 		[AlfaDMember("Lexicographic Sorting of Column Header ", "ClassesSorting", Group = "Common")]
 		public bool ColHeaderSorting;
-        [AlfaDMember("Architecture Classes", "ArchitectureClasses", DesignEditorType = AlfaPropGridEditorTypes.CollectionEdit, Group = "Common")]
+        [AlfaDMember("Architecture Classes", "ArchitectureClasses", DesignEditorType = AlfaPropGridEditorTypes.CollectionEditor, Group = "Common")]
         public string archClasses;
-        [AlfaDMember("Show Properties", "ShowProps", DesignEditorType = AlfaPropGridEditorTypes.CollectionEdit, Group = "Common")]
+        [AlfaDMember("Show Properties", "ShowProps", DesignEditorType = AlfaPropGridEditorTypes.CollectionEditor, Group = "Common")]
         public string showProps;
 
         [AlfaDMember("Single Object", "SingleObject", Group = "Common")]

@@ -21,13 +21,13 @@ namespace ITPlanSolution
     /// <summary>
     /// These three members all bind to the same Text property and differ only in the editor used.
     /// </summary>
-    [AlfaDMemberAttribute("Briritor Query", "Text", IsEditable=true, DesignEditorType=AlfaPropGridEditorTypes.AqlEdit, Description="Define an Briritor query for a report of the Type Query using the Briritor Query Builder.")]
+    [AlfaDMemberAttribute("Briritor Query", "Text", IsEditable=true, DesignEditorType=AlfaPropGridEditorTypes.AQLEditor, Description="Define an Briritor query for a report of the Type Query using the Briritor Query Builder.")]
     public string sql;
 
-    [AlfaDMemberAttribute("Native SQL", "Text", IsEditable=true, DesignEditorType=AlfaPropGridEditorTypes.TextEdit, Description="Define a native SQL query for a report of the Type NativeSQL using a text editor.")]
+    [AlfaDMemberAttribute("Native SQL", "Text", IsEditable=true, DesignEditorType=AlfaPropGridEditorTypes.TextEditor, Description="Define a native SQL query for a report of the Type NativeSQL using a text editor.")]
     public string nativeSql;
 
-    [AlfaDMemberAttribute("Query as Text", "Text", IsEditable=true, DesignEditorType=AlfaPropGridEditorTypes.TextEdit, Description="Define a query for a report using a text editor.")]
+    [AlfaDMemberAttribute("Query as Text", "Text", IsEditable=true, DesignEditorType=AlfaPropGridEditorTypes.TextEditor, Description="Define a query for a report using a text editor.")]
     public string sqlAsText;
   }
 }

@@ -18,7 +18,7 @@ public class CustomGalleryReportTemplate
   /// Query
   /// </summary>
   [AlfaDMember("Briritor Query", "AQLQuery", Group = "Query", IsEditable = true,
-    DesignEditorType = AlfaPropGridEditorTypes.AqlEdit,
+    DesignEditorType = AlfaPropGridEditorTypes.AQLEditor,
     Description = "Define an Briritor query for a report of the Type Query using the Briritor Query Builder.")]
   public string sql;
 
@@ -26,7 +26,7 @@ public class CustomGalleryReportTemplate
   /// NativeQuery
   /// </summary>
   [AlfaDMember("Native SQL", "NativeQuery", Group = "Query", IsEditable = true,
-    DesignEditorType = AlfaPropGridEditorTypes.NativeEdit,
+    DesignEditorType = AlfaPropGridEditorTypes.SQLEditor,
     Description = "Define a native SQL query for a report of the Type NativeSQL using a text editor.")]
   public string nativeSql;
 

@@ -8,7 +8,7 @@ namespace ITPlanSolution
     [AlfaClass("AlfaDesignTemplate")]
     public class EvaluationReportItemTemplate : ReportQueryBaseTemplate
     {
-        [AlfaDMemberAttribute("Evaluation Types", "EvaluationTypes", Group = "Common", IsEditable = false, DesignEditorType = AlfaPropGridEditorTypes.CollectionEdit)]
+        [AlfaDMemberAttribute("Evaluation Types", "EvaluationTypes", Group = "Common", IsEditable = false, DesignEditorType = AlfaPropGridEditorTypes.CollectionEditor)]
         public int EvaluationTypes;
         [AlfaDMemberAttribute("Visible", "Visible", Group = "Common")]
         public bool Visible;

@@ -950,7 +950,7 @@ namespace ITPlanSolution
         [AlfaDMember("Parameter Name", "ParamName", Group = "Common")]
         public int ParamName;
 
-        [AlfaDMember("LC Query", "LCQuery", Group = "Common", IsEditable = true, DesignEditorType = AlfaPropGridEditorTypes.NativeEdit,
+        [AlfaDMember("LC Query", "LCQuery", Group = "Common", IsEditable = true, DesignEditorType = AlfaPropGridEditorTypes.SQLEditor,
             Description = "Define a lifecycle query using a text editor.")]
         public int LCQuery;
         //--------------------------------------------

@@ -60,9 +60,9 @@ namespace ITPlanSolution
         /// The lists are not edited inline. They open a collection editor that goes through
         /// GetObjectsForCollectionEditor and SetObjectsFromCollectionEditor.
         /// </summary>
-        [AlfaDMember("Color Range", "ColorRange", IsEditable = false , DesignEditorType = AlfaPropGridEditorTypes.CollectionEdit)]
+        [AlfaDMember("Color Range", "ColorRange", IsEditable = false , DesignEditorType = AlfaPropGridEditorTypes.CollectionEditor)]
         public string ColorRange;
-        [AlfaDMember("Trend Points", "TrendPoints", IsEditable = false, DesignEditorType = AlfaPropGridEditorTypes.CollectionEdit)]
+        [AlfaDMember("Trend Points", "TrendPoints", IsEditable = false, DesignEditorType = AlfaPropGridEditorTypes.CollectionEditor)]
         public string TrendPoints;
         [AlfaDMember("Chart Background Color", "ChartBackgroundColor", Group="Common")]
         public int ChartBackgroundColor;

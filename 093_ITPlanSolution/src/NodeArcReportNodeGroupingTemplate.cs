@@ -51,7 +51,7 @@ namespace ITPlanSolution
         [AlfaDMember("Default Items Area Name", "DefaultItemsAreaName", Description = "Default Items Area Name for Inner Nodes, if the area name column is not present in the data set, or if its value is empty.")]
         public string DefaultItemsAreaName;
 
-        [AlfaDMember("Diagram Item To Container Area Map", "DiagramItemToContainerAreaMap_DesingTime", Description = "Define Areas of Outer Diagram Nodes That Would Contain Inner Nodes", DesignEditorType = AlfaPropGridEditorTypes.TextEdit, EditorWin = "ITPlanDesign.DiagramItemAreaSelector,ITPlanDesign", EditorWeb = "DiagramItemAreaSelector")]
+        [AlfaDMember("Diagram Item To Container Area Map", "DiagramItemToContainerAreaMap_DesingTime", Description = "Define Areas of Outer Diagram Nodes That Would Contain Inner Nodes", DesignEditorType = AlfaPropGridEditorTypes.TextEditor, EditorWin = "ITPlanDesign.DiagramItemAreaSelector,ITPlanDesign", EditorWeb = "DiagramItemAreaSelector")]
         public object DiagramItemToContainerAreaMap_DesingTime;
     }
 }

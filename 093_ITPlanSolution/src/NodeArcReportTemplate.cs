@@ -67,10 +67,10 @@ namespace ITPlanSolution
         [AlfaDMember("Node Legend Text Column", "NodeLegendTextColumn", Group = NodeDataSectionName, Description = "Name of the column in the dataset that contains the node legend texts.")]
         public string NodeLegendTextColumn;
 
-        [AlfaDMember("Node Label and Areas", "NodeLabelsCollection", Group = NodeDataSectionName, Description = "List of column names containing the text and areas on the nodes where the text must be placed", DesignEditorType = AlfaPropGridEditorTypes.TextEdit, EditorWin = "ITPlanDesign.NodeLabelsAndAreasEditor,ITPlanDesign", EditorWeb = "NodeLabelsAndAreasEditor")]
+        [AlfaDMember("Node Label and Areas", "NodeLabelsCollection", Group = NodeDataSectionName, Description = "List of column names containing the text and areas on the nodes where the text must be placed", DesignEditorType = AlfaPropGridEditorTypes.TextEditor, EditorWin = "ITPlanDesign.NodeLabelsAndAreasEditor,ITPlanDesign", EditorWeb = "NodeLabelsAndAreasEditor")]
         public int NodeLabelsCollection;
 
-        [AlfaDMember("Default Node Shape Name", "DefaultNodeShapeSourceDesign", Group = NodeDataSectionName, Description = "Default name of the node shape, used when no node shape information provided in the data set", IsEditable = false, DesignEditorType = AlfaPropGridEditorTypes.TextEdit, EditorWin = "ITPlanDesign.DiagramTemplateShapeSelector,ITPlanDesign", EditorWeb = "DiagramTemplateShapeSelector")]
+        [AlfaDMember("Default Node Shape Name", "DefaultNodeShapeSourceDesign", Group = NodeDataSectionName, Description = "Default name of the node shape, used when no node shape information provided in the data set", IsEditable = false, DesignEditorType = AlfaPropGridEditorTypes.TextEditor, EditorWin = "ITPlanDesign.DiagramTemplateShapeSelector,ITPlanDesign", EditorWeb = "DiagramTemplateShapeSelector")]
         public string DefaultNodeShapeSource;
 
         [AlfaDMember("Default Node Label Area Name", "DefaultNodeLabelAreaName", Group = NodeDataSectionName, Description = "Default name of the node area for the label")]

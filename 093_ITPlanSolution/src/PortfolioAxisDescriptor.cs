@@ -11,15 +11,15 @@ namespace ITPlanSolution
   {
     [AlfaDMember("Type", "DesignType", IsEditable = false, Group = "Common")]
     public int Type;
-    [AlfaDMember("Caption", "Caption", IsEditable = true, DesignEditorType = AlfaPropGridEditorTypes.ValueTypeInfoEdit, Group = "Common")]
+    [AlfaDMember("Caption", "Caption", IsEditable = true, DesignEditorType = AlfaPropGridEditorTypes.PropTypeInfoEditor, Group = "Common")]
     public int Caption;
     [AlfaDMember("Min. Value", "MinValueDesign", Group = "Common")]
     public int MinValue;
     [AlfaDMember("Max. Value", "MaxValueDesign", Group = "Common")]
     public int MaxValue;
-    [AlfaDMember("Segment Names", "SegNamesDesign", IsEditable = true, DesignEditorType = AlfaPropGridEditorTypes.ValueTypeInfoEdit, Group = "Common")]
+    [AlfaDMember("Segment Names", "SegNamesDesign", IsEditable = true, DesignEditorType = AlfaPropGridEditorTypes.PropTypeInfoEditor, Group = "Common")]
     public int SegNamesDesign;
-    [AlfaDMember("Bubble Size Legend", "BubbleSizeLegendDesign", IsEditable = true, DesignEditorType = AlfaPropGridEditorTypes.ValueTypeInfoEdit, Group = "Common")]
+    [AlfaDMember("Bubble Size Legend", "BubbleSizeLegendDesign", IsEditable = true, DesignEditorType = AlfaPropGridEditorTypes.PropTypeInfoEditor, Group = "Common")]
     public int BubbleSizeLegendDesign;
   }
 

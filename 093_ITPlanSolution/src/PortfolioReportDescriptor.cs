@@ -20,7 +20,7 @@ namespace ITPlanSolution
     public int Name;
     [AlfaDMember("Quadrant Layout", "QuadrantLayout", Group = "Common")]
     public int QuadrantLayout;
-    [AlfaDMember("Quadrants", "QuadrantsDesign", IsEditable = true, DesignEditorType = AlfaPropGridEditorTypes.ValueTypeInfoEdit, Group = "Common")]
+    [AlfaDMember("Quadrants", "QuadrantsDesign", IsEditable = true, DesignEditorType = AlfaPropGridEditorTypes.PropTypeInfoEditor, Group = "Common")]
     public int QuadrantsDesign;
     [AlfaDMember("Add Power To Tooltip", "AddPowerToTooltip", Group = "Common")]
     public int AddPowerToTooltip;

@@ -18,10 +18,10 @@ namespace ITPlanSolution
 		/// The descriptor makes this editor and the Native SQL one mutually visible, depending on
 		/// whether the current query parses as AQL.
 		/// </summary>
-		[AlfaDMember("Briritor Query", "AQLEditor", Group = "Query", IsEditable = true, DesignEditorType = AlfaPropGridEditorTypes.AqlEdit, Description = "Define an Briritor query for a report of the Type Query using the Briritor Query Builder.")]
+		[AlfaDMember("Briritor Query", "AQLEditor", Group = "Query", IsEditable = true, DesignEditorType = AlfaPropGridEditorTypes.AQLEditor, Description = "Define an Briritor query for a report of the Type Query using the Briritor Query Builder.")]
 		public string sql;
 		
-		[AlfaDMember("Native SQL","NativeSqlEditor", Group="Query", IsEditable = true, DesignEditorType = AlfaPropGridEditorTypes.NativeEdit, Description = "Define a native SQL query for a report of the Type NativeSQL using a text editor.")]
+		[AlfaDMember("Native SQL","NativeSqlEditor", Group="Query", IsEditable = true, DesignEditorType = AlfaPropGridEditorTypes.SQLEditor, Description = "Define a native SQL query for a report of the Type NativeSQL using a text editor.")]
 		public string nativeSql;
 
 		[AlfaDMember("Query as Text", "Query", Group = "Query", IsEditable = true, DesignEditorType = AlfaPropGridEditorTypes.AQLEditor, Description = "Define a query for a report using a text editor.")]

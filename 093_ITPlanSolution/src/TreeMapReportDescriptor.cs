@@ -235,7 +235,7 @@ namespace ITPlanSolution
         [AlfaDMember("Icon", "Picture", Group = "Common", IsEditable = true, HasPicture = true,
                                        EditStyle = "DropDown",
                                        Description = "Defines the name of the icon (22x22).", 
-                                       DesignEditorType = AlfaPropGridEditorTypes.Icon)]
+                                       DesignEditorType = AlfaPropGridEditorTypes.IconSelector)]
         public string Picture;
 
         [AlfaDMember("Parameter Name", "ParamName", Group = "Common")]

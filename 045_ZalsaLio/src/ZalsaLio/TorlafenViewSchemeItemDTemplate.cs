@@ -16,7 +16,7 @@ namespace AlfaDesign
         /// Edited in a multi-line editor and kept out of the expanded view, since the XML can be
         /// long.
         /// </summary>
-        [AlfaDMember("XML Definition", "XmlDef", ShowInExpand = false, DesignEditorType = AlfaPropGridEditorTypes.TextEdit)]
+        [AlfaDMember("XML Definition", "XmlDef", ShowInExpand = false, DesignEditorType = AlfaPropGridEditorTypes.TextEditor)]
         public string xmlDef;
     }
 

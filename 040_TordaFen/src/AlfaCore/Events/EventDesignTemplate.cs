@@ -14,7 +14,7 @@ namespace AlfaCore.Events
         public string name;
 
         [AlfaDMember("Technical Comment", "Comment",
-            DesignEditorType = AlfaPropGridEditorTypes.TextEdit,
+            DesignEditorType = AlfaPropGridEditorTypes.TextEditor,
             Description = "Enter technical information regarding the event template.")]
         public string comment;
 
@@ -35,15 +35,15 @@ namespace AlfaCore.Events
         /// a descriptor may hide them together.
         /// </summary>
         [AlfaDMember("Connection via Briritor Query", "ConnectionAlfaSql_Design", IsEditable = true, Group = "Connection",
-            DesignEditorType = AlfaPropGridEditorTypes.AqlEdit, Description = "")]
+            DesignEditorType = AlfaPropGridEditorTypes.AQLEditor, Description = "")]
         public string connectionAlfaSql;
 
         [AlfaDMember("Connection via Native Query", "ConnectionNativeSql_Design", IsEditable = true, Group = "Connection",
-            DesignEditorType = AlfaPropGridEditorTypes.NativeEdit, Description = "")]
+            DesignEditorType = AlfaPropGridEditorTypes.SQLEditor, Description = "")]
         public string connectionNativeSql;
 
         [AlfaDMember("Connection via Query as Text", "ConnectionSql", Group = "Connection",
-            DesignEditorType = AlfaPropGridEditorTypes.TextEdit, Description = "")]
+            DesignEditorType = AlfaPropGridEditorTypes.TextEditor, Description = "")]
         public string connectionSql;
 
         [AlfaDMember("Execute Immediately", "ExecuteImmediately", Description = "Execute the event as soon as it is registered.")]

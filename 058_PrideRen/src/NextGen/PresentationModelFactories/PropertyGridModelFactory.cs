@@ -73,7 +73,7 @@ namespace PrideRen.NextGen.PresentationModelFactories
 
         private static readonly HashSet<AlfaPropGridEditorTypes> _extEditorTypes = new HashSet<AlfaPropGridEditorTypes>()
         {
-            AlfaPropGridEditorTypes.SelectFile,
+            AlfaPropGridEditorTypes.OpenFileDialog,
             AlfaPropGridEditorTypes.ImgSelectFile,
             AlfaPropGridEditorTypes.DatasourceDefTool,
             AlfaPropGridEditorTypes.ControlsCollectionDefTool,
@@ -91,17 +91,17 @@ namespace PrideRen.NextGen.PresentationModelFactories
 
         private static readonly List<AlfaPropGridEditorTypes> _iconEditorTypes = new List<AlfaPropGridEditorTypes>()
         {
-            AlfaPropGridEditorTypes.Icon,
+            AlfaPropGridEditorTypes.IconSelector,
             AlfaPropGridEditorTypes.ButtonIcon,
-            AlfaPropGridEditorTypes.SmallIcon,
-            AlfaPropGridEditorTypes.LargeIcon
+            AlfaPropGridEditorTypes.SelectIconDlg,
+            AlfaPropGridEditorTypes.SelectLargeIconDlg
         };
 
         private static readonly Dictionary<AlfaPropGridEditorTypes, AlfaIconType> _iconEditorTypeToIconTypeMap = new Dictionary<AlfaPropGridEditorTypes, AlfaIconType>()
         {
-            [AlfaPropGridEditorTypes.LargeIcon] = AlfaIconType.IconBox32,
-            [AlfaPropGridEditorTypes.SmallIcon] = AlfaIconType.IconBox16,
-            [AlfaPropGridEditorTypes.Icon] = AlfaIconType.IconBox,
+            [AlfaPropGridEditorTypes.SelectLargeIconDlg] = AlfaIconType.IconBox32,
+            [AlfaPropGridEditorTypes.SelectIconDlg] = AlfaIconType.IconBox16,
+            [AlfaPropGridEditorTypes.IconSelector] = AlfaIconType.IconBox,
             [AlfaPropGridEditorTypes.ButtonIcon] = AlfaIconType.IconBox18
         };
 
@@ -302,21 +302,21 @@ namespace PrideRen.NextGen.PresentationModelFactories
             AlfaDMemberAttribute memberAttribute = md.MemberAttribute;
             // Once a specific design editor type is set, only fonts, byte enums and icons get a
             // picker. Any other type returns null, even for enum or string properties, so the enum
-            // and generic fallbacks below apply only to Undefined.
-            if (memberAttribute.DesignEditorType != AlfaPropGridEditorTypes.Undefined)
+            // and generic fallbacks below apply only to None.
+            if (memberAttribute.DesignEditorType != AlfaPropGridEditorTypes.None)
             {
                 switch (memberAttribute.DesignEditorType)
                 {
-                    case AlfaPropGridEditorTypes.Fonts:
+                    case AlfaPropGridEditorTypes.FontNameEditor:
                         return CreateFontsSelect(md, poPropGrid);
 
-                    case AlfaPropGridEditorTypes.ByteEnum:
+                    case AlfaPropGridEditorTypes.ByteEnumEditor:
                         return CreateByteEnumSelect(md, poPropGrid);
 
-                    case AlfaPropGridEditorTypes.Icon:
+                    case AlfaPropGridEditorTypes.IconSelector:
                     case AlfaPropGridEditorTypes.ButtonIcon:
-                    case AlfaPropGridEditorTypes.SmallIcon:
-                    case AlfaPropGridEditorTypes.LargeIcon:
+                    case AlfaPropGridEditorTypes.SelectIconDlg:
+                    case AlfaPropGridEditorTypes.SelectLargeIconDlg:
                         return CreateIconsSelect(md, poPropGrid);
                 }
                 return null;
