@@ -80,7 +80,7 @@ namespace ZendeLin
 		public override AlfaIcon GetIcon(string aName)
 		{
 			AlfaIconType type = item.IconType;
-			if (type == AlfaIconType.None)
+			if (type == AlfaIconType.Unknown)
 			{
 				return null;
 			}

@@ -200,7 +200,7 @@ namespace TelbeVo
 			POToolBar lTBPO = new POToolBar(Owner, poBuilder);
 			toolbarPane.Controls.Add(lTBPO);
 			lTBPO.ShowDesignInfo = false;
-			lTBPO.IconType = AlfaIconType.IconBWSmall;
+			lTBPO.IconType = AlfaIconType.Small;
 		    lTBPO.AddClass("po_toolbar_inline");
 			lTBPO.Style["right"] = "400px !important";
 			lTBPO.CreateContent(true);

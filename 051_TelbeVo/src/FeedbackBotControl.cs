@@ -247,7 +247,7 @@ namespace TelbeVo
 
                 gFAQVoteP = gFAQTr.CreateControl("td");
                 gimgUp = gFAQVoteP.CreateControl("img");
-                gimgUp.Attributes["src"] = AlfaRunTimeEnv.GetGalleryIconFullPath("satisfaction_thumbs_gr_2", AlfaIconType.IconBWSmall);
+                gimgUp.Attributes["src"] = AlfaRunTimeEnv.GetGalleryIconFullPath("satisfaction_thumbs_gr_2", AlfaIconType.Small);
                 gimgUp.Attributes["title"] = Tr.Translate("no");
                 gimgUp.Attributes["alt"] = Tr.Translate("no");
                 // The clicked attribute starts as "false". The client toggles it, and SendFAQVotes
@@ -261,7 +261,7 @@ namespace TelbeVo
 
                 gFAQVoteP = gFAQTr.CreateControl("td");
                 gimgUp = gFAQVoteP.CreateControl("img");
-                gimgUp.Attributes["src"] = AlfaRunTimeEnv.GetGalleryIconFullPath("satisfaction_thumbs_gr_1", AlfaIconType.IconBWSmall);
+                gimgUp.Attributes["src"] = AlfaRunTimeEnv.GetGalleryIconFullPath("satisfaction_thumbs_gr_1", AlfaIconType.Small);
                 gimgUp.Attributes["title"] = Tr.Translate("yes");
                 gimgUp.Attributes["alt"] = Tr.Translate("yes");
                 gimgUp.Attributes["clicked"] = "false";
@@ -477,7 +477,7 @@ namespace TelbeVo
                 GenericControl gtd = gstabletree.CreateControl("td");
                 d_gfeedback_di_logo = gtd.CreateControl("img");
                 string sSpecFeedLogo = feedbackBot.FeedbackBotManager.RestClient.FeedbackInfo.FeedbackHomePage.SpecificFeedbackIcon;
-                d_gfeedback_di_logo.Attributes["src"] = AlfaRunTimeEnv.GetGalleryIconFullPath(sSpecFeedLogo, AlfaIconType.IconBWSmall); ;
+                d_gfeedback_di_logo.Attributes["src"] = AlfaRunTimeEnv.GetGalleryIconFullPath(sSpecFeedLogo, AlfaIconType.Small); ;
                 d_gfeedback_di_logo.Attributes["title"] = Tr.TranslateMM(feedbackBot.FeedbackBotManager.RestClient.FeedbackInfo.FeedbackHomePage.SpecificFeedbackTitle);
                 d_gfeedback_di_logo.Attributes["alt"] = Tr.TranslateMM(feedbackBot.FeedbackBotManager.RestClient.FeedbackInfo.FeedbackHomePage.SpecificFeedbackTitle);
                 d_gfeedback_di_logo.ClassName = "img";
@@ -497,7 +497,7 @@ namespace TelbeVo
                 GenericControl gtd = gstabletree.CreateControl("td");
                 d_gfeedback_di_logo = gtd.CreateControl("img");
                 string sContLogo = feedbackBot.FeedbackBotManager.RestClient.FeedbackInfo.FeedbackHomePage.ContactOptionIcon;
-                d_gfeedback_di_logo.Attributes["src"] = AlfaRunTimeEnv.GetGalleryIconFullPath(sContLogo, AlfaIconType.IconBWSmall);
+                d_gfeedback_di_logo.Attributes["src"] = AlfaRunTimeEnv.GetGalleryIconFullPath(sContLogo, AlfaIconType.Small);
                 d_gfeedback_di_logo.Attributes["title"] = Tr.TranslateMM(feedbackBot.FeedbackBotManager.RestClient.FeedbackInfo.FeedbackHomePage.ContactOptionTitle);
                 d_gfeedback_di_logo.Attributes["alt"] = Tr.TranslateMM(feedbackBot.FeedbackBotManager.RestClient.FeedbackInfo.FeedbackHomePage.ContactOptionTitle);
                 d_gfeedback_di_logo.ClassName = "img";

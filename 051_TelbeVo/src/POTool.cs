@@ -113,7 +113,7 @@ namespace TelbeVo
         /// </summary>
         public static string GetToggleExpandIcon(bool bExpanded)
         {
-            return AlfaRunTimeEnv.GetGalleryIconFullPath(bExpanded ? "POToolMenuCollapse" : "POToolMenuExpand",  AlfaIconType.Normal);
+            return AlfaRunTimeEnv.GetGalleryIconFullPath(bExpanded ? "POToolMenuCollapse" : "POToolMenuExpand",  AlfaIconType.Small);
         }
 
         /// <summary>

@@ -19,7 +19,7 @@ namespace TelbeVo
   {
     private AlfaPresentationObject po = null;
     private string varName = "";
-    private AlfaIconType iconType = AlfaIconType.Normal;
+    private AlfaIconType iconType = AlfaIconType.Small;
     private bool bShowDesignInfo = true;
     private string caption = "";
 

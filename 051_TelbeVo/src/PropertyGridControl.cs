@@ -592,7 +592,7 @@ namespace TelbeVo
 					iconType = AlfaIconType.Large;
 					break;
 				case AlfaPropGridEditorTypes.IconSelector:
-					iconType = AlfaIconType.Large32;
+					iconType = AlfaIconType.Large;
 					break;
 				case AlfaPropGridEditorTypes.AlfaValueImageSelectionEdit:
 					iconType = AlfaIconType.Small;
@@ -814,7 +814,7 @@ namespace TelbeVo
 							iconType = AlfaIconType.Large;
 							break;
 						case AlfaPropGridEditorTypes.IconSelector:
-							iconType = AlfaIconType.Large32;
+							iconType = AlfaIconType.Large;
 							break;
 						case AlfaPropGridEditorTypes.AlfaValueImageSelectionEdit:
 							iconType = AlfaIconType.Small;

@@ -42,9 +42,9 @@ namespace TelbeVo
 			get { return "_slider_" + ID; }
 		}
 
-		private string SliderOpenImgSrc => AlfaRunTimeEnv.GetGalleryIconFullPath("Slider_Open", AlfaIconType.Auto);
+		private string SliderOpenImgSrc => AlfaRunTimeEnv.GetGalleryIconFullPath("Slider_Open", AlfaIconType.Unknown);
 
-		private string SliderLockedImgSrc => AlfaRunTimeEnv.GetGalleryIconFullPath("Slider_Locked", AlfaIconType.Auto);
+		private string SliderLockedImgSrc => AlfaRunTimeEnv.GetGalleryIconFullPath("Slider_Locked", AlfaIconType.Unknown);
 
 		public static void PutControlData(AlfaControl aControl, string dataString)
 		{

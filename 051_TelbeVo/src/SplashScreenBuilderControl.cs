@@ -363,7 +363,7 @@ namespace TelbeVo
             POToolBar tb = new POToolBar(this.Owner, poBuilder);
             this.toolbarPane.Controls.Add(tb);
             tb.ShowDesignInfo = false;
-            tb.IconType = AlfaIconType.SmallBlack;
+            tb.IconType = AlfaIconType.Small;
             tb.AddClass("po_toolbar_inline");
             tb.CreateContent(true);
         }

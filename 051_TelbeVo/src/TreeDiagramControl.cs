@@ -229,7 +229,7 @@ namespace TelbeVo
 				pathNodex.Attributes["y"] = (realx - 11).ToString("F0");
 				pathNodex.Attributes["height"] = "22";
 				pathNodex.Attributes["width"] = "22";
-				pathNodex.Attributes["xlink:href"] = AlfaRunTimeEnv.GetGalleryIconFullPath(aNode.Picture, AlfaIconType.Normal);
+				pathNodex.Attributes["xlink:href"] = AlfaRunTimeEnv.GetGalleryIconFullPath(aNode.Picture, AlfaIconType.Small);
 
 			}
 

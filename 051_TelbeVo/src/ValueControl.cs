@@ -44,7 +44,7 @@ namespace TelbeVo
             // Parameter conceptually similar to:
             // aStr: 'WindowsSmallIcons:Aktieikon'
             if (string.IsNullOrEmpty(aStr))
-                return AlfaIconType.None;
+                return AlfaIconType.Unknown;
 
             AlfaStrArray rParts = new AlfaStrArray(aStr, ':');
             if (rParts.Count == 1)

@@ -44,7 +44,7 @@ namespace PrideRen
 		private AccessRights rights = AccessRights.ro;
 		private string picture = "";
 		private string picture2 = "";
-		private AlfaIconType pictureType = AlfaIconType.Menu;
+		private AlfaIconType pictureType = AlfaIconType.System;
 		private bool bCanHaveNodes = true;
 		private string view = "";
 		private string id = "0";

@@ -1864,7 +1864,7 @@ namespace PrideRen
 
         private string ListViewGetItemImageSource(string anImgName)
         {
-            return AlfaRunTimeEnv.GetGalleryIconFullPath(anImgName, AlfaIconType.Normal);
+            return AlfaRunTimeEnv.GetGalleryIconFullPath(anImgName, AlfaIconType.Small);
         }
 
         public void SaveSettings()

@@ -526,7 +526,7 @@ namespace PrideRen
 						AlfaIcon i = new AlfaIcon();
 						if (colInfo.SubType == AlfaDataSetColSubType.Icon)
 						{
-							i = Ms.IconManager.GetIcon(cell, AlfaIconType.IconBWSmall);
+							i = Ms.IconManager.GetIcon(cell, AlfaIconType.Small);
 						}
 
 						// The picture name combines the icon name and its type, so different types

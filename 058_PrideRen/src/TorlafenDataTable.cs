@@ -1221,7 +1221,7 @@ namespace PrideRen
                                 cap2 = cap2 + " '" + item.Arg2 + "'";
                         }
                     }
-                    AlfaIconType ft = AlfaIconType.None;
+                    AlfaIconType ft = AlfaIconType.Unknown;
                     group.CreateIcon(item.Icon, ft, cap1 + " - " + cap2);
                 }
             }

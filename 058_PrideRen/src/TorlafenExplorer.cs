@@ -476,7 +476,7 @@ namespace PrideRen
                 AlfaExplNode n = aNodes[i];
                 // Every node has its picture type reset, including nodes that already have a
                 // picture.
-                n.PictureType = AlfaIconType.None;
+                n.PictureType = AlfaIconType.Unknown;
                 // Only nodes that have a reference but no picture get one. It comes from the class
                 // settings, looked up by class and stereotype name.
                 if (n.Picture == "" && !n.Reference.IsEmpty)

@@ -492,7 +492,7 @@ namespace BellaTra
     public class AlfaPropGridArbitraryIconSelector : AlfaPropGridIconSelector
     {
         static readonly AlfaIconType[] _iconTypes =
-            new AlfaIconType[]{ AlfaIconType.Large, AlfaIconType.Large, AlfaIconType.Large32, AlfaIconType.Large, AlfaIconType.Large };
+            new AlfaIconType[]{ AlfaIconType.Large, AlfaIconType.Large, AlfaIconType.Large, AlfaIconType.Large, AlfaIconType.Large };
 
         //-------------------------------------------------------------------
         public AlfaPropGridArbitraryIconSelector(AlfaModelSource aMS) : base(aMS)

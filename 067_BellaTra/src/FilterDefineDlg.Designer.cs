@@ -317,7 +317,7 @@ namespace BellaTra
             this.cmbIcons.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
             this.cmbIcons.FlatStyle = System.Windows.Forms.FlatStyle.Popup;
             this.cmbIcons.FormattingEnabled = true;
-            this.cmbIcons.IconType = QuanoLix.AlfaIconType.OriginalInline;
+            this.cmbIcons.IconType = QuanoLix.AlfaIconType.HelpContentImage;
             this.cmbIcons.ItemHeight = 16;
             this.cmbIcons.Location = new System.Drawing.Point(96, 35);
             this.cmbIcons.Name = "cmbIcons";

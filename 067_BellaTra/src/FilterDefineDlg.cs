@@ -49,7 +49,7 @@ namespace BellaTra
 
                 // Items are enum values, not text, because SetUpIconsSelector casts the selected
                 // item back to TorlafenIconType.
-                cmbIconType.Items.Add(AlfaIconType.OriginalInline);
+                cmbIconType.Items.Add(AlfaIconType.HelpContentImage);
                 cmbIconType.Items.Add(AlfaIconType.OriginalImage);
                 cmbIconType.Items.Add(AlfaIconType.Predefined);
                 // Setting the index raises OnIconTypeChanged, which also sets up the icon

@@ -1016,7 +1016,7 @@ namespace BellaTra
 
 						if (colInfo.SubType == AlfaDataSetColSubType.Picture)
 						{
-							AlfaIcon image = ms.IconManager.GetIcon(icon, AlfaIconType.None);
+							AlfaIcon image = ms.IconManager.GetIcon(icon, AlfaIconType.Unknown);
 							DrawCustomIcon(graph, aCellRect, colInfo, image);
 							return;
 						}

@@ -519,7 +519,7 @@ namespace ITPlanSolution
     {
       try
       {
-        AlfaIconType type = AlfaIconType.None;
+        AlfaIconType type = AlfaIconType.Unknown;
 
         List<AlfaIcon> icons = Cntx.ModelSource.IconManager.GetAllIcons (type);
         AlfaStrArray names = new AlfaStrArray (icons.Count);

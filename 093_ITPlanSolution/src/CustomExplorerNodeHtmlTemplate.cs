@@ -92,7 +92,7 @@ namespace ITPlanSolution
 						im.IsEmpty = true;
 						imitd.AppendChild(im);
 
-						string sHtmlIconPath = AlfaRunTimeEnv.GetGalleryIconFullPath(buttons[i].Picture, AlfaIconType.Normal);
+						string sHtmlIconPath = AlfaRunTimeEnv.GetGalleryIconFullPath(buttons[i].Picture, AlfaIconType.Small);
 						im.SetAttribute("src", sHtmlIconPath);
 						im.SetAttribute("style", "text-align:left;vertical-align:middle;");
 					}

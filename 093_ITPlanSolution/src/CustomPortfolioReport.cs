@@ -419,7 +419,7 @@ namespace ITPlanSolution
                                     {
                                         // Icons are cached by name, so each distinct icon name is
                                         // fetched from the model source only once per fill.
-                                        DSIconInfo ii = itemIconsByName.ContainsKey(iconName) ? itemIconsByName[iconName] : (itemIconsByName[iconName] = this.Cntx.ModelSource.GetIconInfoByIconName(iconName, AlfaIconType.Normal));
+                                        DSIconInfo ii = itemIconsByName.ContainsKey(iconName) ? itemIconsByName[iconName] : (itemIconsByName[iconName] = this.Cntx.ModelSource.GetIconInfoByIconName(iconName, AlfaIconType.Small));
                                         item.ItemIcon = ii;
                                     }
                                 }
@@ -598,7 +598,7 @@ namespace ITPlanSolution
             // leaves its items without an icon.
             if (itemsByItemReference != null && itemsByItemReference.Any())
             {
-                foreach (var pair in this.Cntx.ModelSource.GetInstanceIconsInfo(itemsByItemReference.Keys, AlfaIconType.Normal))
+                foreach (var pair in this.Cntx.ModelSource.GetInstanceIconsInfo(itemsByItemReference.Keys, AlfaIconType.Small))
                 {
                     foreach (var item in itemsByItemReference[pair.Key])
                     {
@@ -952,7 +952,7 @@ namespace ITPlanSolution
 
                         var iconNameAndType = grInfoItem.Item2.Split(':');
 
-                        AlfaIconType iconType = AlfaIconType.Normal;
+                        AlfaIconType iconType = AlfaIconType.Small;
                         Enum.TryParse(iconNameAndType[1], out iconType);
                         group.CreateIcon(iconNameAndType[0], iconType, grInfoItem.Item1);
                     }

@@ -95,7 +95,7 @@ namespace ITPlanSolution
             img.IsEmpty = true;
             td3.AppendChild(img);
             // Button pictures are gallery names resolved to 32-pixel icon paths.
-            string imgPath = AlfaRunTimeEnv.GetGalleryIconFullPath(buttons[i].Picture, AlfaIconType.Large32);
+            string imgPath = AlfaRunTimeEnv.GetGalleryIconFullPath(buttons[i].Picture, AlfaIconType.Large);
             img.SetAttribute("src", imgPath);
             img.SetAttribute("style", "text-align:left;vertical-align:middle;");
           }

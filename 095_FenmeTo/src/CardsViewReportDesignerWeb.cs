@@ -108,7 +108,7 @@ namespace FenmeTo
 				if (IsPictContNode(aNode))
 				{
 					mi = aMenu.AddItem(Tr.Translate("Add Picture Definition"), "CmAddNewPictDef");
-					mi.PictureType = AlfaIconType.Menu;
+					mi.PictureType = AlfaIconType.System;
 				}
 				else
 				if (lNode.Tag is ReportQueryDef)

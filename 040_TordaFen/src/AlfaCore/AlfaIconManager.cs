@@ -216,7 +216,7 @@ namespace AlfaCore
 		}
 
 		/// <summary>
-		/// The icon of that name and type, or null. For Unknown, Auto and USER_LOOKED_UP the type is
+		/// The icon of that name and type, or null. For Unknown the type is
 		/// looked up from the name first.
 		/// </summary>
 		public AlfaIcon GetIcon(string anIconName, AlfaIconType anIconType)
@@ -225,7 +225,7 @@ namespace AlfaCore
 			{
 				return null;
 			}
-			if (anIconType == AlfaIconType.Unknown || anIconType == AlfaIconType.Auto || anIconType == AlfaIconType.USER_LOOKED_UP)
+			if (anIconType == AlfaIconType.Unknown)
 			{
 				anIconType = GetIconType(anIconName);
 				if (anIconType == AlfaIconType.Unknown)

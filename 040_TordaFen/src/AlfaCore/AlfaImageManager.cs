@@ -213,7 +213,7 @@ namespace AlfaCore
                             case NodeImage.ImageType.ResourceIcon:
                                 {
                                     ftapName = Path.Combine(aRootPath, nodeImage.UrlName);
-                                    AlfaIcon icon = ms.IconManager.GetIcon(nodeImage.RequestPathName, QuanoLix.AlfaIconType.USER_LOOKED_UP);
+                                    AlfaIcon icon = ms.IconManager.GetIcon(nodeImage.RequestPathName, QuanoLix.AlfaIconType.Unknown);
                                     if (icon != null)
                                     {
                                         // An icon with no buffer writes no file, yet its name is

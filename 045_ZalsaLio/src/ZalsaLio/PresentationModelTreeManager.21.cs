@@ -666,7 +666,7 @@ namespace AlfaDesign
 
             AlfaIconDesigner designer = new AlfaIconDesigner(designManager);
             designer.BaseObject = new DesignObjectInfo("", typeof(AlfaIconDef));
-            designer.IconType = AlfaIconType.Normal;
+            designer.IconType = AlfaIconType.Small;
             // This Name is the key the loop above searches for, so the two strings must stay
             // equal.
             designer.Name = "Icons";

@@ -4259,10 +4259,10 @@ public class DataTableControl : GenericControl
          // Its size comes from the image, or 16x16 when there is no image.
          if(alfaIco == null)        //User defined icon not found
           {
-            alfaIco = ms.IconManager.GetIcon(ico.picName, AlfaIconType.SmallGallery);
+            alfaIco = ms.IconManager.GetIcon(ico.picName, AlfaIconType.Small);
             if(alfaIco != null)
              {
-               ico.picType = AlfaIconType.SmallGallery;
+               ico.picType = AlfaIconType.Small;
                ico.picPath = AlfaRunTimeEnv.GetGalleryIconFullPath(ico.picName,ico.picType);
                ico.picPhysPath = AlfaRunTimeEnv.GetGalleryIconPhysPath(ico.picName,ico.picType);
                if(alfaIco != null )

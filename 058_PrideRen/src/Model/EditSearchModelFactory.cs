@@ -21,7 +21,7 @@ namespace PrideRen.Model
             // control.
             var model = new EditSearchModel()
             {
-                SearchIconRelativePath = _runtimePathManager.GetGalleryIconVirtualPath("DlLensDarkGrey", AlfaIconType.Md32),
+                SearchIconRelativePath = _runtimePathManager.GetGalleryIconVirtualPath("DlLensDarkGrey", AlfaIconType.Large),
                 NoDataText = Tr.Translate("No data to display"),
             };
             SetBaseControlProps(model, aControl);

@@ -26,11 +26,11 @@ namespace PrideRen.Model
         {
             IconModel rtn = new IconModel();
             SetLinkControlProps(rtn, aControl);
-            var iconType = AlfaIconType.Auto;
+            var iconType = AlfaIconType.Unknown;
             switch(aControl.SubType)
             {
                 case AlfaControl.SubTypes.IconLarge:
-                    iconType = AlfaIconType.Large32;
+                    iconType = AlfaIconType.Large;
                     break;
                 case AlfaControl.SubTypes.IconFree:
                     iconType = AlfaIconType.Free;
@@ -42,7 +42,7 @@ namespace PrideRen.Model
                     break;
 
                 default:
-                    iconType = AlfaIconType.Auto;
+                    iconType = AlfaIconType.Unknown;
                     break;
             }
 

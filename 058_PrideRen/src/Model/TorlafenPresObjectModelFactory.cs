@@ -37,7 +37,7 @@ namespace PrideRen.Model
 
                 if (presObject.ShowToolbar())
                 {
-                    presModel.Toolbar = _toolbarFactory.Create(presObject, AlfaIconType.SmallBlack);
+                    presModel.Toolbar = _toolbarFactory.Create(presObject, AlfaIconType.Small);
                     presModel.HasToolbar = true;
                 }
                 else

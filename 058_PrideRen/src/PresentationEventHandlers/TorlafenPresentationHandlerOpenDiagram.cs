@@ -92,7 +92,7 @@ namespace PrideRen.PresentationEventHandlers
                                 ResponseModelPart obj = null;
                                 if (presObj is AlfaPresentationDataSet)
                                 {
-                                    obj = _modelFactory.Create(presObj, AlfaIconType.None);
+                                    obj = _modelFactory.Create(presObj, AlfaIconType.Unknown);
                                 }
                                 else
                                 {

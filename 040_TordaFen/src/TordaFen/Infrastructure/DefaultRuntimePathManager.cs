@@ -74,7 +74,7 @@ namespace AlfaCore.Infrastructure
 			switch (aType)
 			{
 				case AlfaIconType.OriginalImage:
-				case AlfaIconType.OriginalInline:
+				case AlfaIconType.HelpContentImage:
 					// Original images take their extension from the cache, and get an empty string
 					// if the name was never registered.
 					fileExtension = GetOriginalImageFileExtentions(anIconName);
@@ -114,7 +114,7 @@ namespace AlfaCore.Infrastructure
 			switch (aType)
 			{
 				case AlfaIconType.OriginalImage:
-				case AlfaIconType.OriginalInline:
+				case AlfaIconType.HelpContentImage:
 					fileExtension = GetOriginalImageFileExtentions(anIconName);
 					break;
 				default:
@@ -336,7 +336,7 @@ namespace AlfaCore.Infrastructure
 			switch (aType)
 			{
 				case AlfaIconType.OriginalImage:
-				case AlfaIconType.OriginalInline:
+				case AlfaIconType.HelpContentImage:
 					string nameVariant = fileName.Substring(0, fileName.Length - fileExtension.Length);
 					// The extension must match the one registered for the base name, ignoring
 					// case; an unregistered name has an empty expected extension, so any file with
@@ -345,7 +345,7 @@ namespace AlfaCore.Infrastructure
 					{
 						return aType == AlfaIconType.OriginalImage 
 							? (nameVariant, AlfaIconType.OriginalImage) 
-							: (nameVariant, AlfaIconType.OriginalInline);
+							: (nameVariant, AlfaIconType.HelpContentImage);
 					}
 					return (null, AlfaIconType.Unknown);
 
@@ -374,10 +374,10 @@ namespace AlfaCore.Infrastructure
 			{ AlfaIconType.Image, OriginalImagesFolderName},
 			{ AlfaIconType.SVG, SVGPicturesFolderName},
 			{ AlfaIconType.Emoji, string.Empty},
-			{ AlfaIconType.OriginalInline, HelpContentImagesFolderName},
-			// the explorer nodes' default type: the designers' tree pictures, which ship with the
-			// program like the system icons
-			{ AlfaIconType.Menu, string.Empty},
+			{ AlfaIconType.HelpContentImage, HelpContentImagesFolderName},
+			// the system pictures, e.g. the designers' tree pictures (the explorer nodes' default
+			// type), ship with the program
+			{ AlfaIconType.System, string.Empty},
 			{AlfaIconType.Unknown, string.Empty }
 		};
 
@@ -392,7 +392,7 @@ namespace AlfaCore.Infrastructure
 			{FreeIconsFolderName, AlfaIconType.Free },
 			{OriginalImagesFolderName, AlfaIconType.OriginalImage },
 			{SVGPicturesFolderName, AlfaIconType.SVG },
-			{HelpContentImagesFolderName, AlfaIconType.OriginalInline }
+			{HelpContentImagesFolderName, AlfaIconType.HelpContentImage }
 		};
 	}
 }

@@ -527,12 +527,12 @@ namespace PrideRen.NextGen.PresentationModelFactories
 			bool draggable = true;
             bool userLink = false;
 			string imageUrl = null;
-			AlfaIconType downloadedIconType = AlfaIconType.None;
+			AlfaIconType downloadedIconType = AlfaIconType.Unknown;
 			if (!string.IsNullOrEmpty(button.Picture))
 			{
 				if (button.Picture.StartsWith("Standard "))
 				{
-					downloadedIconType = AlfaIconType.None;
+					downloadedIconType = AlfaIconType.Unknown;
 					// The text after "Standard " is the dictionary key: "Standard RT" looks up
 					// "RT" and gets the square icon. A key not in standardIconMap makes the
 					// indexer throw KeyNotFoundException.

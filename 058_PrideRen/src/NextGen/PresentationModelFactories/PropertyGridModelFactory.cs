@@ -99,8 +99,8 @@ namespace PrideRen.NextGen.PresentationModelFactories
 
         private static readonly Dictionary<AlfaPropGridEditorTypes, AlfaIconType> _iconEditorTypeToIconTypeMap = new Dictionary<AlfaPropGridEditorTypes, AlfaIconType>()
         {
-            [AlfaPropGridEditorTypes.SelectLargeIconDlg] = AlfaIconType.IconBox32,
-            [AlfaPropGridEditorTypes.SelectIconDlg] = AlfaIconType.IconBox16,
+            [AlfaPropGridEditorTypes.SelectLargeIconDlg] = AlfaIconType.Large,
+            [AlfaPropGridEditorTypes.SelectIconDlg] = AlfaIconType.Small,
             [AlfaPropGridEditorTypes.IconSelector] = AlfaIconType.IconBox,
             [AlfaPropGridEditorTypes.ButtonIcon] = AlfaIconType.IconBox18
         };
