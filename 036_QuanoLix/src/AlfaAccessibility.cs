@@ -55,7 +55,6 @@ namespace QuanoLix
         Edit = 32,
         DesignTemplates = 33,
         DesignMode = 34,
-        AlfaAccessibility_Protected = 35,
         ACCESS_LOCAL = 36,
         ACCESS_GLOBAL = 37,
         Unspecified = 38,

@@ -120,7 +120,7 @@ namespace AlfaCore
             // Outside Expand, protected texts are written into the customer translation column.
             // Inside Expand, only a developer writes into the TRANSLATION column; any other user
             // always writes into the customer column.
-            if (ms.ExpandManager == null && accesibility == AlfaAccessibility.AlfaAccessibility_Protected)
+            if (ms.ExpandManager == null && accesibility == AlfaAccessibility.Protected)
             {
                 translationFieldName = AlfaDBTranslationManager.DBVOCTABLE_COLS.CUSTOMER_TRANSLATION.ToString();
             }

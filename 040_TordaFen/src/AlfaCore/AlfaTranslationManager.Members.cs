@@ -137,7 +137,7 @@ namespace AlfaCore
 			// The same column choice as for the meta model translations: protected texts outside
 			// Expand, and every text of a non-developer inside Expand, go to the customer column.
 			string translationFieldName = AlfaDBTranslationManager.DBVOCTABLE_COLS.TRANSLATION.ToString();
-			if ((ms.ExpandManager == null && accesibility == AlfaAccessibility.AlfaAccessibility_Protected) ||
+			if ((ms.ExpandManager == null && accesibility == AlfaAccessibility.Protected) ||
 				(ms.ExpandManager != null && !ms.ExpandManager.IsDeveloper))
 				translationFieldName = AlfaDBTranslationManager.DBVOCTABLE_COLS.CUSTOMER_TRANSLATION.ToString();
 
