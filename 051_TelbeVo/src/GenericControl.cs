@@ -589,7 +589,7 @@ namespace TelbeVo
         public static bool IgnorePadding(AlfaControl aControl)
         {
             // Reads View without a null check, so the control must have a view.
-            bool bIgnore = aControl.View.ObjectViewMode == ObjectViewMode.Standard &&
+            bool bIgnore = aControl.View.ObjectViewMode == ObjectViewMode.ObjectView &&
                             aControl.Type == "GroupBox" &&
                             aControl.SubType == "Attributes";
             return bIgnore;

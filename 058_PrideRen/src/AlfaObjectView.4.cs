@@ -342,14 +342,14 @@ namespace PrideRen
 			string stdvLink = stdv.IsEmptyOrNull() ? "" : AlfaObjectDef.CreateViewLink(AlfaViewType.ObjectView, stdv);
 			string contentOfObjectView = "";
 			AlfaViewType mainView = AlfaViewType.GuidedDataView;
-			// This sets the mode of the current object view, not of objView; it becomes AllMode
+			// This sets the mode of the current object view, not of objView; it becomes ObjectView
 			// only when the analysis view is used.
-			objViewMode = ObjectViewMode.NoHoC;
+			objViewMode = ObjectViewMode.GuidedDataView;
 			if (viewUse == "ObjectView" && !stdv.IsEmptyOrNull())
 			{
 				contentOfObjectView = stdvLink;
 				mainView = AlfaViewType.ObjectView;
-				objViewMode = ObjectViewMode.AllMode;
+				objViewMode = ObjectViewMode.ObjectView;
 			}
 			else
 			{

@@ -397,7 +397,7 @@ namespace PrideRen
 			// report. Two empty strings are returned when none applies.
 			if (View != null)
 			{
-				if (ObjectViewMode == ObjectViewMode.OVM_ObjectView && View.ObjectView is not null && View.ObjectView.ObjectViewDef is not null)
+				if (ObjectViewMode == ObjectViewMode.ObjectView && View.ObjectView is not null && View.ObjectView.ObjectViewDef is not null)
 				{ // View of ObjectView
 					// access through object view
 					string ownerType = "ContentArea";

@@ -236,7 +236,7 @@ public partial class AlfaObjectView : AlfaCodeHandler
                     AutomatedHelpFile = v2.AutomatedHelpIndex;
                     StandardHelpVisible = v2.StandardHelpVisible;
 
-                    objViewMode = ObjectViewMode.Standard;
+                    objViewMode = ObjectViewMode.ObjectView;
                     SetFromObjectViewDef(v2);
 
                     // if there is a Method_GetBaseReference, get the BaseReference from there

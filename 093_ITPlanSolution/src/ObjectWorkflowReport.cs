@@ -41,7 +41,7 @@ namespace ITPlanSolution {
                     return;
 
                 AlfaProfileView profile = new AlfaProfileView( Cntx.ModelSource, inst, profileDef, viewEntry );
-                HtmlOutlineEx outl = new HtmlOutlineEx( anObject.Id, ObjectViewMode.Standard );
+                HtmlOutlineEx outl = new HtmlOutlineEx( anObject.Id, ObjectViewMode.ObjectView );
                 // Expand-all triggers a rescan with argument -1. Collapse-all is hidden.
                 outl.ExpandAllHref = HtmlOutlineEx.NavigateRescanPrefix + "-1";
                 outl.ShowCollapseAll = false;

@@ -104,7 +104,7 @@ namespace AlfaCore
     protected AlfaViewDef viewDef;
     protected string view = "";
     protected string category = "";
-    protected ObjectViewMode objectViewMode = ObjectViewMode.Normal_ObjectViwer;
+    protected ObjectViewMode objectViewMode = ObjectViewMode.ObjectView;
     protected String helpIndex = "";
     public const String DevExpressPivotLayoutGlobalName = "DevExpressPivotLayout";
     public const String DevExpressContextReportId = "reportId";
@@ -705,11 +705,11 @@ namespace AlfaCore
         LogHelper.WriteDebug(QuanoLix.LogSubjects.Core, e.Message, e);
         if (str.Equals("Normal"))
         {
-          objectViewMode = ObjectViewMode.Normal_ObjectViwer;
+          objectViewMode = ObjectViewMode.ObjectView;
         }
         else
         {
-          objectViewMode = ObjectViewMode.Advanced_ObjectViewer;
+          objectViewMode = ObjectViewMode.Cockpit;
         }
       }
 
@@ -890,11 +890,11 @@ namespace AlfaCore
         LogHelper.WriteDebug(QuanoLix.LogSubjects.Core, e.Message, e);
         if (str.Equals("Normal"))
         {
-          objectViewMode = ObjectViewMode.Normal_ObjectViwer;
+          objectViewMode = ObjectViewMode.ObjectView;
         }
         else
         {
-          objectViewMode = ObjectViewMode.Advanced_ObjectViewer;
+          objectViewMode = ObjectViewMode.Cockpit;
         }
       }
 
@@ -909,11 +909,11 @@ namespace AlfaCore
         LogHelper.WriteDebug(QuanoLix.LogSubjects.Core, e.Message, e);
         if (str.Equals("Normal"))
         {
-          objectViewMode = ObjectViewMode.Normal_ObjectViwer;
+          objectViewMode = ObjectViewMode.ObjectView;
         }
         else
         {
-          objectViewMode = ObjectViewMode.Advanced_ObjectViewer;
+          objectViewMode = ObjectViewMode.Cockpit;
         }
       }
 

@@ -70,7 +70,7 @@ public class PresentationExportObjectFactory
                 if (selectedView?.RightView != null)
                 {
                     AlfaView rightView = selectedView.RightView;
-                    if (rightView.IsObjectView && rightView.ObjectViewMode == ObjectViewMode.ObjectViewCockpit)
+                    if (rightView.IsObjectView && rightView.ObjectViewMode == ObjectViewMode.Cockpit)
                     {
                         AlfaViewSummary? viewSummary = null;
                         if (toolbar.IncludeFilterSummary)
@@ -89,7 +89,7 @@ public class PresentationExportObjectFactory
                                detailsExplorer.RightView != null)
                     {
                         AlfaView rightView = detailsExplorer.RightView;
-                        if (rightView.IsObjectView && rightView.ObjectViewMode == ObjectViewMode.ObjectViewCockpit)
+                        if (rightView.IsObjectView && rightView.ObjectViewMode == ObjectViewMode.Cockpit)
                         {
                             // The explorer path never passes a filter summary, even when
                             // IncludeFilterSummary is set.
@@ -99,7 +99,7 @@ public class PresentationExportObjectFactory
                     else
                     {
                         AlfaView toolbarView = toolbar.View;
-                        if (toolbarView is { IsObjectView: true, ObjectViewMode: ObjectViewMode.ObjectViewCockpit })
+                        if (toolbarView is { IsObjectView: true, ObjectViewMode: ObjectViewMode.Cockpit })
                         {
                             AlfaViewSummary? viewSummary = null;
                             if (toolbar.IncludeFilterSummary)
