@@ -14,19 +14,14 @@ namespace QuanoLix
         TextAndIcon = 4,
         Url = 5,
         Picture = 6,
-        ValueAfterPicture = 7,
         UrlValue = 8,
-        TextOnly = 9,
-        PictureOnly = 10,
         HyperLink = 11,
         HTML = 12,
         EditControl = 13,
-        PictureValue = 14,
-        PictureStyle = 15,
         AsLink = 16,
         AsColor = 17,
         /// New members: kinds of their own that the callers name and no existing member holds.
-        ImageRight = 18, IconValueReverse = 19,
+        ImageRight = 18,
     }
 
     #endregion

@@ -515,7 +515,6 @@ namespace TelbeVo
                                     break;
                                 }
 
-                            case ValueDisplayStyle.TextAndIcon:
                             case ValueDisplayStyle.IconAndText:
                                 {
                                     GenericControl div = CreateControl("div");
@@ -547,7 +546,7 @@ namespace TelbeVo
                                         vc.SetColorsFromControl(alfaControl);
                                     break;
                                 }
-                            case ValueDisplayStyle.IconValueReverse:
+                            case ValueDisplayStyle.TextAndIcon:
                                 {
                                     AlfaIcon icon = owner.App.ModelSource.IconManager.GetIcon(iconPath, iconType);
 

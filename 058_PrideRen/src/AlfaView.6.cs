@@ -172,7 +172,7 @@ namespace PrideRen
 										}
 										else if (filter.SubType == AlfaDataSetColSubType.IconText)
 										{
-											aControl.ControlDef.ValueControlDef.DisplayStyle = ValueDisplayStyle.ValueAfterPicture;
+											aControl.ControlDef.ValueControlDef.DisplayStyle = ValueDisplayStyle.IconAndText;
 										}
 									}
 									// Only the first matching colour filter sets the colours. The
@@ -304,7 +304,7 @@ namespace PrideRen
 						{
 							if (val1.Type == AlfaValueType.Picture)
 							{
-								aControl.ControlDef.ValueControlDef.DisplayStyle = ValueDisplayStyle.PictureValue;
+								aControl.ControlDef.ValueControlDef.DisplayStyle = ValueDisplayStyle.Picture;
 								if (val1.Defined())
 								{
 									PreparePicture(aControl, (AlfaPicValue)val1);
@@ -551,13 +551,13 @@ namespace PrideRen
 								aControl.Data = Tr.TranslateMM(valCtrlDef.Message);
 								aControl.Picture = valCtrlDef.Picture;
 								aControl.Visible = true;
-								// TextOnly drops the picture and PictureOnly drops the text of a
+								// Text drops the picture and Icon drops the text of a
 								// shown check message.
-								if (valCtrlDef.DisplayStyle == ValueDisplayStyle.TextOnly)
+								if (valCtrlDef.DisplayStyle == ValueDisplayStyle.Text)
 								{
 									aControl.Picture = "";
 								}
-								if (valCtrlDef.DisplayStyle == ValueDisplayStyle.PictureOnly)
+								if (valCtrlDef.DisplayStyle == ValueDisplayStyle.Icon)
 								{
 									aControl.Data = "";
 								}
@@ -632,10 +632,10 @@ namespace PrideRen
 								// text
 								if (!String.IsNullOrEmpty(indValText))
 								{
-									// With ValueAfterPicture the indicator text is appended after
+									// With IconAndText the indicator text is appended after
 									// the existing text. Otherwise it is put in front of it,
 									// separated by one space.
-									if (aControl.ControlDef.ValueControlDef.DisplayStyle == ValueDisplayStyle.ValueAfterPicture)
+									if (aControl.ControlDef.ValueControlDef.DisplayStyle == ValueDisplayStyle.IconAndText)
 									{
 										// value-based control
 										if (!string.IsNullOrEmpty(aControl.Data)) aControl.Data += " ";
@@ -657,7 +657,7 @@ namespace PrideRen
 					}
 					if (!String.IsNullOrEmpty(text))
 					{
-						if (aControl.ControlDef.ValueControlDef.DisplayStyle == ValueDisplayStyle.ValueAfterPicture)
+						if (aControl.ControlDef.ValueControlDef.DisplayStyle == ValueDisplayStyle.IconAndText)
 						{
 							// value-based control
 							if (!string.IsNullOrEmpty(aControl.Data)) aControl.Data += " ";
@@ -734,15 +734,15 @@ namespace PrideRen
 						{
 							try
 							{
-								if (bShowAsIcon && alfaControl.ControlDef.ValueControlDef.DisplayStyle != ValueDisplayStyle.TextOnly)
+								if (bShowAsIcon && alfaControl.ControlDef.ValueControlDef.DisplayStyle != ValueDisplayStyle.Text)
 								{
 									iconToShow = aVis.GetIndicatorPicture(indVal.Value);
 									// The result is true only when an icon was requested, the
-									// display style is not TextOnly, and the visualization
+									// display style is not Text, and the visualization
 									// returned a picture.
 									found = !string.IsNullOrEmpty(iconToShow);
 								}
-								if (alfaControl.ControlDef.ValueControlDef.DisplayStyle != ValueDisplayStyle.PictureOnly)
+								if (alfaControl.ControlDef.ValueControlDef.DisplayStyle != ValueDisplayStyle.Icon)
 								{
 									textToShow = aVis.GetTranslatedValue(indVal.SemanticValue, indVal.Value, true, false);
 								}

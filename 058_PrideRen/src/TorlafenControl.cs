@@ -2223,7 +2223,7 @@ namespace PrideRen
                         picture = filter.Data;
                         // In picture display style the text is cleared so only the picture is
                         // shown. Picture rules leave the colours at their reset values.
-                        if (controlDef.ValueControlDef.DisplayStyle == ValueDisplayStyle.PictureStyle)
+                        if (controlDef.ValueControlDef.DisplayStyle == ValueDisplayStyle.Icon)
                             data = "";
                         Style.Alt = filter.IconAltText;
                     }

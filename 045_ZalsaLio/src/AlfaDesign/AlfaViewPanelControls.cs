@@ -350,7 +350,7 @@ public class AlfaValueControlPanel : AlfaViewPanelControl{
              // display style keeps the full width.
              switch(control.ControlDef.ValueControlDef.DisplayStyle){
                case ValueDisplayStyle.Default:
-                 case ValueDisplayStyle.ValueAfterPicture: 
+                 case ValueDisplayStyle.IconAndText: 
                    rect.X += icon.Image.Width + 8;
                    rect.Width = rect.Width - (icon.Image.Width + 8);
                    break;
@@ -520,7 +520,7 @@ public class AlfaValueControlPanel : AlfaViewPanelControl{
         if(dispStyle == ValueDisplayStyle.ImageRight){
            hAligh = HorAlignment.Right;
          }
-        if(dispStyle == ValueDisplayStyle.ValueAfterPicture){
+        if(dispStyle == ValueDisplayStyle.IconAndText){
            hAligh = HorAlignment.Left;
          }
        switch(hAligh){
