@@ -458,9 +458,9 @@ public abstract class DataSetControlBase : POControl, IPOPageableControl
             list.Style["background-color"] = "white";
             list.ID = aCellInfo.ID;
 
-            if (aCellInfo.ValueChangeBehaviour == AlfaCore.DsInfoBase.ValueChangeAction.V_TriggerValueChanged)
+            if (aCellInfo.ValueChangeBehaviour == AlfaCore.DsInfoBase.ValueChangeAction.TriggerValueChanged)
                 list.ClientSelChangedFuncName = valueChangedVal;
-            else if (aCellInfo.ValueChangeBehaviour == AlfaCore.DsInfoBase.ValueChangeAction.V_SubmitDataset)
+            else if (aCellInfo.ValueChangeBehaviour == AlfaCore.DsInfoBase.ValueChangeAction.SubmitDataSet)
                 list.ClientSelChangedFuncName = submitVal;
 
             // Holds the longest range label in characters, for example a longest label of 10 gives
@@ -527,9 +527,9 @@ public abstract class DataSetControlBase : POControl, IPOPageableControl
                     checkb.ID = aCellInfo.ID;
                     if (aVal.Defined() && ((AlfaCore.AlfaBoolValue)aVal).Datum)
                         checkb.Checked = true;
-                    if (aCellInfo.ValueChangeBehaviour == AlfaCore.DsInfoBase.ValueChangeAction.V_TriggerValueChanged)
+                    if (aCellInfo.ValueChangeBehaviour == AlfaCore.DsInfoBase.ValueChangeAction.TriggerValueChanged)
                         checkb.OnClientValueChanged = valueChangedVal;
-                    else if (aCellInfo.ValueChangeBehaviour == AlfaCore.DsInfoBase.ValueChangeAction.V_SubmitDataset)
+                    else if (aCellInfo.ValueChangeBehaviour == AlfaCore.DsInfoBase.ValueChangeAction.SubmitDataSet)
                         checkb.OnClientValueChanged = submitVal;
                     if (bSetTabIndex)
                     {
@@ -554,9 +554,9 @@ public abstract class DataSetControlBase : POControl, IPOPageableControl
                         if (aVal.Defined())
                             dateTimePicker.Date = ((AlfaCore.AlfaDateTimeValue)aVal).Datum;
 
-                        if (aCellInfo.ValueChangeBehaviour == AlfaCore.DsInfoBase.ValueChangeAction.V_TriggerValueChanged)
+                        if (aCellInfo.ValueChangeBehaviour == AlfaCore.DsInfoBase.ValueChangeAction.TriggerValueChanged)
                             dateTimePicker.OnClientValueChanged = valueChangedVal;
-                        else if (aCellInfo.ValueChangeBehaviour == AlfaCore.DsInfoBase.ValueChangeAction.V_SubmitDataset)
+                        else if (aCellInfo.ValueChangeBehaviour == AlfaCore.DsInfoBase.ValueChangeAction.SubmitDataSet)
                             dateTimePicker.OnClientValueChanged = submitVal;
 
                         if (bSetTabIndex)
@@ -583,9 +583,9 @@ public abstract class DataSetControlBase : POControl, IPOPageableControl
                     edit.Text      = aVal.ToString();
                     edit.Placeholder = ControlRenderingHelper.GetPlaceholder(aVal.Type);
 
-                    if (aCellInfo.ValueChangeBehaviour == AlfaCore.DsInfoBase.ValueChangeAction.V_TriggerValueChanged)
+                    if (aCellInfo.ValueChangeBehaviour == AlfaCore.DsInfoBase.ValueChangeAction.TriggerValueChanged)
                         edit.OnClientValueChanged = valueChangedVal;
-                    else if (aCellInfo.ValueChangeBehaviour == AlfaCore.DsInfoBase.ValueChangeAction.V_SubmitDataset)
+                    else if (aCellInfo.ValueChangeBehaviour == AlfaCore.DsInfoBase.ValueChangeAction.SubmitDataSet)
                         edit.OnClientValueChanged = submitVal;
 
                     if (bSetTabIndex)
@@ -613,9 +613,9 @@ public abstract class DataSetControlBase : POControl, IPOPageableControl
                             edt.ID = aCellInfo.ID;
                             edt.Text = aVal.ToString();
 
-                            if (aCellInfo.ValueChangeBehaviour == AlfaCore.DsInfoBase.ValueChangeAction.V_TriggerValueChanged)
+                            if (aCellInfo.ValueChangeBehaviour == AlfaCore.DsInfoBase.ValueChangeAction.TriggerValueChanged)
                                 edt.OnClientValueChanged = valueChangedVal;
-                            else if (aCellInfo.ValueChangeBehaviour == AlfaCore.DsInfoBase.ValueChangeAction.V_SubmitDataset)
+                            else if (aCellInfo.ValueChangeBehaviour == AlfaCore.DsInfoBase.ValueChangeAction.SubmitDataSet)
                                 edt.OnClientValueChanged = submitVal;
 
                             if (bSetTabIndex)
@@ -648,9 +648,9 @@ public abstract class DataSetControlBase : POControl, IPOPageableControl
                                 try { clrPicker.Color = ColorTranslator.FromHtml(aVal.ToString()); }
                                 catch { }
                             }
-                            if (aCellInfo.ValueChangeBehaviour == AlfaCore.DsInfoBase.ValueChangeAction.V_TriggerValueChanged)
+                            if (aCellInfo.ValueChangeBehaviour == AlfaCore.DsInfoBase.ValueChangeAction.TriggerValueChanged)
                                 clrPicker.OnClientValueChanged = valueChangedVal;
-                            else if (aCellInfo.ValueChangeBehaviour == AlfaCore.DsInfoBase.ValueChangeAction.V_SubmitDataset)
+                            else if (aCellInfo.ValueChangeBehaviour == AlfaCore.DsInfoBase.ValueChangeAction.SubmitDataSet)
                                 clrPicker.OnClientValueChanged = submitVal;
 
                             if (bSetTabIndex)
@@ -676,9 +676,9 @@ public abstract class DataSetControlBase : POControl, IPOPageableControl
                     edd.ID = aCellInfo.ID;
                     edd.Text = aVal.ToString();
 
-                    if (aCellInfo.ValueChangeBehaviour == AlfaCore.DsInfoBase.ValueChangeAction.V_TriggerValueChanged)
+                    if (aCellInfo.ValueChangeBehaviour == AlfaCore.DsInfoBase.ValueChangeAction.TriggerValueChanged)
                         edd.OnClientValueChanged = valueChangedVal;
-                    else if (aCellInfo.ValueChangeBehaviour == AlfaCore.DsInfoBase.ValueChangeAction.V_SubmitDataset)
+                    else if (aCellInfo.ValueChangeBehaviour == AlfaCore.DsInfoBase.ValueChangeAction.SubmitDataSet)
                         edd.OnClientValueChanged = submitVal;
 
                     // With a restricted width the text may be cut off, so the full value is also
@@ -796,9 +796,9 @@ public abstract class DataSetControlBase : POControl, IPOPageableControl
             }
         }
 
-        if (aCellInfo.ValueChangeBehaviour == AlfaCore.DsInfoBase.ValueChangeAction.V_TriggerValueChanged)
+        if (aCellInfo.ValueChangeBehaviour == AlfaCore.DsInfoBase.ValueChangeAction.TriggerValueChanged)
             edit.ClientSelChangedFuncName = valueChangedVal;
-        else if (aCellInfo.ValueChangeBehaviour == AlfaCore.DsInfoBase.ValueChangeAction.V_SubmitDataset)
+        else if (aCellInfo.ValueChangeBehaviour == AlfaCore.DsInfoBase.ValueChangeAction.SubmitDataSet)
             edit.ClientSelChangedFuncName = submitVal;
 
 

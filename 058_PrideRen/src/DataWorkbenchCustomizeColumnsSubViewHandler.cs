@@ -113,7 +113,7 @@ public class DataWorkbenchCustomizeColumnsSubViewHandler : AlfaExecutable, IPres
                 ds[ds.Count - 1].Values[colHint].Set(DWCongifgHelper.GetQueryPropertyHint(qpProp));
                 // Flipping the switch submits at once, so each change reaches the server without a
                 // separate button.
-                ds.CreateCellInfo(ds.Count - 1, ds.GetColIndex("Selected"), false).ValueChangeBehaviour = DsInfoBase.ValueChangeAction.Submit;
+                ds.CreateCellInfo(ds.Count - 1, ds.GetColIndex("Selected"), false).ValueChangeBehaviour = DsInfoBase.ValueChangeAction.SubmitDataSet;
             }
         }
         for (int i = 0; i < aa.Count; i++)
@@ -137,7 +137,7 @@ public class DataWorkbenchCustomizeColumnsSubViewHandler : AlfaExecutable, IPres
                 ds[ds.Count - 1].Values[colSel] = new AlfaBoolValue(false);
                 ds[ds.Count - 1].Tag = qp;
                 ds[ds.Count - 1].Values[colHint].Set(DWCongifgHelper.GetQueryPropertyHint(qp));
-                ds.CreateCellInfo(ds.Count - 1, ds.GetColIndex("Selected"), false).ValueChangeBehaviour = DsInfoBase.ValueChangeAction.Submit;
+                ds.CreateCellInfo(ds.Count - 1, ds.GetColIndex("Selected"), false).ValueChangeBehaviour = DsInfoBase.ValueChangeAction.SubmitDataSet;
             }
         }
 

@@ -160,7 +160,7 @@ namespace ITPlanSolution
                 c2.Range = Cntx.CreateStringDataSet(new AlfaStrArray(), false, true, false);
 
                 // create third column, which is nonsensitive and affects submit
-                info.CreateColInfo("Submit on change", submitColumnIndex, 20, false).ValueChangeBehaviour = DsInfoBase.ValueChangeAction.Submit;
+                info.CreateColInfo("Submit on change", submitColumnIndex, 20, false).ValueChangeBehaviour = DsInfoBase.ValueChangeAction.SubmitDataSet;
 
                 // create fourth column, which will be data set var
                 info.CreateColInfo("Dependent on Submit", changedOnSubmitColumnIndex, 20);

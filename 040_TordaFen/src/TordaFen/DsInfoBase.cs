@@ -15,9 +15,6 @@ namespace AlfaCore
             None,
             TriggerValueChanged,
             SubmitDataSet,
-            V_TriggerValueChanged = 3,
-            V_SubmitDataset = 4,
-            Submit = 5,
             FirePropertyChanged = 6,
             PostEdit = 7,
         }

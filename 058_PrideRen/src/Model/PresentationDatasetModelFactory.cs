@@ -551,9 +551,9 @@ public class PresentationDatasetModelFactory : AlfaPresObjectModelFactory
                     IsUrl = urlInPlace,
                     IsUnknown = unknownInPlace,
                     UploadRestrictions = uploadRestrictionsInPlace,
-                    OnChangeBehavior = col.ValueChangeBehaviour == DsInfoBase.ValueChangeAction.V_SubmitDataset
+                    OnChangeBehavior = col.ValueChangeBehaviour == DsInfoBase.ValueChangeAction.SubmitDataSet
                         ? "SubmitDataSet"
-                        : col.ValueChangeBehaviour == DsInfoBase.ValueChangeAction.V_TriggerValueChanged
+                        : col.ValueChangeBehaviour == DsInfoBase.ValueChangeAction.TriggerValueChanged
                         ? "TriggerValueChanged"
                         : null,
                     Hint = col.Hint,
@@ -966,9 +966,9 @@ public class PresentationDatasetModelFactory : AlfaPresObjectModelFactory
 
         if (!cellInfo.IsInherited)
         {
-            cell.OnChangeBehavior = cellInfo.ValueChangeBehaviour == DsInfoBase.ValueChangeAction.V_SubmitDataset
+            cell.OnChangeBehavior = cellInfo.ValueChangeBehaviour == DsInfoBase.ValueChangeAction.SubmitDataSet
                     ? "SubmitDataSet"
-                    : cellInfo.ValueChangeBehaviour == DsInfoBase.ValueChangeAction.V_TriggerValueChanged
+                    : cellInfo.ValueChangeBehaviour == DsInfoBase.ValueChangeAction.TriggerValueChanged
                     ? "TriggerValueChanged"
                     : null;
         }

@@ -75,7 +75,7 @@ internal partial class MultillevelDataWorkbenchCustomizeColumnsSubViewHandler
       row.Values[colSel] = new AlfaBoolValue(selected);
       row.Tag = qp;
       row.Values[colHint].Set(helper.GetQueryPropertyHint(qp));
-      ds.CreateCellInfo(ds.Count - 1, colSel, false).ValueChangeBehaviour = DsInfoBase.ValueChangeAction.Submit;
+      ds.CreateCellInfo(ds.Count - 1, colSel, false).ValueChangeBehaviour = DsInfoBase.ValueChangeAction.SubmitDataSet;
     }
 
     // Configured columns that are no longer available are dropped.
