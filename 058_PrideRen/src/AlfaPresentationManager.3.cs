@@ -60,7 +60,7 @@ public partial class AlfaPresentationManager
         if(inRescan)
         {
             //Check to see if the current view has already been added (one view could be added, if all of them in list have same viewid)
-            if (!existingModels.Any(p => { var vhModel = p as ViewHostingModel; return vhModel != null && vhModel.Location == ViewHostingLocation.Sub; }) || IsInSubView(po as AlfaView))
+            if (!existingModels.Any(p => { var vhModel = p as ViewHostingModel; return vhModel != null && vhModel.Location == ViewHostingLocation.SubView; }) || IsInSubView(po as AlfaView))
             {
                 ResponseModelPart commandModel;
                 if (IsInSubView(po as AlfaView))
@@ -75,7 +75,7 @@ public partial class AlfaPresentationManager
                     if (App == null || App.CurrentView == null)
                         return;//means nothing to rescan
 
-                    commandModel = GetModelFactory<ViewHostingModelFactory>().Create(App.CurrentView, ViewHostingLocation.Sub);
+                    commandModel = GetModelFactory<ViewHostingModelFactory>().Create(App.CurrentView, ViewHostingLocation.SubView);
                     anEvent.ResponseParts.Add(commandModel);
                 }
             }

@@ -75,7 +75,7 @@ namespace PrideRen
             try
             {
                 // Stays UNKNOWN when no object is present, and then no refresh is sent.
-                ViewHostingLocation viewHostingLocation = ViewHostingLocation.UNKNOWN;
+                ViewHostingLocation viewHostingLocation = ViewHostingLocation.None;
                 if (po != null)
                 {
                     AlfaView aView = po.View;
@@ -108,7 +108,7 @@ namespace PrideRen
                         objectView.OpenItem(tab[0].Id);
                     }
                     
-                    if (viewHostingLocation != ViewHostingLocation.UNKNOWN)
+                    if (viewHostingLocation != ViewHostingLocation.None)
                     {
                         refreshResponse = _presentationHelper.RefreshContentArea(aView, viewHostingLocation);
 

@@ -65,7 +65,7 @@ namespace PrideRen.NextGen.PresentationModelFactories {
 			datasetControl.Rectangle.Top = datasetControl.Rectangle.Bottom = datasetControl.Rectangle.Left = datasetControl.Rectangle.Right = 0;
 			var view = new AlfaViewModel { Id = po.Id + "_node_content_view" };
 			view.Controls.Add(datasetControl);
-			return new ViewHostingModel(ViewHostingLocation.top) {
+			return new ViewHostingModel(ViewHostingLocation.ExplorerRightPart) {
 				ViewModel = view,
 				HostingElementId = PresentationExplorerModel.GetRightViewHostingId(aControl.PresentationObject.Id),
 			};
