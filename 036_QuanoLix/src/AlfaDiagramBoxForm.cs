@@ -28,9 +28,5 @@ namespace QuanoLix
         /// İçerik alanı tutucu (Content placeholder)
         /// </summary>
         ContentPlaceholder = 8,
-        BFRounded = 16,
-        BFNonRectangular = 32,
-        BFDoubleBorder = 64,
-        BFContentPlaceholder = 128,
     }
 }

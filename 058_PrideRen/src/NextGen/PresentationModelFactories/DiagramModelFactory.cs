@@ -1598,19 +1598,19 @@ using AlfaCore.Infrastructure;
             QuanoLix.AlfaDiagramBoxForm bf = 0;
             if (aNode.BoxRounded)
             {
-                bf |= AlfaDiagramBoxForm.BFRounded;
+                bf |= AlfaDiagramBoxForm.Rounded;
             }
             if (aNode.BoxDoubleBorder)
             {
-                bf |= AlfaDiagramBoxForm.BFDoubleBorder;
+                bf |= AlfaDiagramBoxForm.DoubleBorder;
             }
             if (aNode.BoxNonRectangular)
             {
-                bf |= AlfaDiagramBoxForm.BFNonRectangular;
+                bf |= AlfaDiagramBoxForm.NonRectangular;
             }
             if (aNode.BoxContentPlaceholder)
             {
-                bf |= AlfaDiagramBoxForm.BFContentPlaceholder;
+                bf |= AlfaDiagramBoxForm.ContentPlaceholder;
             }
 
 
