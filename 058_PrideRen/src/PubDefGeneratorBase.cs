@@ -1260,7 +1260,7 @@ namespace PrideRen
 
                     break;
 
-                case AlfaMappingInfo.MappingSourceType.QueryString:
+                case AlfaMappingInfo.MappingSourceType.Query:
                     AlfaDataSet ds = GetDataSetFromQuery(mInfo.SourceValue, QueryInfo.QueryType.AQL, true);
                     mInfoObject = GetFormattedObject(ds, mInfo);
                     break;

@@ -288,7 +288,7 @@ namespace PrideRen
                                 // not evaluated as sources of their own.
                                 if (extObjInfo != null)
                                 {
-                                    if (map_item.SourceType == AlfaMappingInfo.MappingSourceType.ViewCaption)
+                                    if (map_item.SourceType == AlfaMappingInfo.MappingSourceType.Caption)
                                     {
                                         captionShape = map_item.SlideShape;
                                         sDict[map_item.SlideShape] = extObjInfo.Caption;

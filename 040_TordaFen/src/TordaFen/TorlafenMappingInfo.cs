@@ -47,8 +47,6 @@ namespace AlfaCore
             DefaultInstanceView = 19,
             ViewName = 20,
             ViewComment = 21,
-            ViewCaption = 22,
-            QueryString = 23,
             Parameter = 24,
             Library = 25,
             Expression = 26,
