@@ -963,7 +963,7 @@ namespace PrideRen
 											btn.View = PrideRen.DataWorkbench.AlfaDataWorkbench.CreateContItemVisualizeMenuCommandArgument(PrideRen.DataWorkbench.AlfaDataWorkbench.EventType.OnSwitchToKanban);
 										else if (dataWorkbench.CurrentPerspective.PerspectiveType == DataWorkbenchPerspectiveDef.DataWorkbenchPerspectiveType.Card)
 											btn.View = PrideRen.DataWorkbench.AlfaDataWorkbench.CreateContItemVisualizeMenuCommandArgument(PrideRen.DataWorkbench.AlfaDataWorkbench.EventType.OnSwitchToCard);
-										else if (dataWorkbench.CurrentPerspective.PerspectiveType == DataWorkbenchPerspectiveDef.DataWorkbenchPerspectiveType.BusinessChart)
+										else if (dataWorkbench.CurrentPerspective.PerspectiveType == DataWorkbenchPerspectiveDef.DataWorkbenchPerspectiveType.Chart)
 										{
 											var chartType = ((DataWorkbenchBusinessChartDef)dataWorkbench.CurrentPerspective).ChartType;
 											btn.View = PrideRen.DataWorkbench.AlfaDataWorkbench.CreateContItemVisualizeMenuCommandArgument(PrideRen.DataWorkbench.AlfaDataWorkbench.EventType.OnSwitchToChart, chartType);

@@ -852,7 +852,7 @@ namespace ITPlanSolution
 
 				DataWorkbenchBusinessChartDef chartDef = null;
 				DataWorkbenchPerspectiveDef persp = this._workbench.Cnfg.Perspectives.Find(p =>
-					p.PerspectiveType == DataWorkbenchPerspectiveDef.DataWorkbenchPerspectiveType.BusinessChart);
+					p.PerspectiveType == DataWorkbenchPerspectiveDef.DataWorkbenchPerspectiveType.Chart);
 				// Find returns null when no business-chart perspective is configured, and chartDef
 				// then stays null. A perspective of that type that is not a chart definition makes
 				// the cast throw. The catch below logs it, and no entries are created.

@@ -157,7 +157,7 @@ namespace FenmeTo
             // The chart type can't be changed here in either branch. In the business chart
             // perspective a pie chart also hides the series list, while other perspectives only
             // disable it.
-            if (currentPerspective.PerspectiveType == DataWorkbenchPerspectiveDef.DataWorkbenchPerspectiveType.BusinessChart)
+            if (currentPerspective.PerspectiveType == DataWorkbenchPerspectiveDef.DataWorkbenchPerspectiveType.Chart)
             {
                 if (chartTypeCmb is not null)
                     chartTypeCmb.Enabled = false;

@@ -63,11 +63,11 @@ namespace PrideRen.DataWorkbench
                     {
                         // A Gantt perspective counts only when both its class and its
                         // PerspectiveType say Gantt.
-                        var ganttPerspective = Cnfg.Perspectives.Find((p) => { return p is DataWorkbenchGanttReportDef && p.PerspectiveType == DataWorkbenchPerspectiveDef.DataWorkbenchPerspectiveType.DataWorkbenchPerspective_Gantt; });
+                        var ganttPerspective = Cnfg.Perspectives.Find((p) => { return p is DataWorkbenchGanttReportDef && p.PerspectiveType == DataWorkbenchPerspectiveDef.DataWorkbenchPerspectiveType.Gantt; });
                         if (ganttPerspective != null && ganttPerspective.IsCurrent)
                             return;
                         if (ganttPerspective == null)
-                            ganttPerspective = new DataWorkbenchGanttReportDef(DataWorkbenchPerspectiveDef.DataWorkbenchPerspectiveType.DataWorkbenchPerspective_Gantt);
+                            ganttPerspective = new DataWorkbenchGanttReportDef(DataWorkbenchPerspectiveDef.DataWorkbenchPerspectiveType.Gantt);
                         SetCurrentPerspective(ganttPerspective);
                         var config = MS.RuntimeDataWorkbenchManager.UpdateUsage(Def.Reference, Def.Name, MS.User?.Reference, Cnfg, false, Def.ConfigName, false);
                         if (config != null)
@@ -122,11 +122,11 @@ namespace PrideRen.DataWorkbench
                             var cnfgxml = XmlSerializableUtils.WriteXmlContent(Cnfg);
                             var origConfig = new DataWorkbenchConfig(); //Do it this way if we don't want to change current presentation's config
                             XmlSerializableUtils.ReadXml(origConfig, cnfgxml);
-                            var businessChartPerspective = origConfig.Perspectives.Find((p) => { return p is DataWorkbenchBusinessChartDef && p.PerspectiveType == DataWorkbenchPerspectiveDef.DataWorkbenchPerspectiveType.DataWorkbenchPerspective_BusinessChart; });
+                            var businessChartPerspective = origConfig.Perspectives.Find((p) => { return p is DataWorkbenchBusinessChartDef && p.PerspectiveType == DataWorkbenchPerspectiveDef.DataWorkbenchPerspectiveType.Chart; });
                             var businessChartDef = businessChartPerspective as DataWorkbenchBusinessChartDef;
                             if (businessChartDef == null)
                             {
-                                businessChartDef = new DataWorkbenchBusinessChartDef(DataWorkbenchPerspectiveDef.DataWorkbenchPerspectiveType.DataWorkbenchPerspective_BusinessChart);
+                                businessChartDef = new DataWorkbenchBusinessChartDef(DataWorkbenchPerspectiveDef.DataWorkbenchPerspectiveType.Chart);
                                 businessChartDef.ChartType = param;
 
                             }

@@ -23,13 +23,10 @@ namespace AlfaCore.DataWorkbench
             FixedList = 13,
             Dataworkbench = 14,
             Database = 15,
-            DataWorkbenchPerspective_Gantt = 16,
-            DataWorkbenchPerspective_BusinessChart = 17,
             StandardPerspective = 18,
             Standard = 19,
             GraphSimple = 20,
             DataStatistics = 21,
-            BusinessChart = 22,
             /// New member: the matrix perspective, a kind of its own.
             Matrix = 23,
         }
