@@ -1259,7 +1259,7 @@ namespace PrideRen
             if (whereRoot == null)
             {
 
-                whereRoot = aQuery.SearchRoot.AddChild(SqlNodeType.WhereNode);
+                whereRoot = aQuery.SearchRoot.AddChild(SqlNodeType.Where);
                 AlfaSqlItem orNode = whereRoot.AddChild(SqlNodeType.OrNode);
                 AlfaSqlItem propNode11 = orNode.AddChild(SqlNodeType.PropNode);
                 propNode11.Type = SqlNodeType.PropNode;

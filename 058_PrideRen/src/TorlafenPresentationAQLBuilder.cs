@@ -673,7 +673,7 @@ namespace PrideRen
                     else
                         FillMenuAtOperationItem(qItem);
                     break;
-                case SqlNodeType.FromTree:
+                case SqlNodeType.From:
                     GenerateFromMenu();
                     break;
                 case SqlNodeType.NaturalJoin:
@@ -688,7 +688,7 @@ namespace PrideRen
                     else
                         FillMenuAtPropertyItem(qItem);
                     break;
-                case SqlNodeType.WhereTree:
+                case SqlNodeType.Where:
                     GenerateWhereMenu(qItem);
                     break;
             }
@@ -1240,9 +1240,9 @@ namespace PrideRen
                 bool hasWhere = false;
                 foreach (AlfaSqlItem childIt in ((ArrayList)anItem.Children))
                 {
-                    if (childIt.Type == SqlNodeType.FromTree)
+                    if (childIt.Type == SqlNodeType.From)
                         hasFrom = true;
-                    if (childIt.Type == SqlNodeType.WhereTree)
+                    if (childIt.Type == SqlNodeType.Where)
                         hasWhere = true;
                 }
                 if (!hasFrom)
@@ -1448,7 +1448,7 @@ namespace PrideRen
 
             if (dlgData == null)
             {
-                AlfaSqlItem newItem = selItem.AddChild(SqlNodeType.FromTree);
+                AlfaSqlItem newItem = selItem.AddChild(SqlNodeType.From);
                 toSelect = newItem; // ensure selection at rebuild
                 dlgData = ShowClassSelector(ev);
                 dlgData["fromItem"] = newItem;
@@ -1483,7 +1483,7 @@ namespace PrideRen
         private void OnAddWhere(PresentationEvent ev)
         {
             AlfaSqlItem selItem = (AlfaSqlItem)queryExplorer.SelectedNode.Tag;
-            toSelect = selItem.AddChild(SqlNodeType.WhereTree);
+            toSelect = selItem.AddChild(SqlNodeType.Where);
             toSelect = toSelect.AddChild(SqlNodeType.And);
             BuildQueryExplorer();
             AlfaExplNode nd = GetQueryExplorerNodeByItem(selItem);
@@ -2589,7 +2589,7 @@ namespace PrideRen
 
             switch (qItem.Type)
             {
-                case SqlNodeType.FromTree:
+                case SqlNodeType.From:
                     for (int index = query.ClassAliasList.Count - 1; index >= 0; index--)
                     {
                         if ((string)query.ClassAliasList.GetKey(index) != parent.Name)

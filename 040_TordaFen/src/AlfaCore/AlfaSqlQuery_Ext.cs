@@ -40,16 +40,14 @@ namespace AlfaCore
         public override bool IsStandardQuery => false;
 
         /// <summary>
-        /// The From node below the search root (the parser writes From, the web query builder
-        /// FromTree).
+        /// The From node below the search root (the parser and the web query builder write From).
         /// </summary>
-        public override AlfaSqlItem FromRoot => FindRootChild(SqlNodeType.From) ?? FindRootChild(SqlNodeType.FromTree);
+        public override AlfaSqlItem FromRoot => FindRootChild(SqlNodeType.From);
 
         /// <summary>
-        /// The Where node below the search root (Where from the parser, WhereTree from the web
-        /// query builder).
+        /// The Where node below the search root (the parser and the web query builder write Where).
         /// </summary>
-        public override AlfaSqlItem WhereRoot => FindRootChild(SqlNodeType.Where) ?? FindRootChild(SqlNodeType.WhereTree);
+        public override AlfaSqlItem WhereRoot => FindRootChild(SqlNodeType.Where);
 
         private AlfaSqlItem FindRootChild(SqlNodeType aType)
         {

@@ -20,10 +20,7 @@ namespace AlfaCore
 		CompanyId, 
 		PropNode = 13,
 		NaturalJoin = 14,
-		FromTree = 15,
-		WhereTree = 16,
 		OrNode = 17,
-		WhereNode = 18,
 		AndNode = 19,
 		/// New member: the DISTINCT node (a switch handles it next to None, so it needs a value of its own).
 		Distinct = 20,
