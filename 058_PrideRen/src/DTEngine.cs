@@ -447,7 +447,7 @@ namespace PrideRen
 					return Tr.Translate("is less than");
 				case AlfaDsFilterOperation.LessEquals:
 					return Tr.Translate("is less than or equal to");
-				case AlfaDsFilterOperation.IsBetween:
+				case AlfaDsFilterOperation.Between:
 					return Tr.Translate("is between");
 				case AlfaDsFilterOperation.IsEmpty:
 					return Tr.Translate("is empty");

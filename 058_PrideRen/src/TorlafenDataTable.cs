@@ -785,7 +785,7 @@ namespace PrideRen
                     if (anItem.Operation == AlfaDsFilterOperation.EqualTo)
                         return equals;
                     return !equals;
-                case AlfaDsFilterOperation.InBetween:
+                case AlfaDsFilterOperation.Between:
                     if (AlfaValue.IsNullOrEmpty(aVal))
                         return false;
                     else if  (aVal.Type == AlfaValueType.Date || aVal.Type == AlfaValueType.DateTime)
@@ -1081,7 +1081,7 @@ namespace PrideRen
                 return true;
             if (string.IsNullOrEmpty(anItem.Arg1))
                 return false;
-            if (anItem.Operation == AlfaDsFilterOperation.InBetween)
+            if (anItem.Operation == AlfaDsFilterOperation.Between)
             {
                 if (String.IsNullOrEmpty(anItem.Arg2))
                     return false;
