@@ -72,9 +72,6 @@ namespace QuanoLix
 		OnfOnMarkedError = 3,
 		OnOff = 4,
 		MarkOnly = 5,
-		CheckBoxYesNo = 6,
-		Check = 7,
-		AsCheckBox = 8,
 		RadioButton = 9,
 		/// New members: kinds of their own that the callers name and no existing member holds.
 		Drop = 10,

@@ -188,7 +188,7 @@ namespace PrideRen
                         // In AsCheckBox style a row counts as checked if it is selected or its
                         // "Selected" column is true. Without a "Selected" column nothing is
                         // written.
-                        if (aControl.ControlDef.CheckBoxStyle == CheckBoxStyle.AsCheckBox)
+                        if (aControl.ControlDef.CheckBoxStyle == CheckBoxStyle.CheckBox)
                         {
                             if (aControl.DataSet.Columns.IndexOf("Selected") < 0)
                             {

@@ -234,7 +234,7 @@ namespace PrideRen
             ds.Info.PersistClientSideState = false;
             ds.Info.CreateColInfo(Tr.TranslateMM("Caption"), lPropertyNameCol);
             ds.Info.CreateColInfo(Tr.TranslateMM("Hint"), lHintCol);
-            ds.Info.CreateColInfo(Tr.TranslateMM("Enabled"), lSelectedCol).BooleanStyle = CheckBoxStyle.CheckBoxYesNo;
+            ds.Info.CreateColInfo(Tr.TranslateMM("Enabled"), lSelectedCol).BooleanStyle = CheckBoxStyle.CheckBox;
 
             if (control.Name == UserInfoSubviewsDefinitions.ListSystemPreferencesControlName)
             {

@@ -515,7 +515,7 @@ public class PresentationDatasetModelFactory : AlfaPresObjectModelFactory
                 : null;
 
             (bool textAreaInPlace, bool switchInPlace, bool pictureInPlace, bool urlInPlace, bool unknownInPlace, FileUploadRestrictionsModel? uploadRestrictionsInPlace) =
-                this._valueFieldFactoryHelper.GetValueDecorationData(valueType, col.BooleanStyle == CheckBoxStyle.Check);
+                this._valueFieldFactoryHelper.GetValueDecorationData(valueType, col.BooleanStyle == CheckBoxStyle.Switch);
 
             int updatedColIndex = col.ColIndex;
 
