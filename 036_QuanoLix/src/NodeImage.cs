@@ -34,16 +34,13 @@ namespace QuanoLix
 			SVGIcon = 64,
 			All = 127,
 			SaveImageExplicitly = 128,
-			SVG = 256,
 			RuntimeStaticImg = 512,
 			ResourceImagePath = 1024,
 			ResourceImage48 = 2048,
 			ResourceImage = 4096,
 			ResourceIcon = 8192,
 			NotValid = 16384,
-			EmbeddedResource = 32768,
 			Dynamic = 65536,
-			DocumentImage = 131072,
 			/// New members: kinds of their own that the callers name and no existing member holds.
 			RemoteFile = 262144,
 		}

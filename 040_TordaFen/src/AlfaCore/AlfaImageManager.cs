@@ -164,7 +164,7 @@ namespace AlfaCore
                         Assembly assembly;
                         switch (nodeImage.Type)
                         {
-                            case NodeImage.ImageType.DocumentImage:
+                            case NodeImage.ImageType.DocImage:
                                 // With the reference name set, the file is named after the
                                 // referenced file instead of the URL name.
                                 if (bUseReferenceFileName)
@@ -228,7 +228,7 @@ namespace AlfaCore
                                 break;
                             // A missing assembly leaves the name empty and the image is skipped
                             // without any log.
-                            case NodeImage.ImageType.EmbeddedResource:
+                            case NodeImage.ImageType.EmbeddedResourceImage:
                                 assembly = nodeImage.GetEmbeddedResourceAssembly();
                                 if (assembly != null)
                                 {

@@ -1982,7 +1982,7 @@ using AlfaCore.Infrastructure;
                 case NodeImage.ImageType.FreeIcon:
                     subPath = "FreeIcons/";
                     break;
-                case NodeImage.ImageType.SVG:
+                case NodeImage.ImageType.SVGIcon:
                     subPath = "SVGIcon/";
                     break;
             }
