@@ -716,7 +716,7 @@ namespace PrideRen
 
             switch (aMappingInfo.StringFormattingType)
             {
-                case AlfaMappingInfo.MappingStringFormatting.Delimited:
+                case AlfaMappingInfo.MappingStringFormatting.DelimitedString:
                     // Two-character "\r" and "\n" sequences in the configured delimiter become
                     // real control characters. This lets a definition ask for a line break.
                     string delimiter = aMappingInfo.StringDelimiter.Replace("\\r", "\r").Replace("\\n", "\n");
@@ -745,7 +745,7 @@ namespace PrideRen
 
                     break;
 
-                case AlfaMappingInfo.MappingStringFormatting.Formatted:
+                case AlfaMappingInfo.MappingStringFormatting.FormattedString:
                     result = string.Empty;
                     string formatString = aMappingInfo.StringFormat;
                     // The same escape handling as the delimiter applies to the format string.

@@ -66,8 +66,6 @@ namespace AlfaCore
             StringFormattingOnTable = 3,
             StringFormattingOnRows = 4,
             Layered = 5,
-            Formatted = 6,
-            Delimited = 7,
             ColumnFormatting = 8,
         }
         #endregion
