@@ -4067,7 +4067,7 @@ namespace PrideRen
         }
 
         /// <summary>
-        /// Multi for a multi-selection selector or when MultiSelect is set, which it is by default;
+        /// Multiple for a multi-selection selector or when MultiSelect is set, which it is by default;
         /// otherwise the data set's own mode.
         /// </summary>
         public AlfaCore.DataSetSelMode GetSelectionMode()
@@ -4076,7 +4076,7 @@ namespace PrideRen
 
             if (this.IsMultipleSelectionSelectorViewDataSet() || this.MultiSelect)
             {
-                mode = AlfaCore.DataSetSelMode.Multi;
+                mode = AlfaCore.DataSetSelMode.Multiple;
             }
             else if (this.dataSet is not null)
             {

@@ -432,10 +432,6 @@ namespace AlfaCore
         Single,
         Multiple,
         selTable = 3,
-        SingleSel = 4,
-        MultiSel_Inhibited = 5,
-        MultiSel = 6,
-        Multi = 7,
         ComplexSelection = 8,
     }
 
