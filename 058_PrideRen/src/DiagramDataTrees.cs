@@ -96,7 +96,7 @@ public class DiagramDataTrees {
             }
             resultRefs = replyValue.GetIReferences();
             break;
-          case NodeGroupType.Back:
+          case NodeGroupType.BackPropertyBased:
             AlfaSql asql = new AlfaSql(group.ClassName, "", "");
             // Selects the instances of ClassName whose BackProperty contains the parent's
             // reference, which is the reverse direction of Direct.
@@ -104,7 +104,7 @@ public class DiagramDataTrees {
             asql.Where = where;
             resultRefs = new AlfaInstRefArray(ms.GetDataSet(asql).GetRowsReferences());
             break;
-          case NodeGroupType.Query:
+          case NodeGroupType.QueryBased:
             if (group.Query == "") {
               continue;
             }
@@ -237,7 +237,7 @@ public class DiagramDataTrees {
           // whatever order the executor returns.
           resultRefs.Sort(new AlfaReferenceComparer());
           break;                    
-        case NodeGroupType.Back:
+        case NodeGroupType.BackPropertyBased:
           AlfaSql asql = new AlfaSql(aGroupDef.ClassName, "", "");
           string where = aGroupDef.BackProperty + " Contains '" + anInst.Reference.ToString() + "'";
           asql.Where = where;
@@ -245,7 +245,7 @@ public class DiagramDataTrees {
           refs.SortByIds();
           resultRefs = new AlfaInstRefArray(refs);
           break;
-        case NodeGroupType.Query:
+        case NodeGroupType.QueryBased:
           if (aGroupDef.Query == "") {
             return null;
           }

@@ -275,7 +275,7 @@ namespace ITPlanSolution
 					aSql.Where = whereStr;
 					aDs = this.Cntx.GetDataSet(aSql);
 					break;	
-				case NodeGroupType.Query:
+				case NodeGroupType.QueryBased:
 					if (aGroup.Query != "")
 					{
 						// The query is parameterized with the base instance; the result is run as
