@@ -669,8 +669,6 @@ namespace QuanoLix
         Left = 0,
         Middle = 1,
         Right = 2,
-        Right_HorizontalPosition = 3,
-        Left_HorizontalPosition = 4,
     }
 
     public interface IAlfaAnonymizationManager

@@ -129,11 +129,11 @@ namespace PrideRen
             float snap = 10 * aZoomFactor;
             float x = 0;
             float y = 0;
-            if (horizontalPos == HorizontalPosition.Left_HorizontalPosition)
+            if (horizontalPos == HorizontalPosition.Left)
             {
                 x = itemRect.Left + snap;
             }
-            else if (horizontalPos == HorizontalPosition.Right_HorizontalPosition)
+            else if (horizontalPos == HorizontalPosition.Right)
             {
                 x = itemRect.Right - snap;
             }
