@@ -486,7 +486,6 @@ namespace QuanoLix
         DefLinear = 10,
         gradient = 11,
         VerticalBrush = 12,
-        SolidBrush = 13,
         HorizontalBrush = 14,
         DiagonalGradiant = 15,
         DblstepVerticalBrush = 16,

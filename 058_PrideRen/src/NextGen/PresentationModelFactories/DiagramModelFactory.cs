@@ -1908,7 +1908,7 @@ using AlfaCore.Infrastructure;
             QuanoLix.DiagramShapeBackBrushDef gradienBrush = null;
             switch (aShape.BackBrushType)
             {
-                case QuanoLix.DiagramShapeBackBrushType.SolidBrush:
+                case QuanoLix.DiagramShapeBackBrushType.Solid:
                     b.MC = ConvertColorToHtml(aShape.BackColor);
                     break;
                 case QuanoLix.DiagramShapeBackBrushType.DblstepVerticalBrush:
