@@ -570,8 +570,6 @@ namespace QuanoLix
 		None = 0,
 		ColorConverter = 1,
 		FontNameConverter = 2,
-		Font = 3,
-		Color = 4,
 	}
 
 	/// <summary>

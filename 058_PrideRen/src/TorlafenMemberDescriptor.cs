@@ -250,10 +250,10 @@ namespace PrideRen
 
 					switch (attribute.DesignConverterType)
 					{
-						case AlfaPropGridConverterTypes.Color:
+						case AlfaPropGridConverterTypes.ColorConverter:
 						convType = typeof(ColorConverter);
 						break;
-						case AlfaPropGridConverterTypes.Font:
+						case AlfaPropGridConverterTypes.FontNameConverter:
 						convType = typeof(FontConverter.FontNameConverter);
 						break;
 					}
