@@ -72,11 +72,11 @@ namespace QuanoLix
             {
                 switch (GetExtension())
                 {
-                    case "csv": return AlfaFileType.AFT_CSV;
-                    case "txt": return AlfaFileType.AFT_TXT;
-                    case "xls": return AlfaFileType.AFT_XLS;
-                    case "xlsx": return AlfaFileType.AFT_XLSX;
-                    case "xlsm": return AlfaFileType.AFT_XLSM;
+                    case "csv": return AlfaFileType.CSV;
+                    case "txt": return AlfaFileType.TXT;
+                    case "xls": return AlfaFileType.XLS;
+                    case "xlsx": return AlfaFileType.XLSX;
+                    case "xlsm": return AlfaFileType.XLSM;
                     case "xml": return AlfaFileType.XML;
                     case "xsd": return AlfaFileType.XSD;
                     case "gz": return AlfaFileType.GZippedXml;

@@ -41,11 +41,6 @@ namespace QuanoLix
 		Excel = 12,
 		BPMN = 13,
 		GZippedXml = 14,
-		AFT_XLSX = 15,
-		AFT_XLSM = 16,
-		AFT_XLS = 17,
-		AFT_TXT = 18,
-		AFT_CSV = 19,
 	}
 
 	/// <summary>

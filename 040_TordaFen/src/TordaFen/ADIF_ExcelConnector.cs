@@ -138,8 +138,8 @@ namespace AlfaCore
 
 			switch (ft)
 			{
-				case AlfaFileType.AFT_CSV:
-				case AlfaFileType.AFT_TXT:
+				case AlfaFileType.CSV:
+				case AlfaFileType.TXT:
 					xls=new XlsFile(false);
 					// Every delimited column is imported as text so that values such as codes with
 					// leading zeros or date-like strings reach the import unchanged. Any type
@@ -166,9 +166,9 @@ namespace AlfaCore
 					xls.Open(aStream.Stream, TFileFormats.Text, delimiter, 1, 1, cjs, anEntry.GetRealEncoding(), true);
 					xls.ActiveSheet=1;
 					break;
-				case AlfaFileType.AFT_XLS:
-				case AlfaFileType.AFT_XLSX:
-				case AlfaFileType.AFT_XLSM:
+				case AlfaFileType.XLS:
+				case AlfaFileType.XLSX:
+				case AlfaFileType.XLSM:
 					xls=new XlsFile(false);
 					xls.Open(aStream.Stream);
 					xls.ActiveSheet=1;
