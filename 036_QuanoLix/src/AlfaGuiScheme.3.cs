@@ -38,8 +38,6 @@ public partial class AlfaGuiScheme : AlfaObjectDef, IIxviDexInfo
         Dashed,
         Dotted,
         Solid,
-        Dot = 3,
-        Dash = 4,
     }
     
     public enum RenderType

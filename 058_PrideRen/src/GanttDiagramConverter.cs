@@ -1622,12 +1622,12 @@ namespace PrideRen
 						result = DashStyle.Solid;
 						break;
 					}
-				case AlfaGuiScheme.LineStyle.Dash:
+				case AlfaGuiScheme.LineStyle.Dashed:
 					{
 						result = DashStyle.Dash;
 						break;
 					}
-				case AlfaGuiScheme.LineStyle.Dot:
+				case AlfaGuiScheme.LineStyle.Dotted:
 					{
 						result = DashStyle.Dot;
 						break;

@@ -209,9 +209,7 @@ namespace PrideRen
         {
             switch (aStyle)
             {
-                case AlfaGuiScheme.LineStyle.Dash:
                 case AlfaGuiScheme.LineStyle.Dashed: return DashStyle.Dash;
-                case AlfaGuiScheme.LineStyle.Dot:
                 case AlfaGuiScheme.LineStyle.Dotted: return DashStyle.Dot;
                 default: return DashStyle.Solid;
             }
