@@ -399,13 +399,13 @@ namespace QuanoLix
 		}
 		//--------------------------------------------------------------------
 		/// <summary>
-		/// Creates the header or footer (Header/dttHeader or Footer/dttFooter) as an empty title of
+		/// Creates the header or footer (Header or Footer) as an empty title of
 		/// this diagram and sets it; an existing one is replaced. Marks the diagram modified.
 		/// </summary>
 		public AlfaDiagramTitle CreateDiagramTitle (AlfaDiagramTitleType aTitleType)
 		{
 			AlfaDiagramTitle title = new AlfaDiagramTitle (this, aTitleType);
-			if (aTitleType == AlfaDiagramTitleType.Header || aTitleType == AlfaDiagramTitleType.dttHeader)
+			if (aTitleType == AlfaDiagramTitleType.Header)
 				Header = title;
 			else
 				Footer = title;
@@ -418,7 +418,7 @@ namespace QuanoLix
 		/// </summary>
 		public void DeleteDiagramTitle (AlfaDiagramTitleType aTitleType)
 		{
-			if (aTitleType == AlfaDiagramTitleType.Header || aTitleType == AlfaDiagramTitleType.dttHeader)
+			if (aTitleType == AlfaDiagramTitleType.Header)
 				Header = null;
 			else
 				Footer = null;

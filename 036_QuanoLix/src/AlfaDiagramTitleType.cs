@@ -10,7 +10,5 @@ namespace QuanoLix
         /// </summary>
         Header=1,
         Footer=2,
-        dttHeader = 3,
-        dttFooter = 4,
     }
 }

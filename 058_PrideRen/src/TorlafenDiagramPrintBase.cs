@@ -168,9 +168,9 @@ namespace PrideRen
                 SetPrintingCoordinateSystem();
 
                 if (bHeader)
-                    PrintDiagramTitle(AlfaDiagramTitleType.dttHeader);
+                    PrintDiagramTitle(AlfaDiagramTitleType.Header);
                 if (bFooter)
-                    PrintDiagramTitle(AlfaDiagramTitleType.dttFooter);
+                    PrintDiagramTitle(AlfaDiagramTitleType.Footer);
 
                 Point page = GetPagePos(currentPage);
                 int row = page.Y;
@@ -422,7 +422,7 @@ namespace PrideRen
             AlfaDiagramTitle title;
             AlfaDRect touchRect = AlfaDRect.Empty;
             Rectangle nClipRect = Rectangle.Empty;
-            if (titleType == AlfaDiagramTitleType.dttHeader)
+            if (titleType == AlfaDiagramTitleType.Header)
             {
                 title = diagram.Header;
                 touchRect = touchHeaderRect;
