@@ -21,8 +21,6 @@ namespace QuanoLix
         /// Her ne kadar 1/72 inç tanımlanmışsa da inçe çevirirken 1/75 olarak çevirmektedirler.
         /// </summary>
         Point,
-        Pixels = 5,
-        MilliMeters = 6,
         /// New members: kinds of their own that the callers name and no existing member holds.
         SCALE = 7,
     }

@@ -261,7 +261,7 @@ namespace PrideRen
             get
             {
                 if (this.diagram == null)
-                {   return AlfaDiagramFormatSizeUnit.MilliMeters;
+                {   return AlfaDiagramFormatSizeUnit.Millimeter;
                 }
 
                 return this.diagram.FormatSizeUnit;
@@ -462,7 +462,7 @@ namespace PrideRen
             // defaults are left as they are.
             if (bPixelUnits)
             {   diag.PixelUnits = bPixelUnits;
-                diag.FormatSizeUnit = AlfaDiagramFormatSizeUnit.Pixels;
+                diag.FormatSizeUnit = AlfaDiagramFormatSizeUnit.Pixel;
             }
 
             SetDiagramState(diag);
@@ -538,7 +538,7 @@ namespace PrideRen
                 }
 
                 // Version 100 diagrams measured in pixels are drawn with the Sl_100 render type.
-                if (res.FormatSizeUnit == AlfaDiagramFormatSizeUnit.Pixels && res.Version == 100)
+                if (res.FormatSizeUnit == AlfaDiagramFormatSizeUnit.Pixel && res.Version == 100)
                 {   res.DesignRenderType = AlfaDiagramDesignRenderType.Sl_100;
                 }
             }
@@ -572,7 +572,7 @@ namespace PrideRen
                 res.Dispose();
                 return null;
             }
-            if (res.FormatSizeUnit == AlfaDiagramFormatSizeUnit.Pixels && res.Version == 100)
+            if (res.FormatSizeUnit == AlfaDiagramFormatSizeUnit.Pixel && res.Version == 100)
             {   res.DesignRenderType = AlfaDiagramDesignRenderType.Sl_100;
             }
 
