@@ -336,7 +336,7 @@ namespace PrideRen
                 }
             }
             string profileCaption = "";
-            bool bIsDesightMode = (AlfaRunTimeEnv.AppRuntimeMode == RuntimeMode.DesignTime);
+            bool bIsDesightMode = (AlfaRunTimeEnv.AppRuntimeMode == RuntimeMode.Design);
 
             string instImaStr = GetBaseInstanceImage();
 

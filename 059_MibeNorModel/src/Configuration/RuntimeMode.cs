@@ -18,7 +18,6 @@ namespace MibeNor.Model.Configuration
         UserMode = 5,
         ManagementApplication = 6,
         Development = 7,
-        DesignTime = 8,
         /// Hosting modes of their own that the session manager builders set and test (new values).
         Integrated = 9, WindowsService = 10, WebService = 11, Client = 12, Server = 13,
     }
