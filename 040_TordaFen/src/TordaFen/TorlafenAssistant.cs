@@ -16,7 +16,6 @@ namespace AlfaCore
             Editor,
             Wizard,
             Object = 3,
-            Edit = 4,
         }
 
         public enum Categories

@@ -77,7 +77,7 @@ namespace PrideRen.Helpers
 
             switch (assistant.ViewType)
             {
-                case AlfaAssistant.ViewTypes.Edit:
+                case AlfaAssistant.ViewTypes.Editor:
                     {
                         AlfaViewDef ev = App.ModelSource.ViewManager.GetEditViewDef(assistant.View);
                         if (ev == null)
