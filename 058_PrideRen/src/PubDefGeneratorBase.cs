@@ -176,7 +176,7 @@ namespace PrideRen
                                         DatabaseTablesUsage.FillDatabaseTablesUsage(aCollector, ms, anAccumulator);
                                         break;
 
-                                    case SourceType.QueryString:
+                                    case SourceType.Query:
                                         queryPropertiesUsageCollector = new AlfaReportClassPropertiesUsageInfo.QueryPropertiesUsageCollector(ms, String.Empty);
                                         queryPropertiesUsageCollector.AddFromAql(entry.SourceValue);
                                         aCollector = new AlfaReportClassPropertiesUsageInfo();
@@ -286,7 +286,7 @@ namespace PrideRen
                     {
                         switch (anEntry.SourceType)
                         {
-                            case SourceType.QueryString:
+                            case SourceType.Query:
                                 instanceSet = GetDataSetFromQuery(anEntry.SourceValue, QueryInfo.QueryType.AQL, false);
                                 break;
 

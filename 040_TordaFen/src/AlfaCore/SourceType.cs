@@ -9,7 +9,6 @@ namespace AlfaCore
         NativeSql= 1,
         None     = 3,
         ViewName = 4,
-        QueryString = 5,
         Parameter = 6,
     }
 
