@@ -208,7 +208,7 @@ internal class MultilevelQueryBuilderForDataWorkbench
         }
 
         // Any connection type other than UpToDown takes the down-to-up path.
-        if (entry.RelationalConnectionType == DataWorkbenchSubEntryDef.RelationalConnectionTypes.UpToDown)
+        if (entry.RelationalConnectionType == DataWorkbenchSubEntryDef.RelationalConnectionTypes.FromUpToDown)
         {
             var (queryToInstrument, parentRefQueryEnd, childrenRefColTechName)
                 = BuildUpToDownLevelQueryBase(parentClass, parentStereotype, childClass, childStereotypeName,

@@ -69,7 +69,6 @@ namespace AlfaCore.DataWorkbench
 		{
 			FromUpToDown = 0, // from parent to child
 			FromDownToUp = 1,  // from child to parent
-			UpToDown = 2,
 		}
 					
 		public RelationalConnectionTypes RelationalConnectionType { get; set; }
