@@ -447,7 +447,7 @@ namespace SolnoLor
             // The event feedback state in the slide-in is reset before the new control is created.
             App.MainSlideIn.ResetEventFeedback();
 
-            AlfaGuiScheme.AutomatedHelpWindowSkin skin = App.ModelSource.GuiScheme.GetWinSkin(AlfaGuiScheme.AutomatedWinSkinType.EventFeedbackWindow);
+            AlfaGuiScheme.AutomatedHelpWindowSkin skin = App.ModelSource.GuiScheme.GetWinSkin(AlfaGuiScheme.AutomatedWinSkinType.EventFeedback);
             AlfaGuiScheme.AutomatedHelpWindowPos position = App.ModelSource.GuiScheme.GetAutWinPos(AutomatedHelpOwner.EventFeedback);
 
             VisibleResponseBotControl bot = new VisibleResponseBotControl(this);
@@ -468,7 +468,7 @@ namespace SolnoLor
             // The feedback-for-object state is reset before the control is created.
             App.MainSlideIn.ResetFeedbackForObject();
 
-            AlfaGuiScheme.AutomatedHelpWindowSkin skin = App.ModelSource.GuiScheme.GetWinSkin(AlfaGuiScheme.AutomatedWinSkinType.CheckFeedbackObjectWindow);
+            AlfaGuiScheme.AutomatedHelpWindowSkin skin = App.ModelSource.GuiScheme.GetWinSkin(AlfaGuiScheme.AutomatedWinSkinType.CheckFeedbackObject);
             AlfaGuiScheme.AutomatedHelpWindowPos position = App.ModelSource.GuiScheme.GetAutWinPos(AutomatedHelpOwner.CheckFeedbackObject);
 
             FeedbackSameObjectBotControl bot = new FeedbackSameObjectBotControl(this);

@@ -118,8 +118,6 @@ public partial class AlfaGuiScheme : AlfaObjectDef, IIxviDexInfo
         CheckFeedbackObject,
         MyLastEventFeedbackBot,
         TeamsCollaborationPanel,
-        EventFeedbackWindow = 13,
-        CheckFeedbackObjectWindow = 14,
     }
 
     public class GlobalSearchStyleSetting

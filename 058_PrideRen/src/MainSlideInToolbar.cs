@@ -390,7 +390,7 @@ namespace PrideRen
             // than failing.
             string pic = "";
             AlfaGuiScheme gs = ms.GuiScheme;
-            AlfaGuiScheme.AutomatedHelpWindowSkin asAlert = gs.GetWinSkin(AlfaGuiScheme.AutomatedWinSkinType.EventFeedbackWindow);
+            AlfaGuiScheme.AutomatedHelpWindowSkin asAlert = gs.GetWinSkin(AlfaGuiScheme.AutomatedWinSkinType.EventFeedback);
             if (asAlert != null)
                 pic = asAlert.ButtonPicture;
 
@@ -416,7 +416,7 @@ namespace PrideRen
 
             string pic = "";
             AlfaGuiScheme gs = ms.GuiScheme;
-            AlfaGuiScheme.AutomatedHelpWindowSkin asAlert = gs.GetWinSkin(AlfaGuiScheme.AutomatedWinSkinType.CheckFeedbackObjectWindow);
+            AlfaGuiScheme.AutomatedHelpWindowSkin asAlert = gs.GetWinSkin(AlfaGuiScheme.AutomatedWinSkinType.CheckFeedbackObject);
             if (asAlert != null)
                 pic = asAlert.ButtonPicture;
 
