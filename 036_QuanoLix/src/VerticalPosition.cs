@@ -10,8 +10,6 @@ namespace QuanoLix
         Top = 0,
         Center = 1,
         Bottom = 2,
-        Top_VerticalPosition = 3,
-        Bottom_VerticalPosition = 4,
     }
 
     #endregion

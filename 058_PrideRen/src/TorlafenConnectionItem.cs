@@ -143,11 +143,11 @@ namespace PrideRen
                 // is integer division, so a width of 51 adds 25.
                 x = itemRect.Left + itemRect.Width / 2;
             }
-            if (verticalPos == VerticalPosition.Top_VerticalPosition)
+            if (verticalPos == VerticalPosition.Top)
             {
                 y = itemRect.Top + snap;
             }
-            else if (verticalPos == VerticalPosition.Bottom_VerticalPosition)
+            else if (verticalPos == VerticalPosition.Bottom)
             {
                 y = itemRect.Bottom - snap;
             }
