@@ -631,7 +631,6 @@ namespace QuanoLix
         Center,
         Right,
         Unknown = 4,
-        ALIGN_CENTER = 5,
     }
 
 	/// <summary>

@@ -13,7 +13,6 @@ namespace QuanoLix
         Unknown = 4,
         Med = 5,
         Middle = 6,
-        ALIGN_CENTER = 7,
     }
 
     #endregion

@@ -38,8 +38,8 @@ namespace PrideRen
 
         public TextAttributes CaptionAttr { get; } = new TextAttributes("Arial", 12, FontStyle.Regular, Color.Gray)
         {
-            HorAlign = HorAlignment.ALIGN_CENTER,
-            VerAlign = VerAlignment.ALIGN_CENTER
+            HorAlign = HorAlignment.Center,
+            VerAlign = VerAlignment.Center
         };
         public TextAttributes ItemAttr { get; } = new TextAttributes("Arial", 12, FontStyle.Regular, Color.Gray);
         public List<SunrayDiagramShell> Shells { get; set; } = new List<SunrayDiagramShell>();
