@@ -656,7 +656,7 @@ namespace PrideRen
                 sql.Where = "PATH = '" + idocPath.Replace("'", "''") + "'";                
                 AlfaDataSet ds = ms.GetDataSet(sql);
                 if (!AlfaDataSet.IsNullOrEmpty(ds)) {
-                    DocNodeInfo ndi = new DocNodeInfo(DocNodeType.dntDocument, ds[0].Reference);
+                    DocNodeInfo ndi = new DocNodeInfo(DocNodeType.Document, ds[0].Reference);
                     // The file name comes from the same map SetVariables filled, so the file
                     // downloaded here is the one the page links to.
                     string docFullPath = Path.Combine(aPath, cssFiles[idocPath]);
@@ -671,7 +671,7 @@ namespace PrideRen
                 sql.Where = "PATH = '" + idocPath.Replace("'", "''") + "'";
                 AlfaDataSet ds = ms.GetDataSet(sql);
                 if (!AlfaDataSet.IsNullOrEmpty(ds)) {
-                    DocNodeInfo ndi = new DocNodeInfo(DocNodeType.dntDocument, ds[0].Reference);
+                    DocNodeInfo ndi = new DocNodeInfo(DocNodeType.Document, ds[0].Reference);
                     string docFullPath = Path.Combine(aPath, jsFiles[idocPath]);
                     ms.DocManager.DownloadDocument(ndi, docFullPath);
                     anObject.TmpFiles.Add(docFullPath);
@@ -685,7 +685,7 @@ namespace PrideRen
                 sql.Where = "PATH = '" + idocPath.Replace("'", "''") + "'";                
                 AlfaDataSet ds = ms.GetDataSet(sql);
                 if (!AlfaDataSet.IsNullOrEmpty(ds)) {
-                    DocNodeInfo ndi = new DocNodeInfo(DocNodeType.dntDocument, ds[0].Reference);
+                    DocNodeInfo ndi = new DocNodeInfo(DocNodeType.Document, ds[0].Reference);
                     string docFullPath = Path.Combine(aPath, imageFiles[idocPath]);
                     ms.DocManager.DownloadDocument(ndi, docFullPath);
                     anObject.TmpFiles.Add(docFullPath);

@@ -465,7 +465,6 @@ namespace AlfaCore
         SharePointSite,
         SharePointSiteUnreachable,
         SharePointListPointer,
-        dntDocument = 8,
         File = 9,
         AFileNode = 10,
     }
