@@ -336,7 +336,6 @@ namespace QuanoLix
         Operative = 3,
         Normal = 4,
         DESIGN = 5,
-        ST_RETIRED = 6,
         ST_NEW = 7,
         Activated = 8,
     }

@@ -59,7 +59,7 @@ namespace AlfaCore
                     LogHelper.WriteWarning(LogSubjects.Conditions, string.Format(Tr.Translate("Condition {0} is not active and cannot be executed."), condDef.Name));
                     return err;
                 }
-                else if (condDef.State == DefStates.ST_RETIRED)
+                else if (condDef.State == DefStates.Retired)
                 {
                     LogHelper.WriteWarning(LogSubjects.Conditions, string.Format(Tr.Translate("Condition {0} is retired and cannot be executed."), condDef.Name));
                     return err;
