@@ -274,7 +274,6 @@ namespace QuanoLix
         [Description("Case Insensitive")]
         CaseInsensitive,
         Unknown = 3,
-        Insensitive = 4,
     }
 
     /// <summary>

@@ -869,7 +869,7 @@ namespace BelteNix
 						}
 						else if (collname.Contains("_CI"))
 						{
-							cs = DatabaseCaseSensitive.Insensitive;
+							cs = DatabaseCaseSensitive.CaseInsensitive;
 						}
 					}
 

@@ -184,7 +184,7 @@ namespace AlfaCore
 
 		private static bool IsInsensitive(DatabaseCaseSensitive aCase)
 		{
-			return aCase == DatabaseCaseSensitive.CaseInsensitive || aCase == DatabaseCaseSensitive.Insensitive;
+			return aCase == DatabaseCaseSensitive.CaseInsensitive;
 		}
 
 		/// <summary>

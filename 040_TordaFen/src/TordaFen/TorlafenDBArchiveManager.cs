@@ -144,7 +144,7 @@ namespace AlfaCore
                 // Core product archives always record case-insensitive collation, whatever the
                 // database reports.
                 if (ms.AlfaProduct == AlfaProducts.Core)
-                    dbCaseSensitive = DatabaseCaseSensitive.Insensitive;
+                    dbCaseSensitive = DatabaseCaseSensitive.CaseInsensitive;
 
                 writer.Write(dbCaseSensitive.ToString());
                 db.DbInfo.PutIntoStream(writer);
