@@ -84,7 +84,6 @@ namespace QuanoLix
                 Hint = 8,
                 Edit = 9,
                 Check = 10,
-                Bool = 11,
             }
 
             public partial class ListColumnDef

@@ -389,7 +389,7 @@ namespace PrideRen
             }
             if (operation != "ConfigureColumnOrder")
             {
-                _ = listDef.ListOptions.AddColumnDefinition(GenericListDef.ListOptionsDef.ColumnType.Bool, ColumnNames.Visible, "", "", Tr.Translate("Visible"), true);
+                _ = listDef.ListOptions.AddColumnDefinition(GenericListDef.ListOptionsDef.ColumnType.Boolean, ColumnNames.Visible, "", "", Tr.Translate("Visible"), true);
             }
             else
             {
