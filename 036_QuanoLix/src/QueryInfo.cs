@@ -48,7 +48,6 @@ namespace QuanoLix {
             Unknown = 1,
             AQL,
             Native,
-            NativeSql = 4,
             SQLServer = 5,
             Oracle = 6,
         }

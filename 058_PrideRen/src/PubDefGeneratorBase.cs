@@ -291,7 +291,7 @@ namespace PrideRen
                                 break;
 
                             case SourceType.ViewName:
-                                instanceSet = GetDataSetFromQuery(anEntry.SourceValue, QueryInfo.QueryType.NativeSql, false);
+                                instanceSet = GetDataSetFromQuery(anEntry.SourceValue, QueryInfo.QueryType.Native, false);
                                 break;
                         }
                     }
@@ -1266,7 +1266,7 @@ namespace PrideRen
                     break;
 
                 case AlfaMappingInfo.MappingSourceType.ViewName:
-                    ds = GetDataSetFromQuery(mInfo.SourceValue, QueryInfo.QueryType.NativeSql, true);
+                    ds = GetDataSetFromQuery(mInfo.SourceValue, QueryInfo.QueryType.Native, true);
                     mInfoObject = GetFormattedObject(ds, mInfo);
                     break;
 

@@ -21,7 +21,7 @@ namespace ITPlanSolution
 				aQueryInfoObj.AddChildInfo(new QueryInfo
 				{
 					Query = query,
-					Type = AlfaSqlParser.IsAQL(query) ? QueryInfo.QueryType.AQL : QueryInfo.QueryType.NativeSql,
+					Type = AlfaSqlParser.IsAQL(query) ? QueryInfo.QueryType.AQL : QueryInfo.QueryType.Native,
 					Name = aQueryName ?? string.Empty
 				});
 			}

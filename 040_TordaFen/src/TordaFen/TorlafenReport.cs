@@ -3290,7 +3290,7 @@ namespace AlfaCore
             result.ErrCode = QueryInfo.ErrorCodes.Error;
             result.OwnerType = QueryInfo.OwnerTypes.Report;
             if (!AlfaSqlParser.IsAQL(query))
-              result.Type = QueryInfo.QueryType.NativeSql;
+              result.Type = QueryInfo.QueryType.Native;
           }
           break;
         case Types.Query:
@@ -3313,7 +3313,7 @@ namespace AlfaCore
             result.Query = query;
             result.ErrCode = QueryInfo.ErrorCodes.Error;
             result.OwnerType = QueryInfo.OwnerTypes.Report;
-            result.Type = QueryInfo.QueryType.NativeSql;
+            result.Type = QueryInfo.QueryType.Native;
           }
           break;
       }
