@@ -13,7 +13,6 @@ namespace QuanoLix
         autoMode = 8,
         None = 10,
         Standard = 11,
-        Editor = 13,
         Desktop = 14,
         Designer = 15,
         DataEntry = 16,

@@ -31,7 +31,7 @@ namespace PrideRen
     public AlfaInternalCollaborationDesktop(AlfaView aView, AlfaControl aControl)
     {
       view = aView;
-      viewMode = AppViewMode.Editor;
+      viewMode = AppViewMode.Edit;
       control = aControl;
       parent = aControl;
       ms = view.ModelSource;
