@@ -10,6 +10,5 @@ namespace QuanoLix
         Report = 3,
         DecisionTree = 4,
         DataWorkbench = 5,
-        EditorStep = 6,
     }
 }

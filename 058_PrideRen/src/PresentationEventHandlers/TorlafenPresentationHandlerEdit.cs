@@ -998,7 +998,7 @@ namespace PrideRen.PresentationEventHandlers
                     AlfaViewDef aEidtView = ms.ViewManager.GetEditViewDef(e.ActionInfo.Button.ViewPrefix);
                     if (aEidtView != null)
                     {
-                        AlfaWizardStep step = new AlfaWizardStep(e.ActionInfo.Button.ViewPrefix, AlfaWizardStepType.EditorStep);
+                        AlfaWizardStep step = new AlfaWizardStep(e.ActionInfo.Button.ViewPrefix, AlfaWizardStepType.Editor);
                         step.Caption = aEidtView.Caption;
                         wd.Steps.Insert(0, step);
                     }
@@ -1009,7 +1009,7 @@ namespace PrideRen.PresentationEventHandlers
                     AlfaViewDef aEidtView = ms.ViewManager.GetEditViewDef(e.ActionInfo.Button.ViewSuffix);
                     if (aEidtView != null)
                     {
-                        AlfaWizardStep step = new AlfaWizardStep(e.ActionInfo.Button.ViewSuffix, AlfaWizardStepType.EditorStep);
+                        AlfaWizardStep step = new AlfaWizardStep(e.ActionInfo.Button.ViewSuffix, AlfaWizardStepType.Editor);
                         step.Caption = aEidtView.Caption;
                         wd.Steps.Add(step);
                     }
