@@ -581,7 +581,6 @@ namespace QuanoLix
         Expert = 0x08,
         All = Viewer | DataEntry | Functional | Expert,
         NoUsage = 16,
-        View = 32,
         SingleSource = 64,
         ShowInExpertMode = 128,
         /// No meaning readable from the callers: these names map to the neutral 0 (no flag).

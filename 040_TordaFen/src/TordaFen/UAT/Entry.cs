@@ -17,7 +17,7 @@ namespace AlfaCore.UAT
 		string objName = "";
 		string userID = "";
 		DateTime date = DateTime.MinValue;
-		FunctionUsageType type = FunctionUsageType.View;
+		FunctionUsageType type = FunctionUsageType.Viewer;
 
 		public Entry()
 		{
