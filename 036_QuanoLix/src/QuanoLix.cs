@@ -565,7 +565,6 @@ namespace QuanoLix
         SelectorBasedObjectView,
         Custom = 3,
         Windows = 4,
-        SelectorBased = 5,
     }
 
     /// <summary>

@@ -1489,7 +1489,7 @@ public partial class AlfaPresentationApp : IPresentationObject, IDisposable
       aViewDef.Controls.Add(control);
     }
 
-    if (anExplDef.ExplorerType == ExplorerType.SelectorBased)
+    if (anExplDef.ExplorerType == ExplorerType.SelectorBasedObjectView)
     {
       AlfaControlDef control = new AlfaControlDef();
       control.Name = "Tmp_Selector_Control";
