@@ -310,7 +310,6 @@ namespace QuanoLix
         StereotypeSelector = 1,
         WizardStep = 2,
         DecisionTree_IntellectorAuthoring = 3,
-        Stereotype = 4,
     }
 
     /// <summary>

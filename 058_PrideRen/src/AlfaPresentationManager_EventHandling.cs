@@ -231,7 +231,7 @@ namespace PrideRen
 					for (int i = 0; i < treeNames.Count; i++)
 					{
 						treeDef = ms.ViewManager.GetDecisionTreeDef(treeNames[i]);
-						if (treeDef.Type == DecisionTreeType.Stereotype)
+						if (treeDef.Type == DecisionTreeType.StereotypeSelector)
 						{
 							break;
 						}
