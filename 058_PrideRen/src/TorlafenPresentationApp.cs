@@ -876,7 +876,7 @@ public partial class AlfaPresentationApp : IPresentationObject, IDisposable
         bm.BookmarkUrl = ApplicationLinkFactory.CreateViewNavigationLink(ms, anOper);
         break;
 
-      case BookmarkType.GuidedData:
+      case BookmarkType.GuidedDataView:
         if (this.ms.ViewManager.GetGuidedDataViewDef(bm.View) == null) 
         {
           bCheckResult = false;
@@ -2481,7 +2481,7 @@ public partial class AlfaPresentationApp : IPresentationObject, IDisposable
           }
           break;
 
-        case BookmarkType.GuidedData:
+        case BookmarkType.GuidedDataView:
           {
             GuidedDataViewDef grdViewDef = this.ms.ViewManager.GetGuidedDataViewDef(bm.View);
 

@@ -393,7 +393,6 @@ namespace AlfaCore
         GuidedDataView,
         CustomFunction = 10,
         Workflow = 11,
-        GuidedData = 12,
         /// <summary>New kinds: bookmarks of a dashboard, of the home page and of a web link, which the callers keep apart.</summary>
         Dashboard = 13, Home = 14, WebLink = 15,
     }
