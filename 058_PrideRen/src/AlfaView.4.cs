@@ -427,7 +427,7 @@ namespace PrideRen
 
                     foreach (AlfaInstRef instRef in transInstances)
                     {
-                        if (instRef.Flag == IRFlag.Delete)
+                        if (instRef.Flag == IRFlag.Deleted)
                             continue;
 
                         var otherInstance = instRef.Instance;

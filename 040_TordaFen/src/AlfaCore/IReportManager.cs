@@ -20,7 +20,6 @@ namespace AlfaCore
 		BadRef    = 16,
 		Changed   = 32,
 		IRAvailable = 33,
-		Delete = 34,
 	}
 	//==========================
 	public interface IReportDesignManager: IReportRuntimeManager, IAlfaXmlSerializable 
