@@ -1463,7 +1463,7 @@ namespace PrideRen
           if (ms.DocManager.StorageType != DocStorageType.Database)
           {
             // Upload new documents into the defined folder
-            string folderPath = ms.DocManager.StorageType == DocStorageType.External ? AlfaDocMan.ExternalStorageFolderPath : ms.DocManager.DefaultStoragePath;
+            string folderPath = ms.DocManager.StorageType == DocStorageType.ExternalFileSystem ? AlfaDocMan.ExternalStorageFolderPath : ms.DocManager.DefaultStoragePath;
             DocNodeInfo dni = ms.DocManager.FindFolderByPath(folderPath);
             if (dni != null)
             {

@@ -12,7 +12,6 @@ namespace AlfaCore
         Unspecified = 4,
         None = 5,
         ExternalStorage = 6,
-        External = 7,
         DatabaseDocStorage = 8,
         /// <summary>New kinds: cloud storages that the callers list side by side in one combo box.</summary>
         AzureBlob = 9, GoogleBucket = 10,
