@@ -835,7 +835,7 @@ namespace PrideRen.ObjectPublication
             // page.
             if (binsertPage || (!bVeryFirstItem && prevCstmOrient != currCstmOrient))
             {
-                export.AppendBreak(BreakType.Page);
+                export.AppendBreak(BreakType.PageBreak);
                 binsertPage = false;
             }
 

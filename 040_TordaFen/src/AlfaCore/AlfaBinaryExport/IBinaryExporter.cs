@@ -24,7 +24,6 @@ namespace AlfaCore.AlfaBinaryExport
         PageBreak,
         ColumnBreak,
         LineBreak,
-        Page = 3,
     }
     /// <summary>
     /// Disposable, so an exporter should be disposed once Save or SaveDocAsPdf has run.
