@@ -106,7 +106,6 @@ namespace QuanoLix
         Optional = 5,
         FORM = 6,
         SupportMultiselect = 7,
-        MultipleObjects = 8,
         MARKED = 9,
         Required = 10,
         None = 11,

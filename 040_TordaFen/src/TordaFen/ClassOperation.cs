@@ -77,7 +77,7 @@ namespace AlfaCore
     {
       switch(SelectionBasedMode)
       {
-        case ClassOperSelectionModes.MultipleObjects:   return ClassOperSources.Selection; 
+        case ClassOperSelectionModes.Multiple:   return ClassOperSources.Selection; 
         case ClassOperSelectionModes.Optional:          return ClassOperSources.SourceOptional;
         case ClassOperSelectionModes.Required:          return ClassOperSources.SourceRequired;
         default:                                        return ClassOperSources.None;
@@ -128,7 +128,7 @@ namespace AlfaCore
               ObjectBasedMode = ClassOperObjectBasedModes.Dynamic; 
               break;
             case ClassOperSources.Selection:
-              SelectionBasedMode = ClassOperSelectionModes.MultipleObjects;
+              SelectionBasedMode = ClassOperSelectionModes.Multiple;
               break;
             case ClassOperSources.SourceOptional:
               SelectionBasedMode = ClassOperSelectionModes.Optional;
