@@ -26,7 +26,6 @@ namespace QuanoLix
         /// </summary>
         QueryValue,
         VisualElement = 6,
-        Text = 7,
         MyText = 8,
         kOriginalContent = 9,
     }

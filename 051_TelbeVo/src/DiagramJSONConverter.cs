@@ -619,7 +619,7 @@ namespace TelbeVo
 
                 if (String.IsNullOrEmpty(node.Source))
                 {
-                    if (node.ContentType == AlfaDiagramObjectContentType.Text) node.ShapeText = node.OriginalContent;
+                    if (node.ContentType == AlfaDiagramObjectContentType.PlainText) node.ShapeText = node.OriginalContent;
                     else node.ShapeText = node.DesignName;
                 }
             }

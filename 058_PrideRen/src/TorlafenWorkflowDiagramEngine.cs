@@ -372,7 +372,7 @@ public class AlfaWorkflowDiagramEngine : DiagramBaseEngine {
             AlfaDiagramNodeBase node = itemProp.Item;
             object[] imageVals = itemProp.GetImageValues(aSet, rt);
             switch (node.ContentType) {
-              case AlfaDiagramObjectContentType.Text:
+              case AlfaDiagramObjectContentType.PlainText:
                 string theVal = "";
                 if (itemProp.IsImageDefined(imageVals)) {
                   theVal = Tr.TranslateMM(node.OriginalContent);
@@ -455,7 +455,7 @@ public class AlfaWorkflowDiagramEngine : DiagramBaseEngine {
             object val = getter.Invoke(stepRt, null);
             if (val != null) {
               switch (node.ContentType) {
-                case AlfaDiagramObjectContentType.Text:
+                case AlfaDiagramObjectContentType.PlainText:
                   string theVal = "";
                   // A text element is shown only when its property is true or has a non-empty
                   // string form; otherwise its text is cleared.

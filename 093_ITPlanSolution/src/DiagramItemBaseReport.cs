@@ -98,7 +98,7 @@ public class DiagramItemBaseReport
 						continue;
 					}
 					object[] imageValues = item5.GetImageValues(item3, item4);
-					if (item6.ContentType == AlfaDiagramObjectContentType.Text)
+					if (item6.ContentType == AlfaDiagramObjectContentType.PlainText)
 					{
 						string text = item5.GetImage(imageValues);
 						alfaDiagramUserItem.SetText(item6.DesignName, text);

@@ -343,7 +343,7 @@ namespace ITPlanSolution
                               objValue = theNode.OriginalContent.TranslateMM();
                            tpObj.SetText(theNode.DesignName, objValue);
                         }
-                        else if (theNode.ContentType == AlfaDiagramObjectContentType.Text ||
+                        else if (theNode.ContentType == AlfaDiagramObjectContentType.PlainText ||
                                  theNode.ContentType == AlfaDiagramObjectContentType.PlainText)
                         {
                            string objValue = pdef.GetImage(values);

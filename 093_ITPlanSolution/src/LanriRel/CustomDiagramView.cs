@@ -734,7 +734,7 @@ namespace ITPlanSolution
                                     else
                                     {
 										object[] data = pDef.GetImageValues(ds, tpl.Item2);
-										if (node.ContentType == AlfaDiagramObjectContentType.Text)
+										if (node.ContentType == AlfaDiagramObjectContentType.PlainText)
                                         {
 											string strTxt = pDef.GetImage(data);
 											userItem.SetText(node.DesignName, strTxt);
