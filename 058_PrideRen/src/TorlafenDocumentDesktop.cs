@@ -642,7 +642,7 @@ namespace PrideRen
                     for (int index = 0; index < selectedIndexes1.Count; ++index)
                     {
                         DocNodeInfo userData = this.dataSet[selectedIndexes1[index]].UserData as DocNodeInfo;
-                        if (userData.IsFolder && !this.HasRightsOnNode(userData, IDocRights.Manage))
+                        if (userData.IsFolder && !this.HasRightsOnNode(userData, IDocRights.ManageItems))
                             return false;
                     }
                     return true;
@@ -661,7 +661,7 @@ namespace PrideRen
                     if (selectedIndexes3.Count != 1)
                         return false;
                     DocNodeInfo userData1 = this.dataSet[selectedIndexes3[0]].UserData as DocNodeInfo;
-                    return !userData1.IsFolder || this.HasRightsOnNode(userData1, IDocRights.Manage);
+                    return !userData1.IsFolder || this.HasRightsOnNode(userData1, IDocRights.ManageItems);
                 case "Navigate":
                     return this.HasRightsOnNode(currentDocFolder, IDocRights.Download) && !AlfaDataSet.IsNullOrEmpty(this.dataSet) && this.dataSet.SelectedIndexes.Count == 1;
                 case "Paste":

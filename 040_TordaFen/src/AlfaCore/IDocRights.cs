@@ -19,7 +19,6 @@ namespace AlfaCore
         Read = 127,
         Write = 128,
         View = 129,
-        Manage = 130,
         Download = 131,
         /// Names that the callers use for the rights they check (each asks for at least the rights it names).
         ReadOnly = Visible | OpenItems,
