@@ -28,7 +28,6 @@ namespace ObdaLix
         FDLTunnel = 17,
         FDL = 18,
         ComponentFDL = 19,
-        Circular = 20,
     }
     /// <summary>
     /// None is 0, so an unset restriction means no shape limit.

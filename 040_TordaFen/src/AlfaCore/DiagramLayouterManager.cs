@@ -238,7 +238,7 @@ namespace AlfaCore
         /// </summary>
         private static CoreLayouterType[] _layoutersWithIncrementalLayoutSupport = new CoreLayouterType[]
         {
-            CoreLayouterType.Circular,
+            CoreLayouterType.CircularLayouter,
             CoreLayouterType.FDL,
             CoreLayouterType.FDLTunnel,
             CoreLayouterType.Tree,

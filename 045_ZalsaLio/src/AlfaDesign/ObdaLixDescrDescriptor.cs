@@ -58,7 +58,7 @@ public class ObdaLixDescrDescriptor : AlfaObjDescriptor
         CoreLayouterType ltype = ((ObdaLixDescr)baseObject).LayouterType;
         // These names must match the property names on ObdaLixDescrDesign and the member names
         // in ObdaLixDescrTemplate, or the group is not found.
-        SetMemberVisible("CircularLayouter", ltype == CoreLayouterType.Circular);
+        SetMemberVisible("CircularLayouter", ltype == CoreLayouterType.CircularLayouter);
         SetMemberVisible("SmartOrganicLayouter", ltype == CoreLayouterType.SmartOrganicLayouter);
         SetMemberVisible("HierarchicLayouter", ltype == CoreLayouterType.HierarchicLayouter);
         SetMemberVisible("OrthogonalLayouter", ltype == CoreLayouterType.OrthogonalLayouter);

@@ -84,7 +84,7 @@ public class ObdaLixDescrDesign : ObdaLixDescr
             case CoreLayouterType.BalloonLayouter:
                 l = balloonLayouter;
                 break;
-            case CoreLayouterType.Circular:
+            case CoreLayouterType.CircularLayouter:
                 l = circularLayouter;
                 break;
             case CoreLayouterType.GenericTreeLayouter:
