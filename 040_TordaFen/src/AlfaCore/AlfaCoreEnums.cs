@@ -449,7 +449,6 @@ namespace AlfaCore
         Protected,
         Deleted,
         NotAllowed,
-        UploadNotallowed = 6,
         OK = 7,
         IdenticalName = 8,
     }

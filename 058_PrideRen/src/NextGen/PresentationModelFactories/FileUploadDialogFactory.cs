@@ -116,7 +116,7 @@ namespace PrideRen.NextGen.PresentationModelFactories
                         break;
 
                     // Refused files are marked invalid so they are not uploaded.
-                    case DocErrorType.UploadNotallowed:
+                    case DocErrorType.NotAllowed:
                         var warningFile = new UploadedFilesValidationResult.UploadedFilesValidationResultElement()
                         {
                             Name = docInfo.Name,
