@@ -1393,7 +1393,6 @@ namespace QuanoLix
 		TypeAhead,
 		TypeAheadWithSelector,
 		Table = 5,
-		Multi = 6,
 		DropdownList = 7,
 		ComoboboxAndSelectorDialog = 8,
 		Auto = 9,

@@ -76,7 +76,7 @@ namespace PrideRen {
         // offset 1 selects range row 4. A missing offset means 0.
         var indexOffset = (int?)jTok["indexToItemIdOffset"] ?? 0;
         selectedIndices = jv.ToObject<int[]>().Select(el => el - indexOffset).ToArray();
-        SetValueFromRange(aNewVal, range, selectedIndices, chStyle == InplaceEditChoicePresentationStyle.Multi);
+        SetValueFromRange(aNewVal, range, selectedIndices, chStyle == InplaceEditChoicePresentationStyle.MultiselectFixedList);
       }
 
       if (aRange != null) {
