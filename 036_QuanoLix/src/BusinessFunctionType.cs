@@ -10,7 +10,6 @@ namespace QuanoLix
         CustomView = 2,
         DataWorkbench = 3,
         Report = 4,
-        Custom = 5,
         Object = 6,
         Member = 7,
     }

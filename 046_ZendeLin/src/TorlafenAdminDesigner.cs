@@ -1544,7 +1544,7 @@ namespace ZendeLin
                 fun.Accessibility =QuanoLix.AlfaAccessibility.Public;
                 fun.UsageType = QuanoLix.FunctionUsageType.Viewer;
                 fun.Visibility = QuanoLix.Visibility.Visible;
-                fun.FunctionType = QuanoLix.BusinessFunctionType.Custom;
+                fun.FunctionType = QuanoLix.BusinessFunctionType.CustomExplorer;
                 fun.Name = vm.GetBusinessFunctionUniqueName("BF_");
                 vm.BusinessFunctions.Add(fun);
                 vm.BusinessFunctions.Sort();

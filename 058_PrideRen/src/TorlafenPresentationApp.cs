@@ -813,7 +813,7 @@ public partial class AlfaPresentationApp : IPresentationObject, IDisposable
         {
           AlfaExplorerDef aExplDef = null;
 
-          if (aFun != null && aFun.FunctionType == BusinessFunctionType.Custom)
+          if (aFun != null && aFun.FunctionType == BusinessFunctionType.CustomExplorer)
           {
             aExplDef = (AlfaExplorerDef)this.GetCustomFunctionObjectDef(aFun);
           }
@@ -923,7 +923,7 @@ public partial class AlfaPresentationApp : IPresentationObject, IDisposable
         {
           AlfaExplorerDef aExplDef = null;
 
-          if (aFun != null && aFun.FunctionType == BusinessFunctionType.Custom)
+          if (aFun != null && aFun.FunctionType == BusinessFunctionType.CustomExplorer)
           {
             aExplDef = (AlfaExplorerDef)this.GetCustomFunctionObjectDef(aFun);
           }
@@ -1336,7 +1336,7 @@ public partial class AlfaPresentationApp : IPresentationObject, IDisposable
   /// </summary>
   private object GetCustomFunctionObjectDef(AlfaBFunction aFun)
   {
-    if (aFun.FunctionType == BusinessFunctionType.Custom)
+    if (aFun.FunctionType == BusinessFunctionType.CustomExplorer)
     {
       AlfaExplorerDef aExplDef = new AlfaExplorerDef();
 
@@ -2318,7 +2318,7 @@ public partial class AlfaPresentationApp : IPresentationObject, IDisposable
             AlfaExplorerDef aExplDef = null;
             AlfaHtmlOperation anOper = new AlfaHtmlOperation();
 
-            if (aFun != null && aFun.FunctionType == BusinessFunctionType.Custom)
+            if (aFun != null && aFun.FunctionType == BusinessFunctionType.CustomExplorer)
             {
               aExplDef = (AlfaExplorerDef)this.GetCustomFunctionObjectDef(aFun);
               anOper.Type = PresentationEventType.Navigate_BusinessFunction;
@@ -2746,7 +2746,7 @@ public partial class AlfaPresentationApp : IPresentationObject, IDisposable
       AlfaBFunction aFun = this.ms.ViewManager.GetBusinessFunctionDef(bm.Function);
       // A workflow bookmark that points to a custom function is opened as an explorer, because
       // custom functions are shown through a generated explorer definition.
-      if (aFun != null && aFun.FunctionType == BusinessFunctionType.Custom)
+      if (aFun != null && aFun.FunctionType == BusinessFunctionType.CustomExplorer)
       {
         bm.BookmarkType = BookmarkType.Explorer;
       }
