@@ -377,7 +377,7 @@ namespace PrideRen.PresentationEventHandlers {
                         conInfo.OwnerPosition= 0;
                         conInfo.Ratio= 0.2;
                         break;
-                    case QuanoLix.AlfaDecorationPosition.StartPoint:
+                    case QuanoLix.AlfaDecorationPosition.Start:
                         conInfo.OwnerPosition= 0;
                         conInfo.Ratio= 0.2;
                         break;
@@ -400,7 +400,7 @@ namespace PrideRen.PresentationEventHandlers {
                         conInfo.Ratio= 0.5;
                         conInfo.Distance= 0;
                         break;
-                    case QuanoLix.AlfaDecorationPosition.EndPoint:
+                    case QuanoLix.AlfaDecorationPosition.End:
                         conInfo.Distance= 0;
                         // FromStart = false makes the ratio count from the link's end, so 0.2 sits
                         // near the target.
