@@ -11,9 +11,6 @@ namespace QuanoLix
         NORMAL = 500,
         LOWEST = 1,
         UNSPECIFIED = 0,
-        Medium = 1001,
-        High = 1002,
-        AveragePriority = 1003,
     }
 
     #endregion

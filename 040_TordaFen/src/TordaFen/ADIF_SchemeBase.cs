@@ -88,7 +88,7 @@ namespace AlfaCore
     /// <summary>Estimated execution time in minutes (the designer's "Estimated Execution Time"), told to REST callers.</summary>
     public int EstimatedExecutionTime { get; set; }
 
-    public TaskPriorityLevel Priority { get; set; } = TaskPriorityLevel.AveragePriority;
+    public TaskPriorityLevel Priority { get; set; } = TaskPriorityLevel.NORMAL;
 
     public bool ExclusiveDbAccess { get; set; }
 
@@ -141,7 +141,7 @@ namespace AlfaCore
       EstimatedExecutionTime = int.TryParse (reader.GetAttribute ("EstimatedExecutionTime"), out estimated) ? estimated : 0;
       TaskPriorityLevel priority;
       Priority = Enum.TryParse<TaskPriorityLevel> (reader.GetAttribute ("Priority"), true, out priority)
-                   ? priority : TaskPriorityLevel.AveragePriority;
+                   ? priority : TaskPriorityLevel.NORMAL;
       ExclusiveDbAccess = ReadBool (reader, "ExclusiveDbAccess", false);
     }
 

@@ -800,7 +800,7 @@ namespace AlfaCore
 			anonTaskTemplate.ConnectionType = AEMF_EventTemplate.ConnectionTypes.None;
 			anonTaskTemplate.FinishingMode = AEMF_EventTemplate.FinishingModes.FinishAfterCallback;
 			anonTaskTemplate.State = QuanoLix.DefStates.Operative;
-			anonTaskTemplate.Priority = QuanoLix.TaskPriorityLevel.High;
+			anonTaskTemplate.Priority = QuanoLix.TaskPriorityLevel.HIGHEST;
 			anonTaskTemplate.AddOnExecuteMethod("DoAnonymizeDataEvent");
 			// The whole-model job always requests exclusive database access.
 			anonTaskTemplate.ExclusiveDbAccess = true;
@@ -824,7 +824,7 @@ namespace AlfaCore
                 anonTaskTemplate.ConnectionType = AEMF_EventTemplate.ConnectionTypes.None;
                 anonTaskTemplate.FinishingMode = AEMF_EventTemplate.FinishingModes.FinishAfterCallback;
                 anonTaskTemplate.State = QuanoLix.DefStates.Operative;
-                anonTaskTemplate.Priority = QuanoLix.TaskPriorityLevel.High;
+                anonTaskTemplate.Priority = QuanoLix.TaskPriorityLevel.HIGHEST;
                 anonTaskTemplate.AddOnExecuteMethod("DoAnonymizePersonDataEvent");
                 anonTaskTemplate.ExclusiveDbAccess = bExclusiveDbAccess;
 

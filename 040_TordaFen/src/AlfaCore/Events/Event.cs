@@ -78,7 +78,7 @@ namespace AlfaCore.Events
         public string ConnectionArgs = "";
         public string CompleteEvent = "";
         public AlfaReference BaseObject = AlfaReference.Empty, CntxObject = AlfaReference.Empty;
-        internal TaskPriorityLevel Priority = TaskPriorityLevel.Medium;
+        internal TaskPriorityLevel Priority = TaskPriorityLevel.NORMAL;
 
         public Event()
         {
@@ -259,7 +259,7 @@ namespace AlfaCore.Events
             }
             if (ds.Columns.Contains(EventCommon.EVPROP_PRIORITY))
             {
-                // A bad priority value falls back to Medium. A number outside the enum is still
+                // A bad priority value falls back to NORMAL. A number outside the enum is still
                 // cast through without an error.
                 try
                 {
@@ -268,7 +268,7 @@ namespace AlfaCore.Events
                 }
                 catch
                 {
-                    Priority = TaskPriorityLevel.Medium;
+                    Priority = TaskPriorityLevel.NORMAL;
                 }
             }
             if (ds.Columns.Contains(EventCommon.EVPROP_EXCLUSIVE_DBACCESS))

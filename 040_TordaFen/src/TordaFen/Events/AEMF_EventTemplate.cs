@@ -130,7 +130,7 @@ namespace AlfaCore.Events
 
 
         public AlfaParameterDefArray Parameters { get; set; } = [];
-        public TaskPriorityLevel Priority { get; set; } = TaskPriorityLevel.AveragePriority;
+        public TaskPriorityLevel Priority { get; set; } = TaskPriorityLevel.NORMAL;
         public string AssemblyName { get; set; } = ""; // For SelfReflective Only!
         public string AssemblyClass { get; set; } = ""; // For SelfReflective Only!
         public AlfaMethodArray Methods { get; set; } = [];
@@ -195,7 +195,7 @@ namespace AlfaCore.Events
             ResultFeedbackNavigationTarget =XmlSerializableUtils.GetString(xmlReader, "ResultFeedbackNavigationTarget");
 
             SupportParameters = XmlSerializableUtils.GetBoolean(xmlReader, "SupportParameters");
-            Priority = XmlSerializableUtils.GetEnum(xmlReader, "Priority", TaskPriorityLevel.AveragePriority);
+            Priority = XmlSerializableUtils.GetEnum(xmlReader, "Priority", TaskPriorityLevel.NORMAL);
             ExclusiveDbAccess = XmlSerializableUtils.GetBoolean(xmlReader, "ExclusiveDbAccess");
             AssemblyName = XmlSerializableUtils.GetString(xmlReader, "AssemblyName");
             AssemblyClass = XmlSerializableUtils.GetString(xmlReader, "AssemblyClass");
