@@ -38,8 +38,6 @@ public partial class AlfaGuiScheme : AlfaObjectDef, IIxviDexInfo
         Dashed,
         Dotted,
         Solid,
-        Dot = 3,
-        Dash = 4,
     }
     
     public enum RenderType
@@ -120,8 +118,6 @@ public partial class AlfaGuiScheme : AlfaObjectDef, IIxviDexInfo
         CheckFeedbackObject,
         MyLastEventFeedbackBot,
         TeamsCollaborationPanel,
-        EventFeedbackWindow = 13,
-        CheckFeedbackObjectWindow = 14,
     }
 
     public class GlobalSearchStyleSetting

@@ -72,9 +72,6 @@ namespace QuanoLix
 		OnfOnMarkedError = 3,
 		OnOff = 4,
 		MarkOnly = 5,
-		CheckBoxYesNo = 6,
-		Check = 7,
-		AsCheckBox = 8,
 		RadioButton = 9,
 		/// New members: kinds of their own that the callers name and no existing member holds.
 		Drop = 10,
@@ -105,7 +102,6 @@ namespace QuanoLix
         Optional = 5,
         FORM = 6,
         SupportMultiselect = 7,
-        MultipleObjects = 8,
         MARKED = 9,
         Required = 10,
         None = 11,
@@ -267,7 +263,6 @@ namespace QuanoLix
         [Description("Case Insensitive")]
         CaseInsensitive,
         Unknown = 3,
-        Insensitive = 4,
     }
 
     /// <summary>
@@ -303,7 +298,6 @@ namespace QuanoLix
         StereotypeSelector = 1,
         WizardStep = 2,
         DecisionTree_IntellectorAuthoring = 3,
-        Stereotype = 4,
     }
 
     /// <summary>
@@ -326,7 +320,6 @@ namespace QuanoLix
         Operative = 3,
         Normal = 4,
         DESIGN = 5,
-        ST_RETIRED = 6,
         ST_NEW = 7,
         Activated = 8,
     }
@@ -469,7 +462,6 @@ namespace QuanoLix
         DefLinear = 10,
         gradient = 11,
         VerticalBrush = 12,
-        SolidBrush = 13,
         HorizontalBrush = 14,
         DiagonalGradiant = 15,
         DblstepVerticalBrush = 16,
@@ -551,7 +543,6 @@ namespace QuanoLix
         SelectorBasedObjectView,
         Custom = 3,
         Windows = 4,
-        SelectorBased = 5,
     }
 
     /// <summary>
@@ -567,7 +558,6 @@ namespace QuanoLix
         Expert = 0x08,
         All = Viewer | DataEntry | Functional | Expert,
         NoUsage = 16,
-        View = 32,
         SingleSource = 64,
         ShowInExpertMode = 128,
         /// No meaning readable from the callers: these names map to the neutral 0 (no flag).
@@ -615,7 +605,6 @@ namespace QuanoLix
         Center,
         Right,
         Unknown = 4,
-        ALIGN_CENTER = 5,
     }
 
 	/// <summary>
@@ -651,8 +640,6 @@ namespace QuanoLix
         Left = 0,
         Middle = 1,
         Right = 2,
-        Right_HorizontalPosition = 3,
-        Left_HorizontalPosition = 4,
     }
 
     public interface IAlfaAnonymizationManager
@@ -1385,7 +1372,6 @@ namespace QuanoLix
 		TypeAhead,
 		TypeAheadWithSelector,
 		Table = 5,
-		Multi = 6,
 		DropdownList = 7,
 		ComoboboxAndSelectorDialog = 8,
 		Auto = 9,
@@ -1614,11 +1600,9 @@ namespace QuanoLix
         BackPropertyBased = 2,
         QueryBased = 3,
         NativeSqlBased = 4,
-        Query = 5,
         List = 6,
         Expr = 7,
         Direct = 8,
-        Back = 9,
         Reference = 10,
         BackReference = 11,
         Aggregated = 12,
@@ -1643,21 +1627,15 @@ namespace QuanoLix
         Undefined = 4,
         Normal = 4,
         GuidedDataView,
-        Normal_ObjectViwer = 6,
         ContentArea = 7,
-        ObjectViewCockpit = 8,
-        Advanced_ObjectViewer = 9,
         HideInclude = 10,
         HTML = 11,
         Data = 12,
         WebPage = 13,
         TableOfContents = 14,
-        Standard = 15,
         Show = 16,
         SelectWindow = 17,
         PreviewObjectView = 18,
-        OVM_ObjectView = 19,
-        NoHoC = 20,
         Maximized = 21,
         Json = 22,
         Edit = 23,
@@ -1666,7 +1644,6 @@ namespace QuanoLix
         Compact = 26,
         CockpitEdit = 27,
         BaseControl = 28,
-        AllMode = 29,
         Add = 30,
 
         /// New mode of its own: output for printing (controls drop their interactive parts).

@@ -176,7 +176,7 @@ namespace PrideRen
                                         DatabaseTablesUsage.FillDatabaseTablesUsage(aCollector, ms, anAccumulator);
                                         break;
 
-                                    case SourceType.QueryString:
+                                    case SourceType.Query:
                                         queryPropertiesUsageCollector = new AlfaReportClassPropertiesUsageInfo.QueryPropertiesUsageCollector(ms, String.Empty);
                                         queryPropertiesUsageCollector.AddFromAql(entry.SourceValue);
                                         aCollector = new AlfaReportClassPropertiesUsageInfo();
@@ -286,12 +286,12 @@ namespace PrideRen
                     {
                         switch (anEntry.SourceType)
                         {
-                            case SourceType.QueryString:
+                            case SourceType.Query:
                                 instanceSet = GetDataSetFromQuery(anEntry.SourceValue, QueryInfo.QueryType.AQL, false);
                                 break;
 
                             case SourceType.ViewName:
-                                instanceSet = GetDataSetFromQuery(anEntry.SourceValue, QueryInfo.QueryType.NativeSql, false);
+                                instanceSet = GetDataSetFromQuery(anEntry.SourceValue, QueryInfo.QueryType.Native, false);
                                 break;
                         }
                     }
@@ -716,7 +716,7 @@ namespace PrideRen
 
             switch (aMappingInfo.StringFormattingType)
             {
-                case AlfaMappingInfo.MappingStringFormatting.Delimited:
+                case AlfaMappingInfo.MappingStringFormatting.DelimitedString:
                     // Two-character "\r" and "\n" sequences in the configured delimiter become
                     // real control characters. This lets a definition ask for a line break.
                     string delimiter = aMappingInfo.StringDelimiter.Replace("\\r", "\r").Replace("\\n", "\n");
@@ -745,7 +745,7 @@ namespace PrideRen
 
                     break;
 
-                case AlfaMappingInfo.MappingStringFormatting.Formatted:
+                case AlfaMappingInfo.MappingStringFormatting.FormattedString:
                     result = string.Empty;
                     string formatString = aMappingInfo.StringFormat;
                     // The same escape handling as the delimiter applies to the format string.
@@ -1260,13 +1260,13 @@ namespace PrideRen
 
                     break;
 
-                case AlfaMappingInfo.MappingSourceType.QueryString:
+                case AlfaMappingInfo.MappingSourceType.Query:
                     AlfaDataSet ds = GetDataSetFromQuery(mInfo.SourceValue, QueryInfo.QueryType.AQL, true);
                     mInfoObject = GetFormattedObject(ds, mInfo);
                     break;
 
                 case AlfaMappingInfo.MappingSourceType.ViewName:
-                    ds = GetDataSetFromQuery(mInfo.SourceValue, QueryInfo.QueryType.NativeSql, true);
+                    ds = GetDataSetFromQuery(mInfo.SourceValue, QueryInfo.QueryType.Native, true);
                     mInfoObject = GetFormattedObject(ds, mInfo);
                     break;
 

@@ -813,7 +813,7 @@ public partial class AlfaPresentationApp : IPresentationObject, IDisposable
         {
           AlfaExplorerDef aExplDef = null;
 
-          if (aFun != null && aFun.FunctionType == BusinessFunctionType.Custom)
+          if (aFun != null && aFun.FunctionType == BusinessFunctionType.CustomExplorer)
           {
             aExplDef = (AlfaExplorerDef)this.GetCustomFunctionObjectDef(aFun);
           }
@@ -876,7 +876,7 @@ public partial class AlfaPresentationApp : IPresentationObject, IDisposable
         bm.BookmarkUrl = ApplicationLinkFactory.CreateViewNavigationLink(ms, anOper);
         break;
 
-      case BookmarkType.GuidedData:
+      case BookmarkType.GuidedDataView:
         if (this.ms.ViewManager.GetGuidedDataViewDef(bm.View) == null) 
         {
           bCheckResult = false;
@@ -923,7 +923,7 @@ public partial class AlfaPresentationApp : IPresentationObject, IDisposable
         {
           AlfaExplorerDef aExplDef = null;
 
-          if (aFun != null && aFun.FunctionType == BusinessFunctionType.Custom)
+          if (aFun != null && aFun.FunctionType == BusinessFunctionType.CustomExplorer)
           {
             aExplDef = (AlfaExplorerDef)this.GetCustomFunctionObjectDef(aFun);
           }
@@ -1336,7 +1336,7 @@ public partial class AlfaPresentationApp : IPresentationObject, IDisposable
   /// </summary>
   private object GetCustomFunctionObjectDef(AlfaBFunction aFun)
   {
-    if (aFun.FunctionType == BusinessFunctionType.Custom)
+    if (aFun.FunctionType == BusinessFunctionType.CustomExplorer)
     {
       AlfaExplorerDef aExplDef = new AlfaExplorerDef();
 
@@ -1489,7 +1489,7 @@ public partial class AlfaPresentationApp : IPresentationObject, IDisposable
       aViewDef.Controls.Add(control);
     }
 
-    if (anExplDef.ExplorerType == ExplorerType.SelectorBased)
+    if (anExplDef.ExplorerType == ExplorerType.SelectorBasedObjectView)
     {
       AlfaControlDef control = new AlfaControlDef();
       control.Name = "Tmp_Selector_Control";
@@ -2318,7 +2318,7 @@ public partial class AlfaPresentationApp : IPresentationObject, IDisposable
             AlfaExplorerDef aExplDef = null;
             AlfaHtmlOperation anOper = new AlfaHtmlOperation();
 
-            if (aFun != null && aFun.FunctionType == BusinessFunctionType.Custom)
+            if (aFun != null && aFun.FunctionType == BusinessFunctionType.CustomExplorer)
             {
               aExplDef = (AlfaExplorerDef)this.GetCustomFunctionObjectDef(aFun);
               anOper.Type = PresentationEventType.Navigate_BusinessFunction;
@@ -2481,7 +2481,7 @@ public partial class AlfaPresentationApp : IPresentationObject, IDisposable
           }
           break;
 
-        case BookmarkType.GuidedData:
+        case BookmarkType.GuidedDataView:
           {
             GuidedDataViewDef grdViewDef = this.ms.ViewManager.GetGuidedDataViewDef(bm.View);
 
@@ -2746,7 +2746,7 @@ public partial class AlfaPresentationApp : IPresentationObject, IDisposable
       AlfaBFunction aFun = this.ms.ViewManager.GetBusinessFunctionDef(bm.Function);
       // A workflow bookmark that points to a custom function is opened as an explorer, because
       // custom functions are shown through a generated explorer definition.
-      if (aFun != null && aFun.FunctionType == BusinessFunctionType.Custom)
+      if (aFun != null && aFun.FunctionType == BusinessFunctionType.CustomExplorer)
       {
         bm.BookmarkType = BookmarkType.Explorer;
       }

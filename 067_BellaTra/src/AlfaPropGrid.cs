@@ -71,7 +71,7 @@ namespace BellaTra
                         case AlfaPropGridEditorTypes.MMTagEditor: et = Type.GetType("AlfaDesign.MMTagEditor,AlfaDesign"); break;
                         case AlfaPropGridEditorTypes.MMWorkspaceSelector: et = Type.GetType("AlfaDesign.MMWorkspaceSelector,AlfaDesign"); break;
                         case AlfaPropGridEditorTypes.PropTypeInfoEditor: et = Type.GetType("AlfaDesign.AlfaDTypeInfoEditor,AlfaDesign"); break;
-                        case AlfaPropGridEditorTypes.PropAnonymInfo: et = Type.GetType("AlfaDesign.AlfaPropAnonymInfoEditor,AlfaDesign"); break;
+                        case AlfaPropGridEditorTypes.PropAnonymInfoEditor: et = Type.GetType("AlfaDesign.AlfaPropAnonymInfoEditor,AlfaDesign"); break;
                         case AlfaPropGridEditorTypes.PropAutoTrInfoEditor: et = Type.GetType("AlfaDesign.AlfaPropAutoTrInfoEditor,AlfaDesign"); break;
                         case AlfaPropGridEditorTypes.SelectIconDlg: et = Type.GetType("BellaTra.AlfaPropGridSelectIconEditor,BellaTra"); break;
                         case AlfaPropGridEditorTypes.SelectLargeIconDlg: et = Type.GetType("BellaTra.AlfaPropGridSelectLargeIconEditor,BellaTra"); break;
@@ -492,7 +492,7 @@ namespace BellaTra
     public class AlfaPropGridArbitraryIconSelector : AlfaPropGridIconSelector
     {
         static readonly AlfaIconType[] _iconTypes =
-            new AlfaIconType[]{ AlfaIconType.Large, AlfaIconType.Large, AlfaIconType.Large32, AlfaIconType.Large, AlfaIconType.Large };
+            new AlfaIconType[]{ AlfaIconType.Large, AlfaIconType.Large, AlfaIconType.Large, AlfaIconType.Large, AlfaIconType.Large };
 
         //-------------------------------------------------------------------
         public AlfaPropGridArbitraryIconSelector(AlfaModelSource aMS) : base(aMS)

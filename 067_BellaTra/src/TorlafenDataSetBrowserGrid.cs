@@ -1014,9 +1014,9 @@ namespace BellaTra
 					{
 						icon = icon.Substring(iconStr.Length);
 
-						if (colInfo.SubType == AlfaDataSetColSubType.Image)
+						if (colInfo.SubType == AlfaDataSetColSubType.Picture)
 						{
-							AlfaIcon image = ms.IconManager.GetIcon(icon, AlfaIconType.None);
+							AlfaIcon image = ms.IconManager.GetIcon(icon, AlfaIconType.Unknown);
 							DrawCustomIcon(graph, aCellRect, colInfo, image);
 							return;
 						}

@@ -47,8 +47,6 @@ namespace AlfaCore
             DefaultInstanceView = 19,
             ViewName = 20,
             ViewComment = 21,
-            ViewCaption = 22,
-            QueryString = 23,
             Parameter = 24,
             Library = 25,
             Expression = 26,
@@ -68,8 +66,6 @@ namespace AlfaCore
             StringFormattingOnTable = 3,
             StringFormattingOnRows = 4,
             Layered = 5,
-            Formatted = 6,
-            Delimited = 7,
             ColumnFormatting = 8,
         }
         #endregion

@@ -1598,19 +1598,19 @@ using AlfaCore.Infrastructure;
             QuanoLix.AlfaDiagramBoxForm bf = 0;
             if (aNode.BoxRounded)
             {
-                bf |= AlfaDiagramBoxForm.BFRounded;
+                bf |= AlfaDiagramBoxForm.Rounded;
             }
             if (aNode.BoxDoubleBorder)
             {
-                bf |= AlfaDiagramBoxForm.BFDoubleBorder;
+                bf |= AlfaDiagramBoxForm.DoubleBorder;
             }
             if (aNode.BoxNonRectangular)
             {
-                bf |= AlfaDiagramBoxForm.BFNonRectangular;
+                bf |= AlfaDiagramBoxForm.NonRectangular;
             }
             if (aNode.BoxContentPlaceholder)
             {
-                bf |= AlfaDiagramBoxForm.BFContentPlaceholder;
+                bf |= AlfaDiagramBoxForm.ContentPlaceholder;
             }
 
 
@@ -1908,7 +1908,7 @@ using AlfaCore.Infrastructure;
             QuanoLix.DiagramShapeBackBrushDef gradienBrush = null;
             switch (aShape.BackBrushType)
             {
-                case QuanoLix.DiagramShapeBackBrushType.SolidBrush:
+                case QuanoLix.DiagramShapeBackBrushType.Solid:
                     b.MC = ConvertColorToHtml(aShape.BackColor);
                     break;
                 case QuanoLix.DiagramShapeBackBrushType.DblstepVerticalBrush:
@@ -1982,7 +1982,7 @@ using AlfaCore.Infrastructure;
                 case NodeImage.ImageType.FreeIcon:
                     subPath = "FreeIcons/";
                     break;
-                case NodeImage.ImageType.SVG:
+                case NodeImage.ImageType.SVGIcon:
                     subPath = "SVGIcon/";
                     break;
             }
