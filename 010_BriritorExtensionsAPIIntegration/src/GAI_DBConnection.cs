@@ -45,7 +45,7 @@ public class GAI_DBConnection : ArtifactEditorHandler
             if (config.GAIConnections == null)
             {
                 ResetProcessingMessageControl("htmProcessingMessage", aView);
-                ShowProcessingMessage("htmProcessingMessage", APIIntegrationErrorMsg.NoCon.Tr(), aView, MessageType.Information);
+                ShowProcessingMessage("htmProcessingMessage", APIIntegrationErrorMsg.NoCon.Tr(), aView, MessageType.Info);
                 return;
             }
             var names = config.GAIConnections.GAIConnection.Select(s => s.Name);

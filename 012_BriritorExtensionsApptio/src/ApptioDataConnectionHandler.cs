@@ -188,7 +188,7 @@ namespace Briritor.Extensions.Apptio
             }
 
             sMessage = string.Format(ExtensionsTr.Tr(ApptioCommon.msgEnviornmentInfo), sSelEnv);
-            ShowProcessingMessage(CtrId_htmProcessingMessage, sMessage, aView, MessageType.Information);
+            ShowProcessingMessage(CtrId_htmProcessingMessage, sMessage, aView, MessageType.Info);
         }
 
         [AlfaMethod("EditorHandler", "OnExitView")]

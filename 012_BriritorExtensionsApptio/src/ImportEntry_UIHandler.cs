@@ -131,7 +131,7 @@ namespace Briritor.Extensions.Apptio
             // information message instead of an empty grid.
             if(apptioTablesResponse.ApptioTables[0].TableColumns.Count <= 0)
             {
-                ShowProcessingMessage(ApptioCommon._processingMessageCtrlName, ApptioCommon.msgNoTableDetailsFoundInfo.Tr(), anObject.View, MessageType.Information);
+                ShowProcessingMessage(ApptioCommon._processingMessageCtrlName, ApptioCommon.msgNoTableDetailsFoundInfo.Tr(), anObject.View, MessageType.Info);
                 return;
             }
 

@@ -125,7 +125,7 @@ namespace Briritor.Extensions.ServiceNowDataGetter
                 if (CreateSelectedSchema(lstSchematoCreate, aView))
                 {
                     InitializeEditEntryDataSet(aView);
-                    ShowProcessingMessage("htmProcessingMessage", ExtensionsTr.Translate("The creation of the entries has been completed."), aView, MessageType.Information);
+                    ShowProcessingMessage("htmProcessingMessage", ExtensionsTr.Translate("The creation of the entries has been completed."), aView, MessageType.Info);
                     // Entries just created from fresh samples drop their cached sample, so the
                     // next AddIcon fetch works against current source columns.
                     lstSchematoCreate.ToList().ForEach(item =>
@@ -419,7 +419,7 @@ namespace Briritor.Extensions.ServiceNowDataGetter
                 // grid reflects what was actually stored.
                 SaveChanges();
                 InitializeEditEntryDataSet(aView);
-                ShowProcessingMessage("htmProcessingMessage", ExtensionsTr.Translate("The update of the entries has been completed."), aView, MessageType.Information);
+                ShowProcessingMessage("htmProcessingMessage", ExtensionsTr.Translate("The update of the entries has been completed."), aView, MessageType.Info);
             }
             catch (Exception oEX)
             {
@@ -630,7 +630,7 @@ namespace Briritor.Extensions.ServiceNowDataGetter
 
             lstErrorMessages.ForEach(item =>
             {
-                ShowProcessingMessage("htmProcessingMessage", item, aView, MessageType.Information);
+                ShowProcessingMessage("htmProcessingMessage", item, aView, MessageType.Info);
             });
 
             if (lstSnowInfo.Any(item => item.Success))

@@ -318,8 +318,8 @@ namespace SolnoLor
             {
                 string msg= ev.XmlAttributes["message"];
                 if (String.IsNullOrEmpty(msg)) msg = Tr.Translate("Empty client message.");
-                MessageType msgType = MessageType.Information;
-                if (!Enum.TryParse(ev.XmlAttributes["message_type"], out msgType)) msgType = MessageType.Information;
+                MessageType msgType = MessageType.Info;
+                if (!Enum.TryParse(ev.XmlAttributes["message_type"], out msgType)) msgType = MessageType.Info;
                 
                 ev.EventMessage = new EventMessage(msg, msgType, MessageBoxButtons.OK);
             }

@@ -241,7 +241,7 @@ namespace SolnoLor
 		void CreateShowModeMessageForm()
 		{
             string sBody = Tr.Translate("Either you do not have permission to edit this object or the diagram has been locked by another user.");
-            PrideRen.EventMessage em = new EventMessage(sBody, MessageType.Information, MessageBoxButtons.OK);
+            PrideRen.EventMessage em = new EventMessage(sBody, MessageType.Info, MessageBoxButtons.OK);
             MessageForm f = MessageForm.Create(this, em, null);
 		}
 

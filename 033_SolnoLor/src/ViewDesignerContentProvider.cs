@@ -57,7 +57,7 @@ namespace SolnoLor
                 else
                 {
                     string msg = Tr.Translate("The View Designer is currently not active. You must select a view - editor, cockpit or graphic view - in the Presentation Designer for the View Designer to be activated.");
-                    EventMessage msgEv = new EventMessage(msg, MessageType.Information, MessageBoxButtons.OK);
+                    EventMessage msgEv = new EventMessage(msg, MessageType.Info, MessageBoxButtons.OK);
                     CreateMessageForm(msgEv, PresentationEventType.DialogResult);
                     return;
                 }
@@ -280,7 +280,7 @@ namespace SolnoLor
 			if(!String.IsNullOrWhiteSpace(aDesigner.State.InfoMessage))
 			{
 				ev.Type = PresentationEventType.Message_Show;
-				ev.EventMessage = new EventMessage(aDesigner.State.InfoMessage, MessageType.Information, MessageBoxButtons.OK);
+				ev.EventMessage = new EventMessage(aDesigner.State.InfoMessage, MessageType.Info, MessageBoxButtons.OK);
                 CreateMessageFormFromEvent(ev);
             }
             //BSTP-12284 - activate the keyboard again after presentation event execution

@@ -303,7 +303,7 @@ namespace ZendeLin
 
                     if (es.IsOk)
                     {
-                        ShowProcessingMessage("msg", es.Message, aView, MessageType.Information);
+                        ShowProcessingMessage("msg", es.Message, aView, MessageType.Info);
                     }
                     else
                     {

@@ -507,7 +507,7 @@ namespace ITPlanSolution
                             // Message types other than these three get an empty icon name.
                             case PrideRen.MessageType.Stop: pic = "Warning2"; break;
                             case PrideRen.MessageType.Warning: pic = "Warning1"; break;
-                            case PrideRen.MessageType.Information: pic = "Info"; break;
+                            case PrideRen.MessageType.Info: pic = "Info"; break;
                         }
 
                         PersonalInfoObjectData infoData = new PersonalInfoObjectData();
@@ -886,7 +886,7 @@ namespace ITPlanSolution
                         {
                             case PrideRen.MessageType.Stop: pic = "Warning2"; break;
                             case PrideRen.MessageType.Warning: pic = "Warning1"; break;
-                            case PrideRen.MessageType.Information: pic = "Info"; break;
+                            case PrideRen.MessageType.Info: pic = "Info"; break;
                         }
 
                         AlfaControlDef linkWFCheckCtrlDef = new AlfaControlDef();

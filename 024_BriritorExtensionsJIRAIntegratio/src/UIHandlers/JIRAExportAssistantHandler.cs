@@ -1511,7 +1511,7 @@ namespace Briritor.Extensions.JIRAIntegration.UIHandlers
 
                 if (SaveExportEntry(view))
                 {
-                    ShowProcessingMessage(ProcessingMessageControl, ExtensionsTr.Tr(Constants.Messages.Info.ExportEntrySavedSuccessfully), view, MessageType.Information);
+                    ShowProcessingMessage(ProcessingMessageControl, ExtensionsTr.Tr(Constants.Messages.Info.ExportEntrySavedSuccessfully), view, MessageType.Info);
                 }
             }
             else
@@ -1519,7 +1519,7 @@ namespace Briritor.Extensions.JIRAIntegration.UIHandlers
                 ResetProcessingMessageControl(view, ProcessingMessageControl2);
                 if (SaveExportEntry2(view))
                 {
-                    ShowProcessingMessage(ProcessingMessageControl2, ExtensionsTr.Tr(Constants.Messages.Info.ExportEntrySavedSuccessfully2), view, MessageType.Information);
+                    ShowProcessingMessage(ProcessingMessageControl2, ExtensionsTr.Tr(Constants.Messages.Info.ExportEntrySavedSuccessfully2), view, MessageType.Info);
                 }
             }
         }

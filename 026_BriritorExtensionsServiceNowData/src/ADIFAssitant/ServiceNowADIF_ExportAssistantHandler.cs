@@ -405,7 +405,7 @@ namespace Briritor.Extensions.ServiceNowDataGetter.ADIFAssitant
                 }
                 else
                 {
-                    ShowProcessingMessage("htmProcessingMessage", ExtensionsTr.Translate("The entry already exists.", true), aView, MessageType.Information);
+                    ShowProcessingMessage("htmProcessingMessage", ExtensionsTr.Translate("The entry already exists.", true), aView, MessageType.Info);
                 }
                 _bEditHappened = true;
             }
@@ -446,7 +446,7 @@ namespace Briritor.Extensions.ServiceNowDataGetter.ADIFAssitant
                 {
                     sResult += ExtensionsTr.Translate("One or more of the report columns have specified ShowAsIcon=True. This setting will be ignored for the processing in the context of the ServiceNow export.", true);
                 }
-                ShowProcessingMessage("htmProcessingMessage", sResult, aView, MessageType.Information);
+                ShowProcessingMessage("htmProcessingMessage", sResult, aView, MessageType.Info);
                 // Clearing the flag is what later lets OnExitView save. Any further edit sets it
                 // again.
                 _bEditHappened = false;
@@ -873,7 +873,7 @@ namespace Briritor.Extensions.ServiceNowDataGetter.ADIFAssitant
             TimeSpan dtAttributed = DateTime.UtcNow.Subtract(dtAttributesStart);
             FileHelper.WriteLogs(string.Format(ExtensionsTr.Translate("Time to execute connection {0}: {1} seconds with {2} API calls.", true), oSnowExeInst?.DataConnectionName, dtAttributed.TotalSeconds, oSNOWExportDetFetch._iServiceCallCount), Cntx!.LogWriter!, AlfaLogEntryType.Debug);
             string sResult = ExtensionsTr.Translate("The creation of the attributes is complete.", true);
-            ShowProcessingMessage("htmProcessingMessage", sResult, aView, MessageType.Information);
+            ShowProcessingMessage("htmProcessingMessage", sResult, aView, MessageType.Info);
 
         }
 
@@ -1157,7 +1157,7 @@ namespace Briritor.Extensions.ServiceNowDataGetter.ADIFAssitant
             sSelectedAlfaReport = aView.GetControlValue(_cmbReportCombo, true)!;
             if (string.IsNullOrWhiteSpace(sSelectedAlfaReport) || string.Equals(sSelectedAlfaReport, ExtensionsTr.Tr(BriritorServiceNowConstants.SNOWEXPORT_SELECTBRIRITORREPORT), StringComparison.OrdinalIgnoreCase))
             {
-                ShowProcessingMessage("htmProcessingMessage", ExtensionsTr.Translate("Please select a valid report to create attributes", true), aView, MessageType.Information);
+                ShowProcessingMessage("htmProcessingMessage", ExtensionsTr.Translate("Please select a valid report to create attributes", true), aView, MessageType.Info);
                 return false;
             }
             return true;
@@ -1557,7 +1557,7 @@ namespace Briritor.Extensions.ServiceNowDataGetter.ADIFAssitant
             {
                 return;
             }
-            ShowProcessingMessage("htmProcessingMessage", ExtensionsTr.Tr(BriritorServiceNowConstants.SERVICENOWCONFIG_ELEVATEDRIGHTSMISMATCH), aView, MessageType.Information);
+            ShowProcessingMessage("htmProcessingMessage", ExtensionsTr.Tr(BriritorServiceNowConstants.SERVICENOWCONFIG_ELEVATEDRIGHTSMISMATCH), aView, MessageType.Info);
         }
 
         List<BriritorClassPropertyDetail> ReadPropertiesForAQL(AlfaReport oAnAlfaReport)

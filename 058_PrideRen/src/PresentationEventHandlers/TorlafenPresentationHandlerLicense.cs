@@ -95,7 +95,7 @@ namespace PrideRen.PresentationEventHandlers
                         e.Type = PresentationEventType.Message_Close;
                         e.EventMessage = new EventMessage("License Error")
                         {
-                            MessageType = (licState.Result == AlfaLicenseValidationState.Results.Error) ? MessageType.Error : MessageType.Information,
+                            MessageType = (licState.Result == AlfaLicenseValidationState.Results.Error) ? MessageType.Error : MessageType.Info,
                         };
 
                         e.PendingEvent.Type = PresentationEventType.Start;
