@@ -1090,7 +1090,7 @@ namespace Briritor.Extensions.ApigeeInterface
 
                                 if (anObject == null)
                                 {
-                                    FileHelper.WriteLogs(string.Format(ExtensionsTr.Translate("*** Total number of technical services synchronized: {0}", true), updSvcTotal), extLogWriter, AlfaLogEntryType.Information, null);
+                                    FileHelper.WriteLogs(string.Format(ExtensionsTr.Translate("*** Total number of technical services synchronized: {0}", true), updSvcTotal), extLogWriter, AlfaLogEntryType.INFO, null);
                                 }
 
                                 // Only the count from the last connection processed is checked

@@ -95,14 +95,14 @@ namespace Briritor.Extensions.AzureDevOpsInterface
                 }
 
                 message = ADOErrorMsg.ExportCompleted.GetExceptionMessage(AlfaExtensions.ADO);
-                FileHelper.WriteToADIFAndLogHelper(message, this.Cntx.LogWriter, AlfaLogEntryType.Information);
+                FileHelper.WriteToADIFAndLogHelper(message, this.Cntx.LogWriter, AlfaLogEntryType.INFO);
 
                 // Returning here also stops every remaining resource, not just the sync of this
                 // one.
                 if (exportResource.ResponseMappings == null || exportResource.ResponseMappings.Count == 0)
                 {
                     message = ADOErrorMsg.NoResponseMap.GetExceptionMessage(AlfaExtensions.ADO);
-                    FileHelper.WriteToADIFAndLogHelper(message, this.Cntx.LogWriter, AlfaLogEntryType.Information);
+                    FileHelper.WriteToADIFAndLogHelper(message, this.Cntx.LogWriter, AlfaLogEntryType.INFO);
                     return;
                 }
 
@@ -110,12 +110,12 @@ namespace Briritor.Extensions.AzureDevOpsInterface
                 // this line needs one of them set.
                 message = String.Format(ADOErrorMsg.CreatedObjects, responseInfo.PostCount);
                 message = message.GetExceptionMessage(AlfaExtensions.ADO);
-                FileHelper.WriteToADIFAndLogHelper(message, this.Cntx.LogWriter, AlfaLogEntryType.Information);
+                FileHelper.WriteToADIFAndLogHelper(message, this.Cntx.LogWriter, AlfaLogEntryType.INFO);
 
 
                 message = String.Format(ADOErrorMsg.UpdatedObjects, responseInfo.PatchCount);
                 message = message.GetExceptionMessage(AlfaExtensions.ADO);
-                FileHelper.WriteToADIFAndLogHelper(message, this.Cntx.LogWriter, AlfaLogEntryType.Information);
+                FileHelper.WriteToADIFAndLogHelper(message, this.Cntx.LogWriter, AlfaLogEntryType.INFO);
 
                 message = ADOErrorMsg.SyncStarted.GetExceptionMessage(AlfaExtensions.ADO);
                 FileHelper.WriteToADIFAndLogHelper(message, this.Cntx.LogWriter, AlfaLogEntryType.INFO);
@@ -134,7 +134,7 @@ namespace Briritor.Extensions.AzureDevOpsInterface
 
                 message = String.Format(ADOErrorMsg.ProcessedObjects, processed);
                 message = message.GetExceptionMessage(AlfaExtensions.ADO);
-                FileHelper.WriteToADIFAndLogHelper(message, this.Cntx.LogWriter, AlfaLogEntryType.Information);
+                FileHelper.WriteToADIFAndLogHelper(message, this.Cntx.LogWriter, AlfaLogEntryType.INFO);
 
                 message = ADOErrorMsg.SyncCompleted.GetExceptionMessage(AlfaExtensions.ADO);
                 FileHelper.WriteToADIFAndLogHelper(message, this.Cntx.LogWriter, AlfaLogEntryType.INFO);
@@ -219,7 +219,7 @@ namespace Briritor.Extensions.AzureDevOpsInterface
                     isOAuth = true;
                     if (Utility.IsOAuthTokenExpired(security))
                     {
-                        FileHelper.WriteLogs(ExtensionsTr.Tr(ADOErrorMsg.TokenRefreshRequest), this.Cntx.LogWriter, AlfaLogEntryType.Information);
+                        FileHelper.WriteLogs(ExtensionsTr.Tr(ADOErrorMsg.TokenRefreshRequest), this.Cntx.LogWriter, AlfaLogEntryType.INFO);
                         Utility.RefreshOAuth(this.Cntx, adoCntx.ActiveDBConn);
                     }
                 }
@@ -229,8 +229,8 @@ namespace Briritor.Extensions.AzureDevOpsInterface
             // failed response is returned.
             if (isOAuth && responseInfo.CheckOAuthError() != null)
             {
-                FileHelper.WriteLogs(ExtensionsTr.Tr(ADOErrorMsg.TokenExpired), this.Cntx.LogWriter, AlfaLogEntryType.Information);
-                FileHelper.WriteLogs(ExtensionsTr.Tr(ADOErrorMsg.TokenRefreshRequest), this.Cntx.LogWriter, AlfaLogEntryType.Information);
+                FileHelper.WriteLogs(ExtensionsTr.Tr(ADOErrorMsg.TokenExpired), this.Cntx.LogWriter, AlfaLogEntryType.INFO);
+                FileHelper.WriteLogs(ExtensionsTr.Tr(ADOErrorMsg.TokenRefreshRequest), this.Cntx.LogWriter, AlfaLogEntryType.INFO);
                 Utility.RefreshOAuth(this.Cntx, adoCntx.ActiveDBConn);
 
             }
@@ -363,8 +363,8 @@ namespace Briritor.Extensions.AzureDevOpsInterface
                     isOAuth = true;
                     if (Utility.IsOAuthTokenExpired(security))
                     {
-                        FileHelper.WriteLogs(ExtensionsTr.Tr(ADOErrorMsg.TokenExpired), this.Cntx.LogWriter, AlfaLogEntryType.Information);
-                        FileHelper.WriteLogs(ExtensionsTr.Tr(ADOErrorMsg.TokenRefreshRequest), this.Cntx.LogWriter, AlfaLogEntryType.Information);
+                        FileHelper.WriteLogs(ExtensionsTr.Tr(ADOErrorMsg.TokenExpired), this.Cntx.LogWriter, AlfaLogEntryType.INFO);
+                        FileHelper.WriteLogs(ExtensionsTr.Tr(ADOErrorMsg.TokenRefreshRequest), this.Cntx.LogWriter, AlfaLogEntryType.INFO);
                         Utility.RefreshOAuth(this.Cntx, adoCntx.ActiveDBConn);
                     }
                 }

@@ -97,7 +97,7 @@ namespace Briritor.Extensions.Core
                 // user to start over. This also covers a missing filter table or selection list in
                 // Globals, as those surface as exceptions here.
                 int columnindex = Convert.ToInt32(colSelect.ColumnIndex);
-                FileHelper.WriteLogs("Augmented Reports Details Object Column " + columnindex + "," + colSelect.ColumnValue, Cntx.LogWriter, AlfaLogEntryType.Information, null);
+                FileHelper.WriteLogs("Augmented Reports Details Object Column " + columnindex + "," + colSelect.ColumnValue, Cntx.LogWriter, AlfaLogEntryType.INFO, null);
 
                 List<string> changeList = new List<string>();
                 bool isRange = false;
@@ -143,7 +143,7 @@ namespace Briritor.Extensions.Core
                 // appended, so the list held in Globals is not modified here.
                 List<ColumnSelection> colSelectList = new List<ColumnSelection>(anObject.View.Activator.Globals["colSelectList"] as List<ColumnSelection>);
                 colSelectList.Add(colSelect);
-                FileHelper.WriteLogs("Augmented Reports Details Object Count " + ds1.Columns.Count + "," + ds1.Rows.Count.ToString() + " colSelectList Count " + colSelectList.Count.ToString(), Cntx.LogWriter, AlfaLogEntryType.Information, null);
+                FileHelper.WriteLogs("Augmented Reports Details Object Count " + ds1.Columns.Count + "," + ds1.Rows.Count.ToString() + " colSelectList Count " + colSelectList.Count.ToString(), Cntx.LogWriter, AlfaLogEntryType.INFO, null);
 
 
                 // Doubling single quotes keeps an ID containing a quote inside its string literal.

@@ -73,11 +73,11 @@ namespace Briritor.Extensions.Core
             try
             {
                 InitializePythonEnv();
-                FileHelper.WriteLogs("Python environment initialization completed.", _oLogWriter, AlfaLogEntryType.Information);
+                FileHelper.WriteLogs("Python environment initialization completed.", _oLogWriter, AlfaLogEntryType.INFO);
 
                 //execute Python
                 anExecutePythonOnNet(sFileName, sResultPath);
-                FileHelper.WriteLogs("Python execution completed and files saved.", _oLogWriter, AlfaLogEntryType.Information);
+                FileHelper.WriteLogs("Python execution completed and files saved.", _oLogWriter, AlfaLogEntryType.INFO);
 
                 // Any exception from the three steps is only logged, so a failed run never aborts
                 // the export itself.
@@ -108,11 +108,11 @@ namespace Briritor.Extensions.Core
             bool showOp = false;
 
             {
-                FileHelper.WriteLogs(sLineBreak, _oLogWriter, AlfaLogEntryType.Information);
-                FileHelper.WriteLogs("***** Findings on " + aTableName + " *****", _oLogWriter, AlfaLogEntryType.Information);
+                FileHelper.WriteLogs(sLineBreak, _oLogWriter, AlfaLogEntryType.INFO);
+                FileHelper.WriteLogs("***** Findings on " + aTableName + " *****", _oLogWriter, AlfaLogEntryType.INFO);
                 // showOp is always false here, so these section headers and the per-file content
                 // dumps are never written.
-                if (showOp) FileHelper.WriteLogs("(1) QLearn suggestions :", _oLogWriter, AlfaLogEntryType.Information);
+                if (showOp) FileHelper.WriteLogs("(1) QLearn suggestions :", _oLogWriter, AlfaLogEntryType.INFO);
 
                 // Q LEARN OUTPUT
                 string fileName = sResultPath + "//qlearnresults.json";
@@ -122,15 +122,15 @@ namespace Briritor.Extensions.Core
                 Dictionary<String, Object> dtQlearnResults = ShowResults(fileName, showOp);
                 List<List<string>> ltQlearnResults = ProcessQLearnResults(dtQlearnResults);
 
-                if (showOp) FileHelper.WriteLogs(sLineBreak, _oLogWriter, AlfaLogEntryType.Information);
-                if (showOp) FileHelper.WriteLogs("(2) RIPPER rules :", _oLogWriter, AlfaLogEntryType.Information);
+                if (showOp) FileHelper.WriteLogs(sLineBreak, _oLogWriter, AlfaLogEntryType.INFO);
+                if (showOp) FileHelper.WriteLogs("(2) RIPPER rules :", _oLogWriter, AlfaLogEntryType.INFO);
 
                 // RULES GENERATION FROM RIPPER
                 fileName = sResultPath + "//dictRipperResults.json";
                 Dictionary<String, Object> dtRipperResults = ShowResults(fileName, showOp);
-                if (showOp) FileHelper.WriteLogs(sLineBreak, _oLogWriter, AlfaLogEntryType.Information);
+                if (showOp) FileHelper.WriteLogs(sLineBreak, _oLogWriter, AlfaLogEntryType.INFO);
 
-                if (showOp) FileHelper.WriteLogs("(3) KNN output :", _oLogWriter, AlfaLogEntryType.Information);
+                if (showOp) FileHelper.WriteLogs("(3) KNN output :", _oLogWriter, AlfaLogEntryType.INFO);
 
                 // KNN (Kind Of) NEAREST NEIGHBOUR OUTPUT
                 fileName = sResultPath + "//dictKnnResults.json";
@@ -177,7 +177,7 @@ namespace Briritor.Extensions.Core
 
             foreach (KeyValuePair<string, object> kvp in dtShowContents)
             {
-                FileHelper.WriteLogs(kvp.Key, _oLogWriter, AlfaLogEntryType.Information);
+                FileHelper.WriteLogs(kvp.Key, _oLogWriter, AlfaLogEntryType.INFO);
                 // Stops at the first value that is not an array, so later keys are not logged at
                 // all.
                 if (kvp.Value.GetType() != typeof(object[])) { return; }
@@ -187,17 +187,17 @@ namespace Briritor.Extensions.Core
                 {
                     if (obj.GetType() == typeof(string))
                     {
-                        FileHelper.WriteLogs("         " + (string)obj, _oLogWriter, AlfaLogEntryType.Information);
+                        FileHelper.WriteLogs("         " + (string)obj, _oLogWriter, AlfaLogEntryType.INFO);
                     }
                     else if (obj.GetType() == typeof(object[]))
                     {
                         foreach (object isObj in (((object[])obj)))
-                            FileHelper.WriteLogs("         " + (string)isObj, _oLogWriter, AlfaLogEntryType.Information);
+                            FileHelper.WriteLogs("         " + (string)isObj, _oLogWriter, AlfaLogEntryType.INFO);
                     }
                     else if (obj.GetType() == typeof(Dictionary<String, Object>))
                     {
                         foreach (var kItem in (Dictionary<String, Object>)obj)
-                            FileHelper.WriteLogs($"         {kItem.Key} - {(int)kItem.Value}", _oLogWriter, AlfaLogEntryType.Information);
+                            FileHelper.WriteLogs($"         {kItem.Key} - {(int)kItem.Value}", _oLogWriter, AlfaLogEntryType.INFO);
                     }
                 }
             }
@@ -258,8 +258,8 @@ namespace Briritor.Extensions.Core
                 // KNN keys drive the order; RIPPER-only keys are never turned into rules.
                 if ((!dtRipperResults.ContainsKey(keyVP.Key)))
                 {
-                    FileHelper.WriteLogs(sLineBreak, _oLogWriter, AlfaLogEntryType.Information);
-                    FileHelper.WriteLogs("Currently no suggestions with " + keyVP.Key, _oLogWriter, AlfaLogEntryType.Information);
+                    FileHelper.WriteLogs(sLineBreak, _oLogWriter, AlfaLogEntryType.INFO);
+                    FileHelper.WriteLogs("Currently no suggestions with " + keyVP.Key, _oLogWriter, AlfaLogEntryType.INFO);
                     continue;
                 }
 
@@ -299,9 +299,9 @@ namespace Briritor.Extensions.Core
                     sRuleLHS += string.Join(") or (", conditions); sRuleLHS += ")";
                     sRuleRHS += string.Join(") or (", conditions); sRuleRHS += ")";
 
-                    FileHelper.WriteLogs(sLineBreak, _oLogWriter, AlfaLogEntryType.Information);
-                    FileHelper.WriteLogs($"Rule #{rule}", _oLogWriter, AlfaLogEntryType.Information);
-                    FileHelper.WriteLogs(sRuleLHS, _oLogWriter, AlfaLogEntryType.Information);
+                    FileHelper.WriteLogs(sLineBreak, _oLogWriter, AlfaLogEntryType.INFO);
+                    FileHelper.WriteLogs($"Rule #{rule}", _oLogWriter, AlfaLogEntryType.INFO);
+                    FileHelper.WriteLogs(sRuleLHS, _oLogWriter, AlfaLogEntryType.INFO);
 
                     //Adding to result
                     ltAnRules.Add(sRuleLHS);
@@ -311,7 +311,7 @@ namespace Briritor.Extensions.Core
 
             }
 
-            FileHelper.WriteLogs(sLineBreak, _oLogWriter, AlfaLogEntryType.Information);
+            FileHelper.WriteLogs(sLineBreak, _oLogWriter, AlfaLogEntryType.INFO);
 
             return (ltAnRules, lstRuleDescrip);
         }

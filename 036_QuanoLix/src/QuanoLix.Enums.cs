@@ -451,7 +451,6 @@ namespace QuanoLix
 		Debug = 37,
 		Finish = 38,
 		Stop = 39,
-		Information = 40,
 		Import = 41,
 	}
 

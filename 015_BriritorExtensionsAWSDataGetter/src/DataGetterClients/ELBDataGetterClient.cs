@@ -65,7 +65,7 @@ namespace Briritor.Extensions.AWSDataGetter.DataGetterClients
                 while (request.Marker != null);
                 
                 // Logs the total count across all pages, not just the last page.
-                FileHelper.WriteLogs(string.Format(ExtensionsTr.Tr(Constants.Messages.Info.AWS_IMPORT_SUCCESS_FOR_REGION), describeClassicElbData.LoadBalancers.Count, "EC2 Classic Load Balancers", Region), LogWriter, AlfaLogEntryType.Information);
+                FileHelper.WriteLogs(string.Format(ExtensionsTr.Tr(Constants.Messages.Info.AWS_IMPORT_SUCCESS_FOR_REGION), describeClassicElbData.LoadBalancers.Count, "EC2 Classic Load Balancers", Region), LogWriter, AlfaLogEntryType.INFO);
                 return describeClassicElbData;
             }
             finally
@@ -132,7 +132,7 @@ namespace Briritor.Extensions.AWSDataGetter.DataGetterClients
                 }
                 while (request.Marker != null);
 
-                FileHelper.WriteLogs(string.Format(ExtensionsTr.Tr(Constants.Messages.Info.AWS_IMPORT_SUCCESS_FOR_REGION), describeApplicationLoadBalancersData.LoadBalancers.Count, "EC2 Application Load Balancers", Region), LogWriter, AlfaLogEntryType.Information);
+                FileHelper.WriteLogs(string.Format(ExtensionsTr.Tr(Constants.Messages.Info.AWS_IMPORT_SUCCESS_FOR_REGION), describeApplicationLoadBalancersData.LoadBalancers.Count, "EC2 Application Load Balancers", Region), LogWriter, AlfaLogEntryType.INFO);
                 return describeApplicationLoadBalancersData;
             }
             finally

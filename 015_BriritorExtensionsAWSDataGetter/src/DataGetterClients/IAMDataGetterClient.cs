@@ -71,7 +71,7 @@ namespace Briritor.Extensions.AWSDataGetter.DataGetterClients
 
                 // The log message omits the region, using the plain success text with only the
                 // count and label.
-                FileHelper.WriteLogs(string.Format(ExtensionsTr.Tr(Constants.Messages.Info.AWS_IMPORT_SUCCESS), listUsersData.Users.Count, "IAM Users"), LogWriter, AlfaLogEntryType.Information);
+                FileHelper.WriteLogs(string.Format(ExtensionsTr.Tr(Constants.Messages.Info.AWS_IMPORT_SUCCESS), listUsersData.Users.Count, "IAM Users"), LogWriter, AlfaLogEntryType.INFO);
                 return listUsersData;
             }
             finally

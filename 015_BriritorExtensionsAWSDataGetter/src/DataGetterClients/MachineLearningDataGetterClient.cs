@@ -81,7 +81,7 @@ namespace Briritor.Extensions.AWSDataGetter.DataGetterClients
 
                 describeMLModelsData.MLModels.AddRange(newData.MLModels);
             }
-            FileHelper.WriteLogs(string.Format(ExtensionsTr.Tr(Constants.Messages.Info.AWS_IMPORT_SUCCESS_FOR_REGION), describeMLModelsData.MLModels.Count, "Machine Learning Models", Region), LogWriter, AlfaLogEntryType.Information);
+            FileHelper.WriteLogs(string.Format(ExtensionsTr.Tr(Constants.Messages.Info.AWS_IMPORT_SUCCESS_FOR_REGION), describeMLModelsData.MLModels.Count, "Machine Learning Models", Region), LogWriter, AlfaLogEntryType.INFO);
             return describeMLModelsData;
         }
 

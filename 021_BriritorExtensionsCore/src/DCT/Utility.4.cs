@@ -193,7 +193,7 @@ namespace Briritor.Extensions.Core.DCT
                     reportParamDataSet.Name = report.Name;
                     string strLog = DCTErrorMsg.InvalidReportParams;
                     strLog = CommonUtils.GetCurrentMethodName() + strLog.GetExceptionMessage(AlfaExtensions.None);
-                    FileHelper.WriteLogs(strLog, aCntx.LogWriter, QuanoLix.AlfaLogEntryType.Information, null);
+                    FileHelper.WriteLogs(strLog, aCntx.LogWriter, QuanoLix.AlfaLogEntryType.INFO, null);
                     return reportParamDataSet;
                 }
                 else
@@ -237,7 +237,7 @@ namespace Briritor.Extensions.Core.DCT
                     reportParamDataSet.Name = alfaReport.Name;
                     string strLog = DCTErrorMsg.InvalidReportParams;
                     strLog = CommonUtils.GetCurrentMethodName() + strLog.GetExceptionMessage(AlfaExtensions.None);
-                    FileHelper.WriteLogs(strLog, aCntx.LogWriter, QuanoLix.AlfaLogEntryType.Information, null);
+                    FileHelper.WriteLogs(strLog, aCntx.LogWriter, QuanoLix.AlfaLogEntryType.INFO, null);
                     return reportParamDataSet;
                 }
                 else

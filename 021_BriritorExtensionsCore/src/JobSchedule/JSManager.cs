@@ -184,7 +184,7 @@ namespace Briritor.Extensions.Core.JobSchedule
             // A null result from RegisterEvent gives the empty reference and skips the log entry.
             if (jobScheduleWakeUpEvent == null) return wakeUpEventRef;
             wakeUpEventRef = jobScheduleWakeUpEvent.Reference;
-            FileHelper.WriteLogs(APIExManager.GetExceptionMessage(string.Format(JSErrorMsg.WakeUpRegistered, jobScheduleWakeUpEvent.Reference, refJobSchedule), AlfaExtensions.CORE), aCntx.LogWriter, AlfaLogEntryType.Information);
+            FileHelper.WriteLogs(APIExManager.GetExceptionMessage(string.Format(JSErrorMsg.WakeUpRegistered, jobScheduleWakeUpEvent.Reference, refJobSchedule), AlfaExtensions.CORE), aCntx.LogWriter, AlfaLogEntryType.INFO);
             return wakeUpEventRef;
         }
 
@@ -228,7 +228,7 @@ namespace Briritor.Extensions.Core.JobSchedule
             wakeUpEventRef = jobScheduleWakeUpEvent.Reference;
             // Unlike the overload that takes a reference, this log message also passes the next
             // run time as long date plus long time.
-            FileHelper.WriteLogs(APIExManager.GetExceptionMessage(string.Format(JSErrorMsg.WakeUpRegistered, jobScheduleWakeUpEvent.Reference, aInst.Reference, nextRuntime.ToLongDateString() + " " + nextRuntime.ToLongTimeString()), AlfaExtensions.CORE), aCntx.LogWriter, AlfaLogEntryType.Information);
+            FileHelper.WriteLogs(APIExManager.GetExceptionMessage(string.Format(JSErrorMsg.WakeUpRegistered, jobScheduleWakeUpEvent.Reference, aInst.Reference, nextRuntime.ToLongDateString() + " " + nextRuntime.ToLongTimeString()), AlfaExtensions.CORE), aCntx.LogWriter, AlfaLogEntryType.INFO);
             return wakeUpEventRef;
         }
 
@@ -321,7 +321,7 @@ namespace Briritor.Extensions.Core.JobSchedule
                                    String.Empty,
                                    String.Empty);
             string msg = "JSLog:Registered Shifting Execution Time Event:" + ev.Reference;
-            JSUtility.LogErrors(aCntx, msg, AlfaLogEntryType.Information);
+            JSUtility.LogErrors(aCntx, msg, AlfaLogEntryType.INFO);
         }   
     }
 }

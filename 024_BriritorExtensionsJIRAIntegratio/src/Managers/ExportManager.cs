@@ -175,7 +175,7 @@ namespace Briritor.Extensions.JIRAIntegration.Managers
 
         public void ExportData(ExportEntryExecutionInstructions execInstructions, List<string> objectsToExport)
         {
-            FileHelper.WriteLogs("Export data start", LogWriter, AlfaLogEntryType.Information);
+            FileHelper.WriteLogs("Export data start", LogWriter, AlfaLogEntryType.INFO);
 
             _execInstructions = execInstructions;
 
@@ -186,7 +186,7 @@ namespace Briritor.Extensions.JIRAIntegration.Managers
             // The primary report is run once per export. Its rows drive which issues exist.
             _primaryReportDataSet = AlfaUtils.GetReportDataSet(_cntx, _primaryBriritorReport);
 
-            FileHelper.WriteLogs("Create export issues start", LogWriter, AlfaLogEntryType.Information);
+            FileHelper.WriteLogs("Create export issues start", LogWriter, AlfaLogEntryType.INFO);
 
             Stopwatch createExportIssuesTimer = new Stopwatch();
 
@@ -198,17 +198,17 @@ namespace Briritor.Extensions.JIRAIntegration.Managers
 
             createExportIssuesTimer.Stop();
 
-            FileHelper.WriteLogs("Create export issues : " + createExportIssuesTimer.Elapsed.ToString(), LogWriter, AlfaLogEntryType.Information);
+            FileHelper.WriteLogs("Create export issues : " + createExportIssuesTimer.Elapsed.ToString(), LogWriter, AlfaLogEntryType.INFO);
 
             // Each distinct data connection and project pair gets its statuses and create meta
             // fetched once.
             IEnumerable<ProjectInDataConn> projectsInDataConnections = exportIssues.Values.Select(ei => new ProjectInDataConn() { DataConnectionName = ei.DataConnectionName, JiraProjectIdOrKey = ei.JiraProjectIdOrKey }).Distinct(new ProjectDataConnEqulityComparer());
 
-            FileHelper.WriteLogs("Set project statuses start.", LogWriter, AlfaLogEntryType.Information);
+            FileHelper.WriteLogs("Set project statuses start.", LogWriter, AlfaLogEntryType.INFO);
 
             SetAllProjectStatuses(projectsInDataConnections);
 
-            FileHelper.WriteLogs("Set projects statuses end.", LogWriter, AlfaLogEntryType.Information);
+            FileHelper.WriteLogs("Set projects statuses end.", LogWriter, AlfaLogEntryType.INFO);
 
             List<ExportIssue> issuesToCreate = exportIssues.Values.Where(x => x.Action == ExportIssueAction.Create).ToList();
 
@@ -218,11 +218,11 @@ namespace Briritor.Extensions.JIRAIntegration.Managers
             // instead.
             if (issuesToCreate.Count > 0 )
             {
-                FileHelper.WriteLogs("Set projects createmeta start.", LogWriter, AlfaLogEntryType.Information);
+                FileHelper.WriteLogs("Set projects createmeta start.", LogWriter, AlfaLogEntryType.INFO);
 
                 SetAllProjectsCreateMeta(projectsInDataConnections);
 
-                FileHelper.WriteLogs("Set projects createmeta end.", LogWriter, AlfaLogEntryType.Information);
+                FileHelper.WriteLogs("Set projects createmeta end.", LogWriter, AlfaLogEntryType.INFO);
             }
 
             if (_config.ExportSettings.BulkCreateMode)
@@ -982,7 +982,7 @@ namespace Briritor.Extensions.JIRAIntegration.Managers
                 return;
             }
 
-            FileHelper.WriteLogs("Create issues start.", LogWriter, AlfaLogEntryType.Information);
+            FileHelper.WriteLogs("Create issues start.", LogWriter, AlfaLogEntryType.INFO);
 
             Parallel.ForEach(issuesToCreate, new ParallelOptions { MaxDegreeOfParallelism = _config.ExportSettings.MaxThreadCount }, issue =>
             {
@@ -1020,7 +1020,7 @@ namespace Briritor.Extensions.JIRAIntegration.Managers
                         // for the Issue data type.
                         issue.ExternalIdToSave = (dataTypeIdentifierForIssue == DataTypeIdentifierType.ID) ? createdIssue.Id : createdIssue.Key;
 
-                        FileHelper.WriteLogs(string.Format(ExtensionsTr.Tr(Constants.Messages.Info.IssueCreatedSuccessfully), createdIssue.Key, issue.AlfaObjectClassCaption, issue.AlfaObjectRefStr, issue.ConnectionName), LogWriter, AlfaLogEntryType.Information);
+                        FileHelper.WriteLogs(string.Format(ExtensionsTr.Tr(Constants.Messages.Info.IssueCreatedSuccessfully), createdIssue.Key, issue.AlfaObjectClassCaption, issue.AlfaObjectRefStr, issue.ConnectionName), LogWriter, AlfaLogEntryType.INFO);
                     }
 
                     issueMgrsInDataConnectionQueue.Enqueue(issueMgr);
@@ -1053,7 +1053,7 @@ namespace Briritor.Extensions.JIRAIntegration.Managers
                 CreateUsageInstancesBulk(issuesToCreate);
             }
 
-            FileHelper.WriteLogs("Create issues end.", LogWriter, AlfaLogEntryType.Information);
+            FileHelper.WriteLogs("Create issues end.", LogWriter, AlfaLogEntryType.INFO);
         }
 
         private Issue CreateIssue(ExportIssue issue, IssueManager issueMgr)
@@ -1163,7 +1163,7 @@ namespace Briritor.Extensions.JIRAIntegration.Managers
 
                 sw.Stop();
 
-                FileHelper.WriteLogs("Create usage instances : " + sw.Elapsed.ToString(), LogWriter, AlfaLogEntryType.Information);
+                FileHelper.WriteLogs("Create usage instances : " + sw.Elapsed.ToString(), LogWriter, AlfaLogEntryType.INFO);
             }
             finally
             {
@@ -1436,7 +1436,7 @@ namespace Briritor.Extensions.JIRAIntegration.Managers
 
                 issue.ExternalIdToSave = (dataTypeIdentifierForIssue == DataTypeIdentifierType.ID) ? bulkCreatedIssue.Id : bulkCreatedIssue.Key;
 
-                 FileHelper.WriteLogs(string.Format(ExtensionsTr.Tr(Constants.Messages.Info.IssueCreatedSuccessfully), bulkCreatedIssue.Key, issue.AlfaObjectClassCaption, issue.AlfaObjectRefStr, issue.ConnectionName), LogWriter, AlfaLogEntryType.Information);
+                 FileHelper.WriteLogs(string.Format(ExtensionsTr.Tr(Constants.Messages.Info.IssueCreatedSuccessfully), bulkCreatedIssue.Key, issue.AlfaObjectClassCaption, issue.AlfaObjectRefStr, issue.ConnectionName), LogWriter, AlfaLogEntryType.INFO);
             }
         }
 
@@ -1549,7 +1549,7 @@ namespace Briritor.Extensions.JIRAIntegration.Managers
 
         private void UpdateIssues(IEnumerable<ExportIssue> issuesToUpdate)
         {
-            FileHelper.WriteLogs("Update issues start.", LogWriter, AlfaLogEntryType.Information);
+            FileHelper.WriteLogs("Update issues start.", LogWriter, AlfaLogEntryType.INFO);
 
             Parallel.ForEach(issuesToUpdate, new ParallelOptions { MaxDegreeOfParallelism = _config.ExportSettings.MaxThreadCount }, issue =>
             {
@@ -1575,7 +1575,7 @@ namespace Briritor.Extensions.JIRAIntegration.Managers
 
                     Interlocked.Increment(ref _updatedIssues);
 
-                    FileHelper.WriteLogs(string.Format(ExtensionsTr.Tr(Constants.Messages.Info.IssueUpdatedSuccessfully), issue.IssueIdOrKey, issue.AlfaObjectClassCaption, issue.AlfaObjectRefStr, issue.ConnectionName), LogWriter, AlfaLogEntryType.Information);
+                    FileHelper.WriteLogs(string.Format(ExtensionsTr.Tr(Constants.Messages.Info.IssueUpdatedSuccessfully), issue.IssueIdOrKey, issue.AlfaObjectClassCaption, issue.AlfaObjectRefStr, issue.ConnectionName), LogWriter, AlfaLogEntryType.INFO);
 
                     issueMgrsInDataConnectionQueue.Enqueue(issueMgr);
                 }
@@ -1593,7 +1593,7 @@ namespace Briritor.Extensions.JIRAIntegration.Managers
                 }
             });
 
-            FileHelper.WriteLogs("Update issues end.", LogWriter, AlfaLogEntryType.Information);
+            FileHelper.WriteLogs("Update issues end.", LogWriter, AlfaLogEntryType.INFO);
         }
 
         private ConcurrentQueue<IssueManager> CreateIssueManagersForDataConnection(string dataConnName)

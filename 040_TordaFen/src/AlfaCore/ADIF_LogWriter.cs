@@ -157,7 +157,6 @@ namespace AlfaCore
                 case AlfaLogEntryType.WARNING:
                     WriteWarning(aMessage);
                     break;
-                case AlfaLogEntryType.Information:
                 case AlfaLogEntryType.INFO:
                     WriteInfo(aMessage);
                     break;

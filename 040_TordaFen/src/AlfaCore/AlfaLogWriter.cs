@@ -514,7 +514,7 @@ namespace AlfaCore
                 case AlfaLogEntryType.WARNING:
                     Write(Tr.Translate("WARNING"), aMessage);
                     break;
-                case AlfaLogEntryType.Information:
+                case AlfaLogEntryType.INFO:
                     Write(Tr.Translate("INFO"), aMessage);
                     break;
                 // Debug entries carry an empty type field.

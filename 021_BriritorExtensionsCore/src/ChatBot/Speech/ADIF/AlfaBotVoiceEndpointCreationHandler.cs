@@ -107,7 +107,7 @@ namespace Briritor.Extensions.Core.ChatBot.Speech.ADIF
         /// </summary>
         private void StartVoiceEndpointCreationProcess(string trainingDataFilePath)
         {
-            FileHelper.WriteLogs($"Creating dataset.", _logWriter, QuanoLix.AlfaLogEntryType.Information);
+            FileHelper.WriteLogs($"Creating dataset.", _logWriter, QuanoLix.AlfaLogEntryType.INFO);
             var dataset = CreateDataset(trainingDataFilePath);
             VoiceEndpoint endpoint = new VoiceEndpoint();
             endpoint.Locale = dataset.Locale;
@@ -123,7 +123,7 @@ namespace Briritor.Extensions.Core.ChatBot.Speech.ADIF
         {
             WriteTrainingData(trainingDataFilePath);
             AzureSpeechDataset dataset = SpeechClient.CreateDataset(trainingDataFilePath, this.Locale);
-            FileHelper.WriteLogs($"Dataset created. Id: {dataset.Id}.", _logWriter, QuanoLix.AlfaLogEntryType.Information);
+            FileHelper.WriteLogs($"Dataset created. Id: {dataset.Id}.", _logWriter, QuanoLix.AlfaLogEntryType.INFO);
             WaitForCreateDatasetCompletion(dataset);
             return dataset;
         }
@@ -137,7 +137,7 @@ namespace Briritor.Extensions.Core.ChatBot.Speech.ADIF
             while (true)
             {
                 string status = CheckDatasetStatus(ds.Id);
-                FileHelper.WriteLogs($"Dataset status - {status}.", _logWriter, QuanoLix.AlfaLogEntryType.Information);
+                FileHelper.WriteLogs($"Dataset status - {status}.", _logWriter, QuanoLix.AlfaLogEntryType.INFO);
                 if (status == AzureSpeechOperationStatus.Succeeded.ToString())
                 {
                     break;
@@ -158,10 +158,10 @@ namespace Briritor.Extensions.Core.ChatBot.Speech.ADIF
         }
         private AzureSpeechModel CreateModel(AzureSpeechDataset ds)
         {
-            FileHelper.WriteLogs($"Creating model.", _logWriter, QuanoLix.AlfaLogEntryType.Information);
+            FileHelper.WriteLogs($"Creating model.", _logWriter, QuanoLix.AlfaLogEntryType.INFO);
             var baseModel = GetBaseModel();
             AzureSpeechModel model = SpeechClient.CreateModel(baseModel.Locale, baseModel.Id, ds.Id);
-            FileHelper.WriteLogs($"Model created. Id: {model.Id}.", _logWriter, QuanoLix.AlfaLogEntryType.Information);
+            FileHelper.WriteLogs($"Model created. Id: {model.Id}.", _logWriter, QuanoLix.AlfaLogEntryType.INFO);
             WaitForCreateModelCompletion(model);
             return model;
         }
@@ -218,7 +218,7 @@ namespace Briritor.Extensions.Core.ChatBot.Speech.ADIF
             while (true)
             {
                 string status = CheckModelStatus(model.Id);
-                FileHelper.WriteLogs($"Model status - {status}.", _logWriter, QuanoLix.AlfaLogEntryType.Information);
+                FileHelper.WriteLogs($"Model status - {status}.", _logWriter, QuanoLix.AlfaLogEntryType.INFO);
                 if (status == AzureSpeechOperationStatus.Succeeded.ToString())
                 {
                     break;
@@ -237,9 +237,9 @@ namespace Briritor.Extensions.Core.ChatBot.Speech.ADIF
         }
         private AzureSpeechEndpoint CreateEndpoint(AzureSpeechModel model)
         {
-            FileHelper.WriteLogs($"Creating endpoint.", _logWriter, QuanoLix.AlfaLogEntryType.Information);
+            FileHelper.WriteLogs($"Creating endpoint.", _logWriter, QuanoLix.AlfaLogEntryType.INFO);
             AzureSpeechEndpoint endpoint = CreateEndpointBasedOnConfig(model);
-            FileHelper.WriteLogs($"Endpoint created. Id: {endpoint.Id}.", _logWriter, QuanoLix.AlfaLogEntryType.Information);
+            FileHelper.WriteLogs($"Endpoint created. Id: {endpoint.Id}.", _logWriter, QuanoLix.AlfaLogEntryType.INFO);
             WaitForCreateEndpointCompletion(endpoint);
             return endpoint;
         }
@@ -290,7 +290,7 @@ namespace Briritor.Extensions.Core.ChatBot.Speech.ADIF
             while (true)
             {
                 string status = CheckEndpointStatus(endpoint.Id);
-                FileHelper.WriteLogs($"Endpoint status - {status}.", _logWriter, QuanoLix.AlfaLogEntryType.Information);
+                FileHelper.WriteLogs($"Endpoint status - {status}.", _logWriter, QuanoLix.AlfaLogEntryType.INFO);
                 if (status == AzureSpeechOperationStatus.Succeeded.ToString())
                 {
                     break;
@@ -309,7 +309,7 @@ namespace Briritor.Extensions.Core.ChatBot.Speech.ADIF
         }
         private void SaveEndpointUrlData(VoiceEndpoint endpoint)
         {            
-            FileHelper.WriteLogs($"Saving endpoint urls info.", _logWriter, QuanoLix.AlfaLogEntryType.Information);
+            FileHelper.WriteLogs($"Saving endpoint urls info.", _logWriter, QuanoLix.AlfaLogEntryType.INFO);
             var apimEndpoint = SpeechClient.GetEndpoint(endpoint.Id);           
             // The interactive URL is stored under the Training usage type and the dictation URL
             // under Dictation.
@@ -320,7 +320,7 @@ namespace Briritor.Extensions.Core.ChatBot.Speech.ADIF
         }
         private void ActivateVoiceEndpoint(VoiceEndpoint endpoint)
         {
-            FileHelper.WriteLogs($"Activating endpoint.", _logWriter, QuanoLix.AlfaLogEntryType.Information);
+            FileHelper.WriteLogs($"Activating endpoint.", _logWriter, QuanoLix.AlfaLogEntryType.INFO);
             // This covers the uninterrupted path only; in the other mode the old endpoint was
             // already removed before creation.
             if (VoiceConfig.UnInterruptedEndpointDeployment)
@@ -357,7 +357,7 @@ namespace Briritor.Extensions.Core.ChatBot.Speech.ADIF
         /// </summary>
         public void WriteTrainingData(string trainingDataFilePath)
         {
-            FileHelper.WriteLogs("Creating training file.", this._logWriter, QuanoLix.AlfaLogEntryType.Information);
+            FileHelper.WriteLogs("Creating training file.", this._logWriter, QuanoLix.AlfaLogEntryType.INFO);
             _classOrStereotypes = GetClassOrStereotypeData();
             (_navCaptions, _editCaptions) = Utilities.GetAspectEntitiesCaptions(this.Cntx.ModelSource);
             _diagramData = GetDiagramData();
@@ -424,10 +424,10 @@ namespace Briritor.Extensions.Core.ChatBot.Speech.ADIF
                 // Pop throws on an empty stack, so if the plain utterances alone reach the limit
                 // the method fails here.
                 var removedTemplate = templates.Pop();
-                FileHelper.WriteLogs($"ChatBot Speech Info: The utterance {removedTemplate} has been skipped as training file has exceeded 200 MB.", this._logWriter, QuanoLix.AlfaLogEntryType.Information);
+                FileHelper.WriteLogs($"ChatBot Speech Info: The utterance {removedTemplate} has been skipped as training file has exceeded 200 MB.", this._logWriter, QuanoLix.AlfaLogEntryType.INFO);
 
             }
-            FileHelper.WriteLogs("Training file created.", this._logWriter, QuanoLix.AlfaLogEntryType.Information);
+            FileHelper.WriteLogs("Training file created.", this._logWriter, QuanoLix.AlfaLogEntryType.INFO);
         }
         private List<ClassOrStereotype> GetClassOrStereotypeData()
         {
