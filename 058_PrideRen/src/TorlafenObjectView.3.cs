@@ -433,7 +433,7 @@ namespace PrideRen
                                             }
                                             break;
                                             
-                                        case AlfaViewEntry.Types.IndicatorWidget:
+                                        case AlfaViewEntry.Types.Indicator:
                                             if (evalManager.GetIndicatorTypeByNameInvariant(FullClassName, subEntry.Parameter, subEntry.Name) != null)
                                             {
                                                 itemButton = CreateIndicatorWidgetViewButton(pageButton, subEntry);
@@ -445,7 +445,7 @@ namespace PrideRen
                                                 tagOptions.ViewEntry = subEntry;
                                             }
                                             break;
-                                        case AlfaViewEntry.Types.EvaluationWidget:
+                                        case AlfaViewEntry.Types.Evaluation:
                                             if (evalManager.FindEvaluationTypeByNameInvariant(FullClassName, subEntry.Name) != null)
                                             {
                                                 itemButton = CreateEvaluationWidgetButton(pageButton, subEntry);
