@@ -45,7 +45,6 @@ namespace QuanoLix
 			InstanceEditor,
 			CustomEditor,
 			Widget,
-			Full_View = 4,
 			Edit = 5,
 			Normal = 8,
 			None = 9,

@@ -1323,7 +1323,7 @@ namespace AlfaCore
       view.Caption = "";
       view.Accessibility = AlfaAccessibility.ReadOnly;
       view.SaveContext = true;
-      view.Type = AlfaViewDef.Types.Full_View; //0
+      view.Type = AlfaViewDef.Types.GraphicView; //0
       view.DesignType = AlfaViewDef.DesignTypes.Logical_view; //1
       view.AssemblyName = mngr.Assembly;
       view.AssemblyClass = mngr.SqlReportAssemblyClass;
@@ -1642,7 +1642,7 @@ namespace AlfaCore
       view.Caption = "";
       view.Accessibility = AlfaAccessibility.ReadOnly;
       view.SaveContext = true;
-      view.Type = AlfaViewDef.Types.Full_View; //0
+      view.Type = AlfaViewDef.Types.GraphicView; //0
       view.DesignType = AlfaViewDef.DesignTypes.Logical_view; //1
       view.AssemblyName = mngr.Assembly;
       view.AssemblyClass = mngr.SqlReportAssemblyClass;
@@ -1957,7 +1957,7 @@ namespace AlfaCore
       view.Caption = "";
       view.Accessibility = AlfaAccessibility.ReadOnly;
       view.SaveContext = true;
-      view.Type = AlfaViewDef.Types.Full_View; //0
+      view.Type = AlfaViewDef.Types.GraphicView; //0
       view.DesignType = AlfaViewDef.DesignTypes.Logical_view; //1
       view.AssemblyName = mngr.Assembly;
       view.AssemblyClass = mngr.SqlReportAssemblyClass;
@@ -2274,7 +2274,7 @@ namespace AlfaCore
       view.Caption = "";
       view.Accessibility = AlfaAccessibility.ReadOnly;
       view.SaveContext = true;
-      view.Type = AlfaViewDef.Types.Full_View; //0
+      view.Type = AlfaViewDef.Types.GraphicView; //0
       view.DesignType = AlfaViewDef.DesignTypes.Logical_view; //1
       view.AssemblyName = mngr.Assembly;
       view.AssemblyClass = mngr.SqlReportAssemblyClass;
@@ -2426,7 +2426,7 @@ namespace AlfaCore
 
       view.Name = viewName;
       view.SaveContext = true;
-      view.Type = AlfaViewDef.Types.Full_View; //0
+      view.Type = AlfaViewDef.Types.GraphicView; //0
       view.DesignType = AlfaViewDef.DesignTypes.Logical_view;
       view.Accessibility = AlfaAccessibility.None;
 
@@ -2490,7 +2490,7 @@ namespace AlfaCore
       view.Name = "Report_" + InstanceId;
       view.Caption = "";
       view.SaveContext = true;
-      view.Type = AlfaViewDef.Types.Full_View; //0
+      view.Type = AlfaViewDef.Types.GraphicView; //0
       view.DesignType = AlfaViewDef.DesignTypes.Logical_view; //1
       view.Accessibility = AlfaAccessibility.None;
 
@@ -2843,7 +2843,7 @@ namespace AlfaCore
     public static AlfaViewDef GetReportErrorView(AlfaReport aReport, string aViewName, bool restrictedToAdmin = false)
     {
       AlfaViewDef viewDef = new AlfaViewDef();
-      viewDef.Type = AlfaViewDef.Types.Full_View;
+      viewDef.Type = AlfaViewDef.Types.GraphicView;
       viewDef.SetRunTimeId(AlfaViewManager.GetNextRuntimeID());
       viewDef.Name = "ErrorView";
       viewDef.IsCustomizable = false;
@@ -3009,7 +3009,7 @@ namespace AlfaCore
             AlfaViewDef dexView = new AlfaViewDef();
             dexView.RunTime = true;
             dexView.CheckRights = false;
-            dexView.Type = AlfaViewDef.Types.Full_View;
+            dexView.Type = AlfaViewDef.Types.GraphicView;
             dexView.Set(pivotDef);
             dexView.Name = reportViewName;
             dexView.DesignType = AlfaViewDef.DesignTypes.Logical_view_with_overlay;
@@ -3036,7 +3036,7 @@ namespace AlfaCore
             }
             av = new AlfaViewDef();
             av.CheckRights = false;
-            av.Type = AlfaViewDef.Types.Full_View;
+            av.Type = AlfaViewDef.Types.GraphicView;
             av.Set(view);
             av.Name = reportViewName;
             av.DesignType = AlfaViewDef.DesignTypes.Logical_view_with_overlay;
@@ -3071,7 +3071,7 @@ namespace AlfaCore
           }
           av = new AlfaViewDef();
           av.CheckRights = false;
-          av.Type = AlfaViewDef.Types.Full_View;
+          av.Type = AlfaViewDef.Types.GraphicView;
           av.Set(view);
           av.Name = reportViewName;
           av.DesignType = AlfaViewDef.DesignTypes.Logical_view_with_overlay;
@@ -3098,7 +3098,7 @@ namespace AlfaCore
 
             av = new AlfaViewDef();
             av.CheckRights = false;
-            av.Type = AlfaViewDef.Types.Full_View;
+            av.Type = AlfaViewDef.Types.GraphicView;
             av.Set(view);
             av.CanCreateBookmark = true;
             av.Name = reportViewName;
@@ -3126,7 +3126,7 @@ namespace AlfaCore
           av.RunTime = true;
           av.CheckRights = false;
           av.OwnerTag = this;
-          av.Type = AlfaViewDef.Types.Full_View;
+          av.Type = AlfaViewDef.Types.GraphicView;
           av.Parameters = "Class:" + applyToClass;
           av.CanCreateBookmark = false;
           av.Name = reportViewName;
@@ -3154,7 +3154,7 @@ namespace AlfaCore
           av.RunTime = true;
           av.CheckRights = false;
           av.OwnerTag = this;
-          av.Type = AlfaViewDef.Types.Full_View;
+          av.Type = AlfaViewDef.Types.GraphicView;
           av.CanCreateBookmark = false;
           av.Name = reportViewName;
           av.DesignType = AlfaViewDef.DesignTypes.Logical_view_with_overlay;
