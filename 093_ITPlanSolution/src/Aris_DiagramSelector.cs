@@ -104,9 +104,9 @@ namespace ITPlanSolution
 
 					AlfaDataSet dset = Cntx.CreateDataSet();
 
-					dset.AddColumn("NAME", AlfaValueType.Integer, true);
+					dset.AddColumn("NAME", AlfaValueType.String, true);
 					dset.AddColumn("DESCR", AlfaValueType.Text, true);
-					dset.AddColumn("TYPE", AlfaValueType.Integer, true);
+					dset.AddColumn("TYPE", AlfaValueType.String, true);
 
 					int classId = Cntx.GetClassId("ArisDiagramLink");
 					
