@@ -318,21 +318,20 @@ namespace AlfaCore
 
         /// <summary>
         /// The reference in cell iCol: the value's reference for reference cells, otherwise the
-        /// cell text read as a reference string; null for an empty cell.
+        /// cell text read as a reference string; the empty reference for an empty cell (the callers
+        /// test IsEmpty).
         /// </summary>
         public AlfaReference GetReference(int iCol)
         {
             AlfaValue v = ValueAt(iCol);
-            if (v == null)
-                return null;
+            if (v == null || !v.Defined())
+                return AlfaReference.Empty;
             if (v is AlfaRefValue rv)
                 return rv.Datum;
             if (v is AlfaRefImageValue riv)
                 return riv.Datum;
-            if (!v.Defined())
-                return null;
             string s = v.ToString();
-            return string.IsNullOrEmpty(s) ? null : new AlfaReference(s);
+            return string.IsNullOrEmpty(s) ? AlfaReference.Empty : new AlfaReference(s);
         }
 
         public AlfaRefImage GetRefImageValue(int iCol)
@@ -341,7 +340,7 @@ namespace AlfaCore
             if (v is AlfaRefImageValue riv)
                 return riv.Datum;
             AlfaReference r = GetReference(iCol);
-            return r == null ? null : new AlfaRefImage(r);
+            return AlfaReference.IsNullOrEmpty(r) ? null : new AlfaRefImage(r);
         }
 
         public AlfaStrArray GetStrArray(int iCol)
@@ -377,7 +376,7 @@ namespace AlfaCore
         public AlfaRefArray GetRefArray(int iCol)
         {
             AlfaValue v = ValueAt(iCol);
-            if (v is AlfaRefCValue rv)
+            if (v is AlfaRefCValue rv && rv.Datum != null)
                 return rv.Datum;
             AlfaRefArray res = new AlfaRefArray();
             if (v != null)

@@ -44,6 +44,20 @@ namespace AlfaCore
         }
 
         /// <summary>
+        /// The index of the row of the reference, or -1 (the data set looks its rows up by
+        /// reference: GetValueByRowRef, the extended queries' joined columns).
+        /// </summary>
+        public int IndexOf(AlfaReference aRef)
+        {
+            for (int i = 0; i < Count; i++)
+            {
+                if (aRef != null && aRef.Equals(this[i].Reference))
+                    return i;
+            }
+            return -1;
+        }
+
+        /// <summary>
         /// Performs the action on each row, in order.
         /// </summary>
         public void ForEach(Action<AlfaDataSetRow> action)

@@ -31,10 +31,10 @@ namespace AlfaCore.ModelSource.ModelSourceServices
             public const string EVENT_TABLE_CLASS_NAME = "WorkflowEventTable";
 
             /// <summary>
-            /// Class of the activated (run-time) copies of a design-time template. No other file
-            /// names this class; the name follows the Workflow attribute "RuntimeTemplate".
+            /// Class of the activated (run-time) copies of a design-time template (the table and
+            /// column names AlfaWorkflow.ReadWorkflowTemplates reads).
             /// </summary>
-            public const string RUN_TIME_TEMPLATE_CLASS_NAME = "WorkflowRuntimeTemplate";
+            public const string RUN_TIME_TEMPLATE_CLASS_NAME = "ALFA_WF_RUNTIMETEMPLATE";
 
             /// <summary>Relation of a run-time template to its design-time template (column TEMPLATE).</summary>
             public const string RUN_TIME_TEMPLATE_TEMPLATE_ATTRIBUTE_NAME = "Template";
