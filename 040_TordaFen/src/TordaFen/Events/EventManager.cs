@@ -299,6 +299,8 @@ namespace AlfaCore.Events
             DateTime deadline = DateTime.Now.AddSeconds(Math.Max(0, timeoutSeconds));
             while (true)
             {
+                // the stored row, not this model source's copy of the event (the bus updates the row)
+                MS.RemoveInstanceFromMemory(aRef);
                 AlfaDataSet ds = ReadEventRows("ALFA_INSTID = " + aRef.InstanceId);
                 int iRow = -1;
                 for (int i = 0; i < ds.Count; i++)
@@ -489,7 +491,9 @@ namespace AlfaCore.Events
                 Connection = connection ?? AlfaReference.Empty,
                 BaseObject = anInfo.BaseObject ?? AlfaReference.Empty,
                 CntxObject = anInfo.CntxObject ?? AlfaReference.Empty,
-                Args = anInfo.Content ?? "",
+                Args = string.IsNullOrEmpty(anInfo.Content) && template is AEMF_AdifExportEventTemplate adif
+                    ? JsonUtils.SerializeObject(new RestAdifExportRequest { Scheme = adif.Scheme, ExportFileName = adif.FileName, FolderPath = adif.FolderPath }, false, false)
+                    : anInfo.Content ?? "",
                 ExpectedExecutionTime = anInfo.ExpectedExecutionTime,
                 ReregisterMin = template.ReregisterMin,
                 ExclusiveDbAccess = template.ExclusiveDbAccess,
@@ -630,8 +634,8 @@ namespace AlfaCore.Events
         }
 
         /// <summary>
-        /// Runs the event's OnBegin, OnExecute (for an ADIF import event: its import) and OnEnd
-        /// handlers in turn, stopping at the first that fails. A failure leaves the event in
+        /// Runs the event's OnBegin, OnExecute (for an ADIF import or export event: its run) and
+        /// OnEnd handlers in turn, stopping at the first that fails. A failure leaves the event in
         /// EXECUTION_ERROR with the handler's message. Otherwise an event whose template finishes
         /// after the callback (or externally) stays EXECUTING until that finishes it; any other
         /// one is FINISHED. A finished event whose template asks for reregistration is queued
@@ -657,7 +661,7 @@ namespace AlfaCore.Events
             {
                 es = EventCodeExecutor.RunOnBeginMethod(this, ev);
                 if (!HasFailed(es))
-                    es = ev.EventType == EventTypes.Briritor_StartAdifImport ? RunAdifImport(ev) : EventCodeExecutor.RunOnExecuteMethod(this, ev);
+                    es = ev.EventType == EventTypes.Briritor_StartAdifImport || ev.EventType == EventTypes.Briritor_StartAdifExport ? RunAdifEvent(ev) : EventCodeExecutor.RunOnExecuteMethod(this, ev);
                 if (!HasFailed(es))
                     es = EventCodeExecutor.RunOnEndMethod(this, ev);
             }
@@ -697,14 +701,26 @@ namespace AlfaCore.Events
         }
 
         /// <summary>
-        /// The import of an ADIF import event: the scheme the event is named after, with the user
-        /// arguments queued with it, run as ADIF_SchemeManager runs it without the event bus.
+        /// The run of an ADIF import or export event: the scheme the event is named after, with the
+        /// user arguments queued with it, run as ADIF_SchemeManager runs it without the event bus;
+        /// an export writes the file its Args name (Event.GetResultInfo reads them), and its
+        /// session names the event (where 003 looks the file up).
         /// </summary>
-        private ErrorState RunAdifImport(Event ev)
+        private ErrorState RunAdifEvent(Event ev)
         {
-            ADIF_Arguments args = new ADIF_Arguments { Scheme = ev.Name };
+            ADIF_Arguments args = new ADIF_Arguments { Scheme = ev.Name, EventCallbackID = ev.Reference.ToString() };
             if (ev.SystemArgs != null)
                 args.SetUserArgs(ev.SystemArgs.Args);
+            if (ev.EventType == EventTypes.Briritor_StartAdifExport)
+            {
+                RestAdifExportRequest request = JsonUtils.DeserializeObject<RestAdifExportRequest>(ev.Args, false);
+                args.IDocFile = request?.ExportFileName ?? "";
+                args.IDocFolder = request?.FolderPath ?? "";
+                ADIF_Export export = new ADIF_Export { Arguments = args };
+                export.SetContext(MS.Context);
+                export.DoExport(new RemoteProcedureCall("AlfaCore", "AlfaCore.ADIF_Export", "DoExport", args.GetXml(), true, "Event", ev.OriginatedUserRef));
+                return new ErrorState();
+            }
             RemoteProcedureCall rpc = new RemoteProcedureCall("AlfaCore", "AlfaCore.ADIF_Import", "DoImport", args.GetXml(), true, "Event", ev.OriginatedUserRef);
             ADIF_Import import = new ADIF_Import { Arguments = args };
             import.SetContext(MS.Context);
