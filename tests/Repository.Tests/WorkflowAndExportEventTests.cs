@@ -97,5 +97,26 @@ namespace Repository.Tests
 				ms.Clear();
 			}
 		}
+
+		/// <summary>
+		/// 003 downloads its export from "IDOC:\ADIF_SYS\" (ADIF_Process.FOLDER_PATH): a folder
+		/// the document manager creates has that backslash path on every platform.
+		/// </summary>
+		[Fact]
+		public void DocumentFolderIsFoundByItsBackslashPath()
+		{
+			AlfaModelSource ms = ModelSourceTests.OpenModelSource();
+			string name = "RT" + Guid.NewGuid().ToString("N");
+			DocNodeInfo folder = ms.DocManager.CreateFolder(null, name, false);
+			try
+			{
+				Assert.Equal(folder.Reference, ms.DocManager.FindFolderByPath("IDOC:\\" + name + "\\").Reference);
+			}
+			finally
+			{
+				ms.DocManager.DeleteFolder(folder);
+				ms.Clear();
+			}
+		}
 	}
 }

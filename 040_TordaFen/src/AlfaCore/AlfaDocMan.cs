@@ -918,7 +918,7 @@ ORDER BY PATH";
 				path = PathRoot;
 				path += node.Name;
 				if (node.IsFolder)
-					path += Path.DirectorySeparatorChar;
+					path += @"\";
 			}
 			else
 			{
@@ -929,7 +929,7 @@ ORDER BY PATH";
 				{
 					path += node.Name;
 					if (node.IsFolder)
-						path += Path.DirectorySeparatorChar;
+						path += @"\";
 				}
 			}
 			return path;
@@ -1238,9 +1238,9 @@ ORDER BY PATH";
 					inst.PutValue("PARENT", aParentFolder.Reference);
 					path = aParentFolder.Path;
 				}
-				// A folder PATH always ends with a directory separator, for example "IDOC:\a\"
+				// A folder PATH always ends with a backslash, for example "IDOC:\a\"
 				// plus "b" gives "IDOC:\a\b\". FindFolderByPath relies on this.
-				path += folderName + Path.DirectorySeparatorChar;
+				path += folderName + @"\";
 				inst.PutValue("PATH", new AlfaStrValue(path));
 				inst.PutValue("CHANGE_DATE", new AlfaDateTimeValue(DateTime.Now));
 				if (!doTransaction)
@@ -1290,7 +1290,7 @@ ORDER BY PATH";
 					inst.PutValue("PARENT", aParentFolder.Reference);
 					path = aParentFolder.Path;
 				}
-				path += folderName + Path.DirectorySeparatorChar;
+				path += folderName + @"\";
 				inst.PutValue("PATH", new AlfaStrValue(path));
 				inst.PutValue("CHANGE_DATE", new AlfaDateTimeValue(DateTime.Now));
 			}
@@ -1974,7 +1974,7 @@ ORDER BY PATH";
 				if(aParent == null)
 					inst.PutValue("PATH", ExternalStorageFolderPath + aDocumentName);
 				else
-					inst.PutValue("PATH", Path.Combine(aParent.Path, aDocumentName));
+					inst.PutValue("PATH", aParent.Path + aDocumentName);
 				inst.PutValue("TYPE", "FILE");
 				inst.PutValue("CHANGE_DATE", DateTime.Now);
 				inst.PutValue("SIZE", (double)aStream.Length);
@@ -2225,6 +2225,6 @@ ORDER BY PATH";
 		/// Gets the path root.
 		/// </summary>
 		/// <value>The path root.</value>
-		public static string PathRoot { get { return RootFolder + Path.DirectorySeparatorChar; } }
+		public static string PathRoot { get { return RootFolder + @"\"; } }
 	}
 }
