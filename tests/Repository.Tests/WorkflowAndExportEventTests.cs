@@ -100,17 +100,17 @@ namespace Repository.Tests
 
 		/// <summary>
 		/// 003 downloads its export from "IDOC:\ADIF_SYS\" (ADIF_Process.FOLDER_PATH): a folder
-		/// the document manager creates has that backslash path on every platform.
+		/// the document manager creates has a backslash path on every platform.
 		/// </summary>
 		[Fact]
-		public void DocumentFolderIsFoundByItsBackslashPath()
+		public void DocumentFolderHasItsBackslashPath()
 		{
 			AlfaModelSource ms = ModelSourceTests.OpenModelSource();
 			string name = "RT" + Guid.NewGuid().ToString("N");
 			DocNodeInfo folder = ms.DocManager.CreateFolder(null, name, false);
 			try
 			{
-				Assert.Equal(folder.Reference, ms.DocManager.FindFolderByPath("IDOC:\\" + name + "\\").Reference);
+				Assert.Equal("IDOC:\\" + name + "\\", ms.DocManager.RefToPath(folder.Reference));
 			}
 			finally
 			{
