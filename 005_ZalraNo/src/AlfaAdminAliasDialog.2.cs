@@ -343,9 +343,9 @@ public partial class AlfaAdminAliasDialog : Form
 		}
 		alias.DatabaseFullName = edtDBSettingsDatabase.Text;
 		alias.DocStorageType = StorageTypeComboItems.GetTypeByItemString(cmbDocStorageType.SelectedItem.ToString());
-		// A path is required and stored only for non-database storage. For Database storage the
-		// previous DocStoragePath is kept.
-		if (alias.DocStorageType != DocStorageType.Database) {
+		// A path is required and stored only for non-database storage. For InternalStorage (the
+		// documents in the database) the previous DocStoragePath is kept.
+		if (alias.DocStorageType != DocStorageType.InternalStorage) {
 			if (edtDocStoragePath.Text.Trim() == "") {
 				var errorText = "";
 				switch(alias.DocStorageType) {

@@ -439,7 +439,7 @@ namespace ZalraNo
 		{
 			DocStorageType type = StorageTypeComboItems.GetTypeByItemString((string)this.cmbDocStorageType.SelectedItem);
 			this.edtDocStoragePath.Enabled = type != DocStorageType.InternalStorage;
-			this.btnBrowseDocStoragePath.Enabled = type == DocStorageType.ExternalFileSystem;
+			this.btnBrowseDocStoragePath.Enabled = type == DocStorageType.DefaultIDocFolder;
 			if (type == DocStorageType.InternalStorage)
 			{
 				this.edtDocStoragePath.Text = "";

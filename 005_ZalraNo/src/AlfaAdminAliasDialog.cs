@@ -189,7 +189,8 @@ namespace ZalraNo
 					cmbHistoryUserName.SelectedIndex = 0;
 				}
 
-				cmbDocStorageType.Items.Add(StorageTypeComboItems.GetItemStringByType(DocStorageType.ExternalFileSystem));
+				cmbDocStorageType.Items.Add(StorageTypeComboItems.GetItemStringByType(DocStorageType.InternalStorage));
+				cmbDocStorageType.Items.Add(StorageTypeComboItems.GetItemStringByType(DocStorageType.DefaultIDocFolder));
 				cmbDocStorageType.Items.Add(StorageTypeComboItems.GetItemStringByType(DocStorageType.AzureBlob));
 				cmbDocStorageType.Items.Add(StorageTypeComboItems.GetItemStringByType(DocStorageType.GoogleBucket));
 

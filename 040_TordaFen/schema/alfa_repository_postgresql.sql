@@ -260,13 +260,21 @@ INSERT INTO alfaclass (classid, classname, classdef) VALUES (23, 'Person',
 '<AlfaClass Name="Person" Id="23" Caption="Person" DBTableName="PERSON" Guid="Person" HasTable="true">'
 '<AlfaProp Name="USER_NAME" TechName="USER_NAME" Caption="USER_NAME" Guid="Person.USER_NAME" Type="String" Size="64" IsPersistent="true" />'
 '<AlfaProp Name="TECH_NAME" TechName="TECH_NAME" Caption="TECH_NAME" Guid="Person.TECH_NAME" Type="String" Size="64" IsPersistent="true" />'
-'<AlfaProp Name="TYPE" TechName="TYPE" Caption="TYPE" Guid="Person.TYPE" Type="String" Size="64" IsPersistent="true" />'
+'<AlfaProp Name="TYPE" TechName="TYPE" Caption="TYPE" Guid="Person.TYPE" Type="Integer" IsPersistent="true" />'
 '<AlfaProp Name="BatchAccess" TechName="BATCHACCESS" Caption="BatchAccess" Guid="Person.BatchAccess" Type="Boolean" IsPersistent="true" />'
-'<AlfaProp Name="PASSWORD" TechName="PASSWORD" Caption="PASSWORD" Guid="Person.PASSWORD" Type="String" Size="255" IsPersistent="true" />'
-'<AlfaProp Name="PASSWORD_ID" TechName="PASSWORD_ID" Caption="PASSWORD_ID" Guid="Person.PASSWORD_ID" Type="String" Size="255" IsPersistent="true" />'
 '<AlfaProp Name="ApiAccess" TechName="APIACCESS" Caption="ApiAccess" Guid="Person.ApiAccess" Type="Boolean" IsPersistent="true" />'
 '<AlfaProp Name="USER_HASH" TechName="USER_HASH" Caption="USER_HASH" Guid="Person.USER_HASH" Type="String" Size="255" IsPersistent="true" />'
 '<AlfaProp Name="PROFILES" TechName="PROFILES" Caption="PROFILES" Guid="Person.PROFILES" Type="ReferenceArray" IsPersistent="true" />'
+'<AlfaProp Name="LOGINDETAIL" TechName="LOGINDETAIL" Caption="LOGINDETAIL" Guid="Person.LOGINDETAIL" Type="Reference" TypeInfo="ALFA_USERLOGIN_DETAIL" IsPersistent="true" />'
+'<AlfaProp Name="FirstName" TechName="FIRSTNAME" Caption="FirstName" Guid="Person.FirstName" Type="String" Size="64" IsPersistent="true" />'
+'<AlfaProp Name="Name" TechName="NAME" Caption="Name" Guid="Person.Name" Type="String" Size="64" IsPersistent="true" />'
+'<AlfaProp Name="EMail" TechName="EMAIL" Caption="EMail" Guid="Person.EMail" Type="String" Size="255" IsPersistent="true" />'
+'<AlfaProp Name="Stereotype" TechName="STEREOTYPE" Caption="Stereotype" Guid="Person.Stereotype" Type="String" Size="64" IsPersistent="true" />'
+'<AlfaProp Name="DeletionRequested" TechName="DELETIONREQUESTED" Caption="DeletionRequested" Guid="Person.DeletionRequested" Type="Boolean" IsPersistent="true" />'
+'<AlfaProp Name="SUPERUSER" TechName="SUPERUSER" Caption="SUPERUSER" Guid="Person.SUPERUSER" Type="Boolean" IsPersistent="true" />'
+'<AlfaProp Name="IS_BRIRITOR" TechName="IS_BRIRITOR" Caption="IS_BRIRITOR" Guid="Person.IS_BRIRITOR" Type="Boolean" IsPersistent="true" />'
+'<AlfaProp Name="EXEC_SELFREFLECTIVE_EVENTS" TechName="EXEC_SELFREFLECTIVE_EVENTS" Caption="EXEC_SELFREFLECTIVE_EVENTS" Guid="Person.EXEC_SELFREFLECTIVE_EVENTS" Type="Boolean" IsPersistent="true" />'
+'<AlfaProp Name="TeamsUserId" TechName="TEAMSUSERID" Caption="TeamsUserId" Guid="Person.TeamsUserId" Type="String" Size="255" IsPersistent="true" />'
 '</AlfaClass>');
 INSERT INTO alfainstid (classid, instcounter) VALUES (23, 3);
 CREATE TABLE person (
@@ -274,20 +282,77 @@ CREATE TABLE person (
     instguid character varying(33),
     user_name character varying(65),
     tech_name character varying(65),
-    type character varying(65),
+    type integer,
     batchaccess smallint,
-    password character varying(256),
-    password_id character varying(256),
     apiaccess smallint,
     user_hash character varying(256),
     profiles text,
+    logindetail character varying(20),
+    firstname character varying(65),
+    name character varying(65),
+    email character varying(256),
+    stereotype character varying(65),
+    deletionrequested smallint,
+    superuser smallint,
+    is_briritor smallint,
+    exec_selfreflective_events smallint,
+    teamsuserid character varying(256),
     mandatemask integer,
     alfa_instid integer NOT NULL,
     CONSTRAINT person_key PRIMARY KEY (alfa_instid)
 );
-INSERT INTO person (refstr, instguid, user_name, tech_name, type, batchaccess, alfa_instid) VALUES ('23-1-0', md5(random()::text), 'BATCH', 'BATCH', 'NamedUser', 1, 1);
-INSERT INTO person (refstr, instguid, user_name, tech_name, type, apiaccess, password, password_id, user_hash, profiles, alfa_instid) VALUES ('23-2-0', md5(random()::text), 'ADMIN', 'ADMIN', 'NamedUser', 1,
-'jJQyXj8EVHY4db+6jdWUcYz2dHUUwLO5OXey53RiH7Y=', 'qZwBjHHPuRMdmjOqewZxvA==', 'ccd9227ca8136d9280bf541f3f2b379d26ca41c57c823c825506473726e318b5', ' 27-1-0', 2);
+INSERT INTO person (refstr, instguid, user_name, tech_name, type, batchaccess, logindetail, alfa_instid) VALUES ('23-1-0', md5(random()::text), 'BATCH', 'BATCH', 1, 1, '28-1-0', 1);
+INSERT INTO person (refstr, instguid, user_name, tech_name, type, apiaccess, user_hash, profiles, logindetail, alfa_instid) VALUES ('23-2-0', md5(random()::text), 'ADMIN', 'ADMIN', 1, 1,
+'ccd9227ca8136d9280bf541f3f2b379d26ca41c57c823c825506473726e318b5', ' 27-1-0', '28-2-0', 2);
+
+-- Each user's login detail (AlfaUserManager.CLASS_USERLOGIN_DETAIL, the instance that Person.LOGINDETAIL
+-- names): where the class stands, CheckPassword reads the user's PASSWORD and PASSWORD_ID here, and the
+-- user panel of 005 and 045 shows LASTLOGIN, joining on USER (in the column A_USER, as the manager's own
+-- SQL names it). BATCH's row keeps no password, ADMIN's the salted hash of "admin" with its salt.
+INSERT INTO alfaclass (classid, classname, classdef) VALUES (28, 'ALFA_USERLOGIN_DETAIL',
+'<AlfaClass Name="ALFA_USERLOGIN_DETAIL" Id="28" Caption="ALFA_USERLOGIN_DETAIL" DBTableName="ALFA_USERLOGIN_DETAIL" Guid="ALFA_USERLOGIN_DETAIL" HasTable="true">'
+'<AlfaProp Name="USER" TechName="A_USER" Caption="USER" Guid="ALFA_USERLOGIN_DETAIL.USER" Type="Reference" TypeInfo="Person" IsPersistent="true" />'
+'<AlfaProp Name="LASTLOGIN" TechName="LASTLOGIN" Caption="LASTLOGIN" Guid="ALFA_USERLOGIN_DETAIL.LASTLOGIN" Type="DateTime" IsPersistent="true" />'
+'<AlfaProp Name="PASSWORD" TechName="PASSWORD" Caption="PASSWORD" Guid="ALFA_USERLOGIN_DETAIL.PASSWORD" Type="String" Size="255" IsPersistent="true" />'
+'<AlfaProp Name="PASSWORD_ID" TechName="PASSWORD_ID" Caption="PASSWORD_ID" Guid="ALFA_USERLOGIN_DETAIL.PASSWORD_ID" Type="String" Size="255" IsPersistent="true" />'
+'</AlfaClass>');
+INSERT INTO alfainstid (classid, instcounter) VALUES (28, 3);
+CREATE TABLE alfa_userlogin_detail (
+    refstr character varying(20) NOT NULL,
+    instguid character varying(33),
+    a_user character varying(20),
+    lastlogin timestamp,
+    password character varying(256),
+    password_id character varying(256),
+    mandatemask integer,
+    alfa_instid integer NOT NULL,
+    CONSTRAINT alfa_userlogin_detail_key PRIMARY KEY (alfa_instid)
+);
+INSERT INTO alfa_userlogin_detail (refstr, instguid, a_user, alfa_instid) VALUES ('28-1-0', md5(random()::text), '23-1-0', 1);
+INSERT INTO alfa_userlogin_detail (refstr, instguid, a_user, password, password_id, alfa_instid) VALUES ('28-2-0', md5(random()::text), '23-2-0',
+'jJQyXj8EVHY4db+6jdWUcYz2dHUUwLO5OXey53RiH7Y=', 'qZwBjHHPuRMdmjOqewZxvA==', 2);
+
+-- The system users (AlfaSystemUser.CLASS_NAME: the System Users panel lists USER_NAME, EMAIL, FIRSTNAME,
+-- LASTNAME): none.
+INSERT INTO alfaclass (classid, classname, classdef) VALUES (29, 'ALFA_SYSTEM_USER',
+'<AlfaClass Name="ALFA_SYSTEM_USER" Id="29" Caption="ALFA_SYSTEM_USER" DBTableName="ALFA_SYSTEM_USER" Guid="ALFA_SYSTEM_USER" HasTable="true">'
+'<AlfaProp Name="USER_NAME" TechName="USER_NAME" Caption="USER_NAME" Guid="ALFA_SYSTEM_USER.USER_NAME" Type="String" Size="64" IsPersistent="true" />'
+'<AlfaProp Name="EMAIL" TechName="EMAIL" Caption="EMAIL" Guid="ALFA_SYSTEM_USER.EMAIL" Type="String" Size="255" IsPersistent="true" />'
+'<AlfaProp Name="FIRSTNAME" TechName="FIRSTNAME" Caption="FIRSTNAME" Guid="ALFA_SYSTEM_USER.FIRSTNAME" Type="String" Size="64" IsPersistent="true" />'
+'<AlfaProp Name="LASTNAME" TechName="LASTNAME" Caption="LASTNAME" Guid="ALFA_SYSTEM_USER.LASTNAME" Type="String" Size="64" IsPersistent="true" />'
+'</AlfaClass>');
+INSERT INTO alfainstid (classid, instcounter) VALUES (29, 1);
+CREATE TABLE alfa_system_user (
+    refstr character varying(20) NOT NULL,
+    instguid character varying(33),
+    user_name character varying(65),
+    email character varying(256),
+    firstname character varying(65),
+    lastname character varying(65),
+    mandatemask integer,
+    alfa_instid integer NOT NULL,
+    CONSTRAINT alfa_system_user_key PRIMARY KEY (alfa_instid)
+);
 
 -- The user profile class (AlfaUser.RescanProfiles: the active profiles of the user's PROFILES, NAME,
 -- DESCRIPTION, MENU, GUIDE_PAGE, ADMINISTRATIVE; AlfaUserProfile.ReadFromInstance: TYPE, VIEW_SCHEME)

@@ -395,9 +395,9 @@ namespace BellaTra
 		/// </summary>
 		protected void DrawHotSpotIfAny(PaintEventArgs e, AlfaDataSetCellInfo aCellInfo, Rectangle aCellRect)
 		{
-			if ((aCellInfo.SubType == AlfaDataSetColSubType.None) ||
-				(aCellInfo.SubType == AlfaDataSetColSubType.None) ||
-				(aCellInfo.SubType == AlfaDataSetColSubType.None))
+			if ((aCellInfo.SubType == AlfaDataSetColSubType.Account) ||
+				(aCellInfo.SubType == AlfaDataSetColSubType.SubAccount) ||
+				(aCellInfo.SubType == AlfaDataSetColSubType.Person))
 			{
 				Pen LPen = new Pen(Color.Black);
 				LPen.DashStyle = System.Drawing.Drawing2D.DashStyle.Dot;

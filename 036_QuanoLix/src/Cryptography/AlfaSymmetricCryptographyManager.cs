@@ -21,7 +21,8 @@ namespace QuanoLix.Cryptography
     /// Decryption checks the tag first and throws a <see cref="CryptographicException"/> for text
     /// that was not produced by this class with the same key, or was changed afterwards.
     /// Every encrypted text is non-empty (an empty or null plain text is encrypted like any
-    /// other), so an empty text is rejected by decryption like any other invalid text.
+    /// other); an empty or null text, an unset value (a login detail's REPO_PASSWORD_ID before
+    /// the user's first login, which TorlafenUser.ReadFromInstance decrypts), decrypts to "".
     /// </remarks>
     public static class AlfaSymmetricCryptographyManager
     {
@@ -124,9 +125,9 @@ namespace QuanoLix.Cryptography
         /// <exception cref="CryptographicException">the text is not valid encrypted data for this key</exception>
         public static string DecryptDataFromString(string aData, string aKey)
         {
-            if (string.IsNullOrWhiteSpace(aData))
+            if (string.IsNullOrEmpty(aData))
             {
-                throw new CryptographicException("The data is not in encrypted form.");
+                return "";
             }
 
             byte[] raw;

@@ -374,11 +374,12 @@ namespace AlfaCore
             return res;
         }
 
+        /// <summary>An empty (undefined) reference array gives an empty array, never null.</summary>
         public AlfaRefArray GetRefArray(int iCol)
         {
             AlfaValue v = ValueAt(iCol);
             if (v is AlfaRefCValue rv)
-                return rv.Datum;
+                return rv.Datum ?? new AlfaRefArray();
             AlfaRefArray res = new AlfaRefArray();
             if (v != null)
             {

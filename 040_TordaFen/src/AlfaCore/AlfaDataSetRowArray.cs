@@ -94,6 +94,21 @@ namespace AlfaCore
         }
 
         /// <summary>
+        /// Index in this array of the row whose reference equals aRef (the data set's rows by
+        /// instance: AlfaDataSet.GetValueByRowRef, the panels' look-ups); child rows are not
+        /// searched; -1 when there is none.
+        /// </summary>
+        public int IndexOf(AlfaReference aRef)
+        {
+            for (int i = 0; i < Count; i++)
+            {
+                if (this[i].Reference != null && this[i].Reference.Equals(aRef))
+                    return i;
+            }
+            return -1;
+        }
+
+        /// <summary>
         /// Index in this array of the row with the given RowID; child rows are not searched.
         /// </summary>
         public int GetRowIndexByID(int aRowId)

@@ -135,7 +135,7 @@ namespace AlfaCore
         private bool bControlClientAliases = false;
         private bool bBroadcasting = false;
         private string userTrackingName = "USER_NAME";
-        private DocStorageType docStorageType = DocStorageType.None;
+        private DocStorageType docStorageType = DocStorageType.InternalStorage;
         private string docStoragePath = "";
         public AlfaServerVars serverVars = new AlfaServerVars();
         private AlfaMSAliasWinAthorization authDef;
