@@ -81,7 +81,7 @@ namespace BellaTra
 
 			// Html cells return here with only their font resolved. Their colours stay as stored,
 			// and neither selection nor hover colouring is applied.
-			if (cellInfo.SubType == AlfaCore.AlfaDataSetColSubType.None)
+			if (cellInfo.SubType == AlfaCore.AlfaDataSetColSubType.Html)
 			{
 				return cellInfo;
 			}
@@ -202,7 +202,7 @@ namespace BellaTra
 				cellInfo.Font = this.Font;
 			}
 
-			if (cellInfo.SubType == AlfaCore.AlfaDataSetColSubType.None)
+			if (cellInfo.SubType == AlfaCore.AlfaDataSetColSubType.Html)
 			{
 				return cellInfo;
 			}

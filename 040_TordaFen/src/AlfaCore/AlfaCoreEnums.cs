@@ -158,8 +158,9 @@ namespace AlfaCore
         BinDataAsIconAilas = 77,
         /// A kind of its own that the callers keep apart from Image and Link (new value).
         CalendarEvent = 78,
-        /// The kinds that the grid marks with a hot spot (AlfaGrid.DrawHotSpotIfAny), apart from None.
-        Account = 79, SubAccount = 80, Person = 81,
+        /// The kinds that the grid marks with a hot spot (AlfaGrid.DrawHotSpotIfAny), apart from None;
+        /// Html: cells whose colours the grid leaves as stored (AlfaGrid.GetCellInfo).
+        Account = 79, SubAccount = 80, Person = 81, Html = 82,
     }
 
     public enum AlfaDataSetLayout
