@@ -246,13 +246,16 @@ INSERT INTO alfa_guidef (refstr, instguid, name, type, content, alfa_instid) VAL
 '<AlfaEnvOptions><AlfaProductInfo><AlfaProductVersion Major="11" Minor="9" Build="2" /></AlfaProductInfo></AlfaEnvOptions>', 1);
 
 -- The user class (AlfaUser.AlfaClass "Person") with the properties a named login reads
--- (AlfaUserManager.CheckUser/ReadUser: USER_NAME; AlfaUser.ReadFromInstance: TECH_NAME, TYPE, BatchAccess;
--- CheckPassword: PASSWORD, PASSWORD_ID; the REST API asks ApiAccess; RescanProfiles: PROFILES), and one user for the console jobs:
+-- (AlfaUserManager.CheckUser/ReadUser: USER_NAME; AlfaUser.ReadFromInstance: TECH_NAME, TYPE (the UserType
+-- number that SaveIntoInstance writes), BatchAccess, LOGINDETAIL; CheckPassword: the login detail's PASSWORD,
+-- PASSWORD_ID; the REST API asks ApiAccess; RescanProfiles: PROFILES; the Users panel of 005 and 045 lists
+-- FirstName, Name, EMail, DeletionRequested, SUPERUSER, IS_BRIRITOR, EXEC_SELFREFLECTIVE_EVENTS, TeamsUserId
+-- and filters on Stereotype), and one user for the console jobs:
 -- BATCH, a named user with batch access (AlfaInterface.Init asks HasBatchAccess) and no password set
 -- (CheckPassword takes an empty password against an empty stored one): set one (-alfaLoginPassword then)
 -- or remove the row where the repository is shared. And ADMIN, a named user for the web client and the
 -- REST API (ApiAccess), password "admin", stored as AlfaUserManager.ChangePassword stores one
--- (AlfaPasswordCryptoUtils.EncryptNewPassword: the salted hash in PASSWORD, its salt in PASSWORD_ID),
+-- (AlfaPasswordCryptoUtils.EncryptNewPassword: the salted hash in PASSWORD, its salt in PASSWORD_ID, below),
 -- and the API secret that api/token takes as its password in USER_HASH (as the user editor's
 -- AlfaTokenGenerator.GetSecretKey makes one: 64 hex digits): change both or remove the row where the
 -- repository is shared. No system administrator, no licence.
