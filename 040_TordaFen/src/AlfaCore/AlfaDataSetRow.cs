@@ -373,6 +373,7 @@ namespace AlfaCore
             return res;
         }
 
+        /// <summary>An empty (undefined) reference array gives an empty array, never null.</summary>
         public AlfaRefArray GetRefArray(int iCol)
         {
             AlfaValue v = ValueAt(iCol);
