@@ -231,7 +231,7 @@ INSERT INTO alfaclass (classid, classname, classdef) VALUES (22, 'ALFA_GUIDEF',
 '<AlfaProp Name="TYPE" TechName="TYPE" Caption="TYPE" Guid="ALFA_GUIDEF.TYPE" Type="String" Size="64" IsPersistent="true" />'
 '<AlfaProp Name="CONTENT" TechName="CONTENT" Caption="CONTENT" Guid="ALFA_GUIDEF.CONTENT" Type="Text" IsPersistent="true" />'
 '</AlfaClass>');
-INSERT INTO alfainstid (classid, instcounter) VALUES (22, 2);
+INSERT INTO alfainstid (classid, instcounter) VALUES (22, 4);
 CREATE TABLE alfa_guidef (
     refstr character varying(20) NOT NULL,
     instguid character varying(33),
@@ -244,6 +244,17 @@ CREATE TABLE alfa_guidef (
 );
 INSERT INTO alfa_guidef (refstr, instguid, name, type, content, alfa_instid) VALUES ('22-1-0', md5(random()::text), 'EnvOptions', 'EnvOptions',
 '<AlfaEnvOptions><AlfaProductInfo><AlfaProductVersion Major="11" Minor="9" Build="2" /></AlfaProductInfo></AlfaEnvOptions>', 1);
+-- The view the web client's start page shows (ADMIN's profile menu names it): PersonList, a view
+-- (AlfaViewDef, its XML as AlfaViewManager.SaveInstance writes it) whose one control lists the users
+-- of the class Person: a DataSet presentation whose definition is the presentation object Persons
+-- (the control's Source); AlfaPresentationDataSet.GetObjectData runs the control's Range as a native
+-- query.
+INSERT INTO alfa_guidef (refstr, instguid, name, type, content, alfa_instid) VALUES ('22-2-0', md5(random()::text), 'PersonList', 'View',
+'<BriritorViewModel><AlfaView Name="PersonList" Type="View" Caption="Persons">'
+'<AlfaControl Name="Persons" Type="Presentation" SubType="DataSet" Source="Persons" Range="SELECT REFSTR, USER_NAME, TECH_NAME FROM PERSON" X="0" Y="0" Width="600" Height="300" />'
+'</AlfaView></BriritorViewModel>', 2);
+INSERT INTO alfa_guidef (refstr, instguid, name, type, content, alfa_instid) VALUES ('22-3-0', md5(random()::text), 'Persons', 'PresentationObject',
+'<BriritorViewModel><AlfaPresentationObject Name="Persons" SubType="DataSet" /></BriritorViewModel>', 3);
 
 -- The user class (AlfaUser.AlfaClass "Person") with the properties a named login reads
 -- (AlfaUserManager.CheckUser/ReadUser: USER_NAME; AlfaUser.ReadFromInstance: TECH_NAME, TYPE, BatchAccess;
@@ -291,7 +302,9 @@ INSERT INTO person (refstr, instguid, user_name, tech_name, type, apiaccess, pas
 
 -- The user profile class (AlfaUser.RescanProfiles: the active profiles of the user's PROFILES, NAME,
 -- DESCRIPTION, MENU, GUIDE_PAGE, ADMINISTRATIVE; AlfaUserProfile.ReadFromInstance: TYPE, VIEW_SCHEME)
--- with ADMIN's profile: a web login needs one (AlfaModelSource.LoginNamedUser).
+-- with ADMIN's profile: a web login needs one (AlfaModelSource.LoginNamedUser); its menu (ProfileMenu XML)
+-- has one first-level item, the view PersonList, where the web client's start page goes
+-- (AlfaPresentationManager.CreateDefaultNavigationEvent).
 INSERT INTO alfaclass (classid, classname, classdef) VALUES (27, 'ALFA_USERPROFILE',
 '<AlfaClass Name="ALFA_USERPROFILE" Id="27" Caption="ALFA_USERPROFILE" DBTableName="ALFA_USERPROFILE" Guid="ALFA_USERPROFILE" HasTable="true">'
 '<AlfaProp Name="NAME" TechName="NAME" Caption="NAME" Guid="ALFA_USERPROFILE.NAME" Type="String" Size="255" IsPersistent="true" />'
@@ -319,7 +332,36 @@ CREATE TABLE alfa_userprofile (
     alfa_instid integer NOT NULL,
     CONSTRAINT alfa_userprofile_key PRIMARY KEY (alfa_instid)
 );
-INSERT INTO alfa_userprofile (refstr, instguid, name, description, type, active, administrative, alfa_instid) VALUES ('27-1-0', md5(random()::text), 'ADMIN', 'ADMIN', 1, 1, 1, 1);
+INSERT INTO alfa_userprofile (refstr, instguid, name, description, type, active, administrative, menu, alfa_instid) VALUES ('27-1-0', md5(random()::text), 'ADMIN', 'ADMIN', 1, 1, 1,
+'<Menu><MenuItem Type="FirstLevelItem" Caption="Persons" Target="PersonList" TargetType="GraphicView" /></Menu>', 1);
+
+-- The users' settings of the presentation objects (AlfaConfigurationManager.DbTableName: OBJECTNAME,
+-- OBJECTTYPE, USERNAME, OBJECTCONF): the web client's start removes the saved state of the main menu.
+CREATE TABLE alfa_objectusersettings (
+    objectname character varying(512) NOT NULL,
+    objecttype character varying(128) NOT NULL,
+    username character varying(128) NOT NULL,
+    objectconf text,
+    CONSTRAINT id_objusrset PRIMARY KEY (objectname, objecttype, username)
+);
+
+-- The dashboards (BookmarkDiagram), which the web client's masthead asks for the user's start dashboard
+-- (AlfaPresentationApp.HasStartDashboard: NAME, the users in UseForStart, a relation kept in RELATIONS).
+-- It starts empty.
+INSERT INTO alfaclass (classid, classname, classdef) VALUES (28, 'BookmarkDiagram',
+'<AlfaClass Name="BookmarkDiagram" Id="28" Caption="BookmarkDiagram" DBTableName="BOOKMARKDIAGRAM" Guid="BookmarkDiagram" HasTable="true">'
+'<AlfaProp Name="NAME" TechName="NAME" Caption="NAME" Guid="BookmarkDiagram.NAME" Type="String" Size="255" IsPersistent="true" />'
+'<AlfaProp Name="UseForStart" TechName="USEFORSTART" Caption="UseForStart" Guid="BookmarkDiagram.UseForStart" Type="Relation" TypeInfo="Person" RefSupport="true" IsPersistent="true" />'
+'</AlfaClass>');
+INSERT INTO alfainstid (classid, instcounter) VALUES (28, 1);
+CREATE TABLE bookmarkdiagram (
+    refstr character varying(20) NOT NULL,
+    instguid character varying(33),
+    name character varying(256),
+    mandatemask integer,
+    alfa_instid integer NOT NULL,
+    CONSTRAINT bookmarkdiagram_key PRIMARY KEY (alfa_instid)
+);
 
 -- The internal documents and their folders (AlfaDocMan: a folder's NAME, PATH, PARENT, PROTECTED, CHANGE_DATE;
 -- a document's NAME, PATH, PARENT, USER, SIZE, SHOW_NAME, the dates, CATEGORY and the external storage's
