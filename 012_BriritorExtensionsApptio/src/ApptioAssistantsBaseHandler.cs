@@ -63,7 +63,7 @@ namespace Briritor.Extensions.Apptio
                 // GetSelectedDbConnection can resolve the chosen connection.
                 _anDsDBConnections = new AlfaDataSet("Name");
                 // Single selection: GetSelectedDbConnection reads only SelectedIndexes[0].
-                _anDsDBConnections.SelectionMode = DataSetSelMode.SingleSel;
+                _anDsDBConnections.SelectionMode = DataSetSelMode.Single;
 
                 foreach (AlfaDataSetRow row in ands.Rows)
                 {

@@ -108,7 +108,9 @@ namespace PrideRen
         protected AlfaReference baseReference = AlfaReference.Empty;
         protected ErrorState errorState = new ErrorState();
         protected AppViewMode viewMode = AppViewMode.Edit;
-        protected AlfaGlobalVars globals;
+        // a view made by the application (CreateCurrentViewFromString) sets its globals into this
+        // scope before it opens its own (SetupViewByViewDef)
+        protected AlfaGlobalVars globals = new AlfaGlobalVars("GraphicView");
         protected AlfaLocalVars localVars = new AlfaLocalVars();
         protected AlfaInstance contextInstance;
         protected int dataCulture;

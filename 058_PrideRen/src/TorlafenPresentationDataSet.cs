@@ -4076,7 +4076,7 @@ namespace PrideRen
 
             if (this.IsMultipleSelectionSelectorViewDataSet() || this.MultiSelect)
             {
-                mode = AlfaCore.DataSetSelMode.Multi;
+                mode = AlfaCore.DataSetSelMode.Multiple;
             }
             else if (this.dataSet is not null)
             {

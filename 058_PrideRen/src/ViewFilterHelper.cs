@@ -18,7 +18,6 @@ namespace PrideRen
             None,
             HasFilter,
             HasEmptyFilter,
-            NoFilter = 3,
         };
 
         public ViewFilterHelper(AlfaView aView) {

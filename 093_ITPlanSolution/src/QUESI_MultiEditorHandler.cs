@@ -1628,7 +1628,7 @@ namespace ITPlanSolution
                             if (bIsMultiChoice)
                             {
                                 dsInfo.ChoicePresentationStyle = InplaceEditChoicePresentationStyle.FixedList;
-                                dsAnswer.SelectionMode = DataSetSelMode.Multi;
+                                dsAnswer.SelectionMode = DataSetSelMode.Multiple;
                                 AlfaValue av = AlfaValue.MakeValue(AlfaValueType.Text);
                                 cache.SetValueFromRange(av, dsAnswer, dsAnswer.SelectedIndexes, dsInfo.ChoicePresentationStyle == InplaceEditChoicePresentationStyle.FixedList);
                                 aRow.Values[i].Set(av);
@@ -1760,7 +1760,7 @@ namespace ITPlanSolution
                                         if (prop.Type == AlfaValueType.Array)//für Multiple uf List
                                         {
                                             cellInfo.ChoicePresentationStyle = InplaceEditChoicePresentationStyle.FixedList;
-                                            dsEnum.SelectionMode = DataSetSelMode.Multi;
+                                            dsEnum.SelectionMode = DataSetSelMode.Multiple;
                                         }
                                         else
                                         {

@@ -81,7 +81,7 @@ namespace PrideRen.Model
 
             // When the view splits, the filter and the remaining controls are built as separate
             // halves; only the filter half gets a virtual stack panel here.
-            if (viewSplitResult.viewSplitResult != ViewFilterHelper.ViewSplitResult.NoFilter)
+            if (viewSplitResult.viewSplitResult != ViewFilterHelper.ViewSplitResult.None)
             {
                 viewControls = bFilterOnly ? viewSplitResult.filterControls : viewSplitResult.unFilteredControls;
                 if (bFilterOnly)
@@ -223,7 +223,7 @@ namespace PrideRen.Model
 
             ResponseModelPart model = null;
 
-            if (viewSplitResult.viewSplitResult != ViewFilterHelper.ViewSplitResult.NoFilter)
+            if (viewSplitResult.viewSplitResult != ViewFilterHelper.ViewSplitResult.None)
             {
                 var updateFilter = controls.Where(c => viewSplitResult.filterControls.Contains(c)).ToList();
                 var updateNoFilter = controls.Where(c => viewSplitResult.unFilteredControls.Contains(c)).ToList();

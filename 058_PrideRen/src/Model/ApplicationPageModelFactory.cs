@@ -46,7 +46,7 @@ namespace PrideRen.Model
         public ResponseModelPart Create(bool includeSkin)
         {
             var contentModel = _mainContentModelFactory.Create(pm.App.CurrentView,
-                    ViewHostingLocation.MainBodyContent);
+                    ViewHostingLocation.MainContent);
 
             if (includeSkin || contentModel == null)
             {

@@ -92,7 +92,8 @@ internal class MainNavigationMenuModelFactory : BasePresentationFactory
 			AlfaIconType iconType2 = userModelSource.IconManager.GetIconType(currrentStyleAttributeValue4);
 			smallLogoRelativePath = _pathManager.GetGalleryIconVirtualPath(currrentStyleAttributeValue4, iconType2);
 		}
-		bool isPartner = userModelSource.LicenseManager.CurrentLicense.IsPartner;
+		// without a licence (CurrentLicense null: not licensed) the product logo is the system one
+		bool isPartner = userModelSource.LicenseManager.CurrentLicense?.IsPartner == true;
 		ProductLogoModel productLogo = new ProductLogoModel
 		{
 			IsSystemLogo = true,

@@ -1607,8 +1607,8 @@ public class PresentationDatasetModelFactory : AlfaPresObjectModelFactory
     /// </summary>
     private static readonly Dictionary<DataSetSelMode, string> _selectionModesMap = new()
     {
-        { DataSetSelMode.MultiSel_Inhibited, "None" },
-        { DataSetSelMode.SingleSel, "Single" },
-        { DataSetSelMode.MultiSel, "Multiple" },
+        { DataSetSelMode.None, "None" },
+        { DataSetSelMode.Single, "Single" },
+        { DataSetSelMode.Multiple, "Multiple" },
     };
 }

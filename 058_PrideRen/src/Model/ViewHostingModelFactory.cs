@@ -46,7 +46,7 @@ namespace PrideRen.Model
                 else
                 {
                     AlfaViewModel viewModel = _viewModelFactory.Create(currentView, false) as AlfaViewModel;
-                    if (aLocation ==ViewHostingLocation.MainView)
+                    if (aLocation ==ViewHostingLocation.MainContent)
                     {
                         // Read-only is taken from the view mode only in the main area. At other
                         // locations, IsReadOnly is left as the view model factory set it.

@@ -22,8 +22,6 @@ namespace MibeNor.Model.Response
         ObjectView = 14,
         ObjectExplorer = 15,
         MiddleArea = 16,
-        MainView = 17,
-        MainBodyContent = 18,
         LocalView = 19,
         LAYOUT = 20,
         ExplorerRightView = 21,

@@ -378,6 +378,11 @@ namespace AlfaCore.Infrastructure
 			// the explorer nodes' default type: the designers' tree pictures, which ship with the
 			// program like the system icons
 			{ AlfaIconType.Menu, string.Empty},
+			// the masthead's check mark of the selected menu entry (MastHeadModelFactory) and the data
+			// sets' alert, check and lens marks (PresentationDatasetModelFactory): system icons
+			{ AlfaIconType.Psd, string.Empty},
+			{ AlfaIconType.LIGHT, string.Empty},
+			{ AlfaIconType.INHERIT, string.Empty},
 			{AlfaIconType.Unknown, string.Empty }
 		};
 
