@@ -1,5 +1,6 @@
-// The web client's start: asks the server for the page's content (CreateContent) and applies
-// the answer: HTML blocks into the elements they name, then the navigation it asks for. An error
+// The web client's start: asks the server for the page's content (CreateContent, with the page's
+// content type as the event type) and applies the answer: HTML blocks into the elements they name,
+// then the navigation it asks for (a partial one names the content the answer holds). An error
 // answer is the server's error page and replaces the document.
 const token = document.querySelector('meta[name="request-verification-token"]')?.content ?? '';
 const startup = window.briritorStartup ?? {};
@@ -37,10 +38,10 @@ function apply(answer) {
     for (const navigation of answer?.navigation ?? []) {
         if (navigation.href) {
             if (navigation.navigateTo === 'same-window') window.location.assign(navigation.href);
-            else window.open(navigation.href);
+            else if (navigation.navigateTo !== 'partial') window.open(navigation.href);
         }
     }
 }
 
-post('/Briritor/CreateContent', { url: window.location.href, urlQuery: window.location.search, contentType: startup.contentType })
+post('/Briritor/CreateContent', { type: startup.contentType, url: window.location.href, urlQuery: window.location.search })
     .then(apply);
