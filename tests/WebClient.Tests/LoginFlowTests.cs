@@ -79,5 +79,34 @@ namespace WebClient.Tests
             Assert.Equal(HttpStatusCode.OK, content.StatusCode);
             Assert.DoesNotContain("\"login\"", await content.Content.ReadAsStringAsync());
         }
+
+        [Fact]
+        public async Task After_the_login_the_start_page_lists_the_persons()
+        {
+            var client = _host.CreateClient();
+            var page = await client.GetStringAsync("/");
+            var token = Regex.Match(page, "request-verification-token\" content=\"([^\"]+)\"").Groups[1].Value;
+            var login = await PostAsync(client, "CreateContent", token, null, new JObject { ["url"] = "http://localhost/" });
+            string[] eData = ((string)JObject.Parse(await login.Content.ReadAsStringAsync())["script"].First(s => (string)s["scriptType"] == "login")["content"]["eData"]).Split(';');
+            var answer = await PostAsync(client, "HandleEvent", token, login.Headers.GetValues("X-briritor-sessionid").Single(),
+                new JObject { ["type"] = "Login", [eData[0]] = Encode("ADMIN"), [eData[1]] = Encode("admin"), ["url"] = "http://localhost/" });
+            string userSession = answer.Headers.GetValues("X-briritor-sessionid").Single();
+
+            // the start page's content request (the page's content type, NavigateAppLink, without a query):
+            // the profile menu's first view, PersonList, whose data set lists the users of the schema script
+            var start = await PostAsync(client, "CreateContent", token, userSession, new JObject { ["type"] = "NavigateAppLink", ["urlQuery"] = "", ["url"] = "http://localhost/" });
+            string content = await start.Content.ReadAsStringAsync();
+            Assert.Equal(HttpStatusCode.OK, start.StatusCode);
+            Assert.DoesNotContain("message-dialog", content);
+            Assert.Contains("\"BATCH\"", content);
+
+            // the list's app link (the answer's navigation), as the client sends a menu link
+            string link = (string)JObject.Parse(content)["navigation"][0]["href"];
+            var list = await PostAsync(client, "HandleEvent", token, userSession, new JObject { ["type"] = "NavigateAppLink", ["arg"] = link, ["url"] = "http://localhost/" });
+            string listContent = await list.Content.ReadAsStringAsync();
+            Assert.DoesNotContain("message-dialog", listContent);
+            Assert.Contains("\"BATCH\"", listContent);
+            Assert.Contains("\"ADMIN\"", listContent);
+        }
     }
 }
