@@ -416,12 +416,12 @@ CREATE TABLE alfa_objectusersettings (
 -- The dashboards (BookmarkDiagram), which the web client's masthead asks for the user's start dashboard
 -- (AlfaPresentationApp.HasStartDashboard: NAME, the users in UseForStart, a relation kept in RELATIONS).
 -- It starts empty.
-INSERT INTO alfaclass (classid, classname, classdef) VALUES (28, 'BookmarkDiagram',
-'<AlfaClass Name="BookmarkDiagram" Id="28" Caption="BookmarkDiagram" DBTableName="BOOKMARKDIAGRAM" Guid="BookmarkDiagram" HasTable="true">'
+INSERT INTO alfaclass (classid, classname, classdef) VALUES (30, 'BookmarkDiagram',
+'<AlfaClass Name="BookmarkDiagram" Id="30" Caption="BookmarkDiagram" DBTableName="BOOKMARKDIAGRAM" Guid="BookmarkDiagram" HasTable="true">'
 '<AlfaProp Name="NAME" TechName="NAME" Caption="NAME" Guid="BookmarkDiagram.NAME" Type="String" Size="255" IsPersistent="true" />'
 '<AlfaProp Name="UseForStart" TechName="USEFORSTART" Caption="UseForStart" Guid="BookmarkDiagram.UseForStart" Type="Relation" TypeInfo="Person" RefSupport="true" IsPersistent="true" />'
 '</AlfaClass>');
-INSERT INTO alfainstid (classid, instcounter) VALUES (28, 1);
+INSERT INTO alfainstid (classid, instcounter) VALUES (30, 1);
 CREATE TABLE bookmarkdiagram (
     refstr character varying(20) NOT NULL,
     instguid character varying(33),
