@@ -250,7 +250,7 @@ INSERT INTO alfa_guidef (refstr, instguid, name, type, content, alfa_instid) VAL
 -- (the control's Source); AlfaPresentationDataSet.GetObjectData runs the control's Range as a native
 -- query.
 INSERT INTO alfa_guidef (refstr, instguid, name, type, content, alfa_instid) VALUES ('22-2-0', md5(random()::text), 'PersonList', 'View',
-'<BriritorViewModel><AlfaView Name="PersonList" Type="View" Caption="Persons">'
+'<BriritorViewModel><AlfaView Name="PersonList" Type="GraphicView" Caption="Persons">'
 '<AlfaControl Name="Persons" Type="Presentation" SubType="DataSet" Source="Persons" Range="SELECT REFSTR, USER_NAME, TECH_NAME FROM PERSON" X="0" Y="0" Width="600" Height="300" />'
 '</AlfaView></BriritorViewModel>', 2);
 INSERT INTO alfa_guidef (refstr, instguid, name, type, content, alfa_instid) VALUES ('22-3-0', md5(random()::text), 'Persons', 'PresentationObject',

@@ -223,13 +223,14 @@ public class PresentationDatasetModelFactory : AlfaPresObjectModelFactory
         }
 
         // Falls back to the built-in defaults when no runtime configuration is bound. Any feed
-        // mode other than JsonHttpClient is sent as OnDemand.
+        // mode other than JsonHttpClient is sent as Immediate (the rows come with the model, the client
+        // pages them).
         var viewRuntimeDataSetConfiguration = this._runtimeOptions.Value?.DefaultDataSetConfiguration ?? DataSetVisualizationConfigurationOptions.Default;
         var viewDataSetConfiguration = new DataSetVisualizationConfigurationOptions
         {
             DefaultDataProvidingMode = poDataSet.DataProvidingMode == DataFeedMode.JsonHttpClient
                 ? DataFeedMode.JsonHttpClient
-                : DataFeedMode.OnDemand,
+                : DataFeedMode.Immediate,
             RenderingModeForRows = viewRuntimeDataSetConfiguration.RenderingModeForRows,
             ScrollingMode = viewRuntimeDataSetConfiguration.ScrollingMode,
             ScrollingPageSizeForFlatDataSets = viewRuntimeDataSetConfiguration.ScrollingPageSizeForFlatDataSets,
