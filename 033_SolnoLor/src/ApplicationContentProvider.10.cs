@@ -136,7 +136,7 @@ namespace SolnoLor
                 foreach (AlfaRequestFile requestFile in context.Files)
                 {
                     // Files with a disallowed extension are not rejected here; they skip every
-                    // check below and still reach the UploadFileChecksCompleted handler.
+                    // check below and still reach the UploadFile_Completed handler.
                     if (fileExtensionLists.IsExtensionAllowed(requestFile.FileName))
                     {
                         #region Malware scanning
@@ -186,7 +186,7 @@ namespace SolnoLor
 
                 PrideRen.IPresentationObject referer = PresentationManager.GetCurrentPresentationObject();
 
-                PresentationEvent ev = new PresentationEvent(referer, PresentationEventType.UploadFileChecksCompleted);
+                PresentationEvent ev = new PresentationEvent(referer, PresentationEventType.UploadFile_Completed);
                 ev.PreviousEvent = PresentationManager.CurrentEvent;
                 // The handler must get the files before HandleEvent runs, since the completion
                 // handler reads them from there.

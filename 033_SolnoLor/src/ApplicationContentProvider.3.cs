@@ -42,7 +42,7 @@ namespace SolnoLor
           {
             AlfaButton button = new AlfaButton(ButtonOperation.CallClassAction);
 
-            ev.Type = PresentationEventType.NavigateViewTab;
+            ev.Type = PresentationEventType.GP_AppLinkNavigate;
             ev.ActionInfo = new AlfaActionInfo(button);
             // Guided navigation links point to GuidedNavApp views. The chat bot links to Table
             // views instead.
@@ -594,7 +594,7 @@ namespace SolnoLor
           {
             AlfaButton button = new AlfaButton(ButtonOperation.CallClassAction);
 
-            ev.Type = PresentationEventType.NavigateViewTab;
+            ev.Type = PresentationEventType.GP_AppLinkNavigate;
             ev.ActionInfo = new AlfaActionInfo(button);
             ev.ActionInfo.View = AlfaObjectDef.CreateViewLink(AlfaViewType.TABLE, response.ViewName);
             ev.ActionInfo.Reference = response.Reference;
@@ -614,7 +614,7 @@ namespace SolnoLor
             // New objects are created through the popup button named "_chat_bot_popup", with a
             // transaction, and opened for editing after creation.
             string cName = AlfaActionInfo.CreateClassNameString(response.ClassName, response.StereotypeName);
-            ev.Type = PresentationEventType.ActionRequested;
+            ev.Type = PresentationEventType.Action;
             ev.SubType = ButtonOperation.New;
             ev.Sender = App.ChatBot;
 
@@ -636,7 +636,7 @@ namespace SolnoLor
           }
         case ChatItemBase.Commands.ExecuteInstance:
           {
-            ev.Type = PresentationEventType.ActionRequested;
+            ev.Type = PresentationEventType.Action;
             ev.SubType = ButtonOperation.Wizard;
             ev.Sender = App.ChatBot;
 
@@ -665,7 +665,7 @@ namespace SolnoLor
           }
         case ChatItemBase.Commands.StartWorkflow:
           {
-            ev.Type = PresentationEventType.ActionRequested;
+            ev.Type = PresentationEventType.Action;
             ev.SubType = ButtonOperation.Workflow;
             ev.Sender = App.ChatBot;
             // The response is read as a dictionary. The "WorkflowObject" entry must be present and

@@ -943,7 +943,7 @@ namespace SolnoLor
 
 			PresentationEvent newEvent = new PresentationEvent(ev);
 			newEvent.Arg = null;
-			newEvent.Type = PresentationEventType.FinishedNavigate;
+			newEvent.Type = PresentationEventType.Action;
 			newEvent.SubType = ButtonOperation.Navigate;
 			newEvent.ActionInfo = new AlfaActionInfo("Navigate", ButtonOperation.Navigate);
 			newEvent.ActionInfo.Reference = node.ObjRef;
@@ -1191,7 +1191,7 @@ namespace SolnoLor
 		{
 			PresentationEvent newEvent = new PresentationEvent(ev);
             newEvent.ActionInfo = new AlfaActionInfo(ev.ActionInfo.Button);
-			newEvent.Type = PresentationEventType.FinishedNavigate;
+			newEvent.Type = PresentationEventType.Action;
 			newEvent.SubType = ButtonOperation.Confirm;
 			newEvent.PendingEvent = ev;
 			ev.NextEvent = newEvent;
@@ -2072,7 +2072,7 @@ namespace SolnoLor
 			// in the original action info keeps its own settings.
 			AlfaButton aBtn = new AlfaButton(ev.ActionInfo.Button);
 			newEvent.ActionInfo = new AlfaActionInfo(aBtn);
-			newEvent.Type = PresentationEventType.FinishedNavigate;
+			newEvent.Type = PresentationEventType.Action;
 			newEvent.SubType = ButtonOperation.CreateAsCopy;
 			newEvent.PendingEvent = ev;
 			ev.NextEvent = newEvent;
@@ -2119,7 +2119,7 @@ namespace SolnoLor
 		private PresentationEvent CreateNextActionEvent(PresentationEvent ev)
 		{
 			PresentationEvent newEvent = new PresentationEvent(ev);
-			newEvent.Type = PresentationEventType.FinishedNavigate;
+			newEvent.Type = PresentationEventType.Action;
 			newEvent.SubType = ButtonOperation.Confirm;
 			newEvent.PendingEvent = ev;
 			ev.NextEvent = newEvent;
@@ -2281,7 +2281,7 @@ namespace SolnoLor
 						// PendingEvent. The answer comes back in the Select state with the chosen
 						// references in pev.Refs.
 						pev = new PresentationEvent(ev);
-						pev.Type = PresentationEventType.FinishedNavigate;
+						pev.Type = PresentationEventType.Action;
 						pev.SubType = ButtonOperation.SelectObjects;
 						pev.PendingEvent = ev;
 						ev.NextEvent = pev;
@@ -2308,7 +2308,7 @@ namespace SolnoLor
 						dev.State.Current = "Select";
 
 						pev = new PresentationEvent(ev);
-						pev.Type = PresentationEventType.FinishedNavigate;
+						pev.Type = PresentationEventType.Action;
 						pev.SubType = ButtonOperation.SelectObjects;
 						pev.PendingEvent = ev;
 						ev.NextEvent = pev;
@@ -2337,7 +2337,7 @@ namespace SolnoLor
 					// pev is linked to ev here even without a button. In that case pev goes back
 					// with no action info and ev is not parked.
 					pev = new PresentationEvent(ev);
-					pev.Type = PresentationEventType.FinishedNavigate;
+					pev.Type = PresentationEventType.Action;
 					pev.SubType = ButtonOperation.Create;
 					pev.PendingEvent = ev;
 					ev.NextEvent = pev;
@@ -2398,7 +2398,7 @@ namespace SolnoLor
 								dev.State.Current = "Edit";
 
 								pev = new PresentationEvent(ev);
-								pev.Type = PresentationEventType.FinishedNavigate;
+								pev.Type = PresentationEventType.Action;
 								pev.SubType = ButtonOperation.Edit;
 								pev.PendingEvent = ev;
 								ev.NextEvent = pev;
@@ -2426,7 +2426,7 @@ namespace SolnoLor
 						dev.State.Current = "Select";
 
 						pev = new PresentationEvent(ev);
-						pev.Type = PresentationEventType.FinishedNavigate;
+						pev.Type = PresentationEventType.Action;
 						pev.SubType = ButtonOperation.SelectObjects;
 						pev.PendingEvent = ev;
 						ev.NextEvent = pev;
@@ -2998,7 +2998,7 @@ namespace SolnoLor
 		protected PresentationEvent CreateReloadEvent(bool bWorkInprogress)
 		{
 			PresentationEvent pev = new PresentationEvent();
-			pev.Type = PresentationEventType.FinishedNavigate;
+			pev.Type = PresentationEventType.Action;
 			pev.SubType = ButtonOperation.Navigate;
 			AlfaButton aBtn = new AlfaButton();
 			aBtn.Operation = ButtonOperation.Navigate;

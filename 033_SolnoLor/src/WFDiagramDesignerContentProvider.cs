@@ -127,7 +127,7 @@ namespace SolnoLor {
 
 								DDiagramEvent saveEvent = new DDiagramEvent();
 								saveEvent.type = DDiagramEventType.Save.ToString();
-								ev.Type = PresentationEventType.CmDiagramClientAction;
+								ev.Type = PresentationEventType.DiagramAction_Complete;
 								ev.Result = WebUtils.SerializeJSObject(saveEvent, DiagramJSONConverter.GetDiagramKnownTypes());
 								PutEventIntoResponce(ev);
 								break;
@@ -140,7 +140,7 @@ namespace SolnoLor {
 					case PresentationEventType.DiagramAction:
 						HandleDiagramActionEvent(desigWFDiag, ev);
 						break;
-					case PresentationEventType.CmDiagramClientAction:
+					case PresentationEventType.DiagramAction_Complete:
 						ev = CompleteDiagramActionEvent(desigWFDiag, ev);
 
 						if(ev != null)
@@ -236,7 +236,7 @@ namespace SolnoLor {
 					HandleDesignerResponse(desigSTempl, ev);
 
 					// Passes the editor's result back to the waiting diagram client action.
-					if(ev.PendingEvent != null && ev.PendingEvent.Type == PresentationEventType.CmDiagramClientAction)
+					if(ev.PendingEvent != null && ev.PendingEvent.Type == PresentationEventType.DiagramAction_Complete)
 						ev.PendingEvent.Result = ev.Result;
 
 					break;
@@ -316,8 +316,8 @@ namespace SolnoLor {
 		protected override void RescanApplication(PresentationEvent ev) {
 			// Diagram client actions change only the diagram model, so the full application rescan
 			// is skipped for them and for events pending on them.
-			if(ev.BaseType == PresentationEventType.CmDiagramClientAction
-				|| (ev.PendingEvent != null && ev.PendingEvent.BaseType == PresentationEventType.CmDiagramClientAction))
+			if(ev.BaseType == PresentationEventType.DiagramAction_Complete
+				|| (ev.PendingEvent != null && ev.PendingEvent.BaseType == PresentationEventType.DiagramAction_Complete))
 				return;
 
 			base.RescanApplication(ev);
@@ -492,7 +492,7 @@ namespace SolnoLor {
 						// The settings form replies asynchronously; the event is retyped as a
 						// client action with the request attached so CompleteDiagramActionEvent
 						// can apply the answer.
-						ev.Type = PresentationEventType.CmDiagramClientAction;
+						ev.Type = PresentationEventType.DiagramAction_Complete;
 						ev.ActionInfo = new AlfaActionInfo();
 						ev.ActionInfo.Argument = diagEvent;
 						this.PresentationManager.CurrentHandler.CurrentEvent = ev;
@@ -500,7 +500,7 @@ namespace SolnoLor {
 						return;
 					case DDiagramEventType.PageSplitSettings :
 						diagActionHelper.CreateConfirmPageSplitSettingsForm();
-						ev.Type = PresentationEventType.CmDiagramClientAction;
+						ev.Type = PresentationEventType.DiagramAction_Complete;
 						ev.ActionInfo = new AlfaActionInfo();
 						ev.ActionInfo.Argument = diagEvent;
 						this.PresentationManager.CurrentHandler.CurrentEvent = ev;
@@ -565,8 +565,8 @@ namespace SolnoLor {
 						// its PendingEvent points back to this client action, which AfterEditEvent
 						// fills with the editor's result so CompleteDiagramActionEvent can finish
 						// it.
-						ev.BaseType = PresentationEventType.CmDiagramClientAction;
-						ev.Type = PresentationEventType.CmDiagramClientAction;
+						ev.BaseType = PresentationEventType.DiagramAction_Complete;
+						ev.Type = PresentationEventType.DiagramAction_Complete;
 						ev.ActionInfo.Argument = diagEvent;
 						diagEvent.State.Current = "Edit";
 
@@ -692,7 +692,7 @@ namespace SolnoLor {
 		public override void PutEventIntoResponce(PresentationEvent ev) {
 			// Diagram events go to the page as raw content objects with the shield left off; all
 			// other events use the base handling.
-			if(ev.Type != PresentationEventType.DiagramAction && ev.Type != PresentationEventType.CmDiagramClientAction) {
+			if(ev.Type != PresentationEventType.DiagramAction && ev.Type != PresentationEventType.DiagramAction_Complete) {
 				base.PutEventIntoResponce(ev);
 				return;
 			}

@@ -50,7 +50,7 @@ namespace ZendeLin.Expand {
         /// </summary>
         void StartDesignTimeReport(PresentationEvent e, string aBtnName, AlfaReport aReport)
         {
-            e.Type = PresentationEventType.StartAction;
+            e.Type = PresentationEventType.Action;
             e.SubType = ButtonOperation.Default;
             AlfaButton b = new AlfaButton();
             b.Name = aBtnName;

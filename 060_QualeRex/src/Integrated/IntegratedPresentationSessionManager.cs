@@ -726,7 +726,7 @@ namespace QualeRex.Integrated
                 // A pending password change overrides whatever page the return URL asked for.
                 if (newUserSession.UserModelSource.User.ChangePassword)
                 {
-                    pe.Type = PresentationEventType.CHANGE_PASSWORD_INITIALIZE;
+                    pe.Type = PresentationEventType.ChangePassword;
                 }
 
                 if (pe.Type == PresentationEventType.Empty)
