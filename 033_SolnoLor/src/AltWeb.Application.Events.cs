@@ -38,7 +38,7 @@ namespace SolnoLor
 					but.Type = AlfaButtonType.Action;
 					but.Operation = ButtonOperation.OpenDocument;
 					but.Tag1 = dataCaptureInfo;
-					ev = new PresentationEvent(ao, PresentationEventType.ShowFileEvent);
+					ev = new PresentationEvent(ao, PresentationEventType.Download_File);
 					ev.ActionInfo = new AlfaActionInfo(but);
 					ev.ActionInfo.ResultFile = adifBut.File;
 					ev.NeedRescan = false;
@@ -140,7 +140,7 @@ namespace SolnoLor
 						but.Name = PresentationEventType.AdifExport.ToString();
 						but.Type = AlfaButtonType.Action;
 						but.Operation = ButtonOperation.OpenDocument;
-						ev = new PresentationEvent(ao, PresentationEventType.ShowFileEvent);
+						ev = new PresentationEvent(ao, PresentationEventType.Download_File);
 						ev.ActionInfo = new AlfaActionInfo(but);
 						ev.ActionInfo.ResultFile = fileName;
 						ev.ActionInfo.ItemImage = (name + "_" + System.DateTime.Now.ToFileTimeUtc().ToString()).Replace(".", "_") + ".zip";
@@ -315,7 +315,7 @@ namespace SolnoLor
 			AlfaWizard wizard = (current is AlfaWizard ? current as AlfaWizard : null);
 			string jsVarName = ev.XmlAttributes["js_var_name"];
 			
-			ev.Type = (current is AlfaWizard ? (ok ? PresentationEventType.Wizard_Forward : PresentationEventType.Wizard_Back) : PresentationEventType.EndEdit);
+			ev.Type = (current is AlfaWizard ? (ok ? PresentationEventType.Wizard_Forward : PresentationEventType.Wizard_Back) : PresentationEventType.EndGenericInplaceEdit);
 			//Grid fix for grid (it is not treated as other generic editors to be placed as immediate child of the view
 			if(ok)
 			{

@@ -564,7 +564,7 @@ namespace SolnoLor
 
             ViewPanel.PutControlValues(view, ev);
             ev.Arg = int.Parse(ev.Result);
-            ev.Type = PresentationEventType.LngChangeValueAfterMessage;
+            ev.Type = PresentationEventType.ChangeDataCulture;
             PresentationManager.HandleEvent(ev);
             CreateEditForm(ev, false, true);            
         }

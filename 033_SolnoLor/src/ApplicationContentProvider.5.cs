@@ -463,7 +463,7 @@ namespace SolnoLor
       }
       catch(Exception E)
       {
-        ev.Type = PresentationEventType.AlreadyLoggedIn;
+        ev.Type = PresentationEventType.Login_Error;
         ev.Message = E.Message;
         ev.Result = "false";
       }

@@ -357,7 +357,7 @@ namespace SolnoLor
             // Solution errors close only the message. Every other error closes all pages, because
             // the test state can no longer be relied on.
             if (ex is AlfaSolutionException)
-                form.CloseEvent =PresentationEventType.Close;
+                form.CloseEvent =PresentationEventType.Message_Close;
             else
                 form.CloseEvent = PresentationEventType.ClosePageAll;
         }

@@ -125,7 +125,7 @@ namespace TelbeVo
 				UrlSuffix = Microsoft.Extensions.DependencyInjection.ServiceProviderServiceExtensions.GetRequiredService<AlfaUrlManager>(AlfaRunTimeEnv.HostServiceProvider).EncryptUrlDataString(UrlSuffix);
 
 			ev.Arg = DiagramLayoutEditorControl.ToolPageName + UrlSuffix;
-			ev.Type = PresentationEventType.PageOpen;
+			ev.Type = PresentationEventType.ShowView_NavigateToUrl;
 			ev.SubType = ButtonOperation.OpenUrl;
 			// Leaves the event chain running so later handlers still process the event.
 			ev.Stop = false; //Normal processing of remaining items

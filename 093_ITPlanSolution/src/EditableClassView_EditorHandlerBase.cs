@@ -399,7 +399,7 @@ namespace ITPlanSolution
                 }
 
                 _ev = new PresentationEvent { Sender = _profilePo, 
-                    Type = PresentationEventType.EventFromObject, 
+                    Type = PresentationEventType.Action, 
                     ActionInfo = new AlfaActionInfo(new AlfaButton(ButtonOperation.Edit){Name = "Edit", ClassName = _className, ApplyTo = "BaseInstance"}),
                     SubType = ButtonOperation.Edit };
                 // A class without an editor is not an error: the row keeps its default editability
@@ -425,12 +425,12 @@ namespace ITPlanSolution
                     var objEditor = _pm.GetCurrentPresentationObject();
                     var requiredProps = new HashSet<string>(_editablePropsMap.Values);
                     
-                    // Wizards finish with CompleteOperation and are validated with
+                    // Wizards finish with Wizard_Cancel and are validated with
                     // TemporaryVerificationOfData. Plain editors use CancelOperation for both, so
                     // validation never commits them.
                     if (objEditor is AlfaWizard wizard)
                     {
-                        _editCompletionEventType = _ev.Type = PresentationEventType.CompleteOperation;
+                        _editCompletionEventType = _ev.Type = PresentationEventType.Wizard_Cancel;
                         _editValidationEventType = PresentationEventType.TemporaryVerificationOfData;
                         _propToWizardStepMap = new Dictionary<string, AlfaButton>();
                         // Simulation mode lets the wizard steps be walked without user
