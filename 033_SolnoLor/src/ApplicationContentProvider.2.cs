@@ -323,7 +323,6 @@ namespace SolnoLor
 				case PresentationEventType.Explorer_ExpandNode:
 				case PresentationEventType.ExplorerMouseover:
 				case PresentationEventType.ExplorerNodePushed:
-				case PresentationEventType.ExplorerExpand:
 				case PresentationEventType.ExplorerCluster:
 				case PresentationEventType.ExplorerStaticFilter:
 				case PresentationEventType.ExplorerDynamicFilter:
@@ -347,7 +346,6 @@ namespace SolnoLor
 					return;
 				// Gantt
 				case PresentationEventType.Gantt_ToggleNode:
-				case PresentationEventType.GanttTreeCollapse:
 					if (ev.Sender == null) return;
 					if (ev.Sender is AlfaPresentationGanttDiagram) Gantt_TreeEvent(ev);
 					return;
@@ -413,9 +411,6 @@ namespace SolnoLor
 					ev = HandlePresentationManagerResponse(ev);
 					break;
 				case PresentationEventType.Export:
-					SystemAction_Print(ev);
-					break;
-				case PresentationEventType.ExportToPDF:
 					SystemAction_Print(ev);
 					break;
 				case PresentationEventType.ExportToExcel:

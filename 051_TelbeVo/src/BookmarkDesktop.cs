@@ -248,7 +248,6 @@ namespace TelbeVo
 					}
 					break;
 
-				case PresentationEventType.TreeExpandExtended:
 				case PresentationEventType.Explorer_ExpandNode:
 					ev.Type = PresentationEventType.None;
 					{

@@ -1494,7 +1494,7 @@ namespace TelbeVo
                         dataTableControl.ShowFieldForm(ev);
                         return true;
                     }
-                case PresentationEventType.DT_SaveFieldSettings:
+                case PresentationEventType.DT_CloseFieldForm:
                     {
                         DataTableControl dataTableControl = new DataTableControl(cp, dataTablePO);
                         dataTableControl.SaveFieldSettings(ev);
@@ -1533,7 +1533,7 @@ namespace TelbeVo
                         dataTableControl.ShowConfigForm(ev);
                         return true;
                     }
-                case PresentationEventType.DT_SAVE_CONFIG:
+                case PresentationEventType.DT_CloseConfigForm:
                     {
                         string r = ev.XmlAttributes["result"];
                         if (r != "OK")

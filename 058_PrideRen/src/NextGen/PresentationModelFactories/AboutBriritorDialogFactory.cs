@@ -30,8 +30,8 @@ namespace PrideRen.NextGen.PresentationModelFactories
 			// An explicit closing event wins. Otherwise it is looked up from the show event, and
 			// it stays null when there is no show event or no mapping for it.
 			PresentationEventType? closingEvnt = (closingEventType != null) ? closingEventType : (showEventType == null) ? null : _showToClosingEventMap.TryGetValue(showEventType.Value, out var clsEvnt) ? clsEvnt : null;
-			// NotDefined is treated like no event, so the client gets no close event name.
-			string closingEventName = (closingEvnt == null || closingEvnt == PresentationEventType.NotDefined) ? null : closingEvnt.Value.ToString();
+			// None is treated like no event, so the client gets no close event name.
+			string closingEventName = (closingEvnt == null || closingEvnt == PresentationEventType.None) ? null : closingEvnt.Value.ToString();
 
 			// A non-empty solution caption takes precedence over the alias name when the dialog's
 			// Alias is filled below.
