@@ -935,7 +935,7 @@ namespace TelbeVo
       {
       string script = "";
       // Only a page-up needs a scroll adjustment on the client.
-      if((int)ev.Type == (int)PresentationEventType.Page_Up)
+      if((int)ev.Type == (int)PresentationEventType.SystemAction_PagePrevious)
         script = varName + ".AjustScrollAfterPageUp()";
       return script;
       }

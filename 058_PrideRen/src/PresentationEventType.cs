@@ -554,7 +554,7 @@ namespace PrideRen
         DirectActionInvoke = 13280, ClientScript = 13281, HTML = 13283, Menu = 13284,
         ClientCommand = 13285, PageChanged = 13286, MenuEvent = 13287, dsrvAfterNextPage = 13288,
         dsrvAfterPrevPage = 13289, dsrvAfterNextInBlock = 13290, dsrvAfterPrevInBlock = 13291, confirm = 13292,
-        TreeCollapseExtended = 13293, Page_Up = 13295, CollaborationRemovePost = 13296,
+        TreeCollapseExtended = 13293, CollaborationRemovePost = 13296,
         ShowFolderViewExe = 13297, SetFocus = 13300,
         DbCollapseNode = 13302, DbExpandNode = 13303, RequestNextPage = 13304, GanttToday = 13305,
         GanttFitObject = 13306, AdvancedDetailsPanelToggle = 13307, petSetSize = 13308, petKeyDown = 13309,
@@ -564,6 +564,6 @@ namespace PrideRen
         SolutionQueryParam = 13321, OpenRole_NoUrlParsing = 13322, RepresentObject_NoUrlParsing = 13323,
         EXCEPTION_HANDLED_LOG = 13326,
         TemporaryVerificationOfData = 13329,
-        EventMessage = 13330, MessageAndCompleteOperation = 13331,
+
     }
 }

@@ -740,9 +740,7 @@ namespace ITPlanSolution
                     _pm.HandleEvent(_ev);
 
                     // here, in case some event handler sends error messages through this - process too
-                    if (_ev.Type == PresentationEventType.Message_Show 
-                        || _ev.Type == PresentationEventType.EventMessage 
-                        || _ev.Type == PresentationEventType.MessageAndCompleteOperation)
+                    if (_ev.Type == PresentationEventType.Message_Show)
                     {
                         if (_ev.EventMessage != null)
                             anInfo.Message = _ev.EventMessage.Message;
