@@ -119,7 +119,7 @@ namespace SolnoLor
                                 // learns the save is done.
                                 DDiagramEvent de = new DDiagramEvent();
                                 de.type = DDiagramEventType.Save.ToString();
-                                ev.Type = PresentationEventType.ExpDiagramEvent;
+                                ev.Type = PresentationEventType.DiagramAction_Complete;
                                 ev.Result = DiagramActionHelper.SerializeEvent(de);
                                 PutEventIntoResponce(ev);
                                 return;   
@@ -331,8 +331,8 @@ namespace SolnoLor
         {
             // Diagram events already carry their own client update, so a full rescan is skipped
             // for them and for events pending behind them.
-            if (ev.BaseType == PresentationEventType.ExpDiagramEvent ||
-              (ev.PendingEvent != null && ev.PendingEvent.BaseType == PresentationEventType.ExpDiagramEvent))
+            if (ev.BaseType == PresentationEventType.DiagramAction_Complete ||
+              (ev.PendingEvent != null && ev.PendingEvent.BaseType == PresentationEventType.DiagramAction_Complete))
                 return;
 
             base.RescanApplication(ev);
@@ -507,7 +507,7 @@ namespace SolnoLor
         {
             // Only diagram events skip the base handling; they are sent as plain content objects
             // without hiding the shield.
-            if (ev.Type != PresentationEventType.DiagramAction && ev.Type != PresentationEventType.ExpDiagramEvent)
+            if (ev.Type != PresentationEventType.DiagramAction && ev.Type != PresentationEventType.DiagramAction_Complete)
             {
                 base.PutEventIntoResponce(ev);
                 return;

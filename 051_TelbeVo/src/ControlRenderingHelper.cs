@@ -383,7 +383,7 @@ namespace TelbeVo
                         link = string.Format(AlfaHtmlOperation.GetNavigationParamPrefix(PresentationEventType.ShowObjGraphViewExe) + "{0}&View={1}", anInfo.Reference, Uri.EscapeDataString(sView));
                         break;
                     case AlfaViewType.ObjectView:
-                        link = string.Format(AlfaHtmlOperation.GetNavigationParamPrefix(PresentationEventType.ShowObjectViewExe) + "{0}&View={1}", anInfo.Reference, Uri.EscapeDataString(sView));
+                        link = string.Format(AlfaHtmlOperation.GetNavigationParamPrefix(PresentationEventType.Navigate_OpenObjectView) + "{0}&View={1}", anInfo.Reference, Uri.EscapeDataString(sView));
                         break;
                     case AlfaViewType.Workflow:
                         link = string.Format(AlfaHtmlOperation.GetNavigationParamPrefix(PresentationEventType.ShowTaskExe) + "{0}&View={1}", anInfo.Reference, Uri.EscapeDataString(sView));
@@ -394,7 +394,7 @@ namespace TelbeVo
                         link = string.Format(AlfaHtmlOperation.GetNavigationParamPrefix(PresentationEventType.ShowTaskExe) + "0-0-0&View={0}", Uri.EscapeDataString(anInfo.View));
                         break;
                     case AlfaViewType.Report:
-                        link = string.Format(AlfaHtmlOperation.GetNavigationParamPrefix(PresentationEventType.ShowWebReportExe) + "{0}&View={1}", anInfo.Reference, Uri.EscapeDataString(sView));
+                        link = string.Format(AlfaHtmlOperation.GetNavigationParamPrefix(PresentationEventType.Navigate_OpenReportView) + "{0}&View={1}", anInfo.Reference, Uri.EscapeDataString(sView));
                         break;
                     case AlfaViewType.GraphicView:
                         link = string.Format(AlfaHtmlOperation.GetNavigationParamPrefix(PresentationEventType.ShowGraphViewExe) + "{0}", Uri.EscapeDataString(sView));
@@ -480,10 +480,10 @@ namespace TelbeVo
                         link = string.Format(AlfaHtmlOperation.GetNavigationParamPrefix(PresentationEventType.ShowObjGraphViewExe) + "{0}&View={1}", anInfo.Reference, Uri.EscapeDataString(sView));
                         break;
                     case AlfaViewType.Report:
-                        link = string.Format(AlfaHtmlOperation.GetNavigationParamPrefix(PresentationEventType.ShowWebReportExe) + "{0}&View={1}", anInfo.Reference, Uri.EscapeDataString(sView));
+                        link = string.Format(AlfaHtmlOperation.GetNavigationParamPrefix(PresentationEventType.Navigate_OpenReportView) + "{0}&View={1}", anInfo.Reference, Uri.EscapeDataString(sView));
                         break;
                     case AlfaViewType.ObjectView:
-                        link = string.Format(AlfaHtmlOperation.GetNavigationParamPrefix(PresentationEventType.ShowObjectViewExe) + "{0}&View={1}", anInfo.Reference, Uri.EscapeDataString(sView));
+                        link = string.Format(AlfaHtmlOperation.GetNavigationParamPrefix(PresentationEventType.Navigate_OpenObjectView) + "{0}&View={1}", anInfo.Reference, Uri.EscapeDataString(sView));
                         break;
                     case AlfaViewType.Workflow:
                         link = string.Format(AlfaHtmlOperation.GetNavigationParamPrefix(PresentationEventType.ShowTaskExe) + "{0}&View={1}", anInfo.Reference, Uri.EscapeDataString(sView));

@@ -468,7 +468,7 @@ namespace PrideRen
         /// <summary>Event kinds that the callers raise or handle and that no member held: new members, each with a
         /// number of its own (13001 on; no other member uses these numbers).</summary>
         RenderEvent = 13001, CustomActionEvent = 13004,
-        ExpDiagramEvent = 13005, FORM_CLOSE_EXIT = 13006, ValidateCurValues = 13008,
+        FORM_CLOSE_EXIT = 13006, ValidateCurValues = 13008,
         StartRunDialogEvaluation = 13009, FinishRunDialogEvaluation = 13010, EvaluateEditCommand = 13011,
         DesignCustomizeApplication = 13012, Command = 13013, ShowTaskExe = 13014, HANDLE_LOGIN_RESPONSE = 13015,
         ShowProperties = 13016, ToggleNode = 13017, ToggleNodeExpanded = 13018, Prompt = 13019,
@@ -485,7 +485,7 @@ namespace PrideRen
         PresentationExecuteCommand = 13055, GPSetCurrentPage = 13056, GPAddPage = 13057, GPDeletePage = 13058,
         GPAddTopic = 13059, PopupNode = 13060, RightClickExplorerNode = 13061, NodeToggled = 13062,
         NodeReevaluated = 13063, WindowClosed = 13064, ViewerCommand = 13065, UpdateGridProperties = 13066,
-        WebUICommand = 13067, ShowObjGraphViewExe = 13068, ShowObjectViewExe = 13069, ShowWebReportExe = 13070,
+        WebUICommand = 13067, ShowObjGraphViewExe = 13068,
         ShowGraphViewExe = 13071, ShowSearchExe = 13072, ctDSReopen = 13073, petClickIn = 13074,
         AsOnClientClick = 13075, SendData = 13076, AsOnClientExpand = 13077, RequestUserConfirmation = 13078,
         RowClicked = 13079, GoOnWizard = 13081, GoOnTaskWizard = 13082,
@@ -552,7 +552,7 @@ namespace PrideRen
         CmActionEvent = 13272, CmDesignerCheckDrop = 13273, CmDesignerNodeClick = 13274, CmDesignerNodeDbCk = 13275,
         CmExecuteCmd = 13276, CmShowMessageAndContinue = 13277, CmDialog = 13278, NodeDragDrop = 13279,
         DirectActionInvoke = 13280, ClientScript = 13281, HTML = 13283, Menu = 13284,
-        ClientCommand = 13285, PageChanged = 13286, MenuEvent = 13287, dsrvAfterNextPage = 13288,
+        PageChanged = 13286, MenuEvent = 13287, dsrvAfterNextPage = 13288,
         dsrvAfterPrevPage = 13289, dsrvAfterNextInBlock = 13290, dsrvAfterPrevInBlock = 13291, confirm = 13292,
         TreeCollapseExtended = 13293, CollaborationRemovePost = 13296,
         ShowFolderViewExe = 13297, SetFocus = 13300,
