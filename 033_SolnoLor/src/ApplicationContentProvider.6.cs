@@ -298,13 +298,13 @@ namespace SolnoLor
                             break;
 
                         case "ShowBookmarkView":
-                            string showbmkview_url = "Application.aspx" + AlfaHtmlOperation.GetNavigationParamPrefix(PresentationEventType.BookmarkView);
+                            string showbmkview_url = "Application.aspx" + AlfaHtmlOperation.GetNavigationParamPrefix(PresentationEventType.Navigate_BookmarkDesktop);
                             string showbmkview_navigate = "document.location.href = \"" + showbmkview_url + "\"";
                             cObj = AddContentObject(null, null, showbmkview_navigate);
                             break;
 
                         case "CollaborationExplorer":
-                            string url = "Application.aspx" + AlfaHtmlOperation.GetNavigationParamPrefix(PresentationEventType.GoToClientObject) + "CLBR_Explorer";
+                            string url = "Application.aspx" + AlfaHtmlOperation.GetNavigationParamPrefix(PresentationEventType.Navigate_BusinessFunction) + "CLBR_Explorer";
                             string navigate = "document.location.href = \"" + url + "\"";
                             cObj = AddContentObject(null, null, navigate);
                             break;

@@ -521,7 +521,7 @@ namespace PrideRen
         CloseDashboardWindowResponse = 13167, OfflineViewResultsConfirmation = 13168, OpenChartSingle = 13169,
         ExecuteCustomActionMethod = 13170, LocalMenuItemClick = 13171, NavigateDesign = 13172,
         NavigateDesign2 = 13173, DataChangesResponse = 13174, ExecuteReport = 13175,
-        BookmarkView = 13177, GoToClientObject = 13178, SetProperty = 13179, RenderSplashScreenToolBar = 13180,
+        SetProperty = 13179, RenderSplashScreenToolBar = 13180,
         ClientMessage = 13181, COUnlockConfirm = 13182, COUnlockConfirmOk = 13183, GACAlertPageFlowResponse = 13184,
         GACAlertRoutingWizardResponse = 13185, GACAlertPageFlowFirstStep = 13186,
         GACAlertPageFlowFirstStepSubmit = 13187, GACAlertPageFlowNotification = 13188,
