@@ -238,7 +238,7 @@ namespace Briritor.Extensions.AzureDevOpsInterface
                     }
                     // open the source assistant view
 
-                    anInfo.NextOperation = ButtonOperation.EditObject;
+                    anInfo.NextOperation = ButtonOperation.Edit;
                     anInfo.View = "AzureDevOpsExport_Filter_Editor";
                     break;
 
@@ -251,7 +251,7 @@ namespace Briritor.Extensions.AzureDevOpsInterface
                     {
                         throw new Exception(ExtensionsTr.Tr(ADOErrorMsg.NoDBCon));
                     }
-                    anInfo.NextOperation = ButtonOperation.EditObject;
+                    anInfo.NextOperation = ButtonOperation.Edit;
                     break;
             }
         }

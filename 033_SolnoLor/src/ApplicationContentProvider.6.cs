@@ -815,9 +815,9 @@ namespace SolnoLor
             AlfaClass cls = App.ModelSource.FindClassByName("ALFA_USER_SETTINGS");
             e.Sender = App;
             e.Type = PresentationEventType.Action;
-            e.SubType = ButtonOperation.EditObject;
+            e.SubType = ButtonOperation.Edit;
             AlfaButton btn = new AlfaButton("ALFA_USER_SETTINGS");
-            btn.Operation = ButtonOperation.EditObject;
+            btn.Operation = ButtonOperation.Edit;
             btn.ApplyTo = "System";
             btn.View = "ALFA_USER_SETTINGS_Editor";
             btn.Transaction = false;
@@ -832,9 +832,9 @@ namespace SolnoLor
             AlfaReference userPersonRef = App.ModelSource.User.Reference;
             e.Sender = App;
             e.Type = PresentationEventType.Action;
-            e.SubType = ButtonOperation.EditObject;
+            e.SubType = ButtonOperation.Edit;
             AlfaButton btn = new AlfaButton("Person");
-            btn.Operation = ButtonOperation.EditObject;
+            btn.Operation = ButtonOperation.Edit;
             btn.ApplyTo = "System";
             btn.View = "User_PersonalInfo_Editor";
             // The personal info editor runs in a transaction, unlike the settings editor, which

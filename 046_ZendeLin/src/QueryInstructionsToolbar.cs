@@ -371,7 +371,7 @@ public class QueryInstructionsToolbar : AlfaExecutable
     /// </summary>
     private void ShowFilterEditor(AlfaPresentationObject anObject, AlfaActionInfo anInfo, string aBtnName)
     {
-        anInfo.NextOperation = ButtonOperation.EditObject;
+        anInfo.NextOperation = ButtonOperation.Edit;
         anInfo.View = "QueryInstructionsFilterDlg";
 
         AlfaModelSource ms = Cntx.ModelSource;
@@ -392,7 +392,7 @@ public class QueryInstructionsToolbar : AlfaExecutable
         // Set button for edit actions
         AlfaButton btn = new AlfaButton();
         btn.Name = aBtnName;
-        btn.Operation = ButtonOperation.EditObject;
+        btn.Operation = ButtonOperation.Edit;
         btn.View = anInfo.View;
 
         anInfo.SetButton(btn);

@@ -155,7 +155,7 @@ namespace TelbeVo {
 					bool requiresSeparateExportCommand = toolBarObject.HasToolBar && presExportObj != null;
 					// The export command is added only if the root menu has no Excel export button
 					// yet, so repeated renders don't duplicate it.
-					bool alreadyHasExportCommand = requiresSeparateExportCommand && toolBarObject.RootButton.MenuItems.Cast<AlfaButton>().Any(b => b.Operation == ButtonOperation.File_Export);
+					bool alreadyHasExportCommand = requiresSeparateExportCommand && toolBarObject.RootButton.MenuItems.Cast<AlfaButton>().Any(b => b.Operation == ButtonOperation.Export);
 					if (requiresSeparateExportCommand) {
 						if (alreadyHasExportCommand == false)
 							toolBarObject.AddDelegatingMenu(view);

@@ -92,7 +92,7 @@ namespace PrideRen
         /// </summary>
         public static (ADIF_Button, ADIF_Arguments) GetADIFDetails(AlfaModelSource ms, ClassOperation classOperation)
         {
-            if (classOperation.Type != ButtonOperation.ADIF)
+            if (classOperation.Type != ButtonOperation.ADIF_Operation)
             {
                 return (null, null);
             }
@@ -101,7 +101,7 @@ namespace PrideRen
             ADIF_Arguments adifArgs = ParseArguments(classOperation.Arguments);
             return (adifButton, adifArgs);
         }
-        public override ButtonOperation OperationType => ButtonOperation.ADIF;
+        public override ButtonOperation OperationType => ButtonOperation.ADIF_Operation;
 
     }
 }

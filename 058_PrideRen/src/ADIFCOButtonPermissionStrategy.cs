@@ -26,7 +26,7 @@ namespace PrideRen
             return true;
         }
 
-        public override ButtonOperation OperationType => ButtonOperation.ADIF;
+        public override ButtonOperation OperationType => ButtonOperation.ADIF_Operation;
 
     }
 }

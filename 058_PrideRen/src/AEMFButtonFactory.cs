@@ -23,7 +23,7 @@ namespace PrideRen
             buttonConfig.ApplyTo = string.IsNullOrWhiteSpace(buttonConfig.ApplyTo) == true ? ClassOperSources.System.ToString() : buttonConfig.ApplyTo;
             buttonConfig.Location = buttonConfig.Location == ButtonLocation.NoPreference ? ButtonLocation.EndForm : buttonConfig.Location;
         }
-        public override ButtonOperation OperationType => ButtonOperation.AEMF;
+        public override ButtonOperation OperationType => ButtonOperation.AEMF_TriggerEvent;
 
     }
 }

@@ -25,7 +25,7 @@ namespace PrideRen
             return true;
         }
 
-        public override ButtonOperation OperationType => ButtonOperation.AEMF;
+        public override ButtonOperation OperationType => ButtonOperation.AEMF_TriggerEvent;
 
     }
 

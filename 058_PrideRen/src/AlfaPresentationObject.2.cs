@@ -861,7 +861,7 @@ namespace PrideRen
 						AlfaPresentationObject pres = e.Sender as AlfaPresentationObject;
 						if (pres != null)
 						{
-							actionInfo.NextOperation = ButtonOperation.EditObject;
+							actionInfo.NextOperation = ButtonOperation.Edit;
 							// The edit runs on a copy, so the original button keeps its own
 							// operation and view.
 							AlfaButton dupBtnEdit = new AlfaButton();
@@ -869,7 +869,7 @@ namespace PrideRen
 							XmlSerializableUtils.CopyTo(actionInfo.Button, dupBtnEdit);
 
 							dupBtnEdit.EditAfterCreate = true;
-							dupBtnEdit.Operation = ButtonOperation.EditObject;
+							dupBtnEdit.Operation = ButtonOperation.Edit;
 							dupBtnEdit.Transaction = true;
 							dupBtnEdit.View = "ContentRepositoryItemEditor";
 

@@ -174,8 +174,8 @@ namespace PrideRen
         {
             ev.Sender = aSenderObject;
             ev.Type = PresentationEventType.Action;
-            ev.SubType = ButtonOperation.EditObject;
-            var bt = new AlfaButton(ButtonOperation.EditObject);
+            ev.SubType = ButtonOperation.Edit;
+            var bt = new AlfaButton(ButtonOperation.Edit);
             bt.Name = "Edit";
             bt.ClassName = aClassName;
             // The button applies the edit to the base instance of the given class.

@@ -51,7 +51,7 @@ public partial class AlfaPresentationObject : IPresentationObject, IDisposable
                 switch (e.ButtonId) {
                 case "Edit":
                 {
-                    e.ActionInfo = new AlfaActionInfo("Edit", ButtonOperation.ClassOperation_Edit);
+                    e.ActionInfo = new AlfaActionInfo("Edit", ButtonOperation.Edit);
                     break;
                 }
                 case "GroupEdit":
@@ -61,37 +61,37 @@ public partial class AlfaPresentationObject : IPresentationObject, IDisposable
                 }
                 case "Show":
                 {
-                    e.ActionInfo = new AlfaActionInfo("Show", ButtonOperation.ClassOperation_Show);
+                    e.ActionInfo = new AlfaActionInfo("Show", ButtonOperation.Show);
                     break;
                 }
                 case "Navigate":
                 {
-                    e.ActionInfo = new AlfaActionInfo("Navigate", ButtonOperation.ClassOperation_Navigate);
+                    e.ActionInfo = new AlfaActionInfo("Navigate", ButtonOperation.Navigate);
                     break;
                 }
                 case "Delete":
                 {
-                    e.ActionInfo = new AlfaActionInfo("Delete", ButtonOperation.Group_Delete);
+                    e.ActionInfo = new AlfaActionInfo("Delete", ButtonOperation.Delete);
                     break;
                 }
                 case "Detach":
                 {
-                    e.ActionInfo = new AlfaActionInfo("Detach", ButtonOperation.Group_Remove);
+                    e.ActionInfo = new AlfaActionInfo("Detach", ButtonOperation.Detach);
                     break;
                 }
                 case "Export":
                 {
-                    e.ActionInfo = new AlfaActionInfo("Export", ButtonOperation.File_Export);
+                    e.ActionInfo = new AlfaActionInfo("Export", ButtonOperation.Export);
                     break;
                 }
                 case "Zoomin":
                 {
-                    e.ActionInfo = new AlfaActionInfo("Zoomin", ButtonOperation.Action_Mouse_ZoomIn);
+                    e.ActionInfo = new AlfaActionInfo("Zoomin", ButtonOperation.ZoomIn);
                     break;
                 }
                 case "Zoomout":
                 {
-                    e.ActionInfo = new AlfaActionInfo("Zoomout", ButtonOperation.Action_Mouse_ZoomIn);
+                    e.ActionInfo = new AlfaActionInfo("Zoomout", ButtonOperation.ZoomOut);
                     break;
                 }
                 case "AsyncOperationPoll":
@@ -141,7 +141,7 @@ public partial class AlfaPresentationObject : IPresentationObject, IDisposable
 
         switch (actionInfo.Operation) {
 
-        case ButtonOperation.Group_AddToClipboard: {
+        case ButtonOperation.AddToClipboard: {
             // The selection is placed in RefBlock before the event runs.
             actionInfo.RefBlock.Set(t_ao);
             if (!ExecuteActionEvent("OnBeforeAddToClipboard", actionInfo)) {
@@ -149,7 +149,7 @@ public partial class AlfaPresentationObject : IPresentationObject, IDisposable
             }
             break;
         }
-        case ButtonOperation.Group_RemoveFromClipboard: {
+        case ButtonOperation.RemoveFromClipboard: {
             if (!ExecuteActionEvent("OnBeforeRemoveFromClipboard", actionInfo)) {
                 ThrowNewException();
             }
@@ -165,8 +165,8 @@ public partial class AlfaPresentationObject : IPresentationObject, IDisposable
             GetEditInfo(actionInfo);
             break;
         }
-        case ButtonOperation.ClassOperation_Edit:
-        case ButtonOperation.ClassOperation_Create:
+        case ButtonOperation.Edit:
+        case ButtonOperation.Create:
         case ButtonOperation.ClassOperation_CreateAndEdit:
         {
             if (!actionInfo.Reference.IsEmpty) {
@@ -177,7 +177,7 @@ public partial class AlfaPresentationObject : IPresentationObject, IDisposable
             // from a button whose own operation is Edit. This runs after the Adjoin above, so it
             // also drops the reference just added.
             if (View.IsDataWorkbench && !string.IsNullOrEmpty(actionInfo.View)) {
-                if (actionInfo.Button == null || actionInfo.Button.Operation != ButtonOperation.ClassOperation_Edit) {
+                if (actionInfo.Button == null || actionInfo.Button.Operation != ButtonOperation.Edit) {
                     this.newRefs.Clear();
                 }
             }
@@ -214,13 +214,13 @@ public partial class AlfaPresentationObject : IPresentationObject, IDisposable
             break;
         }
 
-        case ButtonOperation.ClassOperation_Show: {
+        case ButtonOperation.Show: {
             if (ExecuteActionEvent("OnBeforeShow", actionInfo) == false) {
                 ThrowNewException();
             }
             break;
         }
-        case ButtonOperation.ClassOperation_Navigate:
+        case ButtonOperation.Navigate:
         case ButtonOperation.ClassOperation_NavigateToReport: {
             // When confirmation is needed, this returns before PreprocessNavigationEvent runs.
             if (AddConfirmationIfNeeded(actionInfo))
@@ -312,8 +312,8 @@ public partial class AlfaPresentationObject : IPresentationObject, IDisposable
             if (rep.Type == AlfaReport.Types.Navigation) {
                 if (!rep.InplaceNavigation) {
                     e.Type = PresentationEventType.Action;
-                    e.SubType = ButtonOperation.ClassOperation_Navigate;
-                    actionInfo.SetOperation(ButtonOperation.ClassOperation_Navigate);
+                    e.SubType = ButtonOperation.Navigate;
+                    actionInfo.SetOperation(ButtonOperation.Navigate);
 
                     string url = rep.Url;
                     url = ms.ApplyServerVarsTo(url, false);
@@ -419,7 +419,7 @@ public partial class AlfaPresentationObject : IPresentationObject, IDisposable
                 actionInfo.Tag = t_ao;
                 // For a Show on a single selection of a stereotyped class with no name after the
                 // class, the class name becomes the first selected object's class and stereotype.
-                if (actionInfo.ClassOperation != null && actionInfo.ClassOperation.Type == ButtonOperation.ClassOperation_Show && cl.HasStereotypes
+                if (actionInfo.ClassOperation != null && actionInfo.ClassOperation.Type == ButtonOperation.Show && cl.HasStereotypes
                     && retName.IsEmptyOrNull() && actionInfo.Button.ApplyTo == "SingleSelection") {
                     actionInfo.ClassName = ms.GetClassAndStereotypeName(t_ao[0]);
                 }
@@ -501,8 +501,8 @@ public partial class AlfaPresentationObject : IPresentationObject, IDisposable
 
             break;
         }
-        case ButtonOperation.Group_Remove:
-        case ButtonOperation.Group_Delete: {
+        case ButtonOperation.Detach:
+        case ButtonOperation.Delete: {
             // An empty selection is rejected. Confirmation is always shown, with the message taken
             // from the class operation, then the button, then a default for remove or delete.
             if (t_ao.Count == 0) {
@@ -517,7 +517,7 @@ public partial class AlfaPresentationObject : IPresentationObject, IDisposable
                 actionInfo.Message = Tr.TranslateMM(actionInfo.Button.ConfirmMessage);
             }
             else {
-                if (actionInfo.Operation == ButtonOperation.Group_Remove) {
+                if (actionInfo.Operation == ButtonOperation.Detach) {
                     actionInfo.Message = Tr.Translate("Would you like to remove the selected item(s)?");
                 }
                 else {

@@ -105,11 +105,11 @@ namespace PrideRen
                 btn.Location = ButtonLocation.MainToolbar;
             }
 
-            if (HasDeleteButton && !listOfRootBuilders.Contains(ButtonOperation.DeleteObject))
+            if (HasDeleteButton && !listOfRootBuilders.Contains(ButtonOperation.Delete))
             {
                 var btn = this.rootButton.CreateChildButton();
                 btn.IsStandard = true;
-                btn.Operation = ButtonOperation.DeleteObject;
+                btn.Operation = ButtonOperation.Delete;
                 btn.Picture = "torlafen torlafen-icon-delete";
                 btn.Shortcut = "Del";
 
@@ -129,7 +129,7 @@ namespace PrideRen
                 var btn = this.rootButton.CreateChildButton();
                 btn.IsStandard = true;
                 btn.DisableInShowMode = false;
-                btn.Operation = ButtonOperation.ShowDetails;
+                btn.Operation = ButtonOperation.Show;
                 btn.Name = "Show";
                 btn.Caption = AlfaCore.Tr.Translate("Show");
                 btn.Shortcut = "Ctrl+S";
@@ -137,11 +137,11 @@ namespace PrideRen
                 btn.Hint = AlfaCore.Tr.Translate("Show");
             }
 
-            if (HasEditButton && !listOfRootBuilders.Contains(ButtonOperation.EditObject))
+            if (HasEditButton && !listOfRootBuilders.Contains(ButtonOperation.Edit))
             {
                 var btn = this.rootButton.CreateChildButton();
                 btn.IsStandard = true;
-                btn.Operation = ButtonOperation.EditObject;
+                btn.Operation = ButtonOperation.Edit;
                 // Edit targets the content-area instance in content-area mode and the base
                 // instance everywhere else.
                 if (ObjectViewMode == ObjectViewMode.ContentArea)
@@ -224,10 +224,10 @@ namespace PrideRen
                     AlfaButton objButton = objDef.Buttons[i];
                     // Because && binds tighter than ||, a configured button is skipped in two
                     // cases: it is the plain standard Edit (not a class operation) while class
-                    // operations already supply EditObject, or it is any AddObject while class
+                    // operations already supply Edit, or it is any AddObject while class
                     // operations supply AddObject. Other configured buttons are always added.
-                    if (objButton.Operation == ButtonOperation.EditObject && objButton.Name == "Edit" && 
-                        objButton.Caption == "Edit" && listOfRootBuilders.Contains(ButtonOperation.EditObject) && !(objButton.Tag is ClassOperation) ||
+                    if (objButton.Operation == ButtonOperation.Edit && objButton.Name == "Edit" && 
+                        objButton.Caption == "Edit" && listOfRootBuilders.Contains(ButtonOperation.Edit) && !(objButton.Tag is ClassOperation) ||
                         objButton.Operation == ButtonOperation.AddObject && listOfRootBuilders.Contains(ButtonOperation.AddObject))
                         continue;
                 }
@@ -237,15 +237,15 @@ namespace PrideRen
                     // В случай че операцията не е Edit/Delete/Detach/Navigate/Show Details няма да взимаме дефолтни иконки. Те трябва да се зададат
                     switch (child.Operation)
                     {
-                        case ButtonOperation.EditObject:
+                        case ButtonOperation.Edit:
                             child.Picture = "torlafen torlafen-icon-edit"; break;
-                        case ButtonOperation.DeleteObject:
+                        case ButtonOperation.Delete:
                             child.Picture = "torlafen torlafen-icon-delete"; break;
                         case ButtonOperation.Detach:
                             child.Picture = "Detach"; break;
                         case ButtonOperation.Navigate:
                             child.Picture = "Navigate"; break;
-                        case ButtonOperation.ShowDetails:
+                        case ButtonOperation.Show:
                             child.Picture = "View"; break;
                     }
                 }

@@ -91,10 +91,10 @@ namespace PrideRen.Model
                 case ButtonOperation.Workflow_Create:
                     return new WorkflowCreateButtonFactory(ms, fullClassName, baseReference, cntxReference,
                         currentObject, stereotype, className);
-                case ButtonOperation.AEMF:
+                case ButtonOperation.AEMF_TriggerEvent:
                     return new AEMFButtonFactory(ms, fullClassName, baseReference, cntxReference,
                         currentObject, stereotype, className);
-                case ButtonOperation.ADIF:
+                case ButtonOperation.ADIF_Operation:
                     return new ADIFButtonFactory(ms, fullClassName, baseReference, cntxReference,
                         currentObject, stereotype, className);
                 case ButtonOperation.Navigate:

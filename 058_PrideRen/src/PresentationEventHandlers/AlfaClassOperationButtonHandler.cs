@@ -18,8 +18,8 @@ public class AlfaClassOperationButtonHandler
         // construction.
         _alfaClassOperationButtonHandler = buttonType switch
         {
-            ButtonOperation.ADIF => new ADIFButtonHandler(ms, contextReference, tmpFiles),
-            ButtonOperation.AEMF => new AEMFButtonHandler(ms, contextReference, tmpFiles),
+            ButtonOperation.ADIF_Operation => new ADIFButtonHandler(ms, contextReference, tmpFiles),
+            ButtonOperation.AEMF_TriggerEvent => new AEMFButtonHandler(ms, contextReference, tmpFiles),
             _ => throw new ArgumentException("Unsupported button type")
         };
     }
