@@ -903,13 +903,10 @@ namespace PrideRen
 							HandleEvent(e);
 							break;
 						}
-						case ButtonOperation.ToggleLegendWindow:
+						case ButtonOperation.ShowLegend:
 							ShowLegend(e);
 							break;
-						case ButtonOperation.ShowTabularViewFilter:
-							ShowViewFilter(e);
-							break;
-						case ButtonOperation.ShowMatrixViewFilter:
+						case ButtonOperation.ShowViewFilter:
 							ShowViewFilter(e);
 							break;
 						case ButtonOperation.RescanIndicators:
@@ -1014,10 +1011,10 @@ namespace PrideRen
 						case ButtonOperation.ShowGlobalFilter:
 							ShowGlobalFilter(e);
 							break;
-						case ButtonOperation.ShowSpreadSheetGrouping:
+						case ButtonOperation.CustomizeDWColumns:
 							ShowCustomizeDWColumnsPane(e);
 							break;
-						case ButtonOperation.ShowSpreadSheetGroupingForReport:
+						case ButtonOperation.CustomizeDSColumns:
 							ShowCustomizeDSColumnsPane(e);
 							break;
 						case ButtonOperation.ReportViewContentItemCommand:
@@ -1026,28 +1023,28 @@ namespace PrideRen
 							handlerStack.Push(curHandler);
 							curHandler = actionHandler;
 							break;
-						case ButtonOperation.ShowUserSettings:
+						case ButtonOperation.UserSettings:
 							ShowUserSettingsPane(e);
 							break;
-						case ButtonOperation.ShowUserPersonalInfo:
+						case ButtonOperation.UserPersonalInfo:
 							ShowUserPersonalInfoPane(e);
 							break;
-						case ButtonOperation.ShowBusinessChartSettings:
+						case ButtonOperation.CustomizeBusinessChartSettings:
 							ShowCustomizeBusinessChartSettingsPane(e);
 							break;
-						case ButtonOperation.ShowDataQualitySettings:
+						case ButtonOperation.CustomizeDataQualitySettings:
 							ShowCustomizeDataQualitySettingsPane(e);
 							break;
-						case ButtonOperation.ShowGanttSettings:
+						case ButtonOperation.CustomizeGanttSettings:
 							ShowCustomizeGanttSettingsPane(e);
 							break;
-						case ButtonOperation.ShowPortfolioSettings:
+						case ButtonOperation.CustomizePortfolioReportSettings:
 							ShowPortfolioSettingsPane(e);
 							break;
-						case ButtonOperation.ShowKanbanSettings:
+						case ButtonOperation.CustomizeKanbanSettings:
 							ShowCustomizeKanbanSettingsPane(e);
 							break;
-						case ButtonOperation.ShowCardSettings:
+						case ButtonOperation.CustomizeCardSettings:
 							ShowCardSettingsPane(e);
 							break;
 						case ButtonOperation.RequestRefresh_UserSettings:

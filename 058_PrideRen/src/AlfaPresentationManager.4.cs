@@ -734,7 +734,7 @@ namespace PrideRen
 		{
 			if (e.Sender != null && e.Sender is AlfaPresentationObject po)
 			{
-				ShowPresSubview(e, po, DataSetCustomizeColumns, false);
+				ShowPresSubview(e, po, CustomizeDSColumns, false);
 			}
 		}
 
@@ -742,7 +742,7 @@ namespace PrideRen
 		{
 			if (e.Sender != null && e.Sender is AlfaPresentationObject po)
 			{
-				ShowPresSubview(e, po, GridCustomizer, true);
+				ShowPresSubview(e, po, CustomizeDWColumns, true);
 			}
 		}
 
@@ -750,7 +750,7 @@ namespace PrideRen
 		{
 			if (e.Sender != null && e.Sender is AlfaPresentationObject po)
 			{
-				ShowPresSubview(e, po, BizChartSettings, true);
+				ShowPresSubview(e, po, CustomizeBusinessChartSettings, true);
 			}
 		}
 
@@ -758,7 +758,7 @@ namespace PrideRen
 		{
 			if (e.Sender != null && e.Sender is AlfaPresentationObject po)
 			{
-				ShowPresSubview(e, po, ButtonOperation.GanttSettings, true);
+				ShowPresSubview(e, po, ButtonOperation.CustomizeGanttSettings, true);
 			}
 		}
 
@@ -766,7 +766,7 @@ namespace PrideRen
 		{
 			if (e.Sender != null && e.Sender is AlfaPresentationObject po)
 			{
-				ShowPresSubview(e, po, DataQualitySettings, true);
+				ShowPresSubview(e, po, CustomizeDataQualitySettings, true);
 			}
 		}
 
@@ -819,7 +819,7 @@ namespace PrideRen
 		{
 			if (e.Sender != null && e.Sender is AlfaPresentationObject po)
 			{
-				ShowPresSubview(e, po, KanbanSettings, true);
+				ShowPresSubview(e, po, CustomizeKanbanSettings, true);
 			}
 		}
 
@@ -828,7 +828,7 @@ namespace PrideRen
 		{
 			if (e.Sender != null && e.Sender is AlfaPresentationObject po)
 			{
-				ShowPresSubview(e, po, PortfolioChartSettings, true);
+				ShowPresSubview(e, po, CustomizePortfolioReportSettings, true);
 			}
 		}
 
@@ -836,7 +836,7 @@ namespace PrideRen
 		{
 			if (e.Sender != null && e.Sender is AlfaPresentationObject po)
 			{
-				ShowPresSubview(e, po, CardCustomizer, true);
+				ShowPresSubview(e, po, CustomizeCardSettings, true);
 			}
 		}
 

@@ -794,9 +794,9 @@ namespace PrideRen
                                 var cls = App.ModelSource.FindClassByName("ALFA_USER_SETTINGS");
                                 e.Sender = App;
                                 e.Type = PresentationEventType.Action;
-                                e.SubType = ButtonOperation.ShowUserPersonalInformation;
+                                e.SubType = ButtonOperation.UserPersonalInfo;
                                 var btnx = new AlfaButton("ALFA_PERSONAL_INFO");
-                                btnx.Operation = ButtonOperation.ShowUserPersonalInformation;
+                                btnx.Operation = ButtonOperation.UserPersonalInfo;
 
                                 btnx.ApplyTo = "System";
 

@@ -1417,7 +1417,7 @@ namespace ITPlanSolution
 								anObject.Globals["EditableClassView_ConfigurationData"] = ((EditableClassViewReportHandler)this).ConfigurationData;
 							}
 
-							anInfo.NextOperation = ButtonOperation.DataSetCustomizeColumns;
+							anInfo.NextOperation = ButtonOperation.CustomizeDSColumns;
 							anObject.Globals["StructureOperation"] = "ButtonStructureReportConfiguration";
 						}
 						break;
@@ -1433,7 +1433,7 @@ namespace ITPlanSolution
 								dsConfigInst = Cntx.CreateTmpInstance("CntxEmptyEditor");
 
 							anObject.Globals["ObjConfInst"] = dsConfigInst;
-							anInfo.NextOperation = ButtonOperation.DataSetCustomizeColumns;
+							anInfo.NextOperation = ButtonOperation.CustomizeDSColumns;
 							anObject.Globals["StructureOperation"] = "CustomSelectorConfiguration";
 							anObject.Globals["DataSetColumns"] = new AlfaStrArray(ds.Columns);
 							anObject.Globals["VisibleColumns"] = visibleColumns;

@@ -1447,7 +1447,7 @@ namespace ITPlanSolution
 
 			// Customize colums
 			btn = po.RootButton.CreateChildButton();
-			btn.Operation = ButtonOperation.DataSetCustomizeColumns;
+			btn.Operation = ButtonOperation.CustomizeDSColumns;
 			btn.Name = btnName;
 			btn.Caption = Tr.Translate(AlfaUIControlTexts.StructureColumnsSubviewCaption.GetDescription());
 			// The counter is incremented before use. Counter 4 gives the id "<po.Id>_scb5".
@@ -1925,7 +1925,7 @@ namespace ITPlanSolution
 
 			btn = po.RootButton.CreateChildButton();
 			btnCounter++;
-			btn.Operation = ButtonOperation.ShowKanbanSettings;
+			btn.Operation = ButtonOperation.CustomizeKanbanSettings;
 			btn.Name = btnName;
 			btn.Caption = Tr.Translate(AlfaUIControlTexts.KanbanSettings.GetDescription());
 			btn.Id = po.Id + "_ks" + btnCounter.ToString(CultureInfo.InvariantCulture);

@@ -420,14 +420,14 @@ namespace PrideRen.Infrastructure {
             services.AddTransient<PresentationObjectButtonOperationSubviewCreator>();
             // Keyed by ButtonOperation value, so each operation maps to at most one subview
             // factory here.
-            services.AddKeyedTransient<IPresentationObjectButtonOperationSubviewFactory, DataWorkbenchBusinessChartSettingsSubviewFactory>(ButtonOperation.BizChartSettings);
-            services.AddKeyedTransient<IPresentationObjectButtonOperationSubviewFactory, DataWorkbenchKanbanSettingsSubviewFactory>(ButtonOperation.KanbanSettings);
-            services.AddKeyedTransient<IPresentationObjectButtonOperationSubviewFactory, DataWorkbenchPortfolioChartSettingsSubviewFactory>(ButtonOperation.PortfolioChartSettings);
-            services.AddKeyedTransient<IPresentationObjectButtonOperationSubviewFactory, DataWorkbenchGanttSettingsSubviewFactory>(ButtonOperation.GanttSettings);
-            services.AddKeyedTransient<IPresentationObjectButtonOperationSubviewFactory, DataSetCustomizeColumnsSubviewFactory>(ButtonOperation.DataSetCustomizeColumns);
-            services.AddKeyedTransient<IPresentationObjectButtonOperationSubviewFactory, DataWorkbenchCustomizeCardSettingsSubviewFactory>(ButtonOperation.CardCustomizer);
-            services.AddKeyedTransient<IPresentationObjectButtonOperationSubviewFactory, DataWorkbenchCustomizeColumnsSubviewFactory>(ButtonOperation.GridCustomizer);
-            services.AddKeyedTransient<IPresentationObjectButtonOperationSubviewFactory, DataWorkbenchDataQualitySettingsSubviewFactory>(ButtonOperation.DataQualitySettings);
+            services.AddKeyedTransient<IPresentationObjectButtonOperationSubviewFactory, DataWorkbenchBusinessChartSettingsSubviewFactory>(ButtonOperation.CustomizeBusinessChartSettings);
+            services.AddKeyedTransient<IPresentationObjectButtonOperationSubviewFactory, DataWorkbenchKanbanSettingsSubviewFactory>(ButtonOperation.CustomizeKanbanSettings);
+            services.AddKeyedTransient<IPresentationObjectButtonOperationSubviewFactory, DataWorkbenchPortfolioChartSettingsSubviewFactory>(ButtonOperation.CustomizePortfolioReportSettings);
+            services.AddKeyedTransient<IPresentationObjectButtonOperationSubviewFactory, DataWorkbenchGanttSettingsSubviewFactory>(ButtonOperation.CustomizeGanttSettings);
+            services.AddKeyedTransient<IPresentationObjectButtonOperationSubviewFactory, DataSetCustomizeColumnsSubviewFactory>(ButtonOperation.CustomizeDSColumns);
+            services.AddKeyedTransient<IPresentationObjectButtonOperationSubviewFactory, DataWorkbenchCustomizeCardSettingsSubviewFactory>(ButtonOperation.CustomizeCardSettings);
+            services.AddKeyedTransient<IPresentationObjectButtonOperationSubviewFactory, DataWorkbenchCustomizeColumnsSubviewFactory>(ButtonOperation.CustomizeDWColumns);
+            services.AddKeyedTransient<IPresentationObjectButtonOperationSubviewFactory, DataWorkbenchDataQualitySettingsSubviewFactory>(ButtonOperation.CustomizeDataQualitySettings);
             services.AddKeyedTransient<IPresentationObjectButtonOperationSubviewFactory, ContentAreaAddContentSubviewFactory>(ButtonOperation.ContentAreaAddContent);
             services.AddKeyedTransient<IPresentationObjectButtonOperationSubviewFactory, ContentAreaShowHidePageSubviewFactory>(ButtonOperation.ShowHidePage);
             services.AddKeyedTransient<IPresentationObjectButtonOperationSubviewFactory, AddPageToContentAreaSubviewFactory>(ButtonOperation.AddPageToContentArea);
