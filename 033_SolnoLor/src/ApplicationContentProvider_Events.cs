@@ -54,7 +54,7 @@ namespace SolnoLor
                         string fileForDownload = App.ModelSource.EventManager.GetLogFile(evEntity, resultInfo);
                         if (!File.Exists(fileForDownload)) return null;
 
-                        AlfaButton b = new AlfaButton(ButtonOperation.Download);
+                        AlfaButton b = new AlfaButton(ButtonOperation.DownloadFile);
                         ev.ActionInfo = new AlfaActionInfo(b);
                         ev.Type = PresentationEventType.Download_File;
                         ev.ActionInfo = new AlfaActionInfo(b);
@@ -68,7 +68,7 @@ namespace SolnoLor
                         string strPath = ev.XmlAttributes["path"];
                         if (string.IsNullOrEmpty(strPath)) return null;
 
-                        AlfaButton b = new AlfaButton(ButtonOperation.Download);
+                        AlfaButton b = new AlfaButton(ButtonOperation.DownloadFile);
                         ev.ActionInfo = new AlfaActionInfo(b);
                         ev.Type = PresentationEventType.Download_File;
                         ev.ActionInfo = new AlfaActionInfo(b);

@@ -165,7 +165,7 @@ namespace ZendeLin
         switch(classOper.Type)
         {
           case ButtonOperation.OpenView: case 
-               ButtonOperation.Edit_rel: case
+               ButtonOperation.Edit: case
                ButtonOperation.OpEdit: case
                ButtonOperation.NewObject:
           {

@@ -69,7 +69,7 @@ namespace ZendeLin
 						// no summary is offered for them.
 						if (AlfaAnonymizationManager.IsAnonymizeInstance(Cntx.ModelSource, anInfo.Reference) || AlfaTranslationManager.IsAutomatedTranslationsInstance(Cntx.ModelSource, anInfo.Reference))
 						{
-							anInfo.NextOperation = ButtonOperation.ShowMessage;
+							anInfo.NextOperation = ButtonOperation.Message;
 							anInfo.Message = Tr.Translate("No summary to show.");
 						}
 						else
@@ -84,7 +84,7 @@ namespace ZendeLin
 							{
 								File.Delete(updateInfo.UpdateFile);
 							}
-							anInfo.NextOperation = ButtonOperation.ShowMessage;
+							anInfo.NextOperation = ButtonOperation.Message;
 							anInfo.Message = summary;
 
 						}
@@ -92,7 +92,7 @@ namespace ZendeLin
 					case "ShowLog":
 						AlfaMMUpdateHistoryInfo infoLog = new AlfaMMUpdateHistoryInfo();
 						infoLog.ReadFromDatabase(Cntx.ModelSource, anInfo.Reference, false, false);
-						anInfo.NextOperation = ButtonOperation.ShowMessage;
+						anInfo.NextOperation = ButtonOperation.Message;
 						anInfo.Message = infoLog.UpdateLog;
 
 						break;
@@ -104,7 +104,7 @@ namespace ZendeLin
 						{
 							if (AlfaAnonymizationManager.IsAnonymizeInstance(Cntx.ModelSource, anInfo.Reference) || AlfaTranslationManager.IsAutomatedTranslationsInstance(Cntx.ModelSource, anInfo.Reference))
 							{
-								anInfo.NextOperation = ButtonOperation.ShowMessage;
+								anInfo.NextOperation = ButtonOperation.Message;
 								anInfo.Message = Tr.Translate("No data to restore."); ;
 							}
 							else
@@ -112,13 +112,13 @@ namespace ZendeLin
 								// Restore only queues a Pending history entry; the restore itself
 								// runs later, as the message tells the user.
 								AlfaMMUpdateManager.CreateRestoreConfigHistoryEntry(Cntx.ModelSource, anInfo.Reference, AlfaMMUpdateHistoryInfo.State.Pending);
-								anInfo.NextOperation = ButtonOperation.ShowMessage;
+								anInfo.NextOperation = ButtonOperation.Message;
 								anInfo.Message = Tr.Translate("Restore process will be executed asynchronously");
 							}
 						}
 						else
 						{
-							anInfo.NextOperation = ButtonOperation.ShowMessage;
+							anInfo.NextOperation = ButtonOperation.Message;
 							anInfo.Message = Tr.Translate("You do not have the permissions needed to use the restore capability.");
 						}
 						break;

@@ -557,11 +557,11 @@ namespace PrideRen
                     button.Operation = ButtonOperation.CallReverseAsk;
                     break;
                 case PresentationEvent.WF_STEP_DELEGATE:
-                    button.Operation = ButtonOperation.DelegateStep;
+                    button.Operation = ButtonOperation.WorkflowStepDelegate;
                     button.View = "WF_DelegateStepEditor";
                     break;
                 case PresentationEvent.WF_STEP_REFUSE:
-                    button.Operation = ButtonOperation.RefuseStep;
+                    button.Operation = ButtonOperation.WorkflowStepRefuse;
                     button.View = "WF_RefuseStepEditor";
                     break;
                 default:

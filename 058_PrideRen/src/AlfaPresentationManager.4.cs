@@ -386,7 +386,7 @@ namespace PrideRen
 				// Any failure turns the event into an error message with no rescan, so the page is
 				// not redrawn over the message.
 				ev.Type = PresentationEventType.Message_Show;
-				ev.SubType = QuanoLix.ButtonOperation.ShowMessage;
+				ev.SubType = QuanoLix.ButtonOperation.Message;
 
 				string errorMessage = ex.Message;
 				ev.Message = errorMessage;
@@ -486,7 +486,7 @@ namespace PrideRen
 					// As an additional response, a message is also shown using a MSG response part. It will be visible when the
 					// view upholding the uploader control is visible.
 					ev.Type = PresentationEventType.Message_Show;
-					ev.SubType = QuanoLix.ButtonOperation.ShowMessage;
+					ev.SubType = QuanoLix.ButtonOperation.Message;
 
 					string errorMessage = ex.Message;
 					ev.Message = errorMessage;

@@ -50,7 +50,7 @@ namespace PrideRen
 						// if null then ERROR
 						if (e.ActionInfo != null)
 							{
-							e.ActionInfo.NextOperation = ButtonOperation.ShowMessage;
+							e.ActionInfo.NextOperation = ButtonOperation.Message;
 							e.ActionInfo.Message = Tr.Translate("Data Capture Template has not been found");
 							}
 						return;
@@ -59,7 +59,7 @@ namespace PrideRen
 					ErrorState res = this.DataCaptureManager.GenerateTemplateFile(ds[0].Reference, ref fileName);
 					if (res.IsError)
 						{
-						e.ActionInfo.NextOperation = ButtonOperation.ShowMessage;
+						e.ActionInfo.NextOperation = ButtonOperation.Message;
 						e.ActionInfo.Message = res.Message;
 						}
 					else if (!string.IsNullOrWhiteSpace(fileName))
@@ -73,7 +73,7 @@ namespace PrideRen
 						}
 					else
 						{
-						e.ActionInfo.NextOperation = ButtonOperation.ShowMessage;
+						e.ActionInfo.NextOperation = ButtonOperation.Message;
 						e.ActionInfo.Message = res.Message;
 						}
 					}
@@ -215,7 +215,7 @@ namespace PrideRen
 							if (preliminarMessage && !string.IsNullOrEmpty(e.Message))
 								{
 								e.Type = PresentationEventType.Message_Show;
-								e.SubType = ButtonOperation.ShowMessage;
+								e.SubType = ButtonOperation.Message;
 								}
 							}
 						}

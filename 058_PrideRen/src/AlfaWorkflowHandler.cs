@@ -100,7 +100,7 @@ namespace PrideRen
             ButtonOperation op = e.ActionInfo.Operation;
             return op == ButtonOperation.OpenWorkflow
                 || op == ButtonOperation.RunWorkflow
-                || op == ButtonOperation.WFPerformStep;
+                || op == ButtonOperation.WorkflowStepPerform;
         }
 
         /// <summary>
@@ -112,7 +112,7 @@ namespace PrideRen
         {
             Reset();
             AlfaWorkflowInfo info = GetWorkflowInfo(e.ActionInfo);
-            if (info == null && e.ActionInfo.Operation == ButtonOperation.WFPerformStep && !e.ActionInfo.Reference.IsEmpty)
+            if (info == null && e.ActionInfo.Operation == ButtonOperation.WorkflowStepPerform && !e.ActionInfo.Reference.IsEmpty)
             {
                 var stepInfo = AlfaWorkflow.ReadStepInfo(ms, e.ActionInfo.Reference);
                 InitiatePerformStepEvent(stepInfo.workflowRef, e.ActionInfo.Reference);

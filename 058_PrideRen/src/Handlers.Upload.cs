@@ -75,7 +75,7 @@ namespace PrideRen
                                     err = dm.ImportData(files[0].Name, files[0].CreateReadStream());
 
                                     e.Stop = true;
-                                    e.ActionInfo.NextOperation = ButtonOperation.ShowMessage;
+                                    e.ActionInfo.NextOperation = ButtonOperation.Message;
                                     e.ActionInfo.Message = err.Message;
 
                                     // Only AppError.Ok is shown as Info; every other result is

@@ -138,30 +138,30 @@ public partial class AlfaPresentationManager
           {
                case "WF_StepPerform":
                     {
-                         alfaButton.Operation = ButtonOperation.WFPerformStep;
+                         alfaButton.Operation = ButtonOperation.WorkflowStepPerform;
                          alfaButton.View = "WF_ConfirmStepEditor";
                          break;
                     }
                case "WF_StepConfirm":
                     {
-                         alfaButton.Operation = ButtonOperation.WFConfirmStep;
+                         alfaButton.Operation = ButtonOperation.WorkflowStepConfirm;
                          alfaButton.View = "WF_ConfirmStepEditor";
                          break;
                     }
                case "WF_StepComplete":
                     {
-                         alfaButton.Operation = ButtonOperation.WFStepComplete;
+                         alfaButton.Operation = ButtonOperation.WorkflowStepComplete;
                          break;
                     }
                case "WF_StepDelegate":
                     {
-                         alfaButton.Operation = ButtonOperation.WFDelegateStep;
+                         alfaButton.Operation = ButtonOperation.WorkflowStepDelegate;
                          alfaButton.View = "WF_DelegateStepEditor";
                          break;
                     }
                case "WF_StepRefuse":
                     {
-                         alfaButton.Operation = ButtonOperation.WFRefuseStep;
+                         alfaButton.Operation = ButtonOperation.WorkflowStepRefuse;
                          alfaButton.View = "WF_RefuseStepEditor";
                          break;
                     }

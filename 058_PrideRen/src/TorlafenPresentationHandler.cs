@@ -284,7 +284,7 @@ namespace PrideRen
 							PreprocessEvent(e);
 							break;
 
-						case ButtonOperation.Download:
+						case ButtonOperation.DownloadFile:
 							e.Sender.PreprocessEvent(e);
 							// The sender preprocesses the event before its type is switched to a
 							// file download.
@@ -294,7 +294,6 @@ namespace PrideRen
 							break;
 
 						case ButtonOperation.Paste:
-						case ButtonOperation.PasteOption:
 							try
 							{
 								ExecuteClipboardOperation(e);
@@ -1194,7 +1193,6 @@ namespace PrideRen
 			switch (e.SubType)
 			{
 			  case ButtonOperation.Paste:
-			  case ButtonOperation.PasteOption:
 					e.Sender.ExecuteEvent(e);
 					break;
 			}

@@ -325,7 +325,6 @@ namespace PrideRen
          {
             case QuanoLix.ButtonOperation.Add:
             case QuanoLix.ButtonOperation.Duplicate:
-            case QuanoLix.ButtonOperation.Add_rel:
             case QuanoLix.ButtonOperation.Duplicate_TwoSteps:
             case QuanoLix.ButtonOperation.ImportFile:
             case QuanoLix.ButtonOperation.ImportFileAndClose:
@@ -394,9 +393,6 @@ namespace PrideRen
             case QuanoLix.ButtonOperation.GroupEdit:
                hnd = new PrideRen.PresentationEventHandlers.AlfaPresentationHandlerGroupEdit(this); break;
             case QuanoLix.ButtonOperation.Edit:
-            case QuanoLix.ButtonOperation.Edit_rel:
-            case QuanoLix.ButtonOperation.Edit_rev:
-            case QuanoLix.ButtonOperation.QuickEdit:
                hnd = new PrideRen.PresentationEventHandlers.AlfaPresentationHandlerEdit(this); break;
             case QuanoLix.ButtonOperation.TreeSelect:
             case QuanoLix.ButtonOperation.TabSelect: hnd = new PrideRen.PresentationEventHandlers.AlfaPresentationHandlerAdd(this, BriritorServicesProvider.GetRequiredService<SelectionValidationHelper>()); break;
@@ -410,7 +406,6 @@ namespace PrideRen
                hnd = new PrideRen.PresentationEventHandlers.NavigationEventHandler(this);
                break;
             case QuanoLix.ButtonOperation.Add:
-            case QuanoLix.ButtonOperation.Add_rel:
             case QuanoLix.ButtonOperation.DataScienceWizard:
                hnd = new PrideRen.PresentationEventHandlers.AlfaPresentationHandlerCreate(this);
                // The license state from the event is handed to the handler here, because the
@@ -427,7 +422,6 @@ namespace PrideRen
             case QuanoLix.ButtonOperation.SaveAsAndClose:
                hnd = new PrideRen.PresentationEventHandlers.AlfaPresentationHandlerEditFromFile(this); break;
             case QuanoLix.ButtonOperation.Delete:
-            case QuanoLix.ButtonOperation.Delete_rel:
             case QuanoLix.ButtonOperation.ReverseAssociation:
                hnd = new PrideRen.PresentationEventHandlers.AlfaPresentationHandlerDelete(this); break;
             case QuanoLix.ButtonOperation.Action:
@@ -438,7 +432,7 @@ namespace PrideRen
                hnd = new PrideRen.PresentationEventHandlers.AlfaPresentationHandlerPaste(this); break;
             case QuanoLix.ButtonOperation.Click:
                hnd = new PrideRen.PresentationEventHandlers.AlfaPresentationHandlerClick(this); break;
-            case QuanoLix.ButtonOperation.DownloadModuleFile:
+            case QuanoLix.ButtonOperation.DownloadFile:
                hnd = new PrideRen.PresentationEventHandlers.AlfaPresentationHandlerDownloadFile(this); break;
             case QuanoLix.ButtonOperation.UploadModuleFileAndShowMessage:
             {
@@ -447,12 +441,12 @@ namespace PrideRen
                e.ModuleFileExt = ".xls,.xlsx";
                hnd = new PrideRen.PresentationEventHandlers.AlfaPresentationHandlerUploadFile(this); break;
             }
-            case QuanoLix.ButtonOperation.UploadModuleFile:
+            case QuanoLix.ButtonOperation.UploadFile:
             case QuanoLix.ButtonOperation.UploadModuleFileAndClose:
             {
                hnd = new PrideRen.PresentationEventHandlers.AlfaPresentationHandlerUploadFile(this); break;
             }
-            case QuanoLix.ButtonOperation.DiagramOpen: hnd = new PrideRen.PresentationEventHandlers.AlfaPresentationHandlerOpenDiagram(this); break;
+            case QuanoLix.ButtonOperation.OpenDiagram: hnd = new PrideRen.PresentationEventHandlers.AlfaPresentationHandlerOpenDiagram(this); break;
             case QuanoLix.ButtonOperation.List: hnd = new PrideRen.PresentationEventHandlers.AlfaPresentationHandlerSelect(this, BriritorServicesProvider.GetRequiredService<SelectionValidationHelper>()); break;
             case QuanoLix.ButtonOperation.Drillthrough: hnd = new PrideRen.PresentationEventHandlers.AlfaPresentationHandlerAction(this); break;
             case QuanoLix.ButtonOperation.YesNo: hnd = new PrideRen.PresentationEventHandlers.AlfaPresentationHandlerYesNoAction(this); break;

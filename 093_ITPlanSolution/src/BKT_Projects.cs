@@ -178,7 +178,7 @@ namespace ITPlanSolution
                     if (!string.IsNullOrWhiteSpace(fileName))
                     {
                         System.IO.FileInfo file = new System.IO.FileInfo(fileName);
-                        anInfo.NextOperation = ButtonOperation.Download;
+                        anInfo.NextOperation = ButtonOperation.DownloadFile;
                         anInfo.ResultFile = file.Name;
                         anObject.TmpFiles.Add(fileName);
                     }

@@ -106,7 +106,7 @@ namespace ITPlanSolution
                     // Only the file name is returned; the download resolves it in the temporary
                     // folder.
                     anInfo.ResultFile = file.Name;
-                    anInfo.NextOperation = QuanoLix.ButtonOperation.Download;
+                    anInfo.NextOperation = QuanoLix.ButtonOperation.DownloadFile;
                 }
             }
             catch (Exception e)

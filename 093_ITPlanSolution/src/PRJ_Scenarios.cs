@@ -213,7 +213,7 @@ namespace ITPlanSolution
           // After a merge, the SystemComments stored on the merge record are shown to the user as
           // a message.
           anInfo.Message = cntx.GetStrValue(anInfo.Reference, "SystemComments");
-          anInfo.NextOperation = ButtonOperation.ShowMessage;
+          anInfo.NextOperation = ButtonOperation.Message;
         }
       }
       catch (Exception e)

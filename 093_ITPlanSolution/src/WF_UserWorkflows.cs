@@ -659,7 +659,7 @@ namespace ITPlanSolution
                     // The message reports how many workflows were read and withdrawn, not how many
                     // rows were selected.
                     anInfo.Message = string.Format(SolTr.Translate("{0} workflow(s) have been withdrawn."), count);
-                    anInfo.NextOperation = ButtonOperation.ShowMessage;
+                    anInfo.NextOperation = ButtonOperation.Message;
                 }
                 else
                 {

@@ -60,7 +60,7 @@ public class AEMFButtonHandler : AbstractButtonHandler, IAlfaClassOperationButto
 
         // Set on both paths, so success is confirmed regardless of which branch registered the
         // event.
-        e.ActionInfo.NextOperation = ButtonOperation.ShowMessage;
+        e.ActionInfo.NextOperation = ButtonOperation.Message;
         e.ActionInfo.Message = Tr.Translate("Briritor Event triggered successfully");
     }
 }

@@ -58,7 +58,7 @@ namespace PrideRen.NextGen.PresentationModelFactories
                 // The file token travels as the button parameter so the client's download
                 // operation can request that file.
                 cDef.Parameters = fileToken;
-                cDef.Operation = ButtonOperation.Download;
+                cDef.Operation = ButtonOperation.DownloadFile;
 
             }
             // The view model is built only after the controls are edited so it reflects the new
