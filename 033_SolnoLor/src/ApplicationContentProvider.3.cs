@@ -666,7 +666,7 @@ namespace SolnoLor
         case ChatItemBase.Commands.StartWorkflow:
           {
             ev.Type = PresentationEventType.ActionRequested;
-            ev.SubType = ButtonOperation.Workflow;
+            ev.SubType = ButtonOperation.Workflow_Create;
             ev.Sender = App.ChatBot;
             // The response is read as a dictionary. The "WorkflowObject" entry must be present and
             // boxed as a bool, or this cast throws. True means the workflow starts for a new
@@ -726,7 +726,7 @@ namespace SolnoLor
 
             }
 
-            AlfaButton wfButton = new AlfaButton(ButtonOperation.Workflow);
+            AlfaButton wfButton = new AlfaButton(ButtonOperation.Workflow_Create);
             wfButton.Tag = new AlfaWorkflowInfo(aWTwf, false);
             wfButton.ApplyTo = "SingleSelection";
             wfButton.Name = aWTwf.Name;

@@ -463,14 +463,14 @@ namespace SolnoLor
 				}
 				else if (DashboardStartView.IsBookmarkDiagramReference(ms, aRef))
 				{
-					AlfaActionInfo actionInfo = new AlfaActionInfo("", ButtonOperation.NavigateView);
+					AlfaActionInfo actionInfo = new AlfaActionInfo("", ButtonOperation.Navigate);
 					actionInfo.Reference = aRef;
 					actionInfo.View = "GraphicView:BMK_DGRM_Navigation";
 
 					ev.ActionInfo = actionInfo;
 					ev.Sender = App;
 					ev.Arg = ControlRenderingHelper.CreateViewNavigationLink(this, "Application.aspx", actionInfo, 0, "");
-					ev.SubType = ButtonOperation.NavigateView;
+					ev.SubType = ButtonOperation.Navigate;
 					navigate = false;
 				}
 				else
@@ -583,7 +583,7 @@ namespace SolnoLor
 						// stays NavigateView.
 						try
 						{
-							ev.SubType = ButtonOperation.NavigateView;
+							ev.SubType = ButtonOperation.Navigate;
 							ev.ActionInfo.View = AlfaViewType.DataWorkbench.ToString() + ":" + ev.ActionInfo.Button.DataWorkbenchName;
 						}
 						catch (Exception)
@@ -677,7 +677,7 @@ namespace SolnoLor
 								string globals = App.SaveGlobals();
 								ev.Arg = ControlRenderingHelper.CreateViewNavigationLink(this, "Application.aspx", ev.ActionInfo, ev.NewTab, globals);
 							}
-							ev.SubType = ButtonOperation.NavigateView;
+							ev.SubType = ButtonOperation.Navigate;
 						}
 					}
 				}
@@ -708,9 +708,9 @@ namespace SolnoLor
 		public static void MakeNavigateReferenceEvent(SolnoLor.Common.ContentProvider anOwner, PresentationEvent ev, AlfaReference aRef)
 		{
 			ev.Type = PresentationEventType.WorkbenchFunctionCall;
-			ev.SubType = ButtonOperation.NavigateView;
+			ev.SubType = ButtonOperation.Navigate;
 			AlfaModelSource ms = anOwner.App.ModelSource;
-			ev.ActionInfo = new AlfaActionInfo("Navigate", ButtonOperation.NavigateView);
+			ev.ActionInfo = new AlfaActionInfo("Navigate", ButtonOperation.Navigate);
 			ev.ActionInfo.Reference = aRef;
 			string oViewName = "";
 			// The instance must exist and must resolve to an object view, either from its class

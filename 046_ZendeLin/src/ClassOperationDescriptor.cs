@@ -81,9 +81,9 @@ namespace ZendeLin
         AlfaMemberDescriptor md1 = FindMember ("Type_Design");
         // The stored type is compared against descriptions for three operations and against the
         // enum name for WizardEdit. A list is offered only when one of those matches.
-        if (((AlfaObjPropDescriptor)md1).Data.ToString().Equals (ButtonOperation.ImportData.GetDescription()) ||
-            ((AlfaObjPropDescriptor)md1).Data.ToString().Equals (ButtonOperation.EventOperation.GetDescription()) ||
-            ((AlfaObjPropDescriptor)md1).Data.ToString().Equals (ButtonOperation.RunWorkflow.GetDescription()) ||
+        if (((AlfaObjPropDescriptor)md1).Data.ToString().Equals (ButtonOperation.ADIF_Operation.GetDescription()) ||
+            ((AlfaObjPropDescriptor)md1).Data.ToString().Equals (ButtonOperation.AEMF_TriggerEvent.GetDescription()) ||
+            ((AlfaObjPropDescriptor)md1).Data.ToString().Equals (ButtonOperation.Workflow_Create.GetDescription()) ||
             ((AlfaObjPropDescriptor)md1).Data.ToString().Equals (nameof(ButtonOperation.WizardEdit)))
         {
           return true;
@@ -127,7 +127,7 @@ namespace ZendeLin
         // so keep the two in step when adding types.
         if (((AlfaObjPropDescriptor)md1).Data.ToString().Equals ("ADIF_Operation") ||
             ((AlfaObjPropDescriptor)md1).Data.ToString().Equals ("AEMF_TriggerEvent") ||
-            ((AlfaObjPropDescriptor)md1).Data.ToString().Equals (ButtonOperation.RunWorkflow.GetDescription()) ||
+            ((AlfaObjPropDescriptor)md1).Data.ToString().Equals (ButtonOperation.Workflow_Create.GetDescription()) ||
             ((AlfaObjPropDescriptor)md1).Data.ToString().Equals(nameof(ButtonOperation.WizardEdit)))
         {
           return true;
@@ -166,8 +166,7 @@ namespace ZendeLin
         {
           case ButtonOperation.OpenView: case 
                ButtonOperation.Edit: case
-               ButtonOperation.OpEdit: case
-               ButtonOperation.NewObject:
+               ButtonOperation.Create:
           {
             AlfaViewDefArray views = ms.ViewManager.EditViews;
             for (int i = 0; i < views.Count; i++)
@@ -185,7 +184,7 @@ namespace ZendeLin
             }
           }
           break;
-          case ButtonOperation.ViewReport:
+          case ButtonOperation.OpenReport:
           {
             foreach (var report in ms.ReportManager.Reports)
             {
@@ -193,7 +192,7 @@ namespace ZendeLin
             }
           }
           break;
-          case ButtonOperation.RunWorkflow:
+          case ButtonOperation.Workflow_Create:
           {
             foreach (AlfaWorkflowTemplate wf in ms.WorkflowManager.DesignTimeTemplates)
             {
@@ -201,13 +200,13 @@ namespace ZendeLin
             }
           }
           break;
-          case ButtonOperation.EventOperation:
+          case ButtonOperation.AEMF_TriggerEvent:
             foreach (var ev in ms.EventManager.EventTemplates)
             {
               arr.Add (ev.Name);
             }
           break;
-          case ButtonOperation.ImportData:
+          case ButtonOperation.ADIF_Operation:
           {
             // Import schemes are read from the database each time the list is built. Schemes that
             // require import data are skipped.

@@ -990,7 +990,7 @@ namespace PrideRen
 					HandleADIFOperation(e);
 					break;
 
-				case ButtonOperation.Event: //Event
+				case ButtonOperation.AEMF_TriggerEvent: //Event
 					HandleEventOperation(e, e.ActionInfo.Button);
 					break;
 			}

@@ -626,7 +626,7 @@ namespace PrideRen
 				button.Id = "NewObjectCollaboration";
 				button.Caption = Tr.Translate("Connect to MS Teams");
 				button.Hint = Tr.Translate("Create a new MS Teams channel connection.");
-				button.Operation = ButtonOperation.NewObject;
+				button.Operation = ButtonOperation.Create;
 				button.ClassName = "TeamsCollaboration";
 				button.IsStandard = false;
 				button.ApplyTo = "BaseInstance";

@@ -99,7 +99,7 @@ namespace PrideRen
                 return true;
             ButtonOperation op = e.ActionInfo.Operation;
             return op == ButtonOperation.OpenWorkflow
-                || op == ButtonOperation.RunWorkflow
+                || op == ButtonOperation.Workflow_Create
                 || op == ButtonOperation.WorkflowStepPerform;
         }
 

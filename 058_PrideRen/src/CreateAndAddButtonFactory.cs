@@ -20,7 +20,7 @@ namespace PrideRen
             buttonConfig.EditAfterCreate = true;
             buttonConfig.ApplyToClass = null;
         }
-        public override ButtonOperation OperationType => ButtonOperation.CREATE_AND_ADD;
+        public override ButtonOperation OperationType => ButtonOperation.CreateAndAddRelation;
     }
 
 }

@@ -27,6 +27,6 @@ namespace PrideRen
             return true;
         }
 
-        public override ButtonOperation OperationType => ButtonOperation.CREATE_AND_ADD;
+        public override ButtonOperation OperationType => ButtonOperation.CreateAndAddRelation;
     }
 }

@@ -66,7 +66,7 @@ public partial class AlfaPresentationManager
                     return;
                case PresentationEventType.ADIF_StandardImport:
                     AlfaPresentationObject curObject1 = ev.Sender as AlfaPresentationObject;
-                    AlfaButton bt1 = new AlfaButton() { Name = PresentationEventType.ADIF_StandardImport.ToString(), Type = AlfaButtonType.Action, Operation = ButtonOperation.ImportData };
+                    AlfaButton bt1 = new AlfaButton() { Name = PresentationEventType.ADIF_StandardImport.ToString(), Type = AlfaButtonType.Action, Operation = ButtonOperation.ADIF_Operation };
                     // Import is not run in this request. It is parked as PendingEvent and later
                     // returned by TryGetPendingEvent when an ExecutePendingEvent request arrives.
                     // Setting the type to None stops the current event from doing anything else.

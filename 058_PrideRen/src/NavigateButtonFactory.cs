@@ -21,5 +21,5 @@ public class NavigateButtonFactory : ClassOperationButtonFactory
 		buttonConfig.Location = buttonConfig.Location == ButtonLocation.NoPreference ? ButtonLocation.MainToolbar : buttonConfig.Location;
 		buttonConfig.View = context.ClassOperation.View;
 	}
-	public override ButtonOperation OperationType => ButtonOperation.NavigateView;
+	public override ButtonOperation OperationType => ButtonOperation.Navigate;
 }

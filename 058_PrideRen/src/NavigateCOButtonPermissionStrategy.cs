@@ -19,5 +19,5 @@ public class NavigateCOButtonPermissionStrategy : ButtonPermissionStrategy
 	/// </summary>
 	public override bool CheckAdditionalRules(ButtonFactoryContext context) => true;
 
-	public override ButtonOperation OperationType => ButtonOperation.NavigateView;
+	public override ButtonOperation OperationType => ButtonOperation.Navigate;
 }

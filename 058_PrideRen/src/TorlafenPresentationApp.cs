@@ -1143,7 +1143,7 @@ public partial class AlfaPresentationApp : IPresentationObject, IDisposable
         instance.PutValue("USER", this.ms.User.Reference);
 
         AlfaButton btn = new AlfaButton();
-        btn.Operation = ButtonOperation.RunWorkflow;
+        btn.Operation = ButtonOperation.Workflow_Create;
         AlfaWorkflowInfo aInfo = new AlfaWorkflowInfo(aTemplate, true);
         aInfo.DeleteArtifact = true;
         aInfo.DeleteWorkflow = true;

@@ -655,8 +655,8 @@ namespace PrideRen
             }
             else
             {
-                e.ActionInfo.SetOperation(ButtonOperation.OpEdit);
-                e.SubType = ButtonOperation.OpEdit;
+                e.ActionInfo.SetOperation(ButtonOperation.Edit);
+                e.SubType = ButtonOperation.Edit;
             }
         }
         private void StartWizard(PresentationEvent e)

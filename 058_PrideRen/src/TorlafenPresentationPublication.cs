@@ -171,7 +171,7 @@ namespace PrideRen
             AlfaButton subButton = this.rootButton.CreateChildButton();
 
             subButton.Name = "Publish";
-            subButton.Operation = ButtonOperation.EventOperation;
+            subButton.Operation = ButtonOperation.Action;
             subButton.Caption = Tr.Translate("Publish");
             subButton.Picture = "Publish";
             subButton.ApplyTo = "BaseInstance";
@@ -209,7 +209,7 @@ namespace PrideRen
 
             button2.Name = "Icons";
             button2.Caption = Tr.Translate("Show as Icons");
-            button2.Operation = ButtonOperation.EventOperation;
+            button2.Operation = ButtonOperation.Action;
             button2.ApplyTo = "BaseInstance";
             button2.Transaction = false;
             button2.Checked = this.publicationViewMode == PublicationViewModes.Icons;
@@ -219,7 +219,7 @@ namespace PrideRen
 
             button3.Name = "Details";
             button3.Caption = Tr.Translate("Show as List");
-            button3.Operation = ButtonOperation.EventOperation;
+            button3.Operation = ButtonOperation.Action;
             button3.ApplyTo = "BaseInstance";
             button3.Transaction = false;
             button3.Checked = this.publicationViewMode == PublicationViewModes.Details;
@@ -646,7 +646,7 @@ namespace PrideRen
             // A scripted action handler replaces the built-in publishing entirely.
             if (this.HasHandlerMethod(AlfaPresentationObject.ONEXECUTEACTION_METHOD_TYPE, AlfaPresentationObject.ONEXECUTEACTION_METHOD_TYPE))
             {
-                AlfaActionInfo actInfo = new AlfaActionInfo("Publish", ButtonOperation.EventOperation);
+                AlfaActionInfo actInfo = new AlfaActionInfo("Publish", ButtonOperation.Action);
                 this.ExecuteActionEvent(AlfaPresentationObject.ONEXECUTEACTION_METHOD_TYPE, actInfo);
 
                 return false;

@@ -414,7 +414,7 @@ namespace ITPlanSolution
         // For report-builder buttons, each comma-separated report parameter gets the button's
         // class name as a prefix. For example, class Person with parameters "a,b" gives
         // "Person:a,Person:b".
-        if (alfaButton.Operation == ButtonOperation.ViewReport && !string.IsNullOrEmpty(aReport.Parameters))
+        if (alfaButton.Operation == ButtonOperation.OpenReport && !string.IsNullOrEmpty(aReport.Parameters))
         {
           AlfaStrArray alfaStrArray = new AlfaStrArray(aReport.Parameters, ',');
           alfaStrArray.AddPrefix(alfaButton.ClassName + ":");

@@ -1397,7 +1397,7 @@ namespace ITPlanSolution
                                 dsConfigInst = Cntx.CreateTmpInstance("CntxEmptyEditor");
 
                             anInfo.Instance = dsConfigInst;
-                            anInfo.NextOperation = ButtonOperation.NewObject;
+                            anInfo.NextOperation = ButtonOperation.Create;
                             anInfo.View = "CustomSelectorConfiguration_Editor";
                             anObject.Globals["DataSetColumns"] = new AlfaStrArray(ds.Columns);
                             anObject.Globals["VisibleColumns"] = visibleColumns;

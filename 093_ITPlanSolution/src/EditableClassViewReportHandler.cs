@@ -215,7 +215,7 @@ namespace ITPlanSolution
 											 {
 												 Name = ButtonStructure,
 												 Caption = "Structure",
-												 Operation = ButtonOperation.NavigateView,
+												 Operation = ButtonOperation.Navigate,
 												 ApplyTo = "BaseInstance",
 												 Transaction = false,
 												 View = "",

@@ -83,7 +83,7 @@ namespace ITPlanSolution
                 string workflowName = RoleManager.GetRoleTypeTransitionWorkflow(Cntx, typeRef, anObject.BaseReference);
                 if (!string.IsNullOrEmpty(workflowName))
                 {
-                    anInfo.NextOperation = ButtonOperation.Workflow;
+                    anInfo.NextOperation = ButtonOperation.Workflow_Create;
                     AlfaWorkflowTemplate ws = AlfaWorkflowManager.ReadFromDatabase(Cntx.ModelSource, workflowName);
                     AlfaWorkflowInfo wInfo = new AlfaWorkflowInfo(ws, true);
                     wInfo.System = false;

@@ -231,7 +231,7 @@ namespace ITPlanSolution
 								AlfaButton bt = btn.CreateChildButton();
 								bt.Name = ChartNavigationPrefix + ":" + viewName;
 								bt.Caption = Tr.TranslateMM(def.Caption);
-								bt.Operation = ButtonOperation.NavigateView;
+								bt.Operation = ButtonOperation.Navigate;
 								bt.View = "GraphicView:" + viewName;
 								bt.ApplyTo = "BaseInstance";
 								bt.DisableInShowMode = false; 

@@ -1524,7 +1524,7 @@ namespace ITPlanSolution
 			}
 			result = rootBtn.CreateChildButton();
 			result.Tag = report;
-			result.Operation = ButtonOperation.ViewReport;
+			result.Operation = ButtonOperation.OpenReport;
 			// The view argument is "Report:" followed by the report reference. The Tag keeps the
 			// report object itself.
 			result.View = "Report:" + report.Reference;

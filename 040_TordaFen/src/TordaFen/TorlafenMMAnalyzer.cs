@@ -1249,7 +1249,7 @@ namespace AlfaCore
 
 				}
 
-				if (button.Operation == ButtonOperation.DataWorkbench)
+				if (button.Operation == ButtonOperation.NavigateToDataWorkbench)
 				{
 					AlfaStrArray viewDef = new AlfaStrArray(button.DataWorkbenchName, ':');
 					if (viewDef.Count == 2)
@@ -2294,10 +2294,10 @@ namespace AlfaCore
 					}
 					else
 					{
-						if (btn.Operation == ButtonOperation.ViewReport)
+						if (btn.Operation == ButtonOperation.OpenReport)
 							CheckObjectUsage(DefTypeString.Report, btn.View, btn, tmpBtnPath, nameof(btn.View), mainObject);
 
-						if (btn.Operation == ButtonOperation.DataWorkbench)
+						if (btn.Operation == ButtonOperation.NavigateToDataWorkbench)
 						{
 							CheckObjectUsage(DefTypeString.DataWorkbench, btn.DataWorkbenchName, btn, tmpBtnPath, nameof(btn.DataWorkbenchName), mainObject);
 						}
@@ -2424,10 +2424,10 @@ namespace AlfaCore
 				// definition. Others map to empty and are skipped.
 				string definitionType = itmOperation.Type switch
 				{
-					ButtonOperation.Workflow => DefTypeString.WorkflowTemplate,
-					ButtonOperation.Event => DefTypeString.EventTemplate,
-					ButtonOperation.ADIFScheme => DefTypeString.ADIFScheme,
-					ButtonOperation.LunchWizard => DefTypeString.Wizard,
+					ButtonOperation.Workflow_Create => DefTypeString.WorkflowTemplate,
+					ButtonOperation.AEMF_TriggerEvent => DefTypeString.EventTemplate,
+					ButtonOperation.ADIF_Operation => DefTypeString.ADIFScheme,
+					ButtonOperation.WizardEdit => DefTypeString.Wizard,
 					_ => string.Empty
 				};
 

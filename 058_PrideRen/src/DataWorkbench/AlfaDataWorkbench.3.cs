@@ -426,7 +426,7 @@ namespace PrideRen.DataWorkbench
             btEditObject.ApplyTo = "SingleSelection";
             btEditObject.ApplyToCategory = "SEMOBJ";
             btEditObject.ViewMode = AppViewMode.AM_DEVELOPMENT;
-            btEditObject.Operation = ButtonOperation.OpEdit;
+            btEditObject.Operation = ButtonOperation.Edit;
             btEditObject.MultiSelect = false;
 
             AlfaButton btDeleteObject = new AlfaButton();
