@@ -136,7 +136,7 @@ namespace PrideRen
                         DisableInShowMode = false,
                         Hint = Tr.Translate(AlfaUIControlTexts.SaveExpandChanges),
                         Picture = "alfa alfa-icon-save-as-default-view",
-                        Operation = ButtonOperation.SaveCAExpandChangesToDefaultView,
+                        Operation = ButtonOperation.CA_SaveExpand,
                         ApplyTo = AlfaButton.ButtonApplyToDesignTime.ToString(),
                         Name = "SaveCAExpandChanges",
                         RescanAfterExecution = false
@@ -159,7 +159,7 @@ namespace PrideRen
                             Location = ButtonLocation.OnContentMenu,
                             DisableInShowMode = false,
                             Picture = "alfa alfa-icon-add-content",
-                            Operation = ButtonOperation.ManageContentPage,
+                            Operation = ButtonOperation.CA_AddContent,
 
                         };
                         if (View.Application.TestMode == AlfaViewTestMode.CustomizeObjectView)
@@ -188,7 +188,7 @@ namespace PrideRen
                             btnNoei.ApplyTo = null;
 
                         btnNoei.Picture = "alfa alfa-icon-new";
-                        btnNoei.Operation = ButtonOperation.NewCAEndUserPage;
+                        btnNoei.Operation = ButtonOperation.CA_AddPage;
                         Toolbar.Buttons.Add(btnNoei);
 
                         if (IsRestoreCAPageButtonEnabled())
@@ -209,7 +209,7 @@ namespace PrideRen
                                 btnRes.ApplyTo = null;
 
                             btnRes.Picture = "alfa alfa-icon-show-hide-page";
-                            btnRes.Operation = ButtonOperation.RestoreCAEndUserPage;
+                            btnRes.Operation = ButtonOperation.CA_Restore;
                             Toolbar.Buttons.Add(btnRes);
                         }
                     }
@@ -225,7 +225,7 @@ namespace PrideRen
                         DisableInShowMode = false,
                         ApplyTo = null,
                         Picture = "alfa alfa-icon-add-to-content-repository",
-                        Operation = ButtonOperation.SaveCAContentPageInRepository
+                        Operation = ButtonOperation.CA_AddToContentRepository
                     };
                     Toolbar.Buttons.Add(btnAtoCr);
                     SetButtonEnabled(btnAtoCr);
@@ -266,7 +266,7 @@ namespace PrideRen
                     else
                         btnDel.ApplyTo = null;
                     btnDel.Picture = "alfa alfa-icon-delete";
-                    btnDel.Operation = ButtonOperation.DeleteCAEndUserPage;
+                    btnDel.Operation = ButtonOperation.CA_DeletePage;
                     Toolbar.Buttons.Add(btnDel);
                     SetButtonEnabled(btnDel);
 
@@ -346,7 +346,7 @@ namespace PrideRen
                     retVal = IsRestoreCAPageButtonEnabled();
                     break;
 
-                case ButtonOperation.SaveCAExpandChangesToDefaultView:
+                case ButtonOperation.CA_SaveExpand:
                      var cstmzStrings = caCstmzManager.GetCstmzStrings(this, ObjectViewDef.Reference, personalizeMode);
                     if (AlfaReference.IsNullOrEmpty(cstmzStrings.Item3))
                     {
@@ -362,9 +362,9 @@ namespace PrideRen
 
                    break;
 
-                case ButtonOperation.DeleteCAEndUserPage:
+                case ButtonOperation.CA_DeletePage:
                 case ButtonOperation.RenameCAContentPage:
-                case ButtonOperation.SaveCAContentPageInRepository:
+                case ButtonOperation.CA_AddToContentRepository:
                 {
                     AlfaButton selButton = TabRoot.GetSelectedButton();
 

@@ -774,7 +774,7 @@ namespace PrideRen
 		{
 			if (e.Sender != null && e.Sender is AlfaProfileToolBar tb)
 			{
-				ShowPresSubview(e, tb, ShowHidePage, false);
+				ShowPresSubview(e, tb, CA_ShowHidePage, false);
 			}
 		}
 
@@ -782,7 +782,7 @@ namespace PrideRen
 		{
 			if (e.Sender != null && e.Sender is AlfaProfileToolBar tb)
 			{
-				ShowPresSubview(e, tb, AddPageToContentArea, false);
+				ShowPresSubview(e, tb, CA_AddPage, false);
 			}
 		}
 
@@ -791,7 +791,7 @@ namespace PrideRen
 		{
 			if (e.Sender != null && e.Sender is AlfaProfileToolBar tb)
 			{
-				ShowPresSubview(e, tb, EditPageOfContentArea, false);
+				ShowPresSubview(e, tb, CA_EditPage, false);
 			}
 		}
 
@@ -799,7 +799,7 @@ namespace PrideRen
 		{
 			if (e.Sender != null && e.Sender is AlfaProfileToolBar tb)
 			{
-				ShowPresSubview(e, tb, ContentAreaAddContent, false);
+				ShowPresSubview(e, tb, CA_AddContent, false);
 			}
 		}
 

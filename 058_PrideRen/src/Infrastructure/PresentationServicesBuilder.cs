@@ -428,10 +428,10 @@ namespace PrideRen.Infrastructure {
             services.AddKeyedTransient<IPresentationObjectButtonOperationSubviewFactory, DataWorkbenchCustomizeCardSettingsSubviewFactory>(ButtonOperation.CustomizeCardSettings);
             services.AddKeyedTransient<IPresentationObjectButtonOperationSubviewFactory, DataWorkbenchCustomizeColumnsSubviewFactory>(ButtonOperation.CustomizeDWColumns);
             services.AddKeyedTransient<IPresentationObjectButtonOperationSubviewFactory, DataWorkbenchDataQualitySettingsSubviewFactory>(ButtonOperation.CustomizeDataQualitySettings);
-            services.AddKeyedTransient<IPresentationObjectButtonOperationSubviewFactory, ContentAreaAddContentSubviewFactory>(ButtonOperation.ContentAreaAddContent);
-            services.AddKeyedTransient<IPresentationObjectButtonOperationSubviewFactory, ContentAreaShowHidePageSubviewFactory>(ButtonOperation.ShowHidePage);
-            services.AddKeyedTransient<IPresentationObjectButtonOperationSubviewFactory, AddPageToContentAreaSubviewFactory>(ButtonOperation.AddPageToContentArea);
-            services.AddKeyedTransient<IPresentationObjectButtonOperationSubviewFactory, EditPageOfContentAreaSubviewFactory>(ButtonOperation.EditPageOfContentArea);
+            services.AddKeyedTransient<IPresentationObjectButtonOperationSubviewFactory, ContentAreaAddContentSubviewFactory>(ButtonOperation.CA_AddContent);
+            services.AddKeyedTransient<IPresentationObjectButtonOperationSubviewFactory, ContentAreaShowHidePageSubviewFactory>(ButtonOperation.CA_ShowHidePage);
+            services.AddKeyedTransient<IPresentationObjectButtonOperationSubviewFactory, AddPageToContentAreaSubviewFactory>(ButtonOperation.CA_AddPage);
+            services.AddKeyedTransient<IPresentationObjectButtonOperationSubviewFactory, EditPageOfContentAreaSubviewFactory>(ButtonOperation.CA_EditPage);
             services.AddKeyedTransient<IPresentationObjectButtonOperationSubviewFactory, Design_POSettingsSubViewFactory>(ButtonOperation.Design_POSettings);
             services.AddTransient<ISubViewFactory<UserNotificationsParameters>, EventNotificationsBoxSubviewFactory>();
             services.AddTransient<ISubViewFactory<DataQualityFindingsParameters>, DataQualityFindingsSubviewFactory>();

@@ -40,16 +40,16 @@ namespace PrideRen.PresentationEventHandlers
 						// Define messages for each scenario
 						switch (e.SubType)
 						{
-							case ButtonOperation.ResetLayout:
+							case ButtonOperation.CA_ResetLayout:
 								message = Tr.Translate("Resetting layout will discard any changes that you might have made to it. This change is not reversible. Are you sure you want to proceed?");
 								break;
-							case ButtonOperation.RestorePage:
+							case ButtonOperation.CA_Restore:
 								message = Tr.Translate("Restoring the Content Page will overwrite any changes that you might have made. This change is not reversible. Are you sure about this change?");
 								break;
 							case ButtonOperation.SaveCustomizations:
 								message = Tr.Translate("The changes to the content area will be saved in Briritor Expand. Are you sure you want to proceed?\r\n\r\nNote: To view the saved changes in Briritor Expand, execute the Meta Model > Reread Meta-Model functionality in Briritor Expand.");
 								break;
-							case ButtonOperation.RemovePage:
+							case ButtonOperation.CA_RemovePage:
 								message = Tr.Translate("Deleting the page will completely remove it from the configuration. This change is not reversible. Are you sure you want to proceed?");
 								break;
 						}
@@ -86,7 +86,7 @@ namespace PrideRen.PresentationEventHandlers
 						{
 							switch (e.SubType)
 							{
-								case ButtonOperation.RemovePage:
+								case ButtonOperation.CA_RemovePage:
 									{
 										// The position of the selected tab is kept so a neighbour
 										// can be selected after deletion. For example, deleting
@@ -116,7 +116,7 @@ namespace PrideRen.PresentationEventHandlers
 										manager.UpdateBreadcrumbs(e);
 										break;
 									}
-								case ButtonOperation.ResetLayout:
+								case ButtonOperation.CA_ResetLayout:
 									{
 										view.ObjectViewForContenArea.ClearSelectedPageLayout();
 										var specificViewHostingLocation = view.Explorer != null ? ViewHostingLocation.Center : ViewHostingLocation.Left;
@@ -127,7 +127,7 @@ namespace PrideRen.PresentationEventHandlers
 										e.ResponseParts.Add(updateContentAreaToolbarResponse);
 										break;
 									}
-								case ButtonOperation.RestorePage:
+								case ButtonOperation.CA_Restore:
 									{
 										var tabName = AlfaObjectView.GetPageName(view.ObjectViewForContenArea.GetSelectedTabButton());
 										view.ObjectViewForContenArea.RestoreOriginalPageDesign(tabName);
