@@ -804,9 +804,9 @@ namespace PrideRen
 							handlerStack.Push(curHandler);
 							curHandler = actionHandler;
 							break;
-						case ButtonOperation.ExpandExplorerTree:
-						case ButtonOperation.CollapseExplorerTree:
-						case ButtonOperation.ExplorerTreeRefresh:
+						case ButtonOperation.Tree_ExpandAll:
+						case ButtonOperation.Tree_CollapseAll:
+						case ButtonOperation.Tree_Rescan:
 							// Tree commands always set NeedRescan, so the explorer tree is
 							// re-rendered afterwards.
 							e.NeedRescan = true;

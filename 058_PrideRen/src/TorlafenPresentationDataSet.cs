@@ -349,7 +349,7 @@ namespace PrideRen
 
             switch (aBtn.Operation)
             {
-                case ButtonOperation.DataSetTreeExpandAll or ButtonOperation.DataSetTreeCollapseAll or ButtonOperation.DataSetTreeRevertRenderState:
+                case ButtonOperation.Tree_ExpandAll or ButtonOperation.Tree_CollapseAll or ButtonOperation.DataSetTreeRevertRenderState:
                     {
                         if (this.dataSet is null || this.dataSet.IsTree == false || this.dataSet.Count == 0)
                         {
@@ -550,7 +550,7 @@ namespace PrideRen
         {
             switch (e.SubType)
             {
-                case ButtonOperation.DataSetTreeExpandAll:
+                case ButtonOperation.Tree_ExpandAll:
                     {
                         if (this.dataSet is null)
                         {
@@ -573,7 +573,7 @@ namespace PrideRen
                         e.Arg = true;
                         break;
                     }
-                case ButtonOperation.DataSetTreeCollapseAll:
+                case ButtonOperation.Tree_CollapseAll:
                     {
                         if (this.dataSet is null)
                         {
