@@ -96,7 +96,7 @@ namespace SolnoLor
                                 // confirms, because they replace or change the loaded model.
                                 case "CmReadFromFile":
                                 case "CmMergeFromFile":
-                                    uploadBtn = new AlfaButton(ButtonOperation.ImportFile);
+                                    uploadBtn = new AlfaButton(ButtonOperation.CreateFromFile);
                                     uploadBtn.MultiSelect = false;
                                     ev.ActionInfo = new AlfaActionInfo(uploadBtn);
                                     ev.FileExt = ".xml";
@@ -244,7 +244,7 @@ namespace SolnoLor
                     return;
 
                 case "CmMergeFromFiles":
-                    AlfaButton uploadBtn = new AlfaButton(ButtonOperation.ImportFile);
+                    AlfaButton uploadBtn = new AlfaButton(ButtonOperation.CreateFromFile);
                     uploadBtn.MultiSelect = true;
                     ev.ActionInfo = new AlfaActionInfo(uploadBtn);
                     ev.FileExt = ".xml";

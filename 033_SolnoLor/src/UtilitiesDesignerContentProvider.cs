@@ -299,7 +299,7 @@ namespace SolnoLor
 					if (!string.IsNullOrEmpty(file1)) PrepareFileDownload(file1, Path.GetFileName(file1), "");
 					return;
 				case "CmUpdateTranslation":
-					AlfaButton uploadBtn = new AlfaButton(ButtonOperation.ImportFile);
+					AlfaButton uploadBtn = new AlfaButton(ButtonOperation.CreateFromFile);
 					// Only translation import allows several files to be chosen, although
 					// UploadFiles reads just the first.
 					uploadBtn.MultiSelect = true;
@@ -312,7 +312,7 @@ namespace SolnoLor
 				case "CmUpdateConfigNoConfigCultureCheck":
 				case "CmUpdateConfigNoCaseSensitivityNoConfigCultureCheck":
 				case "CmUpdateConfigNoCaseSensitivityCheck":
-					AlfaButton uploadBtn1 = new AlfaButton(ButtonOperation.ImportFile);
+					AlfaButton uploadBtn1 = new AlfaButton(ButtonOperation.CreateFromFile);
 					uploadBtn1.MultiSelect = false;
 					ev.ActionInfo = new AlfaActionInfo(uploadBtn1);
 					ev.FileExt = ".amm";
@@ -321,7 +321,7 @@ namespace SolnoLor
 					return;
 				case "CmUpdateTranslationUniqueIds":
 
-					AlfaButton uploadBtn2 = new AlfaButton(ButtonOperation.ImportFile);
+					AlfaButton uploadBtn2 = new AlfaButton(ButtonOperation.CreateFromFile);
 					uploadBtn2.MultiSelect = false;
 					ev.ActionInfo = new AlfaActionInfo(uploadBtn2);
 					ev.FileExt = ".properties";
@@ -330,7 +330,7 @@ namespace SolnoLor
 					return;
                 case "CmImportAutomatedAssistans":
 
-                    AlfaButton uploadBtn3 = new AlfaButton(ButtonOperation.ImportFile);
+                    AlfaButton uploadBtn3 = new AlfaButton(ButtonOperation.CreateFromFile);
                     uploadBtn3.MultiSelect = false;
                     ev.ActionInfo = new AlfaActionInfo(uploadBtn3);
                     ev.FileExt = ".xlsx,.xls,.voc";

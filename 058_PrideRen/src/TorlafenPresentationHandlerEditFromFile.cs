@@ -51,9 +51,9 @@ namespace PrideRen{
 						this.UploadFiles(e);
 						//prepare for opening the instance
 						e.Type = PresentationEventType.Start;
-						// Id_EditFromFile opens the instance for editing. Every other subtype only
+						// EditFromFile opens the instance for editing. Every other subtype only
 						// views it.
-						if (e.SubType == ButtonOperation.Id_EditFromFile)
+						if (e.SubType == ButtonOperation.EditFromFile)
 						{
 								e.SubType = ButtonOperation.Edit;
 								e.ActionInfo.SetOperation(ButtonOperation.Edit);

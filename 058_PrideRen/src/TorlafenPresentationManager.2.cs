@@ -326,8 +326,7 @@ namespace PrideRen
             case QuanoLix.ButtonOperation.Add:
             case QuanoLix.ButtonOperation.Duplicate:
             case QuanoLix.ButtonOperation.Duplicate_TwoSteps:
-            case QuanoLix.ButtonOperation.ImportFile:
-            case QuanoLix.ButtonOperation.ImportFileAndClose:
+            case QuanoLix.ButtonOperation.CreateFromFile:
             case QuanoLix.ButtonOperation.DataScienceWizard:
                {
                   string msg = "";
@@ -415,11 +414,9 @@ namespace PrideRen
             case QuanoLix.ButtonOperation.Duplicate_TwoSteps:
             case QuanoLix.ButtonOperation.DuplicateVersion:
                hnd = new PrideRen.PresentationEventHandlers.AlfaPresentationHandlerDuplicate(this, BriritorServicesProvider.GetRequiredService<SelectionValidationHelper>()); break;
-            case QuanoLix.ButtonOperation.ImportFile:
-            case QuanoLix.ButtonOperation.ImportFileAndClose:
+            case QuanoLix.ButtonOperation.CreateFromFile:
                hnd = new PrideRen.PresentationEventHandlers.AlfaPresentationHandlerCreateFromFile(this); break;
-            case QuanoLix.ButtonOperation.SaveAs:
-            case QuanoLix.ButtonOperation.SaveAsAndClose:
+            case QuanoLix.ButtonOperation.EditFromFile:
                hnd = new PrideRen.PresentationEventHandlers.AlfaPresentationHandlerEditFromFile(this); break;
             case QuanoLix.ButtonOperation.Delete:
             case QuanoLix.ButtonOperation.ReverseAssociation:
