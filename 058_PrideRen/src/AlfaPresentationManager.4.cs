@@ -386,7 +386,7 @@ namespace PrideRen
 				// Any failure turns the event into an error message with no rescan, so the page is
 				// not redrawn over the message.
 				ev.Type = PresentationEventType.Message_Show;
-				ev.SubType = QuanoLix.ButtonOperation.ShowMessage;
+				ev.SubType = QuanoLix.ButtonOperation.Message;
 
 				string errorMessage = ex.Message;
 				ev.Message = errorMessage;
@@ -486,7 +486,7 @@ namespace PrideRen
 					// As an additional response, a message is also shown using a MSG response part. It will be visible when the
 					// view upholding the uploader control is visible.
 					ev.Type = PresentationEventType.Message_Show;
-					ev.SubType = QuanoLix.ButtonOperation.ShowMessage;
+					ev.SubType = QuanoLix.ButtonOperation.Message;
 
 					string errorMessage = ex.Message;
 					ev.Message = errorMessage;
@@ -734,7 +734,7 @@ namespace PrideRen
 		{
 			if (e.Sender != null && e.Sender is AlfaPresentationObject po)
 			{
-				ShowPresSubview(e, po, DataSetCustomizeColumns, false);
+				ShowPresSubview(e, po, CustomizeDSColumns, false);
 			}
 		}
 
@@ -742,7 +742,7 @@ namespace PrideRen
 		{
 			if (e.Sender != null && e.Sender is AlfaPresentationObject po)
 			{
-				ShowPresSubview(e, po, GridCustomizer, true);
+				ShowPresSubview(e, po, CustomizeDWColumns, true);
 			}
 		}
 
@@ -750,7 +750,7 @@ namespace PrideRen
 		{
 			if (e.Sender != null && e.Sender is AlfaPresentationObject po)
 			{
-				ShowPresSubview(e, po, BizChartSettings, true);
+				ShowPresSubview(e, po, CustomizeBusinessChartSettings, true);
 			}
 		}
 
@@ -758,7 +758,7 @@ namespace PrideRen
 		{
 			if (e.Sender != null && e.Sender is AlfaPresentationObject po)
 			{
-				ShowPresSubview(e, po, ButtonOperation.GanttSettings, true);
+				ShowPresSubview(e, po, ButtonOperation.CustomizeGanttSettings, true);
 			}
 		}
 
@@ -766,7 +766,7 @@ namespace PrideRen
 		{
 			if (e.Sender != null && e.Sender is AlfaPresentationObject po)
 			{
-				ShowPresSubview(e, po, DataQualitySettings, true);
+				ShowPresSubview(e, po, CustomizeDataQualitySettings, true);
 			}
 		}
 
@@ -774,7 +774,7 @@ namespace PrideRen
 		{
 			if (e.Sender != null && e.Sender is AlfaProfileToolBar tb)
 			{
-				ShowPresSubview(e, tb, ShowHidePage, false);
+				ShowPresSubview(e, tb, CA_ShowHidePage, false);
 			}
 		}
 
@@ -782,7 +782,7 @@ namespace PrideRen
 		{
 			if (e.Sender != null && e.Sender is AlfaProfileToolBar tb)
 			{
-				ShowPresSubview(e, tb, AddPageToContentArea, false);
+				ShowPresSubview(e, tb, CA_AddPage, false);
 			}
 		}
 
@@ -791,7 +791,7 @@ namespace PrideRen
 		{
 			if (e.Sender != null && e.Sender is AlfaProfileToolBar tb)
 			{
-				ShowPresSubview(e, tb, EditPageOfContentArea, false);
+				ShowPresSubview(e, tb, CA_EditPage, false);
 			}
 		}
 
@@ -799,7 +799,7 @@ namespace PrideRen
 		{
 			if (e.Sender != null && e.Sender is AlfaProfileToolBar tb)
 			{
-				ShowPresSubview(e, tb, ContentAreaAddContent, false);
+				ShowPresSubview(e, tb, CA_AddContent, false);
 			}
 		}
 
@@ -819,7 +819,7 @@ namespace PrideRen
 		{
 			if (e.Sender != null && e.Sender is AlfaPresentationObject po)
 			{
-				ShowPresSubview(e, po, KanbanSettings, true);
+				ShowPresSubview(e, po, CustomizeKanbanSettings, true);
 			}
 		}
 
@@ -828,7 +828,7 @@ namespace PrideRen
 		{
 			if (e.Sender != null && e.Sender is AlfaPresentationObject po)
 			{
-				ShowPresSubview(e, po, PortfolioChartSettings, true);
+				ShowPresSubview(e, po, CustomizePortfolioReportSettings, true);
 			}
 		}
 
@@ -836,7 +836,7 @@ namespace PrideRen
 		{
 			if (e.Sender != null && e.Sender is AlfaPresentationObject po)
 			{
-				ShowPresSubview(e, po, CardCustomizer, true);
+				ShowPresSubview(e, po, CustomizeCardSettings, true);
 			}
 		}
 

@@ -66,7 +66,7 @@ public partial class AlfaPresentationManager
                     return;
                case PresentationEventType.ADIF_StandardImport:
                     AlfaPresentationObject curObject1 = ev.Sender as AlfaPresentationObject;
-                    AlfaButton bt1 = new AlfaButton() { Name = PresentationEventType.ADIF_StandardImport.ToString(), Type = AlfaButtonType.Action, Operation = ButtonOperation.ImportData };
+                    AlfaButton bt1 = new AlfaButton() { Name = PresentationEventType.ADIF_StandardImport.ToString(), Type = AlfaButtonType.Action, Operation = ButtonOperation.ADIF_Operation };
                     // Import is not run in this request. It is parked as PendingEvent and later
                     // returned by TryGetPendingEvent when an ExecutePendingEvent request arrives.
                     // Setting the type to None stops the current event from doing anything else.
@@ -138,30 +138,30 @@ public partial class AlfaPresentationManager
           {
                case "WF_StepPerform":
                     {
-                         alfaButton.Operation = ButtonOperation.WFPerformStep;
+                         alfaButton.Operation = ButtonOperation.WorkflowStepPerform;
                          alfaButton.View = "WF_ConfirmStepEditor";
                          break;
                     }
                case "WF_StepConfirm":
                     {
-                         alfaButton.Operation = ButtonOperation.WFConfirmStep;
+                         alfaButton.Operation = ButtonOperation.WorkflowStepConfirm;
                          alfaButton.View = "WF_ConfirmStepEditor";
                          break;
                     }
                case "WF_StepComplete":
                     {
-                         alfaButton.Operation = ButtonOperation.WFStepComplete;
+                         alfaButton.Operation = ButtonOperation.WorkflowStepComplete;
                          break;
                     }
                case "WF_StepDelegate":
                     {
-                         alfaButton.Operation = ButtonOperation.WFDelegateStep;
+                         alfaButton.Operation = ButtonOperation.WorkflowStepDelegate;
                          alfaButton.View = "WF_DelegateStepEditor";
                          break;
                     }
                case "WF_StepRefuse":
                     {
-                         alfaButton.Operation = ButtonOperation.WFRefuseStep;
+                         alfaButton.Operation = ButtonOperation.WorkflowStepRefuse;
                          alfaButton.View = "WF_RefuseStepEditor";
                          break;
                     }

@@ -1447,7 +1447,7 @@ namespace ITPlanSolution
 
 			// Customize colums
 			btn = po.RootButton.CreateChildButton();
-			btn.Operation = ButtonOperation.DataSetCustomizeColumns;
+			btn.Operation = ButtonOperation.CustomizeDSColumns;
 			btn.Name = btnName;
 			btn.Caption = Tr.Translate(AlfaUIControlTexts.StructureColumnsSubviewCaption.GetDescription());
 			// The counter is incremented before use. Counter 4 gives the id "<po.Id>_scb5".
@@ -1524,7 +1524,7 @@ namespace ITPlanSolution
 			}
 			result = rootBtn.CreateChildButton();
 			result.Tag = report;
-			result.Operation = ButtonOperation.ViewReport;
+			result.Operation = ButtonOperation.OpenReport;
 			// The view argument is "Report:" followed by the report reference. The Tag keeps the
 			// report object itself.
 			result.View = "Report:" + report.Reference;
@@ -1925,7 +1925,7 @@ namespace ITPlanSolution
 
 			btn = po.RootButton.CreateChildButton();
 			btnCounter++;
-			btn.Operation = ButtonOperation.ShowKanbanSettings;
+			btn.Operation = ButtonOperation.CustomizeKanbanSettings;
 			btn.Name = btnName;
 			btn.Caption = Tr.Translate(AlfaUIControlTexts.KanbanSettings.GetDescription());
 			btn.Id = po.Id + "_ks" + btnCounter.ToString(CultureInfo.InvariantCulture);
