@@ -161,7 +161,7 @@ namespace SolnoLor
 
       try
       {
-        if (App.CurrentView != null && App.CurrentView.ViewType == AlfaViewType.PRESENTATIONEXPLORER)
+        if (App.CurrentView != null && App.CurrentView.ViewType == AlfaViewType.Explorer)
         {
           PresentationObjectArray children = new PresentationObjectArray();
           App.CurrentView.GetChildObjects(children);
@@ -407,7 +407,7 @@ namespace SolnoLor
       int offset = MainToolbar.GetHeight(this) + GetTopMenuHeight();
 
       AlfaView view = App.CurrentView;
-      if (view == null || view.ViewType != AlfaViewType.PRESENTATIONEXPLORER)
+      if (view == null || view.ViewType != AlfaViewType.Explorer)
         offset += 10;
       return offset;
     }

@@ -110,7 +110,7 @@ namespace ZendeLin
             // Designer targets are offered by their descriptions, so a matching description is
             // converted back to the enum name before it is stored. A value that matches no
             // description is stored as given.
-            if (md.Name == "Target" && menuItem.TargetType == AlfaViewType.DesignerView)
+            if (md.Name == "Target" && menuItem.TargetType == AlfaViewType.ExpandDesigner)
             {
                 foreach (Designers d in Enum.GetValues(typeof(Designers)))
                     if (d.GetDescription() == aVal as string)
@@ -153,7 +153,7 @@ namespace ZendeLin
             if (menuItem != null && pd.Name == "Target")
             {
                 Designers des;
-                if (menuItem.TargetType == AlfaViewType.DesignerView && QuanoLix.Utilities.StringExtensions.IsDefined(menuItem.Target) && 
+                if (menuItem.TargetType == AlfaViewType.ExpandDesigner && QuanoLix.Utilities.StringExtensions.IsDefined(menuItem.Target) && 
                     Enum.TryParse(menuItem.Target, out des))
                 {
                     displayVal = ((Designers)des).GetDescription();
@@ -188,7 +188,7 @@ namespace ZendeLin
                         foreach (AlfaReport rep in ms.ReportManager.Reports)
                             targets.Add(rep.Name);
                         break;
-                    case AlfaViewType.Workbench:
+                    case AlfaViewType.DataWorkbench:
                         foreach (DataWorkbenchDef wb in ms.DataWorkbenchManager.DataWorkbenches)
                             targets.Add(wb.Name);
                         break;
@@ -197,12 +197,12 @@ namespace ZendeLin
                         foreach (AlfaViewDef view in ms.ViewManager.Views.Where(vitm => !vitm.BaseClasses.Any()))
                             targets.Add(view.Name);
                         break;
-                    case AlfaViewType.Guide:
+                    case AlfaViewType.GuidePage:
                     case AlfaViewType.GuidePageView:
                         foreach (AlfaObjectViewDef view in ms.ViewManager.ObjectViews)
                             targets.Add(view.Name);
                         break;
-                    case AlfaViewType.DesignerView:
+                    case AlfaViewType.ExpandDesigner:
                         // The designer list comes ready-made and skips the sort and the blank
                         // entry below.
                         return new TypeConverter.StandardValuesCollection(menuItem.GetTargetDesigner_Design());

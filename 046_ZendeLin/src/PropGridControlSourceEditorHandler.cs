@@ -129,7 +129,7 @@ namespace ZendeLin
                     case AlfaViewType.Report: rowRep.IsSelected = true; break;
                     // rowWorkbench is null unless UseWorkbenches() is true, so the guard must stay
                     // even though the link parsed as a workbench.
-                    case AlfaViewType.Workbench: if (UseWorkbenches()) rowWorkbench.IsSelected = true; break;
+                    case AlfaViewType.DataWorkbench: if (UseWorkbenches()) rowWorkbench.IsSelected = true; break;
                 }
             }
             catch (Exception ex)
@@ -467,7 +467,7 @@ namespace ZendeLin
                         row.Values[0].Set(DWDef.Name);
                     }
                     row.Tag = DWDef;
-                    if (AlfaObjectDef.CreateViewLink(AlfaViewType.Workbench, DWDef.Name).Equals(aValue))
+                    if (AlfaObjectDef.CreateViewLink(AlfaViewType.DataWorkbench, DWDef.Name).Equals(aValue))
                     {
                         row.IsSelected = true;
                     }
@@ -532,7 +532,7 @@ namespace ZendeLin
                     else
                       if (objDef is AlfaCore.DataWorkbench.DataWorkbenchDef)
                     {
-                        value = AlfaObjectDef.CreateViewLink(AlfaViewType.Workbench, (objDef as AlfaCore.DataWorkbench.DataWorkbenchDef).Name);
+                        value = AlfaObjectDef.CreateViewLink(AlfaViewType.DataWorkbench, (objDef as AlfaCore.DataWorkbench.DataWorkbenchDef).Name);
                     }
 
                     // An unknown Tag type leaves value empty, and the empty string is still

@@ -173,7 +173,7 @@ namespace ZendeLin
           CreateDesignView(view);
           break;
         }
-        case AlfaViewType.Selector:
+        case AlfaViewType.InplaceSelector:
         {
           AlfaStrArray vals = new AlfaStrArray(viewName, ':');
           string selName = vals[0];
@@ -204,7 +204,7 @@ namespace ZendeLin
           CreateDesignView(view);
           break;
         }
-        case AlfaViewType.Guide:
+        case AlfaViewType.GuidePage:
         {
           AlfaViewDef view = null;
 
@@ -228,8 +228,6 @@ namespace ZendeLin
           CreateDesignView(view);
           break;
         }
-        case AlfaViewType.Object:
-          break;
         case AlfaViewType.ObjectView:
           break;
         case AlfaViewType.Workflow:

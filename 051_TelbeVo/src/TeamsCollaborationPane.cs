@@ -450,7 +450,7 @@ namespace TelbeVo
 					{
 						if (ms.User.Type != UserType.System)
 						{
-							if (!(viewToBeChecked.ViewType != AlfaViewType.PivotTable && viewToBeChecked.ViewType != AlfaViewType.Document) || viewToBeChecked.ViewType == AlfaViewType.AlfaInbox)
+							if (!(viewToBeChecked.ViewType != AlfaViewType.PivotTable && viewToBeChecked.ViewType != AlfaViewType.IDocument) || viewToBeChecked.ViewType == AlfaViewType.AlfaInbox)
 							{
 								AlfaClass contExpRoot = ms.FindClassByName("CntxExplorerRoot");
 								if (aView.ViewType == AlfaViewType.Dashboard && !aView.ViewDef.CanCreateExpressView)

@@ -60,7 +60,7 @@ namespace TelbeVo {
 				this.ID = "inner_view_" + owner.PresentationManager.ModalLevel;
 			else if (this.viewType == AlfaViewType.Editor)
 				this.ID = "editor_view_" + owner.PresentationManager.ModalLevel;
-			else if (this.viewType == AlfaViewType.DesignerView)
+			else if (this.viewType == AlfaViewType.ExpandDesigner)
 				this.ID = aView.Id;
 			else this.ID = "outer_view_" + owner.PresentationManager.ModalLevel;
 			if (aView.IsGuidePageView && aView.ViewDef.BColor != System.Drawing.Color.Empty)

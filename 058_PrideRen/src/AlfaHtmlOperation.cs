@@ -414,7 +414,7 @@ namespace PrideRen
 
         /// <summary>
         /// Turns the parsed view name into the prefixed name of the view to open, based on the
-        /// event type. Report links whose view already parses as an Excel report or report editor
+        /// event type. Report links whose view already parses as an Excel report or report
         /// are returned as they are, so the prefix is not added twice.
         /// </summary>
         public string GetNameForObjectView()
@@ -433,13 +433,13 @@ namespace PrideRen
                     {
                         return view;
                     }
-                    else if (info.Item1 == AlfaViewType.ReportEditor)
+                    else if (info.Item1 == AlfaViewType.Report)
                     {
                         return view;
                     }
                     else
                     {
-                        return AlfaView.GetPrefixForViewName(AlfaViewType.ReportEditor) + view;
+                        return AlfaView.GetPrefixForViewName(AlfaViewType.Report) + view;
                     }
 
                 case PresentationEventType.Navigate_OpenDataWorkbench:
@@ -449,7 +449,7 @@ namespace PrideRen
                     return AlfaView.GetPrefixForViewName(AlfaViewType.GuidedDataView) + view;
 
                 case PresentationEventType.Navigate_ExpandDesigner:
-                    return AlfaView.GetPrefixForViewName(AlfaViewType.DesignerView) + view;
+                    return AlfaView.GetPrefixForViewName(AlfaViewType.ExpandDesigner) + view;
 
                 case PresentationEventType.Navigate_BusinessFunction:
                     return AlfaView.GetPrefixForViewName(AlfaViewType.BusinessFunction) + view;
@@ -471,12 +471,12 @@ namespace PrideRen
             { AlfaViewType.ObjectCard, PresentationEventType.Navigate_OpenObjectView.ToString() },
             { AlfaViewType.WorkSpace, PresentationEventType.Navigate_OpenWorkSpace.ToString() },
             { AlfaViewType.GraphicView, PresentationEventType.Navigate_OpenGraphicView.ToString() },
-            { AlfaViewType.ReportEditor, PresentationEventType.Navigate_OpenReportView.ToString() },
+            { AlfaViewType.Report, PresentationEventType.Navigate_OpenReportView.ToString() },
             { AlfaViewType.DataWorkbench, PresentationEventType.Navigate_OpenDataWorkbench.ToString() },
             { AlfaViewType.UIButton, PresentationEventType.Navigate_OpenObjectView.ToString() },
             { AlfaViewType.QuestionButton, PresentationEventType.Navigate_OpenGraphicView.ToString() },
-            { AlfaViewType.HelpText, PresentationEventType.Navigate_OpenGraphicView.ToString() },
-            { AlfaViewType.DesignerView, PresentationEventType.Navigate_ExpandDesigner.ToString() },
+            { AlfaViewType.Help, PresentationEventType.Navigate_OpenGraphicView.ToString() },
+            { AlfaViewType.ExpandDesigner, PresentationEventType.Navigate_ExpandDesigner.ToString() },
             { AlfaViewType.GuidedDataView, PresentationEventType.Navigate_OpenGuidedDataView.ToString() },
         };
 
@@ -490,9 +490,9 @@ namespace PrideRen
         /// <summary>Тип разбираемого представления</summary>
         public AlfaViewType GetViewType()
         {
-            // Event types with no view map to Unknown. Report views always map to ReportEditor,
+            // Event types with no view map to None. Report views always map to Report,
             // even when the view name is an Excel report.
-            AlfaViewType result = AlfaViewType.Unknown;
+            AlfaViewType result = AlfaViewType.None;
             switch (type)
             {
                 case PresentationEventType.Navigate_OpenGraphicView:
@@ -505,13 +505,13 @@ namespace PrideRen
                     result = AlfaViewType.ObjectCard;
                     break;
                 case PresentationEventType.Navigate_OpenReportView:
-                    result = AlfaViewType.ReportEditor;
+                    result = AlfaViewType.Report;
                     break;
                 case PresentationEventType.Navigate_OpenDataWorkbench:
                     result = AlfaViewType.DataWorkbench;
                     break;
                 case PresentationEventType.Navigate_ExpandDesigner:
-                    result = AlfaViewType.DesignerView;
+                    result = AlfaViewType.ExpandDesigner;
                     break;
                 case PresentationEventType.Navigate_OpenGuidedDataView:
                     result = AlfaViewType.GuidedDataView;

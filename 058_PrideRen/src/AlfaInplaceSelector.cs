@@ -212,7 +212,7 @@ namespace PrideRen
 			// Создаем view
             AlfaViewDef viewDef = AlfaSelectorDef.CreateDefaultSelectorViewDef();
 			AlfaView view = new AlfaView(ms, viewDef, viewDef.RunTimeIdStr);
-			view.ViewType=QuanoLix.AlfaViewType.Selector;
+			view.ViewType=QuanoLix.AlfaViewType.InplaceSelector;
             view.SelectorInfo = action.SelectorInfo;		
 		
 			// Устанавливаем контекст

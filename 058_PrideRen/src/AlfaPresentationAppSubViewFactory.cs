@@ -40,7 +40,7 @@ namespace PrideRen
             if (op == ButtonOperation.PERSONALSETTINGS.ToString())
                 return new UserPersonalInfoFactory(this.pmAccessor, _appAccessor).Create(app);
             // The help subview is selected by a view type name rather than a button operation.
-            if (op == AlfaViewType.HelpContextSubView.ToString())
+            if (op == AlfaViewType.Help.ToString())
                 return new HelpContextFactory(this.pmAccessor, _appAccessor).Create(app);
             // Any operation without a matching branch is an error instead of returning null.
             throw new PrideRenException("The subview cannot be created: Button Operation not defined.");

@@ -454,7 +454,7 @@ namespace PrideRen
 				if (parents[i] is AlfaView)
 					{
 					AlfaView activatorView = parents[i] as AlfaView;
-					if (activatorView.ViewType == AlfaViewType.Selector)
+					if (activatorView.ViewType == AlfaViewType.InplaceSelector)
 						{
 						if (activatorView.Activator is AlfaView)
 							{

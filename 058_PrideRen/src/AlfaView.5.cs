@@ -573,7 +573,7 @@ namespace PrideRen
                         }
                         // Embedded-widget views turn off navigation inside the generated HTML. All
                         // other view types allow it.
-                        bool bAllowNavigation = viewType != AlfaViewType.vtCallEmbeddedWidget; //bypass
+                        bool bAllowNavigation = viewType != AlfaViewType.Widget; //bypass
                         aControl.Data = GetHtmlByCulture(aControl.Source, ms.MMCulture, aParams, bAllowNavigation);
 
                         break;

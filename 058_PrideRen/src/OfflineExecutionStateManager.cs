@@ -365,7 +365,7 @@ namespace PrideRen
       }
 
       using var view = new AlfaView(aMs, string.Empty);
-      var reportView = AlfaObjectDef.CreateViewLink(AlfaViewType.ReportHeader, aReport.Reference.ToString());
+      var reportView = AlfaObjectDef.CreateViewLink(AlfaViewType.Report, aReport.Reference.ToString());
       view.CreateFromString(reportView);
       var vars = new AlfaStrArray();
       var contextInstance = view.CreateContextInstanceFromView(vars);
@@ -600,7 +600,7 @@ namespace PrideRen
         else
         {
           actinf.Reference = report.Reference;
-          var reportView = AlfaObjectDef.CreateViewLink(AlfaViewType.ReportHeader, report.Reference.ToString());
+          var reportView = AlfaObjectDef.CreateViewLink(AlfaViewType.Report, report.Reference.ToString());
           actinf.View = CreateViewLink(ds[0].Reference, reportView);
           LogHelper.WriteDebug(LogSubjects.Report, "Navigating directly to the results of the offline executed report: " + actinf.View);
         }
@@ -636,7 +636,7 @@ namespace PrideRen
     private static AlfaDataSet ResultsDsToNavigationDs(AlfaDataSet aDs, AlfaModelSource aMs, AlfaReport aReport)
     {
       var reportRef = aReport.Reference;
-      var reportView = AlfaObjectDef.CreateViewLink(AlfaViewType.ReportHeader, reportRef.ToString());
+      var reportView = AlfaObjectDef.CreateViewLink(AlfaViewType.Report, reportRef.ToString());
       var navDs = aMs.Context.CreateDataSet("VIEW,NAME", string.Empty) as AlfaDataSet;
       var srcNmColIx = aDs.GetColIndex("NAME");
       var destNmColIx = navDs.GetColIndex("NAME");
@@ -695,7 +695,7 @@ namespace PrideRen
 
     private static (AlfaViewType OriginalViewType, string ViewLinkRef, bool IsDocumentRef) RestoreViewIdentification(ExecutionEnvironmentRestoreData aRestoreData)
     {
-      var viewType = AlfaViewType.ReportHeader;
+      var viewType = AlfaViewType.Report;
       var viewRef = aRestoreData.ExecutableReference.ToString();
       return (viewType, viewRef, true);
     }

@@ -1253,7 +1253,7 @@ public partial class AlfaPresentationApp : IPresentationObject, IDisposable
           this.CreateCurrentViewFromString(anOper, "RunTimeIdStr_" + AlfaGuid.New());
           break;
 
-        case AlfaViewType.Object:
+        case AlfaViewType.ObjectView:
           AlfaObjectViewDef aObjDef = this.ms.ViewManager.GetObjectViewDef(viewName);
           
           if (aObjDef == null || this.ms.Solution.IsViewExcluded(aObjDef))
@@ -3263,7 +3263,7 @@ public partial class AlfaPresentationApp : IPresentationObject, IDisposable
         aBtn.Enabled = false;
         if (ms.User.Type != UserType.Master)
         {
-          if (aView.ViewType == AlfaViewType.Report || aView.ViewType == AlfaViewType.GraphicView || aView.ViewType == AlfaViewType.Object)
+          if (aView.ViewType == AlfaViewType.Report || aView.ViewType == AlfaViewType.GraphicView || aView.ViewType == AlfaViewType.ObjectView)
           {
             if (aView.ViewDef.OwnerTag is AlfaReport)
             {
@@ -3712,7 +3712,7 @@ public partial class AlfaPresentationApp : IPresentationObject, IDisposable
         aChildBtn.Picture = this.ModelSource.GuiScheme.AppHeaderMnuImgCreateBookmark;
         aChildBtn.Enabled = false;
 
-        if (aView.ViewType == AlfaViewType.Object || aView.ViewType == AlfaViewType.GraphicView || aView.ViewType == AlfaViewType.Report || aView.ViewType == AlfaViewType.DataWorkbench)
+        if (aView.ViewType == AlfaViewType.ObjectView || aView.ViewType == AlfaViewType.GraphicView || aView.ViewType == AlfaViewType.Report || aView.ViewType == AlfaViewType.DataWorkbench)
         {
           // An explorer that forbids bookmarks disables creation for every view inside it,
           // whatever the inner view allows.
@@ -3757,7 +3757,7 @@ public partial class AlfaPresentationApp : IPresentationObject, IDisposable
 
                   if (ms.User.Type != UserType.Master)
                   {
-                      if (aView.ViewType == AlfaViewType.Report || aView.ViewType == AlfaViewType.GraphicView || aView.ViewType == AlfaViewType.Object)
+                      if (aView.ViewType == AlfaViewType.Report || aView.ViewType == AlfaViewType.GraphicView || aView.ViewType == AlfaViewType.ObjectView)
                       {
                           AlfaCore.AlfaClass aClass = this.ModelSource.FindClassByName("CntxExplorerRoot");
 
@@ -3831,7 +3831,7 @@ public partial class AlfaPresentationApp : IPresentationObject, IDisposable
           aBtn.Caption = Tr.Translate("Bookmarks for Current Object");
         else if (currentView.ViewType == AlfaViewType.Report)
           aBtn.Caption = Tr.Translate("Bookmarks for Current Report");
-        else if (currentView.ViewType == AlfaViewType.Object)
+        else if (currentView.ViewType == AlfaViewType.ObjectView)
         {
           if (currentView.ObjectView != null)
           {
@@ -4194,7 +4194,7 @@ public partial class AlfaPresentationApp : IPresentationObject, IDisposable
             }
           }
           //Object view
-          if (aView.ViewType == AlfaViewType.Object)
+          if (aView.ViewType == AlfaViewType.ObjectView)
           { 
             if (aView.HelpFile != "" || !string.IsNullOrEmpty(aView.CustomHelpFile) || !string.IsNullOrEmpty(aView.AutomatedHelpFile))
             { 
@@ -4716,7 +4716,7 @@ public partial class AlfaPresentationApp : IPresentationObject, IDisposable
       {
         if (this.CurrentView.ObjectViewForContenArea.ObjectViewDef != null)
         {
-          aViewType = AlfaViewType.Object;
+          aViewType = AlfaViewType.ObjectView;
           aViewDefTargetName = this.CurrentView.ObjectViewForContenArea.ObjectViewDef.Name;
         }
       }

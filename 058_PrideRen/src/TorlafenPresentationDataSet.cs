@@ -4047,7 +4047,7 @@ namespace PrideRen
 
         private bool IsSelectorViewDataSet()
         {
-            return this.view is { ViewType: AlfaViewType.Selector };
+            return this.view is { ViewType: AlfaViewType.InplaceSelector };
         }
 
         /// <summary>
@@ -4097,7 +4097,7 @@ namespace PrideRen
         {
             var isNamedScreenSelectorEmbedding =
                 this.View?.Activator is AlfaView { Id: "Selector" } &&
-                this.View.ViewType == AlfaViewType.Selector;
+                this.View.ViewType == AlfaViewType.InplaceSelector;
 
             if (this.DataSet is null                            ||
                 isNamedScreenSelectorEmbedding                  || 

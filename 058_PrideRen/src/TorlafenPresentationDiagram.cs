@@ -874,7 +874,7 @@ namespace PrideRen
                         AlfaViewType viewType = AlfaViewType.GraphicView;
                         if (this.View.IsReportView)
                         {
-                            viewType = AlfaViewType.ReportGraphicView;
+                            viewType = AlfaViewType.Report;
                             url = this.View.Name;
                         }
                         else

@@ -896,7 +896,7 @@ namespace PrideRen
           vdef.SaveContext = true;
         }
         AlfaView view = new AlfaView(ms, vdef, "Selector");
-        view.ViewType = AlfaViewType.Selector;
+        view.ViewType = AlfaViewType.InplaceSelector;
         view.ShowDeveloperInfo = false;
         view.SetBaseReference(e.ActionInfo.Reference);
         view.SetSelectorInfo(e.ActionInfo.SelectorInfo);

@@ -278,7 +278,7 @@ namespace PrideRen
                 case AlfaViewType.None:
                     path = "";
                     break;
-                case AlfaViewType.Document:
+                case AlfaViewType.IDocument:
                     {
                         AlfaSql sQL = new AlfaSql("ALFA_IDOCUMENT", "PATH", "");
                         // Single quotes are doubled for the SQL literal, so a'b becomes 'a''b'.

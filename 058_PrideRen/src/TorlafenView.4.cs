@@ -267,7 +267,7 @@ namespace PrideRen
             originalBaseRef = QuanoLix.AlfaReference.Empty;
             contextInstance = null;
             stereotypeName = "";
-            viewType = QuanoLix.AlfaViewType.Guide;
+            viewType = QuanoLix.AlfaViewType.GuidePage;
             Init();
 
             // Only in run-time mode is the caption taken from the guide file's <title>.
@@ -844,7 +844,7 @@ namespace PrideRen
             while (stack.Count != 0)
             {
                 AlfaViewState state = (AlfaViewState)stack.Pop();
-                if (state.ViewType == QuanoLix.AlfaViewType.Guide)
+                if (state.ViewType == QuanoLix.AlfaViewType.GuidePage)
                 {
                     RestoreFromState(state);
                     return true;
@@ -870,7 +870,7 @@ namespace PrideRen
             while (stack.Count != 0)
             {
                 AlfaViewState state = (AlfaViewState)stack.Peek();
-                if (state.ViewType == QuanoLix.AlfaViewType.Guide)
+                if (state.ViewType == QuanoLix.AlfaViewType.GuidePage)
                 {
                     state.BaseReference = QuanoLix.AlfaReference.Empty;
                     state.StereotypeName = "";
@@ -917,7 +917,7 @@ namespace PrideRen
             while (e.MoveNext())
             {
                 AlfaViewState state = (AlfaViewState)e.Current;
-                if (state.ViewType == QuanoLix.AlfaViewType.Object)
+                if (state.ViewType == QuanoLix.AlfaViewType.ObjectView)
                 {
                     result = state;
                     break;

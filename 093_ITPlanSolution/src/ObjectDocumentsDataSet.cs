@@ -443,7 +443,7 @@ namespace ITPlanSolution
                         string name = mainDataSet.GetString(i, mainDataSet.Columns[nameCol]);
                         AlfaDataSetCellInfo cellInfo = mainDataSet.CreateCellInfo(i, nameCol);
                         cellInfo.LinkFilter = new AlfaDsFilter("link");
-                        cellInfo.LinkFilter.LinkType = AlfaViewType.Document;
+                        cellInfo.LinkFilter.LinkType = AlfaViewType.IDocument;
                         cellInfo.Reference  = mainDataSet[i].Reference;
                     }
 

@@ -416,7 +416,7 @@ namespace ITPlanSolution
             // including when the view is not an object view.
             outputData = new PersonalInfoControlData();
 
-            if (aView == null || aView.ObjectView == null || aView.ViewType != AlfaViewType.Object)
+            if (aView == null || aView.ObjectView == null || aView.ViewType != AlfaViewType.ObjectView)
             {
                 return;
             }
@@ -783,7 +783,7 @@ namespace ITPlanSolution
         {
             // aPresObject must not be null, because its View is read before any check.
             var aView = aPresObject.View;
-            if (aView == null || aView.ObjectView == null || aView.ViewType != AlfaViewType.Object)
+            if (aView == null || aView.ObjectView == null || aView.ViewType != AlfaViewType.ObjectView)
             {
                 return;
             }

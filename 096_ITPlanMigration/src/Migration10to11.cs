@@ -837,8 +837,6 @@ namespace ITPlanMigration
                                     ve.SubEntries.Add(embViewEntry);
                                 }
                                 break;
-                            case AlfaViewType.Workbench:
-                                break;
                             case AlfaViewType.GuidePage:
                                 break;
                             case AlfaViewType.ContentArea:

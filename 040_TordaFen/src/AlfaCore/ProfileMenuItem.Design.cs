@@ -31,11 +31,11 @@ namespace AlfaCore
 		public AlfaStrArray GetTargetTypes_Design(AlfaUserProfile aProfile)
 		{
 			AlfaStrArray result = new AlfaStrArray();
-			foreach (AlfaViewType vt in new[] { AlfaViewType.BusinessFunction, AlfaViewType.Report, AlfaViewType.Workbench,
-				AlfaViewType.ObjectView, AlfaViewType.Guide, AlfaViewType.GuidePageView })
+			foreach (AlfaViewType vt in new[] { AlfaViewType.BusinessFunction, AlfaViewType.Report, AlfaViewType.DataWorkbench,
+				AlfaViewType.ObjectView, AlfaViewType.GuidePage, AlfaViewType.GuidePageView })
 				result.Add(vt.GetDescription());
 			if (aProfile != null && aProfile.IsExpand)
-				result.Add(AlfaViewType.DesignerView.GetDescription());
+				result.Add(AlfaViewType.ExpandDesigner.GetDescription());
 			return result;
 		}
 

@@ -196,7 +196,7 @@ namespace AlfaDesign {
                             } else {
                                 DataWorkbenchDef wb = rv as DataWorkbenchDef;
                                 if(wb != null) {
-                                    editValue = AlfaObjectDef.CreateViewLink(AlfaViewType.Workbench,(string)wb.Name);
+                                    editValue = AlfaObjectDef.CreateViewLink(AlfaViewType.DataWorkbench,(string)wb.Name);
                                 }
                             }
                         }
@@ -518,7 +518,7 @@ namespace AlfaDesign {
                                 }
                                 break;
                             }
-                            case AlfaViewType.Workbench: {
+                            case AlfaViewType.DataWorkbench: {
                                 if(rbWb.Enabled) {
                                     rbWb.Checked = true;
                                     OnWorkbenches(this,new EventArgs());

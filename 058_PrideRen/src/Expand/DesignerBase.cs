@@ -224,7 +224,7 @@ namespace PrideRen.Expand
             {
                 case "CmClipboard":
                     {
-                        this.CreateEditEvent(e, cmd, AlfaViewType.TextEditor.ToString());
+                        this.CreateEditEvent(e, cmd, "TextEditor");
                         string szText = ms.ExpandManager.Clipboard;
                         if (szText == null)
                             szText = "";

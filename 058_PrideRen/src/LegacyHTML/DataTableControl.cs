@@ -4192,7 +4192,7 @@ public class DataTableControl : GenericControl
                  {
                    switch(aCellInfo.LinkFilter.LinkType)
                      {
-                       case AlfaViewType.Object :
+                       case AlfaViewType.ObjectView :
                          ttText = Tr.Translate("Single-click to navigate to object view...");
                          break;
 

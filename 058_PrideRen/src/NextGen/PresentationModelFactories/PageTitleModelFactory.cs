@@ -28,7 +28,7 @@ namespace PrideRen.NextGen.PresentationModelFactories
 
             string pageTitle = null;
 
-            if (view.ViewType == AlfaViewType.PRESENTATIONEXPLORER)
+            if (view.ViewType == AlfaViewType.Explorer)
             {
                 // Only the first explorer found among the child objects is used; without one, the
                 // title comes from the fallbacks below.
