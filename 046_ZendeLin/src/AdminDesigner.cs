@@ -440,7 +440,7 @@ namespace ZendeLin
     private void SetBusinessFunctionNodeTag(AlfaExplNode aNode, string aName)
     {
       AlfaViewManager vm = ModelSource.ViewManager;
-      AlfaViewType vt = AlfaViewType.Undefined;
+      AlfaViewType vt = AlfaViewType.None;
       try
       {
         vt = AlfaObjectDef.ParseViewLink(ref aName);

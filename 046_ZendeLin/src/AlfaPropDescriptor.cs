@@ -163,9 +163,9 @@ namespace ZendeLin
     {
       if (md.Name == "ViewType")
       {
-        // An empty or null string maps to Unknown; any other text must be an enum name, matched
+        // An empty or null string maps to None; any other text must be an enum name, matched
         // ignoring case, or Enum.Parse throws.
-        AlfaViewType nVal = AlfaViewType.Unknown;
+        AlfaViewType nVal = AlfaViewType.None;
         string newVal = (string)val;
         if (!string.IsNullOrEmpty(newVal))
           nVal = (AlfaViewType)Enum.Parse(typeof(AlfaViewType), newVal, true);
@@ -179,9 +179,9 @@ namespace ZendeLin
       object ret = null;
       if (md.Name == "ViewType")
       {
-        // Unknown is shown as an empty string, which matches the empty entry in the choice list.
+        // None is shown as an empty string, which matches the empty entry in the choice list.
         if (val is AlfaViewType)
-          ret = (AlfaViewType)val != AlfaViewType.Unknown ? Convert.ToString(val, ci) : "";
+          ret = (AlfaViewType)val != AlfaViewType.None ? Convert.ToString(val, ci) : "";
         else
           ret = Convert.ToString(val, ci);
       }

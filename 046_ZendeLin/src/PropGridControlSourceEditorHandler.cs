@@ -124,7 +124,7 @@ namespace ZendeLin
                 AlfaViewType vt = AlfaObjectDef.ParseViewLink(ref value);                
                 switch (vt)
                 { 
-                    case AlfaViewType.Undefined: rowBF.IsSelected = true; break;
+                    case AlfaViewType.None: rowBF.IsSelected = true; break;
                     case AlfaViewType.GraphicView: rowView.IsSelected = true; break;
                     case AlfaViewType.Report: rowRep.IsSelected = true; break;
                     // rowWorkbench is null unless UseWorkbenches() is true, so the guard must stay

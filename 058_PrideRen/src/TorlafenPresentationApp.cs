@@ -1204,7 +1204,7 @@ public partial class AlfaPresentationApp : IPresentationObject, IDisposable
           viewName = aFun.Items[itemIndex] as string;
       }
 
-      var aViewDefType = AlfaViewType.Undefined;
+      var aViewDefType = AlfaViewType.None;
 
       // A view link that fails to parse leaves the type Undefined. That reaches the default case
       // and is reported as an unknown function type.
@@ -1380,7 +1380,7 @@ public partial class AlfaPresentationApp : IPresentationObject, IDisposable
   protected void CreateViewFromDefinition(object aDef, string aContextArgs, AlfaReference aBaseRef)
   {
     AlfaViewDef aViewDef = null;
-    AlfaViewType aViewType = AlfaViewType.Undefined;
+    AlfaViewType aViewType = AlfaViewType.None;
 
     if (aDef is AlfaViewDef)
     {
@@ -4705,7 +4705,7 @@ public partial class AlfaPresentationApp : IPresentationObject, IDisposable
   {
     if (this.CurrentView != null)
     {
-      AlfaViewType aViewType = AlfaViewType.Undefined;
+      AlfaViewType aViewType = AlfaViewType.None;
       string aViewDefTargetName = string.Empty;
       string aConfigName = string.Empty;
       AlfaReference aBaseReference = this.CurrentView.BaseReference;

@@ -366,7 +366,7 @@ namespace ITPlanSolution
                 // Records the type held on the reference, so the names combo can build its list
                 // before any change arrives.
                 this.currentDrillDownViewType = vt; // setting the backing field to store its first value and allow comparison in the OnChange action
-                if ( vt != AlfaViewType.Undefined)
+                if ( vt != AlfaViewType.None)
                 {
                     var i = Array.FindIndex(this.drillDownViewTypesCollection, itm => itm.ViewType == vt );
                     if (i >= 0)
@@ -396,7 +396,7 @@ namespace ITPlanSolution
             // drillDownViewTypesCollection, yields Undefined, the enum default.
             string currentStr = this.drillDownViewTypesDs.GetSelectedValue(0);
             if (string.IsNullOrEmpty(currentStr))
-                return AlfaViewType.Undefined;
+                return AlfaViewType.None;
 
             else
                 return this.drillDownViewTypesCollection.Where(itm => itm.ViewTypeName == currentStr)
@@ -411,7 +411,7 @@ namespace ITPlanSolution
             {
                 // With no type chosen there is no list to offer; drillDownViewNamesDs stays null
                 // and is retried on the next request.
-                if (this.currentDrillDownViewType == AlfaViewType.Undefined)
+                if (this.currentDrillDownViewType == AlfaViewType.None)
                     return;
 
                 var vMan = Cntx.ModelSource.ViewManager;
@@ -648,7 +648,7 @@ namespace ITPlanSolution
                     var vt = this.GetDrillDownViewTypeFromDs();
                     // drillDownViewNamesDs is assumed to be filled whenever a type other than
                     // Undefined is selected.
-                    if (vt != AlfaViewType.Undefined)
+                    if (vt != AlfaViewType.None)
                     {
                         // The saved caption is the ToString form, for example "Sales (RPT_SALES)"
                         // when Text differs from Name, so it is matched back against ToString
@@ -656,7 +656,7 @@ namespace ITPlanSolution
                         var vCaption = this.drillDownViewNamesDs.GetSelectedValue(0);
                         if (string.IsNullOrEmpty(vCaption))
                         {
-                            vt = AlfaViewType.Undefined;
+                            vt = AlfaViewType.None;
                         }
                         else
                         {
@@ -670,7 +670,7 @@ namespace ITPlanSolution
                             // be resolved.
                             if (string.IsNullOrEmpty(vName))
                             {
-                                vt = AlfaViewType.Undefined;
+                                vt = AlfaViewType.None;
                             }
                             else
                             {
@@ -683,7 +683,7 @@ namespace ITPlanSolution
 
                     // Covers an empty type selection, an empty name selection and a name that no
                     // longer resolves.
-                    if (vt == AlfaViewType.Undefined)
+                    if (vt == AlfaViewType.None)
                         Cntx.ClearValue(ref1, "DrillDownView");
 
                 }

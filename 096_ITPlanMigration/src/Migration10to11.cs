@@ -739,10 +739,6 @@ namespace ITPlanMigration
                         AlfaViewDef viewDef = null;
                         switch (AlfaObjectDef.ParseViewLink(ref link))
                         {
-                            case AlfaViewType.Unknown:
-                                break;
-                            case AlfaViewType.Domain:
-                                break;
                             case AlfaViewType.GraphicView:
                                 viewDef = Cntx.ModelSource.ViewManager.GetGraphicViewDef(link);
                                 if (viewDef == null)

@@ -426,7 +426,7 @@ namespace AlfaCore
         private DynamicCellPictureData dynamicCellPicture = new DynamicCellPictureData();
         private AlfaStrArray tmpArg;
         private bool bApplied;
-        private AlfaViewType linkType = AlfaViewType.Undefined;
+        private AlfaViewType linkType = AlfaViewType.None;
         private string iconAltText = "";
         public static string XMLTAG = "Filter";
 

@@ -565,7 +565,7 @@ namespace PrideRen.DataWorkbench
                             cellInfo.AdditionalPictureAltText = aPictureAltText;
                         }
                         cellInfo.LinkFilter = new AlfaDsFilter("link");
-                        cellInfo.LinkFilter.LinkType = AlfaViewType.Contents;
+                        cellInfo.LinkFilter.LinkType = AlfaViewType.ContentArea;
                         cellInfo.Reference = aRef;
                         AlfaClass? objClass = Cntx.ModelSource.FindClassById(aRef.ClassId);
                         if (objClass != null)
@@ -707,7 +707,7 @@ namespace PrideRen.DataWorkbench
                     cellInfo.AdditionalPictureAltText = aPictureAltText;
                 }
                 cellInfo.LinkFilter = new AlfaDsFilter("link");
-                cellInfo.LinkFilter.LinkType = AlfaViewType.Contents;
+                cellInfo.LinkFilter.LinkType = AlfaViewType.ContentArea;
                 cellInfo.Reference = aRef;
 
                 if (bCreateLink)
@@ -720,7 +720,7 @@ namespace PrideRen.DataWorkbench
                         cellInfo.LinkFilter.LegendText = string.Format(Tr.Translate("Click to navigate to {0}"), relClassCaption);
                         // This link is built from the class content area, while the
                         // multi-reference version uses the class navigation view link.
-                        cellInfo.LinkFilter.Arg = AlfaObjectDef.CreateViewLink(AlfaViewType.Contents, Cntx.ModelSource.Solution.GetClassContentArea(aClassNavigationLink));
+                        cellInfo.LinkFilter.Arg = AlfaObjectDef.CreateViewLink(AlfaViewType.ContentArea, Cntx.ModelSource.Solution.GetClassContentArea(aClassNavigationLink));
                     }
                 }
             }

@@ -402,7 +402,7 @@ namespace PrideRen.PresentationEventHandlers
                                 }
 
                                 var contentArea = ms.Solution.GetClassContentArea(AlfaWorkflowStep.CLASS_NAME);
-                                e.ActionInfo.View = AlfaObjectDef.CreateViewLink(AlfaViewType.InAppList, contentArea);
+                                e.ActionInfo.View = AlfaObjectDef.CreateViewLink(AlfaViewType.ContentArea, contentArea);
                                 e.ActionInfo.Reference = step.Reference;
                                 // The workflow is switched off so this redirect happens only once.
                                 manager.WorkflowHandler.IsActive = false;

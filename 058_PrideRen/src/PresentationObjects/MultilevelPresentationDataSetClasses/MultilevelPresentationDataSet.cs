@@ -297,7 +297,7 @@ public class MultilevelPresentationDataSet : AlfaPresentationDataSet
         int maxRowID;
         try
         {
-            string levelViewLink = AlfaObjectDef.CreateViewLink(AlfaViewType.Show, dwbDef.Name);
+            string levelViewLink = AlfaObjectDef.CreateViewLink(AlfaViewType.DataWorkbench, dwbDef.Name);
             view.PrepareViewFromViewLink(levelViewLink);
             bool levelHasChildLevel = mdwbDef.DoesLevelHaveChildLevel(levelInQuestion);
             int numberOfLevels = mdwbDef.GetNumberOfLevels();
@@ -325,7 +325,7 @@ public class MultilevelPresentationDataSet : AlfaPresentationDataSet
                 throw new InvalidOperationException($"{nameof(HandleExpandRow)}: level {levelInQuestion} {nameof(LevelDataWorkbench)} was not created.");
             }
 
-            view.SetupViewByViewDef(viewDef, AlfaViewType.Show, false);
+            view.SetupViewByViewDef(viewDef, AlfaViewType.DataWorkbench, false);
             pods = GetDataSetPresentationObjectFromView(view);
             // Shares this object's Id and makes this object the owner of the child level's
             // buttons, so the client and toolbar treat the level as part of this grid.

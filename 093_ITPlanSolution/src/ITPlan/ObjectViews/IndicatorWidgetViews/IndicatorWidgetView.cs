@@ -286,7 +286,7 @@ namespace ITPlan.ObjectViews.IndicatorWidgetViews
 
 			#region Obtenemos información necesaria para crear el link al DataWorkbench
 			// A drill-down needs both a view type and a view name.
-			bool isValidDrillDown = _indicatorType.DrillDownViewType != AlfaViewType.Undefined && !string.IsNullOrEmpty(_indicatorType.DrillDownViewName);
+			bool isValidDrillDown = _indicatorType.DrillDownViewType != AlfaViewType.None && !string.IsNullOrEmpty(_indicatorType.DrillDownViewName);
 			string urlDrillDown = null;
 			if (isValidDrillDown)
 			{
