@@ -39,7 +39,6 @@ namespace QuanoLix
 		Group = 18,
 		Diagram = 19,
 		BuilderPage = 20,
-		EmbeddedPage = 24,
 		ContentArea = 25,
 		ViewDef = 26,
 		Property = 27,

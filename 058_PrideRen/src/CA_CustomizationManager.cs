@@ -37,7 +37,7 @@ namespace PrideRen
                 AlfaObjectViewDef originalDef = ms.ViewManager.ObjectViews.FindByName(aDef.Name);
                 if (originalDef != null)
                 {
-                    isEndUserPage = !originalDef.Entries.Any(e => e.Type == AlfaViewEntry.Types.EmbeddedPage && e.Name == aName);
+                    isEndUserPage = !originalDef.Entries.Any(e => e.Type == AlfaViewEntry.Types.Page && e.Name == aName);
                 }
             }
             return isEndUserPage;
@@ -418,7 +418,7 @@ namespace PrideRen
             AlfaObjectViewDef aDef = anObjView.ObjectViewDef;
             AlfaReference objRef = GetObjectDefReference(anObjView);
             //Are we dealing with defined PAGE entry 
-            AlfaViewEntry pageEntry = aDef.Entries.Where(e => (e.Name == pageName) && (e.Type == AlfaViewEntry.Types.EmbeddedPage)).FirstOrDefault();
+            AlfaViewEntry pageEntry = aDef.Entries.Where(e => (e.Name == pageName) && (e.Type == AlfaViewEntry.Types.Page)).FirstOrDefault();
 
             //Get orginal definition before user
             AlfaObjectViewDef originalDef = GetDefBeforeUser(anObjView);
@@ -428,7 +428,7 @@ namespace PrideRen
             }
 
             AlfaViewEntry designPageEntry = null;
-            designPageEntry = originalDef?.Entries.Where(e => (e.Name == pageName) && (e.Type == AlfaViewEntry.Types.EmbeddedPage)).FirstOrDefault();
+            designPageEntry = originalDef?.Entries.Where(e => (e.Name == pageName) && (e.Type == AlfaViewEntry.Types.Page)).FirstOrDefault();
 
             if (pageEntry != null)
             {
