@@ -62,7 +62,6 @@ namespace QuanoLix
 			Form = 28,
 			EntryForm = 29,
 			DATA = 30,
-			Custom = 31,
 			// the views the presentation-model designer's menus tell apart
 			GOCView = 32,
 			Info = 33,

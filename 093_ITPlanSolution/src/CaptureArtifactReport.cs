@@ -105,7 +105,7 @@ namespace ITPlanSolution
 				viewDef.Name = "Report_View";
 				viewDef.Caption = aReport.Caption.TranslateMM();
 				viewDef.SaveContext = true;
-				viewDef.Type = AlfaViewDef.Types.Custom;
+				viewDef.Type = AlfaViewDef.Types.GraphicView;
 				viewDef.DesignType = AlfaViewDef.DesignTypes.Undefined;
 				viewDef.Accessibility = AlfaAccessibility.Public;
 				AlfaMethod alfaMethod = new AlfaMethod("OnEnterView", "OnEnterView");

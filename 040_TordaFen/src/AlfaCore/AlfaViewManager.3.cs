@@ -111,7 +111,7 @@ namespace AlfaCore
 			XmlSerializableUtils.Copy(srcView, "AlfaView", result);
 			result.Name = GetCustomEditorUniqueName(srcView.Name);
 			result.Guid = AlfaGuid.New();
-			result.Type = AlfaViewDef.Types.Custom;
+			result.Type = AlfaViewDef.Types.CustomEditor;
 			result.Accessibility = AlfaAccessibility.NotAccessible;
 			customEditors.Add(result);
 			customEditors.Sort();

@@ -274,7 +274,7 @@ namespace AlfaDesign
 
                     // Set after ReadXml so that a view copied from any kind of view becomes a
                     // custom editor.
-                    sourceDef.Type = AlfaViewDef.Types.Custom;
+                    sourceDef.Type = AlfaViewDef.Types.CustomEditor;
 
                     // A custom editor with the same name is overwritten in place after
                     // confirmation. It keeps the existing GUID and reference, so references to it
