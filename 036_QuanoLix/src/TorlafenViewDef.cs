@@ -40,7 +40,6 @@ namespace QuanoLix
 			InstanceEditor,
 			CustomEditor,
 			Widget,
-			Edit = 5,
 			Normal = 8,
 			None = 9,
 			PopUp = 10,

@@ -2603,7 +2603,7 @@ namespace ZendeLin
                         sur.Enums.Add((AlfaEnum)node.Tag);
                     }
                     else if (node.Tag != null && node.Tag is AlfaViewDef &&
-                        ((AlfaViewDef)node.Tag).Type == AlfaViewDef.Types.Edit)
+                        ((AlfaViewDef)node.Tag).Type == AlfaViewDef.Types.InstanceEditor)
                     {
                         sur.EditViews.Add((AlfaViewDef)node.Tag);
                     }

@@ -832,7 +832,7 @@ namespace PrideRen
 
             // Locking for update is used only inside an active transaction on an Edit view.
             // Otherwise a plain read is returned.
-            if (ms.GetActiveTransaction() != null && viewDef.Type == AlfaViewDef.Types.Edit)
+            if (ms.GetActiveTransaction() != null && viewDef.Type == AlfaViewDef.Types.InstanceEditor)
             {
                 AlfaInstRef instRef = new AlfaInstRef(aRef);
                 ms.GetInstanceForUpdate(instRef);

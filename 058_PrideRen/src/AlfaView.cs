@@ -222,7 +222,7 @@ namespace PrideRen
 				ViewDef.IsCustomizable = false;
 
 			// Browse and Edit definitions are marked as editors. Every other type keeps None.
-			if (aViewDef.Type == AlfaViewDef.Types.Browse || aViewDef.Type == AlfaViewDef.Types.Edit)
+			if (aViewDef.Type == AlfaViewDef.Types.Browse || aViewDef.Type == AlfaViewDef.Types.InstanceEditor)
 				viewType = AlfaViewType.Editor;
 
 			SetHelpFile();
@@ -486,7 +486,7 @@ namespace PrideRen
 		public bool IsEditor 
 		{
 			get {
-				if (ViewDef.Type == AlfaViewDef.Types.Browse || ViewDef.Type == AlfaViewDef.Types.Edit)
+				if (ViewDef.Type == AlfaViewDef.Types.Browse || ViewDef.Type == AlfaViewDef.Types.InstanceEditor)
 					return true;
 				return false;
 			}

@@ -20,7 +20,7 @@ namespace PrideRen
             // panels.
             viewDef = new AlfaViewDef();
             viewDef.Name = DataWorkbenchCustomizeCardSettingsSubView.CustomizeCard;
-            viewDef.Type = AlfaViewDef.Types.Edit;
+            viewDef.Type = AlfaViewDef.Types.InstanceEditor;
             CreateControls(viewDef);
             AlfaView view = new AlfaView(pm.ModelSource, viewDef, GetViewId(po, "ccard"));
             view.Globals[AlfaPresentationObjectSubView.GlobalVarsObjectKey] = po;

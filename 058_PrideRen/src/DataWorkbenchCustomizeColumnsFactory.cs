@@ -80,7 +80,7 @@ namespace PrideRen
             var acVw = new AlfaViewDef()
             {
                 Name = VIEWDEF_NAME,
-                Type = AlfaViewDef.Types.Edit,
+                Type = AlfaViewDef.Types.InstanceEditor,
                 AssemblyName = typeof(DataWorkbenchCustomizeColumnsSubViewHandler).Assembly.GetName().Name,
                 AssemblyClass = typeof(DataWorkbenchCustomizeColumnsSubViewHandler).FullName
             };
@@ -108,7 +108,7 @@ namespace PrideRen
             var acVw = new AlfaViewDef()
             {
                 Name = VIEWDEF_NAME,
-                Type = AlfaViewDef.Types.Edit,
+                Type = AlfaViewDef.Types.InstanceEditor,
                 AssemblyName = typeof(PrideRen.SubViews.MultillevelDataWorkbenchCustomizeColumnsSubViewHandler).Assembly.GetName().Name,
                 AssemblyClass = typeof(PrideRen.SubViews.MultillevelDataWorkbenchCustomizeColumnsSubViewHandler).FullName
             };

@@ -31,7 +31,7 @@ namespace PrideRen
         {
             viewDef = new AlfaViewDef();
             viewDef.Name = "EditPage";
-            viewDef.Type = AlfaViewDef.Types.Edit;
+            viewDef.Type = AlfaViewDef.Types.InstanceEditor;
             CreateControls(viewDef);
             // With the name set above, the view id becomes "EditPage_EditPage".
             AlfaView view = new AlfaView(pm.ModelSource, viewDef, viewDef.Name + "_EditPage");

@@ -96,7 +96,7 @@ namespace AlfaCore
 			// editViews, which is re-sorted after the add.
 			viewDef.Name = GetViewUniqueName(srcView.Name);
 			viewDef.Guid = AlfaGuid.New();
-			viewDef.Type = AlfaViewDef.Types.Edit;
+			viewDef.Type = AlfaViewDef.Types.InstanceEditor;
 			editViews.Add(viewDef);
 			editViews.Sort();
 			return viewDef;

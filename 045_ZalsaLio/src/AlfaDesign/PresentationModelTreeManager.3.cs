@@ -1160,7 +1160,7 @@ namespace AlfaDesign
                     // Edit and operation views get editor-style entries, such as a visibility rule
                     // and "Design Editor". Every other view type gets the view-style entries in
                     // the else branch.
-                    if (view.Type == AlfaViewDef.Types.Edit || view.Type == AlfaViewDef.Types.Operation)
+                    if (view.Type == AlfaViewDef.Types.InstanceEditor || view.Type == AlfaViewDef.Types.Operation)
                     {
                         if (IsDesignMode || ((AlfaObjectDef)view).IsPublic)
                         {
@@ -1240,7 +1240,7 @@ namespace AlfaDesign
                         // A custom copy of an edit dialog is offered only for edit dialogs that
                         // are not public, and only when creating copies is enabled. This does not
                         // depend on the design mode.
-                        if (view.Type == AlfaViewDef.Types.Edit && !((AlfaObjectDef)view).IsPublic && bEnableCreateAsCopy)
+                        if (view.Type == AlfaViewDef.Types.InstanceEditor && !((AlfaObjectDef)view).IsPublic && bEnableCreateAsCopy)
                         {
                             cMenu.Add(Tr.Translate("New Custom Edit Dialog as Copy..."), (new ActionHandler(CmNewEditViewAsCopy)));
 

@@ -237,7 +237,7 @@ namespace AlfaDesign
                     AlfaViewDef sourceDef = new AlfaViewDef();
                     // Type is set before ReadXml, so a type stored in the XML can still override
                     // Edit. The custom editor paste instead forces its type after reading.
-                    sourceDef.Type = AlfaViewDef.Types.Edit;
+                    sourceDef.Type = AlfaViewDef.Types.InstanceEditor;
                     sourceDef.ReadXml(xmlReader);
                     // The duplicate-name check runs before anything is added to the model, so a
                     // failed check leaves the model unchanged.

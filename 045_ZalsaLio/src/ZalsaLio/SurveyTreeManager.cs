@@ -1668,7 +1668,7 @@ namespace AlfaDesign
 					else if (item.Tag != null && item.Tag is AlfaCore.AlfaEnum)
 						newObj.Enums.Add((AlfaCore.AlfaEnum)item.Tag);
 					else if (item.Tag != null && item.Tag is QuanoLix.AlfaViewDef && 
-						((QuanoLix.AlfaViewDef) item.Tag).Type == QuanoLix.AlfaViewDef.Types.Edit)
+						((QuanoLix.AlfaViewDef) item.Tag).Type == QuanoLix.AlfaViewDef.Types.InstanceEditor)
 						newObj.EditViews.Add((QuanoLix.AlfaViewDef) item.Tag);
 					else if (item.Tag != null && item.Tag is QuanoLix.AlfaWizardDef)
 						newObj.Wizards.Add((QuanoLix.AlfaWizardDef) item.Tag);

@@ -81,7 +81,7 @@ namespace ZendeLin.Expand {
         private void CmGenerateHTFEditors(PrideRen.PresentationEvent ev) {
             HTFEditorManager manager = new(ModelSource.ViewManager);
             if (SelectedNode == editViewRoot) {
-                int count = manager.GenerateHTFEditors(QuanoLix.AlfaViewDef.Types.Edit, null, IsDesignLightMode);
+                int count = manager.GenerateHTFEditors(QuanoLix.AlfaViewDef.Types.InstanceEditor, null, IsDesignLightMode);
                 if (count > 0) {
                     RescanEditViews(SelectedNode.Tag);
                     state.TreeChanged = true;
