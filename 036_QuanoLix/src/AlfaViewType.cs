@@ -45,7 +45,6 @@ namespace QuanoLix
         SplashScreen = 36,
         ObjectCard = 41,
         Folder = 44,
-        eAlfaViewTypeObject = 49,
         Workflow = 50,
         TABLE = 52,
         SimpleFrame = 53,

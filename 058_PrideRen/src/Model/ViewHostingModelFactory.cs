@@ -78,7 +78,7 @@ namespace PrideRen.Model
 
             // Only object views get a hosting model. Any other view type returns null, so callers
             // must handle null.
-            if (aView.ViewType == AlfaViewType.eAlfaViewTypeObject)
+            if (aView.ViewType == AlfaViewType.ObjectView)
             {
                 contentAreaItemViewHostingModel =  Create(aView, ViewHostingLocation.ContentAreaSubview) as ViewHostingModel;
                 contentAreaItemViewHostingModel.HostingElementId = aHostId;
@@ -89,7 +89,7 @@ namespace PrideRen.Model
         public ViewHostingModel CreateSubViewHostingModel(AlfaView aView, string aHostId)
         {
             ViewHostingModel subViewHostingModel = null;
-            if (aView.ViewType == AlfaViewType.eAlfaViewTypeObject)
+            if (aView.ViewType == AlfaViewType.ObjectView)
             {
                 subViewHostingModel = Create(aView, ViewHostingLocation.SubView) as ViewHostingModel;
                 subViewHostingModel.HostingElementId= aHostId;
