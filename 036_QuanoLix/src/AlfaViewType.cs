@@ -105,7 +105,6 @@ namespace QuanoLix
         EditProperties = 121,
         ERView = 122,
         Diagram = 124,
-        Default = 125,
         Debugger = 126,
         DashboardDesigner = 127,
         Dashboard = 128,

@@ -30,7 +30,7 @@ namespace PrideRen
 		{
 			{ AlfaViewEntry.Types.Diagram, AlfaViewType.NBV },       // Diagram -> NBV
 			{ AlfaViewEntry.Types.Report, AlfaViewType.Report },     // Report -> Report
-            { AlfaViewEntry.Types.Object, AlfaViewType.Default },                // Object -> Default
+            { AlfaViewEntry.Types.Object, AlfaViewType.ObjectView },             // Object -> ObjectView
             { AlfaViewEntry.Types.Program, AlfaViewType.Program },   // Program -> Program
             { AlfaViewEntry.Types.Dashboard, AlfaViewType.DashboardDesigner },
 		};

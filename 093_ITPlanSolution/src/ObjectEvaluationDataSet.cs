@@ -358,7 +358,7 @@ namespace ITPlanSolution
                 // configured.
                 if (string.IsNullOrEmpty(viewName))
                 {
-                    anInfo.View = AlfaObjectDef.CreateViewLink(AlfaViewType.Default, "IND_ObjectView");
+                    anInfo.View = AlfaObjectDef.CreateViewLink(AlfaViewType.ObjectView, "IND_ObjectView");
                 }
                 else
                 {
