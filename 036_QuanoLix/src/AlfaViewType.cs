@@ -89,7 +89,6 @@ namespace QuanoLix
         NextDiagram = 101,
         NestedTableView = 102,
         Navigation = 103,
-        NBV = 104,
         Menu = 105,
         LinkObjectOrReportView = 106,
         Internal = 108,
