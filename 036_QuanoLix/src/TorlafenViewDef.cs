@@ -40,7 +40,6 @@ namespace QuanoLix
 			InstanceEditor,
 			CustomEditor,
 			Widget,
-			Edit = 5,
 			Normal = 8,
 			None = 9,
 			PopUp = 10,
@@ -62,7 +61,6 @@ namespace QuanoLix
 			Form = 28,
 			EntryForm = 29,
 			DATA = 30,
-			Custom = 31,
 			// the views the presentation-model designer's menus tell apart
 			GOCView = 32,
 			Info = 33,

@@ -96,7 +96,7 @@ namespace AlfaCore
 			// editViews, which is re-sorted after the add.
 			viewDef.Name = GetViewUniqueName(srcView.Name);
 			viewDef.Guid = AlfaGuid.New();
-			viewDef.Type = AlfaViewDef.Types.Edit;
+			viewDef.Type = AlfaViewDef.Types.InstanceEditor;
 			editViews.Add(viewDef);
 			editViews.Sort();
 			return viewDef;
@@ -111,7 +111,7 @@ namespace AlfaCore
 			XmlSerializableUtils.Copy(srcView, "AlfaView", result);
 			result.Name = GetCustomEditorUniqueName(srcView.Name);
 			result.Guid = AlfaGuid.New();
-			result.Type = AlfaViewDef.Types.Custom;
+			result.Type = AlfaViewDef.Types.CustomEditor;
 			result.Accessibility = AlfaAccessibility.NotAccessible;
 			customEditors.Add(result);
 			customEditors.Sort();
