@@ -18,10 +18,16 @@ namespace AlfaDesign
     private readonly ArrayList reordered;
 
     public AlfaReorderObjectsDlg(AlfaDiagramObjectArray anObjects)
+      : this(anObjects, Tr.Translate("Reorder Objects"), anObject => GetItemText((AlfaDiagramObject)anObject))
     {
-      reordered = new ArrayList(anObjects);
+    }
 
-      Text = Tr.Translate("Reorder Objects");
+    /// <summary>The items of a list in their order, each shown as aText gives it, under aCaption.</summary>
+    protected AlfaReorderObjectsDlg(ICollection anItems, string aCaption, Func<object, string> aText)
+    {
+      reordered = new ArrayList(anItems);
+
+      Text = aCaption;
       StartPosition = FormStartPosition.CenterParent;
       ShowInTaskbar = false;
       MinimizeBox = false;
@@ -29,7 +35,7 @@ namespace AlfaDesign
       listBox = new ListBox();
       listBox.Dock = DockStyle.Fill;
       listBox.IntegralHeight = false;
-      listBox.Format += (s, e) => e.Value = GetItemText((AlfaDiagramObject)e.ListItem);
+      listBox.Format += (s, e) => e.Value = aText(e.ListItem);
       foreach (object obj in reordered)
         listBox.Items.Add(obj);
 
