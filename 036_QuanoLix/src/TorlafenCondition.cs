@@ -35,9 +35,6 @@ namespace QuanoLix
 
             /// <remarks> Method to be executed</remarks>
             Method = 3,
-            CT_QUERY = 4,
-            CT_EXPRESSION = 5,
-            CT_CODE = 6,
         }
         public enum ResultTypes
         {

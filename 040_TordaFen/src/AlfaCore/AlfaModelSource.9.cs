@@ -71,7 +71,7 @@ namespace AlfaCore
             switch (condDef.Type)
             {
                 //custom query
-                case AlfaConditionDef.Types.CT_QUERY:
+                case AlfaConditionDef.Types.Report:
                     {
                         AlfaReport report = ReportManager.GetReport(condDef.Report);
                         if (report == null)
@@ -132,7 +132,7 @@ namespace AlfaCore
                     }
 
                     //expression
-                case AlfaConditionDef.Types.CT_EXPRESSION:
+                case AlfaConditionDef.Types.Expression:
                     {
                         AlfaNameValueCollection attrValues = new AlfaNameValueCollection();
                         if (!baseRef.IsEmpty)
@@ -178,7 +178,7 @@ namespace AlfaCore
                     }
 
                 //code
-                case AlfaConditionDef.Types.CT_CODE:
+                case AlfaConditionDef.Types.Method:
                     {
                         AlfaNameValueCollection attrValues = new AlfaNameValueCollection();
                         if (!baseRef.IsEmpty)
