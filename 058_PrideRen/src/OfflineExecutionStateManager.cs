@@ -254,7 +254,7 @@ namespace PrideRen
       var modelSource = aView.ModelSource as AlfaModelSource;
       var userRef = modelSource.User.Reference;
       var contextInstance = aView.ContextInstance;
-      var viewResultKey = aView.IsReportView ? ViewConfigurationTable.EntryType.CustomView : ViewConfigurationTable.EntryType.View;
+      var viewResultKey = aView.IsReportView ? ViewConfigurationTable.EntryType.Report : ViewConfigurationTable.EntryType.View;
       var presentationContextXml = viewDef.SaveContext ? instanceManager.ReadFromDb(userRef, viewDef.Name, viewResultKey) : null;
       var instClassName = contextInstance?.Class.Name;
       // User-global instances are serialized from the live instance's global properties; otherwise

@@ -36,7 +36,6 @@ namespace AlfaCore.ContentAreaRepository
 			Unknown = 7,
 			ContentViewSection = 8,
 			Dwb = 9,
-			CustomView = 10,
 			/// <summary>New kind: a diagram (graphic view) entry, which the callers test for.</summary>
 			Diagram = 11,
 		}
