@@ -44,7 +44,6 @@ public partial class AlfaGuiScheme : AlfaObjectDef, IIxviDexInfo
     {
         Circular_Node_with_Separate_Label,
         Label_as_Node,
-        Label = 2,
         /// New members: kinds of their own that the callers name and no existing member holds.
         AlfaDiagram = 3, SimpleBox = 4, Border = 5,
     }

@@ -256,7 +256,7 @@ namespace PrideRen
 				List<POTreeNode> endNodes = new List<POTreeNode>();
 				curNode.GetAllEndNodes(endNodes);
 
-			    if (curNode.RenderType == AlfaGuiScheme.RenderType.Label)
+			    if (curNode.RenderType == AlfaGuiScheme.RenderType.Label_as_Node)
 	            {
 					CalculateLabelledNodeRectangleSize(curNode);
 				}
@@ -267,7 +267,7 @@ namespace PrideRen
 				float curWidth = rw * (numLevel - 1) + this.margin * 2 + rw;
 				float curHeight = rh * endNodes.Count;
 
-                if (curNode.RenderType == AlfaGuiScheme.RenderType.Label)
+                if (curNode.RenderType == AlfaGuiScheme.RenderType.Label_as_Node)
                 {
                     // Labelled trees also reserve the widest label once per level; every node
                     // shares the root's label rectangle, so the root's size stands for all of
@@ -293,7 +293,7 @@ namespace PrideRen
 					// Y centres the node in its row by adding half the row height to the running
 					// top.
 					node.Y = top + this.rh / 2;
-					if (curNode.RenderType == AlfaGuiScheme.RenderType.Label)
+					if (curNode.RenderType == AlfaGuiScheme.RenderType.Label_as_Node)
 					{
 						top += node.NodeAsLabelRect.Height + this.NodeSpaceVert;
 					}
@@ -330,7 +330,7 @@ namespace PrideRen
 				List<POTreeNode> endNodes = new List<POTreeNode>();
 				curNode.GetAllEndNodes(endNodes);
 
-                if (curNode.RenderType == AlfaGuiScheme.RenderType.Label)
+                if (curNode.RenderType == AlfaGuiScheme.RenderType.Label_as_Node)
                 {
                     CalculateLabelledNodeRectangleSize(curNode);
                 }
@@ -338,7 +338,7 @@ namespace PrideRen
 
                 float curHeight = rh * (numLevel - 1) + margin * 2 + rh;
                 float curWidth = rw * endNodes.Count;
-                if (curNode.RenderType == AlfaGuiScheme.RenderType.Label)
+                if (curNode.RenderType == AlfaGuiScheme.RenderType.Label_as_Node)
                 {
                     // Labelled trees add one label height per level to the column height.
                     curHeight = rh * (numLevel - 1) + this.margin * 2 + rh + (numLevel-1) * curNode.NodeAsLabelRect.Height;
@@ -352,7 +352,7 @@ namespace PrideRen
 					POTreeNode node = endNodes[en];
 					node.Y = rh * (node.Level) + this.margin;
 					node.X = top + rw / 2;
-                    if (curNode.RenderType == AlfaGuiScheme.RenderType.Label)
+                    if (curNode.RenderType == AlfaGuiScheme.RenderType.Label_as_Node)
                     {
 						top += node.NodeAsLabelRect.Width + this.NodeSpaceHorz;
                     }

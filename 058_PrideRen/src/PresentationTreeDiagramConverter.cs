@@ -87,7 +87,7 @@ namespace PrideRen
 
         private static bool IsLabel(POTreeNode aNode)
         {
-            return aNode.RenderType == AlfaGuiScheme.RenderType.Label;
+            return aNode.RenderType == AlfaGuiScheme.RenderType.Label_as_Node;
         }
 
         /// <summary>
