@@ -79,6 +79,5 @@ namespace QuanoLix
         /// AlfaDiagramObject'lerin property'leri değiştirilmiştir.
         /// </summary>
         ItemProperty = 15,
-        DiagramAttributes = 16,
     }
 }

@@ -15,7 +15,7 @@ namespace TelbeVo
 		private readonly DiagramJSONConverter dc;
 
 		public AlfaDiagramCommandAttributes(AlfaDiagram aDiagram, DiagramAttributesJS anOldVal, DiagramAttributesJS aNewVal, DiagramJSONConverter aDC)
-			: base(aDiagram, AlfaDiagramCommandType.DiagramAttributes)
+			: base(aDiagram, AlfaDiagramCommandType.Diagram)
 		{
 			ov = anOldVal;
 			nv = aNewVal;

@@ -13,7 +13,7 @@ namespace TelbeVo
 		private readonly DiagramJSONConverter dc;
 
 		public AlfaPageSplitCommandAttributes(AlfaDiagram aDiagram, PageSplitAttributesJS anOldVal, PageSplitAttributesJS aNewVal, DiagramJSONConverter aDC)
-			: base(aDiagram, AlfaDiagramCommandType.DiagramAttributes)
+			: base(aDiagram, AlfaDiagramCommandType.Diagram)
 		{
 			ov = anOldVal;
 			nv = aNewVal;

@@ -13,7 +13,7 @@ public class AlfaDiagramCommandBrush : AlfaDiagramCommandDiagram
     private readonly DBrush nv;
 
     public AlfaDiagramCommandBrush(AlfaDiagram aDiagram, DBrush aNewVal)
-        : base(aDiagram, AlfaDiagramCommandType.DiagramAttributes)
+        : base(aDiagram, AlfaDiagramCommandType.Diagram)
     {
         nv = aNewVal;
     }

@@ -13,7 +13,7 @@ public class AlfaDiagramCommandPoolSettings : AlfaDiagramCommandDiagram
     private readonly DPool nv;
 
     public AlfaDiagramCommandPoolSettings(AlfaDiagram aDiagram, DPool aNewVal)
-        : base(aDiagram, AlfaDiagramCommandType.DiagramAttributes)
+        : base(aDiagram, AlfaDiagramCommandType.Diagram)
     {
         nv = aNewVal;
     }

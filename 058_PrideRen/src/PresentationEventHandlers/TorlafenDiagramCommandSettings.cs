@@ -15,7 +15,7 @@ public class AlfaDiagramCommandSettings : AlfaDiagramCommandDiagram
     private readonly DiagramSettings nv;
 
     public AlfaDiagramCommandSettings(AlfaDiagram aDiagram, DiagramSettings anOldVal, DiagramSettings aNewVal)
-        : base(aDiagram, AlfaDiagramCommandType.DiagramAttributes)
+        : base(aDiagram, AlfaDiagramCommandType.Diagram)
     {
         ov = anOldVal;
         nv = aNewVal;

@@ -14,7 +14,7 @@ public class AlfaDiagramCommandTextAttributes : AlfaDiagramCommandDiagram
     private readonly DTextAttributes nv;
 
     public AlfaDiagramCommandTextAttributes(AlfaDiagram aDiagram, DTextAttributes aNewVal)
-        : base(aDiagram, AlfaDiagramCommandType.DiagramAttributes)
+        : base(aDiagram, AlfaDiagramCommandType.Diagram)
     {
         nv = aNewVal;
     }
