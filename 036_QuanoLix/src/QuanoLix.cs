@@ -517,8 +517,6 @@ namespace QuanoLix
         All,
         ProtectedPublicOnly,
         PublicOnly,
-        Protected = 4,
-        Public = 5,
         None = 6,
         Always = 7,
     }

@@ -619,7 +619,7 @@ namespace ZendeLin
 
 				// Such members are editable only on public objects, so they are left out for this
 				// object.
-				if( atr.EditInExpand == ExpandEditModes.Public && isSpecialObWithTechDi )
+				if( atr.EditInExpand == ExpandEditModes.PublicOnly && isSpecialObWithTechDi )
 					continue;
 
                 if( ( memdesc as AlfaObjPropDescriptor ).Visible && ( memdesc as AlfaObjPropDescriptor ).IsEnabled )

@@ -416,9 +416,9 @@ namespace PrideRen
 				info=(IAlfaDesignLightInfo)baseObject;
 			}
 			// Edit matrix. None is never editable and Always is always editable. The other modes
-			// need design-light info. Protected info is editable only with mode Protected. Public
-			// info is editable with mode Protected or Public. Example: Public info with mode
-			// Protected gives true; Protected info with mode Public gives false. Any other
+			// need design-light info. Protected info is editable only with mode ProtectedPublicOnly.
+			// Public info is editable with mode ProtectedPublicOnly or PublicOnly. Example: Public info
+			// with mode ProtectedPublicOnly gives true; Protected info with mode PublicOnly gives false. Any other
 			// accessibility stays false.
 			if(eem==ExpandEditModes.None)
 			{
@@ -437,7 +437,7 @@ namespace PrideRen
 				AlfaAccessibility acc =info.Accessibility;
 				if(acc ==AlfaAccessibility.Protected)
 				{
-					if(eem==ExpandEditModes.Protected)
+					if(eem==ExpandEditModes.ProtectedPublicOnly)
 					{
 						bVal=true;
 					}
@@ -448,7 +448,7 @@ namespace PrideRen
 				}
 				else if(acc ==AlfaAccessibility.Public)
 				{
-					if(eem==ExpandEditModes.Protected || eem==ExpandEditModes.Public)
+					if(eem==ExpandEditModes.ProtectedPublicOnly || eem==ExpandEditModes.PublicOnly)
 					{
 						bVal=true;
 					}
