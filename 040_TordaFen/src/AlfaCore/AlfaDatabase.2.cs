@@ -624,7 +624,7 @@ public abstract partial class AlfaDatabase : AlfaCore.ModelSource.ModelSourceSer
 
     public virtual void SetReadOnlyMode(bool bReadOnly)
     {
-        usageMode = bReadOnly ? UsageModes.ReadOnly : UsageModes.Operational;
+        usageMode = bReadOnly ? UsageModes.ReadOnlyUser : UsageModes.User;
     }
 
     public void CreateMMChangesTable()

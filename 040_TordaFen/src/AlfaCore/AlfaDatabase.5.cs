@@ -32,8 +32,6 @@ namespace AlfaCore
             Admin,
             User,
             ReadOnlyUser,
-            ReadOnly = 3,
-            Operational = 4,
         }
         //logging fields
         protected string LogFileName = "";
