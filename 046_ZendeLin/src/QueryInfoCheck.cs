@@ -207,7 +207,7 @@ namespace ZendeLin
                 {
                     QueryInfo subObj = obj.QueryInfos[i];
                     Check(subObj);
-                    if (state != QueryInfo.ErrorCodes.Error)
+                    if (state != QueryInfo.ErrorCodes.ErrorInQuery)
                     {
                         state = subObj.State;
                     }
