@@ -49,7 +49,6 @@ namespace QuanoLix
         TABLE = 52,
         SimpleFrame = 53,
         ReportResult = 55,
-        ObjectDataView = 56,
         HierarchyView = 57,
         ExcelReport = 59,
         EmbeddedDialog = 60,
@@ -85,7 +84,6 @@ namespace QuanoLix
         ObjectSelector = 97,
         ObjectGraphView = 98,
         ODataSource = 99,
-        NoView = 100,
         NextDiagram = 101,
         NestedTableView = 102,
         Navigation = 103,
@@ -107,7 +105,6 @@ namespace QuanoLix
         Debugger = 126,
         DashboardDesigner = 127,
         Dashboard = 128,
-        DS = 129,
         CAPage = 130,
         AV = 131,
         /// <summary>Kinds of their own that the callers name and no member had (new values).</summary>

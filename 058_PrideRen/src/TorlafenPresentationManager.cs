@@ -877,9 +877,9 @@ namespace PrideRen
                                 {
                                     return;
                                 }
-                                // Classes whose navigation view is a DS view open as a guided data
+                                // Classes whose navigation view is a guided data view open as a guided data
                                 // view; all others open as an object view.
-                                if (ci.viewType == AlfaViewType.DS)
+                                if (ci.viewType == AlfaViewType.GuidedDataView)
                                 {
                                     viewType = PresentationEventType.Navigate_OpenGuidedDataView;
                                 }

@@ -1792,7 +1792,7 @@ namespace AlfaCore
 			if (handler != null)
 				return handler.GetClassOperationView(oper, operOwner);
 			else
-				return (AlfaViewType.NoView, string.Empty);
+				return (AlfaViewType.None, string.Empty);
 		}
 
 		public ClassOperationEndInfo ExecuteClassOperation(ClassOperationStartInfo startInfo)
@@ -1873,10 +1873,10 @@ namespace AlfaCore
 
 		public (AlfaViewType, string) GetClassNavigationView(AlfaClassSettings cs)
 		{
-			// Without settings, the object data view is returned with an empty name, and the link
+			// Without settings, the object view is returned with an empty name, and the link
 			// builder then yields "".
 			if (cs == null)
-				return (AlfaViewType.ObjectDataView, "");
+				return (AlfaViewType.ObjectView, "");
 
 			// The guided view is used only when it is both selected and named. Otherwise the
 			// object view is used, even if its name is blank.
@@ -1884,7 +1884,7 @@ namespace AlfaCore
 				!cs.GuidedDataView.IsEmptyOrNull())
 				return (AlfaViewType.GuidedDataView, cs.GuidedDataView);
 
-			return (AlfaViewType.ObjectDataView, cs.ObjectView);
+			return (AlfaViewType.ObjectView, cs.ObjectView);
 		}
 
 		public string GetClassNavigationViewLink(string aClassName)
