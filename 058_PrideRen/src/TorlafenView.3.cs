@@ -262,7 +262,7 @@ namespace PrideRen
             // the type and the name. When PrepareOfflineResultView asks for it, the view is forced
             // into show mode, and the fourth tuple value returned tells the caller to hide the
             // command buttons.
-            if (viewType == AlfaViewType.OfflineExecutionStateResult)
+            if (viewType == AlfaViewType.ReportResult)
             {
                 _bUseCapturedContext = true;
                 (viewType, aViewName, shouldForceShowMode) = OfflineExecutionStateManager.PrepareOfflineResultView(this, aViewName);

@@ -69,7 +69,7 @@ namespace PrideRen.OfflineExecution
                     ret.Message = message;
                     if (eventState != EventStates.ERROR)
                     {
-                        ret.NavigationPath = OfflineExecutionStateManager.CreateViewLink(record.RecordRef, AlfaObjectDef.CreateViewLink(AlfaViewType.Toolbar, record.ExecutableRef.ToString()));
+                        ret.NavigationPath = OfflineExecutionStateManager.CreateViewLink(record.RecordRef, AlfaObjectDef.CreateViewLink(AlfaViewType.Report, record.ExecutableRef.ToString()));
                         ret.NavigationCaption = record.Caption;
                     }
                     else
