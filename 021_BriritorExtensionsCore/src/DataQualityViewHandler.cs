@@ -167,7 +167,7 @@ namespace Briritor.Extensions.Core
                 Width = 1500,
                 Height = 2000,
                 ObjectViewMode = ObjectViewMode.ContentArea,
-                Type = AlfaViewDef.Types.Standard,
+                Type = AlfaViewDef.Types.GraphicView,
                 DesignType = AlfaViewDef.DesignTypes.ReportView,
                 AssemblyClass = typeof(DataQualityViewHandler).FullName,
                 AssemblyName = typeof(DataQualityViewHandler).Assembly.GetName().Name,

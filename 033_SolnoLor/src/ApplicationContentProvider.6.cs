@@ -668,7 +668,7 @@ namespace SolnoLor
         {
             AlfaViewDef vdef = new AlfaViewDef
             {
-                Type = AlfaViewDef.Types.Standard,
+                Type = AlfaViewDef.Types.GraphicView,
                 Caption = "Dev Express Dashboard",
                 IsConfigurable = false,
                 IsCustomizable = false

@@ -588,7 +588,7 @@ namespace ZendeLin
                 classEntry.ViewDef = new AlfaViewDef();
                 classEntry.ViewDef.Accessibility = AlfaAccessibility.Public;
                 classEntry.ViewDef.Visibility = Visibility.Visible;
-                classEntry.ViewDef.Type = AlfaViewDef.Types.Normal;
+                classEntry.ViewDef.Type = AlfaViewDef.Types.GraphicView;
                 classEntry.ViewDef.DesignType = AlfaViewDef.DesignTypes.Undefined;
                 // View names are Guids, so each new class entry's view has a unique name.
                 classEntry.ViewDef.Name = AlfaGuid.New();

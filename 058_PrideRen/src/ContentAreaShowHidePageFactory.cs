@@ -25,7 +25,7 @@ namespace PrideRen
 
       var aView = new AlfaViewDef();
       aView.Name = ContentAreaShowHidePageSubView.AreaShowHidePageItem;
-      aView.Type = AlfaViewDef.Types.Normal;
+      aView.Type = AlfaViewDef.Types.GraphicView;
 
       CreateControls(aView);
 

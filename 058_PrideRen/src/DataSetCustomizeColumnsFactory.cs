@@ -26,7 +26,7 @@ namespace PrideRen
             viewDef = new AlfaViewDef()
             {
                 Name = DataSetCustomizeColumnsSubView.CustomizeDataSetColumns,
-                Type = AlfaViewDef.Types.Normal,
+                Type = AlfaViewDef.Types.GraphicView,
             };
             // Controls go into the definition before the view is built from it.
             CreateControls(viewDef);

@@ -135,7 +135,7 @@ namespace PrideRen
             var viewDef = new AlfaViewDef()
             {
                 Name = HelpContextView,
-                Type = AlfaViewDef.Types.Normal
+                Type = AlfaViewDef.Types.GraphicView
             };
             return viewDef;
         }

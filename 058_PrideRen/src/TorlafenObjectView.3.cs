@@ -628,7 +628,7 @@ namespace PrideRen
             errorButton.Caption = Tr.Translate("No content to show.");
             AlfaViewDef errorViewDef = new AlfaViewDef();
             errorViewDef.Name = "error_view_def";
-            errorViewDef.Type = AlfaViewDef.Types.Regular;
+            errorViewDef.Type = AlfaViewDef.Types.GraphicView;
             errorButton.OvRuntimeOptions().ViewDef = errorViewDef;
             //error text
             AlfaControlDef errorText = new AlfaControlDef();

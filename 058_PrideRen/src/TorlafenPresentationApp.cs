@@ -745,7 +745,7 @@ public partial class AlfaPresentationApp : IPresentationObject, IDisposable
   private AlfaView CreateErrorView(string error)
   {
     var viewDef = new AlfaViewDef();
-    viewDef.Type = AlfaViewDef.Types.Standard;
+    viewDef.Type = AlfaViewDef.Types.GraphicView;
     viewDef.Name = "ErrorView";
     viewDef.Caption = Tr.Translate("Error");
 

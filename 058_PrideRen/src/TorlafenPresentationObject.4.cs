@@ -257,7 +257,7 @@ namespace PrideRen
             for (int i = 0; i < views.Count; i++)
             {
                 AlfaViewDef viewDef = ms.ViewManager.GetGraphicViewDef(views[i]);
-                if (viewDef != null && viewDef.Type == AlfaViewDef.Types.Normal)
+                if (viewDef != null && viewDef.Type == AlfaViewDef.Types.GraphicView)
                 {
                     if (!ms.Solution.IsViewExcluded(viewDef))
                     {

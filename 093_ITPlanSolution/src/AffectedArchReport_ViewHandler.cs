@@ -38,7 +38,7 @@ namespace ITPlanSolution
 				Caption = Tr.TranslateMM(aReport.Caption),
 				SaveContext = true,
 
-				Type = AlfaViewDef.Types.Standard,
+				Type = AlfaViewDef.Types.GraphicView,
 				DesignType = AlfaViewDef.DesignTypes.Undefined,
 				Accessibility = AlfaAccessibility.Locked,
 				

@@ -42,7 +42,7 @@ namespace ITPlanSolution
 			viewDef.Name = ( "Report_" + aReport.InstanceId);     // Make the name unique.
 			viewDef.Caption = Tr.TranslateMM( aReport.Caption);        // Get the caption from the owner.
 			viewDef.SaveContext = true;
-			viewDef.Type = ( AlfaViewDef.Types.Standard);
+			viewDef.Type = ( AlfaViewDef.Types.GraphicView);
 			viewDef.DesignType = ( AlfaViewDef.DesignTypes.Undefined);
 			viewDef.Accessibility = ( AlfaAccessibility.Public);
 			viewDef.AssemblyName = ( "ITPlan"); 

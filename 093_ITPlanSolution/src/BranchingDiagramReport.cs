@@ -109,7 +109,7 @@ namespace ITPlanSolution
 			viewDef.Name = "Report_View";
 			viewDef.Caption = Tr.TranslateMM(aReport.Caption);
 			viewDef.SaveContext = true;
-			viewDef.Type = AlfaViewDef.Types.Standard;
+			viewDef.Type = AlfaViewDef.Types.GraphicView;
 			viewDef.DesignType = AlfaViewDef.DesignTypes.ReportView;
 			viewDef.Accessibility = AlfaAccessibility.Public;
 			viewDef.AssemblyName = "ITPlan";

@@ -370,7 +370,7 @@ namespace ITPlanSolution
       viewDef.Name = "Report_" + aReport.InstanceId;
       viewDef.Caption = Tr.TranslateMM(aReport.Caption);
       viewDef.SaveContext = true;
-      viewDef.Type = AlfaViewDef.Types.Standard;
+      viewDef.Type = AlfaViewDef.Types.GraphicView;
       viewDef.DesignType = AlfaViewDef.DesignTypes.Undefined;
       viewDef.Accessibility = AlfaAccessibility.Public;
       viewDef.AssemblyName = "ITPlan";

@@ -130,7 +130,7 @@ namespace ITPlanSolution
 				Name = "Report_View",
 				Caption = Tr.TranslateMM(aReport.Caption),
 				SaveContext = true,
-				Type = AlfaViewDef.Types.Standard,
+				Type = AlfaViewDef.Types.GraphicView,
 				DesignType = AlfaViewDef.DesignTypes.ReportView,
 				Accessibility = AlfaAccessibility.Public,
 				ObjectViewMode = ObjectViewMode.Workspace,

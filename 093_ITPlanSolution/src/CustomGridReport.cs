@@ -33,7 +33,7 @@ namespace ITPlanSolution
 			view.Name = "Report_View";
 			view.Caption = aReport.Caption.TranslateMM();
 			view.SaveContext = true;
-			view.Type = AlfaViewDef.Types.Standard;
+			view.Type = AlfaViewDef.Types.GraphicView;
 			view.DesignType = AlfaViewDef.DesignTypes.Undefined;
 
 			view.Accessibility = AlfaAccessibility.Public;

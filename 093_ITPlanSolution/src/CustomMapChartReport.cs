@@ -62,7 +62,7 @@ namespace ITPlanSolution
             viewDef.Name = "Report_View";
             viewDef.Caption = Tr.TranslateMM(aReport.Caption);
             viewDef.SaveContext = true;
-            viewDef.Type = AlfaViewDef.Types.Standard;
+            viewDef.Type = AlfaViewDef.Types.GraphicView;
             viewDef.DesignType = AlfaViewDef.DesignTypes.Undefined;
             viewDef.Accessibility = AlfaAccessibility.Protected;
 

@@ -149,7 +149,7 @@ namespace ITPlanSolution
             alfaViewDef.Name = "Report_View";
             alfaViewDef.Caption = AlfaCore.Tr.TranslateMM(aReport.Caption);
             alfaViewDef.SaveContext = true;
-            alfaViewDef.Type = AlfaViewDef.Types.Regular;
+            alfaViewDef.Type = AlfaViewDef.Types.GraphicView;
             alfaViewDef.DesignType = AlfaViewDef.DesignTypes.ReportView;
             alfaViewDef.Accessibility = AlfaAccessibility.Public;
             aReport.ViewDef = alfaViewDef;

@@ -124,7 +124,7 @@ namespace ITPlanSolution
             aView.Name = "Report_View";
             aView.Caption = Tr.TranslateMM(aReport.Caption);
             aView.SaveContext = true;
-            aView.Type = AlfaViewDef.Types.Standard;
+            aView.Type = AlfaViewDef.Types.GraphicView;
             aView.DesignType = AlfaViewDef.DesignTypes.Undefined;
             aView.Accessibility = AlfaAccessibility.ReadWrite;
             aView.Height = 600;

@@ -198,7 +198,7 @@ namespace ITPlanSolution
             vDef.Name = "Report_View";
             vDef.Caption = Tr.TranslateMM(aReport.Caption);
             vDef.SaveContext = true;
-            vDef.Type = AlfaViewDef.Types.Standard;
+            vDef.Type = AlfaViewDef.Types.GraphicView;
             vDef.DesignType = AlfaViewDef.DesignTypes.Undefined;
             vDef.Accessibility = AlfaAccessibility.Read;
 

@@ -131,7 +131,7 @@ namespace ITPlanSolution
                 Name = "Report_View",
                 Caption = Tr.TranslateMM(aReport.Caption),
                 SaveContext = true,
-                Type = AlfaViewDef.Types.Standard,
+                Type = AlfaViewDef.Types.GraphicView,
                 DesignType = AlfaViewDef.DesignTypes.GraphicView,
                 Accessibility = AlfaAccessibility.Private,
                 ObjectViewMode = ObjectViewMode.ContentArea,

@@ -1473,7 +1473,7 @@ namespace ITPlanSolution
                     for (int i = 0; i < Cntx.ModelSource.ViewManager.Views.Count; i++)
                     {
                         AlfaViewDef viewDef = Cntx.ModelSource.ViewManager.Views[i];
-                        if (viewDef.Visibility != Visibility.Hidden && viewDef.Type == AlfaViewDef.Types.Standard)
+                        if (viewDef.Visibility != Visibility.Hidden && viewDef.Type == AlfaViewDef.Types.GraphicView)
                         {
                             rvNames.Add(viewDef.Name);
                             rvCaptions[viewDef.Name] = viewDef.Caption;

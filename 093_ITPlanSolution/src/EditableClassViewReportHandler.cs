@@ -120,7 +120,7 @@ namespace ITPlanSolution
 									  Caption = aReport.Caption.TranslateMM(),
 									  Width = 800,
 									  Height = 600,
-									  Type = AlfaViewDef.Types.Standard,
+									  Type = AlfaViewDef.Types.GraphicView,
 									  DesignType = AlfaViewDef.DesignTypes.Undefined,
 									  Name = "EditableClass_View",
 									  ObjectViewMode = ObjectViewMode.Normal,

@@ -113,7 +113,7 @@ namespace ITPlanSolution
             view.Name = "Report_" + aReport.InstanceId;
             view.Caption = aReport.Caption;
             view.SaveContext = true;
-            view.Type = AlfaViewDef.Types.Standard;
+            view.Type = AlfaViewDef.Types.GraphicView;
             view.DesignType = AlfaViewDef.DesignTypes.Undefined;
             view.Accessibility = AlfaAccessibility.Public;
             view.AssemblyName = "ITPlan";

@@ -34,7 +34,7 @@ namespace ITPlanSolution
             viewDef.Caption = Tr.TranslateMM(aReport.Caption);
             viewDef.SaveContext = true;
 
-            viewDef.Type = QuanoLix.AlfaViewDef.Types.Standard;
+            viewDef.Type = QuanoLix.AlfaViewDef.Types.GraphicView;
             viewDef.DesignType = QuanoLix.AlfaViewDef.DesignTypes.ReportView;
             viewDef.Accessibility = AlfaAccessibility.NotAccessible;
 

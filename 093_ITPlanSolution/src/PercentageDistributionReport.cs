@@ -109,7 +109,7 @@ namespace ITPlanSolution
 				Name = "Report_View",
 				Caption = aReport.Caption.TranslateMM(),
 				SaveContext = true,
-				Type = AlfaViewDef.Types.Standard,
+				Type = AlfaViewDef.Types.GraphicView,
 				DesignType = AlfaViewDef.DesignTypes.Undefined,
 				Accessibility = AlfaAccessibility.Read,
 				ObjectViewMode = ObjectViewMode.Workspace,

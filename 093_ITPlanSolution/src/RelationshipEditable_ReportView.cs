@@ -35,7 +35,7 @@ namespace ITPlanSolution
             oViewDef.Name = "Report_" + aReport.InstanceId;
             oViewDef.Caption = aReport.Caption;
             oViewDef.SaveContext = true;
-            oViewDef.Type = AlfaViewDef.Types.Standard;
+            oViewDef.Type = AlfaViewDef.Types.GraphicView;
             oViewDef.DesignType = AlfaViewDef.DesignTypes.ReportView;
             oViewDef.Accessibility = AlfaAccessibility.Private;
             oViewDef.AssemblyName = typeof(RelationshipEditable_ReportView).Assembly.GetName().Name;

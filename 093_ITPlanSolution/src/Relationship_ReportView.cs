@@ -135,7 +135,7 @@ namespace ITPlanSolution
 
 			viewDef.Caption = aReport.Caption;
 			viewDef.SaveContext = true;
-			viewDef.Type = AlfaViewDef.Types.Standard;
+			viewDef.Type = AlfaViewDef.Types.GraphicView;
 			viewDef.DesignType = AlfaViewDef.DesignTypes.Undefined;
 			viewDef.Accessibility = AlfaAccessibility.Public;
 			viewDef.AssemblyName = "ITPlan";

@@ -707,7 +707,7 @@ namespace ITPlanSolution
             views.Name = "Report_View";
             views.Caption = Tr.TranslateMM(aReport.Caption);
             views.SaveContext = true;
-            views.Type = AlfaViewDef.Types.Standard;
+            views.Type = AlfaViewDef.Types.GraphicView;
             views.DesignType = AlfaViewDef.DesignTypes.Undefined;
             views.Accessibility = AlfaAccessibility.Public;
             views.AssemblyName = "ITPlan";

@@ -55,7 +55,7 @@ namespace ITPlanSolution
                 Caption = string.Empty,
                 Width = 50,
                 Height = 50,
-                Type = AlfaViewDef.Types.Standard,
+                Type = AlfaViewDef.Types.GraphicView,
                 DesignType = AlfaViewDef.DesignTypes.ReportView,
                 Name = "Widget_View",
                 ObjectViewMode = ObjectViewMode.Maximized,

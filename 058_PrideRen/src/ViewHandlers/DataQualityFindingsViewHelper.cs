@@ -72,7 +72,7 @@ internal class DataQualityFindingsViewHelper
 		{
 			Caption = caption,
 			Name = controlType + "_view",
-			Type = AlfaViewDef.Types.Normal,
+			Type = AlfaViewDef.Types.GraphicView,
 			AssemblyName = handlerType.Assembly.GetName().Name,
 			AssemblyClass = handlerType.FullName
 		};
@@ -102,7 +102,7 @@ internal class DataQualityFindingsViewHelper
 		{
 			Caption = caption,
 			Name = controlType + "_view",
-			Type = AlfaViewDef.Types.Normal,
+			Type = AlfaViewDef.Types.GraphicView,
 			AssemblyName = handlerType.Assembly.GetName().Name,
 			AssemblyClass = handlerType.FullName
 		};

@@ -107,7 +107,7 @@ namespace ITPlanSolution
             item.Name = "Report_View";
             item.Caption = Tr.TranslateMM(aReport.Caption);
             item.SaveContext = true;
-            item.Type = AlfaViewDef.Types.Standard;
+            item.Type = AlfaViewDef.Types.GraphicView;
             item.DesignType = AlfaViewDef.DesignTypes.Undefined;
             item.Accessibility = AlfaAccessibility.Public;
             item.AssemblyName = "";
