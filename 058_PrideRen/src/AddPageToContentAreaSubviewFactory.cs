@@ -18,7 +18,7 @@ internal partial class AddPageToContentAreaSubviewFactory : AlfaPresentationObje
     {
         viewDef = new AlfaViewDef();
         viewDef.Name = "AddPage";
-        viewDef.Type = AlfaViewDef.Types.Web;
+        viewDef.Type = AlfaViewDef.Types.GraphicView;
 
         // Controls and the handler go into the definition before the view is built from it.
         CreateControls(viewDef);

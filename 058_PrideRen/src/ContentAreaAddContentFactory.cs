@@ -21,7 +21,7 @@ internal class ContentAreaAddContentFactory : AlfaPresentationObjectSubViewFacto
 
         AlfaViewDef viewDef = new();
         viewDef.Name = ContentAreaAddContentSubView.AreaAddContentRepositoryItem;
-        viewDef.Type = AlfaViewDef.Types.Web;
+        viewDef.Type = AlfaViewDef.Types.GraphicView;
         CreateControls(viewDef);
 
         // The key repeats the name, giving "<name>_<name>" with AreaAddContentRepositoryItem on

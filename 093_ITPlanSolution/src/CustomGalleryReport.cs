@@ -111,7 +111,7 @@ namespace ITPlanSolution
             view.Name = "Report_View";
             view.Caption = ((AlfaReportBase)aReport).Caption.TranslateMM();
             view.SaveContext = true;
-            view.Type = AlfaViewDef.Types.Dialog;
+            view.Type = AlfaViewDef.Types.GraphicView;
             view.DesignType = AlfaViewDef.DesignTypes.Undefined;
             view.Accessibility = AlfaAccessibility.Public;
             view.AssemblyName = "ITPlan";

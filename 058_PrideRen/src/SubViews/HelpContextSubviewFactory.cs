@@ -49,7 +49,7 @@ namespace PrideRen.SubViews
             var definition = new AlfaViewDef
             {
                 Name = HelpContextView,
-                Type = AlfaViewDef.Types.Dialog
+                Type = AlfaViewDef.Types.GraphicView
             };
 
 

@@ -30,7 +30,7 @@ namespace PrideRen.SubViews
             var definition = new AlfaViewDef
             {
                 Name = UserPersonalInfoSubview.SubviewName,
-                Type = AlfaViewDef.Types.Dialog,
+                Type = AlfaViewDef.Types.GraphicView,
                 AssemblyName = typeof(UserPersonalInfoSubViewHandler).Assembly.GetName().Name,
                 AssemblyClass = typeof(UserPersonalInfoSubViewHandler).FullName
             };

@@ -27,7 +27,7 @@ namespace PrideRen.SubViews
         {
             AlfaViewDef view = new AlfaViewDef();
             view.Name = UserSettingsSubview.SubviewName;
-            view.Type = AlfaViewDef.Types.Structure;
+            view.Type = AlfaViewDef.Types.GraphicView;
             // The handler is located by assembly name and full class name, so renaming or moving
             // UserSettingsSubViewHandler changes these strings.
             view.AssemblyName = typeof(UserSettingsSubViewHandler).Assembly.GetName().Name;

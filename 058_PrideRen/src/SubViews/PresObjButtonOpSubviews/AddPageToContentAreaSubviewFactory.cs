@@ -29,7 +29,7 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
         {
             AlfaViewDef view = new AlfaViewDef();
             view.Name = "AddPage";
-            view.Type = AlfaViewDef.Types.Structure;
+            view.Type = AlfaViewDef.Types.GraphicView;
             // The handler is bound by assembly name and full type name; renaming
             // AddPageToContentAreaSubviewHandler breaks this binding.
             view.AssemblyName = typeof(AddPageToContentAreaSubviewHandler).Assembly.GetName().Name;
