@@ -42,7 +42,6 @@ namespace QuanoLix
 			Widget,
 			None = 9,
 			PopUp = 10,
-			POEdit = 11,
 			DataNavigator = 12,
 			kFilter = 13,
 			kEditor = 14,

@@ -93,7 +93,7 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
             var viewDef = new AlfaViewDef
             {
                 Name = VIEWDEF_NAME,
-                Type = AlfaViewDef.Types.POEdit,
+                Type = AlfaViewDef.Types.InstanceEditor,
                 AssemblyName = typeof(DataWorkbenchCustomizeColumnsSubViewHandler).Assembly.GetName().Name,
                 AssemblyClass = typeof(DataWorkbenchCustomizeColumnsSubViewHandler).FullName
             };
@@ -125,7 +125,7 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
             var viewDef = new AlfaViewDef
             {
                 Name = VIEWDEF_NAME,
-                Type = AlfaViewDef.Types.POEdit,
+                Type = AlfaViewDef.Types.InstanceEditor,
                 AssemblyName = typeof(MultillevelDataWorkbenchCustomizeColumnsSubViewHandler).Assembly.GetName().Name,
                 AssemblyClass = typeof(MultillevelDataWorkbenchCustomizeColumnsSubViewHandler).FullName
             };

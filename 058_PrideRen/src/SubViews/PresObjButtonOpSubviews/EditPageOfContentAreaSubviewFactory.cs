@@ -27,7 +27,7 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
             var viewDef = new AlfaViewDef
             {
                 Name = "EditPage",
-                Type = AlfaViewDef.Types.POEdit,
+                Type = AlfaViewDef.Types.InstanceEditor,
                 AssemblyName = typeof(EditPageOfContentAreaSubviewHandler).Assembly.GetName().Name,
                 AssemblyClass = typeof(EditPageOfContentAreaSubviewHandler).FullName
             };
