@@ -79,7 +79,6 @@ namespace QuanoLix
         Program = 92,
         PrevDiagram = 93,
         Picture = 94,
-        ObjectSelector = 97,
         ObjectGraphView = 98,
         ODataSource = 99,
         NextDiagram = 101,

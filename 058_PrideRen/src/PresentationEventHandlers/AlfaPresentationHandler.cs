@@ -1432,7 +1432,7 @@ namespace PrideRen.PresentationEventHandlers
                     moViewDef.SaveContext = true;
                 }
                 AlfaView view = new AlfaView(ms, moViewDef, "Selector");
-                view.ViewType = AlfaViewType.ObjectSelector;
+                view.ViewType = AlfaViewType.SelectorView;
                 view.ShowDeveloperInfo = false;
                 view.SetBaseReference(e.ActionInfo.Reference);
                 view.SetSelectorInfo(e.ActionInfo.SelectorInfo);
