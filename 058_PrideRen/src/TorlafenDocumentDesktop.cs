@@ -61,7 +61,7 @@ namespace PrideRen
             AlfaButton alfaButton2 = alfaButton1.CreateChildButton();
             alfaButton2.Name = "CreateFolder";
             alfaButton2.Caption = Tr.Translate("Create New Folder...");
-            alfaButton2.Operation = ButtonOperation.BaseCreate;
+            alfaButton2.Operation = ButtonOperation.Create;
             alfaButton2.ClassName = AlfaDocumentDesktop.FolderClass;
             alfaButton2.ApplyTo = "BaseInstance";
             alfaButton2.EditAfterCreate = true;
@@ -80,7 +80,7 @@ namespace PrideRen
             alfaButton4.Caption = Tr.Translate("Edit");
             alfaButton4.Hint = Tr.Translate("Edit details of the selected folder or document...");
             alfaButton4.IsStandard = true;
-            alfaButton4.Operation = ButtonOperation.BaseEdit;
+            alfaButton4.Operation = ButtonOperation.Edit;
             alfaButton4.ApplyToClass = AlfaDocumentDesktop.DocumentClass;
             alfaButton4.Shortcut = "Ctrl+E";
             alfaButton4.Transaction = false;
@@ -90,7 +90,7 @@ namespace PrideRen
             alfaButton5.Caption = Tr.Translate("Delete");
             alfaButton5.Hint = Tr.Translate("Delete the selected folder or documents...");
             alfaButton5.IsStandard = true;
-            alfaButton5.Operation = ButtonOperation.BaseDelete;
+            alfaButton5.Operation = ButtonOperation.Delete;
             alfaButton5.ApplyToClass = AlfaDocumentDesktop.DocumentClass + "," + AlfaDocumentDesktop.FolderClass;
             alfaButton5.Transaction = false;
             alfaButton5.Shortcut = "Del";
@@ -116,13 +116,13 @@ namespace PrideRen
             AlfaButton alfaButton8 = alfaButton7.CreateChildButton();
             alfaButton8.Name = "Cut";
             alfaButton8.Caption = Tr.Translate("Cut");
-            alfaButton8.Operation = ButtonOperation.ListCutClipboard;
+            alfaButton8.Operation = ButtonOperation.Cut;
             alfaButton8.ApplyTo = "Selection";
             alfaButton8.Transaction = false;
             AlfaButton alfaButton9 = alfaButton7.CreateChildButton();
             alfaButton9.Name = "Paste";
             alfaButton9.Caption = Tr.Translate("Paste");
-            alfaButton9.Operation = ButtonOperation.PasteList;
+            alfaButton9.Operation = ButtonOperation.Paste;
             alfaButton9.ApplyTo = "BaseInstance";
             alfaButton9.Transaction = false;
             AlfaPresentationItemDef alfaPresentationItemDef1 = new AlfaPresentationItemDef(AlfaDocumentDesktop.DocumentClass);
@@ -773,7 +773,7 @@ namespace PrideRen
             // The open folder is published in Globals under "IDocFolder" for the actions that run
             // next.
             this.Globals["IDocFolder"] = curDocFolder;
-            if (e.ActionInfo.Name == "CreateFolder" && actionInfo.Operation == ButtonOperation.BaseCreate)
+            if (e.ActionInfo.Name == "CreateFolder" && actionInfo.Operation == ButtonOperation.Create)
             {
                 // A new folder is created as a temporary instance. PARENT is set only below a real
                 // folder, so folders created at the root have no parent.
