@@ -395,7 +395,7 @@ namespace PrideRen.DataWorkbench
             btCreateObject.DisableInShowMode = true;
             btCreateObject.ApplyTo = "BaseInstance";
             btCreateObject.ViewMode = AppViewMode.AM_DEVELOPMENT;
-            btCreateObject.Operation = ButtonOperation.OP_CREATE;
+            btCreateObject.Operation = ButtonOperation.Create;
             btCreateObject.EditAfterCreate = true;
 
             AlfaButton btAddObject = new AlfaButton();
@@ -441,7 +441,7 @@ namespace PrideRen.DataWorkbench
             btDeleteObject.ApplyTo = "SingleSelection";
             btDeleteObject.ApplyToCategory = "SEMOBJ";
             btDeleteObject.ViewMode = AppViewMode.AM_DEVELOPMENT;
-            btDeleteObject.Operation = ButtonOperation.OP_DELETE;
+            btDeleteObject.Operation = ButtonOperation.Delete;
             btDeleteObject.MultiSelect = true;
 
             AlfaButton btDetachObject = new AlfaButton();
@@ -456,7 +456,7 @@ namespace PrideRen.DataWorkbench
             btDetachObject.ApplyTo = "SingleSelection";
             btDetachObject.ApplyToCategory = "SEMOBJ";
             btDetachObject.ViewMode = AppViewMode.AM_DEVELOPMENT;
-            btDetachObject.Operation = ButtonOperation.OP_DETACH;
+            btDetachObject.Operation = ButtonOperation.Detach;
             btDetachObject.MultiSelect = true;
 
             // Semantic class items here can only be navigated; delete, detach, edit and show are
