@@ -293,8 +293,6 @@ namespace QuanoLix
         ChangePassword = 883,
         AnalyticalDrillThrough = 886,
         AddStandard = 888,
-        Action_GetAsyncOperationInfo = 890,
-        Action_CancelAsyncOperation = 891,
         YesNoRemoveBookmarkError = 892,
         WizardCommand_Save = 893,
         WizardCommand_Previous = 894,

@@ -100,8 +100,8 @@ public partial class AlfaPresentationObject : IPresentationObject, IDisposable
                     // flagged as a transaction.
                     e.ActionInfo = 
                         new AlfaActionInfo(
-                            new AlfaButton(ButtonOperation.Action_GetAsyncOperationInfo) {
-                                Name = ButtonOperation.Action_GetAsyncOperationInfo.ToString(),
+                            new AlfaButton(ButtonOperation.AsyncOperationPoll) {
+                                Name = ButtonOperation.AsyncOperationPoll.ToString(),
                                 Transaction = true
                             }
                         );
@@ -111,8 +111,8 @@ public partial class AlfaPresentationObject : IPresentationObject, IDisposable
                 {
                     e.ActionInfo =
                         new AlfaActionInfo(
-                            new AlfaButton(ButtonOperation.Action_CancelAsyncOperation) {
-                                Name = ButtonOperation.Action_CancelAsyncOperation.ToString()
+                            new AlfaButton(ButtonOperation.AsyncOperationCancel) {
+                                Name = ButtonOperation.AsyncOperationCancel.ToString()
                             }
                         );
                     break;
