@@ -475,7 +475,6 @@ namespace QuanoLix
         DownloadDataCaptureTemplate = 1122,
         DismantleBatch = 1123,
         DevExpressDashboardBtnOperation = 1125,
-        DevExpressDashboardBtnInteraction = 1126,
         DetachSelected = 1127,
         DetachInstance = 1128,
         DesktopCollaboration = 1129,

@@ -506,7 +506,7 @@ namespace PrideRen
             // From this point on, a navigate action is handled under the interaction operation.
             if (actionInfo is {Operation: ButtonOperation.DevExpressDashboardBtnNavigate})
             {
-                actionInfo.SetOperation(ButtonOperation.DevExpressDashboardBtnInteraction);
+                actionInfo.SetOperation(ButtonOperation.DevExpressDashboardInteraction);
             }
 
             // This handles the answer to that prompt. A positive answer sends one combined
