@@ -327,7 +327,6 @@ namespace QuanoLix
         ShowGroup = 940,
         ShowErrorMessage = 942,
         ShowEditor = 943,
-        ShowDBFilter = 945,
         ShowContentArea = 946,
         ShowAsExpander = 949,
         ShowAddNewContentSubView = 950,

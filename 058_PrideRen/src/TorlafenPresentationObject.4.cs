@@ -671,7 +671,7 @@ namespace PrideRen
         private void CreateDwbFilterButton()
         {
             AlfaButton filterBtn = rootButton.CreateChildButton();
-            filterBtn.Operation = ButtonOperation.ShowDBFilter;
+            filterBtn.Operation = ButtonOperation.ShowDwbFilter;
             filterBtn.Name = Name + "_dwb_filter_btn";
             filterBtn.Id = Id + "_dwb_fb";
             filterBtn.Picture = "torlafen torlafen-icon-filter";
