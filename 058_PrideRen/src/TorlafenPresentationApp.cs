@@ -3647,7 +3647,7 @@ public partial class AlfaPresentationApp : IPresentationObject, IDisposable
           ApplyTo = "System",
           IsStandard = true,
           DisableInShowMode = false,
-          Operation = ButtonOperation.AppLinkCreate,
+          Operation = ButtonOperation.CreateBookmark,
           Name = "addBookmark",
           Caption = Tr.Translate("Add to Favorites"),
           Hint = "",

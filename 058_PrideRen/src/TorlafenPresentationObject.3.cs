@@ -587,7 +587,7 @@ namespace PrideRen
             btn.ApplyTo = ApplyToType.System.ToString();
             btn.IsStandard = true;
             btn.DisableInShowMode = false;
-            btn.Operation = ButtonOperation.AddBookmark;
+            btn.Operation = ButtonOperation.CreateBookmark;
             btn.Name = "addBookmark";
             btn.Caption = AlfaCore.Tr.Translate("Add to Favorites");
             btn.Hint = AlfaCore.Tr.Translate("Add the selected object(s) to the favorites.");
