@@ -499,7 +499,6 @@ namespace QuanoLix
         Customizing = 1153,
         CustomizeEditor = 1154,
         CreateReferencePo = 1155,
-        CreateRecord = 1156,
         CreateObjectFromTemplate = 1157,
         CreateObjectFromPrototype = 1158,
         CreateObjectFromClipboard = 1159,

@@ -23,7 +23,7 @@ namespace PrideRen.NextGen.PresentationModelFactories
 				   {
 					   Id = AlfaButtonFactory.CreateBtnId("New", Counter),
 					   Name = "New",
-					   Operation = ButtonOperation.CreateRecord,
+					   Operation = ButtonOperation.Create,
 					   EditAfterCreate = true,
 					   Transaction = true,
 				   };
