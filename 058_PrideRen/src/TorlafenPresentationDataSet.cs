@@ -3687,7 +3687,7 @@ namespace PrideRen
             else
             {
                 ev.Type = PresentationEventType.ExceptionMessage_Show;
-                ev.SubType = ButtonOperation.ShowErrorMessage;
+                ev.SubType = ButtonOperation.Message;
                 ev.EventMessage = new EventMessage(this.ErrorState.Message, MessageType.Error);
                 var validationResult = new ValidationResultModel()
                 {

@@ -347,7 +347,7 @@ namespace PrideRen
             {
                 var message = Tr.Translate("No log file is available.");
                 ev.Type = PresentationEventType.Message_Show;
-                ev.SubType = ButtonOperation.ADIF_Message_Show;
+                ev.SubType = ButtonOperation.Message;
                 ev.Message = message;
                 ev.EventMessage = new EventMessage(message, MessageType.Info);
                 ev.NeedRescan = false;
@@ -499,7 +499,7 @@ namespace PrideRen
                     if (messageSwitch && !string.IsNullOrEmpty(ev.Message))
                     {
                         ev.Type = PresentationEventType.Message_Show;
-                        ev.SubType = ButtonOperation.Message_ShowDescription;
+                        ev.SubType = ButtonOperation.Message;
                     }
                 }
 
