@@ -432,7 +432,6 @@ namespace QuanoLix
         GraphicAdd = 1073,
         GotoRef = 1074,
         GoToSync = 1075,
-        GlobalFilter = 1076,
         GetValueFromValueList = 1077,
         GetValueFromDefinition = 1078,
         GenericQueryEdit = 1079,

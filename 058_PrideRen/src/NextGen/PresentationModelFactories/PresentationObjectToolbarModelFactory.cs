@@ -91,7 +91,7 @@ namespace PrideRen.NextGen.PresentationModelFactories
             var leftSideButtons = AlfaPresentationObject.GetLeftMenuButtons(po);
             // Hidden buttons are dropped, except global filter buttons, which stay so that their
             // state entry still reaches the client.
-            leftSideButtons.RemoveAll(btn => !btn.Visible && btn.Operation != ButtonOperation.GlobalFilter);
+            leftSideButtons.RemoveAll(btn => !btn.Visible && btn.Operation != ButtonOperation.ShowGlobalFilter);
 
             IList<MenuItemModel>? leftSideItems = null;
             IList<MenuItemModel>? dotsSideItems = null;
@@ -252,7 +252,7 @@ namespace PrideRen.NextGen.PresentationModelFactories
                 else
                     button.Picture = "alfa alfa-icon-filter-lines";
             }
-            else if (button.Operation == ButtonOperation.GlobalFilter)
+            else if (button.Operation == ButtonOperation.ShowGlobalFilter)
             {
                 button.Picture = presentationObject.View.ObjectViewForContenArea.GetShowGlobalFilterButtonIcon();
             }
