@@ -333,7 +333,6 @@ namespace QuanoLix
         SendEmail = 952,
         Selector = 953,
         Select_PropPicker = 954,
-        SelectObject = 955,
         Sel = 956,
         SaveProperties = 957,
         SETTINGSRM = 960,

@@ -764,7 +764,7 @@ namespace PrideRen
 				button.Id = "PostBookmarkSnapshot";
 				button.Hint = Tr.Translate("Post Bookmark Snapshot...");
 				button.IsStandard = false;
-				button.Operation = ButtonOperation.SelectObject;
+				button.Operation = ButtonOperation.SelectObjects;
 				button.ApplyToClass = "TeamsCollaboration";
 				button.Transaction = false;
 				button.ClassName = "ALFA_SHORTCUT";

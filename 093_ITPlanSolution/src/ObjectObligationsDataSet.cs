@@ -558,7 +558,7 @@ namespace ITPlanSolution
             btnChild.Id = aBtn.Id + "_" + anIndex.ToString();
             btnChild.ClassName = aBtn.ClassName;
             btnChild.Tag = aTypeRef;
-            btnChild.Operation = ButtonOperation.SelectObject;
+            btnChild.Operation = ButtonOperation.SelectObjects;
             btnChild.DisableInShowMode = true;
             btnChild.Transaction = false;
             btnChild.ApplyTo = "BaseInstance";
