@@ -748,7 +748,7 @@ namespace PrideRen
                         }
 
                         items.Caption = addCaption;
-                        items.Operation = ButtonOperation.AddObjectAssociation;
+                        items.Operation = ButtonOperation.AddObjectAssociations;
                         items.View = "";
                         items.EditAfterCreate = editAfterCreate;
                         items.Hint = item.InteractionAddTooltip.TranslateMM();
@@ -782,7 +782,7 @@ namespace PrideRen
                             submenu.IsStandard = false;
                             submenu.Name = "AlfaObjectAssociationsItem_" + summaryName + "_" + item.Name.ToString();
                             submenu.View = "";
-                            submenu.Operation = ButtonOperation.DeleteObjectAssociation;
+                            submenu.Operation = ButtonOperation.DeleteObjectAssociations;
                             submenu.ApplyTo = ApplyToType.System.ToString();
                             submenu.Picture = item.InteractionDeleteIcon;
                             // Classification votes prefer their vote picture over the delete icon
