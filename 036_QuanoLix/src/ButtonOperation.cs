@@ -290,7 +290,6 @@ namespace QuanoLix
         ClassWizard = 880,
         ClassOperation_Remove = 881,
         CheckIn = 882,
-        ChangePassword = 883,
         AnalyticalDrillThrough = 886,
         AddStandard = 888,
         YesNoRemoveBookmarkError = 892,

@@ -1410,7 +1410,7 @@ namespace PrideRen
 				{
 					e.Sender = App;
 					e.Type = PresentationEventType.Action;
-					e.SubType = ButtonOperation.ChangePassword;
+					e.SubType = ButtonOperation.User_ChangePassword;
 					AlfaPresentationHandler actionHandler = CreateActionPresentationHandler(e);
 
 					handlerStack.Push(curHandler);

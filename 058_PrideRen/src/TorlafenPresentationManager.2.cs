@@ -387,7 +387,7 @@ namespace PrideRen
          // below, so a new ButtonOperation value needs a case here.
          switch (e.SubType)
          {
-            case QuanoLix.ButtonOperation.ChangePassword:
+            case QuanoLix.ButtonOperation.User_ChangePassword:
                hnd = new PrideRen.PresentationEventHandlers.AlfaPresentationHandlerUserChangePassword(this); break;
             case QuanoLix.ButtonOperation.GroupEdit:
                hnd = new PrideRen.PresentationEventHandlers.AlfaPresentationHandlerGroupEdit(this); break;
