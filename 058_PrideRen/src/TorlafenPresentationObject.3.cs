@@ -587,7 +587,7 @@ namespace PrideRen
             btn.ApplyTo = ApplyToType.System.ToString();
             btn.IsStandard = true;
             btn.DisableInShowMode = false;
-            btn.Operation = ButtonOperation.AddBookmark;
+            btn.Operation = ButtonOperation.CreateBookmark;
             btn.Name = "addBookmark";
             btn.Caption = AlfaCore.Tr.Translate("Add to Favorites");
             btn.Hint = AlfaCore.Tr.Translate("Add the selected object(s) to the favorites.");
@@ -748,7 +748,7 @@ namespace PrideRen
                         }
 
                         items.Caption = addCaption;
-                        items.Operation = ButtonOperation.AddObjectAssociation;
+                        items.Operation = ButtonOperation.AddObjectAssociations;
                         items.View = "";
                         items.EditAfterCreate = editAfterCreate;
                         items.Hint = item.InteractionAddTooltip.TranslateMM();
@@ -782,7 +782,7 @@ namespace PrideRen
                             submenu.IsStandard = false;
                             submenu.Name = "AlfaObjectAssociationsItem_" + summaryName + "_" + item.Name.ToString();
                             submenu.View = "";
-                            submenu.Operation = ButtonOperation.DeleteObjectAssociation;
+                            submenu.Operation = ButtonOperation.DeleteObjectAssociations;
                             submenu.ApplyTo = ApplyToType.System.ToString();
                             submenu.Picture = item.InteractionDeleteIcon;
                             // Classification votes prefer their vote picture over the delete icon
