@@ -570,8 +570,6 @@ namespace QuanoLix
         ADIFGotoBottomActivity = 1243,
         ADIFActivateWorkflow = 1244,
 
-        /// <summary>Restores an item that was moved to the clipboard (a move by drag and drop) at its target.</summary>
-        Action_Restore_CLB = 1245,
         /// <summary>Operations of their own that no member had (callers switch on them or test for them): new codes from 1249.</summary>
         HideControl = 1249, IntegratedPivotTable = 1250, Bitmap = 1251,
         ALFA_SD_LICENSEVALIDATION_CHANGEPROFILE = 1252, DataSetReorderedColumnsChanged = 1253, VoiceCommand = 1254,

@@ -575,14 +575,14 @@ namespace PrideRen
 			matrix.Clipboard.Add(posel);
 
 			AlfaButton act = new AlfaButton();
-			act.Operation = Action_Restore_CLB;
+			act.Operation = Paste;
 			act.Name = "Move";
 			act.Transaction = true;
 			// The synthetic button takes its enable check from the target item, and it runs as a
 			// transaction.
 			act.EnableAction = toItem.ExecuteEnableAction;
 
-			ev.SubType = Action_Restore_CLB;
+			ev.SubType = Paste;
 			ev.ActionInfo = new AlfaActionInfo(act);
 
 			// A null return from any check above means the move is abandoned.
