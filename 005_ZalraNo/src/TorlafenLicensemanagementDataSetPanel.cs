@@ -67,15 +67,15 @@ namespace ZalraNo
         /// </summary>
         protected override void AddActionBarButtons()
         {
-            var viewbtn = AddButton(ButtonOperation.Confirm, AlfaCore.Licensing.AlfaLicenseConstants.ALFALIC_TXT_VIEWHEADER, Tr.Translate("View License Content"), false, false);
+            var viewbtn = AddButton(ButtonOperation.Action, AlfaCore.Licensing.AlfaLicenseConstants.ALFALIC_TXT_VIEWHEADER, Tr.Translate("View License Content"), false, false);
             viewbtn.Click += OnViewBtnClicked;
-            var addLicbtn = AddButton(ButtonOperation.Confirm, Tr.Translate("Upload License"), Tr.Translate("Upload New License Content"), true,false);
+            var addLicbtn = AddButton(ButtonOperation.Action, Tr.Translate("Upload License"), Tr.Translate("Upload New License Content"), true,false);
             addLicbtn.Click += OnAddBtnClicked;
-            var addLicFilebtn = AddButton(ButtonOperation.Confirm, Tr.Translate("Upload License File"), Tr.Translate("Upload New License Content as File"), true, false);
+            var addLicFilebtn = AddButton(ButtonOperation.Action, Tr.Translate("Upload License File"), Tr.Translate("Upload New License Content as File"), true, false);
             addLicFilebtn.Click += OnAddFileBtnClicked;
-            var systemUniqueIdentifierLoadbtn = AddButton(ButtonOperation.Confirm, Tr.Translate("Briritor System ID"), Tr.Translate("Read Briritor System ID"), true, false);
+            var systemUniqueIdentifierLoadbtn = AddButton(ButtonOperation.Action, Tr.Translate("Briritor System ID"), Tr.Translate("Read Briritor System ID"), true, false);
             systemUniqueIdentifierLoadbtn.Click += OnReadSystemUniqueIdBtnClicked;
-            var allLicenseStatisticsbtn = AddButton(ButtonOperation.Confirm, Tr.Translate("Generate License Usage"), Tr.Translate("Save current license usage"), true, false);
+            var allLicenseStatisticsbtn = AddButton(ButtonOperation.Action, Tr.Translate("Generate License Usage"), Tr.Translate("Save current license usage"), true, false);
             allLicenseStatisticsbtn.Click += OnLicenseUsageReportGenerateBtnClicked;
         }
 

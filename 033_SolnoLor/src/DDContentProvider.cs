@@ -1192,7 +1192,7 @@ namespace SolnoLor
 			PresentationEvent newEvent = new PresentationEvent(ev);
             newEvent.ActionInfo = new AlfaActionInfo(ev.ActionInfo.Button);
 			newEvent.Type = PresentationEventType.Action;
-			newEvent.SubType = ButtonOperation.Confirm;
+			newEvent.SubType = ButtonOperation.Action;
 			newEvent.PendingEvent = ev;
 			ev.NextEvent = newEvent;
 			newEvent.ActionInfo.ShowConfirmation = true;
@@ -2120,11 +2120,11 @@ namespace SolnoLor
 		{
 			PresentationEvent newEvent = new PresentationEvent(ev);
 			newEvent.Type = PresentationEventType.Action;
-			newEvent.SubType = ButtonOperation.Confirm;
+			newEvent.SubType = ButtonOperation.Action;
 			newEvent.PendingEvent = ev;
 			ev.NextEvent = newEvent;
 			AlfaButton aBtn = new AlfaButton();
-			aBtn.Operation = ButtonOperation.Confirm;
+			aBtn.Operation = ButtonOperation.Action;
 			// Transaction is false, so this step does not open a model transaction of its own.
 			aBtn.Transaction = false;
 			newEvent.ActionInfo = new AlfaActionInfo(aBtn);

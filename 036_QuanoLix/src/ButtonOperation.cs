@@ -286,7 +286,6 @@ namespace QuanoLix
         CutSelection = 876,
         Customize = 877,
         CopySelection = 878,
-        Confirm = 879,
         ClassWizard = 880,
         ClassOperation_Remove = 881,
         CheckIn = 882,

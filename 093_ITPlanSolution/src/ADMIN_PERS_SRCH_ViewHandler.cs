@@ -385,7 +385,7 @@ namespace ITPlanSolution
 									string stConfirm = SolTr.Translate("This operation will anonymize the user's information. Would you like to proceed?");
 									if (bExpandMM)
 										stConfirm = SolTr.Translate("This operation will anonymize the user's information. It will also change meta-model objects to anonymize any technical information associated with the user. Changing the technical information associated with that user will result in a server disconnection and will require a restart of the server upon completion of the anonymization action. Would you like to proceed?");
-									anInfo.NextOperation = ButtonOperation.Confirm;
+									anInfo.NextOperation = ButtonOperation.Action;
 									anInfo.ShowConfirmation = true;
 									AlfaButton buttonNew = new AlfaButton();
 									buttonNew.XmlDef = anInfo.Button.XmlDef;

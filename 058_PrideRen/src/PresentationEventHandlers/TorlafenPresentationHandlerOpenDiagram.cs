@@ -288,9 +288,9 @@ namespace PrideRen.PresentationEventHandlers
             InjectPendingCompleteEvent(ev, dev, ev.ActionInfo.Button);
 
             ev.Type = PresentationEventType.Action;
-            ev.SubType = ButtonOperation.Confirm;
+            ev.SubType = ButtonOperation.Action;
             ev.ActionInfo.ShowConfirmation = true;
-            ev.ActionInfo.SetOperation(ButtonOperation.Confirm);
+            ev.ActionInfo.SetOperation(ButtonOperation.Action);
             ev.Message = aMsg;
             DiagramDesignerEventState devState = GetEventState(dev);
             // Confirmed starts false; the Complete stage treats a flag still false as a declined
