@@ -1050,12 +1050,6 @@ namespace PrideRen
 						case ButtonOperation.RequestRefresh_UserSettings:
 							ShowDisgnPOSettingsSubView(e);
 							break;
-						case ButtonOperation.CreateReferencePo:
-							actionHandler = CreateActionPresentationHandler(e);
-
-							handlerStack.Push(curHandler);
-							curHandler = actionHandler;
-							break;
 						case ButtonOperation.InsertContentAreaItem:
 							AlfaView av;
 							ViewHostingLocation hl;

@@ -167,7 +167,6 @@ public partial class AlfaPresentationObject : IPresentationObject, IDisposable
         }
         case ButtonOperation.Edit:
         case ButtonOperation.Create:
-        case ButtonOperation.ClassOperation_CreateAndEdit:
         {
             if (!actionInfo.Reference.IsEmpty) {
                 this.newRefs.Adjoin(actionInfo.Reference);
@@ -220,8 +219,7 @@ public partial class AlfaPresentationObject : IPresentationObject, IDisposable
             }
             break;
         }
-        case ButtonOperation.Navigate:
-        case ButtonOperation.ClassOperation_NavigateToReport: {
+        case ButtonOperation.Navigate: {
             // When confirmation is needed, this returns before PreprocessNavigationEvent runs.
             if (AddConfirmationIfNeeded(actionInfo))
                 return;
