@@ -40,7 +40,7 @@ namespace SolnoLor
           }
         case ChatItemBase.Commands.NavigateGraphicView:
           {
-            AlfaButton button = new AlfaButton(ButtonOperation.CallClassAction);
+            AlfaButton button = new AlfaButton(ButtonOperation.Navigate);
 
             ev.Type = PresentationEventType.GP_AppLinkNavigate;
             ev.ActionInfo = new AlfaActionInfo(button);
@@ -61,7 +61,7 @@ namespace SolnoLor
           }
         case ChatItemBase.Commands.NavigateBusinessFunction:
           {
-            AlfaButton button = new AlfaButton(ButtonOperation.CallClassAction);
+            AlfaButton button = new AlfaButton(ButtonOperation.Navigate);
 
             // This case sets no reference. Only the guided-navigation view name is carried.
             ev.Type = PresentationEventType.GuidedNavCommand;
@@ -592,7 +592,7 @@ namespace SolnoLor
           }
         case ChatItemBase.Commands.NavigateGraphicView:
           {
-            AlfaButton button = new AlfaButton(ButtonOperation.CallClassAction);
+            AlfaButton button = new AlfaButton(ButtonOperation.Navigate);
 
             ev.Type = PresentationEventType.GP_AppLinkNavigate;
             ev.ActionInfo = new AlfaActionInfo(button);

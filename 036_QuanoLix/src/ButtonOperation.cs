@@ -524,7 +524,6 @@ namespace QuanoLix
         Cancel = 1194,
         CallReverseAsk = 1195,
         CallReverse = 1196,
-        CallClassAction = 1197,
         Call = 1198,
         CUSTOMIZESIMPLE = 1199,
         CUSTOMIZECS = 1200,

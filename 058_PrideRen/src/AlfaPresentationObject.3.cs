@@ -92,7 +92,7 @@ namespace PrideRen
 			else if (e.ActionInfo.ClassOperation != null)
 				{
 				var handler = new PrideRen.PresentationEventHandlers.AlfaClassOperationButtonHandler(
-								ButtonOperation.ClassOperation,
+								ButtonOperation.ADIF_Operation,
 								this.ms, this.ContextReference, this.tmpFiles);
 				handler.Process(e, aBtn);
 				}
@@ -262,7 +262,7 @@ namespace PrideRen
 		private void HandleEventOperation(PresentationEvent e, AlfaButton aBtn)
 			{
 			var handler = new PrideRen.PresentationEventHandlers.AlfaClassOperationButtonHandler(
-							ButtonOperation.CallClassAction,
+							ButtonOperation.AEMF_TriggerEvent,
 							this.ms, this.ContextReference, this.tmpFiles);
 			handler.Process(e, aBtn);
 			}
