@@ -740,7 +740,7 @@ namespace PrideRen
 					}
 					break;
 
-				case ButtonOperation.AddAssociation:
+				case ButtonOperation.AddObjectAssociations:
 					string assocInfo = e.ActionInfo.Button.OperationInfo;
 
 					AlfaReference assocRef = null;
@@ -918,7 +918,7 @@ namespace PrideRen
 					if (!ExecuteActionEvent("OnMouseDown", actionInfo)) ThrowNewException();
 					break;
 
-				case ButtonOperation.CopyToClipboard:
+				case ButtonOperation.AddToClipboard:
 					AlfaRefArray cbs = new AlfaRefArray();
 					if (actionInfo.RefBlock.Count > 0)
 						cbs = actionInfo.RefBlock;
@@ -959,7 +959,7 @@ namespace PrideRen
 					}
 					break;
 
-				case ButtonOperation.CleanClipboard:
+				case ButtonOperation.RemoveFromClipboard:
 					AlfaRefArray cclip = new AlfaRefArray();
 					if (actionInfo.RefBlock.Count > 0)
 						cclip = actionInfo.RefBlock;

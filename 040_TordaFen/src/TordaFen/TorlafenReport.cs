@@ -1620,7 +1620,7 @@ namespace AlfaCore
         button.Hint = Tr.Translate("Add the selected object(s) to the virtual clipboard to use them later when creating relationships via a selector.");
         button.Type = AlfaButtonType.Action;
         button.DisableInShowMode = false;
-        button.Operation = ButtonOperation.ClipboardAdd;
+        button.Operation = ButtonOperation.AddToClipboard;
         button.ApplyTo = "Selection";
         button.MultiSelect = true;
         button.Picture = "Clipboard";
