@@ -545,16 +545,16 @@ namespace PrideRen
             switch (parts[0])
             {
                 case PresentationEvent.WF_STEP_PERFORM:
-                    button.Operation = ButtonOperation.Call;
+                    button.Operation = ButtonOperation.WorkflowStepPerform;
                     button.View = "WF_ConfirmStepEditor";
                     break;
                 case PresentationEvent.WF_STEP_CONFIRM:
-                    button.Operation = ButtonOperation.CallReverse;
+                    button.Operation = ButtonOperation.WorkflowStepConfirm;
                     button.ApplyTo = AlfaButton.ApplyMode.BaseInstance;
                     button.View = "WF_ConfirmStepEditor";
                     break;
                 case PresentationEvent.WF_STEP_COMPLETE:
-                    button.Operation = ButtonOperation.CallReverseAsk;
+                    button.Operation = ButtonOperation.WorkflowStepComplete;
                     break;
                 case PresentationEvent.WF_STEP_DELEGATE:
                     button.Operation = ButtonOperation.WorkflowStepDelegate;

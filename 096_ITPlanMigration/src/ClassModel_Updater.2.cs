@@ -509,7 +509,7 @@ namespace ITPlanMigration
                     else
                     {
                         configButton.Name = "btnStructure";
-                        configButton.Operation = ButtonOperation.Call;
+                        configButton.Operation = ButtonOperation.Navigate;
                         configButton.Picture = "dlt-icon-layout-details_Teal";
                         configButton.Caption = "Structure";
                         configButton.ApplyTo = "BaseInstance";
