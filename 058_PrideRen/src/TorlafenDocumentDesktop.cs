@@ -70,7 +70,7 @@ namespace PrideRen
             AlfaButton alfaButton3 = alfaButton1.CreateChildButton();
             alfaButton3.Name = "UploadDocuments";
             alfaButton3.Caption = Tr.Translate("Upload Documents...");
-            alfaButton3.Operation = ButtonOperation.BaseCreateDocumentsWithRefs;
+            alfaButton3.Operation = ButtonOperation.CreateFromFile;
             alfaButton3.ClassName = AlfaDocumentDesktop.DocumentClass;
             alfaButton3.ApplyTo = "BaseInstance";
             alfaButton3.EditAfterCreate = false;
@@ -103,7 +103,7 @@ namespace PrideRen
             alfaButton6.Hint = Tr.Translate("Download the selected document");
             alfaButton6.IsStandard = false;
             alfaButton6.ApplyTo = "SingleSelection";
-            alfaButton6.Operation = ButtonOperation.BaseDownloadSingleDocument;
+            alfaButton6.Operation = ButtonOperation.DownloadFile;
             alfaButton6.ApplyToClass = AlfaDocumentDesktop.DocumentClass;
             this.objDef.Buttons.Add(alfaButton6);
             // Cut and Paste live under this parent. Paste moves items that were collected by Cut

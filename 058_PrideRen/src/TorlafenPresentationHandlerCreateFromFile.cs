@@ -60,12 +60,12 @@ namespace PrideRen{
 						this.UploadFiles(e);
 						//prepare for creating new instance
 						e.Type = PresentationEventType.Start;
-						// CreateFromFile creates by check-in. Every other subtype does a plain
+						// CreateFromFile is carried on as CreateFromFile. Every other subtype does a plain
 						// Create.
 						if (e.SubType == ButtonOperation.CreateFromFile)
 						{
-								e.SubType = ButtonOperation.CheckIn;
-								e.ActionInfo.SetOperation(ButtonOperation.CheckIn);
+								e.SubType = ButtonOperation.CreateFromFile;
+								e.ActionInfo.SetOperation(ButtonOperation.CreateFromFile);
 						}else
 						{
 							e.ActionInfo.SetOperation(ButtonOperation.Create);
