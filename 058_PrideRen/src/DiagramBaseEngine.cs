@@ -359,7 +359,7 @@ namespace PrideRen
                     button.Name = name; button.Caption = caption; button.Hint = hint;
                     button.Id = "SB_" + count.ToString();
                     button.Picture = StandardIconPrefix + obj.ObjectNameShort;
-                    button.Operation = ButtonOperation.AddStandard;
+                    button.Operation = ButtonOperation.AddBlock;
                     button.ApplyTo = "System";
                     button.Tag = name;
                     button.Parameters = name;
@@ -2709,7 +2709,7 @@ namespace PrideRen
         }
         bool AddNodeSemantic(AlfaDiagramObjectArray objs, AlfaDiagramObject aGroupOwner)
         {
-            AlfaActionInfo info = new AlfaActionInfo(new AlfaButton() { Operation = ButtonOperation.AddStandard });
+            AlfaActionInfo info = new AlfaActionInfo(new AlfaButton() { Operation = ButtonOperation.AddBlock });
             object[] aParams = null;
 
             bool completed = false;

@@ -418,7 +418,7 @@ namespace PrideRen
 
                     btn = new AlfaButton();
                     btn.Type = AlfaButtonType.Action;
-                    btn.Operation = ButtonOperation.ADIF_Export;
+                    btn.Operation = ButtonOperation.ADIF_Operation;
                     btn.Tag1 = dci;
 
                     // Tag1 falls back to the ADIF button itself when there is no data capture
@@ -439,7 +439,7 @@ namespace PrideRen
                     // the client asks for the file and then calls back with the pending event.
                     btn = new AlfaButton(btn);
                     btn.Type = AlfaButtonType.Action;
-                    btn.Operation = ButtonOperation.ADIF_Import;
+                    btn.Operation = ButtonOperation.ADIF_Operation;
                     btn.Tag1 = dci;
 
                     PendingEvent = new PresentationEvent(po, btn);

@@ -546,7 +546,7 @@ namespace PrideRen
                 if (dwb || ContentRepositoryItemEditorHandler.CanBeAddedToRepository(View))
                 {
                     var btn = this.rootButton.CreateChildButton();
-                    btn.Operation = ButtonOperation.CreateContentRepository;
+                    btn.Operation = ButtonOperation.CA_AddToContentRepository;
                     btn.View = "ADWU_Editor";
                     btn.Name = QuanoLix.AlfaUIControlTexts.AddToContentRepository.ToString();
                     btn.Caption = AlfaCore.Tr.Translate(QuanoLix.AlfaUIControlTexts.AddToContentRepository.GetDescription());
