@@ -257,7 +257,6 @@ namespace QuanoLix
         ShowView = 829,
         ShowFilterControls = 831,
         ShowDialog = 832,
-        ShowADIFLog = 834,
         SaveCustomizations = 835,
         ResetCustomView = 840,
         Operation_Insert = 843,

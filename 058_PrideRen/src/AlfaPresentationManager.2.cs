@@ -871,7 +871,7 @@ namespace PrideRen
 							handlerStack.Push(curHandler);
 							curHandler = actionHandler;
 							break;
-						case ButtonOperation.ShowADIFLog:
+						case ButtonOperation.ADIF_Log:
 							ShowADIFLog(e);
 							break;
 						case ButtonOperation.CreateBookmark:

@@ -679,7 +679,7 @@ public partial class AlfaPresentationObject : IPresentationObject, IDisposable
 
             break;
         }
-        case ButtonOperation.ShowADIFLog: {
+        case ButtonOperation.ADIF_Log: {
             ShowADIFLog(e);
 
             break;
