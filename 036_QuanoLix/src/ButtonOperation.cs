@@ -254,7 +254,6 @@ namespace QuanoLix
         ViewObject = 826,
         UploadOperation = 827,
         UploadDocument = 828,
-        ShowView = 829,
         ShowFilterControls = 831,
         ShowDialog = 832,
         SaveCustomizations = 835,

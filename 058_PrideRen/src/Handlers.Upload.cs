@@ -229,11 +229,11 @@ namespace PrideRen
                             if (!string.IsNullOrWhiteSpace(e.ActionInfo.Button.View)) // next view after message
                             {
                                 AlfaClass clazz = ms.FindClassByName(e.ActionInfo.Button.ClassName);
-                                // ShowView needs a temporary instance of the button's class, so a
+                                // Show needs a temporary instance of the button's class, so a
                                 // missing class is an error.
                                 if (clazz == null) throw new AlfaException(string.Format(Tr.Translate("Class {0} has not been found."), e.ActionInfo.Button.ClassName));
                                 e.ActionInfo.Instance = ms.CreateTmpInstance(clazz);
-                                e.ActionInfo.NextOperation = ButtonOperation.ShowView;
+                                e.ActionInfo.NextOperation = ButtonOperation.Show;
                             }                                
                         }
                     }

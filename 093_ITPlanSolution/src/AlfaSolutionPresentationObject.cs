@@ -230,7 +230,7 @@ public class AlfaSolutionPresentationObject : AlfaExecutable
                         anObject.Globals["ObjConfInst"] = this.anObjConfInst;
                         anObject.Globals["StructureOperation"] = "PresentationObject";
                         anInfo.Instance = this.anObjConfInst;
-                        anInfo.NextOperation = ButtonOperation.ShowView;
+                        anInfo.NextOperation = ButtonOperation.Show;
                         break;
                     }
                 case "DsReorderCols":

@@ -112,7 +112,7 @@ public class ObjectNavigationDiagram : AlfaExecutable
                     {
                         if (Cntx.ModelSource.GuiMode == AlfaGuiMode.Gui_30)
                         {
-                            anInfo.NextOperation = ButtonOperation.ShowView;
+                            anInfo.NextOperation = ButtonOperation.Show;
                             anInfo.View = "GraphicView:" + viewName;
                             anInfo.Instance = Cntx.GetInstance(_navRef);
                         }
@@ -133,7 +133,7 @@ public class ObjectNavigationDiagram : AlfaExecutable
                     var (viewType, _viewName) = Cntx.ModelSource.Solution.GetClassNavigationView(_className);
                     if (_viewName.IsEmptyOrNull())
                         throw new AlfaSolutionException(SolTr.Translate("The object view has not been defined for the class") + " " + _className);
-                    anInfo.NextOperation = ButtonOperation.ShowView;
+                    anInfo.NextOperation = ButtonOperation.Show;
                     anInfo.View = AlfaObjectDef.CreateViewLink(viewType, _viewName);
                     anInfo.Instance = Cntx.GetInstance(anInfo.Reference);
                     break;

@@ -256,7 +256,7 @@ namespace PrideRen.PresentationEventHandlers
 				if (cl == null)
 					throw new AlfaException(String.Format(Tr.Translate("Class {0} has not been found."), e.ActionInfo.Button.ClassName));
 				e.ActionInfo.Instance = ms.CreateTmpInstance(cl);
-				e.ActionInfo.NextOperation = ButtonOperation.ShowView;
+				e.ActionInfo.NextOperation = ButtonOperation.Show;
 			}
 		}
 
