@@ -318,7 +318,6 @@ namespace QuanoLix
         SplashScreenBuilder_Cmd = 925,
         ShowUsage = 928,
         ShowQuickCutoffDiagnosticParameterDialog = 932,
-        ShowInplaceSelectorDialog = 936,
         ShowHideSelectedContentAreaTab = 937,
         ShowHiddenTabsSubView = 939,
         ShowGroup = 940,

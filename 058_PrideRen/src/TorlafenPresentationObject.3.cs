@@ -426,7 +426,7 @@ namespace PrideRen
             btn.Hint = hintText;
             btn.IsStandard = true;
             btn.DisableInShowMode = false;
-            btn.Operation = ButtonOperation.ShowInplaceSelectorDialog;
+            btn.Operation = ButtonOperation.ShowInplaceSelector;
             btn.Shortcut = "Ctrl+Q";
         }
 
