@@ -1088,7 +1088,7 @@ namespace PrideRen
 								}
 							}
 							return e;
-						case ButtonOperation.ShowHideSelectedContentAreaTab:
+						case ButtonOperation.CA_ShowHidePage:
 							if (e.Sender != null)
 							{
 								AlfaView av1 = ((AlfaPresentationObject)e.Sender).View;
@@ -1132,7 +1132,7 @@ namespace PrideRen
 							handlerStack.Push(curHandler);
 							curHandler = actionHandler;
 							break;
-						case ButtonOperation.ShowAddNewContentSubView:
+						case ButtonOperation.CA_AddContent:
 							ShowAddContentSubView(e);
 							break;
 						case ButtonOperation.ToggleDataQualityFindings:
