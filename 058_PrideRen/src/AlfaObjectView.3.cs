@@ -760,7 +760,7 @@ namespace PrideRen {
             string gdv = AlfaView.GetPrefixForViewName(AlfaViewType.ContentArea) + dbClassName;
             string tva = AlfaView.GetPrefixForViewName(AlfaViewType.Classic) + objViewDef.Name;
 
-            CreateViewSwitchMenu(mainView, ButtonOperation.ShowContentArea, gdv, tva);
+            CreateViewSwitchMenu(mainView, ButtonOperation.RecreateObjectView, gdv, tva);
         }
 
     }

@@ -460,7 +460,7 @@ namespace PrideRen
             case QuanoLix.ButtonOperation.ChangeRoleRelationRow:
                hnd = new PrideRen.PresentationEventHandlers.AlfaPresentationHandlerAction(this);
                break;
-            case QuanoLix.ButtonOperation.ShowQuickCutoffDiagnosticParameterDialog:
+            case QuanoLix.ButtonOperation.RecreateObjectView:
                hnd = new PrideRen.PresentationEventHandlers.AlfaPresentationHandlerRecreateObjectView(this);
                break;
          }
