@@ -326,7 +326,6 @@ namespace QuanoLix
         Selector = 953,
         Select_PropPicker = 954,
         Sel = 956,
-        SaveProperties = 957,
         SETTINGSRM = 960,
         SETTINGSKB = 961,
         SETTINGSGC = 962,

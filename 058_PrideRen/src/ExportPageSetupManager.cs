@@ -137,7 +137,7 @@ namespace PrideRen
             ev.ActionInfo = new AlfaActionInfo(actionButton)
             {
                 Instance = aMs.CreateTmpInstance(aMs.FindClassByName(TempClassName)),
-                NextOperation = ButtonOperation.SaveProperties,
+                NextOperation = ButtonOperation.Save,
                 RescanAfterExecution = false,
                 Argument = setup,
                 JavaScriptResult = ev.ActionInfo?.JavaScriptResult ?? string.Empty,
