@@ -361,7 +361,6 @@ namespace QuanoLix
         PagePrevious = 998,
         PageNext = 999,
         PageBottom = 1000,
-        PROFILE = 1001,
         PERSONALSETTINGS = 1002,
         Other = 1003,
         Operation_Rescan = 1004,

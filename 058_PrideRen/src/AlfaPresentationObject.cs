@@ -963,7 +963,7 @@ namespace PrideRen
                 return true;
             if (aBtn.Operation == ButtonOperation.Customize)
                 return true;
-            if (aBtn.Operation == ButtonOperation.PROFILE)
+            if (aBtn.Operation == ButtonOperation.ShowProfile)
                 return true;
 
             if (aBtn.ApplyTo == "System" || aBtn.ApplyTo == "DesignTime")
