@@ -35,9 +35,9 @@ namespace PrideRen
             // missing entry gives null and ends in the exception below.
             string op = (string)app.Globals[AlfaPresentationObjectSubView.ButtonOperation];
             // Comparisons are exact and case sensitive against the enum member names.
-            if (op == ButtonOperation.UPDCON.ToString())
+            if (op == ButtonOperation.UserSettings.ToString())
                 return new UserSettingsFactory(this.pmAccessor, _appAccessor).Create(app);
-            if (op == ButtonOperation.PERSONALSETTINGS.ToString())
+            if (op == ButtonOperation.UserPersonalInfo.ToString())
                 return new UserPersonalInfoFactory(this.pmAccessor, _appAccessor).Create(app);
             // The help subview is selected by a view type name rather than a button operation.
             if (op == AlfaViewType.Help.ToString())

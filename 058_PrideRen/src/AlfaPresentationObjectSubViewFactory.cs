@@ -36,11 +36,11 @@ namespace PrideRen
             string op = (string)po.Globals[AlfaPresentationObjectSubView.ButtonOperation];
             if (op == ButtonOperation.CUSTOMIZEBC.ToString())
                 return new DataWorkbenchBusinessChartSettingsFactory(this.pmAccessor, _presentationHelper).Create(po);
-            if (op == ButtonOperation.SETTINGSKB.ToString())
+            if (op == ButtonOperation.CustomizeKanbanSettings.ToString())
                 return new DataWorkbenchKanbanSettingsFactory(this.pmAccessor, _presentationHelper).Create(po);
-            if (op == ButtonOperation.SETTINGSFD.ToString())
+            if (op == ButtonOperation.CustomizePortfolioReportSettings.ToString())
                 return new DataWorkbenchPortfolioChartSettingsFactory(this.pmAccessor, _presentationHelper).Create(po);
-            if (op == ButtonOperation.SETTINGSGC.ToString())
+            if (op == ButtonOperation.CustomizeGanttSettings.ToString())
                 return new DataWorkbenchGanttSettingsFactory(this.pmAccessor, _presentationHelper).Create(po);
             if (op == ButtonOperation.Customize.ToString())
                 return new DataSetCustomizeColumnsFactory(this.pmAccessor, _presentationHelper).Create(po);
