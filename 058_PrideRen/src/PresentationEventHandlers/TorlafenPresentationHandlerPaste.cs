@@ -30,7 +30,7 @@ namespace PrideRen.PresentationEventHandlers
                             return;
                         }
 
-                        e.SubType = ButtonOperation.Operation_Paste;
+                        e.SubType = ButtonOperation.Paste;
                         this.PreprocessEvent(e);
                         // The question is only asked when no follow-up event is queued on the
                         // manager; the answer comes back as Message_Close.

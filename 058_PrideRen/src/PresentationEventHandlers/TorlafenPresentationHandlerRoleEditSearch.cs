@@ -143,7 +143,7 @@ namespace PrideRen.PresentationEventHandlers
 
                         // A data set control counts as a target only for Edit. For other
                         // operations the view stays the sender.
-                        if (ctrl.PresentationObject is SelectorBasedObjectView || (e.SubType == ButtonOperation.Operation_Edit && ctrl.PresentationObject is AlfaPresentationDataSet))
+                        if (ctrl.PresentationObject is SelectorBasedObjectView || (e.SubType == ButtonOperation.Edit && ctrl.PresentationObject is AlfaPresentationDataSet))
                         {
                             realSender = ctrl.PresentationObject;
                             e.Sender = ctrl.PresentationObject;
