@@ -375,8 +375,6 @@ namespace QuanoLix
         OpAdd = 1020,
         ObjectUpdate = 1021,
         ObjectDuplicate = 1022,
-        ObjectDelete = 1023,
-        ObjectCreate = 1024,
         ObjectClear = 1025,
         OP_INVOKE_WEB_SERVICE = 1026,
         OPEN_IN_NEW_TAB = 1030,

@@ -3439,9 +3439,9 @@ namespace AlfaCore
           // report as SingleSource.
           if (b.Creator != DefCreators.Standard)
           {
-            if (b.Operation == ButtonOperation.ObjectDelete || b.Operation == ButtonOperation.ObjectClear ||
+            if (b.Operation == ButtonOperation.Delete || b.Operation == ButtonOperation.ObjectClear ||
                  b.Operation == ButtonOperation.ObjectUpdate || b.Operation == ButtonOperation.LoadDependent ||
-                 b.Operation == ButtonOperation.RootInsert || b.Operation == ButtonOperation.ObjectCreate ||
+                 b.Operation == ButtonOperation.RootInsert || b.Operation == ButtonOperation.Create ||
                  b.Operation == ButtonOperation.ObjectDuplicate || b.Operation == ButtonOperation.ChildInsert ||
                  b.Operation == ButtonOperation.Customizing || b.Operation == ButtonOperation.NoAction ||
                  b.Operation == ButtonOperation.CreateObjectFromClipboard ||
