@@ -637,10 +637,10 @@ namespace SolnoLor
         case ChatItemBase.Commands.ExecuteInstance:
           {
             ev.Type = PresentationEventType.Action;
-            ev.SubType = ButtonOperation.Wizard;
+            ev.SubType = ButtonOperation.WizardShow;
             ev.Sender = App.ChatBot;
 
-            AlfaButton actionButton = new AlfaButton(ButtonOperation.Wizard);
+            AlfaButton actionButton = new AlfaButton(ButtonOperation.WizardShow);
             actionButton.Name = "_chat_bot_popup";
             actionButton.Transaction = true;
             AlfaClass cl = ms.FindClassById(response.Reference.ClassId);

@@ -481,7 +481,7 @@ namespace SolnoLor
 						throw new Exception(string.Format(Tr.Translate("View not defined for Step {0}"), step.Name));
 				}
 				AlfaButton btn = new AlfaButton(objClass.Name);
-				btn.Operation = ButtonOperation.Wizard;
+				btn.Operation = ButtonOperation.WizardShow;
 				btn.ApplyTo = "System";
 				// Wizard views are addressed with the "Wizard:" prefix on the wizard name.
 				btn.View = "Wizard:" + wizardDef.Name;
@@ -989,13 +989,13 @@ namespace SolnoLor
 
 						AlfaButton wBtn = new AlfaButton();
 						wBtn.Name = "btnStartAssistant";
-						wBtn.Operation = ButtonOperation.Wizard;
+						wBtn.Operation = ButtonOperation.WizardShow;
 						// Wizard assistants run in a transaction, while editor assistants do not.
 						wBtn.Transaction = true;
 
 						PresentationEvent wEvnt = new PresentationEvent(this.App, wBtn);
 						wEvnt.Type = PresentationEventType.Action;
-						wEvnt.SubType = ButtonOperation.Wizard;
+						wEvnt.SubType = ButtonOperation.WizardShow;
 						AlfaInstance wInstance = this.App.ModelSource.CreateTmpInstance(wObjClass);
 						wEvnt.ActionInfo.Instance = wInstance;
 						wEvnt.ActionInfo.View = "Wizard:" + assistant.View;

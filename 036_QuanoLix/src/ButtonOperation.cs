@@ -205,7 +205,6 @@ namespace QuanoLix
         New = 769,
         DeleteObject = 770,
         Custom = 771,
-        Wizard = 772,
         Unknown = 773,
         StartWizard = 774,
         EditSearch = 776,

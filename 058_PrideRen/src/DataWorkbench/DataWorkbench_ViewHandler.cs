@@ -1301,7 +1301,7 @@ namespace PrideRen.DataWorkbench
 
                                 anInfo.Instance = dsPieConfigInst;
 
-                                anInfo.NextOperation = ButtonOperation.Wizard;
+                                anInfo.NextOperation = ButtonOperation.WizardShow;
                                 anInfo.View = "BusinessChartDataWorkbench_ReportDesignerWeb";
                             }
                             break;
@@ -1314,7 +1314,7 @@ namespace PrideRen.DataWorkbench
 
                                 anInfo.Instance = dsKanbanConfigInst;
 
-                                anInfo.NextOperation = ButtonOperation.Wizard;
+                                anInfo.NextOperation = ButtonOperation.WizardShow;
                                 anInfo.View = "KanbanDataWorkbench_ReportDesignerWeb";
                             }
                             break;
@@ -1328,7 +1328,7 @@ namespace PrideRen.DataWorkbench
 
                                 anInfo.Instance = dsDataQualityConfigInst;
 
-                                anInfo.NextOperation = ButtonOperation.Wizard;
+                                anInfo.NextOperation = ButtonOperation.WizardShow;
                                 anInfo.View = "DataWorkbenchDataQuality_DesignerWeb";
                             }
                             break;
@@ -1341,7 +1341,7 @@ namespace PrideRen.DataWorkbench
 
                                 anInfo.Instance = dsGanttConfigInst;
 
-                                anInfo.NextOperation = ButtonOperation.Wizard;
+                                anInfo.NextOperation = ButtonOperation.WizardShow;
                                 anInfo.View = "DataWorkbenchGanttReport_DesignerWeb";
                             }
                             break;
@@ -1363,7 +1363,7 @@ namespace PrideRen.DataWorkbench
 
                                 anInfo.Instance = dsConfigInst;
 
-                                anInfo.NextOperation = ButtonOperation.Wizard;
+                                anInfo.NextOperation = ButtonOperation.WizardShow;
                                 anInfo.ViewDef = CreateConfigEditorViewDef();
                                 string sTitle = "";
 
