@@ -199,7 +199,7 @@ namespace PrideRen
                         // navigation sent by the application.
                         e.ResponseParts.Add(new RemovePopupModel { SenderId = e.SenderId });
                         e.Type = PresentationEventType.NavigateAppLink;
-                        e.SubType = ButtonOperation.ViewRecord;
+                        e.SubType = ButtonOperation.Navigate;
                         e.Sender = App;
 
                         var link = DataQualityFindingsViewHelper.CreateResolutionViewLink(ms, itemRef);
@@ -380,7 +380,7 @@ namespace PrideRen
                     {
                         e.ResponseParts.Add(new RemovePopupModel { SenderId = e.SenderId });
                         e.Type = PresentationEventType.NavigateAppLink;
-                        e.SubType = ButtonOperation.ViewRecord;
+                        e.SubType = ButtonOperation.Navigate;
                         e.Sender = App;
                         // Opens the notification center as a record view after closing the popup;
                         // control falls to the final return.
@@ -488,7 +488,7 @@ namespace PrideRen
                                 {
                                     e.ResponseParts.Add(new RemovePopupModel { SenderId = e.SenderId });
                                     e.Type = PresentationEventType.NavigateAppLink;
-                                    e.SubType = ButtonOperation.ViewRecord;
+                                    e.SubType = ButtonOperation.Navigate;
                                     e.Sender = App;
 
                                     var link = EventNotificationsViewHelper.CreateNavigateToLink(ms, itemRef);

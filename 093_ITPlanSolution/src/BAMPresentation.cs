@@ -317,7 +317,7 @@ namespace ITPlanSolution
 
 		protected void SetNavigation(AlfaPresentationObject anObject, AlfaActionInfo anInfo, AlfaReference aPresentationRef)
 		{
-			anInfo.NextOperation = ButtonOperation.OpenObject;
+			anInfo.NextOperation = ButtonOperation.Navigate;
 			anInfo.Reference = aPresentationRef;
 
 			if (anObject.View.ViewDef.OwnerTag is AlfaReport)
@@ -401,7 +401,7 @@ namespace ITPlanSolution
 				// The computed diagram is handed to the opened view through the Globals entry
 				// "ForwardedDiagram" rather than being saved.
 				anObject.Globals["ForwardedDiagram"] = gDiagram;
-				anInfo.NextOperation = ButtonOperation.OpenObject;
+				anInfo.NextOperation = ButtonOperation.Navigate;
 				if (anObject.View.ViewDef.OwnerTag is AlfaReport)
 				{
 					var aReport = (AlfaReport)anObject.View.ViewDef.OwnerTag;
@@ -423,7 +423,7 @@ namespace ITPlanSolution
 			if (QuanoLix.Utilities.StringExtensions.IsEmptyOrNull(link))
 				throw new AlfaSolutionException(SolTr.Translate("The object view has not been defined for the class:") + " " + className);
 
-			anInfo.NextOperation = ButtonOperation.OpenObject;
+			anInfo.NextOperation = ButtonOperation.Navigate;
 			anInfo.View = link;
 			anInfo.Instance = Cntx.GetInstance(anInfo.Reference);
 		}

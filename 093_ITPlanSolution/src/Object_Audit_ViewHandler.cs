@@ -140,7 +140,7 @@ namespace ITPlanSolution
                 if (instance != null)
                 {
                     anInfo.Instance = instance;
-                    anInfo.NextOperation = ButtonOperation.OpenObject;
+                    anInfo.NextOperation = ButtonOperation.Navigate;
                     return;
                 }
 

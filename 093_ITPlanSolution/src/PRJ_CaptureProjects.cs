@@ -634,7 +634,7 @@ namespace ITPlanSolution
             anObject.Globals["MilestoneTemplate"] = sMilestoneTemplate;
             // After a successful create, the milestone creation view opens with the template name
             // passed through Globals.
-            anInfo.NextOperation = ButtonOperation.OpenObject;
+            anInfo.NextOperation = ButtonOperation.Navigate;
             anInfo.View = "OBRATIX_CreateMilestones";
             break;
           case "CreateProjectAsCopy":

@@ -143,7 +143,7 @@ namespace ITPlanSolution
                         // Reopens the base instance; the sort order editor view is used only when
                         // vx has entries.
                         anInfo.Instance = anObject.View.BaseInstance;
-                        anInfo.NextOperation = ButtonOperation.OpenObject;
+                        anInfo.NextOperation = ButtonOperation.Navigate;
                         if (vx.Entries.Count > 0)
                             anInfo.View = "SortOrder_Configurator_Editor";
                         break;  

@@ -166,7 +166,7 @@ namespace ITPlanSolution
                         break;
                     case "DefineSortOrder":
                         anInfo.Instance = anObject.View.BaseInstance;
-                        anInfo.NextOperation = ButtonOperation.OpenObject;
+                        anInfo.NextOperation = ButtonOperation.Navigate;
                         // The sort order editor view is used only when vx has entries; otherwise
                         // the base instance simply reopens.
                         if (vx.Entries.Count > 0)

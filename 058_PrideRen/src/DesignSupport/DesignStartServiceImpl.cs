@@ -319,12 +319,12 @@ internal class DesignStartServiceImpl : IDesignStartService
                     var bt = new AlfaButton
                     {
                         Name = DesignContextDefinitions.StartAssistantButtonName,
-                        Operation = ButtonOperation.OpenObject,
+                        Operation = ButtonOperation.Navigate,
                         Transaction = false
                     };
 
                     e.Type = PresentationEventType.Navigate_OpenObjectView;
-                    e.SubType = ButtonOperation.OpenObject;
+                    e.SubType = ButtonOperation.Navigate;
                     e.ActionInfo = new AlfaActionInfo(bt);
                     e.ActionInfo.Instance = ins;
                     e.ActionInfo.NextOperation = ButtonOperation.GetUserSelection;

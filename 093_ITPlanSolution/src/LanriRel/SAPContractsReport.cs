@@ -391,7 +391,7 @@ namespace ITPlanSolution
                         {
                             // Asks the framework to open the added contract once this handler
                             // returns.
-                            anInfo.NextOperation = ButtonOperation.OpenObject;
+                            anInfo.NextOperation = ButtonOperation.Navigate;
                             anInfo.Reference = addedRef;
                         }
                     }
