@@ -354,7 +354,6 @@ namespace QuanoLix
         PagePrevious = 998,
         PageNext = 999,
         PageBottom = 1000,
-        Other = 1003,
         Operation_Rescan = 1004,
         Operation_Open = 1006,
         OpenView1 = 1008,

@@ -810,7 +810,7 @@ namespace PrideRen
             }
             // Ensures later handlers always find non-null action info.
             if (e.ActionInfo == null)
-                e.ActionInfo = new AlfaActionInfo("NoOp", ButtonOperation.Other);
+                e.ActionInfo = new AlfaActionInfo("NoOp", ButtonOperation.None);
         }
 
         /// <summary>
