@@ -348,7 +348,6 @@ namespace QuanoLix
         Prepare_For_Export = 990,
         PrepareDataWorkbench = 991,
         Postback = 992,
-        PopupSaveCancel = 994,
         PasteSelection = 995,
         PageTop = 997,
         PagePrevious = 998,

@@ -182,7 +182,7 @@ namespace PrideRen
             editbtn.Caption = Tr.Translate("Edit");
             editbtn.Hint = Tr.Translate("Edit details of the selected bookmark folder or bookmark...");
             editbtn.IsStandard = true;
-            editbtn.Operation = ButtonOperation.PopupSaveCancel;
+            editbtn.Operation = ButtonOperation.Edit;
             editbtn.ApplyToClass = AlfaCore.AppBookMark.BookmarkClass;
             editbtn.Shortcut = "Ctrl+E";
             objDef.Buttons.Add(editbtn);
