@@ -298,7 +298,6 @@ namespace QuanoLix
         UseSelector = 906,
         UploadModuleFileAndShowMessage = 907,
         UploadModuleFileAndClose = 908,
-        UploadDataCaptureTemplate = 910,
         UploadAttachedFile = 911,
         UpExplorerCommand = 912,
         UNMARK_ALL = 914,

@@ -733,7 +733,7 @@ namespace PrideRen
                             uploadTemplateBtn.ApplyTo = "Action";
                             uploadTemplateBtn.Name = "DataCapture_UploadTemplate";
                             uploadTemplateBtn.Type = AlfaButtonType.Action;
-                            uploadTemplateBtn.Operation = ButtonOperation.UploadDataCaptureTemplate;
+                            uploadTemplateBtn.Operation = ButtonOperation.DataCapture_UploadTemplate;
                             uploadTemplateBtn.Caption = Tr.Translate("Import Data from XLSX File");
                             uploadTemplateBtn.Tag1 = report.DataCaptureInfo;
                         }
