@@ -562,9 +562,9 @@ namespace SolnoLor
         string templateName = linkDef.WfTemplateName;
 
         PresentationEvent addEvent = new PresentationEvent(App.CurrentView, PresentationEventType.Navigate,
-          ButtonOperation.StartWorkflow);
+          ButtonOperation.Workflow_Create);
 
-        AlfaButton newButton = new AlfaButton(ButtonOperation.StartWorkflow);
+        AlfaButton newButton = new AlfaButton(ButtonOperation.Workflow_Create);
         GPStartView.CreateObjectConstants.PutLinkDefIntoButton(newButton, linkDef);
         newButton.Name = "GV_CREATE_INSTANCE";
         addEvent.ActionInfo = new AlfaActionInfo(newButton);

@@ -308,7 +308,6 @@ namespace QuanoLix
         TabSelect = 920,
         Submit = 921,
         StoredPLView = 922,
-        StartWorkflow = 923,
         StartNavigateWithNewChatBotCategory = 924,
         SplashScreenBuilder_Cmd = 925,
         ShowUsage = 928,

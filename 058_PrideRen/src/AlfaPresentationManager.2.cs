@@ -787,7 +787,7 @@ namespace PrideRen
 						case ButtonOperation.RunWeBIZSearch:
 						case ButtonOperation.Add:
 						case ButtonOperation.Remove:
-						case ButtonOperation.StartWorkflow:
+						case ButtonOperation.Workflow_Create:
 						case ButtonOperation.System:
 						case ButtonOperation.BackExplorerCommand:
 						case ButtonOperation.NextExplorerCommand:
