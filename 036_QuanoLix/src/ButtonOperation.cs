@@ -250,7 +250,6 @@ namespace QuanoLix
         WizardStart = 824,
         VisioDesigner = 825,
         ViewObject = 826,
-        UploadOperation = 827,
         UploadDocument = 828,
         ShowFilterControls = 831,
         ShowDialog = 832,

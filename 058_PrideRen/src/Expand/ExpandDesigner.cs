@@ -530,10 +530,10 @@ namespace PrideRen.Expand
             // completes.
             ev.NextEvent = new PresentationEvent(ev);
             ev.Type = PresentationEventType.Action;
-            ev.SubType = ButtonOperation.UploadOperation;
+            ev.SubType = ButtonOperation.UploadFile;
             AlfaButton button = new AlfaButton();
             button.Name = aCmd;
-            button.Operation = ButtonOperation.UploadOperation;
+            button.Operation = ButtonOperation.UploadFile;
             // The upload itself runs without a transaction.
             button.Transaction = false;
             ev.ActionInfo = new AlfaActionInfo(button);
