@@ -357,7 +357,6 @@ namespace QuanoLix
         OpenObjectView = 1010,
         OpenObjectFromClipboard = 1011,
         OpenHTMLDiagramView = 1012,
-        OpenExplorerNode_aspx = 1013,
         OpenDiagramDesigner = 1014,
         OpenDashboardById = 1015,
         OpShowLicense = 1016,

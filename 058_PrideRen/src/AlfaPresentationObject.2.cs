@@ -972,7 +972,7 @@ namespace PrideRen
 					}
 					break;
 
-				case ButtonOperation.OpenExplorerNode_aspx: //OpenExplorerNode.aspx
+				case ButtonOperation.NavigateToExplorerNode: //OpenExplorerNode.aspx
 					NavigateToExplorerNode(actionInfo);
 					return;
 
