@@ -302,7 +302,6 @@ namespace QuanoLix
         UNMARK_ALL = 914,
         TreeSelect = 915,
         TransferArtifact = 916,
-        ToggleDataQualityFindings = 918,
         Tip = 919,
         TabSelect = 920,
         Submit = 921,

@@ -1135,7 +1135,7 @@ namespace PrideRen
 						case ButtonOperation.CA_AddContent:
 							ShowAddContentSubView(e);
 							break;
-						case ButtonOperation.ToggleDataQualityFindings:
+						case ButtonOperation.OpenDataQualityFindingsSubview:
 							// The content area view is tried first, using the object view's base
 							// reference and the clicked item's view definition. Failed lookups are
 							// swallowed, and the plain presentation object path below is the
