@@ -476,7 +476,7 @@ namespace SolnoLor
                             break;
                         case ButtonOperation.WelcomeMessage:
                             break;
-                        case ButtonOperation.SendEmail:
+                        case ButtonOperation.MailTo:
                             ev.Type = PresentationEventType.None;
                             if (!string.IsNullOrEmpty(ev.Message))
                             {

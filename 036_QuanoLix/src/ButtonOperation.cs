@@ -314,7 +314,6 @@ namespace QuanoLix
         ShowEditor = 943,
         ShowAsExpander = 949,
         SetStem = 951,
-        SendEmail = 952,
         Selector = 953,
         Select_PropPicker = 954,
         Sel = 956,

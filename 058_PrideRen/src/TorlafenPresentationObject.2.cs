@@ -622,7 +622,7 @@ public partial class AlfaPresentationObject : IPresentationObject, IDisposable
             }
             break;
         }
-        case ButtonOperation.SendEmail: {
+        case ButtonOperation.MailTo: {
             if (ExecuteActionEvent("OnBeforeSendMail", actionInfo) == false) {
                 ThrowNewException();
             }
