@@ -248,7 +248,6 @@ namespace QuanoLix
         Завершить = 822,
         Делегировать = 823,
         WizardStart = 824,
-        VisioDesigner = 825,
         ViewObject = 826,
         UploadDocument = 828,
         ShowFilterControls = 831,

@@ -484,7 +484,7 @@ namespace PrideRen
             {
                 AlfaButton btn = rootButton.CreateChildButton();
                 btn.IsStandard = true;
-                btn.Operation = ButtonOperation.VisioDesigner;
+                btn.Operation = ButtonOperation.OpenMSVisio;
                 btn.Name = DesignerButtonName;
                 btn.Picture = "MsVisioDiagram";
                 btn.Caption = Tr.Translate("Open MS Visio Diagram");
@@ -499,7 +499,7 @@ namespace PrideRen
             // The designer button is enabled unless it is disabled itself or the view shows actual
             // data and the button is marked to be disabled in show mode; every other button is
             // handled by the base class.
-            if (aBtn.IsStandard && aBtn.Operation == ButtonOperation.VisioDesigner)
+            if (aBtn.IsStandard && aBtn.Operation == ButtonOperation.OpenMSVisio)
             {
                 if (!aBtn.Enabled)
                     return false;
