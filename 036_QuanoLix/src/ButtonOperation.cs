@@ -308,7 +308,6 @@ namespace QuanoLix
         StartNavigateWithNewChatBotCategory = 924,
         SplashScreenBuilder_Cmd = 925,
         ShowUsage = 928,
-        ShowHiddenTabsSubView = 939,
         ShowGroup = 940,
         ShowEditor = 943,
         ShowAsExpander = 949,

@@ -1180,7 +1180,7 @@ namespace PrideRen
 							if (!AlfaReference.IsNullOrEmpty(baseRef) && !string.IsNullOrEmpty(viewName))
 									HandleDataQualityFindingsEvent(e, baseRef, viewName);
 							break;
-						case ButtonOperation.ShowHiddenTabsSubView:
+						case ButtonOperation.CA_PageItemRemove:
 							if (e.Sender != null)
 							{
 								AlfaView av1;
