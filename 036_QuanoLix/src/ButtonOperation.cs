@@ -296,7 +296,6 @@ namespace QuanoLix
         UseSelector = 906,
         UploadModuleFileAndShowMessage = 907,
         UploadModuleFileAndClose = 908,
-        UploadAttachedFile = 911,
         UpExplorerCommand = 912,
         UNMARK_ALL = 914,
         TreeSelect = 915,

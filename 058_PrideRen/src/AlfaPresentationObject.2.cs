@@ -978,7 +978,6 @@ namespace PrideRen
 
 
 				case ButtonOperation.UploadFile:
-				case ButtonOperation.UploadAttachedFile:
 					actionInfo.Message = "";
 					// Any of these three steps returning false throws and skips the ones after it.
 					if (!ExecuteActionEvent("OnUploadFile", actionInfo)) ThrowNewException();
