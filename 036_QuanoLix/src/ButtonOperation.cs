@@ -318,7 +318,6 @@ namespace QuanoLix
         SEPARATOR = 964,
         RunWeBIZSearch = 966,
         Run = 967,
-        RuleADIF = 968,
         RootInsert = 969,
         ReviewWizard = 970,
         ReviewContentAreaItem = 971,

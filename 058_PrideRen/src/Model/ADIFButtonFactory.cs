@@ -101,12 +101,12 @@ namespace PrideRen.Model
         }
 
         /// <summary>
-        /// Returns a pair of nulls for any operation that is not RuleADIF, so callers must check
+        /// Returns a pair of nulls for any operation that is not ADIF_Operation, so callers must check
         /// before use.
         /// </summary>
         public static (ADIF_Button adifButton, ADIF_Arguments adifArgs) GetADIFDetails(AlfaModelSource ms, ClassOperation classOperation)
         {
-            if (classOperation.Type != ButtonOperation.RuleADIF)
+            if (classOperation.Type != ButtonOperation.ADIF_Operation)
                 return (null, null);
 
             ADIF_Button adifButton = CreateAdifButton(ms, classOperation.View);
