@@ -337,7 +337,6 @@ namespace QuanoLix
         Query_Edit = 988,
         PrintOutput = 989,
         Prepare_For_Export = 990,
-        PrepareDataWorkbench = 991,
         Postback = 992,
         PasteSelection = 995,
         PageTop = 997,

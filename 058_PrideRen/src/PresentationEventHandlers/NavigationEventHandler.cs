@@ -252,7 +252,7 @@ namespace PrideRen.PresentationEventHandlers
                 return queryResult;
             }
 
-            if (e.ActionInfo.Operation == ButtonOperation.PrepareDataWorkbench && e.ActionInfo.Button != null)
+            if (e.ActionInfo.Operation == ButtonOperation.NavigateToDataWorkbench && e.ActionInfo.Button != null)
             {
                 try
                 {
