@@ -577,7 +577,7 @@ namespace SolnoLor
 				}
 				else
 				{
-					if (ev.ActionInfo.Operation == ButtonOperation.OpenPivotTableDialog && ev.ActionInfo.Button != null)
+					if (ev.ActionInfo.Operation == ButtonOperation.NavigateToDataWorkbench && ev.ActionInfo.Button != null)
 					{
 						// A failure while building the pivot view name is ignored, and SubType
 						// stays NavigateView.
