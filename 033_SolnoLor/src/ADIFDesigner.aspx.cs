@@ -274,7 +274,7 @@ namespace SolnoLor
 				case "CmShowClassDocumentation":
 					aDesigner.PreprocessEvent(ev);
 
-					var evUrl = new PresentationEvent { Type = PresentationEventType.ShowView_NavigateToUrl, SubType = ButtonOperation.OpenUrl, Arg = ev.Arg, NewTab = 1 };
+					var evUrl = new PresentationEvent { Type = PresentationEventType.ShowView_NavigateToUrl, SubType = ButtonOperation.NavigateToExternalUrl, Arg = ev.Arg, NewTab = 1 };
 					PutEventIntoResponce(evUrl);
 					break;
 
@@ -399,7 +399,7 @@ namespace SolnoLor
 
 			PresentationEvent ev4 = new PresentationEvent();
 			ev4.Type = PresentationEventType.ShowView_NavigateToUrl;
-			ev4.SubType = ButtonOperation.OpenUrl;
+			ev4.SubType = ButtonOperation.NavigateToExternalUrl;
 			ev4.Arg = newURL;
 			ev4.NewTab = 1;
 			PutEventIntoResponce(ev4);
@@ -419,7 +419,7 @@ namespace SolnoLor
 
 			PresentationEvent ev4 = new PresentationEvent();
 			ev4.Type = PresentationEventType.ShowView_NavigateToUrl;
-			ev4.SubType = ButtonOperation.OpenUrl;
+			ev4.SubType = ButtonOperation.NavigateToExternalUrl;
 			ev4.Arg = newURL;
 			ev4.NewTab = 1;
 			PutEventIntoResponce(ev4);

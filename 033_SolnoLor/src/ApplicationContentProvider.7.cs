@@ -775,7 +775,7 @@ namespace SolnoLor
             String urlToLoad = System.IO.Path.Combine(AlfaHelpManager.GetHelpPath(App.ModelSource, false), "help/eXpand/index.html").Replace("\\", "/");
             PresentationEvent ev = new PresentationEvent();
             ev.Type = PresentationEventType.Action;
-            ev.SubType = ButtonOperation.OpenUrl;
+            ev.SubType = ButtonOperation.NavigateToExternalUrl;
             ev.Arg = urlToLoad;
             // A value of 1 opens the URL in a new browser tab.
             ev.NewTab = 1; //in new tag

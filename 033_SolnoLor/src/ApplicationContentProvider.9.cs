@@ -621,12 +621,12 @@ namespace SolnoLor
                         // without a transaction or rescan, and the presentation manager runs it at
                         // once.
                         ev.Type = PresentationEventType.Action;
-                        ev.SubType = ButtonOperation.OpenUrl;
-                        ev.ActionInfo.SetOperation(ButtonOperation.OpenUrl);
+                        ev.SubType = ButtonOperation.NavigateToExternalUrl;
+                        ev.ActionInfo.SetOperation(ButtonOperation.NavigateToExternalUrl);
 
                         ev.ActionInfo.Button = new AlfaButton()
                         {
-                            Operation = ButtonOperation.OpenUrl,
+                            Operation = ButtonOperation.NavigateToExternalUrl,
                             ApplyTo = "BaseInstance",
                             ObjectSelector = "SimpleSelector:EMPTY_SelectorDef",
                             Name = "DrillDown", // 15.4.21

@@ -295,7 +295,7 @@ namespace SolnoLor
       PresentationEvent ev = new PresentationEvent();
       // we are typically still in edit expl mode here
       ev.Type = PresentationEventType.Command;
-      ev.SubType = ButtonOperation.OpenUrl;
+      ev.SubType = ButtonOperation.NavigateToExternalUrl;
       ev.Arg = url;
       ev.NewTab = 1;
 

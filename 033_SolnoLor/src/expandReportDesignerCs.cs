@@ -416,7 +416,7 @@ namespace SolnoLor
       url = "./DesignTest.aspx" + AlfaRunTimeEnv.HostServiceProvider.GetRequiredService<AlfaUrlManager>().EncryptUrlDataString(url);
       PresentationEvent ev = new PresentationEvent();
       ev.Type = PresentationEventType.Action;
-      ev.SubType = ButtonOperation.OpenUrl;
+      ev.SubType = ButtonOperation.NavigateToExternalUrl;
       ev.Arg = url;
       ev.NewTab = 1;
       this.PutEventIntoResponce(ev);

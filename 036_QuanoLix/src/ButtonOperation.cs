@@ -196,7 +196,6 @@ namespace QuanoLix
         /// </summary>
         [Description("Create And Add Relation")]
         CreateAndAddRelation = 761,
-        OpenUrl = 762,
         Close = 764,
         ViewDetails = 765,
         View = 766,

@@ -126,7 +126,7 @@ namespace TelbeVo
 
 			ev.Arg = DiagramLayoutEditorControl.ToolPageName + UrlSuffix;
 			ev.Type = PresentationEventType.ShowView_NavigateToUrl;
-			ev.SubType = ButtonOperation.OpenUrl;
+			ev.SubType = ButtonOperation.NavigateToExternalUrl;
 			// Leaves the event chain running so later handlers still process the event.
 			ev.Stop = false; //Normal processing of remaining items
 			return ev;

@@ -644,7 +644,7 @@ namespace PrideRen
 				button.Id = "OpenChannelInTeams";
 				button.Caption = Tr.Translate("Open in MS Teams");
 				button.Hint = Tr.Translate("Open channel in MS Teams");
-				button.Operation = ButtonOperation.OpenUrl;
+				button.Operation = ButtonOperation.NavigateToExternalUrl;
 				button.ClassName = "";
 				button.IsStandard = false;
 				button.ApplyTo = "System";
@@ -662,7 +662,7 @@ namespace PrideRen
 				button.Id = "DetachFromChannel";
 				button.Caption = Tr.Translate("Detach");
 				button.Hint = Tr.Translate("Detach Team/Channel from Collaboration");
-				button.Operation = ButtonOperation.OpenUrl;
+				button.Operation = ButtonOperation.NavigateToExternalUrl;
 				button.ClassName = "";
 				button.ConfirmMessage = "This action will remove the team/channel from the MS Teams Collaboration panel in Briritor. The information will still be available in MS Teams. Would you like to continue?";
 				button.IsStandard = false;
@@ -679,7 +679,7 @@ namespace PrideRen
 				button.Id = "JoinTeam";
 				button.Caption = Tr.Translate("Join Team");
 				button.Hint = Tr.Translate("Join Team in MS Teams");
-				button.Operation = ButtonOperation.OpenUrl;
+				button.Operation = ButtonOperation.NavigateToExternalUrl;
 				button.ClassName = "";
 				button.IsStandard = false;
 				button.ApplyTo = "BaseInstance";
@@ -694,7 +694,7 @@ namespace PrideRen
 				button.Id = "JoinChannel";
 				button.Caption = Tr.Translate("Join Private Channel");
 				button.Hint = Tr.Translate("Join Private Channel in MS Teams");
-				button.Operation = ButtonOperation.OpenUrl;
+				button.Operation = ButtonOperation.NavigateToExternalUrl;
 				button.ClassName = "";
 				button.IsStandard = false;
 				button.ApplyTo = "BaseInstance";
@@ -710,7 +710,7 @@ namespace PrideRen
 			button.Name = "Clbr_RefreshMessages";
 			button.Id = "Clbr_RefreshMessages";
 			button.Caption = Tr.Translate("Refresh");
-			button.Operation = ButtonOperation.OpenUrl;
+			button.Operation = ButtonOperation.NavigateToExternalUrl;
 			button.ClassName = "";
 			button.Hint = Tr.Translate("Refresh all messages from MS Teams.");
 			button.IsStandard = false;
@@ -725,7 +725,7 @@ namespace PrideRen
 			button.Name = "Clbr_RefreshPanel";
 			button.Id = "Clbr_RefreshPanel";
 			button.Caption = Tr.Translate("Refresh");
-			button.Operation = ButtonOperation.OpenUrl;
+			button.Operation = ButtonOperation.NavigateToExternalUrl;
 			button.ClassName = "";
 			button.Hint = Tr.Translate("Refresh");
 			button.IsStandard = false;

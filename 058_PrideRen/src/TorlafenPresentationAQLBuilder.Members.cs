@@ -40,7 +40,7 @@ namespace PrideRen
             string className = ev.ActionInfo.Button.ClassName;
             string strUrl = System.IO.Path.Combine(AlfaHelpManager.GetHelpPath(ModelSource, true), "MetaModel_Help\\MetaModel_" + className + ".html").Replace("\\", "/");
             ev.Arg = strUrl;
-            ev.SubType = ButtonOperation.OpenUrl;
+            ev.SubType = ButtonOperation.NavigateToExternalUrl;
             ev.NavigationTarget = NavigationTargetOptions.NewTab;
             ev.ResponseParts.Add(NavigateUrlModelFactory.Create(null, ev.NavigationTarget, strUrl, NavigateUrlModel.NavigationUrlNature.External));
         }

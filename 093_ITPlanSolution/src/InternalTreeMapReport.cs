@@ -219,7 +219,7 @@ namespace ITPlanSolution
                 if (anObject.SelectedArea != null &&
                     !string.IsNullOrEmpty(anObject.SelectedArea.NavigationUrl))
                 {
-                    anInfo.SetOperation(ButtonOperation.OpenUrl);
+                    anInfo.SetOperation(ButtonOperation.NavigateToExternalUrl);
                     anInfo.View = anObject.SelectedArea.NavigationUrl;
                 }
             }

@@ -173,11 +173,11 @@ namespace PrideRen.PresentationEventHandlers
             }
             switch (actInfo.Operation)
             {
-                case ButtonOperation.OpenUrl:
+                case ButtonOperation.NavigateToExternalUrl:
                     if(!string.IsNullOrEmpty(actInfo.View))
                     {
                         e.Arg = actInfo.View;
-                        e.SubType = ButtonOperation.OpenUrl;
+                        e.SubType = ButtonOperation.NavigateToExternalUrl;
                         // External URLs never open in place. NewWindow is kept, and every other
                         // target becomes NewTab.
                         if(e.NavigationTarget != NavigationTargetOptions.NewTab
@@ -188,14 +188,14 @@ namespace PrideRen.PresentationEventHandlers
                         var rmOpenUrl = NavigateUrlModelFactory.Create(null, e.NavigationTarget, actInfo.View, NavigateUrlModel.NavigationUrlNature.External);
                         e.ResponseParts.Add(rmOpenUrl);
                     }
-                    // OpenUrl ends here even with an empty View. OpenUrlWithCustomContext instead
+                    // NavigateToExternalUrl ends here even with an empty View. OpenUrlWithCustomContext instead
                     // falls through to the general handling.
                     return queryResult;
                 case ButtonOperation.OpenUrlWithCustomContext:
                     if (actInfo.View.HasContent())
                     {
                         e.Arg = actInfo.View;
-                        e.SubType = ButtonOperation.OpenUrl;
+                        e.SubType = ButtonOperation.NavigateToExternalUrl;
                         e.NavigationTarget = NavigationTargetOptions.NewTab;
                         e.Context = actInfo.Parameters;
                         var rmOpenUrlCustomCont = NavigateUrlModelFactory.Create(null, e.NavigationTarget, actInfo.View, NavigateUrlModel.NavigationUrlNature.External);
@@ -237,7 +237,7 @@ namespace PrideRen.PresentationEventHandlers
 
             if (e.Type == PresentationEventType.Navigate_ExternalUrl)
             {
-                e.SubType = ButtonOperation.OpenUrl;
+                e.SubType = ButtonOperation.NavigateToExternalUrl;
                 e.NavigationTarget = NavigationTargetOptions.NewTab;
                 var rmNavUrl = NavigateUrlModelFactory.Create(null, e.NavigationTarget, (string)e.Arg, NavigateUrlModel.NavigationUrlNature.External);
                 e.ResponseParts.Add(rmNavUrl);
