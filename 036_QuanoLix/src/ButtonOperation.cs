@@ -299,7 +299,6 @@ namespace QuanoLix
         UNMARK_ALL = 914,
         TreeSelect = 915,
         TransferArtifact = 916,
-        Tip = 919,
         TabSelect = 920,
         Submit = 921,
         StoredPLView = 922,

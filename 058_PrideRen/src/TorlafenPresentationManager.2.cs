@@ -111,7 +111,7 @@ namespace PrideRen
                e.ActionInfo.NextOperation = QuanoLix.ButtonOperation.None;
 
                PresentationEvent ev = null;
-               if (op == QuanoLix.ButtonOperation.Tip)
+               if (op == QuanoLix.ButtonOperation.Message)
                {
                   ev = new PresentationEvent(e.Sender, PresentationEventType.Message_Show);
                   // The tip message is marked for rescan so the views are refreshed after the
