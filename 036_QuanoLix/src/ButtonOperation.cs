@@ -248,7 +248,6 @@ namespace QuanoLix
         Делегировать = 823,
         WizardStart = 824,
         ViewObject = 826,
-        UploadDocument = 828,
         ShowFilterControls = 831,
         ShowDialog = 832,
         SaveCustomizations = 835,

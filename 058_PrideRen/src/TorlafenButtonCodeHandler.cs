@@ -47,9 +47,9 @@ public sealed class AlfaButtonCodeHandler : AlfaCodeHandler_AutoMethods
 
         switch (actionInfo.Button.Operation)
         {
-            case ButtonOperation.UploadDocument:
+            case ButtonOperation.UploadFile:
                 // Upload code runs only when the action itself is an upload, not just the button.
-                if (actionInfo.Operation == ButtonOperation.UploadDocument)
+                if (actionInfo.Operation == ButtonOperation.UploadFile)
                 {
                     Execute(presObject.ModelSource.Context, CODEHANDLER_ONUPLOADFILE, args);
                 }
