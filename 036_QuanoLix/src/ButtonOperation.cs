@@ -310,7 +310,6 @@ namespace QuanoLix
         SetStem = 951,
         Selector = 953,
         Select_PropPicker = 954,
-        Sel = 956,
         SETTINGSRM = 960,
         SEPARATOR = 964,
         RunWeBIZSearch = 966,

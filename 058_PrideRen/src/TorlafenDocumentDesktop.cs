@@ -738,7 +738,7 @@ namespace PrideRen
             // For Start events the decision is based on the base type.
             if (presentationEventType == PresentationEventType.Start)
                 presentationEventType = e.BaseType;
-            if (presentationEventType != PresentationEventType.Action || e.SubType != ButtonOperation.Sel)
+            if (presentationEventType != PresentationEventType.Action || e.SubType != ButtonOperation.Navigate)
                 return;
             // Only the first selected row counts.
             AlfaRefArray selection = this.dataSet.Selection;
