@@ -787,7 +787,7 @@ namespace PrideRen
 						case ButtonOperation.RunWeBIZSearch:
 						case ButtonOperation.Add:
 						case ButtonOperation.Remove:
-						case ButtonOperation.StartWorkflow:
+						case ButtonOperation.Workflow_Create:
 						case ButtonOperation.System:
 						case ButtonOperation.BackExplorerCommand:
 						case ButtonOperation.NextExplorerCommand:
@@ -871,7 +871,7 @@ namespace PrideRen
 							handlerStack.Push(curHandler);
 							curHandler = actionHandler;
 							break;
-						case ButtonOperation.ShowADIFLog:
+						case ButtonOperation.ADIF_Log:
 							ShowADIFLog(e);
 							break;
 						case ButtonOperation.CreateBookmark:
@@ -1082,7 +1082,7 @@ namespace PrideRen
 								}
 							}
 							return e;
-						case ButtonOperation.ShowHideSelectedContentAreaTab:
+						case ButtonOperation.CA_ShowHidePage:
 							if (e.Sender != null)
 							{
 								AlfaView av1 = ((AlfaPresentationObject)e.Sender).View;
@@ -1126,10 +1126,10 @@ namespace PrideRen
 							handlerStack.Push(curHandler);
 							curHandler = actionHandler;
 							break;
-						case ButtonOperation.ShowAddNewContentSubView:
+						case ButtonOperation.CA_AddContent:
 							ShowAddContentSubView(e);
 							break;
-						case ButtonOperation.ToggleDataQualityFindings:
+						case ButtonOperation.OpenDataQualityFindingsSubview:
 							// The content area view is tried first, using the object view's base
 							// reference and the clicked item's view definition. Failed lookups are
 							// swallowed, and the plain presentation object path below is the
@@ -1174,7 +1174,7 @@ namespace PrideRen
 							if (!AlfaReference.IsNullOrEmpty(baseRef) && !string.IsNullOrEmpty(viewName))
 									HandleDataQualityFindingsEvent(e, baseRef, viewName);
 							break;
-						case ButtonOperation.ShowHiddenTabsSubView:
+						case ButtonOperation.CA_PageItemRemove:
 							if (e.Sender != null)
 							{
 								AlfaView av1;

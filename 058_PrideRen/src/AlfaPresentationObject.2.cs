@@ -972,13 +972,12 @@ namespace PrideRen
 					}
 					break;
 
-				case ButtonOperation.OpenExplorerNode_aspx: //OpenExplorerNode.aspx
+				case ButtonOperation.NavigateToExplorerNode: //OpenExplorerNode.aspx
 					NavigateToExplorerNode(actionInfo);
 					return;
 
 
 				case ButtonOperation.UploadFile:
-				case ButtonOperation.UploadAttachedFile:
 					actionInfo.Message = "";
 					// Any of these three steps returning false throws and skips the ones after it.
 					if (!ExecuteActionEvent("OnUploadFile", actionInfo)) ThrowNewException();

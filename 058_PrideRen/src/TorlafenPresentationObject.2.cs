@@ -620,7 +620,7 @@ public partial class AlfaPresentationObject : IPresentationObject, IDisposable
             }
             break;
         }
-        case ButtonOperation.SendEmail: {
+        case ButtonOperation.MailTo: {
             if (ExecuteActionEvent("OnBeforeSendMail", actionInfo) == false) {
                 ThrowNewException();
             }
@@ -677,7 +677,7 @@ public partial class AlfaPresentationObject : IPresentationObject, IDisposable
 
             break;
         }
-        case ButtonOperation.ShowADIFLog: {
+        case ButtonOperation.ADIF_Log: {
             ShowADIFLog(e);
 
             break;
