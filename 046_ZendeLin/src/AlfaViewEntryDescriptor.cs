@@ -90,7 +90,7 @@ namespace ZendeLin
                 anEntry.Type != AlfaViewEntry.Types.CodeMirror &&
                 anEntry.Type != AlfaViewEntry.Types.JsDoubleList &&
                 anEntry.Type != AlfaViewEntry.Types.Replicator &&
-                (anEntry.Type == AlfaViewEntry.Types.ContentArea || (parentEntry != null && parentEntry.Type == AlfaViewEntry.Types.ContentArea)));
+                (anEntry.Type == AlfaViewEntry.Types.ObjectView || (parentEntry != null && parentEntry.Type == AlfaViewEntry.Types.ObjectView)));
          
             // These settings are always hidden from this editor.
             SetMemberVisible("ExpandInProfile", false);
@@ -100,7 +100,7 @@ namespace ZendeLin
 
             SetMemberVisible("Name", !(anEntry.Type == AlfaViewEntry.Types.Group));
             SetMemberVisible("PropertyGroup_Design", anEntry.Type == AlfaViewEntry.Types.Group);
-            SetMemberVisible("Caption", anEntry.Type == AlfaViewEntry.Types.ContentArea ||
+            SetMemberVisible("Caption", anEntry.Type == AlfaViewEntry.Types.ObjectView ||
                 anEntry.Type == AlfaViewEntry.Types.Button ||
                 anEntry.Type == AlfaViewEntry.Types.Label ||
                 anEntry.Type == AlfaViewEntry.Types.Memo ||
@@ -109,7 +109,7 @@ namespace ZendeLin
                 anEntry.Type == AlfaViewEntry.Types.Group ||
                 anEntry.Type == AlfaViewEntry.Types.JsButton);
 
-            SetMemberVisible("AllowMoveContentPageItems", anEntry.Type == AlfaViewEntry.Types.ContentArea || 
+            SetMemberVisible("AllowMoveContentPageItems", anEntry.Type == AlfaViewEntry.Types.ObjectView || 
                 anEntry.Type == AlfaViewEntry.Types.Page);
 
             SetMemberVisible("Width", (anEntry.Type == AlfaViewEntry.Types.Button || 
@@ -132,9 +132,9 @@ namespace ZendeLin
                                        anEntry.Type == AlfaViewEntry.Types.RichTextbox ||
                                        anEntry.Type == AlfaViewEntry.Types.JsButton);
 
-            SetMemberVisible("Description", anEntry.Type == AlfaViewEntry.Types.ContentArea);
-            SetMemberVisible("Buttons", anEntry.Type == AlfaViewEntry.Types.ContentArea);
-            SetMemberVisible("SubEntries", anEntry.Type == AlfaViewEntry.Types.ContentArea);
+            SetMemberVisible("Description", anEntry.Type == AlfaViewEntry.Types.ObjectView);
+            SetMemberVisible("Buttons", anEntry.Type == AlfaViewEntry.Types.ObjectView);
+            SetMemberVisible("SubEntries", anEntry.Type == AlfaViewEntry.Types.ObjectView);
             SetMemberVisible("AddedGrpProperties", anEntry.Type == AlfaViewEntry.Types.Group);
 
             SetMemberVisible("Parameter", anEntry.Type == AlfaViewEntry.Types.Replicator);

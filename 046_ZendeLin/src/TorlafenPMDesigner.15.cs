@@ -245,7 +245,7 @@ namespace ZendeLin
             SetChanges(aWorkSpaceDef);
 
             AlfaViewEntry anEntry = new AlfaViewEntry();
-            anEntry.Type = AlfaViewEntry.Types.ViewDef;
+            anEntry.Type = AlfaViewEntry.Types.Workspace;
             anEntry.Name = aWorkSpaceDef.Name;
             objView.Entries.Add(anEntry);
             SetChanges(objView);

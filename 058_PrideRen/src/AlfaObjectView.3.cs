@@ -653,7 +653,7 @@ namespace PrideRen {
                     if (currentEntry != null && currentEntry.Name.StartsWith(CA_CustomizationManagerDef.GetPagePrefix())) { 
                         selectedEntry = allCstmzDefForUser.Entries.Cast<AlfaViewEntry>().Where(
                             (en) => {
-                            return (en.Type == AlfaViewEntry.Types.ViewDef && en.Name == currentEntry.Name);
+                            return (en.Type == AlfaViewEntry.Types.Page && en.Name == currentEntry.Name);
                         }).FirstOrDefault();
                         if(selectedEntry == null) {
                             // only ViewDef pages can have customized layout page
@@ -683,7 +683,7 @@ namespace PrideRen {
                             if(selectedEntry == null) { //try to find cstm entry
                                 selectedEntry = allCstmzDefForUser.Entries.Cast<AlfaViewEntry>().Where(
                                     (en) => {
-                                        return (en.Type == AlfaViewEntry.Types.ViewDef && en.Name == currentEntry.Name);
+                                        return (en.Type == AlfaViewEntry.Types.Page && en.Name == currentEntry.Name);
                                 }).FirstOrDefault();
                             }
                             if(selectedEntry != null) {

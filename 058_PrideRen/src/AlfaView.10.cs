@@ -28,7 +28,7 @@ namespace PrideRen
 		/// </summary>
 		private static readonly Dictionary<AlfaViewEntry.Types, AlfaViewType> _viewEntryTypeToViewTypeMap = new Dictionary<AlfaViewEntry.Types, AlfaViewType>()
 		{
-			{ AlfaViewEntry.Types.Diagram, AlfaViewType.GraphicView },       // Diagram -> GraphicView
+			{ AlfaViewEntry.Types.GraphicView, AlfaViewType.GraphicView },       // GraphicView -> GraphicView
 			{ AlfaViewEntry.Types.Report, AlfaViewType.Report },     // Report -> Report
             { AlfaViewEntry.Types.Object, AlfaViewType.ObjectView },             // Object -> ObjectView
             { AlfaViewEntry.Types.Program, AlfaViewType.Program },   // Program -> Program

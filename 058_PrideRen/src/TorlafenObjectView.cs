@@ -100,7 +100,7 @@ public partial class AlfaObjectView : AlfaCodeHandler
 
                         // Only content area entries are checked against the view schemes; other
                         // entry types can only be hidden through the workspace customization.
-                        if (entry.Type == AlfaViewEntry.Types.ContentArea)
+                        if (entry.Type == AlfaViewEntry.Types.ObjectView)
                         {
                             if (LocalViewScheme != null && LocalViewScheme.IsViewExcluded(entry.Name) || ms.Solution.IsViewExcluded(entry.Name))
                             {

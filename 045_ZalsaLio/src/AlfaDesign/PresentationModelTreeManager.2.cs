@@ -358,7 +358,7 @@ namespace AlfaDesign
                         // These entry types belong to a content area. Their owner is searched for
                         // in a fixed order, and the method then returns without reaching the
                         // parent-based flagging further down.
-                        if((tag.Type == AlfaViewEntry.Types.ContentArea)
+                        if((tag.Type == AlfaViewEntry.Types.ObjectView)
                          || (tag.Type == AlfaViewEntry.Types.Button)
                          || (tag.Type == AlfaViewEntry.Types.Commands)
                          || (tag.Type == AlfaViewEntry.Types.Image)

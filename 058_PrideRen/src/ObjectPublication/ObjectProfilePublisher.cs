@@ -236,7 +236,7 @@ namespace PrideRen.ObjectPublication
 
         /// <summary>
         /// This maps a menu button tag to its document customization entry. Workspaces map to
-        /// groups, view definitions to diagrams, and reports to reports. Any other tag, including
+        /// workspaces, view definitions to graphic views, and reports to reports. Any other tag, including
         /// null, gives null.
         /// </summary>
         AlfaViewEntryCstm GetViewEntryCastomizationForButtonTag(object aTag)
@@ -244,9 +244,9 @@ namespace PrideRen.ObjectPublication
             var thisDocReport = docInfo.DocCstm.Entries;
 
             if (aTag is QuanoLix.AlfaWorkSpaceDef workSpaceDef)
-                return thisDocReport.Find(workSpaceDef.Name, AlfaViewEntry.Types.Group);
+                return thisDocReport.Find(workSpaceDef.Name, AlfaViewEntry.Types.Workspace);
             if (aTag is QuanoLix.AlfaViewDef viewDef)
-                return thisDocReport.Find(viewDef.Name, AlfaViewEntry.Types.Diagram);
+                return thisDocReport.Find(viewDef.Name, AlfaViewEntry.Types.GraphicView);
             if (aTag is AlfaCore.AlfaReport report)
                 return thisDocReport.Find(report.Name, AlfaViewEntry.Types.Report);
 
@@ -288,7 +288,7 @@ namespace PrideRen.ObjectPublication
                         // before the first child item.
                         PublishEntry(docEntryCstm, wsBtn, export, true);
 
-                        if (docEntryCstm.EntryType == AlfaViewEntry.Types.Group)
+                        if (docEntryCstm.EntryType == AlfaViewEntry.Types.Workspace)
                             for (int j = 0; j < docEntryCstm.Entries.Count; j++)
                             {
                                 QuanoLix.AlfaViewEntryCstm cstm = docEntryCstm.Entries[j];
@@ -331,7 +331,7 @@ namespace PrideRen.ObjectPublication
                     if (entryView != null)
                         InitViewWithoutGetData(entryView);
 
-                    if (docEntryCstm.EntryType != AlfaViewEntry.Types.Group) 
+                    if (docEntryCstm.EntryType != AlfaViewEntry.Types.Workspace) 
                         continue;
 
                     var entryViews = docEntryCstm.Entries.Cast<QuanoLix.AlfaViewEntryCstm>().Select(CreateViewForEntry)
@@ -377,10 +377,10 @@ namespace PrideRen.ObjectPublication
                     QuanoLix.AlfaViewEntryCstm docEntryCstm = null;
 
                     if (wsBtn.Tag is QuanoLix.AlfaWorkSpaceDef)
-                        docEntryCstm = docInfo.DocCstm.Entries.Find(((QuanoLix.AlfaWorkSpaceDef)wsBtn.Tag).Name, AlfaViewEntry.Types.Group);
+                        docEntryCstm = docInfo.DocCstm.Entries.Find(((QuanoLix.AlfaWorkSpaceDef)wsBtn.Tag).Name, AlfaViewEntry.Types.Workspace);
                     else
                         if (wsBtn.Tag is QuanoLix.AlfaViewDef)
-                        docEntryCstm = docInfo.DocCstm.Entries.Find(((QuanoLix.AlfaViewDef)wsBtn.Tag).Name, AlfaViewEntry.Types.Diagram);
+                        docEntryCstm = docInfo.DocCstm.Entries.Find(((QuanoLix.AlfaViewDef)wsBtn.Tag).Name, AlfaViewEntry.Types.GraphicView);
                     else
                         if (wsBtn.Tag is AlfaReport)
                         docEntryCstm = docInfo.DocCstm.Entries.Find(((AlfaReport)wsBtn.Tag).Name, AlfaViewEntry.Types.Report);
@@ -389,7 +389,7 @@ namespace PrideRen.ObjectPublication
                     {
                         await PublishEntryAsync(docEntryCstm, wsBtn, export, true);
 
-                        if (docEntryCstm.EntryType == AlfaViewEntry.Types.Group)
+                        if (docEntryCstm.EntryType == AlfaViewEntry.Types.Workspace)
                             for (int j = 0; j < docEntryCstm.Entries.Count; j++)
                             {
                                 QuanoLix.AlfaViewEntryCstm cstm = docEntryCstm.Entries[j];
@@ -404,8 +404,8 @@ namespace PrideRen.ObjectPublication
         }
 
         /// <summary>
-        /// This returns null for excluded entries, unknown reports, entry types other than Diagram
-        /// or AlfaReport (groups included), missing definitions and invisible views. Callers treat
+        /// This returns null for excluded entries, unknown reports, entry types other than GraphicView
+        /// or Report (workspaces included), missing definitions and invisible views. Callers treat
         /// null as "nothing to publish".
         /// </summary>
         protected AlfaView CreateViewForEntry(QuanoLix.AlfaViewEntryCstm entry)
@@ -417,7 +417,7 @@ namespace PrideRen.ObjectPublication
 
             switch (entry.EntryType)
             {
-                case QuanoLix.AlfaViewEntry.Types.Diagram:
+                case QuanoLix.AlfaViewEntry.Types.GraphicView:
                     generalViewDef = cntx.ModelSource.ViewManager.GetGraphicViewDef(entry.Name);
                     break;
 
@@ -811,10 +811,10 @@ namespace PrideRen.ObjectPublication
             QuanoLix.AlfaViewEntryCstm docEntryCstm = null;
 
             if (wsBtn.Tag is QuanoLix.AlfaWorkSpaceDef)
-                docEntryCstm = docInfo.DocCstm.Entries.Find(((QuanoLix.AlfaWorkSpaceDef)wsBtn.Tag).Name, AlfaViewEntry.Types.Group);
+                docEntryCstm = docInfo.DocCstm.Entries.Find(((QuanoLix.AlfaWorkSpaceDef)wsBtn.Tag).Name, AlfaViewEntry.Types.Workspace);
             else
                 if (wsBtn.Tag is QuanoLix.AlfaViewDef)
-                docEntryCstm = docInfo.DocCstm.Entries.Find(((QuanoLix.AlfaViewDef)wsBtn.Tag).Name, AlfaViewEntry.Types.Diagram);
+                docEntryCstm = docInfo.DocCstm.Entries.Find(((QuanoLix.AlfaViewDef)wsBtn.Tag).Name, AlfaViewEntry.Types.GraphicView);
             else
                 if (wsBtn.Tag is AlfaReport)
                 docEntryCstm = docInfo.DocCstm.Entries.Find(((AlfaReport)wsBtn.Tag).Name, AlfaViewEntry.Types.Report);

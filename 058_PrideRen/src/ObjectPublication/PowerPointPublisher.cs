@@ -369,7 +369,7 @@ namespace PrideRen.ObjectPublication
         }
 
         /// <summary>
-        /// Returns null for excluded entries, missing reports, entry types other than diagram or
+        /// Returns null for excluded entries, missing reports, entry types other than graphic view or
         /// report, and invisible view definitions. Callers treat null as "skip this entry".
         /// </summary>
         AlfaView CreateViewForEntry(AlfaViewEntryCstm entry)
@@ -379,7 +379,7 @@ namespace PrideRen.ObjectPublication
             AlfaViewDef viewDef = null;
             switch (entry.EntryType)
             {
-                case AlfaViewEntry.Types.AlfaDiagramC:
+                case AlfaViewEntry.Types.GraphicView:
                     viewDef = cntx.ModelSource.ViewManager.GetGraphicViewDef(entry.Name);
                     break;
                 case AlfaViewEntry.Types.Report:
@@ -715,7 +715,7 @@ namespace PrideRen.ObjectPublication
             if (wsBtn.Tag is AlfaWorkSpaceDef)
                 entry = docInfo.DocCstm.Entries.Find(((AlfaWorkSpaceDef)wsBtn.Tag).Name, AlfaViewEntry.Types.Workspace);
             else if (wsBtn.Tag is AlfaViewDef)
-                entry = docInfo.DocCstm.Entries.Find(((AlfaViewDef)wsBtn.Tag).Name, AlfaViewEntry.Types.AlfaDiagramC);
+                entry = docInfo.DocCstm.Entries.Find(((AlfaViewDef)wsBtn.Tag).Name, AlfaViewEntry.Types.GraphicView);
             else if (wsBtn.Tag is AlfaReport)
                 entry = docInfo.DocCstm.Entries.Find(((AlfaReport)wsBtn.Tag).Name, AlfaViewEntry.Types.Report);
             return entry;

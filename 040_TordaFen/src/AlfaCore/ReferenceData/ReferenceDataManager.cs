@@ -998,7 +998,7 @@ namespace AlfaCore.ReferenceData
                             for (int c = 0; c < grid.Entries.Count; c++)
                             {
                                 // get the sub areas and the properties
-                                if (grid.Entries[c].Type == AlfaViewEntry.Types.ContentArea)
+                                if (grid.Entries[c].Type == AlfaViewEntry.Types.ObjectView)
                                 {
                                     for (int l = 0; l < grid.Entries[c].SubEntries.Count; l++)
                                     {
@@ -1006,7 +1006,7 @@ namespace AlfaCore.ReferenceData
                                         var subEntry = grid.Entries[c].SubEntries[l];
                                         // Only grid, diagram, custom and content-area sub-entries
                                         // are considered.
-                                        if (subEntry.Type == AlfaViewEntry.Types.Grid || subEntry.Type == AlfaViewEntry.Types.Diagram || subEntry.Type == AlfaViewEntry.Types.Custom || subEntry.Type == AlfaViewEntry.Types.ContentArea)
+                                        if (subEntry.Type == AlfaViewEntry.Types.Grid || subEntry.Type == AlfaViewEntry.Types.GraphicView || subEntry.Type == AlfaViewEntry.Types.Custom || subEntry.Type == AlfaViewEntry.Types.ObjectView)
                                         {
                                             // only add ones with a config name set, will default to an Alfa OOTB config set
                                             if (!String.IsNullOrEmpty(subEntry.ConfigName))
