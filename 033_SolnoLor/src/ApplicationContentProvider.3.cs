@@ -596,7 +596,7 @@ namespace SolnoLor
 
             ev.Type = PresentationEventType.GP_AppLinkNavigate;
             ev.ActionInfo = new AlfaActionInfo(button);
-            ev.ActionInfo.View = AlfaObjectDef.CreateViewLink(AlfaViewType.TABLE, response.ViewName);
+            ev.ActionInfo.View = AlfaObjectDef.CreateViewLink(AlfaViewType.GraphicView, response.ViewName);
             ev.ActionInfo.Reference = response.Reference;
             ev.Arg = ControlRenderingHelper.CreateViewNavigationLink(this, "", ev.ActionInfo, 0, null);
             NavigateGPAppLink(ev);

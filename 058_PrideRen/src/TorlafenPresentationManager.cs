@@ -831,7 +831,7 @@ namespace PrideRen
                                 
                                 var searchString = e.EventPayload["data"]?.ToObject<string>();
 
-                                string navigateToViewLink = ApplicationLinkFactory.GetLink(App.ModelSource, AlfaViewType.TABLE, btn.NavigateView, null, searchString);
+                                string navigateToViewLink = ApplicationLinkFactory.GetLink(App.ModelSource, AlfaViewType.GraphicView, btn.NavigateView, null, searchString);
 
                                 // evNav refers to the same event as e, so everything set here
                                 // changes the toolbar event itself.
@@ -974,7 +974,7 @@ namespace PrideRen
                             e.SubType = ButtonOperation.Select;
                             e.Sender = App;
 
-                            e.Arg = AlfaHtmlOperation.CreateViewNavigationLink(ms, AlfaViewType.TABLE, AppBookMark.BMK_Administration, null, "");
+                            e.Arg = AlfaHtmlOperation.CreateViewNavigationLink(ms, AlfaViewType.GraphicView, AppBookMark.BMK_Administration, null, "");
                             HandleEventInternal(e);
                             break;
                         }

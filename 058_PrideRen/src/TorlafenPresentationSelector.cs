@@ -136,7 +136,7 @@ namespace PrideRen
       if (addMyObjects)
         viewDef = AddMyObjects(viewDef);
       searchView = new AlfaView(ms, viewDef, id);
-      searchView.ViewType = QuanoLix.AlfaViewType.AUX;
+      searchView.ViewType = QuanoLix.AlfaViewType.SelectorView;
       searchView.Globals = searchView.Globals.CreateNext("Selector");
       searchView.SelectorInfo = this.view.SelectorInfo;
       searchView.SetBaseReference(view.BaseReference);
@@ -441,7 +441,7 @@ namespace PrideRen
       // Unlike in RescanObject, the id here is prefixed with this object's id, and the base
       // reference and context args are not copied.
       searchView = new AlfaView(ms, viewDef, id + viewDef.RunTimeIdStr);
-      searchView.ViewType = QuanoLix.AlfaViewType.AUX;
+      searchView.ViewType = QuanoLix.AlfaViewType.SelectorView;
       searchView.Globals = searchView.Globals.CreateNext("Selector");
       searchView.SelectorInfo = this.SelectorInfo;
       searchView.ShowDeveloperInfo = false;

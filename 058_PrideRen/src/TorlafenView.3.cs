@@ -237,8 +237,7 @@ namespace PrideRen
             if (string.IsNullOrEmpty(aViewName) &&
                 (null != baseInstance))
             {
-                if (viewType == AlfaViewType.ObjectView ||
-                    viewType == AlfaViewType.LinkObjectOrReportView)
+                if (viewType == AlfaViewType.ObjectView)
                 {
                     // no navigation target, use default object view
                     aViewName = this.ms.Solution.GetClassContentArea(baseInstance.ClassAndStereotypeName);

@@ -154,7 +154,7 @@ namespace ITPlanSolution
                 string view = x.Item2;
                 // Chart and Table views need an object view definition, whose profile becomes the
                 // preview. If the definition is missing, the class gets no item.
-                if (viewType == AlfaViewType.GraphicView || viewType == AlfaViewType.TABLE)
+                if (viewType == AlfaViewType.GraphicView)
                 {
                     AlfaObjectViewDef aovd = base.Cntx.ModelSource.ViewManager.GetObjectViewDef(view);
                     if (aovd == null)

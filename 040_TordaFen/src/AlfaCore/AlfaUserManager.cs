@@ -702,7 +702,7 @@ namespace AlfaCore
 					Caption = "Home",
 					Icon = "Home Black Outline",
 					Target = "Home_Empty_ContentArea_Standard",
-					TargetType = AlfaViewType.FilePortal
+					TargetType = AlfaViewType.ContentArea
 				});
 			aProfile.Menu.Items
 				.Add(new ProfileMenuItem()

@@ -1829,7 +1829,7 @@ namespace AlfaCore.ContentAreaRepository
 
 		static Dictionary<AlfaViewType, EntryType> _viewTypeToEntryTypeMap = new()
 		{
-			{ AlfaViewType.TABLE, EntryType.View },
+			{ AlfaViewType.GraphicView, EntryType.View },
 			{ AlfaViewType.Report, EntryType.Report },
 			{ AlfaViewType.DWBUsageCard, EntryType.DataWorkbench },
 			{ AlfaViewType.CAPage, EntryType.CAPage},
