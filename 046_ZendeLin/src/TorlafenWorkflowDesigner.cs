@@ -1703,7 +1703,7 @@ namespace ZendeLin
             // view, and one of the listed step types.
             entry.Enabled = aWfStep.WorkflowTemplate != null && !aWfStep.WorkflowTemplate.Changed && !aWfStep.WorkflowTemplate.Reference.IsEmpty
                             && aWfStep.WorkflowTemplate.IsPlan && aWfStep.View != String.Empty
-                            && (aWfStep.Type == AlfaWorkflowStepTemplate.Types.View || aWfStep.Type == AlfaWorkflowStepTemplate.Types.Start || aWfStep.Type == AlfaWorkflowStepTemplate.Types.Navigate || aWfStep.Type == AlfaWorkflowStepTemplate.Types.Navigate);
+                            && (aWfStep.Type == AlfaWorkflowStepTemplate.Types.Report || aWfStep.Type == AlfaWorkflowStepTemplate.Types.Start || aWfStep.Type == AlfaWorkflowStepTemplate.Types.Navigate || aWfStep.Type == AlfaWorkflowStepTemplate.Types.Navigate);
         }
 
         /// <summary>

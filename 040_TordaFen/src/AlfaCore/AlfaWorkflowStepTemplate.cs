@@ -19,9 +19,9 @@ namespace AlfaCore
         public enum SubworkflowSynchTypes { NoWait = 0, WaitForFirstFinished = 1, WaitForAllCompleted = 2, WaitForUserConfirmation = 3 };
         public enum Types {
             Unknown = 0, Editor = 1, Wizard = 2, System = 3, Navigate = 4, GraphicView = 5, Report = 6, Dynamic = 7, GuidedDataView = 8, ContentArea = 9, WorkflowStepType = 10, TaskList = 11, HumanActor = 12,
-            /// <summary>New kinds that the callers keep apart from the others in one switch: a read-only view step (also view-or-approve),
-            /// a visualization in a content area, and the start step.</summary>
-            View = 13, VisualizationContentArea = 14, Start = 15,
+            /// <summary>New kinds that the callers keep apart from the others in one switch: a visualization in a content area,
+            /// and the start step.</summary>
+            VisualizationContentArea = 14, Start = 15,
         };
 
         #region properties

@@ -1761,7 +1761,7 @@ namespace AlfaDesign
 																&& step.View != ""
                                                                 && (step.Type == AlfaCore.AlfaWorkflowStepTemplate.Types.Editor 
                                                                 || step.Type == AlfaCore.AlfaWorkflowStepTemplate.Types.GraphicView 
-                                                                || step.Type == AlfaCore.AlfaWorkflowStepTemplate.Types.View
+                                                                || step.Type == AlfaCore.AlfaWorkflowStepTemplate.Types.Report
 																|| step.Type == AlfaCore.AlfaWorkflowStepTemplate.Types.Navigate);
 		}
 
@@ -1807,7 +1807,7 @@ namespace AlfaDesign
 						}
 						break;
 					}
-					case AlfaWorkflowStepTemplate.Types.View:
+					case AlfaWorkflowStepTemplate.Types.Report:
 					{
 						// Report views open in preview mode, unlike the other kinds, which open
 						// for customising.
