@@ -87,10 +87,9 @@ public partial class AlfaPMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD  {
       }
       else if (node.Tag is AlfaViewDef || IsViewEntryGraphicView(node)) {
         AlfaViewDef av2 = GetGraphicView(node);
-        // Form and editor views, object views and workspace views each go through their own delete
+        // Editor views, object views and workspace views each go through their own delete
         // routine. A view of any other type falls through and only changes the selection.
         switch (av2.Type) {
-          case AlfaViewDef.Types.Form:
           case AlfaViewDef.Types.InstanceEditor:
             CmDeleteEditorView();
             break;

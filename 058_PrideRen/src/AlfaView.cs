@@ -221,8 +221,8 @@ namespace PrideRen
 			if (aViewDef.IsGuidePageView)
 				ViewDef.IsCustomizable = false;
 
-			// Browse and Edit definitions are marked as editors. Every other type keeps None.
-			if (aViewDef.Type == AlfaViewDef.Types.Browse || aViewDef.Type == AlfaViewDef.Types.InstanceEditor)
+			// Edit definitions are marked as editors. Every other type keeps None.
+			if (aViewDef.Type == AlfaViewDef.Types.InstanceEditor)
 				viewType = AlfaViewType.Editor;
 
 			SetHelpFile();
@@ -486,7 +486,7 @@ namespace PrideRen
 		public bool IsEditor 
 		{
 			get {
-				if (ViewDef.Type == AlfaViewDef.Types.Browse || ViewDef.Type == AlfaViewDef.Types.InstanceEditor)
+				if (ViewDef.Type == AlfaViewDef.Types.InstanceEditor)
 					return true;
 				return false;
 			}

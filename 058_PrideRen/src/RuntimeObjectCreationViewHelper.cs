@@ -45,7 +45,7 @@ namespace PrideRen
             AlfaViewDef aViewDef = new AlfaViewDef();
 
             aViewDef.Name = ConstObjectCreationSubViewName;
-            aViewDef.Type = AlfaViewDef.Types.DATA;
+            aViewDef.Type = AlfaViewDef.Types.InstanceEditor;
 
             aViewDef.ViewPosition = ViewPositionType.CURRENT;
 

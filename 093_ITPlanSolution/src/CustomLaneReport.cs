@@ -71,7 +71,7 @@ namespace ITPlanSolution
 			view.Name = "Report_View";
 			view.Caption = Tr.TranslateMM( aReport.Caption );
 			view.SaveContext = true;
-			view.Type = AlfaViewDef.Types.Form;
+			view.Type = AlfaViewDef.Types.GraphicView;
 			view.DesignType = AlfaViewDef.DesignTypes.Undefined;
 			view.Accessibility = AlfaAccessibility.Public;
 				       

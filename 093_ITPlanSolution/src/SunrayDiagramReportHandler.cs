@@ -168,7 +168,7 @@ namespace ITPlanSolution
                 Name = "Report_View",
                 Caption = aReport.Caption.TranslateMM(),
                 SaveContext = true,
-                Type = QuanoLix.AlfaViewDef.Types.Form,
+                Type = QuanoLix.AlfaViewDef.Types.GraphicView,
                 DesignType = QuanoLix.AlfaViewDef.DesignTypes.Undefined,
                 Accessibility = AlfaAccessibility.Public,
                 ObjectViewMode = QuanoLix.ObjectViewMode.Design,

@@ -31,7 +31,7 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
             AlfaViewDef viewDef = new AlfaViewDef
             {
                 Name = ContentAreaAddContentSubView.AreaAddContentRepositoryItem,
-                Type = AlfaViewDef.Types.EntryForm,
+                Type = AlfaViewDef.Types.GraphicView,
                 AssemblyName = typeof(ContentAreaAddContentSubViewHandler).Assembly.GetName().Name,
                 AssemblyClass = typeof(ContentAreaAddContentSubViewHandler).FullName
             };

@@ -24,7 +24,7 @@ internal class DataWorkbenchCustomizeCardSettingsSubviewFactory : IPresentationO
     public SubView Create(AlfaPresentationObject presentationObject) {
         var viewdef = new AlfaViewDef() {
             Name = DataWorkbenchCustomizeCardSettingsSubView.CustomizeCard,
-            Type = AlfaViewDef.Types.Form,
+            Type = AlfaViewDef.Types.InstanceEditor,
             AssemblyName = typeof(DataWorkbenchCustomizeCardSettingsSubViewHandler).Assembly.GetName().Name,
             AssemblyClass = typeof(DataWorkbenchCustomizeCardSettingsSubViewHandler).FullName
         };
