@@ -689,7 +689,7 @@ namespace ZendeLin
 			view.Name = viewManager.GetWidgetUniqueName("widget");
 			view.Accessibility = AlfaAccessibility.Public;
 			view.TechInfo.ChangeTechInfoAsCreated(false);
-			AlfaWidget widget = new AlfaWidget() { Type = AlfaWidget.Types.GraphicObjectPanel };
+			AlfaWidget widget = new AlfaWidget() { Type = AlfaWidget.Types.View };
 			widget.SetFromView(view);
 			view.OwnerTag = widget;
 			viewManager.Widgets.Add(widget);

@@ -15,7 +15,7 @@ namespace QuanoLix.Widgets
             View
           , Card,
           /// New members: kinds of their own that the callers name and no existing member holds.
-          Grouped = 2, TreeWidget = 3, GraphicObjectPanel = 4,
+          Grouped = 2, TreeWidget = 3,
         }
 
         public const string XMLTAG = "AlfaWidget";
