@@ -57,7 +57,7 @@ namespace PrideRen
                     }
                     // The content area is refreshed in the explorer's middle area when the view
                     // has an explorer, and in the plain middle area otherwise.
-                    ViewHostingLocation location = view.Explorer is not null ? ViewHostingLocation.ExplorerInMiddleArea : ViewHostingLocation.MiddleArea;
+                    ViewHostingLocation location = view.Explorer is not null ? ViewHostingLocation.ExplorerRightPart : ViewHostingLocation.ContentArea;
                     var response = _presentationHelper.RefreshContentArea(view, location);
                     e.ResponseParts.Add(response);
                     var caModelPart = _presentationHelper.UpdateContentAreaToolbar(view, true);

@@ -401,7 +401,7 @@ namespace PrideRen
 										case ViewHostingLocation.ContentArea:
 											part = this.GetModelFactory<ViewHostingModelFactory>().Create(sender, hl);
 											break;
-										case ViewHostingLocation.Explorer:
+										case ViewHostingLocation.ExplorerRightPart:
 											// In an explorer only the right pane is re-rendered,
 											// using the explorer's right-view hosting id.
 											var curExplorer = App.CurrentView.GetFirstExplorer();
@@ -425,7 +425,7 @@ namespace PrideRen
 											e.ResponseParts.Add(toolbarModelPart);
 										// Explorer-hosted views do not take part in the page
 										// breadcrumbs.
-										if (hl != ViewHostingLocation.Explorer)
+										if (hl != ViewHostingLocation.ExplorerRightPart)
 											UpdateBreadcrumbs(e);
 									}
 								}
@@ -451,7 +451,7 @@ namespace PrideRen
 								{
 									ViewHostingLocation hl = ViewHostingLocation.ContentArea;
 									if (sender.Explorer != null)
-										hl = ViewHostingLocation.Explorer;
+										hl = ViewHostingLocation.ExplorerRightPart;
 
 									AlfaObjectView obView = sender.ObjectView;
 									AlfaViewEntry vEntry = obView.ObjectViewDef.Entries
@@ -573,7 +573,7 @@ namespace PrideRen
 							{
 								ViewHostingLocation hl = ViewHostingLocation.ContentArea;
 								if (sender.Explorer != null)
-									hl = ViewHostingLocation.Explorer;
+									hl = ViewHostingLocation.ExplorerRightPart;
 
 								// Keeping and updating the configuration both write through the
 								// customization manager, then re-render the whole content area,
@@ -599,7 +599,7 @@ namespace PrideRen
 							{
 								ViewHostingLocation hl = ViewHostingLocation.ContentArea;
 								if (sender.Explorer != null)
-									hl = ViewHostingLocation.Explorer;
+									hl = ViewHostingLocation.ExplorerRightPart;
 
 								CA_CustomizationManager mgr = ms.ServiceProvider.GetRequiredService<CA_CustomizationManager>();
 								mgr.UpdateDefinition(sender.ObjectViewForContenArea);
@@ -1068,7 +1068,7 @@ namespace PrideRen
 								{
 									hl = ViewHostingLocation.ContentArea;
 									if (av.Explorer != null)
-										hl = ViewHostingLocation.Explorer;
+										hl = ViewHostingLocation.ExplorerRightPart;
 
 									// This operation removes the selected page. The content area
 									// is re-rendered only when something was removed; otherwise an
@@ -1198,7 +1198,7 @@ namespace PrideRen
    									
 										hl = ViewHostingLocation.ContentArea;
 										if (av1.Explorer != null)
-											hl = ViewHostingLocation.Explorer;
+											hl = ViewHostingLocation.ExplorerRightPart;
 
 										part = RefreshContentArea(av1, hl);
 										if (part != null)

@@ -80,12 +80,12 @@ namespace PrideRen
                 {
                     AlfaView aView = po.View;
                     AlfaObjectView objectView = aView.ObjectViewForContenArea;
-                    viewHostingLocation = ViewHostingLocation.LAYOUT;
+                    viewHostingLocation = ViewHostingLocation.ContentArea;
                     // Content hosted in an explorer needs a refresh for that location instead of
                     // the layout.
                     if (aView.Explorer != null)
                     {
-                        viewHostingLocation = ViewHostingLocation.Explorer;
+                        viewHostingLocation = ViewHostingLocation.ExplorerRightPart;
                     }
 
                     //Recreate the tree

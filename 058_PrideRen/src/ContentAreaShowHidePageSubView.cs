@@ -77,8 +77,8 @@ public class ContentAreaShowHidePageSubView : AlfaPresentationObjectSubView
                 // The area is refreshed for the explorer when the view has one, otherwise for the
                 // plain object view.
                 var hostingLocation = aView.Explorer != null
-                    ? MibeNor.Model.Response.ViewHostingLocation.ObjectExplorer
-                    : MibeNor.Model.Response.ViewHostingLocation.ObjectView;
+                    ? MibeNor.Model.Response.ViewHostingLocation.ExplorerRightPart
+                    : MibeNor.Model.Response.ViewHostingLocation.ContentArea;
 
                 var responseModelPart = _presentationHelper.RefreshContentArea(aView, hostingLocation);
                 e.ResponseParts.Add(responseModelPart);

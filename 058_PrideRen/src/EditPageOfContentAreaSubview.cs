@@ -83,7 +83,7 @@ internal class EditPageOfContentAreaSubview(
                 // Refreshes in the dock view when the view sits in an explorer, otherwise in the
                 // content area.
                 var vhl = si.Explorer != null
-                    ? MibeNor.Model.Response.ViewHostingLocation.DockView
+                    ? MibeNor.Model.Response.ViewHostingLocation.ExplorerRightPart
                     : MibeNor.Model.Response.ViewHostingLocation.ContentArea;
                 var rm = _presentationHelper.RefreshContentArea(si, vhl);
                 e.ResponseParts.Add(rm);

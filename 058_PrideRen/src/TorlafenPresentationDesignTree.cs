@@ -182,7 +182,7 @@ namespace PrideRen
                         }
                         // After selection the detail view is hosted in the right-hand content
                         // area, even when the node is null.
-                        var resp = (ViewHostingModel)ms.ServiceProvider.GetRequiredService<ViewHostingModelFactory>().Create(DetailView, ViewHostingLocation.RightContent);
+                        var resp = (ViewHostingModel)ms.ServiceProvider.GetRequiredService<ViewHostingModelFactory>().Create(DetailView, ViewHostingLocation.ExplorerRightPart);
                         resp.HostingElementId = PresentationExplorerModel.GetRightViewHostingId(this.id);
                         ev.ResponseParts.Add(resp);
                         break;

@@ -120,7 +120,7 @@ namespace PrideRen
                             // clear all content items first
                             e.ResponseParts.Clear();
 
-                            var viewHostingModelPart = this.GetModelFactory<ViewHostingModelFactory>().Create(this.App.CurrentView, ViewHostingLocation.Error);
+                            var viewHostingModelPart = this.GetModelFactory<ViewHostingModelFactory>().Create(this.App.CurrentView, ViewHostingLocation.MainContent);
                             // View Hosting Model Part has to be the first one
                             e.ResponseParts.Insert(0, viewHostingModelPart);
                         }

@@ -36,7 +36,7 @@ namespace PrideRen.ContentArea
             {
                 case ViewHostingLocation.ContentArea:
                     return _viewHostingModelFactory.Create(aView, location);
-                case ViewHostingLocation.ExplorerRightView:
+                case ViewHostingLocation.ExplorerRightPart:
                     // The right view is taken from the first explorer of the current application
                     // view, not from aView.
                     var explorer = _appAccessor.PresentationApp.CurrentView.GetFirstExplorer();

@@ -48,7 +48,7 @@ namespace PrideRen.Model
 
             // The hosting factory returns a ResponseModelPart; the as-cast plus null-forgiving
             // access assumes a ViewHostingModel, otherwise a NullReferenceException follows.
-            var viewModel = _viewHostingModelFactory.Create(presDesignControl.DetailView, ViewHostingLocation.LocalView) as ViewHostingModel;
+            var viewModel = _viewHostingModelFactory.Create(presDesignControl.DetailView, ViewHostingLocation.ExplorerRightPart) as ViewHostingModel;
             viewModel!.HostingElementId = PresentationExplorerModel.GetRightViewHostingId(presDesignControl.Id);
             rm.RightViewHost = viewModel;
 

@@ -33,9 +33,9 @@ namespace PrideRen.Model
            else if (currentView != null)
             {
                 // A view with an object view for a content area is hosted as a content area model.
-                // The exception is ContentAreaSubview, which renders the view itself so the
+                // The exception is ContentAreaItem, which renders the view itself so the
                 // content area does not host itself again.
-                if (currentView.ObjectViewForContenArea != null && aLocation != ViewHostingLocation.ContentAreaSubview)
+                if (currentView.ObjectViewForContenArea != null && aLocation != ViewHostingLocation.ContentAreaItem)
                 {
                     ContentAreaModel model = _contentAreaModelFactory.Create(currentView.ObjectViewForContenArea) as ContentAreaModel;
                     hostingModel = new ViewHostingModel(aLocation)
@@ -80,7 +80,7 @@ namespace PrideRen.Model
             // must handle null.
             if (aView.ViewType == AlfaViewType.ObjectView)
             {
-                contentAreaItemViewHostingModel =  Create(aView, ViewHostingLocation.ContentAreaSubview) as ViewHostingModel;
+                contentAreaItemViewHostingModel =  Create(aView, ViewHostingLocation.ContentAreaItem) as ViewHostingModel;
                 contentAreaItemViewHostingModel.HostingElementId = aHostId;
                
             }

@@ -106,7 +106,7 @@ namespace PrideRen.PresentationEventHandlers
 										// A view with an explorer hosts the content area in the
 										// center and otherwise on the left, so the refresh must
 										// target that same location.
-										var specificViewHostingLocation = view.Explorer != null ? ViewHostingLocation.Center : ViewHostingLocation.Left;
+										var specificViewHostingLocation = view.Explorer != null ? ViewHostingLocation.ExplorerRightPart : ViewHostingLocation.ContentArea;
 										var refreshResponseModel = _contentAreaPresentationHelper.RefreshContentArea(view, specificViewHostingLocation);
 										e.ResponseParts.Add(refreshResponseModel);
 
@@ -119,7 +119,7 @@ namespace PrideRen.PresentationEventHandlers
 								case ButtonOperation.CA_ResetLayout:
 									{
 										view.ObjectViewForContenArea.ClearSelectedPageLayout();
-										var specificViewHostingLocation = view.Explorer != null ? ViewHostingLocation.Center : ViewHostingLocation.Left;
+										var specificViewHostingLocation = view.Explorer != null ? ViewHostingLocation.ExplorerRightPart : ViewHostingLocation.ContentArea;
 										var refreshResponseModel = _contentAreaPresentationHelper.RefreshContentArea(view, specificViewHostingLocation);
 										e.ResponseParts.Add(refreshResponseModel);
 
@@ -142,7 +142,7 @@ namespace PrideRen.PresentationEventHandlers
 											}
 										}
 
-										var specificViewHostingLocation = view.Explorer != null ? ViewHostingLocation.Center : ViewHostingLocation.Left;
+										var specificViewHostingLocation = view.Explorer != null ? ViewHostingLocation.ExplorerRightPart : ViewHostingLocation.ContentArea;
 										var refreshResponseModel = _contentAreaPresentationHelper.RefreshContentArea(view, specificViewHostingLocation);
 										if (refreshResponseModel != null)
 										{

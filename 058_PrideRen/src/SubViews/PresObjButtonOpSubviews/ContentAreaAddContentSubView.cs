@@ -76,7 +76,7 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
                     AlfaObjectView objVwMaster = masterPresentationView.ObjectViewForContenArea;
                     hostinglocation = ViewHostingLocation.ContentArea;
                     if (masterPresentationView.Explorer != null)
-                        hostinglocation = ViewHostingLocation.Explorer;
+                        hostinglocation = ViewHostingLocation.ExplorerRightPart;
                     // After recreation the object view must be fetched again; the earlier
                     // reference is replaced.
                     objVwMaster.View.RecreateObjectView();

@@ -70,7 +70,7 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
                     bool isExplorerView = masterPresentationView.Explorer != null;
                     // A view with an explorer is refreshed as the explorer content area; any other
                     // view as a container view content area.
-                    ViewHostingLocation hostLoc = isExplorerView ? ViewHostingLocation.ExplorerContentArea : ViewHostingLocation.ContainerViewContentArea;
+                    ViewHostingLocation hostLoc = isExplorerView ? ViewHostingLocation.ExplorerRightPart : ViewHostingLocation.ContentArea;
 
                     ResponseModelPart magicInitModel = _presentationHelper.RefreshContentArea(masterPresentationView, hostLoc);
 
