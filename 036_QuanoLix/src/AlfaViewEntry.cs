@@ -45,7 +45,6 @@ namespace QuanoLix
 		AutoIndicator = 33,
 		AttributeSection = 34,
 		Widget = 37,
-		Vertical = 38,
 		Table = 39,
 		RuntimePage = 40,
 		Program = 41,
@@ -60,7 +59,6 @@ namespace QuanoLix
 		Child = 53,
 		Call = 55,
 		Apps = 56,
-		TabSsheet = 57,
             // the content-repository and workspace entries that the presentation-model designer
             // lists and edits apart from the others
             [Description("Workspace Tab")] WorkSpaceTab = 58,

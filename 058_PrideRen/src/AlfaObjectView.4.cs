@@ -150,7 +150,7 @@ namespace PrideRen
 			AlfaViewEntry aveRoot = new AlfaViewEntry()
 			{
 				Name = "GuidedDataView",
-				Type = AlfaViewEntry.Types.Vertical,
+				Type = AlfaViewEntry.Types.Page,
 				Caption = aViewDef.Caption.IsEmptyOrNull() ? Tr.Translate(AlfaUIControlTexts.GuidedDataView.GetDescription()) : Tr.TranslateMM(aViewDef.Caption)
 			};
 

@@ -455,7 +455,7 @@ namespace PrideRen
 
 									AlfaObjectView obView = sender.ObjectView;
 									AlfaViewEntry vEntry = obView.ObjectViewDef.Entries
-										.Find(p => p.Name == pageName && p.Type == AlfaViewEntry.Types.TabSsheet);
+										.Find(p => p.Name == pageName && p.Type == AlfaViewEntry.Types.Page);
 									if (vEntry != null)
 									{
 										CA_CustomizationManager mgr = ms.ServiceProvider.GetRequiredService<CA_CustomizationManager>();
