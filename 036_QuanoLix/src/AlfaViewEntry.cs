@@ -105,15 +105,8 @@ namespace QuanoLix
             User_Added = 2,
 
             Reordered_Page = 3,
-            Added = 4,
-            New = 5,
-            Default = 6,
-            Undefined = 7,
             Removed = 8,
-            Reordered = 9,
             View = 10,
-            MiddleArea = 11,
-            Expanded = 12,
             ContentArea = 13,
         }
 

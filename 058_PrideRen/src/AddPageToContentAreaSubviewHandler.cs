@@ -35,7 +35,7 @@ namespace PrideRen
                 var ne_page = objectViewDef.Entries.AddPage(CA_CustomizationManagerDef.GetNewCustomPageName());
                 ne_page.Caption = pageCaption;
                 ne_page.ParentCA = objectViewDef.Name;
-                ne_page.ContentAreaItemWebStatus = AlfaViewEntry.ContentAreaItemWebStatusTypes.MiddleArea;
+                ne_page.ContentAreaItemWebStatus = AlfaViewEntry.ContentAreaItemWebStatusTypes.User_Added;
                 // The key of the new page is removed from the user-hidden entries so the page is
                 // not hidden when it appears.
                 var new_page_key = CA_ExpandCustomizationManager.GeneratePersistentSubEntryKey(objectViewDef, ne_page, null,"",false,false);

@@ -149,7 +149,7 @@ public class EditPageOfContentAreaSubviewHandler : AlfaExecutable
         {
             page = objectViewDef.Entries.AddPage(CA_CustomizationManagerDef.GetNewCustomPageName());
             page.ParentCA = objectViewDef.Name;
-            page.ContentAreaItemWebStatus = AlfaViewEntry.ContentAreaItemWebStatusTypes.Expanded;
+            page.ContentAreaItemWebStatus = AlfaViewEntry.ContentAreaItemWebStatusTypes.User_Added;
 
             if (string.IsNullOrEmpty(caption))
             {

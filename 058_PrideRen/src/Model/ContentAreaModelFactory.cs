@@ -246,7 +246,7 @@ public class ContentAreaModelFactory : BasePresentationFactory
             {
                 viewEntryRaw = objectView.ObjectViewDef.Entries.Find(viewEntryNameRaw);
             }
-            bool pageIsNew = viewEntryRaw != null && viewEntryRaw.ContentAreaItemWebStatus == AlfaViewEntry.ContentAreaItemWebStatusTypes.New;
+            bool pageIsNew = viewEntryRaw != null && viewEntryRaw.ContentAreaItemWebStatus == AlfaViewEntry.ContentAreaItemWebStatusTypes.Expand_New;
 
             ContentPageModel page = new ContentPageModel
             {
@@ -330,7 +330,7 @@ public class ContentAreaModelFactory : BasePresentationFactory
                 // its default colours. A set colour goes out as HTML, for example "#FF0000".
                 foreColor = (viewEntry.ForeColor != Color.Empty) ? ColorTranslator.ToHtml(viewEntry.ForeColor) : string.Empty;
                 backColor = (viewEntry.BackColor != Color.Empty) ? ColorTranslator.ToHtml(viewEntry.BackColor) : string.Empty;
-                isNew = viewEntry.ContentAreaItemWebStatus == AlfaViewEntry.ContentAreaItemWebStatusTypes.New;
+                isNew = viewEntry.ContentAreaItemWebStatus == AlfaViewEntry.ContentAreaItemWebStatusTypes.Expand_New;
             }
 
             // Unlike the null-checked lookup above, this reads the runtime options regardless of

@@ -104,7 +104,7 @@ namespace AlfaCore.ContentAreaRepository
                                 // are marked Added. Other unmatched entries are left with their
                                 // status as is.
                                 if (oldCADef.Entries[i].Name.StartsWith("New_Custom_Page_")) {
-                                    oldCADef.Entries[i].ContentAreaItemWebStatus = AlfaViewEntry.ContentAreaItemWebStatusTypes.Added;
+                                    oldCADef.Entries[i].ContentAreaItemWebStatus = AlfaViewEntry.ContentAreaItemWebStatusTypes.User_Added;
                                     bSomethingChanged = true;
                                 }
                                 continue;
@@ -118,7 +118,7 @@ namespace AlfaCore.ContentAreaRepository
                                 if (FindEntry(newEntry.SubEntries, oldCADef.Entries[i].SubEntries[j]) == null) {
                                     if(oldCADef.Entries[i].SubEntries[j].IsContentRepositoryItem)
                                     {
-                                        oldCADef.Entries[i].SubEntries[j].ContentAreaItemWebStatus = AlfaViewEntry.ContentAreaItemWebStatusTypes.Added;
+                                        oldCADef.Entries[i].SubEntries[j].ContentAreaItemWebStatus = AlfaViewEntry.ContentAreaItemWebStatusTypes.User_Added;
                                         bSomethingChanged = true;
                                     }
                                 }
@@ -492,10 +492,10 @@ namespace AlfaCore.ContentAreaRepository
                 }
             }
 
-            // Added is appended after the page prefix too, so "CA__Page_Home__Added". This form is
+            // User_Added is appended after the page prefix too, so "CA__Page_Home__User_Added". This form is
             // used when comparing entry order.
             if (bGenerateUserAddedSuffix) {
-                res += layout_entry_parts_separator + AlfaViewEntry.ContentAreaItemWebStatusTypes.Added.ToString();
+                res += layout_entry_parts_separator + AlfaViewEntry.ContentAreaItemWebStatusTypes.User_Added.ToString();
             }
 
             // Ensure we don't have weird characters in the element id, such as # used by certain languages / dialects
@@ -917,15 +917,15 @@ namespace AlfaCore.ContentAreaRepository
         /// </summary>
         /// <param name="userConfig">Object View Definition</param>
         private void ClearExpandNewFlag(ref AlfaObjectViewDef userConfig) {
-            // Only New becomes Default. The Added and Removed statuses must survive a save so that
+            // Only Expand_New becomes None. The User_Added and Removed statuses must survive a save so that
             // the merge can still tell user items apart.
             for (int i = 0; i < userConfig.Entries.Count; i++) {
-                if (userConfig.Entries[i].ContentAreaItemWebStatus == AlfaViewEntry.ContentAreaItemWebStatusTypes.New) {
-                    userConfig.Entries[i].ContentAreaItemWebStatus = AlfaViewEntry.ContentAreaItemWebStatusTypes.Default;
+                if (userConfig.Entries[i].ContentAreaItemWebStatus == AlfaViewEntry.ContentAreaItemWebStatusTypes.Expand_New) {
+                    userConfig.Entries[i].ContentAreaItemWebStatus = AlfaViewEntry.ContentAreaItemWebStatusTypes.None;
                 }
                 for (int j = 0; j < userConfig.Entries[i].SubEntries.Count; j++) {
-                    if (userConfig.Entries[i].SubEntries[j].ContentAreaItemWebStatus == AlfaViewEntry.ContentAreaItemWebStatusTypes.New) {
-                        userConfig.Entries[i].SubEntries[j].ContentAreaItemWebStatus = AlfaViewEntry.ContentAreaItemWebStatusTypes.Default;
+                    if (userConfig.Entries[i].SubEntries[j].ContentAreaItemWebStatus == AlfaViewEntry.ContentAreaItemWebStatusTypes.Expand_New) {
+                        userConfig.Entries[i].SubEntries[j].ContentAreaItemWebStatus = AlfaViewEntry.ContentAreaItemWebStatusTypes.None;
                     }
                 }
             }
@@ -936,12 +936,12 @@ namespace AlfaCore.ContentAreaRepository
         /// </summary>
         /// <param name="userConfig">Object View Definition</param>
         public static void ResetContentAreaItemWebStatus(ref AlfaObjectViewDef userConfig) {
-            // Every status, including Added and Removed, becomes Default. Use this only when the
+            // Every status, including User_Added and Removed, becomes None. Use this only when the
             // definition stops being a user configuration.
             for (int i = 0; i < userConfig.Entries.Count; i++) {
-                userConfig.Entries[i].ContentAreaItemWebStatus = AlfaViewEntry.ContentAreaItemWebStatusTypes.Default;
+                userConfig.Entries[i].ContentAreaItemWebStatus = AlfaViewEntry.ContentAreaItemWebStatusTypes.None;
                 for (int j = 0; j < userConfig.Entries[i].SubEntries.Count; j++) {
-                    userConfig.Entries[i].SubEntries[j].ContentAreaItemWebStatus = AlfaViewEntry.ContentAreaItemWebStatusTypes.Default;
+                    userConfig.Entries[i].SubEntries[j].ContentAreaItemWebStatus = AlfaViewEntry.ContentAreaItemWebStatusTypes.None;
                 }
             }
         }
@@ -1159,7 +1159,7 @@ namespace AlfaCore.ContentAreaRepository
                 AlfaViewEntry userEntry = userCaDef.Entries[i];
 
                 // Content Area Transition: Don't remove custom entries
-                if (userEntry.ContentAreaItemWebStatus == AlfaViewEntry.ContentAreaItemWebStatusTypes.Added)
+                if (userEntry.ContentAreaItemWebStatus == AlfaViewEntry.ContentAreaItemWebStatusTypes.User_Added)
                     continue;
 
                 // The match uses type, name and config name, not FindEntry, so parameter and
@@ -1200,16 +1200,16 @@ namespace AlfaCore.ContentAreaRepository
                         }
 
                         // Copy the expand entry to the user def
-                        bool savedAdded = userEntry.ContentAreaItemWebStatus == AlfaViewEntry.ContentAreaItemWebStatusTypes.Added;
+                        bool savedAdded = userEntry.ContentAreaItemWebStatus == AlfaViewEntry.ContentAreaItemWebStatusTypes.User_Added;
                         bool savedRemoved = userEntry.ContentAreaItemWebStatus == AlfaViewEntry.ContentAreaItemWebStatusTypes.Removed;
 
                         XmlSerializableUtils.CopyTo(expandEntry, userEntry);
                         if (savedAdded) {
-                            userEntry.ContentAreaItemWebStatus = AlfaViewEntry.ContentAreaItemWebStatusTypes.Added;
+                            userEntry.ContentAreaItemWebStatus = AlfaViewEntry.ContentAreaItemWebStatusTypes.User_Added;
                         } else if (savedRemoved) {
                             userEntry.ContentAreaItemWebStatus = AlfaViewEntry.ContentAreaItemWebStatusTypes.Removed;
                         } else {
-                            userEntry.ContentAreaItemWebStatus = AlfaViewEntry.ContentAreaItemWebStatusTypes.Default;
+                            userEntry.ContentAreaItemWebStatus = AlfaViewEntry.ContentAreaItemWebStatusTypes.None;
                         }
 
                         // Restore the sub entries list, as now this is already merged (order matters for layout generation!)
@@ -1226,13 +1226,13 @@ namespace AlfaCore.ContentAreaRepository
                     }
                 }
                 else {
-                    // A new entry and all its sub entries are flagged New, so they can be shown as
+                    // A new entry and all its sub entries are flagged Expand_New, so they can be shown as
                     // new until the next save.
                     AlfaViewEntry newEntry = new AlfaViewEntry();
                     XmlSerializableUtils.CopyTo(expandEntry, newEntry);
-                    newEntry.ContentAreaItemWebStatus = AlfaViewEntry.ContentAreaItemWebStatusTypes.New;
+                    newEntry.ContentAreaItemWebStatus = AlfaViewEntry.ContentAreaItemWebStatusTypes.Expand_New;
                     // Also flag the sub entries of the new entry
-                    for(int z = 0; z < newEntry.SubEntries.Count; z++) newEntry.SubEntries[z].ContentAreaItemWebStatus = AlfaViewEntry.ContentAreaItemWebStatusTypes.New;
+                    for(int z = 0; z < newEntry.SubEntries.Count; z++) newEntry.SubEntries[z].ContentAreaItemWebStatus = AlfaViewEntry.ContentAreaItemWebStatusTypes.Expand_New;
 
                     // A page that the user hid keeps being hidden and is not added again.
                     if (!IsHiddenEntry(userCaDef, newEntry, null)) {
@@ -1266,7 +1266,7 @@ namespace AlfaCore.ContentAreaRepository
                 var userSubEntry = userDef.SubEntries[i];
                 
                 // Content Area Transition: Don't remove custom entries
-                if(userSubEntry.ContentAreaItemWebStatus == AlfaViewEntry.ContentAreaItemWebStatusTypes.Added)
+                if(userSubEntry.ContentAreaItemWebStatus == AlfaViewEntry.ContentAreaItemWebStatusTypes.User_Added)
                     continue;
 
                 if (FindEntry(expandDef.SubEntries, userSubEntry) == null) {
@@ -1290,13 +1290,13 @@ namespace AlfaCore.ContentAreaRepository
                     // Hidden sub entries keep the user's copy. Only visible ones are refreshed
                     // from expand.
                     if (!IsHiddenEntry(userCaDef, userDef, userEntry)) {
-                        var savedAdded = userEntry.ContentAreaItemWebStatus == AlfaViewEntry.ContentAreaItemWebStatusTypes.Added;
+                        var savedAdded = userEntry.ContentAreaItemWebStatus == AlfaViewEntry.ContentAreaItemWebStatusTypes.User_Added;
                         XmlSerializableUtils.CopyTo(expandEntry, userEntry);
-                        // Only Added is kept here. Removed becomes Default for sub entries, unlike
+                        // Only User_Added is kept here. Removed becomes None for sub entries, unlike
                         // page entries.
-                        if(savedAdded) userEntry.ContentAreaItemWebStatus = AlfaViewEntry.ContentAreaItemWebStatusTypes.Added;
+                        if(savedAdded) userEntry.ContentAreaItemWebStatus = AlfaViewEntry.ContentAreaItemWebStatusTypes.User_Added;
                         else {
-                            userEntry.ContentAreaItemWebStatus = AlfaViewEntry.ContentAreaItemWebStatusTypes.Default;
+                            userEntry.ContentAreaItemWebStatus = AlfaViewEntry.ContentAreaItemWebStatusTypes.None;
                         }
 
                     }
@@ -1304,7 +1304,7 @@ namespace AlfaCore.ContentAreaRepository
                 else {
                     AlfaViewEntry newEntry = new AlfaViewEntry();
                     XmlSerializableUtils.CopyTo(expandEntry, newEntry);
-                    newEntry.ContentAreaItemWebStatus = AlfaViewEntry.ContentAreaItemWebStatusTypes.New;
+                    newEntry.ContentAreaItemWebStatus = AlfaViewEntry.ContentAreaItemWebStatusTypes.Expand_New;
                     // The hidden check uses the new copy, so a key hidden earlier stops the sub
                     // entry from coming back.
                     if (!IsHiddenEntry(userCaDef, userDef, newEntry)) {

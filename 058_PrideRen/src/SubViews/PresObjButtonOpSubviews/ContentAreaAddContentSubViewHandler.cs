@@ -397,7 +397,7 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
                             AdaptLayout(caDef, page, alfaViewEntry, true, layout);
 
                             hasChange = true;
-                            alfaViewEntry.ContentAreaItemWebStatus = AlfaViewEntry.ContentAreaItemWebStatusTypes.Undefined;
+                            alfaViewEntry.ContentAreaItemWebStatus = AlfaViewEntry.ContentAreaItemWebStatusTypes.None;
                             var itemKey = AlfaCore.ContentAreaRepository.CA_ExpandCustomizationManager.GeneratePersistentSubEntryKey(caDef, page, alfaViewEntry, "", false);
                             // The persistent key is removed from the user-hidden list so that a
                             // re-added indicator is not suppressed by an earlier hide.
@@ -412,7 +412,7 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
                             AdaptLayout(caDef, page, alfaViewEntry, true, layout);
 
                             hasChange = true;
-                            alfaViewEntry.ContentAreaItemWebStatus = AlfaViewEntry.ContentAreaItemWebStatusTypes.Undefined;
+                            alfaViewEntry.ContentAreaItemWebStatus = AlfaViewEntry.ContentAreaItemWebStatusTypes.None;
                             var itemKey = AlfaCore.ContentAreaRepository.CA_ExpandCustomizationManager.GeneratePersistentSubEntryKey(caDef, page, alfaViewEntry, "", false);
                             caDef.UserHiddenEntries.RemoveAll(itemKey);
                         }
@@ -528,7 +528,7 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
                 {
                     for (int i = 0; i < ctList.Count; i++)
                     {
-                        ctList[i].ContentAreaItemWebStatus = AlfaViewEntry.ContentAreaItemWebStatusTypes.Undefined;
+                        ctList[i].ContentAreaItemWebStatus = AlfaViewEntry.ContentAreaItemWebStatusTypes.None;
                         var itemKey = AlfaCore.ContentAreaRepository.CA_ExpandCustomizationManager.GeneratePersistentSubEntryKey(caDef, page, ctList[i], "", false);
                         caDef.UserHiddenEntries.RemoveAll(itemKey);
                     }

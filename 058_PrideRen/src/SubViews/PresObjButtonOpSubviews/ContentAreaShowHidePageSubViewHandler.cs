@@ -145,7 +145,7 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
                         // no entry with the same type and name that is visible by default.
                         if (oldOV == null || oldOV.Entries.Find(e => e.Type == aPage.Type && e.Name == aPage.Name && e.DefaultVisibility == Visibility.Visible) == null)
                         {
-                            aPage.ContentAreaItemWebStatus = AlfaViewEntry.ContentAreaItemWebStatusTypes.Added;
+                            aPage.ContentAreaItemWebStatus = AlfaViewEntry.ContentAreaItemWebStatusTypes.User_Added;
                         }
 
                         // The key is generated with null, "" and false, false for every shown
@@ -229,7 +229,7 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
             for (int i = 0; i < expandDef.Entries.Count; i++)
             {
                 AlfaViewEntry expandPage = expandDef.Entries[i];
-                if (objViewDef.Entries.Count > i && objViewDef.Entries[i].ContentAreaItemWebStatus != AlfaViewEntry.ContentAreaItemWebStatusTypes.Added && objViewDef.Entries[i].Visibility != Visibility.Hidden)
+                if (objViewDef.Entries.Count > i && objViewDef.Entries[i].ContentAreaItemWebStatus != AlfaViewEntry.ContentAreaItemWebStatusTypes.User_Added && objViewDef.Entries[i].Visibility != Visibility.Hidden)
                 {
                     bool bChanged = false;
                     if (objViewDef.Entries[i].Name != expandPage.Name || objViewDef.Entries[i].Type != expandPage.Type || objViewDef.Entries[i].ConfigName != expandPage.ConfigName || objViewDef.Entries[i].Parameter != expandPage.Parameter)
@@ -239,7 +239,7 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
 
                     if (bChanged)
                     {
-                        objViewDef.Entries[i].ContentAreaItemWebStatus = AlfaViewEntry.ContentAreaItemWebStatusTypes.Reordered;
+                        objViewDef.Entries[i].ContentAreaItemWebStatus = AlfaViewEntry.ContentAreaItemWebStatusTypes.Reordered_Page;
                     }
                     else
                     {
@@ -251,9 +251,9 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
             // NEW CREATED PAGES HANDLING
             for (int i = expandDef.Entries.Count; i < objViewDef.Entries.Count; i++)
             {
-                if (objViewDef.Entries[i].ContentAreaItemWebStatus != AlfaViewEntry.ContentAreaItemWebStatusTypes.Added && objViewDef.Entries[i].Visibility != Visibility.Hidden)
+                if (objViewDef.Entries[i].ContentAreaItemWebStatus != AlfaViewEntry.ContentAreaItemWebStatusTypes.User_Added && objViewDef.Entries[i].Visibility != Visibility.Hidden)
                 {
-                    objViewDef.Entries[i].ContentAreaItemWebStatus = AlfaViewEntry.ContentAreaItemWebStatusTypes.Reordered;
+                    objViewDef.Entries[i].ContentAreaItemWebStatus = AlfaViewEntry.ContentAreaItemWebStatusTypes.Reordered_Page;
                 }
             }
         }
