@@ -8,16 +8,11 @@ namespace QuanoLix
         Edit = 0,
         ReadOnly = 1,
         Design = 4,
-        AM_DEVELOPMENT = 5,
         Normal = 7,
-        autoMode = 8,
         None = 10,
         Standard = 11,
         Desktop = 14,
-        Designer = 15,
-        DataEntry = 16,
         Build = 17,
         Both = 18,
-        ActualData = 19,
     }
 }

@@ -776,11 +776,11 @@ namespace PrideRen
                     }
                 }
 
-                // Open-diagram controls are hidden outside data entry mode and for users without
+                // Open-diagram controls are hidden outside edit mode and for users without
                 // diagram designer access.
                 if (control.SubType == "OpenDiagram")
                 {
-                    if (viewMode != AppViewMode.DataEntry || !ms.User.HasDiagramDesignerAccess)
+                    if (viewMode != AppViewMode.Edit || !ms.User.HasDiagramDesignerAccess)
                     {
                         control.Visible = false;
                     }

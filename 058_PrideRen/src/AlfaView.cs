@@ -777,10 +777,10 @@ namespace PrideRen
 		{
 			// Without a rights manager the view mode is left unchanged. Show mode always wins.
 			// Otherwise, when the definition asks for a rights check, write access on the base
-			// reference keeps auto mode and anything less forces show mode.
+			// reference keeps edit mode and anything less forces show mode.
 			if (ms.RightsManager != null)
 			{
-				viewMode = AppViewMode.autoMode;
+				viewMode = AppViewMode.Edit;
 				if (bShowMode)
 					viewMode = AppViewMode.ReadOnly;
 				else
@@ -788,7 +788,7 @@ namespace PrideRen
 					if (viewDef.CheckRights)
 					{
 						if (ms.RightsManager.GetInstanceRights(baseReference).HasFlag(AccessRights.Edit))
-							viewMode = AppViewMode.autoMode;
+							viewMode = AppViewMode.Edit;
 						else
 							viewMode = AppViewMode.ReadOnly;
 					}

@@ -503,7 +503,7 @@ namespace PrideRen
             {
                 if (!aBtn.Enabled)
                     return false;
-                if (ViewMode == AppViewMode.ActualData && aBtn.DisableInShowMode)
+                if (ViewMode == AppViewMode.ReadOnly && aBtn.DisableInShowMode)
                     return false;
                 return true;
             }

@@ -394,7 +394,7 @@ namespace PrideRen.DataWorkbench
             btCreateObject.Visible = true;
             btCreateObject.DisableInShowMode = true;
             btCreateObject.ApplyTo = "BaseInstance";
-            btCreateObject.ViewMode = AppViewMode.AM_DEVELOPMENT;
+            btCreateObject.ViewMode = AppViewMode.Edit;
             btCreateObject.Operation = ButtonOperation.Create;
             btCreateObject.EditAfterCreate = true;
 
@@ -409,7 +409,7 @@ namespace PrideRen.DataWorkbench
             btAddObject.Visible = true;
             btAddObject.DisableInShowMode = true;
             btAddObject.ApplyTo = "BaseInstance";
-            btAddObject.ViewMode = AppViewMode.AM_DEVELOPMENT;
+            btAddObject.ViewMode = AppViewMode.Edit;
             btAddObject.Operation = ButtonOperation.OpAdd;
             btAddObject.MultiSelect = true;
 
@@ -425,7 +425,7 @@ namespace PrideRen.DataWorkbench
             btEditObject.DisableInShowMode = true;
             btEditObject.ApplyTo = "SingleSelection";
             btEditObject.ApplyToCategory = "SEMOBJ";
-            btEditObject.ViewMode = AppViewMode.AM_DEVELOPMENT;
+            btEditObject.ViewMode = AppViewMode.Edit;
             btEditObject.Operation = ButtonOperation.Edit;
             btEditObject.MultiSelect = false;
 
@@ -440,7 +440,7 @@ namespace PrideRen.DataWorkbench
             btDeleteObject.DisableInShowMode = true;
             btDeleteObject.ApplyTo = "SingleSelection";
             btDeleteObject.ApplyToCategory = "SEMOBJ";
-            btDeleteObject.ViewMode = AppViewMode.AM_DEVELOPMENT;
+            btDeleteObject.ViewMode = AppViewMode.Edit;
             btDeleteObject.Operation = ButtonOperation.Delete;
             btDeleteObject.MultiSelect = true;
 
@@ -455,7 +455,7 @@ namespace PrideRen.DataWorkbench
             btDetachObject.DisableInShowMode = true;
             btDetachObject.ApplyTo = "SingleSelection";
             btDetachObject.ApplyToCategory = "SEMOBJ";
-            btDetachObject.ViewMode = AppViewMode.AM_DEVELOPMENT;
+            btDetachObject.ViewMode = AppViewMode.Edit;
             btDetachObject.Operation = ButtonOperation.Detach;
             btDetachObject.MultiSelect = true;
 

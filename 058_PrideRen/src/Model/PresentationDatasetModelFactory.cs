@@ -1459,7 +1459,7 @@ public class PresentationDatasetModelFactory : AlfaPresObjectModelFactory
                     aCellInfo.Reference,
                     "",
                     null,
-                    pm.App.ViewMode == AppViewMode.Designer,
+                    pm.App.ViewMode == AppViewMode.ReadOnly,
                     "");
                 aCell.RefUrls = new string[] { link };
                 aCell.MayHaveIcon = true;
