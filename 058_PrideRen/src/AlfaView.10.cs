@@ -30,7 +30,7 @@ namespace PrideRen
 		{
 			{ AlfaViewEntry.Types.GraphicView, AlfaViewType.GraphicView },       // GraphicView -> GraphicView
 			{ AlfaViewEntry.Types.Report, AlfaViewType.Report },     // Report -> Report
-            { AlfaViewEntry.Types.Object, AlfaViewType.ObjectView },             // Object -> ObjectView
+            { AlfaViewEntry.Types.ObjectView, AlfaViewType.ObjectView },             // ObjectView -> ObjectView
             { AlfaViewEntry.Types.Program, AlfaViewType.Program },   // Program -> Program
             { AlfaViewEntry.Types.Dashboard, AlfaViewType.DashboardDesigner },
 		};
