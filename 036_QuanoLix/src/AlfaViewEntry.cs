@@ -37,19 +37,14 @@ namespace QuanoLix
 		My = 15,
 		View = 16,
 		Group = 18,
-		Diagram = 19,
 		BuilderPage = 20,
-		ContentArea = 25,
-		ViewDef = 26,
 		Property = 27,
 		Grid = 28,
 		ContentAreaShowPageView = 30,
 		AutoIndicatorWithHistory = 32,
 		AutoIndicator = 33,
 		AttributeSection = 34,
-		AlfaDiagramC = 36,
 		Widget = 37,
-		Vertical = 38,
 		Table = 39,
 		RuntimePage = 40,
 		Program = 41,
@@ -64,7 +59,6 @@ namespace QuanoLix
 		Child = 53,
 		Call = 55,
 		Apps = 56,
-		TabSsheet = 57,
             // the content-repository and workspace entries that the presentation-model designer
             // lists and edits apart from the others
             [Description("Workspace Tab")] WorkSpaceTab = 58,
@@ -111,15 +105,8 @@ namespace QuanoLix
             User_Added = 2,
 
             Reordered_Page = 3,
-            Added = 4,
-            New = 5,
-            Default = 6,
-            Undefined = 7,
             Removed = 8,
-            Reordered = 9,
             View = 10,
-            MiddleArea = 11,
-            Expanded = 12,
             ContentArea = 13,
         }
 
