@@ -409,7 +409,7 @@ namespace TelbeVo
                     // the common parameters, profile, encryption and prefix added below.
                     case AlfaViewType.Url:
                         link = aContentProvider.ModelSource.Alias.ServerOptions.ServerVars.ApplyTo(sView, false);
-                        link = "?Navigate_Url=" + link;
+                        link = "?Navigate_ExternalUrl=" + link;
                         return link;
                 }
                 // A view type not handled above leaves the link empty, and the method returns "".

@@ -1793,11 +1793,11 @@ namespace TelbeVo {
 		{
 			if (string.IsNullOrEmpty(aLink)) return;
 
-			// A "?Navigate_Url=" prefix marks an external URL, opened in a new window with the
+			// A "?Navigate_ExternalUrl=" prefix marks an external URL, opened in a new window with the
 			// prefix removed. Any other link is kept in the alfaview attribute for the client to
 			// navigate.
-			if (aLink.StartsWith("?Navigate_Url=")) {
-				aLink = aLink.Replace("?Navigate_Url=", "");
+			if (aLink.StartsWith("?Navigate_ExternalUrl=")) {
+				aLink = aLink.Replace("?Navigate_ExternalUrl=", "");
 				a.Attributes["href"] = aLink;
 				a.Attributes["target"] = "_blank";
 			} else {

@@ -991,8 +991,8 @@ namespace PrideRen
                     {
                         type = parsedType;
                         // equalsPos was measured after trimming the leading '?', so +2 skips both
-                        // that '?' and the '='. With "?Navigate_Url=abc", equalsPos is 12 and the
-                        // argument starts at index 14, "abc". More than one leading '?' would
+                        // that '?' and the '='. With "?Navigate_ExternalUrl=abc", equalsPos is 20 and the
+                        // argument starts at index 22, "abc". More than one leading '?' would
                         // shift this.
                         argument = query.Substring(equalsPos + 2); // 1 symbol for '?' and 1 symbol for '='
 
@@ -1269,7 +1269,7 @@ namespace PrideRen
                         // URL views get server variables applied to the address before it is
                         // written into the link.
                         var aViewUrl = ms.Alias.ServerOptions.ServerVars.ApplyTo(aViewName);
-                        qb.AddPair(PresentationEventType.Navigate_Url.ToString(), aViewUrl);
+                        qb.AddPair(PresentationEventType.Navigate_ExternalUrl.ToString(), aViewUrl);
                         break;
                     case AlfaViewType.FileHandler:
                         qb.AddPair(PresentationEventType.Download_File.ToString(), aRef.ToString());

@@ -462,7 +462,6 @@ namespace PrideRen
         /// </summary>
         MainNavigationMenu_OpenItemInNewTab,
         EditDependency,
-        Navigate_Url = 100006,
         ExecuteButton = 100007,
 
         /// <summary>Event kinds that the callers raise or handle and that no member held: new members, each with a
