@@ -462,7 +462,6 @@ namespace PrideRen
         /// </summary>
         MainNavigationMenu_OpenItemInNewTab,
         EditDependency,
-        ExecuteButton = 100007,
 
         /// <summary>Event kinds that the callers raise or handle and that no member held: new members, each with a
         /// number of its own (13001 on; no other member uses these numbers).</summary>

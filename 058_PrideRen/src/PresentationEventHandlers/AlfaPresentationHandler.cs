@@ -494,7 +494,7 @@ namespace PrideRen.PresentationEventHandlers
                         }
                 }
                 break;
-            case PresentationEventType.ExecuteButton:
+            case PresentationEventType.Control_Submit:
             case PresentationEventType.SimpleTab_SetSelectedIndex:
                 {
                     try
