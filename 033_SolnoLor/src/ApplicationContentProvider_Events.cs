@@ -317,7 +317,7 @@ namespace SolnoLor
                     vw.XmlDocumentTrToPrimary = null;
 
                     break;
-                case PresentationEventType.Wizard_Forward:
+                case PresentationEventType.Wizard_TrToPrimaryMessage_Close:
                     ev.Arg = ev.IsResultPositive;
                     AlfaWizard aWizard = (AlfaWizard)(object)ev.CurrentObject;
                     aWizard.CurrentView.TranslateToPrimary_Current = ev.IsResultPositive;
@@ -355,9 +355,9 @@ namespace SolnoLor
                 case PresentationEventType.SaveData:
                     ev.Arg = false;
                     break;
-                case PresentationEventType.StartRunDialogEvaluation:
-                case PresentationEventType.FinishRunDialogEvaluation:
-                case PresentationEventType.NextEditStep:
+                case PresentationEventType.Wizard_Forward:
+                case PresentationEventType.Wizard_Back:
+                case PresentationEventType.Wizard_NavigateToItem:
                     AlfaWizard aw = (AlfaWizard)(object)ev.CurrentObject;
                     if (aw.ShouldSaveValues)
                     {
@@ -371,12 +371,12 @@ namespace SolnoLor
                         else
                         {
                             aw.CurrentView.XmlDocumentTrToPrimary = ev.XmlDocument;
-                            if (ev.Type == PresentationEventType.StartRunDialogEvaluation)
-                                ev.Type = PresentationEventType.TranslatedStartRunDialogEvaluation;
-                            else if (ev.Type == PresentationEventType.FinishRunDialogEvaluation)
-                                ev.Type = PresentationEventType.TranslatedFinishRunDialogEvaluation;
+                            if (ev.Type == PresentationEventType.Wizard_Forward)
+                                ev.Type = PresentationEventType.Wizard_Forward_CheckTrToPrimary;
+                            else if (ev.Type == PresentationEventType.Wizard_Back)
+                                ev.Type = PresentationEventType.Wizard_Back_CheckTrToPrimary;
                             else
-                                ev.Type = PresentationEventType.TranslatedNextEditStep;
+                                ev.Type = PresentationEventType.Wizard_NavigateToItem_CheckTrToPrimary;
                         }
                     }
                     ev.Arg = true;
@@ -384,7 +384,7 @@ namespace SolnoLor
                     break;
                 case PresentationEventType.EditAlfaData:
                     break;
-                case PresentationEventType.ValidateEditAlfaData:
+                case PresentationEventType.Editor_Close:
                     ev.Arg = ev.IsResultPositive;
                     if (ev.IsResultPositive && ev.CurrentObject is AlfaView)
                     {
@@ -400,13 +400,13 @@ namespace SolnoLor
                         else
                         {
                             av.XmlDocumentTrToPrimary = ev.XmlDocument;
-                            ev.Type = PresentationEventType.TranslatedValidateEditAlfaData;
+                            ev.Type = PresentationEventType.Editor_Close_CheckTrToPrimary;
                         }
                     }
 
                     break;
-                case PresentationEventType.EvaluateEditCommand:
-                case PresentationEventType.EvaluateDesignAnnotation:
+                case PresentationEventType.Editor_Next:
+                case PresentationEventType.Editor_Previous:
                     if (ev.CurrentObject is AlfaView)
                     {
                         AlfaView av = null;
@@ -421,10 +421,10 @@ namespace SolnoLor
                         else
                         {
                             av.XmlDocumentTrToPrimary = ev.XmlDocument;
-                            if (ev.Type == PresentationEventType.EvaluateEditCommand)
-                                ev.Type = PresentationEventType.TranslatedEvaluateEditCommand;
+                            if (ev.Type == PresentationEventType.Editor_Next)
+                                ev.Type = PresentationEventType.Editor_Next_CheckTrToPrimary;
                             else
-                                ev.Type = PresentationEventType.TranslatedEvaluateDesignAnnotation;
+                                ev.Type = PresentationEventType.Editor_Previous_CheckTrToPrimary;
                         }
                     }
 
@@ -549,22 +549,22 @@ namespace SolnoLor
                     ev = null;
                     break;
 
-                case PresentationEventType.StartRunDialogEvaluation:
-                case PresentationEventType.FinishRunDialogEvaluation:
-                case PresentationEventType.NextEditStep:
+                case PresentationEventType.Wizard_Forward:
+                case PresentationEventType.Wizard_Back:
+                case PresentationEventType.Wizard_NavigateToItem:
                 case PresentationEventType.EditAlfaData:
                     CreateEditForm(ev, false, false);
                     ev.Type = PresentationEventType.OpenSuspendedWizard;
                     ev = null;
                     break;
 
-                case PresentationEventType.EvaluateEditCommand:
-                case PresentationEventType.EvaluateDesignAnnotation:
+                case PresentationEventType.Editor_Next:
+                case PresentationEventType.Editor_Previous:
                     CreateEditForm(ev, false, false);
                     ev.Type = PresentationEventType.Wizard_Show;
                     ev = null;
                     break;
-                case PresentationEventType.ValidateEditAlfaData:
+                case PresentationEventType.Editor_Close:
                 case PresentationEventType.SaveData:
                     CloseEditForm(ev);
                     AfterEditEvent(ev);
