@@ -69,8 +69,8 @@ namespace SolnoLor
                             break;
 
                         }
-                    case PresentationEventType.ToggleNode:
-                    case PresentationEventType.ToggleNodeExpanded:
+                    case PresentationEventType.Explorer_ExpandNode:
+                    case PresentationEventType.Explorer_CollapseNode:
                         {
                             WebDesignerBase d = GetDesigner(ev);
                             if (d != null)

@@ -55,8 +55,8 @@ namespace SolnoLor
                             ev.Type = PresentationEventType.None;
                             break;
                         }
-                    case PresentationEventType.TreeNodeToggle:
-                    case PresentationEventType.UserDefinedTreeNodeToggle:
+                    case PresentationEventType.Explorer_ExpandNode:
+                    case PresentationEventType.Explorer_CollapseNode:
                         {
                             ZendeLin.AlfaDMDesigner dm = GetDesigner(ev);
                             dm.ToggleNode(ev);

@@ -67,8 +67,8 @@ namespace SolnoLor
 						else
 							HandleNonDesignerEvent(ev);
 						break;
-					case PresentationEventType.tregion:
-					case PresentationEventType.tregionexp:
+					case PresentationEventType.Explorer_ExpandNode:
+					case PresentationEventType.Explorer_CollapseNode:
 						var designer2 = GetDesigner(ev);
 						if (designer2 != null)
 						{

@@ -69,8 +69,8 @@ namespace SolnoLor
             else this.HandleNonDesignerEvent(ev);
             break;
 
-          case PresentationEventType.NodeToggled:
-          case PresentationEventType.NodeReevaluated:
+          case PresentationEventType.Explorer_ExpandNode:
+          case PresentationEventType.Explorer_CollapseNode:
             designer = GetDesigner(ev);
             if (designer != null)
             {

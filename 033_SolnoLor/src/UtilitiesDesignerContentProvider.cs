@@ -75,8 +75,8 @@ namespace SolnoLor
 							break;
 
 						}
-					case PresentationEventType.ToggleNode:
-					case PresentationEventType.ToggleNodeExpanded:
+					case PresentationEventType.Explorer_ExpandNode:
+					case PresentationEventType.Explorer_CollapseNode:
 						{
 							AlfaUtilitiesDesigner d = GetDesigner(ev);
 							d.ToggleNode(ev);

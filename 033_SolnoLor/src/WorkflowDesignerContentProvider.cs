@@ -86,8 +86,8 @@ namespace SolnoLor
                             HandleNonDesignerEvent(ev);
                         }
                         break;
-                    case PresentationEventType.CmDesignerNodeClick:
-                    case PresentationEventType.CmDesignerNodeDbCk:
+                    case PresentationEventType.Explorer_ExpandNode:
+                    case PresentationEventType.Explorer_CollapseNode:
                         WebDesignerBase designer2 = GetDesigner(ev);
 
                         if (designer2 != null)
