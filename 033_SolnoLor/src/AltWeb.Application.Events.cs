@@ -121,7 +121,7 @@ namespace SolnoLor
 		{
 			switch(ev.Type)
 			{
-				case PresentationEventType.AdifExport:
+				case PresentationEventType.ADIF_StandardExport:
 					///Lanza figuración de una tabla
 					string res = (string)ev.Result;
 					if(string.IsNullOrEmpty(res)) return null;
@@ -137,7 +137,7 @@ namespace SolnoLor
 					{
 						AlfaPresentationObject ao = ev.Sender as AlfaPresentationObject;
 						AlfaButton but = new AlfaButton();
-						but.Name = PresentationEventType.AdifExport.ToString();
+						but.Name = PresentationEventType.ADIF_StandardExport.ToString();
 						but.Type = AlfaButtonType.Action;
 						but.Operation = ButtonOperation.OpenDocument;
 						ev = new PresentationEvent(ao, PresentationEventType.Download_File);
@@ -149,10 +149,10 @@ namespace SolnoLor
 						return ev;
 					}
 					break;
-				case PresentationEventType.AdifImport:
+				case PresentationEventType.ADIF_StandardImport:
 					AlfaPresentationObject ap = ev.Sender as AlfaPresentationObject;
 					AlfaButton b = new AlfaButton();
-					b.Name = PresentationEventType.AdifImport.ToString();
+					b.Name = PresentationEventType.ADIF_StandardImport.ToString();
 					b.Type = AlfaButtonType.Action;
 					b.Operation = ButtonOperation.UploadFile;
 					PresentationManager.PendingEvent = new PresentationEvent(ap, b);

@@ -489,14 +489,14 @@ namespace SolnoLor
 					this.HandleUploadFileCheckEvent(ev);
 					break;
 
-                case PresentationEventType.AnalysisImportExportEvent:
+                case PresentationEventType.ADIF_StandardExport:
 					ev = HandleADIFImportExportEvent(ev);
 					// A null result or a None-type result means there is nothing for the manager
 					// to render.
 					if (ev != null && ev.Type != PresentationEventType.None)
 						HandlePresentationManagerResponse(ev);
 					break;
-				case PresentationEventType.AnalysisTestConnection:
+				case PresentationEventType.ADIF_StandardImport:
 					ev = HandleADIFImportExportEvent(ev);
 					break;
 				case PresentationEventType.DataCaptureTableUploadTextContent:
