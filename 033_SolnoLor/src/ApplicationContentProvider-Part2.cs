@@ -456,7 +456,7 @@ namespace SolnoLor
                     SwitchViewPage(aView, ev);
                     break;
 
-                case PresentationEventType.SUBMIT_CONTROL:
+                case PresentationEventType.Control_Submit:
                     ev.ButtonId = (string)ev.Arg;
                     AlfaControl aCtrl = aView?.FindControlById(ev.ButtonId);
                     if (aCtrl == null)
@@ -492,7 +492,7 @@ namespace SolnoLor
 
                     break;
 
-                case PresentationEventType.SUBMIT_PARAMS:
+                case PresentationEventType.SimpleTab_SetSelectedIndex:
                     AlfaSimpleTabControl tabCtrl = (AlfaSimpleTabControl)aView.FindControlById(ev.ButtonId);
 
                     ViewPanel.PutControlValues(aView, ev);
