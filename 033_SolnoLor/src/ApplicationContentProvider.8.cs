@@ -335,7 +335,7 @@ namespace SolnoLor
             switch(ev.Type)
             {
                 case PresentationEventType.Message_Show:
-                    messageForm.CloseEvent = PresentationEventType.ConfirmOk;
+                    messageForm.CloseEvent = PresentationEventType.Message_Close;
                     break;
 
                 case PresentationEventType.COUnlockConfirm:
@@ -502,7 +502,7 @@ namespace SolnoLor
 
         protected virtual PresentationEvent CloseMessageForm(PresentationEvent ev)
         {
-            if (ev.Type != PresentationEventType.ConfirmOk) return null;
+            if (ev.Type != PresentationEventType.Message_Close) return null;
 
             AddRestoreLastFocusedScript();
 

@@ -271,7 +271,7 @@ namespace SolnoLor
 
                     break;
 
-                case PresentationEventType.ValidateCurValues:
+                case PresentationEventType.Message_Close:
                     ev.Arg = ev.IsResultPositive;
                     break;
                 case PresentationEventType.AlfaDeclarationAdded:
@@ -571,7 +571,7 @@ namespace SolnoLor
                     if (!(!ev.Stop && ev.Type == PresentationEventType.Action && ev.SubType == ButtonOperation.BackExplorerCommand))
                         ev = null;
                     break;
-                case PresentationEventType.ValidateCurValues:
+                case PresentationEventType.Message_Close:
                     CloseMessageForm(ev);
 
                     if (ev.XmlAttributes[AutomatedPopupWindow.AUTOMATED_WIN_EVENT] != null && ev.IsResultPositive)
@@ -692,7 +692,7 @@ namespace SolnoLor
                             Text = message.Details,
                             Prompt = message.Message,
                             ErrorMessage = message.Conclusion,
-                            CloseEvemt = message.MessageCloseEventType ?? PresentationEventType.ValidateCurValues
+                            CloseEvemt = message.MessageCloseEventType ?? PresentationEventType.Message_Close
                         };
                         dlg.TabIndex = ((PresentationManager.ModalLevel + 1) * 3000 + 3000);
                         dlg.CreateContent(true);

@@ -212,7 +212,7 @@ namespace TelbeVo
                     }
                 }
             }
-            string s = System.Environment.NewLine + jsVarName + ".eventName = \"" + PresentationEventType.confirm.ToString() + "\";" ;
+            string s = System.Environment.NewLine + jsVarName + ".eventName = \"" + PresentationEventType.AutomatedPopupWinCommand.ToString() + "\";" ;
             s = s + System.Environment.NewLine + jsVarName + ".setSizeCommand = \"" + ClientCommand.SetSize.ToString() + "\";";
             // Numbers use the invariant culture so the script arguments never contain locale
             // separators.
