@@ -320,7 +320,7 @@ namespace SolnoLor
             if (ex is AlfaSolutionException)
                 form.CloseEvent = PresentationEventType.FORM_CLOSE_EXIT;
             else
-                form.CloseEvent = PresentationEventType.FORM_CLOSE_ERROR;
+                form.CloseEvent = PresentationEventType.ExceptionMessage_Close;
         }
 
         protected virtual void ShowDesignError(Exception ex)

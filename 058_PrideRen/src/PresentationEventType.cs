@@ -486,7 +486,7 @@ namespace PrideRen
         ShowGraphViewExe = 13071, ShowSearchExe = 13072, ctDSReopen = 13073, petClickIn = 13074,
         AsOnClientClick = 13075, SendData = 13076, AsOnClientExpand = 13077, RequestUserConfirmation = 13078,
         RowClicked = 13079, GoOnWizard = 13081, GoOnTaskWizard = 13082,
-        ProjectViewRequested = 13083, FORM_CLOSE_ERROR = 13084,
+        ProjectViewRequested = 13083,
         MENU_ACTION = 13087, DIALOG_ACTION = 13088, SCROLL_VIEW = 13089, CHAT_ACTION = 13090,
         SUBMIT_ACTIVITY = 13091, SUBMIT_TREE_NODE = 13092, SUBMIT_DIAGRAM = 13093, SUBMIT_ACTIVE_REFS = 13094,
 
