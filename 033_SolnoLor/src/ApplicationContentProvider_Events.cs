@@ -334,7 +334,7 @@ namespace SolnoLor
                 case PresentationEventType.EditViewFilter:
                     ev.Arg = ev.IsResultPositive;
                     break;
-                case PresentationEventType.ScanView:
+                case PresentationEventType.CustomizeView_Close:
                     ev.Arg = ev.IsResultPositive;
                     if (ev.IsResultPositive)
                     {
@@ -343,7 +343,7 @@ namespace SolnoLor
                         ViewPanel.PutControlValues(av, ev);
                     }
                     break;
-                case PresentationEventType.ScanViewEx:
+                case PresentationEventType.SystemAction_InternalEditorClose:
                     ev.Arg = ev.IsResultPositive;
                     if (ev.IsResultPositive)
                     {
@@ -589,7 +589,7 @@ namespace SolnoLor
                     }
                     ev.Type = PresentationEventType.None;
                     break;
-                case PresentationEventType.ScanView:
+                case PresentationEventType.CustomizeView_Close:
                     AfterEditEvent(ev);
                     break;
 
@@ -600,9 +600,9 @@ namespace SolnoLor
                     CreateLeadLanguangeSelector(ev);
                     break;
 
-                case PresentationEventType.InlineEdit:
+                case PresentationEventType.SystemAction_InternalEditorShow:
                     CreateInternalEditor(ev);
-                    ev.Type = PresentationEventType.ScanViewEx;
+                    ev.Type = PresentationEventType.SystemAction_InternalEditorClose;
                     ev = null;
                     break;
                 case PresentationEventType.ChangeDataCulture:
@@ -659,7 +659,7 @@ namespace SolnoLor
                     }
                     ev = null;
                     break;
-                case PresentationEventType.SelectValue:
+                case PresentationEventType.CustomizeView_Show:
                     CreateCustomizeForm(ev);
                     break;
                 case PresentationEventType.AQLBulder_Cmd:
