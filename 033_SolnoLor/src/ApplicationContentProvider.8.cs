@@ -120,7 +120,7 @@ namespace SolnoLor
 
         private void Matrix_LoadPage(PresentationEvent ev)
         {
-            ev.Type = PresentationEventType.RenderEvent;
+            ev.Type = PresentationEventType.None;
             AlfaMatrix matrix = (AlfaMatrix)ev.Sender;
             if (matrix == null) return;
             
@@ -130,7 +130,7 @@ namespace SolnoLor
 
         private void Gantt_LoadPage(PresentationEvent ev)
         {
-            ev.Type = PresentationEventType.RenderEvent;
+            ev.Type = PresentationEventType.None;
             AlfaPresentationGanttDiagram ganttDiagram = (AlfaPresentationGanttDiagram)ev.Sender;
             if (ganttDiagram == null) return;
 
@@ -140,7 +140,7 @@ namespace SolnoLor
 
         private void SystemAction_Print(PresentationEvent ev)
         {
-            if (ev.Sender == null || !(ev.Sender is AlfaPresentationObject)) { ev.Type = PresentationEventType.RenderEvent; return; }
+            if (ev.Sender == null || !(ev.Sender is AlfaPresentationObject)) { ev.Type = PresentationEventType.None; return; }
 
             AlfaPresentationObject alfaObj = ev.Sender as AlfaPresentationObject;
 
@@ -172,12 +172,12 @@ namespace SolnoLor
                     break;
             }
 
-            ev.Type = PresentationEventType.RenderEvent;                
+            ev.Type = PresentationEventType.None;                
         }
 
         private void SystemAction_Export(PresentationEvent ev)
         {
-            if (ev.Sender == null || !(ev.Sender is AlfaPresentationObject)) { ev.Type = PresentationEventType.RenderEvent; return; }
+            if (ev.Sender == null || !(ev.Sender is AlfaPresentationObject)) { ev.Type = PresentationEventType.None; return; }
             AlfaPresentationObject alfaObj = ev.Sender as AlfaPresentationObject;
 
             switch (ev.Type)
@@ -238,7 +238,7 @@ namespace SolnoLor
             }
             
 
-            ev.Type = PresentationEventType.RenderEvent;
+            ev.Type = PresentationEventType.None;
 
             return bRet;
         }
@@ -246,7 +246,7 @@ namespace SolnoLor
 
         private void SystemAction_ShowLegend(PresentationEvent ev)
         {
-            ev.Type = PresentationEventType.RenderEvent;
+            ev.Type = PresentationEventType.None;
 
             if (!(ev.Sender is AlfaPresentationObject)) return;
             AlfaPresentationObject pres = ev.Sender as AlfaPresentationObject;
@@ -286,14 +286,14 @@ namespace SolnoLor
                 bRet = cvc.ControlPager.HandlePageEvent(ev);
             }
 
-            ev.Type = PresentationEventType.RenderEvent;
+            ev.Type = PresentationEventType.None;
             return bRet == true;
         }
 
 
         private void Diagram_LoadPage(PresentationEvent ev)
         {
-            ev.Type = PresentationEventType.RenderEvent;
+            ev.Type = PresentationEventType.None;
             AlfaPresentationDiagram diagram = (AlfaPresentationDiagram)ev.Sender;
             if (diagram == null) return;
 
@@ -307,7 +307,7 @@ namespace SolnoLor
             if (ganttDiagram == null) return;
             GanttControl mc = new GanttControl(this, ganttDiagram);
             mc.HandleTreeEvent(ev);
-            ev.Type = PresentationEventType.RenderEvent;
+            ev.Type = PresentationEventType.None;
         }
 
         #region Edit Events
@@ -375,7 +375,7 @@ namespace SolnoLor
                     break;
 
                 case PresentationEventType.GACAlertPageFlowErrorValidation:
-                    messageForm.CloseEvent = PresentationEventType.RenderEvent;
+                    messageForm.CloseEvent = PresentationEventType.None;
                     break;
             }
 

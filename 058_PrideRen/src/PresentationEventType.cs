@@ -465,7 +465,7 @@ namespace PrideRen
 
         /// <summary>Event kinds that the callers raise or handle and that no member held: new members, each with a
         /// number of its own (13001 on; no other member uses these numbers).</summary>
-        RenderEvent = 13001, CustomActionEvent = 13004,
+        CustomActionEvent = 13004,
         FORM_CLOSE_EXIT = 13006,
         DesignCustomizeApplication = 13012, Command = 13013, ShowTaskExe = 13014, HANDLE_LOGIN_RESPONSE = 13015,
         ShowProperties = 13016, Prompt = 13019,
