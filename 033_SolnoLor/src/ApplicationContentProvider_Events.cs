@@ -284,7 +284,7 @@ namespace SolnoLor
                     ev.Arg = ev.IsResultPositive;
                     break;
 
-                case PresentationEventType.CheckPublication:
+                case PresentationEventType.Editor_TrToPrimaryMessage_Close:
                     ev.Arg = ev.IsResultPositive;
                     AlfaView ap = (AlfaView)(object)ev.CurrentObject;
                     ap.TranslateToPrimary_Current = ev.IsResultPositive;
@@ -292,7 +292,7 @@ namespace SolnoLor
                     ViewPanel.PutControlValues(ap, ev);
                     ap.XmlDocumentTrToPrimary = null;
                     break;
-                case PresentationEventType.CreatePublication:
+                case PresentationEventType.ChangeDataCulture_TrToPrimaryMessage_Close:
                     ev.Arg = ev.IsResultPositive;
                     AlfaView vw = null;
                     if (ev.CurrentObject is AlfaWizard)

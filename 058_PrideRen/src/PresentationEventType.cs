@@ -526,7 +526,7 @@ namespace PrideRen
         GACAlertRoutingWizardNotificationSubmit = 13191, ConfirmDataCapExpiryReminder = 13192,
         DataCapReminderOk = 13193, SuccessfulPortalModalMsgClose = 13194, InternalEvent = 13195,
         SetControlDirtyAndLeave = 13196, ClearErrorAndLeave = 13197, PublicationElementInserted = 13198,
-        CheckPublication = 13199, CreatePublication = 13200, OpenParentPublication = 13201,
+        OpenParentPublication = 13201,
         ShowAlfaPublication = 13202, EditViewFilter = 13203,
         CreateView = 13210, Failure = 13211, NeedAction = 13212,
         DataCultureChanged_Applied = 13213, InsertRun = 13214, FinishEditPublicationForScheduledEvent = 13215,
