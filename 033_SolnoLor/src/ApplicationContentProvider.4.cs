@@ -102,7 +102,7 @@ namespace SolnoLor
 
 			// A local menu item click acts on the pending event, whose sender is looked up again
 			// by ID. If either is missing, the pending event is dropped and null is returned.
-			if (ev.Type == PresentationEventType.LocalMenuItemClick)
+			if (ev.Type == PresentationEventType.ExecutePendingEvent)
 			{
 				if (PresentationManager.PendingEvent == null)
 					return null;
@@ -124,7 +124,7 @@ namespace SolnoLor
 			{
 				return ev;
 			}
-			else if (ev.Type == PresentationEventType.DataChangesResponse)
+			else if (ev.Type == PresentationEventType.WF_Event)
 				AlfaHtmlOperation.GetWorkflowEvent(ev);
 
 			// A null event continues the current event: a copy of it takes the result, argument,

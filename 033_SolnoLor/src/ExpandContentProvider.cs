@@ -440,7 +440,7 @@ namespace SolnoLor
 		/// <summary>
 		/// Login, usage-terms and password events are served before the login check because they
 		/// are how the user gets logged in. Every other event needs a logged-in user. After that,
-		/// Designer events are swapped for the pending event, and a MessageFormClose is swapped for
+		/// ExecutePendingEvent events are swapped for the pending event, and a MessageFormClose is swapped for
 		/// the queued next event.
 		/// </summary>
 		protected override void HandleEventInternal(PresentationEvent ev)
@@ -513,9 +513,9 @@ namespace SolnoLor
 					lIsUserCmd = true;
 				}
 
-				// A Designer event only signals that the pending event should run. The pending
+				// An ExecutePendingEvent event only signals that the pending event should run. The pending
 				// event is cleared before it runs, so it cannot run twice.
-				if (ev.Type == PresentationEventType.Designer)
+				if (ev.Type == PresentationEventType.ExecutePendingEvent)
 				{
 					ev = PresentationManager.PendingEvent;
 					PresentationManager.PendingEvent = null;
