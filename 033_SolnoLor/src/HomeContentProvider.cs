@@ -250,7 +250,7 @@ namespace SolnoLor {
         private void NavigateToStartDashboard() {
             IPresentationObject po = this.App;
             AlfaHtmlOperation aOperation = new AlfaHtmlOperation();
-            aOperation.Type = PresentationEventType.OpenDashboardView;
+            aOperation.Type = PresentationEventType.Navigate_OpenGraphicView;
             aOperation.View = "BMK_DGRM_START";
 
             ExecuteNavigationEvent(po, aOperation);

@@ -541,7 +541,7 @@ namespace PrideRen
         DesignerClickExplrNode = 13248, DesignerNewNode = 13249, DesignerDeleteNode = 13250, DesignerEndDrag = 13251,
         DesignerUpDwnNode = 13252, DesignerPropGridChange = 13253, DesignerPropGridUpload = 13254,
         ActionSucceeded = 13255, Esigned = 13256, DialogResponse = 13257, PresentationObjectChanged = 13258,
-        LinkSelected = 13259, GPAddModalPage = 13260, OpenDashboardView = 13261, WebPropertyGridChange = 13262,
+        LinkSelected = 13259, GPAddModalPage = 13260, WebPropertyGridChange = 13262,
         WebPropertyGridListValueSelected = 13263, DlgCmdResult = 13264, TextEditReturn = 13265, DialogResult = 13266,
         InfoEvent = 13267, BuilderDialogResult = 13268, CmOpen = 13269, ExCloseGen = 13270, CmExternal = 13271,
         CmActionEvent = 13272, CmDesignerCheckDrop = 13273,
