@@ -367,7 +367,7 @@ namespace SolnoLor
                     break;
 
                 case PresentationEventType.Navigate_ExternalUrl:
-                    messageForm.CloseEvent = PresentationEventType.SuccessfulPortalModalMsgClose;
+                    messageForm.CloseEvent = PresentationEventType.Message_Close;
                     break;
 
                 case PresentationEventType.Control_RoleEditSearch:
