@@ -2463,7 +2463,7 @@ namespace TelbeVo {
 						opLink = PrideRen.AlfaHtmlOperation.GetNavigationParamPrefix(PresentationEventType.SelectObject_NoUrlParsing) + Uri.EscapeDataString(aDef.ObjectName);
 						break;
 					case GPAppLinkType.DataWorkbench:
-						opLink = AlfaHtmlOperation.GetNavigationParamPrefix(PresentationEventType.MnemoCode_NoUrlParsing) + "0-0-0&View=" + Uri.EscapeDataString(aDef.ObjectName);
+						opLink = AlfaHtmlOperation.GetNavigationParamPrefix(PresentationEventType.Navigate_OpenDataWorkbench) + "0-0-0&View=" + Uri.EscapeDataString(aDef.ObjectName);
 						break;
 					case GPAppLinkType.Solution:
 						opLink = AlfaHtmlOperation.GetNavigationParamPrefix(PresentationEventType.SolutionQueryParam) + aDef.BaseRef + "&View=" + Uri.EscapeDataString(aDef.ObjectName);
@@ -2473,7 +2473,7 @@ namespace TelbeVo {
 						opLink = AlfaHtmlOperation.GetNavigationParamPrefix(PresentationEventType.OpenRole_NoUrlParsing) + aDef.BaseRef + "&View=" + Uri.EscapeDataString(aDef.ObjectName);
 						break;
 					case GPAppLinkType.ObjectGraphicView:
-						opLink = AlfaHtmlOperation.GetNavigationParamPrefix(PresentationEventType.RepresentObject_NoUrlParsing) + aDef.BaseRef + "&View=" + Uri.EscapeDataString(aDef.ObjectName);
+						opLink = AlfaHtmlOperation.GetNavigationParamPrefix(PresentationEventType.Navigate_OpenGraphicView) + aDef.BaseRef + "&View=" + Uri.EscapeDataString(aDef.ObjectName);
 						break;
 				}
 				// Arguments are appended before encryption so they are part of the encrypted

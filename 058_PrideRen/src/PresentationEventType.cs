@@ -555,8 +555,8 @@ namespace PrideRen
         GanttFitObject = 13306, AdvancedDetailsPanelToggle = 13307, petSetSize = 13308, petKeyDown = 13309,
         petValueChanged = 13310, petEasyDragStop = 13311, petGridRequest = 13312, RemoveTeamsPO = 13313,
         replyOnTeams = 13314, replyOnTeamsWithSnapshot = 13315, PostOnTeams = 13316, ReadFromTeams = 13317,
-        ZoomTo = 13318, SelectObject_NoUrlParsing = 13319, MnemoCode_NoUrlParsing = 13320,
-        SolutionQueryParam = 13321, OpenRole_NoUrlParsing = 13322, RepresentObject_NoUrlParsing = 13323,
+        ZoomTo = 13318, SelectObject_NoUrlParsing = 13319,
+        SolutionQueryParam = 13321, OpenRole_NoUrlParsing = 13322,
         EXCEPTION_HANDLED_LOG = 13326,
         TemporaryVerificationOfData = 13329,
 
