@@ -289,15 +289,15 @@ namespace SolnoLor
 				case PresentationEventType.BkmDesktop_ItemMoved:
 					BkmDesktopItemMoved(ev);
 					break;
-				case PresentationEventType.CollabActionOrAccessDenied:
-				case PresentationEventType.CollabCheckAvailabilityOfStatus:
-				case PresentationEventType.CollabCommunicationRequest:
-				case PresentationEventType.CollabCommunicationResponse:
-				case PresentationEventType.CollabSessionClosed:
-				case PresentationEventType.CollabSessionInitialisation:
-				case PresentationEventType.CollabAvailabilityOfStatus:
-				case PresentationEventType.CollabSetFileContext:
-				case PresentationEventType.CollabGetFileContext:
+				case PresentationEventType.TCLBR_PostSnapshot:
+				case PresentationEventType.CLBR_SendPost:
+				case PresentationEventType.TCLBR_GetMessageReplies:
+				case PresentationEventType.CLBR_RemoveBookmark:
+				case PresentationEventType.CLBR_RemoveDocument:
+				case PresentationEventType.CLBR_RemoveUser:
+				case PresentationEventType.CLBR_Download:
+				case PresentationEventType.CLBR_CloseObjectPanel:
+				case PresentationEventType.CLBR_SelectCollaboration:
 					// Teams collaboration desktops use their own pane. All other senders,
 					// including null, go to CollaborationPane.
 					if (ev.Sender != null && ev.Sender is AlfaTeamsCollaborationDesktop)

@@ -1043,11 +1043,11 @@ namespace TelbeVo
                 return null;
             switch (ev.Type)
             {
-                case PresentationEventType.RemoveTeamsPO:
+                case PresentationEventType.CLBR_RemoveUser:
                     if (poCollObj.View != null)
                         poCollObj.View.DeleteCollaborationPO();
                     break;
-                case PresentationEventType.replyOnTeams:
+                case PresentationEventType.TCLBR_GetMessageReplies:
                     {
                         poCollObj.GetRepliesToMessage(ev);
                         TeamsCollaborationPane oPP = new TeamsCollaborationPane(contProvider, poCollObj);
@@ -1083,7 +1083,7 @@ namespace TelbeVo
                         }
                         break;
                     }
-                case PresentationEventType.replyOnTeamsWithSnapshot:
+                case PresentationEventType.TCLBR_PostSnapshot:
                 {
                     AppBookMarkArray bookmarks = contProvider.App.CreateBookmark();
                     List<AppBookmarkLink> list = contProvider.App.CreateBookmarkLinks(bookmarks, false);
@@ -1111,7 +1111,7 @@ namespace TelbeVo
                     }
                     break;
                 }
-                case PresentationEventType.PostOnTeams:
+                case PresentationEventType.CLBR_SendPost:
                 {
                     poCollObj.CreateNewPost(ev);
                     TeamsCollaborationPane oPP = new TeamsCollaborationPane(contProvider, poCollObj);
