@@ -706,7 +706,7 @@ namespace SolnoLor
             if (dsPresentationObject == null)
                 return null;
 
-            if (ev.Type == PresentationEventType.ADIFFieldValueChanged)
+            if (ev.Type == PresentationEventType.DS_Submitted)
             {
                 // Preprocessing must run before the submitted event is handled, which may turn the
                 // event into a message.
@@ -729,7 +729,7 @@ namespace SolnoLor
                     dsPresentationObject.View.SubmitControl(masterDelegate);
                     UpdateViewAfterSubmit(masterDelegate);
                 }
-                else if (ev.Type == PresentationEventType.ADIFFieldValueChanged
+                else if (ev.Type == PresentationEventType.DS_Submitted
                             && dsPresentationObject.View != null)
                 {
                     UpdatePresentationObjectViewAfterSubmitControl(dsPresentationObject);

@@ -317,7 +317,7 @@ namespace SolnoLor
 				case PresentationEventType.DS_CellNavigation: ev = HandleDataSetCellNavigation(ev); break;
 
 				case PresentationEventType.DS_ValueChanged:
-				case PresentationEventType.DataSetPendingValueChanged: ev = HandleDataSetValueChangedEvent(ev); break;
+				case PresentationEventType.DS_Submitted: ev = HandleDataSetValueChangedEvent(ev); break;
 
 				case PresentationEventType.Explorer_SelectNode:
 				case PresentationEventType.Explorer_ExpandNode:
