@@ -350,11 +350,11 @@ namespace SolnoLor
 					if (ev.Sender is AlfaPresentationGanttDiagram) Gantt_TreeEvent(ev);
 					return;
 				// Object View
-				case PresentationEventType.ListItemSelector:
+				case PresentationEventType.ObjectView_OpenItem:
 					if (ev.Sender == null) return;
 					ObjectView_OpenItem(ev);
 					break;
-				case PresentationEventType.Reset:
+				case PresentationEventType.CustomizeView_Show:
 					if (ev.Sender == null) return;
 					PreprocessManagerEvent(ev);
 					PresentationManager.HandleEvent(ev);
@@ -381,8 +381,8 @@ namespace SolnoLor
 					}
 					break;
 			    case PresentationEventType.PropertyGrid_Cmd:
-				case PresentationEventType.PropertyEditorModelEvent:
-				case PresentationEventType.PropertyGridTopItemIndexChanged:
+				case PresentationEventType.TextInput_Dialog_Closed:
+				case PresentationEventType.Reorder_Dialog_Closed:
 					ev = HandlePropertyGridEvent(ev);
 					break;
 				case PresentationEventType.CardsViewCommand:
@@ -401,7 +401,7 @@ namespace SolnoLor
 				case PresentationEventType.SystemAction_ZoomIn:
 				case PresentationEventType.SystemAction_ZoomOut:
 				case PresentationEventType.SystemAction_OriginalSize:
-				case PresentationEventType.ZoomGlobal:
+				case PresentationEventType.SystemAction_Fit2Window:
 					// A false result means the zoom produced nothing to send, so the method
 					// returns without responding.
 					if (!SystemAction_Zoom(ev)) return;
@@ -413,8 +413,8 @@ namespace SolnoLor
 				case PresentationEventType.Export:
 					SystemAction_Print(ev);
 					break;
-				case PresentationEventType.ExportToExcel:
-				case PresentationEventType.ExportToXLSX:
+				case PresentationEventType.SystemAction_ExportShow:
+				case PresentationEventType.SystemAction_ExportClose:
 					SystemAction_Export(ev);
 					break;
 				case PresentationEventType.SystemAction_ShowLegend:
