@@ -499,20 +499,20 @@ namespace SolnoLor
 				case PresentationEventType.ADIF_StandardImport:
 					ev = HandleADIFImportExportEvent(ev);
 					break;
-				case PresentationEventType.DataCaptureTableUploadTextContent:
-				case PresentationEventType.DataCaptureTableCommitSelection:
-				case PresentationEventType.DataCaptureTableProcessRecord:
-				case PresentationEventType.DataCaptureTableEditableInstanceChanged:
-				case PresentationEventType.DataCaptureTableRelinkClass:
-				case PresentationEventType.DataCaptureTableRelinkProperty:
-				case PresentationEventType.DataCaptureTableStartAutomapping:
-				case PresentationEventType.DataCaptureTableMakeUniqueInstanceName:
-				case PresentationEventType.DataCaptureTableCreateIfNotExists:
-				case PresentationEventType.DataCaptureTableNeedCreateOption:
-				case PresentationEventType.DataCaptureTableFunctionalImport:
-				case PresentationEventType.DataCaptureTableCancelFunctionalImport:
-				case PresentationEventType.DataCaptureTableImportStep1:
-				case PresentationEventType.DataCaptureTableImportStep2:
+				case PresentationEventType.DT_ReloadContent:
+				case PresentationEventType.DT_GetContentPage:
+				case PresentationEventType.DT_GetColHeaderPage:
+				case PresentationEventType.DT_Scroll:
+				case PresentationEventType.DT_TreeEvent:
+				case PresentationEventType.DT_ResizeCol:
+				case PresentationEventType.DT_ShowConfigForm:
+				case PresentationEventType.DT_CloseConfigForm:
+				case PresentationEventType.DT_ShowFieldForm:
+				case PresentationEventType.DT_CloseFieldForm:
+				case PresentationEventType.DT_ShowPreFilterForm:
+				case PresentationEventType.DT_ShowColorRuleForm:
+				case PresentationEventType.DT_ShowPictureRuleForm:
+				case PresentationEventType.DT_Sort:
 					ev = HandleDataTableEvent(ev);
 					break;
 				case PresentationEventType.SolutionHtmlEvent:
@@ -525,7 +525,7 @@ namespace SolnoLor
 					break;
 				case PresentationEventType.ReturnToLoginForm:
 					break;
-				case PresentationEventType.InplaceEditMessage:
+				case PresentationEventType.Editor_Message_Close:
 					bool callPm = true;
 					// ObjectView in-place editor messages are handled locally. Every other
 					// in-place message goes through the presentation manager.
@@ -546,7 +546,7 @@ namespace SolnoLor
 						ev = HandlePresentationManagerResponse(ev);
 					}
 					break;
-				case PresentationEventType.NavigationSearchTextBoxContentChangedEvent:
+				case PresentationEventType.AdvancedFilterPanelStateToggle:
 					// ev.Arg is expected to be "true" or "false" in any letter case. Boolean.Parse
 					// throws on any other string.
 					if (ev.Sender != null && ev.Sender is AlfaControl && ev.Arg != null && ev.Arg is string)
@@ -559,7 +559,7 @@ namespace SolnoLor
 				// Polling for messages
 				case PresentationEventType.PollForMessage: HandlePollingRequest(); break;
 				case PresentationEventType.DevExpressDashboard_Cmd: HandleDevExpressDashboardInteraction(ev); break;
-				case PresentationEventType.CloseDashboardWindowResponse:
+				case PresentationEventType.OfflineExecution_SetName:
 					// A negative answer closes the dashboard window on the client. The name is
 					// checked to be a dotted identifier path before it is placed into script, so
 					// arbitrary text is never executed.
@@ -583,7 +583,7 @@ namespace SolnoLor
 						ev.Type = PresentationEventType.None;
 					}
 					break;
-				case PresentationEventType.OfflineViewResultsConfirmation:
+				case PresentationEventType.OfflineExecution_Confirm:
 					OfflineExecutionStateManager.ProcessOfflineResultsConfirmationResponse(ev, App.CurrentView);
 					ev = HandlePresentationManagerResponse(ev);
 					break;

@@ -471,7 +471,7 @@ namespace SolnoLor
           if (offlineResults != null)
           {
             MessageForm form = new MessageForm(this, offlineResults, null);
-            form.CloseEvent = offlineResults.MessageCloseEventType ?? PresentationEventType.SetControlDirtyAndLeave;
+            form.CloseEvent = offlineResults.MessageCloseEventType ?? PresentationEventType.Message_Close;
             form.CreateContent(true);
             aRoot.Controls.Add(form);
           }
@@ -536,7 +536,7 @@ namespace SolnoLor
         }
         EventMessage em = new EventMessage(App.CurrentView.ErrorState.Message , mt, 0);
         MessageForm f = MessageForm.Create (this, em, null);
-        f.CloseEvent = PresentationEventType.ClearErrorAndLeave;
+        f.CloseEvent = PresentationEventType.ExceptionMessage_Close;
         App.CurrentView.ErrorState.Clear();
       }
 

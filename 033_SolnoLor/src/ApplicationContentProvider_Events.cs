@@ -682,7 +682,7 @@ namespace SolnoLor
                 case PresentationEventType.AlfaDeclarationAdded:
                     AddAutomatedHelpToClent();
                     break;
-                case PresentationEventType.ShowAlfaMBRecord:
+                case PresentationEventType.OfflineExecution_SetName:
                     if (ev.EventMessage != null)
                     {
                         PrideRen.EventMessage message = ev.EventMessage;

@@ -368,7 +368,7 @@ namespace TelbeVo {
                 sb.AppendLine(string.Format("{0}.advExpCapt = \"{1}\";", jsVarName, GetAdvancedPanelCaption(true)));
                 sb.AppendLine(string.Format("{0}.advCollCapt = \"{1}\";", jsVarName, GetAdvancedPanelCaption(false)));
                 sb.AppendLine(string.Format("{0}.advOrigHeight = {1};", jsVarName, GetAdvancedOrigHeight().ToString(CultureInfo.InvariantCulture)));
-                sb.AppendLine(string.Format("{0}.advPanelEventName = \"{1}\";", jsVarName, PresentationEventType.AdvancedDetailsPanelToggle.ToString()));
+                sb.AppendLine(string.Format("{0}.advPanelEventName = \"{1}\";", jsVarName, PresentationEventType.AdvancedFilterPanelStateToggle.ToString()));
             }
 
             owner.AddContentObject("", null, sb.ToString());
