@@ -107,7 +107,7 @@ namespace SolnoLor
 				if (LoginRequired(null)) return;
 
 				// No rescan for polling requests
-				bCheckWidespreadChanges = ev.Type != PresentationEventType.PollForMessage;
+				bCheckWidespreadChanges = ev.Type != PresentationEventType.WebPolling;
 
 				// On logout, the event being processed is replaced by the queued pending event,
 				// which may be null. Clearing PendingEvent stops it from running twice.
@@ -427,7 +427,7 @@ namespace SolnoLor
 				case PresentationEventType.SystemAction_PagePrevious:
 					if (!SystemAction_Page(ev)) return;
 					break;
-				case PresentationEventType.MarkBroadcastMessageAsRead:
+				case PresentationEventType.SystemAction_BroadcastMessageDisable:
 					// ev.Arg must be a string reference. The cached message is cleared before it
 					// is reloaded, so the next message shown comes from the fresh lookup.
 					AlfaReference bcMessageReference = new AlfaReference((String)ev.Arg);
@@ -557,7 +557,7 @@ namespace SolnoLor
 					}
 					break;
 				// Polling for messages
-				case PresentationEventType.PollForMessage: HandlePollingRequest(); break;
+				case PresentationEventType.WebPolling: HandlePollingRequest(); break;
 				case PresentationEventType.DevExpressDashboard_Cmd: HandleDevExpressDashboardInteraction(ev); break;
 				case PresentationEventType.OfflineExecution_SetName:
 					// A negative answer closes the dashboard window on the client. The name is
