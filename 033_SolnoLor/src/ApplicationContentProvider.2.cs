@@ -336,7 +336,7 @@ namespace SolnoLor
 					break;
 
 				// ****************************** Diagram ****************************
-				case PresentationEventType.DiagramRequestPageChange:
+				case PresentationEventType.Matrix_LoadPage:
 					if (ev.Sender == null) return;
 					// The return means diagram paging never goes through the response or rescan
 					// step. Any other sender type is silently ignored.

@@ -496,7 +496,7 @@ namespace PrideRen
         ExplorerMouseover = 13115, ExplorerNodePushed = 13116,
         ExplorerCluster = 13118, ExplorerStaticFilter = 13119, ExplorerDynamicFilter = 13120,
         ExplorerRequestBi = 13121, ExplorerLinkButton = 13122, ExplorerPendingSelectionChange = 13123,
-        ExplorerSimpleChange = 13124, DiagramRequestPageChange = 13125,
+        ExplorerSimpleChange = 13124,
         RefreshLogfile = 13132,
         MarkInternalMessageAsRead = 13137, Calculate = 13138, AddComment = 13139, SubmitComment = 13140,
         CancelComment = 13141, RemoveComment = 13142, ApproveComments = 13143, HideComments = 13144,
