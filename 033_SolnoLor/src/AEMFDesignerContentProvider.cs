@@ -83,7 +83,7 @@ namespace SolnoLor
                                 HandleNonDesignerEvent(ev);
                             break;
                         }
-                    case PresentationEventType.Prompt:
+                    case PresentationEventType.Message_Close:
                         string cmd = ev.XmlAttributes["cmd"];
                         if (!string.IsNullOrEmpty(cmd))
                         {

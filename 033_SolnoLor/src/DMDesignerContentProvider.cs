@@ -64,7 +64,7 @@ namespace SolnoLor
                             ev.Type = PresentationEventType.None;
                             break;
                         }
-                    case PresentationEventType.ToolbarCommand:
+                    case PresentationEventType.Message_Close:
                         {
                             string cmd = ev.XmlAttributes["cmd"];
                             // A toolbar event without a command is left with its original type and

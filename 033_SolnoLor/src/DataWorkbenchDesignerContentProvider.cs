@@ -79,7 +79,7 @@ namespace SolnoLor
 						else
 							HandleNonDesignerEvent(ev);
 						break;
-					case PresentationEventType.menu:
+					case PresentationEventType.Message_Close:
 						var aCommand = ev.XmlAttributes["cmd"];
 						if (!string.IsNullOrEmpty(aCommand))
 						{
@@ -263,7 +263,7 @@ namespace SolnoLor
 					else
 					{
 						// Commands that have a prompt first ask a Yes/No question; the command
-						// name stored on the form comes back in the menu event on "yes".
+						// name stored on the form comes back in the Message_Close event on "yes".
 						ev.Type = PresentationEventType.Message_Show;
 						ev.Arg = aCommand;
 						ev.EventMessage = new EventMessage(aPrompt, MessageType.Warning, MessageBoxButtons.YesNo);

@@ -55,7 +55,7 @@ namespace SolnoLor
                         HandleDesignerResponse(tree_designer, ev);
                         ev.Type = PrideRen.PresentationEventType.None;
                         break;
-                    case PrideRen.PresentationEventType.DlgCmdResult:
+                    case PrideRen.PresentationEventType.Message_Close:
                         string cm = ev.XmlAttributes["cmd"];
                         if (!String.IsNullOrEmpty(cm))
                         {
@@ -162,7 +162,7 @@ namespace SolnoLor
                         ev.EventMessage = new PrideRen.EventMessage( ev.Message, PrideRen.MessageType.Question, QuanoLix.MessageBoxButtons.YesNo);
                         var form = CreateMessageFormFromEvent(ev);
                         // The command is stored on the form so the yes answer comes back as
-                        // DlgCmdResult and runs the command again.
+                        // Message_Close and runs the command again.
                         form.Attributes["cmd"] = cm;
                     }
                     else

@@ -81,7 +81,7 @@ namespace SolnoLor
             else this.HandleNonDesignerEvent(ev);
             break;
 
-          case PresentationEventType.WindowClosed:
+          case PresentationEventType.Message_Close:
             // Cleared first, so a dialog closed with any answer other than "yes" is consumed here
             // and goes no further.
             ev.Type = PresentationEventType.None;
@@ -254,7 +254,7 @@ namespace SolnoLor
           }
           else
           {
-            ev.Type = PresentationEventType.ViewerCommand;
+            ev.Type = PresentationEventType.Message_Show;
             ev.Arg = cmd;
             ev.EventMessage = new EventMessage(prompt, MessageType.Question, MessageBoxButtons.YesNo);
             TelbeVo.MessageForm msg = CreateMessageFormFromEvent(ev);

@@ -86,7 +86,7 @@ namespace SolnoLor
 						}
 					// A prompt carrying a "cmd" attribute is a confirmation for a designer
 					// command; without one it confirms a queued NextEvent.
-					case PresentationEventType.Prompt:
+					case PresentationEventType.Message_Close:
 						string cmd = ev.XmlAttributes["cmd"];
 						if (!string.IsNullOrEmpty(cmd))
 						{
@@ -348,7 +348,7 @@ namespace SolnoLor
 						ev.Type = PresentationEventType.Message_Show;
 						ev.EventMessage = new EventMessage(ev.Message, MessageType.Question, MessageBoxButtons.OKCancel);
 						MessageForm df = CreateMessageFormFromEvent(ev);
-						// The command travels on the form so the Prompt case can run it once the
+						// The command travels on the form so the Message_Close case can run it once the
 						// user confirms.
 						df.Attributes["cmd"] = cmd;
 					}

@@ -102,7 +102,7 @@ namespace SolnoLor
                             HandleNonDesignerEvent(ev);
                         }
                         break;
-                    case PresentationEventType.CmExecuteCmd:
+                    case PresentationEventType.Message_Close:
                         AlfaButton button;
                         WebDesignerBase designer3;
 
@@ -226,7 +226,7 @@ namespace SolnoLor
                     // On a designer exception the message is shown and no download is offered.
                     if (designer.State.Exception != null)
                     {
-                        ev.Type = PresentationEventType.CmShowMessageAndContinue;
+                        ev.Type = PresentationEventType.Message_Show;
                         ev.EventMessage = new EventMessage(designer.State.Exception);
                         CreateMessageFormFromEvent(ev);
                         break;
@@ -367,7 +367,7 @@ namespace SolnoLor
                     }
                     else
                     {
-                        ev.Type = PresentationEventType.CmDialog;
+                        ev.Type = PresentationEventType.Message_Show;
                         ev.Arg = cmdName;
                         ev.EventMessage = new EventMessage(autoCmd, MessageType.Question, MessageBoxButtons.YesNo);
                         MessageForm form = CreateMessageFormFromEvent(ev);

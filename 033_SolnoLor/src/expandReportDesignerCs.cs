@@ -96,7 +96,7 @@ namespace SolnoLor
             else this.HandleNonDesignerEvent(ev);
             break;
 
-          case PresentationEventType.WindowClosed:
+          case PresentationEventType.Message_Close:
             // Consumed first, so any reply other than "yes" ends handling of the closed dialog.
             ev.Type = PresentationEventType.None;
             if (ev.Result != "yes") return;
@@ -294,7 +294,7 @@ namespace SolnoLor
           }
           else
           {
-            ev.Type = PresentationEventType.ViewerCommand;
+            ev.Type = PresentationEventType.Message_Show;
             ev.Arg = cmd;
             ev.EventMessage = new EventMessage(prompt, MessageType.Question, MessageBoxButtons.YesNo);
             TelbeVo.MessageForm msg = CreateMessageFormFromEvent(ev);
