@@ -137,7 +137,7 @@ namespace SolnoLor
                             }
                         }
                         break;
-                    case PresentationEventType.ObjectFileFormMenu:
+                    case PresentationEventType.Explorer_MenuCmd:
                         WebDesignerBase aDesigner = GetDesigner(ev);
                         if (aDesigner != null)
                             HandleExplorerMenuEvent((AlfaAEMFDesigner)aDesigner, ev);

@@ -154,7 +154,7 @@ public class ClassDesignerProvider : DesignerContentProvider
                     }
                     break;
 
-                case PresentationEventType.AlfaEditExplorerEvent:
+                case PresentationEventType.Explorer_MenuCmd:
                     WebDesignerBase wd = GetDesigner( ev ); 
                     if ( wd != null ) HandleExplorerMenuEvent( wd , ev );
                     else

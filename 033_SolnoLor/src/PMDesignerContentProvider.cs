@@ -172,7 +172,7 @@ public class PMDesignerContentProvider : DesignerContentProvider
                     }
                     break;
 
-                case PresentationEventType.AlfaEditExplorerEvent:
+                case PresentationEventType.Explorer_MenuCmd:
                     WebDesignerBase wd = GetDesigner( ev ); 
                     // The cast assumes the sender is an AlfaPMDesigner, which GetDesigner already
                     // guarantees by its as-cast.

@@ -122,7 +122,7 @@ namespace SolnoLor
 							}
 						}
 						break;
-					case PresentationEventType.ObjectFileFormMenu:
+					case PresentationEventType.Explorer_MenuCmd:
 						AlfaUtilitiesDesigner f = GetDesigner(ev);
 						HandleExplorerMenuEvent(f, ev);
 						break;

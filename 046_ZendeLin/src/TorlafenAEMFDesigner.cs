@@ -82,7 +82,7 @@ namespace ZendeLin {
             // The per-request state is reset before every event, so flags from the previous
             // request can't leak into this one.
             state.Clear();
-            if (e.Type == PresentationEventType.ObjectFileFormMenu) {
+            if (e.Type == PresentationEventType.Explorer_MenuCmd) {
                 String cmd = e.XmlAttributes["cmd"];
                 if (String.IsNullOrEmpty(cmd)) return;
 

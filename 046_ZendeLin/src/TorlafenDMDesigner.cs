@@ -119,7 +119,7 @@ public partial class AlfaDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
     /// <param name="e">Event.</param>
     public override void PreprocessEvent(PresentationEvent e)
     {
-        if (e.Type == PresentationEventType.WebUICommand)
+        if (e.Type == PresentationEventType.Explorer_MenuCmd)
         {
             string aCommand = e.XmlAttributes["cmd"];
             if (string.IsNullOrEmpty(aCommand))
@@ -2836,7 +2836,7 @@ public partial class AlfaDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
         // again, which opens the target-class selector. Stop is then cleared so the event
         // continues.
         ev.XmlAttributes["cmd"] = "CmNewConnection";
-        ev.Type = PrideRen.PresentationEventType.WebUICommand;
+        ev.Type = PrideRen.PresentationEventType.Explorer_MenuCmd;
         this.PreprocessEvent(ev);
         ev.Stop = false;
     }

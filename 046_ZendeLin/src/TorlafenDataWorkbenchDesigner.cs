@@ -69,7 +69,7 @@ namespace ZendeLin
         public override void PreprocessEvent(PresentationEvent e)
         {
             state.Clear();
-            if (e.Type == PresentationEventType.Menu)
+            if (e.Type == PresentationEventType.Explorer_MenuCmd)
             {
                 String cmd = e.XmlAttributes["cmd"];
 

@@ -309,7 +309,7 @@ namespace ZendeLin
             state.Clear();
             switch (e.Type)
             {
-                case PresentationEventType.AlfaEditExplorerEvent:
+                case PresentationEventType.Explorer_MenuCmd:
 
                     string cmd = e.XmlAttributes["cmd"];
                     // A command event with no "cmd" attribute returns here, so

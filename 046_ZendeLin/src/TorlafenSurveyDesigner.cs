@@ -381,7 +381,7 @@ namespace ZendeLin
         /// </summary>
         public override void PreprocessEvent(PresentationEvent e)
         {
-            if (e.Type == PresentationEventType.MenuEvent)
+            if (e.Type == PresentationEventType.Explorer_MenuCmd)
             {
                 string cmd = e.XmlAttributes["cmd"];
                 if (string.IsNullOrEmpty(cmd))

@@ -1716,7 +1716,7 @@ namespace ZendeLin
       state.Clear();
       switch (e.Type)
       {
-        case PresentationEventType.ObjectFileFormMenu:
+        case PresentationEventType.Explorer_MenuCmd:
           // Only client commands with a non-empty cmd attribute are handled. An empty cmd returns
           // here without reaching base.PreprocessEvent, while unlisted commands still fall through
           // to it.

@@ -140,7 +140,7 @@ namespace ZendeLin
             // command never carry over.
             state.Clear();
 
-            if (e.Type == PresentationEventType.MenuEvent)
+            if (e.Type == PresentationEventType.Explorer_MenuCmd)
             {
                 string cmd = e.XmlAttributes["cmd"];
                 // Menu events without a cmd attribute are dropped and are not passed to the base
