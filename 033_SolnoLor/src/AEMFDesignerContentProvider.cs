@@ -55,7 +55,7 @@ namespace SolnoLor
                 switch (ev.Type)
                 {
                     case PresentationEventType.Editor_Show:
-                    case PresentationEventType.ShowProperties:
+                    case PresentationEventType.Explorer_SelectNode:
                         {
                             WebDesignerBase d = GetDesigner(ev);
                             if (d != null)

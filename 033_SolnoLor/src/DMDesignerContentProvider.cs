@@ -44,7 +44,7 @@ namespace SolnoLor
 
                 switch (ev.Type)
                 {
-                    case PresentationEventType.TreeMenu:
+                    case PresentationEventType.Explorer_SelectNode:
                     case PresentationEventType.Explorer_GetCntxMenu:
                         {
                             ZendeLin.AlfaDMDesigner dm = GetDesigner(ev);

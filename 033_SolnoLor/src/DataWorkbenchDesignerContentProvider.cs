@@ -53,8 +53,8 @@ namespace SolnoLor
 				if (ev == null) return;
 				switch (ev.Type)
 				{
-					case PresentationEventType.edit:
-					case PresentationEventType.mousedown:
+					case PresentationEventType.Explorer_GetCntxMenu:
+					case PresentationEventType.Explorer_SelectNode:
 						var designer = GetDesigner(ev);
 						if (designer != null)
 						{

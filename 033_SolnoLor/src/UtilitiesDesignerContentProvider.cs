@@ -64,7 +64,7 @@ namespace SolnoLor
 				switch (ev.Type)
 				{
 					case PresentationEventType.Editor_Show:
-					case PresentationEventType.ShowProperties:
+					case PresentationEventType.Explorer_SelectNode:
 						{
 							AlfaUtilitiesDesigner d = GetDesigner(ev);
 							d.ExecuteEvent(ev);

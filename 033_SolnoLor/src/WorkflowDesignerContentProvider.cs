@@ -68,7 +68,7 @@ namespace SolnoLor
                 switch (ev.Type)
                 {
                     case PresentationEventType.DoubleClick:
-                    case PresentationEventType.CmDesignerCheckDrop:
+                    case PresentationEventType.Explorer_SelectNode:
                         // GetDesigner returns null when the sender is not a workflow designer, so
                         // those events go to HandleNonDesignerEvent.
                         WebDesignerBase designer = GetDesigner(ev);

@@ -60,8 +60,8 @@ namespace SolnoLor
         if (ev == null) return;
         switch (ev.Type)
         {
-          case PresentationEventType.PopupNode:
-          case PresentationEventType.RightClickExplorerNode:
+          case PresentationEventType.Explorer_SelectNode:
+          case PresentationEventType.Explorer_GetCntxMenu:
             PrideRen.Expand.WebDesignerBase designer = GetDesigner(ev);
             if (designer != null)
             {

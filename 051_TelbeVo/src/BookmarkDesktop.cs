@@ -259,7 +259,7 @@ namespace TelbeVo
 					}
 					break;
 
-				case PresentationEventType.TreeMenu:
+				case PresentationEventType.Explorer_SelectNode:
 					{
 						var path = (string)ev.Arg;
 						poDesktop.SelectFolder(path);
