@@ -1165,7 +1165,7 @@ namespace TelbeVo
                         return false;
                     break;
 
-                case PresentationEventType.GanttToday:
+                case PresentationEventType.SystemAction_OriginalSize:
                     // Today resets to Month. When the unit is already Month, nothing changes, so
                     // no re-render is made.
                     if (poGantt.GanttDiagram.TimeUnit != AlfaGanttTimeUnit.Month)
@@ -1174,7 +1174,7 @@ namespace TelbeVo
                         return false;
                     break;
 
-                case PresentationEventType.GanttFitObject:
+                case PresentationEventType.SystemAction_Fit2Window:
                     poGantt.GanttDiagram.TimeUnit = AlfaGanttTimeUnit.Year;
                     break;
             }

@@ -173,7 +173,7 @@ public class TechnologyAdoptionPhaseDiagramControl : POControl
             case PresentationEventType.SystemAction_OriginalSize:
                 needRedraw = _bg.ResetZoom();
                 break;
-            case PresentationEventType.ZoomTo:
+            case PresentationEventType.SystemAction_Fit2Window:
             {
                 double w, h;
                 // ZoomTo requests with unparsable or non-positive sizes, or with a zero-sized
