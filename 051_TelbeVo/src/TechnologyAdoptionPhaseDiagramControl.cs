@@ -176,7 +176,7 @@ public class TechnologyAdoptionPhaseDiagramControl : POControl
             case PresentationEventType.SystemAction_Fit2Window:
             {
                 double w, h;
-                // ZoomTo requests with unparsable or non-positive sizes, or with a zero-sized
+                // Fit2Window requests with unparsable or non-positive sizes, or with a zero-sized
                 // graphic, are ignored so the division below cannot divide by zero.
                 if (!double.TryParse(ev.XmlAttributes["width"], out w)
                     || !double.TryParse(ev.XmlAttributes["height"], out h)
