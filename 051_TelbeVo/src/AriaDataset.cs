@@ -97,10 +97,10 @@ namespace TelbeVo
                 // event types return an empty script.
                 switch (ev.Type)
                 {
-                    case PresentationEventType.dsrvAfterNextPage:
+                    case PresentationEventType.SystemAction_PageNext:
                         s = VarName + ".AfterNextPage(" + stNum + ");";
                         break;
-                    case PresentationEventType.dsrvAfterPrevPage:
+                    case PresentationEventType.SystemAction_PagePrevious:
                         s = VarName + ".AfterPrevPage(" + stNum + ");";
                         break;
                     case PresentationEventType.dsrvAfterNextInBlock:

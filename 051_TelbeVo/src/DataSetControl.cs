@@ -1481,7 +1481,7 @@ namespace TelbeVo
                 int topRow = 0;
                 switch (ev.Type)
                 {
-                    case PresentationEventType.ctDSReopen:
+                    case PresentationEventType.DS_ExpandRow:
                     case PresentationEventType.DS_CollapseRow:
                         {
                             int row = -1;
@@ -1507,7 +1507,7 @@ namespace TelbeVo
                             if (row < 0)
                                 return;
 
-                            if (ev.Type == PresentationEventType.ctDSReopen)
+                            if (ev.Type == PresentationEventType.DS_ExpandRow)
                                 Ds.ExpandRow(row);
                             else
                                 Ds.CollapseRow(row);
