@@ -412,7 +412,7 @@ namespace SolnoLor
 					return;
 				// Rejecting the timeout warning ends the session. The kill runs outside the try,
 				// after any exception has been handled.
-				if (ev.Type == PresentationEventType.TimeoutWarningReject)
+				if (ev.Type == PresentationEventType.SystemAction_KillSession)
 				{
 					lKillSession = true;
 				}

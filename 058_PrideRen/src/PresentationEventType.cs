@@ -522,7 +522,7 @@ namespace PrideRen
         ContinueWait = 13227,
         Toolbar = 13231, UICommand = 13232,
         DesignCustomizePublication = 13238, ClosePageAll = 13240,
-        TimeoutWarningReject = 13241, LoginRequired = 13242, UsageTermsRequired = 13243,
+        LoginRequired = 13242, UsageTermsRequired = 13243,
         PasswordChangeWindowClose = 13244, MainToolbarTask = 13245, MainToolbarCtxBtnClick = 13247,
         DesignerClickExplrNode = 13248, DesignerNewNode = 13249, DesignerDeleteNode = 13250, DesignerEndDrag = 13251,
         DesignerUpDwnNode = 13252, DesignerPropGridChange = 13253, DesignerPropGridUpload = 13254,
