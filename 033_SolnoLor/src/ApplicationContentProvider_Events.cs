@@ -676,7 +676,7 @@ namespace SolnoLor
                     break;
                 case PresentationEventType.AsyncOperation_Start:
                 case PresentationEventType.AsyncOperation_Completed:
-                case PresentationEventType.AsyncOperationEvent:
+                case PresentationEventType.AsyncOperation_Poll:
                     SolnoLor.Common.AsyncOperationsManager.HandleAsyncOperationResponse(ev, this);
                     break;
                 case PresentationEventType.AlfaDeclarationAdded:

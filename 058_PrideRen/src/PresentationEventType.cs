@@ -518,8 +518,6 @@ namespace PrideRen
         DataCultureChanged_Applied = 13213, InsertRun = 13214, FinishEditPublicationForScheduledEvent = 13215,
         ConfirmReturnToPresentationManager = 13216, MessageStoquePending = 13217, CompletePopUpMessage = 13218,
         TextSearch = 13220, AttributeSelection = 13221, FinishEditRoleSearchStep = 13222,
-        AsyncOperationEvent = 13224, AsyncOperationResponse = 13226,
-        ContinueWait = 13227,
         Toolbar = 13231, UICommand = 13232,
         DesignCustomizePublication = 13238, ClosePageAll = 13240,
         LoginRequired = 13242, UsageTermsRequired = 13243,

@@ -19,7 +19,7 @@ namespace SolnoLor.Common
             var variableName = ev.XmlAttributes["js_var_name"];
             switch (ev.Type)
             {
-                case PresentationEventType.AsyncOperationResponse:
+                case PresentationEventType.AsyncOperation_Start:
                     
                     System.TimeSpan nextWaitTime = GetNextWaitTime(ev.Sender);
                     
@@ -29,7 +29,7 @@ namespace SolnoLor.Common
                     TelbeVo.ModalDialogForm.ShowDialog(anOwner, acwf);
                     ResetNeedRescan(ev);
                     break;
-                case PresentationEventType.ContinueWait:
+                case PresentationEventType.AsyncOperation_Poll:
                     
                     var waitTime = GetNextWaitTime(ev.Sender);
                     TelbeVo.WaitCompletionForm.AddContinueWaitScript(anOwner, variableName, waitTime);
