@@ -616,16 +616,16 @@ namespace SolnoLor
                         ev = null;
                     }
                     break;
-                case PresentationEventType.TextSearch:
+                case PresentationEventType.Control_EditSearchClosed:
                     CompleteEditSearch(ev);
                     ev = null;
                     break;
 
-                case PresentationEventType.AttributeSelection:
+                case PresentationEventType.Control_RoleEditSearchClosed:
                     CompleteRoleEditSearch(ev);
                     ev = null;
                     break;
-                case PresentationEventType.FinishEditRoleSearchStep:
+                case PresentationEventType.Control_RoleEditSearchEditorClosed:
                     CloseEditForm_RoleEditSearch(ev);
                     AfterEditEvent(ev);
                     CompleteRoleEditSearch(ev);

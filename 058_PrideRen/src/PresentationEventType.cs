@@ -517,7 +517,6 @@ namespace PrideRen
         CreateView = 13210, Failure = 13211, NeedAction = 13212,
         DataCultureChanged_Applied = 13213, InsertRun = 13214, FinishEditPublicationForScheduledEvent = 13215,
         ConfirmReturnToPresentationManager = 13216, MessageStoquePending = 13217, CompletePopUpMessage = 13218,
-        TextSearch = 13220, AttributeSelection = 13221, FinishEditRoleSearchStep = 13222,
         Toolbar = 13231, UICommand = 13232,
         DesignCustomizePublication = 13238, ClosePageAll = 13240,
         LoginRequired = 13242, UsageTermsRequired = 13243,
