@@ -166,7 +166,7 @@ namespace SolnoLor
 				// A "Navigate" workbench call builds a default navigation button for the first
 				// referenced instance. An empty reference list or an unknown instance leaves
 				// ActionInfo unset.
-				if (ev.Type == PresentationEventType.WorkbenchFunctionCall && ev.ButtonId == "Navigate")
+				if (ev.Type == PresentationEventType.Action && ev.ButtonId == "Navigate")
 				{
 					if (ev.Refs.Count > 0)
 					{
@@ -707,7 +707,7 @@ namespace SolnoLor
 		/// <param name="aRef"></param>
 		public static void MakeNavigateReferenceEvent(SolnoLor.Common.ContentProvider anOwner, PresentationEvent ev, AlfaReference aRef)
 		{
-			ev.Type = PresentationEventType.WorkbenchFunctionCall;
+			ev.Type = PresentationEventType.Action;
 			ev.SubType = ButtonOperation.Navigate;
 			AlfaModelSource ms = anOwner.App.ModelSource;
 			ev.ActionInfo = new AlfaActionInfo("Navigate", ButtonOperation.Navigate);

@@ -471,7 +471,7 @@ namespace PrideRen
         TreeMouseDown = 13021, TreeMouseUp = 13022,
         HandleExplorerContextMenuCommand = 13023,
         PMGR_PENDING = 13027, Update = 13030,
-        WorkbenchFunctionCall = 13032, JavaScript = 13033,
+        JavaScript = 13033,
         GACAlertPageFlowQuestion = 13035, GACAlertRoutingWizardQuestion = 13036,
         GACAlertPageFlowErrorValidation = 13037, AlfaDeclarationAdded = 13038,
         SaveData = 13041, EditAlfaData = 13043,
