@@ -467,7 +467,7 @@ namespace PrideRen
         /// number of its own (13001 on; no other member uses these numbers).</summary>
         CustomActionEvent = 13004,
         FORM_CLOSE_EXIT = 13006,
-        DesignCustomizeApplication = 13012, Command = 13013, ShowTaskExe = 13014, HANDLE_LOGIN_RESPONSE = 13015,
+        DesignCustomizeApplication = 13012, Command = 13013, ShowTaskExe = 13014,
         TreeMouseDown = 13021, TreeMouseUp = 13022,
         HandleExplorerContextMenuCommand = 13023,
         PMGR_PENDING = 13027, Update = 13030,

@@ -535,7 +535,7 @@ namespace QualeRex.Integrated
                                 {
                                     presentationEvent = new PresentationEvent
                                     {
-                                        Type = PresentationEventType.HANDLE_LOGIN_RESPONSE
+                                        Type = PresentationEventType.InitialLoginWithNoUrl
                                     };
                                 }
                                 presentationEvent.NavigationTarget = NavigationTargetOptions.SameWindow;
@@ -731,7 +731,7 @@ namespace QualeRex.Integrated
 
                 if (pe.Type == PresentationEventType.Empty)
                 {
-                    pe.Type = PresentationEventType.HANDLE_LOGIN_RESPONSE;
+                    pe.Type = PresentationEventType.InitialLoginWithNoUrl;
                 }
 
                 string sessionId = newUserSession.SessionID;
@@ -880,7 +880,7 @@ namespace QualeRex.Integrated
             {
                 // A login response is replaced by the default navigation event, while the
                 // requested navigation target is kept.
-                if (anEvent.Type == PresentationEventType.HANDLE_LOGIN_RESPONSE)
+                if (anEvent.Type == PresentationEventType.InitialLoginWithNoUrl)
                 {
                     NavigationTargetOptions navigationTarget = anEvent.NavigationTarget;
                     anEvent = aPm.CreateDefaultNavigationEvent();
