@@ -540,7 +540,6 @@ namespace PrideRen
         ReadFromTeams = 13317,
         SelectObject_NoUrlParsing = 13319,
         SolutionQueryParam = 13321, OpenRole_NoUrlParsing = 13322,
-        EXCEPTION_HANDLED_LOG = 13326,
         TemporaryVerificationOfData = 13329,
 
     }

@@ -960,7 +960,7 @@ namespace QualeRex.Integrated
                 _presentationServiceOptions!.Value.sessionTimeout!.Value,
                 PresentationResponseTypes.GuiUpdate);
 
-            bm.Parts.Add(factory.Create(_new.ToEnumerable(), PresentationEventType.EXCEPTION_HANDLED_LOG, null, true));
+            bm.Parts.Add(factory.Create(_new.ToEnumerable(), PresentationEventType.ExceptionMessage_Show, null, true));
 
             return bm;
         }
