@@ -94,7 +94,7 @@ namespace SolnoLor {
 
 				// After a close, the event that was waiting on it is handled instead; the pending
 				// slot is cleared so it runs only once.
-				if(ev.Type == PresentationEventType.ExCloseGen) {
+				if(ev.Type == PresentationEventType.ExecutePendingEvent) {
 					ev = this.PresentationManager.PendingEvent;
 					this.PresentationManager.PendingEvent = null;
 				}

@@ -526,7 +526,7 @@ namespace PrideRen
         ActionSucceeded = 13255, Esigned = 13256, DialogResponse = 13257, PresentationObjectChanged = 13258,
         LinkSelected = 13259, GPAddModalPage = 13260, WebPropertyGridChange = 13262,
         WebPropertyGridListValueSelected = 13263, TextEditReturn = 13265, DialogResult = 13266,
-        InfoEvent = 13267, BuilderDialogResult = 13268, CmOpen = 13269, ExCloseGen = 13270, CmExternal = 13271,
+        InfoEvent = 13267, BuilderDialogResult = 13268, CmOpen = 13269, CmExternal = 13271,
         CmActionEvent = 13272,
         NodeDragDrop = 13279,
         DirectActionInvoke = 13280, ClientScript = 13281, HTML = 13283,
