@@ -57,7 +57,7 @@ namespace SolnoLor
 						if (subsession == null && !string.IsNullOrWhiteSpace(anUrl))
 						{
 							//New session
-							if (oper.Type == PresentationEventType.DesignCustomizeApplication)
+							if (oper.Type == PresentationEventType.Design_RunApplication)
 								this.appClientType = AppClientType.Standard;
 							else
 								this.appClientType = AppClientType.Design;
@@ -67,7 +67,7 @@ namespace SolnoLor
 							// A known subsession keeps the client type it was created with. Only
 							// an application run switches it to Web, so a Runtime run from a
 							// design page still renders as the web client.
-							if (oper.Type == PresentationEventType.DesignCustomizeApplication)
+							if (oper.Type == PresentationEventType.Design_RunApplication)
 								this.appClientType = AppClientType.Standard;
 							else
 								this.appClientType = subsession.AppClientType;
@@ -220,7 +220,7 @@ namespace SolnoLor
 						CustomizeWizard(oper, null, AlfaViewTestMode.CustomizeWizard);
 						App.TestMode = AlfaViewTestMode.CustomizeWizard;
 						break;
-					case PresentationEventType.DesignCustomizeApplication:
+					case PresentationEventType.Design_RunApplication:
 						// Only the exact, case-sensitive Target "Runtime" selects Web mode. Any
 						// other value, including none, runs in Design mode.
 						if(oper.Target == "Runtime")
@@ -229,7 +229,7 @@ namespace SolnoLor
 							App.WebAppMode =AlfaWebAppMode.Design;    // Design mode in Design
 						RunApplication(oper);
 						break;
-					case PresentationEventType.DesignCustomizePublication:
+					case PresentationEventType.Design_TestPublication:
 						App.WebAppMode = AlfaWebAppMode.Full;
 						TestPublication(oper.Target);
 						break;

@@ -467,7 +467,7 @@ namespace PrideRen
         /// number of its own (13001 on; no other member uses these numbers).</summary>
         CustomActionEvent = 13004,
         FORM_CLOSE_EXIT = 13006,
-        DesignCustomizeApplication = 13012, Command = 13013, ShowTaskExe = 13014,
+        Command = 13013, ShowTaskExe = 13014,
         TreeMouseDown = 13021, TreeMouseUp = 13022,
         HandleExplorerContextMenuCommand = 13023,
         PMGR_PENDING = 13027, Update = 13030,
@@ -518,7 +518,7 @@ namespace PrideRen
         DataCultureChanged_Applied = 13213, InsertRun = 13214, FinishEditPublicationForScheduledEvent = 13215,
         ConfirmReturnToPresentationManager = 13216, MessageStoquePending = 13217, CompletePopUpMessage = 13218,
         Toolbar = 13231, UICommand = 13232,
-        DesignCustomizePublication = 13238, ClosePageAll = 13240,
+        ClosePageAll = 13240,
         LoginRequired = 13242, UsageTermsRequired = 13243,
         PasswordChangeWindowClose = 13244, MainToolbarTask = 13245, MainToolbarCtxBtnClick = 13247,
         DesignerClickExplrNode = 13248, DesignerNewNode = 13249, DesignerDeleteNode = 13250, DesignerEndDrag = 13251,
