@@ -448,13 +448,13 @@ namespace SolnoLor
 					PresentationManager.HandleEvent(ev);
 					ev = HandlePresentationManagerResponse(ev);
 					break;
-				case PresentationEventType.AddComment:
-				case PresentationEventType.SubmitComment:
+				case PresentationEventType.CTRL_Tab_SelectPage:
+				case PresentationEventType.Control_Submit:
 				case PresentationEventType.CancelComment:
 				case PresentationEventType.RemoveComment:
 				case PresentationEventType.ApproveComments:
 				case PresentationEventType.HideComments:
-				case PresentationEventType.AddCommentSecondaryView:
+				case PresentationEventType.SimpleTab_SetSelectedIndex:
 					ev = HandleViewControlEvents(ev);
 					break;
 				case PresentationEventType.Control_EditSearch:
