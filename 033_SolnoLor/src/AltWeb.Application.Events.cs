@@ -23,7 +23,7 @@ namespace SolnoLor
 			AlfaButton but = ev.ActionInfo.Button;
 			if(but.Tag == null)
 			{
-				if(ev.Type == PresentationEventType.CustomActionEvent) return ev;
+				if(ev.Type == PresentationEventType.Message_Show) return ev;
 				return null;
 			}
 			if(but.Tag != null)
@@ -60,9 +60,9 @@ namespace SolnoLor
 					else
 					{
 						needView = true;
-						bool needShowMsg = (!string.IsNullOrEmpty(ev.Message) && ev.Type == PresentationEventType.CustomActionEvent);
+						bool needShowMsg = (!string.IsNullOrEmpty(ev.Message) && ev.Type == PresentationEventType.Message_Show);
 						ev.Type = PresentationEventType.None;
-						if(ev.PreviousEvent != null && ev.PreviousEvent.Type == PresentationEventType.RowClicked)
+						if(ev.PreviousEvent != null && ev.PreviousEvent.Type == PresentationEventType.Control_Submit)
 						{
 							if(ev.PreviousEvent.SenderControl != null && ev.PreviousEvent.SenderControl is AlfaControl) ///Se personifica el AlfaControl (que puede no ser un AlfaForm)
 							{
@@ -76,7 +76,7 @@ namespace SolnoLor
 						}
 						if(needShowMsg && !string.IsNullOrEmpty(ev.Message))
 						{
-							ev.Type = PresentationEventType.CustomActionEvent;
+							ev.Type = PresentationEventType.Message_Show;
 							ev.SubType = ButtonOperation.Message;
 						}
 					}
@@ -218,7 +218,7 @@ namespace SolnoLor
 		///Solo para mobile en push notifications y requests directos
 		protected void ShowMobileAppMessage(PresentationEvent ev, string aMessage)
 		{
-			PresentationEvent mev = new PresentationEvent(ev.Sender, PresentationEventType.CustomActionEvent);
+			PresentationEvent mev = new PresentationEvent(ev.Sender, PresentationEventType.Message_Show);
 			mev.EventMessage = new EventMessage(aMessage);
 			mev.EventMessage.MessageType = MessageType.MobileState;
 			CreateMessageFormFromEvent(mev);

@@ -465,7 +465,6 @@ namespace PrideRen
 
         /// <summary>Event kinds that the callers raise or handle and that no member held: new members, each with a
         /// number of its own (13001 on; no other member uses these numbers).</summary>
-        CustomActionEvent = 13004,
         FORM_CLOSE_EXIT = 13006,
         Command = 13013, ShowTaskExe = 13014,
         TreeMouseDown = 13021, TreeMouseUp = 13022,
@@ -484,7 +483,7 @@ namespace PrideRen
         ShowObjGraphViewExe = 13068,
         ShowGraphViewExe = 13071, ShowSearchExe = 13072, petClickIn = 13074,
         AsOnClientClick = 13075, SendData = 13076, AsOnClientExpand = 13077, RequestUserConfirmation = 13078,
-        RowClicked = 13079, GoOnWizard = 13081, GoOnTaskWizard = 13082,
+        GoOnWizard = 13081, GoOnTaskWizard = 13082,
         ProjectViewRequested = 13083,
         MENU_ACTION = 13087, DIALOG_ACTION = 13088, SCROLL_VIEW = 13089, CHAT_ACTION = 13090,
         SUBMIT_ACTIVITY = 13091, SUBMIT_TREE_NODE = 13092, SUBMIT_DIAGRAM = 13093, SUBMIT_ACTIVE_REFS = 13094,
