@@ -635,7 +635,7 @@ namespace SolnoLor
                         // itself was the source of the change.
                         if (splashScreenBuilder.Resp.GridEvSource)
                         {
-                            ev.Type = PresentationEventType.RenderSplashScreenToolBar;
+                            ev.Type = PresentationEventType.SplashScreenBulder_Cmd;
                             ev.Sender = pgrid.GridOwner;
                             HandlePresentationManagerResponse(ev); //render also the tool buttons                           
                         }

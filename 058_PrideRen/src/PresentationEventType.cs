@@ -503,7 +503,7 @@ namespace PrideRen
         OpenChartSingle = 13169,
         ExecuteCustomActionMethod = 13170, NavigateDesign = 13172,
         NavigateDesign2 = 13173, ExecuteReport = 13175,
-        SetProperty = 13179, RenderSplashScreenToolBar = 13180,
+        SetProperty = 13179,
         ClientMessage = 13181, COUnlockConfirm = 13182, COUnlockConfirmOk = 13183, GACAlertPageFlowResponse = 13184,
         GACAlertRoutingWizardResponse = 13185, GACAlertPageFlowFirstStep = 13186,
         GACAlertPageFlowFirstStepSubmit = 13187, GACAlertPageFlowNotification = 13188,
