@@ -399,7 +399,7 @@ namespace SolnoLor
                     var aw = po as AlfaWizard;
                     aw.SimulationMode = true;
                     string editorStep = ObjectViewInplaceEditHelper.GetWizardEditorStepByPropName(aw, propName);
-                    PresentationEvent tevp = new PresentationEvent(aw, PresentationEventType.InternalEvent);
+                    PresentationEvent tevp = new PresentationEvent(aw, PresentationEventType.Wizard_NavigateToItem);
                     tevp.CurrentObject = aw;
                     tevp.Result = "ok";
                     tevp.ButtonId = editorStep;

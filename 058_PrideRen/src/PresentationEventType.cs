@@ -509,7 +509,7 @@ namespace PrideRen
         GACAlertPageFlowFirstStepSubmit = 13187, GACAlertPageFlowNotification = 13188,
         GACAlertPageFlowNotificationSubmit = 13189, GACAlertRoutingWizardNotification = 13190,
         GACAlertRoutingWizardNotificationSubmit = 13191, ConfirmDataCapExpiryReminder = 13192,
-        DataCapReminderOk = 13193, InternalEvent = 13195,
+        DataCapReminderOk = 13193,
         PublicationElementInserted = 13198,
         OpenParentPublication = 13201,
         ShowAlfaPublication = 13202, EditViewFilter = 13203,
