@@ -338,28 +338,28 @@ namespace SolnoLor
                     messageForm.CloseEvent = PresentationEventType.Message_Close;
                     break;
 
-                case PresentationEventType.COUnlockConfirm:
-                    messageForm.CloseEvent = PresentationEventType.COUnlockConfirmOk;
+                case PresentationEventType.Editor_Message_Show:
+                    messageForm.CloseEvent = PresentationEventType.Editor_Message_Close;
                     break;
 
-                case PresentationEventType.GACAlertPageFlowQuestion:
-                    messageForm.CloseEvent = PresentationEventType.GACAlertPageFlowResponse;
+                case PresentationEventType.Wizard_Message_Show:
+                    messageForm.CloseEvent = PresentationEventType.Wizard_Message_Close;
                     break;
 
-                case PresentationEventType.GACAlertRoutingWizardQuestion:
-                    messageForm.CloseEvent = PresentationEventType.GACAlertRoutingWizardResponse;
+                case PresentationEventType.Wizard_CancelStepMessage_Show:
+                    messageForm.CloseEvent = PresentationEventType.Wizard_CancelStepMessage_Close;
                     break;
 
-                case PresentationEventType.GACAlertPageFlowFirstStep:
-                    messageForm.CloseEvent = PresentationEventType.GACAlertPageFlowFirstStepSubmit;
+                case PresentationEventType.Wizard_TrToPrimaryMessage_Show:
+                    messageForm.CloseEvent = PresentationEventType.Wizard_TrToPrimaryMessage_Close;
                     break;
 
-                case PresentationEventType.GACAlertPageFlowNotification:
-                    messageForm.CloseEvent = PresentationEventType.GACAlertPageFlowNotificationSubmit;
+                case PresentationEventType.Editor_TrToPrimaryMessage_Show:
+                    messageForm.CloseEvent = PresentationEventType.Editor_TrToPrimaryMessage_Close;
                     break;
 
-                case PresentationEventType.GACAlertRoutingWizardNotification:
-                    messageForm.CloseEvent = PresentationEventType.GACAlertRoutingWizardNotificationSubmit;
+                case PresentationEventType.ChangeDataCulture_TrToPrimaryMessage_Show:
+                    messageForm.CloseEvent = PresentationEventType.ChangeDataCulture_TrToPrimaryMessage_Close;
                     break;
 
                 case PresentationEventType.ConfirmDataCapExpiryReminder:
@@ -374,7 +374,7 @@ namespace SolnoLor
                     messageForm.CloseEvent = PresentationEventType.Control_RoleEditSearchClosed;
                     break;
 
-                case PresentationEventType.GACAlertPageFlowErrorValidation:
+                case PresentationEventType.Editor_Validation_Error:
                     messageForm.CloseEvent = PresentationEventType.None;
                     break;
             }
@@ -408,8 +408,8 @@ namespace SolnoLor
 
                     // check whether we have to issue a message
                     av = ((AlfaWizard)aw).CurrentView;
-                    if (tevp.Type == PresentationEventType.GACAlertPageFlowQuestion || tevp.Type == PresentationEventType.GACAlertPageFlowErrorValidation ||
-                        tevp.Type == PresentationEventType.GACAlertRoutingWizardQuestion)
+                    if (tevp.Type == PresentationEventType.Wizard_Message_Show || tevp.Type == PresentationEventType.Editor_Validation_Error ||
+                        tevp.Type == PresentationEventType.Wizard_CancelStepMessage_Show)
                     {
                         bObjViewCreateMsgForm = true;
                         ev.Type = PresentationEventType.Editor_Close;
