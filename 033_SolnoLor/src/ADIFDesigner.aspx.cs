@@ -69,8 +69,8 @@ namespace SolnoLor
 					return;
 				switch (ev.Type)
 				{
-					case PresentationEventType.AsOnClientClick:
-					case PresentationEventType.SendData:
+					case PresentationEventType.Explorer_SelectNode:
+					case PresentationEventType.Explorer_GetCntxMenu:
 					{
 						AlfaADIFDesigner aADIFDesigner = GetDesigner(ev);
 						aADIFDesigner.ExecuteEvent(ev);
@@ -79,7 +79,7 @@ namespace SolnoLor
 						break;
 					}
 					case PresentationEventType.DoubleClick:
-					case PresentationEventType.AsOnClientExpand:
+					case PresentationEventType.Explorer_ExpandNode:
 					{
 						AlfaADIFDesigner aADIFDesigner = GetDesigner(ev);
 						aADIFDesigner.ToggleNode(ev);
@@ -89,7 +89,7 @@ namespace SolnoLor
 					}
                     // The type is reset before the answer is checked, so a "no" answer also ends
                     // the event here with no further handling.
-                    case PresentationEventType.RequestUserConfirmation:
+                    case PresentationEventType.Message_Close:
 					{
 						string cmd = ev.XmlAttributes["cmd"];
 						// With no command the event keeps its type and falls through to the final

@@ -481,7 +481,6 @@ namespace PrideRen
         UpdateGridProperties = 13066,
         ShowObjGraphViewExe = 13068,
         ShowGraphViewExe = 13071, ShowSearchExe = 13072, petClickIn = 13074,
-        AsOnClientClick = 13075, SendData = 13076, AsOnClientExpand = 13077, RequestUserConfirmation = 13078,
         GoOnWizard = 13081, GoOnTaskWizard = 13082,
         ProjectViewRequested = 13083,
         MENU_ACTION = 13087, DIALOG_ACTION = 13088, SCROLL_VIEW = 13089, CHAT_ACTION = 13090,
