@@ -55,7 +55,7 @@ namespace SolnoLor
                 switch (ev.Type)
                 {
                     case PresentationEventType.Editor_Show:
-                    case PresentationEventType.ShowProperties:
+                    case PresentationEventType.Explorer_SelectNode:
                         {
                             WebDesignerBase d = GetDesigner(ev);
                             if (d != null)
@@ -69,8 +69,8 @@ namespace SolnoLor
                             break;
 
                         }
-                    case PresentationEventType.ToggleNode:
-                    case PresentationEventType.ToggleNodeExpanded:
+                    case PresentationEventType.Explorer_ExpandNode:
+                    case PresentationEventType.Explorer_CollapseNode:
                         {
                             WebDesignerBase d = GetDesigner(ev);
                             if (d != null)
@@ -83,7 +83,7 @@ namespace SolnoLor
                                 HandleNonDesignerEvent(ev);
                             break;
                         }
-                    case PresentationEventType.Prompt:
+                    case PresentationEventType.Message_Close:
                         string cmd = ev.XmlAttributes["cmd"];
                         if (!string.IsNullOrEmpty(cmd))
                         {
@@ -137,7 +137,7 @@ namespace SolnoLor
                             }
                         }
                         break;
-                    case PresentationEventType.ObjectFileFormMenu:
+                    case PresentationEventType.Explorer_MenuCmd:
                         WebDesignerBase aDesigner = GetDesigner(ev);
                         if (aDesigner != null)
                             HandleExplorerMenuEvent((AlfaAEMFDesigner)aDesigner, ev);

@@ -320,7 +320,7 @@ namespace SolnoLor
             if (ex is AlfaSolutionException)
                 form.CloseEvent = PresentationEventType.FORM_CLOSE_EXIT;
             else
-                form.CloseEvent = PresentationEventType.FORM_CLOSE_ERROR;
+                form.CloseEvent = PresentationEventType.ExceptionMessage_Close;
         }
 
         protected virtual void ShowDesignError(Exception ex)
@@ -456,7 +456,7 @@ namespace SolnoLor
                     SwitchViewPage(aView, ev);
                     break;
 
-                case PresentationEventType.SUBMIT_CONTROL:
+                case PresentationEventType.Control_Submit:
                     ev.ButtonId = (string)ev.Arg;
                     AlfaControl aCtrl = aView?.FindControlById(ev.ButtonId);
                     if (aCtrl == null)
@@ -492,7 +492,7 @@ namespace SolnoLor
 
                     break;
 
-                case PresentationEventType.SUBMIT_PARAMS:
+                case PresentationEventType.SimpleTab_SetSelectedIndex:
                     AlfaSimpleTabControl tabCtrl = (AlfaSimpleTabControl)aView.FindControlById(ev.ButtonId);
 
                     ViewPanel.PutControlValues(aView, ev);

@@ -107,7 +107,7 @@ namespace SolnoLor
 				if (LoginRequired(null)) return;
 
 				// No rescan for polling requests
-				bCheckWidespreadChanges = ev.Type != PresentationEventType.PollForMessage;
+				bCheckWidespreadChanges = ev.Type != PresentationEventType.WebPolling;
 
 				// On logout, the event being processed is replaced by the queued pending event,
 				// which may be null. Clearing PendingEvent stops it from running twice.
@@ -289,15 +289,15 @@ namespace SolnoLor
 				case PresentationEventType.BkmDesktop_ItemMoved:
 					BkmDesktopItemMoved(ev);
 					break;
-				case PresentationEventType.CollabActionOrAccessDenied:
-				case PresentationEventType.CollabCheckAvailabilityOfStatus:
-				case PresentationEventType.CollabCommunicationRequest:
-				case PresentationEventType.CollabCommunicationResponse:
-				case PresentationEventType.CollabSessionClosed:
-				case PresentationEventType.CollabSessionInitialisation:
-				case PresentationEventType.CollabAvailabilityOfStatus:
-				case PresentationEventType.CollabSetFileContext:
-				case PresentationEventType.CollabGetFileContext:
+				case PresentationEventType.TCLBR_PostSnapshot:
+				case PresentationEventType.CLBR_SendPost:
+				case PresentationEventType.TCLBR_GetMessageReplies:
+				case PresentationEventType.CLBR_RemoveBookmark:
+				case PresentationEventType.CLBR_RemoveDocument:
+				case PresentationEventType.CLBR_RemoveUser:
+				case PresentationEventType.CLBR_Download:
+				case PresentationEventType.CLBR_CloseObjectPanel:
+				case PresentationEventType.CLBR_SelectCollaboration:
 					// Teams collaboration desktops use their own pane. All other senders,
 					// including null, go to CollaborationPane.
 					if (ev.Sender != null && ev.Sender is AlfaTeamsCollaborationDesktop)
@@ -317,7 +317,7 @@ namespace SolnoLor
 				case PresentationEventType.DS_CellNavigation: ev = HandleDataSetCellNavigation(ev); break;
 
 				case PresentationEventType.DS_ValueChanged:
-				case PresentationEventType.DataSetPendingValueChanged: ev = HandleDataSetValueChangedEvent(ev); break;
+				case PresentationEventType.DS_Submitted: ev = HandleDataSetValueChangedEvent(ev); break;
 
 				case PresentationEventType.Explorer_SelectNode:
 				case PresentationEventType.Explorer_ExpandNode:
@@ -336,7 +336,7 @@ namespace SolnoLor
 					break;
 
 				// ****************************** Diagram ****************************
-				case PresentationEventType.DiagramRequestPageChange:
+				case PresentationEventType.Matrix_LoadPage:
 					if (ev.Sender == null) return;
 					// The return means diagram paging never goes through the response or rescan
 					// step. Any other sender type is silently ignored.
@@ -350,11 +350,11 @@ namespace SolnoLor
 					if (ev.Sender is AlfaPresentationGanttDiagram) Gantt_TreeEvent(ev);
 					return;
 				// Object View
-				case PresentationEventType.ListItemSelector:
+				case PresentationEventType.ObjectView_OpenItem:
 					if (ev.Sender == null) return;
 					ObjectView_OpenItem(ev);
 					break;
-				case PresentationEventType.Reset:
+				case PresentationEventType.CustomizeView_Show:
 					if (ev.Sender == null) return;
 					PreprocessManagerEvent(ev);
 					PresentationManager.HandleEvent(ev);
@@ -381,8 +381,8 @@ namespace SolnoLor
 					}
 					break;
 			    case PresentationEventType.PropertyGrid_Cmd:
-				case PresentationEventType.PropertyEditorModelEvent:
-				case PresentationEventType.PropertyGridTopItemIndexChanged:
+				case PresentationEventType.TextInput_Dialog_Closed:
+				case PresentationEventType.Reorder_Dialog_Closed:
 					ev = HandlePropertyGridEvent(ev);
 					break;
 				case PresentationEventType.CardsViewCommand:
@@ -401,7 +401,7 @@ namespace SolnoLor
 				case PresentationEventType.SystemAction_ZoomIn:
 				case PresentationEventType.SystemAction_ZoomOut:
 				case PresentationEventType.SystemAction_OriginalSize:
-				case PresentationEventType.ZoomGlobal:
+				case PresentationEventType.SystemAction_Fit2Window:
 					// A false result means the zoom produced nothing to send, so the method
 					// returns without responding.
 					if (!SystemAction_Zoom(ev)) return;
@@ -413,8 +413,8 @@ namespace SolnoLor
 				case PresentationEventType.Export:
 					SystemAction_Print(ev);
 					break;
-				case PresentationEventType.ExportToExcel:
-				case PresentationEventType.ExportToXLSX:
+				case PresentationEventType.SystemAction_ExportShow:
+				case PresentationEventType.SystemAction_ExportClose:
 					SystemAction_Export(ev);
 					break;
 				case PresentationEventType.SystemAction_ShowLegend:
@@ -427,7 +427,7 @@ namespace SolnoLor
 				case PresentationEventType.SystemAction_PagePrevious:
 					if (!SystemAction_Page(ev)) return;
 					break;
-				case PresentationEventType.MarkBroadcastMessageAsRead:
+				case PresentationEventType.SystemAction_BroadcastMessageDisable:
 					// ev.Arg must be a string reference. The cached message is cleared before it
 					// is reloaded, so the next message shown comes from the fresh lookup.
 					AlfaReference bcMessageReference = new AlfaReference((String)ev.Arg);
@@ -448,13 +448,13 @@ namespace SolnoLor
 					PresentationManager.HandleEvent(ev);
 					ev = HandlePresentationManagerResponse(ev);
 					break;
-				case PresentationEventType.AddComment:
-				case PresentationEventType.SubmitComment:
+				case PresentationEventType.CTRL_Tab_SelectPage:
+				case PresentationEventType.Control_Submit:
 				case PresentationEventType.CancelComment:
 				case PresentationEventType.RemoveComment:
 				case PresentationEventType.ApproveComments:
 				case PresentationEventType.HideComments:
-				case PresentationEventType.AddCommentSecondaryView:
+				case PresentationEventType.SimpleTab_SetSelectedIndex:
 					ev = HandleViewControlEvents(ev);
 					break;
 				case PresentationEventType.Control_EditSearch:
@@ -489,30 +489,30 @@ namespace SolnoLor
 					this.HandleUploadFileCheckEvent(ev);
 					break;
 
-                case PresentationEventType.AnalysisImportExportEvent:
+                case PresentationEventType.ADIF_StandardExport:
 					ev = HandleADIFImportExportEvent(ev);
 					// A null result or a None-type result means there is nothing for the manager
 					// to render.
 					if (ev != null && ev.Type != PresentationEventType.None)
 						HandlePresentationManagerResponse(ev);
 					break;
-				case PresentationEventType.AnalysisTestConnection:
+				case PresentationEventType.ADIF_StandardImport:
 					ev = HandleADIFImportExportEvent(ev);
 					break;
-				case PresentationEventType.DataCaptureTableUploadTextContent:
-				case PresentationEventType.DataCaptureTableCommitSelection:
-				case PresentationEventType.DataCaptureTableProcessRecord:
-				case PresentationEventType.DataCaptureTableEditableInstanceChanged:
-				case PresentationEventType.DataCaptureTableRelinkClass:
-				case PresentationEventType.DataCaptureTableRelinkProperty:
-				case PresentationEventType.DataCaptureTableStartAutomapping:
-				case PresentationEventType.DataCaptureTableMakeUniqueInstanceName:
-				case PresentationEventType.DataCaptureTableCreateIfNotExists:
-				case PresentationEventType.DataCaptureTableNeedCreateOption:
-				case PresentationEventType.DataCaptureTableFunctionalImport:
-				case PresentationEventType.DataCaptureTableCancelFunctionalImport:
-				case PresentationEventType.DataCaptureTableImportStep1:
-				case PresentationEventType.DataCaptureTableImportStep2:
+				case PresentationEventType.DT_ReloadContent:
+				case PresentationEventType.DT_GetContentPage:
+				case PresentationEventType.DT_GetColHeaderPage:
+				case PresentationEventType.DT_Scroll:
+				case PresentationEventType.DT_TreeEvent:
+				case PresentationEventType.DT_ResizeCol:
+				case PresentationEventType.DT_ShowConfigForm:
+				case PresentationEventType.DT_CloseConfigForm:
+				case PresentationEventType.DT_ShowFieldForm:
+				case PresentationEventType.DT_CloseFieldForm:
+				case PresentationEventType.DT_ShowPreFilterForm:
+				case PresentationEventType.DT_ShowColorRuleForm:
+				case PresentationEventType.DT_ShowPictureRuleForm:
+				case PresentationEventType.DT_Sort:
 					ev = HandleDataTableEvent(ev);
 					break;
 				case PresentationEventType.SolutionHtmlEvent:
@@ -525,7 +525,7 @@ namespace SolnoLor
 					break;
 				case PresentationEventType.ReturnToLoginForm:
 					break;
-				case PresentationEventType.InplaceEditMessage:
+				case PresentationEventType.Editor_Message_Close:
 					bool callPm = true;
 					// ObjectView in-place editor messages are handled locally. Every other
 					// in-place message goes through the presentation manager.
@@ -546,7 +546,7 @@ namespace SolnoLor
 						ev = HandlePresentationManagerResponse(ev);
 					}
 					break;
-				case PresentationEventType.NavigationSearchTextBoxContentChangedEvent:
+				case PresentationEventType.AdvancedFilterPanelStateToggle:
 					// ev.Arg is expected to be "true" or "false" in any letter case. Boolean.Parse
 					// throws on any other string.
 					if (ev.Sender != null && ev.Sender is AlfaControl && ev.Arg != null && ev.Arg is string)
@@ -557,9 +557,9 @@ namespace SolnoLor
 					}
 					break;
 				// Polling for messages
-				case PresentationEventType.PollForMessage: HandlePollingRequest(); break;
+				case PresentationEventType.WebPolling: HandlePollingRequest(); break;
 				case PresentationEventType.DevExpressDashboard_Cmd: HandleDevExpressDashboardInteraction(ev); break;
-				case PresentationEventType.CloseDashboardWindowResponse:
+				case PresentationEventType.OfflineExecution_SetName:
 					// A negative answer closes the dashboard window on the client. The name is
 					// checked to be a dotted identifier path before it is placed into script, so
 					// arbitrary text is never executed.
@@ -583,7 +583,7 @@ namespace SolnoLor
 						ev.Type = PresentationEventType.None;
 					}
 					break;
-				case PresentationEventType.OfflineViewResultsConfirmation:
+				case PresentationEventType.OfflineExecution_Confirm:
 					OfflineExecutionStateManager.ProcessOfflineResultsConfirmationResponse(ev, App.CurrentView);
 					ev = HandlePresentationManagerResponse(ev);
 					break;

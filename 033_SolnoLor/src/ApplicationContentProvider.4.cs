@@ -102,7 +102,7 @@ namespace SolnoLor
 
 			// A local menu item click acts on the pending event, whose sender is looked up again
 			// by ID. If either is missing, the pending event is dropped and null is returned.
-			if (ev.Type == PresentationEventType.LocalMenuItemClick)
+			if (ev.Type == PresentationEventType.ExecutePendingEvent)
 			{
 				if (PresentationManager.PendingEvent == null)
 					return null;
@@ -124,7 +124,7 @@ namespace SolnoLor
 			{
 				return ev;
 			}
-			else if (ev.Type == PresentationEventType.DataChangesResponse)
+			else if (ev.Type == PresentationEventType.WF_Event)
 				AlfaHtmlOperation.GetWorkflowEvent(ev);
 
 			// A null event continues the current event: a copy of it takes the result, argument,
@@ -166,7 +166,7 @@ namespace SolnoLor
 				// A "Navigate" workbench call builds a default navigation button for the first
 				// referenced instance. An empty reference list or an unknown instance leaves
 				// ActionInfo unset.
-				if (ev.Type == PresentationEventType.WorkbenchFunctionCall && ev.ButtonId == "Navigate")
+				if (ev.Type == PresentationEventType.Action && ev.ButtonId == "Navigate")
 				{
 					if (ev.Refs.Count > 0)
 					{
@@ -707,7 +707,7 @@ namespace SolnoLor
 		/// <param name="aRef"></param>
 		public static void MakeNavigateReferenceEvent(SolnoLor.Common.ContentProvider anOwner, PresentationEvent ev, AlfaReference aRef)
 		{
-			ev.Type = PresentationEventType.WorkbenchFunctionCall;
+			ev.Type = PresentationEventType.Action;
 			ev.SubType = ButtonOperation.Navigate;
 			AlfaModelSource ms = anOwner.App.ModelSource;
 			ev.ActionInfo = new AlfaActionInfo("Navigate", ButtonOperation.Navigate);

@@ -120,7 +120,7 @@ namespace SolnoLor
 
         private void Matrix_LoadPage(PresentationEvent ev)
         {
-            ev.Type = PresentationEventType.RenderEvent;
+            ev.Type = PresentationEventType.None;
             AlfaMatrix matrix = (AlfaMatrix)ev.Sender;
             if (matrix == null) return;
             
@@ -130,7 +130,7 @@ namespace SolnoLor
 
         private void Gantt_LoadPage(PresentationEvent ev)
         {
-            ev.Type = PresentationEventType.RenderEvent;
+            ev.Type = PresentationEventType.None;
             AlfaPresentationGanttDiagram ganttDiagram = (AlfaPresentationGanttDiagram)ev.Sender;
             if (ganttDiagram == null) return;
 
@@ -140,7 +140,7 @@ namespace SolnoLor
 
         private void SystemAction_Print(PresentationEvent ev)
         {
-            if (ev.Sender == null || !(ev.Sender is AlfaPresentationObject)) { ev.Type = PresentationEventType.RenderEvent; return; }
+            if (ev.Sender == null || !(ev.Sender is AlfaPresentationObject)) { ev.Type = PresentationEventType.None; return; }
 
             AlfaPresentationObject alfaObj = ev.Sender as AlfaPresentationObject;
 
@@ -172,12 +172,12 @@ namespace SolnoLor
                     break;
             }
 
-            ev.Type = PresentationEventType.RenderEvent;                
+            ev.Type = PresentationEventType.None;                
         }
 
         private void SystemAction_Export(PresentationEvent ev)
         {
-            if (ev.Sender == null || !(ev.Sender is AlfaPresentationObject)) { ev.Type = PresentationEventType.RenderEvent; return; }
+            if (ev.Sender == null || !(ev.Sender is AlfaPresentationObject)) { ev.Type = PresentationEventType.None; return; }
             AlfaPresentationObject alfaObj = ev.Sender as AlfaPresentationObject;
 
             switch (ev.Type)
@@ -238,7 +238,7 @@ namespace SolnoLor
             }
             
 
-            ev.Type = PresentationEventType.RenderEvent;
+            ev.Type = PresentationEventType.None;
 
             return bRet;
         }
@@ -246,7 +246,7 @@ namespace SolnoLor
 
         private void SystemAction_ShowLegend(PresentationEvent ev)
         {
-            ev.Type = PresentationEventType.RenderEvent;
+            ev.Type = PresentationEventType.None;
 
             if (!(ev.Sender is AlfaPresentationObject)) return;
             AlfaPresentationObject pres = ev.Sender as AlfaPresentationObject;
@@ -286,14 +286,14 @@ namespace SolnoLor
                 bRet = cvc.ControlPager.HandlePageEvent(ev);
             }
 
-            ev.Type = PresentationEventType.RenderEvent;
+            ev.Type = PresentationEventType.None;
             return bRet == true;
         }
 
 
         private void Diagram_LoadPage(PresentationEvent ev)
         {
-            ev.Type = PresentationEventType.RenderEvent;
+            ev.Type = PresentationEventType.None;
             AlfaPresentationDiagram diagram = (AlfaPresentationDiagram)ev.Sender;
             if (diagram == null) return;
 
@@ -307,7 +307,7 @@ namespace SolnoLor
             if (ganttDiagram == null) return;
             GanttControl mc = new GanttControl(this, ganttDiagram);
             mc.HandleTreeEvent(ev);
-            ev.Type = PresentationEventType.RenderEvent;
+            ev.Type = PresentationEventType.None;
         }
 
         #region Edit Events
@@ -335,31 +335,31 @@ namespace SolnoLor
             switch(ev.Type)
             {
                 case PresentationEventType.Message_Show:
-                    messageForm.CloseEvent = PresentationEventType.ConfirmOk;
+                    messageForm.CloseEvent = PresentationEventType.Message_Close;
                     break;
 
-                case PresentationEventType.COUnlockConfirm:
-                    messageForm.CloseEvent = PresentationEventType.COUnlockConfirmOk;
+                case PresentationEventType.Editor_Message_Show:
+                    messageForm.CloseEvent = PresentationEventType.Editor_Message_Close;
                     break;
 
-                case PresentationEventType.GACAlertPageFlowQuestion:
-                    messageForm.CloseEvent = PresentationEventType.GACAlertPageFlowResponse;
+                case PresentationEventType.Wizard_Message_Show:
+                    messageForm.CloseEvent = PresentationEventType.Wizard_Message_Close;
                     break;
 
-                case PresentationEventType.GACAlertRoutingWizardQuestion:
-                    messageForm.CloseEvent = PresentationEventType.GACAlertRoutingWizardResponse;
+                case PresentationEventType.Wizard_CancelStepMessage_Show:
+                    messageForm.CloseEvent = PresentationEventType.Wizard_CancelStepMessage_Close;
                     break;
 
-                case PresentationEventType.GACAlertPageFlowFirstStep:
-                    messageForm.CloseEvent = PresentationEventType.GACAlertPageFlowFirstStepSubmit;
+                case PresentationEventType.Wizard_TrToPrimaryMessage_Show:
+                    messageForm.CloseEvent = PresentationEventType.Wizard_TrToPrimaryMessage_Close;
                     break;
 
-                case PresentationEventType.GACAlertPageFlowNotification:
-                    messageForm.CloseEvent = PresentationEventType.GACAlertPageFlowNotificationSubmit;
+                case PresentationEventType.Editor_TrToPrimaryMessage_Show:
+                    messageForm.CloseEvent = PresentationEventType.Editor_TrToPrimaryMessage_Close;
                     break;
 
-                case PresentationEventType.GACAlertRoutingWizardNotification:
-                    messageForm.CloseEvent = PresentationEventType.GACAlertRoutingWizardNotificationSubmit;
+                case PresentationEventType.ChangeDataCulture_TrToPrimaryMessage_Show:
+                    messageForm.CloseEvent = PresentationEventType.ChangeDataCulture_TrToPrimaryMessage_Close;
                     break;
 
                 case PresentationEventType.ConfirmDataCapExpiryReminder:
@@ -367,15 +367,15 @@ namespace SolnoLor
                     break;
 
                 case PresentationEventType.Navigate_ExternalUrl:
-                    messageForm.CloseEvent = PresentationEventType.SuccessfulPortalModalMsgClose;
+                    messageForm.CloseEvent = PresentationEventType.Message_Close;
                     break;
 
                 case PresentationEventType.Control_RoleEditSearch:
                     messageForm.CloseEvent = PresentationEventType.Control_RoleEditSearchClosed;
                     break;
 
-                case PresentationEventType.GACAlertPageFlowErrorValidation:
-                    messageForm.CloseEvent = PresentationEventType.RenderEvent;
+                case PresentationEventType.Editor_Validation_Error:
+                    messageForm.CloseEvent = PresentationEventType.None;
                     break;
             }
 
@@ -399,7 +399,7 @@ namespace SolnoLor
                     var aw = po as AlfaWizard;
                     aw.SimulationMode = true;
                     string editorStep = ObjectViewInplaceEditHelper.GetWizardEditorStepByPropName(aw, propName);
-                    PresentationEvent tevp = new PresentationEvent(aw, PresentationEventType.InternalEvent);
+                    PresentationEvent tevp = new PresentationEvent(aw, PresentationEventType.Wizard_NavigateToItem);
                     tevp.CurrentObject = aw;
                     tevp.Result = "ok";
                     tevp.ButtonId = editorStep;
@@ -408,8 +408,8 @@ namespace SolnoLor
 
                     // check whether we have to issue a message
                     av = ((AlfaWizard)aw).CurrentView;
-                    if (tevp.Type == PresentationEventType.GACAlertPageFlowQuestion || tevp.Type == PresentationEventType.GACAlertPageFlowErrorValidation ||
-                        tevp.Type == PresentationEventType.GACAlertRoutingWizardQuestion)
+                    if (tevp.Type == PresentationEventType.Wizard_Message_Show || tevp.Type == PresentationEventType.Editor_Validation_Error ||
+                        tevp.Type == PresentationEventType.Wizard_CancelStepMessage_Show)
                     {
                         bObjViewCreateMsgForm = true;
                         ev.Type = PresentationEventType.Editor_Close;
@@ -502,7 +502,7 @@ namespace SolnoLor
 
         protected virtual PresentationEvent CloseMessageForm(PresentationEvent ev)
         {
-            if (ev.Type != PresentationEventType.ConfirmOk) return null;
+            if (ev.Type != PresentationEventType.Message_Close) return null;
 
             AddRestoreLastFocusedScript();
 

@@ -271,7 +271,7 @@ namespace SolnoLor
 
                     break;
 
-                case PresentationEventType.ValidateCurValues:
+                case PresentationEventType.Message_Close:
                     ev.Arg = ev.IsResultPositive;
                     break;
                 case PresentationEventType.AlfaDeclarationAdded:
@@ -284,7 +284,7 @@ namespace SolnoLor
                     ev.Arg = ev.IsResultPositive;
                     break;
 
-                case PresentationEventType.CheckPublication:
+                case PresentationEventType.Editor_TrToPrimaryMessage_Close:
                     ev.Arg = ev.IsResultPositive;
                     AlfaView ap = (AlfaView)(object)ev.CurrentObject;
                     ap.TranslateToPrimary_Current = ev.IsResultPositive;
@@ -292,7 +292,7 @@ namespace SolnoLor
                     ViewPanel.PutControlValues(ap, ev);
                     ap.XmlDocumentTrToPrimary = null;
                     break;
-                case PresentationEventType.CreatePublication:
+                case PresentationEventType.ChangeDataCulture_TrToPrimaryMessage_Close:
                     ev.Arg = ev.IsResultPositive;
                     AlfaView vw = null;
                     if (ev.CurrentObject is AlfaWizard)
@@ -317,7 +317,7 @@ namespace SolnoLor
                     vw.XmlDocumentTrToPrimary = null;
 
                     break;
-                case PresentationEventType.Wizard_Forward:
+                case PresentationEventType.Wizard_TrToPrimaryMessage_Close:
                     ev.Arg = ev.IsResultPositive;
                     AlfaWizard aWizard = (AlfaWizard)(object)ev.CurrentObject;
                     aWizard.CurrentView.TranslateToPrimary_Current = ev.IsResultPositive;
@@ -334,7 +334,7 @@ namespace SolnoLor
                 case PresentationEventType.EditViewFilter:
                     ev.Arg = ev.IsResultPositive;
                     break;
-                case PresentationEventType.ScanView:
+                case PresentationEventType.CustomizeView_Close:
                     ev.Arg = ev.IsResultPositive;
                     if (ev.IsResultPositive)
                     {
@@ -343,7 +343,7 @@ namespace SolnoLor
                         ViewPanel.PutControlValues(av, ev);
                     }
                     break;
-                case PresentationEventType.ScanViewEx:
+                case PresentationEventType.SystemAction_InternalEditorClose:
                     ev.Arg = ev.IsResultPositive;
                     if (ev.IsResultPositive)
                     {
@@ -355,9 +355,9 @@ namespace SolnoLor
                 case PresentationEventType.SaveData:
                     ev.Arg = false;
                     break;
-                case PresentationEventType.StartRunDialogEvaluation:
-                case PresentationEventType.FinishRunDialogEvaluation:
-                case PresentationEventType.NextEditStep:
+                case PresentationEventType.Wizard_Forward:
+                case PresentationEventType.Wizard_Back:
+                case PresentationEventType.Wizard_NavigateToItem:
                     AlfaWizard aw = (AlfaWizard)(object)ev.CurrentObject;
                     if (aw.ShouldSaveValues)
                     {
@@ -371,12 +371,12 @@ namespace SolnoLor
                         else
                         {
                             aw.CurrentView.XmlDocumentTrToPrimary = ev.XmlDocument;
-                            if (ev.Type == PresentationEventType.StartRunDialogEvaluation)
-                                ev.Type = PresentationEventType.TranslatedStartRunDialogEvaluation;
-                            else if (ev.Type == PresentationEventType.FinishRunDialogEvaluation)
-                                ev.Type = PresentationEventType.TranslatedFinishRunDialogEvaluation;
+                            if (ev.Type == PresentationEventType.Wizard_Forward)
+                                ev.Type = PresentationEventType.Wizard_Forward_CheckTrToPrimary;
+                            else if (ev.Type == PresentationEventType.Wizard_Back)
+                                ev.Type = PresentationEventType.Wizard_Back_CheckTrToPrimary;
                             else
-                                ev.Type = PresentationEventType.TranslatedNextEditStep;
+                                ev.Type = PresentationEventType.Wizard_NavigateToItem_CheckTrToPrimary;
                         }
                     }
                     ev.Arg = true;
@@ -384,7 +384,7 @@ namespace SolnoLor
                     break;
                 case PresentationEventType.EditAlfaData:
                     break;
-                case PresentationEventType.ValidateEditAlfaData:
+                case PresentationEventType.Editor_Close:
                     ev.Arg = ev.IsResultPositive;
                     if (ev.IsResultPositive && ev.CurrentObject is AlfaView)
                     {
@@ -400,13 +400,13 @@ namespace SolnoLor
                         else
                         {
                             av.XmlDocumentTrToPrimary = ev.XmlDocument;
-                            ev.Type = PresentationEventType.TranslatedValidateEditAlfaData;
+                            ev.Type = PresentationEventType.Editor_Close_CheckTrToPrimary;
                         }
                     }
 
                     break;
-                case PresentationEventType.EvaluateEditCommand:
-                case PresentationEventType.EvaluateDesignAnnotation:
+                case PresentationEventType.Editor_Next:
+                case PresentationEventType.Editor_Previous:
                     if (ev.CurrentObject is AlfaView)
                     {
                         AlfaView av = null;
@@ -421,10 +421,10 @@ namespace SolnoLor
                         else
                         {
                             av.XmlDocumentTrToPrimary = ev.XmlDocument;
-                            if (ev.Type == PresentationEventType.EvaluateEditCommand)
-                                ev.Type = PresentationEventType.TranslatedEvaluateEditCommand;
+                            if (ev.Type == PresentationEventType.Editor_Next)
+                                ev.Type = PresentationEventType.Editor_Next_CheckTrToPrimary;
                             else
-                                ev.Type = PresentationEventType.TranslatedEvaluateDesignAnnotation;
+                                ev.Type = PresentationEventType.Editor_Previous_CheckTrToPrimary;
                         }
                     }
 
@@ -549,29 +549,29 @@ namespace SolnoLor
                     ev = null;
                     break;
 
-                case PresentationEventType.StartRunDialogEvaluation:
-                case PresentationEventType.FinishRunDialogEvaluation:
-                case PresentationEventType.NextEditStep:
+                case PresentationEventType.Wizard_Forward:
+                case PresentationEventType.Wizard_Back:
+                case PresentationEventType.Wizard_NavigateToItem:
                 case PresentationEventType.EditAlfaData:
                     CreateEditForm(ev, false, false);
                     ev.Type = PresentationEventType.OpenSuspendedWizard;
                     ev = null;
                     break;
 
-                case PresentationEventType.EvaluateEditCommand:
-                case PresentationEventType.EvaluateDesignAnnotation:
+                case PresentationEventType.Editor_Next:
+                case PresentationEventType.Editor_Previous:
                     CreateEditForm(ev, false, false);
                     ev.Type = PresentationEventType.Wizard_Show;
                     ev = null;
                     break;
-                case PresentationEventType.ValidateEditAlfaData:
+                case PresentationEventType.Editor_Close:
                 case PresentationEventType.SaveData:
                     CloseEditForm(ev);
                     AfterEditEvent(ev);
                     if (!(!ev.Stop && ev.Type == PresentationEventType.Action && ev.SubType == ButtonOperation.BackExplorerCommand))
                         ev = null;
                     break;
-                case PresentationEventType.ValidateCurValues:
+                case PresentationEventType.Message_Close:
                     CloseMessageForm(ev);
 
                     if (ev.XmlAttributes[AutomatedPopupWindow.AUTOMATED_WIN_EVENT] != null && ev.IsResultPositive)
@@ -589,7 +589,7 @@ namespace SolnoLor
                     }
                     ev.Type = PresentationEventType.None;
                     break;
-                case PresentationEventType.ScanView:
+                case PresentationEventType.CustomizeView_Close:
                     AfterEditEvent(ev);
                     break;
 
@@ -600,9 +600,9 @@ namespace SolnoLor
                     CreateLeadLanguangeSelector(ev);
                     break;
 
-                case PresentationEventType.InlineEdit:
+                case PresentationEventType.SystemAction_InternalEditorShow:
                     CreateInternalEditor(ev);
-                    ev.Type = PresentationEventType.ScanViewEx;
+                    ev.Type = PresentationEventType.SystemAction_InternalEditorClose;
                     ev = null;
                     break;
                 case PresentationEventType.ChangeDataCulture:
@@ -616,16 +616,16 @@ namespace SolnoLor
                         ev = null;
                     }
                     break;
-                case PresentationEventType.TextSearch:
+                case PresentationEventType.Control_EditSearchClosed:
                     CompleteEditSearch(ev);
                     ev = null;
                     break;
 
-                case PresentationEventType.AttributeSelection:
+                case PresentationEventType.Control_RoleEditSearchClosed:
                     CompleteRoleEditSearch(ev);
                     ev = null;
                     break;
-                case PresentationEventType.FinishEditRoleSearchStep:
+                case PresentationEventType.Control_RoleEditSearchEditorClosed:
                     CloseEditForm_RoleEditSearch(ev);
                     AfterEditEvent(ev);
                     CompleteRoleEditSearch(ev);
@@ -659,7 +659,7 @@ namespace SolnoLor
                     }
                     ev = null;
                     break;
-                case PresentationEventType.SelectValue:
+                case PresentationEventType.CustomizeView_Show:
                     CreateCustomizeForm(ev);
                     break;
                 case PresentationEventType.AQLBulder_Cmd:
@@ -676,13 +676,13 @@ namespace SolnoLor
                     break;
                 case PresentationEventType.AsyncOperation_Start:
                 case PresentationEventType.AsyncOperation_Completed:
-                case PresentationEventType.AsyncOperationEvent:
+                case PresentationEventType.AsyncOperation_Poll:
                     SolnoLor.Common.AsyncOperationsManager.HandleAsyncOperationResponse(ev, this);
                     break;
                 case PresentationEventType.AlfaDeclarationAdded:
                     AddAutomatedHelpToClent();
                     break;
-                case PresentationEventType.ShowAlfaMBRecord:
+                case PresentationEventType.OfflineExecution_SetName:
                     if (ev.EventMessage != null)
                     {
                         PrideRen.EventMessage message = ev.EventMessage;
@@ -692,7 +692,7 @@ namespace SolnoLor
                             Text = message.Details,
                             Prompt = message.Message,
                             ErrorMessage = message.Conclusion,
-                            CloseEvemt = message.MessageCloseEventType ?? PresentationEventType.ValidateCurValues
+                            CloseEvemt = message.MessageCloseEventType ?? PresentationEventType.Message_Close
                         };
                         dlg.TabIndex = ((PresentationManager.ModalLevel + 1) * 3000 + 3000);
                         dlg.CreateContent(true);

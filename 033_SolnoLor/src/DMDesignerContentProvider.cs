@@ -44,7 +44,7 @@ namespace SolnoLor
 
                 switch (ev.Type)
                 {
-                    case PresentationEventType.TreeMenu:
+                    case PresentationEventType.Explorer_SelectNode:
                     case PresentationEventType.Explorer_GetCntxMenu:
                         {
                             ZendeLin.AlfaDMDesigner dm = GetDesigner(ev);
@@ -55,8 +55,8 @@ namespace SolnoLor
                             ev.Type = PresentationEventType.None;
                             break;
                         }
-                    case PresentationEventType.TreeNodeToggle:
-                    case PresentationEventType.UserDefinedTreeNodeToggle:
+                    case PresentationEventType.Explorer_ExpandNode:
+                    case PresentationEventType.Explorer_CollapseNode:
                         {
                             ZendeLin.AlfaDMDesigner dm = GetDesigner(ev);
                             dm.ToggleNode(ev);
@@ -64,7 +64,7 @@ namespace SolnoLor
                             ev.Type = PresentationEventType.None;
                             break;
                         }
-                    case PresentationEventType.ToolbarCommand:
+                    case PresentationEventType.Message_Close:
                         {
                             string cmd = ev.XmlAttributes["cmd"];
                             // A toolbar event without a command is left with its original type and

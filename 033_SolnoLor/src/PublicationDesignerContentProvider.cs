@@ -55,8 +55,8 @@ namespace SolnoLor
         if (ev == null) return;
         switch (ev.Type)
         {
-          case PresentationEventType.PopupNode:
-          case PresentationEventType.RightClickExplorerNode:
+          case PresentationEventType.Explorer_SelectNode:
+          case PresentationEventType.Explorer_GetCntxMenu:
             PrideRen.Expand.WebDesignerBase designer = GetDesigner(ev);
             if (designer != null)
             {
@@ -69,8 +69,8 @@ namespace SolnoLor
             else this.HandleNonDesignerEvent(ev);
             break;
 
-          case PresentationEventType.NodeToggled:
-          case PresentationEventType.NodeReevaluated:
+          case PresentationEventType.Explorer_ExpandNode:
+          case PresentationEventType.Explorer_CollapseNode:
             designer = GetDesigner(ev);
             if (designer != null)
             {
@@ -81,7 +81,7 @@ namespace SolnoLor
             else this.HandleNonDesignerEvent(ev);
             break;
 
-          case PresentationEventType.WindowClosed:
+          case PresentationEventType.Message_Close:
             // Cleared first, so a dialog closed with any answer other than "yes" is consumed here
             // and goes no further.
             ev.Type = PresentationEventType.None;
@@ -254,7 +254,7 @@ namespace SolnoLor
           }
           else
           {
-            ev.Type = PresentationEventType.ViewerCommand;
+            ev.Type = PresentationEventType.Message_Show;
             ev.Arg = cmd;
             ev.EventMessage = new EventMessage(prompt, MessageType.Question, MessageBoxButtons.YesNo);
             TelbeVo.MessageForm msg = CreateMessageFormFromEvent(ev);

@@ -64,7 +64,7 @@ namespace SolnoLor
 				switch (ev.Type)
 				{
 					case PresentationEventType.Editor_Show:
-					case PresentationEventType.ShowProperties:
+					case PresentationEventType.Explorer_SelectNode:
 						{
 							AlfaUtilitiesDesigner d = GetDesigner(ev);
 							d.ExecuteEvent(ev);
@@ -75,8 +75,8 @@ namespace SolnoLor
 							break;
 
 						}
-					case PresentationEventType.ToggleNode:
-					case PresentationEventType.ToggleNodeExpanded:
+					case PresentationEventType.Explorer_ExpandNode:
+					case PresentationEventType.Explorer_CollapseNode:
 						{
 							AlfaUtilitiesDesigner d = GetDesigner(ev);
 							d.ToggleNode(ev);
@@ -86,7 +86,7 @@ namespace SolnoLor
 						}
 					// A prompt carrying a "cmd" attribute is a confirmation for a designer
 					// command; without one it confirms a queued NextEvent.
-					case PresentationEventType.Prompt:
+					case PresentationEventType.Message_Close:
 						string cmd = ev.XmlAttributes["cmd"];
 						if (!string.IsNullOrEmpty(cmd))
 						{
@@ -122,7 +122,7 @@ namespace SolnoLor
 							}
 						}
 						break;
-					case PresentationEventType.ObjectFileFormMenu:
+					case PresentationEventType.Explorer_MenuCmd:
 						AlfaUtilitiesDesigner f = GetDesigner(ev);
 						HandleExplorerMenuEvent(f, ev);
 						break;
@@ -348,7 +348,7 @@ namespace SolnoLor
 						ev.Type = PresentationEventType.Message_Show;
 						ev.EventMessage = new EventMessage(ev.Message, MessageType.Question, MessageBoxButtons.OKCancel);
 						MessageForm df = CreateMessageFormFromEvent(ev);
-						// The command travels on the form so the Prompt case can run it once the
+						// The command travels on the form so the Message_Close case can run it once the
 						// user confirms.
 						df.Attributes["cmd"] = cmd;
 					}

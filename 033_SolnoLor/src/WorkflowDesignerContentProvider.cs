@@ -68,7 +68,7 @@ namespace SolnoLor
                 switch (ev.Type)
                 {
                     case PresentationEventType.DoubleClick:
-                    case PresentationEventType.CmDesignerCheckDrop:
+                    case PresentationEventType.Explorer_SelectNode:
                         // GetDesigner returns null when the sender is not a workflow designer, so
                         // those events go to HandleNonDesignerEvent.
                         WebDesignerBase designer = GetDesigner(ev);
@@ -86,8 +86,8 @@ namespace SolnoLor
                             HandleNonDesignerEvent(ev);
                         }
                         break;
-                    case PresentationEventType.CmDesignerNodeClick:
-                    case PresentationEventType.CmDesignerNodeDbCk:
+                    case PresentationEventType.Explorer_ExpandNode:
+                    case PresentationEventType.Explorer_CollapseNode:
                         WebDesignerBase designer2 = GetDesigner(ev);
 
                         if (designer2 != null)
@@ -102,7 +102,7 @@ namespace SolnoLor
                             HandleNonDesignerEvent(ev);
                         }
                         break;
-                    case PresentationEventType.CmExecuteCmd:
+                    case PresentationEventType.Message_Close:
                         AlfaButton button;
                         WebDesignerBase designer3;
 
@@ -226,7 +226,7 @@ namespace SolnoLor
                     // On a designer exception the message is shown and no download is offered.
                     if (designer.State.Exception != null)
                     {
-                        ev.Type = PresentationEventType.CmShowMessageAndContinue;
+                        ev.Type = PresentationEventType.Message_Show;
                         ev.EventMessage = new EventMessage(designer.State.Exception);
                         CreateMessageFormFromEvent(ev);
                         break;
@@ -367,7 +367,7 @@ namespace SolnoLor
                     }
                     else
                     {
-                        ev.Type = PresentationEventType.CmDialog;
+                        ev.Type = PresentationEventType.Message_Show;
                         ev.Arg = cmdName;
                         ev.EventMessage = new EventMessage(autoCmd, MessageType.Question, MessageBoxButtons.YesNo);
                         MessageForm form = CreateMessageFormFromEvent(ev);

@@ -1793,11 +1793,11 @@ namespace TelbeVo {
 		{
 			if (string.IsNullOrEmpty(aLink)) return;
 
-			// A "?Navigate_Url=" prefix marks an external URL, opened in a new window with the
+			// A "?Navigate_ExternalUrl=" prefix marks an external URL, opened in a new window with the
 			// prefix removed. Any other link is kept in the alfaview attribute for the client to
 			// navigate.
-			if (aLink.StartsWith("?Navigate_Url=")) {
-				aLink = aLink.Replace("?Navigate_Url=", "");
+			if (aLink.StartsWith("?Navigate_ExternalUrl=")) {
+				aLink = aLink.Replace("?Navigate_ExternalUrl=", "");
 				a.Attributes["href"] = aLink;
 				a.Attributes["target"] = "_blank";
 			} else {
@@ -2463,7 +2463,7 @@ namespace TelbeVo {
 						opLink = PrideRen.AlfaHtmlOperation.GetNavigationParamPrefix(PresentationEventType.SelectObject_NoUrlParsing) + Uri.EscapeDataString(aDef.ObjectName);
 						break;
 					case GPAppLinkType.DataWorkbench:
-						opLink = AlfaHtmlOperation.GetNavigationParamPrefix(PresentationEventType.MnemoCode_NoUrlParsing) + "0-0-0&View=" + Uri.EscapeDataString(aDef.ObjectName);
+						opLink = AlfaHtmlOperation.GetNavigationParamPrefix(PresentationEventType.Navigate_OpenDataWorkbench) + "0-0-0&View=" + Uri.EscapeDataString(aDef.ObjectName);
 						break;
 					case GPAppLinkType.Solution:
 						opLink = AlfaHtmlOperation.GetNavigationParamPrefix(PresentationEventType.SolutionQueryParam) + aDef.BaseRef + "&View=" + Uri.EscapeDataString(aDef.ObjectName);
@@ -2473,7 +2473,7 @@ namespace TelbeVo {
 						opLink = AlfaHtmlOperation.GetNavigationParamPrefix(PresentationEventType.OpenRole_NoUrlParsing) + aDef.BaseRef + "&View=" + Uri.EscapeDataString(aDef.ObjectName);
 						break;
 					case GPAppLinkType.ObjectGraphicView:
-						opLink = AlfaHtmlOperation.GetNavigationParamPrefix(PresentationEventType.RepresentObject_NoUrlParsing) + aDef.BaseRef + "&View=" + Uri.EscapeDataString(aDef.ObjectName);
+						opLink = AlfaHtmlOperation.GetNavigationParamPrefix(PresentationEventType.Navigate_OpenGraphicView) + aDef.BaseRef + "&View=" + Uri.EscapeDataString(aDef.ObjectName);
 						break;
 				}
 				// Arguments are appended before encryption so they are part of the encrypted
