@@ -88,15 +88,10 @@ namespace QuanoLix
         /// <see cref="SourceObject"/> vb. navigasyon nesne içeriyor mu?. like queenum, property, diagram, evaluable item, alfa report for Option source action, Alfa Action for Action source action, Alfa Restriction for Restriction source action, Alfa Query for Query source action, ...). HasNavigationElement(bool value)'deki value true ise NavigationElement ekleme işlemi
         /// </summary>
         HasNavigationElement = 524288,
-        RefPopup = 1048576,
-        ChartExpand = 2097152,
         sfOnPivotMove = 4194304,
         sfExternalMove = 8388608,
-        RefName = 16777216,
         ObjectDescriptionInitialized = 33554432,
-        Locked = 67108864,
         ItemOperationsInitialized = 134217728,
-        EnableSubstitution = 268435456,
         CheckState = 536870912,
         /// New members: kinds of their own that the callers name and no existing member holds.
         FlexIgnored = 1073741824,

@@ -615,7 +615,7 @@ namespace TelbeVo
             {
                 AlfaDiagramNode node = (AlfaDiagramNode)anObj;
                 if (node.NodeDef != null && node.NodeDef.EnableSubstitute && node.NodeDef.AddSelector != "")
-                    node.StateFlags = node.StateFlags | AlfaDiagramObjectState.Selector;
+                    node.StateFlags = node.StateFlags | AlfaDiagramObjectState.CanSubstitute;
 
                 if (String.IsNullOrEmpty(node.Source))
                 {

@@ -713,7 +713,7 @@ namespace PrideRen.PresentationEventHandlers {
                 // This writes Locked into the object's own StateFlags, not just into the result.
                 // The flag stays on the model object after conversion.
                 if (anObj.IsSemantic && anObj.CanEdit) {
-                    anObj.StateFlags|= QuanoLix.AlfaDiagramObjectState.Locked;
+                    anObj.StateFlags|= QuanoLix.AlfaDiagramObjectState.EditableContent;
                 }
                 if (anObj is QuanoLix.AlfaDiagramNode aNode) {
                     if (aNode.NodeDef != null) {
@@ -721,7 +721,7 @@ namespace PrideRen.PresentationEventHandlers {
                             // Substitution is flagged only when a selector is set. An empty string
                             // counts as no selector, and a null selector also passes this check.
                             if (aNode.NodeDef.AddSelector != "") {
-                                aNode.StateFlags|= QuanoLix.AlfaDiagramObjectState.EnableSubstitution;
+                                aNode.StateFlags|= QuanoLix.AlfaDiagramObjectState.CanSubstitute;
                             }
                         }
                     }

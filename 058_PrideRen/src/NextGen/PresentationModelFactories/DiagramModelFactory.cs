@@ -1998,7 +1998,7 @@ using AlfaCore.Infrastructure;
             {
                 if (anObj.IsSemantic && anObj.CanEdit)
                 {
-                    anObj.StateFlags = anObj.StateFlags | QuanoLix.AlfaDiagramObjectState.RefName;
+                    anObj.StateFlags = anObj.StateFlags | QuanoLix.AlfaDiagramObjectState.EditableContent;
                 }
                 if (anObj is QuanoLix.AlfaDiagramNode)
                 {
@@ -2012,25 +2012,25 @@ using AlfaCore.Infrastructure;
                         {
                             if (desc.SubstitutableShapes.ContainsKey(anObj.Source))
                             {
-                                node.StateFlags = node.StateFlags | QuanoLix.AlfaDiagramObjectState.RefPopup;
+                                node.StateFlags = node.StateFlags | QuanoLix.AlfaDiagramObjectState.CanSubstitute;
                             }
                         }
 
                     }
                     if (node.IsAggregate)
                     {
-                        node.StateFlags = node.StateFlags | QuanoLix.AlfaDiagramObjectState.ChartExpand;
+                        node.StateFlags = node.StateFlags | QuanoLix.AlfaDiagramObjectState.CanAddSubordinates;
                     }
 
                     if (node.NodeDef != null)
                     {
                         if (node.NodeDef.EnableSubstitute && node.NodeDef.AddSelector != "")
                         {
-                            node.StateFlags = node.StateFlags | QuanoLix.AlfaDiagramObjectState.RefPopup;
+                            node.StateFlags = node.StateFlags | QuanoLix.AlfaDiagramObjectState.CanSubstitute;
                         }
                         if (node.NodeDef.Groups.Count > 0)
                         {
-                            node.StateFlags = node.StateFlags | QuanoLix.AlfaDiagramObjectState.ChartExpand;
+                            node.StateFlags = node.StateFlags | QuanoLix.AlfaDiagramObjectState.CanAddSubordinates;
                         }
                     }
                 }
