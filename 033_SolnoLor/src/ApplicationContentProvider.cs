@@ -172,11 +172,11 @@ namespace SolnoLor
 
             if (ctrl != null)
             {
-              Tuple<string, string, AutomatedHelpOwner> ah = new Tuple<string, string, AutomatedHelpOwner>("", "", AutomatedHelpOwner.None);
+              Tuple<string, string, AutomatedHelpOwner> ah = new Tuple<string, string, AutomatedHelpOwner>("", "", AutomatedHelpOwner.Default);
 
               string title = "";
               string url   = "";
-              AutomatedHelpOwner aho = AutomatedHelpOwner.None;
+              AutomatedHelpOwner aho = AutomatedHelpOwner.Default;
 
               ctrl.GetAutomatedContentUrl(out title, out url, out aho);
               if (!String.IsNullOrEmpty(url))
@@ -191,11 +191,11 @@ namespace SolnoLor
 
         if (App.CurrentView != null && App.CurrentView.ViewType == AlfaViewType.ObjectView)
         {
-          Tuple<string, string, AutomatedHelpOwner> ah = new Tuple<string, string, AutomatedHelpOwner>("", "", AutomatedHelpOwner.None);
+          Tuple<string, string, AutomatedHelpOwner> ah = new Tuple<string, string, AutomatedHelpOwner>("", "", AutomatedHelpOwner.Default);
 
           string title = "";
           string url   = "";
-          AutomatedHelpOwner aho = AutomatedHelpOwner.None;
+          AutomatedHelpOwner aho = AutomatedHelpOwner.Default;
 
           App.CurrentView.GetAutomatedContentUrl(out title , out url , out aho);
           if (!String.IsNullOrEmpty(url))

@@ -205,7 +205,7 @@ namespace SolnoLor {
             }
 
             string profileAutomatedHelpOwner = AutomatedHelp.GetProfileOwneKeyName(this.App.ModelSource.User.CurrentProfile.Name);
-            PresentationManager.SetAutomatedHelpUrl(profileAutomatedHelpOwner, AutomatedHelp.GetAutomatedHelpFile(this.App.ModelSource, App.ModelSource.User.CurrentProfile.AutomatedHelpIndex), AutomatedHelpOwner.Profile);
+            PresentationManager.SetAutomatedHelpUrl(profileAutomatedHelpOwner, AutomatedHelp.GetAutomatedHelpFile(this.App.ModelSource, App.ModelSource.User.CurrentProfile.AutomatedHelpIndex), AutomatedHelpOwner.UserProfile);
 
             ObjectNavigator navi = new ObjectNavigator(this);
             pageRootControl.Controls.Add(navi);

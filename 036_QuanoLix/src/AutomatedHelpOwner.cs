@@ -29,14 +29,5 @@ namespace QuanoLix
         GuidedNavigation = 20,
         DataWorkbench = 21,
         RegContent = 22,
-        Profile = 23,
-        Page = 24,
-        Presentation = 25,
-        NotSet = 26,
-        None = 27,
-        IncludedComposite = 28,
-        DataInstance = 29,
-        DataDefinition = 30,
-        BeContent = 31,
     }
 }

@@ -53,7 +53,7 @@ namespace TelbeVo
 		
 		protected override AutomatedHelpWindowPos GetWindowPos()
 		{
-			AutomatedHelpWindowPos winpos = new AutomatedHelpWindowPos(AutomatedHelpOwner.None);
+			AutomatedHelpWindowPos winpos = new AutomatedHelpWindowPos(AutomatedHelpOwner.Default);
 			winpos.WindowPos = position;
 			winpos.Units = AutomatedHelpWindowPos.MeasureUnits.Px;
 			winpos.Width = width;

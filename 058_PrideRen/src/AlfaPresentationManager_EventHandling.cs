@@ -281,12 +281,12 @@ namespace PrideRen
 		}
 
 		/// <summary>
-		/// Never throws. Any failure yields ("", "", NotSet), which CreateAutomatedHelp ignores
+		/// Never throws. Any failure yields ("", "", Default), which CreateAutomatedHelp ignores
 		/// because it needs both key and content.
 		/// </summary>
 		public Tuple<string, string, AutomatedHelpOwner> GetAutomatedHelpEnty()
 		{
-			Tuple<string, string, AutomatedHelpOwner> entry = new Tuple<string, string, AutomatedHelpOwner>("", "", AutomatedHelpOwner.NotSet);
+			Tuple<string, string, AutomatedHelpOwner> entry = new Tuple<string, string, AutomatedHelpOwner>("", "", AutomatedHelpOwner.Default);
 			try
 			{
 				AlfaView view = null;
@@ -303,11 +303,11 @@ namespace PrideRen
 					if (key_content != null)
 					{
 						// Keys prefixed "RegContent:" belong to RegContent. Every other wizard key
-						// is treated as BeContent.
+						// is treated as Wizard.
 						if (key_content.Item1.StartsWith(AutomatedHelpOwner.RegContent.ToString() + ":"))
 							entry = new Tuple<string, string, AutomatedHelpOwner>(key_content.Item1, key_content.Item2, AutomatedHelpOwner.RegContent);
 						else
-							entry = new Tuple<string, string, AutomatedHelpOwner>(key_content.Item1, key_content.Item2, AutomatedHelpOwner.BeContent);
+							entry = new Tuple<string, string, AutomatedHelpOwner>(key_content.Item1, key_content.Item2, AutomatedHelpOwner.Wizard);
 					}
 					wizardContext = true;
 				}

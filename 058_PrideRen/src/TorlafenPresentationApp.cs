@@ -4173,7 +4173,7 @@ public partial class AlfaPresentationApp : IPresentationObject, IDisposable
                     if (!string.IsNullOrEmpty(automatedHelpFile))
                     {
                       automatedHelpFile = AlfaCore.AutomatedHelp.GetAutomatedHelpFile(ms, automatedHelpFile);
-                      string key = AutomatedHelpOwner.IncludedComposite.ToString() + ":" + aView.Name + "__" + child[k].Id;
+                      string key = AutomatedHelpOwner.GuidePage.ToString() + ":" + aView.Name + "__" + child[k].Id;
                       string helpCaption = "";
 
                       if (!string.IsNullOrEmpty(defControl.Caption))

@@ -21,7 +21,7 @@ namespace PrideRen
         {
             aKey = "";
             anUrl = "";
-            aHelpOwner = AutomatedHelpOwner.None;
+            aHelpOwner = AutomatedHelpOwner.Default;
 
             string automatedContentUrl = "";
             AlfaViewDef viewDef = this.viewDef;
@@ -60,7 +60,7 @@ namespace PrideRen
                                 }
                                 aKey = key + viewDef.Name;
                                 automatedContentUrl = AutomatedHelp.GetAutomatedHelpFile(ms, viewDef.AutomatedHelpIndex);
-                                aHelpOwner = AutomatedHelpOwner.DataDefinition;
+                                aHelpOwner = AutomatedHelpOwner.Report;
                                 break;
                             }
                         case AlfaViewType.DataWorkbench:
@@ -143,7 +143,7 @@ namespace PrideRen
                                             }
                                             aKey = key + objectView.Name;
                                             automatedContentUrl = AutomatedHelp.GetAutomatedHelpFile(ms, objectView.AutomatedHelpFile);
-                                            aHelpOwner = AutomatedHelpOwner.Presentation;
+                                            aHelpOwner = AutomatedHelpOwner.ObjectView;
                                         }
                                     }
                                     break;
@@ -172,14 +172,14 @@ namespace PrideRen
                                 {
                                     aKey = AutomatedHelp.GetProfileOwneKeyName(ms.User.CurrentProfile.Name);
                                     automatedContentUrl = AutomatedHelp.GetAutomatedHelpFile(ms, ms.User.CurrentProfile.AutomatedHelpIndex);
-                                    aHelpOwner = AutomatedHelpOwner.Profile;
+                                    aHelpOwner = AutomatedHelpOwner.UserProfile;
                                 }
                                 else
                                 if (string.IsNullOrEmpty(viewName) == false && viewName == "_SPLASH_SCREEN_VIEW_NAME_")
                                 {
                                     aKey = AutomatedHelp.GetProfileOwneKeyName(ms.User.CurrentProfile.Name);
                                     automatedContentUrl = AutomatedHelp.GetAutomatedHelpFile(ms, ms.User.CurrentProfile.AutomatedHelpIndex);
-                                    aHelpOwner = AutomatedHelpOwner.Profile;
+                                    aHelpOwner = AutomatedHelpOwner.UserProfile;
                                 }
                                 // The view's own help is tried only when the profile branches gave
                                 // no URL, and it replaces the key and owner even when its own URL
@@ -196,7 +196,7 @@ namespace PrideRen
                                     }
                                     aKey = key + viewDef.Name;
                                     automatedContentUrl = AutomatedHelp.GetAutomatedHelpFile(ms, viewDef.AutomatedHelpIndex);
-                                    aHelpOwner = AutomatedHelpOwner.DataInstance;
+                                    aHelpOwner = AutomatedHelpOwner.GraphicView;
                                     // As a last resort on a guide page with tabs, the first help
                                     // index found on a control placed directly on the current tab
                                     // page is used; this relies on controls[0] being the tab
@@ -223,10 +223,10 @@ namespace PrideRen
                                                         string anomatedHelpIndex = pageControls[j].ControlDef.AutomatedHelpIndex;
                                                         if (string.IsNullOrEmpty(anomatedHelpIndex) == false)
                                                         {
-                                                            key = (AutomatedHelpOwner.Page).ToString() + ":";
+                                                            key = (AutomatedHelpOwner.GuidePage).ToString() + ":";
                                                             aKey = key + viewDef.Name;
                                                             automatedContentUrl = AutomatedHelp.GetAutomatedHelpFile(ms, anomatedHelpIndex);
-                                                            aHelpOwner = AutomatedHelpOwner.Page;
+                                                            aHelpOwner = AutomatedHelpOwner.GuidePage;
                                                             // This break leaves only the inner loop; the break
                                                             // after it stops the outer search once the current
                                                             // page has been handled.
