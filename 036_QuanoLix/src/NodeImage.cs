@@ -34,15 +34,7 @@ namespace QuanoLix
 			SVGIcon = 64,
 			All = 127,
 			SaveImageExplicitly = 128,
-			RuntimeStaticImg = 512,
-			ResourceImagePath = 1024,
-			ResourceImage48 = 2048,
-			ResourceImage = 4096,
-			ResourceIcon = 8192,
-			NotValid = 16384,
-			Dynamic = 65536,
 			/// New members: kinds of their own that the callers name and no existing member holds.
-			RemoteFile = 262144,
 		}
 
 		public NodeImage( string aGetPathName)

@@ -294,7 +294,7 @@ namespace PrideRen
             if (request.Images != null && request.Images.Count > 0)
             {
                 var runtimePathManager = presDiagram.ModelSource.ServiceProvider.GetRequiredService<AlfaCore.Infrastructure.IRuntimePathManager>();
-                imageFiles = presDiagram.ModelSource.ImageManager.SaveNodeImages(request.Images, runtimePathManager.GetTempFolderPhysicalPath(), NodeImage.ImageType.DocImage | NodeImage.ImageType.ResourceImage | NodeImage.ImageType.ResourceImagePath | NodeImage.ImageType.ResourceImage48 | NodeImage.ImageType.ResourceIcon | NodeImage.ImageType.EmbeddedResourceImage | NodeImage.ImageType.SaveImageExplicitly);
+                imageFiles = presDiagram.ModelSource.ImageManager.SaveNodeImages(request.Images, runtimePathManager.GetTempFolderPhysicalPath(), NodeImage.ImageType.DocImage | NodeImage.ImageType.SmallIcon | NodeImage.ImageType.FreeIcon | NodeImage.ImageType.LargeIcon | NodeImage.ImageType.SVGIcon | NodeImage.ImageType.EmbeddedResourceImage | NodeImage.ImageType.SaveImageExplicitly);
             }
 
             this.CreateImageHtmlZipArchive2(zipFileName, svgInlineImage, imageFileExt, imageFiles);

@@ -633,7 +633,7 @@ public class DiagramItemBase : IRefStereotypable, IReferencable, IIndicatorValue
 		((AlfaDiagramObjectShape)alfaDiagramNodeShape).PenAttr.Color = Color.Transparent;
 		if (anIndicatorInfo.PictureImage != null)
 		{
-			(alfaDiagramNodeShape.Image = new NodeImage(NodeImage.ImageType.RemoteFile, string.Empty)).SetFromAlfaImage(anIndicatorInfo.PictureImage);
+			(alfaDiagramNodeShape.Image = new NodeImage(NodeImage.ImageType.StaticImage, string.Empty)).SetFromAlfaImage(anIndicatorInfo.PictureImage);
 		}
 		else
 		{

@@ -187,9 +187,9 @@ namespace AlfaCore
                                     ftapName = "";
                                 }
                                 break;
-                            case NodeImage.ImageType.ResourceImage:
-                            case NodeImage.ImageType.ResourceImagePath:
-                            case NodeImage.ImageType.ResourceImage48:
+                            case NodeImage.ImageType.SmallIcon:
+                            case NodeImage.ImageType.FreeIcon:
+                            case NodeImage.ImageType.LargeIcon:
                                 ftapName = Path.Combine(aRootPath, nodeImage.UrlName);
                                 Image image = nodeImage.Image;
                                 // An image already held by the node takes priority; the icon
@@ -210,7 +210,7 @@ namespace AlfaCore
                                     ftapName = "";
                                 }
                                 break;
-                            case NodeImage.ImageType.ResourceIcon:
+                            case NodeImage.ImageType.SVGIcon:
                                 {
                                     ftapName = Path.Combine(aRootPath, nodeImage.UrlName);
                                     AlfaIcon icon = ms.IconManager.GetIcon(nodeImage.RequestPathName, QuanoLix.AlfaIconType.Unknown);

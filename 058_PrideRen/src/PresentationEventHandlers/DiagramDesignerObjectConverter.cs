@@ -775,8 +775,8 @@ namespace PrideRen.PresentationEventHandlers {
                         break;
                 }
             }
-            // Only dynamic images send a request path. The designer loads them separately.
-            if(nodeImage.Type == QuanoLix.NodeImage.ImageType.Dynamic) {
+            // Only static images send a request path. The designer loads them separately.
+            if(nodeImage.Type == QuanoLix.NodeImage.ImageType.StaticImage) {
                 result.Path= nodeImage.RequestPathName;
             }
             return result;

@@ -134,7 +134,7 @@ using AlfaCore.Infrastructure;
                     string aTargetFolder = _runtimePathManager.GetTempFolderPhysicalPath();
                     // Files are written into the physical temp folder, which is the same place
                     // DocImagePath and StaticImagePath point to virtually.
-                    AlfaStrArray names = this.ms.ImageManager.SaveNodeImages(this.imageRenderInfo.Images, aTargetFolder, QuanoLix.NodeImage.ImageType.NotValid, true);
+                    AlfaStrArray names = this.ms.ImageManager.SaveNodeImages(this.imageRenderInfo.Images, aTargetFolder, QuanoLix.NodeImage.ImageType.DocImage, true);
 
                     return names;
                 }
@@ -2092,8 +2092,8 @@ using AlfaCore.Infrastructure;
             System.Drawing.Size aSize = nodeImage.GetImageSize();
             img.Width = aSize.Width;
             img.Height = aSize.Height;
-            // Only runtime static images carry a request path.
-            if (nodeImage.Type == NodeImage.ImageType.RuntimeStaticImg)
+            // Only static images carry a request path.
+            if (nodeImage.Type == NodeImage.ImageType.StaticImage)
             {
                 img.Path = nodeImage.RequestPathName;
             }
