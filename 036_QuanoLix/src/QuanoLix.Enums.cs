@@ -673,9 +673,6 @@ namespace QuanoLix
 		Preview = 1,
 		MandateProfile = 2,
 		MandatePreview = 3,
-		Normal = 4,
-		Restricted = 5,
-		PreviewRestricted = 6,
 	}
 
 	/// <summary>

@@ -281,13 +281,13 @@ namespace PrideRen {
 		public void FillHtmlTree(HtmlOutlineEx aTree)
 		//________________________________________________________
 		{
-            showType = AlfaShowType.Normal;
+            showType = AlfaShowType.Profile;
             if (ms.RightsManager.MandateMode)
             {
                 AccessRights accessRights = ms.MandateManager.CheckInstanceMandates(baseInstance.Mandates, ms.User.MandateMask);
                 if (accessRights != AccessRights.None)
                 {
-                    showType = AlfaShowType.Restricted;
+                    showType = AlfaShowType.MandateProfile;
                 }
             }
 			// A customisation that excludes the whole profile leaves the tree unchanged, without
@@ -973,7 +973,7 @@ namespace PrideRen {
                 AccessRights accessRights = ms.MandateManager.CheckInstanceMandates(baseInstance.Mandates, ms.User.MandateMask);
                 if (accessRights != AccessRights.None)
                 {
-                    showType = AlfaShowType.PreviewRestricted;
+                    showType = AlfaShowType.MandatePreview;
                 }
             }
             string baseInstClassAndStereoTypeId = baseInstance.ClassAndStereotypeName;

@@ -135,7 +135,7 @@ namespace PrideRen.ObjectPublication
                         // added only when its own name is listed there too.
                         if (alfaVEC == null || alfaVEC.ExcludedControls.Contains(pname))
                         {
-                            ArrayList props = pd.GetProperties(AlfaShowType.Normal);
+                            ArrayList props = pd.GetProperties(AlfaShowType.Profile);
                             for (int j = 0; j < props.Count; j++)
                             {
                                 ProfilePropertyDef profDef = (QuanoLix.ProfilePropertyDef)props[j];
