@@ -575,14 +575,8 @@ namespace QuanoLix
         GuideView = 3,
         ObjectView = 4,
         DataWorkbench = 5,
-        bizFunc = 6,
         WorkbenchView = 7,
-        ReadyReport = 8,
         ObjectGraphicView = 9,
-        ObjectBase = 10,
-        GraphicBaseRefInline = 11,
-        GraphicBaseRefDialog = 12,
-        AdHocReport = 13,
 
         /// New kinds of their own: the start views of a project (the designer lists them apart), and the
         /// solution and role destinations that the web view panel handles in cases of their own.

@@ -191,20 +191,19 @@ namespace PrideRen
                         Uri.EscapeDataString(aLink.BusinessFunction);
                     break;
 
-                case GPAppLinkType.AdHocReport:
-                    // Ad hoc reports have no base object, so the fixed "0-0-0" stands in the base
+                case GPAppLinkType.Report:
+                    // Report links have no base object, so the fixed "0-0-0" stands in the base
                     // reference position that other link types fill from BaseRef.
                     sHRef = AlfaHtmlOperation.GetNavigationParamPrefix(PresentationEventType.Navigate_OpenReportView) + "0-0-0" +
                         "&View=" + Uri.EscapeDataString(aLink.Report);
                     break;
 
-                case GPAppLinkType.GraphicBaseRefInline:
-                case GPAppLinkType.GraphicBaseRefDialog:
+                case GPAppLinkType.GraphicView:
                     sHRef = AlfaHtmlOperation.GetNavigationParamPrefix(PresentationEventType.Navigate_OpenGraphicView) + aLink.BaseRef + "&View=" +
                         Uri.EscapeDataString(aLink.GraphicView);
                     break;
 
-                case GPAppLinkType.ObjectBase:
+                case GPAppLinkType.ObjectView:
                     sHRef = AlfaHtmlOperation.GetNavigationParamPrefix(PresentationEventType.Navigate_OpenObjectView) + aLink.BaseRef + "&View=" +
                         Uri.EscapeDataString(aLink.ObjectView);
                     break;

@@ -1550,14 +1550,14 @@ namespace PrideRen
                 appLink.AppLinkType = appLinkTYpe;
                 appLink.BusinessFunction = aViewName;
             }
-            else if (appLinkTYpe == GPAppLinkType.ReadyReport)
+            else if (appLinkTYpe == GPAppLinkType.Report)
             {
                 appLink.AppLinkType = appLinkTYpe;
                 appLink.Report = aViewName;
             }
             else
             {
-                appLink.AppLinkType = GPAppLinkType.ObjectGraphicView;
+                appLink.AppLinkType = GPAppLinkType.ObjectView;
                 appLink.ObjectView = aViewName;
             }
 

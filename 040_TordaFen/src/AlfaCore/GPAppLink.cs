@@ -53,17 +53,12 @@ namespace AlfaCore
                 switch (appLinkType)
                 {
                     case GPAppLinkType.Report:
-                    case GPAppLinkType.ReadyReport:
-                    case GPAppLinkType.AdHocReport:
                         return report;
                     case GPAppLinkType.GraphicView:
                     case GPAppLinkType.WorkbenchView:
                     case GPAppLinkType.ObjectGraphicView:
-                    case GPAppLinkType.GraphicBaseRefInline:
-                    case GPAppLinkType.GraphicBaseRefDialog:
                         return graphicView;
                     case GPAppLinkType.ObjectView:
-                    case GPAppLinkType.ObjectBase:
                         return objectView;
                     case GPAppLinkType.DataWorkbench:
                         return !string.IsNullOrEmpty(dataWorkbench) ? dataWorkbench : businessFunction;

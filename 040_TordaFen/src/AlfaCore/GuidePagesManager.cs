@@ -574,7 +574,7 @@ public class GuidePagesManager
         if (aNode is GPAppLink)
         {
             GPAppLink item = aNode as GPAppLink;
-            if (funcs != null && item.AppLinkType == GPAppLinkType.bizFunc && item.BusinessFunction != "")
+            if (funcs != null && item.AppLinkType == GPAppLinkType.BusinessFunction && item.BusinessFunction != "")
                 funcs.Adjoin( item.BusinessFunction );
             if (reports != null && item.AppLinkType == GPAppLinkType.Report && item.Report != "")
                 reports.Adjoin( item.Report );
@@ -605,7 +605,7 @@ public class GuidePagesManager
 
     private void AddTargetsNames( GuideViewLinkDef aDef, AlfaStrArray funcs, AlfaStrArray reports, AlfaStrArray graphViews, AlfaStrArray objViews )
     {
-        if (funcs != null && aDef.AppLinkDestination == GPAppLinkType.bizFunc && aDef.ObjectName != "")
+        if (funcs != null && aDef.AppLinkDestination == GPAppLinkType.BusinessFunction && aDef.ObjectName != "")
             funcs.Adjoin( aDef.ObjectName );
         if (reports != null && aDef.AppLinkDestination == GPAppLinkType.Report && aDef.ObjectName != "")
             reports.Adjoin( aDef.ObjectName );
