@@ -51,11 +51,11 @@ namespace SolnoLor
         {
             switch (aBtnCtrl.SubType_Button)
             {
-                case AlfaControlDef.ButtonSubTypes.PaginatorNext:
-                case AlfaControlDef.ButtonSubTypes.PaginatorPrev:
+                case AlfaControlDef.ButtonSubTypes.Next:
+                case AlfaControlDef.ButtonSubTypes.Previous:
                     {
                         PrideRen.AlfaControl pagerText;
-                        // Paging is decided by SubType "Next", not by the PagerNext/PagerPrev case
+                        // Paging is decided by SubType "Next", not by the Next/Previous case
                         // label. Any other SubType pages backwards.
                         if (aBtnCtrl.SubType == "Next")
                             pagerText = aView.MoveToPage(aBtnCtrl, 1);

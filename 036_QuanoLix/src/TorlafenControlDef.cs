@@ -3095,9 +3095,6 @@ namespace QuanoLix
             Next = 4,
             Previous = 5,
             ADIF_Button = 6,
-            PaginatorPrev = 7,
-            PaginatorNext = 8,
-            ExportToFile = 9,
             /// New members: kinds of their own that the callers name and no existing member holds.
             DrilldownFilterButton = 10,
         }

@@ -239,8 +239,8 @@ public partial class AlfaPresentationManager
      {
           switch (aBtnCtrl.SubType_Button)
           {
-               case AlfaControlDef.ButtonSubTypes.PaginatorPrev:
-               case AlfaControlDef.ButtonSubTypes.PaginatorNext:
+               case AlfaControlDef.ButtonSubTypes.Previous:
+               case AlfaControlDef.ButtonSubTypes.Next:
                     AlfaControl parent = null;
                     // The paging direction comes from the SubType string, not from SubType_Button.
                     // Any SubType other than "Next" pages backwards.
@@ -251,7 +251,7 @@ public partial class AlfaPresentationManager
                     var model = BriritorServicesProvider.GetRequiredService<AlfaControlModelFactoryCreator>().CreateFactory(parent).Create(parent);
                     ev.ResponseParts.Add(model);
                     return ev;
-                case ButtonSubTypes.ExportToFile:
+                case ButtonSubTypes.ADIF_Button:
                 {
                     AlfaButton alfaBt = new AlfaButton() { Operation = ButtonOperation.ExportToFile, XmlDef = aBtnCtrl.XmlDef, ApplyTo = "BaseInstance", MultiSelect = false };
                     var prevEv = ev; 
