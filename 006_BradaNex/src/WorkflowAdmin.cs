@@ -102,7 +102,7 @@ namespace BradaNex
         // The filter uses prefix form, "(AND a b)" and "(OR a b)". It keeps processing steps of
         // processing workflows, and the loop below then decides which ones are read in full.
         sql.Where = "(AND Workflow.State LIKE '" + AlfaWorkflow.States.Running.ToString() + "' " +
-          "WorkflowStep.State LIKE '" + AlfaWorkflowStep.States.Running.ToString() + "'" + GetWhereByNameSql(wfname, true) +
+          "WorkflowStep.State LIKE '" + AlfaWorkflowStep.States.Pending.ToString() + "'" + GetWhereByNameSql(wfname, true) +
           " (OR  WorkflowStep.DueDate IS NULL  WorkflowStep.DueDate >= " + AlfaSql.GetDateSql(today, ms.DatabaseDriver) +
           " WorkflowStep.ReminderFrequence IS NOT NULL) )";
 
@@ -191,7 +191,7 @@ namespace BradaNex
 
         AlfaSql sql = new AlfaSql("Workflow", "Name", "Name");
         sql.Join = "INNERJOIN WorkflowStep ON WorkflowStep.Workflow = Workflow.RefStr";
-        sql.Where = "(AND Workflow.State LIKE '" + AlfaWorkflow.States.Running.ToString() + "' WorkflowStep.State LIKE '" + AlfaWorkflowStep.States.Running.ToString() + "'" + GetWhereByNameSql(wfname, true) + ")";
+        sql.Where = "(AND Workflow.State LIKE '" + AlfaWorkflow.States.Running.ToString() + "' WorkflowStep.State LIKE '" + AlfaWorkflowStep.States.Pending.ToString() + "'" + GetWhereByNameSql(wfname, true) + ")";
         AlfaDataSet set = ms.GetDataSet(sql);
         if (logWriter.IsVerboseMode)
         {

@@ -393,21 +393,19 @@ public class AlfaWorkflowDiagramEngine : DiagramBaseEngine {
     var aBrush = (System.Drawing.Color)anObj.BackColor;
     // States not listed here keep the object's existing back colour.
     switch (aState) {
-      case AlfaWorkflowStep.States.Completed:
+      case AlfaWorkflowStep.States.Confirmed:
         aBrush = System.Drawing.Color.FromArgb(183, 242, 168);
         break;
       case AlfaWorkflowStep.States.Refused:
         aBrush = System.Drawing.Color.FromArgb(244, 191, 176);
         break;
-      case AlfaWorkflowStep.States.MailError:
+      case AlfaWorkflowStep.States.Error:
       case AlfaWorkflowStep.States.Started:
       case AlfaWorkflowStep.States.Stopped:
-      case AlfaWorkflowStep.States.Cancelled:
+      case AlfaWorkflowStep.States.Canceled:
         aBrush = System.Drawing.Color.LightGray;
         break;
-      case AlfaWorkflowStep.States.Prepared:
-      case AlfaWorkflowStep.States.Queued:
-      case AlfaWorkflowStep.States.Running:
+      case AlfaWorkflowStep.States.Pending:
         aBrush = System.Drawing.Color.LemonChiffon;
         break;
     }

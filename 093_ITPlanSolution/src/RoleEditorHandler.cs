@@ -352,7 +352,7 @@ namespace ITPlanSolution
                                 message += " '" + AlfaWorkflowStep.States.Suspended.ToString() + "', ";
                                 message += " '" + AlfaWorkflowStep.States.Suspended.ToString() + "', ";
                                 message += " '" + AlfaWorkflowStep.States.Pending.ToString() + "', ";
-                                message += " '" + AlfaWorkflowStep.States.Running.ToString() + "', ";
+                                message += " '" + AlfaWorkflowStep.States.Pending.ToString() + "', ";
                                 message += " '" + AlfaWorkflowStep.States.Pending.ToString() + "', ";
                                 message += " '" + AlfaWorkflowStep.States.Error.ToString() + "', ";
                                 message += " '" + AlfaWorkflowStep.States.Expired.ToString() + "' ";

@@ -97,7 +97,7 @@ namespace ITPlanSolution
                         }
                     }
 
-                    AlfaWorkflowStep.States[] states = new AlfaWorkflowStep.States[6] { AlfaWorkflowStep.States.Running, AlfaWorkflowStep.States.Confirmed, AlfaWorkflowStep.States.Canceled, AlfaWorkflowStep.States.Withdrawn, AlfaWorkflowStep.States.Refused, AlfaWorkflowStep.States.Expired };
+                    AlfaWorkflowStep.States[] states = new AlfaWorkflowStep.States[6] { AlfaWorkflowStep.States.Pending, AlfaWorkflowStep.States.Confirmed, AlfaWorkflowStep.States.Canceled, AlfaWorkflowStep.States.Withdrawn, AlfaWorkflowStep.States.Refused, AlfaWorkflowStep.States.Expired };
                     String[] statesName = new String[6] { SolTr.Translate("Open Activities"), SolTr.Translate("Finished Activities"), SolTr.Translate("Cancelled Activities"), SolTr.Translate("Withdrawn Activities"), SolTr.Translate("Refused Activities"), SolTr.Translate("Expired Activities") };
 
                     IAlfaExplNode mainGroupNode = null;
@@ -403,7 +403,7 @@ namespace ITPlanSolution
                 AlfaSql sql = null;
                 switch (aState)
                 {
-                    case AlfaWorkflowStep.States.Running:
+                    case AlfaWorkflowStep.States.Pending:
                         sql = new AlfaSql("WorkflowStep", "WorkflowStep.Name,WorkflowStep.Caption,WorkflowStep.DueDate,WorkflowStep.State,WorkflowStep.Artifact,WorkflowStep.Workflow", "WorkflowStep.DueDate");
                         sql.SetVersion5();
                         sql.Join = "InnerJoin Workflow ON Workflow.RefStr = WorkflowStep.Workflow";

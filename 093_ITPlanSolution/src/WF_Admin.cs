@@ -406,10 +406,10 @@ namespace ITPlanSolution
 								// Only open steps get a row; finished or other steps are skipped.
 								// The workflow row above has already been created and counted by
 								// this point.
-								if (stepState != AlfaWorkflowStep.States.Prepared.ToString() &&
+								if (stepState != AlfaWorkflowStep.States.Pending.ToString() &&
 								    stepState != AlfaWorkflowStep.States.Pending.ToString() &&
-                                    stepState != AlfaWorkflowStep.States.Running.ToString() &&
-                                    stepState != AlfaWorkflowStep.States.Running.ToString() &&
+                                    stepState != AlfaWorkflowStep.States.Pending.ToString() &&
+                                    stepState != AlfaWorkflowStep.States.Pending.ToString() &&
                                     stepState != AlfaWorkflowStep.States.Entering.ToString() &&
                                     stepState != AlfaWorkflowStep.States.Suspended.ToString()
 								   )

@@ -255,8 +255,8 @@ namespace ITPlanSolution
                     // other state do not appear in the tree.
                     wsql.Where = "(AND Workflow CONTAINSOR " + wids2.ToSqlString() + " " +
                         "(OR " +
-                        "State = '" + AlfaWorkflowStep.States.Prepared.ToString() + "' " +
-                        "State = '" + AlfaWorkflowStep.States.Running.ToString() + "' " +
+                        "State = '" + AlfaWorkflowStep.States.Pending.ToString() + "' " +
+                        "State = '" + AlfaWorkflowStep.States.Pending.ToString() + "' " +
                         "State = '" + AlfaWorkflowStep.States.Exiting.ToString() + "' " +
                         "State = '" + AlfaWorkflowStep.States.Exiting.ToString() + "' " +
                         "State = '" + AlfaWorkflowStep.States.Started.ToString() + "' " +
@@ -428,7 +428,7 @@ namespace ITPlanSolution
                                 }
                             }
 
-                            if (aState.Equals(AlfaWorkflowStep.States.Running.ToString()))
+                            if (aState.Equals(AlfaWorkflowStep.States.Pending.ToString()))
                             {
                                 // A step locked by someone else offers no actions; the user may
                                 // act on a step that is unlocked or locked by himself.

@@ -31,12 +31,6 @@ namespace AlfaCore
 			Refusing,
 			Expiring,
 			Started = 15,
-			Running = 16,
-			Queued = 17,
-			Prepared = 18,
-			MailError = 19,
-			Completed = 20,
-			Cancelled = 21,
 		};
 		/// <summary>
 		/// Matches the columns that SetAttributes reads, besides the row reference.
