@@ -787,7 +787,7 @@ namespace PrideRen
                             submenu.Picture = item.InteractionDeleteIcon;
                             // Classification votes prefer their vote picture over the delete icon
                             // when one is set.
-                            if (item.Name == ObjectAssociationTypes.ClassificationVote && !string.IsNullOrEmpty(item.VotePicture))
+                            if (item.Name == ObjectAssociationTypes.Vote && !string.IsNullOrEmpty(item.VotePicture))
                             {
                                 submenu.Picture = item.VotePicture;
                             }

@@ -175,17 +175,17 @@ namespace PrideRen
                             bool bExist = ds.GetColumnStrArray("Type").Contains(sTypeName);
                             bool bExistAdditional = false;
                             // An operation is offered for applying only while no association of
-                            // its type exists yet. VotePositive and VoteNegative block each other,
+                            // its type exists yet. Like and Dislike block each other,
                             // so a user holding either vote is not offered the opposite one.
                             if (!bExist)
                             {
-                                if (sTypeName == ObjectAssociationsManager.ObjectAssociationTypes.VotePositive.ToString())
+                                if (sTypeName == ObjectAssociationsManager.ObjectAssociationTypes.Like.ToString())
                                 {
-                                    bExistAdditional = ds.GetColumnStrArray("Type").Contains(ObjectAssociationsManager.ObjectAssociationTypes.VoteNegative.ToString());
+                                    bExistAdditional = ds.GetColumnStrArray("Type").Contains(ObjectAssociationsManager.ObjectAssociationTypes.Dislike.ToString());
                                 }
-                                else if (sTypeName == ObjectAssociationsManager.ObjectAssociationTypes.VoteNegative.ToString())
+                                else if (sTypeName == ObjectAssociationsManager.ObjectAssociationTypes.Dislike.ToString())
                                 {
-                                    bExistAdditional = ds.GetColumnStrArray("Type").Contains(ObjectAssociationsManager.ObjectAssociationTypes.VotePositive.ToString());
+                                    bExistAdditional = ds.GetColumnStrArray("Type").Contains(ObjectAssociationsManager.ObjectAssociationTypes.Like.ToString());
                                 }
                                 if (!bExist && !bExistAdditional)
                                 {

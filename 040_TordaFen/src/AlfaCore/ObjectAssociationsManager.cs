@@ -45,9 +45,6 @@ namespace AlfaCore
             /// Избранное
             /// </summary>
             Favorite,
-            VotePositive = 7,
-            VoteNegative = 8,
-            ClassificationVote = 9,
         }
 
         /// <summary>
