@@ -496,13 +496,13 @@ namespace PrideRen.Model
             // Computable indicators are editable; otherwise editability depends on the type having
             // a range dataset.
             if (indTypeProp.IsComputable) {
-                vfm.IndicatorOptions = ValueFieldModel.IndicatorOptionsEnum.ComputableAndEditable;
+                vfm.IndicatorOptions = ValueFieldModel.IndicatorOptionsEnum.Computable;
             }
             else if (indTypeProp.RangeDataSet != null) {
-                vfm.IndicatorOptions = ValueFieldModel.IndicatorOptionsEnum.NonComputableAndEditable;
+                vfm.IndicatorOptions = ValueFieldModel.IndicatorOptionsEnum.SelectableValue;
             }
             else {
-                vfm.IndicatorOptions = ValueFieldModel.IndicatorOptionsEnum.NonComputableAndNotEditable;
+                vfm.IndicatorOptions = ValueFieldModel.IndicatorOptionsEnum.SimpleValue;
             }
 
             SetCommonValueFieldProperties(vfm, control, indTypeProp.IsEditable, AlfaValueType.EnumString);

@@ -85,9 +85,6 @@ namespace MibeNor.Model.Response
             SimpleValue = 1,
             SelectableValue = 2,
             Computable = 3,
-            NonComputableAndNotEditable = 4,
-            NonComputableAndEditable = 5,
-            ComputableAndEditable = 6,
         }
 
         private const string ValueFielsSuffix = "_val_fld";
