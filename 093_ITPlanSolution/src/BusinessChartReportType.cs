@@ -50,17 +50,11 @@ namespace ITPlanSolution
       StackedBar = 16,
       [Description("Stacked Bar Chart (Vertical)")]
       StackedBarVertical = 17,
-      [Description("XY Chart")]
-      XY = 18,
       [Description("Shaded Scatter Chart")]
       ShadedScatter = 19,
       // the chart types the business chart designers switch on (or refuse) apart from the others
-      [Description("Stacked Line Chart")]
-      StackedLineChart = 20,
       [Description("Box and Whisker Chart")]
       BoxAndWhisker = 21,
-      [Description("Histogram")]
-      Histogram = 22,
       [Description("Stacked Bar Chart with Percentages")]
       StackedBarChartWithPercentages = 23,
       [Description("Bubble Scatter Plot")]

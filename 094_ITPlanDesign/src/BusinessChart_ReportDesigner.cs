@@ -609,7 +609,6 @@ namespace ITPlanDesign
                 case BusinessChartReportType.BarChart:
                 case BusinessChartReportType.LineChart:
                 case BusinessChartReportType.ScatterChart:
-                case BusinessChartReportType.XY:
                     {
                         var obj = new AxesAndPlotAppearanceDescriptor(this.propGrid, this.reportDef);
                         this.propGrid.SelectedObject = obj;

@@ -536,7 +536,6 @@ namespace FenmeTo
                             break;
                         }
                     case BusinessChartReportType.LineChart:
-                    case BusinessChartReportType.StackedLineChart:
                         {
                             YAxisMinMaxValueDescriptor objDescriptor = new YAxisMinMaxValueDescriptor(anObject, report);
                             anObject.SelectedObject = objDescriptor;
@@ -546,7 +545,6 @@ namespace FenmeTo
                     case BusinessChartReportType.StackedBar:
                     case BusinessChartReportType.AreaChart:
                     case BusinessChartReportType.BoxAndWhisker:
-                    case BusinessChartReportType.Histogram:
                         {
                             AxesAndPlotAppearanceDescriptor objDescriptor = new AxesAndPlotAppearanceDescriptor(anObject, report);
                             anObject.SelectedObject = objDescriptor;
