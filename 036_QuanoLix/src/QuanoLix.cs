@@ -455,17 +455,6 @@ namespace QuanoLix
         VerticalGradient = 3,
         AutoVerticalGradient = 4,
         AutoHorizontalGradient = 5,
-        Radial = 6,
-        Linear = 7,
-        Gradiant = 8,
-        DefRadial = 9,
-        DefLinear = 10,
-        gradient = 11,
-        VerticalBrush = 12,
-        HorizontalBrush = 14,
-        DiagonalGradiant = 15,
-        DblstepVerticalBrush = 16,
-        DblstepHorizontalBrush = 17,
     }
 
     /// <summary>

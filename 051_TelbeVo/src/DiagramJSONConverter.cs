@@ -904,13 +904,13 @@ namespace TelbeVo
                 case DiagramShapeBackBrushType.Solid:
                     jso.brush.mc = AlfaColorTranslator.ToHtmlHex(aShape.BackColor);
                     break;
-                case DiagramShapeBackBrushType.DefLinear:
-                case DiagramShapeBackBrushType.DefRadial:
+                case DiagramShapeBackBrushType.AutoHorizontalGradient:
+                case DiagramShapeBackBrushType.AutoVerticalGradient:
 
                     def = aShape.State.GetBackBrushDef(aShape.BackBrushType, aShape.BackColor);
                     break;
-                case DiagramShapeBackBrushType.Linear:
-                case DiagramShapeBackBrushType.Radial:
+                case DiagramShapeBackBrushType.HorizontalGradient:
+                case DiagramShapeBackBrushType.VerticalGradient:
                     def = aShape.BackBrushDef;
                     break;
             }
@@ -1243,8 +1243,8 @@ namespace TelbeVo
             switch (aShape.BackBrushType)
             {
                 case DiagramShapeBackBrushType.Solid:
-                case DiagramShapeBackBrushType.DefLinear:
-                case DiagramShapeBackBrushType.DefRadial:
+                case DiagramShapeBackBrushType.AutoHorizontalGradient:
+                case DiagramShapeBackBrushType.AutoVerticalGradient:
                     // A colour string that cannot be parsed is ignored and the previous colour
                     // stays; the same holds for each gradient colour below, each tried on its own
                     // so one bad value does not block the others.
@@ -1256,8 +1256,8 @@ namespace TelbeVo
                     {
                     }
                     break;
-                case DiagramShapeBackBrushType.Linear:
-                case DiagramShapeBackBrushType.Radial:
+                case DiagramShapeBackBrushType.HorizontalGradient:
+                case DiagramShapeBackBrushType.VerticalGradient:
                     // The gradient definition is edited in place, so it must already exist on the
                     // shape for Linear and Radial brushes.
                     def = aShape.BackBrushDef;

@@ -516,7 +516,7 @@ namespace AlfaCore
                 }
                 else if (aNode.Brush.BrushType == "GRADIENT_DIAGONAL_BOTTOM_LEFT")
                 {
-                    node.BackBrushType = DiagramShapeBackBrushType.Gradiant;
+                    node.BackBrushType = DiagramShapeBackBrushType.HorizontalGradient;
                     node.BackBrushDef.StartColor = aNode.Brush.Color;
                     node.BackBrushDef.MiddleColor = aNode.Brush.Color2;
                     node.BackBrushDef.EndColor = System.Drawing.Color.White;
@@ -525,7 +525,7 @@ namespace AlfaCore
                 }
                 else if (aNode.Brush.BrushType == "GRADIENT_DIAGONAL_TOP_LEFT")
                 {
-                    node.BackBrushType = DiagramShapeBackBrushType.Gradiant;
+                    node.BackBrushType = DiagramShapeBackBrushType.HorizontalGradient;
                     node.BackBrushDef.StartColor = aNode.Brush.Color;
                     node.BackBrushDef.MiddleColor = aNode.Brush.Color2;
                     node.BackBrushDef.EndColor = System.Drawing.Color.White;
@@ -533,7 +533,7 @@ namespace AlfaCore
                 }
                 else if (aNode.Brush.BrushType == "GRADIENT_TOP")
                 {
-                    node.BackBrushType = DiagramShapeBackBrushType.DiagonalGradiant;
+                    node.BackBrushType = DiagramShapeBackBrushType.VerticalGradient;
                     node.BackBrushDef.StartColor = aNode.Brush.Color;
                     node.BackBrushDef.MiddleColor = aNode.Brush.Color2;
                     node.BackBrushDef.EndColor = System.Drawing.Color.White;

@@ -674,14 +674,14 @@ namespace PrideRen.PresentationEventHandlers {
                 case QuanoLix.DiagramShapeBackBrushType.Solid:
                     result.MC= this.ConvertColorToHtml(aShape.BackColor);
                     break;
-                case QuanoLix.DiagramShapeBackBrushType.DefLinear:
-                case QuanoLix.DiagramShapeBackBrushType.DefRadial:
+                case QuanoLix.DiagramShapeBackBrushType.AutoHorizontalGradient:
+                case QuanoLix.DiagramShapeBackBrushType.AutoVerticalGradient:
                     // Default gradients are derived from the diagram state and the single back
-                    // color. Explicit Linear and Radial brushes carry their own definition.
+                    // color. Explicit gradients carry their own definition.
                     brush= aShape.State.GetBackBrushDef(aShape.BackBrushType, aShape.BackColor);
                     break;
-                case QuanoLix.DiagramShapeBackBrushType.Linear:
-                case QuanoLix.DiagramShapeBackBrushType.Radial:
+                case QuanoLix.DiagramShapeBackBrushType.HorizontalGradient:
+                case QuanoLix.DiagramShapeBackBrushType.VerticalGradient:
                     brush= aShape.BackBrushDef;
                     break;
                 default:
@@ -1168,8 +1168,8 @@ namespace PrideRen.PresentationEventHandlers {
             // null for Linear or Radial.
             switch (aShape.BackBrushType) {
                 case QuanoLix.DiagramShapeBackBrushType.Solid:
-                case QuanoLix.DiagramShapeBackBrushType.DefLinear:
-                case QuanoLix.DiagramShapeBackBrushType.DefRadial:
+                case QuanoLix.DiagramShapeBackBrushType.AutoHorizontalGradient:
+                case QuanoLix.DiagramShapeBackBrushType.AutoVerticalGradient:
                     if(dBrush.MC != null) {
                         // A color that cannot be parsed is ignored and the previous color is kept.
                         try  {
@@ -1180,8 +1180,8 @@ namespace PrideRen.PresentationEventHandlers {
                         }
                     }
                     break;
-                case QuanoLix.DiagramShapeBackBrushType.Linear:
-                case QuanoLix.DiagramShapeBackBrushType.Radial:
+                case QuanoLix.DiagramShapeBackBrushType.HorizontalGradient:
+                case QuanoLix.DiagramShapeBackBrushType.VerticalGradient:
                     QuanoLix.DiagramShapeBackBrushDef brush= aShape.BackBrushDef;
                     if(dBrush.SC != null) {
                         try {

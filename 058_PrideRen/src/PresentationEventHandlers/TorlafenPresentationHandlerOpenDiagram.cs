@@ -4259,7 +4259,7 @@ namespace PrideRen.PresentationEventHandlers
                         }
                         anInst.PutValue("GradientEnabled", true);
                         anInst.PutValue("Direction", direction.ToString());
-                        bool isGradient = aBackBrushType == DiagramShapeBackBrushType.gradient || aBackBrushType == DiagramShapeBackBrushType.Radial;
+                        bool isGradient = aBackBrushType == DiagramShapeBackBrushType.HorizontalGradient || aBackBrushType == DiagramShapeBackBrushType.VerticalGradient;
                         anInst.PutValue("IsGradient", isGradient);
                         anInst.PutValue("Value", QuanoLix.JsonUtils.SerializeObject(db, false, false));
                     }

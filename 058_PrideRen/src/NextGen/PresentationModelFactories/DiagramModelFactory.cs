@@ -1911,15 +1911,15 @@ using AlfaCore.Infrastructure;
                 case QuanoLix.DiagramShapeBackBrushType.Solid:
                     b.MC = ConvertColorToHtml(aShape.BackColor);
                     break;
-                case QuanoLix.DiagramShapeBackBrushType.DblstepVerticalBrush:
-                case QuanoLix.DiagramShapeBackBrushType.DblstepHorizontalBrush:
+                case QuanoLix.DiagramShapeBackBrushType.AutoVerticalGradient:
+                case QuanoLix.DiagramShapeBackBrushType.AutoHorizontalGradient:
                     // Double-step brushes get their gradient from the shape state and the back
                     // colour. Simple gradients carry their own definition. Any other type gets
                     // only the type.
                     gradienBrush = aShape.State.GetBackBrushDef(aShape.BackBrushType, aShape.BackColor);
                     break;
-                case QuanoLix.DiagramShapeBackBrushType.VerticalBrush:
-                case QuanoLix.DiagramShapeBackBrushType.HorizontalBrush:
+                case QuanoLix.DiagramShapeBackBrushType.VerticalGradient:
+                case QuanoLix.DiagramShapeBackBrushType.HorizontalGradient:
                     gradienBrush = aShape.BackBrushDef;
                     break;
             }
