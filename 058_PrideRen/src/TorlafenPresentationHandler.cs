@@ -857,7 +857,7 @@ namespace PrideRen
         e.ActionInfo.SelectorInfo.Activator = parent;
         e.ActionInfo.SelectorInfo.Caption = Tr.Translate("Internal Document Selector");
         e.ActionInfo.SelectorInfo.SelectableClasses.Add("ALFA_IDOCUMENT");
-        if (ms.DocManager.StorageType != DocStorageType.Database)
+        if (ms.DocManager.StorageType != DocStorageType.InternalStorage)
         {
           e.SelectorType = SelectorType.File;
           return;
@@ -1458,7 +1458,7 @@ namespace PrideRen
         case PresentationEventType.Selector_Close:
           // For the selector, uploads happen only when storage is not the database. The target
           // folder is the external or the default storage folder.
-          if (ms.DocManager.StorageType != DocStorageType.Database)
+          if (ms.DocManager.StorageType != DocStorageType.InternalStorage)
           {
             // Upload new documents into the defined folder
             string folderPath = ms.DocManager.StorageType == DocStorageType.ExternalFileSystem ? AlfaDocMan.ExternalStorageFolderPath : ms.DocManager.DefaultStoragePath;

@@ -2435,7 +2435,7 @@ namespace SolnoLor.Common
 			{
 				if (ev.ActionInfo.Button.ClassName == "ALFA_IDOCUMENT")
 				{
-					sector = (App.ModelSource.Alias.DocStorageType == DocStorageType.Database ? Tr.Translate("Default IDoc Folder") : Tr.Translate("External Document Storage"));
+					sector = (App.ModelSource.Alias.DocStorageType == DocStorageType.InternalStorage ? Tr.Translate("Default IDoc Folder") : Tr.Translate("External Document Storage"));
 				}
 				else
 				{

@@ -1385,7 +1385,7 @@ namespace PrideRen.PresentationEventHandlers
                 e.ActionInfo.SelectorInfo.Activator = sender;
                 e.ActionInfo.SelectorInfo.Caption = Tr.Translate("Internal Document Selector");
                 e.ActionInfo.SelectorInfo.SelectableClasses.Add("ALFA_IDOCUMENT");
-                if (ms.DocManager.StorageType != DocStorageType.Database)
+                if (ms.DocManager.StorageType != DocStorageType.InternalStorage)
                 {
                     e.SelectorType = SelectorType.File;
                 }
@@ -2154,9 +2154,9 @@ namespace PrideRen.PresentationEventHandlers
 
                 case PresentationEventType.Selector_Close:
                     // selector for documents
-                    if (ms.DocManager.StorageType != DocStorageType.Database)
+                    if (ms.DocManager.StorageType != DocStorageType.InternalStorage)
                     {
-                        var refPath = ms.DocManager.StorageType == DocStorageType.ExternalStorage ? AlfaDocMan.ExternalStorageFolderPath : ms.DocManager.DefaultStoragePath;
+                        var refPath = ms.DocManager.StorageType == DocStorageType.ExternalFileSystem ? AlfaDocMan.ExternalStorageFolderPath : ms.DocManager.DefaultStoragePath;
                         var folderInfo = ms.DocManager.FindFolderByPath(refPath);
                         if (folderInfo != null)
                         {

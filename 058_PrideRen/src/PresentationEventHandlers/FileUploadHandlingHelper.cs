@@ -66,7 +66,7 @@ namespace PrideRen.PresentationEventHandlers
                 // IDocument Tree folder
                 if (e.ActionInfo.Button.ClassName == "ALFA_IDOCUMENT")
                 {
-                    folderPath = ms.Alias.DocStorageType == DocStorageType.DatabaseDocStorage ? Tr.Translate("Default IDoc Folder") : Tr.Translate("External Document Storage");
+                    folderPath = ms.Alias.DocStorageType == DocStorageType.InternalStorage ? Tr.Translate("Default IDoc Folder") : Tr.Translate("External Document Storage");
                 }
                 // ADIF node
                 else if (e.ActionInfo.Button.Tag is ADIF_Button)
