@@ -13,14 +13,14 @@ namespace ITPlanSolution
     [AlfaClass("ViewHandler")]
     public class NodeArcReportWithBundling : NodeArcReport
     {
-        private static string DefaultLayout = CoreLayouterType.SingleCycleLayouter.ToString();
+        private static string DefaultLayout = CoreLayouterType.CompactSingleCycle.ToString();
 
         private static Dictionary<CoreLayouterType, string> _compactLayouts =
             new Dictionary<CoreLayouterType, string>
             {
-                { CoreLayouterType.SingleCycleLayouter, "Single Cycle" },
-                { CoreLayouterType.CircularLayouter, "Circular" },
-                { CoreLayouterType.RadialTree, "Radial" }
+                { CoreLayouterType.CompactSingleCycle, "Single Cycle" },
+                { CoreLayouterType.CompactCircular, "Circular" },
+                { CoreLayouterType.CompactRadial, "Radial" }
             };
 
         public static void CreateView(AlfaModelSource ms, AlfaReport aReport)
