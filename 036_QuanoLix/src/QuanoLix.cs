@@ -1582,14 +1582,6 @@ namespace QuanoLix
         QueryBased = 3,
         NativeSqlBased = 4,
         List = 6,
-        Expr = 7,
-        Direct = 8,
-        Reference = 10,
-        BackReference = 11,
-        Aggregated = 12,
-        Aggregate = 13,
-        /// New members: kinds of their own that the callers name and no existing member holds.
-        Connected = 14, Dependent = 15, SelectorQuery = 16,
     }
 
     /// <summary>

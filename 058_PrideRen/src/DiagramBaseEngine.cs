@@ -595,7 +595,7 @@ namespace PrideRen
                     bool bl = false;
                     switch (aGroup.GroupType)
                     {
-                        case NodeGroupType.Reference:
+                        case NodeGroupType.PropertyBased:
                             {
                                 string prop = aGroup.Property;
                                 // A dotted group property is checked only by its first segment, so
@@ -607,7 +607,7 @@ namespace PrideRen
                                     bl = true;
                                 break;
                             }
-                        case NodeGroupType.BackReference:
+                        case NodeGroupType.BackPropertyBased:
                             {
                                 AlfaClass gClass = ms.FindClassByName(aGroup.ClassName);
                                 if (gClass != null)
@@ -617,8 +617,8 @@ namespace PrideRen
                                 }
                                 break;
                             }
-                        case NodeGroupType.Aggregate:
-                        case NodeGroupType.Aggregated:
+                        case NodeGroupType.QueryBased:
+                        case NodeGroupType.NativeSqlBased:
                             {
                                 // Aggregate groups without a query are left out.
                                 if (aGroup.Query == "")

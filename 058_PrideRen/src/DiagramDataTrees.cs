@@ -89,7 +89,7 @@ public class DiagramDataTrees {
         AlfaInstRefArray resultRefs = null;
         AlfaValue replyValue = null;
         switch(group.GroupType) {
-          case NodeGroupType.Direct:
+          case NodeGroupType.PropertyBased:
             replyValue = ms.GetPathValueEx(aParentInst, group.Property, AlfaValueType.ReferenceArray);
             if (replyValue == null || !replyValue.Defined()) {
               continue;
@@ -99,7 +99,7 @@ public class DiagramDataTrees {
           case NodeGroupType.BackPropertyBased:
             AlfaSql asql = new AlfaSql(group.ClassName, "", "");
             // Selects the instances of ClassName whose BackProperty contains the parent's
-            // reference, which is the reverse direction of Direct.
+            // reference, which is the reverse direction of PropertyBased.
             string where = group.BackProperty + " Contains '" + aParentInst.Reference.ToString() + "'";
             asql.Where = where;
             resultRefs = new AlfaInstRefArray(ms.GetDataSet(asql).GetRowsReferences());
@@ -122,7 +122,7 @@ public class DiagramDataTrees {
               resultRefs = new AlfaInstRefArray(ms.GetDataSet(asql2).GetRowsReferences());
             }
             break;
-          case NodeGroupType.Expr:
+          case NodeGroupType.NativeSqlBased:
             if (group.Query == "") {
               continue;
             }
@@ -226,14 +226,14 @@ public class DiagramDataTrees {
       AlfaInstRefArray resultRefs = null;
       AlfaValue replyValue = null;
       switch(aGroupDef.GroupType) {
-        case NodeGroupType.Direct:
+        case NodeGroupType.PropertyBased:
           replyValue = ms.GetPathValueEx(anInst, aGroupDef.Property, AlfaValueType.ReferenceArray);
           if (replyValue == null || !replyValue.Defined()) {
             return null;
           }
           resultRefs = replyValue.GetIReferences();
           // Each branch sorts its result so children have a stable order. The exception is AQL
-          // that has its own sort properties, which keep the query order. Expr results keep
+          // that has its own sort properties, which keep the query order. Native SQL results keep
           // whatever order the executor returns.
           resultRefs.Sort(new AlfaReferenceComparer());
           break;                    
@@ -266,7 +266,7 @@ public class DiagramDataTrees {
             resultRefs = new AlfaInstRefArray(refs2);
           }
           break;
-        case NodeGroupType.Expr:
+        case NodeGroupType.NativeSqlBased:
           if (aGroupDef.Query == "") {
             return null;
           }

@@ -257,8 +257,8 @@ namespace ITPlanSolution
 			AlfaDataSet aDs = null;
 			switch (aGroup.GroupType)
 			{
-				case NodeGroupType.Connected:
-					// Connected groups list the objects referenced by the property path; an
+				case NodeGroupType.PropertyBased:
+					// Property based groups list the objects referenced by the property path; an
 					// undefined value gives a null data set.
 					AlfaValue vals = this.Cntx.ModelSource.GetPathValueEx(anInst, aGroup.Property, AlfaValueType.Reference);
 					if ( (vals == null) || (!vals.Defined()) ) 
@@ -267,9 +267,9 @@ namespace ITPlanSolution
 					AlfaSelectSql sSql = new AlfaSelectSql( aGroup.ClassName, refs, imageProps, imageProps );
 					aDs = this.Cntx.GetDataSet(sSql);
 					break;
-				case NodeGroupType.Dependent:
+				case NodeGroupType.BackPropertyBased:
 					AlfaSql aSql = new AlfaSql( aGroup.ClassName, imageProps, imageProps );
-					// Dependent groups find objects whose back property points at the base
+					// Back property based groups find objects whose back property points at the base
 					// instance.
 					string whereStr = aGroup.BackProperty + " Contains '" + anInst.Reference + "'";
 					aSql.Where = whereStr;
@@ -295,7 +295,7 @@ namespace ITPlanSolution
 						}
 					}
 					break;		
-				case NodeGroupType.SelectorQuery:
+				case NodeGroupType.NativeSqlBased:
 					if (aGroup.Query != "")
 					{
 						GeneralQueryExecutor executor = new GeneralQueryExecutor(this.Cntx.ModelSource);
