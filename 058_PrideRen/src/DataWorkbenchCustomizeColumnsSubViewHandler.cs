@@ -83,7 +83,7 @@ public class DataWorkbenchCustomizeColumnsSubViewHandler : AlfaExecutable, IPres
 
         // Visible columns are read from the master list perspective, whatever perspective is
         // currently shown.
-        DataWorkbenchPerspectiveDef listPerspective = _dw.Cnfg.Perspectives.Find(x => x.PerspectiveType == DataWorkbenchPerspectiveType.Masterlist);
+        DataWorkbenchPerspectiveDef listPerspective = _dw.Cnfg.Perspectives.Find(x => x.PerspectiveType == DataWorkbenchPerspectiveType.DataSet);
 
         AlfaQueryPropArray cnfgProps = _dw.GetVisibleColumnsByPerspective(listPerspective);
         DataWorkbenchConfigurationHelper DWCongifgHelper = new DataWorkbenchConfigurationHelper(Cntx.ModelSource, _dw.Def.ClassName);
@@ -193,7 +193,7 @@ public class DataWorkbenchCustomizeColumnsSubViewHandler : AlfaExecutable, IPres
             }
             else
             {
-                DataWorkbenchPerspectiveDef masterlist = _dw.GetPerspective(DataWorkbenchPerspectiveType.Masterlist);
+                DataWorkbenchPerspectiveDef masterlist = _dw.GetPerspective(DataWorkbenchPerspectiveType.DataSet);
                 DatasetClientSideStateInternal css = _dw.Cnfg.GetClientSideStateForPerspective(masterlist, md.DataCulture);
 
                 if (css != null)

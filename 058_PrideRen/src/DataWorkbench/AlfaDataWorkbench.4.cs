@@ -131,7 +131,7 @@ namespace PrideRen.DataWorkbench
                 return;
             }
 
-            DataWorkbenchPerspectiveDef pd = Cnfg.Perspectives.Find(x => x.PerspectiveType == DataWorkbenchPerspectiveDef.DataWorkbenchPerspectiveType.TableVisualization);
+            DataWorkbenchPerspectiveDef pd = Cnfg.Perspectives.Find(x => x.PerspectiveType == DataWorkbenchPerspectiveDef.DataWorkbenchPerspectiveType.DataSet);
             DatasetClientSideStateInternal clientState = Cnfg.GetClientSideStateForPerspective(pd, MS!.DataCulture);
 
             if (filter == null)
@@ -163,7 +163,7 @@ namespace PrideRen.DataWorkbench
 
         public bool IsFiltered()
         {
-            DataWorkbenchPerspectiveDef pd = Cnfg.Perspectives.Find(x => x.PerspectiveType == DataWorkbenchPerspectiveDef.DataWorkbenchPerspectiveType.TableVisualization);
+            DataWorkbenchPerspectiveDef pd = Cnfg.Perspectives.Find(x => x.PerspectiveType == DataWorkbenchPerspectiveDef.DataWorkbenchPerspectiveType.DataSet);
             DatasetClientSideStateInternal clientState = Cnfg.GetClientSideStateForPerspective(pd, MS!.DataCulture);
             // Only FilterValue counts here. FilteredRefs is not checked.
             return clientState?.FilterValue != null;

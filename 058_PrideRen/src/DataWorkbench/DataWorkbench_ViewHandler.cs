@@ -694,11 +694,11 @@ namespace PrideRen.DataWorkbench
         /// </summary>
         private void RestoreSelectionFromGlobals(AlfaPresentationDataSet anObject)
         {
-            // Stored references are used only for user-repository workbenches on the database
+            // Stored references are used only for user-repository workbenches on the data set
             // perspective. Otherwise, selection comes from the stored indexes, and only when the
             // grid is hosted as a view.
             bool isSavedProperly = _dataWorkbench.Cnfg.IsUserContentRepositoryDwbInstance &&
-                                   _dataWorkbench.CurrentPerspective.PerspectiveType == DataWorkbenchPerspectiveDef.DataWorkbenchPerspectiveType.Database;
+                                   _dataWorkbench.CurrentPerspective.PerspectiveType == DataWorkbenchPerspectiveDef.DataWorkbenchPerspectiveType.DataSet;
 
             if (!isSavedProperly && anObject.View.HostingContentAreaItemType != AlfaView.HostingContentAreaItemTypes.NotEmbedded)
             {
@@ -1672,14 +1672,14 @@ namespace PrideRen.DataWorkbench
         private void SetCurrentPerspective(AlfaPresentationObject anObject, AlfaActionInfo anInfo,
             DataWorkbenchPerspectiveDef aDef)
         {
-            // For user-repository workbenches, the grid selection is stored on the database
+            // For user-repository workbenches, the grid selection is stored on the data set
             // perspective before leaving it. RestoreSelectionFromGlobals reads it back later. This
             // assumes anObject is a data set presentation whenever the current perspective is the
-            // database one.
+            // data set one.
             if (_dataWorkbench.Cnfg.IsUserContentRepositoryDwbInstance)
             {
                 var currentPerspective = _dataWorkbench.CurrentPerspective;
-                if (currentPerspective.PerspectiveType == DataWorkbenchPerspectiveDef.DataWorkbenchPerspectiveType.Database)
+                if (currentPerspective.PerspectiveType == DataWorkbenchPerspectiveDef.DataWorkbenchPerspectiveType.DataSet)
                 {
                     AlfaRefArray refs = ((AlfaPresentationDataSet)anObject).GetSelection();
                     currentPerspective.SelectedReferences = refs.ToCommaString();

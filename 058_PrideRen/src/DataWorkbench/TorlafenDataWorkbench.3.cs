@@ -455,7 +455,7 @@ namespace PrideRen.DataWorkbench
             {
                 fullClassName = Def.ClassName;
             }
-            DataWorkbenchPerspectiveDef perspective = GetPerspective(DataWorkbenchPerspectiveDef.DataWorkbenchPerspectiveType.Standard);
+            DataWorkbenchPerspectiveDef perspective = GetPerspective(DataWorkbenchPerspectiveDef.DataWorkbenchPerspectiveType.DataSet);
             AlfaQueryPropArray visibleColumns = GetVisibleColumnsByPerspective(perspective, fullClassName);
             // The ?. in the loop bound makes a null column list run zero times, because a
             // comparison with a null int is false.

@@ -265,7 +265,7 @@ namespace PrideRen.DataWorkbench
                 // hosting item type is anything other than None.
                 bool bFromDataWorkbenchDispMgr = po.View.HostingContentAreaItemType != AlfaView.HostingContentAreaItemTypes.NotEmbedded;
                 AlfaDataWorkbench table = new AlfaDataWorkbench(MS, Def, bFromDataWorkbenchDispMgr,"", FromCard);
-                var dbCurrentPersp = table.GetPerspective(DataWorkbenchPerspectiveDef.DataWorkbenchPerspectiveType.Dataworkbench);
+                var dbCurrentPersp = table.GetPerspective(DataWorkbenchPerspectiveDef.DataWorkbenchPerspectiveType.DataSet);
                 // The perspective is both set through the method and assigned to the property.
                 table.SetCurrentPerspective(dbCurrentPersp);
                 table.CurrentPerspective = dbCurrentPersp;
@@ -590,9 +590,9 @@ namespace PrideRen.DataWorkbench
         /// <returns></returns>
         private string GetHasChildrenSubQueryForHierarchicalDataWorkbench(AlfaPresentationDataSet anObject)
         {
-            // Only hierarchical workbenches shown in the Dataworkbench perspective get a children
+            // Only hierarchical workbenches shown in the data set perspective get a children
             // subquery. Every other case returns an empty string.
-            if (Def.IsHierarchical && CurrentPerspective.PerspectiveType == DataWorkbenchPerspectiveDef.DataWorkbenchPerspectiveType.Dataworkbench)
+            if (Def.IsHierarchical && CurrentPerspective.PerspectiveType == DataWorkbenchPerspectiveDef.DataWorkbenchPerspectiveType.DataSet)
             {
                 string hasChildrenQuery = ""; // no children apply by default
 

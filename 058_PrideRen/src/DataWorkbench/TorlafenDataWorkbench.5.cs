@@ -43,7 +43,7 @@ namespace PrideRen.DataWorkbench
 
         // do not support load dwb in graph mode for new patterns like AE2, how to solve the problem computing secondary references on the main dataset.
         // When configured by option force execution in database
-        if ((this.CurrentPerspective == null || this.CurrentPerspective.PerspectiveType == DataWorkbenchPerspectiveDef.DataWorkbenchPerspectiveType.List) && !forcedByConfiguration)
+        if ((this.CurrentPerspective == null || this.CurrentPerspective.PerspectiveType == DataWorkbenchPerspectiveDef.DataWorkbenchPerspectiveType.DataSet) && !forcedByConfiguration)
         {
           // Torlafen database Queries execution (Direct database).
           // The Database execution mode does not support Presentation side features. It executes the recurve partitions at most.
@@ -70,7 +70,7 @@ namespace PrideRen.DataWorkbench
         // if AQL execution mode is selected and the DWB is not of type Pattern (list and graph) we can run the ISemanticSearchHandler provider. If an additional AQL has been defined it takes precedence.
         // In the constructor ctor(ms, ref, view, finalfeed, string.empty, string.empty, null); the feed is always null, thus won't get here.
         // INTENTION: this logic was oringally meant for Pattern DWB with the graph semantics support. But the ISemanticSearchHandler needs to be available in the view to get it executed.
-        if (this.CurrentPerspective == null || this.CurrentPerspective.PerspectiveType == DataWorkbenchPerspectiveDef.DataWorkbenchPerspectiveType.List)
+        if (this.CurrentPerspective == null || this.CurrentPerspective.PerspectiveType == DataWorkbenchPerspectiveDef.DataWorkbenchPerspectiveType.DataSet)
         {
           // GetMainDataset must run before this, because it sets MainRefs. The semantic handler
           // takes MainRefs as input, and its result replaces the dataset GetMainDataset returned.
@@ -303,9 +303,9 @@ namespace PrideRen.DataWorkbench
       // For non-list perspectives the filters narrow one another: the list perspective's persisted
       // filter, the view selection and the simple-graph filter are intersected. Example: {A,B,C}
       // intersected with a selection {B,C,D} gives {B,C}.
-      if (this.CurrentPerspective.PerspectiveType != DataWorkbenchPerspectiveDef.DataWorkbenchPerspectiveType.List)
+      if (this.CurrentPerspective.PerspectiveType != DataWorkbenchPerspectiveDef.DataWorkbenchPerspectiveType.DataSet)
       {
-        DataWorkbenchPerspectiveDef listPer = GetPerspective(DataWorkbenchPerspectiveDef.DataWorkbenchPerspectiveType.List);
+        DataWorkbenchPerspectiveDef listPer = GetPerspective(DataWorkbenchPerspectiveDef.DataWorkbenchPerspectiveType.DataSet);
         if (listPer != null)
           persistedFilteredRefs = DatasetClientSideStateHelper.GetFilteredReferences(Cnfg.GetClientSideStateForPerspective(listPer, this.MS.DataCulture))?.ToHashSet();
         // En el caso de estar en vista árbol o Web
@@ -339,7 +339,7 @@ namespace PrideRen.DataWorkbench
       if (Cnfg.IsUserContentRepositoryDwbInstance)
       {
         // Traemos los filtros de DataWorkbenchPerspective
-        var dwbPerspecitve = GetPerspective(DataWorkbenchPerspectiveDef.DataWorkbenchPerspectiveType.List);
+        var dwbPerspecitve = GetPerspective(DataWorkbenchPerspectiveDef.DataWorkbenchPerspectiveType.DataSet);
         if (dwbPerspecitve != null && !string.IsNullOrEmpty(dwbPerspecitve.SelectedReferences))
         {
           AlfaRefArray selectedRefs = dwbPerspecitve.GetSelectedReferences();
@@ -349,7 +349,7 @@ namespace PrideRen.DataWorkbench
 
             if (selectedRefs != null && selectedRefs.Count > 0)
             {
-              if (this.CurrentPerspective.PerspectiveType != DataWorkbenchPerspectiveDef.DataWorkbenchPerspectiveType.List)
+              if (this.CurrentPerspective.PerspectiveType != DataWorkbenchPerspectiveDef.DataWorkbenchPerspectiveType.DataSet)
               {
                 if (persistedFilteredRefs != null)
                   persistedFilteredRefs.IntersectWith(selectedRefs);
@@ -415,7 +415,7 @@ namespace PrideRen.DataWorkbench
     {
       AlfaRefArray mainRefs = new AlfaRefArray();
       // Non-list perspectives always get an empty array.
-      if (this.CurrentPerspective.PerspectiveType == DataWorkbenchPerspectiveDef.DataWorkbenchPerspectiveType.List)
+      if (this.CurrentPerspective.PerspectiveType == DataWorkbenchPerspectiveDef.DataWorkbenchPerspectiveType.DataSet)
       {
         mainRefs = this.MainRefs;
         DatasetClientSideStateInternal clientSideState = Cnfg.GetClientSideStateForPerspective(this.CurrentPerspective, this.MS.DataCulture);

@@ -73,7 +73,7 @@ namespace PrideRen.DataWorkbench
                         ds.SetColRefImageArraySubType(colKey, true);
                     else
                     {
-                        if (CurrentPerspective.PerspectiveType != DataWorkbenchPerspectiveDef.DataWorkbenchPerspectiveType.RegularDataGrid)
+                        if (CurrentPerspective.PerspectiveType != DataWorkbenchPerspectiveDef.DataWorkbenchPerspectiveType.DataSet)
                             continue;
 
                         ds.AddColumn(colKey, AlfaValueType.RefImageArray);
@@ -548,7 +548,7 @@ namespace PrideRen.DataWorkbench
 
                 // A null dataset, or any perspective other than the regular grid, gets the input
                 // back unchanged.
-                if (ds == null || CurrentPerspective?.PerspectiveType != DataWorkbenchPerspectiveDef.DataWorkbenchPerspectiveType.RegularDataGrid)
+                if (ds == null || CurrentPerspective?.PerspectiveType != DataWorkbenchPerspectiveDef.DataWorkbenchPerspectiveType.DataSet)
                     return ds;
 
                 ds.PreloadInstances();
@@ -683,7 +683,7 @@ namespace PrideRen.DataWorkbench
                     for (int perspectiveIndex = 0; perspectiveIndex < Cnfg.Perspectives.Count; perspectiveIndex++)
                     {
                         var perspective = Cnfg.Perspectives[perspectiveIndex];
-                        if (perspective.PerspectiveType == DataWorkbenchPerspectiveDef.DataWorkbenchPerspectiveType.RegularDataGrid ||
+                        if (perspective.PerspectiveType == DataWorkbenchPerspectiveDef.DataWorkbenchPerspectiveType.DataSet ||
                             perspective.PerspectiveType == DataWorkbenchPerspectiveDef.DataWorkbenchPerspectiveType.FixedList)
                         {
                             var newConfigPersp = newConfiguration.Perspectives[perspectiveIndex];
@@ -768,7 +768,7 @@ namespace PrideRen.DataWorkbench
                                             return true;
 
                                         if (perspective.PerspectiveType == DataWorkbenchPerspectiveDef.DataWorkbenchPerspectiveType.FixedList ||
-                                            perspective.PerspectiveType == DataWorkbenchPerspectiveDef.DataWorkbenchPerspectiveType.RegularDataGrid)
+                                            perspective.PerspectiveType == DataWorkbenchPerspectiveDef.DataWorkbenchPerspectiveType.DataSet)
                                         {
                                             AlfaQueryPropArray visibleColumnsCurr= null;
                                             AlfaQueryPropArray visibleColumnsNew = null;
@@ -781,7 +781,7 @@ namespace PrideRen.DataWorkbench
                                                 // "c_object" is left out of the caption check.
                                                 if (currentClientSideStateCol.Name.StartsWith("c_"))
                                                 {
-                                                    if (perspective.PerspectiveType == DataWorkbenchPerspectiveDef.DataWorkbenchPerspectiveType.RegularDataGrid)
+                                                    if (perspective.PerspectiveType == DataWorkbenchPerspectiveDef.DataWorkbenchPerspectiveType.DataSet)
                                                     {
 
                                                         if (visibleColumnsCurr == null)
@@ -840,10 +840,10 @@ namespace PrideRen.DataWorkbench
         {
             // This runs only when another perspective is active. It re-evaluates the stored filter
             // of the regular grid perspective against the table visualization data.
-            if (CurrentPerspective.PerspectiveType == DataWorkbenchPerspectiveDef.DataWorkbenchPerspectiveType.RegularDataGrid)
+            if (CurrentPerspective.PerspectiveType == DataWorkbenchPerspectiveDef.DataWorkbenchPerspectiveType.DataSet)
                 return;
 
-            DataWorkbenchPerspectiveDef dwbPersp = GetPerspective(DataWorkbenchPerspectiveDef.DataWorkbenchPerspectiveType.RegularDataGrid);
+            DataWorkbenchPerspectiveDef dwbPersp = GetPerspective(DataWorkbenchPerspectiveDef.DataWorkbenchPerspectiveType.DataSet);
             if (dwbPersp == null)
                 return;
 

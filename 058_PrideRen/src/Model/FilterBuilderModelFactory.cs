@@ -61,10 +61,10 @@ namespace PrideRen.Model
 
 		private void AssignFilterValue(AlfaDataWorkbench dwb, FilterBuilderControlModel model)
 		{
-			// Uses the standard perspective's client-side state for the data culture; Find gives
+			// Uses the data set perspective's client-side state for the data culture; Find gives
 			// null if none exists.
 			DataWorkbenchPerspectiveDef perspective = dwb.Cnfg.Perspectives.Find(p =>
-				p.PerspectiveType == DataWorkbenchPerspectiveDef.DataWorkbenchPerspectiveType.StandardPerspective);
+				p.PerspectiveType == DataWorkbenchPerspectiveDef.DataWorkbenchPerspectiveType.DataSet);
 			int culture = this.pm.ModelSource.DataCulture;
 			AlfaCore.AlfaDataSetImplementation.DatasetClientSideStateInternal state = dwb.Cnfg.GetClientSideStateForPerspective(perspective, culture);
 			model.Value = state.FilterValue;

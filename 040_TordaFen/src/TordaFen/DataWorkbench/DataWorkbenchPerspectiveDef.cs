@@ -16,15 +16,7 @@ namespace AlfaCore.DataWorkbench
             /// so renaming a member breaks stored configs.
             /// </summary>
             DataSet, PieChart, BarChart, Chart, Kanban, Gantt, DataQuality, PortfolioReport, Card, 
-            RegularDataGrid = 9,
-            List = 10,
-            TableVisualization = 11,
-            Masterlist = 12,
             FixedList = 13,
-            Dataworkbench = 14,
-            Database = 15,
-            StandardPerspective = 18,
-            Standard = 19,
             GraphSimple = 20,
             DataStatistics = 21,
             /// New member: the matrix perspective, a kind of its own.
