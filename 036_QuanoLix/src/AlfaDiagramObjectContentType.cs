@@ -26,7 +26,5 @@ namespace QuanoLix
         /// </summary>
         QueryValue,
         VisualElement = 6,
-        MyText = 8,
-        kOriginalContent = 9,
     }
 }

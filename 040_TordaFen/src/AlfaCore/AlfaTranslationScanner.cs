@@ -1146,7 +1146,7 @@ namespace AlfaCore
 					if (node == null)
 						continue;
 
-					if (node.ContentType == AlfaDiagramObjectContentType.kOriginalContent && !string.IsNullOrEmpty(node.OriginalContent))
+					if (node.ContentType == AlfaDiagramObjectContentType.PlainText && !string.IsNullOrEmpty(node.OriginalContent))
 					{
 						AddOriginal(node.OriginalContent, access, VocEntryTechInfo.MetaModel, aDiagram.TechInfo);
 					}

@@ -460,7 +460,7 @@ using AlfaCore.Infrastructure;
                     // computed content. This overwrites the shape's text.
                     if (aNode.Owner.DesignMode)
                     {
-                        if (aNode.ContentType == AlfaDiagramObjectContentType.MyText)
+                        if (aNode.ContentType == AlfaDiagramObjectContentType.PlainText)
                         {
                             nodeShape.Text = aNode.OriginalContent;
                         }
@@ -1325,9 +1325,9 @@ using AlfaCore.Infrastructure;
                     {
                         QuanoLix.AlfaDiagramNodeBase anodeItem = (QuanoLix.AlfaDiagramNodeBase)anItem;
 
-                        // Only MyText content is copied into templates. Other content is left
+                        // Only plain text content is copied into templates. Other content is left
                         // empty.
-                        if (anodeItem.ContentType == QuanoLix.AlfaDiagramObjectContentType.MyText)
+                        if (anodeItem.ContentType == QuanoLix.AlfaDiagramObjectContentType.PlainText)
                         {
                             if (!anodeItem.OriginalContent.IsEmptyOrNull())
                             {
