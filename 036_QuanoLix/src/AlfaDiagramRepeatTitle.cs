@@ -21,8 +21,5 @@ namespace QuanoLix
         ///  Kimsede yok !
         /// </summary>
         None,
-
-        /// New members: kinds of their own that the callers name and no existing member holds.
- Even = 6,
     }
 }

@@ -745,7 +745,7 @@ public partial class AlfaDiagramControl : Panel, IPresentationPanel {
                     if ( repeatHeaderDefined && ( this.diagram.Attributes.RepeatHeader != AlfaDiagramRepeatTitle.None ) ) {
                         if ( ( this.diagram.Attributes.RepeatHeader == AlfaDiagramRepeatTitle.EveryPage ) ||
                             ( ( this.diagram.Attributes.RepeatHeader == AlfaDiagramRepeatTitle.ButFirstPage ) && ( page != 1 ) ) ||
-                            ( ( this.diagram.Attributes.RepeatHeader == AlfaDiagramRepeatTitle.Even ) && ( page == 1 ) ) ) {
+                            ( ( this.diagram.Attributes.RepeatHeader == AlfaDiagramRepeatTitle.FirstPage ) && ( page == 1 ) ) ) {
                             noShow = false;
                         }
                     }
@@ -763,7 +763,7 @@ public partial class AlfaDiagramControl : Panel, IPresentationPanel {
                     if ( repeatFooterDefined && ( this.diagram.Attributes.RepeatFooter != AlfaDiagramRepeatTitle.None ) ) {
                         if ( ( this.diagram.Attributes.RepeatFooter == AlfaDiagramRepeatTitle.EveryPage ) ||
                             ( ( this.diagram.Attributes.RepeatFooter == AlfaDiagramRepeatTitle.ButFirstPage ) && ( page != 1 ) ) ||
-                            ( ( this.diagram.Attributes.RepeatFooter == AlfaDiagramRepeatTitle.Even ) && ( page == 1 ) ) ) {
+                            ( ( this.diagram.Attributes.RepeatFooter == AlfaDiagramRepeatTitle.FirstPage ) && ( page == 1 ) ) ) {
                             noShow = false;
                         }
                     }
