@@ -10,8 +10,4 @@ public enum AlfaDiagramObjectCreationSteps : byte
     /// </summary>
     Single = 1,
     Multiple,
-    Second = 5,
-
-    /// New members: kinds of their own that the callers name and no existing member holds.
-    FreehandCreation = 7,
 }

@@ -102,7 +102,7 @@ public partial class AlfaDiagramControl : Panel, IPresentationPanel {
                     }
 
                 case AlfaDiagramActionType.Creating: {
-                        if ( state.ExecutedAction.Steps == AlfaDiagramObjectCreationSteps.FreehandCreation ) {
+                        if ( state.ExecutedAction.Steps == AlfaDiagramObjectCreationSteps.Multiple ) {
                             state.Dragged.UpdateRectangles( dirtyRects );
                         }
 
@@ -273,7 +273,7 @@ public partial class AlfaDiagramControl : Panel, IPresentationPanel {
         }
 
         // On right button during freehand creation: create one vertex
-        if ( state.ActionType == AlfaDiagramActionType.Creating && state.ExecutedAction.Steps == AlfaDiagramObjectCreationSteps.FreehandCreation ) {
+        if ( state.ActionType == AlfaDiagramActionType.Creating && state.ExecutedAction.Steps == AlfaDiagramObjectCreationSteps.Multiple ) {
             // Set end of one vertex and starting start for new one
             state.Dragged.EndCreateStep();
             state.Dragged.StartCreateStep( logPoint );

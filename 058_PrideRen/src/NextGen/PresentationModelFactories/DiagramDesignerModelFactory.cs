@@ -563,10 +563,10 @@ namespace PrideRen.NextGen.PresentationModelFactories
 					// standard Line and Polygon buttons never reach the toolbox.
 					button.Visible = false;
 				}
-				// Objects created in a second step are not draggable. Of these, only designed
+				// Objects created in several steps are not draggable. Of these, only designed
 				// shapes are also flagged as user links.
 				if (button.Tag != null && button.Tag is AlfaDiagramObjectImageAction &&
-					(button.Tag as AlfaDiagramObjectImageAction).Steps == AlfaDiagramObjectCreationSteps.Second)
+					(button.Tag as AlfaDiagramObjectImageAction).Steps == AlfaDiagramObjectCreationSteps.Multiple)
 				{
 					draggable = false;
                     if (button.Tag is AlfaDiagramDesignedShapeCreateAction)
