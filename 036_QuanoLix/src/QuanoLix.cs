@@ -455,17 +455,6 @@ namespace QuanoLix
         VerticalGradient = 3,
         AutoVerticalGradient = 4,
         AutoHorizontalGradient = 5,
-        Radial = 6,
-        Linear = 7,
-        Gradiant = 8,
-        DefRadial = 9,
-        DefLinear = 10,
-        gradient = 11,
-        VerticalBrush = 12,
-        HorizontalBrush = 14,
-        DiagonalGradiant = 15,
-        DblstepVerticalBrush = 16,
-        DblstepHorizontalBrush = 17,
     }
 
     /// <summary>
@@ -575,14 +564,8 @@ namespace QuanoLix
         GuideView = 3,
         ObjectView = 4,
         DataWorkbench = 5,
-        bizFunc = 6,
         WorkbenchView = 7,
-        ReadyReport = 8,
         ObjectGraphicView = 9,
-        ObjectBase = 10,
-        GraphicBaseRefInline = 11,
-        GraphicBaseRefDialog = 12,
-        AdHocReport = 13,
 
         /// New kinds of their own: the start views of a project (the designer lists them apart), and the
         /// solution and role destinations that the web view panel handles in cases of their own.
@@ -1599,14 +1582,6 @@ namespace QuanoLix
         QueryBased = 3,
         NativeSqlBased = 4,
         List = 6,
-        Expr = 7,
-        Direct = 8,
-        Reference = 10,
-        BackReference = 11,
-        Aggregated = 12,
-        Aggregate = 13,
-        /// New members: kinds of their own that the callers name and no existing member holds.
-        Connected = 14, Dependent = 15, SelectorQuery = 16,
     }
 
     /// <summary>

@@ -674,14 +674,14 @@ namespace PrideRen.PresentationEventHandlers {
                 case QuanoLix.DiagramShapeBackBrushType.Solid:
                     result.MC= this.ConvertColorToHtml(aShape.BackColor);
                     break;
-                case QuanoLix.DiagramShapeBackBrushType.DefLinear:
-                case QuanoLix.DiagramShapeBackBrushType.DefRadial:
+                case QuanoLix.DiagramShapeBackBrushType.AutoHorizontalGradient:
+                case QuanoLix.DiagramShapeBackBrushType.AutoVerticalGradient:
                     // Default gradients are derived from the diagram state and the single back
-                    // color. Explicit Linear and Radial brushes carry their own definition.
+                    // color. Explicit gradients carry their own definition.
                     brush= aShape.State.GetBackBrushDef(aShape.BackBrushType, aShape.BackColor);
                     break;
-                case QuanoLix.DiagramShapeBackBrushType.Linear:
-                case QuanoLix.DiagramShapeBackBrushType.Radial:
+                case QuanoLix.DiagramShapeBackBrushType.HorizontalGradient:
+                case QuanoLix.DiagramShapeBackBrushType.VerticalGradient:
                     brush= aShape.BackBrushDef;
                     break;
                 default:
@@ -713,7 +713,7 @@ namespace PrideRen.PresentationEventHandlers {
                 // This writes Locked into the object's own StateFlags, not just into the result.
                 // The flag stays on the model object after conversion.
                 if (anObj.IsSemantic && anObj.CanEdit) {
-                    anObj.StateFlags|= QuanoLix.AlfaDiagramObjectState.Locked;
+                    anObj.StateFlags|= QuanoLix.AlfaDiagramObjectState.EditableContent;
                 }
                 if (anObj is QuanoLix.AlfaDiagramNode aNode) {
                     if (aNode.NodeDef != null) {
@@ -721,7 +721,7 @@ namespace PrideRen.PresentationEventHandlers {
                             // Substitution is flagged only when a selector is set. An empty string
                             // counts as no selector, and a null selector also passes this check.
                             if (aNode.NodeDef.AddSelector != "") {
-                                aNode.StateFlags|= QuanoLix.AlfaDiagramObjectState.EnableSubstitution;
+                                aNode.StateFlags|= QuanoLix.AlfaDiagramObjectState.CanSubstitute;
                             }
                         }
                     }
@@ -775,8 +775,8 @@ namespace PrideRen.PresentationEventHandlers {
                         break;
                 }
             }
-            // Only dynamic images send a request path. The designer loads them separately.
-            if(nodeImage.Type == QuanoLix.NodeImage.ImageType.Dynamic) {
+            // Only static images send a request path. The designer loads them separately.
+            if(nodeImage.Type == QuanoLix.NodeImage.ImageType.StaticImage) {
                 result.Path= nodeImage.RequestPathName;
             }
             return result;
@@ -1168,8 +1168,8 @@ namespace PrideRen.PresentationEventHandlers {
             // null for Linear or Radial.
             switch (aShape.BackBrushType) {
                 case QuanoLix.DiagramShapeBackBrushType.Solid:
-                case QuanoLix.DiagramShapeBackBrushType.DefLinear:
-                case QuanoLix.DiagramShapeBackBrushType.DefRadial:
+                case QuanoLix.DiagramShapeBackBrushType.AutoHorizontalGradient:
+                case QuanoLix.DiagramShapeBackBrushType.AutoVerticalGradient:
                     if(dBrush.MC != null) {
                         // A color that cannot be parsed is ignored and the previous color is kept.
                         try  {
@@ -1180,8 +1180,8 @@ namespace PrideRen.PresentationEventHandlers {
                         }
                     }
                     break;
-                case QuanoLix.DiagramShapeBackBrushType.Linear:
-                case QuanoLix.DiagramShapeBackBrushType.Radial:
+                case QuanoLix.DiagramShapeBackBrushType.HorizontalGradient:
+                case QuanoLix.DiagramShapeBackBrushType.VerticalGradient:
                     QuanoLix.DiagramShapeBackBrushDef brush= aShape.BackBrushDef;
                     if(dBrush.SC != null) {
                         try {

@@ -134,7 +134,7 @@ using AlfaCore.Infrastructure;
                     string aTargetFolder = _runtimePathManager.GetTempFolderPhysicalPath();
                     // Files are written into the physical temp folder, which is the same place
                     // DocImagePath and StaticImagePath point to virtually.
-                    AlfaStrArray names = this.ms.ImageManager.SaveNodeImages(this.imageRenderInfo.Images, aTargetFolder, QuanoLix.NodeImage.ImageType.NotValid, true);
+                    AlfaStrArray names = this.ms.ImageManager.SaveNodeImages(this.imageRenderInfo.Images, aTargetFolder, QuanoLix.NodeImage.ImageType.DocImage, true);
 
                     return names;
                 }
@@ -460,7 +460,7 @@ using AlfaCore.Infrastructure;
                     // computed content. This overwrites the shape's text.
                     if (aNode.Owner.DesignMode)
                     {
-                        if (aNode.ContentType == AlfaDiagramObjectContentType.MyText)
+                        if (aNode.ContentType == AlfaDiagramObjectContentType.PlainText)
                         {
                             nodeShape.Text = aNode.OriginalContent;
                         }
@@ -1325,9 +1325,9 @@ using AlfaCore.Infrastructure;
                     {
                         QuanoLix.AlfaDiagramNodeBase anodeItem = (QuanoLix.AlfaDiagramNodeBase)anItem;
 
-                        // Only MyText content is copied into templates. Other content is left
+                        // Only plain text content is copied into templates. Other content is left
                         // empty.
-                        if (anodeItem.ContentType == QuanoLix.AlfaDiagramObjectContentType.MyText)
+                        if (anodeItem.ContentType == QuanoLix.AlfaDiagramObjectContentType.PlainText)
                         {
                             if (!anodeItem.OriginalContent.IsEmptyOrNull())
                             {
@@ -1911,15 +1911,15 @@ using AlfaCore.Infrastructure;
                 case QuanoLix.DiagramShapeBackBrushType.Solid:
                     b.MC = ConvertColorToHtml(aShape.BackColor);
                     break;
-                case QuanoLix.DiagramShapeBackBrushType.DblstepVerticalBrush:
-                case QuanoLix.DiagramShapeBackBrushType.DblstepHorizontalBrush:
+                case QuanoLix.DiagramShapeBackBrushType.AutoVerticalGradient:
+                case QuanoLix.DiagramShapeBackBrushType.AutoHorizontalGradient:
                     // Double-step brushes get their gradient from the shape state and the back
                     // colour. Simple gradients carry their own definition. Any other type gets
                     // only the type.
                     gradienBrush = aShape.State.GetBackBrushDef(aShape.BackBrushType, aShape.BackColor);
                     break;
-                case QuanoLix.DiagramShapeBackBrushType.VerticalBrush:
-                case QuanoLix.DiagramShapeBackBrushType.HorizontalBrush:
+                case QuanoLix.DiagramShapeBackBrushType.VerticalGradient:
+                case QuanoLix.DiagramShapeBackBrushType.HorizontalGradient:
                     gradienBrush = aShape.BackBrushDef;
                     break;
             }
@@ -1998,7 +1998,7 @@ using AlfaCore.Infrastructure;
             {
                 if (anObj.IsSemantic && anObj.CanEdit)
                 {
-                    anObj.StateFlags = anObj.StateFlags | QuanoLix.AlfaDiagramObjectState.RefName;
+                    anObj.StateFlags = anObj.StateFlags | QuanoLix.AlfaDiagramObjectState.EditableContent;
                 }
                 if (anObj is QuanoLix.AlfaDiagramNode)
                 {
@@ -2012,25 +2012,25 @@ using AlfaCore.Infrastructure;
                         {
                             if (desc.SubstitutableShapes.ContainsKey(anObj.Source))
                             {
-                                node.StateFlags = node.StateFlags | QuanoLix.AlfaDiagramObjectState.RefPopup;
+                                node.StateFlags = node.StateFlags | QuanoLix.AlfaDiagramObjectState.CanSubstitute;
                             }
                         }
 
                     }
                     if (node.IsAggregate)
                     {
-                        node.StateFlags = node.StateFlags | QuanoLix.AlfaDiagramObjectState.ChartExpand;
+                        node.StateFlags = node.StateFlags | QuanoLix.AlfaDiagramObjectState.CanAddSubordinates;
                     }
 
                     if (node.NodeDef != null)
                     {
                         if (node.NodeDef.EnableSubstitute && node.NodeDef.AddSelector != "")
                         {
-                            node.StateFlags = node.StateFlags | QuanoLix.AlfaDiagramObjectState.RefPopup;
+                            node.StateFlags = node.StateFlags | QuanoLix.AlfaDiagramObjectState.CanSubstitute;
                         }
                         if (node.NodeDef.Groups.Count > 0)
                         {
-                            node.StateFlags = node.StateFlags | QuanoLix.AlfaDiagramObjectState.ChartExpand;
+                            node.StateFlags = node.StateFlags | QuanoLix.AlfaDiagramObjectState.CanAddSubordinates;
                         }
                     }
                 }
@@ -2092,8 +2092,8 @@ using AlfaCore.Infrastructure;
             System.Drawing.Size aSize = nodeImage.GetImageSize();
             img.Width = aSize.Width;
             img.Height = aSize.Height;
-            // Only runtime static images carry a request path.
-            if (nodeImage.Type == NodeImage.ImageType.RuntimeStaticImg)
+            // Only static images carry a request path.
+            if (nodeImage.Type == NodeImage.ImageType.StaticImage)
             {
                 img.Path = nodeImage.RequestPathName;
             }
