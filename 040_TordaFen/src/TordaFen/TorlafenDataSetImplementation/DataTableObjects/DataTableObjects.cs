@@ -247,7 +247,7 @@ namespace AlfaCore.AlfaDataSetImplementation.DataTableObjects
                 propsToInclude = aClass.GlobalProperties;
             }
 
-            var refs = propsToInclude.FindAll(p => p != null && ( p.Type == AlfaValueType.EXTERNALREFERENCE || p.Type == AlfaValueType.EXTERNALREFERENCE_ARRAY ));
+            var refs = propsToInclude.FindAll(p => p != null && ( p.Type == AlfaValueType.Reference || p.Type == AlfaValueType.ReferenceArray ));
 
             foreach (var refProp in refs)
             {
@@ -1219,7 +1219,7 @@ namespace AlfaCore.AlfaDataSetImplementation.DataTableObjects
                             sql = sql + ", " + MAIN_DATA_RESULT_ALIAS + "." + prop.TechName + richTextColSuffix + "\r\n";
                             aggGroup.Add(prop.TechName + richTextColSuffix );
                         }
-                        else if(prop.Type == AlfaValueType.EXTERNALREFERENCE ||  prop.Type == AlfaValueType.EXTERNALREFERENCE_ARRAY)
+                        else if(prop.Type == AlfaValueType.Reference ||  prop.Type == AlfaValueType.ReferenceArray)
                         { 
                             sql = sql + ", " + MAIN_DATA_RESULT_ALIAS + "." + prop.TechName + refColSuffix + "\r\n";
                             aggGroup.Add(prop.TechName + refColSuffix);
@@ -1406,7 +1406,7 @@ namespace AlfaCore.AlfaDataSetImplementation.DataTableObjects
             else
             {
                 AlfaProperty prop = new AlfaProperty();
-                prop.Type = AlfaValueType.EXTERNALREFERENCE;
+                prop.Type = AlfaValueType.Reference;
                 prop.TypeInfo = new AlfaStrArray(aClass.Name);
                 aPropsToInclude.Add(prop);
             }
@@ -1571,7 +1571,7 @@ namespace AlfaCore.AlfaDataSetImplementation.DataTableObjects
 
             string concats = "";
             string concatsIds = "";
-            if (aProp.HasRefSupport && aProp.Type == AlfaValueType.EXTERNALREFERENCE_ARRAY || aProp.Type == AlfaValueType.EXTERNALREFERENCE)
+            if (aProp.HasRefSupport && aProp.Type == AlfaValueType.ReferenceArray || aProp.Type == AlfaValueType.Reference)
             {
                 foreach (string typeInfoProp in aProp.TypeInfo)
                 {
@@ -1608,7 +1608,7 @@ namespace AlfaCore.AlfaDataSetImplementation.DataTableObjects
 
                             }
 
-                            if (aProp.Type == AlfaValueType.EXTERNALREFERENCE_ARRAY)
+                            if (aProp.Type == AlfaValueType.ReferenceArray)
                             {
                                 concats = concats + $"SELECT {imageWhere} AS IMAGE \r\n" +
                                 $"\tFROM {typeInfoClass.TechName} INNER JOIN RELATIONS ON {typeInfoClass.TechName}.REFSTR = RELATIONS.TOREF \r\n" +
@@ -1677,7 +1677,7 @@ namespace AlfaCore.AlfaDataSetImplementation.DataTableObjects
             else
             {
                 AlfaProperty prop = new AlfaProperty();
-                prop.Type = AlfaValueType.EXTERNALREFERENCE;
+                prop.Type = AlfaValueType.Reference;
                 prop.TypeInfo = new AlfaStrArray(aClass.Name);
                 aPropsToInclude.Add(prop);
             }
@@ -1789,7 +1789,7 @@ namespace AlfaCore.AlfaDataSetImplementation.DataTableObjects
 
             string concats = "";
             string concatsIds = "";
-            if (aProp.HasRefSupport && aProp.Type == AlfaValueType.EXTERNALREFERENCE_ARRAY || aProp.Type == AlfaValueType.EXTERNALREFERENCE)
+            if (aProp.HasRefSupport && aProp.Type == AlfaValueType.ReferenceArray || aProp.Type == AlfaValueType.Reference)
             {
                 foreach (string typeInfoProp in aProp.TypeInfo)
                 {
@@ -1823,7 +1823,7 @@ namespace AlfaCore.AlfaDataSetImplementation.DataTableObjects
 
                             }
 
-                            if (aProp.Type == AlfaValueType.EXTERNALREFERENCE_ARRAY)
+                            if (aProp.Type == AlfaValueType.ReferenceArray)
                             {
                                 concats = concats + $"SELECT {imageWhere} AS IMAGE \r\n" +
                                 $"\tFROM {typeInfoClass.TechName} INNER JOIN RELATIONS ON {typeInfoClass.TechName}.REFSTR = RELATIONS.TOREF \r\n" +
@@ -1900,12 +1900,12 @@ namespace AlfaCore.AlfaDataSetImplementation.DataTableObjects
                 {
                     switch (prop.Type)
                     {
-                        case AlfaValueType.EXTERNALREFERENCE:
+                        case AlfaValueType.Reference:
                             {
                                 AddFunctionSelectFieldForRefByViewScheme(ref select, ref from, aClass, prop, mmCulture);
                                 continue;
                             }
-                        case AlfaValueType.EXTERNALREFERENCE_ARRAY:
+                        case AlfaValueType.ReferenceArray:
                             {
                                 if (prop.IsShadow)
                                 {
@@ -2071,13 +2071,13 @@ namespace AlfaCore.AlfaDataSetImplementation.DataTableObjects
                 {
                     switch (prop.Type)
                     {
-                        case AlfaValueType.EXTERNALREFERENCE:
+                        case AlfaValueType.Reference:
                             {
                                 AddViewSelectFieldForRefByViewScheme(ref select, ref from, aClass, prop, mmCulture, aViewScheme);
 
                                 continue;
                             }
-                        case AlfaValueType.EXTERNALREFERENCE_ARRAY:
+                        case AlfaValueType.ReferenceArray:
                             {
                                 if (prop.IsShadow)
                                 {
