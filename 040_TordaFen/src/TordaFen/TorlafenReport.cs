@@ -1431,7 +1431,6 @@ namespace AlfaCore
                     ctrl.Range = ",true,false";
                     break;
                   case AlfaValueType.RefStr_:
-                  case AlfaValueType.MandateArray_:
                   case AlfaValueType.String:
                   case AlfaValueType.StringArray:
                   case AlfaValueType.Reference:
@@ -1750,7 +1749,6 @@ namespace AlfaCore
                         ctrl.Range = ",true,false";
                         break;
                       case AlfaValueType.RefStr_:
-                      case AlfaValueType.MandateArray_:
                       case AlfaValueType.String:
                       case AlfaValueType.StringArray:
                       case AlfaValueType.Reference:
