@@ -149,7 +149,7 @@ namespace Briritor.Extensions.APIIntegration
                         row.CreateCellInfo(4);
                         break;
                     case AlfaValueType.String:
-                    case AlfaValueType.Array:
+                    case AlfaValueType.StringArray:
                         AlfaDataSetCellInfo cell = null;
                         // For a string enum, the default value holds the allowed values and
                         // becomes a drop-down list.
@@ -861,8 +861,8 @@ namespace Briritor.Extensions.APIIntegration
                     case AlfaValueType.Reference:
                         attribute.Type = AttributeType.Reference;
                         break;
-                    case AlfaValueType.Array:
-                        attribute.Type = AttributeType.Select;
+                    case AlfaValueType.StringArray:
+                        attribute.Type = AttributeType.StringEnum;
                         // For a list parameter, the default value holds the choices of the
                         // drop-down.
                         var array = param.DefaultValue.ToStringArray();

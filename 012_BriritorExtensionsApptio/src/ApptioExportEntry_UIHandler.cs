@@ -83,7 +83,7 @@ namespace Briritor.Extensions.Apptio
             this.anAlfaTypeArray = new AlfaStrArray()
             {
                 AlfaValueType.String.GetEnumName(),
-                AlfaValueType.Array.GetEnumName(),
+                AlfaValueType.StringArray.GetEnumName(),
                 AlfaValueType.Real.GetEnumName(),
                 AlfaValueType.Date.GetEnumName(),
                 AlfaValueType.Boolean.GetEnumName(),

@@ -153,7 +153,7 @@ namespace Briritor.Extensions.Helpers
       /// </summary>
       private static void RemoveInvalidProperties(List<AlfaProperty> oPropArray)
       {
-         oPropArray.RemoveAll(s => s.Type == AlfaValueType.Array);
+         oPropArray.RemoveAll(s => s.Type == AlfaValueType.StringArray);
          oPropArray.RemoveAll(s => s.Type == AlfaValueType.Date);
          oPropArray.RemoveAll(s => s.Type == AlfaValueType.Real);
          oPropArray.RemoveAll(s => s.Type == AlfaValueType.Integer);

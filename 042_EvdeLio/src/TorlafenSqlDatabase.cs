@@ -577,7 +577,6 @@ namespace EvdeLio
 					case AlfaValueType.Boolean:
 						sSql += sDBFieldName + " " + GetColumnTypeSqlName(AlfaDbColumnType.Bool, 0, true ) + ",";
 						break;
-					case AlfaValueType.Array:
 					case AlfaValueType.StringArray:
 						sType = GetColumnTypeSqlName(AlfaDbColumnType.Text, 0, true);
 						sSql += sDBFieldName + " " + sType + ",";

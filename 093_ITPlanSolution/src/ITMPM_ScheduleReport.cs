@@ -183,7 +183,7 @@ namespace ITPlanSolution
 			AlfaDataSet states = map.States;
 			if ( AlfaDataSet.IsNullOrEmpty( states ) )
 				return;
-			states.AddColumn( "YObjects", AlfaValueType.Array );
+			states.AddColumn( "YObjects", AlfaValueType.ReferenceArray );
 			Hashtable tagYRefsHash = new Hashtable();
 
 			// Iterates backwards so RemoveAt does not shift rows not yet visited.
@@ -226,7 +226,7 @@ namespace ITPlanSolution
 			AlfaDataSet states = map.States;
 			if ( AlfaDataSet.IsNullOrEmpty( states ) )
 				return;
-			states.AddColumn( "YObjects", AlfaValueType.Array );
+			states.AddColumn( "YObjects", AlfaValueType.ReferenceArray );
 			Hashtable appXRefsHash = new Hashtable();
 
 			for ( int i = states.Count - 1; i >= 0; i-- )

@@ -114,10 +114,10 @@ namespace ITPlanSolution
           rep2 = oDs.GetCombinedString(1, "Name,Version", " ", true);
         }
         AlfaDataSet resultDs = Cntx.CreateDataSet("", "");
-        resultDs.AddColumn("Tier", AlfaValueType.Array, false);
-        resultDs.AddColumn("Layer", AlfaValueType.Array, false);
-        resultDs.AddColumn("Obj1", AlfaValueType.Array, false);
-        resultDs.AddColumn("Obj2", AlfaValueType.Array, false);
+        resultDs.AddColumn("Tier", AlfaValueType.StringArray, false);
+        resultDs.AddColumn("Layer", AlfaValueType.StringArray, false);
+        resultDs.AddColumn("Obj1", AlfaValueType.StringArray, false);
+        resultDs.AddColumn("Obj2", AlfaValueType.StringArray, false);
         resultDs.AddColumn("Equal", AlfaValueType.Boolean, false);
         int nMatches = 0;
         int nObj2 = 0;

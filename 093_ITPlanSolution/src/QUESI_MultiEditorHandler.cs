@@ -531,7 +531,7 @@ namespace ITPlanSolution
                         {
                             type = AlfaValueType.RefImage;
                         }
-                        else if (prop.Type == AlfaValueType.Array)
+                        else if (prop.Type == AlfaValueType.StringArray)
                         {
                             type = AlfaValueType.Text;
                         }
@@ -1065,7 +1065,7 @@ namespace ITPlanSolution
                         string newStrValue = "";
                         if (value != null && value.Defined())
                         {
-                            if (value.Type == AlfaValueType.Array)
+                            if (value.Type == AlfaValueType.StringArray)
                             {
                                 newStrValue = ((AlfaStrArray)value.Datum).ToDelimeterString("\r\n");
                             }
@@ -1381,7 +1381,7 @@ namespace ITPlanSolution
                             {
                                 // Text-like values are trimmed and go to the translation when the
                                 // property, culture and class allow it, as for comments.
-                                if (prop.Type == AlfaValueType.String || prop.Type == AlfaValueType.Array || prop.Type == AlfaValueType.Text)
+                                if (prop.Type == AlfaValueType.String || prop.Type == AlfaValueType.StringArray || prop.Type == AlfaValueType.Text)
                                 {
                                     string strValue = (string)newStrValue.Datum;
                                     if (!string.IsNullOrEmpty(strValue.Trim()))
@@ -1684,7 +1684,7 @@ namespace ITPlanSolution
                             AlfaProperty prop = QI_Class.GetProperty(nameCol);
                             if (prop != null)
                             {
-                                if (prop.Type == AlfaValueType.String || prop.Type == AlfaValueType.Array || prop.Type == AlfaValueType.Text)
+                                if (prop.Type == AlfaValueType.String || prop.Type == AlfaValueType.StringArray || prop.Type == AlfaValueType.Text)
                                 {
                                     string strValue = Cntx.GetStrValue(instance, nameCol);
                                     aRow.Values[i].Set(strValue);
@@ -1751,13 +1751,13 @@ namespace ITPlanSolution
                                 }
                                 else if (!string.IsNullOrEmpty(prop.EnumInfo)) //enum object edit 
                                 {
-                                    if (prop.Type == AlfaValueType.Array || prop.Type == AlfaValueType.String)
+                                    if (prop.Type == AlfaValueType.StringArray || prop.Type == AlfaValueType.String)
                                     {
                                         AlfaDataSet dsEnum = Cntx.CreateEnumDataSet(prop.EnumInfo, true, false);
                                         cellInfo.Range = dsEnum;
                                         // List enum properties allow several choices; string enums
                                         // allow one.
-                                        if (prop.Type == AlfaValueType.Array)//für Multiple uf List
+                                        if (prop.Type == AlfaValueType.StringArray)//für Multiple uf List
                                         {
                                             cellInfo.ChoicePresentationStyle = InplaceEditChoicePresentationStyle.FixedList;
                                             dsEnum.SelectionMode = DataSetSelMode.Multiple;

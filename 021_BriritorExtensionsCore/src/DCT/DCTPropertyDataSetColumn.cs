@@ -252,7 +252,7 @@ namespace Briritor.Extensions.Core.DCT
             /// <summary>
             /// The Column Type
             /// </summary>
-            public const AlfaValueType Type = AlfaValueType.Array;
+            public const AlfaValueType Type = AlfaValueType.StringArray;
 
             /// <summary>
             /// The Column Index in the DataSet

@@ -115,7 +115,7 @@ public partial class AlfaModelSource :
                 if (aClass == null)
                   throw new AlfaCoreException(string.Format(Tr.Translate("Class does not exist {0}"), property.TypeInfo[0]));
               }
-              if (property.Type == AlfaValueType.Array)
+              if (property.Type == AlfaValueType.ReferenceArray)
               {
                 isArray = true;
               }

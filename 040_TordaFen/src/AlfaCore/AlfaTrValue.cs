@@ -489,7 +489,7 @@ namespace AlfaCore
 				AlfaValueType vType = (AlfaValueType)aReader.ReadInt32();
 				if (vType == AlfaValueType.String || vType == AlfaValueType.String)
 					valStr = aReader.ReadString();
-				else if (vType == AlfaValueType.Array)
+				else if (vType == AlfaValueType.StringArray)
 				{
 					AlfaStrArray valStrs = new AlfaStrArray();
 					valStrs.GetFromStream(aReader);

@@ -682,7 +682,7 @@ namespace PrideRen.DataWorkbench
                                     continue;
                                 }
 
-                                if (dwProp.Type == AlfaValueType.Array && dwProp.HasRefSupport)
+                                if (dwProp.Type == AlfaValueType.ReferenceArray && dwProp.HasRefSupport)
                                 {
                                     string sColName = "__RefArrayCol_Image__";
                                     string sQuery = GetSubQueryForRefArrayProperties(dwClass, dwProp, sColName, bNoResults);

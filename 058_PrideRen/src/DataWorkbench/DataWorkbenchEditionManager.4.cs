@@ -43,7 +43,7 @@ namespace PrideRen.DataWorkbench
                         // properties only when they are enum, enumerable or array typed and carry
                         // enum info.
                         if (alfaProperty.Name == "Status" || alfaProperty.Name == "ObjectState" || alfaProperty.Name == "Icon" ||
-                            ((alfaProperty.Type == AlfaValueType.Enum || alfaProperty.Type == AlfaValueType.Enum || alfaProperty.Type == AlfaValueType.Array)
+                            ((alfaProperty.Type == AlfaValueType.Enum || alfaProperty.Type == AlfaValueType.Enum || alfaProperty.Type == AlfaValueType.StringArray)
                             && !string.IsNullOrEmpty(alfaProperty.EnumInfo)))
                         {
                             SetupCellInfoForEnumerablePropType(selectedClass, alfaProperty, aRow, aRow.Values[aCol], aCol);

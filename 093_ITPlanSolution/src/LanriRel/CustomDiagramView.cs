@@ -459,7 +459,7 @@ namespace ITPlanSolution
 
 			// A VArray data value is wrapped in a Meta value first, so the rule value below is
 			// converted to a type that can hold it.
-			if (aDSVal.Type == AlfaValueType.Array)
+			if (aDSVal.Type == AlfaValueType.StringArray)
             {
 				AlfaValue v = AlfaValue.MakeValue(AlfaValueType.Unknown);
 				v.Set(aDSVal);
