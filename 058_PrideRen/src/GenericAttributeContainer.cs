@@ -69,8 +69,7 @@ namespace PrideRen
                     {
                         return this.GetReal(anAttr.TechName);
                     }
-                case AttributeType.StringCollection:
-                case AttributeType.StringCollectionExclusive:
+                case AttributeType.StringEnum:
                     {
 
                         return this.GetStringEnum(anAttr.TechName);
@@ -130,8 +129,7 @@ namespace PrideRen
                         this.SetReal(anAttr.TechName, val);
                     }
                     break;
-                case AttributeType.StringCollection:
-                case AttributeType.StringCollectionExclusive:
+                case AttributeType.StringEnum:
                     {
                         string val = aValue as string;
                         SetStringEnum(anAttr.TechName, val);

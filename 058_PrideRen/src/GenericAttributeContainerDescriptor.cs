@@ -32,8 +32,7 @@ namespace PrideRen
                 GenericAttribute va = attrs.GetAttribute(md.Name);
 				if (va != null)
 				{
-					if (va.Type == AttributeType.StringCollection
-                        || va.Type == AttributeType.StringCollectionExclusive)
+					if (va.Type == AttributeType.StringEnum)
 					{
 						return true;
 					}
@@ -51,8 +50,7 @@ namespace PrideRen
                 GenericAttribute va = attrs.GetAttribute(md.Name);
 				if (va != null)
 				{
-					if (va.Type == AttributeType.StringCollection
-                        || va.Type == AttributeType.StringCollectionExclusive)
+					if (va.Type == AttributeType.StringEnum)
 					{
 						return true;
 					}
@@ -69,8 +67,7 @@ namespace PrideRen
                 GenericAttribute va = attrs.GetAttribute(md.Name);
 				if (va != null)
 				{
-					if (va.Type == AttributeType.StringCollection
-                        || va.Type == AttributeType.StringCollectionExclusive)
+					if (va.Type == AttributeType.StringEnum)
 					{
                         if (va.ControlInfo != null && va.ControlInfo is AlfaDataSet)
 						{

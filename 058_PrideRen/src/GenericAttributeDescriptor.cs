@@ -138,14 +138,12 @@ namespace PrideRen
                     break;
                 case AlfaCore.AttributeType.flag:
                 case AlfaCore.AttributeType.obj_id:
-                case AlfaCore.AttributeType.string_list:
                     retVal = typeof(string);
                     break;
                 case AlfaCore.AttributeType.text_html:
                     retVal = typeof(string);
                     break;
                 case AlfaCore.AttributeType.dictionary:
-                case AlfaCore.AttributeType.text_blue:
                 case AlfaCore.AttributeType.text_red:
                     retVal = typeof(string);
                     break;

@@ -237,7 +237,7 @@ namespace PrideRen
 				// the key as the descriptor's name.
 				if (techDict.TryGetValue(md.Name,out av))
 				{
-					if (av.Type == AttributeType.StringCollection || av.Type == AttributeType.StringCollectionExclusive)
+					if (av.Type == AttributeType.StringEnum)
 					{
 						return true;
 					}
@@ -252,7 +252,7 @@ namespace PrideRen
             GenericAttribute av;
             if (techDict.TryGetValue(md.Name, out av))
             {
-                if (av.Type == AttributeType.StringCollection || av.Type == AttributeType.StringCollectionExclusive)
+                if (av.Type == AttributeType.StringEnum)
                 {
                     return true;
                 }
@@ -275,8 +275,7 @@ namespace PrideRen
             GenericAttribute av;
             if (techDict.TryGetValue(md.Name, out av))
             {
-                if (av.Type == AttributeType.StringCollection ||
-                    av.Type == AttributeType.StringCollectionExclusive)
+                if (av.Type == AttributeType.StringEnum)
                 {
                     if (av.ControlInfo != null && av.ControlInfo is AlfaDataSet)
                     {

@@ -212,7 +212,6 @@ namespace AlfaCore
             {
                 case AttributeType.StringEnum:
                 case AttributeType.ObjectEnum:
-                case AttributeType.Select:
                     return true;
                 default:
                     return false;

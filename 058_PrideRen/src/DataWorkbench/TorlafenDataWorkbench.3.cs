@@ -244,7 +244,7 @@ namespace PrideRen.DataWorkbench
                                 availableGenericAttributes.TryGetValue(aConfigProp.GenericAttributeName, out var ga) &&
                                 ga != null && ga.TryGetValue(stereotype, out var gen))
                             {
-                                if (gen.Type == AttributeType.Select)
+                                if (gen.Type == AttributeType.StringEnum)
                                 {
                                     var rawType = gen.RawType;
                                     if (rawType.Contains(":"))
