@@ -620,17 +620,17 @@ namespace Briritor.Extensions.ServiceNowDataGetter
             AlfaPOLegendGroup oGroup = oLegend.CreateGroup(ExtensionsTr.Translate(sIconDescription, true));
             oGroup.Layout = AlfaPOLegendLayoutType.Horizontal;
 
-            oGroup.CreateIcon(@"ItemAddedNewly", AlfaIconType.Image, ExtensionsTr.Tr("Object added newly."));
-            oGroup.CreateIcon(@"ItemRemoved", AlfaIconType.Image, ExtensionsTr.Tr("Object removed."));
-            oGroup.CreateIcon(@"ItemUnchanged", AlfaIconType.Image, ExtensionsTr.Tr("Object unchanged."));
+            oGroup.CreateIcon(@"ItemAddedNewly", AlfaIconType.OriginalImage, ExtensionsTr.Tr("Object added newly."));
+            oGroup.CreateIcon(@"ItemRemoved", AlfaIconType.OriginalImage, ExtensionsTr.Tr("Object removed."));
+            oGroup.CreateIcon(@"ItemUnchanged", AlfaIconType.OriginalImage, ExtensionsTr.Tr("Object unchanged."));
 
             // The change-source, type-conflict and coalesce/display-value markers apply only to
             // export grids.
             if (!bImport)
             {
-                oGroup.CreateIcon(@"Info", AlfaIconType.Image, ExtensionsTr.Tr("Conflicting data type definition between ServiceNow and Briritor."));
-                oGroup.CreateIcon(@"ItemChangedByBriritor", AlfaIconType.Image, ExtensionsTr.Tr("Object changed in Briritor."));
-                oGroup.CreateIcon(@"ItemChangedExternal", AlfaIconType.Image, ExtensionsTr.Tr("Object changed in ServiceNow."));
+                oGroup.CreateIcon(@"Info", AlfaIconType.OriginalImage, ExtensionsTr.Tr("Conflicting data type definition between ServiceNow and Briritor."));
+                oGroup.CreateIcon(@"ItemChangedByBriritor", AlfaIconType.OriginalImage, ExtensionsTr.Tr("Object changed in Briritor."));
+                oGroup.CreateIcon(@"ItemChangedExternal", AlfaIconType.OriginalImage, ExtensionsTr.Tr("Object changed in ServiceNow."));
                 oGroup.CreateRectangleWithCaption(ExtensionsTr.Tr("Coalesce"), @"*C");
                 oGroup.CreateRectangleWithCaption(ExtensionsTr.Tr("DisplayValue"), @"*D");
             }

@@ -61,7 +61,6 @@ namespace QuanoLix
 		OV = 19,
 		Native = 20,
 		KnownIcon = 21,
-		Image = 22,
 		IT_CLASS = 23,
 		INHERIT = 24,
 		ATTRIBUTE_BUTTON = 26,

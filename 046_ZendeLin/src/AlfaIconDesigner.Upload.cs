@@ -39,7 +39,7 @@ namespace ZendeLin
                 for (int i = 0; i < files.Count; i++)
                 {
                     string filename = files[i].FileName;
-                    AlfaIconType iconType = string.Equals(Path.GetExtension(filename), ".svg", StringComparison.OrdinalIgnoreCase) ? AlfaIconType.SVG : AlfaIconType.Image;
+                    AlfaIconType iconType = string.Equals(Path.GetExtension(filename), ".svg", StringComparison.OrdinalIgnoreCase) ? AlfaIconType.SVG : AlfaIconType.OriginalImage;
                     byte[] content;
                     using (MemoryStream buffer = new MemoryStream())
                     {
@@ -49,7 +49,7 @@ namespace ZendeLin
                     // As on the desktop, bitmaps are decoded (and so stored as PNG), other files
                     // keep their bytes.
                     object image = content;
-                    if (iconType == AlfaIconType.Image && ImageFormat.Bmp.Equals(AlfaImage.GetImageFormat(filename)))
+                    if (iconType == AlfaIconType.OriginalImage && ImageFormat.Bmp.Equals(AlfaImage.GetImageFormat(filename)))
                         image = Image.FromStream(new MemoryStream(content));
                     string name = Path.GetFileNameWithoutExtension(filename);
                     if (ms.ExpandManager.IsDeveloper)

@@ -52,7 +52,7 @@ namespace ZendeLin
             AlfaDataSetRow row2 = ds.AddEmptyRow();
             AlfaDataSetRow row3 = ds.AddEmptyRow();
             row1[0].Set((AlfaValue)new AlfaStrValue(AlfaIconType.Small.ToString(), AlfaIconType.Small.ToString()));
-            row2[0].Set((AlfaValue)new AlfaStrValue(AlfaIconType.Image.ToString(), AlfaIconType.Image.ToString()));
+            row2[0].Set((AlfaValue)new AlfaStrValue(AlfaIconType.OriginalImage.ToString(), AlfaIconType.OriginalImage.ToString()));
             row3[0].Set((AlfaValue)new AlfaStrValue(AlfaIconType.User.ToString(), AlfaIconType.User.ToString()));
             aCtrl.DataSet = ds;
         }

@@ -355,7 +355,7 @@ namespace TelbeVo
                     }
 
                     GenericControl img = div.CreateControl("img");
-                    img.Attributes["src"] = AlfaRunTimeEnv.GetGalleryIconFullPath(btn.Picture, AlfaIconType.Image);
+                    img.Attributes["src"] = AlfaRunTimeEnv.GetGalleryIconFullPath(btn.Picture, AlfaIconType.OriginalImage);
 
                     div.Attributes["skin_name"] = skin_name;
 

@@ -84,7 +84,7 @@ namespace PrideRen
             WebDesignerMenuItem mi = AddItem(Tr.Translate("Delete..."), "CmDelete");
             // Unlike cut, copy and paste, which use predefined icons, the delete entry uses an
             // image icon.
-            mi.PictureType = AlfaIconType.Image;
+            mi.PictureType = AlfaIconType.OriginalImage;
             mi.Picture = "Delete";
 
             return mi;

@@ -265,8 +265,8 @@ namespace ITPlanSolution
                 var iconManager = Cntx.ModelSource.IconManager;
                 iconManager.Initialize(Cntx.ModelSource);
 
-                newThemeValue = iconManager.GetUniqueName(uniqueNameInput, AlfaIconType.Image);
-                var alfaIconType = AlfaIconType.Image;
+                newThemeValue = iconManager.GetUniqueName(uniqueNameInput, AlfaIconType.OriginalImage);
+                var alfaIconType = AlfaIconType.OriginalImage;
 
                 // SVG files are stored as SVG icons; every other extension is stored as PNG.
                 if (fi.Extension.Equals(".svg", StringComparison.OrdinalIgnoreCase))

@@ -498,7 +498,7 @@ namespace ITPlanSolution
 						}
 					}
 					if ( caption != "") {
-						lg.CreateIcon( icon.picture, AlfaIconType.Image, caption);
+						lg.CreateIcon( icon.picture, AlfaIconType.OriginalImage, caption);
 					}
 				}		
 			}

@@ -75,7 +75,7 @@ namespace ITPlanSolution
 
             if (!string.IsNullOrEmpty(def.MapImage))
             {
-                AlfaIcon icon = Cntx.ModelSource.IconManager.GetIcon(def.MapImage, AlfaIconType.Image);
+                AlfaIcon icon = Cntx.ModelSource.IconManager.GetIcon(def.MapImage, AlfaIconType.OriginalImage);
                 // The image is cloned so the map does not share the icon manager's bitmap.
                 if (icon != null)
                     aMap.Image = (Image)icon.Image.Clone();

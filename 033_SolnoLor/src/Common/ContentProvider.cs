@@ -1090,7 +1090,7 @@ namespace SolnoLor.Common
 			strCss += Environment.NewLine + ".ddmenu_table[main_tlbr] tr._it[keyrow] td, .ddmenu_table[main_tlbr] tr._it[keyrow] button { color:" + ColorTranslator.ToHtml(GuiScheme.AppHeaderSubmenuItemKeySelectForeColor) + " !important; }" + Environment.NewLine;
 			strCss += Environment.NewLine + ".ddmenu_table[main_tlbr] tr._it[selected=true] { background-color:" + ColorTranslator.ToHtml(GuiScheme.AppHeaderSubmenuItemSelectedBackColor) + " !important; }" + Environment.NewLine;
 			strCss += Environment.NewLine + ".ddmenu_table[main_tlbr] tr._it[selected=true] td, .ddmenu_table[main_tlbr] tr._it[selected=true] button { color:" + ColorTranslator.ToHtml(GuiScheme.AppHeaderSubmenuItemSelectedForeColor) + " !important; }" + Environment.NewLine;
-			strCss += Environment.NewLine + ".ddmenu_table[main_tlbr] td.rarrow { background-image:url('" + AlfaCore.AlfaRunTimeEnv.GetGalleryIconFullPath(GuiScheme.AppHeaderSubmenuRightArrowImg, AlfaIconType.Image) + "') !important; background-repeat:no-repeat; background-position:10px 10px !important; }" + Environment.NewLine;					
+			strCss += Environment.NewLine + ".ddmenu_table[main_tlbr] td.rarrow { background-image:url('" + AlfaCore.AlfaRunTimeEnv.GetGalleryIconFullPath(GuiScheme.AppHeaderSubmenuRightArrowImg, AlfaIconType.OriginalImage) + "') !important; background-repeat:no-repeat; background-position:10px 10px !important; }" + Environment.NewLine;					
 
 			strCss += Environment.NewLine + "#loginform button:active, #loginform button:hover {background-color:" + ColorTranslator.ToHtml(GuiScheme.LoginFormBtnBackColorHover) + " !important;}" + Environment.NewLine;
 			strCss += Environment.NewLine + "#loginform input[type=text]:focus, #loginform input[type=password]:focus {border:solid 1px " + ColorTranslator.ToHtml(GuiScheme.LoginFormFieldBorderColorFocus) + ";box-shadow: 0px 0px 4px 0px " + ColorTranslator.ToHtml(GuiScheme.LoginFormFieldBorderColorFocus) + ";}" + Environment.NewLine;
@@ -1411,14 +1411,14 @@ namespace SolnoLor.Common
 
 
             strCss += Environment.NewLine + ".web_chkbox[aria-checked=true] tr > td:nth-child(1) > span {background-image: url('"
-                          + AlfaCore.AlfaRunTimeEnv.GetGalleryIconFullPath("DlCheckboxChecked_darkgrey", AlfaIconType.Image) + "') !important;}" + Environment.NewLine;
+                          + AlfaCore.AlfaRunTimeEnv.GetGalleryIconFullPath("DlCheckboxChecked_darkgrey", AlfaIconType.OriginalImage) + "') !important;}" + Environment.NewLine;
             strCss += Environment.NewLine + ".web_chkbox[aria-checked=false] tr > td:nth-child(1) > span {background-image: url('"
-                          + AlfaCore.AlfaRunTimeEnv.GetGalleryIconFullPath("DlCheckboxUnchecked_darkgrey", AlfaIconType.Image) + "') !important;}" + Environment.NewLine;
+                          + AlfaCore.AlfaRunTimeEnv.GetGalleryIconFullPath("DlCheckboxUnchecked_darkgrey", AlfaIconType.OriginalImage) + "') !important;}" + Environment.NewLine;
 
             strCss += Environment.NewLine + ".web_rdb_row[aria-checked=true] span {background-image: url('"
-                            + AlfaCore.AlfaRunTimeEnv.GetGalleryIconFullPath("DlRadioCheckedDarkGrey", AlfaIconType.Image) + "') !important;}" + Environment.NewLine;
+                            + AlfaCore.AlfaRunTimeEnv.GetGalleryIconFullPath("DlRadioCheckedDarkGrey", AlfaIconType.OriginalImage) + "') !important;}" + Environment.NewLine;
             strCss += Environment.NewLine + ".web_rdb_row[aria-checked=false] span {background-image: url('"
-                          + AlfaCore.AlfaRunTimeEnv.GetGalleryIconFullPath("DlRadioUncheckedDarkGrey", AlfaIconType.Image) + "') !important;}" + Environment.NewLine;
+                          + AlfaCore.AlfaRunTimeEnv.GetGalleryIconFullPath("DlRadioUncheckedDarkGrey", AlfaIconType.OriginalImage) + "') !important;}" + Environment.NewLine;
 
 			strCss += Environment.NewLine + ".btn-selectall-14 {background-image: url('"
 						  + GenericControl.SysGalleryImagePaths.SelectAll + "') !important;}" + Environment.NewLine;
@@ -1469,7 +1469,7 @@ namespace SolnoLor.Common
             AddGlobalControlStyle(this, "cardsview div[_cd][_ucs]", cardStyle, ref strCss);
             AddGlobalControlStyle(this, "download_btn", GuiScheme.PrimaryButtonSkin, ref strCss);
 			strCss += Environment.NewLine + ".download_btn span.pic {background-image: url('"
-						 + AlfaCore.AlfaRunTimeEnv.GetGalleryIconFullPath("DlFileDownloadWhite", AlfaIconType.Image) + "') !important;}" + Environment.NewLine;
+						 + AlfaCore.AlfaRunTimeEnv.GetGalleryIconFullPath("DlFileDownloadWhite", AlfaIconType.OriginalImage) + "') !important;}" + Environment.NewLine;
 
 			// matrix visual selection layout
 			AlfaGuiScheme.VisualSelectionLayout layout = GuiScheme.MatrixVisualSelectionLayout;

@@ -559,7 +559,7 @@ namespace AlfaDesign
             {
               imageObject = File.ReadAllBytes(filename);
             }
-            else if ((iconType == AlfaIconType.Image) && (imageFormat != ImageFormat.Bmp))
+            else if ((iconType == AlfaIconType.OriginalImage) && (imageFormat != ImageFormat.Bmp))
             {
               imageObject = File.ReadAllBytes(filename);
             }
@@ -656,7 +656,7 @@ namespace AlfaDesign
           if (iconType == AlfaIconType.SVG)
             image = File.ReadAllBytes(filename);
 
-          else if ((iconType == AlfaIconType.Image) && (format != ImageFormat.Bmp))
+          else if ((iconType == AlfaIconType.OriginalImage) && (format != ImageFormat.Bmp))
             image = File.ReadAllBytes(filename);
           else
             image = Image.FromFile(filename);

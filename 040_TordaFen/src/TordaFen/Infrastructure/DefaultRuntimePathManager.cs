@@ -369,9 +369,6 @@ namespace AlfaCore.Infrastructure
 			{ AlfaIconType.Large, LargeIconsFolderName},
 			{ AlfaIconType.Free, FreeIconsFolderName},
 			{ AlfaIconType.OriginalImage, OriginalImagesFolderName},
-			// the pictures of the Image type (the icon designers' image page, the style sheets'
-			// pictures) stand beside the original images, as PNG unless the name has an extension
-			{ AlfaIconType.Image, OriginalImagesFolderName},
 			{ AlfaIconType.SVG, SVGPicturesFolderName},
 			{ AlfaIconType.Emoji, string.Empty},
 			{ AlfaIconType.HelpContentImage, HelpContentImagesFolderName},

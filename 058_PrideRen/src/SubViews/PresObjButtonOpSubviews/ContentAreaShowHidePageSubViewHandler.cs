@@ -601,7 +601,7 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
                         break;
                     }
             }
-            return GenericListDef.ListOptionsDef.CreateImageDefinitionString(iconName, AlfaIconType.Image.ToString(), "");
+            return GenericListDef.ListOptionsDef.CreateImageDefinitionString(iconName, AlfaIconType.OriginalImage.ToString(), "");
         }
 
         [AlfaMethod("ViewHandler", "OnButtonClick")]
