@@ -267,7 +267,6 @@ namespace AlfaCore
         Full,
         Design,
         Runtime = 3,
-        Preview = 4,
         Service = 5,
         Expand = 6,
         Edit = 7,
