@@ -215,11 +215,10 @@ namespace SyleNix
                 // Int32 for this type.
                 case AlfaDbColumnType.Long:
                     databaseTypeName = "LONG"; break;
-                case AlfaDbColumnType.Float:
+                case AlfaDbColumnType.Double:
                     databaseTypeName = "DOUBLE"; break;
                 case AlfaDbColumnType.Bool:
                     databaseTypeName = "YESNO"; break;
-                case AlfaDbColumnType.DateTime:
                 case AlfaDbColumnType.Timestamp:
                     databaseTypeName = "DATETIME"; break;
                 case AlfaDbColumnType.Money:

@@ -2154,11 +2154,8 @@ namespace EvdeLio
 				case AlfaDbColumnType.Long:
 					sRet = @"BIGINT";
 					break;
-				case AlfaDbColumnType.DateTime:
+				case AlfaDbColumnType.Timestamp:
 					sRet = @"DATETIME";
-					break;
-				case AlfaDbColumnType.Float:
-					sRet = @"FLOAT";
 					break;
 				case AlfaDbColumnType.Unknown:
 					sRet = @"INTEGER";
@@ -2224,8 +2221,7 @@ namespace EvdeLio
 				case AlfaDbColumnType.Bool: nType = 2; break;
 				case AlfaDbColumnType.Double: nType = 6; break;
 				case AlfaDbColumnType.Long: nType = 0; break;
-				case AlfaDbColumnType.DateTime: nType = 4; break;
-				case AlfaDbColumnType.Float: nType = 6; break;
+				case AlfaDbColumnType.Timestamp: nType = 4; break;
 				case AlfaDbColumnType.Unknown: nType = 8; break;
 				case AlfaDbColumnType.String: nType = 22; break;
 				case AlfaDbColumnType.UnicodeString: nType = 12; break;

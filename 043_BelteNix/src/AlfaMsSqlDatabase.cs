@@ -284,7 +284,7 @@ namespace BelteNix
 						colsExpLn += propertyDbFieldName + " " + GetColumnTypeSqlName(AlfaDbColumnType.Integer, 0, true) + ",";
 						break;
 					case AlfaValueType.Real:
-						colsExpLn += propertyDbFieldName + " " + GetColumnTypeSqlName(AlfaDbColumnType.Float, 0, true) + ",";
+						colsExpLn += propertyDbFieldName + " " + GetColumnTypeSqlName(AlfaDbColumnType.Double, 0, true) + ",";
 						break;
 					case AlfaValueType.String:
 						// A string column has one more character than the property size, so a size
@@ -778,19 +778,9 @@ namespace BelteNix
 					return (int)SqlDbType.Bit;
 				}
 
-				case AlfaDbColumnType.Float:
-				{
-					return (int)SqlDbType.Float;
-				}
-
 				case AlfaDbColumnType.Long:
 				{
 					return (int)SqlDbType.BigInt;
-				}
-
-				case AlfaDbColumnType.DateTime:
-				{
-					return (int)SqlDbType.DateTime;
 				}
 
 				case AlfaDbColumnType.Double:
@@ -3160,19 +3150,9 @@ namespace BelteNix
 					return "BIT";
 				}
 
-				case AlfaCore.AlfaDbColumnType.Float:
-				{
-					return "FLOAT";
-				}
-
 				case AlfaCore.AlfaDbColumnType.Long:
 				{
 					return "BIGINT";
-				}
-
-				case AlfaCore.AlfaDbColumnType.DateTime:
-				{
-					return "DATETIME";
 				}
 
 				case AlfaCore.AlfaDbColumnType.Double:
@@ -3257,21 +3237,9 @@ namespace BelteNix
 					break;
 				}
 
-				case AlfaCore.AlfaDbColumnType.Float:
-				{
-					res = "FLOAT";
-					break;
-				}
-
 				case AlfaCore.AlfaDbColumnType.Long:
 				{
 					res = "BIGINT";
-					break;
-				}
-
-				case AlfaCore.AlfaDbColumnType.DateTime:
-				{
-					res = "DATETIME";
 					break;
 				}
 

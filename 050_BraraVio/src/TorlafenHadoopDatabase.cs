@@ -313,7 +313,7 @@ namespace BraraVio
         case AlfaDbColumnType.Bool:
           return "YESNO";            
         case AlfaDbColumnType.Date:
-        case AlfaDbColumnType.DateTime:
+        case AlfaDbColumnType.Timestamp:
           return "DATETIME";
         case AlfaDbColumnType.Money:
           return "CURRENCY";

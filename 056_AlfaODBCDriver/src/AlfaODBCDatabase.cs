@@ -371,7 +371,7 @@ namespace AlfaODBCDriver
                 case AlfaDbColumnType.Long: return "LONG";
                 case AlfaDbColumnType.Double: return "DOUBLE";
                 case AlfaDbColumnType.Bool: return "YESNO";
-                case AlfaDbColumnType.DateTime: return "DATETIME";
+                case AlfaDbColumnType.Timestamp: return "DATETIME";
                 case AlfaDbColumnType.Date: return "DATETIME";
                 case AlfaDbColumnType.Money: return "CURRENCY";
                 case AlfaDbColumnType.Blob: return "LONGBINARY";

@@ -1522,7 +1522,7 @@ namespace BrasaTo
                 switch (oldProp.Type)
                 {
                     case AlfaValueType.Integer:
-                        return $"CAST({oldFieldName} AS {GetColumnTypeSqlName(AlfaDbColumnType.Float, 0, true)})";
+                        return $"CAST({oldFieldName} AS {GetColumnTypeSqlName(AlfaDbColumnType.Double, 0, true)})";
                     case AlfaValueType.Date:
                     case AlfaValueType.Boolean:
                     case AlfaValueType.Classification:
@@ -1602,9 +1602,6 @@ namespace BrasaTo
                 case AlfaDbColumnType.Long:
                     s = "INTEGER";
                     break;
-                case AlfaDbColumnType.Float:
-                    s = "FLOAT";
-                    break;
                 case AlfaDbColumnType.Short:
                     s = "INTEGER";
                     break;
@@ -1628,9 +1625,6 @@ namespace BrasaTo
                         s = $"NVARCHAR2({aLength})";
                     else
                         s = $"NVARCHAR2({this.defaultStringLength})";
-                    break;
-                case AlfaDbColumnType.DateTime:
-                    s = "TIMESTAMP(9)";
                     break;
                 case AlfaDbColumnType.Binary:
                     if (aLength > 0)

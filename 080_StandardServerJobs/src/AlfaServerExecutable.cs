@@ -140,7 +140,7 @@ namespace StandardServerJobs
                     logDB.DeleteTableIfExists(logTable);
                     string statement = $"CREATE TABLE {logTable}(" +
                         $"\r\nRECID {ms.DB.GetColumnTypeSqlName(AlfaCore.AlfaDbColumnType.Integer, 0, true)}, " +
-                        $"\r\nTIME {ms.DB.GetColumnTypeSqlName(AlfaCore.AlfaDbColumnType.DateTime, 0, true)}, " +
+                        $"\r\nTIME {ms.DB.GetColumnTypeSqlName(AlfaCore.AlfaDbColumnType.Timestamp, 0, true)}, " +
                         $"\r\nJOBSTATUS {ms.DB.GetColumnTypeSqlName(AlfaCore.AlfaDbColumnType.String, 64, true)}, " +
                         $"\r\nMESSAGE {ms.DB.GetColumnTypeSqlName(AlfaCore.AlfaDbColumnType.String, 1902, true)},";
                     string constraint = logTable + "_PK";

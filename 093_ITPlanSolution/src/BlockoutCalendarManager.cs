@@ -126,7 +126,7 @@ namespace ITPlanSolution
                 sqlTxt += "CALENDAR_YEAR " + db.GetColumnTypeSqlName(AlfaDbColumnType.Integer, 33, false) + ",";
                 sqlTxt += "CALENDAR_SHORT_NAME " + db.GetColumnTypeSqlName(AlfaDbColumnType.String, 64, true) + ",";
                 sqlTxt += "ITEM_NAME " + db.GetColumnTypeSqlName(AlfaDbColumnType.String, 128, false) + ",";
-                sqlTxt += "ITEM_DATE " + db.GetColumnTypeSqlName(AlfaDbColumnType.DateTime, 0, false) + ",";
+                sqlTxt += "ITEM_DATE " + db.GetColumnTypeSqlName(AlfaDbColumnType.Timestamp, 0, false) + ",";
                 sqlTxt += "ITEM_HINT " + db.GetColumnTypeSqlName(AlfaDbColumnType.Text, 0, true) + ",";
                 string keyName = "TMP_BLOCKOUTCALENDAR_KEY";
                 // The key allows one item per calendar, year and date, so two holidays on the same

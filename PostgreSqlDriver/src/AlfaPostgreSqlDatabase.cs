@@ -545,14 +545,12 @@ namespace AlfaPostgreSqlDriver
 				case AlfaDbColumnType.Long:
 					return (int)NpgsqlDbType.Bigint;
 				case AlfaDbColumnType.Double:
-				case AlfaDbColumnType.Float:
 					return (int)NpgsqlDbType.Double;
 				case AlfaDbColumnType.Money:
 					return (int)NpgsqlDbType.Numeric;
 				case AlfaDbColumnType.Bool:
 					return (int)NpgsqlDbType.Smallint;
 				case AlfaDbColumnType.Date:
-				case AlfaDbColumnType.DateTime:
 				case AlfaDbColumnType.Timestamp:
 					return (int)NpgsqlDbType.Timestamp;
 				case AlfaDbColumnType.Blob:
@@ -606,13 +604,11 @@ namespace AlfaPostgreSqlDriver
 					return "BIGINT";
 				case AlfaDbColumnType.Bool:
 					return "SMALLINT";
-				case AlfaDbColumnType.Float:
 				case AlfaDbColumnType.Double:
 					return "DOUBLE PRECISION";
 				case AlfaDbColumnType.Money:
 					return "NUMERIC(19,4)";
 				case AlfaDbColumnType.Date:
-				case AlfaDbColumnType.DateTime:
 				case AlfaDbColumnType.Timestamp:
 					return "TIMESTAMP";
 				case AlfaDbColumnType.String:

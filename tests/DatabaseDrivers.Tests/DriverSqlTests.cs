@@ -35,6 +35,6 @@ public class DriverSqlTests
         var db = new BrasaTo.AlfaOraDevArtDatabase();
 
         Assert.StartsWith("NVARCHAR2(64)", db.GetColumnTypeSqlName(AlfaDbColumnType.UnicodeString, 64, true));
-        Assert.StartsWith("TIMESTAMP(9)", db.GetColumnTypeSqlName(AlfaDbColumnType.DateTime, 0, true));
+        Assert.StartsWith("TIMESTAMP(9)", db.GetColumnTypeSqlName(AlfaDbColumnType.Timestamp, 0, true));
     }
 }

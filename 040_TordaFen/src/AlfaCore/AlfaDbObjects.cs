@@ -13,8 +13,6 @@ namespace AlfaCore
     {
         Unknown = 0,
         Short, Integer, Long, Double, Money, String, UnicodeString, Bool, Blob, Binary, Date, Timestamp, Text,
-        /// Kinds of their own that the callers keep apart from Double and from Date/Timestamp in one switch (new values).
-        Float = 14, DateTime = 15,
     }
 
     public enum AlfaDbExceptionType
