@@ -424,8 +424,8 @@ namespace PrideRen
 		{
 			get
 			{
-				if ((operation == AlfaDsFilterOperation.IsEmpty) ||
-					(operation == AlfaDsFilterOperation.IsNotEmpty))
+				if ((operation == AlfaDsFilterOperation.IsNull) ||
+					(operation == AlfaDsFilterOperation.IsNotNull))
 					return false;
 				return true;
 			}
@@ -437,21 +437,21 @@ namespace PrideRen
 			{
 				case AlfaDsFilterOperation.EqualTo:
 					return Tr.Translate("equals");
-				case AlfaDsFilterOperation.NotEquals:
+				case AlfaDsFilterOperation.NotEqualTo:
 					return Tr.Translate("does not equal");
 				case AlfaDsFilterOperation.GreaterThan:
 					return Tr.Translate("is greater than");
-				case AlfaDsFilterOperation.GreaterEquals:
+				case AlfaDsFilterOperation.GreaterThanOrEqualTo:
 					return Tr.Translate("is greater than or equal to");
 				case AlfaDsFilterOperation.LessThan:
 					return Tr.Translate("is less than");
-				case AlfaDsFilterOperation.LessEquals:
+				case AlfaDsFilterOperation.LessThanOrEqualTo:
 					return Tr.Translate("is less than or equal to");
 				case AlfaDsFilterOperation.Between:
 					return Tr.Translate("is between");
-				case AlfaDsFilterOperation.IsEmpty:
+				case AlfaDsFilterOperation.IsNull:
 					return Tr.Translate("is empty");
-				case AlfaDsFilterOperation.IsNotEmpty:
+				case AlfaDsFilterOperation.IsNotNull:
 					return Tr.Translate("is not empty");
 				case AlfaDsFilterOperation.StartsWith:
 					return Tr.Translate("begins with");
@@ -459,7 +459,7 @@ namespace PrideRen
 					return Tr.Translate("ends with");
 				case AlfaDsFilterOperation.Contains:
 					return Tr.Translate("contains");
-				case AlfaDsFilterOperation.NotContains:
+				case AlfaDsFilterOperation.DoesNotContain:
 					return Tr.Translate("does not contain");
 				// Operations without a translated text show their enum name.
 				default:
@@ -479,7 +479,7 @@ namespace PrideRen
 		/// <summary>
 		/// NotEvaluated means no content filter is active; Clear returns to this state.
 		/// </summary>
-		private AlfaDsFilterOperation operation = AlfaDsFilterOperation.NotEvaluated;
+		private AlfaDsFilterOperation operation = AlfaDsFilterOperation.None;
 		private AlfaStrArray items = new AlfaStrArray();
 
 		public DTContentFilter()
@@ -494,7 +494,7 @@ namespace PrideRen
 
 		public void Clear()
 		{
-			operation = AlfaDsFilterOperation.NotEvaluated;
+			operation = AlfaDsFilterOperation.None;
 			items.Clear();
 		}
 

@@ -698,7 +698,7 @@ namespace PrideRen
                 AlfaDataSetRow row = ds[i];
                 if (!row.IsEnabled) continue;
                 string fieldValueStr = GetValueAsString(row[aField.DSColIndex], enGB);
-                if (op == AlfaDsFilterOperation.IncludeSet)
+                if (op == AlfaDsFilterOperation.In)
                 {
                     if (!aField.ContentFilter.Items.Contains(fieldValueStr))                    
                         ds.Rows[i].IsEnabled = false;
@@ -745,7 +745,7 @@ namespace PrideRen
 
         /// <summary>
         /// Tests one value against one initialized item. A null value never passes, and an empty
-        /// value fails every operation except NotDefinedValue. Date comparisons ignore the time of
+        /// value fails every operation except IsNull. Date comparisons ignore the time of
         /// day. Text comparisons trim the value but not the argument and follow the current
         /// culture. An unknown operation passes.
         /// </summary>
@@ -754,16 +754,16 @@ namespace PrideRen
             if (aVal == null) return false;
             switch (anItem.Operation)
             {
-                case AlfaDsFilterOperation.DefinedValue:
+                case AlfaDsFilterOperation.IsNotNull:
                     if (AlfaValue.IsNullOrEmpty(aVal))
                         return false;
                     return true;
-                case AlfaDsFilterOperation.NotDefinedValue:
+                case AlfaDsFilterOperation.IsNull:
                     if (AlfaValue.IsNullOrEmpty(aVal))
                         return true;
                     return false;
                 case AlfaDsFilterOperation.EqualTo:
-                case AlfaDsFilterOperation.NotEquals:
+                case AlfaDsFilterOperation.NotEqualTo:
                     bool equals = true;
                     if (AlfaValue.IsNullOrEmpty(aVal))
                         equals = false;
@@ -812,7 +812,7 @@ namespace PrideRen
                     if (AlfaValue.IsNullOrEmpty(aVal))
                         return false;
                     return aVal.ToString().Trim().IndexOf(anItem.Arg1) != -1;
-                case AlfaDsFilterOperation.NotContains:
+                case AlfaDsFilterOperation.DoesNotContain:
                     if (AlfaValue.IsNullOrEmpty(aVal))
                         return false;
                     return aVal.ToString().Trim().IndexOf(anItem.Arg1) == -1;
@@ -835,7 +835,7 @@ namespace PrideRen
                         return ((AlfaRealValue)aVal).Datum < anItem.RealArg1;
                     else
                         return aVal.ToString().Trim().CompareTo(anItem.Arg1) < 0;
-                case AlfaDsFilterOperation.LesserOrEqualThan:
+                case AlfaDsFilterOperation.LessThanOrEqualTo:
                     if (AlfaValue.IsNullOrEmpty(aVal))
                         return false;
                     else if  (aVal.Type == AlfaValueType.Date || aVal.Type == AlfaValueType.DateTime)
@@ -857,7 +857,7 @@ namespace PrideRen
                         return ((AlfaRealValue)aVal).Datum > anItem.RealArg1;
                     else
                         return aVal.ToString().Trim().CompareTo(anItem.Arg1) > 0;
-                case AlfaDsFilterOperation.GreaterOrEqualThan:
+                case AlfaDsFilterOperation.GreaterThanOrEqualTo:
                     if (AlfaValue.IsNullOrEmpty(aVal))
                         return false;
                     else if  (aVal.Type == AlfaValueType.Date || aVal.Type == AlfaValueType.DateTime)
@@ -1075,8 +1075,8 @@ namespace PrideRen
         /// <returns></returns>
         private bool InitFilterItem(DTFilterItem anItem, DTField aField)
         {
-            if (anItem.Operation == AlfaDsFilterOperation.DefinedValue ||
-                anItem.Operation == AlfaDsFilterOperation.NotDefinedValue
+            if (anItem.Operation == AlfaDsFilterOperation.IsNotNull ||
+                anItem.Operation == AlfaDsFilterOperation.IsNull
                )
                 return true;
             if (string.IsNullOrEmpty(anItem.Arg1))

@@ -2680,7 +2680,7 @@ public class DataTableControl : GenericControl
            String  vals =  AlfaDataTable.GetValueAsString(this.dataTable.DataSet[itmIndex][aField.DSColIndex], this.enGB); 
            // Include lists the checked values and Exclude lists the unchecked ones. Any unchecked
            // item clears "select all".
-           if(aField.ContentFilter.Operation == AlfaDsFilterOperation.Include)
+           if(aField.ContentFilter.Operation == AlfaDsFilterOperation.In)
             {
               if (aField.ContentFilter.Items.Contains(vals))
                { input.Attributes["checked"] = "checked"; }
@@ -3306,9 +3306,9 @@ public class DataTableControl : GenericControl
 
           // The client sends "black" for a blacklist; any other type becomes an include list.
           if(contTypeStr == "black")
-           { f.ContentFilter.Operation = AlfaDsFilterOperation.Exclude;}
+           { f.ContentFilter.Operation = AlfaDsFilterOperation.NotIn;}
          else
-           { f.ContentFilter.Operation = AlfaDsFilterOperation.Include; }
+           { f.ContentFilter.Operation = AlfaDsFilterOperation.In; }
        }//End save content filter
 
        List<XmlNode> items = GetItemsFromXML(ev);
