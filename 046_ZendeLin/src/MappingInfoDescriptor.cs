@@ -170,7 +170,7 @@ namespace ZendeLin
 				{
 					// A report that itself references publications is rejected by name; for other
 					// source types any value is accepted.
-					if (mapping.SourceType == AlfaMappingInfo.MappingSourceType.Report || mapping.SourceType == AlfaMappingInfo.MappingSourceType.Report_sql)
+					if (mapping.SourceType == AlfaMappingInfo.MappingSourceType.CustomReport || mapping.SourceType == AlfaMappingInfo.MappingSourceType.Report_sql)
 					{
 						string s = aVal.ToString();
 						for (int i = 0; i < ms.ReportManager.Reports.Count; i++)
@@ -335,7 +335,7 @@ namespace ZendeLin
 			// case here leaves visibility unchanged.
 			switch (aSourceType)
 			{
-				case AlfaMappingInfo.MappingSourceType.Report:
+				case AlfaMappingInfo.MappingSourceType.CustomReport:
 				case AlfaMappingInfo.MappingSourceType.Report_sql:
 					applyToClassProp.Visible = true;
 					reportProp.Visible = true;
@@ -446,7 +446,7 @@ namespace ZendeLin
 				// not.
 				if (parentPublication.DocType == AlfaPublicationDef.DocumentType.PowerPoint)
 				{
-					if (mapping.Parent != null && (mapping.Parent.SourceType  == AlfaMappingInfo.MappingSourceType.Report ||
+					if (mapping.Parent != null && (mapping.Parent.SourceType  == AlfaMappingInfo.MappingSourceType.CustomReport ||
 						mapping.Parent.SourceType == AlfaMappingInfo.MappingSourceType.Property))
 					{
 						collection.Add(AlfaMappingInfo.MappingSourceType.NativeQuery.ToString());
@@ -461,7 +461,7 @@ namespace ZendeLin
 						collection.Add(AlfaMappingInfo.MappingSourceType.NativeQuery.ToString());
 						collection.Add(AlfaMappingInfo.MappingSourceType.Parameter.ToString());
 						collection.Add(AlfaMappingInfo.MappingSourceType.Property.ToString());
-						collection.Add(AlfaMappingInfo.MappingSourceType.Report.ToString());
+						collection.Add(AlfaMappingInfo.MappingSourceType.CustomReport.ToString());
 						collection.Add(AlfaMappingInfo.MappingSourceType.SourceQueryMultiple_sql.ToString());
 						collection.Add(AlfaMappingInfo.MappingSourceType.SourceQueryMultiple_nsql.ToString());
 						collection.Add(AlfaMappingInfo.MappingSourceType.ExcelWithReferences.ToString());
@@ -473,7 +473,7 @@ namespace ZendeLin
 					collection.Add(AlfaMappingInfo.MappingSourceType.Parameter.ToString());
 					collection.Add(AlfaMappingInfo.MappingSourceType.Property.ToString());
 					collection.Add(AlfaMappingInfo.MappingSourceType.Column_sql.ToString());
-					collection.Add(AlfaMappingInfo.MappingSourceType.Report.ToString());
+					collection.Add(AlfaMappingInfo.MappingSourceType.CustomReport.ToString());
 					collection.Add(AlfaMappingInfo.MappingSourceType.Report_sql.ToString());
 					collection.Add(AlfaMappingInfo.MappingSourceType.SourceQueryMultiple_sql.ToString());
 					collection.Add(AlfaMappingInfo.MappingSourceType.SourceQueryMultiple_nsql.ToString());
@@ -497,7 +497,7 @@ namespace ZendeLin
 
 				AlfaMappingInfo mapping = (AlfaMappingInfo)this.baseObject;
 
-				if (mapping.SourceType == AlfaMappingInfo.MappingSourceType.Report || mapping.SourceType == AlfaMappingInfo.MappingSourceType.Report_sql)
+				if (mapping.SourceType == AlfaMappingInfo.MappingSourceType.CustomReport || mapping.SourceType == AlfaMappingInfo.MappingSourceType.Report_sql)
 				{
 					for (int i = 0; i < ms.ReportManager.Reports.Count; i++)
 					{

@@ -1319,7 +1319,7 @@ namespace PrideRen
             // works from the source description instead.
             aView.CompleteInit();
 
-            if (aSourceType == AlfaMappingInfo.MappingSourceType.Report)
+            if (aSourceType == AlfaMappingInfo.MappingSourceType.CustomReport)
             {
                 pres = aView.GetFirstPresentationObject();
 
@@ -1401,14 +1401,14 @@ namespace PrideRen
 
             switch (aSourceType)
             {
-                case AlfaMappingInfo.MappingSourceType.Svg:
-                case AlfaMappingInfo.MappingSourceType.None:
+                case AlfaMappingInfo.MappingSourceType.GraphicViewLegend:
+                case AlfaMappingInfo.MappingSourceType.GraphicView:
                     {
                         viewDef = ms.ViewManager.GetGraphicViewDef(aSourceValue);
                         break;
                     }
-                case AlfaMappingInfo.MappingSourceType.Report:
-                case AlfaMappingInfo.MappingSourceType.Report1:
+                case AlfaMappingInfo.MappingSourceType.CustomReport:
+                case AlfaMappingInfo.MappingSourceType.CustomReportLegend:
                     AlfaReport report = ms.ReportManager.GetReport(aSourceValue);
                     if (report == null)
                     {
@@ -1477,14 +1477,14 @@ namespace PrideRen
 
             switch (aMappingInfo.SourceType)
             {
-                case AlfaMappingInfo.MappingSourceType.Svg:
-                case AlfaMappingInfo.MappingSourceType.None:
+                case AlfaMappingInfo.MappingSourceType.GraphicViewLegend:
+                case AlfaMappingInfo.MappingSourceType.GraphicView:
                     {
                         viewDef = ms.ViewManager.GetGraphicViewDef(aMappingInfo.SourceValue);
                         break;
                     }
-                case AlfaMappingInfo.MappingSourceType.Report:
-                case AlfaMappingInfo.MappingSourceType.Report1:
+                case AlfaMappingInfo.MappingSourceType.CustomReport:
+                case AlfaMappingInfo.MappingSourceType.CustomReportLegend:
                     AlfaReport report = ms.ReportManager.GetReport(aMappingInfo.SourceValue);
                     if (report == null)
                     {
@@ -1539,21 +1539,21 @@ namespace PrideRen
 
             view.CompleteInit();
 
-            // The mapping source decides what is returned: Report gives the whole view, None the
-            // presentation object, and Report1 or Svg only its legend picture.
-            if (aMappingInfo.SourceType == AlfaMappingInfo.MappingSourceType.Report)
+            // The mapping source decides what is returned: CustomReport gives the whole view, GraphicView the
+            // presentation object, and CustomReportLegend or GraphicViewLegend only its legend picture.
+            if (aMappingInfo.SourceType == AlfaMappingInfo.MappingSourceType.CustomReport)
             {
                 return view;
             }
-            else if (aMappingInfo.SourceType == AlfaMappingInfo.MappingSourceType.None)
+            else if (aMappingInfo.SourceType == AlfaMappingInfo.MappingSourceType.GraphicView)
             {
                 return pres;
             }
-            else if (aMappingInfo.SourceType == AlfaMappingInfo.MappingSourceType.Report1)
+            else if (aMappingInfo.SourceType == AlfaMappingInfo.MappingSourceType.CustomReportLegend)
             {
                 return GetPOLegend(pres);
             }
-            else if (aMappingInfo.SourceType == AlfaMappingInfo.MappingSourceType.Svg)
+            else if (aMappingInfo.SourceType == AlfaMappingInfo.MappingSourceType.GraphicViewLegend)
             {
                 return GetPOLegend(pres);
             }
