@@ -1221,10 +1221,10 @@ namespace PrideRen
             AlfaPresentationObject presObj = null;
             switch (mInfo.SourceType)
             {
-                case AlfaMappingInfo.MappingSourceType.PresentationObjectInstance:
-                case AlfaMappingInfo.MappingSourceType.PresentationObject:
-                case AlfaMappingInfo.MappingSourceType.DefaultInstanceView:
-                case AlfaMappingInfo.MappingSourceType.SpecifiedInstanceView:
+                case AlfaMappingInfo.MappingSourceType.CustomReport:
+                case AlfaMappingInfo.MappingSourceType.GraphicView:
+                case AlfaMappingInfo.MappingSourceType.GraphicViewLegend:
+                case AlfaMappingInfo.MappingSourceType.CustomReportLegend:
 
                     presObj = pGen.GetPresObject(aParentBaseRef, mInfo.SourceType, mInfo.SourceValue);
 
@@ -1238,22 +1238,22 @@ namespace PrideRen
                         mInfoObject = null;
                     }
 
-                    if (mInfo.SourceType == AlfaMappingInfo.MappingSourceType.PresentationObjectInstance)
+                    if (mInfo.SourceType == AlfaMappingInfo.MappingSourceType.CustomReport)
                     {
                         if (presObj != null)
                             mInfoObject = presObj;
                     }
-                    else if (mInfo.SourceType == AlfaMappingInfo.MappingSourceType.PresentationObject)
+                    else if (mInfo.SourceType == AlfaMappingInfo.MappingSourceType.GraphicView)
                     {
                         mInfoObject = presObj;
                     }
-                    else if (mInfo.SourceType == AlfaMappingInfo.MappingSourceType.DefaultInstanceView)
+                    else if (mInfo.SourceType == AlfaMappingInfo.MappingSourceType.GraphicViewLegend)
                     {
                         // Instance view mappings insert the object's legend rather than the object
                         // itself.
                         mInfoObject = pGen.GetPOLegend(presObj);
                     }
-                    else if (mInfo.SourceType == AlfaMappingInfo.MappingSourceType.SpecifiedInstanceView)
+                    else if (mInfo.SourceType == AlfaMappingInfo.MappingSourceType.CustomReportLegend)
                     {
                         mInfoObject = pGen.GetPOLegend(presObj);
                     }
@@ -1265,7 +1265,7 @@ namespace PrideRen
                     mInfoObject = GetFormattedObject(ds, mInfo);
                     break;
 
-                case AlfaMappingInfo.MappingSourceType.ViewName:
+                case AlfaMappingInfo.MappingSourceType.NativeQuery:
                     ds = GetDataSetFromQuery(mInfo.SourceValue, QueryInfo.QueryType.Native, true);
                     mInfoObject = GetFormattedObject(ds, mInfo);
                     break;

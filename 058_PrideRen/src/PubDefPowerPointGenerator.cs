@@ -180,7 +180,7 @@ namespace PrideRen
                 for (int i = 0; i < anEntry.Mappings.Count; i++)
                 {
                     AlfaMappingInfo item = anEntry.Mappings[i];
-                    if (item.SourceType == AlfaMappingInfo.MappingSourceType.SlideShape && item.Nodes.Count > 0)
+                    if (item.SourceType == AlfaMappingInfo.MappingSourceType.SlideDefault && item.Nodes.Count > 0)
                     {
                         // A mapping that names a slide missing from the template is skipped.
                         if (!layouts.TryGetValue(item.SlideName, out ShapeDictionary? sDict))
@@ -246,7 +246,7 @@ namespace PrideRen
                     AlfaMappingInfo item = anEntry.Mappings[i];
                     // Content mappings with an empty slide name, or a slide absent from the
                     // layouts, are skipped without error.
-                    if (item.SourceType != AlfaMappingInfo.MappingSourceType.SlideShape && item.SlideName != "" && layouts.TryGetValue(item.SlideName, out ShapeDictionary? layout))
+                    if (item.SourceType != AlfaMappingInfo.MappingSourceType.SlideDefault && item.SlideName != "" && layouts.TryGetValue(item.SlideName, out ShapeDictionary? layout))
                     {
                         slideDoc.SetLayoutSlide(item.SlideName);
                         slideDoc.ContentShape = item.SlideShape;
@@ -294,7 +294,7 @@ namespace PrideRen
                                         sDict[map_item.SlideShape] = extObjInfo.Caption;
                                         continue;
                                     }
-                                    if (map_item.SourceType == AlfaMappingInfo.MappingSourceType.ViewComment)
+                                    if (map_item.SourceType == AlfaMappingInfo.MappingSourceType.Description)
                                     {
                                         descriptionShape = map_item.SlideShape;
                                         sDict[map_item.SlideShape] = extObjInfo.Description;

@@ -239,7 +239,7 @@ namespace PrideRen
                         ex.Mapping = mapping;
                     }
 
-                    bool checkIfNotNull = ((mapping.SourceType == AlfaMappingInfo.MappingSourceType.PresentationObject) || (mapping.SourceType == AlfaMappingInfo.MappingSourceType.Library));
+                    bool checkIfNotNull = ((mapping.SourceType == AlfaMappingInfo.MappingSourceType.GraphicView) || (mapping.SourceType == AlfaMappingInfo.MappingSourceType.CustomReport));
 
                     AlfaView aView = null;
                     AlfaPresentationObject presObj = null;

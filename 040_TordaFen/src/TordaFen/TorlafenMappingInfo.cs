@@ -36,15 +36,7 @@ namespace AlfaCore
             Caption,
             Description,
             FormattedProperty,
-            PresentationObject = 14,
-            SpecifiedInstanceView = 16,
-            SlideShape = 17,
-            PresentationObjectInstance = 18,
-            DefaultInstanceView = 19,
-            ViewName = 20,
-            ViewComment = 21,
             Parameter = 24,
-            Library = 25,
             Expression = 26,
             /// New members: mapping sources of their own kind that the mapping designer offers (multiple
             /// source query, SQL / native SQL; Confluence table; Excel with / without references).
