@@ -34,7 +34,7 @@ namespace ZendeLin
       Description = "Specify whether the property should be hidden in data workbenches (No Access), be visible but not editable (Read Access), or be editable (Write Access)")]
     public PropAccessRight accessRight;
 
-    [AlfaDMemberAttribute("Property Group", "Group", EditInExpand = ExpandEditModes.ReadOnly, DesignEditorType = AlfaPropGridEditorTypes.MultiSelection,
+    [AlfaDMemberAttribute("Property Group", "Group", EditInExpand = ExpandEditModes.ReadOnly, DesignEditorType = AlfaPropGridEditorTypes.CheckObjectsDlg,
       Description = "Specify the property group which is intended to be shown on the attribute section of object details")]
     public AlfaStrArray group;
   }

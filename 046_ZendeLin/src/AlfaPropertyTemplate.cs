@@ -74,7 +74,7 @@ namespace ZendeLin
         /// Stored as a string array. ClassList is the editor that lets several target classes be
         /// selected.
         /// </summary>
-        [AlfaDMemberAttribute("Type Info", "TypeInfo", HasConverter = true, EditInExpand = ExpandEditModes.Always, DesignEditorType = AlfaPropGridEditorTypes.MultiSelection, Description = "Select the object classes that the reference should be made to.")]
+        [AlfaDMemberAttribute("Type Info", "TypeInfo", HasConverter = true, EditInExpand = ExpandEditModes.Always, DesignEditorType = AlfaPropGridEditorTypes.CheckObjectsDlg, Description = "Select the object classes that the reference should be made to.")]
         public AlfaStrArray typeInfo;
 
         [AlfaDMemberAttribute("Back Reference", "BackReference", HasConverter = true, EditInExpand = ExpandEditModes.Always, Description = "Specifies the property of the object class that is back-referenced in the query. Leave blank if both object classes in the relationship should not be queried.")]
@@ -114,7 +114,7 @@ namespace ZendeLin
         [AlfaDMemberAttribute("Hide Selector", "HideSelector", EditInExpand = ExpandEditModes.ReadOnly, Group = "Selector Configuration", Description = "If set to True, the selector will be hidden and the Advanced Search functionality will be  deactivated. The Hide Selector attribute defined on the property in class settings will override this attribute.")]
         public bool hideSelector;
 
-        [AlfaDMemberAttribute("Limit to Classes or Stereotypes", "SelectableClasses", EditInExpand = ExpandEditModes.ReadOnly, Group = "Value Range Definition", Description = "Limit permitted values to the given classes or stereotypes.", DesignEditorType = AlfaPropGridEditorTypes.MultiSelection)]
+        [AlfaDMemberAttribute("Limit to Classes or Stereotypes", "SelectableClasses", EditInExpand = ExpandEditModes.ReadOnly, Group = "Value Range Definition", Description = "Limit permitted values to the given classes or stereotypes.", DesignEditorType = AlfaPropGridEditorTypes.CheckObjectsDlg)]
         public AlfaStrArray SelectableClasses;
 
         /// <summary>

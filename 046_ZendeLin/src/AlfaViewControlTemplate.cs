@@ -77,9 +77,9 @@ namespace ZendeLin
     public string parameters;
     [AlfaDMember("XML Definition", "XmlDef", EditInExpand = ExpandEditModes.None, DesignEditorType = AlfaPropGridEditorTypes.TextEditor, Description = "Displays the XML definition for the selected object.")]
     public string xmlDef;
-    [AlfaDMember("Image Properties", "ImageProperties", EditInExpand = ExpandEditModes.None, DesignEditorType = AlfaPropGridEditorTypes.MultiSelection, Description = "Select the attributes to display for the values listed in, for example, a multi-select list box. Define the sequence of the attributes using the Up/Down button in the editor.")]
+    [AlfaDMember("Image Properties", "ImageProperties", EditInExpand = ExpandEditModes.None, DesignEditorType = AlfaPropGridEditorTypes.CheckObjectsDlg, Description = "Select the attributes to display for the values listed in, for example, a multi-select list box. Define the sequence of the attributes using the Up/Down button in the editor.")]
     public string imageProps;
-    [AlfaDMember("Sort Properties", "SortProperties", EditInExpand = ExpandEditModes.None, DesignEditorType = AlfaPropGridEditorTypes.MultiSelection, Description = "Select the attributes to sort the values listed in, for example, a multi-select list box. The result is first sorted based on the first criteria. All rows having an equal value are then sorted according to the second criteria, and so on. Define the sequence of the attributes using the Up/Down button in the editor.")]
+    [AlfaDMember("Sort Properties", "SortProperties", EditInExpand = ExpandEditModes.None, DesignEditorType = AlfaPropGridEditorTypes.CheckObjectsDlg, Description = "Select the attributes to sort the values listed in, for example, a multi-select list box. The result is first sorted based on the first criteria. All rows having an equal value are then sorted according to the second criteria, and so on. Define the sequence of the attributes using the Up/Down button in the editor.")]
     public string sortProps;
 
     [AlfaDMember("Object Selector", "ObjectSelector", HasConverter = true, EditInExpand = ExpandEditModes.None, Description = "Enter the technical name of the object selector to implement for the EditSearch interface control. Please open a ticket in the Empower eService for the specification of the relevant selector.")]
@@ -149,7 +149,7 @@ namespace ZendeLin
     /// single string, so several masters are allowed. The OnMasterPropertyValueChanged event below
     /// is the matching handler hook.
     /// </summary>
-    [AlfaDMember("Master Controls", "MasterNames", DesignEditorType = AlfaPropGridEditorTypes.MultiSelection, Description ="Defines names of master controls.")]
+    [AlfaDMember("Master Controls", "MasterNames", DesignEditorType = AlfaPropGridEditorTypes.CheckObjectsDlg, Description ="Defines names of master controls.")]
     public AlfaStrArray masters;
     [AlfaDMember("Submit", "Submit", EditInExpand = ExpandEditModes.None)]
     public bool bSubmit;
@@ -247,7 +247,7 @@ namespace ZendeLin
     public Visibility visibility;
     [AlfaDMember("Icon", "Picture", Group = "Graphic", IsEditable = true, HasPicture = true, EditStyle = "DropDown", DesignEditorType = AlfaPropGridEditorTypes.IconSelector, Description = "This attribute should not be edited.")]
     public string picture;
-    [AlfaDMember("Visibility Rules", "VisibilityRules", Group = "Rules", DesignEditorType = AlfaPropGridEditorTypes.MultiSelection, Description = "Select the visibility rules that should be used to determine the visibility of this tabbed page in the editor.")]
+    [AlfaDMember("Visibility Rules", "VisibilityRules", Group = "Rules", DesignEditorType = AlfaPropGridEditorTypes.CheckObjectsDlg, Description = "Select the visibility rules that should be used to determine the visibility of this tabbed page in the editor.")]
     public string visibilityRules;
     [AlfaDMember("Java Script", "JavaScript", DesignEditorType = AlfaPropGridEditorTypes.TextEditor)]
     public string javaScript;

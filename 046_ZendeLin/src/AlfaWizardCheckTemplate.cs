@@ -23,7 +23,7 @@ namespace ZendeLin
         public string comment;
         [AlfaDMember("Message", "Message", Description = "Enter the text that should appear as the message when the wizard check entry is violated.", DesignEditorType = AlfaPropGridEditorTypes.TextEditor, EditInExpand = ExpandEditModes.Always)]
         public string message;
-        [AlfaDMember("Properties", "Property", Description = "Define one ore more properties of the object class that should be processed in the wizard step. If a value is not defined for a property, the prompt message will be displayed. This attribute should not be defined if an Briritor query is defined in the Briritor Query attribute.", DesignEditorType = AlfaPropGridEditorTypes.MultiSelection, EditInExpand = ExpandEditModes.Always)]
+        [AlfaDMember("Properties", "Property", Description = "Define one ore more properties of the object class that should be processed in the wizard step. If a value is not defined for a property, the prompt message will be displayed. This attribute should not be defined if an Briritor query is defined in the Briritor Query attribute.", DesignEditorType = AlfaPropGridEditorTypes.CheckObjectsDlg, EditInExpand = ExpandEditModes.Always)]
         public string property;
         /// <summary>
         /// Query as Text and Query are both bound to Sql, as a text editor and as the query builder

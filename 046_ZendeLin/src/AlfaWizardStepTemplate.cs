@@ -37,7 +37,7 @@ namespace ZendeLin
         /// Base properties are edited with the overridden-excluded-property editor rather than as
         /// plain text.
         /// </summary>
-        [AlfaDMember("Override Property Exceptions", "BaseProperties", Description = "Select the class properties that must be available in the wizard view. This setting overrides the Excluded Property attribute of the class setting associated with the user profile.", IsEditable = true, EditInExpand = ExpandEditModes.None, DesignEditorType= AlfaPropGridEditorTypes.MultiSelection)]
+        [AlfaDMember("Override Property Exceptions", "BaseProperties", Description = "Select the class properties that must be available in the wizard view. This setting overrides the Excluded Property attribute of the class setting associated with the user profile.", IsEditable = true, EditInExpand = ExpandEditModes.None, DesignEditorType= AlfaPropGridEditorTypes.CheckObjectsDlg)]
         public QuanoLix.AlfaClassLocalSettingsArray baseProps;
         [AlfaDMember("Caption Step Suffix", "CaptionSuffix", Description = "Caption suffix to add to the wizard step caption. ", Group="Caption", EditInExpand = ExpandEditModes.None)]
         public string captionSuffix;

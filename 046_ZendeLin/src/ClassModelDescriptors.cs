@@ -23,7 +23,7 @@ namespace ZendeLin
         /// </summary>
         [AlfaDMemberAttribute("Sort Class Operations", "SortedOperations",
                                 IsEditable = false, 
-                                DesignEditorType = AlfaPropGridEditorTypes.MultiSelection,
+                                DesignEditorType = AlfaPropGridEditorTypes.CheckObjectsDlg,
                                 Description = "To sort the class operations.")]
         public ClassOperations sortedClassOperations = null;
     }

@@ -25,7 +25,7 @@ namespace ZendeLin
         /// number of '|' separators must stay odd. FileMustExist makes the picker accept only
         /// existing files.
         /// </summary>
-        [AlfaDMemberAttribute("Welcome Name Picture", "NamePictureSrc", DesignEditorType = AlfaPropGridEditorTypes.ImgSelectFile,
+        [AlfaDMemberAttribute("Welcome Name Picture", "NamePictureSrc", DesignEditorType = AlfaPropGridEditorTypes.OpenFileDialog,
          FileFilter = "Gif Files (*.gif)|*.gif|JPG Files (*.jpg)|*.jpg|JPE Files (*.jpe)|*.jpe|PNG Files (*.png)|*.png", FileMustExist = true, Group = "Welcome Panel Details")]        
         public string namePictureSrc;
         [AlfaDMemberAttribute("Welcome Name Picture Alt", "NamePictureAlt", Group = "Welcome Panel Details")]
@@ -34,14 +34,14 @@ namespace ZendeLin
         /// This uses the same four image types as the other picture fields. Change every copy
         /// together if the list of allowed formats changes.
         /// </summary>
-        [AlfaDMemberAttribute("Logo", "LogoSrc", DesignEditorType = AlfaPropGridEditorTypes.ImgSelectFile, FileFilter = "Gif Files (*.gif)|*.gif|JPG Files (*.jpg)|*.jpg|JPE Files (*.jpe)|*.jpe|PNG Files (*.png)|*.png",
+        [AlfaDMemberAttribute("Logo", "LogoSrc", DesignEditorType = AlfaPropGridEditorTypes.OpenFileDialog, FileFilter = "Gif Files (*.gif)|*.gif|JPG Files (*.jpg)|*.jpg|JPE Files (*.jpe)|*.jpe|PNG Files (*.png)|*.png",
              FileMustExist = true, Group = "Welcome Panel Details")]
         public string logoSrc;
         [AlfaDMemberAttribute("Logo URL", "LogoUrl", Group = "Welcome Panel Details")]
         public string logoUrl;
         [AlfaDMemberAttribute("Logo Image Alt Text", "LogoAlt", Group = "Welcome Panel Details")]
         public string logoAlt;
-        [AlfaDMemberAttribute("Welcome Description Background Image", "DescrBackgroundImage", DesignEditorType = AlfaPropGridEditorTypes.ImgSelectFile, 
+        [AlfaDMemberAttribute("Welcome Description Background Image", "DescrBackgroundImage", DesignEditorType = AlfaPropGridEditorTypes.OpenFileDialog, 
             FileFilter = "Gif Files (*.gif)|*.gif|JPG Files (*.jpg)|*.jpg|JPE Files (*.jpe)|*.jpe|PNG Files (*.png)|*.png", FileMustExist = true, Group = "Welcome Panel Details")]
         public string descrBackgroundImage;
         /// <summary>
@@ -170,17 +170,17 @@ namespace ZendeLin
         public bool drawGridInExpantion;
         [AlfaDMemberAttribute("Click Text to Expand", "ClickOnTextExpand", Group = "Navigator Menu Behavior")]
         public bool bClickOnTextExpand;
-        [AlfaDMemberAttribute("Expanded Bullet Image", "NavItemOpenedSrc", DesignEditorType = AlfaPropGridEditorTypes.ImgSelectFile,
+        [AlfaDMemberAttribute("Expanded Bullet Image", "NavItemOpenedSrc", DesignEditorType = AlfaPropGridEditorTypes.OpenFileDialog,
             FileFilter = "Gif Files (*.gif)|*.gif|JPG Files (*.jpg)|*.jpg|JPE Files (*.jpe)|*.jpe|PNG Files (*.png)|*.png", FileMustExist = true, Group = "Navigator Menu Appearance")]
         public string navItemOpenedSrc;
         [AlfaDMemberAttribute("Expanded Bullet Image Alt Text", "NavItemOpenedAlt", Group = "Navigator Menu Appearance")]
         public string navItemOpenedAlt;
-        [AlfaDMemberAttribute("Collapsed Bullet Image", "NavItemClosedSrc", DesignEditorType = AlfaPropGridEditorTypes.ImgSelectFile,
+        [AlfaDMemberAttribute("Collapsed Bullet Image", "NavItemClosedSrc", DesignEditorType = AlfaPropGridEditorTypes.OpenFileDialog,
             FileFilter = "Gif Files (*.gif)|*.gif|JPG Files (*.jpg)|*.jpg|JPE Files (*.jpe)|*.jpe|PNG Files (*.png)|*.png", FileMustExist = true, Group = "Navigator Menu Appearance")]
         public string navItemClosedSrc;
         [AlfaDMemberAttribute("Collapsed Bullet Image Alt Text", "NavItemClosedAlt", Group = "Navigator Menu Appearance")]
         public string navItemClosedAlt;
-        [AlfaDMemberAttribute("Leaf Bullet Image", "NavItemLeafSrc", DesignEditorType = AlfaPropGridEditorTypes.ImgSelectFile,
+        [AlfaDMemberAttribute("Leaf Bullet Image", "NavItemLeafSrc", DesignEditorType = AlfaPropGridEditorTypes.OpenFileDialog,
             FileFilter = "Gif Files (*.gif)|*.gif|JPG Files (*.jpg)|*.jpg|JPE Files (*.jpe)|*.jpe|PNG Files (*.png)|*.png", FileMustExist = true, Group = "Navigator Menu Appearance")]
         public string navItemLeafSrc;
         [AlfaDMemberAttribute("Leaf Bullet Image Alt Text", "NavItemLeafAlt", Group = "Navigator Menu Appearance")]

@@ -174,7 +174,7 @@ namespace ZendeLin
         /// <summary>
         /// HostImage editor with a drop-down picker that shows a preview picture.
         /// </summary>
-        [AlfaDMember("Icon", "Icon", EditInExpand = ExpandEditModes.None, EditStyle = "DropDown", DesignEditorType = AlfaPropGridEditorTypes.ImgSelectFile, HasPicture = true, Description = "Defines image for search icon.")]
+        [AlfaDMember("Icon", "Icon", EditInExpand = ExpandEditModes.None, EditStyle = "DropDown", DesignEditorType = AlfaPropGridEditorTypes.OpenFileDialog, HasPicture = true, Description = "Defines image for search icon.")]
         public string icon;
 
         /// <summary>

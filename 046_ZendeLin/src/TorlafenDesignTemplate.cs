@@ -31,11 +31,11 @@ namespace ZendeLin
 		[AlfaDMember("Property", "PropertyName", HasConverter = true)]
 		public string propName = "";
 
-		[AlfaDMember("Image Properties", "ImageProperties", DesignEditorType = AlfaPropGridEditorTypes.MultiSelection,
+		[AlfaDMember("Image Properties", "ImageProperties", DesignEditorType = AlfaPropGridEditorTypes.CheckObjectsDlg,
 			Description = "Defines a list of properties used to build an image of a referenced instance.")]
 		public string showProps = "";
 
-		[AlfaDMember("Sort Properties", "SortProperties", DesignEditorType = AlfaPropGridEditorTypes.MultiSelection,
+		[AlfaDMember("Sort Properties", "SortProperties", DesignEditorType = AlfaPropGridEditorTypes.CheckObjectsDlg,
 			Description = "Defines a list of properties used to sort the referenced instances.")]
 		public string sortProps = "";
 
@@ -103,7 +103,7 @@ namespace ZendeLin
 		/// change depends on how the grid treats IsEditable together with the editor type.
 		/// </summary>
 		[AlfaDMember("Excluded Views", "ExcludedViews", EditInExpand = ExpandEditModes.None, IsEditable = false,
-			DesignEditorType = AlfaPropGridEditorTypes.MultiSelection, Description = "Define the views that should not be visible for this view scheme.")]
+			DesignEditorType = AlfaPropGridEditorTypes.CheckObjectsDlg, Description = "Define the views that should not be visible for this view scheme.")]
 		public QuanoLix.AlfaStrArray excludedView = new QuanoLix.AlfaStrArray();
 
 		[AlfaDMember("Accessibility", "Accessibility", Description = "Select one of the predefined types.")]
@@ -523,15 +523,15 @@ namespace ZendeLin
 		/// The int default 0 is stored even though the grid shows a dropdown of pictures. The
 		/// description asks for 22x22 icons, a size nothing here checks.
 		/// </summary>
-		[AlfaDMember("Icon", "Picture", Group = "Graphic", EditInExpand = ExpandEditModes.None, IsEditable = true, HasPicture = true, EditStyle = "DropDown", DesignEditorType = AlfaPropGridEditorTypes.MultiSelection,
+		[AlfaDMember("Icon", "Picture", Group = "Graphic", EditInExpand = ExpandEditModes.None, IsEditable = true, HasPicture = true, EditStyle = "DropDown", DesignEditorType = AlfaPropGridEditorTypes.CheckObjectsDlg,
 			Description = "Defines the name of the icon (22x22).", ShowInExpand = false)]
 		public int icon = 0;
 
-		[AlfaDMember("Image Properties", "ImageProperties", EditInExpand = ExpandEditModes.None, DesignEditorType = AlfaPropGridEditorTypes.MultiSelection,
+		[AlfaDMember("Image Properties", "ImageProperties", EditInExpand = ExpandEditModes.None, DesignEditorType = AlfaPropGridEditorTypes.CheckObjectsDlg,
 			Description = "Defines a list of properties used to build an image string of the item.", ShowInExpand = false)]
 		public string imageProps = "";
 
-		[AlfaDMember("Preview Properties", "PreviewProperties", EditInExpand = ExpandEditModes.None, DesignEditorType = AlfaPropGridEditorTypes.MultiSelection,
+		[AlfaDMember("Preview Properties", "PreviewProperties", EditInExpand = ExpandEditModes.None, DesignEditorType = AlfaPropGridEditorTypes.CheckObjectsDlg,
 			Description = "Defines a list of properties used to build a popup preview for the item (Mobile Portfolio Manager only)", ShowInExpand = false)]
 		public string previewProps = "";
 

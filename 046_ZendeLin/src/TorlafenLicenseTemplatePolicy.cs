@@ -35,7 +35,7 @@ namespace ZendeLin
         /// <summary>
         /// Sub-Items
         /// </summary>
-        [AlfaDMember("Sub-Items", "AlfaLicenseItems", IsEditable = false, DesignEditorType = AlfaPropGridEditorTypes.MultiSelection, Description = "To arrange policy items")]
+        [AlfaDMember("Sub-Items", "AlfaLicenseItems", IsEditable = false, DesignEditorType = AlfaPropGridEditorTypes.CheckObjectsDlg, Description = "To arrange policy items")]
         public AlfaLicenseItem[] items;       
 
     }

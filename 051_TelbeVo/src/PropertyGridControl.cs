@@ -1024,12 +1024,9 @@ namespace TelbeVo
                 case AlfaPropGridEditorTypes.CollectionEditor:
                 case AlfaPropGridEditorTypes.AQLEditorNoInstruction:
                 case AlfaPropGridEditorTypes.TextEditor:
-                case AlfaPropGridEditorTypes.ImgSelectFile:
-                case AlfaPropGridEditorTypes.EditFile:
                 case AlfaPropGridEditorTypes.OpenFileDialog:
                 case AlfaPropGridEditorTypes.CheckObjectsDlg:
                 case AlfaPropGridEditorTypes.DatasourceDefTool:
-                case AlfaPropGridEditorTypes.MultiSelection:
                 case AlfaPropGridEditorTypes.SQLEditor:
 					return true;
 			}

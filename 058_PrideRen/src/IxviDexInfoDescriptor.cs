@@ -70,7 +70,7 @@ public class IxviDexInfoTemplate
 	/// <summary>
 	/// This member represents the workspaces in which a configuration object is used.
 	/// </summary>
-	[AlfaDMember ("Used in Workspaces", "Workspaces", DesignEditorType = AlfaPropGridEditorTypes.MultiSelection,
+	[AlfaDMember ("Used in Workspaces", "Workspaces", DesignEditorType = AlfaPropGridEditorTypes.CheckObjectsDlg,
 		Description = "Specifies the workspaces for the configuration object.")]
 	public AlfaStrArray workspaces;
 

@@ -244,7 +244,7 @@ namespace PrideRen
                     attribute.DesignEditorType = AlfaPropGridEditorTypes.ColorEditor;
                     break;
                 case UIStyleAttributeValueType.Image:
-                    attribute.DesignEditorType = AlfaPropGridEditorTypes.EditFile;
+                    attribute.DesignEditorType = AlfaPropGridEditorTypes.OpenFileDialog;
                     // Icon files must exist, and the picker offers only the supported image
                     // extensions, joined with commas.
                     attribute.FileMustExist = true;

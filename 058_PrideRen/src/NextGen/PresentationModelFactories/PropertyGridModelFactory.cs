@@ -74,7 +74,6 @@ namespace PrideRen.NextGen.PresentationModelFactories
         private static readonly HashSet<AlfaPropGridEditorTypes> _extEditorTypes = new HashSet<AlfaPropGridEditorTypes>()
         {
             AlfaPropGridEditorTypes.OpenFileDialog,
-            AlfaPropGridEditorTypes.ImgSelectFile,
             AlfaPropGridEditorTypes.DatasourceDefTool,
             AlfaPropGridEditorTypes.ControlsCollectionDefTool,
             AlfaPropGridEditorTypes.DTDatasourceDefTool,
