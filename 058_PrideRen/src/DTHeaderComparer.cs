@@ -66,7 +66,7 @@ namespace PrideRen
 				{
 					// Translated text and rich text compare on their displayed text, by
 					// culture-sensitive string comparison.
-					if (v1.Type == AlfaValueType.StrTr || v1.Type == AlfaValueType.Text) 
+					if (v1.Type == AlfaValueType.Text) 
 					{
 						string s1 = v1.ToTranslatedString();
 						string s2 = v2.ToTranslatedString();
@@ -175,7 +175,7 @@ namespace PrideRen
 
 			// Unlike the row comparer, headers are not checked for null; both headers and their
 			// values must be set.
-			if (v1.Type == AlfaValueType.StrTr || v1.Type == AlfaValueType.Text)
+			if (v1.Type == AlfaValueType.Text)
 			{
 				string s1 = v1.ToTranslatedString();
 				string s2 = v2.ToTranslatedString();

@@ -257,7 +257,6 @@ namespace PrideRen
 		{
 			switch (aVal.Type)
 			{
-				case AlfaValueType.StrTr:
 				case AlfaValueType.Text:
                     aVal.Set(" ");
 					break;

@@ -814,7 +814,7 @@ namespace ITPlanSolution
                     ds.AddColumn("YObject", AlfaValueType.Reference, false);
                     ds.AddColumn("StartDate", AlfaValueType.Date, false);
                     ds.AddColumn("EndDate", AlfaValueType.Date, false);
-                    ds.AddColumn("ObjectState", AlfaValueType.valObjectStateType, false);
+                    ds.AddColumn("ObjectState", AlfaValueType.Reference, false);
                     if (!map.MasterPlanRef.IsEmpty && map.ShowTacticalBusinessSupport)
                     {
                         sql = new AlfaSql("TacticalBusinessSupport", "TacticalBusinessSupport.Object,TacticalBusinessSupport.XObject,TacticalBusinessSupport.YObject,TacticalBusinessSupport.StartDate,TacticalBusinessSupport.EndDate,TacticalBusinessSupport.ObjectState");

@@ -360,7 +360,6 @@ namespace AlfaCore
                                 case AlfaValueType.TimeSpan:
                                 case AlfaValueType.Money:
                                 case AlfaValueType.Boolean:
-                                case AlfaValueType.Year:
                                 case AlfaValueType.WeekDay:
                                 case AlfaValueType.Document:
                                 case AlfaValueType.Guid:

@@ -87,7 +87,7 @@ namespace PrideRen.DataWorkbench
         /// <summary>
         /// Value types whose cells hold references to other objects.
         /// </summary>
-        private static readonly AlfaValueType[] _valueTypesToLoadHash = new[] { AlfaValueType.Reference, AlfaValueType.Reference, AlfaValueType.ReferenceArray, AlfaValueType.valObjectStateType };
+        private static readonly AlfaValueType[] _valueTypesToLoadHash = new[] { AlfaValueType.Reference, AlfaValueType.Reference, AlfaValueType.ReferenceArray, AlfaValueType.Reference };
 
         private static DeferredRangeHashRecord CreateDeferredRangeHashRecord(string queryText)
         {
