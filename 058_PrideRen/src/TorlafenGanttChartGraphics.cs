@@ -365,7 +365,7 @@ namespace PrideRen
                     gantt.Add("id", parentId);
                     gantt.Add("isReadOnlyRow", rw.IsReadOnly);
 
-                    string _arrowIconPath = _runtimePathManager.GetGalleryIconVirtualPath("arrow-narrow-up-right", AlfaIconType.Vector);
+                    string _arrowIconPath = _runtimePathManager.GetGalleryIconVirtualPath("arrow-narrow-up-right", AlfaIconType.SVG);
                     // The navigation arrow is shown only for rows whose reference is non-empty
                     // with a positive ClassId.
                     if (!AlfaReference.IsNullOrEmpty(rw.RefImage.Reference) && rw.RefImage.Reference.ClassId > 0)

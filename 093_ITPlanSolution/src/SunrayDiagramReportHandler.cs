@@ -933,7 +933,7 @@ namespace ITPlanSolution
                     {
                         return;
                     }
-                    var iconLegendItem = legendGroup.CreateIcon(iconName, AlfaIconType.Vector, anItem.LegendText);
+                    var iconLegendItem = legendGroup.CreateIcon(iconName, AlfaIconType.SVG, anItem.LegendText);
                     iconLegendItem.BorderColor = anItem.BorderColor;
                     _itemsLegendSet.Add(legendKey);
                     return;

@@ -75,7 +75,7 @@ namespace ZendeLin.PropGridCodeHandlers
                 FileInfo fi = new FileInfo(lf.FileName);
                 if (!fi.Extension.Equals(".svg", StringComparison.OrdinalIgnoreCase))
                 {
-                    iconType = AlfaIconType.Vector;
+                    iconType = AlfaIconType.OriginalImage;
                 }
 
                 // Files whose extensions are not supported are skipped without any notice.

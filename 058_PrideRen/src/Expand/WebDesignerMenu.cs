@@ -79,9 +79,9 @@ namespace PrideRen.Expand
         public WebDesignerMenuItem CreateDeleteItem()
         {
             WebDesignerMenuItem menuItem = AddItem(Tr.Translate("Delete..."), "CmDelete");
-            // Delete uses FontImage while cut, copy and paste use FromList, so Picture is read
+            // Delete uses StockFontIcon while cut, copy and paste use FromList, so Picture is read
             // under a different icon source.
-            menuItem.PictureType = AlfaIconType.FontImage;
+            menuItem.PictureType = AlfaIconType.StockFontIcon;
             menuItem.Picture = "Delete";
             menuItem.Icon = "torlafen torlafen-icon-delete";
             return menuItem;

@@ -93,7 +93,7 @@ namespace PrideRen.Model
                         Caption = mi.Caption,
                         Description = mi.Hint,
                         Selected = mi.Selected,
-                        Icon = mi.Selected ? _pathManager.GetGalleryIconVirtualPath("check", AlfaIconType.Psd) : null,
+                        Icon = mi.Selected ? _pathManager.GetGalleryIconVirtualPath("check", AlfaIconType.System) : null,
                         KbShortcutKey = (profilesIndx >= 10 ? null : (profilesIndx++).ToString())
                     });
                 }

@@ -251,7 +251,7 @@ public class PresentationDatasetModelFactory : AlfaPresObjectModelFactory
            new IconModel
            {
                IconSourceType = IconModel.IconSourceTypes.IconRelativePath,
-               IconSource = _pathManager.GetGalleryIconVirtualPath("alert-triangle", AlfaIconType.LIGHT),
+               IconSource = _pathManager.GetGalleryIconVirtualPath("alert-triangle", AlfaIconType.System),
                BgColor = errorLevelColor,
                PercentOfContainer = 100,
                Behaviour = IconModel.BehaviourType.Pass,
@@ -275,7 +275,7 @@ public class PresentationDatasetModelFactory : AlfaPresObjectModelFactory
             IsSelectRowColVisible = true,
             SelectionMode = _selectionModesMap[poDataSet.GetSelectionMode()],
 
-            LensIconRelativePath = _pathManager.GetGalleryIconVirtualPath("DlLensDarkGrey", AlfaIconType.INHERIT),
+            LensIconRelativePath = _pathManager.GetGalleryIconVirtualPath("DlLensDarkGrey", AlfaIconType.System),
             RowNumberingColumnName = info.ShowRowNumbers ? info.RowNumberColumnName : null,
             SubmitAllServerEventName = PresentationEventType.DS_Submitted.ToString(),
             ValueChangedServerEventName = PresentationEventType.DS_ValueChanged.ToString(),
@@ -310,7 +310,7 @@ public class PresentationDatasetModelFactory : AlfaPresObjectModelFactory
             ShowRefImageColumn = info.ShowObjectImageColumn,
             ObjectColumnName = objColHeader,
             SearchPlaceholderText = Tr.Translate("Search"),
-            CheckedIcon = _pathManager.GetGalleryIconVirtualPath("check", AlfaIconType.LIGHT),
+            CheckedIcon = _pathManager.GetGalleryIconVirtualPath("check", AlfaIconType.System),
             ObjectNavigationColumnID = "c_object",
             NoDataToDisplayText = AlfaView.GetNoDataToDisplayText(poDataSet.View),
 
@@ -704,9 +704,9 @@ public class PresentationDatasetModelFactory : AlfaPresObjectModelFactory
             var iconString = cms.Solution.GetClassSettings(className, false)?.Picture;
             if (!string.IsNullOrEmpty(iconString))
             {
-                var iconType = AlfaIconType.INHERIT;
+                var iconType = AlfaIconType.System;
                 // Splits at the first colon only, so the name part may itself contain colons. An
-                // unknown type prefix leaves INHERIT. With no colon at all, the icon manager
+                // unknown type prefix leaves System. With no colon at all, the icon manager
                 // decides the type.
                 var subStrings = iconString!.Split(new[] { ':' }, 2);
                 if (subStrings.Length == 2)
@@ -1050,7 +1050,7 @@ public class PresentationDatasetModelFactory : AlfaPresObjectModelFactory
         {
             // Expects "<type>:<name>". Only the segment after the first colon is used as the name,
             // so "a:b:c" gives "b". Without a colon the whole string is also tried as a type, and
-            // a failed parse falls back to LIGHT.
+            // a failed parse falls back to System.
             var subPictureStrings = additionalPic.Split(':');
             if (subPictureStrings.Length > 1)
             {
@@ -1058,7 +1058,7 @@ public class PresentationDatasetModelFactory : AlfaPresObjectModelFactory
             }
             if (!Enum.TryParse<AlfaIconType>(subPictureStrings[0], out var iconType))
             {
-                iconType = AlfaIconType.LIGHT;
+                iconType = AlfaIconType.System;
             }
             aCell.SecondaryIconPath = _pathManager.GetGalleryIconVirtualPath(additionalPic, iconType);
             aCell.SecondaryIconAltText = aCellInfo?.AdditionalPictureAltText;

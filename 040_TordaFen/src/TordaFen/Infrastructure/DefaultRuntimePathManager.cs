@@ -375,11 +375,6 @@ namespace AlfaCore.Infrastructure
 			// the system pictures, e.g. the designers' tree pictures (the explorer nodes' default
 			// type), ship with the program
 			{ AlfaIconType.System, string.Empty},
-			// the masthead's check mark of the selected menu entry (MastHeadModelFactory) and the data
-			// sets' alert, check and lens marks (PresentationDatasetModelFactory): system icons
-			{ AlfaIconType.Psd, string.Empty},
-			{ AlfaIconType.LIGHT, string.Empty},
-			{ AlfaIconType.INHERIT, string.Empty},
 			{AlfaIconType.Unknown, string.Empty }
 		};
 
