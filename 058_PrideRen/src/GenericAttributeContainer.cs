@@ -76,7 +76,7 @@ namespace PrideRen
                     }
                 case AttributeType.String:
                 case AttributeType.Icon:
-                case AttributeType.HTML:
+                case AttributeType.Text:
                 case AttributeType.Command:
                     {
                         return this.GetString(anAttr.TechName);
@@ -140,7 +140,7 @@ namespace PrideRen
                 // ProgName can be written here but has no read case in GetValue, so reading it
                 // returns "".
                 case AttributeType.ProgName:
-                case AttributeType.HTML:
+                case AttributeType.Text:
                 case AttributeType.Command:
                     {
                         string val = aValue as string;

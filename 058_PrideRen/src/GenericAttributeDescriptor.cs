@@ -137,7 +137,6 @@ namespace PrideRen
                     retVal = typeof(string);
                     break;
                 case AlfaCore.AttributeType.flag:
-                case AlfaCore.AttributeType.obj_id:
                     retVal = typeof(string);
                     break;
                 case AlfaCore.AttributeType.text_html:
