@@ -41,7 +41,7 @@ namespace PrideRen
 		private string comment = "";
 		private AlfaReference reference = new AlfaReference();
 		private int iStereotype = -1;
-		private AccessRights rights = AccessRights.ro;
+		private AccessRights rights = AccessRights.Read;
 		private string picture = "";
 		private string picture2 = "";
 		private AlfaIconType pictureType = AlfaIconType.System;

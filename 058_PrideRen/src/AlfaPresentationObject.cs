@@ -96,9 +96,9 @@ namespace PrideRen
             if (ms.RightsManager != null && !baseReference.IsEmpty) {
                 var itemRights = ms.RightsManager.GetInstanceRights(baseReference);
                 // Exactly READ leaves the mode unchanged, while any other rights value without the
-                // WRITE bit forces SHOW. An empty base reference or a missing rights manager
+                // Edit bit forces SHOW. An empty base reference or a missing rights manager
                 // leaves the mode as it is.
-                if ((itemRights != AccessRights.Read) && (itemRights & AccessRights.WRITE) == 0)
+                if ((itemRights != AccessRights.Read) && (itemRights & AccessRights.Edit) == 0)
                     viewMode = AppViewMode.ReadOnly;
             }
         }

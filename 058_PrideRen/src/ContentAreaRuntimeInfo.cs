@@ -14,7 +14,7 @@ namespace PrideRen
 		public string QualifiedName { get; set; } = "";
 		public AlfaReference BaseReference { get; set; } = AlfaReference.Empty;
 		public string FullClassName { get; set; } = "";
-		public AccessRights Rights { get; set; } = AccessRights.Fine;
+		public AccessRights Rights { get; set; } = AccessRights.Master;
 		public string FormatString { get; set; } = "";
 		public string FormatSql { get; set; } = "";
 		public bool StandardHelpVisible { get; set; } = true;

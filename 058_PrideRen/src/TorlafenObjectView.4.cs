@@ -611,7 +611,7 @@ public partial class AlfaObjectView : AlfaCodeHandler
     void ReadBaseReferenceInfo()
     {
         FullClassName = "";
-        Rights = AccessRights.test;
+        Rights = AccessRights.Unknown;
         if (BaseReference.IsEmpty == false)
         {
             AlfaInstance i = ms.GetActualInstance(BaseReference);

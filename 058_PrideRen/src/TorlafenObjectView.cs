@@ -290,7 +290,7 @@ public partial class AlfaObjectView : AlfaCodeHandler
 
                     // Root view and workspace buttons are only built for objects the user can
                     // access; page and cockpit buttons are built in every case.
-                    if (Rights != AccessRights.NotAccessible)
+                    if (Rights != AccessRights.NoAccess)
                     {
                         CreateRootViewsButtons();
                         CreateWorkspaceButtons();
@@ -545,7 +545,7 @@ public partial class AlfaObjectView : AlfaCodeHandler
 
                         CreateProfileButton();
 
-                        if (Rights != AccessRights.NotAccessible)
+                        if (Rights != AccessRights.NoAccess)
                         {
                             CreateRootViewsButtons();
                             CreateWorkspaceButtons();

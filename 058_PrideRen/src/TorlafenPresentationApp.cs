@@ -2783,7 +2783,7 @@ public partial class AlfaPresentationApp : IPresentationObject, IDisposable
           }
         }
 
-        if (this.ms.ExpandManager != null && this.ms.ExpandManager.IsDeveloper && this.ms.RightsManager.GetInstanceRights(aRef) == AlfaCore.AccessRights.Deny)
+        if (this.ms.ExpandManager != null && this.ms.ExpandManager.IsDeveloper && this.ms.RightsManager.GetInstanceRights(aRef) == AlfaCore.AccessRights.NoAccess)
         {
           throw new QuanoLix.AlfaSolutionException(Tr.Translate("Your current mandate does not permit access to this object."));
         }        

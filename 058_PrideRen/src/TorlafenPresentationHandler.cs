@@ -31,7 +31,7 @@ namespace PrideRen
 
 		
 
-		protected AccessRights savedRights = AccessRights.Modifyable;
+		protected AccessRights savedRights = AccessRights.Edit;
 		protected AlfaBFunction curFunction = null;
 		protected IPresentationObject sender = null;
 

@@ -484,7 +484,7 @@ namespace PrideRen
             {
                 AlfaReference rf = this.dataSet[i].Reference;
 
-                this.ms.RightsManager.RememberLongTermRights(rf, AccessRights.All);
+                this.ms.RightsManager.RememberLongTermRights(rf, AccessRights.Master);
             }
         }
         #endregion // RememberMasterRightsForDocuments

@@ -34,21 +34,21 @@ public class IXVIVANSolutionRightsManager : AlfaExecutable
         // Closed assignments never grant rights; any other status does.
         if (Cntx.GetDataSet(sq).Count > 0)
         {
-            return AccessRights.All;
+            return AccessRights.Master;
         }
 
         // if User = DEPUTY of an ASSIGNMENT -> ALLOW ALL
         sq = new AlfaSql("Deputy", "", "") { Where = "(AND Deputy Contains '" + aPersonRef + "' Object Contains '" + anInst.Reference + "')" };
         if (Cntx.GetDataSet(sq).Count > 0)
         {
-            return AccessRights.All;
+            return AccessRights.Master;
         }
 
         // if User = Responsible of a ROLE for this object -> ALLOW ALL
         sq = new AlfaSql("Role", "", "") { Where = "(AND Object Contains '" + anInst.Reference + "' Responsible Contains '" + aPersonRef + "')" };
         if (Cntx.GetDataSet(sq).Count > 0)
         {
-            return AccessRights.All;
+            return AccessRights.Master;
         }
 
         return defRights;
@@ -143,7 +143,7 @@ public class IXVIVANSolutionRightsManager : AlfaExecutable
                     grantedObjectsRefs.Add(objRef);
                     // An object linked by several assignments appears in several rows; the
                     // hashtable keeps one entry and Except below removes duplicates.
-                    htRet[objRef] = AccessRights.All;
+                    htRet[objRef] = AccessRights.Master;
                 }
             }
 
@@ -189,7 +189,7 @@ public class IXVIVANSolutionRightsManager : AlfaExecutable
                 if (!AlfaReference.IsNullOrEmpty(objRef))
                 {
                     grantedObjectsRefs.Add(objRef);
-                    htRet[objRef] = AccessRights.All;
+                    htRet[objRef] = AccessRights.Master;
                 }
             }
 
@@ -231,7 +231,7 @@ public class IXVIVANSolutionRightsManager : AlfaExecutable
                 if (!AlfaReference.IsNullOrEmpty(objRef))
                 {
                     grantedObjectsRefs.Add(objRef);
-                    htRet[objRef] = AccessRights.All;
+                    htRet[objRef] = AccessRights.Master;
                 }
             }
 

@@ -53,7 +53,7 @@ namespace ITPlanSolution
                 // counts as open.
                 lAssignmentSQL.Where = "(AND  AssignedTo CONTAINS '" + AlfaSql.GetSqlString(aPersonRef.ToString()) + "' BelongsTo CONTAINS '" + AlfaSql.GetSqlString(anInst.Reference.ToString()) + "' Status NOT LIKE 'Closed')";
                 if (Cntx.GetDataSet(lAssignmentSQL).Count > 0)
-                    aRights = AccessRights.All;
+                    aRights = AccessRights.Master;
             }
 
             if (aRights == AccessRights.None)
@@ -61,11 +61,11 @@ namespace ITPlanSolution
                 AlfaSql lDeputySQL = new AlfaSql("Deputy");
                 lDeputySQL.Where = "(AND Deputy Contains '" + AlfaSql.GetSqlString(Convert.ToString(aPersonRef)) + "' Object Contains '" + AlfaSql.GetSqlString(Convert.ToString(anInst.Reference)) + "')";
                 if (Cntx.GetDataSet(lDeputySQL).Count > 0)
-                    aRights = AccessRights.All;
+                    aRights = AccessRights.Master;
             }
 
             if (aRights == AccessRights.None && new DiscussionGroupManager(Cntx).HasObjectEditRights(anInst.Reference, aPersonRef))
-                aRights = AccessRights.All;
+                aRights = AccessRights.Master;
 
             // Aðgangur er veittur ef inneignarhaldari er eftir nýtt reglukerfi
             AlfaRightsManager aRightsManager = Cntx.ModelSource.RightsManager;
@@ -81,7 +81,7 @@ namespace ITPlanSolution
                 // All to the caller, even if the caller holds no assignment.
                 lAssignmentSQL.Where = "(AND  AssignedTo CONTAINSOR " + aAssignmentTypePersons.ToSqlString() + " BelongsTo CONTAINS '" + AlfaSql.GetSqlString(anInst.Reference.ToString()) + "' Status NOT LIKE 'Closed')";
                 if (Cntx.GetDataSet(lAssignmentSQL).Count > 0)
-                    aRights = AccessRights.All;
+                    aRights = AccessRights.Master;
             }
 
             return aRights;
@@ -156,7 +156,7 @@ namespace ITPlanSolution
                     if (!AlfaReference.IsNullOrEmpty(lRef))
                     {
                         noMatchRefs.Add(lRef);
-                        lAccesses[lRef] = AccessRights.All;
+                        lAccesses[lRef] = AccessRights.Master;
                     }
                 }
                 // References granted here are dropped so later stages query only what is still
@@ -181,7 +181,7 @@ namespace ITPlanSolution
                     if (!AlfaReference.IsNullOrEmpty(lRef))
                     {
                         noMatchRefs.Add(lRef);
-                        lAccesses[lRef] = AccessRights.All;
+                        lAccesses[lRef] = AccessRights.Master;
                     }
                 }
                 lInstRefs = new AlfaRefArray(lInstRefs.ToList().Except(noMatchRefs.ToList()));
@@ -216,7 +216,7 @@ namespace ITPlanSolution
 
                         if (hasRights)
                         {
-                            lAccesses[objectRef] = AccessRights.All;
+                            lAccesses[objectRef] = AccessRights.Master;
                             noMatchRefs.Add(objectRef);
                         }
                     }
@@ -273,7 +273,7 @@ namespace ITPlanSolution
                             if (!AlfaReference.IsNullOrEmpty(lRef))
                             {
                                 noMatchRefs.Add(lRef);
-                                lAccesses[lRef] = AccessRights.All;
+                                lAccesses[lRef] = AccessRights.Master;
                             }
                         }
                         // References shrink only when a group has rights-management persons; other

@@ -29,16 +29,7 @@ namespace AlfaCore
         Delete = 32,
         SetRights = 64,
         Master = Read | Edit | Create | Delete | SetRights,
-        WRITE = 128,
-        NotAccessible = 256,
         GuestRead = 512,
-        test = 1024,
-        ro = 2048,
-        Modifyable = 4096,
-        FullAccess = 8192,
-        Fine = 16384,
-        Deny = 32768,
-        All = 65536,
     }
 
     public enum AdminUserFunctionsBulk

@@ -28,7 +28,7 @@ public partial class DataWorkbenchEditionManager
             // With no rights entry for the reference, the row falls back to READ and every cell
             // below is made read-only.
             AccessRights currentRights = editionManager.GetInstanceRightsFromHash(aRow.Reference) ?? AccessRights.Read;
-            bool canEditInstance = currentRights.HasFlag(AccessRights.WRITE);
+            bool canEditInstance = currentRights.HasFlag(AccessRights.Edit);
             aRow.CanEditInstance = canEditInstance;
             aRow.IsReadOnly = !canEditInstance;
             // Delete rights are independent of write rights; a read-only row can still be marked

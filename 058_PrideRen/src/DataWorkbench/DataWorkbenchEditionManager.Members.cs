@@ -452,7 +452,7 @@ namespace PrideRen.DataWorkbench
                 return;
             }
             AccessRights currentRights = GetInstanceRightsFromHash(row.Reference) ?? AccessRights.Read;
-            bool canEditInstance = currentRights.HasFlag(AccessRights.WRITE);
+            bool canEditInstance = currentRights.HasFlag(AccessRights.Edit);
             row.CanEditInstance = canEditInstance;
             row.IsReadOnly = !canEditInstance;
             if (currentRights.HasFlag(AccessRights.Delete))

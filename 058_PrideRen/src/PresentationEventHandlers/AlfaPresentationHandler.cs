@@ -34,7 +34,7 @@ namespace PrideRen.PresentationEventHandlers
     // services to its subclasses that implement the actual behavior
     public partial class AlfaPresentationHandler
     {
-        protected AccessRights savedRights = AccessRights.FullAccess;
+        protected AccessRights savedRights = AccessRights.Master;
         private PresentationEvent continueEvent;
         protected AlfaPresentationManager manager;
         protected int id;
