@@ -1628,7 +1628,7 @@ namespace SolnoLor
 
 			// The test runs the editor in runtime mode on a temporary instance, read-only, without
 			// a transaction.
-			App.WebAppMode = AlfaWebAppMode.Runtime;
+			App.WebAppMode = AlfaWebAppMode.View;
 
 
 			//Create the user command button
@@ -1660,7 +1660,7 @@ namespace SolnoLor
 				throw new Exception(string.Format(Tr.Translate("Class '{0}' defined in custom editor has not been found."), aViewDef.ClassName));
 			}
 
-			App.WebAppMode = AlfaWebAppMode.Runtime;
+			App.WebAppMode = AlfaWebAppMode.View;
 
 
 			//Create the user command button

@@ -73,11 +73,11 @@ namespace PrideRen.Infrastructure
                 }
                 uModelSource.WebSessionID = sWebSessionID;
 
-                // An unset or unrecognised runtime mode falls back to Runtime instead of failing
+                // An unset or unrecognised runtime mode falls back to View instead of failing
                 // the login.
                 if (!Enum.TryParse(_runtimeOptions.Value?.ApplicationRuntimeMode?.ToString(), out AlfaWebAppMode mode))
                 {
-                    mode = AlfaWebAppMode.Runtime;
+                    mode = AlfaWebAppMode.View;
                 }
 
                 var appInstance = new AlfaPresentationApp(uModelSource)
@@ -157,7 +157,7 @@ namespace PrideRen.Infrastructure
 
                 if (!Enum.TryParse(_runtimeOptions.Value?.ApplicationRuntimeMode?.ToString(), out AlfaWebAppMode mode))
                 {
-                    mode = AlfaWebAppMode.Runtime;
+                    mode = AlfaWebAppMode.View;
                 }
 
                 var appInstance = new AlfaPresentationApp(modelSource)

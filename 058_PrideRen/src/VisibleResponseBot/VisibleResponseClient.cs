@@ -152,7 +152,7 @@ namespace PrideRen.VisibleResponseBot
                         // template skip this check.
                         if (template != null && !debugMode)
                         {
-                            if (webMode == AlfaWebAppMode.Runtime || webMode == AlfaWebAppMode.View)
+                            if (webMode == AlfaWebAppMode.View)
                             {
                                 if (template.Accessibility == AlfaAccessibility.Read || template.Visibility == Visibility.Hidden)
                                 {
@@ -342,7 +342,7 @@ namespace PrideRen.VisibleResponseBot
                             AEMF_EventTemplate template = ms.EventManager.EventTemplates.Find(t => t.Name == eventName);
                             if (template != null && !debugMode)
                             {
-                                if (webMode == AlfaWebAppMode.Runtime || webMode == AlfaWebAppMode.View)
+                                if (webMode == AlfaWebAppMode.View)
                                 {
                                     if (template.Accessibility == AlfaAccessibility.Read || template.Visibility == Visibility.Hidden)
                                     {
