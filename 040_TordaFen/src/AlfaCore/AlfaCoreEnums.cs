@@ -196,7 +196,6 @@ namespace AlfaCore
         WebServer = 8,
         RunTime = 9,
         Rest = 10,
-        MvcRealm = 11,
         Designer = 12,
     }
 
@@ -257,7 +256,6 @@ namespace AlfaCore
         View,
         Full,
         Design,
-        Runtime = 3,
         Service = 5,
         Expand = 6,
         Edit = 7,

@@ -58,7 +58,7 @@ namespace PrideRen.Infrastructure
             _bUseResourceService = !string.IsNullOrEmpty(briritorWebOptions.Value.cdnDomainUrl);
             // The runtime mode and environment must be set before loading starts, because the init
             // task reads the static runtime state.
-            AlfaRunTimeEnv.AlfaMode = AlfaMode.MvcRealm;
+            AlfaRunTimeEnv.AlfaMode = AlfaMode.WebService;
             AlfaRunTimeEnv.InitFromRuntimeConfiguration(runtimePathManager, serviceProvider);
 
             // Loading starts at construction; callers block or await this task, and it is swapped
