@@ -183,7 +183,7 @@ namespace AlfaCore
                             sql += fieldName + " " + db.GetColumnTypeSqlName(AlfaDbColumnType.Integer, 0, true) + ",";
                             break;
 
-                        case AlfaValueType.Decimal:
+                        case AlfaValueType.Real:
                             sql += fieldName + " " + db.GetColumnTypeSqlName(AlfaDbColumnType.Double, 0, true) + ",";
                             break;
 
