@@ -435,7 +435,7 @@ namespace AlfaCore
 								control.SubType = "Enum";
 							}
 							break;
-						case QuanoLix.AlfaValueType.Memo:
+						case QuanoLix.AlfaValueType.Text:
 							control = new QuanoLix.AlfaControlDef();
 							control.Name = "Memo" + (++nMemoCount).ToString();
 							control.Type = "Memo";
@@ -523,7 +523,7 @@ namespace AlfaCore
 						control.Left = 10;
 						control.Top = nTop;
 						nControlsPerPage++;
-						// Vertical step depends on the type: Boolean is 30, Memo and Set are 80,
+						// Vertical step depends on the type: Boolean is 30, Text and Set are 80,
 						// and everything else, including EnumSet, is 50. For example, an Edit at
 						// 30 puts the next control at 80, and a CheckBox at 80 puts the next at
 						// 110.
@@ -531,7 +531,7 @@ namespace AlfaCore
 						{
 							nTop += 30;
 						}
-						else if (property.Type == QuanoLix.AlfaValueType.Memo || property.Type == QuanoLix.AlfaValueType.Set)
+						else if (property.Type == QuanoLix.AlfaValueType.Text || property.Type == QuanoLix.AlfaValueType.Set)
 						{
 							nTop += 80;
 						}
@@ -673,7 +673,7 @@ namespace AlfaCore
 								control.SubType = "Enum";
 							}							
 							break;
-						case QuanoLix.AlfaValueType.Memo:
+						case QuanoLix.AlfaValueType.Text:
 							control = new QuanoLix.AlfaControlDef();
 							control.Name = "Memo" + (++nMemoCount).ToString();
 							control.Type = "Memo";
@@ -748,7 +748,7 @@ namespace AlfaCore
 						{
 							nTop += 30;
 						}
-						else if (property.Type == QuanoLix.AlfaValueType.Memo || property.Type == QuanoLix.AlfaValueType.Set)
+						else if (property.Type == QuanoLix.AlfaValueType.Text || property.Type == QuanoLix.AlfaValueType.Set)
 						{
 							nTop += 80;
 						}
