@@ -128,7 +128,7 @@ namespace PrideRen.DataWorkbench
                     case "RoleType":
                         // Role columns always carry an array subtype, whether or not a role entry
                         // is found for the class.
-                        ds.SetDWBColSubType(key, AlfaValueType.ReferenceArray);
+                        ds.SetDWBColSubType(key, AlfaValueType.RefImageArray);
                         if (_rolesAndIndicatorsEntries.Value.TryGetValue(classStereotypeName, out var colRoleTypeProps))
                         {
                             AlfaQueryProperty colProp = colRoleTypeProps.FindByName(prop.Name);
