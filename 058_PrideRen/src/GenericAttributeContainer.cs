@@ -69,15 +69,14 @@ namespace PrideRen
                     {
                         return this.GetReal(anAttr.TechName);
                     }
-                case AttributeType.StringCollection:
-                case AttributeType.StringCollectionExclusive:
+                case AttributeType.StringEnum:
                     {
 
                         return this.GetStringEnum(anAttr.TechName);
                     }
                 case AttributeType.String:
                 case AttributeType.Icon:
-                case AttributeType.HTML:
+                case AttributeType.Text:
                 case AttributeType.Command:
                     {
                         return this.GetString(anAttr.TechName);
@@ -130,8 +129,7 @@ namespace PrideRen
                         this.SetReal(anAttr.TechName, val);
                     }
                     break;
-                case AttributeType.StringCollection:
-                case AttributeType.StringCollectionExclusive:
+                case AttributeType.StringEnum:
                     {
                         string val = aValue as string;
                         SetStringEnum(anAttr.TechName, val);
@@ -142,7 +140,7 @@ namespace PrideRen
                 // ProgName can be written here but has no read case in GetValue, so reading it
                 // returns "".
                 case AttributeType.ProgName:
-                case AttributeType.HTML:
+                case AttributeType.Text:
                 case AttributeType.Command:
                     {
                         string val = aValue as string;

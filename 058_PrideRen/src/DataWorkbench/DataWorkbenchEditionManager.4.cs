@@ -43,7 +43,7 @@ namespace PrideRen.DataWorkbench
                         // properties only when they are enum, enumerable or array typed and carry
                         // enum info.
                         if (alfaProperty.Name == "Status" || alfaProperty.Name == "ObjectState" || alfaProperty.Name == "Icon" ||
-                            ((alfaProperty.Type == AlfaValueType.Enum || alfaProperty.Type == AlfaValueType.Enum || alfaProperty.Type == AlfaValueType.Array)
+                            ((alfaProperty.Type == AlfaValueType.Enum || alfaProperty.Type == AlfaValueType.Enum || alfaProperty.Type == AlfaValueType.StringArray)
                             && !string.IsNullOrEmpty(alfaProperty.EnumInfo)))
                         {
                             SetupCellInfoForEnumerablePropType(selectedClass, alfaProperty, aRow, aRow.Values[aCol], aCol);
@@ -87,7 +87,7 @@ namespace PrideRen.DataWorkbench
         /// <summary>
         /// Value types whose cells hold references to other objects.
         /// </summary>
-        private static readonly AlfaValueType[] _valueTypesToLoadHash = new[] { AlfaValueType.Reference, AlfaValueType.Reference, AlfaValueType.ReferenceArray, AlfaValueType.valObjectStateType };
+        private static readonly AlfaValueType[] _valueTypesToLoadHash = new[] { AlfaValueType.Reference, AlfaValueType.Reference, AlfaValueType.ReferenceArray, AlfaValueType.Reference };
 
         private static DeferredRangeHashRecord CreateDeferredRangeHashRecord(string queryText)
         {

@@ -369,20 +369,12 @@ namespace AlfaCore.Infrastructure
 			{ AlfaIconType.Large, LargeIconsFolderName},
 			{ AlfaIconType.Free, FreeIconsFolderName},
 			{ AlfaIconType.OriginalImage, OriginalImagesFolderName},
-			// the pictures of the Image type (the icon designers' image page, the style sheets'
-			// pictures) stand beside the original images, as PNG unless the name has an extension
-			{ AlfaIconType.Image, OriginalImagesFolderName},
 			{ AlfaIconType.SVG, SVGPicturesFolderName},
 			{ AlfaIconType.Emoji, string.Empty},
 			{ AlfaIconType.HelpContentImage, HelpContentImagesFolderName},
 			// the system pictures, e.g. the designers' tree pictures (the explorer nodes' default
 			// type), ship with the program
 			{ AlfaIconType.System, string.Empty},
-			// the masthead's check mark of the selected menu entry (MastHeadModelFactory) and the data
-			// sets' alert, check and lens marks (PresentationDatasetModelFactory): system icons
-			{ AlfaIconType.Psd, string.Empty},
-			{ AlfaIconType.LIGHT, string.Empty},
-			{ AlfaIconType.INHERIT, string.Empty},
 			{AlfaIconType.Unknown, string.Empty }
 		};
 
