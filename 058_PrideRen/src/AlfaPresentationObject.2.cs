@@ -686,7 +686,7 @@ namespace PrideRen
 			ButtonOperation op = actionInfo.Operation;
 			switch (op)
 			{
-				case ButtonOperation.DeleteSelected:
+				case ButtonOperation.Delete:
 					AlfaRefArray delSel = new AlfaRefArray();
 					// ApplyTo "BaseInstance" acts on this element's base object instead of the
 					// current selection.
@@ -784,7 +784,7 @@ namespace PrideRen
 						actionInfo.AfterEdit = actionInfo.Button.EditAfterCreate;
 					break;
 
-				case ButtonOperation.DetachSelected:
+				case ButtonOperation.Detach:
 					AlfaRefArray detachSel = new AlfaRefArray();
 					if (actionInfo.Button != null && actionInfo.Button.ApplyTo == "BaseInstance")
 					{

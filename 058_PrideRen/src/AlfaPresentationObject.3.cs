@@ -371,7 +371,7 @@ namespace PrideRen
 				for (int i = 0; i < aRefArray.Count; i++)
 					{
 					AlfaReference reference = aRefArray[i];
-					anInfo.SetOperation(ButtonOperation.DetachInstance);
+					anInfo.SetOperation(ButtonOperation.Detach);
 					anInfo.Reference = reference;
 					if (!ExecuteActionEvent("OnDetachInstance", anInfo))
 						ThrowNewException();

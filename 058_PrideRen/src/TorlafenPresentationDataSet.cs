@@ -1904,7 +1904,7 @@ namespace PrideRen
                     {
                         anInfo.Reference = aRefArray[i];
                         anInfo.Row = this.dataSet.Rows.IndexOf(aRefArray[i]);
-                        anInfo.SetOperation(ButtonOperation.DataGridDetach);
+                        anInfo.SetOperation(ButtonOperation.Detach);
                         if (!this.ExecuteActionEvent("OnDetachInstance", anInfo))
                         {
                             this.ThrowNewException();
@@ -1936,7 +1936,7 @@ namespace PrideRen
                                 anInfo.Reference = cellInfo.Reference;
                                 anInfo.Row = r;
                                 anInfo.Column = c;
-                                anInfo.SetOperation(ButtonOperation.DataGridDetach);
+                                anInfo.SetOperation(ButtonOperation.Detach);
                                 if (!this.ExecuteActionEvent("OnDetachInstance", anInfo))
                                 {
                                     this.ThrowNewException();

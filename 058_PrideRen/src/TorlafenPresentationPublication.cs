@@ -191,7 +191,7 @@ namespace PrideRen
             subButton.Name = "Delete";
             subButton.ApplyTo = "Selection";
             subButton.Picture = "Delete";
-            subButton.Operation = ButtonOperation.InstanceDeleteOperation;
+            subButton.Operation = ButtonOperation.Delete;
             subButton.Caption = Tr.Translate("Delete Publication");
             subButton.DisableInShowMode = false;
 

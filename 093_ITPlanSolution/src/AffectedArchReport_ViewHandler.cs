@@ -113,7 +113,7 @@ namespace ITPlanSolution
     		// own transactions.
     		AlfaButton NewButton = new AlfaButton(ButtonOperation.AddObject) { Transaction = false, ApplyTo = "BaseInstance", RescanAfterExecution = true, Caption = "New", Name = "&New", Picture = "New" };
 			apo.Buttons.Add(NewButton);
-			apo.Buttons.Add(new AlfaButton(ButtonOperation.DetachInstance) { Transaction = true, ApplyTo = "SingleSelection", ApplyToCategory = "SEMOBJ", RescanAfterExecution = true, Hint = "Detach Architecture Element...", Name = "DeleteConnection", Picture = "Detach" });
+			apo.Buttons.Add(new AlfaButton(ButtonOperation.Detach) { Transaction = true, ApplyTo = "SingleSelection", ApplyToCategory = "SEMOBJ", RescanAfterExecution = true, Hint = "Detach Architecture Element...", Name = "DeleteConnection", Picture = "Detach" });
 			apo.Buttons.Add(new AlfaButton(ButtonOperation.Edit) { Transaction = true, ApplyTo = "SingleSelection", ApplyToCategory = "SEMOBJ", RescanAfterExecution = true, Caption = "Edit", Name = "EditArch", Picture = "Edit" });
 
 			NewButton.MenuItems.Add(new AlfaButton(ButtonOperation.Connect) { Transaction = true, ApplyTo = "BaseInstance", RescanAfterExecution = true, Caption = "Add Existing Architecture Element...", Name = "CreateConnection", Operation = ButtonOperation.Connect, Visible = true, DisableInShowMode = true, ViewMode = default(AppViewMode), EditAfterCreate = false });
