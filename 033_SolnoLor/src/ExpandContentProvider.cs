@@ -1585,7 +1585,7 @@ namespace SolnoLor
 
 			//Create button to "process" the editor definition.
 			AlfaButton lBtn = new AlfaButton(lClass.Name);
-			lBtn.Operation = ButtonOperation.EditForm;
+			lBtn.Operation = ButtonOperation.Edit;
 			lBtn.ApplyTo = "System";
 			lBtn.Tag = lView;
 			lBtn.Transaction = false;
@@ -1695,7 +1695,7 @@ namespace SolnoLor
 
 			//Create button to "process" the editor definition.
 			AlfaButton lBtn = new AlfaButton(aDef.ClassName);
-			lBtn.Operation = ButtonOperation.EditForm;
+			lBtn.Operation = ButtonOperation.Edit;
 			lBtn.Type = AlfaButtonType.Action;
 			lBtn.ApplyTo = "System";
 			lBtn.Tag = lView;
@@ -1726,7 +1726,7 @@ namespace SolnoLor
 
 			//Create button to "process" the editor definition.
 			AlfaButton lBtn = new AlfaButton(aDef.ClassName);
-			lBtn.Operation = ButtonOperation.EditForm;
+			lBtn.Operation = ButtonOperation.Edit;
 			lBtn.Type = AlfaButtonType.Action;
 			lBtn.ApplyTo = "System";
 			lBtn.Transaction = false;
@@ -1798,7 +1798,7 @@ namespace SolnoLor
 
 			//Create button to "process" the editor definition.
 			AlfaButton lBtn = new AlfaButton(aReport.ApplyToClass);
-			lBtn.Operation = ButtonOperation.EditForm;
+			lBtn.Operation = ButtonOperation.Edit;
 			lBtn.Type = AlfaButtonType.Action;
 			lBtn.ApplyTo = "System";
 			lBtn.Transaction = false;

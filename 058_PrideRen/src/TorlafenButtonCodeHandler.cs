@@ -64,7 +64,6 @@ public sealed class AlfaButtonCodeHandler : AlfaCodeHandler_AutoMethods
                 Execute(presObject.ModelSource.Context, CODEHANDLER_ONCREATEINSATNCE, args);
                 break;
 
-            case ButtonOperation.Modify:
             case ButtonOperation.Edit:
                 if (actionInfo.Instance == null)
                     actionInfo.Instance = presObject.ModelSource.GetInstanceForUpdate(actionInfo.Reference);

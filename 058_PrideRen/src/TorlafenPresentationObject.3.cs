@@ -212,7 +212,7 @@ namespace PrideRen
                 btn.DisableInShowMode = false;
                 btn.ApplyTo = ApplyToType.BaseInstance.ToString();
                 btn.Picture = "torlafen torlafen-icon-edit";
-                btn.Operation = ButtonOperation.EditForm;
+                btn.Operation = ButtonOperation.Edit;
             }
 
             // Configured buttons are appended after the standard ones, so they come later among

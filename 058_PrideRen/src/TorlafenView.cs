@@ -936,7 +936,7 @@ namespace PrideRen
                         }
                         else
                         {
-                            if (e.SubType == ButtonOperation.Add || e.SubType == ButtonOperation.Edit || e.SubType == ButtonOperation.GraphicEdit || e.SubType == ButtonOperation.GraphicAdd)
+                            if (e.SubType == ButtonOperation.Add || e.SubType == ButtonOperation.Edit)
                             {
                                 if (e.ActionInfo.Button?.Name == "GV_CREATE_INSTANCE")
                                     base.PreprocessEvent(e);

@@ -215,7 +215,7 @@ namespace ITPlanSolution
                             // Leaves if the edit failed, unless it was a Change whose target row
                             // still exists. Otherwise it moves to viewing the created object
                             // without a rescan.
-                            if (!bRes && (anInfo.Operation != ButtonOperation.Modify ||
+                            if (!bRes && (anInfo.Operation != ButtonOperation.Edit ||
                                 AlfaDataSet.IsNullOrEmpty(Cntx.GetDataSet (new AlfaSelectSql( Cntx.GetClassName(refVal) ,refVal, "")))))
                                 return;
                             anInfo.NextOperation = ButtonOperation.View;

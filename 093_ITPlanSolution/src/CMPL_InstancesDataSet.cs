@@ -225,7 +225,7 @@ namespace ITPlanSolution
 				if (isAmend)
 				{
 					anInfo.Reference = baseRef;
-					anInfo.NextOperation = ButtonOperation.Modify;
+					anInfo.NextOperation = ButtonOperation.Edit;
 					anInfo.Name = "AmendInstance";
 				}
 			}

@@ -101,7 +101,7 @@ namespace ITPlanSolution
                 if (anInfo.Name == "CreateNewVersion")
                 {
                     AlfaReference refVal = anInfo.Reference;
-                    if (!bRes && ( anInfo.Operation != ButtonOperation.Modify || 
+                    if (!bRes && ( anInfo.Operation != ButtonOperation.Edit || 
                         AlfaDataSet.IsNullOrEmpty(Cntx.GetDataSet (new AlfaSelectSql( Cntx.GetClassName(refVal) ,refVal, "")))))
                             return;
                     anInfo.NextOperation = ButtonOperation.View;

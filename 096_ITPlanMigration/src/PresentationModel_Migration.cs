@@ -206,16 +206,8 @@ namespace ITPlanMigration
 								aButton.Caption = "Navigate";
 								break;
 
-							case ButtonOperation.NEW_REPORT_INSTANCE:
-								aButton.Caption = "Create";
-								break;
-
 							case ButtonOperation.NEW_REPORT_INSTANCE_AS_COPY:
 								aButton.Caption = "Create as Copy";
-								break;
-
-							case ButtonOperation.EDIT_REPORT_INSTANCE:
-								aButton.Caption = "Edit";
 								break;
 						}
 						// The presentation is marked changed only when a caption was assigned.

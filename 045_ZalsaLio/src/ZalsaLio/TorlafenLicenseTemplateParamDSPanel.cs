@@ -43,7 +43,7 @@ namespace AlfaDesign
 
         protected override void AddActionBarButtons()
         {
-            ToolStripButton EditSecurity = this.AddButton(ButtonOperation.Modify, string.Empty, String.Empty, false, false);
+            ToolStripButton EditSecurity = this.AddButton(ButtonOperation.Edit, string.Empty, String.Empty, false, false);
             EditSecurity.Click += new System.EventHandler(this.OnEditBtnClicked);
 
             ToolStripButton btnDelete = this.AddButton(ButtonOperation.Delete, string.Empty, string.Empty, false, false);

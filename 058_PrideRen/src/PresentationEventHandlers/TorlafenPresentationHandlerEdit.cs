@@ -947,7 +947,7 @@ namespace PrideRen.PresentationEventHandlers
         protected void CreateEditEvent(PresentationEvent e)
         {
             e.Type = PresentationEventType.Start;
-            if (e.SubType == ButtonOperation.Edit || e.SubType == ButtonOperation.EditSource || e.SubType == ButtonOperation.CustomizeEditor)
+            if (e.SubType == ButtonOperation.Edit || e.SubType == ButtonOperation.CustomizeEditor)
             {
                 e.SubType = ButtonOperation.Setting;
                 e.ActionInfo.SetOperation(ButtonOperation.Setting);
