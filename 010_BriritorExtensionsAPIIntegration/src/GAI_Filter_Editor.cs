@@ -488,7 +488,7 @@ namespace Briritor.Extensions.APIIntegration
 					if (_data.ResMappings.Keys.Contains(_data.SelectedOperation))
 						_data.ResMappings[_data.SelectedOperation].RemoveAll(m => m.AlfaClassName.Equals(selectedClass1));
 
-					anInfo.NextOperation = ButtonOperation.ExecuteAction;
+					anInfo.NextOperation = ButtonOperation.Action;
 					break;
 
 				case "AddMapping":

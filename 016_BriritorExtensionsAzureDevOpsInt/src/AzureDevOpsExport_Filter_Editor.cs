@@ -586,7 +586,7 @@ namespace Briritor.Extensions.AzureDevOpsInterface
         [AlfaMethod("EditorHandler", "OnExecuteAction")]
         public void OnExecute(AlfaPresentationDataSet anObject, AlfaActionInfo anInfo)
         {
-            anInfo.NextOperation = ButtonOperation.ExecuteAction;
+            anInfo.NextOperation = ButtonOperation.Action;
             string selectedResorce = anObject.View.GetControlValue("cbSelectedResources", false);
             // The operation is resolved before the resource is checked for blank, so an empty
             // selection may fail here before reaching the error below.

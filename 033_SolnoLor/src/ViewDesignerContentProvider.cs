@@ -164,7 +164,7 @@ namespace SolnoLor
 		{
 			switch (ev.SubType)
 			{
-				case ButtonOperation.ExecuteAction :
+				case ButtonOperation.Action :
 					if (ev.ActionInfo != null)
 					{
 						switch (ev.ActionInfo.Name)
@@ -224,7 +224,7 @@ namespace SolnoLor
 						if (ev.ActionInfo == null)
 							ev.ActionInfo = new AlfaActionInfo();
 						ev.Type = PresentationEventType.Action;
-						ev.SubType = ButtonOperation.ExecuteAction;
+						ev.SubType = ButtonOperation.Action;
 						ev.ActionInfo.Name = cmd;
 						aDesigner.ExecuteEvent(ev);
 						HandleDesignerResponse(aDesigner, ev);

@@ -933,8 +933,8 @@ namespace PrideRen
 									// The button is turned into a script command list, so the
 									// switch runs as a script execution through a recursive
 									// dispatch.
-									e.SubType = ButtonOperation.ExecuteScript;
-									btn.Operation = ButtonOperation.ExecuteScript;
+									e.SubType = ButtonOperation.Action;
+									btn.Operation = ButtonOperation.Action;
 									btn.Type = AlfaButtonType.Action;
 
 									var btnName = btn.Name;
@@ -1226,8 +1226,8 @@ namespace PrideRen
 								{
 									AlfaView view = po.View;
 									var btn = po.FindButtonById(e.ButtonId);
-									e.SubType = ButtonOperation.ExecuteScript;
-									btn.Operation = ButtonOperation.ExecuteScript;
+									e.SubType = ButtonOperation.Action;
+									btn.Operation = ButtonOperation.Action;
 									btn.Type = AlfaButtonType.Action;
    
 									var btnName = btn.Name;

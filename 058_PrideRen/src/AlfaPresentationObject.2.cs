@@ -884,7 +884,7 @@ namespace PrideRen
 					}
 					break;
 
-				case ButtonOperation.ExecuteAction:
+				case ButtonOperation.Action:
 					actionInfo.Message = "";
 					if (actionInfo.Name == "SELECT_ALL")
 					{

@@ -267,7 +267,7 @@ namespace ITPlanSolution
 							anInfo.Message = SolTr.Translate("The operation has been completed but errors have occurred.");
 						else
 							anInfo.Message = SolTr.Translate("The users have been successfully changed.");
-						anInfo.NextOperation = ButtonOperation.ExecuteAction;
+						anInfo.NextOperation = ButtonOperation.Action;
 						break;
 
 					case "SetAsExternalUser":
@@ -309,7 +309,7 @@ namespace ITPlanSolution
 							anInfo.Message = SolTr.Translate("The operation has been completed but errors have occurred.");
 						else
 							anInfo.Message = SolTr.Translate("The users have been successfully changed.");
-						anInfo.NextOperation = ButtonOperation.ExecuteAction;
+						anInfo.NextOperation = ButtonOperation.Action;
 						break;
 
 					case "AnonymizeUser":
@@ -322,7 +322,7 @@ namespace ITPlanSolution
 						if (!personAB.ShouldBeAnonymized)
 						{
 							anInfo.Message = SolTr.Translate("The class Person has not been specified to allow data anonymization.");
-							anInfo.NextOperation = ButtonOperation.ExecuteAction;
+							anInfo.NextOperation = ButtonOperation.Action;
 							break;
 						}
 
@@ -433,7 +433,7 @@ namespace ITPlanSolution
 							anObject.SetSelection(new AlfaRefArray());
 						}
 
-						anInfo.NextOperation = ButtonOperation.ExecuteAction;
+						anInfo.NextOperation = ButtonOperation.Action;
 						break;
 
 					case "RegenerateAllPasswords":
@@ -443,14 +443,14 @@ namespace ITPlanSolution
 						Cntx.ModelSource.UserManager.RegisterAdminUserPasswordsEvent(AdminUserFunctionsBulk.RegenerateAllPasswords, null, "AdminUserPasswords");
 
 						anInfo.Message = SolTr.Translate("The passwords will be regenerated asynchronously.");
-						anInfo.NextOperation = ButtonOperation.ExecuteAction;
+						anInfo.NextOperation = ButtonOperation.Action;
 						break;
 
 					case "RegenerateEmptyPasswords":
 						Cntx.ModelSource.UserManager.RegisterAdminUserPasswordsEvent(AdminUserFunctionsBulk.RegenerateEmptyPasswords, null, "AdminUserPasswords");
 
 						anInfo.Message = SolTr.Translate("The passwords will be regenerated asynchronously.");
-						anInfo.NextOperation = ButtonOperation.ExecuteAction;
+						anInfo.NextOperation = ButtonOperation.Action;
 						break;
 
 					case "RegeneratePassword":
@@ -508,14 +508,14 @@ namespace ITPlanSolution
 							anInfo.Message = SolTr.Translate("The passwords have been regenerated with errors. See log for details.");
 						else
 							anInfo.Message = SolTr.Translate("The passwords have been regenerated.");
-						anInfo.NextOperation = ButtonOperation.ExecuteAction;
+						anInfo.NextOperation = ButtonOperation.Action;
 						break;
 
 					case "ResetAllPasswords":
 						Cntx.ModelSource.UserManager.RegisterAdminUserPasswordsEvent(AdminUserFunctionsBulk.ClearAllPasswords, null, "AdminUserPasswords");
 
 						anInfo.Message = SolTr.Translate("The passwords will be cleared asynchronously.");
-						anInfo.NextOperation = ButtonOperation.ExecuteAction;
+						anInfo.NextOperation = ButtonOperation.Action;
 						break;
 
 					case "ResetPassword":
@@ -556,7 +556,7 @@ namespace ITPlanSolution
 							anInfo.Message = SolTr.Translate("The passwords have been cleared.");
 
 						LogHelper.WriteInfo(LogSubjects.Security, SolTr.Translate("---------------  Clear Passwords Action Finished."));
-						anInfo.NextOperation = ButtonOperation.ExecuteAction;
+						anInfo.NextOperation = ButtonOperation.Action;
 						break;
 
 					case "ClearRecentPasswords":
@@ -565,7 +565,7 @@ namespace ITPlanSolution
 						amgr.ClearUserRecentPasswords(anInfo.Reference);
 
 						anInfo.Message = SolTr.Translate("The recent passwords have been cleared.");
-						anInfo.NextOperation = ButtonOperation.ExecuteAction;
+						anInfo.NextOperation = ButtonOperation.Action;
 						break;
 
 
@@ -588,7 +588,7 @@ namespace ITPlanSolution
 						}
 
 						anInfo.Message = SolTr.Translate("The user context settings have been successfully cleared.");
-						anInfo.NextOperation = ButtonOperation.ExecuteAction;
+						anInfo.NextOperation = ButtonOperation.Action;
 						break;
 					case "ResetFailedLoginCount":
 						AlfaUserManager userManager3 = new AlfaUserManager(Cntx.ModelSource);
@@ -606,7 +606,7 @@ namespace ITPlanSolution
 								Cntx.ModelSource.UserManager.UpdateUserLoginDetail(usr, false, false);
 							}
 						}
-						anInfo.NextOperation = ButtonOperation.ExecuteAction;
+						anInfo.NextOperation = ButtonOperation.Action;
 						anInfo.Message = SolTr.Translate("The Maximum Number of Failed Logins field has been reset to 0.");
 						break;
 					case "ResetRegeneratedPasswordsCounter":
@@ -625,7 +625,7 @@ namespace ITPlanSolution
 								Cntx.ModelSource.UserManager.UpdateUserLoginDetail(usr, false, false);
 							}
 						}
-						anInfo.NextOperation = ButtonOperation.ExecuteAction;
+						anInfo.NextOperation = ButtonOperation.Action;
 						anInfo.Message = SolTr.Translate("The Number of Regenerated Passwords attribute has been reset to 0.");
 						break;
 				}

@@ -251,7 +251,7 @@ namespace ITPlanSolution
                     button.Caption = Tr.Translate("Create");
                     button.Hint = Tr.Translate("Add New Role");
                     button.Picture = "Create";
-                    button.Operation = ButtonOperation.ExecuteAction;
+                    button.Operation = ButtonOperation.Action;
                     // Both buttons run without a transaction. They only change the displayed set
                     // and the queue, and nothing is stored until exit.
                     button.Transaction = false;
@@ -263,7 +263,7 @@ namespace ITPlanSolution
                     button.Caption = Tr.Translate("Delete");
                     button.Hint = Tr.Translate("Delete Existing Role...");
                     button.Picture = "Delete";
-                    button.Operation = ButtonOperation.ExecuteAction;
+                    button.Operation = ButtonOperation.Action;
                     button.Transaction = false;
                     orgaRoles.Info.RowButtons.Add(button);
 

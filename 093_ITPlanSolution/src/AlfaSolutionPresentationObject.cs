@@ -126,7 +126,7 @@ public class AlfaSolutionPresentationObject : AlfaExecutable
                     confBtn.Name = "Configure";
                     confBtn.Caption = SolTr.Translate("Configure");
                     confBtn.Type = AlfaButtonType.Action;
-                    confBtn.Operation = ButtonOperation.ExecuteAction;
+                    confBtn.Operation = ButtonOperation.Action;
                     confBtn.Transaction = true;
                     confBtn.ApplyTo = "BaseInstance";
                     confBtn.View = "PO_Configurator_Editor";
@@ -179,7 +179,7 @@ public class AlfaSolutionPresentationObject : AlfaExecutable
         }
         _confBtn.Location = ButtonLocation.OnContentMenu;
         _confBtn.Type = AlfaButtonType.Action;
-        _confBtn.Operation = ButtonOperation.ExecuteAction;
+        _confBtn.Operation = ButtonOperation.Action;
         _confBtn.ApplyTo = "BaseInstance";
         _confBtn.MultiSelect = true;
         _confBtn.Transaction = true;

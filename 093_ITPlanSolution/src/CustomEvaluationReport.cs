@@ -248,7 +248,7 @@ namespace ITPlanSolution
 			AlfaButton button = new AlfaButton();
 			button.Name = "Save";
 			button.Caption = "Save";
-			button.Operation = ButtonOperation.ExecuteAction;
+			button.Operation = ButtonOperation.Action;
 			button.DisableInShowMode = true;
 			button.ApplyTo = "BaseInstance";
 			button.Picture = "Save";
@@ -266,7 +266,7 @@ namespace ITPlanSolution
 			subButton.Name = "Copy";
 			subButton.Caption = " Copy Indicators to All Child Objects";
 			subButton.Hint = " Copy Indicators to All Child Objects";
-			subButton.Operation = ButtonOperation.ExecuteAction;
+			subButton.Operation = ButtonOperation.Action;
 			subButton.ApplyTo = "SingleSelection";
 			subButton.ApplyToClass = "Artifact";
 			subButton.DisableInShowMode = false;
@@ -276,7 +276,7 @@ namespace ITPlanSolution
 			subButton.Name = "Compute";
 			subButton.Caption = "Compute Indicators for All Objects in the Report";
 			subButton.Hint = "Compute Indicators for All Objects in the Report";
-			subButton.Operation = ButtonOperation.ExecuteAction;
+			subButton.Operation = ButtonOperation.Action;
 			subButton.ApplyTo = "System";
 			subButton.DisableInShowMode = true;
 			subButton.ConfirmMessage = SolTr.Translate("The computation of indicators can take some time. Would you like to perform the computation?");

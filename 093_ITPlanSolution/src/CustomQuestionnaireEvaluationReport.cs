@@ -284,7 +284,7 @@ namespace ITPlanSolution
             AlfaButton btn = btns.CreateChildButton();
             btn.Name = "CopyAnswerToOtherObjects";
             btn.Caption = "Copy Answer to Other Objects";
-            btn.Operation = QuanoLix.ButtonOperation.ExecuteAction;
+            btn.Operation = QuanoLix.ButtonOperation.Action;
             btn.Type = AlfaButtonType.Action;
             btn.RescanAfterExecution = true;
             btn.ViewMode = QuanoLix.AppViewMode.Edit;
@@ -301,7 +301,7 @@ namespace ITPlanSolution
             parentBtn.Name = "ComputeAll";
             parentBtn.Caption = "Compute Scores for All Objects in the Report";
             parentBtn.Hint = "Compute Scores for All Objects in the Report";
-            parentBtn.Operation = QuanoLix.ButtonOperation.ExecuteAction;
+            parentBtn.Operation = QuanoLix.ButtonOperation.Action;
             parentBtn.ApplyTo = "System";
             parentBtn.DisableInShowMode = true;
             parentBtn.ConfirmMessage = SolTr.Translate("The computation of indicators can take some time. Would you like to perform the computation?");
@@ -312,7 +312,7 @@ namespace ITPlanSolution
             parentBtn.Name = "Compute";
             parentBtn.Caption = "Compute Scores for Selection";
             parentBtn.Hint = "Compute Scores for Selection";
-            parentBtn.Operation = QuanoLix.ButtonOperation.ExecuteAction;
+            parentBtn.Operation = QuanoLix.ButtonOperation.Action;
             parentBtn.ApplyTo = "SingleSelection";
             parentBtn.DisableInShowMode = true;
             parentBtn.ConfirmMessage = SolTr.Translate("Would you like to compute the selected object?");
@@ -346,7 +346,7 @@ namespace ITPlanSolution
             parentBtn = btn.CreateChildButton();
             parentBtn.Name = "SortBy_QS_O_Q";
             parentBtn.Caption = "Sort By Question Set, Object and Question";
-            parentBtn.Operation = QuanoLix.ButtonOperation.ExecuteAction;
+            parentBtn.Operation = QuanoLix.ButtonOperation.Action;
             parentBtn.ApplyTo = "System";
             parentBtn.DisableInShowMode = false;
             parentBtn.Transaction = false;
@@ -355,7 +355,7 @@ namespace ITPlanSolution
             parentBtn = btn.CreateChildButton();
             parentBtn.Name = "SortBy_QS_Q_O";
             parentBtn.Caption = "Sort By Question Set, Question and Object";
-            parentBtn.Operation = QuanoLix.ButtonOperation.ExecuteAction;
+            parentBtn.Operation = QuanoLix.ButtonOperation.Action;
             parentBtn.ApplyTo = "System";
             parentBtn.DisableInShowMode = false;
             parentBtn.Transaction = false;

@@ -259,7 +259,7 @@ namespace ITPlanSolution
                                 evMngr.ClearAllIndicators(ds[i].Reference);
                             }
 
-                            anInfo.NextOperation = ButtonOperation.ExecuteAction;
+                            anInfo.NextOperation = ButtonOperation.Action;
                             anInfo.Message = SolTr.Translate("The indicators have been cleared.");
                             break;
                         }
@@ -297,7 +297,7 @@ namespace ITPlanSolution
                                 SaveDataSetIfNeeded(evMngr, ds[i].Reference, dsRes);
                             }
 
-                            anInfo.NextOperation = ButtonOperation.ExecuteAction;
+                            anInfo.NextOperation = ButtonOperation.Action;
                             anInfo.Message = SolTr.Translate("The indicators have been successfully computed.");
                             break;
                         }

@@ -169,7 +169,7 @@ namespace ITPlanSolution
                 button.Name = "SaveObjectLayout";
                 button.Caption = SolTr.Translate("Save Layout");
                 button.DisableInShowMode = false;
-                button.Operation = ButtonOperation.ExecuteAction;
+                button.Operation = ButtonOperation.Action;
                 button.ApplyTo = "BaseInstance";
                 button.Enabled = true;
                 button.Picture = "Save";

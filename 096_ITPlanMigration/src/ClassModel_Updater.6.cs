@@ -106,7 +106,7 @@ namespace ITPlanMigration
                                     AlfaButton buttonCopyAnswerToOtherObjects = buttonAction.CreateChildButton();
                                     buttonCopyAnswerToOtherObjects.Name = "CopyAnswerToOtherObjects";
                                     buttonCopyAnswerToOtherObjects.Caption = "Copy Answer to Other Objects";
-                                    buttonCopyAnswerToOtherObjects.Operation = ButtonOperation.ExecuteAction;
+                                    buttonCopyAnswerToOtherObjects.Operation = ButtonOperation.Action;
                                     buttonCopyAnswerToOtherObjects.Type = AlfaButtonType.Action;
                                     buttonCopyAnswerToOtherObjects.RescanAfterExecution = true;
                                     buttonCopyAnswerToOtherObjects.ViewMode = AppViewMode.None;
@@ -136,7 +136,7 @@ namespace ITPlanMigration
                                     AlfaButton buttonSort_QS_Obj_Q = buttonSortMenu.CreateChildButton();
                                     buttonSort_QS_Obj_Q.Name = "SortBy_QS_O_Q";
                                     buttonSort_QS_Obj_Q.Caption = "Sort By Question Set, Object and Question";
-                                    buttonSort_QS_Obj_Q.Operation = ButtonOperation.ExecuteAction;
+                                    buttonSort_QS_Obj_Q.Operation = ButtonOperation.Action;
                                     buttonSort_QS_Obj_Q.ApplyTo = "System";
                                     buttonSort_QS_Obj_Q.DisableInShowMode = false;
                                     buttonSort_QS_Obj_Q.Transaction = false;
@@ -145,7 +145,7 @@ namespace ITPlanMigration
                                     AlfaButton buttonSort_QS_Q_Obj = buttonSortMenu.CreateChildButton();
                                     buttonSort_QS_Q_Obj.Name = "SortBy_QS_Q_O";
                                     buttonSort_QS_Q_Obj.Caption = "Sort By Question Set, Question and Object";
-                                    buttonSort_QS_Q_Obj.Operation = ButtonOperation.ExecuteAction;
+                                    buttonSort_QS_Q_Obj.Operation = ButtonOperation.Action;
                                     buttonSort_QS_Q_Obj.ApplyTo = "System";
                                     buttonSort_QS_Q_Obj.DisableInShowMode = false;
                                     buttonSort_QS_Q_Obj.Transaction = false;
