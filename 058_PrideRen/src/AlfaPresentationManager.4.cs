@@ -649,7 +649,7 @@ namespace PrideRen
 
 			// try to use "Navigate" button
 			var navButton = po.GetContextMenu().Cast<AlfaButton>()
-							.Where(b => b.Operation == ButtonOperation.Element_Navigate)
+							.Where(b => b.Operation == ButtonOperation.Navigate)
 							.FirstOrDefault();
 
 			// Data sets fall back to a new Navigate button when their context menu has none; other
@@ -662,7 +662,7 @@ namespace PrideRen
 
 			if (navButton == null)
 			{
-				navButton = new AlfaButton(Element_Navigate);
+				navButton = new AlfaButton(ButtonOperation.Navigate);
 			}
 
 			AlfaActionInfo aci = e.ActionInfo = new AlfaActionInfo(navButton);

@@ -1047,7 +1047,7 @@ namespace PrideRen
 		public override bool IsButtonEnabled(AlfaButton aBtn)
 		{
 			//override it so that the Navigate button is not deactivated if a ribbon element is selected without any collaborations
-			if (aBtn.Name == "Navigate" && aBtn.Operation == ButtonOperation.NavigateObject)
+			if (aBtn.Name == "Navigate" && aBtn.Operation == ButtonOperation.Navigate)
 				return true;
 			else
 				return base.IsButtonEnabled(aBtn);
@@ -1704,7 +1704,7 @@ WHERE CLBR.REFSTR = '{0}' ";
 
 		public override void PreprocessEvent(PresentationEvent e)
 		{
-			if (e.SubType == ButtonOperation.NavigateObject)
+			if (e.SubType == ButtonOperation.Navigate)
 			{
 				if (e.Refs.Count == 0)
 					return;

@@ -589,7 +589,7 @@ namespace ITPlanSolution
 						string viewName = viewInfo.Item2;
 						if (!string.IsNullOrEmpty(viewName))
                         {
-							anInfo.NextOperation = ButtonOperation.NavigateObject;
+							anInfo.NextOperation = ButtonOperation.Navigate;
 							anInfo.Reference = step.Artifact;
 							anInfo.View = AlfaObjectDef.CreateViewLink(viewType, viewName);
 						}
