@@ -272,7 +272,6 @@ namespace QuanoLix
         Duplicate_TwoSteps = 859,
         DevExpressDashboardBtnNavigate = 861,
         DeleteInstance = 862,
-        Default = 864,
         DataWorkbenchReorderRows = 865,
         DataWorkbenchButtons = 866,
         DataScienceWizard = 870,

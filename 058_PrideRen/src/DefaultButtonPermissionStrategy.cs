@@ -24,5 +24,5 @@ public class DefaultButtonPermissionStrategy : ButtonPermissionStrategy
 	/// </summary>
 	public override bool CheckAdditionalRules(ButtonFactoryContext context) => true;
 
-	public override ButtonOperation OperationType => ButtonOperation.Default;
+	public override ButtonOperation OperationType => ButtonOperation.None;
 }

@@ -162,7 +162,7 @@ namespace PrideRen
 
                 e.Stop = true;
                 if (e.ActionInfo != null)
-                    e.ActionInfo.NextOperation = ButtonOperation.Default;
+                    e.ActionInfo.NextOperation = ButtonOperation.None;
                 e.Message = ex.Message;
                 e.Type = PresentationEventType.ExceptionMessage_Show;
                 e.EventMessage = new EventMessage(e.Message, MessageType.Error);

@@ -51,10 +51,10 @@ namespace ZendeLin.Expand {
         void StartDesignTimeReport(PresentationEvent e, string aBtnName, AlfaReport aReport)
         {
             e.Type = PresentationEventType.Action;
-            e.SubType = ButtonOperation.Default;
+            e.SubType = ButtonOperation.None;
             AlfaButton b = new AlfaButton();
             b.Name = aBtnName;
-            b.Operation = ButtonOperation.Default;
+            b.Operation = ButtonOperation.None;
             e.ActionInfo = new AlfaActionInfo(b);
             e.TestMode = AlfaViewTestMode.CustomizeReport;
             AlfaClass cl = ms.FindClassByName("SEMANTICCLASS");
