@@ -239,7 +239,6 @@ namespace QuanoLix
         ExportToFile = 810,
         ExecuteView = 811,
         ExecuteProcedure = 812,
-        DownloadOperation = 813,
         BookmarkView = 816,
         AddObjects = 817,
         AddObject = 818,

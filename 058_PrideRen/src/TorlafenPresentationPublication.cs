@@ -181,7 +181,7 @@ namespace PrideRen
 
             subButton.Name = "Download";
             subButton.ApplyTo = "SingleSelection";
-            subButton.Operation = ButtonOperation.DownloadOperation;
+            subButton.Operation = ButtonOperation.DownloadFile;
             subButton.Picture = "Save";
             subButton.Caption = Tr.Translate("Download Publication");
             subButton.DisableInShowMode = false;

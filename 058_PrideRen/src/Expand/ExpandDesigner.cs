@@ -479,9 +479,9 @@ namespace PrideRen.Expand
             else
                 ms.UploadDownloadStorageTokens.Add(fileToken);
 
-            ev.ActionInfo = new AlfaActionInfo(aCmd, ButtonOperation.DownloadOperation);
+            ev.ActionInfo = new AlfaActionInfo(aCmd, ButtonOperation.DownloadFile);
             ev.ActionInfo.ResultFileInfo = new AlfaActionInfo.ResultFileInformation(fileName, fileToken, true);
-            ev.ActionInfo.NextOperation = ButtonOperation.DownloadOperation;
+            ev.ActionInfo.NextOperation = ButtonOperation.DownloadFile;
         }
         protected void CmMergeFromFile(PresentationEvent ev)
         {
