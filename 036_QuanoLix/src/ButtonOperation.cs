@@ -233,7 +233,6 @@ namespace QuanoLix
         OpenView = 803,
         OpenRecord = 804,
         OpWizard = 805,
-        Notify = 806,
         Nothing = 807,
         NoOperation = 808,
         ExportToFile = 810,

@@ -1572,7 +1572,7 @@ namespace PrideRen.DataWorkbench
                                 _dataWorkbench.IsSavingRuntimeStateEnabled = true;
 
                                 RefreshDefaultConfig();
-                                anInfo.NextOperation = ButtonOperation.Notify;
+                                anInfo.NextOperation = ButtonOperation.Message;
                                 anInfo.Message = Tr.Translate("Data workbench default View saved.");
                                 break;
                             }
@@ -1581,7 +1581,7 @@ namespace PrideRen.DataWorkbench
                                 _dataWorkbench.IsSavingRuntimeStateEnabled = true;
 
                                 RefreshDefaultConfig(true);
-                                anInfo.NextOperation = ButtonOperation.Notify;
+                                anInfo.NextOperation = ButtonOperation.Message;
                                 anInfo.Message = Tr.Translate("Data workbench default View cleared.");
                                 break;
                             }
@@ -1620,7 +1620,7 @@ namespace PrideRen.DataWorkbench
                                 _dataWorkbench.InitialCnfg = oldConfig;
 
                                 anObject.View.Globals["DataWorkbench_Object"] = _dataWorkbench;
-                                anInfo.NextOperation = ButtonOperation.Notify;
+                                anInfo.NextOperation = ButtonOperation.Message;
                                 anInfo.Message = Tr.Translate(AlfaInfo.NotSavedChanges);
                                 anInfo.RescanAfterExecution = true;
                                 break;
