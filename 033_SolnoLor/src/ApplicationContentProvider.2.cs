@@ -653,8 +653,8 @@ namespace SolnoLor
 							ShowADIFLog(ev);
 							break;
 						// Importing
-						case ButtonOperation.NormalIcons:
-						case ButtonOperation.LargeIcons:
+						case ButtonOperation.DataCapture_GenerateTemplate:
+						case ButtonOperation.DataCapture_DownloadTemplate:
 						case ButtonOperation.SmallIcons:
 							ev = HandleDataCaptureOperation(ev);
 							if (ev != null && ev.Type != PresentationEventType.None)

@@ -684,7 +684,7 @@ public partial class AlfaPresentationObject : IPresentationObject, IDisposable
 
             break;
         }
-        case ButtonOperation.GenerateADIFTemplateFile: {
+        case ButtonOperation.DataCapture_GenerateTemplate: {
             ADIF_Arguments adifArgs = new ADIF_Arguments();
             this.FillADIFParameters(adifArgs);
 
@@ -756,13 +756,13 @@ public partial class AlfaPresentationObject : IPresentationObject, IDisposable
 
             break;
         }
-        case ButtonOperation.Export_DataCaptureTemplateFile: {
+        case ButtonOperation.DataCapture_DownloadTemplate: {
             ADIF_Arguments adifArgs = new ADIF_Arguments();
             this.FillADIFParameters(adifArgs);
 
             // The message is translated once and serves both the empty-query case and the
             // missing-file case. With no template row, this branch asks for
-            // GenerateADIFTemplateFile as the next operation instead of showing a message.
+            // DataCapture_GenerateTemplate as the next operation instead of showing a message.
             const string ERR_TXT = "Data Capture Template has not been found";
             string t = AlfaCore.Tr.Translate(ERR_TXT);
 
@@ -783,7 +783,7 @@ public partial class AlfaPresentationObject : IPresentationObject, IDisposable
 
                 if (ds.Count == 0) {
                     if (e.ActionInfo != null) {
-                        e.ActionInfo.NextOperation = ButtonOperation.GenerateADIFTemplateFile;
+                        e.ActionInfo.NextOperation = ButtonOperation.DataCapture_GenerateTemplate;
                         e.ActionInfo.Message = t;
                     }
                     return;
@@ -811,7 +811,7 @@ public partial class AlfaPresentationObject : IPresentationObject, IDisposable
 
             break;
         }
-        case ButtonOperation.Import_DataCaptureTemplateFile: {
+        case ButtonOperation.DataCapture_UploadTemplate: {
             ADIF_Arguments adifArgs = new ADIF_Arguments();
             this.FillADIFParameters(adifArgs);
 

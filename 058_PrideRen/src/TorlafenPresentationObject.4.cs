@@ -712,7 +712,7 @@ namespace PrideRen
                             downloadTemplateBtn.ApplyTo = report.DataCaptureInfo.ApplyTo;
                             downloadTemplateBtn.Name = "DataCapture_GenerateTemplate";
                             downloadTemplateBtn.Type = AlfaButtonType.Action;
-                            downloadTemplateBtn.Operation = ButtonOperation.GenerateCapturingTemplate;
+                            downloadTemplateBtn.Operation = ButtonOperation.DataCapture_GenerateTemplate;
                             downloadTemplateBtn.Caption = Tr.Translate("Generate XLSX File");
                             downloadTemplateBtn.Tag1 = report.DataCaptureInfo;
                             AlfaButton downloadTemplateLinkBtn = dataCaptureBtn.CreateChildButton();
@@ -720,7 +720,7 @@ namespace PrideRen
                             downloadTemplateLinkBtn.ApplyTo = report.DataCaptureInfo.ApplyTo;
                             downloadTemplateLinkBtn.Name = "DataCapture_DownloadTemplate";
                             downloadTemplateLinkBtn.Type = AlfaButtonType.Action;
-                            downloadTemplateLinkBtn.Operation = ButtonOperation.DownloadDataCaptureTemplate;
+                            downloadTemplateLinkBtn.Operation = ButtonOperation.DataCapture_DownloadTemplate;
                             downloadTemplateLinkBtn.Caption = Tr.Translate("Download XLSX File");
                             downloadTemplateLinkBtn.Tag1 = report.DataCaptureInfo;
                         }

@@ -91,7 +91,7 @@ namespace Briritor.Extensions.Core.DCT
             break;
           }
           ADIF_Scheme scheme = ADIF_SchemeManager.ReadScheme(this.Cntx, "DCTImport");
-          anInfo.NextOperation = ButtonOperation.Import_DataCaptureTemplateFile;
+          anInfo.NextOperation = ButtonOperation.DataCapture_UploadTemplate;
           // The button definition is serialized as XML into the action so the client can run the
           // DCTImport scheme as an asynchronous job.
           ADIF_Button adifButton = new ADIF_Button();
