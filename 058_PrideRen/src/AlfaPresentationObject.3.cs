@@ -148,7 +148,7 @@ namespace PrideRen
 					aBtn = new AlfaButton();
 					aBtn.Type = AlfaButtonType.Action;
 
-					aBtn.Operation = ButtonOperation.ExportAdifData;
+					aBtn.Operation = ButtonOperation.Export;
 					aBtn.Tag1 = dcInfo;
 					// The download runs as a pending event. Setting the current event to None
 					// keeps it from being handled a second time as itself.
@@ -168,7 +168,7 @@ namespace PrideRen
 						aBtn = new AlfaButton(aBtn);
 						aBtn.Type = AlfaButtonType.Action;
 						
-						aBtn.Operation = ButtonOperation.ImportAdifData;
+						aBtn.Operation = ButtonOperation.UploadFile;
 							aBtn.Tag1 = dcInfo;
 						e.PendingEvent = new PresentationEvent(this, aBtn);
 						e.PendingEvent.SenderControl = e.SenderControl;

@@ -55,7 +55,7 @@ public partial class AlfaPresentationManager
                     if (string.IsNullOrEmpty(fileName))
                          return;
                     AlfaPresentationObject curObject = ev.Sender as AlfaPresentationObject;
-                    bt = new AlfaButton() { Name = PresentationEventType.ADIF_StandardExport.ToString(), Type = AlfaButtonType.Action, Operation = ButtonOperation.ExportData };
+                    bt = new AlfaButton() { Name = PresentationEventType.ADIF_StandardExport.ToString(), Type = AlfaButtonType.Action, Operation = ButtonOperation.Export };
                     ev = new PresentationEvent(curObject, PresentationEventType.Download_File) { ActionInfo = new AlfaActionInfo(bt) };
                     ev.ActionInfo.ResultFile = fileName;
                     // Every dot is replaced, so only the ".zip" extension keeps one. For example,
