@@ -591,7 +591,7 @@ namespace SolnoLor
 				case PresentationEventType.Action:
 					switch (ev.SubType) {
 						// Dragging a matrix column
-                        case ButtonOperation.MoveRight:
+                        case ButtonOperation.Move:
 							// A null result cancels the move. The matrix control is captured
 							// before HandleEvent so it can be resubmitted to its view afterwards.
 							ev = HandleMoveEvent(ev);

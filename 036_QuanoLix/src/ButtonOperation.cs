@@ -551,7 +551,7 @@ namespace QuanoLix
         HideControl = 1249, IntegratedPivotTable = 1250, Bitmap = 1251,
         ALFA_SD_LICENSEVALIDATION_CHANGEPROFILE = 1252, DataSetReorderedColumnsChanged = 1253, VoiceCommand = 1254,
         DesignTest = 1255, DoubleClick = 1256, ShiftTime = 1257, Tools = 1258, Audit = 1259, BU1toNCommand = 1260,
-        MoveRight = 1261, MoveLeft = 1262, BreadCrumb = 1263, ClassDefinition = 1264, ClassTree = 1265,
+        MoveLeft = 1262, BreadCrumb = 1263, ClassDefinition = 1264, ClassTree = 1265,
         DiagramHorizontal = 1266, Register = 1267, Rename = 1268,
         SmallIcons = 1271, OpenPivotTableDialog = 1272, Reset = 1273, Home = 1274, CancelCall = 1275,
         WelcomeMessage = 1276, SynchronizeTypesAndFeatures = 1277, CheckForNewVersion = 1278, PackageForLinux = 1279,
