@@ -264,7 +264,6 @@ namespace QuanoLix
         Link = 850,
         License = 851,
         ImportDataFromFile_InsertNew_Override = 854,
-        ImportDataFromFile = 855,
         Goto = 857,
         Duplicate_TwoSteps = 859,
         DevExpressDashboardBtnNavigate = 861,

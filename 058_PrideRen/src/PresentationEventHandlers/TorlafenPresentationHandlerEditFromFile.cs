@@ -74,8 +74,8 @@ public class AlfaPresentationHandlerEditFromFile : AlfaPresentationHandlerEdit
           }
           else
           {
-            e.ActionInfo.SetOperation(ButtonOperation.ImportDataFromFile);
-            e.SubType = ButtonOperation.ImportDataFromFile;
+            e.ActionInfo.SetOperation(ButtonOperation.EditFromFile);
+            e.SubType = ButtonOperation.EditFromFile;
           }
           base.HandleEvent(e);
           e.NeedRescan = true;
