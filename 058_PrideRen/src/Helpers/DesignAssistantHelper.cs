@@ -97,15 +97,15 @@ namespace PrideRen.Helpers
                                 string.Format(Tr.Translate("Class {0} has not been found."), ev.ClassName)
                             );
 
-                        // Rewrites the incoming event in place into an ExecuteView action that
+                        // Rewrites the incoming event in place into an Edit action that
                         // runs in a transaction on a temporary instance and closes afterwards.
                         e.Type = PresentationEventType.Action;
-                        e.SubType = ButtonOperation.ExecuteView;
-                        AlfaButton button = new AlfaButton(ButtonOperation.ExecuteView);
+                        e.SubType = ButtonOperation.Edit;
+                        AlfaButton button = new AlfaButton(ButtonOperation.Edit);
                         button.Transaction = true;
                         button.Name = ButtonName;
                         button.EditAfterCreate = true;
-                        button.Operation = ButtonOperation.ExecuteView;
+                        button.Operation = ButtonOperation.Edit;
                         e.ActionInfo = new AlfaActionInfo(button);
                         AlfaInstance tmpInstance1 = App.ModelSource.CreateTmpInstance(evClass);
                         e.ActionInfo.Instance = tmpInstance1;
@@ -141,7 +141,7 @@ namespace PrideRen.Helpers
                         var button = new AlfaButton
                         {
                             Name = ButtonName,
-                            Operation = ButtonOperation.ExecuteWizard,
+                            Operation = ButtonOperation.WizardEdit,
                             Transaction = true
                         };
 
@@ -150,7 +150,7 @@ namespace PrideRen.Helpers
                         PresentationEvent wizEvent = new PresentationEvent(App, button)
                         {
                             Type = PresentationEventType.Action,
-                            SubType = ButtonOperation.ExecuteWizard
+                            SubType = ButtonOperation.WizardEdit
                         };
 
                         AlfaInstance tmpInstance2 = App.ModelSource.CreateTmpInstance(wizClass);
@@ -209,12 +209,12 @@ namespace PrideRen.Helpers
                 var button = new AlfaButton
                 {
                     Name = ButtonName,
-                    Operation = ButtonOperation.ExecuteWizard,
+                    Operation = ButtonOperation.WizardEdit,
                     Transaction = false
                 };
 
                 e.Type = PresentationEventType.Action;
-                e.SubType = ButtonOperation.ExecuteWizard;
+                e.SubType = ButtonOperation.WizardEdit;
                 e.ActionInfo = new AlfaActionInfo(button);
                 AlfaInstance tmpInstance = App.ModelSource.CreateTmpInstance(wizClass);
                 e.ActionInfo.Instance = tmpInstance;
