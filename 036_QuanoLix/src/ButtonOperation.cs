@@ -260,7 +260,6 @@ namespace QuanoLix
         OpenDocument = 845,
         ManyToOne = 849,
         Link = 850,
-        License = 851,
         ImportDataFromFile_InsertNew_Override = 854,
         Goto = 857,
         Duplicate_TwoSteps = 859,

@@ -125,7 +125,7 @@ namespace PrideRen
                      if(e.EventMessage != null)
                         ev.EventMessage = e.EventMessage;                 
                }
-               else if (op == QuanoLix.ButtonOperation.License)
+               else if (op == QuanoLix.ButtonOperation.License_Show)
                {
                   ev = new PresentationEvent(e.Sender, PresentationEventType.Action, op);
                   ev.LicenseState = e.LicenseState;
@@ -447,7 +447,7 @@ namespace PrideRen
             case QuanoLix.ButtonOperation.List: hnd = new PrideRen.PresentationEventHandlers.AlfaPresentationHandlerSelect(this, BriritorServicesProvider.GetRequiredService<SelectionValidationHelper>()); break;
             case QuanoLix.ButtonOperation.Drillthrough: hnd = new PrideRen.PresentationEventHandlers.AlfaPresentationHandlerAction(this); break;
             case QuanoLix.ButtonOperation.YesNo: hnd = new PrideRen.PresentationEventHandlers.AlfaPresentationHandlerYesNoAction(this); break;
-            case QuanoLix.ButtonOperation.License: hnd = new PrideRen.PresentationEventHandlers.AlfaPresentationHandlerLicense(this);
+            case QuanoLix.ButtonOperation.License_Show: hnd = new PrideRen.PresentationEventHandlers.AlfaPresentationHandlerLicense(this);
                hnd.LicenseState = e.LicenseState; break;
             case QuanoLix.ButtonOperation.Export: hnd = new PrideRen.PresentationEventHandlers.AlfaPresentationHandlerExport(this, e.Sender); break;
             case QuanoLix.ButtonOperation.BookMark_Delete: hnd = new PrideRen.PresentationEventHandlers.AlfaPresentationHandlerBookMarkDelete(this, e.Sender); break;
