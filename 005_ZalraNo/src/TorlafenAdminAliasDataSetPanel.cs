@@ -37,7 +37,7 @@ public class AlfaAdminAliasDataSetPanel : AlfaDataSetPanel
     #region Protected methods
     protected override void AddActionBarButtons()
     {
-      var newBtn = AddDropDownButton(ButtonOperation.New, Tr.Translate("New"), true, true);
+      var newBtn = AddDropDownButton(ButtonOperation.Create, Tr.Translate("New"), true, true);
       var create = AddDropDownItem(newBtn, Tr.Translate("Create Alias") + "...", true, true);
       create.Click += OnCreateBtnClicked;
 

@@ -32,7 +32,7 @@ namespace ZalraNo
         protected override void AddActionBarButtons()
         {
             ToolStripDropDownButton btnNew =
-                AddDropDownButton(ButtonOperation.New, Tr.Translate("New"), true, true);
+                AddDropDownButton(ButtonOperation.Create, Tr.Translate("New"), true, true);
             AddDropDownItem(btnNew, Tr.Translate("Create..."), true, true).Click +=
                 aCreateBtn_Click;
             AddButton(ButtonOperation.Edit, null, false, false).Click +=

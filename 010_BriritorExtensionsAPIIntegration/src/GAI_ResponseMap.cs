@@ -428,7 +428,7 @@ namespace Briritor.Extensions.APIIntegration
 			{
 				case "AddMapping":
 				{
-					anInfo.NextOperation = ButtonOperation.New;
+					anInfo.NextOperation = ButtonOperation.Create;
 					break;
 				}
 				case "Delete":

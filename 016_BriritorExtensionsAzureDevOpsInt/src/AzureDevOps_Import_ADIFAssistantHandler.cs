@@ -186,7 +186,7 @@ namespace Briritor.Extensions.AzureDevOpsInterface
 					{
 						resourceObj.IsSelected = true;
 					}
-					anInfo.NextOperation = ButtonOperation.New;
+					anInfo.NextOperation = ButtonOperation.Create;
 					anInfo.View = "AzureDevOps_Filter_Editor";
 					return;
 				}
@@ -198,7 +198,7 @@ namespace Briritor.Extensions.AzureDevOpsInterface
 						throw new Exception(ExtensionsTr.Tr(ADOErrorMsg.NoDBCon));
 					}
 
-					anInfo.NextOperation = ButtonOperation.New;
+					anInfo.NextOperation = ButtonOperation.Create;
 					anInfo.View = "AzureDevOps_Filter_Editor";
 					break;
 				}

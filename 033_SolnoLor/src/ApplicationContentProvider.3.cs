@@ -615,10 +615,10 @@ namespace SolnoLor
             // transaction, and opened for editing after creation.
             string cName = AlfaActionInfo.CreateClassNameString(response.ClassName, response.StereotypeName);
             ev.Type = PresentationEventType.Action;
-            ev.SubType = ButtonOperation.New;
+            ev.SubType = ButtonOperation.Create;
             ev.Sender = App.ChatBot;
 
-            AlfaButton defaultButton = new AlfaButton(ButtonOperation.New);
+            AlfaButton defaultButton = new AlfaButton(ButtonOperation.Create);
             defaultButton.Name = "_chat_bot_popup";
             defaultButton.Transaction = true;
             defaultButton.EditAfterCreate = true;

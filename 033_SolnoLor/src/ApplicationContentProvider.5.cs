@@ -596,7 +596,7 @@ namespace SolnoLor
 
         ev.Arg = target;
         ev.Type = PresentationEventType.Navigate;
-        ev.SubType = ButtonOperation.New;        // this is for the GuidePage - so it can find out the navigation target
+        ev.SubType = ButtonOperation.Create;        // this is for the GuidePage - so it can find out the navigation target
         toProcess = ev;
 
         App.ModelSource.PresUsageManager.SetCurrentEntryPoint(PresentationUsageManager.EntryPoints.ExternalLink, "");

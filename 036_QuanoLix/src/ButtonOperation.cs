@@ -202,7 +202,6 @@ namespace QuanoLix
         View = 766,
         Refresh = 767,
         OpenBookmark = 768,
-        New = 769,
         DeleteObject = 770,
         Custom = 771,
         Wizard = 772,

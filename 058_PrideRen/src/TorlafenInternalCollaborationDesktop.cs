@@ -164,7 +164,7 @@ namespace PrideRen
         ab = new AlfaButton();
         ab.Name = "NewObjectCollaboration";
         ab.Caption = Tr.Translate("New Collaboration Topic...");
-        ab.Operation = ButtonOperation.New;
+        ab.Operation = ButtonOperation.Create;
         ab.ClassName = "Collaboration";
         ab.IsStandard = false;
         ab.ApplyTo = "BaseInstance";

@@ -276,7 +276,7 @@ namespace PrideRen
 
             try
             {
-                AlfaActionInfo info = new AlfaActionInfo("CreateNewInstance", ButtonOperation.New);
+                AlfaActionInfo info = new AlfaActionInfo("CreateNewInstance", ButtonOperation.Create);
 
                 object[] args = new object[] { this, info };
                 view.CodeHandler.CodeExecutor.Execute(ms.Context, method.MethodInfo, args);

@@ -740,9 +740,9 @@ namespace PrideRen
                                 }
                                 else
                                 {
-                                    e.SubType = ButtonOperation.New;
+                                    e.SubType = ButtonOperation.Create;
 
-                                    var btnx = new AlfaButton(ButtonOperation.New);
+                                    var btnx = new AlfaButton(ButtonOperation.Create);
 
                                     btnx.Name = btn.Name;
                                     btnx.Transaction = btn.Transaction;
@@ -754,10 +754,10 @@ namespace PrideRen
                                     string clsRef = null;
                                     string shortClassName = AlfaClass.ParseClassName(className, ref clsRef);
                                     var clsx = ms.FindClassByName(shortClassName);
-                                    // The class's own New operation, when there is one, is
+                                    // The class's own Create operation, when there is one, is
                                     // attached through Tag and Tag1, so creating an object uses
                                     // the class's settings for it.
-                                    var cwo = clsx?.Operations?.Find(o => o.Type == ButtonOperation.New);
+                                    var cwo = clsx?.Operations?.Find(o => o.Type == ButtonOperation.Create);
                                     if (cwo != null)
                                     {
                                         btnx.Tag = cwo;
@@ -943,10 +943,10 @@ namespace PrideRen
                                 var bookmark = bookmarks[0];
 
                                 e.Type = PresentationEventType.Action;
-                                e.SubType = ButtonOperation.New;
+                                e.SubType = ButtonOperation.Create;
                                 e.Sender = App.MastheadClient;
 
-                                var btnx = new AlfaButton(ButtonOperation.New);
+                                var btnx = new AlfaButton(ButtonOperation.Create);
                                 btnx.Name = "createBookmark";
                                 btnx.Transaction = true;
                                 btnx.ApplyTo = "System";

@@ -117,7 +117,7 @@ namespace ITPlanSolution
 
             poDef1.Items.Add(itemDef);
 
-            AlfaButton newBtn = new AlfaButton(ButtonOperation.New);
+            AlfaButton newBtn = new AlfaButton(ButtonOperation.Create);
             newBtn.Transaction = false;
             // The button name "&New" is the key UpdateButtons looks up to hide it; renaming one
             // without the other leaves the button visible.

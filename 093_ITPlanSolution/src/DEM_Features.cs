@@ -52,7 +52,7 @@ namespace ITPlanSolution
                         }
                         var cBtn = newButton.CreateChildButton();
                         cBtn.Transaction = true;
-                        cBtn.Operation = ButtonOperation.New;
+                        cBtn.Operation = ButtonOperation.Create;
                         // OnDuplicateInstance matches the "CreateAffected" prefix of this name to
                         // fill in the new feature.
                         cBtn.Name = "CreateAffected" + cls.Name;

@@ -347,7 +347,7 @@ namespace ITPlanSolution
 					button.Name = "Add" + alfaClass.Name + representation;
 					button.ClassName = nameRepr;
 					button.Caption = string.Format(SolTr.Translate("Add {0}"), CommonUtil.GetClassTrCaption(Cntx,nameRepr));
-					button.Operation = ButtonOperation.New;
+					button.Operation = ButtonOperation.Create;
 					button.EditAfterCreate = false;
 					button.ApplyTo = "BaseInstance";
 					button.ObjectSelector = Cntx.ModelSource.Solution.GetClassSelector(nameRepr);

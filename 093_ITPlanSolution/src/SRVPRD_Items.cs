@@ -198,7 +198,7 @@ namespace ITPlanSolution
                     SolTr.Translate("Add {0}"),
                     Tr.TranslateMM(substereotype.Caption));
 
-                addButton.Operation = ButtonOperation.New;
+                addButton.Operation = ButtonOperation.Create;
                 addButton.ApplyTo = "BaseInstance";
                 addButton.EditAfterCreate = true;
                 addButton.Transaction = true;

@@ -203,7 +203,7 @@ namespace ITPlanSolution
 					case "RescanStack":
 						string message = StackManager.RescanObjectStack(Cntx, stack);
 						// The rescan result is shown as a message and the list is reloaded.
-						anInfo.NextOperation = ButtonOperation.New;
+						anInfo.NextOperation = ButtonOperation.Create;
 						anInfo.Message = message;
 						break;
 					case "IncludeInStack":

@@ -284,7 +284,7 @@ namespace ITPlanSolution
 						// told why.
 						if (stackMaxStart >= stackMinEnd)
 						{
-							anInfo.NextOperation = ButtonOperation.New;
+							anInfo.NextOperation = ButtonOperation.Create;
 							anInfo.Message = SolTr.Translate("The stack's start/end date cannot be aligned.");
 							anInfo.Message = anInfo.Message + "\r\n" + SolTr.Translate("Some components in the stack do not overlap in time.");
 							return;

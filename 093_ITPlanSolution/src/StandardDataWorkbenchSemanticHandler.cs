@@ -996,7 +996,7 @@ namespace ITPlanSolution
 						bool bAddNewInstanceOperationForClass = true;
 						
 						// Create the new action
-						ClassOperation newOper = dataClass.Operations.Find(ButtonOperation.New);
+						ClassOperation newOper = dataClass.Operations.Find(ButtonOperation.Create);
 						if (newOper != null)
 						{
 							ClassOperSettings settings = this.Cntx.ModelSource.Solution.GetClassOperationSettings(this._workbench.Def.ClassName, newOper.Name);
@@ -1013,7 +1013,7 @@ namespace ITPlanSolution
 							string sNewInstanceOfClassCaption = string.Format(Tr.Translate(AlfaUIControlTexts.CreateNew), sClassCaption);
 							btnNewClassOperationChild = this._workbench.CreateToolbarButton(anObject, anObject.RootButton, AlfaDataWorkbench.EventType.ImportFromITPedia, SolTr.Translate("New"), sNewInstanceOfClassCaption, ref btnCounter);
 							btnNewClassOperationChild.Picture = "alfa alfa-icon-new";
-							btnNewClassOperationChild.Operation = ButtonOperation.New;
+							btnNewClassOperationChild.Operation = ButtonOperation.Create;
 							btnNewClassOperationChild.ApplyTo = "BaseInstance";
 							btnNewClassOperationChild.ClassName = this._workbench.Def.ClassName;
 							btnNewClassOperationChild.EditAfterCreate = true;

@@ -201,7 +201,7 @@ namespace ITPlanSolution
                                     ab.Name = "AddNew" + classNames[i];
                                     caption = string.Format(SolTr.Translate("Create New {0}..."), CommonUtil.GetClassTrCaption(Cntx, classNames[i]));
                                     ab.Caption = caption;
-                                    ab.Operation = ButtonOperation.New;
+                                    ab.Operation = ButtonOperation.Create;
                                     ab.DisableInShowMode = true;
                                     ab.Transaction = true; // PO transaction is default true will be overwritten just here
                                     ab.EditAfterCreate = true;

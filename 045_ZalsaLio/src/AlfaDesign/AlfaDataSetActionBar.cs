@@ -181,7 +181,7 @@ namespace AlfaDesign
 
             switch (btnOperation)
 			{
-                case ButtonOperation.New: // l’azione legata al creare un nuovo record
+                case ButtonOperation.Create: // l’azione legata al creare un nuovo record
                     button.Name += "Create";
                     break;
                 case ButtonOperation.Delete: // l’azione legata al cancellare un record

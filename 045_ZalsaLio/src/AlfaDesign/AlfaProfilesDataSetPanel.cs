@@ -75,7 +75,7 @@ namespace AlfaDesign {
 		}
 
 		protected override void AddActionBarButtons() {
-			ToolStripDropDownButton btNew = AddDropDownButton(ButtonOperation.New, Tr.Translate("New"), true, true);
+			ToolStripDropDownButton btNew = AddDropDownButton(ButtonOperation.Create, Tr.Translate("New"), true, true);
 			ToolStripDropDownItem itemNewDefault = (ToolStripDropDownItem)AddDropDownItem(btNew, Tr.Translate("Create User Profile..."), true, true);
 			itemNewDefault.Click += new EventHandler(OnCreateBtnClicked);
             

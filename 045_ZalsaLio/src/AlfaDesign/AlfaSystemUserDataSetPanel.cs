@@ -91,7 +91,7 @@ namespace AlfaDesign
 
 		protected override void AddActionBarButtons()
 		{
-			ToolStripDropDownButton newBtn = AddDropDownButton(ButtonOperation.New, Tr.Translate("New"), true, true);
+			ToolStripDropDownButton newBtn = AddDropDownButton(ButtonOperation.Create, Tr.Translate("New"), true, true);
 			ToolStripMenuItem newUser = (ToolStripMenuItem)AddDropDownItem(newBtn, Tr.Translate("Create System User..."), Tr.Translate("Create System User..."), true, true);
 			newUser.Click += new EventHandler(this.OnCreateBtnClicked);
 

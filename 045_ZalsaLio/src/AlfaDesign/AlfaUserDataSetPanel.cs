@@ -80,7 +80,7 @@ namespace AlfaDesign
 
         protected override void AddActionBarButtons()
         {
-            ToolStripDropDownButton newButton = AddDropDownButton(ButtonOperation.New, Tr.Translate("New"), true, true);
+            ToolStripDropDownButton newButton = AddDropDownButton(ButtonOperation.Create, Tr.Translate("New"), true, true);
             string newName = Tr.Translate("Create User...");
             if (bProfileView)
             {

@@ -60,7 +60,7 @@ namespace AlfaDesign {
 		}
 
 		protected override void AddActionBarButtons() {
-			ToolStripDropDownButton newButton	= AddDropDownButton(ButtonOperation.New, "New", true, true);
+			ToolStripDropDownButton newButton	= AddDropDownButton(ButtonOperation.Create, "New", true, true);
 							AddDropDownItem(newButton, "Create Mandate...", true, true).Click += new System.EventHandler(OnCreateClick);
 			ToolStripButton	editButton			= AddButton(ButtonOperation.Edit, null, false, false);
 			ToolStripButton deleteButton		= AddButton(ButtonOperation.Delete, null, false, true);
