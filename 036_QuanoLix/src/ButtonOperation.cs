@@ -214,7 +214,6 @@ namespace QuanoLix
         Print = 781,
         Open = 782,
         GetUserSelection = 783,
-        Duplicate = 787,
         DataGridObjectDelete = 788,
         ApplicationURL = 790,
         YesNo = 792,

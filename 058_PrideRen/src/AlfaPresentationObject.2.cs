@@ -828,7 +828,7 @@ namespace PrideRen
 						actionInfo.AfterEdit = false;
 					break;
 
-				case ButtonOperation.Duplicate:
+				case ButtonOperation.CreateAsCopy:
 				case ButtonOperation.DuplicateTree:
 					if ((actionInfo.Tag == null) || !(actionInfo.Tag is AlfaRefArray))
 					{

@@ -324,7 +324,7 @@ namespace PrideRen
          switch (e.SubType)
          {
             case QuanoLix.ButtonOperation.Add:
-            case QuanoLix.ButtonOperation.Duplicate:
+            case QuanoLix.ButtonOperation.CreateAsCopy:
             case QuanoLix.ButtonOperation.Duplicate_TwoSteps:
             case QuanoLix.ButtonOperation.CreateFromFile:
             case QuanoLix.ButtonOperation.DataScienceWizard:
@@ -348,7 +348,7 @@ namespace PrideRen
 
                         hnd = new PrideRen.PresentationEventHandlers.AlfaPresentationHandlerSelectStereotype(this);
                      }
-                     else if (e.ActionInfo.ClassOperation is null || e.ActionInfo.ClassOperation.Type != QuanoLix.ButtonOperation.Duplicate)
+                     else if (e.ActionInfo.ClassOperation is null || e.ActionInfo.ClassOperation.Type != QuanoLix.ButtonOperation.CreateAsCopy)
                      {
                         PresentationEvent pendingEvent = new PresentationEvent(e);
                         e.Type = PresentationEventType.StereotypeSelector_Show;
@@ -410,7 +410,7 @@ namespace PrideRen
                // The license state from the event is handed to the handler here, because the
                // create handler does not read it from the event itself.
                hnd.LicenseState = e.LicenseState; break;
-            case QuanoLix.ButtonOperation.Duplicate:
+            case QuanoLix.ButtonOperation.CreateAsCopy:
             case QuanoLix.ButtonOperation.Duplicate_TwoSteps:
             case QuanoLix.ButtonOperation.DuplicateVersion:
                hnd = new PrideRen.PresentationEventHandlers.AlfaPresentationHandlerDuplicate(this, BriritorServicesProvider.GetRequiredService<SelectionValidationHelper>()); break;

@@ -373,7 +373,7 @@
                   button.Caption = string.Format(SolTr.Translate("Create {0} Resource"), Tr.TranslateMM(artifact.Caption));
               }
 
-              button.Operation = ButtonOperation.Duplicate;
+              button.Operation = ButtonOperation.CreateAsCopy;
               button.ApplyTo = "BaseInstance";
               button.EditAfterCreate = true;
               button.Transaction = true;
