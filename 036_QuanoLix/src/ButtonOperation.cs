@@ -432,7 +432,6 @@ namespace QuanoLix
         EditContentAreaItem = 1111,
         EditClassicAreaDetailDef = 1112,
         DuplicateVersion = 1113,
-        DuplicateTree = 1114,
         DummyOperation = 1115,
         Drillthrough = 1116,
         DrawNode = 1117,

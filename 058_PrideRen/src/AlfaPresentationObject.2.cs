@@ -829,7 +829,6 @@ namespace PrideRen
 					break;
 
 				case ButtonOperation.CreateAsCopy:
-				case ButtonOperation.DuplicateTree:
 					if ((actionInfo.Tag == null) || !(actionInfo.Tag is AlfaRefArray))
 					{
 						// There were no results from the wizard. Just return with success, the user has quit the wizard.
