@@ -721,11 +721,11 @@ namespace PrideRen
                 return true;
             }
 
-            // While a navigation diagram area is selected, Edit and Goto are forced on.
+            // While a navigation diagram area is selected, Edit and Navigate are forced on.
             if (selectedArea != null && AlfaItemActiveArea.IsNavigationDiagram(selectedArea))
             {
                 if (aBtn.Operation == ButtonOperation.Edit ||
-                    aBtn.Operation == ButtonOperation.Goto)
+                    aBtn.Operation == ButtonOperation.Navigate)
                 {
                     return true;
                 }
@@ -831,13 +831,13 @@ namespace PrideRen
 
         public override bool EnableItemOperation(AlfaReference aRef, ButtonOperation anOperation)
         {
-            // For the selected navigation area, only Edit and Goto are allowed on its reference.
+            // For the selected navigation area, only Edit and Navigate are allowed on its reference.
             // Every other operation is refused.
             if (selectedArea != null
                 && selectedArea.Reference.Equals(aRef)
                 && AlfaItemActiveArea.IsNavigationDiagram(selectedArea))
             {
-                if (anOperation == (ButtonOperation.Edit) || anOperation == (ButtonOperation.Goto))
+                if (anOperation == (ButtonOperation.Edit) || anOperation == (ButtonOperation.Navigate))
                 {
                     return true;
                 }
@@ -918,7 +918,7 @@ namespace PrideRen
                 }
 
                 // Any area with a navigation URL, navigation diagram or not, turns the event into
-                // GotoRef. The event's own reference is kept when it is already set.
+                // a Navigate to that URL. The event's own reference is kept when it is already set.
                 if (!string.IsNullOrEmpty(selectedArea.NavigationUrl))
                 {
                     if (anInfo.Reference.IsEmpty)
@@ -926,7 +926,7 @@ namespace PrideRen
                     }
 
                     anInfo.View = selectedArea.NavigationUrl;
-                    anInfo.SetOperation(QuanoLix.ButtonOperation.GotoRef);
+                    anInfo.SetOperation(QuanoLix.ButtonOperation.Navigate);
                     return;
                 }
             }

@@ -398,7 +398,7 @@ namespace PrideRen
             case QuanoLix.ButtonOperation.Close:
             case QuanoLix.ButtonOperation.Postback:
             case QuanoLix.ButtonOperation.Find:
-            case QuanoLix.ButtonOperation.Goto:
+            case QuanoLix.ButtonOperation.Navigate:
             case QuanoLix.ButtonOperation.GoToSync:
             case QuanoLix.ButtonOperation.Result:
             case QuanoLix.ButtonOperation.LogOff:

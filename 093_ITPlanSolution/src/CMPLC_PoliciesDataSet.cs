@@ -93,11 +93,11 @@ namespace ITPlanSolution
         switch (anInfo.Name)
         {
           case "Edit":
-            // The editor view reads these globals, so both must be stored before the Goto.
+            // The editor view reads these globals, so both must be stored before the navigation.
             ComplianceManager.AddGlobalVar(Cntx, "PolicyAdjustment",  adjust);
             ComplianceManager.AddGlobalVar(Cntx, "AllPolicies", allPolicies);
             anInfo.Reference = anObject.BaseReference;
-            anInfo.NextOperation = ButtonOperation.Goto;
+            anInfo.NextOperation = ButtonOperation.Navigate;
             anInfo.View = "CMPLC_PolicyAdjustmentEditor";
           break;
           case "Reset":

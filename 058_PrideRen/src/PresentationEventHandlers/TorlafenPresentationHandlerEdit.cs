@@ -391,7 +391,7 @@ namespace PrideRen.PresentationEventHandlers
                         // a GDV, to the workflow step list.
                         if (isClose && isFromGdv && !CurrentEditorView.OptionalGuidedDataView.IsEmptyOrNull())
                         {
-                            e.ActionInfo.NextOperation = ButtonOperation.Goto;
+                            e.ActionInfo.NextOperation = ButtonOperation.Navigate;
                             if (manager.WorkflowHandler.IsActive)
                             {
                                 var step = manager.WorkflowHandler.GetCurrentStep();
