@@ -442,7 +442,6 @@ namespace QuanoLix
         Design_POSettings = 1130,
         Design_OpenPresentationDiagram = 1131,
         Design_NavigateToExplorerNode = 1132,
-        Dependencies = 1133,
         Demolish = 1134,
         DeleteAll_rel = 1138,
         DataWorkbenchSwitchVisualizationToGrid = 1140,

@@ -760,7 +760,7 @@ namespace PrideRen
 							handlerStack.Push(curHandler);
 							curHandler = actionHandler;
 							break;
-						case ButtonOperation.Dependencies:
+						case ButtonOperation.EditDependency:
 							// Editing dependencies is turned into a Create action on the
 							// application, with the PRJDPND_Editor view. It runs through a
 							// recursive HandleEvent with the referenced instance attached.
