@@ -441,7 +441,6 @@ namespace QuanoLix
         DesktopCollaboration = 1129,
         Design_POSettings = 1130,
         Design_OpenPresentationDiagram = 1131,
-        Design_NavigateToExplorerNode = 1132,
         Demolish = 1134,
         DeleteAll_rel = 1138,
         DataWorkbenchSwitchVisualizationToGrid = 1140,

@@ -616,7 +616,7 @@ public partial class AlfaPresentationObject : IPresentationObject, IDisposable
 
             break;
         }
-        case ButtonOperation.Design_NavigateToExplorerNode: {
+        case ButtonOperation.NavigateToExplorerNode: {
             if (ExecuteActionEvent("OnNavigateToExplorerNode", actionInfo) == false) {
                 ThrowNewException();
             }
