@@ -396,7 +396,6 @@ namespace QuanoLix
         ManageConnection = 1047,
         LogOff = 1048,
         LoadDependent = 1049,
-        List = 1051,
         LayouterManager = 1052,
         InstanceWizard = 1054,
         InsertObject = 1056,

@@ -18,7 +18,7 @@ namespace PrideRen
         {
             ButtonOperation.Close,
             ButtonOperation.APPLY_FILTER_REFRESH,
-            ButtonOperation.List,
+            ButtonOperation.SelectObjects,
             ButtonOperation.Edit,
             ButtonOperation.REFRESH_ELEMENTS,
             ButtonOperation.Delete,

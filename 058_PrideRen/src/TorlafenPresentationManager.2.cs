@@ -444,7 +444,7 @@ namespace PrideRen
                hnd = new PrideRen.PresentationEventHandlers.AlfaPresentationHandlerUploadFile(this); break;
             }
             case QuanoLix.ButtonOperation.OpenDiagram: hnd = new PrideRen.PresentationEventHandlers.AlfaPresentationHandlerOpenDiagram(this); break;
-            case QuanoLix.ButtonOperation.List: hnd = new PrideRen.PresentationEventHandlers.AlfaPresentationHandlerSelect(this, BriritorServicesProvider.GetRequiredService<SelectionValidationHelper>()); break;
+            case QuanoLix.ButtonOperation.SelectObjects: hnd = new PrideRen.PresentationEventHandlers.AlfaPresentationHandlerSelect(this, BriritorServicesProvider.GetRequiredService<SelectionValidationHelper>()); break;
             case QuanoLix.ButtonOperation.Drillthrough: hnd = new PrideRen.PresentationEventHandlers.AlfaPresentationHandlerAction(this); break;
             case QuanoLix.ButtonOperation.YesNo: hnd = new PrideRen.PresentationEventHandlers.AlfaPresentationHandlerYesNoAction(this); break;
             case QuanoLix.ButtonOperation.License_Show: hnd = new PrideRen.PresentationEventHandlers.AlfaPresentationHandlerLicense(this);
