@@ -424,7 +424,6 @@ namespace QuanoLix
         ExecuteMethod = 1098,
         ExecuteButton = 1099,
         ExecuteADIF = 1101,
-        EditSelectedContentAreaTab = 1107,
         EditFromDesktop = 1109,
         EditContentAreaItem = 1111,
         EditClassicAreaDetailDef = 1112,

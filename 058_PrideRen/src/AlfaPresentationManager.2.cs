@@ -1099,7 +1099,7 @@ namespace PrideRen
 							}
 
 							break;
-						case ButtonOperation.EditSelectedContentAreaTab:
+						case ButtonOperation.CA_AddPage:
 							if (e.Sender != null)
 							{
 								AlfaView av1 = ((AlfaPresentationObject)e.Sender).View;
