@@ -425,7 +425,6 @@ namespace QuanoLix
         ExecuteButton = 1099,
         ExecuteADIF = 1101,
         EditFromDesktop = 1109,
-        EditContentAreaItem = 1111,
         EditClassicAreaDetailDef = 1112,
         DuplicateVersion = 1113,
         DummyOperation = 1115,

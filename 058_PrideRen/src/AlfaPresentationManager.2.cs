@@ -1124,7 +1124,6 @@ namespace PrideRen
 							}
 
 							break;
-						case ButtonOperation.EditContentAreaItem:
 						case ButtonOperation.ReviewContentAreaItem:
 						case ButtonOperation.RefreshContentAreaItem:
 							actionHandler = CreateActionPresentationHandler(e);
