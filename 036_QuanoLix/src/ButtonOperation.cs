@@ -423,7 +423,6 @@ namespace QuanoLix
         ExpirationProblem = 1096,
         ExecuteMethod = 1098,
         ExecuteButton = 1099,
-        ExecuteADIF = 1101,
         EditFromDesktop = 1109,
         EditClassicAreaDetailDef = 1112,
         DuplicateVersion = 1113,

@@ -672,7 +672,7 @@ public partial class AlfaPresentationObject : IPresentationObject, IDisposable
         case ButtonOperation.Prepare_For_Export: {
             break;
         }
-        case ButtonOperation.ExecuteADIF: {
+        case ButtonOperation.ADIF_Operation: {
             // The whole event travels in Tag to the ADIF preprocessing.
             actionInfo.Tag = e;
             PreprocessADIF_OperationEvent(actionInfo);
