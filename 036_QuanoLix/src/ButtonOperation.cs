@@ -208,7 +208,6 @@ namespace QuanoLix
         Unknown = 773,
         StartWizard = 774,
         EditSearch = 776,
-        DataGridNavigation = 777,
         RunCommand = 779,
         ProcessWorkflow = 780,
         Print = 781,

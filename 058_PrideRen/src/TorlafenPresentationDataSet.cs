@@ -1190,7 +1190,7 @@ namespace PrideRen
                     if (iSelectedRow != -1 && iSelectedRow < dataSet.Count)
                     {
                         // Navigation on a row that cannot navigate is turned into a plain select.
-                        if ((e.ActionInfo.Operation == ButtonOperation.DataGridNavigation || e.ActionInfo.Operation == ButtonOperation.ChangeView) &&
+                        if ((e.ActionInfo.Operation == ButtonOperation.Navigate || e.ActionInfo.Operation == ButtonOperation.ChangeView) &&
                             dataSet[iSelectedRow].CanNavigate == false)
                         {
                             e.ActionInfo.SetOperation(ButtonOperation.DataGridSelect);
@@ -2991,8 +2991,8 @@ namespace PrideRen
                         if (idocClass is not null && !AlfaReference.IsNullOrEmpty(cellInfo.Reference) && cellInfo.Reference.ClassId == idocClass.Id)
                         {
                             ev.Type = PresentationEventType.Action;
-                            ev.SubType = ButtonOperation.DataGridNavigation;
-                            ev.ActionInfo = new AlfaActionInfo("DownloadIDoc", ButtonOperation.DataGridNavigation);
+                            ev.SubType = ButtonOperation.Navigate;
+                            ev.ActionInfo = new AlfaActionInfo("DownloadIDoc", ButtonOperation.Navigate);
                             ev.ActionInfo.Reference = cellInfo.Reference;
 
                             return ev;
@@ -3142,7 +3142,7 @@ namespace PrideRen
                                 }
                             }
 
-                            AlfaActionInfo actionInfo = new AlfaActionInfo("DSCellNavigation", ButtonOperation.DataGridNavigation);
+                            AlfaActionInfo actionInfo = new AlfaActionInfo("DSCellNavigation", ButtonOperation.Navigate);
                             actionInfo.View = cellInfo.LinkFilter.Arg;
                             actionInfo.Reference = aRef;
                             ev.ActionInfo = actionInfo;
@@ -4009,7 +4009,7 @@ namespace PrideRen
                 return null;
             }
 
-            return new AlfaButton(ButtonOperation.DataGridNavigation) { Name = "Navigate" };
+            return new AlfaButton(ButtonOperation.Navigate) { Name = "Navigate" };
         }
 
         /// <summary>
