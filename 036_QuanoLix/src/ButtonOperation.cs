@@ -418,7 +418,6 @@ namespace QuanoLix
         FinalizeTransfer = 1087,
         FileOperation_ShowFileSelector = 1089,
         FileOperation_BeforeSelectFiles = 1090,
-        ExportImportADIF = 1092,
         ExpirationProblem = 1096,
         ExecuteMethod = 1098,
         ExecuteButton = 1099,

@@ -985,7 +985,7 @@ namespace PrideRen
 					if (!ExecuteActionEvent("OnButtonClick", actionInfo)) ThrowNewException();
 					break;
 
-				case ButtonOperation.ExportImportADIF: //adif_export_import
+				case ButtonOperation.ADIF_Operation: //adif_export_import
 					HandleADIFOperation(e);
 					break;
 
