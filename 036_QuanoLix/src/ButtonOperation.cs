@@ -386,7 +386,6 @@ namespace QuanoLix
         NextExplorerCommand = 1033,
         MoveItem = 1036,
         MouseDown = 1037,
-        ModifyWizard = 1038,
         Modeless = 1040,
         ModelDesignerOpenAndShowStatus = 1041,
         Menu = 1043,

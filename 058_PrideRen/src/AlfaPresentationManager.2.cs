@@ -814,7 +814,7 @@ namespace PrideRen
 							break;
 
 						case ButtonOperation.StartWizard:
-						case ButtonOperation.ModifyWizard:
+						case ButtonOperation.WizardEdit:
 						case ButtonOperation.ReviewWizard:
 							// Only one wizard may run unless the server allows stacked wizards.
 							if (IsWizardActive && !ms.Alias.ServerOptions.StackedWizards)

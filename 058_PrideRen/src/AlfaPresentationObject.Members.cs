@@ -785,7 +785,7 @@ namespace PrideRen
             string view = aWizardName ?? "";
             if (!view.StartsWith(wizardPrefix, StringComparison.OrdinalIgnoreCase))
                 view = wizardPrefix + view;
-            SetActionButton(ev, CreateActionButton(aBtnName, ButtonOperation.ModifyWizard, view, bOpenTransaction), aSelection ?? AlfaReference.Empty);
+            SetActionButton(ev, CreateActionButton(aBtnName, ButtonOperation.WizardEdit, view, bOpenTransaction), aSelection ?? AlfaReference.Empty);
         }
 
         private static AlfaButton CreateActionButton(string aBtnName, ButtonOperation anOperation, string aView, bool bTransaction)
