@@ -171,7 +171,7 @@ namespace SolnoLor
 
             ev.ActionInfo = new AlfaActionInfo();
             ev.Type = PresentationEventType.Action;
-            ev.SubType = ButtonOperation.DesignTest;
+            ev.SubType = ButtonOperation.NavigateToExternalUrl;
             ev.Arg = strUrl;
             ev.NewTab = 1;
         }
@@ -183,7 +183,7 @@ namespace SolnoLor
             string strUrl = System.IO.Path.Combine(AlfaHelpManager.GetHelpPath(subSession.ModelSource, true), "MetaModel_Help\\MetaModel_" + className + ".html").Replace("\\", "/");
 
             ev.Type = PresentationEventType.Action;
-            ev.SubType = ButtonOperation.DesignTest;
+            ev.SubType = ButtonOperation.NavigateToExternalUrl;
             ev.Arg = strUrl;
             ev.NewTab = 1;
         }

@@ -532,7 +532,7 @@ namespace QuanoLix
         /// <summary>Operations of their own that no member had (callers switch on them or test for them): new codes from 1249.</summary>
         HideControl = 1249, IntegratedPivotTable = 1250, Bitmap = 1251,
         ALFA_SD_LICENSEVALIDATION_CHANGEPROFILE = 1252, DataSetReorderedColumnsChanged = 1253, VoiceCommand = 1254,
-        DesignTest = 1255, DoubleClick = 1256, ShiftTime = 1257, Tools = 1258, Audit = 1259, BU1toNCommand = 1260,
+        DoubleClick = 1256, ShiftTime = 1257, Tools = 1258, Audit = 1259, BU1toNCommand = 1260,
         MoveLeft = 1262, BreadCrumb = 1263, ClassDefinition = 1264, ClassTree = 1265,
         DiagramHorizontal = 1266, Register = 1267, Rename = 1268,
         SmallIcons = 1271, OpenPivotTableDialog = 1272, Reset = 1273, Home = 1274, CancelCall = 1275,
