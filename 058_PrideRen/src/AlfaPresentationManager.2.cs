@@ -760,7 +760,7 @@ namespace PrideRen
 							handlerStack.Push(curHandler);
 							curHandler = actionHandler;
 							break;
-						case ButtonOperation.Dependencies:
+						case ButtonOperation.EditDependency:
 							// Editing dependencies is turned into a Create action on the
 							// application, with the PRJDPND_Editor view. It runs through a
 							// recursive HandleEvent with the referenced instance attached.
@@ -814,7 +814,7 @@ namespace PrideRen
 							break;
 
 						case ButtonOperation.StartWizard:
-						case ButtonOperation.ModifyWizard:
+						case ButtonOperation.WizardEdit:
 						case ButtonOperation.ReviewWizard:
 							// Only one wizard may run unless the server allows stacked wizards.
 							if (IsWizardActive && !ms.Alias.ServerOptions.StackedWizards)
@@ -933,8 +933,8 @@ namespace PrideRen
 									// The button is turned into a script command list, so the
 									// switch runs as a script execution through a recursive
 									// dispatch.
-									e.SubType = ButtonOperation.ExecuteScript;
-									btn.Operation = ButtonOperation.ExecuteScript;
+									e.SubType = ButtonOperation.Action;
+									btn.Operation = ButtonOperation.Action;
 									btn.Type = AlfaButtonType.Action;
 
 									var btnName = btn.Name;
@@ -1093,7 +1093,7 @@ namespace PrideRen
 							}
 
 							break;
-						case ButtonOperation.EditSelectedContentAreaTab:
+						case ButtonOperation.CA_AddPage:
 							if (e.Sender != null)
 							{
 								AlfaView av1 = ((AlfaPresentationObject)e.Sender).View;
@@ -1118,7 +1118,6 @@ namespace PrideRen
 							}
 
 							break;
-						case ButtonOperation.EditContentAreaItem:
 						case ButtonOperation.ReviewContentAreaItem:
 						case ButtonOperation.RefreshContentAreaItem:
 							actionHandler = CreateActionPresentationHandler(e);
@@ -1220,8 +1219,8 @@ namespace PrideRen
 								{
 									AlfaView view = po.View;
 									var btn = po.FindButtonById(e.ButtonId);
-									e.SubType = ButtonOperation.ExecuteScript;
-									btn.Operation = ButtonOperation.ExecuteScript;
+									e.SubType = ButtonOperation.Action;
+									btn.Operation = ButtonOperation.Action;
 									btn.Type = AlfaButtonType.Action;
    
 									var btnName = btn.Name;

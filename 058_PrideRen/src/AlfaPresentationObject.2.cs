@@ -686,7 +686,7 @@ namespace PrideRen
 			ButtonOperation op = actionInfo.Operation;
 			switch (op)
 			{
-				case ButtonOperation.DeleteSelected:
+				case ButtonOperation.Delete:
 					AlfaRefArray delSel = new AlfaRefArray();
 					// ApplyTo "BaseInstance" acts on this element's base object instead of the
 					// current selection.
@@ -784,7 +784,7 @@ namespace PrideRen
 						actionInfo.AfterEdit = actionInfo.Button.EditAfterCreate;
 					break;
 
-				case ButtonOperation.DetachSelected:
+				case ButtonOperation.Detach:
 					AlfaRefArray detachSel = new AlfaRefArray();
 					if (actionInfo.Button != null && actionInfo.Button.ApplyTo == "BaseInstance")
 					{
@@ -828,8 +828,7 @@ namespace PrideRen
 						actionInfo.AfterEdit = false;
 					break;
 
-				case ButtonOperation.Duplicate:
-				case ButtonOperation.DuplicateTree:
+				case ButtonOperation.CreateAsCopy:
 					if ((actionInfo.Tag == null) || !(actionInfo.Tag is AlfaRefArray))
 					{
 						// There were no results from the wizard. Just return with success, the user has quit the wizard.
@@ -884,7 +883,7 @@ namespace PrideRen
 					}
 					break;
 
-				case ButtonOperation.ExecuteAction:
+				case ButtonOperation.Action:
 					actionInfo.Message = "";
 					if (actionInfo.Name == "SELECT_ALL")
 					{
@@ -985,7 +984,7 @@ namespace PrideRen
 					if (!ExecuteActionEvent("OnButtonClick", actionInfo)) ThrowNewException();
 					break;
 
-				case ButtonOperation.ExportImportADIF: //adif_export_import
+				case ButtonOperation.ADIF_Operation: //adif_export_import
 					HandleADIFOperation(e);
 					break;
 

@@ -125,7 +125,7 @@ namespace PrideRen
                      if(e.EventMessage != null)
                         ev.EventMessage = e.EventMessage;                 
                }
-               else if (op == QuanoLix.ButtonOperation.License)
+               else if (op == QuanoLix.ButtonOperation.License_Show)
                {
                   ev = new PresentationEvent(e.Sender, PresentationEventType.Action, op);
                   ev.LicenseState = e.LicenseState;
@@ -324,7 +324,7 @@ namespace PrideRen
          switch (e.SubType)
          {
             case QuanoLix.ButtonOperation.Add:
-            case QuanoLix.ButtonOperation.Duplicate:
+            case QuanoLix.ButtonOperation.CreateAsCopy:
             case QuanoLix.ButtonOperation.Duplicate_TwoSteps:
             case QuanoLix.ButtonOperation.CreateFromFile:
             case QuanoLix.ButtonOperation.DataScienceWizard:
@@ -348,7 +348,7 @@ namespace PrideRen
 
                         hnd = new PrideRen.PresentationEventHandlers.AlfaPresentationHandlerSelectStereotype(this);
                      }
-                     else if (e.ActionInfo.ClassOperation is null || e.ActionInfo.ClassOperation.Type != QuanoLix.ButtonOperation.Duplicate)
+                     else if (e.ActionInfo.ClassOperation is null || e.ActionInfo.ClassOperation.Type != QuanoLix.ButtonOperation.CreateAsCopy)
                      {
                         PresentationEvent pendingEvent = new PresentationEvent(e);
                         e.Type = PresentationEventType.StereotypeSelector_Show;
@@ -398,7 +398,7 @@ namespace PrideRen
             case QuanoLix.ButtonOperation.Close:
             case QuanoLix.ButtonOperation.Postback:
             case QuanoLix.ButtonOperation.Find:
-            case QuanoLix.ButtonOperation.Goto:
+            case QuanoLix.ButtonOperation.Navigate:
             case QuanoLix.ButtonOperation.GoToSync:
             case QuanoLix.ButtonOperation.Result:
             case QuanoLix.ButtonOperation.LogOff:
@@ -410,7 +410,7 @@ namespace PrideRen
                // The license state from the event is handed to the handler here, because the
                // create handler does not read it from the event itself.
                hnd.LicenseState = e.LicenseState; break;
-            case QuanoLix.ButtonOperation.Duplicate:
+            case QuanoLix.ButtonOperation.CreateAsCopy:
             case QuanoLix.ButtonOperation.Duplicate_TwoSteps:
             case QuanoLix.ButtonOperation.DuplicateVersion:
                hnd = new PrideRen.PresentationEventHandlers.AlfaPresentationHandlerDuplicate(this, BriritorServicesProvider.GetRequiredService<SelectionValidationHelper>()); break;
@@ -444,10 +444,10 @@ namespace PrideRen
                hnd = new PrideRen.PresentationEventHandlers.AlfaPresentationHandlerUploadFile(this); break;
             }
             case QuanoLix.ButtonOperation.OpenDiagram: hnd = new PrideRen.PresentationEventHandlers.AlfaPresentationHandlerOpenDiagram(this); break;
-            case QuanoLix.ButtonOperation.List: hnd = new PrideRen.PresentationEventHandlers.AlfaPresentationHandlerSelect(this, BriritorServicesProvider.GetRequiredService<SelectionValidationHelper>()); break;
+            case QuanoLix.ButtonOperation.SelectObjects: hnd = new PrideRen.PresentationEventHandlers.AlfaPresentationHandlerSelect(this, BriritorServicesProvider.GetRequiredService<SelectionValidationHelper>()); break;
             case QuanoLix.ButtonOperation.Drillthrough: hnd = new PrideRen.PresentationEventHandlers.AlfaPresentationHandlerAction(this); break;
             case QuanoLix.ButtonOperation.YesNo: hnd = new PrideRen.PresentationEventHandlers.AlfaPresentationHandlerYesNoAction(this); break;
-            case QuanoLix.ButtonOperation.License: hnd = new PrideRen.PresentationEventHandlers.AlfaPresentationHandlerLicense(this);
+            case QuanoLix.ButtonOperation.License_Show: hnd = new PrideRen.PresentationEventHandlers.AlfaPresentationHandlerLicense(this);
                hnd.LicenseState = e.LicenseState; break;
             case QuanoLix.ButtonOperation.Export: hnd = new PrideRen.PresentationEventHandlers.AlfaPresentationHandlerExport(this, e.Sender); break;
             case QuanoLix.ButtonOperation.BookMark_Delete: hnd = new PrideRen.PresentationEventHandlers.AlfaPresentationHandlerBookMarkDelete(this, e.Sender); break;

@@ -614,7 +614,7 @@ public partial class AlfaPresentationObject : IPresentationObject, IDisposable
 
             break;
         }
-        case ButtonOperation.Design_NavigateToExplorerNode: {
+        case ButtonOperation.NavigateToExplorerNode: {
             if (ExecuteActionEvent("OnNavigateToExplorerNode", actionInfo) == false) {
                 ThrowNewException();
             }
@@ -670,7 +670,7 @@ public partial class AlfaPresentationObject : IPresentationObject, IDisposable
         case ButtonOperation.Prepare_For_Export: {
             break;
         }
-        case ButtonOperation.ExecuteADIF: {
+        case ButtonOperation.ADIF_Operation: {
             // The whole event travels in Tag to the ADIF preprocessing.
             actionInfo.Tag = e;
             PreprocessADIF_OperationEvent(actionInfo);
@@ -682,7 +682,7 @@ public partial class AlfaPresentationObject : IPresentationObject, IDisposable
 
             break;
         }
-        case ButtonOperation.GenerateADIFTemplateFile: {
+        case ButtonOperation.DataCapture_GenerateTemplate: {
             ADIF_Arguments adifArgs = new ADIF_Arguments();
             this.FillADIFParameters(adifArgs);
 
@@ -754,13 +754,13 @@ public partial class AlfaPresentationObject : IPresentationObject, IDisposable
 
             break;
         }
-        case ButtonOperation.Export_DataCaptureTemplateFile: {
+        case ButtonOperation.DataCapture_DownloadTemplate: {
             ADIF_Arguments adifArgs = new ADIF_Arguments();
             this.FillADIFParameters(adifArgs);
 
             // The message is translated once and serves both the empty-query case and the
             // missing-file case. With no template row, this branch asks for
-            // GenerateADIFTemplateFile as the next operation instead of showing a message.
+            // DataCapture_GenerateTemplate as the next operation instead of showing a message.
             const string ERR_TXT = "Data Capture Template has not been found";
             string t = AlfaCore.Tr.Translate(ERR_TXT);
 
@@ -781,7 +781,7 @@ public partial class AlfaPresentationObject : IPresentationObject, IDisposable
 
                 if (ds.Count == 0) {
                     if (e.ActionInfo != null) {
-                        e.ActionInfo.NextOperation = ButtonOperation.GenerateADIFTemplateFile;
+                        e.ActionInfo.NextOperation = ButtonOperation.DataCapture_GenerateTemplate;
                         e.ActionInfo.Message = t;
                     }
                     return;
@@ -809,7 +809,7 @@ public partial class AlfaPresentationObject : IPresentationObject, IDisposable
 
             break;
         }
-        case ButtonOperation.Import_DataCaptureTemplateFile: {
+        case ButtonOperation.DataCapture_UploadTemplate: {
             ADIF_Arguments adifArgs = new ADIF_Arguments();
             this.FillADIFParameters(adifArgs);
 

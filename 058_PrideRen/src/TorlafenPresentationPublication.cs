@@ -181,7 +181,7 @@ namespace PrideRen
 
             subButton.Name = "Download";
             subButton.ApplyTo = "SingleSelection";
-            subButton.Operation = ButtonOperation.DownloadOperation;
+            subButton.Operation = ButtonOperation.DownloadFile;
             subButton.Picture = "Save";
             subButton.Caption = Tr.Translate("Download Publication");
             subButton.DisableInShowMode = false;
@@ -191,7 +191,7 @@ namespace PrideRen
             subButton.Name = "Delete";
             subButton.ApplyTo = "Selection";
             subButton.Picture = "Delete";
-            subButton.Operation = ButtonOperation.InstanceDeleteOperation;
+            subButton.Operation = ButtonOperation.Delete;
             subButton.Caption = Tr.Translate("Delete Publication");
             subButton.DisableInShowMode = false;
 

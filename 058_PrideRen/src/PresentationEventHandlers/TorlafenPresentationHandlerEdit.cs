@@ -391,7 +391,7 @@ namespace PrideRen.PresentationEventHandlers
                         // a GDV, to the workflow step list.
                         if (isClose && isFromGdv && !CurrentEditorView.OptionalGuidedDataView.IsEmptyOrNull())
                         {
-                            e.ActionInfo.NextOperation = ButtonOperation.Goto;
+                            e.ActionInfo.NextOperation = ButtonOperation.Navigate;
                             if (manager.WorkflowHandler.IsActive)
                             {
                                 var step = manager.WorkflowHandler.GetCurrentStep();
@@ -947,7 +947,7 @@ namespace PrideRen.PresentationEventHandlers
         protected void CreateEditEvent(PresentationEvent e)
         {
             e.Type = PresentationEventType.Start;
-            if (e.SubType == ButtonOperation.Edit || e.SubType == ButtonOperation.EditSource)
+            if (e.SubType == ButtonOperation.Edit)
             {
                 e.SubType = ButtonOperation.Setting;
                 e.ActionInfo.SetOperation(ButtonOperation.Setting);
