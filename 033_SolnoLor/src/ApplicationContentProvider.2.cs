@@ -655,7 +655,7 @@ namespace SolnoLor
 						// Importing
 						case ButtonOperation.DataCapture_GenerateTemplate:
 						case ButtonOperation.DataCapture_DownloadTemplate:
-						case ButtonOperation.SmallIcons:
+						case ButtonOperation.DataCapture_UploadTemplate:
 							ev = HandleDataCaptureOperation(ev);
 							if (ev != null && ev.Type != PresentationEventType.None)
 								HandlePresentationManagerResponse(ev);
