@@ -644,12 +644,12 @@ namespace SolnoLor
                         case ButtonOperation.ShowCollaboration:
 							ev = ShowCollaborationPanel(ev);
 							break;
-                        case ButtonOperation.Register:
+                        case ButtonOperation.ADIF_Operation:
 							ev = HandleADIFOperation(ev);
 							if (ev != null && ev.Type != PresentationEventType.None)
 								HandlePresentationManagerResponse(ev);
 							break;
-                        case ButtonOperation.Rename:
+                        case ButtonOperation.ADIF_Log:
 							ShowADIFLog(ev);
 							break;
 						// Importing
