@@ -277,7 +277,7 @@ namespace PrideRen
 					{
 						var eConfimarion = new PresentationEvent();
 						eConfimarion.Type = PresentationEventType.Action;
-						eConfimarion.SubType = ButtonOperation.YesNoRemoveBookmarkError;
+						eConfimarion.SubType = ButtonOperation.YesNo;
 						var strMessage = String.Format(Tr.Translate(AlfaUIControlTexts.FavoriteItemMissing.GetDescription()), bkm.Caption, bkm.View);
 						eConfimarion.EventMessage = new EventMessage(strMessage);
 
@@ -1047,7 +1047,7 @@ namespace PrideRen
 						case ButtonOperation.CustomizeCardSettings:
 							ShowCardSettingsPane(e);
 							break;
-						case ButtonOperation.RequestRefresh_UserSettings:
+						case ButtonOperation.Design_POSettings:
 							ShowDisgnPOSettingsSubView(e);
 							break;
 						case ButtonOperation.InsertContentAreaItem:
