@@ -238,7 +238,6 @@ namespace QuanoLix
         Отказать = 821,
         Завершить = 822,
         Делегировать = 823,
-        WizardStart = 824,
         ViewObject = 826,
         ShowFilterControls = 831,
         ShowDialog = 832,

@@ -366,8 +366,8 @@ namespace PrideRen
 
                 // SubType and the action info are both switched so that they report the same
                 // operation.
-                e.SubType = ButtonOperation.WizardStart;
-                e.ActionInfo.SetOperation(ButtonOperation.WizardStart);
+                e.SubType = ButtonOperation.WizardEdit;
+                e.ActionInfo.SetOperation(ButtonOperation.WizardEdit);
             }
         }
 
