@@ -453,8 +453,8 @@ namespace PrideRen
             case QuanoLix.ButtonOperation.BookMark_Delete: hnd = new PrideRen.PresentationEventHandlers.AlfaPresentationHandlerBookMarkDelete(this, e.Sender); break;
             case QuanoLix.ButtonOperation.ChangeClassRelation:
             case QuanoLix.ButtonOperation.ChangeClassRelationElement:
-            case QuanoLix.ButtonOperation.RepositionClassRelationElement:
-            case QuanoLix.ButtonOperation.RepositionClassRelationRow:
+            case QuanoLix.ButtonOperation.CA_SaveExpand:
+            case QuanoLix.ButtonOperation.CA_Restore:
                hnd = new PrideRen.PresentationEventHandlers.AlfaPresentationHandlerCAChange(this, e.Sender);
                break;
             case QuanoLix.ButtonOperation.ChangeRoleRelationRow:

@@ -46,7 +46,7 @@ namespace PrideRen.PresentationEventHandlers
 							case ButtonOperation.CA_Restore:
 								message = Tr.Translate("Restoring the Content Page will overwrite any changes that you might have made. This change is not reversible. Are you sure about this change?");
 								break;
-							case ButtonOperation.SaveCustomizations:
+							case ButtonOperation.CA_SaveExpand:
 								message = Tr.Translate("The changes to the content area will be saved in Briritor Expand. Are you sure you want to proceed?\r\n\r\nNote: To view the saved changes in Briritor Expand, execute the Meta Model > Reread Meta-Model functionality in Briritor Expand.");
 								break;
 							case ButtonOperation.CA_RemovePage:
@@ -165,7 +165,7 @@ namespace PrideRen.PresentationEventHandlers
 
 										break;
 									}
-								case ButtonOperation.SaveCustomizations:
+								case ButtonOperation.CA_SaveExpand:
 									{
 										var caCustomizationMgr = ms.ServiceProvider.GetRequiredService<CA_CustomizationManager>();
 										caCustomizationMgr.SaveExpandChanges(view.ObjectViewForContenArea, manager.ModelSource);
