@@ -306,7 +306,6 @@ namespace QuanoLix
         Receive = 984,
         RealizeMoc = 985,
         REFRESH_ELEMENTS = 986,
-        Query_Edit = 988,
         PrintOutput = 989,
         Prepare_For_Export = 990,
         Postback = 992,

@@ -587,7 +587,7 @@ public partial class AlfaPresentationObject : IPresentationObject, IDisposable
 
             break;
         }
-        case ButtonOperation.Query_Edit: {
+        case ButtonOperation.Action: {
             if (actionInfo.Button == null) {
                 throw new PrideRenException(Tr.Translate("The Action button has not been defined."));
             }
