@@ -65,8 +65,8 @@ namespace SolnoLor
 
                 switch(ev.Type)
                 {
-                    case PresentationEventType.TreeMouseDown:
-                    case PresentationEventType.TreeMouseUp:
+                    case PresentationEventType.Explorer_SelectNode:
+                    case PresentationEventType.Explorer_GetCntxMenu:
                         // GetDesigner throws when the sender is not an admin designer, so the
                         // catch below reports a misrouted event.
                         AlfaAdminDesigner designer = GetDesigner(ev);
@@ -74,14 +74,14 @@ namespace SolnoLor
                         HandleDesignerResponse(designer, ev);
                         ev.Type = PresentationEventType.None;
                         break;
-                    case PresentationEventType.Explorer_SelectNode:
+                    case PresentationEventType.Explorer_ExpandNode:
                     case PresentationEventType.DoubleClick:
                         designer = GetDesigner(ev);
                         designer.ToggleNode(ev);
                         HandleDesignerResponse(designer, ev);
                         ev.Type = PresentationEventType.None;
                         break;
-                    case PresentationEventType.Explorer_MenuCmd:
+                    case PresentationEventType.Message_Close:
                         // A menu command only runs once the user has confirmed it; any answer
                         // other than "yes" just consumes the event.
                         string cmd = ev.XmlAttributes["cmd"];
@@ -113,7 +113,7 @@ namespace SolnoLor
                             }
                         }
                         break;
-                    case PresentationEventType.HandleExplorerContextMenuCommand:
+                    case PresentationEventType.Explorer_MenuCmd:
                         designer = GetDesigner(ev);
                         HandleExplorerMenuEvent(designer, ev);
                         break;
@@ -185,7 +185,7 @@ namespace SolnoLor
                 case "CmMergeFromFile":
 
                     // When the designer returns a prompt, a Yes/No question is shown first, and
-                    // the confirmed answer comes back as CallDesignerMenuCommand carrying the same
+                    // the confirmed answer comes back as Message_Close carrying the same
                     // cmd attribute; with no prompt the upload opens at once.
                     string prompt = aDesigner.GetCommandPrompt(cmd);
                     if (!String.IsNullOrEmpty(prompt))

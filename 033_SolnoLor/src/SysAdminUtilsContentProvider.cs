@@ -57,8 +57,8 @@ namespace SolnoLor
 
                 switch (ev.Type)
                 {
-                    case PresentationEventType.TreeMouseDown:
-                    case PresentationEventType.TreeMouseUp:
+                    case PresentationEventType.Explorer_SelectNode:
+                    case PresentationEventType.Explorer_GetCntxMenu:
                         WebDesignerBase designer = GetDesigner(ev);
 
                         // A sender that is not a SysAdminDesigner gives null, and the event falls
@@ -75,7 +75,7 @@ namespace SolnoLor
                         }
 
                         break;
-                    case PresentationEventType.Explorer_SelectNode:
+                    case PresentationEventType.Explorer_ExpandNode:
                     case PresentationEventType.DoubleClick:
                         designer = GetDesigner(ev);
 
@@ -91,7 +91,7 @@ namespace SolnoLor
                         }
 
                         break;
-                    case PresentationEventType.Explorer_MenuCmd:
+                    case PresentationEventType.Message_Close:
                         string cmd = ev.XmlAttributes["cmd"];
                         if (!string.IsNullOrEmpty(cmd))
                         {
@@ -125,7 +125,7 @@ namespace SolnoLor
                             }
                         }
                         break;
-                    case PresentationEventType.HandleExplorerContextMenuCommand:
+                    case PresentationEventType.Explorer_MenuCmd:
                         designer = GetDesigner(ev);
 
                         if (designer != null)

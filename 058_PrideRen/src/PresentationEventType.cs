@@ -467,8 +467,6 @@ namespace PrideRen
         /// number of its own (13001 on; no other member uses these numbers).</summary>
         FORM_CLOSE_EXIT = 13006,
         Command = 13013, ShowTaskExe = 13014,
-        TreeMouseDown = 13021, TreeMouseUp = 13022,
-        HandleExplorerContextMenuCommand = 13023,
         PMGR_PENDING = 13027, Update = 13030,
         JavaScript = 13033,
         AlfaDeclarationAdded = 13038,
