@@ -522,21 +522,21 @@ namespace SolnoLor
                     CreateMessageFormFromEvent(ev);
                     ev = null;
                     break;
-                case PresentationEventType.Failure:
-                case PresentationEventType.NeedAction:
-                case PresentationEventType.DataCultureChanged_Applied:
-                case PresentationEventType.InsertRun:
-                case PresentationEventType.FinishEditPublicationForScheduledEvent:
+                case PresentationEventType.Message_Show:
+                case PresentationEventType.Editor_Message_Show:
+                case PresentationEventType.Wizard_Message_Show:
+                case PresentationEventType.Wizard_CancelStepMessage_Show:
+                case PresentationEventType.Wizard_TrToPrimaryMessage_Show:
                 case PresentationEventType.Selector_Show:
-                case PresentationEventType.ConfirmReturnToPresentationManager:
+                case PresentationEventType.Editor_TrToPrimaryMessage_Show:
                     CreateMessageFormFromEvent(ev);
                     ev = null;
                     break;
-                case PresentationEventType.MessageStoquePending:
+                case PresentationEventType.ChangeDataCulture_TrToPrimaryMessage_Show:
                     CreateMessageFormFromEvent(ev);
                     ev = null;
                     break;
-                case PresentationEventType.CompletePopUpMessage:
+                case PresentationEventType.SolutionMessage_Show:
                     CreateMessageFormFromEvent(ev);
                     ev = null;
                     break;
