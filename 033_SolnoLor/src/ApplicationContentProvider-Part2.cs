@@ -318,7 +318,7 @@ namespace SolnoLor
 
             MessageForm form = MessageForm.Create(this, eventMessage, null);
             if (ex is AlfaSolutionException)
-                form.CloseEvent = PresentationEventType.FORM_CLOSE_EXIT;
+                form.CloseEvent = PresentationEventType.None;
             else
                 form.CloseEvent = PresentationEventType.ExceptionMessage_Close;
         }
@@ -327,7 +327,7 @@ namespace SolnoLor
         {
             EventMessage eventMessage = new EventMessage(ex);
             MessageForm form = MessageForm.Create(this, eventMessage, null);
-            form.CloseEvent = PresentationEventType.FORM_CLOSE_EXIT;
+            form.CloseEvent = PresentationEventType.None;
         }
 
         protected virtual void ShowADIFLog(PresentationEvent ev)
@@ -438,7 +438,7 @@ namespace SolnoLor
                 EventMessage em = new EventMessage(msgTxt);
                 em.MessageType = MessageType.Info;
                 MessageForm form = MessageForm.Create(this, em, null);
-                form.CloseEvent = PresentationEventType.FORM_CLOSE_EXIT;
+                form.CloseEvent = PresentationEventType.None;
             }
         }
 

@@ -465,7 +465,6 @@ namespace PrideRen
 
         /// <summary>Event kinds that the callers raise or handle and that no member held: new members, each with a
         /// number of its own (13001 on; no other member uses these numbers).</summary>
-        FORM_CLOSE_EXIT = 13006,
         Command = 13013, ShowTaskExe = 13014,
         PMGR_PENDING = 13027, Update = 13030,
         JavaScript = 13033,
