@@ -371,8 +371,8 @@ namespace SolnoLor
             // Diagram events from the top level, not inside a dialog, skip the full rescan of the
             // application, because the designer sends its own changes.
             if (PresentationManager.ModalLevel == 0 &&
-				(ev.BaseType == PresentationEventType.DiagramAction || 
-					(ev.PendingEvent != null && ev.PendingEvent.BaseType == PresentationEventType.DiagramAction)))
+				(ev.BaseType == PresentationEventType.DiagramAction_Complete || 
+					(ev.PendingEvent != null && ev.PendingEvent.BaseType == PresentationEventType.DiagramAction_Complete)))
 				return;
 
 			base.RescanApplication(ev);
@@ -427,7 +427,7 @@ namespace SolnoLor
 					// Events that are not designer events go to the base handler. When such an
 					// event stops an UpdateBitmapName or FinishedInput step, the current event
 					// goes back to the event two levels up, which was saved before handling.
-					if(ev.Type!=PresentationEventType.PresentationLevelEvent && ev.Type!=PresentationEventType.DiagramAction)
+					if(ev.Type!=PresentationEventType.DiagramAction && ev.Type!=PresentationEventType.DiagramAction_Complete)
 					{
 						PresentationEventType pevt = ev.Type;
 						PresentationEvent pendingEvent = null;
@@ -447,9 +447,9 @@ namespace SolnoLor
 						return;
 					}
 
-					// A raw DiagramEvent that arrives here is ignored. Only PresentationLevelEvent
+					// A raw DiagramAction_Complete that arrives here is ignored. Only DiagramAction
 					// requests reach HandleDiagramEvent.
-					if(ev.Type==PresentationEventType.DiagramAction) 
+					if(ev.Type==PresentationEventType.DiagramAction_Complete) 
 						return;
 
 					if(LoginRequired(null)) return;
@@ -862,7 +862,7 @@ namespace SolnoLor
 
 		public override void PutEventIntoResponce(PrideRen.PresentationEvent ev)
 		{
-            if (ev.Type != PresentationEventType.PresentationLevelEvent && ev.Type != PresentationEventType.DiagramAction)
+            if (ev.Type != PresentationEventType.DiagramAction && ev.Type != PresentationEventType.DiagramAction_Complete)
             {
                 base.PutEventIntoResponce(ev); 
             }
@@ -892,7 +892,7 @@ namespace SolnoLor
                 ExecutePendingEvent(ev);
             }
 
-            if (PresentationManager.CurrentEvent != null && PresentationManager.CurrentEvent.BaseType == PresentationEventType.DiagramAction)
+            if (PresentationManager.CurrentEvent != null && PresentationManager.CurrentEvent.BaseType == PresentationEventType.DiagramAction_Complete)
             {
                 IPresentationDiagramDesigner diagramUI = GetPresentationDiagramDesigner(PresentationManager.CurrentEvent);
                 if (diagramUI != null)
@@ -1203,7 +1203,7 @@ namespace SolnoLor
 		private void PutDiagramEventIntoResponse(DDiagramEventType aType, string aResult)
 		{
 			PresentationEvent pev = new PresentationEvent();
-			pev.Type = PresentationEventType.DiagramAction;
+			pev.Type = PresentationEventType.DiagramAction_Complete;
 			DDiagramEvent dev = new DDiagramEvent();
 			dev.type = aType.ToString();
 			dev.result = aResult;
@@ -1223,7 +1223,7 @@ namespace SolnoLor
 		{
 			// The parked event is turned back into a DiagramEvent so that PutEventIntoResponce
 			// adds it as a content object rather than passing it to the base handler.
-			ev.Type = PresentationEventType.DiagramAction;
+			ev.Type = PresentationEventType.DiagramAction_Complete;
 			ev.Result = "";
 			DDiagramEvent dev = (DDiagramEvent)ev.ActionInfo.Argument;
 			if (dev == null) return ev;
@@ -2155,8 +2155,8 @@ namespace SolnoLor
                         // asked.
                         if (dat == null) return null;
 						// add command Move before ConfirmMove
-						ev.BaseType = PresentationEventType.DiagramAction;
-                        ev.Type = PresentationEventType.DiagramAction;
+						ev.BaseType = PresentationEventType.DiagramAction_Complete;
+                        ev.Type = PresentationEventType.DiagramAction_Complete;
 						ev.ActionInfo.Argument = dev;
 
                         dev.State.Current = "ConfirmMove";
@@ -2171,8 +2171,8 @@ namespace SolnoLor
                     }
 					break;
 				case DDiagramEventType.PageSplitSettings:
-					ev.BaseType = PresentationEventType.DiagramAction;
-					ev.Type = PresentationEventType.DiagramAction;
+					ev.BaseType = PresentationEventType.DiagramAction_Complete;
+					ev.Type = PresentationEventType.DiagramAction_Complete;
 					ev.ActionInfo.Argument = dev;
 
 					dev.State.Current = "ConfirmPageSplitSettings";
@@ -2180,8 +2180,8 @@ namespace SolnoLor
 					pev = CreateNextActionEvent(ev);
 					break;
 				case DDiagramEventType.DiagramSettings:
-					ev.BaseType = PresentationEventType.DiagramAction;
-					ev.Type = PresentationEventType.DiagramAction;
+					ev.BaseType = PresentationEventType.DiagramAction_Complete;
+					ev.Type = PresentationEventType.DiagramAction_Complete;
 					ev.ActionInfo.Argument = dev;
 
 					dev.State.Current = "ConfirmDiagramSettings";
@@ -2201,8 +2201,8 @@ namespace SolnoLor
 					items.Sort(new AlfaCore.DiagramUICaptionComparer());
 					dev.State.ContextObject = items;
 
-					ev.BaseType = PresentationEventType.DiagramAction;
-					ev.Type = PresentationEventType.DiagramAction;
+					ev.BaseType = PresentationEventType.DiagramAction_Complete;
+					ev.Type = PresentationEventType.DiagramAction_Complete;
 					ev.ActionInfo.Argument = dev;
 
 					dev.State.Current = "ConfirmSelectSource";
@@ -2211,8 +2211,8 @@ namespace SolnoLor
 					break;
 
 				case DDiagramEventType.ViewSettings:
-					ev.BaseType = PresentationEventType.DiagramAction;
-					ev.Type = PresentationEventType.DiagramAction;
+					ev.BaseType = PresentationEventType.DiagramAction_Complete;
+					ev.Type = PresentationEventType.DiagramAction_Complete;
 					ev.ActionInfo.Argument = dev;
 
 					dev.State.Current = "ConfirmViewSettings";
@@ -2232,8 +2232,8 @@ namespace SolnoLor
 						{
 							string msg = Tr.Translate("You are attempting to save a diagram that another user has concurrently changed. If you save the diagram, the changes that they have made to the diagram may be overwritten.  Do you want to save the diagram?");
 							dev.State.Current = "ConfirmSave";
-							ev.BaseType = PresentationEventType.DiagramAction;
-							ev.Type = PresentationEventType.DiagramAction;
+							ev.BaseType = PresentationEventType.DiagramAction_Complete;
+							ev.Type = PresentationEventType.DiagramAction_Complete;
 							ev.ActionInfo.Argument = dev;
 
 							return CreateConfirmationEvent(ev, msg);
@@ -2241,8 +2241,8 @@ namespace SolnoLor
 					}
 					return PrepareChangeCommentEvent(ev, dev);
 				case DDiagramEventType.GenerateNet:
-					ev.BaseType = PresentationEventType.DiagramAction;
-					ev.Type = PresentationEventType.DiagramAction;
+					ev.BaseType = PresentationEventType.DiagramAction_Complete;
+					ev.Type = PresentationEventType.DiagramAction_Complete;
 					ev.ActionInfo.Argument = dev;
 
 					dev.State.Current = "ConfirmGenerate";
@@ -2250,8 +2250,8 @@ namespace SolnoLor
 					pev = CreateNextActionEvent(ev);
 					break;
 				case DDiagramEventType.GenerateDefObjects:
-					ev.BaseType = PresentationEventType.DiagramAction;
-					ev.Type = PresentationEventType.DiagramAction;
+					ev.BaseType = PresentationEventType.DiagramAction_Complete;
+					ev.Type = PresentationEventType.DiagramAction_Complete;
 					ev.ActionInfo.Argument = dev;
 
 					dev.State.Current = "ConfirmGenerate";
@@ -2259,8 +2259,8 @@ namespace SolnoLor
 					pev = CreateNextActionEvent(ev);
 					break;
 				case DDiagramEventType.UpdateGroup:
-					ev.BaseType = PresentationEventType.DiagramAction;
-					ev.Type = PresentationEventType.DiagramAction;
+					ev.BaseType = PresentationEventType.DiagramAction_Complete;
+					ev.Type = PresentationEventType.DiagramAction_Complete;
 					ev.ActionInfo.Argument = dev;
 					dev.State.Current = "ConfirmUpdate";
 
@@ -2271,8 +2271,8 @@ namespace SolnoLor
 					{
 						AlfaDiagramNode node = (AlfaDiagramNode)diagram.State.Selected[0];
 						
-						ev.BaseType = PresentationEventType.DiagramAction;
-						ev.Type = PresentationEventType.DiagramAction;
+						ev.BaseType = PresentationEventType.DiagramAction_Complete;
+						ev.Type = PresentationEventType.DiagramAction_Complete;
 						ev.ActionInfo.Argument = dev;
 
 						dev.State.Current = "Select";
@@ -2301,8 +2301,8 @@ namespace SolnoLor
 					{
 						AlfaDiagramNode node = (AlfaDiagramNode)diagram.State.Selected[0];
 
-						ev.BaseType = PresentationEventType.DiagramAction;
-						ev.Type = PresentationEventType.DiagramAction;
+						ev.BaseType = PresentationEventType.DiagramAction_Complete;
+						ev.Type = PresentationEventType.DiagramAction_Complete;
 						ev.ActionInfo.Argument = dev;
 						
 						dev.State.Current = "Select";
@@ -2326,8 +2326,8 @@ namespace SolnoLor
 					break;
 				case DDiagramEventType.UpdateAllGroups:
 				case DDiagramEventType.UpdateAllGroupsRec:
-					ev.BaseType = PresentationEventType.DiagramAction;
-					ev.Type = PresentationEventType.DiagramAction;
+					ev.BaseType = PresentationEventType.DiagramAction_Complete;
+					ev.Type = PresentationEventType.DiagramAction_Complete;
 					ev.ActionInfo.Argument = dev;
 					dev.State.Current = "ConfirmUpdate";
 					string msg2 = Tr.Translate("You are about to update the groups for all objects in the diagram.") + "\r\n" + Tr.Translate("Would you like to continue?");
@@ -2344,8 +2344,8 @@ namespace SolnoLor
 
 					if (ev.ActionInfo != null && ev.ActionInfo.Button != null)
 					{
-						ev.BaseType = PresentationEventType.DiagramAction;
-						ev.Type = PresentationEventType.DiagramAction;
+						ev.BaseType = PresentationEventType.DiagramAction_Complete;
+						ev.Type = PresentationEventType.DiagramAction_Complete;
 						ev.ActionInfo.Argument = dev;
 						dev.State.Current = "AppAction";
 
@@ -2392,8 +2392,8 @@ namespace SolnoLor
 							// null.
 							if (!diagram.State.ShowMode && !diagram.LayoutMode)
 							{
-								ev.BaseType = PresentationEventType.DiagramAction;
-								ev.Type = PresentationEventType.DiagramAction;
+								ev.BaseType = PresentationEventType.DiagramAction_Complete;
+								ev.Type = PresentationEventType.DiagramAction_Complete;
 								ev.ActionInfo.Argument = dev;
 								dev.State.Current = "Edit";
 
@@ -2419,8 +2419,8 @@ namespace SolnoLor
 						// null argument.
 						AlfaDiagramNodeBase node = diagram.State.Selected[0] as AlfaDiagramNodeBase;
 						
-						ev.BaseType = PresentationEventType.DiagramAction;
-						ev.Type = PresentationEventType.DiagramAction;
+						ev.BaseType = PresentationEventType.DiagramAction_Complete;
+						ev.Type = PresentationEventType.DiagramAction_Complete;
 						ev.ActionInfo.Argument = dev;
 
 						dev.State.Current = "Select";
@@ -2471,8 +2471,8 @@ namespace SolnoLor
             }
 			if (!bFound) return null;
 
-			ev.BaseType = PresentationEventType.DiagramAction;
-			ev.Type = PresentationEventType.DiagramAction;
+			ev.BaseType = PresentationEventType.DiagramAction_Complete;
+			ev.Type = PresentationEventType.DiagramAction_Complete;
             ev.ActionInfo.Argument = dev;
             dev.State.Current = "ChangeComment";
 			

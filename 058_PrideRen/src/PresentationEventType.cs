@@ -471,7 +471,7 @@ namespace PrideRen
         AlfaDeclarationAdded = 13038,
         SaveData = 13041, EditAlfaData = 13043,
         RescanView = 13046, OpenSuspendedWizard = 13047,
-        CloseMDEView = 13049, PresentationLevelEvent = 13050,
+        CloseMDEView = 13049,
         UpdateBitmapName = 13051, FinishedInput = 13052, AccessTypedRef = 13053,
         PresentationExecuteCommand = 13055, GPSetCurrentPage = 13056, GPAddPage = 13057, GPDeletePage = 13058,
         GPAddTopic = 13059,
