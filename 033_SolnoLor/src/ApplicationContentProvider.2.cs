@@ -518,12 +518,12 @@ namespace SolnoLor
 				case PresentationEventType.SolutionHtmlEvent:
 					ev = NavigateSolutionHtmlLink(ev);
 					break;
-				case PresentationEventType.UserSessionExpired:
+				case PresentationEventType.Logout:
 					// An expired session logs the user out with an empty reason. ev stays set and
 					// flows into the response step.
 					LogoutUser("", true, "");
 					break;
-				case PresentationEventType.ReturnToLoginForm:
+				case PresentationEventType.ResumeSession:
 					break;
 				case PresentationEventType.Editor_Message_Close:
 					bool callPm = true;

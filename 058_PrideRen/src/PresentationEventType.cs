@@ -494,7 +494,6 @@ namespace PrideRen
         MarkInternalMessageAsRead = 13137, Calculate = 13138,
         CancelComment = 13141, RemoveComment = 13142, ApproveComments = 13143, HideComments = 13144,
         FileUploadedManageAlfaFilePicker = 13146,
-        UserSessionExpired = 13163, ReturnToLoginForm = 13164,
         OpenChartSingle = 13169,
         ExecuteCustomActionMethod = 13170, NavigateDesign = 13172,
         NavigateDesign2 = 13173, ExecuteReport = 13175,
