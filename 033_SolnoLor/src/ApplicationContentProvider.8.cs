@@ -362,8 +362,8 @@ namespace SolnoLor
                     messageForm.CloseEvent = PresentationEventType.ChangeDataCulture_TrToPrimaryMessage_Close;
                     break;
 
-                case PresentationEventType.ConfirmDataCapExpiryReminder:
-                    messageForm.CloseEvent = PresentationEventType.DataCapReminderOk;
+                case PresentationEventType.LicenseMessage_Show:
+                    messageForm.CloseEvent = PresentationEventType.LicenseMessage_Close;
                     break;
 
                 case PresentationEventType.Navigate_ExternalUrl:

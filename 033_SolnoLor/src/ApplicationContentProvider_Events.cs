@@ -280,7 +280,7 @@ namespace SolnoLor
                         ev.Arg = ev.Refs;
                     }
                     break;
-                case PresentationEventType.PublicationElementInserted:
+                case PresentationEventType.Editor_Message_Close:
                     ev.Arg = ev.IsResultPositive;
                     break;
 
@@ -325,13 +325,13 @@ namespace SolnoLor
                     ViewPanel.PutControlValues(aWizard.CurrentView, ev);
                     aWizard.CurrentView.XmlDocumentTrToPrimary = null;
                     break;
-                case PresentationEventType.OpenParentPublication:
+                case PresentationEventType.Wizard_Message_Close:
                     ev.Arg = ev.IsResultPositive;
                     break;
-                case PresentationEventType.ShowAlfaPublication:
+                case PresentationEventType.Wizard_CancelStepMessage_Close:
                     ev.Arg = ev.IsResultPositive;
                     break;
-                case PresentationEventType.EditViewFilter:
+                case PresentationEventType.LicenseMessage_Close:
                     ev.Arg = ev.IsResultPositive;
                     break;
                 case PresentationEventType.CustomizeView_Close:
