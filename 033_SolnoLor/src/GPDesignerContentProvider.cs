@@ -140,8 +140,8 @@ namespace SolnoLor
           case PresentationEventType.Login:
             break;
 
-          case PresentationEventType.Esigned:
-            // An e-sign from the start view switches the view page instead of going back to the
+          case PresentationEventType.CTRL_Tab_SelectPage:
+            // A tab chosen in the start view switches the view page instead of going back to the
             // designer.
             if (ev.SenderId == "GP_START_VIEW")
             {
@@ -159,7 +159,7 @@ namespace SolnoLor
             GPGetTopicsPageMarkupDesign(ev);
             break;
 
-          case PresentationEventType.DialogResponse:
+          case PresentationEventType.Message_Close:
             string userData = ev.XmlAttributes["user_data"];
             if (!string.IsNullOrEmpty(userData))
             {

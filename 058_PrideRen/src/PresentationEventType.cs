@@ -506,7 +506,7 @@ namespace PrideRen
         PasswordChangeWindowClose = 13244, MainToolbarTask = 13245, MainToolbarCtxBtnClick = 13247,
         DesignerClickExplrNode = 13248, DesignerNewNode = 13249, DesignerDeleteNode = 13250, DesignerEndDrag = 13251,
         DesignerUpDwnNode = 13252, DesignerPropGridChange = 13253, DesignerPropGridUpload = 13254,
-        ActionSucceeded = 13255, Esigned = 13256, DialogResponse = 13257, PresentationObjectChanged = 13258,
+        ActionSucceeded = 13255, PresentationObjectChanged = 13258,
         LinkSelected = 13259, GPAddModalPage = 13260, WebPropertyGridChange = 13262,
         WebPropertyGridListValueSelected = 13263, TextEditReturn = 13265, DialogResult = 13266,
         InfoEvent = 13267, BuilderDialogResult = 13268, CmOpen = 13269, CmExternal = 13271,
