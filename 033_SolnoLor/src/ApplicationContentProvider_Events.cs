@@ -544,7 +544,7 @@ namespace SolnoLor
                     CreateEditForm(ev, true, false);
                     ev = null;
                     break;
-                case PresentationEventType.OpenSuspendedWizard:
+                case PresentationEventType.Editor_Show:
                     CreateEditForm(ev, true, false);
                     ev = null;
                     break;
@@ -554,7 +554,7 @@ namespace SolnoLor
                 case PresentationEventType.Wizard_NavigateToItem:
                 case PresentationEventType.EditAlfaData:
                     CreateEditForm(ev, false, false);
-                    ev.Type = PresentationEventType.OpenSuspendedWizard;
+                    ev.Type = PresentationEventType.Editor_Show;
                     ev = null;
                     break;
 

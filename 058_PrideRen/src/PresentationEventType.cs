@@ -470,7 +470,7 @@ namespace PrideRen
         JavaScript = 13033,
         AlfaDeclarationAdded = 13038,
         SaveData = 13041, EditAlfaData = 13043,
-        RescanView = 13046, OpenSuspendedWizard = 13047,
+        RescanView = 13046,
         CloseMDEView = 13049,
         UpdateBitmapName = 13051, FinishedInput = 13052, AccessTypedRef = 13053,
         PresentationExecuteCommand = 13055, GPSetCurrentPage = 13056, GPAddPage = 13057, GPDeletePage = 13058,
