@@ -70,8 +70,8 @@ namespace SolnoLor
 
         switch (ev.Type)
         {
-          case PresentationEventType.Update:
-          case PresentationEventType.TextEditReturn:
+          case PresentationEventType.Explorer_SelectNode:
+          case PresentationEventType.Explorer_GetCntxMenu:
             WebDesignerBase webDesigner30 = this.GetDesigner(ev);
 
             if (webDesigner30 != null)
@@ -79,7 +79,7 @@ namespace SolnoLor
               ((AlfaPresentationObject)webDesigner30).ExecuteEvent(ev);
               HandleDesignerResponse(webDesigner30, ev);
               // Resetting the type after the designer has responded marks the event as consumed,
-              // so it is not treated as an Update again.
+              // so it is not handled again.
               ev.Type = PresentationEventType.None;
             }
             else

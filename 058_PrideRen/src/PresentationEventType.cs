@@ -508,7 +508,7 @@ namespace PrideRen
         DesignerUpDwnNode = 13252, DesignerPropGridChange = 13253, DesignerPropGridUpload = 13254,
         ActionSucceeded = 13255, PresentationObjectChanged = 13258,
         LinkSelected = 13259, GPAddModalPage = 13260, WebPropertyGridChange = 13262,
-        WebPropertyGridListValueSelected = 13263, TextEditReturn = 13265, DialogResult = 13266,
+        WebPropertyGridListValueSelected = 13263, DialogResult = 13266,
         InfoEvent = 13267, BuilderDialogResult = 13268, CmOpen = 13269, CmExternal = 13271,
         CmActionEvent = 13272,
         NodeDragDrop = 13279,
