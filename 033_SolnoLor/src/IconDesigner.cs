@@ -40,8 +40,8 @@ namespace SolnoLor
                     return;
                 switch (ev.Type)
                 {
-                    case PrideRen.PresentationEventType.WebPropertyGridChange:
-                    case PrideRen.PresentationEventType.WebPropertyGridListValueSelected:
+                    case PrideRen.PresentationEventType.Explorer_SelectNode:
+                    case PrideRen.PresentationEventType.Explorer_GetCntxMenu:
                         ZendeLin.AlfaIconDesigner prp_designer = GetDesigner(ev);
                         prp_designer.ExecuteEvent(ev);
                         HandleDesignerResponse(prp_designer, ev);
