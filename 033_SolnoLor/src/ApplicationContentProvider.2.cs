@@ -465,7 +465,7 @@ namespace SolnoLor
 					RemoveControlPicture(ev);
 					ev = null;
 					break;
-				case PresentationEventType.FileUploadedManageAlfaFilePicker:
+				case PresentationEventType.CTRL_FilePickerClearSelection:
 					FilePickerClearSelection(ev);
 					ev = null;
 					break;

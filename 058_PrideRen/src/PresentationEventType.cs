@@ -493,7 +493,6 @@ namespace PrideRen
         RefreshLogfile = 13132,
         MarkInternalMessageAsRead = 13137, Calculate = 13138,
         CancelComment = 13141, RemoveComment = 13142, ApproveComments = 13143, HideComments = 13144,
-        FileUploadedManageAlfaFilePicker = 13146,
         OpenChartSingle = 13169,
         ExecuteCustomActionMethod = 13170, NavigateDesign = 13172,
         NavigateDesign2 = 13173, ExecuteReport = 13175,
