@@ -582,7 +582,7 @@ namespace SolnoLor
 							base.HandleEventInternal(ev);
 						break;
 
-					case PresentationEventType.DesignerClickExplrNode:
+					case PresentationEventType.Explorer_FindNextNode:
 						HandleFindNextNode(ev);
 						break;
 

@@ -503,7 +503,7 @@ namespace PrideRen
         ClosePageAll = 13240,
         LoginRequired = 13242, UsageTermsRequired = 13243,
         PasswordChangeWindowClose = 13244, MainToolbarTask = 13245, MainToolbarCtxBtnClick = 13247,
-        DesignerClickExplrNode = 13248, DesignerNewNode = 13249, DesignerDeleteNode = 13250, DesignerEndDrag = 13251,
+        DesignerNewNode = 13249, DesignerDeleteNode = 13250, DesignerEndDrag = 13251,
         DesignerUpDwnNode = 13252, DesignerPropGridChange = 13253, DesignerPropGridUpload = 13254,
         ActionSucceeded = 13255, PresentationObjectChanged = 13258,
         LinkSelected = 13259, GPAddModalPage = 13260,
