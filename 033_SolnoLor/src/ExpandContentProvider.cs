@@ -1438,7 +1438,7 @@ namespace SolnoLor
 					if (lDesigner == null)
 						return;
 
-					PresentationEvent ev = new PresentationEvent(lDesigner.Grid, PresentationEventType.DesignerPropGridUpload);
+					PresentationEvent ev = new PresentationEvent(lDesigner.Grid, PresentationEventType.UploadFile_Close);
 
 					//Pass ONLY FILE to the PresentationManager.HandleEvent.
 					ev.Arg = context.Files[0];
