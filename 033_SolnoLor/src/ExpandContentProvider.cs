@@ -1183,7 +1183,7 @@ namespace SolnoLor
 
 				// A grid-change event keeps the grid the user is editing and does not re-render
 				// it.
-				if (ev.Type != PresentationEventType.DesignerPropGridChange)
+				if (ev.Type != PresentationEventType.PropertyGrid_Cmd)
 					RebuildGrid(aDesigner);
 
 				SetSaveButtonState();

@@ -504,7 +504,7 @@ namespace PrideRen
         LoginRequired = 13242, UsageTermsRequired = 13243,
         PasswordChangeWindowClose = 13244, MainToolbarTask = 13245, MainToolbarCtxBtnClick = 13247,
         DesignerNewNode = 13249, DesignerDeleteNode = 13250, DesignerEndDrag = 13251,
-        DesignerUpDwnNode = 13252, DesignerPropGridChange = 13253,
+        DesignerUpDwnNode = 13252,
         ActionSucceeded = 13255, PresentationObjectChanged = 13258,
         LinkSelected = 13259, GPAddModalPage = 13260,
         DialogResult = 13266,
