@@ -326,10 +326,10 @@ namespace SolnoLor
 			
 			PresentationManager.HandleEvent(ev);
 			//Hemos de salir tb si está pendiente continuación del wizard
-			if(!(ev.Type != PresentationEventType.GoOnWizard &&
-			ev.Type != PresentationEventType.GoOnTaskWizard &&
-			ev.Type != PresentationEventType.Wizard_Close) ||
-			ev.Type == PresentationEventType.ProjectViewRequested)
+			if(!(ev.Type != PresentationEventType.Wizard_Message_Show &&
+			ev.Type != PresentationEventType.Wizard_CancelStepMessage_Show &&
+			ev.Type != PresentationEventType.Editor_Validation_Error) ||
+			ev.Type == PresentationEventType.Message_Show)
 			{
 				ObjectViewInplaceEditHelper.SetInplaceMessageEvent(ev);
 				ev.XmlAttributes["src"] = GenericControl.InplaceEditing.Source.Dataset.ToString();//Vieprofile normalmente 

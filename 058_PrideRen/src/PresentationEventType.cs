@@ -478,8 +478,6 @@ namespace PrideRen
         UpdateGridProperties = 13066,
         ShowObjGraphViewExe = 13068,
         ShowGraphViewExe = 13071, ShowSearchExe = 13072, petClickIn = 13074,
-        GoOnWizard = 13081, GoOnTaskWizard = 13082,
-        ProjectViewRequested = 13083,
         MENU_ACTION = 13087, DIALOG_ACTION = 13088, SCROLL_VIEW = 13089, CHAT_ACTION = 13090,
         SUBMIT_ACTIVITY = 13091, SUBMIT_TREE_NODE = 13092, SUBMIT_DIAGRAM = 13093, SUBMIT_ACTIVE_REFS = 13094,
 
