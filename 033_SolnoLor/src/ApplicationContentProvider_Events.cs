@@ -352,7 +352,7 @@ namespace SolnoLor
                         ViewPanel.PutControlValues(av, ev);
                     }
                     break;
-                case PresentationEventType.SaveData:
+                case PresentationEventType.Wizard_Close:
                     ev.Arg = false;
                     break;
                 case PresentationEventType.Wizard_Forward:
@@ -565,7 +565,7 @@ namespace SolnoLor
                     ev = null;
                     break;
                 case PresentationEventType.Editor_Close:
-                case PresentationEventType.SaveData:
+                case PresentationEventType.Wizard_Close:
                     CloseEditForm(ev);
                     AfterEditEvent(ev);
                     if (!(!ev.Stop && ev.Type == PresentationEventType.Action && ev.SubType == ButtonOperation.BackExplorerCommand))

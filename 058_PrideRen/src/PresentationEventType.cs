@@ -469,7 +469,7 @@ namespace PrideRen
         PMGR_PENDING = 13027, Update = 13030,
         JavaScript = 13033,
         AlfaDeclarationAdded = 13038,
-        SaveData = 13041, EditAlfaData = 13043,
+        EditAlfaData = 13043,
         RescanView = 13046,
         CloseMDEView = 13049,
         UpdateBitmapName = 13051, FinishedInput = 13052, AccessTypedRef = 13053,
