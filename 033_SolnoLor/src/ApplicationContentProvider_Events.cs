@@ -274,7 +274,7 @@ namespace SolnoLor
                 case PresentationEventType.Message_Close:
                     ev.Arg = ev.IsResultPositive;
                     break;
-                case PresentationEventType.AlfaDeclarationAdded:
+                case PresentationEventType.Selector_Close:
                     if (ev.IsResultPositive)
                     {
                         ev.Arg = ev.Refs;
@@ -679,7 +679,7 @@ namespace SolnoLor
                 case PresentationEventType.AsyncOperation_Poll:
                     SolnoLor.Common.AsyncOperationsManager.HandleAsyncOperationResponse(ev, this);
                     break;
-                case PresentationEventType.AlfaDeclarationAdded:
+                case PresentationEventType.Selector_Close:
                     AddAutomatedHelpToClent();
                     break;
                 case PresentationEventType.OfflineExecution_SetName:

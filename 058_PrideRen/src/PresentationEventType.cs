@@ -468,7 +468,6 @@ namespace PrideRen
         Command = 13013, ShowTaskExe = 13014,
         PMGR_PENDING = 13027, Update = 13030,
         JavaScript = 13033,
-        AlfaDeclarationAdded = 13038,
         EditAlfaData = 13043,
         RescanView = 13046,
         CloseMDEView = 13049,
