@@ -274,13 +274,13 @@ namespace SolnoLor
                 case PresentationEventType.Message_Close:
                     ev.Arg = ev.IsResultPositive;
                     break;
-                case PresentationEventType.AlfaDeclarationAdded:
+                case PresentationEventType.Selector_Close:
                     if (ev.IsResultPositive)
                     {
                         ev.Arg = ev.Refs;
                     }
                     break;
-                case PresentationEventType.PublicationElementInserted:
+                case PresentationEventType.Editor_Message_Close:
                     ev.Arg = ev.IsResultPositive;
                     break;
 
@@ -325,13 +325,13 @@ namespace SolnoLor
                     ViewPanel.PutControlValues(aWizard.CurrentView, ev);
                     aWizard.CurrentView.XmlDocumentTrToPrimary = null;
                     break;
-                case PresentationEventType.OpenParentPublication:
+                case PresentationEventType.Wizard_Message_Close:
                     ev.Arg = ev.IsResultPositive;
                     break;
-                case PresentationEventType.ShowAlfaPublication:
+                case PresentationEventType.Wizard_CancelStepMessage_Close:
                     ev.Arg = ev.IsResultPositive;
                     break;
-                case PresentationEventType.EditViewFilter:
+                case PresentationEventType.LicenseMessage_Close:
                     ev.Arg = ev.IsResultPositive;
                     break;
                 case PresentationEventType.CustomizeView_Close:
@@ -352,7 +352,7 @@ namespace SolnoLor
                         ViewPanel.PutControlValues(av, ev);
                     }
                     break;
-                case PresentationEventType.SaveData:
+                case PresentationEventType.Wizard_Close:
                     ev.Arg = false;
                     break;
                 case PresentationEventType.Wizard_Forward:
@@ -522,21 +522,21 @@ namespace SolnoLor
                     CreateMessageFormFromEvent(ev);
                     ev = null;
                     break;
-                case PresentationEventType.Failure:
-                case PresentationEventType.NeedAction:
-                case PresentationEventType.DataCultureChanged_Applied:
-                case PresentationEventType.InsertRun:
-                case PresentationEventType.FinishEditPublicationForScheduledEvent:
+                case PresentationEventType.Message_Show:
+                case PresentationEventType.Editor_Message_Show:
+                case PresentationEventType.Wizard_Message_Show:
+                case PresentationEventType.Wizard_CancelStepMessage_Show:
+                case PresentationEventType.Wizard_TrToPrimaryMessage_Show:
                 case PresentationEventType.Selector_Show:
-                case PresentationEventType.ConfirmReturnToPresentationManager:
+                case PresentationEventType.Editor_TrToPrimaryMessage_Show:
                     CreateMessageFormFromEvent(ev);
                     ev = null;
                     break;
-                case PresentationEventType.MessageStoquePending:
+                case PresentationEventType.ChangeDataCulture_TrToPrimaryMessage_Show:
                     CreateMessageFormFromEvent(ev);
                     ev = null;
                     break;
-                case PresentationEventType.CompletePopUpMessage:
+                case PresentationEventType.SolutionMessage_Show:
                     CreateMessageFormFromEvent(ev);
                     ev = null;
                     break;
@@ -544,7 +544,7 @@ namespace SolnoLor
                     CreateEditForm(ev, true, false);
                     ev = null;
                     break;
-                case PresentationEventType.OpenSuspendedWizard:
+                case PresentationEventType.Editor_Show:
                     CreateEditForm(ev, true, false);
                     ev = null;
                     break;
@@ -554,7 +554,7 @@ namespace SolnoLor
                 case PresentationEventType.Wizard_NavigateToItem:
                 case PresentationEventType.EditAlfaData:
                     CreateEditForm(ev, false, false);
-                    ev.Type = PresentationEventType.OpenSuspendedWizard;
+                    ev.Type = PresentationEventType.Editor_Show;
                     ev = null;
                     break;
 
@@ -565,7 +565,7 @@ namespace SolnoLor
                     ev = null;
                     break;
                 case PresentationEventType.Editor_Close:
-                case PresentationEventType.SaveData:
+                case PresentationEventType.Wizard_Close:
                     CloseEditForm(ev);
                     AfterEditEvent(ev);
                     if (!(!ev.Stop && ev.Type == PresentationEventType.Action && ev.SubType == ButtonOperation.BackExplorerCommand))
@@ -679,7 +679,7 @@ namespace SolnoLor
                 case PresentationEventType.AsyncOperation_Poll:
                     SolnoLor.Common.AsyncOperationsManager.HandleAsyncOperationResponse(ev, this);
                     break;
-                case PresentationEventType.AlfaDeclarationAdded:
+                case PresentationEventType.Selector_Close:
                     AddAutomatedHelpToClent();
                     break;
                 case PresentationEventType.OfflineExecution_SetName:

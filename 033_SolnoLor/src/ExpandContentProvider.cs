@@ -582,7 +582,7 @@ namespace SolnoLor
 							base.HandleEventInternal(ev);
 						break;
 
-					case PresentationEventType.DesignerClickExplrNode:
+					case PresentationEventType.Explorer_FindNextNode:
 						HandleFindNextNode(ev);
 						break;
 
@@ -1183,7 +1183,7 @@ namespace SolnoLor
 
 				// A grid-change event keeps the grid the user is editing and does not re-render
 				// it.
-				if (ev.Type != PresentationEventType.DesignerPropGridChange)
+				if (ev.Type != PresentationEventType.PropertyGrid_Cmd)
 					RebuildGrid(aDesigner);
 
 				SetSaveButtonState();
@@ -1438,7 +1438,7 @@ namespace SolnoLor
 					if (lDesigner == null)
 						return;
 
-					PresentationEvent ev = new PresentationEvent(lDesigner.Grid, PresentationEventType.DesignerPropGridUpload);
+					PresentationEvent ev = new PresentationEvent(lDesigner.Grid, PresentationEventType.UploadFile_Close);
 
 					//Pass ONLY FILE to the PresentationManager.HandleEvent.
 					ev.Arg = context.Files[0];
