@@ -117,7 +117,7 @@ namespace ZendeLin
         /// Defines the attributes of a ADIF_AttributeArray.
         /// </summary>
 		[AlfaDMember("Attributes", "Attributes", IsEditable=false,
-			 EditInExpand=ExpandEditModes.Always, 
+			 EditInExpand=ExpandEditModes.All, 
 			  DesignEditorType=AlfaPropGridEditorTypes.CollectionEditor,
 			   Description="Defines an ordered list of attributes.")]
 		public ADIF_AttributeArray attributes;

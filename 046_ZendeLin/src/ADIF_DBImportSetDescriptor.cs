@@ -20,30 +20,30 @@ namespace ZendeLin
         /// <summary>
         /// Defines the name of the import set.
         /// </summary>
-		[AlfaDMember("(Name)", "Name", EditInExpand=ExpandEditModes.Always)]
+		[AlfaDMember("(Name)", "Name", EditInExpand=ExpandEditModes.All)]
 		public string Name;
         /// <summary>
         /// Defines the comments of the import set.
         /// </summary>
-		[AlfaDMember("Comments", "Comments", EditInExpand=ExpandEditModes.Always,
+		[AlfaDMember("Comments", "Comments", EditInExpand=ExpandEditModes.All,
 			 DesignEditorType=AlfaPropGridEditorTypes.TextEditor)]
 		public string Comments;
         /// <summary>
         /// Defines the driver type of the import set.
         /// </summary>
-		[AlfaDMember("Driver Type", "DriverType", EditInExpand=ExpandEditModes.Always)]
+		[AlfaDMember("Driver Type", "DriverType", EditInExpand=ExpandEditModes.All)]
 		public string DriverType;
         /// <summary>
         /// Defines the connection string of the import set.
         /// </summary>
-		[AlfaDMember("Connection String", "ConnectionString", EditInExpand=ExpandEditModes.Always,
+		[AlfaDMember("Connection String", "ConnectionString", EditInExpand=ExpandEditModes.All,
 			 DesignEditorType=AlfaPropGridEditorTypes.TextEditor)]
 		public string ConnectionString;
         /// <summary>
         /// Defines the entries of the import set.
         /// </summary>
 		[AlfaDMember("Entries", "Entries", IsEditable=false,
-			 EditInExpand=ExpandEditModes.Always,
+			 EditInExpand=ExpandEditModes.All,
 			  DesignEditorType=AlfaPropGridEditorTypes.CollectionEditor,
 			   Description="Defines an ordered list of entries.")]
 		public ADIF_ImportEntryArray entries;
@@ -51,7 +51,7 @@ namespace ZendeLin
         /// Defines if the import set is active.
         /// </summary>
 		[AlfaDMember("Is Active", "IsActive", IsEditable=true,
-			 EditInExpand=ExpandEditModes.Always, Description="Defines if object is active.")]
+			 EditInExpand=ExpandEditModes.All, Description="Defines if object is active.")]
 		public bool bActive;
         /// <summary>
         /// Defines the visibility of the import set.
@@ -75,7 +75,7 @@ namespace ZendeLin
         /// <summary>
         /// Defines the assistant of the import set.
         /// </summary>
-		[AlfaDMember("Assistant", "Assistant", EditInExpand=ExpandEditModes.None,
+		[AlfaDMember("Assistant", "Assistant", EditInExpand=ExpandEditModes.ReadOnly,
 			 Description="For internal use only.")]
 		public string Assistant;
 	}

@@ -18,43 +18,43 @@ namespace ZendeLin
 		/// argument is the member name the descriptors below match on, so renaming it breaks those
 		/// checks.
 		/// </summary>
-		[AlfaDMember("(Name)", "Name", EditInExpand = QuanoLix.ExpandEditModes.Always)]
+		[AlfaDMember("(Name)", "Name", EditInExpand = QuanoLix.ExpandEditModes.All)]
 		public bool Name;
 
-		[AlfaDMember("Description", "Description", EditInExpand = QuanoLix.ExpandEditModes.Always, DesignEditorType = AlfaPropGridEditorTypes.TextEditor)]
+		[AlfaDMember("Description", "Description", EditInExpand = QuanoLix.ExpandEditModes.All, DesignEditorType = AlfaPropGridEditorTypes.TextEditor)]
 		public String description;
 
-		[AlfaDMember("Commit After Run", "CommitAfterRun", EditInExpand = QuanoLix.ExpandEditModes.None)]
+		[AlfaDMember("Commit After Run", "CommitAfterRun", EditInExpand = QuanoLix.ExpandEditModes.ReadOnly)]
 		public Boolean bCommitAfterRun;
 
-		[AlfaDMember("Debug Heart Beat", "DebugHeartBeat", EditInExpand = QuanoLix.ExpandEditModes.Always)]
+		[AlfaDMember("Debug Heart Beat", "DebugHeartBeat", EditInExpand = QuanoLix.ExpandEditModes.All)]
 		public int bDebugHeartBeat;
 
-		[AlfaDMember("Sender Email", "SenderMail", EditInExpand = QuanoLix.ExpandEditModes.Always)]
+		[AlfaDMember("Sender Email", "SenderMail", EditInExpand = QuanoLix.ExpandEditModes.All)]
 		public String senderMail;
 
-		[AlfaDMember("Recipient Email", "RecipientMail", EditInExpand = QuanoLix.ExpandEditModes.Always)]
+		[AlfaDMember("Recipient Email", "RecipientMail", EditInExpand = QuanoLix.ExpandEditModes.All)]
 		public String recipientMail;
 
-		[AlfaDMember("Arguments Table Name", "ArgTableName", EditInExpand = QuanoLix.ExpandEditModes.Always)]
+		[AlfaDMember("Arguments Table Name", "ArgTableName", EditInExpand = QuanoLix.ExpandEditModes.All)]
 		public String argTableName;
 
-		[AlfaDMember("Debug Arguments", "DebugArguments", EditInExpand = QuanoLix.ExpandEditModes.Always)]
+		[AlfaDMember("Debug Arguments", "DebugArguments", EditInExpand = QuanoLix.ExpandEditModes.All)]
 		public String debugArgs;
 
-		[AlfaDMember("Drop Log Table", "DropLogTable", Description = "For internal use only.", EditInExpand = QuanoLix.ExpandEditModes.None)]
+		[AlfaDMember("Drop Log Table", "DropLogTable", Description = "For internal use only.", EditInExpand = QuanoLix.ExpandEditModes.ReadOnly)]
 		public Boolean bDropLogTable;
 
-		[AlfaDMember("Applicable for REST API", "ApplicableForApi", EditInExpand = QuanoLix.ExpandEditModes.Always, IsEditable = true)]
+		[AlfaDMember("Applicable for REST API", "ApplicableForApi", EditInExpand = QuanoLix.ExpandEditModes.All, IsEditable = true)]
 		public Boolean bApplyApi;
 
-		[AlfaDMember("Estimated Execution Time", "EstimatedExecutionTime", EditInExpand = QuanoLix.ExpandEditModes.Always, IsEditable = true)]
+		[AlfaDMember("Estimated Execution Time", "EstimatedExecutionTime", EditInExpand = QuanoLix.ExpandEditModes.All, IsEditable = true)]
 		public int iEstimatedExecutionTime;
 
-		[AlfaDMember("Group", "Group", HasConverter = true, EditInExpand = QuanoLix.ExpandEditModes.Always)]
+		[AlfaDMember("Group", "Group", HasConverter = true, EditInExpand = QuanoLix.ExpandEditModes.All)]
 		public String group;
 
-		[AlfaDMember("Items", "Items", IsEditable = false, EditInExpand = QuanoLix.ExpandEditModes.Always, DesignEditorType = AlfaPropGridEditorTypes.CollectionEditor, Description = "Defines an ordered list of entries.")]
+		[AlfaDMember("Items", "Items", IsEditable = false, EditInExpand = QuanoLix.ExpandEditModes.All, DesignEditorType = AlfaPropGridEditorTypes.CollectionEditor, Description = "Defines an ordered list of entries.")]
 		public ADIF_IBaseArray items;
 
 		[AlfaDMember("Open Database Transaction", "Transactional", ShowInExpand = false, Description = "")]
@@ -69,7 +69,7 @@ namespace ZendeLin
 		[AlfaDMember("Execution Instructions", "ExecutionInstructions", DesignEditorType = AlfaPropGridEditorTypes.TextEditor, ShowInExpand = false, Description = "Updated based on creating entries from data connection.")]
 		public String executionInstructions;
 
-		[AlfaDMember("Assistant", "Assistant", HasConverter = true, EditInExpand = QuanoLix.ExpandEditModes.Always, Description = "For internal use only.")]
+		[AlfaDMember("Assistant", "Assistant", HasConverter = true, EditInExpand = QuanoLix.ExpandEditModes.All, Description = "For internal use only.")]
 		public String Assistant;
 
 		[AlfaDMember("Assembly", "AssemblyName", IsEditable = true, ShowInExpand = false)]
@@ -78,10 +78,10 @@ namespace ZendeLin
 		[AlfaDMember("Assembly Class", "AssemblyClass", IsEditable = true, ShowInExpand = false, CodeClassType = "ADIF_ExportHandler")]
 		public String assemblyClass;
 
-		[AlfaDMember("Category", "Category", Group = "Common", HasConverter = true, EditInExpand = QuanoLix.ExpandEditModes.None, Description = "For internal use only.")]
+		[AlfaDMember("Category", "Category", Group = "Common", HasConverter = true, EditInExpand = QuanoLix.ExpandEditModes.ReadOnly, Description = "For internal use only.")]
 		public String category;
 
-		[AlfaDMember("Caption", "Caption", IsEditable = true, EditInExpand = QuanoLix.ExpandEditModes.None, Group = "Formatting")]
+		[AlfaDMember("Caption", "Caption", IsEditable = true, EditInExpand = QuanoLix.ExpandEditModes.ReadOnly, Group = "Formatting")]
 		public String caption;
 
 		[AlfaDMember("Header", "Header", IsEditable = true, ShowInExpand = false, DesignEditorType = AlfaPropGridEditorTypes.TextEditor, Description = "For internal use only.", Group = "Formatting")]
@@ -90,22 +90,22 @@ namespace ZendeLin
 		[AlfaDMember("Footer", "Footer", IsEditable = true, ShowInExpand = false, DesignEditorType = AlfaPropGridEditorTypes.TextEditor, Description = "For internal use only.", Group = "Formatting")]
 		public String footer;
 
-		[AlfaDMember("Parameters Backward Compatibility Mode", "ParamBackwardCompatibilityMode", EditInExpand = QuanoLix.ExpandEditModes.Always, Description = "", Group = "Advanced Settings")]
+		[AlfaDMember("Parameters Backward Compatibility Mode", "ParamBackwardCompatibilityMode", EditInExpand = QuanoLix.ExpandEditModes.All, Description = "", Group = "Advanced Settings")]
 		public Boolean bParamBackwardCompatibilityMode;
 
-		[AlfaDMember("Water Sign", "WaterSign", EditInExpand = QuanoLix.ExpandEditModes.Always, DesignEditorType = AlfaPropGridEditorTypes.TextEditor, Description = "For internal use only.")]
+		[AlfaDMember("Water Sign", "WaterSign", EditInExpand = QuanoLix.ExpandEditModes.All, DesignEditorType = AlfaPropGridEditorTypes.TextEditor, Description = "For internal use only.")]
 		public String internalParams;
 
-		[AlfaDMember("Priority", "Priority", EditInExpand = QuanoLix.ExpandEditModes.Always, IsEditable = true, Group = "Execution Policy", Description = "")]
+		[AlfaDMember("Priority", "Priority", EditInExpand = QuanoLix.ExpandEditModes.All, IsEditable = true, Group = "Execution Policy", Description = "")]
 		public int pripority;
 
-		[AlfaDMember("Exclusive Database Access", "ExclusiveDbAccess", EditInExpand = QuanoLix.ExpandEditModes.Always, IsEditable = true, Group = "Execution Policy", Description = "")]
+		[AlfaDMember("Exclusive Database Access", "ExclusiveDbAccess", EditInExpand = QuanoLix.ExpandEditModes.All, IsEditable = true, Group = "Execution Policy", Description = "")]
 		public Boolean exclusiveDbAccess;
 
-		[AlfaDMember("Tech Info", "TechInfo", EditInExpand = QuanoLix.ExpandEditModes.None, DesignTemplate = "PrideRen.IxviDexInfoTemplate,PrideRen", Description = "For Briritor only. This information should not be edited.")]
+		[AlfaDMember("Tech Info", "TechInfo", EditInExpand = QuanoLix.ExpandEditModes.ReadOnly, DesignTemplate = "PrideRen.IxviDexInfoTemplate,PrideRen", Description = "For Briritor only. This information should not be edited.")]
 		public int techInfo;
 
-		[AlfaDMember("Briritor User Interface Behavior", "AlfaUIBehaviour", EditInExpand = QuanoLix.ExpandEditModes.Always)]
+		[AlfaDMember("Briritor User Interface Behavior", "AlfaUIBehaviour", EditInExpand = QuanoLix.ExpandEditModes.All)]
 		public String alfaUIBehaviour;
 
         /// <summary>

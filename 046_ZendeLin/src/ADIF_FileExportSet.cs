@@ -13,16 +13,16 @@ namespace ZendeLin
     [AlfaClass("AlfaDesignTemplate")]
     public class ADIF_FileExportSetTemplate
     {
-        [AlfaDMember("(Name)", "Name", EditInExpand = QuanoLix.ExpandEditModes.Always)]
+        [AlfaDMember("(Name)", "Name", EditInExpand = QuanoLix.ExpandEditModes.All)]
         public String Name;
 
-        [AlfaDMember("Comments", "Comments", EditInExpand = QuanoLix.ExpandEditModes.Always, DesignEditorType = AlfaPropGridEditorTypes.TextEditor)]
+        [AlfaDMember("Comments", "Comments", EditInExpand = QuanoLix.ExpandEditModes.All, DesignEditorType = AlfaPropGridEditorTypes.TextEditor)]
         public String Comments;
 
-        [AlfaDMember("Entries", "Entries", IsEditable = false, EditInExpand = QuanoLix.ExpandEditModes.Always, DesignEditorType = AlfaPropGridEditorTypes.CollectionEditor, Description = "Defines an ordered list of entries.")]
+        [AlfaDMember("Entries", "Entries", IsEditable = false, EditInExpand = QuanoLix.ExpandEditModes.All, DesignEditorType = AlfaPropGridEditorTypes.CollectionEditor, Description = "Defines an ordered list of entries.")]
         public ADIF_ExportEntryArray entries;
 
-        [AlfaDMember("Is Active", "IsActive", EditInExpand = QuanoLix.ExpandEditModes.Always, Description = "Defines if object is active.", IsEditable = true)]
+        [AlfaDMember("Is Active", "IsActive", EditInExpand = QuanoLix.ExpandEditModes.All, Description = "Defines if object is active.", IsEditable = true)]
         public Boolean bActive;
 
         [AlfaDMember("Visibility", "Visibility", ShowInExpand = false, Description = "Select one of the predefined types.")]
@@ -34,7 +34,7 @@ namespace ZendeLin
         [AlfaDMember("Execution Instructions", "ExecutionInstructions", DesignEditorType = AlfaPropGridEditorTypes.TextEditor, ShowInExpand = false, Description = "Updated based on creating entries from data connection.")]
         public String executionInstructions;
 
-        [AlfaDMember("Assistant", "Assistant", EditInExpand = QuanoLix.ExpandEditModes.None, Description = "For internal use only.")]
+        [AlfaDMember("Assistant", "Assistant", EditInExpand = QuanoLix.ExpandEditModes.ReadOnly, Description = "For internal use only.")]
         public String Assistant;
     }
 

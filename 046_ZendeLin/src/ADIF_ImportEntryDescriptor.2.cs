@@ -332,13 +332,13 @@ namespace ZendeLin
 	[AlfaClass("AlfaDesignTemplate")]
 	public class ADIF_RoleTemplate
 	{
-		[AlfaDMember("Class Name", "ClassName", EditInExpand = ExpandEditModes.Always)]
+		[AlfaDMember("Class Name", "ClassName", EditInExpand = ExpandEditModes.All)]
 		public string className;
 
-		[AlfaDMember("Role Type Name", "Name", EditInExpand = ExpandEditModes.Always)]
+		[AlfaDMember("Role Type Name", "Name", EditInExpand = ExpandEditModes.All)]
 		public string name;
 
-		[AlfaDMember("Database Column", "DBColumn", HasConverter=true, EditInExpand=ExpandEditModes.Always)]
+		[AlfaDMember("Database Column", "DBColumn", HasConverter=true, EditInExpand=ExpandEditModes.All)]
 		public string DBColumn;
 	}
 
@@ -405,13 +405,13 @@ namespace ZendeLin
 	[AlfaClass("AlfaDesignTemplate")]
 	public class ADIF_IndicatorTemplate
 	{
-		[AlfaDMember("Indicator Type Technical Name", "IndicatorType", HasConverter = true, EditInExpand = ExpandEditModes.Always)]
+		[AlfaDMember("Indicator Type Technical Name", "IndicatorType", HasConverter = true, EditInExpand = ExpandEditModes.All)]
 		public string name;
 
-		[AlfaDMember("Evaluation Type Technical Name", "EvaluationType", HasConverter = true, EditInExpand = ExpandEditModes.Always)]
+		[AlfaDMember("Evaluation Type Technical Name", "EvaluationType", HasConverter = true, EditInExpand = ExpandEditModes.All)]
 		public string evalType;
 
-		[AlfaDMember("Database Column", "DBColumn", HasConverter = true, EditInExpand = ExpandEditModes.Always)]
+		[AlfaDMember("Database Column", "DBColumn", HasConverter = true, EditInExpand = ExpandEditModes.All)]
 		public string DBColumn;
 	}
 
@@ -521,65 +521,65 @@ namespace ZendeLin
 	[AlfaClass("AlfaDesignTemplate")]
 	public class ADIF_SqlCommandTemplate
 	{
-		[AlfaDMember("(Name)", "Name", EditInExpand = ExpandEditModes.Always)]
+		[AlfaDMember("(Name)", "Name", EditInExpand = ExpandEditModes.All)]
 		public string Name;
 
-		[AlfaDMember("Comments", "Comments", EditInExpand = ExpandEditModes.Always, DesignEditorType=AlfaPropGridEditorTypes.TextEditor)]
+		[AlfaDMember("Comments", "Comments", EditInExpand = ExpandEditModes.All, DesignEditorType=AlfaPropGridEditorTypes.TextEditor)]
 		public string comments;
 
-		[AlfaDMember("Command Type", "CommandType", EditInExpand = ExpandEditModes.Always)]
+		[AlfaDMember("Command Type", "CommandType", EditInExpand = ExpandEditModes.All)]
 		public ADIF_SqlCommandType cmdType;
 
-		[AlfaDMember("Apply To", "ApplyTo", EditInExpand = ExpandEditModes.Always)]
+		[AlfaDMember("Apply To", "ApplyTo", EditInExpand = ExpandEditModes.All)]
 		public ADIF_SqlCommandObject applyTo;
 
-		[AlfaDMember("Ignore Errors", "IgnoreErrors", EditInExpand = ExpandEditModes.Always)]
+		[AlfaDMember("Ignore Errors", "IgnoreErrors", EditInExpand = ExpandEditModes.All)]
 		public bool bIgnoreErrors;
 
-		[AlfaDMember("Stored Procedure Parameter Name", "SpParamName", Group="Stored Procedure", EditInExpand = ExpandEditModes.Always)]
+		[AlfaDMember("Stored Procedure Parameter Name", "SpParamName", Group="Stored Procedure", EditInExpand = ExpandEditModes.All)]
 		public string spParamName;
 
-		[AlfaDMember("Stored Procedure Parameter Value", "SpParamValue", Group = "Stored Procedure", EditInExpand = ExpandEditModes.Always)]
+		[AlfaDMember("Stored Procedure Parameter Value", "SpParamValue", Group = "Stored Procedure", EditInExpand = ExpandEditModes.All)]
 		public string spParamValue;
 
 
 		[AlfaDMember("Execution Time", "Type", IsReadOnly = true)]
 		public string Type;
 
-		[AlfaDMember("Message", "Message", EditInExpand = ExpandEditModes.Always, DesignEditorType = AlfaPropGridEditorTypes.TextEditor)]
+		[AlfaDMember("Message", "Message", EditInExpand = ExpandEditModes.All, DesignEditorType = AlfaPropGridEditorTypes.TextEditor)]
 		public string message;
 
-		[AlfaDMember("Check Result Type", "ResultType", EditInExpand = ExpandEditModes.Always)]
+		[AlfaDMember("Check Result Type", "ResultType", EditInExpand = ExpandEditModes.All)]
 		public string ResultType;
 
-		[AlfaDMember("Text", "Text", EditInExpand = ExpandEditModes.Always, DesignEditorType = AlfaPropGridEditorTypes.None)]
+		[AlfaDMember("Text", "Text", EditInExpand = ExpandEditModes.All, DesignEditorType = AlfaPropGridEditorTypes.None)]
 		public string Text;
 
 
 		// xml properties
 
-		[AlfaDMember("Command Parameter Name", "ParamName", Group="Xml", EditInExpand = ExpandEditModes.Always)]
+		[AlfaDMember("Command Parameter Name", "ParamName", Group="Xml", EditInExpand = ExpandEditModes.All)]
 		public string aParamName;
 
-		[AlfaDMember("XML Tag Name", "XmlTagName", Group = "Xml", EditInExpand = ExpandEditModes.Always)]
+		[AlfaDMember("XML Tag Name", "XmlTagName", Group = "Xml", EditInExpand = ExpandEditModes.All)]
 		public string xmlTagName;
 
-		[AlfaDMember("Sequence XML Tag Name", "SequenceXmlTagName", Group = "Xml", EditInExpand = ExpandEditModes.Always)]
+		[AlfaDMember("Sequence XML Tag Name", "SequenceXmlTagName", Group = "Xml", EditInExpand = ExpandEditModes.All)]
 		public string seqXmlTagName;
 
-		[AlfaDMember("Write Empty Attribute Values", "WriteEmptyXmlAttributes", Group = "Xml", EditInExpand = ExpandEditModes.Always)]
+		[AlfaDMember("Write Empty Attribute Values", "WriteEmptyXmlAttributes", Group = "Xml", EditInExpand = ExpandEditModes.All)]
 		public bool bFlag1;
 
-		[AlfaDMember("Write Empty Element Values", "WriteEmptyXmlElements", Group = "Xml", EditInExpand = ExpandEditModes.Always)]
+		[AlfaDMember("Write Empty Element Values", "WriteEmptyXmlElements", Group = "Xml", EditInExpand = ExpandEditModes.All)]
 		public bool bFlag2;
 
 		[AlfaDMember("Sub-Commands", "SqlCommands", IsEditable=false,
-			EditInExpand = ExpandEditModes.Always, DesignEditorType = AlfaPropGridEditorTypes.CollectionEditor,
+			EditInExpand = ExpandEditModes.All, DesignEditorType = AlfaPropGridEditorTypes.CollectionEditor,
 			Description="Defines an ordered list of commands.")]
 		public ADIF_SqlCommandArray subCommands;
 
 		[AlfaDMember("Is Active", "IsActive", IsEditable = true,
-			EditInExpand = ExpandEditModes.Always,
+			EditInExpand = ExpandEditModes.All,
 			Description = "Defines if object is active.")]
 		public bool bActive;
 	}
@@ -711,7 +711,7 @@ namespace ZendeLin
 		public string Type;
 
 		[AlfaDMember("Sub-Commands", "SqlCommands", IsEditable = false,
-			EditInExpand = ExpandEditModes.Always, DesignEditorType = AlfaPropGridEditorTypes.CollectionEditor,
+			EditInExpand = ExpandEditModes.All, DesignEditorType = AlfaPropGridEditorTypes.CollectionEditor,
 			Description = "Defines an ordered list of commands.")]
 		public ADIF_SqlCommandArray subCommands;
 	}

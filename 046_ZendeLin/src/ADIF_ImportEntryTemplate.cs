@@ -102,7 +102,7 @@ public class ADIF_ImportEntryTemplate
 	/// <summary>
 	/// EditInExpand is No, so this field cannot be edited in the expanded view.
 	/// </summary>
-	[AlfaDMember("Assistant", "Assistant", EditInExpand = ExpandEditModes.None, Description = "For internal use only.")]
+	[AlfaDMember("Assistant", "Assistant", EditInExpand = ExpandEditModes.ReadOnly, Description = "For internal use only.")]
 	public string? Assistant;
 	/// <summary>
 	/// Defines an object visibility.

@@ -15,13 +15,13 @@ public class ADIF_ImportSchemeTemplate
     /// The second attribute argument is the member name that the descriptor matches on, such as
     /// "Name", "AutoRun" or "Group". Renaming it breaks those checks.
     /// </summary>
-    [AlfaDMember("(Name)", "Name", EditInExpand = ExpandEditModes.None)]
+    [AlfaDMember("(Name)", "Name", EditInExpand = ExpandEditModes.ReadOnly)]
     public bool Name;
 
     [AlfaDMember("Caption", "Caption", IsEditable = true, EditInExpand = ExpandEditModes.ReadOnly, Group = "Formatting")]
     public string caption;
 
-    [AlfaDMember("Description", "Description", EditInExpand = ExpandEditModes.None, DesignEditorType = AlfaPropGridEditorTypes.CollectionEditor)]
+    [AlfaDMember("Description", "Description", EditInExpand = ExpandEditModes.ReadOnly, DesignEditorType = AlfaPropGridEditorTypes.CollectionEditor)]
     public string description;
 
     [AlfaDMember("Commit After Run", "CommitAfterRun", EditInExpand = ExpandEditModes.ReadOnly)]
@@ -30,35 +30,35 @@ public class ADIF_ImportSchemeTemplate
     [AlfaDMember("Drop Temporary Tables", "DropTempTables", EditInExpand = ExpandEditModes.ReadOnly)]
     public bool bDropTempTables;
 
-    [AlfaDMember("Import File Required", "ImportDataRequired", EditInExpand = ExpandEditModes.None)]
+    [AlfaDMember("Import File Required", "ImportDataRequired", EditInExpand = ExpandEditModes.ReadOnly)]
     public bool bImportDataRequired;
 
-    [AlfaDMember("Debug Heart Beat", "DebugHeartBeat", EditInExpand = ExpandEditModes.None)]
+    [AlfaDMember("Debug Heart Beat", "DebugHeartBeat", EditInExpand = ExpandEditModes.ReadOnly)]
     public int bDebugHeartBeat;
 
-    [AlfaDMember("Sender Email", "SenderMail", EditInExpand = ExpandEditModes.None)]
+    [AlfaDMember("Sender Email", "SenderMail", EditInExpand = ExpandEditModes.ReadOnly)]
     public string senderMail;
 
-    [AlfaDMember("Recipient Email", "RecipientMail", EditInExpand = ExpandEditModes.None)]
+    [AlfaDMember("Recipient Email", "RecipientMail", EditInExpand = ExpandEditModes.ReadOnly)]
     public string recipientMail;
 
     /// <summary>
     /// Shown only when ParamBackwardCompatibilityMode is on; the descriptor keeps the two in step.
     /// </summary>
-    [AlfaDMember("Arguments Table Name", "ArgTableName", EditInExpand = ExpandEditModes.None)]
+    [AlfaDMember("Arguments Table Name", "ArgTableName", EditInExpand = ExpandEditModes.ReadOnly)]
     public string argTableName;
 
-    [AlfaDMember("Debug Arguments", "DebugArguments", EditInExpand = ExpandEditModes.None)]
+    [AlfaDMember("Debug Arguments", "DebugArguments", EditInExpand = ExpandEditModes.ReadOnly)]
     public string debugArgs;
 
-    [AlfaDMember("Auto-Run", "AutoRun", EditInExpand = ExpandEditModes.None)]
+    [AlfaDMember("Auto-Run", "AutoRun", EditInExpand = ExpandEditModes.ReadOnly)]
     public bool bAutoRun;
 
     /// <summary>
     /// Shown only while AutoRun is true. The descriptor toggles its visibility in the constructor
     /// and on each AutoRun change.
     /// </summary>
-    [AlfaDMember("Auto-Run Dependencies", "AutoRunDependencies", DesignEditorType = AlfaPropGridEditorTypes.CollectionEditor, EditInExpand = ExpandEditModes.None)]
+    [AlfaDMember("Auto-Run Dependencies", "AutoRunDependencies", DesignEditorType = AlfaPropGridEditorTypes.CollectionEditor, EditInExpand = ExpandEditModes.ReadOnly)]
     public AlfaStrArray bAutoRunDependencies;
 
     [AlfaDMember("Block Processing", "BlockProcessing", Group = "Advanced Settings", EditInExpand = ExpandEditModes.ReadOnly)]
@@ -67,30 +67,30 @@ public class ADIF_ImportSchemeTemplate
     [AlfaDMember("Execute Data Quality Rules", "ExecuteDataQuality", Group = "Advanced Settings", EditInExpand = ExpandEditModes.ReadOnly)]
     public bool bExecuteDataQuality;
 
-    [AlfaDMember("Applicable for REST API", "ApplicableForApi", IsEditable = true, EditInExpand = ExpandEditModes.None)]
+    [AlfaDMember("Applicable for REST API", "ApplicableForApi", IsEditable = true, EditInExpand = ExpandEditModes.ReadOnly)]
     public bool bApplyApi;
 
-    [AlfaDMember("Estimated Execution Time", "EstimatedExecutionTime", IsEditable = true, EditInExpand = ExpandEditModes.None)]
+    [AlfaDMember("Estimated Execution Time", "EstimatedExecutionTime", IsEditable = true, EditInExpand = ExpandEditModes.ReadOnly)]
     public int iEstimatedExecutionTime;
 
     /// <summary>
     /// Hidden unless the current user is a developer; visibility is set in the descriptor
     /// constructor.
     /// </summary>
-    [AlfaDMember("Drop Log Table", "DropLogTable", Description = "For internal use only.", EditInExpand = ExpandEditModes.None)]
+    [AlfaDMember("Drop Log Table", "DropLogTable", Description = "For internal use only.", EditInExpand = ExpandEditModes.ReadOnly)]
     public bool bDropLogTable;
 
-    [AlfaDMember("File Post-Action", "FilePostAction", EditInExpand = ExpandEditModes.None)]
+    [AlfaDMember("File Post-Action", "FilePostAction", EditInExpand = ExpandEditModes.ReadOnly)]
     public ADIF_FilePostAction filePostAction;
 
     /// <summary>
     /// HasConverter lets the grid offer a drop-down. For Group and Category the descriptor supplies
     /// the values and marks the list non-exclusive, so free text is also accepted.
     /// </summary>
-    [AlfaDMember("Group", "Group", HasConverter = true, EditInExpand = ExpandEditModes.None)]
+    [AlfaDMember("Group", "Group", HasConverter = true, EditInExpand = ExpandEditModes.ReadOnly)]
     public string group;
 
-    [AlfaDMember("Items", "Items", IsEditable = false, EditInExpand = ExpandEditModes.None, DesignEditorType = AlfaPropGridEditorTypes.CollectionEditor, Description = "Defines an ordered list of items.")]
+    [AlfaDMember("Items", "Items", IsEditable = false, EditInExpand = ExpandEditModes.ReadOnly, DesignEditorType = AlfaPropGridEditorTypes.CollectionEditor, Description = "Defines an ordered list of items.")]
     public ADIF_IBaseArray items;
 
     [AlfaDMember("Workflows", "Workflows", IsEditable = false, EditInExpand = ExpandEditModes.ReadOnly, DesignEditorType = AlfaPropGridEditorTypes.CollectionEditor, Description = "Defines an ordered list of workflows.")]
@@ -112,7 +112,7 @@ public class ADIF_ImportSchemeTemplate
     /// The drop-down lists ADIF-scheme assistants plus an empty first entry. The descriptor rejects
     /// a change once the scheme already has assistant entries.
     /// </summary>
-    [AlfaDMember("Assistant", "Assistant", HasConverter = true, EditInExpand = ExpandEditModes.None, Description = "For internal use only.")]
+    [AlfaDMember("Assistant", "Assistant", HasConverter = true, EditInExpand = ExpandEditModes.ReadOnly, Description = "For internal use only.")]
     public string Assistant;
 
     [AlfaDMember("Assembly", "AssemblyName", IsEditable = true, ShowInExpand = false)]
@@ -121,19 +121,19 @@ public class ADIF_ImportSchemeTemplate
     [AlfaDMember("Assembly Class", "AssemblyClass", IsEditable = true, ShowInExpand = false, CodeClassType = "ADIF_ImportHandler")]
     public string assemblyClass;
 
-    [AlfaDMember("Parameters Backward Compatibility Mode", "ParamBackwardCompatibilityMode", EditInExpand = ExpandEditModes.None, Description = "", Group = "Advanced Settings")]
+    [AlfaDMember("Parameters Backward Compatibility Mode", "ParamBackwardCompatibilityMode", EditInExpand = ExpandEditModes.ReadOnly, Description = "", Group = "Advanced Settings")]
     public bool bParamBackwardCompatibilityMode;
 
     [AlfaDMember("Category", "Category", Group = "Common", HasConverter = true, EditInExpand = ExpandEditModes.ReadOnly, Description = "For internal use only.")]
     public string category;
 
-    [AlfaDMember("XSL Transformation", "Xslt", EditInExpand = ExpandEditModes.None, DesignEditorType = AlfaPropGridEditorTypes.CollectionEditor)]
+    [AlfaDMember("XSL Transformation", "Xslt", EditInExpand = ExpandEditModes.ReadOnly, DesignEditorType = AlfaPropGridEditorTypes.CollectionEditor)]
     public string xslt;
 
-    [AlfaDMember("Priority", "Priority", EditInExpand = ExpandEditModes.None, IsEditable = true, Group = "Execution Policy", Description = "")]
+    [AlfaDMember("Priority", "Priority", EditInExpand = ExpandEditModes.ReadOnly, IsEditable = true, Group = "Execution Policy", Description = "")]
     public int pripority;
 
-    [AlfaDMember("Exclusive Database Access", "ExclusiveDbAccess", EditInExpand = ExpandEditModes.None, IsEditable = true, Group = "Execution Policy", Description = "")]
+    [AlfaDMember("Exclusive Database Access", "ExclusiveDbAccess", EditInExpand = ExpandEditModes.ReadOnly, IsEditable = true, Group = "Execution Policy", Description = "")]
     public bool exclusiveDbAccess;
 
     [AlfaDMember("Tech Info", "TechInfo", EditInExpand = ExpandEditModes.ReadOnly, DesignTemplate = "PrideRen.IxviDexInfoTemplate,PrideRen", Description = "For Briritor only. This information should not be edited.")]
@@ -144,7 +144,7 @@ public class ADIF_ImportSchemeTemplate
     /// handler's OnInit method.
     /// </summary>
     [AlfaDMethod("ADIF_ImportHandler", "OnInit", "Methods")]
-    [AlfaDMember("Briritor User Interface Behavior", "AlfaUIBehaviour", EditInExpand = ExpandEditModes.None)]
+    [AlfaDMember("Briritor User Interface Behavior", "AlfaUIBehaviour", EditInExpand = ExpandEditModes.ReadOnly)]
     public string alfaUIBehaviour;
 
     [AlfaDMember("Enable Retry", "EnableRetry", EditInExpand = ExpandEditModes.ReadOnly, Group = "Retry Configuration")]

@@ -18,7 +18,7 @@ namespace ZendeLin
         /// <summary>
         /// Defines the Columns element of a ADIF_Index.
         /// </summary>
-        [AlfaDMember("Columns", "Columns", EditInExpand = ExpandEditModes.Always)]
+        [AlfaDMember("Columns", "Columns", EditInExpand = ExpandEditModes.All)]
         public string Columns;
     }
 

@@ -19,37 +19,37 @@ namespace ZendeLin
         /// Defines the From Class element of a ADIF_RelationTemplate.
         /// </summary>
 		[AlfaDMember("From Class", "FromClass", HasConverter=true,
-						 EditInExpand=ExpandEditModes.Always)]
+						 EditInExpand=ExpandEditModes.All)]
 		public string FromClass;
         /// <summary>
         /// Defines the From Column element of a ADIF_RelationTemplate.
         /// </summary>
 		[AlfaDMember("From Column", "FromColumn",
-						 EditInExpand=ExpandEditModes.Always)]
+						 EditInExpand=ExpandEditModes.All)]
 		public string FromColumn;
         /// <summary>
         /// Defines the To Class element of a ADIF_RelationTemplate.
         /// </summary>
 		[AlfaDMember("To Class", "ToClass", HasConverter=true,
-						 EditInExpand=ExpandEditModes.Always)]
+						 EditInExpand=ExpandEditModes.All)]
 		public string ToClass;
         /// <summary>
         /// Defines the To Column element of a ADIF_RelationTemplate.
         /// </summary>
 		[AlfaDMember("To Column", "ToColumn",
-						 EditInExpand=ExpandEditModes.Always)]
+						 EditInExpand=ExpandEditModes.All)]
 		public string ToColumn;
         /// <summary>
         /// Defines the relation name element of a ADIF_RelationTemplate.
         /// </summary>
 		[AlfaDMember("Relation Name", "Name", HasConverter=true,
-						 EditInExpand=ExpandEditModes.Always)]
+						 EditInExpand=ExpandEditModes.All)]
         public string Name;
         /// <summary>
         /// Defines the Clear Before Create element of a ADIF_RelationTemplate.
         /// </summary>
         [AlfaDMember("Clear Before Create", "ClearBeforeCreate",
-						 EditInExpand=ExpandEditModes.Always)]
+						 EditInExpand=ExpandEditModes.All)]
         public bool bClearBeforeCreate;
 	}
 

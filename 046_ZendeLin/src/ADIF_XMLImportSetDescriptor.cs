@@ -20,29 +20,29 @@ namespace ZendeLin
         /// <summary>
         /// Defines the name of the import set.
         /// </summary>
-		[AlfaDMember("(Name)", "Name", EditInExpand=ExpandEditModes.Always)]
+		[AlfaDMember("(Name)", "Name", EditInExpand=ExpandEditModes.All)]
 		public string Name;
         /// <summary>
         /// Defines the comments of the import set.
         /// </summary>
-		[AlfaDMember("Comments", "Comments", EditInExpand=ExpandEditModes.Always,
+		[AlfaDMember("Comments", "Comments", EditInExpand=ExpandEditModes.All,
 			 DesignEditorType=AlfaPropGridEditorTypes.TextEditor)]
 		public string Comments;
         /// <summary>
         /// Defines the file to be imported.
         /// </summary>
-		[AlfaDMember("Import File", "ImportFile", EditInExpand=ExpandEditModes.Always)]
+		[AlfaDMember("Import File", "ImportFile", EditInExpand=ExpandEditModes.All)]
 		public string ImportFile;
         /// <summary>
         /// Defines the source XSD file.
         /// </summary>
-		[AlfaDMember("Source XSD File", "XsdFile", EditInExpand=ExpandEditModes.Always)]
+		[AlfaDMember("Source XSD File", "XsdFile", EditInExpand=ExpandEditModes.All)]
 		public string xsdFile;
         /// <summary>
         /// Defines the entries of the import set.
         /// </summary>
 		[AlfaDMember("Entries", "Entries", IsEditable=false,
-			 EditInExpand=ExpandEditModes.Always,
+			 EditInExpand=ExpandEditModes.All,
 			  DesignEditorType=AlfaPropGridEditorTypes.CollectionEditor,
 			   Description="Defines an ordered list of entries.")]
 		public ADIF_ImportEntryArray entries;
@@ -50,7 +50,7 @@ namespace ZendeLin
         /// Defines if the import set is active.
         /// </summary>
 		[AlfaDMember("Is Active", "IsActive", IsEditable=true,
-			 EditInExpand=ExpandEditModes.Always, Description="Defines if object is active.")]
+			 EditInExpand=ExpandEditModes.All, Description="Defines if object is active.")]
 		public bool bActive;
         /// <summary>
         /// Defines the visibility of the import set.
@@ -74,7 +74,7 @@ namespace ZendeLin
         /// <summary>
         /// Defines the assistant of the import set.
         /// </summary>
-		[AlfaDMember("Assistant", "Assistant", EditInExpand=ExpandEditModes.None,
+		[AlfaDMember("Assistant", "Assistant", EditInExpand=ExpandEditModes.ReadOnly,
 			 Description="For internal use only.")]
 		public string Assistant;
         /// <summary>

@@ -15,52 +15,52 @@ namespace ZendeLin
 	[AlfaClass("AlfaDesignTemplate")]
 	public class AEMF_AdifImportEventDesignTemplate : AlfaCore.Events.EventDesignTemplate
 	{
-		[AlfaDMember("ADIF Scheme", "Scheme", IsReadOnly = true, EditInExpand = ExpandEditModes.Always, HasConverter = true)]
+		[AlfaDMember("ADIF Scheme", "Scheme", IsReadOnly = true, EditInExpand = ExpandEditModes.All, HasConverter = true)]
 		public string				Scheme;
 
 		[AlfaDMember("Import File", "FileName", IsReadOnly = true)]
 		public string				fileName;
 
-		[AlfaDMember("Delete Import File after Job Execution", "DeleteImportFile", EditInExpand = ExpandEditModes.Always)]
+		[AlfaDMember("Delete Import File after Job Execution", "DeleteImportFile", EditInExpand = ExpandEditModes.All)]
 		public bool					bDeleteImportFile;
 
-		[AlfaDMember("Inherit ADIF Parameters", "SupportParameters", EditInExpand = ExpandEditModes.Always)]
+		[AlfaDMember("Inherit ADIF Parameters", "SupportParameters", EditInExpand = ExpandEditModes.All)]
 		public bool					bSupportParams;
 
-		[AlfaDMember("Values for Variables via Briritor Query", "VarAlfaSql_Design", IsReadOnly = true, EditInExpand = ExpandEditModes.Always, DesignEditorType = AlfaPropGridEditorTypes.AQLEditor)]
+		[AlfaDMember("Values for Variables via Briritor Query", "VarAlfaSql_Design", IsReadOnly = true, EditInExpand = ExpandEditModes.All, DesignEditorType = AlfaPropGridEditorTypes.AQLEditor)]
 		public string				varQueryAlfaSql;
 
-		[AlfaDMember("Values for Variables via Native Query", "VarNativeSql_Design", IsReadOnly = true, EditInExpand = ExpandEditModes.Always, DesignEditorType = AlfaPropGridEditorTypes.SQLEditor)]
+		[AlfaDMember("Values for Variables via Native Query", "VarNativeSql_Design", IsReadOnly = true, EditInExpand = ExpandEditModes.All, DesignEditorType = AlfaPropGridEditorTypes.SQLEditor)]
 		public string				varQueryNativeSql;
 
-		[AlfaDMember("Values for Variables via Query as Text", "VarSql", IsReadOnly = true, EditInExpand = ExpandEditModes.Always, DesignEditorType = AlfaPropGridEditorTypes.TextEditor)]
+		[AlfaDMember("Values for Variables via Query as Text", "VarSql", IsReadOnly = true, EditInExpand = ExpandEditModes.All, DesignEditorType = AlfaPropGridEditorTypes.TextEditor)]
 		public string				VarQueryAsText;
 
-		[AlfaDMember("Variable Names", "VarNames", DesignEditorType = AlfaPropGridEditorTypes.TextEditor, EditInExpand = ExpandEditModes.Always)]
+		[AlfaDMember("Variable Names", "VarNames", DesignEditorType = AlfaPropGridEditorTypes.TextEditor, EditInExpand = ExpandEditModes.All)]
 		public AlfaStrArray			VarNames;
 
-		[AlfaDMember("Verbose Logging for ADIF Job", "Verbose", IsReadOnly = true, EditInExpand = ExpandEditModes.Always)]
+		[AlfaDMember("Verbose Logging for ADIF Job", "Verbose", IsReadOnly = true, EditInExpand = ExpandEditModes.All)]
 		public bool					bVerbose;
 
-		[AlfaDMember("ADIF Job finishing mode", "FinishingMode", IsReadOnly = true, EditInExpand = ExpandEditModes.Always)]
+		[AlfaDMember("ADIF Job finishing mode", "FinishingMode", IsReadOnly = true, EditInExpand = ExpandEditModes.All)]
 		public AEMF_EventTemplate.FinishingModes		mode;
 
-		[AlfaDMember("Enabled for Event Feedback", "SupportResulFeedback", EditInExpand = ExpandEditModes.Always, IsEditable = true, Group = "Event Feedback")]
+		[AlfaDMember("Enabled for Event Feedback", "SupportResulFeedback", EditInExpand = ExpandEditModes.All, IsEditable = true, Group = "Event Feedback")]
 		public bool					bSupportEventFeedback;
 
-		[AlfaDMember("Success Message", "ResultFeedbackSuccessMessage", EditInExpand = ExpandEditModes.Always, IsEditable = true, Group = "Event Feedback", DesignEditorType = AlfaPropGridEditorTypes.TextEditor)]
+		[AlfaDMember("Success Message", "ResultFeedbackSuccessMessage", EditInExpand = ExpandEditModes.All, IsEditable = true, Group = "Event Feedback", DesignEditorType = AlfaPropGridEditorTypes.TextEditor)]
 		public string				bSuccessMessage;
 
-		[AlfaDMember("Failure Message", "ResultFeedbackFailureMessage", EditInExpand = ExpandEditModes.Always, IsEditable = true, Group = "Event Feedback", DesignEditorType = AlfaPropGridEditorTypes.TextEditor)]
+		[AlfaDMember("Failure Message", "ResultFeedbackFailureMessage", EditInExpand = ExpandEditModes.All, IsEditable = true, Group = "Event Feedback", DesignEditorType = AlfaPropGridEditorTypes.TextEditor)]
 		public string				bFailureMessage;
 
-		[AlfaDMember("Download Caption", "ResultFeedbackDownloadCaption", EditInExpand = ExpandEditModes.Always, IsEditable = true, Group = "Event Feedback", DesignEditorType = AlfaPropGridEditorTypes.TextEditor)]
+		[AlfaDMember("Download Caption", "ResultFeedbackDownloadCaption", EditInExpand = ExpandEditModes.All, IsEditable = true, Group = "Event Feedback", DesignEditorType = AlfaPropGridEditorTypes.TextEditor)]
 		public string				bDownloadCaption;
 
-		[AlfaDMember("Log Caption", "ResultFeedbackLogCaption", EditInExpand = ExpandEditModes.Always, IsEditable = true, Group = "Event Feedback", DesignEditorType = AlfaPropGridEditorTypes.TextEditor)]
+		[AlfaDMember("Log Caption", "ResultFeedbackLogCaption", EditInExpand = ExpandEditModes.All, IsEditable = true, Group = "Event Feedback", DesignEditorType = AlfaPropGridEditorTypes.TextEditor)]
 		public string				bLogCaption;
 
-		[AlfaDMember("Reregister in Min", "ReregisterMin", EditInExpand = ExpandEditModes.Always)]
+		[AlfaDMember("Reregister in Min", "ReregisterMin", EditInExpand = ExpandEditModes.All)]
 		public int					min;
 	}
 

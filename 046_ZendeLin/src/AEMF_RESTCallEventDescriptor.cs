@@ -11,16 +11,16 @@ namespace ZendeLin
 	[AlfaClass("AlfaDesignTemplate")]
 	public class AEMF_RESTCallEventDesignTemplate : AlfaCore.Events.EventDesignTemplate
 	{
-		[AlfaDMember("Report", "Report", Group = "JSON Request Payload", EditInExpand = ExpandEditModes.Always, HasConverter = true)]
+		[AlfaDMember("Report", "Report", Group = "JSON Request Payload", EditInExpand = ExpandEditModes.All, HasConverter = true)]
 		public string report;
 
-		[AlfaDMember("Is List", "IsList", Group = "JSON Request Payload", EditInExpand = ExpandEditModes.Always)]
+		[AlfaDMember("Is List", "IsList", Group = "JSON Request Payload", EditInExpand = ExpandEditModes.All)]
 		public bool					bList;
 
-		[AlfaDMember("Connection Report", "ConnectionReport", EditInExpand = ExpandEditModes.Always, HasConverter = true)]
+		[AlfaDMember("Connection Report", "ConnectionReport", EditInExpand = ExpandEditModes.All, HasConverter = true)]
 		public string				connReport;
 
-		[AlfaDMember("Completion Event", "CompletionEvent", EditInExpand = ExpandEditModes.Always, HasConverter = true)]
+		[AlfaDMember("Completion Event", "CompletionEvent", EditInExpand = ExpandEditModes.All, HasConverter = true)]
 		public string				completeEvent;
 	}
 

@@ -9,7 +9,7 @@ namespace ZendeLin
 {
 	public class AEMF_TaskEventDesignTemplate : AlfaCore.Events.EventDesignTemplate
 	{
-		[AlfaDMember("Reregister in Min", "ReregisterMin", EditInExpand = ExpandEditModes.Always)]
+		[AlfaDMember("Reregister in Min", "ReregisterMin", EditInExpand = ExpandEditModes.All)]
 		public int					min;
 
 		/// <summary>

@@ -49,7 +49,7 @@ namespace ZendeLin
 		[QuanoLix.AlfaDMemberAttribute("Product Name", "ProductName", ShowInExpand = false)]
 		public string productName;
 
-		[QuanoLix.AlfaDMemberAttribute("Product Version", "ProductVersion", ShowInExpand = true, EditInExpand = ExpandEditModes.Always, Description = "Provides information about the product version.")]
+		[QuanoLix.AlfaDMemberAttribute("Product Version", "ProductVersion", ShowInExpand = true, EditInExpand = ExpandEditModes.All, Description = "Provides information about the product version.")]
 		public string productVersion;
 
         [AlfaDMemberAttribute("Configuration Name", "ConfigName", EditInExpand = ExpandEditModes.ReadOnly, DesignEditorType = AlfaPropGridEditorTypes.TextEditor)]
@@ -58,7 +58,7 @@ namespace ZendeLin
         [AlfaDMemberAttribute("Configuration Version", "ConfigVersion", EditInExpand = ExpandEditModes.ReadOnly, DesignEditorType = AlfaPropGridEditorTypes.TextEditor)]
         public string configVersion;
 
-		[AlfaDMemberAttribute("Database Platform Compatibility", "SqlStandard", EditInExpand = ExpandEditModes.Always)]
+		[AlfaDMemberAttribute("Database Platform Compatibility", "SqlStandard", EditInExpand = ExpandEditModes.All)]
 		public SqlStandards sqlStandard;
 
 		[QuanoLix.AlfaDMemberAttribute("Product Web Link", "ProductWebLink", ShowInExpand = false, DesignEditorType = QuanoLix.AlfaPropGridEditorTypes.TextEditor)]

@@ -21,7 +21,7 @@ namespace ZendeLin
       Description = "Specifies the tooltip displayed for the property in the Attributes section of object views. A maximum of 600 characters is allowed." )]
     public string hint;
 
-    [AlfaDMemberAttribute("Enable for Data Capture Templates", "EnableForDataCaptureTemplates_DesignTime", EditInExpand = ExpandEditModes.Always, HasConverter = true)]
+    [AlfaDMemberAttribute("Enable for Data Capture Templates", "EnableForDataCaptureTemplates_DesignTime", EditInExpand = ExpandEditModes.All, HasConverter = true)]
     public string bEnableForDataCaptureTemplates;
     [AlfaDMemberAttribute("Can Change Enable for Data Capture Templates", "CanEnableDataCaptureTemplates", ShowInExpand = false)]
     public bool bCanEnableForDataCaptureTemplates;

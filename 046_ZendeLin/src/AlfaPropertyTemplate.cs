@@ -11,14 +11,14 @@ namespace ZendeLin
     [AlfaCore.AlfaClassAttribute("AlfaDesignTemplate")]
     public class AlfaPropertyTemplate
     {
-        [AlfaDMemberAttribute("Name", "Name", EditInExpand = ExpandEditModes.Always, Description = "Specifies a unique name for the property used in the solution configuration. The name may not have more than 64 characters, begin with an empty space, or include the following characters: < > / \\ ? = * |")]
+        [AlfaDMemberAttribute("Name", "Name", EditInExpand = ExpandEditModes.All, Description = "Specifies a unique name for the property used in the solution configuration. The name may not have more than 64 characters, begin with an empty space, or include the following characters: < > / \\ ? = * |")]
         public string name;
 
         /// <summary>
         /// Upper casing is applied to input here, so the stored technical name is upper-case
         /// regardless of what is typed.
         /// </summary>
-        [AlfaDMemberAttribute("Tech Name", "TechName", IsReadOnly = false, EditInExpand = ExpandEditModes.Always, CharCasing=AlfaCharacterCasing.Upper, Description = "Specifies the technical name for the property that is used in the database table.")]
+        [AlfaDMemberAttribute("Tech Name", "TechName", IsReadOnly = false, EditInExpand = ExpandEditModes.All, CharCasing=AlfaCharacterCasing.Upper, Description = "Specifies the technical name for the property that is used in the database table.")]
         public string techName;
 
         /// <summary>
@@ -32,10 +32,10 @@ namespace ZendeLin
         /// The grid reads the member name with its _DesignTime suffix, not PartialTechName.
         /// HasConverter means the value goes through a converter before it is shown or stored.
         /// </summary>
-        [AlfaDMemberAttribute("Partial Tech Name", "PartialTechName_DesignTime", IsReadOnly = false, EditInExpand = ExpandEditModes.Always, HasConverter = true, CharCasing = AlfaCharacterCasing.Upper, Description = "Specifies the technical name for the property that is used as a last part of the database view name.")]
+        [AlfaDMemberAttribute("Partial Tech Name", "PartialTechName_DesignTime", IsReadOnly = false, EditInExpand = ExpandEditModes.All, HasConverter = true, CharCasing = AlfaCharacterCasing.Upper, Description = "Specifies the technical name for the property that is used as a last part of the database view name.")]
         public string partialTechName;
 
-        [AlfaDMemberAttribute("Caption", "Caption", EditInExpand = ExpandEditModes.Always, Description = "Enter a name for the property. This is the default caption that is displayed in the solution interface. If no caption is defined, the value defined for the Name attribute is used. This attribute can only be edited for a custom property.")]
+        [AlfaDMemberAttribute("Caption", "Caption", EditInExpand = ExpandEditModes.All, Description = "Enter a name for the property. This is the default caption that is displayed in the solution interface. If no caption is defined, the value defined for the Name attribute is used. This attribute can only be edited for a custom property.")]
         public string caption;
 
         [AlfaDMemberAttribute("GUID", "Guid", IsReadOnly = true, Description = "For Briritor only. This attribute should not be edited.")]
@@ -44,7 +44,7 @@ namespace ZendeLin
         [AlfaDMemberAttribute("Alias", "Alias", EditInExpand = ExpandEditModes.ReadOnly)]
         public string alias;
 
-        [AlfaDMemberAttribute("Comments", "Comment", EditInExpand = ExpandEditModes.Always, DesignEditorType = AlfaPropGridEditorTypes.TextEditor, Description = "Provides information about the property.")]
+        [AlfaDMemberAttribute("Comments", "Comment", EditInExpand = ExpandEditModes.All, DesignEditorType = AlfaPropGridEditorTypes.TextEditor, Description = "Provides information about the property.")]
         public string comment;
 
 
@@ -52,7 +52,7 @@ namespace ZendeLin
         public string validatorMessage;
 
 
-        [AlfaDMemberAttribute("Hint", "Hint", EditInExpand = ExpandEditModes.Always, DesignEditorType = AlfaPropGridEditorTypes.TextEditor, Description = "Specifies the tooltip displayed for the property in the Attributes section of object views. A maximum of 600 characters is allowed. Not valid for property type ReferenceArray.")]
+        [AlfaDMemberAttribute("Hint", "Hint", EditInExpand = ExpandEditModes.All, DesignEditorType = AlfaPropGridEditorTypes.TextEditor, Description = "Specifies the tooltip displayed for the property in the Attributes section of object views. A maximum of 600 characters is allowed. Not valid for property type ReferenceArray.")]
         public string hint;
 
 
@@ -64,32 +64,32 @@ namespace ZendeLin
         [AlfaDMemberAttribute("Property Type", "Type", ShowInExpand = false, Description = "Specifies the property type. This attribute should not be changed if values have already been defined for the property in the solution interface and saved to the database.")]
         public AlfaValueType type;
 
-        [AlfaDMemberAttribute("Property Type", "CustomValueType", EditInExpand = ExpandEditModes.Always, Description = "Specifies the property type. This attribute should not be changed if values have already been defined for the property in the solution interface and saved to the database.")]
+        [AlfaDMemberAttribute("Property Type", "CustomValueType", EditInExpand = ExpandEditModes.All, Description = "Specifies the property type. This attribute should not be changed if values have already been defined for the property in the solution interface and saved to the database.")]
         public AlfaCustomValueType customValType;
 
-        [AlfaDMemberAttribute("Property Type", "CustomValueTypeCalculatedClassProperty", EditInExpand = ExpandEditModes.Always, Description = "Specifies the property type. This attribute should not be changed if values have already been defined for the property in the solution interface and saved to the database.")]
+        [AlfaDMemberAttribute("Property Type", "CustomValueTypeCalculatedClassProperty", EditInExpand = ExpandEditModes.All, Description = "Specifies the property type. This attribute should not be changed if values have already been defined for the property in the solution interface and saved to the database.")]
         public AlfaCustomValueTypeCalculatedClassProperty customValTypeCalculatedClassProperty;
 
         /// <summary>
         /// Stored as a string array. ClassList is the editor that lets several target classes be
         /// selected.
         /// </summary>
-        [AlfaDMemberAttribute("Type Info", "TypeInfo", HasConverter = true, EditInExpand = ExpandEditModes.Always, DesignEditorType = AlfaPropGridEditorTypes.CheckObjectsDlg, Description = "Select the object classes that the reference should be made to.")]
+        [AlfaDMemberAttribute("Type Info", "TypeInfo", HasConverter = true, EditInExpand = ExpandEditModes.All, DesignEditorType = AlfaPropGridEditorTypes.CheckObjectsDlg, Description = "Select the object classes that the reference should be made to.")]
         public AlfaStrArray typeInfo;
 
-        [AlfaDMemberAttribute("Back Reference", "BackReference", HasConverter = true, EditInExpand = ExpandEditModes.Always, Description = "Specifies the property of the object class that is back-referenced in the query. Leave blank if both object classes in the relationship should not be queried.")]
+        [AlfaDMemberAttribute("Back Reference", "BackReference", HasConverter = true, EditInExpand = ExpandEditModes.All, Description = "Specifies the property of the object class that is back-referenced in the query. Leave blank if both object classes in the relationship should not be queried.")]
         public string backReference;
 
-        [AlfaDMemberAttribute("Shadow Reference", "IsShadow", EditInExpand = ExpandEditModes.Always, Description = "")]
+        [AlfaDMemberAttribute("Shadow Reference", "IsShadow", EditInExpand = ExpandEditModes.All, Description = "")]
         public bool bShadow;
 
-        [AlfaDMemberAttribute("Precision", "Precision", EditInExpand = ExpandEditModes.Always, Description = "Specifies the number of decimal places allowed after a comma/period for a property of type Real.")]
+        [AlfaDMemberAttribute("Precision", "Precision", EditInExpand = ExpandEditModes.All, Description = "Specifies the number of decimal places allowed after a comma/period for a property of type Real.")]
         public int precision;
 
         [AlfaDMemberAttribute("Mandatory", "Mandatory", ShowInExpand = false, Description = "Specifies whether the property is mandatory. No enforcement mechanism is implemented if the property is undefined unless the property is included in a class key definition.")]
         public bool bMandatory;
 
-        [AlfaDMemberAttribute("Size", "Size", EditInExpand = ExpandEditModes.Always, Description = "Specifies a number between 1-1999 to set the maximum number of characters in the string. Strings with more than 600 characters might exceed the size restrictions of the database server that hosts the Briritor database. It is recommended to use properties of type Text whenever more than 600 characters are to be stored.")]
+        [AlfaDMemberAttribute("Size", "Size", EditInExpand = ExpandEditModes.All, Description = "Specifies a number between 1-1999 to set the maximum number of characters in the string. Strings with more than 600 characters might exceed the size restrictions of the database server that hosts the Briritor database. It is recommended to use properties of type Text whenever more than 600 characters are to be stored.")]
         public int size;
 
 
@@ -99,7 +99,7 @@ namespace ZendeLin
         [AlfaDMemberAttribute("Visibility", "Visibility", Description = "Specifies whether the property is visible in Briritor Expand.")]
         public Visibility visibility;
 
-        [AlfaDMemberAttribute("Automatically Managed", "AutomaticallyManaged", ShowInExpand = true, EditInExpand = ExpandEditModes.None)]
+        [AlfaDMemberAttribute("Automatically Managed", "AutomaticallyManaged", ShowInExpand = true, EditInExpand = ExpandEditModes.ReadOnly)]
         public bool bAutoManaged;
 
 
@@ -120,7 +120,7 @@ namespace ZendeLin
         /// <summary>
         /// IsEditable is false, so only values offered by the converter can be chosen.
         /// </summary>
-        [AlfaDMemberAttribute("Enumeration", "EnumInfo", Group = "Value Range Definition", EditInExpand = ExpandEditModes.Always, IsEditable = false, HasConverter = true, Description = "Specifies the enumeration associated with the property.")]
+        [AlfaDMemberAttribute("Enumeration", "EnumInfo", Group = "Value Range Definition", EditInExpand = ExpandEditModes.All, IsEditable = false, HasConverter = true, Description = "Specifies the enumeration associated with the property.")]
         public string enumInfo;
 
         [AlfaDMemberAttribute("Range as Native SQL Query", "RangeAsNativeQuery", Group = "Value Range Definition", DesignEditorType = AlfaPropGridEditorTypes.SQLEditor, IsEditable = true, ShowInExpand = true, EditInExpand = ExpandEditModes.ReadOnly, Description = "Defines property values range as a native SQL query.")]
@@ -142,10 +142,10 @@ namespace ZendeLin
         [AlfaDMemberAttribute("Default Value", "DefaultValueString", EditInExpand = ExpandEditModes.ReadOnly, IsEditable = false, DesignEditorType = AlfaPropGridEditorTypes.TextEditor, Description = "Specifies the default value for the property. A default value is highly recommended for properties of type Boolean. An enumeration item must be specified if the Enum attribute is defined.")]
         public AlfaCore.AlfaValue deafultValue;
 
-        [AlfaDMemberAttribute("Integrity", "IsIntegrity", EditInExpand = ExpandEditModes.Always)]
+        [AlfaDMemberAttribute("Integrity", "IsIntegrity", EditInExpand = ExpandEditModes.All)]
         public bool integrity;
 
-        [AlfaDMemberAttribute("Reference Support", "HasRefSupport", EditInExpand = ExpandEditModes.Always, Description = "Specifies whether the reference is represented by RELATIONS table entries (True) or if it is represented as a property of its own in the class table (False).")]
+        [AlfaDMemberAttribute("Reference Support", "HasRefSupport", EditInExpand = ExpandEditModes.All, Description = "Specifies whether the reference is represented by RELATIONS table entries (True) or if it is represented as a property of its own in the class table (False).")]
         public bool refSupport;
 
         [AlfaDMemberAttribute("Persistent", "IsPersistent", ShowInExpand = false)]
@@ -172,10 +172,10 @@ namespace ZendeLin
         public string validator;
 
 
-        [AlfaDMemberAttribute("Encrypted", "IsEncrypted", ShowInExpand = true, EditInExpand = ExpandEditModes.Always)]
+        [AlfaDMemberAttribute("Encrypted", "IsEncrypted", ShowInExpand = true, EditInExpand = ExpandEditModes.All)]
         public bool isEncrypted;
 
-        [AlfaDMemberAttribute("Disable Mass Update", "IsMassUpdateDisabled", ShowInExpand = true, EditInExpand = ExpandEditModes.Always)]
+        [AlfaDMemberAttribute("Disable Mass Update", "IsMassUpdateDisabled", ShowInExpand = true, EditInExpand = ExpandEditModes.All)]
         public bool disableMassUpdate;
 
         [AlfaDMemberAttribute("Enable for Data Capture Templates", "EnableForDataCaptureTemplates", ShowInExpand = true, EditInExpand = ExpandEditModes.ReadOnly, Description = "")]
@@ -206,10 +206,10 @@ namespace ZendeLin
         public int techInfo;
 
 
-        [AlfaDMemberAttribute("Enable Data Translation", "DataTranslation", ShowInExpand=true, EditInExpand = ExpandEditModes.Always, Description = "Specifies whether the property data is available for translation.")]
+        [AlfaDMemberAttribute("Enable Data Translation", "DataTranslation", ShowInExpand=true, EditInExpand = ExpandEditModes.All, Description = "Specifies whether the property data is available for translation.")]
         public AlfaCore.AlfaProperty.DataTranslatableOption dataTranslation;
 
-        [AlfaDMemberAttribute("Translatable in Meta-Model Vocabulary", "TranslatableMM", ShowInExpand = true, EditInExpand = ExpandEditModes.Always, Description = "Specifies whether the property is available in the vocabulary for translation.")]
+        [AlfaDMemberAttribute("Translatable in Meta-Model Vocabulary", "TranslatableMM", ShowInExpand = true, EditInExpand = ExpandEditModes.All, Description = "Specifies whether the property is available in the vocabulary for translation.")]
         public bool translatableMM;
 
         [AlfaDMemberAttribute("Searchable", "Searchable", EditInExpand = ExpandEditModes.ReadOnly, Description = "Specifies whether the property can be used in the search functionalities.")]

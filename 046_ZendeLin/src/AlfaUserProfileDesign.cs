@@ -361,7 +361,7 @@ namespace ZendeLin
         [AlfaDMember("Is Administrative User Profile", "IsAdmin", ShowInExpand = true, Description = "")]
         public bool bAdmin;
 
-        [AlfaDMember("Is Expand Profile", "IsExpand", ShowInExpand = true, EditInExpand = ExpandEditModes.None, Description = "")]
+        [AlfaDMember("Is Expand Profile", "IsExpand", ShowInExpand = true, EditInExpand = ExpandEditModes.ReadOnly, Description = "")]
         public bool bExpand;
 
         [AlfaDMember("GUI Scheme", "GuiSchemeName", IsEditable = false, HasConverter = true, 

@@ -21,22 +21,22 @@ namespace ZendeLin
     /// spaces or special characters. Nothing in this class enforces that; the rule lives with
     /// whatever consumes the template.
     /// </summary>
-    [AlfaDMember("(Name)", "Name", EditInExpand = ExpandEditModes.None, Description = "Enter a technical name for the interface control. This name must be unique for the custom editor. The name may not contain spaces or special characters. A unique default name is automatically generated.")]
+    [AlfaDMember("(Name)", "Name", EditInExpand = ExpandEditModes.ReadOnly, Description = "Enter a technical name for the interface control. This name must be unique for the custom editor. The name may not contain spaces or special characters. A unique default name is automatically generated.")]
     public string name;
-    [AlfaDMember("Caption", "Caption", EditInExpand = ExpandEditModes.None, DesignEditorType = AlfaPropGridEditorTypes.TextEditor, Description = "Enter the caption to display in the custom editor for the selected interface control. The caption is typically the same as the name of the associated custom property.")]
+    [AlfaDMember("Caption", "Caption", EditInExpand = ExpandEditModes.ReadOnly, DesignEditorType = AlfaPropGridEditorTypes.TextEditor, Description = "Enter the caption to display in the custom editor for the selected interface control. The caption is typically the same as the name of the associated custom property.")]
     public string aText;
-    [AlfaDMember("Hint", "Hint", EditInExpand = ExpandEditModes.None, DesignEditorType = AlfaPropGridEditorTypes.TextEditor, Description = "Enter text providing the user with information about how to define the interface control. The Help text will be available in the user interface.")]
+    [AlfaDMember("Hint", "Hint", EditInExpand = ExpandEditModes.ReadOnly, DesignEditorType = AlfaPropGridEditorTypes.TextEditor, Description = "Enter text providing the user with information about how to define the interface control. The Help text will be available in the user interface.")]
     public string hint;
-    [AlfaDMember("Validator Message", "ValidatorMessage", Group = "Validator Definition", EditInExpand = ExpandEditModes.None, DesignEditorType = AlfaPropGridEditorTypes.TextEditor, Description = "")]
+    [AlfaDMember("Validator Message", "ValidatorMessage", Group = "Validator Definition", EditInExpand = ExpandEditModes.ReadOnly, DesignEditorType = AlfaPropGridEditorTypes.TextEditor, Description = "")]
     public string validatorMessage;
-    [AlfaDMember("Placeholder", "Placeholder", EditInExpand = ExpandEditModes.None, Description = "Enter the text that will show as a placeholder in empty interface controls.")]
+    [AlfaDMember("Placeholder", "Placeholder", EditInExpand = ExpandEditModes.ReadOnly, Description = "Enter the text that will show as a placeholder in empty interface controls.")]
     public string placeholder;
     /// <summary>
     /// The caption "Placeholder" appears twice. This member differs from the plain one only in its
     /// attribute name and its HTML editor. The second attribute argument is what tells them apart,
     /// so it must stay distinct.
     /// </summary>
-    [AlfaDMember("Placeholder", "PlaceholderMemo", EditInExpand = ExpandEditModes.None, DesignEditorType = AlfaPropGridEditorTypes.TextEditor, Description = "Enter the text that will show as a placeholder in empty interface controls.")]
+    [AlfaDMember("Placeholder", "PlaceholderMemo", EditInExpand = ExpandEditModes.ReadOnly, DesignEditorType = AlfaPropGridEditorTypes.TextEditor, Description = "Enter the text that will show as a placeholder in empty interface controls.")]
     public string placeholderMemo;
     /// <summary>
     /// Marked IsReadOnly, so the grid shows the control type but does not offer it for editing.
@@ -48,13 +48,13 @@ namespace ZendeLin
     /// description ties the Enum and SqlEnum choices to the kind of Property selected and to a
     /// query in Range.
     /// </summary>
-    [AlfaDMember("Sub-Type", "SubType", HasConverter = true, EditInExpand = ExpandEditModes.None, Description = "Select the type of values associated with the custom property defined in the Property attribute to determine the values that should be listed in, for example, a multi-select list box.  If the Property attribute is an enumeration, select Enum or if the Property attribute is a reference array, select SqlEnum. You may be required to enter a query in the Range property to determine the values to display in the multi-select list box.")]
+    [AlfaDMember("Sub-Type", "SubType", HasConverter = true, EditInExpand = ExpandEditModes.ReadOnly, Description = "Select the type of values associated with the custom property defined in the Property attribute to determine the values that should be listed in, for example, a multi-select list box.  If the Property attribute is an enumeration, select Enum or if the Property attribute is a reference array, select SqlEnum. You may be required to enter a query in the Range property to determine the values to display in the multi-select list box.")]
     public string subType;
-    [AlfaDMember("Rich Text", "IsRichTextCapable", EditInExpand = ExpandEditModes.None, Description = "Set True if you want the control to contain a formatted text.")]
+    [AlfaDMember("Rich Text", "IsRichTextCapable", EditInExpand = ExpandEditModes.ReadOnly, Description = "Set True if you want the control to contain a formatted text.")]
     public string IsRichTextCapable;
     [AlfaDMember("Dock", "Dock", HasConverter = true, Description = "Define the position of the selected interface control. Select None if the interface control should be manually positioned in the custom editor.")]
     public string dock;
-    [AlfaDMember("Property", "PropertyName", HasConverter = true, EditInExpand = ExpandEditModes.None, Description = "Select the custom property for which values can be defined in the selected interface control. You must ensure that the Property Type attribute of the custom property corresponds to the interface control. For example, a check box control will only function with a property that is of the property type Boolean (yes/no value).")]
+    [AlfaDMember("Property", "PropertyName", HasConverter = true, EditInExpand = ExpandEditModes.ReadOnly, Description = "Select the custom property for which values can be defined in the selected interface control. You must ensure that the Property Type attribute of the custom property corresponds to the interface control. For example, a check box control will only function with a property that is of the property type Boolean (yes/no value).")]
     public string propName;
     /// <summary>
     /// The base object can be given three ways: as a query with the query editor, as native SQL, or
@@ -71,33 +71,33 @@ namespace ZendeLin
     /// ValueType is the only setting typed as AlfaValueType rather than a string, so the grid edits
     /// it through that type.
     /// </summary>
-    [AlfaDMember("Value Type", "ValueType", EditInExpand = ExpandEditModes.None)]
+    [AlfaDMember("Value Type", "ValueType", EditInExpand = ExpandEditModes.ReadOnly)]
     public AlfaValueType valueType;
-    [AlfaDMember("Parameter", "Parameters", EditInExpand = ExpandEditModes.None, DesignEditorType = AlfaPropGridEditorTypes.TextEditor, Description = "This attribute should not be edited.")]
+    [AlfaDMember("Parameter", "Parameters", EditInExpand = ExpandEditModes.ReadOnly, DesignEditorType = AlfaPropGridEditorTypes.TextEditor, Description = "This attribute should not be edited.")]
     public string parameters;
-    [AlfaDMember("XML Definition", "XmlDef", EditInExpand = ExpandEditModes.None, DesignEditorType = AlfaPropGridEditorTypes.TextEditor, Description = "Displays the XML definition for the selected object.")]
+    [AlfaDMember("XML Definition", "XmlDef", EditInExpand = ExpandEditModes.ReadOnly, DesignEditorType = AlfaPropGridEditorTypes.TextEditor, Description = "Displays the XML definition for the selected object.")]
     public string xmlDef;
-    [AlfaDMember("Image Properties", "ImageProperties", EditInExpand = ExpandEditModes.None, DesignEditorType = AlfaPropGridEditorTypes.CheckObjectsDlg, Description = "Select the attributes to display for the values listed in, for example, a multi-select list box. Define the sequence of the attributes using the Up/Down button in the editor.")]
+    [AlfaDMember("Image Properties", "ImageProperties", EditInExpand = ExpandEditModes.ReadOnly, DesignEditorType = AlfaPropGridEditorTypes.CheckObjectsDlg, Description = "Select the attributes to display for the values listed in, for example, a multi-select list box. Define the sequence of the attributes using the Up/Down button in the editor.")]
     public string imageProps;
-    [AlfaDMember("Sort Properties", "SortProperties", EditInExpand = ExpandEditModes.None, DesignEditorType = AlfaPropGridEditorTypes.CheckObjectsDlg, Description = "Select the attributes to sort the values listed in, for example, a multi-select list box. The result is first sorted based on the first criteria. All rows having an equal value are then sorted according to the second criteria, and so on. Define the sequence of the attributes using the Up/Down button in the editor.")]
+    [AlfaDMember("Sort Properties", "SortProperties", EditInExpand = ExpandEditModes.ReadOnly, DesignEditorType = AlfaPropGridEditorTypes.CheckObjectsDlg, Description = "Select the attributes to sort the values listed in, for example, a multi-select list box. The result is first sorted based on the first criteria. All rows having an equal value are then sorted according to the second criteria, and so on. Define the sequence of the attributes using the Up/Down button in the editor.")]
     public string sortProps;
 
-    [AlfaDMember("Object Selector", "ObjectSelector", HasConverter = true, EditInExpand = ExpandEditModes.None, Description = "Enter the technical name of the object selector to implement for the EditSearch interface control. Please open a ticket in the Empower eService for the specification of the relevant selector.")]
+    [AlfaDMember("Object Selector", "ObjectSelector", HasConverter = true, EditInExpand = ExpandEditModes.ReadOnly, Description = "Enter the technical name of the object selector to implement for the EditSearch interface control. Please open a ticket in the Empower eService for the specification of the relevant selector.")]
     public string objectSelector;
-    [AlfaDMember("Selected Class", "SelectedClass", HasConverter = true, EditInExpand = ExpandEditModes.None, Description = "")]
+    [AlfaDMember("Selected Class", "SelectedClass", HasConverter = true, EditInExpand = ExpandEditModes.ReadOnly, Description = "")]
     public string selectedClass;
     /// <summary>
     /// Left, Top, Width and Height are whole pixels measured from the editor's upper-left corner.
     /// For example, Left 10, Top 20, Width 200 and Height 24 place a 200×24 control 10 pixels right
     /// of and 20 pixels below that corner.
     /// </summary>
-    [AlfaDMember("Left", "Left", Group = "Coordinates", EditInExpand = ExpandEditModes.None, Description = "Enter an integer to define the coordinates of placement and size for the interface control in pixel. The placement is determined from the left upper corner of the custom editor.")]
+    [AlfaDMember("Left", "Left", Group = "Coordinates", EditInExpand = ExpandEditModes.ReadOnly, Description = "Enter an integer to define the coordinates of placement and size for the interface control in pixel. The placement is determined from the left upper corner of the custom editor.")]
     public int left;
-    [AlfaDMember("Top", "Top", Group = "Coordinates", EditInExpand = ExpandEditModes.None, Description = "Enter an integer to define the coordinates of placement and size for the interface control in pixel. The placement is determined from the left upper corner of the custom editor.")]
+    [AlfaDMember("Top", "Top", Group = "Coordinates", EditInExpand = ExpandEditModes.ReadOnly, Description = "Enter an integer to define the coordinates of placement and size for the interface control in pixel. The placement is determined from the left upper corner of the custom editor.")]
     public int top;
-    [AlfaDMember("Width", "Width", Group = "Coordinates", EditInExpand = ExpandEditModes.None, Description = "Enter an integer to define the coordinates of placement and size for the interface control in pixel. The placement is determined from the left upper corner of the custom editor.")]
+    [AlfaDMember("Width", "Width", Group = "Coordinates", EditInExpand = ExpandEditModes.ReadOnly, Description = "Enter an integer to define the coordinates of placement and size for the interface control in pixel. The placement is determined from the left upper corner of the custom editor.")]
     public int width;
-    [AlfaDMember("Height", "Height", Group = "Coordinates", EditInExpand = ExpandEditModes.None, Description = "Enter an integer to define the coordinates of placement and size for the interface control in pixel. The placement is determined from the left upper corner of the custom editor.")]
+    [AlfaDMember("Height", "Height", Group = "Coordinates", EditInExpand = ExpandEditModes.ReadOnly, Description = "Enter an integer to define the coordinates of placement and size for the interface control in pixel. The placement is determined from the left upper corner of the custom editor.")]
     public int height;
     [AlfaDMember("Item Min. Width", "MinItemWidth", Group = "Coordinates")]
     public int minItemHeight;
@@ -107,38 +107,38 @@ namespace ZendeLin
     /// The description says the tab order is set through a separate menu command, not by typing
     /// this value.
     /// </summary>
-    [AlfaDMember("Tab Index", "TabIndex", EditInExpand = ExpandEditModes.None, Description = "Displays the position in the sequence of the interface controls when the user uses TAB key to move through the custom editor. The order must be defined via the menu option Format > Define Tab Order.")]
+    [AlfaDMember("Tab Index", "TabIndex", EditInExpand = ExpandEditModes.ReadOnly, Description = "Displays the position in the sequence of the interface controls when the user uses TAB key to move through the custom editor. The order must be defined via the menu option Format > Define Tab Order.")]
     public int tabIndex;
-    [AlfaDMember("Standard Context-Sensitive Help Index", "HelpIndex", EditInExpand = ExpandEditModes.None, Description = "This attribute should not be edited.")]
+    [AlfaDMember("Standard Context-Sensitive Help Index", "HelpIndex", EditInExpand = ExpandEditModes.ReadOnly, Description = "This attribute should not be edited.")]
     public string helpIndex;
-    [AlfaDMember("Automated Assistant URL", "AutomatedHelpIndex", EditInExpand = ExpandEditModes.None, Description = "Enter an external URL to configure the automated online Help for the object. For example http://urlname/main.html.")]
+    [AlfaDMember("Automated Assistant URL", "AutomatedHelpIndex", EditInExpand = ExpandEditModes.ReadOnly, Description = "Enter an external URL to configure the automated online Help for the object. For example http://urlname/main.html.")]
     public string automatedHelpIndex;
-    [AlfaDMember("Default Button", "DefaultButton", EditInExpand = ExpandEditModes.None)]
+    [AlfaDMember("Default Button", "DefaultButton", EditInExpand = ExpandEditModes.ReadOnly)]
     public bool bDefBtn;
-    [AlfaDMember("Collapsible", "Collapsable", EditInExpand = ExpandEditModes.None)]
+    [AlfaDMember("Collapsible", "Collapsable", EditInExpand = ExpandEditModes.ReadOnly)]
     public bool bCollapsable;
-    [AlfaDMember("Expanded", "IsExpanded", EditInExpand = ExpandEditModes.None)]
+    [AlfaDMember("Expanded", "IsExpanded", EditInExpand = ExpandEditModes.ReadOnly)]
     public bool bExpanded;
-    [AlfaDMember("Has Clear Button", "HasClearButton", EditInExpand = ExpandEditModes.None)]
+    [AlfaDMember("Has Clear Button", "HasClearButton", EditInExpand = ExpandEditModes.ReadOnly)]
     public bool bClearButton;
     /// <summary>
     /// This member uses ShowInExpand instead of EditInExpand, unlike most of its neighbours.
     /// </summary>
     [AlfaDMember("Has Export Menu Bar", "HasExportMenuBar", ShowInExpand = true)]
     public bool HasExportMenuBar;
-    [AlfaDMember("Summary Relevant", "SummaryRelevant", EditInExpand = ExpandEditModes.None, Description = "Defines if the control is used when composing view summary.")]
+    [AlfaDMember("Summary Relevant", "SummaryRelevant", EditInExpand = ExpandEditModes.ReadOnly, Description = "Defines if the control is used when composing view summary.")]
     public bool bSummaryRelevant;
-    [AlfaDMember("Enable LookAhead Typing", "EnableLookAheadTyping", EditInExpand = ExpandEditModes.None, Description = "If set to False, lookahead typing cannot be used.")]
+    [AlfaDMember("Enable LookAhead Typing", "EnableLookAheadTyping", EditInExpand = ExpandEditModes.ReadOnly, Description = "If set to False, lookahead typing cannot be used.")]
     public bool bEnableLookAheadTyping;
 
-    [AlfaDMember("Allow Clear Value", "AllowClearValue", EditInExpand = ExpandEditModes.None, Description = "Defines if the control can be cleared if the user clicks 'Clear' button.")]
+    [AlfaDMember("Allow Clear Value", "AllowClearValue", EditInExpand = ExpandEditModes.ReadOnly, Description = "Defines if the control can be cleared if the user clicks 'Clear' button.")]
     public bool bAllowClearValue;
 
     /// <summary>
     /// Per its description, True greys the background and overrides any Background Color that was
     /// set.
     /// </summary>
-    [AlfaDMember("Read-Only", "ReadOnly", EditInExpand = ExpandEditModes.None, Description = "Select True if the custom property should not be editable. The background color will be changed to grey and will override any other value defined for the Background Color attribute. Select False if the custom property should be editable.")]
+    [AlfaDMember("Read-Only", "ReadOnly", EditInExpand = ExpandEditModes.ReadOnly, Description = "Select True if the custom property should not be editable. The background color will be changed to grey and will override any other value defined for the Background Color attribute. Select False if the custom property should be editable.")]
     public bool bReadOnly;
     [AlfaDMember("Multi-Select", "MultiSelect", ShowInExpand = false)]
     public bool bMultiSelect;
@@ -151,7 +151,7 @@ namespace ZendeLin
     /// </summary>
     [AlfaDMember("Master Controls", "MasterNames", DesignEditorType = AlfaPropGridEditorTypes.CheckObjectsDlg, Description ="Defines names of master controls.")]
     public AlfaStrArray masters;
-    [AlfaDMember("Submit", "Submit", EditInExpand = ExpandEditModes.None)]
+    [AlfaDMember("Submit", "Submit", EditInExpand = ExpandEditModes.ReadOnly)]
     public bool bSubmit;
     [AlfaDMember("Set Default Position", "DefaultSubmitButtonPosition", ShowInExpand = false, Group = "Subview")]
     public bool bDefaultSubmitButtonPosition;
@@ -159,7 +159,7 @@ namespace ZendeLin
     /// Per its description, this refreshes when any control with Submit set to True changes value,
     /// not only a specific master.
     /// </summary>
-    [AlfaDMember("Refresh on Submit", "RefreshOnSubmit", EditInExpand = ExpandEditModes.None, Description = "Set to True if the interface control should be refreshed when the value for any of the interface controls with Submit = True is changed.")]
+    [AlfaDMember("Refresh on Submit", "RefreshOnSubmit", EditInExpand = ExpandEditModes.ReadOnly, Description = "Set to True if the interface control should be refreshed when the value for any of the interface controls with Submit = True is changed.")]
     public bool bRefereshOnSubmit;
     [AlfaDMember("Visible", "Visible", Description = "This attribute should not be edited.")]
     public bool bVisible;
@@ -221,7 +221,7 @@ namespace ZendeLin
     /// <summary>
     /// Applies to StringEnum range values; False keeps them from being translated.
     /// </summary>
-    [AlfaDMember("Range Values Translatable", "RangeValuesTranslatable", EditInExpand = ExpandEditModes.None, Description = "Select False if the StringEnum range values defined are not translatable.")]
+    [AlfaDMember("Range Values Translatable", "RangeValuesTranslatable", EditInExpand = ExpandEditModes.ReadOnly, Description = "Select False if the StringEnum range values defined are not translatable.")]
     public bool rangeValuesTranslatable;
     [AlfaDMember("Validator", "Validator", Group = "Validator Definition", Description = "This attribute should not be edited.")]
     public string formatString;
@@ -286,7 +286,7 @@ namespace ZendeLin
     /// Padding is set through its own template and uses EditInExpand Modify, unlike most members
     /// here, which use View.
     /// </summary>
-    [AlfaDMember("Test Padding", "Padding", EditInExpand = ExpandEditModes.Always, DesignTemplate = "ZendeLin.PaddingTemplate,ZendeLin")]
+    [AlfaDMember("Test Padding", "Padding", EditInExpand = ExpandEditModes.All, DesignTemplate = "ZendeLin.PaddingTemplate,ZendeLin")]
     public int padding;
     [AlfaDMember("Use Style", "UseStyle", Description = "Defines if the control style should be used.")]
     public bool bUseStyle;
@@ -300,7 +300,7 @@ namespace ZendeLin
     /// Also EditInExpand Modify, and both editable and converter-backed, so a value can be picked
     /// from the list or entered directly.
     /// </summary>
-    [AlfaDMember("Role Type", "RoleType", IsEditable = true, HasConverter = true, EditInExpand = ExpandEditModes.Always, Description = "Select a Role Type for the Role Editor Control.")]
+    [AlfaDMember("Role Type", "RoleType", IsEditable = true, HasConverter = true, EditInExpand = ExpandEditModes.All, Description = "Select a Role Type for the Role Editor Control.")]
     public string roleType;
     /// <summary>
     /// This and the following members up to LinksMouseHoverStyle share the "Guide View Relevant

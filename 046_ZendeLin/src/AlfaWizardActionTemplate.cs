@@ -35,17 +35,17 @@ namespace ZendeLin
         /// The check fields share the Condition group. The action's check is evaluated through
         /// these settings and Check Result Type.
         /// </summary>
-        [AlfaDMember("Check Query as Text", "CheckSql", Description = "Enter an Briritor query or a native SQL query to return a set of properties. This attribute should not be defined if a property is defined in the Property attribute.", DesignEditorType = AlfaPropGridEditorTypes.TextEditor, EditInExpand=ExpandEditModes.Always, Group="Condition")]
+        [AlfaDMember("Check Query as Text", "CheckSql", Description = "Enter an Briritor query or a native SQL query to return a set of properties. This attribute should not be defined if a property is defined in the Property attribute.", DesignEditorType = AlfaPropGridEditorTypes.TextEditor, EditInExpand=ExpandEditModes.All, Group="Condition")]
         public string sqlAsText;
         /// <summary>
         /// The query builder field is bound to a separate design property from the native query
         /// below, so the two hold different values.
         /// </summary>
-        [AlfaDMember("Check via Briritor Query", "CheckAlfaSql_Design", Description = "Define an Briritor query using the Briritor Query Builder to return a set of properties. This attribute should not be defined if a property is defined in the Property attribute.", DesignEditorType = AlfaPropGridEditorTypes.AQLEditor, IsEditable = true, EditInExpand=ExpandEditModes.Always, Group="Condition")]
+        [AlfaDMember("Check via Briritor Query", "CheckAlfaSql_Design", Description = "Define an Briritor query using the Briritor Query Builder to return a set of properties. This attribute should not be defined if a property is defined in the Property attribute.", DesignEditorType = AlfaPropGridEditorTypes.AQLEditor, IsEditable = true, EditInExpand=ExpandEditModes.All, Group="Condition")]
         public string alfaSql;
-        [AlfaDMember("Check via Native Query", "CheckNativeSql_Design", Description = "Define an Briritor query using the Briritor Query Builder to return a set of properties. This attribute should not be defined if a property is defined in the Property attribute.", DesignEditorType = AlfaPropGridEditorTypes.SQLEditor, IsEditable = true, EditInExpand=ExpandEditModes.Always, Group="Condition")]
+        [AlfaDMember("Check via Native Query", "CheckNativeSql_Design", Description = "Define an Briritor query using the Briritor Query Builder to return a set of properties. This attribute should not be defined if a property is defined in the Property attribute.", DesignEditorType = AlfaPropGridEditorTypes.SQLEditor, IsEditable = true, EditInExpand=ExpandEditModes.All, Group="Condition")]
         public string nativeSql;
-        [AlfaDMember("Check Result Type", "CheckResultType", Description = "Select either Positive or Negative to define what constitutes a valid condition. Positive means that the condition is valid if the selected property has a value or the query has delivered a result (at least one row.) Negative means that the condition is valid if the selected property has no value or the query doesn't deliver any results.", EditInExpand = ExpandEditModes.Always, Group="Condition")]
+        [AlfaDMember("Check Result Type", "CheckResultType", Description = "Select either Positive or Negative to define what constitutes a valid condition. Positive means that the condition is valid if the selected property has a value or the query has delivered a result (at least one row.) Negative means that the condition is valid if the selected property has no value or the query doesn't deliver any results.", EditInExpand = ExpandEditModes.All, Group="Condition")]
         public QuanoLix.AlfaRuleResultType checkResultType;
 
     /// <summary>

@@ -10,12 +10,12 @@ namespace ZendeLin
 	[AlfaCore.AlfaClass("AlfaDesignTemplate")]
 	public class AutomatedHelpWindowPositionTemplate
 	{
-		[AlfaDMember("Window Position", "WindowPos", EditInExpand = ExpandEditModes.None)]
+		[AlfaDMember("Window Position", "WindowPos", EditInExpand = ExpandEditModes.ReadOnly)]
 		public String windowPos;
-		[AlfaDMember("Width", "Width", EditInExpand = ExpandEditModes.None,
+		[AlfaDMember("Width", "Width", EditInExpand = ExpandEditModes.ReadOnly,
 			Description = "Window Width in Percentage of Browser's Window Width")]
 		public String width;
-		[AlfaDMember("Height", "Height", EditInExpand = ExpandEditModes.None,
+		[AlfaDMember("Height", "Height", EditInExpand = ExpandEditModes.ReadOnly,
 			Description = "Window Height in Persent of the Browser's Window Height.")]
 		public String height;
 	}

@@ -14,22 +14,22 @@ namespace ZendeLin
         /// <summary>
         /// Template for categorized visual items; most fields stay shown in expand mode.
         /// </summary>
-        [AlfaDMember("(Name)", "Name", EditInExpand = ExpandEditModes.Always,
+        [AlfaDMember("(Name)", "Name", EditInExpand = ExpandEditModes.All,
             Description = "Enter a technical name for the categorized visual item. Special characters are not allowed.")]
         public string name;
 
-        [AlfaDMember("Caption", "Caption", EditInExpand = ExpandEditModes.Always)]
+        [AlfaDMember("Caption", "Caption", EditInExpand = ExpandEditModes.All)]
         public string caption;
 
-        [AlfaDMember("Description", "Comment", EditInExpand = ExpandEditModes.Always,
+        [AlfaDMember("Description", "Comment", EditInExpand = ExpandEditModes.All,
             Description = "Enter text in order to provide information about the categorized visual item.")]
         public string comment;
 
-        [AlfaDMember("Image", "Image", EditInExpand = ExpandEditModes.Always,
+        [AlfaDMember("Image", "Image", EditInExpand = ExpandEditModes.All,
             Description = "The image for the Categorized Visual Item.", DesignEditorType = AlfaPropGridEditorTypes.IconSelector)]
         public string image;
 
-        [AlfaDMember("Category", "CategorizedVisualItemCategory", EditInExpand = ExpandEditModes.Always, 
+        [AlfaDMember("Category", "CategorizedVisualItemCategory", EditInExpand = ExpandEditModes.All, 
             Description = "Select the Categorized Visual Item Category.", HasConverter = true)]
         public string categorizedVisualItemCategory;
 
@@ -37,26 +37,26 @@ namespace ZendeLin
         /// The drill-down type, target, category and content repository section each offer a value
         /// list.
         /// </summary>
-        [AlfaDMember("Drill Down Type", "DrillDownType_Design", EditInExpand = ExpandEditModes.Always, 
+        [AlfaDMember("Drill Down Type", "DrillDownType_Design", EditInExpand = ExpandEditModes.All, 
             Description = "Select the drill down type.", HasConverter = true)]
         public string drillDownType;
 
-        [AlfaDMember("Drill Down Target", "DrillDownTarget", EditInExpand = ExpandEditModes.Always, 
+        [AlfaDMember("Drill Down Target", "DrillDownTarget", EditInExpand = ExpandEditModes.All, 
             Description = "Select the drill down target.", HasConverter = true)]
         public string drillDownTarget;
 
-        [AlfaDMember("Secondary Placeholder", "SecondaryPlaceholder", EditInExpand = ExpandEditModes.Always,
+        [AlfaDMember("Secondary Placeholder", "SecondaryPlaceholder", EditInExpand = ExpandEditModes.All,
             Description = "Enter secondary placeholder value.")]
         public string secondaryPlaceholder;
 
-        [AlfaDMember("Content Repository Section", "ContentRepoSection", EditInExpand = ExpandEditModes.Always, 
+        [AlfaDMember("Content Repository Section", "ContentRepoSection", EditInExpand = ExpandEditModes.All, 
             Description = "Enter the content repository section name to which this categorized visual item should belong to.", HasConverter = true)]
         public string contentRepoSection;
 
         /// <summary>
         /// The layout template is read-only and not edited in expand mode.
         /// </summary>
-        [AlfaDMember("Layout Template", "LayoutTemplate", EditInExpand = ExpandEditModes.None, IsReadOnly = true)]
+        [AlfaDMember("Layout Template", "LayoutTemplate", EditInExpand = ExpandEditModes.ReadOnly, IsReadOnly = true)]
         public string layoutTemplate;
 
         /// <summary>

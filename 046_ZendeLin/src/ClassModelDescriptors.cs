@@ -107,30 +107,30 @@ namespace ZendeLin
         public string Comment = null;
 
         [AlfaDMemberAttribute("Name", "Name", ShowInExpand = true,
-                                EditInExpand = ExpandEditModes.Always,
+                                EditInExpand = ExpandEditModes.All,
                                 Description = "")]
         public string name = null;
 
         [AlfaDMemberAttribute("Caption", "Caption", ShowInExpand = true,
-                                EditInExpand = ExpandEditModes.Always,
+                                EditInExpand = ExpandEditModes.All,
                                 Description = "")]
         public string caption = null;
 
         [AlfaDMemberAttribute("Confirm Message", "ConfirmMessage",
-                        EditInExpand = ExpandEditModes.Always, DesignEditorType = AlfaPropGridEditorTypes.TextEditor)]
+                        EditInExpand = ExpandEditModes.All, DesignEditorType = AlfaPropGridEditorTypes.TextEditor)]
         public string confirmMessage = null;
 
         [AlfaDMemberAttribute("Type", "Type_Design", ShowInExpand = true,
-        EditInExpand = ExpandEditModes.Always, HasConverter=true,
+        EditInExpand = ExpandEditModes.All, HasConverter=true,
                         Description = "")]
         public string type = null;
 
         [AlfaDMemberAttribute("Access in User Interface", "Access", ShowInExpand = true,
-                                EditInExpand = ExpandEditModes.None,
+                                EditInExpand = ExpandEditModes.ReadOnly,
                                     Description = "")]
         public ButtonAccessRight access;
 
-        [AlfaDMemberAttribute("Transaction","Transaction", ShowInExpand = true, EditInExpand = ExpandEditModes.Always,
+        [AlfaDMemberAttribute("Transaction","Transaction", ShowInExpand = true, EditInExpand = ExpandEditModes.All,
                         Description = "")]
         public bool bTrans;
 
@@ -141,28 +141,28 @@ namespace ZendeLin
         public Visibility visibility;
 
         [AlfaDMemberAttribute("Base Context Class", "ContextClass", ShowInExpand = true,
-        HasConverter=true, EditInExpand = ExpandEditModes.Always,
+        HasConverter=true, EditInExpand = ExpandEditModes.All,
                         Description = "Define a context class if the button shall only be displayed in a view with a base class that is the same as the context class.")]
         public ClassOperSources cntxClass;
 
         [AlfaDMemberAttribute("Source Class", "SourceClass", ShowInExpand = true,
-        HasConverter=true, EditInExpand = ExpandEditModes.Always,
+        HasConverter=true, EditInExpand = ExpandEditModes.All,
                         Description = "If the button opens an editor, selector, or navigation target,  specify the object class for which the editor, selector, or view opens.")]
         public ClassOperSources srcClass;
 
         [AlfaDMemberAttribute("Target Class", "TargetClass", ShowInExpand = true,
-        HasConverter=true, EditInExpand = ExpandEditModes.Always,
+        HasConverter=true, EditInExpand = ExpandEditModes.All,
                         Description = "If the button creates or deletes an object, specify the object class that is created or deleted.")]
         public ClassOperSources trgClass;
 
         [AlfaDMemberAttribute("Relation Class", "RelationClass",
-                        ShowInExpand = true, HasConverter = true, EditInExpand = ExpandEditModes.Always,
+                        ShowInExpand = true, HasConverter = true, EditInExpand = ExpandEditModes.All,
                         Description = "For operations that add or delete relations, specify the object class with the property that determines the relation.")]
         public string relClass;
 
         [AlfaDMemberAttribute("Relation Property", "RelationProp",
                         Description = "For operations that add or delete relations, specify the object class property that determines the relation.",
-                        ShowInExpand = true, HasConverter = true, EditInExpand = ExpandEditModes.Always)]
+                        ShowInExpand = true, HasConverter = true, EditInExpand = ExpandEditModes.All)]
         public string relProp;
 
         /// <summary>
@@ -170,16 +170,16 @@ namespace ZendeLin
         /// it is free text.
         /// </summary>
         [AlfaDMemberAttribute("Parameter", "View", Description = "Provide a parameter value. For testing.",
-                            IsEditable = true, HasConverter = true, Group = "Views", EditInExpand = ExpandEditModes.Always)]
+                            IsEditable = true, HasConverter = true, Group = "Views", EditInExpand = ExpandEditModes.All)]
         public string parameter;
 
 
         [AlfaDMemberAttribute("Arguments", "Arguments", Description = "Provide arguments for the selected Parameter. For testing.", 
-                            IsEditable = true, HasConverter = false, Group = "Views", EditInExpand = ExpandEditModes.Always)]
+                            IsEditable = true, HasConverter = false, Group = "Views", EditInExpand = ExpandEditModes.All)]
         public string arguments;
 
         [AlfaDMemberAttribute("Enabled", "ObjectBasedMode", Group = "Object-Based Operation Context", ShowInExpand = true,
-                                EditInExpand = ExpandEditModes.Always,
+                                EditInExpand = ExpandEditModes.All,
                                  Description = "Select Disable to optionally hide the button from class-based content areas of the object class.")]
         public ClassOperObjectBasedModes objMode;
 
@@ -187,18 +187,18 @@ namespace ZendeLin
         /// The description lists the allowed values: Single, Multiple, Disabled and System.
         /// </summary>
         [AlfaDMemberAttribute("Source", "SelectionBasedMode", ShowInExpand = true, Group = "Selection-Based Operation Context",
-                                EditInExpand = ExpandEditModes.Always,
+                                EditInExpand = ExpandEditModes.All,
                                 Description = "Define when the button shall be active. Single = a single object is selected, Multiple = multiple objects are selected, Disabled = button is never active, or System = button is always active.")]
         public ClassOperSelectionModes selMode;
 
-        [AlfaDMemberAttribute("Icon", "Picture", Group = "User Interface", EditInExpand = ExpandEditModes.Always,
+        [AlfaDMemberAttribute("Icon", "Picture", Group = "User Interface", EditInExpand = ExpandEditModes.All,
                 IsEditable = true, HasPicture = true, DesignEditorType = AlfaPropGridEditorTypes.IconSelector,
                 Description = "Defines the name of the icon. For testing.")]
         public int icon;
 
         [AlfaDMemberAttribute("Button Location",
                 "Location", Description = "Select one of the predefined values.",
-                                EditInExpand = ExpandEditModes.Always, Group = "User Interface", IsEditable = true)]
+                                EditInExpand = ExpandEditModes.All, Group = "User Interface", IsEditable = true)]
         public ButtonLocation btnLoc;
     }
 }

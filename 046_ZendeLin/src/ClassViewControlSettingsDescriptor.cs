@@ -26,14 +26,14 @@ namespace ZendeLin
         /// <summary>
         /// SetOnly means the expanded view only sets this value; it offers no other editing there.
         /// </summary>
-        [QuanoLix.AlfaDMemberAttribute("Access in User Interface", "AccessRight", EditInExpand = QuanoLix.ExpandEditModes.Always, Description = "Specify whether the control should be hidden in user interface (Hidden) or be enabled (Visible)")]
+        [QuanoLix.AlfaDMemberAttribute("Access in User Interface", "AccessRight", EditInExpand = QuanoLix.ExpandEditModes.All, Description = "Specify whether the control should be hidden in user interface (Hidden) or be enabled (Visible)")]
         public QuanoLix.ViewAccessRight vv;
 
         /// <summary>
         /// HasConverter makes the grid ask the descriptor for a value list. The descriptor hides
         /// this member unless the control type is "EditSearch".
         /// </summary>
-        [QuanoLix.AlfaDMemberAttribute("Selector Definition", "Selector", HasConverter = true, IsEditable = true, EditInExpand = QuanoLix.ExpandEditModes.Always)]
+        [QuanoLix.AlfaDMemberAttribute("Selector Definition", "Selector", HasConverter = true, IsEditable = true, EditInExpand = QuanoLix.ExpandEditModes.All)]
         public string selector;
     };
 

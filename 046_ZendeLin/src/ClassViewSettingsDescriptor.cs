@@ -26,10 +26,10 @@ namespace ZendeLin
         /// </summary>
         public QuanoLix.ViewAccessRight vv;
 
-        [QuanoLix.AlfaDMemberAttribute("Caption", "Caption", ShowInExpand = true, EditInExpand = QuanoLix.ExpandEditModes.Always, Description = "")]
+        [QuanoLix.AlfaDMemberAttribute("Caption", "Caption", ShowInExpand = true, EditInExpand = QuanoLix.ExpandEditModes.All, Description = "")]
         public string caption;
 
-        [QuanoLix.AlfaDMemberAttribute("Description", "Description", DesignEditorType = AlfaPropGridEditorTypes.TextEditor, EditInExpand = QuanoLix.ExpandEditModes.Always, Description = "")]
+        [QuanoLix.AlfaDMemberAttribute("Description", "Description", DesignEditorType = AlfaPropGridEditorTypes.TextEditor, EditInExpand = QuanoLix.ExpandEditModes.All, Description = "")]
         public string description;
     }
 

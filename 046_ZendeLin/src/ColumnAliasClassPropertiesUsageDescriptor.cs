@@ -11,11 +11,11 @@ namespace ZendeLin
     [AlfaClass("AlfaDesignTemplate")]
     public class ColumnAliasClassPropertiesUsageDesignTemplate
     {
-        [AlfaDMember("Column Alias", nameof(ColumnAlias), EditInExpand = ExpandEditModes.Always,
+        [AlfaDMember("Column Alias", nameof(ColumnAlias), EditInExpand = ExpandEditModes.All,
             RescanAfterChange = true, Description = "")]
         public string ColumnAlias;
 
-        [AlfaDMember("Is Manually Created", nameof(IsManual), EditInExpand = ExpandEditModes.None,
+        [AlfaDMember("Is Manually Created", nameof(IsManual), EditInExpand = ExpandEditModes.ReadOnly,
             IsReadOnly = true, Description = "")]
         public bool IsManual;
     }

@@ -757,7 +757,7 @@ namespace ZendeLin
             DesignEditorType = AlfaPropGridEditorTypes.TextEditor)]
         public string Hint;
         [AlfaDMember("Tech Info", "TechInfo",
-            EditInExpand = ExpandEditModes.Always,
+            EditInExpand = ExpandEditModes.All,
             DesignTemplate = "ZendeLin.IxviDexInfoTemplate,ZendeLin",
             Description = "Contains information about the implementation.")]
         public int techInfo;

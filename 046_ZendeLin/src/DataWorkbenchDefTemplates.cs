@@ -20,10 +20,10 @@ namespace ZendeLin
         /// is the member of the edited object it binds to. The parentheses in "(Name)" follow the
         /// property-grid convention that keeps the name at the top of an alphabetical list.
         /// </summary>
-        [AlfaDMember("(Name)", "Name", EditInExpand = ExpandEditModes.Always, Description = "Edit the technical name of the group.")]
+        [AlfaDMember("(Name)", "Name", EditInExpand = ExpandEditModes.All, Description = "Edit the technical name of the group.")]
         public string name;
 
-        [AlfaDMember("Caption", "Caption", EditInExpand = ExpandEditModes.Always, Description = "Edit the caption of the group.")]
+        [AlfaDMember("Caption", "Caption", EditInExpand = ExpandEditModes.All, Description = "Edit the caption of the group.")]
         public string caption;
 
         [AlfaDMember("Accessibility", "Accessibility", Accessibilities = Accessibilities.All, Description = "Select one of the predefined types.")]
@@ -44,7 +44,7 @@ namespace ZendeLin
         /// list is built in DataWorkbenchReportGroupDefDescriptor.GetMemberCollection, and its
         /// first entry is empty so the class can be left unset.
         /// </summary>
-        [AlfaDMember("Automatically Apply to Data Workbenches of Same Class", "ApplyToClass", EditInExpand = ExpandEditModes.Always, HasConverter = true, Description = "(Optional) Select the class that the data workbench configured report group is eligible for. The data workbench configured report group will be automatically available in the user interface for data workbenches of the same class. The data workbench and data workbench configured report group must have the same class specified in the Class Name attribute.")]
+        [AlfaDMember("Automatically Apply to Data Workbenches of Same Class", "ApplyToClass", EditInExpand = ExpandEditModes.All, HasConverter = true, Description = "(Optional) Select the class that the data workbench configured report group is eligible for. The data workbench configured report group will be automatically available in the user interface for data workbenches of the same class. The data workbench and data workbench configured report group must have the same class specified in the Class Name attribute.")]
         public string applyToClass;
 
         /// <summary>
@@ -62,23 +62,23 @@ namespace ZendeLin
     public class DataWorkbenchDefTemplate
     {
         #region Declarations
-        [AlfaDMember("(Name)", "Name", EditInExpand = ExpandEditModes.Always, Description = "Edit the technical name of the data workbench.")]
+        [AlfaDMember("(Name)", "Name", EditInExpand = ExpandEditModes.All, Description = "Edit the technical name of the data workbench.")]
         public string name;
 
-        [AlfaDMember("Caption", "Caption", EditInExpand = ExpandEditModes.Always, Description = "Edit the caption of the data workbench.")]
+        [AlfaDMember("Caption", "Caption", EditInExpand = ExpandEditModes.All, Description = "Edit the caption of the data workbench.")]
         public string caption;
 
-        [AlfaDMember("Description", "Description", EditInExpand = ExpandEditModes.Always, DesignEditorType = AlfaPropGridEditorTypes.TextEditor, Description = "Edit the description of the data workbench.")]
+        [AlfaDMember("Description", "Description", EditInExpand = ExpandEditModes.All, DesignEditorType = AlfaPropGridEditorTypes.TextEditor, Description = "Edit the description of the data workbench.")]
         public string description;
 
-        [AlfaDMember("Data Workbench Group", "Group", EditInExpand = ExpandEditModes.Always, HasConverter = true, Description = "Defines the data workbench group folder that the data workbench is assigned to.")]
+        [AlfaDMember("Data Workbench Group", "Group", EditInExpand = ExpandEditModes.All, HasConverter = true, Description = "Defines the data workbench group folder that the data workbench is assigned to.")]
         public string group;
 
         /// <summary>
         /// The value may be a plain class name or "Class:Stereotype". Sub-entry descriptors split
         /// it at the first ':' to find the parent class.
         /// </summary>
-        [AlfaDMember("Class / Stereotype Name", "ClassName", EditInExpand = ExpandEditModes.Always, HasConverter = true, Description = "(Mandatory) Select the object class of the data workbench. The data workbench enables editing and visualization for the objects of this object class.")]
+        [AlfaDMember("Class / Stereotype Name", "ClassName", EditInExpand = ExpandEditModes.All, HasConverter = true, Description = "(Mandatory) Select the object class of the data workbench. The data workbench enables editing and visualization for the objects of this object class.")]
         public string className;
 
         /// <summary>
@@ -108,7 +108,7 @@ namespace ZendeLin
         /// This binds to the string member MaxCount_Design rather than a numeric field. The
         /// description states that "0" means no limit.
         /// </summary>
-        [AlfaDMember("Max. Records", "MaxCount_Design", EditInExpand = ExpandEditModes.Always, Description = "Specify the maximum number of records found by the query that shall be displayed in the data workbench. The default '0' indicates that all records found by the query shall be displayed.")]
+        [AlfaDMember("Max. Records", "MaxCount_Design", EditInExpand = ExpandEditModes.All, Description = "Specify the maximum number of records found by the query that shall be displayed in the data workbench. The default '0' indicates that all records found by the query shall be displayed.")]
         public string maxCount;
 
         [AlfaDMember("Tech Info", "TechInfo", EditInExpand = ExpandEditModes.ReadOnly, DesignTemplate = "ZendeLin.IxviDexInfoTemplate,ZendeLin", Description = "Contains information about the implementation.")]
@@ -121,10 +121,10 @@ namespace ZendeLin
         public Visibility visibility;
 
         /// <summary>
-        /// EditInExpand = None keeps this help index read-only in the expand view. It is still
+        /// EditInExpand = ReadOnly keeps this help index read-only in the expand view. It is still
         /// shown there because ShowInExpand is true.
         /// </summary>
-        [AlfaDMember("Standard Context-Sensitive Help Index", "HelpIndex", HasConverter = true, ShowInExpand = true, Group = "Custom Help", EditInExpand = ExpandEditModes.None)]
+        [AlfaDMember("Standard Context-Sensitive Help Index", "HelpIndex", HasConverter = true, ShowInExpand = true, Group = "Custom Help", EditInExpand = ExpandEditModes.ReadOnly)]
         public string helpIndex;
 
         [AlfaDMember("Custom Context-Sensitive Help URL", "CustomHelpIndex", ShowInExpand = true, Group = "Custom Help", EditInExpand = ExpandEditModes.ReadOnly)]
@@ -143,7 +143,7 @@ namespace ZendeLin
         [AlfaDMember("Data Workbench Configured Report Groups", "ExtReportGroups", EditInExpand = ExpandEditModes.ReadOnly, DesignEditorType = AlfaPropGridEditorTypes.AlfaStrArray, Description = "(Optional) Select one or more data workbench configured report groups that can be used for this data workbench. Please note that if the attribute Apply to Data Workbenches of Same Class is defined for a data workbench configured report group based on the same class, those data workbench configured report groups will also be available automatically in the user interface for this data workbench.")]
         public AlfaStrArray extGroups;
 
-        [AlfaDMember("Enable Class Operations", "EnableClassOperations", EditInExpand = ExpandEditModes.Always, Description = "")]
+        [AlfaDMember("Enable Class Operations", "EnableClassOperations", EditInExpand = ExpandEditModes.All, Description = "")]
         public bool bEnableClassOperations;
 
         #endregion Declarations
@@ -161,7 +161,7 @@ namespace ZendeLin
         /// Changing either one clears the dependent fields in
         /// DataWorkbenchSubEntryDefDescriptor.ChangeMember.
         /// </summary>
-        [AlfaDMember("Class / Stereotype Name", "ClassStereotypeName", EditInExpand = ExpandEditModes.Always, HasConverter = true, Description = "")]
+        [AlfaDMember("Class / Stereotype Name", "ClassStereotypeName", EditInExpand = ExpandEditModes.All, HasConverter = true, Description = "")]
         public string className;
 
         [AlfaDMember("Type of Relational Connection", "RelationalConnectionType", Group = "Query Definition", EditInExpand = ExpandEditModes.ReadOnly, Description = "Specifies the query type of the data workbench: AQL or Native SQL.")]
@@ -177,7 +177,7 @@ namespace ZendeLin
         /// Choices are the properties that link the parent class to the class chosen above. The
         /// list is empty until a class that can be found is selected.
         /// </summary>
-        [AlfaDMember("Property", "Property", EditInExpand = ExpandEditModes.Always, HasConverter = true, Description = "")]
+        [AlfaDMember("Property", "Property", EditInExpand = ExpandEditModes.All, HasConverter = true, Description = "")]
         public string property;
 
         [AlfaDMember("Visualize", "Visualize", ShowInExpand = true, Group = "Custom Help", EditInExpand = ExpandEditModes.ReadOnly)]

@@ -9,7 +9,7 @@ namespace ZendeLin
     public class DecisionTreeBranchDefTemplate
     {
         [AlfaDMember("(Name)", "Name", IsEditable = false,
-            EditInExpand = ExpandEditModes.None, Description = "Edit the technical name of the decision tree.")]
+            EditInExpand = ExpandEditModes.ReadOnly, Description = "Edit the technical name of the decision tree.")]
         public string name;
 
         [AlfaDMember("Caption", "Caption", DesignEditorType = AlfaPropGridEditorTypes.TextEditor,
@@ -17,14 +17,14 @@ namespace ZendeLin
         public string caption;
 
         [AlfaDMember("Default", "Default",
-            EditInExpand = ExpandEditModes.Always)]
+            EditInExpand = ExpandEditModes.All)]
         public bool bDefault;
 
         /// <summary>
         /// The int is a slot only; the descriptor's name-value hooks supply the branch values.
         /// </summary>
         [AlfaDMember("Values", "Values", IsEditable = false, DesignEditorType = AlfaPropGridEditorTypes.NameValueEditor,
-            EditInExpand = ExpandEditModes.Always, Description = "Contains branch value list.")]
+            EditInExpand = ExpandEditModes.All, Description = "Contains branch value list.")]
         public int Values;
     }
 }

@@ -12,7 +12,7 @@ namespace ZendeLin
     public class DecisionTreeDefTemplate
     {
         [AlfaDMember("(Name)", "Name", 
-            EditInExpand = ExpandEditModes.Always, Description = "Edit the technical name of the decision tree.")]
+            EditInExpand = ExpandEditModes.All, Description = "Edit the technical name of the decision tree.")]
         public string name;
 
         /// <summary>
@@ -20,7 +20,7 @@ namespace ZendeLin
         /// an empty string.
         /// </summary>
         [AlfaDMember("Class Name", "ClassName",
-            EditInExpand = ExpandEditModes.Always, HasConverter = true, Description = "Displays the base object class of the wizard. Any wizard check entries defined for this wizard may be executed as validation rules for objects of this object class in the context of the Execute Object Validation on Access functionality.")]
+            EditInExpand = ExpandEditModes.All, HasConverter = true, Description = "Displays the base object class of the wizard. Any wizard check entries defined for this wizard may be executed as validation rules for objects of this object class in the context of the Execute Object Validation on Access functionality.")]
         public string className;
 
         /// <summary>
@@ -32,7 +32,7 @@ namespace ZendeLin
         public AlfaStrArray baseClasses;
 
         [AlfaDMember("Caption", "Caption",
-            EditInExpand = ExpandEditModes.Always, Description = "Enter a caption for the decision tree. The caption will be displayed in the header of the decision tree.")]
+            EditInExpand = ExpandEditModes.All, Description = "Enter a caption for the decision tree. The caption will be displayed in the header of the decision tree.")]
         public string caption;
 
         [AlfaDMember("Technical Comment", "TechComment", Description = "Specify a comment for the Decision Tree.")]
@@ -63,7 +63,7 @@ namespace ZendeLin
         /// GetNameList supply the content.
         /// </summary>
         [AlfaDMember("Values", "Values", IsEditable = false, DesignEditorType = AlfaPropGridEditorTypes.NameValueEditor,
-            EditInExpand = ExpandEditModes.Always, Description = "Contains default values list.")]
+            EditInExpand = ExpandEditModes.All, Description = "Contains default values list.")]
         public int values;
 
         [AlfaDMember("Width", "Width", ShowInExpand = true, EditInExpand = ExpandEditModes.ReadOnly)]        
@@ -73,7 +73,7 @@ namespace ZendeLin
         public int Height;
 
         [AlfaDMember("Type", "Type", ShowInExpand = true, 
-            EditInExpand = ExpandEditModes.Always)]
+            EditInExpand = ExpandEditModes.All)]
         public int type;
     }
 }

@@ -14,7 +14,7 @@ namespace ZendeLin
         /// the help text says edit.
         /// </summary>
         [AlfaDMember("(Name)", "Name", IsEditable = false, 
-            EditInExpand = ExpandEditModes.None, Description = "Edit the technical name of the decision tree node.")]
+            EditInExpand = ExpandEditModes.ReadOnly, Description = "Edit the technical name of the decision tree node.")]
         public string name;
 
         [AlfaDMember("Caption", "Caption", DesignEditorType = AlfaPropGridEditorTypes.TextEditor,
@@ -33,7 +33,7 @@ namespace ZendeLin
         public int branches;
 
         [AlfaDMember("Show As Combobox", "ShowAsCombobox",
-            EditInExpand = ExpandEditModes.Always)]
+            EditInExpand = ExpandEditModes.All)]
         public bool bShowAsCombobox;
     }
 }

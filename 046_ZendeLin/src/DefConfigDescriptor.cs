@@ -18,7 +18,7 @@ namespace ZendeLin
         [AlfaDMember("Priority", nameof(DefConfig.Priority), IsEditable = true)]
         public int prio;
 
-        [AlfaDMember("Tech Info", nameof(DefConfig.TechInfo), EditInExpand = ExpandEditModes.None,
+        [AlfaDMember("Tech Info", nameof(DefConfig.TechInfo), EditInExpand = ExpandEditModes.ReadOnly,
                  DesignTemplate = "ZendeLin.IxviDexInfoTemplate,ZendeLin")]
         public int techInfo;
     }

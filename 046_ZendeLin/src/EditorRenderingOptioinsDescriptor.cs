@@ -13,34 +13,34 @@ namespace ZendeLin
 	[AlfaCore.AlfaClass("AlfaDesignTemplate")]
 	public class EditorRenderingOptioinsTemplate
 	{
-		[AlfaDMember("Rendering Style", "RenderingStyle", EditInExpand = ExpandEditModes.None,
+		[AlfaDMember("Rendering Style", "RenderingStyle", EditInExpand = ExpandEditModes.ReadOnly,
 					 Description = "Define whether traditional or stacked layout should be used.")]
 		public string renderingStyle;
 
-		[AlfaDMember("Stack Layout Type", "StackType", EditInExpand = ExpandEditModes.None,
+		[AlfaDMember("Stack Layout Type", "StackType", EditInExpand = ExpandEditModes.ReadOnly,
 					 Description = "Define how the stacked layout should be rendered.")]
 		public string stackType;
 
-		[AlfaDMember("Preserve Layout In Group Boxes", "PreserveLayoutInGroupBoxes", EditInExpand = ExpandEditModes.None,
+		[AlfaDMember("Preserve Layout In Group Boxes", "PreserveLayoutInGroupBoxes", EditInExpand = ExpandEditModes.ReadOnly,
 					 Description = "Preserve traditional design layout in group boxes.")]
 		public string preserveLayoutInGroupBoxes;
 
-		[AlfaDMember("Collapsable Groupbox Frame Color", "CollapsableGroupboxFrameColor", ConverterType = typeof(System.Drawing.ColorConverter), DesignEditorType = AlfaPropGridEditorTypes.ColorEditor, EditInExpand = ExpandEditModes.None)]
+		[AlfaDMember("Collapsable Groupbox Frame Color", "CollapsableGroupboxFrameColor", ConverterType = typeof(System.Drawing.ColorConverter), DesignEditorType = AlfaPropGridEditorTypes.ColorEditor, EditInExpand = ExpandEditModes.ReadOnly)]
 		public string collapsableGroupboxFrameColor;
 
-		[AlfaDMember("Collapsable Groupbox Caption Font Color", "CollapsableGroupboxCaptionFontColor", ConverterType = typeof(System.Drawing.ColorConverter), DesignEditorType = AlfaPropGridEditorTypes.ColorEditor, EditInExpand = ExpandEditModes.None)]
+		[AlfaDMember("Collapsable Groupbox Caption Font Color", "CollapsableGroupboxCaptionFontColor", ConverterType = typeof(System.Drawing.ColorConverter), DesignEditorType = AlfaPropGridEditorTypes.ColorEditor, EditInExpand = ExpandEditModes.ReadOnly)]
 		public string collapsableGroupboxCaptionFontColor;
 
-		[AlfaDMember("Show Hint In-Line", "ShowHintInLine", EditInExpand = ExpandEditModes.None,
+		[AlfaDMember("Show Hint In-Line", "ShowHintInLine", EditInExpand = ExpandEditModes.ReadOnly,
 					 Description = "Show interface control hints as in-line text.")]
 		public string showHintInLine;
 
-		[AlfaDMember("Show Collapse All Tabs Button", "ShowCollapseTabsButton", EditInExpand = ExpandEditModes.None,
+		[AlfaDMember("Show Collapse All Tabs Button", "ShowCollapseTabsButton", EditInExpand = ExpandEditModes.ReadOnly,
 					 Description = "Show the button to collapse all tabs but one with the control in focus.")]
 		public string bShowCollapseTabsButton;
 
 		[AlfaDMember("Interface Control Hint Icon", "ControlHintIcon", HasPicture = true, EditStyle = "DropDown", DesignEditorType = AlfaPropGridEditorTypes.IconSelector,
-					  EditInExpand = ExpandEditModes.None,
+					  EditInExpand = ExpandEditModes.ReadOnly,
 					 Description = "Defines the name of the icon for interface control hint sign.")]
 		public string controlHintIcon;
 
@@ -48,14 +48,14 @@ namespace ZendeLin
 		/// The description text matches PreserveLayoutInGroupBoxes. The row is shown only when the
 		/// options object has an override flag.
 		/// </summary>
-		[AlfaDMember("Override GUI Scheme Settings", "OverrideGuiScheme", EditInExpand = ExpandEditModes.None,
+		[AlfaDMember("Override GUI Scheme Settings", "OverrideGuiScheme", EditInExpand = ExpandEditModes.ReadOnly,
 					 Description = "Preserve traditional design layout in group boxes.")]
 		public string overrideGuiScheme;
 
 		/// <summary>
 		/// Pixel width. The descriptor accepts 10 to 300 inclusive.
 		/// </summary>
-		[AlfaDMember("Captions Column Width", "CaptionColWidth", EditInExpand = ExpandEditModes.None,
+		[AlfaDMember("Captions Column Width", "CaptionColWidth", EditInExpand = ExpandEditModes.ReadOnly,
 					 Description = "Captions Column Width in Pixels.")]
 		public string captionColWidth;
 	}

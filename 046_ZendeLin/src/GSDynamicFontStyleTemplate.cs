@@ -17,11 +17,11 @@ namespace ZendeLin
         /// assembly breaks this editor.
         /// </summary>
         [AlfaDMember("Font Style", "Style",        
-        DesignTemplate = "ZendeLin.GSFontStyleTemplate,ZendeLin", EditInExpand = ExpandEditModes.None)]
+        DesignTemplate = "ZendeLin.GSFontStyleTemplate,ZendeLin", EditInExpand = ExpandEditModes.ReadOnly)]
         public GSFontStyle style;
 
         [AlfaDMember("Mouse-Over Font Style", "MouseOverStyle",
-        DesignTemplate = "ZendeLin.GSFontStyleTemplate,ZendeLin", EditInExpand = ExpandEditModes.None)]
+        DesignTemplate = "ZendeLin.GSFontStyleTemplate,ZendeLin", EditInExpand = ExpandEditModes.ReadOnly)]
         public GSFontStyle mouseOverStyle;
     }
 }

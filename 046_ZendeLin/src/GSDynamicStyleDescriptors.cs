@@ -14,11 +14,11 @@ namespace ZendeLin
     [AlfaClass("AlfaDesignTemplate")]
     public class ChatbotOptionStylesTemplate
     {
-        [AlfaDMember("Option Style", "OptionStyle", EditInExpand = ExpandEditModes.None,
+        [AlfaDMember("Option Style", "OptionStyle", EditInExpand = ExpandEditModes.ReadOnly,
         DesignTemplate = "ZendeLin.GSDynamicFontStyleTemplate,ZendeLin")]
         public GSDynamicFontStyle optionStyle;
 
-        [AlfaDMember("Intent Style", "IntentStyle", EditInExpand = ExpandEditModes.None,
+        [AlfaDMember("Intent Style", "IntentStyle", EditInExpand = ExpandEditModes.ReadOnly,
         DesignTemplate = "ZendeLin.GSDynamicFontStyleTemplate,ZendeLin")]
         public GSDynamicFontStyle intentStyle;
     }
@@ -31,11 +31,11 @@ namespace ZendeLin
     [AlfaClass("AlfaDesignTemplate")]
     public class WindowsCaptionStylesTemplate
     {
-        [AlfaDMember("Modal Dialogs", "ModalDlg", EditInExpand = ExpandEditModes.None)]
+        [AlfaDMember("Modal Dialogs", "ModalDlg", EditInExpand = ExpandEditModes.ReadOnly)]
         public string modalDlg;
-        [AlfaDMember("Message Boxes", "MsgBox", EditInExpand = ExpandEditModes.None)]
+        [AlfaDMember("Message Boxes", "MsgBox", EditInExpand = ExpandEditModes.ReadOnly)]
         public string msgBox;
-        [AlfaDMember("Secondary Windows", "SecWin", EditInExpand = ExpandEditModes.None)]
+        [AlfaDMember("Secondary Windows", "SecWin", EditInExpand = ExpandEditModes.ReadOnly)]
         public string secWin;
     }
     public class WindowsCaptionStylesDescriptor : AlfaObjDescriptor
@@ -63,13 +63,13 @@ namespace ZendeLin
     [AlfaClass("AlfaDesignTemplate")]
     public class CockpitContainedObjectsBehaviourTemplate
     {
-        [AlfaDMember("Automatically Reduce Height", "AutomaticallyReduceHeight", EditInExpand = ExpandEditModes.None)]
+        [AlfaDMember("Automatically Reduce Height", "AutomaticallyReduceHeight", EditInExpand = ExpandEditModes.ReadOnly)]
         public string autReduce;
 
         /// <summary>
         /// ChangeMember accepts only 10 to 30 for this value.
         /// </summary>
-        [AlfaDMember("Height Difference Threshold (%)", "HeightDiffThreshold", EditInExpand = ExpandEditModes.None, Description = "Minimal height difference in percent between design and runtime height of the contained object to trigger the reducing mechanism.")]
+        [AlfaDMember("Height Difference Threshold (%)", "HeightDiffThreshold", EditInExpand = ExpandEditModes.ReadOnly, Description = "Minimal height difference in percent between design and runtime height of the contained object to trigger the reducing mechanism.")]
         public string threshhold;
     }
     public class CockpitContainedObjectsBehaviourDescriptor : AlfaObjDescriptor
@@ -122,11 +122,11 @@ namespace ZendeLin
     public class TabBottomPaddingStyleTemplate
     {
         [AlfaDMember("View Tabs", "ViewTab", 
-            EditInExpand = ExpandEditModes.None, Description = "Define bottom padding for view tabs.")]
+            EditInExpand = ExpandEditModes.ReadOnly, Description = "Define bottom padding for view tabs.")]
         public int viewTabs; 
 
         [AlfaDMember("Object Profile Tabs", "ObjectProfileTab",
-            EditInExpand = ExpandEditModes.None, Description = "Define bottom padding for object profile tabs.")]
+            EditInExpand = ExpandEditModes.ReadOnly, Description = "Define bottom padding for object profile tabs.")]
         public int objectProfileTabs;
     }
     public class TabBottomPaddingStyleDescriptor : AlfaObjDescriptor
@@ -174,20 +174,20 @@ namespace ZendeLin
         /// <summary>
         /// HostImage editor with a drop-down picker that shows a preview picture.
         /// </summary>
-        [AlfaDMember("Icon", "Icon", EditInExpand = ExpandEditModes.None, EditStyle = "DropDown", DesignEditorType = AlfaPropGridEditorTypes.OpenFileDialog, HasPicture = true, Description = "Defines image for search icon.")]
+        [AlfaDMember("Icon", "Icon", EditInExpand = ExpandEditModes.ReadOnly, EditStyle = "DropDown", DesignEditorType = AlfaPropGridEditorTypes.OpenFileDialog, HasPicture = true, Description = "Defines image for search icon.")]
         public string icon;
 
         /// <summary>
         /// The color fields go through ColorConverter, so text typed in the grid must parse as a
         /// color.
         /// </summary>
-        [AlfaDMember("Background Color", "BackColor", EditInExpand = ExpandEditModes.None, ConverterType = typeof(System.Drawing.ColorConverter), DesignEditorType = AlfaPropGridEditorTypes.ColorEditor)]
+        [AlfaDMember("Background Color", "BackColor", EditInExpand = ExpandEditModes.ReadOnly, ConverterType = typeof(System.Drawing.ColorConverter), DesignEditorType = AlfaPropGridEditorTypes.ColorEditor)]
         public string backColor;
 
-        [AlfaDMember("Foreground Color", "ForeColor", EditInExpand = ExpandEditModes.None, ConverterType = typeof(System.Drawing.ColorConverter), DesignEditorType = AlfaPropGridEditorTypes.ColorEditor)]
+        [AlfaDMember("Foreground Color", "ForeColor", EditInExpand = ExpandEditModes.ReadOnly, ConverterType = typeof(System.Drawing.ColorConverter), DesignEditorType = AlfaPropGridEditorTypes.ColorEditor)]
         public string foreColor;
 
-        [AlfaDMember("Border Color", "BorderColor", EditInExpand = ExpandEditModes.None, ConverterType = typeof(System.Drawing.ColorConverter), DesignEditorType = AlfaPropGridEditorTypes.ColorEditor)]
+        [AlfaDMember("Border Color", "BorderColor", EditInExpand = ExpandEditModes.ReadOnly, ConverterType = typeof(System.Drawing.ColorConverter), DesignEditorType = AlfaPropGridEditorTypes.ColorEditor)]
         public string borderColor;
 
     }
@@ -198,14 +198,14 @@ namespace ZendeLin
         /// <summary>
         /// The size in pixels covers both width and height, so the marker is always square.
         /// </summary>
-        [AlfaDMember("Size","MarkerWidthAndHeight",EditInExpand = ExpandEditModes.None,Description = "Widht and Height of the Marker, measured in pixels.")]
+        [AlfaDMember("Size","MarkerWidthAndHeight",EditInExpand = ExpandEditModes.ReadOnly,Description = "Widht and Height of the Marker, measured in pixels.")]
         public int MarkerWidthAndHeight;
 
         [AlfaDMember("Color", "MarkerColor",ConverterType = typeof(System.Drawing.ColorConverter),
-             DesignEditorType = AlfaPropGridEditorTypes.ColorEditor, EditInExpand = ExpandEditModes.None)]
+             DesignEditorType = AlfaPropGridEditorTypes.ColorEditor, EditInExpand = ExpandEditModes.ReadOnly)]
         public int MarkerColor;
 
-        [AlfaDMember("Opacity","Opacity",EditInExpand = ExpandEditModes.None)]
+        [AlfaDMember("Opacity","Opacity",EditInExpand = ExpandEditModes.ReadOnly)]
         public int Opacity; 
 
     }

@@ -11,10 +11,10 @@ namespace ZendeLin
 	[AlfaCore.AlfaClass("AlfaDesignTemplate")]
 	public class GSFontStyleTemplate
 	{
-		[AlfaDMember("Font Style", "Style", EditStyle = "DropDown", DesignEditorType = AlfaPropGridEditorTypes.EnumEdit, EditInExpand = ExpandEditModes.None)]
+		[AlfaDMember("Font Style", "Style", EditStyle = "DropDown", DesignEditorType = AlfaPropGridEditorTypes.EnumEdit, EditInExpand = ExpandEditModes.ReadOnly)]
 		public AlfaGuiScheme.GSFontStyle.CharStyle fontStyle;
 
-		[AlfaDMember("Font Color", "Color", ConverterType = typeof(System.Drawing.ColorConverter), DesignEditorType = AlfaPropGridEditorTypes.ColorEditor, EditInExpand = ExpandEditModes.None)]
+		[AlfaDMember("Font Color", "Color", ConverterType = typeof(System.Drawing.ColorConverter), DesignEditorType = AlfaPropGridEditorTypes.ColorEditor, EditInExpand = ExpandEditModes.ReadOnly)]
 		public string color;
 
 	}

@@ -13,13 +13,13 @@ namespace ZendeLin
 	[AlfaCore.AlfaClass("AlfaDesignTemplate")]
 	public class GanttTimeMarkerStyleTemplate
 	{
-		[AlfaDMember("Line Color", "LineColor", ConverterType = typeof(ColorConverter), DesignEditorType = AlfaPropGridEditorTypes.ColorEditor, EditInExpand = ExpandEditModes.None)]
+		[AlfaDMember("Line Color", "LineColor", ConverterType = typeof(ColorConverter), DesignEditorType = AlfaPropGridEditorTypes.ColorEditor, EditInExpand = ExpandEditModes.ReadOnly)]
 		public string lineColor;
 
-		[AlfaDMember("Line Style", "LineStyle", EditInExpand = ExpandEditModes.None)]
+		[AlfaDMember("Line Style", "LineStyle", EditInExpand = ExpandEditModes.ReadOnly)]
 		public string lineStyle;
 
-		[AlfaDMember("Line Width", "LineWidth", EditInExpand = ExpandEditModes.None)]
+		[AlfaDMember("Line Width", "LineWidth", EditInExpand = ExpandEditModes.ReadOnly)]
 		public string lineWidth;
 	}
 }

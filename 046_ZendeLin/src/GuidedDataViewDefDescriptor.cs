@@ -24,16 +24,16 @@ namespace ZendeLin
         /// Renaming goes through ChangeMember, which validates the name and its uniqueness before
         /// the change is applied.
         /// </summary>
-        [QuanoLix.AlfaDMemberAttribute("(Name)", "Name", EditInExpand = QuanoLix.ExpandEditModes.Always, Description = @"Enter a technical name for the guided data view. Special characters are not allowed.")]
+        [QuanoLix.AlfaDMemberAttribute("(Name)", "Name", EditInExpand = QuanoLix.ExpandEditModes.All, Description = @"Enter a technical name for the guided data view. Special characters are not allowed.")]
         public string name;
 
         [QuanoLix.AlfaDMemberAttribute("Class Name", "ClassName", IsReadOnly = true, Description = @"Displays the object class that the guided data view is configured for.")]
         public string className;
 
-        [QuanoLix.AlfaDMemberAttribute("Caption", "Caption", HasConverter = false, EditInExpand = QuanoLix.ExpandEditModes.None)]
+        [QuanoLix.AlfaDMemberAttribute("Caption", "Caption", HasConverter = false, EditInExpand = QuanoLix.ExpandEditModes.ReadOnly)]
         public string caption;
 
-        [QuanoLix.AlfaDMemberAttribute("Format String", "FormatString", IsEditable = true, DesignEditorType = AlfaPropGridEditorTypes.TextEditor, EditInExpand = QuanoLix.ExpandEditModes.Always, Description = @"Enter a comma-separated list of the standard or custom properties that should be displayed in the header of the object profile.")]
+        [QuanoLix.AlfaDMemberAttribute("Format String", "FormatString", IsEditable = true, DesignEditorType = AlfaPropGridEditorTypes.TextEditor, EditInExpand = QuanoLix.ExpandEditModes.All, Description = @"Enter a comma-separated list of the standard or custom properties that should be displayed in the header of the object profile.")]
         public string formatStr;
 
         [QuanoLix.AlfaDMemberAttribute("Format SQL", "FormatSql", IsEditable = true, ShowInExpand = false, DesignEditorType = AlfaPropGridEditorTypes.TextEditor)]
@@ -42,10 +42,10 @@ namespace ZendeLin
         /// <summary>
         /// Not exclusive, so the user can type a new group name as well as pick an existing one.
         /// </summary>
-        [QuanoLix.AlfaDMemberAttribute("Group", "Group", HasConverter = true, EditInExpand = QuanoLix.ExpandEditModes.Always, Description = @"Create a new guided data view group by entering a name in the field. The new object view group will be created and the selected guided data view will be automatically located below the new group. Or select an existing object view group in the selector. The selected guided data view will be automatically located below the existing group.")]
+        [QuanoLix.AlfaDMemberAttribute("Group", "Group", HasConverter = true, EditInExpand = QuanoLix.ExpandEditModes.All, Description = @"Create a new guided data view group by entering a name in the field. The new object view group will be created and the selected guided data view will be automatically located below the new group. Or select an existing object view group in the selector. The selected guided data view will be automatically located below the existing group.")]
         public string group;
 
-        [QuanoLix.AlfaDMemberAttribute("Description", "Comment", DesignEditorType = AlfaPropGridEditorTypes.TextEditor, EditInExpand = QuanoLix.ExpandEditModes.Always, Description = @"Enter text in order to provide information about the guided data view.")]
+        [QuanoLix.AlfaDMemberAttribute("Description", "Comment", DesignEditorType = AlfaPropGridEditorTypes.TextEditor, EditInExpand = QuanoLix.ExpandEditModes.All, Description = @"Enter text in order to provide information about the guided data view.")]
         public string comment;
 
         [QuanoLix.AlfaDMemberAttribute("Can Be Configured", "IsCustomizable", EditInExpand = QuanoLix.ExpandEditModes.ReadOnly, Group = "Expert")]
@@ -58,19 +58,19 @@ namespace ZendeLin
         /// Not editable inline. Reordering goes through the collection editor, via
         /// GetObjectsForCollectionEditor and SetObjectsFromCollectionEditor.
         /// </summary>
-        [QuanoLix.AlfaDMemberAttribute("Item Sequence", "Entries", IsEditable = false, DesignEditorType = AlfaPropGridEditorTypes.CollectionEditor, EditInExpand = QuanoLix.ExpandEditModes.Always, Description = "Define the sequence of the items that have been configured for the guided data view.")]
+        [QuanoLix.AlfaDMemberAttribute("Item Sequence", "Entries", IsEditable = false, DesignEditorType = AlfaPropGridEditorTypes.CollectionEditor, EditInExpand = QuanoLix.ExpandEditModes.All, Description = "Define the sequence of the items that have been configured for the guided data view.")]
         public AlfaViewEntryArray entries;
 
-        [QuanoLix.AlfaDMemberAttribute("Standard Context-Sensitive Help Index", "HelpIndex", EditInExpand = QuanoLix.ExpandEditModes.Always, Description = @"Enter the name of the customized online Help for the guided data view that you have configured. The Help file is stored externally. Specify the location of the external help file with the following syntax:  CUSTOM_HELP:<URL> For example: CUSTOM_HELP:http://helphost/report1.html The external help file will be displayed for the configured report/object profile when the user clicks the context-sensitive Help link in the standard Briritor Help menu.", Group = "Custom Help")]
+        [QuanoLix.AlfaDMemberAttribute("Standard Context-Sensitive Help Index", "HelpIndex", EditInExpand = QuanoLix.ExpandEditModes.All, Description = @"Enter the name of the customized online Help for the guided data view that you have configured. The Help file is stored externally. Specify the location of the external help file with the following syntax:  CUSTOM_HELP:<URL> For example: CUSTOM_HELP:http://helphost/report1.html The external help file will be displayed for the configured report/object profile when the user clicks the context-sensitive Help link in the standard Briritor Help menu.", Group = "Custom Help")]
         public string helpIndex;
 
-        [QuanoLix.AlfaDMemberAttribute("Custom Context-Sensitive Help URL", "CustomHelpIndex", EditInExpand = QuanoLix.ExpandEditModes.None, Description = "Enter the name of the customized online Help for the object view that you have configured. The Help file is stored externally. Specify the location of the external help file detailing the URL (for example: http://helphost/report1.html). The external help file will be displayed for the configured report/object profile when the user clicks the context-sensitive Custom Help link in the standard Briritor Help menu.", Group = "Custom Help")]
+        [QuanoLix.AlfaDMemberAttribute("Custom Context-Sensitive Help URL", "CustomHelpIndex", EditInExpand = QuanoLix.ExpandEditModes.ReadOnly, Description = "Enter the name of the customized online Help for the object view that you have configured. The Help file is stored externally. Specify the location of the external help file detailing the URL (for example: http://helphost/report1.html). The external help file will be displayed for the configured report/object profile when the user clicks the context-sensitive Custom Help link in the standard Briritor Help menu.", Group = "Custom Help")]
         public string customHelpIndex;
 
-        [QuanoLix.AlfaDMemberAttribute("Standard Context-Sensitive Help Visible", "StandardHelpVisible", EditInExpand = QuanoLix.ExpandEditModes.None, Description = @"Select False if the link to the standard online help should not be available and should not be displayed in the Help selector.", Group = "Custom Help")]
+        [QuanoLix.AlfaDMemberAttribute("Standard Context-Sensitive Help Visible", "StandardHelpVisible", EditInExpand = QuanoLix.ExpandEditModes.ReadOnly, Description = @"Select False if the link to the standard online help should not be available and should not be displayed in the Help selector.", Group = "Custom Help")]
         public bool standardHelpVisible;
 
-        [QuanoLix.AlfaDMemberAttribute("Automated Assistant URL", "AutomatedHelpIndex", ShowInExpand = true, EditInExpand = QuanoLix.ExpandEditModes.None, Description = @"Enter an external URL to configure the automated online Help for the object. For example http://urlname/main.html.", Group = "Custom Help")]
+        [QuanoLix.AlfaDMemberAttribute("Automated Assistant URL", "AutomatedHelpIndex", ShowInExpand = true, EditInExpand = QuanoLix.ExpandEditModes.ReadOnly, Description = @"Enter an external URL to configure the automated online Help for the object. For example http://urlname/main.html.", Group = "Custom Help")]
         public string automatedHelpIndex;
 
         [QuanoLix.AlfaDMemberAttribute("Visibility", "Visibility", Description = @"Select one of the predefined types.")]

@@ -13,7 +13,7 @@ namespace ZendeLin
   [AlfaClassAttribute("AlfaDesignTemplate")]
   public class AlfaIconTemplate
   {
-    [AlfaDMemberAttribute("Name", "Name", EditInExpand = ExpandEditModes.Always, Description = "Enter a name for the icon.")]
+    [AlfaDMemberAttribute("Name", "Name", EditInExpand = ExpandEditModes.All, Description = "Enter a name for the icon.")]
     public string name;
     [AlfaDMemberAttribute("Size", "Size", IsReadOnly = true, Description = "Displays the size of the icon in pixels.")]
     public System.Drawing.Size size;

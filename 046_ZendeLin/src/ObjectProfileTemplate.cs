@@ -21,7 +21,7 @@ namespace ZendeLin
         /// The help text asks users to leave this XML unedited, even though the expand view leaves
         /// it open for editing.
         /// </summary>
-        [AlfaDMember("XML Definition","Xml", EditInExpand = ExpandEditModes.Always, DesignEditorType = AlfaPropGridEditorTypes.TextEditor, Description = "For Briritor only. This information should not be edited.")]
+        [AlfaDMember("XML Definition","Xml", EditInExpand = ExpandEditModes.All, DesignEditorType = AlfaPropGridEditorTypes.TextEditor, Description = "For Briritor only. This information should not be edited.")]
         public string xml;
         
         /// <summary>
@@ -35,7 +35,7 @@ namespace ZendeLin
         /// IsEditable is false, so the sequence changes only through the collection editor and not
         /// by typing into the cell.
         /// </summary>
-        [AlfaDMember("Attribute Sequence","Entries", IsEditable = false, EditInExpand = ExpandEditModes.Always, DesignEditorType = AlfaPropGridEditorTypes.CollectionEditor, Description = "Define the sequence of the properties that have been configured for the Attributes section of the object view.")]
+        [AlfaDMember("Attribute Sequence","Entries", IsEditable = false, EditInExpand = ExpandEditModes.All, DesignEditorType = AlfaPropGridEditorTypes.CollectionEditor, Description = "Define the sequence of the properties that have been configured for the Attributes section of the object view.")]
         public AlfaViewEntryArray entries;
     }
     /// <summary>
@@ -62,7 +62,7 @@ namespace ZendeLin
         /// describe display in the preview pane.
         /// </summary>
         [AlfaDMember("Show in Foreign Mandates","ShowInPreview",
-            EditInExpand = ExpandEditModes.Always, Description = "Set to True if the property group should be displayed in the preview pane for an object in the object class. Set to False if the property group should not be displayed in the preview pane.")]
+            EditInExpand = ExpandEditModes.All, Description = "Set to True if the property group should be displayed in the preview pane for an object in the object class. Set to False if the property group should not be displayed in the preview pane.")]
         public bool bShowInPreview;
 
         [AlfaDMember("XML Definition","Xml", DesignEditorType = AlfaPropGridEditorTypes.TextEditor, ShowInExpand = false, 
@@ -92,7 +92,7 @@ namespace ZendeLin
         public string picture;
 
         [AlfaDMember("Show in Foreign Mandates","ShowInPreview", 
-            EditInExpand = ExpandEditModes.Always, Description = "Select True if the property should be displayed in the preview pane when an object is selected in a view. Select False if the property should not be displayed in the preview pane.")]
+            EditInExpand = ExpandEditModes.All, Description = "Select True if the property should be displayed in the preview pane when an object is selected in a view. Select False if the property should not be displayed in the preview pane.")]
         public bool bShowInPreview;
 
         /// <summary>

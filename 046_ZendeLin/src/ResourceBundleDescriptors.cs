@@ -14,25 +14,25 @@ namespace ZendeLin
     [AlfaClass("AlfaDesignTemplate")]
 	public abstract class ResourceBundleDescriptors
 	{
-		[AlfaDMember("Name","Name", EditInExpand = ExpandEditModes.None, Description = "")]
+		[AlfaDMember("Name","Name", EditInExpand = ExpandEditModes.ReadOnly, Description = "")]
 		public string name;
 
-		[AlfaDMember("Group", "Group", EditInExpand = ExpandEditModes.None, HasConverter = true)]
+		[AlfaDMember("Group", "Group", EditInExpand = ExpandEditModes.ReadOnly, HasConverter = true)]
 		public string group;
 
-        [AlfaDMember("Description", "Comment", DesignEditorType = AlfaPropGridEditorTypes.TextEditor, EditInExpand = ExpandEditModes.None, Description = "Specifies a description. A maximum of 600 characters is allowed.")]
+        [AlfaDMember("Description", "Comment", DesignEditorType = AlfaPropGridEditorTypes.TextEditor, EditInExpand = ExpandEditModes.ReadOnly, Description = "Specifies a description. A maximum of 600 characters is allowed.")]
         public string comment;
 
-		[AlfaDMember("Assistant", "Assistant", HasConverter = true, EditInExpand = ExpandEditModes.None, Description = "")]
+		[AlfaDMember("Assistant", "Assistant", HasConverter = true, EditInExpand = ExpandEditModes.ReadOnly, Description = "")]
 		public string Assistant;	//The assistent that will call this resource bundle
 
-		[AlfaDMember("Assembly", "AssemblyName", IsEditable = false, ShowInExpand = false, EditInExpand = ExpandEditModes.None, Description = "This attribute should be edited.")]
+		[AlfaDMember("Assembly", "AssemblyName", IsEditable = false, ShowInExpand = false, EditInExpand = ExpandEditModes.ReadOnly, Description = "This attribute should be edited.")]
 		public string assembly;
 
-		[AlfaDMember("Assembly Class", "AssemblyClass", IsEditable = false, ShowInExpand = false, CodeClassType = "ResourceCodeHandler", EditInExpand = ExpandEditModes.None, Description = "This attribute should be edited.")]
+		[AlfaDMember("Assembly Class", "AssemblyClass", IsEditable = false, ShowInExpand = false, CodeClassType = "ResourceCodeHandler", EditInExpand = ExpandEditModes.ReadOnly, Description = "This attribute should be edited.")]
 		public string assemblyClass;
 
-		[AlfaDMember("Bundle Type", "ResBundleType", EditInExpand = ExpandEditModes.None, Description = "")]
+		[AlfaDMember("Bundle Type", "ResBundleType", EditInExpand = ExpandEditModes.ReadOnly, Description = "")]
 		public ResourceBundleTypes ResBundleType;
 
         [AlfaDMember("Accessibility", "Accessibility", Group = "Protection Info", Accessibilities = Accessibilities.All, Description = "Select one of the predefined types")]
@@ -41,7 +41,7 @@ namespace ZendeLin
         [AlfaDMember("Visibility", "Visibility", Group = "Protection Info", Description = "Specifies whether the configuration object is visible in Briritor Expand.")]
         public Visibility visibility;
 
-		[AlfaDMember("Tech Info", "TechInfo", EditInExpand = ExpandEditModes.None, DesignTemplate = "PrideRen.IxviDexInfoTemplate,PrideRen", 
+		[AlfaDMember("Tech Info", "TechInfo", EditInExpand = ExpandEditModes.ReadOnly, DesignTemplate = "PrideRen.IxviDexInfoTemplate,PrideRen", 
         Description = "Contains technical information about the implementation.")]
         public int techInfo;
 	}

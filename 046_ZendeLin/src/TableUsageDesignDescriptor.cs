@@ -11,18 +11,18 @@ namespace ZendeLin
     [AlfaClass("AlfaDesignTemplate")]
     public class TableUsageDesignTemplate
     {
-        [AlfaDMember("Table Name", nameof(DatabaseTableUsageEntry.TableName), EditInExpand = ExpandEditModes.Always,
+        [AlfaDMember("Table Name", nameof(DatabaseTableUsageEntry.TableName), EditInExpand = ExpandEditModes.All,
             HasConverter = true)]
         public string name;
 
-        [AlfaDMember("Usage Mode", nameof(DatabaseTableUsageEntry.UsageModeDesignTime), EditInExpand = ExpandEditModes.Always,
+        [AlfaDMember("Usage Mode", nameof(DatabaseTableUsageEntry.UsageModeDesignTime), EditInExpand = ExpandEditModes.All,
             HasConverter = true, Description = "")]
         public string mode;
 
         [AlfaDMember("Manual", nameof(DatabaseTableUsageEntry.IsManualEntry), IsReadOnly = true, Description = "")]
         public bool bManual;
 
-        [AlfaDMember("Rebuild Indices on Completion", nameof(DatabaseTableUsageEntry.RebuildIndicesAfterUsage), EditInExpand = ExpandEditModes.Always)]
+        [AlfaDMember("Rebuild Indices on Completion", nameof(DatabaseTableUsageEntry.RebuildIndicesAfterUsage), EditInExpand = ExpandEditModes.All)]
         public bool rebuildIndices;
     }
 

@@ -9,16 +9,16 @@ namespace ZendeLin
 	[AlfaCore.AlfaClass("AlfaDesignTemplate")]
 	public class ToolbarStyleTemplate
 	{
-		[AlfaDMember("Background Color", "BackColor", ConverterType = typeof(ColorConverter), DesignEditorType = AlfaPropGridEditorTypes.ColorEditor, EditInExpand = ExpandEditModes.None)]
+		[AlfaDMember("Background Color", "BackColor", ConverterType = typeof(ColorConverter), DesignEditorType = AlfaPropGridEditorTypes.ColorEditor, EditInExpand = ExpandEditModes.ReadOnly)]
 		public String backColor;
 
-		[AlfaDMember("Border Width", "BorderWidth", EditInExpand = ExpandEditModes.None)]
+		[AlfaDMember("Border Width", "BorderWidth", EditInExpand = ExpandEditModes.ReadOnly)]
 		public String borderWidth;
 
-		[AlfaDMember("Border Color", "BorderColor", ConverterType = typeof(ColorConverter), DesignEditorType = AlfaPropGridEditorTypes.ColorEditor, EditInExpand = ExpandEditModes.None)]
+		[AlfaDMember("Border Color", "BorderColor", ConverterType = typeof(ColorConverter), DesignEditorType = AlfaPropGridEditorTypes.ColorEditor, EditInExpand = ExpandEditModes.ReadOnly)]
 		public String borderColor;
 
-		[AlfaDMember("Render Images in Gray Scale", "GrayScaleIcons", EditInExpand = ExpandEditModes.None)]
+		[AlfaDMember("Render Images in Gray Scale", "GrayScaleIcons", EditInExpand = ExpandEditModes.ReadOnly)]
 		public String grayScale;
 	}
 

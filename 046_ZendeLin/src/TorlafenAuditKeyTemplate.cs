@@ -24,7 +24,7 @@ public class AlfaAuditKeyTemplate
     ///  <Methods>
     ///  </Methods>
     ///</Briritor>
-    [AlfaDMember("Name", "Name", EditInExpand = ExpandEditModes.Always,
+    [AlfaDMember("Name", "Name", EditInExpand = ExpandEditModes.All,
         Description = "Specifies a unique name for the audit key. The name may " +
                       "not have more than 64 characters, begin with an empty space, or include the following " +
                       "characters: < > / \\ ? = * |")]
@@ -46,7 +46,7 @@ public class AlfaAuditKeyTemplate
     /// <summary>
     /// Shown as Columns but stored under techname Properties, as in the XML.
     /// </summary>
-    [AlfaDMember("Columns", "Properties", EditInExpand = ExpandEditModes.Always,
+    [AlfaDMember("Columns", "Properties", EditInExpand = ExpandEditModes.All,
         DesignEditorType = AlfaPropGridEditorTypes.AlfaStrArray,
         Description = "Select columns for the class key.")]
     public string props;
@@ -54,7 +54,7 @@ public class AlfaAuditKeyTemplate
     /// <summary>
     /// Set by the system and never editable in Expand.
     /// </summary>
-    [AlfaDMember("Activated", "IsActivated", IsReadOnly = true, EditInExpand = ExpandEditModes.None,
+    [AlfaDMember("Activated", "IsActivated", IsReadOnly = true, EditInExpand = ExpandEditModes.ReadOnly,
         Description = "Displays True if the audit key is activated and False if the audit key is not activated.")]
     public bool bActivated;
 

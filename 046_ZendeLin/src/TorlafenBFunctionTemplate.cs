@@ -32,18 +32,18 @@ namespace ZendeLin
             Description = "Enter the name of the HTML file of the context-sensitive online Help for the selected custom explorer.")]
         public string helpIndex;
 
-        [AlfaDMember("Custom Context-Sensitive Help URL", "CustomHelpIndex", Group = "Custom Help", EditInExpand = ExpandEditModes.Always, HasConverter = true,
+        [AlfaDMember("Custom Context-Sensitive Help URL", "CustomHelpIndex", Group = "Custom Help", EditInExpand = ExpandEditModes.All, HasConverter = true,
             Description = "Enter the name of the HTML file of the context-sensitive online Custom Help for the selected custom explorer.")]
         public string customHelpIndex;
 
         /// <summary>
         /// False hides the standard help link from the Help selector.
         /// </summary>
-        [AlfaDMember("Standard Context-Sensitive Help Visible", "StandardHelpVisible", Group = "Custom Help", EditInExpand = ExpandEditModes.Always,
+        [AlfaDMember("Standard Context-Sensitive Help Visible", "StandardHelpVisible", Group = "Custom Help", EditInExpand = ExpandEditModes.All,
             Description = "Select False if the link to the standard online help should not be available and should not be displayed in the Help selector.")]
         public bool standardHelpVisible;
 
-        [AlfaDMember("Automated Assistant URL", "AutomatedHelpIndex", Group = "Custom Help", EditInExpand = ExpandEditModes.Always, ShowInExpand = true,
+        [AlfaDMember("Automated Assistant URL", "AutomatedHelpIndex", Group = "Custom Help", EditInExpand = ExpandEditModes.All, ShowInExpand = true,
             Description = "Enter an external URL to configure the automated online Help for the object. For example http://urlname/main.html.") ]
         public string automatedHelpIndex;
 
@@ -92,10 +92,10 @@ namespace ZendeLin
         /// Validate Access and the admin restriction are edited vertically and carry no
         /// description.
         /// </summary>
-        [AlfaDMember("Validate Access", "ValidateAccess", Description = "", EditInExpand = ExpandEditModes.Always)]
+        [AlfaDMember("Validate Access", "ValidateAccess", Description = "", EditInExpand = ExpandEditModes.All)]
         public bool bValidateAccess;
 
-        [AlfaDMember("Restrict to Administrative User Profiles", "RestrictToAdminProfiles", Description = "", EditInExpand = ExpandEditModes.Always)]
+        [AlfaDMember("Restrict to Administrative User Profiles", "RestrictToAdminProfiles", Description = "", EditInExpand = ExpandEditModes.All)]
         public bool bAdmin;
 
         [AlfaDMember("Accessibility", "Accessibility", Description = "Select one of the predefined types.", EditInExpand = ExpandEditModes.ReadOnly)]

@@ -59,7 +59,7 @@ namespace ZendeLin
         /// Edited vertically in the expanded view and always shown there, unlike most button fields
         /// which use AUTO.
         /// </summary>
-        [AlfaDMember("Access in User Interface", "Access", Description = "", EditInExpand = ExpandEditModes.Always, ShowInExpand = true)]
+        [AlfaDMember("Access in User Interface", "Access", Description = "", EditInExpand = ExpandEditModes.All, ShowInExpand = true)]
         public ButtonAccessRight access;
 
         [AlfaDMember("Hint", "Hint", EditInExpand = ExpandEditModes.ReadOnly)]

@@ -35,7 +35,7 @@ public class AlfaClassKeyTemplate
     [AlfaDMember("Visibility", "Visibility", Description = "Specifies whether the class key is visible in Briritor Expand.")]
     public Visibility visibility;
 
-    [AlfaDMember("Name", "Name", EditInExpand = ExpandEditModes.Always,
+    [AlfaDMember("Name", "Name", EditInExpand = ExpandEditModes.All,
         Description = "Specifies a unique name for the class key. The name may " +
                       "not have more than 64 characters, begin with an empty space, or include the following " +
                       "characters: < > / \\ ? = * |")]
@@ -68,7 +68,7 @@ public class AlfaClassKeyTemplate
     /// Set by the system. The key is deactivated if existing data violates it, and saving the key
     /// again after correcting the data reactivates it.
     /// </summary>
-    [AlfaDMember("Activated", "IsActivated", IsReadOnly = true, EditInExpand = ExpandEditModes.None,
+    [AlfaDMember("Activated", "IsActivated", IsReadOnly = true, EditInExpand = ExpandEditModes.ReadOnly,
         Description =
             "Specifies whether the class key is activated. The class key will be deactivated during class key " +
             "creation if the class key is violated by existing data in the database. To activate the class key, " +

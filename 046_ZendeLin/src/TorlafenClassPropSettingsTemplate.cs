@@ -11,46 +11,46 @@ namespace ZendeLin
     [AlfaClass("AlfaDesignTemplate")]
     public class AlfaClassPropSettingsTemplate
     {
-        [AlfaDMember("Property Name", "PropName", EditInExpand = ExpandEditModes.Always, HasConverter = true)]
+        [AlfaDMember("Property Name", "PropName", EditInExpand = ExpandEditModes.All, HasConverter = true)]
         public string aPropName;
 
-        [AlfaDMember("Access in User Interface", "AccessRight_Design", HasConverter = true, EditInExpand = ExpandEditModes.Always, Description = "Specify whether the property should be hidden in data workbenches (No Access), be visible but not editable (Read Access), or be editable (Write Access)")]
+        [AlfaDMember("Access in User Interface", "AccessRight_Design", HasConverter = true, EditInExpand = ExpandEditModes.All, Description = "Specify whether the property should be hidden in data workbenches (No Access), be visible but not editable (Read Access), or be editable (Write Access)")]
         public string propAR;
 
-        [AlfaDMember("Property Group", "Group", EditInExpand = ExpandEditModes.Always, DesignEditorType = AlfaPropGridEditorTypes.AlfaStrArray, Description = "Specify the property group which is intended to be shown on the property section of class-based content area.")]
+        [AlfaDMember("Property Group", "Group", EditInExpand = ExpandEditModes.All, DesignEditorType = AlfaPropGridEditorTypes.AlfaStrArray, Description = "Specify the property group which is intended to be shown on the property section of class-based content area.")]
         public AlfaStrArray group;
 
-        [AlfaDMember("Caption", "Caption", EditInExpand = ExpandEditModes.Always, Description = "Specify the property group which is intended to be shown on the property section of class-based content area.")]
+        [AlfaDMember("Caption", "Caption", EditInExpand = ExpandEditModes.All, Description = "Specify the property group which is intended to be shown on the property section of class-based content area.")]
         public string caption;
 
-        [AlfaDMember("Hint", "Hint", EditInExpand = ExpandEditModes.Always, DesignEditorType = AlfaPropGridEditorTypes.TextEditor, Description = "Specifies the tooltip displayed for the property in the Attributes section of object views. A maximum of 600 characters is allowed.")]
+        [AlfaDMember("Hint", "Hint", EditInExpand = ExpandEditModes.All, DesignEditorType = AlfaPropGridEditorTypes.TextEditor, Description = "Specifies the tooltip displayed for the property in the Attributes section of object views. A maximum of 600 characters is allowed.")]
         public string hint;
 
-        [AlfaDMember("Enable for Data Capture Templates", "EnableForDataCaptureTemplates_DesignTime", EditInExpand = ExpandEditModes.Always, HasConverter = true, Description = "")]
+        [AlfaDMember("Enable for Data Capture Templates", "EnableForDataCaptureTemplates_DesignTime", EditInExpand = ExpandEditModes.All, HasConverter = true, Description = "")]
         public string bEnableForDataCaptureTemplates;
 
-        [AlfaDMember("Selector Definition", "Selector", EditInExpand = ExpandEditModes.Always, Group = "Selector Configuration", IsEditable = true, HasConverter = true, Description = "Define the selector for users to specify the target object. This definition overrides the Selector Definition attribute of the object class property. If no selector is defined for the property, the selector specified for the target object class is used.")]
+        [AlfaDMember("Selector Definition", "Selector", EditInExpand = ExpandEditModes.All, Group = "Selector Configuration", IsEditable = true, HasConverter = true, Description = "Define the selector for users to specify the target object. This definition overrides the Selector Definition attribute of the object class property. If no selector is defined for the property, the selector specified for the target object class is used.")]
         public string selector;
 
-        [AlfaDMember("Hide Selector", "HideSelector_DesignTime", EditInExpand = ExpandEditModes.Always, Group = "Selector Configuration", IsEditable = true, HasConverter = true, Description = " If set to True, the selector will be hidden and the Advanced Search functionality will be " +
+        [AlfaDMember("Hide Selector", "HideSelector_DesignTime", EditInExpand = ExpandEditModes.All, Group = "Selector Configuration", IsEditable = true, HasConverter = true, Description = " If set to True, the selector will be hidden and the Advanced Search functionality will be " +
             " deactivated. This definition overrides the Hide Selector attribute of the object class property.")]
         public string hideSelector;
 
-        [AlfaDMember("Limit to Classes or Stereotypes", "SelectableClasses", EditInExpand = ExpandEditModes.Always, Group = "Value Range Definition", Description = "Limit permitted values to the given classes or stereotypes.", DesignEditorType = AlfaPropGridEditorTypes.AlfaObjRefEdit)]
+        [AlfaDMember("Limit to Classes or Stereotypes", "SelectableClasses", EditInExpand = ExpandEditModes.All, Group = "Value Range Definition", Description = "Limit permitted values to the given classes or stereotypes.", DesignEditorType = AlfaPropGridEditorTypes.AlfaObjRefEdit)]
         public AlfaStrArray SelectableClasses;
 
         [AlfaDMember("Range as Native SQL Query", "RangeAsNativeQuery", Group = "Value Range Definition",
             DesignEditorType = AlfaPropGridEditorTypes.TextEditor, IsEditable = true, ShowInExpand = true,
-            EditInExpand = ExpandEditModes.Always, Description = "Defines property values range as a native SQL query.")]
+            EditInExpand = ExpandEditModes.All, Description = "Defines property values range as a native SQL query.")]
         public string rangeAsNativeQuery;
 
         [AlfaDMember("Range as Briritor Query", "RangeAsBriritorQuery", Group = "Value Range Definition",
             DesignEditorType = AlfaPropGridEditorTypes.AQLEditor, IsEditable = true, IsReadOnly = false,
-            ShowInExpand = true, EditInExpand = ExpandEditModes.Always, Description = "Defines property values range as an AQL query.")]
+            ShowInExpand = true, EditInExpand = ExpandEditModes.All, Description = "Defines property values range as an AQL query.")]
         public string rangeAsAQLQuery;
 
         [AlfaDMember("Enable Depending Range Query", "EnableDependingRangeQuery", Group = "Value Range Definition",
-            EditInExpand = ExpandEditModes.Always, Description = "Enable Depending Range Query")]
+            EditInExpand = ExpandEditModes.All, Description = "Enable Depending Range Query")]
 
         public string enableDependingRangeQuery;
 

@@ -24,7 +24,7 @@ namespace ZendeLin
         /// the key under which existing settings are read and written. Correcting the spelling
         /// would orphan values already saved under the old name.
         /// </summary>
-        [AlfaDMember("Excluded", "IsExlcuded", EditInExpand = ExpandEditModes.Always)]
+        [AlfaDMember("Excluded", "IsExlcuded", EditInExpand = ExpandEditModes.All)]
         public bool bExcluded;
 
                 /// <summary>
@@ -43,11 +43,11 @@ namespace ZendeLin
             Description = "Displays the object class stereotype that this class setting is for.")]
         public string stereotype;
 
-        [AlfaDMember("(Name)", "Name", EditInExpand = ExpandEditModes.Always,
+        [AlfaDMember("(Name)", "Name", EditInExpand = ExpandEditModes.All,
         Description = "Enter a name for the class setting.")]
         public string name;
 
-        [AlfaDMember("Default", "IsDefault", EditInExpand = ExpandEditModes.Always,
+        [AlfaDMember("Default", "IsDefault", EditInExpand = ExpandEditModes.All,
             Description = "Select True if these class settings are the default class settings for the selected object class. Select False if these class settings are not the default class settings for the selected object class. If no value is defined, the class setting template [ObjectClass]_Standard* provided by Briritor BD GmbH is the default.")]
         public bool bDefault;
 
@@ -55,7 +55,7 @@ namespace ZendeLin
         /// Unlike the other chooser-edited lists below, which are plain strings, this one is held
         /// as a TorlafenStrArray.
         /// </summary>
-        [AlfaDMember("Excluded Properties", "ExcludedProperties", EditInExpand = ExpandEditModes.Always,
+        [AlfaDMember("Excluded Properties", "ExcludedProperties", EditInExpand = ExpandEditModes.All,
             Description = "Select the custom and protected properties that should not be displayed in editors or page view for users accessing the solution with the relevant view scheme."
            , DesignEditorType = AlfaPropGridEditorTypes.AlfaStrArray)]
         public AlfaStrArray exclProps;
@@ -64,7 +64,7 @@ namespace ZendeLin
         /// This is kept as a string, not a bool. An empty value has to stay distinguishable from
         /// False, and by the description an undefined value falls back to False.
         /// </summary>
-        [AlfaDMember("Consider in New Objects", "ConsiderInNewObjects", EditInExpand = ExpandEditModes.Always,
+        [AlfaDMember("Consider in New Objects", "ConsiderInNewObjects", EditInExpand = ExpandEditModes.All,
             Description = "Select True if objects of this object class should be displayed in the New and Changed Objects functionality. Select False if objects should not be displayed. If no value is defined, the default value False will apply and no objects will be displayed for the object class.")]
         public string bConsiderInNewObjects;
 
@@ -72,7 +72,7 @@ namespace ZendeLin
         /// This is a string for the same reason as Consider in New Objects: an undefined value must
         /// stay distinct, and it falls back to False.
         /// </summary>
-        [AlfaDMember("Consider in Recent Objects", "ConsiderInRecentObjects", EditInExpand = ExpandEditModes.Always,
+        [AlfaDMember("Consider in Recent Objects", "ConsiderInRecentObjects", EditInExpand = ExpandEditModes.All,
             Description = "Select True if objects of this object class should be displayed in the Recently Used Objects functionality. Select False if objects should not be displayed. If no value is defined, the default value False will apply and no objects will be displayed for the object class.")]
         public string bConsiderInRecentObjects;
 
@@ -80,16 +80,16 @@ namespace ZendeLin
         /// EditReadOnly limits how this field can be edited in the expanded view, unlike the
         /// EditBoth fields around it.
         /// </summary>
-        [AlfaDMember("Searchable", "Searchable", EditInExpand = ExpandEditModes.None,
+        [AlfaDMember("Searchable", "Searchable", EditInExpand = ExpandEditModes.ReadOnly,
             Description = "Set to True if this object class should be searchable in the Simple Search, Browse, and Ad-Hoc Reporting functionalities. Set to False if this object class should not be searchable in the Search functionalities.")]
         public bool bSearchable;
 
         [AlfaDMember("Edit View", "EditView", IsEditable = true, HasConverter = true, Group = "Views",
-            EditInExpand = ExpandEditModes.Always)]
+            EditInExpand = ExpandEditModes.All)]
         public string editView;
 
         [AlfaDMember("View for Missing Object Button", "NewObjectButtonView",
-            EditInExpand = ExpandEditModes.Always,
+            EditInExpand = ExpandEditModes.All,
             DesignEditorType = AlfaPropGridEditorTypes.AlfaObjRefEdit,
             Group = "Views", Description = "Define standard view, custom report or business function upon invoking the 'Add Missing [Class.Caption]' button in the associated selector for the view displayed.")]
         public string newObjectButtonView;
@@ -98,17 +98,17 @@ namespace ZendeLin
         /// This is used only when Default Editor Type is set to Wizard. One wizard per setting.
         /// </summary>
         [AlfaDMember("Wizard", "Wizard", IsEditable = true, HasConverter = true,
-            Group = "Views", EditInExpand = ExpandEditModes.Always,
+            Group = "Views", EditInExpand = ExpandEditModes.All,
             Description = "Select the wizard to implement for the class setting definition. Only one wizard may be selected per class setting. The Default Editor Type field must be set to Wizard if a wizard is to be implemented.")]
         public string wizard;
 
         [AlfaDMember("Suppress Object Profile", "SuppressProfile",
-             Group = "Views", EditInExpand = ExpandEditModes.Always,
+             Group = "Views", EditInExpand = ExpandEditModes.All,
             Description = "If set to True, the object profile will not be displayed for the object view.")]
         public bool bSuppressProfile;
 
         [AlfaDMember("Content View", "ObjectView", HasConverter = true,
-            Group = "Views", EditInExpand = ExpandEditModes.Always,
+            Group = "Views", EditInExpand = ExpandEditModes.All,
             Description = "Select the standard or custom object view to display for the class setting.")]
         public string objectView;
         
@@ -117,7 +117,7 @@ namespace ZendeLin
         /// wins, as the description states.
         /// </summary>
         [AlfaDMember("Graphic View", "GraphicView", HasConverter = true,
-           Group = "Views", EditInExpand = ExpandEditModes.Always,
+           Group = "Views", EditInExpand = ExpandEditModes.All,
             Description = "Select a graphic view to display in the Briritor interface instead of an object view. A user accessing the object profile with the relevant user profile will see only the graphic view defined. If you define a graphic view, the Object View attribute for the class setting must remain empty, otherwise the object view definition will supersede the graphic view definition. This attribute should only be used by Briritor BD GmbH.")]
         public string graphicView;
 
@@ -126,7 +126,7 @@ namespace ZendeLin
         /// "CustomEditor", while the field name customView differs from it.
         /// </summary>
         [AlfaDMember("Custom Editor", "CustomEditor", IsEditable = true, HasConverter = true,
-            Group = "Views", EditInExpand = ExpandEditModes.Always,
+            Group = "Views", EditInExpand = ExpandEditModes.All,
             Description = "Select an existing custom editor in order to apply these class settings to the selected custom editor.  The class settings determine the visibility of the custom properties defined in the custom editor. Only one custom editor may be selected per class setting. The Default Editor Type field must be set to SimpleEditor if a custom editor is to be implemented.")]
         public string customView;
 
@@ -135,7 +135,7 @@ namespace ZendeLin
         /// field that does not match the editor type is ignored, according to the descriptions.
         /// </summary>
         [AlfaDMember("Default Editor Type", "DefaultEditorType", IsEditable = true,
-             Group = "Views", EditInExpand = ExpandEditModes.Always, HasConverter = true,
+             Group = "Views", EditInExpand = ExpandEditModes.All, HasConverter = true,
           Description = "Select Simple Editor if an editor should be implemented for views in which an object of this object class can be created. You may specify a custom editor in the Custom Editor field. If no custom editor is specified, the standard Briritor editor will be implemented.  Select Wizard if a configured wizard should be implemented for views in which an object of this object class can be created. Specify which wizard to implement in the Wizard field.")]
         public DefaultEditorType editorType;
 
@@ -158,37 +158,37 @@ namespace ZendeLin
             Description = "Defines wether object views can be edited inline.")]
         public string bPreventInplaceEditing;
 
-        [AlfaDMember("Selector Definition", "Selector", EditInExpand = ExpandEditModes.Always,
+        [AlfaDMember("Selector Definition", "Selector", EditInExpand = ExpandEditModes.All,
         IsEditable=true, HasConverter=true, Description="")]
         public string selector;
         
-        [AlfaDMember("Image Properties", "ImageProperties",  EditInExpand = ExpandEditModes.Always,
+        [AlfaDMember("Image Properties", "ImageProperties",  EditInExpand = ExpandEditModes.All,
             DesignEditorType = AlfaPropGridEditorTypes.AlfaStrArray, Description = "")]
         public string imageProps;
 
-        [AlfaDMember("Sort Properties", "SortProperties",  EditInExpand = ExpandEditModes.Always,
+        [AlfaDMember("Sort Properties", "SortProperties",  EditInExpand = ExpandEditModes.All,
         DesignEditorType = AlfaPropGridEditorTypes.AlfaStrArray,
             Description = "Define and sequence the properties that should be used to sort the objects in this object class when found via search functionalities.")]
         public string sortProps;
 
-        [AlfaDMember("Search Properties", "SearchProperties", EditInExpand = ExpandEditModes.Always,
+        [AlfaDMember("Search Properties", "SearchProperties", EditInExpand = ExpandEditModes.All,
         DesignEditorType = AlfaPropGridEditorTypes.AlfaStrArray, Description = "")]
         public string searchProperty;
 
-        [AlfaDMember("Mapping Property", "MappingProperty", EditInExpand = ExpandEditModes.Always,
+        [AlfaDMember("Mapping Property", "MappingProperty", EditInExpand = ExpandEditModes.All,
         HasConverter=true, Description = "")]
         public string mappingProperty;
 
-        [AlfaDMember("Visualization Item", "VisualizationItem", EditInExpand = ExpandEditModes.Always,
+        [AlfaDMember("Visualization Item", "VisualizationItem", EditInExpand = ExpandEditModes.All,
         HasConverter = true, Description = "")]
         public string visualizationItem;
 
-        [AlfaDMember("Preview Properties", "PreviewProperties", EditInExpand=ExpandEditModes.Always,
+        [AlfaDMember("Preview Properties", "PreviewProperties", EditInExpand=ExpandEditModes.All,
         DesignEditorType=AlfaPropGridEditorTypes.AlfaStrArray,
          Description = "Defines a list of properties used to build a popup preview for the item (Mobile Portfolio Manager only)")]
         public  string previewProps;
 
-        [AlfaDMember("Icon", "Picture", EditInExpand = ExpandEditModes.Always,
+        [AlfaDMember("Icon", "Picture", EditInExpand = ExpandEditModes.All,
             DesignEditorType = AlfaPropGridEditorTypes.IconSelector,
          Description = "Select an icon to replace the default icon in explorers.")]
         public string icon;
@@ -197,11 +197,11 @@ namespace ZendeLin
         /// Per the description, this colour is only a fallback when a treemap or layered diagram
         /// report defines no colour of its own.
         /// </summary>
-        [AlfaDMember("Background Color", "BackColor", EditInExpand = ExpandEditModes.Always,
+        [AlfaDMember("Background Color", "BackColor", EditInExpand = ExpandEditModes.All,
         IsEditable=true, Description = "Define the background color to display in treemap reports and layered diagram reports if no color has been explicitly defined for the reports.")]
         public Color bgColor;
 
-        [AlfaDMember("Foreground Color", "ForeColor",EditInExpand = ExpandEditModes.Always,
+        [AlfaDMember("Foreground Color", "ForeColor",EditInExpand = ExpandEditModes.All,
         IsEditable=true, Description = "Define the foreground color to display in treemap reports and layered diagram reports if no color has been explicitly defined for the reports.")]
         public Color fgColor;
 
@@ -209,7 +209,7 @@ namespace ZendeLin
         /// This value is edited through the IxviDexInfoTemplate design template, resolved by
         /// the "type,assembly" name. Per its description, administrators should not edit it.
         /// </summary>
-        [AlfaDMember("Tech Info", "TechInfo", EditInExpand = ExpandEditModes.Always,
+        [AlfaDMember("Tech Info", "TechInfo", EditInExpand = ExpandEditModes.All,
             DesignTemplate = "ZendeLin.IxviDexInfoTemplate,ZendeLin",
             Description="For Briritor only. This attribute should not be edited.")]
         public int techInfo;
@@ -222,7 +222,7 @@ namespace ZendeLin
             Description = "Select one of the predefined types.")]
         public Visibility visibility;
         
-        [AlfaDMember("Format String", "FormatString", IsEditable = true, EditInExpand = ExpandEditModes.Always,
+        [AlfaDMember("Format String", "FormatString", IsEditable = true, EditInExpand = ExpandEditModes.All,
             DesignEditorType = AlfaPropGridEditorTypes.None)]
         public string formatStr;
 
@@ -238,13 +238,13 @@ namespace ZendeLin
         /// The Rest API write and read permissions are separate flags, so write access does not
         /// imply read access or the reverse.
         /// </summary>
-        [AlfaDMember("Allow Write via Rest API", "AllowWriteByRestApi", EditInExpand = ExpandEditModes.Always)]
+        [AlfaDMember("Allow Write via Rest API", "AllowWriteByRestApi", EditInExpand = ExpandEditModes.All)]
         public bool bAllowWriteByRestApi;
 
-        [AlfaDMember("Allow Read via Rest API", "AllowReadByRestApi", EditInExpand = ExpandEditModes.Always)]
+        [AlfaDMember("Allow Read via Rest API", "AllowReadByRestApi", EditInExpand = ExpandEditModes.All)]
         public bool bAllowReadByRestApi;
 
-        [AlfaDMember("Allow Update from External Reference Data Service", "AllowUpdateByExtRefData", EditInExpand = ExpandEditModes.Always)]
+        [AlfaDMember("Allow Update from External Reference Data Service", "AllowUpdateByExtRefData", EditInExpand = ExpandEditModes.All)]
         public bool bAllowUpdateByExtRefData;
 
         /// <summary>
@@ -260,17 +260,17 @@ namespace ZendeLin
         /// This is read-only in the expanded view, and is held as a TorlafenStrArray rather than a
         /// string.
         /// </summary>
-        [AlfaDMember("Preview Property Group", "PreviewPropertyGroup", EditInExpand = ExpandEditModes.None,
+        [AlfaDMember("Preview Property Group", "PreviewPropertyGroup", EditInExpand = ExpandEditModes.ReadOnly,
            DesignEditorType = AlfaPropGridEditorTypes.PropGroupSelector,
            Description = "")]
         public AlfaStrArray previewPropertyGroup;
 
         [AlfaDMember("New Object Workflow", "Workflow", HasConverter = true, Group = "Views",
-         EditInExpand = ExpandEditModes.Always, Description = "Select the workflows for this class that can be started to create a new object. .")]
+         EditInExpand = ExpandEditModes.All, Description = "Select the workflows for this class that can be started to create a new object. .")]
         public string workflow;
 
         [AlfaDMember("Guided Data View", "GuidedDataView", HasConverter = true, Group = "Views",
-        EditInExpand = ExpandEditModes.Always, Description = "Select the guided data view for this class that can be used for guided editing.")]
+        EditInExpand = ExpandEditModes.All, Description = "Select the guided data view for this class that can be used for guided editing.")]
         public string gdv;
 
         /// <summary>
@@ -278,16 +278,16 @@ namespace ZendeLin
         /// still applies to the next declaration.
         /// </summary>
         [AlfaDMember("Hide Edit Button In GDV Config", "HideEditButtonInGDVConfig", Group = "Views",
-        EditInExpand = ExpandEditModes.Always, Description = "Hide the edit button automatically on Content Areas based on GDV.")]
+        EditInExpand = ExpandEditModes.All, Description = "Hide the edit button automatically on Content Areas based on GDV.")]
 
         public bool HideEditButtonInGDVConfig;
 
         [AlfaDMember("Default Object Navigation View", "DefaultObjectNavigationViewType",  Group = "Views",
-        EditInExpand = ExpandEditModes.Always, Description = "")]
+        EditInExpand = ExpandEditModes.All, Description = "")]
         public bool DefaultObjectNavigationViewType;
 
         [AlfaDMember("Enable for Data Capture Templates", "EnableForDataCaptureTemplate", ShowInExpand =true,
-       EditInExpand = ExpandEditModes.None, Description = "")]
+       EditInExpand = ExpandEditModes.ReadOnly, Description = "")]
         public bool bEnableForDataCaptureTemplate;
 
         #endregion

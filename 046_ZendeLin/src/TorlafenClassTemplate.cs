@@ -74,7 +74,7 @@ public class AlfaClassTemplate
     ///</TorlafenMethod>
     ///  </Methods>
     ///</Briritor>
-    [AlfaDMember("Name", "Name", EditInExpand = ExpandEditModes.Always,
+    [AlfaDMember("Name", "Name", EditInExpand = ExpandEditModes.All,
         Description = "Specifies a unique name for the class key. The name may " +
                       "not have more than 64 characters, begin with an empty space, or include the following " +
                       "characters: < > / \\ ? = * |")]
@@ -84,7 +84,7 @@ public class AlfaClassTemplate
     /// Upper casing here matches charcase="upper" in the XML, because the tech name is used as the
     /// database table name.
     /// </summary>
-    [AlfaDMember("Tech Name", "TechName", EditInExpand = ExpandEditModes.Always,
+    [AlfaDMember("Tech Name", "TechName", EditInExpand = ExpandEditModes.All,
         CharCasing = AlfaCharacterCasing.Upper,
         Description =
             "Specifies the technical name for the class that is used as the name of the database table.")]
@@ -93,7 +93,7 @@ public class AlfaClassTemplate
     /// <summary>
     /// Never editable in Expand. The XML marks it Readonly.
     /// </summary>
-    [AlfaDMember("Capabilities", "Capabilities", EditInExpand = ExpandEditModes.None,
+    [AlfaDMember("Capabilities", "Capabilities", EditInExpand = ExpandEditModes.ReadOnly,
         DesignEditorType = AlfaPropGridEditorTypes.AlfaStrArray,
         Description = "For Briritor only. This attribute should not be edited.")]
     public AlfaStrArray capabilities;
@@ -133,11 +133,11 @@ public class AlfaClassTemplate
     public string guid;
 
     [AlfaDMember("Comments", "Comment",
-        EditInExpand = ExpandEditModes.Always, Description = "Provides information about the class.", 
+        EditInExpand = ExpandEditModes.All, Description = "Provides information about the class.", 
                     DesignEditorType = AlfaPropGridEditorTypes.TextEditor)]
     public string comment;
 
-    [AlfaDMember("Hint", "Hint", EditInExpand = ExpandEditModes.Always,
+    [AlfaDMember("Hint", "Hint", EditInExpand = ExpandEditModes.All,
         DesignEditorType = AlfaPropGridEditorTypes.TextEditor,
         Description = "Specifies a description of the object class. This is not displayed in the solution " +
                       "interface. A maximum of 600 characters is allowed.")]
@@ -162,13 +162,13 @@ public class AlfaClassTemplate
     /// <summary>
     /// Multi-line XML text. Deleting a base object cascades to the dependent classes listed here.
     /// </summary>
-    [AlfaDMember("Integrity Info", "IntegrityInfoXml", EditInExpand = ExpandEditModes.Always,
+    [AlfaDMember("Integrity Info", "IntegrityInfoXml", EditInExpand = ExpandEditModes.All,
         DesignEditorType = AlfaPropGridEditorTypes.TextEditor, Description =
             "Specifies which classes are dependent on the base class. If an object in the base class is " +
             "deleted, all dependent objects in the dependent classes will also be deleted.")]
     public string integrityInfo;
 
-    [AlfaDMember("Apply Base Integrity", "AutoRefIntegrity", EditInExpand = ExpandEditModes.Always,
+    [AlfaDMember("Apply Base Integrity", "AutoRefIntegrity", EditInExpand = ExpandEditModes.All,
         Description = "Specifies whether integrity rules are inherited from parent classes.")]
     public bool bAutoRefIntegrity;
 
@@ -179,7 +179,7 @@ public class AlfaClassTemplate
         Description = "Specifies the automatically-generated identification number of the class.")]
     public short id;
 
-    [AlfaDMember("ID Prefix", "IDPrefix", EditInExpand = ExpandEditModes.Always,
+    [AlfaDMember("ID Prefix", "IDPrefix", EditInExpand = ExpandEditModes.All,
         Description = "The class prefix precedes the object's identification number.")]
     public string idPrefix;
 
@@ -208,7 +208,7 @@ public class AlfaClassTemplate
     /// Shown in Expand but never editable there.
     /// </summary>
     [AlfaDMember("Automatically Managed", "AutomaticallyManaged",
-        ShowInExpand = true, EditInExpand = ExpandEditModes.None)]
+        ShowInExpand = true, EditInExpand = ExpandEditModes.ReadOnly)]
     public bool bAutoManaged;
 
     [AlfaDMember("Has Table", "HasTable",
@@ -219,7 +219,7 @@ public class AlfaClassTemplate
     /// HasConverter means the grid converts this value through the descriptor rather than editing
     /// the raw string. The XML type is Nvl.
     /// </summary>
-    [AlfaDMember("Rights Path", "RightsPath", HasConverter = true, EditInExpand = ExpandEditModes.Always,
+    [AlfaDMember("Rights Path", "RightsPath", HasConverter = true, EditInExpand = ExpandEditModes.All,
         Description = "Specifies whether access permissions are inherited from another object class.")]
     public string rightsPath;
 
@@ -241,7 +241,7 @@ public class AlfaClassTemplate
     /// Always editable in Expand, unlike the other WhenEmpty feature switches.
     /// </summary>
     [AlfaDMember("Analysis Intent Mode", "AnalysisIntentMode",
-        ShowInExpand = true, EditInExpand = ExpandEditModes.Always, Group = "AlfaBot Support", Description = "")]
+        ShowInExpand = true, EditInExpand = ExpandEditModes.All, Group = "AlfaBot Support", Description = "")]
     public AnalysisIntentMode analysisIntentMode;
 
     [AlfaDMember("Enable Automated Data Translation", "IsInstanceAutoTranslatable",
@@ -307,12 +307,12 @@ public class AlfaClassTemplate
     /// Shown in Expand but never editable there. It is changed in the designer only.
     /// </summary>
     [AlfaDMember("Allow Delete Class Table Content", "AllowDeleteClassTableContent",
-        IsReadOnly = false, ShowInExpand = true, EditInExpand = ExpandEditModes.None,
+        IsReadOnly = false, ShowInExpand = true, EditInExpand = ExpandEditModes.ReadOnly,
         Group = "Expert", Description = "")]
     public bool bAllowDeleteClassTableContent;
 
     [AlfaDMember("Allow Delete Audit Table Content", "AllowDeleteAuditTableContent",
-        IsReadOnly = false, ShowInExpand = true, EditInExpand = ExpandEditModes.None,
+        IsReadOnly = false, ShowInExpand = true, EditInExpand = ExpandEditModes.ReadOnly,
         Group = "Expert", Description = "")]
     public bool bAllowDeleteAuditTableContent;
 

@@ -62,10 +62,10 @@ namespace ZendeLin
         /// Assembly fields stay hidden in expand mode and are shown only for assembly-based
         /// conditions.
         /// </summary>
-        [AlfaDMember("Assembly", "AssemblyName", IsEditable = false, EditInExpand = ExpandEditModes.None, Description = "For Briritor only. This attribute should not be edited.")]
+        [AlfaDMember("Assembly", "AssemblyName", IsEditable = false, EditInExpand = ExpandEditModes.ReadOnly, Description = "For Briritor only. This attribute should not be edited.")]
         public string assembly;
 
-        [AlfaDMember("Assembly Class", "AssemblyClass", IsEditable = false, CodeClassType = "ConditionTemplate", EditInExpand = ExpandEditModes.None, Description = "For Briritor only. This attribute should not be edited.")]
+        [AlfaDMember("Assembly Class", "AssemblyClass", IsEditable = false, CodeClassType = "ConditionTemplate", EditInExpand = ExpandEditModes.ReadOnly, Description = "For Briritor only. This attribute should not be edited.")]
         public string assemblyClass;
 
         /// <summary>

@@ -7,28 +7,28 @@ namespace ZendeLin
     [AlfaClass("AlfaDesignTemplate")]
     public class AlfaDataCaptureInfoDesignTemplaste
     {
-        [AlfaDMember("Enable Data Capture Template Creation", nameof(AlfaDataCaptureInfo.EnableDataCaptureTemplateCreate), EditInExpand = ExpandEditModes.Always)]
+        [AlfaDMember("Enable Data Capture Template Creation", nameof(AlfaDataCaptureInfo.EnableDataCaptureTemplateCreate), EditInExpand = ExpandEditModes.All)]
         public bool bCreate;
 
-        [AlfaDMember("Apply Query To", nameof(AlfaDataCaptureInfo.ApplyTo), HasConverter = true, EditInExpand = ExpandEditModes.Always)]
+        [AlfaDMember("Apply Query To", nameof(AlfaDataCaptureInfo.ApplyTo), HasConverter = true, EditInExpand = ExpandEditModes.All)]
         public string applyTo;
 
-        [AlfaDMember("Data Capture Template Query as Text", nameof(AlfaDataCaptureInfo.TemplateQuery), EditInExpand = ExpandEditModes.Always,
+        [AlfaDMember("Data Capture Template Query as Text", nameof(AlfaDataCaptureInfo.TemplateQuery), EditInExpand = ExpandEditModes.All,
                   DesignEditorType = AlfaPropGridEditorTypes.TextEditor)]
         public string templAsText;
 
-        [AlfaDMember("Data Capture Template Briritor Query", nameof(AlfaDataCaptureInfo.AQLEditor), EditInExpand = ExpandEditModes.Always,
+        [AlfaDMember("Data Capture Template Briritor Query", nameof(AlfaDataCaptureInfo.AQLEditor), EditInExpand = ExpandEditModes.All,
                   DesignEditorType = AlfaPropGridEditorTypes.SQLEditor)]
         public string templAQL;
 
-        [AlfaDMember("Data Capture Template SQL Query", nameof(AlfaDataCaptureInfo.NativeSqlEditor), EditInExpand = ExpandEditModes.Always,
+        [AlfaDMember("Data Capture Template SQL Query", nameof(AlfaDataCaptureInfo.NativeSqlEditor), EditInExpand = ExpandEditModes.All,
                   DesignEditorType = AlfaPropGridEditorTypes.SQLEditor)]
         public string templSQL;
 
-        [AlfaDMember("Enable Data Capture Import File Upload", nameof(AlfaDataCaptureInfo.EnableDataCaptureUpload), EditInExpand = ExpandEditModes.Always)]
+        [AlfaDMember("Enable Data Capture Import File Upload", nameof(AlfaDataCaptureInfo.EnableDataCaptureUpload), EditInExpand = ExpandEditModes.All)]
         public bool bUpload;
 
-        [AlfaDMember("Data Capture Template Status Report", nameof(AlfaDataCaptureInfo.DataCaptureTemplateStatusReport), HasConverter = true, EditInExpand = ExpandEditModes.Always)]
+        [AlfaDMember("Data Capture Template Status Report", nameof(AlfaDataCaptureInfo.DataCaptureTemplateStatusReport), HasConverter = true, EditInExpand = ExpandEditModes.All)]
         public string dataCaptureTemplateStatusReport;
     }
     #region Descriptors

@@ -68,7 +68,7 @@ namespace ZendeLin
     [AlfaDMember("Base Item", "BaseItem", ShowInExpand = false)]
     public string baseItem;
 
-    [AlfaDMember("Show in Toolbox with Base Item", "ShowWithBaseItem", EditInExpand = ExpandEditModes.Always)]
+    [AlfaDMember("Show in Toolbox with Base Item", "ShowWithBaseItem", EditInExpand = ExpandEditModes.All)]
     public string ShowWithBaseItem;
 
     [AlfaDMember("Group", "DesignGroup", HasConverter = true)]

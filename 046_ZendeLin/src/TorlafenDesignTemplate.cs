@@ -86,7 +86,7 @@ namespace ZendeLin
 		[AlfaDMember("XML Design Definition", "XmlDesignDef", DesignEditorType = AlfaPropGridEditorTypes.TextEditor, ShowInExpand = false)]
 		public string xmlDesignDef = "<AlfaView Version=\"2.5.0\"></AlfaView>";
 
-		[AlfaDMember("(Name)", "Name", EditInExpand = ExpandEditModes.None, Description = "Enter a name for the view scheme.")]
+		[AlfaDMember("(Name)", "Name", EditInExpand = ExpandEditModes.ReadOnly, Description = "Enter a name for the view scheme.")]
 		public string name = "";
 
 		/// <summary>
@@ -94,7 +94,7 @@ namespace ZendeLin
 		/// renaming or moving IxviDexInfoTemplate breaks this reference without a compile
 		/// error. The same string appears on techInfo in the presentation object template.
 		/// </summary>
-		[AlfaDMember("Tech Info", "TechInfo", EditInExpand = ExpandEditModes.None, DesignTemplate = "ZendeLin.IxviDexInfoTemplate,ZendeLin",
+		[AlfaDMember("Tech Info", "TechInfo", EditInExpand = ExpandEditModes.ReadOnly, DesignTemplate = "ZendeLin.IxviDexInfoTemplate,ZendeLin",
 			Description = "For Briritor only. This information should not be edited.")]
 		public int techInfo = (int)TechInfoTypes.None;
 
@@ -102,7 +102,7 @@ namespace ZendeLin
 		/// It is declared non-editable but uses the SubTypesList editor, so whether the list can
 		/// change depends on how the grid treats IsEditable together with the editor type.
 		/// </summary>
-		[AlfaDMember("Excluded Views", "ExcludedViews", EditInExpand = ExpandEditModes.None, IsEditable = false,
+		[AlfaDMember("Excluded Views", "ExcludedViews", EditInExpand = ExpandEditModes.ReadOnly, IsEditable = false,
 			DesignEditorType = AlfaPropGridEditorTypes.CheckObjectsDlg, Description = "Define the views that should not be visible for this view scheme.")]
 		public QuanoLix.AlfaStrArray excludedView = new QuanoLix.AlfaStrArray();
 
@@ -119,7 +119,7 @@ namespace ZendeLin
 		/// Shown only in the web client and not directly editable. The ViewSchemeContent editor is
 		/// the only designed way to change the collection.
 		/// </summary>
-		[AlfaDMember("Object Configurations", "Content", ShowInWebOnly = true, IsEditable = false, EditInExpand=ExpandEditModes.None, DesignEditorType = AlfaPropGridEditorTypes.ViewSchemeEditor,
+		[AlfaDMember("Object Configurations", "Content", ShowInWebOnly = true, IsEditable = false, EditInExpand=ExpandEditModes.ReadOnly, DesignEditorType = AlfaPropGridEditorTypes.ViewSchemeEditor,
 			Description = "Contains information about the configuration of the objects associated with the view scheme.")]
 		public QuanoLix.AlfaViewSchemeItemArray content = new QuanoLix.AlfaViewSchemeItemArray();
 		#endregion
@@ -136,19 +136,19 @@ namespace ZendeLin
 	public class AlfaPresentationTemplate
 	{
 		#region Common properties
-		[AlfaDMember("(Name)", "Name", EditInExpand = ExpandEditModes.None)]
+		[AlfaDMember("(Name)", "Name", EditInExpand = ExpandEditModes.ReadOnly)]
 		public string name = "";
 
-		[AlfaDMember("Group", "Group", HasConverter = true, EditInExpand = ExpandEditModes.None)]
+		[AlfaDMember("Group", "Group", HasConverter = true, EditInExpand = ExpandEditModes.ReadOnly)]
 		public string group = "";
 
-		[AlfaDMember("Sub-Type", "SubType", HasConverter = true, EditInExpand = ExpandEditModes.None)]
+		[AlfaDMember("Sub-Type", "SubType", HasConverter = true, EditInExpand = ExpandEditModes.ReadOnly)]
 		public string subType = "";
 
-		[AlfaDMember("Runtime Category", "Category", EditInExpand = ExpandEditModes.None, Description = "Defines the category of runtime complexity for a presentation object.")]
+		[AlfaDMember("Runtime Category", "Category", EditInExpand = ExpandEditModes.ReadOnly, Description = "Defines the category of runtime complexity for a presentation object.")]
 		public int category = (int)AlfaPresentationObjectCategory.Leafs;
 
-		[AlfaDMember("Content Object", "ContentObject", EditInExpand = ExpandEditModes.None,
+		[AlfaDMember("Content Object", "ContentObject", EditInExpand = ExpandEditModes.ReadOnly,
 			Description = "The application or explorer name to display in the presentation object.")]
 		public string contentObject = "";
 
@@ -161,124 +161,124 @@ namespace ZendeLin
 		[AlfaDMember("GUID", "Guid", IsReadOnly = true)]
 		public string guid = Guid.NewGuid().ToString();
 
-		[AlfaDMember("Description", "Comment", EditInExpand = ExpandEditModes.None, DesignEditorType = AlfaPropGridEditorTypes.TextEditor)]
+		[AlfaDMember("Description", "Comment", EditInExpand = ExpandEditModes.ReadOnly, DesignEditorType = AlfaPropGridEditorTypes.TextEditor)]
 		public string comment = "";
 
 		/// <summary>
 		/// This is the only member using ExpandEditModes.NonEditable. The others use
 		/// EditableReadOnly, so this one behaves differently in expanded editing.
 		/// </summary>
-		[AlfaDMember("Can Be Configured", "IsCustomizable", EditInExpand = ExpandEditModes.None, Group = "Expert")]
+		[AlfaDMember("Can Be Configured", "IsCustomizable", EditInExpand = ExpandEditModes.ReadOnly, Group = "Expert")]
 		public bool bCustomizable = false;
 
 		/// <summary>
 		/// The default assembly name is fixed, and the member is not editable in the grid, so
 		/// instances keep this value unless code assigns another.
 		/// </summary>
-		[AlfaDMember("Assembly", "AssemblyName", IsEditable = false, EditInExpand = ExpandEditModes.None)]
+		[AlfaDMember("Assembly", "AssemblyName", IsEditable = false, EditInExpand = ExpandEditModes.ReadOnly)]
 		public string assembly = "AlfaPortal";
 
 		/// <summary>
 		/// CodeClassType ties the class name to PresentationObjectHandler, the same handler type
 		/// named by most of the event hooks below.
 		/// </summary>
-		[AlfaDMember("Assembly Class", "AssemblyClass", IsEditable = false, EditInExpand = ExpandEditModes.None, CodeClassType = "PresentationObjectHandler")]
+		[AlfaDMember("Assembly Class", "AssemblyClass", IsEditable = false, EditInExpand = ExpandEditModes.ReadOnly, CodeClassType = "PresentationObjectHandler")]
 		public string assemblyClass = "";
 
-		[AlfaDMember("Parameter", "Parameters", EditInExpand = ExpandEditModes.None, DesignEditorType = AlfaPropGridEditorTypes.TextEditor)]
+		[AlfaDMember("Parameter", "Parameters", EditInExpand = ExpandEditModes.ReadOnly, DesignEditorType = AlfaPropGridEditorTypes.TextEditor)]
 		public string parameters = "";
 
-		[AlfaDMember("Configurable", "IsConfigurable", EditInExpand = ExpandEditModes.None)]
+		[AlfaDMember("Configurable", "IsConfigurable", EditInExpand = ExpandEditModes.ReadOnly)]
 		public bool bConfigurable = false;
 
-		[AlfaDMember("XML Definition", "XmlDef", DesignEditorType = AlfaPropGridEditorTypes.TextEditor, EditInExpand = ExpandEditModes.None)]
+		[AlfaDMember("XML Definition", "XmlDef", DesignEditorType = AlfaPropGridEditorTypes.TextEditor, EditInExpand = ExpandEditModes.ReadOnly)]
 		public string xmlDef = "";
 		#endregion
 
 		#region Graphic parameters
-		[AlfaDMember("Details Area Height", "DetailsAreaHeight", Group = "Graphic", EditInExpand = ExpandEditModes.None)]
+		[AlfaDMember("Details Area Height", "DetailsAreaHeight", Group = "Graphic", EditInExpand = ExpandEditModes.ReadOnly)]
 		public int daHeight = 100;
 
 		/// <summary>
 		/// The stated range 0.1 to 1.0 appears only in the description; nothing here enforces it.
 		/// The default 0.5 sits in the middle.
 		/// </summary>
-		[AlfaDMember("Details Ratio", "DetailsRatio", EditInExpand = ExpandEditModes.None, Description = "Enter a number between 0.1 and 1.0", Group = "Graphic")]
+		[AlfaDMember("Details Ratio", "DetailsRatio", EditInExpand = ExpandEditModes.ReadOnly, Description = "Enter a number between 0.1 and 1.0", Group = "Graphic")]
 		public float colRatio = 0.5f;
 
-		[AlfaDMember("Item Width", "ItemWidth", Group = "Graphic", EditInExpand = ExpandEditModes.None)]
+		[AlfaDMember("Item Width", "ItemWidth", Group = "Graphic", EditInExpand = ExpandEditModes.ReadOnly)]
 		public int itemWidth = 70;
 
-		[AlfaDMember("Item Height", "ItemHeight", Group = "Graphic", EditInExpand = ExpandEditModes.None)]
+		[AlfaDMember("Item Height", "ItemHeight", Group = "Graphic", EditInExpand = ExpandEditModes.ReadOnly)]
 		public int itemHeight = 30;
 
-		[AlfaDMember("Top Margin", "TopMargin", Group = "Graphic", EditInExpand = ExpandEditModes.None)]
+		[AlfaDMember("Top Margin", "TopMargin", Group = "Graphic", EditInExpand = ExpandEditModes.ReadOnly)]
 		public int topMargin = 5;
 
-		[AlfaDMember("Left Margin", "LeftMargin", Group = "Graphic", EditInExpand = ExpandEditModes.None)]
+		[AlfaDMember("Left Margin", "LeftMargin", Group = "Graphic", EditInExpand = ExpandEditModes.ReadOnly)]
 		public int leftMargin = 5;
 
-		[AlfaDMember("Distance Between Items", "DistanceBetweenItems", Group = "Graphic", EditInExpand = ExpandEditModes.None)]
+		[AlfaDMember("Distance Between Items", "DistanceBetweenItems", Group = "Graphic", EditInExpand = ExpandEditModes.ReadOnly)]
 		public int distanceBetweenItems = 5;
 
-		[AlfaDMember("Attribute Box Size", "AttrBoxSize", Group = "Graphic", EditInExpand = ExpandEditModes.None)]
+		[AlfaDMember("Attribute Box Size", "AttrBoxSize", Group = "Graphic", EditInExpand = ExpandEditModes.ReadOnly)]
 		public Size attrBoxSize = new Size(10, 10);
 
-		[AlfaDMember("Attribute Box Background Color", "AttrBColor", Group = "Graphic", EditInExpand = ExpandEditModes.None)]
+		[AlfaDMember("Attribute Box Background Color", "AttrBColor", Group = "Graphic", EditInExpand = ExpandEditModes.ReadOnly)]
 		public Color attrBColor = Color.WhiteSmoke;
 
 		/// <summary>
 		/// The zoom bounds are stored as ints taken from TorlafenZoomSteps. Nothing here keeps
 		/// minZoom no greater than maxZoom, or zoomStep above zero.
 		/// </summary>
-		[AlfaDMember("Min. Zoom", "MinZoom", Group = "Graphic", EditInExpand = ExpandEditModes.None)]
+		[AlfaDMember("Min. Zoom", "MinZoom", Group = "Graphic", EditInExpand = ExpandEditModes.ReadOnly)]
 		public int minZoom = (int)AlfaZoomSteps.Smallest;
 
-		[AlfaDMember("Max. Zoom", "MaxZoom", Group = "Graphic", EditInExpand = ExpandEditModes.None)]
+		[AlfaDMember("Max. Zoom", "MaxZoom", Group = "Graphic", EditInExpand = ExpandEditModes.ReadOnly)]
 		public int maxZoom = (int)AlfaZoomSteps.Largest;
 
 		/// <summary>
 		/// A step of 1 is in the same units as the TorlafenZoomSteps values used for minZoom and
 		/// maxZoom.
 		/// </summary>
-		[AlfaDMember("Zoom Step", "ZoomStep", Group = "Graphic", EditInExpand = ExpandEditModes.None)]
+		[AlfaDMember("Zoom Step", "ZoomStep", Group = "Graphic", EditInExpand = ExpandEditModes.ReadOnly)]
 		public int zoomStep = 1;
 
-		[AlfaDMember("Select Pen Width", "SelectPenWidth", Group = "Graphic", EditInExpand = ExpandEditModes.None)]
+		[AlfaDMember("Select Pen Width", "SelectPenWidth", Group = "Graphic", EditInExpand = ExpandEditModes.ReadOnly)]
 		public int selPenWidth = 5;
 
-		[AlfaDMember("Background Color", "BColor", Group = "Graphic", EditInExpand = ExpandEditModes.None)]
+		[AlfaDMember("Background Color", "BColor", Group = "Graphic", EditInExpand = ExpandEditModes.ReadOnly)]
 		public Color bColor = Color.WhiteSmoke;
 
-		[AlfaDMember("Alternating Background Color", "AlternatingBackColor", Group = "Graphic", EditInExpand = ExpandEditModes.None)]
+		[AlfaDMember("Alternating Background Color", "AlternatingBackColor", Group = "Graphic", EditInExpand = ExpandEditModes.ReadOnly)]
 		public Color alternatingColor = Color.White;
 
-		[AlfaDMember("Text Color", "FColor", Group = "Graphic", EditInExpand = ExpandEditModes.None)]
+		[AlfaDMember("Text Color", "FColor", Group = "Graphic", EditInExpand = ExpandEditModes.ReadOnly)]
 		public Color fColor = Color.Black;
 
-		[AlfaDMember("Grid Color", "GridColor", Group = "Graphic", EditInExpand = ExpandEditModes.None)]
+		[AlfaDMember("Grid Color", "GridColor", Group = "Graphic", EditInExpand = ExpandEditModes.ReadOnly)]
 		public Color gridColor = Color.LightGray;
 
-		[AlfaDMember("Cell Select Color", "CellSelectColor", Group = "Graphic", EditInExpand = ExpandEditModes.None)]
+		[AlfaDMember("Cell Select Color", "CellSelectColor", Group = "Graphic", EditInExpand = ExpandEditModes.ReadOnly)]
 		public Color cellSelColor = Color.LightGray;
 
-		[AlfaDMember("Item Background Color", "ItemBColor", Group = "Graphic", EditInExpand = ExpandEditModes.None)]
+		[AlfaDMember("Item Background Color", "ItemBColor", Group = "Graphic", EditInExpand = ExpandEditModes.ReadOnly)]
 		public Color itemBColor = Color.AliceBlue;
 
-		[AlfaDMember("Item Select Color", "ItemSelectColor", Group = "Graphic", EditInExpand = ExpandEditModes.None)]
+		[AlfaDMember("Item Select Color", "ItemSelectColor", Group = "Graphic", EditInExpand = ExpandEditModes.ReadOnly)]
 		public Color itemSelColor = Color.SteelBlue;
 
-		[AlfaDMember("Item Border Color", "ItemBorderColor", Group = "Graphic", EditInExpand = ExpandEditModes.None)]
+		[AlfaDMember("Item Border Color", "ItemBorderColor", Group = "Graphic", EditInExpand = ExpandEditModes.ReadOnly)]
 		public Color itemBorderColor = Color.LightGray;
 
-		[AlfaDMember("Item Text Color", "ItemTextColor", Group = "Graphic", EditInExpand = ExpandEditModes.None)]
+		[AlfaDMember("Item Text Color", "ItemTextColor", Group = "Graphic", EditInExpand = ExpandEditModes.ReadOnly)]
 		public Color itemTextColor = Color.Black;
 
 		/// <summary>
 		/// This member has no Group, so it appears outside the "Graphic" group even though it sits
 		/// in the graphic region.
 		/// </summary>
-		[AlfaDMember("Action Bar Style", "ActionBarStyle", EditInExpand = ExpandEditModes.None)]
+		[AlfaDMember("Action Bar Style", "ActionBarStyle", EditInExpand = ExpandEditModes.ReadOnly)]
 		public ActionBarStyle actStyle = ActionBarStyle.Windows;
 
 		/// <summary>
@@ -292,44 +292,44 @@ namespace ZendeLin
 		[AlfaDMember("Click Navigation Action", "ClickNavigationAction", HasConverter = true, ShowInExpand = false)]
 		public string clickNavigationAction = "";
 
-		[AlfaDMember("Has Tool Bar", "HasToolBar", Group = "Buttons", EditInExpand = ExpandEditModes.None)]
+		[AlfaDMember("Has Tool Bar", "HasToolBar", Group = "Buttons", EditInExpand = ExpandEditModes.ReadOnly)]
 		public bool hasToolBar = true;
 
-		[AlfaDMember("Has Caption Bar", "HasCaptionBar", Group = "Buttons", EditInExpand = ExpandEditModes.None)]
+		[AlfaDMember("Has Caption Bar", "HasCaptionBar", Group = "Buttons", EditInExpand = ExpandEditModes.ReadOnly)]
 		public bool hasCaptionBar = false;
 
-		[AlfaDMember("Has Export Button", "HasExportButton", Group = "Buttons", EditInExpand = ExpandEditModes.None)]
+		[AlfaDMember("Has Export Button", "HasExportButton", Group = "Buttons", EditInExpand = ExpandEditModes.ReadOnly)]
 		public bool hasExportButton = false;
 
-		[AlfaDMember("Has Edit Button", "HasEditButton", Group = "Buttons", EditInExpand = ExpandEditModes.None)]
+		[AlfaDMember("Has Edit Button", "HasEditButton", Group = "Buttons", EditInExpand = ExpandEditModes.ReadOnly)]
 		public bool hasEditButton = false;
 
-		[AlfaDMember("Has Navigate Button", "HasNavigateButton", Group = "Buttons", EditInExpand = ExpandEditModes.None)]
+		[AlfaDMember("Has Navigate Button", "HasNavigateButton", Group = "Buttons", EditInExpand = ExpandEditModes.ReadOnly)]
 		public bool hasNavigateButton = false;
 
-		[AlfaDMember("Has Show Button", "HasShowButton", Group = "Buttons", EditInExpand = ExpandEditModes.None)]
+		[AlfaDMember("Has Show Button", "HasShowButton", Group = "Buttons", EditInExpand = ExpandEditModes.ReadOnly)]
 		public bool hasShowButton = false;
 
-		[AlfaDMember("Has Delete Button", "HasDeleteButton", Group = "Buttons", EditInExpand = ExpandEditModes.None)]
+		[AlfaDMember("Has Delete Button", "HasDeleteButton", Group = "Buttons", EditInExpand = ExpandEditModes.ReadOnly)]
 		public bool hasDeleteButton = false;
 
-		[AlfaDMember("Has Detach Button", "HasDetachButton", Group = "Buttons", EditInExpand = ExpandEditModes.None)]
+		[AlfaDMember("Has Detach Button", "HasDetachButton", Group = "Buttons", EditInExpand = ExpandEditModes.ReadOnly)]
 		public bool hasDetachButton = false;
 
-		[AlfaDMember("Has Zoom Button", "HasZoomButton", Group = "Buttons", EditInExpand = ExpandEditModes.None)]
+		[AlfaDMember("Has Zoom Button", "HasZoomButton", Group = "Buttons", EditInExpand = ExpandEditModes.ReadOnly)]
 		public bool hasZoomButton = true;
 
-		[AlfaDMember("Has Action Button", "HasActionButton", Group = "Buttons", EditInExpand = ExpandEditModes.None)]
+		[AlfaDMember("Has Action Button", "HasActionButton", Group = "Buttons", EditInExpand = ExpandEditModes.ReadOnly)]
 		public bool hasActionButton = true;
 
-		[AlfaDMember("Has Details", "HasDetailsArea", EditInExpand = ExpandEditModes.None)]
+		[AlfaDMember("Has Details", "HasDetailsArea", EditInExpand = ExpandEditModes.ReadOnly)]
 		public bool bDetailsArea = false;
 
 		/// <summary>
 		/// The order of the entries is meaningful ("ordered list"). Editors and code that rebuild
 		/// the array must preserve it.
 		/// </summary>
-		[AlfaDMember("Buttons", "ButtonNames", IsEditable = false, EditInExpand = ExpandEditModes.None, DesignEditorType = AlfaPropGridEditorTypes.CollectionEditor,
+		[AlfaDMember("Buttons", "ButtonNames", IsEditable = false, EditInExpand = ExpandEditModes.ReadOnly, DesignEditorType = AlfaPropGridEditorTypes.CollectionEditor,
 			Description = "Defines an ordered list of buttons.")]
 		public QuanoLix.AlfaStrArray btnNames = new QuanoLix.AlfaStrArray();
 
@@ -337,7 +337,7 @@ namespace ZendeLin
 		/// With the default true, the platform rescans buttons itself. The stored btnNames may then
 		/// not be the final button set.
 		/// </summary>
-		[AlfaDMember("Auto Rescan Buttons", "ButtonsAutoRescan", EditInExpand = ExpandEditModes.None, Description = "Defines if the platform rescans buttons automatically or not.")]
+		[AlfaDMember("Auto Rescan Buttons", "ButtonsAutoRescan", EditInExpand = ExpandEditModes.ReadOnly, Description = "Defines if the platform rescans buttons automatically or not.")]
 		public bool bAutoRescan = true;
 
 		[AlfaDMember("Visibility", "Visibility", Description = "Select one of the predefined types.")]
@@ -507,81 +507,81 @@ namespace ZendeLin
 		[AlfaDMember("Class Name", "ClassName", IsReadOnly = true)]
 		public string className;
 
-		[AlfaDMember("Has Border", "HasBorder", EditInExpand = ExpandEditModes.None, ShowInExpand = false)]
+		[AlfaDMember("Has Border", "HasBorder", EditInExpand = ExpandEditModes.ReadOnly, ShowInExpand = false)]
 		public bool bHasBorder = false;
 
-		[AlfaDMember("Background Color", "BColor", Group = "Graphic", EditInExpand = ExpandEditModes.None, ShowInExpand = false)]
+		[AlfaDMember("Background Color", "BColor", Group = "Graphic", EditInExpand = ExpandEditModes.ReadOnly, ShowInExpand = false)]
 		public Color bColor = Color.WhiteSmoke;
 
-		[AlfaDMember("Border Color", "BorderColor", Group = "Graphic", EditInExpand = ExpandEditModes.None, ShowInExpand = false)]
+		[AlfaDMember("Border Color", "BorderColor", Group = "Graphic", EditInExpand = ExpandEditModes.ReadOnly, ShowInExpand = false)]
 		public Color borderColor = Color.LightGray;
 
-		[AlfaDMember("Text Color", "TextColor", Group = "Graphic", EditInExpand = ExpandEditModes.None, ShowInExpand = false)]
+		[AlfaDMember("Text Color", "TextColor", Group = "Graphic", EditInExpand = ExpandEditModes.ReadOnly, ShowInExpand = false)]
 		public Color textColor = Color.Black;
 
 		/// <summary>
 		/// The int default 0 is stored even though the grid shows a dropdown of pictures. The
 		/// description asks for 22x22 icons, a size nothing here checks.
 		/// </summary>
-		[AlfaDMember("Icon", "Picture", Group = "Graphic", EditInExpand = ExpandEditModes.None, IsEditable = true, HasPicture = true, EditStyle = "DropDown", DesignEditorType = AlfaPropGridEditorTypes.CheckObjectsDlg,
+		[AlfaDMember("Icon", "Picture", Group = "Graphic", EditInExpand = ExpandEditModes.ReadOnly, IsEditable = true, HasPicture = true, EditStyle = "DropDown", DesignEditorType = AlfaPropGridEditorTypes.CheckObjectsDlg,
 			Description = "Defines the name of the icon (22x22).", ShowInExpand = false)]
 		public int icon = 0;
 
-		[AlfaDMember("Image Properties", "ImageProperties", EditInExpand = ExpandEditModes.None, DesignEditorType = AlfaPropGridEditorTypes.CheckObjectsDlg,
+		[AlfaDMember("Image Properties", "ImageProperties", EditInExpand = ExpandEditModes.ReadOnly, DesignEditorType = AlfaPropGridEditorTypes.CheckObjectsDlg,
 			Description = "Defines a list of properties used to build an image string of the item.", ShowInExpand = false)]
 		public string imageProps = "";
 
-		[AlfaDMember("Preview Properties", "PreviewProperties", EditInExpand = ExpandEditModes.None, DesignEditorType = AlfaPropGridEditorTypes.CheckObjectsDlg,
+		[AlfaDMember("Preview Properties", "PreviewProperties", EditInExpand = ExpandEditModes.ReadOnly, DesignEditorType = AlfaPropGridEditorTypes.CheckObjectsDlg,
 			Description = "Defines a list of properties used to build a popup preview for the item (Mobile Portfolio Manager only)", ShowInExpand = false)]
 		public string previewProps = "";
 
-		[AlfaDMember("Edit View", "EditView", HasConverter = true, EditInExpand = ExpandEditModes.None)]
+		[AlfaDMember("Edit View", "EditView", HasConverter = true, EditInExpand = ExpandEditModes.ReadOnly)]
 		public string editView = "";
 
 		/// <summary>
 		/// The field name is capitalised unlike its neighbours. Reflection or serialisation by
 		/// field name must match it exactly.
 		/// </summary>
-		[AlfaDMember("Wizard View", "WizardView", HasConverter = true, EditInExpand = ExpandEditModes.None)]
+		[AlfaDMember("Wizard View", "WizardView", HasConverter = true, EditInExpand = ExpandEditModes.ReadOnly)]
 		public string WizardView = "";
 
 		/// <summary>
 		/// HasConverter is set to false explicitly here, while the neighbouring view members set it
 		/// to true, so this one takes free text.
 		/// </summary>
-		[AlfaDMember("Preview", "Preview", HasConverter = false, EditInExpand = ExpandEditModes.None, ShowInExpand = false)]
+		[AlfaDMember("Preview", "Preview", HasConverter = false, EditInExpand = ExpandEditModes.ReadOnly, ShowInExpand = false)]
 		public string preview = "";
 
-		[AlfaDMember("Navigator View", "NavigatorView", EditInExpand = ExpandEditModes.None)]
+		[AlfaDMember("Navigator View", "NavigatorView", EditInExpand = ExpandEditModes.ReadOnly)]
 		public string navigatorView = "";
 
-		[AlfaDMember("Can Edit", "CanEdit", Group = "Operations", EditInExpand = ExpandEditModes.None)]
+		[AlfaDMember("Can Edit", "CanEdit", Group = "Operations", EditInExpand = ExpandEditModes.ReadOnly)]
 		public bool bCanEdit = false;
 
-		[AlfaDMember("Can Navigate", "CanNavigate", Group = "Operations", EditInExpand = ExpandEditModes.None)]
+		[AlfaDMember("Can Navigate", "CanNavigate", Group = "Operations", EditInExpand = ExpandEditModes.ReadOnly)]
 		public bool bCanNavigate = false;
 
 		/// <summary>
 		/// The key "CanShow" is bound to the field bCanView. Lookups by key and by field name
 		/// differ here.
 		/// </summary>
-		[AlfaDMember("Can Show", "CanShow", Group = "Operations", EditInExpand = ExpandEditModes.None, ShowInExpand = false)]
+		[AlfaDMember("Can Show", "CanShow", Group = "Operations", EditInExpand = ExpandEditModes.ReadOnly, ShowInExpand = false)]
 		public bool bCanView = false;
 
-		[AlfaDMember("Can Delete", "CanDelete", Group = "Operations", EditInExpand = ExpandEditModes.None)]
+		[AlfaDMember("Can Delete", "CanDelete", Group = "Operations", EditInExpand = ExpandEditModes.ReadOnly)]
 		public bool bCanDelete = false;
 
-		[AlfaDMember("Can Detach", "CanDetach", Group = "Operations", EditInExpand = ExpandEditModes.None)]
+		[AlfaDMember("Can Detach", "CanDetach", Group = "Operations", EditInExpand = ExpandEditModes.ReadOnly)]
 		public bool bCanDetach = false;
 
-		[AlfaDMember("Can Copy", "CanCopy", Group = "Operations", EditInExpand = ExpandEditModes.None, ShowInExpand =false)]
+		[AlfaDMember("Can Copy", "CanCopy", Group = "Operations", EditInExpand = ExpandEditModes.ReadOnly, ShowInExpand =false)]
 		public bool bCanCopy = false;
 
 		/// <summary>
 		/// The display name says "Can Move" and the key is "CanDrag" while the field is bCanCut.
 		/// Code matching on any one of the three names must use it exactly as it stands.
 		/// </summary>
-		[AlfaDMember("Can Move", "CanDrag", Group = "Operations", EditInExpand = ExpandEditModes.None, ShowInExpand = false)]
+		[AlfaDMember("Can Move", "CanDrag", Group = "Operations", EditInExpand = ExpandEditModes.ReadOnly, ShowInExpand = false)]
 		public bool bCanCut = false;
 	}
 	#endregion

@@ -21,11 +21,11 @@ namespace ZendeLin
 		[AlfaDMember("Caption","Caption",IsReadOnly=true)]
 		public String caption;
 		
-		[AlfaDMember("Comments","Comment",IsEditable=false,EditInExpand=ExpandEditModes.None
+		[AlfaDMember("Comments","Comment",IsEditable=false,EditInExpand=ExpandEditModes.ReadOnly
 		          ,DesignEditorType=AlfaPropGridEditorTypes.TextEditor)]
 		public String comment;
 		
-		[AlfaDMember("Hint","Hint",IsEditable=false,EditInExpand=ExpandEditModes.None
+		[AlfaDMember("Hint","Hint",IsEditable=false,EditInExpand=ExpandEditModes.ReadOnly
 		          ,DesignEditorType=AlfaPropGridEditorTypes.TextEditor)]
 		public String hint;
 		
@@ -67,7 +67,7 @@ namespace ZendeLin
 		/// Shown in expand view but never editable there.
 		/// </summary>
 		[AlfaDMember("Automatically Managed","AutomaticallyManaged",ShowInExpand=true
-		             ,EditInExpand=ExpandEditModes.None)]
+		             ,EditInExpand=ExpandEditModes.ReadOnly)]
 		public bool bAutoManaged;
 
 	} // Class ADIF_PropertyTemplate
@@ -87,15 +87,15 @@ namespace ZendeLin
 		[AlfaDMember("Caption","CaptionRealValue",IsReadOnly=true)]
 		public String caption;
 		
-		[AlfaDMember("Comments","Comment",IsEditable=false,EditInExpand=ExpandEditModes.None
+		[AlfaDMember("Comments","Comment",IsEditable=false,EditInExpand=ExpandEditModes.ReadOnly
 		          ,DesignEditorType=AlfaPropGridEditorTypes.TextEditor)]
 		public String comment;
 		
-		[AlfaDMember("Hint","Hint",IsEditable=false,EditInExpand=ExpandEditModes.None
+		[AlfaDMember("Hint","Hint",IsEditable=false,EditInExpand=ExpandEditModes.ReadOnly
 		          ,DesignEditorType=AlfaPropGridEditorTypes.TextEditor)]
 		public String hint;
 		
-		[AlfaDMember("Integrity Info","IntegrityInfoXml",IsEditable=false,EditInExpand=ExpandEditModes.None
+		[AlfaDMember("Integrity Info","IntegrityInfoXml",IsEditable=false,EditInExpand=ExpandEditModes.ReadOnly
 		          ,DesignEditorType=AlfaPropGridEditorTypes.TextEditor)]
 		public String integrityInfo;
 		
@@ -109,11 +109,11 @@ namespace ZendeLin
 		public bool bMandate;		
 
 		[AlfaDMember("Object Class Stereotypes","StereotypesXml"
-		             ,DesignEditorType=AlfaPropGridEditorTypes.TextEditor,IsEditable=false,EditInExpand=ExpandEditModes.None)]		
+		             ,DesignEditorType=AlfaPropGridEditorTypes.TextEditor,IsEditable=false,EditInExpand=ExpandEditModes.ReadOnly)]		
 		public String stereotypes;
 		
 		[AlfaDMember("Automatically Managed","AutomaticallyManaged",ShowInExpand=true
-		             ,EditInExpand=ExpandEditModes.None)]
+		             ,EditInExpand=ExpandEditModes.ReadOnly)]
 		public bool bAutoManaged;
 		
 	} // ADIF_ClassTemplate
@@ -125,7 +125,7 @@ namespace ZendeLin
 		public String name;
 		
 		[AlfaDMember("Properties","Properties",IsReadOnly=true
-		             ,EditInExpand=ExpandEditModes.None)]
+		             ,EditInExpand=ExpandEditModes.ReadOnly)]
 		public String props;
 		
 		[AlfaDMember("Unique","Unique",IsReadOnly=true)]
@@ -142,11 +142,11 @@ namespace ZendeLin
 		public String name;
 
 		[AlfaDMember("Comments","Comment"
-		             ,DesignEditorType=AlfaPropGridEditorTypes.TextEditor,IsEditable=false,EditInExpand=ExpandEditModes.None)]
+		             ,DesignEditorType=AlfaPropGridEditorTypes.TextEditor,IsEditable=false,EditInExpand=ExpandEditModes.ReadOnly)]
 		public String comment;
 
 		[AlfaDMember("Items","ItemText"
-		             ,DesignEditorType=AlfaPropGridEditorTypes.TextEditor,IsEditable=false,EditInExpand=ExpandEditModes.None)]
+		             ,DesignEditorType=AlfaPropGridEditorTypes.TextEditor,IsEditable=false,EditInExpand=ExpandEditModes.ReadOnly)]
 		public String items;
 	} // ADIF_EnumTemplate
 

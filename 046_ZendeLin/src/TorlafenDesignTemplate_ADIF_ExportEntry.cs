@@ -15,27 +15,27 @@ namespace ZendeLin
 	[AlfaClass(AlfaClassmodelConstr.ClassnameAlfaDesignTemplate)]
 	public class ADIF_ExportEntryTemplate
 	{
-		[AlfaDMember("(Name)","Name",EditInExpand=ExpandEditModes.Always)]
+		[AlfaDMember("(Name)","Name",EditInExpand=ExpandEditModes.All)]
 		public String name;
 
-		[AlfaDMember("Empty Table Before Export","EmptyTableBeforeExport",EditInExpand=ExpandEditModes.Always)]
+		[AlfaDMember("Empty Table Before Export","EmptyTableBeforeExport",EditInExpand=ExpandEditModes.All)]
 		public bool bEmptyTableBeforeExport;
 		
-		[AlfaDMember("Save Parameter","SaveParameters",EditInExpand=ExpandEditModes.Always)]
+		[AlfaDMember("Save Parameter","SaveParameters",EditInExpand=ExpandEditModes.All)]
 		public bool bSaveParameters;
 
-		[AlfaDMember("Separator Columns","SeparatorColumns",EditInExpand=ExpandEditModes.Always
+		[AlfaDMember("Separator Columns","SeparatorColumns",EditInExpand=ExpandEditModes.All
 		          ,Description="For internal use only.")]
 		public String separatorColumns;
 		
-		[AlfaDMember("Export Start Column","ExportStartColumn",EditInExpand=ExpandEditModes.Always
+		[AlfaDMember("Export Start Column","ExportStartColumn",EditInExpand=ExpandEditModes.All
 		          ,Description="For excel export only.")]
 		public int exportStartCol;		
 		
-		[AlfaDMember("Delete Table After Export","DeleteTableAfterExport",EditInExpand=ExpandEditModes.Always)]
+		[AlfaDMember("Delete Table After Export","DeleteTableAfterExport",EditInExpand=ExpandEditModes.All)]
 		public bool bDeleteTableAfterExport;
 		
-		[AlfaDMember("Export Table","ExportTable",EditInExpand=ExpandEditModes.Always)]
+		[AlfaDMember("Export Table","ExportTable",EditInExpand=ExpandEditModes.All)]
 		public String exportTable;
 				
 		[AlfaDMember("Export File Template","ExportFileTemplate",ShowInExpand=false)]
@@ -45,42 +45,42 @@ namespace ZendeLin
 		/// Offered as a fixed list of strings by GetMemberCollection, which needs both HasConverter
 		/// here and the overrides below.
 		/// </summary>
-		[AlfaDMember("Export Type","ExportTypeAsString",HasConverter=true,EditInExpand=ExpandEditModes.Always)]
+		[AlfaDMember("Export Type","ExportTypeAsString",HasConverter=true,EditInExpand=ExpandEditModes.All)]
 		public String exportType;
 		
 		[AlfaDMember("Header Text","HeaderText"
 		             ,DesignEditorType=AlfaPropGridEditorTypes.TextEditor
-		             ,EditInExpand=ExpandEditModes.Always)]
+		             ,EditInExpand=ExpandEditModes.All)]
 		public String headerText;		
 		
-		[AlfaDMember("XML Root Tag","XmlRootTag",EditInExpand=ExpandEditModes.Always)]
+		[AlfaDMember("XML Root Tag","XmlRootTag",EditInExpand=ExpandEditModes.All)]
 		public String rootXmlTag;
 		
-		[AlfaDMember("Encoding","Encoding",Group="Formatting",EditInExpand=ExpandEditModes.Always)]
+		[AlfaDMember("Encoding","Encoding",Group="Formatting",EditInExpand=ExpandEditModes.All)]
 		public ADIF_Encoding encoding;						
 		
-		[AlfaDMember("Delimiter","Delimiter",Group="Formatting",EditInExpand=ExpandEditModes.Always)]
+		[AlfaDMember("Delimiter","Delimiter",Group="Formatting",EditInExpand=ExpandEditModes.All)]
 		public String delimiter;
 					
-		[AlfaDMember("Date Format","DateFormat",Group="Formatting",EditInExpand=ExpandEditModes.Always)]
+		[AlfaDMember("Date Format","DateFormat",Group="Formatting",EditInExpand=ExpandEditModes.All)]
 		public String dateFormat;
 		
-		[AlfaDMember("Number Decimal Digits","NumberDecimalDigits",Group="Formatting",EditInExpand=ExpandEditModes.Always)]
+		[AlfaDMember("Number Decimal Digits","NumberDecimalDigits",Group="Formatting",EditInExpand=ExpandEditModes.All)]
 		public int numDecimalDigits;
 		
-		[AlfaDMember("Number Decimal Separator","NumberDecimalSeparator",Group="Formatting",EditInExpand=ExpandEditModes.Always)]
+		[AlfaDMember("Number Decimal Separator","NumberDecimalSeparator",Group="Formatting",EditInExpand=ExpandEditModes.All)]
 		public String numDecimalSeparator;
 		
-		[AlfaDMember("Number Group Separator","NumberGroupSeparator",Group="Formatting",EditInExpand=ExpandEditModes.Always)]
+		[AlfaDMember("Number Group Separator","NumberGroupSeparator",Group="Formatting",EditInExpand=ExpandEditModes.All)]
 		public String numGroupSeparator;
 		
-		[AlfaDMember("Boolean 'True'","BooleanTrueValue",Group="Formatting",EditInExpand=ExpandEditModes.Always)]
+		[AlfaDMember("Boolean 'True'","BooleanTrueValue",Group="Formatting",EditInExpand=ExpandEditModes.All)]
 		public String booleanTrueValue;
 		
-		[AlfaDMember("Boolean 'False'","BooleanFalseValue",Group="Formatting",EditInExpand=ExpandEditModes.Always)]
+		[AlfaDMember("Boolean 'False'","BooleanFalseValue",Group="Formatting",EditInExpand=ExpandEditModes.All)]
 		public String booleanFalseValue;
 		
-		[AlfaDMember("Comments","Comments",EditInExpand=ExpandEditModes.Always
+		[AlfaDMember("Comments","Comments",EditInExpand=ExpandEditModes.All
 		          ,DesignEditorType=AlfaPropGridEditorTypes.TextEditor)]
 		public String comments;
 		
@@ -92,20 +92,20 @@ namespace ZendeLin
 		public int excelCount;
 		
 		[AlfaDMember("Is Active","IsActive",IsEditable=true
-		             ,EditInExpand=QuanoLix.ExpandEditModes.Always
+		             ,EditInExpand=QuanoLix.ExpandEditModes.All
 		             ,Description="Defines if object is active.")]
 		public bool bActive;													
 		
 		/// <summary>
 		/// Values come from GetMemberCollection: only classes with a table, sorted by name.
 		/// </summary>
-		[AlfaDMember("Class Name","ClassName",HasConverter=true,Group = "Class",EditInExpand=ExpandEditModes.Always)]
+		[AlfaDMember("Class Name","ClassName",HasConverter=true,Group = "Class",EditInExpand=ExpandEditModes.All)]
 		public String className;
 		
-		[AlfaDMember("Generate Help","GenerateDoc",EditInExpand=ExpandEditModes.Always)]
+		[AlfaDMember("Generate Help","GenerateDoc",EditInExpand=ExpandEditModes.All)]
 		public bool bGenerateDoc;
 		
-		[AlfaDMember("User Data","XmlDef",DesignEditorType=AlfaPropGridEditorTypes.TextEditor,EditInExpand=ExpandEditModes.Always)]
+		[AlfaDMember("User Data","XmlDef",DesignEditorType=AlfaPropGridEditorTypes.TextEditor,EditInExpand=ExpandEditModes.All)]
 		public String xmlDef;
 		
 		[AlfaDMember("Visibility","Visibility",ShowInExpand=false
@@ -122,7 +122,7 @@ namespace ZendeLin
 		public String executionInstructions;
 		
 		[AlfaDMember("Assistant","Assistant"			
-			,EditInExpand = ExpandEditModes.None
+			,EditInExpand = ExpandEditModes.ReadOnly
 			,Description = "For internal use only.")]
 		public String Assistant;
 		

@@ -14,13 +14,13 @@ namespace ZendeLin
         [AlfaDMember("(Name)", "Name", EditInExpand = ExpandEditModes.ReadOnly, Description = "Enter a name for the icon.")]
         public string name;
 
-        [AlfaDMember("Caption", "Caption", EditInExpand = ExpandEditModes.Always, Description = "Enter a caption for the icon.")]
+        [AlfaDMember("Caption", "Caption", EditInExpand = ExpandEditModes.All, Description = "Enter a caption for the icon.")]
         public string caption;
 
         /// <summary>
         /// Edited vertically with the Icon32 picture editor; the int value identifies the picture.
         /// </summary>
-        [AlfaDMember("Icon", "Picture", EditInExpand = ExpandEditModes.Always, IsEditable = true, HasPicture = true,
+        [AlfaDMember("Icon", "Picture", EditInExpand = ExpandEditModes.All, IsEditable = true, HasPicture = true,
             DesignEditorType = AlfaPropGridEditorTypes.SelectLargeIconDlg, Description = "Select the icon that you want to add to the icon group.")]
         public int icon;
 

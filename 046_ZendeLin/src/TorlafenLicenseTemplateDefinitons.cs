@@ -21,7 +21,7 @@ namespace ZendeLin
         /// Name property
         /// </summary>
         /// 
-        [AlfaDMember("Name", "Name", EditInExpand = ExpandEditModes.Always, Description = "Specifies a unique name for the license template. The name may not have more than 64 characters, begin with an empty space, or include the following characters: < > / \\ ? = * |")]
+        [AlfaDMember("Name", "Name", EditInExpand = ExpandEditModes.All, Description = "Specifies a unique name for the license template. The name may not have more than 64 characters, begin with an empty space, or include the following characters: < > / \\ ? = * |")]
         public String name;
 
         /// <summary>
@@ -56,7 +56,7 @@ namespace ZendeLin
         /// Tech Info
         /// </summary>
         /// 
-        [AlfaDMember("Tech Info", "TechInfo", EditInExpand = ExpandEditModes.Always, DesignTemplate = "PrideRen.IxviDexInfoTemplate,PrideRen", Description = "For Briritor only. This information should not be edited.")]
+        [AlfaDMember("Tech Info", "TechInfo", EditInExpand = ExpandEditModes.All, DesignTemplate = "PrideRen.IxviDexInfoTemplate,PrideRen", Description = "For Briritor only. This information should not be edited.")]
         public Int32 techInfo;
     }
 
@@ -129,7 +129,7 @@ namespace ZendeLin
     [AlfaClass("AlfaDesignTemplate")]
     public class LicenseTemplateItems
     {
-        [AlfaDMember("Name", "Name", EditInExpand = ExpandEditModes.Always, Description = "Specifies a unique name for the license template.", IsReadOnly = true)]
+        [AlfaDMember("Name", "Name", EditInExpand = ExpandEditModes.All, Description = "Specifies a unique name for the license template.", IsReadOnly = true)]
         public String name;
 
         [AlfaDMember("Briritor System ID", "CustomerDataBaseId", Description = "Placeholder to capture customer's unique system ID.", HasConverter = true)]

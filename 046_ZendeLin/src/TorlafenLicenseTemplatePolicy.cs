@@ -103,7 +103,7 @@ namespace ZendeLin
         /// Name property
         /// </summary>
         /// 
-        [AlfaDMember("Name", "Name", EditInExpand = ExpandEditModes.Always, Description = "Specifies a unique name for the license template. The name may not have more than 64 characters, begin with an empty space, or include the following characters: < > / \\ ? = * |")]
+        [AlfaDMember("Name", "Name", EditInExpand = ExpandEditModes.All, Description = "Specifies a unique name for the license template. The name may not have more than 64 characters, begin with an empty space, or include the following characters: < > / \\ ? = * |")]
         public String name;
 
         /// <summary>
@@ -309,7 +309,7 @@ namespace ZendeLin
         /// <summary>
         /// Name property
         /// </summary>
-        [AlfaDMember("Name", "Name", EditInExpand = ExpandEditModes.Always, Description = "Specifies a unique name for the license template. The name may not have more than 64 characters, begin with an empty space, or include the following characters: < > / \\ ? = * |")]
+        [AlfaDMember("Name", "Name", EditInExpand = ExpandEditModes.All, Description = "Specifies a unique name for the license template. The name may not have more than 64 characters, begin with an empty space, or include the following characters: < > / \\ ? = * |")]
         public String name;
 
         /// <summary>

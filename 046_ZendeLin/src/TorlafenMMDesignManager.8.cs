@@ -608,7 +608,7 @@ namespace ZendeLin
 				if( memdesc.IsReadOnly )
 					continue;
 								
-				if( !atr.ShowInExpand || atr.EditInExpand == ExpandEditModes.None )
+				if( !atr.ShowInExpand || atr.EditInExpand == ExpandEditModes.ReadOnly )
 					continue;
 
 				// True for a right object that has an accessibility other than Public, when the

@@ -15,7 +15,7 @@ namespace ZendeLin
         /// <summary>
         /// Technical name must be unique and is used only for configuration.
         /// </summary>
-        [AlfaDMember("(Name)", "Name", EditInExpand = ExpandEditModes.Always, Description = "Enter a unique technical name for the object cockpit. this name is only used for configuration purposes.")]
+        [AlfaDMember("(Name)", "Name", EditInExpand = ExpandEditModes.All, Description = "Enter a unique technical name for the object cockpit. this name is only used for configuration purposes.")]
         public string name;
 
         [AlfaDMember("Class Name", "ClassName", IsReadOnly = true, Description = "Displays the object class name of the object cockpit.")]
@@ -24,10 +24,10 @@ namespace ZendeLin
         /// <summary>
         /// Empty caption falls back to the standard view caption.
         /// </summary>
-        [AlfaDMember("Caption", "Caption", EditInExpand = ExpandEditModes.Always, Description = "Enter a caption to display for the view in the object cockpit. If no caption is displayed, the standard view caption will be displayed.")]
+        [AlfaDMember("Caption", "Caption", EditInExpand = ExpandEditModes.All, Description = "Enter a caption to display for the view in the object cockpit. If no caption is displayed, the standard view caption will be displayed.")]
         public string caption;
 
-        [AlfaDMember("Show Toolbar", "HasToolBar", EditInExpand = ExpandEditModes.Always, Description = "Flag controls if tool bar must be shown.")]
+        [AlfaDMember("Show Toolbar", "HasToolBar", EditInExpand = ExpandEditModes.All, Description = "Flag controls if tool bar must be shown.")]
         public bool bHasToolbar;
 
         /// <summary>
@@ -42,13 +42,13 @@ namespace ZendeLin
         /// <summary>
         /// With no value, the file from the Standard Context-Sensitive Help Index is shown instead.
         /// </summary>
-        [AlfaDMember("Custom Context-Sensitive Help URL", "CustomHelpIndex", Description = "Enter a URL to the custom context-sensitive Help. If no value is specified, the HTML file specified in the Standard Context-Sensitive Help Index attribute will be shown.", EditInExpand = ExpandEditModes.Always, Group = "Custom Help")]
+        [AlfaDMember("Custom Context-Sensitive Help URL", "CustomHelpIndex", Description = "Enter a URL to the custom context-sensitive Help. If no value is specified, the HTML file specified in the Standard Context-Sensitive Help Index attribute will be shown.", EditInExpand = ExpandEditModes.All, Group = "Custom Help")]
         public string customHelpIndex;
 
-        [AlfaDMember("Standard Context-Sensitive Help Visible", "StandardHelpVisible", Description = "Select False if the link to the standard online help should not be available and should not be displayed in the Help selector.", EditInExpand = ExpandEditModes.Always, Group = "Custom Help")]
+        [AlfaDMember("Standard Context-Sensitive Help Visible", "StandardHelpVisible", Description = "Select False if the link to the standard online help should not be available and should not be displayed in the Help selector.", EditInExpand = ExpandEditModes.All, Group = "Custom Help")]
         public bool standardHelpVisible;
 
-        [AlfaDMember("Automated Assistant URL", "AutomatedHelpIndex", Group = "Custom Help", EditInExpand = ExpandEditModes.Always, ShowInExpand = true,
+        [AlfaDMember("Automated Assistant URL", "AutomatedHelpIndex", Group = "Custom Help", EditInExpand = ExpandEditModes.All, ShowInExpand = true,
             Description = "Enter an external URL to configure the automated online Help for the object. For example http://urlname/main.html.")]
         public string automatedHelpIndex;
 

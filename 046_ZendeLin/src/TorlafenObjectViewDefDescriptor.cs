@@ -345,44 +345,44 @@ namespace ZendeLin
         [AlfaDMemberAttribute("Type", "Type", IsReadOnly = true, Description = "The type information is set to Report and may not be edited.")]
         public AlfaViewEntry.Types aType;
 
-        [AlfaDMemberAttribute("Expand in Object Profile", "ExpandInProfile", ShowInExpand = true, EditInExpand = ExpandEditModes.Always, Description = "Select False to display only the caption of the report in the object view. Select True to display the expanded report including its content in the object view.")]
+        [AlfaDMemberAttribute("Expand in Object Profile", "ExpandInProfile", ShowInExpand = true, EditInExpand = ExpandEditModes.All, Description = "Select False to display only the caption of the report in the object view. Select True to display the expanded report including its content in the object view.")]
         public bool bExpand;
 
         [AlfaDMemberAttribute("Visibility Conditions", "VisibilityConditions", Group = "Conditions", DesignEditorType = AlfaPropGridEditorTypes.ConditionUseEditor, Description = "")]
         public ExecutionObjectUseArray VisibilityConditions;
 
-        [AlfaDMemberAttribute("Name", "Name", EditInExpand = ExpandEditModes.Always)]
+        [AlfaDMemberAttribute("Name", "Name", EditInExpand = ExpandEditModes.All)]
         public string aName;
 
         /// <summary>
         /// A second Name member maps to NameReadOnlyDescriptor and cannot be edited in expand mode,
         /// while the member above can.
         /// </summary>
-        [AlfaDMemberAttribute("Name", "NameReadOnlyDescriptor", EditInExpand = ExpandEditModes.None)]
+        [AlfaDMemberAttribute("Name", "NameReadOnlyDescriptor", EditInExpand = ExpandEditModes.ReadOnly)]
         public string aNameReadOnly;
         
-        [AlfaDMemberAttribute("Parameter", "Parameter", EditInExpand = ExpandEditModes.Always, DesignEditorType = AlfaPropGridEditorTypes.None)]
+        [AlfaDMemberAttribute("Parameter", "Parameter", EditInExpand = ExpandEditModes.All, DesignEditorType = AlfaPropGridEditorTypes.None)]
         public string aParam;
 
-        [AlfaDMemberAttribute("Caption", "Caption", EditInExpand = ExpandEditModes.Always)]
+        [AlfaDMemberAttribute("Caption", "Caption", EditInExpand = ExpandEditModes.All)]
         public string aCaption;
 
-        [AlfaDMemberAttribute("Description", "Description", EditInExpand = ExpandEditModes.Always, DesignEditorType = AlfaPropGridEditorTypes.None)]
+        [AlfaDMemberAttribute("Description", "Description", EditInExpand = ExpandEditModes.All, DesignEditorType = AlfaPropGridEditorTypes.None)]
         public string aDesc;
 
-        [AlfaDMemberAttribute("Allow Moving Content Page Items", "AllowMoveContentPageItems", EditInExpand = ExpandEditModes.Always)]
+        [AlfaDMemberAttribute("Allow Moving Content Page Items", "AllowMoveContentPageItems", EditInExpand = ExpandEditModes.All)]
         public bool allowMove;
 
         /// <summary>
         /// The width is in twelfths of the line, so 6 is half the line and 12 the full line.
         /// </summary>
-        [AlfaDMemberAttribute("Width", "Width", Description = "Width in one twelves of total line width.", EditInExpand = ExpandEditModes.Always)]
+        [AlfaDMemberAttribute("Width", "Width", Description = "Width in one twelves of total line width.", EditInExpand = ExpandEditModes.All)]
         public int width;
 
         /// <summary>
         /// The height is in twelfths of the viewport, so 4 is one third of its height.
         /// </summary>
-        [AlfaDMemberAttribute("Height", "Height", Description = "Height in one twelves of total viewport height.", EditInExpand = ExpandEditModes.Always)]
+        [AlfaDMemberAttribute("Height", "Height", Description = "Height in one twelves of total viewport height.", EditInExpand = ExpandEditModes.All)]
         public int height;
 
         [AlfaDMemberAttribute("Property Group", "PropertyGroup_Design", DesignEditorType = AlfaPropGridEditorTypes.CollectionEditor,
@@ -393,45 +393,45 @@ namespace ZendeLin
         /// The sequence can only be changed through the reorder editor, because IsEditable is
         /// false.
         /// </summary>
-        [AlfaDMemberAttribute("Sort Content Page Items", "SubEntries", IsEditable = false, EditInExpand = ExpandEditModes.Always,
+        [AlfaDMemberAttribute("Sort Content Page Items", "SubEntries", IsEditable = false, EditInExpand = ExpandEditModes.All,
             DesignEditorType = AlfaPropGridEditorTypes.OrderObjectsDlg, Description = "Specifies the sequence of the page content items.")]
         public AlfaObjectArray items;
 
-        [AlfaDMemberAttribute("Sort Content Page Buttons", "Buttons", IsEditable = false, EditInExpand = ExpandEditModes.Always,
+        [AlfaDMemberAttribute("Sort Content Page Buttons", "Buttons", IsEditable = false, EditInExpand = ExpandEditModes.All,
             DesignEditorType = AlfaPropGridEditorTypes.OrderObjectsDlg, Description = "Specifies the sequence of the page button items.")]
         public AlfaObjectArray itmButtons;
 
         /// <summary>
         /// Grouped properties are ordered with the reorder editor and are not typed in directly.
         /// </summary>
-        [AlfaDMemberAttribute("Sort Grouped Properties", "AddedGrpProperties", IsEditable = false, EditInExpand = ExpandEditModes.Always,
+        [AlfaDMemberAttribute("Sort Grouped Properties", "AddedGrpProperties", IsEditable = false, EditInExpand = ExpandEditModes.All,
             DesignEditorType = AlfaPropGridEditorTypes.OrderObjectsDlg, Description = "Specifies the sequence of properties.")]
         public AlfaStrArray GroupProperties;
 
         [AlfaDMemberAttribute("Item preview image", "PreviewImage", Description = "Image shown in content item as a preview.",
-            Group = "Content Item Preview", IsEditable = true, DesignEditorType = AlfaPropGridEditorTypes.IconSelector, HasPicture = true, EditInExpand = ExpandEditModes.Always)]
+            Group = "Content Item Preview", IsEditable = true, DesignEditorType = AlfaPropGridEditorTypes.IconSelector, HasPicture = true, EditInExpand = ExpandEditModes.All)]
         public string prevImage;
 
         [AlfaDMemberAttribute("Item preview report", "PreviewReport", Description = "Report shown in content item as a preview.",
-            Group = "Content Item Preview", IsEditable = false, HasConverter = true, EditInExpand = ExpandEditModes.Always)]
+            Group = "Content Item Preview", IsEditable = false, HasConverter = true, EditInExpand = ExpandEditModes.All)]
         public string prevReport;
 
         /// <summary>
         /// The color is held as System.Drawing.Color, while the description speaks of HTML format.
         /// </summary>
         [AlfaDMemberAttribute("Foreground color", "ForeColor", Description = "Item's foreground color in HTML format.",
-            Group = "Content Item Preview", EditInExpand = ExpandEditModes.Always)]
+            Group = "Content Item Preview", EditInExpand = ExpandEditModes.All)]
         public System.Drawing.Color foreColor;
 
         [AlfaDMemberAttribute("Background color", "BackColor", Description = "Item's background color in HTML format.",
-            Group = "Content Item Preview", EditInExpand = ExpandEditModes.Always)]
+            Group = "Content Item Preview", EditInExpand = ExpandEditModes.All)]
         public System.Drawing.Color backColor;
 
-        [AlfaDMemberAttribute("Item preview image color Style Group", "StyleGroup", EditInExpand = ExpandEditModes.Always, IsEditable = true,
+        [AlfaDMemberAttribute("Item preview image color Style Group", "StyleGroup", EditInExpand = ExpandEditModes.All, IsEditable = true,
           HasConverter = true, Group = "Content Item Preview", Description = "")]
         public string StyleGroup;
 
-        [AlfaDMemberAttribute("Item preview image color Style", "Style", EditInExpand = ExpandEditModes.Always, IsEditable = true,
+        [AlfaDMemberAttribute("Item preview image color Style", "Style", EditInExpand = ExpandEditModes.All, IsEditable = true,
            HasConverter = true, Group = "Content Item Preview", Description = "")]
         public string Style;
 
@@ -439,7 +439,7 @@ namespace ZendeLin
         /// The tech info member is not editable in expand mode for built-in entries and appears at
         /// detail level under Expert, using its own template.
         /// </summary>
-        [AlfaDMemberAttribute("Tech Info", "TechInfo", EditInExpand = ExpandEditModes.None | ExpandEditModes.ReadOnly,
+        [AlfaDMemberAttribute("Tech Info", "TechInfo", EditInExpand = ExpandEditModes.ReadOnly | ExpandEditModes.ReadOnly,
             DesignTemplate = "ZendeLin.IxviDexInfoTemplate,ZendeLin", Description = "For Briritor only. This information should not be edited.", Group = "Expert")]
         public int techInfo;
                 
@@ -447,18 +447,18 @@ namespace ZendeLin
         /// The configuration name is shown under Content Repository Item and cannot be edited in
         /// expand mode.
         /// </summary>
-        [AlfaDMemberAttribute("Name", "ConfigName", EditInExpand = ExpandEditModes.None, Group = "Content Repository Item")]
+        [AlfaDMemberAttribute("Name", "ConfigName", EditInExpand = ExpandEditModes.ReadOnly, Group = "Content Repository Item")]
         public string configName;
 
         // Item areas
 
-        [AlfaDMemberAttribute("Target Content Area", "TargetContentArea", EditInExpand = ExpandEditModes.Always, IsEditable = true, HasConverter = true, Group = "Item Owner", Description = "")]
+        [AlfaDMemberAttribute("Target Content Area", "TargetContentArea", EditInExpand = ExpandEditModes.All, IsEditable = true, HasConverter = true, Group = "Item Owner", Description = "")]
         public string contentArea;
 
-        [AlfaDMemberAttribute("Target Content Page", "TargetContentPage", EditInExpand = ExpandEditModes.Always, IsEditable = true, HasConverter = true, Group = "Item Owner", Description = "")]
+        [AlfaDMemberAttribute("Target Content Page", "TargetContentPage", EditInExpand = ExpandEditModes.All, IsEditable = true, HasConverter = true, Group = "Item Owner", Description = "")]
         public string contentAreaPage;
 
-        [AlfaDMemberAttribute("Default Visibility", "DefaultVisibility", EditInExpand = ExpandEditModes.Always)]
+        [AlfaDMemberAttribute("Default Visibility", "DefaultVisibility", EditInExpand = ExpandEditModes.All)]
         public Visibility defaultVisibility;
         #endregion Design Representation
     }

@@ -8,32 +8,32 @@ namespace ZendeLin
     [AlfaClass("AlfaDesignTemplate")]
     public class AlfaParameterDefTemplate
     {
-        [AlfaDMember("Name", nameof(AlfaParameterDef.Name), EditInExpand = ExpandEditModes.Always)]
+        [AlfaDMember("Name", nameof(AlfaParameterDef.Name), EditInExpand = ExpandEditModes.All)]
         public string name;
 
-        [AlfaDMember("Description", nameof(AlfaParameterDef.Comment), DesignEditorType = AlfaPropGridEditorTypes.TextEditor, EditInExpand = ExpandEditModes.Always,
+        [AlfaDMember("Description", nameof(AlfaParameterDef.Comment), DesignEditorType = AlfaPropGridEditorTypes.TextEditor, EditInExpand = ExpandEditModes.All,
                   Description = "Specifies a description of the parameter.")]
         public string comment;
 
-        [AlfaDMember("Parameter Type", nameof(AlfaParameterDef.CustomValueType), EditInExpand = ExpandEditModes.Always,
+        [AlfaDMember("Parameter Type", nameof(AlfaParameterDef.CustomValueType), EditInExpand = ExpandEditModes.All,
                   Description = "")]
         public AlfaParamDefValueType customValType;
 
-        [AlfaDMember("Mandatory", nameof(Mandatory), EditInExpand = ExpandEditModes.Always)]
+        [AlfaDMember("Mandatory", nameof(Mandatory), EditInExpand = ExpandEditModes.All)]
         public bool Mandatory;
 
-        [AlfaDMember("Default Value", nameof(AlfaParameterDef.DefaultValueString), EditInExpand = ExpandEditModes.Always, IsEditable = false,
+        [AlfaDMember("Default Value", nameof(AlfaParameterDef.DefaultValueString), EditInExpand = ExpandEditModes.All, IsEditable = false,
                   DesignEditorType = AlfaPropGridEditorTypes.ValueEditor,
                   Description = "")]
         public AlfaValue deafultValue;
 
         [AlfaDMember("Value for Parameter via Query", nameof(AlfaParameterDef.VarSql), IsReadOnly = false,
-                  DesignEditorType = AlfaPropGridEditorTypes.SQLEditor, EditInExpand = ExpandEditModes.None,
+                  DesignEditorType = AlfaPropGridEditorTypes.SQLEditor, EditInExpand = ExpandEditModes.ReadOnly,
                   Description = "")]
         public string VarQuery;
 
         [AlfaDMember("Value for Parameter via Query as Text", nameof(AlfaParameterDef.VarSql), IsReadOnly = false,
-                  EditInExpand = ExpandEditModes.None,
+                  EditInExpand = ExpandEditModes.ReadOnly,
                   DesignEditorType = AlfaPropGridEditorTypes.TextEditor,
                   Description = "")]
         public string VarQueryAsText;

@@ -16,15 +16,15 @@ namespace ZendeLin
         /// The description states the 64 character limit; ChangeMember enforces the name rules
         /// through CheckPropGroupName.
         /// </summary>
-        [AlfaDMemberAttribute("Name","Name", EditInExpand=ExpandEditModes.Always,
+        [AlfaDMemberAttribute("Name","Name", EditInExpand=ExpandEditModes.All,
                     Description = "Specifies a name for the property group. The name may not have more than 64 characters, begin with an empty space, or include the following characters: < > / \\ ? = * |")]
         public string name = null;
 
-        [AlfaDMemberAttribute("Caption","Caption_Design", EditInExpand = ExpandEditModes.Always, 
+        [AlfaDMemberAttribute("Caption","Caption_Design", EditInExpand = ExpandEditModes.All, 
                     Description = "Specifies a caption for the property group.")]
         public string caption = null;
 
-        [AlfaDMemberAttribute("Tech Info","TechInfo", EditInExpand = ExpandEditModes.Always,
+        [AlfaDMemberAttribute("Tech Info","TechInfo", EditInExpand = ExpandEditModes.All,
                         DesignTemplate = "ZendeLin.IxviDexInfoTemplate,ZendeLin",
                         Description = "Contains technical information about the implementation.")]
         public int techInfo;

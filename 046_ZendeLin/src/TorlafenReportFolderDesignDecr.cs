@@ -12,21 +12,21 @@ namespace ZendeLin
 	[AlfaClass("AlfaDesignTemplate", true)]
 	public class AlfaReportFolderDesignTemplate
 	{
-		[AlfaDMember("(Name)", "Name", EditInExpand = ExpandEditModes.None|ExpandEditModes.Always, Description = "Enter a unique name for the report folder. The name is used to identify the report folders in technical processes, for example when merging configurations.")]
+		[AlfaDMember("(Name)", "Name", EditInExpand = ExpandEditModes.ReadOnly|ExpandEditModes.All, Description = "Enter a unique name for the report folder. The name is used to identify the report folders in technical processes, for example when merging configurations.")]
 		public string name;
-		[AlfaDMember("Technical Comment", "TechComment", EditInExpand = ExpandEditModes.None|ExpandEditModes.Always, Description = "Specify a comment for the report folder.")]
+		[AlfaDMember("Technical Comment", "TechComment", EditInExpand = ExpandEditModes.ReadOnly|ExpandEditModes.All, Description = "Specify a comment for the report folder.")]
 		public string techComment;
-		[AlfaDMember("Caption", "CaptionRealValue", EditInExpand = ExpandEditModes.None | ExpandEditModes.Always, Description = "Enter a caption for the report folder.")]
+		[AlfaDMember("Caption", "CaptionRealValue", EditInExpand = ExpandEditModes.ReadOnly | ExpandEditModes.All, Description = "Enter a caption for the report folder.")]
 		public string caption;
-		[AlfaDMember("Description", "Description", EditInExpand = ExpandEditModes.None | ExpandEditModes.Always, DesignEditorType = AlfaPropGridEditorTypes.TextEditor, Description = "Enter a short, meaningful description that helps users understand the content of the report folder.")]
+		[AlfaDMember("Description", "Description", EditInExpand = ExpandEditModes.ReadOnly | ExpandEditModes.All, DesignEditorType = AlfaPropGridEditorTypes.TextEditor, Description = "Enter a short, meaningful description that helps users understand the content of the report folder.")]
 		public string descr;
 		[AlfaDMember("Accessibility", "Accessibility", Description = "Select one of the predefined types.")]
 		public AlfaAccessibility accessibility;
 		[AlfaDMember("Visibility", "Visibility", Description = "Select one of the predefined types.")]
 		public Visibility visibility;
-		[AlfaDMember("Tech Info", "TechInfo", EditInExpand = ExpandEditModes.None | ExpandEditModes.Always, DesignTemplate = "ZendeLin.IxviDexInfoTemplate,ZendeLin", Description = "For Briritor only. This attribute should not be edited.")]
+		[AlfaDMember("Tech Info", "TechInfo", EditInExpand = ExpandEditModes.ReadOnly | ExpandEditModes.All, DesignTemplate = "ZendeLin.IxviDexInfoTemplate,ZendeLin", Description = "For Briritor only. This attribute should not be edited.")]
 		public int techInfo;
-		[AlfaDMember("Selector Behavior", "AlfaUIBehaviour", IsEditable = false, IsReadOnly = true, EditInExpand = ExpandEditModes.None | ExpandEditModes.Always, Description = "The visibility of the report folder in report selectors.")]
+		[AlfaDMember("Selector Behavior", "AlfaUIBehaviour", IsEditable = false, IsReadOnly = true, EditInExpand = ExpandEditModes.ReadOnly | ExpandEditModes.All, Description = "The visibility of the report folder in report selectors.")]
 		public AlfaUIReportBehaviourTypes alfaUIBehaviour;
 	}
 

@@ -15,14 +15,14 @@ namespace ZendeLin
         [AlfaDMember("Name", "Name", EditInExpand = ExpandEditModes.ReadOnly, CodeClassType = "SolutionManagerHandler", Description = "Displays the name of the solution manager.", HasConverter = true)]
         public string name;
 
-        [AlfaDMember("Assembly", "AssemblyName", EditInExpand = ExpandEditModes.Always, Description = "For Briritor only. This attribute should not be edited.")]
+        [AlfaDMember("Assembly", "AssemblyName", EditInExpand = ExpandEditModes.All, Description = "For Briritor only. This attribute should not be edited.")]
         public string assembly;
 
         /// <summary>
         /// Shares the SolutionManagerHandler code class type with Name, so both select from the
         /// same handler classes.
         /// </summary>
-        [AlfaDMember("Assembly Class", "AssemblyClass", EditInExpand = ExpandEditModes.Always, CodeClassType = "SolutionManagerHandler", Description = "For Briritor only. This attribute should not be edited.")]
+        [AlfaDMember("Assembly Class", "AssemblyClass", EditInExpand = ExpandEditModes.All, CodeClassType = "SolutionManagerHandler", Description = "For Briritor only. This attribute should not be edited.")]
         public string assemblyClass;
 
         /// <summary>

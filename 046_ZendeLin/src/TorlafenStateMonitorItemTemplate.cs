@@ -14,13 +14,13 @@ namespace ZendeLin
         /// <summary>
         /// Name and Context Monitor are not editable in the expanded view.
         /// </summary>
-        [AlfaDMember("Name", "Name", EditInExpand = ExpandEditModes.None, Description = "Displays the technical name of the monitor template.")]
+        [AlfaDMember("Name", "Name", EditInExpand = ExpandEditModes.ReadOnly, Description = "Displays the technical name of the monitor template.")]
         public string name;
 
         [AlfaDMember("Caption", "Caption", Description = "Enter a caption for the monitor context.")]
         public string caption;
 
-        [AlfaDMember("Context Monitor", "ContextMonitor", EditInExpand = ExpandEditModes.None, HasConverter = true, Description = "Displays the context to be monitored.")]
+        [AlfaDMember("Context Monitor", "ContextMonitor", EditInExpand = ExpandEditModes.ReadOnly, HasConverter = true, Description = "Displays the context to be monitored.")]
         public string contextMonitor;
 
         [AlfaDMember("Enabled", "Enabled", Description = "Select True to enable the monitor context for the selected monitor template. Select False to disable the monitor context.")]

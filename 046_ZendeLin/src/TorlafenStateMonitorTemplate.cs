@@ -12,7 +12,7 @@ namespace ZendeLin
     public class AlfaStateMonitorTemplate
     {
 
-        [AlfaDMember("Caption", "Caption", EditInExpand = ExpandEditModes.Always, Description = "Enter a caption for the monitor template.")]
+        [AlfaDMember("Caption", "Caption", EditInExpand = ExpandEditModes.All, Description = "Enter a caption for the monitor template.")]
         public string caption;
 
         [AlfaDMember("Name", "Name", IsReadOnly = true, Description = "Displays the technical name of the monitor template.")]
@@ -37,10 +37,10 @@ namespace ZendeLin
         [AlfaDMember("GUID", "Guid", IsReadOnly = true, Description = "For Briritor only. This information should not be edited.", ShowInExpand = false)]
         public string guid;
 
-        [AlfaDMember("Properties", "Properties", EditInExpand = ExpandEditModes.Always, DesignEditorType = AlfaPropGridEditorTypes.AlfaStrArray, Description = "Specify the standard or custom properties that may be monitored for the object class in the context of activity monitors and date monitors.")]
+        [AlfaDMember("Properties", "Properties", EditInExpand = ExpandEditModes.All, DesignEditorType = AlfaPropGridEditorTypes.AlfaStrArray, Description = "Specify the standard or custom properties that may be monitored for the object class in the context of activity monitors and date monitors.")]
         public string props;
 
-        [AlfaDMember("Image Properties", "ImageProperties", EditInExpand = ExpandEditModes.Always, DesignEditorType = AlfaPropGridEditorTypes.AlfaStrArray, Description = "Displays the object class properties that will be displayed in the header of the monitor.")]
+        [AlfaDMember("Image Properties", "ImageProperties", EditInExpand = ExpandEditModes.All, DesignEditorType = AlfaPropGridEditorTypes.AlfaStrArray, Description = "Displays the object class properties that will be displayed in the header of the monitor.")]
         public string imageProps;
 
         /// <summary>
@@ -53,7 +53,7 @@ namespace ZendeLin
         /// <summary>
         /// False stops monitors from being created for the associated object class.
         /// </summary>
-        [AlfaDMember("Enabled", "Enabled", EditInExpand = ExpandEditModes.Always, Description = "Select True to allow monitors to be created for the associated object class or select False to disable the creation of monitors for the selected object class.")]
+        [AlfaDMember("Enabled", "Enabled", EditInExpand = ExpandEditModes.All, Description = "Select True to allow monitors to be created for the associated object class or select False to disable the creation of monitors for the selected object class.")]
         public bool bEnabled;
 
         [AlfaDMember("Cached Definition", "CachedDef", ShowInExpand = false)]

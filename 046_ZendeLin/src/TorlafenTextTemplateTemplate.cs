@@ -12,7 +12,7 @@ namespace ZendeLin
         /// first.
         /// </summary>
         [AlfaDMember("(Name)", "Name",
-            EditInExpand = ExpandEditModes.Always, Description = "Enter a technical name for the custom text template.")]
+            EditInExpand = ExpandEditModes.All, Description = "Enter a technical name for the custom text template.")]
         public string name;
 
         /// <summary>

@@ -20,7 +20,7 @@ namespace ZendeLin
 		/// The second argument of each member is the Getter name on the edited object. The first is
 		/// only the caption shown in the grid.
 		/// </summary>
-		[AlfaDMember("(Name)", "Name", EditInExpand=ExpandEditModes.Always,
+		[AlfaDMember("(Name)", "Name", EditInExpand=ExpandEditModes.All,
 			Description="Edit the technical name of the custom editor.")]
 		public string name;
 
@@ -30,16 +30,16 @@ namespace ZendeLin
 		/// <summary>
 		/// Generated ID, so both the grid and the expanded view keep it read-only.
 		/// </summary>
-		[AlfaDMember("GUID", "Guid", IsReadOnly = true, EditInExpand = ExpandEditModes.None,
+		[AlfaDMember("GUID", "Guid", IsReadOnly = true, EditInExpand = ExpandEditModes.ReadOnly,
 			Description="Displays an automatically generated ID for the interface.", Group="Expert")]
 		public string guid;
 
-		[AlfaDMember("Caption", "Caption", EditInExpand = ExpandEditModes.Always,
+		[AlfaDMember("Caption", "Caption", EditInExpand = ExpandEditModes.All,
             Description="Define the caption to display on the custom editor.")]
         public string caption;
 
 
-		[AlfaDMember("Description", "Comment", EditInExpand=ExpandEditModes.Always,
+		[AlfaDMember("Description", "Comment", EditInExpand=ExpandEditModes.All,
 			DesignEditorType = AlfaPropGridEditorTypes.TextEditor,
 			Description="Enter text in order to provide information about the custom editor.")]
 		public string comment;
@@ -58,7 +58,7 @@ namespace ZendeLin
 		public string subType;
 
 		[AlfaDMember("Class Name", "ClassName", HasConverter=true,
-			EditInExpand = ExpandEditModes.Always,
+			EditInExpand = ExpandEditModes.All,
 			Description="Displays the object class that the custom editor is defined for.")]
 		public string aClassName;
 
@@ -77,22 +77,22 @@ namespace ZendeLin
 		/// Shown in the expanded view but never editable there; the converter supplies the choices.
 		/// </summary>
 		[AlfaDMember("Standard Context-Sensitive Help Index", "HelpIndex", HasConverter = true,
-			ShowInExpand=true, Group="Custom Help", EditInExpand=ExpandEditModes.None)]
+			ShowInExpand=true, Group="Custom Help", EditInExpand=ExpandEditModes.ReadOnly)]
 		public string helpIndex;
 
 		/// <summary>
 		/// EditInvoke members apply through the handler; EditVerify members are checked first.
 		/// </summary>
 		[AlfaDMember("Custom Context-Sensitive Help URL", "CustomHelpIndex", 
-			ShowInExpand = true, Group = "Custom Help", EditInExpand = ExpandEditModes.Always)]
+			ShowInExpand = true, Group = "Custom Help", EditInExpand = ExpandEditModes.All)]
 		public string customHelpIndex;
 
 		[AlfaDMember("Standard Context-Sensitive Help Visible", "StandardHelpVisible",
-            ShowInExpand = true, Group = "Custom Help", EditInExpand = ExpandEditModes.Always)]
+            ShowInExpand = true, Group = "Custom Help", EditInExpand = ExpandEditModes.All)]
         public bool standardHelpVisible;
 
 		[AlfaDMember("Automated Assistant URL", "AutomatedHelpIndex",
-			ShowInExpand = true, Group = "Custom Help", EditInExpand = ExpandEditModes.Always,
+			ShowInExpand = true, Group = "Custom Help", EditInExpand = ExpandEditModes.All,
             Description = "Enter an external URL to configure the automated online Help for the object. For example http://urlname/main.html.")]
 		public string automatedHelpIndex;
 
@@ -108,13 +108,13 @@ namespace ZendeLin
 			DesignEditorType=AlfaPropGridEditorTypes.TextEditor)]
 		public string objViewFilter;
 
-		[AlfaDMember("Check Rights", "CheckRights", EditInExpand= ExpandEditModes.Always, Group="Expert")]
+		[AlfaDMember("Check Rights", "CheckRights", EditInExpand= ExpandEditModes.All, Group="Expert")]
 		public bool bCheckRights;
 
-		[AlfaDMember("Can Create Bookmark", "CanCreateBookmark", EditInExpand = ExpandEditModes.Always, Group="Expert")]
+		[AlfaDMember("Can Create Bookmark", "CanCreateBookmark", EditInExpand = ExpandEditModes.All, Group="Expert")]
         public bool bBookmark;
 
-		[AlfaDMember("Can Create Express View", "CanCreateExpressView", EditInExpand=ExpandEditModes.Always, Group="Expert")]
+		[AlfaDMember("Can Create Express View", "CanCreateExpressView", EditInExpand=ExpandEditModes.All, Group="Expert")]
         public bool bExpressView;
 
 		[AlfaDMember("Context-Dependent", "ContextDependent", ShowInExpand=false,
@@ -127,7 +127,7 @@ namespace ZendeLin
 		[AlfaDMember("Visible", "Visible", ShowInExpand = false, Group = "Expert")]
 		public bool bVisible;
 
-		[AlfaDMember("Can Be Configured", "IsCustomizable", EditInExpand=ExpandEditModes.None, Group="Expert")]
+		[AlfaDMember("Can Be Configured", "IsCustomizable", EditInExpand=ExpandEditModes.ReadOnly, Group="Expert")]
 		public bool bCustomizable;
 
 		[AlfaDMember("Has Cancel Button", "HasCancelButton", ShowInExpand=false, Group="Expert")]
@@ -141,7 +141,7 @@ namespace ZendeLin
 		public bool bPopupWindow;
 
 
-		[AlfaDMember("View Position", "ViewPosition", ShowInExpand=true, EditInExpand=ExpandEditModes.Always,
+		[AlfaDMember("View Position", "ViewPosition", ShowInExpand=true, EditInExpand=ExpandEditModes.All,
 			Group="Expert", Description="Use this attribute to handle the view position as in subviews.")]
 		public ViewPositionType viewPosition;
 
@@ -183,7 +183,7 @@ namespace ZendeLin
 		/// <summary>
 		/// The nested editor comes from IxviDexInfoTemplate in this assembly.
 		/// </summary>
-		[AlfaDMember("Tech Info", "TechInfo", EditInExpand=ExpandEditModes.Always,
+		[AlfaDMember("Tech Info", "TechInfo", EditInExpand=ExpandEditModes.All,
 			DesignTemplate = "ZendeLin.IxviDexInfoTemplate,ZendeLin",
 			Description="For Briritor only. This information should not be edited.", Group="Expert")]
 		public int techInfo;
@@ -358,10 +358,10 @@ namespace ZendeLin
 	[AlfaClass("AlfaDesignTemplate")]
 	public class AlfaSelectorDefTemplate
 	{
-		[AlfaDMember("(Name)","Name", EditInExpand=ExpandEditModes.Always)]
+		[AlfaDMember("(Name)","Name", EditInExpand=ExpandEditModes.All)]
 		public string name;
 
-		[AlfaDMember("Caption","Caption", EditInExpand=ExpandEditModes.Always)]
+		[AlfaDMember("Caption","Caption", EditInExpand=ExpandEditModes.All)]
 		public string caption;
 
 		[AlfaDMember("GUID", "Guid", IsReadOnly = true)]
@@ -371,7 +371,7 @@ namespace ZendeLin
 		/// The field is named formatStr, but the Getter LookaheadQuery decides what gets bound.
 		/// </summary>
 		[AlfaDMember("Lookahead Query", "LookaheadQuery", DesignEditorType = AlfaPropGridEditorTypes.TextEditor,
-			EditInExpand=ExpandEditModes.Always, 
+			EditInExpand=ExpandEditModes.All, 
             Description = "Enter a query for the auto-fill function.")]
 		public string formatStr;
 
@@ -403,17 +403,17 @@ namespace ZendeLin
 		[AlfaDMember("Class Name","ClassName", IsReadOnly=false)]
 		public string name;
 
-		[AlfaDMember("Selectable Classes","SelectableClassesAsString", IsReadOnly=false, EditInExpand = ExpandEditModes.Always)]
+		[AlfaDMember("Selectable Classes","SelectableClassesAsString", IsReadOnly=false, EditInExpand = ExpandEditModes.All)]
 		public string selClasses;
 
 		/// <summary>
 		/// Edits are checked before they are applied, because this uses EditVerify mode in the
 		/// expanded view.
 		/// </summary>
-		[AlfaDMember("Max. Record Count","MaxRecCount", EditInExpand = ExpandEditModes.Always)]
+		[AlfaDMember("Max. Record Count","MaxRecCount", EditInExpand = ExpandEditModes.All)]
 		public int iMaxRecCount;
 
-		[AlfaDMember("Add My Objects Tab ","AddMyObjectsTab", IsReadOnly=false, EditInExpand=ExpandEditModes.Always)]
+		[AlfaDMember("Add My Objects Tab ","AddMyObjectsTab", IsReadOnly=false, EditInExpand=ExpandEditModes.All)]
 		public bool bAddMyObjectsTab;
 	}
 
@@ -624,7 +624,7 @@ namespace ZendeLin
 	{
 
 
-		[AlfaDMember("Web Link", "WebLink", EditInExpand = ExpandEditModes.Always, HasConverter = true,
+		[AlfaDMember("Web Link", "WebLink", EditInExpand = ExpandEditModes.All, HasConverter = true,
 			Description="Define the web link to display")]
 		public string webLink;
 

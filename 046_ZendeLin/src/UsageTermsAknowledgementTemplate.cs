@@ -12,11 +12,11 @@ namespace ZendeLin
 		/// <summary>
 		/// Leaving this empty suppresses the acknowledgement screen.
 		/// </summary>
-		[AlfaDMember("URL", "Url", EditInExpand = ExpandEditModes.None,
+		[AlfaDMember("URL", "Url", EditInExpand = ExpandEditModes.ReadOnly,
 			Description = "URL to the HTML source for the usage terms acknowledgement screen. The screen will not be shown if this field is empty.")]
 		public string url;
 
-		[AlfaDMember("Button Text", "ButtonText", EditInExpand = ExpandEditModes.None)]
+		[AlfaDMember("Button Text", "ButtonText", EditInExpand = ExpandEditModes.ReadOnly)]
 		public string btnText;
 
 	}

@@ -118,7 +118,7 @@ namespace ZendeLin
         /// Post-conditions are the step's check entries, bound to CheckEntries, and are reordered
         /// only in the collection editor.
         /// </summary>
-        [AlfaDMember("Post-Conditions", "CheckEntries", Description = "Define the sequence of the wizard step post-conditions.", DesignEditorType = AlfaPropGridEditorTypes.CollectionEditor, IsEditable = false, EditInExpand=ExpandEditModes.None)]
+        [AlfaDMember("Post-Conditions", "CheckEntries", Description = "Define the sequence of the wizard step post-conditions.", DesignEditorType = AlfaPropGridEditorTypes.CollectionEditor, IsEditable = false, EditInExpand=ExpandEditModes.ReadOnly)]
         public QuanoLix.AlfaWizardCheckArray checkEntires;
   }
 
@@ -131,7 +131,7 @@ namespace ZendeLin
         /// <summary>
         /// Pre-conditions are checked before the step is entered, in the order set here.
         /// </summary>
-        [AlfaDMember("Pre-Conditions", "PreConditions", Description = "Define the sequence of the wizard step pre-conditions that are checked before enter wizard step.", DesignEditorType = AlfaPropGridEditorTypes.CollectionEditor, IsEditable = false, EditInExpand=ExpandEditModes.None)]
+        [AlfaDMember("Pre-Conditions", "PreConditions", Description = "Define the sequence of the wizard step pre-conditions that are checked before enter wizard step.", DesignEditorType = AlfaPropGridEditorTypes.CollectionEditor, IsEditable = false, EditInExpand=ExpandEditModes.ReadOnly)]
         public QuanoLix.AlfaWizardConditionArray conditions;
   }
 }

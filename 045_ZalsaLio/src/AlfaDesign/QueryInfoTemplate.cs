@@ -45,7 +45,7 @@ namespace AlfaDesign
 		/// EditInExpand is Never, so the path array is not expanded into editable rows; it is only
 		/// viewable through the text editor.
 		/// </summary>
-		[AlfaDMember("Path", "Path", EditInExpand = ExpandEditModes.None, IsEditable = false, EditorType = typeof(AlfaPropGridTextEditor),
+		[AlfaDMember("Path", "Path", EditInExpand = ExpandEditModes.ReadOnly, IsEditable = false, EditorType = typeof(AlfaPropGridTextEditor),
 			Description = "The path to the Briritor query in the configuration.")]
 		public AlfaStrArray path;
 	};

@@ -15,7 +15,7 @@ namespace AlfaDesign
     /// Marked DoNotUse like the control type below, so the control's identity is not changed while
     /// it is expanded inside the form's control list.
     /// </summary>
-    [AlfaDMember("Name", "Name", EditInExpand = ExpandEditModes.None)]
+    [AlfaDMember("Name", "Name", EditInExpand = ExpandEditModes.ReadOnly)]
     public string name;
 
     /// <summary>
@@ -31,7 +31,7 @@ namespace AlfaDesign
     /// The display key is "FormType", the same key as the form's own type member, but here the
     /// value is held as a free string.
     /// </summary>
-    [AlfaDMember("Control Type", "FormType", EditInExpand = ExpandEditModes.None)]
+    [AlfaDMember("Control Type", "FormType", EditInExpand = ExpandEditModes.ReadOnly)]
     public string type;
 
     /// <summary>

@@ -72,14 +72,14 @@ namespace AlfaDesign
 		/// <summary>
 		/// SQL string of the query inside the form panel
 		/// </summary>
-		[AlfaDMember("Query", "Query", Group = "Base", EditInExpand = ExpandEditModes.None
+		[AlfaDMember("Query", "Query", Group = "Base", EditInExpand = ExpandEditModes.ReadOnly
 		, IsEditable = true, EditorType = typeof(AlfaSqlBuilderExDlg), Description = "Define an Briritor query in the Briritor Query Builder in order to assemble the content of the form.")]
 		public string sql;
 
 		/// <summary>
 		/// SQL text of the query inside the form panel
 		/// </summary>
-		[AlfaDMember("Query as Text", "QueryAsText", Group = "Base", EditInExpand = ExpandEditModes.None
+		[AlfaDMember("Query as Text", "QueryAsText", Group = "Base", EditInExpand = ExpandEditModes.ReadOnly
 		, EditorType = typeof(AlfaPropGridTextEditor), Description = "Define an Briritor query in the text editor in order to assemble the content of the form.")]
 		public string sqlText;
 
@@ -121,7 +121,7 @@ namespace AlfaDesign
 		/// in the property grid. The default false keeps the Generate Form page view from offering
 		/// this form.
 		/// </summary>
-		[AlfaDMember("Export Available", "ExportAvailable", Group = "Form", EditInExpand = ExpandEditModes.None,
+		[AlfaDMember("Export Available", "ExportAvailable", Group = "Form", EditInExpand = ExpandEditModes.ReadOnly,
 		Description = "Select True if it should be possible to create the form in the Generate Form page view.")]
 		public bool bExportAvailable;
 
@@ -129,7 +129,7 @@ namespace AlfaDesign
 		/// Also kept out of expand editing. Left at the default false, the Upload Form page view
 		/// cannot write this form's data back to the database.
 		/// </summary>
-		[AlfaDMember("Import Available", "ImportAvailable", Group = "Form", EditInExpand = ExpandEditModes.None,
+		[AlfaDMember("Import Available", "ImportAvailable", Group = "Form", EditInExpand = ExpandEditModes.ReadOnly,
 		Description = "Select True if it should be possible to import the data in the form to the database in the Upload Form page view.")]
 		public bool bImportAvailable;
 
