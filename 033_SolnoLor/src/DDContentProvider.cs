@@ -1868,7 +1868,7 @@ namespace SolnoLor
 				diagram.UndoManager.AddCommand(c);
 				
 				dc.UpdateDiagramObject(obj, node);
-				node.ImageScaling = DiagramShapeImageScaling.AutoSize;
+				node.ImageScaling = DiagramShapeImageScaling.Scale;
 				// resize to image size
 				AlfaDiagramNodeShape shape = node.Shape as AlfaDiagramNodeShape;
 				if (shape.Image != null)

@@ -50,14 +50,6 @@ namespace QuanoLix
         /// </summary>
         UserDefined = 7,
         UserSymbol = 8,
-        Target = 9,
-        Source = 11,
-        PreviousSegment = 12,
-        PerpFootOnSegment = 13,
         None = 14,
-        NextSegment = 15,
-        Bend2 = 17,
-        Bend1 = 18,
-        AfterSegment = 19,
     }
 }

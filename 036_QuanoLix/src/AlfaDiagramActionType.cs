@@ -17,6 +17,6 @@ namespace QuanoLix
         Magnification,
         Selecting,
         /// New members: kinds of their own that the callers name and no existing member holds.
-        NoAction = 0,  TOOL = 9, ScriptExecution = 10, StandardActionSelect = 11, EnabledAction = 12,
+        NoAction = 0,  EnabledAction = 12,
     }
 }

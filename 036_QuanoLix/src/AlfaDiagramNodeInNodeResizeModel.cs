@@ -17,8 +17,5 @@ namespace QuanoLix
         /// Minimum node üst üst sınıra kadar git.
         /// </summary>
         KeepChildNodeSize = 2,
-        KeepGroupNodeSizeAndMoveInnerContent = 3,
-        AfterMaxZoomOutScaleGroupNode = 4,
-        AfterMaxZoomOutExpandGroupNode = 5,
     }
 }

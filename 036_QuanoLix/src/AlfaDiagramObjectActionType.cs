@@ -12,7 +12,5 @@ namespace QuanoLix
         Modify,
         Position,
 
-        /// New members: kinds of their own that the callers name and no existing member holds.
-        Select = 4,
     }
 }

@@ -25,6 +25,5 @@ namespace QuanoLix
         /// Comes after HandlerValue, so it is 5.
         /// </summary>
         QueryValue,
-        VisualElement = 6,
     }
 }

@@ -1484,7 +1484,7 @@ namespace PrideRen
                     // The name is appended when there is no definition, no name dependency, or a
                     // primary-base dependency on a non-primary diagram, because only then the
                     // caption does not already carry the object name.
-                    bool appendName = diagramDef == null || diagramDef.NameDependency == DiagramNameDependency.None
+                    bool appendName = diagramDef == null || diagramDef.NameDependency == DiagramNameDependency.OwnName
                                       || diagramDef.NameDependency == DiagramNameDependency.PrimaryMasterName 
                                          && !primary;
 

@@ -379,7 +379,7 @@ public class AlfaWorkflowDiagramEngine : DiagramBaseEngine {
                 }
                 nodeRt.SetText(node.DesignName, theVal);
                 break;
-              case AlfaDiagramObjectContentType.VisualElement:
+              case AlfaDiagramObjectContentType.PropertyValue:
                 string fileName = itemProp.GetImage(imageVals);
                 nodeRt.SetText(node.DesignName, fileName);
                 break;
@@ -468,7 +468,7 @@ public class AlfaWorkflowDiagramEngine : DiagramBaseEngine {
                   }
                   nodeRt.SetText(node.DesignName, theVal);
                   break;
-                case AlfaDiagramObjectContentType.VisualElement:
+                case AlfaDiagramObjectContentType.PropertyValue:
                   string fileName = val.ToString();
                   nodeRt.SetText(node.DesignName, fileName);
                   break;

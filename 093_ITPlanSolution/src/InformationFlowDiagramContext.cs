@@ -691,7 +691,7 @@ namespace ITPlanSolution
 		public LinkDecoration GetLinkDecorationDef(AlfaDiagramLink aLink, string aLinkText)
 		{
 			//link decoration def
-			LinkDecoration def = new LinkDecoration(AlfaDecorationPosition.Target, aLinkText);
+			LinkDecoration def = new LinkDecoration(AlfaDecorationPosition.End, aLinkText);
 			def.AlwaysNew = true;
 			
 			InformationFlowClassDef classDef = GetIFClassDef(cntx.GetClassName(aLink.ObjRef));

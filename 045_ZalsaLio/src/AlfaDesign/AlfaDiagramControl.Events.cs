@@ -88,12 +88,12 @@ public partial class AlfaDiagramControl : Panel, IPresentationPanel {
                         shapeChanged = false;
                         break;
                     }
-                case AlfaDiagramActionType.ScriptExecution: {
+                case AlfaDiagramActionType.Positioning: {
                         DisplayPosition( logPoint );
                         break;
                     }
                 case AlfaDiagramActionType.NoAction:
-                case AlfaDiagramActionType.StandardActionSelect: {
+                case AlfaDiagramActionType.EnabledAction: {
                         // Handle simple left click
                         state.ActionType = AlfaDiagramActionType.NoAction;
 

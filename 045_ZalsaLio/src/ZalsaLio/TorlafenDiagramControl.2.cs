@@ -557,7 +557,7 @@ namespace AlfaDesign
                                     }
                                     return;
                                 }
-                            case AlfaDiagramObjectActionType.Select:
+                            case AlfaDiagramObjectActionType.Position:
                                 {
                                     AlfaDiagramObject dbs = FindSelectionObject(p);
                                     // Alt turns a click on an object into a rubber-band selection

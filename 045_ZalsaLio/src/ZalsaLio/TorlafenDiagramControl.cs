@@ -483,7 +483,7 @@ namespace AlfaDesign
                 // Select.
                 case System.Windows.Forms.Keys.ShiftKey:
                 case System.Windows.Forms.Keys.Alt:
-                    if (state.ActionType != AlfaDiagramActionType.TOOL)
+                    if (state.ActionType != AlfaDiagramActionType.EnabledAction)
                         break;
                     SetEnabledAction(StandardDiagramPositionActions.Select);
                     break;
@@ -491,7 +491,7 @@ namespace AlfaDesign
                 case System.Windows.Forms.Keys.ControlKey:
                     // Ctrl alone re-evaluates the action under the mouse; with Shift or Alt also
                     // held, the Select action set above is kept.
-                    if ((e.Shift == true) || (e.Alt == true) || (state.ActionType != AlfaDiagramActionType.TOOL))
+                    if ((e.Shift == true) || (e.Alt == true) || (state.ActionType != AlfaDiagramActionType.EnabledAction))
                         break;
                     // The key event has no mouse position, so the screen cursor position is
                     // converted to client and then logical coordinates.
@@ -686,7 +686,7 @@ namespace AlfaDesign
             {
                 case System.Windows.Forms.Keys.ControlKey:
                     // While Shift is still held, the Select action stays in force.
-                    if ((e.Shift != true) && (state.ActionType == AlfaDiagramActionType.TOOL))
+                    if ((e.Shift != true) && (state.ActionType == AlfaDiagramActionType.EnabledAction))
                     {
                         System.Drawing.Point p = System.Windows.Forms.Control.MousePosition;
                         p = PointToClient(p);
@@ -698,7 +698,7 @@ namespace AlfaDesign
                 case System.Windows.Forms.Keys.ShiftKey:
                 case System.Windows.Forms.Keys.Alt:
 
-                    if (state.ActionType == AlfaDiagramActionType.TOOL)
+                    if (state.ActionType == AlfaDiagramActionType.EnabledAction)
                     {
                         System.Drawing.Point p = System.Windows.Forms.Control.MousePosition;
                         p = PointToClient(p);

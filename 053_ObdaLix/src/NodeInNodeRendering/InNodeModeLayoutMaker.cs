@@ -244,7 +244,7 @@ static public class InNodeModeLayoutMaker
           // Grows the container until the items fit or a count or size limit is hit. Each grid
           // cell is the largest child plus padding on both sides; e.g. largest child 40x20 with
           // padding 5 gives 50x30 cells.
-          case AlfaDiagramNodeInNodeResizeModel.AfterMaxZoomOutExpandGroupNode:
+          case AlfaDiagramNodeInNodeResizeModel.KeepChildNodeSize:
             {
             (var containerSize, var containerColumns, var containerRows, var countedItems) = RectangleContainerPacker.PackItemsInflatingContainer(new AlfaDSize(maxItemWidth + groupLO.NodeInNodeChildNodePadding + groupLO.NodeInNodeChildNodePadding, maxItemHeight + groupLO.NodeInNodeChildNodePadding + groupLO.NodeInNodeChildNodePadding),
                                                                                                                                                   itemCount,
@@ -307,7 +307,7 @@ static public class InNodeModeLayoutMaker
             }
           // Keeps the container size and shrinks the children so more fit, but never below the
           // minimal child size, or the largest child size if that is smaller.
-          case AlfaDiagramNodeInNodeResizeModel.AfterMaxZoomOutScaleGroupNode:
+          case AlfaDiagramNodeInNodeResizeModel.KeepGroupNodeSize:
             {
             var minimumItemWidth = Math.Min(groupLO.NodeInNodeMinimalChildNodeSize, maxItemWidth);
             var minimumItemHeight = Math.Min(groupLO.NodeInNodeMinimalChildNodeSize, maxItemHeight);
@@ -359,7 +359,7 @@ static public class InNodeModeLayoutMaker
             }
           // Keeps both the container and the child sizes; only the children that fit at their
           // largest size are shown.
-          case AlfaDiagramNodeInNodeResizeModel.KeepGroupNodeSizeAndMoveInnerContent:
+          case AlfaDiagramNodeInNodeResizeModel.KeepAllNodesSize:
             {
             (var fittingCount, var containerColumns, var containerRows) = RectangleContainerPacker.CountItemsFittingIntoContainer(new AlfaDSize(maxItemWidth + groupLO.NodeInNodeChildNodePadding + groupLO.NodeInNodeChildNodePadding, maxItemHeight + groupLO.NodeInNodeChildNodePadding + groupLO.NodeInNodeChildNodePadding),
                                                                                                                                   itemCount,

@@ -372,7 +372,7 @@ namespace PrideRen.PresentationEventHandlers {
                 conInfo.Angle= 0;
                 conInfo.Distance= 1;
                 switch (decorDef.Position) {
-                    case QuanoLix.AlfaDecorationPosition.PreviousSegment:
+                    case QuanoLix.AlfaDecorationPosition.PureStart:
                         conInfo.Distance= 0;
                         conInfo.OwnerPosition= 0;
                         conInfo.Ratio= 0.2;
@@ -381,7 +381,7 @@ namespace PrideRen.PresentationEventHandlers {
                         conInfo.OwnerPosition= 0;
                         conInfo.Ratio= 0.2;
                         break;
-                    case QuanoLix.AlfaDecorationPosition.AfterSegment:
+                    case QuanoLix.AlfaDecorationPosition.Center:
                         int nPoints= 2;
                         if (aTextBox.AttachedTo != null && aTextBox.AttachedTo is QuanoLix.AlfaDiagramLink link) {
                             nPoints= link.Points.Count;
@@ -391,7 +391,7 @@ namespace PrideRen.PresentationEventHandlers {
                         conInfo.OwnerPosition= QuanoLix.AlfaDiagramTiePosition.ToPointIndex(-3, nPoints);
                         conInfo.Ratio= 0.5;
                         break;
-                    case QuanoLix.AlfaDecorationPosition.PerpFootOnSegment:
+                    case QuanoLix.AlfaDecorationPosition.PureCenter:
                         int nP= 2;
                         if (aTextBox.AttachedTo != null && aTextBox.AttachedTo is QuanoLix.AlfaDiagramLink l1) {
                             nP= l1.Points.Count;
@@ -400,14 +400,14 @@ namespace PrideRen.PresentationEventHandlers {
                         conInfo.Ratio= 0.5;
                         conInfo.Distance= 0;
                         break;
-                    case QuanoLix.AlfaDecorationPosition.End:
+                    case QuanoLix.AlfaDecorationPosition.PureEnd:
                         conInfo.Distance= 0;
                         // FromStart = false makes the ratio count from the link's end, so 0.2 sits
                         // near the target.
                         conInfo.FromStart= false;
                         conInfo.Ratio= 0.2;
                         break;
-                    case QuanoLix.AlfaDecorationPosition.NextSegment:
+                    case QuanoLix.AlfaDecorationPosition.End:
                         conInfo.FromStart= false;
                         conInfo.Ratio= 0.2;
                         break;
@@ -755,8 +755,8 @@ namespace PrideRen.PresentationEventHandlers {
             MibeNor.Model.Response.AlfaControlModels.Diagram.DImage result= new MibeNor.Model.Response.AlfaControlModels.Diagram.DImage {
                 Name= imageName
             };
-            // AutoSize is the designer default, so its scaling type is not sent.
-            if (imageScaling != QuanoLix.DiagramShapeImageScaling.AutoSize) {
+            // Scale is the designer default, so its scaling type is not sent.
+            if (imageScaling != QuanoLix.DiagramShapeImageScaling.Scale) {
                 result.ScalingType= (int)imageScaling;
             }
             if(nodeImage.Image != null) {

@@ -3775,7 +3775,7 @@ namespace PrideRen.PresentationEventHandlers
                 // The client geometry is applied first; the box size is then overridden from the
                 // image.
                 objectConverter.UpdateNode(aBitmap, jNode);
-                aBitmap.ImageScaling = DiagramShapeImageScaling.Proportional;
+                aBitmap.ImageScaling = DiagramShapeImageScaling.Scale;
                 // Override node size
                 AlfaDiagramNodeShape shape = aBitmap.Shape as AlfaDiagramNodeShape;
                 if (shape.Image != null)

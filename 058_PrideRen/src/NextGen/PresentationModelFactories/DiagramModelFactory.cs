@@ -1146,20 +1146,20 @@ using AlfaCore.Infrastructure;
                 ci.Angle = 0;
                 ci.Distance = 1;
 
-                // Bottom, Bend2 and Source sit on the line with distance 0. Top, Bend1 and Target
+                // PureStart, PureCenter and PureEnd sit on the line with distance 0. Start, Center and End
                 // stay at 1. Ratio 0.2 puts the label a fifth of the way along the end segment.
                 switch (def.Position)
                 {
-                    case QuanoLix.AlfaDecorationPosition.Bottom:
+                    case QuanoLix.AlfaDecorationPosition.PureStart:
                         ci.Distance = 0;
                         ci.OwnerPosition = 0;
                         ci.Ratio = 0.2;
                         break;
-                    case QuanoLix.AlfaDecorationPosition.Top:
+                    case QuanoLix.AlfaDecorationPosition.Start:
                         ci.OwnerPosition = 0;
                         ci.Ratio = 0.2;
                         break;
-                    case QuanoLix.AlfaDecorationPosition.Bend1:
+                    case QuanoLix.AlfaDecorationPosition.Center:
                         int nPoints = 2;
                         if (aTextBox.AttachedTo != null && aTextBox.AttachedTo is QuanoLix.AlfaDiagramLink)
                         {
@@ -1169,12 +1169,12 @@ using AlfaCore.Infrastructure;
                                 nPoints = lAttTo.Points.Count;
                             }
                         }
-                        // Both Bend positions resolve through ToPointIndex with -3 and the link's
+                        // Both centre positions resolve through ToPointIndex with -3 and the link's
                         // point count. A label not on a link assumes a two-point line.
                         ci.OwnerPosition = QuanoLix.AlfaDiagramTiePosition.ToPointIndex(-3, nPoints);
                         ci.Ratio = 0.5;
                         break;
-                    case QuanoLix.AlfaDecorationPosition.Bend2:
+                    case QuanoLix.AlfaDecorationPosition.PureCenter:
                         int nPoints2 = 2;
                         if (aTextBox.AttachedTo != null && aTextBox.AttachedTo is QuanoLix.AlfaDiagramLink)
                         {
@@ -1189,12 +1189,12 @@ using AlfaCore.Infrastructure;
                         ci.Distance = 0;
                         break;
                     // FromStart false measures from the target end of the link.
-                    case QuanoLix.AlfaDecorationPosition.Source:
+                    case QuanoLix.AlfaDecorationPosition.PureEnd:
                         ci.Distance = 0;
                         ci.FromStart = false;
                         ci.Ratio = 0.2;
                         break;
-                    case QuanoLix.AlfaDecorationPosition.Target:
+                    case QuanoLix.AlfaDecorationPosition.End:
                         ci.FromStart = false;
                         ci.Ratio = 0.2;
                         break;
@@ -1464,10 +1464,10 @@ using AlfaCore.Infrastructure;
                                     p.Box = new QuanoLix.AlfaDRect(0, 0, 150, 40);
 
                                     p.TextAttr.HorAlign = QuanoLix.HorAlignment.Center;
-                                    p.TextAttr.VerAlign = QuanoLix.VerAlignment.Med;
+                                    p.TextAttr.VerAlign = QuanoLix.VerAlignment.Center;
                                     p.TextAttr.Size = 10;
                                     p.LaneTextAttr.HorAlign = QuanoLix.HorAlignment.Center;
-                                    p.LaneTextAttr.VerAlign = QuanoLix.VerAlignment.Med;
+                                    p.LaneTextAttr.VerAlign = QuanoLix.VerAlignment.Center;
                                     p.LaneTextAttr.Size = 10;
                                 }
                                 DTemplate aTemplate = GetTemplateForStandardItem(aObj);
@@ -2083,8 +2083,8 @@ using AlfaCore.Infrastructure;
                 Url = GetImagePath(nodeImage)
 
             };
-            // Proportional is the client default, so only other scaling types are written.
-            if (imageScaling != QuanoLix.DiagramShapeImageScaling.Proportional)
+            // Scale is the client default, so only other scaling types are written.
+            if (imageScaling != QuanoLix.DiagramShapeImageScaling.Scale)
             {
                 img.ScalingType = (int)imageScaling;
             }
