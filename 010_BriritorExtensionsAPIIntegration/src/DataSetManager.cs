@@ -225,7 +225,7 @@ namespace Briritor.Extensions.APIIntegration
             // The info object is kept here because SecondaryReport needs two settings. Its choice
             // style is set even though the column starts hidden.
             AlfaDataSetColInfo colInfo = ds.Info.CreateColInfo(GAIExportReportMappingDSColumn.SecondaryReport.Header.Tr(), ds.GetColIndex(nameof(GAIExportReportMappingDSColumn.SecondaryReport)));
-            colInfo.ChoicePresentationStyle = InplaceEditChoicePresentationStyle.Auto;
+            colInfo.ChoicePresentationStyle = InplaceEditChoicePresentationStyle.None;
             colInfo.IsVisible = false;
             //Hidden
             ds.Info.CreateColInfo(GAIExportReportMappingDSColumn.PrimaryReportColumn.Header.Tr(), ds.GetColIndex(nameof(GAIExportReportMappingDSColumn.PrimaryReportColumn))).IsVisible = false;

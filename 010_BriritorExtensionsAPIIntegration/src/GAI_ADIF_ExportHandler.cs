@@ -21,7 +21,7 @@ namespace Briritor.Extensions.APIIntegration
         public void Export(ADIF_Export export, ADIF_ExportEntry entry)
         {
             var error = APIIntegrationErrorMsg.ExportStarted.GetExceptionMessage(AlfaExtensions.GAI);
-            error.WriteToADIFAndLogHelper(export.LogWriter,  AlfaLogEntryType.Debug, LogSubjects.ADIF, LogHelperType.Info);
+            error.WriteToADIFAndLogHelper(export.LogWriter,  AlfaLogEntryType.NONE, LogSubjects.ADIF, LogHelperType.Info);
 
             // Resource bundles are reloaded from the database on every run, so the execution
             // instructions and contexts below see the current stored bundles.
@@ -108,21 +108,21 @@ namespace Briritor.Extensions.APIIntegration
                 }
 
                 error = APIIntegrationErrorMsg.ExportCompleted.GetExceptionMessage(AlfaExtensions.GAI);
-                error.WriteToADIFAndLogHelper(export.LogWriter, AlfaLogEntryType.Debug, LogSubjects.ADIF, LogHelperType.Info);
+                error.WriteToADIFAndLogHelper(export.LogWriter, AlfaLogEntryType.NONE, LogSubjects.ADIF, LogHelperType.Info);
 
                 // Created, updated and deleted counts are logged for every resource that succeeds,
                 // even when no response mapping follows.
                 error = String.Format(APIIntegrationErrorMsg.CreatedObjects, response.PostCount);
                 error = error.GetExceptionMessage(AlfaExtensions.GAI);
-                error.WriteToADIFAndLogHelper(export.LogWriter, AlfaLogEntryType.Debug, LogSubjects.ADIF, LogHelperType.Info);
+                error.WriteToADIFAndLogHelper(export.LogWriter, AlfaLogEntryType.NONE, LogSubjects.ADIF, LogHelperType.Info);
 
                 error = String.Format(APIIntegrationErrorMsg.UpdatedObjects, response.PatchCount);
                 error = error.GetExceptionMessage(AlfaExtensions.GAI);
-                error.WriteToADIFAndLogHelper(export.LogWriter, AlfaLogEntryType.Debug, LogSubjects.ADIF, LogHelperType.Info);
+                error.WriteToADIFAndLogHelper(export.LogWriter, AlfaLogEntryType.NONE, LogSubjects.ADIF, LogHelperType.Info);
 
                 error = String.Format(APIIntegrationErrorMsg.DeletedObjects, response.DeleteCount);
                 error = error.GetExceptionMessage(AlfaExtensions.GAI);
-                error.WriteToADIFAndLogHelper(export.LogWriter, AlfaLogEntryType.Debug, LogSubjects.ADIF, LogHelperType.Info);
+                error.WriteToADIFAndLogHelper(export.LogWriter, AlfaLogEntryType.NONE, LogSubjects.ADIF, LogHelperType.Info);
 
                 var hasResponseMapping = gaiResource.ResponseMappings != null && gaiResource.ResponseMappings.Count > 0;
 
@@ -131,7 +131,7 @@ namespace Briritor.Extensions.APIIntegration
                 if (!hasResponseMapping)
                 {
                     error = APIIntegrationErrorMsg.NoResponseMap.GetExceptionMessage(AlfaExtensions.GAI);
-                    error.WriteToADIFAndLogHelper(export.LogWriter, AlfaLogEntryType.Debug, LogSubjects.ADIF, LogHelperType.Info);
+                    error.WriteToADIFAndLogHelper(export.LogWriter, AlfaLogEntryType.NONE, LogSubjects.ADIF, LogHelperType.Info);
                     return;
                 }
 
@@ -141,7 +141,7 @@ namespace Briritor.Extensions.APIIntegration
 
                 error = String.Format(APIIntegrationErrorMsg.ProcessedObjects, rows);
                 error = error.GetExceptionMessage(AlfaExtensions.GAI);
-                error.WriteToADIFAndLogHelper(export.LogWriter, AlfaLogEntryType.Debug, LogSubjects.ADIF, LogHelperType.Info);
+                error.WriteToADIFAndLogHelper(export.LogWriter, AlfaLogEntryType.NONE, LogSubjects.ADIF, LogHelperType.Info);
 
                 error = APIIntegrationErrorMsg.SyncCompleted.GetExceptionMessage(AlfaExtensions.GAI);
                 error.WriteToADIFAndLogHelper(export.LogWriter,  AlfaLogEntryType.INFO, LogSubjects.ADIF, LogHelperType.Info);

@@ -25,7 +25,7 @@ namespace Briritor.Extensions.APIIntegration
         public void OnImportData(ADIF_Import anImport, ADIF_XmlImportSet anImportEntry, string aDir)
         {
             var error = APIIntegrationErrorMsg.ImportStarted.GetExceptionMessage(AlfaExtensions.GAI);
-            error.WriteToADIFAndLogHelper(anImport.LogWriter, AlfaLogEntryType.Debug, LogSubjects.ADIF, LogHelperType.Info);
+            error.WriteToADIFAndLogHelper(anImport.LogWriter, AlfaLogEntryType.NONE, LogSubjects.ADIF, LogHelperType.Info);
 
             Cntx.ModelSource.ResourceBundleManager.ReadFromDatabase();
 
@@ -106,7 +106,7 @@ namespace Briritor.Extensions.APIIntegration
                 }
 
                 error = APIIntegrationErrorMsg.ImportCompleted.GetExceptionMessage(AlfaExtensions.GAI);
-                error.WriteToADIFAndLogHelper(anImport.LogWriter, AlfaLogEntryType.Debug, LogSubjects.ADIF, LogHelperType.Info);
+                error.WriteToADIFAndLogHelper(anImport.LogWriter, AlfaLogEntryType.NONE, LogSubjects.ADIF, LogHelperType.Info);
 
                 // aDir is joined by plain concatenation, so it needs its own trailing separator.
                 string fileName = aDir + anImportEntry.ImportFile;

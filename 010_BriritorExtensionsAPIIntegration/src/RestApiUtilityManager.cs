@@ -238,7 +238,7 @@ namespace Briritor.Extensions.APIIntegration
             dataSet.Info.CreateColInfo(ExtensionsTr.Tr(ExportMappingDataSetColumn.ParameterName.Header), dataSet.GetColIndex("ParameterName"));
             dataSet.Info.CreateColInfo(ExtensionsTr.Tr(ExportMappingDataSetColumn.ParameterType.Header), dataSet.GetColIndex("ParameterType"));
             var col = dataSet.Info.CreateColInfo(ExtensionsTr.Tr(ExportMappingDataSetColumn.ClassProperty.Header), dataSet.GetColIndex("ClassProperty"));
-            col.ChoicePresentationStyle = InplaceEditChoicePresentationStyle.DropdownList;
+            col.ChoicePresentationStyle = InplaceEditChoicePresentationStyle.FixedList;
             col.ReadOnly = true;
             // Sets the shared static Path index. Code that reads
             // ExportMappingDataSetColumn.Path.Index depends on this dataset having been created
@@ -280,7 +280,7 @@ namespace Briritor.Extensions.APIIntegration
             dataSet.Info.CreateColInfo(ExtensionsTr.Tr(ExportReportMappingDataSetColumn.ParameterName.Header), dataSet.GetColIndex("ParameterName"));
             dataSet.Info.CreateColInfo(ExtensionsTr.Tr(ExportReportMappingDataSetColumn.ParameterType.Header), dataSet.GetColIndex("ParameterType"));
             dataSet.Info.CreateColInfo(ExtensionsTr.Tr(ExportReportMappingDataSetColumn.ParameterReportColumn.Header), dataSet.GetColIndex("ReportColumn"));
-            dataSet.Info.CreateColInfo(ExtensionsTr.Tr(ExportReportMappingDataSetColumn.SecondaryReport.Header), dataSet.GetColIndex("SecondaryReport")). ChoicePresentationStyle = InplaceEditChoicePresentationStyle.DropdownList;
+            dataSet.Info.CreateColInfo(ExtensionsTr.Tr(ExportReportMappingDataSetColumn.SecondaryReport.Header), dataSet.GetColIndex("SecondaryReport")). ChoicePresentationStyle = InplaceEditChoicePresentationStyle.FixedList;
             dataSet.Info.CreateColInfo(ExtensionsTr.Tr(ExportReportMappingDataSetColumn.PrimaryReportColumn.Header), dataSet.GetColIndex("PrimaryReportColumn"));
             dataSet.Info.CreateColInfo(ExtensionsTr.Tr(ExportReportMappingDataSetColumn.SecondaryReportColumn.Header), dataSet.GetColIndex("SecondaryReportColumn"));
             // Sets the shared static Path index for report mappings. FillReportColumns and

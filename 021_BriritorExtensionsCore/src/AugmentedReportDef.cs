@@ -99,7 +99,7 @@ namespace Briritor.Extensions.Core
 
     public AlfaDataSet CreatePropsDataSet(AlfaModelSource ms, AlfaClass aClass)
     {
-      FileHelper.WriteLogs("CreatePropsDataSet - Class " + aClass?.TechName, this.LogWriter, AlfaLogEntryType.Debug);
+      FileHelper.WriteLogs("CreatePropsDataSet - Class " + aClass?.TechName, this.LogWriter, AlfaLogEntryType.NONE);
       AlfaDataSet ds = new AlfaDataSet(string.Empty, string.Empty);
       ds.AddColumn(PropNameCol, AlfaValueType.String, false);
       ds.AddColumn(PropTypeCol, AlfaValueType.String, false);
@@ -125,7 +125,7 @@ namespace Briritor.Extensions.Core
       info.CreateColInfo(ExtensionsTr.Translate(PropFactorAnalysis, true), ds.Columns.IndexOf(PropFactorAnalysis), 7, false);
       info.CreateColInfo(ExtensionsTr.Translate(PropNameColCap, true), ds.Columns.IndexOf(PropNameColCap), 20, false);
       ds.SetDefaultSortColumns();
-      FileHelper.WriteLogs("CreatePropsDataSet - Count " + ds.Columns.Count.ToString() + "," + ds.Rows.Count.ToString(), this.LogWriter, AlfaLogEntryType.Debug);
+      FileHelper.WriteLogs("CreatePropsDataSet - Count " + ds.Columns.Count.ToString() + "," + ds.Rows.Count.ToString(), this.LogWriter, AlfaLogEntryType.NONE);
       return ds;
     }
 
@@ -159,7 +159,7 @@ namespace Briritor.Extensions.Core
         aDs.PutValue(row, "OriginalCaption", aProp.Caption);
         aDs.PutValue(row, "SoftExclude", false);
       }
-      FileHelper.WriteLogs("AddClassPropertiesToPropsDataSet - Count " + aDs.Count.ToString(), this.LogWriter, AlfaLogEntryType.Debug);
+      FileHelper.WriteLogs("AddClassPropertiesToPropsDataSet - Count " + aDs.Count.ToString(), this.LogWriter, AlfaLogEntryType.NONE);
     }
 
     /// <summary>
@@ -192,7 +192,7 @@ namespace Briritor.Extensions.Core
         aDs.PutValue(row, "SoftExclude", false);
         aDs[row].Tag = (object) aQueryProp;
       }
-      FileHelper.WriteLogs("AddRoleTypesAndIndicatorsToPropDataSet - Count " + aDs.Count.ToString(), this.LogWriter, AlfaLogEntryType.Debug);
+      FileHelper.WriteLogs("AddRoleTypesAndIndicatorsToPropDataSet - Count " + aDs.Count.ToString(), this.LogWriter, AlfaLogEntryType.NONE);
     }
 
     public AlfaQueryPropArray GetAdditionalEntries(
@@ -343,7 +343,7 @@ namespace Briritor.Extensions.Core
       // An empty or null table still writes XML, but from a fresh AugmentedReportsXMLDef with none
       // of the current settings or fields copied into it.
       this.ARDefXML = XmlSerializableUtils.SerializeToXml((object) this.aRXMLDef, Encoding.UTF8);
-      FileHelper.WriteLogs("SaveLayout - Completed " + this.ARDefXML, this.LogWriter, AlfaLogEntryType.Debug);
+      FileHelper.WriteLogs("SaveLayout - Completed " + this.ARDefXML, this.LogWriter, AlfaLogEntryType.NONE);
     }
 
     public AlfaDataSet LoadFromConfig(
@@ -396,7 +396,7 @@ namespace Briritor.Extensions.Core
       info.CreateColInfo(ExtensionsTr.Translate(PropFactorAnalysis, true), ds.Columns.IndexOf(PropFactorAnalysis), 7, false);
       info.CreateColInfo(ExtensionsTr.Translate(PropNameColCap, true), ds.Columns.IndexOf(PropNameColCap), 20, false);
       ds.SetDefaultSortColumns();
-      FileHelper.WriteLogs("LoadFromConfig - Completed " + analysisType.ToString(), this.LogWriter, AlfaLogEntryType.Debug);
+      FileHelper.WriteLogs("LoadFromConfig - Completed " + analysisType.ToString(), this.LogWriter, AlfaLogEntryType.NONE);
       return (AlfaDataSet) ds;
     }
 

@@ -179,7 +179,7 @@ namespace Briritor.Extensions.Core
                 .ToArray();
 
             alfaControlArray.InsertRange(detailsPanelIndex, alfaControls);
-            FileHelper.WriteLogs($"PopulatePresentations - Count {aNumberOfControls.ToString()}", Cntx.LogWriter, AlfaLogEntryType.Debug, null);
+            FileHelper.WriteLogs($"PopulatePresentations - Count {aNumberOfControls.ToString()}", Cntx.LogWriter, AlfaLogEntryType.NONE, null);
         }
 
         /// <summary>
@@ -350,8 +350,8 @@ namespace Briritor.Extensions.Core
                 // used as the ML label.
                 columns.ColumnName = sentDataset.Columns[columnDSindex];
                 Column.ColumnName = columns.ColumnName;
-                FileHelper.WriteLogs($"Augmented Reports Details Column Name {columns.ColumnName} Value {columns.ColumnValue}", Cntx.LogWriter, AlfaLogEntryType.Debug, null);
-                FileHelper.WriteLogs($"AugmentedAIDatasetCaption Count {sentDataset.Columns.Count.ToString()},{sentDataset.Rows.Count.ToString()}", Cntx.LogWriter, AlfaLogEntryType.Debug, null);
+                FileHelper.WriteLogs($"Augmented Reports Details Column Name {columns.ColumnName} Value {columns.ColumnValue}", Cntx.LogWriter, AlfaLogEntryType.NONE, null);
+                FileHelper.WriteLogs($"AugmentedAIDatasetCaption Count {sentDataset.Columns.Count.ToString()},{sentDataset.Rows.Count.ToString()}", Cntx.LogWriter, AlfaLogEntryType.NONE, null);
                 AlfaValueType columnValueType = (AlfaValueType)sentDataset.ValueTypes.GetValue(columnDSindex);
                 if (columnValueType == AlfaValueType.Real || columnValueType == AlfaValueType.Numeric)
                 {
@@ -430,11 +430,11 @@ namespace Briritor.Extensions.Core
                     lastdataset.CopyFrom(fillterTableDS);
                 }
             }
-            FileHelper.WriteLogs($"filterTableDS Count {fillterTableDS.Columns.Count.ToString()},{fillterTableDS.Rows.Count.ToString()}", Cntx.LogWriter, AlfaLogEntryType.Debug, null);
+            FileHelper.WriteLogs($"filterTableDS Count {fillterTableDS.Columns.Count.ToString()},{fillterTableDS.Rows.Count.ToString()}", Cntx.LogWriter, AlfaLogEntryType.NONE, null);
 
             AlfaDataSet numericDS = null;
             numericDS = aView.Activator.Globals["AugmentedAIDataset"] as AlfaDataSet;
-            FileHelper.WriteLogs($"AugmentedAIDataset Count {numericDS.Columns.Count.ToString()},{numericDS.Rows.Count.ToString()}", Cntx.LogWriter, AlfaLogEntryType.Debug, null);
+            FileHelper.WriteLogs($"AugmentedAIDataset Count {numericDS.Columns.Count.ToString()},{numericDS.Rows.Count.ToString()}", Cntx.LogWriter, AlfaLogEntryType.NONE, null);
             StringBuilder sb = new StringBuilder();
             filterTableNumericDS = new AlfaDataSet();
             for (int col = 0; col < numericDS.Columns.Count(); col++)
@@ -525,7 +525,7 @@ namespace Briritor.Extensions.Core
                 // Each run writes a new GUID-named file under the runtime temp path; this method
                 // never deletes it.
                 File.WriteAllText(AlfaRunTimeEnv.TmpPhysicalPath + FileName + ".csv", sb.ToString());
-                FileHelper.WriteLogs($"Output.csv write Completed filtertablenumerictemp Count{reportResultNumeric.Columns.Count.ToString()},{reportResultNumeric.Rows.Count.ToString()}", Cntx.LogWriter, AlfaLogEntryType.Debug, null);
+                FileHelper.WriteLogs($"Output.csv write Completed filtertablenumerictemp Count{reportResultNumeric.Columns.Count.ToString()},{reportResultNumeric.Rows.Count.ToString()}", Cntx.LogWriter, AlfaLogEntryType.NONE, null);
             }
             else
             {
@@ -551,10 +551,10 @@ namespace Briritor.Extensions.Core
                     sb.AppendLine(string.Join("|", rowFormatted));
                 }
                 File.WriteAllText(AlfaRunTimeEnv.TmpPhysicalPath + FileName + ".csv", sb.ToString());
-                FileHelper.WriteLogs($"Output.csv write Completed aReportResultNumeric Count {numericDS.Columns.Count.ToString()},{numericDS.Rows.Count.ToString()}", Cntx.LogWriter, AlfaLogEntryType.Debug, null);
+                FileHelper.WriteLogs($"Output.csv write Completed aReportResultNumeric Count {numericDS.Columns.Count.ToString()},{numericDS.Rows.Count.ToString()}", Cntx.LogWriter, AlfaLogEntryType.NONE, null);
 
             }
-            FileHelper.WriteLogs($"filterTableNumericDS Count {filterTableNumericDS.Columns.Count.ToString()},{filterTableNumericDS.Rows.Count.ToString()}", Cntx.LogWriter, AlfaLogEntryType.Debug, null);
+            FileHelper.WriteLogs($"filterTableNumericDS Count {filterTableNumericDS.Columns.Count.ToString()},{filterTableNumericDS.Rows.Count.ToString()}", Cntx.LogWriter, AlfaLogEntryType.NONE, null);
 
         }
 
@@ -572,7 +572,7 @@ namespace Briritor.Extensions.Core
             string currentcolumn = columns.ColumnName;
             string filepath = AlfaRunTimeEnv.TmpPhysicalPath + FileName + ".csv";
             List<string[]> trainingFile = File.ReadAllLines(filepath).Select(a => a.Split('|')).ToList();
-            FileHelper.WriteLogs("RunAugmentedReports column " + currentcolumn + " File Rows " + trainingFile.Count, Cntx.LogWriter, AlfaLogEntryType.Debug, null);
+            FileHelper.WriteLogs("RunAugmentedReports column " + currentcolumn + " File Rows " + trainingFile.Count, Cntx.LogWriter, AlfaLogEntryType.NONE, null);
 
             string[] headers = trainingFile[0];
             int labelIndex = Array.IndexOf(headers, currentcolumn);
@@ -679,7 +679,7 @@ namespace Briritor.Extensions.Core
                 // The sorted list is ordered by name, so panel order is alphabetical, not by
                 // score.
                 aView.Activator.Globals["AugmentedAISortedList"] = selectedcolumn.OrderBy(o => o.ColumnName).ToList();
-                FileHelper.WriteLogs($"Augmented AI Sorted List Count {selectedcolumn.Count.ToString()}", Cntx.LogWriter, AlfaLogEntryType.Debug, null);
+                FileHelper.WriteLogs($"Augmented AI Sorted List Count {selectedcolumn.Count.ToString()}", Cntx.LogWriter, AlfaLogEntryType.NONE, null);
             }
             catch (Exception ex)
             {
@@ -717,7 +717,7 @@ namespace Briritor.Extensions.Core
             // The variance type is looked up by property name, the part after the first dot;
             // "Reference" columns are later cut to topRecords bars.
             string variances = variancePropertiesDS.FindRowByValue("Property", ColumnName.Substring(ColumnName.IndexOf(".") + 1))[1].Datum.ToString();
-            FileHelper.WriteLogs($"CreateBarchart {ColumnName} SortedList Count {SortedList.Count.ToString()}", Cntx.LogWriter, AlfaLogEntryType.Debug, null);
+            FileHelper.WriteLogs($"CreateBarchart {ColumnName} SortedList Count {SortedList.Count.ToString()}", Cntx.LogWriter, AlfaLogEntryType.NONE, null);
             int index = fillterTableDS.GetColIndex(ColumnName);
             List<string> ColumnList = new List<string>();
             List<string> numericColumnList = new List<string>();
@@ -1008,7 +1008,7 @@ namespace Briritor.Extensions.Core
             aGraphicObject.Horizontal = false;
             List<ApplicationColumn> SortedList = alfaView.Activator.Globals["AugmentedAISortedList"] as List<ApplicationColumn>;
             string ColumnName = SortedList[columnindex].ColumnName;
-            FileHelper.WriteLogs($"CreateLinechart {ColumnName} SortedList Count {SortedList.Count.ToString()}", Cntx.LogWriter, AlfaLogEntryType.Debug, null);
+            FileHelper.WriteLogs($"CreateLinechart {ColumnName} SortedList Count {SortedList.Count.ToString()}", Cntx.LogWriter, AlfaLogEntryType.NONE, null);
             int index = fillterTableDS.GetColIndex(ColumnName);
             List<double> datalist = new List<double>();
             for (int row = 0; row < fillterTableDS.Rows.Count; row++)

@@ -95,11 +95,11 @@ namespace Briritor.Extensions.Core
             // Nothing is saved on failure, so stored flows from earlier models stay as they are.
             if (trainedModel == null || iCluster <= -1)
             {
-                FileHelper.WriteLogs($"Clustering failed.", _cntx.LogWriter, QuanoLix.AlfaLogEntryType.Debug);
+                FileHelper.WriteLogs($"Clustering failed.", _cntx.LogWriter, QuanoLix.AlfaLogEntryType.NONE);
                 return;
             }
 
-            FileHelper.WriteLogs($"Final clustering for execution : {iCluster}", _cntx.LogWriter, QuanoLix.AlfaLogEntryType.Debug);
+            FileHelper.WriteLogs($"Final clustering for execution : {iCluster}", _cntx.LogWriter, QuanoLix.AlfaLogEntryType.NONE);
 
 
             DateTime time = DateTime.UtcNow;
@@ -113,7 +113,7 @@ namespace Briritor.Extensions.Core
             #endregion
 
             SaveClusterDetails(anMlCntx, trainedModel, textData, iColNames, iCluster, lstProcessedNavigationFlow, anClsMetrics);
-            FileHelper.WriteLogs($"Time to save model details : {DateTime.UtcNow.Subtract(time).TotalSeconds} seconds.", _cntx.LogWriter, QuanoLix.AlfaLogEntryType.Debug);
+            FileHelper.WriteLogs($"Time to save model details : {DateTime.UtcNow.Subtract(time).TotalSeconds} seconds.", _cntx.LogWriter, QuanoLix.AlfaLogEntryType.NONE);
 
         }
 
@@ -183,7 +183,7 @@ namespace Briritor.Extensions.Core
         {
             int iLastClusterRan = -1;
 
-            FileHelper.WriteLogs($"Executing step range : {iStartCluster} - {iEndCluster}", _cntx.LogWriter, QuanoLix.AlfaLogEntryType.Debug);
+            FileHelper.WriteLogs($"Executing step range : {iStartCluster} - {iEndCluster}", _cntx.LogWriter, QuanoLix.AlfaLogEntryType.NONE);
 
             for (int i = iEndCluster; i >= (iStartCluster + 1); i--)
             {
@@ -229,11 +229,11 @@ namespace Briritor.Extensions.Core
 
                 PrintMetrics(anClsMetrics, iCluster);
                 StoreModelOutputLocally(anMlCntx, fullData, trainedModel, iCluster);
-                FileHelper.WriteLogs($"Clustering passed @ {iCluster}", _cntx.LogWriter, QuanoLix.AlfaLogEntryType.Debug);
+                FileHelper.WriteLogs($"Clustering passed @ {iCluster}", _cntx.LogWriter, QuanoLix.AlfaLogEntryType.NONE);
             }
             catch (Exception ex)
             {
-                FileHelper.WriteLogs($"Clustering fail @ {iCluster} - {ex.GetExceptionMessage()}", _cntx.LogWriter, QuanoLix.AlfaLogEntryType.Debug);
+                FileHelper.WriteLogs($"Clustering fail @ {iCluster} - {ex.GetExceptionMessage()}", _cntx.LogWriter, QuanoLix.AlfaLogEntryType.NONE);
                 return null;
             }
 
@@ -322,7 +322,7 @@ namespace Briritor.Extensions.Core
             // The same stream is reloaded here, so its read position matters to Load.
             SaveModelClusters(sModelRef, anModelStream, anMlCntx, fullData, lstProcessedNavigationFlow, iClusters);
 
-            FileHelper.WriteLogs($"Model {sModelRef} - predicted for {iClusters} clusters", _cntx.LogWriter, QuanoLix.AlfaLogEntryType.Debug);
+            FileHelper.WriteLogs($"Model {sModelRef} - predicted for {iClusters} clusters", _cntx.LogWriter, QuanoLix.AlfaLogEntryType.NONE);
 
 
             _cntx.ModelSource.EndInMemoryTransaction(true);
@@ -535,7 +535,7 @@ namespace Briritor.Extensions.Core
             foreach(KeyValuePair<int, List<float>> ClusterMetrics in dtClusteringDetails)
             {
                 // Each key holds at least one distance, so the average never divides by zero.
-                FileHelper.WriteLogs($"Cluster {ClusterMetrics.Key} - average distance {ClusterMetrics.Value.Sum() / ClusterMetrics.Value.Count} - has count {ClusterMetrics.Value.Count} ", _cntx.LogWriter, QuanoLix.AlfaLogEntryType.Debug);
+                FileHelper.WriteLogs($"Cluster {ClusterMetrics.Key} - average distance {ClusterMetrics.Value.Sum() / ClusterMetrics.Value.Count} - has count {ClusterMetrics.Value.Count} ", _cntx.LogWriter, QuanoLix.AlfaLogEntryType.NONE);
             }
         }
 
@@ -558,8 +558,8 @@ namespace Briritor.Extensions.Core
 
         private void PrintMetrics(ClusteringMetrics metrics, int iCluster)
         {
-            FileHelper.WriteLogs($"Clustering Metrics {iCluster} - {metrics.AverageDistance:F2}", _cntx.LogWriter, QuanoLix.AlfaLogEntryType.Debug);
-            FileHelper.WriteLogs($"Davies Bouldin Index: {metrics.DaviesBouldinIndex:F2}", _cntx.LogWriter, QuanoLix.AlfaLogEntryType.Debug);
+            FileHelper.WriteLogs($"Clustering Metrics {iCluster} - {metrics.AverageDistance:F2}", _cntx.LogWriter, QuanoLix.AlfaLogEntryType.NONE);
+            FileHelper.WriteLogs($"Davies Bouldin Index: {metrics.DaviesBouldinIndex:F2}", _cntx.LogWriter, QuanoLix.AlfaLogEntryType.NONE);
         }
 
         private List<CosineCluster> GetNearestMatch(string sModelReference, PresentationUsageData anCurrentPresData, ClusteringPrediction predicition)

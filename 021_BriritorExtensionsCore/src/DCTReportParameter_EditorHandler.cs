@@ -200,7 +200,7 @@ namespace Briritor.Extensions.Core
             // Cell (0, ValueImage) is the Date row, the first value added, yet it is the cell
             // given the tabular selector dialog and submit-on-change.
             AlfaDataSetCellInfo info = ds.GetCellInfo(0, ds.GetColIndex("ValueImage"));
-            info.ChoicePresentationStyle = QuanoLix.InplaceEditChoicePresentationStyle.Table;
+            info.ChoicePresentationStyle = QuanoLix.InplaceEditChoicePresentationStyle.MultiselectFixedList;
             info.ObjectSelector = "StandardSelector:APP_SelectorDef";
             info.ValueChangeBehaviour = DsInfoBase.ValueChangeAction.SubmitDataSet;
             anObject.DataSet = ds;

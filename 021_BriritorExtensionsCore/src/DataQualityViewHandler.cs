@@ -440,7 +440,7 @@ namespace Briritor.Extensions.Core
             if (ctrl != null && ctrl.XmlDef.HasContent())
             {
                 if (!isTranslation)
-                    FileHelper.WriteLogs(ctrl.XmlDef, Cntx.LogWriter, AlfaLogEntryType.Debug, null);
+                    FileHelper.WriteLogs(ctrl.XmlDef, Cntx.LogWriter, AlfaLogEntryType.NONE, null);
                 var serializer = new XmlSerializer(typeof(DataQualityXMLDef));
                 
 

@@ -31,7 +31,7 @@ namespace Briritor.Extensions.MPPIntegration
                 // caption names the project's kind.
                 oExportMPPFile.Caption = string.Format(ExtensionsTr.Translate("Export to MS Project File...", bChangeCapitalResultToTitleCase: true), strStereotypeText);
             }
-            FileHelper.WriteLogs("MPPIntegrationManager.EnableButtons() execution completed.", Cntx.LogWriter, AlfaLogEntryType.Debug, null);
+            FileHelper.WriteLogs("MPPIntegrationManager.EnableButtons() execution completed.", Cntx.LogWriter, AlfaLogEntryType.NONE, null);
         }
     }
 }

@@ -244,7 +244,7 @@ namespace Briritor.Extensions.ServiceNowDataGetter
                 item.ServiceAccessDetails.service = sSerName;
             });
 
-            FileHelper.WriteLogs(@"UpdateServiceApiPath : " + sUpdates, null, AlfaLogEntryType.Debug);
+            FileHelper.WriteLogs(@"UpdateServiceApiPath : " + sUpdates, null, AlfaLogEntryType.NONE);
             return oConfigToChange;
         }
 

@@ -138,7 +138,7 @@ namespace Briritor.Extensions.ServiceNowDataGetter
                 string sOauthResponseContent = oOauthResponse.Content.ReadAsStringAsync().Result;
 
 
-                FileHelper.WriteLogs($"Complete Response from Server : \n {oOauthResponse} \n {oOauthResponse.ReasonPhrase}", eEntryType: AlfaLogEntryType.Debug);
+                FileHelper.WriteLogs($"Complete Response from Server : \n {oOauthResponse} \n {oOauthResponse.ReasonPhrase}", eEntryType: AlfaLogEntryType.NONE);
 
                 if (oOauthResponse.IsSuccessStatusCode)
                 {

@@ -13,6 +13,5 @@ namespace QuanoLix
         /// Bu durumda protected tipi dışındakiler Searche dahil edilecek.
         /// </summary>
         ProtectedNotAllowed,
-        PrivateProtected = 2,
     }
 }

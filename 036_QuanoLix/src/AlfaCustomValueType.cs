@@ -23,6 +23,5 @@ namespace QuanoLix
         Email = 15,
         ReferenceArray = 109,
         StringArray = 110,
-        EnumInt = 111,
     }
 }

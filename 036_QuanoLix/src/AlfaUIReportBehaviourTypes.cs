@@ -7,7 +7,6 @@ namespace QuanoLix
     {
         NotVisible = 0,
         Visible = 1,
-        Direct = 2,
         Dialog = 3,
     }
 }

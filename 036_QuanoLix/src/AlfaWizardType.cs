@@ -7,7 +7,5 @@ namespace QuanoLix
     {
         Straight = 1,
         Tree = 2,
-        DrillDown = 3,
-        Wizard = 4
     }
 }

@@ -76,14 +76,6 @@ namespace QuanoLix
                 Image,
                 Boolean,
                 Text,
-                Checkbox = 3,
-                Value = 4,
-                Picture = 5,
-                Label = 6,
-                Html = 7,
-                Hint = 8,
-                Edit = 9,
-                Check = 10,
             }
 
             public partial class ListColumnDef

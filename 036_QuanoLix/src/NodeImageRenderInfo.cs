@@ -25,7 +25,6 @@ namespace QuanoLix
 		{
 			Standard = 1,
 			TmpGuid = 2,
-			All = 3,
 		}
 
 		public NodeImageRenderInfo()

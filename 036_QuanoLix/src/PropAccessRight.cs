@@ -17,7 +17,6 @@ namespace QuanoLix
         ReadAccess = 1,
         [Description("Write Access")]
         WriteAccess = 2,
-        ReadWrite = ReadAccess | WriteAccess,
     }
 
     #endregion

@@ -435,11 +435,6 @@ namespace QuanoLix
 		NONE = 25,
 		BEGIN = 30,
 		END = 35,
-		Start = 36,
-		Debug = 37,
-		Finish = 38,
-		Stop = 39,
-		Import = 41,
 	}
 
 	/// <summary>
@@ -643,9 +638,6 @@ namespace QuanoLix
 		Html = 2,
 		PDF = 3,
 		WordXml = 4,
-		XMLRss = 5,
-		ExcelXml = 6,
-		Excel = 7,
 		/// New members: kinds of their own that the callers name and no existing member holds.
 		Png = 8,
 	}

@@ -69,9 +69,6 @@ namespace QuanoLix
 		CheckBox,
 		Switch,
 		ResetSelected = 2,
-		OnfOnMarkedError = 3,
-		OnOff = 4,
-		MarkOnly = 5,
 		RadioButton = 9,
 		/// New members: kinds of their own that the callers name and no existing member holds.
 		Drop = 10,
@@ -98,11 +95,8 @@ namespace QuanoLix
         Single,
         Multiple,
         System,
-        SELECTED = 4,
         Optional = 5,
         FORM = 6,
-        SupportMultiselect = 7,
-        MARKED = 9,
         Required = 10,
         None = 11,
         Independent = 12,
@@ -262,7 +256,6 @@ namespace QuanoLix
         CaseSensitive,
         [Description("Case Insensitive")]
         CaseInsensitive,
-        Unknown = 3,
     }
 
     /// <summary>
@@ -286,8 +279,6 @@ namespace QuanoLix
         Locked,
         Error,
         Empty = 3,
-        /// New members: kinds of their own that the callers name and no existing member holds.
-        StandBy = 4,
     }
 
     /// <summary>
@@ -317,11 +308,6 @@ namespace QuanoLix
         Plan = 0,
         Active,
         Retired,
-        Operative = 3,
-        Normal = 4,
-        DESIGN = 5,
-        ST_NEW = 7,
-        Activated = 8,
     }
 
     /// <summary>
@@ -442,7 +428,6 @@ namespace QuanoLix
         OwnName = 1,
         MasterName = 2,
         PrimaryMasterName = 3,
-        None = 0,
     }
 
     /// <summary>
@@ -466,9 +451,7 @@ namespace QuanoLix
         Scale = 2,
         ScaleMin = 3,
         ScaleMinPos = 4,
-        Proportional = 5,
         ProportionalClip = 6,
-        AutoSize = 7,
     }
 
     /// <summary>
@@ -506,8 +489,6 @@ namespace QuanoLix
         All,
         ProtectedPublicOnly,
         PublicOnly,
-        None = 6,
-        Always = 7,
     }
 
     /// <summary>
@@ -528,8 +509,6 @@ namespace QuanoLix
     {
         Explorer = 1,
         SelectorBasedObjectView,
-        Custom = 3,
-        Windows = 4,
     }
 
     /// <summary>
@@ -546,7 +525,6 @@ namespace QuanoLix
         All = Viewer | DataEntry | Functional | Expert,
         NoUsage = 16,
         SingleSource = 64,
-        ShowInExpertMode = 128,
         /// No meaning readable from the callers: these names map to the neutral 0 (no flag).
         SwitchOnce = 0,
         /// Analysis (functional expert use) is the combination Functional | Expert: a switch tells it apart from FxAdmin.
@@ -564,8 +542,6 @@ namespace QuanoLix
         GuideView = 3,
         ObjectView = 4,
         DataWorkbench = 5,
-        WorkbenchView = 7,
-        ObjectGraphicView = 9,
 
         /// New kinds of their own: the start views of a project (the designer lists them apart), and the
         /// solution and role destinations that the web view panel handles in cases of their own.
@@ -1352,10 +1328,6 @@ namespace QuanoLix
 		MultiselectFixedList,
 		TypeAhead,
 		TypeAheadWithSelector,
-		Table = 5,
-		DropdownList = 7,
-		ComoboboxAndSelectorDialog = 8,
-		Auto = 9,
 		/// <summary>New kind: the choices as radio buttons (the classic dataset control keeps it apart from the lists).</summary>
 		RadioButtons = 10,
 	}
@@ -1453,7 +1425,6 @@ namespace QuanoLix
         // Podsumowanie:
         //     Błąd.
         Error = 5,
-        Best = 2,
     }
 
     /// <summary>
@@ -1532,7 +1503,6 @@ namespace QuanoLix
         All,
         RestV2,
         application_json = 2,
-        Spec = 3,
     }
 
     /// <summary>
@@ -1630,7 +1600,6 @@ namespace QuanoLix
     {
         Horizonatl = 1,
         Vertical = 2,
-        Left = 3,
     }
 
     /// <summary>

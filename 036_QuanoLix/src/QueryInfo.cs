@@ -58,8 +58,6 @@ namespace QuanoLix {
 			WorkflowObjectQuery = 10,
 			WorkflowStepPre,
 			WorkflowStepPost,
-			Report = 13,
-			Global = 14,
 			}
 
         //--------------------------------------------------------

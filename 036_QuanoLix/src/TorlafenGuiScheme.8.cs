@@ -54,7 +54,6 @@ namespace QuanoLix
       {
         Traditional = 0,
         Stack = 1,
-        UniversalControls = 2,
         Categorized = 3,
         CARD_GRID = 4,
       }

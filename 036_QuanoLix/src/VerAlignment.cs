@@ -11,8 +11,6 @@ namespace QuanoLix
         Center = 1,
         Bottom = 2,
         Unknown = 4,
-        Med = 5,
-        Middle = 6,
     }
 
     #endregion

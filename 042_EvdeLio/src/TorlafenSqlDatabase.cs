@@ -1502,9 +1502,9 @@ namespace EvdeLio
 				}
 				else
 				{
-					// A failed operation leaves the database in StandBy and stores the error text,
+					// A failed operation leaves the database in Error and stores the error text,
 					// quotes doubled.
-					string sSql = string.Format(@"UPDATE ALFADBSYS SET DBSTATE = '{0}', LAST_ERROR = '{1}'", DatabaseStates.StandBy, EscapeSqlLiteral(errMsg));
+					string sSql = string.Format(@"UPDATE ALFADBSYS SET DBSTATE = '{0}', LAST_ERROR = '{1}'", DatabaseStates.Error, EscapeSqlLiteral(errMsg));
 					ExecuteSql(sSql);
 					dbInfo.LastError = errMsg;
 				}

@@ -846,11 +846,11 @@ namespace BelteNix
 				if (reader.NextRecord())
 				{
 					var collname = reader.GetStringField(0, out bool wasnull);
-					var cs = DatabaseCaseSensitive.Unknown;
+					var cs = DatabaseCaseSensitive.Unspecified;
 
 					// The "_CS" check comes first, so a name containing both "_CS" and "_CI"
 					// counts as case-sensitive. Without either marker, or without a result, the
-					// value is Unknown.
+					// value is Unspecified.
 					if (!wasnull && !string.IsNullOrWhiteSpace(collname))
 					{
 						if (collname.Contains("_CS"))
@@ -871,7 +871,7 @@ namespace BelteNix
 				reader?.Dispose();
 			}
 
-			return (string.Empty, DatabaseCaseSensitive.Unknown);
+			return (string.Empty, DatabaseCaseSensitive.Unspecified);
 		}
 
 		/// <summary>

@@ -206,7 +206,7 @@ namespace ZendeLin
       // log writing
       if (this.logWriter != null)
       {
-        this.logWriter.Write(AlfaLogEntryType.Finish, this.msg);
+        this.logWriter.Write(AlfaLogEntryType.END, this.msg);
       }
     }
 

@@ -1453,7 +1453,7 @@ namespace ZendeLin
           aDef.Style.BgColor = AlfaGuiScheme.CurrentScheme.ProfileDSCaptionBackColor;
           aDef.Style.Font.Set(AlfaGuiScheme.CurrentScheme.ProfileDSCaptionFont);
           aDef.Style.Font.HorAlign = HorAlignment.Left;
-          aDef.Style.Font.VerAlign = VerAlignment.Middle;
+          aDef.Style.Font.VerAlign = VerAlignment.Center;
           aDef.Style.SetAllBorders(1, AlfaGuiScheme.CurrentScheme.DataSetBorderColor);
           aDef.Style.Padding = new AlfaPadding(10, 2, 4, 2);
           break;
@@ -1466,7 +1466,7 @@ namespace ZendeLin
           aDef.Style.BgColor = AlfaGuiScheme.CurrentScheme.ProfileDSCaptionBackColor;
           aDef.Style.Font.Set(AlfaGuiScheme.CurrentScheme.ProfileDSCaptionFont);
           aDef.Style.Font.HorAlign = HorAlignment.Left;
-          aDef.Style.Font.VerAlign = VerAlignment.Middle;
+          aDef.Style.Font.VerAlign = VerAlignment.Center;
           aDef.Style.SetAllBorders(1, AlfaGuiScheme.CurrentScheme.DataSetBorderColor);
           aDef.Style.Padding = new AlfaPadding(2, 2, 2, 2);
           break;
@@ -1506,7 +1506,7 @@ namespace ZendeLin
       aDef.Style.BgColor = AlfaGuiScheme.CurrentScheme.ProfileDSBackColor;
       aDef.Style.Font.Set(AlfaGuiScheme.CurrentScheme.ProfileDSFont);
       aDef.Style.Font.HorAlign = HorAlignment.Left;
-      aDef.Style.Font.VerAlign = VerAlignment.Middle;
+      aDef.Style.Font.VerAlign = VerAlignment.Center;
       aDef.Style.SetAllBorders(1, AlfaGuiScheme.CurrentScheme.DataSetBorderColor);
 
       if (aTableLayout)

@@ -650,7 +650,7 @@ namespace TelbeVo
             // setting is.
             aGPProject.SecMode = UrlSecurityMode.High;
             GPAppLink aGppAppLink = new GPAppLink(aGPProject);
-            if (appLinkTYpe == GPAppLinkType.ObjectGraphicView)
+            if (appLinkTYpe == GPAppLinkType.GraphicView)
             {
                 aGppAppLink.AppLinkType = appLinkTYpe;
                 aGppAppLink.GraphicView = aViewName;
@@ -719,7 +719,7 @@ namespace TelbeVo
             GPProject aGPProject = new GPProject();
             aGPProject.SecMode = UrlSecurityMode.High;
             GPAppLink aGppAppLink = new GPAppLink(aGPProject);
-            if (appLinkTYpe == GPAppLinkType.ObjectGraphicView)
+            if (appLinkTYpe == GPAppLinkType.GraphicView)
             {
                 aGppAppLink.AppLinkType = appLinkTYpe;
                 aGppAppLink.GraphicView = aViewName;

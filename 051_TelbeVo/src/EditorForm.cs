@@ -428,7 +428,7 @@ namespace TelbeVo
             {
                 titleToDisplay = "";
 
-                if (aWizard.WizardDef.Type == AlfaWizardType.Wizard)
+                if (aWizard.WizardDef.Type == AlfaWizardType.Straight)
                 {
                     int amountOfsteps = aWizard.Buttons.Count;
                     // IndexOfObject returns -1 when the selected button is not in the list, which

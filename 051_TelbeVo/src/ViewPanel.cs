@@ -2472,7 +2472,7 @@ namespace TelbeVo {
 					case GPAppLinkType.RepresentedRole:
 						opLink = AlfaHtmlOperation.GetNavigationParamPrefix(PresentationEventType.OpenRole_NoUrlParsing) + aDef.BaseRef + "&View=" + Uri.EscapeDataString(aDef.ObjectName);
 						break;
-					case GPAppLinkType.ObjectGraphicView:
+					case GPAppLinkType.GraphicView:
 						opLink = AlfaHtmlOperation.GetNavigationParamPrefix(PresentationEventType.Navigate_OpenGraphicView) + aDef.BaseRef + "&View=" + Uri.EscapeDataString(aDef.ObjectName);
 						break;
 				}

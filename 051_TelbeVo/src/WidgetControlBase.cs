@@ -57,9 +57,9 @@ namespace TelbeVo
         {
             switch (aCtrl.Style.Font.VerAlign)
             {
-                // Middle and bottom use a flex column to place text vertically; top relies on
+                // Center and bottom use a flex column to place text vertically; top relies on
                 // vertical-align, and any other alignment adds no style.
-                case VerAlignment.Middle:
+                case VerAlignment.Center:
                     base.Style["display"] = "flex";
                     base.Style["justify-content"] = "center";
                     base.Style["flex-direction"] = "column";

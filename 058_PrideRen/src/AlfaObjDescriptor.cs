@@ -415,16 +415,16 @@ namespace PrideRen
 			{
 				info=(IAlfaDesignLightInfo)baseObject;
 			}
-			// Edit matrix. None is never editable and Always is always editable. The other modes
+			// Edit matrix. ReadOnly is never editable and All is always editable. The other modes
 			// need design-light info. Protected info is editable only with mode ProtectedPublicOnly.
 			// Public info is editable with mode ProtectedPublicOnly or PublicOnly. Example: Public info
 			// with mode ProtectedPublicOnly gives true; Protected info with mode PublicOnly gives false. Any other
 			// accessibility stays false.
-			if(eem==ExpandEditModes.None)
+			if(eem==ExpandEditModes.ReadOnly)
 			{
 				bVal=false;
 			}
-			else if(eem==ExpandEditModes.Always)
+			else if(eem==ExpandEditModes.All)
 			{
 				bVal=true;
 			}
@@ -822,9 +822,9 @@ namespace PrideRen
 				}
 			}
 
-			// Members limited to PrivateProtected reject Protected. The cast assumes aVal is an
+			// Members limited to ProtectedNotAllowed reject Protected. The cast assumes aVal is an
 			// AlfaAccessibility.
-			if (md.MemberAttribute.Getter == "Accessibility" && md.MemberAttribute.Accessibilities == Accessibilities.PrivateProtected)
+			if (md.MemberAttribute.Getter == "Accessibility" && md.MemberAttribute.Accessibilities == Accessibilities.ProtectedNotAllowed)
 			{
 				if ((AlfaAccessibility)aVal == AlfaAccessibility.Protected)
 				{

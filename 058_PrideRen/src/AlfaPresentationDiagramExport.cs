@@ -281,7 +281,7 @@ namespace PrideRen
 
             var request = new NodeImageRenderInfo();
             {
-                request.Type = NodeImageRenderInfo.RenderType.All;
+                request.Type = NodeImageRenderInfo.RenderType.Standard;
             }
 
             var imageSize = presDiagram.Converter.GetVirtualSize();

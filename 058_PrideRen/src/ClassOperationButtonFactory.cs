@@ -202,7 +202,7 @@ namespace PrideRen
                             if (!String.IsNullOrWhiteSpace(baseClassName) && baseClassName == operClass.Name)
                                 className = operClass.Name;
 
-                            if (classOperation.SelectionBasedMode == ClassOperSelectionModes.SELECTED)
+                            if (classOperation.SelectionBasedMode == ClassOperSelectionModes.Single)
                             {
                                 className = operClass.Name;
                                 source = classOperation.GetSource();
@@ -247,7 +247,7 @@ namespace PrideRen
                                 if (classOperation.Type == ButtonOperation.Add)
                                     source = classOperation.GetSource();
                                 else
-                                    source = classOperation.SelectionBasedMode == ClassOperSelectionModes.SELECTED ? ClassOperSources.Selection : ClassOperSources.ALL;
+                                    source = classOperation.SelectionBasedMode == ClassOperSelectionModes.Single ? ClassOperSources.Selection : ClassOperSources.ALL;
                                 sourceClass = classOperation.SourceClass;
 
                                 // Here the full class name is compared with TargetClass, whereas
@@ -263,7 +263,7 @@ namespace PrideRen
                                 if (classOperation.Type == ButtonOperation.Add)
                                     source = ClassOperSources.Selection;
                                 else
-                                    source = classOperation.SelectionBasedMode == ClassOperSelectionModes.SELECTED ? ClassOperSources.Selection : ClassOperSources.ALL;
+                                    source = classOperation.SelectionBasedMode == ClassOperSelectionModes.Single ? ClassOperSources.Selection : ClassOperSources.ALL;
 
                                 if (!string.IsNullOrWhiteSpace(stereotype))
                                     className = classOperation.TargetClass;

@@ -75,7 +75,7 @@ namespace PrideRen
                 SourceClass = aClass.Name,
                 ObjectBasedMode = ClassOperObjectBasedModes.DISTRIBUTED,
                 Accessibility = AlfaAccessibility.Standard,
-                SelectionBasedMode = ClassOperSelectionModes.SELECTED
+                SelectionBasedMode = ClassOperSelectionModes.Single
             };
             aClass.Operations.Add(operEdit);
         }
@@ -93,14 +93,14 @@ namespace PrideRen
                 Caption = "Delete",
                 TargetClass = aClass.Name,
                 Accessibility = AlfaAccessibility.Standard,
-                SelectionBasedMode = ClassOperSelectionModes.MARKED
+                SelectionBasedMode = ClassOperSelectionModes.Multiple
             };
             aClass.Operations.Add(operDelete);
         }
 
         /// <summary>
         /// Clears Source on every operation and resets the create and delete selection modes to
-        /// FORM and MARKED, the same values CreateDefaultClassOperations uses. Classes that are
+        /// FORM and Multiple, the same values CreateDefaultClassOperations uses. Classes that are
         /// missing or have no operations are skipped.
         /// </summary>
         public void UpdateDefaultClassOperations(IEnumerable<string> classes)
@@ -130,7 +130,7 @@ namespace PrideRen
                 ClassOperation deleteOper = aClass.Operations.Find(o => o.Type == ButtonOperation.Delete);
                 if (deleteOper != null)
                 {
-                    deleteOper.SelectionBasedMode = ClassOperSelectionModes.MARKED;
+                    deleteOper.SelectionBasedMode = ClassOperSelectionModes.Multiple;
                     aClass.Changed = true;
                 }
             }

@@ -631,8 +631,8 @@ namespace PrideRen
 			listDef.ListOptions.CanReorder = false;
 			listDef.ListOptions.SearchedColumns.Add("ItemName");
 			listDef.ListOptions.AddColumnDefinition(GenericListDef.ListOptionsDef.ColumnType.Image, "Picture", "", "", "");
-			listDef.ListOptions.AddColumnDefinition(GenericListDef.ListOptionsDef.ColumnType.Label, "ItemName", "", "Hint", "");
-			listDef.ListOptions.AddColumnDefinition(GenericListDef.ListOptionsDef.ColumnType.Checkbox, "Selected", "", "", "", bEditable: true);
+			listDef.ListOptions.AddColumnDefinition(GenericListDef.ListOptionsDef.ColumnType.Text, "ItemName", "", "Hint", "");
+			listDef.ListOptions.AddColumnDefinition(GenericListDef.ListOptionsDef.ColumnType.Boolean, "Selected", "", "", "", bEditable: true);
 			listDef.ListOptions.CanDragRowColName = "Selected";
 		}
 
@@ -1125,7 +1125,7 @@ namespace PrideRen
 			alfaDataSet.Info.CreateColInfo(Tr.TranslateMM(""), colIndex4);
 			alfaDataSet.Info.CreateColInfo(Tr.TranslateMM("Content Repository Item Name"), colIndex);
 			alfaDataSet.Info.CreateColInfo(Tr.TranslateMM("Hint"), colIndex3);
-			alfaDataSet.Info.CreateColInfo(Tr.TranslateMM("Visible"), colIndex2).BooleanStyle = CheckBoxStyle.OnOff;
+			alfaDataSet.Info.CreateColInfo(Tr.TranslateMM("Visible"), colIndex2).BooleanStyle = CheckBoxStyle.Switch;
 			AlfaObjectViewDef objectViewDef = mainPo.View.ObjectView.ObjectViewDef;
 			AlfaViewEntry alfaViewEntry = null;
 			AlfaObjectCockpitDef alfaObjectCockpitDef = null;

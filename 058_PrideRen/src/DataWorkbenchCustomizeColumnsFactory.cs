@@ -230,10 +230,10 @@ namespace PrideRen
             // displayed column.
             acVw.SearchedColumns.Add("PropertyName");
 
-            acVw.AddColumnDefinition(GenericListDef.ListOptionsDef.ColumnType.Hint, ColNames.PropertyName, "", ColNames.Hint);
+            acVw.AddColumnDefinition(GenericListDef.ListOptionsDef.ColumnType.Text, ColNames.PropertyName, "", ColNames.Hint);
             // autoSubmit makes each toggle submit at once instead of waiting for the Update
             // button.
-            acVw.AddColumnDefinition(GenericListDef.ListOptionsDef.ColumnType.Checkbox, ColNames.Selected, autoSubmit : true);
+            acVw.AddColumnDefinition(GenericListDef.ListOptionsDef.ColumnType.Boolean, ColNames.Selected, autoSubmit : true);
 
             // The checkbox column doubles as the drag handle for reordering rows.
             acVw.CanDragRowColName = ColNames.Selected;

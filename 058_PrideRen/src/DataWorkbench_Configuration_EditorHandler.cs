@@ -382,10 +382,10 @@ namespace PrideRen
             listDef.ListOptions.CanReorder = true;
             listDef.ListOptions.SearchedColumns.Add(ColumnNames.Column);
             _ = listDef.ListOptions.AddColumnDefinition(GenericListDef.ListOptionsDef.ColumnType.Image, ColumnNames.Icon, "", "", Tr.Translate("Icon"));
-            _ = listDef.ListOptions.AddColumnDefinition(GenericListDef.ListOptionsDef.ColumnType.Value, ColumnNames.Column, ColumnNames.SubCaption, "", Tr.Translate("Column"));
+            _ = listDef.ListOptions.AddColumnDefinition(GenericListDef.ListOptionsDef.ColumnType.Text, ColumnNames.Column, ColumnNames.SubCaption, "", Tr.Translate("Column"));
             if (operation == "ConfigureGenericAttributes")
             {
-                _ = listDef.ListOptions.AddColumnDefinition(GenericListDef.ListOptionsDef.ColumnType.Value, ColumnNames.Stereotypes, "", "", Tr.Translate("Stereotypes"));
+                _ = listDef.ListOptions.AddColumnDefinition(GenericListDef.ListOptionsDef.ColumnType.Text, ColumnNames.Stereotypes, "", "", Tr.Translate("Stereotypes"));
             }
             if (operation != "ConfigureColumnOrder")
             {
@@ -393,7 +393,7 @@ namespace PrideRen
             }
             else
             {
-                _ = listDef.ListOptions.AddColumnDefinition(GenericListDef.ListOptionsDef.ColumnType.Value, ColumnNames.ColumnType, "", "", Tr.Translate("Column Type"));
+                _ = listDef.ListOptions.AddColumnDefinition(GenericListDef.ListOptionsDef.ColumnType.Text, ColumnNames.ColumnType, "", "", Tr.Translate("Column Type"));
             }
         }
         //====================================================================================	

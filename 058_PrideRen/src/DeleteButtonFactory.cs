@@ -22,9 +22,9 @@ public class DeleteButtonFactory : ClassOperationButtonFactory
 		// A location that is already set is kept. Only Undefined falls back to the action toolbar.
 		buttonConfig.Location = buttonConfig.Location == ButtonLocation.NoPreference ? ButtonLocation.MainToolbar : buttonConfig.Location;
 		buttonConfig.ApplyToClass = null;
-		// Multi-select is on only in SupportMultiselect mode. Every other mode acts on a single
+		// Multi-select is on only in Multiple mode. Every other mode acts on a single
 		// object.
-		buttonConfig.MultiSelect = context.ClassOperation.SelectionBasedMode == ClassOperSelectionModes.SupportMultiselect;
+		buttonConfig.MultiSelect = context.ClassOperation.SelectionBasedMode == ClassOperSelectionModes.Multiple;
 	}
 
 	public override ButtonOperation OperationType => ButtonOperation.Delete;

@@ -14,7 +14,7 @@ public class DetachButtonFactory : ClassOperationButtonFactory
 		buttonConfig.Picture = "torlafen torlafen-icon-new";
 		buttonConfig.IsStandard = true;
 		buttonConfig.EditAfterCreate = false;
-		buttonConfig.MultiSelect = context.ClassOperation.SelectionBasedMode == ClassOperSelectionModes.SupportMultiselect;
+		buttonConfig.MultiSelect = context.ClassOperation.SelectionBasedMode == ClassOperSelectionModes.Multiple;
 		// The selector and ApplyToClass both come from the operation's source class, so this
 		// button is tied to that class instead of being left open like the create buttons.
 		buttonConfig.ObjectSelector = _alfaClassSettingsService.GetClassSelector(context.ClassOperation.SourceClass);

@@ -156,7 +156,7 @@ namespace PrideRen
             {
                 AlfaControlArray controls = new AlfaControlArray();
                 AlfaGuiScheme.EditorRenderingOptioins reOpt = new AlfaGuiScheme.EditorRenderingOptioins(true);
-                reOpt.RenderingStyle = AlfaGuiScheme.EditorRenderingOptioins.Style.UniversalControls;
+                reOpt.RenderingStyle = AlfaGuiScheme.EditorRenderingOptioins.Style.Stack;
                 reOpt.StackType = AlfaGuiScheme.EditorRenderingOptioins.Stack.Horizontal;
                 reOpt.PreserveLayoutInGroupBoxes = false;
                 aPanelCtrl.LayoutOptions = reOpt;

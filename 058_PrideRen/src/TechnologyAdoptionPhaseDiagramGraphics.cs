@@ -258,7 +258,7 @@ namespace PrideRen
 
         public TextAttributes CaptionAttr { get; set; } = new TextAttributes("Arial", 12F, FontStyle.Bold,
             DefaultTextColor)
-        { HorAlign = HorAlignment.Center, VerAlign = VerAlignment.Middle };
+        { HorAlign = HorAlignment.Center, VerAlign = VerAlignment.Center };
 
         public TextAttributes ItemAttr { get; set; } = new TextAttributes("Arial", 12F, FontStyle.Regular, DefaultTextColor);
 

@@ -499,7 +499,7 @@ public partial class AlfaObjectView : AlfaCodeHandler
                     // In expert mode, only views allowed in expert mode get caption, hint and
                     // picture. Others keep the object, but their caption may stay empty and their
                     // hint and picture stay empty.
-                    if (ms.User.IsExpert == false || viewDef.HasAccessFor(FunctionUsageType.ShowInExpertMode))
+                    if (ms.User.IsExpert == false || viewDef.HasAccessFor(FunctionUsageType.Expert))
                     {
                         if (LocalViewScheme != null)
                         {

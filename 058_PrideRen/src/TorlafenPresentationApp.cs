@@ -1366,7 +1366,7 @@ public partial class AlfaPresentationApp : IPresentationObject, IDisposable
 
       aExplDef.HelpIndex = aFun.HelpIndex;
       aExplDef.Caption = Tr.TranslateMM(aFun.Caption);
-      aExplDef.ExplorerType = ExplorerType.Custom;
+      aExplDef.ExplorerType = ExplorerType.Explorer;
       aExplDef.Name = aFun.Name;
       
       AlfaMethod beforeGenMeth = new AlfaMethod("GetExplorerNodes", "OnGetSubNodes");
@@ -1477,7 +1477,7 @@ public partial class AlfaPresentationApp : IPresentationObject, IDisposable
     aViewDef.HelpIndex = anExplDef.HelpIndex;
     aViewDef.Caption = anExplDef.Caption;
 
-    if (anExplDef.ExplorerType == ExplorerType.Custom)
+    if (anExplDef.ExplorerType == ExplorerType.Explorer)
     {
       AlfaControlDef control = new AlfaControlDef();
       control.Name = "Tmp_Explorer_Control";

@@ -2156,7 +2156,6 @@ namespace PrideRen
             switch (this.renderSettings.RenderFormat)
             {
                 case AlfaRenderFormat.Html:
-                case AlfaRenderFormat.Excel:
                     {
                         AlfaDataSetHtmlWriter dsw = new AlfaDataSetHtmlWriter(this.ModelSource, this.renderSettings);
                         using (MemoryStream stm = new MemoryStream(1024))
@@ -2177,7 +2176,7 @@ namespace PrideRen
                             }
                         }
                     }
-                case AlfaRenderFormat.ExcelXml:
+                case AlfaRenderFormat.WordXml:
                     {
                         AlfaDataSetWordXmlWriter dsw = new AlfaDataSetWordXmlWriter(this.ModelSource, this.renderSettings);
                         using (MemoryStream stm = new MemoryStream(1024))
@@ -2421,7 +2420,7 @@ namespace PrideRen
                 if (colInfo is not null && Drow is not null)
                 {
                     AlfaDataSetCellInfo cellInfo = GetWebCellInfo(this.dataSet.Info, Drow, colInfo);
-                    if (cellInfo.ChoicePresentationStyle == InplaceEditChoicePresentationStyle.ComoboboxAndSelectorDialog && cellInfo.IsObjectSelector)
+                    if (cellInfo.ChoicePresentationStyle == InplaceEditChoicePresentationStyle.TypeAheadWithSelector && cellInfo.IsObjectSelector)
                     {
                         {
                             var selectedRefs = GetSelectedRefs(Drow, iCol);

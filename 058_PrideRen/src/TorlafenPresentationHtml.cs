@@ -450,7 +450,7 @@ namespace PrideRen
 
             // adjust the result ! remove all references to the tmp folders
             html = AdjustHtmlForExport(html);
-            if (renderSettings.RenderFormat == AlfaRenderFormat.XMLRss)
+            if (renderSettings.RenderFormat == AlfaRenderFormat.Xml)
                 html = GetHtmlBody(html);
 
             return html;

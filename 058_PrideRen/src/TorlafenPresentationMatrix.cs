@@ -57,7 +57,7 @@ namespace PrideRen
 		private int sortValue;
         public string NavigatorView { get; set; } = "";
         public bool ConcatenateHint { get; set; } = true;
-        private POOrientation orientation = POOrientation.Left;
+        private POOrientation orientation = POOrientation.Horizonatl;
 		public double HeightMultiplier { get; set; } = 1.0;
         public bool ExecuteEnableAction { get; set; }
 

@@ -208,7 +208,7 @@ namespace StandardServerJobs
                 case QuanoLix.AlfaLogEntryType.WARNING: Write(Tr.Translate("WARNING"), aMessage); break;
                 case QuanoLix.AlfaLogEntryType.INFO: Write(Tr.Translate("INFO"), aMessage); break;
                 // Debug entries have an empty type, and WriteDB then leaves JOBSTATUS null.
-                case QuanoLix.AlfaLogEntryType.Debug: Write("", aMessage); break;
+                case QuanoLix.AlfaLogEntryType.NONE: Write("", aMessage); break;
                 case QuanoLix.AlfaLogEntryType.BEGIN: Write(Tr.Translate("BEGIN"), aMessage); break;
                 case QuanoLix.AlfaLogEntryType.END: Write(Tr.Translate("END"), aMessage); break;
             }
@@ -388,7 +388,7 @@ namespace StandardServerJobs
                 case QuanoLix.AlfaLogEntryType.INFO: LogHelper.WriteInfo(QuanoLix.LogSubjects.General, aMessage); break;
                 case QuanoLix.AlfaLogEntryType.ERROR: LogHelper.WriteError(QuanoLix.LogSubjects.General, aMessage); break;
                 case QuanoLix.AlfaLogEntryType.WARNING: LogHelper.WriteWarning(QuanoLix.LogSubjects.General, aMessage); break;
-                case QuanoLix.AlfaLogEntryType.Debug: LogHelper.WriteInfo(QuanoLix.LogSubjects.None, aMessage); break;
+                case QuanoLix.AlfaLogEntryType.NONE: LogHelper.WriteInfo(QuanoLix.LogSubjects.None, aMessage); break;
             }
         }
 

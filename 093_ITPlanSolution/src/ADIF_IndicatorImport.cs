@@ -110,7 +110,7 @@ namespace ITPlanSolution
     /// When this import wraps another one, every progress message goes to that import's log instead
     /// of this one's.
     /// </summary>
-    public override void DebugProcess(object aDebugObject, string anInfo, object aRes, LogLevelDepth logLevel = LogLevelDepth.Best)
+    public override void DebugProcess(object aDebugObject, string anInfo, object aRes, LogLevelDepth logLevel = LogLevelDepth.Debug)
     {
       if (orgImport != null)
       {

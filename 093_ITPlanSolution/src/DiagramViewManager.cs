@@ -1116,7 +1116,7 @@ namespace ITPlanSolution
          IAlfaDiagramNode iTypeName = (IAlfaDiagramNode)aShape.CreateObject("Node", nameRect);
          iTypeName.BackColor = Color.Transparent;
 			iTypeName.PenAttr.Color = Color.LightGray;
-			iTypeName.TextAttr.VerAlign = VerAlignment.Middle;
+			iTypeName.TextAttr.VerAlign = VerAlignment.Center;
 			iTypeName.TextAttr.HorAlign = HorAlignment.Center;
 			iTypeName.Text = iType.Name;
 			
@@ -1154,14 +1154,14 @@ namespace ITPlanSolution
 					IAlfaDiagramNode iTypeIcon = (IAlfaDiagramNode)aShape.CreateObject("Node", rectRule);
 					iTypeIcon.BackColor = Color.Transparent;
 					iTypeIcon.PenAttr.Color = Color.LightGray;
-			      iTypeIcon.TextAttr.VerAlign = VerAlignment.Middle;
+			      iTypeIcon.TextAttr.VerAlign = VerAlignment.Center;
 					iTypeIcon.Image = aDiagram.GetIconImage(iconVal, false);
 
 				   rectRuleCaption.Y = yPos;
                IAlfaDiagramNode iTypeTxt = (IAlfaDiagramNode)aShape.CreateObject("Node", rectRuleCaption);
 	            iTypeTxt.BackColor = Color.Transparent;
 				   iTypeTxt.PenAttr.Color = Color.LightGray;
-					iTypeTxt.TextAttr.VerAlign = VerAlignment.Middle;
+					iTypeTxt.TextAttr.VerAlign = VerAlignment.Center;
 					iTypeTxt.Text = captionStr;
 
 					itemTable.Items.Add(new AlfaPresentationDiagram.IconTableItem(iconVal, captionStr));
@@ -1203,7 +1203,7 @@ namespace ITPlanSolution
          IAlfaDiagramNode iTypeName = (IAlfaDiagramNode)aShape.CreateObject("Node", nameRect);
          iTypeName.BackColor = Color.Transparent;
 			iTypeName.PenAttr.Color = Color.LightGray;
-			iTypeName.TextAttr.VerAlign = VerAlignment.Middle;
+			iTypeName.TextAttr.VerAlign = VerAlignment.Center;
 			iTypeName.TextAttr.HorAlign = HorAlignment.Center;
 			iTypeName.Text = caption;
 			
@@ -1222,14 +1222,14 @@ namespace ITPlanSolution
 				IAlfaDiagramNode iTypeIcon = (IAlfaDiagramNode)aShape.CreateObject("Node", rectRule);
 				iTypeIcon.BackColor = Color.Transparent;
 				iTypeIcon.PenAttr.Color = Color.LightGray;
-			   iTypeIcon.TextAttr.VerAlign = VerAlignment.Middle;
+			   iTypeIcon.TextAttr.VerAlign = VerAlignment.Center;
 				iTypeIcon.Image = aDiagram.GetIconImage(configVal, false);
 
 				rectRuleCaption.Y = yPos;
             IAlfaDiagramNode iTypeTxt = (IAlfaDiagramNode)aShape.CreateObject("Node", rectRuleCaption);
 	         iTypeTxt.BackColor = Color.Transparent;
 				iTypeTxt.PenAttr.Color = Color.LightGray;
-				iTypeTxt.TextAttr.VerAlign = VerAlignment.Middle;
+				iTypeTxt.TextAttr.VerAlign = VerAlignment.Center;
 				iTypeTxt.Text = configPos;
 
 				yPos += nodeWidth;
@@ -1257,7 +1257,7 @@ namespace ITPlanSolution
 			IAlfaDiagramNode itemName = (IAlfaDiagramNode)aShape.CreateObject("Node", nameRect);
 			itemName.BackColor = Color.Transparent;
 			itemName.PenAttr.Color = Color.LightGray;
-			itemName.TextAttr.VerAlign = VerAlignment.Middle;
+			itemName.TextAttr.VerAlign = VerAlignment.Center;
 			itemName.TextAttr.HorAlign = HorAlignment.Center;
 			itemName.Text = sCaption;
 
@@ -1294,13 +1294,13 @@ namespace ITPlanSolution
 				IAlfaDiagramNode rulColorIcon = (IAlfaDiagramNode)aShape.CreateObject("Node", rectRuleColor);
 				rulColorIcon.BackColor = aColor;  
 				rulColorIcon.PenAttr.Color = drawColor;  
-				rulColorIcon.TextAttr.VerAlign = VerAlignment.Middle;
+				rulColorIcon.TextAttr.VerAlign = VerAlignment.Center;
 
 				rectRuleCaption.Y = yPos;
 				IAlfaDiagramNode iTypeTxt = (IAlfaDiagramNode)aShape.CreateObject("Node", rectRuleCaption);
 				iTypeTxt.BackColor = Color.Transparent;
 				iTypeTxt.PenAttr.Color = Color.LightGray;
-				iTypeTxt.TextAttr.VerAlign = VerAlignment.Middle;
+				iTypeTxt.TextAttr.VerAlign = VerAlignment.Center;
 				iTypeTxt.Text = colorName;
 				itemTable.Items.Add(new AlfaPresentationDiagram.ColorTableItem(aColor, colorName));
 				yPos += nodeWidth;

@@ -1187,7 +1187,7 @@ namespace ITPlanSolution
             if (name.HasContent())
                 return InplaceEditChoicePresentationStyle.TypeAhead;
             
-            defStyle = InplaceEditChoicePresentationStyle.ComoboboxAndSelectorDialog;
+            defStyle = InplaceEditChoicePresentationStyle.TypeAheadWithSelector;
 
             var sol = ms.Solution;
             foreach (var className in GetSelectableClassNames(aQueryProperty))

@@ -310,7 +310,7 @@ namespace ITPlanSolution
           defCaptionAttr.Style       = System.Drawing.FontStyle.Regular; 
           defCaptionAttr.Color       = System.Drawing.Color.Black;
           defCaptionAttr.HorAlign    = QuanoLix.HorAlignment.Left;
-          defCaptionAttr.VerAlign    = QuanoLix.VerAlignment.Middle;
+          defCaptionAttr.VerAlign    = QuanoLix.VerAlignment.Center;
           defCaptionAttr.Orientation = QuanoLix.TextOrientation.LeftToRight;
           defCaptionAttr.WordWrap    = true;
         }
@@ -331,7 +331,7 @@ namespace ITPlanSolution
           defSubCaptionAttr.Style       = System.Drawing.FontStyle.Regular; 
           defSubCaptionAttr.Color       = System.Drawing.Color.Black;
           defSubCaptionAttr.HorAlign    = QuanoLix.HorAlignment.Left;
-          defSubCaptionAttr.VerAlign    = QuanoLix.VerAlignment.Middle;
+          defSubCaptionAttr.VerAlign    = QuanoLix.VerAlignment.Center;
           defSubCaptionAttr.Orientation = QuanoLix.TextOrientation.LeftToRight;
           defSubCaptionAttr.WordWrap    = true;
         }

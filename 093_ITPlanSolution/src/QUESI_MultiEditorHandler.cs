@@ -1741,7 +1741,7 @@ namespace ITPlanSolution
                                         strObjSelector = Cntx.ModelSource.Solution.GetClassSelector(prop.TypeInfo[0]);
                                         if (!string.IsNullOrEmpty(strObjSelector))
                                         {
-                                            cellInfo.ChoicePresentationStyle = InplaceEditChoicePresentationStyle.ComoboboxAndSelectorDialog;
+                                            cellInfo.ChoicePresentationStyle = InplaceEditChoicePresentationStyle.TypeAheadWithSelector;
                                             cellInfo.ObjectSelector = strObjSelector;
                                             cellInfo.ValueChangeBehaviour = DsInfoBase.ValueChangeAction.TriggerValueChanged;
                                             cellInfo.ReadOnly = false;

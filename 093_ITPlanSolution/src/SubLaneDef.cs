@@ -180,7 +180,7 @@ namespace ITPlanSolution
 					defTextAttr.Style = System.Drawing.FontStyle.Regular;
 					defTextAttr.Color = Color.Empty;
 					defTextAttr.HorAlign = QuanoLix.HorAlignment.Left;
-					defTextAttr.VerAlign = QuanoLix.VerAlignment.Middle;
+					defTextAttr.VerAlign = QuanoLix.VerAlignment.Center;
 					defTextAttr.Orientation = QuanoLix.TextOrientation.LeftToRight;
 					defTextAttr.WordWrap = true;
 				}

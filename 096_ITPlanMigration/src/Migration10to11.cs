@@ -1856,16 +1856,16 @@ namespace ITPlanMigration
                                                 {
                                                     accessRights.Add(PropAccessRight.ReadAccess.ToString());
                                                 }
-                                                else if (realclassPropAccess == PropAccessRight.ReadWrite)
+                                                else if (realclassPropAccess == PropAccessRight.WriteAccess)
                                                 {
                                                     accessRights.Add(PropAccessRight.ReadAccess.ToString());
-                                                    accessRights.Add(PropAccessRight.ReadWrite.ToString());
+                                                    accessRights.Add(PropAccessRight.WriteAccess.ToString());
                                                 }
                                             }
                                             else
                                             {
                                                 accessRights.Add(PropAccessRight.ReadAccess.ToString());
-                                                accessRights.Add(PropAccessRight.ReadWrite.ToString());
+                                                accessRights.Add(PropAccessRight.WriteAccess.ToString());
                                             }
 
                                             // A read-only control sets READONLY when that is
@@ -1880,11 +1880,11 @@ namespace ITPlanMigration
                                                     changed = true;
                                                 }
                                             }
-                                            else if (accessRights.Contains(PropAccessRight.ReadWrite.ToString()))
+                                            else if (accessRights.Contains(PropAccessRight.WriteAccess.ToString()))
                                             {
-                                                if (classPropDef.AccessRight != PropAccessRight.ReadWrite)
+                                                if (classPropDef.AccessRight != PropAccessRight.WriteAccess)
                                                 {
-                                                    classPropDef.AccessRight = PropAccessRight.ReadWrite;
+                                                    classPropDef.AccessRight = PropAccessRight.WriteAccess;
                                                     changed = true;
                                                 }
                                             }

@@ -67,7 +67,7 @@ namespace Briritor.Extensions.AWSDataGetter.DataGetterClients
 				} while( request.NextToken != null );
 
 				FileHelper.WriteLogs( string.Format( ExtensionsTr.Tr(Constants.Messages.Info.AWS_IMPORT_SUCCESS_FOR_REGION),
-						result.Stacks.Count, "Cloud Formation Stacks", Region ), LogWriter, AlfaLogEntryType.Debug );
+						result.Stacks.Count, "Cloud Formation Stacks", Region ), LogWriter, AlfaLogEntryType.NONE );
 				return result;
 			}
 			finally

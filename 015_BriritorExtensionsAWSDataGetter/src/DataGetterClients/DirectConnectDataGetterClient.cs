@@ -60,7 +60,7 @@ namespace Briritor.Extensions.AWSDataGetter.DataGetterClients
 
 				// The count logged is the number added from this one response.
 				FileHelper.WriteLogs( string.Format( ExtensionsTr.Tr(Constants.Messages.Info.AWS_IMPORT_SUCCESS_FOR_REGION),
-						result.Connections.Count, "Direct Connect Connections", Region ), LogWriter, AlfaLogEntryType.Debug );
+						result.Connections.Count, "Direct Connect Connections", Region ), LogWriter, AlfaLogEntryType.NONE );
 
 				return result;
 			}
@@ -99,7 +99,7 @@ namespace Briritor.Extensions.AWSDataGetter.DataGetterClients
 				result.VirtualGateways.AddRange( response.VirtualGateways );
 				
 				FileHelper.WriteLogs( string.Format( ExtensionsTr.Tr(Constants.Messages.Info.AWS_IMPORT_SUCCESS_FOR_REGION),
-						result.VirtualGateways.Count, "Direct Connect Virtual Gateways", Region ), LogWriter, AlfaLogEntryType.Debug );
+						result.VirtualGateways.Count, "Direct Connect Virtual Gateways", Region ), LogWriter, AlfaLogEntryType.NONE );
 
 				return result;
 			}
@@ -135,7 +135,7 @@ namespace Briritor.Extensions.AWSDataGetter.DataGetterClients
 				result.VirtualInterfaces.AddRange( response.VirtualInterfaces );
 
 				FileHelper.WriteLogs( string.Format( ExtensionsTr.Tr(Constants.Messages.Info.AWS_IMPORT_SUCCESS_FOR_REGION),
-						result.VirtualInterfaces.Count, "Direct Connect Virtual Interfaces", Region ), LogWriter, AlfaLogEntryType.Debug );
+						result.VirtualInterfaces.Count, "Direct Connect Virtual Interfaces", Region ), LogWriter, AlfaLogEntryType.NONE );
 
 				return result;
 			}

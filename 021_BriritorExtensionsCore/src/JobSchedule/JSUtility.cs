@@ -2696,7 +2696,7 @@ namespace Briritor.Extensions.Core.JobSchedule
         /// </summary>
         /// <param name="cntx"></param>
         /// <param name="msg"></param>
-        public static void LogErrors(IAlfaContext cntx, string msg, AlfaLogEntryType logType = AlfaLogEntryType.Debug)
+        public static void LogErrors(IAlfaContext cntx, string msg, AlfaLogEntryType logType = AlfaLogEntryType.NONE)
         {
             msg = APIExManager.GetExceptionMessage(msg, AlfaExtensions.CORE);
             FileHelper.WriteLogs(msg, cntx.LogWriter, logType);
@@ -2775,7 +2775,7 @@ namespace Briritor.Extensions.Core.JobSchedule
                     foreach (AlfaDataSetRow lr in dsLockedJobs.Rows)
                     {
                         JSUtility.CancelAllSchedule(Cntx, lr.Reference);
-                        FileHelper.WriteLogs(APIExManager.GetExceptionMessage(string.Format(JSErrorMsg.CancelledJob, lr.Reference), AlfaExtensions.CORE), Cntx.LogWriter, AlfaLogEntryType.Debug);
+                        FileHelper.WriteLogs(APIExManager.GetExceptionMessage(string.Format(JSErrorMsg.CancelledJob, lr.Reference), AlfaExtensions.CORE), Cntx.LogWriter, AlfaLogEntryType.NONE);
                         JSUtility.UpdateNextRunTime(Cntx, lr.Reference, false);
                         JSManager.RegisterWakeUpEvent(Cntx, lr.Reference);
                     }

@@ -36,7 +36,7 @@ namespace Briritor.Extensions.Core.JobSchedule
                 // reaches the XML parser.
                 if (string.IsNullOrWhiteSpace(content) || content.Equals("NULL"))
                 {
-                    FileHelper.WriteLogs(ExtensionsTr.Translate("Input content of the XML MaintenanceWindow is empty.", true), Cntx.LogWriter, AlfaLogEntryType.Debug, null);
+                    FileHelper.WriteLogs(ExtensionsTr.Translate("Input content of the XML MaintenanceWindow is empty.", true), Cntx.LogWriter, AlfaLogEntryType.NONE, null);
                     return;
                 }
 
@@ -44,7 +44,7 @@ namespace Briritor.Extensions.Core.JobSchedule
                 string currentDefinition = MVManager.ReadMaintenanceWindowXML(this.Cntx);
                 // The previous definition is logged before anything changes, so the log keeps a
                 // copy of what was there before the write.
-                FileHelper.WriteLogs(string.Format(ExtensionsTr.Translate("Maintenance window content before adding data:{0}", true), currentDefinition), Cntx.LogWriter, AlfaLogEntryType.Debug, null);
+                FileHelper.WriteLogs(string.Format(ExtensionsTr.Translate("Maintenance window content before adding data:{0}", true), currentDefinition), Cntx.LogWriter, AlfaLogEntryType.NONE, null);
 
                 MaintenanceWindows currentMaintenanceWindows = MVManager.ReadMaintenanceWindows(this.Cntx);
 
@@ -64,11 +64,11 @@ namespace Briritor.Extensions.Core.JobSchedule
                 currentMaintenanceWindows.MaintenanceWindow.AddRange(newDefinition.MaintenanceWindow);
                 MVManager.WriteMaintenanceWindows(this.Cntx, currentMaintenanceWindows);
 
-                FileHelper.WriteLogs(ExtensionsTr.Translate("Maintenance window has been updated.", true), Cntx.LogWriter, AlfaLogEntryType.Debug, null);
+                FileHelper.WriteLogs(ExtensionsTr.Translate("Maintenance window has been updated.", true), Cntx.LogWriter, AlfaLogEntryType.NONE, null);
             }
             catch (Exception ex)
             {
-                FileHelper.WriteLogs(CommonUtils.GetCurrentMethodName() + APIExManager.GetExceptionMessage(ex, AlfaExtensions.CORE), Cntx.LogWriter, AlfaLogEntryType.Debug, null);
+                FileHelper.WriteLogs(CommonUtils.GetCurrentMethodName() + APIExManager.GetExceptionMessage(ex, AlfaExtensions.CORE), Cntx.LogWriter, AlfaLogEntryType.NONE, null);
             }
         }
 
@@ -84,13 +84,13 @@ namespace Briritor.Extensions.Core.JobSchedule
             {
                 if (string.IsNullOrWhiteSpace(content) || content.Equals("NULL"))
                 {
-                    FileHelper.WriteLogs(ExtensionsTr.Translate("Input content of the XML MaintenanceWindow is empty.", true), Cntx.LogWriter, AlfaLogEntryType.Debug, null);
+                    FileHelper.WriteLogs(ExtensionsTr.Translate("Input content of the XML MaintenanceWindow is empty.", true), Cntx.LogWriter, AlfaLogEntryType.NONE, null);
                     return;
                 }
 
                 //Read the current definition
                 string currentDefinition = MVManager.ReadMaintenanceWindowXML(this.Cntx);
-                FileHelper.WriteLogs(string.Format(ExtensionsTr.Translate("Maintenance window content before replacing data:{0}", true), currentDefinition), Cntx.LogWriter, AlfaLogEntryType.Debug, null);
+                FileHelper.WriteLogs(string.Format(ExtensionsTr.Translate("Maintenance window content before replacing data:{0}", true), currentDefinition), Cntx.LogWriter, AlfaLogEntryType.NONE, null);
 
                 MaintenanceWindows newMaintenanceWindows = XmlHelper.XmlDeserialize<MaintenanceWindows>(content);
 
@@ -98,11 +98,11 @@ namespace Briritor.Extensions.Core.JobSchedule
                 // parsed content remains.
                 MVManager.WriteMaintenanceWindows(this.Cntx, newMaintenanceWindows);
 
-                FileHelper.WriteLogs(ExtensionsTr.Translate("Maintenance window has been replaced.", true), Cntx.LogWriter, AlfaLogEntryType.Debug, null);
+                FileHelper.WriteLogs(ExtensionsTr.Translate("Maintenance window has been replaced.", true), Cntx.LogWriter, AlfaLogEntryType.NONE, null);
             }
             catch (Exception ex)
             {
-                FileHelper.WriteLogs(CommonUtils.GetCurrentMethodName() + APIExManager.GetExceptionMessage(ex, AlfaExtensions.CORE), Cntx.LogWriter, AlfaLogEntryType.Debug, null);
+                FileHelper.WriteLogs(CommonUtils.GetCurrentMethodName() + APIExManager.GetExceptionMessage(ex, AlfaExtensions.CORE), Cntx.LogWriter, AlfaLogEntryType.NONE, null);
             }
         }
         /// <summary>
@@ -116,7 +116,7 @@ namespace Briritor.Extensions.Core.JobSchedule
             GaldaTochedule jobSchedule = JSUtility.GetJobSchedule(this.Cntx, jobScheduleName);
             if (jobSchedule == null)
             {
-                FileHelper.WriteLogs(ExtensionsTr.Translate(string.Format("Job schedule '{0}' doesn't exist.", jobScheduleName), true), Cntx.LogWriter, AlfaLogEntryType.Debug, null);
+                FileHelper.WriteLogs(ExtensionsTr.Translate(string.Format("Job schedule '{0}' doesn't exist.", jobScheduleName), true), Cntx.LogWriter, AlfaLogEntryType.NONE, null);
                 return;
             }
 
@@ -131,7 +131,7 @@ namespace Briritor.Extensions.Core.JobSchedule
                 // the refreshed time and not a stale one.
                 JSUtility.UpdateNextRunTime(Cntx, jobSchedule.REFSTR, true);
                 JSManager.RegisterWakeUpEvent(this.Cntx, jobSchedule.REFSTR);
-                FileHelper.WriteLogs(ExtensionsTr.Translate(string.Format("The next wake-up event has been created for the job schedule '{0}'.", jobScheduleName), true), Cntx.LogWriter, AlfaLogEntryType.Debug, null);
+                FileHelper.WriteLogs(ExtensionsTr.Translate(string.Format("The next wake-up event has been created for the job schedule '{0}'.", jobScheduleName), true), Cntx.LogWriter, AlfaLogEntryType.NONE, null);
                 return;
             }
 
@@ -154,12 +154,12 @@ namespace Briritor.Extensions.Core.JobSchedule
             {
                 JSUtility.UpdateNextRunTime(Cntx, jobSchedule.REFSTR, true);
                 JSManager.RegisterWakeUpEvent(this.Cntx, jobSchedule.REFSTR);
-                FileHelper.WriteLogs(ExtensionsTr.Translate(string.Format("The next wake-up event has been created for the job schedule '{0}'.", jobScheduleName), true), Cntx.LogWriter, AlfaLogEntryType.Debug, null);
+                FileHelper.WriteLogs(ExtensionsTr.Translate(string.Format("The next wake-up event has been created for the job schedule '{0}'.", jobScheduleName), true), Cntx.LogWriter, AlfaLogEntryType.NONE, null);
             }
             else
             {
                 //Event already exist
-                FileHelper.WriteLogs(ExtensionsTr.Translate(string.Format("The next wake-up event is already exist for the job schedule '{0}'.", jobScheduleName), true), Cntx.LogWriter, AlfaLogEntryType.Debug, null);
+                FileHelper.WriteLogs(ExtensionsTr.Translate(string.Format("The next wake-up event is already exist for the job schedule '{0}'.", jobScheduleName), true), Cntx.LogWriter, AlfaLogEntryType.NONE, null);
             }
         }
 
@@ -248,7 +248,7 @@ namespace Briritor.Extensions.Core.JobSchedule
         /// </summary>
         public void RestartEvents(string state, int maxExecutionTime, int reregisterMin)
         {
-            FileHelper.WriteLogs("RestartEvents: JobScheduleManager started.", Cntx.LogWriter, AlfaLogEntryType.Debug, null);
+            FileHelper.WriteLogs("RestartEvents: JobScheduleManager started.", Cntx.LogWriter, AlfaLogEntryType.NONE, null);
             // Events are sorted by checking whether their base object's class is
             // ALFA_JOB_SCHEDULE.
             AlfaClass jobScheduleClass = Cntx.FindClassByName("ALFA_JOB_SCHEDULE");
@@ -257,7 +257,7 @@ namespace Briritor.Extensions.Core.JobSchedule
             //Find all 'Executing' events!
             AlfaDataSet jsDataSet = JSUtility.GetExecutingEvents(this.Cntx, state, maxExecutionTime);
             string execEventList = String.Join(",", jsDataSet.GetRowReferences());
-            FileHelper.WriteLogs("RestartEvents: List of events: '" + execEventList + "'.", Cntx.LogWriter, AlfaLogEntryType.Debug, null);
+            FileHelper.WriteLogs("RestartEvents: List of events: '" + execEventList + "'.", Cntx.LogWriter, AlfaLogEntryType.NONE, null);
 
             //start transaction
             bool trStarted = false;
@@ -277,7 +277,7 @@ namespace Briritor.Extensions.Core.JobSchedule
                 //update wakeup time
                 if (exeEvent.BaseObject.ClassId == jobScheduleClass.Id)
                 {
-                    FileHelper.WriteLogs(string.Format("RestartEvents:JobSchedule wakeup event:'{0}'.", exeEvent.Reference), Cntx.LogWriter, AlfaLogEntryType.Debug, null);
+                    FileHelper.WriteLogs(string.Format("RestartEvents:JobSchedule wakeup event:'{0}'.", exeEvent.Reference), Cntx.LogWriter, AlfaLogEntryType.NONE, null);
                     RestartJobSchedulerEvent(exeEvent.BaseObject, row.Reference);
                 }
                 else if (exeEvent.TriggerType == EventTriggerTypes.JOB_SCHEDULER)
@@ -288,13 +288,13 @@ namespace Briritor.Extensions.Core.JobSchedule
                     exeEvent = eventManager.ReadEvent(exeEvent.BaseObject);
                     if (exeEvent.BaseObject.ClassId == jobScheduleClass.Id)
                     {
-                        FileHelper.WriteLogs(string.Format("RestartEvents:JobSchedule actual event:'{0}'.", exeEvent.Reference), Cntx.LogWriter, AlfaLogEntryType.Debug, null);
+                        FileHelper.WriteLogs(string.Format("RestartEvents:JobSchedule actual event:'{0}'.", exeEvent.Reference), Cntx.LogWriter, AlfaLogEntryType.NONE, null);
                         RestartJobSchedulerEvent(exeEvent.BaseObject, row.Reference);
                     }
                 }
                 else
                 {
-                    FileHelper.WriteLogs(string.Format("RestartEvents:Non-JobSchedule event:'{0}'.", exeEvent.Reference), Cntx.LogWriter, AlfaLogEntryType.Debug, null);
+                    FileHelper.WriteLogs(string.Format("RestartEvents:Non-JobSchedule event:'{0}'.", exeEvent.Reference), Cntx.LogWriter, AlfaLogEntryType.NONE, null);
                     //register same event.
                     exeEvent.ReregisterMin = reregisterMin;
                     RestartOtherEvent(eventManager, exeEvent);
@@ -304,7 +304,7 @@ namespace Briritor.Extensions.Core.JobSchedule
             {
                 Cntx.EndTransaction(trStarted);
             }
-            FileHelper.WriteLogs("RestartEvents: JobScheduleManager completed.", Cntx.LogWriter, AlfaLogEntryType.Debug, null);
+            FileHelper.WriteLogs("RestartEvents: JobScheduleManager completed.", Cntx.LogWriter, AlfaLogEntryType.NONE, null);
         }
 
         /// <summary>
@@ -318,7 +318,7 @@ namespace Briritor.Extensions.Core.JobSchedule
 
             //Terminate executing event.
             JSDBQuery.StopExecutingEvent(Cntx, wakeupEventRef);
-            FileHelper.WriteLogs(string.Format("RestartEvents: Terminated event:'{0}'.", wakeupEventRef), Cntx.LogWriter, AlfaLogEntryType.Debug, null);
+            FileHelper.WriteLogs(string.Format("RestartEvents: Terminated event:'{0}'.", wakeupEventRef), Cntx.LogWriter, AlfaLogEntryType.NONE, null);
 
             //Cancel all schedule
             JSUtility.CancelAllSchedule(Cntx, jobRef, eventMessage);
@@ -327,15 +327,15 @@ namespace Briritor.Extensions.Core.JobSchedule
             JSUtility.UpdateNextRunTime(Cntx, jobRef, false);
             //create fresh event;
             AlfaReference reEventRef = JSManager.RegisterWakeUpEvent(Cntx, jobRef);
-            FileHelper.WriteLogs(string.Format("RestartEvents: Registered wakeup event:'{0}'.", reEventRef), Cntx.LogWriter, AlfaLogEntryType.Debug, null);
+            FileHelper.WriteLogs(string.Format("RestartEvents: Registered wakeup event:'{0}'.", reEventRef), Cntx.LogWriter, AlfaLogEntryType.NONE, null);
         }
 
         private void RestartOtherEvent(AlfaCore.Events.EventManager eventManager, AlfaCore.Events.Event exeEvent)
         {
             JSDBQuery.StopExecutingEvent(Cntx, exeEvent.Reference);
-            FileHelper.WriteLogs(string.Format("RestartEvents: Terminated event:'{0}'.", exeEvent.Reference), Cntx.LogWriter, AlfaLogEntryType.Debug, null);
+            FileHelper.WriteLogs(string.Format("RestartEvents: Terminated event:'{0}'.", exeEvent.Reference), Cntx.LogWriter, AlfaLogEntryType.NONE, null);
             eventManager.ReregisterEvent(exeEvent);
-            FileHelper.WriteLogs(string.Format("RestartEvents: Reregistered event:'{0}'.", exeEvent.Reference), Cntx.LogWriter, AlfaLogEntryType.Debug, null);
+            FileHelper.WriteLogs(string.Format("RestartEvents: Reregistered event:'{0}'.", exeEvent.Reference), Cntx.LogWriter, AlfaLogEntryType.NONE, null);
         }
 
         //Custom IJobScheduleManager option.

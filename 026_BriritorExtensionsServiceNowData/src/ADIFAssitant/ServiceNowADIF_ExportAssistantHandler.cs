@@ -804,7 +804,7 @@ namespace Briritor.Extensions.ServiceNowDataGetter.ADIFAssitant
             var strOAuthErrorMessage = oSNOWServiceCon.GetServiceNowOathToken();
             if (!string.IsNullOrWhiteSpace(strOAuthErrorMessage))
             {
-                FileHelper.WriteLogs(strOAuthErrorMessage, Cntx!.LogWriter!, AlfaLogEntryType.Debug);
+                FileHelper.WriteLogs(strOAuthErrorMessage, Cntx!.LogWriter!, AlfaLogEntryType.NONE);
                 // An OAuth failure stops here unless AutomaticSwitchToBasic is set, in which case
                 // the calls continue after the error is logged.
                 if (oSNOWServiceAccInfoEntry != null && !oSNOWServiceAccInfoEntry.AutomaticSwitchToBasic)
@@ -871,7 +871,7 @@ namespace Briritor.Extensions.ServiceNowDataGetter.ADIFAssitant
             lstAttrMore = oSNOWExportDetFetch.FetchWsFieldsDetails(oSNOWServiceAccInfoEntry, lstAttrMore!);
             oSnowExeInst.EntrylstAttributes!.EntryAttributesDetail = lstAttrMore;
             TimeSpan dtAttributed = DateTime.UtcNow.Subtract(dtAttributesStart);
-            FileHelper.WriteLogs(string.Format(ExtensionsTr.Translate("Time to execute connection {0}: {1} seconds with {2} API calls.", true), oSnowExeInst?.DataConnectionName, dtAttributed.TotalSeconds, oSNOWExportDetFetch._iServiceCallCount), Cntx!.LogWriter!, AlfaLogEntryType.Debug);
+            FileHelper.WriteLogs(string.Format(ExtensionsTr.Translate("Time to execute connection {0}: {1} seconds with {2} API calls.", true), oSnowExeInst?.DataConnectionName, dtAttributed.TotalSeconds, oSNOWExportDetFetch._iServiceCallCount), Cntx!.LogWriter!, AlfaLogEntryType.NONE);
             string sResult = ExtensionsTr.Translate("The creation of the attributes is complete.", true);
             ShowProcessingMessage("htmProcessingMessage", sResult, aView, MessageType.Info);
 

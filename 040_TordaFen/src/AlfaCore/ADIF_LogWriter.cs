@@ -160,16 +160,9 @@ namespace AlfaCore
                 case AlfaLogEntryType.INFO:
                     WriteInfo(aMessage);
                     break;
-                // Debug entries carry an empty type field.
-                case AlfaLogEntryType.Debug:
-                    Write("", aMessage);
-                    break;
-                case AlfaLogEntryType.Start:
                 case AlfaLogEntryType.BEGIN:
                     Write(Tr.Translate("BEGIN"), aMessage);
                     break;
-                case AlfaLogEntryType.Stop:
-                case AlfaLogEntryType.Finish:
                 case AlfaLogEntryType.END:
                     Write(Tr.Translate("END"), aMessage);
                     break;

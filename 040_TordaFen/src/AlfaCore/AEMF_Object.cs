@@ -39,7 +39,7 @@ public abstract class AEMF_Object : IExecutionObject, IComparable, IAlfaDesignLi
         set { group = value; }
     }
 
-    private DefStates state = DefStates.Normal;
+    private DefStates state = DefStates.Plan;
     public DefStates State
     {
         get { return state; }
@@ -143,8 +143,8 @@ public abstract class AEMF_Object : IExecutionObject, IComparable, IAlfaDesignLi
         Accessibility = AccessibilityUtils.Parse(xmlReader.GetAttribute("Accessibility"));
         Visibility = VisibilityUtils.Parse(xmlReader.GetAttribute("Visibility"));
         Group = xmlReader.GetStringValue("Group");
-        // A missing or unparsable State attribute falls back to Normal.
-        State = xmlReader.GetEnumValue("State", out DefStates aState) ? aState : DefStates.Normal;
+        // A missing or unparsable State attribute falls back to Plan.
+        State = xmlReader.GetEnumValue("State", out DefStates aState) ? aState : DefStates.Plan;
     }
 
     protected virtual void ReadXmlElements(XmlReader xmlReader)

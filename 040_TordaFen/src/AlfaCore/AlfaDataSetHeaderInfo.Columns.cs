@@ -64,7 +64,7 @@ public class AlfaDataSetColInfo : DsInfoBase
     public CheckBoxStyle BooleanStyle { get; set; }
     public bool HasFilter { get; set; } = true;
     public QuanoLix.InplaceEditChoicePresentationStyle ChoicePresentationStyle { get; set; } =
-        QuanoLix.InplaceEditChoicePresentationStyle.Auto;
+        QuanoLix.InplaceEditChoicePresentationStyle.None;
 
     /// <summary>
     /// Set only through the CaptionAlignment setter, Copy or deserialization, so code can tell a

@@ -746,7 +746,7 @@ namespace AlfaCore
 
 		public virtual (string collationName, DatabaseCaseSensitive caseSensitive) GetDatabaseCollation()
 		{
-			return ("", DatabaseCaseSensitive.Unknown);
+			return ("", DatabaseCaseSensitive.Unspecified);
 		}
 
 		/// <summary>

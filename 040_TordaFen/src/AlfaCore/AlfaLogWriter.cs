@@ -517,14 +517,14 @@ namespace AlfaCore
                 case AlfaLogEntryType.INFO:
                     Write(Tr.Translate("INFO"), aMessage);
                     break;
-                // Debug entries carry an empty type field.
-                case AlfaLogEntryType.Debug:
+                // NONE entries carry an empty type field.
+                case AlfaLogEntryType.NONE:
                     Write("", aMessage);
                     break;
-                case AlfaLogEntryType.Start:
+                case AlfaLogEntryType.BEGIN:
                     Write(Tr.Translate("BEGIN"), aMessage);
                     break;
-                case AlfaLogEntryType.Stop:
+                case AlfaLogEntryType.END:
                     Write(Tr.Translate("END"), aMessage);
                     break;
             }

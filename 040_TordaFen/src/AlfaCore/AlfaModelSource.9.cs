@@ -54,7 +54,7 @@ namespace AlfaCore
 
             if (!bTestMode)
             {
-                if (condDef.State == DefStates.ST_NEW)
+                if (condDef.State == DefStates.Plan)
                 {
                     LogHelper.WriteWarning(LogSubjects.Conditions, string.Format(Tr.Translate("Condition {0} is not active and cannot be executed."), condDef.Name));
                     return err;

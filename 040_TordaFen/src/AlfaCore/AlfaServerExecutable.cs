@@ -259,15 +259,15 @@ namespace AlfaCore
                     Write(Tr.Translate("INFO"), aMessage);
                     break;
 
-                case AlfaLogEntryType.Debug:
+                case AlfaLogEntryType.NONE:
                     Write("", aMessage);
                     break;
 
-                case AlfaLogEntryType.Start:
+                case AlfaLogEntryType.BEGIN:
                     Write(Tr.Translate("BEGIN"), aMessage);
                     break;
 
-                case AlfaLogEntryType.Finish:
+                case AlfaLogEntryType.END:
                     Write(Tr.Translate("END"), aMessage);
                     break;
             }
@@ -469,10 +469,10 @@ namespace AlfaCore
 		{
 			switch (anEntryType)
 			{
-                case AlfaLogEntryType.Start:
+                case AlfaLogEntryType.BEGIN:
                     LogHelper.WriteInfo(LogSubjects.Core, aMessage);
 					break;
-                case AlfaLogEntryType.Finish: 
+                case AlfaLogEntryType.END: 
                     LogHelper.WriteInfo(LogSubjects.Core, aMessage);
 					break;
                 case AlfaLogEntryType.INFO: 
@@ -484,7 +484,7 @@ namespace AlfaCore
                 case AlfaLogEntryType.WARNING: 
                     LogHelper.WriteWarning(LogSubjects.Core, aMessage);
 					break;
-                case AlfaLogEntryType.Debug: 
+                case AlfaLogEntryType.NONE: 
                     LogHelper.WriteInfo(LogSubjects.General, aMessage);
 					break;
 			}

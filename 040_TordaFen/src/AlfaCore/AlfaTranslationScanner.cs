@@ -1434,10 +1434,10 @@ namespace AlfaCore
 			sContext = "Report UI Behaviour Types";
 			LogContext(sContext, "");
 			AddOriginal(AlfaUIReportBehaviourTypes.Dialog.ToString(), AlfaAccessibility.kRuntime, bStandardText: true);
-			AddOriginal(AlfaUIReportBehaviourTypes.Direct.ToString(), AlfaAccessibility.kRuntime, bStandardText: true);
+			AddOriginal(AlfaUIReportBehaviourTypes.Visible.ToString(), AlfaAccessibility.kRuntime, bStandardText: true);
 			// Both the enum name and its display string are added, since either may be shown.
 			AddOriginal(AlfaUIReportBehaviourTypesUtils.ToString(AlfaUIReportBehaviourTypes.Dialog), AlfaAccessibility.kRuntime, bStandardText: true);
-			AddOriginal(AlfaUIReportBehaviourTypesUtils.ToString(AlfaUIReportBehaviourTypes.Direct), AlfaAccessibility.kRuntime, bStandardText: true);
+			AddOriginal(AlfaUIReportBehaviourTypesUtils.ToString(AlfaUIReportBehaviourTypes.Visible), AlfaAccessibility.kRuntime, bStandardText: true);
 
 			try
 			{

@@ -953,7 +953,7 @@ namespace AlfaCore
                 sq.Caption = "Responsibles by Query";
                 sq.Query = this.personSql;
                 sq.ErrCode = QueryInfo.ErrorCodes.OneForm;
-                sq.OwnerType = QueryInfo.OwnerTypes.Global;
+                sq.OwnerType = QueryInfo.OwnerTypes.Unknown;
                 sq.Path.Add(this.name);
                 qio.AddChildInfo(sq);
             }

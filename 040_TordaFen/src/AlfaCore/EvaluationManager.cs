@@ -1165,7 +1165,7 @@ namespace AlfaCore
                                 AlfaDataSet newDsRange = new AlfaDataSet();
                                 newDsRange.CopyFrom(dsRange);
                                 AlfaDataSetCellInfo ci = ds.CreateCellInfo(ds.Count - 1, ds.Columns.IndexOf("Value"), newDsRange);
-                                ci.ChoicePresentationStyle = InplaceEditChoicePresentationStyle.DropdownList;
+                                ci.ChoicePresentationStyle = InplaceEditChoicePresentationStyle.FixedList;
                                 ci.ValueChangeBehaviour = DsInfoBase.ValueChangeAction.SubmitDataSet;
                                 newDsRange.SelectAll(false);
                                 if (semVal.Defined())

@@ -55,8 +55,6 @@ namespace AlfaCore
                     case GPAppLinkType.Report:
                         return report;
                     case GPAppLinkType.GraphicView:
-                    case GPAppLinkType.WorkbenchView:
-                    case GPAppLinkType.ObjectGraphicView:
                         return graphicView;
                     case GPAppLinkType.ObjectView:
                         return objectView;

@@ -259,7 +259,7 @@ namespace AlfaCore
 			FileInfo fileInfo = new FileInfo(aFileName);
 			if (!fileInfo.Exists)
 			{
-				scheme.Owner.LogWriter.Write(AlfaLogEntryType.Import, Tr.Translate("File " + aFileName + " does not exists."));
+				scheme.Owner.LogWriter.Write(AlfaLogEntryType.ERROR, Tr.Translate("File " + aFileName + " does not exists."));
 				return;
 			}
 
@@ -278,7 +278,7 @@ namespace AlfaCore
 			{
 				msg = string.Format(Tr.Translate("Read source {0}..."), fileInfo.Name);
 			}
-			scheme.Owner.DebugProcess(this, msg, null, LogLevelDepth.Best);
+			scheme.Owner.DebugProcess(this, msg, null, LogLevelDepth.Debug);
 
 			// StreamReader may detect the encoding while peeking, so the position is reset to 0
 			// before the stream is read.
@@ -374,7 +374,7 @@ namespace AlfaCore
 				msg = Tr.Translate("Get data via the code handler.");
 			}
 			msg = string.Format(Tr.Translate("{0} From location {1}."), msg, aDir);
-			scheme.Owner.DebugProcess(this, msg, null, LogLevelDepth.Best);
+			scheme.Owner.DebugProcess(this, msg, null, LogLevelDepth.Debug);
 
 			// Execute the code.
 			MethodInfo mInfo = Scheme.ExecutableClass.GetMethod(meth.Name);
@@ -386,7 +386,7 @@ namespace AlfaCore
 
 			msg = string.Format(Tr.Translate("Execute code {0}.{1}.{2}"), Scheme.AssemblyName, 
 						Scheme.AssemblyClass, mInfo.Name);
-			scheme.Owner.DebugProcess(this, msg, null, LogLevelDepth.Best);
+			scheme.Owner.DebugProcess(this, msg, null, LogLevelDepth.Debug);
 
 			Object[] parameters = new Object[]
 			{
@@ -432,7 +432,7 @@ namespace AlfaCore
 						{
 							msg = string.Format(Tr.Translate("You can find the generated file in {0}. Use this file for the import."), msgLog);	
 						}
-						scheme.Owner.DebugProcess(this, msg, null, LogLevelDepth.Best);
+						scheme.Owner.DebugProcess(this, msg, null, LogLevelDepth.Debug);
 					}
 			
 				}
@@ -459,7 +459,7 @@ namespace AlfaCore
 			{
 				msg = string.Format(Tr.Translate("Upload data from table {0} into {1}..."), srcTable.TableName, anEntry.TempDBTable);	
 			}
-			scheme.Owner.DebugProcess(anEntry, msg, null, LogLevelDepth.Best);
+			scheme.Owner.DebugProcess(anEntry, msg, null, LogLevelDepth.Debug);
 			anEntry.InitFromSource(srcTable);
 			AlfaDbWriter anWriter = null;
 			var readcnt = 0;
@@ -564,7 +564,7 @@ namespace AlfaCore
 			{
 				msg = string.Format(Tr.Translate("Data have been uploaded to {0}. Read {1} records. {2} records have been added to the database."), anEntry.TempDBTable, readcnt, aptrcnt);
 			}
-			scheme.Owner.DebugProcess(anEntry, msg, null, LogLevelDepth.Best);
+			scheme.Owner.DebugProcess(anEntry, msg, null, LogLevelDepth.Debug);
 
 			if (bCreateTableIndices)
 			{

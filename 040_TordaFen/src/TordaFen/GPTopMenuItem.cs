@@ -351,7 +351,6 @@ namespace AlfaCore
 					reportRef = GetXmlAttributeString(xmlReader, "reportRef");
 					break;
 				case GPAppLinkType.GraphicView:
-				case GPAppLinkType.WorkbenchView:
 					graphicView = GetXmlAttributeString(xmlReader, "graphicView");
 					baseRef = GetXmlAttributeString(xmlReader, "baseRef");
 					// Graphic, workbench and object views need a base reference. An empty or

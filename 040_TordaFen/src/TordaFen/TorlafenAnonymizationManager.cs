@@ -799,7 +799,7 @@ namespace AlfaCore
 			anonTaskTemplate.AssemblyName = "TordaFen";
 			anonTaskTemplate.ConnectionType = AEMF_EventTemplate.ConnectionTypes.None;
 			anonTaskTemplate.FinishingMode = AEMF_EventTemplate.FinishingModes.FinishAfterCallback;
-			anonTaskTemplate.State = QuanoLix.DefStates.Operative;
+			anonTaskTemplate.State = QuanoLix.DefStates.Active;
 			anonTaskTemplate.Priority = QuanoLix.TaskPriorityLevel.HIGHEST;
 			anonTaskTemplate.AddOnExecuteMethod("DoAnonymizeDataEvent");
 			// The whole-model job always requests exclusive database access.
@@ -823,7 +823,7 @@ namespace AlfaCore
                 anonTaskTemplate.AssemblyName = "TordaFen";
                 anonTaskTemplate.ConnectionType = AEMF_EventTemplate.ConnectionTypes.None;
                 anonTaskTemplate.FinishingMode = AEMF_EventTemplate.FinishingModes.FinishAfterCallback;
-                anonTaskTemplate.State = QuanoLix.DefStates.Operative;
+                anonTaskTemplate.State = QuanoLix.DefStates.Active;
                 anonTaskTemplate.Priority = QuanoLix.TaskPriorityLevel.HIGHEST;
                 anonTaskTemplate.AddOnExecuteMethod("DoAnonymizePersonDataEvent");
                 anonTaskTemplate.ExclusiveDbAccess = bExclusiveDbAccess;

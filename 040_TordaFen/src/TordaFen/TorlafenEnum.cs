@@ -484,9 +484,9 @@ namespace AlfaCore
             aWriter.WriteProperty(nameof(Comment), comment);
             aWriter.WriteProperty(nameof(Hint), hint);
             aWriter.WriteProperty(nameof(HelpFile), helpFile);
-			// Accessibility, visibility, flags and the property type are written only for Spec
+			// Accessibility, visibility, flags and the property type are written only for All
 			// content; other content holds only the descriptive fields and items.
-			if (aWriter.Content == MMContent.Spec)
+			if (aWriter.Content == MMContent.All)
 				{
 				aWriter.WriteProperty(nameof(Accessibility), accessibility);
                 aWriter.WriteProperty(nameof(Visibility), visibility);

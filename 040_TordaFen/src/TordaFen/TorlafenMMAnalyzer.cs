@@ -1722,7 +1722,7 @@ namespace AlfaCore
 				explDef.HasRescanButton = true;
 				explDef.HelpIndex = aFun.HelpIndex;
 				explDef.Caption = Tr.TranslateMM(aFun.Caption);
-				explDef.ExplorerType = ExplorerType.Windows; // custom explorers have an windows appearance now
+				explDef.ExplorerType = ExplorerType.Explorer; // custom explorers have an windows appearance now
 				AlfaMethod explMethod = new AlfaMethod(AlfaMethodNames.GetExplorerNodes, AlfaMethodNames.OnGetSubNodes);
 				explDef.Methods.Add(explMethod);
 				return explDef;

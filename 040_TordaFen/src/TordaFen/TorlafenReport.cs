@@ -3286,7 +3286,7 @@ namespace AlfaCore
             // Found queries start with the Error code. The AQL or native type is set from the
             // query text.
             result.ErrCode = QueryInfo.ErrorCodes.Error;
-            result.OwnerType = QueryInfo.OwnerTypes.Report;
+            result.OwnerType = QueryInfo.OwnerTypes.Unknown;
             if (!AlfaSqlParser.IsAQL(query))
               result.Type = QueryInfo.QueryType.Native;
           }
@@ -3299,7 +3299,7 @@ namespace AlfaCore
             result.Owner = this;
             result.Query = query;
             result.ErrCode = QueryInfo.ErrorCodes.Error;
-            result.OwnerType = QueryInfo.OwnerTypes.Report;
+            result.OwnerType = QueryInfo.OwnerTypes.Unknown;
           }
           break;
         case Types.NativeSql:
@@ -3310,7 +3310,7 @@ namespace AlfaCore
             result.Owner = this;
             result.Query = query;
             result.ErrCode = QueryInfo.ErrorCodes.Error;
-            result.OwnerType = QueryInfo.OwnerTypes.Report;
+            result.OwnerType = QueryInfo.OwnerTypes.Unknown;
             result.Type = QueryInfo.QueryType.Native;
           }
           break;
@@ -3355,7 +3355,7 @@ namespace AlfaCore
           Owner = this,
           Query = this.baseRefQuery,
           ErrCode = QueryInfo.ErrorCodes.Error,
-          OwnerType = QueryInfo.OwnerTypes.Report,
+          OwnerType = QueryInfo.OwnerTypes.Unknown,
           Type = QueryInfo.QueryType.AQL
         };
         var q = result;

@@ -72,7 +72,7 @@ namespace AlfaDesign
                 case VerAlignment.Bottom:
                     flags |= TextFormatFlags.Top;
                     break;
-                case VerAlignment.Middle:
+                case VerAlignment.Center:
                     flags |= TextFormatFlags.VerticalCenter;
                     break;
             }

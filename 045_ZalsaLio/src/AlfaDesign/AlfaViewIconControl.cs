@@ -143,13 +143,13 @@ namespace AlfaDesign
             AlfaControlStyle aStyle = this.item.Style;
             AlfaPadding aPadding = aStyle.Padding;
             // Bound pictures are always centred, whatever the font alignment says.
-            VerAlignment verAlign = bBind ? VerAlignment.Middle : aStyle.Font.VerAlign;
+            VerAlignment verAlign = bBind ? VerAlignment.Center : aStyle.Font.VerAlign;
             switch (verAlign)
             {
                 case VerAlignment.Top:
                     nY = aPadding.Top;
                     break;
-                case VerAlignment.Middle:
+                case VerAlignment.Center:
                     // Example: Height 40, padding 4 and 4 and an image height of 16 give nY 8.
                     nY = (this.Height - aPadding.Top - aPadding.Bottom - height) / 2;
                     break;

@@ -38,7 +38,7 @@ namespace AlfaDesign
                 case VerAlignment.Top:
                     flags |= TextFormatFlags.Top;
                     break;
-                case VerAlignment.Middle:
+                case VerAlignment.Center:
                     flags |= TextFormatFlags.VerticalCenter;
                     break;
                 case VerAlignment.Bottom:

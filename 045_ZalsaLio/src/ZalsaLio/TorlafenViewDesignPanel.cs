@@ -399,7 +399,7 @@ namespace AlfaDesign {
 					ctrlDef.Height = AdjustToGrid(80);
 					ctrlDef.BgColor = Color.Transparent;
 					ctrlDef.Style.SetAllBorders(0, Color.Black);
-					ctrlDef.Font.VerAlign = VerAlignment.Middle;
+					ctrlDef.Font.VerAlign = VerAlignment.Center;
 					ctrlDef.Font.HorAlign = HorAlignment.Center;
 					break;
 
@@ -616,7 +616,7 @@ namespace AlfaDesign {
 				aCtrlDef.Style.BgColor = AlfaGuiScheme.CurrentScheme.ProfileDSCaptionBackColor;
 				aCtrlDef.Style.Font.Set(AlfaGuiScheme.CurrentScheme.ProfileDSCaptionFont);
 				aCtrlDef.Style.Font.HorAlign = HorAlignment.Left;
-				aCtrlDef.Style.Font.VerAlign = VerAlignment.Middle;
+				aCtrlDef.Style.Font.VerAlign = VerAlignment.Center;
 				aCtrlDef.Style.SetAllBorders(1, AlfaGuiScheme.CurrentScheme.DataSetBorderColor);
 				aCtrlDef.Style.Padding = new AlfaPadding(10, 2, 4, 2);
 			}
@@ -627,7 +627,7 @@ namespace AlfaDesign {
 				aCtrlDef.Style.BgColor = AlfaGuiScheme.CurrentScheme.ProfileDSCaptionBackColor;
 				aCtrlDef.Style.Font.Set(AlfaGuiScheme.CurrentScheme.ProfileDSCaptionFont);
 				aCtrlDef.Style.Font.HorAlign = HorAlignment.Left;
-				aCtrlDef.Style.Font.VerAlign = VerAlignment.Middle;
+				aCtrlDef.Style.Font.VerAlign = VerAlignment.Center;
 				aCtrlDef.Style.SetAllBorders(1, AlfaGuiScheme.CurrentScheme.DataSetBorderColor);
 				aCtrlDef.Style.Padding = new AlfaPadding(2, 2, 2, 2);
 			}
@@ -669,7 +669,7 @@ namespace AlfaDesign {
 			aCtrlDef.Style.BgColor = AlfaGuiScheme.CurrentScheme.ProfileDSBackColor;
 			aCtrlDef.Style.Font.Set(AlfaGuiScheme.CurrentScheme.ProfileDSFont);
 			aCtrlDef.Style.Font.HorAlign = HorAlignment.Left;
-			aCtrlDef.Style.Font.VerAlign = VerAlignment.Middle;
+			aCtrlDef.Style.Font.VerAlign = VerAlignment.Center;
 			aCtrlDef.Style.SetAllBorders(1, AlfaGuiScheme.CurrentScheme.DataSetBorderColor);
 			if (aTableLayout) {
 				aCtrlDef.Style.BorderTop.Border = 0;

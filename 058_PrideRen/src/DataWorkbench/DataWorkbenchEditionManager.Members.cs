@@ -556,7 +556,7 @@ namespace PrideRen.DataWorkbench
             if (cellInfo != null)
             {
                 string fullClassName = AlfaClass.ToFullClassName(aSelectedRowClass.Name, GetClassStereotypeFromHash(aRow.Stereotype, aSelectedRowClass.Name));
-                if (Cntx.ModelSource.Solution.GetClassPropertyAccessRight(fullClassName, aProp.Name, aRef) != PropAccessRight.ReadWrite)
+                if (Cntx.ModelSource.Solution.GetClassPropertyAccessRight(fullClassName, aProp.Name, aRef) != PropAccessRight.WriteAccess)
                 {
                     cellInfo.ReadOnly = true;
                 }

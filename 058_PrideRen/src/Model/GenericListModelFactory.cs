@@ -82,10 +82,10 @@ namespace PrideRen.Model
                         var cellType = GenericListModel.CellTypes.Text;
                         switch(cell.Type)
                         {
-                            case GenericListDef.ListOptionsDef.ColumnType.Picture:
+                            case GenericListDef.ListOptionsDef.ColumnType.Image:
                                 cellType = GenericListModel.CellTypes.Image;
                                 break;
-                            case GenericListDef.ListOptionsDef.ColumnType.Checkbox:
+                            case GenericListDef.ListOptionsDef.ColumnType.Boolean:
                                 cellType = GenericListModel.CellTypes.Boolean;
                                 break;
                             case GenericListDef.ListOptionsDef.ColumnType.Text:

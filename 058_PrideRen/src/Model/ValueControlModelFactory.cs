@@ -180,7 +180,7 @@ namespace PrideRen.Model
 
                 // Marking the definition as an integer enum must happen before the range is
                 // generated further below, which reads IsIntEnum.
-                if (def is not null && dataProp.CustomValueType == QuanoLix.AlfaCustomValueType.EnumInt && !string.IsNullOrEmpty(dataProp.EnumInfo)) {
+                if (def is not null && dataProp.CustomValueType == QuanoLix.AlfaCustomValueType.Integer && !string.IsNullOrEmpty(dataProp.EnumInfo)) {
                     def.IsIntEnum = true;
                 }
 
@@ -540,7 +540,7 @@ namespace PrideRen.Model
                 return false;
 
             // Both a read-write access right and the property's own editability are required.
-            return ms.Solution.GetClassPropertyAccessRight(classAndStereotypeName, aProp.Name, expectedBaseReference) == PropAccessRight.ReadWrite && ValueFieldFactoryHelper.IsPropEditable(aProp);
+            return ms.Solution.GetClassPropertyAccessRight(classAndStereotypeName, aProp.Name, expectedBaseReference) == PropAccessRight.WriteAccess && ValueFieldFactoryHelper.IsPropEditable(aProp);
         }
 
         private string GetPlaceholder(AlfaClass aClass, AlfaProperty aProperty) {

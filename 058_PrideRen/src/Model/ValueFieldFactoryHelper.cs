@@ -1590,7 +1590,7 @@ public class ValueFieldFactoryHelper
     /// <returns></returns>
     public InplaceEditChoicePresentationStyle SetRangeSelection(AlfaValueType valType, AlfaDataSet dsRange, AlfaValue? aVal)
     {
-        var selectionMode = valType == AlfaValueType.StringArray ? InplaceEditChoicePresentationStyle.Table : InplaceEditChoicePresentationStyle.DropdownList;
+        var selectionMode = valType == AlfaValueType.StringArray ? InplaceEditChoicePresentationStyle.MultiselectFixedList : InplaceEditChoicePresentationStyle.FixedList;
         
         if (aVal is not null && dsRange is not null)
         {

@@ -100,7 +100,7 @@ namespace AlfaCore.ResourceBundles
         //Public Constants
         public const string XmlElementTag = "OASResourceBundle";
         public string Name { get; set; } = string.Empty;
-        public QuanoLix.DefStates state { get; set; } = QuanoLix.DefStates.Activated;
+        public QuanoLix.DefStates state { get; set; } = QuanoLix.DefStates.Active;
         public string OASDetails { get; set; } = string.Empty;
         public string ResponseConfig { get; set; } = string.Empty;
 

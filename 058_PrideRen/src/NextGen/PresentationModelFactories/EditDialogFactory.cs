@@ -106,7 +106,7 @@ namespace PrideRen.NextGen.PresentationModelFactories
 			var dialogHeader = CreateWizardDialogHeader(wizard);
 			string forwardButtonState;
 			var step = wizard.CurrentStep;
-			if (wizard.WizardDef.Type == AlfaWizardType.DrillDown) {
+			if (wizard.WizardDef.Type == AlfaWizardType.Straight) {
 				var totalStepsNumber = wizard.Buttons.Count;
 				// IndexOfObject yields -1 when the selected button is not in the list, which would
 				// show "Step 0"; it is raised to step 1.

@@ -674,9 +674,9 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
             listDef.ListOptions.SearchedColumns.Add(ColNames.ItemName);
             // The column order here is the order in which columns are displayed. The Selected
             // checkbox column is the one that rows can be dragged by.
-            listDef.ListOptions.AddColumnDefinition(GenericListDef.ListOptionsDef.ColumnType.Html, ColNames.Picture, "", "", "", false);
+            listDef.ListOptions.AddColumnDefinition(GenericListDef.ListOptionsDef.ColumnType.Text, ColNames.Picture, "", "", "", false);
             listDef.ListOptions.AddColumnDefinition(GenericListDef.ListOptionsDef.ColumnType.Text, ColNames.ItemName, "", "Hint", "", false);
-            listDef.ListOptions.AddColumnDefinition(GenericListDef.ListOptionsDef.ColumnType.Checkbox, ColNames.Selected, "", "", "", true);
+            listDef.ListOptions.AddColumnDefinition(GenericListDef.ListOptionsDef.ColumnType.Boolean, ColNames.Selected, "", "", "", true);
             listDef.ListOptions.CanDragRowColName = ColNames.Selected;
         }
 
@@ -1439,7 +1439,7 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
             ds.Info.CreateColInfo(Tr.TranslateMM("Item Type"), pictureCol);
             ds.Info.CreateColInfo(Tr.TranslateMM("Content Repository Item Name"), nameCol);
             ds.Info.CreateColInfo(Tr.TranslateMM("Hint"), hintCol);
-            ds.Info.CreateColInfo(Tr.TranslateMM("Visible"), selectedCol).BooleanStyle = QuanoLix.CheckBoxStyle.OnfOnMarkedError;
+            ds.Info.CreateColInfo(Tr.TranslateMM("Visible"), selectedCol).BooleanStyle = QuanoLix.CheckBoxStyle.Switch;
 
             AlfaObjectViewDef ovDef = mainPo.View.ObjectView.ObjectViewDef;
             AlfaViewEntry ovViewEntry = null;

@@ -299,7 +299,7 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
 
             listDef.ListOptions.AddColumnDefinition(GenericListDef.ListOptionsDef.ColumnType.Image, ColNames.Picture);
             listDef.ListOptions.AddColumnDefinition(GenericListDef.ListOptionsDef.ColumnType.Text, ColNames.ItemName, cellInfoColName: ColNames.Hint);
-            listDef.ListOptions.AddColumnDefinition(GenericListDef.ListOptionsDef.ColumnType.Checkbox, ColNames.Selected, "", "", "", true);
+            listDef.ListOptions.AddColumnDefinition(GenericListDef.ListOptionsDef.ColumnType.Boolean, ColNames.Selected, "", "", "", true);
 
             // Rows are dragged by the Selected column.
             listDef.ListOptions.CanDragRowColName = ColNames.Selected;

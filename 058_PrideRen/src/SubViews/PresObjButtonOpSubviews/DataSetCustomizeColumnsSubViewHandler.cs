@@ -224,7 +224,7 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
                 ds.Info.PersistClientSideState = false;
                 ds.Info.CreateColInfo(Tr.TranslateMM("Column Name"), iProp);
                 ds.Info.CreateColInfo(Tr.TranslateMM(ColNames.Hint), iHint);
-                ds.Info.CreateColInfo(Tr.TranslateMM("Visible"), iSelected).BooleanStyle = CheckBoxStyle.MarkOnly;
+                ds.Info.CreateColInfo(Tr.TranslateMM("Visible"), iSelected).BooleanStyle = CheckBoxStyle.Switch;
 
                 // The grid columns are always created, so callers get an empty but usable dataset
                 // even when Init stopped early without definitions.
@@ -786,7 +786,7 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
             listDef.ListOptions.AddColumnDefinition(ColumnType.Text, DataSetCustomizeColumnsSubViewHandler.ColNames.PropertyName, "", DataSetCustomizeColumnsSubViewHandler.ColNames.Hint, "", false);
             // The last argument marks the check column. The Selected column also serves as the
             // drag handle for reordering rows.
-            listDef.ListOptions.AddColumnDefinition(ColumnType.Check, DataSetCustomizeColumnsSubViewHandler.ColNames.Selected, "", "", "", true);
+            listDef.ListOptions.AddColumnDefinition(ColumnType.Boolean, DataSetCustomizeColumnsSubViewHandler.ColNames.Selected, "", "", "", true);
             listDef.ListOptions.CanDragRowColName = DataSetCustomizeColumnsSubViewHandler.ColNames.Selected;
         }       
 

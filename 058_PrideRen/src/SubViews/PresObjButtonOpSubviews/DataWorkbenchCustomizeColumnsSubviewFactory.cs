@@ -247,8 +247,8 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
             // the Selected column.
             list.CanReorder = true;
             list.SearchedColumns.Add(ColNames.PropertyName);
-            list.AddColumnDefinition(GenericListDef.ListOptionsDef.ColumnType.Edit, ColNames.PropertyName, "", ColNames.Hint, "", false);
-            list.AddColumnDefinition(GenericListDef.ListOptionsDef.ColumnType.Checkbox, ColNames.Selected, "", "", "", true);
+            list.AddColumnDefinition(GenericListDef.ListOptionsDef.ColumnType.Text, ColNames.PropertyName, "", ColNames.Hint, "", false);
+            list.AddColumnDefinition(GenericListDef.ListOptionsDef.ColumnType.Boolean, ColNames.Selected, "", "", "", true);
             list.CanDragRowColName = ColNames.Selected;
 
             return def;

@@ -123,7 +123,7 @@ internal class ExactControlStyleModelFactory
 
         resultModel.VerticalAlignment = ctrlStyle.Style.Font.VerAlign switch
         {
-            VerAlignment.Middle => VerticalAlignmentStyle.Middle,
+            VerAlignment.Center => VerticalAlignmentStyle.Middle,
             VerAlignment.Bottom => VerticalAlignmentStyle.Bottom,
             VerAlignment.Top => VerticalAlignmentStyle.Top,
             _ => VerticalAlignmentStyle.None
