@@ -49,7 +49,6 @@ namespace QuanoLix
         /// Dekorasyon yazısı kutu sınırları dışından yatay ve düşey pozisyonlarla belirlenir.
         /// </summary>
         UserDefined = 7,
-        UserSymbol = 8,
         None = 14,
     }
 }

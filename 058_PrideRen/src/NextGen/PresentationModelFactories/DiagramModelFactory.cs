@@ -999,7 +999,7 @@ using AlfaCore.Infrastructure;
 
             }
             // Decoration placement wins. TieInfo is used only when there is no decoration or the
-            // decoration gave no result, for example a UserSymbol position.
+            // decoration gave no result, for example a None position.
             if (conInfo == null && aTextBox.TieInfo != null)
             {
                 conInfo = new DLabelConnnectionInfo()
@@ -1133,7 +1133,7 @@ using AlfaCore.Infrastructure;
                 {
                     return null;
                 }
-                if (def.Position == QuanoLix.AlfaDecorationPosition.UserSymbol)
+                if (def.Position == QuanoLix.AlfaDecorationPosition.None)
                 {
                     return null;
                 }
