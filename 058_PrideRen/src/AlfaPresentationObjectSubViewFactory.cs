@@ -34,7 +34,7 @@ namespace PrideRen
         {
             // A missing operation gives null, which matches no branch and throws below.
             string op = (string)po.Globals[AlfaPresentationObjectSubView.ButtonOperation];
-            if (op == ButtonOperation.CUSTOMIZEBC.ToString())
+            if (op == ButtonOperation.CustomizeBusinessChartSettings.ToString())
                 return new DataWorkbenchBusinessChartSettingsFactory(this.pmAccessor, _presentationHelper).Create(po);
             if (op == ButtonOperation.CustomizeKanbanSettings.ToString())
                 return new DataWorkbenchKanbanSettingsFactory(this.pmAccessor, _presentationHelper).Create(po);
@@ -44,19 +44,19 @@ namespace PrideRen
                 return new DataWorkbenchGanttSettingsFactory(this.pmAccessor, _presentationHelper).Create(po);
             if (op == ButtonOperation.Customize.ToString())
                 return new DataSetCustomizeColumnsFactory(this.pmAccessor, _presentationHelper).Create(po);
-            if (op == ButtonOperation.CUSTOMIZECS.ToString())
+            if (op == ButtonOperation.CustomizeCardSettings.ToString())
                 return new DataWorkbenchCustomizeCardSettingsFactory(this.pmAccessor, _presentationHelper).Create(po);
-            if (op == ButtonOperation.CUSTOMIZESIMPLE.ToString())
+            if (op == ButtonOperation.CustomizeDWColumns.ToString())
                 return new DataWorkbenchCustomizeColumnsFactory(this.pmAccessor, _presentationHelper).Create(po);
-            if (op == ButtonOperation.DQ.ToString())
+            if (op == ButtonOperation.CustomizeDataQualitySettings.ToString())
                 return new DataWorkbenchDataQualitySettingsFactory(this.pmAccessor, _presentationHelper).Create(po);
-            if (op == ButtonOperation.CADDCONTENT.ToString())
+            if (op == ButtonOperation.CA_AddContent.ToString())
                 return new ContentAreaAddContentFactory(this.pmAccessor, _presentationHelper).Create(po);
-            if (op == ButtonOperation.CADDPAGE.ToString())
+            if (op == ButtonOperation.CA_ShowHidePage.ToString())
                 return new ContentAreaShowHidePageFactory(this.pmAccessor, _presentationHelper).Create(po);
-            if (op == ButtonOperation.CADDNEWPAGE.ToString())
+            if (op == ButtonOperation.CA_AddPage.ToString())
                 return new AddPageToContentAreaSubviewFactory(this.pmAccessor, _presentationHelper).Create(po);
-            if (op == ButtonOperation.CEDITPAGE.ToString())
+            if (op == ButtonOperation.CA_EditPage.ToString())
                 return new EditPageOfContentAreaSubviewFactory(this.pmAccessor, _presentationHelper).Create(po);
             // This factory is the only one that does not receive the presentation helper.
             if (op == ButtonOperation.SETTINGSRM.ToString())
