@@ -525,18 +525,18 @@ namespace PrideRen
 
     public bool IsWizardOperation
     {
-      get { return operation == ButtonOperation.InstanceWizard
-        || operation == ButtonOperation.ClassWizard || operation == ButtonOperation.MassWizard;
+      get { return operation == ButtonOperation.WizardCreate
+        || operation == ButtonOperation.WizardEdit || operation == ButtonOperation.WizardCreateAsCopy;
       }
     }
 
     /// <summary>
-    /// Both Edit and ClassWizard count as an edit step.
+    /// Both Edit and WizardEdit count as an edit step.
     /// </summary>
     public bool IsNextOperationEdit()
     {
       if(nextOperation == ButtonOperation.Edit ||
-          nextOperation == ButtonOperation.ClassWizard)
+          nextOperation == ButtonOperation.WizardEdit)
         return true;
 
       return false;
