@@ -451,7 +451,7 @@ namespace PrideRen
                hnd.LicenseState = e.LicenseState; break;
             case QuanoLix.ButtonOperation.Export: hnd = new PrideRen.PresentationEventHandlers.AlfaPresentationHandlerExport(this, e.Sender); break;
             case QuanoLix.ButtonOperation.BookMark_Delete: hnd = new PrideRen.PresentationEventHandlers.AlfaPresentationHandlerBookMarkDelete(this, e.Sender); break;
-            case QuanoLix.ButtonOperation.ChangeClassRelation:
+            case QuanoLix.ButtonOperation.CA_Restore:
             case QuanoLix.ButtonOperation.ChangeClassRelationElement:
             case QuanoLix.ButtonOperation.RepositionClassRelationElement:
             case QuanoLix.ButtonOperation.RepositionClassRelationRow:
