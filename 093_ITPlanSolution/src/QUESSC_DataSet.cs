@@ -214,7 +214,7 @@ namespace ITPlanSolution
                         // The success message and closing the view are set only after every row
                         // has been processed; an exception skips both.
                         anInfo.Message = SolTr.Translate("Weights have been successfully updated.");
-                        anInfo.NextOperation = ButtonOperation.CloseView;
+                        anInfo.NextOperation = ButtonOperation.Close;
                         break;  
                     default:
                         base.OnExecuteAction(anObject, anInfo);

@@ -115,7 +115,7 @@ namespace PrideRen.PresentationEventHandlers
 								res = dcm.ImportData(fileInfo.Name, str);
 							}
 							e.Stop = true;
-							e.ActionInfo.NextOperation = ButtonOperation.CloseView;
+							e.ActionInfo.NextOperation = ButtonOperation.Close;
 							e.ActionInfo.Message = res.Message;
 							// Only a parse error is shown as an error; any other result is shown
 							// as info.
