@@ -443,7 +443,6 @@ namespace QuanoLix
         ArchiveSelection = 1222,
         ApproveMoc = 1223,
         AppendContentAreaItem = 1224,
-        AddNewRepositoryItem = 1228,
         AddGroup = 1229,
         AddChild = 1230,
         AddBackReference = 1232,

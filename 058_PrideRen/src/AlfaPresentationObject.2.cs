@@ -853,7 +853,7 @@ namespace PrideRen
 					}
 					break;
 
-				case ButtonOperation.AddNewRepositoryItem:
+				case ButtonOperation.CA_AddToContentRepository:
 
 					if (e.Sender != null)
 					{
