@@ -426,7 +426,6 @@ namespace QuanoLix
         ChangeStateAll = 1187,
         ChangeState = 1188,
         ChangeRoleRelationRow = 1189,
-        ChangeClassRelationElement = 1190,
         CascView = 1192,
         Cancel = 1194,
         CLOSE_LINE_EDITION = 1202,

@@ -452,7 +452,7 @@ namespace PrideRen
             case QuanoLix.ButtonOperation.Export: hnd = new PrideRen.PresentationEventHandlers.AlfaPresentationHandlerExport(this, e.Sender); break;
             case QuanoLix.ButtonOperation.BookMark_Delete: hnd = new PrideRen.PresentationEventHandlers.AlfaPresentationHandlerBookMarkDelete(this, e.Sender); break;
             case QuanoLix.ButtonOperation.CA_Restore:
-            case QuanoLix.ButtonOperation.ChangeClassRelationElement:
+            case QuanoLix.ButtonOperation.CA_SaveExpand:
             case QuanoLix.ButtonOperation.RepositionClassRelationElement:
             case QuanoLix.ButtonOperation.RepositionClassRelationRow:
                hnd = new PrideRen.PresentationEventHandlers.AlfaPresentationHandlerCAChange(this, e.Sender);
