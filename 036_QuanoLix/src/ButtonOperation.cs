@@ -441,7 +441,6 @@ namespace QuanoLix
         Assign = 1221,
         ArchiveSelection = 1222,
         ApproveMoc = 1223,
-        AppendContentAreaItem = 1224,
         AddGroup = 1229,
         AddChild = 1230,
         AddBackReference = 1232,

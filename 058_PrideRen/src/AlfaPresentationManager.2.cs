@@ -1107,7 +1107,7 @@ namespace PrideRen
 							}
 
 							break;
-						case ButtonOperation.AppendContentAreaItem:
+						case ButtonOperation.RenameCAContentPage:
 							if (e.Sender != null)
 							{
 								AlfaView av1 = ((AlfaPresentationObject)e.Sender).View;
