@@ -432,7 +432,6 @@ namespace QuanoLix
         CLIENT_SIDE_DATASET_SETTINGS = 1203,
         CLEAR_FILTERS = 1204,
         CHANGE_USER_GROUP = 1205,
-        CFilter = 1206,
         CAPTION_BAR_BUTTON = 1208,
         ByCriteria = 1212,
         BookMark_Delete = 1213,

@@ -234,7 +234,7 @@ namespace PrideRen.NextGen.PresentationModelFactories
 
             // The operations below overwrite the button's Picture, and sometimes Hint or Visible,
             // on the shared button object. Later state passes therefore see the rewritten values.
-            if (button.Operation == ButtonOperation.CFilter)
+            if (button.Operation == ButtonOperation.ShowViewFilter)
             {
                 presentationObject.View.GetFilterSummaryForCockpitEmbeddedView(presentationObject.CockpitEmbeddedViewFilterSummary);
                 button.Hint = presentationObject.CockpitEmbeddedViewFilterSummary.Summary;
