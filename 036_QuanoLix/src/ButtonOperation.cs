@@ -425,7 +425,6 @@ namespace QuanoLix
         ChangeView = 1186,
         ChangeStateAll = 1187,
         ChangeState = 1188,
-        ChangeRoleRelationRow = 1189,
         CascView = 1192,
         Cancel = 1194,
         CLOSE_LINE_EDITION = 1202,

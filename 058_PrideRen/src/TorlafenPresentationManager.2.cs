@@ -457,7 +457,7 @@ namespace PrideRen
             case QuanoLix.ButtonOperation.RepositionClassRelationRow:
                hnd = new PrideRen.PresentationEventHandlers.AlfaPresentationHandlerCAChange(this, e.Sender);
                break;
-            case QuanoLix.ButtonOperation.ChangeRoleRelationRow:
+            case QuanoLix.ButtonOperation.CA_AddToContentRepository:
                hnd = new PrideRen.PresentationEventHandlers.AlfaPresentationHandlerAction(this);
                break;
             case QuanoLix.ButtonOperation.RecreateObjectView:
