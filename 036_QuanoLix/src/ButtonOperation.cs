@@ -361,7 +361,6 @@ namespace QuanoLix
         Group_ShowObjectSelector = 1066,
         Group_CreateFromSelector = 1068,
         Group_AddFromObjectSelector = 1070,
-        GoToSync = 1075,
         GetValueFromValueList = 1077,
         GetValueFromDefinition = 1078,
         GenericQueryEdit = 1079,

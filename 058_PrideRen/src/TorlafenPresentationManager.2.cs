@@ -399,7 +399,7 @@ namespace PrideRen
             case QuanoLix.ButtonOperation.Postback:
             case QuanoLix.ButtonOperation.Find:
             case QuanoLix.ButtonOperation.Navigate:
-            case QuanoLix.ButtonOperation.GoToSync:
+            case QuanoLix.ButtonOperation.NavigateToExternalUrl:
             case QuanoLix.ButtonOperation.Result:
             case QuanoLix.ButtonOperation.LogOff:
                hnd = new PrideRen.PresentationEventHandlers.NavigationEventHandler(this);
