@@ -399,7 +399,7 @@ namespace PrideRen
             case QuanoLix.ButtonOperation.Postback:
             case QuanoLix.ButtonOperation.Find:
             case QuanoLix.ButtonOperation.Navigate:
-            case QuanoLix.ButtonOperation.GoToSync:
+            case QuanoLix.ButtonOperation.NavigateToExternalUrl:
             case QuanoLix.ButtonOperation.Result:
             case QuanoLix.ButtonOperation.LogOff:
                hnd = new PrideRen.PresentationEventHandlers.NavigationEventHandler(this);
@@ -451,13 +451,13 @@ namespace PrideRen
                hnd.LicenseState = e.LicenseState; break;
             case QuanoLix.ButtonOperation.Export: hnd = new PrideRen.PresentationEventHandlers.AlfaPresentationHandlerExport(this, e.Sender); break;
             case QuanoLix.ButtonOperation.BookMark_Delete: hnd = new PrideRen.PresentationEventHandlers.AlfaPresentationHandlerBookMarkDelete(this, e.Sender); break;
-            case QuanoLix.ButtonOperation.ChangeClassRelation:
-            case QuanoLix.ButtonOperation.ChangeClassRelationElement:
-            case QuanoLix.ButtonOperation.CA_SaveExpand:
+            case QuanoLix.ButtonOperation.CA_ResetLayout:
             case QuanoLix.ButtonOperation.CA_Restore:
+            case QuanoLix.ButtonOperation.CA_SaveExpand:
+            case QuanoLix.ButtonOperation.CA_RemovePage:
                hnd = new PrideRen.PresentationEventHandlers.AlfaPresentationHandlerCAChange(this, e.Sender);
                break;
-            case QuanoLix.ButtonOperation.ChangeRoleRelationRow:
+            case QuanoLix.ButtonOperation.CA_AddToContentRepository:
                hnd = new PrideRen.PresentationEventHandlers.AlfaPresentationHandlerAction(this);
                break;
             case QuanoLix.ButtonOperation.RecreateObjectView:
