@@ -16,7 +16,6 @@ namespace AlfaCore
         NotAllowed,
         Synchronously,
         Asynchronously,
-        None = 3,
     }
 
     /// <summary>
@@ -46,6 +45,5 @@ namespace AlfaCore
         RenameObjectState,
         RenameLifeCycle,
         RenameMilestone = 8,
-        Update = 9,
     }
 }

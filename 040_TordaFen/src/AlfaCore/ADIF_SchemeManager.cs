@@ -1397,7 +1397,7 @@ namespace AlfaCore {
                 if (schImp == null) {
                     throw new AlfaSolutionException(String.Format(Tr.Translate("ADIF import scheme {0} not found."), args.Scheme));
                 }
-                if (schImp.UIExecution == ADIF_UIExecution.None) {
+                if (schImp.UIExecution == ADIF_UIExecution.NotAllowed) {
                     throw new AlfaSolutionException(String.Format(Tr.Translate("The ADIF import scheme cannot be started from the user interface."), args.Scheme));
                 }
                 String aCaption = Tr.TranslateMM(!String.IsNullOrEmpty(schImp.Caption) ? schImp.Caption : schImp.Name);

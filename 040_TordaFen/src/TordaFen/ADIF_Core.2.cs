@@ -18,7 +18,7 @@ namespace AlfaCore
     {
         public const string XMLTAG = "UpdateEntry";
 
-        private ADIF_UpdateOperation operation = ADIF_UpdateOperation.Update;
+        private ADIF_UpdateOperation operation = ADIF_UpdateOperation.None;
         private string name = "";
         private string operationSubject = "";
         private string applyTo = "";
