@@ -158,9 +158,9 @@ namespace ITPlanSolution
                     if (ctrl is not null)
                         Cntx.PutValue(aView.BaseReference, "OVERRIDEN_OBJECT_NAME", ctrl.Data);
 
-                    // The config type is always set to _Config_path on save, whatever it held
+                    // The config type is always set to AliasMailAccounts on save, whatever it held
                     // before.
-                    Cntx.PutValue(aView.BaseReference, "OVERRIDEN_CONFIG_TYPE", Briritor_OverrideAliasSettingsTypes._Config_path.ToString());
+                    Cntx.PutValue(aView.BaseReference, "OVERRIDEN_CONFIG_TYPE", Briritor_OverrideAliasSettingsTypes.AliasMailAccounts.ToString());
 
                     Dictionary<string, string> options = new Dictionary<string, string>();
                     EmailAddressValidationAttribute mailValidator = new EmailAddressValidationAttribute();

@@ -60,10 +60,10 @@ namespace ITPlanSolution
 
                 for (var i = 0; i < ds.Count; i++)
                 {
-                    // Only rows of the Options type that belong to the current alias get a
+                    // Only mail account rows that belong to the current alias get a
                     // category. The active or inactive category lets the display and actions tell
                     // those rows apart.
-                    if (ds.GetString(i, currentDesc + nameof(Briritor_OverrideAliasSettings.OVERRIDEN_CONFIG_TYPE)) == Briritor_OverrideAliasSettingsTypes.Options.ToString())
+                    if (ds.GetString(i, currentDesc + nameof(Briritor_OverrideAliasSettings.OVERRIDEN_CONFIG_TYPE)) == Briritor_OverrideAliasSettingsTypes.AliasMailAccounts.ToString())
                     {
                         if (ds.GetString(i, currentDesc + nameof(Briritor_OverrideAliasSettings.OVERRIDEN_OBJECT_NAME)) == Cntx.ModelSource.Alias.Name)
                         {

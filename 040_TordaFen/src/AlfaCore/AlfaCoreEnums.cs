@@ -265,9 +265,7 @@ namespace AlfaCore
 
     public enum Briritor_OverrideAliasSettingsTypes
     {
-        AliasMailAccounts,
-        /// <summary>New kinds of overridden settings (stored by name), which the callers keep apart from the mail accounts.</summary>
-        _Config_path = 1, Options = 2
+        AliasMailAccounts
     }
 
     /// <summary>
