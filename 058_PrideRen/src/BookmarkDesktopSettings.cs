@@ -13,7 +13,7 @@ public class BookmarkDesktopSettings
   private int savedWidth = 200;
   private string treeSelection = "";
   private string dsSelection = "";
-  private BookmarkDesktopViewType bmViewType = BookmarkDesktopViewType.Tree;
+  private BookmarkDesktopViewType bmViewType = BookmarkDesktopViewType.Details;
 
   public BookmarkDesktopSettings(AlfaBookmarkDesktop aPO)
   {

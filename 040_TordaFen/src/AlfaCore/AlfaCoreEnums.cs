@@ -341,7 +341,6 @@ namespace AlfaCore
     {
         Icons,
         Details,
-        Tree = 2,
     }
 
     /// <summary>
