@@ -809,7 +809,7 @@ public partial class AlfaPresentationApp : IPresentationObject, IDisposable
     switch (bm.BookmarkType)
     {
       case BookmarkType.Explorer:
-      case BookmarkType.CustomFunction:
+      case BookmarkType.SelectorBasedObjectView:
         {
           AlfaExplorerDef aExplDef = null;
 
@@ -865,7 +865,7 @@ public partial class AlfaPresentationApp : IPresentationObject, IDisposable
         };
         break;
       
-      case BookmarkType.Workflow:
+      case BookmarkType.BusinessFunction:
         AlfaHtmlOperation anOper = new AlfaHtmlOperation();
         anOper.Type = PresentationEventType.Navigate_BusinessFunction;
         anOper.View = aFun.Name;
@@ -919,7 +919,7 @@ public partial class AlfaPresentationApp : IPresentationObject, IDisposable
     switch (bm.BookmarkType)
     {
       case BookmarkType.Explorer:
-      case BookmarkType.CustomFunction:
+      case BookmarkType.SelectorBasedObjectView:
         {
           AlfaExplorerDef aExplDef = null;
 
@@ -2036,7 +2036,7 @@ public partial class AlfaPresentationApp : IPresentationObject, IDisposable
 
       if (anObject is SelectorBasedObjectView)
       {
-        aRes.BookmarkType = BookmarkType.CustomFunction;
+        aRes.BookmarkType = BookmarkType.SelectorBasedObjectView;
         SelectorBasedObjectView aExpl = (SelectorBasedObjectView)anObject;
         aRes.Explorer = aExpl.ExplorerDef.Name;
 
@@ -2313,7 +2313,7 @@ public partial class AlfaPresentationApp : IPresentationObject, IDisposable
       switch (bm.BookmarkType)
       {
         case BookmarkType.Explorer:
-        case BookmarkType.CustomFunction:
+        case BookmarkType.SelectorBasedObjectView:
           {
             AlfaExplorerDef aExplDef = null;
             AlfaHtmlOperation anOper = new AlfaHtmlOperation();
@@ -2466,7 +2466,7 @@ public partial class AlfaPresentationApp : IPresentationObject, IDisposable
           }
           break;
 
-        case BookmarkType.Workflow:
+        case BookmarkType.BusinessFunction:
           {
             AlfaHtmlOperation anOper = new AlfaHtmlOperation();
             anOper.Type = PresentationEventType.Navigate_BusinessFunction;
@@ -2521,7 +2521,7 @@ public partial class AlfaPresentationApp : IPresentationObject, IDisposable
     finally
     {
       this.ms.CacheInstancesTmp = false;
-      // bKeepContextOnError stays true for Explorer, CustomFunction and Workflow bookmarks and for
+      // bKeepContextOnError stays true for Explorer, SelectorBasedObjectView and BusinessFunction bookmarks and for
       // any throw. In those cases CurrentBookMark is cleared here. For Report, ObjectView,
       // GraphicView, DataWorkbench and GuidedData it is set to false after the URL is built, so
       // the bookmark stays set for the follow-up navigation to that URL.
@@ -2741,10 +2741,10 @@ public partial class AlfaPresentationApp : IPresentationObject, IDisposable
     this.ms.Solution.SetCurrentViewScheme(sViewScheme);
     this.curViewScheme = sViewScheme;
 
-    if (bm.BookmarkType == BookmarkType.Workflow)
+    if (bm.BookmarkType == BookmarkType.BusinessFunction)
     {
       AlfaBFunction aFun = this.ms.ViewManager.GetBusinessFunctionDef(bm.Function);
-      // A workflow bookmark that points to a custom function is opened as an explorer, because
+      // A business function bookmark that points to a custom function is opened as an explorer, because
       // custom functions are shown through a generated explorer definition.
       if (aFun != null && aFun.FunctionType == BusinessFunctionType.CustomExplorer)
       {

@@ -910,7 +910,7 @@ namespace ITPlanSolution
 			if (aCntx.ModelSource.Solution.CurrentFunction != null)
 				aBookMark.Function = ((AlfaObjectDef)aCntx.ModelSource.Solution.CurrentFunction).Name;
 
-			aBookMark.BookmarkType = BookmarkType.Home;
+			aBookMark.BookmarkType = BookmarkType.BusinessFunction;
 			aBookMark.View = "Home_Received_Assignments";
 			aBookMark.BaseReference = "";
 			aBookMark.Caption = "Assignments";

@@ -190,7 +190,7 @@ namespace ITPlanSolution
       AppBookMark bMark = new AppBookMark();
       bMark.Version = 5;
       bMark.Function = "DSC_PersonDiscussions";
-      bMark.BookmarkType = BookmarkType.WebLink;
+      bMark.BookmarkType = BookmarkType.BusinessFunction;
       bMark.View = "DSC_PersonDiscussions";
       bMark.BaseReference = "";
       bMark.Caption = "Discussions";

@@ -364,10 +364,8 @@ namespace AlfaCore
         Application,
         DataWorkbench,
         GuidedDataView,
-        CustomFunction = 10,
-        Workflow = 11,
-        /// <summary>New kinds: bookmarks of a dashboard, of the home page and of a web link, which the callers keep apart.</summary>
-        Dashboard = 13, Home = 14, WebLink = 15,
+        /// <summary>New kind: a dashboard bookmark, which the content provider keeps apart.</summary>
+        Dashboard = 13,
     }
 
     public enum CollaborationMode
