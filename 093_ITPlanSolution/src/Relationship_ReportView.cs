@@ -330,7 +330,7 @@ namespace ITPlanSolution
 
 				vertDataSet.Info.SetColInfoLevel();
 				vertDataSet.Info.BooleanColor = Color.FromArgb(128, 0, 0);
-				vertDataSet.SelectionMode = DataSetSelMode.selTable;
+				vertDataSet.SelectionMode = DataSetSelMode.Multiple;
 
 				//Prepare reserved cells for the remaining artifacts
 				CreateCellInfo(vertDataSet);

@@ -401,8 +401,6 @@ namespace AlfaCore
         None,
         Single,
         Multiple,
-        selTable = 3,
-        ComplexSelection = 8,
     }
 
     public enum DbWriteOperation

@@ -897,7 +897,7 @@ namespace PrideRen.DataWorkbench
             // Registered column values are saved after the cell info exists and before the editing
             // setup.
             editManager.SaveDataSetRegisteredColumnValues(ds);
-            ds.SelectionMode = DataSetSelMode.ComplexSelection;
+            ds.SelectionMode = DataSetSelMode.Multiple;
 
             if (!bReadOnly)
             {

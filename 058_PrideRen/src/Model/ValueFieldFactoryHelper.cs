@@ -483,9 +483,9 @@ public class ValueFieldFactoryHelper
             return;
 
         aField.IsRange = true;
-        // Multi-select follows the dataset's selection mode, which SetRangeSelection sets to table
+        // Multi-select follows the dataset's selection mode, which SetRangeSelection sets to Multiple
         // for string collections.
-        aField.IsMultiSelect = dataset.SelectionMode == DataSetSelMode.selTable;
+        aField.IsMultiSelect = dataset.SelectionMode == DataSetSelMode.Multiple;
         // Read before Value is replaced at the end, so it holds the field's earlier value.
         string existingValueText = Convert.ToString(aField.Value);
         string? cellText = null;
@@ -543,7 +543,7 @@ public class ValueFieldFactoryHelper
             return;
 
         aField.IsRange = true;
-        aField.IsMultiSelect = dataset.SelectionMode == DataSetSelMode.selTable;
+        aField.IsMultiSelect = dataset.SelectionMode == DataSetSelMode.Multiple;
         var selectedIndices = new List<int>();
         var rangeSelectedValues = new List<string>();
         var texts = new List<string>();
@@ -1632,9 +1632,9 @@ public class ValueFieldFactoryHelper
             }
         }
 
-        // Table mode is set after selecting, and even when no value was passed.
+        // Multiple selection is set after selecting, and even when no value was passed.
         if (valType == AlfaValueType.StringArray && dsRange is not null)
-            dsRange.SelectionMode = DataSetSelMode.selTable;
+            dsRange.SelectionMode = DataSetSelMode.Multiple;
         return selectionMode;
     }
 
