@@ -65,7 +65,7 @@ namespace TelbeVo
             for (int i = 0; i < childs.Count; i++)
             {
                 XmlElement el = childs[i] as XmlElement;
-                DocNodeInfo origNode = new DocNodeInfo(DocNodeType.File);
+                DocNodeInfo origNode = new DocNodeInfo(DocNodeType.Document);
 
                 string sName = el.GetAttribute("name");
 
@@ -114,7 +114,7 @@ namespace TelbeVo
 
                 switch (di1.ErrorType)
                 {
-                    case DocErrorType.OK: img.Attributes["src"] = AlfaRunTimeEnv.GetSystemIconFullPath("ok_16.png"); break;
+                    case DocErrorType.None: img.Attributes["src"] = AlfaRunTimeEnv.GetSystemIconFullPath("ok_16.png"); break;
                     case DocErrorType.Exist: img.Attributes["src"] = AlfaRunTimeEnv.GetSystemIconFullPath("warning_16.png"); bWarningPresent = true; break;
                     case DocErrorType.NotAllowed: img.Attributes["src"] = AlfaRunTimeEnv.GetSystemIconFullPath("error_16.png"); bErrorPresent = true;  break;
                 }
@@ -133,7 +133,7 @@ namespace TelbeVo
 
                 td = tr.CreateControl("td");
                 spn = td.CreateControl("span");
-                if (di1.ErrorType == DocErrorType.OK)
+                if (di1.ErrorType == DocErrorType.None)
                     spn.InnerText = Tr.Translate("New");
                 else
                 {

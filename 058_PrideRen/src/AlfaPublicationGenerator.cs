@@ -623,7 +623,7 @@ namespace PrideRen
                 ms.DocManager.DeleteDocument(oldDocumentInfo);
             }
 
-            var eventDocNode = new DocNodeInfo(DocNodeType.File, eventPubRef);
+            var eventDocNode = new DocNodeInfo(DocNodeType.Document, eventPubRef);
             var res = ms.DocManager.UploadDocument(eventDocNode, aFullZipFileName, null, null, IDocFileName);
 
             return res;

@@ -1433,7 +1433,7 @@ namespace PrideRen
               }
               else
               {
-                DocNodeInfo info = new DocNodeInfo(DocNodeType.File);
+                DocNodeInfo info = new DocNodeInfo(DocNodeType.Document);
                 info.Name = filename;
                 info.Path = path;
                 info.Reference = check[list[0]].Reference;

@@ -418,8 +418,6 @@ namespace AlfaCore
         Protected,
         Deleted,
         NotAllowed,
-        OK = 7,
-        IdenticalName = 8,
     }
 
     public enum DocNodeType
@@ -432,8 +430,6 @@ namespace AlfaCore
         SharePointSite,
         SharePointSiteUnreachable,
         SharePointListPointer,
-        File = 9,
-        AFileNode = 10,
     }
 
     public enum ExternalAccess

@@ -157,7 +157,7 @@ namespace PrideRen.PresentationEventHandlers
                     // the current folder, for example folder "A/B" and file "x.txt" give
                     // "A\B\x.txt". The size is cast to int, so sizes above int.MaxValue do not
                     // keep their value.
-                    checkList.AddRange(fileSizeCheckArray.Where(el => !string.IsNullOrEmpty(el.Name) && el.Size.HasValue).Select(el => new DocNodeInfo(AlfaCore.DocNodeType.AFileNode) { Name = el.Name, Path = Path.Combine(aFolder.Path, el.Name).Replace("/", "\\"), Size = (int)el.Size.Value }).ToArray());
+                    checkList.AddRange(fileSizeCheckArray.Where(el => !string.IsNullOrEmpty(el.Name) && el.Size.HasValue).Select(el => new DocNodeInfo(AlfaCore.DocNodeType.Document) { Name = el.Name, Path = Path.Combine(aFolder.Path, el.Name).Replace("/", "\\"), Size = (int)el.Size.Value }).ToArray());
 
                     if (checkList.Count == 0)
                     {

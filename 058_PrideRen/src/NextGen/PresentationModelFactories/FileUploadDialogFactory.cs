@@ -91,7 +91,7 @@ namespace PrideRen.NextGen.PresentationModelFactories
                 // result.
                 switch (docInfo.ErrorType)
                 {
-                    case DocErrorType.OK:
+                    case DocErrorType.None:
                         var okFile = new UploadedFilesValidationResult.UploadedFilesValidationResultElement() 
                         {
                             Name = docInfo.Name,
@@ -103,7 +103,7 @@ namespace PrideRen.NextGen.PresentationModelFactories
 
                     // A file with an identical name stays valid and is uploaded over the existing
                     // one; it only carries a warning.
-                    case DocErrorType.IdenticalName:
+                    case DocErrorType.Exist:
                         var errorFile = new UploadedFilesValidationResult.UploadedFilesValidationResultElement() 
                         {
                             Name = docInfo.Name,
