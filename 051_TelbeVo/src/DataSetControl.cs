@@ -1657,9 +1657,9 @@ namespace TelbeVo
             AlfaDataSetUpdateInfo dsui = ai.Tag as AlfaDataSetUpdateInfo;
             if (dsui == null)
                 return;
-            // Only Reload updates for existing rows that have a dataset range are turned into
+            // Only cell range updates for existing rows that have a dataset range are turned into
             // combobox refreshes. Radio-button choices are skipped.
-            AlfaDataSetUpdateInfo.UpdateElement[] lst = dsui.Updates.Where(u => u.Operation == AlfaDataSetUpdateInfo.UpdateOperation.Reload).ToArray();
+            AlfaDataSetUpdateInfo.UpdateElement[] lst = dsui.Updates.Where(u => u.Operation == AlfaDataSetUpdateInfo.UpdateOperation.UpdateCellValuesRange).ToArray();
             foreach (AlfaDataSetUpdateInfo.UpdateElement u in lst)
             {
                 if (u.ColIndex >= ds.Columns.Count)

@@ -511,9 +511,7 @@ namespace AlfaCore
         public enum UpdateOperation
         {
             None,
-            UpdateCellValuesRange,
-            /// <summary>New kind: the whole data set is reloaded; the callers keep it apart from a cell-range update.</summary>
-            Reload = 2
+            UpdateCellValuesRange
         }
 
 
