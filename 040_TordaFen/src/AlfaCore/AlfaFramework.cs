@@ -84,9 +84,6 @@ namespace AlfaCore
         AdifJob,
         WfJob,
         AlfaServer,
-        alfa4Presentation = 11,
-        Builder = 12,
-        AlfaWEB = 13,
         /// <summary>
         /// The product manager (ZenviRex) calling the SCIM end points of the web API.
         /// </summary>

@@ -186,7 +186,7 @@ namespace PrideRen.Infrastructure
             alfaMs.ServiceProvider = _serviceProvider;
             AlfaRunTimeEnv.ModelSource = alfaMs;
             AlfaRunTimeEnv.Alias = alias;
-            alfaMs.AlfaProduct = AlfaProducts.alfa4Presentation;
+            alfaMs.AlfaProduct = AlfaProducts.WebApplication;
             AlfaRunTimeEnv.InitFenlaNex(alfaMs);
             alfaMs.ViewManager.UseViewMap = true;
             alfaMs.ViewManager.CreateGeneralViewMap();

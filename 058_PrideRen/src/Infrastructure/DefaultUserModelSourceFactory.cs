@@ -41,7 +41,7 @@ namespace PrideRen.Infrastructure
             var useSeparateCacheForUserMdsrc = true;
             var userMs = new AlfaWebModelSource(_sharedModelSourceAccessor, _loggerFactory, useSeparateCacheForUserMdsrc)
             {
-                AlfaProduct = AlfaProducts.AlfaWEB,
+                AlfaProduct = AlfaProducts.WebApplication,
                 CheckDbCompatibility = false
             };
 

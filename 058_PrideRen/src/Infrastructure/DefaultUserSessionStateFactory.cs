@@ -142,8 +142,8 @@ namespace PrideRen.Infrastructure
             AlfaWebModelSource modelSource = new AlfaWebModelSource(_sharedModelSourceAccessor, _loggerFactory);
             try
             {
-                modelSource.AlfaProduct = AlfaProducts.Builder;
-                // Compatibility checking is switched off for this builder-product session.
+                modelSource.AlfaProduct = AlfaProducts.WebApplication;
+                // Compatibility checking is switched off for this password-reset session.
                 modelSource.CheckDbCompatibility = false;
 
                 // The alias is cloned so the sysadmin login cannot change the shared model
