@@ -32,9 +32,7 @@ namespace AlfaCore
         ClassTableNotFound,
         RightsTableNotFound,
         ClassKeyNotFound,
-        BackRefPropNotFound,
-        /// <summary>New kinds: missing attributes, which the callers label beside the invalid ones in one switch.</summary>
-        MissingAttribute = 10, MissingPropertyAttribute = 11,
+        BackRefPropNotFound
     }
     
     public enum AlfaMMErrorMsgType

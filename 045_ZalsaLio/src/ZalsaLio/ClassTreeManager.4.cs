@@ -801,7 +801,6 @@ public partial class ClassTreeManager : DesignTreeManager
 		default:
 			return;
 		case AlfaMMErrorType.AsmClassNotFound:
-		case AlfaMMErrorType.MissingAttribute:
 		{
 			// Attribute errors open the class, then its member tab, and select the named attribute
 			// if it is found.
@@ -845,7 +844,6 @@ public partial class ClassTreeManager : DesignTreeManager
 			break;
 		}
 		case AlfaMMErrorType.PropertyNotFound:
-		case AlfaMMErrorType.MissingPropertyAttribute:
 		{
 			// Property attribute errors are followed only when they belong to the property
 			// category.
