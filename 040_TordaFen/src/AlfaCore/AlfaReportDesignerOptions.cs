@@ -23,8 +23,6 @@ public class AlfaReportDesignerOptions
         /// Публікація
         /// </summary>
         Publication = 1,
-        /// <summary>New kind: a card report, which the callers keep apart from the data report.</summary>
-        Card = 2,
     }
 
     /// <summary>

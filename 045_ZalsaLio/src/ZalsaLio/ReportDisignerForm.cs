@@ -47,7 +47,7 @@ namespace AlfaDesign
             this.buttonCancel.Text = AlfaCore.Tr.Translate("Cancel");
             // designer must be set before this line, because the CheckedChanged handler reads it.
             // That handler runs only when the value actually changes, so only for Card.
-            chkReportType.Checked = designer.ReportType == AlfaReportDesignerOptions.Type.Card;
+            chkReportType.Checked = designer.ReportType == AlfaReportDesignerOptions.Type.Publication;
             this.cmbFilterType.Items.Add(new CmbItem(AlfaCore.Tr.Translate("Simple Filter"), AlfaReportDesignerOptions.FilterType.Simple));
             this.cmbFilterType.Items.Add(new CmbItem(AlfaCore.Tr.Translate("Complex Filter"), AlfaReportDesignerOptions.FilterType.Complex));
             // Selecting index 0 fires FilterTypeChanged. That sets designer.Filter to SimpleFilter
@@ -100,7 +100,7 @@ namespace AlfaDesign
         }
         private void ReportTypeChanged(object sender, System.EventArgs e)
         {
-            designer.ReportType = chkReportType.Checked ? AlfaReportDesignerOptions.Type.Card : AlfaReportDesignerOptions.Type.Report;
+            designer.ReportType = chkReportType.Checked ? AlfaReportDesignerOptions.Type.Publication : AlfaReportDesignerOptions.Type.Report;
             this.EnableControls();
             this.AdjustComboContents();
         }
