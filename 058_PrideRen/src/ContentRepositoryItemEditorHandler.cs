@@ -115,7 +115,7 @@ namespace PrideRen
                 var sFilterConditionVals = "";
                 var sObjDefDef = "";
                 var sEntryName = "";
-                var entType = ViewConfigurationTable.EntryType.Unknown;
+                var entType = ViewConfigurationTable.EntryType.None;
 
                 if (varView != null)
                 {
@@ -124,7 +124,7 @@ namespace PrideRen
                         var avod = varView.ObjectViewForContenArea.ObjectViewDef;
                         var viewEntry = varView.ObjectViewForContenArea.TabRoot.MenuItems.Where(b => b.Selected).Select(b => b.OvRuntimeOptions().ViewEntry).FirstOrDefault();
                         sEntryName = ViewConfigurationTable.GetPageEntryName(avod, viewEntry!);
-                        entType = ViewConfigurationTable.EntryType.ContentViewSection;
+                        entType = ViewConfigurationTable.EntryType.CAPage;
 
                         // Works on a deep copy so that pruning sub-entries and renaming ConfigName
                         // does not change the view entry the live page is still showing.
@@ -287,7 +287,7 @@ $@"SELECT r.TOREF {sResName} FROM RELATIONS r WHERE r.PROPERTY = 'Persons' AND r
                     var repoItemCaption = ((instContViewConf.GetStrValue("CAPTION"))!).ToString()!;
 
                     var suffix = "";
-                    if (ect == ViewConfigurationTable.EntryType.ContentViewSection)
+                    if (ect == ViewConfigurationTable.EntryType.CAPage)
                     {
                         var viewEntry = tbl.GetViewEntryFromInstance(instContViewConf);
                         // For a page, the message also names the content area it belongs to. The
@@ -348,7 +348,7 @@ $@"SELECT r.TOREF {sResName} FROM RELATIONS r WHERE r.PROPERTY = 'Persons' AND r
             }
             // The third element is the workbench configuration XML. The caller stores it as the
             // presentation object definition, not as filter values.
-            return (dwb.Def.Name, ViewConfigurationTable.EntryType.Dwb, sFilterConditionVals);
+            return (dwb.Def.Name, ViewConfigurationTable.EntryType.DataWorkbench, sFilterConditionVals);
         }
 
         public static (string sEntryName, ViewConfigurationTable.EntryType entType, string sObjDefDef, string sFilterConditionVals) GetViewConfig(AlfaView viewToConfig)
@@ -378,9 +378,9 @@ $@"SELECT r.TOREF {sResName} FROM RELATIONS r WHERE r.PROPERTY = 'Persons' AND r
 
         public static void SaveConfigurationToInst(AlfaModelSource ms, AlfaInstance inst, bool bContItem, string entryName, ViewConfigurationTable.EntryType entryType, string objDefStr, string filterVals, string caption = "", string description = "")
         {
-            // With an Unknown entry type, only caption, description, USER_REF and CONT_REP_ITEM
+            // With a None entry type, only caption, description, USER_REF and CONT_REP_ITEM
             // are written. The view fields and CREATOR keep their previous values.
-            if (entryType != ViewConfigurationTable.EntryType.Unknown)
+            if (entryType != ViewConfigurationTable.EntryType.None)
             {
                 var sCfgName = ViewConfigurationTable.GetConfigurationName(entryType, bContItem);
                 inst.PutValue("CONFIG_NAME", sCfgName);

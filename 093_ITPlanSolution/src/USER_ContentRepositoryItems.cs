@@ -50,7 +50,7 @@ namespace ITPlanSolution
 
 								var item = source.GetInstance(itemRef);
 								// For a diagram config of a content area: delete its page item configs
-								if (ContentAreaRepository.ViewConfigurationTable.GetConfigurationType(item) == ContentAreaRepository.ViewConfigurationTable.EntryType.Diagram)
+								if (ContentAreaRepository.ViewConfigurationTable.GetConfigurationType(item) == ContentAreaRepository.ViewConfigurationTable.EntryType.CAPage)
 								{
 									var entry = configTable.GetViewEntryFromInstance(item);
 									customizationService.DeletePageItemsConfigurations(entry, AlfaReference.Empty);

@@ -32,12 +32,7 @@ namespace AlfaCore.ContentAreaRepository
 			[Description("Instance")]
 			Instance,
 			[Description("Categorized Visual Item")]
-			CategorizedVisualItem,
-			Unknown = 7,
-			ContentViewSection = 8,
-			Dwb = 9,
-			/// <summary>New kind: a diagram (graphic view) entry, which the callers test for.</summary>
-			Diagram = 11,
+			CategorizedVisualItem
 		}
 
 		public static class PropNames
