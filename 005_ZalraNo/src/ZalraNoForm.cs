@@ -1000,7 +1000,7 @@ namespace ZalraNo
 		{
 			AlfaLoginInfo anUserLoginInfo = new AlfaLoginInfo();
 
-			AlfaLoginDlg dlg = new AlfaLoginDlg(anUserLoginInfo, DeveloperMode.BriritorSQLMode);
+			AlfaLoginDlg dlg = new AlfaLoginDlg(anUserLoginInfo, DeveloperMode.Developer);
 			dlg.ShowAliasSelector = false;
 			// Empty user names are accepted and user names are case sensitive. A null return means
 			// cancel, and every caller treats it as abort.
@@ -1914,7 +1914,7 @@ namespace ZalraNo
 				// Called before the restore manager is created.
 				aDb.BeforeRestoreDatabase();
 
-				AlfaDBRestoreManager aManager = new AlfaDBRestoreManager(aDb, DeveloperMode.BriritorSQLMode);
+				AlfaDBRestoreManager aManager = new AlfaDBRestoreManager(aDb, DeveloperMode.Developer);
 				// With no alias connected, translations and thread culture are reset before the
 				// dialog. SetCurrentCulture(true) also rebuilds the tree.
 				if (connectedAlias == null)
@@ -2295,7 +2295,7 @@ namespace ZalraNo
 								ms.SetMMCulture(currentCulture);
 								AlfaRunTimeEnv.Alias = userLoginInfo.Alias;
 								AlfaRunTimeEnv.CreateTmpDir();
-								ms.CreateExpandManager(DeveloperMode.BriritorSQLMode);
+								ms.CreateExpandManager(DeveloperMode.Developer);
 							}
 							finally
 							{
@@ -2392,7 +2392,7 @@ namespace ZalraNo
 								ms.SetMMCulture(currentCulture);
 								AlfaRunTimeEnv.Alias = userLoginInfo.Alias;
 								AlfaRunTimeEnv.CreateTmpDir();
-								ms.CreateExpandManager(DeveloperMode.BriritorSQLMode);
+								ms.CreateExpandManager(DeveloperMode.Developer);
 							}
 							finally
 							{
@@ -2584,7 +2584,7 @@ namespace ZalraNo
 			AlfaTranslationServicesManager.InitTranslationServicesConfig(ms);
 			AlfaRunTimeEnv.Alias = aLoginInfo.Alias;
 			AlfaRunTimeEnv.CreateTmpDir();
-			ms.CreateExpandManager(DeveloperMode.BriritorSQLMode);
+			ms.CreateExpandManager(DeveloperMode.Developer);
 			// connectedAlias must already be set, otherwise the culture goes to the thread instead
 			// of the model source.
 			this.SetCurrentCulture(false);

@@ -16,10 +16,9 @@ namespace AlfaCore.Design
 		Expand,
 		Passive = 2,
 		WebApplication,
-		/// <summary>New members: no developer mode (the login dialog of a run-time client keeps the saved user
-		/// and shows its login options), and the administrator's mode (005 logs in and creates its Expand
-		/// manager with it).</summary>
-		OFF, BriritorSQLMode,
+		/// <summary>New member: no developer mode (the login dialog of a run-time client keeps the saved user
+		/// and shows its login options).</summary>
+		OFF,
 	}
 
     public interface IDesignRepoManager
