@@ -322,7 +322,7 @@ namespace PrideRen
       try
       {
         var eventManager = ms.EventManager as EventManager;
-        var eventObj = eventManager.RegisterEvent(eventTemplate, AlfaReference.Empty, AlfaReference.Empty, AlfaReference.Empty, null, "", default, report.EstimatedExecutionTime, EventTriggerTypes.ObjectCreated);
+        var eventObj = eventManager.RegisterEvent(eventTemplate, AlfaReference.Empty, AlfaReference.Empty, AlfaReference.Empty, null, "", default, report.EstimatedExecutionTime, EventTriggerTypes.OFFLINE_EXECUTION);
         new OfflineDataRepository.OfflineRecordBuilder
         {
           EventReference = eventObj.Reference,

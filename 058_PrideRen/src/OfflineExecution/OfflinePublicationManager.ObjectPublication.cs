@@ -26,7 +26,7 @@ namespace PrideRen.OfflineExecution
             {
                 var eventManager = aMs.EventManager as EventManager;
                 var eventObj = eventManager.RegisterEvent(eventTemplate, aProfile.BaseReference, AlfaReference.Empty, AlfaReference.Empty, null, "", default, 0, false,
-                    EventTriggerTypes.ObjectCreated, "", "", aTablesUsage);
+                    EventTriggerTypes.OFFLINE_EXECUTION, "", "", aTablesUsage);
                 new OfflineDataRepository.OfflineRecordBuilder
                 {
                     EventReference = eventObj.Reference,

@@ -116,7 +116,7 @@ namespace PrideRen.OfflineExecution
             try
             {
                 var eventManager = aMs.EventManager as EventManager;
-                var eventObj = eventManager.RegisterEvent(eventTemplate, AlfaReference.Empty, AlfaReference.Empty, AlfaReference.Empty, null, "", default, 0, EventTriggerTypes.ObjectCreated);
+                var eventObj = eventManager.RegisterEvent(eventTemplate, AlfaReference.Empty, AlfaReference.Empty, AlfaReference.Empty, null, "", default, 0, EventTriggerTypes.OFFLINE_EXECUTION);
                 new OfflineDataRepository.OfflineRecordBuilder
                 {
                     EventReference = eventObj.Reference,

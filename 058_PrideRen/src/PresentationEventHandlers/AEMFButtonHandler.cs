@@ -37,7 +37,7 @@ public class AEMFButtonHandler : AbstractButtonHandler, IAlfaClassOperationButto
                 default,
                 0,
                 false,
-                EventTriggerTypes.objectButton,
+                EventTriggerTypes.BRIRITOR,
                 _ms.User.Name,
                 _ms.User.CurrentProfile.Name);
         }
@@ -53,7 +53,7 @@ public class AEMFButtonHandler : AbstractButtonHandler, IAlfaClassOperationButto
                 default,
                 0,
                 false,
-                EventTriggerTypes.objectButton,
+                EventTriggerTypes.BRIRITOR,
                 _ms.User.Name,
                 _ms.User.CurrentProfile.Name);
         }

@@ -3,9 +3,7 @@ namespace AlfaCore.Events
 
     public enum EventTriggerTypes
     {
-        BRIRITOR, JOB_SCHEDULER, DATA_CAPTURE, OFFLINE_EXECUTION, DATA_ACTION,
-        objectButton = 5,
-        ObjectCreated = 6,
+        BRIRITOR, JOB_SCHEDULER, DATA_CAPTURE, OFFLINE_EXECUTION, DATA_ACTION
     }
 
     /// <summary>
