@@ -61,7 +61,7 @@ namespace PrideRen.OfflineExecution
             var ret = new EventResultInfo
             {
                 EventState = eventState,
-                EventType = EventTypes.ReportExecution
+                EventType = EventTypes.Offline_Execution
             };
             switch (record.ExecutionType)
             {

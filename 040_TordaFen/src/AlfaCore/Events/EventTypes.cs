@@ -10,7 +10,6 @@ namespace AlfaCore.Events
         Task = 5,
         Publication = 6,
         Offline_Execution = 7,
-        ReportExecution = 8,
         /// New member: the wake-up event of a job schedule (a kind of its own; the job scheduler looks
         /// events up by this name); Timed, Job and PendingEvent are the names its callers use for it.
         WAKEUP = 9,
