@@ -478,13 +478,8 @@ namespace PrideRen
                 // The viewer type is reset first, so an event whose class matches no branch ends
                 // with None rather than a stale value.
                 e.ShowViewerType = ShowViewerType.None;
-                // Opening creates a copy by default. Only PrintOutput switches to the
-                // print-selection policy.
-                IDocOperation io = IDocOperation.APP_OPEN_POLICY_CREATE_COPY;
-                if (e.SubType == ButtonOperation.PrintOutput)
-                {
-                    io = IDocOperation.APP_OPEN_POLICY_SELECT_PRINT;
-                }
+                // The document is opened, printed output too (Open refuses executable files).
+                IDocOperation io = IDocOperation.Open;
 
                 if (aClass != null)
                 {

@@ -7,7 +7,5 @@ namespace AlfaCore
     {
         Download = 1,
         Open = 2,
-        APP_OPEN_POLICY_SELECT_PRINT = 3,
-        APP_OPEN_POLICY_CREATE_COPY = 4,
     };
 }
