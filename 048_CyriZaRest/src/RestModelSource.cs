@@ -407,7 +407,7 @@ public sealed partial class RestModelSource : AlfaSecondaryModelSource
 			{
 				throw new AlfaSystemException(Tr.Translate("The document folder specified for the API call has not been found. The call has been terminated."));
 			}
-			if (folder.IsVirtualRoot || !HasRightsOnIDoc(folder, IDocRights.Write))
+			if (folder.IsVirtualRoot || !HasRightsOnIDoc(folder, IDocRights.EditItems))
 			{
 				throw new AlfaSystemException(Tr.Translate("You do not have permissions for the requested folder."));
 			}
@@ -597,7 +597,7 @@ public sealed partial class RestModelSource : AlfaSecondaryModelSource
 				throw new Exception(String.Format(Tr.Translate("Target path not found."), request.FolderPath));
 			}
 		}
-		if (targetFolder == null || targetFolder.IsVirtualRoot || !HasRightsOnIDoc(targetFolder, IDocRights.Write))
+		if (targetFolder == null || targetFolder.IsVirtualRoot || !HasRightsOnIDoc(targetFolder, IDocRights.EditItems))
 		{
 			throw new Exception(Tr.Translate("You do not have permissions for the requested folder."));
 		}
@@ -649,8 +649,8 @@ public sealed partial class RestModelSource : AlfaSecondaryModelSource
 		{
 			throw new Exception(String.Format(Tr.Translate("Target path not found."), doc.ParentPath));
 		}
-		if (!HasRightsOnIDoc(doc, IDocRights.ReadOnly) || 
-			!HasRightsOnIDoc(folder, IDocRights.ReadOnly))
+		if (!HasRightsOnIDoc(doc, IDocRights.OpenItems) || 
+			!HasRightsOnIDoc(folder, IDocRights.OpenItems))
 		{
 			throw new Exception(Tr.Translate("You do not have permissions to the requested document"));
 		}
@@ -679,7 +679,7 @@ public sealed partial class RestModelSource : AlfaSecondaryModelSource
 		{
 			throw new AlfaSystemException(String.Format(Tr.Translate("Parent Folder '{0}' not found"), request.Path));
 		}
-		if (!HasRightsOnIDoc(folder, IDocRights.Read))
+		if (!HasRightsOnIDoc(folder, IDocRights.ListItems))
 		{
 			throw new AlfaSystemException(Tr.Translate("You do not have permissions to the requested folder"));
 		}

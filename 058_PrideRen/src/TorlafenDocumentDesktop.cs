@@ -340,7 +340,7 @@ namespace PrideRen
             {
                 // A subfolder appears in the tree with View rights. Its own children are listed
                 // only if the user also has Read rights on it (see CreateExplorerNode).
-                if (this.HasRightsOnNode(docFolders.Folders[index], IDocRights.View))
+                if (this.HasRightsOnNode(docFolders.Folders[index], IDocRights.Visible))
                     this.CreateExplorerNode(this.explorer.RootNode, docFolders.Folders[index], refStack);
             }
             // The expand states recorded before this rebuild have now been applied. Clearing them
@@ -373,7 +373,7 @@ namespace PrideRen
                 ((AlfaExplNode) nodeEntry).MakeVisible();
             }
             // Without Read rights a folder shows no expander, even when it has subfolders.
-            if (!this.HasRightsOnNode(aDocInfo, IDocRights.Read) || aDocInfo.Folders.Count == 0)
+            if (!this.HasRightsOnNode(aDocInfo, IDocRights.ListItems) || aDocInfo.Folders.Count == 0)
             {
                 nodeEntry.CanHaveNodes = false;
             }
@@ -382,7 +382,7 @@ namespace PrideRen
                 nodeEntry.CanHaveNodes = true;
                 for (int index = 0; index < aDocInfo.Folders.Count; ++index)
                 {
-                    if (this.HasRightsOnNode(aDocInfo.Folders[index], IDocRights.View))
+                    if (this.HasRightsOnNode(aDocInfo.Folders[index], IDocRights.Visible))
                         this.CreateExplorerNode(nodeEntry, aDocInfo.Folders[index], aStack);
                 }
             }
@@ -433,7 +433,7 @@ namespace PrideRen
                     return;
                 DocNodeInfo docNodeInfo = this.GetCurrentDocFolder();
                 // Without Read rights on the current folder, nothing is listed.
-                if (!this.HasRightsOnNode(docNodeInfo, IDocRights.Read))
+                if (!this.HasRightsOnNode(docNodeInfo, IDocRights.ListItems))
                     return;
                 AlfaDataSet dataSet = this.ms.Context.CreateDataSet();
                 dataSet.AddColumn("PICTURE", AlfaValueType.Bindata, true);
@@ -449,7 +449,7 @@ namespace PrideRen
                 for (int index = 0; index < docNodeInfo.Folders.Count; ++index)
                 {
                     DocNodeInfo folder = docNodeInfo.Folders[index];
-                    if (this.HasRightsOnNode(folder, IDocRights.Read))
+                    if (this.HasRightsOnNode(folder, IDocRights.ListItems))
                     {
                         dataSet.AddEmptyRow(folder.Reference);
                         // Column 0 is PICTURE. Its cell carries the icon name from GetPicture.
@@ -634,7 +634,7 @@ namespace PrideRen
                 case "Delete":
                     // Deleting needs Write on the open folder. Any selected subfolder also needs
                     // Manage rights on itself, while selected documents need nothing more.
-                    if (!this.HasRightsOnNode(currentDocFolder, IDocRights.Write) || AlfaDataSet.IsNullOrEmpty(this.dataSet))
+                    if (!this.HasRightsOnNode(currentDocFolder, IDocRights.EditItems) || AlfaDataSet.IsNullOrEmpty(this.dataSet))
                         return false;
                     AlfaIntArray selectedIndexes1 = this.dataSet.SelectedIndexes;
                     if (selectedIndexes1.Count == 0)
@@ -647,13 +647,13 @@ namespace PrideRen
                     }
                     return true;
                 case "Download":
-                    if (!this.HasRightsOnNode(currentDocFolder, IDocRights.Download) || AlfaDataSet.IsNullOrEmpty(this.dataSet))
+                    if (!this.HasRightsOnNode(currentDocFolder, IDocRights.OpenItems) || AlfaDataSet.IsNullOrEmpty(this.dataSet))
                         return false;
                     AlfaIntArray selectedIndexes2 = this.dataSet.SelectedIndexes;
                     // Download needs exactly one selected row, and that row must be a document.
                     return selectedIndexes2.Count == 1 && (this.dataSet[selectedIndexes2[0]].UserData as DocNodeInfo).IsDocument;
                 case "Edit":
-                    if (!this.HasRightsOnNode(currentDocFolder, IDocRights.Write) || AlfaDataSet.IsNullOrEmpty(this.dataSet))
+                    if (!this.HasRightsOnNode(currentDocFolder, IDocRights.EditItems) || AlfaDataSet.IsNullOrEmpty(this.dataSet))
                         return false;
                     AlfaIntArray selectedIndexes3 = this.dataSet.SelectedIndexes;
                     // Edit works on exactly one row. A folder row additionally needs Manage rights
@@ -663,7 +663,7 @@ namespace PrideRen
                     DocNodeInfo userData1 = this.dataSet[selectedIndexes3[0]].UserData as DocNodeInfo;
                     return !userData1.IsFolder || this.HasRightsOnNode(userData1, IDocRights.ManageItems);
                 case "Navigate":
-                    return this.HasRightsOnNode(currentDocFolder, IDocRights.Download) && !AlfaDataSet.IsNullOrEmpty(this.dataSet) && this.dataSet.SelectedIndexes.Count == 1;
+                    return this.HasRightsOnNode(currentDocFolder, IDocRights.OpenItems) && !AlfaDataSet.IsNullOrEmpty(this.dataSet) && this.dataSet.SelectedIndexes.Count == 1;
                 case "Paste":
                     // Only the first clipboard entry decides whether Paste is enabled. On
                     // execution every entry is checked again, and invalid entries are skipped.
@@ -951,7 +951,7 @@ namespace PrideRen
         
         public bool CanManageFolder(DocNodeInfo aNode)
         {
-            return this.HasRightsOnNode(aNode, IDocRights.Write) && this.HasRightsOnNode(aNode, IDocRights.Read);
+            return this.HasRightsOnNode(aNode, IDocRights.EditItems) && this.HasRightsOnNode(aNode, IDocRights.ListItems);
         }
         
         /// <summary>

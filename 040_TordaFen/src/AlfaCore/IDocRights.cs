@@ -15,12 +15,6 @@ namespace AlfaCore
         /// <summary>
         /// All is 2+4+8+16+32+64 = 126, which fits in a byte.
         /// </summary>
-        All = (Visible | ListItems | Modify | ManageItems | OpenItems | EditItems),
-        Read = 127,
-        Write = 128,
-        View = 129,
-        Download = 131,
-        /// Names that the callers use for the rights they check (each asks for at least the rights it names).
-        ReadOnly = Visible | OpenItems,
+        All = (Visible | ListItems | Modify | ManageItems | OpenItems | EditItems)
     }
 }

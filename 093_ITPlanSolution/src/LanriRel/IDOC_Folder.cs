@@ -30,14 +30,14 @@ namespace ITPlanSolution
                 oldName = Cntx.GetStrValue(folderInst, "NAME");
 
                 int checkboxesMask = Cntx.GetIntValue(folderInst, "RIGHTS_MASK");
-                IDocRights rights = IDocRights.View | IDocRights.ListItems | IDocRights.Modify | IDocRights.ManageItems | IDocRights.OpenItems | IDocRights.EditItems;
+                IDocRights rights = IDocRights.Visible | IDocRights.ListItems | IDocRights.Modify | IDocRights.ManageItems | IDocRights.OpenItems | IDocRights.EditItems;
                 // int.MinValue marks a mask that was never stored. A new folder then starts with
                 // all six rights checked. A stored mask keeps only its low 8 bits through the byte
                 // cast.
                 if (checkboxesMask != int.MinValue)
                     rights = (IDocRights)((byte)checkboxesMask);
 
-                if (((int)rights & (int)IDocRights.View) != 0)
+                if (((int)rights & (int)IDocRights.Visible) != 0)
                 {
                     IAlfaControl visibleCtrl = aView.FindControl("cbxVisible");
                     if (visibleCtrl != null)
@@ -100,9 +100,9 @@ namespace ITPlanSolution
                 if (ctrl != null)
                 {
                     if (ctrl.Data.Equals("True"))
-                        rights = rights | IDocRights.View;
+                        rights = rights | IDocRights.Visible;
                     else
-                        rights = rights & (~IDocRights.View);
+                        rights = rights & (~IDocRights.Visible);
                 }
                 ctrl = aView.FindControl("cbxListItems");
                 if (ctrl != null)
