@@ -19,7 +19,6 @@ namespace AlfaCore
 		New       = 8,
 		BadRef    = 16,
 		Changed   = 32,
-		IRAvailable = 33,
 	}
 	//==========================
 	public interface IReportDesignManager: IReportRuntimeManager, IAlfaXmlSerializable 

@@ -321,7 +321,7 @@ public class ValueFieldFactoryHelper
         // Only instances that could be loaded are linked. Classes without a navigation tool give
         // no URL, and RefUrls is null rather than empty when there are none.
         foreach (var instance in instRefArray.Cast<AlfaInstRef>()
-                     .Where(ir => ir.Flag == IRFlag.IRAvailable)
+                     .Where(ir => ir.Flag == IRFlag.Success)
                      .Select(ir => ir.Instance))
         {
             if (instance != null)
