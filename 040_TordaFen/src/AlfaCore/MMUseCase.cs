@@ -15,8 +15,7 @@ namespace AlfaCore
     {
         public enum Scopes
         {
-            Unspecified = 0, Report, Workflow, ADIF, Event, Condition, CategorizedVisualItem,
-            Selection = 7,
+            Unspecified = 0, Report, Workflow, ADIF, Event, Condition, CategorizedVisualItem
         }
 
         /// <summary>

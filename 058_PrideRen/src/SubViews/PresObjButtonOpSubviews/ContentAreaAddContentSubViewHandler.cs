@@ -662,7 +662,7 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
 
         private QuanoLix.AlfaStrArray GetContentRepoSections()
         {
-            QuanoLix.AlfaStrArray catList = MMUseCaseManager.GetCategories(Cntx.ModelSource, MMUseCaseManager.UseCases.ContentRepository, MMUseCaseManager.Scopes.Selection);
+            QuanoLix.AlfaStrArray catList = MMUseCaseManager.GetCategories(Cntx.ModelSource, MMUseCaseManager.UseCases.ContentRepository, MMUseCaseManager.Scopes.CategorizedVisualItem);
 
             return catList;
         }
