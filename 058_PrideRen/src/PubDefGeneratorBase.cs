@@ -168,7 +168,7 @@ namespace PrideRen
                             {
                                 switch (entry.SourceType)
                                 {
-                                    case SourceType.ViewName:
+                                    case SourceType.NativeSql:
                                         var queryPropertiesUsageCollector = new AlfaReportClassPropertiesUsageInfo.QueryPropertiesUsageCollector(ms, String.Empty);
                                         queryPropertiesUsageCollector.AddFromNativeSql(entry.SourceValue, false);
                                         var aCollector = new AlfaReportClassPropertiesUsageInfo();
@@ -290,7 +290,7 @@ namespace PrideRen
                                 instanceSet = GetDataSetFromQuery(anEntry.SourceValue, QueryInfo.QueryType.AQL, false);
                                 break;
 
-                            case SourceType.ViewName:
+                            case SourceType.NativeSql:
                                 instanceSet = GetDataSetFromQuery(anEntry.SourceValue, QueryInfo.QueryType.Native, false);
                                 break;
                         }

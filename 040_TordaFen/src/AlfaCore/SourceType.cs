@@ -8,7 +8,6 @@ namespace AlfaCore
         Query    = 0,
         NativeSql= 1,
         None     = 3,
-        ViewName = 4,
         Parameter = 6,
     }
 
