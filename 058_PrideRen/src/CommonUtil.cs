@@ -1260,15 +1260,15 @@ namespace PrideRen
             {
 
                 whereRoot = aQuery.SearchRoot.AddChild(SqlNodeType.Where);
-                AlfaSqlItem orNode = whereRoot.AddChild(SqlNodeType.OrNode);
-                AlfaSqlItem propNode11 = orNode.AddChild(SqlNodeType.PropNode);
-                propNode11.Type = SqlNodeType.PropNode;
+                AlfaSqlItem orNode = whereRoot.AddChild(SqlNodeType.Or);
+                AlfaSqlItem propNode11 = orNode.AddChild(SqlNodeType.Property);
+                propNode11.Type = SqlNodeType.Property;
                 propNode11.Name = str;
                 propNode11.PropName = CommonNames.Name_ObjectState;
                 propNode11.Operator = "NOT LIKE";
                 propNode11.Value.Add("'" + strState + "'");
-                AlfaSqlItem propNode12 = orNode.AddChild(SqlNodeType.PropNode);
-                propNode12.Type = SqlNodeType.PropNode;
+                AlfaSqlItem propNode12 = orNode.AddChild(SqlNodeType.Property);
+                propNode12.Type = SqlNodeType.Property;
                 propNode12.Name = str;
                 propNode12.PropName = CommonNames.Name_ObjectState;
                 propNode12.Operator = "IS NULL";
@@ -1278,15 +1278,15 @@ namespace PrideRen
             // An empty where node gets the same OR pair directly, with no AND wrapper needed.
             if (whereRoot.Children.Count == 0)
             {
-                AlfaSqlItem item = whereRoot.AddChild(SqlNodeType.OrNode);
-                AlfaSqlItem propNode12 = item.AddChild(SqlNodeType.PropNode);
-                propNode12.Type = SqlNodeType.PropNode;
+                AlfaSqlItem item = whereRoot.AddChild(SqlNodeType.Or);
+                AlfaSqlItem propNode12 = item.AddChild(SqlNodeType.Property);
+                propNode12.Type = SqlNodeType.Property;
                 propNode12.Name = str;
                 propNode12.PropName = CommonNames.Name_ObjectState;
                 propNode12.Operator = "NOT LIKE";
                 propNode12.Value.Add("'" + strState + "'");
-                AlfaSqlItem propNode13 = item.AddChild(SqlNodeType.PropNode);
-                propNode13.Type = SqlNodeType.PropNode;
+                AlfaSqlItem propNode13 = item.AddChild(SqlNodeType.Property);
+                propNode13.Type = SqlNodeType.Property;
                 propNode13.Name = str;
                 propNode13.PropName = CommonNames.Name_ObjectState;
                 propNode13.Operator = "IS NULL";
@@ -1299,16 +1299,16 @@ namespace PrideRen
             // 0 is moved, so any further children stay beside the new AND node.
             AlfaSqlItem child = whereRoot.Children[0];
             whereRoot.Children.RemoveAt(0);
-            AlfaSqlItem andNode1 = whereRoot.AddChild(SqlNodeType.AndNode);
-            AlfaSqlItem orNode1 = andNode1.AddChild(SqlNodeType.OrNode);
-            AlfaSqlItem propNode111 = orNode1.AddChild(SqlNodeType.PropNode);
-            propNode111.Type = SqlNodeType.PropNode;
+            AlfaSqlItem andNode1 = whereRoot.AddChild(SqlNodeType.And);
+            AlfaSqlItem orNode1 = andNode1.AddChild(SqlNodeType.Or);
+            AlfaSqlItem propNode111 = orNode1.AddChild(SqlNodeType.Property);
+            propNode111.Type = SqlNodeType.Property;
             propNode111.Name = str;
             propNode111.PropName = CommonNames.Name_ObjectState;
             propNode111.Operator = "NOT LIKE";
             propNode111.Value.Add("'" + strState + "'");
-            AlfaSqlItem propNode121 = orNode1.AddChild(SqlNodeType.PropNode);
-            propNode121.Type = SqlNodeType.PropNode;
+            AlfaSqlItem propNode121 = orNode1.AddChild(SqlNodeType.Property);
+            propNode121.Type = SqlNodeType.Property;
             propNode121.Name = str;
             propNode121.PropName = CommonNames.Name_ObjectState;
             propNode121.Operator = "IS NULL";

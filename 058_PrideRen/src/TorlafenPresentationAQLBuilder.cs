@@ -676,7 +676,7 @@ namespace PrideRen
                 case SqlNodeType.From:
                     GenerateFromMenu();
                     break;
-                case SqlNodeType.NaturalJoin:
+                case SqlNodeType.InnerJoin:
                 case SqlNodeType.LeftJoin:
                 case SqlNodeType.RightJoin:
                 case SqlNodeType.FullJoin:
@@ -1748,7 +1748,7 @@ namespace PrideRen
             switch (join)
             {
                 case "innerjoin":
-                    selItem.Type = SqlNodeType.NaturalJoin;
+                    selItem.Type = SqlNodeType.InnerJoin;
                     break;
                 case "leftjoin":
                     selItem.Type = SqlNodeType.LeftJoin;
@@ -1926,7 +1926,7 @@ namespace PrideRen
                     switch (join)
                     {
                         case "innerjoin":
-                            item = anItem.AddChild(SqlNodeType.NaturalJoin);
+                            item = anItem.AddChild(SqlNodeType.InnerJoin);
                             break;
                         case "leftjoin":
                             item = anItem.AddChild(SqlNodeType.LeftJoin);
@@ -2595,7 +2595,7 @@ namespace PrideRen
                     }
                     deleteProps = true;
                     break;
-                case SqlNodeType.NaturalJoin:
+                case SqlNodeType.InnerJoin:
                 case SqlNodeType.LeftJoin:
                 case SqlNodeType.RightJoin:
                 case SqlNodeType.FullJoin:

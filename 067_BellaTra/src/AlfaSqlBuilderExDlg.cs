@@ -2063,7 +2063,6 @@ namespace BellaTra
 				selNode = (AlfaSqlItem)sqlTreeView.SelectedNode.Tag;
 				switch (selNode.Type)
 				{
-					case SqlNodeType.Distinct:
 					case SqlNodeType.Unknown:
 						// has no sub menu
 						break;

@@ -18,12 +18,6 @@ namespace AlfaCore
 		Class, 
 		Property, 
 		CompanyId, 
-		PropNode = 13,
-		NaturalJoin = 14,
-		OrNode = 17,
-		AndNode = 19,
-		/// New member: the DISTINCT node (a switch handles it next to None, so it needs a value of its own).
-		Distinct = 20,
 	}
 
 }
