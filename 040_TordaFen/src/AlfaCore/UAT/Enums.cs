@@ -22,7 +22,5 @@ namespace AlfaCore.UAT
         Profile,
         Function,
         Report,
-        /// New members: object kinds of their own that the evaluation switch handles apart from Report.
-        Pivot = 3, Other = 4,
     }
 }

@@ -165,7 +165,6 @@ namespace AlfaDesign.UAT
                             {
                                 //Report and Pivot
                                 case ObjectTypes.Report:
-                                case ObjectTypes.Pivot:
                                 {
                                     // Combined flags are reduced to the single highest kind of
                                     // use, in the order FxEdit, FxView, Analysis. A Report or
@@ -219,10 +218,10 @@ namespace AlfaDesign.UAT
                                     break;
                                 }
 
-                                // Other objects are tracked apart from reports and pivots, with
+                                // Functions are tracked apart from reports, with
                                 // their own day counts and highest entry. Their flags are not
                                 // reduced first.
-                                case ObjectTypes.Other:
+                                case ObjectTypes.Function:
                                 {
                                     string keyForDays = entry.UserID + "_" + entry.Date.ToString();
 
@@ -349,7 +348,7 @@ namespace AlfaDesign.UAT
                     {
                         Entry entry = pair.Value;
 
-                        if (entry.ObjectType != ObjectTypes.Other)
+                        if (entry.ObjectType != ObjectTypes.Function)
                             continue;
 
                         AlfaDataSetRow row = null;
