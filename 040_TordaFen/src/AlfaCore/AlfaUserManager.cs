@@ -3044,7 +3044,7 @@ namespace AlfaCore
 			//Se non ci sono profili anonymous attacco i normali...
 			sql = new AlfaSql(AlfaUserProfile.AlfaClass, "NAME,ANONYMOUS,DESCRIPTION", "NAME");
 #pragma warning disable CS0618 // Type or member is obsolete
-			sql.Where = "TYPE = " + ((int)UserProfileType.Anonymous).ToString();
+			sql.Where = "TYPE = " + ((int)UserProfileType.ReadOnly).ToString();
 #pragma warning restore CS0618 // Type or member is obsolete
 			ds = ms.GetDataSet(sql);
 			for (int i = 0; i < ds.Count; i++)

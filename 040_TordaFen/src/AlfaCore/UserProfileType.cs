@@ -12,6 +12,5 @@ namespace AlfaCore
         [Description("Read/Write")]
         ReadWrite = 1,
         DESIGNER = 2,
-        Anonymous = 3,
     }
 }
