@@ -595,7 +595,7 @@ namespace AlfaCore
 		void ScanViewDef(AlfaViewDef viewDef, AlfaAccessibility access, string prefix = "")
 		{
 			LogContext(prefix + viewDef.Type.ToString(), viewDef.Name);
-			AddOriginal(viewDef.Caption, access, viewDef.Type == AlfaViewDef.Types.kFilter ? VocEntryTechInfo.FilterCaption : VocEntryTechInfo.EditorCaption, viewDef.TechInfo);
+			AddOriginal(viewDef.Caption, access, viewDef.Type == AlfaViewDef.Types.kFilter ? VocEntryTechInfo.ViewCaption : VocEntryTechInfo.EditorCaption, viewDef.TechInfo);
 			AddOriginal(viewDef.Comment, access, VocEntryTechInfo.ViewDescription, viewDef.TechInfo);
 			// Only editors have OK and Cancel buttons.
 			if (viewDef.Type == AlfaViewDef.Types.kEditor)

@@ -99,6 +99,5 @@ namespace AlfaCore
         GPTopicPictureAlt = 76,
         GPNavigatorItemHeader = 77,
         GPNavigatorItemText = 78,
-        FilterCaption = 104L,
     }
 }
