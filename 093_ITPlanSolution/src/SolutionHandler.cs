@@ -164,7 +164,7 @@ namespace ITPlanSolution
                     else
                     {
                         link.BusinessFunction = "WF_Activities";
-                        if (wfGuiVer == WFGuiVersion.WFS)
+                        if (wfGuiVer == WFGuiVersion.Version_2)
                         {
                             link.BusinessFunction = "WFS_Explorer";
                         }
@@ -473,7 +473,7 @@ namespace ITPlanSolution
                         string viewName = "ObjectAssociatedWorkflows";
                         // With the WFS GUI the link opens the WFS explorer business function
                         // instead of the object's associated-workflows graphic view.
-                        if (Cntx.ModelSource.Solution.WFGuiVersion == WFGuiVersion.WFS)
+                        if (Cntx.ModelSource.Solution.WFGuiVersion == WFGuiVersion.Version_2)
                         {
                             viewType = "BusinessFunction";
                             viewName = "WFS_Explorer";
@@ -857,7 +857,7 @@ namespace ITPlanSolution
                         // associated-workflows target.
                         linkWFCtrlDef.Source = "GraphicView:ObjectAssignments";
                         linkWFCtrlDef.InsertBreakAfter = true;
-                        if (Cntx.ModelSource.Solution.WFGuiVersion == WFGuiVersion.WFS)
+                        if (Cntx.ModelSource.Solution.WFGuiVersion == WFGuiVersion.Version_2)
                         {
                             linkWFCtrlDef.Source = "BusinessFunction:WFS_Explorer";
                         }

@@ -8,7 +8,5 @@ namespace AlfaCore
         Default = 0,
         Version_1 = 1,
         Version_2 = 2,
-        /// New member: the workflow station GUI, a version of its own.
-        WFS = 3,
     }
 }
