@@ -153,7 +153,7 @@ internal class MultilevelQueryBuilderForDataWorkbench
                 var levelDef = new DataWorkbenchDef
                 {
                     Name = $"{rootDef.Name}_{levelIndex.ToString(CultureInfo.InvariantCulture)}_{partIndex.ToString(CultureInfo.InvariantCulture)}",
-                    QueryType = DataWorkbenchDef.QueryTypes.Complete,
+                    QueryType = DataWorkbenchDef.QueryTypes.NativeSql,
                     Query = qry.Query,
                     ClassName = qry.QualifiedClassName,
                     Caption = rootDef.Caption,

@@ -41,8 +41,6 @@ public class DataWorkbenchDef : IDefAttributes, IAlfaXmlSerializable, IAlfaDesig
 		/// Native SQL
 		/// </summary>
 		NativeSql,
-		PostgreSql = 2,
-		Complete = 3,
 		AQLStateIsType = 4,
 	}
 

@@ -2466,7 +2466,7 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
                 AlfaCore.DataWorkbench.DataWorkbenchDef dwDef = Cntx.ModelSource.DataWorkbenchManager.DataWorkbenches.FindByName(dwUsage.Name);
                 if (dwDef != null)
                 {
-                    if (dwDef.QueryType == AlfaCore.DataWorkbench.DataWorkbenchDef.QueryTypes.PostgreSql)
+                    if (dwDef.QueryType == AlfaCore.DataWorkbench.DataWorkbenchDef.QueryTypes.NativeSql)
                     {
                         AlfaCore.AlfaNativeSql nativeSql = new AlfaCore.AlfaNativeSql(dwDef.Query);
                         AlfaCore.NativeSqlParser item = new AlfaCore.NativeSqlParser(Cntx.ModelSource);
