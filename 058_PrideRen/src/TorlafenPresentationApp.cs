@@ -2271,7 +2271,7 @@ public partial class AlfaPresentationApp : IPresentationObject, IDisposable
         CultureInfo aCulture = new CultureInfo(bm.Culture);
         int aCultureId = this.ms.SetMMCulture(bm.Culture);
         this.ms.SetDataCulture(aCultureId);
-        this.ms.PresUsageManager.SetCurrentEntryPoint(AlfaCore.PresentationUsageManager.EntryPoints.ServerLinkMessage, bm.Name);
+        this.ms.PresUsageManager.SetCurrentEntryPoint(AlfaCore.PresentationUsageManager.EntryPoints.WebMessage, bm.Name);
       }
       catch (Exception ex) 
       { 

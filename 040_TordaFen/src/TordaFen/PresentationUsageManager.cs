@@ -46,7 +46,7 @@ namespace AlfaCore
         private AlfaCore.Rest.v2.AlfaRestConnectionInfo restClientConn;
         public enum StorageTypes { None, LocalDB, AlfaRest,
         };
-        public enum EntryPoints { None, GlobalSearch, GuidePage, GuideView, SplashScreen, MastheadMenu, MainMenu, Bookmark, Bot, ExternalLink, ExtendedAccess, WebMessage, Login, ServerLinkMessage = 13,
+        public enum EntryPoints { None, GlobalSearch, GuidePage, GuideView, SplashScreen, MastheadMenu, MainMenu, Bookmark, Bot, ExternalLink, ExtendedAccess, WebMessage, Login,
         };
         public EntryPoints CurrentEntryPoint = EntryPoints.None;
         public string CurrentEntryPointID = "";
