@@ -15,7 +15,6 @@ namespace AlfaCore
             None,
             Editor,
             Wizard,
-            Object = 3,
         }
 
         public enum Categories

@@ -118,7 +118,7 @@ internal class DesignStartServiceImpl : IDesignStartService
 
         switch (assistant.ViewType)
         {
-            case AlfaAssistant.ViewTypes.Object:
+            case AlfaAssistant.ViewTypes.Editor:
                 {
                     var xod = _viewDefinitionsProviderService.GetEditViewDef(assistant.View);
                     if (xod == null)
