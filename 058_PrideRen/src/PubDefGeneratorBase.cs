@@ -764,8 +764,8 @@ namespace PrideRen
                     targetObject = result;
 
                     break;
-                case AlfaMappingInfo.MappingStringFormatting.Layered:
-                    // Layered mappings hand back the whole data set, leaving its layout to the
+                case AlfaMappingInfo.MappingStringFormatting.DataSet:
+                    // Data set mappings hand back the whole data set, leaving its layout to the
                     // exporter.
                     targetObject = aDs;
                     break;

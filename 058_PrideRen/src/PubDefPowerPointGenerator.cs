@@ -423,7 +423,7 @@ namespace PrideRen
             }
             if (objToInsert is AlfaDataSet)
             {
-                if (aMapInfo.StringFormattingType == AlfaMappingInfo.MappingStringFormatting.StringFormattingOnTable)
+                if (aMapInfo.StringFormattingType == AlfaMappingInfo.MappingStringFormatting.DataSet)
                 {
                     new DataSetPPPresentation(objToInsert as AlfaDataSet, "", null).Insert(anExp);
                     return;
@@ -602,10 +602,10 @@ namespace PrideRen
                 return o;
             switch (aMappingInfo.StringFormattingType)
             {
-                case AlfaMappingInfo.MappingStringFormatting.ColumnFormatting:
+                case AlfaMappingInfo.MappingStringFormatting.DelimitedString:
                     o = base.GetFormattedObject(aDs, aMappingInfo);
                     break;
-                case AlfaMappingInfo.MappingStringFormatting.StringFormattingOnRows:
+                case AlfaMappingInfo.MappingStringFormatting.FormattedString:
                     // With one line per row, the rows become a one-column dataset so that each
                     // row's formatted text keeps its own line and its nesting.
                     if (aMappingInfo.UseNewLineForEachRow)
@@ -616,7 +616,7 @@ namespace PrideRen
                     break;
                 // The dataset is passed through unchanged. InsertObject then builds a table from
                 // it.
-                case AlfaMappingInfo.MappingStringFormatting.StringFormattingOnTable:
+                case AlfaMappingInfo.MappingStringFormatting.DataSet:
                     o = aDs;
                     break;
             }

@@ -51,10 +51,6 @@ namespace AlfaCore
             DataSet,
             DelimitedString,
             FormattedString,
-            StringFormattingOnTable = 3,
-            StringFormattingOnRows = 4,
-            Layered = 5,
-            ColumnFormatting = 8,
         }
         #endregion
 
