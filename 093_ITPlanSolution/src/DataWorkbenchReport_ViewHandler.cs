@@ -76,7 +76,7 @@ namespace ITPlanSolution
                     if (aView.ViewDef.AssemblyClass.Equals("ITPlanSolution.SqlReport_ViewHandler"))
                         CreateConfigButton((AlfaView)aView);
 
-                    if (report is { ChartViewMode: AlfaReport.ChartViewModeType.DataWorkbench })
+                    if (report is { ChartViewMode: AlfaReport.ChartViewModeType.Custom })
                     {
                         var (isOk, className, _) = AlfaReport.CheckReportNavigations(Cntx.ModelSource, ((AlfaView)aView).ViewDef);
                             if (isOk)
@@ -180,7 +180,7 @@ namespace ITPlanSolution
                 if (viewList.Count == 0)
                     return;
                 var isPortfolioView = true;
-                if (report is { ChartViewMode: not AlfaReport.ChartViewModeType.DataWorkbench })
+                if (report is { ChartViewMode: not AlfaReport.ChartViewModeType.Custom })
                     isPortfolioView = false;
 
                 if (isPortfolioView)
@@ -685,10 +685,10 @@ namespace ITPlanSolution
             try
             {
                 report = (AlfaReport)((AlfaPresentationDef)anObject.View.ViewDef).OwnerTag;
-                // Portfolio mode clears the row references from the previous run and always
+                // Standard mode clears the row references from the previous run and always
                 // executes. Because of this, the chart navigation context is rebuilt from the
                 // fresh result on every call.
-                if (report.ChartViewMode == AlfaReport.ChartViewModeType.Portfolio)
+                if (report.ChartViewMode == AlfaReport.ChartViewModeType.Standard)
                 {
                     ReportChartViewsSupport.RemoveRefsContextParam(anObject.View.ContextValueHash);
                     bExecute = true;
@@ -731,7 +731,7 @@ namespace ITPlanSolution
                             var resData = GetSqlDataSet(anObject);
                             // In Portfolio view mode set references from rows into context variable
                             // which will be used for second level navigation to the chart analysis navigation buttons
-                            if (report!.ChartViewMode == AlfaReport.ChartViewModeType.Portfolio)
+                            if (report!.ChartViewMode == AlfaReport.ChartViewModeType.Standard)
                             {
                                 var (isOkNav, navClassName, _) = AlfaReport.CheckReportNavigations(Cntx.ModelSource, anObject.View.ViewDef);
                                 if (isOkNav && !AlfaDataSet.IsNullOrEmpty(resData))

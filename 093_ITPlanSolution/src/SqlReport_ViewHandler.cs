@@ -74,7 +74,7 @@ namespace ITPlanSolution
 						CreateConfigButton((AlfaView)aView);
 
 					// Configure report navigations
-					if (wj.ChartViewMode == ChartViewModeType.OnlyCharts) // Only Chart View
+					if (wj.ChartViewMode == ChartViewModeType.Custom) // Custom chart views
 					{
 						var (ok, classToApply, _) = CheckReportNavigations(Cntx.ModelSource, ((AlfaView)aView).ViewDef);
 						if (ok)
@@ -204,8 +204,8 @@ namespace ITPlanSolution
 					return;
 
 				bool BShowNavViews = true;
-				// Navigation buttons are made only for chart-only reports.
-				if (wj != null && wj.ChartViewMode != ChartViewModeType.OnlyCharts)
+				// Navigation buttons are made only for custom chart view reports.
+				if (wj != null && wj.ChartViewMode != ChartViewModeType.Custom)
 					BShowNavViews = false;
 
 				if (BShowNavViews)
@@ -684,7 +684,7 @@ namespace ITPlanSolution
 			{
 				wj = (AlfaReport)anObject.View.ViewDef.OwnerTag;
 
-				if (wj.ChartViewMode == ChartViewModeType.ChartViewWithDataSet)
+				if (wj.ChartViewMode == ChartViewModeType.Standard)
 				{
 					// Old row references are cleared before the query runs, so a failed or empty
 					// run leaves no stale references for the chart views.
@@ -725,7 +725,7 @@ namespace ITPlanSolution
 						{
 							AlfaDataSet ds = this.GetSqlDataSet(anObject);
 
-							if (wj.ChartViewMode == ChartViewModeType.ChartViewWithDataSet)
+							if (wj.ChartViewMode == ChartViewModeType.Standard)
 							{
 								var (BValidRootReportDataSet, classToApply, _) = CheckReportNavigations(Cntx.ModelSource, anObject.View.ViewDef);
 								if (BValidRootReportDataSet && AlfaDataSet.IsNullOrEmpty(ds) == false)

@@ -69,8 +69,6 @@ namespace AlfaCore
       None = 0,
       Standard = 1,
       Custom = 2,
-      /// New members: chart view modes of their own kind that the report handlers tell apart.
-      OnlyCharts = 3, ChartViewWithDataSet = 4, DataWorkbench = 5, Portfolio = 6,
     }
 
     public enum States
