@@ -390,12 +390,12 @@ namespace SolnoLor
 
 
         /// <summary>
-        /// Mobile clients and external-bookmark sessions always go to their own target, and the
+        /// Expand clients and external-bookmark sessions always go to their own target, and the
         /// chosen home source is ignored for them.
         /// </summary>
         private void GoHome(AlfaPresentationApp.HomePageSource.SourceType hs = AlfaPresentationApp.HomePageSource.SourceType.Default)
         {
-			if (App.AppClientType == AppClientType.Mobile)
+			if (App.AppClientType == AppClientType.Expand)
             {
                 // The tick count makes each URL unique, so the browser does not serve a cached
                 // page.

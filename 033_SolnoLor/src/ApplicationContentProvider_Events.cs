@@ -192,7 +192,7 @@ namespace SolnoLor
         {
             subSession.LogoutUser(bWriteLog);
             string strReferrer = "home";
-            if (App.AppClientType == AppClientType.Mobile)
+            if (App.AppClientType == AppClientType.Expand)
             {
                 strReferrer = "expand";
             }

@@ -9,6 +9,6 @@ namespace PrideRen
 		Expand = 2,
 		Stateless = 3,
 		/// Client kinds of their own that the callers test for (new values).
-		Mobile = 4, Teams = 5, Design = 6
+		Teams = 5, Design = 6
 	}
 }
