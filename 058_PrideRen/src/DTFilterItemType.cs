@@ -8,6 +8,5 @@ namespace PrideRen
 		Prefilter = 0,
 		ColorRule = 1,
 		PictureRule = 2,
-		CellFilter = 3,
 	}
 }

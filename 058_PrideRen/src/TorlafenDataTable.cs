@@ -722,7 +722,7 @@ namespace PrideRen
             for (int i = 0; i < aField.FilterItems.Count; i++)
             {
                 DTFilterItem item = aField.FilterItems[i];
-                if (item.ItemType != DTFilterItemType.CellFilter) continue;
+                if (item.ItemType != DTFilterItemType.Prefilter) continue;
                 if (this.InitFilterItem(item, aField))
                     list.Add(item);
             }
@@ -734,7 +734,7 @@ namespace PrideRen
                 for (int j = 0; j < list.Count; j++)
                 {
                     DTFilterItem item = list[j];
-                    if (item.ItemType != DTFilterItemType.CellFilter) continue;
+                    if (item.ItemType != DTFilterItemType.Prefilter) continue;
                     ok = this.EvaluateFilterItem(row[aField.DSColIndex], item);
                     if (!ok) break;
                 }
@@ -916,7 +916,7 @@ namespace PrideRen
                 for (int i = 0; i < field.FilterItems.Count; i++)
                 {
                     DTFilterItem item = field.FilterItems[i];
-                    if (item.ItemType == DTFilterItemType.CellFilter) continue;
+                    if (item.ItemType == DTFilterItemType.Prefilter) continue;
                     if (this.InitFilterItem(item, field))
                         list.Add(item);
                 }
@@ -960,7 +960,7 @@ namespace PrideRen
             for (int i = 0; i < aField.FilterItems.Count; i++)
             {
                 DTFilterItem item = aField.FilterItems[i];
-                if (item.ItemType == DTFilterItemType.CellFilter) continue;
+                if (item.ItemType == DTFilterItemType.Prefilter) continue;
                 if (this.InitFilterItem(item, aField))
                     list.Add(item);
             }
