@@ -11,7 +11,6 @@ public enum MessageType
   Warning,
   Stop,
   Error,
-  User = 6,
   /// New members: the callers mean kinds of their own. Exception is told apart from Error in
   /// MessageForm's switches (own icon and text); MobileState is a message for the mobile app.
   Exception = 8,

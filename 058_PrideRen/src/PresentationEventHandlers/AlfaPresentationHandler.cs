@@ -517,7 +517,7 @@ namespace PrideRen.PresentationEventHandlers
                             {
                                 e.Type = PresentationEventType.Message_Show;
                                 e.EventMessage = new EventMessage(alfaView.ErrorState.Message);
-                                e.EventMessage.MessageType = alfaView.ErrorState.IsOk ? MessageType.User : MessageType.Warning;
+                                e.EventMessage.MessageType = alfaView.ErrorState.IsOk ? MessageType.Info : MessageType.Warning;
                                 alfaView.ErrorState.Clear();
                             }
                             else if (!alfaView.CurrentSubmitMessage.IsEmpty)
