@@ -12,7 +12,6 @@ public enum NavigationTargetOptions
   NewWindow,
   SameWindowReplace,
   PartialReplace,
-  Undefined = 6,
   ExecuteOnTransferedState = 7,
 }
 }

@@ -708,8 +708,8 @@ public partial class AlfaPresentationApp : IPresentationObject, IDisposable
         if (!string.IsNullOrEmpty(e.BookmarkUrl))
         {
           navigateUrl = e.BookmarkUrl;
-          // A bookmark URL with no navigation target set opens in the same window.
-          if (e.NavigationTarget == NavigationTargetOptions.Undefined)
+          // A bookmark URL with no navigation target set (Partial, the default) opens in the same window.
+          if (e.NavigationTarget == NavigationTargetOptions.Partial)
             e.NavigationTarget = NavigationTargetOptions.SameWindow;
         }
         else
