@@ -579,8 +579,6 @@ namespace PrideRen
       NavigationMenu = 4,
 
       GlobalInformationArea = 8,
-      /// Names that the callers use for the areas to rescan; RefreshAll is all of them.
-      RefreshAll = WholeContentArea | CurrentContentItem | NavigationMenu | GlobalInformationArea,
     }
 
     public ClassOperationEndInfo ClassOperationEndInfo { get; set; }

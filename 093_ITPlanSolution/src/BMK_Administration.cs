@@ -593,7 +593,7 @@ namespace ITPlanSolution
       }
 
       anInfo.SetOperation(ButtonOperation.Edit);
-      anInfo.AreaToRescan = AlfaActionInfo.AreaToRescanType.RefreshAll;
+      anInfo.AreaToRescan = AlfaActionInfo.AreaToRescanType.WholeContentArea | AlfaActionInfo.AreaToRescanType.CurrentContentItem | AlfaActionInfo.AreaToRescanType.NavigationMenu | AlfaActionInfo.AreaToRescanType.GlobalInformationArea;
     }
 
     [AlfaMethod("PresentationObjectHandler", "OnExecuteAction")]
