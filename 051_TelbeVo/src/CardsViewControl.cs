@@ -966,7 +966,7 @@ namespace TelbeVo
       AlfaPresentationCardsView.Command command = (AlfaPresentationCardsView.Command)Enum.Parse(typeof(AlfaPresentationCardsView.Command),ev.XmlAttributes["cmd"],true);
       switch(command)
         {
-        case AlfaPresentationCardsView.Command.ToggleFilterSortPanel:
+        case AlfaPresentationCardsView.Command.ToggleColumnsPanel:
           // ev.Result must be "true" or "false", in any case.
           aCardView.FilterSortPanelShown = Boolean.Parse(ev.Result);
           break;

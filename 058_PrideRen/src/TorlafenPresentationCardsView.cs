@@ -44,8 +44,6 @@ namespace PrideRen
         public enum Command
         {
             ToggleColumnsPanel,
-            /// A command of its own that the cards view control switches on (new value).
-            ToggleFilterSortPanel = 1,
         }
 
         public enum LayoutType
