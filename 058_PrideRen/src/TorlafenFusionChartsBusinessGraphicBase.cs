@@ -125,7 +125,7 @@ namespace PrideRen
 		{
 			// Web export renders a static picture, so no link item is created and no navigation is
 			// registered unless web export is disabled.
-			if (presObject.RenderForWebExport != WebExportRenderingOptions.Disabled)
+			if (presObject.RenderForWebExport != WebExportRenderingOptions.None)
 			{
 				return;
 			}
@@ -146,7 +146,7 @@ namespace PrideRen
 			Newtonsoft.Json.Linq.JObject anObject,
 			AlfaSvgBusinessGraphicItem anItem)
 		{
-			if (presObject.RenderForWebExport != WebExportRenderingOptions.Disabled)
+			if (presObject.RenderForWebExport != WebExportRenderingOptions.None)
 			{
 				return;
 			}
@@ -277,7 +277,7 @@ namespace PrideRen
 		{
 			// Link items are cleared before the options are built, so the links created while
 			// building them are fresh for this render.
-			if (PresentationObject.RenderForWebExport == WebExportRenderingOptions.Disabled)
+			if (PresentationObject.RenderForWebExport == WebExportRenderingOptions.None)
 			{
 				Clear ();
 			}
@@ -293,7 +293,7 @@ namespace PrideRen
 
 			// In web export only the rendered notice is wired; click handlers are left out because
 			// no links were created.
-			if (PresentationObject.RenderForWebExport != WebExportRenderingOptions.Disabled)
+			if (PresentationObject.RenderForWebExport != WebExportRenderingOptions.None)
 			{
 				optionsObject ["events"] = new Newtonsoft.Json.Linq.JObject {
 						{

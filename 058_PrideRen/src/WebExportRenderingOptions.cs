@@ -12,6 +12,5 @@ namespace PrideRen
     DisableAdjustingSize = 0x01,
     DisableAnimation = 0x02,
     DisableAll = DisableAdjustingSize | DisableAnimation,
-    Disabled = 4,
   }
 }
