@@ -187,7 +187,7 @@ namespace PrideRen
             submitControl2.Methods.Add(method);
 
             // Change password
-            if (pm.ModelSource.Alias.AuthConfiguration.AuthenticationMode == AuthenticationModes.Internal
+            if (pm.ModelSource.Alias.AuthConfiguration.AuthenticationMode == AuthenticationModes.Standard
                 && pm.ModelSource.User.Name != ""
                 && pm.ModelSource.User.Type != UserType.NoAccess)
             {

@@ -580,11 +580,11 @@ namespace PrideRen.Infrastructure {
 
         /// <summary>
         /// Returns the authentication mode of the configured alias. Reading errors are logged and
-        /// never thrown, so the result falls back to Legacy when the file is unreadable, the alias
+        /// never thrown, so the result falls back to Standard when the file is unreadable, the alias
         /// is not listed, or the alias has no auth configuration.
         /// </summary>
         public static AuthenticationModes GetAuthenticationMode(IConfiguration configuration, BriritorPresentationSessionServiceOptions options) {
-            var authenticationMode = AuthenticationModes.Legacy;
+            var authenticationMode = AuthenticationModes.Standard;
             
             try {
                 var manager = new AlfaMSAliasManager();
@@ -592,7 +592,7 @@ namespace PrideRen.Infrastructure {
                 var aliasName = options.alias;
                 var alias = manager.Aliases.FindByName(aliasName);
 
-                // An alias that is not found in the file gives Legacy, not an error.
+                // An alias that is not found in the file gives Standard, not an error.
                 if (alias == null) {
                     return authenticationMode;
                 }
@@ -607,7 +607,7 @@ namespace PrideRen.Infrastructure {
             }
             catch (Exception e) {
                 // Only the error message is logged here. Startup goes on using the mode read so
-                // far, which is Legacy if the failure happened before the alias was read.
+                // far, which is Standard if the failure happened before the alias was read.
                 LogHelper.WriteError(LogSubjects.Startup, $"Reading authentication mode failed - {e.Message}", e);
             }
             

@@ -23,7 +23,5 @@ namespace MibeNor.Model.Configuration
         Windows = 12,
         SingleSignon = 13,
         NoAuthentication = 14,
-        Legacy = 15,
-        Internal = 16,
     }
 }
