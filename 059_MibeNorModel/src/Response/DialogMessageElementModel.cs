@@ -17,8 +17,7 @@ namespace MibeNor.Model.Response
             Question,
             Warning,
             Stop,
-            Error,
-            None = 5,
+            Error
         }
 
         public MessageTypes? MessageType { get; set; }

@@ -179,7 +179,7 @@ namespace PrideRen.NextGen.PresentationModelFactories {
                                     MessageText = messageText
                                 }
                             },
-                            MessageType = DialogMessageElementModel.MessageTypes.None
+                            MessageType = DialogMessageElementModel.MessageTypes.Info
                         }
                 },
                 Buttons = new[] {
