@@ -6,6 +6,5 @@ namespace MibeNor.Model.Response
     public enum EditDialogModelTypes
     {
         FileUpload = 1,
-        Embedded = 2,
     }
 }

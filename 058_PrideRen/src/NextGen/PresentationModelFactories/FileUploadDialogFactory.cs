@@ -59,7 +59,7 @@ namespace PrideRen.NextGen.PresentationModelFactories
                 ContentHeight = (int)(view.Height),
                 ContentWidth = (int)(view.Width),
                 CrossClickEventName = PresentationEventType.UploadFile_Close.ToString(),
-                Type = EditDialogModelTypes.Embedded
+                Type = EditDialogModelTypes.FileUpload
             };
         }
 
