@@ -42,7 +42,7 @@ namespace PrideRen
             ev.Arg = strUrl;
             ev.SubType = ButtonOperation.NavigateToExternalUrl;
             ev.NavigationTarget = NavigationTargetOptions.NewTab;
-            ev.ResponseParts.Add(NavigateUrlModelFactory.Create(null, ev.NavigationTarget, strUrl, NavigateUrlModel.NavigationUrlNature.External));
+            ev.ResponseParts.Add(NavigateUrlModelFactory.Create(null, ev.NavigationTarget, strUrl, NavigateUrlModel.NavigationUrlNature.Normal));
         }
     }
 }

@@ -572,7 +572,7 @@ namespace PrideRen
 
             encryptedAppLinkQuery = urlm.EncryptUrlDataString(relLink);
 
-            var npm = NextGen.NavigateUrlModelFactory.Create(encryptedAppLinkQuery, navTargetOption, null, NavigateUrlModel.NavigationUrlNature.TargetViaNextGenPortal);
+            var npm = NextGen.NavigateUrlModelFactory.Create(encryptedAppLinkQuery, navTargetOption, null, NavigateUrlModel.NavigationUrlNature.Normal);
 
             ev.ResponseParts.Add(npm);
         }

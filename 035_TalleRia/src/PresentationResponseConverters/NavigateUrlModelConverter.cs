@@ -28,10 +28,10 @@ namespace TalleRia.PresentationResponseConverters
         public async IAsyncEnumerable<AlfaControlClientModelBase> Convert(NavigateUrlModel presModel)
         {
             string? url = null;
-            // Only the session's files (UserSessionFile, FileStore: file token and name) become a
+            // Only the session's files (UserSessionFile: file token and name) become a
             // session file link, which throws when there is no HttpContext or no
             // AlfaAuthenticationFeature; every other address passes through unchanged.
-            url = presModel.UrlNature is NavigateUrlModel.NavigationUrlNature.UserSessionFile or NavigateUrlModel.NavigationUrlNature.FileStore ? CreateSessionFileUrl(presModel.Url) : presModel.Url;
+            url = presModel.UrlNature is NavigateUrlModel.NavigationUrlNature.UserSessionFile ? CreateSessionFileUrl(presModel.Url) : presModel.Url;
 
             // An empty result from either branch falls back to the default action. The query is
             // appended as it stands, so it must carry its own leading '?'.

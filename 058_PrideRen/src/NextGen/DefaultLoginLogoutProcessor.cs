@@ -258,17 +258,17 @@ namespace PrideRen.NextGen
 				//SAML SSO logout
 				case AuthenticationModes.SamlSSO:
 					resp = new BaseResponseModel(userSession.SessionID, _presentationSessionServiceOptions.Value.sessionTimeout.Value, PresentationResponseTypes.GuiUpdate);
-					resp.Parts.Add(NavigateUrlModelFactory.Create(null, NavigationTargetOptions.SameWindow, "/SAML/InitSLO", NavigateUrlModel.NavigationUrlNature.Href));
+					resp.Parts.Add(NavigateUrlModelFactory.Create(null, NavigationTargetOptions.SameWindow, "/SAML/InitSLO", NavigateUrlModel.NavigationUrlNature.Normal));
 					break;
 				// WinForms SSO logout
 				case AuthenticationModes.WinFormsSSO:
 					resp = new BaseResponseModel(userSession.SessionID, _presentationSessionServiceOptions.Value.sessionTimeout.Value, PresentationResponseTypes.GuiUpdate);
-					resp.Parts.Add(NavigateUrlModelFactory.Create(null, NavigationTargetOptions.SameWindow, "/SAML/InitWinSLO", NavigateUrlModel.NavigationUrlNature.Href));
+					resp.Parts.Add(NavigateUrlModelFactory.Create(null, NavigationTargetOptions.SameWindow, "/SAML/InitWinSLO", NavigateUrlModel.NavigationUrlNature.Normal));
 					break;
 				// OAuth SSO Logout
 				case AuthenticationModes.OAuthSSO:
 					resp = new BaseResponseModel(userSession.SessionID, _presentationSessionServiceOptions.Value.sessionTimeout.Value, PresentationResponseTypes.GuiUpdate);
-					resp.Parts.Add(NavigateUrlModelFactory.Create(null, NavigationTargetOptions.SameWindow, "/SAML/InitOAuthSLO", NavigateUrlModel.NavigationUrlNature.Href));
+					resp.Parts.Add(NavigateUrlModelFactory.Create(null, NavigationTargetOptions.SameWindow, "/SAML/InitOAuthSLO", NavigateUrlModel.NavigationUrlNature.Normal));
 					break;
 				//Native logout
 				default:
@@ -926,7 +926,7 @@ namespace PrideRen.NextGen
 			sharedModelSource.ModelSource.SetDefaultCulture();
 			response.ServerLocale = _localeConfigurationModelFactory.Create();
 			response.Parts.Add(_loginPageModelFactory.Create(sharedModelSource.ModelSource, errorMessage, aPreliminarySession.UserLoginEncryptionData.ToString(), Info));
-			response.Parts.Add(NavigateUrlModelFactory.Create(string.Empty, NavigationTargetOptions.PartialReplace, string.Empty, NavigateUrlModel.NavigationUrlNature.Href));
+			response.Parts.Add(NavigateUrlModelFactory.Create(string.Empty, NavigationTargetOptions.PartialReplace, string.Empty, NavigateUrlModel.NavigationUrlNature.Normal));
 			return response;
 		}
 
@@ -998,7 +998,7 @@ namespace PrideRen.NextGen
 			// Collapses the doubled slash made when pathString is empty or "/" is joined with
 			// "/SAML/..."; this also changes any "//" inside the escaped parameters.
 			targetUrl = targetUrl.Replace("//", "/");
-			response.Parts.Add(NavigateUrlModelFactory.Create(null, NavigationTargetOptions.SameWindow, targetUrl, NavigateUrlModel.NavigationUrlNature.Href));
+			response.Parts.Add(NavigateUrlModelFactory.Create(null, NavigationTargetOptions.SameWindow, targetUrl, NavigateUrlModel.NavigationUrlNature.Normal));
 			return response;
 		}
 

@@ -185,7 +185,7 @@ namespace PrideRen.PresentationEventHandlers
                         {
                             e.NavigationTarget = NavigationTargetOptions.NewTab;
                         }
-                        var rmOpenUrl = NavigateUrlModelFactory.Create(null, e.NavigationTarget, actInfo.View, NavigateUrlModel.NavigationUrlNature.External);
+                        var rmOpenUrl = NavigateUrlModelFactory.Create(null, e.NavigationTarget, actInfo.View, NavigateUrlModel.NavigationUrlNature.Normal);
                         e.ResponseParts.Add(rmOpenUrl);
                     }
                     // NavigateToExternalUrl ends here even with an empty View. OpenUrlWithCustomContext instead
@@ -198,7 +198,7 @@ namespace PrideRen.PresentationEventHandlers
                         e.SubType = ButtonOperation.NavigateToExternalUrl;
                         e.NavigationTarget = NavigationTargetOptions.NewTab;
                         e.Context = actInfo.Parameters;
-                        var rmOpenUrlCustomCont = NavigateUrlModelFactory.Create(null, e.NavigationTarget, actInfo.View, NavigateUrlModel.NavigationUrlNature.External);
+                        var rmOpenUrlCustomCont = NavigateUrlModelFactory.Create(null, e.NavigationTarget, actInfo.View, NavigateUrlModel.NavigationUrlNature.Normal);
                         e.ResponseParts.Add(rmOpenUrlCustomCont);
                         return queryResult;
                     }
@@ -239,7 +239,7 @@ namespace PrideRen.PresentationEventHandlers
             {
                 e.SubType = ButtonOperation.NavigateToExternalUrl;
                 e.NavigationTarget = NavigationTargetOptions.NewTab;
-                var rmNavUrl = NavigateUrlModelFactory.Create(null, e.NavigationTarget, (string)e.Arg, NavigateUrlModel.NavigationUrlNature.External);
+                var rmNavUrl = NavigateUrlModelFactory.Create(null, e.NavigationTarget, (string)e.Arg, NavigateUrlModel.NavigationUrlNature.Normal);
                 e.ResponseParts.Add(rmNavUrl);
                 return queryResult;
             }
@@ -306,7 +306,7 @@ namespace PrideRen.PresentationEventHandlers
                     // For example, "C:\out\a b.pdf" and "Report 1.pdf" give
                     // "C%3A%5Cout%5Ca%20b.pdf/Report%201.pdf".
                     string url = Uri.EscapeDataString(file) + "/" + Uri.EscapeDataString(title);
-                    var rmMsg = NavigateUrlModelFactory.Create(null, e.NavigationTarget, url, NavigateUrlModel.NavigationUrlNature.FileStore);
+                    var rmMsg = NavigateUrlModelFactory.Create(null, e.NavigationTarget, url, NavigateUrlModel.NavigationUrlNature.UserSessionFile);
                     e.ResponseParts.Add(rmMsg);
                     return queryResult;
                 }
@@ -319,7 +319,7 @@ namespace PrideRen.PresentationEventHandlers
                     entry = "file:///" + entry!.Replace('\\', '/');
                     e.Arg = entry;
                 }
-                var rmArg = NavigateUrlModelFactory.Create(null, e.NavigationTarget, (string?)e.Arg, NavigateUrlModel.NavigationUrlNature.External);
+                var rmArg = NavigateUrlModelFactory.Create(null, e.NavigationTarget, (string?)e.Arg, NavigateUrlModel.NavigationUrlNature.Normal);
                 e.ResponseParts.Add(rmArg);
                 return queryResult;
                 #endregion

@@ -82,7 +82,7 @@ namespace PrideRen.PresentationEventHandlers
                     manager.App.SetUser(su);
 
                     NavigateUrlModel newUrlModel = NavigateUrlModelFactory.Create(this._originalQueryString ?? "",
-                        NavigationTargetOptions.SameWindow, null, NavigateUrlModel.NavigationUrlNature.Application);
+                        NavigationTargetOptions.SameWindow, null, NavigateUrlModel.NavigationUrlNature.Normal);
                     e.ResponseParts.Add(newUrlModel);
                 }
                 catch (Exception)

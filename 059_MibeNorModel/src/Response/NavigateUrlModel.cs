@@ -18,12 +18,7 @@ namespace MibeNor.Model.Response
         public enum NavigationUrlNature
         {
             Normal,
-            UserSessionFile,
-            Href = 2,
-            External = 3,
-            TargetViaNextGenPortal = 4,
-            FileStore = 5,
-            Application = 6,
+            UserSessionFile
         }
 
         /// <summary>
