@@ -48,9 +48,9 @@ namespace ZalraNo
             // otherwise items would pile up.
             cmbSSLMode.Items.Clear();
             cmbSSLMode.Items.Add(new NamedTObject<SMTPSSLModes.SMTPSSLModesEnum>(SMTPSSLModes.GetTranslation(SMTPSSLModes.SMTPSSLModesEnum.None), SMTPSSLModes.SMTPSSLModesEnum.None));
-            cmbSSLMode.Items.Add(new NamedTObject<SMTPSSLModes.SMTPSSLModesEnum>(SMTPSSLModes.GetTranslation(SMTPSSLModes.SMTPSSLModesEnum.AutoDetect), SMTPSSLModes.SMTPSSLModesEnum.AutoDetect));
+            cmbSSLMode.Items.Add(new NamedTObject<SMTPSSLModes.SMTPSSLModesEnum>(SMTPSSLModes.GetTranslation(SMTPSSLModes.SMTPSSLModesEnum.SSL), SMTPSSLModes.SMTPSSLModesEnum.SSL));
             cmbSSLMode.Items.Add(new NamedTObject<SMTPSSLModes.SMTPSSLModesEnum>(SMTPSSLModes.GetTranslation(SMTPSSLModes.SMTPSSLModesEnum.TLS), SMTPSSLModes.SMTPSSLModesEnum.TLS));
-            // Item order is positional: 0 None, 1 AutoDetect, 2 ForceSTARTTLS. OnSend maps the
+            // Item order is positional: 0 None, 1 SSL, 2 TLS. OnSend maps the
             // index back the same way, so both must change together.
             cmbSSLMode.SelectedIndex = 1;
             cmbSSLMode.Enabled = true;
@@ -79,7 +79,7 @@ namespace ZalraNo
                 {
                     switch (config.GetSSLMode())
                     {
-                        case SMTPSSLModes.SMTPSSLModesEnum.AutoDetect:
+                        case SMTPSSLModes.SMTPSSLModesEnum.SSL:
                         {
                             cmbSSLMode.SelectedIndex = 1;
                             break;
@@ -186,7 +186,7 @@ namespace ZalraNo
                 SMTPSSLModes.SMTPSSLModesEnum lSSLMode = SMTPSSLModes.SMTPSSLModesEnum.None;
                 if (cmbSSLMode.SelectedIndex == 1)
                 {
-                    lSSLMode = SMTPSSLModes.SMTPSSLModesEnum.AutoDetect;
+                    lSSLMode = SMTPSSLModes.SMTPSSLModesEnum.SSL;
                 }
                 else if (cmbSSLMode.SelectedIndex == 2)
                 {

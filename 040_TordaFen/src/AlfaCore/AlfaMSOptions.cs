@@ -1207,9 +1207,7 @@ namespace AlfaCore
             [System.ComponentModel.Description("SSL")]
             SSL = 1,
             [System.ComponentModel.Description("TLS")]
-            TLS = 2,
-            /// <summary>New kind: let the mail library detect the secure mode; the callers list it beside the others.</summary>
-            AutoDetect = 3,
+            TLS = 2
         }
 
         public static string GetOriginal(SMTPSSLModesEnum aMode)
