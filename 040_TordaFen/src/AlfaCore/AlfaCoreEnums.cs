@@ -265,9 +265,7 @@ namespace AlfaCore
 
     public enum Briritor_OverrideAliasSettingsTypes
     {
-        AliasMailAccounts,
-        /// <summary>New kinds of overridden settings (stored by name), which the callers keep apart from the mail accounts.</summary>
-        _Config_path = 1, Options = 2
+        AliasMailAccounts
     }
 
     /// <summary>
@@ -343,7 +341,6 @@ namespace AlfaCore
     {
         Icons,
         Details,
-        Tree = 2,
     }
 
     /// <summary>
@@ -367,10 +364,8 @@ namespace AlfaCore
         Application,
         DataWorkbench,
         GuidedDataView,
-        CustomFunction = 10,
-        Workflow = 11,
-        /// <summary>New kinds: bookmarks of a dashboard, of the home page and of a web link, which the callers keep apart.</summary>
-        Dashboard = 13, Home = 14, WebLink = 15,
+        /// <summary>New kind: a dashboard bookmark, which the content provider keeps apart.</summary>
+        Dashboard = 13,
     }
 
     public enum CollaborationMode
@@ -406,8 +401,6 @@ namespace AlfaCore
         None,
         Single,
         Multiple,
-        selTable = 3,
-        ComplexSelection = 8,
     }
 
     public enum DbWriteOperation
@@ -425,8 +418,6 @@ namespace AlfaCore
         Protected,
         Deleted,
         NotAllowed,
-        OK = 7,
-        IdenticalName = 8,
     }
 
     public enum DocNodeType
@@ -439,8 +430,6 @@ namespace AlfaCore
         SharePointSite,
         SharePointSiteUnreachable,
         SharePointListPointer,
-        File = 9,
-        AFileNode = 10,
     }
 
     public enum ExternalAccess
