@@ -281,7 +281,7 @@ namespace SolnoLor
 				case "CmReadFromFile":
 				case "CmMergeFromFile":
 					// Without a prompt nothing happens. With one, the upload starts only after a
-					// "yes" in the RequestUserConfirmation branch.
+					// "yes" in the Message_Close branch.
 					var msg = aDesigner.GetCommandPrompt(cmd);
 					if (!string.IsNullOrEmpty(msg))
 					{

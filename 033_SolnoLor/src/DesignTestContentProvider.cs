@@ -105,7 +105,7 @@ namespace SolnoLor
 				oper.Parse(uri.Query, App.ModelSource);
 			}
 			// An empty URL returns a fresh operation that was never parsed. Callers then compare
-			// its Type against DesignCustomizeApplication and fall through to the Design or stored
+			// its Type against Design_RunApplication and fall through to the Design or stored
 			// client type.
 			return oper;
 		}

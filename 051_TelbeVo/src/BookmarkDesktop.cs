@@ -143,7 +143,7 @@ namespace TelbeVo
 
 			GenericControl viewParent = new GenericControl(owner, "div");
 
-			// The fixed id lets TreeMenu replace this panel by id as outer HTML when a folder is
+			// The fixed id lets the Explorer_SelectNode case replace this panel by id as outer HTML when a folder is
 			// selected.
 			viewParent.ID = "objectview";
 			viewParent.ClassName = "viewpanel jsobj";
