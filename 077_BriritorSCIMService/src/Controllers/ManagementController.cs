@@ -559,6 +559,7 @@ namespace Briritor.SCIM.Service.Controllers
                         {
                             try
                             {
+                                Dictionary<string, PropertyConfig> userMappings = null;
                                 _writableLocations.Update(action =>
                                 {
                                     action["Active"].Enabled = modelResponse.Active.Enabled;
@@ -630,7 +631,9 @@ namespace Briritor.SCIM.Service.Controllers
                                     action["PhoneNumber"].Enabled = modelResponse.PhoneNumber.Enabled;
                                     action["PhoneNumber"].Type = Enum.TryParse(modelResponse.PhoneNumber.Type, out PropertyType typeEmpN) ? typeEmpN : PropertyType.NoMapping;
                                     action["PhoneNumber"].BriritorColumn = modelResponse.PhoneNumber.BriritorColumn;
+                                    userMappings = action;
                                 });
+                                _userMappingConfig.Mapping = userMappings;
                             }
                             catch (Exception exc)
                             {
