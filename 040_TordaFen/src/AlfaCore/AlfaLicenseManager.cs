@@ -1,7 +1,6 @@
 using System;
 using System.Text;
 using QuanoLix;
-using QuanoLix.Cryptography;
 using AlfaCore.Licensing;
 
 namespace AlfaCore
@@ -190,15 +189,15 @@ namespace AlfaCore
 
         /// <summary>
         /// The licence content its signature holds (the signature keeps the content's XML,
-        /// encrypted), with the signature kept; null when there is no signature or it does not
-        /// read.
+        /// encrypted with the licence key), with the signature kept; null when there is no
+        /// signature or it does not read (the licence key is 030's placeholder, no key: none reads).
         /// </summary>
         public AlfaLicenseItems SwitchToSignature(AlfaLicenseItems oLicItems)
         {
             if (oLicItems == null || string.IsNullOrWhiteSpace(oLicItems.Signature)) return null;
             try
             {
-                AlfaLicenseItems signed = ReadLicenseInfo<AlfaLicenseItems>(AlfaSymmetricCryptographyManager.DecryptDataFromString(oLicItems.Signature, string.Empty));
+                AlfaLicenseItems signed = ReadLicenseInfo<AlfaLicenseItems>(FenlaNex.Licensing.General.EncryptionManager.DecryptFromBase64(oLicItems.Signature));
                 if (signed != null) signed.Signature = oLicItems.Signature;
                 return signed;
             }

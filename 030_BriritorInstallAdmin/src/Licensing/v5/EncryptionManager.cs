@@ -99,6 +99,27 @@ namespace FenlaNex.Licensing.General
             return sr.ReadToEnd();
         }
 
+        /// <summary>
+        /// Decrypts Base64 text with the licence key, the key licence files are read with (a
+        /// licence signature is read with it, never with a key of this build).
+        /// </summary>
+        public static string DecryptFromBase64(string cipherText)
+        {
+            using Aes aes = Aes.Create();
+
+            aes.Key = Convert.FromBase64String(_key);
+            aes.IV = _initializationVector;
+
+            var decryptor = aes.CreateDecryptor(aes.Key, aes.IV);
+
+            using var ms = new MemoryStream(Convert.FromBase64String(cipherText));
+
+            using var cs = new CryptoStream(ms, decryptor, CryptoStreamMode.Read);
+
+            using StreamReader sr = new StreamReader(cs);
+            return sr.ReadToEnd();
+        }
+
         public static (string magicNumber, string data) DecryptFromFile(string filePath)
         {
             int magicCodeLength = 8;

@@ -1,6 +1,5 @@
 using System;
 using QuanoLix;
-using QuanoLix.Cryptography;
 
 namespace AlfaCore.Licensing.V3
 {
@@ -174,11 +173,13 @@ namespace AlfaCore.Licensing.V3
         private bool ValidateContent(AlfaDataSet dsLicFileEntry)
         {
             // One row whose decrypted signature differs from its licence text fails the whole set.
+            // The signature is read with the licence key, 030's placeholder, which is no key: the
+            // read throws, so no row passes.
             for (int iCnt = 0; iCnt < dsLicFileEntry.Count; iCnt++)
             {
                 string encSign = dsLicFileEntry.GetString(iCnt, "LICENSE_SIGNATURE");
                 string sLicFileContent = dsLicFileEntry.GetString(iCnt, "LICENSE");
-                encSign = AlfaSymmetricCryptographyManager.DecryptDataFromString(encSign, string.Empty);
+                encSign = FenlaNex.Licensing.General.EncryptionManager.DecryptFromBase64(encSign);
                 if (!string.Equals(sLicFileContent, encSign))
                 {
                     LogHelper.WriteWarning(LogSubjects.License, AlfaLicenseConstants.ALFALIC_MSG_TAMPEREDLICENSEFILE);
