@@ -199,11 +199,13 @@ namespace QuanoLix.Logging
                     Switches.Add(item.Subject.ToString(), $"{item.Subject} messages", LogHelper.ToTraceLevel(item.Level));
                     LogItems.Add(item);
 
+                    // All is every subject at once: its level can switch them all on, but an All
+                    // that is not configured (None) clears none of the subjects configured.
                     if (item.Level != LogLevelDepth.None)
                     {
                         _subjects |= subject;
                     }
-                    else
+                    else if (subject != LogSubjects.All)
                     {
                         _subjects &= ~subject;
                     }
