@@ -906,7 +906,8 @@ namespace AlfaCore
             name = ds.GetString(iRow, "Name");
 
             this.artifact = ds.GetReference(iRow, "Artifact");
-            this.sourceArtifact = ds.GetReference(iRow, "SourceArtifact");
+            if (ds.Columns.Contains("SourceArtifact"))
+                this.sourceArtifact = ds.GetReference(iRow, "SourceArtifact");
             this.owner = ds.GetReference(iRow, "Owner");
             this.initiator = ds.GetReference(iRow, "Initiator");
 
