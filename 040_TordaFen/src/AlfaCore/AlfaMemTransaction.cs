@@ -623,7 +623,7 @@ namespace AlfaCore
             AlfaProperty pInfo = aClass.GetProperty(aPropName);
             if (pInfo == null)
                 throw new AlfaCoreException(Tr.Translate("The property does not exist.") + "\r\n" + fromRef + "->" + aPropName+ "->" + toRef );
-            if (pInfo.IsReference() == false)
+            if (pInfo.IsReference() == false && pInfo.Type != AlfaValueType.ReferenceArray)
                 throw new AlfaCoreException(Tr.Translate("Invalid property type.") + "\r\n" + fromRef + "->" + aPropName +"->" + toRef.ToRefString());
 
 
@@ -732,7 +732,7 @@ namespace AlfaCore
                 return;
 
             AlfaProperty pInfo = aClass.GetProperty(propName);
-            if (pInfo == null || pInfo.IsReference() == false)
+            if (pInfo == null || pInfo.IsReference() == false && pInfo.Type != AlfaValueType.ReferenceArray)
                 return;
 
             RelationType aRelType = aClass.GetRelationType(propName);
