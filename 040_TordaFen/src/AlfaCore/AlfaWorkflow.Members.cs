@@ -102,6 +102,7 @@ namespace AlfaCore
             try
             {
                 aStep.UpdateState(AlfaWorkflowStep.States.Expired);
+                Cntx.GetInstanceForUpdate(aStep.Reference);
                 Cntx.PutValue(aStep.Reference, "End", DateTime.Now);
                 AddEventEntry(aStep.Reference, AlfaWorkflowEvent.Types.StepExpired, Tr.Translate("The workflow step has expired."));
 
@@ -144,6 +145,7 @@ namespace AlfaCore
             try
             {
                 aStep.UpdateState(AlfaWorkflowStep.States.Confirmed);
+                Cntx.GetInstanceForUpdate(aStep.Reference);
                 Cntx.PutValue(aStep.Reference, "End", DateTime.Now);
                 AddEventEntry(aStep.Reference, AlfaWorkflowEvent.Types.StepExited, aMsg ?? "");
                 bMarkTransactionAsCompleted = true;
@@ -190,6 +192,7 @@ namespace AlfaCore
             try
             {
                 aStep.UpdateState(AlfaWorkflowStep.States.Refused);
+                Cntx.GetInstanceForUpdate(aStep.Reference);
                 Cntx.PutValue(aStep.Reference, "End", DateTime.Now);
                 AddEventEntry(aStep.Reference, userRef, AlfaWorkflowEvent.Types.StepRefused, DateTime.Now, aMsg ?? "");
                 bMarkTransactionAsCompleted = true;
