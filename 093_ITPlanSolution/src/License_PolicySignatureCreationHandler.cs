@@ -53,7 +53,7 @@ namespace ITPlanSolution
 		public void OnConvertSignature(IAlfaView aView, IAlfaControl aCtrl)
 		{
 			string signaturelicenseSource = _anCtrlLicenseConvert.Data;
-			string jsonLicenseContent = AlfaSymmetricCryptographyManager.DecryptDataFromString(signaturelicenseSource, "");
+			string jsonLicenseContent = FenlaNex.Licensing.General.EncryptionManager.DecryptFromBase64(signaturelicenseSource);
 			_anCtrlLicenseContent.Data = jsonLicenseContent;
 		}
 	}
