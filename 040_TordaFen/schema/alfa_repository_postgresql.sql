@@ -432,10 +432,12 @@ CREATE TABLE bookmarkdiagram (
 );
 
 -- The internal documents and their folders (AlfaDocMan: a folder's NAME, PATH, PARENT, PROTECTED, CHANGE_DATE;
--- a document's NAME, PATH, PARENT, USER, SIZE, SHOW_NAME, the dates, CATEGORY and the external storage's
--- EXTERNAL_SOURCE_ID, EXTERNAL_SOURCE; USER in the column DOC_USER, as USER is a keyword of PostgreSQL): 052
--- moves the external documents into a folder, 007's ExpiredReportDeletionJob deletes the expired reports.
--- Both start empty.
+-- a document's NAME, PATH, PARENT, USER, SIZE, SHOW_NAME, the dates, CATEGORY, the external storage's
+-- EXTERNAL_SOURCE_ID, EXTERNAL_SOURCE, and BINDATA, the guid of its content's portions in ALFA_BINDATA
+-- (UploadDocument, DownloadDocument); USER in the column DOC_USER, as USER is a keyword of PostgreSQL, SIZE
+-- in A_SIZE, the column CheckUploadFiles reads): 052 copies the external documents with their content into
+-- a folder, 003 -export's download reads the export's file, 007's ExpiredReportDeletionJob deletes the
+-- expired reports. Both start empty.
 INSERT INTO alfaclass (classid, classname, classdef) VALUES (41, 'ALFA_IDOC_FOLDER',
 '<AlfaClass Name="ALFA_IDOC_FOLDER" Id="41" Caption="ALFA_IDOC_FOLDER" DBTableName="ALFA_IDOC_FOLDER" Guid="ALFA_IDOC_FOLDER" HasTable="true">'
 '<AlfaProp Name="NAME" TechName="NAME" Caption="NAME" Guid="ALFA_IDOC_FOLDER.NAME" Type="String" Size="255" IsPersistent="true" />'
@@ -464,7 +466,7 @@ INSERT INTO alfaclass (classid, classname, classdef) VALUES (40, 'ALFA_IDOCUMENT
 '<AlfaProp Name="PATH" TechName="PATH" Caption="PATH" Guid="ALFA_IDOCUMENT.PATH" Type="String" Size="1024" IsPersistent="true" />'
 '<AlfaProp Name="PARENT" TechName="PARENT" Caption="PARENT" Guid="ALFA_IDOCUMENT.PARENT" Type="Reference" TypeInfo="ALFA_IDOC_FOLDER" IsPersistent="true" />'
 '<AlfaProp Name="USER" TechName="DOC_USER" Caption="USER" Guid="ALFA_IDOCUMENT.USER" Type="Reference" TypeInfo="Person" IsPersistent="true" />'
-'<AlfaProp Name="SIZE" TechName="SIZE" Caption="SIZE" Guid="ALFA_IDOCUMENT.SIZE" Type="Integer" IsPersistent="true" />'
+'<AlfaProp Name="SIZE" TechName="A_SIZE" Caption="SIZE" Guid="ALFA_IDOCUMENT.SIZE" Type="Integer" IsPersistent="true" />'
 '<AlfaProp Name="SHOW_NAME" TechName="SHOW_NAME" Caption="SHOW_NAME" Guid="ALFA_IDOCUMENT.SHOW_NAME" Type="String" Size="255" IsPersistent="true" />'
 '<AlfaProp Name="CREATION_DATE" TechName="CREATION_DATE" Caption="CREATION_DATE" Guid="ALFA_IDOCUMENT.CREATION_DATE" Type="DateTime" IsPersistent="true" />'
 '<AlfaProp Name="CHANGE_DATE" TechName="CHANGE_DATE" Caption="CHANGE_DATE" Guid="ALFA_IDOCUMENT.CHANGE_DATE" Type="DateTime" IsPersistent="true" />'
@@ -474,6 +476,7 @@ INSERT INTO alfaclass (classid, classname, classdef) VALUES (40, 'ALFA_IDOCUMENT
 '<AlfaProp Name="CATEGORY" TechName="CATEGORY" Caption="CATEGORY" Guid="ALFA_IDOCUMENT.CATEGORY" Type="String" Size="255" IsPersistent="true" />'
 '<AlfaProp Name="EXTERNAL_SOURCE_ID" TechName="EXTERNAL_SOURCE_ID" Caption="EXTERNAL_SOURCE_ID" Guid="ALFA_IDOCUMENT.EXTERNAL_SOURCE_ID" Type="String" Size="1024" IsPersistent="true" />'
 '<AlfaProp Name="EXTERNAL_SOURCE" TechName="EXTERNAL_SOURCE" Caption="EXTERNAL_SOURCE" Guid="ALFA_IDOCUMENT.EXTERNAL_SOURCE" Type="String" Size="255" IsPersistent="true" />'
+'<AlfaProp Name="BINDATA" TechName="BINDATA" Caption="BINDATA" Guid="ALFA_IDOCUMENT.BINDATA" Type="Bindata" IsPersistent="true" />'
 '</AlfaClass>');
 INSERT INTO alfainstid (classid, instcounter) VALUES (40, 1);
 CREATE TABLE alfa_idocument (
@@ -483,7 +486,7 @@ CREATE TABLE alfa_idocument (
     path character varying(1025),
     parent character varying(20),
     doc_user character varying(20),
-    size integer,
+    a_size integer,
     show_name character varying(256),
     creation_date timestamp,
     change_date timestamp,
@@ -493,6 +496,7 @@ CREATE TABLE alfa_idocument (
     category character varying(256),
     external_source_id character varying(1025),
     external_source character varying(256),
+    bindata text,
     mandatemask integer,
     alfa_instid integer NOT NULL,
     CONSTRAINT alfa_idocument_key PRIMARY KEY (alfa_instid)
