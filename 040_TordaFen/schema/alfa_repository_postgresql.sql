@@ -622,6 +622,30 @@ CREATE TABLE alfa_event_bus (
     CONSTRAINT alfa_event_bus_key PRIMARY KEY (alfa_instid)
 );
 
+-- The tables an event reads or writes (EventManager.WriteTablesUsage: one row per table of the event's
+-- template and of its -readtables/-writetables/-indextables arguments, its EVENT, TABLE_NAME, USAGE_MODE 1
+-- read or 2 write, INDEX_REBUILD; the pending-events query holds an event back while an executing one
+-- writes one of its tables). It starts empty.
+INSERT INTO alfaclass (classid, classname, classdef) VALUES (46, 'ALFA_EVENT_TABLE',
+'<AlfaClass Name="ALFA_EVENT_TABLE" Id="46" Caption="ALFA_EVENT_TABLE" DBTableName="ALFA_EVENT_TABLE" Guid="ALFA_EVENT_TABLE" HasTable="true">'
+'<AlfaProp Name="EVENT" TechName="EVENT" Caption="EVENT" Guid="ALFA_EVENT_TABLE.EVENT" Type="Reference" TypeInfo="ALFA_EVENT_BUS" IsPersistent="true" />'
+'<AlfaProp Name="TABLE_NAME" TechName="TABLE_NAME" Caption="TABLE_NAME" Guid="ALFA_EVENT_TABLE.TABLE_NAME" Type="String" Size="255" IsPersistent="true" />'
+'<AlfaProp Name="USAGE_MODE" TechName="USAGE_MODE" Caption="USAGE_MODE" Guid="ALFA_EVENT_TABLE.USAGE_MODE" Type="Integer" IsPersistent="true" />'
+'<AlfaProp Name="INDEX_REBUILD" TechName="INDEX_REBUILD" Caption="INDEX_REBUILD" Guid="ALFA_EVENT_TABLE.INDEX_REBUILD" Type="Boolean" IsPersistent="true" />'
+'</AlfaClass>');
+INSERT INTO alfainstid (classid, instcounter) VALUES (46, 1);
+CREATE TABLE alfa_event_table (
+    refstr character varying(20) NOT NULL,
+    instguid character varying(33),
+    event character varying(20),
+    table_name character varying(256),
+    usage_mode integer,
+    index_rebuild smallint,
+    mandatemask integer,
+    alfa_instid integer NOT NULL,
+    CONSTRAINT alfa_event_table_key PRIMARY KEY (alfa_instid)
+);
+
 -- The users' permissions (AlfaUserPermissions.ReadFromDatabase: the AlfaUserPermissions XML in CONTENT of
 -- the row whose USER is the user; USER in the column A_USER, as USER is a keyword of PostgreSQL) with
 -- ADMIN's: the REST methods the SCIM end points of 032 and 033 check (CreateObjects, UpdateObjects,
