@@ -123,6 +123,19 @@ namespace AlfaCore
           CreateUserArgumentsTable(scheme, args);
 
           ADIF_ImportEntryArray entries = scheme.GetAllEntries();
+          // The runtime flags from the stored ones, as the export sets them: an inactive set or
+          // entry is skipped below.
+          for (int i = 0; i < entries.Count; i++)
+            entries[i].IsRuntimeActive = entries[i].IsActive;
+          for (int i = 0; i < scheme.Items.Count; i++)
+          {
+            ADIF_ImportSet set = scheme.Items[i] as ADIF_ImportSet;
+            if (set == null)
+              continue;
+            set.ResetRunTimeSettings();
+            if (!set.IsRuntimeActive)
+              set.DeactivateEntries();
+          }
 
           // Temp tables of the active entries, after their start DDL statements.
           DebugProcess(scheme, Tr.Translate("Prepare database..."), null, LogLevelDepth.Information);
