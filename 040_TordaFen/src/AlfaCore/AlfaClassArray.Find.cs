@@ -14,5 +14,14 @@ namespace AlfaCore
 			}
 			return null;
 		}
+
+		/// <summary>
+		/// True when the list holds a class of that name; the name is compared without case, as the
+		/// model source finds a class by name.
+		/// </summary>
+		public bool Contains(string aClassName)
+		{
+			return Find(aClass => string.Equals(aClass.Name, aClassName, StringComparison.OrdinalIgnoreCase)) != null;
+		}
 	}
 }

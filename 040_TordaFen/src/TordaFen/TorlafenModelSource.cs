@@ -546,7 +546,9 @@ namespace AlfaCore
             }
 
             query.SearchRoot.SetMatchCase(anSqlObj.MatchCase);
-            query.SortOrder = anSqlObj.SortOrder;
+            // An AlfaSql that names no sort order (None) keeps the one parsed from its SORT.
+            if (anSqlObj.SortOrder != SqlSortOrder.None)
+                query.SortOrder = anSqlObj.SortOrder;
             if (anSqlObj is AlfaSelectSql)
             {
                 query.WhereRefs.Set(((AlfaSelectSql)anSqlObj).WhereRefs);

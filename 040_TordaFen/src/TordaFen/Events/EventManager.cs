@@ -565,7 +565,7 @@ namespace AlfaCore.Events
         /// </summary>
         private void WriteTablesUsage(AlfaReference evRef, DatabaseTablesUsage tablesUsage)
         {
-            if (tablesUsage == null || tablesUsage.IsEmpty || MS.FindClassByName(EventCommon.TABCLASS_NAME) == null)
+            if (tablesUsage == null || tablesUsage.IsEmpty || !MS.Classes.Contains(EventCommon.TABCLASS_NAME))
                 return;
             foreach (DatabaseTableUsageEntry entry in tablesUsage.WriteOrReadEntries)
             {
