@@ -236,6 +236,18 @@ namespace ZalvaLix
                 }
             });
 
+            // The page's client widgets, the npm packages of package.json (DevExtreme's prebuilt
+            // client and jQuery) that the build restores into node_modules: /lib/<package>/...
+            var clientPackages = Path.Combine(app.Environment.ContentRootPath, "node_modules");
+            if (Directory.Exists(clientPackages))
+            {
+                app.UseStaticFiles(new StaticFileOptions()
+                {
+                    FileProvider = new PhysicalFileProvider(clientPackages),
+                    RequestPath = "/lib"
+                });
+            }
+
             // The same composite provider is handed to other code only when the accessor is the
             // web implementation; otherwise nothing is set.
             var staticFileAccessor = app.Services.GetRequiredService<IStaticFilesFileProviderAccessor>() as WebStaticFilesProviderAccessor;
