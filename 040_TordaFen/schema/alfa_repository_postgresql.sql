@@ -640,6 +640,97 @@ CREATE TABLE alfa_user_permissions (
 INSERT INTO alfa_user_permissions (refstr, instguid, a_user, content, alfa_instid) VALUES ('50-1-0', md5(random()::text), '23-2-0',
 '<AlfaUserPermissions><RestPermissions AllowedMethods="CreateObjects, UpdateObjects, DeleteObjects" /></AlfaUserPermissions>', 1);
 
+-- The users' personal settings (AlfaUserSettings.ReadFromDatabase, which a login runs, and SaveIntoDatabase,
+-- which the user settings' save runs: the row whose USER is the user, USER in the column A_USER; the profile
+-- and user managers rename DEFAULT_PROFILE; the home page source, AlfaPresentationApp.HomePageSource,
+-- HOME_SOURCE); the web client's user settings and personal info create their instance. It starts empty: a
+-- user without a row gets the default settings.
+INSERT INTO alfaclass (classid, classname, classdef) VALUES (53, 'ALFA_USER_SETTINGS',
+'<AlfaClass Name="ALFA_USER_SETTINGS" Id="53" Caption="ALFA_USER_SETTINGS" DBTableName="ALFA_USER_SETTINGS" Guid="ALFA_USER_SETTINGS" HasTable="true">'
+'<AlfaProp Name="USER" TechName="A_USER" Caption="USER" Guid="ALFA_USER_SETTINGS.USER" Type="Reference" TypeInfo="Person" IsPersistent="true" />'
+'<AlfaProp Name="SHOW_ACTION_BUTTON" TechName="SHOW_ACTION_BUTTON" Caption="SHOW_ACTION_BUTTON" Guid="ALFA_USER_SETTINGS.SHOW_ACTION_BUTTON" Type="Boolean" IsPersistent="true" />'
+'<AlfaProp Name="COLLAPSE_NAVIGATION_PANEL" TechName="COLLAPSE_NAVIGATION_PANEL" Caption="COLLAPSE_NAVIGATION_PANEL" Guid="ALFA_USER_SETTINGS.COLLAPSE_NAVIGATION_PANEL" Type="Boolean" IsPersistent="true" />'
+'<AlfaProp Name="DEFAULT_PROFILE" TechName="DEFAULT_PROFILE" Caption="DEFAULT_PROFILE" Guid="ALFA_USER_SETTINGS.DEFAULT_PROFILE" Type="String" Size="255" IsPersistent="true" />'
+'<AlfaProp Name="DEFAULT_THEME" TechName="DEFAULT_THEME" Caption="DEFAULT_THEME" Guid="ALFA_USER_SETTINGS.DEFAULT_THEME" Type="String" Size="255" IsPersistent="true" />'
+'<AlfaProp Name="DEFAULT_CULTURE" TechName="DEFAULT_CULTURE" Caption="DEFAULT_CULTURE" Guid="ALFA_USER_SETTINGS.DEFAULT_CULTURE" Type="Integer" IsPersistent="true" />'
+'<AlfaProp Name="BOOKMARK_DESKTOP_VIEW_TYPE" TechName="BOOKMARK_DESKTOP_VIEW_TYPE" Caption="BOOKMARK_DESKTOP_VIEW_TYPE" Guid="ALFA_USER_SETTINGS.BOOKMARK_DESKTOP_VIEW_TYPE" Type="Integer" IsPersistent="true" />'
+'<AlfaProp Name="BUSINESS_GRAPHIC_MODE" TechName="BUSINESS_GRAPHIC_MODE" Caption="BUSINESS_GRAPHIC_MODE" Guid="ALFA_USER_SETTINGS.BUSINESS_GRAPHIC_MODE" Type="Integer" IsPersistent="true" />'
+'<AlfaProp Name="WFGUI_VERSION" TechName="WFGUI_VERSION" Caption="WFGUI_VERSION" Guid="ALFA_USER_SETTINGS.WFGUI_VERSION" Type="Integer" IsPersistent="true" />'
+'<AlfaProp Name="COLLABORATION" TechName="COLLABORATION" Caption="COLLABORATION" Guid="ALFA_USER_SETTINGS.COLLABORATION" Type="Integer" IsPersistent="true" />'
+'<AlfaProp Name="SHOW_RETIRED_OBJECTS" TechName="SHOW_RETIRED_OBJECTS" Caption="SHOW_RETIRED_OBJECTS" Guid="ALFA_USER_SETTINGS.SHOW_RETIRED_OBJECTS" Type="Boolean" IsPersistent="true" />'
+'<AlfaProp Name="SHOW_EMPTY_PROFILE_VALUES" TechName="SHOW_EMPTY_PROFILE_VALUES" Caption="SHOW_EMPTY_PROFILE_VALUES" Guid="ALFA_USER_SETTINGS.SHOW_EMPTY_PROFILE_VALUES" Type="Boolean" IsPersistent="true" />'
+'<AlfaProp Name="SHOW_DIALOG_WHEN_PRINT_DATASET" TechName="SHOW_DIALOG_WHEN_PRINT_DATASET" Caption="SHOW_DIALOG_WHEN_PRINT_DATASET" Guid="ALFA_USER_SETTINGS.SHOW_DIALOG_WHEN_PRINT_DATASET" Type="Boolean" IsPersistent="true" />'
+'<AlfaProp Name="MAX_DS_CELL_TXT_LENGTH" TechName="MAX_DS_CELL_TXT_LENGTH" Caption="MAX_DS_CELL_TXT_LENGTH" Guid="ALFA_USER_SETTINGS.MAX_DS_CELL_TXT_LENGTH" Type="Integer" IsPersistent="true" />'
+'<AlfaProp Name="COUNTDOWN" TechName="COUNTDOWN" Caption="COUNTDOWN" Guid="ALFA_USER_SETTINGS.COUNTDOWN" Type="Integer" IsPersistent="true" />'
+'<AlfaProp Name="OBJECT_VALIDATION" TechName="OBJECT_VALIDATION" Caption="OBJECT_VALIDATION" Guid="ALFA_USER_SETTINGS.OBJECT_VALIDATION" Type="Integer" IsPersistent="true" />'
+'<AlfaProp Name="SHOW_PREVIEW" TechName="SHOW_PREVIEW" Caption="SHOW_PREVIEW" Guid="ALFA_USER_SETTINGS.SHOW_PREVIEW" Type="Boolean" IsPersistent="true" />'
+'<AlfaProp Name="OBJECTVIEW_MODE" TechName="OBJECTVIEW_MODE" Caption="OBJECTVIEW_MODE" Guid="ALFA_USER_SETTINGS.OBJECTVIEW_MODE" Type="Integer" IsPersistent="true" />'
+'<AlfaProp Name="PERSONAL_PROFILE" TechName="PERSONAL_PROFILE" Caption="PERSONAL_PROFILE" Guid="ALFA_USER_SETTINGS.PERSONAL_PROFILE" Type="Text" IsPersistent="true" />'
+'<AlfaProp Name="INCLUDE_FILTER_SUMMARY" TechName="INCLUDE_FILTER_SUMMARY" Caption="INCLUDE_FILTER_SUMMARY" Guid="ALFA_USER_SETTINGS.INCLUDE_FILTER_SUMMARY" Type="Integer" IsPersistent="true" />'
+'<AlfaProp Name="VALIDATE_IFLOW_DATES" TechName="VALIDATE_IFLOW_DATES" Caption="VALIDATE_IFLOW_DATES" Guid="ALFA_USER_SETTINGS.VALIDATE_IFLOW_DATES" Type="Boolean" IsPersistent="true" />'
+'<AlfaProp Name="ENABLE_SS" TechName="ENABLE_SS" Caption="ENABLE_SS" Guid="ALFA_USER_SETTINGS.ENABLE_SS" Type="Boolean" IsPersistent="true" />'
+'<AlfaProp Name="AUTOMATED_HELP_ENABLED" TechName="AUTOMATED_HELP_ENABLED" Caption="AUTOMATED_HELP_ENABLED" Guid="ALFA_USER_SETTINGS.AUTOMATED_HELP_ENABLED" Type="Boolean" IsPersistent="true" />'
+'<AlfaProp Name="CHECKFEEDBACK_ENABLED" TechName="CHECKFEEDBACK_ENABLED" Caption="CHECKFEEDBACK_ENABLED" Guid="ALFA_USER_SETTINGS.CHECKFEEDBACK_ENABLED" Type="Boolean" IsPersistent="true" />'
+'<AlfaProp Name="FAQBOT_ENABLED" TechName="FAQBOT_ENABLED" Caption="FAQBOT_ENABLED" Guid="ALFA_USER_SETTINGS.FAQBOT_ENABLED" Type="Boolean" IsPersistent="true" />'
+'<AlfaProp Name="FEEDBACKBOT_ENABLED" TechName="FEEDBACKBOT_ENABLED" Caption="FEEDBACKBOT_ENABLED" Guid="ALFA_USER_SETTINGS.FEEDBACKBOT_ENABLED" Type="Boolean" IsPersistent="true" />'
+'<AlfaProp Name="WEBUIPOLLING_ENABLED" TechName="WEBUIPOLLING_ENABLED" Caption="WEBUIPOLLING_ENABLED" Guid="ALFA_USER_SETTINGS.WEBUIPOLLING_ENABLED" Type="Boolean" IsPersistent="true" />'
+'<AlfaProp Name="CAPTURE_TRANS_CONTENT_UILANG" TechName="CAPTURE_TRANS_CONTENT_UILANG" Caption="CAPTURE_TRANS_CONTENT_UILANG" Guid="ALFA_USER_SETTINGS.CAPTURE_TRANS_CONTENT_UILANG" Type="Boolean" IsPersistent="true" />'
+'<AlfaProp Name="PPT_EXPORT_FORMAT" TechName="PPT_EXPORT_FORMAT" Caption="PPT_EXPORT_FORMAT" Guid="ALFA_USER_SETTINGS.PPT_EXPORT_FORMAT" Type="Integer" IsPersistent="true" />'
+'<AlfaProp Name="MAX_RECENTVISITEDOBJECTS" TechName="MAX_RECENTVISITEDOBJECTS" Caption="MAX_RECENTVISITEDOBJECTS" Guid="ALFA_USER_SETTINGS.MAX_RECENTVISITEDOBJECTS" Type="Integer" IsPersistent="true" />'
+'<AlfaProp Name="MAX_RECENTVISITEDREPORTS" TechName="MAX_RECENTVISITEDREPORTS" Caption="MAX_RECENTVISITEDREPORTS" Guid="ALFA_USER_SETTINGS.MAX_RECENTVISITEDREPORTS" Type="Integer" IsPersistent="true" />'
+'<AlfaProp Name="MAX_BACKDATEDAYSVISITTOREPORTS" TechName="MAX_BACKDATEDAYSVISITTOREPORTS" Caption="MAX_BACKDATEDAYSVISITTOREPORTS" Guid="ALFA_USER_SETTINGS.MAX_BACKDATEDAYSVISITTOREPORTS" Type="Integer" IsPersistent="true" />'
+'<AlfaProp Name="ANIMATED_VISUALIZATIONS" TechName="ANIMATED_VISUALIZATIONS" Caption="ANIMATED_VISUALIZATIONS" Guid="ALFA_USER_SETTINGS.ANIMATED_VISUALIZATIONS" Type="Boolean" IsPersistent="true" />'
+'<AlfaProp Name="WFS_EXPLORER_GROUPBYWFTCAPTION" TechName="WFS_EXPLORER_GROUPBYWFTCAPTION" Caption="WFS_EXPLORER_GROUPBYWFTCAPTION" Guid="ALFA_USER_SETTINGS.WFS_EXPLORER_GROUPBYWFTCAPTION" Type="Boolean" IsPersistent="true" />'
+'<AlfaProp Name="WFS_EXPLORER_MOVETONEXTOPEN" TechName="WFS_EXPLORER_MOVETONEXTOPEN" Caption="WFS_EXPLORER_MOVETONEXTOPEN" Guid="ALFA_USER_SETTINGS.WFS_EXPLORER_MOVETONEXTOPEN" Type="Boolean" IsPersistent="true" />'
+'<AlfaProp Name="WFS_EXPLORER_SORTMODE" TechName="WFS_EXPLORER_SORTMODE" Caption="WFS_EXPLORER_SORTMODE" Guid="ALFA_USER_SETTINGS.WFS_EXPLORER_SORTMODE" Type="Integer" IsPersistent="true" />'
+'<AlfaProp Name="HOME_SOURCE" TechName="HOME_SOURCE" Caption="HOME_SOURCE" Guid="ALFA_USER_SETTINGS.HOME_SOURCE" Type="String" Size="64" IsPersistent="true" />'
+'</AlfaClass>');
+INSERT INTO alfainstid (classid, instcounter) VALUES (53, 1);
+CREATE TABLE alfa_user_settings (
+    refstr character varying(20) NOT NULL,
+    instguid character varying(33),
+    a_user character varying(20),
+    show_action_button smallint,
+    collapse_navigation_panel smallint,
+    default_profile character varying(256),
+    default_theme character varying(256),
+    default_culture integer,
+    bookmark_desktop_view_type integer,
+    business_graphic_mode integer,
+    wfgui_version integer,
+    collaboration integer,
+    show_retired_objects smallint,
+    show_empty_profile_values smallint,
+    show_dialog_when_print_dataset smallint,
+    max_ds_cell_txt_length integer,
+    countdown integer,
+    object_validation integer,
+    show_preview smallint,
+    objectview_mode integer,
+    personal_profile text,
+    include_filter_summary integer,
+    validate_iflow_dates smallint,
+    enable_ss smallint,
+    automated_help_enabled smallint,
+    checkfeedback_enabled smallint,
+    faqbot_enabled smallint,
+    feedbackbot_enabled smallint,
+    webuipolling_enabled smallint,
+    capture_trans_content_uilang smallint,
+    ppt_export_format integer,
+    max_recentvisitedobjects integer,
+    max_recentvisitedreports integer,
+    max_backdatedaysvisittoreports integer,
+    animated_visualizations smallint,
+    wfs_explorer_groupbywftcaption smallint,
+    wfs_explorer_movetonextopen smallint,
+    wfs_explorer_sortmode integer,
+    home_source character varying(65),
+    mandatemask integer,
+    alfa_instid integer NOT NULL,
+    CONSTRAINT alfa_user_settings_key PRIMARY KEY (alfa_instid)
+);
+
 -- The SCIM import's classes (032/033 api/scim: cleanimporttable empties ALFA_EXTERNAL_USER, updateuser and
 -- updategroup fill ALFA_EXTERNAL_USER and ALFA_EXTERNAL_USERGROUP from their staging tables), with the
 -- columns their SQL names, sizes as the staging tables give them. Both start empty.
