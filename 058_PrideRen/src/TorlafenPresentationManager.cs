@@ -810,10 +810,10 @@ namespace PrideRen
                             {
                                 e.Sender = App;
                                 e.Type = PresentationEventType.Action;
-                                e.SubType = ButtonOperation.Select;
+                                e.SubType = ButtonOperation.Navigate;
 
                                 var btnx = new AlfaButton("MyContentItems");
-                                btnx.Operation = ButtonOperation.Select;
+                                btnx.Operation = ButtonOperation.Navigate;
                                 btnx.ApplyTo = "System";
 
                                 btnx.View = "USER_ContentRepositoryItems";
