@@ -231,7 +231,7 @@ INSERT INTO alfaclass (classid, classname, classdef) VALUES (22, 'ALFA_GUIDEF',
 '<AlfaProp Name="TYPE" TechName="TYPE" Caption="TYPE" Guid="ALFA_GUIDEF.TYPE" Type="String" Size="64" IsPersistent="true" />'
 '<AlfaProp Name="CONTENT" TechName="CONTENT" Caption="CONTENT" Guid="ALFA_GUIDEF.CONTENT" Type="Text" IsPersistent="true" />'
 '</AlfaClass>');
-INSERT INTO alfainstid (classid, instcounter) VALUES (22, 4);
+INSERT INTO alfainstid (classid, instcounter) VALUES (22, 5);
 CREATE TABLE alfa_guidef (
     refstr character varying(20) NOT NULL,
     instguid character varying(33),
@@ -400,8 +400,13 @@ CREATE TABLE alfa_userprofile (
     alfa_instid integer NOT NULL,
     CONSTRAINT alfa_userprofile_key PRIMARY KEY (alfa_instid)
 );
-INSERT INTO alfa_userprofile (refstr, instguid, name, description, type, active, administrative, menu, alfa_instid) VALUES ('27-1-0', md5(random()::text), 'ADMIN', 'ADMIN', 1, 1, 1,
+INSERT INTO alfa_userprofile (refstr, instguid, name, description, type, active, administrative, view_scheme, menu, alfa_instid) VALUES ('27-1-0', md5(random()::text), 'ADMIN', 'ADMIN', 1, 1, 1, 'Administration',
 '<Menu><MenuItem Type="FirstLevelItem" Caption="Persons" Target="PersonList" TargetType="GraphicView" /></Menu>', 1);
+-- Its view scheme (VIEW_SCHEME names an AlfaViewScheme of the view definitions, AlfaViewManager.GetViewScheme;
+-- a profile chosen by name, as the profile switch and a reload choose it, needs one,
+-- AlfaUserManager.SetUserCurrentProfile): Administration, with no customizations.
+INSERT INTO alfa_guidef (refstr, instguid, name, type, content, alfa_instid) VALUES ('22-4-0', md5(random()::text), 'Administration', 'ViewScheme',
+'<BriritorViewModel><AlfaViewScheme Name="Administration" /></BriritorViewModel>', 4);
 
 -- The users' settings of the presentation objects (AlfaConfigurationManager.DbTableName: OBJECTNAME,
 -- OBJECTTYPE, USERNAME, OBJECTCONF): the web client's start removes the saved state of the main menu.
