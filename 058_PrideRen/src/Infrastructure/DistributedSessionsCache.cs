@@ -277,11 +277,11 @@ namespace PrideRen.Infrastructure
 			
 				//remove session from session set
 				sessionSet.Remove(sSessionId);
-				//if no remaining sessions, delete the group info
+				// The browser's group key goes with it: the sessions left in it are marked for
+				// disposal below, so the browser's stored session hands none of them on.
+				_distributedCache.Remove(uniqueBrowserID);
 				if(sessionSet.Count == 0)
 				{
-					// The last session of a browser drops the whole group key.
-					_distributedCache.Remove(uniqueBrowserID);
 					return;
 				}
 			
