@@ -28,6 +28,8 @@ namespace AlfaPostgreSqlDriver
 		/// CreateSP_ReserveInstanceID and by the repository schema.
 		/// </summary>
 		private const string SpReserveInstanceId = "spReserveInstanceID";
+		// a LIKE's pattern term: a literal, a parameter, or a function call or parenthesis around one
+		private const string LikeTerm = @"'(?:[^']|'')*'|[@:]\w+|(?:\w+\s*)?\((?>'(?:[^']|'')*'|[^()']+|\((?<d>)|\)(?<-d>))*(?(d)(?!))\)";
 
 		/// <summary>
 		/// PostgreSQL takes a parameter list as long as the memory allows; the core's batches stay
@@ -721,8 +723,9 @@ namespace AlfaPostgreSqlDriver
 		/// operator for: square brackets become double quotes (upper-case names stay as they are
 		/// meant, so bracketed names are folded to lower case like the unquoted ones), TOP n becomes
 		/// LIMIT n, WITH (NOLOCK) goes, N'..' literals lose the N, bitand(a, b) becomes (a &amp; b), a LIKE
-		/// without ESCAPE takes ESCAPE '' (SQL Server's LIKE has no escape character, PostgreSQL's is the
-		/// backslash, which the repository's paths hold: IDOC:\SYSTEM\...).
+		/// without ESCAPE takes ESCAPE '' after its pattern, whether a literal, a parameter,
+		/// UPPER(..) or (..), or these joined by || (SQL Server's LIKE has no escape character,
+		/// PostgreSQL's is the backslash, which the repository's paths hold: IDOC:\SYSTEM\...).
 		/// ISNULL, GETDATE and + on strings are functions and an operator of the schema.
 		/// </summary>
 		public override string GetDriverSpecificSql(string sql)
@@ -740,7 +743,7 @@ namespace AlfaPostgreSqlDriver
 			sql = Regex.Replace(sql, @"\s+WITH\s*\(\s*NOLOCK\s*\)", "", RegexOptions.IgnoreCase);
 			sql = Regex.Replace(sql, @"(?<![A-Za-z0-9_'])N'", "'");
 			sql = Regex.Replace(sql, @"\bbitand\(\s*([^,()]+)\s*,\s*([^()]+?)\s*\)", "($1 & $2)", RegexOptions.IgnoreCase);
-			sql = Regex.Replace(sql, @"\bLIKE\s+((?>'(?:[^']|'')*')|[@:]\w+)(?!\s+ESCAPE\b)", "LIKE $1 ESCAPE ''", RegexOptions.IgnoreCase);
+			sql = Regex.Replace(sql, @"\bLIKE\s+((?>(?:" + LikeTerm + @")(?:\s*\|\|\s*(?:" + LikeTerm + @"))*))(?!\s*ESCAPE\b)", "LIKE $1 ESCAPE ''", RegexOptions.IgnoreCase);
 
 			// SELECT [DISTINCT] TOP n ... -> SELECT [DISTINCT] ... LIMIT n (a single, outer TOP)
 			Match top = Regex.Match(sql, @"^\s*SELECT\s+(DISTINCT\s+|ALL\s+)?TOP\s*\(?\s*(\d+)\s*\)?\s+", RegexOptions.IgnoreCase);
