@@ -723,7 +723,8 @@ namespace AlfaPostgreSqlDriver
 		/// operator for: square brackets become double quotes (upper-case names stay as they are
 		/// meant, so bracketed names are folded to lower case like the unquoted ones), TOP n becomes
 		/// LIMIT n, WITH (NOLOCK) goes, N'..' literals lose the N, bitand(a, b) becomes (a &amp; b), a LIKE
-		/// without ESCAPE takes ESCAPE '' after its pattern, whether a literal, a parameter,
+		/// takes a column as text (SQL Server's LIKE converts a number, PostgreSQL's has no operator for
+		/// it), and a LIKE without ESCAPE takes ESCAPE '' after its pattern, whether a literal, a parameter,
 		/// UPPER(..) or (..), or these joined by || (SQL Server's LIKE has no escape character,
 		/// PostgreSQL's is the backslash, which the repository's paths hold: IDOC:\SYSTEM\...).
 		/// ISNULL, GETDATE and + on strings are functions and an operator of the schema.
@@ -743,6 +744,7 @@ namespace AlfaPostgreSqlDriver
 			sql = Regex.Replace(sql, @"\s+WITH\s*\(\s*NOLOCK\s*\)", "", RegexOptions.IgnoreCase);
 			sql = Regex.Replace(sql, @"(?<![A-Za-z0-9_'])N'", "'");
 			sql = Regex.Replace(sql, @"\bbitand\(\s*([^,()]+)\s*,\s*([^()]+?)\s*\)", "($1 & $2)", RegexOptions.IgnoreCase);
+			sql = Regex.Replace(sql, @"\b(?!NOT\b)([A-Za-z_][\w.]*)(\s+(?:NOT\s+)?LIKE\b)", "$1::text$2", RegexOptions.IgnoreCase);
 			sql = Regex.Replace(sql, @"\bLIKE\s+((?>(?:" + LikeTerm + @")(?:\s*\|\|\s*(?:" + LikeTerm + @"))*))(?!\s*ESCAPE\b)", "LIKE $1 ESCAPE ''", RegexOptions.IgnoreCase);
 
 			// SELECT [DISTINCT] TOP n ... -> SELECT [DISTINCT] ... LIMIT n (a single, outer TOP)

@@ -54,4 +54,22 @@ public class PostgreSqlLikeTests
 		}
 	}
 
+	/// <summary>005's Users search: a LIKE on a Boolean (smallint) column matches its text, as in SQL Server.</summary>
+	[Fact]
+	public void ALikeOnANumberColumnMatchesItsText()
+	{
+		AlfaModelSource ms = OpenModelSource();
+		try
+		{
+			AlfaSql sql = new AlfaSql("Person", "USER_NAME", "");
+			sql.Where = "(OR USER_NAME Like 'ADM%' DeletionRequested Like 'ADM%' )";
+			AlfaDataSet users = ms.Context.GetDataSet(sql);
+			Assert.Equal("ADMIN", users.GetString(0, "USER_NAME"));
+			Assert.Equal(1, users.Count);
+		}
+		finally
+		{
+			ms.Clear();
+		}
+	}
 }
