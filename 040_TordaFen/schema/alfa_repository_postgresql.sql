@@ -531,7 +531,7 @@ INSERT INTO alfaclass (classid, classname, classdef) VALUES (25, 'ALFA_ASSEMBLY'
 '<AlfaClass Name="ALFA_ASSEMBLY" Id="25" Caption="ALFA_ASSEMBLY" DBTableName="ALFA_ASSEMBLY" Guid="ALFA_ASSEMBLY" HasTable="true">'
 '<AlfaProp Name="NAME" TechName="NAME" Caption="NAME" Guid="ALFA_ASSEMBLY.NAME" Type="String" Size="255" IsPersistent="true" />'
 '<AlfaProp Name="DATE" TechName="DATE" Caption="DATE" Guid="ALFA_ASSEMBLY.DATE" Type="DateTime" IsPersistent="true" />'
-'<AlfaProp Name="BUFFER" TechName="BUFFER" Caption="BUFFER" Guid="ALFA_ASSEMBLY.BUFFER" Type="Bindata" IsPersistent="true" />'
+'<AlfaProp Name="BUFFER" TechName="BUFFER" Caption="BUFFER" Guid="ALFA_ASSEMBLY.BUFFER" Type="ByteArray" IsPersistent="true" />'
 '</AlfaClass>');
 INSERT INTO alfainstid (classid, instcounter) VALUES (25, 1);
 CREATE TABLE alfa_assembly (

@@ -1188,7 +1188,7 @@ namespace AlfaCore
       if (aValue.Defined() == false)
         return null;
 
-      if (aValue.Type != AlfaValueType.Bindata)
+      if (aValue.Type != AlfaValueType.ByteArray)
         return (null);
       return ((aValue as AlfaBufferValue).Datum);
     }
@@ -1200,7 +1200,7 @@ namespace AlfaCore
         return null;
       if (aValue.Defined() == false)
         return null;
-      if (aValue.Type != AlfaValueType.Bindata)
+      if (aValue.Type != AlfaValueType.ByteArray)
         return (null);
       return ((aValue as AlfaBufferValue).Datum);
     }

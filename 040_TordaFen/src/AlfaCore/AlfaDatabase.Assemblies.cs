@@ -20,9 +20,12 @@ namespace AlfaCore
         {
           bool bBlank;
           string name = dbCur.GetStringField(0, out bBlank);
-          byte[] content = dbCur.GetBytesField(1, out bBlank);
-          if (!bBlank)
-            assemblies[name] = content;
+          using (AlfaBuffer content = new AlfaBuffer())
+          {
+            int size = dbCur.GetBlobField(1, content, out bBlank);
+            if (!bBlank)
+              assemblies[name] = content.GetBytes(size);
+          }
         }
       }
       return assemblies;

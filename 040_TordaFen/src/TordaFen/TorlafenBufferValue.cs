@@ -5,13 +5,13 @@ using System.Xml;
 
 namespace AlfaCore {
 	public class AlfaBufferValue : AlfaValue {
-        public AlfaBufferValue() : base(AlfaValueType.Bindata) {}
-		public AlfaBufferValue(AlfaBuffer aBuffer) : base(AlfaValueType.Bindata) {
+        public AlfaBufferValue() : base(AlfaValueType.ByteArray) {}
+		public AlfaBufferValue(AlfaBuffer aBuffer) : base(AlfaValueType.ByteArray) {
 			// Reads Size bytes from the buffer's current position; the result is whatever GetBytes
 			// returns for that count.
 			datum = aBuffer.GetBytes(aBuffer.Size);
 		}
-        public AlfaBufferValue(byte[] mem) : base(AlfaValueType.Bindata) {
+        public AlfaBufferValue(byte[] mem) : base(AlfaValueType.ByteArray) {
             byte[] d = new byte[mem.Length];
             Array.Copy(mem, d, mem.Length);
             datum = d;
@@ -31,7 +31,7 @@ namespace AlfaCore {
 					datum = null;
 					return this;
 				}
-				if(aVal.Type == AlfaValueType.Bindata) {
+				if(aVal.Type == AlfaValueType.ByteArray) {
 					byte[] mem = ((AlfaBufferValue)aVal).Datum;
 					// A copy is made so the source value's array is not shared.
 					datum = new byte[mem.Length];
