@@ -27,7 +27,7 @@ namespace ZalraNo
 
         protected override void AddActionBarButtons()
 		{
-			AddButton(QuanoLix.ButtonOperation.Create, null, AlfaCore.Tr.Translate("Upload Assembly..."), false, true).Click += OnUploadDbAssemblies;
+			AddButton(QuanoLix.ButtonOperation.Create, null, AlfaCore.Tr.Translate("Upload Assembly..."), true, true).Click += OnUploadDbAssemblies;
 			AddButton( QuanoLix.ButtonOperation.Delete, null, AlfaCore.Tr.Translate("Delete"), false, true).Click +=OnDeleteDbAssembly;
 		}
 

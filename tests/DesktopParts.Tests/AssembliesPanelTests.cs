@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Windows.Forms;
 using AlfaCore;
 using AlfaCore.Infrastructure;
 using Microsoft.Extensions.Configuration;
@@ -15,7 +16,7 @@ namespace DesktopParts.Tests
 {
 	/// <summary>
 	/// 005's Assemblies panel on the local repository: an assembly stored as its upload stores it
-	/// is read back byte for byte and listed. The panel
+	/// is read back byte for byte and listed, and Upload is enabled with no row selected. The panel
 	/// is a window: Mono's WinForms needs an X display, so the tests start an Xvfb where none is set.
 	/// </summary>
 	public class AssembliesPanelTests
@@ -75,6 +76,24 @@ namespace DesktopParts.Tests
 			{
 				if (assembly != null)
 					ms.DeleteInstances(new AlfaRefArray { assembly.Reference });
+				ms.Clear();
+			}
+		}
+
+		[Fact]
+		public void UploadIsEnabledWithNoRowSelected()
+		{
+			AlfaModelSource ms = OpenModelSource();
+			try
+			{
+				var panel = CreatePanel(ms);
+				ToolStripItem upload = panel.Controls.OfType<AlfaDesign.AlfaDataSetActionBar>().Single()
+					.Controls.OfType<ToolStrip>().Single().Items.Cast<ToolStripItem>().Single(b => (ButtonOperation)b.Tag == ButtonOperation.Create);
+				Assert.Equal(0, panel.DataSet.Selection.Count);
+				Assert.True(upload.Enabled);
+			}
+			finally
+			{
 				ms.Clear();
 			}
 		}
