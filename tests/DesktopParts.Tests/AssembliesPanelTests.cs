@@ -21,6 +21,9 @@ namespace DesktopParts.Tests
 	/// </summary>
 	public class AssembliesPanelTests
 	{
+		// held while the tests run: its input closes when it is collected
+		private static Process xvfb;
+
 		private static AlfaAdminAssembliesDataSetPanel CreatePanel(AlfaModelSource ms)
 		{
 			if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("DISPLAY")))
@@ -28,7 +31,7 @@ namespace DesktopParts.Tests
 				// a display of this process's number (a server of an earlier run may still be going), which
 				// goes when its shell's input closes, with this process
 				string display = ":" + Process.GetCurrentProcess().Id;
-				Process xvfb = Process.Start(new ProcessStartInfo("sh", "-c \"Xvfb " + display + " -displayfd 1 -nolisten tcp & read _; kill $!\"") { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardInput = true });
+				xvfb = Process.Start(new ProcessStartInfo("sh", "-c \"Xvfb " + display + " -displayfd 1 -nolisten tcp & read _; kill $!\"") { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardInput = true });
 				Environment.SetEnvironmentVariable("DISPLAY", ":" + xvfb.StandardOutput.ReadLine());
 			}
 			return new AlfaAdminAssembliesDataSetPanel(ms, true);
