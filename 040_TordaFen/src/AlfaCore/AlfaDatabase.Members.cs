@@ -277,6 +277,8 @@ namespace AlfaCore
           return GetColumnTypeSqlName(AlfaDbColumnType.Bool, 0, true);
         case AlfaValueType.Reference:
           return GetColumnTypeSqlName(AlfaDbColumnType.String, 33, true);
+        case AlfaValueType.ByteArray:
+          return GetColumnTypeSqlName(AlfaDbColumnType.Blob, 0, true);
       }
       if (aProp.IsDateTime)
         return GetColumnTypeSqlName(AlfaDbColumnType.Date, 0, true);
