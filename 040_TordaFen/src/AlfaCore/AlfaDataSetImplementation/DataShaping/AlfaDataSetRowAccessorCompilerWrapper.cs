@@ -217,6 +217,8 @@ namespace AlfaCore.AlfaDataSetImplementation.DataShaping
                         var emailEmptyString = Expression.Constant(string.Empty);
                         return Expression.Condition(emailIsDefined, emailToLower, emailEmptyString);
                     }
+                case AlfaValueType.String:
+                case AlfaValueType.Text:
                 case AlfaValueType.AE:
                 case AlfaValueType.ExecuteResult:
                 case AlfaValueType.Enum:
