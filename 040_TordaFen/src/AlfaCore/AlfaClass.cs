@@ -328,9 +328,10 @@ namespace AlfaCore
 			return false;
 		}
 
-		/// <summary>Adds every ancestor once, nearest first.</summary>
+		/// <summary>Adds the class itself, then every ancestor once, nearest first.</summary>
 		public void GetAllParents(AlfaClassArray anArray)
 		{
+			anArray.Adjoin(this);
 			for (int i = 0; i < parents.Count; i++)
 				anArray.Adjoin(parents[i]);
 			for (int i = 0; i < parents.Count; i++)
