@@ -211,11 +211,14 @@ namespace PrideRen
         }
 
         /// <summary>
-        /// Sets the object up after construction: view mode from the rights, the script's
-        /// OnInitObject, then the button pictures mapped by the view map.
+        /// Sets the object up after construction: the script's executor (from the definition's
+        /// assembly class), view mode from the rights, the script's OnInitObject, then the button
+        /// pictures mapped by the view map.
         /// </summary>
         public virtual void Init()
         {
+            if (codeHandler != null)
+                codeHandler.InitCodeExecutor(ms.AssemblyManager);
             SetPOViewMode();
             InitObject();
             AfterCreateAllButtons();

@@ -78,6 +78,7 @@ namespace PrideRen
         public AlfaPresentationDesignTree(AlfaView aView, AlfaControl aControl)
             : base(aView, aControl)
         {
+            objDef = new AlfaPresentationDef();
         }
         #endregion //Constructors
 

@@ -143,6 +143,7 @@ namespace PrideRen
         public AlfaPresentationPropertyGrid(AlfaView aView, AlfaControl aControl)
             : base(aView, aControl)
             {
+            this.objDef = new AlfaPresentationDef();
             }
         //
         public AlfaPresentationPropertyGrid(AlfaCore.AlfaModelSource aMS, IPresentationObject anOwner)
