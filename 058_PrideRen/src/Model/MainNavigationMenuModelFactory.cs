@@ -145,6 +145,7 @@ internal class MainNavigationMenuModelFactory : BasePresentationFactory
 		switch (pi.Type)
 		{
 			case ProfileMenuItem.Types.Item:
+			case ProfileMenuItem.Types.FirstLevelItem:
 				{
 					
 					var modelItemParent = new MenuItemModel();
