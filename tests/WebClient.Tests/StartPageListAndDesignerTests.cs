@@ -1,0 +1,91 @@
+using System;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Text;
+using System.Text.RegularExpressions;
+using System.Threading.Tasks;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace WebClient.Tests
+{
+    /// <summary>
+    /// The start page's PersonList grid and an Expand designer, driven as 034's client sends its
+    /// events (HandleEvent with the user session): data shaping, a row click and the MetaModel designer.
+    /// </summary>
+    public class StartPageListAndDesignerTests : IClassFixture<LoginFlowTests.RepositoryHost>
+    {
+        private readonly LoginFlowTests.RepositoryHost _host;
+        private HttpClient _client;
+        private string _token;
+        private string _session;
+
+        public StartPageListAndDesignerTests(LoginFlowTests.RepositoryHost host) => _host = host;
+
+        private async Task<HttpResponseMessage> PostAsync(string action, JObject body)
+        {
+            body["url"] = "http://localhost/";
+            var request = new HttpRequestMessage(HttpMethod.Post, "/Briritor/" + action) { Content = new StringContent(body.ToString(), Encoding.UTF8, "application/json") };
+            request.Headers.Add("RequestVerificationToken", _token);
+            if (_session != null)
+                request.Headers.Add("X-briritor-sessionid", _session);
+            var answer = await _client.SendAsync(request);
+            if (answer.Headers.TryGetValues("X-briritor-sessionid", out var ids))
+                _session = ids.Single();
+            return answer;
+        }
+
+        // ADMIN logs in; the answer is the start page (PersonList, its grid's presentation object objView_0_PO)
+        private async Task<string> LoginAndStartAsync()
+        {
+            _client = _host.CreateClient();
+            _token = Regex.Match(await _client.GetStringAsync("/"), "request-verification-token\" content=\"([^\"]+)\"").Groups[1].Value;
+            var login = JObject.Parse(await (await PostAsync("CreateContent", new JObject())).Content.ReadAsStringAsync());
+            string[] eData = ((string)login["script"].First(s => (string)s["scriptType"] == "login")["content"]["eData"]).Split(';');
+            string Encode(string text) => string.Concat(text.Select(c => new string('x', 10) + c));
+            await PostAsync("HandleEvent", new JObject { ["type"] = "Login", [eData[0]] = Encode("ADMIN"), [eData[1]] = Encode("admin") });
+            return await (await PostAsync("CreateContent", new JObject { ["type"] = "NavigateAppLink", ["urlQuery"] = "" })).Content.ReadAsStringAsync();
+        }
+
+        private static string[] UserNames(string answer) =>
+            Regex.Matches(answer, "\"c_0\":\\{[^}]*?\"value\":\"([^\"]*)\"").Select(m => m.Groups[1].Value).ToArray();
+
+        [Fact]
+        public async Task The_list_sorts_and_filters_by_its_text_columns()
+        {
+            string[] all = UserNames(await LoginAndStartAsync());
+            Assert.Contains("ADMIN", all);
+
+            var sorted = await (await PostAsync("HandleEvent", new JObject { ["type"] = "DS_ShapeData", ["sender"] = "objView_0_PO", ["sort"] = "[{\"selector\":\"c_0\",\"desc\":true}]" })).Content.ReadAsStringAsync();
+            Assert.DoesNotContain("message-dialog", sorted);
+            Assert.Equal(all.OrderByDescending(n => n.ToLowerInvariant()), UserNames(sorted));
+
+            var filtered = await (await PostAsync("HandleEvent", new JObject { ["type"] = "DS_ShapeData", ["sender"] = "objView_0_PO", ["filter"] = "[\"c_0\",\"contains\",\"dmi\"]" })).Content.ReadAsStringAsync();
+            Assert.Equal(new[] { "ADMIN" }, UserNames(filtered));
+        }
+
+        [Fact]
+        public async Task A_row_click_on_the_list_answers_without_an_error()
+        {
+            await LoginAndStartAsync();
+            // the row of ADMIN (row ids count from 1 in the order of the list)
+            var answer = await PostAsync("HandleEvent", new JObject { ["type"] = "DS_CellNavigation", ["sender"] = "objView_0_PO", ["row"] = "2", ["col"] = "" });
+            Assert.Equal(HttpStatusCode.OK, answer.StatusCode);
+            Assert.DoesNotContain("message-dialog", await answer.Content.ReadAsStringAsync());
+        }
+
+        [Fact]
+        public async Task The_MetaModel_designer_opens_its_design_tree()
+        {
+            await LoginAndStartAsync();
+            string link = "?alfa_param=" + Uri.EscapeDataString(Convert.ToBase64String(Encoding.UTF8.GetBytes("?Navigate_ExpandDesigner=0-0-0&View=MetaModel")));
+            await PostAsync("HandleEvent", new JObject { ["type"] = "NavigateAppLink", ["arg"] = link });
+
+            // the tree's root, as the client asks for it (the empty node id)
+            var nodes = await (await PostAsync("HandleEvent", new JObject { ["type"] = "Explorer_ExpandNodeInfo", ["sender"] = "objView_0_PO", ["nodes"] = new JArray("") })).Content.ReadAsStringAsync();
+            Assert.DoesNotContain("message-dialog", nodes);
+            Assert.Contains("\"text\":\"Presentation Model\"", nodes);
+        }
+    }
+}
