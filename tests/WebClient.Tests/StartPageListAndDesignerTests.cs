@@ -80,7 +80,9 @@ namespace WebClient.Tests
         {
             await LoginAndStartAsync();
             string link = "?alfa_param=" + Uri.EscapeDataString(Convert.ToBase64String(Encoding.UTF8.GetBytes("?Navigate_ExpandDesigner=0-0-0&View=MetaModel")));
-            await PostAsync("HandleEvent", new JObject { ["type"] = "NavigateAppLink", ["arg"] = link });
+            // the explorer view, its tree's context menu button drawn by 034's icon view
+            var opened = await PostAsync("HandleEvent", new JObject { ["type"] = "NavigateAppLink", ["arg"] = link });
+            Assert.Equal(HttpStatusCode.OK, opened.StatusCode);
 
             // the tree's root, as the client asks for it (the empty node id)
             var nodes = await (await PostAsync("HandleEvent", new JObject { ["type"] = "Explorer_ExpandNodeInfo", ["sender"] = "objView_0_PO", ["nodes"] = new JArray("") })).Content.ReadAsStringAsync();
