@@ -816,7 +816,7 @@ namespace PrideRen
                                 btnx.Operation = ButtonOperation.Navigate;
                                 btnx.ApplyTo = "System";
 
-                                btnx.View = "USER_ContentRepositoryItems";
+                                btnx.View = "GraphicView:USER_ContentRepositoryItems";
 
                                 btnx.Transaction = false;
 
