@@ -231,7 +231,7 @@ INSERT INTO alfaclass (classid, classname, classdef) VALUES (22, 'ALFA_GUIDEF',
 '<AlfaProp Name="TYPE" TechName="TYPE" Caption="TYPE" Guid="ALFA_GUIDEF.TYPE" Type="String" Size="64" IsPersistent="true" />'
 '<AlfaProp Name="CONTENT" TechName="CONTENT" Caption="CONTENT" Guid="ALFA_GUIDEF.CONTENT" Type="Text" IsPersistent="true" />'
 '</AlfaClass>');
-INSERT INTO alfainstid (classid, instcounter) VALUES (22, 5);
+INSERT INTO alfainstid (classid, instcounter) VALUES (22, 7);
 CREATE TABLE alfa_guidef (
     refstr character varying(20) NOT NULL,
     instguid character varying(33),
@@ -407,6 +407,55 @@ INSERT INTO alfa_userprofile (refstr, instguid, name, description, type, active,
 -- AlfaUserManager.SetUserCurrentProfile): Administration, with no customizations.
 INSERT INTO alfa_guidef (refstr, instguid, name, type, content, alfa_instid) VALUES ('22-4-0', md5(random()::text), 'Administration', 'ViewScheme',
 '<BriritorViewModel><AlfaViewScheme Name="Administration" /></BriritorViewModel>', 4);
+
+-- The content repository items (ViewConfigurationTable.PropNames: the class ALFA_VIEW_CONFIG, the view
+-- configurations that ViewConfigurationTable and the content repository item editor write; an item of the
+-- repository has CONT_REP_ITEM set and its creator's reference in CREATOR, the users it is shared with in
+-- RELATIONS), and the view that the user menu's My content items opens (MastHeadMenuCommands.
+-- UserContentRepoItems_ViewName): USER_ContentRepositoryItems, whose one control lists the current user's
+-- items (@CURRENT_USER, NativeSqlParser). No items at first.
+INSERT INTO alfaclass (classid, classname, classdef) VALUES (60, 'ALFA_VIEW_CONFIG',
+'<AlfaClass Name="ALFA_VIEW_CONFIG" Id="60" Caption="ALFA_VIEW_CONFIG" DBTableName="ALFA_VIEW_CONFIG" Guid="ALFA_VIEW_CONFIG" HasTable="true">'
+'<AlfaProp Name="USER_REF" TechName="USER_REF" Caption="USER_REF" Guid="ALFA_VIEW_CONFIG.USER_REF" Type="String" Size="64" IsPersistent="true" />'
+'<AlfaProp Name="VIEW_NAME" TechName="VIEW_NAME" Caption="VIEW_NAME" Guid="ALFA_VIEW_CONFIG.VIEW_NAME" Type="String" Size="255" IsPersistent="true" />'
+'<AlfaProp Name="VIEW_TYPE" TechName="VIEW_TYPE" Caption="VIEW_TYPE" Guid="ALFA_VIEW_CONFIG.VIEW_TYPE" Type="String" Size="64" IsPersistent="true" />'
+'<AlfaProp Name="CONFIG_NAME" TechName="CONFIG_NAME" Caption="CONFIG_NAME" Guid="ALFA_VIEW_CONFIG.CONFIG_NAME" Type="String" Size="255" IsPersistent="true" />'
+'<AlfaProp Name="CAPTION" TechName="CAPTION" Caption="CAPTION" Guid="ALFA_VIEW_CONFIG.CAPTION" Type="String" Size="255" IsPersistent="true" />'
+'<AlfaProp Name="DESCRIPTION" TechName="DESCRIPTION" Caption="DESCRIPTION" Guid="ALFA_VIEW_CONFIG.DESCRIPTION" Type="Text" IsPersistent="true" />'
+'<AlfaProp Name="VIEW_CONFIG" TechName="VIEW_CONFIG" Caption="VIEW_CONFIG" Guid="ALFA_VIEW_CONFIG.VIEW_CONFIG" Type="Text" IsPersistent="true" />'
+'<AlfaProp Name="PRES_OBJ_CONFIG" TechName="PRES_OBJ_CONFIG" Caption="PRES_OBJ_CONFIG" Guid="ALFA_VIEW_CONFIG.PRES_OBJ_CONFIG" Type="Text" IsPersistent="true" />'
+'<AlfaProp Name="CREATOR" TechName="CREATOR" Caption="CREATOR" Guid="ALFA_VIEW_CONFIG.CREATOR" Type="String" Size="64" IsPersistent="true" />'
+'<AlfaProp Name="SHARED_WITH" TechName="SHARED_WITH" Caption="SHARED_WITH" Guid="ALFA_VIEW_CONFIG.SHARED_WITH" Type="ReferenceArray" TypeInfo="Person" RefSupport="true" IsPersistent="true" />'
+'<AlfaProp Name="PARENT_REP_ITEM" TechName="PARENT_REP_ITEM" Caption="PARENT_REP_ITEM" Guid="ALFA_VIEW_CONFIG.PARENT_REP_ITEM" Type="Reference" TypeInfo="ALFA_VIEW_CONFIG" IsPersistent="true" />'
+'<AlfaProp Name="CONT_REP_ITEM" TechName="CONT_REP_ITEM" Caption="CONT_REP_ITEM" Guid="ALFA_VIEW_CONFIG.CONT_REP_ITEM" Type="Boolean" IsPersistent="true" />'
+'<AlfaProp Name="SHARED_WITH_ALL" TechName="SHARED_WITH_ALL" Caption="SHARED_WITH_ALL" Guid="ALFA_VIEW_CONFIG.SHARED_WITH_ALL" Type="Boolean" IsPersistent="true" />'
+'</AlfaClass>');
+INSERT INTO alfainstid (classid, instcounter) VALUES (60, 1);
+CREATE TABLE alfa_view_config (
+    refstr character varying(20) NOT NULL,
+    instguid character varying(33),
+    user_ref character varying(65),
+    view_name character varying(256),
+    view_type character varying(65),
+    config_name character varying(256),
+    caption character varying(256),
+    description text,
+    view_config text,
+    pres_obj_config text,
+    creator character varying(65),
+    parent_rep_item character varying(20),
+    cont_rep_item smallint,
+    shared_with_all smallint,
+    mandatemask integer,
+    alfa_instid integer NOT NULL,
+    CONSTRAINT alfa_view_config_key PRIMARY KEY (alfa_instid)
+);
+INSERT INTO alfa_guidef (refstr, instguid, name, type, content, alfa_instid) VALUES ('22-5-0', md5(random()::text), 'USER_ContentRepositoryItems', 'View',
+'<BriritorViewModel><AlfaView Name="USER_ContentRepositoryItems" Type="GraphicView" Caption="My content items">'
+'<AlfaControl Name="ContentRepositoryItems" Type="Presentation" SubType="DataSet" Source="USER_ContentRepositoryItems" Range="SELECT REFSTR, CAPTION, VIEW_NAME, VIEW_TYPE, DESCRIPTION FROM ALFA_VIEW_CONFIG WHERE CONT_REP_ITEM = 1 AND CREATOR = @CURRENT_USER" X="0" Y="0" Width="600" Height="300" />'
+'</AlfaView></BriritorViewModel>', 5);
+INSERT INTO alfa_guidef (refstr, instguid, name, type, content, alfa_instid) VALUES ('22-6-0', md5(random()::text), 'USER_ContentRepositoryItems', 'PresentationObject',
+'<BriritorViewModel><AlfaPresentationObject Name="USER_ContentRepositoryItems" SubType="DataSet" /></BriritorViewModel>', 6);
 
 -- The users' settings of the presentation objects (AlfaConfigurationManager.DbTableName: OBJECTNAME,
 -- OBJECTTYPE, USERNAME, OBJECTCONF): the web client's start removes the saved state of the main menu.
