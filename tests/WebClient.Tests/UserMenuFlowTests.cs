@@ -102,11 +102,18 @@ namespace WebClient.Tests
         }
 
         [Fact]
-        public async Task My_content_items_is_handled()
+        public async Task My_content_items_opens_its_view()
         {
             var browser = await LoginAsync();
             string answer = await ClickAsync(browser, ItemId(browser, "MyContentItems"));
-            Assert.DoesNotContain("Cannot create the action event handler", answer);
+            Assert.Contains("ExecutePendingEvent", answer);
+
+            // the navigation's pending event, as the client sends it back
+            var pending = await PostAsync(browser, "HandleEvent", browser.Session, new JObject { ["type"] = "ExecutePendingEvent" });
+            var content = JObject.Parse(await pending.Content.ReadAsStringAsync());
+            Assert.Contains(content["html"], h => ((string)h["content"]).Contains("briritor-view-caption\">My content items<"));
+            var view = content["script"].Single(s => (string)s["scriptType"] == "view");
+            Assert.Contains(view.SelectTokens("$..presentationObject.options.columns[*].caption"), c => (string)c == "CAPTION");
         }
 
         [Fact]
