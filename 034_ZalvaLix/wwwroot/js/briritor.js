@@ -253,7 +253,10 @@ const draw = {
         const element = place(model.containerId);
         for (const item of model.controls ?? []) control(item, element);
     },
-    'message-dialog': messageDialog
+    'message-dialog': messageDialog,
+    // the server keeps a navigation's view back until the client asks for it (a Navigate button,
+    // a row that opens its item)
+    'ExecutePendingEvent': () => send({ type: 'ExecutePendingEvent' })
 };
 
 start();
