@@ -231,7 +231,7 @@ INSERT INTO alfaclass (classid, classname, classdef) VALUES (22, 'ALFA_GUIDEF',
 '<AlfaProp Name="TYPE" TechName="TYPE" Caption="TYPE" Guid="ALFA_GUIDEF.TYPE" Type="String" Size="64" IsPersistent="true" />'
 '<AlfaProp Name="CONTENT" TechName="CONTENT" Caption="CONTENT" Guid="ALFA_GUIDEF.CONTENT" Type="Text" IsPersistent="true" />'
 '</AlfaClass>');
-INSERT INTO alfainstid (classid, instcounter) VALUES (22, 5);
+INSERT INTO alfainstid (classid, instcounter) VALUES (22, 6);
 CREATE TABLE alfa_guidef (
     refstr character varying(20) NOT NULL,
     instguid character varying(33),
@@ -254,7 +254,15 @@ INSERT INTO alfa_guidef (refstr, instguid, name, type, content, alfa_instid) VAL
 '<AlfaControl Name="Persons" Type="Presentation" SubType="DataSet" Source="Persons" Range="SELECT REFSTR, USER_NAME, TECH_NAME FROM PERSON" X="0" Y="0" Width="600" Height="300" />'
 '</AlfaView></BriritorViewModel>', 2);
 INSERT INTO alfa_guidef (refstr, instguid, name, type, content, alfa_instid) VALUES ('22-3-0', md5(random()::text), 'Persons', 'PresentationObject',
-'<BriritorViewModel><AlfaPresentationObject Name="Persons" SubType="DataSet" /></BriritorViewModel>', 3);
+'<BriritorViewModel><AlfaPresentationObject Name="Persons" SubType="DataSet"><Item ClassName="Person" NavigatorView="GraphicView:Person" /></AlfaPresentationObject></BriritorViewModel>', 3);
+-- The item view of a Person row: a click on a row of the list (DS_CellNavigation) navigates to the view
+-- that the presentation object's item of the row's class names (AlfaPresentationObject.PreprocessNavigationEvent:
+-- the Item's NavigatorView, then the class settings' object view), with the row's object as the view's base:
+-- Person, a view like PersonList whose data set lists that person's attributes (@BASE, the view's base).
+INSERT INTO alfa_guidef (refstr, instguid, name, type, content, alfa_instid) VALUES ('22-5-0', md5(random()::text), 'Person', 'View',
+'<BriritorViewModel><AlfaView Name="Person" Type="GraphicView" Caption="Person">'
+'<AlfaControl Name="Person" Type="Presentation" SubType="DataSet" Source="Persons" Range="SELECT REFSTR, USER_NAME, TECH_NAME, FIRSTNAME, NAME, EMAIL FROM PERSON WHERE REFSTR = @BASE" X="0" Y="0" Width="600" Height="300" />'
+'</AlfaView></BriritorViewModel>', 5);
 
 -- The user class (AlfaUser.AlfaClass "Person") with the properties a named login reads
 -- (AlfaUserManager.CheckUser/ReadUser: USER_NAME; AlfaUser.ReadFromInstance: TECH_NAME, TYPE (the UserType

@@ -72,7 +72,18 @@ namespace WebClient.Tests
             // the row of ADMIN (row ids count from 1 in the order of the list)
             var answer = await PostAsync("HandleEvent", new JObject { ["type"] = "DS_CellNavigation", ["sender"] = "objView_0_PO", ["row"] = "2", ["col"] = "" });
             Assert.Equal(HttpStatusCode.OK, answer.StatusCode);
-            Assert.DoesNotContain("message-dialog", await answer.Content.ReadAsStringAsync());
+            string clicked = await answer.Content.ReadAsStringAsync();
+            Assert.DoesNotContain("message-dialog", clicked);
+
+            // the click's navigation is held for the client to send for, as 034's page does; its answer is the
+            // view the Persons item names for the class Person, with ADMIN as its base: Person, listing ADMIN only
+            Assert.Contains("\"scriptType\":\"ExecutePendingEvent\"", clicked);
+            string item = await (await PostAsync("HandleEvent", new JObject { ["type"] = "ExecutePendingEvent" })).Content.ReadAsStringAsync();
+            Assert.DoesNotContain("message-dialog", item);
+            string href = (string)JObject.Parse(item)["navigation"][0]["href"];
+            string link = Encoding.UTF8.GetString(Convert.FromBase64String(Uri.UnescapeDataString(href.Substring(href.IndexOf("alfa_param=") + 11))));
+            Assert.Contains("=23-2-0&View=Person&", link);
+            Assert.Equal(new[] { "ADMIN" }, UserNames(item));
         }
 
         [Fact]
