@@ -253,7 +253,9 @@ const draw = {
         const element = place(model.containerId);
         for (const item of model.controls ?? []) control(item, element);
     },
-    'message-dialog': messageDialog
+    'message-dialog': messageDialog,
+    // the server holds an event for the context it has just made (a row click's navigation): send for it
+    'ExecutePendingEvent': () => send({ type: 'ExecutePendingEvent' })
 };
 
 start();
