@@ -1,7 +1,9 @@
 namespace AlfaPostgreSqlDriver
 {
 	using System;
+	using System.Collections.Generic;
 	using System.Data;
+	using System.Linq;
 	using System.Text;
 	using System.Text.RegularExpressions;
 	using System.Threading;
@@ -503,6 +505,26 @@ namespace AlfaPostgreSqlDriver
 			if (Regex.IsMatch(statement, @"\bLIMIT\s+\d+\s*$", RegexOptions.IgnoreCase))
 				return statement;
 			return statement + " LIMIT " + resMaxCount;
+		}
+
+		/// <summary>
+		/// The temporary table of the references, which the caller's statements read or join by its
+		/// name: a table of the session (PostgreSQL has no #table), named as in SQL Server with one
+		/// character before the ending. It is made here, on the connection that runs the caller's
+		/// statements, and no statements come back: every command is prepared before it runs
+		/// (ExecuteReader), and PostgreSQL prepares each statement of a command before the first runs,
+		/// so a table the command itself created would not be there yet. A pooled connection keeps
+		/// the last table: it goes first (pg_temp: only the session's own).
+		/// </summary>
+		public override (string, StringBuilder) GetTemporaryTableQuery(IEnumerable<AlfaReference> values, string tempTableEnding, bool bGeneratePrimaryKey = false)
+		{
+			string tableName = "_" + (tempTableEnding ?? transactionID);
+			ExecuteSql("DROP TABLE IF EXISTS pg_temp." + tableName);
+			ExecuteSql("CREATE TEMPORARY TABLE " + tableName + " (VALUE VARCHAR(20)" + (bGeneratePrimaryKey ? " PRIMARY KEY" : "") + ")");
+			using IDbCommand cmd = CreateCommandObject("INSERT INTO " + tableName + " SELECT UNNEST(@aValues)");
+			cmd.Parameters.Add(new NpgsqlParameter("@aValues", NpgsqlDbType.Array | NpgsqlDbType.Varchar) { Value = values.Select(el => el.ToString()).ToArray() });
+			ExecuteNonQuery(cmd);
+			return (tableName, new StringBuilder());
 		}
 
 		protected override IDbConnection CreateConnectionObject(string aConnString)
