@@ -651,6 +651,157 @@ CREATE TABLE alfa_event_table (
     CONSTRAINT alfa_event_table_key PRIMARY KEY (alfa_instid)
 );
 
+-- The workflow classes, which every object's rights check asks (AlfaRightsManager.GetInstanceRights:
+-- AlfaWorkflowManager.CheckExclusiveEditRights reads WORKFLOWSTEP's REFSTR, EXCLUSIVEEDITRIGHTS, ARTIFACT,
+-- STATE and the step's SignOnUsers and SignOffUsers in RELATIONS), in the form the workflow engine reads
+-- them (ModelSourceConstants, AlfaWorkflowStep; 070's checks, rescan and step closure): WorkflowBase, the
+-- base class without a table whose presence gives a model its workflows; a step's user lists and an
+-- event's actors and objects are reference arrays kept in RELATIONS; End in the column A_END, as END is
+-- a keyword; an artifact may be of any class, Person stands in its TypeInfo (as in ALFA_EVENT_BUS), and
+-- in that of the user groups. They start empty.
+INSERT INTO alfaclass (classid, classname, classdef) VALUES (70, 'WorkflowBase', '<AlfaClass Name="WorkflowBase" Id="70" Caption="WorkflowBase" Guid="WorkflowBase" HasTable="false" />');
+INSERT INTO alfaclass (classid, classname, classdef) VALUES (71, 'Workflow',
+'<AlfaClass Name="Workflow" Id="71" Caption="Workflow" DBTableName="WORKFLOW" Guid="Workflow" HasTable="true">'
+'<AlfaProp Name="Name" TechName="NAME" Caption="Name" Guid="Workflow.Name" Type="String" Size="255" IsPersistent="true" />'
+'<AlfaProp Name="Caption" TechName="CAPTION" Caption="Caption" Guid="Workflow.Caption" Type="String" Size="255" IsPersistent="true" />'
+'<AlfaProp Name="State" TechName="STATE" Caption="State" Guid="Workflow.State" Type="String" Size="64" IsPersistent="true" />'
+'<AlfaProp Name="Category" TechName="CATEGORY" Caption="Category" Guid="Workflow.Category" Type="String" Size="255" IsPersistent="true" />'
+'<AlfaProp Name="Artifact" TechName="ARTIFACT" Caption="Artifact" Guid="Workflow.Artifact" Type="Reference" TypeInfo="Person" IsPersistent="true" />'
+'<AlfaProp Name="Initiator" TechName="INITIATOR" Caption="Initiator" Guid="Workflow.Initiator" Type="Reference" TypeInfo="Person" IsPersistent="true" />'
+'<AlfaProp Name="Owner" TechName="OWNER" Caption="Owner" Guid="Workflow.Owner" Type="Reference" TypeInfo="Person" IsPersistent="true" />'
+'<AlfaProp Name="Template" TechName="TEMPLATE" Caption="Template" Guid="Workflow.Template" Type="Reference" TypeInfo="WorkflowTemplate" IsPersistent="true" />'
+'<AlfaProp Name="RuntimeTemplate" TechName="RUNTIMETEMPLATE" Caption="RuntimeTemplate" Guid="Workflow.RuntimeTemplate" Type="Reference" TypeInfo="ALFA_WF_RUNTIMETEMPLATE" IsPersistent="true" />'
+'<AlfaProp Name="Locker" TechName="LOCKER" Caption="Locker" Guid="Workflow.Locker" Type="Reference" TypeInfo="Person" IsPersistent="true" />'
+'<AlfaProp Name="ParentStep" TechName="PARENTSTEP" Caption="ParentStep" Guid="Workflow.ParentStep" Type="Reference" TypeInfo="WorkflowStep" IsPersistent="true" />'
+'<AlfaProp Name="End" TechName="A_END" Caption="End" Guid="Workflow.End" Type="DateTime" IsPersistent="true" />'
+'</AlfaClass>');
+INSERT INTO alfainstid (classid, instcounter) VALUES (71, 1);
+CREATE TABLE workflow (
+    refstr character varying(20) NOT NULL,
+    instguid character varying(33),
+    name character varying(256),
+    caption character varying(256),
+    state character varying(65),
+    category character varying(256),
+    artifact character varying(20),
+    initiator character varying(20),
+    owner character varying(20),
+    template character varying(20),
+    runtimetemplate character varying(20),
+    locker character varying(20),
+    parentstep character varying(20),
+    a_end timestamp,
+    mandatemask integer,
+    alfa_instid integer NOT NULL,
+    CONSTRAINT workflow_key PRIMARY KEY (alfa_instid)
+);
+INSERT INTO alfaclass (classid, classname, classdef) VALUES (72, 'WorkflowStep',
+'<AlfaClass Name="WorkflowStep" Id="72" Caption="WorkflowStep" DBTableName="WORKFLOWSTEP" Guid="WorkflowStep" HasTable="true">'
+'<AlfaProp Name="Name" TechName="NAME" Caption="Name" Guid="WorkflowStep.Name" Type="String" Size="255" IsPersistent="true" />'
+'<AlfaProp Name="Caption" TechName="CAPTION" Caption="Caption" Guid="WorkflowStep.Caption" Type="String" Size="255" IsPersistent="true" />'
+'<AlfaProp Name="State" TechName="STATE" Caption="State" Guid="WorkflowStep.State" Type="String" Size="64" IsPersistent="true" />'
+'<AlfaProp Name="LastError" TechName="LASTERROR" Caption="LastError" Guid="WorkflowStep.LastError" Type="Text" IsPersistent="true" />'
+'<AlfaProp Name="NewArtifact" TechName="NEWARTIFACT" Caption="NewArtifact" Guid="WorkflowStep.NewArtifact" Type="Boolean" IsPersistent="true" />'
+'<AlfaProp Name="StartStep" TechName="STARTSTEP" Caption="StartStep" Guid="WorkflowStep.StartStep" Type="Boolean" IsPersistent="true" />'
+'<AlfaProp Name="Confirmable" TechName="CONFIRMABLE" Caption="Confirmable" Guid="WorkflowStep.Confirmable" Type="Boolean" IsPersistent="true" />'
+'<AlfaProp Name="ExclusiveEditRights" TechName="EXCLUSIVEEDITRIGHTS" Caption="ExclusiveEditRights" Guid="WorkflowStep.ExclusiveEditRights" Type="Boolean" IsPersistent="true" />'
+'<AlfaProp Name="ReminderFrequence" TechName="REMINDERFREQUENCE" Caption="ReminderFrequence" Guid="WorkflowStep.ReminderFrequence" Type="Integer" IsPersistent="true" />'
+'<AlfaProp Name="DueDate" TechName="DUEDATE" Caption="DueDate" Guid="WorkflowStep.DueDate" Type="DateTime" IsPersistent="true" />'
+'<AlfaProp Name="End" TechName="A_END" Caption="End" Guid="WorkflowStep.End" Type="DateTime" IsPersistent="true" />'
+'<AlfaProp Name="Workflow" TechName="WORKFLOW" Caption="Workflow" Guid="WorkflowStep.Workflow" Type="Reference" TypeInfo="Workflow" IsPersistent="true" />'
+'<AlfaProp Name="Artifact" TechName="ARTIFACT" Caption="Artifact" Guid="WorkflowStep.Artifact" Type="Reference" TypeInfo="Person" IsPersistent="true" />'
+'<AlfaProp Name="PreviousStep" TechName="PREVIOUSSTEP" Caption="PreviousStep" Guid="WorkflowStep.PreviousStep" Type="Reference" TypeInfo="WorkflowStep" IsPersistent="true" />'
+'<AlfaProp Name="Locker" TechName="LOCKER" Caption="Locker" Guid="WorkflowStep.Locker" Type="Reference" TypeInfo="Person" IsPersistent="true" />'
+'<AlfaProp Name="SignOnUsers" TechName="SIGNONUSERS" Caption="SignOnUsers" Guid="WorkflowStep.SignOnUsers" Type="ReferenceArray" TypeInfo="Person" RefSupport="true" IsPersistent="true" />'
+'<AlfaProp Name="SignOffUsers" TechName="SIGNOFFUSERS" Caption="SignOffUsers" Guid="WorkflowStep.SignOffUsers" Type="ReferenceArray" TypeInfo="Person" RefSupport="true" IsPersistent="true" />'
+'<AlfaProp Name="SignOnUserGroups" TechName="SIGNONUSERGROUPS" Caption="SignOnUserGroups" Guid="WorkflowStep.SignOnUserGroups" Type="ReferenceArray" TypeInfo="Person" RefSupport="true" IsPersistent="true" />'
+'<AlfaProp Name="SignOffUserGroups" TechName="SIGNOFFUSERGROUPS" Caption="SignOffUserGroups" Guid="WorkflowStep.SignOffUserGroups" Type="ReferenceArray" TypeInfo="Person" RefSupport="true" IsPersistent="true" />'
+'</AlfaClass>');
+INSERT INTO alfainstid (classid, instcounter) VALUES (72, 1);
+CREATE TABLE workflowstep (
+    refstr character varying(20) NOT NULL,
+    instguid character varying(33),
+    name character varying(256),
+    caption character varying(256),
+    state character varying(65),
+    lasterror text,
+    newartifact smallint,
+    startstep smallint,
+    confirmable smallint,
+    exclusiveeditrights smallint,
+    reminderfrequence integer,
+    duedate timestamp,
+    a_end timestamp,
+    workflow character varying(20),
+    artifact character varying(20),
+    previousstep character varying(20),
+    locker character varying(20),
+    mandatemask integer,
+    alfa_instid integer NOT NULL,
+    CONSTRAINT workflowstep_key PRIMARY KEY (alfa_instid)
+);
+INSERT INTO alfaclass (classid, classname, classdef) VALUES (73, 'WorkflowEventTable',
+'<AlfaClass Name="WorkflowEventTable" Id="73" Caption="WorkflowEventTable" DBTableName="WORKFLOWEVENTTABLE" Guid="WorkflowEventTable" HasTable="true">'
+'<AlfaProp Name="Workflow" TechName="WORKFLOW" Caption="Workflow" Guid="WorkflowEventTable.Workflow" Type="Reference" TypeInfo="Workflow" IsPersistent="true" />'
+'<AlfaProp Name="Step" TechName="STEP" Caption="Step" Guid="WorkflowEventTable.Step" Type="Reference" TypeInfo="WorkflowStep" IsPersistent="true" />'
+'<AlfaProp Name="Type" TechName="TYPE" Caption="Type" Guid="WorkflowEventTable.Type" Type="String" Size="64" IsPersistent="true" />'
+'<AlfaProp Name="Actor" TechName="ACTOR" Caption="Actor" Guid="WorkflowEventTable.Actor" Type="Reference" TypeInfo="Person" IsPersistent="true" />'
+'<AlfaProp Name="TimeStamp" TechName="TIMESTAMP" Caption="TimeStamp" Guid="WorkflowEventTable.TimeStamp" Type="DateTime" IsPersistent="true" />'
+'<AlfaProp Name="Message" TechName="MESSAGE" Caption="Message" Guid="WorkflowEventTable.Message" Type="Text" IsPersistent="true" />'
+'<AlfaProp Name="AffectedActors" TechName="AFFECTEDACTORS" Caption="AffectedActors" Guid="WorkflowEventTable.AffectedActors" Type="ReferenceArray" TypeInfo="Person" RefSupport="true" IsPersistent="true" />'
+'<AlfaProp Name="AffectedObjects" TechName="AFFECTEDOBJECTS" Caption="AffectedObjects" Guid="WorkflowEventTable.AffectedObjects" Type="ReferenceArray" TypeInfo="Person" RefSupport="true" IsPersistent="true" />'
+'</AlfaClass>');
+INSERT INTO alfainstid (classid, instcounter) VALUES (73, 1);
+CREATE TABLE workfloweventtable (
+    refstr character varying(20) NOT NULL,
+    instguid character varying(33),
+    workflow character varying(20),
+    step character varying(20),
+    type character varying(65),
+    actor character varying(20),
+    timestamp timestamp,
+    message text,
+    mandatemask integer,
+    alfa_instid integer NOT NULL,
+    CONSTRAINT workfloweventtable_key PRIMARY KEY (alfa_instid)
+);
+INSERT INTO alfaclass (classid, classname, classdef) VALUES (74, 'WorkflowTemplate',
+'<AlfaClass Name="WorkflowTemplate" Id="74" Caption="WorkflowTemplate" DBTableName="WORKFLOWTEMPLATE" Guid="WorkflowTemplate" HasTable="true">'
+'<AlfaProp Name="Name" TechName="NAME" Caption="Name" Guid="WorkflowTemplate.Name" Type="String" Size="255" IsPersistent="true" />'
+'<AlfaProp Name="XmlDef" TechName="XMLDEF" Caption="XmlDef" Guid="WorkflowTemplate.XmlDef" Type="Text" IsPersistent="true" />'
+'<AlfaProp Name="State" TechName="STATE" Caption="State" Guid="WorkflowTemplate.State" Type="String" Size="64" IsPersistent="true" />'
+'<AlfaProp Name="Owner" TechName="OWNER" Caption="Owner" Guid="WorkflowTemplate.Owner" Type="Reference" TypeInfo="Person" IsPersistent="true" />'
+'</AlfaClass>');
+INSERT INTO alfainstid (classid, instcounter) VALUES (74, 1);
+CREATE TABLE workflowtemplate (
+    refstr character varying(20) NOT NULL,
+    instguid character varying(33),
+    name character varying(256),
+    xmldef text,
+    state character varying(65),
+    owner character varying(20),
+    mandatemask integer,
+    alfa_instid integer NOT NULL,
+    CONSTRAINT workflowtemplate_key PRIMARY KEY (alfa_instid)
+);
+INSERT INTO alfaclass (classid, classname, classdef) VALUES (75, 'ALFA_WF_RUNTIMETEMPLATE',
+'<AlfaClass Name="ALFA_WF_RUNTIMETEMPLATE" Id="75" Caption="ALFA_WF_RUNTIMETEMPLATE" DBTableName="ALFA_WF_RUNTIMETEMPLATE" Guid="ALFA_WF_RUNTIMETEMPLATE" HasTable="true">'
+'<AlfaProp Name="XmlDef" TechName="XMLDEF" Caption="XmlDef" Guid="ALFA_WF_RUNTIMETEMPLATE.XmlDef" Type="Text" IsPersistent="true" />'
+'<AlfaProp Name="Template" TechName="TEMPLATE" Caption="Template" Guid="ALFA_WF_RUNTIMETEMPLATE.Template" Type="Reference" TypeInfo="WorkflowTemplate" IsPersistent="true" />'
+'<AlfaProp Name="TimeStamp" TechName="TIMESTAMP" Caption="TimeStamp" Guid="ALFA_WF_RUNTIMETEMPLATE.TimeStamp" Type="DateTime" IsPersistent="true" />'
+'</AlfaClass>');
+INSERT INTO alfainstid (classid, instcounter) VALUES (75, 1);
+CREATE TABLE alfa_wf_runtimetemplate (
+    refstr character varying(20) NOT NULL,
+    instguid character varying(33),
+    xmldef text,
+    template character varying(20),
+    timestamp timestamp,
+    mandatemask integer,
+    alfa_instid integer NOT NULL,
+    CONSTRAINT alfa_wf_runtimetemplate_key PRIMARY KEY (alfa_instid)
+);
+
 -- The users' permissions (AlfaUserPermissions.ReadFromDatabase: the AlfaUserPermissions XML in CONTENT of
 -- the row whose USER is the user; USER in the column A_USER, as USER is a keyword of PostgreSQL) with
 -- ADMIN's: the REST methods the SCIM end points of 032 and 033 check (CreateObjects, UpdateObjects,

@@ -1,0 +1,74 @@
+using System;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Text;
+using System.Text.RegularExpressions;
+using System.Threading.Tasks;
+using AlfaCore;
+using Microsoft.Extensions.DependencyInjection;
+using Newtonsoft.Json.Linq;
+using PrideRen.Infrastructure;
+using Xunit;
+
+namespace WebClient.Tests
+{
+    /// <summary>
+    /// 034's user menu entries User settings and Personal info, driven as its client sends them (as
+    /// in LoginFlowTests): their sub-views take ADMIN's user as base object, whose rights check asks
+    /// the workflow steps (WORKFLOWSTEP) for exclusive edit rights on it.
+    /// </summary>
+    public class UserSubviewRightsTests : IClassFixture<LoginFlowTests.RepositoryHost>
+    {
+        private readonly LoginFlowTests.RepositoryHost _host;
+
+        public UserSubviewRightsTests(LoginFlowTests.RepositoryHost host) => _host = host;
+
+        private static async Task<JObject> PostAsync(HttpClient client, string token, string action, string sessionId, JObject body, Action<HttpResponseMessage> onAnswer = null)
+        {
+            body["url"] = "http://localhost/";
+            var request = new HttpRequestMessage(HttpMethod.Post, "/Briritor/" + action) { Content = new StringContent(body.ToString(), Encoding.UTF8, "application/json") };
+            request.Headers.Add("RequestVerificationToken", token);
+            if (sessionId != null)
+                request.Headers.Add("X-briritor-sessionid", sessionId);
+            var answer = await client.SendAsync(request);
+            Assert.Equal(HttpStatusCode.OK, answer.StatusCode);
+            onAnswer?.Invoke(answer);
+            return JObject.Parse(await answer.Content.ReadAsStringAsync());
+        }
+
+        private static string Encode(string text) => string.Concat(text.Select(c => new string('x', 10) + c));
+
+        // the login as ADMIN/admin and the start page: the user session and the masthead's item ids
+        private async Task<(HttpClient client, string token, string session, string[] ids)> LoginAsync()
+        {
+            var client = _host.CreateClient();
+            string token = Regex.Match(await client.GetStringAsync("/"), "request-verification-token\" content=\"([^\"]+)\"").Groups[1].Value;
+            string session = null;
+            var login = await PostAsync(client, token, "CreateContent", null, new JObject(), a => session = a.Headers.GetValues("X-briritor-sessionid").Single());
+            string[] eData = ((string)login["script"].First(s => (string)s["scriptType"] == "login")["content"]["eData"]).Split(';');
+            await PostAsync(client, token, "HandleEvent", session, new JObject { ["type"] = "Login", [eData[0]] = Encode("ADMIN"), [eData[1]] = Encode("admin") },
+                a => session = a.Headers.GetValues("X-briritor-sessionid").Single());
+            var start = await PostAsync(client, token, "CreateContent", session, new JObject { ["type"] = "NavigateAppLink", ["urlQuery"] = "" });
+            return (client, token, session, start["script"].First(s => (string)s["scriptType"] == "masthead").SelectTokens("$..id").Select(t => (string)t).ToArray());
+        }
+
+        /// <summary>The rights of ADMIN's own object, as a presentation object with it as base object asks them (CheckViewRights).</summary>
+        [Fact]
+        public async Task The_rights_of_the_users_object_are_read()
+        {
+            var (_, _, session, _) = await LoginAsync();
+            var accessor = await _host.Services.GetRequiredService<ISessionsCache>().GetUserSessionAsync(session);
+            var state = await accessor.AcquireUserSessionStateAsync(true);
+            try
+            {
+                AlfaModelSource ms = state.UserModelSource;
+                Assert.NotEqual(AccessRights.Unknown, ms.RightsManager.GetInstanceRights(ms.User.Reference));
+            }
+            finally
+            {
+                await accessor.ReleaseUserSessionStateAsync();
+            }
+        }
+    }
+}
