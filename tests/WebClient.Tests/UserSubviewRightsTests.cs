@@ -70,5 +70,20 @@ namespace WebClient.Tests
                 await accessor.ReleaseUserSessionStateAsync();
             }
         }
+
+        /// <summary>Each entry answers its sub-view: the popup with its view's content and script.</summary>
+        [Fact]
+        public async Task User_settings_and_personal_info_open_as_sub_views()
+        {
+            var (client, token, session, ids) = await LoginAsync();
+            string[] entries = ids.Where(i => i != null && (i.StartsWith("UserSettings_") || i.StartsWith("User_"))).ToArray();
+            Assert.Equal(2, entries.Length);
+            foreach (string id in entries)
+            {
+                var answer = await PostAsync(client, token, "HandleEvent", session, new JObject { ["type"] = "MainAppToolbarClick", ["buttonId"] = id });
+                var subView = answer["script"].Single(s => (string)s["scriptType"] == "sub-view")["content"];
+                Assert.Contains("id=\"" + (string)subView["contentScript"]["containerId"] + "\"", (string)subView["contentHtml"]);
+            }
+        }
     }
 }
