@@ -615,7 +615,7 @@ namespace PrideRen
 
             // SameWindow is handled as Partial, so both lead to a partial page render below.
             if (navTargetOption == NavigationTargetOptions.SameWindow)
-                navTargetOption = NavigationTargetOptions.Partial;
+                navTargetOption = ev.NavigationTarget = NavigationTargetOptions.Partial;
 
             // please refer to ClientSideServices.js->PreprocessEvent and the associated switch statement (in the int / NextGen args case)
             // for more details
