@@ -183,6 +183,23 @@ function dataSet(model, element) {
     });
 }
 
+// An explorer (a designer's tree): a dxTreeList whose nodes come from the expand event, sent with
+// the ids of the nodes to open (the root's is empty); its answer lists them flat, each with its parent.
+function explorer(model, element) {
+    const { treeListOptions, expandNodePresentationEventType } = model.tree ?? {};
+    const sender = model.presentationObjectId;
+    $(element).dxTreeList({
+        ...treeListOptions,
+        dataSource: new DevExpress.data.CustomStore({
+            key: treeListOptions?.keyExpr ?? 'id',
+            load: async loadOptions => {
+                const answer = apply(await post('/Briritor/HandleEvent', { type: expandNodePresentationEventType, sender, nodes: loadOptions.parentIds ?? [''] }));
+                return answer?.controlData?.find(d => d.sender === sender)?.items ?? [];
+            }
+        })
+    });
+}
+
 // The controls of a view: a presentation control's toolbar and presentation object, in places
 // made in the element of its presentation object.
 function control(model, parent) {
@@ -198,6 +215,7 @@ function control(model, parent) {
             break;
         case 'Presentation':
             if (model.clientPresentationType === 'hierarchyDataSet') dataSet(model, place(model.containerId, parent));
+            else if (model.clientPresentationType === 'explorer') explorer(model, place(model.tree?.containerId, place(model.containerId, parent)));
             break;
     }
 }
