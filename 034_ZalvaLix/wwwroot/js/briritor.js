@@ -138,6 +138,24 @@ function messageDialog(model) {
     }).dxPopup('instance');
 }
 
+// A sub-view: a popup with the given options over the page, holding its content HTML and its
+// view's client models drawn in it as the page draws a view; its close sends the sub-view's close
+// event with the view as sender.
+function subView(model) {
+    const host = place(model.containerId, document.body);
+    const popup = $(host).dxPopup({
+        ...model.options,
+        visible: true,
+        contentTemplate: () => $('<div>').html(model.contentHtml ?? ''),
+        onShown: () => model.contentScript && draw.view(model.contentScript),
+        onHidden: async () => {
+            popup.dispose();
+            host.remove();
+            if (model.closeEventTypeName) await send({ type: model.closeEventTypeName, sender: model.viewId });
+        }
+    }).dxPopup('instance');
+}
+
 // A data set (dxTreeList, or dxDataGrid for a flat one): its rows come from the shaping request
 // (DS_ShapeData), which the grid sends with its paging, sorting and filtering; a cell's value is
 // its value field. A row click opens the row (DS_CellNavigation).
@@ -272,6 +290,7 @@ const draw = {
         for (const item of model.controls ?? []) control(item, element);
     },
     'message-dialog': messageDialog,
+    'sub-view': subView,
     // the server keeps a navigation's view back until the client asks for it (a Navigate button,
     // a row that opens its item)
     'ExecutePendingEvent': () => send({ type: 'ExecutePendingEvent' })
