@@ -52,6 +52,13 @@ namespace WebClient.Tests
             Regex.Matches(answer, "\"c_0\":\\{[^}]*?\"value\":\"([^\"]*)\"").Select(m => m.Groups[1].Value).ToArray();
 
         [Fact]
+        public async Task The_user_menu_of_a_user_without_names_has_an_empty_caption()
+        {
+            // ADMIN has neither first name nor name: its initials are none, not two NUL characters
+            Assert.DoesNotContain("\\u0000", await LoginAndStartAsync());
+        }
+
+        [Fact]
         public async Task The_list_sorts_and_filters_by_its_text_columns()
         {
             string[] all = UserNames(await LoginAndStartAsync());

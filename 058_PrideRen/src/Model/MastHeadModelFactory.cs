@@ -417,7 +417,7 @@ namespace PrideRen.Model
             // "JS"; an empty name part simply adds nothing.
             if (string.IsNullOrWhiteSpace(profileImageVirtualRelativePath))
             {
-                userMenu.Menu.Caption = $"{model.User.PersonFirstName.FirstOrDefault()}{model.User.PersonName.FirstOrDefault()}";
+                userMenu.Menu.Caption = string.Concat(model.User.PersonFirstName.Take(1).Concat(model.User.PersonName.Take(1)));
             }
 
             // The personal info entry is skipped for anonymous users and when the platform setting
