@@ -70,6 +70,7 @@ namespace TalleRia.PresentationResponseConverters
             {
                 case ViewHostingLocation.MainContent:
                 case ViewHostingLocation.SubView:
+                case ViewHostingLocation.ExplorerRightPart:
                     viewName = "AlfaView";
                     break;
                 // An update renders only the item view, since the hosting element already exists
