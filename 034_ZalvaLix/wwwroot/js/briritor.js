@@ -171,7 +171,7 @@ function dataSet(model, element) {
                 const value = loadOptions[name];
                 if (value !== undefined && value !== null) event[name] = typeof value === 'object' ? JSON.stringify(value) : String(value);
             }
-            const content = apply(await post('/Briritor/HandleEvent', event))?.controlData?.find(d => d.sender === sender)?.content ?? {};
+            const content = (await send(event))?.controlData?.find(d => d.sender === sender)?.content ?? {};
             const rows = (content.data ?? []).map(row => {
                 const values = { ...row, cells: {} };
                 for (const column of columns) {
@@ -211,7 +211,7 @@ function explorer(model, element) {
         dataSource: new DevExpress.data.CustomStore({
             key: treeListOptions?.keyExpr ?? 'id',
             load: async loadOptions => {
-                const answer = apply(await post('/Briritor/HandleEvent', { type: expandNodePresentationEventType, sender, nodes: loadOptions.parentIds ?? [''] }));
+                const answer = await send({ type: expandNodePresentationEventType, sender, nodes: loadOptions.parentIds ?? [''] });
                 return answer?.controlData?.find(d => d.sender === sender)?.items ?? [];
             }
         })
