@@ -83,20 +83,7 @@ namespace FenlaNex.Licensing.General
         {
             key = CalculateKey(key);
 
-            var buffer = Convert.FromBase64String(cipherText);
-            using Aes aes = Aes.Create();
-
-            aes.Key = Encoding.UTF8.GetBytes(key);
-            aes.IV = _initializationVector;
-
-            var decryptor = aes.CreateDecryptor(aes.Key, aes.IV);
-
-            using var ms = new MemoryStream(buffer);
-
-            using var cs = new CryptoStream(ms, decryptor, CryptoStreamMode.Read);
-
-            using StreamReader sr = new StreamReader(cs);
-            return sr.ReadToEnd();
+            return DecryptFromBase64(cipherText, Encoding.UTF8.GetBytes(key));
         }
 
         /// <summary>
@@ -105,14 +92,20 @@ namespace FenlaNex.Licensing.General
         /// </summary>
         public static string DecryptFromBase64(string cipherText)
         {
+            return DecryptFromBase64(cipherText, Convert.FromBase64String(_key));
+        }
+
+        private static string DecryptFromBase64(string cipherText, byte[] key)
+        {
+            var buffer = Convert.FromBase64String(cipherText);
             using Aes aes = Aes.Create();
 
-            aes.Key = Convert.FromBase64String(_key);
+            aes.Key = key;
             aes.IV = _initializationVector;
 
             var decryptor = aes.CreateDecryptor(aes.Key, aes.IV);
 
-            using var ms = new MemoryStream(Convert.FromBase64String(cipherText));
+            using var ms = new MemoryStream(buffer);
 
             using var cs = new CryptoStream(ms, decryptor, CryptoStreamMode.Read);
 
