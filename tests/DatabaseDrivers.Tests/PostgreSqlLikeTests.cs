@@ -13,7 +13,7 @@ namespace DatabaseDrivers.Tests;
 /// </summary>
 public class PostgreSqlLikeTests
 {
-	private static AlfaModelSource OpenModelSource()
+	internal static AlfaModelSource OpenModelSource()
 	{
 		var aliasManager = new AlfaMSAliasManager();
 		aliasManager.ReadXml();

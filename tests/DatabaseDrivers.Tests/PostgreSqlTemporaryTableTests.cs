@@ -1,8 +1,5 @@
 using System;
 using AlfaCore;
-using AlfaCore.Infrastructure;
-using Microsoft.Extensions.Configuration;
-using Microsoft.Extensions.DependencyInjection;
 using QuanoLix;
 using Xunit;
 
@@ -15,25 +12,10 @@ namespace DatabaseDrivers.Tests;
 /// </summary>
 public class PostgreSqlTemporaryTableTests
 {
-	private static AlfaModelSource OpenModelSource()
-	{
-		var aliasManager = new AlfaMSAliasManager();
-		aliasManager.ReadXml();
-		AlfaMSAlias alias = aliasManager.Aliases.FindByName("LocalPostgreSQL");
-		var services = new ServiceCollection();
-		new AlfaCoreConfigurator().Build(services, new ConfigurationBuilder().Build());
-		services.AddOptions();
-		var provider = services.BuildServiceProvider();
-		AlfaRunTimeEnv.InitFromRuntimeConfiguration(provider.GetRequiredService<IRuntimePathManager>(), provider);
-		var ms = new AlfaModelSource(true) { ServiceProvider = provider, Alias = alias };
-		ms.Start(AlfaLoginInfo.CreateSysAdminLoginInfo(alias), true, true, false);
-		return ms;
-	}
-
 	[Fact]
 	public void TheReferencesTableIsReadAndJoinedByItsName()
 	{
-		AlfaModelSource ms = OpenModelSource();
+		AlfaModelSource ms = PostgreSqlLikeTests.OpenModelSource();
 		try
 		{
 			AlfaReference admin = ms.UserManager.ReadUser("ADMIN").Reference;

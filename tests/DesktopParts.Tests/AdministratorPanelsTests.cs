@@ -1,7 +1,4 @@
 using AlfaCore;
-using AlfaCore.Infrastructure;
-using Microsoft.Extensions.Configuration;
-using Microsoft.Extensions.DependencyInjection;
 using Xunit;
 using ZalraNo;
 
@@ -17,16 +14,7 @@ namespace DesktopParts.Tests
 		[Fact]
 		public void TheUsersPanelListsTheUsersWithTheirLoginDetailAndTheirPasswordsStillCheck()
 		{
-			var aliasManager = new AlfaMSAliasManager();
-			aliasManager.ReadXml();
-			AlfaMSAlias alias = aliasManager.Aliases.FindByName("LocalPostgreSQL");
-			var services = new ServiceCollection();
-			new AlfaCoreConfigurator().Build(services, new ConfigurationBuilder().Build());
-			services.AddOptions();
-			var provider = services.BuildServiceProvider();
-			AlfaRunTimeEnv.InitFromRuntimeConfiguration(provider.GetRequiredService<IRuntimePathManager>(), provider);
-			var ms = new AlfaModelSource(true) { AlfaProduct = AlfaProducts.Admin, ServiceProvider = provider, Alias = alias };
-			ms.Start(AlfaLoginInfo.CreateSysAdminLoginInfo(alias), true, false, false);
+			AlfaModelSource ms = AssembliesPanelTests.OpenModelSource();
 			try
 			{
 				// AlfaUserDataSetPanel.GetDataSet's join and columns

@@ -37,7 +37,7 @@ namespace DesktopParts.Tests
 			return new AlfaAdminAssembliesDataSetPanel(ms, true);
 		}
 
-		private static AlfaModelSource OpenModelSource()
+		internal static AlfaModelSource OpenModelSource()
 		{
 			var aliasManager = new AlfaMSAliasManager();
 			aliasManager.ReadXml();

@@ -40,7 +40,7 @@ namespace WebClient.Tests
 
         public LoginFlowTests(RepositoryHost host) => _host = host;
 
-        private static async Task<HttpResponseMessage> PostAsync(HttpClient client, string action, string token, string sessionId, JObject body)
+        internal static async Task<HttpResponseMessage> PostAsync(HttpClient client, string action, string token, string sessionId, JObject body)
         {
             var request = new HttpRequestMessage(HttpMethod.Post, "/Briritor/" + action) { Content = new StringContent(body.ToString(), Encoding.UTF8, "application/json") };
             request.Headers.Add("RequestVerificationToken", token);
@@ -50,7 +50,7 @@ namespace WebClient.Tests
         }
 
         // as the login script sends a field: each character after ten others (EncryptedLoginData.DecryptString)
-        private static string Encode(string text) => string.Concat(text.Select(c => new string('x', 10) + c));
+        internal static string Encode(string text) => string.Concat(text.Select(c => new string('x', 10) + c));
 
         [Fact]
         public async Task ADMIN_logs_in_and_the_new_session_answers_content()

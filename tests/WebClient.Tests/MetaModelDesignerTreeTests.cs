@@ -26,11 +26,7 @@ namespace WebClient.Tests
         private async Task<HttpResponseMessage> PostAsync(string action, JObject body)
         {
             body["url"] = "http://localhost/";
-            var request = new HttpRequestMessage(HttpMethod.Post, "/Briritor/" + action) { Content = new StringContent(body.ToString(), Encoding.UTF8, "application/json") };
-            request.Headers.Add("RequestVerificationToken", _token);
-            if (_session != null)
-                request.Headers.Add("X-briritor-sessionid", _session);
-            var answer = await _client.SendAsync(request);
+            var answer = await LoginFlowTests.PostAsync(_client, action, _token, _session, body);
             if (answer.Headers.TryGetValues("X-briritor-sessionid", out var ids))
                 _session = ids.Single();
             return answer;
@@ -50,8 +46,7 @@ namespace WebClient.Tests
             _token = Regex.Match(await _client.GetStringAsync("/"), "request-verification-token\" content=\"([^\"]+)\"").Groups[1].Value;
             var login = JObject.Parse(await (await PostAsync("CreateContent", new JObject())).Content.ReadAsStringAsync());
             string[] eData = ((string)login["script"].First(s => (string)s["scriptType"] == "login")["content"]["eData"]).Split(';');
-            string Encode(string text) => string.Concat(text.Select(c => new string('x', 10) + c));
-            await PostAsync("HandleEvent", new JObject { ["type"] = "Login", [eData[0]] = Encode("ADMIN"), [eData[1]] = Encode("admin") });
+            await PostAsync("HandleEvent", new JObject { ["type"] = "Login", [eData[0]] = LoginFlowTests.Encode("ADMIN"), [eData[1]] = LoginFlowTests.Encode("admin") });
             await PostAsync("CreateContent", new JObject { ["type"] = "NavigateAppLink", ["urlQuery"] = "" });
             string link = "?alfa_param=" + Uri.EscapeDataString(Convert.ToBase64String(Encoding.UTF8.GetBytes("?Navigate_ExpandDesigner=0-0-0&View=MetaModel")));
             Assert.Equal(HttpStatusCode.OK, (await PostAsync("HandleEvent", new JObject { ["type"] = "NavigateAppLink", ["arg"] = link })).StatusCode);

@@ -18,30 +18,20 @@ namespace WebClient.Tests
 
         public ReloadAtViewLinkTests(LoginFlowTests.RepositoryHost host) => _host = host;
 
-        private static async Task<HttpResponseMessage> PostAsync(HttpClient client, string action, string token, string sessionId, JObject body)
-        {
-            var request = new HttpRequestMessage(HttpMethod.Post, "/Briritor/" + action) { Content = new StringContent(body.ToString(), Encoding.UTF8, "application/json") };
-            request.Headers.Add("RequestVerificationToken", token);
-            if (sessionId != null)
-                request.Headers.Add("X-briritor-sessionid", sessionId);
-            return await client.SendAsync(request);
-        }
-
         [Fact]
         public async Task A_reload_at_the_lists_view_link_answers_the_list_not_a_reload_of_its_own_address()
         {
             var client = _host.CreateClient();
             string token = Regex.Match(await client.GetStringAsync("/"), "request-verification-token\" content=\"([^\"]+)\"").Groups[1].Value;
-            var login = await PostAsync(client, "CreateContent", token, null, new JObject { ["url"] = "http://localhost/" });
+            var login = await LoginFlowTests.PostAsync(client, "CreateContent", token, null, new JObject { ["url"] = "http://localhost/" });
             string[] eData = ((string)JObject.Parse(await login.Content.ReadAsStringAsync())["script"].First(s => (string)s["scriptType"] == "login")["content"]["eData"]).Split(';');
-            string Encode(string text) => string.Concat(text.Select(c => new string('x', 10) + c));
-            var answer = await PostAsync(client, "HandleEvent", token, login.Headers.GetValues("X-briritor-sessionid").Single(),
-                new JObject { ["type"] = "Login", [eData[0]] = Encode("ADMIN"), [eData[1]] = Encode("admin"), ["url"] = "http://localhost/" });
-            var start = await PostAsync(client, "CreateContent", token, answer.Headers.GetValues("X-briritor-sessionid").Single(),
+            var answer = await LoginFlowTests.PostAsync(client, "HandleEvent", token, login.Headers.GetValues("X-briritor-sessionid").Single(),
+                new JObject { ["type"] = "Login", [eData[0]] = LoginFlowTests.Encode("ADMIN"), [eData[1]] = LoginFlowTests.Encode("admin"), ["url"] = "http://localhost/" });
+            var start = await LoginFlowTests.PostAsync(client, "CreateContent", token, answer.Headers.GetValues("X-briritor-sessionid").Single(),
                 new JObject { ["type"] = "NavigateAppLink", ["urlQuery"] = "", ["url"] = "http://localhost/" });
             string link = (string)JObject.Parse(await start.Content.ReadAsStringAsync())["navigation"][0]["href"];
 
-            var reload = await PostAsync(client, "CreateContent", token, null, new JObject { ["type"] = "NavigateAppLink", ["urlQuery"] = link, ["url"] = "http://localhost/" + link });
+            var reload = await LoginFlowTests.PostAsync(client, "CreateContent", token, null, new JObject { ["type"] = "NavigateAppLink", ["urlQuery"] = link, ["url"] = "http://localhost/" + link });
             var content = JObject.Parse(await reload.Content.ReadAsStringAsync());
             Assert.NotEqual("same-window", (string)content["navigation"]?[0]?["navigateTo"]);
             Assert.Contains("\"BATCH\"", content.ToString(Newtonsoft.Json.Formatting.None));

@@ -32,17 +32,11 @@ namespace WebClient.Tests
             public JToken Masthead;
         }
 
-        private async Task<HttpResponseMessage> PostAsync(Browser browser, string action, string sessionId, JObject body)
+        private Task<HttpResponseMessage> PostAsync(Browser browser, string action, string sessionId, JObject body)
         {
             body["url"] = "http://localhost/";
-            var request = new HttpRequestMessage(HttpMethod.Post, "/Briritor/" + action) { Content = new StringContent(body.ToString(), Encoding.UTF8, "application/json") };
-            request.Headers.Add("RequestVerificationToken", browser.Token);
-            if (sessionId != null)
-                request.Headers.Add("X-briritor-sessionid", sessionId);
-            return await browser.Client.SendAsync(request);
+            return LoginFlowTests.PostAsync(browser.Client, action, browser.Token, sessionId, body);
         }
-
-        private static string Encode(string text) => string.Concat(text.Select(c => new string('x', 10) + c));
 
         // a new browser: the page, the login as ADMIN/admin and the start page's content
         private async Task<Browser> LoginAsync()
@@ -52,7 +46,7 @@ namespace WebClient.Tests
             var login = await PostAsync(browser, "CreateContent", null, new JObject());
             string[] eData = ((string)JObject.Parse(await login.Content.ReadAsStringAsync())["script"].First(s => (string)s["scriptType"] == "login")["content"]["eData"]).Split(';');
             var answer = await PostAsync(browser, "HandleEvent", login.Headers.GetValues("X-briritor-sessionid").Single(),
-                new JObject { ["type"] = "Login", [eData[0]] = Encode("ADMIN"), [eData[1]] = Encode("admin") });
+                new JObject { ["type"] = "Login", [eData[0]] = LoginFlowTests.Encode("ADMIN"), [eData[1]] = LoginFlowTests.Encode("admin") });
             browser.Session = answer.Headers.GetValues("X-briritor-sessionid").Single();
             var start = await PostAsync(browser, "CreateContent", browser.Session, new JObject { ["type"] = "NavigateAppLink", ["urlQuery"] = "" });
             browser.Masthead = JObject.Parse(await start.Content.ReadAsStringAsync())["script"].First(s => (string)s["scriptType"] == "masthead");

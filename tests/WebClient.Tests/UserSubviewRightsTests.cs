@@ -27,17 +27,11 @@ namespace WebClient.Tests
         private static async Task<JObject> PostAsync(HttpClient client, string token, string action, string sessionId, JObject body, Action<HttpResponseMessage> onAnswer = null)
         {
             body["url"] = "http://localhost/";
-            var request = new HttpRequestMessage(HttpMethod.Post, "/Briritor/" + action) { Content = new StringContent(body.ToString(), Encoding.UTF8, "application/json") };
-            request.Headers.Add("RequestVerificationToken", token);
-            if (sessionId != null)
-                request.Headers.Add("X-briritor-sessionid", sessionId);
-            var answer = await client.SendAsync(request);
+            var answer = await LoginFlowTests.PostAsync(client, action, token, sessionId, body);
             Assert.Equal(HttpStatusCode.OK, answer.StatusCode);
             onAnswer?.Invoke(answer);
             return JObject.Parse(await answer.Content.ReadAsStringAsync());
         }
-
-        private static string Encode(string text) => string.Concat(text.Select(c => new string('x', 10) + c));
 
         // the login as ADMIN/admin and the start page: the user session and the masthead's item ids
         private async Task<(HttpClient client, string token, string session, string[] ids)> LoginAsync()
@@ -47,7 +41,7 @@ namespace WebClient.Tests
             string session = null;
             var login = await PostAsync(client, token, "CreateContent", null, new JObject(), a => session = a.Headers.GetValues("X-briritor-sessionid").Single());
             string[] eData = ((string)login["script"].First(s => (string)s["scriptType"] == "login")["content"]["eData"]).Split(';');
-            await PostAsync(client, token, "HandleEvent", session, new JObject { ["type"] = "Login", [eData[0]] = Encode("ADMIN"), [eData[1]] = Encode("admin") },
+            await PostAsync(client, token, "HandleEvent", session, new JObject { ["type"] = "Login", [eData[0]] = LoginFlowTests.Encode("ADMIN"), [eData[1]] = LoginFlowTests.Encode("admin") },
                 a => session = a.Headers.GetValues("X-briritor-sessionid").Single());
             var start = await PostAsync(client, token, "CreateContent", session, new JObject { ["type"] = "NavigateAppLink", ["urlQuery"] = "" });
             return (client, token, session, start["script"].First(s => (string)s["scriptType"] == "masthead").SelectTokens("$..id").Select(t => (string)t).ToArray());

@@ -65,7 +65,7 @@ namespace WebServices.Tests
         }
 
         /// <summary>The authenticator app's code of the base32 key now (RFC 6238, as Identity checks it).</summary>
-        private static string Code(string key)
+        internal static string Code(string key)
         {
             var bytes = new List<byte>();
             int buffer = 0, bits = 0;

@@ -1,5 +1,4 @@
 using System;
-using System.Buffers.Binary;
 using System.Collections.Generic;
 using System.IdentityModel.Tokens.Jwt;
 using System.IO;
@@ -84,28 +83,15 @@ namespace WebServices.Tests
                 using var client = new HttpClient { BaseAddress = new Uri(((IServer)app.Services.GetService(typeof(IServer))).Features.Get<IServerAddressesFeature>().Addresses.First()) };
                 var form = new FormUrlEncodedContent(new Dictionary<string, string> { ["userName"] = "admin@example.test", ["password"] = "Passw0rd!x" });
                 string key = Regex.Match(await (await client.PostAsync("Account/Register", form)).Content.ReadAsStringAsync(), "<code>([A-Z2-7]+)</code>").Groups[1].Value;
-                await client.PostAsync("Account/EnableAuthenticator", new FormUrlEncodedContent(new Dictionary<string, string> { ["code"] = Code(key) }));
+                await client.PostAsync("Account/EnableAuthenticator", new FormUrlEncodedContent(new Dictionary<string, string> { ["code"] = ScimSiteAccountTests.Code(key) }));
                 await client.PostAsync("Account/Login", form);
-                await client.PostAsync("Account/LoginWithCode", new FormUrlEncodedContent(new Dictionary<string, string> { ["code"] = Code(key) }));
-                await act(client, () => Code(key));
+                await client.PostAsync("Account/LoginWithCode", new FormUrlEncodedContent(new Dictionary<string, string> { ["code"] = ScimSiteAccountTests.Code(key) }));
+                await act(client, () => ScimSiteAccountTests.Code(key));
             }
             finally
             {
                 await app.StopAsync();
             }
-        }
-
-        /// <summary>The authenticator app's code of the base32 key now (RFC 6238).</summary>
-        private static string Code(string key)
-        {
-            byte[] secret = new byte[key.Length * 5 / 8];
-            for (int bit = 0; bit < secret.Length * 8; bit++)
-                if (("ABCDEFGHIJKLMNOPQRSTUVWXYZ234567".IndexOf(key[bit / 5]) >> (4 - bit % 5) & 1) != 0)
-                    secret[bit / 8] |= (byte)(0x80 >> (bit % 8));
-            byte[] step = new byte[8];
-            BinaryPrimitives.WriteInt64BigEndian(step, DateTimeOffset.UtcNow.ToUnixTimeSeconds() / 30);
-            byte[] hash = HMACSHA1.HashData(secret, step);
-            return ((BinaryPrimitives.ReadInt32BigEndian(hash.AsSpan(hash[^1] & 15)) & 0x7fffffff) % 1000000).ToString("D6");
         }
     }
 }
