@@ -622,147 +622,431 @@ namespace QuanoLix
 
         [Description("Briritor Public Favorites")]
         BriritorPublicFavorites,
+
+        [Description("Save")]
         Save = 196,
+
+        [Description("Last Updated")]
         LastUpdated = 197,
+
+        [Description("Not Applicable")]
         EmptyValue = 198,
+
+        [Description("Update Content")]
         UpdateContentText = 199,
+
+        [Description("Save")]
         SUBMIT = 200,
+
+        [Description("(metrics calculated {0} ago)")]
         sCalculatedMetrics = 201,
+
+        [Description("{0} min")]
         minutesSingular = 202,
+
+        [Description("{0} h")]
         hours = 203,
+
+        [Description("Save Changes")]
         SaveExpandChanges = 204,
+
+        [Description("Recently Added")]
         RecentlyAdded = 205,
+
+        [Description("Not Applicable")]
         NotApply_446 = 206,
+
+        [Description("Caption")]
         strCaption = 207,
+
+        [Description("The control is not a value control.")]
         err_NotAValueControl = 208,
+
+        [Description("Property name was not set for a value control.")]
         err_NoPropertyForValueControl = 209,
+
+        [Description("View base reference was not set for a view with value controls.")]
         err_NoInstanceAssociated = 210,
+
+        [Description("OK")]
         btnOk = 211,
+
+        [Description("View Layout")]
         ViewLayout = 212,
+
+        [Description("User Preferences")]
         UserPreferences = 213,
+
+        [Description("User Settings")]
         UserInfo = 214,
+
+        [Description("Email Address")]
         UserEMail = 215,
+
+        [Description("Profile Picture")]
         UserAvatar = 216,
+
+        [Description("Unit")]
         UNIT = 217,
+
+        [Description("UI theme loaded per default on login.")]
         UISkin_Hint = 218,
+
+        [Description("Card Settings")]
         UICRCARD_POPUPTITLE = 219,
+
+        [Description("Theme")]
         Theme = 220,
+
+        [Description("Turn the toggle on to display the column in the dataset. Drag and drop the column entries to reorder the columns in the dataset.")]
         SelectedColumnsAndOrder = 221,
+
+        [Description("Select the visual theme of the user interface.")]
         SelectTheVisualTheme = 222,
+
+        [Description("Select the Interface Language")]
         SelectTheInterfaceLanguage = 223,
+
+        [Description("Select Columns to Display")]
         SelectColumnToDisplay = 224,
+
+        [Description("Use Default Currency As Unit")]
         SCPreview_DefaultCurrencyAsUnit = 225,
+
+        [Description("Card Template")]
         SCPreview_CardTemplate = 226,
+
+        [Description("Retype your new password and press the Save button.")]
         RetypeYourNewPasswordAndPressTheSaveButton = 227,
+
+        [Description("Retype Password")]
         RetypePassword = 228,
+
+        [Description("Restore Page")]
         RestoreCAEndUserPage = 229,
+
+        [Description("Restore Content Page")]
         RestoreCAContentPage = 230,
+
+        [Description("Resolution")]
         Resolution = 231,
+
+        [Description("Reports")]
         ReportsSection = 232,
+
+        [Description("Radar Chart")]
         RadarChartType = 233,
+
+        [Description("Radar")]
         Radar = 234,
+
+        [Description("Attribute Groups")]
         PropGroupSection = 235,
+
+        [Description("User profile that opens per default on login.")]
         ProfileMessage = 236,
+
+        [Description("Profile")]
         Profile = 237,
+
+        [Description("Pie Chart")]
         PieChartType = 238,
+
+        [Description("Pie")]
         Pie = 239,
+
+        [Description("New Password")]
         Password = 240,
+
+        [Description("Page Name")]
         PageName = 241,
+
+        [Description("Old Password")]
         OldPassword = 242,
+
+        [Description("No violations")]
         NoViolations = 243,
+
+        [Description("No data to display")]
         NoData = 244,
+
+        [Description("Add New Page")]
         NewCAEndUserPage = 245,
+
+        [Description("Navigate to the selected object to view more information.")]
         NavigateTooltip = 246,
+
+        [Description("Navigate to Resolution")]
         NavResolution = 247,
+
+        [Description("Turn the toggle on to display the column in the dataset. Drag and drop the column entries to reorder the columns in the dataset.")]
         NameWithParam = 248,
+
+        [Description("My Personal Details")]
         MyPersonalDetails = 249,
+
+        [Description("My Content Items")]
         MyContentItemsMenuCaption = 250,
+
+        [Description("The report has not been executed yet. Press Yes to execute the report and display its data.")]
         MsgPressYesToExecuteReport = 251,
+
+        [Description("No data is available to display. It may be that either no data is defined, filters are set that hide the data, or a mandatory filter is not set.")]
         MsgDataUnavailableForDisplaying = 252,
+
+        [Description("Maximum Severity")]
         MaximumSeverity = 253,
+
+        [Description("Line Chart")]
         LineChartType = 254,
+
+        [Description("Line")]
         Line = 255,
+
+        [Description("Language")]
         Language = 256,
+
+        [Description("Is none of")]
         IsNoneOfFilterOperationCaption = 257,
+
+        [Description("Is any of")]
         IsAnyOfFilterOperationCaption = 258,
+
+        [Description("Involved Objects from Different Classes")]
         InvolvedObjectsFromDifferentClasses = 259,
+
+        [Description("KPI/Metrics")]
         IndicatorSection = 260,
+
+        [Description("Import View")]
         ImportThisView = 261,
+
+        [Description("Click the arrow to upload an image of your choice as your profile picture.")]
         ImageOfYourChoice = 262,
+
+        [Description("User profile that opens per default on login.")]
         HintProfile = 263,
+
+        [Description("Languages")]
         GroupBox_Languages = 264,
+
+        [Description("System Preferences")]
         GrbSystemPreferences = 265,
+
+        [Description("Unit")]
         FormUsersEdit_Unit = 266,
+
+        [Description("Value Color")]
         FormUsersEdit_UIItem = 267,
+
+        [Description("Title")]
         FormMain_AlarmTitle = 268,
+
+        [Description("Description")]
         FormLoginSettings_Description = 269,
+
+        [Description("Grouping Operation")]
         FormDashSettings_TypeOfAction = 270,
+
+        [Description("Grouping Filter")]
         FormAlarmsSettings_Filter = 271,
+
+        [Description("Grouping Operation Column")]
         FormAlarmsSettings_Column = 272,
+
+        [Description("The favorite that you are trying to navigate to no longer exists. Caption: {0}, View: {1}. Do you want to delete the favorite?")]
         FavoriteItemMissing = 273,
+
+        [Description("Export This View")]
         ExportThisView = 274,
+
+        [Description("Export All Views")]
         ExportAllThisViews = 275,
+
+        [Description("Expand View")]
         ExpandView = 276,
+
+        [Description("Enter your old password and press the Save button.")]
         EnterYourOldPasswordAndPressTheSaveButton = 277,
+
+        [Description("Enter your new password and press the Save button.")]
         EnterYourNewPasswordAndPressTheSaveButton = 278,
+
+        [Description("Enter a new valid email address and press the Save button.")]
         EnterANewValidEmpleadoAndPressTheSaveButton = 279,
+
+        [Description("Edit")]
         Edit = 280,
+
+        [Description("Doughnut Chart")]
         DoughnutChartType = 281,
+
+        [Description("Doughnut")]
         Doughnut = 282,
+
+        [Description("Delete Page")]
         DeleteCAEndUserPage = 283,
+
+        [Description("This will delete {0} items.{1}Are you sure you want to delete?")]
         DeleteBookmarkObjectsConfirmation = 284,
+
+        [Description("Are you sure you want to delete this item?")]
         DeleteBookmarkObjectConfirmation = 285,
+
+        [Description("New Page")]
         DefaultEmptyPageName = 286,
+
+        [Description("Data Workbenches")]
         DataWorkbenchesSection = 287,
+
+        [Description("Number of {0} with {1}: {2}")]
         DataQualityCaptionNumberOfObjects = 288,
+
+        [Description("Use Default Currency As Measurement Unit")]
         DW_POPUP_USEDEFAULTCURRENCYASMEASUREMENTUNIT = 289,
+
+        [Description("Card Template")]
         DW_POPUP_CARDTEMPLATE = 290,
+
+        [Description("Grouping Operation")]
         DW_POPUP_CARDGROUPINGOPERATION = 291,
+
+        [Description("Grouping Filter")]
         DW_POPUP_CARDGROUPINGFILTER = 292,
+
+        [Description("Are you sure you want to delete the selected item?")]
         DWBBookmarksMsgDeleteOnlyGroup = 293,
+
+        [Description("This will delete {0} items.{1}Are you sure you want to delete?")]
         DWBBookmarksMsgDeleteMultipleGroups = 294,
+
+        [Description("Customize Columns")]
         CustomizeColums = 295,
+
+        [Description("Current Profile")]
         CurrentProfile = 296,
+
+        [Description("Manage Content on Page")]
         ContentArea_Buttons_AddContent_Dialog_Title = 297,
+
+        [Description("Content Areas")]
         ContentAreaSection = 298,
+
+        [Description("Page Caption")]
         ContentAreaPageCaption = 299,
+
+        [Description("Change Email")]
         ChangeEmail = 300,
+
+        [Description("Categorized Visual Items")]
         CategorizedVisualItemsSection = 301,
+
+        [Description("Configure Buttons")]
         Caption_POSettings = 302,
+
+        [Description("Theme")]
         CaptionTheme = 303,
+
+        [Description("Profile")]
         CaptionProfile = 304,
+
+        [Description("Object")]
         CaptionObjectDataSet = 305,
+
+        [Description("Manage Content on Page")]
         CaptionContentAreaAddConetnt = 306,
+
+        [Description("Content Area Page")]
         CaPo_ContentArea_Tab_CAPO = 307,
+
+        [Description("Page Caption")]
         CaPo_ContentArea_CAPOCaption = 308,
+
+        [Description("Additional Data")]
         CONTROL_OPTIONALPROPERTIES = 309,
+
+        [Description("Mandatory Data")]
         CONTROL_MANDATORYPROPERTIES = 310,
+
+        [Description("(Blanks)")]
         CONTROL_EMPTY_AND_BLANK = 311,
+
+        [Description("Create New {0}")]
         CONTROLCAPTION_MAKE_NEW = 312,
+
+        [Description("Color")]
         COLOR = 313,
+
+        [Description("Available Columns")]
         CA_AvailableColumns = 314,
+
+        [Description("Rename Page")]
         CARenamePage = 315,
+
+        [Description("OK")]
         Button_OkText = 316,
+
+        [Description("Business Functions")]
         BusinessFunctionsSection = 317,
+
+        [Description("Customize Card Settings")]
         BtnPersCustomize = 318,
+
+        [Description("Briritor Public Favorites")]
         Bookmark_RootPublicFolderName = 319,
+
+        [Description("Briritor Public Favorites")]
         BookMarkGalleryPublicFolderCaption = 320,
+
+        [Description("Manage Favorites")]
         BookMarkGalleryAllFavoritesButtonCaption = 321,
+
+        [Description("Bar Chart")]
         BarChartType = 322,
+
+        [Description("Bar")]
         Bar = 323,
+
+        [Description("Picture")]
         Avatar = 324,
+
+        [Description("Area Chart")]
         AreaChartType = 325,
+
+        [Description("Area")]
         Area = 326,
+
+        [Description("Select the checkbox if the visualization of business graphics shall be animated.")]
         AnimationsInfo = 327,
+
+        [Description("Animated Visualizations")]
         Animations = 328,
+
+        [Description("My Content Items")]
         AlfaContentRepositoryRepositoryItem = 329,
+
+        [Description("Reports")]
         AlfaContentRepositoryReport = 330,
+
+        [Description("Attribute Groups")]
         AlfaContentRepositoryPropertyGroup = 331,
+
+        [Description("Content Areas")]
         AlfaContentRepositoryObjectView = 332,
+
+        [Description("KPI/Metrics")]
         AlfaContentRepositoryIndicator = 333,
+
+        [Description("Add New Page")]
         AddPageToContentArea = 334,
+
+        [Description("Add New Page")]
         AddNewPageCaption = 335,
+
+        [Description("No")]
         AUT_NO_STR = 336,
+
+        [Description("OK")]
         ACCEPT = 337,
         [Description("Close")]
         GDVCelosePopup = 338,

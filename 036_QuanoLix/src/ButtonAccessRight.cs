@@ -12,6 +12,8 @@ namespace QuanoLix
 
         [Description("Access")]
         Access = 1,
+
+        [Description("Hidden but Accessible by ID")]
         HiddenButById = 4,
     }
 }

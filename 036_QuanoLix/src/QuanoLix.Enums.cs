@@ -224,24 +224,100 @@ namespace QuanoLix
 
 		[Description("Paste operation of calculated properties into not calculated property set and vice versa is not supported.")]
 		PASTE_NOT_ALLOWED_DIFFERENT_PROP_SET = 33,
+
+		[Description("The ADIF scheme '{0}' has been started.")]
 		SchemeStarted = 34,
+
+		[Description("The ADIF scheme '{0}' has been executed.")]
 		SchemeFinished = 35,
+
+		[Description("Your password has been changed successfully.")]
 		PasswordModified = 36,
+
+		[Description("No data sources are available for the search.")]
 		ДляПоискаНетДоступныхИсточниковДанных = 37,
+
+		[Description("{0} Selected")]
 		Rows_Selected = 38,
+
+		[Description("{0} Rows")]
 		Rows = 39,
+
+		[Description("Partner Edition")]
 		PartnerEdition = 40,
+
+		[Description("Partner License")]
 		Partner = 41,
+
+		[Description("The unsaved changes have been saved.")]
 		NotSavedChanges = 42,
+
+		[Description("This function is not implemented.")]
 		NotImplemented = 43,
+
+		[Description("This object is not available for editing.")]
 		InstanceIsNotForEditing = 44,
+
+		[Description("The indicators have been re-evaluated.")]
 		COM_MSG_IND_REVALUATED = 45,
+
 		/// New messages of their own (no existing message says this), numbered on from 46.
-		ClsSetInvalidClass = 46, ThisWillReplaceTheConditionInformationUsedOrAttached = 47, ACTIONAffected = 48, OperCanNotBeUndone = 49,
-		RestartAfterPropertyHintsLoaded = 50, InstancesDeactivated = 51, InstancesActivitated = 52, AsyncCleanupOperationInfo = 53, TempFileGeneratingAsync = 54,
-		sbHierarchDataWorkbench = 55, sbNumberOfLoadedDefs = 56, MsgExpressionExist = 57, ReplaceItem = 58,
-		AlfaCanNotDisplayTheDefinitionWhenYouPasteItInAClassSettingsDefinitionWithAnotherClassName = 59, ZalsaLioTree_WarningInfoheritanceClass = 60,
-		ZalsaLioTree_WarningInfoheritanceCDF = 61, QUESTION_REMOVE_AUTOSENTENCE = 62, OPERATIONFINISHEDNORESULTS = 63, DataIsSaved = 64,
+		[Description("The class settings cannot be pasted here because they belong to another class.")]
+		ClsSetInvalidClass = 46,
+
+		[Description("This will replace the condition information used or attached. Do you want to continue?")]
+		ThisWillReplaceTheConditionInformationUsedOrAttached = 47,
+
+		[Description("The ADIF scheme '{0}' has been triggered for asynchronous execution.")]
+		ACTIONAffected = 48,
+
+		[Description("This operation cannot be undone. Do you want to continue?")]
+		OperCanNotBeUndone = 49,
+
+		[Description("Briritor must be restarted after the property hints have been loaded. Do you want to continue?")]
+		RestartAfterPropertyHintsLoaded = 50,
+
+		[Description("The selected objects have been deactivated.")]
+		InstancesDeactivated = 51,
+
+		[Description("The selected objects have been activated.")]
+		InstancesActivitated = 52,
+
+		[Description("The operation will be executed asynchronously by the ADIF scheme '{0}'. A message will be displayed in the Notifications panel when it has finished.")]
+		AsyncCleanupOperationInfo = 53,
+
+		[Description("The template file will be generated asynchronously. A message will be displayed in the Notifications panel when the file is ready for download.")]
+		TempFileGeneratingAsync = 54,
+
+		[Description("By adding a sub-element to your data workbench, you will turn it into a hierarchical data workbench. Do you want to continue?")]
+		sbHierarchDataWorkbench = 55,
+
+		[Description("{0} definitions successfully loaded.")]
+		sbNumberOfLoadedDefs = 56,
+
+		[Description("An entry of this type already exists. Would you like to replace it?")]
+		MsgExpressionExist = 57,
+
+		[Description("Would you like to replace the item?")]
+		ReplaceItem = 58,
+
+		[Description("Briritor cannot display the definition when you paste it into a class settings definition with another class name.")]
+		AlfaCanNotDisplayTheDefinitionWhenYouPasteItInAClassSettingsDefinitionWithAnotherClassName = 59,
+
+		[Description("Paste is not allowed: the definition belongs to another class.")]
+		ZalsaLioTree_WarningInfoheritanceClass = 60,
+
+		[Description("Paste is not allowed: user-defined entries cannot be pasted into the class settings of the System Content Repository.")]
+		ZalsaLioTree_WarningInfoheritanceCDF = 61,
+
+		[Description("Would you like to remove the translations fetched via the automated translation capability from all instances?")]
+		QUESTION_REMOVE_AUTOSENTENCE = 62,
+
+		[Description("Operation Finished. No results found.")]
+		OPERATIONFINISHEDNORESULTS = 63,
+
+		[Description("The data has been saved.")]
+		DataIsSaved = 64,
 	}
 
 	public enum AlfaLinkArrowSize
@@ -407,20 +483,49 @@ namespace QuanoLix
 
 		[Description("Error: {0}")]
 		Error = 41,
+
+		[Description("Errors found in the pre-computation of {0}")]
 		FlexRuleComputationErrors = 42,
+
+		[Description("The access rights rule '{0}' could not be executed for multiple instances. The check will be done instance by instance.\r\nRule Query: {1}\r\nParsed Query: {2}")]
 		AccessRightsRuleNotExecuted = 43,
+
+		[Description("Execution of indicator type '{0}' ({1}) rule '{2}' ({3}) failed")]
 		ExecuteRuleFailed = 44,
+
+		[Description("The following computation rules are not supported in pre-computation:")]
 		RuleComputationErrors = 45,
+
+		[Description("indicator type '{0}' ({1}) rule '{2}' ({3})")]
 		RuleCmpMethodNotSupportForColumnName = 46,
+
+		[Description("Indicator type '{0}' ({1}) rule '{2}' ({3}): the computation method is not supported in pre-computation.")]
 		RuleCmpMethodNotSupport = 47,
+
+		[Description("Total indicators to update: {0}.")]
 		IndicatorsToUpdate = 48,
+
+		[Description("Total indicators to delete: {0}.")]
 		IndicatorsToDelete = 49,
+
+		[Description("Total indicators to add: {0}.")]
 		IndicatorsToAdd = 50,
+
+		[Description("A request to evaluate the indicators has been created. It will be executed asynchronously.")]
 		IndicatorsEvalRequestCreated = 51,
+
+		[Description("Checking and refreshing computed indicators...")]
 		CheckAndRefreshIndicators = 52,
+
+		[Description("The rule was not executed because of an exception: {0}")]
 		AccessRightsRuleNotExecutedBecauseOfException = 53,
+
 		/// New messages of their own, numbered on from 53.
-		DETECTED_NOTIFYATION_DQ_REGEXP = 53, CalledFromMethod = 54,
+		[Description("Detected Min. Severity: {0}.")]
+		DETECTED_NOTIFYATION_DQ_REGEXP = 53,
+
+		[Description("Called from method {0}.")]
+		CalledFromMethod = 54,
 	}
 
 	/// <summary>
@@ -469,6 +574,8 @@ namespace QuanoLix
 
 		[Description("Past Due")]
 		PastDue = 8,
+
+		[Description("Open Object")]
 		OPEN_OBJECT = 9,
 	}
 

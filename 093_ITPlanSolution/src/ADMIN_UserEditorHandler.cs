@@ -146,7 +146,7 @@ namespace ITPlanSolution
                 fields.Remove(UserType.Master.ToString());
                 if (bTrial)
                 {
-                    fields.Remove(UserType.x_alfacollab.ToString());
+                    fields.Remove(UserType.x_alfacollab.GetDescription());
                 }
 
                 AlfaDataSet userTypeDS = Cntx.CreateStringDataSet(fields, false, false, false);

@@ -81,6 +81,22 @@ namespace WebClient.Tests
         }
 
         [Fact]
+        public async Task A_login_without_user_name_answers_the_message_not_its_key()
+        {
+            var client = _host.CreateClient();
+            var page = await client.GetStringAsync("/");
+            var token = Regex.Match(page, "request-verification-token\" content=\"([^\"]+)\"").Groups[1].Value;
+            var login = await PostAsync(client, "CreateContent", token, null, new JObject { ["url"] = "http://localhost/" });
+            string[] eData = ((string)JObject.Parse(await login.Content.ReadAsStringAsync())["script"].First(s => (string)s["scriptType"] == "login")["content"]["eData"]).Split(';');
+
+            var answer = await PostAsync(client, "HandleEvent", token, login.Headers.GetValues("X-briritor-sessionid").Single(),
+                new JObject { ["type"] = "Login", [eData[0]] = "", [eData[1]] = Encode("admin"), ["url"] = "http://localhost/" });
+            string text = await answer.Content.ReadAsStringAsync();
+            Assert.Contains("The login has failed. Please enter a user name.", text);
+            Assert.DoesNotContain("LOGINFAILED", text);
+        }
+
+        [Fact]
         public async Task After_the_login_the_start_page_lists_the_persons()
         {
             var client = _host.CreateClient();

@@ -46,11 +46,16 @@ namespace AlfaCore
         [System.ComponentModel.Description("Hadoop")]
         Hadoop,
 
+        [System.ComponentModel.Description("SQLite")]
         Sqlite = 7,
+        [System.ComponentModel.Description("Oracle ODP.NET")]
         Oracle_Odp = 8,
 
         /// Drivers of their own that no member stands for (new values).
-        AlfaMySql = 9, PostgreSQL = 10,
+        [System.ComponentModel.Description("MySQL")]
+        AlfaMySql = 9,
+        [System.ComponentModel.Description("PostgreSQL")]
+        PostgreSQL = 10,
     }
 
     /// <summary>

@@ -110,8 +110,11 @@ namespace AlfaCore
 			Value,
 			[System.ComponentModel.Description("Single and Grouped Item Cards")]
 			IconAndWidget,
+			[System.ComponentModel.Description("Graphic")]
 			Graphic = 5,
+			[System.ComponentModel.Description("Report")]
 			Report = 6,
+			[System.ComponentModel.Description("Chart")]
 			Chart = 8,
 		}
 

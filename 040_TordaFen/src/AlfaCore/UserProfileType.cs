@@ -11,6 +11,7 @@ namespace AlfaCore
         ReadOnly  = 0,
         [Description("Read/Write")]
         ReadWrite = 1,
+        [Description("Designer")]
         DESIGNER = 2,
     }
 }

@@ -40,10 +40,13 @@ namespace AlfaCore
         /// </summary>
         [Description("No Access")]
         NoAccess = 4,
+        [Description("System User")]
         System = 9,
+        [Description("Client User")]
         Client = 12,
         /// New member: the collaboration (partner) user, a kind of its own that the user editor offers
         /// and removes in trial mode and that the user report lists apart from the named users.
+        [Description("Collaboration User")]
         x_alfacollab = 13,
     }
 }

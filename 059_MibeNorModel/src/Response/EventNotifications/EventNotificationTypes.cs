@@ -20,7 +20,9 @@ namespace MibeNor.Model.Response.EventNotifications
 		JobSchedule = 80,
 		[Description("Content Repository")]
 		ContentRepo = 90,
+		[Description("Tasks")]
 		WFS_TASK_CHANGED = 91,
+		[Description("Debug")]
 		Debug = 92,
 	}
 }
