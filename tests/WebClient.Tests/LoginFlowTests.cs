@@ -52,6 +52,15 @@ namespace WebClient.Tests
         // as the login script sends a field: each character after ten others (EncryptedLoginData.DecryptString)
         internal static string Encode(string text) => string.Concat(text.Select(c => new string('x', 10) + c));
 
+        // the page's request token, then its login content: the login session and the login fields' names (eData)
+        internal static async Task<(string token, string session, string[] eData)> OpenLoginAsync(HttpClient client)
+        {
+            var token = Regex.Match(await client.GetStringAsync("/"), "request-verification-token\" content=\"([^\"]+)\"").Groups[1].Value;
+            var login = await PostAsync(client, "CreateContent", token, null, new JObject { ["url"] = "http://localhost/" });
+            string[] eData = ((string)JObject.Parse(await login.Content.ReadAsStringAsync())["script"].First(s => (string)s["scriptType"] == "login")["content"]["eData"]).Split(';');
+            return (token, login.Headers.GetValues("X-briritor-sessionid").Single(), eData);
+        }
+
         [Fact]
         public async Task ADMIN_logs_in_and_the_new_session_answers_content()
         {
@@ -84,12 +93,9 @@ namespace WebClient.Tests
         public async Task A_login_without_user_name_answers_the_message_not_its_key()
         {
             var client = _host.CreateClient();
-            var page = await client.GetStringAsync("/");
-            var token = Regex.Match(page, "request-verification-token\" content=\"([^\"]+)\"").Groups[1].Value;
-            var login = await PostAsync(client, "CreateContent", token, null, new JObject { ["url"] = "http://localhost/" });
-            string[] eData = ((string)JObject.Parse(await login.Content.ReadAsStringAsync())["script"].First(s => (string)s["scriptType"] == "login")["content"]["eData"]).Split(';');
+            var (token, loginSession, eData) = await OpenLoginAsync(client);
 
-            var answer = await PostAsync(client, "HandleEvent", token, login.Headers.GetValues("X-briritor-sessionid").Single(),
+            var answer = await PostAsync(client, "HandleEvent", token, loginSession,
                 new JObject { ["type"] = "Login", [eData[0]] = "", [eData[1]] = Encode("admin"), ["url"] = "http://localhost/" });
             string text = await answer.Content.ReadAsStringAsync();
             Assert.Contains("The login has failed. Please enter a user name.", text);
@@ -100,11 +106,8 @@ namespace WebClient.Tests
         public async Task After_the_login_the_start_page_lists_the_persons()
         {
             var client = _host.CreateClient();
-            var page = await client.GetStringAsync("/");
-            var token = Regex.Match(page, "request-verification-token\" content=\"([^\"]+)\"").Groups[1].Value;
-            var login = await PostAsync(client, "CreateContent", token, null, new JObject { ["url"] = "http://localhost/" });
-            string[] eData = ((string)JObject.Parse(await login.Content.ReadAsStringAsync())["script"].First(s => (string)s["scriptType"] == "login")["content"]["eData"]).Split(';');
-            var answer = await PostAsync(client, "HandleEvent", token, login.Headers.GetValues("X-briritor-sessionid").Single(),
+            var (token, loginSession, eData) = await OpenLoginAsync(client);
+            var answer = await PostAsync(client, "HandleEvent", token, loginSession,
                 new JObject { ["type"] = "Login", [eData[0]] = Encode("ADMIN"), [eData[1]] = Encode("admin"), ["url"] = "http://localhost/" });
             string userSession = answer.Headers.GetValues("X-briritor-sessionid").Single();
 

@@ -1,7 +1,6 @@
 using System.Linq;
 using System.Net.Http;
 using System.Text;
-using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -22,10 +21,8 @@ namespace WebClient.Tests
         public async Task A_reload_at_the_lists_view_link_answers_the_list_not_a_reload_of_its_own_address()
         {
             var client = _host.CreateClient();
-            string token = Regex.Match(await client.GetStringAsync("/"), "request-verification-token\" content=\"([^\"]+)\"").Groups[1].Value;
-            var login = await LoginFlowTests.PostAsync(client, "CreateContent", token, null, new JObject { ["url"] = "http://localhost/" });
-            string[] eData = ((string)JObject.Parse(await login.Content.ReadAsStringAsync())["script"].First(s => (string)s["scriptType"] == "login")["content"]["eData"]).Split(';');
-            var answer = await LoginFlowTests.PostAsync(client, "HandleEvent", token, login.Headers.GetValues("X-briritor-sessionid").Single(),
+            var (token, loginSession, eData) = await LoginFlowTests.OpenLoginAsync(client);
+            var answer = await LoginFlowTests.PostAsync(client, "HandleEvent", token, loginSession,
                 new JObject { ["type"] = "Login", [eData[0]] = LoginFlowTests.Encode("ADMIN"), [eData[1]] = LoginFlowTests.Encode("admin"), ["url"] = "http://localhost/" });
             var start = await LoginFlowTests.PostAsync(client, "CreateContent", token, answer.Headers.GetValues("X-briritor-sessionid").Single(),
                 new JObject { ["type"] = "NavigateAppLink", ["urlQuery"] = "", ["url"] = "http://localhost/" });
