@@ -3,7 +3,6 @@ using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Text;
-using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -43,9 +42,7 @@ namespace WebClient.Tests
         private async Task OpenDesignerAsync()
         {
             _client = _host.CreateClient();
-            _token = Regex.Match(await _client.GetStringAsync("/"), "request-verification-token\" content=\"([^\"]+)\"").Groups[1].Value;
-            var login = JObject.Parse(await (await PostAsync("CreateContent", new JObject())).Content.ReadAsStringAsync());
-            string[] eData = ((string)login["script"].First(s => (string)s["scriptType"] == "login")["content"]["eData"]).Split(';');
+            (_token, _session, var eData) = await LoginFlowTests.OpenLoginAsync(_client);
             await PostAsync("HandleEvent", new JObject { ["type"] = "Login", [eData[0]] = LoginFlowTests.Encode("ADMIN"), [eData[1]] = LoginFlowTests.Encode("admin") });
             await PostAsync("CreateContent", new JObject { ["type"] = "NavigateAppLink", ["urlQuery"] = "" });
             string link = "?alfa_param=" + Uri.EscapeDataString(Convert.ToBase64String(Encoding.UTF8.GetBytes("?Navigate_ExpandDesigner=0-0-0&View=MetaModel")));

@@ -36,9 +36,7 @@ namespace WebClient.Tests
         private async Task<string> LoginAndStartAsync()
         {
             _client = _host.CreateClient();
-            _token = Regex.Match(await _client.GetStringAsync("/"), "request-verification-token\" content=\"([^\"]+)\"").Groups[1].Value;
-            var login = JObject.Parse(await (await PostAsync("CreateContent", new JObject())).Content.ReadAsStringAsync());
-            string[] eData = ((string)login["script"].First(s => (string)s["scriptType"] == "login")["content"]["eData"]).Split(';');
+            (_token, _session, var eData) = await LoginFlowTests.OpenLoginAsync(_client);
             await PostAsync("HandleEvent", new JObject { ["type"] = "Login", [eData[0]] = LoginFlowTests.Encode("ADMIN"), [eData[1]] = LoginFlowTests.Encode("admin") });
             return await (await PostAsync("CreateContent", new JObject { ["type"] = "NavigateAppLink", ["urlQuery"] = "" })).Content.ReadAsStringAsync();
         }

@@ -3,7 +3,6 @@ using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Text;
-using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using AlfaCore;
 using Microsoft.Extensions.DependencyInjection;
@@ -42,10 +41,8 @@ namespace WebClient.Tests
         private async Task<Browser> LoginAsync()
         {
             var browser = new Browser { Client = _host.CreateClient() };
-            browser.Token = Regex.Match(await browser.Client.GetStringAsync("/"), "request-verification-token\" content=\"([^\"]+)\"").Groups[1].Value;
-            var login = await PostAsync(browser, "CreateContent", null, new JObject());
-            string[] eData = ((string)JObject.Parse(await login.Content.ReadAsStringAsync())["script"].First(s => (string)s["scriptType"] == "login")["content"]["eData"]).Split(';');
-            var answer = await PostAsync(browser, "HandleEvent", login.Headers.GetValues("X-briritor-sessionid").Single(),
+            (browser.Token, var loginSession, var eData) = await LoginFlowTests.OpenLoginAsync(browser.Client);
+            var answer = await PostAsync(browser, "HandleEvent", loginSession,
                 new JObject { ["type"] = "Login", [eData[0]] = LoginFlowTests.Encode("ADMIN"), [eData[1]] = LoginFlowTests.Encode("admin") });
             browser.Session = answer.Headers.GetValues("X-briritor-sessionid").Single();
             var start = await PostAsync(browser, "CreateContent", browser.Session, new JObject { ["type"] = "NavigateAppLink", ["urlQuery"] = "" });
