@@ -520,12 +520,12 @@ namespace QuanoLix
 		[Description("The rule was not executed because of an exception: {0}")]
 		AccessRightsRuleNotExecutedBecauseOfException = 53,
 
-		/// New messages of their own, numbered on from 53.
+		/// New messages of their own, numbered on from 54.
 		[Description("Detected Min. Severity: {0}.")]
-		DETECTED_NOTIFYATION_DQ_REGEXP = 53,
+		DETECTED_NOTIFYATION_DQ_REGEXP = 54,
 
 		[Description("Called from method {0}.")]
-		CalledFromMethod = 54,
+		CalledFromMethod = 55,
 	}
 
 	/// <summary>
