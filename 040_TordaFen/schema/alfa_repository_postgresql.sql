@@ -269,7 +269,8 @@ INSERT INTO alfa_guidef (refstr, instguid, name, type, content, alfa_instid) VAL
 -- number that SaveIntoInstance writes), BatchAccess, LOGINDETAIL; CheckPassword: the login detail's PASSWORD,
 -- PASSWORD_ID; the REST API asks ApiAccess; RescanProfiles: PROFILES; the Users panel of 005 and 045 lists
 -- FirstName, Name, EMail, DeletionRequested, SUPERUSER, IS_BRIRITOR, EXEC_SELFREFLECTIVE_EVENTS, TeamsUserId
--- and filters on Stereotype), and one user for the console jobs:
+-- and filters on Stereotype; the web client's personal info shows and stores the user's Picture, a blob
+-- as the class cursor writes a picture), and one user for the console jobs:
 -- BATCH, a named user with batch access (AlfaInterface.Init asks HasBatchAccess) and no password set
 -- (CheckPassword takes an empty password against an empty stored one): set one (-alfaLoginPassword then)
 -- or remove the row where the repository is shared. And ADMIN, a named user for the web client and the
@@ -297,6 +298,7 @@ INSERT INTO alfaclass (classid, classname, classdef) VALUES (23, 'Person',
 '<AlfaProp Name="IS_BRIRITOR" TechName="IS_BRIRITOR" Caption="IS_BRIRITOR" Guid="Person.IS_BRIRITOR" Type="Boolean" IsPersistent="true" />'
 '<AlfaProp Name="EXEC_SELFREFLECTIVE_EVENTS" TechName="EXEC_SELFREFLECTIVE_EVENTS" Caption="EXEC_SELFREFLECTIVE_EVENTS" Guid="Person.EXEC_SELFREFLECTIVE_EVENTS" Type="Boolean" IsPersistent="true" />'
 '<AlfaProp Name="TeamsUserId" TechName="TEAMSUSERID" Caption="TeamsUserId" Guid="Person.TeamsUserId" Type="String" Size="255" IsPersistent="true" />'
+'<AlfaProp Name="Picture" TechName="PICTURE" Caption="Picture" Guid="Person.Picture" Type="Picture" IsPersistent="true" />'
 '</AlfaClass>');
 INSERT INTO alfainstid (classid, instcounter) VALUES (23, 3);
 CREATE TABLE person (
@@ -319,6 +321,7 @@ CREATE TABLE person (
     is_briritor smallint,
     exec_selfreflective_events smallint,
     teamsuserid character varying(256),
+    picture bytea,
     mandatemask integer,
     alfa_instid integer NOT NULL,
     CONSTRAINT person_key PRIMARY KEY (alfa_instid)
