@@ -975,6 +975,43 @@ CREATE TABLE alfa_user_settings (
     CONSTRAINT alfa_user_settings_key PRIMARY KEY (alfa_instid)
 );
 
+-- The users' notifications (UserNotificationsDataSet.CLASS_NAME: DefaultUserEventsStorageManager stores one
+-- item per recipient, the user in USER, the caption as FormattedText JSON in CAPTION, COMMENT, CREATION_TIME,
+-- READ, the source object in NOTIFICATIONSOURCE, the names of its EventNotificationCategory and
+-- EventCompletionStatusType, its actions as JSON in ACTIONS; UserNotificationsManager lists a user's items
+-- and sets READ, which the web client's notification box and center show); USER in the column A_USER, as
+-- USER is a keyword of PostgreSQL; the source may be of any class, Person stands in its TypeInfo (as in
+-- ALFA_EVENT_BUS). It starts empty.
+INSERT INTO alfaclass (classid, classname, classdef) VALUES (54, 'USER_NOTIFICATION_ITEM',
+'<AlfaClass Name="USER_NOTIFICATION_ITEM" Id="54" Caption="USER_NOTIFICATION_ITEM" DBTableName="USER_NOTIFICATION_ITEM" Guid="USER_NOTIFICATION_ITEM" HasTable="true">'
+'<AlfaProp Name="USER" TechName="A_USER" Caption="USER" Guid="USER_NOTIFICATION_ITEM.USER" Type="Reference" TypeInfo="Person" IsPersistent="true" />'
+'<AlfaProp Name="CAPTION" TechName="CAPTION" Caption="CAPTION" Guid="USER_NOTIFICATION_ITEM.CAPTION" Type="Text" IsPersistent="true" />'
+'<AlfaProp Name="COMMENT" TechName="COMMENT" Caption="COMMENT" Guid="USER_NOTIFICATION_ITEM.COMMENT" Type="Text" IsPersistent="true" />'
+'<AlfaProp Name="CREATION_TIME" TechName="CREATION_TIME" Caption="CREATION_TIME" Guid="USER_NOTIFICATION_ITEM.CREATION_TIME" Type="DateTime" IsPersistent="true" />'
+'<AlfaProp Name="READ" TechName="READ" Caption="READ" Guid="USER_NOTIFICATION_ITEM.READ" Type="Boolean" IsPersistent="true" />'
+'<AlfaProp Name="NOTIFICATIONSOURCE" TechName="NOTIFICATIONSOURCE" Caption="NOTIFICATIONSOURCE" Guid="USER_NOTIFICATION_ITEM.NOTIFICATIONSOURCE" Type="Reference" TypeInfo="Person" IsPersistent="true" />'
+'<AlfaProp Name="NOTIFICATIONCATEGORY" TechName="NOTIFICATIONCATEGORY" Caption="NOTIFICATIONCATEGORY" Guid="USER_NOTIFICATION_ITEM.NOTIFICATIONCATEGORY" Type="String" Size="64" IsPersistent="true" />'
+'<AlfaProp Name="COMPLETIONSTATUSTYPE" TechName="COMPLETIONSTATUSTYPE" Caption="COMPLETIONSTATUSTYPE" Guid="USER_NOTIFICATION_ITEM.COMPLETIONSTATUSTYPE" Type="String" Size="64" IsPersistent="true" />'
+'<AlfaProp Name="ACTIONS" TechName="ACTIONS" Caption="ACTIONS" Guid="USER_NOTIFICATION_ITEM.ACTIONS" Type="Text" IsPersistent="true" />'
+'</AlfaClass>');
+INSERT INTO alfainstid (classid, instcounter) VALUES (54, 1);
+CREATE TABLE user_notification_item (
+    refstr character varying(20) NOT NULL,
+    instguid character varying(33),
+    a_user character varying(20),
+    caption text,
+    comment text,
+    creation_time timestamp,
+    read smallint,
+    notificationsource character varying(20),
+    notificationcategory character varying(65),
+    completionstatustype character varying(65),
+    actions text,
+    mandatemask integer,
+    alfa_instid integer NOT NULL,
+    CONSTRAINT user_notification_item_key PRIMARY KEY (alfa_instid)
+);
+
 -- The SCIM import's classes (032/033 api/scim: cleanimporttable empties ALFA_EXTERNAL_USER, updateuser and
 -- updategroup fill ALFA_EXTERNAL_USER and ALFA_EXTERNAL_USERGROUP from their staging tables), with the
 -- columns their SQL names, sizes as the staging tables give them. Both start empty.
