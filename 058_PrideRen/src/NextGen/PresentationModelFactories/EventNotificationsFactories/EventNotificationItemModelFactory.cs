@@ -32,6 +32,12 @@ namespace PrideRen.NextGen.PresentationModelFactories.EventNotificationsFactorie
         static private readonly Dictionary<EventNotificationCategory, (string name, IconModel.IconSourceTypes type)> _catToTratsMap =
             new Dictionary<EventNotificationCategory, (string name, IconModel.IconSourceTypes type)>
             {
+                // the categories DefaultUserEventsStorageManager stores
+                { EventNotificationCategory.DataCapture, ("dlt torlafen-icon-notifactions-in-view", IconModel.IconSourceTypes.StockFontIcon) },
+                { EventNotificationCategory.Workflow, ("dlt torlafen-icon-notifactions-in-view", IconModel.IconSourceTypes.StockFontIcon) },
+                { EventNotificationCategory.ADIF, ("dlt torlafen-icon-notifactions-in-view", IconModel.IconSourceTypes.StockFontIcon) },
+                { EventNotificationCategory.JobSchedule, ("dlt torlafen-icon-notifactions-in-view", IconModel.IconSourceTypes.StockFontIcon) },
+                { EventNotificationCategory.ContenRepo, ("dlt torlafen-icon-notifactions-in-view", IconModel.IconSourceTypes.StockFontIcon) },
                 { EventNotificationCategory.Communication, ("dlt torlafen-icon-notifactions-in-view", IconModel.IconSourceTypes.StockFontIcon) },
                 { EventNotificationCategory.System, ("dlt torlafen-icon-notifactions-in-view", IconModel.IconSourceTypes.StockFontIcon) },
                 { EventNotificationCategory.Record, ("dlt torlafen-icon-notifactions-in-view", IconModel.IconSourceTypes.StockFontIcon) },
