@@ -26,8 +26,10 @@ namespace PrideRen
         }
 
         /// <summary>
-        /// Takes the assembly, class and methods from the object's presentation definition when
-        /// none were set, then builds the executor.
+        /// Takes the assembly and class from the object's presentation definition when none were
+        /// set, and the object's executable methods (a view's: its definition's and its controls'),
+        /// the definitions' own, so that the executor binds the methods the object runs; then
+        /// builds the executor.
         /// </summary>
         public override void InitCodeExecutor(AlfaAssemblyManager anAsmManager)
         {
@@ -36,8 +38,7 @@ namespace PrideRen
             {
                 assemblyName = def.AssemblyName ?? "";
                 assemblyClass = def.AssemblyClass ?? "";
-                if (def.Methods != null)
-                    methods.Set(def.Methods);
+                methods = presObject.GetExecutableMethods();
             }
             base.InitCodeExecutor(anAsmManager);
             if (codeExecutor != null && presObject != null)
