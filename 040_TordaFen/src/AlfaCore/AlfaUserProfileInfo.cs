@@ -28,6 +28,12 @@ namespace AlfaCore
 		public bool IsExpand { get; set; }
 		public AlfaUserProfile.ApplicableTypes ApplicableType { get; set; } = AlfaUserProfile.ApplicableTypes.All;
 
+		/// <summary>The profile's name, the text a list of profile names takes from it (e.g. new AlfaStrArray(user.ExecutableProfiles)).</summary>
+		public override string ToString()
+		{
+			return Name;
+		}
+
 		/// <summary>Profiles sort by name.</summary>
 		public int CompareTo(AlfaUserProfileInfo other)
 		{
