@@ -16,9 +16,10 @@ namespace PrideRen.Model
         }
 
         /// <summary>
-        /// One item per row of the control's data set: the first column as caption, the row
-        /// selection as Selected and the row position (invariant culture) as value, as the
-        /// selector combo box does; no data set leaves the items empty.
+        /// One item per row of the control's data set: the first column's display text (its
+        /// translation where it has one, e.g. a theme's caption or a culture's native name) as
+        /// caption, the row selection as Selected and the row position (invariant culture) as
+        /// value, as the selector combo box does; no data set leaves the items empty.
         /// </summary>
         protected void SetItemsFromDataSet(SelectModelBase aModel, AlfaControl aControl)
         {
@@ -32,7 +33,7 @@ namespace PrideRen.Model
                 AlfaDataSetRow row = ds[iRow];
                 aModel.Items.Add(new SelectItemModel
                 {
-                    Caption = row.GetString(0),
+                    Caption = row.GetString(0, true),
                     Value = iRow.ToString(CultureInfo.InvariantCulture),
                     Selected = row.IsSelected
                 });
