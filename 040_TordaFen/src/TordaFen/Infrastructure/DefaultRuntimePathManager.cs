@@ -155,7 +155,7 @@ namespace AlfaCore.Infrastructure
 
 		private string getTempFilePhysicalPathInternal(string aFileName)
 		{
-			return string.Join('\\', _presentationServerOptions.Value.runtimeFolderPhysicalPath, TmpFolderName, aFileName);
+			return string.Join(Path.DirectorySeparatorChar, _presentationServerOptions.Value.runtimeFolderPhysicalPath, TmpFolderName, aFileName);
 		}
 
 		string IRuntimePathManager.GetTempFolderPhysicalPath()
