@@ -1,26 +1,29 @@
 using System;
 using System.IO;
 using System.Linq;
+using MibeNor.Model.Configuration;
 using MibeNor.ResourceProviders;
 using Microsoft.Extensions.FileProviders;
 using Microsoft.Extensions.FileProviders.Physical;
+using Microsoft.Extensions.Options;
 using Microsoft.Extensions.Primitives;
 
 namespace PrideRen.Infrastructure
 {
 	/// <summary>
-	/// Serves the model source runtime files below a runtime folder in the temp directory. A path
-	/// is "/root/sub/path": the first segment must name the runtime root; ".." is rejected.
-	/// Inferred from the native provider of the presentation interface and the static files setup.
+	/// Serves the model source runtime files of the presentation session service's runtime folder
+	/// (runtimeFolderPhysicalPath), as the runtime path manager names them: a path is
+	/// "/root/sub/path", whose first segment is the runtime files' virtual root
+	/// (runtimeFilesVirtualRoot, e.g. "/Runtime/tmp/x.png" is the temp file a picture control
+	/// shows); ".." is rejected.
 	/// </summary>
 	public class BriritorModelSourceFileProvider : IBriritorModelSourceFileProvider
 	{
-		private readonly string _runtimeRoot;
+		private readonly IOptions<BriritorPresentationSessionServiceOptions> _options;
 
-		public BriritorModelSourceFileProvider()
+		public BriritorModelSourceFileProvider(IOptions<BriritorPresentationSessionServiceOptions> options)
 		{
-			_runtimeRoot = Path.Combine(Path.GetTempPath(), "briritorWebTemp");
-			Directory.CreateDirectory(_runtimeRoot);
+			_options = options;
 		}
 
 		public IFileInfo GetFileInfo(string subpath)
@@ -32,7 +35,7 @@ namespace PrideRen.Infrastructure
 			string path = subpath.TrimStart('/');
 			string[] pathParts = path.Split('/');
 			if (pathParts.Length < 2
-				|| !string.Equals(Path.GetFileName(_runtimeRoot), pathParts[0], StringComparison.OrdinalIgnoreCase) && !string.Equals(_runtimeRoot, pathParts[0], StringComparison.OrdinalIgnoreCase)
+				|| !string.Equals(_options.Value.runtimeFilesVirtualRoot, pathParts[0], StringComparison.OrdinalIgnoreCase)
 				|| pathParts.Any(p => "..".Equals(p)))
 			{
 				return new NotFoundFileInfo(subpath);
@@ -42,7 +45,7 @@ namespace PrideRen.Infrastructure
 			{
 				return new NotFoundFileInfo(subpath);
 			}
-			var fi = new FileInfo(Path.Combine(_runtimeRoot, Path.Combine(runtimeSubPath)));
+			var fi = new FileInfo(Path.Combine(_options.Value.runtimeFolderPhysicalPath, Path.Combine(runtimeSubPath)));
 			return fi.Exists ? new PhysicalFileInfo(fi) : (IFileInfo)new NotFoundFileInfo(subpath);
 		}
 
