@@ -355,6 +355,14 @@ namespace PrideRen
 				{
 					uploader = wiz.CurrentView;
 				}
+				else if (curPresObj is AlfaPresentationApp app && app.SubViews != null)
+				{
+					// As in UploadControlPicture: the application's only open subview, when it is the
+					// user settings or personal info subview, holds the picture control.
+					List<AlfaView> subViews = app.SubViews.GetAllViews(false);
+					if (subViews != null && subViews.Count == 1 && (subViews[0].Name == UserSettingsSubview.SubviewName || subViews[0].Name == UserPersonalInfoSubview.SubviewName))
+						uploader = subViews[0].ActiveView;
+				}
 				else if (ev.Sender is AlfaControl control)
 				{
 					uploader = control.View;
