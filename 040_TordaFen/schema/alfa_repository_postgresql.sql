@@ -53,7 +53,10 @@ CREATE TABLE alfadbsys (
     configuration character varying(512),
     mmrepo_info text
 );
-INSERT INTO alfadbsys (dbname, creationdate, dbversion, dbstate) VALUES ('BRIRITOR', LOCALTIMESTAMP, '11092001', 'Active');
+-- MULTICULTURE: the repository's one culture, English (1033), which the web client's User settings offers as
+-- its interface language (AlfaMultiCultureManager.MMCultures)
+INSERT INTO alfadbsys (dbname, creationdate, dbversion, dbstate, multiculture) VALUES ('BRIRITOR', LOCALTIMESTAMP, '11092001', 'Active',
+'<AlfaMultiCultureSettings><AlfaMMCulture BaseCulture="1033" ConfigCulture="1033" IsDefault="true" /></AlfaMultiCultureSettings>');
 
 CREATE TABLE alfa_mminfo (
     mm_guid character varying(64)
@@ -974,6 +977,43 @@ CREATE TABLE alfa_user_settings (
     alfa_instid integer NOT NULL,
     CONSTRAINT alfa_user_settings_key PRIMARY KEY (alfa_instid)
 );
+
+-- The UI themes (UIThemeManager.ThemeClass: ReadThemeFromDatabase reads NAME, CAPTION, ISDEFAULT, ISACTIVE,
+-- ACCESSIBILITY, VISIBILITY, TYPE), which the web client's User settings offers as the user's default theme:
+-- Light, the default, and Dark, neither with styles of its own. The style tables are those that
+-- ReadUIStyleAttributeDataSet joins (their classes stand nowhere, so the manager reads no style group); empty.
+INSERT INTO alfaclass (classid, classname, classdef) VALUES (55, 'ALFA_UI_THEME',
+'<AlfaClass Name="ALFA_UI_THEME" Id="55" Caption="ALFA_UI_THEME" DBTableName="ALFA_UI_THEME" Guid="ALFA_UI_THEME" HasTable="true">'
+'<AlfaProp Name="NAME" TechName="NAME" Caption="NAME" Guid="ALFA_UI_THEME.NAME" Type="String" Size="255" IsPersistent="true" />'
+'<AlfaProp Name="CAPTION" TechName="CAPTION" Caption="CAPTION" Guid="ALFA_UI_THEME.CAPTION" Type="String" Size="255" IsPersistent="true" />'
+'<AlfaProp Name="ISDEFAULT" TechName="ISDEFAULT" Caption="ISDEFAULT" Guid="ALFA_UI_THEME.ISDEFAULT" Type="Boolean" IsPersistent="true" />'
+'<AlfaProp Name="ISACTIVE" TechName="ISACTIVE" Caption="ISACTIVE" Guid="ALFA_UI_THEME.ISACTIVE" Type="Boolean" IsPersistent="true" />'
+'<AlfaProp Name="ACCESSIBILITY" TechName="ACCESSIBILITY" Caption="ACCESSIBILITY" Guid="ALFA_UI_THEME.ACCESSIBILITY" Type="String" Size="64" IsPersistent="true" />'
+'<AlfaProp Name="VISIBILITY" TechName="VISIBILITY" Caption="VISIBILITY" Guid="ALFA_UI_THEME.VISIBILITY" Type="String" Size="64" IsPersistent="true" />'
+'<AlfaProp Name="TYPE" TechName="TYPE" Caption="TYPE" Guid="ALFA_UI_THEME.TYPE" Type="String" Size="64" IsPersistent="true" />'
+'</AlfaClass>');
+INSERT INTO alfainstid (classid, instcounter) VALUES (55, 3);
+CREATE TABLE alfa_ui_theme (
+    refstr character varying(20) NOT NULL,
+    instguid character varying(33),
+    name character varying(256),
+    caption character varying(256),
+    isdefault smallint,
+    isactive smallint,
+    accessibility character varying(65),
+    visibility character varying(65),
+    type character varying(65),
+    mandatemask integer,
+    alfa_instid integer NOT NULL,
+    CONSTRAINT alfa_ui_theme_key PRIMARY KEY (alfa_instid)
+);
+INSERT INTO alfa_ui_theme (refstr, instguid, name, caption, isdefault, isactive, accessibility, visibility, type, alfa_instid) VALUES
+('55-1-0', md5(random()::text), 'Light', 'Light', 1, 1, 'Public', 'Visible', 'Light', 1),
+('55-2-0', md5(random()::text), 'Dark', 'Dark', 0, 1, 'Public', 'Visible', 'Dark', 2);
+CREATE TABLE alfa_ui_stylegroup (refstr character varying(20));
+CREATE TABLE alfa_ui_style (refstr character varying(20), stylegroup character varying(20));
+CREATE TABLE alfa_ui_styleattribute (refstr character varying(20), style character varying(20));
+CREATE TABLE alfa_ui_styleattributevalue (refstr character varying(20), theme character varying(20), styleattribute character varying(20), a_value text);
 
 -- The users' notifications (UserNotificationsDataSet.CLASS_NAME: DefaultUserEventsStorageManager stores one
 -- item per recipient, the user in USER, the caption as FormattedText JSON in CAPTION, COMMENT, CREATION_TIME,

@@ -189,6 +189,20 @@ public class ControlModelConverter(
 
             yield return convertedControl;
         }
+        else if (control is CompositeTextModel compositeText)
+        {
+            // A text cell of a generic list: its texts as the label, its info text as the hint.
+            AlfaStaticTextControlClientModel convertedControl = new()
+            {
+                Options = new DxLabelClientModel
+                {
+                    Label = string.Join(" ", (compositeText.Items ?? new List<CompositeTextItemModel>()).Select(i => i.Text)),
+                    ElementAttr = new Dictionary<string, string?> { { "title", compositeText.InfoText } },
+                }
+            };
+            AlfaViewControlResponseCommonConverter.SetCommonProps(convertedControl, compositeText);
+            yield return convertedControl;
+        }
         else if (control is TextInputControlModel textInput)
         {
             AlfaTextInputControlClientModel convertedControl = TalleRia.PresentationResponseConverters.SimpleControlConverters.TextInputConverter.Convert(textInput);
