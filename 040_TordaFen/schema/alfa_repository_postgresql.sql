@@ -269,7 +269,8 @@ INSERT INTO alfa_guidef (refstr, instguid, name, type, content, alfa_instid) VAL
 -- number that SaveIntoInstance writes), BatchAccess, LOGINDETAIL; CheckPassword: the login detail's PASSWORD,
 -- PASSWORD_ID; the REST API asks ApiAccess; RescanProfiles: PROFILES; the Users panel of 005 and 045 lists
 -- FirstName, Name, EMail, DeletionRequested, SUPERUSER, IS_BRIRITOR, EXEC_SELFREFLECTIVE_EVENTS, TeamsUserId
--- and filters on Stereotype), and one user for the console jobs:
+-- and filters on Stereotype; the web client's personal info shows and stores the user's Picture, a blob
+-- as the class cursor writes a picture), and one user for the console jobs:
 -- BATCH, a named user with batch access (AlfaInterface.Init asks HasBatchAccess) and no password set
 -- (CheckPassword takes an empty password against an empty stored one): set one (-alfaLoginPassword then)
 -- or remove the row where the repository is shared. And ADMIN, a named user for the web client and the
@@ -297,6 +298,7 @@ INSERT INTO alfaclass (classid, classname, classdef) VALUES (23, 'Person',
 '<AlfaProp Name="IS_BRIRITOR" TechName="IS_BRIRITOR" Caption="IS_BRIRITOR" Guid="Person.IS_BRIRITOR" Type="Boolean" IsPersistent="true" />'
 '<AlfaProp Name="EXEC_SELFREFLECTIVE_EVENTS" TechName="EXEC_SELFREFLECTIVE_EVENTS" Caption="EXEC_SELFREFLECTIVE_EVENTS" Guid="Person.EXEC_SELFREFLECTIVE_EVENTS" Type="Boolean" IsPersistent="true" />'
 '<AlfaProp Name="TeamsUserId" TechName="TEAMSUSERID" Caption="TeamsUserId" Guid="Person.TeamsUserId" Type="String" Size="255" IsPersistent="true" />'
+'<AlfaProp Name="Picture" TechName="PICTURE" Caption="Picture" Guid="Person.Picture" Type="Picture" IsPersistent="true" />'
 '</AlfaClass>');
 INSERT INTO alfainstid (classid, instcounter) VALUES (23, 3);
 CREATE TABLE person (
@@ -319,6 +321,7 @@ CREATE TABLE person (
     is_briritor smallint,
     exec_selfreflective_events smallint,
     teamsuserid character varying(256),
+    picture bytea,
     mandatemask integer,
     alfa_instid integer NOT NULL,
     CONSTRAINT person_key PRIMARY KEY (alfa_instid)
@@ -970,6 +973,43 @@ CREATE TABLE alfa_user_settings (
     mandatemask integer,
     alfa_instid integer NOT NULL,
     CONSTRAINT alfa_user_settings_key PRIMARY KEY (alfa_instid)
+);
+
+-- The users' notifications (UserNotificationsDataSet.CLASS_NAME: DefaultUserEventsStorageManager stores one
+-- item per recipient, the user in USER, the caption as FormattedText JSON in CAPTION, COMMENT, CREATION_TIME,
+-- READ, the source object in NOTIFICATIONSOURCE, the names of its EventNotificationCategory and
+-- EventCompletionStatusType, its actions as JSON in ACTIONS; UserNotificationsManager lists a user's items
+-- and sets READ, which the web client's notification box and center show); USER in the column A_USER, as
+-- USER is a keyword of PostgreSQL; the source may be of any class, Person stands in its TypeInfo (as in
+-- ALFA_EVENT_BUS). It starts empty.
+INSERT INTO alfaclass (classid, classname, classdef) VALUES (54, 'USER_NOTIFICATION_ITEM',
+'<AlfaClass Name="USER_NOTIFICATION_ITEM" Id="54" Caption="USER_NOTIFICATION_ITEM" DBTableName="USER_NOTIFICATION_ITEM" Guid="USER_NOTIFICATION_ITEM" HasTable="true">'
+'<AlfaProp Name="USER" TechName="A_USER" Caption="USER" Guid="USER_NOTIFICATION_ITEM.USER" Type="Reference" TypeInfo="Person" IsPersistent="true" />'
+'<AlfaProp Name="CAPTION" TechName="CAPTION" Caption="CAPTION" Guid="USER_NOTIFICATION_ITEM.CAPTION" Type="Text" IsPersistent="true" />'
+'<AlfaProp Name="COMMENT" TechName="COMMENT" Caption="COMMENT" Guid="USER_NOTIFICATION_ITEM.COMMENT" Type="Text" IsPersistent="true" />'
+'<AlfaProp Name="CREATION_TIME" TechName="CREATION_TIME" Caption="CREATION_TIME" Guid="USER_NOTIFICATION_ITEM.CREATION_TIME" Type="DateTime" IsPersistent="true" />'
+'<AlfaProp Name="READ" TechName="READ" Caption="READ" Guid="USER_NOTIFICATION_ITEM.READ" Type="Boolean" IsPersistent="true" />'
+'<AlfaProp Name="NOTIFICATIONSOURCE" TechName="NOTIFICATIONSOURCE" Caption="NOTIFICATIONSOURCE" Guid="USER_NOTIFICATION_ITEM.NOTIFICATIONSOURCE" Type="Reference" TypeInfo="Person" IsPersistent="true" />'
+'<AlfaProp Name="NOTIFICATIONCATEGORY" TechName="NOTIFICATIONCATEGORY" Caption="NOTIFICATIONCATEGORY" Guid="USER_NOTIFICATION_ITEM.NOTIFICATIONCATEGORY" Type="String" Size="64" IsPersistent="true" />'
+'<AlfaProp Name="COMPLETIONSTATUSTYPE" TechName="COMPLETIONSTATUSTYPE" Caption="COMPLETIONSTATUSTYPE" Guid="USER_NOTIFICATION_ITEM.COMPLETIONSTATUSTYPE" Type="String" Size="64" IsPersistent="true" />'
+'<AlfaProp Name="ACTIONS" TechName="ACTIONS" Caption="ACTIONS" Guid="USER_NOTIFICATION_ITEM.ACTIONS" Type="Text" IsPersistent="true" />'
+'</AlfaClass>');
+INSERT INTO alfainstid (classid, instcounter) VALUES (54, 1);
+CREATE TABLE user_notification_item (
+    refstr character varying(20) NOT NULL,
+    instguid character varying(33),
+    a_user character varying(20),
+    caption text,
+    comment text,
+    creation_time timestamp,
+    read smallint,
+    notificationsource character varying(20),
+    notificationcategory character varying(65),
+    completionstatustype character varying(65),
+    actions text,
+    mandatemask integer,
+    alfa_instid integer NOT NULL,
+    CONSTRAINT user_notification_item_key PRIMARY KEY (alfa_instid)
 );
 
 -- The SCIM import's classes (032/033 api/scim: cleanimporttable empties ALFA_EXTERNAL_USER, updateuser and
