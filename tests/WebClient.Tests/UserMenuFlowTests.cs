@@ -5,6 +5,7 @@ using System.Net.Http;
 using System.Text;
 using System.Threading.Tasks;
 using AlfaCore;
+using AlfaCore.UserNotifications;
 using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json.Linq;
 using PrideRen.Infrastructure;
@@ -14,8 +15,8 @@ namespace WebClient.Tests
 {
     /// <summary>
     /// 034's user menu and masthead against the local repository, driven as its client sends them
-    /// (as in LoginFlowTests): ADMIN logs in, then the menu's entries, the profile switch, a
-    /// reload (a content request without the session) and the sign-out.
+    /// (as in LoginFlowTests): ADMIN logs in, then the menu's entries, the notifications, the profile
+    /// switch, a reload (a content request without the session) and the sign-out.
     /// </summary>
     public class UserMenuFlowTests : IClassFixture<LoginFlowTests.RepositoryHost>
     {
@@ -90,6 +91,27 @@ namespace WebClient.Tests
 
             var second = await LoginAsync();
             Assert.True((await cache.GetUserSessionAsync(second.Session)).User.UserSettings.ShowActionButton);
+        }
+
+        [Fact]
+        public async Task Notifications_lists_a_notification_stored_for_the_user()
+        {
+            var browser = await LoginAsync();
+            string text = "Shared with you: " + Guid.NewGuid().ToString("N");
+            var accessor = await _host.Services.GetRequiredService<ISessionsCache>().GetUserSessionAsync(browser.Session);
+            var state = await accessor.AcquireUserSessionStateAsync(true);
+            try
+            {
+                // as the content repository stores one for its new items
+                var ms = state.UserModelSource;
+                new DefaultUserEventsStorageManager().NotifyUsersOnNewRepoItems(ms, new AlfaRefArray(ms.User.Reference), text);
+            }
+            finally
+            {
+                await accessor.ReleaseUserSessionStateAsync();
+            }
+
+            Assert.Contains(text, await ClickAsync(browser, ItemId(browser, "MastHeadNotificationsButton")));
         }
 
         [Fact]

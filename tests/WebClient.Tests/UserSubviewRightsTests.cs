@@ -16,7 +16,7 @@ namespace WebClient.Tests
     /// <summary>
     /// 034's user menu entries User settings and Personal info, driven as its client sends them (as
     /// in LoginFlowTests): their sub-views take ADMIN's user as base object, whose rights check asks
-    /// the workflow steps (WORKFLOWSTEP) for exclusive edit rights on it.
+    /// the workflow steps (WORKFLOWSTEP) for exclusive edit rights on it; their Saves store on it.
     /// </summary>
     public class UserSubviewRightsTests : IClassFixture<LoginFlowTests.RepositoryHost>
     {
@@ -65,6 +65,19 @@ namespace WebClient.Tests
             }
         }
 
+        // a menu entry's click (MainAppToolbarClick with its id): the sub-view it answers
+        private static async Task<JToken> OpenAsync(HttpClient client, string token, string session, string id)
+        {
+            var answer = await PostAsync(client, token, "HandleEvent", session, new JObject { ["type"] = "MainAppToolbarClick", ["buttonId"] = id });
+            return answer["script"].Single(s => (string)s["scriptType"] == "sub-view")["content"];
+        }
+
+        // a sub-view's button, as the client sends its click: the view's submit with the button and a
+        // control's value (a combo's: the chosen item's index)
+        private static Task<JObject> SubmitAsync(HttpClient client, string token, string session, JToken view, JToken button, JToken control, JToken value) =>
+            PostAsync(client, token, "HandleEvent", session, new JObject { ["type"] = "Control_Submit", ["sender"] = view["containerId"], ["buttonId"] = button["containerId"],
+                ["data"] = new JArray(new JObject { ["id"] = control["containerId"], ["val"] = value }) });
+
         /// <summary>Each entry answers its sub-view: the popup with its view's content and script.</summary>
         [Fact]
         public async Task User_settings_and_personal_info_open_as_sub_views()
@@ -74,10 +87,45 @@ namespace WebClient.Tests
             Assert.Equal(2, entries.Length);
             foreach (string id in entries)
             {
-                var answer = await PostAsync(client, token, "HandleEvent", session, new JObject { ["type"] = "MainAppToolbarClick", ["buttonId"] = id });
-                var subView = answer["script"].Single(s => (string)s["scriptType"] == "sub-view")["content"];
+                var subView = await OpenAsync(client, token, session, id);
                 Assert.Contains("id=\"" + (string)subView["contentScript"]["containerId"] + "\"", (string)subView["contentHtml"]);
             }
+        }
+
+        /// <summary>User settings: ADMIN's profile chosen in the profile combo and its group's Save store it as the default profile.</summary>
+        [Fact]
+        public async Task The_default_profile_chosen_in_user_settings_is_stored()
+        {
+            var (client, token, session, ids) = await LoginAsync();
+            string id = ids.First(i => i != null && i.StartsWith("UserSettings_"));
+            JToken view = (await OpenAsync(client, token, session, id))["contentScript"];
+            JToken profiles = view["controls"].First(c => (string)c["type"] == "ComboBox"), save = view["controls"].First(c => (string)c["type"] == "Button");
+            string admin = (string)profiles["options"]["dataSource"].Single(i => (string)i["value"] == "ADMIN")["key"];
+            await SubmitAsync(client, token, session, view, save, profiles, int.Parse(admin));
+
+            // the next login's view shows it chosen; the one chosen before is saved again
+            (client, token, session, _) = await LoginAsync();
+            view = (await OpenAsync(client, token, session, id))["contentScript"];
+            Assert.Equal(admin, (string)view["controls"].First(c => (string)c["type"] == "ComboBox")["options"]["value"]);
+            await SubmitAsync(client, token, session, view, save, profiles, profiles["options"]["value"]);
+        }
+
+        /// <summary>Personal info: an address typed into the email box and Change Email Address store it on ADMIN's row.</summary>
+        [Fact]
+        public async Task The_email_changed_in_personal_info_is_stored()
+        {
+            var (client, token, session, ids) = await LoginAsync();
+            string id = ids.First(i => i != null && i.StartsWith("User_"));
+            JToken view = (await OpenAsync(client, token, session, id))["contentScript"];
+            JToken email = view["controls"].First(c => (string)c["type"] == "TextInput");
+            JToken change = view["controls"].First(c => (string)c.SelectToken("options.text") == "Change Email Address");
+            await SubmitAsync(client, token, session, view, change, email, "admin@briritor.example");
+
+            // the next login's view shows it in the box; the address before is saved again
+            (client, token, session, _) = await LoginAsync();
+            view = (await OpenAsync(client, token, session, id))["contentScript"];
+            Assert.Equal("admin@briritor.example", (string)view["controls"].First(c => (string)c["type"] == "TextInput")["options"]["value"]);
+            await SubmitAsync(client, token, session, view, change, email, email["options"]["value"]);
         }
     }
 }
