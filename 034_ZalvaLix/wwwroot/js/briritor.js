@@ -49,6 +49,7 @@ function apply(answer) {
         const element = document.getElementById(block.sourceid);
         if (!element) continue;
         if (block.inserttype === 'outer') element.outerHTML = block.content;
+        else if (block.inserttype === 'outer-keep-style') keepStyle(element, block.content);
         else if (block.inserttype === 'inner') element.innerHTML = block.content;
         else element.insertAdjacentHTML('beforeend', block.content);
     }
@@ -76,6 +77,17 @@ function place(id, parent) {
         parent.append(element);
     }
     return element;
+}
+
+// An element replaced by the given HTML, whose element keeps the replaced one's style (a
+// control's update).
+function keepStyle(element, html) {
+    const style = element.getAttribute('style');
+    const template = document.createElement('template');
+    template.innerHTML = html;
+    const replacement = template.content.firstElementChild;
+    if (replacement && style) replacement.setAttribute('style', style);
+    element.replaceWith(template.content);
 }
 
 // The login field names are the first two of eData; each character of a value is sent after ten
@@ -139,18 +151,24 @@ function messageDialog(model) {
 }
 
 // A sub-view: a popup with the given options over the page, holding its content HTML and its
-// view's client models drawn in it as the page draws a view; its close sends the sub-view's close
-// event with the view as sender.
+// view's client models drawn in it as the page draws a view; its toolbars' menu items send their
+// event with their sender (the notification box's Mark all as read, View all); its close sends
+// the sub-view's close event with the view as sender.
 function subView(model) {
     const host = place(model.containerId, document.body);
     const popup = $(host).dxPopup({
         ...model.options,
+        toolbarItems: (model.options?.toolbarItems ?? []).map(item => ({
+            ...item,
+            options: { ...item.options, onItemClick: e => send({ type: e.itemData.serverEventType, sender: e.itemData.senderId ?? model.viewId }) }
+        })),
         visible: true,
         contentTemplate: () => $('<div>').html(model.contentHtml ?? ''),
         onShown: () => model.contentScript && draw.view(model.contentScript),
         onHidden: async () => {
             popup.dispose();
             host.remove();
+            for (const [id, f] of fields) if (f.view === model.viewId) fields.delete(id);
             if (model.closeEventTypeName) await send({ type: model.closeEventTypeName, sender: model.viewId });
         }
     }).dxPopup('instance');
@@ -218,10 +236,161 @@ function explorer(model, element) {
     });
 }
 
+// The values of the views' controls, by control id, each with its view: what a submit sends.
+const fields = new Map();
+
+// A control's value, read when its view is submitted.
+function field(model, parent, value) {
+    fields.set(model.containerId, { view: model.parentContainerId ?? parent?.id, value });
+}
+
+// A view's submit (a button marked submit): Control_Submit with the view as sender, the button's
+// id and the values of the view's controls as data, each its id and val (ControlDataSubmitHelper
+// reads them: a combo's or radio group's chosen index, a text box's text, a generic list's rows).
+function submit(view, buttonId) {
+    const data = [...fields].filter(([, f]) => f.view === view && f.value() !== undefined)
+        .map(([id, f]) => ({ id, val: f.value() }));
+    return send({ type: 'Control_Submit', sender: view, buttonId, data });
+}
+
+// A generic list: its groups' rows, each drawn with its cells (texts and check boxes); its value
+// is every row with the state of its check boxes (rowId, switches: each check box's id and value).
+function genericList(model, element) {
+    const rows = (model.groups ?? []).flatMap(group => group.rows ?? []);
+    const states = new Map();
+    $(element).dxList({
+        items: rows,
+        focusStateEnabled: false,
+        activeStateEnabled: false,
+        itemTemplate: row => {
+            const item = $('<div class="briritor-generic-list-row">');
+            for (const cell of row.cells ?? []) {
+                if (cell.visible === false) continue;
+                if (cell.type === 'CheckBox') {
+                    states.set(cell.containerId, cell.options?.value ?? false);
+                    $('<div>').appendTo(item).dxCheckBox({
+                        ...cell.options,
+                        disabled: row.disabled || cell.disabled,
+                        onValueChanged: e => states.set(cell.containerId, e.value)
+                    });
+                } else {
+                    const texts = $('<div class="briritor-generic-list-texts">').appendTo(item);
+                    for (const text of cell.items ?? []) {
+                        $('<div>').addClass(text.style === 'SubText' ? 'briritor-generic-list-subtext' : '').text(text.text).appendTo(texts);
+                    }
+                }
+            }
+            return item;
+        }
+    });
+    return () => rows.map(row => ({
+        rowId: Number(row.id),
+        switches: (row.cells ?? []).filter(cell => states.has(cell.containerId)).map(cell => ({ id: cell.containerId, value: states.get(cell.containerId) }))
+    }));
+}
+
+// A picture picker: the picture in a drop zone that opens the file dialog; a chosen file goes to
+// the upload end point (DataService/UploadFile, the event as its alfa-file-upload-content header)
+// as the model's upload event with the picker as sender, whose answer holds the picture now shown;
+// the close button sends the model's delete event.
+function picturePicker(model, element) {
+    $(element).empty();
+    const zone = $(`<div class="briritor-picture-zone" id="${model.dropZoneId}">`).appendTo(element);
+    const image = $(`<img class="briritor-picture" id="${model.dropZoneImageId}" alt="">`).appendTo(zone);
+    const text = $(`<span id="${model.dropZoneTextId}">`).text(model.dropZoneText ?? '').appendTo(zone);
+    const close = $(`<div id="${model.closeButtonId}">`).appendTo(element);
+    const progress = $(`<div id="${model.uploadProgressId}">`).appendTo(element).dxProgressBar({ visible: false }).dxProgressBar('instance');
+    const show = src => {
+        image.attr('src', src ?? '').toggle(!!src);
+        text.toggle(!src);
+        close.toggle(!!src);
+    };
+    show(model.pictureSrc);
+    close.dxButton({ icon: 'close', stylingMode: 'text', onClick: () => send({ type: model.deleteImagePresentationEventName, sender: model.containerId }).then(() => show(null)) });
+    $('<div>').appendTo(element).dxFileUploader({
+        dialogTrigger: zone[0],
+        dropZone: zone[0],
+        visible: false,
+        multiple: false,
+        uploadMode: 'instantly',
+        uploadUrl: '/DataService/UploadFile',
+        allowedFileExtensions: model.allowedFileExtensions ?? [],
+        maxFileSize: model.maxFileSize ?? 0,
+        invalidMaxFileSizeMessage: model.invalidMaxFileSizeMessage,
+        uploadHeaders: {
+            'RequestVerificationToken': token,
+            'X-briritor-sessionid': sessionId,
+            'alfa-file-upload-content': JSON.stringify({ type: model.uploadPresentationEventName, sender: model.containerId }),
+            'alfa-file-upload-url': window.location.href
+        },
+        onUploadStarted: () => progress.option({ visible: true, value: 0 }),
+        onProgress: e => progress.option('value', e.bytesLoaded / e.bytesTotal * 100),
+        onUploaded: e => {
+            progress.option('visible', false);
+            const answer = apply(JSON.parse(e.request.responseText || '{}'));
+            const result = answer?.controlData?.find(d => d.sender === model.containerId);
+            if (result?.isValid) show(result.pictureSrc);
+        },
+        onValueChanged: e => {
+            const file = e.value?.[0];
+            if (file && model.maxFileSize && file.size > model.maxFileSize) DevExpress.ui.notify(model.invalidMaxFileSizeMessage, 'error', 3000);
+        }
+    });
+}
+
+// A notification box: a tab panel, a tab per group holding the group's entries as the server
+// renders them; choosing a tab sends the box's group event with the group's id as data, and an
+// entry's mark-as-read element sends the box's mark-as-read event with the entry's id as data,
+// each with the view as sender.
+function notificationsBox(model, element, view) {
+    const { items, ...options } = model.options ?? {};
+    $(element).dxTabPanel({
+        ...options,
+        items: (items ?? []).map(({ template, ...item }) => ({ ...item, html: template })),
+        itemTemplate: item => $('<div>').html(item.html ?? ''),
+        onSelectionChanged: e => e.addedItems[0] && send({ type: model.tabSelectionChangedServerEventName, sender: view, data: e.addedItems[0].id })
+    });
+    $(element).off('click').on('click', model.markAsReadElementCssSelector, e => {
+        const id = $(e.currentTarget).closest(`[${model.itemIdAttributeName}]`).attr(model.itemIdAttributeName);
+        if (id) send({ type: model.markItemAsReadServerEventName, sender: view, data: id });
+    });
+}
+
 // The controls of a view: a presentation control's toolbar and presentation object, in places
-// made in the element of its presentation object.
+// made in the element of its presentation object; a sub-view's input controls (combo, radio
+// group, text box, generic list, picture picker) and buttons, in places made in the view's element,
+// each holding its value for the view's submit; a notification box.
 function control(model, parent) {
     switch (model?.type) {
+        case 'ComboBox': {
+            const box = $(place(model.containerId, parent)).dxSelectBox({ ...model.options }).dxSelectBox('instance');
+            field(model, parent, () => box.option('value') == null ? undefined : Number(box.option('value')));
+            break;
+        }
+        case 'RadioGroup': {
+            const group = $(place(model.containerId, parent)).dxRadioGroup({ items: model.items ?? [], valueExpr: 'key', displayExpr: 'value', value: model.value }).dxRadioGroup('instance');
+            field(model, parent, () => group.option('value') == null ? undefined : Number(group.option('value')));
+            break;
+        }
+        case 'TextInput': {
+            const box = $(place(model.containerId, parent)).dxTextBox({ ...model.options }).dxTextBox('instance');
+            field(model, parent, () => box.option('value') ?? '');
+            break;
+        }
+        case 'GenericList':
+            field(model, parent, genericList(model, place(model.containerId, parent)));
+            break;
+        case 'PicturePicker':
+            picturePicker(model, place(model.containerId, parent));
+            break;
+        case 'EventNotificationsBox':
+            notificationsBox(model, place(model.containerId, parent), model.parentContainerId ?? parent?.id);
+            break;
+        case 'Button': {
+            const view = model.parentContainerId ?? parent?.id;
+            $(place(model.containerId, parent)).dxButton({ ...model.options, onClick: () => model.submit && submit(view, model.containerId) });
+            break;
+        }
         case 'presentation-control': {
             const element = document.getElementById(model.presentationObject?.presentationObjectId) ?? parent;
             control(model.toolbar, element);
@@ -287,6 +456,11 @@ const draw = {
     },
     'view': model => {
         const element = place(model.containerId);
+        for (const item of model.controls ?? []) control(item, element);
+    },
+    // a submit's answer: the view's controls drawn again in the places its HTML gives them
+    'control-update': model => {
+        const element = document.getElementById(model.viewID);
         for (const item of model.controls ?? []) control(item, element);
     },
     'message-dialog': messageDialog,
