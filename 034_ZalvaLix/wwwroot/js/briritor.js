@@ -274,10 +274,7 @@ function genericList(model, element) {
                         onValueChanged: e => states.set(cell.containerId, e.value)
                     });
                 } else {
-                    const texts = $('<div class="briritor-generic-list-texts">').appendTo(item);
-                    for (const text of cell.items ?? []) {
-                        $('<div>').addClass(text.style === 'SubText' ? 'briritor-generic-list-subtext' : '').text(text.text).appendTo(texts);
-                    }
+                    $('<div class="briritor-generic-list-text">').text(cell.options?.label ?? '').attr('title', cell.options?.elementAttr?.title ?? '').appendTo(item);
                 }
             }
             return item;
