@@ -347,7 +347,7 @@ function notificationsBox(model, element, view) {
         itemTemplate: item => $('<div>').html(item.html ?? ''),
         onSelectionChanged: e => e.addedItems[0] && send({ type: model.tabSelectionChangedServerEventName, sender: view, data: e.addedItems[0].id })
     });
-    $(element).off('click').on('click', model.markAsReadElementCssSelector, e => {
+    $(element).off('click.briritor').on('click.briritor', model.markAsReadElementCssSelector, e => {
         const id = $(e.currentTarget).closest(`[${model.itemIdAttributeName}]`).attr(model.itemIdAttributeName);
         if (id) send({ type: model.markItemAsReadServerEventName, sender: view, data: id });
     });
