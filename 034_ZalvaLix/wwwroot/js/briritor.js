@@ -257,7 +257,7 @@ function submit(view, buttonId) {
 // is every row with the state of its check boxes (rowId, switches: each check box's id and value).
 function genericList(model, element) {
     const rows = (model.groups ?? []).flatMap(group => group.rows ?? []);
-    const states = new Map();
+    const states = new Map(rows.flatMap(row => (row.cells ?? []).filter(cell => cell.type === 'CheckBox').map(cell => [cell.containerId, cell.options?.value ?? false])));
     $(element).dxList({
         items: rows,
         focusStateEnabled: false,
@@ -267,9 +267,9 @@ function genericList(model, element) {
             for (const cell of row.cells ?? []) {
                 if (cell.visible === false) continue;
                 if (cell.type === 'CheckBox') {
-                    states.set(cell.containerId, cell.options?.value ?? false);
                     $('<div>').appendTo(item).dxCheckBox({
                         ...cell.options,
+                        value: states.get(cell.containerId),
                         disabled: row.disabled || cell.disabled,
                         onValueChanged: e => states.set(cell.containerId, e.value)
                     });
