@@ -357,11 +357,7 @@ namespace PrideRen
 				}
 				else if (curPresObj is AlfaPresentationApp app && app.SubViews != null)
 				{
-					// As in UploadControlPicture: the application's only open subview, when it is the
-					// user settings or personal info subview, holds the picture control.
-					List<AlfaView> subViews = app.SubViews.GetAllViews(false);
-					if (subViews != null && subViews.Count == 1 && (subViews[0].Name == UserSettingsSubview.SubviewName || subViews[0].Name == UserPersonalInfoSubview.SubviewName))
-						uploader = subViews[0].ActiveView;
+					uploader = GetAppSubViewPictureHost(app);
 				}
 				else if (ev.Sender is AlfaControl control)
 				{
@@ -410,6 +406,28 @@ namespace PrideRen
 			}
 		}
 
+		/// <summary>
+		/// The view holding a picture control on the application level: uploads and deletes are
+		/// accepted only when exactly one subview is open and it is the user settings or personal
+		/// info subview; null otherwise.
+		/// </summary>
+		private static AlfaView GetAppSubViewPictureHost(AlfaPresentationApp app)
+		{
+			if (app.SubViews != null)
+			{
+				List<AlfaView> subViews = app.SubViews.GetAllViews(false);
+				if (subViews != null && subViews.Count == 1)
+				{
+					AlfaView appSubView = subViews[0];
+					if (appSubView.Name == UserSettingsSubview.SubviewName || appSubView.Name == UserPersonalInfoSubview.SubviewName)
+					{
+						return appSubView.ActiveView;
+					}
+				}
+			}
+			return null;
+		}
+
 		private void UploadControlPicture(PresentationEvent ev)
 		{
 			string fileId = ev.FileIDs?.FirstOrDefault();
@@ -436,22 +454,7 @@ namespace PrideRen
 				else if (curPresObj is AlfaPresentationApp app)
 				{
 					// Specific case where the Application's subview pane is also a viable source of file uploads.
-					if (app.SubViews != null)
-					{
-						List<AlfaView> subViews = app.SubViews.GetAllViews(false);
-						if (subViews != null && subViews.Count == 1)
-						{
-							AlfaView appSubView = subViews[0];
-
-							// On the application level, uploads are accepted only when exactly one
-							// subview is open and it is the user settings or personal info
-							// subview.
-							if (appSubView.Name == UserSettingsSubview.SubviewName || appSubView.Name == UserPersonalInfoSubview.SubviewName)
-							{
-								uploader = appSubView.ActiveView;
-							}
-						}
-					}
+					uploader = GetAppSubViewPictureHost(app);
 				}
 
 				if (uploader == null) return;
