@@ -65,6 +65,21 @@ namespace WebClient.Tests
             }
         }
 
+        // ADMIN's API secret as the repository holds it
+        private async Task<string> ReadApiSecretAsync(string session)
+        {
+            var accessor = await _host.Services.GetRequiredService<ISessionsCache>().GetUserSessionAsync(session);
+            var state = await accessor.AcquireUserSessionStateAsync(true);
+            try
+            {
+                return state.UserModelSource.UserManager.ReadUser("ADMIN").ApiHash;
+            }
+            finally
+            {
+                await accessor.ReleaseUserSessionStateAsync();
+            }
+        }
+
         // a menu entry's click (MainAppToolbarClick with its id): the sub-view it answers
         private static async Task<JToken> OpenAsync(HttpClient client, string token, string session, string id)
         {
@@ -119,7 +134,10 @@ namespace WebClient.Tests
             JToken view = (await OpenAsync(client, token, session, id))["contentScript"];
             JToken email = view["controls"].First(c => (string)c["type"] == "TextInput");
             JToken change = view["controls"].First(c => (string)c.SelectToken("options.text") == "Change Email Address");
+            string secret = await ReadApiSecretAsync(session);
             await SubmitAsync(client, token, session, view, change, email, "admin@briritor.example");
+            // the row keeps the rest, here the API secret that api/token takes (USER_HASH)
+            Assert.Equal(secret, await ReadApiSecretAsync(session));
 
             // the next login's view shows it in the box; the address before is saved again
             (client, token, session, _) = await LoginAsync();

@@ -962,6 +962,7 @@ namespace AlfaCore
 			// share this object with the source.
 			XmlSerializableUtils.CopyTo(UserPermissions, u.UserPermissions);
 			u.PersonalAccessToken = PersonalAccessToken;
+			u.apiHash = apiHash;
 			u.teamsInfo.TeamsRefreshToken = teamsInfo.TeamsRefreshToken;
 			u.teamsInfo.TeamsTokenScopes = teamsInfo.TeamsTokenScopes;
 			u.teamsInfo.TeamsUserId = teamsInfo.TeamsUserId;
