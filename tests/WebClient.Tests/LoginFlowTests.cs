@@ -6,8 +6,11 @@ using System.Net.Http;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
+using AlfaCore;
 using QuanoLix;
 using Microsoft.AspNetCore.Mvc.Testing;
+using Microsoft.Extensions.DependencyInjection;
+using PrideRen.Infrastructure;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -34,6 +37,23 @@ namespace WebClient.Tests
                 DirectoryInfo output = new DirectoryInfo(AppContext.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar));
                 AlfaAssemblyManager.SolutionAssemblyPath = Path.Combine(output.Parent.Parent.Parent.Parent.Parent.FullName, "034_ZalvaLix", "bin", output.Parent.Name, output.Name, "solutions");
             }
+
+            // a step on a user session's model source, held as the session's own requests hold it
+            internal async Task<T> WithModelSourceAsync<T>(string session, Func<AlfaModelSource, T> step)
+            {
+                var accessor = await Services.GetRequiredService<ISessionsCache>().GetUserSessionAsync(session);
+                var state = await accessor.AcquireUserSessionStateAsync(true);
+                try
+                {
+                    return step(state.UserModelSource);
+                }
+                finally
+                {
+                    await accessor.ReleaseUserSessionStateAsync();
+                }
+            }
+
+            internal Task WithModelSourceAsync(string session, Action<AlfaModelSource> step) => WithModelSourceAsync(session, ms => { step(ms); return true; });
         }
 
         private readonly RepositoryHost _host;

@@ -74,23 +74,11 @@ namespace WebClient.Tests
         public async Task The_user_settings_are_stored_and_the_next_login_reads_them()
         {
             var first = await LoginAsync();
-            var cache = _host.Services.GetRequiredService<ISessionsCache>();
-            var accessor = await cache.GetUserSessionAsync(first.Session);
-            var state = await accessor.AcquireUserSessionStateAsync(true);
-            try
-            {
-                // as the user settings' view saves them
-                var ms = state.UserModelSource;
-                var settings = new AlfaUserSettings(ms.User.UserSettings) { ShowActionButton = true };
-                ms.ChangeUserSettings(settings);
-            }
-            finally
-            {
-                await accessor.ReleaseUserSessionStateAsync();
-            }
+            // as the user settings' view saves them
+            await _host.WithModelSourceAsync(first.Session, ms => ms.ChangeUserSettings(new AlfaUserSettings(ms.User.UserSettings) { ShowActionButton = true }));
 
             var second = await LoginAsync();
-            Assert.True((await cache.GetUserSessionAsync(second.Session)).User.UserSettings.ShowActionButton);
+            Assert.True((await _host.Services.GetRequiredService<ISessionsCache>().GetUserSessionAsync(second.Session)).User.UserSettings.ShowActionButton);
         }
 
         [Fact]
@@ -98,18 +86,8 @@ namespace WebClient.Tests
         {
             var browser = await LoginAsync();
             string text = "Shared with you: " + Guid.NewGuid().ToString("N");
-            var accessor = await _host.Services.GetRequiredService<ISessionsCache>().GetUserSessionAsync(browser.Session);
-            var state = await accessor.AcquireUserSessionStateAsync(true);
-            try
-            {
-                // as the content repository stores one for its new items
-                var ms = state.UserModelSource;
-                new DefaultUserEventsStorageManager().NotifyUsersOnNewRepoItems(ms, new AlfaRefArray(ms.User.Reference), text);
-            }
-            finally
-            {
-                await accessor.ReleaseUserSessionStateAsync();
-            }
+            // as the content repository stores one for its new items
+            await _host.WithModelSourceAsync(browser.Session, ms => new DefaultUserEventsStorageManager().NotifyUsersOnNewRepoItems(ms, new AlfaRefArray(ms.User.Reference), text));
 
             Assert.Contains(text, await ClickAsync(browser, ItemId(browser, "MastHeadNotificationsButton")));
         }

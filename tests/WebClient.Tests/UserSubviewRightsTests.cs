@@ -6,9 +6,7 @@ using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using AlfaCore;
-using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json.Linq;
-using PrideRen.Infrastructure;
 using Xunit;
 
 namespace WebClient.Tests
@@ -52,33 +50,11 @@ namespace WebClient.Tests
         public async Task The_rights_of_the_users_object_are_read()
         {
             var (_, _, session, _) = await LoginAsync();
-            var accessor = await _host.Services.GetRequiredService<ISessionsCache>().GetUserSessionAsync(session);
-            var state = await accessor.AcquireUserSessionStateAsync(true);
-            try
-            {
-                AlfaModelSource ms = state.UserModelSource;
-                Assert.NotEqual(AccessRights.Unknown, ms.RightsManager.GetInstanceRights(ms.User.Reference));
-            }
-            finally
-            {
-                await accessor.ReleaseUserSessionStateAsync();
-            }
+            Assert.NotEqual(AccessRights.Unknown, await _host.WithModelSourceAsync(session, ms => ms.RightsManager.GetInstanceRights(ms.User.Reference)));
         }
 
         // ADMIN's API secret as the repository holds it
-        private async Task<string> ReadApiSecretAsync(string session)
-        {
-            var accessor = await _host.Services.GetRequiredService<ISessionsCache>().GetUserSessionAsync(session);
-            var state = await accessor.AcquireUserSessionStateAsync(true);
-            try
-            {
-                return state.UserModelSource.UserManager.ReadUser("ADMIN").ApiHash;
-            }
-            finally
-            {
-                await accessor.ReleaseUserSessionStateAsync();
-            }
-        }
+        private Task<string> ReadApiSecretAsync(string session) => _host.WithModelSourceAsync(session, ms => ms.UserManager.ReadUser("ADMIN").ApiHash);
 
         // a menu entry's click (MainAppToolbarClick with its id): the sub-view it answers
         private static async Task<JToken> OpenAsync(HttpClient client, string token, string session, string id)
