@@ -313,6 +313,11 @@ namespace QuanoLix
 		/// </summary>
 		private Assembly LoadAssembly(String anAsmName)
 		{
+			// PrideRen and AlfaCore are built into the core assembly, PelleTro is the solution assembly ITPlan.
+			if (anAsmName == "PrideRen" || anAsmName == "AlfaCore")
+				return typeof(AlfaAssemblyManager).Assembly;
+			if (anAsmName == "PelleTro")
+				anAsmName = "ITPlan";
 			AppDomain currentDomain = AppDomain.CurrentDomain;
 			// An assembly already in the domain wins over any file on disk.
 			Assembly[] assemblies = currentDomain.GetAssemblies();

@@ -4,7 +4,11 @@ using System.Xml;
 using System.Collections.Generic;
 using AlfaCore;
 using AlfaCore.Events;
+using AlfaCore.ModelSource.ModelSourceServices;
+using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.DependencyInjection;
 using PrideRen;
+using PrideRen.Infrastructure;
 using QuanoLix;
 using Xunit;
 
@@ -157,6 +161,45 @@ namespace ITPlanSolution.Tests
             Assert.Equal("PO1", report.ViewDef.PresentationObjects[0].Name);
             Assert.Equal("ITPlanSolution.CaptureApplicationsReport", capture.ViewDef.AssemblyClass);
             Assert.Contains("APP_UserApplications", refused.InnerException.Message);
+        }
+
+        /// <summary>
+        /// The runtime editor of a class (its default editor is Runtime): the solution's standard
+        /// class handler builds the view definition and names the editor's handler by the
+        /// assembly "PrideRen", built into the core; the view made from it binds that handler's
+        /// methods and runs its OnEnterView on the edited instance.
+        /// </summary>
+        [Fact]
+        public void TheRuntimeEditorViewGetsTheEditorHandlerOfTheCore()
+        {
+            ServiceCollection services = new ServiceCollection();
+            PresentationServicesBuilder.BuildPresentationServices(services, new ConfigurationBuilder().Build());
+            services.AddSingleton<MibeNor.Factories.IBriritorLoggerFactory, LogHelperLoggerFactoryImpl>();
+            using ServiceProvider provider = services.BuildServiceProvider();
+            using IServiceScope scope = provider.CreateScope();
+            AlfaModelSource ms = CreateModelSource();
+            ms.ServiceProvider = scope.ServiceProvider;
+            scope.ServiceProvider.GetRequiredService<IUserSessionModelSourceAccessor>().UserModelSource = ms;
+            scope.ServiceProvider.GetRequiredService<IAlfaPresentationManagerAccessor>().PresentationManager = new AlfaPresentationManager(ms, new AlfaPresentationApp(ms));
+            AlfaClass appClass = new AlfaClass("Application", 3001);
+            appClass.AddProperty(new AlfaProperty("Name", AlfaValueType.String, false));
+            appClass.CreateGlobalProperties();
+            ms.Classes.Add(appClass);
+            ms.SourceManager.AddClassInHash(appClass);
+            ms.ViewManager.ClassSettingsArray.Add(new AlfaClassSettings("Application") { PreviewProperties = "Name" });
+            AlfaInstance app = ms.CreateTmpInstance(appClass);
+            app.PutValue("Name", "CRM");
+
+            AlfaViewDef editorDef = ms.Solution.CreateClassHandler(appClass).GenerateRuntimeEditor(null, app);
+            AlfaView editor = new AlfaView(ms, editorDef, "1");
+            editor.SetBaseReference(app.Reference);
+            editor.CodeHandler.InitCodeExecutor(ms.AssemblyManager);
+            editor.OnEnterMethod();
+
+            object handler = editor.CodeHandler.CodeExecutor.Executable;
+            Assert.IsType<RuntimeEditorHandler>(handler);
+            Assert.NotNull(editor.CodeHandler.FindMethodByType("OnExitView").MethodInfo);
+            Assert.Same(app, typeof(RuntimeEditorHandler).GetField("baseInst", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(handler));
         }
     }
 }
