@@ -240,8 +240,8 @@ function explorer(model, element) {
 const fields = new Map();
 
 // A control's value, read when its view is submitted.
-function field(model, parent, value) {
-    fields.set(model.containerId, { view: model.parentContainerId ?? parent?.id, value });
+function field(model, view, value) {
+    fields.set(model.containerId, { view, value });
 }
 
 // A view's submit (a button marked submit): Control_Submit with the view as sender, the button's
@@ -358,33 +358,34 @@ function notificationsBox(model, element, view) {
 // group, text box, generic list, picture picker) and buttons, in places made in the view's element,
 // each holding its value for the view's submit; a notification box.
 function control(model, parent) {
+    // the view the control belongs to: its model's, else the element it is drawn in
+    const view = model?.parentContainerId ?? parent?.id;
     switch (model?.type) {
         case 'ComboBox': {
             const box = $(place(model.containerId, parent)).dxSelectBox({ ...model.options }).dxSelectBox('instance');
-            field(model, parent, () => box.option('value') == null ? undefined : Number(box.option('value')));
+            field(model, view, () => box.option('value') == null ? undefined : Number(box.option('value')));
             break;
         }
         case 'RadioGroup': {
             const group = $(place(model.containerId, parent)).dxRadioGroup({ items: model.items ?? [], valueExpr: 'key', displayExpr: 'value', value: model.value }).dxRadioGroup('instance');
-            field(model, parent, () => group.option('value') == null ? undefined : Number(group.option('value')));
+            field(model, view, () => group.option('value') == null ? undefined : Number(group.option('value')));
             break;
         }
         case 'TextInput': {
             const box = $(place(model.containerId, parent)).dxTextBox({ ...model.options }).dxTextBox('instance');
-            field(model, parent, () => box.option('value') ?? '');
+            field(model, view, () => box.option('value') ?? '');
             break;
         }
         case 'GenericList':
-            field(model, parent, genericList(model, place(model.containerId, parent)));
+            field(model, view, genericList(model, place(model.containerId, parent)));
             break;
         case 'PicturePicker':
             picturePicker(model, place(model.containerId, parent));
             break;
         case 'EventNotificationsBox':
-            notificationsBox(model, place(model.containerId, parent), model.parentContainerId ?? parent?.id);
+            notificationsBox(model, place(model.containerId, parent), view);
             break;
         case 'Button': {
-            const view = model.parentContainerId ?? parent?.id;
             $(place(model.containerId, parent)).dxButton({ ...model.options, onClick: () => model.submit && submit(view, model.containerId) });
             break;
         }
