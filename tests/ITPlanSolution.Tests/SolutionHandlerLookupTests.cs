@@ -164,6 +164,39 @@ namespace ITPlanSolution.Tests
         }
 
         /// <summary>
+        /// A user management report's view, built by its handler found by name from the view
+        /// ADMIN_UsersOverview: PO1 holds each of that view's presentation items once.
+        /// </summary>
+        [Fact]
+        public void AUserManagementReportCopiesEachItemOfTheOverviewOnce()
+        {
+            AlfaModelSource ms = CreateModelSource();
+            AlfaPresentationItemDef first = new AlfaPresentationItemDef("User");
+            AlfaPresentationItemDef second = new AlfaPresentationItemDef("User");
+            AlfaPresentationDef overviewPO = new AlfaPresentationDef { Name = "UsersPO" };
+            overviewPO.Items.AddRange(new[] { first, second });
+            AlfaControlDef panel = new AlfaControlDef { Name = "Panel1", Type = "Panel" };
+            panel.Controls.Add(new AlfaControlDef { Name = "edtSearch", Type = "Edit" });
+            AlfaViewDef overview = new AlfaViewDef { Name = "ADMIN_UsersOverview" };
+            overview.Controls.Add(panel);
+            overview.Controls.Add(new AlfaControlDef { Name = "Presentation1", Type = "Presentation", SubType = "DataSet" });
+            overview.PresentationObjects.Add(overviewPO);
+            ms.ViewManager.Views.Add(overview);
+            ms.ViewManager.Presentations.Add(new AlfaPresentationDef { Name = "ADMIN_UsersOverviewDataSet_ReportView" });
+            Type handlerType = ms.AssemblyManager.GetClass("PelleTro", "ITPlanSolution.UserManagement_ReportView");
+            AlfaReport report = new AlfaReport("Users") { Template = "UserManagementReport" };
+
+            handlerType.GetMethod("CreateView", BindingFlags.Public | BindingFlags.Static).Invoke(null, new object[] { ms, report });
+
+            Assert.NotNull(report.ViewDef.FindControl("Panel1"));
+            Assert.Equal("ADMIN_UsersOverviewDataSet_ReportView", report.ViewDef.FindControl("Presentation1").Source);
+            AlfaPresentationDef po1 = report.ViewDef.PresentationObjects[0];
+            Assert.Equal("PO1", po1.Name);
+            Assert.Single(po1.Items, i => i == first);
+            Assert.Single(po1.Items, i => i == second);
+        }
+
+        /// <summary>
         /// The runtime editor of a class (its default editor is Runtime): the solution's standard
         /// class handler builds the view definition and names the editor's handler by the
         /// assembly "PrideRen", built into the core; the view made from it binds that handler's

@@ -363,9 +363,6 @@ namespace ITPlanSolution
                     viewDef.PresentationObjects.Add(handlerViewDef.PresentationObjects[i]);
                     for (int j = 0; j < handlerViewDef.PresentationObjects[i].Items.Count; j++)
                     {
-                        QuanoLix.AlfaPresentationItemDef item = handlerViewDef.PresentationObjects[i].Items[j];
-                        handlerViewDef.PresentationObjects[i].Items.Add(item);
-
                         method = new QuanoLix.AlfaMethod("OnGetSimpleDataSet", "OnGetPresentationData");
                         handlerViewDef.PresentationObjects[i].Methods.Add(method);
                     }
