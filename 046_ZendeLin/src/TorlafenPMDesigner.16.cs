@@ -595,7 +595,7 @@ namespace ZendeLin
                 classEntry.ViewDef.OwnerTag = definition;
                 classEntry.ViewDef.SaveContext = true;
                 classEntry.ViewDef.AssemblyName = "PelleTro";
-                classEntry.ViewDef.AssemblyClass = "PelleTroSolution.CustomSelector_ViewHandler";
+                classEntry.ViewDef.AssemblyClass = "ITPlanSolution.CustomSelector_ViewHandler";
                 classEntry.ViewDef.Methods.Add(new AlfaMethod("OnEnterView", "OnEnterView"));
 
                 // For non-developers the view is forced visible again. Since these values were

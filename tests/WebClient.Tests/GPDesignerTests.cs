@@ -42,6 +42,21 @@ namespace WebClient.Tests
             return null;
         }
 
+        // a designer's view as AlfaExpandDesktop makes it: one Presentation control of the designer's subtype
+        internal static AlfaControl CreateDesignerControl(AlfaModelSource ms, string aViewName, string aSubType, string anId)
+        {
+            AlfaViewDef viewDef = new AlfaViewDef();
+            viewDef.Name = aViewName;
+            AlfaControlDef controlDef = new AlfaControlDef();
+            controlDef.Name = "expnddsgnr_ctrl";
+            controlDef.Type = "Presentation";
+            controlDef.SubType = aSubType;
+            viewDef.Controls.Add(controlDef);
+            AlfaView view = new AlfaView(ms, viewDef, anId);
+            view.Init();
+            return view.FindControlByName("expnddsgnr_ctrl");
+        }
+
         [Fact]
         public void The_designer_edits_a_new_guide_page_project_and_pastes_a_copied_navigator_item()
         {
@@ -58,17 +73,8 @@ namespace WebClient.Tests
             scope.ServiceProvider.GetRequiredService<IUserSessionModelSourceAccessor>().UserModelSource = ms;
             ms.ExpandManager = new ExpandManager(ms);
 
-            AlfaViewDef viewDef = new AlfaViewDef();
-            viewDef.Name = "ALFA_GPD";
-            AlfaControlDef controlDef = new AlfaControlDef();
-            controlDef.Name = "expnddsgnr_ctrl";
-            controlDef.Type = "Presentation";
-            controlDef.SubType = "GPDesigner";
-            viewDef.Controls.Add(controlDef);
-            AlfaView view = new AlfaView(ms, viewDef, "GPD_1");
-            view.Init();
-            AlfaControl control = view.FindControlByName("expnddsgnr_ctrl");
-            GPDesigner designer = new GPDesigner(view, control);
+            AlfaControl control = CreateDesignerControl(ms, "ALFA_GPD", "GPDesigner", "GPD_1");
+            GPDesigner designer = new GPDesigner(control.View, control);
             control.PresentationObject = designer;
             designer.Init();
 

@@ -39,7 +39,7 @@ namespace WebClient.Tests
             }
         }
 
-        private static string FindWebClientSolutionsFolder()
+        internal static string FindWebClientSolutionsFolder()
         {
             // tests/WebClient.Tests/bin/<configuration>/net10.0/ -> 034_ZalvaLix/bin/<configuration>/net10.0/solutions
             DirectoryInfo output = new DirectoryInfo(AppContext.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar));

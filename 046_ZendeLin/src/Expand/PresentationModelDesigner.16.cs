@@ -528,7 +528,7 @@ namespace ZendeLin.Expand
                 classEntry.ViewDef.OwnerTag = selector;
                 classEntry.ViewDef.SaveContext = true;
                 classEntry.ViewDef.AssemblyName = "PelleTro";
-                classEntry.ViewDef.AssemblyClass = "PelleTroSolution.CustomSelector_ViewHandler";
+                classEntry.ViewDef.AssemblyClass = "ITPlanSolution.CustomSelector_ViewHandler";
                 classEntry.ViewDef.Methods.Add(new AlfaMethod ("OnEnterView", "OnEnterView"));
                 if (!ms.ExpandManager.IsDeveloper)
                 {
