@@ -42,6 +42,28 @@ namespace WebClient.Tests
             return null;
         }
 
+        // the web client's presentation services, without a repository
+        internal static ServiceProvider BuildPresentationServices()
+        {
+            var configuration = new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string>
+            {
+                ["BriritorPresentationSessionServiceConfig:alias"] = "TEST",
+                ["BriritorPresentationSessionServiceConfig:msfile"] = Path.Combine(Path.GetTempPath(), "no-such-briritorms.xml"),
+            }).Build();
+            var services = new ServiceCollection();
+            PresentationServicesBuilder.BuildPresentationServices(services, configuration);
+            return services.BuildServiceProvider();
+        }
+
+        // the user session's model source of the scope, as the designers find it, with its Expand manager
+        internal static AlfaModelSource CreateSessionModelSource(IServiceScope scope)
+        {
+            AlfaModelSource ms = new AlfaModelSource(true) { ServiceProvider = scope.ServiceProvider };
+            scope.ServiceProvider.GetRequiredService<IUserSessionModelSourceAccessor>().UserModelSource = ms;
+            ms.ExpandManager = new ExpandManager(ms);
+            return ms;
+        }
+
         // a designer's view as AlfaExpandDesktop makes it: one Presentation control of the designer's subtype
         internal static AlfaControl CreateDesignerControl(AlfaModelSource ms, string aViewName, string aSubType, string anId)
         {
@@ -60,18 +82,9 @@ namespace WebClient.Tests
         [Fact]
         public void The_designer_edits_a_new_guide_page_project_and_pastes_a_copied_navigator_item()
         {
-            var configuration = new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string>
-            {
-                ["BriritorPresentationSessionServiceConfig:alias"] = "TEST",
-                ["BriritorPresentationSessionServiceConfig:msfile"] = Path.Combine(Path.GetTempPath(), "no-such-briritorms.xml"),
-            }).Build();
-            var services = new ServiceCollection();
-            PresentationServicesBuilder.BuildPresentationServices(services, configuration);
-            using var provider = services.BuildServiceProvider();
+            using var provider = BuildPresentationServices();
             using var scope = provider.CreateScope();
-            AlfaModelSource ms = new AlfaModelSource(true) { ServiceProvider = scope.ServiceProvider };
-            scope.ServiceProvider.GetRequiredService<IUserSessionModelSourceAccessor>().UserModelSource = ms;
-            ms.ExpandManager = new ExpandManager(ms);
+            AlfaModelSource ms = CreateSessionModelSource(scope);
 
             AlfaControl control = CreateDesignerControl(ms, "ALFA_GPD", "GPDesigner", "GPD_1");
             GPDesigner designer = new GPDesigner(control.View, control);

@@ -34,8 +34,7 @@ namespace WebClient.Tests
                 Environment.SetEnvironmentVariable("BriritorPresentationSessionServiceConfig__alias", "LocalPostgreSQL");
                 Environment.SetEnvironmentVariable("BriritorPresentationSessionServiceConfig__msfile", Path.Combine(AppContext.BaseDirectory, "briritorms.xml"));
                 // the solution assembly ITPlan stands in 034's solutions/ (as SolutionAssemblyTests finds it)
-                DirectoryInfo output = new DirectoryInfo(AppContext.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar));
-                AlfaAssemblyManager.SolutionAssemblyPath = Path.Combine(output.Parent.Parent.Parent.Parent.Parent.FullName, "034_ZalvaLix", "bin", output.Parent.Name, output.Name, "solutions");
+                AlfaAssemblyManager.SolutionAssemblyPath = SolutionAssemblyTests.FindWebClientSolutionsFolder();
             }
 
             // a step on a user session's model source, held as the session's own requests hold it

@@ -1,13 +1,8 @@
 using System;
-using System.Collections.Generic;
-using System.IO;
 using AlfaCore;
 using AlfaCore.Design;
-using AlfaCore.ModelSource.ModelSourceServices;
-using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using PrideRen;
-using PrideRen.Infrastructure;
 using QuanoLix;
 using Xunit;
 using ZendeLin;
@@ -27,19 +22,10 @@ namespace WebClient.Tests
         [Fact]
         public void A_new_selector_class_entry_gets_the_solutions_custom_selector_view_handler()
         {
-            var configuration = new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string>
-            {
-                ["BriritorPresentationSessionServiceConfig:alias"] = "TEST",
-                ["BriritorPresentationSessionServiceConfig:msfile"] = Path.Combine(Path.GetTempPath(), "no-such-briritorms.xml"),
-            }).Build();
-            var services = new ServiceCollection();
-            PresentationServicesBuilder.BuildPresentationServices(services, configuration);
             AlfaRunTimeEnv.InitAssemblyManager();
-            using var provider = services.BuildServiceProvider();
+            using var provider = GPDesignerTests.BuildPresentationServices();
             using var scope = provider.CreateScope();
-            AlfaModelSource ms = new AlfaModelSource(true) { ServiceProvider = scope.ServiceProvider };
-            scope.ServiceProvider.GetRequiredService<IUserSessionModelSourceAccessor>().UserModelSource = ms;
-            ms.ExpandManager = new ExpandManager(ms);
+            AlfaModelSource ms = GPDesignerTests.CreateSessionModelSource(scope);
 
             // the repository's single-selection dialog: an editor of a class with the chosen String
             AlfaClass selection = new AlfaClass("PM_Selection", 3001);
