@@ -41,13 +41,14 @@ namespace Repository.Tests
 			return serviceProvider;
 		}
 
-		internal static AlfaModelSource OpenModelSource()
+		/// <summary>Opens the repository as the system administrator, or as the named user (no password check) where one is given.</summary>
+		internal static AlfaModelSource OpenModelSource(string anUserName = null)
 		{
 			AlfaMSAlias alias = ReadShippedAlias();
 			var ms = new AlfaModelSource(true) { AlfaProduct = AlfaProducts.BatchJob, ServiceProvider = CreateServices() };
 			ms.Alias = alias;
 			AlfaRunTimeEnv.AlfaMode = AlfaMode.Service;
-			ms.Start(AlfaLoginInfo.CreateSysAdminLoginInfo(alias), true, true, false);
+			ms.Start(anUserName == null ? AlfaLoginInfo.CreateSysAdminLoginInfo(alias) : new AlfaLoginInfo(anUserName, false, false) { Alias = alias }, true, true, false);
 			return ms;
 		}
 

@@ -1429,7 +1429,7 @@ namespace AlfaCore
         {
             AlfaClass stepClass = ms.FindClassByName(ModelSourceConstants.WorkflowStep.CLASS_NAME);
             (string tableName, StringBuilder builder) = ms.DB.GetTemporaryTableQuery(refs.Distinct());
-            builder.AppendLine(" SELECT WORKFLOWSTEP.REFSTR FROM WORKFLOWSTEP  WHERE (" +
+            builder.AppendLine(" SELECT WORKFLOWSTEP.ARTIFACT FROM WORKFLOWSTEP  WHERE (" +
                                "( EXCLUSIVEEDITRIGHTS = 1 " +
                                " AND  ARTIFACT IN (SELECT VALUE FROM " + tableName + ") AND " +
                                $" (WORKFLOWSTEP.REFSTR NOT IN (SELECT FROMREF FROM RELATIONS WHERE FROMREF LIKE '{stepClass.Id}-%' " +
@@ -1441,9 +1441,8 @@ namespace AlfaCore
                                $" OR (STATE) = '{AlfaWorkflowStep.States.Expiring}' OR (STATE) = '{AlfaWorkflowStep.States.Refusing}'))) ORDER BY REFSTR;");
             var sql = builder.ToString();
             var ds = ms.GetDataSetSql(sql);
-            ds.SetRowReferenceFromColumn("REFSTR");
-            // Null is returned when the result has no REFSTR column data.
-            return ds.GetAllColData("REFSTR")?.GetReferences();
+            ds.SetRowReferenceFromColumn("ARTIFACT");
+            return ds.Rows.Select(row => row.Reference);
         }
 
         /// <summary>
