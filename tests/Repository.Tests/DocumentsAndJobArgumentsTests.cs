@@ -15,7 +15,7 @@ namespace Repository.Tests
 	/// </summary>
 	public class DocumentsAndJobArgumentsTests
 	{
-		private static void DeleteInstances(AlfaModelSource ms, params AlfaReference[] refs)
+		internal static void DeleteInstances(AlfaModelSource ms, params AlfaReference[] refs)
 		{
 			ms.StartInMemoryTransaction(true);
 			foreach (AlfaReference r in refs)

@@ -45,9 +45,7 @@ namespace Repository.Tests
 				ms.Context.RemoveRelations(step.Reference, "SignOnUsers", signOnUsers);
 				ms.Context.RemoveRelations(step.Reference, "SignOffUsers", signOffUsers);
 				ms.EndInMemoryTransaction(true);
-				ms.StartInMemoryTransaction(true);
-				ms.DeleteInstance(step.Reference);
-				ms.EndInMemoryTransaction(true);
+				DocumentsAndJobArgumentsTests.DeleteInstances(ms, step.Reference);
 				ms.Clear();
 			}
 		}
