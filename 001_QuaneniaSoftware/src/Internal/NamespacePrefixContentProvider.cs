@@ -25,15 +25,15 @@ namespace QuaneniaSoftware.Internal {
     /// Gets an HTML snippet.
     /// </summary>
     public override String GetHtmlSnippet() {
-      // The bold label is the namespace-prefix label yet is followed by defaultNamespace, and the
-      // namespace label is followed by namespacePrefix; the constructor stores each argument in
+      // The bold label is the namespace-prefix label and is followed by namespacePrefix, and the
+      // namespace label is followed by defaultNamespace; the constructor stores each argument in
       // the field of the same name.
       return
         "<font color=\"" + HtmlContentProvider.GetKeywordForegroundColor(this.GetStyleRegistry()).ToWebColor() + "\">" +
         "<b>" + SR.GetString(SRName.IntelliPromptPopupContentNamespacePrefix) + "</b>" +
-        "&nbsp;" + HtmlContentProvider.Escape(this.defaultNamespace) +
+        "&nbsp;" + HtmlContentProvider.Escape(this.namespacePrefix) +
         "</font><br><font color=\"" + HtmlContentProvider.GetNeutralForegroundColor(this.GetStyleRegistry()).ToWebColor() + "\">" +
-        "<font size=\"-1\"><b>" + SR.GetString(SRName.IntelliPromptPopupContentNamespace) + "</b></font>&nbsp;" + HtmlContentProvider.Escape(this.namespacePrefix) +
+        "<font size=\"-1\"><b>" + SR.GetString(SRName.IntelliPromptPopupContentNamespace) + "</b></font>&nbsp;" + HtmlContentProvider.Escape(this.defaultNamespace) +
         "</font>";
     }
   }
