@@ -40,15 +40,15 @@ namespace QuaneniaSoftware.Internal {
         "</font>"
       );
 
-      // The namespace line shows the namespace of the attribute's schema type, and appears only
-      // when that type is known and has a non-empty namespace.
-      if ((this.schemaAttribute.AttributeSchemaType != null) && !String.IsNullOrEmpty(this.schemaAttribute.AttributeSchemaType.QualifiedName.Namespace)) {
+      // The namespace line shows the attribute's own namespace, and appears only
+      // when that namespace is non-empty.
+      if (!String.IsNullOrEmpty(this.schemaAttribute.QualifiedName.Namespace)) {
         sb.Append("<p style=\"line-height: 110%\"><font size=\"-1\" color=\"");
         sb.Append(HtmlContentProvider.GetNeutralForegroundColor(this.GetStyleRegistry()).ToWebColor());
         // The bold label is closed before the namespace, so the namespace text is drawn without
         // the smaller neutral font.
         sb.Append("\"><b>" + SR.GetString(SRName.IntelliPromptPopupContentNamespace) + "</b></font>");
-        sb.Append(HtmlContentProvider.Escape(this.schemaAttribute.AttributeSchemaType.QualifiedName.Namespace));
+        sb.Append(HtmlContentProvider.Escape(this.schemaAttribute.QualifiedName.Namespace));
         sb.Append("</p>");
       }
 
