@@ -265,7 +265,7 @@ namespace QuaneniaSoftware.Text.Languages.Xml.Implementation
 							// text added to the inserted text.
 							if ((localNamespaceDeclared == null) && !string.IsNullOrEmpty(element.QualifiedName.Namespace) && (element.QualifiedName.Namespace != defaultNamespace))
 							{
-								schemaObjectQuickInfo = " (" + element.QualifiedName.Namespace + "\"";
+								schemaObjectQuickInfo = " xmlns=\"" + element.QualifiedName.Namespace + "\"";
 							}
 
 							// The display and key use only the prefix and name; qualifiedNameRoot
