@@ -45,6 +45,9 @@ public class XmlIndentProvider : QuaneniaSoftware.UI.WinForms.Controls.SyntaxEdi
 			reader.GoToNextToken();
 		}
 
+		if (reader.IsAtSnapshotEnd)
+			return false;
+
 		// Steps back from the end-tag delimiter to begin the backward scan for the start tag's
 		// closing delimiter.
 		reader.GoToPreviousToken();
