@@ -88,9 +88,9 @@ namespace QuaneniaSoftware.Text.Languages.Xml.Implementation {
             break;
           }
 
-          case ".":
+          case ">":
           case "/": {
-            // The end-tag auto-completer is optional; when the language has none, typing "." or
+            // The end-tag auto-completer is optional; when the language has none, typing ">" or
             // "/" does nothing here.
             this.GetXmlEndTagAutoCompleter() ?.AutoComplete(editor.ActiveView);
             break;
