@@ -283,8 +283,8 @@ namespace QuaneniaSoftware.Text.Languages.Xml.Implementation
     {
       int offset = e.TokenReader.Token.StartOffset;
       // No error is reported when the token already sits on '>' or its offset lies outside the
-      // snapshot.
-      if (offset < 0 || offset > e.Snapshot.Length || e.Snapshot[offset] == '>')
+      // snapshot; a token at the snapshot end still gets the error.
+      if (offset < 0 || offset > e.Snapshot.Length || (offset < e.Snapshot.Length && e.Snapshot[offset] == '>'))
         return;
       e.ReportError(new ParseError(ParseErrorLevel.Error, LLParserSR.GetString(LLParserSRName.ParseErrorExpected, SR.GetString(SRName.TerminalEndTagEndDelimiterErrorAlias)), e.TokenReader.Token.PositionRange));
     }
@@ -329,7 +329,7 @@ namespace QuaneniaSoftware.Text.Languages.Xml.Implementation
       int offset = e.TokenReader.Token.StartOffset;
       // An error is raised only when the token starts with a non-whitespace character. A
       // whitespace start is silently accepted, and no recovery is done.
-      if (offset >= 0 && offset <= e.Snapshot.Length && !char.IsWhiteSpace(e.Snapshot[offset]))
+      if (offset >= 0 && offset < e.Snapshot.Length && !char.IsWhiteSpace(e.Snapshot[offset]))
       {
         e.ReportError(new ParseError(ParseErrorLevel.Error, LLParserSR.GetString(LLParserSRName.ParseErrorExpected, SR.GetString(SRName.TerminalStartTagAttributeNameErrorAlias)), e.TokenReader.Token.PositionRange));
         this.RecoverToAttribute(e);
