@@ -201,7 +201,8 @@ namespace QuaneniaSoftware.Text.Languages.Xml.Implementation {
 				return schemaElement;
 
 			// Get the global schema element for the ref
-			XmlSchemaElement resolvedElement = GetGlobalSchemaElement(schemaElement.RefName);
+			XmlSchemaSet set = this.SchemaSet;
+			XmlSchemaElement resolvedElement = (set != null && set.GlobalElements != null) ? set.GlobalElements[schemaElement.RefName] as XmlSchemaElement : null;
 
 			// When the ref cannot be found, the unresolved reference element is returned so
 			// callers always get a non-null element for non-null input.
