@@ -144,9 +144,8 @@ namespace QuaneniaSoftware.Text.Languages.Xml.Implementation {
               if (hasLineBreak) {
                 switch (this.ElementSpacingMode) {
                   case XmlElementSpacingMode.Preserve:
-                    // Preserve keeps the line breaks but drops spaces and the newline pair; for
-                    // "\r\n  \r\n" only "\r\r" plus any lone "\n" remain.
-                    replacementText = stateText.Replace(Environment.NewLine, string.Empty).Replace(" ", string.Empty);
+                    // Preserve keeps the line breaks but drops spaces.
+                    replacementText = stateText.Replace(" ", string.Empty);
                     break;
                   case XmlElementSpacingMode.NormalizeEmptyLines:
                     // At most one blank line is kept: three newlines in the whitespace become two.
@@ -392,7 +391,7 @@ namespace QuaneniaSoftware.Text.Languages.Xml.Implementation {
       if ((newLineToken != null) && (newLineToken.Id == 12010)) {
         int tagStartIndex = newLineToken.StartOffset;
         textSnapshotReader.GoToNextTokenWithId(12014, 12008);
-        if (textSnapshotReader.Token.Id == 12014) {
+        if (textSnapshotReader.Token?.Id == 12014) {
           result = textSnapshotReader.Token.EndOffset - tagStartIndex;
         }
       }
