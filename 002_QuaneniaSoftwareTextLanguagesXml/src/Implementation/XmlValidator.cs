@@ -49,15 +49,15 @@ namespace QuaneniaSoftware.Text.Languages.Xml.Implementation
 			// at any given moment the text buffer reader's offset is zero).  Here we need to adjust the positions to be relative to the document
 			// and not to the reader.
 			var readerPositionDelta = request.TextBufferReader != null ? request.TextBufferReader.PositionDelta : TextPosition.Zero;
-			// When the reader starts several lines in, only the line is shifted; the column stays
-			// because it is measured from that later line's start. Example: delta line 3, error
-			// line 5 gives line 2.
-			if (readerPositionDelta.Line > 0)
-				position = new TextPosition(Math.Max(0, position.Line - readerPositionDelta.Line), position.Character, false);
 			// The column shift applies only on the first line, where the reader's starting column
 			// still offsets XML's columns.
 			if ((position.Line == 0) && (readerPositionDelta.Character > 0))
-				position = new TextPosition(position.Line, Math.Max(0, position.Character - readerPositionDelta.Character), false);
+				position = new TextPosition(position.Line, Math.Max(0, position.Character + readerPositionDelta.Character), false);
+			// When the reader starts several lines in, only the line is shifted; the column stays
+			// because it is measured from that later line's start. Example: delta line 3, error
+			// line 5 gives line 8.
+			if (readerPositionDelta.Line > 0)
+				position = new TextPosition(Math.Max(0, position.Line + readerPositionDelta.Line), position.Character, false);
 			
 			// Fix failed positions produced by the XML reader...
 			TextPosition endPosition = position;
