@@ -225,7 +225,7 @@ namespace ADIF_Console
 				DropJobLogTable();
 			}
 
-			if (exitCode == 0 && !string.IsNullOrEmpty(exportfile))
+			if (exitCode == 0 && !string.IsNullOrEmpty(exportfile) && !(ModelSource.Alias.ExecuteJobAsEvent && !synchronously))
 			{
 				logWriter.WriteInfo(String.Format(Tr.Translate("Download export ZIP {0}..."), exportfile));
 				// Set to failure first so an exception from the download propagates with no
