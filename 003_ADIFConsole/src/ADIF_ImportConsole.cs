@@ -153,6 +153,7 @@ namespace ADIF_Console
                 Args.DeleteSchemeAfterUse = true;
                 }
 
+            String localImportFile = importFile;
             if (importScheme.ImportDataRequired)
                 {
                 // The upload has to come before the temporary zip is deleted. A failed delete is
@@ -170,7 +171,7 @@ namespace ADIF_Console
                         }
                     }
                 // After the upload, importFile holds the name of the stored document, so IDocFile
-                // and PostAction use that name and not the local path.
+                // uses that name; PostAction gets the local path kept before the upload.
                 if (fInfo != null && !String.IsNullOrEmpty(fInfo.Name))
                     {
                     importFile = fInfo.Name;
@@ -255,7 +256,7 @@ namespace ADIF_Console
                 // Source files are deleted or marked only after a successful run.
                 if (exitCode == 0)
                     {
-                    PostAction(importScheme, importFile, importDirPath);
+                    PostAction(importScheme, localImportFile, importDirPath);
                     }
                 return exitCode;
                 }
