@@ -532,14 +532,15 @@ namespace ADIF_Debugger
 			string resultsFile = "";
 			if (((ADIF_ExportScheme)scheme).ExportZipRequired())
 			{
-				SaveFileDialog saveDlg = new SaveFileDialog();
-				saveDlg.Filter = "zip files (*.zip)|*.zip";
-				saveDlg.OverwritePrompt = true;
-				saveDlg.RestoreDirectory = true;
-				if (saveDlg.ShowDialog() != DialogResult.OK)
-					return;
-				resultsFile = saveDlg.FileName;
-				saveDlg.Dispose();
+				using (SaveFileDialog saveDlg = new SaveFileDialog())
+				{
+					saveDlg.Filter = "zip files (*.zip)|*.zip";
+					saveDlg.OverwritePrompt = true;
+					saveDlg.RestoreDirectory = true;
+					if (saveDlg.ShowDialog() != DialogResult.OK)
+						return;
+					resultsFile = saveDlg.FileName;
+				}
 			}
 			Cursor = Cursors.WaitCursor;
 			CreateLogFile();
@@ -589,13 +590,14 @@ namespace ADIF_Debugger
 			string fileName = "";
 			if (importScheme.ImportDataRequired)
 			{
-				OpenFileDialog openDlg = new OpenFileDialog();
-				openDlg.Filter = "zip files (*.zip)|*.zip|Excel files from version 2007 (*.xlsx)|*.xlsx";
-				openDlg.RestoreDirectory = true;
-				if (openDlg.ShowDialog() != DialogResult.OK)
-					return;
-				openDlg.Dispose();
-				fileName = openDlg.FileName;
+				using (OpenFileDialog openDlg = new OpenFileDialog())
+				{
+					openDlg.Filter = "zip files (*.zip)|*.zip|Excel files from version 2007 (*.xlsx)|*.xlsx";
+					openDlg.RestoreDirectory = true;
+					if (openDlg.ShowDialog() != DialogResult.OK)
+						return;
+					fileName = openDlg.FileName;
+				}
 			}
 			Cursor = Cursors.WaitCursor;
 			CreateLogFile();
@@ -640,18 +642,19 @@ namespace ADIF_Debugger
 			}
 			else if (((ADIF_ExportScheme)scheme).ExportZipRequired() && string.IsNullOrEmpty(fileName))
 			{
-				SaveFileDialog saveDlg = new SaveFileDialog();
-				saveDlg.Filter = "zip files (*.zip)|*.zip";
-				saveDlg.OverwritePrompt = true;
-				saveDlg.RestoreDirectory = true;
-				if (saveDlg.ShowDialog() != DialogResult.OK)
+				using (SaveFileDialog saveDlg = new SaveFileDialog())
 				{
-					runCanceled = true;
-					return false;
-				}
+					saveDlg.Filter = "zip files (*.zip)|*.zip";
+					saveDlg.OverwritePrompt = true;
+					saveDlg.RestoreDirectory = true;
+					if (saveDlg.ShowDialog() != DialogResult.OK)
+					{
+						runCanceled = true;
+						return false;
+					}
 					
-				fileName = saveDlg.FileName;
-				saveDlg.Dispose();
+					fileName = saveDlg.FileName;
+				}
 			}
 			Cursor = Cursors.WaitCursor;
 			args.Guid = AlfaGuid.New();
@@ -684,16 +687,17 @@ namespace ADIF_Debugger
 			// create new import to debug
 			if (importScheme.ImportDataRequired && string.IsNullOrEmpty(fileName))
 			{
-				OpenFileDialog openDlg = new OpenFileDialog();
-				openDlg.Filter = "zip files (*.zip)|*.zip|Excel files from version 2007 (*.xlsx)|*.xlsx";
-				openDlg.RestoreDirectory = true;
-				if (openDlg.ShowDialog() != DialogResult.OK)
+				using (OpenFileDialog openDlg = new OpenFileDialog())
 				{
-					runCanceled = true;
-					return false;
+					openDlg.Filter = "zip files (*.zip)|*.zip|Excel files from version 2007 (*.xlsx)|*.xlsx";
+					openDlg.RestoreDirectory = true;
+					if (openDlg.ShowDialog() != DialogResult.OK)
+					{
+						runCanceled = true;
+						return false;
+					}
+					fileName = openDlg.FileName;
 				}
-				openDlg.Dispose();
-				fileName = openDlg.FileName;
 			}
 			Cursor = Cursors.WaitCursor;
 			args.Guid = AlfaGuid.New();
@@ -804,8 +808,11 @@ namespace ADIF_Debugger
 				if (this.process != null)
 				{
 					AlfaDataSet sessionDs = GetSessionLog(process.SessionRef);
-					Log = sessionDs.GetString(0, "LOG");
-					RunStatus = sessionDs.GetString(0, "STATUS");
+					if (sessionDs != null)
+					{
+						Log = sessionDs.GetString(0, "LOG");
+						RunStatus = sessionDs.GetString(0, "STATUS");
+					}
 					if (process is ADIF_Export)
 						if (!process.HasErrors)
 							DownloadExportZIP();
