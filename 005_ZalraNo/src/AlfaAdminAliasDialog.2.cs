@@ -402,8 +402,26 @@ public partial class AlfaAdminAliasDialog : Form
 		alias.ServerOptions.ValidateADIFParametersForSQLInjection = cbxValidateSqlInjection.Checked;
 		alias.ServerOptions.EnableChangesToOwnAuthorization = cbxEnableToOwn.Checked;
 
-		alias.ServerOptions.ADIFQueueManagerSleepTime = Int32.Parse(txtAdifServerTime.Text);
-		alias.ServerOptions.EventQueueManagerSleepTime = Int32.Parse(txtEventServerTime.Text);
+		try {
+			alias.ServerOptions.ADIFQueueManagerSleepTime = Int32.Parse(txtAdifServerTime.Text);
+		} catch (Exception ex) {
+			LogHelper.WriteDebug(LogSubjects.Application, ex.Message, ex);
+
+			tabControl.SelectedTab = tabServerSettings;
+			tabControl1.SelectedTab = tabGeneral;
+			txtAdifServerTime.Focus();
+			throw new Exception(Tr.Translate("The ADIF Queue Manager Sleep Time parameter contains illegal characters."));
+		}
+		try {
+			alias.ServerOptions.EventQueueManagerSleepTime = Int32.Parse(txtEventServerTime.Text);
+		} catch (Exception ex) {
+			LogHelper.WriteDebug(LogSubjects.Application, ex.Message, ex);
+
+			tabControl.SelectedTab = tabServerSettings;
+			tabControl1.SelectedTab = tabGeneral;
+			txtEventServerTime.Focus();
+			throw new Exception(Tr.Translate("The Event Queue Manager Sleep Time parameter contains illegal characters."));
+		}
 
 
 		var authConfig = alias.AuthConfiguration;
