@@ -131,7 +131,7 @@ namespace ZalraNo
 
 		private void OnOverviewIsRemoteCheckedChanged(object sender, EventArgs e)
 		{
-			SetConfigControlsStatus(remoteDisabledControls, true);
+			SetConfigControlsStatus(remoteDisabledControls, !((CheckBox)sender).Checked);
 		}
 
 		private void OnUserPwdEnforcePwdCriteriaCheckedChanged(object sender, EventArgs e)
@@ -660,7 +660,7 @@ namespace ZalraNo
 				string path = Path.GetDirectoryName(text);
 				if (!string.IsNullOrWhiteSpace(path))
 				{
-					dialog.SelectedPath = Path.GetDirectoryName(path);
+					dialog.SelectedPath = text;
 				}
 				else
 				{
