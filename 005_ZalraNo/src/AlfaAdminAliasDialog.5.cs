@@ -644,6 +644,7 @@ namespace ZalraNo
       // 
       // tabPageAzure
       // 
+      tabPageAzure.AutoScroll = true;
       tabPageAzure.Controls.Add(groupBoxAzureApp);
       tabPageAzure.Controls.Add(groupBoxProxy);
       tabPageAzure.Location = new Point(4, 34);
