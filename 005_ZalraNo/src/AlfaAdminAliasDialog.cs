@@ -308,7 +308,8 @@ namespace ZalraNo
 			cbxDbCleanInvalidChars.Checked = alias.DBCleanInvalidChars;
 
 			// The list is copied into _vars and the variable view is rebuilt from it.
-			_vars = alias.ServerOptions.ServerVars.GetVarList();
+			if (options != null)
+				_vars = alias.ServerOptions.ServerVars.GetVarList();
 			RescanVarList();
 
 			txtLicenseKey.Text = alias.LicenseKey;
@@ -474,6 +475,7 @@ namespace ZalraNo
 				// Clearing first keeps repeated calls from adding the same entry again.
 				cmbEmailMode.Items.Clear();
 				cmbEmailMode.Items.Add(new NamedTObject<EmailModes.EmailModesEnum>(EmailModes.GetTranslation(EmailModes.EmailModesEnum.SMTP), EmailModes.EmailModesEnum.SMTP));
+				cmbEmailMode.Items.Add(new NamedTObject<EmailModes.EmailModesEnum>(EmailModes.GetTranslation(EmailModes.EmailModesEnum.MSGraphAPI), EmailModes.EmailModesEnum.MSGraphAPI));
 				cmbEmailMode.SelectedIndex = (options.EmailMode == EmailModes.EmailModesEnum.SMTP) || (cmbEmailMode.Items.Count < 2) ? 0 : 1;
 
 				// Azure and proxy fields are filled only in OAuth mode; in other modes they keep
