@@ -116,13 +116,17 @@ namespace ZalraNo.DB.MSSQL
             {
                 txtBox_ConnString.Text = form.ConnectionString;
             }
+
+            form.Dispose();
         }
 
         private void btn_Connect_Click(object sender, EventArgs e)
         {
             // Kept in the field so table selection can query columns. Dispose releases the most
             // recent one.
-            _dbHelper = new DbHelper(txtBox_ConnString.Text);
+            var helper = new DbHelper(txtBox_ConnString.Text);
+            _dbHelper?.Dispose();
+            _dbHelper = helper;
 
             var tables = _dbHelper.ReadAllDatabaseTables();
             // Sorted with the default comparer, so the tree lists tables in that order.
