@@ -73,6 +73,7 @@ namespace ZalraNo.DB.MSSQL
         public void DisconnectFromDatabase()
         {
             _conn.Close();
+            _connected = false;
         }
 
         /// <summary>
@@ -217,7 +218,11 @@ namespace ZalraNo.DB.MSSQL
 
                 // If the key or the value is missing, a NullReferenceException here is caught
                 // below, and the network results already collected are still returned.
-                string[] instalnceNames = (string[])Microsoft.Win32.Registry.LocalMachine.OpenSubKey("SOFTWARE\\Microsoft\\Microsoft SQL Server").GetValue("InstalledInstances");
+                string[] instalnceNames;
+                using (var sqlKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("SOFTWARE\\Microsoft\\Microsoft SQL Server"))
+                {
+                    instalnceNames = (string[])sqlKey.GetValue("InstalledInstances");
+                }
                 if (instalnceNames.Length > 0)
                 {
                     foreach (string st in instalnceNames)
