@@ -18,6 +18,7 @@ namespace ZalraNo
         public SMTPTestDialog(AlfaModelSource aMS)
         {
             ms = aMS;
+            alias = aMS.Alias;
             InitializeComponent();
         }
 
