@@ -77,7 +77,10 @@ namespace ZalraNo
         /// </summary>
         protected override void Dispose(bool disposing)
         {
-            mainForm.AcceptButton = prevAcceptButton;
+            if (mainForm != null && mainForm.AcceptButton == btnUpdate)
+            {
+                mainForm.AcceptButton = prevAcceptButton;
+            }
             base.Dispose(disposing);
         }
 
