@@ -27,9 +27,9 @@ namespace ZalraNo
                 return 0;
             }
             
-            // Ordinal order compares character codes, so "Zulu" sorts before "apple" (Z is 0x5A, a
-            // is 0x61).
-            return string.Compare( culture1.DisplayName, culture2.DisplayName, StringComparison.Ordinal );
+            // Culture-aware order sorts alphabetically, so "apple" sorts before "Zulu" and accented
+            // letters sort beside their base letters.
+            return string.Compare( culture1.DisplayName, culture2.DisplayName, StringComparison.CurrentCulture );
         }
     }
 }
