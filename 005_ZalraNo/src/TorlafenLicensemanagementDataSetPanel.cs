@@ -117,10 +117,12 @@ namespace ZalraNo
                 Title = Tr.Translate("Select Briritor License")
             };
             var oRes = oOpenFileDlg.ShowDialog();
+            string sDlgFileName = oOpenFileDlg.FileName;
+            oOpenFileDlg.Dispose();
             // Both OK and Yes count as acceptance.
             if (oRes == System.Windows.Forms.DialogResult.OK || oRes == System.Windows.Forms.DialogResult.Yes)
             {
-                string sFileName = oOpenFileDlg.FileName;
+                string sFileName = sDlgFileName;
                 if (string.IsNullOrWhiteSpace(sFileName))
                     return;
                 var oAlfaLicenseItems = AlfaRunTimeEnv.LicenseManager.ReadLicenseInfoFromFile<AlfaLicenseItems>(sFileName);
@@ -142,6 +144,7 @@ namespace ZalraNo
         {
             var form = new GetUniqueSystemIdentifierForm();
             form.ShowDialog();
+            form.Dispose();
         }
 
         /// <summary>
