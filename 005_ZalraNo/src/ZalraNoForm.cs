@@ -594,10 +594,27 @@ namespace ZalraNo
 
 		private void SetRightPanelContent(Control panel)
 		{
+			Control[] oldControls = new Control[this.rightPanel.Controls.Count];
+			this.rightPanel.Controls.CopyTo(oldControls, 0);
 			this.rightPanel.Controls.Clear();
 			if (panel != null)
 			{
 				this.rightPanel.Controls.Add(panel);
+			}
+			foreach (Control oldControl in oldControls)
+			{
+				// pictureBox is reused; other panels are created anew and released once removed.
+				if (oldControl != pictureBox && oldControl != panel)
+				{
+					if (this.IsHandleCreated)
+					{
+						this.BeginInvoke(new Action(oldControl.Dispose));
+					}
+					else
+					{
+						oldControl.Dispose();
+					}
+				}
 			}
 		}
 
@@ -1190,7 +1207,7 @@ namespace ZalraNo
 			{
 				AlfaSql sql = new AlfaSql(AlfaAssemblyManager.CLASS_ALFA_ASSEMBLY, "NAME", "NAME");
 				// Quotes are doubled for the SQL literal: "a'b.dll" becomes 'a''b.dll'.
-				sql.Where = "NAME like '" + file.Name.Replace("'", "''") + "'";
+				sql.Where = "NAME = '" + file.Name.Replace("'", "''") + "'";
 				AlfaDataSet ds = ms.GetDataSet(sql);
 				if (ds != null && ds.Count > 0)
 				{
@@ -1208,6 +1225,10 @@ namespace ZalraNo
 			finally
 			{
 				ms.EndInMemoryTransaction(bCommitted, false);
+			}
+			if (!bCommitted)
+			{
+				return;
 			}
 
 			FileStream fileStream = null;
@@ -2701,7 +2722,26 @@ namespace ZalraNo
 			// A rescan rebuilds the whole tree through InitTree, including a new aliasManager.
 			if (bRescanTree)
 			{
+				AlfaMSAlias previousAlias = this.connectedAlias;
 				this.InitTree();
+				if (previousAlias != null)
+				{
+					// InitTree replaced aliasManager, so the connection moves to the matching new alias object.
+					AlfaMSAlias reloadedAlias = this.aliasManager.Aliases.FindByName(previousAlias.Name);
+					if (reloadedAlias != null)
+					{
+						reloadedAlias.bConnectedToDB = previousAlias.bConnectedToDB;
+						this.connectedAlias = reloadedAlias;
+						this.UpdateAliasesNode();
+					}
+					else
+					{
+						this.CloseModelSource();
+						this.connectedAlias = null;
+						this.connectionLoginInfo = null;
+						this.SetCurrentCulture(false);
+					}
+				}
 			}
 		}
 
