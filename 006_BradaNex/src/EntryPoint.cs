@@ -44,7 +44,7 @@ namespace BradaNex
 			{
 				Console.WriteLine("Invalid operation. Please check the input parameters.");
 				Console.WriteLine(string.Join(" ", args));
-				return 0;
+				return 1;
 			}
 
 			// The scope owns the EntryPoint instance and is disposed after ExecuteMain returns.
@@ -525,8 +525,8 @@ namespace BradaNex
 							ManagerBase man = new AlfaDBRestoreManager(db, DeveloperMode.Expand)
 							{
 								Audit = bAudit,
-								SqueezeAudit = false,
-								IgnoreCaseSensitivity = false
+								SqueezeAudit = bSqueeze,
+								IgnoreCaseSensitivity = ignoreCaseSensitivity
 							};
 							man.Run(strFileName);
 							break;
@@ -590,6 +590,10 @@ namespace BradaNex
 							}
 
 							AlfaMSAlias alfaMSAlias = am.Aliases.FindByName(targetalias);
+							if (alfaMSAlias == null)
+							{
+								throw new Exception(string.Format(Tr.Translate("MSalias {0} not found."), targetalias));
+							}
 							// Registration is attempted only when the alias has a non-blank
 							// LogSourceName. If RegisterLogSource returns false, nothing is
 							// printed.
@@ -630,6 +634,10 @@ namespace BradaNex
 							}
 
 							AlfaMSAlias alfaMSAliasMsUserPassword = amMsUserPassword.Aliases.FindByName(msaliasMsUserPassword);
+							if (alfaMSAliasMsUserPassword == null)
+							{
+								throw new Exception(string.Format(Tr.Translate("MSalias {0} not found."), msaliasMsUserPassword));
+							}
 							alfaMSAliasMsUserPassword.DatabaseUserName = dbUser;
 							alfaMSAliasMsUserPassword.DatabaseUserPassword = dbPassword;
 							amMsUserPassword.WriteXml();
@@ -679,6 +687,10 @@ namespace BradaNex
 							// User, password and full database name replace the stored values as a
 							// whole. There is no merge with the existing connection.
 							AlfaMSAlias alfaMSAliasMsDBSetConn = amMsDBSetConn.Aliases.FindByName(msaliasSetConn);
+							if (alfaMSAliasMsDBSetConn == null)
+							{
+								throw new Exception(string.Format(Tr.Translate("MSalias {0} not found."), msaliasSetConn));
+							}
 							alfaMSAliasMsDBSetConn.DBCleanInvalidChars = dbCleanInvalidChars;
 							alfaMSAliasMsDBSetConn.EncryptConnection = dbEncryptConnection;
 							alfaMSAliasMsDBSetConn.DatabaseUserName = dbUserSetConn;
@@ -732,6 +744,10 @@ namespace BradaNex
 							}
 
 							AlfaMSAlias alfaMSAlias1 = alfaMSAliasManager.Aliases.FindByName(targetAlias);
+							if (alfaMSAlias1 == null)
+							{
+								throw new Exception(string.Format(Tr.Translate("MSalias {0} not found."), targetAlias));
+							}
 							if (doAdd)
 							{
 								// The result of Add is discarded, so whether the variable was
