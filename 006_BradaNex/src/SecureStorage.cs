@@ -30,7 +30,7 @@ public class SecureStorage : IDisposable
         try
         {
             IsolatedStorageFile.GetUserStoreForDomain().Remove();
-            IsolatedStorageFile.Remove(IsolatedStorageScope.User);
+            IsolatedStorageFile.GetUserStoreForAssembly().Remove();
         }
         catch (Exception)
         {
@@ -68,9 +68,11 @@ public class SecureStorage : IDisposable
                 Console.WriteLine("Exception: " + e.Message);
                 return false;
             }
+
+            return true;
         }
 
-        return true;
+        return false;
     }
 
     private bool ValidateDll(string fileName, bool withVersion = false)
