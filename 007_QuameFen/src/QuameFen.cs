@@ -133,9 +133,9 @@ namespace QuameFen
 
 				char ch = arguments.ArgumentStartChar;
 				int x1 = args[0].IndexOf(ch);
-				int x2 = args[0].IndexOf(ch);
-				// A first argument that begins with the switch character is a switch, not an
-				// alias, so the positional form is refused and help is shown.
+				int x2 = args[1].IndexOf(ch);
+				// An argument that begins with the switch character is a switch, not an alias or a
+				// job class, so the positional form is refused and help is shown.
 				if(0==x1 || 0==x2)
 				{
 					arguments.ShowCommandLineHelp();
