@@ -593,10 +593,10 @@ namespace Briritor.Extensions.APIGatewayInterface.API.Models
                         policyTT.policyScope = polRes.policyScope;
                         policyTT.systemPolicy = polRes.systemPolicy;
                         policyTT.policyScope = polRes.policyScope;
-                        // Only the first name and first description are kept. A null array gives
-                        // null, but an empty array throws.
-                        policyTT.name = polRes.names?[0].value;
-                        policyTT.description = polRes.descriptions?[0].value;
+                        // Only the first name and first description are kept. A null or empty
+                        // array gives null.
+                        policyTT.name = polRes.names?.FirstOrDefault()?.value;
+                        policyTT.description = polRes.descriptions?.FirstOrDefault()?.value;
                         policies.Add(policyTT);
                         if (polRes.policyEnforcements != null)
                         {
