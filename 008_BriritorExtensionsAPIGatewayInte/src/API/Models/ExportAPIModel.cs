@@ -643,6 +643,7 @@ namespace Briritor.Extensions.APIGatewayInterface.API.Models
             Access = access;
             Pattern = pattern;
             Name = name;
+            this.@ref = @ref;
         }
 
         [JsonProperty(PropertyName = "description")]
