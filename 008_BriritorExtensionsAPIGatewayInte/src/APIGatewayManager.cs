@@ -170,15 +170,18 @@ namespace Briritor.Extensions.APIGatewayInterface
                             Utility.AddConnectionInfo(data.APIOperationMethods, cdConnection.databaseConnection, cdConnection.Name, _dataConnection.Name);
                             Utility.AddDBConnectionInfo(data.APIOperationMethodParameters, cdConnection.databaseConnection, cdConnection.databaseConnectionName, cdConnection.Name);
 
-                            rootElement.Data.ApiTT.AddRange(data.ApiTT);
-                            rootElement.Data.APIPolicy.AddRange(data.APIPolicy);
-                            rootElement.Data.PublishedPortals.AddRange(data.PublishedPortals);
+                            lock (rootElement)
+                            {
+                                rootElement.Data.ApiTT.AddRange(data.ApiTT);
+                                rootElement.Data.APIPolicy.AddRange(data.APIPolicy);
+                                rootElement.Data.PublishedPortals.AddRange(data.PublishedPortals);
 
-                            rootElement.Data.APIOperations.AddRange(data.APIOperations);
-                            rootElement.Data.APIOperationMethods.AddRange(data.APIOperationMethods);
-                            rootElement.Data.APIOperationMethodParameters.AddRange(data.APIOperationMethodParameters);
+                                rootElement.Data.APIOperations.AddRange(data.APIOperations);
+                                rootElement.Data.APIOperationMethods.AddRange(data.APIOperationMethods);
+                                rootElement.Data.APIOperationMethodParameters.AddRange(data.APIOperationMethodParameters);
 
-                            rootElement.Data.APIGroups.AddRange(data.APIGroups);
+                                rootElement.Data.APIGroups.AddRange(data.APIGroups);
+                            }
                         }
                         );
                     }
@@ -263,8 +266,11 @@ namespace Briritor.Extensions.APIGatewayInterface
 
                             Utility.AddConnectionInfo(data.ApplicationTT, cdConnection.databaseConnection, cdConnection.Name, _dataConnection.Name);
                             Utility.AddConnectionInfo(data.ApplicationConsumingAPIs, cdConnection.databaseConnection, cdConnection.Name, _dataConnection.Name);
-                            rootElement.Data.ApplicationTT.AddRange(data.ApplicationTT);
-                            rootElement.Data.ApplicationConsumingAPIs.AddRange(data.ApplicationConsumingAPIs);
+                            lock (rootElement)
+                            {
+                                rootElement.Data.ApplicationTT.AddRange(data.ApplicationTT);
+                                rootElement.Data.ApplicationConsumingAPIs.AddRange(data.ApplicationConsumingAPIs);
+                            }
 
                         }
                         );
@@ -366,8 +372,11 @@ namespace Briritor.Extensions.APIGatewayInterface
                             var data = JsonUtils.DeserializeObject<Data>(response.Content.ReadAsStringAsync().Result.RemoveInvalidXmlChars());
                             Utility.AddConnectionInfo(data.PolicyTT, cdConnection.databaseConnection, cdConnection.Name, _dataConnection.Name);
                             Utility.AddConnectionInfo(data.PolicyActionTT, cdConnection.databaseConnection, cdConnection.Name, _dataConnection.Name);
-                            rootElement.Data.PolicyTT.AddRange(data.PolicyTT);
-                            rootElement.Data.PolicyActionTT.AddRange(data.PolicyActionTT);
+                            lock (rootElement)
+                            {
+                                rootElement.Data.PolicyTT.AddRange(data.PolicyTT);
+                                rootElement.Data.PolicyActionTT.AddRange(data.PolicyActionTT);
+                            }
 
                         }
                         );
@@ -510,8 +519,8 @@ namespace Briritor.Extensions.APIGatewayInterface
                             var policyActionTT = data.PolicyAction.FirstOrDefault(p => p.id.Equals(_policyActionTT.id));
                             if (policyActionTT != null)
                             {
-                                _policyActionTT.name = policyActionTT.names?[0].value;
-                                _policyActionTT.description = policyActionTT.descriptions?[0].value;
+                                _policyActionTT.name = policyActionTT.names?.FirstOrDefault()?.value;
+                                _policyActionTT.description = policyActionTT.descriptions?.FirstOrDefault()?.value;
                                 _policyActionTT.templateKey = policyActionTT.templateKey;
                                 _policyActionTT.active = policyActionTT.active;
                             }
