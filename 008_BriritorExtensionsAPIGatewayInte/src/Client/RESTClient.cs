@@ -45,7 +45,7 @@ namespace Briritor.Extensions.APIGatewayInterface.Client
         public int Timeout { get; set; }
         public RESTClient()
         {
-            Initialize();
+            HTTPMethod = "GET";
         }
 
         public RESTClient(string baseUri) : this()
@@ -66,6 +66,7 @@ namespace Briritor.Extensions.APIGatewayInterface.Client
             }
             BaseUri = baseUri;
             ResourceUri = resourceUri;
+            HTTPMethod = "GET";
             Initialize();
         }
         public RESTClient(string baseUri, string resourceUri, Dictionary<string, string> headerParams)
@@ -366,7 +367,7 @@ namespace Briritor.Extensions.APIGatewayInterface.Client
         }
         private HttpClient GetClientWithProxyHandler(WebProxy webProxy, string servicecertificatepath)
         {
-            return HttpClientUtils.CreateProxyHttpClientWithCertPath(webProxy, "");
+            return HttpClientUtils.CreateProxyHttpClientWithCertPath(webProxy, servicecertificatepath);
         }
         
     }
