@@ -89,7 +89,7 @@ namespace Briritor.Extensions.APIGatewayInterface.Common
             AlfaSql sqlIcu = new (CLASS_USAGE, "Name,Object,Connection,ExternalID");
             // TYPEOF also matches connections of subclasses, and the loop below keeps only
             // connections whose class is exactly cl.
-            sqlIcu.Where = $"(AND Connection TYPEOF '{cl.Id}' IsMasterRepositoryRecord=1 ExternalID IS NOT NULL)"; 
+            sqlIcu.Where = $"(AND Connection TYPEOF '{cl.Id}' IsMasterRepositoryRecord=1 Type='{Constants.DBConnection}' ExternalID IS NOT NULL)"; 
             AlfaDataSet dsIcu = aCntx.GetDataSet(sqlIcu);
             ITPlanSolution.IntegrationConnectionUsageArray retData = new ITPlanSolution.IntegrationConnectionUsageArray(dsIcu.Count);
             for (int i = 0; i < dsIcu.Count; i++)
