@@ -84,18 +84,19 @@ namespace Briritor.Extensions.APIGatewayInterface.Common
                     // Only for direct children of the root element: the value of their "Id" child
                     // becomes the id stamped on every row beneath them. Elsewhere the inherited id
                     // is kept.
+                    string rowId = id;
                     if (e?.Parent?.Parent == null)
                     {
-                        id = (e?.Elements().Where(s => s.Name.LocalName.Equals("Id", StringComparison.OrdinalIgnoreCase)).Select(s => s.Value).FirstOrDefault());
+                        rowId = (e?.Elements().Where(s => s.Name.LocalName.Equals("Id", StringComparison.OrdinalIgnoreCase)).Select(s => s.Value).FirstOrDefault());
                     }
                     // A row whose name matches parentElement, ignoring case, carries the record id
                     // as its value instead of text.
                     if (_p.name.Equals(parentElement, StringComparison.OrdinalIgnoreCase))
                     {
-                        _p.value = id;
+                        _p.value = rowId;
                     }
-                    _p.id = id;
-                    ConvertXmlToTable(e, parentElement, ls_pp, ref propertyIndex, _p, id);
+                    _p.id = rowId;
+                    ConvertXmlToTable(e, parentElement, ls_pp, ref propertyIndex, _p, rowId);
 
                     if (pp != null)
                     {
