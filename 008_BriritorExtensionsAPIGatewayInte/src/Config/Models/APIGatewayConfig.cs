@@ -141,6 +141,7 @@ namespace Briritor.Extensions.APIGatewayInterface.Config.Models
                     throw new AlfaDataGetterException(ExtensionsTr.Translate("Invalid execution instructions."));
 
                 List<string> execInsList = executionInstructions.Split('.').ToList();
+                config.CurrentDataConnection = null;
                 foreach (var con in config.APIGatewayConnections.APIGatewayConnection)
                 {
                     if (string.IsNullOrWhiteSpace(con.Name))
