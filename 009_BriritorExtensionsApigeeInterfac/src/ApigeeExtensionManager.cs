@@ -274,6 +274,7 @@ namespace Briritor.Extensions.ApigeeInterface
                                 // The existing local service row is nested under the gateway row,
                                 // so the master record appears as the parent.
                                 bas.AddRow(briritorSVC, true);
+                                continue;
                             }
                         }
 
@@ -425,11 +426,11 @@ namespace Briritor.Extensions.ApigeeInterface
                     foreach (ApigeeAPIProxy subApi in selectedApisForService)
                     {
                         AlfaDataSetRow briritorOp = briritorServ.CreateSubRow();
-                        // Sub-row id is built by string concatenation, not arithmetic: with 12
-                        // rows and 3 existing sub-rows the text is "-12000003", parsed to
-                        // -12000003. It stays negative so it cannot match a stored instance, and
-                        // the "00000" keeps it apart from top-level ids, which are only -ds.Count.
-                        int trx = int.Parse((-ds.Count).ToString() + "00000" + briritorServ.Rows.Count.ToString());
+                        // Sub-row id is built arithmetically: with 12 rows and 3 existing sub-rows
+                        // it is -(12 * 100000 + 3), that is -1200003. It stays negative so it
+                        // cannot match a stored instance, and the factor 100000 keeps it apart
+                        // from top-level ids, which are only -ds.Count.
+                        int trx = -(ds.Count * 100000 + briritorServ.Rows.Count);
                         briritorOp.Reference = new AlfaReference(transId, trx);
                         FillDataSet(ds, briritorOp, subApi);
                     }
@@ -559,7 +560,8 @@ namespace Briritor.Extensions.ApigeeInterface
 
                     if (string.IsNullOrWhiteSpace(icUsage.ExternalID))
                     {
-                        if (ds[i].Category != "No")
+                        string[] categories = ds[i].Category?.Split(',') ?? new string[0];
+                        if (!categories.Contains("No") && !categories.Contains("ReadyToSync"))
                         {
                             // Categories are a comma-separated list, so an existing value is
                             // extended, not replaced.
