@@ -99,8 +99,10 @@ namespace Briritor.Extensions.ApigeeInterface
         {
             Data ldAnalytics = new Data();
             RepositoryConnections lsrepositoryConnections = new RepositoryConnections();
-            // A repository connection is added once for each matching data connection, and its
-            // apigeeDataConnection keeps the last match, so duplicates repeat the same import.
+            List<ApigeeDataConnection> lsDataConnections = new List<ApigeeDataConnection>();
+            int lsDataIdx = 0;
+            // A repository connection is added once for each matching data connection, and the
+            // matching data connection is kept alongside it in the same order.
             foreach (RepositoryConnection lsConnection in apigeeContext.config.RepositoryConnections.RepositoryConnection)
             {
                 foreach (ApigeeDataConnection lda in apigeeContext.apigeeDataConnections?.DataConnections) 
@@ -108,6 +110,7 @@ namespace Briritor.Extensions.ApigeeInterface
                     if (lda.Connection.Equals(lsConnection.Name) && lda.ImportType.Contains("Statistics")) 
                     {
                         lsConnection.apigeeDataConnection = lda;
+                        lsDataConnections.Add(lda);
                         lsrepositoryConnections.RepositoryConnection.Add(lsConnection);  
                     } 
                 }
@@ -116,7 +119,7 @@ namespace Briritor.Extensions.ApigeeInterface
             foreach (RepositoryConnection lsCon in lsrepositoryConnections.RepositoryConnection)
             {
                 Data ld = new Data();
-                ApigeeDataConnection lda = lsCon.apigeeDataConnection;
+                ApigeeDataConnection lda = lsDataConnections[lsDataIdx++];
                 // The organization is read from the linked database connection record, not from
                 // the repository connection itself.
                 string lsOrgname = Cntx.GetInstance(new AlfaReference(lsCon.databaseConnection)).GetStrValue("Organization").ToString();
@@ -233,7 +236,7 @@ namespace Briritor.Extensions.ApigeeInterface
                                 // Paging stops when the response has no environments, no
                                 // dimensions, an empty metrics list, or a first dimension without
                                 // metrics; only the first environment and dimension are checked.
-                                if (lsstats.environments == null || lsstats.environments[0].dimensions == null ||(lsstats.environments[0].metrics !=null && lsstats.environments[0].metrics.Count==0) || (lsstats.environments[0].dimensions[0].metrics ==null || lsstats.environments[0].dimensions[0].metrics.Count==0))
+                                if (lsstats.environments == null || lsstats.environments.Count == 0 || lsstats.environments[0].dimensions == null || lsstats.environments[0].dimensions.Count == 0 ||(lsstats.environments[0].metrics !=null && lsstats.environments[0].metrics.Count==0) || (lsstats.environments[0].dimensions[0].metrics ==null || lsstats.environments[0].dimensions[0].metrics.Count==0))
                                 {
                                     getnext=false;
                                 }
@@ -314,6 +317,8 @@ namespace Briritor.Extensions.ApigeeInterface
           {
               Data ldApp = new Data();
               RepositoryConnections lsrepositoryConnections = new RepositoryConnections();
+              List<ApigeeDataConnection> lsDataConnections = new List<ApigeeDataConnection>();
+              int lsDataIdx = 0;
               foreach (RepositoryConnection lsConnection in apigeeContext.config.RepositoryConnections.RepositoryConnection)
               {
                   foreach (ApigeeDataConnection lda in apigeeContext.apigeeDataConnections?.DataConnections)
@@ -321,6 +326,7 @@ namespace Briritor.Extensions.ApigeeInterface
                       if (lda.Connection.Equals(lsConnection.Name) && lda.ImportType.Contains("Applications"))
                       {
                           lsConnection.apigeeDataConnection = lda;
+                          lsDataConnections.Add(lda);
                           lsrepositoryConnections.RepositoryConnection.Add(lsConnection);
                       }
                   }
@@ -329,7 +335,7 @@ namespace Briritor.Extensions.ApigeeInterface
               foreach (RepositoryConnection lsCon in lsrepositoryConnections.RepositoryConnection)
               {
                   Data ld = new Data();
-                  ApigeeDataConnection lda = lsCon.apigeeDataConnection;
+                  ApigeeDataConnection lda = lsDataConnections[lsDataIdx++];
                   string lsOrgname = Cntx.GetInstance(new AlfaReference(lsCon.databaseConnection)).GetStrValue("Organization").ToString();
                   apigeeContext.apigeeCon = lsCon;
                   apigeeContext.organization = lsOrgname;
@@ -357,6 +363,8 @@ namespace Briritor.Extensions.ApigeeInterface
           {
               Data ldProduct = new Data();
               RepositoryConnections lsrepositoryConnections = new RepositoryConnections();
+              List<ApigeeDataConnection> lsDataConnections = new List<ApigeeDataConnection>();
+              int lsDataIdx = 0;
               foreach (RepositoryConnection lsConnection in apigeeContext.config.RepositoryConnections.RepositoryConnection)
               {
                   foreach (ApigeeDataConnection lda in apigeeContext.apigeeDataConnections?.DataConnections)
@@ -364,6 +372,7 @@ namespace Briritor.Extensions.ApigeeInterface
                       if (lda.Connection.Equals(lsConnection.Name) && lda.ImportType.Contains("API Products"))
                       {
                           lsConnection.apigeeDataConnection = lda;
+                          lsDataConnections.Add(lda);
                           lsrepositoryConnections.RepositoryConnection.Add(lsConnection);
                       }
                   }
@@ -372,7 +381,7 @@ namespace Briritor.Extensions.ApigeeInterface
               foreach (RepositoryConnection lsCon in lsrepositoryConnections.RepositoryConnection)
               {
                   Data ld = new Data();
-                  ApigeeDataConnection lda = lsCon.apigeeDataConnection;
+                  ApigeeDataConnection lda = lsDataConnections[lsDataIdx++];
                   string lsOrgname = Cntx.GetInstance(new AlfaReference(lsCon.databaseConnection)).GetStrValue("Organization").ToString();
                   apigeeContext.apigeeCon = lsCon;
                   apigeeContext.organization = lsOrgname;
@@ -449,6 +458,8 @@ namespace Briritor.Extensions.ApigeeInterface
 
               Data ldCompany = new Data();
               RepositoryConnections lsrepositoryConnections = new RepositoryConnections();
+              List<ApigeeDataConnection> lsDataConnections = new List<ApigeeDataConnection>();
+              int lsDataIdx = 0;
               foreach (RepositoryConnection lsConnection in apigeeContext.config.RepositoryConnections.RepositoryConnection)
               {
                   foreach (ApigeeDataConnection lda in apigeeContext.apigeeDataConnections?.DataConnections)
@@ -456,6 +467,7 @@ namespace Briritor.Extensions.ApigeeInterface
                       if (lda.Connection.Equals(lsConnection.Name) && lda.ImportType.Contains("Developers"))
                       {
                           lsConnection.apigeeDataConnection = lda;
+                          lsDataConnections.Add(lda);
                           lsrepositoryConnections.RepositoryConnection.Add(lsConnection);
                       }
                   }
@@ -464,7 +476,7 @@ namespace Briritor.Extensions.ApigeeInterface
               foreach (RepositoryConnection lsCon in lsrepositoryConnections.RepositoryConnection)
               {
                   Data ld = new Data();
-                  ApigeeDataConnection lda = lsCon.apigeeDataConnection;
+                  ApigeeDataConnection lda = lsDataConnections[lsDataIdx++];
                   string lsOrgname = Cntx.GetInstance(new AlfaReference(lsCon.databaseConnection)).GetStrValue("Organization").ToString();
                   apigeeContext.apigeeCon = lsCon;
                   apigeeContext.organization = lsOrgname;
@@ -496,6 +508,8 @@ namespace Briritor.Extensions.ApigeeInterface
           {
               Data ldDeveloper = new Data();
               RepositoryConnections lsrepositoryConnections = new RepositoryConnections();
+              List<ApigeeDataConnection> lsDataConnections = new List<ApigeeDataConnection>();
+              int lsDataIdx = 0;
               foreach (RepositoryConnection lsConnection in apigeeContext.config.RepositoryConnections.RepositoryConnection)
               {
                   foreach (ApigeeDataConnection lda in apigeeContext.apigeeDataConnections?.DataConnections)
@@ -503,6 +517,7 @@ namespace Briritor.Extensions.ApigeeInterface
                       if (lda.Connection.Equals(lsConnection.Name) && lda.ImportType.Contains("Companies"))
                       {
                           lsConnection.apigeeDataConnection = lda;
+                          lsDataConnections.Add(lda);
                           lsrepositoryConnections.RepositoryConnection.Add(lsConnection);
                       }
                   }
@@ -511,7 +526,7 @@ namespace Briritor.Extensions.ApigeeInterface
               foreach (RepositoryConnection lsCon in lsrepositoryConnections.RepositoryConnection)
               {
                   Data ld = new Data();
-                  ApigeeDataConnection lda = lsCon.apigeeDataConnection;
+                  ApigeeDataConnection lda = lsDataConnections[lsDataIdx++];
                   string lsOrgname = Cntx.GetInstance(new AlfaReference(lsCon.databaseConnection)).GetStrValue("Organization").ToString();
                   apigeeContext.apigeeCon = lsCon;
                   apigeeContext.organization = lsOrgname;
