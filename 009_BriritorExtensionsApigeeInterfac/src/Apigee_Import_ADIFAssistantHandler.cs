@@ -18,6 +18,7 @@ namespace Briritor.Extensions.ApigeeInterface
     {
         private APIRepositoryConfig _config;
         private List<string> _environments;
+        private string _environmentsConnection;
         private EnvMetricAndDimnetion _envMetricAndDimnetion = new EnvMetricAndDimnetion();
 
         /// <summary>
@@ -39,7 +40,7 @@ namespace Briritor.Extensions.ApigeeInterface
         public override void OnEnterView(IAlfaView aView)
         {
             // Init must run before CreateSchemeCopy so that the view context is set. The in-memory
-            // transaction opened here is committed again in OnExitView.
+            // transaction opened here is committed, or on cancel rolled back, in OnExitView.
             Init(aView);
             CreateSchemeCopy();
             UpdateInMemoryTransaction(true);
@@ -61,7 +62,10 @@ namespace Briritor.Extensions.ApigeeInterface
         public override void OnExitView(IAlfaView aView, bool bRes)
         {
             if (!bRes)
+            {
+                Cntx.EndTransaction(bCommit: false);
                 return;
+            }
 
             // Changes are saved before the transaction is committed, so the commit includes them.
             SaveChanges();
@@ -358,9 +362,9 @@ namespace Briritor.Extensions.ApigeeInterface
                     return;
                 }
 
-                // The environment list is fetched once per handler instance. Later calls reuse it,
-                // whichever connection is selected at that point.
-                if (_environments == null)
+                // The environment list is fetched once per selected connection. Later calls reuse it
+                // while the same connection stays selected.
+                if (_environments == null || _environmentsConnection != connection)
                 {
                     var apiContext = new ApigeeContext();
                     apiContext.config = _config;
@@ -370,6 +374,7 @@ namespace Briritor.Extensions.ApigeeInterface
                     apiContext.apigeeCon = apigeeCon;
                     apiContext.organization = organization;
                     _environments = ManagementAPI.GetEnvironments(apiContext);
+                    _environmentsConnection = connection;
                 }
                 
                 if (_environments != null && _environments.Count > 0)
@@ -705,6 +710,7 @@ namespace Briritor.Extensions.ApigeeInterface
                     if (existExecIns.DataConnections.Select(s => s.DataConnection).Contains(apigeeDataConnection.DataConnection))
                     {
                         aView.ErrorState.SetError(ExtensionsTr.Translate("The data connection name already exists."));
+                        return;
                     }
                     existExecIns.DataConnections.Add(apigeeDataConnection);
                 }
