@@ -10,7 +10,7 @@ namespace Briritor.Extensions.ApigeeInterface
 		public const string Stats = "Statistics";
 		public const string Policy = "Policies";
 		public const string APIProduct = "API Products";
-		public const string Company = "Developers";
-		public const string Developer = "Companies";
+		public const string Company = "Companies";
+		public const string Developer = "Developers";
 	}
 }
