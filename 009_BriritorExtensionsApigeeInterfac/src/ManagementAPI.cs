@@ -313,7 +313,7 @@ namespace Briritor.Extensions.ApigeeInterface
             // indexes 0, 500 and 1000.
             while (startNumber < productNames.Count)
             {
-                string url = alfaRestClient.BaseUri + alfaRestClient.ResourceUri + "?expand=true" + "&rows=" + pageSize + "&startKey=" + productNames.ElementAt(startNumber);
+                string url = alfaRestClient.BaseUri + alfaRestClient.ResourceUri + "?expand=true" + "&count=" + pageSize + "&startKey=" + productNames.ElementAt(startNumber);
                 urls.Add(url);
                 startNumber += pageSize;
             }
