@@ -371,8 +371,10 @@ namespace Briritor.Extensions.ApigeeInterface
             //Get Resource mapping
             AlfaXmlObject ResourceXML = CommonUtils.GetXmlObject(aCntx, "ServiceResourceMapping");
 
-            // Unlike the main config, this object is not null-checked. If ServiceResourceMapping
-            // is absent, reading XmlDef throws a NullReferenceException.
+            // Like the main config, this object must exist. If ServiceResourceMapping
+            // is absent, the load fails with a clear error.
+            if (ResourceXML == null)
+                throw new AlfaSolutionException(String.Format("The XML object '{0}' cannot be found.".Translate(true), "ServiceResourceMapping"));
             config.ServiceResourceMapping = ResourceXML.XmlDef.XmlDeserialize<ServiceResourceMapping>();
 
             foreach (var connection in config.RepositoryConnections.RepositoryConnection)
