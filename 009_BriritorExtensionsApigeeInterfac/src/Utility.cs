@@ -474,6 +474,8 @@ namespace Briritor.Extensions.ApigeeInterface
         {
             int count = 0;
             apigeeContext.aCntx.StartTransaction();
+            try
+            {
             // The grouping has to be built from all proxies before the loop, because
             // GetServiceToUpdate picks the revision to apply from it.
             var serviceRevisions = GroupServiceByRevision(apigeeContext, _apis.APIProxies);
@@ -519,6 +521,12 @@ namespace Briritor.Extensions.ApigeeInterface
                 }
                 count++;
             }
+            }
+            catch
+            {
+                apigeeContext.aCntx.EndTransaction(false);
+                throw;
+            }
             apigeeContext.aCntx.EndTransaction(true);
             return count;
         }
@@ -532,7 +540,9 @@ namespace Briritor.Extensions.ApigeeInterface
         /// </summary>
         public static ApigeeAPIProxy GetServiceToUpdate(ApigeeContext apigeeContext, Data lsApis, List<ServiceRevision> serviceRevisions, ApigeeAPIProxy api)
         {
-            var serviceRevision = serviceRevisions.FirstOrDefault(s => s.ServiceName.Equals(api.ApiName));
+            var serviceRevision = serviceRevisions.FirstOrDefault(s => s.ServiceName.Equals(api.ApiName)
+                && (s.Revision.ToString() == api.ApiRevision || s.SubRevisions.Any(r => r.ToString() == api.ApiRevision)))
+                ?? serviceRevisions.FirstOrDefault(s => s.ServiceName.Equals(api.ApiName));
             ApigeeAPIProxy latestServ = null;
             var connection = apigeeContext.config.RepositoryConnections.RepositoryConnection.FirstOrDefault(s => s.Name.Equals(api.connectionName));
 
