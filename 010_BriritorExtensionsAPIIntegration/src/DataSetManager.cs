@@ -176,6 +176,7 @@ namespace Briritor.Extensions.APIIntegration
             ds.Info.CreateColInfo(CustomMapPropertyDataSetColumn.Path.Header.Tr(), ds.GetColIndex(nameof(CustomMapPropertyDataSetColumn.Path)));
             ds.Info.CreateColInfo(CustomMapPropertyDataSetColumn.From.Header.Tr(), ds.GetColIndex(nameof(CustomMapPropertyDataSetColumn.From)));
             ds.Info.CreateColInfo(CustomMapPropertyDataSetColumn.DataType.Header.Tr(), ds.GetColIndex(nameof(CustomMapPropertyDataSetColumn.DataType)));
+            MakeVisible(ds, columnNames, visible);
             return ds;
         }
         public static AlfaDataSet CreateResourceFilterDataSet()
