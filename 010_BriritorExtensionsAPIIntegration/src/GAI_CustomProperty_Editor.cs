@@ -25,6 +25,11 @@ namespace Briritor.Extensions.APIIntegration
         [AlfaMethod("EditorHandler", "OnExitView")]
         public override void OnExitView(IAlfaView aView, bool bRes)
         {
+            if (!bRes)
+            {
+                return;
+            }
+
             String name = aView.GetControlValue("eName", false);
             String path = aView.GetControlValue("ePath", false);
             String from = aView.GetControlValue("cbFrom", false);
@@ -40,7 +45,7 @@ namespace Briritor.Extensions.APIIntegration
             p.Size = "1024";
             p.PropertyType = "Custom";
 
-            // Runs on every exit, so leaving the view twice adds the entry twice; no check for an
+            // Runs on every confirmed exit, so confirming the view twice adds the entry twice; no check for an
             // existing name is made.
             _gaiCntx.ResponseMapCntx.CustomEntry.Property.Add(p);
         }
