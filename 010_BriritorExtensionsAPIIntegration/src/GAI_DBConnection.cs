@@ -181,8 +181,9 @@ public class GAI_DBConnection : ArtifactEditorHandler
             return;
         }
 
-        // Unlike OnGetToken, the masked token display is not redrawn here after saving.
+        // As in OnGetToken, the masked token display is redrawn here after saving.
         RestApiUtilityManager.UpdateOAuthToken(Cntx, aView.BaseReference, tokenInfo.OAuth2Token);
+        FillOAuth(aView);
         aView.SetControlValue("mResult", APIIntegrationErrorMsg.TokenRefresh.Tr());
     }
 
@@ -285,9 +286,10 @@ public class GAI_DBConnection : ArtifactEditorHandler
                 }
 
                 break;
-            // stMessage is left unchanged for unlisted flows, including None.
+            // Unlisted flows, including None, set every control, stMessage included.
             default:
                 pOuter.Visible = enable;
+                stMessage.Visible = enable;
                 eCode.Visible = enable;
                 btnToken.Visible = enable;
                 btnRefresh.Visible = enable;
