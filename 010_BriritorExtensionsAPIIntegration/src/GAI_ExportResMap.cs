@@ -30,6 +30,11 @@ namespace Briritor.Extensions.APIIntegration
         [AlfaMethod("EditorHandler", "OnExitView")]
         public override void OnExitView(IAlfaView aView, bool bRes)
         {
+            if (!bRes)
+            {
+                return;
+            }
+
             String currentOperation = data.SelectedOperation;
             String className = aView.GetControlValue("cbClass", false);
             int classId = base.Cntx.FindClassByName(className).Id;
@@ -150,7 +155,7 @@ namespace Briritor.Extensions.APIIntegration
                 }
             }
 
-            // Saved mappings are applied once per handler instance; later refreshes keep the
+            // Saved mappings are applied once per loaded class; later refreshes keep the
             // user's edits in the grid instead of overwriting them.
             if (_initialLoad)
             {
@@ -252,6 +257,7 @@ namespace Briritor.Extensions.APIIntegration
             dsResMap?.Clear();
 
             dsResMap = OpenAPIUtility.GetResponseMappingDataSet(APICntx, this.data);
+            _initialLoad = true;
         }
 
         [AlfaMethod("EditorHandler", "OnMasterPropertyValueChanged")]
