@@ -27,6 +27,7 @@ namespace Briritor.Extensions.APIIntegration
 		private AlfaDataSet _dsReports;
 		private AlfaDataSet _PO_ResMappings;
 		private bool _isEdit;
+		private string _bodyOperationId;
 
 		private ResMapData _data = new ResMapData();
 
@@ -50,6 +51,9 @@ namespace Briritor.Extensions.APIIntegration
 		[AlfaMethod("EditorHandler", "OnExitView")]
 		public override void OnExitView(IAlfaView aView, bool bRes)
 		{
+			if (!bRes)
+				return;
+
 			// With no operation selected, the view exits without writing anything back to the
 			// context.
 			string operationId = aView.GetControlValue("cbOperation");
@@ -308,7 +312,7 @@ namespace Briritor.Extensions.APIIntegration
 
 			int id = 0;
 			var input = APIInputMappingType.Report;
-			if (_dsBody != null)
+			if (_dsBody != null && selectedOperation.Equals(_bodyOperationId))
 			{
 				// Remembers how many rows were shown before the rebuild; if the rebuilt tree
 				// yields fewer rows, empty rows are added below until the count matches that
@@ -328,7 +332,7 @@ namespace Briritor.Extensions.APIIntegration
 			// the tree.
 			if (priRes != null)
 			{
-				if (priRes.ReportMappingInputData.ParameterMapping != null)
+				if (priRes.ReportMappingInputData?.ParameterMapping != null)
 				{
 					foreach (var pathParam in priRes.ReportMappingInputData.ParameterMapping)
 					{
@@ -341,7 +345,7 @@ namespace Briritor.Extensions.APIIntegration
 					}
 				}
 
-				if (priRes.ReportMappingInputData.ContentMapping != null)
+				if (priRes.ReportMappingInputData?.ContentMapping != null)
 				{
 					foreach (var bodyParam in priRes.ReportMappingInputData.ContentMapping)
 					{
@@ -524,8 +528,8 @@ namespace Briritor.Extensions.APIIntegration
 
 			// Seeds the mapping data with the selected resource's response mappings under its
 			// operation ID; Initialize runs on every entry, so a second entry with the same key
-			// depends on _data having been cleared in between.
-			_data.ResMappings.Add(priRes.OperationId, priRes.ResponseMappings);
+			// replaces the earlier value.
+			_data.ResMappings[priRes.OperationId] = priRes.ResponseMappings;
 			_data.SelectedOperation = priRes.OperationId;
 		}
 
@@ -656,8 +660,10 @@ namespace Briritor.Extensions.APIIntegration
 			List<APIParameter> resParams = RestApiUtilityManager.ConvertToAlfaParameter(parameters);
 
 			_dsPath = OpenAPIUtility.CreateParameterReportDataSet(Cntx, resParams, selectedReport);
-			if (primaryInfo != null)
-				_dsBody = OpenAPIUtility.CreateExportReportMappingDataSet(_apiCntx, primaryInfo, selectedReport, _dsReports);
+			_dsBody = primaryInfo != null
+				? OpenAPIUtility.CreateExportReportMappingDataSet(_apiCntx, primaryInfo, selectedReport, _dsReports)
+				: null;
+			_bodyOperationId = operationId;
 		}
 
 		private void ReFillDataSet(APIInputMappingType input, AlfaReference selectedReportRef)
@@ -751,9 +757,10 @@ namespace Briritor.Extensions.APIIntegration
 				case PageType.Link:
 					// Link paging reads the page link from the first response's JSON schema; it
 					// needs a referenced schema to build the node tree.
-					var schema = operation.Responses.FirstOrDefault().Value.Content["application/json"]?.Schema;
+					operation.Responses.FirstOrDefault().Value.Content.TryGetValue("application/json", out var jsonContent);
+					var schema = jsonContent?.Schema;
 
-					if (operation.Responses.FirstOrDefault().Value.Content["application/json"]?.Schema?.Reference == null)
+					if (schema?.Reference == null)
 						return null;
 
 					tree = RestNode.GetTree(schema);
@@ -771,10 +778,11 @@ namespace Briritor.Extensions.APIIntegration
 				// Offset paging reads the start and size fields from the request body schema; both
 				// entries are tagged with the same Extension value.
 				case PageType.PayloadOffset:
-					if (operation.RequestBody.Content["application/json"]?.Schema?.Reference == null)
+					operation.RequestBody.Content.TryGetValue("application/json", out var bodyContent);
+					if (bodyContent?.Schema?.Reference == null)
 						return null;
 
-					tree = RestNode.GetTree(operation.RequestBody.Content["application/json"].Schema);
+					tree = RestNode.GetTree(bodyContent.Schema);
 					if (tree == null)
 						return null;
 
