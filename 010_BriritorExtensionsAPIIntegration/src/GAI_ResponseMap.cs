@@ -31,6 +31,11 @@ namespace Briritor.Extensions.APIIntegration
 		[AlfaMethod("EditorHandler", "OnExitView")]
 		public override void OnExitView(IAlfaView aView, bool bRes)
 		{
+			if (!bRes)
+			{
+				return;
+			}
+
 			#region validate
 
 			string entryName = aView.GetControlValue("eEName");
@@ -241,6 +246,10 @@ namespace Briritor.Extensions.APIIntegration
 				{
 					_dsResponseMap.ExpandAllRows();
 					string selectColumns = _dsResponseMap.Columns.ToCommaString();
+					if (_dsResponseMapCopy == null)
+					{
+						_dsResponseMapCopy = _dsResponseMap.CreateEmptyCopy(true);
+					}
 					_dsResponseMapCopy.Rows.Clear();
 					foreach (AlfaDataSetRow row in _dsResponseMap.Rows)
 					{					
@@ -480,10 +489,9 @@ namespace Briritor.Extensions.APIIntegration
 			foreach (AlfaDataSetRow row in _dsResponseMapCopy.Rows)
 			{
 				bool isChecked = row.GetBool(includeI);
-				if (isChecked)
 				{
-					// Only ticked rows are pushed back, so unticking a row in a flat view never
-					// clears it in the full map.
+					// Ticked and unticked rows are both pushed back, so unticking a row in a flat
+					// view also clears it in the full map.
 					var selectedRow = _dsResponseMap.Rows.FindRowByReference(row.Reference);
 					if (selectedRow != null)
 					{
