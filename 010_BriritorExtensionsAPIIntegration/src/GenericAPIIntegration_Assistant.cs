@@ -221,7 +221,7 @@ namespace Briritor.Extensions.APIIntegration
 
             // A null OAS means no API description was loaded for this connection, so an error is
             // shown in the caption bar instead of an empty grid.
-            if (_apiCntx.OAS == null)
+            if (_apiCntx == null || _apiCntx.OAS == null)
             {
                 anObject.CaptionBarException = new Exception(ExtensionsTr.Tr(APIIntegrationErrorMsg.NoResourceBundle));
                 return;
