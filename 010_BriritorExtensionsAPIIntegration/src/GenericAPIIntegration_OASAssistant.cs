@@ -33,7 +33,9 @@ namespace Briritor.Extensions.APIIntegration
 		[AlfaMethod("EditorHandler", "OnExitView")]
 		public override void OnExitView(IAlfaView aView, bool bRes)
 		{
-			// Saving requires a loaded document, so leaving the view before anything is loaded
+			if (!bRes)
+				return;
+			// Saving requires a loaded document, so confirming the view before anything is loaded
 			// throws.
 			if (_gaiCntx == null || _gaiCntx.AlfaOAS == null)
 				throw new Exception(ExtensionsTr.Tr(APIIntegrationErrorMsg.NoInput));
@@ -374,6 +376,8 @@ namespace Briritor.Extensions.APIIntegration
 			_gaiCntx = null;
 			_dsPaths = null;
 			_dsOAS = null;
+			_dsTags = null;
+			_dsOperation = null;
 		}
 		private void AddCustomProperties(CustomPropertyType propertyType, string key, string x_key, string x_value)
 		{
@@ -482,6 +486,7 @@ namespace Briritor.Extensions.APIIntegration
 								{
 									errMsg.HasError = true;
 									errMsg.Msg = ExtensionsTr.Tr(APIIntegrationErrorMsg.InvalidOpId);
+									return errMsg;
 								}
 								op.OperationId = x_value;
 							}
@@ -495,7 +500,7 @@ namespace Briritor.Extensions.APIIntegration
 						{
 							var method = res_op[1].ToEnum<RestMethod>();
 							var op = RestApiUtilityManager.GetOperationByResourceMethod(_gaiCntx.AlfaOAS, res_op[0], method);
-							op.OperationId = x_value;
+							op.Parameters.Where(p => p.Name.Equals(res_op[2])).FirstOrDefault().Extensions.TryAdd(x_key, x_oasValue);
 						}
 						break;
 					}
