@@ -30,9 +30,9 @@ namespace Briritor.Extensions.APIIntegration
         /// <returns>Formatted string</returns>
         public static string TranslateNameToJson(string name)
         {
-            // The two substrings rejoin to the unchanged name. A null or empty name throws,
+            // The first character is lowered and the rest is kept as is. A null or empty name throws,
             // because Substring(0, 1) needs at least one character.
-            return name.Substring(0, 1) + name.Substring(1);
+            return name.Substring(0, 1).ToLowerInvariant() + name.Substring(1);
         }
 
         /// <summary>
