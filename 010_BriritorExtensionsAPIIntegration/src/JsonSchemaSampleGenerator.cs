@@ -3,6 +3,7 @@ using Microsoft.OpenApi.Models;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json.Schema;
 using System;
+using System.Collections.Generic;
 
 namespace Briritor.Extensions.APIIntegration
 {
@@ -12,6 +13,14 @@ namespace Briritor.Extensions.APIIntegration
     public class JsonSchemaSampleGenerator
     {
         public JsonSchemaSampleGenerator() { }
+
+        [ThreadStatic]
+        private static HashSet<JsonSchema> _inProgress;
+
+        private static HashSet<JsonSchema> InProgress
+        {
+            get { return _inProgress ?? (_inProgress = new HashSet<JsonSchema>()); }
+        }
 
         /// <summary>
         /// Generates a sample JSON token for the given schema
@@ -27,15 +36,22 @@ namespace Briritor.Extensions.APIIntegration
                 case (JsonSchemaType.Object):
                     var obj = new JObject();
 
-                    if (schema.Properties != null)
+                    if (schema.Properties != null && InProgress.Add(schema))
                     {
-                        foreach (var property in schema.Properties)
+                        try
                         {
-                            // JObject.Add throws on a duplicate name, so keys differing only in
-                            // the case of their first letter collide after translation.
-                            obj.Add(
-                                new JProperty(TranslateNameToJson(property.Key),
-                                Generate(property.Value)));
+                            foreach (var property in schema.Properties)
+                            {
+                                // JObject.Add throws on a duplicate name, so keys differing only in
+                                // the case of their first letter collide after translation.
+                                obj.Add(
+                                    new JProperty(TranslateNameToJson(property.Key),
+                                    Generate(property.Value)));
+                            }
+                        }
+                        finally
+                        {
+                            InProgress.Remove(schema);
                         }
                     }
 
@@ -44,13 +60,20 @@ namespace Briritor.Extensions.APIIntegration
                 case (JsonSchemaType.Array):
                     var array = new JArray();
 
-                    if (schema.Items != null)
+                    if (schema.Items != null && InProgress.Add(schema))
                     {
-                        // Each item schema produces one sample element, so the array length equals
-                        // the number of item schemas.
-                        foreach (var item in schema.Items)
+                        try
                         {
-                            array.Add(Generate(item));
+                            // Each item schema produces one sample element, so the array length equals
+                            // the number of item schemas.
+                            foreach (var item in schema.Items)
+                            {
+                                array.Add(Generate(item));
+                            }
+                        }
+                        finally
+                        {
+                            InProgress.Remove(schema);
                         }
                     }
                     
