@@ -411,6 +411,10 @@ namespace Briritor.Extensions.APIIntegration
                   throw new Exception(APIIntegrationErrorMsg.NoResourceBundleItem.Tr());
                }
                var resBundleItem = oasResBundleSet.ResBundleItems.FirstOrDefault(r => r.Name.Equals(dbCon.OASResourceBundleItem));
+               if(resBundleItem == null)
+               {
+                  throw new Exception(APIIntegrationErrorMsg.NoResourceBundleItem.Tr());
+               }
 
 					APIFileInfo info = new APIFileInfo() { FileType = APIFileType.AlfaString, Data = resBundleItem.OASDetails };
                gaiCntx.AlfaOAS = RestApiUtilityManager.GetOpenApiDocument(aCntx, info);
@@ -620,8 +624,8 @@ namespace Briritor.Extensions.APIIntegration
                   foreach (AlfaDataSetRow childRow in row.Rows)
                   {
                      childRow.Values[GAIExportReportMappingDSColumn.PrimaryReport.Index].Set(secondaryRef);
-                     dataType = childRow.GetString(GAIExportReportMappingDSColumn.ParameterType.Index);
-                     if (dataType.Equals("array"))
+                     string childDataType = childRow.GetString(GAIExportReportMappingDSColumn.ParameterType.Index);
+                     if (childDataType.Equals("array"))
                      {
                         childRow.Values[GAIExportReportMappingDSColumn.PrimaryReport.Index].Set(secReport?.Reference?.ToString());
                      }
@@ -685,7 +689,7 @@ namespace Briritor.Extensions.APIIntegration
 
          if(resourceNames == null)
          {
-            lstResources = APICntx.RPXml.Resources.Resource;
+            lstResources = APICntx.RPXml.Resources.Resource.ToList();
          }
          else
          {
@@ -1251,7 +1255,9 @@ namespace Briritor.Extensions.APIIntegration
                {
                      // Array paths end in "[*]", so children address every element. For example, a
                      // root array "lines" gives "$.lines[*]".
-                     path += "." + paramName + "[*]";
+                     if (paramName != null)
+                        path += "." + paramName;
+                     path += "[*]";
                }
                else
                {
@@ -1712,7 +1718,7 @@ namespace Briritor.Extensions.APIIntegration
 			List<Resource> lstResources = new List<Resource>();
 			if (resourceNames == null)
 			{
-				lstResources = APICntx.RPXml.Resources.Resource;
+				lstResources = APICntx.RPXml.Resources.Resource.ToList();
 			}
 			else
 			{
