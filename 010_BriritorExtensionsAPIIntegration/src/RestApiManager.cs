@@ -91,6 +91,7 @@ public partial class RestApiManager
 
     public RestApiManager(IAlfaCntx aCntx, string baseURL, ProxyDetail proxyInfo = null)
     {
+        Cntx = aCntx;
         RestClient = new RestApiClient(baseURL);
 
         if (proxyInfo != null)
@@ -99,6 +100,7 @@ public partial class RestApiManager
 
     public RestApiManager(IAlfaCntx aCntx, ProxyDetail proxyInfo = null)
     {
+        Cntx = aCntx;
         RestClient = new RestApiClient();
 
         if (proxyInfo != null)
@@ -232,7 +234,7 @@ public partial class RestApiManager
                 // The key properties are added to every import entry and sorted by Level. This way
                 // the keys are read along with the entry's own properties.
                 if (property != null)
-                    importEntry.Property.AddRange(property);
+                    importEntry.Property.AddRange(property.Where(p => !importEntry.Property.Contains(p)).ToList());
 
                 importEntry.Property = importEntry.Property.OrderBy(s => s.Level).ToList();
             }
@@ -298,8 +300,8 @@ public partial class RestApiManager
                     // A page with no rows ends paging even when the service reports more.
                     if (recordsCnt == 0)
                         resourceUrl.HasNext = false;
-
-                    PostComputePaging(response, resourceUrl, operation.Value);
+                    else
+                        PostComputePaging(response, resourceUrl, operation.Value);
                 } while (resourceUrl.HasNext);
 
                 if (error)
@@ -363,7 +365,7 @@ public partial class RestApiManager
     /// </summary>
     public APIResponseInfo ExportData()
     {
-        var filter = ResourceFilters[0];
+        var filter = ResourceFilters?.FirstOrDefault();
         var selectedResource = string.Empty;
 
         APIResponseInfo apiResponseInfo = new APIResponseInfo();
@@ -420,7 +422,7 @@ public partial class RestApiManager
                 foreach (var key in importResource.ImportEntry)
                 {
                     if (property != null)
-                        key.Property.AddRange(property);
+                        key.Property.AddRange(property.Where(p => !key.Property.Contains(p)).ToList());
 
                     key.Property = key.Property.OrderBy(s => s.Level).ToList();
                 }
@@ -546,7 +548,7 @@ public partial class RestApiManager
             foreach (var key in importResource.ImportEntry)
             {
                 if (property != null)
-                    key.Property.AddRange(property);
+                    key.Property.AddRange(property.Where(p => !key.Property.Contains(p)).ToList());
 
                 key.Property = key.Property.OrderBy(s => s.Level).ToList();
             }
@@ -666,7 +668,7 @@ public partial class RestApiManager
             foreach (var key in importResource.ImportEntry)
             {
                 if (property != null)
-                    key.Property.AddRange(property);
+                    key.Property.AddRange(property.Where(p => !key.Property.Contains(p)).ToList());
 
                 key.Property = key.Property.OrderBy(s => s.Level).ToList();
             }
@@ -845,6 +847,9 @@ public partial class RestApiManager
 
                 // The first response becomes the merged result. Later responses add their counts,
                 // responses and rows to it, with rows joined by table name.
+                if (response == null)
+                    continue;
+
                 if (result == null)
                     result = response;
                 else
@@ -854,9 +859,6 @@ public partial class RestApiManager
                     result.DeleteCount += response.DeleteCount;
                     result.Responses.AddRange(response.Responses);
                 }
-
-                if (response == null)
-                    continue;
 
                 if (result != response)
                 {
@@ -904,6 +906,10 @@ public partial class RestApiManager
         catch (Exception ex)
         {
             FileHelper.WriteToLogHelper(ex.GetCombinedMessageFromExceptions());
+            if (result == null)
+                result = new APIResponseInfo();
+            result.HasError = true;
+            result.ErrorMessage = ex.GetCombinedMessageFromExceptions();
         }
 
         // A value of -1 means no split file was written.
@@ -927,7 +933,7 @@ public partial class RestApiManager
     /// </summary>
     public APIResponseInfo ExportDataAsFile()
     {
-        var filter = ResourceFilters[0];
+        var filter = ResourceFilters?.FirstOrDefault();
         var selectedResource = string.Empty;
 
         APIResponseInfo apiResponseInfo = new APIResponseInfo();
@@ -984,7 +990,7 @@ public partial class RestApiManager
                 foreach (var key in importResource.ImportEntry)
                 {
                     if (property != null)
-                        key.Property.AddRange(property);
+                        key.Property.AddRange(property.Where(p => !key.Property.Contains(p)).ToList());
 
                     key.Property = key.Property.OrderBy(s => s.Level).ToList();
                 }
@@ -1101,7 +1107,7 @@ public partial class RestApiManager
             foreach (var key in importResource.ImportEntry)
             {
                 if (property != null)
-                    key.Property.AddRange(property);
+                    key.Property.AddRange(property.Where(p => !key.Property.Contains(p)).ToList());
 
                 key.Property = key.Property.OrderBy(s => s.Level).ToList();
             }
@@ -1148,8 +1154,8 @@ public partial class RestApiManager
                 RestClient.Parameters.Clear();
                 if (recordsCnt == 0)
                     resourceUrl.HasNext = false;
-
-                PostComputePaging(response, resourceUrl, operation);
+                else
+                    PostComputePaging(response, resourceUrl, operation);
             } while (resourceUrl.HasNext);
 
             if (error)
@@ -1224,7 +1230,7 @@ public partial class RestApiManager
             foreach (var key in importResource.ImportEntry)
             {
                 if (property != null)
-                    key.Property.AddRange(property);
+                    key.Property.AddRange(property.Where(p => !key.Property.Contains(p)).ToList());
 
                 key.Property = key.Property.OrderBy(s => s.Level).ToList();
             }
@@ -1338,7 +1344,7 @@ public partial class RestApiManager
             foreach (var key in importResource.ImportEntry)
             {
                 if (property != null)
-                    key.Property.AddRange(property);
+                    key.Property.AddRange(property.Where(p => !key.Property.Contains(p)).ToList());
 
                 key.Property = key.Property.OrderBy(s => s.Level).ToList();
             }
@@ -1463,7 +1469,7 @@ public partial class RestApiManager
             foreach (var key in importResource.ImportEntry)
             {
                 if (property != null)
-                    key.Property.AddRange(property);
+                    key.Property.AddRange(property.Where(p => !key.Property.Contains(p)).ToList());
 
                 key.Property = key.Property.OrderBy(s => s.Level).ToList();
             }
@@ -1935,9 +1941,8 @@ public partial class RestApiManager
         {
             foreach (var param in auth.TokenRequest.ResponseParameters.Parameter)
             {
-                if (param.From == ReadFrom.Header)
+                if (param.From == ReadFrom.Header && response.Headers.TryGetValues(param.Path, out var values))
                 {
-                    var values = response.Headers.GetValues(param.Path);
                     var combinedValue = string.Join("|", values);
                     param.Value = combinedValue;
                 }
@@ -2437,6 +2442,9 @@ public partial class RestApiManager
                 filterDs = item.ParamFilter;
             }
         });
+
+        if (filterDs == null)
+            return resourceUrls;
 
         var pathParamDict = new Dictionary<string, string>();
         if (pathParams != null)
@@ -3032,6 +3040,10 @@ public partial class RestApiManager
                 alfaRestClient.AddParameter(restParameter);
             }
             tasks.Add(alfaRestClient.GetAsync());
+            foreach (var restParameter in postContent.Parameters)
+            {
+                alfaRestClient.Parameters.Remove(restParameter);
+            }
         }
 
         foreach (var bucket in Interleaved(tasks))
@@ -3062,6 +3074,10 @@ public partial class RestApiManager
                     alfaRestClient.AddParameter(restParameter);
                 }
                 tasks.Add(alfaRestClient.GetAsync());
+                foreach (var restParameter in postContent.Parameters)
+                {
+                    alfaRestClient.Parameters.Remove(restParameter);
+                }
             }
 
             foreach (var bucket in Interleaved(tasks))
@@ -3087,6 +3103,10 @@ public partial class RestApiManager
                 alfaRestClient.AddParameter(restParameter);
             }
             tasks.Add(alfaRestClient.PostAsync());
+            foreach (var restParameter in postContent.Parameters)
+            {
+                alfaRestClient.Parameters.Remove(restParameter);
+            }
         }
 
         foreach (var bucket in Interleaved(tasks))
@@ -3116,6 +3136,10 @@ public partial class RestApiManager
                     alfaRestClient.AddParameter(restParameter);
                 }
                 tasks.Add(alfaRestClient.PostAsync());
+                foreach (var restParameter in postContent.Parameters)
+                {
+                    alfaRestClient.Parameters.Remove(restParameter);
+                }
             }
 
             foreach (var bucket in Interleaved(tasks))
@@ -3178,10 +3202,10 @@ public partial class RestApiManager
                     PageParameters.Add(restParam);
                 }
             }
-            if(enumPageType == PageType.PayloadOffset || enumPageType == PageType.Link)
+            if(enumPageType == PageType.PayloadOffset || (enumPageType == PageType.Link && PageParameters == null))
             {
                 PageParameters = new List<RestParameter>();
-                var pageParameters = resourceFilter.ResourceInfo.ReportMappingInputData.PageParameters?.Where(c => !string.IsNullOrWhiteSpace(c.Extension))?.ToList();
+                var pageParameters = resourceFilter?.ResourceInfo.ReportMappingInputData.PageParameters?.Where(c => !string.IsNullOrWhiteSpace(c.Extension))?.ToList();
                 if (pageParameters != null)
                 {
                     foreach (var parameter in pageParameters)
