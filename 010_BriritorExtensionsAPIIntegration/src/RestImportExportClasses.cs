@@ -358,9 +358,12 @@ namespace Briritor.Extensions.APIIntegration
                         Request.Content = multiPartFormData;
                     }
 
-                    // Every parameter, headers included, goes into PostData, and a duplicate name
+                    // Every named parameter, headers included, goes into PostData, and a duplicate name
                     // throws here; AddParameter keeps names unique for named parameters.
-                    PostData.Add(param.Name, param.Value?.ToString());
+                    if (param.Name != null)
+                    {
+                        PostData.Add(param.Name, param.Value?.ToString());
+                    }
                 }
 
                 if (!string.IsNullOrWhiteSpace(Url))
@@ -567,7 +570,7 @@ namespace Briritor.Extensions.APIIntegration
             {
                 // Any existing parameter with the same name is replaced, whatever its type;
                 // unnamed parameters are always appended.
-                Parameters.RemoveAll(s => s.Name.Equals(parameter.Name));
+                Parameters.RemoveAll(s => parameter.Name.Equals(s.Name));
             }
 
             Parameters.Add(parameter);
@@ -588,7 +591,7 @@ namespace Briritor.Extensions.APIIntegration
             {
                 if (!string.IsNullOrWhiteSpace(parameter.Name))
                 {
-                    Parameters.RemoveAll(s => s.Name.Equals(parameter.Name));
+                    Parameters.RemoveAll(s => parameter.Name.Equals(s.Name));
                 }
 
                 Parameters.Add(parameter);
@@ -611,7 +614,7 @@ namespace Briritor.Extensions.APIIntegration
                 return;
             }
 
-            Parameters.RemoveAll(s => s.Name.Equals(paramName));
+            Parameters.RemoveAll(s => paramName.Equals(s.Name));
         }
 
         /// <summary>
@@ -627,7 +630,7 @@ namespace Briritor.Extensions.APIIntegration
 
             foreach (var parameter in parameters)
             {
-                Parameters.RemoveAll(s => s.Name.Equals(parameter.Name));
+                Parameters.RemoveAll(s => string.Equals(s.Name, parameter.Name));
             }
         }
 
@@ -786,6 +789,10 @@ namespace Briritor.Extensions.APIIntegration
             Uri inputUri = new Uri(url);
             // The query text is replaced wherever it occurs in the absolute URI, and an empty
             // query leaves the URI unchanged.
+            if (string.IsNullOrEmpty(inputUri.Query))
+            {
+                return inputUri.AbsoluteUri;
+            }
             return inputUri.AbsoluteUri.Replace(inputUri.Query, string.Empty);
         }
 
@@ -796,6 +803,10 @@ namespace Briritor.Extensions.APIIntegration
         /// <returns></returns>
         public static string RemoveQueryParam(Uri uri)
         {
+            if (string.IsNullOrEmpty(uri.Query))
+            {
+                return uri.AbsoluteUri;
+            }
             return uri.AbsoluteUri.Replace(uri.Query, string.Empty);
         }
 
