@@ -352,15 +352,26 @@ namespace Briritor.Extensions.APIIntegration
             RestNode innerRow = null;
             JToken initialToken = null;
             RestNode initialRow = null;
-            // Only the last allOf member's result is kept in initialToken and initialRow; it is
+            // The allOf members' results are combined in initialToken and initialRow; they are
             // merged into the result after the switch.
             if (schema.AllOf != null)
             {
                 foreach (OpenApiSchema item in schema.AllOf)
                 {
                     (JToken, RestNode) content = Generate(item);
-                    initialToken = content.Item1;
-                    initialRow = content.Item2;
+                    if (initialToken is JContainer container)
+                    {
+                        container.Merge(content.Item1);
+                        foreach (var child in content.Item2.Children)
+                        {
+                            initialRow.AddChild(child);
+                        }
+                    }
+                    else
+                    {
+                        initialToken = content.Item1;
+                        initialRow = content.Item2;
+                    }
                 }
             }
 
