@@ -18,7 +18,7 @@ namespace Briritor.Extensions.APIIntegration
             // unnamed entries can coexist.
             if (!string.IsNullOrWhiteSpace(parameter.Name))
             {
-                this.RemoveAll(s => s.Name.Equals(parameter.Name));
+                this.RemoveAll(s => string.Equals(s.Name, parameter.Name));
             }
             this.Add(parameter);
         }
@@ -38,7 +38,7 @@ namespace Briritor.Extensions.APIIntegration
             {
                 if (!string.IsNullOrWhiteSpace(parameter.Name))
                 {
-                    this.RemoveAll(s => s.Name.Equals(parameter.Name));
+                    this.RemoveAll(s => string.Equals(s.Name, parameter.Name));
                 }
                 this.Add(parameter);
             }
