@@ -74,8 +74,12 @@ namespace Briritor.Extensions.APIPortalInterface
             }
 
             AlfaXmlObject Resource = CommonUtils.GetXmlObject(aCntx, "ServiceResourceMapping");
-            // The ServiceResourceMapping object is read without a null check, unlike
+            // The ServiceResourceMapping object is checked the same way as
             // APIPortalConfig.
+            if (Resource == null)
+            {
+                throw new AlfaSolutionException(string.Format(ExtensionsTr.Translate("The XML object '{0}' cannot be found."), "ServiceResourceMapping"));
+            }
             config.ServiceResourceMapping = XmlHelper.XmlDeserialize<ServiceResourceMapping>(Resource.XmlDef);
 
             if (config.APIPortalConnections == null)
@@ -130,6 +134,7 @@ namespace Briritor.Extensions.APIPortalInterface
                     // check guarantees exactly two parts, so a name containing '.' can never
                     // match.
                     List<string> instructions = executionInstructions.Split('.').ToList();
+                    config.CurrentDataConnection = null;
                     foreach (var con in config.APIPortalConnections.APIPortalConnection)
                     {
                         if (string.IsNullOrWhiteSpace(con.Name))
@@ -194,6 +199,10 @@ namespace Briritor.Extensions.APIPortalInterface
             }
 
             AlfaXmlObject Resource = CommonUtils.GetXmlObject(aCntx, "ServiceResourceMapping");
+            if (Resource == null)
+            {
+                throw new AlfaSolutionException(string.Format(ExtensionsTr.Translate("The XML object '{0}' cannot be found."), "ServiceResourceMapping"));
+            }
             config.ServiceResourceMapping = XmlHelper.XmlDeserialize<ServiceResourceMapping>(Resource.XmlDef);
 
             if (config.APIPortalConnections == null)
@@ -274,6 +283,10 @@ namespace Briritor.Extensions.APIPortalInterface
             }
 
             AlfaXmlObject Resource = CommonUtils.GetXmlObject(aCntx, "ServiceResourceMapping");
+            if (Resource == null)
+            {
+                throw new AlfaSolutionException(string.Format(ExtensionsTr.Translate("The XML object '{0}' cannot be found."), "ServiceResourceMapping"));
+            }
             config.ServiceResourceMapping = XmlHelper.XmlDeserialize<ServiceResourceMapping>(Resource.XmlDef);
 
             if (config.APIPortalConnections == null)
