@@ -121,7 +121,8 @@ namespace Briritor.Extensions.APIPortalInterface
 						// connection.
 						if (string.IsNullOrWhiteSpace(iConn.ExternalID))
 						{
-							if (ds[i].Category != "No")
+							string[] categories = ds[i].Category?.Split(',') ?? new string[0];
+							if (!categories.Contains("No") && !categories.Contains("ReadyToSync"))
 							{
 								// Category holds a comma-separated list of markers. Rows marked
 								// "No" never get ReadyToSync.
@@ -203,6 +204,7 @@ namespace Briritor.Extensions.APIPortalInterface
 				// GetServicePreview look APIs up here by SR_ServiceKey. When this is null, they
 				// report "Session expired".
 				temp = apis;
+				Config = config;
 				ReadResponse(apis, ds);
 			}
 			catch (Exception e)
@@ -757,10 +759,10 @@ namespace Briritor.Extensions.APIPortalInterface
 					var content = response.Content.ReadAsStringAsync().Result;
 
 					List<APIRefResponse> _apiResponses = JsonUtils.DeserializeObject<List<APIRefResponse>>(content.RemoveInvalidXmlChars(), false);
-					// This return leaves the whole method, not only the current connection.
+					// A missing list skips only the current connection.
 					if (_apiResponses == null)
 					{
-						return;
+						continue;
 					}
 
 					List<string> items = new List<string>();
@@ -838,7 +840,6 @@ namespace Briritor.Extensions.APIPortalInterface
 			Config = APIPortalConfig.GetConfig(Cntx, false);
 			Dictionary<string, AlfaReference> createdBusinessData = new Dictionary<string, AlfaReference>();
 
-			AlfaInstance serInstance = this.Cntx.CreateInstance("Service");
 			var id = ds.GetString(iRow, "SR_ServiceKey");
 			if (temp == null)
 			{
@@ -856,6 +857,7 @@ namespace Briritor.Extensions.APIPortalInterface
 			{
 				throw new AlfaDataGetterException(ExtensionsTr.Translate("Define a valid connection in the XML object APIPortalConfig."));
 			}
+			AlfaInstance serInstance = this.Cntx.CreateInstance("Service");
 			serInstance.PutValue("Version", targetAPI.ApiVersion);
 			serInstance.PutValue("Name", targetAPI.ApiName);
 			serInstance.PutValue("Description", targetAPI.ApiDescription);
@@ -1161,10 +1163,11 @@ namespace Briritor.Extensions.APIPortalInterface
         {
 	        int counter = 0;
 
-	        // All service updates share one transaction. It is ended only when every API has been
+	        // All service updates share one transaction. It is ended with true only when every API has been
 	        // processed without an exception.
 	        Cntx.StartTransaction();
-
+	        try
+	        {
 	        foreach (API api in _apis.APIs)
 	        {
 		        if (!AlfaReference.IsNullOrEmpty(api.AlfaRef))
@@ -1222,6 +1225,13 @@ namespace Briritor.Extensions.APIPortalInterface
 			        // Every linked API is counted, whether or not it had any operations.
 			        counter++;
 		        }
+	        }
+
+	        }
+	        catch
+	        {
+		        Cntx.EndTransaction(false);
+		        throw;
 	        }
 
 	        Cntx.EndTransaction(true);
@@ -1319,6 +1329,10 @@ namespace Briritor.Extensions.APIPortalInterface
 					        List<APIOperationMethod> apiOperationMethods = methods.Where(m => m.Opeartion_Id == apiOperation.Opeartion_Id)?.ToList();
 
 					        UpdateExistingItems(exCntx, opInst, apiOperationMethods, existMethods);
+				        }
+				        else
+				        {
+					        APIExManager.InsertOperations(exCntx, new List<APIOperation>() { apiOperation }, methods, operationStereotype, null);
 				        }
 			        }
 			        else
@@ -1425,7 +1439,7 @@ namespace Briritor.Extensions.APIPortalInterface
 		        }
 		        else
 		        {
-			        APIExManager.InsertOperationMethods(exCntx, opInst, apiOperationMethods);
+			        APIExManager.InsertOperationMethods(exCntx, opInst, new List<APIOperationMethod>() { apiOperationMethod });
 		        }
 	        }
         }
