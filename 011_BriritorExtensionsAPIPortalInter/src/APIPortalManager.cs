@@ -165,10 +165,10 @@ namespace Briritor.Extensions.APIPortalInterface
                     // This list is only used for its ids. Each API is fetched again on its own
                     // below, which spreads the detailed requests over several threads.
                     List<APIRefResponse> refResponse = JsonUtils.DeserializeObject<List<APIRefResponse>>(response.Content.ReadAsStringAsync().Result.RemoveInvalidXmlChars(), false);
-                    // A null list ends the whole method, not just this connection, so any data
-                    // connection after this one gets no APIs imported.
+                    // A null list skips only this data connection, so any data connection
+                    // after this one still gets its APIs imported.
                     if (refResponse == null)
-                        return;
+                        continue;
 
                     List<string> apiUrls = new List<string>();
                     foreach (APIRefResponse _resp in refResponse)
@@ -557,14 +557,13 @@ namespace Briritor.Extensions.APIPortalInterface
         }
 
         /// <summary>
-        /// The servicecertificatepath parameter is accepted, but an empty string is what gets
-        /// passed to RESTClient.
+        /// The servicecertificatepath parameter is passed on to RESTClient.
         /// </summary>
         public HttpResponseMessage MakeSyncGetRequest(string basePath, string resource, Dictionary<string, string> headers, ConnectionAttributes attribute, ProxyDetail proxy = null, string servicecertificatepath = "")
         {
             // The timeout comes from the connection attributes, so a null attribute fails here
             // before any request is sent.
-            RESTClient vtsmClient = new RESTClient(basePath, resource, headers, attribute.Timeout, proxy, "");
+            RESTClient vtsmClient = new RESTClient(basePath, resource, headers, attribute.Timeout, proxy, servicecertificatepath);
             return vtsmClient.GetSync();
         }
     }
