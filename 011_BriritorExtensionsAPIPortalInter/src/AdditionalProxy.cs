@@ -26,11 +26,17 @@ namespace Briritor.Extensions.APIPortalInterface
     public class AdditionalProxies
     {
         /// <summary>
-        /// Only one AdditionalProxy element is bound here; when the element repeats, the serializer
-        /// keeps a single instance.
+        /// Every AdditionalProxy element is bound to AdditionalProxyItems; AdditionalProxy returns
+        /// the last of them.
         /// </summary>
+        [XmlIgnore]
+        public AdditionalProxy AdditionalProxy
+        {
+            get { return AdditionalProxyItems != null && AdditionalProxyItems.Length > 0 ? AdditionalProxyItems[AdditionalProxyItems.Length - 1] : null; }
+            set { AdditionalProxyItems = value == null ? null : new[] { value }; }
+        }
         [XmlElement(ElementName = "AdditionalProxy")]
-        public AdditionalProxy AdditionalProxy { get; set; }
+        public AdditionalProxy[] AdditionalProxyItems { get; set; }
     }
 
     /// <summary>
