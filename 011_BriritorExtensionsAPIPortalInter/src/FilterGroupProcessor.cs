@@ -32,8 +32,8 @@ namespace Briritor.Extensions.APIPortalInterface
                 iFilters.ForEach(iFlts =>
                 {
                     // An item without "=" gives the same text for name and keyword; a value
-                    // holding "=" keeps only its last part.
-                    var filter = iFlts.Split('=').ToList();
+                    // holding "=" is kept whole.
+                    var filter = iFlts.Split(new[] { '=' }, 2).ToList();
                     var scope = new SearchField
                     {
                         AttributeName = filter.First(),
