@@ -48,7 +48,11 @@ namespace Briritor.Extensions.APIPortalInterface
         
         public RESTClient()
         {
-            Initialize();
+            HTTPMethod = "GET";
+            if (BaseUri != null)
+            {
+                Initialize();
+            }
         }
 
         public RESTClient(string baseUri)
@@ -69,6 +73,7 @@ namespace Briritor.Extensions.APIPortalInterface
             }
             BaseUri = baseUri ; 
             ResourceUri = resourceUri;
+            HTTPMethod = "GET";
             Initialize();
         }
         public RESTClient(string baseUri, string resourceUri, Dictionary<string, string> headerParams)
@@ -347,7 +352,7 @@ namespace Briritor.Extensions.APIPortalInterface
 
         private HttpClient GetClientWithProxyHandler(WebProxy webProxy,string servicecertificatepath)
         {
-           return HttpClientUtils.CreateProxyHttpClientWithCertPath(webProxy ,"");
+           return HttpClientUtils.CreateProxyHttpClientWithCertPath(webProxy ,servicecertificatepath ?? "");
            
         }
     }
