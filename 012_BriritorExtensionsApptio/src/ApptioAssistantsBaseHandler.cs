@@ -138,7 +138,7 @@ namespace Briritor.Extensions.Apptio
             if (!string.IsNullOrWhiteSpace(anTableMetaDt.ErrorResponse))
             {
                 ShowProcessingMessage(CtrId_htmProcessingMessage,
-                    ApptioCommon.msgInfo_NoTableRecordsFound, aView, MessageType.Error);
+                    ApptioCommon.msgInfo_NoTableRecordsFound.Tr(), aView, MessageType.Error);
                 return null;
             }
 
@@ -166,7 +166,7 @@ namespace Briritor.Extensions.Apptio
             if (!string.IsNullOrWhiteSpace(_anReportsDetail.ErrorResponse))
             {
                 ShowProcessingMessage(CtrId_htmProcessingMessage,
-                    ApptioCommon.msgInfo_NoReportRecordsFound, aView, MessageType.Error);
+                    ApptioCommon.msgInfo_NoReportRecordsFound.Tr(), aView, MessageType.Error);
                 return null;
             }
 
