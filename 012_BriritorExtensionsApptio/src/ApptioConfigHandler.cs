@@ -76,7 +76,7 @@ namespace Briritor.Extensions.Apptio
                 {
                     return new AdditionalProxyInfo(this._anApptioConfig.Proxy, "ProxyMain");
                 }
-                else if (!string.IsNullOrWhiteSpace(this._anDataTransferMapping.ServiceConnectionDetails.Proxy))
+                else if (!string.IsNullOrWhiteSpace(this._anDataTransferMapping?.ServiceConnectionDetails.Proxy))
                 {
                     return this._anApptioConfig.Proxy.GetAdditionalProxy(this._anDataTransferMapping.ServiceConnectionDetails.Proxy);
                 }
