@@ -132,6 +132,7 @@ namespace Briritor.Extensions.Apptio
             ShowProcessingMessage(CtrId_htmProcessingMessage, string.Empty, aView, MessageType.None);
             // Uses the environment ID from the last successful OnGetApplications; if that never
             // ran, it is empty.
+            if (_anApptioTableCon == null) return;
             ApptioApplicationBranches anAppBranches = _anApptioTableCon.GetApplicationBranches(_ApptioEnvID, sSelApp);
 
             AlfaDataSet anAppBranchesDS = Cntx.CreateStringDataSet(anAppBranches.AvailableBranches, bEmptyLine: false,
@@ -162,11 +163,17 @@ namespace Briritor.Extensions.Apptio
             if (anMandatoryProps.Count > 0)
             {
                 sMessage = string.Format(ApptioCommon.msgErr_SelectMandatoryField, string.Join(",", anMandatoryProps));
-                ShowProcessingMessage(CtrId_htmProcessingMessage, sMessage, aView, MessageType.None);
+                ShowProcessingMessage(CtrId_htmProcessingMessage, sMessage, aView, MessageType.Error);
                 return;
             }
 
             ShowProcessingMessage(CtrId_htmProcessingMessage, sMessage, aView, MessageType.None);
+            if (_anApptioTableCon == null)
+            {
+                sMessage = string.Format(ExtensionsTr.Tr(ApptioCommon.msgEnviornmentError), sSelEnv);
+                ShowProcessingMessage(CtrId_htmProcessingMessage, sMessage, aView, MessageType.Error);
+                return;
+            }
             // Saved before the test so the connectivity check, which is given the instance
             // reference, sees the current environment ID and project settings.
             UpdateCurrentSelections(aView);
