@@ -28,7 +28,7 @@ namespace Briritor.Extensions.Apptio
         {
             Init(aView);
             CreateSchemeCopy();
-            // The transaction is started after the scheme copy, and OnExitView ends it with true.
+            // The transaction is started after the scheme copy, and OnExitView ends it, committing only when bRes is true.
             // Edits made while the assistant is open are only written when that exit runs.
             Cntx.StartTransaction();
             ReadExistingExportEntries();
@@ -182,6 +182,12 @@ namespace Briritor.Extensions.Apptio
         [AlfaMethod("EditorHandler", "OnExitView")]
         public override void OnExitView(IAlfaView aView, bool bRes)
         {
+            if (!bRes)
+            {
+                Cntx.EndTransaction(false);
+                return;
+            }
+
             //Save entries and add entries to scheme.
             SyncronizeEntries();
 
