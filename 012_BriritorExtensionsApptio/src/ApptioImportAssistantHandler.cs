@@ -58,8 +58,8 @@ namespace Briritor.Extensions.Apptio
                 anCurrentTableInfo.IsReport = true;
                 anCurrentTableInfo.Id = ctrl_ReportComponent.Data;
                 var anReportInfo = GetSelectedReportComponent(anObject.View);
-                anCurrentTableInfo.Name = anReportInfo.Name;
-                anCurrentTableInfo.Path = anReportInfo.Path;
+                anCurrentTableInfo.Name = anReportInfo?.Name ?? selectedValue;
+                anCurrentTableInfo.Path = anReportInfo?.Path;
             }
             anObject.Globals[ApptioConstants.glob_ApptioCurTableInfo] = anCurrentTableInfo;
             if (!anCurrentTableInfo.IsReport)
@@ -213,6 +213,11 @@ namespace Briritor.Extensions.Apptio
         [AlfaMethod("EditorHandler", "OnExitView")]
         public override void OnExitView(IAlfaView aView, bool bRes)
         {
+            if (!bRes)
+            {
+                this.Cntx.EndTransaction(false);
+                return;
+            }
             SyncronizeEntries();
             this.Cntx.EndTransaction(true);
             SetResultMessage(ApptioCommon.SCHEMAENTRY_INFO_UPDTEDENTRY);
@@ -248,8 +253,11 @@ namespace Briritor.Extensions.Apptio
                 {
                     bool bNewEntry = false;
 
-                    // The lookup always reads set 0, whatever the value of i.
-                    var aDataEntry = GetExistingEntry(0, iEntryInfo.sEntryName);
+                    // The lookup reads the set at index i. An entry is changed in the sets that hold
+                    // it; one that no set holds yet is added to the first set only.
+                    var aDataEntry = GetExistingEntry(i, iEntryInfo.sEntryName);
+                    if (aDataEntry == null && (i > 0 || Enumerable.Range(1, scheme.Items.Count - 1).Any(j => GetExistingEntry(j, iEntryInfo.sEntryName) != null)))
+                        continue;
                     if (iEntryInfo.currentStatus == EntryStatus.Delete)
                     {
                         if (aDataEntry != null)
@@ -366,16 +374,16 @@ namespace Briritor.Extensions.Apptio
             _lstEntryInfo = new List<ApptioEntryInfo>();
             // A new empty list is assigned before this check, so an empty scheme still leaves a
             // usable list.
-            if (scheme.Items.Count <= 0)
+            if (scheme.Items == null || scheme.Items.Count <= 0)
             {
                 return;
             }
             foreach (ADIF_IBase adifSet in scheme.Items)
             {
                 var anEntryInfo = new ApptioEntryInfo();
-                // An exact type check is used, so subclasses of ADIF_XmlImportSet are not read
+                // A type check is used, so ADIF_XmlImportSet and its subclasses are read
                 // here.
-                if (adifSet.GetType() == typeof(ADIF_XmlImportSet))
+                if (adifSet is ADIF_XmlImportSet)
                 {
                     foreach (ADIF_ImportEntry adifEntry in (adifSet as ADIF_XmlImportSet).Entries)
                     {
