@@ -439,10 +439,9 @@ namespace Briritor.Extensions.Apptio
         public string DefaultTimePeriod { get; set; }
 
         /// <summary>
-        /// XmlSerializer cannot write a list as an attribute, so XML serialization of this type
-        /// would fail.
+        /// Serialized as repeated elements, since XmlSerializer cannot write a list as an attribute.
         /// </summary>
-        [XmlAttribute]
+        [XmlElement]
         public List<string> AvailableTimePeriods { get; set; }
 
         [XmlAttribute]
