@@ -54,7 +54,7 @@ namespace Briritor.Extensions.Apptio
             {
                 APIResponseInfo dResponse = MakeElementImportCall(anRefSelectedDBCon, "ListofReports");
                 if (CheckForTokenError(dResponse))
-                    GetListofReports(anRefSelectedDBCon);
+                    return GetListofReports(anRefSelectedDBCon);
                 anResponse = ProcessReportListResponse(dResponse);
             }
             catch (Exception anEx)
@@ -107,7 +107,7 @@ namespace Briritor.Extensions.Apptio
 
             APIResponseInfo anResponse = _anRestApiManager.ImportData();
             if (CheckForTokenError(anResponse))
-                GetReportComponentData(oTableProcessParam);
+                return GetReportComponentData(oTableProcessParam);
 
             ApptioElementDetails anApptioTables = new ApptioElementDetails();
 
@@ -166,7 +166,7 @@ namespace Briritor.Extensions.Apptio
 
             APIResponseInfo dResponse = _anRestApiManager.ImportData();
             if (CheckForTokenError(dResponse))
-                GetReportComponentData(oTableProcessParam);
+                return GetReportComponentColumns(oTableProcessParam);
             
             if (dResponse == null)
             {
@@ -221,7 +221,10 @@ namespace Briritor.Extensions.Apptio
             APIResponseInfo aResponse = _anRestApiManager.ImportData(); //Calling the import action
             
             if (CheckForTokenError(aResponse))
-                GetReportData(oTableProcessParam);
+                return GetReportData(oTableProcessParam);
+
+            if (aResponse == null)
+                return null;
             
             // Meta info is read before any row processing, because both branches below need the
             // position of the total row.
