@@ -36,9 +36,9 @@ namespace Briritor.Extensions.Apptio
 			try
 			{
 				APIResponseInfo listofTables = MakeElementImportCall(anRefSelectedDBCon, "ListofTables");
-				// On a token error the call is repeated, but its result is discarded, so the first
-				// response is what gets processed.
-				if (CheckForTokenError(listofTables)) GetListofTables(anRefSelectedDBCon);
+				// On a token error the call is repeated and its result is returned, up to the shared
+				// retry limit of CheckForTokenError.
+				if (CheckForTokenError(listofTables)) return GetListofTables(anRefSelectedDBCon);
 				// Assumes the response holds at least one table; the first table's "TableNames"
 				// column supplies the names.
 				apptioTableInfo = ProcessTableListResponse(listofTables);
@@ -115,9 +115,9 @@ namespace Briritor.Extensions.Apptio
 			_anRestApiManager.UpdateBasePath(_objConfigHandler.DataTransferMap.ServiceConnectionDetails.Serviceurl);
 			_anRestApiManager.UpdateDynamicResourceProperties(oTableProcessParam.ImportEntries, "TableData");
 			APIResponseInfo apiImportedResponse = _anRestApiManager.ImportData();
-			// As in GetListofTables, the retried result is ignored and the original response is
-			// returned.
-			if (CheckForTokenError(apiImportedResponse)) GetTableData(oTableProcessParam);
+			// As in GetListofTables, the read is repeated on a token error and the repeated
+			// response is returned.
+			if (CheckForTokenError(apiImportedResponse)) return GetTableData(oTableProcessParam);
 			return apiImportedResponse;
 		}
 
