@@ -103,11 +103,16 @@ namespace Briritor.Extensions.Apptio
 
             // The build group is checked only after the upload reports "Success"; any other status
             // ends the check without rescheduling.
-            anExportRes = anTableConnector.GetULSBuildStatus(anDBConRef, sMultipartUploadGroupRef);
-            if (this.CheckPendingStatus(anExportRes))
+            var anBuildRes = anTableConnector.GetULSBuildStatus(anDBConRef, sMultipartUploadGroupRef);
+            if (this.CheckPendingStatus(anBuildRes))
             {
                 dctEvent.ReregisterMin = anTableConnector.GetRePollTimeInMinutes(); //Overrides the registered event to re-register at mentioned time
             }
+            if (anBuildRes == null)
+            {
+                return anExportRes;
+            }
+            anExportRes = anBuildRes;
 
             // The shown code does not assign this message to Detail, so only the log receives it;
             // Detail keeps the status lines added by CheckPendingStatus.
