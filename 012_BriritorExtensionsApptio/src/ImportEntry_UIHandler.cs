@@ -64,7 +64,7 @@ namespace Briritor.Extensions.Apptio
                 AlfaValueType.Integer.GetEnumName(),
                 AlfaValueType.Real.GetEnumName()
             };
-            aView.FindControl(_ctrlName_prtTableEntries).Caption = _anApptioTableCurrentInfo.Name + " " + "details".Tr();
+            aView.FindControl(_ctrlName_prtTableEntries).Caption = _anApptioTableCurrentInfo?.Name + " " + "details".Tr();
             // A one-entry list of None is used for non-date columns so their date-type cell offers
             // nothing else.
             var anDTNone=new AlfaStrArray() { ApptioConstants.ApptioDataType_None.TranslatedDatum.ToString()};
@@ -73,7 +73,7 @@ namespace Briritor.Extensions.Apptio
             var anDTdata=new AlfaStrArray() { ApptioConstants.ApptioDataType_Gregorican.TranslatedDatum.ToString(),
                                            ApptioConstants.ApptioDataType_Fiscal.TranslatedDatum.ToString()};
             _andsDateType = Cntx.CreateStringDataSet(anDTdata, false, false, false);
-            _andsDateTypeNone.SelectCell(0, 0, true);
+            _andsDateType.SelectCell(0, 0, true);
             
             if(_anApptioTableCurrentInfo != null)
             {
@@ -223,14 +223,15 @@ namespace Briritor.Extensions.Apptio
                 }
                 anRow.CreateCellInfo(iColIdx_ColDateType, ignoreEdit).ReadOnly = ignoreEdit;
                 
-                // This looks up the date kind in the column-type list, not in the date-type list,
-                // and falls back to row 0 when it is not found.
-                var iDateTypeRowIdx = anColTypes.FindRowIndexByValue("Name", fieldDateType.GetEnumName());
+                // This looks up the date kind in the date-type list matching the row, and falls
+                // back to the kind's position in that list when it is not found.
+                var anDateTypes = fieldDateType == ApptioDateFieldType.None ? _andsDateTypeNone : _andsDateType;
+                var iDateTypeRowIdx = anDateTypes.FindRowIndexByValue("Name", fieldDateType.GetEnumName());
                 if (iDateTypeRowIdx == -1)
                 {
-                    iDateTypeRowIdx = 0;
+                    iDateTypeRowIdx = fieldDateType == ApptioDateFieldType.Fiscal ? 1 : 0;
                 }
-                anColTypes.Select(iDateTypeRowIdx, true);
+                anDateTypes.Select(iDateTypeRowIdx, true);
                 anRow.Values[iColIdx_ColDateType].Set(fieldDateType.GetEnumName());
                 // New columns are included by default; known columns keep their stored include
                 // flag.
@@ -442,11 +443,11 @@ namespace Briritor.Extensions.Apptio
                     apptioTableInfo.DateBucketised = true;
                 }
                 apptioTableInfo.TableColumns.Add(appColInfo);
-                apptioTableInfo.IsReport = _anApptioTableCurrentInfo.IsReport;
-                apptioTableInfo.Path = _anApptioTableCurrentInfo.Path;
-                apptioTableInfo.Id = _anApptioTableCurrentInfo.Id;
-                apptioTableInfo.dbConRef = _anSelDBCon;
             }
+            apptioTableInfo.IsReport = _anApptioTableCurrentInfo.IsReport;
+            apptioTableInfo.Path = _anApptioTableCurrentInfo.Path;
+            apptioTableInfo.Id = _anApptioTableCurrentInfo.Id;
+            apptioTableInfo.dbConRef = _anSelDBCon;
             // The result goes into a different global key from the one read in OnEnterView, so the
             // original element info is left untouched.
             aView.Activator.Globals[ApptioConstants.glob_ApptioCurrentTableInfo] = apptioTableInfo;
