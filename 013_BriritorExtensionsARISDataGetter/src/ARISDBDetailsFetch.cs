@@ -66,6 +66,7 @@ namespace Briritor.Extensions.ARISDataGetter
 
                     if (lstMethodFilters?.Count > 0)
                     {
+                        lstApplicableChangeLists.AddRange(ReadChangeListNumbers(lstMethodFilters));
                         lstMethodFilters.ForEach(item =>
                         {
                             Dictionary<string, object> dtFilter = JsonHelper.ConverttoDictionary(item);
@@ -128,8 +129,8 @@ namespace Briritor.Extensions.ARISDataGetter
             // Zero or negative numbers are always accepted without looking at the list.
             if (iUserChangeListNumber <= 0)
                 return true;
-            // Nothing fills this list after it is created in GetDBDetails, so only numbers of zero
-            // or less pass; calling this before GetDBDetails would throw.
+            // This list is filled from the method filters read in GetDBDetails; calling this before
+            // GetDBDetails would throw.
             if (lstApplicableChangeLists.Count > 0 && lstApplicableChangeLists.Contains(iUserChangeListNumber))
                 return true;
             return false;
@@ -161,7 +162,7 @@ namespace Briritor.Extensions.ARISDataGetter
             {
                 int iChangeListNumber;
                 // Entries whose change list value does not parse as an integer are skipped.
-                if (int.TryParse(JsonHelper.GetValueFromDictionary(JsonHelper.ConverttoDictionary(item), BriritorARISConstants._ChangelistNumber, null).ToString(), out iChangeListNumber))
+                if (int.TryParse(JsonHelper.GetValueFromDictionary(JsonHelper.ConverttoDictionary(item), BriritorARISConstants._ChangelistNumber, null)?.ToString(), out iChangeListNumber))
                     lstChangelist.Add(iChangeListNumber);
             });
 
