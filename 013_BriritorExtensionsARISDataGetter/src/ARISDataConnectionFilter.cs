@@ -99,13 +99,12 @@ namespace Briritor.Extensions.ARISDataGetter
         {
             if (kind != eParentInfoType.Model && kind != eParentInfoType.Object)
                 return false;            
-            // Only the Type of the last model filter, or of the last object filter, is used here,
-            // so earlier filters do not widen the match.
+            // The Types of all model filters, or of all object filters, are combined here.
             List<string> lstModelTypes = GetTypefilters(kind);
             // No configured types means every ID is accepted.
             if (lstModelTypes == null || lstModelTypes.Count <= 0)
                 return true;
-            if (lstModelTypes.Exists(item => string.Equals(sAPIName, item, StringComparison.OrdinalIgnoreCase)))
+            if (lstModelTypes.Exists(item => string.Equals(sAPIName?.Trim(), item.Trim(), StringComparison.OrdinalIgnoreCase)))
                 return true;
             return false;
         }
@@ -179,9 +178,8 @@ namespace Briritor.Extensions.ARISDataGetter
                         {
                             bAplyObjet = true;
                             lstObjectTypeFilters.AddRange(iObject.Type?.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries) ?? new string[0]);
-                            // Each matching object filter replaces this list, so only the group
-                            // names of the last one are kept.
-                            lstObjectGroupFilters = iObject?.ObjectGroupNames?.Select(item => item.GroupName)?.Where(r => !string.IsNullOrWhiteSpace(r))?.ToList() ?? new List<string>();
+                            // Each matching object filter adds its group names to this list.
+                            lstObjectGroupFilters.AddRange(iObject?.ObjectGroupNames?.Select(item => item.GroupName)?.Where(r => !string.IsNullOrWhiteSpace(r))?.ToList() ?? new List<string>());
                         }
                     });
                 }
@@ -213,14 +211,14 @@ namespace Briritor.Extensions.ARISDataGetter
             _oDataConnection?.ModelFilters?.ForEach((iModel) =>
             {
                 if (kind == eParentInfoType.Model)
-                    sTypeFilters = !string.IsNullOrWhiteSpace(iModel.Type) ? iModel.Type : string.Empty;
+                    sTypeFilters += !string.IsNullOrWhiteSpace(iModel.Type) ? "," + iModel.Type : string.Empty;
                 else if (kind == eParentInfoType.Object)
                 {
                     if (iModel.ObjectFilters?.Count > 0)
                     {
                         iModel.ObjectFilters.ForEach((iObject) =>
                         {
-                            sTypeFilters = !string.IsNullOrWhiteSpace(iObject.Type) ? iObject.Type : string.Empty;
+                            sTypeFilters += !string.IsNullOrWhiteSpace(iObject.Type) ? "," + iObject.Type : string.Empty;
                         });
                     }
                 }
@@ -327,7 +325,7 @@ namespace Briritor.Extensions.ARISDataGetter
             DateTime dtLastprocessed = Convert.ToDateTime(sLastRanDateTime);
             DateTime dtItemLastUpdate = DateTime.MinValue;
 
-            (JsonHelper.GetNodeof(BriritorARISConstants._attributes, dtItemDetails).Value as List<object>).ForEach(objItem =>
+            (JsonHelper.GetNodeof(BriritorARISConstants._attributes, dtItemDetails).Value as List<object>)?.ForEach(objItem =>
             {
                 Dictionary<string, object> dtAttribute = (Dictionary<string, object>)objItem;
                 if (BriritorARISHelper.DoesDictionaryContainsAPI(dtAttribute, BriritorARISConstants._ATLastChng2))
