@@ -163,11 +163,10 @@ namespace Briritor.Extensions.ARISDataGetter
             var oRangePartitioner = Partitioner.Create(0, lstAnArisProcess.Count, 27);
             var tStartTime = DateTime.UtcNow;
 
-            int iFileCount = lstAnArisProcess.Count;
-            var rnd = new Random();
             var oLockMe = new object();
             var lstPrtGroups = new List<Dictionary<string, object>>();
             int iModCount = 0, iObjCount = 0, iConnectionCount = 0, iAssignmentCount = 0, iAttributesCount = 0, iGrpsCount = 0;
+            int iNextFileNo = 0;
 
             Parallel.ForEach(oRangePartitioner, (aRange, loopState) =>
             {
@@ -194,16 +193,20 @@ namespace Briritor.Extensions.ARISDataGetter
                         lstPrtGroups.AddRange(lstGroups);
                     }
                 }
-                // These totals are updated from several range threads without a lock.
-                iModCount += lstModels.Count;
-                iObjCount += lstObjects.Count;
-                iConnectionCount += lstRelationships.Count;
-                iAssignmentCount += lstAssignments.Count;
-                iAttributesCount += lstAttributes.Count;
-                iGrpsCount += lstGroups.Count;
-                // The file number is chosen at random from 0 to the response count minus 1, so two
-                // ranges can pick the same number. A 0 gives the unnumbered file name.
-                CreateOutputFile(lstModels, lstObjects, lstAttributes, lstRelationships, lstAssignments, lstGroups, rnd.Next(iFileCount));
+                // These totals are updated from several range threads under the lock.
+                int iRangeFileNo;
+                lock (oLockMe)
+                {
+                    iModCount += lstModels.Count;
+                    iObjCount += lstObjects.Count;
+                    iConnectionCount += lstRelationships.Count;
+                    iAssignmentCount += lstAssignments.Count;
+                    iAttributesCount += lstAttributes.Count;
+                    iGrpsCount += lstGroups.Count;
+                    iRangeFileNo = ++iNextFileNo;
+                }
+                // Each range takes the next file number, starting at 1, so no two ranges share one.
+                CreateOutputFile(lstModels, lstObjects, lstAttributes, lstRelationships, lstAssignments, lstGroups, iRangeFileNo);
             });
 
             // This timing is logged only in verbose mode, unlike in BuildArisImportFormattedData.
