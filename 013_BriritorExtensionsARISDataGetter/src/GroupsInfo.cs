@@ -56,11 +56,13 @@ namespace Briritor.Extensions.ARISDataGetter
 
             if (reader.IsEmptyElement) return;
 
-            // Skips child content up to the first end tag, which leaves the reader on the group's
-            // closing tag.
+            int depth = reader.Depth;
+
+            // Skips child content up to the end tag at the group's own depth, which leaves the reader
+            // on the group's closing tag.
             while (reader.Read())
             {
-                if (reader.NodeType == XmlNodeType.EndElement) return;
+                if (reader.NodeType == XmlNodeType.EndElement && reader.Depth == depth) return;
             }
         }
     }
