@@ -31,6 +31,9 @@ namespace Briritor.Extensions.AWS.Data
                     this._httpResponseMessage.Dispose();
                     this._httpResponseMessage = null;
                 }
+                if (this._response != null) {
+                    this._response.Close();
+                }
             }
         }
 
