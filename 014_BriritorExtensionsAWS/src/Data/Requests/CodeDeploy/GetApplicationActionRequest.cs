@@ -1,6 +1,7 @@
 using System;
 using System.Globalization;
 using System.Text;
+using Briritor.Extensions.Helpers;
 
 namespace Briritor.Extensions.AWS.Data.Requests.CodeDeploy
 {
@@ -51,9 +52,9 @@ namespace Briritor.Extensions.AWS.Data.Requests.CodeDeploy
             HttpMethod = HttpVerb.POST;
             Headers["X-Amz-Target"] = "CodeDeploy_20141006.GetApplication";
             Headers["Content-Type"] = "application/x-amz-json-1.1";
-            // The name is inserted without JSON escaping, so a quote or backslash in it changes
-            // the body. A null name gives an empty string value.
-            string content = String.Format(CultureInfo.InvariantCulture, "{{\"applicationName\": \"{0}\"}}", ApplicationName);           
+            // The name is JSON escaped, so a quote or backslash in it stays inside the string
+            // value. A null name gives an empty string value.
+            string content = String.Format(CultureInfo.InvariantCulture, "{{\"applicationName\": {0}}}", JsonHelper.SerializeObject(ApplicationName ?? String.Empty));
             Content = Encoding.UTF8.GetBytes(content);
             SetupRequestParameters();
             SetupRequestEndpoint(region);
