@@ -1,11 +1,12 @@
 using System;
 using System.Globalization;
 using System.Text;
+using Briritor.Extensions.Helpers;
 
 namespace Briritor.Extensions.AWS.Data.Requests.CodeDeploy
 {
     /// <summary>
-    /// Builds a CodeDeploy ListApplications call: a JSON-protocol POST with an empty object body.
+    /// Builds a CodeDeploy ListApplications call: a JSON-protocol POST with a JSON object body.
     /// </summary>
     public class ListApplicationsActionRequest : ServiceActionRequest
     {
@@ -41,9 +42,10 @@ namespace Briritor.Extensions.AWS.Data.Requests.CodeDeploy
             HttpMethod = HttpVerb.POST;
             Headers["X-Amz-Target"] = "CodeDeploy_20141006.ListApplications";
             Headers["Content-Type"] = "application/x-amz-json-1.1";
-            // The body is always an empty JSON object, so the page token travels only as a query
-            // parameter.
-            Content = Encoding.UTF8.GetBytes("{}");
+            // The body is an empty JSON object, or carries the page token when one is set.
+            Content = IsNextTokenSet
+                ? Encoding.UTF8.GetBytes("{\"nextToken\":" + JsonHelper.SerializeObject(NextToken) + "}")
+                : Encoding.UTF8.GetBytes("{}");
             SetupRequestParameters();
             SetupRequestEndpoint(region);
         }
