@@ -1,5 +1,6 @@
 using System;
 using System.Text;
+using Briritor.Extensions.Helpers;
 
 
 namespace Briritor.Extensions.AWS.Data.Requests.CodePipeline
@@ -41,9 +42,10 @@ namespace Briritor.Extensions.AWS.Data.Requests.CodePipeline
             HttpMethod = HttpVerb.POST;
             Headers["X-Amz-Target"] = "CodePipeline_20150709.ListPipelines";
             Headers["Content-Type"] = "application/x-amz-json-1.1";
-            // The body is always an empty JSON object, so the page token travels only as a query
-            // parameter.
-            Content = Encoding.UTF8.GetBytes("{}");
+            // The body is a JSON object that carries the page token when one is set.
+            Content = Encoding.UTF8.GetBytes(IsNextTokenSet
+                ? "{\"nextToken\":" + JsonHelper.SerializeObject(NextToken) + "}"
+                : "{}");
             SetupRequestParameters();
             SetupRequestEndpoint(region);
         }
