@@ -1,6 +1,7 @@
 using System;
 using System.Globalization;
 using System.Text;
+using Briritor.Extensions.Helpers;
 
 
 namespace Briritor.Extensions.AWS.Data.Requests.DeviceFarm
@@ -48,9 +49,9 @@ namespace Briritor.Extensions.AWS.Data.Requests.DeviceFarm
             // Version parameters are added as well.
             Headers["X-Amz-Target"] = "DeviceFarm_20150623.ListDevices";
             Headers["Content-Type"] = "application/x-amz-json-1.1";
-            // The body is always an empty JSON object, so the page token travels only as a query
-            // parameter.
-            Content = Encoding.UTF8.GetBytes("{}");
+            // The body is an empty JSON object, or carries the page token when one is set; the
+            // token is also added as a query parameter.
+            Content = Encoding.UTF8.GetBytes(IsNextTokenSet ? "{\"nextToken\":" + JsonHelper.SerializeObject(NextToken) + "}" : "{}");
             SetupRequestParameters();
             SetupRequestEndpoint(region);
         }
