@@ -29,9 +29,9 @@ namespace Briritor.Extensions.AWS.Data.Requests.ECS
             // The target names the operation, since the body and path carry no action name.
             Headers["X-Amz-Target"] = ListClustersActionRequest;
             Headers["Content-Type"] = "application/x-amz-json-1.1";
-            // The body is always an empty JSON object, so the NextToken parameter added below
-            // never appears in the JSON.
-            Content = Encoding.UTF8.GetBytes("{}");
+            // The body is an empty JSON object unless a NextToken is set, in which case it
+            // carries that token.
+            Content = Encoding.UTF8.GetBytes(IsNextTokenSet ? "{\"nextToken\":" + JsonHelper.SerializeObject(NextToken) + "}" : "{}");
             SetupRequestParameters();
             SetupRequestEndpoint(region);
         }
@@ -40,7 +40,7 @@ namespace Briritor.Extensions.AWS.Data.Requests.ECS
         {
             if (IsNextTokenSet)
             {
-                // The token goes into Parameters rather than the JSON body.
+                // The token also goes into Parameters.
                 Parameters.Add("NextToken", NextToken);
             }
         }
