@@ -28,8 +28,9 @@ namespace Briritor.Extensions.AWS.Data.Requests.ECS
             string ListClustersActionRequest = "AmazonEC2ContainerServiceV20141113.ListContainerInstances";
             Headers["X-Amz-Target"] = ListClustersActionRequest;
             Headers["Content-Type"] = "application/x-amz-json-1.1";
-            // The body is always "{}", so no cluster and no token are included in the JSON body.
-            Content = Encoding.UTF8.GetBytes("{}");
+            // The body carries the token when one is set; no cluster is given, so the default
+            // cluster is listed.
+            Content = Encoding.UTF8.GetBytes(IsNextTokenSet ? "{\"nextToken\":" + JsonHelper.SerializeObject(NextToken) + "}" : "{}");
             SetupRequestParameters();
             SetupRequestEndpoint(region);
         }
@@ -38,7 +39,7 @@ namespace Briritor.Extensions.AWS.Data.Requests.ECS
         {
             if (IsNextTokenSet)
             {
-                // The token is added to Parameters, not to the JSON body.
+                // The token is also added to Parameters.
                 Parameters.Add("NextToken", NextToken);
             }
         }
