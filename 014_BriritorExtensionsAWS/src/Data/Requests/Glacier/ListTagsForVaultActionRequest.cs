@@ -20,7 +20,7 @@ namespace Briritor.Extensions.AWS.Data.Requests.Glacier
         public string VaultName { get { return _vaultName; } set { _vaultName = value; } }
         public string AccountNo { get { return _accountNo; } set { _accountNo = value; } }
 
-        public override HttpResponseType ResponseType => HttpResponseType.XML;
+        public override HttpResponseType ResponseType => HttpResponseType.JSON;
 
         public ListTagsForVaultActionRequest(string vaultName, string accountNo)
         {
@@ -41,9 +41,8 @@ namespace Briritor.Extensions.AWS.Data.Requests.Glacier
 
         private void SetupRequestEndpoint(string region)
         {
-            // Unlike ListVaults, this endpoint does not append ResourcePath, so the path must be
-            // joined wherever ResourcePath is consumed.
-            string endpoint = String.Format(CultureInfo.InvariantCulture, EndpointTemplate, ServiceName, region);
+            // Like ListVaults, this endpoint appends ResourcePath to the service host.
+            string endpoint = String.Format(CultureInfo.InvariantCulture, EndpointTemplate, ServiceName, region) + "/" + ResourcePath;
             Endpoint = new Uri(endpoint);
         }
     }
