@@ -1,6 +1,7 @@
 using System;
 using System.Globalization;
 using System.Text;
+using Briritor.Extensions.Helpers;
 
 namespace Briritor.Extensions.AWS.Data.Requests.StorageGateway
 {
@@ -45,8 +46,10 @@ namespace Briritor.Extensions.AWS.Data.Requests.StorageGateway
             Headers["X-Amz-Target"] = "StorageGateway_20120630." + Constants.STORAGEGATEWAY_LISTTAGSFORRESOURCE_ACTION;
             Headers["Content-Type"] = Constants.DEFAULT_CONTENTTYPE_JSON;
 
-            // The body is always "{}"; AmazonResourceName is not written into it here.
-            Content = Encoding.UTF8.GetBytes("{}");
+            // The body carries AmazonResourceName as ResourceARN when it is set, else "{}".
+            Content = Encoding.UTF8.GetBytes(IsAmazonResourceNameSet
+                ? "{\"ResourceARN\":" + JsonHelper.SerializeObject(_amazonResourceName) + "}"
+                : "{}");
 
             // Adds Action and Version; repeating SetupRequest on the same instance throws a
             // duplicate-key error.
