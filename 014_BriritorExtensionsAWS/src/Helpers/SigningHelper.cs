@@ -77,7 +77,7 @@ namespace Briritor.Extensions.AWS.Helpers
         /// <summary>
         /// Unreserved characters pass through unchanged. A slash stays literal only when
         /// encodeSlash is false, which keeps path separators intact. For example, a space becomes
-        /// "+" here, since WebUtility.UrlEncode encodes spaces that way.
+        /// "%20" here rather than the "+" that WebUtility.UrlEncode produces.
         /// </summary>
         internal static string UriEncode(string input, bool encodeSlash)
         {
@@ -101,7 +101,7 @@ namespace Briritor.Extensions.AWS.Helpers
                 }
                 else
                 {
-                    result.Append(WebUtility.UrlEncode(ch.ToString()));
+                    result.Append(WebUtility.UrlEncode(ch.ToString()).Replace("+", "%20"));
                 }
             }
             return result.ToString();
@@ -109,13 +109,13 @@ namespace Briritor.Extensions.AWS.Helpers
 
         /// <summary>
         /// Keys are sorted ordinally by Array.Sort and null values are skipped, e.g. {b:"2", a:"x
-        /// y"} gives "a=x+y&amp;b=2". An empty or all-null dictionary gives "".
+        /// y"} gives "a=x%20y&amp;b=2". An empty or all-null dictionary gives "".
         /// </summary>
         internal static string GetParametersAsString(IDictionary<string, string> parameters)
         {
             String[] keys = new String[parameters.Keys.Count];
             parameters.Keys.CopyTo(keys, 0);
-            Array.Sort(keys);
+            Array.Sort(keys, StringComparer.Ordinal);
 
             StringBuilder data = new StringBuilder(512);
             foreach (var key in keys)
