@@ -51,10 +51,10 @@ namespace Briritor.Extensions.AWSDataGetter.Data.Models.EC2
                             switch (reader.Name.ToLower())
                             {
                                 case "fromport":
-                                    // ReadElementContentAsInt throws on non-numeric text and
-                                    // leaves the reader after the end tag, so the next Read moves
-                                    // past the following node.
-                                    FromPort = reader.ReadElementContentAsInt();
+                                    // ToInt32 throws on non-numeric text. ReadString leaves the
+                                    // reader on the end tag, so the next Read moves to the
+                                    // following node.
+                                    FromPort = XmlConvert.ToInt32(reader.ReadString());
                                     break;
                                 case "groups":
                                     // The XML element is "groups" although the property holds user
@@ -63,7 +63,7 @@ namespace Briritor.Extensions.AWSDataGetter.Data.Models.EC2
                                     UserIdGroupPairs = UnmarshallUserIdGroupPairs(reader);
                                     break;
                                 case "ipprotocol":
-                                    IpProtocol = reader.ReadElementContentAsString();
+                                    IpProtocol = reader.ReadString();
                                     break;
                                 case "ipranges":
                                     IpRanges = UnmarshallIpRanges(reader);
@@ -75,7 +75,7 @@ namespace Briritor.Extensions.AWSDataGetter.Data.Models.EC2
                                     PrefixListIds = UnmarshallPrefixListIds(reader);
                                     break;
                                 case "toport":
-                                    ToPort = reader.ReadElementContentAsInt();
+                                    ToPort = XmlConvert.ToInt32(reader.ReadString());
                                     break;
                             }
                         }
@@ -262,25 +262,25 @@ namespace Briritor.Extensions.AWSDataGetter.Data.Models.EC2
                             switch (reader.Name.ToLower())
                             {
                                 case "description":
-                                    Description = reader.ReadElementContentAsString();
+                                    Description = reader.ReadString();
                                     break;
                                 case "groupid":
-                                    GroupId = reader.ReadElementContentAsString();
+                                    GroupId = reader.ReadString();
                                     break;
                                 case "groupname":
-                                    GroupName = reader.ReadElementContentAsString();
+                                    GroupName = reader.ReadString();
                                     break;
                                 case "peeringstatus":
-                                    PeeringStatus = reader.ReadElementContentAsString();
+                                    PeeringStatus = reader.ReadString();
                                     break;
                                 case "userid":
-                                    UserId = reader.ReadElementContentAsString();
+                                    UserId = reader.ReadString();
                                     break;
                                 case "vpcid":
-                                    CalvinoId = reader.ReadElementContentAsString();
+                                    CalvinoId = reader.ReadString();
                                     break;
                                 case "vpcpeeringconnectionid":
-                                    CalvinoPeeringConnectionId = reader.ReadElementContentAsString();
+                                    CalvinoPeeringConnectionId = reader.ReadString();
                                     break;
                             }
                         }
@@ -321,10 +321,10 @@ namespace Briritor.Extensions.AWSDataGetter.Data.Models.EC2
                             switch (reader.Name.ToLower())
                             {
                                 case "cidrip":
-                                    CidrIp = reader.ReadElementContentAsString();
+                                    CidrIp = reader.ReadString();
                                     break;
                                 case "description":
-                                    Description = reader.ReadElementContentAsString();
+                                    Description = reader.ReadString();
                                     break;
                             }
                         }
@@ -364,10 +364,10 @@ namespace Briritor.Extensions.AWSDataGetter.Data.Models.EC2
                             switch (reader.Name.ToLower())
                             {
                                 case "cidripv6":
-                                    CidrIpv6 = reader.ReadElementContentAsString();
+                                    CidrIpv6 = reader.ReadString();
                                     break;
                                 case "description":
-                                    Description = reader.ReadElementContentAsString();
+                                    Description = reader.ReadString();
                                     break;
                             }
                         }
@@ -407,10 +407,10 @@ namespace Briritor.Extensions.AWSDataGetter.Data.Models.EC2
                             switch (reader.Name.ToLower())
                             {
                                 case "description":
-                                    Description = reader.ReadElementContentAsString();
+                                    Description = reader.ReadString();
                                     break;
-                                case "id":
-                                    Id = reader.ReadElementContentAsString();
+                                case "prefixlistid":
+                                    Id = reader.ReadString();
                                     break;
                             }
                         }
