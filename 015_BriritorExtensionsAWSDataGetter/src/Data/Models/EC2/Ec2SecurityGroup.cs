@@ -44,9 +44,11 @@ public class Ec2SecurityGroup
     public void ReadXml(XmlReader reader)
     {
         int outerDepth = reader.Depth;
+        bool skipRead = false;
 
-        while (reader.Read())
+        while (skipRead || reader.Read())
         {
+            skipRead = false;
             switch (reader.NodeType)
             {
                 case XmlNodeType.Element:
@@ -58,17 +60,19 @@ public class Ec2SecurityGroup
                         {
                             case "groupdescription":
                                 // ReadElementContentAsString moves the reader past the end tag,
-                                // onto the next node, which the loop's Read then steps over; two
-                                // adjacent fields can therefore lose the second one.
+                                // onto the next node, so the loop's next Read is skipped once.
                                 GroupDescription = reader.ReadElementContentAsString();
+                                skipRead = true;
                                 break;
 
                             case "groupid":
                                 GroupId = reader.ReadElementContentAsString();
+                                skipRead = true;
                                 break;
 
                             case "groupname":
                                 GroupName = reader.ReadElementContentAsString();
+                                skipRead = true;
                                 break;
 
                             // Rules are read with the reader on this element and end on its end
@@ -83,10 +87,12 @@ public class Ec2SecurityGroup
 
                             case "ownerid":
                                 OwnerId = reader.ReadElementContentAsString();
+                                skipRead = true;
                                 break;
 
                             case "vpcid":
                                 CalvinoId = reader.ReadElementContentAsString();
+                                skipRead = true;
                                 break;
 
                             // GroupId must be read before tagset, since each tag takes it as its
