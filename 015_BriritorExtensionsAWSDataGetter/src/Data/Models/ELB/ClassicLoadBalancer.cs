@@ -129,7 +129,7 @@ namespace Briritor.Extensions.AWSDataGetter.Data.Models.ELB
 
         /// <summary>
         /// Element names are matched case-sensitively, for example "CALVINOId" and
-        /// "SourceSecurityGroups". An element spelled any other way is ignored, and its property
+        /// "SourceSecurityGroup". An element spelled any other way is ignored, and its property
         /// stays null.
         /// </summary>
         private void ReadElement(XmlReader reader)
@@ -195,8 +195,8 @@ namespace Briritor.Extensions.AWSDataGetter.Data.Models.ELB
                     this._securityGroups = new List<SecurityGroup>();
                     this.AddSecurityGroups(reader);
                     return;
-                // Matches the plural element name while filling the singular property.
-                case "SourceSecurityGroups":
+                // Matches the singular element name and fills the singular property.
+                case "SourceSecurityGroup":
                     this.SourceSecurityGroup = new SourceSecurityGroup();
                     this.SourceSecurityGroup.ReadXml(reader);
                     return;
