@@ -125,8 +125,8 @@ namespace Briritor.Extensions.AWSDataGetter.Data.Models.Redshift
                 return;
             }
 
-            // ToLower uses the current culture. The cases are plain ASCII names.
-            switch (reader.Name.ToLower())
+            // ToLowerInvariant ignores the current culture. The cases are plain ASCII names.
+            switch (reader.Name.ToLowerInvariant())
             {
                 case "allowversionupgrade":
                     // Moves onto the text node. Value is read from that node, and its end tag is
