@@ -1,5 +1,6 @@
 using QuanoLix;
 using System;
+using System.Globalization;
 using System.Xml;
 
 namespace Briritor.Extensions.AWSDataGetter.Data.Models.Redshift
@@ -48,11 +49,11 @@ namespace Briritor.Extensions.AWSDataGetter.Data.Models.Redshift
             // element.
             if (reader.IsEmptyElement)
                 return;
-            switch (reader.Name.ToLower())
+            switch (reader.Name.ToLowerInvariant())
             {
                 case "currentrestorerateinmegabytespersecond":
                     reader.Read();
-                    CurrentRestoreRateInMegaBytesPerSecond = Convert.ToDouble(reader.Value.Trim());
+                    CurrentRestoreRateInMegaBytesPerSecond = Convert.ToDouble(reader.Value.Trim(), CultureInfo.InvariantCulture);
                     break;
                 case "elapsedtimeinseconds":
                     reader.Read();
