@@ -118,9 +118,12 @@ namespace Briritor.Extensions.AWSDataGetter
 					case XmlNodeType.Element:
 						if (string.Equals(reader.Name, "Region", StringComparison.OrdinalIgnoreCase))
 						{
-							// An empty Region element such as <Region/> has no text node; this
-							// Read then moves to the next node, and that node's value is added
-							// instead.
+							// An empty Region element such as <Region/> has no text node and is
+							// skipped.
+							if (reader.IsEmptyElement)
+							{
+								break;
+							}
 							reader.Read(); // Need to read inside the opening and closing tag of the Region element
 							Regions.Add(reader.Value.Trim());
 						}
