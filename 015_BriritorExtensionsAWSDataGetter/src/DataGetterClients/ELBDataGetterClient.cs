@@ -46,8 +46,8 @@ namespace Briritor.Extensions.AWSDataGetter.DataGetterClients
             DescribeClassicLoadBalancersData describeClassicElbData = new DescribeClassicLoadBalancersData();
             try
             {
-                // Only the last page's response is still open when the finally block runs; each
-                // earlier one is left to be replaced without being closed.
+                // Each page's response is closed once its data is saved; the finally block closes
+                // one left open when an exception interrupts a page.
                 do
                 {
                     response = _client.DescribeClassicLoadBalancers(request);
@@ -55,6 +55,9 @@ namespace Briritor.Extensions.AWSDataGetter.DataGetterClients
                     // Unmarshalling reads the saved response data, so the save must come before it
                     // on every page.
                     SaveResponseDataToFile(response.GetResponseStream);
+                    response.Close();
+                    response.Dispose();
+                    response = null;
                     var describeClassicElbsResponse = this.UnmarshallResponseData<DescribeClassicLoadBalancersResponse>(new DescribeClassicLoadBalancersUnmarshaller(Region));
                     describeClassicElbData.LoadBalancers.AddRange(describeClassicElbsResponse.LoadBalancers);
                     // A fresh request is built per page so that only the Marker carries over from
@@ -125,6 +128,9 @@ namespace Briritor.Extensions.AWSDataGetter.DataGetterClients
                     response = _client.DescribeApplicationLoadBalancers(request);
 
                     SaveResponseDataToFile(response.GetResponseStream);
+                    response.Close();
+                    response.Dispose();
+                    response = null;
                     var describeApplicationLoadBalancersResponse = this.UnmarshallResponseData<DescribeApplicationLoadBalancersResponse>(new DescribeApplicationLoadBalancersUnmarshaller(Region));
                     describeApplicationLoadBalancersData.LoadBalancers.AddRange(describeApplicationLoadBalancersResponse.LoadBalancers);
                     request = new DescribeApplicationLoadBalancersActionRequest();
