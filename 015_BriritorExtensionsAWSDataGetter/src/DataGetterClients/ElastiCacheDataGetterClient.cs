@@ -50,6 +50,12 @@ namespace Briritor.Extensions.AWSDataGetter.DataGetterClients
             {
                 do
                 {
+                    if (response != null)
+                    {
+                        response.Close();
+                        response.Dispose();
+                        response = null;
+                    }
                     response = _client.DescribeCacheClusters(request);
                     SaveResponseDataToFile(response.GetResponseStream);
                     // Runs after the page is saved and before it is parsed, because the cluster
