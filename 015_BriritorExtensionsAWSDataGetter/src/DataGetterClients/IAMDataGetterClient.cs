@@ -59,6 +59,12 @@ namespace Briritor.Extensions.AWSDataGetter.DataGetterClients
             {
                 do
                 {
+                    if (response != null)
+                    {
+                        response.Close();
+                        response.Dispose();
+                        response = null;
+                    }
                     response = _client.ListUsers(request);
 
                     SaveResponseDataToFile(response.GetResponseStream);
