@@ -73,8 +73,15 @@ namespace Briritor.Extensions.AWSDataGetter.DataGetterClients
             {
                 do
                 {
-                    // Each pass replaces resp without closing the previous one; the finally block
-                    // disposes only the last response.
+                    // Each pass closes the previous response before fetching the next one; the
+                    // finally block disposes the last response.
+                    if (resp != null)
+                    {
+                        resp.Close();
+                        resp.Dispose();
+                        resp = null;
+                    }
+
                     resp = this._client.DescribeDBInstances(request);
                     // The page is written to the service temp file first, because both the tag
                     // lookup and the unmarshaller read that file rather than the stream.
