@@ -70,8 +70,15 @@ namespace Briritor.Extensions.AWSDataGetter.DataGetterClients
             {
                 do
                 {
-                    // Earlier page responses are replaced without being closed; the finally block
-                    // disposes only the last one.
+                    // Earlier page responses are closed before being replaced; the finally block
+                    // disposes the last one.
+                    if (resp != null)
+                    {
+                        resp.Close();
+                        resp.Dispose();
+                        resp = null;
+                    }
+
                     resp = this._client.DescribeClusters(request);
                     this.SaveResponseDataToFile(resp.GetResponseStream);
                     // Unlike the RDS path, this parses with UnmarshallResponseData and adds no tag
