@@ -81,6 +81,12 @@ namespace Briritor.Extensions.AWSDataGetter.DataGetterClients
             {
                 do
                 {
+                    if (resp != null)
+                    {
+                        resp.Close();
+                        resp.Dispose();
+                        resp = null;
+                    }
                     resp = this._client.ListHostedZones(request);
                     this.SaveResponseDataToFile(resp.GetResponseStream);
                     ListHostedZonesResponse r = this.UnmarshallXmlResponseData<ListHostedZonesResponse>(new ListHostedZonesUnmarshaller());
@@ -138,6 +144,12 @@ namespace Briritor.Extensions.AWSDataGetter.DataGetterClients
             {
                 do
                 {
+                    if (resp != null)
+                    {
+                        resp.Close();
+                        resp.Dispose();
+                        resp = null;
+                    }
                     resp = this._client.ListResourceRecordSets(request);
                     this.SaveResponseDataToFile(resp.GetResponseStream);
                     ListResourceRecordSetsResponse r = this.UnmarshallResponseData<ListResourceRecordSetsResponse>(new ListResourceRecordSetsUnmarshaller());
