@@ -78,8 +78,14 @@ namespace Briritor.Extensions.AWSDataGetter.DataGetterClients
             {
                 do
                 {
-                    // Earlier page responses are replaced without being closed; the finally block
-                    // disposes only the last one.
+                    // Each earlier page response is closed before the next is fetched; the finally
+                    // block disposes the last one.
+                    if (resp != null)
+                    {
+                        resp.Close();
+                        resp.Dispose();
+                    }
+
                     resp = this._client.ListSubscriptions(request);
                     this.SaveResponseDataToFile(resp.GetResponseStream);
                     ListSubscriptionsResponse r = this.UnmarshallXmlResponseData<ListSubscriptionsResponse>(new ListSubscriptionsUnmarshaller());
