@@ -165,6 +165,10 @@ namespace Briritor.Extensions.AWSDataGetter
 			_proxy.AdditionalProxies = new AdditionalProxyInfos();
 			_proxy.AdditionalProxies.AdditionalProxy = new List<AdditionalProxyInfo>();
 			int startDepth = reader.Depth;
+			if (reader.IsEmptyElement)
+			{
+				return;
+			}
 
 			while (reader.Read())
 			{
@@ -315,7 +319,7 @@ namespace Briritor.Extensions.AWSDataGetter
             {
                 try
                 {
-                    var uri = new Uri(additionalProxyInfo.Url);
+                    var uri = new Uri(additionalProxyInfo.Url ?? string.Empty);
                 }
                 catch (UriFormatException)
                 {
