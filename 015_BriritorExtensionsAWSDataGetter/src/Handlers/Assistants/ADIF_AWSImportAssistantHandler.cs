@@ -154,7 +154,11 @@ namespace Briritor.Extensions.AWSDataGetter.Handlers.Assistants
         [AlfaMethod("EditorHandler", "OnExitView")]
         public override void OnExitView(IAlfaView view, bool bRes)
         {
+            if (!bRes)
+                return;
+
             bool transActive = false;
+            bool commit = false;
 
             try
             {
@@ -174,10 +178,11 @@ namespace Briritor.Extensions.AWSDataGetter.Handlers.Assistants
                     ModifyScheme(selectedDataConnections.ToArray());
 
                 // SaveChanges runs inside the transaction. On failure the exception is reported in
-                // the view, but EndTransaction(true) is still called.
+                // the view, and the transaction is ended without committing.
                 base.SaveChanges();
 
                 base.SetResultMessage(ExtensionsTr.Tr(Messages.Info.AWS_ADIF_IMPORT_ASSISTANT_LOGOUT_MSG));
+                commit = true;
             }
             catch (Exception exc)
             {
@@ -186,7 +191,7 @@ namespace Briritor.Extensions.AWSDataGetter.Handlers.Assistants
             finally
             {
                 if (transActive)
-                    Cntx.EndTransaction(true);
+                    Cntx.EndTransaction(commit);
             }
         }
 
