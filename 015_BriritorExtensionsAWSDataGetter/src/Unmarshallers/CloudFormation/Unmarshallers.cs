@@ -34,8 +34,9 @@ namespace Briritor.Extensions.AWSDataGetter.Unmarshallers.CloudFormation
                 return response;
 
 
+            lsrResultMemberObject.TryGetValue("StackResourceSummaries", out object stackResourceSummariesValue);
             Dictionary<string, object> stackResourceSummariesObject =
-                lsrResultMemberObject["StackResourceSummaries"] as Dictionary<string, object>;
+                stackResourceSummariesValue as Dictionary<string, object>;
             if (stackResourceSummariesObject == null)
                 return response;
 
@@ -62,9 +63,9 @@ namespace Briritor.Extensions.AWSDataGetter.Unmarshallers.CloudFormation
             
             response.StackResourceSummaries.AddRange(stackResourceSummaries);
 
-            // NextToken is read from the root, beside the result rather than inside it; a null
+            // NextToken is read from inside the result, beside the summaries; a null
             // token means no further page is known.
-            if (lsrRoot.TryGetValue("NextToken", out object tokenObject))
+            if (lsrResultMemberObject.TryGetValue("NextToken", out object tokenObject))
                 response.NextToken = tokenObject as string;
 
             return response;
