@@ -46,10 +46,9 @@ namespace Briritor.Extensions.AWSDataGetter.Unmarshallers.EC2
                     var dict1 = item as Dictionary<string, object>;
                     var dict2 = (dict1["instancesSet"] as Dictionary<string, object>);
 
-                    // A reservation without an instances set ends the whole parse early. Instances
-                    // already collected are dropped and no token is set.
+                    // A reservation without an instances set is skipped.
                     if(dict2 == null)
-                        return response;
+                        continue;
 
                     var dict3 = dict2["item"] as Dictionary<string, object>;
                     if (dict3 == null)
@@ -78,7 +77,18 @@ namespace Briritor.Extensions.AWSDataGetter.Unmarshallers.EC2
                     return response;
 
                 var dict3 = dict2["item"] as Dictionary<string, object>;
-                instanceItems.Add(instanceUnmarshaller.Unmarshall(dict3));
+                if (dict3 == null)
+                {
+                    foreach (var item2 in dict2["item"] as object[])
+                    {
+                        dict3 = item2 as Dictionary<string, object>;
+                        instanceItems.Add(instanceUnmarshaller.Unmarshall(dict3));
+                    }
+                }
+                else
+                {
+                    instanceItems.Add(instanceUnmarshaller.Unmarshall(dict3));
+                }
             }
 
             response.Instances.AddRange(instanceItems);
