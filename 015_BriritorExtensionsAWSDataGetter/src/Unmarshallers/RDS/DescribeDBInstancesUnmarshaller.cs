@@ -78,9 +78,9 @@ namespace Briritor.Extensions.AWSDataGetter.Unmarshallers.RDS
 
 			response.DBInstances.AddRange(dBInstances);
 
-			// Marker is looked up on the response level, next to the result and not inside it.
+			// Marker is looked up inside the result element.
 			// When present, it holds the paging position for the next page.
-			if (productsData.TryGetValue("Marker", out result))
+			if (SourceResult.TryGetValue("Marker", out result))
 			{
 				response.Marker = result as string;
 			}
