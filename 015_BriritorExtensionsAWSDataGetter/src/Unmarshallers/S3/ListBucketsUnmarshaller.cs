@@ -21,6 +21,8 @@ public class ListBucketsUnmarshaller : IUnmarshaller<ListBucketsResponse, IDicti
             return response;
 
         var responseBody = res as Dictionary<string, object>;
+        if (responseBody == null)
+            return response;
 
         if (!responseBody.TryGetValue("Buckets", out res))
             return response;
