@@ -91,7 +91,7 @@ namespace Briritor.Extensions.AzureDevOpsInterface
                 // mapped to a report column are kept. The report is null when nothing is selected
                 // in cbReport.
                 Complex cInputData = new Complex();
-                AlfaReference cbReportSelected = ((AlfaControl)aView.FindControl("cbReport")).DataSet.GetFirstSelectedRow()?.Reference;
+                AlfaReference cbReportSelected = ((AlfaControl)aView.FindControl("cbReport")).DataSet?.GetFirstSelectedRow()?.Reference;
                 cInputData.Report = cbReportSelected;
                 for (int i = 0; i < dsValues.Count; i++)
                 {
@@ -280,7 +280,7 @@ namespace Briritor.Extensions.AzureDevOpsInterface
                 }
                 if (selectedInputType == APIInputType.Complex)
                 {
-                    AlfaReference cbReportSelected = ((AlfaControl)anObject.View.FindControl("cbReport")).DataSet.GetFirstSelectedRow()?.Reference;
+                    AlfaReference cbReportSelected = ((AlfaControl)anObject.View.FindControl("cbReport")).DataSet?.GetFirstSelectedRow()?.Reference;
                     // Falls back to the report saved on the resource being edited when cbReport
                     // has nothing selected yet.
                     if (AlfaReference.IsNullOrEmpty(cbReportSelected) && selectedResource != null)
@@ -358,9 +358,9 @@ namespace Briritor.Extensions.AzureDevOpsInterface
                     aCtrl.DataSet.Select(selectedResource.ComplexInputData?.Report, true);
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-
+                ShowProcessingMessage("htmProcessingMessage", ex.Message, aView);
             }
         }
 
