@@ -96,29 +96,35 @@ namespace Briritor.Extensions.AzureDevOpsInterface
             {
                 ReportMapping mapping = new ReportMapping();
                 var reportControl = (AlfaControl)aView.FindControl("cbReport");
-                AlfaReference report = reportControl.DataSet.GetFirstSelectedRow()?.Reference;
+                AlfaReference report = reportControl.DataSet?.GetFirstSelectedRow()?.Reference;
                 mapping.Report = report;
                 mapping.ParameterMapping = new List<ParameterMapping>();
                 mapping.ContentMapping = new List<ContentMapping>();
-                // dsPath is read without a null check, unlike in the Class branch.
-                for (int i = 0; i < dsPath.Count; i++)
+                // dsPath is read with a null check, as in the Class branch.
+                if (dsPath != null)
                 {
-                    ParameterMapping param = new ParameterMapping();
-                    param.ParameterName = dsPath.GetString(i, "ParameterName", false);
-                    param.ReportColumn = dsPath.GetString(i, "ReportColumn", false);
-                    mapping.ParameterMapping.Add(param);
+                    for (int i = 0; i < dsPath.Count; i++)
+                    {
+                        ParameterMapping param = new ParameterMapping();
+                        param.ParameterName = dsPath.GetString(i, "ParameterName", false);
+                        param.ReportColumn = dsPath.GetString(i, "ReportColumn", false);
+                        mapping.ParameterMapping.Add(param);
+                    }
                 }
 
 
                 List<ContentMapping> m = new List<ContentMapping>();
                 // Only the first body row is walked, so the whole body mapping must hang beneath
-                // that single root row. This throws if dsBody is null or has no rows.
-                AlfaDataSetRowArray rows = new AlfaDataSetRowArray() { dsBody.Rows[0] };
-                int id = 0;
+                // that single root row. Nothing is walked if dsBody is null or has no rows.
+                if (dsBody != null && dsBody.Count > 0)
+                {
+                    AlfaDataSetRowArray rows = new AlfaDataSetRowArray() { dsBody.Rows[0] };
+                    int id = 0;
 
-                // The report is passed as the primary report for the root, so rows that name no
-                // primary report of their own inherit the selected one.
-                GetContentMapping(m, rows, null, null, null, report, 0, ref id);
+                    // The report is passed as the primary report for the root, so rows that name no
+                    // primary report of their own inherit the selected one.
+                    GetContentMapping(m, rows, null, null, null, report, 0, ref id);
+                }
                 mapping.ContentMapping.AddRange(m);
 
                 selected.ReportMappingInputData = mapping;
@@ -303,7 +309,7 @@ namespace Briritor.Extensions.AzureDevOpsInterface
             string selectedResource = anObject.View.GetControlValue("cbSelectedResources", false);
             string selectedClass = null;
 
-            AlfaReference selectedReportRef = ((AlfaControl)anObject.View.FindControl("cbReport")).DataSet.GetFirstSelectedRow()?.Reference;
+            AlfaReference selectedReportRef = ((AlfaControl)anObject.View.FindControl("cbReport")).DataSet?.GetFirstSelectedRow()?.Reference;
 
             int originalCount = 0;
             if (string.IsNullOrWhiteSpace(selectedResource))
@@ -433,7 +439,7 @@ namespace Briritor.Extensions.AzureDevOpsInterface
                 {
                     var c = (AlfaControl)anObject.View.FindControl("cbReport");
 
-                    AlfaReference selectedReportRef = c.DataSet.GetFirstSelectedRow()?.Reference;
+                    AlfaReference selectedReportRef = c.DataSet?.GetFirstSelectedRow()?.Reference;
                     if (AlfaReference.IsNullOrEmpty(selectedReportRef))
                     {
                         return;
@@ -452,18 +458,19 @@ namespace Briritor.Extensions.AzureDevOpsInterface
             {
                 if (dsReports == null)
                 {
-                    // A failure to load reports is swallowed. If no data set was ever assigned,
-                    // aCtrl.DataSet may be null when Select runs below.
+                    // A failure to load reports is shown on the view. If no data set was ever
+                    // assigned, the selection below is skipped.
                     dsReports = RestApiUtilityManager.GetAPIReports(Cntx, APICntx.ReportCategory);
                 }
                 aCtrl.DataSet = dsReports;
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                ShowProcessingMessage("htmProcessingMessage", ex.Message, aView, MessageType.Error);
             }
 
             APIExportResource resource = APICntx.APIExecInfo.ExportResourceList.FirstOrDefault(r => r.IsSelected);
-            if (resource != null)
+            if (resource != null && aCtrl.DataSet != null)
             {
                 aCtrl.DataSet.Select(resource.ReportMappingInputData?.Report, true);
             }
@@ -495,7 +502,7 @@ namespace Briritor.Extensions.AzureDevOpsInterface
         [AlfaMethod("EditorHandler", "OnGetControlData")]
         public virtual void GetIntegrationIdentifier(IAlfaView aView, IAlfaControl aCtrl)
         {
-            AlfaReference selectedReportRef = aView.FindControl("cbReport").DataSet.GetFirstSelectedRow()?.Reference;
+            AlfaReference selectedReportRef = aView.FindControl("cbReport").DataSet?.GetFirstSelectedRow()?.Reference;
             if (AlfaReference.IsNullOrEmpty(selectedReportRef))
             {
                 return;
@@ -575,10 +582,10 @@ namespace Briritor.Extensions.AzureDevOpsInterface
             // The preview columns are filled by fixed index: 0 name, 1 schema type, 4 description,
             // 5 item type, 6 item format.
             newRow.Values[0].Set(paramName);
-            newRow.Values[4].Set(apiParam.Description);
-            newRow.Values[1].Set(apiParam.Schema?.Type);
-            newRow.Values[5].Set(apiParam.Schema?.Items?.Type);
-            newRow.Values[6].Set(apiParam.Schema?.Items?.Format);
+            newRow.Values[4].Set(apiParam?.Description);
+            newRow.Values[1].Set(apiParam?.Schema?.Type);
+            newRow.Values[5].Set(apiParam?.Schema?.Items?.Type);
+            newRow.Values[6].Set(apiParam?.Schema?.Items?.Format);
 
             anInfo.DataSet = dsPreview;
         }
@@ -591,7 +598,7 @@ namespace Briritor.Extensions.AzureDevOpsInterface
             // The operation is resolved before the resource is checked for blank, so an empty
             // selection may fail here before reaching the error below.
             string selectedOperation = RestApiUtilityManager.GetOperationByMethod(APICntx.OAS, selectedResorce, RestMethod.GET).OperationId;
-            AlfaReference selectedReportRef = ((AlfaControl)anObject.View.FindControl("cbReport")).DataSet.GetFirstSelectedRow()?.Reference;
+            AlfaReference selectedReportRef = ((AlfaControl)anObject.View.FindControl("cbReport")).DataSet?.GetFirstSelectedRow()?.Reference;
 
             if (string.IsNullOrWhiteSpace(selectedResorce))
             {
