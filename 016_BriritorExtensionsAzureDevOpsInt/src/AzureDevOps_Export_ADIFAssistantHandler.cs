@@ -285,9 +285,13 @@ namespace Briritor.Extensions.AzureDevOpsInterface
             var reference = aCtrl.DataSet!.GetFirstSelectedRow()!.Reference;
             try
             {
-                // The ADO context is created only on the first connection change; later selections
-                // reuse the first context.
-                ADOCntx ??= Utility.GetADOCntx(Cntx, reference);
+                // The ADO context is rebuilt on every connection change so it follows the current
+                // selection.
+                ADOCntx = Utility.GetADOCntx(Cntx, reference);
+                if (APICntx != null)
+                {
+                    InitializeAPICntx();
+                }
             }
             catch (Exception ex)
             {
