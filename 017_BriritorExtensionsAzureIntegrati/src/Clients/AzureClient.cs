@@ -26,15 +26,21 @@ namespace Briritor.Extensions.AzureIntegration.Clients
             // A new GUID per call keeps concurrent or repeated requests from overwriting each
             // other's buffer file.
             var tempFile = Path.Combine(TempDir, $"temp{Guid.NewGuid().ToString()}.data");
-            // Save file
-            FileHelper.SaveFileStream(tempFile, jsonContent);
-            // Parse the file
-            var result = unmarshaller.Unmarshall(tempFile);
-            // Delete the file
-            FileHelper.DeleteFileIfExists(tempFile);
-            // The file is deleted only after a successful parse; if Execute, saving or parsing
-            // throws, the temp file is left behind.
-            return result;
+            try
+            {
+                // Save file
+                FileHelper.SaveFileStream(tempFile, jsonContent);
+                // Parse the file
+                var result = unmarshaller.Unmarshall(tempFile);
+                return result;
+            }
+            finally
+            {
+                // Delete the file
+                // The file is deleted whether or not saving or parsing succeeds; if Execute
+                // throws, no file has been created yet.
+                FileHelper.DeleteFileIfExists(tempFile);
+            }
         }
     }
 }
