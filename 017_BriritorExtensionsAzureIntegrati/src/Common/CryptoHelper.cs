@@ -114,6 +114,11 @@ namespace Briritor.Extensions.AzureIntegration.Common
 				{
 					result.Append(encodeSlash ? "%2F" : ch.ToString());
 				}
+				else if (char.IsHighSurrogate(ch) && i + 1 < input.Length && char.IsLowSurrogate(input[i + 1]))
+				{
+					result.Append(WebUtility.UrlEncode(input.Substring(i, 2)));
+					i++;
+				}
 				else
 				{
 					// Each char is encoded on its own, so the output depends on how
