@@ -98,10 +98,11 @@ namespace Briritor.Extensions.AzureIntegration.Data.Requests
         {
             _headers.Add("Accept", "application/json;odata=fullmetadata");
             _headers.Add("x-ms-version", "2016-05-31");
-            _headers.Add("x-ms-date", DateTimeOffset.UtcNow.ToString("R"));
+            string requestDate = DateTimeOffset.UtcNow.ToString("R");
+            _headers.Add("x-ms-date", requestDate);
             // The table string to sign includes Date but no x-ms headers, so the Date header must
             // be present for the request time to be signed.
-            _headers.Add("Date", DateTimeOffset.UtcNow.ToString("R"));
+            _headers.Add("Date", requestDate);
             _headers.Add("DataServiceVersion", "3.0;NetFx");
         }
 
