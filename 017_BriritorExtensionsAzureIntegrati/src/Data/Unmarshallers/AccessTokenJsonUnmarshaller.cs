@@ -23,18 +23,18 @@ namespace Briritor.Extensions.AzureIntegration.Data.Unmarshallers
 		}
 
 		/// <summary>
-		/// This singleton's field is shared between calls, so concurrent Unmarshall calls could
-		/// overwrite each other's response.
+		/// This singleton's field is shared between calls, so Unmarshall builds each
+		/// response in a local variable instead.
 		/// </summary>
 		private AccessTokenResponse? _response;
 
 		public override AccessTokenResponse Unmarshall(string filePath)
 		{
-			_response = new AccessTokenResponse();
+			AccessTokenResponse response = new AccessTokenResponse();
 			// Invalid XML characters are stripped from the JSON before deserialising.
 			string jsonContent = File.ReadAllText(filePath).CleanInvalidXmlCharsEx();
-			_response.AccessToken = JsonConvert.DeserializeObject<AccessToken>(jsonContent);
-			return _response;
+			response.AccessToken = JsonConvert.DeserializeObject<AccessToken>(jsonContent);
+			return response;
 		}
 	}
 }
