@@ -13,10 +13,12 @@ namespace Briritor.Extensions.AzureIntegration.Data.Unmarshallers
     public class ListOfBlobsXmlUnmarshaller : AzureUnmarshaller<ListOfBlobsResponse>
     {
         /// <summary>
-        /// One shared instance serves every caller; because parse state lives in a field, two
-        /// concurrent Unmarshall calls on it would overwrite each other's response.
+        /// One shared instance serves every caller; because parse state lives in a field, Unmarshall
+        /// calls on it are serialized so concurrent callers do not overwrite each other's response.
         /// </summary>
         private static readonly ListOfBlobsXmlUnmarshaller _instance = new();
+
+        private readonly object _lock = new();
 
         /// <summary>
         /// Holds the response being built for the current call only; it is replaced at the start of
@@ -42,15 +44,18 @@ namespace Briritor.Extensions.AzureIntegration.Data.Unmarshallers
         /// </summary>
         public override ListOfBlobsResponse Unmarshall(string filePath)
         {
-            // A fresh response is created per call so blobs from a previous file never carry over
-            // into this one.
-            _response = new ListOfBlobsResponse();
-            // The whole file is read into memory and cleaned of characters XML forbids before
-            // parsing, so a stray control character does not make XmlReader throw.
-            using (var stringReader = new StringReader(StringExtensions.CleanInvalidXmlChars(File.ReadAllText(filePath))))
-            using (var reader = XmlReader.Create(stringReader))
-                Unmarshall(reader);
-            return _response;
+            lock (_lock)
+            {
+                // A fresh response is created per call so blobs from a previous file never carry over
+                // into this one.
+                _response = new ListOfBlobsResponse();
+                // The whole file is read into memory and cleaned of characters XML forbids before
+                // parsing, so a stray control character does not make XmlReader throw.
+                using (var stringReader = new StringReader(StringExtensions.CleanInvalidXmlChars(File.ReadAllText(filePath))))
+                using (var reader = XmlReader.Create(stringReader))
+                    Unmarshall(reader);
+                return _response;
+            }
         }
 
         /// <summary>
@@ -87,7 +92,7 @@ namespace Briritor.Extensions.AzureIntegration.Data.Unmarshallers
             // Empty elements like a self-closing NextMarker have no text node, so reading on would
             // consume the next element instead.
             if (reader.IsEmptyElement) return;
-            var reference = reader.Name.ToLower();
+            var reference = reader.Name.ToLowerInvariant();
             switch (reference)
             {
                 case "blobs":
@@ -170,7 +175,7 @@ namespace Briritor.Extensions.AzureIntegration.Data.Unmarshallers
             if (reader.IsEmptyElement) return;
             // Element names are matched case-insensitively, e.g. "Last-Modified" and
             // "last-modified" both land in the same case.
-            var reference = reader.Name.ToLower();
+            var reference = reader.Name.ToLowerInvariant();
             switch (reference)
             {
                 case "name":
