@@ -14,11 +14,12 @@ namespace Briritor.Extensions.AzureIntegration.Data.Unmarshallers
     public class ListOfContainersXmlUnmarshaller : AzureUnmarshaller<ListOfContainersResponse>
     {
         /// <summary>
-        /// A single shared instance serves every caller, and each call overwrites _response, so two
-        /// overlapping calls on different threads would mix their results.
+        /// A single shared instance serves every caller, and _response is kept per thread, so
+        /// overlapping calls on different threads do not mix their results.
         /// </summary>
         private static readonly ListOfContainersXmlUnmarshaller _instance = new ListOfContainersXmlUnmarshaller();
-        private ListOfContainersResponse? _response;
+        [System.ThreadStatic]
+        private static ListOfContainersResponse? _response;
 
         public static ListOfContainersXmlUnmarshaller Instance => _instance;
 
@@ -81,7 +82,7 @@ namespace Briritor.Extensions.AzureIntegration.Data.Unmarshallers
 
             // Element names are matched in lower case, so "NextMarker" and "nextmarker" are
             // treated the same.
-            switch (reader.Name.ToLower())
+            switch (reader.Name.ToLowerInvariant())
             {
                 case "containers":
                     UnmarshallContainers(reader);
@@ -167,7 +168,7 @@ namespace Briritor.Extensions.AzureIntegration.Data.Unmarshallers
                 return;
             }
 
-            switch (reader.Name.ToLower())
+            switch (reader.Name.ToLowerInvariant())
             {
                 case "name":
                     // Each simple field reads a single text node. Empty elements are filtered out
