@@ -2,6 +2,7 @@ using Briritor.Extensions.AzureIntegration.Data.Models;
 using Briritor.Extensions.AzureIntegration.Data.Responses;
 using QuanoLix;
 using System;
+using System.Globalization;
 using System.IO;
 
 namespace Briritor.Extensions.AzureIntegration.Data.Unmarshallers
@@ -14,10 +15,11 @@ namespace Briritor.Extensions.AzureIntegration.Data.Unmarshallers
     public class ListOfDatabasesJsonUnmarshaller : AzureUnmarshaller<ListOfDatabasesResponse>
     {
         /// <summary>
-        /// Holds the result of the call in progress. Each public Unmarshall call replaces it, and
-        /// every caller shares the one instance exposed by Instance.
+        /// Holds the result of the call in progress. Each public Unmarshall call replaces it; it is
+        /// kept per thread, as every caller shares the one instance exposed by Instance.
         /// </summary>
-        private ListOfDatabasesResponse _response { get; set; }
+        [ThreadStatic]
+        private static ListOfDatabasesResponse _response;
 
         /// <summary>
         /// The only way to get this unmarshaller, because the constructor is private.
@@ -63,7 +65,7 @@ namespace Briritor.Extensions.AzureIntegration.Data.Unmarshallers
             {
                 if (reader.IsProperty)
                 {
-                    if (reader.Value!.ToString()!.ToLower() == "value")
+                    if (reader.Value!.ToString()!.ToLowerInvariant() == "value")
                     {
                         UnmarshallDatabases(reader);
                     }
@@ -106,7 +108,7 @@ namespace Briritor.Extensions.AzureIntegration.Data.Unmarshallers
             {
                 if (reader.IsProperty)
                 {
-                    switch (reader.Value!.ToString()!.ToLower())
+                    switch (reader.Value!.ToString()!.ToLowerInvariant())
                     {
                         case "id":
                             db.Id = reader.ReadAsString();
@@ -232,7 +234,7 @@ namespace Briritor.Extensions.AzureIntegration.Data.Unmarshallers
             {
                 if (reader.IsProperty)
                 {
-                    switch (reader.Value!.ToString()!.ToLower())
+                    switch (reader.Value!.ToString()!.ToLowerInvariant())
                     {
                         case "id":
                             sta.Id = reader.ReadAsString();
@@ -247,19 +249,19 @@ namespace Briritor.Extensions.AzureIntegration.Data.Unmarshallers
                             sta.ObservationPeriodEnd = reader.ReadAsString();
                             break;
                         case "activetimeratio":
-                            sta.ActiveTimeRatio = Convert.ToDouble(reader.ReadAsString());
+                            sta.ActiveTimeRatio = Convert.ToDouble(reader.ReadAsString(), CultureInfo.InvariantCulture);
                             break;
                         case "mindtu":
-                            sta.MinDtu = Convert.ToDouble(reader.ReadAsString());
+                            sta.MinDtu = Convert.ToDouble(reader.ReadAsString(), CultureInfo.InvariantCulture);
                             break;
                         case "avgdtu":
-                            sta.AvgDtu = Convert.ToDouble(reader.ReadAsString());
+                            sta.AvgDtu = Convert.ToDouble(reader.ReadAsString(), CultureInfo.InvariantCulture);
                             break;
                         case "maxdtu":
-                            sta.MaxDtu = Convert.ToDouble(reader.ReadAsString());
+                            sta.MaxDtu = Convert.ToDouble(reader.ReadAsString(), CultureInfo.InvariantCulture);
                             break;
                         case "maxsizeingb":
-                            sta.MaxSizeInGB = Convert.ToDouble(reader.ReadAsString());
+                            sta.MaxSizeInGB = Convert.ToDouble(reader.ReadAsString(), CultureInfo.InvariantCulture);
                             break;
                         case "servicelevelobjectiveusagemetrics":
                             // Usage metrics are a nested object, so the reader hands over to a
@@ -322,7 +324,7 @@ namespace Briritor.Extensions.AzureIntegration.Data.Unmarshallers
             {
                 if (reader.IsProperty)
                 {
-                    switch (reader.Value!.ToString()!.ToLower())
+                    switch (reader.Value!.ToString()!.ToLowerInvariant())
                     {
                         case "servicelevelobjective":
                             slo.ServiceLevelObjective = reader.ReadAsString();
@@ -331,7 +333,7 @@ namespace Briritor.Extensions.AzureIntegration.Data.Unmarshallers
                             slo.ServiceLevelObjectiveId = reader.ReadAsString();
                             break;
                         case "inrangetimeratio":
-                            slo.InRangeTimeRatio = Convert.ToDouble(reader.ReadAsString());
+                            slo.InRangeTimeRatio = Convert.ToDouble(reader.ReadAsString(), CultureInfo.InvariantCulture);
                             break;
                         default:
                             break;
@@ -354,7 +356,7 @@ namespace Briritor.Extensions.AzureIntegration.Data.Unmarshallers
             {
                 if (reader.IsProperty)
                 {
-                    switch (reader.Value!.ToString()!.ToLower())
+                    switch (reader.Value!.ToString()!.ToLowerInvariant())
                     {
                         case "status":
                             tde.Status = reader.ReadAsString();
@@ -387,7 +389,7 @@ namespace Briritor.Extensions.AzureIntegration.Data.Unmarshallers
             {
                 if (reader.IsProperty)
                 {
-                    switch (reader.Value!.ToString()!.ToLower())
+                    switch (reader.Value!.ToString()!.ToLowerInvariant())
                     {
                         case "action":
                             ri.Action = reader.ReadAsString();
@@ -494,7 +496,7 @@ namespace Briritor.Extensions.AzureIntegration.Data.Unmarshallers
             {
                 if (reader.IsProperty)
                 {
-                    switch (reader.Value!.ToString()!.ToLower())
+                    switch (reader.Value!.ToString()!.ToLowerInvariant())
                     {
                         case "name":
                             imp.Name = reader.ReadAsString();
@@ -503,10 +505,10 @@ namespace Briritor.Extensions.AzureIntegration.Data.Unmarshallers
                             imp.Unit = reader.ReadAsString();
                             break;
                         case "changevalueabsolute":
-                            imp.ChangeValueAbsolute = Convert.ToDouble(reader.ReadAsString());
+                            imp.ChangeValueAbsolute = Convert.ToDouble(reader.ReadAsString(), CultureInfo.InvariantCulture);
                             break;
                         case "changevaluerelative":
-                            imp.ChangeValueRelative = Convert.ToDouble(reader.ReadAsString());
+                            imp.ChangeValueRelative = Convert.ToDouble(reader.ReadAsString(), CultureInfo.InvariantCulture);
                             break;
                         default:
                             break;
