@@ -16,12 +16,13 @@ namespace Briritor.Extensions.AzureIntegration.Data.Unmarshallers
     {
         #region Constructors
         /// <summary>
-        /// One shared instance holds per-call state in _response, so concurrent Unmarshall calls on
-        /// it would overwrite each other's results.
+        /// One shared instance holds per-call state in _response, which is kept per thread so
+        /// concurrent Unmarshall calls on it do not overwrite each other's results.
         /// </summary>
         private static readonly ListOfDnsZonesJsonUnmarshaller _instance = new ListOfDnsZonesJsonUnmarshaller();
 
-        private ListOfDnsZonesResponse _response;
+        [ThreadStatic]
+        private static ListOfDnsZonesResponse _response;
         /// <summary>
         /// Gets the singleton instance
         /// </summary>
@@ -57,7 +58,7 @@ namespace Briritor.Extensions.AzureIntegration.Data.Unmarshallers
             {
                 if (reader.IsProperty)
                 {
-                    switch (reader.Value.ToString().ToLower())
+                    switch (reader.Value.ToString().ToLowerInvariant())
                     {
                         case "value":
                             this.UnmarshallDnsZones(reader);
@@ -88,7 +89,7 @@ namespace Briritor.Extensions.AzureIntegration.Data.Unmarshallers
             {
                 if (reader.IsProperty)
                 {
-                    switch (reader.Value.ToString().ToLower())
+                    switch (reader.Value.ToString().ToLowerInvariant())
                     {
                         case "name":
                             dnsZone.Name = reader.ReadAsString();
@@ -164,6 +165,7 @@ namespace Briritor.Extensions.AzureIntegration.Data.Unmarshallers
                 dnsZone.NameServers.Add(nameServer);
                 return;
             }
+            if (!reader.IsArrayStart) return;
 
             while (reader.Read() && !(reader.IsArrayEnd && reader.Depth == depth))
             {
