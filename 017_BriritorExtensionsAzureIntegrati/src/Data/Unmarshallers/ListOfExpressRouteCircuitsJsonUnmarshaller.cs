@@ -13,7 +13,8 @@ namespace Briritor.Extensions.AzureIntegration.Data.Unmarshallers
         /// The parse result is held in this field between the reset and the return. Every method
         /// below writes into it, not into a local.
         /// </summary>
-        ListOfExpressRouteCircuitsResponse _response = null;
+        [ThreadStatic]
+        static ListOfExpressRouteCircuitsResponse _response;
         private readonly static ListOfExpressRouteCircuitsJsonUnmarshaller _instance = new ListOfExpressRouteCircuitsJsonUnmarshaller();
 
         public static ListOfExpressRouteCircuitsJsonUnmarshaller Instance
@@ -29,8 +30,8 @@ namespace Briritor.Extensions.AzureIntegration.Data.Unmarshallers
         }
 
         /// <summary>
-        /// Each call resets _response, so the result belongs to this call only until the next call
-        /// on the shared instance starts.
+        /// Each call resets _response, which is kept per thread, so a call on the shared instance
+        /// does not touch the result of another call.
         /// </summary>
         public override ListOfExpressRouteCircuitsResponse Unmarshall(string filePath)
         {
@@ -72,7 +73,7 @@ namespace Briritor.Extensions.AzureIntegration.Data.Unmarshallers
                     // Property names are lowered before matching, so "nextLink", "NextLink" and
                     // "nextlink" all match. Each case label must therefore be written in lower
                     // case.
-                    switch (reader.Value.ToString().ToLower())
+                    switch (reader.Value.ToString().ToLowerInvariant())
                     {
                         case "value": // array of items
                             UnmarshallExpressRouteCircuits(reader);
@@ -120,7 +121,7 @@ namespace Briritor.Extensions.AzureIntegration.Data.Unmarshallers
             {                
                 if (reader.IsProperty)
                 {
-                    switch (reader.Value.ToString().ToLower())
+                    switch (reader.Value.ToString().ToLowerInvariant())
                     {
                         case "name":
                             erc.Name = reader.ReadAsString();
@@ -211,7 +212,7 @@ namespace Briritor.Extensions.AzureIntegration.Data.Unmarshallers
             {
                 if (reader.IsProperty)
                 {
-                    switch (reader.Value.ToString().ToLower())
+                    switch (reader.Value.ToString().ToLowerInvariant())
                     {
                         case "name":
                             sku.Name = reader.ReadAsString();
@@ -253,7 +254,7 @@ namespace Briritor.Extensions.AzureIntegration.Data.Unmarshallers
             {
                 if (reader.IsProperty)
                 {
-                    switch (reader.Value.ToString().ToLower())
+                    switch (reader.Value.ToString().ToLowerInvariant())
                     {
                         case "authorizationkey":
                             erca.AuthorizationKey = reader.ReadAsString();
@@ -312,7 +313,7 @@ namespace Briritor.Extensions.AzureIntegration.Data.Unmarshallers
             {
                 if (reader.IsProperty)
                 {
-                    switch (reader.Value.ToString().ToLower())
+                    switch (reader.Value.ToString().ToLowerInvariant())
                     {
                         case "name":
                             peering.Name = reader.ReadAsString();
@@ -393,7 +394,7 @@ namespace Briritor.Extensions.AzureIntegration.Data.Unmarshallers
             {
                 if (reader.IsProperty)
                 {
-                    switch (reader.Value.ToString().ToLower())
+                    switch (reader.Value.ToString().ToLowerInvariant())
                     {
                         case "advertisedpublicprefixes":
                             UnmarshallAdvertisedPublicPrefixes(reader, config);
@@ -430,9 +431,11 @@ namespace Briritor.Extensions.AzureIntegration.Data.Unmarshallers
             // Steps from the property name onto its value. The branch that follows then chooses
             // between the array form and the bare-string form.
             reader.Read();
+            if (reader.TokenType == JsonToken.Null)
+                return;
             AdvertisedPublicPrefix prefix;
-            // Any token that is not a string also takes the loop branch. For a null value, the
-            // loop then reads forward until the depth condition holds.
+            // Any token that is not a string also takes the loop branch. A null value returns
+            // above without adding a prefix.
             if (reader.IsArrayStart || reader.TokenType != JsonToken.String)
             {
                 while (reader.Read() && !(reader.IsArrayEnd && reader.Depth == initDepth))
@@ -460,7 +463,7 @@ namespace Briritor.Extensions.AzureIntegration.Data.Unmarshallers
             {
                 if (reader.IsProperty)
                 {
-                    switch (reader.Value.ToString().ToLower())
+                    switch (reader.Value.ToString().ToLowerInvariant())
                     {
                         case "primarybytesin":
                             // Byte counters are parsed as Int64 because traffic totals can pass
@@ -499,7 +502,7 @@ namespace Briritor.Extensions.AzureIntegration.Data.Unmarshallers
             {
                 if (reader.IsProperty)
                 {
-                    switch (reader.Value.ToString().ToLower())
+                    switch (reader.Value.ToString().ToLowerInvariant())
                     {
                         case "rules":  // list
                             UnmarshallRules(reader, rf);
@@ -561,7 +564,7 @@ namespace Briritor.Extensions.AzureIntegration.Data.Unmarshallers
             {
                 if (reader.IsProperty)
                 {
-                    switch (reader.Value.ToString().ToLower())
+                    switch (reader.Value.ToString().ToLowerInvariant())
                     {
                         case "access":
                             rule.Access = reader.ReadAsString();
@@ -611,6 +614,8 @@ namespace Briritor.Extensions.AzureIntegration.Data.Unmarshallers
             // Moves onto the value after the depth is taken, so the array branch ends at the
             // matching closing bracket.
             reader.Read();
+            if (reader.TokenType == JsonToken.Null)
+                return;
             Community community;
             if (reader.IsArrayStart || reader.TokenType != JsonToken.String)
             {
@@ -639,7 +644,7 @@ namespace Briritor.Extensions.AzureIntegration.Data.Unmarshallers
             {
                 if (reader.IsProperty)
                 {
-                    switch (reader.Value.ToString().ToLower())
+                    switch (reader.Value.ToString().ToLowerInvariant())
                     {
                         case "serviceprovidername":
                             prop.ServiceProviderName = reader.ReadAsString();
