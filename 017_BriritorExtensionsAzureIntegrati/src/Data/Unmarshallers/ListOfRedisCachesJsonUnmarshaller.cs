@@ -22,25 +22,30 @@ namespace Briritor.Extensions.AzureIntegration.Data.Unmarshallers
         public static ListOfRedisCachesJsonUnmarshaller Instance { get { return _instance; } }
         private static readonly ListOfRedisCachesJsonUnmarshaller _instance = new ListOfRedisCachesJsonUnmarshaller();
 
+        private readonly object _syncRoot = new object();
+
         private ListOfRedisCachesJsonUnmarshaller()
         {
         }
 
         public override ListOfRedisCachesResponse Unmarshall(string filePath)
         {
-            // A new response per call, so caches and the next-page link from a previously parsed
-            // file do not leak into this one.
-            _response = new ListOfRedisCachesResponse();
-            string json = File.ReadAllText(filePath);
-            json = json.CleanInvalidXmlCharsEx();
-
-            using (StringReader reader = new StringReader(json))
-            using (AlfaJsonReader jsonReader = new AlfaJsonReader(reader))
+            lock (_syncRoot)
             {
-                Unmarshall(jsonReader);
-            }
+                // A new response per call, so caches and the next-page link from a previously parsed
+                // file do not leak into this one.
+                _response = new ListOfRedisCachesResponse();
+                string json = File.ReadAllText(filePath);
+                json = json.CleanInvalidXmlCharsEx();
 
-            return _response;
+                using (StringReader reader = new StringReader(json))
+                using (AlfaJsonReader jsonReader = new AlfaJsonReader(reader))
+                {
+                    Unmarshall(jsonReader);
+                }
+
+                return _response;
+            }
         }
 
         private void Unmarshall(AlfaJsonReader reader)
@@ -50,7 +55,7 @@ namespace Briritor.Extensions.AzureIntegration.Data.Unmarshallers
             {
                 if (reader.IsProperty)
                 {
-                    switch (reader.Value!.ToString()!.ToLower())
+                    switch (reader.Value!.ToString()!.ToLowerInvariant())
                     {
                         case "value":
                             UnmarshallRedisCaches(reader);
@@ -92,7 +97,7 @@ namespace Briritor.Extensions.AzureIntegration.Data.Unmarshallers
             {
                 if (reader.IsProperty)
                 {
-                    switch (reader.Value!.ToString()!.ToLower())
+                    switch (reader.Value!.ToString()!.ToLowerInvariant())
                     {
                         case "name":
                             cache.Name = reader.ReadAsString();
@@ -177,7 +182,7 @@ namespace Briritor.Extensions.AzureIntegration.Data.Unmarshallers
             {
                 if (reader.IsProperty)
                 {
-                    switch (reader.Value!.ToString()!.ToLower())
+                    switch (reader.Value!.ToString()!.ToLowerInvariant())
                     {
                         case "name":
                             sku.Name = reader.ReadAsString();
@@ -205,7 +210,7 @@ namespace Briritor.Extensions.AzureIntegration.Data.Unmarshallers
             {
                 if (reader.IsProperty)
                 {
-                    switch (reader.Value!.ToString()!.ToLower())
+                    switch (reader.Value!.ToString()!.ToLowerInvariant())
                     {
                         case "primarykey":
                             keys.PrimaryKey = reader.ReadAsString();
