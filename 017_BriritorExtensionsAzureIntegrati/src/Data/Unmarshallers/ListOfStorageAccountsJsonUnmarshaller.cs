@@ -15,10 +15,11 @@ namespace Briritor.Extensions.AzureIntegration.Data.Unmarshallers
     public class ListOfStorageAccountsJsonUnmarshaller : AzureUnmarshaller<ListOfStorageAccountsResponse>
     {
         /// <summary>
-        /// The singleton holds per-call state in _response, so concurrent calls would interfere
-        /// with each other.
+        /// The singleton holds per-call state in _response, so calls are taken one at a time
+        /// under a lock.
         /// </summary>
         private static readonly ListOfStorageAccountsJsonUnmarshaller _instance = new ListOfStorageAccountsJsonUnmarshaller();
+        private readonly object _syncRoot = new object();
         private ListOfStorageAccountsResponse? _response;
 
         public static ListOfStorageAccountsJsonUnmarshaller Instance => _instance;
@@ -29,17 +30,20 @@ namespace Briritor.Extensions.AzureIntegration.Data.Unmarshallers
 
         public override ListOfStorageAccountsResponse Unmarshall(string filePath)
         {
-            _response = new ListOfStorageAccountsResponse();
-
-            // The file is read whole, cleaned with the extended character cleanup, and then read
-            // one token at a time.
-            using (var stream = new StringReader((File.ReadAllText(filePath)).CleanInvalidXmlCharsEx()))
-            using (var reader = new AlfaJsonReader(stream))
+            lock (_syncRoot)
             {
-                Unmarshall(reader);
-            }
+                _response = new ListOfStorageAccountsResponse();
 
-            return _response;
+                // The file is read whole, cleaned with the extended character cleanup, and then read
+                // one token at a time.
+                using (var stream = new StringReader((File.ReadAllText(filePath)).CleanInvalidXmlCharsEx()))
+                using (var reader = new AlfaJsonReader(stream))
+                {
+                    Unmarshall(reader);
+                }
+
+                return _response;
+            }
         }
 
         private void Unmarshall(AlfaJsonReader reader)
@@ -51,7 +55,7 @@ namespace Briritor.Extensions.AzureIntegration.Data.Unmarshallers
             {
                 // Property names are matched in lower case. Only the "value" property holds the
                 // array of accounts.
-                if (reader.IsProperty && reader.Value.ToString().ToLower()== "value")
+                if (reader.IsProperty && reader.Value.ToString().ToLowerInvariant()== "value")
                 {
                     UnmarshallStorageAccounts(reader);
                 }
@@ -94,7 +98,7 @@ namespace Briritor.Extensions.AzureIntegration.Data.Unmarshallers
             {
                 if (reader.IsProperty)
                 {
-                    switch (reader.Value.ToString().ToLower())
+                    switch (reader.Value.ToString().ToLowerInvariant())
                     {
                         case "sku":
                             this.UnmarshallSku(reader, instance);
@@ -182,7 +186,7 @@ namespace Briritor.Extensions.AzureIntegration.Data.Unmarshallers
             {
                 if (reader.IsProperty)
                 {
-                    switch (reader.Value.ToString().ToLower())
+                    switch (reader.Value.ToString().ToLowerInvariant())
                     {
                         case "name":
                             instance.Name = reader.ReadAsString();
@@ -210,7 +214,7 @@ namespace Briritor.Extensions.AzureIntegration.Data.Unmarshallers
             {
                 if (reader.IsProperty)
                 {
-                    switch (reader.Value.ToString().ToLower())
+                    switch (reader.Value.ToString().ToLowerInvariant())
                     {
                         case "blob":
                             instance.Blob = reader.ReadAsString();
@@ -243,7 +247,7 @@ namespace Briritor.Extensions.AzureIntegration.Data.Unmarshallers
             {
                 if (reader.IsProperty)
                 {
-                    switch (reader.Value.ToString().ToLower())
+                    switch (reader.Value.ToString().ToLowerInvariant())
                     {
                         case "name":
                             instance.Name = reader.ReadAsString();
@@ -272,7 +276,7 @@ namespace Briritor.Extensions.AzureIntegration.Data.Unmarshallers
             {
                 if (reader.IsProperty)
                 {
-                    switch (reader.Value.ToString().ToLower())
+                    switch (reader.Value.ToString().ToLowerInvariant())
                     {
                         case "blob":
                             instance.Blob = reader.ReadAsString();
@@ -305,7 +309,7 @@ namespace Briritor.Extensions.AzureIntegration.Data.Unmarshallers
             {
                 if (reader.IsProperty)
                 {
-                    switch (reader.Value.ToString().ToLower())
+                    switch (reader.Value.ToString().ToLowerInvariant())
                     {
                         case "services":
                             // A nested services object is handed to its own parser, which reads
@@ -334,7 +338,7 @@ namespace Briritor.Extensions.AzureIntegration.Data.Unmarshallers
             {
                 if (reader.IsProperty)
                 {
-                    switch (reader.Value.ToString().ToLower())
+                    switch (reader.Value.ToString().ToLowerInvariant())
                     {
                         case "blob":
                             // Each service name (blob, queue, table, file) gets a separate
@@ -371,7 +375,7 @@ namespace Briritor.Extensions.AzureIntegration.Data.Unmarshallers
             {
                 if (reader.IsProperty)
                 {
-                    switch (reader.Value.ToString().ToLower())
+                    switch (reader.Value.ToString().ToLowerInvariant())
                     {
                         case "enabled":
                             instance.Enabled = reader.ReadAsBoolean();
