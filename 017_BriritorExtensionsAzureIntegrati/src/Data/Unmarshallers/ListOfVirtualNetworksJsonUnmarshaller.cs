@@ -12,12 +12,13 @@ namespace Briritor.Extensions.AzureIntegration.Data.Unmarshallers
     public class ListOfVirtualNetworksJsonUnmarshaller : AzureUnmarshaller<ListOfVirtualNetworksResponse>
     {
         /// <summary>
-        /// One shared instance serves every caller; the response field makes concurrent calls on it
-        /// unsafe to overlap.
+        /// One shared instance serves every caller; the response field is kept per thread, so
+        /// concurrent calls on it do not overlap.
         /// </summary>
         private static readonly ListOfVirtualNetworksJsonUnmarshaller _instance = new();
 
-        private ListOfVirtualNetworksResponse _response;
+        [System.ThreadStatic]
+        private static ListOfVirtualNetworksResponse _response;
 
         private ListOfVirtualNetworksJsonUnmarshaller() { }
 
@@ -55,7 +56,7 @@ namespace Briritor.Extensions.AzureIntegration.Data.Unmarshallers
             while (reader.Read() && !(reader.IsObjectEnd && reader.Depth == originalDepth))
             {
                 if (reader.IsProperty &&
-                    reader.Value.ToString().ToLower() == "value")
+                    reader.Value.ToString().ToLowerInvariant() == "value")
                     UnmarshallVirtualNetworks(reader);
             }
         }
@@ -84,13 +85,13 @@ namespace Briritor.Extensions.AzureIntegration.Data.Unmarshallers
             {
                 if (reader.IsProperty)
                 {
-                    var element = reader.Value.ToString().ToLower();
+                    var element = reader.Value.ToString().ToLowerInvariant();
                     switch (element)
                     {
-                        case "name":
+                        case "name" when reader.Depth == originalDepth + 1:
                             virtualNetwork.Name = reader.ReadAsString();
                             break;
-                        case "id":
+                        case "id" when reader.Depth == originalDepth + 1:
                             virtualNetwork.Id = reader.ReadAsString();
                             // The resource group is taken from the id here, so tags read later can
                             // carry it; tags before "id" get a null group.
@@ -107,13 +108,13 @@ namespace Briritor.Extensions.AzureIntegration.Data.Unmarshallers
                             // depend on "name" and "id" preceding "tags" in the input.
                             UnmarshallTags(reader, virtualNetwork);
                             break;
-                        case "etag":
+                        case "etag" when reader.Depth == originalDepth + 1:
                             virtualNetwork.Etag = reader.ReadAsString();
                             break;
                         case "resourceguid":
                             virtualNetwork.ResourceGuid = reader.ReadAsString();
                             break;
-                        case "provisioningstate":
+                        case "provisioningstate" when reader.Depth <= originalDepth + 2:
                             virtualNetwork.ProvisioningState = reader.ReadAsString();
                             break;
                         case "addressspace":
@@ -169,7 +170,7 @@ namespace Briritor.Extensions.AzureIntegration.Data.Unmarshallers
             while (reader.Read() && !(reader.IsObjectEnd && reader.Depth == originalDepth))
             {
                 if (reader.IsProperty &&
-                    reader.Value.ToString().ToLower() == "addressprefixes")
+                    reader.Value.ToString().ToLowerInvariant() == "addressprefixes")
                     UnmarshallAddressPrefixes(reader, virtualNetwork);
             }
         }
@@ -191,6 +192,7 @@ namespace Briritor.Extensions.AzureIntegration.Data.Unmarshallers
                 virtualNetwork.AddressSpace.AddressPrefixes.Add(addressPrefix);
                 return;
             }
+            if (!reader.IsArrayStart) return;
             while (reader.Read() && !(reader.IsArrayEnd && reader.Depth == originalDepth))
             {
                 if (reader.TokenType == JsonToken.String)
@@ -217,7 +219,7 @@ namespace Briritor.Extensions.AzureIntegration.Data.Unmarshallers
             while (reader.Read() && !(reader.IsObjectEnd && reader.Depth == originalDepth))
             {
                 if (reader.IsProperty &&
-                    reader.Value.ToString().ToLower() == "dnsservers")
+                    reader.Value.ToString().ToLowerInvariant() == "dnsservers")
                     UnmarshallDnsServers(reader, virtualNetwork);
             }
         }
@@ -237,6 +239,7 @@ namespace Briritor.Extensions.AzureIntegration.Data.Unmarshallers
                 virtualNetwork.DhcpOptions.DnsServers.Add(dnsServer);
                 return;
             }
+            if (!reader.IsArrayStart) return;
             while (reader.Read() && !(reader.IsArrayEnd && reader.Depth == originalDepth))
             {
                 if (reader.TokenType == JsonToken.String)
@@ -273,25 +276,25 @@ namespace Briritor.Extensions.AzureIntegration.Data.Unmarshallers
         {
             var originalDepth = reader.Depth;
             var subnet = new Subnet();
-            // Properties of nested objects are handled by the helpers, which consume them, so
-            // their names do not reach this switch.
+            // Properties of nested objects without a helper may reach this switch, so the
+            // subnet's own fields are taken only at the subnet's own depths.
             while (reader.Read() && !(reader.IsObjectEnd && reader.Depth == originalDepth))
             {
                 if (reader.IsProperty)
                 {
-                    var element = reader.Value.ToString().ToLower();
+                    var element = reader.Value.ToString().ToLowerInvariant();
                     switch (element)
                     {
-                        case "name":
+                        case "name" when reader.Depth == originalDepth + 1:
                             subnet.Name = reader.ReadAsString();
                             break;
-                        case "id":
+                        case "id" when reader.Depth == originalDepth + 1:
                             subnet.Id = reader.ReadAsString();
                             break;
-                        case "etag":
+                        case "etag" when reader.Depth == originalDepth + 1:
                             subnet.Etag = reader.ReadAsString();
                             break;
-                        case "provisioningstate":
+                        case "provisioningstate" when reader.Depth <= originalDepth + 2:
                             subnet.ProvisioningState = reader.ReadAsString();
                             break;
                         case "addressprefix":
@@ -327,7 +330,7 @@ namespace Briritor.Extensions.AzureIntegration.Data.Unmarshallers
             while (reader.Read() && !(reader.IsObjectEnd && reader.Depth == originalDepth))
             {
                 if (reader.IsProperty &&
-                    reader.Value.ToString().ToLower() == "id")
+                    reader.Value.ToString().ToLowerInvariant() == "id")
                     subnet.NetworkSecurityGroup.Id = reader.ReadAsString();
             }
         }
@@ -343,7 +346,7 @@ namespace Briritor.Extensions.AzureIntegration.Data.Unmarshallers
             while (reader.Read() && !(reader.IsObjectEnd && reader.Depth == originalDepth))
             {
                 if (reader.IsProperty &&
-                    reader.Value.ToString().ToLower() == "id")
+                    reader.Value.ToString().ToLowerInvariant() == "id")
                     subnet.RouteTable.Id = reader.ReadAsString();
             }
         }
@@ -373,7 +376,7 @@ namespace Briritor.Extensions.AzureIntegration.Data.Unmarshallers
             while (reader.Read() && !(reader.IsObjectEnd && reader.Depth == originalDepth))
             {
                 if (reader.IsProperty &&
-                    reader.Value.ToString().ToLower() == "id")
+                    reader.Value.ToString().ToLowerInvariant() == "id")
                     ipConfiguration.Id = reader.ReadAsString();
             }
             // A configuration without an id is still added, with Id left null.
