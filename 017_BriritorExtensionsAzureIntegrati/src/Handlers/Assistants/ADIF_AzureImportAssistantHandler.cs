@@ -85,6 +85,7 @@ namespace Briritor.Extensions.AzureIntegration.Handlers.Assistants
 		[AlfaMethod("EditorHandler", "OnExitView")]
 		public override void OnExitView(IAlfaView aView, bool bRes)
 		{
+			bool transactionStarted = false;
 			try
 			{
 				var selectedDataConnNames = Cntx.GetStrArrayValue(aView.BaseReference, "DataConnections");
@@ -95,18 +96,24 @@ namespace Briritor.Extensions.AzureIntegration.Handlers.Assistants
 					return;
 				}
 
-				// Deleting and recreating happen in one transaction. An exception skips
-				// EndTransaction and is reported on the view instead.
+				// Deleting and recreating happen in one transaction. An exception ends the
+				// transaction without committing and is reported on the view instead.
 				Cntx.StartTransaction();
+				transactionStarted = true;
 				DeleteExistingAzureImportEntries();
 				CreateAzureImportEntries(aView, selectedDataConnNames.ToArray());
 				SaveChanges();
 				Cntx.EndTransaction(true);
+				transactionStarted = false;
 
 				SetResultMessage(Messages.Info.AzureAdifImportAssistantLogoutMsg);
 			}
 			catch (Exception ex)
 			{
+				if (transactionStarted)
+				{
+					Cntx.EndTransaction(false);
+				}
 				aView.ErrorState.SetError(string.Format(Messages.Error.AzureAdifAssistantImportEntriesCreationError, ex.GetCombinedMessageFromAllExceptions()));
 			}
 		}
@@ -114,11 +121,11 @@ namespace Briritor.Extensions.AzureIntegration.Handlers.Assistants
 		private void DeleteExistingAzureImportEntries()
 		{
 			// Decrementing k after RemoveAt re-checks the item that moved into the freed index.
-			// Items must be ADIF_BaseObject, or b is null and the Assistant check throws.
+			// Items that are not ADIF_BaseObject, or have no assistant set, are kept.
 			for (int k = 0; k < this.scheme.Items.Count; k++)
 			{
 				ADIF_BaseObject b = this.scheme.Items[k] as ADIF_BaseObject;
-				if (b.Assistant.Equals(ADIF_AzureImportAssistant))
+				if (b != null && ADIF_AzureImportAssistant.Equals(b.Assistant))
 				{
 					this.scheme.Items.RemoveAt(k);
 					k--;
