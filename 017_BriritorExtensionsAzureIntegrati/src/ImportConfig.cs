@@ -231,7 +231,7 @@ namespace Briritor.Extensions.AzureIntegration
             {
                 reader.MoveToAttribute(i);
 
-                var attrName = reader.Name.ToLower();
+                var attrName = reader.Name.ToLowerInvariant();
                 var attrValue = reader.Value.Trim();
 
                 switch (attrName) 
@@ -265,9 +265,12 @@ namespace Briritor.Extensions.AzureIntegration
             _proxyInfo.AdditionalProxies = new AdditionalProxyInfos();
             _proxyInfo.AdditionalProxies.AdditionalProxy = new List<AdditionalProxyInfo>();
 
-            // There is no empty-element check here. A self-closing AdditionalProxies would make
-            // this loop read past its own end.
+            // A self-closing AdditionalProxies has no children, so the loop must not read past its
+            // own end.
             int depth = reader.Depth;
+
+            if (reader.IsEmptyElement)
+                return;
 
             while (reader.Read())
             {
@@ -301,7 +304,7 @@ namespace Briritor.Extensions.AzureIntegration
             {
                 reader.MoveToAttribute(i);
 
-                var attrName = reader.Name.ToLower();
+                var attrName = reader.Name.ToLowerInvariant();
                 var attrValue = reader.Value.Trim();
 
                 switch (attrName)
@@ -340,6 +343,9 @@ namespace Briritor.Extensions.AzureIntegration
         {
             int depth = reader.Depth;
 
+            if (reader.IsEmptyElement)
+                return;
+
             while (reader.Read())
             {
                 switch (reader.NodeType)
@@ -364,10 +370,6 @@ namespace Briritor.Extensions.AzureIntegration
         /// <param name="reader"></param>
         private void AddDataConnection(XmlReader reader)
         {
-            // A self-closing DataConnection is dropped entirely, attributes included, so it is
-            // never added to the list.
-            if (reader.IsEmptyElement)
-                return;
             var dataConnection = new DataConnection();
 
             // Reads only the attributes. Child elements are skipped by the outer loop in
@@ -398,8 +400,8 @@ namespace Briritor.Extensions.AzureIntegration
             {
                 // Names are compared case-sensitively. SingleOrDefault throws
                 // InvalidOperationException if two connections share a name. A connection with no
-                // name attribute has a null Name and would throw NullReferenceException here.
-                if (_dataConnections.SingleOrDefault(dc => dc.Name.Equals(dataConnName)) == null)
+                // name attribute has a null Name and never matches.
+                if (_dataConnections.SingleOrDefault(dc => string.Equals(dc.Name, dataConnName)) == null)
                 {
                     throw new AlfaDataGetterException(string.Format(Constants.Messages.Error.DataConnectionNotFound, dataConnName));
                 }
@@ -436,8 +438,8 @@ namespace Briritor.Extensions.AzureIntegration
         }
 
         /// <summary>
-        /// Every additional proxy must have a parseable URL. A null Url makes Uri throw
-        /// ArgumentNullException, which is not caught here.
+        /// Every additional proxy must have a parseable URL. A missing Url is reported the same
+        /// way as a malformed one.
         /// </summary>
         private void ValidateAdditionalProxies()
         {
@@ -450,6 +452,10 @@ namespace Briritor.Extensions.AzureIntegration
                     new Uri(proxy.Url);
                 }
                 catch (UriFormatException)
+                {
+                    throw new AlfaDataGetterException(string.Format(Constants.Messages.Error.InvalidAdditionalProxyUrlFormat, proxy.Name));
+                }
+                catch (ArgumentNullException)
                 {
                     throw new AlfaDataGetterException(string.Format(Constants.Messages.Error.InvalidAdditionalProxyUrlFormat, proxy.Name));
                 }
@@ -560,13 +566,13 @@ namespace Briritor.Extensions.AzureIntegration
         /// <summary>
         /// For each invalid variable, only the first matching field is reported, checked in the
         /// order TenantId, SubscriptionId, ClientId, ClientSecret. A missing attribute leaves its
-        /// field null, and Contains would throw NullReferenceException.
+        /// field null, and such a field is not checked.
         /// </summary>
         private void ValidateServerVariables(DataConnection dataConnection, IList<string> errorMessages)
         {
             foreach (var invServVar in _invalidServerVars)
             {
-                if (dataConnection.TenantId.Contains(invServVar))
+                if (dataConnection.TenantId != null && dataConnection.TenantId.Contains(invServVar))
                 {
                     // The same field can match several invalid variables. This check keeps its
                     // message from being added twice.
@@ -576,7 +582,7 @@ namespace Briritor.Extensions.AzureIntegration
                         dataConnection.IsValid = false;
                     }
                 }
-                else if (dataConnection.SubscriptionId.Contains(invServVar))
+                else if (dataConnection.SubscriptionId != null && dataConnection.SubscriptionId.Contains(invServVar))
                 {
                     if (!errorMessages.Contains(string.Format(Constants.Messages.Error.InvalidServerVariable, dataConnection.SubscriptionId, "SubscriptionId")))
                     {
@@ -584,7 +590,7 @@ namespace Briritor.Extensions.AzureIntegration
                         dataConnection.IsValid = false;
                     }
                 }
-                else if (dataConnection.ClientId.Contains(invServVar))
+                else if (dataConnection.ClientId != null && dataConnection.ClientId.Contains(invServVar))
                 {
                     if (!errorMessages.Contains(string.Format(Constants.Messages.Error.InvalidServerVariable, dataConnection.ClientId, "ClientId")))
                     {
@@ -592,7 +598,7 @@ namespace Briritor.Extensions.AzureIntegration
                         dataConnection.IsValid = false;
                     }
                 }
-                else if (dataConnection.ClientSecret.Contains(invServVar))
+                else if (dataConnection.ClientSecret != null && dataConnection.ClientSecret.Contains(invServVar))
                 {
                     if (!errorMessages.Contains(string.Format(Constants.Messages.Error.InvalidServerVariable, dataConnection.ClientSecret, "ClientSecret")))
                     {
@@ -659,7 +665,7 @@ namespace Briritor.Extensions.AzureIntegration
             {
                 reader.MoveToAttribute(i);
 
-                var attrName = reader.Name.ToLower();
+                var attrName = reader.Name.ToLowerInvariant();
                 var attrValue = reader.Value.Trim();
 
                 switch (attrName)
