@@ -51,9 +51,9 @@ namespace Briritor.Extensions.AzureIntegration.ImportManagers
             }
             catch (ImportException ex)
             {
-                // Logs with the virtual-network error message. It returns an empty list, so no
+                // Logs with the SQL server error message. It returns an empty list, so no
                 // database import follows.
-                Context?.LogWriter?.WriteError(String.Format(Constants.Messages.Error.VirtualNetworksDataImportError, ex.Message));
+                Context?.LogWriter?.WriteError(String.Format(Constants.Messages.Error.SqlServersImportError, ex.Message));
                 // An empty list stands for failure, so a failed import cannot be told apart from a
                 // subscription with no servers.
                 return new List<Server>();
@@ -90,7 +90,7 @@ namespace Briritor.Extensions.AzureIntegration.ImportManagers
             }
             catch (ImportException ex)
             {
-                Context?.LogWriter?.WriteError(String.Format(Constants.Messages.Error.VirtualNetworksDataImportError, ex.Message));
+                Context?.LogWriter?.WriteError(String.Format(Constants.Messages.Error.SqlDatabasesImportError, ex.Message));
             }
         }
     }
