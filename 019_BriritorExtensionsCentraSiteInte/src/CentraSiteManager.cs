@@ -217,9 +217,13 @@ namespace Briritor.Extensions.CentraSiteInterface
                         // AutoServiceUpdate is ignored; the same holds for the background run.
                         if (conLnk || _dbConnections[0].AutoServiceUpdate || anObject == null)
                         {
-                            // The connection is matched by name; when none matches, aConnection
-                            // becomes null and SynchronizeAllServices will use it as null.
+                            // The connection is matched by name; when none matches, the
+                            // connection is skipped and nothing is synchronized for it.
                             var dbConn = _csConfig.Connections.FirstOrDefault(con => con.Name.Equals(_dbConnections[0].Connection));
+                            if (dbConn == null)
+                            {
+                                continue;
+                            }
                             _csConfig.aConnection = dbConn;
                             _apis.AddRange(SynchronizeAllServices());
                         }
@@ -774,9 +778,10 @@ namespace Briritor.Extensions.CentraSiteInterface
                         {
                             if (ds[i].Category != "No")
                             {
-                                // Categories are a comma-separated list. Because this runs once
-                                // per connection, "ReadyToSync" can be added more than once.
-                                ds[i].Category = ds[i].Category == null ? "ReadyToSync" : ds[i].Category + ",ReadyToSync";
+                                // Categories are a comma-separated list. This runs once per
+                                // connection, so "ReadyToSync" is added only when it is missing.
+                                if (!(ds[i].Category?.Split(',') ?? new string[0]).Contains("ReadyToSync"))
+                                    ds[i].Category = ds[i].Category == null ? "ReadyToSync" : ds[i].Category + ",ReadyToSync";
                             }
                             else
                             {
