@@ -159,6 +159,7 @@ namespace Briritor.Extensions.CentraSiteInterface
         {
             // WriteUpdateRequest reads mappings and keys from the current aConnection for every
             // service. The grouping by registry below only affects where each request is sent.
+            failedServices.Clear();
             csServices oCsSrvcs = WriteUpdateRequest(refs);
 
             //Group the services based on the registry connection.The service is going to be updated on the serviceregistry
@@ -214,10 +215,9 @@ namespace Briritor.Extensions.CentraSiteInterface
                             }
                         }
                     }
-                    // failedServices is an instance field that is never cleared, so errors from an
-                    // earlier call or an earlier registry also cause this throw. For the same
-                    // reason, updatedRecordCount holds only the count from the last registry that
-                    // succeeded, not a total across registries.
+                    // failedServices is cleared at the start of each call, so only errors from
+                    // this call cause this throw. updatedRecordCount adds up the counts of all
+                    // registries that succeeded.
                     if (failedServices.Count > 0)
                     {
                         Utility.LogError(CommonUtils.GetCurrentMethodName(), csClient.payLoad, result);
@@ -225,7 +225,7 @@ namespace Briritor.Extensions.CentraSiteInterface
                     }
                     else
                     {
-                        updatedRecordCount = (results0.Count - failedServices.Count);
+                        updatedRecordCount += (results0.Count - failedServices.Count);
                     }
                 }
                 else
@@ -249,6 +249,7 @@ namespace Briritor.Extensions.CentraSiteInterface
             try
             {
                 // Create missing Services in CentraSite
+                failedServices.Clear();
                 createServices = CreateMissingServicesInCS(refs, dbConnection);
 
                 if (failedServices.Count > 0)
@@ -1457,9 +1458,6 @@ namespace Briritor.Extensions.CentraSiteInterface
                         }
                         commit = true;
                     }
-                    catch
-                    {
-                    }
                     finally
                     {
                         csMgr.Cntx.EndTransaction(commit);
@@ -1990,10 +1988,10 @@ namespace Briritor.Extensions.CentraSiteInterface
             }
             else if (obj.GetType().IsGenericType)
             { //will pass generic types only if the property happens to be "emailAddress"
-                // Any generic value is assumed to be a List<string>, and only the first entry is
-                // kept.
-                List<string> emailAddress = (List<string>)obj;
-                if (emailAddress.Count > 0)
+                // A generic value is read as a list of strings or of e-mail objects, and only the
+                // first entry is kept.
+                List<string> emailAddress = obj as List<string> ?? (obj as List<csEmailAddress>)?.Select(e => e.address).ToList();
+                if (emailAddress != null && emailAddress.Count > 0)
                 {
                     objInst.PutValue(sPropertyName, emailAddress[0]);
                 }
