@@ -38,11 +38,10 @@ namespace Briritor.Extensions.CentraSiteInterface.Common
             = ExtensionsTr.Translate("Define a valid organization attribute mapping.", true);
 
         /// <summary>
-        /// Holds the same text as the organization mapping message, so both messages read
-        /// identically.
+        /// Shown when the user attribute mapping is invalid.
         /// </summary>
         public static readonly string EMSG_UserAtrrMap
-            = ExtensionsTr.Translate("Define a valid organization attribute mapping.", true);
+            = ExtensionsTr.Translate("Define a valid user attribute mapping.", true);
         public static readonly string EMSG_UserMap
             = ExtensionsTr.Translate("You must define the XML element 'UserMapping' in the XML object CentraSiteManager.", true);
 
