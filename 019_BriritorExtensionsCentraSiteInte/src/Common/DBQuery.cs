@@ -200,8 +200,8 @@ namespace Briritor.Extensions.CentraSiteInterface.Common
             return icus;
         }
         /// <summary>
-        /// Returns synchronised CentraSite links whose object is of type connClass. Throws when the
-        /// class name is unknown.
+        /// Returns synchronised CentraSite links whose connection is of class connClass. Throws when
+        /// the class name is unknown.
         /// </summary>
         public static IntegrationConnectionUsageArray GetObjectConnections(IAlfaContext aCntx, string connClass)
         {
@@ -212,7 +212,7 @@ namespace Briritor.Extensions.CentraSiteInterface.Common
             }
 
             AlfaSql sql = new AlfaSql(CLASS_USAGE, "Name,Object,Connection,ExternalID");
-            sql.Where = $"(AND Object TYPEOF '{con.Id}' ExternalID IS NOT NULL Type='CentraSite_DBConnection')";
+            sql.Where = $"(AND Connection TYPEOF '{con.Id}' ExternalID IS NOT NULL Type='CentraSite_DBConnection')";
             AlfaDataSet ads = aCntx.GetDataSet(sql);
             IntegrationConnectionUsageArray icus = new IntegrationConnectionUsageArray(ads.Count);
             for (var i = 0; i < ads.Count; i++)
