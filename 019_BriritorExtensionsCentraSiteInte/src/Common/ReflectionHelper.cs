@@ -15,6 +15,14 @@ namespace Briritor.Extensions.CentraSiteInterface.Common
     {
         public static object GetPropValue(this object instance, string propname)
         {
+            return GetPropValue(instance, propname, new List<object>());
+        }
+
+        private static object GetPropValue(object instance, string propname, List<object> visited)
+        {
+            if (visited.Any(v => ReferenceEquals(v, instance)))
+                return null;
+            visited.Add(instance);
 
             var type = instance.GetType();
             // Matching ignores case, so "name" and "Name" find the same property; the first match
@@ -33,11 +41,14 @@ namespace Briritor.Extensions.CentraSiteInterface.Common
             foreach (var p in type.GetProperties())
             {
 
+                if (p.GetIndexParameters().Length > 0)
+                    continue;
+
                 var value = p.GetValue(instance, null);
 
-                // Strings, primitives and null values hold no nested properties, so they are
-                // skipped.
-                if (p.PropertyType.FullName == "System.String" || p.PropertyType.IsPrimitive || value == null)
+                // Strings, primitives, other value types (a DateTime's Date is a DateTime again)
+                // and null values are skipped; indexers need arguments and are skipped too.
+                if (p.PropertyType.FullName == "System.String" || p.PropertyType.IsPrimitive || p.PropertyType.IsValueType || value == null)
                     continue;
                 else
                 {
@@ -47,10 +58,10 @@ namespace Briritor.Extensions.CentraSiteInterface.Common
 
                         // Only the first list element is searched; later elements are never
                         // examined, and an empty list yields nothing.
-                        if (list != null && list.Count > 0 && list[0].GetType().FullName != "System.String" && !list[0].GetType().IsPrimitive)
+                        if (list != null && list.Count > 0 && list[0] != null && list[0].GetType().FullName != "System.String" && !list[0].GetType().IsPrimitive)
                         {
 
-                            var result = GetPropValue(list[0], propname);
+                            var result = GetPropValue(list[0], propname, visited);
                             if (result != null)
                                 return result;
 
@@ -58,7 +69,7 @@ namespace Briritor.Extensions.CentraSiteInterface.Common
                     }
                     else
                     {
-                        var result = GetPropValue(value, propname);
+                        var result = GetPropValue(value, propname, visited);
                         if (result != null)
                             return result;
                     }
