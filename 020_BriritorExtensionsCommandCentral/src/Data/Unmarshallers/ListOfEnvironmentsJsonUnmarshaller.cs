@@ -47,7 +47,7 @@ namespace Briritor.Extensions.CommandCentralDataImport.Data.Unmarshallers
 
                 if (!reader.IsProperty ||
                     reader.Value.ToString()
-                        .ToLower() != "environment")
+                        .ToLowerInvariant() != "environment")
                 {
                     continue;
                 }
@@ -95,7 +95,7 @@ namespace Briritor.Extensions.CommandCentralDataImport.Data.Unmarshallers
                     continue;
                 }
 
-                switch (reader.Value.ToString().ToLower())
+                switch (reader.Value.ToString().ToLowerInvariant())
                 {
                     case "@alias":
                         environment.Alias = reader.ReadAsString();
@@ -125,9 +125,13 @@ namespace Briritor.Extensions.CommandCentralDataImport.Data.Unmarshallers
             reader.Read();
             // A lone string is added even when empty, while empty strings inside an array are
             // skipped below.
-            if (!reader.IsArrayStart && reader.TokenType == JsonToken.String)
+            if (!reader.IsArrayStart)
             {
-                environment.NodeAliases.Add(reader.Value.ToString());
+                if (reader.TokenType == JsonToken.String)
+                {
+                    environment.NodeAliases.Add(reader.Value.ToString());
+                }
+
                 return;
             }
 
