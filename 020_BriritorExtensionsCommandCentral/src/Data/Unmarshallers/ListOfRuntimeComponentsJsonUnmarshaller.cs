@@ -47,7 +47,7 @@ namespace Briritor.Extensions.CommandCentralDataImport.Data.Unmarshallers
                 {
                     // Property names are matched after lower-casing, so their casing in the reply
                     // does not matter.
-                    switch (reader.Value.ToString().ToLower())
+                    switch (reader.Value.ToString().ToLowerInvariant())
                     {
                         case "atom.link":
                             UnmarshallPageLinkInfo(reader);
@@ -118,7 +118,7 @@ namespace Briritor.Extensions.CommandCentralDataImport.Data.Unmarshallers
             {
                 if (reader.IsProperty)
                 {
-                    switch (reader.Value.ToString().ToLower())
+                    switch (reader.Value.ToString().ToLowerInvariant())
                     {
                         case "@href":
                             pageLink.Href = reader.ReadAsString();
@@ -139,7 +139,7 @@ namespace Briritor.Extensions.CommandCentralDataImport.Data.Unmarshallers
 
             while (reader.Read() && !(reader.IsObjectEnd && reader.Depth == entryDepth))
             {
-                if (reader.IsProperty && reader.Value.ToString().ToLower() == "runtimecomponentinfo")
+                if (reader.IsProperty && reader.Value.ToString().ToLowerInvariant() == "runtimecomponentinfo")
                 {
                     UnmarshallComponentInfo(reader);
                 }
@@ -147,10 +147,19 @@ namespace Briritor.Extensions.CommandCentralDataImport.Data.Unmarshallers
         }
 
         /// <summary>
-        /// Runs over the runtimecomponentinfo array and reads each object in it as one component.
+        /// Runs over the runtimecomponentinfo array, or takes its single object, and reads each object
+        /// as one component.
         /// </summary>
         private void UnmarshallComponentInfo(QuanoLix.AlfaJsonReader reader)
         {
+            reader.Read();
+
+            if (reader.IsObjectStart)
+            {
+                UnmarshallComponents(reader);
+                return;
+            }
+
             int topLevelDepth = reader.Depth;
 
             while (reader.Read() && !(reader.IsArrayEnd && reader.Depth == topLevelDepth))
@@ -179,7 +188,7 @@ namespace Briritor.Extensions.CommandCentralDataImport.Data.Unmarshallers
             {
                 if (reader.IsProperty)
                 {
-                    switch (reader.Value.ToString().ToLower())
+                    switch (reader.Value.ToString().ToLowerInvariant())
                     {
                         case "environments":
                             environmentAliases = UnmarshallComponentEnvironments(reader);
@@ -244,7 +253,7 @@ namespace Briritor.Extensions.CommandCentralDataImport.Data.Unmarshallers
             {
                 if (reader.IsProperty)
                 {
-                    if (reader.Value.ToString().ToLower() == "@alias")
+                    if (reader.Value.ToString().ToLowerInvariant() == "@alias")
                     {
                         environments.Add(reader.ReadAsString());
                     }
@@ -265,7 +274,7 @@ namespace Briritor.Extensions.CommandCentralDataImport.Data.Unmarshallers
             {
                 if (reader.IsProperty)
                 {
-                    if (reader.Value.ToString().ToLower() == "@alias")
+                    if (reader.Value.ToString().ToLowerInvariant() == "@alias")
                     {
                         environmentAlias = reader.ReadAsString();
                     }
