@@ -135,6 +135,7 @@ namespace Briritor.Extensions.CommandCentralDataImport.Handlers.Assistants
             // Tracks whether StartTransaction ran so the finally block only ends a transaction
             // that was actually begun.
             bool isTransactionStarted = false;
+            bool isCompleted = false;
 
             try
             {
@@ -156,6 +157,7 @@ namespace Briritor.Extensions.CommandCentralDataImport.Handlers.Assistants
 
                 SaveChanges();
                 SetResultMessage(ExtensionsTr.Tr(Constants.Messages.Info.CommandCentralAdifImportAssistantLogoutMsg));
+                isCompleted = true;
             }
             catch (Exception exception)
             {
@@ -167,8 +169,8 @@ namespace Briritor.Extensions.CommandCentralDataImport.Handlers.Assistants
             {
                 if (isTransactionStarted)
                 {
-                    // Runs on success and on failure alike, always with true.
-                    Cntx.EndTransaction(true);
+                    // Commits only when every step succeeded; otherwise the transaction is rolled back.
+                    Cntx.EndTransaction(isCompleted);
                 }
             }
         }
