@@ -105,13 +105,21 @@ namespace Briritor.Extensions.CommandCentralDataImport
 
         private IList<Data.BriritorModels.Node> GetListOfNodes()
         {
-            // Nodes are fetched from one page only, unlike platforms, which follow every page.
-            // Nodes on later pages therefore get no platform details.
+            // Nodes are fetched from every page, in the same way as platforms.
             _context.StartPage = 0;
             var client = ClientFactory.Create("ListOfNodesRest", _context);
             var importer = ImporterFactory.Create<Data.BriritorModels.Node>(client, _context.DataConnectionName);
             var response = importer.Import();
-            return response.Data;
+            var nodes = response.Data;
+            while (response.NextPageAvailable)
+            {
+                _context.StartPage = response.NextStartPage;
+                client = ClientFactory.Create("ListOfNodesRest", _context);
+                importer = ImporterFactory.Create<Data.BriritorModels.Node>(client, _context.DataConnectionName);
+                response = importer.Import();
+                nodes.AddRange(response.Data);
+            }
+            return nodes;
         }
 
         private IList<Data.BriritorModels.CCPlatform> GetListOfPlatforms(Interfaces.ICommandCentralClient client)
