@@ -73,12 +73,12 @@ namespace Briritor.Extensions.Core
                 , artifactRef
                 , AlfaReference.Empty
                 , this.Cntx);
-            // A null query result yields the empty, shaped data set, but an empty reference list
-            // below yields null, which the caller treats as "no data".
+            // A null query result or an empty reference list below yields the empty, shaped
+            // data set.
             if (queryResult == null) { return resultDS; }
 
             AlfaRefArray references = queryResult.GetRowsReferences();
-            if (references.Count == 0) { return null; }
+            if (references.Count == 0) { return resultDS; }
             
             List<string> lsDCT = new List<string>();
             List<string> lsRDCT = new List<string>();
