@@ -30,12 +30,11 @@ namespace Briritor.Extensions.APIIntegration
 
         /// <summary>
         /// Removes every parameter whose name matches, using case-sensitive ordinal comparison, and
-        /// returns how many were removed (0 when none match). A parameter with a null Name makes
-        /// Equals throw.
+        /// returns how many were removed (0 when none match). A parameter with a null Name matches only a null name.
         /// </summary>
         public int RemoveParameter(string name)
         {
-            return ParameterList.RemoveAll(p => p.Name.Equals(name));
+            return ParameterList.RemoveAll(p => string.Equals(p.Name, name));
         }
     }
 
