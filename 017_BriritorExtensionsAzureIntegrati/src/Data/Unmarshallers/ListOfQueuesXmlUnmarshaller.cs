@@ -14,12 +14,13 @@ namespace Briritor.Extensions.AzureIntegration.Data.Unmarshallers
     public class ListOfQueuesXmlUnmarshaller : AzureUnmarshaller<ListOfQueuesResponse>
     {
         /// <summary>
-        /// Only one instance exists, and _response is reset on every call. Calls on different
-        /// threads must not overlap.
+        /// Only one instance exists, and _response is reset on every call. It is kept per thread,
+        /// so calls on different threads may overlap.
         /// </summary>
         private static readonly ListOfQueuesXmlUnmarshaller _instance = new ListOfQueuesXmlUnmarshaller();
 
-        private ListOfQueuesResponse? _response;
+        [System.ThreadStatic]
+        private static ListOfQueuesResponse? _response;
 
         public static ListOfQueuesXmlUnmarshaller Instance => _instance;
 
@@ -78,7 +79,7 @@ namespace Briritor.Extensions.AzureIntegration.Data.Unmarshallers
                 return;
             }
 
-            switch (reader.Name.ToLower())
+            switch (reader.Name.ToLowerInvariant())
             {
                 case "queues":
                     UnmarshallQueues(reader);
@@ -161,7 +162,7 @@ namespace Briritor.Extensions.AzureIntegration.Data.Unmarshallers
             }
 
             // Tag names are compared in lower case, and names that are not recognised are ignored.
-            switch (reader.Name.ToLower())
+            switch (reader.Name.ToLowerInvariant())
             {
                 case "name":
                     reader.Read();

@@ -12,12 +12,13 @@ namespace Briritor.Extensions.AzureIntegration.Data.Unmarshallers
     public class ListOfResourceGroupsJsonUnmarshaller : AzureUnmarshaller<ListOfResourceGroupsResponse>
     {
         /// <summary>
-        /// One shared instance serves every caller; the response field makes concurrent calls on it
-        /// unsafe to overlap.
+        /// One shared instance serves every caller; the response field is kept per thread, so
+        /// concurrent calls on it do not overlap.
         /// </summary>
         private static readonly ListOfResourceGroupsJsonUnmarshaller _instance = new();
 
-        private ListOfResourceGroupsResponse _response;
+        [System.ThreadStatic]
+        private static ListOfResourceGroupsResponse _response;
 
         private ListOfResourceGroupsJsonUnmarshaller() { }
 
@@ -58,7 +59,7 @@ namespace Briritor.Extensions.AzureIntegration.Data.Unmarshallers
             {
                 if (reader.IsProperty)
                 {
-                    var element = reader.Value.ToString().ToLower();
+                    var element = reader.Value.ToString().ToLowerInvariant();
                     switch (element)
                     {
                         // The property name token is current here; the helper's loop reads on into
@@ -102,7 +103,7 @@ namespace Briritor.Extensions.AzureIntegration.Data.Unmarshallers
             {
                 if (reader.IsProperty)
                 {
-                    var element = reader.Value.ToString().ToLower();
+                    var element = reader.Value.ToString().ToLowerInvariant();
                     switch (element)
                     {
                         case "name":

@@ -16,12 +16,13 @@ namespace Briritor.Extensions.AzureIntegration.Data.Unmarshallers
     {
         #region Constructors
         /// <summary>
-        /// One shared instance holds per-call state in _response, so concurrent Unmarshall calls on
-        /// it would overwrite each other's results.
+        /// One shared instance holds per-call state in _response, which is kept per thread so
+        /// concurrent Unmarshall calls on it do not overwrite each other's results.
         /// </summary>
         private static readonly ListOfServersJsonUnmarshaller _instance = new ListOfServersJsonUnmarshaller();
 
-        private ListOfServersResponse _response;
+        [ThreadStatic]
+        private static ListOfServersResponse _response;
         /// <summary>
         /// Gets the singleton instance
         /// </summary>
@@ -60,7 +61,7 @@ namespace Briritor.Extensions.AzureIntegration.Data.Unmarshallers
             while (reader.Read() && !(reader.IsObjectEnd && reader.Depth == depth))
             {
                 // Property names are matched case-insensitively here and in the per-server switch.
-                if (reader.IsProperty && reader.Value.ToString().ToLower() == "value")
+                if (reader.IsProperty && reader.Value.ToString().ToLowerInvariant() == "value")
                 {
                     this.UnmarshallServers(reader);
                 }
@@ -84,7 +85,7 @@ namespace Briritor.Extensions.AzureIntegration.Data.Unmarshallers
             {
                 if (reader.IsProperty)
                 {
-                    switch (reader.Value.ToString().ToLower())
+                    switch (reader.Value.ToString().ToLowerInvariant())
                     {
                         case "id":
                             // The resource group comes from the id, so it is only set when "id" is

@@ -14,11 +14,12 @@ namespace Briritor.Extensions.AzureIntegration.Data.Unmarshallers
     public class ListOfSharesXmlUnmarshaller : AzureUnmarshaller<ListOfSharesResponse>
     {
         /// <summary>
-        /// The shared singleton keeps per-call state in _response, so calls must not run at the
-        /// same time.
+        /// The shared singleton keeps per-call state in _response, kept per thread so calls may
+        /// run at the same time.
         /// </summary>
         private static readonly ListOfSharesXmlUnmarshaller _instance = new ListOfSharesXmlUnmarshaller();
-        private ListOfSharesResponse? _response;
+        [System.ThreadStatic]
+        private static ListOfSharesResponse? _response;
 
         public static ListOfSharesXmlUnmarshaller Instance => _instance;
 
@@ -76,7 +77,7 @@ namespace Briritor.Extensions.AzureIntegration.Data.Unmarshallers
                 return;
             }
 
-            switch (reader.Name.ToLower())
+            switch (reader.Name.ToLowerInvariant())
             {
                 case "shares":
                     this.UnmarshallShares(reader);
@@ -157,7 +158,7 @@ namespace Briritor.Extensions.AzureIntegration.Data.Unmarshallers
                 return;
             }
 
-            switch (reader.Name.ToLower())
+            switch (reader.Name.ToLowerInvariant())
             {
                 case "name":
                     reader.Read();

@@ -14,10 +14,12 @@ namespace Briritor.Extensions.AzureIntegration.Data.Unmarshallers
     public class ListOfStorageAccountKeysJsonUnmarshaller : AzureUnmarshaller<ListOfStorageAccountKeysResponse>
     {
         /// <summary>
-        /// There is only one shared instance, and _response is replaced on each call.
+        /// There is only one shared instance, and _response is replaced on each call; it is kept
+        /// per thread, so concurrent calls do not mix their responses.
         /// </summary>
         private static readonly ListOfStorageAccountKeysJsonUnmarshaller _instance = new ListOfStorageAccountKeysJsonUnmarshaller();
-        private ListOfStorageAccountKeysResponse? _response;
+        [System.ThreadStatic]
+        private static ListOfStorageAccountKeysResponse? _response;
 
         public static ListOfStorageAccountKeysJsonUnmarshaller Instance => _instance;
         private ListOfStorageAccountKeysJsonUnmarshaller()
