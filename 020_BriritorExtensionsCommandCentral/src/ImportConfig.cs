@@ -42,7 +42,7 @@ namespace Briritor.Extensions.CommandCentralDataImport
             foreach (var attribute in element.Attributes())
             {
                 var value = attribute.Value.Trim();
-                switch (attribute.Name.LocalName.ToLower())
+                switch (attribute.Name.LocalName.ToLowerInvariant())
                 {
                     case "name":
                         dataConnection.Name = value;

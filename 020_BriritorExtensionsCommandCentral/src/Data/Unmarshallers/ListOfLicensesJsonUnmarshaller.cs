@@ -46,7 +46,7 @@ namespace Briritor.Extensions.CommandCentralDataImport.Data.Unmarshallers
 
                 if (!reader.IsProperty ||
                     reader.Value.ToString()
-                        .ToLower() != "licensekeycontainer")
+                        .ToLowerInvariant() != "licensekeycontainer")
                 {
                     continue;
                 }
@@ -95,7 +95,7 @@ namespace Briritor.Extensions.CommandCentralDataImport.Data.Unmarshallers
 
                 // Names beginning with "@" are matched as written, with the "@"; only "licensekey"
                 // has none.
-                switch (reader.Value.ToString().ToLower())
+                switch (reader.Value.ToString().ToLowerInvariant())
                 {
                     case "licensekey":
                         license.LicenseKey = reader.ReadAsString();

@@ -44,7 +44,7 @@ namespace Briritor.Extensions.CommandCentralDataImport.Data.Unmarshallers
             {
                 if (reader.IsProperty)
                 {
-                    string currentPropertyValue = reader.Value.ToString().ToLower();
+                    string currentPropertyValue = reader.Value.ToString().ToLowerInvariant();
                     if (currentPropertyValue == "node")
                     {
                         UnmarshallNodes(reader);
@@ -81,7 +81,7 @@ namespace Briritor.Extensions.CommandCentralDataImport.Data.Unmarshallers
             {
                 if (reader.IsProperty)
                 {
-                    string currentPropertyValue = reader.Value.ToString().ToLower();
+                    string currentPropertyValue = reader.Value.ToString().ToLowerInvariant();
                     switch (currentPropertyValue)
                     {
                         case "@alias":

@@ -45,7 +45,7 @@ namespace Briritor.Extensions.CommandCentralDataImport.Data.Unmarshallers
             {
                 if (reader.IsProperty)
                 {
-                    string currentProperty = reader.Value.ToString().ToLower();
+                    string currentProperty = reader.Value.ToString().ToLowerInvariant();
                     switch (currentProperty)
                     {
                         case "atom.link":
@@ -115,7 +115,7 @@ namespace Briritor.Extensions.CommandCentralDataImport.Data.Unmarshallers
             {
                 if (reader.IsProperty)
                 {
-                    string currentPropertyValue = reader.Value.ToString().ToLower();
+                    string currentPropertyValue = reader.Value.ToString().ToLowerInvariant();
                     switch (currentPropertyValue)
                     {
                         case "@href":
@@ -139,7 +139,7 @@ namespace Briritor.Extensions.CommandCentralDataImport.Data.Unmarshallers
             int parentPropertyDepth = reader.Depth;
             while (reader.Read() && !(reader.IsObjectEnd && reader.Depth == parentPropertyDepth))
             {
-                if (reader.IsProperty && ((string)reader.Value).ToLower() == "platforminfo")
+                if (reader.IsProperty && ((string)reader.Value).ToLowerInvariant() == "platforminfo")
                 {
                     UnmarshallProductInfo(reader);
                 }
@@ -174,7 +174,7 @@ namespace Briritor.Extensions.CommandCentralDataImport.Data.Unmarshallers
             {
                 if (reader.IsProperty)
                 {
-                    string currentPropertyValue = reader.Value.ToString().ToLower();
+                    string currentPropertyValue = reader.Value.ToString().ToLowerInvariant();
                     switch (currentPropertyValue)
                     {
                         case "nodealias":

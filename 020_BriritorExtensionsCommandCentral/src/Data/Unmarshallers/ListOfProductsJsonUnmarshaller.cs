@@ -44,7 +44,7 @@ namespace Briritor.Extensions.CommandCentralDataImport.Data.Unmarshallers
             {
                 if (reader.IsProperty)
                 {
-                    string currentProperty = reader.Value.ToString().ToLower();
+                    string currentProperty = reader.Value.ToString().ToLowerInvariant();
                     switch (currentProperty)
                     {
                         case "atom.link":
@@ -114,7 +114,7 @@ namespace Briritor.Extensions.CommandCentralDataImport.Data.Unmarshallers
             {
                 if (reader.IsProperty)
                 {
-                    string currentPropertyValue = reader.Value.ToString().ToLower();
+                    string currentPropertyValue = reader.Value.ToString().ToLowerInvariant();
                     switch (currentPropertyValue)
                     {
                         case "@href":
@@ -138,7 +138,7 @@ namespace Briritor.Extensions.CommandCentralDataImport.Data.Unmarshallers
             int parentPropertyDepth = reader.Depth;
             while (reader.Read() && !(reader.IsObjectEnd && reader.Depth == parentPropertyDepth))
             {
-                if (reader.IsProperty && ((string)reader.Value).ToLower() == "productinfo")
+                if (reader.IsProperty && ((string)reader.Value).ToLowerInvariant() == "productinfo")
                 {
                     UnmarshallProductInfo(reader);
                 }
@@ -172,7 +172,7 @@ namespace Briritor.Extensions.CommandCentralDataImport.Data.Unmarshallers
             {
                 if (reader.IsProperty)
                 {
-                    string currentPropertyValue = reader.Value.ToString().ToLower();
+                    string currentPropertyValue = reader.Value.ToString().ToLowerInvariant();
                     switch (currentPropertyValue)
                     {
                         case "environments":
@@ -240,7 +240,7 @@ namespace Briritor.Extensions.CommandCentralDataImport.Data.Unmarshallers
             IList<string> environments = new List<string>();
             while (reader.Read() && !(reader.IsArrayEnd && reader.Depth == parentPropertyDepth))
             {
-                if (reader.IsProperty && ((string)reader.Value).ToLower() == "@alias")
+                if (reader.IsProperty && ((string)reader.Value).ToLowerInvariant() == "@alias")
                 {
                     environments.Add(reader.ReadAsString());
                 }
@@ -254,7 +254,7 @@ namespace Briritor.Extensions.CommandCentralDataImport.Data.Unmarshallers
             string environment = string.Empty;
             while (reader.Read() && !(reader.IsObjectEnd && reader.Depth == objectDepth))
             {
-                if (reader.IsProperty && ((string)reader.Value).ToLower() == "@alias")
+                if (reader.IsProperty && ((string)reader.Value).ToLowerInvariant() == "@alias")
                 {
                     environment = reader.ReadAsString();
                 }
