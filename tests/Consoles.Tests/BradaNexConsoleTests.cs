@@ -27,5 +27,25 @@ namespace Consoles.Tests
             Assert.Contains("Base-64", run.Log);
             Assert.Equal(aliases, File.ReadAllText(run.AliasFile));
         }
+
+        [Fact]
+        public void BradaNex_RefusesAWorkflowSwitchThatIsNotFirst_WithAFailureCode()
+        {
+            using ConsoleRun run = new ConsoleRun();
+            Assert.Equal(1, run.Main("BradaNex", run.AliasArgs("-workflow", "-Auto", "*")));
+            Assert.Contains("Invalid operation", run.Output);
+        }
+
+        [Theory]
+        [InlineData("-enablewindowseventlog")]
+        [InlineData("-ms_set_db_userpassword", "-DbUser", "u", "-DbPassword", "p")]
+        [InlineData("-db_set_connection", "-DbUser", "u", "-DbPassword", "p", "-DbDatabase", "h\\db")]
+        [InlineData("-editvariables", "-variable", "V", "-value", "1")]
+        public void BradaNex_NamesAnAliasTheAliasFileDoesNotHold(params string[] operation)
+        {
+            using ConsoleRun run = new ConsoleRun();
+            Assert.Equal(2, run.Main("BradaNex", run.AliasArgs(operation)));
+            Assert.Contains("MSalias " + ConsoleRun.UnknownAlias + " not found.", run.Output);
+        }
     }
 }

@@ -46,6 +46,14 @@ namespace Consoles.Tests
         }
 
         [Fact]
+        public void QuameFen_ShowsUsageWhenThePositionalJobClassIsASwitch()
+        {
+            using ConsoleRun run = new ConsoleRun();
+            Assert.Equal(1, run.Main("QuameFen", ConsoleRun.UnknownAlias, "-alfaLoginName"));
+            Assert.Contains("Command line syntax", run.Output);
+        }
+
+        [Fact]
         public void AlfaExportUtil_TakesTheAliasFromItsDefinitionFile()
         {
             using ConsoleRun run = new ConsoleRun();

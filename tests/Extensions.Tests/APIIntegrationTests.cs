@@ -1,5 +1,7 @@
+using System.Collections.Generic;
 using AlfaCore;
 using Briritor.Extensions.APIIntegration;
+using Microsoft.OpenApi.Models;
 using Xunit;
 
 namespace Extensions.Tests
@@ -36,6 +38,36 @@ namespace Extensions.Tests
             ExtensionHost.CallJob(handler, "ADIF_ImportHandler", "OnGetImportData", import, new ADIF_XmlImportSet(scheme) { ImportFile = "rest.json" }, ".");
 
             Assert.Contains(import.LogWriter.Errors, e => e.Contains("doesn't exist"));
+        }
+
+        /// <summary>The sample of an allOf schema holds the properties of every member.</summary>
+        [Fact]
+        public void AllOfSampleHoldsEveryMember()
+        {
+            var schema = new OpenApiSchema { AllOf = new List<OpenApiSchema>
+            {
+                new OpenApiSchema { Type = "object", Properties = new Dictionary<string, OpenApiSchema> { ["id"] = new OpenApiSchema { Type = "integer" } } },
+                new OpenApiSchema { Type = "object", Properties = new Dictionary<string, OpenApiSchema> { ["name"] = new OpenApiSchema { Type = "string" } } }
+            } };
+
+            var sample = RestNode.Generate(schema).Item1;
+
+            Assert.NotNull(sample["id"]);
+            Assert.NotNull(sample["name"]);
+        }
+
+        /// <summary>An OAuth2 token URL without a query string is taken as it is.</summary>
+        [Fact]
+        public void TokenRequestFromOASKeepsAPlainTokenUrl()
+        {
+            var scheme = new OpenApiSecurityScheme { Type = SecuritySchemeType.OAuth2, Flows = new OpenApiOAuthFlows { AuthorizationCode = new OpenApiOAuthFlow
+            {
+                AuthorizationUrl = new System.Uri("https://auth.example.com/authorize?client_id=app"),
+                TokenUrl = new System.Uri("https://auth.example.com/token")
+            } } };
+            var oas = new OpenApiDocument { SecurityRequirements = new List<OpenApiSecurityRequirement> { new OpenApiSecurityRequirement { [scheme] = new List<string>() } } };
+
+            Assert.Equal("https://auth.example.com/token", RestApiManager.GetOAuth2TokenRequestFromOAS(oas).Url);
         }
     }
 }

@@ -32,5 +32,30 @@ namespace Extensions.Tests
             Assert.Equal("GET", data.APIProxyOperationMethods[0].MethodType);
             Assert.Equal(6, context.CustomApiId);
         }
+
+        /// <summary>
+        /// A proxy linked to two services at revisions 2 and 5 (sub-revisions 3, 4 and 6): the
+        /// service linked at revision 5 takes revision 5, not revision 4 of the other service.
+        /// </summary>
+        [Fact]
+        public void ServiceUpdateTakesTheRevisionOfItsOwnGroup()
+        {
+            var connection = new RepositoryConnection { Name = "gw", IntegrationConnection = new ApigeeDBConnection { ConsiderRevision = false, DeployedEnvironments = new List<string> { "prod" } } };
+            var context = new ApigeeContext { config = new APIRepositoryConfig { RepositoryConnections = new RepositoryConnections() } };
+            context.config.RepositoryConnections.RepositoryConnection.Add(connection);
+            var data = new Data();
+            foreach (var revision in new[] { "2", "3", "4", "5", "6" })
+                data.APIProxies.Add(new ApigeeAPIProxy { ApiName = "orders", ApiRevision = revision, connectionName = "gw",
+                    DeployedEnvironments = revision == "4" || revision == "5" ? new List<string> { "prod" } : new List<string>() });
+            var groups = new List<ServiceRevision>
+            {
+                new ServiceRevision { ServiceName = "orders", Revision = 2, SubRevisions = new List<int> { 3, 4 }, ExternalId = "orders|2" },
+                new ServiceRevision { ServiceName = "orders", Revision = 5, SubRevisions = new List<int> { 6 }, ExternalId = "orders|5" }
+            };
+
+            ApigeeAPIProxy chosen = Utility.GetServiceToUpdate(context, data, groups, data.APIProxies[3]);
+
+            Assert.Equal("5", chosen.ApiRevision);
+        }
     }
 }

@@ -25,5 +25,20 @@ namespace Extensions.Tests
             Assert.Equal(AppError.Warning, state.Error);
             Assert.Contains("Apptio", state.Message);
         }
+
+        /// <summary>
+        /// The project settings read from Apptio are stored on the data connection as XML and read
+        /// back for every export; the available time periods come back whole.
+        /// </summary>
+        [Fact]
+        public void ProjectSettingsKeepTheirTimePeriodsThroughTheStoredXml()
+        {
+            var settings = new ApptioProjectSettings { DefaultTimePeriod = "Jan 2024", AvailableTimePeriods = new System.Collections.Generic.List<string> { "Jan 2024", "Feb 2024" } };
+
+            string xml = XmlSerializableUtils.SerializeToXml(settings, System.Text.Encoding.UTF8);
+            ApptioProjectSettings read = XmlSerializableUtils.DeserializeFromXml<ApptioProjectSettings>(xml);
+
+            Assert.Equal(new[] { "Jan 2024", "Feb 2024" }, read.AvailableTimePeriods);
+        }
     }
 }

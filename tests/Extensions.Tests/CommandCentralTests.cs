@@ -1,5 +1,7 @@
+using System.IO;
 using AlfaCore;
 using QuanoLix;
+using Briritor.Extensions.CommandCentralDataImport.Data.Unmarshallers;
 using Briritor.Extensions.CommandCentralDataImport.Handlers.Assistants;
 using Xunit;
 
@@ -24,6 +26,30 @@ namespace Extensions.Tests
 
             Assert.Equal(AppError.Warning, state.Error);
             Assert.Contains("Command Central", state.Message);
+        }
+
+        /// <summary>
+        /// A page holding one runtime component gives it as a single object: the component is
+        /// read and the next-page link after it still is.
+        /// </summary>
+        [Fact]
+        public void RuntimeComponentsPageWithOneComponentKeepsItsNextPageLink()
+        {
+            string file = Path.GetTempFileName();
+            File.WriteAllText(file, "{\"runtimeComponentInfos\":{\"runtimeComponentInfo\":{\"id\":\"c1\",\"displayName\":\"IS\",\"nodeAlias\":\"n1\"}},"
+                + "\"atom.link\":{\"@rel\":\"next\",\"@href\":\"https://cce:8091/cce/inventory/components?start=50&size=50\"}}");
+            try
+            {
+                var response = new ListOfRuntimeComponentsJsonUnmarshaller().Unmarshall(file);
+
+                Assert.Single(response.Data);
+                Assert.True(response.NextPageAvailable);
+                Assert.Equal(50, response.NextStartPage);
+            }
+            finally
+            {
+                File.Delete(file);
+            }
         }
     }
 }
