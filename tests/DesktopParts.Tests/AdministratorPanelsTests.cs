@@ -1,4 +1,7 @@
+using System.Linq;
+using System.Windows.Forms;
 using AlfaCore;
+using QuanoLix;
 using Xunit;
 using ZalraNo;
 
@@ -7,7 +10,7 @@ namespace DesktopParts.Tests
 	/// <summary>
 	/// 005's panels on the local repository (the shipped alias file beside the tests): the Users
 	/// panel's listing (Person joined to each user's login detail) and the logins that read their
-	/// passwords from that login detail; and the alias dialog's storage combo.
+	/// passwords from that login detail; and the alias dialog's storage and e-mail mode combos.
 	/// </summary>
 	public class AdministratorPanelsTests
 	{
@@ -45,6 +48,20 @@ namespace DesktopParts.Tests
 
 			Assert.Equal("IDoc", item);
 			Assert.Equal(alias.DocStorageType, AlfaAdminAliasDialog.StorageTypeComboItems.GetTypeByItemString(item));
+		}
+
+		[Fact]
+		public void TheAliasDialogSelectsTheMSGraphModeOfAnAliasThatUsesIt()
+		{
+			AssembliesPanelTests.EnsureDisplay();
+			AlfaMSAlias alias = new AlfaMSAlias { Name = "Mail" };
+			alias.ServerOptions.EmailMode = EmailModes.EmailModesEnum.MSGraphAPI;
+			using (AlfaAdminAliasDialog dialog = new AlfaAdminAliasDialog(alias, new AlfaMSAliasManager()))
+			{
+				// the mode that OK stores back into the alias
+				ComboBox mode = (ComboBox)dialog.Controls.Find("cmbEmailMode", true).Single();
+				Assert.Equal(EmailModes.EmailModesEnum.MSGraphAPI, ((NamedTObject<EmailModes.EmailModesEnum>)mode.SelectedItem).Object);
+			}
 		}
 	}
 }

@@ -26,6 +26,12 @@ namespace DesktopParts.Tests
 
 		private static AlfaAdminAssembliesDataSetPanel CreatePanel(AlfaModelSource ms)
 		{
+			EnsureDisplay();
+			return new AlfaAdminAssembliesDataSetPanel(ms, true);
+		}
+
+		internal static void EnsureDisplay()
+		{
 			if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("DISPLAY")))
 			{
 				// a display of this process's number (a server of an earlier run may still be going), which
@@ -34,7 +40,6 @@ namespace DesktopParts.Tests
 				xvfb = Process.Start(new ProcessStartInfo("sh", "-c \"Xvfb " + display + " -displayfd 1 -nolisten tcp & read _; kill $!\"") { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardInput = true });
 				Environment.SetEnvironmentVariable("DISPLAY", ":" + xvfb.StandardOutput.ReadLine());
 			}
-			return new AlfaAdminAssembliesDataSetPanel(ms, true);
 		}
 
 		internal static AlfaModelSource OpenModelSource()

@@ -1,6 +1,9 @@
+using System.Linq;
 using AlfaCore;
 using Briritor.Extensions.APIGatewayInterface;
+using Data = Briritor.Extensions.APIGatewayInterface.API.Models.Data;
 using Briritor.Extensions.Helpers;
+using QuanoLix;
 using Xunit;
 
 namespace Extensions.Tests
@@ -8,7 +11,8 @@ namespace Extensions.Tests
     /// <summary>
     /// 008: the API Gateway import handler, found as the engine finds the import handler of the
     /// extension APIG, takes the execution instructions of the scheme's own assistant set and
-    /// stops with the name of the configuration it lacks before it signs in anywhere.
+    /// stops with the name of the configuration it lacks before it signs in anywhere; a page of
+    /// the gateway's policy search lists every policy, named or not.
     /// </summary>
     public class APIGatewayTests
     {
@@ -30,6 +34,18 @@ namespace Extensions.Tests
                 ExtensionHost.CallJob(handler, "ADIF_ImportHandler", "OnGetImportData", new LoggedImport(host.MS), other, "."));
             Assert.DoesNotContain("execution instructions", refused.Message, System.StringComparison.OrdinalIgnoreCase);
             Assert.Contains("APIGatewayConfig", refused.Message);
+        }
+
+        [Fact]
+        public void APolicyWithEmptyNamesIsListedAndTheNextKeepsItsName()
+        {
+            // a page of the gateway's policy search, as GetPolicies reads it
+            Data data = JsonUtils.DeserializeObject<Data>(
+                "{\"policy\":[{\"id\":\"p1\",\"names\":[],\"descriptions\":[]},{\"id\":\"p2\",\"names\":[{\"value\":\"Logging\"}]}]}");
+
+            Assert.Equal(new[] { "p1", "p2" }, data.PolicyTT.Select(p => p.id));
+            Assert.Null(data.PolicyTT[0].name);
+            Assert.Equal("Logging", data.PolicyTT[1].name);
         }
     }
 
