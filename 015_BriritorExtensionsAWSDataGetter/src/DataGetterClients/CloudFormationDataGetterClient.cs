@@ -54,6 +54,8 @@ namespace Briritor.Extensions.AWSDataGetter.DataGetterClients
 			{
 				do
 				{
+					httpWebResponse?.Close();
+					httpWebResponse?.Dispose();
 					httpWebResponse = _client.DescribeStacks( request );
 					SaveResponseDataToFile( httpWebResponse.GetResponseStream );
 
@@ -72,8 +74,8 @@ namespace Briritor.Extensions.AWSDataGetter.DataGetterClients
 			}
 			finally
 			{
-				// Only the last page's response is closed here; earlier responses are overwritten
-				// in the variable without being closed.
+				// Each earlier page's response is closed before the next request; the last one is
+				// closed here.
 				if( httpWebResponse != null )
 				{
 					httpWebResponse.Close();
@@ -109,6 +111,8 @@ namespace Briritor.Extensions.AWSDataGetter.DataGetterClients
 			{
 				do
 				{
+					httpWebResponse?.Close();
+					httpWebResponse?.Dispose();
 					httpWebResponse = _client.ListStackResources( request );
 					SaveResponseDataToFile( httpWebResponse.GetResponseStream );
 

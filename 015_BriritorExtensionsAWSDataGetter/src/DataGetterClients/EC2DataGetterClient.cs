@@ -51,6 +51,8 @@ namespace Briritor.Extensions.AWSDataGetter.DataGetterClients
                 // still parses to zero instances and the loop ends.
                 do
                 {
+                    response?.Close();
+                    response?.Dispose();
                     response = _client.DescribeInstances(request);
                     // The parser reads the saved file, not the stream, so saving must happen
                     // before unmarshalling on every page.
@@ -177,6 +179,8 @@ namespace Briritor.Extensions.AWSDataGetter.DataGetterClients
             {
                 do
                 {
+                    response?.Close();
+                    response?.Dispose();
                     response = _client.DescribeVolumes(request);
                     SaveResponseDataToFile(response.GetResponseStream);
                     var responseXml = UnmarshallXmlResponseData<DescribeVolumesResponse>(new DescribeVolumesUnmarshaller(Region));
@@ -215,6 +219,8 @@ namespace Briritor.Extensions.AWSDataGetter.DataGetterClients
             {
                 do
                 {
+                    response?.Close();
+                    response?.Dispose();
                     response = _client.DescribeSecurityGroups(request);
                     SaveResponseDataToFile(response.GetResponseStream);
                     var responseXml = UnmarshallResponseData<DescribeSecurityGroupsResponse>(new DescribeSecurityGroupsUnmarshaller(Region));
@@ -253,6 +259,8 @@ namespace Briritor.Extensions.AWSDataGetter.DataGetterClients
             {
                 do
                 {
+                    response?.Close();
+                    response?.Dispose();
                     response = _client.DescribeSubnets(request);
                     SaveResponseDataToFile(response.GetResponseStream);
                     var responseXml = UnmarshallResponseData<DescribeSubnetsResponse>(new DescribeSubnetsUnmarshaller(Region));

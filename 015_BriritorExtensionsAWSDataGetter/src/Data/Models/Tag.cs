@@ -47,10 +47,10 @@ namespace Briritor.Extensions.AWSDataGetter.Data.Models
                             switch (reader.Name.ToLower())
                             {
                                 case "key":
-                                    Key = reader.ReadElementContentAsString();
+                                    Key = reader.ReadString();
                                     break;
                                 case "value":
-                                    Value = reader.ReadElementContentAsString();
+                                    Value = reader.ReadString();
                                     break;
                             }
                         }

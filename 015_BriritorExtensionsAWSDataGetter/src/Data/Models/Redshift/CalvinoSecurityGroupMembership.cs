@@ -41,7 +41,7 @@ namespace Briritor.Extensions.AWSDataGetter.Data.Models.Redshift
             // An empty element carries no text, so its property stays null.
             if (reader.IsEmptyElement)
                 return;
-            switch (reader.Name.ToLower())
+            switch (reader.Name.ToLowerInvariant())
             {
                 case "status":
                     reader.Read();

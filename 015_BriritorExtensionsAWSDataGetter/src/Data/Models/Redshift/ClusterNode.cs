@@ -47,7 +47,7 @@ namespace Briritor.Extensions.AWSDataGetter.Data.Models.Redshift
                 return;
             }
 
-            switch (reader.Name.ToLower())
+            switch (reader.Name.ToLowerInvariant())
             {
                 case "noderole":
                     // Steps to the text so that Value holds the content.

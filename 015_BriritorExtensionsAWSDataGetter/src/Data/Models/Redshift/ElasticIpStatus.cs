@@ -46,7 +46,7 @@ namespace Briritor.Extensions.AWSDataGetter.Data.Models.Redshift
                 return;
             }
 
-            switch (reader.Name.ToLower())
+            switch (reader.Name.ToLowerInvariant())
             {
                 case "elasticip":
                     // Moves onto the text node before reading Value.

@@ -50,7 +50,7 @@ namespace Briritor.Extensions.AWSDataGetter.Data.Models.Redshift
                 return;
             }
 
-            switch (reader.Name.ToLower())
+            switch (reader.Name.ToLowerInvariant())
             {
                 case "hsmclientcertificateidentifier":
                     // Steps to the text node so that Value holds the identifier.

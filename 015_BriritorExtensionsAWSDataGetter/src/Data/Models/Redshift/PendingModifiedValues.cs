@@ -51,7 +51,7 @@ namespace Briritor.Extensions.AWSDataGetter.Data.Models.Redshift
                 return;
             // Names are matched case-insensitively; unknown elements fall through and their
             // children are visited by the outer loop.
-            switch (reader.Name.ToLower())
+            switch (reader.Name.ToLowerInvariant())
             {
                 case "automatedsnapshotretentionperiod":
                     reader.Read();
