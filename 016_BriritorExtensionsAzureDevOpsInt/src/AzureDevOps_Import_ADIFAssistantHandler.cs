@@ -211,11 +211,13 @@ namespace Briritor.Extensions.AzureDevOpsInterface
 			var connectionRef = aCtrl.DataSet.GetFirstSelectedRow().Reference;
 			try
 			{
-				// Only the first connection chosen builds the context; choosing another connection
-				// later does not replace it.
-				if (ADOCntx == null)
+				// The context is rebuilt on every connection change so it follows the current
+				// selection.
+				ADOCntx = Utility.GetADOCntx(this.Cntx, connectionRef);
+				if (this.APICntx != null)
 				{
-					ADOCntx = Utility.GetADOCntx(this.Cntx, connectionRef);
+					this.InitializeAPICntx();
+					this.dsResource = null;
 				}
 			}
 			catch (Exception e)
