@@ -51,8 +51,12 @@ namespace Briritor.Extensions.APIPortalInterface
         [AlfaMethod("EditorHandler", "OnExitView")]
         public override void OnExitView(IAlfaView aView, bool bRes)
         {
-            // A cancelled or failed assistant leaves the scheme untouched.
-            if (bRes == false) return;
+            // A cancelled or failed assistant leaves the scheme untouched and rolls the open transaction back.
+            if (bRes == false)
+            {
+                Cntx.EndTransaction(false);
+                return;
+            }
 
             try
             {

@@ -37,7 +37,7 @@ namespace Briritor.Extensions.AzureDevOpsInterface
             CreateSchemeCopy();
 
             // The in-memory transaction is opened here and closed only after SaveChanges in
-            // OnExitView; cancelling returns before that call.
+            // OnExitView; cancelling rolls it back.
             CommonUtils.UpdateInMemoryTransaction(Cntx, true);
 
             // A previous execution instruction means the scheme is being edited, so the context
@@ -55,6 +55,7 @@ namespace Briritor.Extensions.AzureDevOpsInterface
         {
             if (!bRes)
             {
+                Cntx.EndTransaction(false);
                 return;
             }
 

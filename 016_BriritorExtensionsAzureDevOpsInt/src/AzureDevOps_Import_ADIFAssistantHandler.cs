@@ -47,8 +47,12 @@ namespace Briritor.Extensions.AzureDevOpsInterface
 		[AlfaMethod("EditorHandler", "OnExitView")]
 		public override void OnExitView(IAlfaView aView, bool bRes)
 		{
-			// A cancelled assistant saves nothing and leaves the in-memory transaction as it was.
-			if (!bRes) return;
+			// A cancelled assistant saves nothing and rolls the in-memory transaction back.
+			if (!bRes)
+			{
+				Cntx.EndTransaction(false);
+				return;
+			}
 
 			var dbCtrl = aView.FindControl("cbDBConnection");
 

@@ -31,9 +31,12 @@ namespace Briritor.Extensions.webMethodsTN
     [AlfaMethod("EditorHandler", "OnExitView")]
     public override void OnExitView(IAlfaView aView, bool bRes)
     {
-      // A cancelled close does nothing; the transaction opened on entry gets no commit here.
+      // A cancelled close saves nothing and rolls back the transaction opened on entry.
       if (!bRes)
+      {
+        this.Cntx.EndTransaction(false);
         return;
+      }
       try
       {
         var _sSelectedConnection = (string) null;

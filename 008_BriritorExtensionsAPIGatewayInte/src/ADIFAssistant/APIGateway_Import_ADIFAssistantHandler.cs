@@ -56,9 +56,12 @@ namespace Briritor.Extensions.APIGatewayInterface.ADIFAssistant
 		[AlfaMethod("EditorHandler", "OnExitView")]
 		public override void OnExitView(IAlfaView aView, bool bRes)
 		{
-			// A cancelled dialog leaves the scheme and the open transaction untouched.
+			// A cancelled dialog leaves the scheme untouched and rolls the open transaction back.
 			if (!bRes)
+			{
+				Cntx.EndTransaction(false);
 				return;
+			}
 
 			try
 			{

@@ -33,7 +33,11 @@ namespace Briritor.Extensions.CumulocityDataGetter.ADIFAssistant
         [AlfaMethod("EditorHandler", "OnExitView")]
         public override void OnExitView(IAlfaView aView, bool bRes)
         {
-            if (!bRes) return;
+            if (!bRes)
+            {
+                this.Cntx.EndTransaction(false);
+                return;
+            }
 
             try
             {
