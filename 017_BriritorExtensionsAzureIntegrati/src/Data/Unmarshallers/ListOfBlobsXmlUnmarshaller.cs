@@ -13,18 +13,17 @@ namespace Briritor.Extensions.AzureIntegration.Data.Unmarshallers
     public class ListOfBlobsXmlUnmarshaller : AzureUnmarshaller<ListOfBlobsResponse>
     {
         /// <summary>
-        /// One shared instance serves every caller; because parse state lives in a field, Unmarshall
-        /// calls on it are serialized so concurrent callers do not overwrite each other's response.
+        /// One shared instance serves every caller; parse state lives in a field kept per thread, so
+        /// concurrent callers do not overwrite each other's response.
         /// </summary>
         private static readonly ListOfBlobsXmlUnmarshaller _instance = new();
-
-        private readonly object _lock = new();
 
         /// <summary>
         /// Holds the response being built for the current call only; it is replaced at the start of
         /// each Unmarshall and read by every helper below.
         /// </summary>
-        private ListOfBlobsResponse _response;
+        [ThreadStatic]
+        private static ListOfBlobsResponse _response;
 
         private ListOfBlobsXmlUnmarshaller() { }
 
@@ -44,18 +43,15 @@ namespace Briritor.Extensions.AzureIntegration.Data.Unmarshallers
         /// </summary>
         public override ListOfBlobsResponse Unmarshall(string filePath)
         {
-            lock (_lock)
-            {
-                // A fresh response is created per call so blobs from a previous file never carry over
-                // into this one.
-                _response = new ListOfBlobsResponse();
-                // The whole file is read into memory and cleaned of characters XML forbids before
-                // parsing, so a stray control character does not make XmlReader throw.
-                using (var stringReader = new StringReader(StringExtensions.CleanInvalidXmlChars(File.ReadAllText(filePath))))
-                using (var reader = XmlReader.Create(stringReader))
-                    Unmarshall(reader);
-                return _response;
-            }
+            // A fresh response is created per call so blobs from a previous file never carry over
+            // into this one.
+            _response = new ListOfBlobsResponse();
+            // The whole file is read into memory and cleaned of characters XML forbids before
+            // parsing, so a stray control character does not make XmlReader throw.
+            using (var stringReader = new StringReader(StringExtensions.CleanInvalidXmlChars(File.ReadAllText(filePath))))
+            using (var reader = XmlReader.Create(stringReader))
+                Unmarshall(reader);
+            return _response;
         }
 
         /// <summary>

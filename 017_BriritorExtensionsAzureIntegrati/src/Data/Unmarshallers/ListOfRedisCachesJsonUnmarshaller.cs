@@ -15,14 +15,13 @@ namespace Briritor.Extensions.AzureIntegration.Data.Unmarshallers
     {
         /// <summary>
         /// Replaced on every Unmarshall call. The one instance exposed by Instance is shared by all
-        /// callers.
+        /// callers, so the response is kept per thread.
         /// </summary>
-        private ListOfRedisCachesResponse _response { get; set; }
+        [ThreadStatic]
+        private static ListOfRedisCachesResponse _response;
 
         public static ListOfRedisCachesJsonUnmarshaller Instance { get { return _instance; } }
         private static readonly ListOfRedisCachesJsonUnmarshaller _instance = new ListOfRedisCachesJsonUnmarshaller();
-
-        private readonly object _syncRoot = new object();
 
         private ListOfRedisCachesJsonUnmarshaller()
         {
@@ -30,22 +29,19 @@ namespace Briritor.Extensions.AzureIntegration.Data.Unmarshallers
 
         public override ListOfRedisCachesResponse Unmarshall(string filePath)
         {
-            lock (_syncRoot)
+            // A new response per call, so caches and the next-page link from a previously parsed
+            // file do not leak into this one.
+            _response = new ListOfRedisCachesResponse();
+            string json = File.ReadAllText(filePath);
+            json = json.CleanInvalidXmlCharsEx();
+
+            using (StringReader reader = new StringReader(json))
+            using (AlfaJsonReader jsonReader = new AlfaJsonReader(reader))
             {
-                // A new response per call, so caches and the next-page link from a previously parsed
-                // file do not leak into this one.
-                _response = new ListOfRedisCachesResponse();
-                string json = File.ReadAllText(filePath);
-                json = json.CleanInvalidXmlCharsEx();
-
-                using (StringReader reader = new StringReader(json))
-                using (AlfaJsonReader jsonReader = new AlfaJsonReader(reader))
-                {
-                    Unmarshall(jsonReader);
-                }
-
-                return _response;
+                Unmarshall(jsonReader);
             }
+
+            return _response;
         }
 
         private void Unmarshall(AlfaJsonReader reader)

@@ -15,12 +15,12 @@ namespace Briritor.Extensions.AzureIntegration.Data.Unmarshallers
     public class ListOfStorageAccountsJsonUnmarshaller : AzureUnmarshaller<ListOfStorageAccountsResponse>
     {
         /// <summary>
-        /// The singleton holds per-call state in _response, so calls are taken one at a time
-        /// under a lock.
+        /// The singleton holds per-call state in _response, which is kept per thread so that
+        /// concurrent calls do not interfere with each other.
         /// </summary>
         private static readonly ListOfStorageAccountsJsonUnmarshaller _instance = new ListOfStorageAccountsJsonUnmarshaller();
-        private readonly object _syncRoot = new object();
-        private ListOfStorageAccountsResponse? _response;
+        [System.ThreadStatic]
+        private static ListOfStorageAccountsResponse? _response;
 
         public static ListOfStorageAccountsJsonUnmarshaller Instance => _instance;
 
@@ -30,20 +30,17 @@ namespace Briritor.Extensions.AzureIntegration.Data.Unmarshallers
 
         public override ListOfStorageAccountsResponse Unmarshall(string filePath)
         {
-            lock (_syncRoot)
+            _response = new ListOfStorageAccountsResponse();
+
+            // The file is read whole, cleaned with the extended character cleanup, and then read
+            // one token at a time.
+            using (var stream = new StringReader((File.ReadAllText(filePath)).CleanInvalidXmlCharsEx()))
+            using (var reader = new AlfaJsonReader(stream))
             {
-                _response = new ListOfStorageAccountsResponse();
-
-                // The file is read whole, cleaned with the extended character cleanup, and then read
-                // one token at a time.
-                using (var stream = new StringReader((File.ReadAllText(filePath)).CleanInvalidXmlCharsEx()))
-                using (var reader = new AlfaJsonReader(stream))
-                {
-                    Unmarshall(reader);
-                }
-
-                return _response;
+                Unmarshall(reader);
             }
+
+            return _response;
         }
 
         private void Unmarshall(AlfaJsonReader reader)
