@@ -180,6 +180,7 @@ namespace ITPlanSolution
                 // The relation is added only after the diagram is saved, so toInst never lists a
                 // diagram that has no content.
                 aCntx.AddRelation(toInst, aPropName, newDiagInst);
+                diag.Dispose();
             }
         }
 
