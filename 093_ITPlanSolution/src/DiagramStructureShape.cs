@@ -220,8 +220,8 @@ namespace ITPlanSolution
                 AlfaDSize size = new AlfaDSize(logSize.Width + logMargins.Width * 2, logSize.Height + logMargins.Height * 2);
                 if ((box.Width < size.Width) || (box.Height < size.Height))
                 {
-                    box.Width  = size.Width + 1;
-                    box.Height = size.Height + 1;
+                    box.Width  = Math.Max(box.Width, size.Width + 1);
+                    box.Height = Math.Max(box.Height, size.Height + 1);
                 }
             }
         }
