@@ -244,7 +244,7 @@ namespace ITPlanSolution
                         // because these names are virtual.
                         if (propString.IndexOf("InterfaceSystem") == 0)
                         {
-                            propNotations[i] = SolTr.Translate("Interface System Name");
+                            propNotations[i] = SolTr.Translate(propString.IndexOf("ShortName") >= 0 ? "Interface System Short Name" : "Interface System Name");
                             continue;
                         }
                     }
@@ -1003,11 +1003,12 @@ namespace ITPlanSolution
         // ==============================================================================================
         public static AlfaDRect GetDiagramOccupiedRectangle(AlfaDiagram aDiagram)
         {
-            // The fold starts from a default rectangle, so the union always contains that
-            // rectangle's corner. With no objects the default rectangle itself is returned.
+            // The fold starts from the first object's rectangle, so the union covers only the
+            // objects. With no objects the default rectangle itself is returned.
             return aDiagram.Objects.Cast<AlfaDiagramObject>().
                 Select(item => item.OccupiedRectangle()).
-                Aggregate(default(AlfaDRect), (rc, rect) => rc | rect);
+                DefaultIfEmpty().
+                Aggregate((rc, rect) => rc | rect);
         }
 
         // ==============================================================================================
