@@ -348,8 +348,10 @@ namespace ITPlanSolution
                     ds.Sort();
                 }
 
-                // If no range and no custom views are defined, ds is still null here. The
-                // exception is then caught and reported.
+                // If no range and no custom views are defined, an empty data set is used.
+                if (ds == null)
+                    ds = Cntx.CreateDataSet(AlfaArtifacts.DataSetAttributes.Name, AlfaArtifacts.DataSetAttributes.Name);
+
                 AlfaRefArray refs = currView.GetReferences();
                 ds.Select(refs, true);
                 aCtrl.DataSet = ds;
@@ -403,6 +405,7 @@ namespace ITPlanSolution
                     return;
 
                 anObject.Diagram = null;
+                diagramRef = AlfaReference.Empty;
 
 
                 /// Retrieve the stored DiagramReference for the designated BaseObject...
