@@ -254,7 +254,7 @@ namespace ITPlanSolution
           $" LEFT JOIN (SELECT * FROM RELATIONS WHERE (PROPERTY = 'Members' AND FROMREF LIKE '{disClass.Id}-%')) AAR_0 ON (AAR_0.FROMREF = DISCUSSIONGROUP.REFSTR) )" +
           " INNER JOIN  PERSON ON (AAR_0.TOREF = PERSON.REFSTR) ) WHERE (( DISCUSSIONITEM.ACTIVE = 1 " +
           " AND  DGClass.ARTIFACTRIGHTS = 1  " +
-          $" AND (DGClass.CLASSNAME) = (N'{className}') AND (PERSON.REFSTR) = {aPersonRef.ToString()}" +
+          $" AND (DGClass.CLASSNAME) = (N'{className}') AND (PERSON.REFSTR) = {aPersonRef.ToSqlString()}" +
           $" AND   DISCUSSIONITEM.OBJECT IN (SELECT VALUE FROM {tempTable})))" +
           "  ORDER BY DISCUSSIONITEM.REFSTR;");
       query = sbDrop.ToString();
@@ -685,7 +685,7 @@ namespace ITPlanSolution
         ",DiscussionItem.RefStr,DiscussionItem.Active,DiscussionItem.Status" +
         ",DiscussionItem.ChangeDate,DiscussionItem.Comments,DiscussionItem.Object" +
         ",DiscussionItem.Group,DiscussionItem.ActivityState",
-        "DiscussionGroup.Name,DiscussionGroup.GroupType");
+        "DiscussionGroup.GroupType,DiscussionGroup.Name");
       sql.Join = " INNERJOIN DiscussionGroup ON DiscussionItem.Group = DiscussionGroup.RefStr" +
         " INNERJOIN Person ON DiscussionGroup.Members = Person.RefStr";
       sql.Where = "(AND DiscussionItem.Active = 1 " +
