@@ -252,7 +252,7 @@ namespace ITPlanSolution
 			{
 				if (aClass == null || prop == null)
 				{
-					return new AlfaDataSet(aClass.Name + "Name,Domain.Name");
+					return new AlfaDataSet((aClass != null ? aClass.Name + "." : "") + "Name,Domain.Name");
 				}
 				string aClassName = aClass.Name;
 
@@ -780,6 +780,7 @@ namespace ITPlanSolution
 				ds1.Sort();
 				return ds1;
 			}
+			ds1.Sort();
 			return ds1;
 		}
 		public void ClearGlossary(AlfaReference aDomainRef)
