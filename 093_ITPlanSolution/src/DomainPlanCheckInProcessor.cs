@@ -87,7 +87,7 @@ namespace ITPlanSolution
         // domain, so a parent created later in the list is already in invBySol. The root is
         // skipped and keeps its master parent link.
         for (int i = 0; i < solDS.Count; i++)
-          if (!solDS[i].Reference.Equals(rootSolDomain))
+          if (!solDS[i].Reference.Equals(rootSolDomain) && !solDS.GetBool(i, "Deleted"))
             UpdateHierarchy(solDS[i].Reference);
         // This pass must run after the create/update pass, because the target of an operation may
         // be a newly created master domain whose reference only enters invBySol in
@@ -213,7 +213,7 @@ namespace ITPlanSolution
         AlfaReference trgInvDomain = (AlfaReference)invBySol[trgSolDomain];
 
         // Operations lacking an object, a target, or a master domain for the target are ignored.
-        if (!trgInvDomain.IsEmpty && !aObjRef.IsEmpty && !trgSolDomain.IsEmpty)
+        if (trgInvDomain != null && !trgInvDomain.IsEmpty && !aObjRef.IsEmpty && !trgSolDomain.IsEmpty)
         {
           AlfaDataSet objDS = null;
           AlfaProperty customProp = null;
@@ -536,13 +536,13 @@ namespace ITPlanSolution
         {
           if (ds.GetRefArray(i, "HiddenXObjects2").Contains(fromProc))
           {
-            Cntx.RemoveRelation(objRef, "HiddenXObjects2", fromProc);
-            Cntx.AddRelation(objRef, "HiddenXObjects2", toProc);
+            Cntx.RemoveRelation(ds[i].Reference, "HiddenXObjects2", fromProc);
+            Cntx.AddRelation(ds[i].Reference, "HiddenXObjects2", toProc);
           }
           if (ds.GetRefArray(i, "TmpXObjects2").Contains(fromProc))
           {
-            Cntx.RemoveRelation(objRef, "TmpXObjects2", fromProc);
-            Cntx.AddRelation(objRef, "TmpXObjects2", toProc);
+            Cntx.RemoveRelation(ds[i].Reference, "TmpXObjects2", fromProc);
+            Cntx.AddRelation(ds[i].Reference, "TmpXObjects2", toProc);
           }
         }
 
