@@ -108,9 +108,9 @@ public class ENTRLS_TimeSchedule : ObjectsTimeSchedule {
 
             var ds = Cntx.GetDataSet(itemRefs, "Name,Status,StartDate,EndDate", "Name");
             for (var ix = 0; ix < ds.Count; ++ix) {
-                // Assumes the dataset rows keep the order of itemRefs even though it is sorted by
-                // Name, since the reference is taken by index.
-                var rowRef = itemRefs[ix];
+                // The reference is taken from the dataset row itself, since the dataset is sorted
+                // by Name.
+                var rowRef = ds[ix].Reference;
                 var rowName = ds.GetString(ix, "Name");
                 AlfaRefImage rowImage = new (rowRef, rowName);
 
