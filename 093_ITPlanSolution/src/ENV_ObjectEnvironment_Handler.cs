@@ -90,17 +90,16 @@ namespace ITPlanSolution
                 }
 
                 AlfaReference refValue = base.Cntx.GetRefValue(aView.ContextReference, "EnvironmentDef");
-                // If nothing was chosen before, the first definition in name order is selected and
-                // stored as the default.
-                if (refValue.IsEmpty)
+                // If nothing was chosen before, or the stored choice is not in the filtered list,
+                // the first definition in name order is selected and stored as the default.
+                if (refValue.IsEmpty || this.dsEnvironments.Rows.FindRowByReference(refValue) == null)
                 {
                     this.dsEnvironments.Select(0, true);
                     base.Cntx.PutValue(aView.ContextReference, "EnvironmentDef", this.dsEnvironments[0].Reference);
                 }
                 else
                 {
-                    // A stored reference that is no longer in the filtered list is not checked
-                    // here, so it may select nothing and still stay in the context.
+                    // The stored reference is in the filtered list, so it is selected.
                     this.dsEnvironments.Select(refValue, true);
                 }
             }
