@@ -96,7 +96,7 @@ namespace ITPlanSolution
             if (md.Name != "MasterFieldDefDesign")
                 return base.ConvertMemberTo(md, ci, val, aType);
 
-            return val.ToString();
+            return val == null ? string.Empty : val.ToString();
         }
 
         public override object ConvertMemberFrom(AlfaMemberDescriptor md, CultureInfo ci, object val)
