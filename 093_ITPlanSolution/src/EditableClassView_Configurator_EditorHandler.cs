@@ -62,7 +62,7 @@ namespace ITPlanSolution
 			AlfaStrArray frozenRange = new AlfaStrArray((from i in Enumerable.Range(0, propertiesDs.Count) select i.ToString("0")).ToArray());
 			var gridFrozenRangeDs = ctrl.DataSet = Cntx.CreateStringDataSet(frozenRange, false, false, false);
 			// Out-of-range stored values leave nothing selected rather than failing.
-			if (frColumns >= 0 && frColumns <= gridFrozenRangeDs.Count)
+			if (frColumns >= 0 && frColumns < gridFrozenRangeDs.Count)
 			{
 				gridFrozenRangeDs.Select(frColumns, true);
 			}
