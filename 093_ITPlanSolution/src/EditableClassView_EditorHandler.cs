@@ -712,8 +712,8 @@ namespace ITPlanSolution
                                         break;
                                     }
 
-                                    // If the instance lock fails, this indicator value is dropped
-                                    // without notice. The rest of the row is still saved.
+                                    // If the instance lock fails, the exception is passed on, so
+                                    // the whole save is rolled back and the error is reported.
                                     try
                                     {
                                         evMgr.LockInstance(curRef);
@@ -722,6 +722,7 @@ namespace ITPlanSolution
                                     }
                                     catch (AlfaLockException)
                                     {
+                                        throw;
                                     }
 
                                     break;
