@@ -1372,6 +1372,9 @@ namespace ITPlanSolution
                 };
                 foreach (string paramName in paramNames)
                 {
+                    // BASE, CONTEXT, CURRENT_USER and CURRENT_PROFILE take the values set above.
+                    if (paramValues.AllKeys.Any(k => CustomReportExecutor.ParameterNamesComparer.Equals(k, paramName)))
+                        continue;
                     // Parameter names carry a one-character prefix such as ':'. That prefix is
                     // removed to get the property of the base instance, so ":Owner" reads the
                     // property "Owner". A name of one character is used unchanged.
