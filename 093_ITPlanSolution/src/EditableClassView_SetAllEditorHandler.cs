@@ -206,6 +206,7 @@ namespace ITPlanSolution
                             // Properties mode.
                             var prop = propertyArray.Find(qp.Name);
                             if (prop == null) {
+                                col.ReadOnly = true;
                                 continue;
                             }
 
