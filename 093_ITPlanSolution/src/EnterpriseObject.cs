@@ -103,7 +103,8 @@ namespace ITPlanSolution
 
         protected virtual void PutPublicPropertiesIntoInstance(IAlfaContext aCntx)
         {
-            if (aCntx.ModelSource.FindClassById(Reference.ClassId) == null)
+            AlfaClass c = aCntx.ModelSource.FindClassById(Reference.ClassId);
+            if (c == null)
             {
                 throw new AlfaSolutionException(SolTr.Translate("Class not found."));
             }
@@ -117,7 +118,9 @@ namespace ITPlanSolution
             {
                 PublicProperty p = publicProps[i];
                 // Properties the instance does not return a value for are skipped.
-                AlfaValue val = aCntx.GetValue(reference, p.Name);
+                // A null entry stands for the class property at the same position.
+                string propName = p != null ? p.Name : (i < c.PublicProperties.Count ? c.PublicProperties[i].Name : null);
+                AlfaValue val = propName == null ? null : aCntx.GetValue(reference, propName);
                 if (val != null)
                 {
                     if (p == null)
