@@ -163,7 +163,8 @@ namespace ITPlanSolution
             {
                 AlfaReference parRef=itemDefSet.GetReference(i,"Parent");
                 if (!parRef.IsEmpty)         
-                    itemDefSet.Rows.RemoveAt(i);
+                    if (bookmarks[parRef] != null)
+                        itemDefSet.Rows.RemoveAt(i);
             }
 
             // create dataset info
