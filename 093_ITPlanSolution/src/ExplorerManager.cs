@@ -397,6 +397,7 @@ namespace ITPlanSolution
 
                         AlfaSql sql = new AlfaSql(seEntry.ClassName, qryProps.ToCommaString(), sortProps.ToCommaString());
                         sql.Where = query;
+                        sql.Mandates = aCntx.UserMandateMask;
                         CommonUtil.UpdateSolutionQuery(aCntx, sql);
                         ds = aCntx.GetDataSet(sql);
 
