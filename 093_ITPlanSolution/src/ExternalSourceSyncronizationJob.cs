@@ -344,10 +344,13 @@ namespace ITPlanSolution
 					if (!aConnector.UpdateBriritorInstance(dsExternal, 0, lInst))
 					{
 						AlfaObjectUpdateSql lUpdateSql = new AlfaObjectUpdateSql(lInst.Class.Name, lInst.Reference);
-						// Uses the mapping's flag name as-is; when no flag property is configured
-						// this statement names no column.
-						lUpdateSql.Update = string.Format("{0} = 0", anObj.AlfaDeletedFlagProperty);
-						this.ms.ExecuteCommandSqlDirect(lUpdateSql, bOpenDbTransaction);
+						// Uses the mapping's flag name as-is; skipped when no flag property is
+						// configured.
+						if (!string.IsNullOrEmpty(anObj.AlfaDeletedFlagProperty))
+						{
+							lUpdateSql.Update = string.Format("{0} = 0", anObj.AlfaDeletedFlagProperty);
+							this.ms.ExecuteCommandSqlDirect(lUpdateSql, bOpenDbTransaction);
+						}
 						if (cls.HasProperty("EXTERNAL_SOURCE"))
 						{
 							lUpdateSql = new AlfaObjectUpdateSql(lInst.Class.Name, lInst.Reference);
@@ -455,15 +458,19 @@ namespace ITPlanSolution
 					if (lResult == null)
 					{
 						lResult = ds;
+						for (int j = 0; j < ds.Count; j++)
+						{
+							deduper[ds[j].Reference] = true;
+						}
 					}
 					else
 					{
 						for (int j = 0; j < ds.Count; j++)
 						{
-							// The deduper table is never filled, so this test never drops a row
-							// from later statements.
+							// Rows whose reference was already added are dropped.
 							if(!deduper.ContainsKey(ds[j].Reference))
 							{
+								deduper[ds[j].Reference] = true;
 								lResult.Rows.Add(ds[j]);
 							}
 						}
