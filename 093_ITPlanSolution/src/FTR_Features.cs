@@ -286,18 +286,18 @@ namespace ITPlanSolution
                 else
                 {
                     AlfaReference ownerObject = anObject.BaseReference;
-                    // The old owner and sub-structure are read before Object is changed, so they
-                    // can be removed afterwards.
-                    AlfaReference oldOwnerObject = Cntx.GetRefValue(anInfo.Reference, "Object");
+                    // The old parent feature and sub-structure are read before Object is changed,
+                    // so they can be removed afterwards.
+                    AlfaReference oldParentFeature = Cntx.GetRefValue(anInfo.Reference, "BelongsTo");
                     AlfaRefArray oldOwnerSubObjects = Cntx.GetRefArrayValue(anInfo.Reference, "ImpactedObjSubStructure");
 
                     // set object
                     Cntx.AddRelation(anInfo.Reference, "Object", ownerObject);
 
                     // remove feature
-                    if (!oldOwnerObject.IsEmpty)
+                    if (!oldParentFeature.IsEmpty)
                     {
-                        Cntx.RemoveRelation(anInfo.Reference, "BelongsTo", oldOwnerObject);
+                        Cntx.RemoveRelation(anInfo.Reference, "BelongsTo", oldParentFeature);
                     }
 
                     // remove sub structure objects
