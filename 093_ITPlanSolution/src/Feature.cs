@@ -284,8 +284,8 @@ namespace ITPlanSolution
 
             for (int i = 0; i < children.Count; i++)
             {
-                int tmp								= curLevel;
-                children[i].GetMaxDepth(ref curLevel);
+                int tmp								= 1;
+                children[i].GetMaxDepth(ref tmp);
                 curLevel							= Math.Max(curLevel,tmp); 
             }
             return curLevel;
@@ -294,11 +294,12 @@ namespace ITPlanSolution
         public int GetMaxDepth(ref int aLevel)
         {
             aLevel									= aLevel + 1;
+            int baseLevel							= aLevel;
 
             for (int i = 0; i < children.Count; i++)
             {
-                int tmp								= aLevel;
-                children[i].GetMaxDepth(ref aLevel);
+                int tmp								= baseLevel;
+                children[i].GetMaxDepth(ref tmp);
                 aLevel								= Math.Max(aLevel,tmp); 
             }
             return aLevel;
