@@ -458,7 +458,7 @@ namespace ITPlanSolution
 			AlfaRefArray diffRefs = targetBusData.Difference(sourceBusData);
 			if(diffRefs.Count > 0)
 			{
-				AlfaDataSet tmpData = aCntx.GetDataSet(diffRefs, "Name,Version", "Name.Version");
+				AlfaDataSet tmpData = aCntx.GetDataSet(diffRefs, "Name,Version", "Name,Version");
 				if(gap == null)
 					gap = new GAP(aTargetRef);
 
@@ -473,7 +473,7 @@ namespace ITPlanSolution
 			diffRefs = sourceBusData.Difference(targetBusData);
 			if(diffRefs.Count > 0)
 			{
-				AlfaDataSet tmpData = aCntx.GetDataSet(diffRefs, "Name,Version", "Name.Version");
+				AlfaDataSet tmpData = aCntx.GetDataSet(diffRefs, "Name,Version", "Name,Version");
 				if(gap == null)
 					gap = new GAP(aTargetRef);
 
