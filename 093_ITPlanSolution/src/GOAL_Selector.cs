@@ -78,7 +78,7 @@ namespace ITPlanSolution
                     {
                         return;
                     }
-                    where += "Strategy CONTAINSOR '" + ds.GetRowsReferences().ToCommaString() + "'";
+                    where += "Strategy CONTAINSOR '" + ds.GetRowsReferences().ToCommaString() + "' ";
                 }
                 else
                 {
