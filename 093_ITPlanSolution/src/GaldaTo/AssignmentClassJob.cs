@@ -208,6 +208,7 @@ namespace GaldaTo
 
 					AlfaStrArray asNames = new AlfaStrArray();
 					AlfaStrArray asPersName = new AlfaStrArray();
+					AlfaRefArray raAsRefs = new AlfaRefArray();
 
 					for (int j = 0; j < raAs.Count; j++)
 					{
@@ -244,6 +245,7 @@ namespace GaldaTo
 							asUserName = person.FirstName + " " + person.Name;
 						asNames.Add(asName);
 						asPersName.Add(asUserName);
+						raAsRefs.Add(asstRef);
 
 						logWriter.WriteInfo(Tr.Translate("assignment ") + asID + " " + name + Tr.Translate(" returned"));
 						delNumObjs++;
@@ -251,7 +253,7 @@ namespace GaldaTo
 
 					// send mail about returned assignments
 					if (asNames.Count > 0)
-						AssignmentManager.SendAssignmentsReturned(Cntx, persInfo, asNames, asPersName, allAs.GetRowsReferences());
+						AssignmentManager.SendAssignmentsReturned(Cntx, persInfo, asNames, asPersName, raAsRefs);
 				}
 
 				rollback = true;
