@@ -185,9 +185,9 @@ namespace GaldaTo
 							res += "\r\n";
 						}
 
-						// Children are indented two levels deeper than their parent, one level
-						// below their header line.
-						string m = moc.GetChangedValues(indents + 2);
+						// Children are indented one level below their header line, or one level
+						// below their parent when there is no header line.
+						string m = moc.GetChangedValues(identsP);
 						if (m != "")
 						{
 							res = res + m + "\r\n";
