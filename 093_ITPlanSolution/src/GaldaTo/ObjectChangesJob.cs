@@ -305,12 +305,21 @@ public abstract class ObjectChangesJob : AlfaExecutable
 			if (((ArrayList)deleteRows).Count > 0)
 			{
 				this.Cntx.LogWriter.WriteInfo(SolTr.Translate("--- Delete changes with completed status updated before: ") + cut_off_period.ToShortDateString());
-				// This begins a second transaction while the outer one is open. The finally block
-				// ends only one of them.
+				// This begins a second transaction while the outer one is open. Its own finally
+				// block ends it before the outer one is ended.
 				this.Cntx.StartTransaction();
-				for (int i = 0; i < ((ArrayList)deleteRows).Count; i++)
+				bool bdel_commited = false;
+				try
 				{
-					this.Cntx.DeleteInstance(deleteRows[i]);
+					for (int i = 0; i < ((ArrayList)deleteRows).Count; i++)
+					{
+						this.Cntx.DeleteInstance(deleteRows[i]);
+					}
+					bdel_commited = true;
+				}
+				finally
+				{
+					this.Cntx.EndTransaction(bdel_commited);
 				}
 			}
 			// The count includes every matching completed row, since it is taken from the query
