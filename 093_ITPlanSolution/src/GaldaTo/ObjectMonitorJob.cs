@@ -126,6 +126,7 @@ namespace GaldaTo
 			}
 
 			AlfaReference monitorProfileRef = Cntx.GetRefValue(monitorInst, "Profile");
+			monitorProfileName = "";
 			if (!monitorProfileRef.IsEmpty)
 			{
 				monitorProfileName = Cntx.GetStrValue(monitorProfileRef, "NAME");
