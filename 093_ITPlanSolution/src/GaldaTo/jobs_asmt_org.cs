@@ -320,6 +320,7 @@ namespace GaldaTo {
 		protected SystemMonitorDefaultDef defaultInfo;
 		protected PersonInfo defaultAsignee;
 		protected PersonInfo defaultOriginator;
+		private DateTime reviewPurgeDate = DateTime.Today;
 
 		public SystemDateMonitorJob() {
 		}
@@ -359,10 +360,6 @@ namespace GaldaTo {
 				return false;
 			}
 
-			// Stored reviews with a date before today are purged first, in their own transaction,
-			// so they neither block new assignments nor count as obsolete below.
-			DeleteOldReviewDateObjects();
-
 			string sReleaseDateName = Cntx.GetStrValue( monitor.Instance, "Property" );
 			if( sReleaseDateName == "" ) {
 				return false; // ERROR
@@ -400,6 +397,11 @@ namespace GaldaTo {
 				dtStart = dtNowPlusPeriod;
 				dtEnd = DateTime.Today;
 			}
+
+			// Stored reviews with a date before the window start are purged, in their own
+			// transaction, so they neither block new assignments nor count as obsolete below.
+			this.reviewPurgeDate = dtStart;
+			DeleteOldReviewDateObjects();
 
 			string sCond = "(AND " + sReleaseDateProp + " >= '" + Cntx.GetDateSqlString( dtStart ) + "' " + sReleaseDateProp + " <= '" + Cntx.GetDateSqlString( dtEnd ) + "')";
 			string sCond2 = GetObjectStateCondition( monitor.ObjectClassName );
@@ -581,7 +583,7 @@ namespace GaldaTo {
 			Cntx.StartTransaction();
 			try {
 				AlfaDeleteSql sql = new AlfaDeleteSql( "MonitorDateReview" );
-				sql.Where = "(AND Monitor CONTAINS " + monitorRef.ToSqlString() + " PropertyDate < '" + Cntx.GetDateSqlString( DateTime.Today ) + "')";
+				sql.Where = "(AND Monitor CONTAINS " + monitorRef.ToSqlString() + " PropertyDate < '" + Cntx.GetDateSqlString( this.reviewPurgeDate ) + "')";
 				Cntx.ModelSource.ExecuteCommandSql( sql );
 				bCommit = true;
 			} finally {
