@@ -521,8 +521,8 @@ public class GanttReportDef : IAlfaXmlSerializable
     #region IAlfaXmlSerializable Membri di
 
     /// <summary>
-    /// Children are written as items, connections, the connection query, then colour rules.
-    /// LabelDef and label column settings are read but not written here.
+    /// Children are written as items, connections, the connection query, colour rules, then
+    /// LabelDef. Label column settings are not written here.
     /// </summary>
     public void WriteXml(AlfaXmlWriter writer)
     {
@@ -587,6 +587,10 @@ public class GanttReportDef : IAlfaXmlSerializable
         {
             var colorRule = (ReportColorRule)colorRules[i];
             colorRule.WriteXml(writer);
+        }
+        if (this.LabelDef != null)
+        {
+            this.LabelDef.WriteXml(writer);
         }
 
         writer.WriteEndElement();
