@@ -333,6 +333,7 @@ namespace ITPlanSolution
             // will silently lose it. The label definition is shared by reference, not cloned.
             this.name = aDef.name;
             this.paramName = aDef.paramName;
+            this.query = aDef.query;
             this.backColor = aDef.backColor;
             this.foreColor = aDef.foreColor;
             this.borderColor = aDef.borderColor;
