@@ -212,10 +212,9 @@ namespace ITPlanSolution
 						string value = aCtrl.DataSet.GetString(ind, "Name");
 						if (value != "")
 						{
-							// The comma depends on the position i, not on how many values were
-							// written. If an earlier selection is skipped, the result can start
-							// with a comma.
-							if (i > 0)
+							// The comma depends on whether a value was already written, so skipped
+							// selections do not add a separator.
+							if (result.Length > 0)
 								result += ",";
 
 							result += value;
@@ -326,11 +325,11 @@ namespace ITPlanSolution
 					var rsd = Cntx.ReleaseStatusManager.GetReleaseStatusDef("Demand");
 					// With no release status definition for Demand, the relations stay but the
 					// status is not changed.
-					if (rsd == null)
-						return;
-
-					string rStatus = rsd.RedefinedStatus;
-					Cntx.GetInstanceForUpdate(objRef).PutValue("Status", rStatus);
+					if (rsd != null)
+					{
+						string rStatus = rsd.RedefinedStatus;
+						Cntx.GetInstanceForUpdate(objRef).PutValue("Status", rStatus);
+					}
 
 				}
 				catch (Exception exc)
