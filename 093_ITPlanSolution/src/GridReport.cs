@@ -261,6 +261,9 @@ namespace ITPlanSolution
 					ret.TextBorderColor = textBorderColor;
 					ret.LegendGroup = legendGroup;
 					ret.LegendText = legendText;
+					ret.LegendTextColor = legendTextColor;
+					ret.LegendBackColor = legendBackColor;
+					ret.LegendBorderColor = legendBorderColor;
 					ret.Reference = linkRef;
 					ret.NavigationUrl = navigationUrl;
 					ret.ToolTip = toolTip;
@@ -1434,13 +1437,6 @@ namespace ITPlanSolution
 			{
 				GridReportItem subItem = subItems[i];
 				RenderItemToDiagram(aDiagram, subItem);
-				if (aCell.CellDef.LayoutType == CellLayoutType.TreeVertical || aCell.CellDef.LayoutType == CellLayoutType.TreeHorizontal)
-				{
-					if (subItem.Items.Count > 0)
-					{
-						RenderItemConnectionsToDiagram(aDiagram, subItem, aCell.CellDef);
-					}
-				}
 			}
 
 			if (aCell.CellDef.LayoutType == CellLayoutType.TreeVertical || aCell.CellDef.LayoutType == CellLayoutType.TreeHorizontal)
@@ -1488,7 +1484,6 @@ namespace ITPlanSolution
 						arrow.PenAttr.Width = subItem.LineInfo.Width;
 					}
 
-					arrow.PenAttr.Width = subItem.LineInfo.Width;
 					arrow.PenAttr.Style = subItem.LineInfo.Style;
 					arrow.PenAttr.StartCap = DiagramItemBase.ConvertToDiagramLineCap(subItem.LineInfo.StartCap);
 					arrow.PenAttr.EndCap = DiagramItemBase.ConvertToDiagramLineCap(subItem.LineInfo.EndCap);
@@ -1695,6 +1690,7 @@ namespace ITPlanSolution
 					{
 						ret.Add(refer, (settings, null, cls.Name));
 					}
+					continue;
 				}
 
 				// The selected column list always has REFSTR, STEREOTYPE and ICON, with NULL
@@ -1731,8 +1727,7 @@ namespace ITPlanSolution
 						string fullClassName = AlfaClass.ToFullClassName(cls.Name, stereotype);
 						AlfaClassSettings settings = cntx.GetClassSettings(fullClassName);
 						string icon = row.GetString(iIconColumn, false);
-						// TryAdd, because a reference may already have been added above for
-						// classes without stereotypes or icon.
+						// TryAdd, so a reference returned more than once is added only once.
 						ret.TryAdd(refer, (settings, icon, fullClassName));
 						unresolvedRefs.Remove(refer);
 					}
@@ -3655,7 +3650,7 @@ namespace ITPlanSolution
 				contentRect.Width -= defClassIconOffset;
 			}
 
-			if (anItem.IndicatorInfo != null && anItem.BaseDef.ShowIndicator)
+			if (!anItem.BaseDef.ShowMultipleIndicators && anItem.IndicatorInfo != null && anItem.BaseDef.ShowIndicator)
 			{
 				contentRect.Width -= defIndicatorOffset;
 			}
