@@ -136,7 +136,7 @@ namespace ITPlanSolution
 			{
 				AlfaStrArray templates = new AlfaStrArray();
 				// Unlike ClassName, the template list is always returned, even when it is empty.
-				templates.Set(AlfaDMDesigner.GetAvailableShapeTemplates(ms.Context, false, false, true));
+				templates.Set(AlfaDMDesigner.GetAvailableShapeTemplates(anMs.Context, false, false, true));
 				return new TypeConverter.StandardValuesCollection(templates);
 			}
 
