@@ -360,6 +360,9 @@ namespace ITPlanSolution {
             legendEntryColumn = "";
             legendGroupColumn = "";
             InitialConnectorsDisplayMode = DefaultConnectorsDisplayMode; // = ConnectorsDisplayModeType.None
+            PictureColumn = string.Empty;
+            RootConnectionsQueryDef = new GridReportConnectionsQueryDef();
+            ConnectorFieldsDefinition = new GridReportConnectorFieldsDef();
             itemInfos.Clear();
             cells.Clear();
         }
@@ -1253,7 +1256,7 @@ namespace ITPlanSolution {
                 // item in the array.
                 RectangleF sub = item.Items.GetBounds();
 
-                bounds = bounds.IsEmpty ? sub : RectangleF.Union(bounds, sub);
+                bounds = sub.IsEmpty ? bounds : bounds.IsEmpty ? sub : RectangleF.Union(bounds, sub);
             }
 
             return bounds;
