@@ -51,7 +51,7 @@ namespace ITPlanSolution
                 int index = values.IndexOf(selected);
                 if (index != -1)
                 {
-                    ds.Select(index, true);
+                    ds.Select(index + 1, true);
                 }
                 aCtrl.DataSet = ds;
             }
