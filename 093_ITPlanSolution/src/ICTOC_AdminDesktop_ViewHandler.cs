@@ -75,7 +75,7 @@ namespace ITPlanSolution
 			var mobDimensions = aCntx.CreateStringDataSet(mobInternalNames, false, false);
 			CommonUtil.TranslateStringDataSet(mobDimensions, mobTranslatedNames);
 
-			var mobCustomRelations = AdminDesktopManager.CR_GetDimensionsDataSet(Cntx, "ICTObjectCategory");
+			var mobCustomRelations = AdminDesktopManager.CR_GetDimensionsDataSet(aCntx, "ICTObjectCategory");
 			if (AlfaDataSet.IsNullOrEmpty(mobCustomRelations) == false)
 			{
 				mobDimensions.AddDataSet(mobCustomRelations, false);
@@ -128,10 +128,15 @@ namespace ITPlanSolution
 						mobElements.Where = "BelongsTo CONTAINS '" + aSrcGroup + "'";
 						var mobDataset = aCntx.GetDataSet(mobElements);
 
-						// Sub-categories are only added under the target and not taken from the
-						// source, and no loop check is done on this path.
+						// Sub-categories are taken from the source and added under the target;
+						// the target itself and groups above it stay in the source.
 						for (int i = 0; i < mobDataset.Count; i++)
-							aCntx.AddRelation(aTargetGroup, "ConsistsOf", mobDataset[i].Reference);
+						{
+							var mobSubRef = mobDataset[i].Reference;
+							if (aTargetGroup.Equals(mobSubRef) || mobCategories.Contains(mobSubRef)) continue;
+							aCntx.RemoveRelation(aSrcGroup, "ConsistsOf", mobSubRef);
+							aCntx.AddRelation(aTargetGroup, "ConsistsOf", mobSubRef);
+						}
 					}
 					else
 					{
@@ -143,6 +148,7 @@ namespace ITPlanSolution
 						if (mobCategories.Contains(anObjRef))
 							throw new AlfaSolutionException(SolTr.Translate("The inserted group is the parent of the target group."));
 
+						aCntx.RemoveRelation(aSrcGroup, "ConsistsOf", anObjRef);
 						aCntx.AddRelation(aTargetGroup, "ConsistsOf", anObjRef);
 					}
 					break;
