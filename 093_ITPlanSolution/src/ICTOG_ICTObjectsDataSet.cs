@@ -92,8 +92,11 @@ namespace ITPlanSolution
                             }
                             strSql += @"REFSTR = '" + objects[i] + @"'";
                         }
-                        // With an empty group the statement ends at WHERE.
-                        Cntx.ModelSource.ExecuteNativeSqlDirect(strSql, true);
+                        // With an empty group the statement would end at WHERE, so it is not run.
+                        if (objects.Count > 0)
+                        {
+                            Cntx.ModelSource.ExecuteNativeSqlDirect(strSql, true);
+                        }
 
                         anInfo.NextOperation = ButtonOperation.Refresh;
                         // The SQL text itself is shown to the user as the message.
