@@ -64,6 +64,11 @@ namespace ITPlanSolution
 							objects.RemoveDuplications();
 							
 							break;
+
+						default:
+							objects = new AlfaRefArray();
+
+							break;
 					}
 					
 					// Get the application of all objects
