@@ -90,7 +90,7 @@ namespace ITPlanSolution
                             //exception if an illegal artifact is added
                             //
                             throw new AlfaSolutionException(
-                                string.Format(SolTr.Translate("Cannot add {0} to {1}"), aSt.Name, cls));
+                                string.Format(SolTr.Translate("Cannot add {0} to {1}"), cls, aSt.Name));
                         };
                         //
                         //put the value 
