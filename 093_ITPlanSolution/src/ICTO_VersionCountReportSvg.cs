@@ -57,8 +57,7 @@ namespace ITPlanSolution
                 {
                     string c = Cntx.GetClassName(ds[i].Reference.ClassId);
 
-                    // For other classes, refs still holds the value from the previous row, or the
-                    // initial list on the first row.
+                    // For other classes, the item's own reference is used.
                     switch (c)
                     {
                         case "ICTObject":
@@ -72,6 +71,10 @@ namespace ITPlanSolution
                             refs = Cntx.GetAllObjectsRecursive(ds[i].Reference, "ConsistsOf");
                             refs = Cntx.GetDataSet(refs, "ICTObjects", "").GetColumnRefArray("ICTObjects");
                             refs.RemoveDuplications();
+                            break;
+
+                        default:
+                            refs = new AlfaRefArray(ds[i].Reference);
                             break;
                     }
 
