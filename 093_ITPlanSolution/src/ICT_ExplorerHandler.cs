@@ -355,7 +355,7 @@ namespace ITPlanSolution
           if (Cntx.RightsManager is not null)
             personRef = Cntx.RightsManager.PersonRef;
 
-          string imgprops = ExplorerManager.GetImageProperties(Cntx, anExplorer, "Component");
+          string imgprops = ExplorerManager.GetImageProperties(Cntx, anExplorer, "Device");
           var iconprop = ExplorerManager.AdjoinIconProperty(imgprops);
           AlfaSql sql = null;
           if (personRef.IsEmpty)
