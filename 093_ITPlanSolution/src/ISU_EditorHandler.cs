@@ -503,7 +503,7 @@ namespace ITPlanSolution
                     }
                     break;
                 case "To-Be Architecture":
-                    QuanoLix.AlfaStrArray solArchTypes = new QuanoLix.AlfaStrArray("SolutionApplication,SolutionComponent,SolutionStanfardPlatform,SolutionDevice,SolutionInformationFlow", ",");
+                    QuanoLix.AlfaStrArray solArchTypes = new QuanoLix.AlfaStrArray("SolutionApplication,SolutionComponent,SolutionStandardPlatform,SolutionDevice,SolutionInformationFlow", ",");
 
                     for (int i = 0; i < solArchTypes.Count; i++)
                     {
@@ -829,7 +829,7 @@ namespace ITPlanSolution
 
         private void FillPlatformInformationFlowsDataSet(string aBaseClassName, AlfaReference aPlatRef, AlfaCore.AlfaDataSet dsRes)
         {
-            AlfaCore.AlfaDataSet ds = PlatformManager.GetDataSet(Cntx, "Application", aPlatRef);
+            AlfaCore.AlfaDataSet ds = PlatformManager.GetDataSet(Cntx, aBaseClassName, aPlatRef);
             for (int i = 0; i < ds.Count; i++)
             {
                 dsRes.AddEmptyRow(ds[i].Reference);
