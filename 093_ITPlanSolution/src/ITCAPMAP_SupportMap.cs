@@ -299,7 +299,7 @@ namespace ITPlanSolution
 							disabled.Adjoin(selection);
 
 							Cntx.StartTransaction();
-							bool Ok = true;
+							bool Ok = false;
 							try
 							{
 								AlfaCore.AlfaInstance inst = Cntx.GetInstanceForUpdate(anObject.BaseReference);
@@ -327,7 +327,7 @@ namespace ITPlanSolution
 							disabled = disabled.Difference(selection);
 
 							Cntx.StartTransaction();
-							bool Ok = true;
+							bool Ok = false;
 							try
 							{
 								AlfaCore.AlfaInstance inst = Cntx.GetInstanceForUpdate(anObject.BaseReference);
@@ -359,7 +359,7 @@ namespace ITPlanSolution
 							}
 
 							Cntx.StartTransaction();
-							bool Ok = true;
+							bool Ok = false;
 							try
 							{
 								AlfaCore.AlfaInstance inst = Cntx.GetInstanceForUpdate(anObject.BaseReference);
@@ -379,7 +379,7 @@ namespace ITPlanSolution
 					case "EnableAllCaps":
 						{
 							Cntx.StartTransaction();
-							bool Ok = true;
+							bool Ok = false;
 							try
 							{
 								AlfaCore.AlfaInstance inst = Cntx.GetInstanceForUpdate(anObject.BaseReference);
