@@ -100,7 +100,7 @@ namespace ITPlanSolution
                 // deepest level is 3, TreeLevel becomes 5.
                 newDS.Info.TreeLevel = maxTreeLevel + 2;
 
-                if (sSearchStr != "" && curDataSet != null)
+                if (sSearchStr != "")
                 {
                     SetToSearchString(anObject, newDS, sSearchStr);
                 }
