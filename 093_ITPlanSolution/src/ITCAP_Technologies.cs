@@ -83,7 +83,7 @@ namespace ITPlanSolution
 		{
             try
             {
-                AlfaSql cmd = new AlfaDeleteSql("ITCapUsage");
+                AlfaSql cmd = new AlfaSql("ITCapUsage", "Capability", "Capability");
                 cmd.Where = "(AND Location IS NULL Capability CONTAINS '" + anObject.BaseReference + "' Technology CONTAINS '" + anInfo.Reference + "')";
 
                 // Kontrollera om det redan finns en relation definierad, i såna fall skall vi inte lägga till en ny.
