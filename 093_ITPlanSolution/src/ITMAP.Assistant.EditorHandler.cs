@@ -49,7 +49,7 @@ namespace ITPlanSolution
 				xNamePl = SolTr.Translate("Business Processes");
 				if (map.XClass.Equals("Domain"))
 				{
-					xName = SolTr.Translate("Domains");
+					xName = SolTr.Translate("Domain");
 					xNamePl = SolTr.Translate("Domains");
 				}
 
@@ -242,9 +242,7 @@ namespace ITPlanSolution
 					ds[ds.Count - 1][0].TranslatedDatum = label;
 
 
-					// Two empty rows are added but only the second is filled, so one row stays
-					// blank.
-					ds.AddEmptyRow();
+					// Each empty row added here is filled at once.
 					ds.AddEmptyRow();
 					label = string.Format(SolTr.Translate("Create Strategic Business Supports from Tactical Business Supports in {0}."), yNamePl);
 					ds.PutValue(ds.Count - 1, "Name", "6");
@@ -277,9 +275,7 @@ namespace ITPlanSolution
 				if (yObjectOperations && map is ITMasterMap) {
 					ITMasterMap mp = (ITMasterMap)map;
 
-					// An extra empty row is added here and again inside the check, so blank rows
-					// appear in the list.
-					ds.AddEmptyRow();
+					// The strategic delete row is added only when a strategy is set.
 					if (!mp.StrategyRef.IsEmpty)
                     {
 						ds.AddEmptyRow();
