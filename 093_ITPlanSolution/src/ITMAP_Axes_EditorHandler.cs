@@ -283,14 +283,14 @@ namespace ITPlanSolution
             {
                // Moving down goes back to front for the same reason; a row at the bottom wraps to
                // the top. With rows A,B,C and C selected, the result is C,A,B. Count is read after
-               // RemoveAt, so newIndex equal to it means the row was last.
+               // RemoveAt, so newIndex above it means the row was last.
                for (int i = selectedRefs.Count - 1; i >= 0; i--)
                {
                   int currIndex = ds.Rows.IndexOf(selectedRefs[i]);
                   AlfaDataSetRow aRow = ds[currIndex];
                   ds.Rows.RemoveAt(currIndex);
                   int newIndex = currIndex + 1;
-                  if (newIndex < ds.Count)
+                  if (newIndex <= ds.Count)
                   {
                      ds.Rows.Insert(newIndex, aRow);
                   }
