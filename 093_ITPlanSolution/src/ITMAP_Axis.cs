@@ -67,7 +67,12 @@ namespace ITPlanSolution
 
                 // With no objects, the cached dataset stays empty, and later calls return that
                 // empty cache.
-                if (list == null) return;
+                if (list == null)
+                {
+                    anObject.DataSet = Cntx.CreateDataSet();
+                    anObject.DataSet.CopyFrom(ds);
+                    return;
+                }
 
                 for (int i = 0; i < list.Count; i++)
                 {
