@@ -60,6 +60,12 @@ namespace ITPlanSolution
                                    " XObject ContainsOR '" + xObjects.ToCommaString() + "'" +
                                    " YObject ContainsOR '" + yObjects.ToCommaString() + "' )";
                             bsDataSet = Cntx.GetDataSet(bs);
+
+                            AlfaSql obs = new AlfaSql("BusinessSupport", "");
+                            obs.Where = "(AND XObject ContainsOR '" + xObjects.ToCommaString() + "'" +
+                                   " YObject ContainsOR '" + yObjects.ToCommaString() + "' )";
+                            if (bsDataSet != null)
+                                bsDataSet.AddDataSet(Cntx.GetDataSet(obs), false);
                             break;
                         }
                     case "ITSolutionMap":
