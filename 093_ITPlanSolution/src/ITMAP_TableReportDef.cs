@@ -333,8 +333,10 @@ namespace ITPlanSolution
 			AlfaStrArray stra = new AlfaStrArray();
 			if(stra.Contains(xObject))
 				throw new QuanoLix.AlfaSolutionException(SolTr.Translate("The X-Object is invalid or another object has the same value."));
+			stra.Add(xObject);
 			if(stra.Contains(yObject))
 				throw new QuanoLix.AlfaSolutionException(SolTr.Translate("The Y-object is invalid or another object has the same value."));
+			stra.Add(yObject);
 			if(stra.Contains(zObject))
 				throw new QuanoLix.AlfaSolutionException(SolTr.Translate("The Z-object is invalid or another object has the same value."));
 
