@@ -407,7 +407,7 @@ namespace ITPlanSolution
 		{
             // A cancelled dialog leaves every stored property as it was; the temporary selections
             // are simply dropped.
-            if (bRes == false)
+            if (bRes == false || mapViewInst == null || mapInst == null)
                 return;
             try
             {
