@@ -31,6 +31,7 @@ namespace ITPlanSolution
             {
                 // Cleared first so an early return leaves an empty list rather than stale rows.
                 anObject.DataSet = null;
+                planRef = AlfaReference.Empty;
 
                 ReadDefinition(anObject);
 
