@@ -332,13 +332,13 @@ namespace ITPlanSolution
         {
           AlfaReference bsRef = refs[i];
           AlfaReference objRef = Cntx.GetRefValue(bsRef, "Object");
-          // A virtual ICT object exists only for its support rows. It is deleted when the query
-          // finds at most one tactical support row, taken to be the one about to be deleted. The
-          // check counts tactical support only, even when the row being deleted is strategic.
+          // A virtual ICT object exists only for its support rows. It is deleted when the queries
+          // find at most one tactical or strategic support row, taken to be the one about to be deleted.
           if (Cntx.GetClassName(objRef) == "ICTObjectVirtual")
           {
             AlfaDataSet objects = Cntx.GetDataSet(new AlfaSql("TacticalBusinessSupport", "") { Where = "Object Contains '" + objRef + "'" });
-            if (objects.Count <= 1) // this object has not usage in TacticalBusinessSupport, so the object shall be deleted
+            AlfaDataSet strategicObjects = Cntx.GetDataSet(new AlfaSql("StrategicBusinessSupport", "") { Where = "Object Contains '" + objRef + "'" });
+            if (objects.Count + strategicObjects.Count <= 1) // this object has no other usage in business support, so the object shall be deleted
               Cntx.DeleteInstance(objRef);
           }
           // The support instance is deleted after its application, whose usage query above still
