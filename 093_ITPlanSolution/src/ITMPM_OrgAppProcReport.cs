@@ -123,7 +123,7 @@ namespace ITPlanSolution
             if(this.map.XClass == "Domain")
                 xRefs = Cntx.GetRefArrayValue(map, "XObjects2");
             AlfaDataSet dsSupp = GetApplicationDataSet(planRef, appRef, xRefs, yRef, aStart, anEnd);
-            Hashtable htSupp = ObjectLifeCycleManager.GetObjectsLifeCycleAsHash(Cntx, dsSupp.GetRowsReferences());
+            Hashtable htSupp = dsSupp == null ? new Hashtable() : ObjectLifeCycleManager.GetObjectsLifeCycleAsHash(Cntx, dsSupp.GetRowsReferences());
             // Rows are sorted by LevelIDNum. That column is then dropped so the row image is built
             // from LevelID and Name only.
             AlfaDataSet dsProcess = Cntx.GetDataSet(xRefs, "LevelID,Name", "LevelIDNum");
@@ -137,9 +137,9 @@ namespace ITPlanSolution
                 objectColors.SetGanttRowStyle(row, refs.Reference);
                 DateTime tmpStart = DateTime.MinValue;
                 DateTime tmpEnd = DateTime.MinValue;
-                int suppIndex = GetProcessSupport(dsSupp, dsProcess[i].Reference, ref tmpStart, ref tmpEnd);
+                int suppIndex = dsSupp == null ? -1 : GetProcessSupport(dsSupp, dsProcess[i].Reference, ref tmpStart, ref tmpEnd);
                 // A process with no matching support keeps an empty row.
-                if (tmpStart == DateTime.MinValue || anEnd == DateTime.MinValue)
+                if (tmpStart == DateTime.MinValue || tmpEnd == DateTime.MinValue)
                     continue;
                 // -1 here means several supports exist. They are drawn as one process bar from the
                 // earliest start to the latest end.
@@ -198,6 +198,8 @@ namespace ITPlanSolution
                     dsSupp = dsSuppOp;
             }
             
+            if (dsSupp == null)
+                return null;
             // The date filter is applied to the merged rows.
             ITMap.SetDateFilter(dsSupp, aStart, anEnd);
             // The loop walks backwards, so removing a row does not shift rows not yet visited.
