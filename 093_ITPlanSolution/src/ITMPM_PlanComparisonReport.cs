@@ -86,6 +86,7 @@ namespace ITPlanSolution
 				
 				AlfaDataSet ds1 = masterMap.States;
 				AlfaDataSet xyRefList = masterMap.Objects;
+				ITMasterMap masterMap1 = masterMap;
 				
 				// The second plan reuses the same filter settings as the first, so both state
 				// lists are built under identical conditions and their keys can be compared.
@@ -223,17 +224,17 @@ namespace ITPlanSolution
 						
 						row.Reference = ds1[i].Reference;
 						
-						// masterMap now holds the second plan, so X and Y captions come from its
+						// masterMap1 holds the first plan, so X and Y captions come from its
 						// lists; an X or Y object missing there leaves the cell empty.
-						int idx = masterMap.XObjects.Rows.IndexOf(xRef);
+						int idx = masterMap1.XObjects.Rows.IndexOf(xRef);
 						
 						if (idx != -1)
-							ds.SetValue(row, "XObject", masterMap.XObjects.GetRefImage(idx, " "));
+							ds.SetValue(row, "XObject", masterMap1.XObjects.GetRefImage(idx, " "));
 							
-						idx = masterMap.YObjects.Rows.IndexOf(yRef);
+						idx = masterMap1.YObjects.Rows.IndexOf(yRef);
 						
 						if (idx != -1)
-							ds.SetValue(row, "YObject", masterMap.YObjects.GetRefImage(idx, " "));
+							ds.SetValue(row, "YObject", masterMap1.YObjects.GetRefImage(idx, " "));
 							
 						// The object caption is taken from the plan the row came from: xyRefList
 						// here, xyRefList2 in the loop below.
