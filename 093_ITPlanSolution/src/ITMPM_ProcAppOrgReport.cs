@@ -119,7 +119,7 @@ namespace ITPlanSolution
 			
 			// meetsSupportDataSet may be null when the X object has no sub objects or neither
 			// support type is shown.
-			Hashtable hash = ObjectLifeCycleManager.GetObjectsLifeCycleAsHash(Cntx, meetsSupportDataSet.GetRowsReferences());
+			Hashtable hash = meetsSupportDataSet == null ? new Hashtable() : ObjectLifeCycleManager.GetObjectsLifeCycleAsHash(Cntx, meetsSupportDataSet.GetRowsReferences());
 			
 			AlfaDataSet yObjectsDataSet = CommonUtil.GetDataSetEx(Cntx, yObjects, "Name", "");
 				
@@ -134,7 +134,7 @@ namespace ITPlanSolution
 				DateTime tmpStart = DateTime.MinValue;
 				DateTime tmpEnd = DateTime.MinValue;
 				
-				int idx = GetOrgaSupport(meetsSupportDataSet, yObjectsDataSet[i].Reference, ref tmpStart, ref tmpEnd);
+				int idx = meetsSupportDataSet == null ? -1 : GetOrgaSupport(meetsSupportDataSet, yObjectsDataSet[i].Reference, ref tmpStart, ref tmpEnd);
 				
 				// A Y object with no dated support under it gets a labelled row but no bar.
 				if (tmpStart == DateTime.MinValue || tmpEnd == DateTime.MinValue)
