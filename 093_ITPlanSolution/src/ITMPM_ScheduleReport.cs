@@ -146,7 +146,7 @@ namespace ITPlanSolution
 			map.States.Sort();
 			AlfaRefArray apps = map.States.GetColumnRefArray( "Object" );
 			// Keeps only application references, so the query below looks up only applications.
-			apps.RemoveIfClass( iApp );
+			apps.RemoveIfClass( iApp, false );
 			// The column is added before the early return on no applications, so it exists (empty)
 			// on every nonempty state set.
 			map.States.AddColumn( "ICTObject", AlfaValueType.Reference );
