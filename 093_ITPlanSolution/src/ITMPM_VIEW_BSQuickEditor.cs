@@ -233,9 +233,8 @@ namespace ITPlanSolution
                     else
                     {
                         // An aspect that belongs to the y object but not to this x/y pair is
-                        // greyed out, yet its editable flag follows bReadOnly, unlike the case
-                        // with no aspects at all, where the cell is always read-only.
-                        AlfaDataSetCellInfo cellInfo = app_bs.CreateCellInfo(rowIndex, colIndex, bReadOnly);
+                        // greyed out and always read-only, like the case with no aspects at all.
+                        AlfaDataSetCellInfo cellInfo = app_bs.CreateCellInfo(rowIndex, colIndex, true);
                         cellInfo.BgColor = Color.WhiteSmoke;
                     }
                 }
