@@ -36,7 +36,7 @@ namespace ITPlanSolution
                 props.AddPrefix(prefix);
 
                 AlfaSql aAlfaSql = new AlfaSql("TacticalBusinessSupport", "TacticalBusinessSupport.Object,TacticalBusinessSupport.XObject,TacticalBusinessSupport.YObject," +
-                    "Application.Name Application.Version,ICTObject.Name,ICTObjectVirtual.Name,ORGPROVIDER.Name,SystemBuildingBlock.Name,BusinessProcess.LevelID,BusinessProcess.Name,Domain.LevelID,Domain.Name,OrgaUnit.Name,MarketProduct.Name," + props.ToCommaString(), "");
+                    "Application.Name,Application.Version,ICTObject.Name,ICTObjectVirtual.Name,ORGPROVIDER.Name,SystemBuildingBlock.Name,BusinessProcess.LevelID,BusinessProcess.Name,Domain.LevelID,Domain.Name,OrgaUnit.Name,MarketProduct.Name," + props.ToCommaString(), "");
                 // Each reference can point to several classes, so every possible target is
                 // left-joined; only the matching join fills a name.
                 aAlfaSql.Join = "LeftJoin Application ON TacticalBusinessSupport.Object = Application.RefStr" +
@@ -109,7 +109,7 @@ namespace ITPlanSolution
                 }
 
                 dataSet.RemoveColumns("TacticalBusinessSupport.Object,TacticalBusinessSupport.XObject,TacticalBusinessSupport.YObject," +
-                    "Application.Name Application.Version,ICTObject.Name,ICTObjectVirtual.Name");
+                    "Application.Name,Application.Version,ICTObject.Name,ICTObjectVirtual.Name");
 
                 // Rows are sorted on all columns in column order, so the display columns added
                 // earlier come ahead of the extended properties in the sort.
