@@ -2079,14 +2079,19 @@ namespace ITPlanSolution
         // backwards.
         AlfaDataSetRow row = (AlfaDataSetRow)hash[ds[i].Reference];
         if (row == null)
+        {
           hash[ds[i].Reference] = ds[i];
+          string firstRefs = ds[i].GetString(iRef, true);
+          if (aUsedAspects != null && !string.IsNullOrEmpty(firstRefs))
+            aUsedAspects[firstRefs] = firstRefs;
+        }
         else
         {
           string aspectRefs = ds[i].GetString(iRef, true);
           if (!string.IsNullOrEmpty(aspectRefs))
           {
-            // Only the aspects of merged rows are recorded in aUsedAspects, never those of the
-            // surviving row, and a joined list from an earlier merge can be stored as one key.
+            // The aspect of each merged row is recorded in aUsedAspects here, and that of the
+            // surviving row when it is first met.
             if (aUsedAspects != null)
               aUsedAspects[aspectRefs] = aspectRefs;
             string tmpRefs = row.GetString(iRef, true);
