@@ -25,8 +25,8 @@ namespace ITPlanSolution
                 // skulle vi skapa en ny underkatalog till en katalog skall på detta vis relateras till
                 // dennes rot.
                 string sParentClass = Cntx.GetClassName(anObject.BaseReference);
-                // Stays Empty when the base is neither an ITPlan nor an ITMapFolder, and that
-                // Empty reference is still passed to AddRelation.
+                // Stays Empty until the base is found to be an ITPlan or an ITMapFolder; any other
+                // base is rejected.
                 QuanoLix.AlfaReference rParentRef = QuanoLix.AlfaReference.Empty;
 
                 switch (sParentClass)
@@ -45,6 +45,9 @@ namespace ITPlanSolution
                             rParentRef = Cntx.GetRefValue(anObject.BaseReference, "ITPlan");
                             break;
                         }
+
+                    default:
+                        throw new QuanoLix.AlfaSolutionException(SolTr.Translate("A folder must be created under an ITPlan or an ITMapFolder."));
                 }
 
                 Cntx.AddRelation(anInfo.Reference, "ITPlan", rParentRef);
