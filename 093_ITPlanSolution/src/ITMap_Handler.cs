@@ -1190,9 +1190,9 @@ namespace ITPlanSolution
                             TimeSpan durationt = timeInfo2.End.Subtract(timeInfo2.Start);
                             // Offset and width are fractions of the whole range in days. E.g.
                             // range of 100 days, item from day 20 to day 50: offset 0.2, width
-                            // 0.3. A range under one day has Days 0 and gives non-finite values.
-                            item2.DetailsOffset = offsett.Days * 1f / (totalt.Days * 1f);
-                            item2.DetailsWidth = durationt.Days * 1f / (totalt.Days * 1f);
+                            // 0.3. Parts of a day are counted, so a range under one day works too.
+                            item2.DetailsOffset = (float)(offsett.TotalDays / totalt.TotalDays);
+                            item2.DetailsWidth = (float)(durationt.TotalDays / totalt.TotalDays);
                         }
                     }
                 }
@@ -1535,10 +1535,10 @@ namespace ITPlanSolution
                 return;
             }
             CreateBluePrintItems(anObject);
-            // Blueprint rows do not accept dropped supports.
-            for (int r2 = 1 + bluePrintOffset; r2 < anObject.MatrixSize.Height; r2++)
+            // Blueprint rows (columns in YX) do not accept dropped supports.
+            for (int r2 = 1 + (map.Axis == "YX" ? 0 : bluePrintOffset); r2 < anObject.MatrixSize.Height; r2++)
             {
-                for (int c2 = 1; c2 < anObject.MatrixSize.Width; c2++)
+                for (int c2 = 1 + (map.Axis == "YX" ? bluePrintOffset : 0); c2 < anObject.MatrixSize.Width; c2++)
                 {
                     anObject.GetCell(r2, c2).AllowedCategory = "BSCell";
                 }
@@ -2103,7 +2103,7 @@ namespace ITPlanSolution
                         }
                         else
                         {
-                            item = anObject.CreateItem(col, row, new AlfaRefImage(ds[ids2[i]].Reference, txt));
+                            item = anObject.CreateItem(row, col, new AlfaRefImage(ds[ids2[i]].Reference, txt));
                         }
                         item.Category = "NP";
                         item.Picture = "Edit";
