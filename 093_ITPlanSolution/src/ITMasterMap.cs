@@ -675,7 +675,7 @@ namespace ITPlanSolution
                     sbsObjRefs.RemoveEmpty();
                     sbsObjRefs.RemoveDuplications();
 
-                    sql = new AlfaSql("SolutionBusinessSupport", "XObject,YObject,Object");
+                    sql = new AlfaSql("SolutionBusinessSupport", "XObject,YObject,Object,StartDate,EndDate,ObjectState");
                     // Finds every solution support that shares a project and an object with the
                     // selected items, not only the selected items themselves.
                     sql.Where = "(AND Project ContainsOR '" + sbsProjectRefs.ToCommaString() +
