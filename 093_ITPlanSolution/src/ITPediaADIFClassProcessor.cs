@@ -406,10 +406,14 @@ namespace ITPlanSolution
 					if (!aVal.Defined()) continue;
 					lstConditions.Add($"{aKey.Key} = '{aVal.ToString().Replace("'", "''")}'");
 				}
-				// A selected row with every key undefined gives "()", which makes the SQL invalid.
+				// A selected row with every key undefined adds no group, since it cannot match.
+				if (lstConditions.Count == 0)
+					continue;
 				var aClause = "(" + string.Join(" AND ", lstConditions) + ")";
 				lstOrConditions.Add(aClause);
 			}
+			if (lstOrConditions.Count == 0)
+				return null;
 			var sFetchConditions = string.Join(" OR ", lstOrConditions);
 
 			var lstSelect = new List<string>(dtKeyColmns.Keys);
