@@ -40,28 +40,27 @@ namespace ITPlanSolution
                 
                 aSubClassInfo.colITPObjID = anSubClassMapping.KeyAttr.FirstOrDefault();
 
-                // Stops at the first primary entry column that maps to this subclass and differs
-                // from the ID column; that column becomes the name column.
+                // The first primary entry column that maps to this subclass and differs
+                // from the ID column becomes the name column.
                 foreach (ADIF_Attribute? anAttr in anPrimaryEntry.Attributes)
                 {
-                    if (string.IsNullOrWhiteSpace(aSubClassInfo.colITPObjName) == false)
+                    if (string.IsNullOrWhiteSpace(aSubClassInfo.colITPObjName) == false && string.IsNullOrWhiteSpace(aSubClassInfo.colAlfaClassObjID) == false)
                         break;
                     foreach (ITPediaAttributeMapping itm in anSubClassMapping.Attributes)
                     {
-                        if (string.IsNullOrWhiteSpace(aSubClassInfo.colITPObjName) == false)
+                        if (string.IsNullOrWhiteSpace(aSubClassInfo.colITPObjName) == false && string.IsNullOrWhiteSpace(aSubClassInfo.colAlfaClassObjID) == false)
                             break;
                         if (string.Equals(anAttr.DBColumn, itm.ItpAttr, StringComparison.OrdinalIgnoreCase))
                         {
-                            if(!string.Equals(aSubClassInfo.colITPObjID, anAttr.DBColumn, StringComparison.OrdinalIgnoreCase))
+                            if(string.IsNullOrWhiteSpace(aSubClassInfo.colITPObjName) && !string.Equals(aSubClassInfo.colITPObjID, anAttr.DBColumn, StringComparison.OrdinalIgnoreCase))
                             {
                                 aSubClassInfo.colITPObjName = anAttr.DBColumn;
                                 aSubClassInfo.colAlfaClassObjName = itm.AlfaAttr;
                             }
                             
                         }
-                        // The repository ID attribute can still be set on a later pass, but the
-                        // loops stop once a name column is found, so it is set only if it comes up
-                        // before then.
+                        // The repository ID attribute can still be set on a later pass; the
+                        // loops stop once both the name column and the ID attribute are found.
                         if(string.Equals(aSubClassInfo.colITPObjID, itm.ItpAttr, StringComparison.OrdinalIgnoreCase) == true)
                         {
                             aSubClassInfo.colAlfaClassObjID = itm.AlfaAttr;
