@@ -271,8 +271,8 @@ namespace ITPlanSolution
 		[AlfaMethod("ClassHandler", "OnChangeMandates")]
 		public void OnChangeMandates(AlfaReference aRef, int aMask)
 		{
-			// Any exception while collecting or updating the related objects is caught and
-			// discarded. Objects updated before the failure keep the new mask, and the rest keep
+			// Any exception while collecting or updating the related objects is passed on to the
+			// caller. Objects updated before the failure keep the new mask, and the rest keep
 			// their old one.
 			try
 			{
@@ -287,6 +287,7 @@ namespace ITPlanSolution
 			catch (Exception e)
 			{
 				string tmp = e.Message;
+				throw;
 			}
 		}
 	}
@@ -524,6 +525,7 @@ namespace ITPlanSolution
 			catch (Exception e)
 			{
 				string tmp = e.Message;
+				throw;
 			}
 		}
 	}
@@ -594,6 +596,7 @@ namespace ITPlanSolution
 			catch (Exception e)
 			{
 				string tmp = e.Message;
+				throw;
 			}
 		}
 	}
