@@ -72,6 +72,7 @@ namespace ITPlan.ObjectViews.IndicatorWidgetViews
 			{
 				// la vista fue llamada como una evaluación local y se debe buscar el indicador en los indicadores particulares del objeto
 				string baseStereotypeName = Cntx.GetClassAndStereotypeName(baseRef);
+				_isGlobalEvaluation = false;
 				// Local lookup is keyed by class and stereotype name, so a base reference without
 				// one cannot be resolved.
 				if (string.IsNullOrEmpty(baseStereotypeName))
