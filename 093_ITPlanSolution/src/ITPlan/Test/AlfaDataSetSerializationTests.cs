@@ -35,7 +35,7 @@ public class AlfaDataSetSerializationTests : AlfaExecutable
 			// Only the row count is checked here; cell values are compared in the other tests.
 			if (rowCount != ds2.Count)
 			{
-				t.WriteLogInfo($"the expected rows count was {rowCount}, but {ds2.Count} observed");
+				t.WriteLogError($"the expected rows count was {rowCount}, but {ds2.Count} observed");
 			}
 		}
 	}
