@@ -197,6 +197,7 @@ namespace ITPlanCompliance
 			sql.Where = "(AND Gate = '" + aNewGate.Name + "' Artifact CONTAINS '" + artRef + "')";
 
 			AlfaDataSet ds = cntx.GetDataSet(sql);
+			bool reused = !AlfaDataSet.IsNullOrEmpty(ds);
 			// An existing instance for this gate and artifact is reused, so repeated calls do not
 			// create a second one.
 			if (AlfaDataSet.IsNullOrEmpty(ds))
@@ -210,8 +211,8 @@ namespace ITPlanCompliance
 			int docClassId = cntx.GetClassId("ALFA_IDOCUMENT");
 			int uriClassId = cntx.GetClassId("ALFA_URI");
 
-			// Only defined composition properties are carried over.
-			for (int i = 0; i < aGateInst.Class.GlobalProperties.Count; i++)
+			// Only defined composition properties are carried over, and only to a newly created instance.
+			for (int i = 0; !reused && i < aGateInst.Class.GlobalProperties.Count; i++)
 			{
 				if (!aGateInst.Properties[i].Defined())
 					continue;
