@@ -132,7 +132,7 @@ namespace ITPlanCompliance
 			set { bSubmit = value; }
 		}
 
-		public string ToString()
+		public override string ToString()
 		{
 			return name;
 		}
