@@ -201,7 +201,7 @@ namespace ITPlanSolution
             try
             {
                 anObject.DataSet = null;
-                string mainCols = "ID,Name,Status,StartDate,EndDate";
+                string mainCols = "ID,Name,Number,Status,StartDate,EndDate";
                 string sortBy = "Name,Status,StartDate,EndDate";
                 // The search string gets automatic wildcards from the search manager.
                 string sStr = Cntx.GetStrValue(anObject.ContextReference, "SearchString").Trim();
@@ -213,7 +213,9 @@ namespace ITPlanSolution
                 statuses.Remove("");
                 AlfaSql sql = new AlfaSql("Deployment", mainCols, sortBy);
                 // Only deployments whose ResponsibleUser contains the current user are listed.
-                sql.Where = "ResponsibleUser Contains " + Cntx.ModelSource.User.Reference.ToSqlString();
+                sql.Where = "(AND ResponsibleUser Contains " + Cntx.ModelSource.User.Reference.ToSqlString() + " ";
+                AddFilter(sql, sStr, statuses, "", DateTime.MinValue);
+                sql.Where += ")";
 
                 AlfaDataSet ds = Cntx.GetDataSet(sql);
                 ds.Info = new AlfaDataSetInfo();
