@@ -132,6 +132,21 @@ namespace ITPlanSolution
 			try
 			{
 				classDefs.Clear();
+				newInstances = new AlfaInstArray();
+				instancesToUpdate = new AlfaInstArray();
+				newRelations = new AlfaSlimRelationArray();
+				instancesToDelete = new AlfaRefArray();
+				relationsToDelete = new AlfaSlimRelationArray();
+				beforeSqlCommands = new AlfaObjectArray();
+				afterSqlCommands = new AlfaObjectArray();
+				iIndicator = 1;
+				iPrjIndicator = 1;
+				iRole = 1;
+				iCost = 1;
+				iMilestone = 1;
+				iSkillRequest = 1;
+				iBDU = 1;
+				bRescanProcess = false;
 				warnings.Clear();
 				errors.Clear();
 				infos.Clear();
@@ -1508,6 +1523,7 @@ namespace ITPlanSolution
 						if (AlfaValue.IsNullOrEmpty(av))
 						{
 							errors.Add(SolTr.Translate("The project stereotype has not been defined."));
+							break;
 						}
 						if (av.Type != AlfaValueType.String)
 						{
@@ -1544,6 +1560,7 @@ namespace ITPlanSolution
 						if (AlfaValue.IsNullOrEmpty(obj) || AlfaValue.IsNullOrEmpty(data))
 						{
 							errors.Add(SolTr.Translate("The business data usage has an undefined business object or business data."));
+							break;
 						}
 						// An existing usage with the same object and data is deleted before the
 						// insert, inside the same transaction, so the pair does not end up stored
