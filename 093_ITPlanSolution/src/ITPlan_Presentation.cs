@@ -183,7 +183,7 @@ namespace ITPlanSolution
 					anObject.EnableButton("SaveChanges", false);
 				}        
 
-				if (searchStr != "" && currDataSet != null)
+				if (searchStr != "")
 				{
 					SetToSearchString(anObject, ds, searchStr);
 				}
@@ -693,11 +693,11 @@ namespace ITPlanSolution
 					case "SetPrimary":
 						// The owner's primary flag is cleared first, so at most one presentation
 						// per owner ends up primary.
-						RemovePresentationPrimary(anObject.BaseReference); 
+						RemovePresentationPrimary(Cntx.GetRefValue(anInfo.Reference, "Owner")); 
 						SetPresentationPrimary(anInfo.Reference);
 						break; 
 					case "RemovePrimary":
-						RemovePresentationPrimary(anObject.BaseReference); 
+						RemovePresentationPrimary(Cntx.GetRefValue(anInfo.Reference, "Owner")); 
 						break; 
 					
 					case "CopyPresentation":
