@@ -92,7 +92,7 @@ namespace ITPlanSolution {
 						}
 					case "ITPLC_PoliciesDueForReview": {
 							AlfaSql sql = new AlfaSql( "ITPolicy", ent.ShowProps, ent.ShowProps );
-							sql.Where = $"NextReviewDate >= {AlfaSql.GetDateSql( DateTime.Today, Cntx.ModelSource.DatabaseDriver )}";
+							sql.Where = $"NextReviewDate <= {AlfaSql.GetDateSql( DateTime.Today, Cntx.ModelSource.DatabaseDriver )}";
 
 							anObject.DataSet = Cntx.GetDataSet( sql );
 							CommonUtil.TranslateStereotype(Cntx, anObject.DataSet, "Stereotype" );
