@@ -164,9 +164,8 @@ namespace ITPlanSolution
                     // The edited name is written back to the virtual object, so both carry the
                     // same name.
                     AlfaInstance editInst = Cntx.GetInstanceForUpdate(curRef);
-                    if (editInst == null)
-                        return;
-                    editInst.PutValue("Name", aVal);
+                    if (editInst != null)
+                        editInst.PutValue("Name", aVal);
                 }
                 if (strClass == "TacticalBusinessSupport")
                     BusinessSupportManager.ValidateBusinessSupportObject(Cntx, aView.BaseReference);
