@@ -26,7 +26,7 @@ public class ITSM_DemandReport : ObjectRelationDataSet
             AlfaRefArray yObjectRefs = ds.GetColumnRefArray("YObjects1");
             yObjectRefs.Adjoin(ds.GetColumnRefArray("YObjects2"));
             yObjectRefs.RemoveDuplications();
-            if (xObjectRefs.Count == 0 || yObjectRefs.Count == 0)
+            if (xObjectRefs.Count == 0 && yObjectRefs.Count == 0)
             {
                 return;
             }
@@ -99,10 +99,15 @@ public class ITSM_DemandReport : ObjectRelationDataSet
             for (int i = 0; i < ds.Count; i++)
             {
                 AlfaReference denRef = ds[i].Reference;
-                if (denRow == null || !denRow.Reference.Equals(denRef))
+                int denIndex = resDs.Rows.IndexOf(denRef);
+                if (denIndex == -1)
                 {
                     denRow = resDs.AddEmptyRow(denRef);
                     ds.CopyRowValues(ds[i], denRow, names);
+                }
+                else
+                {
+                    denRow = resDs[denIndex];
                 }
 
                 AlfaReference objRef = ds.GetReference(i, "DemandArch.Object");
