@@ -113,14 +113,16 @@ namespace ITPlanSolution
 				for( int i=0; i<ds1.Count; i++ )
 				{
 					AlfaReference r = ds1[ i ].Reference;
-					// The query returns one row per project and object pair; consecutive rows of
-					// the same project share one parent row. This grouping depends on rows of a
-					// project arriving next to each other in the sort order.
-					if( row == null || !row.Reference.Equals( r ) )
+					// The query returns one row per project and object pair; all rows of the
+					// same project share one parent row, wherever they appear in the sort order.
+					int rowIndex = ds.Rows.IndexOf( r );
+					if( rowIndex == -1 )
 					{
 						row = ds.AddEmptyRow( r );
 						ds1.CopyRowValues( ds1[i], row, namesS );
 					}
+					else
+						row = ds[ rowIndex ];
 
 					AlfaReference obj = ds1.GetReference( i, "ProjectArch.Object" );
 					int index = ds3.Rows.IndexOf( obj );
