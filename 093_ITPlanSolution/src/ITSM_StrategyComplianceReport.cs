@@ -71,9 +71,10 @@ namespace ITPlanSolution
 				anObject.IncludedItems = true;
 				CreateLegend( anObject );
 				
-				// Clears the hidden-object caption set above; the timing text is shown only for
+				// Keeps the hidden-object caption set above for map views; the timing text is shown only for
 				// maps with more than 1000 states.
-				anObject.CaptionBarString = "";
+				if( baseClassName != "ITMapView" )
+					anObject.CaptionBarString = "";
 				if( map.States.Count > 1000 )
 				{
 					DateTime endTime = DateTime.Now;
