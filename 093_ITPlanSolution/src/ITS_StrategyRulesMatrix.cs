@@ -291,12 +291,12 @@ namespace ITPlanSolution
 
                 if (sourceRelName != "" && targetRelName != "")
                 {
-                    Cntx.AddRelation(sourceRuleRef, targetRelName, anInfo.Reference);
+                    Cntx.AddRelation(targetRuleRef, sourceRelName, anInfo.Reference);
                     // Without Copy the object is moved, so after being added it is removed from
                     // the other cell.
                     if (!dinfo.Copy)
                     {
-                        Cntx.RemoveRelation(targetRuleRef, sourceRelName, anInfo.Reference);
+                        Cntx.RemoveRelation(sourceRuleRef, targetRelName, anInfo.Reference);
                     }
                 }
             }
