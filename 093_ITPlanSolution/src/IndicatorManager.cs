@@ -210,10 +210,11 @@ namespace ITPlanSolution
             {
                 return false;
             }
-            // Every "-" splits the text, so a negative bound such as "Number:-5-10" yields three
-            // parts and the method returns false instead of an interval.
-            AlfaStrArray values = new AlfaStrArray(strVal.Replace("Number:", ""), '-');
-            if(values.Count == 2)
+            // The text splits at the first "-" that is neither a leading minus sign nor part of an
+            // exponent, so a negative bound such as "Number:-5-10" still yields two parts. Text
+            // with no such "-" splits at its first one, so "Number:-10" gives an empty lower part.
+            string[] values = SplitInterval(strVal.Replace("Number:", ""));
+            if(values.Length == 2)
             {
                 // A part that does not parse leaves its ref argument unchanged, yet the method
                 // still returns true when there are two parts. Callers get back whatever min or
@@ -233,6 +234,15 @@ namespace ITPlanSolution
                 return true;
             }
             return false;
+        }
+        private static string[] SplitInterval(string text)
+        {
+            int sep = text.Length > 1 ? text.IndexOf('-', 1) : -1;
+            while (sep > 0 && (text[sep - 1] == 'E' || text[sep - 1] == 'e'))
+                sep = sep + 1 < text.Length ? text.IndexOf('-', sep + 1) : -1;
+            if (sep < 0) sep = text.IndexOf('-');
+            if (sep < 0) return new string[] { text };
+            return new string[] { text.Substring(0, sep), text.Substring(sep + 1) };
         }
     }
     /// <summary>
