@@ -105,8 +105,8 @@ namespace ITPlanSolution
         {
             try
             {
-                // Each selected row is treated as an indicator type. It is unlinked from every
-                // rule row above it in the flat table, not just its nearest parent.
+                // Each selected row is treated as an indicator type. It is unlinked from the
+                // nearest rule row above it in the flat table, which is its parent.
                 AlfaIntArray indexes = ((PageableDataSetBasedPO)anObject).DataSet.SelectedIndexes;
                 if (indexes.Count == 0)
                     return;
@@ -124,6 +124,7 @@ namespace ITPlanSolution
                         if (curRef.ClassId == ruleClassId)
                         {
                             Cntx.RemoveRelation(curRef, "IndicatorTypes", indReference);
+                            break;
                         }
                     }
                 }
