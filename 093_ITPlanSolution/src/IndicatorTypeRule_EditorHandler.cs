@@ -351,8 +351,7 @@ namespace ITPlanSolution
 			catch (Exception)
 			{
 				// When the stored value cannot be read as query XML, the raw text is tried as an
-				// AQL query or a native select instead. Note that finalRuleQueryText stays null on
-				// this path.
+				// AQL query or a native select instead; a valid one is returned as the query text.
 				try
 				{
 					AlfaSearchEntry entry = new AlfaSearchEntry();
@@ -376,6 +375,7 @@ namespace ITPlanSolution
 					if (bOk)
 					{
 						crit.ParsedQueries.Add(entry.Query);
+						finalRuleQueryText = entry.Query;
 						entry.Name = "xxx";
 						crit.Queries.Add(entry);
 					}
