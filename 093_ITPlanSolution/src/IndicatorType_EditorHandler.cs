@@ -217,8 +217,8 @@ namespace ITPlanSolution
             aCtrl.DataSet = ds;
             aCtrl.Data = selectedValue;
 
-            // Setting the flag here makes OnExitView recompute UIItemsRange even when the items
-            // grid was never opened.
+            // Setting the flag here makes OnExitView clear UIItemsRange when no style group is set,
+            // even when the items grid was never opened.
             this.bWidgetRelatedDataLoaded = true;
         }
 
@@ -634,7 +634,7 @@ namespace ITPlanSolution
                     {
                         Cntx.ClearValue(ref1, "UIItemsRange");
                     }
-                    else
+                    else if (dsUIItems is not null)
                     {
                         string uiItems = IndicatorType.GetUIItemsDataSetText(dsUIItems);
                         Cntx.PutValue(ref1, "UIItemsRange", uiItems);
