@@ -214,9 +214,9 @@ namespace ITPlanSolution
             // semantic string.
             if (indType.Range != "")
             {
-               AlfaIntArray sel = dsRange.SelectedIndexes;
+               AlfaIntArray sel = dsRange != null ? dsRange.SelectedIndexes : null;
 
-               if (sel.Count > 0)
+               if (sel != null && sel.Count > 0)
                {
                   string semVal = dsRange.GetString(sel[0], "Value");
 
