@@ -1261,10 +1261,8 @@ namespace ITPlanSolution
         {
           ifSysInst.PutValue(TrConstants.Base, isInst.Reference);
         }
-        // The hash is keyed by the data set row and the second loop looks it up by
-        // isInst.Reference. This only finds the instance if the row and the reference hash and
-        // compare as equal in the Hashtable.
-        aHash[ds[nCount]] = ifSysInst;
+        // The hash is keyed by isInst.Reference, which is how the second loop looks it up.
+        aHash[isInst.Reference] = ifSysInst;
       }
       for (int nCount = 0; nCount < isInstRef.Count; nCount++)
       {
