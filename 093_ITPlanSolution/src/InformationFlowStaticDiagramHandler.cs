@@ -52,11 +52,12 @@ namespace ITPlanSolution
 		[AlfaMethod("DiagramHandler","OnCreateLink")]
 		public void OnCreateInformationFlow(IAlfaDiagram aDiagram,IAlfaDiagramLink aLink){
 			try{
-				// Any failure while creating the flow is discarded and not written to the diagram
+				// Any failure while creating the flow is written to the diagram
 				// error state.
 				DiagramHandlerHelper.OnCreateInformationFlow(Cntx,aLink);
 			}
-			catch{
+			catch(Exception e){
+				aDiagram.ErrorState.Set(e,AppError.Error);
 			}
 		}
 	}
