@@ -81,12 +81,12 @@ namespace ITPlanSolution
                 AlfaClass propertyClass = ms.FindClassByName(integrityInfo.ClassName);
                 if (propertyClass == null) continue;
                 // One query per integrity info: instances of the named class in which any listed
-                // reference property after the first contains this instance's reference.
+                // reference property (after the first, for model infos) contains this instance's reference.
                 AlfaSql viaSql = new AlfaSql(integrityInfo.ClassName, "");
                 int nInfoCount = 0;
                 string propName = "";
                 AlfaDataSet set;
-                for (int j = 1; j < integrityInfo.PropNames.Count; j++) //skip the first as this is a central property
+                for (int j = (aClassEntry == null) ? 1 : 0; j < integrityInfo.PropNames.Count; j++) //model infos: skip the first as this is a central property
                 {
                     propName = integrityInfo.PropNames[j];
                     AlfaProperty iprop = propertyClass.GetProperty(propName);
