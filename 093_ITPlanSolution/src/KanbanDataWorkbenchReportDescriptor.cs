@@ -48,7 +48,7 @@ namespace ITPlanSolution
             // is hidden.
             var editedMembersForInvisibility = "Type,ItemClass,ImageColumnsDesigner," +
                                                "ColumnProperty,RowProperty" +
-                                               ",CanMoveItem";
+                                               ",CanMoveItem,CanEditItem";
             var editedMembersForDisability = "ItemClass,Type";
             AlfaStrArray membersForInvisibility = new AlfaStrArray(editedMembersForInvisibility, ",");
             AlfaStrArray membersForDisability = new AlfaStrArray(editedMembersForDisability, ",");
@@ -73,8 +73,8 @@ namespace ITPlanSolution
             }
 
             AlfaMemberDescriptor canEditMember = FindMember("CanEditItem");
-            // CanEditItem is hidden by the loop above unless listed there, so in practice this
-            // only narrows an already visible member to the Simple report type.
+            // CanEditItem is kept visible by the loop above, and this narrows it to the Simple
+            // report type.
             if (canEditMember != null && canEditMember.Visible)
                 canEditMember.Visible = isSimple;
         }
