@@ -811,7 +811,7 @@ namespace ITPlanSolution
 			if (aClass.HasParent("Artifact") && aProp.Name == "Status")
 			{
 				// This result is replaced when a release status definition exists; otherwise the
-				// hints list stays empty, and hints[i] below would not line up with names.
+				// status names also serve as hints.
 				names = Cntx.ReleaseStatusManager.GetObjectAllStatuses(reportDef.ItemClass);
 				AlfaReleaseStatusDef def = Cntx.ReleaseStatusManager.GetReleaseStatusDef(reportDef.ItemClass);
 				if (def != null)
@@ -830,6 +830,10 @@ namespace ITPlanSolution
 							hints.Add(itemName);
 						}
 					}
+				}
+				else
+				{
+					hints.AddRange(names);
 				}
 			}
 			// is enum property
@@ -861,7 +865,7 @@ namespace ITPlanSolution
 			// Default column names are written back into reportDef so the report renderer finds
 			// them. The tooltip column is cleared again afterwards so that later header sets do
 			// not inherit it.
-			string imageColumn = reportDef.ImageColumn;
+			string imageColumn = reportDef.HeaderImageColumn;
 			if (String.IsNullOrEmpty(imageColumn))
 			{
 				imageColumn = "__HeaderImage__";
@@ -1461,6 +1465,7 @@ namespace ITPlanSolution
 				foreach (var classEntry in reportDef.Entries)
 				{
 					if (classEntry.CanDetachItem
+					    && !classEntry.EnableObjectCreation
 					    && classEntry.Class != null
 					   )
 					{
