@@ -199,6 +199,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
+                LogHelper.WriteDebug(LogSubjects.System, e.Message, e);
             }
         }
 
