@@ -761,6 +761,7 @@ namespace ITPlanSolution
                 writer.WriteAttributeString("CanDeleteItem", XmlConvert.ToString(this.CanDeleteItem));
                 writer.WriteAttributeString("CanDetachItem", XmlConvert.ToString(this.CanDetachItem));
                 writer.WriteAttributeString("CanMoveItem", XmlConvert.ToString(this.CanMoveItem));
+                writer.WriteAttributeString("EnableObjectCreation", XmlConvert.ToString(this.EnableObjectCreation));
                 writer.WriteAttributeString("RowBackRelation", XmlConvert.ToString(this.RowBackRelation));
                 writer.WriteAttributeString("ColumnBackRelation", XmlConvert.ToString(this.ColumnBackRelation));
                 writer.WriteAttributeString("LaneColumn", RowColumnToXml(this.LaneColumn));
