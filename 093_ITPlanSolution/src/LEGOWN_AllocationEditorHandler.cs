@@ -97,12 +97,14 @@ namespace ITPlanSolution
 				// Parsing uses the invariant culture, so "12.5" is accepted. A value that does not
 				// parse, such as "12,5" or empty text, is skipped and that record keeps its old
 				// share.
-				if (!double.TryParse(ownership, NumberStyles.Float, CultureInfo.InvariantCulture, out parsed))
+				if (!double.TryParse(ownership, NumberStyles.Float, CultureInfo.InvariantCulture, out parsed)
+					|| double.IsNaN(parsed) || double.IsInfinity(parsed)
+					|| Math.Abs(parsed) > (double)decimal.MaxValue)
 					continue;
 
 				AlfaObjectUpdateSql upd = new AlfaObjectUpdateSql("LegalOwnership", itemRef);
-				// The text that was checked is written as given, not the parsed double.
-				upd.Update = "Ownership = " + ownership;
+				// The parsed value is written in plain invariant decimal form.
+				upd.Update = "Ownership = " + ((decimal)parsed).ToString(CultureInfo.InvariantCulture);
 
 				Cntx.ModelSource.ExecuteCommandSql(upd);
 			}
