@@ -141,6 +141,7 @@ public partial class ADIF_AutomatedTranslationsImport: AlfaExecutable
                                             // runs, so the call receives the upper bound of the
                                             // batch. For example, with first = 0 the first batch
                                             // is called with 5000.
+                                            bool bOwnTransaction = false;
                                             while (first < maxInstId)
                                             {
                                                 first = first + dbinterval;
@@ -152,8 +153,8 @@ public partial class ADIF_AutomatedTranslationsImport: AlfaExecutable
                                                     // A transaction is opened here only when commits are
                                                     // enabled and no transaction is already active. An
                                                     // outer transaction is left to its owner, and only
-                                                    // bCanClose decides whether the catch block rolls
-                                                    // back.
+                                                    // a transaction started by this loop is rolled
+                                                    // back by the catch block.
                                                     if (bCommit)
                                                     {
                                                         if (db.Transaction == null)
@@ -165,6 +166,7 @@ public partial class ADIF_AutomatedTranslationsImport: AlfaExecutable
                                                     if (bCanClose)
                                                     {
                                                         db.StartTransaction();
+                                                        bOwnTransaction = true;
                                                     }
                                                     // Non-string properties have no size limit, so
                                                     // int.MaxValue acts as "unbounded" for
@@ -208,15 +210,20 @@ public partial class ADIF_AutomatedTranslationsImport: AlfaExecutable
                                                     instCountDB.DeleteTableIfExists(tmpTable);
                                                     anImport.LogWriter.WriteError(string.Format(errmsg, ex.Message, aClass.Name, cultureNr, toCultureNr));
 
-                                                    if (bCanClose)
+                                                    if (bOwnTransaction)
                                                     {
                                                         db.EndTransaction(false);
+                                                        bOwnTransaction = false;
                                                     }
                                                 }
                                                 finally
                                                 {
                                                     instCountDB.DeleteTableIfExists(tmpTable);
                                                 }
+                                            }
+                                            if (bOwnTransaction)
+                                            {
+                                                db.EndTransaction(true);
                                             }
                                         }
                                     }
@@ -661,12 +668,11 @@ public partial class ADIF_AutomatedTranslationsImport: AlfaExecutable
                                             }
                                         }
 
-                                        // With commits enabled, each row is committed and a new
-                                        // transaction is started.
-                                        if (bCommit)
+                                        // With commits enabled, the transaction opened for this
+                                        // row is committed.
+                                        if (bCanClose)
                                         {
                                             db.EndTransaction(true);
-                                            db.StartTransaction();
                                         }
                                     }
                                     catch (Exception ex)
