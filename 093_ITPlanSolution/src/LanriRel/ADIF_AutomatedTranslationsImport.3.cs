@@ -181,7 +181,7 @@ namespace ITPlanSolution
                             sSql += " AND A.REFSTR = C.A_REF \r\n";
                             sSql += " AND D.REFSTR = C.A_TR_REF \r\n";
 
-                            if (aInstRef != null)
+                            if (!(AlfaReference.IsNullOrEmpty(aInstRef)))
                             {
                                 sSql = sSql + " AND A.REFSTR = '" + aInstRef.ToString() + "' \r\n";
                             }
@@ -213,7 +213,7 @@ namespace ITPlanSolution
                                 string sSql2 = "";
                                 sSql2 = sSql + "\r\n";
 
-                                if (aInstRef != null)
+                                if (!(AlfaReference.IsNullOrEmpty(aInstRef)))
                                 {
                                     // With a single instance the bound is pushed past
                                     // iMaxInstance, so this pass is the only one and it filters by
@@ -395,7 +395,7 @@ namespace ITPlanSolution
                                                                                 bool bPublish = false;
                                                                                 // Publishing is requested only in bulk mode, not
                                                                                 // when a single instance is renewed.
-                                                                                if (aInstRef == null)
+                                                                                if (AlfaReference.IsNullOrEmpty(aInstRef))
                                                                                 {
                                                                                     bPublish = true;
                                                                                 }
@@ -472,6 +472,10 @@ namespace ITPlanSolution
                                                                                 if (stmpSrc.Length > 400)
                                                                                 {
                                                                                     stmpSrc = stmpSrc.Substring(0, 400);
+                                                                                    if ((stmpSrc.Length - stmpSrc.TrimEnd('\'').Length) % 2 != 0)
+                                                                                    {
+                                                                                        stmpSrc = stmpSrc.Substring(0, 399);
+                                                                                    }
                                                                                 }
 
                                                                                 if (string.IsNullOrEmpty(stmpSrc))
@@ -504,6 +508,7 @@ namespace ITPlanSolution
                                                                                 }
                                                                                 catch (Exception ex)
                                                                                 {
+                                                                                    throw;
                                                                                 }
                                                                             }
                                                                         }
@@ -515,13 +520,12 @@ namespace ITPlanSolution
                                                 }
                                             }
 
-                                            // Commits after each record and opens a new
-                                            // transaction, so the staged work of earlier records
-                                            // survives a later failure.
-                                            if (bCommit)
+                                            // Commits the transaction opened for this record, so
+                                            // the staged work of earlier records survives a later
+                                            // failure.
+                                            if (bTransactionStarted)
                                             {
                                                 anImportDatabase.EndTransaction(true);
-                                                anImportDatabase.StartTransaction();
                                             }
 
                                         }
