@@ -186,7 +186,7 @@ namespace ITPlanSolution
                     sqlQuery += $"AND ( C.{originalRT} IS NULL OR C.{translationRT} IS NOT NULL ) \r\n";
 
                 if (aClass.GlobalProperties.Contains("LEADLANGUAGE"))
-                    sqlQuery +="AND  (C.LEADLANGUAGE IS NULL OR C.LEADLANGUAGE  != "+currCulture.ToString()+") \r\n";
+                    sqlQuery +="AND  (C.LEADLANGUAGE IS NULL OR C.LEADLANGUAGE  != "+toCulture.ToString()+") \r\n";
 
                 sqlQuery +="AND T.FROM_CULTURE = "+toCulture.ToString()+" \r\n";
                 sqlQuery +="AND C."+original+" IS NOT NULL  \r\n";
