@@ -120,16 +120,16 @@ namespace ITPlanSolution
 													sSql +=" FROM ALFA_VOCABULARIES T \r\n";
 													sSql +=" WHERE T.TRANSLATION IS NOT NULL AND T.CUSTOMER_TRANSLATION IS NULL  \r\n";
 													// TRANSLATION is taken only where no customer
-													// translation exists. Line 112 takes
-													// CUSTOMER_TRANSLATION only where TRANSLATION is
-													// empty. So each row contributes a single text.
+													// translation exists. The insert below takes
+													// CUSTOMER_TRANSLATION wherever it exists.
+													// So each row contributes a single text.
 													sSql += " AND T.CULTURE ="+iCulture.ToString()+" \r\n";
 													instCountDB.ExecuteSql(sSql);
 													
 													sSql =" INSERT INTO "+sTempTable2+" \r\n";
 													sSql +=" SELECT T.AUTOMATED_TRANSLATION, T.ORIGINAL, T.CUSTOMER_TRANSLATION \r\n";
 													sSql +=" FROM ALFA_VOCABULARIES T \r\n";
-													sSql +=" WHERE T.CUSTOMER_TRANSLATION IS NOT NULL AND T.TRANSLATION IS NULL  \r\n";
+													sSql +=" WHERE T.CUSTOMER_TRANSLATION IS NOT NULL  \r\n";
 													sSql += " AND T.CULTURE ="+iCulture.ToString()+" \r\n";
 													instCountDB.ExecuteSql(sSql);
 
@@ -138,10 +138,10 @@ namespace ITPlanSolution
 													// direction are removed from the staging table here.
 													// On SQL Server they are excluded inside the SELECT
 													// instead.
-													sSql += " WHERE EXISTS (SELECT 1 FROM ALFA_INSTANCE_VOCABULARY V WHERE V.ORIGINAL LIKE ORIGINAL AND FROM_CULTURE = "+iConfigCulture.ToString()+" AND TO_CULTURE = "+iCulture.ToString()+")";
+													sSql += " WHERE EXISTS (SELECT 1 FROM ALFA_INSTANCE_VOCABULARY V WHERE V.ORIGINAL LIKE "+sTempTable2+".ORIGINAL AND FROM_CULTURE = "+iConfigCulture.ToString()+" AND TO_CULTURE = "+iCulture.ToString()+")";
 													instCountDB.ExecuteSql(sSql);
 													sSql = " DELETE FROM "+sTempTable2+" \r\n";
-													sSql += " WHERE EXISTS (SELECT 1 FROM ALFA_INSTANCE_VOCABULARY V WHERE V.TRANSLATION LIKE ORIGINAL AND TO_CULTURE = "+iConfigCulture.ToString()+" AND FROM_CULTURE = "+iCulture.ToString()+")";
+													sSql += " WHERE EXISTS (SELECT 1 FROM ALFA_INSTANCE_VOCABULARY V WHERE V.TRANSLATION LIKE "+sTempTable2+".ORIGINAL AND TO_CULTURE = "+iConfigCulture.ToString()+" AND FROM_CULTURE = "+iCulture.ToString()+")";
 													instCountDB.ExecuteSql(sSql);
 													
 													sSql =" CREATE TABLE "+sTempTable+" AS \r\n";
