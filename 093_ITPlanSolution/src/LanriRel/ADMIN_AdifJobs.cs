@@ -84,6 +84,8 @@ namespace ITPlanSolution
 				// Suchkriterien
 				DateTime tStartDate = Cntx.GetDateTimeValue(anObject.ContextReference, "StartDate");
 				DateTime tEndDate = Cntx.GetDateTimeValue(anObject.ContextReference, "EndDate");
+				selStartDate = tStartDate;
+				selEndDate = tEndDate;
 
 				// Schemes
 				selSchemes = new AlfaStrArray();
