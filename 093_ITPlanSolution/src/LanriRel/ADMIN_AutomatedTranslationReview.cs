@@ -564,13 +564,15 @@ namespace ITPlanSolution
                     String propLabel = propName;
                     if (!String.IsNullOrEmpty(propName) && lastClass != null)
                     {
-                        // Find can return nothing for a property no longer on the class; aProp is
-                        // then dereferenced without a check, and the exception ends in the outer
-                        // catch.
+                        // Find can return nothing for a property no longer on the class; the
+                        // stored property name is then kept as the label.
                         var aProp = lastClass.GlobalProperties.Find(propName);
-                        propLabel = this.Cntx.GetPropertyCaption(lastClass, aProp, true);
-                        if (String.IsNullOrEmpty(propLabel))
-                            propLabel = aProp.Name;
+                        if (aProp != null)
+                        {
+                            propLabel = this.Cntx.GetPropertyCaption(lastClass, aProp, true);
+                            if (String.IsNullOrEmpty(propLabel))
+                                propLabel = aProp.Name;
+                        }
 
                         propLabel = Tr.TranslateMM(propLabel);
                     }
@@ -743,7 +745,16 @@ namespace ITPlanSolution
                                     AlfaRefValue vRef = instance.GetRefValue("A_TR_REF");
                                     if (vRef != null && vRef.Defined())
                                         altRef = vRef.Datum;
-                                    // Records sharing an A_TR_REF are handled once, since one call
+                                    if (bMark)
+                                    {
+                                        // Marking processes all records of one object, so the
+                                        // object reference is the key.
+                                        altRef = AlfaReference.Empty;
+                                        AlfaRefValue vObjRef = instance.GetRefValue("A_REF");
+                                        if (vObjRef != null && vObjRef.Defined())
+                                            altRef = vObjRef.Datum;
+                                    }
+                                    // Without marking, records sharing an A_TR_REF are handled once, since one call
                                     // already processes every record linked to that translation. A
                                     // record with no A_TR_REF uses the empty reference as its key,
                                     // so only the first such record is processed.
@@ -758,8 +769,9 @@ namespace ITPlanSolution
 
                             success = true;
                         }
-                        catch (Exception)
+                        catch (Exception ex)
                         {
+                            anObject.ErrorState.Set(ex, AppError.Error);
                         }
                         this.Cntx.EndTransaction(success);
 
@@ -813,8 +825,9 @@ namespace ITPlanSolution
 
                             success2 = true;
                         }
-                        catch (Exception)
+                        catch (Exception ex)
                         {
+                            anObject.ErrorState.Set(ex, AppError.Error);
                         }
                         this.Cntx.EndTransaction(success2);
 
@@ -919,11 +932,13 @@ namespace ITPlanSolution
                 for (int i = 0; i < ds.Count; i++)
                 {
 
-                    // All rows of one call are taken to belong to the object of the first row,
-                    // which is loaded for update once.
-                    if (i == 0)
+                    // Each row's object is loaded for update whenever it differs from the
+                    // object of the previous row.
+                    AlfaReference rowRef = ds.GetReference(i, "A_REF");
+                    if (i == 0 || Convert.ToString(rowRef) != Convert.ToString(instRef))
                     {
-                        instRef = ds.GetReference(i, "A_REF");
+                        instRef = rowRef;
+                        lastInstance = null;
 
                         if (!AlfaReference.IsNullOrEmpty(instRef))
                         {
@@ -958,11 +973,11 @@ namespace ITPlanSolution
                             if (aClass != null)
                             {
                                 vSQL = "SELECT COUNT(1) AS TOTAL FROM ALFA_INSTANCE_PROP_CONFIG";
-                                vSQL += " WHERE INSTANCE_REF != " + lastInstance.Reference.ToSqlString() + " AND PROP_NAME = '" + (propName ?? "").Replace("'", "''") + "'";
-                                vSQL += " AND A_VALUE != 'Manual' AND PROP_ATTRIBUTE = 'DataTranslation'";
+                                vSQL += " WHERE INSTANCE_REF = " + lastInstance.Reference.ToSqlString() + " AND PROP_NAME = '" + (propName ?? "").Replace("'", "''") + "'";
+                                vSQL += " AND A_VALUE = 'Manual' AND PROP_ATTRIBUTE = 'DataTranslation'";
                                 bool confgExist = false;
-                                // A marker is created only when no other instance already has a
-                                // non-Manual DataTranslation setting for this property name.
+                                // A marker is created only when this instance has no Manual
+                                // DataTranslation marker for this property name yet.
                                 if (this.Cntx.ModelSource.GetDataSetSql(vSQL).GetInt(0, "TOTAL") == 0)
                                     confgExist = true;
                                 if (confgExist)
