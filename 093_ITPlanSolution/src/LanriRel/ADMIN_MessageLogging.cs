@@ -190,7 +190,7 @@ namespace ITPlanSolution
                 // "%" is the value kept when no recipient is chosen; it is replaced only when the
                 // person is found, and may become empty if that person has no EMail value.
                 string eMail = "%";
-                if (!selPerson.IsEmpty)
+                if (!AlfaReference.IsNullOrEmpty(selPerson))
                 {
                     AlfaInstance person = this.Cntx.ModelSource.GetInstance(selPerson);
                     if (person != null)
