@@ -165,7 +165,7 @@ namespace ITPlanSolution
                 {
                     // With no name given, one is built from the scheme, a timestamp and a new
                     // GUID, so repeated exports do not collide.
-                    fileNameBase = schemeName + "_" + DateTime.Now.ToString("yyyyMMddHH24mmss") + "_" + AlfaGuid.New() + ".zip";
+                    fileNameBase = schemeName + "_" + DateTime.Now.ToString("yyyyMMddHHmmss") + "_" + AlfaGuid.New() + ".zip";
                 }
 
                 ADIF_Arguments adifArgs = new ADIF_Arguments();
