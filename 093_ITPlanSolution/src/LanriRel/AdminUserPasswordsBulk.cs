@@ -107,7 +107,7 @@ namespace ITPlanSolution
       {
          if (bReuseRegeneratedPasswords && passwords.Count >= numPregeneratedRandomPasswords)
          {
-            int nIndex = ran.Next(0, passwords.Count - 1); // gets a random int in our pwds range.
+            int nIndex = ran.Next(0, passwords.Count); // gets a random int in our pwds range.
             return passwords[nIndex];  // gets a random password in our range.
          }
 
