@@ -58,7 +58,7 @@ namespace ITPlanSolution
 
 				anObject.DataSet = ds;
 
-				if (bEqualAllocation)
+				if (bEqualAllocation && ds != null)
 				{
 					// Under equal allocation the data set's Tag holds a second data set, which is
 					// passed on for synchronisation.
