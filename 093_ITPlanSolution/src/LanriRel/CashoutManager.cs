@@ -1634,9 +1634,8 @@ namespace ITPlanSolution
                 if (mvHash[keys] == null)
                 {
                     CashoutValue cv = CreateValueObject();
-                    // This code id comes back empty, unlike the entries created below with
-                    // "Commited".
-                    cv.MonetaryCodeId = "";
+                    // This code id stays "Commited", like the entries created below.
+                    cv.MonetaryCodeId = "Commited";
                     cv.Owner = aPrjRef;
                     cv.MonetaryUnit = monetaryUnit;
                     cv.Date = d;
@@ -1654,7 +1653,19 @@ namespace ITPlanSolution
             if (PlanningPeriod == MonetaryManagerDef.DetailedPlanningPeriodType.Quarter)
             {
                 index = 3;
+                AlfaIntArray origStartMonths = new AlfaIntArray();
+                for (int k = 0; k < startMonths.Count; k++)
+                {
+                    origStartMonths.Add(startMonths[k]);
+                }
                 AdjustMonthsToQuarters(months, startMonths, fyDef);
+                for (int k = 0; k < startMonths.Count; k++)
+                {
+                    if (startMonths[k] > origStartMonths[k])
+                    {
+                        yearMonths[k] = yearMonths[k] - 1;
+                    }
+                }
             }
 
             CurrencyManager cm = mm.CurrencyManager;
@@ -2118,9 +2129,9 @@ namespace ITPlanSolution
                     {
                         double v = ds.GetReal(i, "Value");
                         DateTime d = ds.GetDate(i, "Date");
-                        // Only positive values are converted and relabeled; zero and negative
-                        // values keep their own currency.
-                        if (v != Double.MinValue && v > 0 && d != DateTime.MinValue)
+                        // Only nonzero values are converted and relabeled; zero values keep
+                        // their own currency.
+                        if (v != Double.MinValue && v != 0.0 && d != DateTime.MinValue)
                         {
                             v = cm.ConvertCurrency(currRef, refCurrRef, v, d);
                             ds.PutValue(i, "Value", v);
