@@ -96,7 +96,7 @@ namespace ITPlanSolution
             if (alfaService.Operation is null || alfaService.Operation.Count <= 0)
             {
                 // if no operation defined, then it will be based on Bus Data usage of the service
-                if (alfaService.BusinessDataUsage?.Count <= 0) 
+                if (alfaService.BusinessDataUsage is null || alfaService.BusinessDataUsage.Count <= 0) 
                 {
                     // With nothing to map, the reason is added to the service description and the
                     // returned paths stay empty.
@@ -324,7 +324,7 @@ namespace ITPlanSolution
                 if (iOperation is not null)
                 {
                     List<AlfaOperationMethod>? oprMtds = iOperation.OperationMethod;
-                    if (oprMtds?.Count <= 0) // no operation method defined so nothing should be mapped
+                    if (oprMtds is null || oprMtds.Count <= 0) // no operation method defined so nothing should be mapped
                         alfaService.Description += "\n" +
                             string.Format(SolTr.Translate("Technical service operation {0} has no method defined."), iOperation.Name);
 
@@ -448,7 +448,7 @@ namespace ITPlanSolution
                 paths.Add(sOperationResPath, oCurPathItem);
                 
             }
-            else if(paths.ContainsKey(sOperationResPath)) 
+            else if(!string.IsNullOrWhiteSpace(sOperationResPath) && paths.ContainsKey(sOperationResPath)) 
             {
                 /*
                  * The resource path is already in use: merge the operations when their HTTP verbs differ,
