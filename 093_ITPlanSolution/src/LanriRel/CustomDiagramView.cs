@@ -123,15 +123,14 @@ namespace ITPlanSolution
 
 			foreach (List<CustomDiagramViewFilterRule> lst in classFilterDict.Values)
             {
-				// Walks backwards so RemoveAt does not shift the entries still to be visited. The
-				// removal is permanent for this view, so a rule whose control gave no value stays
-				// out on later updates.
+				// Walks backwards over the rules. A rule whose control gives no value has its value
+				// cleared, so it lets objects pass until a later update supplies a value.
 				for (int i = lst.Count - 1; i >= 0; i--)
                 {
 					CustomDiagramViewFilterRule rule = lst[i];
 					AlfaValue v = aView.GetCntxValue(rule.Control);
 					if (v == null)
-						lst.RemoveAt(i);
+						rule.Value = null;
 					else
 						rule.Value = v;
                 }
