@@ -194,10 +194,17 @@ namespace ITPlanSolution
 		}
 
 		/// <summary>
-		/// Only the stored list changes; the grid checkboxes are left as they are.
+		/// Changes both the stored list and the grid checkboxes.
 		/// </summary>
 		private void PerformSelectionStateChange(AlfaDataSet ds, bool bSelectAll)
 		{
+			if (ds != null)
+			{
+				for (int i = 0; i < ds.Count; i++)
+				{
+					ds.PutValue(i, "Visible", bSelectAll);
+				}
+			}
 			visibleColumns.Clear();
 			if (bSelectAll)
 			{
