@@ -82,11 +82,18 @@ namespace ITPlanSolution
                             {
                                 refsToDelete.Add(r);
                             }
-                            // Each child is deleted while its own children are still linked to it,
-                            // so they count as referenced by it and stay unshared for the next
-                            // pass.
-                            Cntx.DeleteInstance(r);
+                            else
+                            {
+                                // Data actions are deleted at once; a sub-group is deleted only
+                                // after its own children have been queried, so they stay linked
+                                // to it and count as unshared for its pass.
+                                Cntx.DeleteInstance(r);
+                            }
                         }
+                    }
+                    if (i > 0)
+                    {
+                        Cntx.DeleteInstance(refsToDelete[i]);
                     }
                 }
             }
