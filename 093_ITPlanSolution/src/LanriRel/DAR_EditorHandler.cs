@@ -111,7 +111,7 @@ namespace ITPlanSolution
 				// operation the list is left disabled.
 				if (!clsOpCtrl.Data.StartsWith("Edit"))
 				{
-					clsOpCtrl.Data = null;
+					aCtrl.Data = null;
 					return;
 				}
 				string sCls = aView.FindControl("cmbClass").Data;
