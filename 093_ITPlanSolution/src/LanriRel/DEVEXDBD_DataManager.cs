@@ -127,7 +127,7 @@ namespace ITPlanSolution
             AlfaIntArray nameColIndices = new() { set.GetColIndex("Name") };
 
             // create a user group node for each unique reference (i.e. when user is listed multiple times don't let replicate the same node twice)
-            _userGroupNodes = set.Rows.Enumerate()
+            Dictionary<AlfaReference, UserGroupNode> nodes = set.Rows.Enumerate()
                 .GroupBy(r => r.Reference)
                 .Select(g => g.First())
                 .ToDictionary(r => r.Reference, r => new UserGroupNode(r.GetRefImage(nameColIndices, " ", false)));
@@ -139,13 +139,15 @@ namespace ITPlanSolution
                 AlfaReference reference = row.GetReference(belongsToColumnIndex);
                 // Rows whose BelongsTo is empty, or points outside the user's groups, stay as
                 // roots.
-                if (!AlfaReference.IsNullOrEmpty(reference) && userGroups.Contains(reference) && _userGroupNodes.TryGetValue(reference, out UserGroupNode? parent))
+                if (!AlfaReference.IsNullOrEmpty(reference) && userGroups.Contains(reference) && nodes.TryGetValue(reference, out UserGroupNode? parent))
                 {
-                    UserGroupNode child = _userGroupNodes[row.Reference];
+                    UserGroupNode child = nodes[row.Reference];
                     child.parent = parent;
                     parent.children.Add(child);
                 }
             }
+
+            _userGroupNodes = nodes;
         }
 
         /// <summary>
