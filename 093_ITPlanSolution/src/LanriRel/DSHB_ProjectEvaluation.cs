@@ -28,8 +28,8 @@ namespace ITPlanSolution{
 		///<summary>Inicializa a instância do DSHB_ProjectEvaluation com os parâmetros presentes na configuração do Painel</summary>
 		public void Init(AlfaPresentationObject anObject)
 		{
-			// Config is assigned before parsing, so a parse failure still leaves it non-null.
-			// OnGetData then never calls Init again, and only the message is kept in error.
+			// Config is assigned before parsing; a parse failure resets it to null and keeps
+			// the message in error, so OnGetData reports it and calls Init again next time.
 			config = new DashboardConfig();
 			try
 			{
@@ -38,6 +38,7 @@ namespace ITPlanSolution{
 			catch (Exception e)
 			{
 				error = e.Message;
+				config = null;
 			}
 		}
 
@@ -49,6 +50,7 @@ namespace ITPlanSolution{
 				// Init runs only on the first data request; later requests reuse the parsed
 				// configuration.
 				if (config == null) Init(anObject);
+				if (config == null) throw new AlfaSolutionException(error);
 				AlfaClass prjClass = Cntx.ModelSource.FindClassByName("Project");
 				if (prjClass == null) return;
 
