@@ -118,6 +118,8 @@ namespace ITPlanSolution
 					dsDevComp = groupRowDataSet;
 				}
 
+				if (dsDevComp.Info == null)
+					dsDevComp.Info = new AlfaDataSetInfo();
 				for (int i = 0; i < dsDevComp.Columns.Count; i++)
 				{
 					string column = dsDevComp.Columns[i];
