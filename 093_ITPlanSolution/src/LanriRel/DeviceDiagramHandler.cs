@@ -54,8 +54,9 @@ namespace ITPlanSolution
          {
             DiagramHandlerHelper.OnCreateInformationFlow(Cntx, aLink);
          }
-         catch (Exception)
+         catch (Exception e)
          {
+            aDiagram.ErrorState.Set(e, AppError.Exception);
          }
       }
    }
