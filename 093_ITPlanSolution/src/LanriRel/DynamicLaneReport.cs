@@ -899,7 +899,7 @@ namespace ITPlanSolution
                 }
 
                 // Each page starts with the last lane of the previous page, because data is displayed between lanes
-                for (int i = 0; i < report.lanes.Count - 1; i += lanesOnPage - 1)
+                for (int i = 0; i < Math.Max(report.lanes.Count - 1, 1) && i < report.lanes.Count; i += lanesOnPage - 1)
                 {
                     DynamicLaneReport.DynamicLane lane = report.lanes[i];
 
