@@ -153,7 +153,7 @@ namespace ITPlanSolution
                     string extSourceCapt = Cntx.GetStrValue(aView.ContextReference, "ExternalSource", false);
                     if (extSourceCapt == "" && extSourcePool.Sources.Count > 0)
                     {
-                        extSourceCapt = extSourcePool.Sources[0].Name;
+                        extSource = extSourcePool.Sources[0];
                     }
 
                     if (extSourceCapt != "")
@@ -346,7 +346,10 @@ namespace ITPlanSolution
                         AlfaExternalAttribute attr = curExtObject.Attributes.FindByExtName(searchProp);
                         if (attr != null && !string.IsNullOrWhiteSpace(attr.AlfaProperty))
                         {
-                            internalCond.Append(string.Format(" {0} LIKE '{1}'", attr.AlfaProperty, encVals));
+                            for (int i = 0; i < encVals.Count; i++)
+                            {
+                                internalCond.Append(string.Format(" {0} LIKE '{1}'", attr.AlfaProperty, encVals[i]));
+                            }
                         }
                     }
                 }
@@ -566,7 +569,8 @@ namespace ITPlanSolution
 
                     AlfaDataSet intSearchDS = Cntx.GetDataSet(curSql);
 
-                    intSearchDS.Info = new AlfaDataSetInfo();
+                    if (intSearchDS != null)
+                        intSearchDS.Info = new AlfaDataSetInfo();
 
                     if (intSearchDS != null && intSearchDS.Count > 0)
                     {
