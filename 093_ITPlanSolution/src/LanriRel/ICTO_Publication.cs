@@ -41,17 +41,24 @@ namespace ITPlanSolution
                 aDateTime.Hour.ToString("D2") + aDateTime.Minute.ToString("D2") + aDateTime.Second.ToString("D2") + aDateTime.Millisecond.ToString("D3");
             anExportDef.Header.OutputFile = sDirPath + "\\" + fileName + ".xml";
 
-            ICTO_PublicationIntern aPublicationIntern = new ICTO_PublicationIntern(Cntx);
-            aPublicationIntern.ExportToFile(anExportDef);
+            AlfaReference documentRef;
+            try
+            {
+                ICTO_PublicationIntern aPublicationIntern = new ICTO_PublicationIntern(Cntx);
+                aPublicationIntern.ExportToFile(anExportDef);
 
-            string sPublicationFileName = aPublicationIntern.CreatePublicationZip(anExportDef, fileName + ".zip");
+                string sPublicationFileName = aPublicationIntern.CreatePublicationZip(anExportDef, fileName + ".zip");
 
-            AlfaReference anUserPublicationFolderRef = aPublicationIntern.GetUserPublicationFolder();
-            var PublicationLevelNode = aModelSource.DocManager.GetNodeInfoFromRef(anUserPublicationFolderRef);
-            AlfaReference documentRef = aModelSource.DocManager.UploadDocument(PublicationLevelNode, sPublicationFileName, null, null, null,null).Reference;
-            // The temporary folder is removed once the zip has been uploaded, also when the upload
-            // returned no document.
-            AlfaExportImport.DeleteTmpExportDir(sDirPath);
+                AlfaReference anUserPublicationFolderRef = aPublicationIntern.GetUserPublicationFolder();
+                var PublicationLevelNode = aModelSource.DocManager.GetNodeInfoFromRef(anUserPublicationFolderRef);
+                documentRef = aModelSource.DocManager.UploadDocument(PublicationLevelNode, sPublicationFileName, null, null, null,null).Reference;
+            }
+            finally
+            {
+                // The temporary folder is removed in every case, also when the upload
+                // returned no document or an error occurred.
+                AlfaExportImport.DeleteTmpExportDir(sDirPath);
+            }
             if (documentRef == null)
             {
                 throw new AlfaSolutionException(SolTr.Translate("The publication cannot be created."));
