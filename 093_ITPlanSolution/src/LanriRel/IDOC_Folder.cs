@@ -76,6 +76,7 @@ namespace ITPlanSolution
             }
             catch (Exception Ex)
             {
+                aView.ErrorState.Set(Ex, AppError.Error);
             }
 
         }
@@ -166,6 +167,7 @@ namespace ITPlanSolution
                 }
                 else if (!oldName.Equals(name))
                 {
+                    CheckNewNodeName(parentFolder, name);
                     string newPath = "";
                     string oldPath = "";
                     if (parentFolder.IsVirtualRoot)
@@ -411,7 +413,7 @@ namespace ITPlanSolution
             if (fromStartDate > toStartDate)
                 commonStartDate = fromStartDate;
 
-            if (fromEndDate < toEndDate)
+            if (fromEndDate != DateTime.MinValue && fromEndDate < toEndDate)
                 commonEndDate = fromEndDate;
 
             // Owners whose ranges do not overlap leave the interface dates untouched.
