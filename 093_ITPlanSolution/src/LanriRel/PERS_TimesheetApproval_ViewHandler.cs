@@ -32,13 +32,12 @@ namespace ITPlanSolution
                     startDate = DateTime.Today;
                 // Päättymispäivä
                 var endDate = Cntx.GetDateTimeValue(aView.ContextReference, "EndDate");
-                // With no end date the range reaches three months back from the start, so
-                // "EndDate" is then the earlier date. When both are set, the later one is swapped
-                // into EndDate. Example: start 1 June and end 15 May become start 15 May and end 1
-                // June.
+                // With no end date the range reaches three months back from the start. Reversed
+                // dates are swapped so EndDate holds the later one. Example: start 1 June and end
+                // 15 May become start 15 May and end 1 June.
                 if (endDate == DateTime.MinValue)
                     endDate = startDate.AddMonths(-3);
-                else if (endDate < startDate)
+                if (endDate < startDate)
                 {
                     // Voi olla ihan sama (viikkotäsmäytys)
                     var aux = startDate;
@@ -72,7 +71,7 @@ namespace ITPlanSolution
                 var endDate = Cntx.GetDateTimeValue(anObject.ContextReference, "EndDate");
                 if (endDate == DateTime.MinValue)
                     endDate = startDate.AddMonths(-3);
-                else if (endDate < startDate)
+                if (endDate < startDate)
                 {
                     // Voi olla ihan sama (viikkotäsmäytys)
                     var aux = startDate;
@@ -236,7 +235,7 @@ UPDATE TIMETRACK SET STATUS = '{aStatus}' WHERE REFSTR IN
                 dsTracks.InsertColumn(5, "EndDate", AlfaValueType.DateTime);
                 // The hash is built from "TS" before that column and the "SKR" task reference are
                 // removed. Neither should appear in the tree.
-                dsTracks.CreateHashTableForColumn("TS");
+                hashDict = dsTracks.CreateHashTableForColumn("TS");
                 dsTracks.RemoveColumn("TS");
                 dsTracks.RemoveColumn("SKR");
                 // Järjestetään näin: Vko, Tehtävä, Artefakti
