@@ -34,7 +34,7 @@ namespace ITPlanSolution
                 // dates are swapped so EndDate holds the later one.
                 if (endDate == DateTime.MinValue)
                     endDate = startDate.AddMonths(-3);
-                else if (endDate < startDate)
+                if (endDate < startDate)
                 {
                     // Voi olla ihan sama (viikkotäsmäytys)
                     var aux = startDate;
@@ -66,7 +66,7 @@ namespace ITPlanSolution
                 var endDate = Cntx.GetDateTimeValue(anObject.ContextReference, "EndDate");
                 if (endDate == DateTime.MinValue)
                     endDate = startDate.AddMonths(-3);
-                else if (endDate < startDate)
+                if (endDate < startDate)
                 {
                     // Voi olla ihan sama (viikkotäsmäytys)
                     var aux = startDate;
