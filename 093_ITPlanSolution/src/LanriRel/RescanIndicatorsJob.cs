@@ -631,6 +631,25 @@ namespace ITPlanSolution
 					{
 						indTypeRefArray = aDsIndTypes.GetRowsReferences();
 					}
+					if (!string.IsNullOrEmpty(aEntry.IndicatorType))
+					{
+						AlfaSql aNameSql = new AlfaSql("IndicatorType", "IndicatorType.Name");
+						aNameSql.Where = "IndicatorType.Name = '" + aEntry.IndicatorType.Replace("'", "''") + "'";
+						AlfaRefArray namedRefs = ms.GetDataSet(aNameSql).GetRowsReferences();
+						AlfaRefArray filteredRefs = new AlfaRefArray();
+						for (int k = 0; k < indTypeRefArray.Count; k++)
+						{
+							for (int m = 0; m < namedRefs.Count; m++)
+							{
+								if (indTypeRefArray[k].ToString() == namedRefs[m].ToString())
+								{
+									filteredRefs.Add(indTypeRefArray[k]);
+									break;
+								}
+							}
+						}
+						indTypeRefArray = filteredRefs;
+					}
 				}
 				IndicatorTypeArray indTypes = new IndicatorTypeArray();
 				for (int j = 0; j < indTypeRefArray.Count; j++)
