@@ -377,7 +377,6 @@ namespace ITPlanSolution
 
 					AlfaSql sql = GetSimpleSql(anObject, showProps.ToCommaString());
 					sql.Mandates = Cntx.UserMandateMask;
-					sql.MaxRecCount = classEntry.MaxRecCount;
 					
 					CommonUtil.UpdateSolutionQuery(Cntx, sql);
 					
@@ -880,7 +879,7 @@ namespace ITPlanSolution
                ds.CopyFrom(dsGroups);
                
                String name = Cntx.GetStrValue(aView.ContextReference, "SearchGroup");
-               AlfaDataSetRow row = ds.FindRowByValue("Name", name);
+               AlfaDataSetRow row = ds.FindRowByValue("Name", AlfaCore.Tr.TranslateMM(name));
 
                if (row != null)
                {
