@@ -281,6 +281,35 @@ namespace ITPlanSolution
                 sql.Where = "Object ContainsOR" + ownerRefs.ToSqlString();
                 AlfaDataSet ds = Cntx.GetDataSet(sql);
 
+                // Platforms that directly consist of the current standard platform.
+                Dictionary<AlfaReference, AlfaReference> linkedPlatforms = new Dictionary<AlfaReference, AlfaReference>();
+                AlfaSql linkSql = new AlfaSql("Platform", "");
+                linkSql.Where = "(AND Object ContainsOR " + ownerRefs.ToSqlString() + " ConsistsOf Contains " + aCurrSPLRef.ToSqlString() + ")";
+                foreach (AlfaDataSetRow row in Cntx.GetDataSet(linkSql).Rows)
+                {
+                    linkedPlatforms[row.Reference] = row.Reference;
+                }
+
+                // Every platform is checked before any of them is changed; the old link is
+                // restored after each check.
+                if (!aNewSPLRef.IsEmpty)
+                {
+                    foreach (AlfaDataSetRow row in ds.Rows)
+                    {
+                        AlfaReference platformRef = row.Reference;
+                        Cntx.RemoveRelation(platformRef, "ConsistsOf", aCurrSPLRef);
+                        bool embedded = Cntx.GetAllObjectsRecursive(platformRef, "ConsistsOf").Contains(aNewSPLRef);
+                        if (linkedPlatforms.ContainsKey(platformRef))
+                        {
+                            Cntx.AddRelation(platformRef, "ConsistsOf", aCurrSPLRef);
+                        }
+                        if (embedded)
+                        {
+                            throw new AlfaSolutionException(SolTr.Translate("A standard platform has already been embedded."));
+                        }
+                    }
+                }
+
                 //change DS -> SPL relation to platfrom -> SPL relation
                 foreach (AlfaDataSetRow row in ds.Rows)
                 {
@@ -295,8 +324,8 @@ namespace ITPlanSolution
                     if (!aNewSPLRef.IsEmpty)
                     {
                         // Adding the new standard platform is refused if it is already reachable
-                        // through ConsistsOf at any depth. The throw ends the loop, so rows
-                        // handled earlier in this call have already been relinked.
+                        // through ConsistsOf at any depth. All rows were already checked above,
+                        // before any of them was relinked.
                         if (Cntx.GetAllObjectsRecursive(platformRef, "ConsistsOf").Contains(aNewSPLRef))
                         {
                             throw new AlfaSolutionException(SolTr.Translate("A standard platform has already been embedded."));
