@@ -571,19 +571,17 @@ namespace ITPlanSolution
                     }
                     else
                     {
-                        // "Create new" is preselected and written back here. A matching existing
-                        // channel further down is also marked selected, and the id stored in the
-                        // record is reset to "none".
+                        // "Create new" is listed first. It is selected and written back only when
+                        // the stored id matches none of the team's channels further down.
                         if (CanCreateUpdateChannel(teamId))
                         {
                             AlfaCore.AlfaDataSetRow newRow = dataSet.AddEmptyRow();
                             AlfaStrValue aValue = new AlfaStrValue("none", SolTr.Translate("Create new MS Teams channel"));
                             newRow.Values[0].Set(aValue);
                             newRow.Tag = "none";
-                            newRow.IsSelected = true;
-                            Cntx.PutValue(aView.BaseReference, "TeamsChannelID", "none");
                         }
 
+                        bool bChannelListed = false;
                         AlfaCore.AlfaDataSet sortedSet = new AlfaCore.AlfaDataSet("Name", "Name");
                         var chansRetVal = tm.GetTeamChannels(teamId);
                         if (chansRetVal != null)
@@ -615,6 +613,7 @@ namespace ITPlanSolution
                                         if (channelId == channelIdA)
                                         {
                                             newRow.IsSelected = true;
+                                            bChannelListed = true;
                                         }
 
                                         string membershipType = "";
@@ -645,6 +644,11 @@ namespace ITPlanSolution
                             r.Tag = sortedSet[i].Tag;
                             r.IsSelected = sortedSet[i].IsSelected;
                         }
+                        if (!bChannelListed && CanCreateUpdateChannel(teamId))
+                        {
+                            dataSet[0].IsSelected = true;
+                            Cntx.PutValue(aView.BaseReference, "TeamsChannelID", "none");
+                        }
                     }
                 }
                 else
@@ -660,7 +664,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-
+                aView.ErrorState.Set(ex, AppError.Error);
             }
         }
 
