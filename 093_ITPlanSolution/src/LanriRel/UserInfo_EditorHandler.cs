@@ -26,7 +26,7 @@ namespace ITPlanSolution
 
 
                 string eMail = Cntx.GetStrValue(aView.BaseReference, "EMail");
-                if (eMail.Trim() != "")
+                if (eMail != null && eMail.Trim() != "")
                 {
                     SecurityUtils.ValidateEMail(eMail);
                 }
@@ -36,7 +36,7 @@ namespace ITPlanSolution
                 {
                     // A disabled field cannot have been changed by the user, so the tokens are
                     // left alone.
-                    if (ctrl.Enabled)
+                    if (ctrl.Enabled && ctrl.Visible)
                     {
                         string teamsId = Cntx.GetStrValue(aView.BaseReference, "TeamsUserId");
                         if (teamsId == null)
