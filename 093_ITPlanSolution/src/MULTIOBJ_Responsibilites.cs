@@ -237,7 +237,10 @@ namespace ITPlanSolution
                 }
 
                 // Columns for organisation-unit rows. Person rows leave them empty.
-                adsTemp.AddColumn("OrgaUnit.Name", AlfaValueType.String, false);
+                // When the objects are themselves OrgaUnits, their name column already uses
+                // OrgaUnit.Name, so the unit name is held under another column until renamed.
+                string ouNameCol = (cls.Name == "OrgaUnit") ? "OrgaUnit.RespName" : "OrgaUnit.Name";
+                adsTemp.AddColumn(ouNameCol, AlfaValueType.String, false);
                 adsTemp.AddColumn("OrgaUnit.ShortName", AlfaValueType.String, false);
                 string ouAliasName = "OrgaUnit";
                 // When the objects are themselves OrgaUnits, OrgaUnit is already joined under its
@@ -266,7 +269,7 @@ namespace ITPlanSolution
                     {
                     	adsTemp[adsTemp.Count - 1][j].Set(adsTemp2[i][j]);
                     }
-                    adsTemp.PutValue(adsTemp.Count - 1, "OrgaUnit.Name", adsTemp2.GetString(i, ouAliasName + ".Name"));
+                    adsTemp.PutValue(adsTemp.Count - 1, ouNameCol, adsTemp2.GetString(i, ouAliasName + ".Name"));
                     adsTemp.PutValue(adsTemp.Count - 1, "OrgaUnit.ShortName", adsTemp2.GetString(i, ouAliasName + ".ShortName"));
                 }
 
@@ -279,6 +282,10 @@ namespace ITPlanSolution
                 // appended with AddDataSet.
                 adsTemp.RenameColumn(cls.Name + ".Name", "Object.Name");
                 adsTemp.RenameColumn(cls.Name + ".REFSTR", "Object.REFSTR");
+                if (ouNameCol != "OrgaUnit.Name")
+                {
+                    adsTemp.RenameColumn(ouNameCol, "OrgaUnit.Name");
+                }
 
                 if (resultDs == null)
                 {
