@@ -354,6 +354,9 @@ namespace ITPlanSolution
             {
 				if (mSize.Height == 0 || mSize.Width == 0)
 				{
+					this.SetMatrixSize(new Size(0, 0), headerSize);
+					xObjects.Clear();
+					yObjects.Clear();
 					return;
 				}
 			}
@@ -361,6 +364,9 @@ namespace ITPlanSolution
             {
                 if(mSize.Height == 0 && mSize.Width == 0)
                 {
+                    this.SetMatrixSize(new Size(0, 0), headerSize);
+                    xObjects.Clear();
+                    yObjects.Clear();
                     return;
                 }
 
