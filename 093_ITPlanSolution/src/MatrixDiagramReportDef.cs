@@ -422,6 +422,10 @@ namespace ITPlanSolution
 
                 switch (reader.Name)
                 {
+                    case "Name":
+                        name = reader.Value;
+                        break;
+
                     case "CellReference":
                         try
                         {
