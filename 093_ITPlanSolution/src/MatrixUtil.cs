@@ -55,6 +55,7 @@ namespace ITPlanSolution
 						else
 						{
 							item.Level = (int)itemLevels[levelKey];
+							tmpLevels.Add(levelKey, item.Level);
 						}
 					}
 				}
@@ -62,8 +63,8 @@ namespace ITPlanSolution
 		}
 
 		/// <summary>
-		/// Vertical counterpart working per column. tmpLevels is never filled here, so a key
-		/// repeated within one cell reuses its stored level.
+		/// Vertical counterpart working per column. A key repeated within one cell gets a fresh
+		/// level.
 		/// </summary>
 		public void OptimizeLayoutVer (AlfaMatrix aMatrix, string aType) 
 		{ 
@@ -91,12 +92,14 @@ namespace ITPlanSolution
 						else if (!itemLevels.ContainsKey(levelKey))
 						{
 							itemLevels.Add(levelKey, maxLevel);
+							tmpLevels.Add(levelKey, maxLevel);
 							item.Level = maxLevel;
 							maxLevel += 1;
 						}
 						else
 						{
 							item.Level = (int)itemLevels[levelKey];
+							tmpLevels.Add(levelKey, item.Level);
 						}
 					}
 				}
