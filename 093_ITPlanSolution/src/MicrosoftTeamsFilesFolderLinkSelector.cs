@@ -270,8 +270,12 @@ namespace ITPlanSolution
                            ds.PutValue( row, "LastModifiedDateTime", item.fileSystemInfo.lastModifiedDateTime.LocalDateTime );
                         }
                      }
-                     // If the drive returns no item list, DataSet is not assigned here and keeps
-                     // its earlier value, which may not be ds.
+                     // If the drive returns no item list, the empty ds is assigned in the branch
+                     // below instead.
+                     anObject.DataSet = ds;
+                  }
+                  else
+                  {
                      anObject.DataSet = ds;
                   }
                }
