@@ -85,11 +85,12 @@ namespace ITPlanSolution {
 		[AlfaMethod("DiagramHandler","OnCreateLink")]
 		public void OnCreateInformationFlow(IAlfaDiagram aDiagram,IAlfaDiagramLink aLink){
 			try{
-				// Relies on baseRef having been set by an earlier rescan; failures are silently
-				// discarded.
+				// Relies on baseRef having been set by an earlier rescan; failures are reported
+				// through the diagram error state.
 				DiagramHandlerHelper.OnCreateMigrationLink(Cntx,aLink,baseRef);
 			}
-			catch{
+			catch(Exception e){
+				aDiagram.ErrorState.Set(e,AppError.Error);
 			}
 		}
 	
