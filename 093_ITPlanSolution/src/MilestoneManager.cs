@@ -986,7 +986,7 @@ namespace ITPlanSolution
                     cpy.PutValue("Object", aToRef);
 
                     // Without a reference map, SubProjects are copied as they are. With a map,
-                    // each reference is translated through refHash and related to aToRef.
+                    // each reference is translated through refHash and related to the copy.
                     if (refHash == null)
                     {
                         aCntx.ModelSource.CopyInstance(inst, cpy, "SubProjects");
@@ -997,7 +997,7 @@ namespace ITPlanSolution
                         var revisedSubProjs = ArchitecturePlanManager.GetRevisedReferences(origSubProjs, refHash);
                         foreach (AlfaReference revisedref in revisedSubProjs)
                         {
-                            aCntx.AddRelation(aToRef, "SubProjects", revisedref);
+                            aCntx.AddRelation(cpy.Reference, "SubProjects", revisedref);
                         }
                     }
 
