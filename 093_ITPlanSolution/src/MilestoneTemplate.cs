@@ -485,7 +485,7 @@ namespace ITPlanSolution
 			if(anItem1 == anItem2)
 				return 0;
 			if(anItem1 == null || anItem1.Tag == null)
-				return -1;
+				return (anItem2 == null || anItem2.Tag == null) ? 0 : -1;
 			if(anItem2 == null || anItem2.Tag == null)
 				return 1;
 			MilestoneDef def1 = (MilestoneDef) anItem1.Tag;
