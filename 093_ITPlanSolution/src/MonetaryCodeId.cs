@@ -32,7 +32,7 @@ namespace ITPlanSolution
 		/// </summary>
 		public static MonetaryCode[] GetAsCodeArray()
 		{
-			return new MonetaryCode[]{MonetaryCode.Request, MonetaryCode.Budget, MonetaryCode.Obligation, MonetaryCode.Current, MonetaryCode.Forecast};
+			return new MonetaryCode[]{MonetaryCode.Budget, MonetaryCode.Request, MonetaryCode.Obligation, MonetaryCode.Current, MonetaryCode.Forecast};
 		}
 	}
 }
