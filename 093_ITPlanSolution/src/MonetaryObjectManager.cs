@@ -122,10 +122,10 @@ namespace ITPlanSolution {
                             double val = ds.GetReal(i, "Value");
                             int year = ds.GetInt(i, "Year");
 
-                            // Only defined, positive values with a known year are converted. Zero,
-                            // negative or undefined values keep their original currency label, so
+                            // Only defined, non-zero values with a known year are converted. Zero
+                            // or undefined values keep their original currency label, so
                             // a group can still mix currencies afterwards.
-                            if (val != Double.MinValue && val > 0 && year != Int32.MinValue) {
+                            if (val != Double.MinValue && val != 0 && year != Int32.MinValue) {
                                 // The conversion uses the row's own year, so identical amounts
                                 // from different years can convert to different results.
                                 val = cm.ConvertCurrency(cur, newCur, val, year);
