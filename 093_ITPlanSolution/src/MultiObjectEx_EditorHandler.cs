@@ -179,6 +179,8 @@ namespace ITPlanSolution
                                 return;
                             }
                             aCtrl.DataSet.Select(0, true);
+                            if (aCtrl.DataSet.Count > 0)
+                                cntxStrValue1 = aCtrl.DataSet.GetColumnStrArray(0, false)[0];
                             aView.PutCntxValue(aCtrl.Name, (AlfaValue)new AlfaStrValue(cntxStrValue1));
                             return;
                         }
@@ -226,6 +228,8 @@ namespace ITPlanSolution
                                 return;
                             }
                             aCtrl.DataSet.Select(0, true);
+                            if (aCtrl.DataSet.Count > 0)
+                                cntxRefValue = aCtrl.DataSet[0].Reference;
                             aView.PutCntxValue(aCtrl.Name, (AlfaValue)new AlfaRefValue(cntxRefValue));
                             return;
                         }
@@ -435,6 +439,8 @@ namespace ITPlanSolution
                 vallaFentrol6.Visible = false;
             if (vallaFentrol7 != null)
                 vallaFentrol7.Visible = false;
+            if (aProp == null)
+                return;
             switch (aProp.Type)
             {
                 case AlfaValueType.String:
