@@ -83,6 +83,10 @@ namespace ITPlanSolution
          try
          {
             AlfaDataSet ds = dsDefs;
+            if( ds == null )
+            {
+               ds = Cntx.CreateStringDataSet( new AlfaStrArray(), new AlfaStrArray(), true, false );
+            }
             // The cached definition list is reused on every refresh; clearing first leaves only
             // the current combo value selected.
             ds.ClearSelect();
