@@ -82,7 +82,7 @@ namespace ITPlanSolution {
 					// One reference can appear as several nodes, so all of them are kept per
 					// reference to change together.
 					AlfaDiagramUserItem userItem = nodes[i] as AlfaDiagramUserItem;
-					if (userItem.Source != "DeviceItem:Device")
+					if (userItem == null || userItem.Source != "DeviceItem:Device")
 						continue;
 					userItems.Add(userItem);
 					ra.Adjoin (nref);
