@@ -480,7 +480,7 @@ WHERE PROPERTY = N'Networks' AND DEVICE.INTERNALTYPE = N'Router'
       if(routes.Count == 0 && aFromDev.Networks.Count > 0)//devices uses networks, take routes from network
       {
         //Get the network with the highest level that is in a path between source and target
-        Network withMaxLevel = aFromDev.Networks.Max();
+        Network withMaxLevel = aFromDev.Networks.Where(n => n.Marker != PathMarker.Neutral).DefaultIfEmpty(aFromDev.Networks[0]).Max();
         // Max() compares with CompareNetworkByMarkerLevel. A Neutral result means no attached
         // network lies on the source or target chain.
         if(withMaxLevel.Marker == PathMarker.Neutral)
@@ -527,8 +527,8 @@ WHERE PROPERTY = N'Networks' AND DEVICE.INTERNALTYPE = N'Router'
     }
 
     /// <summary>
-    /// Sets the marker only on aNetwork itself, never on its parents. An ancestor already marked
-    /// with the opposite role turns it into Both.
+    /// Sets the marker on aNetwork and on each of its parents. A network already marked
+    /// with the opposite role turns into Both.
     /// </summary>
     void MarkNetworkPath(Network aNetwork, PathMarker aMarker)
     {
@@ -537,18 +537,18 @@ WHERE PROPERTY = N'Networks' AND DEVICE.INTERNALTYPE = N'Router'
         switch (parNetwork.Marker)
         {
           case PathMarker.Neutral:
-            aNetwork.Marker = aMarker;
+            parNetwork.Marker = aMarker;
             break;
           case PathMarker.Source:
             if (aMarker == PathMarker.Target)
             {
-              aNetwork.Marker = PathMarker.Both;
+              parNetwork.Marker = PathMarker.Both;
             }
             break;
           case PathMarker.Target:
             if (aMarker == PathMarker.Source)
             {
-              aNetwork.Marker = PathMarker.Both;
+              parNetwork.Marker = PathMarker.Both;
             }
             break;
           default:
@@ -570,6 +570,11 @@ WHERE PROPERTY = N'Networks' AND DEVICE.INTERNALTYPE = N'Router'
       }
       Device dev = new Device(aRef);
       dev.Name = cntx.GetStrValue(tmp, "Name");
+      Network self;
+      if (nDict.TryGetValue(aRef, out self))
+      {
+        dev.Networks.Add(self);
+      }
       AlfaRefArray arr = cntx.GetRefArrayValue(tmp, "Networks");
       foreach (AlfaReference rf in arr)
       {
