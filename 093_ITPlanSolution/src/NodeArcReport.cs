@@ -282,17 +282,18 @@ namespace ITPlanSolution
             // being collected.
             try
             {
-                try
+                for (int i = 0; i < repDef.IndicatorRules.Count; i++)
                 {
-                    for (int i = 0; i < repDef.IndicatorRules.Count; i++)
+                    try
                     {
                         var rule = (ReportIndicatorRule)repDef.IndicatorRules[i];
                         translatableStrings.Add(rule.Name);
                         AlfaTranslationScanner.ScanReportQuery(rule.Query, translatableStrings, Cntx.ModelSource);
                     }
-                }
-                catch (Exception)
-                {
+                    catch (Exception e)
+                    {
+                        LogHelper.WriteDebug(LogSubjects.Server, e.Message, e);
+                    }
                 }
 
                 try
@@ -1087,12 +1088,14 @@ namespace ITPlanSolution
                     // own width and height.
                     if (source.Data == "Created by factory")
                     {
-                        // Assumes the new link has an attached text box whenever the saved link
-                        // carried a factory label. If the label column is now empty, newBox is
-                        // null here.
-                        newBox.Box = new AlfaDRect(source.Box.Left, source.Box.Top, newBox.Box.Width, newBox.Box.Height);
-                        newBox.DecorDef = null; // Clear the decor of the decorating def to prevent from
-                        // re-creating a new instance of the decoration
+                        // If the label column is now empty, the new link has no attached text
+                        // box and the saved factory label is dropped.
+                        if (newBox != null)
+                        {
+                            newBox.Box = new AlfaDRect(source.Box.Left, source.Box.Top, newBox.Box.Width, newBox.Box.Height);
+                            newBox.DecorDef = null; // Clear the decor of the decorating def to prevent from
+                            // re-creating a new instance of the decoration
+                        }
                         source.Data = "Already copied";
                     }
                     else
@@ -2120,9 +2123,9 @@ namespace ITPlanSolution
                         reportDef.DefaultArcLabelBackColor);
                     Color labelTextClr = GetColorFromDataSetRow(aRow, arcLabelTextColorColIndex,
                         reportDef.DefaultArcLabelTextColor);
-                    // When the label text size column exists, its value is used as is, even when
-                    // that row has no value.
-                    float labelTextSize = arcLabelTextSizeColIndex >= 0
+                    // When the label text size column exists and that row has a value, it is
+                    // used; otherwise the default size applies.
+                    float labelTextSize = arcLabelTextSizeColIndex >= 0 && aRow[arcLabelTextSizeColIndex].Defined()
                         ? (float)aRow.GetReal(arcLabelTextSizeColIndex)
                         : defaultArcLabelFontSize;
                     Color labelBorderClr = GetColorFromDataSetRow(aRow, arcLabelBorderColorColIndex,
@@ -2434,7 +2437,7 @@ namespace ITPlanSolution
                 var providedNodeLabels = (from aNodeLabelsKey in nodeLabelsCollection.AllKeys
                     let labelColIdx = nodeDs.GetColIndex(aNodeLabelsKey)
                     let areasList = nodeLabelsCollection[aNodeLabelsKey]
-                    from areaName in areasList.Split(',', ' ', '\r', '\n').Distinct()
+                    from areaName in areasList.Split(new[] { ',', ' ', '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries).DefaultIfEmpty(string.Empty).Distinct()
                     select new { labelColIdx, areaName });
 
                 nodeLabelsColIndices = providedNodeLabels.Where(a => a.labelColIdx >= 0)
