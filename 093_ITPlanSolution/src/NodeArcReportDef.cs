@@ -237,7 +237,6 @@ namespace ITPlanSolution
 		/// </summary>
 		public string GetColumnName(string aColumnType)
 		{
-			if (_colNamesMap == null)
 			{
 				_colNamesMap = new Dictionary<string, string>()
 				{
