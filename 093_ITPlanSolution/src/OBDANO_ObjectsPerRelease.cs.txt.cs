@@ -216,13 +216,16 @@ namespace ITPlanSolution
             {
                 if (anObject.DataSet != null)
                 {                    
-                    // The check is against row references, which are ReleaseItem references, so a
-                    // selected object reference may not match an existing row and a second item
-                    // for the same object can still be created.
-                    if (anObject.DataSet.Rows.IndexOf(anInfo.Reference) != -1)
+                    // Row references are ReleaseItem references, so the selected object is
+                    // compared against the object column of each row instead.
+                    for (int i = 0; i < anObject.DataSet.Count; i++)
                     {
-                        //Object already added
-                        return;
+                        AlfaReference objRef = anObject.DataSet.GetReference(i, "ReleaseItem.Object");
+                        if (objRef != null && objRef.Equals(anInfo.Reference))
+                        {
+                            //Object already added
+                            return;
+                        }
                     }
                 }
 
