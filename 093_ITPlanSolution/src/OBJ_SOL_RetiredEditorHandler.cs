@@ -153,7 +153,7 @@ namespace ITPlanSolution
                 DateTime endDate = retIFDs.GetDate(i, "EndDate");
                 // Flows ending on or before the new date are left alone; open-ended ones get the
                 // new date.
-                if (endDate == DateTime.MinValue || endDate > aNewEndDate)
+                if (aNewEndDate != DateTime.MinValue && (endDate == DateTime.MinValue || endDate > aNewEndDate))
                 {
                     AlfaInstance inst = Cntx.GetInstanceForUpdate(retIFDs[i].Reference);
                     inst.PutValue("EndDate", aNewEndDate);
@@ -176,7 +176,7 @@ namespace ITPlanSolution
             for (int i = 0; i < retBSs.Count; i++)
             {
                 DateTime endDate = retBSs.GetDate(i, "EndDate");
-                if (endDate == DateTime.MinValue || endDate > aNewEndDate)
+                if (aNewEndDate != DateTime.MinValue && (endDate == DateTime.MinValue || endDate > aNewEndDate))
                 {
                     AlfaInstance inst = Cntx.GetInstanceForUpdate(retBSs[i].Reference);
                     inst.PutValue("EndDate", aNewEndDate);
