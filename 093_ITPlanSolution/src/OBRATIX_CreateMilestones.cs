@@ -218,9 +218,7 @@ namespace ITPlanSolution
 
                 if (dsStones != null && dsStones.Count > 0)
                 {
-                    string selected = aView.GetCntxStrValue(templateControl);
-
-                    MilestoneTemplate template = manager.FindTemplate(selected);
+                    MilestoneTemplate template = manager.FindTemplate(builtTemplate);
                     // Data set rows are read by the template milestone index, so the rows must
                     // keep the template's order and count.
                     for (int i = 0; i < template.Milestones.Count; i++)
