@@ -41,7 +41,7 @@ namespace ITPlanSolution
                 int index = modeNames.IndexOf(value);
                 // A stored mode that is not one of the three names leaves nothing selected.
                 if (index != -1)
-                    ds.Select(index, true);
+                    ds.Select(index + 1, true);
 
                 aCtrl.DataSet = ds;
 
