@@ -137,8 +137,8 @@ namespace ITPlanSolution
 			switch (aDimension)
 			{
 				case "Sub-Groups":
-					// Computed before the branch because only the single-object case checks
-					// against it.
+					// Computed before the branch because both the single-object case and the
+					// loop below check against it.
 					AlfaRefArray lAllRec = aCntx.GetAllObjectsRecursive(aTargetGroup, "BelongsTo");
 					
 					if(!anObjRef.IsEmpty)
@@ -151,6 +151,7 @@ namespace ITPlanSolution
 						if(lAllRec.Contains(anObjRef))
 							throw new AlfaSolutionException(SolTr.Translate("The inserted group is the parent of the target group."));
 
+						aCntx.RemoveRelation(aSrcGroup, "ConsistsOf", anObjRef);
 						aCntx.AddRelation(aTargetGroup, "ConsistsOf", anObjRef);
 						break;
 					}
@@ -161,7 +162,12 @@ namespace ITPlanSolution
 					AlfaDataSet lDs = aCntx.GetDataSet(lSql);
 
 					for (int i = 0; i < lDs.Count; i++)
-						aCntx.AddRelation(aTargetGroup, "ConsistsOf", lDs[i].Reference);
+					{
+						var lSubRef = lDs[i].Reference;
+						if (aTargetGroup.Equals(lSubRef) || lAllRec.Contains(lSubRef)) continue;
+						aCntx.RemoveRelation(aSrcGroup, "ConsistsOf", lSubRef);
+						aCntx.AddRelation(aTargetGroup, "ConsistsOf", lSubRef);
+					}
 					break;
 				case "Applications":
 					//When group au apps are expand and one application is dragged, MoveObject needs to be called only once

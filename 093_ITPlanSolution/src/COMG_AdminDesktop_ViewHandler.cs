@@ -144,6 +144,7 @@ namespace ITPlanSolution
 						if(lAllRec.Contains(anObjRef))
 							throw new AlfaSolutionException(SolTr.Translate("The inserted group is the parent of the target group."));
 
+						aCntx.RemoveRelation(aSrcGroup, "ConsistsOf", anObjRef);
 						aCntx.AddRelation(aTargetGroup, "ConsistsOf", anObjRef);
 						break;
 					}
@@ -154,7 +155,12 @@ namespace ITPlanSolution
 					AlfaDataSet lDs = aCntx.GetDataSet(lSql);
 
 					for (int i = 0; i < lDs.Count; i++)
-						aCntx.AddRelation(aTargetGroup, "ConsistsOf", lDs[i].Reference);
+					{
+						var lSubRef = lDs[i].Reference;
+						if (aTargetGroup.Equals(lSubRef) || lAllRec.Contains(lSubRef)) continue;
+						aCntx.RemoveRelation(aSrcGroup, "ConsistsOf", lSubRef);
+						aCntx.AddRelation(aTargetGroup, "ConsistsOf", lSubRef);
+					}
 
 					break;
 				case "Components":
