@@ -54,7 +54,7 @@ namespace ITPlanSolution
                         string iName = brr[i].Instance.ClassAndStereotypeName;
                         if (!aSt.IsArtifactAllowed(iName))
                             throw new AlfaSolutionException(
-                                string.Format(SolTr.Translate("Cannot add {0} to {1}"), aSt.Name, iName ));
+                                string.Format(SolTr.Translate("Cannot add {0} to {1}"), iName, aSt.Name ));
                         brr[i].Instance.PutValue("Domain", anObject.BaseReference );
                     }
                 }
