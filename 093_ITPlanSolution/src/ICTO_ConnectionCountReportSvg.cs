@@ -64,6 +64,10 @@ namespace ITPlanSolution
                         refs = dsObjects.GetColumnRefArray("ICTObjects");
                         refs.RemoveDuplications();
                     }
+                    else
+                    {
+                        refs = new AlfaRefArray();
+                    }
                     AlfaDataSet dsICTObjects, dsICTObjectsLast;
                     // Only objects of type "Application" and "Component" are counted.
                     dsICTObjects = ICTObjectManager.GetObjectsDataSet(Cntx, refs, "Application", "", "");

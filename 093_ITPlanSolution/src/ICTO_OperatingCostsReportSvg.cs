@@ -108,6 +108,11 @@ namespace ITPlanSolution
 							barchartGraphics.XAxisName = string.Format(xAxisLabel, "", firstYear, secondYear);
 							
 							break;
+
+						default:
+							refs = new AlfaRefArray();
+
+							break;
 					}
 
 					// The manager is reset for each row so that totals from earlier rows do not
