@@ -308,8 +308,9 @@ namespace ITPlanSolution
 			{
 				DiagramHandlerHelper.OnCreateInformationFlow(Cntx, aLink);
 			}
-			catch
+			catch (Exception ex)
 			{
+				aDiagram.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 
