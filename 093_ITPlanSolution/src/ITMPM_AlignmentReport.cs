@@ -90,8 +90,8 @@ namespace ITPlanSolution
             }
 
             this.map.SetMapViewObjectFilter();
-            // This caption stays visible while the matrix is built; both captions are replaced at
-            // the end of the method.
+            // This caption stays for map views; for other views it is cleared at the end of the
+            // method.
             anObject.CaptionBarString = SolTr.Translate( "No objects are hidden." );
             AlfaRefArray
                aHidden = Cntx.GetRefArrayValue( anObject.BaseReference, "HiddenObjects" );
@@ -164,9 +164,10 @@ namespace ITPlanSolution
          
             CreateLegend( anObject );
          
-            // A blank caption is the normal result; only maps with more than 1000 state rows
-            // report their object count and build time.
-            anObject.CaptionBarString = "";
+            // Map views keep the hidden-objects caption, other views get a blank one; only maps
+            // with more than 1000 state rows report their object count and build time.
+            if ( baseClassName != "ITMapView" )
+               anObject.CaptionBarString = "";
          
             if ( this.map.States.Count > 1000 )
             {

@@ -106,9 +106,10 @@ namespace ITPlanSolution
                     mu.MarkEqualItems(anObject, lastMarker);
 
                 CreateLegend(anObject);
-                // The hidden-objects caption set earlier is cleared here, so it shows only while
-                // building. Large maps get timing text instead.
-                anObject.CaptionBarString = "";
+                // The hidden-objects caption set earlier is kept for map views; other views get a
+                // blank caption. Large maps get timing text instead.
+                if (baseClassName != "ITMapView")
+                    anObject.CaptionBarString = "";
                 // Only maps with more than 1000 states report their size and build time.
                 if (map.States != null && map.States.Count > 1000)
                 {
