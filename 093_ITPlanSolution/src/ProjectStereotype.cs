@@ -835,8 +835,8 @@ namespace ITPlanSolution
             int res = 1;
             for (int i = 0; i < children.Count; i++)
             {
-                int tmp = res;
-                children[i].GetMaxDepth(ref res);
+                int tmp = 1;
+                children[i].GetMaxDepth(ref tmp);
                 res = Math.Max(res, tmp);
             }
             return res;
@@ -845,10 +845,11 @@ namespace ITPlanSolution
         public int GetMaxDepth(ref int aLevel)
         {
             aLevel++;
+            int baseLevel = aLevel;
             for (int i = 0; i < children.Count; i++)
             {
-                int tmp = aLevel;
-                children[i].GetMaxDepth(ref aLevel);
+                int tmp = baseLevel;
+                children[i].GetMaxDepth(ref tmp);
                 aLevel = Math.Max(aLevel, tmp);
             }
             return aLevel;
