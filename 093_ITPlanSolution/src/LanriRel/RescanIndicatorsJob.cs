@@ -626,29 +626,13 @@ namespace ITPlanSolution
 				}
 				else if (!string.IsNullOrEmpty(aEntry.ClassName))
 				{
-					AlfaDataSet aDsIndTypes = evManager.GetAvaliableIndicatorTypes(aEntry.ClassName);
+					// A named indicator type keeps only the types whose stored name it is.
+					AlfaDataSet aDsIndTypes = evManager.GetAvaliableIndicatorTypes(aEntry.ClassName, string.IsNullOrEmpty(aEntry.IndicatorType)
+						? null
+						: (Func<IndicatorType, bool>)(it => it.NameInvariant == aEntry.IndicatorType));
 					if (!AlfaDataSet.IsNullOrEmpty(aDsIndTypes))
 					{
 						indTypeRefArray = aDsIndTypes.GetRowsReferences();
-					}
-					if (!string.IsNullOrEmpty(aEntry.IndicatorType))
-					{
-						AlfaSql aNameSql = new AlfaSql("IndicatorType", "IndicatorType.Name");
-						aNameSql.Where = "IndicatorType.Name = '" + aEntry.IndicatorType.Replace("'", "''") + "'";
-						AlfaRefArray namedRefs = ms.GetDataSet(aNameSql).GetRowsReferences();
-						AlfaRefArray filteredRefs = new AlfaRefArray();
-						for (int k = 0; k < indTypeRefArray.Count; k++)
-						{
-							for (int m = 0; m < namedRefs.Count; m++)
-							{
-								if (indTypeRefArray[k].ToString() == namedRefs[m].ToString())
-								{
-									filteredRefs.Add(indTypeRefArray[k]);
-									break;
-								}
-							}
-						}
-						indTypeRefArray = filteredRefs;
 					}
 				}
 				IndicatorTypeArray indTypes = new IndicatorTypeArray();
