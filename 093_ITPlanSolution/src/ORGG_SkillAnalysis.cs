@@ -719,7 +719,7 @@ namespace ITPlanSolution
 
             // A span that covers only weekend days leaves no shares. Its dates are also not
             // widened to whole months.
-            if( sum == 0 ) return;
+            if( sum == 0 ) { start = s; return; }
 
             double factor = 0;
             
@@ -758,7 +758,7 @@ namespace ITPlanSolution
 
                 while( aStart <= anEnd )
                 {
-                    if( aStart >= start && aStart <= end )
+                    if( aStart >= new DateTime( start.Year, start.Month, 1 ) && aStart <= end )
                     {
                         if( type == SkillRequestType.ManDays )
                         {
