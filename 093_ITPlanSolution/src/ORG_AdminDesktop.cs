@@ -115,7 +115,7 @@ namespace ITPlanSolution
               // Caches class settings per class id, so each class is looked up only once per
               // refresh. A null result is cached too.
               AlfaClassSettings cls = (AlfaClassSettings)ht[objOfOrga[j].Reference.ClassId];
-              if (cls == null)
+              if (!ht.ContainsKey(objOfOrga[j].Reference.ClassId))
               {
                 string className = base.Cntx.GetClassName(objOfOrga[j].Reference);
                 cls = base.Cntx.ModelSource.Solution.GetClassSettings(className, false);
