@@ -50,8 +50,9 @@ namespace ITPlanSolution
 
                     AlfaSql asql = new AlfaSql("OrgaUnit", propNames, colNames);
                     // Child units are found by querying BelongsTo for this unit's reference; this
-                    // query carries no mandate filter.
+                    // query is filtered by the user's mandates.
                     asql.Where = "BelongsTo Contains '" + aNode.Reference + "'";
+                    asql.Mandates = Cntx.UserMandateMask;
                     AlfaDataSet ds = Cntx.GetDataSet(asql);
                     ExplorerManager.CreateNodes(aNode, ds, colNames, true);
 
