@@ -81,32 +81,29 @@ namespace ITPlanSolution
                     double c1 = 0;
                     double c2 = 0;
 
-                    // In this mode c1 and c2 count service rows, not distinct functions, so a
-                    // function served by several rows can push a bar past 100%.
+                    // In this mode c1 and c2 count distinct functions, so a function served by
+                    // several rows still counts once.
                     if (type == "Fulfilled Business Service Requests")
                     {
-                        for (int row = 0; row < tds.Count; row++)
+                        for (int f = 0; f < functions.Count; f++)
                         {
-                            AlfaRefArray providers = tds.GetRefArray(row, "ConsumedServices.Provider");
+                            bool found1 = false;
+                            bool found2 = false;
+                            for (int row = 0; row < tds.Count; row++)
+                            {
+                                if (!tds.GetRefArray(row, "Function").Contains(functions[f])) continue;
+                                AlfaRefArray providers = tds.GetRefArray(row, "ConsumedServices.Provider");
 
-                            // A row counts once per year if any of its providers is active; the
-                            // break stops double counting when several providers match.
-                            for (int j = 0; j < providers.Count; j++)
-                            {
-                                if (applications1.Contains(providers[j]))
+                                // A function counts once per year if any provider of any of its
+                                // rows is active.
+                                for (int j = 0; j < providers.Count; j++)
                                 {
-                                    c1++;
-                                    break;
+                                    if (applications1.Contains(providers[j])) found1 = true;
+                                    if (applications2.Contains(providers[j])) found2 = true;
                                 }
                             }
-                            for (int j = 0; j < providers.Count; j++)
-                            {
-                                if (applications2.Contains(providers[j]))
-                                {
-                                    c2++;
-                                    break;
-                                }
-                            }
+                            if (found1) c1++;
+                            if (found2) c2++;
                         }
                     }
                     else
