@@ -48,16 +48,23 @@ namespace ITPlanSolution
       // afterwards.
       expDef.Header.OutputFile = expDir + @"\" + publicationName + ".xml";
       var expIntern = new ORG_PublicationIntern(Cntx, userRef);
-      expIntern.ExportToFile( expDef );
-      string zipPath = expIntern.CreatePublicationZip( expDef, publicationName + ".zip" );
-      AlfaReference folderRef = expIntern.GetUserPublicationFolder();
-      DocNodeInfo folderNode = ms.DocManager.GetNodeInfoFromRef( folderRef );
-      // Upload happens before the temporary directory is deleted because it reads the zip from
-      // that directory.
-      AlfaReference publRef = ms.DocManager.UploadDocument(folderNode, zipPath, null, null, null, null).Reference;
-      // The directory is removed even when the upload returned no reference, but not when an
-      // earlier step throws.
-      AlfaExportImport.DeleteTmpExportDir( expDir );
+      AlfaReference publRef;
+      try
+      {
+        expIntern.ExportToFile( expDef );
+        string zipPath = expIntern.CreatePublicationZip( expDef, publicationName + ".zip" );
+        AlfaReference folderRef = expIntern.GetUserPublicationFolder();
+        DocNodeInfo folderNode = ms.DocManager.GetNodeInfoFromRef( folderRef );
+        // Upload happens before the temporary directory is deleted because it reads the zip from
+        // that directory.
+        publRef = ms.DocManager.UploadDocument(folderNode, zipPath, null, null, null, null).Reference;
+      }
+      finally
+      {
+        // The directory is removed even when the upload returned no reference or an earlier
+        // step throws.
+        AlfaExportImport.DeleteTmpExportDir( expDir );
+      }
       if (publRef == null)
         throw new AlfaSolutionException( SolTr.Translate( "The publication cannot be created." ) );
 
