@@ -172,12 +172,11 @@ namespace ITPlanSolution
                         orgRow.DSRowIndex = i;
                         objectColors.SetGanttRowStyle(orgRow, image.Reference, stereoType);
                         int personIndex;
-                        // Only the key's presence matters here. The person rows are read from
-                        // dsPersonReq starting at i + 1, which is an index into dsReq, not the
-                        // stored personIndex. The person dataset has its own row order.
+                        // The person rows are read from dsPersonReq starting after the stored
+                        // personIndex, because the person dataset has its own row order.
                         if (personIndexHash != null && personIndexHash.TryGetValue(image.Reference, out personIndex))
                         {
-                            CreatePersonRows(orgRow, dsPersonReq, i + 1);
+                            CreatePersonRows(orgRow, dsPersonReq, personIndex + 1);
                         }
                         CreateSkillRows(orgRow, dsReq, i + 1);
                     }
@@ -565,6 +564,10 @@ namespace ITPlanSolution
                     dsApprove.Sort();
                 }
             }
+            if (AlfaDataSet.IsNullOrEmpty(dsApprove))
+            {
+                return null;
+            }
             // First name and last name are merged into Person.Name before grouping, so the level 1
             // caption shows both.
             dsApprove.JoinColumns("Person.Name,Person.FirstName", "Person.Name");
@@ -678,9 +681,10 @@ namespace ITPlanSolution
                     }
                     else
                     {
-                        // The requestor rows are appended and not sorted again. Their groups
-                        // therefore follow the project rows instead of being merged by name.
+                        // Sorting after the merge restores the sort order across both sources, so
+                        // that GroupByEx can group contiguous rows.
                         dsApprove.AddDataSet(ds);
+                        dsApprove.Sort();
                     }
                 }
                 if (AlfaDataSet.IsNullOrEmpty(dsApprove))
@@ -708,7 +712,7 @@ namespace ITPlanSolution
                 dsApprove.RenameColumn("OrgaUnit.Stereotype", "Stereotype");
                 // Unit and project stereotypes are merged into Stereotype, which CreateGantt reads
                 // for row styles at level 0 and level 2.
-                dsApprove.JoinColumns("Stereotype,Project.Stereotype", "Project");
+                dsApprove.JoinColumns("Stereotype,Project.Stereotype", "Stereotype");
                 return dsApprove;
             }
             catch(Exception exc)
