@@ -110,7 +110,7 @@ namespace ITPlanSolution
           if (AlfaDataSet.IsNullOrEmpty(dsReq))
             dsReq = dsDir;
           else
-            dsReq.AddDataSet(dsDir, false);
+            dsReq.AddDataSet(dsDir, true);
         }
 
         // Nothing has been found.
@@ -144,7 +144,7 @@ namespace ITPlanSolution
 
         dsReq.RenameColumn("OrgaUnit.Stereotype", "Stereotype");
         // Merges the unit and project stereotypes into a single column for row styling.
-        dsReq.JoinColumns("Stereotype,Project.Stereotype", "Project");
+        dsReq.JoinColumns("Stereotype,Project.Stereotype", "Stereotype");
 
         return dsReq;
       }
