@@ -205,9 +205,8 @@ namespace ITPlanSolution
         // MODDERS TIP: copy this legend creation code for other needs
         AlfaPOLegend legend = anObject.CreateLegend();
         AlfaPOLegendGroup gr = legend.CreateGroup();
-        // The array is sized by distinct skill names. CopyTo throws if there are more captions
-        // than names.
-        string[] skillcaps = new string[skills.Count];
+        // The array is sized by distinct skill captions, so every slot receives a key.
+        string[] skillcaps = new string[skillList.Count];
         skillList.Keys.CopyTo(skillcaps, 0);
 
         for (int i = 0; i < skillcaps.Length; i++)
