@@ -104,9 +104,9 @@ namespace ITPlanSolution
 
             // Get the capacity per month. Capacity is defined before the count starting from the project end date.
             int noOfMonth = 0;
-            // Counts started months up to the end date. For example, 15 Jan to 10 Apr gives 3
-            // months, so 30 man-days become 10 per month.
-            for (; projStart < projEnd; projStart = projStart.AddMonths(1))
+            // Counts the calendar months the request overlaps, as the bars below do. For example,
+            // 15 Jan to 10 Apr gives 4 months, so 30 man-days become 7.5 per month.
+            for (DateTime m = new DateTime(projStart.Year, projStart.Month, 1); projStart < projEnd && m <= projEnd; m = m.AddMonths(1))
               noOfMonth++;
 
             // Add to hash. Same reference, different value depending on the month
@@ -149,8 +149,8 @@ namespace ITPlanSolution
 
               string skill = ds.GetString(i, "Skill.Name");
 
-              // Only once inside this month (do not check if started during month)
-              if (projStart <= end && projEnd >= end)
+              // Only if the request overlaps this month
+              if (projStart < end && projEnd >= start)
               {
                 // IndexOf returns -1 if the skill name was not found in the series list.
                 int capaIndex = skills.IndexOf(skill);
