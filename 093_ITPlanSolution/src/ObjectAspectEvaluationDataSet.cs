@@ -56,14 +56,12 @@ namespace ITPlanSolution
                mgr.Aspect = groups[i].Reference;
                // Each aspect is set on the manager before this call, so each pass yields only that
                // aspect's indicators.
-               AlfaDataSet tmpds = anObject.DataSet = mgr.CreateIndicatorDataSet(anObject.BaseReference, false, null);
+               AlfaDataSet tmpds = mgr.CreateIndicatorDataSet(anObject.BaseReference, false, null);
 
-               // One aspect with no indicators aborts the whole list, including aspects that were
-               // already merged.
+               // An aspect with no indicators is skipped; the other aspects are still listed.
                if (tmpds == null || tmpds.Count == 0)
                {
-                  anObject.EnableAllButtons(false);
-                  return;
+                  continue;
                }
 
                // The extra column carries the group name; it is filled only on the group rows.
@@ -102,7 +100,7 @@ namespace ITPlanSolution
                grouprow.IsExpanded = true;
             }
 
-            // Reached when the aspect references resolve to no rows in the name-sorted data set.
+            // Reached when no aspect in the name-sorted data set has indicators.
             if (retDataSet == null)
             {
                anObject.EnableAllButtons(false);
