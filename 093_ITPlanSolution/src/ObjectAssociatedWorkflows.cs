@@ -43,9 +43,9 @@ namespace ITPlanSolution
 				// which is all the comment flags below need.
 				alfaSelectSql.Distinct = true;
 				AlfaDataSet dataSetComments = base.Cntx.GetDataSet(alfaSelectSql);
-				// Only workflow lockers are used to load person names, so a step locker who never
-				// locks a workflow has no match and its step row gets no name or lock styling.
+				// Workflow and step lockers are both used to load person names.
 				AlfaRefArray lockerRefs = dataSet.GetColumnRefArray("Workflow.Locker");
+				lockerRefs.AddRange(dataSet.GetColumnRefArray("WorkflowStep.Locker"));
 				alfaSelectSql = new AlfaSelectSql("Person", lockerRefs, "FirstName,Name");
 				AlfaDataSet lockerPersons = base.Cntx.GetDataSet(alfaSelectSql);
 				AlfaDataSet resultSet = base.Cntx.CreateDataSet("", "");
@@ -203,13 +203,13 @@ namespace ITPlanSolution
 								{
 									buttonNames.Add("Delegate");
 								}
-								// Adds the separator only when more names will follow an existing
-								// "OwnDirtyLock", giving for example
-								// "OwnDirtyLock,Perform,Refuse".
-								if (buttonNames.Count > 0 && !string.IsNullOrEmpty(stepRow.Category))
-								{
-									stepRow.Category = stepRow.Category + ",";
-								}
+							}
+							// Adds the separator only when more names will follow an existing
+							// "OwnDirtyLock", giving for example
+							// "OwnDirtyLock,Perform,Refuse".
+							if (buttonNames.Count > 0 && !string.IsNullOrEmpty(stepRow.Category))
+							{
+								stepRow.Category = stepRow.Category + ",";
 							}
 							stepRow.Category = stepRow.Category + buttonNames.ToCommaString();
 							// The confirmable style overrides the colours and font of the row info
