@@ -260,9 +260,8 @@ namespace ITPlanSolution
 					string colName = "Org."+orgaSet.Columns[i];
 					mainDs.AddColumn(colName, orgaSet[0][i].Type, false);
 					AlfaProperty p = orgaClass.GetProperty(orgaSet.Columns[i]);
-					// The property caption is taken from att (the provider class), not from
-					// orgaClass.
-					string caption = Tr.TranslateMM(orgaClass.Caption) +" "+Cntx.GetPropertyCaption(att, p, true);
+					// The property caption is taken from orgaClass.
+					string caption = Tr.TranslateMM(orgaClass.Caption) +" "+Cntx.GetPropertyCaption(orgaClass, p, true);
 					mainDs.Info.CreateColInfo(caption, mainDs.Columns.Count-1);
 				}
 			}
@@ -575,7 +574,7 @@ namespace ITPlanSolution
 
 			try
 			{
-				// Multi-edit copies dates, state and relevance from the first data-set row into a
+				// Multi-edit copies dates, state and relevance from the first selected support into a
 				// temporary CntxBusinessSupport instance. The selection is passed on through
 				// Globals.
 				if (anInfo.Name == "BS_MultiEdit")
@@ -588,8 +587,8 @@ namespace ITPlanSolution
 					
 					cls = Cntx.ModelSource.FindClassByName("CntxBusinessSupport");
 					inst = Cntx.ModelSource.CreateTmpInstance(cls); 
-					// The values come from row 0 of the data set, not from the first selected row.
-					orig = Cntx.GetInstance(anObject.DataSet[0].Reference);
+					// The values come from the first selected row.
+					orig = Cntx.GetInstance(anObject.GetSelection()[0]);
 					Cntx.ModelSource.CopyInstance(orig, inst, "StartDate,EndDate,ObjectState,Relevance");
 					
 					anInfo.Instance = inst;
