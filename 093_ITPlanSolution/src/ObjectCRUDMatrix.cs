@@ -366,8 +366,9 @@ namespace ITPlanSolution
                         sql.Join = "InnerJoin " + objectClassName + " ON BusinessDataUsage.Object = " + objectClassName + ".RefStr ";
 
                         AlfaDataSet dsObjs = Cntx.GetDataSet(sql);
-                        string dataName = dsData.GetCombinedString(i, "Name,Version", " ", true);
-                        string typeName = dsData.GetString(i, "Type.Name");
+                        int dataIdx = dsData.GetRowsReferences().IndexOf(dataRef);
+                        string dataName = dsData.GetCombinedString(dataIdx, "Name,Version", " ", true);
+                        string typeName = dsData.GetString(dataIdx, "Type.Name");
                         if (typeName != "")
                             dataName = dataName + " (" + typeName + ")";
                         AlfaRefArray createObjRefs = new AlfaRefArray();
@@ -483,7 +484,7 @@ namespace ITPlanSolution
                         if (objState == "")
                             sql.Where = sql.Where + ")";
                         else
-                            sql.Where = sql.Where + "ObjectState like '" + objState + "')";
+                            sql.Where = sql.Where + " ObjectState like '" + objState + "')";
                         AlfaDataSet dsDirectObjs = Cntx.GetDataSet(sql);
                         for (int k = 0; k < dsDirectObjs.Count; k++)
                         {
@@ -523,7 +524,8 @@ namespace ITPlanSolution
         string objectClassNamePrevious = string.Empty;
         protected virtual void SetAdjustment(AlfaPresentationDataSet anObject)
         {
-            objectClassName = Cntx.GetStrValue(anObject.ContextReference, "ObjectClass");
+            if (string.IsNullOrEmpty(objectClassName))
+                objectClassName = Cntx.GetStrValue(anObject.ContextReference, "ObjectClass");
 
             bool classChanged = false;
             if (string.IsNullOrEmpty(objectClassNamePrevious))
@@ -540,8 +542,8 @@ namespace ITPlanSolution
                 }
                 else
                 {
-                    baseAdjustedRefs.Clear();
-                    bdAdjustedRefs.Clear();
+                    baseAdjustedRefs = new AlfaRefArray();
+                    bdAdjustedRefs = new AlfaRefArray();
                 }
                 objectClassNamePrevious = ObjectClassName;
             }
