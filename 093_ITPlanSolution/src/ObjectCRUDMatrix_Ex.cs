@@ -1187,8 +1187,8 @@ namespace ITPlanSolution
         protected AlfaDataSet ReadBusinessData(AlfaRefArray aDataRefs)
         {
             AlfaSql sql = new AlfaSql("BusinessData", "BusinessData.Name,BusinessData.Version,BusinessObject.Name", "BusinessData.Name,BusinessData.Version");
-            // The inner join keeps only data that has a business object type.
-            sql.Join = "INNERJOIN BusinessObject ON BusinessData.Type = BusinessObject.REFSTR";
+            // The left join keeps single data that has no business object type as well.
+            sql.Join = "LEFTJOIN BusinessObject ON BusinessData.Type = BusinessObject.REFSTR";
             sql.Where = string.Format("BusinessData.REFSTR IN {0}", aDataRefs.ToString_AQL());
             AlfaDataSet ds = Cntx.GetDataSet(sql);
             // The name gets the version and then the business object name, for example "Order v.1
