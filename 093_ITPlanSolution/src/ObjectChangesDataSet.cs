@@ -664,8 +664,8 @@ namespace ITPlanSolution
 		protected virtual void AddExisting(AlfaReference aBaseRef, AlfaReference aRefToAdd)
 		{
 			//0. First check that we are to not create upper loop
-			AlfaRefArray refs = Cntx.GetAllObjectsRecursive(aBaseRef, "ConsistsOf");
-			// If the object to add is already below the base in the ConsistsOf tree, making it a
+			AlfaRefArray refs = Cntx.GetAllObjectsRecursive(aBaseRef, "BelongsTo");
+			// If the object to add is already above the base in the BelongsTo chain, making it a
 			// child would close a cycle.
 			if (refs.Contains(aRefToAdd))
 			{
@@ -727,9 +727,9 @@ namespace ITPlanSolution
 				//0. First check that we are to not create upper loop
 				for (int i = 0; i < selRefs.Count; i++)
 				{
-					// If the target is among the ancestors of a selected object, reparenting would
+					// If the target is among the descendants of a selected object, reparenting would
 					// create a cycle.
-					if (Cntx.GetAllObjectsRecursive(selRefs[i], "BelongsTo").Contains(anInfo.Reference))
+					if (Cntx.GetAllObjectsRecursive(selRefs[i], "ConsistsOf").Contains(anInfo.Reference))
 					{
 						throw new AlfaSolutionException(SolTr.Translate("Attempt to create a loop in the hierarchy."));
 					}
@@ -1410,8 +1410,15 @@ namespace ITPlanSolution
 				}
 				else if (changeSubType == objChangeDef.SubTypeMerger)
 				{
-					// Deleting the merger change removes only that record. Sub-changes that point
-					// to it through ParentChange are not touched here.
+					// Deleting the merger change also removes the sub-changes that point to it
+					// through ParentChange.
+					AlfaSql subChangesSql = new AlfaSql(changeClassName);
+					subChangesSql.Where = "ParentChange contains '" + lastChangeRef + "'";
+					AlfaRefArray subChangesRefs = Cntx.GetDataSet(subChangesSql).GetRowsReferences();
+					for (int i = 0; i < subChangesRefs.Count; i++)
+					{
+						Cntx.DeleteInstance(subChangesRefs[i]);
+					}
 					Cntx.DeleteInstance(lastChangeRef);
 				}
 				else if (changeType == objChangeDef.TypeVanishing && changeSubType == objChangeDef.SubTypeDeletion)
