@@ -173,8 +173,9 @@ namespace ITPlanSolution
                         }
                     }
                 }
-                catch
+                catch (Exception e)
                 {
+                    LogHelper.WriteError(LogSubjects.Debug, e.Message, e);
                 }
             }
             if (vx.Comment != "")
@@ -220,7 +221,7 @@ namespace ITPlanSolution
                         else if (col == "LAST_UPDATE")
                             mainDataSet.PutValue(pos, "CHANGE_DATE", ds.GetDate(i, col));
                     }
-                    else if (col == "NAME" && reference.ClassId == aURIClass.Id)
+                    else if (col == "NAME" && IsAlfaUriRef(reference))
                     {
                         mainDataSet.PutValue(pos, "NAME", ds.GetString(i, "LINK"));
                     }
@@ -526,6 +527,7 @@ namespace ITPlanSolution
                     }
                     sql.ExecuteInstructions = false;
                     AlfaDataSet adsUris = Cntx.GetDataSet(sql);
+                    urlRefs = new AlfaRefArray();
                     if (!AlfaDataSet.IsNullOrEmpty(adsUris))
                     {
                         // With no transaction open the query result is used directly. Inside a
@@ -535,6 +537,7 @@ namespace ITPlanSolution
                         if (!bTransactionOpen)
                         {
                             dsUrls = adsUris;
+                            urlRefs = adsUris.GetRowsReferences();
                         }
                         else
                         {
