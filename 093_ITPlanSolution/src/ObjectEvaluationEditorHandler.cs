@@ -107,7 +107,7 @@ namespace ITPlanSolution
             ds.Rows.RemoveAt(i);
             // After removal, index i holds the row that followed. Within the bound checked here,
             // it takes the removed row's value if its own is empty.
-            if ( i < ds.Count-1 && ds.GetString( i, "Evaluation" ) == "" )
+            if ( i < ds.Count && ds.GetString( i, "Evaluation" ) == "" )
               ds.PutValue( i, "Evaluation", evalValue );
           }
         }
