@@ -41,8 +41,8 @@ namespace ITPlanSolution
 
                 AlfaDataSet result = null;
                 string state = Cntx.GetStrValue(anObject.ContextReference, "ObjectState", false);
-                string filter = Cntx.GetStrValue(anObject.ContextReference, "SearchMask");
-                filter = Cntx.ModelSource.SearchManager.GetSearchStringWithAutoWildCard(filter);
+                string searchMask = Cntx.GetStrValue(anObject.ContextReference, "SearchMask");
+                string filter = Cntx.ModelSource.SearchManager.GetSearchStringWithAutoWildCard(searchMask);
 
                 AlfaReference ogref = Cntx.GetRefValue(anObject.ContextReference, "OrgaUnit");
 
@@ -76,11 +76,11 @@ namespace ITPlanSolution
                             }
 
                             propName = aClass.Name + ".Name";
-                            if (result.GetColIndex(propName) != -1 && filter != "")
+                            if (result.GetColIndex(propName) != -1 && searchMask != "")
                             {
                                 parsedSql = result.GetString(i, propName);
                                 // A name is kept when it equals the filter or contains it.
-                                if (parsedSql != filter && !(parsedSql.Contains(filter)))
+                                if (parsedSql != searchMask && !(parsedSql.Contains(searchMask)))
                                 {
                                     result.Rows.RemoveAt(i);
                                     continue;
