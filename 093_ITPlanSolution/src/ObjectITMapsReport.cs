@@ -219,7 +219,7 @@ namespace ITPlanSolution
 
         }
 
-        [AlfaMethod("PresentationObjectHandler", "OnAddInstance")]
+        [AlfaMethod("PresentationObjectHandler", "OnDetachInstance")]
         public override void OnDetachInstance(AlfaPresentationObject anObject, AlfaActionInfo anInfo)
         {
 
