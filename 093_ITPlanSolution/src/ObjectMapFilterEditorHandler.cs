@@ -252,6 +252,9 @@ namespace ITPlanSolution
         [AlfaMethod("EditorHandler", "OnExitView")]
         public override void OnExitView(IAlfaView aView, bool bRes)
         {
+            if (!bRes)
+                return;
+
             // wrap everything in a transaction
             Cntx.StartTransaction();
 
@@ -266,7 +269,7 @@ namespace ITPlanSolution
                 string sPlanStatus = GetStatusesStr(aView, "PlanStatusCheckedLB");
                 string sReleaseStatus = GetStatusesStr(aView, "ReleaseStatusCheckedLB");
                 int iImplStatus = GetImplementedStatus(aView);
-                // These writes run even when bRes is false, because the method does not check it.
+                // These writes run only when bRes is true.
                 AlfaInstance inst = Cntx.GetInstanceForUpdate(aView.BaseReference);
                 inst.PutValue("PlanStatuses", sPlanStatus);
                 inst.PutValue("ReleaseStatuses", sReleaseStatus);
