@@ -101,6 +101,7 @@ namespace ITPlanSolution
 
 				MonetaryManagerDef monetaryManagerDef = MonetaryManagerDef.GetDefinition(Cntx);
 				MonetaryObjectManager objectManager = new MonetaryObjectManager(Cntx);
+				manager = objectManager;
 				objectManager.MonetaryCode = monetaryManagerDef.ArchitectureCosts.GetVisibleMonetaryCodes();
 				objectManager.SetYearRange(startYear, endYear);
 				MonetaryObjectManager.CheckEditButtons(anObject, monetaryManagerDef.ArchitectureCosts);
