@@ -26,7 +26,7 @@ namespace ITPlanSolution
 		protected AlfaClass artifactClass;
 
 		private static readonly AlfaStrArray CLASSES_CHANGESTEREOTYPE_BLACKLIST = new
-		AlfaStrArray( "Domain,Feature,ICTObject,Application,Component,StandardPlatform,VendorProduct,\r\n" + "\t\t\t\t\t\t\t\t\t\t\t\t\t\t\t\t\t\t\t\t\t\t\t  OrgaUnit,Project,ITResource,ServiceProduct,ServiceItem,Service,\r\n" + "                                                                       ServiceOperation,ServiceOperationMethod,ValueNode,ALFA_JOB_SCHEDULE,Demand,Policy",',' );
+		AlfaStrArray( "Domain,Feature,ICTObject,Application,Component,StandardPlatform,VendorProduct," + "OrgaUnit,Project,ITResource,ServiceProduct,ServiceItem,Service," + "ServiceOperation,ServiceOperationMethod,ValueNode,ALFA_JOB_SCHEDULE,Demand,Policy",',' );
 
 
 		#region IAlfaObjectHandler Members
