@@ -114,13 +114,13 @@ namespace ITPlanSolution
 
 		/// <summary>
 		/// Fills dsObjects, and for some classes dsICT and ds3Level. Project, Demand and the
-		/// BusinessSupport classes return early when nothing is found, leaving dsObjects as it was
-		/// from the previous call or null.
+		/// BusinessSupport classes return early when nothing is found, leaving dsObjects null.
 		/// </summary>
 		protected virtual void CreateReportDataSets(ReportBaseObjectsInfo anInfo)
 		{
 			dsICT = Cntx.CreateDataSet("", "");
 			ds3Level = Cntx.CreateDataSet("", "");
+			dsObjects = null;
 			AlfaRefArray refs = new AlfaRefArray();
 			switch (anInfo.ClassName)
 			{
