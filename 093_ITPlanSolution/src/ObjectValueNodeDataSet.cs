@@ -34,17 +34,15 @@ namespace ITPlanSolution
             string className = Cntx.GetClassName(anObject.BaseReference);
             try
             {
-                // The value manager and the class stereotypes are loaded once, on the first call,
-                // and then reused. If the base instance is missing, vm stays set but the
-                // stereotype list stays empty.
+                // The value manager is created once, on the first call, and then reused. The class
+                // stereotypes are loaded on every call. If the base instance is missing, the
+                // stereotype list is empty.
                 if (vm == null)
                 {
                     vm = SolutionFactory.CreateValueManager(Cntx);
-                    AlfaInstance abase = Cntx.GetInstance(anObject.BaseReference);
-                    if (abase == null)
-                        return;
-                    classStereotypes = vm.GetStereotypes4MappingClass(abase);
                 }
+                AlfaInstance abase = Cntx.GetInstance(anObject.BaseReference);
+                classStereotypes = abase == null ? new AlfaStrArray() : vm.GetStereotypes4MappingClass(abase);
 
                 ReadDefinition(anObject);
 
