@@ -57,10 +57,11 @@ namespace ITPlanSolution {
                     dsHist.Info.VariableRowHeight = true;
 
                     if( AlfaDataSet.IsNullOrEmpty( dsHist ) == false ) {
-                        // For a non-empty history the default info is replaced, which also
-                        // discards the row-height flag set just above. Only the seven listed
+                        // For a non-empty history the default info is replaced, and the
+                        // row-height flag is set again on the new info. Only the seven listed
                         // columns get captions.
                         dsHist.Info = new AlfaDataSetInfo();
+                        dsHist.Info.VariableRowHeight = true;
                         dsHist.Info.CreateColInfo( SolTr.Translate( "Caption" ), dsHist.GetColIndex( "Caption" ), 20 );
                         dsHist.Info.CreateColInfo( SolTr.Translate( "Start Date" ), dsHist.GetColIndex( "Start" ), 10 );
                         dsHist.Info.CreateColInfo( SolTr.Translate( "End Date" ), dsHist.GetColIndex( "End" ), 10 );
