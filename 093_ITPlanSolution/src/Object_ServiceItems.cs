@@ -39,10 +39,12 @@ namespace ITPlanSolution {
                 // "itmName".
                 AlfaStrArray showProps = new AlfaStrArray( vx.GetClassShowProps( "ServiceItem" ), ',' );
                 AlfaDataSet ds = mngr.GetProductItemsDataSetByObject( anObject.BaseReference, showProps );
-                // On an empty result the method returns before assigning anObject.DataSet, so the
-                // previous data set stays in place.
-                if( AlfaDataSet.IsNullOrEmpty( ds ) )
+                // On an empty result the empty set is assigned to anObject.DataSet and the method
+                // returns without setting up columns.
+                if( AlfaDataSet.IsNullOrEmpty( ds ) ) {
+                    anObject.DataSet = ds;
                     return;
+                }
 
                 ds.SortColumns.Set( ds.Columns );
                 ds.SortByColumn( "itmName" );
