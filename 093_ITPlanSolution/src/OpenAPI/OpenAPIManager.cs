@@ -95,11 +95,19 @@ namespace ITPlanSolution.OpenAPI
                     }
 
                     // Every instance and relation for one file is created inside this transaction.
-                    // An exception thrown before EndTransaction means EndTransaction(true) is
-                    // never reached.
+                    // An exception while creating the service ends it with EndTransaction(false)
+                    // and is passed on.
                     Cntx.StartTransaction();
 
-                    CreateServiceInBriritor(Cntx, api, compRef, stereotype);
+                    try
+                    {
+                        CreateServiceInBriritor(Cntx, api, compRef, stereotype);
+                    }
+                    catch
+                    {
+                        Cntx.EndTransaction(false);
+                        throw;
+                    }
 
                     Cntx.EndTransaction(true);
 
@@ -169,9 +177,12 @@ namespace ITPlanSolution.OpenAPI
             if (paths == null)
                 return;
 
-            // The result of GetXmlObjectDef("TechServiceManager") is dereferenced without a null
-            // check, unlike ServiceResourceMapping below.
-            TechServiceManagerXML techXml = API.APIManager.XmlDeserialize<TechServiceManagerXML>(Cntx.ModelSource.ViewManager.GetXmlObjectDef("TechServiceManager").XmlDef);
+            // The result of GetXmlObjectDef("TechServiceManager") is checked for null, like
+            // ServiceResourceMapping below.
+            AlfaObjectDef objTech = Cntx.ModelSource.ViewManager.GetXmlObjectDef("TechServiceManager");
+            if (objTech == null)
+                throw new AlfaSolutionException(SolTr.Translate("Please specify a valid definition for the XML object TechServiceManager."));
+            TechServiceManagerXML techXml = API.APIManager.XmlDeserialize<TechServiceManagerXML>(objTech.XmlDef);
 
             AlfaObjectDef objMapping = Cntx.ModelSource.ViewManager.GetXmlObjectDef("ServiceResourceMapping");
             if (objMapping == null)
