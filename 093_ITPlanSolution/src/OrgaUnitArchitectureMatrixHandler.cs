@@ -109,9 +109,9 @@ namespace ITPlanSolution
         // cells stay rejected.
         anObject.ErrorState.SetError( "The operation is not allowed." );
 
-        // Returns early only when both hold; the class check below still limits drops to columns 1
+        // Returns early when either holds; the class check below still limits drops to columns 1
         // and 2.
-        if( (anInfo.Row != 1) && (anInfo.Column < 1) )
+        if( (anInfo.Row != 1) || (anInfo.Column < 1) )
         {
           return;
         }
