@@ -941,6 +941,7 @@ namespace ITPlanSolution
 						}
 					}
 				} catch {
+					throw;
 				}
 			}
 		}
