@@ -255,11 +255,11 @@ namespace ITPlanSolution
                 // Each week's data set is cached by its first day, so edits survive moving between
                 // weeks and are all saved on exit. Only a week not yet cached is built from the
                 // database.
+                currFDOW = selFDOW;
                 if (!weekDict.TryGetValue(selFDOW, out currWeekTimeTrack))
                 {
                     currWeekTimeTrack = CreateTimeTrackDataSet(personRef, selFDOW, tasks);
                     weekDict.Add(selFDOW, currWeekTimeTrack);
-                    currFDOW = selFDOW;
                     // A freshly built week is totalled at once so its Total column and totals row
                     // are filled before display.
                     UpdateTotals(currFDOW, currWeekTimeTrack);
@@ -424,7 +424,7 @@ namespace ITPlanSolution
                 {
                     if (!IsOutOfRange(taskRefs[task], day))
                     {
-                        var val = ds[task][valColIndx];
+                        var val = ds[rowIndexDict[taskRefs[task]]][valColIndx];
                         if (val != null && val.Defined()) total += ((AlfaRealValue)val).Datum;
                     }
                 }
@@ -457,7 +457,7 @@ namespace ITPlanSolution
                     DateTime day = fdow.AddDays(dow);
                     if (!IsOutOfRange(taskRef, day))
                     {
-                        var val = ds[task][valColIndx];
+                        var val = ds[rowIndexDict[taskRef]][valColIndx];
                         if (val != null && val.Defined()) total += ((AlfaRealValue)val).Datum;
                     }
                 }
@@ -478,7 +478,7 @@ namespace ITPlanSolution
                 // example "8.00 (23.00)".
                 var totString = String.Format(@"{0:N2} ({1:N2})", total, runningTotal);
 
-                ds[task][valColIndx_tot].Set(totString);
+                ds[rowIndexDict[taskRef]][valColIndx_tot].Set(totString);
                 totTask += runningTotal;
             }
 
