@@ -135,10 +135,10 @@ namespace ITPlanSolution
 				if (endDate > taskEnd)
 					endDate = taskEnd;
                 String[] monthNames = Thread.CurrentThread.CurrentCulture.DateTimeFormat.MonthNames;
-				// The loop runs while the first of the month is before endDate, so a month is
-				// listed only if the period reaches past its first day; a task ending on the 1st
-				// of a month does not list that month.
-				for (DateTime date = new DateTime(startDate.Year, startDate.Month, 1); date < endDate; date = date.AddMonths(1))
+				// The loop runs while the first of the month is not after endDate, so a month is
+				// listed if the period reaches its first day; a task ending on the 1st of a month
+				// lists that month.
+				for (DateTime date = new DateTime(startDate.Year, startDate.Month, 1); date <= endDate; date = date.AddMonths(1))
 				{
 					dsMonth.AddEmptyRow();
 					// Month names come from the current culture and OnSelectMonth maps them back
