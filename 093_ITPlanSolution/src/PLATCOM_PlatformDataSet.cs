@@ -73,7 +73,7 @@ namespace ITPlanSolution
                 // removed again before the rows are shown.
                 showProps.Adjoin("Component");
 
-                AlfaDataSet dsComponents = GetPlatformComponents(anObject, showProps, showProps);
+                AlfaDataSet dsComponents = GetPlatformComponents(anObject, showProps, sortProps);
 
                 for (int i = 0; i < dsComponents.Count; i++)
                 {
@@ -352,11 +352,14 @@ namespace ITPlanSolution
             sql.Join = $"LEFTJOIN StandardPlatform ON {aClassName}.StandardPlatform = StandardPlatform.REFSTR";
             if (bCheckTier)
             {
-                // This Where is overwritten on the next line, so the owner filter alone applies
-                // whatever bCheckTier is.
+                // Components without a tier are excluded; without bCheckTier the owner filter
+                // alone applies.
                 sql.Where = $"(AND {aClassName}.Tier IS NOT NULL {aClassName}.Owner CONTAINS {aBaseRef.ToSqlString()})";
             }
-            sql.Where = $"{aClassName}.Owner CONTAINS {aBaseRef.ToSqlString()}";
+            else
+            {
+                sql.Where = $"{aClassName}.Owner CONTAINS {aBaseRef.ToSqlString()}";
+            }
             AlfaDataSet ds = Cntx.GetDataSet(sql);
 
             //for versioned aliases
