@@ -292,6 +292,10 @@ namespace ITPlanSolution
 			/// </summary>
 			public void OnResetToDefault()
 			{
+				if (ds == null)
+				{
+					return;
+				}
 				confDef = mngr.ReadViewSchemeConfiguration(baseDef, poName, null);
 				CreateConfiguratorData();
 			}
@@ -355,10 +359,18 @@ namespace ITPlanSolution
 			}
 			public virtual void OnSelectAll()
 			{
+				if (ds == null)
+				{
+					return;
+				}
 				PerformSelectionStateChange(ds.Rows, true);
 			}
 			public virtual void OnUnselectAll()
 			{
+				if (ds == null)
+				{
+					return;
+				}
 				PerformSelectionStateChange(ds.Rows, false);
 			}
 			/// <summary>
@@ -436,6 +448,10 @@ namespace ITPlanSolution
 				return;
 			}
 			AlfaDataSet ds = configurator.Dataset;
+			if (ds == null)
+			{
+				return;
+			}
 			int fcIndx = configurator.NumberOfFixedColumns;
 			// Offers the choices 0 to ds.Count-1 as strings, with ds.Count counting header and
 			// property rows together. For example, 5 rows give 0,1,2,3,4.
