@@ -32,8 +32,7 @@ namespace ITPlanSolution
 		public override void OnInitObject(AlfaPresentationObject anObject)
 		{
 			base.OnInitObject(anObject);
-			// A new helper is made on every init, but the manager and the class list are filled
-			// only on the first init.
+			// A new helper is made on every init, but the manager is made only on the first init.
 			aam = new AffectedArchManager(Cntx);
 
 			AlfaStrArray classes = new AlfaStrArray();
@@ -41,10 +40,10 @@ namespace ITPlanSolution
 			{
 				mngr = new ProjectManager(Cntx);
 				mngr.Init();
-				string stereotype = Cntx.GetStrValue(anObject.BaseReference, "Stereotype");
-				classes = mngr.GetArchitectureClasses(stereotype);
 			}
-			// On a later init the class list is empty, so UpdateButtons gets an empty array.
+			string stereotype = Cntx.GetStrValue(anObject.BaseReference, "Stereotype");
+			classes = mngr.GetArchitectureClasses(stereotype);
+			// The class list is read on every init, so UpdateButtons gets the current classes.
 			aam.UpdateButtons(anObject, classes);
 		}
 
@@ -343,7 +342,7 @@ namespace ITPlanSolution
 				// The reference of the clicked row is the element; its ProjectArch column gives
 				// the relation to delete.
 				int iRowNum = iDS.Rows.IndexOf(anInfo.Reference);
-				if (iRowNum != -1)
+				if (iRowNum != -1 && "PRIM".Equals(iDS[iRowNum].Category))
 				{
 					AlfaReference rRef = iDS.GetReference(iRowNum, "ProjectArch");
 					AlfaReference primaryObj = Cntx.GetRefValue(anObject.BaseReference, "PrimaryObject");
