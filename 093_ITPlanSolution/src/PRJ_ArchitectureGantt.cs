@@ -143,7 +143,7 @@ namespace ITPlanSolution
 			// rows.
 			groupPhases.ColumnCount = 6;
 
-			for (int p = 0; p < lifeCycle.Phases.Count; p++)
+			for (int p = 0; lifeCycle != null && p < lifeCycle.Phases.Count; p++)
 			{
 				ObjectPhase phase = lifeCycle.Phases[p];
 				string phaseText = phase.Name;
