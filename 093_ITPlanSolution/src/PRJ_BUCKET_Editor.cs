@@ -26,6 +26,8 @@ namespace ITPlanSolution
 		{
 			// Each selected bucket gets a new allocation with a zero share for the project opened
 			// the dialog.
+			if(!bRes)
+				return;
 			AlfaRefArray refArray = aView.GetControlDataSet("Presentation1").GetSelection();
 			AlfaReference projectRef = aView.Activator.BaseReference;
 			foreach(object rateRef in refArray)
