@@ -185,6 +185,12 @@ namespace ITPlanSolution
                         break;
 
                     case "TransferFromSkillRequests":
+                        if (manager == null)
+                        {
+                            anInfo.NextOperation = ButtonOperation.None;
+                            anInfo.Message = SolTr.Translate("The business case cannot be opened.");
+                            break;
+                        }
                         AlfaReference aProjectRef = anInfo.Reference;
                         manager.TransferCostsFromResources(aProjectRef);
                         // After a transfer the business case values are recalculated so that
@@ -193,6 +199,12 @@ namespace ITPlanSolution
                         break;
 
                     case "TransferFromSubordinates":
+                        if (manager == null)
+                        {
+                            anInfo.NextOperation = ButtonOperation.None;
+                            anInfo.Message = SolTr.Translate("The business case cannot be opened.");
+                            break;
+                        }
                         AlfaReference aProject = anInfo.Reference;
                         manager.TransferFromSubordinates(aProject);
                         manager.RecalculateBCValues();
