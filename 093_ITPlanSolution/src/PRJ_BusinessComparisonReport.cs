@@ -137,14 +137,14 @@ public class PRJ_BusinessComparisonReport : AlfaExecutable
             // Products take the Y side of the support links, which can also hold organisations, so
             // the list is filtered by class before loading.
             RefArray.Adjoin(SrcSupportDS.GetColumnRefArray("YObject"));
-            RefArray.RemoveIfClass(BusinessProcess, false);
+            RefArray.RemoveIfClass(BusinessProcess, true);
             RefArray.RemoveDuplications();
             RefArray.RemoveIfClass(Cntx.GetClassId("MarketProduct"), false);
             AlfaDataSet SrcProductDS = Cntx.GetDataSet(RefArray, "Name,Version", "Name,Version"); //für Sortierung
 
             RefArray = TrgAppDS.GetColumnRefArray("Products");
             RefArray.Adjoin(TrgSupportDS.GetColumnRefArray("YObject"));
-            RefArray.RemoveIfClass(BusinessProcess, false);
+            RefArray.RemoveIfClass(BusinessProcess, true);
             RefArray.RemoveDuplications();
             RefArray.RemoveIfClass(Cntx.GetClassId("MarketProduct"), false);
             AlfaDataSet TrgProductDS = Cntx.GetDataSet(RefArray, "Name,Version", "Name,Version"); //für Sortierung
