@@ -422,6 +422,7 @@ namespace ITPlanSolution
       // Children are selected by Parent alone, with no stereotype filter; the next stereotypes
       // only decide whether the recursion goes deeper.
       sql.Where = "Parent CONTAINS '" + aRow.Reference + "'";
+      sql.Mandates = Cntx.UserMandateMask;
       AlfaDataSet childDataSet = Cntx.GetDataSet(sql);
 
       if (childDataSet.Count > 0)
