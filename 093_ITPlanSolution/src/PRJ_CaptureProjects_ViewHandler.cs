@@ -49,6 +49,7 @@ namespace ITPlanSolution {
 				ds.AddColumn( "Name", AlfaValueType.String, false );
 				bool bSelected = false;
 				int iDefaultIndex= 0;
+				bool bDefaultFound = false;
 				ProjectStereotypeArray aStereotypes = mngr.GetAllStereotypes();
 				for ( int i = 0; i < aStereotypes.Count; ++i ) {
 					ProjectStereotype stereotypeDef = aStereotypes[i];
@@ -61,10 +62,11 @@ namespace ITPlanSolution {
 					ds.AddEmptyRow();
 					ds.PutValue( ds.Count - 1, "Name", stereotypeDef.Name );
 					ds[ds.Count-1][0].TranslatedDatum = AlfaCore.Tr.TranslateMM( stereotypeDef.Caption );
-					// Only the first kind flagged as default for capture is used; a flagged kind
-					// at row 0 also leaves the index at 0, so row 0 stays the fallback either way.
-					if ( ( stereotypeDef.IsDefaultForCapture == true ) && ( iDefaultIndex == 0 ) ) {
+					// Only the first kind flagged as default for capture is used, also when it is
+					// at row 0; with no flagged kind, row 0 is the fallback.
+					if ( ( stereotypeDef.IsDefaultForCapture == true ) && !bDefaultFound ) {
 						iDefaultIndex = ds.Count - 1;
+						bDefaultFound = true;
 					}
 					if ( stereotype == stereotypeDef.Name ) {
 						ds[ds.Count-1].IsSelected = true;
