@@ -179,6 +179,7 @@ namespace ITPlanSolution
 			
 			// currency
 			AlfaReference curRef = Cntx.GetRefValue(aView.ContextReference, "Currency");
+			currency = null;
 			if (!curRef.IsEmpty)
 				currency = curMngr.FindCurrency(curRef);
 			
@@ -342,6 +343,7 @@ namespace ITPlanSolution
 				
 				anObject.GraphicObject = graph;
 				
+				graph.YAxisName = SolTr.Translate("Income") + " " + currency.Symbol;
 				for (int i=0; i<dsPrj.Count; ++i)
 				{
 					PrjComparison pc = incomeHash[dsPrj[i].Reference] as PrjComparison;
@@ -639,8 +641,11 @@ namespace ITPlanSolution
 				
 				// The schedule spans full calendar years of the shared range, from 1 January of
 				// the first to 31 December of the last.
-				anObject.GanttDiagram.Begin = new DateTime(iStartYear, 1, 1);
-				anObject.GanttDiagram.End = new DateTime(iEndYear, 12, 31);
+				if (iStartYear != int.MinValue && iEndYear != int.MinValue)
+				{
+					anObject.GanttDiagram.Begin = new DateTime(iStartYear, 1, 1);
+					anObject.GanttDiagram.End = new DateTime(iEndYear, 12, 31);
+				}
 
 			}
 			catch(Exception e )
