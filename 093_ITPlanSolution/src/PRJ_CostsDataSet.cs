@@ -14,8 +14,8 @@ namespace ITPlanSolution
 
     /// <summary>
     /// int.MinValue marks a year as not yet read; the defaults below key off this sentinel. The
-    /// fields persist across calls, so a year parsed once stays in effect when the context value is
-    /// later cleared.
+    /// fields are reset on each OnGetData, so a cleared context value falls back to its default;
+    /// between calls they keep the last resolved years.
     /// </summary>
     private int iStart = int.MinValue;
     private int iEnd = int.MinValue;
@@ -43,12 +43,14 @@ namespace ITPlanSolution
 
         MonetaryObjectManager.CheckEditButtons(anObject, man.ArchitectureCosts);
 
+        iStart = int.MinValue;
+        iEnd = int.MinValue;
         string sStart = Cntx.GetStrValue(anObject.ContextReference, "StartPoint");
         if (sStart != "")
         {
           try
           {
-            // A non-numeric value is ignored and the year stays at its previous value.
+            // A non-numeric value is ignored and the year falls back to its default.
             iStart = int.Parse(sStart);
           }
           catch
