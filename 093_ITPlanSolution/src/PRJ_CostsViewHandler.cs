@@ -26,7 +26,7 @@ namespace ITPlanSolution
 
                 // CheckYears returns true when a saved year failed to parse; in that case the
                 // project dates are not applied and the defaults it stored stay.
-                if (!CheckYears(aView))
+                if (CheckYears(aView))
                 {
                     return;
                 }
