@@ -173,6 +173,7 @@ namespace ITPlanSolution
       }
       catch (Exception)
       {
+        throw;
       }
     }
   }
