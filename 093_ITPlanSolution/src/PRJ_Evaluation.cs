@@ -159,7 +159,8 @@ namespace ITPlanSolution
                 ProjectEvaluationManager mngr = new ProjectEvaluationManager(Cntx);
                 mngr.ComputeIndicators = true;
                 AlfaDataSet ds = mngr.CreateIndicatorDataSet(aPrjNode.Reference, true, null);
-                if (ds == null) return null;
+                if (ds != null)
+                {
 
                 AlfaDataSetRowInfo ri = DSStyle.GetCategoryInfo(ds);
                 ds.IsSortable = false;
@@ -177,6 +178,7 @@ namespace ITPlanSolution
                                 dsRes.AddDataSet(ds, false);
                     dsRes.MoveDisposableFonts(ds);
                             }
+                }
             }
 
             // adding children recursively 
