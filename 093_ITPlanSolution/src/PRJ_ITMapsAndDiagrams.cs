@@ -84,7 +84,7 @@ namespace ITPlanSolution
                 switch (className)
                 {
                     // Diagrams are tied to the project through MASTEROBJECT, maps through Project.
-                    case "ApplicationDiagram":                    
+                    case "SolutionApplicationDiagram":
                         Cntx.AddRelation(anInfo.Reference, "MASTEROBJECT", anObject.BaseReference);
                         break;
                     case "ITSolutionMap":
