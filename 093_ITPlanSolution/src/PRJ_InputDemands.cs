@@ -13,8 +13,8 @@ namespace ITPlanSolution
     public class PRJ_InputDemands : ObjectRelationDataSet
     {
         /// <summary>
-        /// Created once on the first data fetch and kept for the handler's lifetime, so its class
-        /// name is fixed by the first project shown.
+        /// Created on the first data fetch and created again when a later fetch needs another
+        /// demand class name.
         /// </summary>
         private DemandManager demMngr = null;
         /// <summary>
@@ -58,7 +58,7 @@ namespace ITPlanSolution
                     demClassName = "ScenarioDemand";
                 }
 
-                if (demMngr == null)
+                if (demMngr == null || demMngr.DemandClassName != demClassName)
                 {
                     demMngr = new DemandManager(Cntx);
                     demMngr.DemandClassName = demClassName;
