@@ -48,10 +48,15 @@ namespace ITPlanSolution
 
       string stereo = prj.StereotypeName;
       var pStereo = mgr.GetStereotype(stereo);
-      // Every button rule below needs the stereotype, so an unknown stereotype leaves all
-      // remaining buttons as configured.
+      // Every button rule below needs the stereotype, so an unknown stereotype removes the mandates
+      // button and leaves all other remaining buttons as configured.
       if (pStereo == null)
+      {
+        but = (AlfaButton)anObjView.ContentRoot.FindButtonByName("ObjectMandates");
+        if (but != null)
+          but.Parent.RemoveChildButton(but);
         return;
+      }
 
       if (!pStereo.HasAsIsArchitecture)
       {
