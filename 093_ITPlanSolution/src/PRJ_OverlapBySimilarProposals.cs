@@ -109,9 +109,9 @@ namespace ITPlanSolution
                     xSql = new AlfaSql("Project", "Project.Name,Project.Status", "Project.Name");
 
                     xSql.Join = "INNERJOIN Demand ON Demand.AssignedToProject = Project.REFSTR";
-                    // The CONTAINSOR term compares Demand.AssignedToProject with demand
+                    // The CONTAINSOR term compares Demand.REFSTR with demand
                     // references.
-                    xSql.Where = "(AND Project.REFSTR NOT LIKE '" + xPrjRef + "' Demand.AssignedToProject CONTAINSOR '" + xDem.ToCommaString() + "'";
+                    xSql.Where = "(AND Project.REFSTR NOT LIKE '" + xPrjRef + "' Demand.REFSTR CONTAINSOR '" + xDem.ToCommaString() + "'";
 
                     if (xStatusArr.Count > 0)
                     {
