@@ -91,14 +91,14 @@ namespace ITPlanSolution
         archRefs = ds.GetColumnRefArray("ProjectArch.Object");
         AlfaDataSet dsElements = GetArchitectureElementsDataSet(archRefs);
         
-        // Any report type other than these two leaves DataSet null; SetButtons still checks the
-        // architecture button in that case.
+        // Any report type other than "ProjectOriented" builds the architecture report, matching
+        // the architecture button that SetButtons checks in that case.
         switch (strReportType)
         {
           case "ProjectOriented":
             CreateProjectOrientedReport(anObject, ds, dsElements);
             break;
-          case "ArchitectureOriented":
+          default:
             CreateArchitectureOrientedReport(anObject, ds, dsElements);
             break;
         }
