@@ -289,7 +289,7 @@ namespace ITPlanSolution
 							if (dCount != double.MinValue)
 								item.Caption = dCount.ToString("F2") + " " + s;
 
-							if (!string.IsNullOrEmpty(s))
+							if (!string.IsNullOrEmpty(s) && dCount != double.MinValue)
 								item.Hint += " (" + dCount.ToString("F2") + " " + s + ")";
 
 							// Add throws if a request reference appears twice; each SkillRequest
@@ -549,6 +549,7 @@ namespace ITPlanSolution
 				//
 				// Add milestones of enterprise
 				//
+				this.milestoneIcons = new AlfaGanttItemArray();
 				if (bShowEnterpriseMilestones)
 					CreateEnterpriseMilestones(anObject);
 
