@@ -106,6 +106,7 @@ namespace ITPlanSolution
         if (span.Days < 7 * 20)
           anObject.GanttDiagram.End = anObject.GanttDiagram.Begin.AddMonths(12);
 
+        this.milestoneIcons = new AlfaGanttItemArray();
         if (bShowEnterpriseMilestones)
           CreateEnterpriseMilestones(anObject);
 
@@ -183,7 +184,7 @@ namespace ITPlanSolution
       if (className != "Person")
       {
         // Sorted by name and start date, not by project. A project can therefore recur later in
-        // the data after another project, and then it gets a second, duplicate project row.
+        // the data after another project, but its project row is created only once.
         sql = new AlfaSql("ITResource", "ITResource.Name,ITResource.StartDate,ITResource.EndDate,ITResource.Count,Project.REFSTR,Project.Name,Project.Status", "ITResource.Name,ITResource.StartDate,ITResource.EndDate");
         sql.Join = "INNERJOIN ResourcePlan ON ITResource.Requestor = ResourcePlan.REFSTR" + "\r\n";
         sql.Join += "INNERJOIN Project ON ResourcePlan.Project = Project.REFSTR";
@@ -216,13 +217,14 @@ namespace ITPlanSolution
         for (int i = 0; i < ds.Count; i++)
         {
           AlfaReference project = ds.GetReference(i, "Project.REFSTR");
-          if (!project.Equals(prevProject))
+          if (!project.Equals(prevProject) && skillRequests.ContainsKey(project))
           {
             prevProject = project;
             string projName = ds.GetString(i, "Project.Name");
             AlfaRefImage refImage = new AlfaRefImage(project, projName);
             AlfaGanttDiagramRow projectRow = aRow.CreateRow(refImage);
             AlfaIntArray arr = skillRequests[project] as AlfaIntArray;
+            skillRequests.Remove(project);
             if (arr != null)
             {
               string skillRequestName = null;
@@ -302,7 +304,7 @@ namespace ITPlanSolution
       for (int i = 0; i < ds.Count; i++)
       {
         AlfaReference project = ds.GetReference(i, "Project.REFSTR");
-        if (!project.Equals(prevProject))
+        if (!project.Equals(prevProject) && skillRequests.ContainsKey(project))
         {
           prevProject = project;
           string projName = ds.GetString(i, "Project.Name");
@@ -315,6 +317,7 @@ namespace ITPlanSolution
           prjColors["Project:" + projStereotype] = projectRow.Color;
 
           AlfaIntArray arr = skillRequests[project] as AlfaIntArray;
+          skillRequests.Remove(project);
           if (arr != null)
           {
             string skillRequestName = null;
@@ -375,7 +378,7 @@ namespace ITPlanSolution
     {
       AlfaReference instRef = aRow.RefImage.Reference;
 
-      // Sorted by name, not by requestor, so the same requestor can get more than one row.
+      // Sorted by name, not by requestor, but each requestor still gets only one row.
       AlfaSql sql = new AlfaSql("SkillRequest", "SkillRequest.Name,SkillRequest.StartDate,SkillRequest.EndDate,Skill.Name,SkillRequest.Requestor", "SkillRequest.Name,SkillRequest.StartDate");
       sql.Join = "INNERJOIN Skill ON SkillRequest.Skill = Skill.REFSTR";
       sql.Where = "(AND SkillRequest.Requestor IS NOT NULL ";
@@ -407,7 +410,7 @@ namespace ITPlanSolution
       for (int i = 0; i < ds.Count; i++)
       {
         AlfaReference reqor = ds.GetReference(i, "SkillRequest.Requestor");
-        if (!reqor.Equals(prevInst))
+        if (!reqor.Equals(prevInst) && skillRequests.ContainsKey(reqor))
         {
           prevInst = reqor;
           AlfaInstance inst = Cntx.GetInstance(reqor);
@@ -424,6 +427,7 @@ namespace ITPlanSolution
             resourceColors[ss] = artifactRow.Color;
 
             AlfaIntArray arr = skillRequests[reqor] as AlfaIntArray;
+            skillRequests.Remove(reqor);
             if (arr != null)
             {
               string skillRequestName = null;
