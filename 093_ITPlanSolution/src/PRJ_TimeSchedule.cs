@@ -691,7 +691,7 @@ public class PRJ_TimeSchedule : ObjectRelationDataSet {
 						dsITRes.GetColIndex("CostType.Name"));
 					anInfo.SelectorInfo.DataSet = dsITRes;
 					anInfo.SelectorInfo.SelectableClasses.Clear();
-					anInfo.SelectorInfo.SelectableClasses.Add("ITRequest");
+					anInfo.SelectorInfo.SelectableClasses.Add("ITResource");
 					anInfo.SelectorInfo.SelectorType = AlfaSelectorType.DataSet;
 					break;
 				}
