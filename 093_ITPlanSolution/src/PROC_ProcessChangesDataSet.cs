@@ -195,7 +195,7 @@ namespace ITPlanSolution
                 // the whole batch without partial writes.
                 for(int i = 0; i < selRefs.Count; i++)
                 {
-                    ArrayList parents = Cntx.GetAllObjectsRecursive(selRefs[i], "BelongsTo");
+                    ArrayList parents = Cntx.GetAllObjectsRecursive(selRefs[i], "ConsistsOf");
 
                     if(parents.Contains(refToAssign))
                     {
