@@ -52,8 +52,7 @@ namespace ITPlanSolution
 
 					string stateFilter = base.Cntx.GetStrValue( anObject.ContextReference, "ObjectState", false );
 					orgaRef = base.Cntx.GetRefValue( anObject.ContextReference, "OrgaUnit" );
-					// int.MinValue marks an unset year; the previous reportYear is kept then, but
-					// tmpYear itself is still passed as StartYear/EndYear further down.
+					// int.MinValue marks an unset year; the previous reportYear is kept then.
 					int tmpYear = base.Cntx.GetIntValue( anObject.ContextReference, "StartYear" );
 					if ( tmpYear != int.MinValue )
 					{
@@ -172,7 +171,7 @@ namespace ITPlanSolution
 					BusinessServiceManager.ReplaceNameWithCaption( base.Cntx, dsAppService, "Name", "Caption" );
 					temp = dsAppService.GetColumnRefArray( "Object" );
 					int appClassId = base.Cntx.GetClassId( "Application" );
-					temp.RemoveIfClass( appClassId );
+					temp.RemoveIfClass( appClassId, false );
 
 					dsApp = base.Cntx.GetDataSet( temp, "Name,Version,ObjectState", "Name,Version" );
 					// appRefs is taken before the state and organisation filters, so costs are
@@ -222,8 +221,8 @@ namespace ITPlanSolution
 					if ( appRefs.Count > 0 )
 					{
 						monMgr.Objects.Set( appRefs );
-						monMgr.StartYear = tmpYear;
-						monMgr.EndYear = tmpYear;
+						monMgr.StartYear = reportYear;
+						monMgr.EndYear = reportYear;
 						monMgr.MonetaryTypes.Set( costTypeRefs );
 						monMgr.MonetaryCodeIds.Add( reportMonetaryCodeId );
 						AlfaDataSet monDs = monMgr.ReadValues();
@@ -256,11 +255,11 @@ namespace ITPlanSolution
 					// application rows are included.
 					dsTmp.Info.TreeLevel = dsTmp.EnumerateLevels() + 1;
 
-					UpdateServiceApplicationView( dsTmp );
-
-					// Rows start collapsed; service rows were just expanded or collapsed following
+					// Rows start collapsed; service rows are then expanded or collapsed following
 					// the toggle.
 					dsTmp.CollapseAllRows();
+
+					UpdateServiceApplicationView( dsTmp );
 
 					( ( PageableDataSetBasedPO )anObject ).DataSet = dsTmp;
 	      }
