@@ -43,6 +43,7 @@ namespace ITPlanSolution
                 {
                     case "Glossary":
                         glossary = anObject.BaseReference;
+                        folder = AlfaReference.Empty;
                         // A top-level folder has no parent to detach from, so Detach is only
                         // offered inside a folder.
                         anObject.EnableButton("Detach", false);
@@ -206,6 +207,7 @@ namespace ITPlanSolution
                 {
                     case "Glossary":
                         glossary = anObject.BaseReference;
+                        folder = AlfaReference.Empty;
                         break;
                     case "GlossaryFolder":
                         folder = anObject.BaseReference;
