@@ -254,6 +254,8 @@ namespace ITPlanSolution
 					// Only the in-memory flag is flipped. The button is declared with
 					// RescanAfterExecution, so the redraw rebuilds the chart and
 					// ConfigureListControlButton relabels the button from this flag.
+					if (!_initialized)
+						Init(anObject);
 					_reportDef.ShowItemsList = !_reportDef.ShowItemsList;
 				}
 				else
