@@ -312,7 +312,8 @@ namespace ITPlanSolution
             var def = new CustomPivotTableDef();
             var controls = aReport.ViewDef?.Controls;
             // Only the first control's XML is read. If there is no control or its XmlDef is empty,
-            // CurrentTableDef keeps its previous value.
+            // CurrentTableDef is left null.
+            CurrentTableDef = null;
             if (controls != null && controls.Count > 0)
             {
                 var controlDef = controls[0];
