@@ -214,11 +214,12 @@ namespace ITPlanSolution
 		public void OnGetConnections(IAlfaDiagram aDiagram,AlfaConnectionDescription aConDef, AlfaDiagramActionInfo anInfo){
 			try{
 				
-				// Non-PlatformInformationFlow connection types are marked as failed, but the
-				// method still goes on to build the data set.
+				// Non-PlatformInformationFlow connection types are marked as failed, and no
+				// data set is built for them.
 				if (aConDef.LinkClass != "PlatformInformationFlow")
 				{
 					anInfo.ActionResult = false;
+					return;
 				}
 
 				InitDiagramInfo(aDiagram);
@@ -255,9 +256,10 @@ namespace ITPlanSolution
 			sql.Where = "Platform Contains "+platform.ToSqlString();
 			AlfaDataSet dataSet =Cntx.GetDataSet( sql);
 			validCons = dataSet.GetRowsReferences();
+			otherPlatformCons = new AlfaRefArray();
 			if (bShowOtherPlatformCons){
 				AlfaRefArray refs  = otherPlatforms;
-				// Without included platforms otherPlatformCons is left as it was.
+				// Without included platforms otherPlatformCons stays empty.
 				if (refs.Count >0){
 					sql = new AlfaSql("PlatformInformationFlow","","");
 					sql.Where = "Platform ContainsOR "+refs.ToSqlString();
