@@ -241,11 +241,12 @@ namespace ITPlanSolution
 			ms.CopyInstance(fromInst, toInst, "PlatformTemplate,Catalog,ConsistsOf");
 
 			DateTime stDate = aCntx.GetDateTimeValue(fromInst, "EndDate");
-			stDate = stDate.AddDays(1);
-			aCntx.PutValue(toInst, "StartDate", stDate);
-
 			if (stDate != DateTime.MinValue)
+			{
+				stDate = stDate.AddDays(1);
+				aCntx.PutValue(toInst, "StartDate", stDate);
 				aCntx.PutValue(toInst, "EndDate", stDate.AddYears(5));
+			}
 		}
 
 		/// <summary>
@@ -452,6 +453,7 @@ namespace ITPlanSolution
 				dset.PutValue(i, "Source", source);
 
 				AlfaReference toRef = dset.GetReference(i, "To");
+				source = "";
 				if (refVerName.TryGetValue(toRef, out retVal))
 				{
 					source = retVal;
