@@ -604,10 +604,10 @@ namespace ITPlanSolution
                 }
                 else if (reader.Name == "SelectionOutlineWidth")
                 {
-                    // double.TryParse uses the current culture while the writer uses XmlConvert.
-                    // On a culture with a comma decimal separator, "5.5" can parse as 55 or fail.
+                    // Parsed with the invariant culture to match the XmlConvert text the writer
+                    // produces, whatever the current culture's decimal separator is.
                     // A negative width is ignored and the old value is kept.
-                    if (double.TryParse( reader.Value, out double dv))
+                    if (double.TryParse( reader.Value, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out double dv))
                     {
                         if(dv >=0)
                             this.SelectionOutlineWidth = dv;
