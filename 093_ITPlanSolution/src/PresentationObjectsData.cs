@@ -372,9 +372,9 @@ namespace ITPlanSolution
 
     private AlfaDataSet GetDataSet(AlfaPresentationDataSet anObject, AlfaReference aRef, AlfaDataSet dsData)
     {
-      // dsData can be null when the service has no owning component, and this call then throws,
-      // which OnGetData reports as a fatal error.
-      dsData.GetRowsReferences();
+      // dsData can be null when the service has no owning component, and then only the service's
+      // own usage records are listed.
+      if (dsData is not null) dsData.GetRowsReferences();
 
       AlfaStrArray arr = new AlfaStrArray(vx.GetClassShowProps("BusinessData"), ',');
       arr.Adjoin("Name");
@@ -521,8 +521,8 @@ namespace ITPlanSolution
       // Business data that is available but not yet used by this service is added as an empty row,
       // so it can be picked and turned into a usage.
       Hashtable htData = ds.CreateHashTableForColumn("BusinessData.REFSTR");
-      String dsDataProps = dsData.Columns.ToCommaString();
-      for (int i = 0; i < dsData.Count; i++)
+      String dsDataProps = dsData is null ? "" : dsData.Columns.ToCommaString();
+      for (int i = 0; dsData is not null && i < dsData.Count; i++)
       {
         AlfaReference refObj = dsData[i].Reference;
         // The lookup is by reference string, so data already used by the service is not listed
