@@ -604,6 +604,11 @@ namespace ITPlanSolution {
 			// child elements are not read.
 			if ((cn == "IndicatorType") || (cn == "EvaluationType")) {
 				InitNotSchemeBase(cn);
+				if (!aReader.IsEmptyElement) {
+					int depth = aReader.Depth;
+					while (aReader.Read() && !((aReader.NodeType == XmlNodeType.EndElement) && (aReader.Depth == depth))) {
+					}
+				}
 				return;									
 			}
 
@@ -661,6 +666,8 @@ namespace ITPlanSolution {
             return reference.ToString();
         }
         public override bool Equals(object obj) {
+            PrioScheme other = obj as PrioScheme;
+            if (other != null) return reference.Equals(other.reference);
             return reference.Equals(obj);
         }
         public override int GetHashCode() {
