@@ -83,7 +83,7 @@ namespace ITPlanSolution
                 // The catalog is saved only when its serialized form differs from the stored XML,
                 // so an unchanged catalog is not written.
                 string xmlDef=XmlSerializableUtils.SerializeToXml(catalog,System.Text.Encoding.UTF8);
-                if(!xmlObj.XmlDef.Equals(xmlDef))
+                if(!string.Equals(xmlObj.XmlDef, xmlDef))
                 {
                     xmlObj.XmlDef = xmlDef;
                     // The model manager is notified before the database save.
