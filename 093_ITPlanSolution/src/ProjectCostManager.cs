@@ -512,7 +512,7 @@ namespace ITPlanSolution
 									// Resources are charged per calendar day with no working-day
 									// factor. This is unlike skill requests, where the 5/7 factor
 									// is applied.
-									double cost = nDaysThisYear * rate;
+									double cost = nDaysThisYear * count * rate;
 									cost = Math.Round(cost, 2);
 									AlfaDataSetRow row = ds.AddEmptyRow();
 
@@ -768,7 +768,7 @@ namespace ITPlanSolution
                 {
                     AlfaReference allocationRef = ds.GetReference(i, "AllocationRef");
                     AlfaObjectUpdateSql updateSql = new AlfaObjectUpdateSql("ProjectBucketAllocation", allocationRef);
-                    updateSql.Update = "Allocation = " + eqAllocation.ToString();
+                    updateSql.Update = "Allocation = " + eqAllocation.ToString(System.Globalization.CultureInfo.InvariantCulture);
                     updateSqls.Add(updateSql);
                     ds.PutValue(i, "Allocation", eqAllocation);
                 }
