@@ -630,12 +630,6 @@ public class ProjectManager:IAlfaXmlSerializable
                 continue;
             double count = cntx.GetRealValue(srcInst, "Count");
             string skillType = cntx.GetStrValue(srcInst, "Type");
-            AlfaInstance inst = cntx.CreateInstance("SkillRequest");
-
-            string excludeProps = "Name,Description,StartDate,EndDate,Skill,CostType,Count,Rate,Template,Organization,Type,Currency,Person";
-            cntx.ModelSource.CopyInstance(srcInst, inst, excludeProps);
-            cntx.ModelSource.CopyInstancePublicProperties(srcInst, inst);
-            inst.PutValue("Project", aPrj);
             DateTime start = cntx.GetDateTimeValue(srcInst, "StartDate");
             // An open start or end on the source counts as the project's start or end.
             if (start == DateTime.MinValue) start = mainStart;
@@ -645,6 +639,12 @@ public class ProjectManager:IAlfaXmlSerializable
             // as no overlap, e.g. a source that ends on the project's start day.
             if (end <= mainStart || start >= mainEnd)
                 continue;
+            AlfaInstance inst = cntx.CreateInstance("SkillRequest");
+
+            string excludeProps = "Name,Description,StartDate,EndDate,Skill,CostType,Count,Rate,Template,Organization,Type,Currency,Person";
+            cntx.ModelSource.CopyInstance(srcInst, inst, excludeProps);
+            cntx.ModelSource.CopyInstancePublicProperties(srcInst, inst);
+            inst.PutValue("Project", aPrj);
             TimeSpan srcInterval = end.Subtract(start);
             // Count per inclusive day of the source. A source from the 1st to the 10th with Count
             // 10 gives 1.
@@ -757,18 +757,18 @@ public class ProjectManager:IAlfaXmlSerializable
             if (startEndHash.ContainsKey(srcKey))
                 continue;
             double count = cntx.GetRealValue(srcInst, "Count");
-            AlfaInstance inst = cntx.CreateInstance("ITResource");
-
-            string excludeProps = "Stereotype,Name,Description,StartDate,EndDate,CostType,Provider,Currency,Count,Rate";
-            cntx.ModelSource.CopyInstance(srcInst, inst, excludeProps);
-            cntx.ModelSource.CopyInstancePublicProperties(srcInst, inst);
-            inst.PutValue("Requestor", aPrj);
             DateTime start = cntx.GetDateTimeValue(srcInst, "StartDate");
             if (start == DateTime.MinValue) start = mainStart;
             DateTime end = cntx.GetDateTimeValue(srcInst, "EndDate");
             if (end == DateTime.MinValue) end = mainEnd;
             if (end <= mainStart || start >= mainEnd)
                 continue;
+            AlfaInstance inst = cntx.CreateInstance("ITResource");
+
+            string excludeProps = "Stereotype,Name,Description,StartDate,EndDate,CostType,Provider,Currency,Count,Rate";
+            cntx.ModelSource.CopyInstance(srcInst, inst, excludeProps);
+            cntx.ModelSource.CopyInstancePublicProperties(srcInst, inst);
+            inst.PutValue("Requestor", aPrj);
             DateTime usStart = start;
             DateTime usEnd = end;
             if (mainStart >= usStart)
@@ -1264,7 +1264,7 @@ public class ProjectManager:IAlfaXmlSerializable
                     var currRef = ds.GetReference(j, "Currency.Ref");
                     var currName = ds.GetString(j, "ITResource.Currency");
                     dsTmp.PutValue(dsTmp.Count - 1, "Currency", new AlfaRefImage(currRef, currName));
-                    dsTmp.CreateCellInfo(dsTmp.Count - 1, dsTmp.GetColIndex("Currency"), false);
+                    dsTmp.CreateCellInfo(dsTmp.Count - 1, dsTmp.GetColIndex("Currency"), !bCanEdit);
                     // Type stays read-only on resource rows.
                     dsTmp.CreateCellInfo(dsTmp.Count - 1, dsTmp.GetColIndex("Type"), true);
                 }
@@ -2094,9 +2094,9 @@ public class ProjectManager:IAlfaXmlSerializable
             elemDs.AddColumn("ClassName", AlfaValueType.Text, false);
             for (int j = 0; j < elemDs.Count; j++)
                 elemDs.PutValue(j, "ClassName", Tr.TranslateMM(cls.Caption));
-            if (showProps.Contains("Version"))
-                elemDs.JoinColumns("Name,Version", "Name", " v.");
-            elemDs.JoinColumns("Name,ClassName", "Name", " - ");
+            if (cls.HasProperty("Version"))
+                elemDs.JoinColumns(cls.Name + ".Name," + cls.Name + ".Version", cls.Name + ".Name", " v.");
+            elemDs.JoinColumns(cls.Name + ".Name,ClassName", cls.Name + ".Name", " - ");
 
             if (ds == null)
                 ds = elemDs;
