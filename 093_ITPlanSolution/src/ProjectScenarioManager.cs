@@ -1277,7 +1277,7 @@ WHERE SOL.PROJECT = '{2}' AND INV.PROJECT = '{3}'";
               {
                 realInst = cntx.GetInstance(realRef);
               }
-              else
+              if (realInst == null)
               {
                 realInst = cntx.CreateInstance("Project");
                 realInst.PutValue("Parent", aPrj);
