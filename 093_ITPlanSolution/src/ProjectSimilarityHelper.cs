@@ -126,7 +126,7 @@ namespace ITPlanSolution
         };
         solSql.Join += " INNERJOIN ProjectArch ON ProjectArch.Project = Project.REFSTR ";
         solSql.Where = "(AND ";
-        solSql.Where = string.Concat(solSql.Where, " Demand.AssignedToProject CONTAINSOR '", similarDemands.ToCommaString(), "'");
+        solSql.Where = string.Concat(solSql.Where, " Demand.REFSTR CONTAINSOR '", similarDemands.ToCommaString(), "'");
         for (int k = 0; k < excludedProjects.Count; k++)
         {
           solSql.Where = string.Concat(solSql.Where, " Project.REFSTR NOT LIKE '", excludedProjects[k], "' ");
