@@ -65,7 +65,7 @@ namespace ITPlanSolution
 
         /// <summary>
         /// Creates one allocation per project at 100 percent inside a single transaction. Any
-        /// exception rolls the transaction back and is swallowed.
+        /// exception rolls the transaction back and propagates to the caller.
         /// </summary>
         private void AddBucketProject(AlfaReference bucket, AlfaRefArray projects)
         {
@@ -93,14 +93,15 @@ namespace ITPlanSolution
             catch (Exception)
             {
                 ok = false;
+                throw;
             }
             finally
             {
                 Cntx.EndTransaction(ok);
             }
 
-            // Allocations are recalculated after the transaction ends, and this happens even when
-            // it was rolled back.
+            // Allocations are recalculated after the transaction ends, and this is skipped when
+            // an exception rolled it back.
             for (int i = 0; i < projects.Count; i++)
             {
                 ProjectManager.UpdateBucketAllocation(Cntx, projects[i]);
@@ -108,7 +109,7 @@ namespace ITPlanSolution
         }
 
         /// <summary>
-        /// Deletes the selected projects' allocations to this bucket in one transaction. Unlike the
+        /// Deletes the selected projects' allocations to this bucket in one transaction. Like the
         /// add operation, exceptions propagate to the caller after the rollback.
         /// </summary>
         private void RemoveProject(AlfaReference bucket, AlfaRefArray projects)
