@@ -271,6 +271,7 @@ namespace ITPlanSolution
             aStr = aStr.Replace("Ö", "Oe");
             aStr = aStr.Replace("ö", "oe");
             aStr = aStr.Replace("Ü", "Ue");
+            aStr = aStr.Replace("ü", "ue");
             aStr = aStr.Replace("ß", "ss");
             return aStr;
         }
@@ -308,7 +309,7 @@ namespace ITPlanSolution
             {
                 File.Copy(outFile, xmlFileName);
             }
-            catch { }
+            catch { throw; }
             try
             {
                 File.Delete(outFile);
