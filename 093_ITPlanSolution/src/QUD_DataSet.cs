@@ -334,6 +334,8 @@ namespace ITPlanSolution
                 // so this has to follow all AddColumn calls.
                 theDataSet.CreateDefaultInfo();
 
+                List<string> theSortColumns = new List<string>();
+
                 // Hide all columns except the dependency type and the _source and _target columns, and set their shown captions
                 for (int i = 0; i < theDataSet.Columns.Count; i++)
                 {
@@ -349,12 +351,12 @@ namespace ITPlanSolution
                         }
                         else
                         {
-                            // Columns are visited in insertion order, so each later Name column
-                            // sort is applied after the earlier ones; whether a sort keeps the
-                            // previous order for ties decides what the grid finally shows.
+                            // Name columns are collected in insertion order and sorted after this
+                            // loop from last to first, so with a sort that keeps the previous order
+                            // for ties the earliest Name column decides the main grouping.
                             if (theDataSet.Columns[i].EndsWith(".Name_source") || theDataSet.Columns[i].EndsWith(".Name_target"))
                             {
-                                theDataSet.SortByColumn(theDataSet.Columns[i]);
+                                theSortColumns.Add(theDataSet.Columns[i]);
                             }
 
                             string caption = "";
@@ -366,6 +368,11 @@ namespace ITPlanSolution
                             }
                         }
                     }
+                }
+
+                for (int s = theSortColumns.Count - 1; s >= 0; s--)
+                {
+                    theDataSet.SortByColumn(theSortColumns[s]);
                 }
 
                 if (theDataSet.Info != null)
