@@ -164,7 +164,7 @@ namespace ITPlanSolution
                 }
 
                 // objectRef is reused for the question from here on, and the answer block below
-                // tests it rather than the answer array.
+                // tests the answer array.
                 objectRef = Cntx.GetRefValue(aView.BaseReference, "Question");
                 firstCtrl = aView.FindControl("QuestionName");
                 if (firstCtrl != null)
@@ -177,7 +177,7 @@ namespace ITPlanSolution
                 firstCtrl = aView.FindControl("AnswerName");
                 AlfaRefArray answerRefs = Cntx.GetRefArrayValue(aView.BaseReference, "Answer");
 
-                if (!AlfaReference.IsNullOrEmpty(objectRef))
+                if (answerRefs != null && answerRefs.Count > 0)
                 {
                     AlfaSql sql = new AlfaSql("Answer", "Name,Description", "Name");
                     // All chosen answers are read in one IN query, and the loop then joins their
