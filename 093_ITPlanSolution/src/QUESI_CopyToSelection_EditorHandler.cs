@@ -292,7 +292,7 @@ namespace ITPlanSolution
 
             AlfaReference Question = Cntx.GetRefValue(oriRef, "Question");
             AlfaReference QSet = Cntx.GetRefValue(oriRef, "Questionary");
-            bool freeAnswer = Cntx.GetBoolValue(oriRef, "EnablesFreeFormTextAnswers");
+            bool freeAnswer = Cntx.GetBoolValue(Question, "EnablesFreeFormTextAnswers");
             AlfaRefArray oriRefArr = (AlfaRefArray)Cntx.GetRefArrayValue(oriRef, "Answer");
 
             AlfaRefArray selQRefs = new AlfaRefArray();
@@ -478,9 +478,9 @@ namespace ITPlanSolution
             string refImg = "";
             AlfaClass aClass = theInstance.Class;
             string[] iProps = Cntx.ModelSource.Solution.GetClassSettings(aClass.Name, false).ImageProperties.Split(',');
-            // Split always returns at least one element, so this branch never runs and an empty
-            // setting gives one empty property name.
-            if (iProps == null || iProps.Length == 0)
+            // Split always returns at least one element, so an empty setting gives one empty
+            // property name and is treated as no image properties.
+            if (iProps == null || iProps.Length == 0 || (iProps.Length == 1 && String.IsNullOrWhiteSpace(iProps[0])))
             {
                 refImg = Cntx.GetStrValue(theInstance, "Name");
                 if (String.IsNullOrEmpty(refImg))
