@@ -604,7 +604,7 @@ namespace ITPlanSolution
                     {
                         aAlfaDataSetColInfo.ValueFormat = Cntx.ModelSource.CurrentCulture.DateTimeFormat.FullDateTimePattern;
                     }
-                    if (!vx.GetClassShowProps(csName).Contains(prName))
+                    if (!("," + vx.GetClassShowProps(csName) + ",").Contains("," + prName + ","))
                     {
                         aAlfaDataSetColInfo.IsVisible = false;
                     }
@@ -1034,7 +1034,7 @@ namespace ITPlanSolution
                                 if (aRefs != null && aRefs.Count > 0)
                                 {
                                     String mString = "";
-                                    for (int ii = 0; ii < aRefs.Count; ii++)
+                                    for (int ii = 0; ii < fObjectDS.Count; ii++)
                                     {
                                         mString += fObjectDS.GetValue(ii, fProps[j]) + " ";
                                     }
