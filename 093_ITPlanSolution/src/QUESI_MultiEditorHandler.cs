@@ -586,7 +586,7 @@ namespace ITPlanSolution
                     {
                         try
                         {
-                            if (ds.Columns.Contains("QuestionaryIndicator." + propsCustomEditable[iprop].Name))
+                            if (!ds.Columns.Contains("QuestionaryIndicator." + propsCustomEditable[iprop].Name) || GetEditableQuestionProps(QNRRef).Contains(propsCustomEditable[iprop].Name))
                             {
                                 continue;
                             }
@@ -715,7 +715,7 @@ namespace ITPlanSolution
                 {
                     if (!AlfaReference.IsNullOrEmpty(dsTmp[i].Reference))
                     {
-                        AlfaReference QURef = (AlfaReference)Cntx.GetRefValue(dsTmp[i].Reference, "aQuestion");
+                        AlfaReference QURef = (AlfaReference)Cntx.GetRefValue(dsTmp[i].Reference, "Question");
 
                         if (QURefAR.Contains(QURef))
                         {
@@ -1487,9 +1487,8 @@ namespace ITPlanSolution
             string ret = "";
             AlfaClass cl = inst.Class;
 
-            // Split never returns an empty array, so the Name fallback below is not reached by an
-            // empty setting.
-            string[] stPropNames = Cntx.ModelSource.Solution.GetClassSettings(cl.Name, false).ImageProperties.Split(',');
+            // Empty entries are dropped, so an empty setting falls back to the Name below.
+            string[] stPropNames = Cntx.ModelSource.Solution.GetClassSettings(cl.Name, false).ImageProperties.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
             if (stPropNames == null || stPropNames.Length == 0)
             {
                 ret = Cntx.GetStrValue(inst, "Name");
