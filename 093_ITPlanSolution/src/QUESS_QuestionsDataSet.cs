@@ -48,7 +48,8 @@ namespace ITPlanSolution
                 if (bAfterInsert)
                 {
                     // The new question may not be linked to the set in storage yet, so it is added
-                    // by hand. If it is already there, it is counted twice.
+                    // by hand. Any row the query already returned for it is removed first.
+                    lDS.RemoveRow(aSelectedRef);
                     lDS.AddEmptyRow().Reference = aSelectedRef;
                 }
                 else
@@ -63,8 +64,8 @@ namespace ITPlanSolution
                 {
                     for (int i = 0; i < num; i++)
                     {
-                        // Every row but the last rounds down to two decimals, and the last rounds
-                        // up. With 3 questions, 100/3 = 33.333…, giving 33.33, 33.33 and 33.34,
+                        // Every row but the last rounds down to two decimals, and the last takes
+                        // the remainder. With 3 questions, 100/3 = 33.333…, giving 33.33, 33.33 and 33.34,
                         // which sum to 100.
                         double lWeight = 100d / num;
                         int lDecimals = 2;
@@ -72,7 +73,7 @@ namespace ITPlanSolution
                         if (i < num - 1)
                             lWeight = Math.Floor(lWeight * lFactor) / lFactor;
                         else
-                            lWeight = Math.Ceiling(lWeight * lFactor) / lFactor;
+                            lWeight = Math.Round(100d - (num - 1) * (Math.Floor(lWeight * lFactor) / lFactor), lDecimals);
                         Cntx.GetInstanceForUpdate(lDS[i].Reference).PutValue("Weight", lWeight);
                     }
                 }
