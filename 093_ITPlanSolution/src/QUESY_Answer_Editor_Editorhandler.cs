@@ -652,10 +652,10 @@ namespace ITPlanSolution
                                 toUpdObj.ClearValue("AnswerText");
                             }
                         }
-                        // Completion counts as set when the new value was defined or any
+                        // Completion counts as set when the trimmed new text is not empty or any
                         // translation exists.
                         AlfaValue ansTextValue = toUpdObj.GetValue("AnswerText");
-                        if (ansTextValue != null && (newValue.Defined() || ansTextValue.TranslationDefined()))
+                        if (ansTextValue != null && (!string.IsNullOrEmpty(s.Trim()) || ansTextValue.TranslationDefined()))
                         {
                             toUpdObj.PutValue("IsCompleted", true);
                         }
@@ -978,6 +978,7 @@ namespace ITPlanSolution
                     {
                         currQuestionary = null;
                         currentQuestionary = aRefQ;
+                        currentQuestionSet = AlfaReference.Empty;
                         string qrnStr = "";
                         AlfaSql qryQ = new AlfaSql("Questionary", "Name");
                         qryQ.Where = " RefStr = '" + aRefQ.ToString() + "'";
@@ -1014,10 +1015,6 @@ namespace ITPlanSolution
                                 currQuestionary.IsExpanded = true;
                             }
                         }
-                    }
-                    else
-                    {
-                        currentQuestionSet = AlfaReference.Empty;
                     }
                     if (currQuestionary == null)
                     {
@@ -1311,7 +1308,7 @@ namespace ITPlanSolution
 
             AlfaClass qiClass = Cntx.ModelSource.FindClassByName("QuestionaryIndicator");
             // The first row's class decides the format: QuestionaryIndicator rows carry SOURCE_IND
-            // links, other rows are matched through "aQuestion".
+            // links, other rows are matched through "Question".
             if (relevantTargetQuestionIndicators[0].Reference.ClassId == qiClass.Id)
             {
                 int isTargetColIndex = dsTmp.GetColIndex("IsTargetQuestion");
@@ -1348,7 +1345,7 @@ namespace ITPlanSolution
                 {
                     if (!AlfaReference.IsNullOrEmpty(dsTmp[i].Reference))
                     {
-                        AlfaReference curr = Cntx.GetRefValue(dsTmp[i].Reference, "aQuestion");
+                        AlfaReference curr = Cntx.GetRefValue(dsTmp[i].Reference, "Question");
                         if (quIndKeys.Contains(curr))
                         {
                             dsTmp[i].RowInfo = new AlfaDataSetRowInfo(ColorTranslator.FromHtml("#000000"), ColorTranslator.FromHtml("#eee8aa"));
@@ -1424,9 +1421,8 @@ namespace ITPlanSolution
                 bool hasAnswer = false;
                 bool hasQuestionToAnswer = false;
 
-                // The free-text flag is read from the source indicator's reference, not from its
-                // question.
-                bool bFreeFormTextAnswers = Cntx.GetBoolValue(sourceQI, "EnablesFreeFormTextAnswers");
+                // The free-text flag is read from the source indicator's question.
+                bool bFreeFormTextAnswers = Cntx.GetBoolValue(Cntx.GetRefValue(sourceQI, "Question"), "EnablesFreeFormTextAnswers");
                 // When the source row is in the tree its live cell state decides. Otherwise, for
                 // example when the source is filtered out, the stored IsCompleted and answers
                 // decide.
@@ -1538,7 +1534,7 @@ namespace ITPlanSolution
             if (chk != null)
             {
                 // When "chkMarkDefault" is checked, rows whose selection equals the stored answers
-                // are skipped with continue, and their comments are skipped too.
+                // are not written again, while their comments are still saved.
                 if (chk.Data == "True" || chk.Data == "1")
                 {
                     sameAns = true;
@@ -1588,7 +1584,7 @@ namespace ITPlanSolution
                     {
                         if (bIsTranslationCulture && bFreeAnswerTranslatable)
                         {
-                            toUpdObj.PutValueTranslation("AnswerText", s.Trim(), Cntx.ModelSource.DataCulture);
+                            toUpdObj.ClearValueTranslation("AnswerText", Cntx.ModelSource.DataCulture);
                         }
                         else
                         {
@@ -1638,38 +1634,39 @@ namespace ITPlanSolution
                                     {
                                         // Get current selected Answer
                                         AlfaRefArray currSelectedAnswerRefs = Cntx.GetRefArrayValue(toUpdObj, "Answer");
-                                        if (sameAns)
+                                        bool bSameSelection = false;
+                                        if (sameAns && currSelectedAnswerRefs != null)
                                         {
                                             currSelectedAnswerRefs.Sort();
                                             currentAnswerTmp.Sort();
-                                            if (currSelectedAnswerRefs.ToString() == currentAnswerTmp.ToString())
-                                            {
-                                                continue;
-                                            }
+                                            bSameSelection = currSelectedAnswerRefs.ToString() == currentAnswerTmp.ToString();
                                         }
 
-                                        if (currSelectedAnswerRefs != null)
+                                        if (!bSameSelection)
                                         {
-                                            // Remove existing relations
-                                            for (int j = 0; j < currSelectedAnswerRefs.Count; j++)
+                                            if (currSelectedAnswerRefs != null)
                                             {
-                                                Cntx.ModelSource.RemoveRelation(qiRef, "Answer", currSelectedAnswerRefs[j]);
+                                                // Remove existing relations
+                                                for (int j = 0; j < currSelectedAnswerRefs.Count; j++)
+                                                {
+                                                    Cntx.ModelSource.RemoveRelation(qiRef, "Answer", currSelectedAnswerRefs[j]);
+                                                }
                                             }
-                                        }
 
-                                        for (int j = 0; j < currentAnswerTmp.Count; j++)
-                                        {
-                                            if (!AlfaReference.IsNullOrEmpty(currentAnswerTmp[j]))
+                                            for (int j = 0; j < currentAnswerTmp.Count; j++)
                                             {
-                                                Cntx.ModelSource.AddRelation(qiRef, "Answer", currentAnswerTmp[j]);
+                                                if (!AlfaReference.IsNullOrEmpty(currentAnswerTmp[j]))
+                                                {
+                                                    Cntx.ModelSource.AddRelation(qiRef, "Answer", currentAnswerTmp[j]);
+                                                }
                                             }
+                                            toUpdObj.PutValue("Answer", currentAnswerTmp);
+                                            toUpdObj.PutValue("IsCompleted", true);
+                                            // The values are written both to the instance and through
+                                            // Cntx.
+                                            Cntx.PutValue(qiRef, "Answer", currentAnswerTmp);
+                                            Cntx.PutValue(qiRef, "IsCompleted", true);
                                         }
-                                        toUpdObj.PutValue("Answer", currentAnswerTmp);
-                                        toUpdObj.PutValue("IsCompleted", true);
-                                        // The values are written both to the instance and through
-                                        // Cntx.
-                                        Cntx.PutValue(qiRef, "Answer", currentAnswerTmp);
-                                        Cntx.PutValue(qiRef, "IsCompleted", true);
                                     }
                                 }
                             }
