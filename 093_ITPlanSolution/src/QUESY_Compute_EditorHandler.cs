@@ -28,9 +28,8 @@ namespace ITPlanSolution
             }
             String strImage = "";
             AlfaClass aClass = anInstance.Class;
-            string[] words = Cntx.ModelSource.Solution.GetClassSettings(aClass.Name).ImageProperties.Split(',');
-            // String.Split never returns null or an empty array, so this branch is not reached and
-            // an empty property list yields the value of a blank property name.
+            // Empty entries are dropped, so an empty setting falls back to the Name below.
+            string[] words = Cntx.ModelSource.Solution.GetClassSettings(aClass.Name).ImageProperties.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
             if (words == null || words.Length == 0)
             {
                 strImage = cntx.GetStrValue(anInstance, "Name");
@@ -172,8 +171,7 @@ namespace ITPlanSolution
                     }
                 }
             }
-            // Any failure while filling is swallowed and returns whatever was built so far,
-            // possibly with no columns, so the grid shows partial data instead of an error.
+            // Any failure while filling is passed on to the caller, which reports it as an error.
             AlfaDataSet aDataSet = new AlfaDataSet("", "");
             try
             {
@@ -269,7 +267,7 @@ namespace ITPlanSolution
             }
             catch (Exception)
             {
-
+                throw;
             }
             return aDataSet;
         }
@@ -404,9 +402,8 @@ namespace ITPlanSolution
                 aObjRef = ctrl.DataSet.GetFirstSelectedRow().Reference;
             }
             IAlfaControl ctrlResult = aView.FindControl("Result");
-            // Without the required selection, computation is refused with a message, but only when
-            // a Result control exists. With no Result control the check falls through and computes
-            // anyway.
+            // Without the required selection, computation is refused, with a message when a Result
+            // control exists.
             if (AlfaReference.IsNullOrEmpty(aObjRef) || (!isCollaborative && AlfaReference.IsNullOrEmpty(aPersonRef)))
             {
                 if (ctrlResult != null)
@@ -419,8 +416,8 @@ namespace ITPlanSolution
                     {
                         ctrlResult.Data = SolTr.Translate("Select Relevant Object");
                     }
-                    return;
                 }
+                return;
             }
             // Recalculation is keyed on the questionnaire alone; the chosen object and user only
             // gate whether it runs.
