@@ -137,7 +137,7 @@ namespace ITPlanSolution
 
                 // These version checks compare against lStrShowSql, whose "Questionary." prefix
                 // was removed above.
-                if (lStrShowSql.Contains("Questionary.PreviousVersionValue"))
+                if (lStrShowSql.Contains("PreviousVersionValue"))
                 {
                     for (int i = 0; i < lDataSetView.Count; i++)
                     {
@@ -148,14 +148,14 @@ namespace ITPlanSolution
                             if (!AlfaReference.IsNullOrEmpty(lConditionsGroupRef))
                             {
                                 string lStrRuleValue = Cntx.GetStrValue(lConditionsGroupRef, "Version");
-                                lDataSetView.PutValue(i, "Questionary.PreviousVersionValue", lStrRuleValue);
+                                lDataSetView.PutValue(i, "PreviousVersionValue", lStrRuleValue);
                             }
                         }
                     }
 
                 }
 
-                if (lStrShowSql.Contains("Questionary.NextVersionValue"))
+                if (lStrShowSql.Contains("NextVersionValue"))
                 {
                     for (int i = 0; i < lDataSetView.Count; i++)
                     {
@@ -166,7 +166,7 @@ namespace ITPlanSolution
                             if (!AlfaReference.IsNullOrEmpty(lConditionsGroupRef))
                             {
                                 string lStrRuleValue = Cntx.GetStrValue(lConditionsGroupRef, "Version");
-                                lDataSetView.PutValue(i, "Questionary.NextVersionValue", lStrRuleValue);
+                                lDataSetView.PutValue(i, "NextVersionValue", lStrRuleValue);
                             }
                         }
                     }
