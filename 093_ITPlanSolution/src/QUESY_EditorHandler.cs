@@ -216,8 +216,8 @@ namespace ITPlanSolution
 		/// Builds the grid of included questions. A question that was not in the previous version's
 		/// indicators is a new question; it gets category "substituted" and a cell for picking the
 		/// old question it replaces. The candidates are previous-version questions that are no
-		/// longer included, in the same question set. Any failure is swallowed, and the rows built
-		/// so far are returned.
+		/// longer included, in the same question set. Any failure is passed on to the caller, and
+		/// no partial grid is kept.
 		/// </summary>
 		public AlfaCore.AlfaDataSet LoadDataSetQuestions(IAlfaView aView)
 		{
@@ -402,11 +402,11 @@ namespace ITPlanSolution
             }
             catch (Exception) 
             {
-            	// Nothing
+            	throw;
             }
             
-            // Saved even when an exception cut the build short, so OnExitView works on whatever
-            // grid was produced.
+            // Saved only when the build completes, so OnExitView works on a whole
+            // grid.
             this.prevSubstitutedQuestions = ds;
             
 			return ds;
@@ -630,7 +630,7 @@ namespace ITPlanSolution
 	                    		{
 					            	string qsname = dsS.GetString(0, "Name");
 				
-					            	AlfaDataSet range = null;
+					            	AlfaDataSet range = new AlfaDataSet("Name");
 					            	string sqname = "";
 					            	
 					            	AlfaReference r_assigned = ds.GetReference(i, "OldQuestion");
@@ -657,9 +657,9 @@ namespace ITPlanSolution
 						                } // end if
 			                    	} // end if
 			                    	
-			                    	// range is assigned only when OldQuestion is set. A mapping
-			                    	// stored with an empty OldQuestion leaves it null, and the
-			                    	// exception is caught below.
+			                    	// range is filled only when OldQuestion is set. A mapping
+			                    	// stored with an empty OldQuestion keeps an empty range with
+			                    	// only the blank entry.
 			                    	AlfaDataSetRow rec_range = range.AddEmptyRow();
 									rec_range.Values[0].Set(""); // void as selector null. Cannot exists assigned a question set 0 with name ''
 			                    	
@@ -885,7 +885,7 @@ namespace ITPlanSolution
 					            	// entry is not added again.
 					            	if(!dicAssigned.ContainsKey(refObjOld) || canSubstituteAsCritical)
 					            	{
-					            		dicAssigned.Add(refObjOld, r_newQuestion);
+					            		dicAssigned[refObjOld] = r_newQuestion;
 					            	} // end if
 					            } // end for
 							} // end else
