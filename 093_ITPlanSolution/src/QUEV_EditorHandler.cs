@@ -108,10 +108,10 @@ namespace ITPlanSolution
                         if (aTrValue != null && aTrValue.Defined())
                             objectNameCtrl.Data = aTrValue.Datum;
                         else
-                            objectNameCtrl.Data = (string)aNameValue.Datum;
+                            objectNameCtrl.Data = (string)aNameValue?.Datum;
                     }
                     else
-                        objectNameCtrl.Data = (string)aNameValue.Datum;
+                        objectNameCtrl.Data = (string)aNameValue?.Datum;
                 }
 
 
