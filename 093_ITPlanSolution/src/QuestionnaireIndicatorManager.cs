@@ -409,11 +409,12 @@ namespace ITPlanSolution
                         }
                         // A set without a category finds no entry under a null key, so its copy
                         // gets a null category reference.
-                        AlfaReference aCopyQSCRef = (AlfaReference)addedQuestionSetsCategories[aQSRef];
+                        AlfaReference aCopyQSCRef = aQSRef == null ? null : (AlfaReference)addedQuestionSetsCategories[aQSRef];
                         qsCopy.PutValue("QuestionSetCategory", aCopyQSCRef);
 
                         addedQuestionSets[questionSet.Reference] = qsCopy.Reference; // add question
-                        ms.AddRelation(aCopyQSCRef, "QuestionSets", qsCopy.Reference);
+                        if (aCopyQSCRef != null)
+                            ms.AddRelation(aCopyQSCRef, "QuestionSets", qsCopy.Reference);
                     }
 
                     if (question != null && !addedQuestions.ContainsKey(question.Reference))
@@ -1194,7 +1195,7 @@ namespace ITPlanSolution
                     string Name = "";
                     AlfaClass instClass = instance.Class;
 
-                    string[] imageProps = Cntx.ModelSource.Solution.GetClassSettings(instClass.Name, false).ImageProperties.Split(',');
+                    string[] imageProps = Cntx.ModelSource.Solution.GetClassSettings(instClass.Name, false).ImageProperties.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
                     if (imageProps == null || imageProps.Length == 0)
                     {
                         Name = Cntx.GetStrValue(instance, "Name"); // iespēja konkrēti ielasīt nosaukuma propertiju
@@ -2010,7 +2011,7 @@ namespace ITPlanSolution
             string questionSetArray = questionSets.ToSqlString();
             questionSetArray = questionSetArray.Replace(",", "','");
             string excludedStr = excluded.ToSqlString();
-            excludedStr = questionSetArray.Replace(",", "','");
+            excludedStr = excludedStr.Replace(",", "','");
             sql.Where = " (AND QuestionSet IN (" + questionSetArray + ") Refstr NOT IN (" + excludedStr + "))";
 
             ds = Cntx.GetDataSet(sql);
