@@ -73,6 +73,7 @@ namespace ITPlanSolution
 						string propName = ExplorerManager.AdjoinIconProperty(name);
 						AlfaSql asql = new AlfaSql("RiskObject", propName, name );
 						asql.Where = "ResponsibleUserGroups Contains '" + aNode.Reference + "'";
+						asql.Mandates = Cntx.UserMandateMask;
 						AlfaDataSet dataSet = Cntx.GetDataSet(asql);
 						ExplorerManager.CreateNodes(aNode, dataSet, name);
 					}
