@@ -69,7 +69,6 @@ namespace ITPlanSolution
         {
             try
             {
-                bFullInitialized = true;
                 double indValue = Cntx.GetRealValue(aView.BaseReference, aCtrl.Name);
 
                 switch (aCtrl.Name)
@@ -84,6 +83,7 @@ namespace ITPlanSolution
                         // indicator type's shared range data.
                         ds.CopyFrom(indType1.RangeDataSet);
                         aCtrl.DataSet = ds;
+                        bFullInitialized = true;
 
                         if (indValue != double.MinValue)
                         {
@@ -101,6 +101,7 @@ namespace ITPlanSolution
                         AlfaDataSet ds2 = Cntx.CreateDataSet();
                         ds2.CopyFrom(indType2.RangeDataSet);
                         aCtrl.DataSet = ds2;
+                        bFullInitialized = true;
 
                         if (indValue != double.MinValue)
                         {
@@ -159,15 +160,21 @@ namespace ITPlanSolution
                 {
                     string prpName = "Damage";
                     double prpValue = GetPropertyValue(aView, prpName, indType1);
-                    riskInst.PutValue(prpName, prpValue);
-                    // Each value is also stored in a _SemValue property as text derived from the
-                    // same number.
-                    riskInst.PutValue(prpName + "_SemValue", indType1.GetSemanticValue(prpValue));
+                    if (prpValue != double.MinValue)
+                    {
+                        riskInst.PutValue(prpName, prpValue);
+                        // Each value is also stored in a _SemValue property as text derived from the
+                        // same number.
+                        riskInst.PutValue(prpName + "_SemValue", indType1.GetSemanticValue(prpValue));
+                    }
 
                     prpName = "Damage_M";
                     prpValue = GetPropertyValue(aView, prpName, indType1);
-                    riskInst.PutValue(prpName, prpValue);
-                    riskInst.PutValue(prpName + "_SemValue", indType1.GetSemanticValue(prpValue));
+                    if (prpValue != double.MinValue)
+                    {
+                        riskInst.PutValue(prpName, prpValue);
+                        riskInst.PutValue(prpName + "_SemValue", indType1.GetSemanticValue(prpValue));
+                    }
                 }
 
                 // Probability
@@ -175,13 +182,19 @@ namespace ITPlanSolution
                 {
                     string prpName = "Probability";
                     double prpValue = GetPropertyValue(aView, prpName, indType2);
-                    riskInst.PutValue(prpName, prpValue);
-                    riskInst.PutValue(prpName + "_SemValue", indType2.GetSemanticValue(prpValue));
+                    if (prpValue != double.MinValue)
+                    {
+                        riskInst.PutValue(prpName, prpValue);
+                        riskInst.PutValue(prpName + "_SemValue", indType2.GetSemanticValue(prpValue));
+                    }
 
                     prpName = "Probability_M";
                     prpValue = GetPropertyValue(aView, prpName, indType2);
-                    riskInst.PutValue(prpName, prpValue);
-                    riskInst.PutValue(prpName + "_SemValue", indType2.GetSemanticValue(prpValue));
+                    if (prpValue != double.MinValue)
+                    {
+                        riskInst.PutValue(prpName, prpValue);
+                        riskInst.PutValue(prpName + "_SemValue", indType2.GetSemanticValue(prpValue));
+                    }
                 }
             }
             catch (Exception ex)
