@@ -147,12 +147,12 @@ namespace ITPlanSolution
                 string enumValue = Cntx.GetStrValue(aView.BaseReference, "ManageTransitions");
                 if (string.IsNullOrEmpty(enumValue))
                 {
-                    enumValue = Tr.Translate("No");
+                    enumValue = "No";
                     Cntx.PutValue(aView.BaseReference, "ManageTransitions", "No");
                 }
                 string enumData = "";
-                // TryGetValue leaves enumData null when the value has no entry in the map.
-                enumTr.TryGetValue(enumValue, out enumData);
+                // The stored value is translated to the caption shown in the list.
+                enumData = Tr.Translate(enumValue);
                 aCtrl.DataSet.SelectAll(false);
                 aCtrl.DataSet.Select(enumData, true);
             }
@@ -233,7 +233,7 @@ namespace ITPlanSolution
         {
             if (bRes)
             {
-                if (Cntx.GetStrValue(aView.BaseReference, "ManageTransitions") != Tr.Translate("No"))
+                if (Cntx.GetStrValue(aView.BaseReference, "ManageTransitions") != "No")
                 {
                     if (string.IsNullOrEmpty(Cntx.GetStrValue(aView.BaseReference, "RoleTransitioningWorkflow")))
                         throw new AlfaSolutionException(Tr.Translate("Define a Role Transitioning Workflow Template"));
