@@ -52,8 +52,8 @@ namespace ITPlanSolution
 					string sClassName = AlfaClass.ParseClassName(s, ref sIssueType);
 
 					// Types whose class is unknown or excluded get no tree entry and no menu
-					// items; without a New button the whole first loop does nothing.
-					if(!Cntx.ModelSource.Classes.Contains(sClassName) || Cntx.ModelSource.Solution.IsClassExcluded(s) || bNew == null)
+					// items; without a New button only the tree entries are added.
+					if(!Cntx.ModelSource.Classes.Contains(sClassName) || Cntx.ModelSource.Solution.IsClassExcluded(s))
 					{
 						continue;
 					}
@@ -75,7 +75,7 @@ namespace ITPlanSolution
 					AlfaClassSettings objSettings = Cntx.ModelSource.Solution.GetClassSettings(s);
 					// A type without class settings still appears in the tree but gets no menu
 					// items.
-					if(objSettings == null)
+					if(objSettings == null || bNew == null)
 					{
 						continue;
 					}
