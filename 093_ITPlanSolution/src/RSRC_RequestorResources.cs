@@ -44,10 +44,13 @@ namespace ITPlanSolution
 
 				lst = mngr.GetResourceDataSetByRequestor(anObject.BaseReference, new AlfaStrArray(properties, ','));
 
-				// A null or empty result returns before anObject.DataSet is set, so the view keeps
-				// whatever dataset it held before.
+				// A null or empty result is handed to the view as is and returns before the
+				// columns are set up.
 				if( AlfaDataSet.IsNullOrEmpty(lst) )
+				{
+					anObject.DataSet = lst;
 					return;
+				}
 
 				// The date columns are present only if they are among the ITResource show
 				// properties, so each one is checked first.
@@ -110,11 +113,11 @@ namespace ITPlanSolution
 		{
 			try
 			{
-				// "CreateNew" sets only the provider to the base instance; every other action
+				// "CreateNew" sets only the requestor to the base instance; every other action
 				// falls back to the base handler.
 				if(anInfo.Name == "CreateNew")
 				{
-					anInfo.Instance.PutValue("Provider", anObject.BaseReference);
+					anInfo.Instance.PutValue("Requestor", anObject.BaseReference);
 				}
 				else
 					base.OnCreateInstance(anObject, anInfo);
