@@ -547,6 +547,9 @@ namespace ITPlanSolution
         {
             try
             {
+                if (!this.initialized)
+                    Init(anObject);
+
                 // Without a class configuration there is nothing to select from, so the missing
                 // class is reported.
                 if (manager.ClassConfig == null)
