@@ -99,7 +99,7 @@ namespace ITPlanSolution
                 {
                     // The caption text depends on the flag returned by GetObjects; the count shown
                     // is always the number of rows received.
-                    if (!moreObjectsPossible)
+                    if (moreObjectsPossible)
                     {
                         aPO.CaptionBarString = string.Format(SolTr.Translate("More than {0} objects have been found in the database. Please redefine your search criteria."), ds.Count);
                     }
