@@ -123,7 +123,7 @@ namespace ITPlanSolution
 
 					aTree.AddNode(node);
 				}
-				else
+				else if (!children.Contains(node))
 				{
 					children.Add(node);
 					node.parents.Add(this);
