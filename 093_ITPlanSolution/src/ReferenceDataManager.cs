@@ -320,10 +320,9 @@ namespace ITPlanSolution
                             // suffix. Temporary-suffix columns are ignored.
                             for (int i = 0; i < aData.Count; i++)
                             {
-                                // Contains, not StartsWith, so a property whose name is contained
-                                // in another property's name also picks up that property's
-                                // translation columns.
-                                if (aData.Keys[i].Contains(pn.ToLower()) &&
+                                // The key must start with the property name and the separator,
+                                // so only this property's translation columns are picked up.
+                                if (aData.Keys[i].StartsWith(pn.ToLower() + SRCH_ImportRefDataDataSet.aSeparator) &&
                                     aData.Keys[i].EndsWith(SRCH_ImportRefDataDataSet.translatedValSuffix) &&
                                     !aData.Keys[i].EndsWith(SRCH_ImportRefDataDataSet.translatedValTmpSuffix))
                                 {
@@ -407,7 +406,7 @@ namespace ITPlanSolution
                             AlfaReference found = FindObject(pv, null, out bCanUpdate);
                             // A generic attribute without a local owner cannot exist, so this
                             // aborts the import of that attribute.
-                            if (anInst.Class.Name == "GenericAttribute" && found.IsEmpty && anInst.Class.GlobalProperties[j].Name == "Owner")
+                            if (anInst.Class.Name == "GenericAttribute" && AlfaReference.IsNullOrEmpty(found) && anInst.Class.GlobalProperties[j].Name == "Owner")
                             {
                                 throw new Exception(SolTr.Translate("The generic attribute cannot be created. The owner does not exist for the target object."));
 
@@ -531,7 +530,7 @@ namespace ITPlanSolution
                 {
                     if (list[i].gA.Name == att.gA.Name)
                     {
-                        changed = GenericAttributeEquals(list[i], att);
+                        changed = !GenericAttributeEquals(list[i], att);
                         break;
                     }
                 }
@@ -651,10 +650,12 @@ namespace ITPlanSolution
                     }
 
 
-                    // A usage is created for every created or changed attribute, including on
-                    // later runs for the same attribute.
-                    AlfaInstance usage = IntegrationConnectionManager.CreateUsageInstance((AlfaContext)cntx, aInst.Reference, SelectedConnection, "", false);
-                    usage.PutValue("ExternalID", masterAtts[i].gA.Reference);
+                    // A usage is created once, when the attribute is created.
+                    if (bNew)
+                    {
+                        AlfaInstance usage = IntegrationConnectionManager.CreateUsageInstance((AlfaContext)cntx, aInst.Reference, SelectedConnection, "", false);
+                        usage.PutValue("ExternalID", masterAtts[i].gA.Reference);
+                    }
 
 
                     for (int ni = 0; ni < masterAtts[i].gA.NameTranslations.Count; ni++)
@@ -1176,11 +1177,10 @@ namespace ITPlanSolution
         /// <returns>IntegrationConnectionUsageArray  that look for connection usage definition for a given external id</returns>
         public static IntegrationConnectionUsageArray GetObjectConnectionsByExternalID(AlfaContext aCntx, string externalId)
         {
-            // The external id has its quotes doubled. The where clause opens a parenthesis that
-            // this method never closes.
+            // The external id has its quotes doubled.
             AlfaSql sql = new AlfaSql("IntegrationConnectionUsage",
                 "Object,Connection,ExternalID", "");
-            sql.Where = "(" + "ExternalID" + " = '" + (externalId ?? string.Empty).Replace("'", "''") + "'";
+            sql.Where = "(" + "ExternalID" + " = '" + (externalId ?? string.Empty).Replace("'", "''") + "')";
 
             AlfaDataSet srch = aCntx.GetDataSet(sql);
             IntegrationConnectionUsageArray ret = new IntegrationConnectionUsageArray(srch.Count);
@@ -1307,8 +1307,11 @@ namespace ITPlanSolution
                                     }
                                 }
                             }
-                            // This runs for every unique key, including skipped CLASS_KEY ones. In
-                            // that case sql is still empty.
+                            // Skipped CLASS_KEY keys leave sql empty and move on to the next key.
+                            if (string.IsNullOrEmpty(sql))
+                            {
+                                continue;
+                            }
                             AlfaNativeSql nsql = new AlfaNativeSql(sql);
                             AlfaDataSet ds = cntx.ModelSource.GetDataSetSql(nsql);
                             // Only the first row is used after duplicates are removed. If several
@@ -1499,7 +1502,7 @@ namespace ITPlanSolution
                     
                     for (int k = 0; k < foundUsage.Count; k++)
                     {
-                        if (foundUsage[k].Connection.ToString() == aConn.ToString())
+                        if (aConn != null && foundUsage[k].Connection.ToString() == aConn.ToString())
                         {
                             found = true;
                             headerFromSameConn = true;
