@@ -472,6 +472,8 @@ namespace ITPlanSolution
 		/// </summary>
 		public void Check(IAlfaContext aCntx)
 		{
+			bRowExclusive = false;
+			bColExclusive = false;
 			// vertQuery and horzQuery must not be null; Trim would throw on null.
 			if (vertQuery.Trim() == "")
 			{
