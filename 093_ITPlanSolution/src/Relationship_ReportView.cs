@@ -540,8 +540,8 @@ namespace ITPlanSolution
 						}
 						else if (currVal == true && oldMap == 0)
 						{
-							// Exceptions from creating a single relation are caught here, so the
-							// remaining cells are still processed.
+							// Exceptions from creating a single relation are passed on, so the
+							// transaction ends without commit.
 							try
 							{
 								if (bSaveChanges)
@@ -551,6 +551,7 @@ namespace ITPlanSolution
 							}
 							catch
 							{
+								throw;
 							}
 						}
 					}
@@ -933,7 +934,7 @@ namespace ITPlanSolution
 				return;
 
 			//relation type is simple
-			if (reportDef.RelType.Equals("Simple"))
+			if (reportDef.RelType.Equals("Simple", StringComparison.InvariantCultureIgnoreCase))
 			{
 				//FromLocation = ROW: write from the rows towards columns, else write from the columns towards rows
 				if (reportDef.FromLocation.Equals("ROW"))
@@ -983,7 +984,7 @@ namespace ITPlanSolution
 			// As when creating, a cell whose row or column has no reference is ignored.
 			if (rowRef.IsEmpty || colRef.IsEmpty) return;
 
-			if (reportDef.RelType.Equals("Simple"))
+			if (reportDef.RelType.Equals("Simple", StringComparison.InvariantCultureIgnoreCase))
 			{
 				//FromLocation = ROW: delete from the rows towards columns, else delete from the columns towards rows
 				if (reportDef.FromLocation.Equals("ROW"))
