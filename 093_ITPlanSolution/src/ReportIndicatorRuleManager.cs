@@ -345,8 +345,7 @@ namespace ITPlanSolution
                     IndicatorInfo info = new IndicatorInfo();
                     string indIconName = String.Empty;
                     // The info is added to the list before the picture is loaded. A row whose
-                    // picture cannot be loaded therefore still leaves an entry without an image in
-                    // the list.
+                    // picture cannot be loaded is taken out of the list again.
                     infoList.Add(info);
 
                     if (isIcon)
@@ -359,7 +358,10 @@ namespace ITPlanSolution
                     {
                         AlfaImage img = pf.GetPictureAsAlfaImage(ds.GetValue(i, aRule.PictureColumn));
                         if (img == null)
+                        {
+                            infoList.Remove(info);
                             continue;
+                        }
                         info.PictureImage = img;
                     }
                     info.IndicatorIndex = aRule.IndicatorIndex;
@@ -454,10 +456,13 @@ namespace ITPlanSolution
 
                 // Index-Normalisierung
                 int lastIndex = (sortedRules.First()).IndicatorIndex;
+                int lastOriginalIndex = lastIndex;
                 foreach (var item in sortedRules.Skip(1))
                 {
-                    if (item.IndicatorIndex == lastIndex)
-                        item.IndicatorIndex++;
+                    int originalIndex = item.IndicatorIndex;
+                    if (originalIndex == lastOriginalIndex)
+                        item.IndicatorIndex = lastIndex + 1;
+                    lastOriginalIndex = originalIndex;
                     lastIndex = item.IndicatorIndex;
                 }
 
