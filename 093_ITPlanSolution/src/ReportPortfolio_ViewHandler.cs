@@ -216,12 +216,22 @@ namespace ITPlanSolution
             resultDS = Cntx.GetDataSet(reportRefs, imagePropertyNamesArr.ToCommaString(), sortPropertyNames);
             if (bHasObjectState && aFilterObjectState != "")
             {
+                AlfaStrArray filterStates = new AlfaStrArray(aFilterObjectState, ',');
                 // Walks backwards so RemoveAt does not shift rows that are still to be checked.
                 for (int i = resultDS.Count - 1; i >= 0; i--)
                 {
-                    // Keeps only rows whose state equals the filter exactly; a single state value
-                    // is compared, not a comma list.
-                    if (aFilterObjectState != resultDS.GetString(i, "ObjectState", false))
+                    // Keeps only rows whose state equals one of the comma-separated filter values
+                    // exactly.
+                    string rowState = resultDS.GetString(i, "ObjectState", false);
+                    bool bMatch = false;
+                    for (int j = 0; j < filterStates.Count; j++)
+                    {
+                        if (filterStates[j] == rowState)
+                        {
+                            bMatch = true;
+                        }
+                    }
+                    if (!bMatch)
                     {
                         resultDS.Rows.RemoveAt(i);
                     }
