@@ -262,7 +262,7 @@ namespace ITPlanSolution {
 				"CSTT.NAME \"CostType.Name\", CUR.REFSTR \"Currency.Ref\" FROM ITRESOURCE RSRC\r\n" +
 				"LEFT JOIN COSTTYPE CSTT ON RSRC.COSTTYPE = CSTT.REFSTR\r\n" +
 				"LEFT JOIN CURRENCY CUR ON RSRC.CURRENCY = CUR.REFSTR\r\n" +
-				"WHERE RSRC.REQUESTOR = '{0}' AND RSRC.PROVIDER = NULL";
+				"WHERE RSRC.REQUESTOR = '{0}' AND RSRC.PROVIDER IS NULL";
 				
 				res = string.Format(res, AlfaSql.GetSqlString(Convert.ToString(aRequestor)));
 			}
@@ -324,7 +324,7 @@ namespace ITPlanSolution {
 				"CSTT.NAME \"CostType.Name\", CUR.REFSTR \"Currency.Ref\" FROM ITRESOURCE RSRC\r\n" +
 				"LEFT JOIN COSTTYPE CSTT ON RSRC.COSTTYPE = CSTT.REFSTR\r\n" +
 				"LEFT JOIN CURRENCY CUR ON RSRC.CURRENCY = CUR.REFSTR\r\n" +
-				"WHERE RSRC.PROVIDER = '{0}' AND RSRC.REQUESTOR = NULL";
+				"WHERE RSRC.PROVIDER = '{0}' AND RSRC.REQUESTOR IS NULL";
 
 				res = string.Format(res, AlfaSql.GetSqlString(Convert.ToString(aProvider)));
 			}
