@@ -40,8 +40,8 @@ public class RightsDependendObjects : AlfaExecutable
                if (anObject.DataSet.Info==null) 
                    anObject.DataSet.Info = new AlfaDataSetInfo();
                 anObject.DataSet.Info.CreateColInfo(SolTr.Translate("Object"), anObject.DataSet.Columns.IndexOf("Object"), 40);
-                anObject.DataSet.Info.CreateColInfo(SolTr.Translate("Authorized Access"), anObject.DataSet.Columns.IndexOf("ResponsibleUser"), 40);
-                anObject.DataSet.Info.CreateColInfo(SolTr.Translate("Deputies"), anObject.DataSet.Columns.IndexOf("Deputies"), 50);
+                if (className!="Person") anObject.DataSet.Info.CreateColInfo(SolTr.Translate("Authorized Access"), anObject.DataSet.Columns.IndexOf("ResponsibleUser"), 40);
+                if (className!="Person") anObject.DataSet.Info.CreateColInfo(SolTr.Translate("Deputies"), anObject.DataSet.Columns.IndexOf("Deputies"), 50);
                 anObject.DataSet.Info.ShowRowNumbers = false;
                 }
             catch (Exception e)
