@@ -164,7 +164,7 @@ namespace ITPlanSolution
                 // The sort order is Position, then level number, then Name, then Version.
                 orderCols.Insert(0, "RiskObject.Position");
 
-                AlfaCore.AlfaSql sql = new AlfaCore.AlfaSql("RiskObject", cols.ToCommaString() + ",RiskObject.Position", "RiskObject.Position");
+                AlfaCore.AlfaSql sql = new AlfaCore.AlfaSql("RiskObject", cols.ToCommaString() + ",RiskObject.Position", orderCols.ToCommaString());
                 sql.Join = "INNERJOIN " + c.Name + " ON RiskObject.Object = " + c.Name + ".REFSTR";
                 sql.Where = "(AND RiskObject.Group CONTAINS '" + aGroupRef + "' ";
                 // This condition is added only when a stereotype was given, so class-wide entries
@@ -365,6 +365,7 @@ namespace ITPlanSolution
             }
             catch
             {
+                throw;
             }
             finally { cntx.EndTransaction(transactionCommited); }
         }
