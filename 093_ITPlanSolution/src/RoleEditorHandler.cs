@@ -21,6 +21,7 @@ namespace ITPlanSolution
 		string colAvailable = "PersonAvailable";
 		string colPlurality = "PersonPlurality";
 		AlfaReference oldRoleType = AlfaReference.Empty;
+		bool bRoleTypeLoaded = false;
 		AlfaReference oldResponsible = AlfaReference.Empty;
 		AlfaReference oldProposedResponsible = AlfaReference.Empty;
 		string roleTypeManageTrans = "";
@@ -38,6 +39,7 @@ namespace ITPlanSolution
 		{
 			try
 			{
+				bRoleTypeLoaded = false;
 				objRef = Cntx.GetRefValue(aView.BaseReference, "Object");
 				dsTypes = RoleManager.GetRoleTypesInfo(Cntx, objRef);
 				AlfaReference respRef = Cntx.GetRefValue(aView.BaseReference, "Responsible");
@@ -186,7 +188,11 @@ namespace ITPlanSolution
 				// The role type as first loaded is kept as the baseline that
 				// RefreshRoleTransitioning compares against. Its ManageTransitions value decides
 				// whether the proposal controls are shown and whether fields are locked.
-				oldRoleType = refRoleType;
+				if (!bRoleTypeLoaded)
+				{
+					oldRoleType = refRoleType;
+					bRoleTypeLoaded = true;
+				}
 				int ind = -1;
 				if (!oldRoleType.IsEmpty)
 					ind = dsTypes.Rows.IndexOf(oldRoleType);
