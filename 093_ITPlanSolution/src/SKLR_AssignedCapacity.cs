@@ -43,7 +43,7 @@ namespace ITPlanSolution {
             allCapSql.Join = "INNERJOIN Person ON SkillRequestAssignedCapacity.Person = Person.REFSTR";
             
             AlfaDataSet allCapDs = Cntx.GetDataSet(allCapSql);
-            if (AlfaDataSet.IsNullOrEmpty(allCapDs)) {
+            if (allCapDs == null) {
                 return;
             }
             allCapDs.Info = new AlfaDataSetInfo { FixedColCount = vx.NumberOfFixedColumns };
