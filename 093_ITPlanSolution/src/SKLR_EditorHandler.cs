@@ -19,8 +19,8 @@ namespace ITPlanSolution
 		protected CurrencyManager curMngr;
 		protected AlfaInstance requestorInst;
 		/// <summary>
-		/// MinValue stays in place when no requestor is found, so the range check in OnExitView
-		/// then accepts only MinValue dates.
+		/// MinValue stays in place when no requestor is found; the range check in OnExitView
+		/// is then skipped.
 		/// </summary>
 		protected DateTime requestorStart = DateTime.MinValue;
 		protected DateTime requestorEnd = DateTime.MinValue;
@@ -162,8 +162,9 @@ namespace ITPlanSolution
 					DateTime startDate = Cntx.GetDateTimeValue(aView.BaseReference, "StartDate");
 					DateTime endDate = Cntx.GetDateTimeValue(aView.BaseReference, "EndDate");
 
-					if (startDate < requestorStart || startDate > requestorEnd ||
-						endDate < requestorStart || endDate > requestorEnd)
+					if (requestorInst != null &&
+						(startDate < requestorStart || startDate > requestorEnd ||
+						endDate < requestorStart || endDate > requestorEnd))
 					{
 						string dateRangeErrorMessage = SolTr.Translate("The start and end dates of the skill request must be in the range of the start and end dates of the object requesting the skill request. Adjust the dates accordingly.");
 
