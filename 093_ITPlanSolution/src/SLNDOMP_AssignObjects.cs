@@ -28,9 +28,9 @@ namespace ITPlanSolution {
                 
                 string strStereotype = Cntx.GetStrValue(solDomain, "Stereotype");
                 stereotype = invManager.Stereotypes.Find(strStereotype, true);
-                // Returning here leaves solManager set, so later loads skip the lookup and go on
-                // with a null stereotype.
+                // Returning here clears solManager, so the next load repeats the lookup.
                 if (stereotype == null) {
+                    solManager = null;
                     anObject.CaptionBarString = SolTr.Translate("The domain stereotype does not exist.");
                     anObject.CaptionBarType = PrideRen.CaptionBarType.Error;
                     return;
@@ -94,6 +94,7 @@ namespace ITPlanSolution {
             }
             // Every use case except FunctionalModule gets an extra leading category column, which
             // shifts the base column to index 1.
+            iStartCol = 0;
             if (useCase != DomainPlanManager.UseCaseTypes.FunctionalModule) {    
                 iStartCol = 1;
             }
@@ -139,6 +140,7 @@ namespace ITPlanSolution {
             // Objects
             for (int i = 0; i < objDS.Count; i++) { 
                 AlfaReference objRef = objDS[i].Reference;
+                sCat = "";
                 // An object with no operation stays in the base column. Otherwise it is placed
                 // under its target. An operation whose target is no longer in Targets hides the
                 // object.
