@@ -117,7 +117,10 @@ namespace ITPlanSolution {
                 throw new AlfaSolutionException(String.Format(SolTr.Translate("Only {0} can be added as a successor."), strSelectedStereotype));
             }
             AlfaRefArray selRef = ds.Selection;
-            if (selRef.Count > 0) {
+            if (selRow.Tag is AlfaReference) {
+                Cntx.AddRelation((AlfaReference)selRow.Tag, "Targets", anInfo.Reference);
+            }
+            else if (selRef.Count > 0) {
                 Cntx.AddRelation(selRef[0], "Targets", anInfo.Reference);
             }
         } catch (Exception ex) { anObject.ErrorState.Set(ex, AppError.Error); } }
