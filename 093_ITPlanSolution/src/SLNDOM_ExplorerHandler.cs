@@ -113,6 +113,7 @@ namespace ITPlanSolution
                     AlfaSql sql = new AlfaSql("SolutionDomain", "LevelIDNum,LevelID,Name,Stereotype", "LevelIDNum,Name");
                     sql.Where = "(AND " + "BelongsTo Contains " + "'" + aNode.Reference + "'" + "(OR " + "Deleted = 0" +
                                 " " + "Deleted IS NULL" + "))";
+                    sql.Mandates = Cntx.UserMandateMask;
                     AlfaDataSet dSet = Cntx.GetDataSet(sql);
                     dSet.RemoveColumn("LevelIDNum");
                     for (int i = 0; i < dSet.Count; i++)
