@@ -99,6 +99,7 @@ namespace ITPlanSolution
 						if (!bDeleted)
 						{
 							AlfaReference invProRef_ = (AlfaReference)inventoryProcesses[invProRef];
+							if (invProRef_ == null) invProRef_ = AlfaReference.Empty;
 							AlfaReference invProAffiliation = solProDS.GetReference(p, "BelongsTo");
 							// The solution parent is translated back to its inventory base. A
 							// parent missing from the map counts as Empty, so a process moved to
