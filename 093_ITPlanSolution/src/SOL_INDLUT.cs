@@ -137,8 +137,8 @@ namespace ITPlanSolution
                             IndicatorLookupTableSource source = new IndicatorLookupTableSource();
                             source.EvaluationType = anInfo.Reference;
                             table.Sources.Add(source);
-                            // Each successful add is written back at once. Detach below changes
-                            // only the cached table.
+                            // Each successful add is written back at once, as is each detach
+                            // below.
                             table.PutIntoInstance();
                         }
                         break;
@@ -188,6 +188,7 @@ namespace ITPlanSolution
                     table.Targets.Remove(anInfo.Reference);
                 }
                 table.Cells.RemoveCells(anInfo.Reference, removeCells);
+                table.PutIntoInstance();
             }
             catch (Exception exc)
             {
