@@ -101,7 +101,7 @@ namespace ITPlanSolution
 					throw new AlfaSolutionException(SolTr.Translate("The component catalog does not exist."));
 				}
 
-				AlfaInstance platformInstance = Cntx.GetInstance(aSrcRef);
+				AlfaInstance platformInstance = Cntx.GetInstance(anObject.BaseReference);
 				if (platformInstance == null)
 				{
 					throw new AlfaSolutionException(SolTr.Translate("The standard platform does not exist."));
