@@ -342,8 +342,8 @@ namespace ITPlanSolution
 						ObjectPhase phase= (ObjectPhase)platformCatalogHash[ds[i].Reference];
 						if (phase != null)
 						{
-							start = phase.Start;
-							end = phase.End;
+							start = phase.Start != DateTime.MinValue ? phase.Start : start;
+							end = phase.End != DateTime.MinValue ? phase.End : end;
 						}
 					}
                     
