@@ -86,6 +86,7 @@ namespace ITPlanSolution
 				AlfaClass alfaClass = this.Cntx.ModelSource.FindClassByName( "Component" );
 
                 ds.Info = new AlfaDataSetInfo();
+				ds.Info.FixedColCount = vx.NumberOfFixedColumns;
 				ds.AddColumn( "Name", AlfaValueType.String, false );
 				// The column info refers to the column's position in basePlatformComponentsDs,
 				// because those rows are added into ds unchanged.
@@ -153,9 +154,8 @@ namespace ITPlanSolution
 
 						if( colIndex != -1 )
 						{
-							// The cell is read at ds's column index and not at c, so the value
-							// depends on ds2's columns lining up with ds.
-							baseRow[ colIndex ].Set( ds2[i][ colIndex ] );
+							// The cell is read at c and written at ds's column index.
+							baseRow[ colIndex ].Set( ds2[i][ c ] );
 						}
 					}
 
@@ -405,7 +405,7 @@ namespace ITPlanSolution
 
 					if( colIndex != -1 )
 					{
-						subRow[ colIndex ].Set( ds3[i][ colIndex ] );
+						subRow[ colIndex ].Set( ds3[i][ c ] );
 					}
 				}
 
