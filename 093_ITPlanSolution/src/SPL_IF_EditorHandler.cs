@@ -44,12 +44,13 @@ namespace ITPlanSolution
                 AlfaReference platformRef = Cntx.GetRefValue(aView.BaseReference, "Platform");
 
                 // For a standard platform, both the contained platforms and the platform's own
-                // elements are offered, and dsCOML is left unchanged. For any other platform, the
+                // elements are offered, and dsCOML is cleared. For any other platform, the
                 // elements of its "Object" and of every contained standard platform are offered.
                 if (Cntx.GetClassName(platformRef).Contains("StandardPlatform"))
                 {
                     dsSPL = GetSPL(Cntx, platformRef);
                     dsSPLEL = GetCOML(Cntx, platformRef);
+                    dsCOML = null;
                 }
                 else
                 {
