@@ -85,7 +85,7 @@ namespace ITPlanSolution
                 AlfaRefImage im = images[i];
                 // This early exit relies on the list being sorted. It compares only the first
                 // character.
-                if (im.Image[0].CompareTo(fromText[0]) > 0)
+                if (String.Compare(im.Image.Substring(0, 1), fromText.Substring(0, 1), StringComparison.CurrentCultureIgnoreCase) > 0)
                 {
                     break;
                 }
