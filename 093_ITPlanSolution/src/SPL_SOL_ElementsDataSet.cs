@@ -68,9 +68,9 @@ namespace ITPlanSolution
 				// Create columns
 
 				AlfaClass cls = Cntx.ModelSource.FindClassByName("Component");
-				// Replaces the info set a few lines above, so the fixed column count assigned
-				// there does not last.
-				psimpleDs.Info = new AlfaDataSetInfo();
+				// Replaces the info set a few lines above, keeping the fixed column count assigned
+				// there.
+				psimpleDs.Info = new AlfaDataSetInfo() { FixedColCount = vx.NumberOfFixedColumns };
 				
 				// Create Columns for Name
 				psimpleDs.AddColumn("Name", AlfaValueType.String,false); 
