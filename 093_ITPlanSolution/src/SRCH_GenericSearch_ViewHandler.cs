@@ -755,6 +755,10 @@ namespace ITPlanSolution
 			// value.
 			for(int n = 0; n < names.Count; n++)
 			{
+				if(dict[names[n]] != null)
+				{
+					continue;
+				}
 				string name = names[n];
 				if(name.Length > 1)
 				{
@@ -835,7 +839,7 @@ namespace ITPlanSolution
 					ds.CopyFrom(dsGroups);
 
 					string searchGroup = Cntx.GetStrValue(aView.ContextReference, "SearchGroup");
-					AlfaDataSetRow row = ds.FindRowByValue("Name", searchGroup);
+					AlfaDataSetRow row = ds.FindRowByValue("Name", Tr.TranslateMM(searchGroup));
 					if(row != null)
 					{
 						// The stored group is preselected. If it is not listed, the first group is
