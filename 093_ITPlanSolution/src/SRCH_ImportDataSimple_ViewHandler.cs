@@ -580,7 +580,7 @@ namespace ITPlanSolution
             {
                 // Every failure, including the messages thrown above, is wrapped with a translated
                 // prefix. OnGetSearchProperties shows this combined text in the label.
-                throw new Exception(string.Format(SolTr.Translate("Error getting class properties") + " " + e.Message));
+                throw new Exception(SolTr.Translate("Error getting class properties") + " " + e.Message);
             }
 
 
