@@ -499,9 +499,9 @@ namespace ITPlanSolution
                                         {
                                             string actCol = val.Key;                                          
 
-                                            // A non-string value makes this cast throw, and the
-                                            // property is skipped silently by the enclosing catch.
-                                            string str = (string)val.Value;
+                                            // Non-string values such as numbers or booleans are
+                                            // converted to their invariant text form.
+                                            string str = val.Value == null ? null : Convert.ToString(val.Value, System.Globalization.CultureInfo.InvariantCulture);
                                             if (str != null)
                                             {
                                                 //make sure no non UTF-8 chars are inserted.
