@@ -148,11 +148,11 @@ namespace ITPlanSolution
 				// is kept as typed.
 				if (!string.IsNullOrWhiteSpace(pattern) && Cntx.ModelSource.SearchManager.AutoWildCard && !pattern.Contains("*"))
 				{
-					pattern = AlfaSql.GetSqlString("*" + pattern + "*");
+					pattern = "*" + pattern + "*";
 				}
 
-				// The pattern passes through GetSqlString a second time here, also when auto
-				// wildcard already did so above.
+				// The pattern passes through GetSqlString once here, with or without auto
+				// wildcard above.
 				pattern = AlfaSql.GetSqlString(pattern);
 
 				// A lone wildcard would match everything, so it is treated as no filter.
