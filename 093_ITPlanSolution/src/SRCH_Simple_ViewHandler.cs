@@ -192,12 +192,11 @@ namespace ITPlanSolution
 			{
                 if (searchProps[i].IsSelected)
                 {
-                    // The separator is added before the name check, so a selected row without a
-                    // translated caption can leave a trailing ", ".
-                    if (cnt > 0) { strText += ", "; }
+                    // The separator is added only when a caption follows an earlier one.
 					AlfaStrValue selPropName = (AlfaStrValue)searchProps.GetValue(i, "Name");
 					if (selPropName.Defined() && selPropName.TranslationDefined()) 
 					{
+						if (cnt > 0) { strText += ", "; }
 						strText += selPropName.TranslatedDatum.ToString();
                         cnt++;
                     }
@@ -545,9 +544,9 @@ namespace ITPlanSolution
 					// Create OP for properties
 					for (int j = 0; j < searchProps.Count; j++)
 					{
-						// Auto wildcards apply only when the user typed no '*'. Because searchItem
-						// is reassigned, the wrap happens once per term and later properties get
-						// the wrapped term too; "abc" becomes "*abc*".
+						// Auto wildcards apply only when the user typed no '*'. The wrap is done
+						// per property on a copy of the term; "abc" becomes "*abc*".
+						string propItem = searchItem;
 						if (Cntx.ModelSource.SearchManager.AutoWildCard && searchItem.IndexOf('*') == -1)
 						{
 							AlfaProperty aProperty = aClass.GetProperty(searchProps[j]);
@@ -555,12 +554,12 @@ namespace ITPlanSolution
 							{
 								if ((aProperty.Type == AlfaValueType.String)	|| (aProperty.Type == AlfaValueType.String))
 								{
-									searchItem = "*" + searchItem + "*";
+									propItem = "*" + searchItem + "*";
 								}
 							}
 						}
 						// properties name, relation, and value searched for
-						string singleItem = SqlUtil.CreateSearchItem(aClass, searchProps[j], searchItem);
+						string singleItem = SqlUtil.CreateSearchItem(aClass, searchProps[j], propItem);
 						// Properties for which no condition is built are skipped and not counted.
 						if (singleItem != "")
 						{
@@ -944,6 +943,7 @@ namespace ITPlanSolution
 			ObjectSelectorDef selectorDef = (ObjectSelectorDef)selectorHash[cs.Selector];
 			if (selectorDef != null)
 			{
+				iMaxRecCount = selectorDef.MaxRecCount;
 				return selectorDef.GetClassDef(realClassName);
 			}
 			// Try to find the selector if not found in hash table
