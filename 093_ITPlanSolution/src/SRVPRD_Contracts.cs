@@ -29,7 +29,7 @@ namespace ITPlanSolution
                 ReadDefinition(anObject);
                 // The two NULL columns pad this query to the width of the contract item query so
                 // they can be merged.
-                string sSql = "SELECT " + AlfaSql.CreateColumnAliases("C.REFSTR,C.NAME,C.CONTRACTNUMBER,C.STATUS,B.NAME,D.REFSTR,D.NAME,D.STEREOTYPE,D.DELIVERYDATE,D.STATUS") + ", NULL AS \"D.REFSTR\", NULL AS \"CI.NAME\"";
+                string sSql = "SELECT " + AlfaSql.CreateColumnAliases("C.REFSTR,C.NAME,C.CONTRACTNUMBER,C.STATUS,B.NAME,D.REFSTR,D.NAME,D.STEREOTYPE,D.DELIVERYDATE,D.STATUS") + ", NULL AS \"CI.REFSTR\", NULL AS \"CI.NAME\"";
                 sSql += @"FROM CONTRACT C
 INNER JOIN CONTRACTDELIVERABLE D ON D.CONTRACT = C.REFSTR AND D.ARCHITECTUREELEMENT = '{0}'
 LEFT JOIN ORGAUNIT B ON C.BUYER = B.REFSTR
