@@ -40,9 +40,12 @@ namespace ITPlanSolution
 
                 AlfaStrArray props = new AlfaStrArray(vx.GetClassShowProps("ServiceItem"), ',');
                 AlfaDataSet dataSet = mngr.GetProductItemsDataSet(anObject.BaseReference, props);
-                // With no rows the view's previous dataset is left in place.
+                // With no rows the view's dataset is replaced and no columns are set up.
                 if (AlfaDataSet.IsNullOrEmpty(dataSet))
+                {
+                    (anObject as PageableDataSetBasedPO).DataSet = dataSet;
                     return;
+                }
 
                 // Sorting by every column first, then by "itmName", puts item names in order.
                 dataSet.SortColumns.Set(dataSet.Columns);
