@@ -53,6 +53,7 @@ namespace ITPlanSolution
                 if (bSortSchedule)
                     GanttDiagramManager.SortSchedule(anObject.GanttDiagram, bSortByDate);
 
+                milestoneIcons = new AlfaGanttItemArray();
                 if (bShowEnterpriseMilestones)
                     this.CreateEnterpriseMilestones(anObject);
 
