@@ -307,11 +307,12 @@ namespace ITPlanSolution
 						if (stackStartDate >= stackEndDate)
 						{
 							stackStartDate = stackMaxStart;
+							stackEndDate = stackMinEnd;
 						}
 
 						AlfaInstance i = Cntx.GetInstanceForUpdate(stack);
-						i.PutValue("EndDate", stackMinEnd);
-						i.PutValue("StartDate", stackMaxStart);
+						i.PutValue("EndDate", stackEndDate);
+						i.PutValue("StartDate", stackStartDate);
 					}
 				}
 				else
