@@ -106,7 +106,7 @@ namespace ITPlanSolution
                                 {
                                     int iCompRow = dsComponent.Rows.IndexOf(compRef);
                                     if (iCompRow != -1)
-                                        ds.SetValue(ds.Count - 1, "Component", dsComponent.GetCombinedString(iCompRow, "Name", " v.", true));
+                                        ds.SetValue(ds.Count - 1, "Component", dsComponent.GetCombinedString(iCompRow, "Name,Version", " v.", true));
                                 }
                                 else
                                     ds.SetValue(ds.Count - 1, "Component", dsStackElem.GetString(j, "Name"));
