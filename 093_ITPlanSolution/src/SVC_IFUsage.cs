@@ -75,7 +75,7 @@ namespace ITPlanSolution
 
 				// A flow matches when the service is linked to its interface system directly or
 				// through one of its operations.
-				sql.Where = string.Format("(AND {0}.REFSTR CONTAINS {1} SVC.REFSTR CONTAINS {1})",this.serviceClass, svcOperRef.ToSqlString());
+				sql.Where = string.Format("(OR {0}.REFSTR CONTAINS {1} SVC.REFSTR CONTAINS {1})",this.serviceClass, svcOperRef.ToSqlString());
 
 				if(sClass == this.serviceOperationClass)
 				{
