@@ -436,6 +436,7 @@ namespace ITPlanSolution
                 aLifeCycleObjectsArray.Add(aStackDs.GetRowsReferences());
                 aLifeCycleObjectsArray.Add(aStackOwnerDs.GetRowsReferences());
                 aLifeCycleObjectsArray.Add(aGlobalComponentDs.GetRowsReferences());
+                aLifeCycleObjectsArray.Add(aComponentDs.GetRowsReferences());
                 aLifeCycleObjectsArray.Add(aStackPlatformComponentDs.GetRowsReferences());
                 aLifeCycleObjectsArray.Add(aComponentStackDs.GetRowsReferences());
 
