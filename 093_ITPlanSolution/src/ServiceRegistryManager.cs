@@ -135,9 +135,9 @@ namespace ITPlanSolution
                // The service name becomes the file name, so two services with the same name write
                // to the same file and the later one wins.
                FileInfo file  = new FileInfo(Path.Combine(wsdlDirName, sName + ".wsdl"));
-               // OpenWrite does not truncate an existing file, so if the new content is shorter
-               // than the old, the old tail bytes remain.
-               fs             = file.OpenWrite();
+               // FileMode.Create truncates an existing file, so if the new content is shorter
+               // than the old, no old tail bytes remain.
+               fs             = file.Open(FileMode.Create, FileAccess.Write);
 
                byte[] bytes   = Encoding.UTF8.GetBytes(wsdl);
 
