@@ -45,7 +45,7 @@ namespace ITPlanSolution
                         string valueString = ((PageableDataSetBasedPO)anObject).DataSet.GetString(i, "Value");
                         if (!string.IsNullOrEmpty(valueString))
                         {
-                            if (((PageableDataSetBasedPO)anObject).DataSet.GetColIndex("Type") == 0)
+                            if (((PageableDataSetBasedPO)anObject).DataSet.GetColIndex("Type") < 0)
                             {
                                 break;
                             }
