@@ -135,7 +135,7 @@ namespace ITPlanSolution
       }
     }
 
-    [AlfaMethod("EditorHandler", "OnDetachInstance")]
+    [AlfaMethod("PresentationObjectHandler", "OnAttachInstance")]
     public void OnShareDocument(AlfaPresentationObject anObject, AlfaActionInfo anInfo)
     {
       try
