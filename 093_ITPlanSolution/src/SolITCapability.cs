@@ -112,6 +112,9 @@ namespace ITPlanSolution
 				}
 			}
 
+			for(int i = 0 ; i < aRootArr.Count ; i++)
+				RelinkChildren(aRootArr[i]);
+
 			// ---------------------------------------------
 			// ITCapUsage
 			AlfaStrArray strELements = new AlfaStrArray("REFSTR,Name,Version,StartDate,EndDate,Status",',');
@@ -151,6 +154,21 @@ namespace ITPlanSolution
 				aRootArr[i].SortChildren();
 
 			return aRootArr;
+		}
+
+		//----------------------------------------------------------------------
+		private static void RelinkChildren(ITCapability aCap)
+		{
+			// Re-adds children top-down so each Level follows its parent's final level.
+			ITCapabilityArray kids = new ITCapabilityArray();
+			for(int i = 0 ; i < aCap.Children.Count ; i++)
+				kids.Add(aCap.Children[i]);
+			aCap.Children.Clear();
+			for(int i = 0 ; i < kids.Count ; i++)
+			{
+				aCap.AddChild(kids[i]);
+				RelinkChildren(kids[i]);
+			}
 		}
 
 		//----------------------------------------------------------------------
