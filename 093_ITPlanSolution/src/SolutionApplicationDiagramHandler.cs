@@ -31,8 +31,7 @@ namespace ITPlanSolution
         private AlfaReference solutionRef = AlfaReference.Empty;
         /// <summary>
         /// These sets are filled on rescan and are read by CheckValidSemanticObjects in
-        /// OnPostRescan. Nothing in this class clears them, so they only grow across rescans of the
-        /// same handler instance.
+        /// OnPostRescan. They are replaced with empty sets at the start of each rescan.
         /// </summary>
         private RefHashArray validApps = new RefHashArray();
         private RefHashArray validCons = new RefHashArray();
@@ -48,6 +47,8 @@ namespace ITPlanSolution
             {
                 this.Init(aDiagram);
                 solutionRef = GetBaseRef(aDiagram);
+                validApps = new RefHashArray();
+                validCons = new RefHashArray();
                 // Nodes from other projects are removed first, before the valid sets are built
                 // from the solution.
                 this.RescanSolutionApplications(aManager);
@@ -314,11 +315,11 @@ namespace ITPlanSolution
         {
             try
             {
-                // Exceptions here are swallowed without setting ErrorState.
                 DiagramHandlerHelper.OnCreateSolutionLocalComponent(this.Cntx, aNode, this.GetBaseRef(aDiagram), aDiagram.Reference);
             }
-            catch
+            catch (Exception exc)
             {
+                aDiagram.ErrorState.Set(exc, AppError.Error);
             }
         }
 
