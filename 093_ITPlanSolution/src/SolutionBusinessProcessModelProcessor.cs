@@ -335,7 +335,7 @@ namespace ITPlanSolution
 				
 				// An operation is applied only when the target has an inventory process and both
 				// the object and the target are set.
-				if (!destInvProc.IsEmpty && !operRow.IsEmpty && !destSolProc.IsEmpty)
+				if (destInvProc != null && !destInvProc.IsEmpty && !operRow.IsEmpty && !destSolProc.IsEmpty)
 				{
 					switch (usectype)
 					{
@@ -356,8 +356,8 @@ namespace ITPlanSolution
 							break;
 						
 						case BusinessProcessPlanManager.UseCaseTypes.DOM:
-							// DOM, ORGA, ROLE and BSRVREQ pass the solution process as the source,
-							// and USERGROUP also passes the solution target. The other cases use
+							// DOM, ORGA, ROLE, BSRVREQ and USERGROUP pass the solution process as
+							// the source. The other cases use
 							// inventory references.
 							ReAssignDomain(srcSolProc, operRow, destInvProc);
 							break;
@@ -421,7 +421,7 @@ namespace ITPlanSolution
 							break;
 
 						case BusinessProcessPlanManager.UseCaseTypes.USERGROUP:
-							ReAssignUserGroup(srcSolProc, operRow, destSolProc);
+							ReAssignUserGroup(srcSolProc, operRow, destInvProc);
 							break;
 
 						default:
