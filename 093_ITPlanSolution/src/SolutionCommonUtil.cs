@@ -189,9 +189,12 @@ namespace ITPlanSolution
                     if (resourceName == aFullResourceName)
                     {
                         strm = assembly.GetManifestResourceStream(resourceName);
-                        // The stream is closed in the finally block once the image has been
-                        // created from it.
-                        return Image.FromStream(strm);
+                        // The resource stream is closed in the finally block; the image is
+                        // created from an in-memory copy that stays open with the image.
+                        var memStrm = new MemoryStream();
+                        strm.CopyTo(memStrm);
+                        memStrm.Position = 0;
+                        return Image.FromStream(memStrm);
                     }
                 }
 
