@@ -568,6 +568,8 @@ namespace ITPlanSolution
             {
                 // Mirror case: the new version goes between the previous version and the source.
                 DateTime neighbourEndDate = DateTime.MinValue, sourceStartDate = DateTime.MinValue;
+                verStr = "";
+                endDate = DateTime.MinValue; startDate = DateTime.MinValue;
                 //else set toInst to be PreviousVersion of source
                 if (!prevRef.IsEmpty)
                 {
