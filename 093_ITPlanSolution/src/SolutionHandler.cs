@@ -1034,12 +1034,13 @@ namespace ITPlanSolution
             PrideRen.EventMessageArray validations = null;
             try
             {
-                // Any exception from the validation is swallowed and yields null, so the panel
+                // Any exception from the validation is logged and yields null, so the panel
                 // shows no messages.
                 validations = aWizard.ValidateObjectByAccess(anInstance);
             }
-            catch 
-            { 
+            catch (Exception exc)
+            {
+                LogHelper.WriteError(LogSubjects.General, exc.Message, exc);
             }
             return validations;
         }
@@ -1079,9 +1080,9 @@ namespace ITPlanSolution
             {
                 validations = aWizard.ValidateObjectByAccess(anInstance);
             }
-            catch 
-            { 
-
+            catch (Exception exc)
+            {
+                LogHelper.WriteError(LogSubjects.General, exc.Message, exc);
             }
             return validations;
         }
