@@ -257,6 +257,23 @@ namespace ITPlanSolution
                 if (num != null && !(num is DBNull) && (int)num > 0)
                     throw new AlfaSolutionException(SolTr.Translate("The currency or its currency units has already been defined in the context of cashout planning and cannot be deleted."));
 
+                using (System.Data.IDbCommand spendCmd = Cntx.ModelSource.DB.CreateCommandObject(""))
+                {
+                    AlfaStrArray parNames = new AlfaStrArray();
+                    for (int i = 0; i < restRefs.Count; i++)
+                    {
+                        System.Data.IDbDataParameter par = Cntx.ModelSource.DB.CreateParameterObject();
+                        par.ParameterName = AlfaDatabase.GetDbParameterName("CURRENCY" + i);
+                        par.Value = restRefs[i].ToString();
+                        spendCmd.Parameters.Add(par);
+                        parNames.Add(par.ParameterName);
+                    }
+                    spendCmd.CommandText = "SELECT COUNT(CURRENCY) FROM SPENDLIMIT WHERE CURRENCY IN (" + parNames.ToCommaString() + ")";
+                    num = Cntx.ModelSource.DB.ExecuteScalar(spendCmd);
+                }
+                if (num != null && !(num is DBNull) && (int)num > 0)
+                    throw new AlfaSolutionException(SolTr.Translate("The currency or its currency units has already been defined in the context of spend limits and cannot be deleted."));
+
                 cmd = string.Format("SELECT COUNT(CURRENCY) FROM ITRESOURCE WHERE CURRENCY IN {0}", restRefs.ToString_NativeSql());
                 num = Cntx.ModelSource.DB.ExecuteScalar(cmd);
                 if (num != null && !(num is DBNull) && (int)num > 0)
