@@ -54,6 +54,8 @@ namespace ITPlanSolution
         public override void Init()
         {   
             stereotypes.Clear();
+            stereotypeDict.Clear();
+            classAccessDict.Clear();
             base.Init();
             CreateStereotypeDictionary();
             
