@@ -37,6 +37,10 @@ namespace ITPlanSolution
                 // 10 " reads as two tokens.
                 AlfaStrArray lValList = new AlfaStrArray(aSearchStr, ' ');
                 lValList.RemoveAll("");
+                if (lValList.Count == 0)
+                {
+                    return "";
+                }
                 // A single token is an equality test: "42" gives "Prop = 42 ".
                 if (lValList.Count == 1)
                 {
@@ -928,7 +932,7 @@ namespace ITPlanSolution
 
         /// <summary>
         /// Reads one instance element and its children. Each ITPlan child reader leaves the reader
-        /// on that child's end tag, so the first end tag seen here is the instance's own.
+        /// on that child's end tag; the instance ends at the end tag found at its own depth.
         /// </summary>
         public void ReadXml(XmlTextReader reader)
         {
@@ -960,6 +964,7 @@ namespace ITPlanSolution
                 return;
             }
 
+            int lDepth = reader.Depth;
             while (reader.Read())
             {
                 switch (reader.NodeType)
@@ -1018,7 +1023,11 @@ namespace ITPlanSolution
                         }
                         break;
                     case XmlNodeType.EndElement:
-                        return;
+                        if (reader.Depth == lDepth)
+                        {
+                            return;
+                        }
+                        break;
                 }
             }
         }
