@@ -31,14 +31,14 @@ namespace ITPlanSolution
       AlfaSql sql = new AlfaSql("Stack", "Name,Version,StartDate,EndDate,ObjectState,Parent", "Name,Version");
       sql.Where = "(AND UpgradeTo IS NULL Owner Contains '" + anObjRef + "')";
       AlfaDataSet ds = aCntx.GetDataSet(sql);
-      // The table is keyed by the parent reference and holds the child row, so a later child of
-      // the same parent overwrites an earlier entry.
+      // The table is keyed by the child reference and holds the child row, so every nested child
+      // of the same parent is kept.
       System.Collections.Hashtable ht = new System.Collections.Hashtable();
       for (int i = 0; i < ds.Count; i++)
       {
         QuanoLix.AlfaReference par = ds.GetReference(i, "Parent");
         if (ds.Rows.IndexOf(par) != -1)
-          ht[par] = ds[i];
+          ht[ds[i].Reference] = ds[i];
       }
       // Rows are removed in a second pass because removing them inside the first loop would shift
       // the indices it walks.
@@ -225,7 +225,7 @@ namespace ITPlanSolution
       string name = "Upgrade " + aCntx.GetStrValue(fromInst, "Name") + " #" + aCntx.GetStrValue(fromInst, "Version") +
         " --> " + aCntx.GetStrValue(toInst, "Name") + " #" + aCntx.GetStrValue(toInst, "Version");
       newInst.PutValue("Name", name);
-      ArtifactManager.SetDefaultReleaseStatusOnCreateAsCopy(aCntx, toInst);
+      ArtifactManager.SetDefaultReleaseStatusOnCreateAsCopy(aCntx, newInst);
       aCntx.ModelSource.AddRelation(newInst, "UpgradeTo", toInst);
       aCntx.ModelSource.AddRelation(newInst, "UpgradeFrom", fromInst);
       // Only non-excluded rows take part on both sides.
@@ -461,6 +461,9 @@ namespace ITPlanSolution
         case "Application":
         case "Component":
           compArray = ApplicationManager.GetPlatformComponents(aCntx, anObjRef);
+          QuanoLix.AlfaReference platform = aCntx.GetRefValue(anObjRef, "Platform");
+          if (!platform.IsEmpty)
+            platArray = aCntx.GetRefArrayValue(platform, "ConsistsOf");
           break;
         case "StandardPlatform":
           compArray = StandardPlatformManager.GetPlatformElements(aCntx, anObjRef);
@@ -654,7 +657,7 @@ namespace ITPlanSolution
             inst.PutValue("ObjectState", anObjectState);
             artifMgr.CopyAttachments(itemInst, inst);
             aCntx.ModelSource.CopyInstance(itemInst, inst,
-              "Name,Component,ComponentBuild,Description");
+              "Name,Component,ComponentStack,Description");
             created++;
           }
         }
