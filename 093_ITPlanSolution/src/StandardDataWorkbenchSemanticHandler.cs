@@ -607,10 +607,13 @@ namespace ITPlanSolution
 
 						if (query.IsProperty)
 						{
-							// A property that GetProperty cannot resolve makes the next line
-							// throw. The exception is caught below, and the columns collected so
-							// far are returned.
+							// A property that GetProperty cannot resolve is skipped, and the
+							// remaining columns are still checked.
 							AlfaProperty prop = query.GetProperty(this.Cntx.ModelSource);
+							if (prop == null)
+							{
+								continue;
+							}
 							if (prop.Type == AlfaValueType.Numeric || prop.Type == AlfaValueType.Date)
 							{
 								columns.Add(query);
@@ -678,6 +681,10 @@ namespace ITPlanSolution
 						{
 
 							AlfaProperty prop = query.GetProperty(this.Cntx.ModelSource);
+							if (prop == null)
+							{
+								continue;
+							}
 							// Container properties are excluded unless they are extended
 							// references. An extended reference must still pass the filter below.
 							if (!prop.IsContainer() || prop.Type == AlfaValueType.Reference)
