@@ -215,8 +215,8 @@ namespace ITPlanSolution
         }
 
         /// <summary>
-        /// Fills validCons and, when enabled, otherPlatformCons. otherPlatformCons keeps its
-        /// previous value when ConsistsOf is empty.
+        /// Fills validCons and, when enabled, otherPlatformCons. otherPlatformCons is left
+        /// empty when ConsistsOf is empty.
         /// </summary>
         private void GetPlatformConnections(IAlfaContext aCntx, AlfaReference aSPLRef)
         {
@@ -224,6 +224,7 @@ namespace ITPlanSolution
             sql.Where = "Platform Contains " + aSPLRef.ToSqlString();
             AlfaDataSet ds = aCntx.GetDataSet(sql);
             validCons = ds.GetRowsReferences();            
+            this.otherPlatformCons = new AlfaRefArray();
             if (this.bShowOtherPlatformCons)
             {
                 AlfaRefArray platforms = this.Cntx.GetRefArrayValue(aSPLRef, "ConsistsOf");
