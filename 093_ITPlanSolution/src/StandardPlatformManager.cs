@@ -331,7 +331,8 @@ namespace ITPlanSolution
       // set, runs for five years; a source ending on the last day of a month yields a start on the
       // first of the next month.
       DateTime lStartDate = aCntx.GetDateTimeValue(lFromPlat, "EndDate");
-      lStartDate = lStartDate.AddDays(1);
+      if (lStartDate != DateTime.MinValue)
+        lStartDate = lStartDate.AddDays(1);
       aCntx.PutValue(lToPlat, "StartDate", lStartDate);
       if (lStartDate != DateTime.MinValue)
       {
