@@ -326,8 +326,9 @@ namespace ITPlanSolution
 			{
 				DiagramHandlerHelper.OnCreateLocalComponent(Cntx, aNode, GetBaseRef(aDiagram), aDiagram.Reference);
 			}
-			catch
+			catch (Exception ex)
 			{
+				aDiagram.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 		
