@@ -1585,7 +1585,7 @@ namespace ITPlanSolution
                 bool bStateSource = false;
                 bool bNotRelevant = false;
                 bool bEnablesFreeFormTextAnswers =
-                    Cntx.GetBoolValue(sourceQuestionIndicatorRef, "EnablesFreeFormTextAnswers");
+                    Cntx.GetBoolValue(Cntx.GetRefValue(sourceQuestionIndicatorRef, "Question"), "EnablesFreeFormTextAnswers");
                 if (sourceQuestIndRow != null)
                 {
                     if (!bEnablesFreeFormTextAnswers && col_answer_name >= 0)
@@ -1921,7 +1921,7 @@ namespace ITPlanSolution
                     if (!AlfaReference.IsNullOrEmpty(dsTmp[j].Reference))
                     {
                         AlfaReference qRef =
-                            Cntx.GetRefValue(dsTmp[j].Reference, "aQuestion");
+                            Cntx.GetRefValue(dsTmp[j].Reference, "Question");
 
                         if (refArray.Contains(qRef))
                         {
@@ -2677,9 +2677,8 @@ namespace ITPlanSolution
             string result = "";
 
             AlfaClass aClass = instRel.Class;
-            // Split never returns an empty array, so a class without image properties gives one
-            // empty name and produces "" rather than using the Name fallback.
-            string[] catNameProps = this.Cntx.ModelSource.Solution.GetClassSettings(aClass.Name, false).ImageProperties.Split(',');
+            // Empty entries are dropped, so a class without image properties uses the Name fallback.
+            string[] catNameProps = this.Cntx.ModelSource.Solution.GetClassSettings(aClass.Name, false).ImageProperties.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
             if (catNameProps == null || catNameProps.Length == 0)
             {
                 result = this.Cntx.GetStrValue(instRel, "Name");
