@@ -1087,10 +1087,9 @@ namespace ITPlanSolution
 
             bool bCompleted = Cntx.GetBoolValue(aSource, "IsCompleted");
 
-            // The source indicator's own EnablesFreeFormTextAnswers flag is read here, not the
-            // flag of its Question. With free text, no answer selection can decide relevance, so
-            // only completion counts.
-            if (!Cntx.GetBoolValue(aSource, "EnablesFreeFormTextAnswers"))
+            // The flag is read from the source indicator's Question. With free text, no answer
+            // selection can decide relevance, so only completion counts.
+            if (!Cntx.GetBoolValue(Cntx.GetRefValue(aSource, "Question"), "EnablesFreeFormTextAnswers"))
             {
                 AlfaRefArray selectedAnswers = new AlfaRefArray();
 
@@ -1120,7 +1119,7 @@ namespace ITPlanSolution
             }
 
             bool bCompleted = Cntx.GetBoolValue(aTargetRef, "IsCompleted");
-            bool bFreeTextAnswer = Cntx.GetBoolValue(aTargetRef, "EnablesFreeFormTextAnswers");
+            bool bFreeTextAnswer = Cntx.GetBoolValue(Cntx.GetRefValue(aTargetRef, "Question"), "EnablesFreeFormTextAnswers");
 
             List<String> levelsCleared = new List<string>();
 
