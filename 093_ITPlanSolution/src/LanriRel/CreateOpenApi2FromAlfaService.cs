@@ -306,8 +306,12 @@ namespace ITPlanSolution
             // Every method becomes its own path, "/{method}" or "/{business data}/{method}".
             // Several methods may end up under a shared resource path.
             Dictionary<String, PathItem> paths = new Dictionary<string, PathItem>();
-            TechServiceManagerXML? techServiceManagerXml = APIManager.XmlDeserialize<TechServiceManagerXML>(
-                    ((AlfaObjectDef)this._aCntx.ModelSource.ViewManager.GetXmlObjectDef("TechServiceManager")).XmlDef);
+            AlfaObjectDef? techObjDef = (AlfaObjectDef?)this._aCntx.ModelSource.ViewManager.GetXmlObjectDef("TechServiceManager");
+            if (techObjDef == null)
+            {
+                throw new AlfaSolutionException(SolTr.Translate("Please specify a valid definition for the XML object TechServiceManager."));
+            }
+            TechServiceManagerXML? techServiceManagerXml = APIManager.XmlDeserialize<TechServiceManagerXML>(techObjDef.XmlDef);
             // Reads the TechServiceManager XML object to turn a method stereotype into an HTTP
             // verb.
             TechServiceStereotype? serviceStereotype = techServiceManagerXml.Stereotypes?.FirstOrDefault(s => s.Name.Equals(alfaService.Stereotype));
