@@ -222,12 +222,13 @@ namespace ITPlanSolution
         }
 
         /// <summary>
-        /// Reloads all view flags from the context and resets the color cache; it should run before
-        /// CreateGantt so the flags reflect the latest toggles.
+        /// Reloads all view flags from the context and resets the color cache and milestone icons;
+        /// it should run before CreateGantt so the flags reflect the latest toggles.
         /// </summary>
         protected virtual void ReadGanttContext(AlfaPresentationObject anObject)
         {
             objectColors = new ObjectClassColors(Cntx);
+            milestoneIcons = new AlfaGanttItemArray();
             bSortByDate = this.Cntx.GetBoolValue(anObject.ContextReference, "SortByDate");
             bShowICTObjects = this.Cntx.GetBoolValue(anObject.ContextReference, "ShowICTObjects");
             bShowEnterpriseMilestones = this.Cntx.GetBoolValue(anObject.ContextReference, "ShowEnterpriseMilestones");

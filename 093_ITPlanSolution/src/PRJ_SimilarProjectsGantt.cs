@@ -71,6 +71,7 @@ namespace ITPlanSolution
         {
           anObject.GanttDiagram.End = anObject.GanttDiagram.Begin.AddMonths(12);
         }
+        this.milestoneIcons = new AlfaGanttItemArray();
         if (this.bShowEnterpriseMilestones)
         {
           CreateEnterpriseMilestones(anObject);

@@ -98,6 +98,7 @@ namespace ITPlanSolution
 
                 // Enterprise milestones are added after the range is final, so they are placed
                 // against the widened timeline.
+                this.milestoneIcons = new AlfaGanttItemArray();
                 if (bShowEnterpriseMilestones)
                     CreateEnterpriseMilestones(anObject);
 
@@ -393,6 +394,7 @@ namespace ITPlanSolution
                 if (diff.Days < 10)
                     anObject.GanttDiagram.End = anObject.GanttDiagram.Begin.AddMonths(12);
 
+                this.milestoneIcons = new AlfaGanttItemArray();
                 if (bShowEnterpriseMilestones)
                     CreateEnterpriseMilestones(anObject);
 
