@@ -415,6 +415,7 @@ namespace ITPlanSolution
 
             AlfaSql sql = new AlfaSql("Project", aShowProps, aSortProps);
             sql.Where = "Parent CONTAINS '" + aRow.Reference + "'";
+            sql.Mandates = Cntx.UserMandateMask;
             AlfaDataSet childDs = Cntx.GetDataSet(sql);
             if(childDs.Count > 0)
             {
