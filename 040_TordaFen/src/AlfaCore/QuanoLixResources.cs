@@ -113,7 +113,8 @@ namespace AlfaCore
 		/// <returns>Resource image.</returns>
 		public Image ReadImageFromResource(string aFullResourceName)
 		{
-			// The stream is closed in finally after Image.FromStream returns.
+			// The resource stream is closed in finally; the image is created from an in-memory copy
+			// that stays open with the image.
 			Assembly LogicAss = GetType().Module.Assembly;
 			string[] resNames = LogicAss.GetManifestResourceNames();
 			Stream iconStream = null;
@@ -124,7 +125,10 @@ namespace AlfaCore
 					if (resName == aFullResourceName)
 					{
 						iconStream = LogicAss.GetManifestResourceStream(resName);
-						return Image.FromStream(iconStream);
+						MemoryStream memStrm = new MemoryStream();
+						iconStream.CopyTo(memStrm);
+						memStrm.Position = 0;
+						return Image.FromStream(memStrm);
 					}
 				}
 				throw new AlfaCoreException(string.Format(Tr.Translate("Embedded resource {0} has not been found in the assembly."), aFullResourceName));
