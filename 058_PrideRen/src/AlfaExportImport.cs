@@ -229,6 +229,7 @@ namespace PrideRen
 			aStr=aStr.Replace("Ö","Oe");
 			aStr=aStr.Replace("ö","oe");
 			aStr=aStr.Replace("Ü","Ue");
+			aStr=aStr.Replace("ü","ue");
 			aStr=aStr.Replace("ß","ss");
 			return aStr;
 		}
