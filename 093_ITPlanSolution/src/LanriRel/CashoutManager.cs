@@ -1653,11 +1653,7 @@ namespace ITPlanSolution
             if (PlanningPeriod == MonetaryManagerDef.DetailedPlanningPeriodType.Quarter)
             {
                 index = 3;
-                AlfaIntArray origStartMonths = new AlfaIntArray();
-                for (int k = 0; k < startMonths.Count; k++)
-                {
-                    origStartMonths.Add(startMonths[k]);
-                }
+                AlfaIntArray origStartMonths = new AlfaIntArray(startMonths);
                 AdjustMonthsToQuarters(months, startMonths, fyDef);
                 for (int k = 0; k < startMonths.Count; k++)
                 {
