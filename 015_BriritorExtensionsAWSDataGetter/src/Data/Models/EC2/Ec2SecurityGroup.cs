@@ -44,11 +44,9 @@ public class Ec2SecurityGroup
     public void ReadXml(XmlReader reader)
     {
         int outerDepth = reader.Depth;
-        bool skipRead = false;
 
-        while (skipRead || reader.Read())
+        while (reader.Read())
         {
-            skipRead = false;
             switch (reader.NodeType)
             {
                 case XmlNodeType.Element:
@@ -59,20 +57,17 @@ public class Ec2SecurityGroup
                         switch (reader.Name.ToLower())
                         {
                             case "groupdescription":
-                                // ReadElementContentAsString moves the reader past the end tag,
-                                // onto the next node, so the loop's next Read is skipped once.
-                                GroupDescription = reader.ReadElementContentAsString();
-                                skipRead = true;
+                                // ReadString leaves the reader on the end tag, so the loop's
+                                // next Read moves to the following node.
+                                GroupDescription = reader.ReadString();
                                 break;
 
                             case "groupid":
-                                GroupId = reader.ReadElementContentAsString();
-                                skipRead = true;
+                                GroupId = reader.ReadString();
                                 break;
 
                             case "groupname":
-                                GroupName = reader.ReadElementContentAsString();
-                                skipRead = true;
+                                GroupName = reader.ReadString();
                                 break;
 
                             // Rules are read with the reader on this element and end on its end
@@ -86,13 +81,11 @@ public class Ec2SecurityGroup
                                 break;
 
                             case "ownerid":
-                                OwnerId = reader.ReadElementContentAsString();
-                                skipRead = true;
+                                OwnerId = reader.ReadString();
                                 break;
 
                             case "vpcid":
-                                CalvinoId = reader.ReadElementContentAsString();
-                                skipRead = true;
+                                CalvinoId = reader.ReadString();
                                 break;
 
                             // GroupId must be read before tagset, since each tag takes it as its
