@@ -366,7 +366,7 @@ namespace ITPlanSolution
                         sql.Join = "InnerJoin " + objectClassName + " ON BusinessDataUsage.Object = " + objectClassName + ".RefStr ";
 
                         AlfaDataSet dsObjs = Cntx.GetDataSet(sql);
-                        int dataIdx = dsData.GetRowsReferences().IndexOf(dataRef);
+                        int dataIdx = dsData.Rows.IndexOf(dataRef);
                         string dataName = dsData.GetCombinedString(dataIdx, "Name,Version", " ", true);
                         string typeName = dsData.GetString(dataIdx, "Type.Name");
                         if (typeName != "")
