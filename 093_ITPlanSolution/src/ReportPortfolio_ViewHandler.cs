@@ -222,16 +222,7 @@ namespace ITPlanSolution
                 {
                     // Keeps only rows whose state equals one of the comma-separated filter values
                     // exactly.
-                    string rowState = resultDS.GetString(i, "ObjectState", false);
-                    bool bMatch = false;
-                    for (int j = 0; j < filterStates.Count; j++)
-                    {
-                        if (filterStates[j] == rowState)
-                        {
-                            bMatch = true;
-                        }
-                    }
-                    if (!bMatch)
+                    if (!filterStates.Contains(resultDS.GetString(i, "ObjectState", false)))
                     {
                         resultDS.Rows.RemoveAt(i);
                     }
