@@ -499,14 +499,23 @@ namespace ITPlanSolution
                         if (reader.Name == "PropertyDef")
                         {
                             PropertyDef prop = new PropertyDef();
+                            int propDepth = reader.Depth;
+                            bool propHasContent = !reader.IsEmptyElement;
                             prop.ReadXml(reader);
                             properties.Add(prop);
+
+                            // A PropertyDef written with an end tag has its content and end tag
+                            // passed over here.
+                            if (propHasContent)
+                            {
+                                while (reader.Read() && !(reader.NodeType == XmlNodeType.EndElement && reader.Depth == propDepth)) { }
+                            }
                         }
 
                         break;
 
-                    // This end tag belongs to BaseClassDef, because a PropertyDef is only ever
-                    // self-closed or read by attributes. Returning here hands the reader back at
+                    // This end tag belongs to BaseClassDef, because the content and end tag of
+                    // each PropertyDef are passed over above. Returning here hands the reader back at
                     // the right level.
                     case XmlNodeType.EndElement:
                         return;
