@@ -374,7 +374,7 @@ namespace ITPlanSolution {
 							if (index != -1){
 								// The linked goal is part of the copy, so the new goal links to
 								// the new instance rather than to the old year.
-								reference = newStructure[index].Reference;
+								reference = newStructure[index] != null ? newStructure[index].Reference : null;
 							} else {
 								index = oututs.IndexOf(inputs[j]);
 								if (index  != -1){
@@ -390,7 +390,7 @@ namespace ITPlanSolution {
 							AlfaReference reference = null;
 							index = structure.IndexOf(inputs[j]);
 							if (index != -1){
-								reference = newStructure[index].Reference;
+								reference = newStructure[index] != null ? newStructure[index].Reference : null;
 							} else {
 								index = oututs.IndexOf(inputs[j]);
 								if (index  != -1){
