@@ -553,6 +553,9 @@ namespace ITPlanSolution
                 case "StartPointQuery":
                     StartPointQuery = aQueryDef;
                     break;
+                case "ConnectionsQuery":
+                    ConnectionsQuery = aQueryDef;
+                    break;
             }
         }
     }
