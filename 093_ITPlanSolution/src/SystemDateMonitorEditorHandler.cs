@@ -223,7 +223,7 @@ namespace ITPlanSolution
                         continue;
                     string rowItem = Cntx.GetStrValue(ds[i].Reference, "Item") ?? "";
                     string rowProperty = Cntx.GetStrValue(ds[i].Reference, "Property") ?? "";
-                    bool itemMatches = rowItem == enteredItem || (matchEmptyItem && rowItem == "");
+                    bool itemMatches = rowItem == item || (matchEmptyItem && rowItem == "");
                     if (itemMatches && rowProperty == (property ?? ""))
                     {
                         bExists = true;
