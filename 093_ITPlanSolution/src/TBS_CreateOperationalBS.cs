@@ -80,7 +80,7 @@ namespace ITPlanSolution
 
         // Inserts an empty row at the top so that no user can be chosen.
         AlfaDataSetRow row = ds.AddEmptyRow();
-
+        ds.Rows.RemoveAt(ds.Count - 1);
         ds.Rows.Insert(0, row);
 
         string user = Cntx.ModelSource.User.Name;
@@ -252,10 +252,12 @@ namespace ITPlanSolution
         else
         {
           ds = datasets[key];
+          anObject.DataSet = ds;
+          return;
         }
 
-        // Rows are appended every time this handler runs, including for a dataset taken from the
-        // cache.
+        // Rows are appended only when the dataset has just been created; a cached dataset is
+        // shown as it is.
         for (int i = 0; i < this.Cntx.ModelSource.ViewManager.ViewSchemes.Count; i++)
         {
           AlfaViewScheme scheme = this.Cntx.ModelSource.ViewManager.ViewSchemes[i];
