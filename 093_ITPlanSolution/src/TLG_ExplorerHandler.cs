@@ -44,6 +44,7 @@ namespace ITPlanSolution
 					// Sub-groups come first, then technologies whose TechnologyGroups include this
 					// group. A technology in several groups appears under each of them.
 					sql.Where = "BelongsTo Contains '" + aNode.Reference + "'";
+					sql.Mandates = Cntx.UserMandateMask;
 					AlfaDataSet dSet = Cntx.ExecuteQuery(sql);
 					ExplorerManager.CreateNodes(aNode, dSet, propList);
 
@@ -52,6 +53,7 @@ namespace ITPlanSolution
 
 					sql = new AlfaSql("Technology", actProp, propList);
 					sql.Where = "TechnologyGroups ContainsOR '" + aNode.Reference + "'";
+					sql.Mandates = Cntx.UserMandateMask;
 					dSet = Cntx.ExecuteQuery(sql);
 					ExplorerManager.CreateNodes(aNode, dSet, propList);
 				}
