@@ -155,7 +155,7 @@ namespace ITPlanSolution
 			{
 				// List rows are association records. The row reference is swapped for its text
 				// block, so navigation opens the block rather than the link.
-				AlfaReference textBlock=Cntx.GetRefValue(anInfo.Reference, "aRef");
+				AlfaReference textBlock=Cntx.GetRefValue(anInfo.Reference, "TextBlock");
 				anInfo.Reference=textBlock;
 			}
 			catch(Exception ex)
