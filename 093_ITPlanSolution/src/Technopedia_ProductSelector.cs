@@ -430,16 +430,16 @@ namespace ITPlanSolution
 
                 if (string.IsNullOrEmpty(jsonString))
                 {
-                    // An empty response or one not parsing to exactly one root returns without
-                    // setting aPO.DataSet, so the grid stays empty and no caption is set.
-                    return;
+                    // An empty response or one not parsing to exactly one root ends the loop,
+                    // keeping the rows already read from earlier pages.
+                    break;
                 }
                 AlfaJsonObjectArray elements = new AlfaJsonObjectArray();
                 TechnopediaManager.ReadJson(elements, jsonString);
 
                 if (elements.Count != 1)
                 {
-                    return;
+                    break;
                 }
                 AlfaJsonObject meta = null;
                 List<AlfaJsonObject> children = null;
