@@ -39,7 +39,7 @@ public class TestScripts : AlfaExecutable
 				inst1.PutValue("Name", "APP 1L_" + i.ToString());
 				inst1.PutValue("Version", "1");
 				inst1.PutValue("StartDate", DateTime.Today);
-				inst1.PutValue("StartDate", DateTime.Today.AddYears( 1 ));
+				inst1.PutValue("EndDate", DateTime.Today.AddYears( 1 ));
 				instArray1.Add( inst1);
 			}
 
@@ -51,7 +51,7 @@ public class TestScripts : AlfaExecutable
 				inst2.PutValue("Name", "XXX APP 2L_" + i.ToString());
 				inst2.PutValue("Version", "1");
 				inst2.PutValue("StartDate", DateTime.Today);
-				inst2.PutValue("StartDate", DateTime.Today.AddYears( 1 ));
+				inst2.PutValue("EndDate", DateTime.Today.AddYears( 1 ));
 				instArray2.Add( inst2);
 			}
 
@@ -71,7 +71,7 @@ public class TestScripts : AlfaExecutable
 					infoFlow.PutValue("Name", n1 + " -> " + n2);
 					infoFlow.PutValue("Version", "1");
 					infoFlow.PutValue("StartDate", DateTime.Today);	
-					infoFlow.PutValue("StartDate", DateTime.Today.AddYears( 1 ));
+					infoFlow.PutValue("EndDate", DateTime.Today.AddYears( 1 ));
 					infoFlow.PutValue("From", inst1.Reference);
 					infoFlow.PutValue("FromOwner", inst1.Reference);
 					infoFlow.PutValue("To", inst2.Reference);
@@ -98,7 +98,7 @@ public class TestScripts : AlfaExecutable
 					infoFlow.PutValue("Name", n2 + " -> " + n3);
 					infoFlow.PutValue("Version", "1");
 					infoFlow.PutValue("StartDate", DateTime.Today);	
-					infoFlow.PutValue("StartDate", DateTime.Today.AddYears( 1 ));
+					infoFlow.PutValue("EndDate", DateTime.Today.AddYears( 1 ));
 					infoFlow.PutValue("From", inst2.Reference);
 					infoFlow.PutValue("FromOwner", inst2.Reference);
 					infoFlow.PutValue("To", inst3.Reference);
