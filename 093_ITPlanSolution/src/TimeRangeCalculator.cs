@@ -61,19 +61,25 @@ namespace ITPlanSolution
 		{
 			DateTime								stepDate					= GetStepDate(stepIndex);
 			DateTime								nextStepDate				= GetStepDate(stepIndex + 1);
-			// When rangeStart equals rangeEnd this is zero, and the division below gives NaN or
-			// infinity.
+			// When rangeStart equals rangeEnd this is zero, so the whole range counts for the period
+			// holding rangeStart.
 			double									rangeDiff					= rangeEnd.Subtract(rangeStart).Days;
+
+			if (rangeDiff == 0)
+				return (rangeStart >= stepDate && rangeStart < nextStepDate) ? 1.0 : 0.0;
 
 			DateTime								start						= stepDate < rangeStart ? rangeStart : stepDate;
 			DateTime								end							= nextStepDate > rangeEnd ? rangeEnd : nextStepDate;
 
 			// If the period lies outside the range, end is before start and the ratio is negative.
-			// Only the upper bound is clamped.
+			// The ratio is clamped to [0, 1].
 			double									ddaa						= end.Subtract(start).Days / rangeDiff;
 			
 			if (ddaa > 1.0)
 				ddaa									= 1.0;
+
+			if (ddaa < 0.0)
+				ddaa									= 0.0;
 
 			return ddaa;
 		}
