@@ -174,7 +174,7 @@ namespace ITPlanSolution {
 						rds[rind].RowInfo = nrRowInfo;
 						isRO = true;
 					} else {
-						rds[rind].IsSelectable = true;
+						rds[rind].IsSelectable = !isRO;
 					}
 				}
 
