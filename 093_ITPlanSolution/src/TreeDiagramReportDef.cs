@@ -142,8 +142,7 @@ namespace ITPlanSolution
         /// Maps one of the Def*Column keys to the column the report should read. A configured name
         /// wins; an empty one falls back to the key itself. For example,
         /// GetColumnName(DefLinkColumn) gives "A_LINK" while linkColumn is empty. Any other key,
-        /// including DefBackColorColumn, DefForeColorColumn, DefBorderColorColumn and
-        /// DefLinkColorColumn, gives "".
+        /// including DefBackColorColumn, DefForeColorColumn and DefBorderColorColumn, gives "".
         /// </summary>
         public string GetColumnName(string aColumnType)
         {
@@ -190,6 +189,13 @@ namespace ITPlanSolution
                     return stereotypeColumn;
                 else
                     return DefStereotypeColumn;
+            }
+            else if (aColumnType == DefLinkColorColumn)
+            {
+                if (linkColorColumn != "")
+                    return linkColorColumn;
+                else
+                    return DefLinkColorColumn;
             }
 
             // Callers must treat "" as meaning no column is mapped for that key.
