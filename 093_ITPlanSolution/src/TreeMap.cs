@@ -170,6 +170,7 @@ namespace ITPlanSolution
 			contextRef = aContextRef;
 			levels = 0;
 			roots.Clear();
+			nodeHash.Clear();
 
 			if (reportDef.RootQueries.Count == 0)
 				return;
@@ -197,10 +198,10 @@ namespace ITPlanSolution
                     NormalizeDataSet(ds);
 
                     ds.CreateColumnIndexDictionary();
-                    // An empty result returns from the whole method, so the later root queries and
-                    // the rule application are skipped.
+                    // An empty result skips only this root query; the later root queries and
+                    // the rule application still run.
                     if (ds.Count == 0)
-                        return;
+                        continue;
 
                     if (ds.IsTree)
                     {
@@ -255,6 +256,7 @@ namespace ITPlanSolution
 			contextRef = aContextRef;
 			levels = 0;
 			roots.Clear();
+			nodeHash.Clear();
 			// The strip layout rebuilds its colour legend on each run. A single query-colour rule,
 			// keyed by the empty reference, collects the distinct group and colour combinations.
 			reportDef.ColorRules.Clear();
@@ -286,10 +288,10 @@ namespace ITPlanSolution
 
                     NormalizeDataSet(ds);
 
-                    // As above, an empty result skips the remaining queries, the aggregation and
-                    // the layout entirely.
+                    // As above, an empty result skips only this root query; the remaining queries,
+                    // the aggregation and the layout still run.
                     if (ds.Count == 0)
-                        return;
+                        continue;
                     ds.ExpandAllRows();
                     CreateTreeNodesForStripTreeMap(null, ds, 0, 0, 0);
                 }
