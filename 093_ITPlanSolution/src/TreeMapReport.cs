@@ -491,7 +491,7 @@ namespace ITPlanSolution
             {
                 // Usable width leaves four margins. Column count is floor(width / (ItemWidth +
                 // Space)) and rows are rounded up. Example: 7 items in 3 columns gives 3 rows. If
-                // the width fits no column, cols becomes 0 and the divisions fail.
+                // the width fits no column, one column is used.
                 int width = aDiagram.Width - reportDef.Margin * 4;
                 AlfaRefArray items = nodes.GetReferences();
                 int countItems = items.Count;
@@ -499,7 +499,7 @@ namespace ITPlanSolution
                 int cols = 1;
                 if (countItems > 0)
                 {
-                    cols = width / (reportDef.ItemWidth + reportDef.Space);
+                    cols = Math.Max(1, width / (reportDef.ItemWidth + reportDef.Space));
                     rows = countItems / cols;
                     if (countItems % cols != 0)
                         rows++;
