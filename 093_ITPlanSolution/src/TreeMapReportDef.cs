@@ -103,7 +103,7 @@ private bool bShowLegend = true;
 protected float itemBorderWidth = 1.0F;
 protected int clusterPadding = 1;
 
-protected string version = "1";
+protected string version = "2";
 /// <summary>
 /// The collection fields are created once and never reassigned, and the properties expose them
 /// directly, so callers edit these same instances.
@@ -647,6 +647,7 @@ protected bool bShowIndicator = true;
       // Every value is parsed inside its own try with an empty catch, so a malformed value leaves
       // that field at its current value, either the constructor default or whatever an earlier
       // read set. Unknown attribute names are ignored.
+      version = "1";
       for (int i = 0; i < reader.AttributeCount; i++) {
         reader.MoveToAttribute(i);
         if (reader.Name == "Name") {
@@ -920,7 +921,7 @@ protected bool bShowIndicator = true;
       // silently drops that setting on the next load.
       writer.WriteStartElement(XMLTAG);
       // The version that is written is "2" once a version 1 layout has been upgraded by ReadXml;
-      // new instances that were never read still write "1".
+      // new instances that were never read also write "2".
       writer.WriteAttributeString("Version", version);
       if (!string.IsNullOrEmpty(name))
         writer.WriteAttributeString("Name", name);
