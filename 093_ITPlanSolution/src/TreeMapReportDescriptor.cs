@@ -295,7 +295,7 @@ namespace ITPlanSolution
                 // The template list is rebuilt on every request, so newly added templates appear
                 // without reopening the grid.
                 collection.Set(
-                    ZendeLin.AlfaDMDesigner.GetAvailableShapeTemplates(ms.Context, true, false, true));
+                    ZendeLin.AlfaDMDesigner.GetAvailableShapeTemplates(modelSource.Context, true, false, true));
 
                 return new TypeConverter.StandardValuesCollection(collection);
             }
