@@ -95,19 +95,19 @@ namespace ITPlanSolution
         {
             try
             {
+                LoadTypes();
                 AlfaDataSet ds = new AlfaDataSet("Name", "Name");
                 AlfaStrArray classesNames = new AlfaStrArray();
-                // Unlike OnGetTypes this always splits on commas, so a line-separated "Types"
-                // value arrives here as one item and matches no dictionary key.
-                AlfaStrArray types = new AlfaStrArray(Cntx.GetStrValue(aView.ContextReference, "Types"), ",");
+                // Like OnGetTypes, a line break anywhere makes the "Types" value split on line
+                // breaks only; otherwise it splits on commas.
+                string sTypes = Cntx.GetStrValue(aView.ContextReference, "Types");
+                AlfaStrArray types = sTypes.Contains("\r\n") ? new AlfaStrArray(sTypes, "\r\n") : new AlfaStrArray(sTypes, ",");
                 if (types != null)
                 {
                     for (int i = 0; i < types.Count; i++)
                     {
                         string sType = "";
-                        // dicTypes is filled only by LoadTypes, so this finds nothing unless
-                        // OnGetTypes ran earlier on this handler instance; unknown names leave
-                        // sType null and are skipped.
+                        // Unknown names leave sType null and are skipped.
                         dicTypes.TryGetValue(types[i], out sType);
                         if (!string.IsNullOrEmpty(sType))
                         {
@@ -242,16 +242,16 @@ namespace ITPlanSolution
                             ds.AddEmptyRow();
                             ds.SetValue(ds.Count - 1, "Name", "");
                         }
-                        // Deduplication compares the raw class name against a list of translated
-                        // captions, so it only stops repeats when the caption equals the name.
-                        if (!classesCaptions.Contains(classDef.Name))
+                        // Deduplication compares the translated caption against the captions
+                        // already added.
+                        string sClassName = classDef.Name;
+                        if (!string.IsNullOrEmpty(classDef.Caption))
                         {
-                            string sClassName = classDef.Name;
-                            if (!string.IsNullOrEmpty(classDef.Caption))
-                            {
-                                sClassName = classDef.Caption;
-                            }
-                            sClassName = Tr.TranslateMM(sClassName);
+                            sClassName = classDef.Caption;
+                        }
+                        sClassName = Tr.TranslateMM(sClassName);
+                        if (!classesCaptions.Contains(sClassName))
+                        {
                             ds.AddEmptyRow();
                             ds.SetValue(ds.Count - 1, "Name", sClassName);
                             classesCaptions.Add(sClassName);
