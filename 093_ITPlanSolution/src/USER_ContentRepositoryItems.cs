@@ -137,8 +137,8 @@ namespace ITPlanSolution
 				bool atMaxCount = false;
 				bool hasExpandAccess = Cntx.ModelSource.User?.HasExpandAccess == true;
 				// The query asks for 301 rows so that a 301st row shows the 300 cap was exceeded.
-				// Note that it filters by the session user, not by userRef.
-				AlfaDataSet configs = configTab.GetUsersContentItems(Cntx.ModelSource.User.Reference, searchStringName, 301, hasExpandAccess); // limit: 300 items
+				// It filters by userRef.
+				AlfaDataSet configs = configTab.GetUsersContentItems(userRef, searchStringName, 301, hasExpandAccess); // limit: 300 items
 
 				for (int j = 0; j < configs.Count; j++)
 				{
