@@ -193,6 +193,10 @@ namespace ITPlanSolution
         }
       }
 
+      if (strRefs == "")
+      {
+        return null;
+      }
       AlfaDataSet ds1 = BusinessSupportManager.GetBusinessSupportJoinDataSet(Cntx, showPropsArr.ToCommaString(), strRefs, aClassName);
 
       // Inserted at position 0 so the caption column is the first column, which is why its header
