@@ -499,7 +499,7 @@ namespace ITPlanSolution
 
                 // An empty refresh token means the user never authorized Teams, so no calendar
                 // data can be read.
-                if (string.IsNullOrEmpty(Cntx.ModelSource.User.teamsInfo.TeamsRefreshToken))
+                if (Cntx.ModelSource.User.teamsInfo == null || string.IsNullOrEmpty(Cntx.ModelSource.User.teamsInfo.TeamsRefreshToken))
                 {
                     throw new AlfaSolutionException(SolTr.Translate("Please request MS Teams authorization code to use this view."));
                 }
@@ -636,13 +636,12 @@ namespace ITPlanSolution
 
                 query += ", (SELECT RESPONSESTATUS FROM " + TeamsManager.TEAMSMEETINGATTENDEES_TABLENAME + " A ";
                 query += " WHERE A.A_REF = TM.REFSTR ";
-                // The id goes through GetSqlString and is lowered. It sits between wildcards, so
-                // any attendee address that contains it matches. With an empty id the pattern is
-                // '%%', which matches every non-null address.
-                query += " AND ( A.EMAIL LIKE '%" + teamsUserId + "%' ";
+                // The id goes through GetSqlString and is lowered. It is compared exactly with
+                // the lowered attendee address.
+                query += " AND ( LOWER(A.EMAIL) = '" + teamsUserId + "' ";
                 if (!string.IsNullOrEmpty(Cntx.ModelSource.User.EMail))
                 {
-                    query += " OR A.EMAIL LIKE '%" + userEmailId + "%' ";
+                    query += " OR LOWER(A.EMAIL) = '" + userEmailId + "' ";
                 }
                 query += " ) \r\n ";
                 query += ") AS RESPONSESTATUS \r\n ";
@@ -652,17 +651,17 @@ namespace ITPlanSolution
                 // A meeting is listed when the user is the organizer, or when the user is an
                 // attendee who has not declined. A null response status counts as not declined.
                 query += " AND ( \r\n ";
-                query += " ( TM.ORGANIZER LIKE '%" + teamsUserId + "%' ";
+                query += " ( LOWER(TM.ORGANIZER) = '" + teamsUserId + "' ";
                 if (!string.IsNullOrEmpty(Cntx.ModelSource.User.EMail))
                 {
-                    query += " OR TM.ORGANIZER LIKE '%" + userEmailId + "%' ";
+                    query += " OR LOWER(TM.ORGANIZER) = '" + userEmailId + "' ";
                 }
                 query += " ) \r\n ";
                 query += " OR EXISTS ( SELECT 1 FROM " + TeamsManager.TEAMSMEETINGATTENDEES_TABLENAME + " TMA WHERE TMA.A_REF = TM.REFSTR \r\n ";
-                query += " AND ( TMA.EMAIL LIKE '%" + teamsUserId + "%' ";
+                query += " AND ( LOWER(TMA.EMAIL) = '" + teamsUserId + "' ";
                 if (!string.IsNullOrEmpty(Cntx.ModelSource.User.EMail))
                 {
-                    query += " OR TMA.EMAIL LIKE '%" + userEmailId + "%' ";
+                    query += " OR LOWER(TMA.EMAIL) = '" + userEmailId + "' ";
                 }
                 query += " ) \r\n ";
                 query += " AND ( TMA.RESPONSESTATUS IS NULL OR TMA.RESPONSESTATUS != 'declined' ) \r\n ";
