@@ -434,9 +434,8 @@ namespace ITPlanSolution
                         AlfaReference userR2 = base.Cntx.GetCurrentUser().Reference;
                         for (int i = 0; i < refsAll.Count; i++)
                         {
-                            // Here the deputy is recorded for the logged-in model user, not for
-                            // the shown person.
-                            ResponsibilitiesManager.AddDebutyToObject(base.Cntx, deputyRef2, refsAll[i], userRef);
+                            // The deputy is recorded for the shown person.
+                            ResponsibilitiesManager.AddDebutyToObject(base.Cntx, deputyRef2, refsAll[i], personRef);
                         }
                         break;
                     case "SubstituteObjectsResponsible":
