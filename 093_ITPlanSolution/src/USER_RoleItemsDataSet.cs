@@ -253,7 +253,7 @@ namespace ITPlanSolution
 			int AuthorizedAccess = resultDataSet.Columns.Count - 1;
 			for (int j = 0; j < resultDataSet.Count; j++)
 			{
-				int k = aImageRefs.IndexOf (resultDataSet [j].Reference);
+				int k = aImageRefs.IndexOf (resultDataSet.GetReference (j, "Role.Object"));
 				if (k != -1)
 				{
 					resultDataSet.SetValue (j, "Object", aImageRefs [k].Image);
