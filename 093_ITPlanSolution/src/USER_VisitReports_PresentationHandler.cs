@@ -102,17 +102,17 @@ namespace ITPlanSolution
         {
             try
             {
-                // The default action is cancelled here and replaced by opening the row's base
-                // object.
-                anInfo.NextOperation = ButtonOperation.None;
-
-                // Only rows whose BASEObject cell holds a value can navigate; the recent objects
-                // list has no such column, so clicks there do nothing.
+                // Only rows whose BASEObject cell holds a value navigate to a base object; the recent
+                // objects list has no such column, so clicks there keep the default navigation.
                 AlfaValue sBaseObjVal = ((AlfaPresentationDataSet)anObject).DataSet?.GetValueByRowRef(anInfo.Reference, _BaseObjRefstr);
                 if (sBaseObjVal == null)
                 {
                     return;
                 }
+
+                // The default action is cancelled here and replaced by opening the row's base
+                // object.
+                anInfo.NextOperation = ButtonOperation.None;
 
                 // The stored value is a reference string, and it is parsed again before being
                 // mapped to its base object.
@@ -312,8 +312,8 @@ namespace ITPlanSolution
             newDS.Info.CreateColInfo(_sVisitedCounts.TranslatedDatum.ToString(), iCountCol, 50);
             newDS.Info.CreateColInfo(_sVisitedTime.TranslatedDatum.ToString(), iTimeCol, 100);
             newDS.Info.CreateColInfo(_RefstrCol, iRefCol, 50).IsVisible = false;
-            // This column info is created with the REFSTR column index, not the BASEObject index.
-            newDS.Info.CreateColInfo(_BaseObjRefstr, iRefCol, 50).IsVisible = false;
+            // This column info is created with the BASEObject column index.
+            newDS.Info.CreateColInfo(_BaseObjRefstr, iBOREFCol, 50).IsVisible = false;
 
             // The ALFA_REPORT class has to exist and have the CAPTION and NAME properties; if any
             // of these is missing, the next lines throw a NullReferenceException, which OnGetData
