@@ -174,7 +174,7 @@ namespace ITPlanSolution
 					string sCol = "Ev" + i.ToString();
 					EvaluationType evType = evalManager.GetEvaluationType(evaltypes[i]);
 					// Column headers follow the same index order as the Ev columns added above.
-					AlfaDataSetColInfo colInfo = dsEvals.Info.CreateColInfo(evType.Name, dsEvals.Columns.IndexOf(sCol), 10);
+					AlfaDataSetColInfo colInfo = dsEvals.Info.CreateColInfo(evType != null ? evType.Name : "", dsEvals.Columns.IndexOf(sCol), 10);
 					colInfo.SubType = AlfaDataSetColSubType.None;
 				}
 				((PageableDataSetBasedPO)anObject).DataSet = dsEvals;
