@@ -90,7 +90,7 @@ namespace ITPlanSolution
 		{
 			try
 			{
-				// Creates one settings record per selected row, using the row's reference as type
+				// Creates one settings record per selected row that is not yet active, using the row's reference as type
 				// and its Tag as class name.
 				if (anInfo.Name == "Activate")
 				{
@@ -101,7 +101,7 @@ namespace ITPlanSolution
 					for (int i = 0; i < ((PageableDataSetBasedPO)anObject).DataSet.Count; i++)
 					{
 						AlfaDataSetRow evalRow = ((PageableDataSetBasedPO)anObject).DataSet[i];
-						if (evalRow.IsSelected)
+						if (evalRow.IsSelected && !(evalRow.RowInfo != null && evalRow.RowInfo.FgColor == System.Drawing.Color.Black))
 						{
 							AlfaInstance newEval = Cntx.CreateInstance("UserGroupExternalEvalSettings");
 							Cntx.AddRelation(newEval.Reference, "UserGroup", anObject.BaseReference);
