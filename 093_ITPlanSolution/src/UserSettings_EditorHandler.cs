@@ -343,8 +343,9 @@ namespace ITPlanSolution
 		{
 			try
 			{
-				aCtrl.DataSet = Cntx.CreateDataSet();
-				aCtrl.DataSet.CopyFrom(dsCultures);
+				// The shared instance is handed over, so the culture selection is read from
+				// dsCultures on exit.
+				aCtrl.DataSet = dsCultures;
 			}
 			catch(Exception ex)
 			{
@@ -508,6 +509,15 @@ namespace ITPlanSolution
 			{
 				//Load default user settings.
 				LoadDefaultsFromXml(aView);
+
+				//Set user's default culture
+				if(dsCultures != null)
+				{
+					AlfaIntArray selCultures = dsCultures.SelectedIndexes;
+					AlfaMMCultureArray cultures = Cntx.ModelSource.MultiCultureManager.MMCultures;
+					if(selCultures.Count > 0 && selCultures[0] >= 0 && selCultures[0] < cultures.Count)
+						us.DefaultCulture = cultures[selCultures[0]].BaseCulture;
+				}
 
 				//Set user's default profile
 				AlfaControl ctrl = aView.FindControl("cmbProfile") as AlfaControl;
