@@ -477,7 +477,7 @@ namespace ITPlanSolution
                 // row clicked in the dataset
                 int r = ds.Rows.IndexOf(anInfo.Reference);
                 // Category rows and unknown references leave anInfo.Reference unchanged.
-                if (r != -1)
+                if (r != -1 && anInfo.Reference.ClassId != 1)
                 {
                     // get reference of the arch. node variable
                     AlfaReference ar = ds.GetReference(r, "ValueNodeArch");
