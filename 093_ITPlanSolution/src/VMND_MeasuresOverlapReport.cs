@@ -75,10 +75,13 @@ public class VMND_MeasuresOverlapReport : AlfaExecutable {
                     || ds1.GetReference(i, "VMObjective.REFSTR").Equals(anObject.BaseReference)){
                     ds1[i].RowInfo = boldInfo;
                 }
-                AlfaRefArray mts = Cntx.GetRefArrayValue(ds1[i].Reference,
+                // Objective rows carry the objective in its own column; value node rows leave it empty.
+                var objRef = ds1.GetReference(i, "VMObjective.REFSTR");
+                var rowRef = objRef.IsEmpty ? ds1[i].Reference : objRef;
+                AlfaRefArray mts = Cntx.GetRefArrayValue(rowRef,
                     "MeasureTypes");
                 mts = measureTypes.Intersection(mts);
-                AlfaDataSet mds = mm.CreateMeasuresDataSet(ds1[i].Reference, mts);
+                AlfaDataSet mds = mm.CreateMeasuresDataSet(rowRef, mts);
                 if( AlfaDataSet.IsNullOrEmpty(mds)){
                     continue;
                 }
