@@ -65,10 +65,9 @@ namespace ITPlanSolution
                         s = st.Name;
                     s = Tr.TranslateMM(s);
 
-                    // This runs on every pass, so "&New" is added to CustomizedButtons once per
-                    // substereotype.
+                    // "&New" is added to CustomizedButtons only for the first substereotype.
                     AlfaButton mainMenuButton = anObject.FindButtonByName("&New");
-                    if (mainMenuButton != null)
+                    if (mainMenuButton != null && ind == 0)
                         anObject.CustomizedButtons.Add(mainMenuButton);
 
                     AlfaButton btn = anObject.FindButtonByName("btnCreateNode");
