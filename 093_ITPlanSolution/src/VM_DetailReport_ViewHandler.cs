@@ -73,12 +73,13 @@ namespace ITPlanSolution
                     sw.WriteLine("<body>");
                     sw.WriteLine("<div>");
                     sw.WriteLine("<table cellpadding=\"2px\" style=\"table-layout:fixed;width:100%;\">");                
-                        // Each column gets 100/n + 1 percent, using integer division; for 12
-                        // monthly periods that is 9% each. The widths are emitted as <call>
-                        // elements.
+                        // Each period column gets 100/n + 1 percent, using integer division; for 12
+                        // monthly periods that is 9% each. The widths are emitted as <col>
+                        // elements, after one for the 15% label column.
                         int wdt = (100/dsPrds.Count) + 1;
+                        sw.WriteLine("<col width=\"15%\"/>");
                         for (int k = 0; k < dsPrds.Count; k++)
-                            sw.WriteLine("<call width=\"" + wdt.ToString() + "%\"/>");
+                            sw.WriteLine("<col width=\"" + wdt.ToString() + "%\"/>");
                         sw.WriteLine("<tr>");
                         sw.WriteLine("<td class=\"label\" width=\"15%\"></td>");
                         for (int i = 0; i < dsPrds.Count; i++)
@@ -208,8 +209,9 @@ namespace ITPlanSolution
                     sw.WriteLine("<div>");
                     sw.WriteLine("<table cellpadding='2px' width='100%' style='table-layout:fixed;'>");
                         int wdt = (100/dsPrds.Count) + 1;
+                        sw.WriteLine("<col width='15%'/>");
                         for (int k = 0; k < dsPrds.Count; k++)
-                            sw.WriteLine("<call width='"+ wdt.ToString() +"%'/>");
+                            sw.WriteLine("<col width='"+ wdt.ToString() +"%'/>");
                         sw.WriteLine("<tr>");
                         sw.WriteLine("<td class='label' width='15%'></td>");
                         for (int i = 0; i < dsPrds.Count; i++)
