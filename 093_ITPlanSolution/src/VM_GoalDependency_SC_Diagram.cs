@@ -104,9 +104,9 @@ namespace ITPlanSolution
 
 							aRect.BackColor = approximationBackColor;
 
-							// Hashtable.Add throws on a duplicate key, so a goal under two
-							// perspectives ends the drawing with an error.
-							h.Add(node.Reference, aRect);
+							// A goal under two perspectives is drawn in each; arrows
+							// attach to the box drawn last.
+							h[node.Reference] = aRect;
 
 							dAkssnPos = new AlfaDPoint(dAkssnPos.X + dAkssnSize.Width + 10, dAkssnPos.Y);
 						}
