@@ -89,8 +89,9 @@ namespace ITPlanSolution
                 // get goal data - deviations
                 ds = Cntx.GetDataSet(template, "DeviationYellow,DeviationRed,TargetDirection", "");
                 // Deviations are percentages of the target. DeviationYellow bounds the green band
-                // and DeviationRed bounds the yellow band. This reads row 0 without checking the
-                // count.
+                // and DeviationRed bounds the yellow band. This reads row 0 after checking the
+                // count first.
+                if (ds.Count == 0) return;
                 devYellow = ds.GetReal(0, "DeviationYellow");
                 devRed = ds.GetReal(0, "DeviationRed");
                 trgDirect = ds.GetString(0, "TargetDirection");
@@ -163,8 +164,13 @@ namespace ITPlanSolution
                 bodySize.Height = bodyBottomPos.Y - bodyTopPos.Y;
                 bodySize.Width = headerSize.Width * periods.Count;
                 // When every present value equals the target and all are the same, or when nothing
-                // is present (both ends 0), maxVal-minVal is 0. The rate then becomes infinity,
-                // and positions come out as NaN or infinite.
+                // is present (both ends 0), maxVal-minVal is 0. The range is then widened by one
+                // on each side so the rate stays finite.
+                if (maxVal == minVal)
+                {
+                    maxVal += 1;
+                    minVal -= 1;
+                }
                 rate = bodySize.Height / (maxVal - minVal);
                 AlfaDiagramLine aLine;
 
