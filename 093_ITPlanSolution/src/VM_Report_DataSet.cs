@@ -503,6 +503,7 @@ namespace ITPlanSolution
 				// Goes up at most iLevel leading goals. parentLevel gets the number of steps
 				// taken, so the downward walk covers them as well as iLevel levels below.
 				AlfaReference aGoalT = this.GetLeadingHierarchy(leadingGoal, iLevel, 0, ref parentLevel);
+				if (aGoalT.IsEmpty) aGoalT = leadingGoal;
 				AlfaDataTree tree = new AlfaDataTree();
 				tree.ModelSource = this.Cntx.ModelSource;
 				tree.AddClassEntry("Goal", "DependedGoals", "ID,Name,OrgaUnit");
