@@ -85,9 +85,8 @@ public class VM_StrategyGoals_Explorer : AlfaExecutable
 					case "OrgaUnit": // ORGAUNIT
 						// load substructure
 						structDS = Cntx.GetDataSet(aNode.Reference, "ConsistsOf,VirtualOrgas", "");
-						// Taken from the first row of structDS. The VirtualOrgaUnit branch reuses
-						// refs without loading it, so in Scorecard mode that branch passes null to
-						// GetDataSet.
+						// Taken from the first row of structDS. The VirtualOrgaUnit branch loads
+						// its own refs.
 						refs = structDS.GetRefArray(0, "ConsistsOf");
 
 						// Create child nodes with Organizational Units and Goals ordered by SortOrder
@@ -161,6 +160,7 @@ public class VM_StrategyGoals_Explorer : AlfaExecutable
 								CreateScorecardNode(ds, aNode);
 							}
 
+							refs = Cntx.GetRefArrayValue(aNode.Reference, "ConsistsOf");
 							ds = Cntx.GetDataSet(refs, "ID,Name", "Name");
 							CreateOrgaUnitNodes(Cntx, ds, aNode);
 						}
