@@ -94,7 +94,7 @@ namespace ITPlanSolution {
               "DeviationYellow,DeviationRed,TargetDirection", "");
 
             bool bManSetLights;
-            for (int p = 0; p < periods.Count; p++) {
+            for (int p = 0; periods != null && p < periods.Count; p++) {
               AlfaDataSetRow prd = periods[p];
               // Each period row's Tag holds its begin and end dates as a two-element array.
               DateTime dtBegin = ((DateTime[])prd.Tag)[0];
@@ -112,7 +112,7 @@ namespace ITPlanSolution {
                 // entered a light, a forecast or a visibility.
                 if (grRef.InstanceId <= 0) {
                   if (!trLight.Defined() && !trFore.Defined() && !visible.Defined())
-                    continue;
+                    goto IndicatorRows;
                   grRef.Set(ValueManager30.CreateGoalEvaluation(Cntx, indRef, dtBegin, dtEnd));
                 }
                 Cntx.GetInstanceForUpdate(grRef);
@@ -138,6 +138,7 @@ namespace ITPlanSolution {
                 arrChangedIndicators.Adjoin(arrChangedEvaluationGoalIndicators);
               }
 
+              IndicatorRows:
               if (idc.Rows != null) {
                 for (int i = 0; i < idc.Rows.Count; i++) {
                   AlfaDataSetRow row = idc.Rows[i];
