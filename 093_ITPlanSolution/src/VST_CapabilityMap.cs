@@ -112,7 +112,7 @@ namespace ITPlanSolution
 						{
 							var domRef = refs[j];
 							var domItem = anObject.CreateItem(2, i, domRef);
-							domItem.BColor = GetClassBColor(anObject, domItem.Reference);
+							domItem.BColor = GetClassBColor(anObject, domItem.Reference, stereotypeDict[domRef]);
 							domItem.Picture = Cntx.GetClassIcon(domItem.Reference, stereotypeDict[domRef]);
                             if (bEditAllowed) domItem.CanDrag = true;
                         }
