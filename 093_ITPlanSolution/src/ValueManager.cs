@@ -100,6 +100,9 @@ namespace ITPlanSolution
 
 			lock (lockObj)
 			{
+				if (bInit)
+					return;
+
 				// The allowed create classes and the ValueNode class must be set before ReadXml,
 				// because each stereotype definition is read against them.
 				allowedCreateClasses = GetAllowedCreateClasses();
@@ -136,8 +139,6 @@ namespace ITPlanSolution
 				{
 					// Without configured gaps, "=" is the only gap. The weight calculation then
 					// treats every gap as index 0, which means equal weights.
-					bInit = true;
-
 					if (gaps.Count == 0)
 						gaps.Add("=");
 
@@ -150,6 +151,8 @@ namespace ITPlanSolution
 					if (textReader != null)
 						textReader.Close();
 				}
+
+				bInit = true;
 			}
 		}
 
@@ -566,7 +569,7 @@ namespace ITPlanSolution
 			if (objStereotype != null)
 				objCaption = Tr.TranslateMM(objStereotype.Caption);
 
-			string msg = string.Format(Tr.Translate("You have selected a {0}. This is not permitted for {1}."), stName, objCaption);
+			string msg = string.Format(Tr.Translate("You have selected a {0}. This is not permitted for {1}."), objCaption, stName);
 			if (st.MappingClasses.Count > 0)
 				msg += string.Format(Tr.Translate("You must select a {0}."), st.MappingClasses.ToCommaString());
 
@@ -741,8 +744,8 @@ namespace ITPlanSolution
 		}
 
 		/// <summary>
-		/// arcDS is read once before any deletion, so the parent count still includes arcs already
-		/// deleted in this call. A node with more than one parent only loses its arc to parentNode
+		/// arcDS is read once before any deletion; arcs deleted in this call are marked in it and
+		/// no longer count as parents. A node with more than one parent only loses its arc to parentNode
 		/// and is kept. Otherwise its children are removed recursively under the same rule, and
 		/// then the node itself is deleted.
 		/// </summary>
@@ -750,13 +753,22 @@ namespace ITPlanSolution
 		{
 			bool deleteNode = true;
 			AlfaDataSetRowArray parentArcs = arcDS.FindRowsByValue("Tail", aNode);
-			if (parentArcs.Count > 1)
+			int parentCount = 0;
+			for (int i = 0; i < parentArcs.Count; i++)
+			{
+				if (!AlfaReference.IsNullOrEmpty(parentArcs[i].GetReference(arcDS.GetColIndex("Head"))))
+					parentCount++;
+			}
+			if (parentCount > 1)
 				deleteNode = false;
 
 			for (int i = 0; i < parentArcs.Count; i++)
 			{
 				if (parentArcs[i].GetReference(arcDS.GetColIndex("Head")).Equals(parentNode))
+				{
 					Cntx.DeleteInstance(parentArcs[i].Reference);
+					parentArcs[i].Values[arcDS.GetColIndex("Head")].Set(AlfaReference.Empty);
+				}
 			}
 
 			if (!deleteNode)
@@ -840,8 +852,8 @@ namespace ITPlanSolution
 
 		/// <summary>
 		/// Sets the state on every arc into and out of aNode. It then walks the stereotype levels
-		/// below, breadth first, with pending growing while it is iterated. The walk stops at the
-		/// first level that has no nodes at all.
+		/// below, breadth first, with pending growing while it is iterated. A stereotype that has
+		/// no nodes at all is skipped together with its sub levels.
 		/// </summary>
 		private void PropagateState(AlfaReference aNode, AlfaDataSet nodeDS, AlfaDataSet arcDS, string aState)
 		{
@@ -864,7 +876,7 @@ namespace ITPlanSolution
 
 				AlfaDataSetRowArray nodeRows = nodeDS.FindRowsByValue("Stereotype", st.Name);
 				if (nodeRows.Count == 0)
-					break;
+					continue;
 
 				for (int i = 0; i < nodeRows.Count; i++)
 				{
@@ -1023,7 +1035,7 @@ namespace ITPlanSolution
 		}
 
 		/// <summary>
-		/// Swaps name and tail of two rows of the predicate data set and moves the selection.
+		/// Swaps name, tail, arc and weights of two rows of the predicate data set and moves the selection.
 		/// </summary>
 		public void SwapTails(AlfaDataSet ds, int iTail1, int iTail2)
 		{
@@ -1040,7 +1052,20 @@ namespace ITPlanSolution
 			row2.Values[ds.GetColIndex("Name")].Set(name1);
 			row2.Values[ds.GetColIndex("Tail")].Set(tail1);
 
-			// Only the names and tails are exchanged. The selection moves to the second row.
+			AlfaReference arc1 = row1.GetReference(ds.GetColIndex("Arc"));
+			AlfaReference arc2 = row2.GetReference(ds.GetColIndex("Arc"));
+			double tailWeight1 = row1.GetReal(ds.GetColIndex("TailWeight"));
+			double tailWeight2 = row2.GetReal(ds.GetColIndex("TailWeight"));
+			double arcWeight1 = row1.GetReal(ds.GetColIndex("ArcWeight"));
+			double arcWeight2 = row2.GetReal(ds.GetColIndex("ArcWeight"));
+			row1.Values[ds.GetColIndex("Arc")].Set(arc2);
+			row2.Values[ds.GetColIndex("Arc")].Set(arc1);
+			row1.Values[ds.GetColIndex("TailWeight")].Set(tailWeight2);
+			row2.Values[ds.GetColIndex("TailWeight")].Set(tailWeight1);
+			row1.Values[ds.GetColIndex("ArcWeight")].Set(arcWeight2);
+			row2.Values[ds.GetColIndex("ArcWeight")].Set(arcWeight1);
+
+			// Names, tails, arcs and weights are exchanged. The selection moves to the second row.
 			ds.Select(iTail1, false);
 			ds.Select(iTail2, true);
 		}
