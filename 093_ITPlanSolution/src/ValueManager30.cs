@@ -488,7 +488,9 @@ namespace ITPlanSolution
             aCntx.CopyInstance(aSrcStrategy, aTrgStrategy, "StartDate,EndDate,Policies");
 
             // children
-            AlfaDataSet ds = ValueManager30.CreateStrategyGoalsDataSet(aCntx, aSrcStrategy, iYear, "", "SortOrder,Name");
+            AlfaDataSet ds = aCntx.GetDataSet(aSrcStrategy, "Year", "");
+            int srcYear = ds.Count > 0 ? ds.GetInt(0, "Year") : iYear;
+            ds = ValueManager30.CreateStrategyGoalsDataSet(aCntx, aSrcStrategy, srcYear, "", "SortOrder,Name");
             for (int i = 0; i < ds.Count; i++)
             {
                 AlfaReference chRef = ds[i].Reference;
