@@ -347,7 +347,12 @@ namespace ITPlanSolution
             {
                 otherFlows.Add(nextNode.Input);
                 nextNode.Input.SetTo(stepNode);
-            }            
+            }
+            else
+            {
+                stepNode.Input = null;
+                First = stepNode;
+            }
             // Only the flows whose ends changed are saved. Each one is written once after all
             // in-memory relinking is done, so the saved state is consistent.
             otherFlows.Add(flowToMove);            
