@@ -22,7 +22,7 @@ namespace ITPlanSolution
             // The recursive result includes the product itself first. Only the sub-products are
             // updated.
             subRefs.RemoveAt(0);
-            if (!oldCatRef.IsEmpty && newCatRef.IsEmpty)
+            if (!oldCatRef.IsEmpty)
             {
                 for (int i = 0; i < subRefs.Count; i++)
                 {
