@@ -92,7 +92,7 @@ namespace ITPlanSolution
                             Captions = new String[dsCaption.Count];
                             for (int i = 0; i < dsCaption.Count; i++)
                             {
-                                Captions[i] = SolTr.Translate(dsCaption.GetString(i, "Caption"));
+                                Captions[i] = dsCaption.GetString(i, "Caption");
                             }
                         }
                     }
@@ -153,16 +153,16 @@ namespace ITPlanSolution
                                     if (!initParentFound)
                                     {
                                         initParentFound = true;
-                                        // An empty caption creates no state parent node, and
-                                        // stateActivities then stays null for the groups.
-                                        if (!string.IsNullOrEmpty(Captions[ca]))
+                                        // The state parent node is created once per state,
+                                        // before its first caption group.
+                                        if (stateActivities == null)
                                         {
                                             stateActivities = aNode.CreateNode(statesName[i]);
                                             stateActivities.IsBuild = true;
                                         }
                                     }
 
-                                    state = CreateTreeGroup(stateActivities, Captions[ca], dsStateWFA);
+                                    state = CreateTreeGroup(stateActivities, SolTr.Translate(Captions[ca]), dsStateWFA);
                                 }
                             }
                             else
@@ -452,7 +452,7 @@ namespace ITPlanSolution
                         sql = new AlfaSql("WorkflowStep", "WorkflowStep.Name,WorkflowStep.Caption,WorkflowStep.DueDate,WorkflowStep.State,WorkflowStep.Artifact,WorkflowStep.Workflow", "WorkflowStep.DueDate");
                         sql.SetVersion5();
                         sql.Join = "InnerJoin WorkflowEventTable ON WorkflowStep.RefStr = WorkflowEventTable.Step";
-                        if (!string.IsNullOrEmpty(aCaption))
+                        if (!string.IsNullOrEmpty(aCaption) || proxies.Count > 0)
                         {
                             sql.Join = sql.Join + " InnerJoin Workflow ON Workflow.RefStr = WorkflowStep.Workflow";
                         }
