@@ -170,14 +170,15 @@ namespace ITPlanSolution
 
 				// Provide a caption bar
 				int templCountEstimation = 0;
+				int templateCount = 0;
 				IAlfaControl templsCheckedComboBox = anObject.View.FindControl("templsCheckedComboBox");
 				if (templsCheckedComboBox != null && templsCheckedComboBox.DataSet != null)
 				{
 					templCountEstimation = templsCheckedComboBox.DataSet.Count;
+					// When nothing is ticked in the combo box, every template is shown. The caption
+					// then reports the full count; otherwise it reports the number ticked.
+					templateCount = templsCheckedComboBox.DataSet.SelectedIndexes.Count == 0 ? templsCheckedComboBox.DataSet.Count : templsCheckedComboBox.DataSet.SelectedIndexes.Count;
 				}
-				// When nothing is ticked in the combo box, every template is shown. The caption
-				// then reports the full count; otherwise it reports the number ticked.
-				int templateCount = templsCheckedComboBox.DataSet.SelectedIndexes.Count == 0 ? templsCheckedComboBox.DataSet.Count : templsCheckedComboBox.DataSet.SelectedIndexes.Count;
 				AlfaDataSetRow templGroup = dataset.AddEmptyRow();
 				templGroup.RowInfo = modelGroupInfo;
 				templGroup.Values[dataset.GetColIndex("Caption")].Set(SolTr.Translate("Workflow Templates") + " " + templateCount.ToString() + "(" + templCountEstimation.ToString() + ")");
@@ -310,7 +311,7 @@ namespace ITPlanSolution
 							// counter counts workflow rows, not steps. The limit is checked per
 							// joined row, so steps of a workflow already added still attach until
 							// a new workflow would exceed it.
-							if (counter >= maxCount)
+							if (counter >= maxCount && (workflowGroup.Rows == null || workflowGroup.Rows.FindRowByReference(workflowsData[k].Reference) == null))
 							{
                                 //Now stop the reading
                                 warning = true;
