@@ -245,7 +245,7 @@ namespace ITPlanSolution
           // Project cost is always 60 percent of the operating cost, which lies between 0 and 10.
           Double proj = op * 0.6;
           AlfaObjectUpdateSql objUp = new AlfaObjectUpdateSql("OrgaUnit", ds[i].Reference);
-          objUp.Update = "Tmp_OperatingCost = " + op.ToString() + ", Tmp_ProjectCost = " + proj.ToString();
+          objUp.Update = "Tmp_OperatingCost = " + op.ToString(System.Globalization.CultureInfo.InvariantCulture) + ", Tmp_ProjectCost = " + proj.ToString(System.Globalization.CultureInfo.InvariantCulture);
           this.Cntx.ModelSource.ExecuteCommandSqlDirect(objUp, true);
         }
         
