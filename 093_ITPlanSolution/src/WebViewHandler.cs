@@ -113,7 +113,7 @@ namespace ITPlanSolution
                                    if (!String.IsNullOrEmpty(propStr))
                                         {
                                         show_link = true;
-                                        propStr = System.Uri.EscapeUriString(propStr); 
+                                        propStr = System.Uri.EscapeDataString(propStr); 
                                         
                                         // Placeholders whose property is empty are not replaced
                                         // and stay in the link text.
