@@ -480,8 +480,8 @@ namespace ITPlanSolution
             }
             try {
                 for (int i = 0; i < reportDef.FieldDefs.Count; i++) {
-                    // Trim is called on each field query, so a null query throws and ends this
-                    // loop.
+                    // Field definitions without a query, such as static text, are skipped.
+                    if (string.IsNullOrEmpty(reportDef.FieldDefs[i].Query)) continue;
                     AlfaTranslationScanner.ScanReportQuery(reportDef.FieldDefs[i].Query.Trim(), result, Cntx.ModelSource);
                 }
             }
