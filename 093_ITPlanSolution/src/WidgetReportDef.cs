@@ -52,7 +52,7 @@ namespace ITPlanSolution
     #region IAlfaXmlSerializable data
     public string XmlElementTag => XMLTAG;
 
-    public string XMLTAG = "AlfaWidgetManager.WidgetReportDefinitionTagName";
+    public string XMLTAG = "WidgetReportDef";
     #endregion IAlfaXmlSerializable data
 
     /// <summary>
