@@ -292,8 +292,8 @@ namespace ITPlanDesign
         ReportConnectionRule r = aSemObj as ReportConnectionRule;
         aNode.Tag = r;
         aNode.Text = r.ToString();
-        aNode.ImageKey = "ConnectionQuery";
-        aNode.SelectedImageKey = "ConnectionQuery";
+        aNode.ImageKey = "ConnectionRule";
+        aNode.SelectedImageKey = "ConnectionRule";
         return;
       }
 
@@ -1060,8 +1060,8 @@ namespace ITPlanDesign
           if (reader.Name.Equals("Query"))
           {
             ReportQueryDef newObj = new ReportQueryDef();
-            newObj.Name = queriesGr.Queries.GetUniqueName(newObj.Name);
             newObj.ReadXml(reader);
+            newObj.Name = queriesGr.Queries.GetUniqueName(newObj.Name);
             queriesGr.Queries.Add(newObj);
             BeginUpdate();
             CreateQueryNode(aNode, newObj, newObj);
