@@ -187,6 +187,7 @@ namespace ITPlanDesign
             }
             catch (Exception e)
             {
+                EndUpdate();
                 errors.Add(e.Message);
             }
             finally
