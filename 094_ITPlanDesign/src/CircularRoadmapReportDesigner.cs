@@ -238,7 +238,7 @@ namespace ITPlanDesign
 			SetNodeProperties(aNode, anObj);
 
 			// The tree order is connections query, item query, sector query, shell query.
-			CreateConnectionsQueryNode(aNode, report.ConnectionQuery, aSelObj);
+			CreateConnectionsQueryNode(aNode, anObj.ConnectionQuery, aSelObj);
 			CreateQueryNode(aNode, anObj.Query, aSelObj);
 			CreateQueryNode(aNode, anObj.SectorQuery, aSelObj);
 			CreateQueryNode(aNode, anObj.ShellQuery, aSelObj);
@@ -581,6 +581,8 @@ namespace ITPlanDesign
 						/* Так как атрибуты Name и ClassName нам не нужны */
 						newRep.Name = cachedRep.Name;
 
+						report = newRep;
+
 						BeginUpdate();
 						BuildReportNode(aNode, newRep, newRep);
 						EndUpdate();
@@ -618,7 +620,12 @@ namespace ITPlanDesign
 						/* Так как атрибут Name нам не нужен */
 						newPD.Name = cachedPD.Name;
 
-						cachedRep.Query = newPD;
+						if (cachedRep.SectorQuery == cachedPD)
+							cachedRep.SectorQuery = newPD;
+						else if (cachedRep.ShellQuery == cachedPD)
+							cachedRep.ShellQuery = newPD;
+						else
+							cachedRep.Query = newPD;
 
 						BeginUpdate();
 						BuildQueryNode(aNode, newPD, newPD);
