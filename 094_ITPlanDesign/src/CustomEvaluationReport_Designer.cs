@@ -913,6 +913,7 @@ namespace ITPlanDesign
 						repDef.ReadXml (reader);
                         // The pasted report keeps the current report's name.
                         repDef.Name = mainDef.Name;
+                        this.report = repDef;
 
 						this.BeginUpdate();
 
