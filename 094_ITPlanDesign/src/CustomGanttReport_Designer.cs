@@ -260,8 +260,8 @@ namespace ITPlanDesign
 				GanttReportConnection obj = aSemObj as GanttReportConnection;
 				aNode.Tag = obj;
 				aNode.Text = obj.ToDesignString();
-				aNode.ImageKey = "ConnectionQuery";
-				aNode.SelectedImageKey = "ConnectionQuery";
+				aNode.ImageKey = "Connection";
+				aNode.SelectedImageKey = "Connection";
 			}
 			else if( aSemObj is GanttReportConnectionQuery )
 			{
@@ -1530,6 +1530,7 @@ namespace ITPlanDesign
 						GanttReportDef newReport = new GanttReportDef();
 						newReport.ReadXml( reader );
 						newReport.Name = report.Name;
+						this.report = newReport;
 
 						BeginUpdate();
 
@@ -1713,8 +1714,10 @@ namespace ITPlanDesign
 				if( reader.NodeType == XmlNodeType.Element )
 				{
 					if( reader.Name == "GanttReportConnectionQuery" )
+					{
 						PasteInConnectionQueryImpl( reader, aNode );
-					return;
+						return;
+					}
 				}
 			}
 			AlfaGui.ShowWarning( Tr.Translate( "Clipboard does not contain a valid definition." ) );
