@@ -146,6 +146,7 @@ public TreeNodeCollection Nodes {
 				SelectedNode.EnsureVisible();
 			} 
 			catch (Exception ex) {
+				EndUpdate();
 				errors.Add(ex.Message);
 			}
 			finally {
@@ -450,6 +451,7 @@ public TreeNodeCollection Nodes {
 						GaugeReportDef report2 = new GaugeReportDef();
 						report2.ReadXml(reader);
 						report2.Name = report.Name;
+						this.report = report2;
 						
 						BeginUpdate();
 						// The pasted report is also passed as the selection target. Only query
