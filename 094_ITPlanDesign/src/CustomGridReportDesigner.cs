@@ -1859,6 +1859,7 @@ public class CustomGridReportDesigner : ReportDesignerBase
 				GridReportDef newReport = new GridReportDef();
 				newReport.ReadXml(reader);
 				newReport.Name = report.Name;
+				this.report = newReport;
 				BeginUpdate();
 				BuildReportNode(aNode, newReport, newReport);
 				EndUpdate();
