@@ -407,9 +407,27 @@ namespace ITPlanDesign
 			return position;
 		}
 
+		/// <summary>
+		/// A lane goes after the last lane child, ahead of any rules.
+		/// </summary>
+		private int GetInsertPosition(TreeNode aParentNode, LaneDef anObj)
+		{
+			int position = 0;
+			for(int i = aParentNode.Nodes.Count - 1; i >= 0; i--)
+			{
+				if(aParentNode.Nodes[i].Tag is LaneDef)
+				{
+					position = i + 1;
+					break;
+				}
+			}
+			return position;
+		}
+
 		private void CreateLaneNode(TreeNode aParentNode, LaneDef anObj, object aSelObj)
 		{
-			TreeNode node = aParentNode.Nodes.Add(anObj.Name);
+			int pos = GetInsertPosition(aParentNode, anObj);
+			TreeNode node = aParentNode.Nodes.Insert(pos, anObj.Name);
 			if(anObj == aSelObj)
 				SelectedNode = node;
 			BuildLaneNode(node, anObj, aSelObj);	
@@ -1410,8 +1428,8 @@ namespace ITPlanDesign
 
 
 		/// <summary>
-		/// A pasted sub-lane is copied into the lane's existing Node through Set, while the tree
-		/// node is rebuilt from the pasted object. A pasted query is appended to this sub-lane.
+		/// A pasted sub-lane is copied into the lane's existing Node through Set, and the tree
+		/// node is rebuilt from that Node. A pasted query is appended to this sub-lane.
 		/// </summary>
 		private void PasteInSubLaneNode(System.Xml.XmlReader reader, TreeNode aNode)
 		{
@@ -1431,7 +1449,7 @@ namespace ITPlanDesign
 						subLane.ReadXml(reader);
 						lane.Node.Set(subLane);
 						BeginUpdate();
-						BuildSubLaneNode(aNode, subLane, subLane);
+						BuildSubLaneNode(aNode, lane.Node, lane.Node);
 						EndUpdate();
 						SetPropertyGridObject(SelectedNode);
 						return;
@@ -1440,8 +1458,8 @@ namespace ITPlanDesign
 					else if(reader.Name == "Query")
 					{
 						ReportQueryDef query = new ReportQueryDef();
-						query.Name = obj.Queries.GetUniqueName(query.Name);
 						query.ReadXml(reader);
+						query.Name = obj.Queries.GetUniqueName(query.Name);
 						obj.Queries.Add(query);
 						BeginUpdate();
 						CreateQueryNode(aNode, query, query);
@@ -1477,7 +1495,7 @@ namespace ITPlanDesign
 						subLane.ReadXml(reader);
 						lane.Link.Set(subLane);
 						BeginUpdate();
-						BuildSubLaneNode(aNode, subLane, subLane);
+						BuildSubLaneNode(aNode, lane.Link, lane.Link);
 						EndUpdate();
 						SetPropertyGridObject(SelectedNode);
 						return;
@@ -1486,8 +1504,8 @@ namespace ITPlanDesign
 					else if(reader.Name == "Query")
 					{
 						ReportQueryDef query = new ReportQueryDef();
-						query.Name = obj.Queries.GetUniqueName(query.Name);
 						query.ReadXml(reader);
+						query.Name = obj.Queries.GetUniqueName(query.Name);
 						obj.Queries.Add(query);
 						BeginUpdate();
 						CreateQueryNode(aNode, query, query);
