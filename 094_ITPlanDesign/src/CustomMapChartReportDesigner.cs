@@ -467,6 +467,7 @@ namespace ITPlanDesign {
                     // The pasted definition takes the existing report's name, so pasting never
                     // renames the report.
                     newDef.Name = repDef.Name;
+                    report = newDef;
                     BeginUpdate();
                     BuildReportNode(aNode, newDef, newDef);
                     EndUpdate();
@@ -489,7 +490,9 @@ namespace ITPlanDesign {
                     newDef.ReadXml(reader);
                     // The pasted query keeps the target query's name, which keeps its tree label.
                     newDef.Name = query.Name;
-                    repDef.Query = newDef;
+                    if(query == repDef.MarkerQuery) repDef.MarkerQuery = newDef;
+                    else if(query == repDef.ConQuery) repDef.ConQuery = newDef;
+                    else repDef.Query = newDef;
                     BeginUpdate();
                     BuildQueryNode(aNode, newDef, newDef);
                     EndUpdate();
