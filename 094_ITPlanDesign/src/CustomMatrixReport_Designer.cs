@@ -640,7 +640,7 @@ namespace ITPlanDesign
 					if (destNode.Tag is CustomMatrixReport_Designer.SqlGroup)
 						e.Effect = ((e.KeyState & 8) > 0) ? DragDropEffects.Copy : DragDropEffects.Move;
 
-					if (destNode.Tag is ReportQueryDef && srcNode.Parent == destNode.Parent)
+					if (destNode.Tag is AlfaSqlStatement && srcNode.Parent == destNode.Parent)
 						e.Effect = DragDropEffects.Move;
 				}
 			}
@@ -756,7 +756,10 @@ namespace ITPlanDesign
 			// Only a group target takes the statement into its list. The tree is updated either
 			// way.
 			if (aDestNode.Tag is SqlGroup)
+			{
+				dstObj.Type = ((SqlGroup)aDestNode.Tag).Name;
 				((SqlGroup)aDestNode.Tag).Queries.Add(dstObj);
+			}
 			
 			BeginUpdate();
 			if (e.Effect == DragDropEffects.Move) 
@@ -949,6 +952,7 @@ namespace ITPlanDesign
 
 					ITPlanSolution.CustomMatrixReportDef orWiz = new ITPlanSolution.CustomMatrixReportDef();
 					orWiz.ReadXml(reader);
+					this.report = orWiz;
 
 					BeginUpdate();
 					BuildReportNode(aNode, orWiz, orWiz);
@@ -974,8 +978,9 @@ namespace ITPlanDesign
 				if ((reader.NodeType == System.Xml.XmlNodeType.Element) && (reader.Name == "SqlCommand"))
 				{
 					AlfaSqlStatement repQuery = new AlfaSqlStatement();
-					repQuery.Name = group.Queries.GetUniqueName(repQuery.Name);
 					repQuery.ReadXml(reader);
+					repQuery.Name = group.Queries.GetUniqueName(repQuery.Name);
+					repQuery.Type = group.Name;
 					
 					group.Queries.Add(repQuery);
 
