@@ -375,6 +375,7 @@ namespace ITPlanDesign
 			}
 			catch (Exception e)
 			{
+				EndUpdate();
 				errors.Add(e.Message);
 				return;
 			}
@@ -824,14 +825,22 @@ namespace ITPlanDesign
 			
 			// Any other drop makes an independent copy by serializing the query through a "Query"
 			// element. On the report node, the copy gets a name unique among its queries and is
-			// added to them.
+			// added to them, while a Move relocates the original query there instead.
 			qDefCopy = new ReportQueryDef();
 			XmlSerializableUtils.Copy(qDef, "Query", qDefCopy);
 			if (aDestNode.Tag is PortfolioReportDef)
 				qDefCopy.Name = ((PortfolioReportDef)aDestNode.Tag).Queries.GetUniqueName(qDefCopy.Name);
 			
 			if (aDestNode.Tag is PortfolioReportDef)
-				((PortfolioReportDef)aDestNode.Tag).Queries.Add(qDefCopy);
+			{
+				if (e.Effect == DragDropEffects.Move && aSrcNode.Parent != null && aSrcNode.Parent.Tag is PortfolioReportDef)
+				{
+					((PortfolioReportDef)aSrcNode.Parent.Tag).Queries.RemoveObject(qDef);
+					((PortfolioReportDef)aDestNode.Tag).Queries.Add(qDef);
+				}
+				else
+					((PortfolioReportDef)aDestNode.Tag).Queries.Add(qDefCopy);
+			}
 
 			BeginUpdate();
 
