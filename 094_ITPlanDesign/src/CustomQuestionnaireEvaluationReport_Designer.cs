@@ -665,6 +665,7 @@ namespace ITPlanDesign {
                     QuestionnaireEvaluationReportDef aReport = new QuestionnaireEvaluationReportDef();
                     aReport.ReadXml(reader);
                     aReport.Name = currentReport.Name;
+                    report = aReport;
 
                     BeginUpdate();
                     BuildReportNode(aNode, aReport, aReport);
