@@ -737,12 +737,12 @@ namespace ITPlanDesign
           else if (reader.Name == "Query")
           {
             ReportQueryDef newQu = new ReportQueryDef();
-            newQu.Name = rep.Queries.GetUniqueName(newQu.Name);
             newQu.ReadXml(reader);
+            newQu.Name = rep.Queries.GetUniqueName(newQu.Name);
             rep.Queries.Add(newQu);
 
             BeginUpdate();
-            CreateQueryNode(aNode, newQu, newQu);
+            CreateQueryNode(FindChildNode(aNode, rep.Queries), newQu, newQu);
             EndUpdate();
 
             SetPropertyGridObject(SelectedNode);
@@ -755,7 +755,7 @@ namespace ITPlanDesign
             rep.Defs.Add(def);
 
             BeginUpdate();
-            CreateDefNode(aNode, def, def);
+            CreateDefNode(FindChildNode(aNode, rep.Defs), def, def);
             EndUpdate();
 
             SetPropertyGridObject(SelectedNode);
@@ -767,6 +767,19 @@ namespace ITPlanDesign
       AlfaGui.ShowWarning(AlfaCore.Tr.Translate("Clipboard does not contain a valid definition."));
     }
 
+    private TreeNode FindChildNode(TreeNode aNode, object aTag)
+    {
+      foreach (TreeNode child in aNode.Nodes)
+      {
+        if (child.Tag == aTag)
+        {
+          return child;
+        }
+      }
+
+      return aNode;
+    }
+
     void PasteInQueriesGroup(XmlReader reader, TreeNode aNode)
     {
       DiagramListReportDef rep = GetCurrentReport(aNode);
@@ -776,8 +789,8 @@ namespace ITPlanDesign
         if (reader.NodeType == XmlNodeType.Element && reader.Name == "Query")
         {
           ReportQueryDef newQu = new ReportQueryDef();
-          newQu.Name = rep.Queries.GetUniqueName(newQu.Name);
           newQu.ReadXml(reader);
+          newQu.Name = rep.Queries.GetUniqueName(newQu.Name);
           rep.Queries.Add(newQu);
 
           BeginUpdate();
