@@ -922,6 +922,8 @@ namespace ITPlanDesign
 					}
 					view.Queries.RemoveObject(query);
 					break;
+				default:
+					return;
 			}
 
 			this.DeleteOneNode(node);
