@@ -868,6 +868,7 @@ namespace ITPlanDesign
 							DynamicLaneReportDef n = new DynamicLaneReportDef();
 							n.ReadXml( reader );
 							n.Name = obj.Name;
+							report = n;
 							BeginUpdate();
 							// The replaced report keeps the current name.
 							BuildReportNode( aNode, n, n );
