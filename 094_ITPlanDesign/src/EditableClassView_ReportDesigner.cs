@@ -443,7 +443,7 @@ namespace ITPlanDesign
             ListBox.ObjectCollection items = lbSortBy.Items;
             // Ascending order matters for the same reason. With {1,2} selected, 1 swaps with 0 and
             // then 2 swaps with 1, so the selected block moves up as one.
-            foreach (int index in selectedIndexes.Cast<int>().Where(index => index > 0)) //Selected indexes are in ascending order. The first one to do is the first unselected attr, that is: index-1
+            foreach (int index in selectedIndexes.Cast<int>().Where(index => index > 0).ToArray()) //Selected indexes are in ascending order. The first one to do is the first unselected attr, that is: index-1
             {
                 object tmp = items[index - 1];
                 items[index - 1] = items[index];
