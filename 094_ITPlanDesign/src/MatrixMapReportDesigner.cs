@@ -288,8 +288,8 @@ namespace ITPlanDesign
 				ITPlanSolution.ReportConnectionRule connectionRule = (ITPlanSolution.ReportConnectionRule)aSemObj;
 				aNode.Tag = connectionRule;
 				aNode.Text = connectionRule.ToString();
-				aNode.ImageKey = "ConnectionQuery";
-				aNode.SelectedImageKey = "ConnectionQuery";
+				aNode.ImageKey = "ConnectionRule";
+				aNode.SelectedImageKey = "ConnectionRule";
 			}
 			else if ( aSemObj is ITPlanSolution.ReportIndicatorRule )
 			{
@@ -380,8 +380,8 @@ namespace ITPlanDesign
 		}
 
 		/// <summary>
-		/// Only group and connection rule nodes count here. With children Rows,Columns,Cells,C1,I1
-		/// and no connection rule yet, this returns 3, so the node lands directly after Cells.
+		/// Group and all rule nodes count here. With children Rows,Columns,Cells,C1,I1
+		/// and no connection rule yet, this returns 5, so the node lands after I1.
 		/// </summary>
 		int GetInsertPosition( TreeNode aParentNode, ITPlanSolution.ReportConnectionRule anObj )
 		{
@@ -390,6 +390,8 @@ namespace ITPlanDesign
 			{
 				TreeNode node = aParentNode.Nodes[i];
 				if ( node.Tag is ITPlanSolution.CustomMatrixReportDef.SqlGroup || 
+					 node.Tag is ITPlanSolution.ReportColorRule ||
+					 node.Tag is ITPlanSolution.ReportIndicatorRule ||
 					 node.Tag is ITPlanSolution.ReportConnectionRule )
 				{
 					result = i + 1;
@@ -1239,6 +1241,7 @@ namespace ITPlanDesign
 						ITPlanSolution.MatrixDiagramReportDef newReport = new ITPlanSolution.MatrixDiagramReportDef(ms);
 						newReport.ReadXml( reader );
 						newReport.Name = report.Name;
+						this.report = newReport;
 						BeginUpdate();
 						BuildReportNode( aNode, newReport, newReport );
 						EndUpdate();
@@ -1298,8 +1301,8 @@ namespace ITPlanDesign
 				if ( reader.NodeType == XmlNodeType.Element && reader.Name == "Query")
 				{
 					ReportQueryDef newReportQuery = new ReportQueryDef();
-					newReportQuery.Name = queryGroup.Queries.GetUniqueName(newReportQuery.Name);
 					newReportQuery.ReadXml( reader );
+					newReportQuery.Name = queryGroup.Queries.GetUniqueName(newReportQuery.Name);
 
 					queryGroup.Queries.Add( newReportQuery );
 					BeginUpdate();
