@@ -177,6 +177,7 @@ namespace ITPlanDesign {
                 }
                 SelectedNode.EnsureVisible();
             } catch (Exception e) {
+                EndUpdate();
                 errors.Add(e.Message);
             } finally {
                 this.Cursor = Cursors.Default;
@@ -609,6 +610,7 @@ namespace ITPlanDesign {
                         NodeArcReportDef def = new NodeArcReportDef();
                         def.ReadXml(reader);
                         def.Name = oldDef.Name;
+                        this.report = def;
                         BeginUpdate();
                         BuildReportNode(aNode, def, def);
                         EndUpdate();
@@ -647,7 +649,11 @@ namespace ITPlanDesign {
                     // The pasted query keeps the old name, because labels and images are chosen
                     // only for "AQ" and "NQ" and any other name throws.
                     qd.Name = qDef.Name;
-                    this.report.NodeQuery = qd;
+                    if (qDef == this.report.ArcQuery) {
+                        this.report.ArcQuery = qd;
+                    } else {
+                        this.report.NodeQuery = qd;
+                    }
                     BeginUpdate();
                     BuildQueryNode(aNode, qd);
                     EndUpdate();
