@@ -139,6 +139,8 @@ namespace ITPlanDesign {
         // Exceptions are collected in errors instead of propagating, so a bad definition leaves a
         // partial tree rather than failing the dialog.
         errors.Add(exc.Message);
+        EndUpdate();
+        AlfaGui.ShowWarning(exc.Message);
       }
       finally {
         // The cursor is reset to Default here, also after a failure.
@@ -366,6 +368,7 @@ namespace ITPlanDesign {
       }
       catch (Exception exc) {
         AlfaGui.ShowWarning(exc.Message);
+        return;
       }
       finally {
         if (wr!=null) wr.Close();
