@@ -79,7 +79,7 @@ namespace ITPlanDesign
       // An empty index means the report has no template help, so form help opens nothing.
       if (helpIndexFile == "")
         return;
-      string helpName = ms.GetExpandHelpFile();
+      string helpName = helpIndexFile;
       OpenDesignHelp(helpName);
     }
     private void ShowPropertyGridHelp(object sender, HelpEventArgs args)
