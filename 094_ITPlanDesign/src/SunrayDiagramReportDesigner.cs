@@ -157,6 +157,7 @@ namespace ITPlanDesign
             }
             catch (Exception e)
             {
+                this.EndUpdate();
                 errors.Add(e.Message);
             }
             finally
@@ -400,6 +401,7 @@ namespace ITPlanDesign
 			catch (Exception e)
 			{
 				AlfaGui.ShowWarning(e.Message);
+				return;
 			}
 			finally
 			{ 
