@@ -587,6 +587,8 @@ namespace ITPlanDesign
 						}
 						var rdo = new ITPlanSolution.TechnologyAdoptionPhaseDiagramReportDef ();
 						rdo.ReadXml (reader);
+						_reportDef = rdo;
+						_curveDesigner.OnReplaceCurves (rdo.CurveDefs);
 						BeginUpdate ();
 						BuildReportNode (aNode, rdo, rdo);
 						EndUpdate ();
@@ -1099,7 +1101,7 @@ namespace ITPlanDesign
 				int index = PointIndexAt(e.X, e.Y);
 				if (_currentOperation == Operation.RemovingPoint)
 				{
-					if (index < 0)
+					if (index < 0 || index >= _curves[_activeCurveIndex].Count - 2)
 					{
 						return;
 					}
@@ -1207,6 +1209,21 @@ namespace ITPlanDesign
 				SetButtonsEnabledStatus();
 			}
 
+			/// <summary>
+			/// A pasted report brings its own curve list. The last curve becomes active, as on
+			/// construction, and the screen curves are rebuilt from the new list on the next paint.
+			/// </summary>
+			internal void OnReplaceCurves(List<ITPlanSolution.TechnologyAdoptionPhaseDiagramReportDef.CurveDef> aCurves)
+			{
+				_sourceCurves = aCurves;
+				_curves.Clear();
+				bInitialized = false;
+				_activeCurveIndex = _sourceCurves.Count - 1;
+				InitCurveSelector();
+				SetButtonsEnabledStatus();
+				_designPanel.Invalidate(paintRect);
+			}
+
 			internal void OnChangeCurve(ITPlanSolution.TechnologyAdoptionPhaseDiagramReportDef.CurveDef aCurve)
             {
 				InitCurveSelector();
@@ -1215,6 +1232,7 @@ namespace ITPlanDesign
 				{
 					return;
 				}
+				bInitialized = false;
 				_designPanel.Invalidate(paintRect);
 			}
 
@@ -1222,13 +1240,13 @@ namespace ITPlanDesign
 			{
 				// This runs after the caller has removed the curve from the source list, so
 				// InitCurveSelector below lists only the remaining curves.
-				if (_activeCurveIndex <= aDeletedCurveIndex)
+				if (_activeCurveIndex > aDeletedCurveIndex)
 				{
-					_activeCurveIndex = Math.Max(_activeCurveIndex - 1, 0);
+					_activeCurveIndex = _activeCurveIndex - 1;
 				}
 				else
 				{
-					_activeCurveIndex = Math.Min(_activeCurveIndex, _curves.Count - 1);
+					_activeCurveIndex = Math.Min(_activeCurveIndex, _sourceCurves.Count - 1);
 				}
 				InitCurveSelector();
 				SetButtonsEnabledStatus();
