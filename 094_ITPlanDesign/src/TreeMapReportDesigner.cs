@@ -1123,6 +1123,16 @@ namespace ITPlanDesign
                 }
 			} else 
             {
+                NameableObjectArray dstArr = null;
+                if (IsRootQueriesNode(aDestNode))
+                {
+                    dstArr = rpt.RootQueries;
+                }
+                else if (aDestNode.Tag is ReportClassEntry)
+                {
+                    dstArr = ((ReportClassEntry) aDestNode.Tag).Queries;
+                }
+                if (dstArr == null) { return; }
 			    // Ask the used whether the user wants to copy/move the query.
                 if (e.Effect == System.Windows.Forms.DragDropEffects.Move)
                 {
@@ -1139,13 +1149,13 @@ namespace ITPlanDesign
                 } else
                 {
                     // The copy is built through XML under the element name Query and gets a name
-                    // not yet used in refObj.
+                    // not yet used in dstArr.
                     dstObj = new ReportQueryDef();
                     XmlSerializableUtils.Copy(srcObj, "Query", dstObj);
-                    dstObj.Name = refObj.GetUniqueName(dstObj.Name);
+                    dstObj.Name = dstArr.GetUniqueName(dstObj.Name);
                 }
                 // Insert query at new location
-                refObj.Add(dstObj);
+                dstArr.Add(dstObj);
                 BeginUpdate();
 
                 if (e.Effect == System.Windows.Forms.DragDropEffects.Move)
@@ -1354,6 +1364,7 @@ namespace ITPlanDesign
 						TreeMapReportDef newRep = new TreeMapReportDef();
 						newRep.ReadXml(reader);
 						newRep.Name = rep.Name;
+						report = newRep;
 						BeginUpdate();
 						BuildReportNode(aNode, newRep, newRep);
 						EndUpdate();
