@@ -292,8 +292,9 @@ namespace FenmeTo
             {
                 // A change of "Type" can alter the report's structure, so the whole report branch
                 // is rebuilt from the root node rather than only the changed node.
-                BuildReportNode(SelectedNode, rep, rep);
-                PrepareTreeUpdate(node, rep);
+                AlfaExplNode repNode = GetCurrentTypeNode(node, typeof(AspectIndicatorsReportDef));
+                BuildReportNode(repNode, rep, rep);
+                PrepareTreeUpdate(repNode, rep);
             }
             else if (e.Property.Name == "Name" ||
                 e.Property.Name == "ClassName")
