@@ -740,6 +740,7 @@ namespace FenmeTo
         /// The Stacked option is available only for Areas charts. It is disabled for a blank or
         /// unparseable BGType, because the catch leaves Enabled false.
         /// </summary>
+        [AlfaMethod("EditorHandler", "OnGetControlData")]
         void OnGetStacked(IAlfaView aView, IAlfaControl aCtrl)
         {
             aCtrl.Enabled = false;
