@@ -683,10 +683,12 @@ namespace FenmeTo
                         {
                             showName = Tr.TranslateMM(prop.ShowName) + prop.MeasurmentUnitDisplay;
                         }
-                        // An empty display name adds no show entry while the value is still added,
-                        // so the value and show lists can differ in length.
+                        // An empty display name falls back to the translated raw column name, so
+                        // the value and show lists stay the same length.
                         if (!String.IsNullOrEmpty(showName))
                             showList.Add(showName);
+                        else
+                            showList.Add(Tr.TranslateMM(collection[idx]));
                     }
                     else
                     {
