@@ -281,6 +281,7 @@ namespace FenmeTo {
           CircularRoadmapReportDef report = new CircularRoadmapReportDef();
           report.ReadXml(reader);
           report.Name = oldReport.Name;
+          this.report = report;
           BuildReportNode(aNode, report, report);
           PrepareTreeUpdate(aNode, report);
           return;
