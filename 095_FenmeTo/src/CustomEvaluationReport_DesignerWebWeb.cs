@@ -279,8 +279,8 @@ namespace FenmeTo {
 						// The pasted report keeps the current report's name.
 						newReport.Name = curReport.Name;
 
-						// The tree shows the pasted report, but the report field and the root
-						// node's link to the report are left as they were.
+						// The pasted report becomes the edited report, and the tree shows it.
+						report = newReport;
 						BuildReportNode(aNode, newReport, newReport);
 						PrepareTreeUpdate(aNode, newReport);
 						return;
