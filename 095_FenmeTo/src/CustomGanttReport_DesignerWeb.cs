@@ -729,9 +729,9 @@ namespace FenmeTo
                         report.ReadXml(reader);
                         report.Name = anObj.Name;
 
-                        // The pasted report is only used to rebuild the nodes. The tree's tag then
-                        // points at it, while the designer's report field still holds the old
-                        // object.
+                        // The pasted report is used to rebuild the nodes. The tree's tag and the
+                        // designer's report field both point at it.
+                        this.report = report;
                         BuildReportNode(aNode, report, report);
                         PrepareTreeUpdate(aNode, report);
                         return;
@@ -871,7 +871,7 @@ namespace FenmeTo
         }
 
         /// <summary>
-        /// Only an element named "Connection" is read as a query here.
+        /// Only an element named "GanttReportConnectionQuery" is read as a query here.
         /// </summary>
         private void PasteInConnectionQuery(XmlReader reader, AlfaExplNode aNode)
         {
@@ -879,7 +879,7 @@ namespace FenmeTo
             {
                 if(reader.NodeType == XmlNodeType.Element)
                 {
-                    if(reader.Name == "Connection")
+                    if(reader.Name == "GanttReportConnectionQuery")
                     {
                         PasteInConnectionQueryImpl(reader, aNode);
                         return;
@@ -962,8 +962,8 @@ namespace FenmeTo
         }
 
         /// <summary>
-        /// Removes the selected object from its owning collection, then removes its node. The
-        /// connection query has no branch here, so deleting it removes only the node.
+        /// Removes the selected object from its owning collection, then removes its node. Deleting
+        /// the connection query clears it from the report.
         /// </summary>
         protected override void CmDelete(PresentationEvent ev)
         {
@@ -989,6 +989,10 @@ namespace FenmeTo
             {
                 GanttReportMilestone milestone = (GanttReportMilestone)node.Tag;
                 ((GanttReportItem)node.Parent.Tag).Milestones.RemoveObject(milestone);
+            }
+            else if(node.Tag is GanttReportConnectionQuery)
+            {
+                report.ConnectionQuery = null;
             }
             else if(node.Tag is ReportColorRule)
             {
