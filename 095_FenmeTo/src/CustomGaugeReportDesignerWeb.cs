@@ -304,6 +304,7 @@ namespace FenmeTo
                     // The pasted report takes the current report's name, so pasting changes only
                     // the content, never the node's title.
                     obj.Name = parObj.Name;
+                    report = obj;
                     BuildReportNode(aNode, obj, obj);
 
                     PrepareTreeUpdate(aNode, obj);
