@@ -804,6 +804,7 @@ namespace FenmeTo
 						// Pasting a whole report keeps the current report name, while every cell
 						// and item comes from the clipboard.
 						newReport.Name = report.Name;
+						this.report = newReport;
 
 						BuildReportNode(aNode, newReport, newReport);
 
