@@ -670,8 +670,9 @@ namespace FenmeTo
 						LaneReportDef o = new LaneReportDef();
 						o.ReadXml(reader);
 						// The pasted definition keeps the current report name. The new object is
-						// passed only to the tree and is not assigned to the report field.
+						// assigned to the report field and passed to the tree.
 						o.Name = rep.Name;
+						report = o;
 						BuildReportNode(aNode, o, o);
 						PrepareTreeUpdate(aNode, o);
 						return;
@@ -771,20 +772,20 @@ namespace FenmeTo
 						SubLaneNodeDef d = new SubLaneNodeDef();
 						d.ReadXml(reader);
 						// Set copies the pasted definition into the lane's existing Node sub-lane.
-						// The tree is rebuilt from the pasted object.
+						// The tree is rebuilt from the lane's Node sub-lane.
 						lane.Node.Set(d);
 
-						BuildSubLaneNode(aNode, d, d);
-						PrepareTreeUpdate(aNode, d);
+						BuildSubLaneNode(aNode, lane.Node, lane.Node);
+						PrepareTreeUpdate(aNode, lane.Node);
 						return;
 					}
 					else if (reader.Name == "Query")
 					{
 						ReportQueryDef d = new ReportQueryDef();
-						// The unique name is worked out before ReadXml runs, so the name read from
-						// the XML can replace it.
-						d.Name = queryHost.Queries.GetUniqueName(d.Name);
+						// The unique name is worked out after ReadXml runs, so it replaces the
+						// name read from the XML.
 						d.ReadXml(reader);
+						d.Name = queryHost.Queries.GetUniqueName(d.Name);
 						queryHost.Queries.Add(d);
 
 						CreateQueryNode(aNode, d, d);
@@ -819,15 +820,15 @@ namespace FenmeTo
 						d.ReadXml(reader);
 						lane.Link.Set(d);
 
-						BuildSubLaneNode(aNode, d, d);
-						PrepareTreeUpdate(aNode, d);
+						BuildSubLaneNode(aNode, lane.Link, lane.Link);
+						PrepareTreeUpdate(aNode, lane.Link);
 						return;
 					}
 					else if (reader.Name == "Query")
 					{
 						ReportQueryDef d = new ReportQueryDef();
-						d.Name = queryHost.Queries.GetUniqueName(d.Name);
 						d.ReadXml(reader);
+						d.Name = queryHost.Queries.GetUniqueName(d.Name);
 						queryHost.Queries.Add(d);
 
 						CreateQueryNode(aNode, d, d);
