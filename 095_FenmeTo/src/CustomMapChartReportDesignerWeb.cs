@@ -314,6 +314,7 @@ namespace FenmeTo
           // The pasted report keeps the current name, which OnEnterView took from the report being
           // designed.
           newObj.Name = obj.Name;
+          report = newObj;
           // Passing newObj as the selected object lets the rebuilt tree select the pasted report.
           BuildReportNode(aNode, newObj, newObj);
           PrepareTreeUpdate(aNode, newObj);
