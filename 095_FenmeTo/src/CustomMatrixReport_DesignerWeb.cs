@@ -270,7 +270,7 @@ namespace FenmeTo
 			{
 				SqlGroup grp = (SqlGroup)aSemObj;
 				aNode.Tag = grp;
-				aNode.Text = grp.Name;
+				aNode.Text = grp.Caption;
 				aNode.Picture = "RDItem";
 				aNode.HasMenu = true;
 			}
@@ -496,10 +496,10 @@ namespace FenmeTo
 					{
 						AlfaSqlStatement newqry = new AlfaSqlStatement();
 
+						newqry.ReadXml(reader);
+
 						//Create a new name
 						newqry.Name = grp.Queries.GetUniqueName(newqry.Name);
-
-						newqry.ReadXml(reader);
 
 						grp.Queries.Add(newqry);
 						CreateQueryNode(aNode, newqry, newqry);
