@@ -197,8 +197,10 @@ namespace FenmeTo
                     {
                         CustomPivotTableDef newrpt = new CustomPivotTableDef();
                         newrpt.ReadXml(reader);
-                        // Only the node is rebound to the new object. The report field that
-                        // OnExitView saves stays the object loaded on entry.
+                        // The node and the report field that OnExitView saves are rebound to
+                        // the new object.
+                        report = newrpt;
+                        alfaReport.Tag = report;
                         BuildReportNode(aNode, newrpt, newrpt);
                         PrepareTreeUpdate(aNode, newrpt);
                         return;
