@@ -406,6 +406,7 @@ namespace FenmeTo
 				PortfolioReportDef newReport = new PortfolioReportDef ();
 				newReport.ReadXml (reader);
 				newReport.Name = report.Name;
+				this.report = newReport;
 				BuildReportNode (aNode, newReport, newReport);
 				PrepareTreeUpdate (aNode, newReport);
 				break;
