@@ -5,6 +5,7 @@ using PrideRen;
 using PrideRen.Expand;
 using ITPlanSolution;
 using System;
+using System.Text.RegularExpressions;
 using System.Xml;
 
 namespace FenmeTo
@@ -167,7 +168,7 @@ namespace FenmeTo
                     {
                         AlfaProperty aProperty = aProperties[itemIndex];
                         // Отброшенные свойства не попадают в список
-                        if (strAllowedProperties.Contains(aProperty.Name))
+                        if (IsNameInList(strAllowedProperties, aProperty.Name))
                         {
                             // Отсееваем свойства классов (кроме отдельных типов)
                             if ((aProperty.Type == AlfaValueType.Boolean)
@@ -192,6 +193,14 @@ namespace FenmeTo
                 }
             }
         }
+        /// <summary>
+        /// Checks that aName occurs in aList as a whole name, not as part of a longer one.
+        /// </summary>
+        private static bool IsNameInList(string aList, string aName)
+        {
+            return Array.IndexOf(Regex.Split(aList, @"[^\w]+"), aName) >= 0;
+        }
+
         /// <summary>
         /// Обновить дерево на основе ReportDef
         /// </summary>
@@ -438,9 +447,9 @@ namespace FenmeTo
                         tmp.ReadXml(reader);
                         // The pasted report keeps the current report name.
                         tmp.Name = gr.Name;
-                        // Only the tree is rebuilt from tmp; the report field and the node's
-                        // parent data are not replaced here.
+                        // The tree is rebuilt from tmp and tmp becomes the edited report.
                         BuildReportNode(aNode, tmp, tmp);
+                        report = tmp;
                         PrepareTreeUpdate(aNode, tmp);
                         // Only the first matching element is taken; the rest of the buffer is
                         // ignored.
