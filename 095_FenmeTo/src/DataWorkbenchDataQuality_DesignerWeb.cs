@@ -152,9 +152,9 @@ namespace FenmeTo
             }
             catch (Exception ex)
             {
-                // Failures here are only logged, not shown in the view's error state, so the
-                // control may stay unfilled without any message.
+                // Failures here are logged and shown in the view's error state.
                 ex.AlfaDebug("OnGetDataQualityGroup");
+                aView.ErrorState.Set(ex, AppError.Error);
             }
 
         }
