@@ -133,7 +133,8 @@ public class DiagramListReportDesignerWeb : WebReportDesignerBase
     CePaste(miPasteItem);
 
     //delete
-    if (!(aNode.Tag is DiagramListReportDef) && !(aNode.Tag is ReportQueryDefArray))
+    if (!(aNode.Tag is DiagramListReportDef) && !(aNode.Tag is ReportQueryDefArray) &&
+        !(aNode.Tag is List<DiagramDefInfo>))
     {
       WebDesignerMenuItem miDeleteItem = aMenu.CreateDeleteItem();
       CeDelete(miDeleteItem);
