@@ -66,13 +66,28 @@ namespace FenmeTo
 				
 				// Only the first selected row is used. With nothing selected, an empty name is
 				// written back.
-				for( int i = 0; i < dsValues.Count; i++ )
+				bool found = false;
+				for( int i = 0; i < dsValues.Count && !found; i++ )
 				{
 					if( dsValues[ i ].IsSelected )
 					{
 						val  = dsValues.GetString( i, "QualifiedName" );
 						caption = dsValues.GetString( i, "Caption" );
 						break;
+					}
+					
+					if( dsValues[ i ].Rows != null )
+					{
+						foreach( var subrow in dsValues[ i ].Rows )
+						{
+							if( subrow.IsSelected )
+							{
+								val = subrow.GetString( dsValues.GetColIndex( "QualifiedName" ) );
+								caption = subrow.GetString( dsValues.GetColIndex( "Caption" ) );
+								found = true;
+								break;
+							}
+						}
 					}
 				}
 				
