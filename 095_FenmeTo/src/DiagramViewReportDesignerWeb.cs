@@ -299,9 +299,10 @@ namespace FenmeTo
             BuildReportNode(reportRoot, report, aSelObj);
             // Set the on demand node icon to expanded
             reportRoot.IsExpanded = true;
-            // The root is selected after BuildReportNode. Any selection made for aSelObj during
-            // the build is replaced here.
-            SelectNode(reportRoot);
+            // The root is selected after BuildReportNode unless a node for aSelObj was selected
+            // during the build.
+            if (SelectedNode == null || SelectedNode.Tag != aSelObj)
+               SelectNode(reportRoot);
          }
          catch (Exception e)
          {
