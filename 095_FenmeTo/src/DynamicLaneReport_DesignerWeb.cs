@@ -244,9 +244,10 @@ namespace FenmeTo
 
                 reportRoot.IsExpanded = true;
 
-                // The root is selected last, after BuildReportNode may have selected aSelObj, so
-                // the root always ends up as the selected node.
-                SelectNode(reportRoot);
+                // The root is selected last, unless BuildReportNode has already selected the node
+                // for aSelObj.
+                if (SelectedNode == null || SelectedNode.Tag != aSelObj)
+                    SelectNode(reportRoot);
             }
             catch (Exception ex)
             {
@@ -533,6 +534,7 @@ namespace FenmeTo
                     nd.ReadXml(reader);
                     // The pasted report keeps the current report name, matching OnEnterView.
                     nd.Name = rd.Name;
+                    report = nd;
                     BuildReportNode(aNode, nd, nd);
                     PrepareTreeUpdate(aNode, nd);
                     return;
