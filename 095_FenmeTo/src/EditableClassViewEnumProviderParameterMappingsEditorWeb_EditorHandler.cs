@@ -55,7 +55,7 @@ namespace FenmeTo
 		[AlfaMethod( "EditorHandler", "OnExitView" )]
 		public void OnExitView( IAlfaView aView, Boolean bRes )
 		{
-			if( !bRes )
+			if( !bRes || maps == null )
 				return;
 			
 			// Existing mappings are cleared before the empty check, so confirming an empty grid
