@@ -156,7 +156,7 @@ namespace FenmeTo {
 			int nVal = aTargetView.BaseInstance.GetIntValue("NumberOfFrozenColumns").Datum;
 			// A stored value outside the list range leaves the combo with no selection instead of
 			// failing.
-			if (nVal >= 0 && nVal <= columnDataSet.Count) {
+			if (nVal >= 0 && nVal < columnDataSet.Count) {
 				columnDataSet.Select(nVal);
 			}
 		}
@@ -447,7 +447,7 @@ namespace FenmeTo {
 			// Entries at the last index are skipped so that index + 1 stays in range.
 			int firstUnMovableIndex = sortBy.Count - 1;
 			// The ones with last index cannot be moved down further, so exclude them.
-			foreach (int index in selectedIndexes.Cast<int>().Where(index => index < firstUnMovableIndex)) {
+			foreach (int index in selectedIndexes.Cast<int>().Where(index => index < firstUnMovableIndex).OrderByDescending(index => index)) {
 				EditableClassViewFieldIdDef temp = sortBy[index + 1];
 				sortBy[index + 1] = sortBy[index];
 				sortBy[index] = temp;
