@@ -116,7 +116,7 @@ namespace FenmeTo
                 // "Unset All".
                 newRow.Tag = true;
                 var newRow2 = correctTypesData.AddEmptyRow();
-                newRow2[colId].Set(new AlfaStrValue("Unset All", SolTr.Translate("Deselect All")));
+                newRow2[colId].Set(new AlfaStrValue("Unset All", SolTr.Translate("Unset All")));
                 newRow2.Tag = false;
                 aCtrl.DataSet = correctTypesData;
             }
