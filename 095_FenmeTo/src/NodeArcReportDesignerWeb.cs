@@ -409,9 +409,10 @@ namespace FenmeTo
           {
             NodeArcReportDef lNewReport = new NodeArcReportDef();
             lNewReport.ReadXml(reader);
-            // The pasted report is built into the tree but is not assigned to the report field.
+            // The pasted report is built into the tree and assigned to the report field.
             // OnExitView saves that field.
             lNewReport.Name = lReport.Name;
+            report = lNewReport;
             BuildReportNode(aNode, lNewReport, lNewReport);
             PrepareTreeUpdate(aNode, lNewReport);
             break;
@@ -501,9 +502,8 @@ namespace FenmeTo
       if (dTree.SelectedNode == null)
         return;
 
-      // The selected node becomes the parent even when it is a query or rule rather than the
-      // report root.
-      AlfaExplNode lParentNode = dTree.SelectedNode;
+      // The report root is always the parent, whichever node is selected.
+      AlfaExplNode lParentNode = reportRoot;
       ReportIndicatorRule lIndicatorRule = new ReportIndicatorRule();
       lIndicatorRule.Name = report.IndicatorRules.GetUniqueName("Indicator Rule");
       report.IndicatorRules.Add(lIndicatorRule);
