@@ -26,7 +26,10 @@ namespace FenmeTo
 				baseObj = (AlfaObjDescriptor)grid.SelectedObject;
 				currentMember = grid.CurrentMember;
 				
-				nvCollection = currentMember.GetValue( baseObj ) as AlfaNameValueCollection;
+				object value = currentMember.GetValue( baseObj );
+				nvCollection = value as AlfaNameValueCollection;
+				if( value == null )
+					nvCollection = new AlfaNameValueCollection();
 				
 				CreateCollectionDataSet();
 			}
