@@ -113,9 +113,10 @@ namespace FenmeTo
 				reportRoot.Tag = report;
 				BuildReportNode(reportRoot, report, aSelObj);
 				reportRoot.IsExpanded = true;
-				// The report root is selected last. Any earlier selection of the matching query
-				// node inside BuildReportNode is replaced by it.
-				SelectNode(reportRoot);
+				// The report root is selected unless the matching query node was already selected
+				// inside BuildReportNode.
+				if (aSelObj == null || aSelObj != report.Query)
+					SelectNode(reportRoot);
 			}
 			catch (Exception e)
 			{
@@ -249,9 +250,9 @@ namespace FenmeTo
 					RefApiObjectReportDef newRepDef = new RefApiObjectReportDef();
 					newRepDef.ReadXml(reader);
 					// The pasted definition keeps the current report's name. The node tag and text
-					// point to the new object, but the report field used on exit is not replaced
-					// here.
+					// point to the new object, and the report field used on exit is replaced too.
 					newRepDef.Name = repDef.Name;
+					report = newRepDef;
 
 					BuildReportNode(aNode, newRepDef, newRepDef);
 					PrepareTreeUpdate(aNode, newRepDef);
