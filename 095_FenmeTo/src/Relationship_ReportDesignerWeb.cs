@@ -226,7 +226,7 @@ namespace FenmeTo
                     {
                         AlfaDataSetRow aRow = dSet.AddEmptyRow();
                         aRow[0].Set(aClassArr[i]);
-                        if (aClassArr[i].Equals(strFromClassName))
+                        if (aClassArr[i].Name.Equals(strFromClassName))
                         {
                             aRow.IsSelected = true;
                         }
