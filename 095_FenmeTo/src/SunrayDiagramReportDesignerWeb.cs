@@ -277,6 +277,7 @@ namespace FenmeTo
 					// The pasted report keeps the current report's name, so the name stored in the
 					// clipboard XML is never applied.
 					r.Name = r0.Name;
+					report = r;
 
 					BuildReportNode(aNode, r, r);
 					PrepareTreeUpdate(aNode, r);
