@@ -360,7 +360,7 @@ namespace FenmeTo
             CreateQueryNode(aNode, anObj.HShellQueryDef, aSelObj);
             CreateQueryNode(aNode, anObj.PointsQuery, aSelObj);
 
-            foreach (var curveDef in _reportDef.CurveDefs)
+            foreach (var curveDef in anObj.CurveDefs)
             {
                 CreateCurveNode(aNode, curveDef, aSelObj);
             }
@@ -545,6 +545,7 @@ namespace FenmeTo
                     {
                         var newDef = new TechnologyAdoptionPhaseDiagramReportDef();
                         newDef.ReadXml(reader);
+                        _reportDef = newDef;
                         BuildReportNode(aNode, newDef, newDef);
                         PrepareTreeUpdate(aNode, newDef);
                         break;
@@ -553,6 +554,7 @@ namespace FenmeTo
                     {
                         var newCurveDef = new TechnologyAdoptionPhaseDiagramReportDef.CurveDef();
                         newCurveDef.ReadXml(reader);
+                        _reportDef.CurveDefs.Add(newCurveDef);
                         CreateCurveNode(aNode, newCurveDef, newCurveDef);
                         SetPropertyGridObject(SelectedNode);
                         break;
