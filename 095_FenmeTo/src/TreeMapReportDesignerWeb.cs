@@ -260,13 +260,14 @@ namespace FenmeTo
 
                 (dTree.Explorer.RootNode as AlfaExplNode).ClearNodes();
                 // The tree is fully rebuilt under a new report node each time. aSelObj chooses
-                // which node ends up selected, and SelectNode(reportRoot) at the end runs last.
+                // which node ends up selected; the report node is selected only when none was.
                 reportRoot = dTree.Explorer.RootNode.CreateNode("") as AlfaExplNode;
                 reportRoot.Tag = report;
                 BuildReportNode(reportRoot, report, aSelObj);
                 reportRoot.IsExpanded = true;
 
-                SelectNode(reportRoot);
+                if (SelectedNode == null || SelectedNode.Tag != aSelObj)
+                    SelectNode(reportRoot);
             }
             catch (Exception e)
             {
@@ -745,10 +746,11 @@ namespace FenmeTo
                             return;
                         }
                         // The replacement takes the current report's name, so the saved view name
-                        // stays in step. The node is rebuilt from the new object, but the report
-                        // field still holds the earlier instance.
+                        // stays in step. The node is rebuilt from the new object, and the report
+                        // field is set to it.
                         newReport.ReadXml(reader);
                         newReport.Name = report.Name;
+                        this.report = newReport;
                         BuildReportNode(aNode, newReport, newReport);
                         PrepareTreeUpdate(aNode, newReport);
                         return;
