@@ -25,7 +25,7 @@ namespace FenmeTo
         /// </summary>
         WidgetReportDef report;
         /// <summary>
-        /// Restored when the view is cancelled; nothing in this class assigns it.
+        /// Restored when the view is cancelled; captured when the view is entered.
         /// </summary>
         AlfaViewDef originalViewDef;
 
@@ -39,6 +39,8 @@ namespace FenmeTo
             try
             {
                 InitBase(aView) ;
+
+                originalViewDef = alfaReport.ViewDef;
 
                 // ms is assigned again here although InitBase has already set it.
                 ms = Cntx.ModelSource;
