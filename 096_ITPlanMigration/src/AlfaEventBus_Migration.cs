@@ -103,6 +103,7 @@ namespace ITPlanMigration
                 catch (Exception e)
                 {
                     aHelper.DesignManager.Tracer.WriteLogError("End ObfuscateEventArgsContent with exception. " + e.Message);
+                    throw;
                 }
                 finally
                 {
@@ -117,6 +118,7 @@ namespace ITPlanMigration
             catch (Exception ex)
             {
                 aHelper.DesignManager.Tracer.WriteLogError(ex.Message);
+                throw;
             }
 
 
