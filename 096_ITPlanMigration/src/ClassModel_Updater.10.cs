@@ -89,11 +89,10 @@ namespace ITPlanMigration
                     for (int i = aRange.Item1; i < aRange.Item2; i++)
                     {
                         AlfaInstance inst = Cntx.CreateInstance("ALFA_PRES_USAGE_TRACKING");
-                        // A null instance ends only the current range through this lambda's
-                        // return. Rows already built in that range are not inserted, and later
-                        // ranges still run.
+                        // A null instance throws, which propagates out of Parallel.ForEach and
+                        // skips the table delete below so the temporary rows remain.
                         if (inst == null)
-                            return;
+                            throw new InvalidOperationException($"CreateInstance returned null for row {i} of {sTableName}.");
 
                         Cntx.PutValue(inst.Reference, "TRACK_ID", dsTempRecords.GetString(i, "TRACK_ID"));
                         Cntx.PutValue(inst.Reference, "PRESENTATION_TYPE", dsTempRecords.GetString(i, "PRESENTATION_TYPE"));
