@@ -310,7 +310,7 @@ namespace ITPlanMigration
                 {
                     allsqlCmds += sqlCmds[c1++] + "\r\n";
 
-                    if (toBeSavedInstances.Count >= 500)
+                    if (c1 % 500 == 0)
                     {
                         Cntx.ModelSource.DB.ExecuteSql("BEGIN \r\n" + allsqlCmds + " END \r\n");
                         allsqlCmds = "";
