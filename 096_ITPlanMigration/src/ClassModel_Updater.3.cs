@@ -183,7 +183,7 @@ namespace ITPlanMigration
         public void SetInitialDesignTemplateOriginal(ZendeLin.AlfaMMDesignHelper aHelper)
         {
             AlfaDataSet recordCount = base.Cntx.ModelSource.GetDataSetSql("SELECT COUNT(1) AS A_TOTAL FROM ALFA_DESIGNTEMPLATE_ORIGINALS WHERE LASTORIGINAL IS NULL AND ORIGINAL IS NOT NULL AND UPDATE_DATE IS NULL ");
-            if (recordCount != null && recordCount.Count > 0)
+            if (recordCount != null && recordCount.Count > 0 && recordCount.GetInt(0, "A_TOTAL") > 0)
             {
                 // LASTORIGINAL is filled only for rows that were never updated.
                 string sql = "UPDATE ALFA_DESIGNTEMPLATE_ORIGINALS SET LASTORIGINAL = ORIGINAL WHERE UPDATE_DATE IS NULL ";
@@ -305,8 +305,11 @@ namespace ITPlanMigration
                     }
                 }
 
-                // The old system table is deleted.
-                ms.DB.DeleteTableIfExists(SystemVocTableName);
+                // The old system table is deleted once its rows have been copied.
+                if (resDataSet.Count == 0 || transactionStarted)
+                {
+                    ms.DB.DeleteTableIfExists(SystemVocTableName);
+                }
             }
 
             AlfaClass vocabularyClass = ms.FindClassByName("ALFA_VOCABULARIES");
@@ -414,9 +417,12 @@ namespace ITPlanMigration
                             ms.DB.EndTransactionInternal(transactionStarted);
                         }
                     }
-                    // Only tables that exist are recorded, including empty ones, so empty tables
-                    // are dropped too.
-                    processedTables.Add(VocTableName);
+                    // Only tables that exist and were copied are recorded, including empty ones,
+                    // so empty tables are dropped too.
+                    if (resDataSet.Count == 0 || transactionStarted)
+                    {
+                        processedTables.Add(VocTableName);
+                    }
                 }
             }
             for (int i = 0; i < processedTables.Count; i++)
