@@ -395,10 +395,10 @@ namespace ITPlanMigration
                         string questionaryIma = Cntx.ModelSource.GetRefImage(questionaryRef).Image;
                         string objIma = Cntx.ModelSource.GetRefImage(objectRef).Image;
                         string name = string.Format("Evaluation for {0} in context of {1}", objIma, questionaryIma);
-                        AlfaProperty propName = questioneryClass.GetProperty("Name");
+                        AlfaProperty propName = evalClass.GetProperty("Name");
                         if (propName != null)
                         {
-                            // The name is cut to the size of the Questionary class's Name
+                            // The name is cut to the size of the QuestionnaireEvaluation class's Name
                             // property. For example, a size of 100 with a 130-character name keeps
                             // the first 100 characters.
                             if (propName.Size < name.Length)
