@@ -288,7 +288,7 @@ namespace ITPlanMigration
                                         }
                                     }
                                 }
-                                catch (Exception) { }
+                                catch (Exception Exception) { LogHelper.WriteDebug(LogSubjects.Exception, Exception.Message, Exception, false); }
                             }
                         }
                         // Here the join is on A.REFSTR, the surviving auto entry itself, rather
@@ -358,7 +358,7 @@ namespace ITPlanMigration
                                         }
                                     }
                                 }
-                                catch (Exception) { }
+                                catch (Exception Exception) { LogHelper.WriteDebug(LogSubjects.Exception, Exception.Message, Exception, false); }
                             }
                         }
                     }
@@ -411,7 +411,7 @@ namespace ITPlanMigration
                             " WHERE EXISTS ( " +
                             " \tSELECT 1 FROM ALFA_INSTANCE_VOCABULARY A  " + 
                             " \tWHERE " + vocTable + ".ORIGINAL = A.ORIGINAL " +
-                            " \tAND " + vocTable + ".ORIGINAL LIKE A.COMPUTED_ORIGINAL + '%' " +
+                            " \tAND " + vocTable + ".ORIGINAL LIKE A.COMPUTED_ORIGINAL " + (Cntx.ModelSource.Alias.DatabaseDriver == AlfaDbDriverType.SqlServer ? "+" : "||") + " '%' " +
                             " \tAND A.AUTOMATED_TRANSLATION = 1  " +
                             " \tAND A.AUTOMATED_TRANSLATION != " + vocTable + ".AUTOMATED_TRANSLATION " +
                             " \tAND A.FROM_CULTURE = 1033 " +
@@ -419,8 +419,9 @@ namespace ITPlanMigration
                         Cntx.ModelSource.ExecuteCommandSql(updVoc);
                         haveChanges = true;
                     }
-                    catch (Exception)
+                    catch (Exception Exception)
                     {
+                        LogHelper.WriteDebug(LogSubjects.Exception, Exception.Message, Exception, false);
                     }
                     finally
                     {
