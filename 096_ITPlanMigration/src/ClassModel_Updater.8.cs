@@ -485,13 +485,21 @@ String aSql =
 
 ms.ExecuteNativeSqlDirect(aSql, true);    
 
-// Turns the remaining '0-0-0' defaults into shared ones by clearing USER_REF.
+// Turns the remaining '0-0-0' defaults into shared ones by clearing USER_REF, unless a shared
+// default already exists for the same view.
 aSql = 
     "UPDATE ALFA_VIEW_CONFIG \r\n" +
     " SET USER_REF = NULL \r\n" +
     " WHERE USER_REF = '0-0-0'\r\n" +
     " AND VIEW_TYPE = 'DataWorkbench' \r\n" +
-    " AND CONFIG_NAME IS NULL";
+    " AND CONFIG_NAME IS NULL\r\n" +
+    " AND NOT EXISTS (SELECT 1 \r\n" +
+    "	 FROM ALFA_VIEW_CONFIG T\r\n" +
+    "	 WHERE T.VIEW_TYPE = 'DataWorkbench' \r\n" +
+    "	 AND T.USER_REF IS NULL\r\n" +
+    "	 AND T.VIEW_NAME = ALFA_VIEW_CONFIG.VIEW_NAME\r\n" +
+    "	 AND T.CONFIG_NAME IS NULL \r\n" +
+    "	 )";
 ms.ExecuteNativeSqlDirect(aSql, true);    
 }
 
