@@ -255,7 +255,7 @@ namespace ITPlanMigration {
               if ( classTo==null ) continue;
 
               AlfaProperty propTo = classTo.GetProperty( prop.BackReference );
-              if ( propTo==null || !propTo.IsReference() || prop.HasRefSupport ) continue;
+              if ( propTo==null || !propTo.IsReference() || !prop.HasRefSupport ) continue;
 
               string backFieldName = classTo.DBFieldName( propTo );
               if ( propTo.Type == AlfaValueType.Reference ) {
