@@ -48,7 +48,7 @@ namespace ITPlanMigration
                 }
 
             }
-            catch { }
+            catch { throw; }
         }        
     }
 }
