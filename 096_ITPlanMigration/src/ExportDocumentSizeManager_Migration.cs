@@ -35,7 +35,7 @@ public class ExportDocumentSizeManager_Migration : AlfaCore.AlfaExecutable {
   /// PageSizeDef attribute for whoever edits the definition.
   /// </summary>
   private const string Template = @"<ExportDocumentPageSizeManager>
-  <PageSizes>
+  <AllPageSizes>
     <PageSizeDef Name=""A4 210x297"" PageWidth=""210"" PageHeight=""297"" Unit=""Millimeter"" Enabled=""true"" PaperKind=""Custom"" />
 <!--
 	Name - unique name of the page size
@@ -46,7 +46,7 @@ public class ExportDocumentSizeManager_Migration : AlfaCore.AlfaExecutable {
 	PaperKind - one of enum members of System.Drawing.Printing.PaperKind. The default value is ""Custom""
 -->
 <!-- .... -->
-  </PageSizes>
+  </AllPageSizes>
 </ExportDocumentPageSizeManager>
 ";
 
