@@ -284,7 +284,7 @@ namespace ITPlanMigration
     {
       AlfaModelSource ms = aHelper.MS;
       var centraSiteClassDef = ms.ViewManager.GetXmlObjectDef("CentraSiteManager");
-      if(centraSiteClassDef == null)
+      if(centraSiteClassDef == null || string.IsNullOrWhiteSpace(centraSiteClassDef.XmlDef))
         return;
       bool res = false;
       // Only the first Connection element becomes an instance, and its name is used for both Name
