@@ -86,6 +86,7 @@ namespace ITPlanMigration
             }
             catch
             {
+                throw;
             }
         }
 
@@ -106,9 +107,8 @@ namespace ITPlanMigration
             style = aPrj.Styles.GetStyleByName(styleName);
             styleHi = aPrj.Styles.GetStyleByName(hiStyleName);
 
-            // Both styles must exist in the project; a missing name leaves a null and the
-            // resulting exception is swallowed by the caller's catch, stopping the remaining
-            // copies.
+            // GetStyleByName never returns null: a missing name gets a new style added to the
+            // project, so the copy goes on for every name.
             styleHi.Font.Bold = style.Font.Bold;
             styleHi.Font.Color = style.Font.Color;
             styleHi.Font.Italic = style.Font.Italic;
