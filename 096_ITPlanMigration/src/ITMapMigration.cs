@@ -135,6 +135,9 @@ namespace ITPlanMigration
             if (oldClass == null) return;
 
             AlfaClass appraisalClass = ms.FindClassByName("BusinessAppraisal");
+            // Aspect already holds references once the migration has completed.
+            AlfaProperty aspectProp = appraisalClass.GetProperty("Aspect");
+            if (aspectProp != null && aspectProp.Type == AlfaValueType.Reference) return;
             // The reference property is added once, so a rerun reuses it instead of recreating it.
             if (appraisalClass.GetProperty("AspectRef") == null)
             {
