@@ -231,9 +231,8 @@ namespace ITPlanMigration {
     }
 
     /// <summary>
-    /// ms, vm and tracer are set here first because CheckObjectNames and
-    /// ReportClassSettingsEditorType read those fields without assigning them. When called
-    /// directly, they depend on an earlier method having set them.
+    /// ms, vm and tracer are set here first. CheckObjectNames and ReportClassSettingsEditorType
+    /// also assign the fields they read, so they work when called directly.
     /// </summary>
     [AlfaMethod("ScriptHandler", "OnExecuteDesignScript")]
     public void CheckAfterMigration(AlfaMMDesignHelper aHelper) {
@@ -241,13 +240,13 @@ namespace ITPlanMigration {
       vm = ms.ViewManager;
       tracer = aHelper.DesignManager.Tracer;
       try {
-        CheckIndicatorComputationRules(aHelper);
-        CheckQueries(aHelper);
-        CheckObjectNames(aHelper);
-        ReportClassSettingsEditorType(aHelper);
-        CheckForReportIssues(aHelper);
-        CheckUserProfilesViewScheme(aHelper);
-        CheckValueManagerClasses(aHelper);
+        RunCheck(CheckIndicatorComputationRules, aHelper);
+        RunCheck(CheckQueries, aHelper);
+        RunCheck(CheckObjectNames, aHelper);
+        RunCheck(ReportClassSettingsEditorType, aHelper);
+        RunCheck(CheckForReportIssues, aHelper);
+        RunCheck(CheckUserProfilesViewScheme, aHelper);
+        RunCheck(CheckValueManagerClasses, aHelper);
       } catch {
       }
     }
@@ -765,6 +764,14 @@ namespace ITPlanMigration {
       return aGroupName + "_" + aName;
     }
 
+    private void RunCheck(Action<AlfaMMDesignHelper> aCheck, AlfaMMDesignHelper aHelper) {
+      try {
+        aCheck(aHelper);
+      } catch (Exception aEx) {
+        tracer.WriteLogError(aEx.Message + "\r\n" + aEx.StackTrace);
+      }
+    }
+
     private Hashtable CreateIndicatorHash() {
       // Maps each IndicatorType reference to a label such as "ET:'Cost' IT:'Budget'". The inner
       // join drops indicator types without a matching EvaluationType, and the lookup then falls
@@ -996,6 +1003,8 @@ namespace ITPlanMigration {
 
     [AlfaMethod("ScriptHandler", "OnExecuteDesignScript")]
     public void CheckObjectNames(AlfaMMDesignHelper aHelper) {
+      ms = aHelper.MS;
+      tracer = aHelper.DesignManager.Tracer;
       aHelper.DesignManager.Tracer.WriteLogInfo(SolTr.Translate("Validating Meta-Model Object Names") + "...");
       AlfaDataSet ds = new AlfaDataSet();
       ds.AddColumn("Error", AlfaValueType.String, true);
@@ -1028,6 +1037,8 @@ namespace ITPlanMigration {
 
     [AlfaMethod("ScriptHandler", "OnExecuteDesignScript")]
     public void ReportClassSettingsEditorType(AlfaMMDesignHelper aHelper) {
+      ms = aHelper.MS;
+      tracer = aHelper.DesignManager.Tracer;
       AlfaDataSet ds = new AlfaDataSet();
       ds.AddColumn("Name", AlfaValueType.String, true);
       ds.AddColumn("Class", AlfaValueType.String, true);
