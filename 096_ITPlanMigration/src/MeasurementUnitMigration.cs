@@ -47,9 +47,9 @@ namespace ITPlanMigration
             }
             catch (Exception e)
             {
-                // Any failure, including a duplicate currency image, is only logged and ends the
-                // migration.
-                aHelper.DesignManager.Tracer.WriteLogInfo(e.Message);
+                // Any failure, including a duplicate currency image, is reported as an update
+                // error; the upgrade goes on, as after its sibling steps.
+                aHelper.DesignManager.Tracer.ReportError(e);
             }
         }
 
