@@ -47,7 +47,7 @@ namespace ITPlanMigration
             AlfaProperty prop = cls.Properties[j];
             if (prop.Type == AlfaValueType.String)
             {
-              if (prop.IsPrivate)
+              if (!prop.IsPrivate)
               {
                 // The new accessibility is set on the property object itself. It only reaches the
                 // deployed model definition xml through the SetClassChanged and SaveMetaModel
