@@ -1364,6 +1364,7 @@ namespace ITPlanMigration
             if (!csWs.IsEmpty && vsSet != null)
             {
                 vsSet.Workspaces.Add(csWs);
+                vm.ChangeObject(vsSet);
             }
         }
 
@@ -1632,9 +1633,9 @@ namespace ITPlanMigration
                 {
                     legDistClsName = AlfaClass.ToFullClassName(clsName, stName);
                 }
-                // The cache may also hold null for a class, and that leads straight to the global
-                // fallback below.
-                if (vsClassSettings.TryGetValue(legDistClsName, out clsSet))
+                // The cache may also hold null for a class; that class is looked up again and then
+                // leads to the global fallback below.
+                if (vsClassSettings.TryGetValue(legDistClsName, out clsSet) && clsSet != null)
                 {
                     //return from the cache
                     return clsSet;
@@ -1897,6 +1898,7 @@ namespace ITPlanMigration
                                                 if (conditionDef != null && classPropDef.VisibilityConditions.Find(c => c.Name == condUsage.Name) == null)
                                                 {
                                                     classPropDef.VisibilityConditions.Add(condUsage);
+                                                    changed = true;
                                                 }
                                             }
 
