@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using QuanoLix;
 using AlfaCore;
 using AlfaCore.ADIF;
@@ -349,6 +350,7 @@ namespace ITPlanMigration
             // The list is rebuilt in the original order and only replaces the stored entries when
             // something changed, so fully resolvable items keep their exact list.
             var newworkspaces = new AlfaStrArray();
+            var addedIds = new HashSet<string>();
 
             foreach (string workspaceId in anObject.TechInfo.Workspaces) {
                 var workspace = Cntx.ModelSource.LicenseManager.ProductScopeManager.GetWorkspaceById(workspaceId);
@@ -369,9 +371,10 @@ namespace ITPlanMigration
                     result = true;
                 }
                 if (workspace != null) {
-                    // No duplicate check is made, so two entries that map to the same workspace
-                    // leave that ID in the list twice.
-                    newworkspaces.Add(workspace.ID);
+                    // Two entries that map to the same workspace leave that ID in the list once.
+                    if (addedIds.Add(workspace.ID)) {
+                        newworkspaces.Add(workspace.ID);
+                    }
                 }
 
             }
