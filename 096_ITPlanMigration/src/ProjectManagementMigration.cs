@@ -40,7 +40,7 @@ namespace ITPlanMigration
 				// One more id is reserved than there are rows. Ids are handed out consecutively
 				// from nextId, one per selected project.
 				int nextId = ms.ReserveInstanceId(projBucketsCl, projBuckets.Count + 1);
-				bool succ = true;
+				bool succ = false;
 				Cntx.StartTransaction();
 
 				try
@@ -90,7 +90,7 @@ namespace ITPlanMigration
 
 			AlfaReference muRef = AlfaReference.Empty;
 
-			bool succ = true;
+			bool succ = false;
 			Cntx.StartTransaction();
 
 			try
@@ -114,7 +114,7 @@ namespace ITPlanMigration
 
 			// Rows are filled in a second transaction, after the currency instance has been
 			// committed and its reference is known.
-			succ = true;
+			succ = false;
 			Cntx.StartTransaction();
 
 			try
