@@ -45,7 +45,7 @@ namespace ITPlanMigration
                             {
                                 var bf = Cntx.ModelSource.ViewManager.BusinessFunctions.FindByName(obj_name);
                                 var (isBF, bDataWorkbench) = GetBFWorkbenchData(bf);
-                                if (isBF)
+                                if (isBF && !string.IsNullOrEmpty(bDataWorkbench))
                                 {
                                     link.AppLinkDestination = GPAppLinkType.Report;
                                     // The link now names the workbench instead of the business
@@ -85,7 +85,7 @@ namespace ITPlanMigration
                         var bFun = Cntx.ModelSource.ViewManager.GetBusinessFunctionDef(m.Target);
                         var (isBF, bDataWorkbench) = GetBFWorkbenchData(bFun);
 
-                        if (isBF)
+                        if (isBF && !string.IsNullOrEmpty(bDataWorkbench))
                         {
                             // Convert this profile item from BFunction to DataWorkbench
                             m.TargetType = AlfaViewType.DataWorkbench;
@@ -477,7 +477,7 @@ namespace ITPlanMigration
                         // Each further entry is one second later than the one before, so entries
                         // of a user keep distinct, ordered times; e.g. 10:00:00 then 10:00:01,
                         // 10:00:02.
-                        lastChanged = lastChanged.AddSeconds(1);
+                        lastChanged = lastChanged > DateTime.MinValue ? lastChanged.AddSeconds(1) : lastChanged;
                     }
 
                     transactionSuccessful = true;
