@@ -46,8 +46,9 @@ namespace QueryExecutor
                 def.ReadXml(sXmlFile);
                 ExecuteQueries(def);
             }
-            catch 
+            catch (System.Exception e)
             {
+                logWriter.WriteError(e.Message + "\r\n" + e.StackTrace);
                 return 1;
             }
             return 0;
@@ -89,7 +90,7 @@ namespace QueryExecutor
                     }
                     catch
                     {
-                        string sError = string.Format("Can't read report {0}", def.ReportName);
+                        string sError = string.Format("Can't read report {0}", def.Name);
                         logWriter.WriteError(sError);
                         continue;
                     }
