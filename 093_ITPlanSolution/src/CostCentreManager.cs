@@ -197,7 +197,7 @@ namespace ITPlanSolution
 
 					AlfaObjectUpdateSql dbSql = new AlfaObjectUpdateSql(SolDef.CostCentreAllocation, ccaRef);
 
-					dbSql.Update = SolDef.Allocation + " = " + allocation.ToString();
+					dbSql.Update = SolDef.Allocation + " = " + allocation.ToString(System.Globalization.CultureInfo.InvariantCulture);
 					cntx.ModelSource.ExecuteCommandSql(dbSql);
 				}
 

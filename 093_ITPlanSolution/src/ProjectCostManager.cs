@@ -802,7 +802,7 @@ namespace ITPlanSolution
                 if(val == double.MinValue) { val = 0; }
                 AlfaReference allocationRef = ds.GetReference(i, "AllocationRef");
                 AlfaObjectUpdateSql updateSql = new AlfaObjectUpdateSql("ProjectBucketAllocation", allocationRef);
-                updateSql.Update = "Allocation = " + val.ToString();
+                updateSql.Update = "Allocation = " + val.ToString(System.Globalization.CultureInfo.InvariantCulture);
                 cntx.ModelSource.ExecuteCommandSql(updateSql);
             }   
         }
