@@ -178,6 +178,7 @@ namespace ITPlanDesign
             {
                 // Errors are collected rather than shown. The finally always sets the Default
                 // cursor, not the saved one.
+                EndUpdate();
                 errors.Add(e.Message);
             }
             finally

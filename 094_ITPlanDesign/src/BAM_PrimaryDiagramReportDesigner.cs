@@ -257,6 +257,7 @@ namespace ITPlanDesign
 			}
 			catch ( Exception exc )
 			{
+				EndUpdate();
 				errors.Add( exc.Message );
 			}
 			finally

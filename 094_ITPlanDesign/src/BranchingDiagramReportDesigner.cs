@@ -205,6 +205,7 @@ namespace ITPlanDesign
             }
             catch (Exception exc)
             {
+                EndUpdate();
                 errors.Add(exc.Message);
             }
             finally

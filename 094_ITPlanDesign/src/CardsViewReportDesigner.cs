@@ -178,6 +178,7 @@ namespace ITPlanDesign
       }
       catch (Exception exc)
       {
+        EndUpdate();
         errors.Add(exc.Message);
       }
       finally

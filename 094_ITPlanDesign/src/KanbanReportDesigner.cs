@@ -211,6 +211,7 @@ namespace ITPlanDesign
       }
       catch (Exception ex)
       {
+        EndUpdate();
         errors.Add(ex.Message);
       }
       finally
