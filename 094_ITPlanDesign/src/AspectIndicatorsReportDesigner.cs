@@ -504,6 +504,7 @@ namespace ITPlanDesign
             catch (Exception e)
             {
                 AlfaGui.ShowWarning(e.Message);
+                return;
             }
             finally
             {
@@ -516,9 +517,7 @@ namespace ITPlanDesign
             // put the output on the clipboard
             try
             {
-                // If serialization failed, xmlString is still empty here and that empty text
-                // replaces the clipboard content. Passing true keeps the data after the
-                // application exits.
+                // Passing true keeps the data after the application exits.
                 Clipboard.SetDataObject(xmlString, true);
             }
             catch (Exception e)

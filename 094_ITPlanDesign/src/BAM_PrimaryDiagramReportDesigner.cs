@@ -672,6 +672,7 @@ namespace ITPlanDesign
 			catch ( Exception exc )
 			{
 				AlfaGui.ShowWarning( exc.Message );
+				return;
 			}
 			finally
 			{

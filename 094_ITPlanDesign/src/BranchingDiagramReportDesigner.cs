@@ -564,6 +564,7 @@ namespace ITPlanDesign
             catch (Exception exc)
             {
                 AlfaGui.ShowWarning(exc.Message);
+                return;
             }
             finally
             {
@@ -580,7 +581,6 @@ namespace ITPlanDesign
             try
             {
                 // The second argument keeps the data on the clipboard after the application exits.
-                // If serialization threw, data is still the empty string here.
                 Clipboard.SetDataObject(data, true);
             }
             catch (Exception exc)

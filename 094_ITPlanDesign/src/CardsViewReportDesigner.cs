@@ -425,6 +425,7 @@ namespace ITPlanDesign
       catch (Exception e)
       {
         AlfaGui.ShowWarning(e.Message);
+        return;
       }
       finally
       {
@@ -436,9 +437,7 @@ namespace ITPlanDesign
 
       try
       {
-        // If serialization failed above, `textContent` is still empty, and that empty text is what
-        // is placed on the clipboard. Passing true keeps the data available after the application
-        // exits.
+        // Passing true keeps the data available after the application exits.
         Clipboard.SetDataObject(textContent, true);
       }
       catch (Exception e)

@@ -894,6 +894,7 @@ namespace ITPlanDesign
 			catch (Exception e)
 			{
 				AlfaGui.ShowWarning(e.Message);
+				return;
 			}
 			finally
 			{
