@@ -689,9 +689,9 @@ namespace ITPlanDesign
                 if (reader.NodeType == XmlNodeType.Element && reader.Name == "Query")
                 {
                     ReportQueryDef query = new ReportQueryDef();
-                    // The unique name is set before ReadXml runs.
-                    query.Name = report.RootQueries.GetUniqueName(query.Name);
                     query.ReadXml(reader);
+                    // The unique name is set after ReadXml, which reads the copied name.
+                    query.Name = report.RootQueries.GetUniqueName(query.Name);
                     report.RootQueries.Add(query);
 
                     BeginUpdate();

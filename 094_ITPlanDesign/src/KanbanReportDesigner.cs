@@ -1134,8 +1134,8 @@ namespace ITPlanDesign
 				if (reader.NodeType == XmlNodeType.Element && reader.Name == "Query")
 				{
 					ReportQueryDef qdef = new ReportQueryDef();
-					qdef.Name = group.Queries.GetUniqueName(qdef.Name);
 					qdef.ReadXml(reader);
+					qdef.Name = group.Queries.GetUniqueName(qdef.Name);
 					group.Queries.Add(qdef);
 					BeginUpdate();
 					CreateQueryNode(aNode, qdef, qdef);
