@@ -209,16 +209,16 @@ namespace ITPlanSolution
 
                 if (String.IsNullOrEmpty(sResult))
                 {
-                    // An empty or malformed response leaves aPO.DataSet null, as cleared by the
-                    // caller, and sets no caption.
-                    return;
+                    // An empty or malformed response ends the loop, keeping the rows already
+                    // read from earlier pages.
+                    break;
                 }
 
                 AlfaJsonObjectArray res = new AlfaJsonObjectArray();
                 TechnopediaManager.ReadJson(res, sResult);
                 if (res.Count != 1)
                 {
-                    return;
+                    break;
                 }
 
                 AlfaJsonObject aResponseObject = res[0];
