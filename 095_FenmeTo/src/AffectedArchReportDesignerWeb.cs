@@ -565,8 +565,9 @@ namespace FenmeTo
             // node's caption, so only that node is refreshed.
             if (e.Property.Name == "Type")
 			{
-				BuildReportNode(SelectedNode, report, report);
-				PrepareTreeUpdate(node, report);
+				AlfaExplNode repNode = GetCurrentTypeNode(node, typeof(AffectedArchReportDef));
+				BuildReportNode(repNode, report, report);
+				PrepareTreeUpdate(repNode, report);
 			}
 			else if (e.Property.Name == "Name" || e.Property.Name == "ClassName")
 			{
