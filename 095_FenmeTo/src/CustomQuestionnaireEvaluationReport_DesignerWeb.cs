@@ -5,7 +5,6 @@ using PrideRen;
 using PrideRen.Expand;
 using ITPlanSolution;
 using System;
-using System.Text.RegularExpressions;
 using System.Xml;
 
 namespace FenmeTo
@@ -164,11 +163,15 @@ namespace FenmeTo
                             strAllowedProperties = classSettings.PreviewProperties;
                         }
                     }
+                    // The list is split once into whole names, so a name that is only part of a
+                    // longer one does not match.
+                    AlfaStrArray allowedProperties = new AlfaStrArray(strAllowedProperties, ',');
+                    allowedProperties.Trim();
                     for (int itemIndex = 0; itemIndex < aProperties.Count; itemIndex++)
                     {
                         AlfaProperty aProperty = aProperties[itemIndex];
                         // Отброшенные свойства не попадают в список
-                        if (IsNameInList(strAllowedProperties, aProperty.Name))
+                        if (allowedProperties.Contains(aProperty.Name))
                         {
                             // Отсееваем свойства классов (кроме отдельных типов)
                             if ((aProperty.Type == AlfaValueType.Boolean)
@@ -193,14 +196,6 @@ namespace FenmeTo
                 }
             }
         }
-        /// <summary>
-        /// Checks that aName occurs in aList as a whole name, not as part of a longer one.
-        /// </summary>
-        private static bool IsNameInList(string aList, string aName)
-        {
-            return Array.IndexOf(Regex.Split(aList, @"[^\w]+"), aName) >= 0;
-        }
-
         /// <summary>
         /// Обновить дерево на основе ReportDef
         /// </summary>
