@@ -135,11 +135,13 @@ namespace ITPlanDesign {
                             propsNames = classSettings.PreviewProperties;
                     }
 
+                    // The list is split once into whole names, so a name that is only part of a
+                    // longer one does not match.
+                    AlfaStrArray allowedProps = new AlfaStrArray(propsNames, ',');
+                    allowedProps.Trim();
                     for (int j=0; j < props.Count; j++) {
                         AlfaProperty prop = props[j];
-                        // This is a string containment test, so a property qualifies whenever its
-                        // name occurs anywhere in propsNames.
-                        if (propsNames.Contains(prop.Name)) {
+                        if (allowedProps.Contains(prop.Name)) {
                             // Only these value types are offered. Properties of other types are
                             // left out even when they are named.
                             if (prop.Type == AlfaValueType.Integer ||
