@@ -200,7 +200,6 @@ namespace ITPlanSolution
                 }
                 string item = Cntx.GetStrValue(aView.BaseReference, "Item");
                 string property = Cntx.GetStrValue(aView.BaseReference, "Property");
-                string enteredItem = item;
                 bool matchEmptyItem = false;
                 // An empty item and the definition's name both mean the root context, so they
                 // count as equal when searching for duplicates.

@@ -338,7 +338,6 @@ namespace ITPlanMigration
             // skipped entirely. The two SQL updates above still run.
             if (evalClass != null)
             {
-                AlfaClass questioneryClass = this.Cntx.ModelSource.FindClassByName("Questionary");
                 bool changed = false;
                 // Both indicator fixes run inside one transaction. EndTransaction receives
                 // changed, which stays false if any exception is thrown, so nothing is committed
