@@ -693,9 +693,8 @@ namespace FenmeTo
             MatrixDiagramReportDef pasteRep = new MatrixDiagramReportDef(Cntx.ModelSource);
             pasteRep.ReadXml(reader);
             pasteRep.Name = rep.Name;
-            // A pasted whole report replaces the edited one and the tree is rebuilt from it. The
-            // report field and the node's Tag are set to pasteRep, but the lists of the edited
-            // report are not replaced.
+            // A pasted whole report replaces the edited one: the report field and the node's Tag
+            // are set to pasteRep, and the tree is rebuilt from it.
             report = pasteRep;
             BuildReportNode(aNode, pasteRep, pasteRep);
             PrepareTreeUpdate(aNode, pasteRep);
