@@ -395,7 +395,7 @@ namespace Briritor.Extensions.Core
             ds.AddColumn("TranslatedName", QuanoLix.AlfaValueType.String);
             ds.AddColumn("Name", QuanoLix.AlfaValueType.String);
 
-            foreach (var item in ColumnVarianceSortedList)
+            foreach (var item in ColumnVarianceSortedList ?? new List<ColumnVariance>())
             {
                 if (!item.isDisplay)
                 {
@@ -756,16 +756,18 @@ namespace Briritor.Extensions.Core
 
             }
 
+            HashSet<Tuple<int, int>> replacedCells = new HashSet<Tuple<int, int>>();
             foreach (var item in colValues)
             {
                 int columnIndex = aDs.GetColIndex(item.ColumnName);
 
                 for (int i = 0; i < aDs.Rows.Count; i++)
                 {
-                    // Cells are compared by text. Since the ordinals are themselves strings, a
-                    // later value equal to an ordinal such as "1" would be rewritten as well.
-                    if (aDs.Rows[i][columnIndex].Datum != null && aDs.Rows[i][columnIndex].Datum.ToString() == item.ColumnValueString)
+                    // Cells are compared by text. Since the ordinals are themselves strings, each
+                    // cell is replaced only once so a later value such as "1" does not rewrite it.
+                    if (aDs.Rows[i][columnIndex].Datum != null && aDs.Rows[i][columnIndex].Datum.ToString() == item.ColumnValueString && !replacedCells.Contains(Tuple.Create(i, columnIndex)))
                     {
+                        replacedCells.Add(Tuple.Create(i, columnIndex));
                         aDs.Rows[i].Values[columnIndex].Set(item.ColumnValueNumeric);
                     }
 
@@ -1087,14 +1089,14 @@ namespace Briritor.Extensions.Core
 
                 // Buckets start at the floored minimum and have a width of
                 // ceil(range/NumberOfBuckets). For example, values 0.5–9.5 with 3 buckets give a
-                // width of 3 and edges 0,3,6,9. Because the width is rounded up, the buckets cover
-                // the maximum; the upper bound is exclusive.
+                // width of 3 and edges 0,3,6,9. The upper bound is exclusive, except that the last
+                // bucket also takes every value from its lower edge up, so the maximum is counted.
                 double GroupRange = (Math.Floor(ColumnList.Min()) + range);
                 double oldRange = Math.Floor(ColumnList.Min());
 
                 for (int i = 0; i <= NumberOfBuckets - 1; i++)
                 {
-                    ranges.RangeVariance.Add(new RangeVariance { rangeCount = ColumnList.Where(c => c >= oldRange && c < GroupRange).Count(), rangeValue = GroupRange });
+                    ranges.RangeVariance.Add(new RangeVariance { rangeCount = ColumnList.Where(c => c >= oldRange && (c < GroupRange || i == NumberOfBuckets - 1)).Count(), rangeValue = GroupRange });
                     oldRange = GroupRange;
                     GroupRange = GroupRange + range;
 
@@ -1154,12 +1156,11 @@ namespace Briritor.Extensions.Core
 
             PrideRen.AlfaBarchartSerie aSerie = new PrideRen.AlfaBarchartSerie("");
 
-            // ColumnList.Min throws when the data set has no rows, because the guard above only
-            // protects the bucket building.
-            string oldvalue = ColumnList.Min().ToString();
+            // A data set with no rows leaves the ranges empty, so the chart is drawn without bars.
+            string oldvalue = ColumnList.Count > 0 ? ColumnList.Min().ToString() : string.Empty;
             // A constant column yields a single bar, since the width would be 0 and every bucket
             // would be empty.
-            if (ColumnList.Min() == ColumnList.Max())
+            if (ColumnList.Count > 0 && ColumnList.Min() == ColumnList.Max())
             {
                 aGraphicObject.BarchartData.Labels.Add(ColumnList.Min().ToString());
                 AlfaBarchartItem anItem = new AlfaBarchartItem(ColumnList.Count);
