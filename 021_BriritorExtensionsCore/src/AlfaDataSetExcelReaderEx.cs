@@ -37,6 +37,8 @@ namespace Briritor.Extensions.Core
 
         public AlfaDataSet ReadXls(string sheetName)
         {
+            if (!string.IsNullOrWhiteSpace(sheetName))
+                xls.ActiveSheetByName = sheetName;
             AlfaDataSet ds = BuildDs();
             if (!string.IsNullOrWhiteSpace(sheetName))
             {
@@ -61,8 +63,8 @@ namespace Briritor.Extensions.Core
                 return dsArray;
             foreach (string sheetName in sheetNames)
             {
-                AlfaDataSet ds = BuildDs();
                 xls.ActiveSheetByName = sheetName;
+                AlfaDataSet ds = BuildDs();
                 ds.Name = sheetName;
                 int rows = this.xls.RowCount;
                 int startRow = _colHeaderRow + 1;
