@@ -33,6 +33,8 @@ namespace Briritor.Extensions.Core
         private readonly AlfaStrArray _iconUrls = new AlfaStrArray();
         private readonly PORenderSettings _renderSettings;
         private Graphics _serviceGraphics;
+        private Bitmap _serviceImage;
+        private int _validationCol;
         private string _subCaption = "";
         private bool _useGroupping = true;
 
@@ -152,8 +154,8 @@ namespace Briritor.Extensions.Core
 
             if (_serviceGraphics == null)
             {
-                Bitmap image = new Bitmap(100, 100);
-                _serviceGraphics = Graphics.FromImage(image);
+                _serviceImage = new Bitmap(100, 100);
+                _serviceGraphics = Graphics.FromImage(_serviceImage);
             }
 
             // With two sheets the first column is hidden, because it holds the object ids.
@@ -213,7 +215,7 @@ namespace Briritor.Extensions.Core
                     // up in the cell.
                     string html = Regex.Replace(footerDef.XmlDef, "<(.|\\n)*?>", string.Empty);
                     xls1.SetCellValue(xls1.RowCount + 1, numberOfSheets, html);
-                    SetFormat(xls1.RowCount + 1, numberOfSheets, true, false);
+                    SetFormat(xls1.RowCount, numberOfSheets, true, false);
                 }
             }
 
@@ -221,6 +223,12 @@ namespace Briritor.Extensions.Core
             if (_serviceGraphics != null)
             {
                 _serviceGraphics.Dispose();
+                _serviceGraphics = null;
+            }
+            if (_serviceImage != null)
+            {
+                _serviceImage.Dispose();
+                _serviceImage = null;
             }
         }
 
@@ -394,7 +402,7 @@ namespace Briritor.Extensions.Core
 
                     // Index 0 is passed because the data set holds only this row. Sum-row and
                     // banding checks therefore always see row 0.
-                    CreateXlsRowValues(ref _xls, firstColumn, ref colWidths, ref format, ds.Info.Columns, newLine, ds, 0,
+                    CreateXlsRowValues(ref _xls, ds.Info.ShowRowNumbers ? firstColumn + 1 : firstColumn, ref colWidths, ref format, ds.Info.Columns, newLine, ds, 0,
                                        false);
 
                     iRow++;
@@ -593,11 +601,11 @@ namespace Briritor.Extensions.Core
                         if (stringsForDataValidation.Count > 0)
                         {
                             // The header is located by searching for the column's ShowName in the
-                            // header row at this column only. If it is not found, that column gets
+                            // header row. If it is not found, that column gets
                             // no validation.
                             TCellAddress cellAddress =
                                 xlsFile.Find(col.ShowName,
-                                             new TXlsCellRange(CurRow, col.ColIndex + 1, CurRow, col.ColIndex + 1), null,
+                                             new TXlsCellRange(CurRow, 1, CurRow, xlsFile.ColCount), null,
                                              false, true, false, false);
 
                             if (cellAddress != null)
@@ -609,13 +617,13 @@ namespace Briritor.Extensions.Core
                                 string chars = s.Substring(0, indexOfNumbers);
                                 int newRow = int.Parse(s.Substring(indexOfNumbers));
 
-                                int currentRow = newRow;
-                                int currentCol = (col.ColIndex + 1);
+                                int currentRow = 1;
+                                int currentCol = cellAddress.Col;
 
                                 foreach (string d in stringsForDataValidation)
                                 {
                                     // The list values go to the hidden reference sheet, the last
-                                    // sheet, starting at the header's own row and column. Each
+                                    // sheet, starting at row 1 in the header's column. Each
                                     // value takes one row downward.
                                     xlsFile.SetCellValue(xlsFile.SheetCount, currentRow++, currentCol, d, -1);
                                 }
@@ -688,7 +696,7 @@ namespace Briritor.Extensions.Core
                                         string.Empty,
                                         TDataValidationIcon.Information);
 
-            TXlsCellRange xlsCellRange = new TXlsCellRange(row, cellInfo.ColSpan, row, cellInfo.ColSpan);
+            TXlsCellRange xlsCellRange = new TXlsCellRange(row, _validationCol, row, _validationCol);
             // Any validation already on the cell is cleared first, so a cell-level list replaces
             // the one set for the whole column.
             xlsFile.ClearDataValidation(xlsCellRange);
@@ -759,7 +767,7 @@ namespace Briritor.Extensions.Core
                     idFormat.Format = "0";
                     xls1.SetCellValue(CurRow, firstColumn, id,
                                       FormatsHash.GetOrCreateFormatIndex(ref xls1, idFormat));
-                    SetFormat(CurRow, firstColumn, true, false, 0);
+                    SetFormat(xls1, CurRow, firstColumn, true, false, 0);
                 }
 
                 CreateXlsRowValues(ref xls1, firstColumn, ref colWidths, ref format, endColumns, dsRow, ds, ir, false);
@@ -857,6 +865,7 @@ namespace Briritor.Extensions.Core
                 //respect this while generating the export.
                 if (cellInfo != null && cellInfo.Range != null && cellInfo.Range.Count > 0)
                 {
+                    _validationCol = firstColumn + j + 1;
                     CreateDataValidations(ref xls1, cellInfo);
                 }
 
@@ -908,7 +917,7 @@ namespace Briritor.Extensions.Core
                             case AlfaValueType.TimeSpan:
                                 format = GetCellFormat(xls1, dsCellInfo, rowInfo, colInfo, iRow);
                                 format.Format =
-                                    string.IsNullOrEmpty(colInfo?.ValueFormat) ? "HH24:mm:SS" : colInfo.ValueFormat;
+                                    string.IsNullOrEmpty(colInfo?.ValueFormat) ? "[h]:mm:ss" : colInfo.ValueFormat;
                                 format.VAlignment = TVFlxAlignment.top;
                                 format.Hidden = false;
                                 format.Locked = true;
@@ -1435,7 +1444,7 @@ namespace Briritor.Extensions.Core
                     cellInfoEx.Font = aColInfo.TextFont;
                 }
 
-                if (rowInfo != null)
+                if (rowInfo != null && rowInfo.Font != null)
                 {
                     cellInfoEx.Font = rowInfo.Font;
                 }
@@ -1757,7 +1766,10 @@ namespace Briritor.Extensions.Core
                     {
                         // An empty data set leaves its sheet blank, and the next data set moves to
                         // the following sheet.
-                        xls1.ActiveSheet += 1;
+                        if (xls1.ActiveSheet < xls1.SheetCount)
+                        {
+                            xls1.ActiveSheet += 1;
+                        }
                         continue;
                     }
 
@@ -1886,6 +1898,9 @@ namespace Briritor.Extensions.Core
                     format.Font.Name = cellInfo.Font.Name;
                     switch (cellInfo.Font.Style)
                     {
+                        case FontStyle.Bold | FontStyle.Italic:
+                            format.Font.Style = TFlxFontStyles.Bold | TFlxFontStyles.Italic;
+                            break;
                         case FontStyle.Bold:
                             format.Font.Style = TFlxFontStyles.Bold;
                             break;

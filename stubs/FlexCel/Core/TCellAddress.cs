@@ -14,7 +14,7 @@ namespace FlexCel.Core
 
         internal int Row { get; }
 
-        internal int Col { get; }
+        public int Col { get; }
 
         /// <summary>The A1 reference of the cell, e.g. "C3".</summary>
         public string CellRef
