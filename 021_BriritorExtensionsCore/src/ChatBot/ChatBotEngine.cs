@@ -28,10 +28,13 @@ namespace Briritor.Extensions.Core.ChatBot
         private Dictionary<string, Conversation> _sessionConversations;
         private Conversation _conversation = new Conversation();
         /// <summary>
-        /// Static, so every engine instance shares the last request text; DetectIntent reads it to
-        /// spot the session start.
+        /// Static but held per thread, so each request in progress sees its own request text;
+        /// DetectIntent reads it to spot the session start.
         /// </summary>
-        internal static string OriginalRequestMessage { get; set; }
+        internal static string OriginalRequestMessage { get => _originalRequestMessage; set => _originalRequestMessage = value; }
+
+        [ThreadStatic]
+        private static string _originalRequestMessage;
 
         public PrideRen.ChatBot.ChatItemBase CreateChatItem(PrideRen.ChatBot.ChatItemBase.Owner anOwner)
         {
