@@ -67,6 +67,7 @@ namespace Briritor.Extensions.Core.ChatBot.Common.Models
             {
                 using (var xmlReader = XmlReader.Create(sr))
                 {
+                    xmlReader.MoveToContent();
                     ReadXml(xmlReader);
                 }
             }
@@ -126,6 +127,8 @@ namespace Briritor.Extensions.Core.ChatBot.Common.Models
                                 // ReadElementContentAsString leaves the reader past the end tag,
                                 // so the following checks see the next node.
                                 messageText = reader.ReadElementContentAsString();
+                                if (reader.NodeType == XmlNodeType.Element && reader.Name == OptionsSetXmlTag)
+                                    ReadOptions(reader);
                                 break;
                             case OptionsSetXmlTag:
                                 ReadOptions(reader);
@@ -149,7 +152,7 @@ namespace Briritor.Extensions.Core.ChatBot.Common.Models
             {
                 while (xmlReader.Read())
                 {
-                    if (xmlReader.NodeType == XmlNodeType.Element && xmlReader.Name == OptionXmlTag)
+                    while (xmlReader.NodeType == XmlNodeType.Element && xmlReader.Name == OptionXmlTag)
                     {
                         string aCaption = xmlReader.ReadElementContentAsString();
                         // Only captions are stored in XML, so every reloaded option gets the
