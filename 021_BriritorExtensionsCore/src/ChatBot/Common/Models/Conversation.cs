@@ -284,7 +284,11 @@ namespace Briritor.Extensions.Core.ChatBot.Common.Models
             // hit may not be this conversation.
             aSql.Where += $"(AND {DbScheme.XMLProp} LIKE '%Id=\"{safeId}\"%')";
             var aSet = ms.GetDataSet(aSql);
-            // No match leaves Rows empty, and indexing row 0 then throws.
+            // No match leaves Rows empty; there is then no conversation to return.
+            if (aSet.Count == 0)
+            {
+                return null;
+            }
             var aRef = new AlfaReference(aSet.Rows[0].Reference);
             var anInst = ms.GetInstance(aRef);
             var result = new Conversation();
