@@ -530,6 +530,7 @@ namespace Briritor.Extensions.Core.ChatBot.Common.Models
         if (reader.IsProperty)
         {
           string entityName = reader.Value.ToString();
+          reader.Read();
           // Only object-valued properties become entities; a scalar value is skipped. A repeated
           // entity name throws from Dictionary.Add.
           if (reader.IsObjectStart)
