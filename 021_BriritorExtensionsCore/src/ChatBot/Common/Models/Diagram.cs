@@ -26,9 +26,9 @@ namespace Briritor.Extensions.Core.ChatBot.Common.Models
 
         public Diagram(Diagram diagram)
         {
-            // Ref is shared with the source rather than copied, unlike the other three references,
-            // so a change through one diagram's Ref shows in the other.
-            Ref = diagram.Ref;
+            // Ref is copied through the AlfaReference copy constructor, like the other three references,
+            // so a change through one diagram's Ref does not show in the other.
+            Ref = new AlfaReference(diagram.Ref);
             Caption = diagram.Caption;
             DefCaption = diagram.DefCaption;
             DiagClassName = diagram.DiagClassName;
