@@ -89,10 +89,10 @@ namespace Briritor.Extensions.Core.ChatBot.Common.Models
 
             Parts.Add(trainingPhrasePart);
 
-            // A parameter is added only once per entity type. Because untyped tokens all map to
-            // "@sys.any", only the first of them adds a parameter. Later ones, such as "@report"
-            // after "@object", reuse that parameter even though their display names differ.
-            if (parameters.Find(x => x.EntityDisplayName.Equals(entityType)) != null)
+            // A parameter is added only once per display name. Untyped tokens all map to
+            // "@sys.any", but each distinct one, such as "@report" after "@object", gets its
+            // own parameter so that every part's alias exists.
+            if (parameters.Find(x => x.DisplayName.Equals(displayName)) != null)
                 return;
 
             var parameter = new NlpParameter()
