@@ -708,7 +708,7 @@ namespace Briritor.Extensions.Core.ChatBot.Configuration
         {
             ConfigIntent configIntent = Intents.SingleOrDefault(x => x.Name.Equals("Fallback"));
             // Fallback response is default if there's no response.
-            if (configIntent.Responses.Count == 0) { return string.Empty; }
+            if (configIntent == null || configIntent.Responses.Count == 0) { return string.Empty; }
             Random rnd = new Random();
             // The upper bound is exclusive. With 3 responses the index is 0, 1 or 2.
             int responseIndex = rnd.Next(0, configIntent.Responses.Count);
