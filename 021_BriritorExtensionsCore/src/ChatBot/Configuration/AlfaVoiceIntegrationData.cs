@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Globalization;
 using System.Linq;
 using System.Xml;
 using QuanoLix;
@@ -207,8 +208,8 @@ namespace Briritor.Extensions.Core.ChatBot.Configuration
         public string Locale { get; set; }
         public string Name { get; set; }
         /// <summary>
-        /// The value is parsed with Convert.ToSingle and written with ToString, both in the current
-        /// culture, so a culture with a decimal comma writes "1,5" where "1.5" was read.
+        /// The value is parsed with Convert.ToSingle and written with ToString, both in the invariant
+        /// culture, so the decimal point is kept whatever the current culture.
         /// </summary>
         public float Version { get; set; }
         public string Kind { get; set; }
@@ -232,7 +233,7 @@ namespace Briritor.Extensions.Core.ChatBot.Configuration
                         Name = attribValue;
                         break;
                     case "version":
-                        Version = Convert.ToSingle(attribValue);
+                        Version = Convert.ToSingle(attribValue, CultureInfo.InvariantCulture);
                         break;
                     case "kind":
                         Kind = attribValue;
@@ -250,8 +251,8 @@ namespace Briritor.Extensions.Core.ChatBot.Configuration
             writer.WriteStartElement("BaseModel");
             writer.WriteAttributeString("Locale", Locale);
             writer.WriteAttributeString("Name", Name);
-            // Uses the current culture, the same as Convert.ToSingle when reading.
-            writer.WriteAttributeString("Version", Version.ToString());
+            // Uses the invariant culture, the same as Convert.ToSingle when reading.
+            writer.WriteAttributeString("Version", Version.ToString(CultureInfo.InvariantCulture));
             writer.WriteAttributeString("Kind", Kind);
             writer.WriteAttributeString("Id", Id);
             writer.WriteEndElement();
