@@ -65,6 +65,9 @@ namespace Briritor.Extensions.Core.ChatBot.Configuration
         [AlfaMethod("EditorHandler", "OnExitView")]
         public void OnExitView(IAlfaView view, Boolean res)
         {
+            if (!res)
+                return;
+
             var showWarning = Cntx.GetBoolValue(view.BaseReference, "ShowWarning");
             var header = Cntx.GetStrValue(view.BaseReference, "Header");
             var ptext1 = Cntx.GetStrValue(view.BaseReference, "Text1");
