@@ -117,10 +117,15 @@ namespace Briritor.Extensions.Core.ChatBot.Configuration
 
         /// <summary>
         /// Moves onto the first child node and takes its value. For an empty Guideline element this
-        /// is the next sibling's value, or an empty string for an element node.
+        /// is an empty string.
         /// </summary>
         private void AddGuideline(XmlReader reader)
         {
+            if (reader.IsEmptyElement)
+            {
+                Guidelines.Add(string.Empty);
+                return;
+            }
             reader.Read();
             Guidelines.Add(reader.Value);
         }
