@@ -19,7 +19,12 @@ namespace Briritor.Extensions.Core.ChatBot.Configuration
         {
             ReadXmlAttributes(reader);
             // Text takes only the first child node's value, so the text must come first inside the
-            // element.
+            // element; an empty element gives an empty text.
+            if (reader.IsEmptyElement)
+            {
+                Text = string.Empty;
+                return;
+            }
             _ = reader.Read();
             Text = reader.Value;
         }
@@ -67,10 +72,16 @@ namespace Briritor.Extensions.Core.ChatBot.Configuration
 
         public void ReadXml(XmlReader reader)
         {
-            // This name match is case-sensitive; if the attribute is missing, the reader stays on
-            // the element and the conversion below throws.
-            _ = reader.MoveToAttribute(nameof(Synchronized));
-            Synchronized = Convert.ToBoolean(reader.Value);
+            // This name match ignores case; if the attribute is missing, Synchronized keeps its
+            // current value.
+            for (int i = 0; i < reader.AttributeCount; i++)
+            {
+                reader.MoveToAttribute(i);
+                if (string.Equals(reader.Name, nameof(Synchronized), StringComparison.OrdinalIgnoreCase))
+                {
+                    Synchronized = Convert.ToBoolean(reader.Value);
+                }
+            }
             _ = reader.MoveToElement();
             _ = reader.Read();
             Text = reader.Value;
