@@ -327,6 +327,7 @@ namespace Briritor.Extensions.Core.ChatBot
             if (intentResponse.EntitySets.Count > 1)
             {
                 reqContext.FlowContext.EntitySetOptions = intentResponse.EntitySets;
+                reqContext.FlowContext.IntentResponseOptions = new List<DetectIntentResponse>();
 
                 foreach (var processedPhrase in intentResponse.ReferenceProcessedPhrases)
                 {
@@ -432,12 +433,12 @@ namespace Briritor.Extensions.Core.ChatBot
                 && reqContext.FlowContext.Intent != Intent.Cancel)
 			{
 				AlfaCustomChatBotManager customCBM = new AlfaCustomChatBotManager(reqContext.FlowContext.MS.Context);
-				// Find returns null if the intent has no custom config entry, and IsActive is then
-				// read on null.
+				// Find returns null if the intent has no custom config entry; such an intent is
+				// treated as active.
 				ConfigIntent intent = customCBM.Intents.Find(x => x.Name.Equals(reqContext.FlowContext.Intent.ToString()));
 
 				// A disabled intent is rerouted as fallback through UpdateContext.
-				if (!intent.IsActive)
+				if (intent != null && !intent.IsActive)
 				{
 					DetectIntentResponse intentResponse
 						 = DetectIntentResponse.CreateFallbackResponse(reqContext.Request.MessageText);
