@@ -17,8 +17,8 @@ namespace Briritor.Extensions.Core.ChatBot.EntityFinders
         /// <summary>
         /// The Vgr branch can add up to three aspects for the same graphic view: one captioned by
         /// the scheme's customization of the view name, one by a customization keyed as
-        /// "view:Class:Stereotype", and one by the view definition's own caption. The first two
-        /// read alfaViewDef without checking it for null, but the third checks it first.
+        /// "view:Class:Stereotype", and one by the view definition's own caption. Each of the
+        /// three is added only when alfaViewDef is not null.
         /// </summary>
         protected List<Aspect> GetAspectsForViewEntry(AlfaViewScheme viewScheme, AlfaClassSettings cs, string stereotype, AlfaViewEntry viewEntry)
         {
@@ -27,7 +27,7 @@ namespace Briritor.Extensions.Core.ChatBot.EntityFinders
             {
                 AlfaViewDef alfaViewDef = MS.ViewManager.GetGraphicViewDef(viewEntry.Name);
                 var alfaViewCstm = viewScheme.GetViewCustomization(viewEntry.Name, AlfaViewDef.Types.GraphicView, true);
-                if (alfaViewCstm != null)
+                if (alfaViewCstm != null && alfaViewDef != null)
                 {
                     var aspect = Aspect.CreateGraphicViewAspect(alfaViewDef.Name, alfaViewCstm.Caption, alfaViewDef.Reference, cs.ClassName, stereotype);
                     returnValue.Add(aspect);
@@ -36,7 +36,7 @@ namespace Briritor.Extensions.Core.ChatBot.EntityFinders
                 // one view carry a different caption for a particular class.
                 var viewNameAndClass = viewEntry.Name + ":" + cs.ClassNameAndStereotype;
                 var alfaViewCstmClassName = viewScheme.GetViewCustomization(viewNameAndClass, AlfaViewDef.Types.GraphicView, true);
-                if (alfaViewCstmClassName != null)
+                if (alfaViewCstmClassName != null && alfaViewDef != null)
                 {
                     var aspect = Aspect.CreateGraphicViewAspect(alfaViewDef.Name, alfaViewCstmClassName.Caption, alfaViewDef.Reference, cs.ClassName, stereotype);
                     returnValue.Add(aspect);
@@ -73,7 +73,7 @@ namespace Briritor.Extensions.Core.ChatBot.EntityFinders
             {
                 AlfaViewDef alfaViewDef = MS.ViewManager.GetGraphicViewDef(viewEntry.Name);
                 var alfaViewCstm = viewScheme.GetViewCustomization(viewEntry.Name, AlfaViewDef.Types.GraphicView, true);
-                if (alfaViewCstm != null)
+                if (alfaViewCstm != null && alfaViewDef != null)
                 {
                     var aspect = Aspect.CreateGraphicViewAspect(alfaViewDef.Name, alfaViewCstm.Caption, alfaViewDef.Reference, String.Empty, String.Empty);
                     returnValue.Add(aspect);
