@@ -71,9 +71,9 @@ namespace Briritor.Extensions.Core.ChatBot.EntityFinders
             {
                 if (PrideRen.ChatBot.ChatItemBase.IsBusinessFunctionAccessible(MS, bf.Name))
                 {
-                    // The caption is lowercased before translation, so the text compared is the
-                    // translation of the lowercased caption.
-                    var bfCaption = Utilities.SanitizeForCosineSimilarity(Tr.TranslateMM(bf.Caption.ToLower()));
+                    // The caption is translated before lowercasing, so the text compared is the
+                    // lowercased translation of the caption.
+                    var bfCaption = Utilities.SanitizeForCosineSimilarity(Tr.TranslateMM(bf.Caption).ToLower());
                     if (!string.IsNullOrEmpty(bfCaption))
                     {
                         var sanitizedBFCapXS = Utilities.SanitizeForCosineSimilarity(_bfCaption.ToLower());
