@@ -33,7 +33,7 @@ namespace Briritor.Extensions.Core.ChatBot.Flows.ParameterFlows
 
         protected override void AskForObjectKeywords()
         {
-            string message = string.Format(ExtensionsTr.Tr(Constants.BotResponse.ClassObjectNotFound), Context.Params.ObjParam.ClassOrStereotype.Caption, Context.Entities.ObjectCaption);
+            string message = string.Format(ExtensionsTr.Tr(Constants.BotResponse.ClassObjectNotFound), Context.Params.ClassParam.SelectedClassOrStereotype.Caption, Context.Entities.ObjectCaption);
             message += ' ' + ExtensionsTr.Tr(Constants.BotResponse.AskForKeywords);
 
             Response.MessageText = message;
