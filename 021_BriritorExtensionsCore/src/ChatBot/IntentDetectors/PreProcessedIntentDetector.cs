@@ -416,7 +416,10 @@ namespace Briritor.Extensions.Core.ChatBot.IntentDetectors
                         }
 
                         // remove this string from the modified input phrase
-                        modifiedInputPhrase = modifiedInputPhrase.Replace(strBetween, "");
+                        if (strBetween.Length > 0)
+                        {
+                            modifiedInputPhrase = modifiedInputPhrase.Replace(strBetween, "");
+                        }
                         // remove the old part
                         modifiedInputPhrase = modifiedInputPhrase.Replace(part, "");
                     }
@@ -612,18 +615,16 @@ namespace Briritor.Extensions.Core.ChatBot.IntentDetectors
 
                 if (IsValidEntitySet(extractedEntitySet))
                 {
-                    var mergedEntitySet = new EntitySet();
-                    extractedEntitySet.Entities.ToList().ForEach(x => mergedEntitySet.Entities.Add(x.Key, x.Value));
-
-
-                    // Entities found earlier are merged into each new candidate, so each candidate
-                    // holds every entity found so far.
-                    foreach (var es in entitySets)
+                    // Each earlier set is merged into its own copy of the new candidate, so each
+                    // candidate holds the entities of one earlier set.
+                    foreach (var es in entitySets.DefaultIfEmpty(new EntitySet()))
                     {
+                        var mergedEntitySet = new EntitySet();
+                        extractedEntitySet.Entities.ToList().ForEach(x => mergedEntitySet.Entities.Add(x.Key, x.Value));
                         es.Entities.ToList().ForEach(x => mergedEntitySet.Entities.Add(x.Key, x.Value));
-                    }
 
-                    generatedEntitySets.Add(mergedEntitySet);
+                        generatedEntitySets.Add(mergedEntitySet);
+                    }
                 }
             }
 
