@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Runtime.CompilerServices;
 using Briritor.Extensions.Core.ChatBot.Common;
@@ -94,10 +95,9 @@ namespace Briritor.Extensions.Core.ChatBot.NLP.Dialogflow.DetectIntent
                             break;
 
                         case "intentdetectionconfidence":
-                            // The confidence is read as text and converted with the current
-                            // culture, so a decimal point can be read wrongly where the culture
-                            // uses a decimal comma.
-                            _response.Score = Convert.ToDouble(reader.ReadAsString());
+                            // The confidence is read as text and converted with the invariant
+                            // culture, so a decimal point is read the same under any culture.
+                            _response.Score = Convert.ToDouble(reader.ReadAsString(), CultureInfo.InvariantCulture);
                             break;
                     }
                 }
