@@ -15,8 +15,8 @@ namespace Briritor.Extensions.Core.ChatBot.NLP.Dialogflow.EntityType
 
             sb.Append("{");
 
-            // Names, values and synonyms are written between quotes without escaping.
-            sb.Append("\"displayName\":").Append("\"").Append(entityType.Name).Append("\"").Append(",");
+            // Names, values and synonyms are written between quotes with JSON escaping.
+            sb.Append("\"displayName\":").Append("\"").Append(Escape(entityType.Name)).Append("\"").Append(",");
             sb.Append("\"kind\":\"KIND_MAP\",");
             sb.Append("\"autoExpansionMode\":\"AUTO_EXPANSION_MODE_UNSPECIFIED\",");
 
@@ -35,18 +35,20 @@ namespace Briritor.Extensions.Core.ChatBot.NLP.Dialogflow.EntityType
             {
                 sb.Append("{");
 
-                sb.Append("\"value\":").Append("\"").Append(entity.Value).Append("\"").Append(",");
+                sb.Append("\"value\":").Append("\"").Append(Escape(entity.Value)).Append("\"").Append(",");
 
                 sb.Append("\"synonyms\":[");
 
                 foreach (string synonym in entity.Synonyms)
                 {
-                    sb.Append("\"").Append(synonym).Append("\",");
+                    sb.Append("\"").Append(Escape(synonym)).Append("\",");
                 }
 
-                // Drops the last character, which is the trailing comma when there are synonyms
-                // and the "[" when there are none.
-                sb.Remove(sb.Length - 1, 1);
+                // Drops the trailing comma when there are synonyms; the "[" stays when there are none.
+                if (sb[sb.Length - 1] == ',')
+                {
+                    sb.Remove(sb.Length - 1, 1);
+                }
 
                 sb.Append("]},");
             }
@@ -62,6 +64,35 @@ namespace Briritor.Extensions.Core.ChatBot.NLP.Dialogflow.EntityType
             sb.Append("]}");
 
             return sb.ToString();
+        }
+
+        private static string Escape(string value)
+        {
+            if (value == null)
+            {
+                return value;
+            }
+
+            StringBuilder escaped = new StringBuilder();
+            foreach (char c in value)
+            {
+                switch (c)
+                {
+                    case '"': escaped.Append("\\\""); break;
+                    case '\\': escaped.Append("\\\\"); break;
+                    default:
+                        if (c < ' ')
+                        {
+                            escaped.Append("\\u").Append(((int)c).ToString("x4"));
+                        }
+                        else
+                        {
+                            escaped.Append(c);
+                        }
+                        break;
+                }
+            }
+            return escaped.ToString();
         }
     }
 }
