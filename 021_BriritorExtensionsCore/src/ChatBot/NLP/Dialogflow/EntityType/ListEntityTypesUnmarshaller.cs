@@ -11,8 +11,8 @@ namespace Briritor.Extensions.Core.ChatBot.NLP.Dialogflow.EntityType
     {
         private readonly string _projectId;
         /// <summary>
-        /// The list is created once per instance and never cleared, so a second Unmarshall call
-        /// appends to the result of the first.
+        /// A new list is created on each Unmarshall call, so a second call does not
+        /// append to the result of the first.
         /// </summary>
         private List<NlpEntityType> _entityTypes = new List<NlpEntityType>();
 
@@ -23,6 +23,7 @@ namespace Briritor.Extensions.Core.ChatBot.NLP.Dialogflow.EntityType
 
         public List<NlpEntityType> Unmarshall(string json)
         {
+            _entityTypes = new List<NlpEntityType>();
             using (TextReader textReader = new StringReader(json))
             using (AlfaJsonReader reader = new AlfaJsonReader(textReader))
             {
