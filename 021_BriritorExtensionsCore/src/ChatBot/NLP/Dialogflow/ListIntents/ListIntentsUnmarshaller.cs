@@ -155,6 +155,7 @@ namespace Briritor.Extensions.Core.ChatBot.NLP.Dialogflow.ListIntents
 
                         case "messages":
                         case "parameters":
+                        case "trainingphrases":
                             // Skipping these moves the reader past their nested arrays and
                             // objects, so keys such as "name" inside messages cannot overwrite the
                             // intent's own fields.
