@@ -18,6 +18,7 @@ namespace Briritor.Extensions.Core.ChatBot.Parameters
         {
             Options = bfParam.Options.Select(x => new BusinessFunction(x)).ToList();
             State = bfParam.State;
+            SelectedBusinessFunction = bfParam.SelectedBusinessFunction == null ? null : new BusinessFunction(bfParam.SelectedBusinessFunction);
         }
 
         public BusinessFunction SelectedBusinessFunction { get; set; }
