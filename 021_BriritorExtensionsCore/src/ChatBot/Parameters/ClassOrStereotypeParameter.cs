@@ -267,6 +267,8 @@ namespace Briritor.Extensions.Core.ChatBot.Parameters
             Options = cntxClassParam.Options.Select(x => new ContextClassOrStereotype(x)).ToList();
             SelectedContextAspect = new Aspect(cntxClassParam.SelectedContextAspect);
             ContextAspects = cntxClassParam.ContextAspects.Select(x => new Aspect(x)).ToList();
+            _dependentClass = cntxClassParam._dependentClass;
+            State = cntxClassParam.State;
         }
 
         public ClassParamState State { get; set; }
@@ -297,6 +299,7 @@ namespace Briritor.Extensions.Core.ChatBot.Parameters
             // Sorting by class, then stereotype, then view gives a stable display order for the
             // options.
             List<Aspect> orderedAspects = ContextAspects.OrderBy(x => x.ClassName).ThenBy(x => x.StereotypeName).ThenBy(x => x.ViewName).ToList();
+            Options = new List<ContextClassOrStereotype>();
 
             foreach (Aspect aspect in orderedAspects)
             {
