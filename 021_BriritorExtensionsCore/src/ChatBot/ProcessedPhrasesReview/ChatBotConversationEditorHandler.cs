@@ -47,7 +47,7 @@ namespace Briritor.Extensions.Core.ChatBot.ProcessedPhrasesReview
                 {
                     chatItem.Options.ForEach(x => convFormatted.Append($" - " + x.Caption).Append(Environment.NewLine));
                 }
-                else if (chatItem.SelectedIndex > 0)
+                else if (chatItem.SelectedIndex >= 0)
                 {
                     var prevChatItem = conversation[i - 1];
                     convFormatted.Append(prevChatItem.Options[chatItem.SelectedIndex].Caption).Append(Environment.NewLine);
