@@ -24,7 +24,15 @@ namespace Briritor.Extensions.Core.ChatBot.ProcessedPhrasesReview
             // The phrase and every phrase derived from it are deleted inside one transaction, so
             // they all go together.
             Cntx.StartTransaction();
-            DeletePhrase(anInfo.Reference);
+            try
+            {
+                DeletePhrase(anInfo.Reference);
+            }
+            catch
+            {
+                Cntx.EndTransaction(false);
+                throw;
+            }
             Cntx.EndTransaction(true);
         }
 
