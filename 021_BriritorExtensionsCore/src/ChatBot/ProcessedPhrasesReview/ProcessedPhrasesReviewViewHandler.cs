@@ -138,7 +138,7 @@ namespace Briritor.Extensions.Core.ChatBot.ProcessedPhrasesReview
                 whereClause += " ANALYZED=0";
             }
             //Exclude samples
-            whereClause += "(OR SAMPLE IS NULL SAMPLE=0)";
+            whereClause += " (OR SAMPLE IS NULL SAMPLE=0)";
 
             whereClause += ")";
 
