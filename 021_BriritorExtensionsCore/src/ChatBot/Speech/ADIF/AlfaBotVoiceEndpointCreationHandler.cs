@@ -634,9 +634,9 @@ namespace Briritor.Extensions.Core.ChatBot.Speech.ADIF
                         }
                         else
                         {
-                            if (!template.Contains("@classorstereotype"))
+                            if (template.Contains("@classorstereotype"))
                             {
-                                _addWorkflowCaptions = false;                                
+                                _addClassOrStereotypeCaptions = false;
                             }
                             string sql = "SELECT DISTINCT " + objectColumnName + " FROM " + classOrStereotype.TableName;
                             if (!string.IsNullOrEmpty(classOrStereotype.StereotypeName))
@@ -678,7 +678,9 @@ namespace Briritor.Extensions.Core.ChatBot.Speech.ADIF
                     var result = this.Cntx.ModelSource.GetDataSetSql(sql);
                     for (int i = 0; i < result.Count; i++)
                     {
-                        string captionColumnValue = Tr.TranslateMM(result.Rows[i].Values[0].Datum.ToString());
+                        var datum = result.Rows[i].Values[0].Datum;
+                        if (datum == null) continue;
+                        string captionColumnValue = Tr.TranslateMM(datum.ToString());
                         string utterance = template.ToLower().Replace("@report", captionColumnValue);
                         ret.Add(utterance);
                     }
