@@ -308,6 +308,7 @@ namespace Briritor.Extensions.Core
             Stream anModelStream = new MemoryStream();
 
             anMlCntx.Model.Save(trainedModel, fullData.Schema, anModelStream);
+            anModelStream.Position = 0;
 
             AlfaStrArray anarrColNames = new AlfaStrArray(iColNames.ToArray());
             // An empty or whitespace reference means the model was not stored.
@@ -320,6 +321,7 @@ namespace Briritor.Extensions.Core
             }
 
             // The same stream is reloaded here, so its read position matters to Load.
+            anModelStream.Position = 0;
             SaveModelClusters(sModelRef, anModelStream, anMlCntx, fullData, lstProcessedNavigationFlow, iClusters);
 
             FileHelper.WriteLogs($"Model {sModelRef} - predicted for {iClusters} clusters", _cntx.LogWriter, QuanoLix.AlfaLogEntryType.NONE);
