@@ -213,7 +213,7 @@ namespace Briritor.Extensions.Core.DCT
                 RuntimeDataCaptureTemplateDetails dctd = GetRTDCTDetailsInfo(aCntx, refv, ds);
                 rdataCaptureTemplate.RuntimeDataCaptureTemplateDetails.Add(dctd);
             }
-            rdataCaptureTemplate.DataCaptureTemplateDetails = rdataCaptureTemplate.DataCaptureTemplateDetails
+            rdataCaptureTemplate.RuntimeDataCaptureTemplateDetails = rdataCaptureTemplate.RuntimeDataCaptureTemplateDetails
             .GroupBy(p => p.Name)
             .Select(g => g.First()).ToList();
 
@@ -251,7 +251,7 @@ namespace Briritor.Extensions.Core.DCT
                 rdataCaptureTemplate.RuntimeDataCaptureTemplateDetails.Add(dctd);
             }
 
-            rdataCaptureTemplate.DataCaptureTemplateDetails = rdataCaptureTemplate.DataCaptureTemplateDetails
+            rdataCaptureTemplate.RuntimeDataCaptureTemplateDetails = rdataCaptureTemplate.RuntimeDataCaptureTemplateDetails
     .GroupBy(p => p.Name)
     .Select(g => g.First()).ToList();
 
