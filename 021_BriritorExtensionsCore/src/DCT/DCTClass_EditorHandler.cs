@@ -440,7 +440,10 @@ namespace Briritor.Extensions.Core.DCT
             AlfaPresentationDataSet objStProp = (AlfaPresentationDataSet)pRoleType.PresentationObject;
             // Rebuilding first means rows included by hand before this click are reset. After
             // that, only customer properties are ticked.
-            Initialize(objStProp);
+            if (!Initialize(objStProp))
+            {
+                return;
+            }
 
             int customerRolePropColIndex = dsRoleTypes.GetColIndex("CustomerProperty");
             int includeColIndex = dsRoleTypes.GetColIndex("Include");
@@ -518,8 +521,8 @@ namespace Briritor.Extensions.Core.DCT
 
             // In edit mode the saved primary language is used, otherwise the model's primary
             // language. Whichever is shown is also written back to the instance.
-            string prevLanguage = isEdit ? exDCT.PrimaryLanguage : model.Name;
-            string prevLanguageUI = isEdit ? AlfaMMExtensions.GetCultureInfoUIDisplayName(Cntx, exDCT.PrimaryLanguage) : AlfaMMExtensions.GetCultureInfoUIDisplayName(model);
+            string prevLanguage = isEdit && exDCT != null ? exDCT.PrimaryLanguage : model.Name;
+            string prevLanguageUI = isEdit && exDCT != null ? AlfaMMExtensions.GetCultureInfoUIDisplayName(Cntx, exDCT.PrimaryLanguage) : AlfaMMExtensions.GetCultureInfoUIDisplayName(model);
 
             AlfaDataSet dsPrimaryLang = Cntx.CreateStringDataSet(AlfaMMExtensions.GetAllCultureUIDisplayNames(Cntx), true, true);
 
@@ -1219,6 +1222,9 @@ namespace Briritor.Extensions.Core.DCT
                 exDCT = DBQuery.GetActiveTrDCT(Cntx, BaseReference);
             }
 
+            if (exDCT == null)
+                return;
+
             // ColumnOrder is set the same way as for properties, so unsaved role types sort after
             // the saved ones.
             dsRoleTypes.SetColumnValue("ColumnOrder", dsRoleTypes.Count + 1);
@@ -1256,6 +1262,9 @@ namespace Briritor.Extensions.Core.DCT
                 exDCT = DBQuery.GetActiveTrDCT(Cntx, BaseReference);
             }
 
+            if (exDCT == null)
+                return;
+
             dsIndicators.SetColumnValue("ColumnOrder", dsIndicators.Count + 1);
             exDCT.DataCaptureTemplateDetails = exDCT.DataCaptureTemplateDetails.OrderBy(s => s.ColumnOrder).ToList();
             foreach (DataCaptureTemplateDetails dataCaptureTemplateDetail in exDCT.DataCaptureTemplateDetails)
@@ -1282,6 +1291,8 @@ namespace Briritor.Extensions.Core.DCT
             {
                 exDCT = DBQuery.GetActiveTrDCT(Cntx, BaseReference);
             }
+            if (exDCT == null)
+                return;
             // Life cycle and generic attribute rows are matched by name only and then keep the
             // order of the data set. Column order is not restored for them.
             foreach (DataCaptureTemplateDetails dataCaptureTemplateDetail in exDCT.DataCaptureTemplateDetails)
@@ -1307,6 +1318,8 @@ namespace Briritor.Extensions.Core.DCT
             {
                 exDCT = DBQuery.GetActiveTrDCT(Cntx, BaseReference);
             }
+            if (exDCT == null)
+                return;
             foreach (DataCaptureTemplateDetails dataCaptureTemplateDetail in exDCT.DataCaptureTemplateDetails)
             {
                 var row = dsGenericAttributes.FindRowByValue("Name", dataCaptureTemplateDetail.Name);
