@@ -345,10 +345,10 @@ namespace Briritor.Extensions.Core.DCT
 		{
 			string uiDisplayNameRef = aCtrl.Data;
 			CultureInfo ci = AlfaUtils.GetPrimaryLanguage(Cntx.ModelSource);
-			// This relies on exDCT being set whenever isEdit is true, which OnEnterView does
-			// through its database lookups.
-			string defPL = isEdit ? exDCT.PrimaryLanguage : ci.Name;
-			string defPLDispName = isEdit ? AlfaMMExtensions.GetCultureInfoUIDisplayName(Cntx, exDCT.PrimaryLanguage) : AlfaMMExtensions.GetCultureInfoUIDisplayName(ci);
+			// The stored language is used when OnEnterView found a template through its database
+			// lookups; otherwise the model's primary language is used.
+			string defPL = isEdit && exDCT != null ? exDCT.PrimaryLanguage : ci.Name;
+			string defPLDispName = isEdit && exDCT != null ? AlfaMMExtensions.GetCultureInfoUIDisplayName(Cntx, exDCT.PrimaryLanguage) : AlfaMMExtensions.GetCultureInfoUIDisplayName(ci);
 			AlfaDataSet dsPL = Cntx.CreateStringDataSet(AlfaMMExtensions.GetAllCultureUIDisplayNames(Cntx), true, true);
 			if (string.IsNullOrWhiteSpace(uiDisplayNameRef)) {
 				dsPL.Select(defPLDispName);
@@ -549,6 +549,9 @@ namespace Briritor.Extensions.Core.DCT
 		public override void OnExitView(IAlfaView aView, bool bRes)
 		{
 			base.OnExitView(aView, bRes);
+			if (!bRes) {
+				return;
+			}
 			string pLang = Cntx.GetStrValue(aView.BaseReference, "PrimaryLanguage");
             Cntx.PutValue(aView.BaseReference, "PrimaryLanguage", pLang);
             AlfaStrArray operations = Cntx.GetStrArrayValue(aView.BaseReference, "Operations");
