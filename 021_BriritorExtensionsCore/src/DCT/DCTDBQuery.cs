@@ -114,6 +114,7 @@ namespace Briritor.Extensions.Core.DCT
 
             DCTStatus oDctStatus = new DCTStatus();
 
+            rdctDataSet.SetRowReferenceFromColumn("REFSTR");
             // The query returns at most one row, so this loop runs zero or one time.
             for (int i = 0; i < rdctDataSet.Count; i++)
             {
