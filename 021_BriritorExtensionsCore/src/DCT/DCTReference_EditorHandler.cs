@@ -17,7 +17,7 @@ namespace Briritor.Extensions.Core.DCT
 	public class DCTReference_EditorHandler : DCTArtifactEditorHandler
 	{
 		/// <summary>
-		/// True when the template already exists or already has a name; decides whether controls
+		/// True when the template already exists or already has a name and exDCT was found; decides whether controls
 		/// are pre-selected from exDCT and whether OnExitView updates or creates the detail.
 		/// </summary>
 		private bool isEdit;
@@ -60,6 +60,7 @@ namespace Briritor.Extensions.Core.DCT
 				{
 					this.exDCT = DBQuery.GetActiveTrDCT(base.Cntx, aView.BaseReference);
 				}
+				this.isEdit = (this.exDCT != null);
 				if (this.exDCT != null)
 				{
 					ErrorMsg errorMsg = DataValidation.ValidateDCTEnable(base.Cntx, this.exDCT);
@@ -414,6 +415,10 @@ namespace Briritor.Extensions.Core.DCT
 			string strValue = base.Cntx.GetStrValue(aView.BaseReference, "Class");
 			string strValue2 = base.Cntx.GetStrValue(aView.BaseReference, "ClassStereotype");
 			AlfaProperty alfaProperty = Utility.GetValidDCTRefProperties(base.Cntx, strValue, strValue2).FirstOrDefault((AlfaProperty s) => s.Name.Equals(selectedProperty));
+			if (alfaProperty == null)
+			{
+				throw new Exception(string.Format(DCTErrorMsg.InvalidTypeInfoProperty, strValue, selectedProperty));
+			}
 			AlfaInstance alfaInstance = null;
 			if (this.isEdit)
 			{
@@ -449,9 +454,12 @@ namespace Briritor.Extensions.Core.DCT
 				List<string> validTypeInfo = DataValidation.GetValidTypeInfo(base.Cntx, propName, new AlfaStrArray(selectedValue));
 				if (validTypeInfo.Count == 0)
 				{
-					// The detail record is deleted before throwing so a rejected save leaves no
-					// partly written detail behind.
-					base.Cntx.DeleteInstance(alfaInstance.Reference);
+					// A newly created detail record is deleted before throwing so a rejected save
+					// leaves no partly written detail behind.
+					if (!this.isEdit)
+					{
+						base.Cntx.DeleteInstance(alfaInstance.Reference);
+					}
 					throw new Exception(string.Format(DCTErrorMsg.InvalidTypeInfoProperty, strValue, propName));
 				}
 			}
