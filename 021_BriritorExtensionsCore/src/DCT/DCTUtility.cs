@@ -774,9 +774,9 @@ namespace Briritor.Extensions.Core.DCT
                     break;
             }
 
-            // Unlike the other columns, this property is not copied, so setting Mandatory here
-            // changes the instance returned by GetProperty itself.
-            AlfaProperty pCurrency = bValue.GetProperty("Currency");
+            // Like the other columns, this property is copied, so setting Mandatory here does
+            // not alter the BudgetValue class definition.
+            AlfaProperty pCurrency = AlfaClassUtils.CreateAlfaPropertyCopy(bValue.GetProperty("Currency"));
             pCurrency.Mandatory = true;
             if (budgetCntx.BudgetInfo.CurrencyList != null && budgetCntx.BudgetInfo.CurrencyList.Count > 1)
             {
