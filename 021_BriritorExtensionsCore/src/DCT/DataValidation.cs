@@ -239,10 +239,15 @@ namespace Briritor.Extensions.Core.DCT
                 return false;
             }
 
-            // Head and tail values are assumed to exist in their lookup sheets; a miss gives a
-            // null row.
-            AlfaReference headRef = dsHead.FindRowByValue("ImageProperty", headImageProperty).Reference;
-            AlfaReference tailRef = dsTail.FindRowByValue("ImageProperty", tailImageProperty).Reference;
+            // A head or tail value missing from its lookup sheet fails the check.
+            AlfaDataSetRow headRow = dsHead.FindRowByValue("ImageProperty", headImageProperty);
+            AlfaDataSetRow tailRow = dsTail.FindRowByValue("ImageProperty", tailImageProperty);
+            if (headRow == null || tailRow == null)
+            {
+                return false;
+            }
+            AlfaReference headRef = headRow.Reference;
+            AlfaReference tailRef = tailRow.Reference;
             string headStereotype = aCntx.GetStrValue(headRef, "Stereotype");
             ValueStereotype rStereotype = valueManager.GetStereotype(headStereotype);
 
@@ -344,9 +349,9 @@ namespace Briritor.Extensions.Core.DCT
                             ExcelDataRowValue dr = (from s in edr.RowValues where s.PropertyName == prob.Name select s).FirstOrDefault();
                             if (dr.ColIndex >= 0)
                             {
-                                // Values are joined with no separator, so "1"+"23" and "12"+"3"
-                                // give the same key and match.
-                                sValue += dr.ColumnValue;
+                                // Values are joined with a separator, so "1"+"23" and "12"+"3"
+                                // give different keys.
+                                sValue += dr.ColumnValue + "\u001F";
                             }
                         }
                         dRowValues.Add(row.RowID, sValue);
@@ -886,8 +891,8 @@ namespace Briritor.Extensions.Core.DCT
                 {
                     string cellValue = row.GetString(colIndex);
                     double value;
-                    // TryParse uses the current thread culture, not pCultureInfo. With a ","
-                    // decimal culture, "1.5" may parse differently or fail.
+                    // TryParse uses the current thread culture, as the Excel reader does when it
+                    // turns a cell into text and as the import does when it parses the value.
                     if (!string.IsNullOrWhiteSpace(cellValue) && !double.TryParse(cellValue, out value))
                     {
                         string msg = string.Format(Briritor.Extensions.Helpers.ExtensionsTr.Tr(DCTErrorMsg.InvalidValue, dctCntx.pCultureInfo.LCID), property.Caption);
@@ -1589,8 +1594,8 @@ namespace Briritor.Extensions.Core.DCT
                             continue;
                         }
                     }
-                    string sStartValue = row.GetString(startIndex);
-                    string sEndValue = row.GetString(endIndex);
+                    string sStartValue = startIndex < 0 ? null : row.GetString(startIndex);
+                    string sEndValue = endIndex < 0 ? null : row.GetString(endIndex);
                     if (string.IsNullOrWhiteSpace(sStartValue) && string.IsNullOrWhiteSpace(sEndValue))
                     {
                         continue;
@@ -1600,7 +1605,7 @@ namespace Briritor.Extensions.Core.DCT
                     bool isStartDateValid = DateTime.TryParse(sStartValue, dctCntx.pCultureInfo, DateTimeStyles.None, out startBusinessSupportDate);
                     bool isEndDateValid= DateTime.TryParse(sEndValue, dctCntx.pCultureInfo, DateTimeStyles.None, out endBusinessSupportDate);
 
-                    if (!isStartDateValid)
+                    if (!isStartDateValid && startIndex >= 0)
                     {
                         AlfaDataSetCellInfo adsCell = row.GetCellInfo(startIndex);
                         if (adsCell != null && adsCell.Tag is DateTime)
@@ -1609,7 +1614,7 @@ namespace Briritor.Extensions.Core.DCT
                             startBusinessSupportDate = (DateTime)adsCell.Tag;
                         }
                     }
-                    if (!isEndDateValid)
+                    if (!isEndDateValid && endIndex >= 0)
                     {
                         AlfaDataSetCellInfo adsCell = row.GetCellInfo(endIndex);
                         if (adsCell != null && adsCell.Tag is DateTime)
@@ -1644,15 +1649,9 @@ namespace Briritor.Extensions.Core.DCT
                         if (isStartDateValid)
                         {
                             DateTime sd = dctCntx.Cntx.GetDateTimeValue(aSupports, "StartDate");
-                            // An object without a StartDate skips the end-date check for this row
-                            // too.
-                            if (sd == DateTime.MinValue)
-                            {
-                                continue;
-                            }
                             // The row must not start before the object it supports, or end after
-                            // it.
-                            if (startBusinessSupportDate < sd)
+                            // it. An object without a StartDate sets no start limit.
+                            if (sd != DateTime.MinValue && startBusinessSupportDate < sd)
                             {
                                 string msg = Briritor.Extensions.Helpers.ExtensionsTr.Tr(DCTErrorMsg.BusinessSupportStartDate, dctCntx.pCultureInfo.LCID);
                                 SetValidationError(ds, row, ValidationType.DateTime, msg, dctCntx.ValidationOnly);
@@ -2261,8 +2260,7 @@ namespace Briritor.Extensions.Core.DCT
             if (sErrorMsgs.Count > 0)
             {
                 // A single kind of problem uses its own message. Several kinds are listed one per
-                // line under a common heading. Missing life-cycle statuses are left out of that
-                // combined list.
+                // line under a common heading.
                 if (sErrorMsgs.Count == 1)
                 {
                     errorMsg.HasError = true;
@@ -2282,6 +2280,11 @@ namespace Briritor.Extensions.Core.DCT
                     if (lsMissingIndicatorNames.Count > 0)
                     {
                         sErrorMsgs.Add(Briritor.Extensions.Helpers.ExtensionsTr.Translate("Indicator Types: ", true) + string.Join(",", lsMissingIndicatorNames) + ".");
+                    }
+
+                    if (lsMissingStatusFlagNames.Count > 0)
+                    {
+                        sErrorMsgs.Add(Briritor.Extensions.Helpers.ExtensionsTr.Translate("Life Cycle Statuses: ", true) + string.Join(",", lsMissingStatusFlagNames) + ".");
                     }
 
                     if(lsMissingEnumValues.Count > 0)
