@@ -854,6 +854,7 @@ namespace Briritor.Extensions.Core.DCT
                 {
                     AlfaDataSetRow row = lsRowsToCreate.FindRowByReference(ai.Reference);
                     aCntx.ModelSource.MemTransaction.DeleteInstance(ai);
+                    statusDetails.Objects.Remove(ai.Reference);
                     row.Values[isValidIndex].Set(false);
                     row.Values[isErrorMsgIndex].Set(ex.Message);
                     FileHelper.WriteLogs(CommonUtils.GetCurrentMethodName() + APIExManager.GetExceptionMessage(ex, AlfaExtensions.CORE), aCntx.LogWriter, QuanoLix.AlfaLogEntryType.ERROR, null);
@@ -999,7 +1000,7 @@ namespace Briritor.Extensions.Core.DCT
             foreach (AlfaDataSetRow row in lsRowsToCreate)
             {
                 AlfaInstance ai = row.Tag as AlfaInstance;
-                if (ai != null)
+                if (ai != null && row.GetBool(isValidIndex))
                 {
                     var canSave = true;
                     var hasError = false;
@@ -1213,6 +1214,8 @@ namespace Briritor.Extensions.Core.DCT
                     if (!canSave)
                     {
                         aCntx.ModelSource.MemTransaction.DeleteInstance(ai);
+                        var removeDeletedObject = excelInfo.StatusDetails.LastOrDefault(s => s.Operation.Equals("Create"));
+                        removeDeletedObject?.Objects.Remove(ai.Reference);
                     }
                     else if (hasError)
                     {
@@ -3061,6 +3064,7 @@ namespace Briritor.Extensions.Core.DCT
 
                     foreach (BudgetValueColInfo bucketCol in colInfo)
                     {
+                        canSave = true;
                         if (!bucketCol.hasDCTColumn || !bucketCol.hasExcelColumn)
                         {
                             continue;
@@ -3153,6 +3157,10 @@ namespace Briritor.Extensions.Core.DCT
                             {
                                 canSave = false;
                             }
+                        }
+                        else
+                        {
+                            canSave = false;
                         }
 
                         if (dctCntx.rtDCT.ProjectCostType == "BusinessCase")
@@ -3261,6 +3269,7 @@ namespace Briritor.Extensions.Core.DCT
 
                     foreach (BudgetValueColInfo monthCol in colInfo)
                     {
+                        canSave = true;
                         if (!monthCol.hasDCTColumn || !monthCol.hasExcelColumn)
                         {
                             continue;
