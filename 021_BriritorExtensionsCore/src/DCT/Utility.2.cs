@@ -114,14 +114,13 @@ namespace Briritor.Extensions.Core.DCT
                         AlfaDataSetColInfo stranis = exportDataSet.Info.CreateColInfo(dataCaptureTemplateDetail.Caption, colNum);
                         AddDCTDRow(dsDCTD, dataCaptureTemplateDetail.RefStr, dataCaptureTemplateDetail.Name, dataCaptureTemplateDetail.Caption);
                         // Type is the property matched by name and can be null when no property
-                        // matches. The ITPolicyArch check and the translation check below both use
-                        // it.
+                        // matches; the column is then added without a range or translations.
                         var Type = properties.FirstOrDefault(s => s.Name.Equals(dataCaptureTemplateDetail.Property));
 
                         // For ITPolicyArch the Type property gets a fixed two-value list. A
                         // non-empty range from GetPropertyRangeValues below replaces it, because
                         // that is assigned afterwards.
-                        if (rtDCT.Class.Equals("ITPolicyArch") && Type.Name.Equals("Type"))
+                        if (rtDCT.Class.Equals("ITPolicyArch") && Type != null && Type.Name.Equals("Type"))
                         {
                             AlfaStrArray strArray = new AlfaStrArray();
                             strArray.Add("Implements");
@@ -129,7 +128,7 @@ namespace Briritor.Extensions.Core.DCT
                             stranis.Range = strArray.GetStringDataSet(true);
                             stranis.Range.Name = dataCaptureTemplateDetail.Name.GetExcelRangeName();
                         }
-                        AlfaStrArray arr = GetPropertyRangeValues(dctCntx, Type);
+                        AlfaStrArray arr = Type == null ? null : GetPropertyRangeValues(dctCntx, Type);
                         if (arr.IsNullOrEmpty() == false)
                         {
                             stranis.Range = arr.GetStringDataSet(true);
@@ -140,7 +139,7 @@ namespace Briritor.Extensions.Core.DCT
                         // base column. colNum is incremented before each one, so with two
                         // languages the base column at n is followed by n+1 and n+2, and the
                         // shared increment at the end of the loop then moves to n+3.
-                        if (DCTExtension.IsSupportDataTranslation(Type, cls))
+                        if (Type != null && DCTExtension.IsSupportDataTranslation(Type, cls))
                         {
                             foreach (var lang in rtDCT.SuportedLanguages)
                             {
@@ -361,10 +360,10 @@ namespace Briritor.Extensions.Core.DCT
                     AlfaDataSetColInfo generic = exportDataSet.Info.CreateColInfo(dataCaptureTemplateDetail.Caption, colNum);
 
                     // The attribute is looked up by detail name in the class configuration's
-                    // attribute set. A name with no match yields a null attribute, and Type is
-                    // then read from that null value.
+                    // attribute set. A name with no match yields a null attribute, and the column
+                    // is then added without a range.
                     GenericAttribute genibute = attributes.FirstOrDefault(k => k.Key.Equals(dataCaptureTemplateDetail.Name)).Value;
-                    switch (genibute.Type)
+                    switch (genibute?.Type)
                     {
                         case AttributeType.Boolean:
                             generic.Range = AlfaDataSetExtensions.GetBoolDataSet();
