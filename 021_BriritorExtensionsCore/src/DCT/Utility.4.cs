@@ -666,8 +666,9 @@ namespace Briritor.Extensions.Core.DCT
                 AlfaInstance neInstDetails = aCntx.CreateInstance("ALFA_DCT_DETAILS");
                 //Copy the New DCT
                 var detailsProperties = GetBriritorProperties(aCntx, "ALFA_DCT_DETAILS");
-                // Every property of the detail class is offered for copying here. Only null or
-                // empty values are skipped.
+                RemoveInvalidCopyProperties(detailsProperties);
+                // Properties removed above are never copied. Of the rest, only null or empty
+                // values are skipped.
                 foreach (var detailItem in detailsProperties)
                 {
                     AlfaValue value = owInstDetails.GetValue(detailItem.Name);
