@@ -594,7 +594,7 @@ namespace Briritor.Extensions.Core.DCT
 
             // Configured stereotypes take priority over the filter type. Entries with a blank
             // stereotype are dropped, so a list made only of blanks gives an empty result.
-            if (dataCaptureTemplateDetail.ReferenceClassFilterType.Equals("Stereotype") || !(dataCaptureTemplateDetail.ReferenceClassStereotype.IsNullOrEmpty()))
+            if ("Stereotype".Equals(dataCaptureTemplateDetail.ReferenceClassFilterType) || !(dataCaptureTemplateDetail.ReferenceClassStereotype.IsNullOrEmpty()))
             {
                 if (dataCaptureTemplateDetail.ReferenceClassStereotype.IsNullOrEmpty())
                 {
@@ -630,7 +630,7 @@ namespace Briritor.Extensions.Core.DCT
                     }
                 }
             }
-            else if (dataCaptureTemplateDetail.ReferenceClassFilterType.Equals("Report") || !AlfaReference.IsNullOrEmpty(dataCaptureTemplateDetail.ReferenceClassFilter))
+            else if ("Report".Equals(dataCaptureTemplateDetail.ReferenceClassFilterType) || !AlfaReference.IsNullOrEmpty(dataCaptureTemplateDetail.ReferenceClassFilter))
             {
                 AlfaDataSet dsReport = aCntx.GetReportValueDataSet(dataCaptureTemplateDetail.ReferenceClassFilter, 60000);
                 if (dsReport.Columns.Count > 0)
@@ -657,7 +657,7 @@ namespace Briritor.Extensions.Core.DCT
 
             RoleInfo roleInfo = DataCaptureTemplateDetails.ParseRoleTypeFromName(dataCaptureTemplateDetail.Name);
 
-            if (dataCaptureTemplateDetail.ReferenceClassFilterType.Equals("Report") || !AlfaReference.IsNullOrEmpty(dataCaptureTemplateDetail.ReferenceClassFilter))
+            if ("Report".Equals(dataCaptureTemplateDetail.ReferenceClassFilterType) || !AlfaReference.IsNullOrEmpty(dataCaptureTemplateDetail.ReferenceClassFilter))
             {
                 AlfaDataSet dsReport = aCntx.GetReportValueDataSet(dataCaptureTemplateDetail.ReferenceClassFilter, 60000);
                 // A report with no columns gives an empty list. The stereotype is still passed to
