@@ -22,7 +22,7 @@ namespace Briritor.Extensions.Core.DCT
 
 			// Selection is sorted ascending so the swaps run top-down and a block of adjacent
 			// selected rows moves up together. For example, with rows 2 and 3 selected, row 2
-			// swaps with 1, then row 3 swaps with 2, and they end at 1 and 2.
+			// moves to 0, then row 3 moves to 1, and they end at 0 and 1.
 			int[] selectedIndexes = ds.SelectedIndexes.Cast<int>().OrderBy(i => i).ToArray();
 			if (selectedIndexes.Count() == 0)
 				return;
@@ -37,7 +37,14 @@ namespace Briritor.Extensions.Core.DCT
 			foreach (int i in selectedIndexes)
 			{
 				ds.Rows[i].IsSelected = false;
-				lsIndex.Add(newIndex);
+				for (int j = i; j > newIndex; j--)
+				{
+					AlfaDataSetRow row1 = ds[j];
+					AlfaDataSetRow row2 = ds[j - 1];
+					ds.Rows[j - 1] = row1;
+					ds.Rows[j] = row2;
+				}
+				lsIndex.Add(newIndex++);
 			}
 			ds.SelectedIndexes = lsIndex;
 		}
