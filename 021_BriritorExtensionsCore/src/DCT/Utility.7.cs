@@ -412,7 +412,7 @@ namespace Briritor.Extensions.Core.DCT
                                         stereorypeName, stereotypeName);
                                 caption =
                                     DataCaptureTemplateDetails.GenerateReferenceArrayPropertyName(
-                                        property.Caption, stereorypeName, stereotypeName);
+                                        property.Caption.Tr(pCultureInfo.LCID), stereorypeName, stereotypeName);
 
                                 {
                                     AlfaDataSetRow newRow = oARow.CreateCopy(true);
@@ -499,7 +499,7 @@ namespace Briritor.Extensions.Core.DCT
                 else
                 {
                     string val = AlfaCore.Tr.TranslateMM(gAttr.Type.ToString());
-                    emptyRow.Values[(int)DCTColumnNo.DEFAULT_TYPE].Set(gAttr.Type);
+                    emptyRow.Values[(int)DCTColumnNo.DEFAULT_TYPE].Set(gAttr.Type).TranslatedDatum = val;
                 }
             }
         }
