@@ -512,7 +512,7 @@ namespace Briritor.Extensions.Core.DCT
                             case SupportedPropertyType.ReferenceArray:
                                 AlfaRefArray refs = aCntx.GetRefArrayValue(ai, rtDCTD.Property);
 
-                                if (rtTemplate.Stereotype.Equals("Reference"))
+                                if (refs != null && rtTemplate.Stereotype.Equals("Reference"))
                                 {
                                     AlfaClass referClass = aCntx.FindClassByName(rtDCTD.PropertyDetails);
 
