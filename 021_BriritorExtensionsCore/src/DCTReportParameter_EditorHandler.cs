@@ -64,9 +64,9 @@ namespace Briritor.Extensions.Core
 
         /// <summary>
         /// Filled by OnGetPropertyGrid and read by OnExitView, so the grid must be built before
-        /// exit for values to be saved. If it never was, an empty parameter list is written.
+        /// exit for values to be saved. If it never was, nothing is written.
         /// </summary>
-        private GenericAttributeDictionary attrs = new GenericAttributeDictionary();
+        private GenericAttributeDictionary attrs = null;
         
         [AlfaMethod("EditorHandler", "OnGetPresentationData")]
         public virtual void OnGetPropertyGrid(AlfaPresentationPropertyGrid anObject)
@@ -130,9 +130,10 @@ namespace Briritor.Extensions.Core
         [AlfaMethod("EditorHandler", "OnExitView")]
         public override void OnExitView(IAlfaView aView, bool bRes)
         {
-            // Runs whether or not the view was confirmed (bRes), so parameters are always
-            // rewritten.
+            // Parameters are rewritten only when the view was confirmed (bRes) and the grid was built.
             base.OnExitView(aView, bRes);
+            if (!bRes || attrs == null)
+                return;
 
 
             string filters = aView.Activator.Globals["ReportRef"].ToString();
@@ -197,9 +198,9 @@ namespace Briritor.Extensions.Core
 
             am.CreateColInfos(ds, true);
 
-            // Cell (0, ValueImage) is the Date row, the first value added, yet it is the cell
+            // Cell (1, ValueImage) is the application selector row, the second value added; it is
             // given the tabular selector dialog and submit-on-change.
-            AlfaDataSetCellInfo info = ds.GetCellInfo(0, ds.GetColIndex("ValueImage"));
+            AlfaDataSetCellInfo info = ds.GetCellInfo(1, ds.GetColIndex("ValueImage"));
             info.ChoicePresentationStyle = QuanoLix.InplaceEditChoicePresentationStyle.MultiselectFixedList;
             info.ObjectSelector = "StandardSelector:APP_SelectorDef";
             info.ValueChangeBehaviour = DsInfoBase.ValueChangeAction.SubmitDataSet;
