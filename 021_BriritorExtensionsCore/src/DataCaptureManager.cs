@@ -35,7 +35,7 @@ namespace Briritor.Extensions.Core
       try
       {
         ExcelResponse importStatus = CreateDCTExcelFile(this.Cntx, dctRef);
-        switch (importStatus.ErrorMsg.ErrorType)
+        switch (importStatus.ErrorMsg?.ErrorType)
         {
           case AppError.Warning:
             input.SetWarning(importStatus.ErrorMsg.Msg);
@@ -312,6 +312,7 @@ namespace Briritor.Extensions.Core
 
       if (!Utility.GetDataCaptureSupportedClasses(aCntx).Contains(dataCaptureTemplate.Class))
       {
+        if (updateInMemoryTransaction) CommonUtils.UpdateInMemoryTransaction(aCntx, false);
         throw new Exception(string.Format(ExtensionsTr.Tr(DCTErrorMsg.EnableDCT), dataCaptureTemplate.Class));
       }
 
@@ -326,6 +327,7 @@ namespace Briritor.Extensions.Core
       ErrorMsg typeError = DataValidation.ValidateTypeInfo(aCntx, dataCaptureTemplate);
       if (typeError.HasError)
       {
+        if (updateInMemoryTransaction) CommonUtils.UpdateInMemoryTransaction(aCntx, false);
         throw new Exception(typeError.Msg);
       }
 
@@ -548,6 +550,8 @@ namespace Briritor.Extensions.Core
         //Upload the import file
         AlfaReference serverImportedFilePath = DCTDocManager.UploadIntoIdoc(Cntx, filePath, modifiedFileName);
         excelInfo.DCTUploadFile = serverImportedFilePath;
+        File.Delete(tempworkingStatusPath);
+        File.Delete(filePath);
 
         // The counts come from the IsValid column set during processing. Discarded plus processed
         // equals the total only if every row got a true or false value. For example, 10 rows with
@@ -621,7 +625,7 @@ namespace Briritor.Extensions.Core
                         status.STATUS == DCTExecStatus.FAILED)
         {
           string ErrMessage = ExtensionsTr.Tr(DCTErrorMsg.NF_ImportFailed_Message);
-          resultInfo.Message = string.Format(ErrMessage, templateName) + status?.MESSAGE;
+          resultInfo.Message = string.Format(ErrMessage, templateName) + (string.IsNullOrWhiteSpace(status?.MESSAGE) ? string.Empty : " " + status.MESSAGE);
           resultInfo.FormattedMessage = FormattedTextHelper.ApplyBoldFormat(ErrMessage, new string[] { templateName });
           resultInfo.LogCaption = AlfaNotificationText.JS_Download_Log.GetDescription();
 
@@ -643,10 +647,10 @@ namespace Briritor.Extensions.Core
 
         resultInfo.EventState = ev.State;
 
-        // On failure the status message was already appended above, so it appears twice in the
-        // message.
+        // On failure the status message was already appended above, so it is appended here only
+        // on success.
         string additionalMsg = status?.MESSAGE;
-        if (!string.IsNullOrWhiteSpace(additionalMsg))
+        if (!string.IsNullOrWhiteSpace(additionalMsg) && !AlfaEventUtils.IsErrorState(ev.State) && status.STATUS != DCTExecStatus.FAILED)
         {
           resultInfo.Message = resultInfo.Message + " " + additionalMsg;
         }
