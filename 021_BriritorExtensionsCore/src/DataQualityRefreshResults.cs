@@ -199,7 +199,7 @@ namespace Briritor.Extensions.Core
                 ClusterClassandNumber = new Dictionary<string, int>();
                 ClassGroupMap = new Dictionary<string, string>();
                 foreach (AlfaDataSetRow row in Clusterset.Rows)
-                    ClusterClassandNumber.Add(row[0].Datum.ToString(), Convert.ToInt32(row[1].Datum.ToString()));
+                    ClusterClassandNumber[row[0].Datum.ToString()] = Convert.ToInt32(row[1].Datum.ToString());
                 AlfaSql alfaSql6 = new AlfaSql("ALFA_CLUSTERING",
                     "ALFA_CLUSTERING_RECOMMENDATION.REFSTR, ALFA_CLUSTERING_RECOMMENDATION.Status," + StrClassName + ".REFSTR," + StrClassName +
                     ".ID, CLUSTER_OBJECT, CLUSTER_NUMBER, CLUSTER, ALFA_CLUSTERING_RECOMMENDATION.PROPERTY_NAME");
