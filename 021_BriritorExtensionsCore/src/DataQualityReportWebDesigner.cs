@@ -34,6 +34,7 @@ namespace Briritor.Extensions.Core
         private AlfaViewDef viewDef;
         private PrideRen.EditableClassViewReportDef reportDefEditable = new PrideRen.EditableClassViewReportDef();
         private EditableClassViewOptionsDesignerHandler _optionsDesignerHandler;
+        private bool layoutSaveFailed;
         private const string ErrorsVarName = "txtErrors";
         private const string ErrorsControlName = "txtErrorsCtrl";
         private const string PropertiesControlName = "pnlProps";
@@ -191,10 +192,10 @@ namespace Briritor.Extensions.Core
 
             SaveLayoutDefinition(aView);
 
-            if (controlDef != null)
+            if (controlDef != null && !layoutSaveFailed)
             {
-                // ARDefXML is written even if SaveLayoutDefinition just reported a validation
-                // error, because that method catches its own exceptions.
+                // ARDefXML is not written when SaveLayoutDefinition just reported a validation
+                // error.
                 controlDef.XmlDef = reportDef.ARDefXML;
                 reportDesigner.SetChanges(alfaReport);
             }
@@ -447,8 +448,8 @@ namespace Briritor.Extensions.Core
             // selects the first entry.
             int.TryParse(aView.BaseInstance.GetStrValue(NumberOfFrozenColumns).Datum, out int value);
 
-            // The upper bound allows value == Count, which is one past the last index of the list.
-            if (value >= 0 && value <= colPositionsDs.Count)
+            // The upper bound keeps value below Count, the last index of the list.
+            if (value >= 0 && value < colPositionsDs.Count)
             {
                 colPositionsDs.Select(value, true);
             }
@@ -508,9 +509,13 @@ namespace Briritor.Extensions.Core
         [AlfaMethod("EditorHandler", "OnGetControlData")]
         public void GetParentGroupRef(AlfaView view, IAlfaControl ctrl)
         {
-            // An empty result here means the error message is already visible. The FindClassByName
-            // call that follows then has no group to look up.
+            // An empty result here means the error message is already visible. There is then no
+            // group to look up.
             String parentGroup = getParentGroup(view);
+            if (string.IsNullOrEmpty(parentGroup))
+            {
+                return;
+            }
 
             // getParentGroup should hold the class group from the classgroup mapping
             AlfaPropertyArray classProperties = ms.FindClassByName(parentGroup).Properties;
@@ -552,6 +557,10 @@ namespace Briritor.Extensions.Core
             // The stereotypes offered come from the class group of the query's class, not from the
             // query's class itself.
             String defaultClassGroup = getParentGroup(view);
+            if (string.IsNullOrEmpty(defaultClassGroup))
+            {
+                return;
+            }
 
             AlfaStereotypeArray stereotypes = view.ModelSource.FindClassByName(defaultClassGroup).Stereotypes;
 
@@ -574,6 +583,10 @@ namespace Briritor.Extensions.Core
             String defaultClassGroup = getParentGroup(view);
 
             // Only properties of type ALFA_REPORT can be chosen as report reference.
+            if (string.IsNullOrEmpty(defaultClassGroup))
+            {
+                return;
+            }
             AlfaPropertyArray classProperties = ms.FindClassByName(defaultClassGroup).Properties;
 
             for (int i = 0; i < classProperties.Count; i++)
@@ -592,6 +605,7 @@ namespace Briritor.Extensions.Core
         {
             try
             {
+                layoutSaveFailed = false;
                 if (!AlfaDataSet.IsNullOrEmpty(layoutDs))
                 {
                     // Each value is copied into reportDef and then validated. The first failing
@@ -694,6 +708,7 @@ namespace Briritor.Extensions.Core
             }
             catch (Exception ex)
             {
+                layoutSaveFailed = true;
                 aView.ErrorState.Set(ex, AppError.Error);
             }
            
@@ -969,8 +984,12 @@ namespace Briritor.Extensions.Core
             var iaAlfaView = (AlfaView)aView;
 
             // Unlike RescanClassProperties, this keeps the current rows, their order and their
-            // settings. It only drops rows the class no longer has and appends new ones. It also
-            // assumes layoutDs is not null.
+            // settings. It only drops rows the class no longer has and appends new ones. Nothing
+            // is done while layoutDs is null.
+            if (layoutDs == null)
+            {
+                return;
+            }
             RescanClassDefinition();
         }
 
@@ -1075,7 +1094,7 @@ namespace Briritor.Extensions.Core
                 {
                     AlfaDataSetRow atoadar = layoutDs.AddEmptyRow();
                     atoadar.Values[0].Set(PropertiesNotInQuery[i]);
-                    atoadar.Values[1].Set(ExtensionsTr.Translate("Show Property", true));
+                    atoadar.Values[1].Set("Show Property");
                     // Refreshed show-property rows get charts on and classic view off, the
                     // opposite of rows added during a rescan. Both cells are made read-only.
                     atoadar.Values[3].Set("True");
