@@ -41,6 +41,10 @@ namespace Briritor.Extensions.Core.JobSchedule
         public override void OnExitView(IAlfaView aView, bool bRes)
         {
             base.OnExitView(aView, bRes);
+            if (!bRes)
+            {
+                return;
+            }
             // The scheme is looked up by the fixed name RescanColorRules; saving fails when it is
             // missing.
             ADIF_Scheme? adifScheme = JSDBQuery.GetADIFScheme(Cntx, "RescanColorRules");
