@@ -215,10 +215,10 @@ namespace Briritor.Extensions.Core.JobSchedule
             }
 
             var pDataSet = (AlfaPresentationDataSet)pIndicatorConfig.PresentationObject;
-            // Columns 0 to 3 of the new row hold class, indicator type, indicator type and report.
+            // Columns 0 to 3 of the new row hold class, evaluation type, indicator type and report.
             var newRow = dsIndicators.AddEmptyRow();
             newRow[0].Set(cbClass.DataSet.GetSelectedValue(0));
-            newRow[1].Set(cbIndicatorType.DataSet.GetSelectedValue(0));
+            newRow[1].Set(cbEvaluationType.DataSet.GetSelectedValue(0));
             newRow[2].Set(cbIndicatorType.DataSet.GetSelectedValue(0));
             newRow[3].Set(cbReport.DataSet.GetSelectedValue(0));
             pDataSet.DataSet = dsIndicators;
