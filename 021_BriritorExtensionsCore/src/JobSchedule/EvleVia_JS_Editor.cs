@@ -78,6 +78,10 @@ namespace Briritor.Extensions.Core.JobSchedule
         public override void OnExitView(IAlfaView aView, bool bRes)
         {
             base.OnExitView(aView, bRes);
+            if (!bRes)
+            {
+                return;
+            }
             var cbJobClass = (AlfaControl)aView.FindControl("cbJobClass");
 
             var eParams = (AlfaControl)aView.FindControl("eParams");
