@@ -320,6 +320,7 @@ namespace Briritor.Extensions.Core.JobSchedule
                                    EventTriggerTypes.JOB_SCHEDULER,
                                    String.Empty,
                                    String.Empty);
+            if (ev == null) return;
             string msg = "JSLog:Registered Shifting Execution Time Event:" + ev.Reference;
             JSUtility.LogErrors(aCntx, msg, AlfaLogEntryType.INFO);
         }   
