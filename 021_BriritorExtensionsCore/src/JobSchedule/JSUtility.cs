@@ -84,9 +84,8 @@ namespace Briritor.Extensions.Core.JobSchedule
                         dailyRecurrence.EndDate = recurrencePattern.EndDateTime;
                     }
 
-                    // The daily generator always gets an interval of 1, whatever
-                    // Recurrence.Interval holds. Each run is therefore computed on a one-day step.
-                    dailyRecurrence.GetValues(1, RecurrenceGenerator.DailyRegenType.OnEveryXDays);
+                    // For Daily, the stored Interval is the number of days between runs.
+                    dailyRecurrence.GetValues(recurrencePattern.Recurrence.Interval, RecurrenceGenerator.DailyRegenType.OnEveryXDays);
 
                     tomorrow = dailyRecurrence.GetNextDate(dbTime);
                     break;
@@ -712,7 +711,6 @@ namespace Briritor.Extensions.Core.JobSchedule
 
                     tempRef = UploadIntoIDOCTemp(aCntx, sysFile.FullName);
                     filePath = aDocMan.GetNodeInfoFromRef(tempRef).Path;
-                    filePath = sysFile.FullName;
                     jobSchedule.DeleteFile = true;
                     break;
             }
@@ -1171,9 +1169,9 @@ namespace Briritor.Extensions.Core.JobSchedule
             {
                 case RecurrenceGenerator.RecurrenceType.Hourly:
                     ShowHourlyControls(aView, true);
-                    // The hourly value is written to pHourly, while GetRecurrence reads the
-                    // interval from cbHourly.
-                    var hourlyControl = (AlfaControl) aView.FindControl("pHourly");
+                    // The hourly value is written to cbHourly, where GetRecurrence reads the
+                    // interval.
+                    var hourlyControl = (AlfaControl) aView.FindControl("cbHourly");
                     hourlyControl.Data = recurrence.Interval.ToString();
                     break;
 
@@ -1987,7 +1985,7 @@ namespace Briritor.Extensions.Core.JobSchedule
 
                 var aInst = aCntx.GetInstanceForUpdate(js.REFSTR);
                 var schemeParamLst = new List<SchemeParameter>();
-                var typeScheme = js.Arguments.SchemeParameters.FirstOrDefault(s => s.Name.Equals("Type"));
+                var typeScheme = js.Arguments?.SchemeParameters?.FirstOrDefault(s => s.Name.Equals("Type"));
 
                 //Added to support previously created job having only @Flags argument instead of current single WF argument (eg: @Auto) 
                 if (typeScheme == null)
@@ -2418,10 +2416,14 @@ namespace Briritor.Extensions.Core.JobSchedule
             try
             {
                 CommonUtils.UpdateInMemoryTransaction(Cntx, true);
+                try
                 {
                     Cntx.GetInstanceForUpdate(eventRef).PutValue("RESULT_VISIBLE_RESPONSE", true);
                 }
-                CommonUtils.UpdateInMemoryTransaction(Cntx, false);
+                finally
+                {
+                    CommonUtils.UpdateInMemoryTransaction(Cntx, false);
+                }
             }
             catch (Exception e)
             {
