@@ -30,8 +30,8 @@ namespace Briritor.Extensions.Core.JobSchedule {
 			AlfaDataSet ds = JSDBQuery.GetJSReportDataSet(Cntx, vf);
 			jobSchedules = ds.Tag as List<JobScheduleInfo>;
 
-			// Eight columns, header plus seven days; 24 rows, header plus hours 1 to 23.
-			anObject.MatrixSize = new System.Drawing.Size(8, 24);
+			// Eight columns, header plus seven days; 25 rows, header plus hours 0 to 23.
+			anObject.MatrixSize = new System.Drawing.Size(8, 25);
 			AlfaMatrixItem it1 = anObject.CreateItem(0, 0, "<<");
 			it1.StartCol = 0;
 			it1.EndCol = 0;
@@ -40,9 +40,9 @@ namespace Briritor.Extensions.Core.JobSchedule {
 			it2.StartCol = 0;
 			it2.EndCol = 0;
 			it2.Width = 50;
-			for(int i = 1; i <= 23; i++)
+			for(int i = 1; i <= 24; i++)
 			{
-				AlfaMatrixItem item = anObject.CreateItem(i, 0, i.ToString());
+				AlfaMatrixItem item = anObject.CreateItem(i, 0, (i - 1).ToString());
 				item.StartCol = 0;
 				item.EndCol = 0;
 			}
@@ -60,8 +60,8 @@ namespace Briritor.Extensions.Core.JobSchedule {
 			{
 				foreach(JSWakeUpEventInfo wkUE in jobSch.WkEvents)
 				{
-					// Hour 0 lands in the header row 0.
-					int hour = wkUE.START_TIME.Hour;
+					// Shift by one because row 0 holds the day headers.
+					int hour = wkUE.START_TIME.Hour + 1;
 					int dayOfWeek = (int)wkUE.START_TIME.DayOfWeek;
 					// Shift by one because column 0 holds the hour labels.
 					dayOfWeek++;
