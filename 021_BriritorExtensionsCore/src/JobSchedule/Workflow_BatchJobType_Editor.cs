@@ -21,12 +21,15 @@ namespace Briritor.Extensions.Core.JobSchedule
         [AlfaMethod("EditorHandler", "OnInitComplete")]
         public void OnInitComplete(IAlfaView aView)
         {
-            // The stored string is passed to Select as a single value and is not split.
+            // Each comma-separated entry of the stored string is selected on its own.
             string globalValue = aView.Activator.Globals["WorkflowBatchJobTypes"]?.ToString();
             if (!string.IsNullOrWhiteSpace(globalValue))
             {                
                 AlfaControl cbBatchJobType = aView.FindControl(JSControlNames.cbWorkflowBatchJobType) as AlfaControl;
-                cbBatchJobType.DataSet.Select(globalValue, true);
+                foreach (var batchJobType in globalValue.Split(','))
+                {
+                    cbBatchJobType.DataSet.Select(batchJobType, true);
+                }
             }
         }
 
