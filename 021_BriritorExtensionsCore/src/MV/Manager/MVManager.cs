@@ -79,9 +79,9 @@ namespace Briritor.Extensions.Core.MV.Manager
             GetMaintenanceWindowPeriods(aCntx, mWindows);
             foreach (var mw in mWindows.MaintenanceWindow)
             {
-                // This checks whether a window starts inside the given period. A window that began
-                // before startDate and is still running is not matched.
-                if (mw.Start.IsInRange(startDate, endDate))
+                // This checks whether a window overlaps the given period, including a window that
+                // began before startDate and is still running.
+                if (mw.Start.IsInRange(startDate, endDate) || startDate.IsInRange(mw.Start, mw.End))
                 {
                     return mw;
                 }
@@ -206,8 +206,12 @@ namespace Briritor.Extensions.Core.MV.Manager
 
             DateTime nextStartDate = settings.GetNextDate(now.Date.AddDays(-1));
             // The end time is placed on the start day. An EndTime earlier than StartTime, such as
-            // 23:00 to 01:00, gives End before Start.
+            // 23:00 to 01:00, is moved to the following day.
             DateTime nextEndDate = nextStartDate.Date.Add(endTime);
+            if (nextEndDate < nextStartDate)
+            {
+                nextEndDate = nextEndDate.AddDays(1);
+            }
 
             mw.Start = nextStartDate;
             mw.End = nextEndDate;
@@ -294,6 +298,10 @@ namespace Briritor.Extensions.Core.MV.Manager
             // long as the generator includes today.
             DateTime nextStartDate = settings.GetNextDate(now.Date.AddDays(-1));
             DateTime nextEndDate = nextStartDate.Date.Add(endTime);
+            if (nextEndDate < nextStartDate)
+            {
+                nextEndDate = nextEndDate.AddDays(1);
+            }
 
             mw.Start = nextStartDate;
             mw.End = nextEndDate;
