@@ -118,15 +118,15 @@ namespace Briritor.Extensions.Core.NavRecommendation.UIHandlers
             AlfaDataSet dsList = ((AlfaPresentationDataSet)anObject).DataSet;
             // Only the first selected row is used. An empty selection throws here.
             int iSelRow = dsList.SelectedIndexes[0];
-            // Column 1 holds the presentation name and column 0 the Include flag, so these column
-            // positions must match the AddColumn order above.
-            if (!string.Equals(dsList[iSelRow].GetString(1, true), "BusinessFunction"))
+            // Column 2 holds the presentation type and column 1 the presentation name, so these
+            // column positions must match the AddColumn order above.
+            if (!string.Equals(dsList[iSelRow].GetString(2, true), "BusinessFunction"))
             {
                 anInfo.NextOperation = ButtonOperation.NoOperation;
                 return;
             }
 
-            string sExplorerName = dsList[iSelRow].GetString(0, true);
+            string sExplorerName = dsList[iSelRow].GetString(1, true);
             anInfo.View = "Explorer:" + sExplorerName;
             anInfo.NextOperation = ButtonOperation.OpenView;
         }
@@ -153,6 +153,7 @@ namespace Briritor.Extensions.Core.NavRecommendation.UIHandlers
                 return;
             }
 
+            bool bCommit = false;
             try
             {
                 Cntx.StartTransaction();
@@ -184,11 +185,12 @@ namespace Briritor.Extensions.Core.NavRecommendation.UIHandlers
                         anLastStepRef = anGudNavStepsInst.Reference;
                     }
                 }
+                bCommit = true;
             }
             finally
             {
-                // The transaction is ended with true even when creation throws partway through.
-                Cntx.EndTransaction(true);
+                // The transaction is committed only when every step was saved without throwing.
+                Cntx.EndTransaction(bCommit);
             }
         }
 
