@@ -36,9 +36,10 @@ namespace Briritor.Extensions.Core.NavRecommendation.UIHandlers
             anObject.DrawVertical = true;
             anObject.CaptionsVertical = false;
 
-            // May return null when no model source is available, and CreateTree reads ds.Count
-            // with no null check.
+            // May return null when no model source is available; nothing is drawn then.
             AlfaDataSet dsRows = GetNavHappyRows(anObject.BaseReference);
+            if (dsRows == null)
+                return;
 
             CreateTree(anObject, dsRows);
         }
