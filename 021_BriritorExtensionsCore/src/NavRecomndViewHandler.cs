@@ -26,7 +26,7 @@ namespace Briritor.Extensions.Core
 
             Color errorbackcolor = Cntx.ModelSource.GuiScheme.ErrorBackColor;
             Color infoforecolor = Cntx.ModelSource.GuiScheme.InfoForeColor;
-            string sForeColor = System.Drawing.ColorTranslator.ToHtml(errorbackcolor);
+            string sForeColor = System.Drawing.ColorTranslator.ToHtml(infoforecolor);
             string sBackColor = string.Empty;
 
             // The flow comes back oldest-first, because GetCurrentFlow reverses the newest-first
