@@ -216,9 +216,8 @@ namespace Briritor.Extensions.Core
 
             foreach (KeyValuePair<string, object> kvp in dtQlearnResults)
             {
-                // A non-array value ends processing and returns what was collected so far,
-                // skipping the remaining keys.
-                if (kvp.Value.GetType() != typeof(object[])) { return ltQlearnFeats; }
+                // A non-array value is skipped and processing continues with the remaining keys.
+                if (kvp.Value.GetType() != typeof(object[])) { continue; }
 
                 foreach (object obj in (((object[])kvp.Value)))
                 {
@@ -374,10 +373,13 @@ namespace Briritor.Extensions.Core
         /// <param name="aTableName"></param>
         private void CreateDQRuleEntries(List<string> ltAnRules, List<string> lstRuleDescrip, string aTableName)
         {
+            if (!ltAnRules.Any()) { return; }
+
+            bool bCommit = false;
             try
             {
-                // Group, rules and relations are created in one transaction; it is ended with true
-                // in finally, even after an early return or a swallowed exception.
+                // Group, rules and relations are created in one transaction; it is committed
+                // in finally only when every step succeeds.
                 UpdateInMemoryTransaction(true);
 
                 // Create Group
@@ -387,17 +389,22 @@ namespace Briritor.Extensions.Core
 
                 // Create Rules
                 List<QuanoLix.AlfaReference> lstRulesRefs = CreateDQRule(ltAnRules, lstRuleDescrip, aTableName);
-                // CreateDQRule returns null for an empty rule list, so Any() throws here and the
-                // exception is swallowed by the catch below.
+                // CreateDQRule returns null for an empty rule list, which the check above rules out.
                 if (!lstRulesRefs.Any()) { return; }
 
                 //Associate Rules to Group
                 RelateGroupwithRules(anGrpRef, lstRulesRefs);
+                bCommit = true;
             }
-            catch(Exception) { return; }
+            catch(Exception oException)
+            {
+                FileHelper.WriteLogs("Data quality rule creation errored out with : " + oException.Message + ".", _oLogWriter, AlfaLogEntryType.ERROR);
+                return;
+            }
             finally
             {
-                UpdateInMemoryTransaction(false);
+                if (bCommit) { UpdateInMemoryTransaction(false); }
+                else { base.Cntx.EndTransaction(false); }
             }
         }
 
