@@ -42,14 +42,15 @@ namespace Briritor.Extensions.Core.ServiceIntegration
 
             if (error != null)
             {
-                // Registry errors are joined with ";", but the found-count message below then
-                // replaces this caption whenever that block succeeds.
+                // Registry errors are joined with ";", and the found-count message below is then
+                // not shown so this caption stays visible.
                 anObject.CaptionBarString = String.Join(";", error.Details.Select(s => s.Message));
             }
             try
             {
                 anObject.MultiSelect = selInfo.MultiSelect;
-                anObject.CaptionBarString = String.Format(SolTr.Translate("{0} objects have been found."), anObject.DataSet.Count);
+                if (error == null || error.Details.Count == 0)
+                    anObject.CaptionBarString = String.Format(SolTr.Translate("{0} objects have been found."), anObject.DataSet.Count);
                 anObject.CaptionBarType = CaptionBarType.Info;
                 // The result is stored on the dialog's Tag so the dialog can read the listed
                 // services.
