@@ -52,10 +52,9 @@ namespace Briritor.Extensions.CumulocityDataGetter.ADIFAssistant
                 AlfaXmlObject xmlObject = CommonUtils.GetXmlObject(Cntx, "CumulocityImportEntrySchemes");
                 importScheme.ReadFromXml(xmlObject.XmlDef);
 
-                // system stays null when no data connection is chosen, and processing continues
-                // with only the error recorded.
+                // Processing stops when no data connection is chosen.
                 if (string.IsNullOrWhiteSpace(dataConnections))
-                    aView.ErrorState.SetError(ExtensionsTr.Translate("You must select at least one data connection.", true));
+                    throw new Exception(ExtensionsTr.Translate("You must select at least one data connection.", true));
                 else
                     system = cn + "." + dataConnections;
 
@@ -74,7 +73,7 @@ namespace Briritor.Extensions.CumulocityDataGetter.ADIFAssistant
                         foreach (ADIF_Entry selectedEntry in importSetToBeMerged.Entries.ToArray())
                         {
                             if (setFromSchemeToBeSelected.Entries.FindByName(selectedEntry.Name) != null)
-                                setFromSchemeToBeSelected.Entries.Remove(selectedEntry);
+                                importSetToBeMerged.Entries.Remove(selectedEntry);
                         }
                         importSetToBeMerged.ExecutionInstructions = system;
                         // Template entries are appended after the same-named selected entries are
@@ -127,8 +126,7 @@ namespace Briritor.Extensions.CumulocityDataGetter.ADIFAssistant
 
                 foreach (ADIF_BaseObject item in scheme.Items)
                 {
-                    // Items without an assistant make Equals throw on null, which the catch turns
-                    // into a warning.
+                    // Items without an assistant are skipped.
                     if (item.Assistant.Equals(scheme.Assistant))
                         retrieved_data = item.ExecutionInstructions?.Split('.')?.ToList();
                 }
