@@ -48,16 +48,24 @@ namespace Briritor.Extensions.CumulocityDataGetter.Common
             // One response per page, so groups are collected across all pages before parsing.
             res.AddRange(client.getHttpClientResponses());
 
-            foreach (System.Net.Http.HttpResponseMessage httpResponseMessage in res)
+            try
             {
-                jGroupObject group = JsonConvert.DeserializeObject<jGroupObject>(httpResponseMessage.Content.ReadAsStringAsync().Result);
-
-                foreach (JGroup item in group.managedObjects)
+                foreach (System.Net.Http.HttpResponseMessage httpResponseMessage in res)
                 {
-                    // Add throws on a repeated id, and ids differing only by case count as
-                    // repeated because of the comparer.
-                    q.Add(item.id, item.name);
+                    jGroupObject group = JsonConvert.DeserializeObject<jGroupObject>(httpResponseMessage.Content.ReadAsStringAsync().Result);
+
+                    foreach (JGroup item in group.managedObjects)
+                    {
+                        // Add throws on a repeated id, and ids differing only by case count as
+                        // repeated because of the comparer.
+                        q.Add(item.id, item.name);
+                    }
                 }
+            }
+            finally
+            {
+                foreach (System.Net.Http.HttpResponseMessage httpResponseMessage in res)
+                    httpResponseMessage?.Dispose();
             }
 
             // Callers must handle null, since no groups yields null rather than an empty
