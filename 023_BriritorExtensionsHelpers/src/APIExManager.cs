@@ -882,9 +882,9 @@ namespace Briritor.Extensions.Helpers
                         if (lsMsAlfaOpMethodNames.Contains(opMethod) && msExternalOperationMethodNames.Contains(opMethod))
                         {
                             var lsMsAlfaOpMethodOp = lsMsAlfaOpMethod.FirstOrDefault(s => s.Name.Equals(opMethod));
-                            // This lookup runs over all master methods, not only this operation's,
-                            // and relies on the suffixed name to pick the right one.
-                            var msExternalOpMethod = APIOperationMethod.FirstOrDefault(s => s.Name.Equals(opMethod));
+                            // This lookup runs over this operation's master methods only, and
+                            // relies on the suffixed name to pick the right one.
+                            var msExternalOpMethod = msExternalOperationMethods.FirstOrDefault(s => s.Name.Equals(opMethod));
 
                             // Stripping from the last "|" shows the plain name, e.g. "get|GET"
                             // becomes "get", and keeps any "|" in the name itself.
