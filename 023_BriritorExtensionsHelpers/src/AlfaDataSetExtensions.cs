@@ -558,8 +558,7 @@ namespace Briritor.Extensions.Helpers
 
         /// <summary>
         /// Builds references without instances: class id plus a running position as oid. The
-        /// counter restarts at 0 in each child list, so child references can repeat those of their
-        /// parents, e.g. the first row and its first child both get oid 0.
+        /// counter runs on through child lists, so every row in the tree gets its own oid.
         /// </summary>
         private static void SetPtvInstanceRowRef(IAlfaContext aCntx, string className, AlfaDataSetRowArray rows)
         {
@@ -572,7 +571,19 @@ namespace Briritor.Extensions.Helpers
                 posOid++;
 
                 if (row.Rows != null)
-                    SetPtvInstanceRowRef(aCntx, className, row.Rows);
+                    SetPtvChildRowRef(classId, row.Rows, ref posOid);
+            }
+        }
+
+        private static void SetPtvChildRowRef(int classId, AlfaDataSetRowArray rows, ref int posOid)
+        {
+            foreach (AlfaDataSetRow row in rows)
+            {
+                row.Reference = new AlfaReference(classId, posOid, 0);
+                posOid++;
+
+                if (row.Rows != null)
+                    SetPtvChildRowRef(classId, row.Rows, ref posOid);
             }
         }
 
