@@ -24,13 +24,13 @@ namespace Briritor.Extensions.Helpers
         }
 
         /// <summary>
-        /// This constructor leaves Parameters null, so AddParameter and RemoveParameter do nothing,
-        /// and AddParameters and GetQueryString would hit the null list.
+        /// This constructor sets the base URI and starts with an empty parameter list.
         /// </summary>
         public AlfaRestClient(string baseUri)
         {
             this.Request = new HttpRequestMessage();
             this.BaseUri = baseUri;
+            this.Parameters = new List<RestParameter>();
 
         }
         public int Timeout { get; set; }
@@ -58,6 +58,7 @@ namespace Briritor.Extensions.Helpers
                     {
                         var netCred = new NetworkCredential(this.ProxyInfo?.User, this.ProxyInfo?.Password, this.ProxyInfo?.Domain);
                         var proxy = new WebProxy(this.ProxyInfo?.Url, ProxyInfo.ByPassOnLocal, new string[] { }, netCred);
+                        _httpClient.Dispose();
                         _httpClient = GetClientWithProxyHandler(proxy);
                     }
                 }
@@ -76,8 +77,9 @@ namespace Briritor.Extensions.Helpers
             {
                 // Url is overwritten from BaseUri and ResourceUri whenever BaseUri is set, so a
                 // Url set by hand is kept only when BaseUri is empty.
-                this.Url = UrlCombine(this.BaseUri, this.ResourceUri);
+                this.Url = UrlCombine(this.BaseUri, this.ResourceUri ?? string.Empty);
             }
+            string requestUrl = this.Url;
 
            this.Request.Headers.TryAddWithoutValidation("Accept", "application/json");
 
@@ -103,16 +105,17 @@ namespace Briritor.Extensions.Helpers
                         MultipartFormDataContent mc = (MultipartFormDataContent)param.Value;
                         Request.Content = mc;
                     }
-                    // Every parameter is added here, whatever its type; a duplicate name throws
+                    // Header and query parameters are kept out of the form body; a duplicate name throws
                     // because Dictionary.Add rejects repeated keys.
-                    dictParams.Add(param.Name, param.Value.ToString());
+                    if (param.Type != RestParameterType.HttpHeader && param.Type != RestParameterType.QueryString)
+                        dictParams.Add(param.Name, param.Value.ToString());
                 }
 
-                if (!string.IsNullOrWhiteSpace(this.Url))
+                if (!string.IsNullOrWhiteSpace(requestUrl))
                 {
                     // Appending the query string to a Url that already holds one would add a
                     // second question mark.
-                    this.Url += this.GetQueryString();
+                    requestUrl += this.GetQueryString();
                 }
 
                 // Content is assigned in order, so the last assignment wins: a request body
@@ -132,8 +135,8 @@ namespace Briritor.Extensions.Helpers
                 }
 
             }
-            if (!string.IsNullOrWhiteSpace(this.Url))
-                this.Request.RequestUri = new Uri(this.Url);
+            if (!string.IsNullOrWhiteSpace(requestUrl))
+                this.Request.RequestUri = new Uri(requestUrl);
         }
 
         public async Task<HttpResponseMessage> GetAsync()
