@@ -48,7 +48,7 @@ namespace Briritor.Extensions.Helpers
             if (lstSource.Count != lstDst.Count) return false;
             foreach (var item in lstSource)
             {
-                if (!lstDst.Contains(item)) return false;
+                if (lstSource.Count(x => EqualityComparer<T>.Default.Equals(x, item)) != lstDst.Count(x => EqualityComparer<T>.Default.Equals(x, item))) return false;
             }
             return true;
         }
@@ -83,7 +83,7 @@ namespace Briritor.Extensions.Helpers
         /// </summary>
         public static string RemoveNonAlphaExcept(this string value, List<string> exChars)
         {
-            string exChar = string.Join(" ", exChars);
+            string exChar = string.Join(" ", exChars.Select(c => Regex.Escape(c).Replace("]", @"\]").Replace("-", @"\-")));
             Regex rgx = new Regex("[^a-zA-Z " + exChar + "]");
             return rgx.Replace(value, "");
         }
@@ -234,8 +234,8 @@ namespace Briritor.Extensions.Helpers
                 return null;
             }
 
-            // If the value is shorter than any count, it is fully replaced by "XXXX".
-            if (value.Length < first || value.Length < last || value.Length < length)
+            // If the value is shorter than any count, or than first and last together, it is fully replaced by "XXXX".
+            if (value.Length < first + last || value.Length < first || value.Length < last || value.Length < length)
             {
                 return "XXXX";
             }
