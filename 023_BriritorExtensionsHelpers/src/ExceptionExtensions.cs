@@ -81,11 +81,15 @@ namespace Briritor.Extensions.Helpers
 		static string GetExcetionTrMessage(Exception ex)
 		{
 			string res = null;
-			// HttpRequestException is reported as a URL format problem along with
-			// UriFormatException.
-			if (ex is UriFormatException || ex is HttpRequestException)
+			// UriFormatException is reported as a URL format problem; HttpRequestException
+			// keeps its own message.
+			if (ex is UriFormatException)
 			{
 				res = ExtensionsTr.Translate("Invalid URL format.");
+			}
+			else if (ex is HttpRequestException)
+			{
+				res = ex.Message;
 			}
 			else if (ex is WebException)
 			{
