@@ -231,9 +231,8 @@ namespace Briritor.Extensions.Helpers
             // FileMode.Create overwrites an existing file.
             stream.Seek(0, System.IO.SeekOrigin.Begin);
 
-            FileStream fs = new(path, FileMode.Create, FileAccess.Write);
+            using FileStream fs = new(path, FileMode.Create, FileAccess.Write);
             stream.CopyTo(fs);
-            fs.Dispose();
         }
 
         /// <summary>
