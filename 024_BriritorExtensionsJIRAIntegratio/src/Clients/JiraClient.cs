@@ -43,7 +43,14 @@ namespace Briritor.Extensions.JIRAIntegration.Clients
             // do not overwrite each other.
             var fileName = Path.Combine(TempDir, "temp" + Guid.NewGuid() + ".data");
             File.WriteAllText(fileName, cleanedResponse);
-            return unmarshaller.Unmarshall(fileName);
+            try
+            {
+                return unmarshaller.Unmarshall(fileName);
+            }
+            finally
+            {
+                File.Delete(fileName);
+            }
         }
 
         protected virtual string Execute(JiraRestRequest request)
