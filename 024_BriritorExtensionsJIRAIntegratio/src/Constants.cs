@@ -200,7 +200,7 @@ namespace Briritor.Extensions.JIRAIntegration
             internal static readonly string Version = ExtensionsTr.Translate("Version");
             internal static readonly string VersionArray = ExtensionsTr.Translate("Version Array");
             internal static readonly string Group = ExtensionsTr.Translate("Group (String)");
-            internal static readonly string GroupArray = ExtensionsTr.Translate("Group (String)");
+            internal static readonly string GroupArray = ExtensionsTr.Translate("Group Array");
             internal static readonly string Option = ExtensionsTr.Translate("Custom Option");
             internal static readonly string OptionArray = ExtensionsTr.Translate("Custom Option Array");
 
@@ -461,7 +461,7 @@ namespace Briritor.Extensions.JIRAIntegration
                 internal static readonly string MissingRequiredFields = ExtensionsTr.Translate("Missing required fields: {0}");
                 internal static readonly string CreateSchemeUnavailable = ExtensionsTr.Translate("The scheme for creating a JIRA issue in JIRA is unavailable for the JIRA issue type {0}.");
                 internal static readonly string FieldToMapAlfaObjectUnmapped = ExtensionsTr.Translate("The JIRA issue field {0} to use for mapping the JIRA issue with an Briritor object has not been mapped to a primary report column.");
-                internal static readonly string FieldToMapAlfaObjectMissingInCreateScheme = ExtensionsTr.Translate("The create scheme for the JIRA issue type {0} does not have the issue field {2} to use for mapping the issue with an Briritor Object.");
+                internal static readonly string FieldToMapAlfaObjectMissingInCreateScheme = ExtensionsTr.Translate("The create scheme for the JIRA issue type {0} does not have the issue field {1} to use for mapping the issue with an Briritor Object.");
                 internal static readonly string EditSchemeUnavailable = ExtensionsTr.Translate("The scheme for editing a JIRA issue in JIRA is unavailable.");
 
                 internal static readonly string MandatoryColumnNotMappedInPrimary = ExtensionsTr.Translate("Report column not mapped to mandatory field {0} in the primary mapping table of entry {1}.");
