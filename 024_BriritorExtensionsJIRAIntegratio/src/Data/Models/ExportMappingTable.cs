@@ -26,7 +26,7 @@ namespace Briritor.Extensions.JIRAIntegration.Data.Models
                 fieldName = fieldName.Replace("JIRA ", "");
                 Row = _rows.Find(x => x.FieldName.Equals(fieldName));
             }
-            return Row.BriritorReportColumnName;
+            return Row == null ? null : Row.BriritorReportColumnName;
         }
 
         private List<ExportMappingTableRow> _rows = new List<ExportMappingTableRow>();
