@@ -69,7 +69,7 @@ namespace Briritor.Extensions.JIRAIntegration.Data.Unmarshallers
         }
 
         /// <summary>
-        /// Every id property inside the issue is added, nested ones too, since nothing is skipped;
+        /// Only id properties directly on the issue object are added, nested ones are ignored;
         /// duplicates are kept.
         /// </summary>
         private void UnmarshallIssue(AlfaJsonReader reader)
@@ -77,7 +77,7 @@ namespace Briritor.Extensions.JIRAIntegration.Data.Unmarshallers
             int objectDepth = reader.Depth;
             while (reader.Read() && !(reader.IsObjectEnd && reader.Depth == objectDepth))
             {
-                if (reader.IsProperty && reader.Value.ToString().ToLowerInvariant().Equals("id"))
+                if (reader.IsProperty && reader.Depth == objectDepth + 1 && reader.Value.ToString().ToLowerInvariant().Equals("id"))
                 {
                     string id = reader.ReadAsString();
                     _response.SprintIssueIds.Add(id);
