@@ -350,9 +350,8 @@ namespace Briritor.Extensions.JIRAIntegration.Data.Unmarshallers
 
         /// <summary>
         /// Looks up the custom field by its exact property name, keeping the original case, in the
-        /// field definitions passed to the constructor. Fields that are not defined there are left
-        /// unread. The caller then continues its loop, and that loop steps over the value token by
-        /// token.
+        /// field definitions passed to the constructor. Fields that are not defined there are
+        /// skipped whole, so the caller continues with the next property.
         /// </summary>
         private void UnmarshallCustomField(AlfaJsonReader reader, Issue issue)
         {
@@ -361,6 +360,7 @@ namespace Briritor.Extensions.JIRAIntegration.Data.Unmarshallers
             JiraIssueField jiraField = null;
             if (!_customFields.TryGetValue(customFieldKey, out jiraField))
             {
+                reader.Skip();
                 return;
             }
 
@@ -595,7 +595,9 @@ namespace Briritor.Extensions.JIRAIntegration.Data.Unmarshallers
         /// <summary>
         /// Parses one sprint entry given as a single text string rather than as a JSON object. The
         /// string is split on commas and each part is found by its position: part 0 carries the id,
-        /// part 2 the state, part 3 the name, parts 4 to 6 the start, end and complete dates. The
+        /// part 2 the state, part 3 the name, parts 4 to 6 the start, end and complete dates. A name
+        /// containing commas spans several parts up to the "startDate=" part, which shifts the
+        /// date parts by the same count. The
         /// string must have at least seven comma-separated parts, or the indexing throws. Each part
         /// keeps its text after its "key=" prefix is removed.
         /// </summary>
@@ -612,11 +614,13 @@ namespace Briritor.Extensions.JIRAIntegration.Data.Unmarshallers
             var newId = sprintElements[SPRINT_ID_SPLIT].Substring(_id);
 
             sprint.Id = newId;
-            sprint.Name = sprintElements[SPRINT_NAME_SPLIT].Replace("name=", "");
+            var startDateIndex = Array.FindIndex(sprintElements, SPRINT_STARTDATE_SPLIT, e => e.StartsWith("startDate="));
+            var shift = startDateIndex < 0 ? 0 : startDateIndex - SPRINT_STARTDATE_SPLIT;
+            sprint.Name = string.Join(",", sprintElements, SPRINT_NAME_SPLIT, 1 + shift).Replace("name=", "");
             sprint.State = sprintElements[SPRINT_STATE_SPLIT].Replace("state=", "");
-            sprint.StartDate = sprintElements[SPRINT_STARTDATE_SPLIT].Replace("startDate=", "");
-            sprint.EndDate = sprintElements[SPRINT_ENDDATE_SPLIT].Replace("endDate=", "");
-            sprint.CompleteDate = sprintElements[SPRINT_COMPLETEDATE_SPLIT].Replace("completeDate=", "");
+            sprint.StartDate = sprintElements[SPRINT_STARTDATE_SPLIT + shift].Replace("startDate=", "");
+            sprint.EndDate = sprintElements[SPRINT_ENDDATE_SPLIT + shift].Replace("endDate=", "");
+            sprint.CompleteDate = sprintElements[SPRINT_COMPLETEDATE_SPLIT + shift].Replace("completeDate=", "");
 
             // A date of "<null>" becomes an empty string, so callers only need to check for empty
             // and never for that literal text.
@@ -789,15 +793,15 @@ namespace Briritor.Extensions.JIRAIntegration.Data.Unmarshallers
         }
 
         /// <summary>
-        /// This always moves onto the value first. Because of that, it can be called both for a
-        /// single field and for each element of an array. In the array case the reader is already
-        /// on an object start, and that token is not null.
+        /// This moves onto the value first unless the reader is already on an object start, as it
+        /// is for each element of an array. Because of that, it can be called both for a single
+        /// field and for each element of an array.
         /// </summary>
         private string UnmarshallProjectCustomField(AlfaJsonReader reader)
         {
             var objectDepth = reader.Depth;
 
-            if (IsNullToken(reader))
+            if (!reader.IsObjectStart && IsNullToken(reader))
             {
                 return string.Empty;
             }
@@ -1164,6 +1168,11 @@ namespace Briritor.Extensions.JIRAIntegration.Data.Unmarshallers
         private void UnmarshallPriority(AlfaJsonReader reader, Issue issue)
         {
             var objectDepth = reader.Depth;
+
+            if (IsNullToken(reader))
+            {
+                return;
+            }
 
             while (reader.Read())
             {
@@ -1577,6 +1586,11 @@ namespace Briritor.Extensions.JIRAIntegration.Data.Unmarshallers
         private void UnmarshallReporter(AlfaJsonReader reader, Issue issue)
         {
             var objectDepth = reader.Depth;
+
+            if (IsNullToken(reader))
+            {
+                return;
+            }
 
             while (reader.Read())
             {
