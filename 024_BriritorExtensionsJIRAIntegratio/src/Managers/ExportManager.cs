@@ -680,7 +680,7 @@ namespace Briritor.Extensions.JIRAIntegration.Managers
                 throw new IntegrationException(string.Format(ExtensionsTr.Translate("JIRA field {0} is scalar type but provided in a secondary report."), jiraFieldIdentifier));
             }
 
-            ExportIssueField exportIssueField = exportIssue.Fields.Find(x => x.Id.Equals(jiraFieldId));
+            ExportIssueField exportIssueField = exportIssue.Fields.Find(x => x.Id.Equals(primaryFieldRow.FieldId));
 
             if(exportIssueField == null)
             {
@@ -986,18 +986,21 @@ namespace Briritor.Extensions.JIRAIntegration.Managers
 
             Parallel.ForEach(issuesToCreate, new ParallelOptions { MaxDegreeOfParallelism = _config.ExportSettings.MaxThreadCount }, issue =>
             {
+                IssueManager issueMgr = null;
+
                 try
                 {
-                    if (!_issueManagersPoolForDataConnections.ContainsKey(issue.DataConnectionName))
+                    lock (_issueManagersPoolForDataConnections)
                     {
-                        ConcurrentQueue<IssueManager> queue = CreateIssueManagersForDataConnection(issue.DataConnectionName);
+                        if (!_issueManagersPoolForDataConnections.ContainsKey(issue.DataConnectionName))
+                        {
+                            ConcurrentQueue<IssueManager> queue = CreateIssueManagersForDataConnection(issue.DataConnectionName);
 
-                        _issueManagersPoolForDataConnections[issue.DataConnectionName] = queue;
+                            _issueManagersPoolForDataConnections[issue.DataConnectionName] = queue;
+                        }
                     }
 
                     ConcurrentQueue<IssueManager> issueMgrsInDataConnectionQueue = _issueManagersPoolForDataConnections[issue.DataConnectionName];
-
-                    IssueManager issueMgr;
 
                     if (!issueMgrsInDataConnectionQueue.TryDequeue(out issueMgr))
                     {
@@ -1024,6 +1027,8 @@ namespace Briritor.Extensions.JIRAIntegration.Managers
                     }
 
                     issueMgrsInDataConnectionQueue.Enqueue(issueMgr);
+
+                    issueMgr = null;
                 }
                 catch (DeleteIssueException ex)
                 {
@@ -1045,12 +1050,19 @@ namespace Briritor.Extensions.JIRAIntegration.Managers
 
                     return;
                 }
+                finally
+                {
+                    if (issueMgr != null)
+                    {
+                        issueMgr.Dispose();
+                    }
+                }
             });
 
             // Usage instances are written in one pass after all parallel creates, not per thread.
             if (CommittAfterRun)
             {
-                CreateUsageInstancesBulk(issuesToCreate);
+                CreateUsageInstancesBulk(issuesToCreate.Where(x => x.IsCreated && !x.IsDeleted).ToList());
             }
 
             FileHelper.WriteLogs("Create issues end.", LogWriter, AlfaLogEntryType.INFO);
@@ -1243,7 +1255,7 @@ namespace Briritor.Extensions.JIRAIntegration.Managers
              // SelectMany is deferred and runs only after the parallel loop, so it sees the
              // batches after validation and error removal. Issues removed from a batch get no
              // follow-up update and no usage instance.
-             IEnumerable<ExportIssue> updatedIssues = bulkExportIssuesToCreate.SelectMany(x => x.ExportIssues.Values);
+             IEnumerable<ExportIssue> updatedIssues = bulkExportIssuesToCreate.SelectMany(x => x.ExportIssues.Values).Where(x => x.IsCreated);
 
             // Bulk create sends only the create payload. Status transitions, remaining field
             // edits, links, attachments and comments come from this update pass. Here IsCreated
@@ -1264,7 +1276,7 @@ namespace Briritor.Extensions.JIRAIntegration.Managers
 
             // Batches never mix data connections, because one IssueManager per batch talks to a
             // single connection.
-            foreach (var groupItem in issuesToCreate.GroupBy(x => x.DataConnectionName).Select(group => new { DataConnName = group.Key, ExportIssues = group.ToList() }))
+            foreach (var groupItem in issuesToCreate.GroupBy(x => new { x.DataConnectionName, x.JiraProjectIdOrKey, x.ConnectionRefStr }).Select(group => new { DataConnName = group.Key.DataConnectionName, ExportIssues = group.ToList() }))
             {
                 List<ExportIssue> exportIssues = new List<ExportIssue>();
 
@@ -1433,6 +1445,8 @@ namespace Briritor.Extensions.JIRAIntegration.Managers
                 issue.IsCreated = true;
 
                 issue.IssueIdOrKey = bulkCreatedIssue.Id;
+
+                issue.Action = ExportIssueAction.Update;
 
                 issue.ExternalIdToSave = (dataTypeIdentifierForIssue == DataTypeIdentifierType.ID) ? bulkCreatedIssue.Id : bulkCreatedIssue.Key;
 
@@ -1855,9 +1869,9 @@ namespace Briritor.Extensions.JIRAIntegration.Managers
 
                     TransitionIssueInJira(issue, allTransitions, issue.Status, mgr);
 
-                    // The list is fetched again under the original status key. If that key is
-                    // already cached, the same list comes back.
-                    List<Transition> newAllTransitions = GetTransitions(issue, currentStatus, mgr);
+                    // The list is fetched again under the target status key, because the issue
+                    // is now in that status.
+                    List<Transition> newAllTransitions = GetTransitions(issue, issue.Status, mgr);
 
                     TransitionIssueInJira(issue, newAllTransitions, issue.Status, mgr);
 
