@@ -602,10 +602,10 @@ namespace Briritor.Extensions.JIRAIntegration.Managers
         public List<IssueFieldMeta> GetFieldsMetaForTransition(string issueIdOrKey, string transitionName)
         {
             var request = new GetIssueTransitionMetaRequest(Context.ServerUrl, Context.Username, Context.Password, issueIdOrKey);
-            // SingleOrDefault throws if two transitions share the name. A missing name returns
-            // null, and the next line then throws.
+            // SingleOrDefault throws if two transitions share the name. A missing name gives an
+            // empty list.
             var transition = IssueClient.GetIssueTransitionMeta(request).TransitionMeta.Transitions.SingleOrDefault(x => x.Name.Equals(transitionName));
-            return transition.FieldsMeta;
+            return transition?.FieldsMeta ?? new List<IssueFieldMeta>();
         }
 
         public Issue GetSampleIssue(string projectKey, string issueType)
