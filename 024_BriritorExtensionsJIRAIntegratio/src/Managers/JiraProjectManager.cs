@@ -16,8 +16,8 @@ namespace Briritor.Extensions.JIRAIntegration.Managers
     {
         public IProjectClient Client { get; set; }
         /// <summary>
-        /// Only ever appended to and never cleared, so each call to GetProjectsDataForImport adds
-        /// its ids to those from earlier calls on the same instance.
+        /// Cleared at the start of each call to GetProjectsDataForImport, then filled with the ids
+        /// of that call's projects.
         /// </summary>
         private List<string> _projectIds = new List<string>();
 
@@ -34,6 +34,7 @@ namespace Briritor.Extensions.JIRAIntegration.Managers
         {
             var projects = GetProjectsData();
             var data = new JIRASoftwareData();
+            _projectIds.Clear();
 
             foreach (var project in projects)
             {
