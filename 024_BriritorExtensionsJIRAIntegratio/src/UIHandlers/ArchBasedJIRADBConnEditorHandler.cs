@@ -216,6 +216,7 @@ namespace Briritor.Extensions.JIRAIntegration.UIHandlers
             if (!IsPatternSelected(view))
             {
                 ctrl.Data = string.Empty;
+                return;
             }
 
             ctrl.Data = _handler.GetLevel1Class();
@@ -227,6 +228,7 @@ namespace Briritor.Extensions.JIRAIntegration.UIHandlers
             if (!IsPatternSelected(view))
             {
                 ctrl.Data = string.Empty;
+                return;
             }
 
             ctrl.Data = _handler.GetLevel2Class();
@@ -238,6 +240,7 @@ namespace Briritor.Extensions.JIRAIntegration.UIHandlers
             if (!IsPatternSelected(view))
             {
                 ctrl.Data = string.Empty;
+                return;
             }
 
             ctrl.Data = _handler.GetLevel3Class();
@@ -595,8 +598,8 @@ namespace Briritor.Extensions.JIRAIntegration.UIHandlers
             var versionClass = _selectedIntegrationPatternInfo.GetL2ClassToGetPropertiesFrom();
             var componentClass = _selectedIntegrationPatternInfo.Level3Class;
 
-            // The component lists stay empty when the level 3 class has an empty name.
-            if (string.IsNullOrEmpty(componentClass.Name))
+            // The component lists stay empty when the level 3 class is missing or has an empty name.
+            if (string.IsNullOrEmpty(componentClass?.Name))
             {
                 return properties;
             }
