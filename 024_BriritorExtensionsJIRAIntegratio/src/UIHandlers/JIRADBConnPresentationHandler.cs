@@ -31,7 +31,7 @@ namespace Briritor.Extensions.JIRAIntegration.UIHandlers
                 AlfaClass cls = Cntx.FindClassById(presentationObject.BaseReference.ClassId);
                 // Columns are qualified with the class name, e.g. class "X" gives "X.Name",
                 // because the join brings in Person columns too.
-                string columnList = String.Format("{0}.Name,ID,{0}.Description,{0}.DataConnection,{0}.Status,Person.USER_NAME,{0}.LAST_UPDATE", cls.Name);
+                string columnList = String.Format("{0}.Name,{0}.ID,{0}.Description,{0}.DataConnection,{0}.Status,Person.USER_NAME,{0}.LAST_UPDATE", cls.Name);
                 AlfaSql sql2main = new AlfaSql(cls.Name, columnList, cls.Name + ".Name");
                 // A left join keeps connections that have no responsible user; USER_NAME is then
                 // empty for them.
