@@ -569,8 +569,8 @@ namespace Briritor.Extensions.JIRAIntegration.UIHandlers
                 }
                 else
                 {
-                    //Search for row in OldSecondaryTable with SourceFieldPropertyName
-                    var secondaryTableRow = currentSecondaryTable.Rows.Find(x => x.SourceFieldPropertyName.Equals(newSecondaryTableRow.SourceFieldPropertyName));
+                    //Search for row in OldSecondaryTable with SourceFieldPropertyName and FieldId
+                    var secondaryTableRow = currentSecondaryTable.Rows.Find(x => x.SourceFieldPropertyName.Equals(newSecondaryTableRow.SourceFieldPropertyName) && string.Equals(x.FieldId, newSecondaryTableRow.FieldId));
                     if (secondaryTableRow != null)
                     {
                         newSecondaryTableRow.BriritorReportColumnName = secondaryTableRow.BriritorReportColumnName;
