@@ -539,7 +539,7 @@ namespace Briritor.Extensions.JIRAIntegration.UIHandlers
                     ReportName = existingExecInstructions.PrimaryBriritorReportExportInfo.ReportName,
                     ReportDisplayOption = existingExecInstructions.PrimaryBriritorReportExportInfo.ReportDisplayOption,
                     Report = existingExecInstructions.PrimaryBriritorReportExportInfo.Report,
-                    MappingTable = existingExecInstructions.PrimaryBriritorReportExportInfo.MappingTable,
+                    MappingTable = CloneMappingTable(existingExecInstructions.PrimaryBriritorReportExportInfo.MappingTable),
                     IsMappingTableEditable = true
                 }
             };
@@ -550,7 +550,7 @@ namespace Briritor.Extensions.JIRAIntegration.UIHandlers
                     ReportName = secondaryReportExportInfo.ReportName,
                     ReportDisplayOption = secondaryReportExportInfo.ReportDisplayOption,
                     Report = secondaryReportExportInfo.Report,
-                    MappingTable = secondaryReportExportInfo.MappingTable
+                    MappingTable = CloneMappingTable(secondaryReportExportInfo.MappingTable)
                 };
                 _currentEntryExecutionInstructions.SecondaryBriritorReportsExportInfo.Add(reportInfo);
             }
@@ -560,6 +560,12 @@ namespace Briritor.Extensions.JIRAIntegration.UIHandlers
             _unsavedChanges = true;
             _isCreateNewEntry = false;
             _isSavedEntry = false;
+        }
+
+        private ExportMappingTable CloneMappingTable(ExportMappingTable mappingTable)
+        {
+            if (mappingTable == null) return null;
+            return JsonConvert.DeserializeObject<ExportMappingTable>(JsonConvert.SerializeObject(mappingTable));
         }
 
         [AlfaMethod("EditorHandler", "OnGetPresentationData")]
@@ -1726,10 +1732,10 @@ namespace Briritor.Extensions.JIRAIntegration.UIHandlers
 
         private bool IsValidReportColumnName(string mappedReportColumn)
         {
-            // The comparison is with the untranslated message constants.
-            if (mappedReportColumn.Equals(Constants.Messages.Info.FieldCannotBeExported) ||
-                mappedReportColumn.Equals(Constants.Messages.Info.NoCompatibleReportColumnsFound) ||
-                mappedReportColumn.Equals(Constants.Messages.Info.SetFieldUsingSecondaryReport))
+            // The comparison is with the translated message texts shown in the grid.
+            if (mappedReportColumn.Equals(ExtensionsTr.Tr(Constants.Messages.Info.FieldCannotBeExported)) ||
+                mappedReportColumn.Equals(ExtensionsTr.Tr(Constants.Messages.Info.NoCompatibleReportColumnsFound)) ||
+                mappedReportColumn.Equals(ExtensionsTr.Tr(Constants.Messages.Info.SetFieldUsingSecondaryReport)))
             {
                 return false;
             }
@@ -1779,9 +1785,11 @@ namespace Briritor.Extensions.JIRAIntegration.UIHandlers
                 var selectedRowInPresentationGrid = presentationObject.DataSet.Rows.FindRowByReference(reference);
                 var fieldId = selectedRowInPresentationGrid.Values[ISSUE_FIELD_ID_COLUMN_INDEX].ToString();
 
-                // The row is found by field id only. Rows that share an empty id resolve to the
-                // first such row.
-                var exportMappingTableRow = _currentEntryExecutionInstructions.PrimaryBriritorReportExportInfo.MappingTable.Rows.Find(x => x.FieldId.Equals(fieldId));
+                var fieldName = selectedRowInPresentationGrid.Values[ISSUE_FIELD_NAME_COLUMN_INDEX].ToString();
+
+                // The row is found by field id and name, so rows that share an empty id are told
+                // apart by name.
+                var exportMappingTableRow = _currentEntryExecutionInstructions.PrimaryBriritorReportExportInfo.MappingTable.Rows.Find(x => x.FieldId.Equals(fieldId) && x.FieldName.Equals(fieldName));
                 _currentEntryExecutionInstructions.PrimaryBriritorReportExportInfo.MappingTable.Rows.Remove(exportMappingTableRow);
 
                 _isReloadTable = true;
