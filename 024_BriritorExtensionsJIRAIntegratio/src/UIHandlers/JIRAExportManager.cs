@@ -154,6 +154,8 @@ namespace Briritor.Extensions.JIRAIntegration.UIHandlers
 		/// </summary>
 		private void ReadXmlAttributes(XmlReader reader)
 		{
+			if (reader.AttributeCount == 0) { return; }
+
 			reader.MoveToAttribute(0);
 
 			string attName = reader.Name.ToLowerInvariant();
@@ -295,9 +297,10 @@ namespace Briritor.Extensions.JIRAIntegration.UIHandlers
 				//Match only custom type is defined, and arrays.
 				if (jiraType.ToLowerInvariant().Equals("array"))
 				{
-					// Ignores the custom type, so more than one configured array entry with the
-					// same item type makes SingleOrDefault throw.
-					return DataTypes.SingleOrDefault(dt => dt.JiraTypeName.Equals(jiraType) && dt.JiraArrayItem.Equals(jiraArrayItem));
+					// Prefers the entry without custom type; otherwise ignores the custom type, so more
+					// than one configured array entry with the same item type makes SingleOrDefault throw.
+					return DataTypes.SingleOrDefault(dt => dt.JiraTypeName.Equals(jiraType) && dt.JiraArrayItem.Equals(jiraArrayItem) && dt.JiraCustomTypeName == string.Empty)
+						?? DataTypes.SingleOrDefault(dt => dt.JiraTypeName.Equals(jiraType) && dt.JiraArrayItem.Equals(jiraArrayItem));
 				}
 
 				//Match only where Custom type is empty.
@@ -309,11 +312,13 @@ namespace Briritor.Extensions.JIRAIntegration.UIHandlers
 			//Match only custom type is defined, and arrays.
 			if (jiraType.ToLowerInvariant().Equals("array"))
 			{
-				return DataTypes.SingleOrDefault(dt => dt.JiraTypeName.Equals(jiraType) && dt.JiraArrayItem.Equals(jiraArrayItem));
+				return DataTypes.SingleOrDefault(dt => dt.JiraTypeName.Equals(jiraType) && dt.JiraArrayItem.Equals(jiraArrayItem) && dt.JiraCustomTypeName == string.Empty)
+					?? DataTypes.SingleOrDefault(dt => dt.JiraTypeName.Equals(jiraType) && dt.JiraArrayItem.Equals(jiraArrayItem));
 			}
 
 			//No custom type defined, match only type.
-			return DataTypes.SingleOrDefault(dt => dt.JiraTypeName.Equals(jiraType));
+			return DataTypes.SingleOrDefault(dt => dt.JiraTypeName.Equals(jiraType) && dt.JiraCustomTypeName == string.Empty)
+				?? DataTypes.SingleOrDefault(dt => dt.JiraTypeName.Equals(jiraType));
 		}
 
 		public DataTypeIdentifierType GetIdentifierTypeValueForDataType(string dataTypeName)
