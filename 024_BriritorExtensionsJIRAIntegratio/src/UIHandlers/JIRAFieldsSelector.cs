@@ -73,7 +73,7 @@ namespace Briritor.Extensions.JIRAIntegration.UIHandlers
                 row.Tag = issueFieldMeta;
             }
 
-            _additionalFieldsDataSet.SortByColumn("JIRA Field Name");
+            _additionalFieldsDataSet.SortByColumn("JIRA Field Name".Translate(true));
             presentationObject.DataSet = _additionalFieldsDataSet;
         }
 
@@ -113,7 +113,7 @@ namespace Briritor.Extensions.JIRAIntegration.UIHandlers
         {
             // The data set is null if the view never loaded data; then nothing is written back to
             // the globals.
-            if (_additionalFieldsDataSet != null)
+            if (bRes && _additionalFieldsDataSet != null)
             {
                 AlfaRefArray selRows = view.SelectorInfo.Selection;
                 var mappingTable = view.SelectorInfo.Activator.Globals[Constants.AlfaCoreMethods.GlobalsKeys.MappingTable] as ExportMappingTable;
