@@ -221,10 +221,10 @@ namespace Briritor.Extensions.JIRAIntegration.UIHandlers
             {
                 return; 
             }
-            // The connection is looked up before validation, so _selectedDataConnection already
-            // points to the new connection even if validation throws.
-            _selectedDataConnection = _config.GetDataConnectionByName(selectedDataConn);
+            // The connection is validated before lookup, so _selectedDataConnection only points
+            // to the new connection once validation succeeds.
             _config.ValidateDataConnection(selectedDataConn);
+            _selectedDataConnection = _config.GetDataConnectionByName(selectedDataConn);
             _importContext = new IntegrationContext(_selectedDataConnection, _config);
             InitializeFilterData();
             InitializeSelectionDictionaries();
@@ -670,7 +670,7 @@ namespace Briritor.Extensions.JIRAIntegration.UIHandlers
             IAlfaControl sprintImportControl = view.FindControl("cmbSprintImportOptions");
             AlfaDataSet controlDataSet = sprintImportControl.DataSet;
             // The first selected row gives the option's "Name" value, which is then compared with
-            // the raw names "None" and "Sprints".
+            // the translated names "None" and "Sprints".
             for (int i = 0; i < sprintImportControl.DataSet.Rows.Count; i++)
             {
                 if (controlDataSet.Rows[i].IsSelected)
@@ -681,7 +681,7 @@ namespace Briritor.Extensions.JIRAIntegration.UIHandlers
             }
             // No choice or "None" drops all sprint and board entries; "Sprints" drops only the
             // board entries; any other value keeps them all.
-            if (string.IsNullOrEmpty(sprintImportSelection) || sprintImportSelection.Equals("None"))
+            if (string.IsNullOrEmpty(sprintImportSelection) || sprintImportSelection.Equals(AlfaCore.Tr.TranslateMM("None")))
             {
                 importEntriesToRemove.Add("IssueSprints (XML source)");
                 importEntriesToRemove.Add("Sprints (XML source)");
@@ -689,7 +689,7 @@ namespace Briritor.Extensions.JIRAIntegration.UIHandlers
                 importEntriesToRemove.Add("BoardSprints (XML source)");
                 importEntriesToRemove.Add("BoardProjects (XML source)");
             }
-            else if (sprintImportSelection.Equals("Sprints"))
+            else if (sprintImportSelection.Equals(AlfaCore.Tr.TranslateMM("Sprints")))
             {
                 importEntriesToRemove.Add("Boards (XML source)");
                 importEntriesToRemove.Add("BoardSprints (XML source)");
