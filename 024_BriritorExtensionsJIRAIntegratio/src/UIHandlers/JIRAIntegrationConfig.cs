@@ -187,6 +187,10 @@ namespace Briritor.Extensions.JIRAIntegration.UIHandlers
             _proxyInfo.AdditionalProxies.AdditionalProxy = new List<AdditionalProxyInfo>();
             int parentNodeDepth = reader.Depth;
 
+            // If the XML node is empty, there are no child nodes to read
+            if (reader.IsEmptyElement)
+                return;
+
             while (reader.Read())
             {
                 switch (reader.NodeType)
@@ -253,6 +257,11 @@ namespace Briritor.Extensions.JIRAIntegration.UIHandlers
         protected void AddDataConnections(XmlReader reader)
         {
             int parentNodeDepth = reader.Depth;
+
+            // If the XML node is empty, there are no child nodes to read
+            if (reader.IsEmptyElement)
+                return;
+
             while (reader.Read())
             {
                 switch (reader.NodeType)
@@ -284,6 +293,13 @@ namespace Briritor.Extensions.JIRAIntegration.UIHandlers
             newDataConnection.BriritorTempDir = AlfaTempDir;
             newDataConnection.ReadXmlAttributes(reader);
 
+            // A self-closing connection has no children and no end tag
+            if (reader.IsEmptyElement)
+            {
+                _dataConnections.Add(newDataConnection);
+                return;
+            }
+
             while (reader.Read())
             {
                 switch (reader.NodeType)
@@ -298,8 +314,8 @@ namespace Briritor.Extensions.JIRAIntegration.UIHandlers
                     case XmlNodeType.EndElement:
                         if (reader.Depth == parentNodeDepth)
                         {
-                            // A connection is added to the list only when its own end tag is
-                            // reached, so a connection whose end tag never arrives is never added.
+                            // A connection with children is added to the list only when its own end
+                            // tag is reached, so a connection whose end tag never arrives is never added.
                             _dataConnections.Add(newDataConnection);
                             return;
                         }
@@ -391,6 +407,10 @@ namespace Briritor.Extensions.JIRAIntegration.UIHandlers
                 {
                     throw new AlfaDataGetterException(string.Format(ExtensionsTr.Tr(Constants.Messages.Error.InvalidAdditionalProxyUrlFormat), item.Name));
                 }
+                catch (ArgumentNullException)
+                {
+                    throw new AlfaDataGetterException(string.Format(ExtensionsTr.Tr(Constants.Messages.Error.InvalidAdditionalProxyUrlFormat), item.Name));
+                }
             }
         }
 
@@ -439,11 +459,11 @@ namespace Briritor.Extensions.JIRAIntegration.UIHandlers
         }
 
         /// <summary>
-        /// Unlike the public overload, this does not reset the shared error list. Messages are
-        /// appended to whatever it already holds.
+        /// Like the public overload, this resets the shared error list before validating.
         /// </summary>
         private void ValidateSelectedDataConnection(string dataConnName)
         {
+            _errorMessages = new List<string>();
             DataConnection selectedDC = _dataConnections.Single(dc => dc.Name.Equals(dataConnName));
             this.ValidateDataConnection(selectedDC);
             if (!selectedDC.IsValid)
@@ -488,6 +508,11 @@ namespace Briritor.Extensions.JIRAIntegration.UIHandlers
                 dataConnection.IsValid = false;
                 errorMessages.Add(ExtensionsTr.Tr(Constants.Messages.Error.InvalidServerUrlFormat));
             }
+            catch (ArgumentNullException)
+            {
+                dataConnection.IsValid = false;
+                errorMessages.Add(ExtensionsTr.Tr(Constants.Messages.Error.InvalidServerUrlFormat));
+            }
         }
 
         private void ValidateProxyName(DataConnection dataConnection, IList<string> errorMessages)
@@ -514,7 +539,7 @@ namespace Briritor.Extensions.JIRAIntegration.UIHandlers
         {
             foreach (string invalidVariable in _invalidServerVars)
             {
-                if (dataConnection.Username.Contains(invalidVariable))
+                if (dataConnection.Username != null && dataConnection.Username.Contains(invalidVariable))
                 {
                     if (!errorMessages.Contains(string.Format(ExtensionsTr.Tr(Constants.Messages.Error.InvalidServerVariable), dataConnection.Username, "Username")))
                     {
@@ -522,7 +547,7 @@ namespace Briritor.Extensions.JIRAIntegration.UIHandlers
                         dataConnection.IsValid = false;
                     }
                 }
-                else if (dataConnection.Password.Contains(invalidVariable))
+                else if (dataConnection.Password != null && dataConnection.Password.Contains(invalidVariable))
                 {
                     if (!errorMessages.Contains(string.Format(ExtensionsTr.Tr(Constants.Messages.Error.InvalidServerVariable), dataConnection.Password, "Password")))
                     {
