@@ -520,7 +520,7 @@ namespace Briritor.Extensions.JIRAIntegration.UIHandlers
 
                 // Only the first report row decides whether the report is valid. Later rows are
                 // not checked against the class.
-                if (Cntx.FindClassById(alfaRef.ClassId).Equals(alfaClassToMatch.Name))
+                if (Cntx.FindClassById(alfaRef.ClassId).Name.Equals(alfaClassToMatch.Name))
                 {
                     return true;
                 }
