@@ -359,7 +359,7 @@ namespace Briritor.Extensions.JIRAIntegration.UIHandlers
             {
                 AlfaReference objectReference = ds.Reference;
                 // Only the first row is checked; the loop returns on its first pass.
-                return Cntx.FindClassById(objectReference.ClassId).Equals(alfaClassToMatch.Name);
+                return Cntx.FindClassById(objectReference.ClassId).Name.Equals(alfaClassToMatch.Name);
             }
 
             return false;
