@@ -192,6 +192,10 @@ namespace Briritor.Extensions.JIRAIntegration.UIHandlers
                 // Only Name, Type and Key pairs give a predicate here. A VersionName or
                 // ComponentName condition, or an unknown property, leaves the predicate null.
                 Predicate<Project> predicate = GetProjectPredicate(condition);
+                if (predicate == null)
+                {
+                    continue;
+                }
                 projects = FilterProjects(projects, predicate);
             }
             return projects;
