@@ -66,6 +66,7 @@ namespace Briritor.Extensions.JIRAIntegration.UIHandlers
             }
 
             txtLinkedComponent.Visible = true;
+            txtLinkedVersion.Visible = true;
             txtLinkedProject.Visible = true;
 
             var linkedComponent = GetLinkedComponentName(view, intConnRef);
