@@ -361,7 +361,7 @@ namespace Briritor.Extensions.JIRAIntegration.UIHandlers
         public virtual void OnExitView(IAlfaView view, bool bRes)
         {
             AlfaDataSet allIntConnectionsDataSet = view.GetControlDataSet("pstFilteredProjects");
-            if (allIntConnectionsDataSet == null)
+            if (!bRes || allIntConnectionsDataSet == null)
             {
                 return;
             }
