@@ -356,6 +356,9 @@ namespace Briritor.Extensions.JIRAIntegration.UIHandlers
         [AlfaMethod("ViewHandler", "OnExitView")]
         public virtual void OnExitView(IAlfaView view, bool bRes)
         {
+            if (!bRes)
+                return;
+
             var ds = view.GetControlDataSet("pstFilteredProjectVersions");
             // Leaving the view without a table or a selection links nothing.
             if (ds == null)
