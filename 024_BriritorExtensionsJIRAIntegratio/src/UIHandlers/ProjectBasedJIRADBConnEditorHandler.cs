@@ -661,6 +661,7 @@ namespace Briritor.Extensions.JIRAIntegration.UIHandlers
             }
             return nonTranslatedValue;
         }
+        [AlfaMethod("EditorHandler", "OnGetControlData")]
         public virtual void GetLevel1ObjectFilterReports(IAlfaView view, IAlfaControl ctrl)
         {
             // Reports are taken from the user scope. The key is stored and the value is displayed.
