@@ -29,6 +29,7 @@ namespace Briritor.Extensions.JIRAIntegration.UIHandlers
 
 			reader.Read();
 			Template = reader.Value;
+			if (reader.NodeType == XmlNodeType.EndElement && reader.Depth == depth) { return; }
 
 			while (reader.Read())
 			{
