@@ -159,6 +159,9 @@ namespace Briritor.Extensions.MPPIntegration
                 }
 
                 #endregion
+
+                if (bMatchFound) //stop at the first class in search order that matches.
+                    break;
             }
 
             //No match found with the exset user pattern and all , then fallback on to Skill class with the default skill selected at the time of configuration.
