@@ -88,6 +88,7 @@ namespace Briritor.Extensions.MPPIntegration
                 {
                     Cntx.ModelSource.SetDataCulture(iOldCulture);
                 }
+                throw;
             }
 
             return userSelection;
@@ -143,11 +144,12 @@ namespace Briritor.Extensions.MPPIntegration
                 List<string> strProjectProperties = [];
                 List<string> lstSinglePropertyName = [];
 
+                // The pattern list is reset once per class, so it holds the pattern of every
+                // search property that has one.
+                item.UserSrchPattern = [];
+
                 foreach (var sPropName in item.SearchProperties)
                 {
-                    // The pattern list is reset on every pass, so it ends up holding at most the
-                    // pattern of the last search property.
-                    item.UserSrchPattern = [];
 
                     //Get the list of matchpattern defined under the rule  ex- attributes, workrole, displayname.
                     MatchPattern matchPattern = iRrcMatch.Patterns.MatchPattern.Find(iMatchPattern => string.Equals(iMatchPattern.Name, sPropName, StringComparison.OrdinalIgnoreCase));
