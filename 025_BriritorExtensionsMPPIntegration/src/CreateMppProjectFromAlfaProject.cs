@@ -148,6 +148,10 @@ namespace Briritor.Extensions.MPPIntegration
                 {
                     _oAsposeMppProj = new Project(sSelectedFileName);
                 }
+                else
+                {
+                    sUserSelflName = string.Empty;
+                }
             }
 
             if (_oAsposeMppProj != null)
@@ -469,7 +473,7 @@ namespace Briritor.Extensions.MPPIntegration
                 AlfaReference oOrgUnitRef = oAlfaDS.GetReference(i, MPPIntegrationConstants.ALFAORGANIZATION_CLASSCOLNAME);
                 AlfaReference oPersRef = oAlfaDS.GetReference(i, MPPIntegrationConstants.ALFAPERSON_CLASS);
                 string sResourceTxt;
-                if (!oOrgUnitRef.IsEmpty)
+                if (!oOrgUnitRef.IsEmpty && (i == 0 || !oOrgUnitRef.Equals(oAlfaDS.GetReference(i - 1, MPPIntegrationConstants.ALFAORGANIZATION_CLASSCOLNAME))))
                 {
                     sResourceTxt = GetResourceText(oUserSelection, oOrgUnitRef, MPPIntegrationConstants.ALFAORGAUNIT_CLASS);
                     AddResourceToMppRootTask(oMppTask, oOrgUnitRef, sResourceTxt);
@@ -661,7 +665,7 @@ namespace Briritor.Extensions.MPPIntegration
             Calendar oCalendar = _oAsposeMppProj.Calendars.GetByName(MPPIntegrationConstants.MPPDefaultCalendar_24Hours);
             if (oCalendar == null)
             {
-                oCalendar = Calendar.Make24HourCalendar(oCalendar);
+                oCalendar = Calendar.Make24HourCalendar(_oAsposeMppProj.Calendars.Add(MPPIntegrationConstants.MPPDefaultCalendar_24Hours));
             }
 
             oMppProjHelper.SetProjectProperties(oCalendar, PrjKey.Calendar.ToString(), _oAsposeMppProj);
