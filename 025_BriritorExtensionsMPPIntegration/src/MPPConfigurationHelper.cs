@@ -65,10 +65,11 @@ namespace Briritor.Extensions.MPPIntegration
                 var sXmlContent = AlfaUtils
                     .ApplyServerVarsToXmlObject(_Cntx.ModelSource, oMppXmlExpObj, lstErrorsServerVars);
                 _mppExtConfig = XmlHelper.Deserialize<MppExtensionConfig>(sXmlContent);
-                // Raised after deserializing, so _mppExtConfig is already set when the exception
-                // is thrown, and later calls return it without reporting the error again.
+                // Raised after deserializing; _mppExtConfig is cleared before the exception is
+                // thrown, so later calls read the configuration again and report the error again.
                 if (lstErrorsServerVars.Count > 0)
                 {
+                    _mppExtConfig = null;
                     throw new Exception(
                         string.Format(ExtensionsTr.Translate("Invalid server variable(s) found in the configuration: {0}."),
                             string.Join(", ", lstErrorsServerVars)));
