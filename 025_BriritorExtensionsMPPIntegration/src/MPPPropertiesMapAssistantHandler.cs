@@ -1154,7 +1154,7 @@ namespace Briritor.Extensions.MPPIntegration
 
             for (int i = 0; i < oPrjStereoType.Stereotypes.Count; i++)
             {
-                if (oPrjStereoType.Stereotypes[i].Stereotypes.Count > iMax)
+                if (oPrjStereoType.Stereotypes[i].Stereotypes.Count >= iMax)
                 {
                     oPrjTemp = oPrjStereoType.Stereotypes[i].Stereotypes;
                     iMax = oPrjStereoType.Stereotypes[i].Stereotypes.Count;
@@ -1186,7 +1186,7 @@ namespace Briritor.Extensions.MPPIntegration
 
             for (int i = 0; i < oPrjStereoType.Count; i++)
             {
-                if (oPrjStereoType[i].Stereotypes.Count > iMax)
+                if (oPrjStereoType[i].Stereotypes.Count >= iMax)
                 {
                     oPrjTemp = oPrjStereoType[i].Stereotypes;
                     iMax = oPrjStereoType[i].Stereotypes.Count;
@@ -1274,7 +1274,7 @@ namespace Briritor.Extensions.MPPIntegration
                 var oReleaseStatusSet = GetReleaseStatusSet(item.StereoTypeName, statusDef);
                 oRow.CreateCellInfo(iStatus, oReleaseStatusSet);
                 oRow.CreateCellInfo(iStatus, false);
-                iSelIndex = oReleaseStatusSet.FindRowIndexByValue("Name", item.StereoTypeStatus);
+                iSelIndex = oReleaseStatusSet?.FindRowIndexByValue("Name", item.StereoTypeStatus) ?? -1;
                 if (iSelIndex != -1)
                 {
                     oReleaseStatusSet.Select(iSelIndex, true);
@@ -1337,7 +1337,7 @@ namespace Briritor.Extensions.MPPIntegration
                 }
                 else
                 {
-                    for (var iPar = 0; iPar < oPrjStereoType[iStereo].Parents.Count; iPar++)
+                    for (var iPar = 0; iPar < oPrjStereoType[iStereo].Parents?.Count; iPar++)
                     {
                         if (!string.Equals(oPrjStereoType[iStereo].Parents[iPar].Name, sCurrentStereotype, StringComparison.OrdinalIgnoreCase))
                         {
@@ -1521,18 +1521,18 @@ namespace Briritor.Extensions.MPPIntegration
 
             if (!CheckChangeInProperties(lstSkillProperties, oResMatchOptions, MPPIntegrationConstants.ALFASKILL_CLASS))
             {
-                ShowProcessingMessage(MPPIntegrationConstants.MPP_MESSAGECONTROL, MPPIntegrationTransConstants.EditResourceMatchOptions, aView, MessageType.Warning);
+                ShowProcessingMessage(MPPIntegrationConstants.MPP_MESSAGECONTROL, ExtensionsTr.Tr(MPPIntegrationTransConstants.EditResourceMatchOptions), aView, MessageType.Warning);
                 return;
             }
 
             if (!CheckChangeInProperties(lstOrgaPropeties, oResMatchOptions, MPPIntegrationConstants.ALFAORGAUNIT_CLASS))
             {
-                ShowProcessingMessage(MPPIntegrationConstants.MPP_MESSAGECONTROL, MPPIntegrationTransConstants.EditResourceMatchOptions, aView, MessageType.Warning);
+                ShowProcessingMessage(MPPIntegrationConstants.MPP_MESSAGECONTROL, ExtensionsTr.Tr(MPPIntegrationTransConstants.EditResourceMatchOptions), aView, MessageType.Warning);
                 return;
             }
             if (!CheckChangeInProperties(lstPersonPropeties, oResMatchOptions, MPPIntegrationConstants.ALFAPERSON_CLASS))
             {
-                ShowProcessingMessage(MPPIntegrationConstants.MPP_MESSAGECONTROL, MPPIntegrationTransConstants.EditResourceMatchOptions, aView, MessageType.Warning);
+                ShowProcessingMessage(MPPIntegrationConstants.MPP_MESSAGECONTROL, ExtensionsTr.Tr(MPPIntegrationTransConstants.EditResourceMatchOptions), aView, MessageType.Warning);
             }
         }
         /// <summary>
@@ -1554,7 +1554,7 @@ namespace Briritor.Extensions.MPPIntegration
                 {
                     continue;
                 }
-                var splitProp = srcProp.Properties.Split(',').ToList();
+                var splitProp = (srcProp.Properties ?? string.Empty).Split(',').ToList();
                 bResult = splitProp.Any(srcName => string.Equals(sVal.Trim(), srcName.Trim(), StringComparison.OrdinalIgnoreCase));
                 if (!bResult)
                 {
