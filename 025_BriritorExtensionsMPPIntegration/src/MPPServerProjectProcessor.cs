@@ -28,8 +28,8 @@ namespace Briritor.Extensions.MPPIntegration
             string sCurrentMppProjId, List<ServerMPPMeta> lstFilteredProjMeta)
         {
             string sMsg = string.Empty;
-            // Keyed by project id, so a sub-project id that occurs twice, or equals the main
-            // project id, makes Add throw and aborts the whole import.
+            // Keyed by project id; a sub-project id that occurs twice, or equals the main
+            // project id, is read and added only once.
             Dictionary<string, AlfaInstance> dtProjectFiles = new Dictionary<string, AlfaInstance>();
             try
             {
@@ -61,7 +61,7 @@ namespace Briritor.Extensions.MPPIntegration
                             string.Equals(iSubProj.Name, item.FileName, StringComparison.OrdinalIgnoreCase))?.Id;
                     }
 
-                    if (string.IsNullOrWhiteSpace(subProjId))
+                    if (string.IsNullOrWhiteSpace(subProjId) || dtProjectFiles.ContainsKey(subProjId))
                     {
                         return;
                     }
