@@ -121,6 +121,7 @@ namespace Briritor.Extensions.MPPIntegration
                 // cleared instead of keeping stale rows.
                 if (_lstFilteredProjMeta == null || _lstFilteredProjMeta?.Count <= 0)
                 {
+                    _oProjectList = null;
                     anObject.DataSet = Cntx.CreateDataSet();
                     return;
                 }
