@@ -133,7 +133,7 @@ namespace Briritor.Extensions.MPPIntegration
 
                     // Files already in the given list are skipped, so only new sub-files are
                     // reported.
-                    if (!string.IsNullOrWhiteSpace(sMppFileName) && !lstFileNames.Contains(sMppFileName))
+                    if (!string.IsNullOrWhiteSpace(sMppFileName) && !lstFileNames.Contains(this.GetFileName(sMppFileName)))
                         yield return this.GetFileName(sMppFileName);
                 }
 
@@ -254,7 +254,7 @@ namespace Briritor.Extensions.MPPIntegration
             MppProjectHelper oMppProjectHelper = new MppProjectHelper();
             otskCol?.ToList()?.ForEach(item =>
             {
-                int iCurTaskId = oMppProjectHelper.GetValueFromTaskProperty<int>(TaskKey.ID.ToString(), item);
+                int iCurTaskId = oMppProjectHelper.GetValueFromTaskProperty<int>(TaskKey.Uid.ToString(), item);
                 int iMPPRootTaskLvl = oMppProjectHelper.GetValueFromTaskProperty<int>(TaskKey.OutlineLevel.ToString(), item);
                 // Any task with children becomes a project, and leaf tasks become skill requests.
                 bool bReadAsProject = item.Children.Count > 0;
@@ -270,7 +270,8 @@ namespace Briritor.Extensions.MPPIntegration
                     string sMppFilePath = oMppProjectHelper.GetValueFromTaskProperty<string>(TaskKey.LinkedFieldsModified.ToString(), item);
                     if (string.IsNullOrWhiteSpace(sMppFilePath))
                         sMppFilePath = oMppProjectHelper.GetValueFromTaskProperty<string>(TaskKey.ExternalTaskProject.ToString(), item);
-                    // The FileInfo constructor throws when neither linked property gives a path.
+                    // A linked task where neither linked property gives a path is not recorded.
+                    if (string.IsNullOrWhiteSpace(sMppFilePath)) return;
                     sMppFilePath = new FileInfo(sMppFilePath).Name;
 
                     StereoTypeMapping oStereoType = GetStereoTypeName(0, oUserSelection.SelectedMppMapDetails?.StereoTypeMappings);
@@ -289,8 +290,8 @@ namespace Briritor.Extensions.MPPIntegration
                                                      ReadTaskasProject(item, oParentRef, iMPPRootTaskLvl, dtTaskOwner, oUserSelection) :
                                                      ReadTaskasSkillRequest(item, oParentRef, oTaskMapDetails, dtTaskOwner, oUserSelection);
                 // Children hang under the reference returned above. That is the parent itself when
-                // no stereotype maps the level, and null when the project could not be created.
-                if (item.Children.Count > 0) ReadTask(item.Children, oReadAsprojReference, oUserSelection);
+                // no stereotype maps the level, and the children are skipped when the project could not be created.
+                if (item.Children.Count > 0 && oReadAsprojReference != null) ReadTask(item.Children, oReadAsprojReference, oUserSelection);
             });
         }
 
@@ -646,7 +647,7 @@ namespace Briritor.Extensions.MPPIntegration
             List<AlfaResourceDetails> lstTaskRes = new List<AlfaResourceDetails>();
             foreach (var resdtl in this._dtTaskAssignmentDetails)
             {
-                // This lookup compares against the task ID passed in, while the unit count matches
+                // This lookup compares against the task Uid passed in, as the unit count matches
                 // assignments on the Uid.
                 MPPResourceAssignments oMppResAssignment = resdtl.ResTaskAssignments.Find(item => string.Equals(iTaskUid.ToString(), item.ResTaskID));
                 if (resdtl.AlfaResRef != null && oMppResAssignment != null)
@@ -721,7 +722,7 @@ namespace Briritor.Extensions.MPPIntegration
             // Returns the first mapping whose level matches, or an empty mapping when none
             // matches. It never returns null, but the name may be empty.
             StereoTypeMapping oStereoType = new StereoTypeMapping();
-            lstStreoTypeDetails.ForEach(item =>
+            lstStreoTypeDetails?.ForEach(item =>
             {
                 if (item.MappingLevelID == iTaskOutlineNumber && string.IsNullOrWhiteSpace(oStereoType.StereoTypeName))
                 {
