@@ -1054,7 +1054,7 @@ namespace Briritor.Extensions.MPPIntegration
                         oAsposeMppTask.Set(Tsk.FinishSlackTimeSpan, SafeConvert<TimeSpan>(sVal));
                         break;
                     case TaskKey.FixedCost://48
-                        oAsposeMppTask.Set(Tsk.FixedCost, SafeConvert<int>(sVal));
+                        oAsposeMppTask.Set(Tsk.FixedCost, SafeConvert<double>(sVal));
                         break;
                     case TaskKey.FixedCostAccrual://49
                         oAsposeMppTask.Set(Tsk.FixedCostAccrual, SafeConvert<CostAccrualType>(sVal));
@@ -1066,7 +1066,7 @@ namespace Briritor.Extensions.MPPIntegration
                         oAsposeMppTask.Set(Tsk.PercentWorkComplete, SafeConvert<int>(sVal));
                         break;
                     case TaskKey.Cost://52
-                        oAsposeMppTask.Set(Tsk.Cost, SafeConvert<int>(sVal));
+                        oAsposeMppTask.Set(Tsk.Cost, SafeConvert<decimal>(sVal));
                         break;
                     case TaskKey.OvertimeCost://53
                         oAsposeMppTask.Set(Tsk.OvertimeCost, SafeConvert<int>(sVal));
