@@ -185,12 +185,22 @@ namespace Briritor.Extensions.MPPIntegration.UIHandlers
             var oFiles = PopulateFileArray(aView);
             string sFileAlias = string.Empty;
 
-            // Each iteration overwrites the path, so only the last selected file's structure is
-            // read. With three files selected, the third file decides what counts as duplicated,
-            // moved or deleted.
-            oFiles.ForEach(item => sFileAlias = item.PhysFilePath);
+            // The structures of all selected files are combined, so every file decides what
+            // counts as duplicated, moved or deleted.
+            var oMppStructure = new Dictionary<AlfaReference, List<AlfaReference>>();
+            oFiles.ForEach(item =>
+            {
+                sFileAlias = item.PhysFilePath;
+                foreach (var kvStructure in oMppFileProjectProcessor.GetMppStructure(sFileAlias, sParentalIdentifier))
+                {
+                    if (oMppStructure.TryGetValue(kvStructure.Key, out var lstChildren))
+                        lstChildren.AddRange(kvStructure.Value);
+                    else
+                        oMppStructure.Add(kvStructure.Key, new List<AlfaReference>(kvStructure.Value));
+                }
+            });
 
-            return oMppFileProjectProcessor.GetMppStructure(sFileAlias, sParentalIdentifier);
+            return oMppStructure;
         }
 
         private string ValidateProjectStructure(Dictionary<AlfaReference, List<AlfaReference>> dtMppProjRefs)
@@ -231,14 +241,14 @@ namespace Briritor.Extensions.MPPIntegration.UIHandlers
             foreach (var oAlfaRef in lstAlfaRef)
             {
                 string sObjName = oAnProjectManagerHelper.GetAlfaPropValueFromDb(Cntx, oAlfaRef, "Name");
-                // References whose name cannot be read are left out of the message. In that case
-                // the duplicate check passes silently.
+                // References whose name cannot be read are left out of the message, but they still
+                // fail the duplicate check.
                 if (!string.IsNullOrWhiteSpace(sObjName))
                 {
                     lstAlfaName.Add(sObjName);
                 }
             }
-            if (lstAlfaName.Count > 0)
+            if (lstAlfaRef.Count > 0)
             {
                 sMsg = string.Format(ExtensionsTr.Tr(MPPIntegrationTransConstants.MppProjectHasDuplicateAlfaRefIDs), string.Join(", ", lstAlfaName));
             }
