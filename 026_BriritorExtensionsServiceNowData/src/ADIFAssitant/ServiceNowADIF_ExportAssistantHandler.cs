@@ -383,7 +383,7 @@ namespace Briritor.Extensions.ServiceNowDataGetter.ADIFAssitant
             try
             {
                 ShowProcessingMessage("htmProcessingMessage", string.Empty, aView, MessageType.None);
-                EntryExecutionInstruction? oCurrentExeInst = GetCurrentExecutionInstruction(aView, true);
+                EntryExecutionInstruction? oCurrentExeInst = FindSelectedInstruction(_lstCurrentExeInstruction, aView);
                 if (oCurrentExeInst == null)
                 {
                     return;
@@ -421,7 +421,7 @@ namespace Briritor.Extensions.ServiceNowDataGetter.ADIFAssitant
             try
             {
                 ShowProcessingMessage("htmProcessingMessage", string.Empty, aView, MessageType.None);
-                EntryExecutionInstruction? oCurrentExeInst = GetCurrentExecutionInstruction(aView, true);
+                EntryExecutionInstruction? oCurrentExeInst = FindSelectedInstruction(_lstCurrentExeInstruction, aView);
                 AlfaDataSet dsSchemaColumn = aView.GetControlDataSet("prtSchemaColumns");
                 string sNetChangeParameter = aView.GetControlValue("cmboNetChangeReportParam", true);
                 if (!ValidateReportSelection(aView, out string sAlfaReportName))
@@ -439,6 +439,12 @@ namespace Briritor.Extensions.ServiceNowDataGetter.ADIFAssitant
                 bool isICon = UpdateShowIconPropertyFiled(oCurrentExeInst);
                 string sExeInstruct = FormExecutionInstruction(oCurrentExeInst, dsSchemaColumn, iReportDisplayOption);
                 CreateExportEntry(oCurrentExeInst, sExeInstruct);
+                EntryExecutionInstruction? oStoredExeInst = FindSelectedInstruction(_lstExecutionInstruction, aView);
+                if (oStoredExeInst != null)
+                {
+                    oStoredExeInst.EntryExists = true;
+                    oStoredExeInst.bIsActive = true;
+                }
                 UpdateButtonsCaption(aView);
                 CreateReportParameters(oCurrentExeInst!.SelectedReport!, sNetChangeParameter);
                 string sResult = string.Format(ExtensionsTr.Translate("Entry {0} completed.", true), sOperation);
@@ -903,6 +909,12 @@ namespace Briritor.Extensions.ServiceNowDataGetter.ADIFAssitant
                     item.BriritorPropertyName = oSelReportProps.PropertyName;
                     item.ReportProperty = sRequiredReportDetails;
                 }
+                else if (string.IsNullOrWhiteSpace(sRequiredReportDetails))
+                {
+                    item.BriritorClassName = string.Empty;
+                    item.BriritorPropertyName = string.Empty;
+                    item.ReportProperty = string.Empty;
+                }
                 iRowCounter++;
             });
         }
@@ -1110,6 +1122,15 @@ namespace Briritor.Extensions.ServiceNowDataGetter.ADIFAssitant
                 currExeObj = _lstCurrentExeInstruction.Find(item => string.Equals(sSelectedDataConnection, item.DataConnectionName, StringComparison.OrdinalIgnoreCase) && string.Equals(sSelectedDataConEntry, item.DataConnectionEntryName, StringComparison.OrdinalIgnoreCase))!.CreateCopy();
             }
             return currExeObj;
+        }
+
+        private EntryExecutionInstruction? FindSelectedInstruction(List<EntryExecutionInstruction> lstInstructions, IAlfaView aView)
+        {
+            if (!RequiredSelectionCompleted(aView, out string sSelectedDataConnection, out string sSelectedDataConEntry))
+            {
+                return null;
+            }
+            return lstInstructions.Find(item => string.Equals(sSelectedDataConnection, item.DataConnectionName, StringComparison.OrdinalIgnoreCase) && string.Equals(sSelectedDataConEntry, item.DataConnectionEntryName, StringComparison.OrdinalIgnoreCase));
         }
 
         bool RequiredSelectionCompleted(IAlfaView aView, out string sSelectedDataConnection, out string sSelectedDataConEntry)
@@ -1361,14 +1382,15 @@ namespace Briritor.Extensions.ServiceNowDataGetter.ADIFAssitant
             }
             AlfaIntArray? arrSelRows = oConnectionEntry.DataSet?.SelectedIndexes;
             AlfaDataSet? oDataSet = oConnectionEntry.DataSet;
-            // Every stored export entry is first set inactive, then reactivated only if one of the
-            // checked rows names it.
+            string sSelectedDataConnection = aView.GetControlValue(_cmboSelectDataConnection, true);
+            // Every stored export entry of the selected connection is first set inactive, then
+            // reactivated only if one of the checked rows names it.
             for (int expEntry = 0; expEntry < scheme!.Items!.Count; expEntry++)
             {
                 if (scheme.Items[expEntry] is ADIF_ExportEntry oExpEntry)
                 {
                     EntryExecutionInstruction? oCurrentExeInst = BriritorServiceNowCommon.DeSerializeExecutionInstruction(oExpEntry.ExecutionInstructions!);
-                    if (oCurrentExeInst != null)
+                    if (oCurrentExeInst != null && string.Equals(oCurrentExeInst.DataConnectionName, sSelectedDataConnection, StringComparison.OrdinalIgnoreCase))
                     {
                         oCurrentExeInst.bIsActive = false;
                         for (int iRowCounter = 0; iRowCounter < oDataSet!.Rows!.Count; iRowCounter++)
@@ -1377,9 +1399,9 @@ namespace Briritor.Extensions.ServiceNowDataGetter.ADIFAssitant
                             {
                                 string sDisplayEntryName = oDataSet!.Rows[iRowCounter].GetString(0, true)!;
                                 // The display name can carry the "entry not created" suffix added
-                                // in OnGetListOfEntries, so a substring match is accepted as well
-                                // as an exact one.
-                                if (string.Equals(oCurrentExeInst.DataConnectionEntryName, sDisplayEntryName, StringComparison.OrdinalIgnoreCase) || sDisplayEntryName.IndexOf(oCurrentExeInst.DataConnectionEntryName!, StringComparison.OrdinalIgnoreCase) >= 0)
+                                // in OnGetListOfEntries, so a match with that suffix is accepted as
+                                // well as an exact one.
+                                if (string.Equals(oCurrentExeInst.DataConnectionEntryName, sDisplayEntryName, StringComparison.OrdinalIgnoreCase) || string.Equals(oCurrentExeInst.DataConnectionEntryName + ExtensionsTr.Tr(BriritorServiceNowConstants.SCHEMALIST_ENTRYNOTCREATED), sDisplayEntryName, StringComparison.OrdinalIgnoreCase))
                                 {
                                     oCurrentExeInst.bIsActive = true;
                                 }
