@@ -216,6 +216,11 @@ namespace Briritor.Extensions.ServiceNowDataGetter
             // guards that first level with ?. and this step does not.
             oConfigToChange.DataTransferMappings.lstDataTransferMapping.ForEach(item =>
             {
+                if (item.ServiceAccessDetails == null)
+                {
+                    return;
+                }
+
                 string sApiPath = item.ServiceAccessDetails.apipath;
                 if (!string.IsNullOrWhiteSpace(sApiPath))
                 {
