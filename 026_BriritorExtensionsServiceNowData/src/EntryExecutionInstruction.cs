@@ -179,8 +179,7 @@ namespace Briritor.Extensions.ServiceNowDataGetter
 
             oCopyInst.bIsActive = this.bIsActive;
             oCopyInst.oImportDataSet = this.oImportDataSet;
-            // bIncludeAllColumns is not among the copied values, so a copy keeps its default of
-            // false.
+            oCopyInst.bIncludeAllColumns = this.bIncludeAllColumns;
             oCopyInst.oFetchType = this.oFetchType;
 
             return oCopyInst;
