@@ -42,9 +42,9 @@ namespace Briritor.Extensions.ServiceNowDataGetter
                 AutomaticSwitchToBasic = anSvcAccessInfo.AutomaticSwitchToBasic,
             };
 
-            // Precomputed value for the Basic header. ASCII turns any non-ASCII character of the
-            // user name or password into '?', so such credentials fail.
-            this.sLoginBytes = Convert.ToBase64String(new ASCIIEncoding().GetBytes(anSvcAccessInfo.username + ":" + anSvcAccessInfo.password));
+            // Precomputed value for the Basic header. UTF-8 keeps non-ASCII characters of the
+            // user name or password intact.
+            this.sLoginBytes = Convert.ToBase64String(new UTF8Encoding().GetBytes(anSvcAccessInfo.username + ":" + anSvcAccessInfo.password));
         }
 
         public void CreateHttpClient(AdditionalProxyInfo anAddProxyInfo)
