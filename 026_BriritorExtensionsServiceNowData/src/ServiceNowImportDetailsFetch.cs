@@ -116,8 +116,8 @@ namespace Briritor.Extensions.ServiceNowDataGetter
                             }
                             // Resets the start time so the final execution time covers only the
                             // matched entry's fetch.
-                            startDateTime = DateTime.UtcNow;
                             difference = DateTime.UtcNow.Subtract(startDateTime);
+                            startDateTime = DateTime.UtcNow;
 
                             FileHelper.WriteLogs(string.Format(ExtensionsTr.Translate("Time to authenticate: {0} seconds"), difference.TotalSeconds), _LogWriter, AlfaLogEntryType.INFO);
                             // Only the last matched connection name reaches the final timing log
@@ -146,7 +146,7 @@ namespace Briritor.Extensions.ServiceNowDataGetter
                                         // With JSON output the attribute columns are always used,
                                         // even when the entry includes all columns, and the view
                                         // is then fetched through the table path.
-                                        ReadCurrentColumnNames(oSnowDatabase, oCurrentEntry, sLastUpdateDate, oDataCon.UseJson);
+                                        ReadCurrentColumnNames(oSnowTable, oCurrentEntry, sLastUpdateDate, oDataCon.UseJson);
                                         oSnowTable.GetTables(iDataTransferMappings.ServiceAccessDetails, oDataCon, iEntry);
                                     }
                                     break;
