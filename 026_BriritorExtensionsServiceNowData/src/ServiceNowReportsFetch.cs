@@ -60,6 +60,11 @@ namespace Briritor.Extensions.ServiceNowDataGetter
                 return;
             }
             string sFilePath = MakeReportCall(reportItem.ID, oDataConnection.MaxRecordCount, oDataConnection.Timeout, false);
+            // An empty result means the call failed and was already logged, so nothing is saved.
+            if (string.IsNullOrEmpty(sFilePath))
+            {
+                return;
+            }
             // The header line is rewritten before saving, the same as for schema creation.
             sFilePath = BriritorServiceNowCommon.UpdateCSVHeaderLine(sFilePath, string.Empty);
             SaveContentFiles(sFilePath, tpRootNode.Item1, "csv");
