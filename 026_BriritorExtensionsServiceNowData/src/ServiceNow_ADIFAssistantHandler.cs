@@ -435,6 +435,11 @@ namespace Briritor.Extensions.ServiceNowDataGetter
         private void UpdateNetChangeColumns(IAlfaView aView)
         {
             AlfaStrArray oNetChangeColStrArray = Cntx.GetStrArrayValue(aView.BaseReference, "NetChangeColumns");
+            if (oNetChangeColStrArray == null)
+            {
+                return;
+            }
+
             oNetChangeColStrArray.CaseInsensitive = true;
             foreach (var oSchemeKeyValuePair in _dtSchemeDetails)
             {
@@ -469,6 +474,7 @@ namespace Briritor.Extensions.ServiceNowDataGetter
             // Nothing is written back when the view is cancelled.
             if (!bRes)
             {
+                Cntx.EndTransaction(false);
                 return;
             }
 
@@ -562,11 +568,11 @@ namespace Briritor.Extensions.ServiceNowDataGetter
             oDataSet.AddColumn(ExtensionsTr.Tr(BriritorServiceNowConstants.SCHEMAEDIT_COLUMNNETCHANGE), AlfaValueType.Boolean, false);
             oDataSet.AddColumn(ExtensionsTr.Tr(BriritorServiceNowConstants.SCHEMAEDIT_COLUMNTYPE), AlfaValueType.String, false);
             oDataSet.AddColumn(ExtensionsTr.Tr(BriritorServiceNowConstants.SCHEMAEDIT_COLUMNSIZE), AlfaValueType.Integer, false);
-            _iColIndexName = oDataSet.GetColIndex(BriritorServiceNowConstants.SCHEMAEDIT_COLUMNNAME);
-            _iColIndexReq = oDataSet.GetColIndex(BriritorServiceNowConstants.SCHEMAEDIT_COLUMNREQUIRED);
-            _iColIndexNetChange = oDataSet.GetColIndex(BriritorServiceNowConstants.SCHEMAEDIT_COLUMNNETCHANGE);
-            _iColIndexType = oDataSet.GetColIndex(BriritorServiceNowConstants.SCHEMAEDIT_COLUMNTYPE);
-            _iColIndexSize = oDataSet.GetColIndex(BriritorServiceNowConstants.SCHEMAEDIT_COLUMNSIZE);
+            _iColIndexName = oDataSet.GetColIndex(ExtensionsTr.Tr(BriritorServiceNowConstants.SCHEMAEDIT_COLUMNNAME));
+            _iColIndexReq = oDataSet.GetColIndex(ExtensionsTr.Tr(BriritorServiceNowConstants.SCHEMAEDIT_COLUMNREQUIRED));
+            _iColIndexNetChange = oDataSet.GetColIndex(ExtensionsTr.Tr(BriritorServiceNowConstants.SCHEMAEDIT_COLUMNNETCHANGE));
+            _iColIndexType = oDataSet.GetColIndex(ExtensionsTr.Tr(BriritorServiceNowConstants.SCHEMAEDIT_COLUMNTYPE));
+            _iColIndexSize = oDataSet.GetColIndex(ExtensionsTr.Tr(BriritorServiceNowConstants.SCHEMAEDIT_COLUMNSIZE));
 
             oDataSet.Info = new AlfaDataSetInfo();
             oDataSet.Info.CreateColInfo(ExtensionsTr.Tr(BriritorServiceNowConstants.SCHEMAEDIT_COLUMNNAME), _iColIndexName, 30);
@@ -602,7 +608,7 @@ namespace Briritor.Extensions.ServiceNowDataGetter
 
             // The net-change flag stays in the dataset but is hidden; it is edited through the
             // separate net-change list.
-            oDataSet.GetColInfo(BriritorServiceNowConstants.SCHEMAEDIT_COLUMNNETCHANGE).Hide();
+            oDataSet.GetColInfo(ExtensionsTr.Tr(BriritorServiceNowConstants.SCHEMAEDIT_COLUMNNETCHANGE)).Hide();
             return oDataSet;
         }
 
