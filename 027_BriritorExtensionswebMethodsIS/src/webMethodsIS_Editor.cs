@@ -44,8 +44,8 @@ namespace Briritor.Extensions.webMethodsIS
         }
 
         /// <summary>
-        /// Lists the data connections of the first configured server connection, not of the one
-        /// chosen in the Connection control.
+        /// Lists the data connections of the server connection chosen in the Connection control,
+        /// or of the first configured one when none is chosen.
         /// </summary>
         [AlfaMethod("EditorHandler", "OnGetControlData")]
         public virtual void GetConnectionNames(IAlfaView aView, IAlfaControl aCtrl) 
@@ -57,10 +57,11 @@ namespace Briritor.Extensions.webMethodsIS
                 // Names are gathered case-insensitively.
                 var resultNames = new AlfaStrArray() { CaseInsensitive = true };
 
-                // SingleOrDefault throws when two connections share the first connection's name,
+                // SingleOrDefault throws when two connections share the chosen connection's name,
                 // and FirstOrDefault yields null on an empty list, so both cases end in the catch
                 // below.
-                var connect = _config?.wMISConnections.wMISConnection?.SingleOrDefault(c => c.Name.Equals(_config.wMISConnections.wMISConnection.FirstOrDefault().Name));
+                string chosenName = Cntx.GetStrValue(aView.BaseReference, "Connection");
+                var connect = _config?.wMISConnections.wMISConnection?.SingleOrDefault(c => c.Name.Equals(string.IsNullOrWhiteSpace(chosenName) ? _config.wMISConnections.wMISConnection.FirstOrDefault().Name : chosenName));
                 // connect is null when no configuration exists, so this line throws and the error
                 // message is shown instead of a list.
                 foreach (DataConnection data in connect.dataImport.dataConnectivityInfo.dataConnection)
@@ -85,8 +86,8 @@ namespace Briritor.Extensions.webMethodsIS
         }
 
         /// <summary>
-        /// Rebuilds the data-connection multi-select for the first configured connection, clearing
-        /// any stored selection first.
+        /// Rebuilds the data-connection multi-select for the chosen connection (or the first
+        /// configured one when none is chosen), clearing any stored selection first.
         /// </summary>
         [AlfaMethod("EditorHandler", "OnGetControlData")]
         public virtual void GetDataConnectionsNames(IAlfaView aView, IAlfaControl aCtrl)
@@ -101,10 +102,12 @@ namespace Briritor.Extensions.webMethodsIS
                 // The stored selection and the control rows are cleared before this point, so a
                 // failure below leaves the control empty.
                 webMethodsISConfig _config = webMethodsISImportInvoker.GetConfigFromContext(Cntx, false);
-                var _connectionName = _config.wMISConnections.wMISConnection.FirstOrDefault().Name;
+                var _connectionName = Cntx.GetStrValue(aView.BaseReference, "Connection");
+                if (string.IsNullOrWhiteSpace(_connectionName))
+                    _connectionName = _config.wMISConnections.wMISConnection.FirstOrDefault().Name;
                 if(string.IsNullOrWhiteSpace(_connectionName))
                 {
-                    // The cleared selection stays cleared when the first connection has no name.
+                    // The cleared selection stays cleared when no connection name is available.
                     return; // Exit if no connection specified
                 }
                
@@ -112,6 +115,8 @@ namespace Briritor.Extensions.webMethodsIS
                 // Matches the name exactly and case-sensitively; duplicate names throw and reach
                 // the catch.
                 var connect = _config?.wMISConnections.wMISConnection?.SingleOrDefault(c => c.Name.Equals(_connectionName));
+                if (connect == null)
+                    return;
 
                 foreach (DataConnection data in connect.dataImport.dataConnectivityInfo.dataConnection)
                 {
