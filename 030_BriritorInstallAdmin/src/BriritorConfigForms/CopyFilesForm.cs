@@ -28,6 +28,7 @@ namespace Briritor.Install.Admin.BriritorConfigForms
             InitializeComponent();
             copyBackgroundWorker.DoWork += CopyBackgroundWorkerOnDoWork;
             copyBackgroundWorker.ProgressChanged += CopyBackgroundWorkerOnProgressChanged;
+            copyBackgroundWorker.RunWorkerCompleted += CopyBackgroundWorkerOnRunWorkerCompleted;
 
             using (Record record = new Record(100))
             {
@@ -37,8 +38,8 @@ namespace Briritor.Install.Admin.BriritorConfigForms
                 _install.ProcessMessage(InstallMessage.Info, record);
             }
 
-            // Copying starts as soon as the form is constructed, before it is shown.
-            copyBackgroundWorker.RunWorkerAsync();
+            // Copying starts once the form is first shown, when its handle exists.
+            Shown += (sender, args) => copyBackgroundWorker.RunWorkerAsync();
         }
 
         #endregion
@@ -62,7 +63,13 @@ namespace Briritor.Install.Admin.BriritorConfigForms
                 record.SetString(1, "CopyBackgroundWorkerOnDoWork Started");
                 _install.ProcessMessage(InstallMessage.Info, record);
             }
-            CopyFiles(_sourcePath, _installationPath);
+            e.Result = CopyFiles(_sourcePath, _installationPath);
+        }
+
+        private void CopyBackgroundWorkerOnRunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
+        {
+            DialogResult = e.Error == null && (bool)e.Result ? DialogResult.OK : DialogResult.Abort;
+            Close();
         }
 
         private void CopyFilesForm_Load(object sender, EventArgs e)
@@ -143,13 +150,11 @@ namespace Briritor.Install.Admin.BriritorConfigForms
                     processed++;
                     int progress = (processed * 100) / filesCount;
                     copyBackgroundWorker.ReportProgress(progress);
-                    this.Close();
                     return false;
                 }
             }
 
             copyBackgroundWorker.ReportProgress(100);
-            this.Close();
             return true;
         }
 
