@@ -45,6 +45,7 @@ namespace Briritor.Install.Admin.Helpers
                 _install.ProcessMessage(InstallMessage.InstallMessageInfo, record);
             }
 
+            bool allCopied = true;
             foreach (string file in files)
             {
                 // Log - New.
@@ -63,6 +64,7 @@ namespace Briritor.Install.Admin.Helpers
                 }
                 catch (Exception e)
                 {
+                    allCopied = false;
                     // Log - New.
                     using (var record = new Record(100))
                     {
@@ -73,7 +75,7 @@ namespace Briritor.Install.Admin.Helpers
                 }
             }
 
-            return true;
+            return allCopied;
         }
     }
 }
