@@ -53,8 +53,10 @@ namespace Briritor.Install.Admin
 
                 if (Directory.Exists(copySourcePath) && files?.Length != 0)
                 {
-                    BriritorConfigForms.CopyFilesForm form = new BriritorConfigForms.CopyFilesForm(install, installationPath, sourcePath);
-                    form.ShowDialog();
+                    using (BriritorConfigForms.CopyFilesForm form = new BriritorConfigForms.CopyFilesForm(install, installationPath, sourcePath))
+                    {
+                        form.ShowDialog();
+                    }
                 }
 
                
