@@ -36,6 +36,8 @@ namespace SolnoLor.Code
                     string authhorizationValue = this.Request.Headers.GetValues("Authorization").First();
                     char[] tokenDelimiter = { ' ' };
                     string[] tokenHeader = authhorizationValue.Split(tokenDelimiter);
+                    if (tokenHeader.Length < 2)
+                        throw new HttpResponseException(HttpStatusCode.Unauthorized);
                     var user = ApiBearearHelper.ReadTokenUser(tokenHeader[1]);
                     var help = ApiBearearHelper.ReadUser(user.Username, user.AccountType, out string error);
                     theAlfaUser = help.user;
