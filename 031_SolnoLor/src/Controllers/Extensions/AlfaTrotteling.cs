@@ -3,6 +3,7 @@ using AlfaCore;
 using System;
 using System.Web;
 using System.Web.Caching;
+using System.Threading;
 
 namespace SolnoLor.Controllers.Extensions
 {
@@ -21,19 +22,25 @@ namespace SolnoLor.Controllers.Extensions
                 if (!string.IsNullOrWhiteSpace(ipAddress))
                 {
                     Counter cnt;
-                    if (HttpContext.Current.Cache[ipAddress] != null)
+                    Counter cached = (Counter)HttpContext.Current.Cache[ipAddress];
+                    if (cached != null)
                     {
-                        cnt = (Counter)HttpContext.Current.Cache[ipAddress];
-                        cnt.CurrentRequests++;
+                        cnt = cached;
+                        Interlocked.Increment(ref cnt.CurrentRequests);
                     }
                     else
                     {
                         cnt = new Counter();
-                        HttpContext.Current.Cache.Add(ipAddress, cnt, null,
+                        Counter existing = (Counter)HttpContext.Current.Cache.Add(ipAddress, cnt, null,
                                                       DateTime.Now.AddSeconds(1),
                                                       System.Web.Caching.Cache.NoSlidingExpiration,
                                                       CacheItemPriority.Low,
                                                       null);
+                        if (existing != null)
+                        {
+                            cnt = existing;
+                            Interlocked.Increment(ref cnt.CurrentRequests);
+                        }
                     }
 
                     if (cnt.CurrentRequests > MaxApiRequestsPerSecond)
