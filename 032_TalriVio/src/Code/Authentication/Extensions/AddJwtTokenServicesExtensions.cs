@@ -28,6 +28,7 @@ public static class AddJwtTokenServicesExtensions
         services.AddSingleton(jwtSettings);
 
         var signingKeys = new List<SecurityKey>();
+        ConfigurationManager<OpenIdConnectConfiguration> configManager = null;
 
         signingKeys.Add(new SymmetricSecurityKey(Encoding.UTF8.GetBytes(jwtSettings.IssuerSigningKey))
         {
@@ -50,7 +51,7 @@ public static class AddJwtTokenServicesExtensions
 
             var authority = Instance + TenantId;
 
-            var configManager = new ConfigurationManager<OpenIdConnectConfiguration>(
+            configManager = new ConfigurationManager<OpenIdConnectConfiguration>(
                 authority + "/.well-known/openid-configuration",
                 new OpenIdConnectConfigurationRetriever());
 
@@ -74,6 +75,13 @@ public static class AddJwtTokenServicesExtensions
             IssuerValidator = AlfaIssuerValidator,
             IssuerSigningKeys = signingKeys
         };
+
+        if (configManager != null)
+        {
+            parameters.IssuerSigningKeyResolver = (token, securityToken, kid, validationParameters) =>
+                signingKeys.OfType<SymmetricSecurityKey>()
+                    .Concat(configManager.GetConfigurationAsync().Result.SigningKeys);
+        }
 
         services.AddSingleton(parameters);
         TalriVio.Code.Authentication.JwtHelpers.JwtHelpers.JwtHelpersConfigure(jwtSettings, parameters);
@@ -117,20 +125,19 @@ public static class AddJwtTokenServicesExtensions
 
         options.Events = new JwtBearerEvents()
         {
-            OnChallenge = _ =>
+            OnChallenge = context =>
             {
+                if (context.AuthenticateFailure != null)
+                {
+                    context.HandleResponse();
+                    context.Response.StatusCode = 403;
+                    return context.Response.WriteAsync("No access");
+                }
+
                 return Task.CompletedTask;
             },
             OnAuthenticationFailed = context =>
             {
-                context.Response.OnStarting(
-                    async () =>
-                    {
-                        context.Response.StatusCode = 403;
-                        await context.Response.WriteAsync("No access");
-                    }
-                );
-
                 Console.WriteLine(context.Exception);
 
                 return Task.CompletedTask;
