@@ -47,7 +47,7 @@ public static class JwtHelpers
         var key = Encoding.ASCII.GetBytes(_jwtSettings.IssuerSigningKey);
 
         var expireTime = model.ExpireTime;
-        ret.Validaty = expireTime.TimeOfDay;
+        ret.Validaty = expireTime - DateTime.Now;
 
         var jwtToken = new JwtSecurityToken(
             _jwtSettings.ValidIssuer,
