@@ -15,9 +15,9 @@ namespace TalriVio.Code
         /// </summary>
         protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
         {
-            // The increment is not atomic, so concurrent sends may repeat or skip values.
-            _count++;
-            request.Headers.Add("X-Count-Header", _count.ToString());
+            // The increment is atomic, so concurrent sends each get a distinct value.
+            var count = Interlocked.Increment(ref _count);
+            request.Headers.Add("X-Count-Header", count.ToString());
             return base.SendAsync(request, cancellationToken);
         }
 
