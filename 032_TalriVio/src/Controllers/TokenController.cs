@@ -84,7 +84,7 @@ namespace TalriVio.Controllers
                 {
                     aUtilityType = default;
                 }
-                var aEpoch = TimeSpan.FromSeconds(1440);
+                var aEpoch = TimeSpan.FromMinutes(1440);
                 if (aUser.ApiTokenDuration > 0)
                 {
                     aEpoch = TimeSpan.FromMinutes(aUser.ApiTokenDuration);
@@ -168,7 +168,7 @@ namespace TalriVio.Controllers
                     {
                         aErrResul.ErrorCode = (int)alfEx.Error;
                         aErrResul.ErrorCodeIntelligible = alfEx.Error.ToString();
-                        return Problem(statusCode: 500, detail: JsonUtils.SerializeObject(alfEx.Error, false, false));
+                        return Problem(statusCode: 500, detail: JsonUtils.SerializeObject(aErrResul, false, false));
                     }
                     else
                     {
