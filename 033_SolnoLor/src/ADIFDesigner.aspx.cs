@@ -559,7 +559,7 @@ namespace SolnoLor
 						var extensions = new AlfaStrArray(".TXT,.CSV,.XLS,.XLSX,.XLSM", ",");
 						var fileExtension = System.IO.Path.GetExtension(fl.FileName).ToUpperInvariant();
 						if (!extensions.Contains(fileExtension))
-							throw new AlfaSolutionException(string.Format(Tr.Translate("{0} file are expected"), fileExtension));
+							throw new AlfaSolutionException(string.Format(Tr.Translate("{0} file are expected"), ".txt, .csv, .xls, .xlsx, .xlsm"));
 
 						var fileStream = new AlfaFileStream(fl.FileName, fl.InputStream);
 						aADIFDesigner.CmCreateImportEntryFromFile(ev, fileStream);
