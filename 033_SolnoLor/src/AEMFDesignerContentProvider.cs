@@ -303,9 +303,9 @@ namespace SolnoLor
         }
 
         /// <summary>
-        /// Upload counterpart for read and merge: only the first file is used, and it must have a
-        /// .xml extension. An unknown designer throws; a missing sender, file or command ends
-        /// silently.
+        /// Upload counterpart for read and merge: read and single merge use only the first file,
+        /// multi-file merge uses every file, and each used file must have a .xml extension. An
+        /// unknown designer throws; a missing sender, file or command ends silently.
         /// </summary>
         public override void UploadFiles()
         {
@@ -339,6 +339,17 @@ namespace SolnoLor
                         if (!ext2.Equals(".xml", StringComparison.InvariantCultureIgnoreCase))
                             throw new AlfaSolutionException(Tr.Translate("An XML file is required."));
                         aDesigner.CmMergeFromFile(ev, file2.InputStream);
+                        break;
+
+                    case "CmMergeFromFiles":
+                        foreach (AlfaRequestFile mf in files)
+                        {
+                            string mext = Path.GetExtension(mf.FileName);
+                            if (!mext.Equals(".xml", StringComparison.InvariantCultureIgnoreCase))
+                                throw new AlfaSolutionException(Tr.Translate("An XML file is required."));
+                        }
+                        foreach (AlfaRequestFile mf in files)
+                            aDesigner.CmMergeFromFile(ev, mf.InputStream);
                         break;
                 }
                 HandleDesignerResponse(aDesigner, ev);
