@@ -183,7 +183,7 @@ namespace SolnoLor
 						url = url.Substring(index + 1, url.Length - index - 1);
 						
 					string toCheck = "application,dd,designtest,designtestsys,expand,externalacces,home,openfile,perftest,ppa,view,devexp,diagramlayouteditor";
-					if(toCheck.IndexOf(url) >= 0)
+					if(toCheck.Split(',').Contains(url))
 						Common.SubSession.SaveSubsessionForNewWindowOrTab(session, subSession);
 						
 				}
