@@ -21,8 +21,8 @@ namespace SolnoLor
 
 		/// <summary>
 		/// Central dispatcher for one client event. Pre-login events (password change, login, usage
-		/// terms, password completion, checkbox confirm, bookmark add) are handled before the login
-		/// check and return early. Every other event only runs once LoginRequired has passed. The
+		/// terms, password completion, checkbox confirm) are handled before the login check and
+		/// return early. Every other event only runs once LoginRequired has passed. The
 		/// finally block runs CheckWidespreadChanges only when the flag was set after that check.
 		/// </summary>
 		protected virtual void HandleEventInternal(PresentationEvent ev)
@@ -90,9 +90,10 @@ namespace SolnoLor
 					//Checkbox confirm message form event handler
 					case PresentationEventType.CheckboxMessageFormEvent: HandleCheckboxMessageFormEvent(ev); PutEventIntoResponce(ev); return;
 				}
-				// Adding a bookmark bypasses LoginRequired. The main toolbar is rebuilt and
+				// Adding a bookmark checks LoginRequired first. The main toolbar is rebuilt and
 				// replaces the existing one, so the new bookmark shows without a full rescan.
 				if (ev.Type == PresentationEventType.Add) {
+					if (LoginRequired(null)) return;
 					// When Bookmarks are added, location is set in method BkmLocation
 					CreateBookmark(ev);
 
@@ -110,10 +111,11 @@ namespace SolnoLor
 				bCheckWidespreadChanges = ev.Type != PresentationEventType.WebPolling;
 
 				// On logout, the event being processed is replaced by the queued pending event,
-				// which may be null. Clearing PendingEvent stops it from running twice.
+				// if there is one. Clearing PendingEvent stops it from running twice.
 				if (ev.Type == PresentationEventType.Logout) {
 					// If one of the events from the queue is logout don't execute the rest
-					ev = PresentationManager.PendingEvent;
+					if (PresentationManager.PendingEvent != null)
+						ev = PresentationManager.PendingEvent;
 					PresentationManager.PendingEvent = null;
 				}
 
