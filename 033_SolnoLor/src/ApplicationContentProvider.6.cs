@@ -136,11 +136,12 @@ namespace SolnoLor
         /// </summary>
         private void MainAppToolbarClicked(PresentationEvent ev)
         {
-            // HandleSessionExpired is called when the app or its toolbar is gone, but execution
-            // still continues to the lines below, which dereference App.
+            // HandleSessionExpired is called when the app or its toolbar is gone, and the click
+            // is not processed further.
             if (App == null || App.MainToolBar == null)
             {
                 HandleSessionExpired();
+                return;
             }
             // The event type is reset so that only branches that set it again trigger a follow-up
             // navigation. Other branches produce their own content instead.
