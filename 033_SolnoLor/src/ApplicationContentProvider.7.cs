@@ -147,7 +147,7 @@ namespace SolnoLor
                 }
 
                 //end if no dialog bot is avialable
-                if (useFAQbot && bots.Count == 0)
+                if (useFAQbot && App.FeedbackBot == null)
                     return;
 
                 if (App.FeedbackBot != null)
