@@ -198,9 +198,9 @@ namespace SolnoLor
             }
             string extendeLogoutMessagePart = "";
             if (!string.IsNullOrEmpty(logoutMessage))
-                extendeLogoutMessagePart = "msg=" + logoutMessage;
+                extendeLogoutMessagePart = "msg=" + HttpUtility.UrlEncode(logoutMessage);
             if (extendedLogoutMsg == null) extendedLogoutMsg = "";
-            string strMessageEncrypted = "&extendedLogoutMsg=" + extendedLogoutMsg;
+            string strMessageEncrypted = "&extendedLogoutMsg=" + HttpUtility.UrlEncode(extendedLogoutMsg);
 
             ContentObject co = AddContentObject(null, null, "document.location.href = \"logout.aspx" + AlfaRunTimeEnv.HostServiceProvider.GetRequiredService<AlfaUrlManager>().EncryptUrlDataString(extendeLogoutMessagePart + strMessageEncrypted + "&referrer=" + strReferrer + "&nc=" + DateTime.Now.Ticks.ToString(CultureInfo.InvariantCulture)) + "\";");
             co.HideShield = false;
@@ -515,7 +515,8 @@ namespace SolnoLor
                 case PresentationEventType.Editor_Validation_Error:
                     string jsVarName = ev.XmlAttributes["js_var_name"];
 
-                    AddContentObject("", null, string.Format("{0}.ShowValidationError('{1}');", jsVarName, ev.Result));
+                    if (IsScriptIdentifierPath(jsVarName))
+                        AddContentObject("", null, string.Format("{0}.ShowValidationError('{1}');", jsVarName, HttpUtility.JavaScriptStringEncode(ev.Result)));
 
                     PresentationManager.CurrentHandler.CurrentEvent = PresentationManager.CurrentHandler.ModalEvent;
 
