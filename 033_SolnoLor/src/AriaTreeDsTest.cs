@@ -61,7 +61,7 @@ namespace SolnoLor
                 {
                     tr.Attributes["aria-level"] = "2";
                     tr.Attributes["aria-setsize"] = 3.ToString(CultureInfo.InvariantCulture);
-                    tr.Attributes["aria-posinset"] = (r % 4).ToString(CultureInfo.InvariantCulture);
+                    tr.Attributes["aria-posinset"] = (r < 3 ? r + 1 : r % 3).ToString(CultureInfo.InvariantCulture);
                     tr.Attributes["aria-hidden"] = "false";
                 }
 
