@@ -20,11 +20,10 @@ namespace SolnoLor.Code
 
         public void AddSession(string oldSessionId, string newSessionId,SubSessionManager mngr,string alfaid,string secureToken)
         {
-            // Contains takes and releases the lock before the add takes it again. Two callers can
-            // both pass this check, and the second Add then throws on the duplicate key.
-            if (!this.Contains(newSessionId) )
+            // The check and the add run under the same lock, so two callers can't both add the same key.
+            lock (LockObject)
             {
-                lock (LockObject)
+                if (!this.Contains(newSessionId) )
                 {
                     var sessionData = new AlfaSessionData(oldSessionId, newSessionId, mngr, alfaid, secureToken);
                     this._webSessions.Add(newSessionId, sessionData);
@@ -88,9 +87,9 @@ namespace SolnoLor.Code
         {
             lock (LockObject)
             {
-                // The lock covers only creating the enumerator, not iterating it. Iteration then
-                // runs unlocked, and a concurrent add or remove makes MoveNext throw.
-                return this._webSessions.Values.GetEnumerator();
+                // The values are copied under the lock, so iteration works on a snapshot that a
+                // concurrent add or remove does not change.
+                return new List<AlfaSessionData>(this._webSessions.Values).GetEnumerator();
             }
         }
 
