@@ -25,9 +25,9 @@ namespace SolnoLor.Code
     /// </summary>
     protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
     {
-      // The increment is not atomic, so concurrent requests can share or skip a number.
-      _count++;
-      request.Headers.Add("X-Count-Header", _count.ToString());
+      // The increment is atomic, so concurrent requests each get a distinct number.
+      int count = Interlocked.Increment(ref _count);
+      request.Headers.Add("X-Count-Header", count.ToString());
       return base.SendAsync(request, cancellationToken);
     }
   }
