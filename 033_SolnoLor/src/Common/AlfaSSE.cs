@@ -28,6 +28,7 @@ namespace SolnoLor.Common
 				}
 				catch
 				{
+					break;
 				}
 			}
 
