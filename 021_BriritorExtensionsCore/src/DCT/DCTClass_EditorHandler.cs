@@ -759,6 +759,10 @@ namespace Briritor.Extensions.Core.DCT
         public override void OnExitView(IAlfaView aView, bool bRes)
         {
             base.OnExitView(aView, bRes);
+            if (!bRes)
+            {
+                return;
+            }
 
             //LOV to AlfaStrArray
             string primaryLanguage = Cntx.GetStrValue(aView.BaseReference, "PrimaryLanguage");

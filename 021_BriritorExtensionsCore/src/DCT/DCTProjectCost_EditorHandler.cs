@@ -90,6 +90,10 @@ namespace Briritor.Extensions.Core.DCT
         public override void OnExitView(IAlfaView aView, bool bRes)
         {
             base.OnExitView(aView, bRes);
+            if (!bRes)
+            {
+                return;
+            }
 
             var primLang = Cntx.GetStrValue(aView.BaseReference, Props.PrimaryLanguage);
             Cntx.PutValue(aView.BaseReference, Props.PrimaryLanguage, primLang);

@@ -383,6 +383,10 @@ namespace Briritor.Extensions.Core.DCT
 		public override void OnExitView(IAlfaView aView, bool bRes)
 		{
 			base.OnExitView(aView, bRes);
+			if (!bRes)
+			{
+				return;
+			}
 			// The reference column caption is required; throwing here stops the save before any
 			// value is written.
 			if (string.IsNullOrWhiteSpace(aView.GetControlValue("efRefClassColLab", false)))
