@@ -574,7 +574,7 @@ namespace Briritor.Extensions.Core.DCT
 
             // In edit mode the saved languages always take priority over what is currently
             // selected.
-            AlfaStrArray dctSelectedLanguages = isEdit ? AlfaMMExtensions.GetCultureInfoUIDisplayNames(Cntx, exDCT.SuportedLanguages) : selectedLanguages;
+            AlfaStrArray dctSelectedLanguages = isEdit && exDCT != null ? AlfaMMExtensions.GetCultureInfoUIDisplayNames(Cntx, exDCT.SuportedLanguages) : selectedLanguages;
 
             if (!dctSelectedLanguages.IsNullOrEmpty())
             {
@@ -684,7 +684,7 @@ namespace Briritor.Extensions.Core.DCT
         {
             // This branch runs only when editing and no parameters are set. The ReportParameters
             // global is overwritten again just below with the current instance value.
-            if (isEdit && anObject.Globals["ReportParameters"] == null)
+            if (isEdit && exDCT != null && anObject.Globals["ReportParameters"] == null)
             {
                 anObject.Globals["ReportParameters"] = exDCT.ClassFilterParams;
             }

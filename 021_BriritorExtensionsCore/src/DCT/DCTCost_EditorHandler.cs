@@ -451,7 +451,7 @@ namespace Briritor.Extensions.Core.DCT
 		{
 			// On edit, the stored report parameters are only a default for the first opening. They
 			// are overwritten a few lines below with the values currently in the view.
-			if (isEdit && anObject.Globals["ReportParameters"] == null) {
+			if (isEdit && exDCT != null && anObject.Globals["ReportParameters"] == null) {
 				anObject.Globals["ReportParameters"] = exDCT.ClassFilterParams;
 			}
 			// The report parameter dialog is given a temporary dummy instance to work on.

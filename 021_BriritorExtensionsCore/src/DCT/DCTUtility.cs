@@ -1329,7 +1329,7 @@ namespace Briritor.Extensions.Core.DCT
                 AlfaInstance iDCTCol = null;
                 if (!(bool)row.GetBool(4))
                 {
-                    if (isEdit)
+                    if (isEdit && exDCT != null)
                     {
                         var existingDetail = exDCT.DataCaptureTemplateDetails.FirstOrDefault(s => s.RefStr.Equals($"{row.Reference}"));
                         if (existingDetail != null)
@@ -1340,7 +1340,7 @@ namespace Briritor.Extensions.Core.DCT
                     }
                     continue;
                 }
-                if (isEdit)
+                if (isEdit && exDCT != null)
                 {
                     var existingDetail = exDCT.DataCaptureTemplateDetails.FirstOrDefault(s => s.RefStr.Equals($"{row.Reference}"));
                     if (existingDetail != null)
