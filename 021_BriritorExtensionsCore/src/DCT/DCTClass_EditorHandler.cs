@@ -465,7 +465,10 @@ namespace Briritor.Extensions.Core.DCT
                 return;
             }
             AlfaPresentationDataSet objStProp = (AlfaPresentationDataSet)pIndicatorType.PresentationObject;
-            Initialize(objStProp);
+            if (!Initialize(objStProp))
+            {
+                return;
+            }
 
             int customerRolePropColIndex = dsIndicators.GetColIndex("CustomerProperty");
             int includeColIndex = dsIndicators.GetColIndex("Include");
