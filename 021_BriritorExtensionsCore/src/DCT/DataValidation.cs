@@ -1717,8 +1717,8 @@ namespace Briritor.Extensions.Core.DCT
                         }
                     }
 
-                    string sStartValue = row.GetString(startIndex);
-                    string sEndValue = row.GetString(endIndex);
+                    string sStartValue = startIndex < 0 ? null : row.GetString(startIndex);
+                    string sEndValue = endIndex < 0 ? null : row.GetString(endIndex);
                     if (string.IsNullOrWhiteSpace(sStartValue) && string.IsNullOrWhiteSpace(sEndValue))
                     {
                         continue;
@@ -1728,7 +1728,7 @@ namespace Briritor.Extensions.Core.DCT
                     bool isStartDateValid = DateTime.TryParse(sStartValue, dctCntx.pCultureInfo, DateTimeStyles.None, out startDate);
                     bool isEndDateValid = DateTime.TryParse(sEndValue, dctCntx.pCultureInfo, DateTimeStyles.None, out endDate);
 
-                    if (!isStartDateValid)
+                    if (!isStartDateValid && startIndex >= 0)
                     {
                         AlfaDataSetCellInfo adsCell = row.GetCellInfo(startIndex);
                         if (adsCell != null && adsCell.Tag is DateTime)
@@ -1737,7 +1737,7 @@ namespace Briritor.Extensions.Core.DCT
                             startDate = (DateTime)adsCell.Tag;
                         }
                     }
-                    if (!isEndDateValid)
+                    if (!isEndDateValid && endIndex >= 0)
                     {
                         AlfaDataSetCellInfo adsCell = row.GetCellInfo(endIndex);
                         if (adsCell != null && adsCell.Tag is DateTime)
