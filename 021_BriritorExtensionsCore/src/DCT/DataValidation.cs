@@ -1792,12 +1792,6 @@ namespace Briritor.Extensions.Core.DCT
                         {
                             DateTime fromStartDate = dctCntx.Cntx.GetDateTimeValue(fromOwner, "StartDate");
                             DateTime toStartDate = dctCntx.Cntx.GetDateTimeValue(toOwner, "StartDate");
-                            // If neither owner has a StartDate, the end-date check for this row is
-                            // skipped as well.
-                            if (fromStartDate == DateTime.MinValue && toStartDate == DateTime.MinValue)
-                            {
-                                continue;
-                            }
                             if (fromStartDate != DateTime.MinValue && startDate < fromStartDate)
                             {
                                 string msg = Briritor.Extensions.Helpers.ExtensionsTr.Tr(DCTErrorMsg.InformationFlowFromStartDate, dctCntx.pCultureInfo.LCID);
