@@ -3358,6 +3358,10 @@ namespace Briritor.Extensions.Core.DCT
                                 canSave = false;
                             }
                         }
+                        else
+                        {
+                            canSave = false;
+                        }
 
                         if (!canSave)
                         {
