@@ -583,7 +583,7 @@ namespace Briritor.Extensions.Core.DCT
                                 }
                             }
                         }
-                        if (dctDetails.ReferenceClassFilterType.Equals(DCTReferenceFilterType.Stereotype.ToString()) || !dctDetails.ReferenceClassStereotype.IsNullOrEmpty())
+                        if (DCTReferenceFilterType.Stereotype.ToString().Equals(dctDetails.ReferenceClassFilterType) || !dctDetails.ReferenceClassStereotype.IsNullOrEmpty())
                         {
                             if (validClassStereotypes.Count > 0)
                             {
@@ -615,7 +615,7 @@ namespace Briritor.Extensions.Core.DCT
                                 }
                             }
                         }
-                        else if (dctDetails.ReferenceClassFilterType.Equals(DCTReferenceFilterType.Report.ToString()))
+                        else if (DCTReferenceFilterType.Report.ToString().Equals(dctDetails.ReferenceClassFilterType))
                         {
                             // Report filtering keeps only referenced objects that the filter
                             // report returns.
