@@ -699,7 +699,7 @@ namespace Briritor.Extensions.Core
         /// <summary>
         /// Maps each object reference to its cluster number, using the group folder that is linked
         /// to ReportID and its child groups. It requires that folder to exist: Rows[0] throws
-        /// otherwise, and dict.Add throws on duplicate objects.
+        /// otherwise. An object clustered in several groups keeps the last number read.
         /// </summary>
         private Dictionary<string, int> GetGroupsReportOutput()
         {
@@ -740,7 +740,7 @@ namespace Briritor.Extensions.Core
 
             foreach (AlfaDataSetRow clusters in ds2.Rows)
             {
-                dict.Add(clusters[0].Datum.ToString(), Convert.ToInt32(clusters[1].Datum.ToString()));
+                dict[clusters[0].Datum.ToString()] = Convert.ToInt32(clusters[1].Datum.ToString());
             }
             return dict;
         }
