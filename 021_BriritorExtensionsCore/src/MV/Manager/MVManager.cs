@@ -245,6 +245,10 @@ namespace Briritor.Extensions.Core.MV.Manager
             // and End in the past.
             mw.Start = startDate.Add(startTime);
             mw.End = startDate.Add(endTime);
+            if (mw.End < mw.Start)
+            {
+                mw.End = mw.End.AddDays(1);
+            }
         }
 
         /// <summary>
