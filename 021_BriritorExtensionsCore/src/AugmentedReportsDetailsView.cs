@@ -1021,8 +1021,8 @@ namespace Briritor.Extensions.Core
 
             if (datalist.Count > 0)
             {
-                // Ceiling makes the buckets together reach the maximum. Without it a fractional
-                // width could leave the top value out, because bounds are exclusive.
+                // Ceiling makes the buckets together reach the maximum. Bounds are exclusive,
+                // except that the last bucket also takes the maximum.
                 var interval = Math.Ceiling((datalist.Max() - datalist.Min()) / numberOfBuckets);
                 var min = Math.Floor(datalist.Min()) + interval;
                 var minrange = Math.Floor(datalist.Min());
@@ -1030,7 +1030,7 @@ namespace Briritor.Extensions.Core
                 {
                     rangeVarianceDataset.RangeVariance.Add(new RangeVariance()
                     {
-                        rangeCount = datalist.Where(c => c >= minrange && c < min).Count(),
+                        rangeCount = datalist.Where(c => c >= minrange && (c < min || col == numberOfBuckets - 1)).Count(),
                         rangeValue = min,
                     });
                     minrange = min;
