@@ -83,6 +83,11 @@ namespace Briritor.Extensions.Core.ChatBot.Configuration
                 }
             }
             _ = reader.MoveToElement();
+            if (reader.IsEmptyElement)
+            {
+                Text = string.Empty;
+                return;
+            }
             _ = reader.Read();
             Text = reader.Value;
         }
