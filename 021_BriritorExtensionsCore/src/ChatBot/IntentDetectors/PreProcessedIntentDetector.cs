@@ -454,7 +454,10 @@ namespace Briritor.Extensions.Core.ChatBot.IntentDetectors
                 }
 
                 // remove this string from the modified input phrase
-                modifiedInputPhrase = modifiedInputPhrase.Replace(strBetween, "");
+                if (strBetween.Length > 0)
+                {
+                    modifiedInputPhrase = modifiedInputPhrase.Replace(strBetween, "");
+                }
             }
 
             // delete all entity sets where the entities we found are less than entities passed 
