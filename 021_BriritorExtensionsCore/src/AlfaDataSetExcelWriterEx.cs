@@ -62,8 +62,8 @@ namespace Briritor.Extensions.Core
             {
                 // The 100x100 bitmap only backs a Graphics used to measure text. Nothing is drawn
                 // to it.
-                Bitmap image = new Bitmap(100, 100);
-                _serviceGraphics = Graphics.FromImage(image);
+                _serviceImage = new Bitmap(100, 100);
+                _serviceGraphics = Graphics.FromImage(_serviceImage);
             }
         }
 
@@ -1867,8 +1867,8 @@ namespace Briritor.Extensions.Core
 
             if (_serviceGraphics == null)
             {
-                Bitmap image = new Bitmap(100, 100);
-                _serviceGraphics = Graphics.FromImage(image);
+                _serviceImage = new Bitmap(100, 100);
+                _serviceGraphics = Graphics.FromImage(_serviceImage);
             }
 
             if (_renderSettings.ExportType == AlfaExportType.Html)

@@ -102,6 +102,7 @@ namespace PrideRen
         private string _subCaption = "";
         private bool _useGroupping = true;
         private Graphics _serviceGraphics;
+        private Bitmap _serviceImage;
         private XlsFile _xls = new XlsFile(true);
         private bool _dataQualityView;
         private string _errors = string.Empty;
@@ -314,8 +315,8 @@ namespace PrideRen
             {
                 // A small off-screen bitmap provides the Graphics used by GetTextSize. It must
                 // exist before any text is measured.
-                var lBitMap = new Bitmap(100, 100);
-                _serviceGraphics = Graphics.FromImage(lBitMap);
+                _serviceImage = new Bitmap(100, 100);
+                _serviceGraphics = Graphics.FromImage(_serviceImage);
             }
 
             if (numberOfSheets == 2)
@@ -382,9 +383,12 @@ namespace PrideRen
                 }
             }
 
-            // The measuring Graphics is disposed here, so GetTextSize cannot be used after
-            // EndDocument.
+            // The measuring Graphics and its bitmap are disposed here; the next StartDocument
+            // creates new ones.
             _serviceGraphics?.Dispose();
+            _serviceGraphics = null;
+            _serviceImage?.Dispose();
+            _serviceImage = null;
         }
 
         public void InsertDocumentHeader(XlsFile xls1, int numberOfSheets)
