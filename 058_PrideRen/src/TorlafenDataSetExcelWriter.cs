@@ -653,7 +653,7 @@ namespace PrideRen
                         this._xls.SetCellValue(this.CurRow, firstColumn + 1, (object)num, index);
                         this.SetFormat(this.CurRow, firstColumn + 1, true, false, TFlxFontStyles.None);
                     }
-                    CreateXlsRowValues(ref _xls, false, firstColumn, ref ColWidths, ref format, ds.Info.Columns, row, ds, 0, false);
+                    CreateXlsRowValues(ref _xls, false, ds.Info.ShowRowNumbers ? firstColumn + 1 : firstColumn, ref ColWidths, ref format, ds.Info.Columns, row, ds, 0, false);
                 }
 
                 if (aLegend != null)
