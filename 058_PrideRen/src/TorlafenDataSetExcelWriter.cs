@@ -874,9 +874,9 @@ namespace PrideRen
                     // The list is built from the first column of the range, joined with commas and
                     // quoted inline as ="a,b,c".
                     var sFormula = colInfo.Range.GetColumnStrArray(0, false).ToCommaString();
-                    // The caption is searched only in the header cell of this column on CurRow, so
-                    // CurRow must still be the header row here.
-                    var sColNameCell = xlsFile.Find(colInfo.ShowName, new TXlsCellRange(CurRow, colInfo.ColIndex + 1, CurRow, colInfo.ColIndex + 1), null, false, true, false, false).CellRef;
+                    // The caption is searched in the header row on CurRow, so CurRow must still be
+                    // the header row here.
+                    var sColNameCell = xlsFile.Find(colInfo.ShowName, new TXlsCellRange(CurRow, 1, CurRow, xlsFile.ColCount), null, false, true, false, false).CellRef;
                     // The address of the header cell, such as "C5", is split at its first digit
                     // into the column letters "C" and row 5.
                     var iFirstIntIndex = sColNameCell.IndexOfAny("0123456789".ToCharArray());
