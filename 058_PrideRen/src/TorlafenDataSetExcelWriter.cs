@@ -1612,15 +1612,15 @@ namespace PrideRen
             }
 
             var rowInfo = dsRow.RowInfo;
-            // When a row info exists, its font replaces the column font that was assigned just
-            // before.
+            // When a row info with a font exists, its font replaces the column font that was
+            // assigned just before.
             if (cellInfo.Font == null)
             {
                 if (aColInfo != null)
                 {
                     cellInfo.Font = aColInfo.TextFont;
                 }
-                if (rowInfo != null)
+                if (rowInfo != null && rowInfo.Font != null)
                 {
                     cellInfo.Font = rowInfo.Font;
                 }
