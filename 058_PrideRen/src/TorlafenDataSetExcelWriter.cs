@@ -1975,6 +1975,9 @@ namespace PrideRen
                     format.Font.Name = cellInfo.Font.Name;
                     switch (cellInfo.Font.Style)
                     {
+                        case FontStyle.Bold | FontStyle.Italic:
+                            format.Font.Style = TFlxFontStyles.Bold | TFlxFontStyles.Italic;
+                            break;
                         case FontStyle.Bold:
                             format.Font.Style = TFlxFontStyles.Bold;
                             break;
