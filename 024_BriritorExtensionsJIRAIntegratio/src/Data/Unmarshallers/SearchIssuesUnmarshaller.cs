@@ -460,18 +460,17 @@ namespace Briritor.Extensions.JIRAIntegration.Data.Unmarshallers
                             customField.Type = GetTypeStringForOptionCustomField(jiraField.CustomType);
                             customField.Value = UnmarshallOptionCustomField(reader, true);
                             break;
-                        // Of the "any" fields, only the epic link is read. For every other "any"
-                        // field the value is not consumed here. The caller's loop then steps over
-                        // its tokens, and when it reaches a property inside that value it can
-                        // treat it as a field of the issue.
+                        // Of the "any" fields, only the epic link is read. Every other "any"
+                        // field is skipped whole, so the caller continues with the next property.
                         case "any":
-                            if (!string.IsNullOrEmpty(jiraField.CustomType))
+                            if (!string.IsNullOrEmpty(jiraField.CustomType) && jiraField.CustomType.Equals("com.pyxis.greenhopper.jira:gh-epic-link"))
                             {
-                                if (jiraField.CustomType.Equals("com.pyxis.greenhopper.jira:gh-epic-link"))
-                                {
-                                    customField.Type = "com.pyxis.greenhopper.jira:gh-epic-link";
-                                    ReadScalarCustomFieldValue(reader, customField);
-                                }
+                                customField.Type = "com.pyxis.greenhopper.jira:gh-epic-link";
+                                ReadScalarCustomFieldValue(reader, customField);
+                            }
+                            else
+                            {
+                                reader.Skip();
                             }
                             break;
                         default:
