@@ -1552,6 +1552,11 @@ namespace Briritor.Extensions.JIRAIntegration.Data.Unmarshallers
         {
             var objectDepth = reader.Depth;
 
+            if (IsNullToken(reader))
+            {
+                return;
+            }
+
             while (reader.Read())
             {
                 if (reader.IsObjectEnd && reader.Depth == objectDepth)
