@@ -876,14 +876,16 @@ namespace Briritor.Extensions.JIRAIntegration.Managers
             {
                 try
                 {
-                    // The check and the store are not atomic. Two threads can both build a pool
-                    // for the same connection, and the later assignment replaces the earlier
-                    // queue.
-                    if (!_projectManagersPoolForDataConnections.ContainsKey(item.DataConnectionName))
+                    // The check and the store run under one lock, so only one pool is built for
+                    // each connection.
+                    lock (_projectManagersPoolForDataConnections)
                     {
-                        ConcurrentQueue<JiraProjectManager> queue = CreateProjectManagersForDataConnection(item.DataConnectionName);
+                        if (!_projectManagersPoolForDataConnections.ContainsKey(item.DataConnectionName))
+                        {
+                            ConcurrentQueue<JiraProjectManager> queue = CreateProjectManagersForDataConnection(item.DataConnectionName);
 
-                        _projectManagersPoolForDataConnections[item.DataConnectionName] = queue;
+                            _projectManagersPoolForDataConnections[item.DataConnectionName] = queue;
+                        }
                     }
 
                     ConcurrentQueue<JiraProjectManager> projectMgrsInDataConnectionQueue = _projectManagersPoolForDataConnections[item.DataConnectionName];
@@ -937,11 +939,14 @@ namespace Briritor.Extensions.JIRAIntegration.Managers
             {
                 try
                 {
-                    if (!_issueManagersPoolForDataConnections.ContainsKey(item.DataConnectionName))
+                    lock (_issueManagersPoolForDataConnections)
                     {
-                        ConcurrentQueue<IssueManager> queue = CreateIssueManagersForDataConnection(item.DataConnectionName);
+                        if (!_issueManagersPoolForDataConnections.ContainsKey(item.DataConnectionName))
+                        {
+                            ConcurrentQueue<IssueManager> queue = CreateIssueManagersForDataConnection(item.DataConnectionName);
 
-                        _issueManagersPoolForDataConnections[item.DataConnectionName] = queue;
+                            _issueManagersPoolForDataConnections[item.DataConnectionName] = queue;
+                        }
                     }
 
                     ConcurrentQueue<IssueManager> issueMgrsInDataConnectionQueue = _issueManagersPoolForDataConnections[item.DataConnectionName];
@@ -1200,18 +1205,21 @@ namespace Briritor.Extensions.JIRAIntegration.Managers
 
             Parallel.ForEach(bulkExportIssuesToCreate, new ParallelOptions { MaxDegreeOfParallelism = _config.ExportSettings.BulkCreateMaxThreadCount }, bulkIssue =>
             {
+                IssueManager issueMgr = null;
+
                 try
                 {
-                    if (!_issueManagersPoolForDataConnections.ContainsKey(bulkIssue.DataConnectionName))
+                    lock (_issueManagersPoolForDataConnections)
                     {
-                        ConcurrentQueue<IssueManager> queue = CreateIssueManagersForDataConnection(bulkIssue.DataConnectionName);
+                        if (!_issueManagersPoolForDataConnections.ContainsKey(bulkIssue.DataConnectionName))
+                        {
+                            ConcurrentQueue<IssueManager> queue = CreateIssueManagersForDataConnection(bulkIssue.DataConnectionName);
 
-                        _issueManagersPoolForDataConnections[bulkIssue.DataConnectionName] = queue;
+                            _issueManagersPoolForDataConnections[bulkIssue.DataConnectionName] = queue;
+                        }
                     }
 
                     ConcurrentQueue<IssueManager> issueMgrsInDataConnectionQueue = _issueManagersPoolForDataConnections[bulkIssue.DataConnectionName];
-
-                    IssueManager issueMgr;
 
                     if (!issueMgrsInDataConnectionQueue.TryDequeue(out issueMgr))
                     {
@@ -1232,6 +1240,8 @@ namespace Briritor.Extensions.JIRAIntegration.Managers
                     }
 
                     issueMgrsInDataConnectionQueue.Enqueue(issueMgr);
+
+                    issueMgr = null;
                 }
                 catch (Exception ex)
                 {
@@ -1249,6 +1259,13 @@ namespace Briritor.Extensions.JIRAIntegration.Managers
                     errorBuilder.Append("\r\n").Append(string.Format(ExtensionsTr.Translate("Records have been skipped : {0}"), ex.GetCombinedMessageFromExceptions()));
 
                     FileHelper.WriteLogs(errorBuilder.ToString(), LogWriter, AlfaLogEntryType.ERROR);
+                }
+                finally
+                {
+                    if (issueMgr != null)
+                    {
+                        issueMgr.Dispose();
+                    }
                 }
             });
 
@@ -1567,18 +1584,21 @@ namespace Briritor.Extensions.JIRAIntegration.Managers
 
             Parallel.ForEach(issuesToUpdate, new ParallelOptions { MaxDegreeOfParallelism = _config.ExportSettings.MaxThreadCount }, issue =>
             {
+                IssueManager issueMgr = null;
+
                 try
                 {
-                    if (!_issueManagersPoolForDataConnections.ContainsKey(issue.DataConnectionName))
+                    lock (_issueManagersPoolForDataConnections)
                     {
-                        ConcurrentQueue<IssueManager> queue = CreateIssueManagersForDataConnection(issue.DataConnectionName);
+                        if (!_issueManagersPoolForDataConnections.ContainsKey(issue.DataConnectionName))
+                        {
+                            ConcurrentQueue<IssueManager> queue = CreateIssueManagersForDataConnection(issue.DataConnectionName);
 
-                        _issueManagersPoolForDataConnections[issue.DataConnectionName] = queue;
+                            _issueManagersPoolForDataConnections[issue.DataConnectionName] = queue;
+                        }
                     }
 
                     ConcurrentQueue<IssueManager> issueMgrsInDataConnectionQueue = _issueManagersPoolForDataConnections[issue.DataConnectionName];
-
-                    IssueManager issueMgr;
 
                     if (!issueMgrsInDataConnectionQueue.TryDequeue(out issueMgr))
                     {
@@ -1592,6 +1612,8 @@ namespace Briritor.Extensions.JIRAIntegration.Managers
                     FileHelper.WriteLogs(string.Format(ExtensionsTr.Tr(Constants.Messages.Info.IssueUpdatedSuccessfully), issue.IssueIdOrKey, issue.AlfaObjectClassCaption, issue.AlfaObjectRefStr, issue.ConnectionName), LogWriter, AlfaLogEntryType.INFO);
 
                     issueMgrsInDataConnectionQueue.Enqueue(issueMgr);
+
+                    issueMgr = null;
                 }
                 catch (UpdateIssuePartialException ex)
                 {
@@ -1604,6 +1626,13 @@ namespace Briritor.Extensions.JIRAIntegration.Managers
                     FileHelper.WriteLogs(string.Format(ExtensionsTr.Tr(Constants.Messages.Error.UpdateIssueError), issue.IssueIdOrKey, issue.AlfaObjectClassCaption, issue.AlfaObjectRefStr, issue.JiraProjectIdOrKey, issue.ConnectionName, ex.GetErrorMessageIncludingResponse()), LogWriter, AlfaLogEntryType.ERROR);
 
                     return;
+                }
+                finally
+                {
+                    if (issueMgr != null)
+                    {
+                        issueMgr.Dispose();
+                    }
                 }
             });
 
