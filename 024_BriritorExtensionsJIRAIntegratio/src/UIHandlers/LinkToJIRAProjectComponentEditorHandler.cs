@@ -478,6 +478,9 @@ namespace Briritor.Extensions.JIRAIntegration.UIHandlers
         [AlfaMethod("ViewHandler", "OnExitView")]
         public virtual void OnExitView(IAlfaView view, bool bRes)
         {
+            if (!bRes)
+                return;
+
             var filteredProjectComponentsDS = view.GetControlDataSet("pstFilteredProjectComponents");
             // Leaving the view with nothing chosen records no link.
             if (filteredProjectComponentsDS == null)
