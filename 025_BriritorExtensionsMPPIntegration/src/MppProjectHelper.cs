@@ -1036,10 +1036,9 @@ namespace Briritor.Extensions.MPPIntegration
                         oAsposeMppTask.Set(Tsk.WorkVariance, SafeConvert<Duration>(sVal));
                         break;
                     case TaskKey.CostVariance://43
-                        // The value is converted to int before Set, so any fractional part is
-                        // rounded by Convert.ChangeType. For example, "12.5" as a string fails to
-                        // parse as int and gives 0, while the double 12.5 gives 12.
-                        oAsposeMppTask.Set(Tsk.CostVariance, SafeConvert<int>(sVal)); // May not work for all
+                        // The value is converted to double before Set, as it is read, so a fractional
+                        // cost such as "12.5" is kept.
+                        oAsposeMppTask.Set(Tsk.CostVariance, SafeConvert<double>(sVal)); // May not work for all
                         break;
                     case TaskKey.FreeSlackTimeSpan://44
                         oAsposeMppTask.Set(Tsk.FreeSlackTimeSpan, SafeConvert<TimeSpan>(sVal));
@@ -1069,7 +1068,7 @@ namespace Briritor.Extensions.MPPIntegration
                         oAsposeMppTask.Set(Tsk.Cost, SafeConvert<decimal>(sVal));
                         break;
                     case TaskKey.OvertimeCost://53
-                        oAsposeMppTask.Set(Tsk.OvertimeCost, SafeConvert<int>(sVal));
+                        oAsposeMppTask.Set(Tsk.OvertimeCost, SafeConvert<decimal>(sVal));
                         break;
                     case TaskKey.ActualStart://54
                         oAsposeMppTask.Set(Tsk.ActualStart, SafeConvert<DateTime>(sVal));
@@ -1081,10 +1080,10 @@ namespace Briritor.Extensions.MPPIntegration
                         oAsposeMppTask.Set(Tsk.ActualDuration, SafeConvert<Duration>(sVal));
                         break;
                     case TaskKey.ActualCost://57
-                        oAsposeMppTask.Set(Tsk.ActualCost, SafeConvert<int>(sVal));
+                        oAsposeMppTask.Set(Tsk.ActualCost, SafeConvert<decimal>(sVal));
                         break;
                     case TaskKey.ActualOvertimeCost://58
-                        oAsposeMppTask.Set(Tsk.ActualOvertimeCost, SafeConvert<int>(sVal));
+                        oAsposeMppTask.Set(Tsk.ActualOvertimeCost, SafeConvert<decimal>(sVal));
                         break;
                     case TaskKey.ActualWork://59
                         oAsposeMppTask.Set(Tsk.ActualWork, SafeConvert<Duration>(sVal));
@@ -1102,7 +1101,7 @@ namespace Briritor.Extensions.MPPIntegration
                         oAsposeMppTask.Set(Tsk.RemainingDuration, SafeConvert<Duration>(sVal));
                         break;
                     case TaskKey.RemainingCost://64
-                        oAsposeMppTask.Set(Tsk.RemainingCost, SafeConvert<int>(sVal));
+                        oAsposeMppTask.Set(Tsk.RemainingCost, SafeConvert<decimal>(sVal));
                         break;
                     case TaskKey.RemainingWork://65
                         oAsposeMppTask.Set(Tsk.RemainingWork, SafeConvert<Duration>(sVal));
@@ -1111,7 +1110,7 @@ namespace Briritor.Extensions.MPPIntegration
                         oAsposeMppTask.Set(Tsk.RemainingOvertimeWork, SafeConvert<Duration>(sVal));
                         break;
                     case TaskKey.RemainingOvertimeCost://67
-                        oAsposeMppTask.Set(Tsk.RemainingOvertimeCost, SafeConvert<int>(sVal));
+                        oAsposeMppTask.Set(Tsk.RemainingOvertimeCost, SafeConvert<decimal>(sVal));
                         break;
                     case TaskKey.ACWP://68
                         oAsposeMppTask.Set(Tsk.ACWP, SafeConvert<int>(sVal));
@@ -1225,7 +1224,7 @@ namespace Briritor.Extensions.MPPIntegration
                         oAsposeMppTask.Set(Tsk.BudgetWork, SafeConvert<Duration>(sVal));
                         break;
                     case TaskKey.BudgetCost://107
-                        oAsposeMppTask.Set(Tsk.BudgetCost, SafeConvert<int>(sVal));
+                        oAsposeMppTask.Set(Tsk.BudgetCost, SafeConvert<decimal>(sVal));
                         break;
                     case TaskKey.DisplayAsSummary://108
                         oAsposeMppTask.Set(Tsk.DisplayAsSummary, SafeConvert<bool>(sVal));
