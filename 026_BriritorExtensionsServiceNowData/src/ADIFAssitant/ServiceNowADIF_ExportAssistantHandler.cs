@@ -473,9 +473,10 @@ namespace Briritor.Extensions.ServiceNowDataGetter.ADIFAssitant
         public override void OnExitView(IAlfaView aView, bool bRes)
         {
             // A cancelled close keeps nothing: no save, and the transaction started in OnEnterView
-            // is not ended here.
+            // is rolled back.
             if (!bRes)
             {
+                Cntx!.EndTransaction(false);
                 return;
             }
             // Closing is refused while edits are pending, so the user must create or update the
@@ -778,7 +779,8 @@ namespace Briritor.Extensions.ServiceNowDataGetter.ADIFAssitant
         {
             if (bStart)
             {
-                // Started when the view opens and ended only on a confirmed close in OnExitView.
+                // Started when the view opens and ended in OnExitView: committed on a confirmed
+                // close, rolled back on cancel.
                 Cntx!.StartTransaction();
                 return;
             }
