@@ -154,6 +154,8 @@ namespace Briritor.Extensions.webMethodsTN
                 // The name match is case-sensitive here, although the list shown to the user
                 // ignores case; SingleOrDefault throws when two connections share a name.
                 var _oConnection = config?.wMTNConnections.wMTNConnection?.SingleOrDefault(c => c.Name.Equals(_connectionName));
+                if (_oConnection == null)
+                    return;
                 foreach (var items in _oConnection.dataImport.dataConnectivityInfo.dataConnection)
                 {
                     _oDataConNameArray.Add(items.Name);
