@@ -27,8 +27,10 @@ namespace Briritor.Install.Admin
          
         public static DialogResult ConfigureBriritor(string caption, string installationPath)
         {
-            BriritorConfigForms.BriritorConfig form = new BriritorConfigForms.BriritorConfig(installationPath);
-            return form.ShowDialog();
+            using (BriritorConfigForms.BriritorConfig form = new BriritorConfigForms.BriritorConfig(installationPath))
+            {
+                return form.ShowDialog();
+            }
         }
 
         public static DialogResult CopyAdditionalFiles(int handle, string caption, string installationPath, string sourcePath)
