@@ -389,8 +389,6 @@ namespace Briritor.Extensions.Core
 
                 // Create Rules
                 List<QuanoLix.AlfaReference> lstRulesRefs = CreateDQRule(ltAnRules, lstRuleDescrip, aTableName);
-                // CreateDQRule returns null for an empty rule list, which the check above rules out.
-                if (!lstRulesRefs.Any()) { return; }
 
                 //Associate Rules to Group
                 RelateGroupwithRules(anGrpRef, lstRulesRefs);
@@ -399,12 +397,10 @@ namespace Briritor.Extensions.Core
             catch(Exception oException)
             {
                 FileHelper.WriteLogs("Data quality rule creation errored out with : " + oException.Message + ".", _oLogWriter, AlfaLogEntryType.ERROR);
-                return;
             }
             finally
             {
-                if (bCommit) { UpdateInMemoryTransaction(false); }
-                else { base.Cntx.EndTransaction(false); }
+                base.Cntx.EndTransaction(bCommit);
             }
         }
 
