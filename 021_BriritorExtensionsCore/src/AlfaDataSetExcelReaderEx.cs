@@ -42,7 +42,6 @@ namespace Briritor.Extensions.Core
             AlfaDataSet ds = BuildDs();
             if (!string.IsNullOrWhiteSpace(sheetName))
             {
-                xls.ActiveSheetByName = sheetName;
                 ds.Name = sheetName;
             }
             int rows = this.xls.RowCount;
