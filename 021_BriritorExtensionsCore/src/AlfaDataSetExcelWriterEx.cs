@@ -34,7 +34,6 @@ namespace Briritor.Extensions.Core
         private readonly PORenderSettings _renderSettings;
         private Graphics _serviceGraphics;
         private Bitmap _serviceImage;
-        private int _validationCol;
         private string _subCaption = "";
         private bool _useGroupping = true;
 
@@ -665,7 +664,7 @@ namespace Briritor.Extensions.Core
             }
         }
 
-        private void CreateDataValidations(ref XlsFile xlsFile, AlfaDataSetCellInfo cellInfo)
+        private void CreateDataValidations(ref XlsFile xlsFile, AlfaDataSetCellInfo cellInfo, int col)
         {
             int row = CurRow;
 
@@ -696,7 +695,7 @@ namespace Briritor.Extensions.Core
                                         string.Empty,
                                         TDataValidationIcon.Information);
 
-            TXlsCellRange xlsCellRange = new TXlsCellRange(row, _validationCol, row, _validationCol);
+            TXlsCellRange xlsCellRange = new TXlsCellRange(row, col, row, col);
             // Any validation already on the cell is cleared first, so a cell-level list replaces
             // the one set for the whole column.
             xlsFile.ClearDataValidation(xlsCellRange);
@@ -865,8 +864,7 @@ namespace Briritor.Extensions.Core
                 //respect this while generating the export.
                 if (cellInfo != null && cellInfo.Range != null && cellInfo.Range.Count > 0)
                 {
-                    _validationCol = firstColumn + j + 1;
-                    CreateDataValidations(ref xls1, cellInfo);
+                    CreateDataValidations(ref xls1, cellInfo, firstColumn + j + 1);
                 }
 
                 string hrefStr = string.Empty;
