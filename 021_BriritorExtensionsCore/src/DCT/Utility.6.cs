@@ -20,7 +20,7 @@ namespace Briritor.Extensions.Core.DCT
 			if (AlfaDataSet.IsNullOrEmpty(ds))
 				return;
 
-			// Selection is sorted ascending so the swaps run top-down and a block of adjacent
+			// Selection is sorted ascending so the moves run top-down and a block of adjacent
 			// selected rows moves up together. For example, with rows 2 and 3 selected, row 2
 			// moves to 0, then row 3 moves to 1, and they end at 0 and 1.
 			int[] selectedIndexes = ds.SelectedIndexes.Cast<int>().OrderBy(i => i).ToArray();
@@ -37,13 +37,9 @@ namespace Briritor.Extensions.Core.DCT
 			foreach (int i in selectedIndexes)
 			{
 				ds.Rows[i].IsSelected = false;
-				for (int j = i; j > newIndex; j--)
-				{
-					AlfaDataSetRow row1 = ds[j];
-					AlfaDataSetRow row2 = ds[j - 1];
-					ds.Rows[j - 1] = row1;
-					ds.Rows[j] = row2;
-				}
+				AlfaDataSetRow row = ds.Rows[i];
+				ds.Rows.RemoveAt(i);
+				ds.Rows.Insert(newIndex, row);
 				lsIndex.Add(newIndex++);
 			}
 			ds.SelectedIndexes = lsIndex;
