@@ -34,7 +34,6 @@ namespace Briritor.Extensions.Core
         private AlfaViewDef viewDef;
         private PrideRen.EditableClassViewReportDef reportDefEditable = new PrideRen.EditableClassViewReportDef();
         private EditableClassViewOptionsDesignerHandler _optionsDesignerHandler;
-        private bool layoutSaveFailed;
         private const string ErrorsVarName = "txtErrors";
         private const string ErrorsControlName = "txtErrorsCtrl";
         private const string PropertiesControlName = "pnlProps";
@@ -190,9 +189,9 @@ namespace Briritor.Extensions.Core
                 return;
             }
 
-            SaveLayoutDefinition(aView);
+            bool layoutSaved = SaveLayoutDefinition(aView);
 
-            if (controlDef != null && !layoutSaveFailed)
+            if (controlDef != null && layoutSaved)
             {
                 // ARDefXML is not written when SaveLayoutDefinition just reported a validation
                 // error.
@@ -601,11 +600,10 @@ namespace Briritor.Extensions.Core
             ctrl.DataSet.Select(view.BaseInstance.GetStrValue(ReportRef).Datum, true);
         }
 
-        private void SaveLayoutDefinition(AlfaView aView)
+        private bool SaveLayoutDefinition(AlfaView aView)
         {
             try
             {
-                layoutSaveFailed = false;
                 if (!AlfaDataSet.IsNullOrEmpty(layoutDs))
                 {
                     // Each value is copied into reportDef and then validated. The first failing
@@ -705,11 +703,12 @@ namespace Briritor.Extensions.Core
                     // the view's error state instead of propagating.
                     reportDef.SaveLayout(layoutDs, editableClassViewReportDef);
                 }
+                return true;
             }
             catch (Exception ex)
             {
-                layoutSaveFailed = true;
                 aView.ErrorState.Set(ex, AppError.Error);
+                return false;
             }
            
         }
