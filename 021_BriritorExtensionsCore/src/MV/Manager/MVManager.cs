@@ -205,16 +205,8 @@ namespace Briritor.Extensions.Core.MV.Manager
             settings.GetValues(mw.DayOfMonth, 1);
 
             DateTime nextStartDate = settings.GetNextDate(now.Date.AddDays(-1));
-            // The end time is placed on the start day. An EndTime earlier than StartTime, such as
-            // 23:00 to 01:00, is moved to the following day.
-            DateTime nextEndDate = nextStartDate.Date.Add(endTime);
-            if (nextEndDate < nextStartDate)
-            {
-                nextEndDate = nextEndDate.AddDays(1);
-            }
-
-            mw.Start = nextStartDate;
-            mw.End = nextEndDate;
+            // The end time is placed on the start day.
+            SetWindow(mw, nextStartDate, nextStartDate.Date.Add(endTime));
         }
 
         /// <summary>
@@ -243,12 +235,7 @@ namespace Briritor.Extensions.Core.MV.Manager
             TimeSpan endTime = TimeSpan.Parse(mw.EndTime);
             // A specific-date window is not moved to a later occurrence. A past date leaves Start
             // and End in the past.
-            mw.Start = startDate.Add(startTime);
-            mw.End = startDate.Add(endTime);
-            if (mw.End < mw.Start)
-            {
-                mw.End = mw.End.AddDays(1);
-            }
+            SetWindow(mw, startDate.Add(startTime), startDate.Add(endTime));
         }
 
         /// <summary>
@@ -301,14 +288,17 @@ namespace Briritor.Extensions.Core.MV.Manager
             // Starting from yesterday means a window on today's weekday is found this week, as
             // long as the generator includes today.
             DateTime nextStartDate = settings.GetNextDate(now.Date.AddDays(-1));
-            DateTime nextEndDate = nextStartDate.Date.Add(endTime);
-            if (nextEndDate < nextStartDate)
-            {
-                nextEndDate = nextEndDate.AddDays(1);
-            }
+            SetWindow(mw, nextStartDate, nextStartDate.Date.Add(endTime));
+        }
 
-            mw.Start = nextStartDate;
-            mw.End = nextEndDate;
+        /// <summary>
+        /// Sets the window's start and end. An end earlier than the start, such as 23:00 to
+        /// 01:00, is moved to the following day.
+        /// </summary>
+        private static void SetWindow(MaintenanceWindow mw, DateTime start, DateTime end)
+        {
+            mw.Start = start;
+            mw.End = end < start ? end.AddDays(1) : end;
         }
     }
 }
