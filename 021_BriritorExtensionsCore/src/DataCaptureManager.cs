@@ -643,17 +643,14 @@ namespace Briritor.Extensions.Core
           resultInfo.Message = string.Format(ErrMessageSuccess, templateName);
           resultInfo.FormattedMessage = FormattedTextHelper.ApplyBoldFormat(ErrMessageSuccess, new string[] { templateName });
           resultInfo.DownloadCaption = AlfaNotificationText.DCT_Download_Excel.GetDescription();
+          // On failure the status message is appended above; on success it is appended here.
+          if (!string.IsNullOrWhiteSpace(status.MESSAGE))
+          {
+            resultInfo.Message = resultInfo.Message + " " + status.MESSAGE;
+          }
         }
 
         resultInfo.EventState = ev.State;
-
-        // On failure the status message was already appended above, so it is appended here only
-        // on success.
-        string additionalMsg = status?.MESSAGE;
-        if (!string.IsNullOrWhiteSpace(additionalMsg) && !AlfaEventUtils.IsErrorState(ev.State) && status.STATUS != DCTExecStatus.FAILED)
-        {
-          resultInfo.Message = resultInfo.Message + " " + additionalMsg;
-        }
         return resultInfo;
       }
 
