@@ -3055,7 +3055,6 @@ namespace Briritor.Extensions.Core.DCT
                 ExcelDataRow excelRow = excelData.Rows.FirstOrDefault(s => s.RowId == row.RowID);
                 try
                 {
-                    var canSave = true;
                     var hasError = false;
                     if (!row.GetBool(isValidIndex))
                     {
@@ -3064,7 +3063,7 @@ namespace Briritor.Extensions.Core.DCT
 
                     foreach (BudgetValueColInfo bucketCol in colInfo)
                     {
-                        canSave = true;
+                        var canSave = true;
                         if (!bucketCol.hasDCTColumn || !bucketCol.hasExcelColumn)
                         {
                             continue;
@@ -3260,7 +3259,6 @@ namespace Briritor.Extensions.Core.DCT
                 ExcelDataRow excelRow = excelData.Rows.FirstOrDefault(s => s.RowId == row.RowID);
                 try
                 {
-                    var canSave = true;
                     var hasError = false;
                     if (!row.GetBool(isValidIndex))
                     {
@@ -3269,7 +3267,7 @@ namespace Briritor.Extensions.Core.DCT
 
                     foreach (BudgetValueColInfo monthCol in colInfo)
                     {
-                        canSave = true;
+                        var canSave = true;
                         if (!monthCol.hasDCTColumn || !monthCol.hasExcelColumn)
                         {
                             continue;
