@@ -562,17 +562,8 @@ namespace Briritor.Extensions.Helpers
         /// </summary>
         private static void SetPtvInstanceRowRef(IAlfaContext aCntx, string className, AlfaDataSetRowArray rows)
         {
-            int classId = aCntx.GetClassId(className);
             int posOid = 0;
-
-            foreach (AlfaDataSetRow row in rows)
-            {
-                row.Reference = new AlfaReference(classId, posOid, 0);
-                posOid++;
-
-                if (row.Rows != null)
-                    SetPtvChildRowRef(classId, row.Rows, ref posOid);
-            }
+            SetPtvChildRowRef(aCntx.GetClassId(className), rows, ref posOid);
         }
 
         private static void SetPtvChildRowRef(int classId, AlfaDataSetRowArray rows, ref int posOid)
