@@ -939,17 +939,7 @@ namespace Briritor.Extensions.JIRAIntegration.Managers
             {
                 try
                 {
-                    lock (_issueManagersPoolForDataConnections)
-                    {
-                        if (!_issueManagersPoolForDataConnections.ContainsKey(item.DataConnectionName))
-                        {
-                            ConcurrentQueue<IssueManager> queue = CreateIssueManagersForDataConnection(item.DataConnectionName);
-
-                            _issueManagersPoolForDataConnections[item.DataConnectionName] = queue;
-                        }
-                    }
-
-                    ConcurrentQueue<IssueManager> issueMgrsInDataConnectionQueue = _issueManagersPoolForDataConnections[item.DataConnectionName];
+                    ConcurrentQueue<IssueManager> issueMgrsInDataConnectionQueue = GetIssueManagersPool(item.DataConnectionName);
 
                     IssueManager issueMgr;
 
@@ -995,17 +985,7 @@ namespace Briritor.Extensions.JIRAIntegration.Managers
 
                 try
                 {
-                    lock (_issueManagersPoolForDataConnections)
-                    {
-                        if (!_issueManagersPoolForDataConnections.ContainsKey(issue.DataConnectionName))
-                        {
-                            ConcurrentQueue<IssueManager> queue = CreateIssueManagersForDataConnection(issue.DataConnectionName);
-
-                            _issueManagersPoolForDataConnections[issue.DataConnectionName] = queue;
-                        }
-                    }
-
-                    ConcurrentQueue<IssueManager> issueMgrsInDataConnectionQueue = _issueManagersPoolForDataConnections[issue.DataConnectionName];
+                    ConcurrentQueue<IssueManager> issueMgrsInDataConnectionQueue = GetIssueManagersPool(issue.DataConnectionName);
 
                     if (!issueMgrsInDataConnectionQueue.TryDequeue(out issueMgr))
                     {
@@ -1209,17 +1189,7 @@ namespace Briritor.Extensions.JIRAIntegration.Managers
 
                 try
                 {
-                    lock (_issueManagersPoolForDataConnections)
-                    {
-                        if (!_issueManagersPoolForDataConnections.ContainsKey(bulkIssue.DataConnectionName))
-                        {
-                            ConcurrentQueue<IssueManager> queue = CreateIssueManagersForDataConnection(bulkIssue.DataConnectionName);
-
-                            _issueManagersPoolForDataConnections[bulkIssue.DataConnectionName] = queue;
-                        }
-                    }
-
-                    ConcurrentQueue<IssueManager> issueMgrsInDataConnectionQueue = _issueManagersPoolForDataConnections[bulkIssue.DataConnectionName];
+                    ConcurrentQueue<IssueManager> issueMgrsInDataConnectionQueue = GetIssueManagersPool(bulkIssue.DataConnectionName);
 
                     if (!issueMgrsInDataConnectionQueue.TryDequeue(out issueMgr))
                     {
@@ -1588,17 +1558,7 @@ namespace Briritor.Extensions.JIRAIntegration.Managers
 
                 try
                 {
-                    lock (_issueManagersPoolForDataConnections)
-                    {
-                        if (!_issueManagersPoolForDataConnections.ContainsKey(issue.DataConnectionName))
-                        {
-                            ConcurrentQueue<IssueManager> queue = CreateIssueManagersForDataConnection(issue.DataConnectionName);
-
-                            _issueManagersPoolForDataConnections[issue.DataConnectionName] = queue;
-                        }
-                    }
-
-                    ConcurrentQueue<IssueManager> issueMgrsInDataConnectionQueue = _issueManagersPoolForDataConnections[issue.DataConnectionName];
+                    ConcurrentQueue<IssueManager> issueMgrsInDataConnectionQueue = GetIssueManagersPool(issue.DataConnectionName);
 
                     if (!issueMgrsInDataConnectionQueue.TryDequeue(out issueMgr))
                     {
@@ -1637,6 +1597,23 @@ namespace Briritor.Extensions.JIRAIntegration.Managers
             });
 
             FileHelper.WriteLogs("Update issues end.", LogWriter, AlfaLogEntryType.INFO);
+        }
+
+        /// <summary>
+        /// The pool of issue managers of a data connection. The check and the store run under one
+        /// lock, so only one pool is built for each connection.
+        /// </summary>
+        private ConcurrentQueue<IssueManager> GetIssueManagersPool(string dataConnectionName)
+        {
+            lock (_issueManagersPoolForDataConnections)
+            {
+                if (!_issueManagersPoolForDataConnections.ContainsKey(dataConnectionName))
+                {
+                    _issueManagersPoolForDataConnections[dataConnectionName] = CreateIssueManagersForDataConnection(dataConnectionName);
+                }
+
+                return _issueManagersPoolForDataConnections[dataConnectionName];
+            }
         }
 
         private ConcurrentQueue<IssueManager> CreateIssueManagersForDataConnection(string dataConnName)
