@@ -138,7 +138,6 @@ namespace SolnoLor
                 String sender = e.XmlAttributes["sender"];
 
                 bool useFAQbot = false;
-                Dictionary<AlfaReference, String> bots = new Dictionary<AlfaReference, String>();
 
                 //determine if this request comes from FAQBot and no dialog bot is configured and used
                 if (sender == "HelpBot" && App.HelpBot.ExtendedFAQBot)
