@@ -197,7 +197,7 @@ namespace ITPlanSolution
 
 					AlfaObjectUpdateSql dbSql = new AlfaObjectUpdateSql(SolDef.CostCentreAllocation, ccaRef);
 
-					dbSql.Update = SolDef.Allocation + " = " + allocation.ToString(System.Globalization.CultureInfo.InvariantCulture);
+					dbSql.Update = SolDef.Allocation + " = " + AlfaSql.GetRealNumberSql(allocation);
 					cntx.ModelSource.ExecuteCommandSql(dbSql);
 				}
 

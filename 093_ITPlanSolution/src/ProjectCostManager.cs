@@ -768,7 +768,7 @@ namespace ITPlanSolution
                 {
                     AlfaReference allocationRef = ds.GetReference(i, "AllocationRef");
                     AlfaObjectUpdateSql updateSql = new AlfaObjectUpdateSql("ProjectBucketAllocation", allocationRef);
-                    updateSql.Update = "Allocation = " + eqAllocation.ToString(System.Globalization.CultureInfo.InvariantCulture);
+                    updateSql.Update = "Allocation = " + AlfaSql.GetRealNumberSql(eqAllocation);
                     updateSqls.Add(updateSql);
                     ds.PutValue(i, "Allocation", eqAllocation);
                 }
@@ -802,7 +802,7 @@ namespace ITPlanSolution
                 if(val == double.MinValue) { val = 0; }
                 AlfaReference allocationRef = ds.GetReference(i, "AllocationRef");
                 AlfaObjectUpdateSql updateSql = new AlfaObjectUpdateSql("ProjectBucketAllocation", allocationRef);
-                updateSql.Update = "Allocation = " + val.ToString(System.Globalization.CultureInfo.InvariantCulture);
+                updateSql.Update = "Allocation = " + AlfaSql.GetRealNumberSql(val);
                 cntx.ModelSource.ExecuteCommandSql(updateSql);
             }   
         }
