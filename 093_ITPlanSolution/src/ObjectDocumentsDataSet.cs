@@ -537,12 +537,8 @@ namespace ITPlanSolution
                         if (!bTransactionOpen)
                         {
                             dsUrls = adsUris;
-                            urlRefs = adsUris.GetRowsReferences();
                         }
-                        else
-                        {
-                            urlRefs = adsUris.GetRowsReferences();
-                        }
+                        urlRefs = adsUris.GetRowsReferences();
                     }
 
                     // Clearing this flag makes later calls in the same transaction reuse the
