@@ -320,7 +320,6 @@ namespace GaldaTo {
 		protected SystemMonitorDefaultDef defaultInfo;
 		protected PersonInfo defaultAsignee;
 		protected PersonInfo defaultOriginator;
-		private DateTime reviewPurgeDate = DateTime.Today;
 
 		public SystemDateMonitorJob() {
 		}
@@ -400,8 +399,7 @@ namespace GaldaTo {
 
 			// Stored reviews with a date before the window start are purged, in their own
 			// transaction, so they neither block new assignments nor count as obsolete below.
-			this.reviewPurgeDate = dtStart;
-			DeleteOldReviewDateObjects();
+			DeleteOldReviewDateObjects( dtStart );
 
 			string sCond = "(AND " + sReleaseDateProp + " >= '" + Cntx.GetDateSqlString( dtStart ) + "' " + sReleaseDateProp + " <= '" + Cntx.GetDateSqlString( dtEnd ) + "')";
 			string sCond2 = GetObjectStateCondition( monitor.ObjectClassName );
@@ -578,12 +576,12 @@ namespace GaldaTo {
 			return true;
 		}
 
-		protected void DeleteOldReviewDateObjects() {
+		protected void DeleteOldReviewDateObjects( DateTime aPurgeBefore ) {
 			bool bCommit = false;
 			Cntx.StartTransaction();
 			try {
 				AlfaDeleteSql sql = new AlfaDeleteSql( "MonitorDateReview" );
-				sql.Where = "(AND Monitor CONTAINS " + monitorRef.ToSqlString() + " PropertyDate < '" + Cntx.GetDateSqlString( this.reviewPurgeDate ) + "')";
+				sql.Where = "(AND Monitor CONTAINS " + monitorRef.ToSqlString() + " PropertyDate < '" + Cntx.GetDateSqlString( aPurgeBefore ) + "')";
 				Cntx.ModelSource.ExecuteCommandSql( sql );
 				bCommit = true;
 			} finally {
