@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using QuanoLix;
 using AlfaCore;
 using AlfaCore.ADIF;
@@ -350,7 +349,6 @@ namespace ITPlanMigration
             // The list is rebuilt in the original order and only replaces the stored entries when
             // something changed, so fully resolvable items keep their exact list.
             var newworkspaces = new AlfaStrArray();
-            var addedIds = new HashSet<string>();
 
             foreach (string workspaceId in anObject.TechInfo.Workspaces) {
                 var workspace = Cntx.ModelSource.LicenseManager.ProductScopeManager.GetWorkspaceById(workspaceId);
@@ -372,9 +370,7 @@ namespace ITPlanMigration
                 }
                 if (workspace != null) {
                     // Two entries that map to the same workspace leave that ID in the list once.
-                    if (addedIds.Add(workspace.ID)) {
-                        newworkspaces.Add(workspace.ID);
-                    }
+                    newworkspaces.Adjoin(workspace.ID);
                 }
 
             }
