@@ -472,12 +472,11 @@ namespace ITPlanMigration
                         if (lastChanged > DateTime.MinValue)
                         {
                             ms.Context.PutValue(recentPassword, "PWDLASTUPDATE", lastChanged);
+                            // Each further entry is one second later than the one before, so
+                            // entries of a user keep distinct, ordered times; e.g. 10:00:00 then
+                            // 10:00:01, 10:00:02.
+                            lastChanged = lastChanged.AddSeconds(1);
                         }
-
-                        // Each further entry is one second later than the one before, so entries
-                        // of a user keep distinct, ordered times; e.g. 10:00:00 then 10:00:01,
-                        // 10:00:02.
-                        lastChanged = lastChanged > DateTime.MinValue ? lastChanged.AddSeconds(1) : lastChanged;
                     }
 
                     transactionSuccessful = true;
