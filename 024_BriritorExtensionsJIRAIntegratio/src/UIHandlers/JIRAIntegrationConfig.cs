@@ -403,11 +403,7 @@ namespace Briritor.Extensions.JIRAIntegration.UIHandlers
                 {
                     Uri validatedUri = new Uri(item.Url);
                 }
-                catch (UriFormatException)
-                {
-                    throw new AlfaDataGetterException(string.Format(ExtensionsTr.Tr(Constants.Messages.Error.InvalidAdditionalProxyUrlFormat), item.Name));
-                }
-                catch (ArgumentNullException)
+                catch (Exception ex) when (ex is UriFormatException || ex is ArgumentNullException)
                 {
                     throw new AlfaDataGetterException(string.Format(ExtensionsTr.Tr(Constants.Messages.Error.InvalidAdditionalProxyUrlFormat), item.Name));
                 }
@@ -503,12 +499,7 @@ namespace Briritor.Extensions.JIRAIntegration.UIHandlers
                     errorMessages.Add(ExtensionsTr.Tr(Constants.Messages.Error.InvalidUrlScheme));
                 }
             }
-            catch (UriFormatException)
-            {
-                dataConnection.IsValid = false;
-                errorMessages.Add(ExtensionsTr.Tr(Constants.Messages.Error.InvalidServerUrlFormat));
-            }
-            catch (ArgumentNullException)
+            catch (Exception ex) when (ex is UriFormatException || ex is ArgumentNullException)
             {
                 dataConnection.IsValid = false;
                 errorMessages.Add(ExtensionsTr.Tr(Constants.Messages.Error.InvalidServerUrlFormat));
