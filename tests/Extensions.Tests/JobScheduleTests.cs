@@ -30,12 +30,14 @@ namespace Extensions.Tests
 
         [Theory]
         // every second week on Monday and Wednesday from Monday 2026-01-05 09:00
-        [InlineData(Recurrence.RecurrenceType.Weekly, "2026-01-07 10:00", "2026-01-19 09:00")]
+        [InlineData(Recurrence.RecurrenceType.Weekly, 2, "2026-01-07 10:00", "2026-01-19 09:00")]
         // the second Monday of every month
-        [InlineData(Recurrence.RecurrenceType.Monthly, "2026-01-13 00:00", "2026-02-09 09:00")]
+        [InlineData(Recurrence.RecurrenceType.Monthly, 1, "2026-01-13 00:00", "2026-02-09 09:00")]
         // daily: today's run is still ahead
-        [InlineData(Recurrence.RecurrenceType.Daily, "2026-03-01 08:59", "2026-03-01 09:00")]
-        public void NextRunFollowsTheRecurrence(Recurrence.RecurrenceType type, string now, string expected)
+        [InlineData(Recurrence.RecurrenceType.Daily, 1, "2026-03-01 08:59", "2026-03-01 09:00")]
+        // every third day: the days between are skipped
+        [InlineData(Recurrence.RecurrenceType.Daily, 3, "2026-01-06 10:00", "2026-01-08 09:00")]
+        public void NextRunFollowsTheRecurrence(Recurrence.RecurrenceType type, int interval, string now, string expected)
         {
             var pattern = new JSRecurrencePattern
             {
@@ -44,7 +46,7 @@ namespace Extensions.Tests
                 Recurrence = new JSRecurrence
                 {
                     Type = type,
-                    Interval = type == Recurrence.RecurrenceType.Weekly ? 2 : 1,
+                    Interval = interval,
                     DaysOfWeek = new Recurrence.SelectedDayOfWeekValues { Monday = true, Wednesday = true },
                     PatternType = Recurrence.PatternType.Relative,
                     Index = Recurrence.MonthlySpecificDatePartOne.Second,
