@@ -79,9 +79,7 @@ namespace ITPlanSolution
         AlfaDataSet ds = Cntx.ModelSource.GetDataSet(usersSql);
 
         // Inserts an empty row at the top so that no user can be chosen.
-        AlfaDataSetRow row = ds.AddEmptyRow();
-        ds.Rows.RemoveAt(ds.Count - 1);
-        ds.Rows.Insert(0, row);
+        AlfaDataSetRow row = ds.InsertRow(0);
 
         string user = Cntx.ModelSource.User.Name;
         row = ds.FindRowByValue("USER_NAME", user);
