@@ -17,12 +17,6 @@ namespace ITPlanSolution
         /// </summary>
         private const string RoleTypeConfigClassName = "RoleTypeConfig";
 
-        /// <summary>
-        /// Maps each translated caption back to its stored enum value, so a selection shown in the
-        /// user's language can be matched to "No", "Optional" or "Mandatory".
-        /// </summary>
-        private Dictionary<string, string> enumTr = new Dictionary<string, string>();
-
         private Lazy<AlfaDataSet> _propertyGroupsDataSetLazy;
 
         #endregion
@@ -50,13 +44,6 @@ namespace ITPlanSolution
         {
             try
             {
-                // Clearing first is required because Dictionary.Add throws on a duplicate key when
-                // the view is entered again.
-                enumTr.Clear();
-                enumTr.Add(Tr.Translate("No"), "No");
-                enumTr.Add(Tr.Translate("Optional"), "Optional");
-                enumTr.Add(Tr.Translate("Mandatory"), "Mandatory");
-
                 IAlfaControl ctrl = aView.FindControl("RoleType");
                 if (ctrl != null)
                 {
@@ -150,9 +137,8 @@ namespace ITPlanSolution
                     enumValue = "No";
                     Cntx.PutValue(aView.BaseReference, "ManageTransitions", "No");
                 }
-                string enumData = "";
                 // The stored value is translated to the caption shown in the list.
-                enumData = Tr.Translate(enumValue);
+                string enumData = Tr.Translate(enumValue);
                 aCtrl.DataSet.SelectAll(false);
                 aCtrl.DataSet.Select(enumData, true);
             }
