@@ -425,7 +425,6 @@ namespace ITPlanSolution
                         }
                         break;
                     case "SetAllObjectsDeputy":
-                        AlfaReference userRef = base.Cntx.ModelSource.User.Reference;
                         AlfaReference deputyRef2 = anInfo.Reference;
                         AlfaRefArray refsAll = GetDSAllRowReferences(anObject.DataSet);
                         if (refsAll.Count == 0)
