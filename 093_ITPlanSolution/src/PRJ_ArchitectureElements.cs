@@ -35,14 +35,13 @@ namespace ITPlanSolution
 			// A new helper is made on every init, but the manager is made only on the first init.
 			aam = new AffectedArchManager(Cntx);
 
-			AlfaStrArray classes = new AlfaStrArray();
 			if (mngr == null)
 			{
 				mngr = new ProjectManager(Cntx);
 				mngr.Init();
 			}
 			string stereotype = Cntx.GetStrValue(anObject.BaseReference, "Stereotype");
-			classes = mngr.GetArchitectureClasses(stereotype);
+			AlfaStrArray classes = mngr.GetArchitectureClasses(stereotype);
 			// The class list is read on every init, so UpdateButtons gets the current classes.
 			aam.UpdateButtons(anObject, classes);
 		}
