@@ -85,8 +85,6 @@ namespace ITPlanSolution
 
 				AlfaClass alfaClass = this.Cntx.ModelSource.FindClassByName( "Component" );
 
-                ds.Info = new AlfaDataSetInfo();
-				ds.Info.FixedColCount = vx.NumberOfFixedColumns;
 				ds.AddColumn( "Name", AlfaValueType.String, false );
 				// The column info refers to the column's position in basePlatformComponentsDs,
 				// because those rows are added into ds unchanged.

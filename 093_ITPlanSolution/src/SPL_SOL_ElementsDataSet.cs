@@ -68,9 +68,6 @@ namespace ITPlanSolution
 				// Create columns
 
 				AlfaClass cls = Cntx.ModelSource.FindClassByName("Component");
-				// Replaces the info set a few lines above, keeping the fixed column count assigned
-				// there.
-				psimpleDs.Info = new AlfaDataSetInfo() { FixedColCount = vx.NumberOfFixedColumns };
 				
 				// Create Columns for Name
 				psimpleDs.AddColumn("Name", AlfaValueType.String,false); 
