@@ -23,6 +23,19 @@ namespace ITPlanDesign.Tests
             }
         }
 
+        /// <summary>Runs the design script aMethod of class ITPlanMigration.aClass with aManager on ms's meta-model.</summary>
+        private static void RunScript(AlfaModelSource ms, AlfaMMDesignManager aManager, string aClass, string aMethod)
+        {
+            AlfaScriptCodeHandler handler = new AlfaScriptCodeHandler
+            {
+                AssemblyName = "ITPlanMigration",
+                AssemblyClass = "ITPlanMigration." + aClass
+            };
+            handler.LoadMethods();
+            handler.InitCodeExecutor(ms.AssemblyManager);
+            handler.ExecuteDesignScript(aManager, null, aMethod);
+        }
+
         [Fact]
         public void TheClassKeyStepProtectsTheKeysOfTheConfigurationsClassesOnly()
         {
@@ -35,14 +48,7 @@ namespace ITPlanDesign.Tests
             ms.Classes.Add(application);
             ms.Classes.Add(own);
 
-            AlfaScriptCodeHandler handler = new AlfaScriptCodeHandler
-            {
-                AssemblyName = "ITPlanMigration",
-                AssemblyClass = "ITPlanMigration.ClassModel_Updater"
-            };
-            handler.LoadMethods();
-            handler.InitCodeExecutor(ms.AssemblyManager);
-            handler.ExecuteDesignScript(new AlfaMMDesignManager(ms), null, "SetClassKeysToProtected");
+            RunScript(ms, new AlfaMMDesignManager(ms), "ClassModel_Updater", "SetClassKeysToProtected");
 
             Assert.True(application.Keys[0].IsProtected);
             Assert.True(own.Keys[0].IsPublic);
@@ -59,14 +65,7 @@ namespace ITPlanDesign.Tests
             application.PropertyAutomatedTranslation.Add(new PropertyAutoTrInfo { PropName = "Name", AutoTranslate = true });
             ms.Classes.Add(application);
 
-            AlfaScriptCodeHandler handler = new AlfaScriptCodeHandler
-            {
-                AssemblyName = "ITPlanMigration",
-                AssemblyClass = "ITPlanMigration.ClassModel_Updater"
-            };
-            handler.LoadMethods();
-            handler.InitCodeExecutor(ms.AssemblyManager);
-            handler.ExecuteDesignScript(new AlfaMMDesignManager(ms), null, "UpdateNameAutomatedTranslations");
+            RunScript(ms, new AlfaMMDesignManager(ms), "ClassModel_Updater", "UpdateNameAutomatedTranslations");
 
             PropertyAutoTrInfo rule = Assert.Single(application.PropertyAutomatedTranslation);
             Assert.Equal("Name", rule.PropName);
@@ -89,17 +88,59 @@ namespace ITPlanDesign.Tests
             ms.Classes.Add(application);
             ms.Classes.Add(device);
 
-            AlfaScriptCodeHandler handler = new AlfaScriptCodeHandler
-            {
-                AssemblyName = "ITPlanMigration",
-                AssemblyClass = "ITPlanMigration.ClassModel_Updater"
-            };
-            handler.LoadMethods();
-            handler.InitCodeExecutor(ms.AssemblyManager);
-            handler.ExecuteDesignScript(new AlfaMMDesignManager(ms), null, "ClearInvalidStereotypeDefaultValue");
+            RunScript(ms, new AlfaMMDesignManager(ms), "ClassModel_Updater", "ClearInvalidStereotypeDefaultValue");
 
             Assert.Equal("Standard", valid.DefaultValue.ToString());
             Assert.True(AlfaValue.IsNullOrEmpty(stale.DefaultValue));
+        }
+
+        // The business appraisal step of 096 turns the text property Aspect into a reference.
+        [Fact]
+        public void ASecondRunLeavesTheMigratedAspectReferenceAlone()
+        {
+            AlfaRunTimeEnv.InitAssemblyManager();
+            AlfaModelSource ms = new InMemoryModelSource();
+            ms.Classes.Add(new AlfaClass("ITMapAspectOld", 1001));
+            AlfaClass appraisal = new AlfaClass("BusinessAppraisal", 1002);
+            AlfaProperty aspect = new AlfaProperty("Aspect", AlfaValueType.Reference, false) { TechName = "ASPECT" };
+            appraisal.AddProperty(aspect);
+            appraisal.CreateGlobalProperties();
+            ms.Classes.Add(appraisal);
+            ms.SourceManager.RebuildClassesHash();
+
+            RunScript(ms, new AlfaMMDesignManager(ms), "ITMapMigration", "UpdateBusinessAppraisal_TO_71");
+
+            Assert.Same(aspect, appraisal.GetProperty("Aspect"));
+        }
+
+        // The checks of the meta-model analyzer of 096 are design scripts of their own; one is run
+        // here directly.
+        [Fact]
+        public void TheClassSettingsEditorTypeCheckRunsWhenCalledDirectly()
+        {
+            AlfaRunTimeEnv.InitAssemblyManager();
+            AlfaModelSource ms = new InMemoryModelSource();
+            AlfaMMDesignManager manager = new AlfaMMDesignManager(ms);
+
+            RunScript(ms, manager, "MMAnalyzer", "ReportClassSettingsEditorType");
+
+            Assert.Contains(manager.Tracer.UpdateErrors.Errors, ds => ds.Name == "CheckClassSettings");
+        }
+
+        // The sample design script of 096 turns the string properties of protected classes private.
+        [Fact]
+        public void TheSampleScriptMakesTheProtectedStringPropertyOfAProtectedClassPrivate()
+        {
+            AlfaRunTimeEnv.InitAssemblyManager();
+            AlfaModelSource ms = new InMemoryModelSource();
+            AlfaClass application = new AlfaClass("Application", 1001) { Accessibility = AlfaAccessibility.Protected };
+            AlfaProperty name = new AlfaProperty("Name", AlfaValueType.String, false) { Accessibility = AlfaAccessibility.Protected };
+            application.AddProperty(name);
+            ms.Classes.Add(application);
+
+            RunScript(ms, new AlfaMMDesignManager(ms), "Migrate_Example", "Method1");
+
+            Assert.True(name.IsPrivate);
         }
     }
 }
