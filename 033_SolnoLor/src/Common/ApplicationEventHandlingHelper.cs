@@ -57,7 +57,7 @@ namespace SolnoLor.Common
                                 if (ind == -1)
                                     continue;
                                 int start = Math.Max(0, ind - 50);
-                                int finish = Math.Min(ind + 50, descr.Length - 1);
+                                int finish = Math.Min(ind + 50, descr.Length);
                                 if (ft != "")
                                     ft += "\r\n";
                                 ft += "..." + descr.Substring(start, finish - start) + "...";
