@@ -218,6 +218,8 @@ namespace SolnoLor.Common
 				throw new AlfaException(AlfaError.WEB_MALFORMED_REQUEST_XML, AlfaCore.Tr.Translate("Error reading request XML:") + Environment.NewLine + ex.Message);
 			}
 			args = req.DocumentElement;
+			if (null == args)
+				throw new AlfaException(AlfaError.WEB_MALFORMED_REQUEST_XML, AlfaCore.Tr.Translate("Error reading request XML:"));
 
 			int iInitTab = 0;
 			string s = args.GetAttribute("url");
@@ -1128,7 +1130,7 @@ namespace SolnoLor.Common
 			strCss += Environment.NewLine + ".tab_page, .edt_st_lt div.group_capt[_pg] > span { border-bottom-width:" + GuiScheme.ActiveViewTabUnderlineHeight.ToString(CultureInfo.InvariantCulture) + "px !important; }" + Environment.NewLine;
 			strCss += Environment.NewLine + ".tab_page_act, .edt_st_lt div.group_capt[_pg] > span { border-bottom-color:" + ColorTranslator.ToHtml(GuiScheme.ActiveViewTabUnderlineColor) + " !important; }" + Environment.NewLine;
 
-			strCss += Environment.NewLine + ".edt_st_lt div.group_capt[_pg] > span { padding-botom:" + GuiScheme.TabBottomPaddings.ViewTab.ToString(CultureInfo.InvariantCulture) + "px !important; }" + Environment.NewLine;
+			strCss += Environment.NewLine + ".edt_st_lt div.group_capt[_pg] > span { padding-bottom:" + GuiScheme.TabBottomPaddings.ViewTab.ToString(CultureInfo.InvariantCulture) + "px !important; }" + Environment.NewLine;
 			strCss += Environment.NewLine + ".tab_page { padding-bottom:" + GuiScheme.TabBottomPaddings.ViewTab.ToString(CultureInfo.InvariantCulture) + "px !important; }" + Environment.NewLine;
 			strCss += Environment.NewLine + ".tab_page > a { color:" + ColorTranslator.ToHtml(GuiScheme.ViewTabForeColor) + " !important; }" + Environment.NewLine;
 			strCss += Environment.NewLine + ".tab_page_act.tab_page > a { color:" + ColorTranslator.ToHtml(GuiScheme.ActiveViewTabForeColor) + " !important; }" + Environment.NewLine;
@@ -1286,7 +1288,7 @@ namespace SolnoLor.Common
 				strCss += Environment.NewLine + ".po_toolbar.teams_po_toolbar" + presIcons + Environment.NewLine;
 
 			string cName = ".po_toolbar.panel_exportbar ";
-			strCss += Environment.NewLine + cName + "{border: 1px solid lightgray!important; background-color:; " + ColorTranslator.ToHtml(GuiScheme.PresObjectToolbarStyle.BackColor) + " !important;overflow:hidden}" + Environment.NewLine;
+			strCss += Environment.NewLine + cName + "{border: 1px solid lightgray!important; background-color:" + ColorTranslator.ToHtml(GuiScheme.PresObjectToolbarStyle.BackColor) + " !important;overflow:hidden}" + Environment.NewLine;
 			if (GuiScheme.PresObjectToolbarStyle.GrayScaleIcons)
 				strCss += Environment.NewLine + cName + presIcons + Environment.NewLine;
 
@@ -1382,7 +1384,7 @@ namespace SolnoLor.Common
 									.viewctrl:focus {outline: " + GuiScheme.FocusOutlineWidth.ToString(CultureInfo.InvariantCulture)
 																	+ "px " + GuiScheme.FocusOutlineStyle.ToString().ToLowerInvariant()
 																	+ " " + ColorTranslator.ToHtml(GuiScheme.FocusOutlineColor) + " !important;}" + Environment.NewLine;
-			strCss += Environment.NewLine + ".focusable[tabindex]:focus, .tree_panel[tabindex]:focus, design_tree_panel[tabindex]:focus {border:"
+			strCss += Environment.NewLine + ".focusable[tabindex]:focus, .tree_panel[tabindex]:focus, .design_tree_panel[tabindex]:focus {border:"
 										   + GuiScheme.FocusOutlineWidth.ToString(CultureInfo.InvariantCulture)
 										   + "px "
 										   + GuiScheme.FocusOutlineStyle.ToString().ToLowerInvariant()
@@ -1934,6 +1936,8 @@ namespace SolnoLor.Common
 						SubSessionManager mgr = SubSessionManager.GetFromSession(sess.Session);
 						if (mgr.SubSessions.Count > 0)
 						{
+							arSubSessionsToLogout.Clear();
+							arSubSessionsToDispose.Clear();
 							var it = mgr.SubSessions.GetEnumerator();
 							while (it.MoveNext())
 							{
