@@ -218,7 +218,7 @@ namespace SolnoLor.Common
                         }
                         catch (Exception ex)
                         {
-                            context.Response.Write("Error : " + ex.Message);
+                            LogHelper.WriteError(LogSubjects.Import, ex.Message);
                         }
                         finally
                         {
@@ -359,13 +359,14 @@ namespace SolnoLor.Common
 
         public IAsyncResult BeginProcessRequest(HttpContext context, AsyncCallback cb, object extraData)
         {
-            _delegate = ProcessRequest;
-            return _delegate.BeginInvoke(context, cb, extraData);
+            AsyncProcessorDelegate processor = ProcessRequest;
+            return processor.BeginInvoke(context, cb, extraData);
         }
 
         public void EndProcessRequest(IAsyncResult result)
         {
-            _delegate.EndInvoke(result);
+            var processor = (AsyncProcessorDelegate)((System.Runtime.Remoting.Messaging.AsyncResult)result).AsyncDelegate;
+            processor.EndInvoke(result);
         }
 
         #endregion
