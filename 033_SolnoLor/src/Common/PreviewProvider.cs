@@ -449,7 +449,7 @@ namespace SolnoLor.Common
             imgFileName = AlfaCore.AlfaRunTimeEnv.GetGalleryIconFullPath("skype_offline", AlfaIconType.Small);
             result.Attributes["presence_offline"] = imgFileName;
             imgFileName = AlfaCore.AlfaRunTimeEnv.GetGalleryIconFullPath("skype_idle", AlfaIconType.Small);
-            result.Attributes["presence_ídle"] = imgFileName;
+            result.Attributes["presence_idle"] = imgFileName;
             imgFileName = AlfaCore.AlfaRunTimeEnv.GetGalleryIconFullPath("skype_idlebusy", AlfaIconType.Small);
             result.Attributes["presence_idlebusy"] = imgFileName;
             imgFileName = AlfaCore.AlfaRunTimeEnv.GetGalleryIconFullPath("skype_idleonline", AlfaIconType.Small);
