@@ -66,7 +66,8 @@ namespace SolnoLor.Common
     {
       var uri = new Uri(anUrl);
       var relPath = uri.AbsolutePath;
-      if(!relPath.StartsWith(_rootVirtPath, StringComparison.InvariantCultureIgnoreCase))
+      if(!relPath.StartsWith(_rootVirtPath, StringComparison.InvariantCultureIgnoreCase)
+         || (relPath.Length > _prefixLength && relPath[_prefixLength] != '/'))
       {
         // physical path is not requested
         if(IsDebugLogEnabled) LogHelper.WriteDebug(resolverSubject, "Publication Url resolver " + _instanceId + " for URL " + anUrl + " returns null because the virtual root does not match.");
