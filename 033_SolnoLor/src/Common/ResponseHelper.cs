@@ -60,14 +60,18 @@ namespace SolnoLor.Common
       AlfaStrArray acceptLanguages = new AlfaStrArray(HTTP_ACCEPT_LANGUAGE, ',');
       for (int i = 0; i < acceptLanguages.Count; i++)
       {
-        // Entries are used as they stand, so an entry carrying a ";q=" weight or a space does not
-        // match exactly.
-        cultureInfo = (CultureInfo)cultures[acceptLanguages[i]];
+        // An entry's ";q=" weight and surrounding spaces are dropped before matching.
+        string lang = acceptLanguages[i];
+        int semi = lang.IndexOf(';');
+        if (semi >= 0)
+          lang = lang.Substring(0, semi);
+        lang = lang.Trim();
+        cultureInfo = (CultureInfo)cultures[lang];
         if (cultureInfo != null)
         {
           break;
         }
-        AlfaStrArray culture = new AlfaStrArray(acceptLanguages[i], '-');
+        AlfaStrArray culture = new AlfaStrArray(lang, '-');
         if (culture.Count > 0)
         {
           cultureInfo = (CultureInfo)prefferedNeutralCultures[culture[0]];
