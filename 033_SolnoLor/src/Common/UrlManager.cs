@@ -11,6 +11,7 @@ using ZendeLin;
 using TelbeVo;
 using PrideRen;
 using System.Globalization;
+using System.Threading;
 
 namespace SolnoLor.Common
 {
@@ -377,12 +378,11 @@ namespace SolnoLor.Common
             for (int i = 0; i < q.Count; i++)
             {
                 string pname = q.Keys[i];
-                if (pname != paramName)
+                if (pname != paramName && pname != UrlManager.ParamKeys.NoCache)
                 {
-                    // Repeated names come back as one comma-joined value, and every value is
-                    // decoded, so a value holding "&" or "=" is no longer escaped once it is
-                    // rebuilt.
-                    string val = q[pname];
+                    // Repeated names come back as one comma-joined value; every value is
+                    // decoded on parsing, so it is encoded again before it is rebuilt.
+                    string val = HttpUtility.UrlEncode(q[pname]);
                     pp.AddParam(pname, val);
                 }
             }
@@ -412,7 +412,7 @@ namespace SolnoLor.Common
                     if (bEncodeBackUrl && pname == UrlManager.ParamKeys.BackUrl)
                         val = HttpUtility.UrlEncode(q[pname]);
                     else
-                        val = q[pname];
+                        val = HttpUtility.UrlEncode(q[pname]);
                     pp.AddParam(pname, val);
                 }
             }
@@ -440,7 +440,7 @@ namespace SolnoLor.Common
                 if (bEncodeBackUrl && pname == UrlManager.ParamKeys.BackUrl)
                     val = HttpUtility.UrlEncode(q[pname]);
                 else
-                    val = q[pname];
+                    val = HttpUtility.UrlEncode(q[pname]);
                 if (pname == UrlManager.ParamKeys.ShowSideBar)
                 {
                     bHas = true;
@@ -455,13 +455,23 @@ namespace SolnoLor.Common
 
         }
 
+        private static long lastPageIdTicks;
+
         /// <summary>
-        /// The page id uses the same local-time tick stamp as "nc", so two ids made within one
-        /// clock tick are equal.
+        /// The page id is a hex UTC tick stamp, raised by one when needed so that no two ids made
+        /// in this process are equal.
         /// </summary>
         public static string CreatePageId()
         {
-            return DateTime.Now.Ticks.ToString("X", CultureInfo.InvariantCulture);
+            long ticks = DateTime.UtcNow.Ticks;
+            long last, next;
+            do
+            {
+                last = Interlocked.Read(ref lastPageIdTicks);
+                next = ticks > last ? ticks : last + 1;
+            }
+            while (Interlocked.CompareExchange(ref lastPageIdTicks, next, last) != last);
+            return next.ToString("X", CultureInfo.InvariantCulture);
         }
 
         public static string GetPageId(HttpRequest aRequest)
@@ -481,12 +491,13 @@ namespace SolnoLor.Common
 
 
         /// <summary>
-        /// The whole address is decoded before parsing, so parameters hidden inside an encoded back
-        /// URL become part of the outer query and can override outer ones.
+        /// An address that is itself fully encoded is decoded before parsing; a plain address is
+        /// parsed as it is, so an encoded back URL keeps its own query.
         /// </summary>
         public static string GetParam(string urlString, string aParamName)
         {
-            urlString = HttpUtility.UrlDecode(urlString);
+            if (urlString != null && urlString.IndexOf("://", StringComparison.Ordinal) < 0)
+                urlString = HttpUtility.UrlDecode(urlString);
             Uri myri = new Uri(urlString);
 
             NameValueCollection q = HttpUtility.ParseQueryString(myri.Query);
