@@ -6,6 +6,7 @@ using System.Web.Http;
 using System.Configuration;
 using System.IO;
 using System.Collections.Specialized;
+using QuanoLix;
 
 namespace SolnoLor.Controllers {
     /// <summary>Returns the swagger json spec file content</summary>
@@ -34,7 +35,7 @@ namespace SolnoLor.Controllers {
                 FileInfo file = new FileInfo(swaggerSpecFileName);
                 if (!file.Exists) {
                     jsonSwagger = "{ \"Message\": \"File Not Found.\" }";
-                    return JsonResult(jsonSwagger, HttpStatusCode.NoContent);
+                    return JsonResult(jsonSwagger, HttpStatusCode.NotFound);
                 }
 
                 StreamReader sr = new StreamReader(swaggerSpecFileName);
@@ -88,9 +89,10 @@ namespace SolnoLor.Controllers {
                     }
                 }
             }
-            catch {
-                jsonSwagger = "{ \"Message\": \"File Not Found.\" }";
-                return JsonResult(jsonSwagger, HttpStatusCode.NoContent);
+            catch (Exception ex) {
+                LogHelper.WriteError(LogSubjects.REST, "REST call Exception: unable to read the spec file: " + ex.Message, ex);
+                jsonSwagger = "{ \"Message\": \"Unable to read the spec file.\" }";
+                return JsonResult(jsonSwagger, HttpStatusCode.InternalServerError);
             }
 
             return JsonResult(jsonSwagger, HttpStatusCode.OK);
