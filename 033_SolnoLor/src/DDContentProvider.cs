@@ -584,7 +584,8 @@ namespace SolnoLor
 			{
 				case DDiagramEventType.OpenWorkInProgress:
 					anEv = CreateReloadEvent(true);
-					break;
+					PutEventIntoResponce(anEv);
+					return HandleEventByTypesResult.AbortHandling;
 				case DDiagramEventType.SaveWorkInProgress:
 					aHelper.SaveWorkInProgress(aDev);
 					anEv.Result = DiagramActionHelper.SerializeEvent(aDev);
