@@ -317,6 +317,16 @@ namespace SolnoLor
 							throw new AlfaSolutionException(Tr.Translate("An XML file is required."));
 						aDesigner.CmMergeFromFile(ev, aFile2.InputStream);
 						break;
+					case "CmMergeFromFiles":
+						for (int i = 0; i < aFiles.Count; i++)
+						{
+							AlfaRequestFile aFile3 = aFiles[i];
+							string fileExt3 = System.IO.Path.GetExtension(aFile3.FileName);
+							if (!fileExt3.Equals(".xml", System.StringComparison.InvariantCultureIgnoreCase))
+								throw new AlfaSolutionException(Tr.Translate("An XML file is required."));
+							aDesigner.CmMergeFromFile(ev, aFile3.InputStream);
+						}
+						break;
 				}
 
 				HandleDesignerResponse(aDesigner, ev);
