@@ -155,12 +155,12 @@ namespace SolnoLor {
             
             var parentWindowControlButton = FindControl("ParentWindowControlButton");
             pivotGridContentProvider.AddClientIdDefinition(parentWindowControlButton.ClientID, Header);
-            // Indexing the dictionary throws when the caption key is missing; a stored null falls
-            // back to the default title.
-            Header.Title = (string)PresentationObjectDataCollection[GlobalLayoutKeyNames.SuggestedReportCaption] ?? DefaultPageTitle;
+            // Indexing the dictionary throws when the caption key is missing; a stored null or a
+            // missing collection falls back to the default title.
+            Header.Title = (string)PresentationObjectDataCollection?[GlobalLayoutKeyNames.SuggestedReportCaption] ?? DefaultPageTitle;
 
-            // This check runs after the collection has already been read, so a missing
-            // presentation object usually fails on the title line first.
+            // This check runs after the collection has been read; a missing presentation object
+            // leaves the collection null and is reported here.
             if (pivotGridContentProvider.PresentationObject != null)
                 StateKeeper[StateDataNames.PresentationObjectId] = pivotGridContentProvider.PresentationObject.Id;
             else {
@@ -441,8 +441,8 @@ namespace SolnoLor {
         #region Pivot grid exception handling
         private void OnAspxPivotGridQueryException(object sender, PivotQueryExceptionEventArgs e)
         {
-            // The model can be null while the user part is read from it, so this handler itself
-            // may throw.
+            // The presentation object or its model can be null; the report and user parts are
+            // then logged empty.
             var aModel = pivotGridContentProvider.PresentationObject?.ModelSource;
             var eReport = pivotGridContentProvider.PresentationObject?.Globals["AlfaReport"] as AlfaReport;
 
@@ -450,7 +450,7 @@ namespace SolnoLor {
             if (LogHelper.IsErrorLoggingEnabled(LogSubjects.Security)) {
                 LogHelper.WriteError(LogSubjects.Security, 
                     string.Format("PivotGridQueryException. Report: {0}, user ref: {1}, error: {2} ", 
-                        eReport?.Name, aModel.User?.Reference, e.Exception.Message), e.Exception, false);
+                        eReport?.Name, aModel?.User?.Reference, e.Exception.Message), e.Exception, false);
             }
         }
         #endregion
@@ -635,7 +635,9 @@ namespace SolnoLor {
             var lVisibleChart = AbleToExportChartTo.Contains(exportCommand);
 
             
-            var visibleItems = PresentationObjectDataCollection?[GlobalLayoutKeyNames.VisibleItems] as string[];
+            object lStoredVisibleItems = null;
+            PresentationObjectDataCollection?.TryGetValue(GlobalLayoutKeyNames.VisibleItems, out lStoredVisibleItems);
+            var visibleItems = lStoredVisibleItems as string[];
             if (visibleItems != null) {
                 lVisibleGrid &= visibleItems.Contains("ShowDataInTable");
                 lVisibleChart &= visibleItems.Contains("ShowChart");
@@ -915,10 +917,12 @@ namespace SolnoLor {
 			// Shift the client row index by the number of empty rows up to it to get the grid row index.
 			var emptyRows = GridEmpties;
             // The client reports row indices with empty-valued rows left out, so each recorded
-            // empty row at or before the clicked index adds one. Example: clicked row 5 with empty
-            // rows {1, 3, 9} gives grid row 7. The count uses the clicked index, not the shifted
-            // one.
-            var rowIndex = preliminaryRowIndex + emptyRows.EmptyRows.Count(rIndex => rIndex <= preliminaryRowIndex);
+            // empty row at or before the shifted index adds one. Example: clicked row 5 with empty
+            // rows {1, 3, 9} gives grid row 7. Empty rows are walked in ascending order so each
+            // shift is taken into account.
+            var rowIndex = preliminaryRowIndex;
+            foreach (var rIndex in emptyRows.EmptyRows.OrderBy(r => r))
+                if (rIndex <= rowIndex) rowIndex++;
             
 			if ( columnIndex >= ASPxPivotGrid1.ColumnCount || rowIndex >= ASPxPivotGrid1.RowCount)
 			{
@@ -1108,7 +1112,7 @@ namespace SolnoLor {
             // leaves the list unchanged.
             if (value != null && !string.IsNullOrEmpty(value.ToString())) return;
 
-            var rowData = e.FieldIndex;
+            var rowData = e.MinIndex;
             // The list is kept in session and reset whenever a field moves or changes, so it only
             // describes the current layout. An index is added at most once.
             IList<int> emptyList = GridEmpties.EmptyRows;
