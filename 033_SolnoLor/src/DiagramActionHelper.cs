@@ -726,7 +726,7 @@ namespace SolnoLor
                     dc.UpdateDiagramObject(dojs, link);
                     link.AdjustPosition();
                     DiagramObjectJS newObj = dc.CreateDiagramObjectJS(link);
-                    AlfaDiagramCommandSet cc = new AlfaDiagramCommandSet(diagram, link, oldObj, dojs, dc);
+                    AlfaDiagramCommandSet cc = new AlfaDiagramCommandSet(diagram, link, oldObj, newObj, dc);
                     diagram.UndoManager.AddCommand(cc);
                 }
             }
