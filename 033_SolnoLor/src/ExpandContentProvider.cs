@@ -211,7 +211,7 @@ namespace SolnoLor
 				{
 					GenericControl id2 = new GenericControl(this, "div");
 					lPageHtml.Controls.Add(id2);
-					id2.Style["width"] = "100";
+					id2.Style["width"] = "100%";
 					id2.Style["overflow-y"] = "auto";
 					id2.InnerText = WebUtility.HtmlEncode("No View/ObjectView");
 				}
@@ -1211,7 +1211,7 @@ namespace SolnoLor
 						}
 						else
 						{
-							String lMsg = Tr.Translate(string.Format("Run process finished with state: {0}. ", aDesigner.State.InfoMessage));
+							String lMsg = string.Format(Tr.Translate("Run process finished with state: {0}. "), aDesigner.State.InfoMessage);
 							if (!string.IsNullOrWhiteSpace(aDesigner.State.ExportFilePath))
 							{
 								string lFileName = "ADIF_EXPORT_RESULTS" + Path.GetExtension(aDesigner.State.ExportFilePath);
