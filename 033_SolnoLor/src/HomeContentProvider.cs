@@ -152,7 +152,9 @@ namespace SolnoLor {
                 NameValueCollection queryCol = HttpUtility.ParseQueryString(pageUri.Query);
                 string homeSourceByUrl = queryCol[HomeSourceUrlParamName];
                 if (!string.IsNullOrEmpty(homeSourceByUrl)) {
-                    homeSourceType = (HomePageSource.SourceType)Enum.Parse(typeof(HomePageSource.SourceType), homeSourceByUrl, true);
+                    HomePageSource.SourceType parsedSourceType;
+                    if (Enum.TryParse(homeSourceByUrl, true, out parsedSourceType))
+                        homeSourceType = parsedSourceType;
                 }
                 else {
                     HomePageSource.SourceType defaultDbSource = HomePageSource.GetFromDb(this.App);
@@ -172,6 +174,8 @@ namespace SolnoLor {
                         }
 
                     case HomePageSource.SourceType.StartGuideView: {
+                            if (this.App.StartGuidePage == null)
+                                goto default;
                             string autoHelpOwner = "GuideView:" + this.App.StartGuidePage.Name;
                             PresentationManager.SetAutomatedHelpUrl(autoHelpOwner, AutomatedHelp.GetAutomatedHelpFile(this.App.ModelSource, App.StartGuidePage.AutomatedHelpIndex), AutomatedHelpOwner.GuideView);
                             NavigateToGuideView();
