@@ -146,7 +146,7 @@ namespace SolnoLor
 
                 // Adds an empty unload handler at the end of the page.
                 _pageRoot.Controls.Add(new PrideRen.Html.LiteralControl("\r\n" +
-                    "<script type=\"text/javasrcript\" language=\"javascript\">\r\n" +
+                    "<script type=\"text/javascript\" language=\"javascript\">\r\n" +
                     "  window.onunload = function(){};\r\n" +
                     "</script>"));
             }
