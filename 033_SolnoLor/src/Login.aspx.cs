@@ -27,9 +27,9 @@ namespace SolnoLor {
                     if (!this.Context.User.Identity.IsAuthenticated) {
                         switch (AlfaCore.AlfaRunTimeEnv.Alias.ExternalAccess) {
                             case AlfaCore.ExternalAccess.AllowedAsVisitor: {
-                                if (accessType.Equals("ExternalAccess", StringComparison.InvariantCultureIgnoreCase) && userType.Equals("Anonymous", StringComparison.InvariantCultureIgnoreCase)) {
+                                if (string.Equals(accessType, "ExternalAccess", StringComparison.InvariantCultureIgnoreCase) && userType.Equals("Anonymous", StringComparison.InvariantCultureIgnoreCase)) {
                                     FormsAuthentication.SetAuthCookie("ExternalAccess", false);
-                                } else if (accessType.Equals("WebMessage", StringComparison.InvariantCultureIgnoreCase)) {
+                                } else if (string.Equals(accessType, "WebMessage", StringComparison.InvariantCultureIgnoreCase)) {
                                         FormsAuthentication.SetAuthCookie("WebMessage", false);
                                     } else {
                                         Response.ClearContent();
