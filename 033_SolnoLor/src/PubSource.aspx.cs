@@ -27,7 +27,7 @@ namespace SolnoLor {
                     catch (Exception ex) {
                         this.Errors.Add(ex);
                         _errorPage = new GenericControl("html");
-                        GenericControl body = _errorPage.CreateControl($" body");
+                        GenericControl body = _errorPage.CreateControl("body");
                         GenericControl div = body.CreateControl("div");
                         div.InnerText = ex.Message + "(" + ex.StackTrace + ")";
                         div.CreateContent();
