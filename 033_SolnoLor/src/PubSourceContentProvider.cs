@@ -359,7 +359,7 @@ namespace SolnoLor
                         style["border"] = "none";
                         style["margin"] = "0";
                         style["position"] = "absolute";
-                        style["oveflow"] = "hidden";
+                        style["overflow"] = "hidden";
 
                         ViewPanel viewpanel = new ViewPanel(this, view);
                         viewpanel.CreateContent(true);
