@@ -21,8 +21,11 @@ namespace SolnoLor
 			// accept language, separated by spaces. A change in any of them gives a new token.
 			var rawData = string.Join(" ", requestContext.UserHostAddress, requestContext.UserHostName, serverVars["REMOTE_USER"], serverVars["HTTP_USER_AGENT"], serverVars["HTTP_X_FORWARDED_FOR"], serverVars["HTTP_ACCEPT_LANGUAGE"]);
 			var shaInput = Encoding.UTF8.GetBytes(rawData);
-			SHA1 sha = new SHA1Cng();
-			var digestHash = sha.ComputeHash(shaInput);
+			byte[] digestHash;
+			using (SHA1 sha = new SHA1Cng())
+			{
+				digestHash = sha.ComputeHash(shaInput);
+			}
 			// The token is the SHA-1 digest in lowercase hex: 20 bytes give 40 characters.
 			var secureToken = digestHash.Aggregate(new StringBuilder(), (sb, b) => sb.Append(b.ToString("x2"))).ToString();
 
