@@ -333,7 +333,7 @@ namespace SolnoLor
                     AlfaButton uploadBtn3 = new AlfaButton(ButtonOperation.CreateFromFile);
                     uploadBtn3.MultiSelect = false;
                     ev.ActionInfo = new AlfaActionInfo(uploadBtn3);
-                    ev.FileExt = ".xlsx,.xls,.voc";
+                    ev.FileExt = ".xlsx,.xls";
                     ev.XmlAttributes["cmd"] = cmd;
                     CreateUploadFileForm(ev);
                     return;
