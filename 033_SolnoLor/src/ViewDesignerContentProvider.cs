@@ -140,9 +140,12 @@ namespace SolnoLor
 
 				// Tells the client designer to abort its pending action and refreshes the save
 				// button state.
-				AlfaWebViewDesigner designer = GetDesigner(ev);
-				string js = ViewDesignerControl.GetJsVarName(designer.Id) + ".ActionAborted();";
-				AddContentObject("", null, js);
+				AlfaWebViewDesigner designer = ev.Sender as AlfaWebViewDesigner;
+				if (designer != null)
+				{
+					string js = ViewDesignerControl.GetJsVarName(designer.Id) + ".ActionAborted();";
+					AddContentObject("", null, js);
+				}
 				SetSaveButtonState();
 			}
 			catch (Exception ex)
