@@ -380,7 +380,8 @@ namespace SolnoLor
 
         /// <summary>
         /// A missing sender header, no files or a missing _cmd header ends silently. An unknown
-        /// designer throws, and HandleException reports it. Only the first file is read. An unknown
+        /// designer throws, and HandleException reports it. Only the first file is read, except for
+        /// CmMergeFromFiles, which merges every uploaded file. An unknown
         /// command still refreshes the designer without any action.
         /// </summary>
         public override void UploadFiles()
@@ -421,6 +422,16 @@ namespace SolnoLor
                         if (!ext2.Equals(".xml", StringComparison.InvariantCultureIgnoreCase))
                             throw new AlfaSolutionException(Tr.Translate("An XML file is required."));
                         designer.CmMergeFromFile(ev, file2.InputStream);
+                        break;
+                    case "CmMergeFromFiles":
+                        for (int i = 0; i < files.Count; i++)
+                        {
+                            AlfaRequestFile mergeFile = files[i];
+                            string mergeExt = Path.GetExtension(mergeFile.FileName);
+                            if (!mergeExt.Equals(".xml", StringComparison.InvariantCultureIgnoreCase))
+                                throw new AlfaSolutionException(Tr.Translate("An XML file is required."));
+                            designer.CmMergeFromFile(ev, mergeFile.InputStream);
+                        }
                         break;
                     case "CmReadMigrationDef":
                         AlfaRequestFile file3 = files[0];
