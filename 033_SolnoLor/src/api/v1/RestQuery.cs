@@ -63,7 +63,7 @@ namespace SolnoLor.api.v1
                 throw new AlfaCore.Rest.v2.RestException(AlfaCore.Rest.v1.RestErrorCode.SQL_ERROR, "select", e.Message);
             }
 
-            if (ds.Columns.Count == 0)
+            if (ds != null && ds.Columns.Count == 0)
             {
                 throw new AlfaCore.Rest.v2.RestException(AlfaCore.Rest.v1.RestErrorCode.SQL_ERROR, "select", "no select columns");
             }
