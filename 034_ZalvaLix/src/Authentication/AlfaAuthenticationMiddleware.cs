@@ -65,9 +65,13 @@ namespace ZalvaLix.Authentication
             }
             finally
             {
-                // Clearing the feature stops a callback that runs after this point from writing
-                // session headers.
-                context.Features.Set<AlfaAuthenticationFeature>(null);
+                // The feature is cleared once the response has completed, so the response-starting
+                // callback can still write session headers when the response starts after this point.
+                context.Response.OnCompleted(() =>
+                {
+                    context.Features.Set<AlfaAuthenticationFeature>(null);
+                    return Task.CompletedTask;
+                });
             }
         }
 
