@@ -72,31 +72,31 @@ namespace ZalvaLix.Controllers
         [Route("/saml/InitSSO/ExternalAccess.aspx")]
         public async Task<IActionResult> InitSSO(string AccessType, string Bookmark, string Profile, string Object, string UserType, string View)
         {
-            string queryParameters = $"/?AccessType={AccessType}";
+            string queryParameters = $"/?AccessType={Uri.EscapeDataString(AccessType ?? string.Empty)}";
             if (!string.IsNullOrWhiteSpace(Bookmark))
             {
                 queryParameters = $"{queryParameters}" +
-                $"&{nameof(Bookmark)}={Bookmark}";
+                $"&{nameof(Bookmark)}={Uri.EscapeDataString(Bookmark)}";
             }
             if (!string.IsNullOrWhiteSpace(Profile))
             {
                 queryParameters = $"{queryParameters}" +
-                $"&{nameof(Profile)}={Profile}";
+                $"&{nameof(Profile)}={Uri.EscapeDataString(Profile)}";
             }
             if (!string.IsNullOrWhiteSpace(Object))
             {
                 queryParameters = $"{queryParameters}" +
-                $"&{nameof(Object)}={Object}";
+                $"&{nameof(Object)}={Uri.EscapeDataString(Object)}";
             }
             if (!string.IsNullOrWhiteSpace(UserType))
             {
                 queryParameters = $"{queryParameters}" +
-                $"&{nameof(UserType)}={UserType}";
+                $"&{nameof(UserType)}={Uri.EscapeDataString(UserType)}";
             }
             if (!string.IsNullOrWhiteSpace(View))
             {
                 queryParameters = $"{queryParameters}" +
-                $"&{nameof(View)}={View}";
+                $"&{nameof(View)}={Uri.EscapeDataString(View)}";
             }
             var result = await InitSSO(queryParameters);
             return result;
@@ -238,7 +238,7 @@ namespace ZalvaLix.Controllers
             {
                 sUname = anLogoutRequest.NameID.Name;
                 sessionIndexSLO = anLogoutRequest.ID;
-                sessionIndexSSO = anLogoutRequest.SessionIndexes[0].Index;
+                sessionIndexSSO = anLogoutRequest.SessionIndexes?.FirstOrDefault()?.Index ?? string.Empty;
                 return anLogoutRequest;
             };
 
@@ -348,12 +348,17 @@ namespace ZalvaLix.Controllers
             // body.
             settings.OmitXmlDeclaration = true;
 
-            using (var writer = System.Xml.XmlWriter.Create(Response.Body, settings))
+            using (var buffer = new System.IO.MemoryStream())
             {
-                xmlElement.WriteTo(writer);
-                // The async dispose flushes the writer to the response body without a blocking
-                // write.
-                await writer.DisposeAsync();
+                using (var writer = System.Xml.XmlWriter.Create(buffer, settings))
+                {
+                    xmlElement.WriteTo(writer);
+                    // The async dispose flushes the writer to the buffer, which is then copied to
+                    // the response body without a blocking write.
+                    await writer.DisposeAsync();
+                }
+                buffer.Position = 0;
+                await buffer.CopyToAsync(Response.Body);
             }
             _logger.LogInformation("Call to export current SAML metadata information - MetadataExport");
 
@@ -723,7 +728,7 @@ namespace ZalvaLix.Controllers
                 // last "?".
                 List<string> lsReturnURL = sReturnURL.Split("?").ToList();
 
-                Dictionary<string, Microsoft.Extensions.Primitives.StringValues> qp = QueryHelpers.ParseQuery(lsReturnURL.LastOrDefault());
+                Dictionary<string, Microsoft.Extensions.Primitives.StringValues> qp = QueryHelpers.ParseQuery(lsReturnURL.Count > 1 ? lsReturnURL.LastOrDefault() : string.Empty);
                 foreach (KeyValuePair<string, Microsoft.Extensions.Primitives.StringValues> queryParam in qp)
                 {
                     // A key given more than once arrives as several values and becomes one string
