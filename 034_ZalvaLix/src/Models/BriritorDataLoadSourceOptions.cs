@@ -62,7 +62,7 @@ namespace ZalvaLix.Models
 
             var paramsValue = getValue("params");
 
-            if (paramsValue != null)
+            if (!string.IsNullOrWhiteSpace(paramsValue))
             {
                 // Expects a JSON array of objects; each property of each object becomes one entry,
                 // so [{"a":"1"},{"b":"2"}] yields a=1 and b=2.
@@ -75,9 +75,9 @@ namespace ZalvaLix.Models
                         string key = p_prop.Name;
                         string val = (string)p_prop.Value;
 
-                        // Dictionary.Add throws when the same key appears twice across the
-                        // objects, and the exception escapes the binder.
-                        options.Params.Add(key, val);
+                        // When the same key appears twice across the objects, the later value
+                        // is kept.
+                        options.Params[key] = val;
                     }
                 }
             }
@@ -92,8 +92,8 @@ namespace ZalvaLix.Models
 
             var selectedValues = getValue("selectedValues");
 
-            // Unlike params and auxiliaryData, a blank or whitespace value is skipped instead of
-            // parsed.
+            // As with params and unlike auxiliaryData, a blank or whitespace value is skipped
+            // instead of parsed.
             if (!string.IsNullOrWhiteSpace(selectedValues))
             {
                 var jarray = JArray.Parse(selectedValues);
