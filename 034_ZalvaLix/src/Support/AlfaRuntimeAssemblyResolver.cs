@@ -21,8 +21,8 @@ namespace ZalvaLix.Support
         /// </summary>
         private static string _assembliesFolderPath = String.Empty;
         /// <summary>
-        /// Caches results, including misses as null, so each name is probed on disk only once; not
-        /// guarded against concurrent resolve calls.
+        /// Caches results, including misses as null, so each name is probed on disk only once;
+        /// access is serialized by locking on this dictionary.
         /// </summary>
         private static Dictionary<string, Assembly?> _loadedAssemblies = new();
 
@@ -45,23 +45,26 @@ namespace ZalvaLix.Support
         private static Assembly? OnAssemblyResolve(object? sender, ResolveEventArgs args)
         {
             string assemblyName = args.Name.Split(",").First().Trim();
-            Assembly? assembly;
-            if (_loadedAssemblies.TryGetValue(assemblyName, out assembly))
+            lock (_loadedAssemblies)
             {
-                return assembly;
-            }
+                Assembly? assembly;
+                if (_loadedAssemblies.TryGetValue(assemblyName, out assembly))
+                {
+                    return assembly;
+                }
 
-            string assemblyPath = Path.Join(_assembliesFolderPath, $"{assemblyName}.dll");
-            if (!File.Exists(assemblyPath))
-            {
-                // A miss is cached, so a file added later is not picked up until restart.
-                _loadedAssemblies.Add(assemblyName, null);
-                return null;
-            }
+                string assemblyPath = Path.Join(_assembliesFolderPath, $"{assemblyName}.dll");
+                if (!File.Exists(assemblyPath))
+                {
+                    // A miss is cached, so a file added later is not picked up until restart.
+                    _loadedAssemblies.Add(assemblyName, null);
+                    return null;
+                }
 
-            Assembly? res = AssemblyLoadContext.Default.LoadFromAssemblyPath(assemblyPath);
-            _loadedAssemblies.Add(assemblyName, res);
-            return res;
+                Assembly? res = AssemblyLoadContext.Default.LoadFromAssemblyPath(assemblyPath);
+                _loadedAssemblies.Add(assemblyName, res);
+                return res;
+            }
         }
     }
 }
