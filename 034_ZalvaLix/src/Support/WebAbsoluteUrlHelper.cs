@@ -5,6 +5,7 @@ using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Mvc.Infrastructure;
 using Microsoft.AspNetCore.Mvc.Routing;
+using Microsoft.AspNetCore.Routing;
 
 namespace ZalvaLix.Support;
 
@@ -15,7 +16,7 @@ internal class WebAbsoluteUrlHelper : UrlHelper, IAbsoluteUrlHelper
     /// relative URL unchanged.
     /// </summary>
     public WebAbsoluteUrlHelper(IActionContextAccessor actionContextAccessor)
-        : base(actionContextAccessor.ActionContext ?? new ActionContext())
+        : base(actionContextAccessor.ActionContext ?? new ActionContext { RouteData = new RouteData() })
     {
     }
 
