@@ -101,7 +101,8 @@ WriteAttributeValue("", 264, divId, 264, 3, false);
 #line 63 "TalleRia\Views\Briritor\AlfaTelnetecView.cshtml"
      
         var sb = new StringBuilder();
-        PrintViewModel(Model, sb);
+        if (Model != null)
+            PrintViewModel(Model, sb);
         htmlString = sb.ToString();
 
 #line default
