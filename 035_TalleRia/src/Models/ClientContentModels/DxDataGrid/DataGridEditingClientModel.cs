@@ -42,13 +42,13 @@ namespace TalleRia.Models.ClientContentModels.DxDataGrid
         }
 
         /// <summary>
-        /// Allowed values for StartEditAction. The double-click value is spelled "dblclick", all
-        /// lowercase.
+        /// Allowed values for StartEditAction. The double-click value is spelled "dblClick", in
+        /// camelCase.
         /// </summary>
         public static class StartEditActionType
         {
             public const string ClickType = "click";
-            public const string DblClickType = "dblclick";
+            public const string DblClickType = "dblClick";
         }
 
         public bool? AllowAdding { get; set; }
