@@ -244,7 +244,7 @@ namespace TalleRia.PresentationResponseConverters
                         .ToArray();
 
                     var selectedValue = selectedIdx
-                        .Select(el => (el + 2).ToString())
+                        .Select(el => (el + valueOffset).ToString())
                         .ToArray();
 
                     var ddbModelIcons = new DxDropDownBoxClientModel
