@@ -86,6 +86,10 @@ public class EventNotificationCenterViewModelResponseConverter : IPresentationMo
         string viewName = null;
         foreach (var presListItem in presModel.Items ?? Array.Empty<EventNotificationItemModel>())
         {
+            if (presListItem == null)
+            {
+                continue;
+            }
             // The view name comes from the first item only, and every later item is rendered with
             // that same view.
             viewName ??= _controlViewNameFactory.GetControlViewName(presListItem);
