@@ -33,7 +33,7 @@ public class PresentationObjectToolbarConverter : IPresentationModelToClientMode
             var clientItems = toolbarItems;
             ToolbarItemMenuClientModel toolbarMenu = new ToolbarItemMenuClientModel() {
                 Location = "after",
-                LocateInMenu = "after"
+                LocateInMenu = "never"
             };
             toolbarMenu.Options = await _menuConverter.ConvertAsync(toolBar.RightSideMenu);
             clientItems.Add(toolbarMenu);
