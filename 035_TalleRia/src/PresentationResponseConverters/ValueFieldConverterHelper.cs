@@ -83,7 +83,7 @@ namespace TalleRia.PresentationResponseConverters
             // second call wins.
             if (result.IsPicture == true)
             {
-                FillFileUploaderOptions(cell, cellValue, uploadFileIcon, uploadRestrictions, result);
+                await FillFileUploaderOptions(cell, cellValue, uploadFileIcon, uploadRestrictions, result);
             }
 
             // Если значение поля в многострочном режиме
@@ -171,7 +171,7 @@ namespace TalleRia.PresentationResponseConverters
                 }
                 else if (isPicture)
                 {
-                    FillFileUploaderOptions(cell, cellValue, uploadFileIcon, uploadRestrictions, result);
+                    await FillFileUploaderOptions(cell, cellValue, uploadFileIcon, uploadRestrictions, result);
                 }
             }
         }
@@ -184,7 +184,7 @@ namespace TalleRia.PresentationResponseConverters
         /// <param name="uploadFileIcon">Иконка загрузки.</param>
         /// <param name="uploadRestrictions">Ограничения на загружаемые файлы.</param>
         /// <param name="result">Настраиваемая модель с данными для передачи на клиент.</param>
-        private async void FillFileUploaderOptions(ValueFieldModelBase cell, object cellValue,
+        private async Task FillFileUploaderOptions(ValueFieldModelBase cell, object cellValue,
             IconModel uploadFileIcon, FileUploadRestrictionsModel uploadRestrictions,
             ValueFieldClientModel result)
         {
@@ -195,9 +195,8 @@ namespace TalleRia.PresentationResponseConverters
 
             Tuple<ValueFieldModelBase, ExtendedIconModel> cellModel = Tuple
                 .Create(cell, new ExtendedIconModel() { Icon = uploadFileIcon, Classes = "ds-upload-file-icon" });
-            // This method is async void, so the caller gets back control at the first await;
-            // EditCellTemplate and FileUploaderOptions may be set after FillValueClientModel has
-            // returned, and an exception here cannot be caught by the caller.
+            // The caller awaits this method, so EditCellTemplate and FileUploaderOptions are set
+            // before it continues and a render exception reaches the caller.
             result.EditCellTemplate = await _viewRenderer.RenderAsync(GetViewPath(DatasetUploadFileEditCellTemplateView),
                 cellModel, true);
             result.FileUploaderOptions = GetFileUploderClientModel(uploadRestrictions);
