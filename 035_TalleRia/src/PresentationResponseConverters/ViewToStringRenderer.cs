@@ -39,7 +39,7 @@ namespace TalleRia.PresentationResponseConverters
 
         public async Task<string> RenderAsync<TModel>(string viewPath, TModel model, ActionContext actionContext, bool partial = false)
         {
-            var viewEngineResult = FindView(viewPath, partial);
+            var viewEngineResult = FindView(viewPath, partial, actionContext);
             using var sw = new StringWriter();
             var viewContext = new ViewContext(
                 actionContext,
@@ -64,7 +64,7 @@ namespace TalleRia.PresentationResponseConverters
             return await this.RenderAsync(viewPath, model , this._actionContext, partial);
         }
 
-        private IView FindView(string viewPath, bool partial)
+        private IView FindView(string viewPath, bool partial, ActionContext actionContext)
         {
             // GetView handles app-relative paths such as "~/Views/X.cshtml"; FindView is the
             // fallback for plain view names looked up through the view engine locations.
@@ -74,7 +74,7 @@ namespace TalleRia.PresentationResponseConverters
             {
                 return getViewResult.View;
             }
-            var findViewResult = _viewEngine.FindView(_actionContext, viewPath, IsMainPage);
+            var findViewResult = _viewEngine.FindView(actionContext, viewPath, IsMainPage);
             if (findViewResult.Success)
             {
                 return findViewResult.View;
