@@ -73,7 +73,7 @@ namespace TalleRia.Support
                     case AlfaResourceType.Icon:
                         // cdnPath starts with '/', so the Uri combination keeps only the scheme
                         // and authority of the CDN domain and drops any path it has.
-                        string cdnPath = "/api/icon" + GetPartOfPath(partialPath, "/images");
+                        string cdnPath = "/api/icon" + GetPartOfPath("/" + partialPath, "/images");
                         return new Uri(new Uri(_cdnDomainUrl), cdnPath).ToString();
                     case AlfaResourceType.File:
                         throw new NotImplementedException();
