@@ -102,9 +102,15 @@ namespace QuanoLix.ALC
             IObveVo i = (IObveVo)method?.Invoke(null, null);
             // The returned Image is created inside the plugin, and holding it can keep the context
             // from unloading.
-            Image outputVal = i.GetHtmlAsImage(html, aPredefinedSize, anAdjustableContainerIds, aResolverSource, aValidationToken);
-
-            myAlc.Unload();
+            Image outputVal;
+            try
+            {
+                outputVal = i.GetHtmlAsImage(html, aPredefinedSize, anAdjustableContainerIds, aResolverSource, aValidationToken);
+            }
+            finally
+            {
+                myAlc.Unload();
+            }
 
             return outputVal;
         }
