@@ -25,7 +25,7 @@ namespace QuanoLix
 
 	/// <summary>
 	/// Caches loaded assemblies by simple name and resolved types by class name, across all
-	/// assemblies; the resolve hook is registered once per process through the static
+	/// assemblies; the resolve hook is registered by one instance at a time through the static
 	/// RunningDomain.
 	/// </summary>
 	public partial class AlfaAssemblyManager : IDisposable
@@ -37,6 +37,7 @@ namespace QuanoLix
 		public const string BUILD_SOLUTION_PATH = @"..\programs\solutions";
 
 		private protected static AppDomain RunningDomain = null;
+		private bool ownsResolveHandler;
 		public event AlfaAssemblyReloadHandler AssemblyReloadEvent;
 		Hashtable assemblies = new Hashtable();
 		Hashtable types = new Hashtable();
@@ -56,6 +57,7 @@ namespace QuanoLix
 			{
 				RunningDomain = AppDomain.CurrentDomain;
 				RunningDomain.AssemblyResolve += OnSourceResolveEventHandler;
+				ownsResolveHandler = true;
 			}
 			LogHelper.WriteDebug(LogSubjects.System, "init AlfaAssemblyManager");
 		}
@@ -94,16 +96,16 @@ namespace QuanoLix
 		{
 			//check if exists in the hastable
 			Assembly asm = (Assembly)assemblies[anAsmName];
-			// The first cache lookup runs outside the lock, so two callers can both miss and reach
-			// the load.
+			// The first cache lookup runs outside the lock, so two callers can both miss; the
+			// cache is checked again under the lock before loading.
 			if (asm == null)
 			{
 				lock (LockObject)
 				{
-					asm = LoadAssembly(anAsmName);
+					asm = (Assembly)assemblies[anAsmName] ?? LoadAssembly(anAsmName);
 					// A name that could not be found is not cached, so every later call searches
 					// the domain and the disk again.
-					if (asm != null)
+					if (asm != null && !assemblies.ContainsKey(anAsmName))
 						assemblies.Add(anAsmName, asm);
 				}
 			}
@@ -258,36 +260,39 @@ namespace QuanoLix
 			// "x\\Foo.dll" becomes "Foo".
 			String asmName = new FileInfo(e.AssemblyName).Name;
 			asmName = asmName.Replace(".dll", "");
-			Assembly oldAsm = (Assembly)assemblies[asmName];
-			if (oldAsm != null)
+			lock (LockObject)
 			{
-				assemblies.Remove(asmName);
-				AlfaStrArray keys = new AlfaStrArray(100);
-				IDictionaryEnumerator tenum = types.GetEnumerator();
-				while (tenum.MoveNext())
-				{
-					string asm = (string)tenum.Key;
-					if (!string.IsNullOrWhiteSpace(asm) && oldAsm.GetType(asm, false) != null)
-						keys.Add(asm);
-				}
-				for (int i = 0; i < keys.Count; i++)
-				{
-					types.Remove(keys[i]);
-				}
-			}
-
-			try
-			{
-				// Loads from bytes together with the matching .pdb, so the file on disk stays
-				// unlocked and can be rebuilt again; a missing .pdb throws and is logged, leaving
-				// the assembly removed from the cache.
-				oldAsm = LoadDesignTimeAssembly(e.AssemblyName);
+				Assembly oldAsm = (Assembly)assemblies[asmName];
 				if (oldAsm != null)
-					assemblies.Add(asmName, oldAsm);
-			}
-			catch (Exception ex)
-			{
-				LogHelper.WriteDebug(LogSubjects.System, ex.Message, ex);
+				{
+					assemblies.Remove(asmName);
+					AlfaStrArray keys = new AlfaStrArray(100);
+					IDictionaryEnumerator tenum = types.GetEnumerator();
+					while (tenum.MoveNext())
+					{
+						string asm = (string)tenum.Key;
+						if (!string.IsNullOrWhiteSpace(asm) && oldAsm.GetType(asm, false) != null)
+							keys.Add(asm);
+					}
+					for (int i = 0; i < keys.Count; i++)
+					{
+						types.Remove(keys[i]);
+					}
+				}
+
+				try
+				{
+					// Loads from bytes together with the matching .pdb, so the file on disk stays
+					// unlocked and can be rebuilt again; a missing .pdb throws and is logged, leaving
+					// the assembly removed from the cache.
+					oldAsm = LoadDesignTimeAssembly(e.AssemblyName);
+					if (oldAsm != null)
+						assemblies.Add(asmName, oldAsm);
+				}
+				catch (Exception ex)
+				{
+					LogHelper.WriteDebug(LogSubjects.System, ex.Message, ex);
+				}
 			}
 			// Listeners get the bare assembly name, not the path received.
 			if (AssemblyReloadEvent != null)
@@ -410,13 +415,15 @@ namespace QuanoLix
 
 		public void Dispose()
 		{
-			// RunningDomain stays set after Dispose, so a later instance will not register the
-			// handler again.
-			if (RunningDomain != null)
+			// The instance that registered the handler removes it and resets RunningDomain, so a
+			// later instance registers the handler again.
+			if (RunningDomain != null && ownsResolveHandler)
 			{
 				try
 				{
                     RunningDomain.AssemblyResolve -= OnSourceResolveEventHandler;
+                    RunningDomain = null;
+                    ownsResolveHandler = false;
 				}
 				catch (Exception ex)
 				{
