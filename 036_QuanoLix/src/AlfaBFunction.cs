@@ -243,11 +243,14 @@ namespace QuanoLix
                 }
 
                 // This second chain runs after the first, so "UsageType" is parsed again here
-                // without a catch and can still throw on a bad value.
+                // and falls back to Viewer on a bad value.
                 if (reader.Name == XmlConstants.Icon)
                     icon = reader.Value;
                 else if (reader.Name == "UsageType")
-                    usageType = (FunctionUsageType)Enum.Parse(typeof(FunctionUsageType), reader.Value);
+                {
+                    if (!Enum.TryParse(reader.Value, out usageType))
+                        usageType = FunctionUsageType.Viewer;
+                }
                 else if (reader.Name == "FunctionType")
                     funType = (BusinessFunctionType)Enum.Parse(typeof(BusinessFunctionType), reader.Value);
                 else if (reader.Name == "ValidateAccess")
