@@ -2408,7 +2408,7 @@ namespace QuanoLix
                 }
                 // The Left side is the mirror image of the Right branch, with the lane placed
                 // between toBox.Right and fromBox.Left.
-                if (endPoint.X < fromBox.Left)
+                if (toBox.Right < fromBox.Left)
                 {
                     double mx2 = toBox.Right + Math.Floor((fromBox.Left - toBox.Right) / 2.0);
                     newPoint = new AlfaDPoint(mx2, beginPoint.Y);
@@ -2424,9 +2424,10 @@ namespace QuanoLix
                     }
                     return;
                 }
-                newPoint = new AlfaDPoint(fromBox.Left - 10, beginPoint.Y);
+                double nx = Math.Min(fromBox.Left, toBox.Left);
+                newPoint = new AlfaDPoint(nx - 10, beginPoint.Y);
                 points.Add(newPoint);
-                newPoint = new AlfaDPoint(fromBox.Left - 10, toBox.Top - 10);
+                newPoint = new AlfaDPoint(nx - 10, toBox.Top - 10);
                 points.Add(newPoint);
                 newPoint = new AlfaDPoint(endPoint.X, toBox.Top - 10);
                 points.Add(newPoint);
@@ -2591,7 +2592,7 @@ namespace QuanoLix
                 {
                     beginPoint = new AlfaDPoint(fromBox.Left + 1, fromCenter.Y);
                 }
-                endPoint = new AlfaDPoint(toBox.Left + 1, toCenter.Y);
+                endPoint = new AlfaDPoint(toBox.Right - 1, toCenter.Y);
                 if (fromPort == AlfaRectanglePort.Left)
                 {
                     endPoint = new AlfaDPoint(toBox.Left + 1, toCenter.Y);
@@ -2641,6 +2642,7 @@ namespace QuanoLix
                 {
                     points.Add(new AlfaDPoint(fromBox.Right + 10, beginPoint.Y));
                     points.Add(new AlfaDPoint(fromBox.Right + 10, endPoint.Y));
+                    points.Add(endPoint);
                     return;
                 }
 
@@ -2684,6 +2686,7 @@ namespace QuanoLix
                 {
                     points.Add(new AlfaDPoint(fromBox.Left - 10, beginPoint.Y));
                     points.Add(new AlfaDPoint(fromBox.Left - 10, endPoint.Y));
+                    points.Add(endPoint);
                     return;
                 }
                 if (beginPoint.X < endPoint.X)
