@@ -115,6 +115,8 @@ namespace QuanoLix
         /// </summary>
         public void ReadXml(System.Xml.XmlReader reader)
         {
+            if (reader.NodeType == System.Xml.XmlNodeType.Element && reader.Name == XMLTAG && reader.IsEmptyElement)
+                return;
             while (reader.Read())
             {
                 if (reader.NodeType == System.Xml.XmlNodeType.Element && reader.Name == AlfaDynamicCodeInfo.XMLTAG)
