@@ -1,6 +1,8 @@
 using System;
 using System.Drawing;
+using System.Drawing.Imaging;
 using System.IO;
+using System.Linq;
 using Newtonsoft.Json;
 
 namespace QuanoLix;
@@ -17,10 +19,8 @@ public class AlfaImageConverter : JsonConverter
         if (reader.TokenType == JsonToken.Null)
             return null;
 
-        using (MemoryStream stream = new MemoryStream(Convert.FromBase64String((string)reader.Value)))
-        {
-            return Image.FromStream(stream);
-        }
+        MemoryStream stream = new MemoryStream(Convert.FromBase64String((string)reader.Value));
+        return Image.FromStream(stream);
     }
 
     public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)
@@ -30,14 +30,14 @@ public class AlfaImageConverter : JsonConverter
             Image image = (Image)value;
             using (MemoryStream stream = new MemoryStream())
             {
-                image.Save(stream, image.RawFormat);
+                image.Save(stream, ImageCodecInfo.GetImageEncoders().Any(c => c.FormatID == image.RawFormat.Guid) ? image.RawFormat : ImageFormat.Png);
                 writer.WriteValue(Convert.ToBase64String(stream.ToArray()));
             }
         }
         catch (Exception ex)
         {
             LogHelper.WriteError(LogSubjects.System, "ImageConverter.WriteJson: " + ex.Message, ex);
-            writer.WriteValue("");
+            writer.WriteNull();
         }
 
     }
