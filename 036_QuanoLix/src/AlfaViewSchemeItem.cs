@@ -972,6 +972,7 @@ namespace QuanoLix
 						// GraphicView entry whatever it carries.
 						cstmItem.entryType = AlfaViewEntry.Types.GraphicView;
 						this.entries.Add(cstmItem);
+						continue;
 					}
 
 					if (reader.Name == AlfaViewEntryCstm.XMLTAG)
