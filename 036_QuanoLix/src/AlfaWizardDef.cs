@@ -300,7 +300,7 @@ namespace QuanoLix
         /// <summary>
         /// Copy constructor.
         /// </summary>
-        public AlfaWizardAction(AlfaWizardCondition anObj)
+        public AlfaWizardAction(AlfaWizardAction anObj)
         {
             XmlSerializableUtils.Copy(anObj, XMLTAG, this);
         }
