@@ -49,7 +49,7 @@ namespace QuanoLix
                 OwnerType = XmlSerializableUtils.GetString(reader, "OwnerType");
                 OwnerName = XmlSerializableUtils.GetString(reader, "OwnerName");
                 // Если задан тип владельца и обьекта (пусть и *), то Вычисляемый обьект условий вид-ти и дезактиации используется.
-                return ObjectName.IsDefined() || OwnerType.IsDefined() || OwnerType.IsDefined();
+                return ObjectName.IsDefined() || OwnerType.IsDefined() || OwnerName.IsDefined();
             }
             /// <summary>
             /// All three attributes are written even when they are empty strings. The block only
