@@ -49,6 +49,14 @@ namespace QuanoLix
                             set.ReadXml(xmlReader);
                             Add(set);
                         }
+                        else if (!xmlReader.IsEmptyElement)
+                        {
+                            int depth = xmlReader.Depth;
+                            while (xmlReader.Read() &&
+                                   !(xmlReader.NodeType == XmlNodeType.EndElement && xmlReader.Depth == depth))
+                            {
+                            }
+                        }
                         break;
                     case XmlNodeType.EndElement:
                         return;
