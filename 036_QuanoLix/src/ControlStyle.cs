@@ -189,9 +189,8 @@ namespace QuanoLix
 		}
 		public override int GetHashCode()
 		{
-			// The hash is based on identity while Equals compares values, so equal paddings may
-			// hash apart in dictionaries or sets.
-			return base.GetHashCode();
+			// Matches Equals: paddings with equal sides give the same hash.
+			return _left.GetHashCode() ^ (_top.GetHashCode() << 8) ^ (_right.GetHashCode() << 16) ^ (_bottom.GetHashCode() << 24);
 		}
 		public override bool Equals(object obj)
 		{
@@ -326,9 +325,9 @@ namespace QuanoLix
 		{
 			get
 			{
-				// Only Spread and BlurRadius count; a shadow with offsets or a color but zero blur
-				// and spread is still empty.
-				return Spread == 0 && BlurRadius == 0;
+				// Empty only when offsets, blur and spread are all zero; a shadow with offsets but
+				// zero blur and spread is a hard shadow and is not empty.
+				return Spread == 0 && BlurRadius == 0 && XOffset == 0 && YOffset == 0;
 			}
 		}
 
