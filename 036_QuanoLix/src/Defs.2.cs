@@ -511,6 +511,8 @@ public class DataSetDef
             "SortProperties", sortProperties);
         xmlWriter.WriteAttributeString(
             "SearchProperties", searchProperties);
+        xmlWriter.WriteAttributeString(
+            "ExternalSource", externalSource);
         xmlWriter.WriteEndElement();
         return;
     }
