@@ -1153,6 +1153,7 @@ namespace QuanoLix
 			xmlWriter.WriteAttributeString("Guid", guid);
 			xmlWriter.WriteAttributeString("Caption", caption);
 			xmlWriter.WriteAttributeString("Sortable", XmlConvert.ToString(bSortable));
+			xmlWriter.WriteAttributeString("HasClassSelector", XmlConvert.ToString(bHasClassSelector));
 			xmlWriter.WriteAttributeString("Accessibility", accessibility.ToString());
 			xmlWriter.WriteAttributeString("Visibility", visibility.ToString());
 			xmlWriter.WriteAttributeString("ExternalSource", externalSource);
