@@ -176,15 +176,20 @@ namespace QuanoLix
         /// <typeparam name="T">Type of Enum</typeparam>
         public static T GetEnumValueFromDescription<T>(string description) where T : Enum
         {
-            // Only Description attributes are compared, exactly and case-sensitively, and the
-            // first field in reflection order wins. No match returns default(T), the zero value,
-            // whether or not such a member is defined.
+            // Description attributes are compared first, exactly and case-sensitively, and the
+            // first field in reflection order wins; member names are compared next. No match
+            // returns default(T), the zero value.
             foreach (FieldInfo field in typeof(T).GetFields())
             {
                 if (field.GetCustomAttribute<DescriptionAttribute>()?.Description == description)
                 {
                     return (T)field.GetValue(null);
                 }
+            }
+
+            if (Enum.GetNames(typeof(T)).Contains(description))
+            {
+                return (T)Enum.Parse(typeof(T), description);
             }
 
             //If the description wasn't found, returns the result of default(T)
