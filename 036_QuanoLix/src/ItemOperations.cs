@@ -34,6 +34,7 @@ namespace QuanoLix
 			bCannotComeInGroup = false;
 			bCannotLeaveGroup = false;
 			
+			if( anOper.HasFlag(DiagramItemOperations.Show) ) bShow = true;
 			if( anOper.HasFlag(DiagramItemOperations.Navigate)  ) bNavigate = true;
 			if( anOper.HasFlag(DiagramItemOperations.Move)  ) bMove = true;
 			if( anOper.HasFlag(DiagramItemOperations.Delete) ) bDelete = true;
@@ -41,6 +42,7 @@ namespace QuanoLix
 			if( anOper.HasFlag(DiagramItemOperations.Edit)  ) bEdit = true;
 			if( anOper.HasFlag(DiagramItemOperations.Resize) ) bResize = true;
 			if( anOper.HasFlag(DiagramItemOperations.ConfirmDelete) ) bConfirmDelete = true;
+			if( anOper.HasFlag(DiagramItemOperations.SetRights) ) bSetRights = true;
 			if( anOper.HasFlag(DiagramItemOperations.CannotComeInGroup) ) bCannotComeInGroup = true;
 			if( anOper.HasFlag(DiagramItemOperations.CannotLeaveGroup) ) bCannotLeaveGroup = true;
 		}
