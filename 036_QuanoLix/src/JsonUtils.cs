@@ -89,7 +89,7 @@ public class JsonUtils
             else if (c == '\t') buffer.Add(@"\t");
             else if (c == '\n') buffer.Add(@"\n");
             else if (c == '\f') buffer.Add(@"\f");
-            else if (c == '\r') buffer.Add(@"\n");
+            else if (c == '\r') buffer.Add(@"\r");
             else if (c == '"') buffer.Add("\\" + c);
             else if (c == '\\') buffer.Add("\\" + c);
             else if (c > 31) buffer.Add(c.ToString());
