@@ -224,8 +224,7 @@ namespace QuanoLix
         /// </summary>
         protected virtual void Dispose(bool disposing)
         {
-            // Only the file listener is flushed and disposed here. The server listener is left in
-            // Trace.Listeners.
+            // Both listeners are removed from Trace.Listeners and disposed here.
             if (disposing)
             {
                 try 
@@ -243,7 +242,16 @@ namespace QuanoLix
                 { 
                     lock (LockObject)
                     {
+                        if (_textWriterTraceListener != null)
+                        {
+                            Trace.Listeners.Remove(_textWriterTraceListener);
+                        }
                         _textWriterTraceListener?.Dispose();
+                        if (_seqWriterTraceListener != null)
+                        {
+                            Trace.Listeners.Remove(_seqWriterTraceListener);
+                            _seqWriterTraceListener.Dispose();
+                        }
                     }
                 } 
                 catch
@@ -655,9 +663,9 @@ namespace QuanoLix
                 {
                     if (_eventSourceRegistered && formattedMessage != null)
                     {
-                        // Messages are cut to 32765 characters before writing, which stays below
+                        // Messages are cut to 31839 characters before writing, which stays within
                         // the maximum length EventLog.WriteEntry accepts for a message.
-                        EventLog.WriteEntry(LogSourceName, (formattedMessage.Length < 32765) ? formattedMessage : formattedMessage[..32765], logEntryType, eventId);
+                        EventLog.WriteEntry(LogSourceName, (formattedMessage.Length < 31839) ? formattedMessage : formattedMessage[..31839], logEntryType, eventId);
                         return true;
                     }
                     else
