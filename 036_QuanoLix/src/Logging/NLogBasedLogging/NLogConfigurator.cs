@@ -198,7 +198,7 @@ public class NLogConfigurator
                 Layout = commonLayout,
                 FileName = Path.Combine(filePath, $"{fileName}.log"),
                 ArchiveAboveSize = config.LogMaxSize << 20, //'<< 20' = 'x(1024x1024)' - log file rolling 
-                ArchiveFileName = $"{fileName}{{#}}.archive.log", // prepare the name of the archive file
+                ArchiveFileName = Path.Combine(filePath, $"{fileName}{{#}}.archive.log"), // prepare the name of the archive file
                 ArchiveNumbering = archivePolicy,
                 ArchiveEvery = archiveEvery,
                 ArchiveDateFormat = "yyyyMMddHHmm"
