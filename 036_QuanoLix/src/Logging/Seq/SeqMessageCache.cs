@@ -24,10 +24,9 @@ internal class SeqMessageCache : IDisposable
     private int cachedItems;
     private int writtenItems;
     /// <summary>
-    /// The timer is static and shared, so a second instance adds another Elapsed handler, and
-    /// disposing any instance stops and disposes it for all.
+    /// Each instance owns its timer, so disposing an instance stops and disposes only its own.
     /// </summary>
-    private static readonly System.Timers.Timer SeqTimer = new ();
+    private readonly System.Timers.Timer SeqTimer = new ();
 
     public SeqMessageCache(string serverUrl, string apiKey)
     {
@@ -64,10 +63,6 @@ internal class SeqMessageCache : IDisposable
 
     public void AddToCache(RawEvent cacheItem)
     {
-        // The counter in the key keeps entries apart when two events get the same UTC timestamp
-        // text.
-        var key =
-            $"KEY{cachedItems}_{DateTime.UtcNow.ToString(CultureInfo.InvariantCulture)}";
         // Entries expire after 10 seconds; one not sent by a timer tick within that time is
         // dropped from the cache unsent.
         policy = new CacheItemPolicy()
@@ -79,6 +74,10 @@ internal class SeqMessageCache : IDisposable
         SemaphoreSlim.Wait();
         try
         {
+            // The counter in the key keeps entries apart when two events get the same UTC timestamp
+            // text.
+            var key =
+                $"KEY{cachedItems}_{DateTime.UtcNow.ToString(CultureInfo.InvariantCulture)}";
             cache.Set(key, cacheItem, policy);
             cachedItems++;
         }
@@ -100,7 +99,7 @@ internal class SeqMessageCache : IDisposable
         try
         {
             // The array is sized from the count at this moment, so slots after the last RawEvent
-            // stay null and are sent that way.
+            // stay null until the array is trimmed below.
             events = new RawEvents { Events = new RawEvent[cache.GetCount()] };
 
             long idx = 0;
@@ -117,6 +116,8 @@ internal class SeqMessageCache : IDisposable
                 // sent twice.
                 cache.Remove(cacheItem.Key);
             }
+
+            events.Events = events.Events.Take((int)idx).ToArray();
         }
         catch
         {
