@@ -19,9 +19,10 @@ namespace QuanoLix.Logging
         {
             if (!string.IsNullOrWhiteSpace(name))
             {
-                if (_traceSwitches.ContainsKey(name))
+                TraceSwitch traceSwitch;
+                if (_traceSwitches.TryGetValue(name, out traceSwitch))
                 {
-                    return _traceSwitches[name];
+                    return traceSwitch;
                 }
             }
             return null;
