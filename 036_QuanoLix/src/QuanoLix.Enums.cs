@@ -194,21 +194,19 @@ namespace QuanoLix
 		HIERARCHICAL_DWB_WARNING = 28,
 
 		/// <summary>
-		/// Shares numeric value 1 with SOL_ACTIVATE_DQR, so Enum.ToString, parsing and switch
-		/// statements cannot tell the two apart. A cast back from the stored uint yields either
-		/// name, and the Description read through reflection depends on which member is picked. A
-		/// new member needs a number not already used here.
+		/// Has its own numeric value, distinct from SOL_ACTIVATE_DQR, so Enum.ToString, parsing
+		/// and switch statements tell the two apart. A new member needs a number not already
+		/// used here.
 		/// </summary>
 		[Description("The selected data action rules have been activated.")]
-		SOL_ACTIVATE_DAR = 1,
+		SOL_ACTIVATE_DAR = 65,
 
 		/// <summary>
-		/// Shares numeric value 2 with SOL_DEACTIVATE_DQR, so the two names are interchangeable
-		/// once converted to uint. Duplicate case labels for these two in one switch do not
-		/// compile.
+		/// Has its own numeric value, distinct from SOL_DEACTIVATE_DQR, so the two names stay
+		/// distinct once converted to uint.
 		/// </summary>
 		[Description("The selected data action rules have been deactivated.")]
-		SOL_DEACTIVATE_DAR = 2,
+		SOL_DEACTIVATE_DAR = 66,
 
 		[Description("Paste operation is not supported due to difference in base classes.")]
 		PASTE_NOT_ALLOWED = 29,
