@@ -160,7 +160,7 @@ namespace QuanoLix {
 		//--------------------------------------------------------
 
 		public string Caption {
-			// Falls back to the name when no caption is set; ToString, hashing and sorting all
+			// Falls back to the name when no caption is set; ToString and sorting both
 			// depend on this.
 			get {
 				if (caption == "")
@@ -237,7 +237,8 @@ namespace QuanoLix {
 
         //-------------------------------------------------------------------
         public override int GetHashCode() {
-            return ToString().GetHashCode();
+            // Equals may match by owner, name or caption, so no single field keeps hashes consistent.
+            return 0;
         }
 
         //-------------------------------------------------------------------
@@ -287,6 +288,7 @@ namespace QuanoLix {
 		//------------------------------------------------------------
 		public virtual void  WriteXml(AlfaXmlWriter xmlWriter) {
 			xmlWriter.WriteStartElement("QueryInfo");
+			xmlWriter.WriteAttributeString("Name", name);
 			xmlWriter.WriteAttributeString("Message", msg);
 			xmlWriter.WriteAttributeString("Query", query);
 			xmlWriter.WriteAttributeString("OwnerType",  System.Enum.GetName(typeof(QueryInfo.OwnerTypes), ownerType));
