@@ -60,6 +60,7 @@ namespace QuanoLix
 			}
 
 			xmlReader.MoveToElement();				//! Moves to element that owns the attributes.
+			int ownDepth = xmlReader.Depth;
 
 			if (xmlReader.IsEmptyElement)	//! <Tag/>
 				return;
@@ -76,6 +77,8 @@ namespace QuanoLix
 						}
 						break;
 					case XmlNodeType.EndElement:		//! End of Element.		//! for empty, primitive elements - no such case
+						if (xmlReader.Depth == ownDepth)
+							return;
 						break;
 					default:				//! don't care - White space, Processing Instruction, Comment
 						break;
