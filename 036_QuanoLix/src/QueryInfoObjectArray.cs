@@ -72,7 +72,8 @@ namespace QuanoLix
 			if (xmlReader.IsEmptyElement)	//! <Tag/>
 				return;
 			// Every QueryInfoObject element met on the way becomes an item, and reading continues
-			// to the end of the reader's input.
+			// to the end element of this array.
+			int startDepth = xmlReader.Depth;
 			do
 			{
 				switch (xmlReader.NodeType)
@@ -86,6 +87,8 @@ namespace QuanoLix
 						}
 						break;
 					case XmlNodeType.EndElement:		//! End of Element.		//! for empty, primitive elements - no such case
+						if (xmlReader.Depth == startDepth)
+							return;
 						break;
 					default:				//! don't care - White space, Processing Instruction, Comment
 						break;
