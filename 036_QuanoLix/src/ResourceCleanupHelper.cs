@@ -50,21 +50,22 @@ namespace QuanoLix
                 return;
             }
 
+            _writers.Remove(writer);
+            FileStream stream = GetIfFileStream(writer.BaseStream);
+            SafeFileHandle handle = stream?.SafeFileHandle;
             try
             {
                 writer.Flush();
-                _writers.Remove(writer);
                 writer.Close();
-                FileStream stream = GetIfFileStream(writer.BaseStream);
-                if (stream != null)
-                {
-                    // The handle is closed explicitly because its finalizer was suppressed in
-                    // AddStream.
-                    stream.SafeFileHandle?.Close();
-                }
             }
             catch
             {
+            }
+            finally
+            {
+                // The handle is closed explicitly because its finalizer was suppressed in
+                // AddStream.
+                handle?.Close();
             }
         }
 
