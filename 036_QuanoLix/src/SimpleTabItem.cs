@@ -107,7 +107,7 @@ namespace QuanoLix
                 switch (reader.NodeType)
                 {
                     case XmlNodeType.EndElement:		//! End of Element.		//! for empty, primitive elements - no such case
-                        break;
+                        return;
                     default:				//! don't care - White space, Processing Instruction, Comment
                         break;
                 }
