@@ -124,10 +124,15 @@ namespace QuanoLix
             for (int j = 0; j < xml.Length; j++)
             {
                 var ch = xml[j];
-                // IsXmlChar is false for each surrogate half, so surrogate pairs are dropped too,
-                // and the length shrinks here.
+                // IsXmlChar is false for each surrogate half, so valid surrogate pairs are checked
+                // separately and kept; other invalid chars are dropped, and the length shrinks here.
                 if (System.Xml.XmlConvert.IsXmlChar(ch))
                     safeVersion?.Append(ch);
+                else if (j + 1 < xml.Length && System.Xml.XmlConvert.IsXmlSurrogatePair(xml[j + 1], ch))
+                {
+                    safeVersion?.Append(ch).Append(xml[j + 1]);
+                    j++;
+                }
                 else if (safeVersion == null)
                 {
                     // The builder is created only at the first invalid char. Before that, the
