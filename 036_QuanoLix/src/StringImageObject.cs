@@ -89,12 +89,12 @@ namespace QuanoLix
         }
 
         /// <summary>
-        /// The hash function is as good as the hash function for the strings it contains.
+        /// The hash function is as good as the hash function of the wrapped object.
         /// </summary>
         /// <returns></returns>
         public override int GetHashCode()
         {
-            return this.stringImage.GetHashCode();
+            return this.obj == null ? 0 : this.obj.GetHashCode();
         }
 
 
