@@ -626,8 +626,8 @@ namespace QuanoLix
       {
           string retVal = "";
           retVal += "font-family:" + this.name + ";";
-          // Size uses the current culture, so the decimal separator can be a comma.
-          retVal += "font-size:" + this.Size.ToString() + "pt;";
+          // Size uses the invariant culture, so the decimal separator is always a period.
+          retVal += "font-size:" + this.Size.ToString(CultureInfo.InvariantCulture) + "pt;";
           if (this.Bold)
               retVal += "font-weight:bolder;";
           else
