@@ -900,7 +900,7 @@ namespace QuanoLix
 			while ( lastSpace > 0 )
 			{
 				string str1 = sStr.Substring( lastSpace + 1 );
-				for ( ; lastSpace > 0 && sStr[ lastSpace ] == ' '; lastSpace-- )
+				for ( ; lastSpace > 0 && sStr[ lastSpace - 1 ] == ' '; lastSpace-- )
 				{
 					//truncate end spaces
 				}
