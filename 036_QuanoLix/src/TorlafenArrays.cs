@@ -793,8 +793,8 @@ namespace QuanoLix
         /// <param name="anObj">Object to compare</param>
         public override Boolean Equals(Object anObj)
         {
-            // A null argument throws here instead of returning false.
-            Type type = anObj.GetType();
+            // A null argument is not an array, so it returns false below.
+            Type type = anObj?.GetType();
             if (anObj is AlfaObjectGenericArray<T>)
             {
                 IList otherArray = (IList)anObj;
