@@ -102,7 +102,12 @@ namespace QuanoLix
             // The length is set before filling GetBuffer() directly, so that Size and later reads
             // cover the copied bytes. Reading starts at the stream's current position.
             this.SetLength(aStream.Length);
-            aStream.Read(this.GetBuffer(), 0, (int)aStream.Length);
+            byte[] aBuf = this.GetBuffer();
+            int iTotal = 0, iRead;
+            while (iTotal < (int)aStream.Length && (iRead = aStream.Read(aBuf, iTotal, (int)aStream.Length - iTotal)) > 0)
+                iTotal += iRead;
+            // The length is then trimmed to the bytes actually read.
+            this.SetLength(iTotal);
         }
         protected override void Dispose(bool disposing)
         {
@@ -592,7 +597,7 @@ namespace QuanoLix
         {
             // The family goes through Put(string) so it follows the version-dependent string
             // layout that GetFont reads back with GetString.
-            string FAMILY = aFont.FontFamily.ToString();
+            string FAMILY = aFont.FontFamily.Name;
             this.Put(FAMILY);
             this.sw = GetWriter();
             this.sw.Write(aFont.Size);
