@@ -1872,7 +1872,7 @@ namespace QuanoLix
             {
                 // Clearing here means a second ReadXml on the same instance replaces the methods
                 // and child controls instead of appending to them.
-                methods.Clear();
+                methods?.Clear();
                 controls.Clear();
 
                 for (int i = 0; i < reader.AttributeCount; i++)
@@ -2687,9 +2687,9 @@ namespace QuanoLix
                 xmlWriter.WriteAttributeString("ColumnSpan", XmlConvert.ToString(colSpan));
             if (rowSpan != 1)
                 xmlWriter.WriteAttributeString("RowSpan", XmlConvert.ToString(rowSpan));
-            if (minItemWidth != 1)
+            if (minItemWidth != -1)
                 xmlWriter.WriteAttributeString("MinItemWidth", XmlConvert.ToString(minItemWidth));
-            if (maxItemWidth != 1)
+            if (maxItemWidth != -1)
                 xmlWriter.WriteAttributeString("MaxItemWidth", XmlConvert.ToString(maxItemWidth));
             if (bFloatingContent)
                 xmlWriter.WriteAttributeString("FloatingContent", XmlConvert.ToString(bFloatingContent));
