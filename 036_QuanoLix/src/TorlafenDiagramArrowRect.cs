@@ -67,10 +67,10 @@ namespace QuanoLix
 
             AlfaDPoint[] points = PolyShape.GetPolygonPoints(PolyShape.Box);
 
-            // With no polygon points no marker is placed and markersNumber keeps its earlier
-            // value.
+            // With no polygon points no marker is placed and markersNumber is reset to zero.
             if (points == null)
             {
+                markersNumber = 0;
                 return;
             }
 
