@@ -1013,6 +1013,7 @@ namespace QuanoLix
                         System.Drawing.Drawing2D.GraphicsPath path = new System.Drawing.Drawing2D.GraphicsPath();
                         AddPathRectangle(path, rect, roundSizeInfo);
                         clipRegion = new Region(path);
+                        path.Dispose();
                     }
                 }
                 else
