@@ -284,10 +284,15 @@ namespace QuanoLix
             groupType != tmpGrp.groupType)
           return false;
 
-        // Two node groups are equal only when both are BackPropertyBased with the same back
-        // property; PropertyBased and QueryBased groups never compare equal to another instance,
-        // even to an identical copy.
+        // Two node groups are equal when the field that matches their type is equal: property,
+        // back property or query.
+        if (groupType == NodeGroupType.PropertyBased && property == tmpGrp.property)
+          return true;
+
         if (groupType == NodeGroupType.BackPropertyBased && backProperty == tmpGrp.backProperty)
+          return true;
+
+        if (groupType == NodeGroupType.QueryBased && query == tmpGrp.query)
           return true;
      
         return false;
