@@ -435,7 +435,7 @@ namespace QuanoLix
 				if (aDBPoint.Y < aLinkBox.Y) //3 Q
 				{
 					if (aFirstQ == 3 || aSecondQ == 3)
-						PushDecorBoxCheckPoint (ref aLinkBox, ref aDBPoint, 1, aPort, checkPoints);
+						PushDecorBoxCheckPoint (ref aLinkBox, ref aDBPoint, 3, aPort, checkPoints);
 				}
 				else if (aDBPoint.Y > lby) //2 Q
 				{
