@@ -269,9 +269,9 @@ namespace QuanoLix
 			{
 				writer.WriteAttributeString("ImagePath", imagePath);
 			}
-			// Large is written only when false. When it is true the attribute is omitted, and
+			// Large is written only when true. When it is false the attribute is omitted, and
 			// Reset then reads it back as false.
-			if (!bLarge)
+			if (bLarge)
 			{
 				writer.WriteAttributeString("Large", XmlConvert.ToString(bLarge));
 			}
