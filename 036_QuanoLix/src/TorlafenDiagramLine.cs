@@ -324,8 +324,11 @@ namespace QuanoLix
 			actionComplete = true;
 
 			AlfaDRect rect = CurrentActionRectangle();
-			if (!(CanEndResize(rect)))
+			if (!(CanEndResize(rect))) {
+				if (this.action == StandardDiagramObjectActions.InsertBreakPoint)
+					pa.RemoveAt(resizedPoint);
 				return;
+			}
 
 			// The preview insert is removed before the command runs. The command then inserts the
 			// point itself, so undo and redo stay consistent.
