@@ -85,8 +85,8 @@ namespace QuanoLix
 						point.X = XmlConvert.ToDouble( ptArrayStr[i] );
 						point.Y = XmlConvert.ToDouble( ptArrayStr[i+1] );
 						//round
-						point.X = Math.Floor( point.X );
-						point.Y = Math.Floor( point.Y );; 
+						point.X = Math.Round( point.X );
+						point.Y = Math.Round( point.Y );; 
 						points.Add( point );
 					}
 				}	
