@@ -875,7 +875,7 @@ namespace QuanoLix
                 if (go != null)
                 {
                     int indexGo = owner.Objects.IndexOf(go);
-                    if (indexGo != -1) {
+                    if (indexGo != -1 && index <= indexGo) {
                         index = indexGo + 1;
                     }
                 }
@@ -1219,11 +1219,10 @@ namespace QuanoLix
                     if (upperRect.Left != double.MinValue) {
                         if (upperRect.Bottom - startPoint.Y < startPoint.Y - upperRect.Top) {
                             verShift = -verShift;
+                            // The inner-point height is negated together with verShift, so the
+                            // inner points move the same way as the start point.
+                            fromSize.Height = -fromSize.Height;
                         }
-                        // This negation of the inner-point height is outside the nearer-edge test,
-                        // so it happens whenever a source node exists, not only when verShift is
-                        // negated.
-                        fromSize.Height = -fromSize.Height;
                     }
                 }
                 if (endPoint.X == Points[Points.Count - 2].X) {
