@@ -46,6 +46,8 @@ namespace QuanoLix
             shadow = aShape.shadow;
             imageScaling = aShape.imageScaling;
             imageName = aShape.imageName;
+            CustomContent = aShape.CustomContent;
+            ImageType = aShape.ImageType;
 
             // orgBox holds a boxed rectangle, and it is re-boxed so the copy and the source do not
             // share one saved layout position.
@@ -396,6 +398,7 @@ namespace QuanoLix
             writer.WriteAttributeString("RoundSize", XmlConvert.ToString(roundSize));
             writer.WriteAttributeString("DoubleBorderSize", XmlConvert.ToString(doubleBorderSize));
             writer.WriteAttributeString("Shadow", XmlConvert.ToString(shadow));
+            writer.WriteAttributeString("ImageScaling", imageScaling.ToString());
             if (CustomContent)
             {
                 writer.WriteAttributeString("CustomContent", XmlConvert.ToString(CustomContent));
