@@ -183,6 +183,7 @@ namespace QuanoLix
         public override void GetFromBuffer(AlfaBuffer buffer)
         {
             base.GetFromBuffer(buffer);
+            RemoveImage();
             buffer.GetInt();
             imageRef.GetFromBuffer(buffer);
             imagePath = buffer.GetString();
