@@ -630,8 +630,8 @@ public class AlfaDiagramStructureShape: AlfaDiagramNodeShape, IAlfaDiagramStruct
 		AlfaDSize sz = new AlfaDSize( logSize.Width + logMargins.Width * 2.0, logSize.Height + logMargins.Height * 2.0 );
 		if( box.Width < sz.Width || box.Height < sz.Height )
 			{
-			box.Width  = sz.Width;
-			box.Height = sz.Height;
+			box.Width  = Math.Max( box.Width, sz.Width );
+			box.Height = Math.Max( box.Height, sz.Height );
 			}
 		}
 	}
@@ -921,6 +921,8 @@ public class AlfaDiagramStructureShape: AlfaDiagramNodeShape, IAlfaDiagramStruct
 					// example, children spanning 13 to 49 with a width of 10 put the parent at (13
 					// + 49 - 10) / 2 = 26.
 					item.BoxLeft = Math.Max( item.BoxLeft, ( item.Children[0].BoxLeft + item.Children[childrenCount-1].BoxRight - info.ItemSize.Width ) / 2.0 );
+					item.BoxRight = item.BoxLeft + info.ItemSize.Width;
+					info.FreePos[currentLevel] = item.BoxRight;
 					}
 				else
 					{
@@ -976,6 +978,8 @@ public class AlfaDiagramStructureShape: AlfaDiagramNodeShape, IAlfaDiagramStruct
 					item.Opened = 0;
 					path.RemoveAt( l );
 					item.BoxTop = Math.Max( item.BoxTop, ( item.Children[0].BoxTop + item.Children[childrenCount-1].BoxBottom - info.ItemSize.Height ) / 2.0 );
+					item.BoxBottom = item.BoxTop + info.ItemSize.Height;
+					info.FreePos[currentLevel] = item.BoxBottom;
 					}
 				else
 					{
