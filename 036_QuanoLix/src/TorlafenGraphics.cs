@@ -115,9 +115,16 @@ namespace QuanoLix
         {
             // The lock stops two threads drawing the same Image instance at once. Only the screen
             // path takes it.
-            lock (image)
+            if (graphics != null)
             {
-                graphics.DrawImage(image, destRect, srcX, srcY, srcWidth, srcHeight, srcUnit, imageAttrs);
+                lock (image)
+                {
+                    graphics.DrawImage(image, destRect, srcX, srcY, srcWidth, srcHeight, srcUnit, imageAttrs);
+                }
+            }
+            else if (svgGraphics != null)
+            {
+                svgGraphics.DrawImage(image, destRect, srcX, srcY, srcWidth, srcHeight, srcUnit, imageAttrs);
             }
         }
 
