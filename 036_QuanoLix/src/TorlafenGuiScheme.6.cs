@@ -281,7 +281,7 @@ namespace QuanoLix
                 imageBufMs = new MemoryStream(1000);
                 // The image is always re-encoded as PNG, whatever format it was loaded from.
                 aLogo.Save(imageBufMs, System.Drawing.Imaging.ImageFormat.Png);
-                imageBuf = imageBufMs.GetBuffer();
+                imageBuf = imageBufMs.ToArray();
 
                 // The caller must have an element open, because this adds a child element inside
                 // it.
