@@ -207,6 +207,7 @@ namespace QuanoLix
 			bCanChangeSource = false;
 			ChildNodeThreshold = -1;
 			Decorations.Clear();
+			SubstitutableShapes = new AlfaStrArray();
 		}
 		/// <summary>
 		/// Restores every field to its default before any attribute is read, so an attribute
