@@ -139,8 +139,8 @@ namespace QuanoLix
 		public string HelpFile
 		{
 			get{return helpFile;}
-			// The setter always stores an empty string, whatever value is given.
-			set{helpFile="";}
+			// The setter stores the given value.
+			set{helpFile=value;}
 		}
 
 		/// <summary>
@@ -331,13 +331,15 @@ namespace QuanoLix
 		}
 
 		/// <summary>
-		/// Accessibility, visibility and helpFile are not copied; the copy keeps their defaults.
+		/// helpFile is not copied; the copy keeps its default.
 		/// </summary>
 		public AlfaStateMonitorItemDef(AlfaStateMonitorItemDef anItem)
 		{
 			name=anItem.name;
 			caption=anItem.caption;
 			contextMonitor=anItem.contextMonitor;
+			accessibility=anItem.accessibility;
+			visibility=anItem.visibility;
 			bEnabled=anItem.bEnabled;
 			for (int i=0;i<anItem.methods.Count;++i)
 				methods.Add(new AlfaMethod(anItem.methods[i]));
