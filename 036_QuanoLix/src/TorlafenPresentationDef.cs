@@ -820,6 +820,7 @@ namespace QuanoLix
 					case "ZoomStep":			zoomStep = XmlConvert.ToInt32( reader.Value ); break;
 
 					case "ToolBar":				bToolBar = XmlConvert.ToBoolean( reader.Value ); break;
+					case "Orientation":			orientation = (POOrientation)Enum.Parse( typeof( POOrientation ), reader.Value, true ); break;
 					case "CaptionBar":			bCaptionBar = true; break;
 					case "EditButton":			bEditButton = XmlConvert.ToBoolean( reader.Value ); break;
 					case "NavigateButton":		bNavigateButton = XmlConvert.ToBoolean( reader.Value ); break;
