@@ -255,6 +255,7 @@ namespace QuanoLix
 			{
 				switch(reader.NodeType)
 				{
+					case XmlNodeType.CDATA:
 					case XmlNodeType.Text:
 						text=reader.Value;
 						break;
