@@ -13,8 +13,8 @@ namespace QuanoLix
 	/// </summary>
 	public class AlfaTextRenderer
     {
-        private static AsyncLocal<Graphics> mGraphics;
-        private static AsyncLocal<Bitmap> mBitmap;
+        private static AsyncLocal<Graphics> mGraphics = new AsyncLocal<Graphics>();
+        private static AsyncLocal<Bitmap> mBitmap = new AsyncLocal<Bitmap>();
 
         static AlfaTextRenderer()
         {
@@ -36,10 +36,7 @@ namespace QuanoLix
                     {
                         // The bitmap only supplies a device for measuring, so its 10x10 size does
                         // not limit the text size measured.
-                        mBitmap = new AsyncLocal<Bitmap>
-                        {
-                            Value = new Bitmap(10, 10)
-                        };
+                        mBitmap.Value = new Bitmap(10, 10);
 
                         var graphics = Graphics.FromImage(mBitmap.Value);
                         graphics.SmoothingMode = SmoothingMode.HighQuality;
@@ -62,6 +59,7 @@ namespace QuanoLix
                     }
                     catch
                     {
+                        throw;
                     }
                 }
 
@@ -71,7 +69,7 @@ namespace QuanoLix
 
 		public static Size MeasureText(string aText, Font aFont, Size aSize, bool bWordBreak, bool bPadding = true)
 		{
-			StringFormat format = StringFormat.GenericTypographic;
+			StringFormat format = (StringFormat)StringFormat.GenericTypographic.Clone();
 			if (!bWordBreak)
 			{
 				format.FormatFlags |= StringFormatFlags.NoWrap;
@@ -96,6 +94,7 @@ namespace QuanoLix
 				aSize = textSize.ToSize();
 			}
 
+			format.Dispose();
 			return aSize;
 		}
 
