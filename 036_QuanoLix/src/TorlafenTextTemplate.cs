@@ -637,7 +637,7 @@ namespace QuanoLix
         }
         public override int GetHashCode()
         {
-            return name.GetHashCode();
+            return StringComparer.OrdinalIgnoreCase.GetHashCode(name);
         }
 
         /// <summary>
@@ -712,6 +712,7 @@ namespace QuanoLix
         public AlfaTextTemplateQuery(AlfaTextTemplateQuery aQuery, bool parentIsHtmlTemplate)
         {
             Set(aQuery);
+            returnsHTML = aQuery.returnsHTML;
             this.parentIsHtmlTemplate = parentIsHtmlTemplate;
         }
 
