@@ -145,7 +145,7 @@ namespace QuanoLix
 
                 for (int i = 0; i < tokens.Length; i++)
                 {
-                    ret[i] = (byte)StrToInt(tokens[i]);
+                    ret[i] = checked((byte)StrToInt(tokens[i]));
                 }
                 return ret;
             }
