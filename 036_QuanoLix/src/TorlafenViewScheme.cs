@@ -657,8 +657,7 @@ namespace QuanoLix
         }
 
         /// <summary>
-        /// Changes the name on the stored object without re-keying it in classes. A later lookup
-        /// under the new name may not find it.
+        /// Changes the name on the stored object and re-keys it in classes under the new name.
         /// </summary>
         public bool RenameClass(string anOldName, string aNewName)
         {
@@ -669,7 +668,9 @@ namespace QuanoLix
                 AlfaClassCstm currClassCstm = clCstmsArray[i];
                 if(currClassCstm.Name == anOldName)
                 {
+                    classes.Remove(anOldName);
                     currClassCstm.Name = aNewName;
+                    classes[aNewName] = currClassCstm;
                     rslt = true;
                 }
             }
