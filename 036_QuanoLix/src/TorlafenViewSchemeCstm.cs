@@ -226,9 +226,10 @@ public class AlfaClassCstm : AlfaViewSchemeItem, IAlfaXmlSerializable, System.IC
         }
 
         var isExcluded = reader.GetAttribute("IsExcluded");
-        // A missing or empty IsExcluded leaves the flag unchanged.
+        // A missing or empty IsExcluded means false.
         if (isExcluded.IsEmptyOrNull())
         {
+            IsExcluded_1015 = false;
             return;
         }
         IsExcluded_1015 = System.Xml.XmlConvert.ToBoolean(isExcluded);
