@@ -477,14 +477,15 @@ public class AlfaWizardDef : AlfaObjectDef, System.IComparable, IIxviDexInfo, IA
 
 		reader.MoveToElement();
 
-		// Steps and methods are cleared only when the element has children. An empty element keeps
-		// the existing steps and methods, while secondary views are never cleared here.
+		// Steps, methods and secondary views are cleared only when the element has children. An
+		// empty element keeps the existing steps, methods and secondary views.
 		if (reader.IsEmptyElement)
 		{
 			return;
 		}
 		steps.Clear();
 		methods.Clear();
+		secondaryViews.Clear();
 
 		if (!reader.IsEmptyElement)
 		{
