@@ -58,6 +58,7 @@ namespace QuanoLix
 			Name = aXmlObj.Name;
 			bEncrypted = aXmlObj.bEncrypted;
 			EssentialForUseCases = aXmlObj.EssentialForUseCases;
+			Assistant = aXmlObj.Assistant;
         }
 		//----------------------------------------------------------------------
 
@@ -220,6 +221,7 @@ namespace QuanoLix
 					}
 				catch(Exception e) {
 					Trace.TraceError(e.Message);
+					throw;
 					}
 				}
 
