@@ -31,7 +31,7 @@ namespace QuanoLix
 			while(en.MoveNext())
 			{
 				object o = en.Current;
-				if (o != null) Add(o.ToString());
+				if (o != null) Add((XmlNode)o);
 			}
 		}
 		public XmlNodeArray(XmlNode Node)
@@ -71,7 +71,7 @@ namespace QuanoLix
 		}
 		public void AddItem(object obj)
 		{
-			Add((string)obj);
+			Add((XmlNode)obj);
 		}
 		public void AdjoinItem(object obj)
 		{
@@ -79,7 +79,7 @@ namespace QuanoLix
 		}
 		public void RemoveItem(object obj)
 		{
-			Remove((string)obj);
+			Remove((XmlNode)obj);
 		}
 		public void RemoveAll(XmlNode Node)
 		{
@@ -491,8 +491,8 @@ namespace QuanoLix
 		//==============================
 		public static string GenerateXSDFromXml(string srcXML)
 		{
-			// ASCII encoding turns every non-ASCII character into '?' before inference.
-			using (MemoryStream stream = new MemoryStream(Encoding.ASCII.GetBytes(srcXML)))
+			// UTF-8 encoding keeps every character of the source text for inference.
+			using (MemoryStream stream = new MemoryStream(Encoding.UTF8.GetBytes(srcXML)))
 			using (XmlReader reader = XmlReader.Create(stream))
 			{
 				XmlSchemaInference infer = new global::System.Xml.Schema.XmlSchemaInference();
@@ -526,7 +526,7 @@ namespace QuanoLix
 		}
 		public static string GenerateXSDFromXml(string srcXML, string oldXsd)
 		{
-			Encoding enc = Encoding.ASCII;
+			Encoding enc = Encoding.UTF8;
 			using (MemoryStream orgXsdStream = new MemoryStream(enc.GetBytes(oldXsd)))
 			using (MemoryStream stream = new MemoryStream(enc.GetBytes(srcXML)))
 			using (XmlReader reader = XmlReader.Create(stream))
