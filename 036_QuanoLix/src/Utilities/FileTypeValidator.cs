@@ -397,6 +397,7 @@ namespace QuanoLix.Utilities
         {
             var fileBytes = new byte[fileStream.Length];
             var txtEncoding = Encoding.UTF8;
+            long initStreamPosition = fileStream.Position;
             try
             {
                 var byteCount = fileBytes.Length < BytesToRead ? fileBytes.Length : BytesToRead;
@@ -484,7 +485,8 @@ namespace QuanoLix.Utilities
                         offsetBytes,
                         byteOrderMarkUtf16.Length);
                     // Valid TXT file
-                    if (copyByteCount == byteOrderMarkUtf16.Length &&
+                    if (!(txtEncoding is UTF32Encoding) &&
+                        copyByteCount == byteOrderMarkUtf16.Length &&
                         byteOrderMarkUtf16.SequenceEqual(
                         tempFixedContentBytes.Take(byteOrderMarkUtf16.Length)))
                     {
@@ -552,6 +554,10 @@ namespace QuanoLix.Utilities
                     ex);
                 return DefaultReturn;
             }
+            finally
+            {
+                fileStream.Position = initStreamPosition;
+            }
 
             return DefaultReturn;
         }
@@ -590,7 +596,7 @@ namespace QuanoLix.Utilities
                 newStream.Position = 0;
 
                 using var reader = new StreamReader(newStream, System.Text.Encoding.UTF8, true);
-                _ = JObject.Parse(reader.ReadToEnd());
+                _ = JToken.Parse(reader.ReadToEnd());
 
                 return true;
             }
@@ -686,7 +692,7 @@ namespace QuanoLix.Utilities
         {
             var trimmedExtension = extension.Trim('.');
 
-            if (Enum.TryParse<SupportedExtension>(trimmedExtension, out var supportedExtension))
+            if (Enum.TryParse<SupportedExtension>(trimmedExtension, true, out var supportedExtension))
             {
                 return supportedExtension;
             }
