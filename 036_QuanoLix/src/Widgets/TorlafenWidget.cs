@@ -152,8 +152,8 @@ namespace QuanoLix.Widgets
             this.Accessibility = XmlSerializableUtils.GetEnum<AlfaAccessibility>(reader, "Accessibility", AlfaAccessibility.Public);
             this.Visibility = XmlSerializableUtils.GetEnum<Visibility>(reader, "Visibility", QuanoLix.Visibility.Visible);
             this.IsWorkbenchCard = XmlSerializableUtils.GetBoolean(reader, "IsWorkbenchCard", false);
-            // The view is parsed from Content but adopted only when no name was read. A named
-            // widget keeps its current ViewDef.
+            // The view is parsed from Content and linked to the widget. Its fields are copied
+            // to the widget only when no name was read.
             if (this.Type == Types.View)
             {
                 var viewDef = new AlfaViewDef();
@@ -162,6 +162,11 @@ namespace QuanoLix.Widgets
                 if (string.IsNullOrWhiteSpace(name))
                 {
                     SetFromView(viewDef);
+                }
+                else
+                {
+                    ViewDef = viewDef;
+                    viewDef.OwnerTag = this;
                 }
             }
             // Items are appended without clearing, so reading into a populated widget adds to it.
