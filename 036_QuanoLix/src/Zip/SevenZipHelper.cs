@@ -47,6 +47,7 @@ namespace QuanoLix.Zip
             // seekable. The seek leaves it at the start for the later extraction.
             inputZipStream.CopyTo(ms);
             inputZipStream.Seek(0, SeekOrigin.Begin);
+            ms.Seek(0, SeekOrigin.Begin);
             try
             {
                 using var archive = new SevenZipArchive(ms);
