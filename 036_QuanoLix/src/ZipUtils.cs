@@ -162,7 +162,7 @@ namespace QuanoLix
         public static void CompressFile(string sourceFilePath, string fileNameInArchive, string archiveFilePath, string aPassword)
         {
             using (FileStream inputFileStream = File.OpenRead(sourceFilePath))
-            using (FileStream compressedFileStream = File.OpenWrite(archiveFilePath))
+            using (FileStream compressedFileStream = File.Create(archiveFilePath))
             {
                 ArchiveEntrySettings entrySettings = new ArchiveEntrySettings(new DeflateCompressionSettings(), new AesEcryptionSettings(aPassword, EncryptionMethod.AES256));
                 CompressStream(fileNameInArchive, entrySettings, inputFileStream, compressedFileStream);
@@ -197,7 +197,7 @@ namespace QuanoLix
             ZipHelper.CheckLimits(srcFile, trgFile);
 
             using (FileStream inputFileStream = File.OpenRead(srcFile))
-            using (FileStream decompressedFileStream = File.OpenWrite(trgFile))
+            using (FileStream decompressedFileStream = File.Create(trgFile))
             {
                 DecompressStream(inputFileStream, decompressedFileStream, aPassword);
             }
@@ -791,8 +791,8 @@ namespace QuanoLix
                 }
                 catch (ArgumentException exception)
                 {
-                    // An ArgumentException from Save is logged and not rethrown, so the caller
-                    // gets a normal return.
+                    // An ArgumentException from Save is logged and then rethrown to the
+                    // caller.
                     LogHelper.WriteDebug(LogSubjects.System, $"Zip Exception: {exception.Message}");
                     if (!string.IsNullOrWhiteSpace(exception.StackTrace))
                     {
@@ -807,6 +807,7 @@ namespace QuanoLix
                             LogHelper.WriteDebug(LogSubjects.System, $"Zip InnerException StackTrace : {exception.InnerException.StackTrace}");
                         }
                     }
+                    throw;
                 }
             }
         }
