@@ -183,7 +183,7 @@ namespace AlfaCore
 
 		public string ConnectionString	{ get{ return connectionString; } set{connectionString=value;} }
 		public AlfaDbDriverType DriverType	{ get{ return driverType; } set{driverType=value;} }
-		public AlfaDbDriverSubType DriverSubType { get { return AlfaDbDriverSubType.MSSqlClient; } }
+		public AlfaDbDriverSubType DriverSubType { get { return driverSubType; } }
 
 		#region IAlfaXmlSerializable
 		public const string XMLTAG = "DBExportSet";
@@ -385,6 +385,7 @@ namespace AlfaCore
 							continue;
 						}
 
+						bCommit = false;
 						msg = string.Format(Tr.Translate("Process entry {0}"), entry.Name);
 						aProcess.DebugProcess(entry, msg);
 
@@ -489,8 +490,9 @@ namespace AlfaCore
 				finally
 				{
 					// The transaction is ended on every path, including when a command or the data
-					// copy throws. bCommit is assigned only at the end of an active entry's loop
-					// body, so it stays false if no active entry gets that far.
+					// copy throws. bCommit is reset at the start of each active entry and set only
+					// at the end of its loop body, so it is false unless the last entry started
+					// gets that far.
 					this.exportDB.EndTransactionInternal(bCommit);
 				}
 
