@@ -77,9 +77,10 @@ namespace AlfaCore
           }
         }
       }
-      catch (Exception)
+      catch (Exception ex)
       {
-        
+        LogHelper.WriteError(LogSubjects.Exception, "Exception: " + ex.Message, ex);
+        throw;
       }
       return "";
     }
@@ -901,7 +902,7 @@ namespace AlfaCore
       sb.Replace(aTextQualifier, aTextQualifier + aTextQualifier);
 
       // if we have a separator in the text, we put it into quotes
-      if (aStr.Contains(aSep) || aStr.Contains("\n") || aStr.Contains("\r\n"))
+      if (aStr.Contains(aSep) || aStr.Contains("\n") || aStr.Contains("\r\n") || aStr.Contains(aTextQualifier))
       {
           sb.Insert(0, aTextQualifier);
           sb.Append(aTextQualifier);
