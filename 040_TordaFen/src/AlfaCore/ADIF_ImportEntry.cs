@@ -965,12 +965,12 @@ namespace AlfaCore
 
 			case TypeCode.Int32:
 				{
-					// The (int) unbox throws InvalidCastException for a boxed short, because
-					// unboxing needs the exact type. Only a boxed int reaches PutIntField safely
+					// Convert.ToInt32 is used instead of an (int) unbox, because unboxing needs
+					// the exact type. Both a boxed int and a boxed short reach PutIntField safely
 					// through this branch.
 					if ((aVal is int) || (aVal is short) || (aVal is Int32))
 					{
-						dbWriter.PutIntField(fieldIndex, (int)aVal);
+						dbWriter.PutIntField(fieldIndex, Convert.ToInt32(aVal));
 					}
 					else if ((aVal is Single) || (aVal is double) || (aVal is decimal))
 					{
