@@ -561,16 +561,16 @@ namespace AlfaCore
 			if (start == -1)
 				return text;
 			
-			// Other drivers are tried in enum order, and the first whose marker occurs at or after
-			// start ends the section.
+			// Every other driver is tried, and the nearest marker at or after start ends the
+			// section.
 			for (var i = 0; i < oDriverArray.Count; i++)
 			{
 				if (!oDriverArray[i].Equals(driverName, StringComparison.InvariantCultureIgnoreCase))
 				{
 					otherDriverName		= oDriverArray[i];
-					end					= text.IndexOf(otherDriverName, start, StringComparison.InvariantCultureIgnoreCase);
-					if (end != -1)
-						break;
+					var pos				= text.IndexOf(otherDriverName, start, StringComparison.InvariantCultureIgnoreCase);
+					if (pos != -1 && (end == -1 || pos < end))
+						end				= pos;
 				}
 			}
 			if (end == -1)
@@ -933,7 +933,7 @@ namespace AlfaCore
 		{
 			if (string.IsNullOrEmpty(EvaluationType))
 				return DBColumn + "->" + Name;
-			return DBColumn + "->" + this.EvaluationType + "." + Name;
+			return DBColumn + "->" + this.EvaluationType + "." + IndicatorType;
 		}
 		
 		public override int GetHashCode()
