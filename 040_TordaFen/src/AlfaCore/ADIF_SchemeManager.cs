@@ -203,6 +203,7 @@ namespace AlfaCore {
         public void MergeSchemesInDatabase(ADIF_SchemeArray srcSchemes, bool bReplace) {
             if (bReplace) {
                 ADIF_SchemeManager.DeleteAllSchemes(ms);
+                _schemes = srcSchemes;
                 this.SaveIntoDatabase();
                 return;
             }
@@ -344,7 +345,7 @@ namespace AlfaCore {
                 writer.WriteStartDocument();
                 writer.WriteBriritorComment();
                 ADIF_SchemeManager.WriteXml(schemes,writer);
-                writer.WriteEndElement();
+                writer.WriteEndDocument();
             } finally {
                 if (writer != null) {
                     writer.Close();
@@ -786,6 +787,7 @@ namespace AlfaCore {
                                 string aName = ds.GetString(i, "Name");
                                 string aTechName = ds.GetString(i, "TechnicalName");
                                 if (ms.Alias.DatabaseDriver == AlfaDbDriverType.Oracle && aTechName.Length > 30) {
+                                    ds.Rows.RemoveAt(i);
                                     continue;
                                 }
                                 if (!alProps.Contains(aTechName)) {
@@ -1351,6 +1353,17 @@ namespace AlfaCore {
                         sZipFileName = doc != null ? doc.Name : args.IDocFile;
                         bSuccess = true;
                     }
+                } else {
+                    RemoteProcedureCall rpc = new RemoteProcedureCall("AlfaCore", "AlfaCore.ADIF_Export", "DoExport", args.GetXml(), args.Synchron, "User Interface", orginateUserRef);
+                    rpc.GenerateUid();
+                    export.DoExport(rpc);
+                    if (rpc.Exception != null) {
+                        throw new AlfaRethrownException(rpc.Exception);
+                    } else if (!String.IsNullOrEmpty(rpc.Error)) {
+                        throw new AlfaCoreException(rpc.Error);
+                    }
+                    sZipFileName = args.IDocFile;
+                    bSuccess = true;
                 }
                 if (bSuccess) {
                     if (!string.IsNullOrEmpty(sZipFileName)) {
