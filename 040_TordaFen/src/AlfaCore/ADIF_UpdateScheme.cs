@@ -325,7 +325,7 @@ namespace AlfaCore
 						AlfaDataSet anIndTypeDataSet = ms.GetDataSet(anIndTypeQuery);
 						if (AlfaDataSet.IsNullOrEmpty(anIndTypeDataSet))
 						{
-							throw new AlfaCoreException(string.Format(Tr.Translate("Cannot find indicator type {0}. Entry {0}"), anIndTypeName, anEntry.Name));
+							throw new AlfaCoreException(string.Format(Tr.Translate("Cannot find indicator type {0}. Entry {1}"), anIndTypeName, anEntry.Name));
 						}
 						// Only the first matching indicator type row is used, even if the query
 						// returns more than one.
@@ -413,7 +413,7 @@ namespace AlfaCore
 						AlfaDataSet anIndTypeSet = ms.GetDataSet(anIndTypeQuery1);
 						if (AlfaDataSet.IsNullOrEmpty(anIndTypeSet))
 						{
-							throw new AlfaCoreException(string.Format(Tr.Translate("Cannot find indicator type {0}. Entry {0}"), anIndTypeName1, anEntry.Name));
+							throw new AlfaCoreException(string.Format(Tr.Translate("Cannot find indicator type {0}. Entry {1}"), anIndTypeName1, anEntry.Name));
 						}
 						AlfaReference anIndTypeReference1 = anIndTypeSet[0].Reference;
 						ADIF_ImportEntry anIndValueImportEntry = new ADIF_ImportEntry(aScheme);
