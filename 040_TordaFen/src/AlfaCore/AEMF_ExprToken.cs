@@ -135,7 +135,7 @@ namespace AlfaCore
 						if (foundEndingIdentifier && ch != '\'') // this will allow escaping the ' character inside value by replacing it with '' double apostrophe
 							break;
 						value += Convert.ToChar(s.Read());
-						foundEndingIdentifier = ch == '\'';
+						foundEndingIdentifier = ch == '\'' && !foundEndingIdentifier;
 					}
 					value = value.TrimEnd();
 					if (!value.EndsWith("'"))
