@@ -66,14 +66,14 @@ public abstract class AEMF_Object : IExecutionObject, IComparable, IAlfaDesignLi
 
     /// <summary>
     /// Accepts a string or an AEMF_Object; any other type throws on the cast. For objects the
-    /// comparison is reversed (other against this), unlike the generic CompareTo.
+    /// comparison matches the generic CompareTo (this against other).
     /// </summary>
     public int CompareTo(object obj)
     {
         if (obj is string)
             return Name.CompareTo(obj);
 
-        return ((AEMF_Object)obj).Name.CompareTo(Name);
+        return Name.CompareTo(((AEMF_Object)obj).Name);
     }
 
     /// <summary>
@@ -84,7 +84,7 @@ public abstract class AEMF_Object : IExecutionObject, IComparable, IAlfaDesignLi
         if (obj is string)
             return Name.Equals(obj);
 
-        return ((AEMF_Object)obj).Name.Equals(Name);
+        return obj is AEMF_Object other && other.Name.Equals(Name);
     }
 
     public override string ToString()
