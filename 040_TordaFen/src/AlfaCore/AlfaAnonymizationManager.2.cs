@@ -376,7 +376,7 @@ namespace AlfaCore
 											if (ms.Alias.DatabaseDriver == AlfaDbDriverType.SqlServer)
 												newVal = " SUBSTRING(REFSTR, 0, " + aProp.Size.ToString() + "+1) ";
 											else
-												newVal = " SUBSTR(REFSTR, 0, " + aProp.Size.ToString() + "+1) ";
+												newVal = " SUBSTR(REFSTR, 1, " + aProp.Size.ToString() + ") ";
 										}
 
 										string aSqlStr = "UPDATE " + aClass.AuditTableName + " SET " + aClass.DBFieldName(aProp) + "=" + newVal + " WHERE " + aClass.DBFieldName(aProp) + " IS NOT NULL ";
