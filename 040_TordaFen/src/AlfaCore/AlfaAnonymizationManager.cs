@@ -165,10 +165,9 @@ namespace AlfaCore
 
                             if (oClass.HasTable == true)
                             {
-                                // This counting uses "not both" user columns, while the loop below
-                                // runs on "either" column. The step total can differ from the
-                                // steps actually taken, so progress may not end exactly at 100.
-                                if (!oClass.GlobalProperties.Contains("CREATION_USER") || !oClass.GlobalProperties.Contains("LAST_UPDATE_USER"))
+                                // This counting uses the same "either" user column test as the
+                                // class table step in the loop below.
+                                if (oClass.GlobalProperties.Contains("CREATION_USER") || oClass.GlobalProperties.Contains("LAST_UPDATE_USER"))
                                 {
                                     if (lstClasses.Contains(oClass.Name) == false)
                                     {
@@ -544,8 +543,8 @@ namespace AlfaCore
                             AnonymizeEvents(UsernameHandler);
                         }
 
-                        // Only the class model step has its own catch, so its failure is logged
-                        // and reported but does not change the result.
+                        // Only the class model step has its own catch, so its failure is logged,
+                        // reported and marks the result as failed.
                         try
                         {
                             ReportProgress(0, Tr.Translate("Anonymizing Tech Info - Start"), false);
@@ -558,6 +557,7 @@ namespace AlfaCore
                         }
                         catch (Exception ex)
                         {
+                            bResult = false;
                             ReportError(Tr.Translate("An error has occurred during the anonymization process:") + " " + ex.Message);
                             LogHelper.WriteError(LogSubjects.AmazonSvcModule, ex.Message, ex);
                         }
@@ -632,9 +632,8 @@ namespace AlfaCore
                     AlfaProperty property = oClass.GlobalProperties[j];
 
                     sUserName = property.TechInfo.TechAuthor;
-                    // ToUpper is called on the author before the empty check, so a null author
-                    // throws here instead of being skipped.
-                    if ((string.IsNullOrEmpty(property.TechInfo.TechAuthor.ToUpper()) == false) && (string.IsNullOrEmpty(sUserName) == false))
+                    // A null or empty author is skipped.
+                    if ((string.IsNullOrEmpty(property.TechInfo.TechAuthor) == false) && (string.IsNullOrEmpty(sUserName) == false))
                     {
                         if (sUserName.ToUpper() == userName)
                             return true;
@@ -653,9 +652,9 @@ namespace AlfaCore
             {
                 AlfaEnum oEnum = ms.EnumManager.Enums[i];
 
-                // The enum author is upper-cased before its null check, so a null author throws;
-                // the creator below is checked first.
-                string sUserName = oEnum.TechInfo.TechAuthor.ToUpper();
+                // The enum author is upper-cased with a null-safe call, so a null author is
+                // skipped; the creator below is checked first.
+                string sUserName = oEnum.TechInfo.TechAuthor?.ToUpper();
                 if (string.IsNullOrEmpty(sUserName) == false)
                 {
                     if (string.IsNullOrEmpty(sUserName) == false)
