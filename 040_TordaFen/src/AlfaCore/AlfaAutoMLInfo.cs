@@ -332,7 +332,7 @@ namespace AlfaCore
 
         /// <summary>
         /// Culture codes are written only when greater than zero, so an unset pair of 0 is omitted
-        /// and reads back as 0. The three booleans are always written. Format defaults to "tsv", so
+        /// and reads back as 0. The four booleans are always written. Format defaults to "tsv", so
         /// FileFormat appears unless it was set to empty.
         /// </summary>
         public void WriteXml(AlfaXmlWriter xmlWriter)
@@ -354,6 +354,7 @@ namespace AlfaCore
             xmlWriter.WriteAttributeString("IncludeBriritorStandard", XmlConvert.ToString(IncludeBriritorStandard));
             xmlWriter.WriteAttributeString("IncludeValidatedDataTranslation", XmlConvert.ToString(IncludeValidatedDataTranslation));
             xmlWriter.WriteAttributeString("UploadToBucket", XmlConvert.ToString(Upload));
+            xmlWriter.WriteAttributeString("CompressFile", XmlConvert.ToString(CompressFile));
             if (languageFrom > 0)
             {
                 xmlWriter.WriteAttributeString("CultureCodeFrom", languageFrom.ToString());
