@@ -56,11 +56,18 @@ namespace AlfaCore
 				managerThread = null;
 			}
 			// Each remaining job thread is aborted and joined in turn.
-			while (jobThreads.Count > 0) {
-				Thread aThread = (Thread)jobThreads[0];
+			while (true) {
+				Thread aThread;
+				lock ( mutex ) {
+					if ( jobThreads.Count == 0 )
+						break;
+					aThread = (Thread)jobThreads[0];
+				}
 				aThread.Abort();
 				aThread.Join();
-				jobThreads.Remove (aThread);
+				lock ( mutex ) {
+					jobThreads.Remove (aThread);
+				}
 				Thread.Sleep(1000);
 			}
 		}
