@@ -90,9 +90,12 @@ namespace AlfaCore.AlfaBinaryExport
 			// throws.
 			set
 			{
+				Font previous = font;
 				font = new Font(
 					value.FontFamily, value.Size,
 					value.Style, value.Unit);
+				if( previous != null )
+					previous.Dispose();
 			}
 		}
 		public string FontName
@@ -113,7 +116,10 @@ namespace AlfaCore.AlfaBinaryExport
 						sizeInPoints = font.SizeInPoints;
 						style = font.Style;
 					}
+					Font previous = font;
 					font = new Font(value, sizeInPoints, style);
+					if( previous != null )
+						previous.Dispose();
 					// Setting the name also sets the bidi name to it.
 					fontNameBidi = value;
 				}
