@@ -33,8 +33,8 @@ namespace AlfaCore.AlfaBinaryExport
 		}
 		public PictureInfo(byte[] aBitmapBytes)
 		{
-			// The image is decoded while the stream is open.
-			using( MemoryStream sPic = new MemoryStream(aBitmapBytes) )
+			// The stream stays open for the lifetime of the image, as GDI+ requires.
+			MemoryStream sPic = new MemoryStream(aBitmapBytes);
 			{
 				image = Image.FromStream(sPic);
 				imgSize = image.Size;
