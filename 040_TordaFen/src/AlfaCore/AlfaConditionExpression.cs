@@ -102,8 +102,6 @@ namespace AlfaCore
 						break;
 					case AEMF_ExprToken.TokenType.OPEN_PAREN:
 					case AEMF_ExprToken.TokenType.UNARY_OP:
-					case AEMF_ExprToken.TokenType.AND:
-					case AEMF_ExprToken.TokenType.OR:
 					case AEMF_ExprToken.TokenType.EQUALS:
 					case AEMF_ExprToken.TokenType.IN:
 					case AEMF_ExprToken.TokenType.BEGINS_WITH:
@@ -114,6 +112,17 @@ namespace AlfaCore
 					case AEMF_ExprToken.TokenType.GREATER_THAN_OR_EQUAL:
 					case AEMF_ExprToken.TokenType.LESS_THAN:
 					case AEMF_ExprToken.TokenType.LESS_THAN_OR_EQUAL:
+						operatorStack.Push(currToken);
+						break;
+					case AEMF_ExprToken.TokenType.AND:
+					case AEMF_ExprToken.TokenType.OR:
+						while (operatorStack.Count > 0
+							&& operatorStack.Peek().Type != AEMF_ExprToken.TokenType.OPEN_PAREN
+							&& operatorStack.Peek().Type != AEMF_ExprToken.TokenType.AND
+							&& operatorStack.Peek().Type != AEMF_ExprToken.TokenType.OR)
+						{
+							polishNotationOutputQueue.Enqueue(operatorStack.Pop());
+						}
 						operatorStack.Push(currToken);
 						break;
 					case AEMF_ExprToken.TokenType.CLOSE_PAREN:
@@ -138,8 +147,8 @@ namespace AlfaCore
 			{
 				polishNotationOutputQueue.Enqueue(operatorStack.Pop());
 			}
-			// All operators are pushed with no precedence popping, so grouping comes from
-			// parentheses and push order. Reversing gives prefix order for Make, operator before
+			// AND and OR first pop pending comparison and unary operators; otherwise grouping comes
+			// from parentheses and push order. Reversing gives prefix order for Make, operator before
 			// its operands.
 			return polishNotationOutputQueue.Reverse().ToList();
 		} //TransformToPolishNotation
@@ -278,11 +287,11 @@ namespace AlfaCore
 					if (expr.Left == null || expr.Right == null)
 						ThrowSyntaxException();
 					string val = ParamValues[expr.Right.Value];
-					// "['a', 'b']" becomes the items a and b. Items are split on commas and only
-					// apostrophes are trimmed, so a space before an apostrophe stays in the item.
+					// "['a', 'b']" becomes the items a and b. Items are split on commas, then
+					// surrounding whitespace and apostrophes are trimmed.
 					AlfaStrArray list = new AlfaStrArray(expr.Left.Value.TrimStart('[').TrimEnd(']'), ',');
 					for (int i = 0; i < list.Count; i++)
-						list[i] = list[i].Trim('\'');
+						list[i] = list[i].Trim().Trim('\'');
 					// A missing parameter gives null, which only matches when the list holds a
 					// null.
 					return list.Contains(val);
