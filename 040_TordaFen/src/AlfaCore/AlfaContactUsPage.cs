@@ -312,10 +312,10 @@ namespace AlfaCore
                         sCommentsLabel = reader.Value;
                         break;
 
-                    // The attribute is matched under exactly this spelling. An attribute written
-                    // "CommentsPlaceHolder" does not reach the switch as a known name and leaves
-                    // the placeholder empty.
+                    // The attribute is matched under both spellings, so configs written with
+                    // "ComentsPlaceHolder" or "CommentsPlaceHolder" both set the placeholder.
                     case "ComentsPlaceHolder":
+                    case "CommentsPlaceHolder":
                         sCommentsPlaceHolder = reader.Value;
                         break;
 
