@@ -88,7 +88,7 @@ namespace AlfaCore
         if (aPostfix != "")
         {
           settings = GetClassSettings(aClassName);
-          if (settings != null)
+          if (settings != null && settings.Picture != "")
             return (settings.Picture);
         }
       }
