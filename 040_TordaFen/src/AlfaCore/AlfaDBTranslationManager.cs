@@ -332,6 +332,10 @@ namespace AlfaCore
                         ms.DB.EndTransactionInternal(bSuccess);
                     }
                 }
+                else
+                {
+                    bSuccess = true;
+                }
             
                 #endregion
 
@@ -1346,10 +1350,11 @@ namespace AlfaCore
             }
             AlfaClass tmpOccClass = CreateTmpClass(occClass);
 
-            // The copy table was already created above. The finally block that drops it is not
-            // reached on this early return.
+            // The copy table was already created above, so it is dropped before this early
+            // return.
             if (vocEntriesToCheck.Count == 0)
             {
+                ms.DB.DeleteTableIfExists(tmpOccClass.DBTableName);
                 return;
             }
 
@@ -1458,10 +1463,10 @@ namespace AlfaCore
 
                         ms.ExecuteNativeSqlDirect(strSql);
 
-                        // After the update, copy rows already known by occurrence hash are
-                        // removed, whatever their culture. Only the rows left over are inserted.
+                        // After the update, copy rows already known by occurrence hash and
+                        // original culture are removed. Only the rows left over are inserted.
                         string deleteSql = "DELETE FROM " + DBTABLE_OCC_TMP + " \r\n";
-                        deleteSql += $" WHERE EXISTS (SELECT 1 FROM {AlfaDBTranslationManager.DBTABLE_VOC_OCCURRENCES} O  WHERE O.OCC_HASHED_ID = {DBTABLE_OCC_TMP}.OCC_HASHED_ID ) ";
+                        deleteSql += $" WHERE EXISTS (SELECT 1 FROM {AlfaDBTranslationManager.DBTABLE_VOC_OCCURRENCES} O  WHERE O.OCC_HASHED_ID = {DBTABLE_OCC_TMP}.OCC_HASHED_ID AND O.ORIG_CULTURE = {DBTABLE_OCC_TMP}.ORIG_CULTURE ) ";
                         ms.ExecuteNativeSqlDirect(deleteSql);
 
                         strSql = "SELECT COUNT(1) AS A_TOTAL FROM " + DBTABLE_OCC_TMP;
@@ -1471,8 +1476,8 @@ namespace AlfaCore
                         {
                             // New ids are strInstID + row number, with the row number starting at
                             // 1. For example, a reservation returning 500 gives 501, 502, and so
-                            // on.
-                            strInstID = ms.DB.ReserveInstanceId(occClass.Id, knownInstCount);
+                            // on. One id more than the row count is reserved for that.
+                            strInstID = ms.DB.ReserveInstanceId(occClass.Id, knownInstCount + 1);
 
                             // The reference text is built in SQL as "<classId>-<id>-0", with
                             // CONCAT on SQL Server and || on Oracle.
