@@ -1235,7 +1235,7 @@ public partial class AlfaDataSet : IDisposable
             }
 
             // When both exist, the row font wins over the column font because it is assigned last.
-            if (rowInfo != null)
+            if ((rowInfo != null) && (rowInfo.Font != null))
             {
                 result.Font = rowInfo.Font;
             }
