@@ -740,16 +740,15 @@ namespace AlfaCore
 
         public AlfaDataSetRow FindByTag(object anObj)
         {
-            // anObj must not be null, because GetType is called on it before the loop. The search
-            // stops and returns null at the first row whose Tag is null, so no row after it is
-            // ever examined.
+            // anObj must not be null, because GetType is called on it before the loop. Rows whose
+            // Tag is null are skipped.
             Type t = anObj.GetType();
             for (int r = 0; r < rows.Count; r++)
             {
                 AlfaDataSetRow row = rows[r];
                 if (row.Tag == null)
                 {
-                    return null;
+                    continue;
                 }
                 // The Tag's runtime type must be exactly the type of anObj; a subclass or
                 // base-class tag is skipped before Equals is tried.
