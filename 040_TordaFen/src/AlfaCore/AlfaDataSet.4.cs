@@ -664,10 +664,14 @@ namespace AlfaCore
             // The reference-based pass further down only runs when no indexes were stored.
             if (settings.SelIndexes.Count > 0)
             {
+                // All rows are cleared first, so rows after an early stop below lose their old
+                // selection too.
                 for (int j = 0; j < rows.Count; j++)
                 {
                     rows[j].IsSelected = false;
-
+                }
+                for (int j = 0; j < rows.Count; j++)
+                {
                     // In RowNumber mode, rows are matched by position. In every other mode they
                     // are matched by reference, and rows with an empty reference are never
                     // reselected.
@@ -676,9 +680,7 @@ namespace AlfaCore
                         if (settings.SelIndexes.IndexOf(j) != -1)
                         {
                             rows[j].IsSelected = true;
-                            // With a single saved index, the loop stops at the match. Rows after
-                            // it keep their old IsSelected state, because the clearing at the top
-                            // of the loop never reaches them.
+                            // With a single saved index, the loop stops at the match.
                             if (settings.SelIndexes.Count == 1)
                             {
                                 break;
@@ -1028,9 +1030,8 @@ namespace AlfaCore
                     int iMaxLines = 1;
                     for (int j = 0; j < eCols.Count; j++)
                     {
-                        // Cells are read by the position j in the end-column list, not by the
-                        // column's ColIndex.
-                        AlfaValue v = rows[i][j];
+                        // Cells are read by the column's ColIndex.
+                        AlfaValue v = rows[i][eCols[j].ColIndex];
                         if (v == null || !v.Defined())
                         {
                             continue;
