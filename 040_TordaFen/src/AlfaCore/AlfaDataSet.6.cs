@@ -588,12 +588,12 @@ public partial class AlfaDataSet : IDisposable
 		}
 		// maxValue starts at 0.0 rather than the first value, so the tile size is always measured
 		// from zero up to the largest value. If every value is zero or negative, tileSize is 0 and
-		// the division below yields infinity or NaN.
+		// no tiles are assigned.
 		double tileSize = maxValue / (double)aTile;
 		for (int j = 0; j < Count; j++)
 		{
 			double value = this[j].GetReal(colIndex);
-			if (value != double.MinValue)
+			if (value != double.MinValue && tileSize > 0.0)
 			{
 				// Worked example: with aTile 4 and a maximum of 100, tileSize is 25, so a value of
 				// 30 lands in tile 2 and 100 lands in tile 4. A value of zero gives tile 0, and
@@ -750,7 +750,7 @@ public partial class AlfaDataSet : IDisposable
 							// and the cast to int limits the range to about 68 years either side.
 							// Any failure in the cast or conversion falls back to the value's
 							// plain string form.
-							int seconds = (int)((DateTime)value.Datum).Subtract(new DateTime(1970, 1, 1)).TotalSeconds;
+							int seconds = checked((int)((DateTime)value.Datum).Subtract(new DateTime(1970, 1, 1)).TotalSeconds);
 							AlfaValue converted = new AlfaStrValue(seconds.ToString());
 							// The cell gets a string value, not a date, so later date formatting
 							// no longer applies to converted cells in this column.
