@@ -842,6 +842,11 @@ namespace AlfaCore
 						int startRecord = aFirstRecordOffset.GetValueOrDefault();
 
 						int recordsTotal = aRecordsSerialized - startRecord;
+						// An offset past the end loads no rows.
+						if (recordsTotal < 0)
+						{
+							return 0;
+						}
 						var rowsCountInBlock = Math.Min(recordsTotal, aRecordsCount ?? recordsTotal);
 						rows.GetRowsSegmentFromBuffer(rowsCountInBlock, aBuffer, aFirstRecordOffset.GetValueOrDefault(), version);
 						// In the inline layout the return value is the number of rows loaded. The
