@@ -219,6 +219,9 @@ public class AlfaDataSetColInfo : DsInfoBase
         rtRect = anInfo.rtRect;
 
         QueryProperty = anInfo.QueryProperty;
+        ValueChangeBehaviour = anInfo.ValueChangeBehaviour;
+        BooleanStyle = anInfo.BooleanStyle;
+        HasFilter = anInfo.HasFilter;
 
         filters.Clear();
         for (int i = 0; i < anInfo.filters.Count; i++)
