@@ -233,7 +233,7 @@ namespace AlfaCore.AlfaDataSetImplementation.DataShaping
                     {
                         var refArrDefinedExpr = GetDefinedExpression(rowVal);
                         var refArrDatumExpr = GetDatumAccessExpression(rowVal, typeof(AlfaRefCValue));
-                        var refArrAsRefImageAccExpr = Expression.Call(Expression.Constant(_ms), _getRefImageArrayMethodInfo.Value, refArrDatumExpr);
+                        var refArrAsRefImageAccExpr = Expression.Call(Expression.Constant(_ms), _getRefImageArrayMethodInfo.Value, refArrDatumExpr, Expression.Constant(" "));
                         var refArrImAsStringCallExpr = Expression.Call(_getObjectImagesAsStringMethodInfo.Value, refArrAsRefImageAccExpr);
                         var refArrConvToLower = WrapToLower(refArrImAsStringCallExpr);
                         var refArrEmptyStringValue = Expression.Constant(string.Empty);
