@@ -119,24 +119,24 @@ namespace AlfaCore.AlfaDataSetImplementation.DataShaping
                 case "=":
                 case ">":
                     el.Oper = rawOper;
-                    rightVal = (vt == AlfaValueType.Integer) ? rightVal : "N'" + rightVal + "'";
+                    rightVal = (vt == AlfaValueType.Integer) ? (string.IsNullOrEmpty(rightVal) ? "NULL" : rightVal) : "N'" + rightVal + "'";
                     el.Right = new StopFilterElement { Value = rightVal };
                     break;
                 case CONTAINS:
                     el.Oper = "LIKE";
-                    el.Right = new StopFilterElement { Value = "N'%" + ToLikeExpression(rightVal) + "%' ESCAPE \\" };
+                    el.Right = new StopFilterElement { Value = "N'%" + ToLikeExpression(rightVal) + "%' ESCAPE '\\'" };
                     break;
                 case STARTS_WITH:
                     el.Oper = "LIKE";
-                    el.Right = new StopFilterElement { Value = "N'" + ToLikeExpression(rightVal) + "%' ESCAPE \\"  };
+                    el.Right = new StopFilterElement { Value = "N'" + ToLikeExpression(rightVal) + "%' ESCAPE '\\'"  };
                     break;
                 case ENDS_WITH:
                     el.Oper = "LIKE";
-                    el.Right = new StopFilterElement { Value = "N'%" + ToLikeExpression(rightVal) + "' ESCAPE \\" };
+                    el.Right = new StopFilterElement { Value = "N'%" + ToLikeExpression(rightVal) + "' ESCAPE '\\'" };
                     break;
                 case NOT_CONTAINS:
                     el.Oper = "NOT LIKE";
-                    el.Right = new StopFilterElement { Value = "N'%" + ToLikeExpression(rightVal) + "%' ESCAPE \\" };
+                    el.Right = new StopFilterElement { Value = "N'%" + ToLikeExpression(rightVal) + "%' ESCAPE '\\'" };
                     break;
                 default:
                     throw new AlfaDataShapingException(string.Format(Tr.Translate("Unknown binary operation: {0}"), rawOper));
