@@ -255,7 +255,7 @@ namespace AlfaCore.AlfaDataSetImplementation.DataShaping
                 return null;
             var items = arr.ToObject<object[]>();
             // Capacity is n comparisons plus n-1 joiners, so 3 items need 5 slots.
-            var expr = new ArrayList(items.Length + items.Length - 1);
+            var expr = new ArrayList(Math.Max(items.Length + items.Length - 1, 0));
             foreach (var item in items)
             {
                 var operationArr = new ArrayList
