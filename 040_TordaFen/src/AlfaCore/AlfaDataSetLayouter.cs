@@ -334,9 +334,9 @@ namespace AlfaCore
                         if (!string.IsNullOrEmpty(str))
                         {
                             size = this.MeasureText(g, str, font, size.Width, true);
-                            // This grows the width on every row instead of taking a maximum, so a
-                            // column with many icon-text rows keeps getting wider.
-                            width += 4 + size.Width;
+                            // The text width plus a 4-pixel gap for the icon is compared with the
+                            // widest value found so far.
+                            width = Math.Max(width, 4 + size.Width);
                         }
                     }
                     else
@@ -431,7 +431,7 @@ namespace AlfaCore
 
         /// <summary>
         /// With a zero width this is a plain single-line measure. Otherwise the heights add up once
-        /// for each line, while the width stays 0 on that path.
+        /// for each line, and the width is that of the widest line.
         /// </summary>
         protected virtual Size MeasureText(Graphics g, string aStr, System.Drawing.Font aFont, int aWidth, bool bWordBreak)
         {
@@ -454,8 +454,9 @@ namespace AlfaCore
 
                 for (int i = 0; i < strArray.Count; i++)
                 {
-                    SizeF size = g.MeasureString(aStr, aFont, aWidth, format);
+                    SizeF size = g.MeasureString(strArray[i], aFont, aWidth, format);
                     measRes.Height += size.Height;
+                    measRes.Width = Math.Max(measRes.Width, size.Width);
                 }
             }
 
