@@ -136,6 +136,7 @@ namespace AlfaCore
 							// next lookup for the same class is answered by the first loop. Each
 							// distinct subclass adds one entry for good.
 							AlfaDataNodeEntry e2 = new AlfaDataNodeEntry( e );
+							e2.className = aClassName;
 							entries.Add( e2 );
 							return e2;
 						}
@@ -393,7 +394,7 @@ namespace AlfaCore
 		}
 
 		/// <summary>
-		/// Возвращает отдельный массив всех узлов дерева, класс которых соответствует заданному
+		/// Возвращает отдельный массив всех узлов дерева, класс которых НЕ соответствует заданному
 		/// </summary>
 		public AlfaDataTreeNodeArray GetAllNodesIfClassNotEqual( int aClassId )
 		{
@@ -402,9 +403,13 @@ namespace AlfaCore
 			{
 				return nodes;
 			}
-			for( int i = 0; i < roots.Count; i++ )
+			AlfaDataTreeNodeArray all = GetAllNodes();
+			for( int i = 0; i < all.Count; i++ )
 			{
-				roots[i].GetAllNodesIfClassEqual( aClassId, nodes );
+				if( all[i].Reference.ClassId != aClassId )
+				{
+					nodes.Add( all[i] );
+				}
 			}
 			return nodes;
 		}
