@@ -253,7 +253,7 @@ namespace AlfaCore
 			//перемещаем указатель считывания на начало
 			xmlReader.MoveToElement();
 
-			if (guid != null && guid != "")
+			if (query == null)
 			{
 				// An unknown guid in UpdateInstance creates a new instance with that guid, so it
 				// acts as an upsert. Such creates count as added, not updated.
@@ -264,7 +264,7 @@ namespace AlfaCore
 					tmpInst.Guid = guid;
 					guidRefMap[tmpInst.Guid] = tmpInst.Reference;
 
-					bool bStop = false;
+					bool bStop = xmlReader.IsEmptyElement;
 					// Reads AlfaPropertyValue children until the first end tag. This assumes
 					// property values are empty or self-closed elements, since any nested end tag
 					// stops the loop early.
@@ -293,7 +293,7 @@ namespace AlfaCore
 						throw new AlfaCoreException(Tr.Translate("Cannot read the instance of the class ") + className);
 					guidRefMap[tmpInst.Guid] = tmpInst.Reference;
 
-					bool bStop = false;
+					bool bStop = xmlReader.IsEmptyElement;
 					while (!bStop && xmlReader.Read())
 					{
 						switch (xmlReader.NodeType)
@@ -336,7 +336,7 @@ namespace AlfaCore
 				// Id 0 makes a throwaway template that only collects the changed values. It is
 				// never registered in the model.
 				AlfaInstance tmpInst = cls.CreateInstance(0);
-				bool bStop = false;
+				bool bStop = xmlReader.IsEmptyElement;
 				while (!bStop && xmlReader.Read())
 				{
 					switch (xmlReader.NodeType)
