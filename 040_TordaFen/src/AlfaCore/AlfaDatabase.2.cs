@@ -143,9 +143,8 @@ public abstract partial class AlfaDatabase : AlfaCore.ModelSource.ModelSourceSer
                             .GetType("AlfaPostgreSqlDriver.AlfaPostgreSqlDatabase");
                     break;
                 default:
-                    // This path is relative, so it is resolved against the current working
-                    // directory, not startupFolder.
-                    aClass = System.Reflection.Assembly.LoadFrom("AlfaSqlDriver.dll")
+                    // This path is resolved against startupFolder, like the other drivers.
+                    aClass = System.Reflection.Assembly.LoadFrom(System.IO.Path.Combine(startupFolder, "AlfaSqlDriver.dll"))
                         .GetType("AlfaSqlDriver.AlfaSqlDatabase");
                     break;
             }
