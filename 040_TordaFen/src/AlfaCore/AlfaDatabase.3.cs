@@ -785,11 +785,11 @@ namespace AlfaCore
 				// and foreign keys are part of the CREATE TABLE text from GetTableCreateSqlQuery.
 				if (anIndex.ColumnNames.Count > 0 && anIndex.IndexType == AlfaDbIndexType.Ordinary)
 				{
-					// All the ordinary-index statements are joined with commas and sent in one
-					// ExecuteSql call.
+					// Each ordinary-index statement is sent in its own ExecuteSql call.
+					sql = GetIndexCreateSqlQuery(anIndex, aTable);
 					if (sql != "")
-						sql += ", ";
-					sql += GetIndexCreateSqlQuery(anIndex, aTable);
+						ExecuteSql(sql);
+					sql = "";
 				}
 			}
 			if (sql != "")
