@@ -255,9 +255,8 @@ namespace AlfaCore
 		public void RemoveObjUsrConfs(string anUserName)
 			{
 			string sql = "DELETE FROM ALFA_OBJ_USR_CONF ";
-			// The user name is escaped by AlfaSql.GetSqlString. LIKE means wildcard characters in
-			// the name also match other users.
-			sql += " WHERE USERNAME like '" + AlfaSql.GetSqlString(anUserName) + "'";
+			// The user name is escaped by AlfaSql.GetSqlString and compared for equality.
+			sql += " WHERE USERNAME = '" + AlfaSql.GetSqlString(anUserName) + "'";
 			ExecuteSql(sql);
 			}
 		/// <summary>
@@ -584,9 +583,10 @@ namespace AlfaCore
 				}
 				catch (Exception ex)
 				{
-					// A failure while reading or converting is logged and not rethrown. Values
-					// collected before the failure are still written below.
+					// A failure while reading or converting is logged and rethrown, so no values
+					// are written and the old table is kept.
 					QuanoLix.LogHelper.TraceIgnoredException(ex);
+					throw;
 				}
 				finally
 				{
