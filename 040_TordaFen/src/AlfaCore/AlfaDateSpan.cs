@@ -41,7 +41,7 @@ namespace AlfaCore
 			// For example, 14 whole months gives 1 year and 2 months.
 			years = (int)Math.Floor( months * 1.0/12.0 );
 			months -= years * 12;
-			while( aDate1 < aDate2 )
+			while( aDate1 <= aDate2 )
 			{
 				days ++;
 				aDate1 = aDate1.AddDays(1);
