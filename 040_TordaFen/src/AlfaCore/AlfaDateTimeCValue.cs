@@ -333,7 +333,7 @@ public class AlfaDateTimeCValue : AlfaValue {
 		for(int i = 0; i < aVal.Count; i++) {
 			if(i != 0)
 				str += "|";
-			str += aVal[i].ToString(ci);
+			str += aVal[i].ToString("M/d/yyyy h:mm:ss.FFFFFFF tt", ci);
 		}
 
 		return str;
