@@ -147,6 +147,8 @@ public class AlfaDbClassCursor
 
     AlfaDbReader rdr = db.CreateReader();
 
+    try
+    {
     while (iBase < iRefs.Count)
     {
       // References are queried in chunks of CursorReadSize. For example, 250 references with size
@@ -212,6 +214,11 @@ public class AlfaDbClassCursor
       {
         rdr.Close();
       }
+    }
+    }
+    finally
+    {
+      rdr.Dispose();
     }
 
     // Relations for all chunks are read in one call after every record has been loaded.
