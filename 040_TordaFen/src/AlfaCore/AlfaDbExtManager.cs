@@ -309,6 +309,8 @@ namespace AlfaCore
                 }
                 lastUpdate = DateTime.Now;
 
+                try
+                {
                 Users.Clear();
 
                 //Find in ALFA_GUIDEF
@@ -340,6 +342,12 @@ namespace AlfaCore
                 XmlSerializableUtils.ReadXml(alfaDbExtManager, AlfaDbExtManager.XMLTAG, newXml);
 
                 return Users;
+                }
+                catch
+                {
+                    lastUpdate = DateTime.MinValue;
+                    throw;
+                }
             }
         }
 
@@ -353,6 +361,8 @@ namespace AlfaCore
                 if (report.Type != AlfaReport.Types.Query && report.Type != AlfaReport.Types.NativeSql) return null;
             }
 
+            lock (_lockObject)
+            {
             ReadDbUsersFromDatabase(ms);
             
             string dbUserName = user.UserPermissions.DbUsers.GetUser(aType);
@@ -371,6 +381,7 @@ namespace AlfaCore
             else
             {
                 return Users.FindDefault(aType);
+            }
             }
         }
 
