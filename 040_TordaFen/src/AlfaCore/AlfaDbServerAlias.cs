@@ -44,7 +44,7 @@ namespace AlfaCore {
 		}
 
 		/// <summary>
-		/// Carries name, credentials and server name into a new alias; the driver is not copied.
+		/// Carries name, credentials, server name and driver into a new alias.
 		/// </summary>
 		public AlfaMSAlias CreateMSAlias()
 		{
@@ -53,6 +53,7 @@ namespace AlfaCore {
 			anAlias.DatabaseUserName = usrName;
 			anAlias.DatabaseUserPassword = usrPassword;
 			anAlias.DatabasePath = ServerName;			
+			anAlias.DatabaseDriver = driver;
 			return anAlias;
 		}
 		

@@ -440,6 +440,7 @@ namespace AlfaCore
 		public AlfaDbDriverType DatabaseDriver
 		{
 			get { return dbDriver; }
+			set { dbDriver = value; }
 		}
 
         public bool UseRequestBasedConnection { get; set; }
