@@ -206,7 +206,7 @@ namespace AlfaCore
             {
                 return Name.Equals((string)obj);
             }
-            return Name.Equals(((AlfaDbView)obj).Name);
+            return obj is AlfaDbView && Name.Equals(((AlfaDbView)obj).Name);
         }
 
         public override int GetHashCode()
