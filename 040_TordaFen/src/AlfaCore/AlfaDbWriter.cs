@@ -334,9 +334,8 @@ namespace AlfaCore
 
 		public virtual void PutBlobFieldAsReference(int iField, AlfaBuffer val)
 		{
-			// GetBuffer returns the whole underlying array, which can be longer than the data
-			// written into it.
-			currRow[iField] = ((MemoryStream)val).GetBuffer();
+			// ToArray copies only the data written into the stream.
+			currRow[iField] = ((MemoryStream)val).ToArray();
 		}
 
 		public virtual void PutBlobFieldAsReference(int iField, byte[] val)
@@ -370,7 +369,7 @@ namespace AlfaCore
 
 		public virtual int GetBlobSize(int iField)
 		{
-			if (currRow[iField] == null)
+			if (currRow[iField] == null || currRow[iField] == DBNull.Value)
 				return 0;
 			return ((byte[])currRow[iField]).Length;
 		}
@@ -615,8 +614,9 @@ namespace AlfaCore
 
 
 			}
-			// If no column qualifies, field stays empty and the result is an UPDATE with an empty
-			// SET list.
+			// If no column qualifies, field stays empty and no statement is returned.
+			if (field == "")
+				return "";
 			query = query + field + "\r\n" + whereStr;
 			return query;
 		}
