@@ -352,6 +352,7 @@ namespace AlfaCore {
 						FileInfo fi = new FileInfo(fileName);
 						fs = fi.Create();
 						fs.Write(data, 0, data.Length);
+						assemblies.Adjoin(fileName);
 					}
 					finally {
 						if (fs != null) fs.Dispose();
