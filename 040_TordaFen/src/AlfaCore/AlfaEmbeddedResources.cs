@@ -57,7 +57,14 @@ namespace AlfaCore {
 			byte[] buffer = new byte[512];
 			int nRead = 0;
 			Stream rdr = assembly.GetManifestResourceStream(name);
-			Stream wrt = File.Open(filePath, FileMode.Create);
+			Stream wrt;
+			try {
+				wrt = File.Open(filePath, FileMode.Create);
+			}
+			catch {
+				if (rdr != null) rdr.Close();
+				throw;
+			}
 			if (rdr == null && wrt != null) {
 				wrt.Close();
 				throw new AlfaCoreException(string.Format(Tr.Translate("Resource {0} has not been found."), name));
@@ -112,7 +119,10 @@ namespace AlfaCore {
 			// Returns null when the resource is missing.
 			Stream rdr = assembly.GetManifestResourceStream(name);
 			if (rdr == null) return null;
-			Image img = Image.FromStream(rdr);
+			Image img;
+			using (Image src = Image.FromStream(rdr)) {
+				img = new Bitmap(src);
+			}
 			rdr.Close();
 			return img;
 		}
