@@ -53,9 +53,15 @@ public class AlfaException : AlfaExceptionBaseException
 
     public AlfaException(Exception e, string aMessage) : base(aMessage, e) { }
 
-    public AlfaException(AlfaError anError, Exception ex) : base(anError, AlfaExceptionHelper.GetMessage(anError), ex) { }
+    public AlfaException(AlfaError anError, Exception ex) : base(anError, AlfaExceptionHelper.GetMessage(anError), ex)
+    {
+        _errCode = GetCodeByError(anError);
+    }
 
-    public AlfaException(AlfaError anError, params object[] args) : base(anError, AlfaExceptionHelper.GetMessage(anError, args)) { }
+    public AlfaException(AlfaError anError, params object[] args) : base(anError, AlfaExceptionHelper.GetMessage(anError, args))
+    {
+        _errCode = GetCodeByError(anError);
+    }
 
     /// <summary>
     /// The first code is used for the message only; errorCode then replaces it as the stored
