@@ -76,6 +76,7 @@ namespace AlfaCore
                 {
                     url = url.Replace("LDAPS://", "");
                 }
+                CloseConnection();
                 LdapConn = new LdapConnection(url);
                 var sessionOptions = LdapConn.SessionOptions;
                 sessionOptions.ProtocolVersion = 3;
@@ -88,6 +89,7 @@ namespace AlfaCore
             catch (Exception exc)
             {
                 // Cleared so that later calls never work with a half-opened connection.
+                CloseConnection();
                 LdapConn = null;
                 LogHelper.WriteError(LogSubjects.General, "Open LDAPV3 Connection", exc);
                 throw exc;
@@ -169,10 +171,18 @@ namespace AlfaCore
             string[] attributesToSearchFor = _connector.ClassMapping.GetMappingExternalNames().GetAsArray();
             string strFilter = _connector.GetExternalObjectSearchFilter(aCondition);
             strFilter = _connector.ReplaceSpecialCharacters(strFilter);
-            SearchRequest request = new SearchRequest(_connDef.BaseDN, aCondition, SearchScope.Subtree, attributesToSearchFor);
+            SearchRequest request = new SearchRequest(_connDef.BaseDN, strFilter, SearchScope.Subtree, attributesToSearchFor);
             // The count can be no larger than RecordsDefaultMaxCount.
             request.SizeLimit = _connector.Source.RecordsDefaultMaxCount;
-            SearchResponse result = LdapConn.SendRequest(request) as SearchResponse;
+            SearchResponse result;
+            try
+            {
+                result = LdapConn.SendRequest(request) as SearchResponse;
+            }
+            catch (DirectoryOperationException exc) when (exc.Response != null && exc.Response.ResultCode == ResultCode.SizeLimitExceeded)
+            {
+                result = exc.Response as SearchResponse;
+            }
             if (result == null || result.Entries.Count == 0)
             {
                 return null;
