@@ -77,10 +77,12 @@ namespace AlfaCore
 
 		public void WriteXml(AlfaXmlWriter xmlWriter)
 		{
+			xmlWriter.WriteStartElement(XMLTAG);
 			for(int nExt=0; nExt<Extensions.Count;nExt++)
 			{
 				Extensions[nExt].WriteXml(xmlWriter);
 			}
+			xmlWriter.WriteEndElement();
 		}
 
 		/// <summary>
@@ -185,10 +187,12 @@ namespace AlfaCore
 
 		public void WriteXml(AlfaXmlWriter xmlWriter)
 		{
+			xmlWriter.WriteStartElement(XMLTAG);
 			xmlWriter.WriteAttributeString("Name",Name.ToString());
 			xmlWriter.WriteAttributeString("Caption",Caption);
 			xmlWriter.WriteAttributeString("ConnectionClass",ConnectionClass);
 			xmlWriter.WriteAttributeString("Assembly",Assembly);
+			xmlWriter.WriteEndElement();
 		}
 	}
 
