@@ -228,12 +228,12 @@ namespace AlfaCore
 
 		public void ReadXml(XmlReader reader)
 		{
-			// Attributes and SQL commands are cleared, but relations are not, so reading twice
-			// appends relations again.
+			// Attributes, relations and SQL commands are cleared before reading.
 			alfaClass = "";
 			extName = "";
 			addCondition = "";
 			attributes.Clear();
+			relatedAttributes.Clear();
 			sqlCommands.Clear();
 			string _s;
 			_s = reader.GetAttribute("AlfaClass");
