@@ -452,31 +452,31 @@ namespace ZalvaLix.Controllers
         [Route("/saml/InitWindowsSSO/ExternalAccess.aspx")]
         public async Task<IActionResult> InitWindowsSSO(string AccessType, string Bookmark, string Profile, string Object, string UserType, string View)
         {
-            string queryParameters = $"/?AccessType={AccessType}";
+            string queryParameters = $"/?AccessType={Uri.EscapeDataString(AccessType ?? string.Empty)}";
             if (!string.IsNullOrWhiteSpace(Bookmark))
             {
                 queryParameters = $"{queryParameters}" +
-                $"&{nameof(Bookmark)}={Bookmark}";
+                $"&{nameof(Bookmark)}={Uri.EscapeDataString(Bookmark)}";
             }
             if (!string.IsNullOrWhiteSpace(Profile))
             {
                 queryParameters = $"{queryParameters}" +
-                $"&{nameof(Profile)}={Profile}";
+                $"&{nameof(Profile)}={Uri.EscapeDataString(Profile)}";
             }
             if (!string.IsNullOrWhiteSpace(Object))
             {
                 queryParameters = $"{queryParameters}" +
-                $"&{nameof(Object)}={Object}";
+                $"&{nameof(Object)}={Uri.EscapeDataString(Object)}";
             }
             if (!string.IsNullOrWhiteSpace(UserType))
             {
                 queryParameters = $"{queryParameters}" +
-                $"&{nameof(UserType)}={UserType}";
+                $"&{nameof(UserType)}={Uri.EscapeDataString(UserType)}";
             }
             if (!string.IsNullOrWhiteSpace(View))
             {
                 queryParameters = $"{queryParameters}" +
-                $"&{nameof(View)}={View}";
+                $"&{nameof(View)}={Uri.EscapeDataString(View)}";
             }
             var result = await InitWindowsSSO(queryParameters);
             return result;
@@ -582,31 +582,31 @@ namespace ZalvaLix.Controllers
             // method with the same parameters, e.g. "/ExternalAccess.aspx/?AccessType=X".
             string sMainURL = (this.HttpContext.User.Identity.Name == null) ? "/ExternalAccess.aspx" : string.Empty;
 
-            string queryParameters = $"{sMainURL}/?{nameof(AccessType)}={AccessType}";
+            string queryParameters = $"{sMainURL}/?{nameof(AccessType)}={Uri.EscapeDataString(AccessType ?? string.Empty)}";
             if (!string.IsNullOrWhiteSpace(Bookmark))
             {
                 queryParameters = $"{queryParameters}" +
-                $"&{nameof(Bookmark)}={Bookmark}";
+                $"&{nameof(Bookmark)}={Uri.EscapeDataString(Bookmark)}";
             }
             if (!string.IsNullOrWhiteSpace(Profile))
             {
                 queryParameters = $"{queryParameters}" +
-                $"&{nameof(Profile)}={Profile}";
+                $"&{nameof(Profile)}={Uri.EscapeDataString(Profile)}";
             }
             if (!string.IsNullOrWhiteSpace(Object))
             {
                 queryParameters = $"{queryParameters}" +
-                $"&{nameof(Object)}={Object}";
+                $"&{nameof(Object)}={Uri.EscapeDataString(Object)}";
             }
             if (!string.IsNullOrWhiteSpace(UserType))
             {
                 queryParameters = $"{queryParameters}" +
-                $"&{nameof(UserType)}={UserType}";
+                $"&{nameof(UserType)}={Uri.EscapeDataString(UserType)}";
             }
             if (!string.IsNullOrWhiteSpace(View))
             {
                 queryParameters = $"{queryParameters}" +
-                $"&{nameof(View)}={View}";
+                $"&{nameof(View)}={Uri.EscapeDataString(View)}";
             }
             var result = await InitOAuthSSO(queryParameters);
             return result;
