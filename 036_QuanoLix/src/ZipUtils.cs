@@ -215,7 +215,7 @@ namespace QuanoLix
             SevenZipHelper.CheckLimits(srcFile, trgFile);
 
             using (FileStream inputFileStream = File.OpenRead(srcFile))
-            using (FileStream decompressedFileStream = File.OpenWrite(trgFile))
+            using (FileStream decompressedFileStream = File.Create(trgFile))
             {
                 DecompressSevenZipStream(inputFileStream, decompressedFileStream, aPassword);
             }
@@ -948,7 +948,7 @@ namespace QuanoLix
                     // The length is taken before compression starts and is the denominator for all
                     // progress percentages.
                     _bytesToCompress = inputFileStream.Length;
-                    using (FileStream compressedFileStream = File.OpenWrite(_target))
+                    using (FileStream compressedFileStream = File.Create(_target))
                     {
                         ArchiveEntrySettings entrySettings = new ArchiveEntrySettings(new DeflateCompressionSettings(),
                             new AesEcryptionSettings(_password, EncryptionMethod.AES256));
@@ -1085,7 +1085,7 @@ namespace QuanoLix
                     // The source length is stored before Compress runs, because the progress
                     // handler divides by it.
                     _bytesToCompress = inputFileStream.Length;
-                    using (FileStream compressedFileStream = File.OpenWrite(_target))
+                    using (FileStream compressedFileStream = File.Create(_target))
                     {
                         Compress(inputFileStream, compressedFileStream);
                     }
