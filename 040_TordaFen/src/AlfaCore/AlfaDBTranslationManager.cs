@@ -791,6 +791,10 @@ namespace AlfaCore
                         ms.DB.EndTransactionInternal(bSuccess);
                     }
                 }
+                else
+                {
+                    bSuccess = true;
+                }
                #endregion
 
                #region Vocabulary migration - Vocs Table
