@@ -269,7 +269,7 @@ namespace AlfaCore
 		public void RemoveObjUsrConfs(string anUserName, string anObjName, string anObjType)
 			{
 			string sql = "DELETE FROM ALFA_OBJ_USR_CONF ";
-			sql += " WHERE USERNAME like '" + AlfaSql.GetSqlString(anUserName) + "' AND OBJECTNAME like '" + AlfaSql.GetSqlString(anObjName)
+			sql += " WHERE USERNAME = '" + AlfaSql.GetSqlString(anUserName) + "' AND OBJECTNAME like '" + AlfaSql.GetSqlString(anObjName)
 				+ "' AND OBJECTTYPE like '" + AlfaSql.GetSqlString(anObjType) + "'";
 			ExecuteSql(sql);
 			}
