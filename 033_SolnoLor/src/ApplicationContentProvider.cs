@@ -434,7 +434,7 @@ namespace SolnoLor
         {
           GenericControl oh1 = new GenericControl(this, "div");
           aRoot.Controls.Add(oh1);
-          oh1.Style["width"] = "100";
+          oh1.Style["width"] = "100%";
           oh1.Style["overflow-y"] = "auto";
           oh1.InnerText = WebUtility.HtmlEncode("No View/ObjectView");
         }
