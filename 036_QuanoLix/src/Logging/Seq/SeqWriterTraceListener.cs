@@ -131,6 +131,15 @@ public class SeqWriterTraceListener : TraceListener
         WriteMessage(message, source, _environment, eventType);
     }
 
+    protected override void Dispose(bool disposing)
+    {
+        if (disposing)
+        {
+            messageCache?.Dispose();
+        }
+        base.Dispose(disposing);
+    }
+
     private static string FormatSeqMessage(string message)
     {
         var stringBuilder = new StringBuilder();
