@@ -358,12 +358,13 @@ namespace QuanoLix {
 
         public void ReadXml(XmlReader reader) {
             // State is reset before reading so that reusing an instance never appends to lists
-            // from an earlier load. Secondary views and BaseProperties are not cleared here, so
-            // reading twice adds to them.
+            // from an earlier load. BaseProperties are not cleared here, so reading twice adds to
+            // them.
             viewScheme = new AlfaViewScheme();
             preConditions.Clear();
             checkEntries.Clear();
             steps.Clear();
+            secondaryViews.Clear();
             preActions.Clear();
             postActions.Clear();
             cancelActions.Clear();
