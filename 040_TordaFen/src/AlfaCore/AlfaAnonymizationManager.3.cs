@@ -924,7 +924,7 @@ public partial class AlfaAnonymizationManager : AlfaExecutable, IAlfaAnonymizati
               " SUBSTRING(REFSTR, 0, " + aProperty.Size.ToString() + "+1) ";
           } else {
             pRefStr =
-              " SUBSTR(REFSTR, 0, " + aProperty.Size.ToString() + "+1) ";
+              " SUBSTR(REFSTR, 1, " + aProperty.Size.ToString() + ") ";
           }
         }
         string sql = "";
