@@ -101,6 +101,7 @@ namespace AlfaCore
                         if (entry.className == classPath[i].Name)
                         {
                             AlfaDataNodeEntry newEntry = new AlfaDataNodeEntry(entry);
+                            newEntry.className = aClassName;
                             entries.Add(newEntry); 
                             return newEntry;
                         }
