@@ -349,6 +349,7 @@ namespace AlfaCore
             xmlWriter.WriteAttributeString("IncludeBriritorStandard", XmlConvert.ToString(IncludeBriritorStandard));
             xmlWriter.WriteAttributeString("IncludeValidatedDataTranslation", XmlConvert.ToString(this.IncludeValidatedDataTranslation));
             xmlWriter.WriteAttributeString("UploadToBucket", XmlConvert.ToString(this.Upload));
+            xmlWriter.WriteAttributeString("CompressFile", XmlConvert.ToString(this.CompressFile));
             // A zero or unset source culture is not written, so it reads back as 0.
             if (this.languageFrom > 0)
             {
