@@ -168,8 +168,8 @@ namespace AlfaCore
                         }
                         break;
 
-                    // This page reads the attribute as "CommentsPlaceHolder", unlike the contact
-                    // page's "ComentsPlaceHolder".
+                    // This page reads the attribute as "CommentsPlaceHolder"; the contact page also
+                    // reads the old spelling "ComentsPlaceHolder".
                     case "CommentsPlaceHolder":
                         comentsPlaceHolder = reader.Value;
                         break;
