@@ -27,7 +27,7 @@ namespace AlfaCore
 		public string ConnectionString { get { return connectionString; } set { connectionString = value; } }
 		public AlfaDbDriverType DriverType { get { return driverType; } set { driverType = value; } }
 
-		public AlfaDbDriverSubType DriverSubType { get { return AlfaDbDriverSubType.MSSqlClient; } }
+		public AlfaDbDriverSubType DriverSubType { get { return driverSubType; } }
 
   #region Xml 
 		public override void ReadXml(XmlReader reader)
