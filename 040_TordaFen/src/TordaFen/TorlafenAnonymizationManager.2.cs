@@ -32,7 +32,7 @@ namespace AlfaCore
 				{
 					AlfaProperty oCurProp = oCurClass.GlobalProperties[k];
 					tmpStr = oCurProp.TechInfo.TechAuthor;
-					if(!String.IsNullOrEmpty(oCurProp.TechInfo.TechAuthor.ToUpper()))
+					if(!String.IsNullOrEmpty(oCurProp.TechInfo.TechAuthor))
 						if (!String.IsNullOrEmpty(tmpStr))
 						{								
 							oCurClass.Changed = true;
@@ -50,7 +50,7 @@ namespace AlfaCore
 			{
 				AlfaEnum oCurEnum = ms.EnumManager.Enums[i];
 				string tmpStr;
-				tmpStr = oCurEnum.TechInfo.TechAuthor.ToUpper();
+				tmpStr = oCurEnum.TechInfo.TechAuthor?.ToUpper();
 				if (!String.IsNullOrEmpty(tmpStr))
 					if (!String.IsNullOrEmpty(tmpStr))						
 						oCurEnum.Changed = true;
