@@ -276,7 +276,7 @@ namespace TelbeVo
     public void EndHtmlPageMarkup(TextWriter writer)
     {
       writer.WriteLine("");
-      writer.WriteLine("<script type=\"text/javasrcript\" language=\"javascript\">");
+      writer.WriteLine("<script type=\"text/javascript\" language=\"javascript\">");
       writer.WriteLine("  window.onunload = function(){};");
       writer.WriteLine("</script>");
       writer.WriteLine("</html>");
