@@ -124,7 +124,7 @@ namespace TelbeVo
             imgpath = AlfaRunTimeEnv.GetGalleryIconFullPath("skype_offline", AlfaIconType.Unknown);
             imgSkype_presence.Attributes["presence_offline"] = imgpath;
             imgpath = AlfaRunTimeEnv.GetGalleryIconFullPath("skype_idle", AlfaIconType.Unknown);
-            imgSkype_presence.Attributes["presence_ídle"] = imgpath;
+            imgSkype_presence.Attributes["presence_idle"] = imgpath;
             imgpath = AlfaRunTimeEnv.GetGalleryIconFullPath("skype_idlebusy", AlfaIconType.Unknown);
             imgSkype_presence.Attributes["presence_idlebusy"] = imgpath;
             imgpath = AlfaRunTimeEnv.GetGalleryIconFullPath("skype_idleonline", AlfaIconType.Unknown);
