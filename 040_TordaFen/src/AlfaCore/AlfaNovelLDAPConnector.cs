@@ -170,7 +170,9 @@ namespace AlfaCore
                 return null;
             }
             string[] attributesToSearchFor = _connector.ClassMapping.GetMappingExternalNames().GetAsArray();
-            List<LdapEntry> entries = Search(_connDef.BaseDN, LdapConnection.ScopeSub, aCondition, attributesToSearchFor, _connector.Source.RecordsDefaultMaxCount);
+            string strFilter = _connector.GetExternalObjectSearchFilter(aCondition);
+            strFilter = _connector.ReplaceSpecialCharacters(strFilter);
+            List<LdapEntry> entries = Search(_connDef.BaseDN, LdapConnection.ScopeSub, strFilter, attributesToSearchFor, _connector.Source.RecordsDefaultMaxCount);
             if (entries.Count == 0)
             {
                 return null;
