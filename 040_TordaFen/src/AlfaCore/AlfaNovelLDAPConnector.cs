@@ -84,7 +84,7 @@ namespace AlfaCore
             }
             catch (Exception exc)
             {
-                LdapConn = null;
+                CloseConnection();
                 LogHelper.WriteError(LogSubjects.General, "Open Novell LDAP Connection", exc);
                 throw;
             }
@@ -299,10 +299,19 @@ namespace AlfaCore
         {
             Uri uri = new Uri(url);
             int port = uri.IsDefaultPort || uri.Port <= 0 ? (bSsl ? DefaultSslPort : DefaultPort) : uri.Port;
+            CloseConnection();
             LdapConnection conn = new LdapConnection();
-            conn.SecureSocketLayer = bSsl;
-            conn.Connect(uri.Host, port);
-            conn.Bind(aUserName, aPassword);
+            try
+            {
+                conn.SecureSocketLayer = bSsl;
+                conn.Connect(uri.Host, port);
+                conn.Bind(aUserName, aPassword);
+            }
+            catch
+            {
+                conn.Dispose();
+                throw;
+            }
             LdapConn = conn;
         }
 
