@@ -845,6 +845,7 @@ namespace AlfaCore
                 // written with its Name.
                 if (downloadOk)
                 {
+                    ms.Position = 0;
                     using (AlfaBuffer buf = new AlfaBuffer(ms))
                     {
                         instWriter.PutBlobFieldAsReference(2, buf);
