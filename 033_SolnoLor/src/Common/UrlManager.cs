@@ -455,7 +455,7 @@ namespace SolnoLor.Common
 
         }
 
-        private static long lastPageIdTicks;
+        private static long _lastPageIdTicks;
 
         /// <summary>
         /// The page id is a hex UTC tick stamp, raised by one when needed so that no two ids made
@@ -467,10 +467,10 @@ namespace SolnoLor.Common
             long last, next;
             do
             {
-                last = Interlocked.Read(ref lastPageIdTicks);
+                last = Interlocked.Read(ref _lastPageIdTicks);
                 next = ticks > last ? ticks : last + 1;
             }
-            while (Interlocked.CompareExchange(ref lastPageIdTicks, next, last) != last);
+            while (Interlocked.CompareExchange(ref _lastPageIdTicks, next, last) != last);
             return next.ToString("X", CultureInfo.InvariantCulture);
         }
 
