@@ -381,8 +381,8 @@ namespace SolnoLor
         /// <summary>
         /// A missing sender header, no files or a missing _cmd header ends silently. An unknown
         /// designer throws, and HandleException reports it. Only the first file is read, except for
-        /// CmMergeFromFiles, which merges every uploaded file. An unknown
-        /// command still refreshes the designer without any action.
+        /// CmMergeFromFiles, which merges every uploaded file. An unknown command still refreshes
+        /// the designer without any action.
         /// </summary>
         public override void UploadFiles()
         {
