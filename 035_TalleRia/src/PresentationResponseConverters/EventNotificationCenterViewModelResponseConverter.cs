@@ -90,8 +90,8 @@ public class EventNotificationCenterViewModelResponseConverter : IPresentationMo
             {
                 continue;
             }
-            // The view name comes from the first item only, and every later item is rendered with
-            // that same view.
+            // The view name comes from the first non-null item only, and every later item is
+            // rendered with that same view.
             viewName ??= _controlViewNameFactory.GetControlViewName(presListItem);
             if (presListItem != null)
             {
