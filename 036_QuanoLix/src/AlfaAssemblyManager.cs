@@ -51,8 +51,8 @@ namespace QuanoLix
 
 		public AlfaAssemblyManager()
 		{
-			// Only the first instance hooks AssemblyResolve; later instances share the same static
-			// domain and do not add another handler.
+			// Only one instance at a time hooks AssemblyResolve; later instances share the same
+			// static domain and do not add another handler.
 			if (RunningDomain == null)
 			{
 				RunningDomain = AppDomain.CurrentDomain;
