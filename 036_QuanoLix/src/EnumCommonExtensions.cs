@@ -192,7 +192,7 @@ namespace QuanoLix
                 return (T)Enum.Parse(typeof(T), description);
             }
 
-            //If the description wasn't found, returns the result of default(T)
+            //If neither a description nor a name matched, returns the result of default(T)
             return default(T);
         }
 
