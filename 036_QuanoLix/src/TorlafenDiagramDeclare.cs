@@ -337,7 +337,7 @@ namespace QuanoLix
               className       == tmpArr[2] &&
               tmpType      == tmpArr[3])
           {
-            // As with the instance comparison, a V2 string matches only a BackPropertyBased group;
+            // Unlike the instance comparison, a V2 string matches only a BackPropertyBased group;
             // any other group type makes this return false.
             if (groupType == NodeGroupType.BackPropertyBased && backProperty == tmpArr[4])
               return true;
