@@ -791,8 +791,7 @@ namespace QuanoLix
                 }
                 catch (ArgumentException exception)
                 {
-                    // An ArgumentException from Save is logged and then rethrown to the
-                    // caller.
+                    // An ArgumentException from Save is logged and then rethrown to the caller.
                     LogHelper.WriteDebug(LogSubjects.System, $"Zip Exception: {exception.Message}");
                     if (!string.IsNullOrWhiteSpace(exception.StackTrace))
                     {
