@@ -653,7 +653,7 @@ namespace AlfaCore
                 AlfaEnum oEnum = ms.EnumManager.Enums[i];
 
                 // The enum author is upper-cased with a null-safe call, so a null author is
-                // skipped; the creator below is checked first.
+                // skipped, as a null creator is below.
                 string sUserName = oEnum.TechInfo.TechAuthor?.ToUpper();
                 if (string.IsNullOrEmpty(sUserName) == false)
                 {
