@@ -24,7 +24,7 @@ namespace WebClient.Tests
 
         public ViewToStringRendererMendTests(WebHostTests.NoRepositoryHost host) => _host = host;
 
-        private class NoActionContext : IActionContextAccessor
+        private class NoActionContextAccessor : IActionContextAccessor
         {
             public ActionContext ActionContext { get; set; }
         }
@@ -38,7 +38,7 @@ namespace WebClient.Tests
 
         internal static ViewToStringRenderer Renderer(IServiceScope scope) => new ViewToStringRenderer(
             scope.ServiceProvider.GetRequiredService<IRazorViewEngine>(),
-            new NoActionContext(),
+            new NoActionContextAccessor(),
             scope.ServiceProvider.GetRequiredService<ITempDataProvider>(),
             scope.ServiceProvider.GetRequiredService<IModelMetadataProvider>());
 
