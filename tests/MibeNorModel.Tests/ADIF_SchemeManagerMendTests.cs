@@ -12,7 +12,7 @@ namespace MibeNorModel.Tests;
 public class ADIF_SchemeManagerMendTests
 {
     [Fact]
-    public void SchemesAreWrittenToAFile()
+    public void WritingSchemesToAFileGivesAWellFormedDocument()
     {
         string file = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".xml");
         try

@@ -13,7 +13,7 @@ namespace MibeNorModel.Tests;
 public class AlfaDataSetRowAccessorCompilerWrapperMendTests
 {
     [Fact]
-    public void FilterOnReferenceArrayColumnIsApplied()
+    public void FilterOnAReferenceArrayColumnLeavesOutARowWithoutTheText()
     {
         AlfaDataSet ds = new AlfaDataSet();
         ds.AddColumn("OWNERS", AlfaValueType.ReferenceArray);
