@@ -765,9 +765,8 @@ namespace Briritor.Extensions.Core
                 {
                     // Cells are compared by text. Since the ordinals are themselves strings, each
                     // cell is replaced only once so a later value such as "1" does not rewrite it.
-                    if (aDs.Rows[i][columnIndex].Datum != null && aDs.Rows[i][columnIndex].Datum.ToString() == item.ColumnValueString && !replacedCells.Contains(Tuple.Create(i, columnIndex)))
+                    if (aDs.Rows[i][columnIndex].Datum != null && aDs.Rows[i][columnIndex].Datum.ToString() == item.ColumnValueString && replacedCells.Add(Tuple.Create(i, columnIndex)))
                     {
-                        replacedCells.Add(Tuple.Create(i, columnIndex));
                         aDs.Rows[i].Values[columnIndex].Set(item.ColumnValueNumeric);
                     }
 
