@@ -151,11 +151,7 @@ namespace Briritor.Extensions.Core
 
             DefaultFormat = xls1.GetDefaultFormat;
 
-            if (_serviceGraphics == null)
-            {
-                _serviceImage = new Bitmap(100, 100);
-                _serviceGraphics = Graphics.FromImage(_serviceImage);
-            }
+            Initialize();
 
             // With two sheets the first column is hidden, because it holds the object ids.
             if (numberOfSheets == 2)
@@ -1863,11 +1859,7 @@ namespace Briritor.Extensions.Core
 
             DefaultFormat = xls1.GetDefaultFormat;
 
-            if (_serviceGraphics == null)
-            {
-                _serviceImage = new Bitmap(100, 100);
-                _serviceGraphics = Graphics.FromImage(_serviceImage);
-            }
+            Initialize();
 
             if (_renderSettings.ExportType == AlfaExportType.Html)
             {
