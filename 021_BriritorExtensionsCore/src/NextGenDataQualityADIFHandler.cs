@@ -380,7 +380,7 @@ namespace Briritor.Extensions.Core
             {
                 // Group, rules and relations are created in one transaction; it is committed
                 // in finally only when every step succeeds.
-                UpdateInMemoryTransaction(true);
+                base.Cntx.StartTransaction();
 
                 // Create Group
                 QuanoLix.AlfaReference anGrpRef = CreateDQGroup(aTableName);
@@ -474,14 +474,6 @@ namespace Briritor.Extensions.Core
                 base.Cntx.ModelSource.AddRelation(anGrpRef, "DataQualityRules", item);
 
             });
-        }
-
-        private void UpdateInMemoryTransaction(bool bStart)
-        {
-            if(bStart) 
-            { base.Cntx.StartTransaction(); }
-            else { base.Cntx.EndTransaction(true); }
-            
         }
 
 
