@@ -876,19 +876,7 @@ namespace Briritor.Extensions.JIRAIntegration.Managers
             {
                 try
                 {
-                    // The check and the store run under one lock, so only one pool is built for
-                    // each connection.
-                    lock (_projectManagersPoolForDataConnections)
-                    {
-                        if (!_projectManagersPoolForDataConnections.ContainsKey(item.DataConnectionName))
-                        {
-                            ConcurrentQueue<JiraProjectManager> queue = CreateProjectManagersForDataConnection(item.DataConnectionName);
-
-                            _projectManagersPoolForDataConnections[item.DataConnectionName] = queue;
-                        }
-                    }
-
-                    ConcurrentQueue<JiraProjectManager> projectMgrsInDataConnectionQueue = _projectManagersPoolForDataConnections[item.DataConnectionName];
+                    ConcurrentQueue<JiraProjectManager> projectMgrsInDataConnectionQueue = GetManagersPool(_projectManagersPoolForDataConnections, item.DataConnectionName, CreateProjectManagersForDataConnection);
 
                     JiraProjectManager projectManager;
 
@@ -939,7 +927,7 @@ namespace Briritor.Extensions.JIRAIntegration.Managers
             {
                 try
                 {
-                    ConcurrentQueue<IssueManager> issueMgrsInDataConnectionQueue = GetIssueManagersPool(item.DataConnectionName);
+                    ConcurrentQueue<IssueManager> issueMgrsInDataConnectionQueue = GetManagersPool(_issueManagersPoolForDataConnections, item.DataConnectionName, CreateIssueManagersForDataConnection);
 
                     IssueManager issueMgr;
 
@@ -985,7 +973,7 @@ namespace Briritor.Extensions.JIRAIntegration.Managers
 
                 try
                 {
-                    ConcurrentQueue<IssueManager> issueMgrsInDataConnectionQueue = GetIssueManagersPool(issue.DataConnectionName);
+                    ConcurrentQueue<IssueManager> issueMgrsInDataConnectionQueue = GetManagersPool(_issueManagersPoolForDataConnections, issue.DataConnectionName, CreateIssueManagersForDataConnection);
 
                     if (!issueMgrsInDataConnectionQueue.TryDequeue(out issueMgr))
                     {
@@ -1189,7 +1177,7 @@ namespace Briritor.Extensions.JIRAIntegration.Managers
 
                 try
                 {
-                    ConcurrentQueue<IssueManager> issueMgrsInDataConnectionQueue = GetIssueManagersPool(bulkIssue.DataConnectionName);
+                    ConcurrentQueue<IssueManager> issueMgrsInDataConnectionQueue = GetManagersPool(_issueManagersPoolForDataConnections, bulkIssue.DataConnectionName, CreateIssueManagersForDataConnection);
 
                     if (!issueMgrsInDataConnectionQueue.TryDequeue(out issueMgr))
                     {
@@ -1558,7 +1546,7 @@ namespace Briritor.Extensions.JIRAIntegration.Managers
 
                 try
                 {
-                    ConcurrentQueue<IssueManager> issueMgrsInDataConnectionQueue = GetIssueManagersPool(issue.DataConnectionName);
+                    ConcurrentQueue<IssueManager> issueMgrsInDataConnectionQueue = GetManagersPool(_issueManagersPoolForDataConnections, issue.DataConnectionName, CreateIssueManagersForDataConnection);
 
                     if (!issueMgrsInDataConnectionQueue.TryDequeue(out issueMgr))
                     {
@@ -1600,19 +1588,19 @@ namespace Briritor.Extensions.JIRAIntegration.Managers
         }
 
         /// <summary>
-        /// The pool of issue managers of a data connection. The check and the store run under one
-        /// lock, so only one pool is built for each connection.
+        /// The pool of managers of a data connection. The check and the store run under one lock,
+        /// so only one pool is built for each connection.
         /// </summary>
-        private ConcurrentQueue<IssueManager> GetIssueManagersPool(string dataConnectionName)
+        private static ConcurrentQueue<T> GetManagersPool<T>(ConcurrentDictionary<string, ConcurrentQueue<T>> pools, string dataConnectionName, Func<string, ConcurrentQueue<T>> createPool)
         {
-            lock (_issueManagersPoolForDataConnections)
+            lock (pools)
             {
-                if (!_issueManagersPoolForDataConnections.ContainsKey(dataConnectionName))
+                if (!pools.ContainsKey(dataConnectionName))
                 {
-                    _issueManagersPoolForDataConnections[dataConnectionName] = CreateIssueManagersForDataConnection(dataConnectionName);
+                    pools[dataConnectionName] = createPool(dataConnectionName);
                 }
 
-                return _issueManagersPoolForDataConnections[dataConnectionName];
+                return pools[dataConnectionName];
             }
         }
 
