@@ -299,8 +299,7 @@ namespace Briritor.Extensions.JIRAIntegration.UIHandlers
 				{
 					// Prefers the entry without custom type; otherwise ignores the custom type, so more
 					// than one configured array entry with the same item type makes SingleOrDefault throw.
-					return DataTypes.SingleOrDefault(dt => dt.JiraTypeName.Equals(jiraType) && dt.JiraArrayItem.Equals(jiraArrayItem) && dt.JiraCustomTypeName == string.Empty)
-						?? DataTypes.SingleOrDefault(dt => dt.JiraTypeName.Equals(jiraType) && dt.JiraArrayItem.Equals(jiraArrayItem));
+					return SingleDataTypePreferringNoCustomType(dt => dt.JiraTypeName.Equals(jiraType) && dt.JiraArrayItem.Equals(jiraArrayItem));
 				}
 
 				//Match only where Custom type is empty.
@@ -312,13 +311,21 @@ namespace Briritor.Extensions.JIRAIntegration.UIHandlers
 			//Match only custom type is defined, and arrays.
 			if (jiraType.ToLowerInvariant().Equals("array"))
 			{
-				return DataTypes.SingleOrDefault(dt => dt.JiraTypeName.Equals(jiraType) && dt.JiraArrayItem.Equals(jiraArrayItem) && dt.JiraCustomTypeName == string.Empty)
-					?? DataTypes.SingleOrDefault(dt => dt.JiraTypeName.Equals(jiraType) && dt.JiraArrayItem.Equals(jiraArrayItem));
+				return SingleDataTypePreferringNoCustomType(dt => dt.JiraTypeName.Equals(jiraType) && dt.JiraArrayItem.Equals(jiraArrayItem));
 			}
 
 			//No custom type defined, match only type.
-			return DataTypes.SingleOrDefault(dt => dt.JiraTypeName.Equals(jiraType) && dt.JiraCustomTypeName == string.Empty)
-				?? DataTypes.SingleOrDefault(dt => dt.JiraTypeName.Equals(jiraType));
+			return SingleDataTypePreferringNoCustomType(dt => dt.JiraTypeName.Equals(jiraType));
+		}
+
+		/// <summary>
+		/// The single matching entry without custom type, or else the single matching entry of any
+		/// custom type; SingleOrDefault throws when more than one entry matches at either step.
+		/// </summary>
+		private DefinedJiraDataType SingleDataTypePreferringNoCustomType(Func<DefinedJiraDataType, bool> match)
+		{
+			return DataTypes.SingleOrDefault(dt => match(dt) && dt.JiraCustomTypeName == string.Empty)
+				?? DataTypes.SingleOrDefault(match);
 		}
 
 		public DataTypeIdentifierType GetIdentifierTypeValueForDataType(string dataTypeName)
