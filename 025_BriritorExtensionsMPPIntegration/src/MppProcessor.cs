@@ -133,8 +133,12 @@ namespace Briritor.Extensions.MPPIntegration
 
                     // Files already in the given list are skipped, so only new sub-files are
                     // reported.
-                    if (!string.IsNullOrWhiteSpace(sMppFileName) && !lstFileNames.Contains(this.GetFileName(sMppFileName)))
-                        yield return this.GetFileName(sMppFileName);
+                    if (!string.IsNullOrWhiteSpace(sMppFileName))
+                    {
+                        string sMppShortName = this.GetFileName(sMppFileName);
+                        if (!lstFileNames.Contains(sMppShortName))
+                            yield return sMppShortName;
+                    }
                 }
 
                 if (oTskItem.Children.Count > 0)
