@@ -183,15 +183,13 @@ namespace Briritor.Extensions.MPPIntegration.UIHandlers
             var sParentalIdentifier = oUserSelection.SelectedMppMapDetails.AdditionalExportInfo.MppCustomFieldName;
 
             var oFiles = PopulateFileArray(aView);
-            string sFileAlias = string.Empty;
 
             // The structures of all selected files are combined, so every file decides what
             // counts as duplicated, moved or deleted.
             var oMppStructure = new Dictionary<AlfaReference, List<AlfaReference>>();
             oFiles.ForEach(item =>
             {
-                sFileAlias = item.PhysFilePath;
-                foreach (var kvStructure in oMppFileProjectProcessor.GetMppStructure(sFileAlias, sParentalIdentifier))
+                foreach (var kvStructure in oMppFileProjectProcessor.GetMppStructure(item.PhysFilePath, sParentalIdentifier))
                 {
                     if (oMppStructure.TryGetValue(kvStructure.Key, out var lstChildren))
                         lstChildren.AddRange(kvStructure.Value);
