@@ -21,11 +21,9 @@ namespace SolnoLor.Controllers.Extensions
                 string ipAddress = HttpContext.Current.Request.UserHostAddress;
                 if (!string.IsNullOrWhiteSpace(ipAddress))
                 {
-                    Counter cnt;
-                    Counter cached = (Counter)HttpContext.Current.Cache[ipAddress];
-                    if (cached != null)
+                    Counter cnt = (Counter)HttpContext.Current.Cache[ipAddress];
+                    if (cnt != null)
                     {
-                        cnt = cached;
                         Interlocked.Increment(ref cnt.CurrentRequests);
                     }
                     else
