@@ -90,10 +90,12 @@ namespace SolnoLor
 					//Checkbox confirm message form event handler
 					case PresentationEventType.CheckboxMessageFormEvent: HandleCheckboxMessageFormEvent(ev); PutEventIntoResponce(ev); return;
 				}
-				// Adding a bookmark checks LoginRequired first. The main toolbar is rebuilt and
-				// replaces the existing one, so the new bookmark shows without a full rescan.
+				// All other events need to check for login
+				if (LoginRequired(null)) return;
+
+				// Adding a bookmark returns before the rescan flag is set. The main toolbar is rebuilt
+				// and replaces the existing one, so the new bookmark shows without a full rescan.
 				if (ev.Type == PresentationEventType.Add) {
-					if (LoginRequired(null)) return;
 					// When Bookmarks are added, location is set in method BkmLocation
 					CreateBookmark(ev);
 
@@ -104,8 +106,6 @@ namespace SolnoLor
 
 					return;
 				}
-				// All other events need to check for login
-				if (LoginRequired(null)) return;
 
 				// No rescan for polling requests
 				bCheckWidespreadChanges = ev.Type != PresentationEventType.WebPolling;
