@@ -142,8 +142,6 @@ namespace SolnoLor.Common
         #region web handler stuff
         protected delegate void AsyncProcessorDelegate(HttpContext context);
 
-        private AsyncProcessorDelegate _delegate;
-
         private void UploadFileToCustomer(HttpContext context)
         {
             string uploadToken = GetFileId(context.Request.Url);
