@@ -406,13 +406,9 @@ namespace SolnoLor.Common
                 string pname = q.Keys[i];
                 if (pname != UrlManager.ParamKeys.NoCache)
                 {
-                    string val = "";
-                    // The back URL is decoded on parsing; encoding it again keeps its own query
-                    // from merging into the outer one.
-                    if (bEncodeBackUrl && pname == UrlManager.ParamKeys.BackUrl)
-                        val = HttpUtility.UrlEncode(q[pname]);
-                    else
-                        val = HttpUtility.UrlEncode(q[pname]);
+                    // Every value, the back URL included, is decoded on parsing; encoding it again
+                    // keeps a nested query from merging into the outer one.
+                    string val = HttpUtility.UrlEncode(q[pname]);
                     pp.AddParam(pname, val);
                 }
             }
@@ -436,11 +432,7 @@ namespace SolnoLor.Common
             for (int i = 0; i < q.Count; i++)
             {
                 string pname = q.Keys[i];
-                string val = "";
-                if (bEncodeBackUrl && pname == UrlManager.ParamKeys.BackUrl)
-                    val = HttpUtility.UrlEncode(q[pname]);
-                else
-                    val = HttpUtility.UrlEncode(q[pname]);
+                string val = HttpUtility.UrlEncode(q[pname]);
                 if (pname == UrlManager.ParamKeys.ShowSideBar)
                 {
                     bHas = true;
