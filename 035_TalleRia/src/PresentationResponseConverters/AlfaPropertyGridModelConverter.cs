@@ -243,10 +243,6 @@ namespace TalleRia.PresentationResponseConverters
                         .Select(el => (el + valueOffset).ToString())
                         .ToArray();
 
-                    var selectedValue = selectedIdx
-                        .Select(el => (el + valueOffset).ToString())
-                        .ToArray();
-
                     var ddbModelIcons = new DxDropDownBoxClientModel
                     {
                         AcceptCustomValue = false,
@@ -257,7 +253,7 @@ namespace TalleRia.PresentationResponseConverters
                             SelectedItemKeys = selectedKey,
                             ShowSelectionControls = false,
                         },
-                        Value = selectedValue,
+                        Value = selectedKey,
                         SelectedValueOffset = valueOffset,
                     };
 
