@@ -93,17 +93,14 @@ public class EventNotificationCenterViewModelResponseConverter : IPresentationMo
             // The view name comes from the first non-null item only, and every later item is
             // rendered with that same view.
             viewName ??= _controlViewNameFactory.GetControlViewName(presListItem);
-            if (presListItem != null)
-            {
-                UpdateIconSource(presListItem.MarkAsReadIcon);
-                UpdateIconSource(presListItem.UnReadIcon);
-                UpdateIconSource(presListItem.CaptionBadgeIcon);
-                UpdateIconSource(presListItem.NotificationIcon);
+            UpdateIconSource(presListItem.MarkAsReadIcon);
+            UpdateIconSource(presListItem.UnReadIcon);
+            UpdateIconSource(presListItem.CaptionBadgeIcon);
+            UpdateIconSource(presListItem.NotificationIcon);
 
-                foreach (var act in presListItem.Actions ?? Array.Empty<EventNotificationActionModelBase>())
-                {
-                    UpdateIconSource(act.Icon);
-                }
+            foreach (var act in presListItem.Actions ?? Array.Empty<EventNotificationActionModelBase>())
+            {
+                UpdateIconSource(act.Icon);
             }
             // The item's icon sources are rewritten before rendering, so the HTML template sees
             // the final URLs.
