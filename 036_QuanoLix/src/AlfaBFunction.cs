@@ -242,15 +242,10 @@ namespace QuanoLix
                     }
                 }
 
-                // This second chain runs after the first, so "UsageType" is parsed again here
-                // and falls back to Viewer on a bad value.
+                // This second chain runs after the first; "UsageType" is read only by the first,
+                // which falls back to Viewer on a bad value.
                 if (reader.Name == XmlConstants.Icon)
                     icon = reader.Value;
-                else if (reader.Name == "UsageType")
-                {
-                    if (!Enum.TryParse(reader.Value, out usageType))
-                        usageType = FunctionUsageType.Viewer;
-                }
                 else if (reader.Name == "FunctionType")
                     funType = (BusinessFunctionType)Enum.Parse(typeof(BusinessFunctionType), reader.Value);
                 else if (reader.Name == "ValidateAccess")
