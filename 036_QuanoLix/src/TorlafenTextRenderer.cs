@@ -30,37 +30,20 @@ namespace QuanoLix
             {
                 // AsyncLocal values do not flow back to the caller, so a new async flow can see a
                 // non-null holder with a null Value and must build its own surface.
-                if (mGraphics == null || mGraphics.Value == null)
+                if (mGraphics.Value == null)
                 {
-                    try
-                    {
-                        // The bitmap only supplies a device for measuring, so its 10x10 size does
-                        // not limit the text size measured.
-                        mBitmap.Value = new Bitmap(10, 10);
+                    // The bitmap only supplies a device for measuring, so its 10x10 size does
+                    // not limit the text size measured.
+                    mBitmap.Value = new Bitmap(10, 10);
 
-                        var graphics = Graphics.FromImage(mBitmap.Value);
-                        graphics.SmoothingMode = SmoothingMode.HighQuality;
-                        // Single-bit-per-pixel hinting is used here, while TextMeasuring uses
-                        // ClearType, so the two classes can report slightly different widths for
-                        // the same text.
-                        graphics.TextRenderingHint = TextRenderingHint.SingleBitPerPixel;
+                    var graphics = Graphics.FromImage(mBitmap.Value);
+                    graphics.SmoothingMode = SmoothingMode.HighQuality;
+                    // Single-bit-per-pixel hinting is used here, while TextMeasuring uses
+                    // ClearType, so the two classes can report slightly different widths for
+                    // the same text.
+                    graphics.TextRenderingHint = TextRenderingHint.SingleBitPerPixel;
 
-                        if (mGraphics == null)
-                        {
-                            mGraphics = new AsyncLocal<Graphics>()
-                            {
-                                Value = graphics
-                            };
-                        }
-                        else
-                        {
-                            mGraphics.Value = graphics;
-                        }
-                    }
-                    catch
-                    {
-                        throw;
-                    }
+                    mGraphics.Value = graphics;
                 }
 
                 return mGraphics.Value;
