@@ -35,10 +35,8 @@ namespace AlfaCore.AlfaBinaryExport
 		{
 			// The stream stays open for the lifetime of the image, as GDI+ requires.
 			MemoryStream sPic = new MemoryStream(aBitmapBytes);
-			{
-				image = Image.FromStream(sPic);
-				imgSize = image.Size;
-			}
+			image = Image.FromStream(sPic);
+			imgSize = image.Size;
 		}
 		public PictureInfo(Image anImg)
 		{
