@@ -776,7 +776,6 @@ namespace AlfaCore
 			string sql = GetTableCreateSqlQuery(aTable);
 			ExecuteSql(sql);
 
-			sql = "";
 			int iCount = aTable.IndicesCount();
 			for (int i = 0; i < iCount; i++)
 			{
@@ -789,11 +788,8 @@ namespace AlfaCore
 					sql = GetIndexCreateSqlQuery(anIndex, aTable);
 					if (sql != "")
 						ExecuteSql(sql);
-					sql = "";
 				}
 			}
-			if (sql != "")
-				ExecuteSql(sql);
 		}
 
         /// <summary>
