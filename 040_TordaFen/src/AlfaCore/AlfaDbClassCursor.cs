@@ -145,9 +145,7 @@ public class AlfaDbClassCursor
     int cntRead = 0;
     int iBase = 0;
 
-    AlfaDbReader rdr = db.CreateReader();
-
-    try
+    using (AlfaDbReader rdr = db.CreateReader())
     {
     while (iBase < iRefs.Count)
     {
@@ -215,10 +213,6 @@ public class AlfaDbClassCursor
         rdr.Close();
       }
     }
-    }
-    finally
-    {
-      rdr.Dispose();
     }
 
     // Relations for all chunks are read in one call after every record has been loaded.
