@@ -90,7 +90,6 @@ namespace AlfaCore
             {
                 // Cleared so that later calls never work with a half-opened connection.
                 CloseConnection();
-                LdapConn = null;
                 LogHelper.WriteError(LogSubjects.General, "Open LDAPV3 Connection", exc);
                 throw exc;
             }
