@@ -79,10 +79,10 @@ namespace ITPlanSolution
         AlfaDataSet ds = Cntx.ModelSource.GetDataSet(usersSql);
 
         // Inserts an empty row at the top so that no user can be chosen.
-        AlfaDataSetRow row = ds.InsertRow(0);
+        ds.InsertRow(0);
 
         string user = Cntx.ModelSource.User.Name;
-        row = ds.FindRowByValue("USER_NAME", user);
+        AlfaDataSetRow row = ds.FindRowByValue("USER_NAME", user);
         if (row != null)
         {
           row.IsSelected = true;
