@@ -71,12 +71,12 @@ public class VMND_MeasuresOverlapReport : AlfaExecutable {
             // values start in every row.
             int objsCount = ds1.Columns.Count;
             for (int i = 0; i < ds1.Count; i++){
-                if (ds1[i].Reference.Equals(anObject.BaseReference) 
-                    || ds1.GetReference(i, "VMObjective.REFSTR").Equals(anObject.BaseReference)){
-                    ds1[i].RowInfo = boldInfo;
-                }
                 // Objective rows carry the objective in its own column; value node rows leave it empty.
                 var objRef = ds1.GetReference(i, "VMObjective.REFSTR");
+                if (ds1[i].Reference.Equals(anObject.BaseReference) 
+                    || objRef.Equals(anObject.BaseReference)){
+                    ds1[i].RowInfo = boldInfo;
+                }
                 var rowRef = objRef.IsEmpty ? ds1[i].Reference : objRef;
                 AlfaRefArray mts = Cntx.GetRefArrayValue(rowRef,
                     "MeasureTypes");
