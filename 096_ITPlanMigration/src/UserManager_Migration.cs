@@ -44,8 +44,8 @@ namespace ITPlanMigration
                             if (!string.IsNullOrEmpty(obj_name))
                             {
                                 var bf = Cntx.ModelSource.ViewManager.BusinessFunctions.FindByName(obj_name);
-                                var (isBF, bDataWorkbench) = GetBFWorkbenchData(bf);
-                                if (isBF && !string.IsNullOrEmpty(bDataWorkbench))
+                                string bDataWorkbench = GetBFWorkbenchData(bf);
+                                if (!string.IsNullOrEmpty(bDataWorkbench))
                                 {
                                     link.AppLinkDestination = GPAppLinkType.Report;
                                     // The link now names the workbench instead of the business
@@ -83,9 +83,9 @@ namespace ITPlanMigration
                     foreach (ProfileMenuItem m in m1.Items)
                     {
                         var bFun = Cntx.ModelSource.ViewManager.GetBusinessFunctionDef(m.Target);
-                        var (isBF, bDataWorkbench) = GetBFWorkbenchData(bFun);
+                        string bDataWorkbench = GetBFWorkbenchData(bFun);
 
-                        if (isBF && !string.IsNullOrEmpty(bDataWorkbench))
+                        if (!string.IsNullOrEmpty(bDataWorkbench))
                         {
                             // Convert this profile item from BFunction to DataWorkbench
                             m.TargetType = AlfaViewType.DataWorkbench;
@@ -116,19 +116,16 @@ namespace ITPlanMigration
         }
 
         /// <summary>
-        /// Returns isBF true for every GWTemplate function, but a workbench name only when it has
-        /// exactly one item of the form "DataWorkbench:name"; e.g. "DataWorkbench:Costs" gives
-        /// "Costs", anything else gives an empty name. Null or other function types give (false,
-        /// "").
+        /// Returns the workbench name of a GWTemplate function only when it has exactly one item
+        /// of the form "DataWorkbench:name"; e.g. "DataWorkbench:Costs" gives "Costs", anything
+        /// else gives an empty name. Null or other function types give "".
         /// </summary>
-        private (bool, string) GetBFWorkbenchData(AlfaBFunction aFun)
+        private string GetBFWorkbenchData(AlfaBFunction aFun)
         {
-            bool isBF = false;
             string bDataWorkbench = "";
 
             if (aFun != null && aFun.FunctionType == BusinessFunctionType.Standard)
             {
-                isBF = true;
                 if (aFun.Items.Count == 1)
                 {
                     AlfaStrArray arr = new AlfaStrArray(aFun.Items[0], ':');
@@ -139,7 +136,7 @@ namespace ITPlanMigration
                 }
             }
 
-            return (isBF, bDataWorkbench);
+            return bDataWorkbench;
         }
 
         #endregion
