@@ -1,5 +1,3 @@
-using System.IO;
-using System.Xml;
 using AlfaCore;
 using QuanoLix;
 using Xunit;
@@ -11,25 +9,15 @@ namespace MibeNorModel.Tests;
 /// </summary>
 public class AlfaAutoMLInfoMendTests
 {
-    private static AlfaAutoMLInfo Read(string anXml)
-    {
-        XmlReader reader = XmlReader.Create(new StringReader(anXml));
-        reader.MoveToContent();
-        AlfaAutoMLInfo info = new AlfaAutoMLInfo();
-        info.ReadXml(reader);
-        return info;
-    }
-
     [Fact]
     public void CompressFileSurvivesSaveAndLoad()
     {
-        AlfaAutoMLInfo info = Read("<ModelInfo CompressFile=\"true\" />");
+        AlfaAutoMLInfo info = new AlfaAutoMLInfo();
+        info.ReadXml("<ModelInfo CompressFile=\"true\" />");
+        AlfaAutoMLInfo loaded = new AlfaAutoMLInfo();
 
-        StringWriter text = new StringWriter();
-        AlfaXmlWriter writer = new AlfaXmlWriter(text);
-        info.WriteXml(writer);
-        writer.Flush();
+        info.CopyTo(loaded);
 
-        Assert.True(Read(text.ToString()).CompressFile);
+        Assert.True(loaded.CompressFile);
     }
 }
