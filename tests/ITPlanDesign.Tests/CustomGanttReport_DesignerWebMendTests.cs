@@ -1,13 +1,8 @@
-using System.IO;
-using System.Reflection;
-using System.Xml;
 using AlfaCore;
-using AlfaCore.Design;
 using FenmeTo;
 using PrideRen;
 using QuanoLix;
 using Xunit;
-using ZendeLin.Expand;
 
 namespace ITPlanDesign.Tests
 {
@@ -26,41 +21,19 @@ namespace ITPlanDesign.Tests
         private void OpenDesigner(string aXmlDef)
         {
             AlfaModelSource ms = new AlfaModelSource(true);
-            AlfaViewDef treeViewDef = new AlfaViewDef { Name = "ReportDesigner", CheckRights = false };
-            AlfaView treeView = new AlfaView(ms, treeViewDef, "ReportDesigner") { Globals = new AlfaGlobalVars("View") };
-            AlfaPresentationDesignTree tree = new AlfaPresentationDesignTree(treeView, null);
-            tree.Init();
-            ReportDesigner designer = new ReportDesigner(ms, ExpandModule.Designers.Reports);
-            designer.DesignTree = tree;
-            tree.Designer = designer;
-
             gantt = new AlfaControlDef { Type = "Presentation", SubType = "GanttDiagram" };
             gantt.XmlDef = aXmlDef;
             AlfaViewDef viewDef = new AlfaViewDef();
             viewDef.Controls.Add(gantt);
             AlfaReport report = new AlfaReport("Plan") { ViewDef = viewDef };
-            tree.SelectedNode = new AlfaExplNode { Tag = report };
 
-            editor = new AlfaView(ms, "CustomGanttReport_DesignerWeb") { Globals = treeView.Globals.CreateNext("Editor") };
-            editor.Activator = tree;
+            editor = ReportTreeDesigner.OpenView(ms, report, "CustomGanttReport_DesignerWeb");
             handler = new CustomGanttReport_DesignerWeb();
             handler.SetContext(new AlfaContext(ms));
             handler.OnEnterView(editor);
             Assert.True(editor.ErrorState.IsEmpty, editor.ErrorState.Message);
 
-            // the designer's own tree
-            AlfaView designView = new AlfaView(ms, new AlfaViewDef { Name = "Designer", CheckRights = false }, "Designer") { Globals = editor.Globals };
-            designTree = new AlfaPresentationDesignTree(designView, null);
-            designTree.Init();
-            designTree.Grid = new AlfaPresentationPropertyGrid(ms, null);
-            handler.OnGetExplorerNodes(designTree);
-        }
-
-        private void Paste(AlfaExplNode aNode, string aFragment)
-        {
-            MethodInfo paste = typeof(CustomGanttReport_DesignerWeb).GetMethod("PasteReportObject", BindingFlags.NonPublic | BindingFlags.Instance);
-            using (XmlTextReader reader = new XmlTextReader(new StringReader("<DefFragment>" + aFragment + "</DefFragment>")))
-                paste.Invoke(handler, new object[] { null, reader, aNode });
+            designTree = ReportTreeDesigner.DesignTree(ms, handler, editor);
         }
 
         private AlfaExplNode ReportNode()
@@ -73,7 +46,7 @@ namespace ITPlanDesign.Tests
         {
             OpenDesigner("<GanttReport StartYear=\"2024\" EndYear=\"2026\" />");
 
-            Paste(ReportNode(), "<GanttReport StartYear=\"2031\" EndYear=\"2033\" />");
+            ReportTreeDesigner.Paste(handler, ReportNode(), "<GanttReport StartYear=\"2031\" EndYear=\"2033\" />");
             handler.OnExitView(editor, true);
 
             Assert.Contains("StartYear=\"2031\"", gantt.XmlDef);
@@ -89,7 +62,7 @@ namespace ITPlanDesign.Tests
                     queryNode = node;
             Assert.NotNull(queryNode);
 
-            Paste(queryNode, "<GanttReportConnectionQuery From=\"Predecessor\" To=\"Successor\" />");
+            ReportTreeDesigner.Paste(handler, queryNode, "<GanttReportConnectionQuery From=\"Predecessor\" To=\"Successor\" />");
             handler.OnExitView(editor, true);
 
             Assert.Contains("From=\"Predecessor\"", gantt.XmlDef);

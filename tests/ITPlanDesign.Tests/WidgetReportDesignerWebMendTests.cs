@@ -1,10 +1,8 @@
 using AlfaCore;
-using AlfaCore.Design;
 using FenmeTo;
 using PrideRen;
 using QuanoLix;
 using Xunit;
-using ZendeLin.Expand;
 
 namespace ITPlanDesign.Tests
 {
@@ -17,21 +15,11 @@ namespace ITPlanDesign.Tests
         public void CancellingTheDesignerKeepsTheReportsView()
         {
             AlfaModelSource ms = new AlfaModelSource(true);
-            AlfaViewDef treeViewDef = new AlfaViewDef { Name = "ReportDesigner", CheckRights = false };
-            AlfaView treeView = new AlfaView(ms, treeViewDef, "ReportDesigner") { Globals = new AlfaGlobalVars("View") };
-            AlfaPresentationDesignTree tree = new AlfaPresentationDesignTree(treeView, null);
-            tree.Init();
-            ReportDesigner designer = new ReportDesigner(ms, ExpandModule.Designers.Reports);
-            designer.DesignTree = tree;
-            tree.Designer = designer;
-
             AlfaViewDef viewDef = new AlfaViewDef();
             AlfaCore.Widget.AlfaWidgetManager.AddPresentationObjectDef(viewDef);
             AlfaReport report = new AlfaReport("Widgets") { ViewDef = viewDef };
-            tree.SelectedNode = new AlfaExplNode { Tag = report };
 
-            AlfaView editor = new AlfaView(ms, "WidgetReportDesignerWeb") { Globals = treeView.Globals.CreateNext("Editor") };
-            editor.Activator = tree;
+            AlfaView editor = ReportTreeDesigner.OpenView(ms, report, "WidgetReportDesignerWeb");
             WidgetReportDesignerWeb handler = new WidgetReportDesignerWeb();
             handler.SetContext(new AlfaContext(ms));
             handler.OnEnterView(editor);
