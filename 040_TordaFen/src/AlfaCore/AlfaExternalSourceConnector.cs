@@ -254,7 +254,7 @@ namespace AlfaCore
         }
         /// <summary>
         /// Builds one "prop = value" term per defined key column, for example "NAME = 'Smith'" or
-        /// "ID = 42". Terms are appended with no separator, and the caller wraps them as "(AND
+        /// "ID = 42". Terms are separated by a space, and the caller wraps them as "(AND
         /// ...)". Key values that are neither Int nor String, undefined, or whose column is absent
         /// add nothing.
         /// </summary>
@@ -278,14 +278,14 @@ namespace AlfaCore
                             {
                                 case AlfaValueType.Integer:
                                     string valInt = val.ToString();
-                                    sb.Append(String.Format("{0} = {1}", propName, valInt));
+                                    sb.Append(sb.Length > 0 ? " " : "").Append(String.Format("{0} = {1}", propName, valInt));
                                     break;
                                 case AlfaValueType.String:
                                     string valStr = val.ToString();
                                     // The string value is passed through AlfaSql.GetSqlString
                                     // before being placed inside the quotes.
                                     valStr = AlfaSql.GetSqlString(valStr);
-                                    sb.Append(String.Format("{0} = '{1}'", propName, valStr));
+                                    sb.Append(sb.Length > 0 ? " " : "").Append(String.Format("{0} = '{1}'", propName, valStr));
                                     break;
                                 default:
                                     break;
@@ -303,6 +303,8 @@ namespace AlfaCore
                 return AlfaReference.Empty;
 
             string whereStatement = GetMappingKeyWhereStatement(aDS, anIdx);
+            if (whereStatement == "")
+                return AlfaReference.Empty;
             return FindBriritorInstance(currExtObject.AlfaClass, whereStatement);
             
         }
