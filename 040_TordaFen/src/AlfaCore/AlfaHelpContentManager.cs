@@ -134,6 +134,8 @@ namespace AlfaCore
                 _ms.EndInMemoryTransaction(bSucceeded, false);
             }            
 
+            if (bSucceeded) { ReadFromDatabase(); }
+
             return sProcessMsg;
         }
 
