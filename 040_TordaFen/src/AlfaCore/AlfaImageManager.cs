@@ -106,12 +106,13 @@ namespace AlfaCore
                 {
                     img = Image.FromStream(stream);
                 }
-                finally
+                catch
                 {
-                    // The stream is closed as soon as the image is decoded; System.Drawing may
-                    // need its source stream to stay open for the image's lifetime, so this order
-                    // matters for any image used after loading.
+                    // The stream stays open once the image is decoded, since System.Drawing may
+                    // need its source stream for the image's lifetime; it is closed only when
+                    // decoding fails.
                     stream.Close();
+                    throw;
                 }
                 entry = new AlfaImageManagerEntry(img);
                 entry.DocNodeInfo = dni;
@@ -214,10 +215,10 @@ namespace AlfaCore
                                 {
                                     ftapName = Path.Combine(aRootPath, nodeImage.UrlName);
                                     AlfaIcon icon = ms.IconManager.GetIcon(nodeImage.RequestPathName, QuanoLix.AlfaIconType.Unknown);
-                                    if (icon != null)
+                                    if (icon != null && icon.ImageBuffer != null)
                                     {
-                                        // An icon with no buffer writes no file, yet its name is
-                                        // still returned.
+                                        // Only an icon with a buffer writes a file and returns
+                                        // its name.
                                         SaveImageToFile(ftapName, icon.ImageBuffer);
                                     }
                                     else
@@ -273,10 +274,12 @@ namespace AlfaCore
             if (bytes == null)
                 return;
             FileInfo fileInfo = new FileInfo(aFileName);
-            FileStream binFile = fileInfo.Create();
-            binFile.Write(bytes, 0, bytes.Length);
-            binFile.Flush();
-            binFile.Close();
+            using (FileStream binFile = fileInfo.Create())
+            {
+                binFile.Write(bytes, 0, bytes.Length);
+                binFile.Flush();
+                binFile.Close();
+            }
         }
         #endregion
     }
