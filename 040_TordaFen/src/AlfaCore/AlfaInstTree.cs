@@ -36,7 +36,7 @@ public class AvlInstance : AvlTreeNode
 		{
 			// A weak node's instance can be collected, and then this returns null; callers must
 			// check.
-			if(strongInstance != null)
+			if(weakInstance == null)
 			{
 				return strongInstance;
 			}
@@ -44,7 +44,14 @@ public class AvlInstance : AvlTreeNode
 		}
 		set
 		{
-			weakInstance.Target = value;
+			if(weakInstance == null)
+			{
+				strongInstance = value;
+			}
+			else
+			{
+				weakInstance.Target = value;
+			}
 		}
 	}
 }
