@@ -1286,6 +1286,7 @@ namespace AlfaCore
 
                     aVal.Set(aRef);
                     CheckValueChanged(oOldVal, aVal, aName);
+                    IsDirty = true;
                     return 0;
                 }
                 else
