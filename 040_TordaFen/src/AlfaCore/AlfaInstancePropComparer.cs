@@ -36,17 +36,21 @@ namespace AlfaCore
                 AlfaValue av1 = val1?.GetValue(sortProps[i]);
                 AlfaValue av2 = val2?.GetValue(sortProps[i]);
 
-                // A missing or undefined value on the left always sorts first, even when the right
-                // one is missing too, so two undefined values never compare equal.
-                if (av1 == null || !av1.Defined())
+                // A missing or undefined value sorts before a defined one; two undefined values
+                // compare equal on this property.
+                bool def1 = av1 != null && av1.Defined();
+                bool def2 = av2 != null && av2.Defined();
+                if (!def1 && !def2)
+                    continue;
+                if (!def1)
                     return -1;
-                if (av2 == null || !av2.Defined())
+                if (!def2)
                     return 1;
 
-                // Values of different types are not compared; the left one is always ranked after
-                // the right, so swapping the arguments gives an inconsistent order.
+                // Values of different types are not compared by value; they are ordered by their
+                // type.
                 if (av1.Type != av2.Type)
-                    return 1;
+                    return av1.Type.CompareTo(av2.Type);
 
                 int res = 0;
 
@@ -71,10 +75,9 @@ namespace AlfaCore
                         res = ((AlfaDateTimeValue)av1).Datum.CompareTo(((AlfaDateTimeValue)av2).Datum);
                         break;
 
-                    // Types that have no comparison here always rank the left value after the
-                    // right.
+                    // Types that have no comparison here are treated as equal on this property.
                     default:
-                        res = 1;
+                        res = 0;
                         break;
 
                 }
