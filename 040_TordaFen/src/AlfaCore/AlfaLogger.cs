@@ -11,8 +11,8 @@ public class AlfaLogger
 	{
 		ALL = 0,
 		/// <summary>
-		/// A message is written when its number is at least the configured one; e.g. with INFO (15)
-		/// only INFO and DEBUG pass.
+		/// A message is written when its number is at most the configured one; e.g. with INFO (15)
+		/// ERROR, WARNING and INFO pass. ALL lets every message pass.
 		/// </summary>
 		ERROR = 5,
 		WARNING = 10,
@@ -27,7 +27,7 @@ public class AlfaLogger
 
 	static AlfaLogger() 
 	{
-		// With OFF the writer stays null. OFF (25) is above every message level, so Append never
+		// With OFF the writer stays null. Append writes nothing under OFF, so it never
 		// reaches it.
 		if(AlfaRunTimeEnv.LogMode == AlfaLogger.Mode.OFF)
 		{
@@ -79,7 +79,7 @@ public class AlfaLogger
 		int minMode = (int)AlfaRunTimeEnv.LogMode;
 		int messageMode = (int)mode;  
 		
-		if (messageMode >= minMode) 
+		if (minMode != (int)AlfaLogger.Mode.OFF && (minMode == (int)AlfaLogger.Mode.ALL || messageMode <= minMode)) 
 		{
 			try 
 			{
