@@ -118,8 +118,11 @@ namespace AlfaCore
 		{
 			try
 			{
-				lock(this)
+				lock(LockObject)
 				{
+					if (trackerDB == null)
+						return;
+
 					// The timer is stopped for the whole check and restarted at the end, so a slow
 					// query cannot overlap the next tick. If the query throws, StartTimer is
 					// skipped and polling stops until Start is called again.
@@ -192,13 +195,19 @@ namespace AlfaCore
 			DateTime actionTime = ds.GetDate(0, "CD");
 			string user = ms.User.Name;
 
+			List<AlfaMMChangesEntry> pending;
+			lock (entries)
+			{
+				pending = new List<AlfaMMChangesEntry>(entries);
+			}
+
 			ms.DB.StartTransactionInternal();
 			bool success = false;
 			try
 			{
-				for (int i = 0; i < entries.Count; i++)
+				for (int i = 0; i < pending.Count; i++)
 				{
-					AlfaMMChangesEntry entry = entries[i];
+					AlfaMMChangesEntry entry = pending[i];
 					StringBuilder sb = new StringBuilder();
 					sb.AppendLine("INSERT INTO ALFA_MMCHANGES_LOG");
 					sb.AppendLine("(ACTION_TIME, ACTION, USER_NAME, OBJECT_TYPE, OBJECT_NAME)");
@@ -216,7 +225,12 @@ namespace AlfaCore
 				// cleared only after a commit, so a failed save keeps them for the next attempt.
 				ms.DB.EndTransactionInternal(success);
 				if (success)
-					entries.Clear();
+				{
+					lock (entries)
+					{
+						entries.RemoveRange(0, Math.Min(pending.Count, entries.Count));
+					}
+				}
 			}
 		}
 
