@@ -40,14 +40,14 @@ namespace AlfaCore
 
 			_hhp.Write("[OPTIONS]\r\n" );
 			_hhp.Write("Compatibility=1.1 or later\r\n");
-			// The compiled file, contents, index and default topic names are fixed and do not
-			// follow the namespace, while the files written here do use the namespace.
+			// The compiled file name is fixed and does not follow the namespace, while the
+			// contents, index and default topic names use the namespace like the files written here.
 			_hhp.Write("Compiled file=SITM.chm\r\n");
-			_hhp.Write("Contents file=SITM.hhc\r\n");
+			_hhp.Write("Contents file=" + _namespace + ".hhc\r\n");
 			_hhp.Write("Default Window=MsdnHelp\r\n");
-			_hhp.Write("Default topic=SITM.html\r\n");
+			_hhp.Write("Default topic=" + _namespace + ".html\r\n");
 			_hhp.Write("Display compile progress=No\r\n");
-			_hhp.Write("Index file=SITM.hhk\r\n");
+			_hhp.Write("Index file=" + _namespace + ".hhk\r\n");
 			_hhp.Write("Language=0x407 German (Germany)\r\n");
 			_hhp.Write("\r\n");
 			_hhp.Write("[WINDOWS]\r\n");
@@ -300,7 +300,7 @@ namespace AlfaCore
 			sw.Write("<tr id=\"hdr\"><td class=\"runninghead\">An briritor Documented Class Library</td>\r\n");
 			sw.Write("<td class=\"product\"></td></tr></table></div>\r\n");
 			sw.Write("<div id=\"TitleRow\">\r\n");
-			sw.Write("<h1 class=\"dtH1\">" + aClass.Name + " Property</h1></div></div>\r\n");
+			sw.Write("<h1 class=\"dtH1\">" + aProp.Name + " Property</h1></div></div>\r\n");
 			sw.Write("<div id=\"nstext\"><p></p>\r\n");
 			sw.Write("<div class=\"syntax\">public<a href=\"System.String\">string</a>" + aProp.Name + "</div>\r\n");
 			sw.Write("<p></p>\r\n");
