@@ -50,9 +50,8 @@ namespace AlfaCore
 
 		public override int GetHashCode()
 		{
-			// The hash includes UsingMember, which Equals ignores, so two equal entries with
-			// different members can hash apart in sets and dictionaries.
-			return ToString().GetHashCode();
+			// The hash uses only the type, name and using path, which Equals also compares.
+			return (ObjectType + " - " + ObjectName + "-" + UsingPath).GetHashCode();
 		}
 
 		public override string ToString()
