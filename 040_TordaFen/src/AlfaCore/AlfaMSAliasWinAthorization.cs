@@ -57,10 +57,10 @@ namespace AlfaCore
 
       public bool IsAllowedUser(string domName,string usrName)
       {
-        // No domains configured means every login is admitted, even an empty name and whatever the
-        // top-level AllowAll says.
+        // No domains configured means the top-level AllowAll decides every login, even one with an
+        // empty name.
         if (Domains.Count == 0)
-          return true;
+          return allowAll;
         // Once any domain is configured, a login without both a domain part and a user part is
         // refused.
         if ((domName == "") || (usrName == ""))
@@ -101,6 +101,7 @@ namespace AlfaCore
           // A null resolver keeps the reader from loading external entities or DTDs named in the
           // file.
           reader.XmlResolver = null;
+          reader.ReadToFollowing("Authorization");
           ReadXml(reader);
         }
         finally
@@ -121,6 +122,7 @@ namespace AlfaCore
         {
           reader = new XmlTextReader(new System.IO.StreamReader(fName,System.Text.Encoding.UTF8)); 
           reader.XmlResolver = null;
+          reader.ReadToFollowing("Authorization");
           Domains.Clear();
           ReadXml(reader); 
         }
