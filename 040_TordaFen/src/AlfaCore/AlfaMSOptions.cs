@@ -1130,7 +1130,7 @@ namespace AlfaCore
             string[] parts = aPath.Split(new char[] { '/' }, StringSplitOptions.RemoveEmptyEntries);
             for (int i = 0; i < parts.Length; i++)
             {
-                if ((i != 0) && (i != (parts.Length - 1)))
+                if (i != 0)
                 {
                     retval += "/";
                 }
