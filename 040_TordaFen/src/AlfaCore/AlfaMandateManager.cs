@@ -414,6 +414,9 @@ namespace AlfaCore
 			reference = aRef;
 			name = aName;
 			id = anId;
+			MandateSecurity sec;
+			if(Enum.TryParse<MandateSecurity>(aSecurity, true, out sec))
+				security = sec;
 		}
 		public AlfaMandate(AlfaInstance anInst) 
 		{
