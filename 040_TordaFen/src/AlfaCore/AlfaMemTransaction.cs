@@ -1090,8 +1090,8 @@ namespace AlfaCore
                     previous.changedInstances.Adjoin(changedInstances[i]);
                 }
 
-                // The parent keeps only one saved copy per instance, and this level's copy
-                // replaces it.
+                // The parent keeps only one saved copy per instance, and its own existing copy
+                // is kept as the baseline.
                 for (int i = 0; i < savedInstances.Count; i++)
                 {
                     AlfaInstance anInst = savedInstances[i];
@@ -1099,7 +1099,7 @@ namespace AlfaCore
 
                     AlfaInstance aCopy = previous.savedInstances.Find(aRef);
                     if (aCopy != null)
-                        previous.savedInstances.RemoveObject(aCopy);
+                        continue;
 
                     previous.savedInstances.Add(anInst);
                 }
