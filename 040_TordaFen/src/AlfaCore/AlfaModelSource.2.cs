@@ -114,7 +114,7 @@ namespace AlfaCore
 						{
 							// Removal is waited on synchronously. Only IOException is swallowed;
 							// any other failure ends Clear before the tokens are cleared.
-							uploadDownloadFileStorageProvider.RemoveFileAsync(text2).Wait();
+							uploadDownloadFileStorageProvider.RemoveFileAsync(text2).GetAwaiter().GetResult();
 						}
 						catch (IOException)
 						{
