@@ -806,7 +806,7 @@ namespace AlfaCore
 			bool bAddIntoMemory = true;
 			// Instances of some temporary classes, when the class id is -1, are kept out of the
 			// cache; indicator temp classes are also kept out of the active transaction.
-			if (aClass.Id == -1 && (aClass.Name == "ALFA_VOC_OCCURRENCES_TMP" || aClass.Name == "ALFA_VOCABULARIES_TMP" || aClass.Name != "ALFA_SYS_VOCABULARY_TMP" || bIndicatorTmp))
+			if (aClass.Id == -1 && (aClass.Name == "ALFA_VOC_OCCURRENCES_TMP" || aClass.Name == "ALFA_VOCABULARIES_TMP" || aClass.Name == "ALFA_SYS_VOCABULARY_TMP" || bIndicatorTmp))
 			{
 				bAddIntoMemory = false;
 			}
@@ -988,7 +988,7 @@ namespace AlfaCore
 		/// </summary>
 		public bool IsInstanceReferenced(AlfaReference aRef)
 		{
-			string text = "SELECT * FROM RELATIONS WHERE TOREF = '" + aRef + "'";
+			string text = "SELECT COUNT(*) FROM RELATIONS WHERE TOREF = '" + aRef + "'";
 			if (GetDataSetSql(text)[0].GetInt(0) > 0)
 			{
 				return true;
