@@ -135,7 +135,6 @@ namespace AlfaCore
 							if (iRefs[j].Equals(alfaInstRefArray2[i]))
 							{
 								iRefs[j].Instance = alfaInstRefArray2[i].Instance;
-								break;
 							}
 						}
 					}
@@ -301,6 +300,7 @@ namespace AlfaCore
 			// failure ends it unsuccessful.
 			StartInMemoryTransaction(true);
 			bool flag2 = true;
+			bool success = false;
 			try
 			{
 				for (int i = 0; i < aRefs.Count; i++)
@@ -311,10 +311,11 @@ namespace AlfaCore
 						break;
 					}
 				}
+				success = true;
 			}
 			finally
 			{
-				EndInMemoryTransaction(flag2, false);
+				EndInMemoryTransaction(flag2 && success, false);
 			}
 			return flag2;
 		}
@@ -634,6 +635,10 @@ namespace AlfaCore
 						((AlfaRefArray)alfaArray).Add(((AlfaRefCValue)value2).Datum);
 						continue;
 					}
+					if (alfaArray == null)
+					{
+						continue;
+					}
 					object datum = value2.Datum;
 					if (datum == null)
 					{
@@ -804,6 +809,10 @@ namespace AlfaCore
 							((AlfaRefArray)alfaArray).Add(AlfaReference.Empty);
 						}
 						continue;
+				}
+				if (alfaArray == null)
+				{
+					continue;
 				}
 				object datum = value2.Datum;
 				if (datum == null)
