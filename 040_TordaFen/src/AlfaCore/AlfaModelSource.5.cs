@@ -274,7 +274,7 @@ namespace AlfaCore
 
       AlfaStrArray arr = new AlfaStrArray(imageProps, ',');
 			var imagePart = string.Join(sep, arr.Select(str => GetValue(anInst, str))
-				.Where(val => val.Defined()).Select(val => val.ToTranslatedString()));
+				.Where(val => val != null && val.Defined()).Select(val => val.ToTranslatedString()));
 			
 			return new AlfaRefImage(anInst.Reference, imagePart);
 		}
