@@ -725,25 +725,25 @@ public partial class AlfaModelSource :
                     val = showProp.IsProperty ? prop.MakeValue() : AlfaValue.MakeValue(colType);
                     if (!isNull)
                     {
-                      if (prop.IsEncrypted)
+                      if (prop != null && prop.IsEncrypted)
                         str = QuanoLix.Cryptography.AlfaSymmetricCryptographyManager.DecryptDataFromString(str);
                       val.Set(str);
                     }
-                    if (aClass.EnableInstanceTranslation && prop.IsTranslatable)
+                    if (prop != null && aClass.EnableInstanceTranslation && prop.IsTranslatable)
                     {
                       AlfaTrValue.ReadTranslationsFromRecord(this, val, reader, ref colCnt, true);
                       // Check if we need to re-sort (validation)
-                      if (retDataSet.SortColumns.Contains(prop.Name))
+                      if (retDataSet.SortColumns.Contains(showProp.GetClassName() + "." + showProp.Name))
                         hasUserTranslations = true;
                     }
-                    if (aClass.GetEffectiveHasRichText(prop))
+                    if (prop != null && aClass.GetEffectiveHasRichText(prop))
                     {
                       // Read rich text
                       AlfaTrValue.ReadRichTextTranslationsFromRecord(this, (AlfaTextValue)val,
                         reader, ref colCnt, true, aClass.EnableInstanceTranslation && prop.IsTranslatable);
                       // In this path, rich text on a sort column also forces a re-sort after
                       // reading.
-                      if (retDataSet.SortColumns.Contains(prop.Name))
+                      if (retDataSet.SortColumns.Contains(showProp.GetClassName() + "." + showProp.Name))
                         hasUserTranslations = true;
                     }
                   }
@@ -968,7 +968,10 @@ public partial class AlfaModelSource :
             continue;
           }
           // We won't check for repetitions, because two columns can have the same name
-          retval.CreateColInfo(showProp.Name, i, fractionCol);
+          var subColInfo = retval.CreateColInfo(showProp.Name, i, fractionCol);
+          if (subColInfo != null)
+            subColInfo.QueryProperty = showProp;
+          continue;
         }
 
         string showName = showProp.GetDefaultShowName(this, true);
