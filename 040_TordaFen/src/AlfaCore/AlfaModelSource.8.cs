@@ -141,7 +141,7 @@ namespace AlfaCore
 				var sizeAwareInExpressions = DB.GetSizeAwareInExpressions(refsToLoad);
 				foreach (string inExpression in sizeAwareInExpressions)
 				{
-					String sql = $"SELECT REFSTR,STEREOTYPE FROM {aClass.Name} WHERE REFSTR IN ({inExpression})";
+					String sql = $"SELECT REFSTR,STEREOTYPE FROM {aClass.DBTableName} WHERE REFSTR IN ({inExpression})";
 					AlfaDataSet ds = GetDataSetSql(sql);
 					// Row references are taken from REFSTR so each result row can be keyed back to
 					// its ref.
