@@ -381,7 +381,7 @@ ELSE INSERT INTO {0} (ALFA_WSID, ALFA_USER, ALFA_TR, CREATION_DATE, RP_COUNT) VA
                 {
                     sql = @"BEGIN EXECUTE IMMEDIATE 'MERGE INTO {0} A1 USING (SELECT 1 FROM DUAL) ON (A1.ALFA_WSID = ''{1}'')
 WHEN MATCHED THEN UPDATE SET ALFA_TR = ''{2}'', ALFA_USER = ''{3}'', RP_COUNT = {5} WHERE ALFA_WSID = ''{1}''
-WHEN NOT MATCHED THEN INSERT (ALFA_WSID, ALFA_USER, ALFA_TR, CREATION_DATE, RP_COUNT) VALUES (''{1}'',''{3}'',''{2}'','{4}',{5})'; EXCEPTION WHEN OTHERS THEN    IF SQLCODE != -942 THEN       NULL;    END IF; END;";
+WHEN NOT MATCHED THEN INSERT (ALFA_WSID, ALFA_USER, ALFA_TR, CREATION_DATE, RP_COUNT) VALUES (''{1}'',''{3}'',''{2}'','{4}',{5})'; EXCEPTION WHEN OTHERS THEN    IF SQLCODE != -942 THEN       RAISE;    END IF; END;";
                     sql = System.String.Format(sql, tableName, wsID, tr, user.Replace("'", "''''"), AlfaSql.GetDateTimeSql(System.DateTime.Now, Alias.DatabaseDriver), rp_count);
                 }
 
