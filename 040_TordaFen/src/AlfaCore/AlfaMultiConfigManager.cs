@@ -74,12 +74,14 @@ namespace AlfaCore
         }
 
         /// <summary>
-        /// Only ConfigInfo elements are read; an element with empty Dependencies becomes primary,
-        /// any other becomes secondary, and a later element of the same kind overwrites an earlier
-        /// one.
+        /// PrimaryConfig and SecondaryConfig attributes are read, then ConfigInfo elements; a
+        /// ConfigInfo with empty Dependencies becomes primary, any other becomes secondary, and a
+        /// later element of the same kind overwrites an earlier one.
         /// </summary>
         public void ReadXml(XmlReader xmlReader)
         {
+            this.PrimaryConfig = XmlSerializableUtils.GetString(xmlReader, "PrimaryConfig");
+            this.SecondaryConfig = XmlSerializableUtils.GetString(xmlReader, "SecondaryConfig");
             if (xmlReader.IsEmptyElement) return;
 
             /* Sample of file
@@ -107,8 +109,7 @@ namespace AlfaCore
         }
 
         /// <summary>
-        /// Writes PrimaryConfig and SecondaryConfig as children, not the ConfigInfo shape that
-        /// ReadXml expects.
+        /// Writes PrimaryConfig and SecondaryConfig as attributes, which ReadXml also accepts.
         /// </summary>
         public void WriteXml(AlfaXmlWriter xmlWriter)
         {
