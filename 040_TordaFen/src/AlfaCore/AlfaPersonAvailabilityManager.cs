@@ -40,18 +40,18 @@ namespace AlfaCore
         }
 
         /// <summary>
-        /// Returns true when the query finds no matching absent record for the date, and false when
-        /// one is found.
+        /// Returns true when the query finds a matching absent record for the date, and false when
+        /// none is found.
         /// </summary>
         public bool IsPersonAbsent(AlfaReference aPerson, DateTime aDate)
         {
             string sqlDate = AlfaSql.GetDateSql(aDate, ms.DatabaseDriver);
             AlfaSql sql = new AlfaSql("PersonAvailability", "");
-            sql.Where = "(AND Person " + aPerson.ToSqlString() +
-                " Absent == '1' "
-                + "StartDate <= '" + sqlDate + "' EndDate >= " + sqlDate + ")";
-            // A count of zero yields true.
-            if (ms.GetDataSet(sql).Count == 0)
+            sql.Where = "(AND Person CONTAINS " + aPerson.ToSqlString() +
+                " Absent = '1' "
+                + "StartDate <= " + sqlDate + " EndDate >= " + sqlDate + ")";
+            // A count above zero yields true.
+            if (ms.GetDataSet(sql).Count > 0)
                 return true;
             return false;
         }
