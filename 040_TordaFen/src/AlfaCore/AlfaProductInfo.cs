@@ -390,11 +390,14 @@ public class AlfaProductInfo
                         }
                     }
                     text = text + "\t " + product + " v." + assembly.GetProductVersion();
-                    // Without a date the line gets no line break, so the next entry follows on the
-                    // same line.
+                    // Without a date the line ends right after the version.
                     if (date != DateTime.MinValue)
                     {
                         text = text + " (" + date.ToShortDateString() + ")\r\n";
+                    }
+                    else
+                    {
+                        text += "\r\n";
                     }
                 }
             }
