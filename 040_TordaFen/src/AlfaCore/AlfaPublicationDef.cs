@@ -364,8 +364,8 @@ public class AlfaPublicationDef : IAlfaPublicationNode, IAlfaXmlSerializable, IC
     }
 
     /// <summary>
-    /// Equality is a case-insensitive name match and also accepts a plain string. GetHashCode stays
-    /// per-instance, so two defs that are Equal can hash differently in hashed collections.
+    /// Equality is a case-insensitive name match and also accepts a plain string. GetHashCode uses
+    /// the same case-insensitive name match, so two defs that are Equal hash the same.
     /// </summary>
     public override bool Equals(object obj)
     {
@@ -382,7 +382,7 @@ public class AlfaPublicationDef : IAlfaPublicationNode, IAlfaXmlSerializable, IC
 
     public override int GetHashCode()
     {
-        return base.GetHashCode();
+        return name == null ? 0 : StringComparer.InvariantCultureIgnoreCase.GetHashCode(name);
     }
 
     public override string ToString()
@@ -529,9 +529,8 @@ public class AlfaPublicationDef : IAlfaPublicationNode, IAlfaXmlSerializable, IC
                     if (xmlReader.Name == AlfaPublicationEntry.XMLTAG)
                     {
                         AlfaPublicationEntry item = new AlfaPublicationEntry();
-                        // The condition is also true for an empty element without attributes, and
-                        // such an element is then passed to ReadXml.
-                        if ((!xmlReader.IsEmptyElement) || !xmlReader.HasAttributes)
+                        // An empty element without attributes is not passed to ReadXml.
+                        if ((!xmlReader.IsEmptyElement) || xmlReader.HasAttributes)
                         {
                             item.ReadXml(xmlReader);
                         }
@@ -540,7 +539,7 @@ public class AlfaPublicationDef : IAlfaPublicationNode, IAlfaXmlSerializable, IC
                     else if (xmlReader.Name == "Template")
                     {
                         AlfaPublicationTemplateInfo item = new AlfaPublicationTemplateInfo();
-                        if ((!xmlReader.IsEmptyElement) || !xmlReader.HasAttributes)
+                        if ((!xmlReader.IsEmptyElement) || xmlReader.HasAttributes)
                         {
                             item.ReadXml(xmlReader);
                         }
