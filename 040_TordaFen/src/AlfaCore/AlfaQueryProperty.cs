@@ -160,7 +160,7 @@ namespace AlfaCore
         }
         public override int GetHashCode()
         {
-            return ToString().GetHashCode();
+            return (className + "|" + classAlias + "|" + name + "|" + function).GetHashCode();
         }
 
 		public bool IsProperty
