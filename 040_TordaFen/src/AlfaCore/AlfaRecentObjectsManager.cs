@@ -36,7 +36,7 @@ namespace AlfaCore
         public void Remove(AlfaReference anUser, int aClassID, int anInstID )
         {
             string sqlStr = "DELETE FROM " + dbTableName;
-            sqlStr += " WHERE USER_NAME like '" + (anUser?.ToString() ?? "").Replace("'", "''") + "' AND CLASSID like '" + aClassID.ToString() + "' AND INSTID like '" + anInstID.ToString() + "'";
+            sqlStr += " WHERE USER_NAME = '" + (anUser?.ToString() ?? "").Replace("'", "''") + "' AND CLASSID like '" + aClassID.ToString() + "' AND INSTID like '" + anInstID.ToString() + "'";
             ms.DB.ExecuteSql(sqlStr);
         }
        
@@ -155,7 +155,7 @@ namespace AlfaCore
                 if (!bInsertOnly)
                 {
                     string sqlStr = "DELETE FROM " + dbTableName;
-                    sqlStr += " WHERE USER_NAME like '" + (anUser ?? "").Replace("'", "''") + "' AND CLASSID like '" + aClassID.ToString() + "' AND INSTID like '" + anInstID.ToString() + "'";
+                    sqlStr += " WHERE USER_NAME = '" + (anUser ?? "").Replace("'", "''") + "' AND CLASSID like '" + aClassID.ToString() + "' AND INSTID like '" + anInstID.ToString() + "'";
                     ms.DB.ExecuteSql(sqlStr);
                 }
 
@@ -351,6 +351,7 @@ namespace AlfaCore
             catch (System.Exception ex)
             {
                 LogHelper.WriteDebug(LogSubjects.Session, ex.Message, ex);
+                throw;
             }
             finally
             {
@@ -413,8 +414,9 @@ namespace AlfaCore
                 catch (System.Exception ex)
                 {
                     // On error the placeholder count may stay 0 while partial records follow it in
-                    // the stream.
+                    // the stream, so the error is passed on to fail the archive.
                     LogHelper.WriteDebug(LogSubjects.Session, ex.Message, ex);
+                    throw;
                 }
             }
             finally
