@@ -120,10 +120,10 @@ public class AlfaReleaseStatusManager
     {
         ms = aMs;
 
-        // Definitions are cleared before reading so a repeated Init does not duplicate them, but
-        // properties are not cleared, so values read on an earlier Init take precedence over new
-        // ones with the same name.
+        // Definitions and properties are cleared before reading so a repeated Init does not
+        // duplicate them or keep values read on an earlier Init.
         releaseStatusSet.Clear();
+        properties.Clear();
         try
         {
             ReadReleaseDefs();
