@@ -187,6 +187,7 @@ namespace AlfaCore
 			// EndInMemoryTransaction.
 			_MS.StartInMemoryTransaction(true);
 			bool bSuccess = false;
+			List<ResourceBundleSet> newSets = this.ResourceBundleSets.FindAll(s => s.Reference.IsEmpty);
 			try
 			{
 				// Delete all removed objects
@@ -194,19 +195,22 @@ namespace AlfaCore
 				{
 					AlfaReference aRef = RemovedObjects[i];
 					_MS.DeleteInstance(aRef);
-					bSuccess = true;
 				}
-				RemovedObjects.Clear();
 				for (int i = 0; i < this.ResourceBundleSets.Count; i++)
 				{
 					SaveIntoDatabase(this.ResourceBundleSets[i]);
-					// The flag is reset so the next full save skips sets that did not change.
-					this.ResourceBundleSets[i].Changed = false;
 				}
+				RemovedObjects.Clear();
+				// The flag is reset so the next full save skips sets that did not change.
+				for (int i = 0; i < this.ResourceBundleSets.Count; i++)
+					this.ResourceBundleSets[i].Changed = false;
 				bSuccess = true;
 			}
 			finally
 			{
+				// Rows created for new sets are rolled back too, so those sets lose their reference.
+				if (!bSuccess)
+					newSets.ForEach(s => s.Reference = AlfaReference.Empty);
 				_MS.EndInMemoryTransaction(bSuccess, false);
 			}
 
@@ -223,6 +227,7 @@ namespace AlfaCore
 
 			_MS.StartInMemoryTransaction(true);
 			bool bSuccess = false;
+			AlfaReference oldRef = obj.Reference;
 			try
 			{
                 AlfaInstance oInst = null;
@@ -246,6 +251,8 @@ namespace AlfaCore
 			}
 			finally
 			{
+				if (!bSuccess)
+					obj.Reference = oldRef;
 				_MS.EndInMemoryTransaction(bSuccess, false);
 			}
 		}
