@@ -56,12 +56,15 @@ namespace AlfaCore
             try
             {
                 groups.Clear();
-                ReadDefinition(aMS);
+                // A definition that fails to parse must not prune index records against its partly
+                // read groups, so neither prune runs after it.
+                bool bDefinitionRead = ReadDefinition(aMS);
+                bRescanManager &= bDefinitionRead;
                 RescanGroups(aMS);
 
                 // Outside the web model source the prune always runs here. Clearing the flag stops
                 // the finally block from running it a second time.
-                if (aMS as AlfaWebModelSource == null)
+                if (bDefinitionRead && aMS as AlfaWebModelSource == null)
                 {
                     RescanSearchManager(aMS);
                     bRescanManager = false;
@@ -249,10 +252,10 @@ namespace AlfaCore
 
         /// <summary>
         /// Parses the "SearchManager" XML definition. A missing or empty definition returns without
-        /// touching the flags. A parse error logs and deactivates search, keeping any groups read
-        /// before the failure.
+        /// touching the flags. A parse error logs, deactivates search and returns false, keeping any
+        /// groups read before the failure.
         /// </summary>
-        void ReadDefinition(AlfaModelSource aMS)
+        bool ReadDefinition(AlfaModelSource aMS)
         {
             MemoryStream ms = new MemoryStream();
             try
@@ -261,12 +264,12 @@ namespace AlfaCore
 
                 if (searchDef == null)
                 {
-                    return;
+                    return true;
                 }
                 string sDef = searchDef.XmlDef;
                 if (sDef.IsEmptyOrNull())
                 {
-                    return;
+                    return true;
                 }
 
                 StreamWriter sw = new StreamWriter(ms, Encoding.UTF8);
@@ -297,12 +300,14 @@ namespace AlfaCore
             {
                 LogHelper.WriteDebug(LogSubjects.Error, ex.Message, ex);
                 bActive = false;
+                return false;
             }
             finally
             {
                 if (ms != null)
                     ms.Close();
             }
+            return true;
         }
 
         /// <summary>
@@ -432,19 +437,19 @@ namespace AlfaCore
             sg.BaseReference = aBaseRef;
             
             string sIndexDir = GetIndexDir(aMS, aGroupName, aBaseRef);
-            DirectoryInfo di = new DirectoryInfo(sIndexDir);
-            if (di.Exists)
-            {
-                di.Delete(true);
-            }
-            di.Create();
-
-            AlfaStrArray aSqlQueries = sg.GetSearchQueries();
-            if (aSqlQueries.Count == 0) return;
             EnterWrite(sIndexDir);
             bool bCreateIndex = true;
             try
             {
+                DirectoryInfo di = new DirectoryInfo(sIndexDir);
+                if (di.Exists)
+                {
+                    di.Delete(true);
+                }
+                di.Create();
+
+                AlfaStrArray aSqlQueries = sg.GetSearchQueries();
+                if (aSqlQueries.Count == 0) return;
                 AlfaSearchEngine aSE = new AlfaSearchEngine(aMS);
                 aSE.IndexDir = sIndexDir;
 
@@ -744,6 +749,10 @@ namespace AlfaCore
             {
                 sImageNative = System.Net.WebUtility.HtmlEncode(sImageNative);
                 sImageNative = HighlightText(aRes, sImageNative, ref bFoundDB);
+            }
+            else
+            {
+                sImageNative = System.Net.WebUtility.HtmlEncode(sImageNative);
             }
 
             string sObject = "";
