@@ -168,7 +168,7 @@ namespace AlfaCore
 		{
 			if (serverMsg.message != "")
 			{
-                throw new NGT_NotImplementedException(".Net Remoting is not supported");
+                throw new AlfaCoreException(serverMsg.message);
 			}
 
             serverShutDownTime = serverMsg.serverShutDownTime;
