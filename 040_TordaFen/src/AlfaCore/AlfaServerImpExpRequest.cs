@@ -293,8 +293,10 @@ namespace AlfaCore
 				return;
 
 			//decoding
-			while (reader.Read())
+			bool skipRead = false;
+			while ((skipRead && !reader.EOF) || reader.Read())
 			{
+				skipRead = false;
 				switch (reader.NodeType)
 				{
 					case XmlNodeType.Element:
@@ -302,9 +304,10 @@ namespace AlfaCore
 						switch (localName)
 						{
 							case "XmlData":
-								// ReadInnerXml moves past the element, so the next Read continues
-								// after it.
+								// ReadInnerXml moves past the element, so the node after it is
+								// handled without another Read.
 								xmlData = reader.ReadInnerXml();
+								skipRead = true;
 								break;
 							
 							case "Log":
