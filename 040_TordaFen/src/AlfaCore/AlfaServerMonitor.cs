@@ -135,7 +135,7 @@ namespace AlfaCore
 
     public void Disconnect()
     {
-      if (server != null)
+      if (server != null || httpChannel != null || httpChannelIpV6 != null || tcpChannel != null || tcpChannelIpV6 != null)
       {
         if (httpChannel != null)
         {
@@ -253,6 +253,10 @@ namespace AlfaCore
         {
           pingifier.Connect(ipe);
         }
+      }
+      else
+      {
+        throw new SocketException((int)SocketError.NoData);
       }
     }
 
