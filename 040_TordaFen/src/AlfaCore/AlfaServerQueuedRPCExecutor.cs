@@ -75,20 +75,26 @@ namespace AlfaCore
 
           // remove completed job, go to the next job in the queue
           
-          _queue.Dequeue();
-          if (_queue.Count > 0)
+          lock (_queue)
           {
-            RemoteProcedureCall nextItem = _queue.Peek();
-            bw.RunWorkerAsync(nextItem);
+            _queue.Dequeue();
+            if (_queue.Count > 0)
+            {
+              RemoteProcedureCall nextItem = _queue.Peek();
+              bw.RunWorkerAsync(nextItem);
+            }
           }
 
         });
 
-      _queue.Enqueue(rpc);
-      if (_queue.Count == 1)
+      lock (_queue)
       {
-        RemoteProcedureCall item = _queue.Peek();
-        bw.RunWorkerAsync(item);
+        _queue.Enqueue(rpc);
+        if (_queue.Count == 1)
+        {
+          RemoteProcedureCall item = _queue.Peek();
+          bw.RunWorkerAsync(item);
+        }
       }
     }
 
