@@ -252,7 +252,7 @@ namespace AlfaCore
 		public byte[] DownloadDocument( SpNodeInfo aList ) {
 			byte[] data;
 			using ( WebClient webClient = new WebClient() ) {
-				webClient.UseDefaultCredentials = true;
+				webClient.Credentials = netCredentials;
 				data = webClient.DownloadData( aList.Url );
 			}
 
@@ -509,20 +509,14 @@ namespace AlfaCore
 		}
 
 		public void UpdateList( SpNodeInfo aList, string aNewName ) {
-			string xmlUpdateNode = "<Method ID=\"1\" Cmd=\"Update\">" +
-				string.Format( "<Field Name=\"ID\">{0}</Field>", SecurityElement.Escape( aList.ID ) ) +
-				string.Format( "<Field Name=\"BaseName\">{0}</Field>", SecurityElement.Escape( aNewName ) ) + 
-				"</Method>";
-
 			XmlDocument doc = new XmlDocument();
 
-			XmlElement batchElement = doc.CreateElement( "Batch" );
-			batchElement.SetAttribute( "OnError", "Continue" );
-			batchElement.SetAttribute( "ViewName", "" );
-			batchElement.InnerXml = xmlUpdateNode;
-			
-			XmlNode result = listProxy.UpdateList( aList.Name, null, null, doc, null, "0" );
-			ProcessXmlResult( result );
+			XmlElement listProperties = doc.CreateElement( "List" );
+			listProperties.SetAttribute( "Title", aNewName );
+
+			// A null list version updates whatever the list's version is. The reply holds the list
+			// schema, not a status code; a failure comes back as a SOAP fault.
+			listProxy.UpdateList( aList.Name, listProperties, null, null, null, null );
 		}
 
 		public SpNodeInfo CreateList( string aName ) {
@@ -532,7 +526,8 @@ namespace AlfaCore
 			if ( list != null )
 				throw new AlfaCoreException( Tr.Translate("A list with this name already exists on the target site.") );
 			XmlNode node = listProxy.AddList( aName, aName, 101 );
-			ProcessXmlResult( node );
+			if ( node == null )
+				throw new AlfaCoreException( Tr.Translate("The list could not be created.") );
 			SpNodeInfo retVal = GetListByName( aName );
 			return retVal;
 		}
