@@ -33,7 +33,9 @@ namespace AlfaCore
  		/// </summary>
  		public override bool Equals(object anObj)
  		{
- 			AlfaSlimRelation aRel = (AlfaSlimRelation) anObj;
+ 			AlfaSlimRelation aRel = anObj as AlfaSlimRelation;
+			if (aRel == null)
+				return false;
 			if ( (this.property == aRel.property) && this.fromRef.Equals(aRel.fromRef) && this.toRef.Equals(aRel.toRef))
 				return true;
 			else
