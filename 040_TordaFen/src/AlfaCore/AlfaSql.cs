@@ -821,7 +821,7 @@ namespace AlfaCore
 
 			if (aType == AlfaDbDriverType.Oracle || aType == AlfaDbDriverType.PostgreSQL)
 			{
-				strDate = strDate + " " + aDate.ToString("HH:mm:ss") + "." + aDate.Millisecond.ToString();
+				strDate = strDate + " " + aDate.ToString("HH:mm:ss") + "." + aDate.Millisecond.ToString("D3");
 			}
 			else
 			{
@@ -1033,7 +1033,7 @@ namespace AlfaCore
 			else if (aType == typeof(DateTime))
 			{
 				var dtVal = DateTime.Parse(aStr);
-				aStr = aName + " = " + dtVal.ToString("d", EnGbCultureInfo);
+				aStr = aName + " = '" + dtVal.ToString("d", EnGbCultureInfo) + "'";
 
 				return aStr;
 			}
@@ -1574,9 +1574,11 @@ namespace AlfaCore
 		private static string UpdateAliasParams(AlfaModelSource aMS, string anSql)
 		{
 			var aliasName = "'" + aMS.Alias.Name + "'";
+			anSql = anSql.Replace(":ALIASNAME", aliasName);
 			anSql = anSql.Replace("@ALIASNAME", aliasName);
 
 			var aliasCaption = "'" + aMS.Alias.SolutionCaption + "'";
+			anSql = anSql.Replace(":ALIASCAPTION", aliasCaption);
 			anSql = anSql.Replace("@ALIASCAPTION", aliasCaption);
 
 			return anSql;
@@ -1591,6 +1593,7 @@ namespace AlfaCore
 			}
 
 			var themeName = "'" + theme.Name + "'";
+			anSql = anSql.Replace(":CURRENT_THEME", themeName);
 			anSql = anSql.Replace("@CURRENT_THEME", themeName);
 
 			return anSql;
@@ -1604,6 +1607,7 @@ namespace AlfaCore
 			}
 
 			var workspacesString = aMS.LicenseManager.ProductScopeManager.WorkspacesToSQLString;
+			anSql = anSql.Replace(":WORKSPACES", workspacesString);
 			anSql = anSql.Replace("@WORKSPACES", workspacesString);
 
 			return anSql;
