@@ -63,12 +63,16 @@ namespace AlfaCore
 		public AlfaSqlItem(AlfaSqlItem anItem)
 		{
 			name = anItem.name;
+			propName = anItem.propName;
 			op = anItem.op.ToUpperInvariant();
 			rightClassName = anItem.rightClassName;
 			rightPropName = anItem.rightPropName;
 
 			for (int i = 0; i < anItem.val.Count; i++)
-				val.Add(anItem.val[i]);
+			{
+				val.Add(anItem.val[i].Parameter);
+				val[i].Val = anItem.val[i].Val;
+			}
 
 			type = anItem.type;
 			stringCase = anItem.stringCase;
@@ -122,7 +126,12 @@ namespace AlfaCore
 			rightClassName = anItem.rightClassName;
 			rightPropName = anItem.rightPropName;
 			op = anItem.op.ToUpperInvariant();
-			val = anItem.val;
+			val = new AlfaSqlItemValueArray();
+			for (int i = 0; i < anItem.val.Count; i++)
+			{
+				val.Add(anItem.val[i].Parameter);
+				val[i].Val = anItem.val[i].Val;
+			}
 
 			type = anItem.type;
 			stringCase = anItem.stringCase;
@@ -2388,7 +2397,7 @@ namespace AlfaCore
 			string tmpStr = "";
 			if (leftProp.Type == AlfaValueType.String || leftProp.Type == AlfaValueType.Path)
 			{
-				if (bMatchCase)
+				if (!bMatchCase)
 				{
 					var strFunc = ms.GetUpperFunctionName();
 					tmpStr = " " + strFunc + "(" + leftTableName + "." + leftCol + ") " + op + " " + strFunc + "(" + rightTableName + "." + rightCol + ") ";
