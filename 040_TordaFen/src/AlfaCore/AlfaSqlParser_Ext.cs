@@ -375,12 +375,12 @@ namespace AlfaCore
             while (scanner.PeekNextToken().Type == SqlTokenType.LeftPar)
             {
                 NextToken();
-                if (!NextToken() && !IsIdentifier())
+                if (!NextToken() || !IsIdentifier())
                     throw new AlfaSqlParserException(AlfaError.E_PARSERINVALIDIDENTIFIER);
                 retItem.TypeInfo.Add(currentToken.Value);
                 while (NextToken() && currentToken.Type == SqlTokenType.Comma)
                 {
-                    if (!NextToken() && !IsIdentifier())
+                    if (!NextToken() || !IsIdentifier())
                         throw new AlfaSqlParserException(AlfaError.E_PARSERINVALIDIDENTIFIER);
                     retItem.TypeInfo.Add(currentToken.Value);
                 }
@@ -388,7 +388,7 @@ namespace AlfaCore
                     throw new AlfaSqlParserException(AlfaError.E_PARSERTOKENEXPECTED, Tr.Translate("A closing parenthesis is required."));
                 if (!NextToken() || currentToken.Type != SqlTokenType.Dot)
                     throw new AlfaSqlParserException(AlfaError.E_PARSERINVALIDTOKEN, Tr.Translate("Invalid token. '.' is expected."));
-                if (!NextToken() && !IsIdentifier())
+                if (!NextToken() || !IsIdentifier())
                     throw new AlfaSqlParserException(AlfaError.E_PARSERINVALIDIDENTIFIER);
                 tmp = new AlfaStrArray(currentToken.Value, '.');
                 for (i = 0; i < tmp.Count; i++)
@@ -695,6 +695,7 @@ namespace AlfaCore
                         break;
                     }
                     this.ParseExpression(currentItem);
+                    NextToken();
                     if (currentToken.Type != SqlTokenType.RightPar)
                         throw new AlfaSqlParserException(AlfaError.E_PARSERTOKENEXPECTED, Tr.Translate("Right parenthesis is missing"));
                     break;
