@@ -568,7 +568,9 @@ namespace AlfaCore
                             q += $"({subQ}) AS \"{aClass.Name}.{prop.Name}\"";
                         }
                     }
-                    // If no sub query was produced, q holds only the FROM and WHERE parts.
+                    // If no sub query was produced, there is nothing to select for this class.
+                    if (string.IsNullOrEmpty(q))
+                        continue;
                     q += $"FROM {aClass.DBTableName}\r\n";
                     q += $"WHERE {aClass.DBTableName}.REFSTR IN ({ExtendedDataSetHelper.GetInExpressionAsSplitString(refs)})";
                     var dataSet = ms.GetDataSetSql(q);
