@@ -237,9 +237,9 @@ public AlfaSqlToken GetNextToken()
         }
       
       
-      // Inside single quotes a doubled quote stands for one literal quote: 'it''s' gives it's. A
-      // lone quote is only known to close the string once the next character is read, which is
-      // then pushed back.
+      // Inside single quotes a doubled quote is kept doubled: 'it''s' gives it''s, so the value
+      // can be put back into SQL between quotes. A lone quote is only known to close the string
+      // once the next character is read, which is then pushed back.
       case '\'':
         this.tokBuffer.Reset();
         Boolean okay2 = false;
@@ -329,7 +329,7 @@ public AlfaSqlToken GetNextToken()
 
 
         String lexeme = new String(this.tokBuffer.Buffer,0,this.tokBuffer.Count);
-				float floatValue = 0;
+				double floatValue = 0;
         CultureInfo prevCultInfo = Thread.CurrentThread.CurrentCulture;
 
         SqlTokenType tokType = SqlTokenType.Number;
@@ -339,7 +339,7 @@ public AlfaSqlToken GetNextToken()
           // The culture is fixed while parsing so '.' is the decimal point and ',' a group
           // separator, whatever the thread's own culture; the finally block restores it.
           Thread.CurrentThread.CurrentCulture= new CultureInfo("en-GB");
-          floatValue = Single.Parse(lexeme, NumberStyles.Any);
+          floatValue = Double.Parse(lexeme, NumberStyles.Any);
           // A value with no fractional part is reported as Number in integer form: "2.0" gives
           // "2". Values outside Int32 range make the cast result unreliable.
           Int32 trunc = (Int32) floatValue;
@@ -626,9 +626,8 @@ if (memI == null) return null;
 
 // Get timestamps
 result.LastUpdate = memI.LastUpdate;
-// Current and LastUpdate are both taken from the in-memory instance, so the comparison below
-// always yields UnChanged.
-result.Current    = memI.LastUpdate;
+// LastUpdate is taken from the in-memory instance and Current from the database instance.
+result.Current    = dbi.LastUpdate;
 
 if (result.Current.CompareTo(result.LastUpdate) == 0)
    result.State = AlfaInstTSState.UnChanged;
