@@ -32,9 +32,8 @@ public class AlfaStrCValue : AlfaValue {
 	public AlfaStrCValue(AlfaStrCValue aVal)
 		: base(AlfaValueType.StringArray) {
 		if(aVal.Defined()) {
-			// The datum array itself is shared with the source, not copied, while a translation
-			// array is copied.
-			datum = aVal.Datum;
+			// The datum array and a translation array are both copied from the source.
+			datum = new AlfaStrArray(aVal.Datum);
 			if(aVal.TranslatedDatum is AlfaTrValueArray)
 				transDatum = new AlfaTrValueArray((AlfaTrValueArray)aVal.TranslatedDatum);
 			else
