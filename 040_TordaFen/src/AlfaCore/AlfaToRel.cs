@@ -218,11 +218,13 @@ namespace AlfaCore
         /// </summary>
         public void CreateMapFile()
         {
+            FileStream fs = null;
             try
             {
                 ReadOptions();
                 OpenSourceDatabase();
-                AlfaXmlWriter xw = new AlfaXmlWriter(new System.IO.FileStream(mapFile, FileMode.Create, FileAccess.Write, FileShare.Read), Encoding.UTF8);
+                fs = new System.IO.FileStream(mapFile, FileMode.Create, FileAccess.Write, FileShare.Read);
+                AlfaXmlWriter xw = new AlfaXmlWriter(fs, Encoding.UTF8);
                 xw.WriteStartElement("NamesMap");
                 for (int i = 0; i < ms.Classes.Count; ++i)
                 {
@@ -255,8 +257,7 @@ namespace AlfaCore
                     }
                 }
                 xw.WriteEndElement();
-                // The writer is flushed but never closed, so the file stream stays open after this
-                // method returns.
+                // The writer is flushed here, and its file stream is closed in the finally block.
                 xw.Flush();
                 consoleOut.WriteLine(Tr.Translate("The map file has been successfully saved."));
             }
@@ -266,6 +267,10 @@ namespace AlfaCore
             }
             finally
             {
+                if (fs != null)
+                {
+                    fs.Close();
+                }
                 CleanUp();
             }
         }
@@ -545,6 +550,8 @@ namespace AlfaCore
 
         private void ReadMapFile()
         {
+            namesMap.Clear();
+            bUseMapFile = true;
             if (File.Exists(mapFile))
             {
                 FileStream fs = null;
@@ -580,13 +587,11 @@ namespace AlfaCore
                                 }
                             }
                             r.MoveToElement();
-                            // Reading stops entirely at the first self-closing element, not just
-                            // the current one. A self-closing BriritorClass or Property element
-                            // therefore ends the map and drops every entry after it, including
-                            // that element's own.
-                            if (r.IsEmptyElement)
+                            // A self-closing element without a name carries no entry and is
+                            // skipped; other self-closing elements are read like any other.
+                            if (r.IsEmptyElement && name == "")
                             {
-                                break;
+                                continue;
                             }
                             if (isClassElem)
                             {
