@@ -513,8 +513,6 @@ namespace AlfaCore
 		/// <param name="cultureID">The ID of a culture, in which the translations were defined</param>
 		public static void ReadTranslationsFromOldVersion(AlfaInstance trgInst, System.Xml.XmlTextReader reader, int cultureID)
 		{
-			System.Globalization.CultureInfo cInfo = null;
-
 			while (reader.Read())
 			{
 				if (reader.Name == "AlfaInstanceTranslation" && reader.NodeType == XmlNodeType.EndElement)
@@ -536,8 +534,6 @@ namespace AlfaCore
 					}
 
 					reader.MoveToElement();
-					if (reader.IsEmptyElement)
-						break;
 					
 					var p = trgInst.Class.GetProperty(name);
 					if (p != null && p.IsTranslatable && trgInst.Class.EnableInstanceTranslation)
@@ -548,7 +544,7 @@ namespace AlfaCore
 							AlfaValue val = trgInst.Properties[index];
 							if (val != null)
 							{
-								if (cInfo != null)
+								if (!String.IsNullOrEmpty(transDatum))
 									val.PutTranslation(transDatum, cultureID);
 							}
 						}
