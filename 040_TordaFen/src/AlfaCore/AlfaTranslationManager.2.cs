@@ -543,6 +543,8 @@ namespace AlfaCore
         if (impVoc.IsOriginal)
         {
           AlfaVocabulary curVoc = comp.GetVocabulary(impVoc.Source);
+          if (curVoc == null)
+            continue;
           curVoc.AddOriginals(impVoc);
 
           this.SaveOriginals(curVoc, errInfo);
