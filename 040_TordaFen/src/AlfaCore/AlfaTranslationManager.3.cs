@@ -73,7 +73,6 @@ namespace AlfaCore
                 LogHelper.WriteDebug(QuanoLix.LogSubjects.Error, e1.Message, e1, false, "ExecuteScanOriginalsJob");
                 lw.WriteError(e1);
                 lw.Close();
-                lw.WriteError(e1);
                 if (!AlfaReference.IsNullOrEmpty(refH))
                 {
                     UpdateConfigHistory(ms, refH, AlfaAppServerInterfaceManager.EXECSTATE_ERR, strLogFileName, e1);
