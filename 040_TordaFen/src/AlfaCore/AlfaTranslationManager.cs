@@ -892,9 +892,8 @@ namespace AlfaCore
                     // and no automated record is created for it.
                     if (culture == ms.MultiCultureManager.DefaultCulture.BaseCulture)
                     {
-                        // This compares object references, not string contents, because Datum is
-                        // compared with != without a cast.
-                        if (aVal.Datum != aValNew.Datum)
+                        // This compares the values by content, not by object reference.
+                        if (!object.Equals(aVal.Datum, aValNew.Datum))
                             continue;
                     }
                     else
