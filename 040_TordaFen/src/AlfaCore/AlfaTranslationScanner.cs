@@ -2210,7 +2210,13 @@ namespace AlfaCore
 				if (prj != null)
 				{
 					if (Directory.Exists(prj.ProjectImgDir))
-						Directory.Delete(prj.ProjectImgDir, true);
+					{
+						try
+						{
+							Directory.Delete(prj.ProjectImgDir, true);
+						}
+						catch { }
+					}
 					prj.Dispose();
 				}
 			}
@@ -3043,10 +3049,9 @@ namespace AlfaCore
 				if (!aStr[i].Equals(aChar))
 					return i;
 			}
-			// When every character equals aChar the result is Length + 1, one past the end, not
-			// Length. The caller's "i <= 0" test only covers the case where the string starts with
-			// a different character.
-			return aStr.Length + 1;
+			// When every character equals aChar the result is Length, so the caller returns an
+			// empty string.
+			return aStr.Length;
 		}
 		/// <summary>
 		/// Reads one or more adjacent string literals joined by '+' and concatenates their bodies.
@@ -3137,8 +3142,9 @@ namespace AlfaCore
 				}
 				if (pos > 0 && aStr[pos - 1] == ':')
 				{
-					str += aStr;
-					break;
+					str += aStr.Substring(0, pos + 2);
+					aStr = aStr.Substring(pos + 2);
+					continue;
 				}
 				str += aStr.Substring(0, pos);
 				// Resumes right after the newline. If the last line is a comment with no newline,
