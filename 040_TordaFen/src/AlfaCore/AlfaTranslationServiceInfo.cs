@@ -398,6 +398,10 @@ namespace AlfaCore
             {
                 xmlWriter.WriteAttributeString("Name", Name);
             }
+            if (this.Free)
+            {
+                xmlWriter.WriteAttributeString("Free", XmlConvert.ToString(this.Free));
+            }
             if (!String.IsNullOrEmpty(this.AccessKey))
             {
                 xmlWriter.WriteAttributeString("AccessKey", AccessKey);
@@ -430,6 +434,18 @@ namespace AlfaCore
             if (!String.IsNullOrEmpty(this.SecretKey))
             {
                 xmlWriter.WriteAttributeString("SecretKey", SecretKey);
+            }
+            if (!String.IsNullOrEmpty(this.SupportedLanguages))
+            {
+                xmlWriter.WriteAttributeString("SupportedLanguages", SupportedLanguages);
+            }
+            if (!String.IsNullOrEmpty(this.TranslateURL))
+            {
+                xmlWriter.WriteAttributeString("TranslateUrl", TranslateURL);
+            }
+            if (!String.IsNullOrEmpty(this.TokenURL))
+            {
+                xmlWriter.WriteAttributeString("TokenUrl", TokenURL);
             }
             // Zero is still written. A file holding 0 reads back as 20, because ReadXml treats
             // non-positive timeouts as 20.
