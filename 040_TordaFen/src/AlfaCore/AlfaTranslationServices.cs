@@ -64,9 +64,9 @@ namespace AlfaCore
                         }
                     }
                 }
-                catch
+                catch (Exception ex)
                 {
-
+                    LogHelper.WriteDebug(LogSubjects.General, "InitTranslationServicesConfig " + ex.Message);
                 }
             }
         }
@@ -437,7 +437,7 @@ namespace AlfaCore
             const string aud = "https://www.googleapis.com/oauth2/v4/token";
             // These are Unix seconds held as doubles. A whole value such as 1700000000 prints
             // without a decimal point or exponent, so the JSON stays an integer.
-            double exp = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+            double exp = DateTimeOffset.UtcNow.AddHours(1).ToUnixTimeSeconds();
             double iat = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
             const string claimTemplate = @"{
 ""iss"": ""{account_id}"",
@@ -498,10 +498,12 @@ namespace AlfaCore
                     {
                         // ImportParameters replaces the 2048-bit key generated here with the
                         // certificate's key, whatever its size.
-                        var key = new System.Security.Cryptography.RSACryptoServiceProvider(2048);
-                        var parameters = privateKey.ExportParameters(true);
-                        key.ImportParameters(parameters);
-                        bytes = key.SignData(System.Text.Encoding.UTF8.GetBytes(data), "SHA256");
+                        using (var key = new System.Security.Cryptography.RSACryptoServiceProvider(2048))
+                        {
+                            var parameters = privateKey.ExportParameters(true);
+                            key.ImportParameters(parameters);
+                            bytes = key.SignData(System.Text.Encoding.UTF8.GetBytes(data), "SHA256");
+                        }
                     }
                     else if (rsaKey is System.Security.Cryptography.RSACng cng)
                     {
