@@ -1335,12 +1335,15 @@ namespace AlfaCore
                     // These three integer attributes have no local handler. A bad value stops the
                     // whole read.
                     case "DefaultMaxRecentObjects":
+                    case _sMaxRecentObjects_ColNam:
                         anMaxRecentObjects = System.Xml.XmlConvert.ToInt32(attrValue);
                         break;
                     case "DefaultMaxRecentReports":
+                    case _sMaxRecentReports_ColNam:
                         anMaxRecentReports = System.Xml.XmlConvert.ToInt32(attrValue);
                         break;
                     case "DefaultHistoryDatedDays":
+                    case _sMaxBackDateDays_ColNam:
                         anMaxBackDatedVisitReports = System.Xml.XmlConvert.ToInt32(attrValue);
                         break;
                     case "AnimatedVisualizations":
@@ -1458,8 +1461,8 @@ namespace AlfaCore
             writer.WriteAttributeString("UseWebUIPolling", System.Xml.XmlConvert.ToString(bUseWebUIPolling));
             writer.WriteAttributeString("PowerPointExportFormat", pptExportFormat.ToString());
             writer.WriteAttributeString("CaptureTranslatableContentInCurrentUILanguage", System.Xml.XmlConvert.ToString(bCaptureTranslatableContentInCurrentUILanguage));
-            // These attributes are named after the database columns, while ReadXml reads the
-            // history limits from the Default... attribute names.
+            // These attributes are named after the database columns. ReadXml reads the history
+            // limits from these names as well as from the Default... attribute names.
             writer.WriteAttributeString(_sMaxRecentObjects_ColNam, System.Xml.XmlConvert.ToString(anMaxRecentObjects));
             writer.WriteAttributeString(_sMaxRecentReports_ColNam, System.Xml.XmlConvert.ToString(anMaxRecentReports));
             writer.WriteAttributeString(_sMaxBackDateDays_ColNam, System.Xml.XmlConvert.ToString(anMaxBackDatedVisitReports));
