@@ -624,9 +624,10 @@ namespace AlfaCore
             }
             tmpWriter.Close();
 
-            // Styles get only a new unique name; the guid read from the source is kept on the
-            // copy.
+            // Styles get a new unique name and a new guid, as for explorers, so the copy does not
+            // collide with its source.
             dstStyle.Name = GetStyleObjectUniqueName(aSrcDef.Name);
+            dstStyle.Guid = AlfaGuid.New();
             styles.Add(dstStyle);
             styles.Sort();
             return dstStyle;
