@@ -87,7 +87,7 @@ namespace AlfaCore
 			}
 			catch (Exception ex)
 			{
-				Console.WriteLine(ex.Message);
+				LogHelper.WriteDebug(LogSubjects.General, ex.Message, ex);
 				xmlWriter.Close();
 				return null;
 			}
@@ -367,7 +367,7 @@ namespace AlfaCore
 				AlfaWorkSpaceDef wsDef = workSpaces[i];
 				for (int j = wsDef.Entries.Count - 1; j >= 0; j--)
 				{
-					if (views.FindByName(wsDef.Entries[j].Name) == null)
+					if (wsDef.Entries[j].IsGraphicView && views.FindByName(wsDef.Entries[j].Name) == null)
 						wsDef.Entries.RemoveAt(j);
 				}
 			}
