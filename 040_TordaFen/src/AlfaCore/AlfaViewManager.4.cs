@@ -518,7 +518,8 @@ namespace AlfaCore
 							nTop = 30;
 							// Tab order restarts on each new page. Controls on the first page keep
 							// counting from 0.
-							nTabIndex = 0;
+							control.TabIndex = 0;
+							nTabIndex = 1;
 						}
 						control.Left = 10;
 						control.Top = nTop;
@@ -739,7 +740,8 @@ namespace AlfaCore
 							pageControl.Controls.Add(currPageControl);
 							currPageControl.Controls.Add(control);
 							nTop = 30;
-							nTabIndex = 0;
+							control.TabIndex = 0;
+							nTabIndex = 1;
 						}
 						control.Left = 10;
 						control.Top = nTop;
