@@ -306,14 +306,6 @@ public partial class AlfaViewManager : AlfaViewManagerDefs, IViewDefinitionsProv
                 found = true;
             }
         }
-        foreach (AlfaWidget widget in fromVm.widgets)
-        {
-            if (customEditors.FindByName(widget.Name) != null)
-            {
-                diffText = diffText + "Widget: " + widget.Name + "\r\n";
-                found = true;
-            }
-        }
         foreach (AlfaTextTemplate textTemplate in fromVm.textTemplates)
         {
             if (textTemplates.FindByName(textTemplate.Name) != null)
