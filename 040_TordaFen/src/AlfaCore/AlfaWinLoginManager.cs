@@ -76,10 +76,10 @@ namespace AlfaCore
 				return allowAll;
 
 			// Deny list applies only when the domain allows all; allow list applies only when it
-			// does not. Names in both lists are upper-cased on read, so usrName must be upper case
+			// does not. Names in both lists are upper-cased on read, so usrName is upper-cased
 			// to match here.
-			return dom.AllowAll && !dom.DenyUsers.Contains(usrName) ||
-				!dom.AllowAll && dom.AllowUsers.Contains(usrName);
+			return dom.AllowAll && !dom.DenyUsers.Contains(usrName.ToUpperInvariant()) ||
+				!dom.AllowAll && dom.AllowUsers.Contains(usrName.ToUpperInvariant());
 		}
 
 		/// <summary> Reads a new BriritorServer.xml by adding logon information for the Windows track.</summary>
@@ -89,7 +89,7 @@ namespace AlfaCore
 			XmlTextReader reader = null;
 
 			// Reset before the existence check, so a missing file leaves every unlisted domain
-			// allowed. Domains are not cleared here, so reading twice appends duplicates.
+			// allowed. Domains are cleared before reading, so a reread replaces rather than appends.
 			allowAll = true;
 
 			if (!File.Exists(aFileName))
@@ -98,6 +98,7 @@ namespace AlfaCore
 			try
 			{
 				reader = new XmlTextReader(new StreamReader(aFileName, System.Text.Encoding.UTF8));
+				domains.Clear();
 				ReadXml(reader);
 			}
 			finally
@@ -123,7 +124,7 @@ namespace AlfaCore
 			try
 			{
 				reader = new XmlTextReader(new StreamReader(fileName, System.Text.Encoding.UTF8));
-				// Unlike the file-name overload, this one clears the list first so a reread
+				// Like the file-name overload, this one clears the list first so a reread
 				// replaces rather than appends.
 				domains.Clear();
 				ReadXml(reader);
