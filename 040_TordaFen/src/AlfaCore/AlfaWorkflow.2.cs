@@ -382,6 +382,7 @@ namespace AlfaCore {
                     if (lRes.IsError) {
                         String errText = String.Format(Tr.Translate("Cannot exit the workflow step {0} because the post-condition method {1} has not been fulfilled."), Tr.TranslateMM(aStep.Template.Caption), lRes.Message);
                         lRes.SetError(errText);
+                        break;
                     }
                 }
             }
