@@ -461,7 +461,7 @@ namespace AlfaCore
                                             // On reference properties every current relation is
                                             // removed, which is a no-op when there are none. Other
                                             // properties have their value cleared.
-                                            if (CLEAR_TargetObjProperty.IsReference() && !CLEAR_TargetObjProperty.Equals("REFSTR"))
+                                            if (CLEAR_TargetObjProperty.IsReference() && !CLEAR_TargetObjProperty.Name.Equals("REFSTR"))
                                             {
                                                 AlfaRefArray currValue = Cntx.GetRefArrayValue(CLEAR_TargetObjReference, CLEAR_TargetObjProperty.Name);
                                                 if (currValue.Count > 0)
