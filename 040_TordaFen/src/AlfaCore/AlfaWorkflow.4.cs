@@ -298,6 +298,7 @@ namespace AlfaCore
 				row.Values[dsEvents.GetColIndex("Message")].Set(dsWf.GetString(i, "WorkflowEventTable.Message"));
 				row.Values[dsEvents.GetColIndex("Event")].Set(dsWf.GetString(i, "WorkflowEventTable.Type"));
 				row.Values[dsEvents.GetColIndex("ActorInfo")].Set(dsWf.GetString(i, "WorkflowEventTable.ActorInfo"));
+				row.Values[dsEvents.GetColIndex("AffectedActorsInfo")].Set(dsWf.GetString(i, "WorkflowEventTable.AffectedActorsInfo"));
 			}
 			return dsEvents;
 		}
