@@ -100,7 +100,7 @@ namespace AlfaCore
                     }
                     finally
                     {
-                        Cntx.EndTransaction(true);
+                        Cntx.EndTransaction(transactionDone);
                     }
                 }
             }
