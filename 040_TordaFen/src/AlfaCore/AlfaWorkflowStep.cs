@@ -138,7 +138,7 @@ namespace AlfaCore
 			}
 			else if (anObj is AlfaWorkflowStepTemplate)
 			{
-				return ((AlfaWorkflowStepTemplate)anObj).Name.CompareTo(name);
+				return name.CompareTo(((AlfaWorkflowStepTemplate)anObj).Name);
 			}
 			else
 			{
