@@ -748,7 +748,6 @@ namespace AlfaCore
 				return;
 
 			// Elements can be nested
-			contextInstances.Clear();
 			while (reader.Read())
 			{
 				switch(reader.NodeType)
