@@ -184,9 +184,10 @@ namespace AlfaCore
             // apply some properties in addition
             AlfaStrValue nameVal = inst.GetStrValue("NAME");
             if (nameVal != null && nameVal.Defined()) {
-                // Here the NAME column goes to Name, while ReadAllBookmarks puts the same column
-                // into Caption.
+                // The NAME column goes to Caption, as in ReadAllBookmarks, and also to Name,
+                // which callers pass on as the usage entry point.
                 bm.Name = nameVal.Datum;
+                bm.Caption = nameVal.Datum;
             }
 
             val = inst.GetTextValue("DESCRIPTION");
