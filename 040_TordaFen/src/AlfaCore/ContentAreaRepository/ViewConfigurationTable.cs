@@ -385,17 +385,17 @@ namespace AlfaCore.ContentAreaRepository
 			string userRefStr = userRef.ToSqlString();
 			AlfaDataSet repRows = null;
 			// The order of the WHEN branches decides the mode. Creator plus any sharing gives
-			// Owner. Creator with no sharing gives SharedAndOwned. Not the creator but shared with
+			// SharedAndOwned. Creator with no sharing gives Owner. Not the creator but shared with
 			// all, with the user or with one of the user's groups gives Shared. Anything else
 			// gives None.
 			string sql = $"SELECT {PropNames.ReferenceCol}, \r\n" +
 							$"CASE \r\n" +
 							$"\tWHEN \r\n" +
-							$"\t\tm.{PropNames.CreatorCol} = {userRefStr} AND ({PropNames.SharedWithAllCol} = 1 OR {RelationUserString("LIKE '%'")}) THEN '{ContRepoViewEntry.EntrySharingMode.Owner.ToString()}'\r\n" +
+							$"\t\tm.{PropNames.CreatorCol} = {userRefStr} AND ({PropNames.SharedWithAllCol} = 1 OR {RelationUserString("LIKE '%'")}) THEN '{ContRepoViewEntry.EntrySharingMode.SharedAndOwned.ToString()}'\r\n" +
 							$"\tELSE\r\n" +
 							$"\t\tCASE\r\n" +
 							$"\t\t\tWHEN \r\n" +
-							$"\t\t\t\tm.{PropNames.CreatorCol} = {userRefStr} THEN '{ContRepoViewEntry.EntrySharingMode.SharedAndOwned.ToString()}'\r\n" +
+							$"\t\t\t\tm.{PropNames.CreatorCol} = {userRefStr} THEN '{ContRepoViewEntry.EntrySharingMode.Owner.ToString()}'\r\n" +
 							$"\t\t\tELSE\r\n" +
 							$"\t\t\t\tCASE\r\n" +
 							$"\t\t\t\t\tWHEN \r\n" +
@@ -1271,7 +1271,7 @@ namespace AlfaCore.ContentAreaRepository
 							{
 								parentResult = ms.GetInstance(ds.GetReference(i, PropNames.ReferenceCol));
 							}
-							if ((result != null) && (parentResult == null))
+							if ((result != null) && (parentResult != null))
 								break;
 						}
 					}
@@ -1491,15 +1491,15 @@ namespace AlfaCore.ContentAreaRepository
 						 $" AND {PropNames.ConfigNameCol} = '" + anEntry.ConfigName.Replace("'", "''") + "' \r\n" +
 						 $" AND {PropNames.UserCol} IS NULL AND {PropNames.OwningBookmark} IS NULL";
 			string etype = "";
-			// AlfaViewEntry.Types names are used directly as the stored type, except View, which
-			// is mapped explicitly to EntryType.View.
+			// AlfaViewEntry.Types values are mapped to the stored entry type; View is mapped
+			// explicitly to EntryType.View.
 			if (anEntry.Type == AlfaViewEntry.Types.View)
 			{
 				etype = EntryType.View.ToString();
 			}
 			else
 			{
-				etype = anEntry.Type.ToString();
+				etype = GetConfEntryType(anEntry.Type).ToString();
 			}
 			sql += $" AND {PropNames.TypeCol} = '{etype}' ";
 			return sql;
@@ -1766,7 +1766,10 @@ namespace AlfaCore.ContentAreaRepository
 						{
 							if (objView.Entries[k].ConfigName == sconfigName)
 							{
-								objView.Entries[k].Caption = capt.Datum;
+								if (capt != null)
+								{
+									objView.Entries[k].Caption = capt.Datum;
+								}
 								if (descr != null)
 								{
 									objView.Entries[k].Description = descr.Datum;
