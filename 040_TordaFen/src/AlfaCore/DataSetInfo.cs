@@ -1004,7 +1004,7 @@ public class AlfaDataSetInstruction
         string msg = string.Format(Tr.Translate ("Invalid instruction {0}."), anExpr);
         anExpr = anExpr.Trim();
 
-        if (anExpr.Length < 5)
+        if (anExpr.Length < 4)
             throw new AlfaCoreException(msg);
 
         int pos = anExpr.IndexOf('(');
