@@ -185,8 +185,8 @@ namespace AlfaCore
 		{
 			try
 			{
-				FileStream tram = new FileStream(aFileName, FileMode.Append);
-				BinaryWriter wrtr = new BinaryWriter(tram, Encoding.UTF8);
+				MemoryStream mem = new MemoryStream();
+				BinaryWriter wrtr = new BinaryWriter(mem, Encoding.UTF8);
 
 				// Record layout: Int64 ticks, then six length-prefixed UTF-8 strings; Read relies
 				// on exactly this order.
@@ -198,9 +198,12 @@ namespace AlfaCore
 				wrtr.Write(exceptionStack);
 				wrtr.Write(callStack);
 				wrtr.Flush();
-				// On an exception before this line the stream is not disposed and the file stays
-				// open.
-				tram.Dispose();
+				// The whole record is built in memory first, so the file only ever receives
+				// complete records and is always closed.
+				using (FileStream tram = new FileStream(aFileName, FileMode.Append))
+				{
+					mem.WriteTo(tram);
+				}
 			}
 			catch (Exception ex)
 			{
