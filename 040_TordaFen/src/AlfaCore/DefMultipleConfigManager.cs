@@ -127,15 +127,16 @@ namespace AlfaCore
             if (isSelfTransaction)
                 _ms.StartInMemoryTransaction(true);
 			bool bSucceeded = true;
+			List<Action> clearFlags = new List<Action>();
 			try
 			{
 				_lstDefConfigSet.ForEach(anDefCnfSet =>
 				{
 					if (!anDefCnfSet.Changed)
 						return;
-					// The flag is cleared before the items are written, so a failure part way
-					// still leaves this set marked unchanged.
-					anDefCnfSet.Changed = false;
+					// The flags are cleared only after the save has succeeded, so a failure part
+					// way leaves this set marked changed.
+					clearFlags.Add(() => anDefCnfSet.Changed = false);
 					foreach (var item in anDefCnfSet.Configurations)
 					{
 
@@ -146,7 +147,8 @@ namespace AlfaCore
 							{
                                 ai = _ms.Context.CreateInstance(DEFMULTIPLECONFIG_CLASS);
 								item.Value.Reference = ai.Reference;
-								item.Value.New = false;
+								DefConfig newCfg = item.Value;
+								clearFlags.Add(() => newCfg.New = false);
 							}
 							else if (item.Value.Changed)
 							{
@@ -164,7 +166,8 @@ namespace AlfaCore
                             // stored as active; an empty ActiveID stores all as inactive.
                             bool bActive = !string.IsNullOrWhiteSpace(anDefCnfSet.ActiveID) && anDefCnfSet.ActiveID.Equals(item.Value.ID,StringComparison.OrdinalIgnoreCase);
                             ai.PutValue(colName_ACTIVE, bActive);
-							item.Value.Changed = false;
+							DefConfig savedCfg = item.Value;
+							clearFlags.Add(() => savedCfg.Changed = false);
 						}
 					}
 				}
@@ -172,15 +175,19 @@ namespace AlfaCore
 			}
 			catch (Exception)
 			{
-				// Swallowing the exception makes the method return normally; the outcome only
-				// reaches the in-memory transaction it started itself.
+				// Within its own transaction the method returns normally and only rolls back;
+				// within a caller's transaction the exception is passed on to the caller.
 				bSucceeded = false;
+				if (!isSelfTransaction)
+					throw;
 			}
 			finally
 			{
 				if (isSelfTransaction)
                     _ms.EndInMemoryTransaction(bSucceeded, false);
 			}
+			if (bSucceeded)
+				clearFlags.ForEach(clear => clear());
 
 		}
 
@@ -400,7 +407,7 @@ namespace AlfaCore
             setDef.ActiveID = "";
             if (setDef.Configurations.ContainsKey("Custom"))
             {
-                XmlSerializableUtils.CopyTo(setDef.Configurations["Custom"], aDef);
+                XmlSerializableUtils.CopyTo(setDef.Configurations["Custom"].Config, aDef);
             }
         }
 
