@@ -185,7 +185,7 @@ public class EMailInfo
         ms.Context.PutValue(inst, "OCCURRENCE_TIME", OccurrenceTime);
 
         ms.Context.PutValue(inst, "SUBJECT", Subject);
-        ms.Context.PutValue(inst, "BODY", Body);
+        ms.Context.PutValue(inst, "BODY", string.IsNullOrEmpty(Body) ? Body : AlfaSymmetricCryptographyManager.EncryptDataToString(Body));
         ms.Context.PutValue(inst, "IS_HTML", IsHtml);
 
         ms.Context.PutValue(inst, "FROM_RECIPIENT", FromEMail);
