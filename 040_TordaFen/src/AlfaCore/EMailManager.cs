@@ -660,12 +660,6 @@ namespace AlfaCore
             string scapeNewLine = Guid.NewGuid().ToString();
             string sAppParenthesis = Guid.NewGuid().ToString();
 
-            if (isHtml)
-            {
-                //Normalize html
-                outText = System.Web.HttpUtility.HtmlEncode(outText);
-            }
-
             // Line breaks are swapped for the token before the sanitizer runs, and restored after
             // it. The line breaks the sanitizer adds itself are removed first, so only the
             // original breaks come back.
@@ -681,12 +675,6 @@ namespace AlfaCore
             outText = outText.Replace(scapeNewLine, Environment.NewLine);
             if (!isHtml)
                 outText = outText.Replace(sAppParenthesis, "&");
-
-            if (isHtml)
-            {
-                //Normalize html
-                outText = System.Web.HttpUtility.HtmlDecode(outText);
-            }
 
             return outText;
         }
