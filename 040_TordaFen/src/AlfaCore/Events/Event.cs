@@ -431,11 +431,11 @@ namespace AlfaCore.Events
                     {
                         var eTemplate = ms.EventManager.EventTemplates.Find(t => t.Name == Name) as AEMF_AdifEventTemplate;
                         var adifArgs = JsonUtils.DeserializeObject<RestAdifExportRequest>(Args, false);
-                        // The export branch also sets EventType to Briritor_StartAdifImport.
+                        // The export branch sets EventType to Briritor_StartAdifExport.
                         EventResultInfo retVal = new EventResultInfo()
                         {
                             EventTemplate = eTemplate,
-                            EventType = EventTypes.Briritor_StartAdifImport,
+                            EventType = EventTypes.Briritor_StartAdifExport,
                             EventState = State,
                             Message = GetFeedbackMessage(eTemplate),
                             ErrorMessage = GetErrorMessage(),
