@@ -437,9 +437,9 @@ public class GuidePagesManager
         else
             inst = ms.GetInstanceForUpdate( r );
 
-        // The update lookup can come back null. The project is then skipped without an error.
+        // The update lookup can come back null. The save then fails with an error.
         if (inst == null)
-            return;
+            throw new AlfaCoreException( Tr.Translate("Guide page project is not found") );
 
         inst.PutValue( "NAME", aPrj.Name );
         ms.PutValue(inst, "LAST_CHANGE_TIME", now );
@@ -556,10 +556,9 @@ public class GuidePagesManager
                 for (int i = 0; i < controlDefs.Count; i++)
                 {
                     AlfaControlDef controlDef = controlDefs[i];
-                    // Picture controls are always passed on. Text controls are passed on only when
-                    // they have a link.
-                    if (controlDef.Type == "GVPicture" ||
-                        (controlDef.Type == "GVText" && controlDef.LinkDef != null))
+                    // Picture and text controls are passed on only when they have a link.
+                    if ((controlDef.Type == "GVPicture" || controlDef.Type == "GVText") &&
+                        controlDef.LinkDef != null)
                         AddTargetsNames( controlDef.LinkDef, funcs, reports, graphViews, objViews );
                 }//End of for( int i = 0; i < controlDefs.count; i++ )
             }
