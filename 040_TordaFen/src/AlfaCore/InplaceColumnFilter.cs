@@ -33,6 +33,11 @@ namespace AlfaCore
 
         private int[] preSelIndices;
 
+        public InplaceColumnFilter()
+            : this(-1)
+        {
+        }
+
         public InplaceColumnFilter(int aColIndex)
         {
             // Clear runs before the column index is set because Clear does not touch colIndex.
@@ -414,6 +419,7 @@ namespace AlfaCore
                         }
                     }
                 }
+                reader.Read();
             }
 
             void System.Xml.Serialization.IXmlSerializable.WriteXml(System.Xml.XmlWriter writer)
