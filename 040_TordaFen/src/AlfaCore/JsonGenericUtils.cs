@@ -368,6 +368,7 @@ namespace AlfaCore
 
         private static void ReadFromJArray(AlfaDataSet ds, JArray array, string objID, string parentID, string parentPropName, string propName, ref int iObjCount)
         {
+            bool objectArrayRowAdded = false;
             for (int iArrVal = 0; iArrVal < array.Count; iArrVal++)
             {
                 JToken tok = array[iArrVal];
@@ -381,9 +382,15 @@ namespace AlfaCore
                 if (jObj != null)
                 {
                     // Objects inside an array get fresh IDs but no row of their own under the
-                    // parent. Only their properties point back through ParentObjID and
+                    // parent. One list row without a value creates the object array on the
+                    // parent, and their properties point back through ParentObjID and
                     // ParentPropName.
                     string id = $"{objID}.{iObjCount += 1}";
+                    if (!objectArrayRowAdded)
+                    {
+                        AddRow(ds, objID, parentID, parentPropName, propName, true);
+                        objectArrayRowAdded = true;
+                    }
                     ReadFromJObject(ds, jObj, id, objID, propName, ref iObjCount);
                     continue;
                 }
@@ -396,9 +403,9 @@ namespace AlfaCore
                 JValue jVal = tok as JValue;
                 if (jVal != null)
                 {
-                    // Scalar array items are written without parent columns and with PropIsList
-                    // set, which WriteGenericDataSet reads as list entries of the object.
-                    AlfaDataSetRow dsRow = AddRow(ds, objID, "", "", propName, true);
+                    // Scalar array items are written with the object's parent columns and with
+                    // PropIsList set, which WriteGenericDataSet reads as list entries of the object.
+                    AlfaDataSetRow dsRow = AddRow(ds, objID, parentID, parentPropName, propName, true);
                     AlfaValue aVal = ReadValue(jVal.Type, jVal.Value);
                     if (aVal != null && aVal.Defined())
                     {
