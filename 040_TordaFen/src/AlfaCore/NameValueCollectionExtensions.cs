@@ -60,7 +60,7 @@ namespace AlfaCore
                 // a closing quote stops the value scan before its delimiter.
                 if (!string.IsNullOrEmpty(prop) && prop[0] == paramDelimiter)
                 {
-                    prop = prop.Substring(1);
+                    prop = prop.Substring(1).Trim();
                 }
                 // GetValue returns the position after the value, so the next pass starts from
                 // there.
@@ -80,6 +80,7 @@ namespace AlfaCore
         private static string GetValue(string aStr, char paramDelimiter, int valStartPos, out int nextPos)
         {
             bool bQuoted = false;
+            bool bClosed = false;
             string cur = "";
             nextPos = valStartPos;
             while (nextPos < aStr.Length)
@@ -105,6 +106,7 @@ namespace AlfaCore
                     {
                         cur += chr;
                         nextPos++;
+                        bClosed = true;
                         // A closing quote ends the value; any delimiter after it is removed later
                         // as a leading character of the next name.
                         break;
@@ -115,9 +117,10 @@ namespace AlfaCore
                 {
                     // A backslash and the character after it are copied together, so an escaped
                     // quote or delimiter does not end the value. A trailing backslash at the end
-                    // of the string reads past its end.
+                    // of the string is kept alone.
                     cur += aStr[nextPos++].ToString();
-                    cur += aStr[nextPos++].ToString();
+                    if (nextPos < aStr.Length)
+                        cur += aStr[nextPos++].ToString();
                     continue;
                 }
                 //end of this property value
@@ -131,7 +134,11 @@ namespace AlfaCore
                 nextPos++;
             }
             // Quotes are trimmed only at the ends; the escaped quotes \" are unescaped next.
-            cur = cur.Trim().Trim('"');
+            cur = cur.Trim();
+            if (cur.StartsWith("\""))
+                cur = cur.Substring(1);
+            if (bClosed)
+                cur = cur.Substring(0, cur.Length - 1);
             //unescape all \" chars
             cur = cur.Replace("\\\"", "\"");
             return cur;
