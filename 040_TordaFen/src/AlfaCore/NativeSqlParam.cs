@@ -29,7 +29,7 @@ namespace AlfaCore
     }
 
     /// <summary>
-    /// ClassName and PropertyName are not copied, so copies made by Set lose them.
+    /// ClassName and PropertyName are copied along with the other fields.
     /// </summary>
     public NativeSqlParam(NativeSqlParam aParam)
     {
@@ -37,6 +37,8 @@ namespace AlfaCore
       Table = aParam.Table;
       Field = aParam.Field;
       Value = aParam.Value;
+      ClassName = aParam.ClassName;
+      PropertyName = aParam.PropertyName;
     }
 
     /// <summary>
