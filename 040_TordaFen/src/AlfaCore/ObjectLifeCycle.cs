@@ -82,6 +82,14 @@ namespace AlfaCore
                             phase.ReadXml(reader);
                             phases.Add(phase);
                         }
+                        else if (!reader.IsEmptyElement)
+                        {
+                            int depth = reader.Depth;
+                            while (reader.Read()
+                                && !(reader.NodeType == XmlNodeType.EndElement && reader.Depth == depth))
+                            {
+                            }
+                        }
                         break;
                     case XmlNodeType.EndElement:
                         // The first end tag reached here is the lifecycle's own, so reading stops
