@@ -11,7 +11,7 @@ namespace AlfaCore.ProvidersPOC
         {
             // Any value other than Resource, including an absent setting, selects the database
             // storage.
-            ReportStorageTypes repoType = (ReportStorageTypes)configuration.GetValue(typeof(ReportStorageTypes), "ReportStorageTypes");
+            ReportStorageTypes? repoType = (ReportStorageTypes?)configuration.GetValue(typeof(ReportStorageTypes), "ReportStorageTypes");
             if (repoType == ReportStorageTypes.Resource)
             {
                 // Scoped, so each DI scope gets its own storage instance.
