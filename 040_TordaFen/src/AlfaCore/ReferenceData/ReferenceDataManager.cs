@@ -176,7 +176,7 @@ namespace AlfaCore.ReferenceData
             sql.Where = "(AND USER_REF IS NULL VIEW_TYPE = '" + AlfaCore.ContentAreaRepository.ViewConfigurationTable.EntryType.DataWorkbench.ToString() + "' CONFIG_NAME IS NULL)";
             refs = ms.GetDataSet(sql).GetRowsReferences();
             AddDataWorkbenchUsages(refs);
-            ReadDesignInfo(ObjectMaps.Classes.DataWorkbenchUsage.ToString(), refs);
+            ReadDesignInfo("ALFA_VIEW_CONFIG", refs);
 
             sql = new AlfaSql(AlfaHelpContentManager.HELPCONTEXTCONTENT_Class, "");
             refs = ms.GetDataSet(sql).GetRowsReferences();
@@ -984,6 +984,7 @@ namespace AlfaCore.ReferenceData
                 AlfaInstance? inst = instances[i].Instance;
                 if (inst != null && inst.Class.Name == ALFA_GUIDEF_ClassName)
                 {
+                    defaultItemEntries = new AlfaViewEntryArray();
 
                     try
                     {
@@ -2244,6 +2245,7 @@ namespace AlfaCore.ReferenceData
                 refObj.PutIntoInstance(newInst);
                 ObjectDesignInfoManager.WriteObjectInfo(ms, instRef, refObj.DesignInfo);
 
+                DeleteStyleAttributeValues(instRef);
                 MergeUIStyleGroupsForTheme(refObj, instRef);
             }
         }
@@ -2336,7 +2338,6 @@ namespace AlfaCore.ReferenceData
 
         private void MergeUIStyleAttributeValuesForTheme(ReferenceDataObject styleAttributeRefObj, AlfaReference styleAttrRef, AlfaReference themeRef)
         {
-            DeleteStyleAttributeValues(themeRef);
             // for the children
             foreach (var styleAttributeValue in styleAttributeRefObj.SubObjects)
             {
@@ -2656,6 +2657,7 @@ namespace AlfaCore.ReferenceData
                         }
 
                         newInst = ms.Context.CreateInstance("IndicatorType");
+                        instRef = newInst.Reference;
                         refObj.Reference = newInst.Reference;
                         mapping.Add(ObjectMaps.Classes.IndicatorType, refObj.Reference, refObj.ID);
 
