@@ -346,6 +346,11 @@ namespace AlfaCore
 				}
 			}
 			reader.MoveToElement();
+			if (reader.IsEmptyElement)
+				return;
+			while (reader.Read())
+				if (reader.NodeType == XmlNodeType.EndElement)
+					break;
 		}
 
 		/// <summary>
