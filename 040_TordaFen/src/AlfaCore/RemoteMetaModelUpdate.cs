@@ -1182,6 +1182,12 @@ namespace AlfaCore {
                     targetMS.ReportManager.RemovedObjects.RemoveAt(i);
                 }
             }
+            for (int i = targetMS.PublicationManager.RemovedObjects.Count - 1; i >= 0; i--) {
+                AlfaReference refObj = targetMS.PublicationManager.RemovedObjects[i];
+                if (deletedRefHash.Contains(refObj)) {
+                    targetMS.PublicationManager.RemovedObjects.RemoveAt(i);
+                }
+            }
         }
 
         /// <summary>
