@@ -11,8 +11,7 @@ namespace AlfaCore
     public class RemoteProcedureCall
     {
         /// <summary>
-        /// Only this constructor and the argument-only one assign a Uid; the full constructor
-        /// leaves Uid at "".
+        /// Every constructor assigns a Uid.
         /// </summary>
         public RemoteProcedureCall()
         {
@@ -21,6 +20,7 @@ namespace AlfaCore
 
         public RemoteProcedureCall(string anAsm, string aClass, string aMethod, string anArg, bool aSynchron, string executedBy = "", AlfaReference aUser = null)
         {
+            this.GenerateUid();
             this.Assembly = anAsm;
             this.Class = aClass;
             this.Method = aMethod;
