@@ -70,7 +70,7 @@ namespace AlfaCore
             {
                 // Indexes at or past Count are rejected, so the views must be added before
                 // selecting one.
-                if (value >= this.Count)
+                if (value < 0 || value >= this.Count)
                     throw new AlfaSolutionException(Tr.Translate("Invalid chart view index."));
                 this.selIndex = value;
             }
@@ -136,8 +136,8 @@ namespace AlfaCore
             int idx = 0;
             // A missing or unparseable value leaves SelIndex unchanged. A stored index past the
             // end is clamped to the last view: stored 5 with 3 views selects 2.
-            if (Int32.TryParse(val, out idx))
-                this.SelIndex = Math.Min(Count - 1, idx);
+            if (Int32.TryParse(val, out idx) && Count > 0)
+                this.SelIndex = Math.Max(0, Math.Min(Count - 1, idx));
         }
 
         /// <summary>
