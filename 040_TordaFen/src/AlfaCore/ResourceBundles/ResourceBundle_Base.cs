@@ -101,7 +101,7 @@ namespace AlfaCore.ResourceBundles
             if (obj is string)
                 return this.Name.CompareTo(obj);
             else
-                return ((ResourceBundleSet)obj).Name.CompareTo(this.Name);
+                return this.Name.CompareTo(((ResourceBundleSet)obj).Name);
         }
 
         #region Lisa lisasin
@@ -135,7 +135,8 @@ namespace AlfaCore.ResourceBundles
         public override void ReadXml(System.Xml.XmlReader xmlReader)
         {
             ReadXmlAttributes(xmlReader);
-            ReadXmlElements(xmlReader);
+            if (!xmlReader.IsEmptyElement && xmlReader.ReadToDescendant("IxviDexInfo"))
+                ReadXmlElements(xmlReader);
         }
 
         public override void WriteXml(QuanoLix.AlfaXmlWriter xmlWriter)
