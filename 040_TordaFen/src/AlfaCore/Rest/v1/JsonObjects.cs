@@ -178,8 +178,8 @@ namespace AlfaCore.Rest.v1
                     val.Set(aVal);
                     break;
                 case Newtonsoft.Json.Linq.JTokenType.TimeSpan:
-                    val = AlfaValue.MakeValue(QuanoLix.AlfaValueType.Guid);
-                    val.Set(aVal);
+                    val = AlfaValue.MakeValue(QuanoLix.AlfaValueType.String);
+                    val.Set(aVal.ToString());
                     break;
                 case Newtonsoft.Json.Linq.JTokenType.Undefined:
                     break;
