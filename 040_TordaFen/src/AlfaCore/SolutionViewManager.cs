@@ -244,6 +244,7 @@ namespace AlfaCore
                 return;
             // Child elements are skipped until the entry's own end tag, which leaves the reader
             // there for the caller.
+            int locDepth = reader.Depth;
             do
             {
                 switch (reader.NodeType)
@@ -251,7 +252,9 @@ namespace AlfaCore
                     case System.Xml.XmlNodeType.Element:
                         break;
                     case System.Xml.XmlNodeType.EndElement:
-                        return;
+                        if (reader.Depth == locDepth)
+                            return;
+                        break;
                 }
             } while (reader.Read());
         }
