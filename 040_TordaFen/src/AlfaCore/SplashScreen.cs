@@ -38,6 +38,7 @@ namespace AlfaCore
         private string userName = "";
         private string profileName = "";
         private bool bUsed = false;
+        private bool bIgnoreCommonStyle = false;
         private AlfaModelSource ms = null;
         private AlfaReference reference = AlfaReference.Empty;
 
@@ -55,12 +56,12 @@ namespace AlfaCore
                     bUsed = locVal.Datum;
                 }
 
-                // This reads the ignore-common-style flag into bUsed, overwriting the USED value
-                // whenever the flag is defined.
+                // This reads the ignore-common-style flag into its own field, leaving the USED value
+                // intact.
                 locVal = anInst.GetBoolValue(DbIgnorCommonContainerSkinPropName);
                 if (locVal != null && locVal.Defined())
                 {
-                    bUsed = locVal.Datum;
+                    bIgnoreCommonStyle = locVal.Datum;
                 }
 
                 AlfaRefValue locRefVal;
