@@ -99,7 +99,7 @@ namespace AlfaCore
         {
             string s = string.Format("SELECT REFSTR FROM {0} WHERE {1}='{2}'", DbNames.ClassName, DbNames.UseCase, aUseCase.ToString());
             AlfaDataSet oRes = ms.GetDataSetSql(s);
-            return oRes?.Count == 0;
+            return oRes?.Count > 0;
         }
 
         /// <summary>
