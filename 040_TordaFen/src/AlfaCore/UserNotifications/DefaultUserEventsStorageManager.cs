@@ -86,6 +86,9 @@ namespace AlfaCore.UserNotifications
             Events.EventResultInfo resultInfo = new Events.EventResultInfo();
 
             String stepID = ms.Context.GetStrValue(wfStep.Reference, "ID");
+            resultInfo.Message = String.Format(Tr.Translate(AlfaNotificationText.WF_Step_Assigned), stepID);
+            if (!String.IsNullOrEmpty(aComment))
+                resultInfo.Message += " " + aComment;
             var classSettings = ms.Context.GetClassSettings(wfStep.Reference);
             if (classSettings?.ObjectView != null && !String.IsNullOrEmpty(classSettings.ObjectView))
             {
