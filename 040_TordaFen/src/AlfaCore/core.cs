@@ -699,9 +699,9 @@ namespace AlfaCore
 
         private static double GetRealValue(String aStr)
         {
-            // double.MinValue marks a failed parse. Parsing follows the current thread culture, so
-            // under a culture with a comma decimal separator "1.5" is not read as one and a half.
-            return double.TryParse(aStr, out double value) ? value : double.MinValue;
+            // double.MinValue marks a failed parse. Parsing uses the invariant culture, so "1.5" is
+            // read as one and a half under any thread culture.
+            return double.TryParse(aStr, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out double value) ? value : double.MinValue;
         }
 
         private static bool GetBoolValue(String aStr)
