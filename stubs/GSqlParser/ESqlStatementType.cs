@@ -34,6 +34,7 @@ namespace gudusoft.gsqlparser
         sstexcept,
         sstinsert,
         sstintersect,
+        sstmerge,
         sstmssqlbackup,
         sstmssqlbulkinsert,
         sstmssqlconstraint,

@@ -5,7 +5,7 @@ namespace gudusoft.gsqlparser.stmt
     public class TMergeSqlStatement : TCustomSqlStatement
     {
         internal TMergeSqlStatement()
-            : base(ESqlStatementType.sstunknown)
+            : base(ESqlStatementType.sstmerge)
         {
         }
     }

@@ -25,6 +25,7 @@ public class ADIF_Scheme_NativeSql_TableUsageAnalyzer
                     ESqlStatementType.sstupdate,
                     ESqlStatementType.sstdelete,
                     ESqlStatementType.sstinsert,
+                    ESqlStatementType.sstmerge,
                     ESqlStatementType.sstmssqlbulkinsert,
                     ESqlStatementType.sstintersect,
                     ESqlStatementType.sstunion,
