@@ -544,6 +544,7 @@ namespace AlfaCore
                     {
                         case "Comments": comments = reader.Value; break;
                         case "Template": evTemplate = reader.Value; break;
+                        case "ClassName": className = reader.Value; break;
                         case "IsActive":
                             try
                             {
@@ -602,11 +603,12 @@ namespace AlfaCore
             writer.WriteStartElement(ADIF_EventEntry.XMLTAG);
 
             // Attributes must be written before any child element, so the base attributes and
-            // these three come before the SqlCommand children.
+            // these four come before the SqlCommand children.
             this.WriteXmlAttributes(writer);
 
             writer.WriteAttributeString("Comments", comments);
             writer.WriteAttributeString("Template", evTemplate);
+            writer.WriteAttributeString("ClassName", className);
             writer.WriteAttributeString("IsActive", XmlConvert.ToString(bActive));
 
             for (int i = 0; i < SqlCommands.Count; i++)
