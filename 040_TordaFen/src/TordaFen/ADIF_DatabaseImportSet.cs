@@ -259,7 +259,7 @@ namespace AlfaCore
 		{
 			if(!aCmd.IsActive) return;
 
-			string srcSql = aCmd.GetDriverSpecificText(scheme.Owner.Database.DriverType).Trim();
+			string srcSql = aCmd.GetDriverSpecificText(driverType).Trim();
 			if(string.IsNullOrEmpty(srcSql))  return;
 
 			srcSql = scheme.Owner.GetParametrizedSql(srcSql);
