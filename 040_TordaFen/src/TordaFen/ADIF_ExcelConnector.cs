@@ -118,7 +118,7 @@ namespace AlfaCore
 				{
 					// The StartsWith check above only pre-filters. This anchored pattern keeps
 					// "digits only" between the name and the extension.
-					Regex re=new Regex("(?i)"+Regex.Escape(aName)+"\\d*"+Regex.Escape(anExtension)+"$");
+					Regex re=new Regex("(?i)^"+Regex.Escape(aName)+"\\d*"+Regex.Escape(anExtension)+"$");
 
 					if (re.IsMatch(fi.Name))
 						list.Add(fi.FullName);
@@ -349,7 +349,7 @@ namespace AlfaCore
 							continue;
 
 						if (val==null)
-							dbWriter.PutEmptyField(i);
+							dbWriter.PutEmptyField(attr.DBFieldIndex);
 						else
 						{
 							anEntry.WriteDataField(attr, dbWriter, val);
@@ -422,7 +422,7 @@ namespace AlfaCore
 				return;
 			}
 
-			string val = anAttr.InputTextFormat == TextFormat.PlainText ? anHtmlTxtSupport.ConvertPlainToHTML((string)aVal) : aVal.ToString();
+			string val = anAttr.InputTextFormat == TextFormat.PlainText ? anHtmlTxtSupport.ConvertPlainToHTML(aVal.ToString()) : aVal.ToString();
 			anEntry.WriteDataField(anAttr, dbWriter, val);
 			fieldName = anAttr.DBColumn + "_PT";
 			anAttr.DBFieldIndex = dbWriter.GetFieldIndex(fieldName);
@@ -433,7 +433,7 @@ namespace AlfaCore
 				return;
 			}
 
-			val = anAttr.InputTextFormat == TextFormat.PlainText ? aVal.ToString() : anHtmlTxtSupport.ConvertHTMLtoPlain((string)aVal);
+			val = anAttr.InputTextFormat == TextFormat.PlainText ? aVal.ToString() : anHtmlTxtSupport.ConvertHTMLtoPlain(aVal.ToString());
 			anEntry.WriteDataField(anAttr, dbWriter, val);
 			// Restore original DBField index
 			anAttr.DBFieldIndex = idx;
@@ -1045,7 +1045,7 @@ namespace AlfaCore
 		{
 			xls.ActiveSheetByName="Export";
 			TDataValidationInfo dvi=new TDataValidationInfo(TDataValidationDataType.List, TDataValidationConditionType.Between, 
-				"="+aRangeName,null, false, true, false, true, "Error!", "Error occurred!", true, "Value needed!", string.Empty, TDataValidationIcon.Information);
+				"="+aRangeName,null, false, true, false, true, "Error!", "Error occurred!", true, "Value needed!", string.Empty, TDataValidationIcon.Stop);
 			xls.AddDataValidation(new TXlsCellRange(aStartRow, aCol, anEndRow, aCol), dvi);
 		}
 

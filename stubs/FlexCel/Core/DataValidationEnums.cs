@@ -13,6 +13,7 @@ namespace FlexCel.Core
 
     public enum TDataValidationIcon
     {
-        Information
+        Information,
+        Stop
     }
 }
