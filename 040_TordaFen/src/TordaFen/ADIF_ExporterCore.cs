@@ -243,6 +243,8 @@ namespace AlfaCore
         	indexes.Clear();
         	relations.Clear();
         	commands.Clear();
+        	ranges.Clear();
+        	Methods.Clear();
         	
             this.ReadXmlAttributes(reader);
 
