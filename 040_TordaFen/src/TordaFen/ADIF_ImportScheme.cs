@@ -316,9 +316,15 @@ namespace AlfaCore
         else if (reader.Name == "Xslt")
           this.Xslt = reader.Value;
         else if (reader.Name == "BlockProcessing")
-          BlockProcessing = XmlConvert.ToBoolean(reader.Value);
+        {
+          try { BlockProcessing = XmlConvert.ToBoolean(reader.Value.ToLowerInvariant()); }
+          catch (Exception e) { LogHelper.WriteDebug(LogSubjects.Xml, e.Message, e); }
+        }
         else if (reader.Name == "ExecuteDataQuality")  
-          ExecuteDataQuality = XmlConvert.ToBoolean(reader.Value);
+        {
+          try { ExecuteDataQuality = XmlConvert.ToBoolean(reader.Value.ToLowerInvariant()); }
+          catch (Exception e) { LogHelper.WriteDebug(LogSubjects.Xml, e.Message, e); }
+        }
         else if (reader.Name == "ParamBackwardCompatibilityMode")
           ParamBackwardCompatibilityMode = XmlSerializableUtils.GetBoolValue(reader, "ParamBackwardCompatibilityMode");
         else if (reader.Name == "EnableRetry")
