@@ -174,6 +174,7 @@ namespace AlfaCore
 			{
 				job.Error = ADIF_StandardImportError.Import_InvalidFileFormat;
 				job.ErrorMessage = fi.Name + " " + ex.Message;
+				return job;
 			}
 			if (job.WaterSign == null)
 			{
