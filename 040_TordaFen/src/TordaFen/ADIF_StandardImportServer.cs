@@ -76,6 +76,10 @@ FROM {0} WHERE JOBSTATUS = '{1}' ORDER BY UPLOADTIME", ADIF_StandardImportManage
                     {
                         jobs[i].Execute(_ms, tmpDir);
                     }
+                    catch (Exception ex)
+                    {
+                        LogHelper.WriteError(LogSubjects.ADIF, "ADIF_ImportServer.ExecuteImportJobs " + ex.Message, ex, false);
+                    }
                     finally
                     {
                         // Each job gets an emptied folder so files left by one job never reach the
