@@ -300,10 +300,10 @@ namespace Briritor.Extensions.ARISDataGetter
                         var filename = z?.ImportFile;
                         // A count of 0 or less keeps the configured name unchanged. Otherwise the
                         // number goes before the extension, so "Model.JSON" with count 3 becomes
-                        // "Model.3.JSON". Only the upper-case ".JSON" is matched.
+                        // "Model.3.JSON". ".JSON" is matched ignoring case, and keeps its case.
                         if (iFileCount > 0)
                         {
-                            filename = z?.ImportFile.Replace(".JSON", $".{iFileCount}.JSON");
+                            filename = System.Text.RegularExpressions.Regex.Replace(z.ImportFile, @"\.JSON", $".{iFileCount}$0", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
                         }
                         outDir.Append(filename);
                         break;

@@ -55,9 +55,8 @@ namespace AlfaCore
 				}
 				else if (reader.Name == "ImportFile")
 				{
-					// The file name is stored upper-cased, so "data.xml" is kept as "DATA.XML".
-					// Comparisons later in this class lower-case it again.
-					importFile = reader.Value.ToUpperInvariant();
+					// The file name is kept as written. Comparisons later in this class lower-case it.
+					importFile = reader.Value;
 				}
 				else if (reader.Name == "XsdFile")
 				{
