@@ -1009,9 +1009,10 @@ namespace AlfaCore
 						}
 						else
 						{
-							// Skip consumes the whole unknown element, so the next Read lands
-							// after it.
-							rd.Skip();
+							// Disposing a subtree reader leaves the reader on the end of the
+							// unknown element, so the next Read lands after it.
+							using (rd.ReadSubtree())
+							{}
 						}
 						break;
 					case XmlNodeType.EndElement:
@@ -1092,7 +1093,8 @@ namespace AlfaCore
 							default:
 								// Unknown children are skipped whole so that their end tags do not
 								// stop this loop early.
-								rd.Skip();
+								using (rd.ReadSubtree())
+								{}
 								break;
 						}
 						break;
