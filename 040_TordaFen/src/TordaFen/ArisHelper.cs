@@ -131,7 +131,7 @@ namespace AlfaCore
                     dwVal = (int)(c - '0');
                 else if(c >= 'a' && c <= 'f')
                     dwVal = (int)(10 + c - 'a');
-                else if(c >= 'A' && c <= 'Z')
+                else if(c >= 'A' && c <= 'F')
                     dwVal = (int)(10 + c - 'A');
                 // other char value will ignore
                 else continue;
