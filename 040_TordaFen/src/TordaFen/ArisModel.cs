@@ -230,7 +230,7 @@ namespace AlfaCore
                                 bHasLogo = true;
                                 // The embedded object itself is not imported. Only the fact that
                                 // it exists is kept.
-                                rd.Skip();
+                                rd.ReadSubtree().Close();
                                 break;
                             default:
                                 ReadArisElement(rd);
