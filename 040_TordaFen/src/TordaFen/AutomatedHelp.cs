@@ -242,7 +242,7 @@ namespace AlfaCore
             if (aLinkFile.Contains("OpenHelp.html?Path="))
             {
                 string server = ms.GetHelpServer().Trim();
-                if ((server[server.Length - 1] == '/') || (server[server.Length - 1] == '\\'))
+                if (server.Length > 0 && ((server[server.Length - 1] == '/') || (server[server.Length - 1] == '\\')))
                 {
                     server = server.Substring(0, server.Length - 1);
                 }
@@ -402,7 +402,7 @@ namespace AlfaCore
                     if (anUrl.Contains("OpenHelp.html?Path="))
                     {
                         string server = ms.GetHelpServer().Trim();
-                        if ((server[server.Length - 1] == '/') || (server[server.Length - 1] == '\\'))
+                        if (server.Length > 0 && ((server[server.Length - 1] == '/') || (server[server.Length - 1] == '\\')))
                         {
                             server = server.Substring(0, server.Length - 1);
                         }
