@@ -136,10 +136,10 @@ namespace AlfaCore.ClassModelDefs
             {
                 _clsByName.Remove(aClass.Name.ToUpperInvariant());
             }
-            // The table-name entry is removed by TechName, while Add indexes it by DBTableName.
-            if (_clsByTechName.ContainsKey(aClass.TechName.ToUpperInvariant()))
+            // The table-name entry is removed by DBTableName, the key Add indexes it by.
+            if (_clsByTechName.ContainsKey(aClass.DBTableName.ToUpperInvariant()))
             {
-                _clsByTechName.Remove(aClass.TechName.ToUpperInvariant());
+                _clsByTechName.Remove(aClass.DBTableName.ToUpperInvariant());
             }
         }
 
