@@ -22,6 +22,7 @@ namespace AlfaCore
       tableName = anInfo.TableName;
       propName = anInfo.PropName;
       fieldName = anInfo.FieldName;
+      bRefArray = anInfo.IsRefArray;
     }
 
     public ClassRelationInfo(string aClassName, string aTableName, string aPropName, string aFieldName)
@@ -98,7 +99,18 @@ namespace AlfaCore
     }
     public override int GetHashCode()
     {
-      return base.GetHashCode();
+      unchecked
+      {
+        int hash = NameHash(className);
+        hash = hash * 31 + NameHash(propName);
+        hash = hash * 31 + NameHash(tableName);
+        hash = hash * 31 + NameHash(fieldName);
+        return hash * 31 + (bRefArray ? 1 : 0);
+      }
+    }
+    private static int NameHash(string aName)
+    {
+      return aName == null ? 0 : StringComparer.CurrentCulture.GetHashCode(aName);
     }
   }
 }
