@@ -112,6 +112,7 @@ public class CockpitMigration
                         captionCtrl.RowIndex = rowCount;
                         captionCtrl.ColIndex = 0;
                         captionCtrl.ColSpan = 4;
+                        colIndex = 0;
                         for (int pgI = 0; pgI < profileGroup.Entries.Count; pgI++)
                         {
                             if (profileGroup.Entries[pgI] is ProfilePropertyDef)
@@ -149,9 +150,9 @@ public class CockpitMigration
                                 valueCtrl.TabIndex = colCount++;
                                 valueCtrl.Style.BorderLeft.Border = 0;
                                 // colIndex is raised twice per property, so it reaches 2 and then
-                                // 4; at 3 or more it wraps back to 0 for a new row. It is not
-                                // reset between groups, so a group with an odd number of
-                                // properties leaves the next group's first property on column 2.
+                                // 4; at 3 or more it wraps back to 0 for a new row. It is reset
+                                // at the start of each group, so every group's first property
+                                // starts on column 0 of a new row.
                                 if (colIndex >= 3) colIndex = 0;
                             }
                         }
