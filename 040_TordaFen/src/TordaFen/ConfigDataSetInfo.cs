@@ -233,6 +233,8 @@ namespace AlfaCore
 				writer.WriteAttributeString("ShowRowNumbers", System.Xml.XmlConvert.ToString(bShowRowNumbers));
 			if(fixedColCount != 0)
 				writer.WriteAttributeString("FixedColCount", System.Xml.XmlConvert.ToString(fixedColCount));
+			if(comment != "")
+				writer.WriteAttributeString("Comment", comment);
 
 			for (int i = 0; i < columns.Count; i++)
 			{
