@@ -155,6 +155,7 @@ namespace AlfaCore.DataActionRules
             // TARGETCLASSPROPERTY IS NULL keeps property-level inline-edit rules out of plain
             // operation rules.
             sb.Append($" WHERE DAR.ISACTIVE = 1 AND DAR.TARGETCLASS = '{EscapeSql(className)}' AND DAR.TARGETCLASSOPERATION = '{EscapeSql(opName)}' AND DAR.TARGETCLASSPROPERTY IS NULL");
+            sb.Append(" ORDER BY DET.EXECUTIONORDER");
 
             var ds = _ms.GetDataSetSql(sb.ToString());
             return GetDataActions(ds);
@@ -169,6 +170,7 @@ namespace AlfaCore.DataActionRules
             sb.Append(" JOIN DATAACTION DA ON DA.REFSTR = DET.ACTION");
             // Matches any operation whose name starts with "Edit" for the given property.
             sb.Append($" WHERE DAR.ISACTIVE = 1 AND DAR.TARGETCLASS = '{EscapeSql(className)}' AND DAR.TARGETCLASSOPERATION LIKE 'Edit%' AND DAR.TARGETCLASSPROPERTY = '{EscapeSql(propName)}'");
+            sb.Append(" ORDER BY DET.EXECUTIONORDER");
 
             var ds = _ms.GetDataSetSql(sb.ToString());
             return GetDataActions(ds);
