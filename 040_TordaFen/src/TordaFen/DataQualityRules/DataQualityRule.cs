@@ -72,11 +72,11 @@ namespace AlfaCore.DataQualityRules
             aBuffer.Put(this.RuleDefinition);
             aBuffer.Put(this.RuleType);
             aBuffer.Put(this.ResolutionView);
-            // With format "H" a single-digit hour gives a 13-character string. Example: 2024-01-05
-            // 09:30:00 becomes "202401059" + "3000". ParseExact in GetFromBuffer uses the same
-            // pattern.
-            aBuffer.Put(this.ValidTo.ToString("yyyyMMddHmmss", CultureInfo.InvariantCulture));
-            aBuffer.Put(this.ValidFrom.ToString("yyyyMMddHmmss", CultureInfo.InvariantCulture));
+            // With format "HH" the hour is always two digits, giving a 14-character string. Example:
+            // 2024-01-05 09:30:00 becomes "2024010509" + "3000". ParseExact in GetFromBuffer reads
+            // the two-digit hour.
+            aBuffer.Put(this.ValidTo.ToString("yyyyMMddHHmmss", CultureInfo.InvariantCulture));
+            aBuffer.Put(this.ValidFrom.ToString("yyyyMMddHHmmss", CultureInfo.InvariantCulture));
             aBuffer.Put(this.ComplexSQL);
 
         }
