@@ -62,8 +62,9 @@ namespace AlfaCore.DataQualityRules
                 {
                     if (!string.IsNullOrEmpty(className))
                     {
-                        // The returned list is the cached instance itself, not a copy.
-                        result = (List<DataQualityRule>)_classApplicableDataQualityRulesHash[className];
+                        // The returned list is a copy of the cached instance.
+                        var cached = (List<DataQualityRule>)_classApplicableDataQualityRulesHash[className];
+                        result = cached == null ? null : new List<DataQualityRule>(cached);
                     }
                     else
                     {
@@ -117,7 +118,6 @@ namespace AlfaCore.DataQualityRules
                 isRuleInvalid = true;
             }
 
-            if (isRuleInvalid)
             {
                 //enum all rules and remove if there is such rule
 
@@ -134,7 +134,7 @@ namespace AlfaCore.DataQualityRules
                     }
                 }
                 
-                return;
+                if (isRuleInvalid) return;
             }
 
             // prepare list of relevant classess
@@ -182,7 +182,7 @@ namespace AlfaCore.DataQualityRules
 
                 try
                 {
-                    // On failure the cache stays partly filled and lastUpdate keeps its old value,
+                    // On failure the cache is cleared and the culture is reset,
                     // so the next call tries again.
                     _classApplicableDataQualityRulesHash = new System.Collections.Hashtable();
 
@@ -211,6 +211,8 @@ namespace AlfaCore.DataQualityRules
                 }
                 catch (Exception x)
                 {
+                    _classApplicableDataQualityRulesHash = null;
+                    curCultureID = -1;
                     LogHelper.WriteDebug(LogSubjects.General, x.Message, x);
                 }
             }
