@@ -361,9 +361,9 @@ public class DataWorkbenchDef : IDefAttributes, IAlfaXmlSerializable, IAlfaDesig
 		Description = XmlSerializableUtils.GetString(reader, "Description");
 		HelpIndex = XmlSerializableUtils.GetString(reader, "HelpIndex");
 		CustomHelpIndex = XmlSerializableUtils.GetString(reader, "CustomHelpIndex");
-		// The read default is false while the property default is true, so an element without the
-		// attribute turns standard help off.
-		StandardHelpVisible = XmlSerializableUtils.GetBoolean(reader, "StandardHelpVisible", false);
+		// The read default matches the property default, so an element without the
+		// attribute keeps standard help on.
+		StandardHelpVisible = XmlSerializableUtils.GetBoolean(reader, "StandardHelpVisible", true);
 		AutomatedHelpIndex = XmlSerializableUtils.GetString(reader, "AutomatedHelpIndex");
 		EnableClassOperations = XmlSerializableUtils.GetBoolean(reader, "EnableClassOperations", true);
 
