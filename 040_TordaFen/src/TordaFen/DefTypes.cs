@@ -337,16 +337,19 @@ public class DefTypes
     }
 
     /// <summary>
-    /// The case labels here are folder names such as "Reports", not kind constants. Passing
-    /// DefTypes.Report ("Report") therefore returns null. Any other value also returns null.
+    /// The case labels here accept both kind constants such as DefTypes.Report and folder names
+    /// such as "Reports". Any other value returns null.
     /// </summary>
     public static object GetManagerByDefType(AlfaModelSource ms, string aDefType)
     {
         switch (aDefType)
         {
+            case ReportFolder:
+            case Report:
             case "ReportFolders":
             case "Reports":
                 return ms.ReportManager;
+            case WorkflowTemplate:
             case "WorkflowTemplates":
                 return ms.WorkflowManager;
         }
