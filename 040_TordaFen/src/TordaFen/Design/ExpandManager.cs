@@ -364,7 +364,7 @@ namespace AlfaCore.Design
             }
             else if (anObj is AlfaPublicationDef)
             {
-                ms.PublicationManager.ChangeObject(anObj);
+                ((AlfaPublicationManager)PublicationManager).ChangeObject(anObj);
             }
             else if (anObj is QuanoLix.AlfaDiagram)
             {
