@@ -22,7 +22,7 @@ namespace AlfaCore
 		public const String DownloadDir = "Download";
 
 		public static AlfaStrArray ExecutableFiles = new AlfaStrArray(".com,.bat,.exe,.ad,.adprototype,.asp,.asax,.ascx,.ashx,.asmx,.aspx,.axd,.browser,.cd,.compiled," +
-			".config,.cs,.csproj,.dd,.exclude,.java,.jsl,.ldb,.ldd,.lddprototype,.ldf,.licx,.master,.mdb,.mdf,.msgx,.refresh,.rem,.resources,.resx,.sd,.sdm,.sdmDocument,.sitemap," +
+			".config,.cs,.csproj,.dd,.exclude,.java,.jsl,.ldb,.ldd,.lddprototype,.ldf,.licx,.master,.mdb,.mdf,.msgx,.refresh,.rem,.resources,.resx,.sd,.sdm,.sdmdocument,.sitemap," +
 			".skin,.soap,.svc,.vb,.vbproj,.vjsproj,.vsdisco,.webinfo,.cshtm,.cshtml,.vbhtm,.vbhtml", ",");
 
 		public static bool IsExecutableFile(String aFileName)
@@ -86,13 +86,18 @@ namespace AlfaCore
 				String tmpFileName = AlfaGuid.New() + Path.GetExtension(di.Name);
 				String tmpPhysFilePath = Path.Combine(tmpPhysDir, tmpFileName);
 
-				aMS.DocManager.DownloadDocument(di, tmpPhysFilePath);
-				using (Stream stream = storageProvider.CreateWriteStream(token))
+				try
 				{
-					ZipUtils.CompressFileToStream(tmpPhysFilePath, di.Name, stream);
+					aMS.DocManager.DownloadDocument(di, tmpPhysFilePath);
+					using (Stream stream = storageProvider.CreateWriteStream(token))
+					{
+						ZipUtils.CompressFileToStream(tmpPhysFilePath, di.Name, stream);
+					}
 				}
-
-				File.Delete(tmpPhysFilePath);
+				finally
+				{
+					File.Delete(tmpPhysFilePath);
+				}
 
 				anImage = Path.GetFileNameWithoutExtension(di.Name) + ".zip";
 
