@@ -36,13 +36,14 @@ namespace AlfaCore
 
         public void          Clear() 
         {
+                                        setLock = 0.0;
                                         textParsing = 0.0;
                                         sqlExecution = 0.0;
                                         indicatorRead = 0.0;
                                         indicatorWrite = 0.0;
                                         sqlHash.Clear();
         }
-        public string ToString()
+        public override string ToString()
         {
             double totalTime = textParsing + sqlExecution + indicatorRead + indicatorWrite + setLock;
 
