@@ -55,8 +55,8 @@ namespace AlfaCore.Events
         }
 
         /// <summary>
-        /// Synchron and SynchronTimeout are neither read nor written here, so they keep their
-        /// defaults (false, 60) after a round trip through XML.
+        /// Synchron and SynchronTimeout keep their defaults (false, 60) when their attributes
+        /// are absent from the XML.
         /// </summary>
         protected override void ReadXmlAttrs(XmlReader xmlReader)
         {
@@ -81,6 +81,12 @@ namespace AlfaCore.Events
             // GetBoolean takes an explicit default, so a template saved before this attribute
             // existed loads with ParseUserArgs false.
             ParseUserArgs = XmlSerializableUtils.GetBoolean(xmlReader, nameof(ParseUserArgs), false);
+
+            Synchron = XmlSerializableUtils.GetBoolean(xmlReader, nameof(Synchron), false);
+
+            string synchronTimeout = xmlReader.GetAttribute(nameof(SynchronTimeout));
+            if (!string.IsNullOrEmpty(synchronTimeout))
+                SynchronTimeout = XmlConvert.ToInt32(synchronTimeout);
         }
 
         protected override void WriteXmlAttrs(AlfaXmlWriter xmlWriter)
@@ -105,6 +111,9 @@ namespace AlfaCore.Events
             // Written through the same helper family used to read it, keeping both sides of
             // ParseUserArgs symmetric.
             XmlSerializableUtils.WriteBoolean(xmlWriter, nameof(ParseUserArgs), ParseUserArgs);
+
+            XmlSerializableUtils.WriteBoolean(xmlWriter, nameof(Synchron), Synchron);
+            xmlWriter.WriteAttributeString(nameof(SynchronTimeout), XmlConvert.ToString(SynchronTimeout));
         }
     }
 }
