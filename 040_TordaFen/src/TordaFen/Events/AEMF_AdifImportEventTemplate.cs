@@ -29,8 +29,8 @@ namespace AlfaCore.Events
         {
             base.ReadXmlAttrs(xmlReader);
 
-            // Read with GetBoolValue, which takes no explicit default.
-            DeleteImportFile = XmlSerializableUtils.GetBoolValue(xmlReader, nameof(DeleteImportFile));
+            // Read with GetBoolValue, which takes no explicit default; a missing attribute keeps true.
+            DeleteImportFile = xmlReader.GetAttribute(nameof(DeleteImportFile)) == null || XmlSerializableUtils.GetBoolValue(xmlReader, nameof(DeleteImportFile));
         }
 
         protected override void WriteXmlAttrs(AlfaXmlWriter xmlWriter)
