@@ -175,7 +175,7 @@ namespace AlfaCore
             attrib = xmlReader.GetAttribute("CommentType");
             try
             {
-                CommentType = attrib;
+                CommentType = attrib ?? "";
             }
             catch
             { }
@@ -221,7 +221,7 @@ namespace AlfaCore
 
             xmlWriter.WriteAttributeString("TimeStamp", XmlConvert.ToString(timeStamp, XmlDateTimeSerializationMode.Utc));
             // CommentType must not be null, because ToString is called on it. It starts as "", and
-            // ReadXml sets it to null when the attribute is absent.
+            // ReadXml sets it to "" when the attribute is absent.
             xmlWriter.WriteAttributeString("CommentType", CommentType.ToString());
             xmlWriter.WriteAttributeString("PreferredContact", PreferredContact.ToString());
             xmlWriter.WriteAttributeString("Email", Email);
