@@ -307,11 +307,13 @@ namespace AlfaCore
             // Both dates are written in UTC form, matching the mode ReadXml uses to parse them.
             xmlWriter.WriteAttributeString("TimeStamp", XmlConvert.ToString(timeStamp, XmlDateTimeSerializationMode.Utc));
             xmlWriter.WriteAttributeString("LastUpdate", XmlConvert.ToString(lastUpdate, XmlDateTimeSerializationMode.Utc));
+            xmlWriter.WriteAttributeString("State", State.ToString());
 
             // Items are written in list order. An item of any other type gets no element.
             for (int i = 0; i < Count; ++i)
             {
-                xmlWriter.WriteAttributeString("FeedbackSubType", this[i].FeedSubType.ToString());
+                if (i == 0)
+                    xmlWriter.WriteAttributeString("FeedbackSubType", this[i].FeedSubType.ToString());
                 if (this[i] is FeedbackSpecificItem)
                 {             
                     ((this[i] as FeedbackSpecificItem)).WriteXml(xmlWriter);                    
