@@ -152,11 +152,17 @@ namespace AlfaCore
 		/// <summary>
 		/// A drop onto a top-level item either reorders top-level items or makes the moved item its
 		/// first child. A drop onto a sub-item places the moved item just before that sub-item,
-		/// under the same parent.
+		/// under the same parent, unless the moved item has sub-items of its own. A drop onto itself
+		/// changes nothing.
 		/// </summary>
 		public void MenuItemDropped(GPTopMenuItem targetItem, GPTopMenuItem movedItem)
 		{
 			int posToInsert;
+
+			if (targetItem == movedItem)
+			{
+				return;
+			}
 
 			if (targetItem.TopLevel && movedItem.TopLevel)
 			{
@@ -172,7 +178,19 @@ namespace AlfaCore
 			}
 			else
 			{
-				movedItem.Parent.Items.Remove(movedItem);
+				if (movedItem.TopLevel)
+				{
+					// A sub-item holds no sub-items, so an item with its own sub-items stays top-level.
+					if (movedItem.Items.Count > 0)
+					{
+						return;
+					}
+					items.Remove(movedItem);
+				}
+				else
+				{
+					movedItem.Parent.Items.Remove(movedItem);
+				}
 				posToInsert = targetItem.Parent.Items.IndexOf(targetItem);
 				movedItem.ChangeParent(targetItem.Parent, posToInsert);
 			}

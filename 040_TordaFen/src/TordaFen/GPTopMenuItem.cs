@@ -516,7 +516,10 @@ namespace AlfaCore
 		/// </summary>
 		public void ChangeParent(GPTopMenuItem newParent, int posToInsert)
 		{
-			parent.items.Remove(this);
+			if (parent != null)
+			{
+				parent.items.Remove(this);
+			}
 			if (posToInsert == newParent.Items.Count)
 			{
 				newParent.Items.Add(this);
