@@ -109,13 +109,12 @@ public class GlobalFilterParameter : IAlfaDesignLightInfo, IIxviDexInfo, IAlfaXm
 
     /// <summary>
     /// A string argument is compared directly against Name. Any other argument is cast to
-    /// GlobalFilterParameter and compared in reverse order, so the sign is flipped relative to the
-    /// typed overload.
+    /// GlobalFilterParameter and compared in the same order as the typed overload.
     /// </summary>
     public int CompareTo(object obj)
     {
         return obj is string
             ? Name.CompareTo(obj)
-            : ((GlobalFilterParameter)obj).Name.CompareTo(Name);
+            : Name.CompareTo(((GlobalFilterParameter)obj).Name);
     }
 }
