@@ -57,7 +57,7 @@ namespace AlfaCore
             // with bFree making ServiceDefined optional.
             if (this.bFree)
             {
-                return FreeGoogleTranslate(text, source, target);
+                return FreeGoogleTranslate(text, source, target, proxy);
             }
 
             // An inactive, undefined or non-Google service gives an empty string rather than an
@@ -102,7 +102,9 @@ namespace AlfaCore
                 {
                     String ms = "";
                     if (ew.Response != null)
-                          ms = new System.IO.StreamReader(ew.Response.GetResponseStream()).ReadToEnd();
+                          using (var resp = ew.Response)
+                          using (var sr = new System.IO.StreamReader(resp.GetResponseStream()))
+                              ms = sr.ReadToEnd();
                     else
                           ms = ew.Message;
                       // The body is parsed for an error.code and error.message pair. If it is not
@@ -166,7 +168,9 @@ namespace AlfaCore
                 {
                     String ms = "";
                     if (ew.Response != null)
-                        ms = new System.IO.StreamReader(ew.Response.GetResponseStream()).ReadToEnd();
+                        using (var resp = ew.Response)
+                        using (var sr = new System.IO.StreamReader(resp.GetResponseStream()))
+                            ms = sr.ReadToEnd();
                     else
                         ms = ew.Message;
                     dynamic objResult = Newtonsoft.Json.JsonConvert.DeserializeObject(ms);
