@@ -246,7 +246,7 @@ namespace AlfaCore
         /// </summary>
         public override void WriteXml(AlfaXmlWriter xmlWriter)
         {
-            xmlWriter.WriteStartElement("ExplorerDef");
+            xmlWriter.WriteStartElement(GroupExplorerDef.XMLTAG);
             xmlWriter.WriteAttributeString("Name", name);
             xmlWriter.WriteAttributeString("BaseClasses", baseClasses.ToCommaString());
             xmlWriter.WriteAttributeString("GroupClassName", groupClassName);
