@@ -1046,7 +1046,7 @@ namespace ITPlanSolution
 
 				String captionStr = "";
 				if (captionVal != "")
-					captionStr = captionVal;
+					captionStr = captionVal.TranslateMM();
 				if (captionStr == "")
 				{
 					// Range captions treat Double.MinValue/MaxValue as open ends; for example
@@ -1135,7 +1135,7 @@ namespace ITPlanSolution
           
 				String captionStr = "";
 				if (captionVal != "")
-					captionStr = captionVal;
+					captionStr = captionVal.TranslateMM();
 				if (captionStr == "")
 				{
 					if (minVal == Double.MinValue && maxVal == Double.MaxValue || minVal == Double.MinValue && maxVal == Double.MinValue)

@@ -2272,7 +2272,7 @@ namespace ITPlanSolution
                     string text = "";
                     if (caption != "")
                     {
-                        text = caption;
+                        text = Tr.TranslateMM(caption);
                     }
                     if (text == "")
                     {

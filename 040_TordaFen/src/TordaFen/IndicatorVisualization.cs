@@ -138,7 +138,7 @@ namespace AlfaCore {
                         if (icon.maxVal != double.MaxValue) {
                             ds.SetValue(ds.Count - 1, "Max", icon.maxVal);
                         }
-                        ds.SetValue(ds.Count - 1, "Caption", Tr.TranslateMM(icon.caption));
+                        ds.SetValue(ds.Count - 1, "Caption", icon.caption);
                         break;
                     }
                 }
