@@ -224,8 +224,8 @@ public class EvaluationDataHash
     }
 
     /// <summary>
-    /// The result is cached by class name, indicator class and configuration property only, so
-    /// propNames, allClassNames and ccRefs from later calls do not change a cached result.
+    /// The result is cached by class name, indicator class, configuration property and propNames, so
+    /// allClassNames and ccRefs from later calls do not change a cached result.
     /// </summary>
     public AlfaDataSet GetAvaliableEvaluationTypes(string className, string propForConfRef, string indClassName,
         IAlfaContext cntx, string propNames, ref Hashtable hashConfRefArray_Flex,
@@ -236,7 +236,7 @@ public class EvaluationDataHash
         Hashtable hashConfRefArray_Flex_Tmp = hashConfRefArray_Flex;
         try
         {
-            string classNames = string.Join(':', className, indClassName, propForConfRef);
+            string classNames = string.Join(':', className, indClassName, propForConfRef, propNames);
             return this._classEvalHash.GetOrAdd(classNames, _ =>
                 new Lazy<AlfaDataSet>(() =>
             {
