@@ -185,7 +185,10 @@ namespace AlfaCore.Infrastructure
 
 		void IRuntimePathManager.ClearOriginalImagesFileExtentionsHash()
 		{
-			_originalImagesExtensions.Clear();
+			lock (_originalImagesExtensions)
+			{
+				_originalImagesExtensions.Clear();
+			}
 		}
 		/// <summary>
 		/// Returns an empty string for unknown names and for names registered with a null
@@ -193,18 +196,24 @@ namespace AlfaCore.Infrastructure
 		/// </summary>
 		public string GetOriginalImageFileExtentions(string anImageName)
 		{
-			if (_originalImagesExtensions.TryGetValue(anImageName, out string extension))
+			lock (_originalImagesExtensions)
 			{
-				return extension ?? string.Empty;
+				if (_originalImagesExtensions.TryGetValue(anImageName, out string extension))
+				{
+					return extension ?? string.Empty;
+				}
 			}
 
 			return string.Empty;
 		}
 		public string GetHelpContentImageFileExtentions(string anImageName)
 		{
-			if (_originalImagesExtensions.TryGetValue(anImageName, out string extension))
+			lock (_originalImagesExtensions)
 			{
-				return extension ?? string.Empty;
+				if (_originalImagesExtensions.TryGetValue(anImageName, out string extension))
+				{
+					return extension ?? string.Empty;
+				}
 			}
 
 			return string.Empty;
@@ -214,9 +223,12 @@ namespace AlfaCore.Infrastructure
 		/// </summary>
 		void IRuntimePathManager.AddToOriginalImagesFileExtentionsHash(string aName, string anExtention)
 		{
-			if (!_originalImagesExtensions.ContainsKey(aName))
+			lock (_originalImagesExtensions)
 			{
-				_originalImagesExtensions.Add(aName, anExtention);
+				if (!_originalImagesExtensions.ContainsKey(aName))
+				{
+					_originalImagesExtensions.Add(aName, anExtention);
+				}
 			}
 		}
 
@@ -227,7 +239,7 @@ namespace AlfaCore.Infrastructure
 
 		string IRuntimePathManager.GetOriginalImageFileExtentions(string anImageName)
 		{
-			return string.Join('\\', _presentationServerOptions.Value.runtimeFolderPhysicalPath, ImagesFolderName, GPPicturesFolderName, string.Empty);
+			return GetOriginalImageFileExtentions(anImageName);
 		}
 
 		string IRuntimePathManager.GetRuntimeImagesVirtualPath()
