@@ -89,6 +89,9 @@ public class FileStorageAlfaMSAliasProvider : IAlfaMSAliasProvider
                 {
                     var aliasManager = new AlfaMSAliasManager();
 
+                    // The write time is taken before the XML is parsed, so a rewrite during the
+                    // parse leaves a newer time on disk and the next call reloads.
+                    DateTime lastWriteTimeUtc = fileInfo.LastWriteTimeUtc;
                     aliasManager.ReadXml(fullPathToAliasConfigurationFile);
                     var aliasName = _presentationSessionServiceOptions.alias!;
                     AlfaMSAlias? alias = aliasManager.Aliases.FindByName(aliasName);
@@ -100,14 +103,12 @@ public class FileStorageAlfaMSAliasProvider : IAlfaMSAliasProvider
                     // The alias is stored before the timestamp, so a failed read or a missing
                     // alias leaves both the old alias and the old timestamp in place, and the next
                     // call retries.
-                    _alias = alias;
-                    // A fresh FileInfo is created so the stored time is read after the XML has
-                    // been parsed, not from the earlier snapshot.
-                    fileInfo = new FileInfo(fullPathToAliasConfigurationFile);
-                    _lastUpdated = fileInfo.LastWriteTimeUtc;
-                    // The flag is set on the shared cached instance, so every caller receives it
+                    // The flag is set before the alias is published, so every caller receives it
                     // with request-based connections turned on.
-                    _alias.UseRequestBasedConnection = true;
+                    alias.UseRequestBasedConnection = true;
+                    _alias = alias;
+                    // The stored time is the one read before the XML was parsed, not a later one.
+                    _lastUpdated = lastWriteTimeUtc;
                 }
             }
             finally
