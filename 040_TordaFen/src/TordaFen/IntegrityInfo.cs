@@ -140,7 +140,7 @@ namespace AlfaCore
     /// <summary>
     /// Example output is "Order Line Code,Year". Without a master class it is "Line Code,Year".
     /// </summary>
-    public string ToString()
+    public override string ToString()
     {
       string strToReturn = masterClassName;
       if (strToReturn != "")
