@@ -209,7 +209,7 @@ namespace AlfaCore
 			// The client timeout is ten minutes.
 			mySearcher.ClientTimeout = new TimeSpan(0, 10, 0);
 
-			SearchResultCollection results = mySearcher.FindAll();
+			using SearchResultCollection results = mySearcher.FindAll();
 			
 			if (results == null || results.Count == 0)
 				return null;
@@ -234,7 +234,7 @@ namespace AlfaCore
                 mySearcher.SizeLimit = _connector.Source.RecordsDefaultMaxCount;
 			
 			mySearcher.ClientTimeout = new TimeSpan(0, 10, 0);
-			SearchResultCollection results = mySearcher.FindAll();
+			using SearchResultCollection results = mySearcher.FindAll();
 			
 			if (results == null || results.Count == 0)
 				return null;
@@ -305,8 +305,9 @@ namespace AlfaCore
                                 resRow = result.AddEmptyRow();
                                 // The row's Tag holds the entry's distinguished name string, and
                                 // UserData holds its DirectoryEntry.
-                                resRow.Tag = srchResult.GetDirectoryEntry().GetDistinguishedName();
-                                resRow.UserData = srchResult.GetDirectoryEntry(); 
+                                DirectoryEntry rowEntry = srchResult.GetDirectoryEntry();
+                                resRow.Tag = rowEntry.GetDistinguishedName();
+                                resRow.UserData = rowEntry; 
                             }
                                  resRow[colIndex].Set(attrValue);
                             
@@ -374,9 +375,9 @@ namespace AlfaCore
 
 			// Every matching entry's DN is collected. Entries without a DN are skipped. Duplicates
 			// are added as they come.
-			foreach (SearchResult mySearch in mySearcher.FindAll())
+			foreach (SearchResult mySearch in SafeFindAll(mySearcher))
 			{
-				DirectoryEntry entry = mySearch.GetDirectoryEntry();
+				using DirectoryEntry entry = mySearch.GetDirectoryEntry();
 				if (entry == null)
 					continue;
 
@@ -388,13 +389,13 @@ namespace AlfaCore
 
 		public override void GetRelationsByAttribute(AlfaDataSet ds, string aSearchFilter, string extAttr, AlfaStrArray relDNs)
 		{
-			// This is a base-scope search rooted at the first row's Tag cast to DirectoryEntry. It
+			// This is a base-scope search rooted at the first row's DirectoryEntry (UserData, else Tag). It
 			// reads the single attribute extAttr, whose value is treated as a DN.
-			DirectorySearcher mySearcher = new DirectorySearcher(ds[0].Tag as DirectoryEntry, aSearchFilter, new string[] { extAttr }, SearchScope.Base);
+			DirectorySearcher mySearcher = new DirectorySearcher((ds[0].UserData as DirectoryEntry) ?? (ds[0].Tag as DirectoryEntry), aSearchFilter, new string[] { extAttr }, SearchScope.Base);
 			mySearcher.ClientTimeout = new TimeSpan(0, 10, 0);
 
 			string dn;
-			foreach (SearchResult mySearch in mySearcher.FindAll())
+			foreach (SearchResult mySearch in SafeFindAll(mySearcher))
 			{
 				dn = GetDirectoryAttributeValue(mySearch.Properties[extAttr], AlfaValueType.String, string.Empty) as string;
 				if (!String.IsNullOrWhiteSpace(dn))
