@@ -85,10 +85,9 @@ namespace AlfaCore {
 								// A duplicate key throws and stops reading the file.
 								Translation.Add(orig, trans);
 
-								// Takes the first four characters as an LCID. Orig.Substring
-								// throws when the key is shorter than four characters, and a
-								// culture with fewer digits, such as "127_", fails the parse.
-								if ( int.TryParse(orig.Substring(0, 4), out int ci) ) {
+								// Takes the characters before the first underscore as an LCID.
+								int sep = orig.IndexOf('_');
+								if ( sep > 0 && int.TryParse(orig.Substring(0, sep), out int ci) ) {
 									CultureInfo currentCulture = new CultureInfo(ci);
 									if( !Cultures.Contains(currentCulture) ){
 										Cultures.Add(currentCulture);
