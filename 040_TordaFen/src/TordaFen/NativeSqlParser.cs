@@ -267,7 +267,7 @@ namespace AlfaCore
                 spType = type;
                 if (spType == StoredProcedureType.Briritor)
                 {
-                    if (anSql.StartsWith(StoredProcedure))
+                    if (anSql.StartsWith(StoredProcedure, StringComparison.InvariantCultureIgnoreCase))
                     {
                         sp = anSql.Substring(StoredProcedure.Length).Trim();
                     }
@@ -1497,7 +1497,7 @@ namespace AlfaCore
                 {
                     TExpression stmtExp = stat.Gsqlparser.parseExpression(
                         stat.WhereClause.Condition.ToScript());
-                    if (stmtExp.ToString() == null)
+                    if (stmtExp == null || stmtExp.ToString() == null)
                     {
                         NativeSqlParser parser = new NativeSqlParser(stat.ToString(), stat.dbvendor);
                         return parser.SqlText;
@@ -1623,7 +1623,7 @@ namespace AlfaCore
                     else if (token.tokentype == prefixTokenType && tokens.hasNext())
                     {
                         TSourceToken nameToken = tokens.next();
-                        if (nameToken.tokentype == ETokenType.ttkeyword)
+                        if (nameToken.tokentype == ETokenType.ttkeyword || nameToken.tokentype == ETokenType.ttidentifier)
                         {
                             string originalName = token.String + nameToken.String;
                             string normalizedName = GetNormalizedParameterName(originalName);
