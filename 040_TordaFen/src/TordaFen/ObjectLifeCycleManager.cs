@@ -290,14 +290,16 @@ namespace AlfaCore
             AlfaDataSet ds = null;
             var maxRefs = ms.DB.MaxNumberElementsInInExpression;
             // Above the database's IN-list limit, the owners go into a temporary table and are
-            // joined instead. This branch has no ORDER BY and no NOT NULL filters, so row order
-            // and null dates are not controlled here.
+            // joined instead. This branch applies the same NOT NULL filters and ordering as the
+            // small-list branch.
             if (aSemRefs != null && aSemRefs.Count > maxRefs)
             {
                 // Retrieve unified status chunks
                 var (tableName, queryBuilder) = ms.DB.GetTemporaryTableQuery(aSemRefs, false);
                 queryBuilder.AppendLine(" SELECT OWNER, REFSTR, STARTDATE, ENDDATE, STATUS FROM "
-                    + " TIMESTATUS WHERE OWNER IN (SELECT VALUE FROM " + tableName + ");");
+                    + " TIMESTATUS WHERE OWNER IN (SELECT VALUE FROM " + tableName + ")"
+                    + " AND STARTDATE IS NOT NULL AND ENDDATE IS NOT NULL AND STATUS IS NOT NULL"
+                    + " ORDER BY OWNER, STARTDATE, ENDDATE;");
                 string unifiedQuery = queryBuilder.ToString();
                 ds = ms.GetDataSetSql(unifiedQuery);
             }
@@ -322,7 +324,7 @@ namespace AlfaCore
                 p.NameTr = Tr.TranslateMM(p.Name);
 
                 // Rows are grouped per owner. Each owner's array keeps the dataset's row order,
-                // which is date-sorted only on the small-list branch.
+                // which is date-sorted on both branches.
                 ObjectPhaseArray phases = (ObjectPhaseArray)elements[owner];
                 if (phases == null)
                 {
@@ -420,8 +422,8 @@ namespace AlfaCore
             }
 
 		    // Ratio of the object's real span to the summed default lengths, in days. If every
-		    // phase has DefaultLength 0, len is 0 and the division gives infinity or NaN.
-		    double factor = ts.TotalDays*1.0/(len * 1.0);
+		    // phase has DefaultLength 0, len is 0 and factor is 0, so the last phase spans to dat2.
+		    double factor = len == 0 ? 0.0 : ts.TotalDays*1.0/(len * 1.0);
 
 		    AlfaRefArray refs = new AlfaRefArray();
             // All TimeStatus rows are created in one transaction. EndTransaction receives false if
