@@ -27,6 +27,8 @@ namespace AlfaCore
 			this.imageProps	= anEntry.imageProps;
 			this.showProps	= anEntry.showProps;
 			this.optShowProps = anEntry.optShowProps;
+			this.propAliases = anEntry.propAliases;
+			this.aliasArray.Set(anEntry.aliasArray);
 			this.sortProps	= anEntry.sortProps;
 			this.picture	= anEntry.picture;
 			this.exportProps = anEntry.exportProps;
