@@ -265,10 +265,15 @@ namespace AlfaCore
             reader.MoveToElement();
             if (reader.IsEmptyElement == false)
             {
+                int includeDepth = reader.Depth;
                 while (reader.Read())
                 {
                     switch (reader.NodeType)
                     {
+                    }
+                    if (reader.NodeType == XmlNodeType.EndElement && reader.Depth == includeDepth)
+                    {
+                        break;
                     }
                 }
             }
