@@ -333,12 +333,12 @@ namespace AlfaCore
                 string sFilteredCondition = !string.IsNullOrWhiteSpace(iClassName.Value) ? " AND obj.STEREOTYPE IN (" + iClassName.Value + ") " : string.Empty;
                 // The dictionary key serves both as the table to select from and as the
                 // BASEOBJECT_CLASS value matched in the tracking table.
-                string sQuery = $"SELECT Top({iRowCount}) obj.REFSTR AS 'REFSTR', obj.NAME AS 'Image', '{iClassName.Key}' AS 'Class', " +
+                string sQuery = $"SELECT * FROM (SELECT Top({iRowCount}) obj.REFSTR AS 'REFSTR', obj.NAME AS 'Object', '{iClassName.Key}' AS 'Class', " +
                     $"(SELECT MAX(aputt.START_TIME) FROM {ALFATABLE_NAME} aputt WHERE aputt.BASEOBJECT_CLASS = '{iClassName.Key}' " +
                     $"AND aputt.BASEOBJECT_ID = obj.REFSTR AND aputt.USER_ID = '{sCurrentUserID}' AND aputt.PRESENTATION_TYPE IN({sLstPresentationType}) " +
                     $"AND aputt.START_TIME > GETDATE() - {iPeriodDays}) AS 'LastVisited' FROM {iClassName.Key} obj WHERE EXISTS " +
                     $"(SELECT * FROM {ALFATABLE_NAME} aput WHERE aput.BASEOBJECT_CLASS = '{iClassName.Key}' AND aput.BASEOBJECT_ID = obj.REFSTR " +
-                    $"AND aput.USER_ID = '{sCurrentUserID}' AND aput.PRESENTATION_TYPE IN({sLstPresentationType}) AND aput.START_TIME > GETDATE() - {iPeriodDays}) {sFilteredCondition} ORDER BY [LastVisited] DESC";
+                    $"AND aput.USER_ID = '{sCurrentUserID}' AND aput.PRESENTATION_TYPE IN({sLstPresentationType}) AND aput.START_TIME > GETDATE() - {iPeriodDays}) {sFilteredCondition} ORDER BY [LastVisited] DESC) y";
 
                 if (_anDBDrive == AlfaDbDriverType.Oracle)
                 {
