@@ -147,7 +147,6 @@ namespace AlfaCore
                 }
             }
             reader.MoveToElement();
-            if (reader.IsEmptyElement) return;
             // The class comes from the class id inside the reference, not from the root's Class
             // attribute.
             AlfaClass aCls = aMS.FindClassById(aRef.ClassId);
