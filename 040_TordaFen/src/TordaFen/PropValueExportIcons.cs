@@ -221,10 +221,9 @@ namespace AlfaCore
 			List<String> aValues = new List<String>();
 			List<AlfaPicValue> aPicValues = new List<AlfaPicValue>();
 			Boolean keepReading = true;
-			// The & operator calls Read before testing keepReading, so the loop exits only after
-			// reading one node past this instance's end tag; the outer loop in ReadXmlAll
-			// therefore never sees that end tag.
-			while (reader.Read() & keepReading)
+			// keepReading is tested before Read, so the loop stops on this instance's end tag
+			// and the outer loop in ReadXmlAll continues with the node after it.
+			while (keepReading && reader.Read())
 			{
 				switch (reader.NodeType)
 				{
