@@ -53,7 +53,7 @@ namespace AlfaCore
                         // deal with non-ascii characters
                         if(ch > 128)
                         {
-                            result.Append("&#" + Char.ConvertToUtf32((ch).ToString(), 0).ToString() + ";");
+                            result.Append("&#" + (Char.IsSurrogatePair(str, i) ? Char.ConvertToUtf32(str, i++) : (int)ch).ToString() + ";");
                         }
                         // output other characters as-is
                         else
@@ -149,7 +149,7 @@ namespace AlfaCore
 
             // CRLF is collapsed first so that the next step does not double the CR.
             str = Regex.Replace(str, "\r\n", "\n");
-            str = Regex.Replace(str, "\\n", "\\r\\n");
+            str = Regex.Replace(str, "\\n", "\r\n");
             str = Regex.Replace(str, "\\t", "\\t");
 
             return str;
