@@ -131,7 +131,7 @@ namespace AlfaCore
 
 		public override int GetHashCode()
 		{
-			return base.GetHashCode();
+			return PropName == null ? 0 : PropName.GetHashCode();
 		}
 
 		public bool IsEqual(PropertyAnonymizationInfo val)
