@@ -162,11 +162,15 @@ namespace AlfaCore.QuerySemanticAnalysis
 
         private int FindObjectPositionInSubquery(TSelectSqlStatement aSubquery, string aNameToFind)
         {
-            // The names of a set operation come from its leftmost part; only one level of LeftStmt
-            // is followed here.
-            TResultColumnList resultColList = (aSubquery.SetOperatorType == ESetOperatorType.none)
-                ? aSubquery.ResultColumnList
-                : aSubquery.LeftStmt?.ResultColumnList;
+            // The names of a set operation come from its leftmost part; LeftStmt is followed down
+            // to the first statement that is not a set operation.
+            TSelectSqlStatement leftmost = aSubquery;
+            while (leftmost != null && leftmost.SetOperatorType != ESetOperatorType.none)
+            {
+                leftmost = leftmost.LeftStmt;
+            }
+
+            TResultColumnList resultColList = leftmost?.ResultColumnList;
             if (resultColList == null)
             {
                 return -1;
