@@ -303,7 +303,7 @@ namespace AlfaCore.QuerySemanticAnalysis
 			if (aTable != null)
 			{
 				// The alias is preferred so that field keys match the keys used in _tables.
-				aTableName = (String.IsNullOrEmpty(aTable.AliasName)) ? aTable.Name : aTable.AliasName;
+				aTableName = Unquote((String.IsNullOrEmpty(aTable.AliasName)) ? aTable.Name : aTable.AliasName);
 				OnTable(aTable);
 			}
 			else
@@ -718,9 +718,9 @@ namespace AlfaCore.QuerySemanticAnalysis
 				{
 					if (!parseSpecialFieldValues())
 						return;
-					// This passes node.NotOperator, not bExclude, so a <> comparison wrapped in
-					// the function is recorded here as non-excluding.
-					AddIndirectlyUsedStereotype(objOp.SourceTable.Name, objOp.ColumnNameOnly, values, node.NotOperator);
+					// This passes bExclude, so a <> comparison wrapped in the function is
+					// recorded here as excluding.
+					AddIndirectlyUsedStereotype(objOp.SourceTable.Name, objOp.ColumnNameOnly, values, bExclude);
 				}
 				else
 				{
