@@ -113,7 +113,7 @@ namespace AlfaCore
         {
             try
             {
-                if (thread != null && ((thread.ThreadState == System.Threading.ThreadState.Running) || (thread.ThreadState == System.Threading.ThreadState.Background)))
+                if (thread != null && thread.IsAlive)
                 {
                     _cancellationTokenSource?.Cancel();
                     // Waits up to 5000 ms for the job to stop on its own before interrupting the
