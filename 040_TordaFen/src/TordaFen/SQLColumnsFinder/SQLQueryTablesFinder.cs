@@ -79,9 +79,9 @@ namespace AlfaCore.SQLColumnsFinder
             // The split works on an upper-cased copy, so every returned part is upper case; only
             // the quote checks on the next lines use the original casing.
             string[] split = name.ToUpper().Split(NAME_PARTS_DELIMITER);
-            // Only a name that starts and ends with a quote or bracket is scanned for split quoted
-            // parts; any other name is split plainly at every delimiter.
-            if (name.StartsWith(DOUBLE_QUOTE) && name.EndsWith(DOUBLE_QUOTE) || name.StartsWith(SQUARE_BRACKET_OPEN) && name.EndsWith(SQUARE_BRACKET_CLOSE))
+            // Only a name that starts with a quote or bracket closed later in the name is scanned
+            // for split quoted parts; any other name is split plainly at every delimiter.
+            if (name.StartsWith(DOUBLE_QUOTE) && name.IndexOf(DOUBLE_QUOTE, 1) > 0 || name.StartsWith(SQUARE_BRACKET_OPEN) && name.Contains(SQUARE_BRACKET_CLOSE))
             {
                 // Complex quotes notation. Quotes may be on unexpected places
                 for (int i = 0; i < split.Length; i++)
