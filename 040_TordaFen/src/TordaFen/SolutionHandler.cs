@@ -40,8 +40,18 @@ namespace AlfaCore
 			}
 
 			// get an instance of the handler
-			executable = asmClass.InvokeMember(string.Empty, System.Reflection.BindingFlags.CreateInstance | System.Reflection.BindingFlags.Instance |
-				System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic, null, null, null);
+			try
+			{
+				executable = asmClass.InvokeMember(string.Empty, System.Reflection.BindingFlags.CreateInstance | System.Reflection.BindingFlags.Instance |
+					System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic, null, null, null);
+			}
+			catch (Exception ex)
+			{
+				LogHelper.WriteDebug(LogSubjects.Core, ex.Message, ex);
+				asmClass = null;
+				executable = null;
+				return;
+			}
 
 			if (executable == null)
 			{
