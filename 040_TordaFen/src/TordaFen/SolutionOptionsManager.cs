@@ -24,16 +24,19 @@ namespace AlfaCore
 				if (options != null)
 					return options;
 
-				options = new SolutionOptions();
+				SolutionOptions aOptions = new SolutionOptions();
 				try
 				{
-					// A failed read is swallowed and the options object, possibly with defaults
-					// only, stays cached.
-					options.Read(aCntx);
+					// A failed read is logged and not cached: this call gets the options as far
+					// as they were read, and the next call reads them again.
+					aOptions.Read(aCntx);
 				}
-				catch
+				catch (System.Exception ex)
 				{
+					LogHelper.WriteError(LogSubjects.Core, ex.Message, ex);
+					return aOptions;
 				}
+				options = aOptions;
 				return options;
 			}
 		}
