@@ -293,7 +293,7 @@ namespace AlfaCore
                         // object after the batches are merged.
                         string sql_text =
                                 "SELECT REFSTR, " + prop.TechName + " AS Color" + System.Environment.NewLine +
-                                "FROM " + oClass.Name + " " + System.Environment.NewLine +
+                                "FROM " + oClass.DBTableName + " " + System.Environment.NewLine +
                                 "WHERE REFSTR IN ("
                             ;
 
