@@ -890,10 +890,8 @@ namespace BrasaTo
                 {
                     this.StartTransactionInternal();
 
-                    // The handler swallows every error: when SQLCODE is -942 (table missing) the
-                    // IF does nothing and the block ends normally, and for any other code it runs
-                    // NULL. The MERGE therefore never raises, and bSucceded ends up true even when
-                    // nothing was written.
+                    // The handler swallows only a missing table (SQLCODE -942); any other error is
+                    // raised again, so bSucceded stays false and the transaction is rolled back.
                     const string FORMAT_TXT = "BEGIN " +
                                               "EXECUTE IMMEDIATE 'MERGE INTO {0} A1 " +
                                               "USING (SELECT 1 FROM DUAL) ON (A1.ALFA_WSID = ''{1}'')\n" +
@@ -902,7 +900,7 @@ namespace BrasaTo
                                               "VALUES (''{1}'',''{3}'',''{2}'','{4}',{5})'; " +
                                               "EXCEPTION WHEN OTHERS THEN " +
                                               "   IF SQLCODE != -942 THEN " +
-                                              "      NULL; " +
+                                              "      RAISE; " +
                                               "   END IF; " +
                                               "END;";
                     // Placeholders: {0} table, {1} workstation id, {2} transaction ref, {3}

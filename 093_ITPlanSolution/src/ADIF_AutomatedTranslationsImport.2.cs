@@ -331,7 +331,7 @@ namespace ITPlanSolution
                     // The statement runs inside an EXECUTE IMMEDIATE string literal, so every
                     // value quote is written as two quotes, and the date placeholder {4} breaks
                     // out of that literal to splice the date SQL in.
-                    strSql = "BEGIN EXECUTE IMMEDIATE 'MERGE INTO {0} A1 USING (SELECT 1 FROM DUAL) ON (A1.ALFA_WSID = ''{1}'')\nWHEN MATCHED THEN UPDATE SET ALFA_TR = ''{2}'', ALFA_USER = ''{3}'', RP_COUNT = {5} WHERE ALFA_WSID = ''{1}''\nWHEN NOT MATCHED THEN INSERT (ALFA_WSID, ALFA_USER, ALFA_TR, CREATION_DATE, RP_COUNT) VALUES (''{1}'',''{3}'',''{2}'','{4}',{5})'; EXCEPTION WHEN OTHERS THEN    IF SQLCODE != -942 THEN       NULL;    END IF; END;";
+                    strSql = "BEGIN EXECUTE IMMEDIATE 'MERGE INTO {0} A1 USING (SELECT 1 FROM DUAL) ON (A1.ALFA_WSID = ''{1}'')\nWHEN MATCHED THEN UPDATE SET ALFA_TR = ''{2}'', ALFA_USER = ''{3}'', RP_COUNT = {5} WHERE ALFA_WSID = ''{1}''\nWHEN NOT MATCHED THEN INSERT (ALFA_WSID, ALFA_USER, ALFA_TR, CREATION_DATE, RP_COUNT) VALUES (''{1}'',''{3}'',''{2}'','{4}',{5})'; EXCEPTION WHEN OTHERS THEN    IF SQLCODE != -942 THEN       RAISE;    END IF; END;";
                     strSql = String.Format(strSql, tbName, uniqueID, trNum, sqlUsername, AlfaSql.GetDateTimeSql(DateTime.Now, Cntx.ModelSource.Alias.DatabaseDriver), rpcount);
                 }
 
