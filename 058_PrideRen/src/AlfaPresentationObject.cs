@@ -209,7 +209,7 @@ namespace PrideRen
                             try {
                                 // Each removal is waited for synchronously, so disposal blocks
                                 // until storage answers.
-                                fileStorageProvider.RemoveFileAsync(token).Wait();
+                                fileStorageProvider.RemoveFileAsync(token).GetAwaiter().GetResult();
                             }
                             catch (IOException) {
                             }
