@@ -45,7 +45,7 @@ namespace AlfaCore
       string strSql = "DELETE FROM " + dbTableName;
       // Quotes are doubled to keep the value inside the SQL literal; a null user matches the empty
       // string.
-      strSql = strSql + " WHERE " + usrPropName + " like '" + (anUser?.ToString() ?? "").Replace("'", "''") + "'";
+      strSql = strSql + " WHERE " + usrPropName + " = '" + (anUser?.ToString() ?? "").Replace("'", "''") + "'";
       ms.ExecuteNativeSqlDirect(strSql, true);
     }
 
@@ -179,7 +179,7 @@ namespace AlfaCore
     public void Remove(string anOwner, string anObjName, string anObjType)
     {
       string strSql = "DELETE FROM " + dbTableName;
-      strSql = strSql + " WHERE USERNAME like '" + anOwner.Replace("'", "''") + 
+      strSql = strSql + " WHERE USERNAME = '" + anOwner.Replace("'", "''") + 
         "' AND OBJECTNAME like '" + anObjName.Replace("'", "''") +
         "' AND OBJECTTYPE like '" + anObjType.Replace("'", "''") + "'";
       ms.ExecuteNativeSqlDirect(strSql);
@@ -248,7 +248,7 @@ namespace AlfaCore
         if (!bInsertOnly)
         {
           string strSql = "DELETE FROM " + dbTableName;
-          strSql = strSql + " WHERE USERNAME like '" + anUser.Replace("'", "''") + 
+          strSql = strSql + " WHERE USERNAME = '" + anUser.Replace("'", "''") + 
             "' AND OBJECTNAME like '" + anObjName.Replace("'", "''") +
             "' AND OBJECTTYPE like '" + anObjType.Replace("'", "''") + "'";
           ms.DB.ExecuteSql(strSql);
@@ -290,7 +290,7 @@ namespace AlfaCore
         return confStr;
       }
       string strSql = "SELECT OBJECTCONF FROM " + dbTableName;
-		  strSql = strSql + " WHERE USERNAME like '" + anOwner.Replace("'", "''") + 
+		  strSql = strSql + " WHERE USERNAME = '" + anOwner.Replace("'", "''") + 
         "' AND OBJECTNAME like '" + anObjName.Replace("'", "''") +
         "' AND OBJECTTYPE like '" + anObjType.Replace("'", "''") + "'";
       AlfaDataSet aSet = ms.GetDataSetSql(strSql);
@@ -310,7 +310,7 @@ namespace AlfaCore
     public AlfaNameValueCollection ReadEx(string anOwner, string anObjType)
     {
       string strSql = "SELECT OBJECTNAME,OBJECTCONF FROM " + dbTableName;
-		  strSql = strSql + " WHERE USERNAME like '" + anOwner.Replace("'", "''") + 
+		  strSql = strSql + " WHERE USERNAME = '" + anOwner.Replace("'", "''") + 
         "' AND OBJECTTYPE like '" + anObjType.Replace("'", "''") + "'";
 
       AlfaDataSet aSet = ms.GetDataSetSql(strSql);

@@ -123,7 +123,7 @@ namespace AlfaCore
                 {
                     if (sqlStr != "")
                         sqlStr += " OR ";
-                    sqlStr += "( " + usrPropName + " like '" + (rc_unkUsers[i]?.ToString() ?? "").Replace("'", "''") + "')";
+                    sqlStr += "( " + usrPropName + " = '" + (rc_unkUsers[i]?.ToString() ?? "").Replace("'", "''") + "')";
                 }
 
                 // Nothing to delete returns 0 without running a statement; otherwise the result of
@@ -186,7 +186,7 @@ namespace AlfaCore
         public int[] ReadFromDb(AlfaReference anUser, int aClassID, int anInstID)
         {
             string sqlStr = "SELECT UPDATE_YEAR, UPDATE_DAY FROM " + dbTableName;
-            sqlStr += " WHERE USER_NAME like '" + (anUser?.ToString() ?? "").Replace("'", "''") + "' AND CLASSID like '" + aClassID.ToString() + "' AND INSTID like '" + anInstID.ToString() + "'";
+            sqlStr += " WHERE USER_NAME = '" + (anUser?.ToString() ?? "").Replace("'", "''") + "' AND CLASSID like '" + aClassID.ToString() + "' AND INSTID like '" + anInstID.ToString() + "'";
             AlfaDbReader dbReader = ms.DB.CreateReader();
             var result = new int[2] { 0, 0 };
             try
