@@ -369,6 +369,11 @@ public class AlfaPublicationEntry : IAlfaPublicationNode, IAlfaXmlSerializable
         // only when there is at least one. An element without mappings keeps the earlier list.
         nodes = new AlfaPublicationEntryArray(this);
         AlfaMappingInfoArray mappingArray = new AlfaMappingInfoArray(templateGuid);
+        // A self-closing element has no children or end tag, so reading on would consume siblings.
+        if (xmlReader.IsEmptyElement)
+        {
+            return;
+        }
         while (xmlReader.Read())
         {
             switch (xmlReader.NodeType)

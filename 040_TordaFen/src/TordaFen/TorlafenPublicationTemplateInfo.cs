@@ -147,6 +147,12 @@ namespace AlfaCore
                 docType = docTypeAux;
             }
 
+            // A self-closing element has no children or end tag, so reading on would consume siblings.
+            if (xmlReader.IsEmptyElement)
+            {
+                return;
+            }
+
             // Cycle thru nodes
             while (xmlReader.Read())
             {
