@@ -1021,7 +1021,6 @@ namespace AlfaCore
                 LogHelper.WriteDebug(QuanoLix.LogSubjects.Exception, e.Message, e);
                 logWriter.WriteError(e);
                 logWriter.Close();
-                logWriter.WriteError(e);
                 if (!AlfaReference.IsNullOrEmpty(historyRef))
                 {
                     UpdateConfigHistory(ms, historyRef, "Error", logFile, e);
