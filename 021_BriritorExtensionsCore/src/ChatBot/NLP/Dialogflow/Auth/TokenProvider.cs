@@ -103,12 +103,14 @@ namespace Briritor.Extensions.Core.ChatBot.NLP.Dialogflow.Auth
                 // RSACryptoServiceProvider.
                 RSACryptoServiceProvider key = (RSACryptoServiceProvider)cert.PrivateKey;
 
-                RSACryptoServiceProvider sha256Key = new RSACryptoServiceProvider();
-                // The key is copied into a new provider so that SignData with "SHA256" works no
-                // matter which provider type the original key had.
-                sha256Key.ImportParameters(key.ExportParameters(true));
+                using (RSACryptoServiceProvider sha256Key = new RSACryptoServiceProvider())
+                {
+                    // The key is copied into a new provider so that SignData with "SHA256" works no
+                    // matter which provider type the original key had.
+                    sha256Key.ImportParameters(key.ExportParameters(true));
 
-                return sha256Key.SignData(Encoding.UTF8.GetBytes(data), "SHA256");
+                    return sha256Key.SignData(Encoding.UTF8.GetBytes(data), "SHA256");
+                }
             }
         }
     }
