@@ -577,7 +577,7 @@ namespace AlfaCore
             }
             catch (Exception ex)
             {
-                Console.WriteLine(ex.Message);
+                LogHelper.WriteDebug(LogSubjects.General, ex.Message, ex);
                 tmpWriter.Close();
                 return (null);
             }
