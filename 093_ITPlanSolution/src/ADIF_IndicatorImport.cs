@@ -481,7 +481,7 @@ namespace ITPlanSolution
 
         if (!aCmd.IsActive) return;
         // get SQL text
-        string sql = aCmd.GetDriverSpecificText(scheme.Owner.Database.DriverType).Trim();
+        string sql = aCmd.GetDriverSpecificText(driverType).Trim();
         if (string.IsNullOrEmpty(sql)) return;
 
         sql = scheme.Owner.GetParametrizedSql(sql);
