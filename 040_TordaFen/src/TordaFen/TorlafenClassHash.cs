@@ -92,8 +92,8 @@ namespace AlfaCore
                 _clsByGuid.Remove(aClass.Guid);
             if (_clsByName.ContainsKey(aClass.Name.ToUpperInvariant()))
                 _clsByName.Remove(aClass.Name.ToUpperInvariant());
-            if (_clsByTechName.ContainsKey(aClass.TechName.ToUpperInvariant()))
-                _clsByTechName.Remove(aClass.TechName.ToUpperInvariant());
+            if (_clsByTechName.ContainsKey(aClass.DBTableName.ToUpperInvariant()))
+                _clsByTechName.Remove(aClass.DBTableName.ToUpperInvariant());
         }
         public AlfaIntArray GetUsedClassId()
         {
