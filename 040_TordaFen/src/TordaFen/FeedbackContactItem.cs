@@ -101,6 +101,7 @@ namespace AlfaCore
             {
                 using (XmlReader xmlReader = XmlReader.Create(textReader))
                 {
+                    xmlReader.MoveToContent();
                     ReadXml(xmlReader);
                     return;
                 }
