@@ -121,6 +121,7 @@ namespace AlfaCore
                     // statusMessage empty, so the JSON body parsing below is reached only for
                     // non-HTTP responses.
                     int status = (int)((System.Net.HttpWebResponse)exc.Response).StatusCode;
+                    exc.Response.Dispose();
                     if (status == 400)
                     {
                         statusMessage = status.ToString() + ": " + Tr.Translate("Invalid request. Review the error message and your parameters.");
@@ -148,7 +149,9 @@ namespace AlfaCore
                     string str = "";
                     if (exc.Response != null)
                     {
-                        str = new StreamReader(exc.Response.GetResponseStream()).ReadToEnd();
+                        using (var resp = exc.Response)
+                        using (var sr = new StreamReader(resp.GetResponseStream()))
+                            str = sr.ReadToEnd();
                     }
                     else
                     {
