@@ -64,6 +64,9 @@ namespace PrideRen.Infrastructure
                     if (!_lastUpdated.HasValue || _lastUpdated.Value < fileInfo.LastWriteTimeUtc) //Check that the file changed while awaiting the semaphore
                     {
                         AlfaMSAliasManager mgr = new AlfaMSAliasManager();
+                        // The write time is taken before the XML is parsed, so a rewrite during
+                        // the parse leaves a newer time on disk and the next call reloads.
+                        DateTime lastWriteTimeUtc = fileInfo.LastWriteTimeUtc;
                         mgr.ReadXml(filepath);
                         var aliasName = _presentationSessionServiceOptions.alias;
                         var alias = mgr.Aliases.FindByName(aliasName);
@@ -75,13 +78,13 @@ namespace PrideRen.Infrastructure
                         }
                         else
                         {
-                            _alias = alias;
-                            fileInfo = new FileInfo(filepath);
-                            _lastUpdated = fileInfo.LastWriteTimeUtc;
                             // Every alias handed out is forced to use pooled, request-based
-                            // connections, whatever the file says.
-                            _alias.UseConnectionPool = true;
-                            _alias.UseRequestBasedConnection = true;
+                            // connections, whatever the file says; the flags are set before the
+                            // alias is published.
+                            alias.UseConnectionPool = true;
+                            alias.UseRequestBasedConnection = true;
+                            _alias = alias;
+                            _lastUpdated = lastWriteTimeUtc;
                         }
                     }
                 }
