@@ -308,7 +308,7 @@ namespace AlfaCore.QuerySemanticAnalysis
 			}
 			else
 			{
-				aTableName = aField.TableString;
+				aTableName = Unquote(aField.TableString);
 			}
 
 			// A null table is stored as an empty string, which marks an unresolved alias for
