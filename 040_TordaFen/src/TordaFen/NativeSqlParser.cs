@@ -1027,12 +1027,15 @@ namespace AlfaCore
                         aVar.Value = aVar.Value.Trim('\'');
                     break;
                 case "@ALIASNAME":
+                case ":ALIASNAME":
                     aVar.Value = isSP ? ms.Alias.Name : QuoteSqlLiteral(ms.Alias.Name);
                     break;
                 case "@ALIASCAPTION":
+                case ":ALIASCAPTION":
                     aVar.Value = isSP ? ms.Alias.SolutionCaption : QuoteSqlLiteral(ms.Alias.SolutionCaption);
                     break;
                 case "@CURRENT_THEME":
+                case ":CURRENT_THEME":
                     UITheme currentTheme = ms.User.GetCurrentUITheme(ms);
                     if (currentTheme != null && !string.IsNullOrWhiteSpace(currentTheme.Name))
                     {
@@ -1040,6 +1043,7 @@ namespace AlfaCore
                     }
                     break;
                 case "@WORKSPACES":
+                case ":WORKSPACES":
                     string workspaceString = ms.LicenseManager.ProductScopeManager.WorkspacesToSQLString;
                     if (!string.IsNullOrWhiteSpace(workspaceString))
                     {
@@ -1115,12 +1119,15 @@ namespace AlfaCore
                         aVar.Value = aVar.Value.Trim('\'');
                     break;
                 case "@ALIASNAME":
+                case ":ALIASNAME":
                     aVar.Value = isSP ? ms.Alias.Name : QuoteSqlLiteral(ms.Alias.Name);
                     break;
                 case "@ALIASCAPTION":
+                case ":ALIASCAPTION":
                     aVar.Value = isSP ? ms.Alias.SolutionCaption : QuoteSqlLiteral(ms.Alias.SolutionCaption);
                     break;
                 case "@CURRENT_THEME":
+                case ":CURRENT_THEME":
                     UITheme currentTheme = ms.User.GetCurrentUITheme(ms);
                     if (currentTheme != null && !string.IsNullOrWhiteSpace(currentTheme.Name))
                     {
@@ -1128,6 +1135,7 @@ namespace AlfaCore
                     }
                     break;
                 case "@WORKSPACES":
+                case ":WORKSPACES":
                     string workspaceString = ms.LicenseManager.ProductScopeManager.WorkspacesToSQLString;
                     if (!string.IsNullOrWhiteSpace(workspaceString))
                     {
