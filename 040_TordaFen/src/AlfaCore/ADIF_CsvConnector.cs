@@ -263,7 +263,7 @@ namespace AlfaCore
 
                 // The name must be followed only by digits and then the extension, e.g. "data.csv"
                 // and "data12.csv" match for name "data", but "data_x.csv" does not.
-                var reg = new Regex(@"(?i)" + Regex.Escape(aName) + @"\d*" + Regex.Escape(anExtension) + "$");
+                var reg = new Regex(@"(?i)^" + Regex.Escape(aName) + @"\d*" + Regex.Escape(anExtension) + "$");
                 if (reg.IsMatch(anAlfaFI.Name))
                 {
                     filesToImport.Add(anAlfaFI.FullName);
