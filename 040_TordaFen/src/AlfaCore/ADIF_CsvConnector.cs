@@ -364,7 +364,7 @@ namespace AlfaCore
                             var fld = anArray[j++];
                             if (fld == null)
                             {
-                                wr.PutEmptyField(i);
+                                wr.PutEmptyField(attr.DBFieldIndex);
                             }
                             else
                             {
