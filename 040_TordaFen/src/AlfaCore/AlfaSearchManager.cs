@@ -48,7 +48,7 @@ namespace AlfaCore
         /// <summary>
         /// Reloads the group definitions and rebuilds each group's queries. Stale index records are
         /// pruned at once, except under a web model source. There the prune runs from the finally
-        /// block, and only when the caller forces it.
+        /// block, and only when the caller forces it. Neither prune runs after a failed parse.
         /// </summary>
         public void Init(AlfaModelSource aMS, bool bForceRescanSearchManager = false)
         {

@@ -220,8 +220,8 @@ namespace AlfaCore
 		/// <param name="writer">The Xml stream.</param>
 		public void WriteXml(AlfaXmlWriter writer)
 		{
-			// Caption, Style, ShowRowNumbers and FixedColCount are written only when they differ
-			// from their defaults. ReadXml restores those defaults only on a fresh instance.
+			// Caption, Style, ShowRowNumbers, FixedColCount and Comment are written only when they
+			// differ from their defaults. ReadXml restores those defaults only on a fresh instance.
 			writer.WriteStartElement("DataSetInfo");		
 			
 			writer.WriteAttributeString("Name", name);

@@ -110,7 +110,7 @@ namespace AlfaCore
 
         /// <summary>
         /// The reader must be on this item's element; only its attributes are read. Plain string
-        /// fields become null when their attribute is absent.
+        /// fields other than CommentType become null when their attribute is absent.
         /// </summary>
         public void ReadXml(XmlReader xmlReader)
         {

@@ -403,7 +403,7 @@ namespace AlfaCore
                 throw new AlfaCoreException(Tr.Translate("You must define a start/end date for the object."));
 
 	        TimeSpan ts = dat2.Subtract(dat1);
-	        // Spans shorter than one whole day are rejected, which also keeps factor positive.
+	        // Spans shorter than one whole day are rejected, which also keeps factor non-negative.
 	        if(ts.TotalDays < 1) 
                 throw new AlfaCoreException(Tr.Translate("The object's end date must be later than its start date."));
 

@@ -93,9 +93,9 @@ namespace AlfaCore.DataQualityRules
         }
 
         /// <summary>
-        /// Rules that are inactive or outside their validity window are removed from every class.
-        /// Valid rules replace any entry with the same Reference under each of their target
-        /// classes. A default date means that side has no limit.
+        /// Entries with the rule's Reference are first removed from every class. Valid rules are
+        /// then added under each of their target classes; rules that are inactive or outside their
+        /// validity window are not. A default date means that side has no limit.
         /// </summary>
         private static void ProcessRule(DataQualityRule rule)
         {

@@ -16,8 +16,8 @@ namespace AlfaCore.Infrastructure
 		private readonly IOptions<BriritorPresentationSessionServiceOptions> _presentationServerOptions;
 		private readonly IOptions<BriritorRuntimeOptions> _runtimeOptions;
 		/// <summary>
-		/// Maps an original image name to its stored extension. The dictionary is not synchronized,
-		/// yet it lives in a singleton.
+		/// Maps an original image name to its stored extension. It lives in a singleton, so every
+		/// access locks it.
 		/// </summary>
 		private readonly Dictionary<string, string> _originalImagesExtensions = new Dictionary<string, string>();
 		
