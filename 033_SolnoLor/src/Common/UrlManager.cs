@@ -396,25 +396,9 @@ namespace SolnoLor.Common
         /// </summary>
         public static string UpdateNoCacheParam(string urlString, bool bEncodeBackUrl)
         {
-            Uri myri = new Uri(urlString);
-            string path = myri.GetLeftPart(UriPartial.Path);
-            NameValueCollection q = HttpUtility.ParseQueryString(myri.Query);
-
-            ParamList pp = new ParamList();
-            for (int i = 0; i < q.Count; i++)
-            {
-                string pname = q.Keys[i];
-                if (pname != UrlManager.ParamKeys.NoCache)
-                {
-                    // Every value, the back URL included, is decoded on parsing; encoding it again
-                    // keeps a nested query from merging into the outer one.
-                    string val = HttpUtility.UrlEncode(q[pname]);
-                    pp.AddParam(pname, val);
-                }
-            }
-
-            return GetFullUrl(path, pp);
-
+            // Removing "nc" drops the old stamp and adds a fresh one; every other value, the back
+            // URL included, is encoded again.
+            return RemoveParam(urlString, UrlManager.ParamKeys.NoCache);
         }
 
         /// <summary>
