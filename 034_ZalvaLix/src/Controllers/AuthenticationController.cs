@@ -72,7 +72,18 @@ namespace ZalvaLix.Controllers
         [Route("/saml/InitSSO/ExternalAccess.aspx")]
         public async Task<IActionResult> InitSSO(string AccessType, string Bookmark, string Profile, string Object, string UserType, string View)
         {
-            string queryParameters = $"/?AccessType={Uri.EscapeDataString(AccessType ?? string.Empty)}";
+            string queryParameters = ExternalAccessQuery(string.Empty, AccessType, Bookmark, Profile, Object, UserType, View);
+            var result = await InitSSO(queryParameters);
+            return result;
+        }
+
+        /// <summary>
+        /// The query of the ExternalAccess.aspx entries' return link, after sMainURL: AccessType
+        /// always, the other values only when given, every value escaped.
+        /// </summary>
+        private static string ExternalAccessQuery(string sMainURL, string AccessType, string Bookmark, string Profile, string Object, string UserType, string View)
+        {
+            string queryParameters = $"{sMainURL}/?{nameof(AccessType)}={Uri.EscapeDataString(AccessType ?? string.Empty)}";
             if (!string.IsNullOrWhiteSpace(Bookmark))
             {
                 queryParameters = $"{queryParameters}" +
@@ -98,8 +109,7 @@ namespace ZalvaLix.Controllers
                 queryParameters = $"{queryParameters}" +
                 $"&{nameof(View)}={Uri.EscapeDataString(View)}";
             }
-            var result = await InitSSO(queryParameters);
-            return result;
+            return queryParameters;
         }
         #endregion For ExternalAccess.aspx for PartnerLink support
 
@@ -452,32 +462,7 @@ namespace ZalvaLix.Controllers
         [Route("/saml/InitWindowsSSO/ExternalAccess.aspx")]
         public async Task<IActionResult> InitWindowsSSO(string AccessType, string Bookmark, string Profile, string Object, string UserType, string View)
         {
-            string queryParameters = $"/?AccessType={Uri.EscapeDataString(AccessType ?? string.Empty)}";
-            if (!string.IsNullOrWhiteSpace(Bookmark))
-            {
-                queryParameters = $"{queryParameters}" +
-                $"&{nameof(Bookmark)}={Uri.EscapeDataString(Bookmark)}";
-            }
-            if (!string.IsNullOrWhiteSpace(Profile))
-            {
-                queryParameters = $"{queryParameters}" +
-                $"&{nameof(Profile)}={Uri.EscapeDataString(Profile)}";
-            }
-            if (!string.IsNullOrWhiteSpace(Object))
-            {
-                queryParameters = $"{queryParameters}" +
-                $"&{nameof(Object)}={Uri.EscapeDataString(Object)}";
-            }
-            if (!string.IsNullOrWhiteSpace(UserType))
-            {
-                queryParameters = $"{queryParameters}" +
-                $"&{nameof(UserType)}={Uri.EscapeDataString(UserType)}";
-            }
-            if (!string.IsNullOrWhiteSpace(View))
-            {
-                queryParameters = $"{queryParameters}" +
-                $"&{nameof(View)}={Uri.EscapeDataString(View)}";
-            }
+            string queryParameters = ExternalAccessQuery(string.Empty, AccessType, Bookmark, Profile, Object, UserType, View);
             var result = await InitWindowsSSO(queryParameters);
             return result;
         }
@@ -582,32 +567,7 @@ namespace ZalvaLix.Controllers
             // method with the same parameters, e.g. "/ExternalAccess.aspx/?AccessType=X".
             string sMainURL = (this.HttpContext.User.Identity.Name == null) ? "/ExternalAccess.aspx" : string.Empty;
 
-            string queryParameters = $"{sMainURL}/?{nameof(AccessType)}={Uri.EscapeDataString(AccessType ?? string.Empty)}";
-            if (!string.IsNullOrWhiteSpace(Bookmark))
-            {
-                queryParameters = $"{queryParameters}" +
-                $"&{nameof(Bookmark)}={Uri.EscapeDataString(Bookmark)}";
-            }
-            if (!string.IsNullOrWhiteSpace(Profile))
-            {
-                queryParameters = $"{queryParameters}" +
-                $"&{nameof(Profile)}={Uri.EscapeDataString(Profile)}";
-            }
-            if (!string.IsNullOrWhiteSpace(Object))
-            {
-                queryParameters = $"{queryParameters}" +
-                $"&{nameof(Object)}={Uri.EscapeDataString(Object)}";
-            }
-            if (!string.IsNullOrWhiteSpace(UserType))
-            {
-                queryParameters = $"{queryParameters}" +
-                $"&{nameof(UserType)}={Uri.EscapeDataString(UserType)}";
-            }
-            if (!string.IsNullOrWhiteSpace(View))
-            {
-                queryParameters = $"{queryParameters}" +
-                $"&{nameof(View)}={Uri.EscapeDataString(View)}";
-            }
+            string queryParameters = ExternalAccessQuery(sMainURL, AccessType, Bookmark, Profile, Object, UserType, View);
             var result = await InitOAuthSSO(queryParameters);
             return result;
         }
