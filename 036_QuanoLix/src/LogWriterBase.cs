@@ -245,8 +245,8 @@ namespace QuanoLix
                         if (_textWriterTraceListener != null)
                         {
                             Trace.Listeners.Remove(_textWriterTraceListener);
+                            _textWriterTraceListener.Dispose();
                         }
-                        _textWriterTraceListener?.Dispose();
                         if (_seqWriterTraceListener != null)
                         {
                             Trace.Listeners.Remove(_seqWriterTraceListener);
