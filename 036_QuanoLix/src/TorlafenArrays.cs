@@ -794,7 +794,6 @@ namespace QuanoLix
         public override Boolean Equals(Object anObj)
         {
             // A null argument is not an array, so it returns false below.
-            Type type = anObj?.GetType();
             if (anObj is AlfaObjectGenericArray<T>)
             {
                 IList otherArray = (IList)anObj;
