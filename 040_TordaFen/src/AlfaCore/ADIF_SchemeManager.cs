@@ -786,11 +786,7 @@ namespace AlfaCore {
                             for (int i = ds.Count - 1; i >= 0; i--) {
                                 string aName = ds.GetString(i, "Name");
                                 string aTechName = ds.GetString(i, "TechnicalName");
-                                if (ms.Alias.DatabaseDriver == AlfaDbDriverType.Oracle && aTechName.Length > 30) {
-                                    ds.Rows.RemoveAt(i);
-                                    continue;
-                                }
-                                if (!alProps.Contains(aTechName)) {
+                                if ((ms.Alias.DatabaseDriver == AlfaDbDriverType.Oracle && aTechName.Length > 30) || !alProps.Contains(aTechName)) {
                                     ds.Rows.RemoveAt(i);
                                 }
                             }
