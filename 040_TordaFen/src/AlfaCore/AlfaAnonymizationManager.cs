@@ -633,7 +633,7 @@ namespace AlfaCore
 
                     sUserName = property.TechInfo.TechAuthor;
                     // A null or empty author is skipped.
-                    if ((string.IsNullOrEmpty(property.TechInfo.TechAuthor) == false) && (string.IsNullOrEmpty(sUserName) == false))
+                    if (string.IsNullOrEmpty(sUserName) == false)
                     {
                         if (sUserName.ToUpper() == userName)
                             return true;
