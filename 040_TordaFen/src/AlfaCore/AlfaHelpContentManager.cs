@@ -134,7 +134,7 @@ namespace AlfaCore
                 _ms.EndInMemoryTransaction(bSucceeded, false);
             }            
 
-            if (bSucceeded) { ReadFromDatabase(); }
+            ReadFromDatabase();
 
             return sProcessMsg;
         }
