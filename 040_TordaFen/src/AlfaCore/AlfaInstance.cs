@@ -1279,23 +1279,13 @@ namespace AlfaCore
             }
             if (aVal.Type == AlfaValueType.Reference)
             {
-                if (aVal.Defined())
-                {
-                    if (((AlfaRefValue)aVal).Datum.Equals(aRef))
-                        return -1;
+                if (aVal.Defined() && ((AlfaRefValue)aVal).Datum.Equals(aRef))
+                    return -1;
 
-                    aVal.Set(aRef);
-                    CheckValueChanged(oOldVal, aVal, aName);
-                    IsDirty = true;
-                    return 0;
-                }
-                else
-                {
-                    aVal.Set(aRef);
-                    CheckValueChanged(oOldVal, aVal, aName);
-                    IsDirty = true;
-                    return 0;
-                }
+                aVal.Set(aRef);
+                CheckValueChanged(oOldVal, aVal, aName);
+                IsDirty = true;
+                return 0;
             }
             return -1;
         }
