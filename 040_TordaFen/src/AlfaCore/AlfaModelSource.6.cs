@@ -959,6 +959,7 @@ public partial class AlfaModelSource :
       for (int i = 0; i < aQuery.ShowProperties.Count; i++)
       {
         AlfaQueryProperty showProp = aQuery.ShowProperties[i];
+        string showName;
         if (showProp.IsSubSelectField)
         {
           // Sub-select fields that are not visible get no column info at all.
@@ -968,13 +969,12 @@ public partial class AlfaModelSource :
             continue;
           }
           // We won't check for repetitions, because two columns can have the same name
-          var subColInfo = retval.CreateColInfo(showProp.Name, i, fractionCol);
-          if (subColInfo != null)
-            subColInfo.QueryProperty = showProp;
-          continue;
+          showName = showProp.Name;
         }
-
-        string showName = showProp.GetDefaultShowName(this, true);
+        else
+        {
+          showName = showProp.GetDefaultShowName(this, true);
+        }
         var colInfo = retval.CreateColInfo(showName, i, fractionCol);
         // The query property is attached only when CreateColInfo returns a column info.
         if (colInfo != null)
