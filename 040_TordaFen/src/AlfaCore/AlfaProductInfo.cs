@@ -393,12 +393,9 @@ public class AlfaProductInfo
                     // Without a date the line ends right after the version.
                     if (date != DateTime.MinValue)
                     {
-                        text = text + " (" + date.ToShortDateString() + ")\r\n";
+                        text = text + " (" + date.ToShortDateString() + ")";
                     }
-                    else
-                    {
-                        text += "\r\n";
-                    }
+                    text += "\r\n";
                 }
             }
 
