@@ -745,14 +745,10 @@ namespace AlfaCore
 
             bool bFoundDB = false;
 
+            sImageNative = System.Net.WebUtility.HtmlEncode(sImageNative);
             if (bMustCompareImages)
             {
-                sImageNative = System.Net.WebUtility.HtmlEncode(sImageNative);
                 sImageNative = HighlightText(aRes, sImageNative, ref bFoundDB);
-            }
-            else
-            {
-                sImageNative = System.Net.WebUtility.HtmlEncode(sImageNative);
             }
 
             string sObject = "";
