@@ -587,12 +587,6 @@ namespace AlfaCore
                                 }
                             }
                             r.MoveToElement();
-                            // A self-closing element without a name carries no entry and is
-                            // skipped; other self-closing elements are read like any other.
-                            if (r.IsEmptyElement && name == "")
-                            {
-                                continue;
-                            }
                             if (isClassElem)
                             {
                                 // A class entry needs both a name and an alias. Entries missing
