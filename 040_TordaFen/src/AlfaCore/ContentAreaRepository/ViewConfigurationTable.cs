@@ -1490,17 +1490,9 @@ namespace AlfaCore.ContentAreaRepository
 			string sql = $"SELECT REFSTR, {PropNames.TypeCol}, {PropNames.ParentItemCol},{PropNames.CreatorCol} FROM {PropNames.ClassName} WHERE {PropNames.NameCol} = '" + anEntry.Name.Replace("'", "''") + "' \r\n" +
 						 $" AND {PropNames.ConfigNameCol} = '" + anEntry.ConfigName.Replace("'", "''") + "' \r\n" +
 						 $" AND {PropNames.UserCol} IS NULL AND {PropNames.OwningBookmark} IS NULL";
-			string etype = "";
-			// AlfaViewEntry.Types values are mapped to the stored entry type; View is mapped
-			// explicitly to EntryType.View.
-			if (anEntry.Type == AlfaViewEntry.Types.View)
-			{
-				etype = EntryType.View.ToString();
-			}
-			else
-			{
-				etype = GetConfEntryType(anEntry.Type).ToString();
-			}
+			// AlfaViewEntry.Types values are mapped to the stored entry type; View maps to
+			// EntryType.View.
+			string etype = GetConfEntryType(anEntry.Type).ToString();
 			sql += $" AND {PropNames.TypeCol} = '{etype}' ";
 			return sql;
 		}
