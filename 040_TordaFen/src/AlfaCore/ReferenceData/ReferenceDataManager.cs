@@ -971,8 +971,6 @@ namespace AlfaCore.ReferenceData
             if (aMS != null)
                 contextMs = aMS;
 
-            AlfaViewEntryArray defaultItemEntries = new AlfaViewEntryArray();
-
             AlfaInstRefArray instances = new AlfaInstRefArray();
             if (refs != null)
             {
@@ -984,7 +982,7 @@ namespace AlfaCore.ReferenceData
                 AlfaInstance? inst = instances[i].Instance;
                 if (inst != null && inst.Class.Name == ALFA_GUIDEF_ClassName)
                 {
-                    defaultItemEntries = new AlfaViewEntryArray();
+                    AlfaViewEntryArray defaultItemEntries = new AlfaViewEntryArray();
 
                     try
                     {
