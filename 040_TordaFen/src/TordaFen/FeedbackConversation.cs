@@ -309,11 +309,12 @@ namespace AlfaCore
             xmlWriter.WriteAttributeString("LastUpdate", XmlConvert.ToString(lastUpdate, XmlDateTimeSerializationMode.Utc));
             xmlWriter.WriteAttributeString("State", State.ToString());
 
+            if (Count > 0)
+                xmlWriter.WriteAttributeString("FeedbackSubType", this[0].FeedSubType.ToString());
+
             // Items are written in list order. An item of any other type gets no element.
             for (int i = 0; i < Count; ++i)
             {
-                if (i == 0)
-                    xmlWriter.WriteAttributeString("FeedbackSubType", this[i].FeedSubType.ToString());
                 if (this[i] is FeedbackSpecificItem)
                 {             
                     ((this[i] as FeedbackSpecificItem)).WriteXml(xmlWriter);                    
