@@ -208,15 +208,7 @@ namespace AlfaCore.Infrastructure
 		}
 		public string GetHelpContentImageFileExtentions(string anImageName)
 		{
-			lock (_originalImagesExtensions)
-			{
-				if (_originalImagesExtensions.TryGetValue(anImageName, out string extension))
-				{
-					return extension ?? string.Empty;
-				}
-			}
-
-			return string.Empty;
+			return GetOriginalImageFileExtentions(anImageName);
 		}
 		/// <summary>
 		/// The first extension registered for a name wins; later ones are ignored.
