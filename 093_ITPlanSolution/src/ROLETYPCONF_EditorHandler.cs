@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using QuanoLix;
 using AlfaCore;
 using PrideRen;
@@ -36,8 +35,7 @@ namespace ITPlanSolution
         #region Methods ---------------------------------------------------------
 
         /// <summary>
-        /// Rebuilds the caption-to-value map on each entry so it follows the current translation,
-        /// then fills the read-only labels for role type and class configuration.
+        /// Fills the read-only labels for role type and class configuration.
         /// </summary>
         [AlfaMethod("EditorHandler", "OnEnterView")]
         public void EnterView(IAlfaView aView)
