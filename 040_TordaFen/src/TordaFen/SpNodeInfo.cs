@@ -59,8 +59,13 @@ namespace AlfaCore
 		{
 			get
 			{
-				// Url is built from Site and FileRef on every read. Site must be an absolute URI,
+				// An assigned Url is returned as is; otherwise Url is built from Site and FileRef
+				// on every read. Site must then be an absolute URI,
 				// or the Uri constructor throws, and so does ToString.
+				if (!string.IsNullOrEmpty(url))
+				{
+					return url;
+				}
 				String absUrl = site;
 				Uri siteUri = new Uri(absUrl);
 
