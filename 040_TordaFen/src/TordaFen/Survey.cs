@@ -173,7 +173,8 @@ namespace AlfaCore
             {
                 return Name.Equals(obj);
             }
-            return Name.Equals(((Survey)obj).Name);
+            Survey other = obj as Survey;
+            return other != null && Name.Equals(other.Name);
         }
 
         public override string ToString()
