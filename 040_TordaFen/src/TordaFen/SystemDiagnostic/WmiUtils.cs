@@ -24,10 +24,16 @@ namespace AlfaCore.SystemDiagnostic
 
             try
             {
-                ManagementObjectSearcher objOS = new ManagementObjectSearcher("SELECT * FROM Win32_OperatingSystem");
-                foreach (ManagementObject os in objOS.Get())
+                using (ManagementObjectSearcher objOS = new ManagementObjectSearcher("SELECT * FROM Win32_OperatingSystem"))
+                using (ManagementObjectCollection results = objOS.Get())
                 {
-                    result = os["name"].ToString().Split('|')[0] + " [" + GetOsArchitecture() + "]";
+                    foreach (ManagementObject os in results)
+                    {
+                        using (os)
+                        {
+                            result = os["name"].ToString().Split('|')[0] + " [" + GetOsArchitecture() + "]";
+                        }
+                    }
                 }
             }
             catch (Exception)
@@ -46,10 +52,16 @@ namespace AlfaCore.SystemDiagnostic
 
             try
             {
-                ManagementObjectSearcher objOS = new ManagementObjectSearcher("SELECT * FROM Win32_OperatingSystem");
-                foreach (ManagementObject os in objOS.Get())
+                using (ManagementObjectSearcher objOS = new ManagementObjectSearcher("SELECT * FROM Win32_OperatingSystem"))
+                using (ManagementObjectCollection results = objOS.Get())
                 {
-                    result = os["csname"].ToString();
+                    foreach (ManagementObject os in results)
+                    {
+                        using (os)
+                        {
+                            result = os["csname"].ToString();
+                        }
+                    }
                 }
             }
             catch (Exception)
@@ -77,11 +89,16 @@ namespace AlfaCore.SystemDiagnostic
             {
                 string sql = @"SELECT * FROM Win32_PhysicalMemory";
 
-                System.Management.ManagementObjectSearcher searcher = new System.Management.ManagementObjectSearcher(@"root\CIMV2", sql);
-
-                foreach (ManagementObject obj in searcher.Get())
+                using (System.Management.ManagementObjectSearcher searcher = new System.Management.ManagementObjectSearcher(@"root\CIMV2", sql))
+                using (ManagementObjectCollection results = searcher.Get())
                 {
-                    capacity += Convert.ToInt64(obj["Capacity"]);
+                    foreach (ManagementObject obj in results)
+                    {
+                        using (obj)
+                        {
+                            capacity += Convert.ToInt64(obj["Capacity"]);
+                        }
+                    }
                 }
 
                 memSize = (int)(((capacity / 1024) / 1024) / 1024);
@@ -108,11 +125,16 @@ namespace AlfaCore.SystemDiagnostic
             {
                 string sql = @"SELECT * FROM Win32_PhysicalMemory";
 
-                System.Management.ManagementObjectSearcher searcher = new System.Management.ManagementObjectSearcher(@"root\CIMV2", sql);
-
-                foreach (ManagementObject obj in searcher.Get())
+                using (System.Management.ManagementObjectSearcher searcher = new System.Management.ManagementObjectSearcher(@"root\CIMV2", sql))
+                using (ManagementObjectCollection results = searcher.Get())
                 {
-                    capacity += Convert.ToInt64(obj["Capacity"]);
+                    foreach (ManagementObject obj in results)
+                    {
+                        using (obj)
+                        {
+                            capacity += Convert.ToInt64(obj["Capacity"]);
+                        }
+                    }
                 }
 
                 memSize = (int)(((capacity / 1024) / 1024) / 1024);
@@ -133,10 +155,16 @@ namespace AlfaCore.SystemDiagnostic
             string result = string.Empty;
             try
             {
-                ManagementObjectSearcher objProcessor = new ManagementObjectSearcher(@"root\CIMV2", "SELECT * FROM Win32_OperatingSystem");
-                foreach (ManagementObject os in objProcessor.Get())
+                using (ManagementObjectSearcher objProcessor = new ManagementObjectSearcher(@"root\CIMV2", "SELECT * FROM Win32_OperatingSystem"))
+                using (ManagementObjectCollection results = objProcessor.Get())
                 {
-                    result = os["OSArchitecture"].ToString();
+                    foreach (ManagementObject os in results)
+                    {
+                        using (os)
+                        {
+                            result = os["OSArchitecture"].ToString();
+                        }
+                    }
                 }
             }
             catch (ManagementException)
@@ -155,10 +183,16 @@ namespace AlfaCore.SystemDiagnostic
             string result = string.Empty;
             try
             {
-                ManagementObjectSearcher objProcessor = new ManagementObjectSearcher(@"root\CIMV2", "SELECT * FROM Win32_Processor");
-                foreach (ManagementObject processor in objProcessor.Get())
+                using (ManagementObjectSearcher objProcessor = new ManagementObjectSearcher(@"root\CIMV2", "SELECT * FROM Win32_Processor"))
+                using (ManagementObjectCollection results = objProcessor.Get())
                 {
-                    result = processor["AddressWidth"].ToString() + " Bit";
+                    foreach (ManagementObject processor in results)
+                    {
+                        using (processor)
+                        {
+                            result = processor["AddressWidth"].ToString() + " Bit";
+                        }
+                    }
                 }
             }
             catch (ManagementException)
@@ -180,11 +214,17 @@ namespace AlfaCore.SystemDiagnostic
             StringBuilder sb = new StringBuilder();
             try
             {
-                ManagementObjectSearcher objProcessor = new ManagementObjectSearcher(@"root\CIMV2", "SELECT * FROM Win32_Processor");
-                foreach (ManagementObject item in objProcessor.Get())
+                using (ManagementObjectSearcher objProcessor = new ManagementObjectSearcher(@"root\CIMV2", "SELECT * FROM Win32_Processor"))
+                using (ManagementObjectCollection results = objProcessor.Get())
                 {
-                    result = string.Format("{0}/{1}/{2}", item["NumberOfCores"], item["NumberOfEnabledCore"], item["NumberOfLogicalProcessors"]);
-                    sb.Append(string.Format("{0}/{1}/{2}|", item["NumberOfCores"], item["NumberOfEnabledCore"], item["NumberOfLogicalProcessors"]));
+                    foreach (ManagementObject item in results)
+                    {
+                        using (item)
+                        {
+                            result = string.Format("{0}/{1}/{2}", item["NumberOfCores"], item["NumberOfEnabledCore"], item["NumberOfLogicalProcessors"]);
+                            sb.Append(string.Format("{0}/{1}/{2}|", item["NumberOfCores"], item["NumberOfEnabledCore"], item["NumberOfLogicalProcessors"]));
+                        }
+                    }
                 }
                 string last = sb.ToString();
                 int idx = last.LastIndexOf("|", StringComparison.Ordinal);
@@ -330,6 +370,10 @@ namespace AlfaCore.SystemDiagnostic
                 {
                     QuanoLix.LogHelper.WriteDebug(QuanoLix.LogSubjects.Error, e.Message, e);
                 }
+                finally
+                {
+                    processesName.Dispose();
+                }
             }
 
             return processesList;
@@ -446,6 +490,10 @@ namespace AlfaCore.SystemDiagnostic
                     catch (Exception e)
                     {
                         QuanoLix.LogHelper.WriteDebug(QuanoLix.LogSubjects.Error, e.Message, e);
+                    }
+                    finally
+                    {
+                        processesName.Dispose();
                     }
                 }
             }
