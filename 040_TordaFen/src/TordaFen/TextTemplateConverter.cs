@@ -291,7 +291,7 @@ namespace AlfaCore
 				{
 					if(!variableOpened)
 					{
-						if (aText[i+1] == '}')
+						if (i < length-1 && aText[i+1] == '}')
 						{
 							s = s + aText.Substring(pos, i-pos);
 							s = s + "}";
