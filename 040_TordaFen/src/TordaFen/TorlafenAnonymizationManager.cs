@@ -4,6 +4,7 @@ using System.Text;
 using System.Threading;
 using System.ComponentModel;
 using System.Diagnostics;
+using System.Runtime.ExceptionServices;
 using QuanoLix;
 using AlfaCore.Events;
 using AlfaCore.Design;
@@ -1052,6 +1053,11 @@ namespace AlfaCore
 				{
 					ms.Clear();
 				}
+			}
+
+			if (exToThrow != null)
+			{
+				ExceptionDispatchInfo.Capture(exToThrow).Throw();
 			}
 
 			return bResult;
