@@ -221,22 +221,21 @@ namespace AlfaCore
                         break;
                     case "Operations":
                         AlfaStrArray strs = new AlfaStrArray(reader.Value, ',');
-                        // Starts from None so that only the listed operations stay set; a parse
-                        // failure is logged and leaves whatever was combined so far.
+                        // Starts from None so that only the listed operations stay set; an
+                        // unknown name is logged and skipped.
                         operations = AuditOperation.None;
-                        try
+                        for (int j = 0; j < strs.Count; j++)
                         {
-                            for (int j = 0; j < strs.Count; j++)
+                            try
                             {
-                                // Parses the whole attribute value on every pass rather than
-                                // strs[j]; enum parsing accepts a comma-separated list, so
-                                // "Insert,Delete" works.
-                                operations |= (AuditOperation)Enum.Parse(typeof(AuditOperation), reader.Value, true);
+                                // Parses each listed name on its own, so one unknown name does
+                                // not discard the others.
+                                operations |= (AuditOperation)Enum.Parse(typeof(AuditOperation), strs[j], true);
                             }
-                        }
-                        catch (Exception ex)
-                        {
-                            LogHelper.WriteDebug(LogSubjects.Xml, ex.Message, ex);
+                            catch (Exception ex)
+                            {
+                                LogHelper.WriteDebug(LogSubjects.Xml, ex.Message, ex);
+                            }
                         }
                         break;
                     case "Context":
