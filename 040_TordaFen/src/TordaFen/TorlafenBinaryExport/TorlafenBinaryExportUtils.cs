@@ -313,7 +313,7 @@ namespace AlfaCore.AlfaBinaryExport
 		static internal byte[] GetImageBytes(AlfaModelSource ms, AlfaDataSetColSubType subType, string iconName, ImageFormat anImageFormat)
 		{
 			byte[] res = null;
-			Bitmap bmp = GetIcon(ms, iconName, subType);
+			using Bitmap bmp = GetIcon(ms, iconName, subType);
 			if (bmp != null)				
 				res = GetImageBytes(bmp, anImageFormat);
 			return res;
