@@ -264,7 +264,7 @@ namespace AlfaCore.AlfaBinaryExport
                         {
                             startPos = sLine.IndexOf("\"", tagPos + "href=\"#_Toc".Length, StringComparison.InvariantCultureIgnoreCase);
                             sLine = sLine.Remove(tagPos, (startPos - tagPos) + 1);
-                            tagPos = sLine.IndexOf("href=\"#_Toc", startPos, StringComparison.InvariantCultureIgnoreCase);
+                            tagPos = sLine.IndexOf("href=\"#_Toc", tagPos, StringComparison.InvariantCultureIgnoreCase);
                         }
                         // The script goes just before </head>, once for each line containing that
                         // tag.
@@ -829,7 +829,7 @@ namespace AlfaCore.AlfaBinaryExport
 							}
 						}
 						else
-							aTargetSection.Body.ChildEntities.Add(ent.Clone());
+							aTargetSection.Body.ChildEntities.Add(entSection.Clone());
 					}
                     // Only the first section of the incoming document is copied.
                     return;
@@ -863,7 +863,7 @@ namespace AlfaCore.AlfaBinaryExport
                             }
                         }
                         else
-                            aTargetTexBodyPart.BodyItems.Add(ent.Clone());
+                            aTargetTexBodyPart.BodyItems.Add(entSection.Clone());
                     }
                 }
             }
@@ -1474,7 +1474,7 @@ namespace AlfaCore.AlfaBinaryExport
         public void AppendTextRange(TextRangeInfo aTextRangeInfo)
         {
             TextRangeRenderer trR = new TextRangeRenderer(ms, document);
-            trR.Render(aTextRangeInfo, currentParagraph);
+            trR.Render(aTextRangeInfo, GetCurrentParagraph());
         }
 
         /// <summary>
@@ -1614,8 +1614,11 @@ namespace AlfaCore.AlfaBinaryExport
             if (currentParagraph == null)
                 currentParagraph = section.AddParagraph();
 
-            byte[] bitmapBytes = Utility.GetImageBytes(new Bitmap(img));
-            AppendPicture(bitmapBytes, width, height, false);
+            using (Bitmap bmp = new Bitmap(img))
+            {
+                byte[] bitmapBytes = Utility.GetImageBytes(bmp);
+                AppendPicture(bitmapBytes, width, height, false);
+            }
         }
 
         /// <summary>
@@ -1720,9 +1723,11 @@ namespace AlfaCore.AlfaBinaryExport
         [Obsolete("Use InsertPicture(PictureInfo aPictInfo, string aBookmarkName) instead")]
         public void InsertPicture(System.Drawing.Image img, string bookmark, bool bFit)
         {
-            Bitmap bmp = new Bitmap(img);
-            byte[] bitmapBytes = Utility.GetImageBytes(bmp);
-            InsertPicture(bitmapBytes, bookmark, bmp.Width, bmp.Height, bFit);
+            using (Bitmap bmp = new Bitmap(img))
+            {
+                byte[] bitmapBytes = Utility.GetImageBytes(bmp);
+                InsertPicture(bitmapBytes, bookmark, bmp.Width, bmp.Height, bFit);
+            }
         }
 
         /// <summary>
@@ -1817,9 +1822,7 @@ namespace AlfaCore.AlfaBinaryExport
         public IWordExporter Clone()
         {
             WordExporter clone = new WordExporter(ms);
-            // The paragraph reference is shared, not cloned, so it still points into the source
-            // document.
-            clone.currentParagraph = currentParagraph;
+            // The current paragraph is mapped into the cloned document once the section is set.
             // Font and pictures are cloned so that both exporters can dispose their own copies.
             clone.defaultFont = (Font)defaultFont.Clone();
             clone.document = document.Clone();
@@ -1832,7 +1835,8 @@ namespace AlfaCore.AlfaBinaryExport
                 PictureInfo pInfo = pictureInfoList[i];
                 clone.pictureInfoList.Add(pInfo.Clone() as PictureInfo);
             }
-            clone.section = section.Clone();
+            clone.section = (IWSection)clone.document.Sections.LastItem;
+            clone.currentParagraph = currentParagraph != null ? clone.section.Body.LastParagraph : null;
 
             return clone;
         }
@@ -2746,7 +2750,7 @@ namespace AlfaCore.AlfaBinaryExport
 					{
 						if (!(aParagraph.Items[i] is BookmarkStart))
 							continue;
-						for (int j = i + 1; j < aParagraph.Items.Count - i; j++)
+						for (int j = i + 1; j < aParagraph.Items.Count; j++)
 						{
 							if (aParagraph.Items[j] is WTextRange)
 								originalRange = (WTextRange) aParagraph.Items[j];
@@ -2769,7 +2773,7 @@ namespace AlfaCore.AlfaBinaryExport
 					// When there is a reference range, every new range shares that one cloned
 					// format object.
 					WCharacterFormat wcf = defCharFormatForParagraph ?? new WCharacterFormat(document);
-					if ((ti.TextStyleOptions & TextStyleOptions.None) != 0)
+					if (ti.TextStyleOptions != TextStyleOptions.None)
 					{
 						if ((ti.TextStyleOptions & TextStyleOptions.BackColor) == TextStyleOptions.BackColor)
 							wcf.TextBackgroundColor = ti.CharacterFormat.TextBackgroundColor;
@@ -2818,13 +2822,13 @@ namespace AlfaCore.AlfaBinaryExport
 						startPos++;
 					aParagraph.Items.Insert(startPos + i, newWTR);
 
-					// Ranges after the first are separated by a line break range, inserted at the
-					// same index as the text just added.
+					// Each range but the last is followed by a line break range, inserted right
+					// after the text just added.
 					if (i != aTextRangeInfo.Count - 1)
 					{
 						newWTR = new WTextRange(document);
 						newWTR.Text = "\r\n";
-						aParagraph.Items.Insert(startPos + i, newWTR);
+						aParagraph.Items.Insert(startPos + i + 1, newWTR);
 					}
 				}
 			}
@@ -3343,11 +3347,11 @@ namespace AlfaCore.AlfaBinaryExport
 								outerBorder |= TableBorderSide.Bottom;
 							if (i == 0)
 								outerBorder |= TableBorderSide.Left;
-							if (i == endColumns.Count - 1)
+							if (i == endColumns.Count + cellOffset - 1)
 								outerBorder |= TableBorderSide.Right;
 						}
 					}
-					else
+					if (borders == null)
 						borders = TableBorderInfo.CreateDefaultBorderInfo();
 
 					FormatCellBorder(wordCell, false, borders, outerBorder);
@@ -3650,7 +3654,7 @@ namespace AlfaCore.AlfaBinaryExport
 				{
 					if (col != null)
 						cellInfo.Font = col.TextFont;
-					if (rowInfo != null)
+					if (rowInfo != null && rowInfo.Font != null)
 						cellInfo.Font = rowInfo.Font;
 				}
 				// Colors fall back from cell to row to scheme. Transparent means "not set" at
@@ -3811,7 +3815,11 @@ namespace AlfaCore.AlfaBinaryExport
 										datuString = "";
 								}
 								else
+								{
 									wordCellInfo.FormFieldType = WordFormFieldType.CheckBox;
+									if (bChecked)
+										datuString = "x";
+								}
 							}
 							break;
 						default:
@@ -4030,8 +4038,11 @@ namespace AlfaCore.AlfaBinaryExport
 				if (aLayoutTable.IsEmpty)
 					return;
 
-				// The layout table's font replaces the renderer's own font for all cells.
-				defaultFont = aLayoutTable.TableFont;
+				// A copy of the layout table's font replaces the renderer's own font for all cells.
+				Font ownFont = defaultFont;
+				defaultFont = (Font) aLayoutTable.TableFont?.Clone();
+				if (ownFont != null)
+					ownFont.Dispose();
 				WTable wordTable = (WTable) section.Body.AddTable();
 				if (aLayoutTable.RowCount > 0 && aLayoutTable.ColumnCount > 0)
 					wordTable.ResetCells(aLayoutTable.RowCount, aLayoutTable.ColumnCount);
