@@ -47,11 +47,13 @@ namespace AlfaCore
         public override void Remove(AlfaReference anUser)
         {
             ct.RemoveUserEntries(anUser);
+            cntxHash.Clear();
         }
 
         public void RemoveCurrentUserViewEntries(string aCntxClassName)
         {
             ct.RemoveCurrentUserViewEntries(aCntxClassName, "");
+            cntxHash.Clear();
         }
         
         /// <summary>
@@ -71,11 +73,10 @@ namespace AlfaCore
             // always reaches the database.
             if (aCurVal != null && aPropVals == aCurVal)
                 return;
-            // The cache is updated before the database write, so if that write throws, the cache
-            // already holds the new value.
-            cntxHash[aKey] = aPropVals;
-
+            // The cache is updated after the database write, so if that write throws, the cache
+            // keeps the old value.
             ct.WriteToDB(anUser, aCntxClassName, eType, aPropVals, configName, "", "", null, null, "");
+            cntxHash[aKey] = aPropVals;
         }
         /// <summary>
         /// Example: class "Orders", user "U1", type Instance, config "A" give
@@ -634,7 +635,7 @@ namespace AlfaCore
             
         }
         /// <summary>
-        /// Returns an empty string on failure, and WriteToDB stores that empty string.
+        /// Rethrows on failure, so nothing is stored.
         /// </summary>
         protected string WriteContextXml(AlfaHashTable aHash)
         {
@@ -649,7 +650,7 @@ namespace AlfaCore
             catch (Exception)
             {
                 if (lWriter != null) lWriter.Close();
-                return "";
+                throw;
             }
             return lStream.ToString();
         }
