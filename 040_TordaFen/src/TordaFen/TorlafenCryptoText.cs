@@ -70,13 +70,13 @@ namespace AlfaCore
             FileStream lStream = null;
             try
             {
-                // OpenOrCreate creates an empty file when none exists, so a missing file gives an
-                // empty result.
-                lStream = File.Open(aFileName, FileMode.OpenOrCreate);
+                // A missing file throws and is caught below, so it gives an empty result.
+                lStream = File.Open(aFileName, FileMode.Open, FileAccess.Read);
                 return DecryptTextFromStream(lStream, aKey, anIv);
             }
-            catch
+            catch (Exception lEx)
             {
+                LogHelper.WriteError(LogSubjects.Exception, "DecryptTextFromFile Error : " + lEx.Message, lEx);
                 return "";
             }
             finally
