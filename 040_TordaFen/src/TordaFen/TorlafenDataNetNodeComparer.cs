@@ -38,9 +38,12 @@ namespace AlfaCore
 			{	
 				AlfaValue val1 = node1.Values[sortIndexes[i]];
 				AlfaValue val2 = node2.Values[sortIndexes[i]];
-                // An undefined value on the left sorts first. Otherwise an undefined value on the
-                // right sorts last. Values of different types are ordered by their type enum.
-                if (val1 == null || !val1.Defined())
+                // Two undefined values compare equal; otherwise an undefined value on the left sorts
+                // first and one on the right sorts last. Values of different types are ordered by
+                // their type enum.
+                if ((val1 == null || !val1.Defined()) && (val2 == null || !val2.Defined()))
+                    cResult = 0;
+                else if (val1 == null || !val1.Defined())
                     return -1;
                 else if (val2 == null || !val2.Defined())
                     return 1;
@@ -63,10 +66,9 @@ namespace AlfaCore
                         case AlfaValueType.Date:
                             cResult = ((AlfaDateTimeValue)val1).Datum.CompareTo(((AlfaDateTimeValue)val2).Datum);
                             break;
-                        // Types other than the four listed always compare as greater, even when
-                        // equal.
+                        // Types other than the four listed compare as equal.
                         default:
-                            cResult = 1;
+                            cResult = 0;
                             break;
                     }
                     if (cResult != 0)
