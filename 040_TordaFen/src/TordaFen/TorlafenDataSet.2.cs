@@ -131,7 +131,7 @@ namespace AlfaCore
           {
             itemStr += aSep;
           }
-          itemStr += val.ToTranslatedString();
+          itemStr += bTranslated ? val.ToTranslatedString() : val.ToString();
         }
         if (itemStr != "")
         {
@@ -392,11 +392,11 @@ namespace AlfaCore
       }
       for (int i = 0; i < 1000; i++)
       {
-        aColName += (i + 1).ToString();
-        if (columns.IndexOf(aColName) == -1)
+        string newName = aColName + (i + 1).ToString();
+        if (columns.IndexOf(newName) == -1)
         {
-          AddColumn(aColName, aValueType, bAsSort);
-          return aColName;
+          AddColumn(newName, aValueType, bAsSort);
+          return newName;
         }
       }
       throw new AlfaCoreException(string.Format(Tr.Translate("Data set column name duplication {0}."), aColName));
