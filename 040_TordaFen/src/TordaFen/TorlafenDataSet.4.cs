@@ -615,16 +615,15 @@ namespace AlfaCore
                 string classAndStereotype = "";
                 if (!AlfaReference.IsNullOrEmpty(objectRef))
                 {
-                    // The class settings name is added to the key only when the object was missing
-                    // from the bulk lookup, so those objects are cached under a key that also
-                    // carries their stereotype's settings.
+                    // The class settings name is added to the key, so objects are cached under a
+                    // key that also carries their stereotype's settings.
                     if (!objectClassAndStereotype.TryGetValue(objectRef, out classAndStereotype))
                     {
                         classAndStereotype = ms.GetClassAndStereotypeName(objectRef);
-                        var classSettings = ms.Solution.GetClassSettings(classAndStereotype, false);
-                        if (classSettings != null)
-                            tmpKey += classSettings.Name;
                     }
+                    var classSettings = ms.Solution.GetClassSettings(classAndStereotype, false);
+                    if (classSettings != null)
+                        tmpKey += classSettings.Name;
                 }
 
                 FindResolutionViewData data;
