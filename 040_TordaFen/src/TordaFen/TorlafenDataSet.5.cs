@@ -86,7 +86,7 @@ namespace AlfaCore
                 // The serialized data set is itself the target buffer, which is why it is passed
                 // to Serialize as a TorlafenBuffer.
                 AlfaSerializedDataSet aSds = new AlfaSerializedDataSet(aDs);
-                Serialize(aDs, aSds);
+                Serialize(aDs, aSds).Dispose();
                 return aSds;
             }
 
