@@ -59,7 +59,7 @@ namespace AlfaCore
         public AlfaStrArray SelectorSingleSelectionClassNames { get; set; } = new AlfaStrArray();
         public bool SelectorDisableDeletion { get; set; }
         [Obsolete("TriggerPropertyValueChangedEvent property is obsolete. Use ValueChangeBehaviour = ValueChangeAction.TriggerValueChanged instead")]
-        public bool TriggerPropertyValueChangedEvent { get { return ValueChangeBehaviour == ValueChangeAction.TriggerValueChanged; } set { ValueChangeBehaviour = ValueChangeAction.TriggerValueChanged; } }
+        public bool TriggerPropertyValueChangedEvent { get { return ValueChangeBehaviour == ValueChangeAction.TriggerValueChanged; } set { if (value) { ValueChangeBehaviour = ValueChangeAction.TriggerValueChanged; } else if (ValueChangeBehaviour == ValueChangeAction.TriggerValueChanged) { ValueChangeBehaviour = default(ValueChangeAction); } } }
         public bool IsInherited { get; set; }
         public bool FailedToApplyChanges { get; set; }
 
