@@ -44,9 +44,13 @@ namespace AlfaCore
 			{
 				AlfaValue val1 = values[i];
 				AlfaValue val2 = dvg.values[i];
-				if(val1 == null || !val1.Defined())
+				bool undef1 = val1 == null || !val1.Defined();
+				bool undef2 = val2 == null || !val2.Defined();
+				if(undef1 && undef2)
+					continue;
+				if(undef1)
 					return -1;
-				if(val2 == null || !val2.Defined())
+				if(undef2)
 					return 1;
 				int cRes= val1.CompareTo(val2);
 				if(cRes != 0)
