@@ -248,6 +248,7 @@ namespace AlfaCore
         /// </summary>
         protected virtual void InitDataSet()
         {
+            newRows.Clear();
             dSet.Clear();
             dSet.Tables.Clear();
             dSet.Tables.Add(sysTableName);
@@ -336,8 +337,7 @@ namespace AlfaCore
         {
             if (curIdx > 0) 
             {
-                curIdx--;
-                return true;
+                return GotoPos(curIdx);
             }
             return false;
         }
@@ -416,10 +416,12 @@ namespace AlfaCore
             else
             {
                 curRow.Delete();
+                curIdx++;
             }
-            // Stays on the same position, which now holds the next row; if there is none it steps
-            // back until a row is found, and ends at -1 with no current row when none is left.
-            while (GotoPos(curIdx + 1) == false)
+            // Moves on to the next row, which for a dropped new row is at the same position; if
+            // there is none, or it is marked Deleted, it steps back until a row is found, and ends
+            // at -1 with no current row when none is left.
+            while (GotoPos(curIdx + 1) == false || curRow.RowState == DataRowState.Deleted)
             {
                 curIdx--;
                 if (curIdx == -1)
@@ -451,10 +453,12 @@ namespace AlfaCore
         /// <returns>True if operation succeded</returns>
         public bool RejectChanges()
         {
-            // The table rejects its own changes, but curRow and curIdx are not reset and can still
-            // point at a dropped new row.
+            // The table rejects its own changes; when the current row was a dropped new row, the
+            // position is reset.
             table.RejectChanges();
             newRows.Clear();
+            if (curRow != null && curRow.RowState == DataRowState.Detached)
+                Init();
             return true;
         }
 
@@ -473,17 +477,18 @@ namespace AlfaCore
                 for (int i = 0; i < newRows.Count; i++)
                 {
                     DataRow row = (DataRow) newRows[i];
-                    table.Rows.Add(row);
+                    if (row.RowState == DataRowState.Detached)
+                        table.Rows.Add(row);
                 }
                 // Each builder returns null when its kind of change is not needed;
-                // CreateDeleteCommand is always built and throws when there is no primary key,
-                // even with no rows deleted.
+                // CreateDeleteCommand throws when rows are deleted and there is no primary key.
                 da.InsertCommand = CreateInsertCommand();
                 da.UpdateCommand = CreateUpdateCommand();
                 da.DeleteCommand = CreateDeleteCommand();
                 da.Update(dSet);
                 // Clear runs only when Update succeeds. If it fails, the new rows are already in
-                // the table and still in newRows, so a second ApplyChanges adds them again.
+                // the table and still in newRows, so a second ApplyChanges adds only those not
+                // yet attached.
                 Clear();
             } 
             catch (Exception e) 
@@ -592,6 +597,8 @@ namespace AlfaCore
             for (int i = 0; i < table.Columns.Count; i++)
             {
                 DataColumn column = table.Columns[i];
+                if (column.ReadOnly)
+                    continue;
                 if (comma) 
                 {
                     sql += ",";
@@ -617,6 +624,8 @@ namespace AlfaCore
         /// <returns>The delete command</returns>
         protected virtual IDbCommand CreateDeleteCommand()
         {
+            if (table.GetChanges(DataRowState.Deleted) == null)
+                return null;
             DataColumn[] key = table.PrimaryKey;
             if (key.Length == 0)
                 throw new AlfaCoreException(Tr.Translate("Cannot update/delete records in the MS SQL Server database table if no primary key is defined."));
@@ -1200,9 +1209,10 @@ namespace AlfaCore
         /// <param name="iField">The index of the field to insert the value</param>
         public virtual void PutEmptyField(int iField)
         {
-            // The column is not marked "changed", so for an existing row this NULL is not part of
-            // the UPDATE.
+            // The column is marked "changed", so for an existing row this NULL is part of the
+            // UPDATE.
             curRow[iField] = System.DBNull.Value;
+            table.Columns[iField].ExtendedProperties["changed"] = "";
         }
 
         /// <summary>
