@@ -176,7 +176,6 @@ namespace AlfaCore
 				{
 					AlfaReference refObj = RemovedObjects[i];
 					_MS.DeleteInstance(refObj);
-					completedOk = true;
 				}
 				RemovedObjects.Clear();
 				// Save other
