@@ -264,11 +264,12 @@ namespace AlfaCore
 
             // Files are split into ranges of 18 indices, e.g. 40 files give [0,18), [18,36) and
             // [36,40). At most 64 ranges run at once.
-            OrderablePartitioner<Tuple<int, int>> rangePartitioner = Partitioner.Create(0, filesInfos.Length, 18);
+            OrderablePartitioner<Tuple<int, int>> rangePartitioner = filesInfos.Length > 0 ? Partitioner.Create(0, filesInfos.Length, 18) : Partitioner.Create(new Tuple<int, int>[0], false);
 
             int maxDegreeOfParallelism = 64;
-            // A failure in any worker, such as an unreadable file, ends this folder's pass
-            // silently. Entries already added remain, and subfolders are still visited.
+            // A file that cannot be read or parsed is logged and skipped. Any other failure is
+            // logged and ends this folder's pass. Entries already added remain, and subfolders are
+            // still visited.
             try
             {
                 var lockMe = new object();
@@ -281,7 +282,14 @@ namespace AlfaCore
                         AlfaHelpIndexEntry indexEntryFromFile = null;
                         if (aFileExtensions.Contains(fi.Extension))
                         {
-                            indexEntryFromFile = RegisterIndexEntryFromFile(fi, aRootDir);
+                            try
+                            {
+                                indexEntryFromFile = RegisterIndexEntryFromFile(fi, aRootDir);
+                            }
+                            catch (Exception e)
+                            {
+                                QuanoLix.LogHelper.WriteError(LogSubjects.Help, fi.FullName + ": " + e.Message, e);
+                            }
                         }
 
                         if (indexEntryFromFile != null)
@@ -297,7 +305,10 @@ namespace AlfaCore
                 }
                 );
             }
-            catch (Exception) { }
+            catch (Exception e)
+            {
+                QuanoLix.LogHelper.WriteError(LogSubjects.Help, e.Message, e);
+            }
 
             // Recurses depth-first and keeps the original root, so file names stay relative to it.
             if (bIncludeSubFolders)
