@@ -109,8 +109,9 @@ namespace AlfaCore
                     graphEnabled = true;
                 }
             }
-            catch
+            catch (Exception ex)
             {
+                LogHelper.WriteDebug(LogSubjects.Application, "Teams configuration read: " + ex.Message);
                 teamsEnabled = false;
                 graphEnabled = false;
             }
@@ -213,7 +214,7 @@ namespace AlfaCore
                 // app registration.
                 var resource = "https://graph.microsoft.com/.default";
                 // Client-credentials grant, sent as a form-encoded body.
-                var body = "grant_type=client_credentials&client_id=" + clientID + "&client_secret="+ clientSecret;
+                var body = "grant_type=client_credentials&client_id=" + clientID + "&client_secret="+ Uri.EscapeDataString(clientSecret);
                 body = body + "&scope=" + resource;
                 var timeout = activeConfig.Timeout;
                 var contentType = "application/x-www-form-urlencoded";
