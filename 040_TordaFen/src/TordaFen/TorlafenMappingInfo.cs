@@ -195,9 +195,9 @@ namespace AlfaCore
         {
             get
             {
-                // Any mapping with a parent reports the parent's stored slide name, not its own.
+                // Any mapping with a parent reports the root's stored slide name, not its own.
                 // Only a root's value is used, even though each node keeps its own field for XML.
-                return !(this.parent is null) ? this.parent.slideName : this.slideName;
+                return !(this.parent is null) ? this.parent.SlideName : this.slideName;
             }
             set
             {
@@ -328,9 +328,7 @@ namespace AlfaCore
             this.bNewLineForRowValues = anInfo.bNewLineForRowValues;
             this.slideName = anInfo.slideName;
             this.slideShape = anInfo.slideShape;
-            // Reset to false rather than taken from anInfo, so a copied mapping never keeps its
-            // fit setting.
-            this.bFitToPlaceholder = false;
+            this.bFitToPlaceholder = anInfo.bFitToPlaceholder;
             this.fontHeight = anInfo.fontHeight;
             this.textMargin = anInfo.textMargin;
             // Children are appended to the existing Nodes, so calling Set on a mapping that
@@ -447,10 +445,9 @@ namespace AlfaCore
 
             strValue = xmlReader.GetAttribute("FontHeight");
             float fontHeightNewVal;
-            // Parsed with the current culture, but written with XmlConvert. Under a comma-decimal
-            // culture "10.5" may misparse, for example to 105. Zero or negative heights are
-            // rejected.
-            if (strValue != null && float.TryParse(strValue, out fontHeightNewVal))
+            // Parsed with the invariant culture, matching XmlConvert on write. Zero or negative
+            // heights are rejected.
+            if (strValue != null && float.TryParse(strValue, NumberStyles.Float, CultureInfo.InvariantCulture, out fontHeightNewVal))
             {
                 if (fontHeightNewVal > 0)
                     this.fontHeight = fontHeightNewVal;
@@ -460,7 +457,7 @@ namespace AlfaCore
             float textMarginNewVal;
             if (strValue != null)
             {
-                if (float.TryParse(strValue, out textMarginNewVal))
+                if (float.TryParse(strValue, NumberStyles.Float, CultureInfo.InvariantCulture, out textMarginNewVal))
                 {
                     // A margin of zero is allowed, but a negative margin is ignored.
                     if (textMarginNewVal >= 0)
