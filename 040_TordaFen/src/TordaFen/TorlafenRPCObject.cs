@@ -279,7 +279,10 @@ namespace AlfaCore
 		
 		public string Execute(AlfaModelSource aMS, bool async)
 		{
-			this.userName = aMS.User.Name;
+			if (aMS.User != null)
+			{
+				this.userName = aMS.User.Name;
+			}
 			this.bAsync = async;
 			return this.Run(aMS);
 		}
