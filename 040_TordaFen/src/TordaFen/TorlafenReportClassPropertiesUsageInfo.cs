@@ -686,12 +686,15 @@ namespace AlfaCore {
 			if(existingUsage.SpecialPropertyType != newUsage.SpecialPropertyType) {
 				throw new AlfaSolutionException(Tr.Translate("The semantic report analyzer has detected a conflict in the use of the property:") + existingUsage.PropertyName + "[" + existingUsage.SpecialPropertyType + ", " + newUsage.SpecialPropertyType + "]");
 			}
-			// When both sides are in the same mode the result is a union without duplicates, e.g.
-			// include {A,B} with include {B,C} gives include {A,B,C}.
+			// When both sides are include lists the result is a union without duplicates, e.g.
+			// include {A,B} with include {B,C} gives include {A,B,C}; two except lists keep only
+			// their common values, e.g. except {A,B} with except {B,C} gives except {B}.
 			if(existingUsage.UsedAsExceptOf && newUsage.UsedAsExceptOf || !existingUsage.UsedAsExceptOf && !newUsage.UsedAsExceptOf) {
 				//both values are "except" or "in" OR
 				//both values are "in"
-				existingUsage.UsedPropertyValues = existingUsage.UsedPropertyValues.Concat(newUsage.UsedPropertyValues).Distinct().ToList();
+				existingUsage.UsedPropertyValues = existingUsage.UsedAsExceptOf
+					? existingUsage.UsedPropertyValues.Intersect(newUsage.UsedPropertyValues).ToList()
+					: existingUsage.UsedPropertyValues.Concat(newUsage.UsedPropertyValues).Distinct().ToList();
 				return existingUsage;
 			}
 			// Include, then except: the result is an except list without the values the include
