@@ -29,6 +29,7 @@ namespace AlfaCore
 			this.stereotype = stype;
 			this.ruleType = other.ruleType;
 			this.execType = other.execType;
+			this.resultType = other.resultType;
 			this.name = other.name;
 			this.query = other.query;
 			this.rights = other.rights;
