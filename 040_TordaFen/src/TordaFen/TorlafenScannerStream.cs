@@ -73,7 +73,8 @@ namespace AlfaCore
 			}
 			this.stream = aStream;
 			stream.Seek(0, SeekOrigin.Begin);
-			length = (int)stream.Length / chSize;
+			length = new StreamReader(stream, encoding).ReadToEnd().Length;
+			stream.Seek(0, SeekOrigin.Begin);
 			reader = new StreamReader(stream, encoding);
 			reader.Read(buffer, bufPos, Math.Min(bufSize, length - position));
 		}
@@ -147,6 +148,7 @@ namespace AlfaCore
 		public string ReadToEnd()
 		{
 			stream.Position = position * chSize;
+			reader.DiscardBufferedData();
 			return reader.ReadToEnd();
 		}
 	}
