@@ -59,11 +59,13 @@ namespace AlfaCore
 
             ID = AlfaGuid.New();
             LogHelper.WriteDebug(LogSubject, Name);
+            bool started = false;
             try
             {
                 OpenMS();
                 GetDb();
                 BeforeExecute();
+                started = true;
             }
             catch (Exception e)
             {
@@ -81,6 +83,18 @@ namespace AlfaCore
                 catch (Exception e2)
                 {
                     LogHelper.WriteError(LogSubject, e2.Message, e2);
+                }
+
+                if (!started)
+                {
+                    try
+                    {
+                        CloseMS();
+                    }
+                    catch (Exception e3)
+                    {
+                        LogHelper.WriteError(LogSubject, e3.Message, e3);
+                    }
                 }
             }
 
@@ -100,6 +114,15 @@ namespace AlfaCore
             // wait for.
             if (_executingTask is null)
                 return;
+
+            try
+            {
+                _executingTask.Wait();
+            }
+            catch (Exception e)
+            {
+                LogHelper.WriteError(LogSubject, e.Message, e);
+            }
 
             try
             {
@@ -130,8 +153,8 @@ namespace AlfaCore
                 }
                 finally
                 {
-                    // Waiting for the loop comes last, inside a finally, so it happens even if
-                    // AfterExecute or CloseMS throws.
+                    // The loop is waited for again last, inside a finally, so its outcome is
+                    // observed even if AfterExecute or CloseMS throws.
                     _executingTask.Wait();
                 }
             }
@@ -154,13 +177,13 @@ namespace AlfaCore
                 {
                     // The next delay starts only after the previous unit of work has finished, so
                     // the interval runs from the end of one run to the start of the next. The work
-                    // runs only if the delay completed without cancellation, and Wait(token)
-                    // throws OperationCanceledException on Stop, which ends the loop below.
+                    // runs only if the delay completed without cancellation, and the wait returns
+                    // only after any started work has finished, so Stop ends the loop at the next check.
                     Task.Delay(DueTimeInMilliseconds, token).ContinueWith(task =>
                     {
                         if (task.IsCompletedSuccessfully)
                             RunSemanticUnitOfWork();
-                    }).Wait(token);
+                    }).Wait();
                 }
             }
             catch (OperationCanceledException)
@@ -286,18 +309,26 @@ namespace AlfaCore
 
             // The worker's own user is reused when the login name matches, ignoring case.
             // Otherwise a full login is done, and a mandate is set only if one is given.
-            if (_user is not null && _user.Name.Equals(info.Username, StringComparison.InvariantCultureIgnoreCase))
+            try
             {
-                ms.User = _user;
-                ms.UserManager.SetUserCurrentProfile(_user);
-            }
-            else
-            {
-                ms.LoginNamedUser(info);
-                if (!string.IsNullOrWhiteSpace(info.Mandate))
+                if (_user is not null && _user.Name.Equals(info.Username, StringComparison.InvariantCultureIgnoreCase))
                 {
-                    ms.MandateManager.SetCurrentMandate(ms.User, info.Mandate);
+                    ms.User = _user;
+                    ms.UserManager.SetUserCurrentProfile(_user);
                 }
+                else
+                {
+                    ms.LoginNamedUser(info);
+                    if (!string.IsNullOrWhiteSpace(info.Mandate))
+                    {
+                        ms.MandateManager.SetCurrentMandate(ms.User, info.Mandate);
+                    }
+                }
+            }
+            catch
+            {
+                CloseTmpModelSource(ms);
+                throw;
             }
 
             return ms;
