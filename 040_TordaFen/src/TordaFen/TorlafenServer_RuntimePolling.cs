@@ -53,6 +53,7 @@ namespace AlfaCore
 			// The instance ID reservation and the insert share one transaction so the reserved ID
 			// and the row stay together.
 			_ms.DB.StartTransactionInternal();
+			bool commit = false;
 			try
 			{
 				int nextId = _ms.ReserveInstanceId(rtClass.Id, 1);
@@ -61,10 +62,11 @@ namespace AlfaCore
 				string sql =
 					$"INSERT INTO {CLASS_SERVER_RT} (REFSTR, INSTGUID, ALFA_INSTID, ID, STATE, POLLING_TIME)\r\n\t\t\t\t\t\t\t\t\t\t\tVALUES ({rtReference.ToSqlString()}, N'{AlfaGuid.New()}', {rtReference.InstanceId}, N'{SqlText(name)}', N'Running', {AlfaSql.GetDbDateTime(_ms.DB.DriverType)})";
 				_ms.DB.ExecuteSql(sql);
+				commit = true;
 			}
 			finally
 			{
-				_ms.DB.EndTransactionInternal(true);
+				_ms.DB.EndTransactionInternal(commit);
 			}
 		}
 
@@ -84,9 +86,8 @@ namespace AlfaCore
 
 		protected override int GetActiveServerCount(string sAliasName)
 		{
-			// Matches STATE to 'RUNNING' while rows are written as 'Running', so the result
-			// depends on the database collation.
-			string query = $"SELECT * FROM {CLASS_SERVER_RT} WHERE ID like '%_{SqlText(sAliasName)}_%' AND STATE = 'RUNNING'";
+			// Matches STATE to 'Running', the same value the rows are written with.
+			string query = $"SELECT * FROM {CLASS_SERVER_RT} WHERE ID like '%_{SqlText(sAliasName)}_%' AND STATE = 'Running'";
 
 			var ds = _mainMS.GetDataSetSql(query);
 
