@@ -82,6 +82,8 @@ namespace AlfaCore
                     // Only the first proxy per site key is kept.
                     if (proxyList.ContainsKey(key) == false)
                         proxyList.Add(key, proxy);
+                    else
+                        proxy.Dispose();
                 }
                 else
                 {
@@ -100,13 +102,22 @@ namespace AlfaCore
                 proxy.Dispose();
             }
 
-            // Only files recorded by OpenDocument are deleted; a file already removed is skipped.
+            // Only files recorded by OpenDocument are deleted; a file already removed or still in use is skipped.
             for (int i = 0; i < tmpFileNames.Count; i++)
             {
                 string tmpFile = tmpFileNames[i];
                 if (System.IO.File.Exists(tmpFile))
                 {
-                    System.IO.File.Delete(tmpFile);
+                    try
+                    {
+                        System.IO.File.Delete(tmpFile);
+                    }
+                    catch (System.IO.IOException)
+                    {
+                    }
+                    catch (UnauthorizedAccessException)
+                    {
+                    }
                 }
             }
         }
@@ -271,7 +282,7 @@ namespace AlfaCore
             aNode.ExternalData = aSpNode;
             aNode.Built = built;
             if (aNode.Parent != null)
-                aNode.Path = aNode.Parent.Path + aSpNode.Name;
+                aNode.Path = AlfaDocMan.EnsureTrailingBackslash(aNode.Parent.Path) + aSpNode.Name;
             else
             {
                 aNode.Path = string.Format(@"{0}{1}\", virtualSPRootDocNode.Path, aSpNode.Site);
@@ -324,7 +335,7 @@ namespace AlfaCore
             for (int i = 0; i < items.Count; i++)
             {
                 SpNodeInfo nodeInfo = items[i];
-                nodeInfo.List = spNodeParent.Name;
+                nodeInfo.List = spNodeParent.Type == SpNodeType.ListPointer ? spNodeParent.List : spNodeParent.Name;
                 DocNodeInfo childNode = CreateChildNode(aParent, nodeInfo);
                 BuildNode(childNode, nodeInfo);
                 ret.Add(childNode);
@@ -343,7 +354,9 @@ namespace AlfaCore
             string file = "";
             if (bTmpName)
             {
-                file = System.IO.Path.GetFileName(System.IO.Path.GetTempFileName());
+                string sysTmpFile = System.IO.Path.GetTempFileName();
+                tmpFileNames.Add(sysTmpFile);
+                file = System.IO.Path.GetFileName(sysTmpFile);
                 string fileExt = System.IO.Path.GetExtension(file);
                 string docExt = System.IO.Path.GetExtension(aNode.Name);
                 file = file.Replace(fileExt, docExt);
@@ -674,8 +687,8 @@ namespace AlfaCore
             if (nodeInfo != null)
             {
                 var type = DocNodeType.Folder;
-                // Folders found directly under a list are typed SharePointList here.
-                if (aSpNodeParent.Type == SpNodeType.List)
+                // Lists found directly under a site are typed SharePointList here.
+                if (aSpNodeParent.Type == SpNodeType.Site)
                     type = DocNodeType.SharePointList;
 
                 ret = new DocNodeInfo(type);
@@ -739,6 +752,7 @@ namespace AlfaCore
             if (ret == null)
             {
                 ret = CreateFolder(currDestFolder, folderName);
+                if (ret == null) throw new AlfaCoreException(Tr.Translate("The folder could not be created. Please check that the required access permissions are granted for this location."));
             }
 
             string[] files = System.IO.Directory.GetFiles(aPath);
