@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Web;
 using QuanoLix;
 using System.Xml;
@@ -286,7 +287,7 @@ namespace AlfaCore
             // A null or empty input, or a null map, is returned as is.
             if (!string.IsNullOrEmpty(retHtml) && values != null)
             {
-                foreach (var v in values)
+                foreach (var v in values.OrderByDescending(k => k.Key.Length))
                 {
                     retHtml = retHtml.Replace(v.Key, v.Value);
                 }
