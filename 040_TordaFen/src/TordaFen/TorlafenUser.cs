@@ -746,8 +746,8 @@ namespace AlfaCore
 
 			AlfaSql sqlQuery = new AlfaSql("ALFA_USERPROFILE", strProps);
 			// Builds a prefix-style filter of the form "(AND ACTIVE = true (OR REFSTR = 'a' REFSTR
-			// = 'b'))". The inner OR group and its closing parenthesis are added only when
-			// references remain after the removal.
+			// = 'b'))". When no references remain after the removal, no profile is read and the
+			// user keeps no profiles.
 			sqlQuery.Where = "(AND ACTIVE = true ";
 			if (refs.Count > 0)
 			{
@@ -755,8 +755,9 @@ namespace AlfaCore
 				// built, so that it is excluded even if it is still stored on the user.
 				if (deletedRef != null && refs.Contains(deletedRef))
 					refs.Remove(deletedRef);
-				if (refs.Count > 0)
-					sqlQuery.Where += " (OR ";
+				if (refs.Count == 0)
+					return;
+				sqlQuery.Where += " (OR ";
 			}
 			for (int i = 0; i < refs.Count; i++)
 			{
@@ -893,9 +894,9 @@ namespace AlfaCore
 			userInst.PutValue("ExcludedFromAnonymization", ExcludedFromAnon);
 			userInst.PutValue("ApiTokenDuration", ApiTokenDuration.ToString());
 
-			// This write runs after the branches above and overwrites whatever value they set with
-			// the current IsBriritor.
-			if (context.HasProperty(userInst.Class.Name, "IS_BRIRITOR"))
+			// This write runs after the branches above and, for users that are not NoAccess,
+			// stores the current IsBriritor.
+			if (context.HasProperty(userInst.Class.Name, "IS_BRIRITOR") && type != UserType.NoAccess)
 				userInst.PutValue("IS_BRIRITOR", IsBriritor);
 
 			if (context.HasProperty(userInst.Class.Name, "RecordBestNavFlow"))
@@ -1085,6 +1086,6 @@ namespace AlfaCore
 		/// </summary>
 		public bool IsReadOnlyUser => type == UserType.NoAccess ||
 										type == UserType.Anonymous ||
-										curProfile.Type == UserProfileType.ReadOnly;
+										curProfile?.Type == UserProfileType.ReadOnly;
 	}
 }
