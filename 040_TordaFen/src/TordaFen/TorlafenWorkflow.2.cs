@@ -57,6 +57,10 @@ namespace AlfaCore
 						existingRelatedObjects = Cntx.GetRefArrayValue(aStep.Reference, "SignOnUserGroups");
 						if (existingRelatedObjects.Count > 0)
 							Cntx.RemoveRelations(aStep.Reference, "SignOnUserGroups", existingRelatedObjects);
+
+						existingRelatedObjects = Cntx.GetRefArrayValue(aStep.Reference, "SignOffUserGroups");
+						if (existingRelatedObjects.Count > 0)
+							Cntx.RemoveRelations(aStep.Reference, "SignOffUserGroups", existingRelatedObjects);
 					}
 				}
 
