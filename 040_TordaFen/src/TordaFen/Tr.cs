@@ -9,7 +9,7 @@ using QuanoLix;
 namespace AlfaCore {
 	/// <summary>
 	/// Static cache of translations keyed by LCID, then by "source_original". Writers take
-	/// _lockObject, but HasTranslation and the lookup path read _tableArray without it.
+	/// _lockObject, but HasTranslation reads _tableArray without it, and lookups read the inner tables without it.
 	/// </summary>
 	public static class Tr {
 
@@ -23,9 +23,11 @@ namespace AlfaCore {
 
 		public static List<CultureInfo> GetAllCultures() {
 			List<CultureInfo> culturesOut = new List<CultureInfo>();
-			foreach ( int lcid in _tableArray.Keys ) {
-				CultureInfo ci = new CultureInfo(lcid);
-				culturesOut.Add(ci);
+			lock ( _lockObject ) {
+				foreach ( int lcid in _tableArray.Keys ) {
+					CultureInfo ci = new CultureInfo(lcid);
+					culturesOut.Add(ci);
+				}
 			}
 			// 1033 is always in the result, even with no table loaded, because untranslated text
 			// falls back to the original.
@@ -129,7 +131,8 @@ namespace AlfaCore {
 							}
 						}
 					} 
-				} catch ( Exception ) {
+				} catch ( Exception ex ) {
+					LogHelper.WriteDebug(LogSubjects.None, ex.Message, ex);
 				}
 			}
 		}
@@ -171,7 +174,13 @@ namespace AlfaCore {
 			if ( table == null ) { return null; }
 			using ( AlfaBuffer b = new AlfaBuffer() ) {
 				b.Put(iCulture); //пишем Culture
-				b.Put(table.Count); //пишем количество записей
+				int count = 0;
+				foreach ( KeyValuePair<string, string> tr in table ) {
+					if ( !string.IsNullOrEmpty(tr.Key) && !string.IsNullOrEmpty(tr.Value) ) {
+						count++;
+					}
+				}
+				b.Put(count); //пишем количество записей
 				foreach ( KeyValuePair<string, string> tr in table ) {
 					string orig = tr.Key;
 					string trans = tr.Value;
@@ -215,16 +224,16 @@ namespace AlfaCore {
 		/// <param name="bCreateIfNotExists"></param>
 		/// <returns></returns>
 		public static Dictionary<string, string> GetVocabularyTable(int iCulture, bool bCreateIfNotExists) {
-			bool exists = _tableArray.TryGetValue(iCulture, out Dictionary<string, string> table);
-			if ( exists == false ) {
-				if ( bCreateIfNotExists ) {
-					table = new Dictionary<string, string>();
-					lock ( _lockObject ) {
+			lock ( _lockObject ) {
+				bool exists = _tableArray.TryGetValue(iCulture, out Dictionary<string, string> table);
+				if ( exists == false ) {
+					if ( bCreateIfNotExists ) {
+						table = new Dictionary<string, string>();
 						_tableArray[iCulture] = table;
 					}
 				}
+				return table;
 			}
-			return table;
 		}
 
 		/// <summary>
@@ -327,8 +336,9 @@ namespace AlfaCore {
 			// "a\r\nb\nc" becomes "a\r\nb\r\nc". Any "\r\r" already in the text is collapsed too.
 			string tmp = str.Replace("\n", "\r\n");
 			if ( !tmp.Equals(str) ) {
-				str = tmp.Replace("\r\r", "\r");
-				changed = true;
+				tmp = tmp.Replace("\r\r", "\r");
+				changed = !tmp.Equals(str);
+				str = tmp;
 			}
 			return changed;
 		}
