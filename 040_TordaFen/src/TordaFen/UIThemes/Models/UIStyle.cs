@@ -40,11 +40,9 @@ namespace AlfaCore.UIThemes.Models
         public override void ReadXml(System.Xml.XmlReader reader)
         {
             reader.MoveToElement();
-            // An empty style element carries no attributes, so nothing is read.
-            if (reader.IsEmptyElement) return;
             Name = XmlSerializableUtils.GetString(reader, "Name");
             Caption = XmlSerializableUtils.GetString(reader, "Caption");
-            // Checked again after reading Name and Caption; only a non-empty element has child
+            // Checked after reading Name and Caption; only a non-empty element has child
             // attributes to read.
             if (reader.IsEmptyElement) return;
             UIStyleAttributes.ReadXml(reader);
