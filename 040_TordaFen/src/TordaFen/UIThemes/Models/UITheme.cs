@@ -86,6 +86,11 @@ namespace AlfaCore.UIThemes.Models
             // Groups are read into the existing list, so groups already there with the same name,
             // ignoring case, are updated rather than duplicated.
             UIThemeStyleGroups.ReadXml(xmlReader);
+            if (xmlReader.NodeType == XmlNodeType.EndElement && xmlReader.Name != XMLTAG)
+            {
+                xmlReader.Read();
+                xmlReader.MoveToContent();
+            }
 
             // Tech info is optional and read only if it is the next element after the groups.
             if (xmlReader.Name == IxviDexInfo.XMLTAG)
