@@ -199,11 +199,15 @@ namespace AlfaCore.UIThemes
                     commit = true;
                 }
             }
+            catch
+            {
+                commit = false;
+                throw;
+            }
             finally
             {
                 // The transaction commits only if at least one instance was written. If an
-                // exception is thrown, commit may already be true, and the partial work is still
-                // committed.
+                // exception is thrown, the partial work is rolled back.
                 modelSource.EndInMemoryTransaction(commit, false);
             }
             // Reloading replaces _styleGroups with fresh objects. References held to the old
@@ -280,7 +284,7 @@ namespace AlfaCore.UIThemes
 
         /// <summary>
         /// Deletes each queued reference in one transaction. Any exception rolls back all of these
-        /// deletions and is not rethrown, so the caller gets no sign that the delete failed.
+        /// deletions and is rethrown to the caller.
         /// </summary>
         public void DeleteFromDatabase(AlfaRefArray removedObjects, AlfaModelSource modelSource)
         {
@@ -298,6 +302,7 @@ namespace AlfaCore.UIThemes
             catch (Exception)
             {
                 commit = false;
+                throw;
             }
             finally
             {
@@ -894,6 +899,8 @@ namespace AlfaCore.UIThemes
                 {
                     //overriden styleGRoups
                     var anOrigStylGrp = _styleGroups.FirstOrDefault(g => g.Reference.Equals(styleGroupRef));
+                    if (anOrigStylGrp == null)
+                        continue;
                     var anStyleGroup = new UIStyleGroup();
                     anStyleGroup.Reference = anOrigStylGrp.Reference;
                     anStyleGroup.Name = anOrigStylGrp.Name;
@@ -1395,7 +1402,7 @@ LEFT OUTER JOIN ALFA_UI_STYLEGROUP G ON S.STYLEGROUP = G.REFSTR WHERE V.THEME IS
                 {
                     var anStyleGrp = _styleGroups.Find(itmStyleGrp => string.Equals(itmStyleGrp.Name, itmGrp.Name, StringComparison.OrdinalIgnoreCase));
                     itmGrp.Changed = true;
-                    itmGrp.Reference = itmGrp.Reference;//stylegroup
+                    itmGrp.Reference = anStyleGrp?.Reference;//stylegroup
                     itmGrp.UIStyles?.ForEach(itmStyle =>
                     {
                         itmStyle.StyleGroup = anStyleGrp?.Reference;
