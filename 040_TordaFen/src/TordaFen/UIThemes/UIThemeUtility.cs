@@ -77,7 +77,7 @@ namespace AlfaCore.UIThemes
                 dbValues.Add(item.DBValue);
                 prsValues.Add(item.ToString());
             }
-            return ms.Context.CreateStringDataSet(dbValues, prsValues, false, true);
+            return ms.Context.CreateStringDataSet(dbValues, prsValues, false, bAddEmtpyValue);
         }
     }
 }
