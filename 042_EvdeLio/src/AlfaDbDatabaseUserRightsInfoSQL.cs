@@ -50,9 +50,9 @@ where mp.principal_id = USER_ID(@UserName)";
 		if (string.IsNullOrWhiteSpace(userName))
 			return null;
 
-		// The table variable's columns are varchar(25), so an object or permission name longer
-		// than 25 characters does not fit it.
-		var query = @"DECLARE @t AS TABLE (TableName varchar(25), [Permission] varchar(25), GrantType varchar(25));
+		// The table variable's name columns are sysname, so any object or permission name fits
+		// them.
+		var query = @"DECLARE @t AS TABLE (TableName sysname, [Permission] sysname, GrantType varchar(25));
 insert into @t SELECT Obj.name AS object,dp.permission_name AS permission, dp.state_desc AS GrantType FROM sys.database_permissions AS DP
 JOIN sys.sysobjects Obj
 ON DP.major_id = Obj.id
