@@ -444,7 +444,10 @@ namespace EvdeLio
 				}
 				isBlank = false;
 				var b = new byte[1];
-				reader.GetBytes(iField, 0, b, 0, 1);
+				if (reader.GetFieldType(iField) == typeof(byte))
+					b[0] = reader.GetByte(iField);
+				else
+					reader.GetBytes(iField, 0, b, 0, 1);
 				return b[0];
 			}
 			catch (IndexOutOfRangeException ex)
@@ -717,7 +720,7 @@ namespace EvdeLio
 						else if (type == Type.GetType ("System.Single"))
 						{
 							bool isBlank;
-							double value = GetDoubleField (i, out isBlank);
+							double value = GetSingleField (i, out isBlank);
 							AlfaRealValue v = new AlfaRealValue ();
 							if (!isBlank)
 								v.Set(value);
