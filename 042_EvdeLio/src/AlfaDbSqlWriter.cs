@@ -17,7 +17,7 @@ namespace EvdeLio
 		{
 			try
 			{
-				if (GetFieldType (iField) == System.Type.GetType ("System.DateTime"))
+				if ((Nullable.GetUnderlyingType (GetFieldType (iField)) ?? GetFieldType (iField)) == System.Type.GetType ("System.DateTime"))
 				{
 					currRow [iField] = val;
 					return;
