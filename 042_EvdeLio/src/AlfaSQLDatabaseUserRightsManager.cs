@@ -38,17 +38,22 @@ namespace EvdeLio
             AlfaDataSet result = null;
             // The command is disposed after the query, but the returned data set stays usable and
             // is also kept in _users.
-            using (var cmd = (SqlCommand)_rightsInfo.GetDbPrincipalsSQL())
+            try
             {
-                result = _db.GetDataSet(cmd);
-                _users = result;
+                using (var cmd = (SqlCommand)_rightsInfo.GetDbPrincipalsSQL())
+                {
+                    result = _db.GetDataSet(cmd);
+                    _users = result;
+                }
             }
-            // Admin mode is restored only on normal completion; if the cast or GetDataSet throws,
-            // the connection stays in admin mode.
-            if (adminModeChanged)
+            // Admin mode is restored whether the query completes normally or throws.
+            finally
             {
-                //vrati na originalni mod
-                _db.UseAsUser();
+                if (adminModeChanged)
+                {
+                    //vrati na originalni mod
+                    _db.UseAsUser();
+                }
             }
             return result;
 
@@ -65,15 +70,21 @@ namespace EvdeLio
 
             AlfaDataSet result = null;
             // The same user-to-admin switch applies; the result is cached in _userRoles.
-            using (var cmd = (SqlCommand)_rightsInfo.GetDbRolesForUserSQL(userName))
+            try
             {
-                result = _db.GetDataSet(cmd);
-                _userRoles = result;
+                using (var cmd = (SqlCommand)_rightsInfo.GetDbRolesForUserSQL(userName))
+                {
+                    result = _db.GetDataSet(cmd);
+                    _userRoles = result;
+                }
             }
-            if (adminModeChanged)
+            finally
             {
-                //vrati na originalni mod
-                _db.UseAsUser();
+                if (adminModeChanged)
+                {
+                    //vrati na originalni mod
+                    _db.UseAsUser();
+                }
             }
             return result;
         }
@@ -89,15 +100,21 @@ namespace EvdeLio
 
             AlfaDataSet result = null;
             // The same user-to-admin switch applies; the result is cached in _userPermissions.
-            using (var cmd = (SqlCommand)_rightsInfo.GetDbObjectPermissionsForUserSQL(userName))
+            try
             {
-                result = _db.GetDataSet(cmd);
-                _userPermissions = result;
+                using (var cmd = (SqlCommand)_rightsInfo.GetDbObjectPermissionsForUserSQL(userName))
+                {
+                    result = _db.GetDataSet(cmd);
+                    _userPermissions = result;
+                }
             }
-            if (adminModeChanged)
+            finally
             {
-                //vrati na originalni mod
-                _db.UseAsUser();
+                if (adminModeChanged)
+                {
+                    //vrati na originalni mod
+                    _db.UseAsUser();
+                }
             }
             return result;
 
