@@ -103,7 +103,7 @@ namespace EvdeLio
 			cs.Pooling = false;
 
             //  IntegratedSecurity as user authentication if connection string has no username and password.
-            if (string.IsNullOrEmpty(this.alias.DatabaseUserName))
+            if (string.IsNullOrEmpty(anAlias.DatabaseUserName))
             {
                 cs.IntegratedSecurity = true;
             }
@@ -1779,10 +1779,10 @@ namespace EvdeLio
 			try
 			{
 				reader = CreateReader();
-				switch(version)
+				switch(version >= 2012 ? 2012 : version)
 				{
 					case 2012:
-						// For 2012 the memory columns are read in KB and divided by 1024. Other
+						// From 2012 on the memory columns are read in KB and divided by 1024. Older
 						// versions use the byte columns divided by 1048576. Both results are in
 						// MB.
 						reader.Execute("SELECT cpu_count AS [Logical CPUs], (case hyperthread_ratio when 1 then '1' else (cpu_count / hyperthread_ratio) end)AS [Physical CPUs], hyperthread_ratio ,physical_memory_kb / 1024 AS 'mem_MB' ,virtual_memory_kb / 1024 AS 'virtual_mem_MB' ,max_workers_count ,os_error_mode ,os_priority_class FROM sys.dm_os_sys_info ");
@@ -1931,6 +1931,17 @@ namespace EvdeLio
 				row = xmlTable.AddRow();
 				row.AddRowHeaderCell("Error");
 				row.AddCell(ex.Message + Environment.NewLine + ex.StackTrace);
+				try
+				{
+					this.ExecuteSql("exec sp_configure 'xp_cmdshell', 0");
+					this.ExecuteSql("reconfigure");
+					this.ExecuteSql("exec sp_configure 'show advanced options', 0");
+					this.ExecuteSql("reconfigure");
+				}
+				catch (Exception exReset)
+				{
+					LogHelper.WriteDebug(LogSubjects.Database, exReset.Message, exReset);
+				}
 			}
 			finally
 			{
@@ -2115,7 +2126,7 @@ namespace EvdeLio
 			// DISTINCT and ALL are matched ordinally, so they must be upper case. TOP has to
 			// follow them, or the statement is not valid SQL.
 			var pos_temp = selectSql.IndexOf(topClause, 0, StringComparison.Ordinal);
-			if(pos_temp != -1) 
+			if(pos_temp != -1 && pos_temp == selectSql.IndexOf("SELECT ", StringComparison.InvariantCultureIgnoreCase)) 
 			{
 				selectSql = "SELECT DISTINCT" + sTopClause + selectSql.Substring(pos_temp + topClause.Length);
 				return selectSql;
@@ -2389,7 +2400,7 @@ namespace EvdeLio
 			AlfaStrArray tableNames = GetAllTableNamesWithCreators();
 			if(tableNames == null)
 				return;
-			// ALFADBLOCK is kept. The removal matches the exact string in the list.
+			// ALFADBLOCK is kept, with or without an owner prefix.
 			tableNames.Remove("ALFADBLOCK");
 			string auditTablePrefix = AlfaAuditManager.AuditTablePrefix;
 			for(int i = 0; i < tableNames.Count; i++) 
@@ -2397,6 +2408,8 @@ namespace EvdeLio
 				// Any name containing the audit prefix is kept unless the schema asks to clear
 				// audit data.
 				if(!dbSchema.ClearAudit && tableNames[i].IndexOf(auditTablePrefix, StringComparison.Ordinal) != -1)
+					continue;
+				if(tableNames[i] == "ALFADBLOCK" || tableNames[i].EndsWith("].ALFADBLOCK", StringComparison.Ordinal))
 					continue;
 				DeleteTable(tableNames[i]);
 			}
@@ -2616,7 +2629,7 @@ namespace EvdeLio
 		{
 			string sIndex = aKey.TechName;
 			// A failed drop, for example of an index that does not exist, is only logged.
-			string sSql = "DROP INDEX " + sIndex;
+			string sSql = "DROP INDEX " + sIndex + " ON " + GetClassTableName(aClass);
 			try 
 			{
 				ExecuteSql(sSql);
