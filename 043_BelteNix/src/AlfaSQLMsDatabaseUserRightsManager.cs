@@ -26,17 +26,22 @@ namespace BelteNix
             }
 
             AlfaDataSet ret;
-            using (SqlCommand cmd = (SqlCommand)rightsInfo.GetDbPrincipalsSQL())
+            try
             {
-                ret = db.GetDataSet(cmd);
-                // Keeps the latest result in the inherited field as well as returning it.
-                _users = ret;
+                using (SqlCommand cmd = (SqlCommand)rightsInfo.GetDbPrincipalsSQL())
+                {
+                    ret = db.GetDataSet(cmd);
+                    // Keeps the latest result in the inherited field as well as returning it.
+                    _users = ret;
+                }
             }
-
-            // Return to user access only after the data set has been read, so the whole query runs
-            // with admin rights.
-            if (switchedToAdmin)
-                db.UseAsUser();
+            finally
+            {
+                // Return to user access only after the data set has been read, so the whole query runs
+                // with admin rights.
+                if (switchedToAdmin)
+                    db.UseAsUser();
+            }
 
             return ret;
         }
@@ -54,14 +59,19 @@ namespace BelteNix
             }
 
             AlfaDataSet ret;
-            using (SqlCommand cmd = (SqlCommand)rightsInfo.GetDbRolesForUserSQL(userName))
+            try
             {
-                ret = db.GetDataSet(cmd);
-                _userRoles = ret;
+                using (SqlCommand cmd = (SqlCommand)rightsInfo.GetDbRolesForUserSQL(userName))
+                {
+                    ret = db.GetDataSet(cmd);
+                    _userRoles = ret;
+                }
             }
-
-            if (switchedToAdmin)
-                db.UseAsUser();
+            finally
+            {
+                if (switchedToAdmin)
+                    db.UseAsUser();
+            }
 
             return ret;
         }
@@ -80,14 +90,19 @@ namespace BelteNix
             }
 
             AlfaDataSet ret;
-            using (SqlCommand cmd = (SqlCommand)rightsInfo.GetDbObjectPermissionsForUserSQL(userName))
+            try
             {
-                ret = db.GetDataSet(cmd);
-                _userPermissions = ret;
+                using (SqlCommand cmd = (SqlCommand)rightsInfo.GetDbObjectPermissionsForUserSQL(userName))
+                {
+                    ret = db.GetDataSet(cmd);
+                    _userPermissions = ret;
+                }
             }
-
-            if (switchedToAdmin)
-                db.UseAsUser();
+            finally
+            {
+                if (switchedToAdmin)
+                    db.UseAsUser();
+            }
 
             return ret;
         }
