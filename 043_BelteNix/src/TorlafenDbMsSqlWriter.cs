@@ -25,9 +25,9 @@ namespace BelteNix
 		{
 			try
 			{
-				// Only DateTime columns take the value; any other column type ends in the
+				// Only DateTime or nullable DateTime columns take the value; any other column type ends in the
 				// exception below.
-				if (GetFieldType(iField) == Type.GetType("System.DateTime"))
+				if ((Nullable.GetUnderlyingType(GetFieldType(iField)) ?? GetFieldType(iField)) == Type.GetType("System.DateTime"))
 				{
 					currRow[iField] = val;
 					return;
