@@ -147,7 +147,7 @@ namespace AlfaDesign {
     /// </summary>
     public void CeMenuEnabler(AlfaUniEntry entry) {
       bool enabled = true;
-      if (ms.ExpandManager.IsExpand) {
+      if (ms.ExpandManager.IsExpand && SelectedNode != null) {
         ADIF_Scheme scheme = GetScheme(SelectedNode);
         if (scheme != null) {
           if (scheme.Accessibility == AlfaAccessibility.ReadOnly) {
@@ -166,11 +166,11 @@ namespace AlfaDesign {
     private void CeCopy(AlfaUniEntry entry) {
       bool enabled = false;
       TreeNode aNode = SelectedNode;
-      if (aNode != null && aNode.Tag != null && aNode.Tag is IAlfaXmlSerializable) {
+      if (aNode != null && (aNode == adifRoot || aNode.Tag != null && aNode.Tag is IAlfaXmlSerializable)) {
         enabled = true;
       }
-      // This result replaces the serializable check made above.
-      enabled = ADIFSchemeCheckForExpandEdit();
+      // This result is combined with the serializable check made above.
+      enabled = enabled && ADIFSchemeCheckForExpandEdit();
       entry.Enabled = enabled;
     }
 
@@ -184,8 +184,8 @@ namespace AlfaDesign {
         } catch (Exception ex) {
           LogHelper.WriteDebug (LogSubjects.General, ex.Message, ex);
         }
-        // This result replaces the clipboard check made above.
-        enabled = ADIFSchemeCheckForExpandEdit();
+        // This result is combined with the clipboard check made above.
+        enabled = enabled && ADIFSchemeCheckForExpandEdit();
       }
       entry.Enabled = enabled;
     }
