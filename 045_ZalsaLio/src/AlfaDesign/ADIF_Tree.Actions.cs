@@ -556,7 +556,7 @@ namespace AlfaDesign
 		        // the command silently does nothing.
 		        if (ms.ExpandManager.IsExpand && scheme.Accessibility != AlfaAccessibility.Public)
 		        {return;}
-		        TreeNode curNode = SelectedNode;
+		        TreeNode curNode = GetCurrentSchemeNode(SelectedNode);
 		        String strXml = XmlSerializableUtils.WriteXml(scheme);
 		        XmlEditorForm dlg = new XmlEditorForm();
 		        dlg.ShowErrors = true;
