@@ -106,12 +106,12 @@ namespace AlfaDesign
       }
 
       /// <summary>
-      /// Base OnEnter is called rather than OnGotFocus. The property grid is then synced with
+      /// Base OnGotFocus is called first. The property grid is then synced with
       /// whatever node is currently selected.
       /// </summary>
       protected override void OnGotFocus(System.EventArgs e)	
       {
-			base.OnEnter( e );
+			base.OnGotFocus( e );
 			TreeNode theNode = SelectedNode;
 			SetPropertyGridObject( theNode );   
          Focus();
@@ -145,7 +145,7 @@ namespace AlfaDesign
             this.Cursor     = Cursors.WaitCursor;
 
             // BeginUpdate pairs with EndUpdate further down. If an exception occurs in between,
-            // EndUpdate is skipped and only the cursor is reset in finally.
+            // EndUpdate is called in the catch block and the cursor is reset in finally.
             BeginUpdate();
             this.Nodes.Clear();
 				
@@ -194,6 +194,7 @@ namespace AlfaDesign
             // Failures are collected as messages instead of propagating, so a partial tree may
             // stay on screen.
             errors.Add(e.Message);
+            EndUpdate();
 			}
          finally
          {
