@@ -126,7 +126,11 @@ namespace AlfaDesign
 				}
 
 				if(res == DialogResult.Yes)
+				{
 					CmSave(sender, e);
+					if(bChanged)
+						e.Cancel = true;
+				}
 			}
 		}
 
@@ -173,10 +177,6 @@ namespace AlfaDesign
 				if(res == DialogResult.Yes)
 					CmSave(sender, e);
 			}
-			bChanged = false;
-			miSave.Enabled = false;
-			miSaveAs.Enabled = true;
-
 			OpenFileDialog dlg = new OpenFileDialog();
 			dlg.Filter = "xml files (*.xml)|*.xml";
 			dlg.RestoreDirectory = true;
@@ -184,6 +184,9 @@ namespace AlfaDesign
 			dlg.Dispose();
 			if(res2!=DialogResult.OK)
 				return;
+			bChanged = false;
+			miSave.Enabled = false;
+			miSaveAs.Enabled = true;
 
 			FileInfo f = new FileInfo(dlg.FileName);
 			StreamReader sr = null;
