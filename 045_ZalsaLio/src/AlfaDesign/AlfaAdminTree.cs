@@ -142,7 +142,7 @@ namespace AlfaDesign
 			AlfaSystemUserDesigner ofd = new AlfaSystemUserDesigner(designManager, f);
 			ofd.BaseObject = new DesignObjectInfo ("", typeof(AlfaSystemUser));
 			ofd.Name = "System User Management";
-			ofd.Tag = AlfaAdminTree.TagType.SystemUserRoot.ToString();
+			ofd.Tag = AlfaAdminTree.TagType.SystemUserRoot;
 			designManager.AddDocument (ofd);
 			}
 
@@ -993,6 +993,7 @@ namespace AlfaDesign
 				string content = new StreamReader(stream, System.Text.Encoding.UTF8).ReadToEnd ();
 				writer.Close();
 				Clipboard.SetDataObject(content, true);
+				dtm.WorkspaceReadFlagReSet (node.Tag);
 				return;
 				}
 
@@ -1506,7 +1507,7 @@ namespace AlfaDesign
 				if (dlg.ShowDialog() == DialogResult.OK)
 					{
 					string fn = dlg.FileName;
-					using (FileStream fs = System.IO.File.OpenWrite (dlg.FileName))
+					using (FileStream fs = System.IO.File.Create (dlg.FileName))
 						{
 						fs.Write(buffer, 0, buffer.Length);
 						fs.Close();
@@ -1737,8 +1738,8 @@ namespace AlfaDesign
 				return;
 
 			AlfaUserProfile profile = (AlfaUserProfile)pn.Tag;
-			// The separator is created through the profile in both branches; only the tree node
-			// goes under the selected node.
+			// The separator is created through the profile; under a menu item it is then moved
+			// into that item's children, and the tree node goes under the selected node.
 			ProfileMenuItem newItem = profile.AddMenuItem (ProfileMenuItem.Types.Separator, "-");
 			if (SelectedNode.Tag is AlfaUserProfile)
 				{
@@ -1749,6 +1750,10 @@ namespace AlfaDesign
 				}
 			else
 				{
+				ProfileMenuItem parentItem = (ProfileMenuItem)SelectedNode.Tag;
+				profile.MenuItems.Remove (newItem);
+				parentItem.Items.Add (newItem);
+				SetMenuItemNodeImage (SelectedNode, parentItem);
 				TreeNode node = SelectedNode.Nodes.Add (newItem.Caption);
 				node.Tag = newItem;
 				SetMenuItemNodeImage (node, newItem);
