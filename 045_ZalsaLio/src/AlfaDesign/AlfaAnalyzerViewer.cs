@@ -78,6 +78,7 @@ namespace AlfaDesign {
 			set { 
 				// Assigning a root fills the list with that root and all of its descendants.
 				rootError = value;  
+				lbxErrors.Items.Clear();
 				this.FillListBox(rootError);
 			}
 		}
@@ -106,13 +107,13 @@ namespace AlfaDesign {
       // selected, gray otherwise.
       bool selected = (e.State & DrawItemState.Selected)==DrawItemState.Selected;
 			if (error.Category == AlfaMMErrorCategory.None) {
-        e.Graphics.DrawString(error.Message, e.Font,Brushes.DarkBlue, new RectangleF(xoff, e.Bounds.Top, e.Bounds.Right, e.Bounds.Bottom));
+        e.Graphics.DrawString(error.Message, e.Font,Brushes.DarkBlue, new RectangleF(xoff, e.Bounds.Top, e.Bounds.Right - xoff, e.Bounds.Height));
       } else if (error.Category == AlfaMMErrorCategory.None) {
-        e.Graphics.DrawString(error.Message, e.Font,Brushes.Blue, new RectangleF(xoff, e.Bounds.Top, e.Bounds.Right, e.Bounds.Bottom));
+        e.Graphics.DrawString(error.Message, e.Font,Brushes.Blue, new RectangleF(xoff, e.Bounds.Top, e.Bounds.Right - xoff, e.Bounds.Height));
       } else if (selected) {
-        e.Graphics.DrawString(error.Message, e.Font,Brushes.Black, new RectangleF(xoff, e.Bounds.Top, e.Bounds.Right, e.Bounds.Bottom));
+        e.Graphics.DrawString(error.Message, e.Font,Brushes.Black, new RectangleF(xoff, e.Bounds.Top, e.Bounds.Right - xoff, e.Bounds.Height));
       } else {
-        e.Graphics.DrawString(error.Message, e.Font,Brushes.Gray, new RectangleF(xoff, e.Bounds.Top, e.Bounds.Right, e.Bounds.Bottom));
+        e.Graphics.DrawString(error.Message, e.Font,Brushes.Gray, new RectangleF(xoff, e.Bounds.Top, e.Bounds.Right - xoff, e.Bounds.Height));
       }
     }
 
