@@ -273,7 +273,7 @@ namespace AlfaDesign
 				--numericUpDown1.Value;
 				lbxObjects.SetItemCheckState(lbxObjects.SelectedIndex, st);
 			}
-			else // Reorder down
+			else if ( numericUpDown1.Value < 0 ) // Reorder down
 			{
 				object itm = lbxObjects.Items[idx];
 
