@@ -370,13 +370,16 @@ public class AlfaClassKeyDialog : Form
 	{
 		if (this.lbxKeys.SelectedIndex >= 0)
 		{
+			AlfaClassKey key = this.keys[this.lbxKeys.SelectedIndex];
+			bool isCaseIns = key.IsCaseIns;
+			bool descending = key.Descending;
+			bool unique = key.Unique;
 			this.ClearKeyControls();
 
-			AlfaClassKey key = this.keys[this.lbxKeys.SelectedIndex];
 			this.edtKeyName.Text = key.Name;
-			this.chkCase.Checked = key.IsCaseIns;
-			this.chkDesc.Checked = key.Descending;
-			this.chkUnique.Checked = key.Unique;
+			this.chkCase.Checked = isCaseIns;
+			this.chkDesc.Checked = descending;
+			this.chkUnique.Checked = unique;
 
 			for (int i = 0; i < key.Content.Count; i++)
 			{
@@ -473,7 +476,10 @@ public class AlfaClassKeyDialog : Form
 			// The property moves from one list to the other, so it can appear only once in a key.
 			this.lbxKeyProps.Items.Add( prop );
 			this.lbxClassProps.Items.Remove( prop );
-			this.keys[this.lbxKeys.SelectedIndex].Content.Add( prop );
+			AlfaClassKey key = this.keys[this.lbxKeys.SelectedIndex];
+			var content = key.Content;
+			content.Add( prop );
+			key.Properties = content.ToCommaString();
 		}
 
 		this.EnableControls();
@@ -487,7 +493,10 @@ public class AlfaClassKeyDialog : Form
 
 			this.lbxKeyProps.Items.Remove( prop );
 			this.lbxClassProps.Items.Add( prop );
-			this.keys[this.lbxKeys.SelectedIndex].Content.Remove( prop );
+			AlfaClassKey key = this.keys[this.lbxKeys.SelectedIndex];
+			var content = key.Content;
+			content.Remove( prop );
+			key.Properties = content.ToCommaString();
 		}
 
 		this.EnableControls();
@@ -500,15 +509,19 @@ public class AlfaClassKeyDialog : Form
 			int ix = this.lbxKeyProps.SelectedIndex;
 			string strpos = (string)this.lbxKeyProps.Items[ix] !;
 
-			// The list box and key.Content are moved at the same index, so both keep the same
-			// property order.
+			// key.Content is moved by its own indexes, so it keeps the same property order as the
+			// list box even when it holds properties the list box leaves out.
 			this.lbxKeyProps.Items.RemoveAt( ix );
 			this.lbxKeyProps.Items.Insert( ix - 1, strpos );
 			this.lbxKeyProps.SelectedIndex = ix - 1;
 
 			AlfaClassKey key = this.keys[this.lbxKeys.SelectedIndex];
-			key.Content.RemoveAt( ix );
-			key.Content.Insert( ix - 1, strpos );
+			var content = key.Content;
+			int from = content.IndexOf( strpos );
+			int to = content.IndexOf( (string)this.lbxKeyProps.Items[ix] ! );
+			content.RemoveAt( from );
+			content.Insert( to, strpos );
+			key.Properties = content.ToCommaString();
 		}
 
 		this.EnableControls();
@@ -526,8 +539,12 @@ public class AlfaClassKeyDialog : Form
 			this.lbxKeyProps.SelectedIndex = ix + 1;
 
 			AlfaClassKey key = this.keys[this.lbxKeys.SelectedIndex];
-			key.Content.RemoveAt( ix );
-			key.Content.Insert( ix + 1, strpos );
+			var content = key.Content;
+			int from = content.IndexOf( strpos );
+			int to = content.IndexOf( (string)this.lbxKeyProps.Items[ix] ! );
+			content.RemoveAt( from );
+			content.Insert( to, strpos );
+			key.Properties = content.ToCommaString();
 		}
 
 		this.EnableControls();
