@@ -194,7 +194,7 @@ namespace AlfaDesign
                     button.Name += "Export";
                     break;
                 case ButtonOperation.Copy:
-                    button.Name = "Copy";
+                    button.Name += "Copy";
                     break;
                 default:
                     button.Name += buttonText;
