@@ -61,11 +61,11 @@ namespace AlfaDesign
 				}
 			}
 			if (itemCount == 0) return;
-			// Free space per item, divided by item count rather than gaps. Example: bounds 300
-			// wide, boxes 50+50+50, three items gives 50 per step.
+			// Free space per gap, divided by the number of gaps between items. Example: bounds 300
+			// wide, boxes 50+50+50, two gaps gives 75 per step.
 			AlfaDSize spaceRect = rect.Size - spaceSize;
-			spaceRect.Width /= itemCount;
-			spaceRect.Height /= itemCount;
+			spaceRect.Width /= Math.Max(itemCount - 1, 1);
+			spaceRect.Height /= Math.Max(itemCount - 1, 1);
 			AlfaDPoint center = rect.Center;
 			// Centre of the diagram's format area, used to move the whole selection as one.
 			AlfaDPoint dCenter = new AlfaDPoint(diagram.FormatSize.Width / 2, diagram.FormatSize.Height / 2);
