@@ -552,6 +552,7 @@ public partial class AlfaDiagramControl : Panel, IPresentationPanel {
             }
             diagramRect = state.ToDevRect( logRect );
             state.Graphics.DrawRectangle( borderPen, diagramRect.Left, diagramRect.Top, diagramRect.Width, diagramRect.Height );
+            borderPen.Dispose();
         }
     }
 
