@@ -226,6 +226,7 @@ namespace AlfaDesign
                     // If the clipboard is held by another window the copy is abandoned silently.
                     if (!AlfaWin32.OpenClipboard(Handle))
                     {
+                        mf.Dispose();
                         return;
                     }
                     AlfaWin32.EmptyClipboard();
@@ -235,8 +236,8 @@ namespace AlfaDesign
                     // clipboard.
                     AlfaWin32.SetClipboardData(14, h);
                     AlfaWin32.CloseClipboard();
-                    mf.Dispose();
                 }
+                mf.Dispose();
             }
         }
 
@@ -302,6 +303,10 @@ namespace AlfaDesign
                     DataObject dataObj = new DataObject();
                     dataObj.SetData(DataFormats.Bitmap, img);
                     System.Windows.Forms.Clipboard.SetDataObject(dataObj);
+                }
+                else
+                {
+                    img.Dispose();
                 }
             }
         }
@@ -1039,11 +1044,13 @@ namespace AlfaDesign
                 {
                     var image = GetDiagramImage(true);
                     // The EMF handle is copied straight to a file through Win32. The temporary
-                    // copy's handle is deleted right away, and the returned image is not disposed
-                    // here.
+                    // copy's handle is deleted right away, and then the source handle and the
+                    // returned image are released.
                     IntPtr emf = ((Metafile)image).GetHenhmetafile();
                     AlfaWin32.DeleteEnhMetaFile(
                         AlfaWin32.CopyEnhMetaFile(emf, fileName));
+                    AlfaWin32.DeleteEnhMetaFile(emf);
+                    image.Dispose();
                     return;
                 }
 
