@@ -189,7 +189,7 @@ public class AlfaDiagramPrint :  PrideRen.AlfaDiagramPrintBase
 		// runs.
 		SaveCoordinateSystem();
  
-		Graphics aPrinterGraphics = printDoc.PrinterSettings.CreateMeasurementGraphics();
+		using Graphics aPrinterGraphics = printDoc.PrinterSettings.CreateMeasurementGraphics();
 
 		// compute the print offset
 		if (state.PreviewMode == false)
