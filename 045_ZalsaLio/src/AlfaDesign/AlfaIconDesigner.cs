@@ -661,19 +661,23 @@ namespace AlfaDesign
           else
             image = Image.FromFile(filename);
 
-          FileInfo fi = new FileInfo(filename);
-          string name = fi.Name.Substring(0, fi.Name.Length - fi.Extension.Length);
-          // Developers use the overload without an accessibility argument. Everyone else adds
-          // public icons.
-          if (designManager.ModelSource.ExpandManager.IsDeveloper)
-            result = im.AddIcon(im.GetUniqueName(name, iconType), filename, image, iconType, true);
-          else
-            result = im.AddIcon(im.GetUniqueName(name, iconType), filename, image, iconType, true, AlfaAccessibility.Public);
-
-
-          if (image is Image)
+          try
           {
-            ((Image)image).Dispose();
+            FileInfo fi = new FileInfo(filename);
+            string name = fi.Name.Substring(0, fi.Name.Length - fi.Extension.Length);
+            // Developers use the overload without an accessibility argument. Everyone else adds
+            // public icons.
+            if (designManager.ModelSource.ExpandManager.IsDeveloper)
+              result = im.AddIcon(im.GetUniqueName(name, iconType), filename, image, iconType, true);
+            else
+              result = im.AddIcon(im.GetUniqueName(name, iconType), filename, image, iconType, true, AlfaAccessibility.Public);
+          }
+          finally
+          {
+            if (image is Image)
+            {
+              ((Image)image).Dispose();
+            }
           }
         }
         Rescan(result);
