@@ -222,6 +222,7 @@ namespace AlfaDesign
             _anTemplateParent.ParametersList.RemoveParameter(anLicTemplateParam);
             ms.anLicenseTemplateManager.RemoveLicenseNode(anLicTemplateParam.Reference);
             _anTemplateParent.ParametersList.ParameterList = lstLicTempParamNew.ToArray();
+            _lstLicTempParam = lstLicTempParamNew;
             anLicTempParamDSPanel.RefreshDataSet(lstLicTempParamNew);
         }
 
@@ -537,6 +538,10 @@ namespace AlfaDesign
             if (disposing && components != null)
             {
                 components.Dispose();
+            }
+            if (disposing)
+            {
+                ttpOptions.Dispose();
             }
             base.Dispose(disposing);
         }
