@@ -95,9 +95,11 @@ namespace AlfaDesign {
 			DialogResult result = dlg.ShowDialog(this);
 			dlg.Dispose();
 			if (result == DialogResult.OK) {
-				// The description and workflow template passed in are empty, so a new profile
-				// starts with both blank.
-				AlfaReference profileRef = SaveProfile(profile, "", "");
+				// The description and workflow template entered in the dialog are saved with the
+				// new profile.
+				AlfaReference profileRef = SaveProfile(profile, dlg.Description, dlg.WorkflowTemplate);
+				if (profileRef.IsEmpty)
+					return;
                         
 				// The data set is rebuilt before selecting, so the new reference can be found
 				// among the fresh rows.
@@ -135,8 +137,9 @@ namespace AlfaDesign {
 				// open.
 				ms.EndInMemoryTransaction(done, false);
 			}
-			// If StartInMemoryTransaction or the instance lookup throws, prof is still null and
-			// this line throws after the error has been shown.
+			// If any step throws, the error has been shown and an empty reference is returned.
+			if (!done)
+				return AlfaReference.Empty;
 			return prof.Reference;
 		}
 
@@ -170,7 +173,8 @@ namespace AlfaDesign {
 			DialogResult result = dlg.ShowDialog(this);
 			dlg.Dispose();
 			if (result == DialogResult.OK) {
-				SaveProfile(userProfile, dlg.Description, dlg.WorkflowTemplate);
+				if (SaveProfile(userProfile, dlg.Description, dlg.WorkflowTemplate).IsEmpty)
+					return;
 				DataSet = GetDataSet();
 				// The row is reselected by its old index, which assumes the order has not changed
 				// after the reload.
@@ -294,11 +298,13 @@ namespace AlfaDesign {
 
 		protected override void OnCreateBtnClicked(Object sender, EventArgs e) {
 			AlfaUserProfile profile = new AlfaUserProfile();
+			profiles = GetProfilesNames();
 			AlfaProfileDialog dlg = new AlfaProfileDialog(profiles, profile, "");
 
 			DialogResult result = dlg.ShowDialog(this);
 			dlg.Dispose();
 			if (result == DialogResult.OK) {
+				profile.Description = dlg.Description;
 				ms.UserManager.Profiles.Add(profile);
 				ms.ExpandManager.Changed = true;
                         
