@@ -79,13 +79,15 @@ namespace AlfaDesign
 		{
 			DataSet = GetDataSet();
 
-			// Every call builds and adds a new search panel, so each later Rescan adds one more
-			// docked control without removing the earlier one.
-			aSearchPan = new AlfaSystemUserSearchPanel(this.mainForm, maxUsers);
-			aSearchPan.Dock = DockStyle.Top;
-			// The search panel's update button reruns the filtered query through OnUpdate.
-			aSearchPan.UpdatePressed += new AlfaSystemUserDataSetPanel.SystemUserUpdateHook(this.OnUpdate);
-			this.Controls.Add(aSearchPan);
+			// The search panel is built and added on the first call only; later calls reuse it.
+			if (aSearchPan == null)
+			{
+				aSearchPan = new AlfaSystemUserSearchPanel(this.mainForm, maxUsers);
+				aSearchPan.Dock = DockStyle.Top;
+				// The search panel's update button reruns the filtered query through OnUpdate.
+				aSearchPan.UpdatePressed += new AlfaSystemUserDataSetPanel.SystemUserUpdateHook(this.OnUpdate);
+				this.Controls.Add(aSearchPan);
+			}
 			FormsTr.TranslateControl(this);
 		}
 
@@ -227,8 +229,8 @@ namespace AlfaDesign
 
 		private void OnEditBtnClicked(System.Object sender, System.EventArgs e)
 		{
-			// The first selected index is reused after OnUpdate, so the row that gets reselected
-			// is picked by position, not by reference.
+			// The first selected row's reference is used after OnUpdate, so the row that gets
+			// reselected is picked by reference, not by position.
 			int sel = grid.DataSet.SelectedIndexes[0];
 			AlfaReference userRef = grid.DataSet[sel].Reference;
 			AlfaSystemUser aUser = userManager.ReadSystemUser(userRef);
@@ -238,7 +240,8 @@ namespace AlfaDesign
 			if(dlgRes == DialogResult.OK)
 			{
 				OnUpdate();
-				SelectRow(sel, true);
+				if (ds != null)
+					SelectRow(userRef, true);
 			}
 		}
 
@@ -659,7 +662,7 @@ namespace AlfaDesign
 
 			string whereStm = "";
 			if (aSearchPan.Pattern != "")
-				whereStm = whereStm + " " + GetWhereStatement(aSearchPan.Property, AlfaSql.GetSqlString(aSearchPan.Pattern));
+				whereStm = whereStm + " " + GetWhereStatement(aSearchPan.Property, aSearchPan.Pattern);
 
 			if (whereStm.StartsWith("(AND"))
 				whereStm += ")";
