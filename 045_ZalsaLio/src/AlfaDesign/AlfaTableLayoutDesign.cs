@@ -91,8 +91,10 @@ namespace AlfaDesign
             {
                 font = aStyle.Font.CreateFont();
                 size.Width -= aStyle.Padding.Left + aStyle.Padding.Right;
-                StringFormat sf = aStyle.Font.CreateStringFormat();
-                AlfaTextRenderer.MeasureText(aText, font, size, sf);
+                using (StringFormat sf = aStyle.Font.CreateStringFormat())
+                {
+                    AlfaTextRenderer.MeasureText(aText, font, size, sf);
+                }
                 size = TextRenderer.MeasureText(aText, font, size, flags);
                 size.Height += aStyle.Padding.Top + aStyle.Padding.Bottom;
             }
