@@ -243,6 +243,7 @@ namespace AlfaDesign
 				}
 				catch  (Exception ex)
 				{
+					this.Cursor = Cursors.Default;
 					AlfaGui.ShowError(this, ex);
 				}
 			}
@@ -272,6 +273,7 @@ namespace AlfaDesign
 				}
 				catch  (Exception ex)
 				{
+					this.Cursor = Cursors.Default;
 					AlfaGui.ShowError(this, ex);
 				}
 			}
@@ -527,6 +529,7 @@ namespace AlfaDesign
 			}
 			catch  (Exception ex)
 			{
+				this.Cursor = Cursors.Default;
 				AlfaGui.ShowError(this, ex);
 			}
 		}
