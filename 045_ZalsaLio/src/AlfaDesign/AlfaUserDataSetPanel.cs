@@ -439,7 +439,10 @@ namespace AlfaDesign
                             errMsg = ex.Message;
                             bErrorFound = true;
                         }
-                        ms.EndInMemoryTransaction(bDone, false);
+                        finally
+                        {
+                            ms.EndInMemoryTransaction(bDone, false);
+                        }
                     }
                 }
                 catch (Exception ex)
@@ -1226,7 +1229,7 @@ namespace AlfaDesign
 
             if (aSearchPan.Pattern != "")
             {
-                where += " " + GetWhereStatement(aSearchPan.Property, AlfaSql.GetSqlString(aSearchPan.Pattern));
+                where += " " + GetWhereStatement(aSearchPan.Property, aSearchPan.Pattern);
             }
             // Closes the group opened above. For example, profile plus pattern gives "(AND
             // Person.PROFILES ContainsOR <ref> <pattern>)".
@@ -1245,10 +1248,10 @@ namespace AlfaDesign
             }
             AlfaDataSet usersDs = GetDataSet(where);
 
-            // An empty or null result is shown as it is. The no-password path returns here before
-            // maxUsers is restored, so the field can stay 0 after such a search.
+            // An empty or null result is shown as it is, after the real maxUsers is restored.
             if (AlfaDataSet.IsNullOrEmpty(usersDs))
             {
+                maxUsers = iFinalMaxUsers;
                 DataSet = usersDs;
                 return;
             }
@@ -1308,12 +1311,13 @@ namespace AlfaDesign
         }
 
         /// <summary>
-        /// Maps the selected search type to a Like clause. The pattern is escaped again here,
-        /// although OnUpdate already passes an escaped value. A type with no case returns an empty
+        /// Maps the selected search type to a Like clause. The pattern is escaped here, since
+        /// OnUpdate passes the raw value. A type with no case returns an empty
         /// string.
         /// </summary>
         private string GetWhereStatement(AlfaUserDataSetPanel.SearchTypes srchType, string pattern)
         {
+            string rawPattern = pattern;
             pattern = AlfaSql.GetSqlString(pattern);
             string where = "";
 
@@ -1327,7 +1331,7 @@ namespace AlfaDesign
                     break;
                 case AlfaUserDataSetPanel.SearchTypes.DeletionRequest:
                     bool bIsBoolPattern = false;
-                    where = GetDeletionRequestedPattern(pattern, out bIsBoolPattern);
+                    where = GetDeletionRequestedPattern(rawPattern, out bIsBoolPattern);
                     break;
                 case AlfaUserDataSetPanel.SearchTypes.Name:
                     where = "Person.Name Like '" + pattern + "'";
@@ -1345,7 +1349,7 @@ namespace AlfaDesign
                         if (attrs[i] == "DeletionRequested")
                         {
                             bool bIsBoolPatternY = false;
-                            where += GetDeletionRequestedPattern(pattern, out bIsBoolPatternY);
+                            where += GetDeletionRequestedPattern(rawPattern, out bIsBoolPatternY);
                         }
                         else
                         {
@@ -1361,7 +1365,7 @@ namespace AlfaDesign
                         "Person.Name Like '" + pattern + "' " +
                         "Person.EMail Like '" + pattern + "' ";
                     bool bIsBoolPatternX = false;
-                    where += GetDeletionRequestedPattern(pattern, out bIsBoolPatternX);
+                    where += GetDeletionRequestedPattern(rawPattern, out bIsBoolPatternX);
 
                     where += " ) ";
                     break;
