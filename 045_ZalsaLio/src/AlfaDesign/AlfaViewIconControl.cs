@@ -150,8 +150,8 @@ namespace AlfaDesign
                     nY = aPadding.Top;
                     break;
                 case VerAlignment.Center:
-                    // Example: Height 40, padding 4 and 4 and an image height of 16 give nY 8.
-                    nY = (this.Height - aPadding.Top - aPadding.Bottom - height) / 2;
+                    // Example: Height 40, padding 4 and 4 and an image height of 16 give nY 12.
+                    nY = aPadding.Top + (this.Height - aPadding.Top - aPadding.Bottom - height) / 2;
                     break;
                 case VerAlignment.Bottom:
                     nY = this.Height - aPadding.Bottom - height;
@@ -164,7 +164,7 @@ namespace AlfaDesign
                     nX = aPadding.Left;
                     break;
                 case HorAlignment.Center:
-                    nX = (this.Width - aPadding.Left - aPadding.Right - width) / 2;
+                    nX = aPadding.Left + (this.Width - aPadding.Left - aPadding.Right - width) / 2;
                     break;
                 case HorAlignment.Right:
                     nX = this.Width - aPadding.Right - width;
