@@ -91,7 +91,7 @@ namespace AlfaDesign
                     {
                         Pen pen = new Pen(aStyle.BorderLeft.Color, 1.0f);
                         int nTop = Math.Max(0, e.ClipRectangle.Top);
-                        int nBottom = Math.Min(this.Bottom, e.ClipRectangle.Bottom);
+                        int nBottom = Math.Min(this.Height - 1, e.ClipRectangle.Bottom);
                         for (int x = 0; x < aStyle.BorderLeft.Border; x++)
                         {
                             e.Graphics.DrawLine(pen, x, nTop, x, nBottom);
@@ -105,7 +105,7 @@ namespace AlfaDesign
                     {
                         Pen pen = new Pen(aStyle.BorderRight.Color, 1.0f);
                         int nTop = Math.Max(0, e.ClipRectangle.Top);
-                        int nBottom = Math.Min(this.Bottom, e.ClipRectangle.Bottom);
+                        int nBottom = Math.Min(this.Height - 1, e.ClipRectangle.Bottom);
                         for (int x = 0; x < aStyle.BorderRight.Border; x++)
                         {
                             // Counts inward from the last visible column, Width - 1.
@@ -184,13 +184,13 @@ namespace AlfaDesign
                 if (e.ClipRectangle.X <= 0)
                 {
                     int nTop = Math.Max(0, e.ClipRectangle.Top);
-                    int nBottom = Math.Min(this.Bottom, e.ClipRectangle.Bottom);
+                    int nBottom = Math.Min(this.Height - 1, e.ClipRectangle.Bottom);
                     e.Graphics.DrawLine(pen, 0, nTop, 0, nBottom);
                 }
                 if (e.ClipRectangle.Right >= this.Width)
                 {
                     int nTop = Math.Max(0, e.ClipRectangle.Top);
-                    int nBottom = Math.Min(this.Bottom, e.ClipRectangle.Bottom);
+                    int nBottom = Math.Min(this.Height - 1, e.ClipRectangle.Bottom);
                     e.Graphics.DrawLine(pen, this.Width - 1, nTop, this.Width - 1, nBottom);
                 }
 
