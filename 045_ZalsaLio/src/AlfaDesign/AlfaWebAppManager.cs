@@ -92,7 +92,7 @@ namespace AlfaDesign
             // Only the parameter string is encrypted; the base address stays readable.
             String expandUrl = baseURL + urlManager.EncryptUrlDataString(aParams);
 
-            AlfaWin32.ShellExecute(0, "open", expandUrl, null, null, 0);
+            AlfaWin32.ShellExecute(0, "open", expandUrl, null, null, 1);
         }
     }
 }
