@@ -124,6 +124,10 @@ namespace AlfaDesign
                if (trgComboBox.Items.Count > 0)
                {
                    this.trgComboBox.SelectedItem = updateInfo.TargetTemplate;
+                   if (this.trgComboBox.SelectedIndex < 0)
+                   {
+                       this.trgComboBox.SelectedIndex = 0;
+                   }
                }
             }
             else
