@@ -664,8 +664,8 @@ namespace AlfaDesign
             BeginUpdate();
             SelectedNode.Remove();
             EndUpdate();
-            SelectedNode = propGrRoot;
-            SelectedNode.EnsureVisible();
+            this.SelectedNode = propGrRoot;
+            this.SelectedNode.EnsureVisible();
             return true;
         }
     }
