@@ -53,7 +53,6 @@ namespace AlfaDesign
             AlfaControlDefArray controls = target.GetAllControls();
             // GetAllControls is read first because the list is rebuilt from scratch. Controls are
             // later added either directly or inside groups.
-            target.Controls.Clear();
             AlfaControlDef tlpArtboard = null;
             for (int i = 0; i < controls.Count; i++)
             {
@@ -66,6 +65,7 @@ namespace AlfaDesign
 
             if (tlpArtboard == null)
             {
+                warnings.Add(Tr.Translate("No table layout panel found. Cockpit migration is not possible."));
                 return; //no table layout panel -> cannot migrate
             }
 
@@ -80,6 +80,7 @@ namespace AlfaDesign
             // control spanning 2 columns becomes 300 wide. The guard above rules out dividing by
             // zero.
             spanWidth = screenSize / t.Size.Width;
+            target.Controls.Clear();
 
             //remove captions from controls (for better grouping)
             for (int r = 0; r < t.Size.Height; r++)
