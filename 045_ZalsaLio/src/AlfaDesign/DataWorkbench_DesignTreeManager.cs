@@ -118,6 +118,7 @@ namespace AlfaDesign
       }
       catch (Exception e)
       {
+        this.EndUpdate();
         errors.Add(e.Message);
       }
       finally
@@ -950,7 +951,7 @@ namespace AlfaDesign
             CreateDataWorkbenchSubEntryNode(aNode, tempSub, tempSub);
             EndUpdate();
 
-            SetChanges(tempSub);
+            SetChanges(GetParentDataWorkbenchDef(aNode));
           }
         }
         else if (aNode.Tag is DataWorkbenchReportGroupDef && anoReportGroup.Count > 0)
@@ -1466,8 +1467,8 @@ namespace AlfaDesign
       BeginUpdate();
       SelectedNode.Remove();
       EndUpdate();
-      SelectedNode = repGrRoot;
-      SelectedNode.EnsureVisible();
+      this.SelectedNode = repGrRoot;
+      this.SelectedNode.EnsureVisible();
 
       return true;
     }
