@@ -811,6 +811,7 @@ namespace AlfaDesign
 				diagramPanel.Dock = DockStyle.Fill;
 				diagramPanel.Text = diagram.ItemName;
 				diagramPanel.Tag = diagram;
+				diagram.ModifiedEvent -= new AlfaDiagramOperationEventHandler(OnDiagramChanged);
 				diagram.ModifiedEvent += new AlfaDiagramOperationEventHandler(OnDiagramChanged);
 
 				diagramRTE.DesignManager.AddDocument(diagramPanel);
@@ -1383,8 +1384,8 @@ namespace AlfaDesign
 
 
 		/// <summary>
-		/// Reacts to edits made inside an open diagram designer. A "Name" operation copies the
-		/// diagram's own modified state and updates its tree text.
+		/// Reacts to edits made inside an open diagram designer. A "Name" operation on a modified
+		/// diagram marks the tree modified and updates its tree text.
 		/// </summary>
 		protected void OnDiagramChanged(object sender, AlfaDiagramOperationEventArgs e)
 		{
@@ -1398,9 +1399,9 @@ namespace AlfaDesign
 
 				if (e.Operation == "Name")
 				{
-					Modified = diagram.Modified;
-					if (Modified)
+					if (diagram.Modified)
 					{
+						Modified = true;
 						TreeNode diagramNode = this.FindDiagramNode(diagram);
 						if (diagramNode != null)
 						{
@@ -1709,7 +1710,9 @@ namespace AlfaDesign
 			DataSetSelectorDlg sDlg = new DataSetSelectorDlg(MS);
 			sDlg.DataSet = ds;
 			sDlg.Text = Tr.TranslateMM("Diagram Definition Selector");
-			if (sDlg.ShowDialog(tree) != DialogResult.OK)
+			DialogResult dlgResult = sDlg.ShowDialog(tree);
+			sDlg.Dispose();
+			if (dlgResult != DialogResult.OK)
 			{
 				return;
 			}
@@ -2299,6 +2302,7 @@ namespace AlfaDesign
 							aNode.Tag = dgrm;
 							newDgrm.Dispose();
 							AlfaGui.ShowError(Tr.Translate("Cannot remove previous content object."));
+							return;
 						}
 
 						gr.Diagrams.RemoveAt(index);
@@ -2891,6 +2895,8 @@ namespace AlfaDesign
 						CreateNodeDescriptions(aNode, dd, aNode.Tag);
 
 						read = true;
+						dd.Changed = true;
+						Modified = true;
 					}
 
 					else if (xmlReader.Name == "NodeDescription")
@@ -2968,6 +2974,8 @@ namespace AlfaDesign
 						CreateConnectionDescriptions(aNode, dd, aNode.Tag);
 
 						read = true;
+						dd.Changed = true;
+						Modified = true;
 					}
 
 					if (xmlReader.Name == "ConnectionDescription")
@@ -3041,6 +3049,8 @@ namespace AlfaDesign
 						CreateToolboxItemDescriptions(aNode, dd, aNode.Tag);
 
 						read = true;
+						dd.Changed = true;
+						Modified = true;
 					}
 
 					if (xmlReader.Name == "Button")
@@ -3119,6 +3129,8 @@ namespace AlfaDesign
 						CreateButtonDescriptions(aNode, dd, aNode.Tag);
 
 						read = true;
+						dd.Changed = true;
+						Modified = true;
 					}
 
 					if (xmlReader.Name == "Button")
@@ -3195,6 +3207,8 @@ namespace AlfaDesign
 						CreateQueryDescriptions(aNode, dd, aNode.Tag);
 
 						read = true;
+						dd.Changed = true;
+						Modified = true;
 					}
 					if (xmlReader.Name == "Query")
 					{
@@ -3265,6 +3279,8 @@ namespace AlfaDesign
 						}
 						this.CreateConnectedDiagramDescriptions(aNode, dd, aNode.Tag);
 						read = true;
+						dd.Changed = true;
+						Modified = true;
 					}
 
 					if (xmlReader.Name == "ConnectedDiagram")
