@@ -37,9 +37,9 @@ namespace AlfaDesign
                 var vocInfo = new FileInfo(filePath);
                 vocWriter = new BinaryWriter( vocInfo.OpenWrite());
                 // Remembers where the stream starts so the finally block can come back and write
-                // the vocabulary count there. No placeholder is reserved, so that count overwrites
-                // the first four bytes already written by the first vocabulary.
+                // the vocabulary count there. A placeholder int is reserved for that count.
                 recordCountPos = vocWriter.BaseStream.Position;
+                vocWriter.Write((int)0);
             }
 
             for (int i = 0; i < vocs.Count; i++)
@@ -199,11 +199,12 @@ namespace AlfaDesign
             CultureToVocDictionary.Add(vocs[i].Culture, vocArray);
          }
 
-         //Create a dicitonary that has unique key-value pairs for all vocabularies
+         //Create a dicitonary that has unique key-value pairs for all vocabularies of a culture
          Dictionary<String, String> uniqueEntriesDictionary = new Dictionary<string, string>();
          foreach (KeyValuePair<int,AlfaVocabularyArray> curKvp in CultureToVocDictionary)
          {
             AlfaVocabularyArray translateVocArray = curKvp.Value;
+            uniqueEntriesDictionary.Clear();
             AlfaDataSet exportDS = new AlfaDataSet("", "");
             if (format == VocFiles.Properties)
             {
