@@ -551,7 +551,12 @@ namespace AlfaDesign.ExternalSource
             // The model entry is removed according to the Tag type. An attribute is removed from
             // its parent object's list. Answering No leaves everything untouched.
             if (n.Tag is AlfaExternalSourceConnection)
+            {
+                if (handler.TestConnection == n.Tag)
+                    CloseConnection();
                 extSrc.Connections.Remove(n.Tag);
+                connCombobox.Items.Remove(n.Tag);
+            }
             else if (n.Tag is AlfaExternalObject)
                 extSrc.Objects.Remove(n.Tag);
             else if (n.Tag is AlfaExternalAttribute)
