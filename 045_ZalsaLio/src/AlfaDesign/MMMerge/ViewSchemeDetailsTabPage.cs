@@ -59,10 +59,14 @@ namespace AlfaDesign.MMMerge
 
       rootDS.AddColumn("Name", AlfaValueType.String, true);
       rootDS.AddColumn("Result", AlfaValueType.String, true);
+      rootDS.AddColumn("LeftUpdate", AlfaValueType.DateTime, true);
+      rootDS.AddColumn("RightUpdate", AlfaValueType.DateTime, true);
 
       rootDS.Info = new AlfaDataSetInfo();
       rootDS.Info.CreateColInfo(Tr.Translate("Name"), rootDS.GetColIndex("Name"));
       rootDS.Info.CreateColInfo(Tr.Translate("Comparison Result"), rootDS.GetColIndex("Result"));
+      rootDS.Info.CreateColInfo(Tr.Translate("Left Last Update"), rootDS.GetColIndex("LeftUpdate"));
+      rootDS.Info.CreateColInfo(Tr.Translate("Right Last Update"), rootDS.GetColIndex("RightUpdate"));
 
       AlfaDataSetRow row = rootDS.AddEmptyRow();
       row.Values[rootDS.GetColIndex("Name")].Set("Classes");
