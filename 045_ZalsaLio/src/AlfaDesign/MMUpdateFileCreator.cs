@@ -344,10 +344,10 @@ namespace AlfaDesign
                             this.cbxSaveIcons.Enabled = false;
                         }
 
-						// Only the enabled state changes here; the checked state keeps its
-						// designer default.
+						// When the info holds culture settings, the box is checked and locked.
 						if (mmInfo.ContainsAPICultures)
 						{
+							this.cbxSaveCultures.Checked = mmInfo.ContainsAPICultures;
 							this.cbxSaveCultures.Enabled = false;
 						}
 
@@ -564,6 +564,7 @@ namespace AlfaDesign
 				{
 					dsAsm.Rows.RemoveAt(selected[i]);
 				}
+				RescanAssemblyList();
 				AlfaResizeableForm.ForceResize(this);
 			}
 			catch (Exception ex)
@@ -770,7 +771,7 @@ namespace AlfaDesign
 
 				// Infos
 				cbxSaveConfigBaseObjects.Checked = this.mmInfo.ContainsClassModel;
-				cbxSaveConfigBaseObjects.Checked = this.mmInfo.ContainsPresentationModel || this.mmInfo.ContainsMultiWSConfigurations;
+				cbxSaveConfigBaseObjects.Checked = this.mmInfo.ContainsClassModel || this.mmInfo.ContainsPresentationModel || this.mmInfo.ContainsMultiWSConfigurations;
 
                 cbxSaveReports.Checked = this.mmInfo.ContainsReports;
 
