@@ -94,6 +94,7 @@ namespace AlfaDesign
                         if (viewManager.Explorers.FindByName(parent.Explorers[i]) == null)
                         {
                             parent.Explorers.RemoveAt(i);
+                            SetChanges(parent);
                         }
                     }
                     // Adds the explorer's current name if the application does not list it yet,
