@@ -572,7 +572,7 @@ namespace AlfaDesign
                             else if(aNode.Tag is QuanoLix.ClassContentAreaSettingsArrays)
                             {
                                 AlfaClassSettings classSettings = GetClassSettings(aNode);
-                                if (IsDesignMode || !((AlfaObjectDef)classSettings).IsPrivate)
+                                if (IsDesignMode || (classSettings != null && !((AlfaObjectDef)classSettings).IsPrivate))
                                 {
                                     cMenu.Add(Tr.Translate("Modify Content Area"), CmCreateContentAreaSettings);
                                     cMenu.AddEntry(seperator);
@@ -581,7 +581,7 @@ namespace AlfaDesign
                             else if(aNode.Tag is QuanoLix.ClassContentAreaSettings)
                             {
                                 AlfaClassSettings classSettings = GetClassSettings(aNode);
-                                if (IsDesignMode || !((AlfaObjectDef)classSettings).IsPrivate)
+                                if (IsDesignMode || (classSettings != null && !((AlfaObjectDef)classSettings).IsPrivate))
                                 {
                                     cMenu.Add(Tr.Translate("Modify Content Page"), CmCreateContentPageSettings);
                                     cMenu.Add(Tr.Translate("Modify Content Area Buttons"), CmModifyContentAreaButton);
@@ -591,7 +591,7 @@ namespace AlfaDesign
                             else if(aNode.Tag is QuanoLix.ClassContentPageSettings)
                             {
                                 AlfaClassSettings classSettings = GetClassSettings(aNode);
-                                if (IsDesignMode || !((AlfaObjectDef)classSettings).IsPrivate)
+                                if (IsDesignMode || (classSettings != null && !((AlfaObjectDef)classSettings).IsPrivate))
                                 {
                                     cMenu.Add(Tr.Translate("Modify Content Item"), CmCreateContentItemSettings);
                                     cMenu.AddEntry(seperator);
