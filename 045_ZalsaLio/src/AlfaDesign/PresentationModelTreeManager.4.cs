@@ -87,7 +87,7 @@ namespace AlfaDesign
                 {
                     // Cockpit lists hold AlfaObjectCockpitViewEntry items, so the pasted entry is
                     // wrapped before it is stored.
-                    AlfaObjectCockpitViewEntry aEntry = new AlfaObjectCockpitViewEntry(srcEntry);
+                    AlfaObjectCockpitViewEntry aEntry = new AlfaObjectCockpitViewEntry(srcEntry) { Profile = srcEntry.Profile };
                     AlfaObjectCockpitDef alfaObjectCockpitDef = (AlfaObjectCockpitDef)parent.Tag;
                     int num4 = alfaObjectCockpitDef.Entries.IndexOf(alfaViewEntry);
                     if (num4 == -1)
@@ -673,10 +673,11 @@ namespace AlfaDesign
 
                         int index2 = alfaExplorerDef.Nodes.IndexOf(alfaExplNodeDef2);
                         alfaExplorerDef.Nodes.RemoveAt(index2);
-                        // On substitution the pasted node's Explorer is not set here, while the
-                        // append path does set it.
+                        // On substitution the pasted node takes over the explorer, as in the
+                        // append path.
                         alfaExplNodeDef2.Explorer = null;
                         alfaExplorerDef.Nodes.Insert(index2, alfaExplNodeDef);
+                        alfaExplNodeDef.Explorer = alfaExplorerDef;
                     }
                     else
                     {
