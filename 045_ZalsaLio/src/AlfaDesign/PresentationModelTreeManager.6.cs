@@ -142,16 +142,20 @@ namespace AlfaDesign
                     try
                     {
                         alfaXmlWriter = new QuanoLix.AlfaXmlWriter(saveFileDialog.FileName, System.Text.Encoding.UTF8);
-                        // Each call writes its own document start and root element on the same
-                        // writer, once per child application.
+                        // One document start and root element are written, and every child
+                        // application is written inside that root on the same writer.
+                        alfaXmlWriter.WriteStartDocument();
+                        alfaXmlWriter.WriteStartElement("BriritorViewModel");
                         for (int i = 0; i < selectedNode.Nodes.Count; i++)
                         {
                             // Every child of this node is expected to carry an AlfaAppDef. Any
                             // other tag raises a cast exception, which is shown as an error after
                             // part of the file may already be written.
                             QuanoLix.AlfaAppDef alfaAppDef2 = (QuanoLix.AlfaAppDef)selectedNode.Nodes[i].Tag;
-                            this.SaveApplicationDetails(alfaAppDef2, alfaXmlWriter);
+                            this.SaveApplicationDetails(alfaAppDef2, alfaXmlWriter, false);
                         }
+                        alfaXmlWriter.WriteEndElement();
+                        alfaXmlWriter.WriteEndDocument();
                         return;
                     }
                     catch (Exception ex3)
@@ -728,9 +732,17 @@ namespace AlfaDesign
         /// </summary>
         internal void SaveApplicationDetails(QuanoLix.AlfaAppDef anApp, QuanoLix.AlfaXmlWriter writer)
         {
+            this.SaveApplicationDetails(anApp, writer, true);
+        }
+
+        private void SaveApplicationDetails(QuanoLix.AlfaAppDef anApp, QuanoLix.AlfaXmlWriter writer, bool asDocument)
+        {
             AlfaCore.AlfaViewManager VM = this.VM;
-            writer.WriteStartDocument();
-            writer.WriteStartElement("BriritorViewModel");
+            if (asDocument)
+            {
+                writer.WriteStartDocument();
+                writer.WriteStartElement("BriritorViewModel");
+            }
             anApp.WriteXml(writer);
 
             QuanoLix.AlfaViewEntryArray viewWorkspaces = new QuanoLix.AlfaViewEntryArray();
@@ -778,8 +790,11 @@ namespace AlfaDesign
                     av.WriteXml(writer);
                 }
             }
-            writer.WriteEndElement();
-            writer.WriteEndDocument();
+            if (asDocument)
+            {
+                writer.WriteEndElement();
+                writer.WriteEndDocument();
+            }
         }
 
 
