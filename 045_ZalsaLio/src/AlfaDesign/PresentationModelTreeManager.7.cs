@@ -290,9 +290,9 @@ namespace AlfaDesign
                                 // without access are never fetched again.
                                 aLastInstIdx = aDs.GetInt(idx, "ALFA_INSTID");
                                 AlfaReference anId = aDs[idx].Reference;
-                                // Only references that appear as keys in the returned rights map
+                                // Only references whose entry in the returned rights map is true
                                 // are offered, and only when an image can be built for them.
-                                if (accHash.ContainsKey(anId))
+                                if (accHash.ContainsKey(anId) && accHash[anId])
                                 {
                                     AlfaRefImage rImg = ms.GetRefImage(aRefArray[idx]);
                                     if (rImg != null)
@@ -772,7 +772,8 @@ namespace AlfaDesign
             {
                 FileInfo f1 = new FileInfo(dlg.FileName);
                 // The file is written as UTF-16 text. Any existing file is overwritten by Create.
-                StreamWriter hw = new StreamWriter((Stream)f1.Create(), System.Text.Encoding.Unicode);
+                using (StreamWriter hw = new StreamWriter((Stream)f1.Create(), System.Text.Encoding.Unicode))
+                {
                 hw.WriteLine("<html>");
                 hw.WriteLine("<head>");
                 hw.WriteLine("<title>briritor Edit Views</title>");
@@ -796,6 +797,7 @@ namespace AlfaDesign
                 hw.WriteLine("</html>");
                 hw.Flush();
                 hw.Close();
+                }
             }
             catch (Exception exc)
             {
