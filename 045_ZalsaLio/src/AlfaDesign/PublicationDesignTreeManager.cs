@@ -108,7 +108,6 @@ namespace AlfaDesign
                 publicationsRoot.ImageKey = GROUP;
                 CreatePublicationsTree(publicationManager.Publications, aSelObj);
                 publicationsRoot.Expand();
-                EndUpdate();
                 Cursor = c;
             }
             catch(Exception e)
@@ -119,6 +118,7 @@ namespace AlfaDesign
             {
                 // The default cursor is set on every path, so an exception cannot leave the wait
                 // cursor showing.
+                EndUpdate();
                 Cursor = Cursors.Default;
             }
         }
@@ -1352,14 +1352,14 @@ namespace AlfaDesign
             this.ms.Context.LogWriter = lw;
             bool genEx = false;
             string srcFilePath = string.Empty;
+            AlfaPublicationGenerator generator = null;
             try
             {
-                AlfaPublicationGenerator generator = new AlfaPublicationGenerator(AlfaRunTimeEnv.ModelSource);
+                generator = new AlfaPublicationGenerator(AlfaRunTimeEnv.ModelSource);
                 generator.IsTestMode = true;
                 // The null-conditional operator leaves srcFilePath empty when the generator
                 // returns no result, so nothing is opened afterwards.
                 srcFilePath = generator.GeneratePublication(pDef, null, true)?.PhysicalFilePath;
-                generator.Dispose();
             }
             catch (AlfaPublicationGenerationException ex)
             {
@@ -1379,6 +1379,7 @@ namespace AlfaDesign
             }
             finally
             {
+                generator?.Dispose();
                 if (lw != null)
                 {
                     lw.Flush();
