@@ -97,6 +97,8 @@ namespace AlfaDesign
         this.miEdit.Enabled = !this.ms.ExpandManager.Changed;
         this.miLocks.Enabled = !this.ms.ExpandManager.Changed;
         this.miConflicts.Enabled = !this.ms.ExpandManager.Changed;
+        if (this.changeSet != null)
+          this.SetChanges();
         this.EnableMenu();
         this.Cursor = Cursors.Default;
       }
@@ -342,8 +344,11 @@ namespace AlfaDesign
       try
       {
         this.changeSet.Unlock = true;
+        int checkInCount = 0;
         foreach (AlfaDataSetRow row in this.grid.DataSet.Rows)
         {
+          if (row.Tag is RepositoryObjectInfo info)
+            info.CheckIn = false;
           if (!bSelectedOnly || row.IsSelected)
           {
             if (row.Tag is RepositoryObjectInfo tag && tag.HasLocalChanges)
@@ -353,11 +358,12 @@ namespace AlfaDesign
               if (!this.repoManager.IsCheckedOutForEdit(tag) && tag.Operation != RepositoryObjectOperations.DB_CREATED)
                 throw new AlfaSystemException(string.Format(Tr.Translate("Object {0} is not checked out for Edit."), (object) tag.TechName));
               tag.CheckIn = true;
+              ++checkInCount;
             }
           }
         }
-        // This guard counts every item in the change set, whatever the selection.
-        if (this.changeSet.Items.Count == 0)
+        // This guard counts the changed objects flagged for check-in.
+        if (checkInCount == 0)
           throw new AlfaSystemException(Tr.Translate("No objects found for Check-In"));
         // The proposed comment is the repository user, a tab, and the current UTC time; the user
         // may edit it. Cancel or a blank comment aborts the check-in.
@@ -484,6 +490,7 @@ namespace AlfaDesign
       }
       catch (Exception ex)
       {
+        this.Cursor = Cursors.Default;
         AlfaGui.ShowError(ex.Message);
       }
     }
@@ -505,6 +512,7 @@ namespace AlfaDesign
       }
       catch (Exception ex)
       {
+        this.Cursor = Cursors.Default;
         AlfaGui.ShowError(ex.Message);
       }
     }
@@ -512,40 +520,62 @@ namespace AlfaDesign
     private void OnUnlock(object sender, EventArgs e)
     {
       this.Cursor = Cursors.WaitCursor;
-      foreach (AlfaDataSetRow row in this.grid.DataSet.Rows)
+      try
       {
-        // Only rows currently checked out for edit are unlocked.
-        if (row.IsSelected && row.Tag is RepositoryObjectInfo tag && this.repoManager.IsCheckedOutForEdit(tag))
-          this.repoManager.Unlock(tag.Object);
+        foreach (AlfaDataSetRow row in this.grid.DataSet.Rows)
+        {
+          // Only rows currently checked out for edit are unlocked.
+          if (row.IsSelected && row.Tag is RepositoryObjectInfo tag && this.repoManager.IsCheckedOutForEdit(tag))
+            this.repoManager.Unlock(tag.Object);
+        }
+        this.FindLocalChanges(false, true);
+        this.Cursor = Cursors.Default;
       }
-      this.FindLocalChanges(false, true);
-      this.Cursor = Cursors.Default;
+      catch (Exception ex)
+      {
+        this.Cursor = Cursors.Default;
+        AlfaGui.ShowError(ex.Message);
+      }
     }
 
     private void OnKeepLocalVersion(object sender, EventArgs e)
     {
-      foreach (AlfaDataSetRow row in this.grid.DataSet.Rows)
+      try
       {
-        // Keep Local and Take Repository act only on rows that have a conflict.
-        if (row.IsSelected && row.Tag is RepositoryObjectInfo tag && tag.HasConflict)
-          this.repoManager.KeepLocalVersion(tag);
+        foreach (AlfaDataSetRow row in this.grid.DataSet.Rows)
+        {
+          // Keep Local and Take Repository act only on rows that have a conflict.
+          if (row.IsSelected && row.Tag is RepositoryObjectInfo tag && tag.HasConflict)
+            this.repoManager.KeepLocalVersion(tag);
+        }
+        this.FindLocalChanges(true, true);
       }
-      this.FindLocalChanges(true, true);
+      catch (Exception ex)
+      {
+        AlfaGui.ShowError(ex.Message);
+      }
     }
 
     private void OnTakeRemoteVersion(object sender, EventArgs e)
     {
-      foreach (AlfaDataSetRow row in this.grid.DataSet.Rows)
+      try
       {
-        if (row.IsSelected && row.Tag is RepositoryObjectInfo tag && tag.HasConflict)
+        foreach (AlfaDataSetRow row in this.grid.DataSet.Rows)
         {
-          this.repoManager.TakeRepositoryVersion(tag);
-          // Writing the repository version into the model requires a restart.
-          this.RestartMSRequired = true;
+          if (row.IsSelected && row.Tag is RepositoryObjectInfo tag && tag.HasConflict)
+          {
+            this.repoManager.TakeRepositoryVersion(tag);
+            // Writing the repository version into the model requires a restart.
+            this.RestartMSRequired = true;
+          }
         }
+        this.SaveChanges();
+        this.FindLocalChanges(true, true);
       }
-      this.SaveChanges();
-      this.FindLocalChanges(true, true);
+      catch (Exception ex)
+      {
+        AlfaGui.ShowError(ex.Message);
+      }
     }
 
     private void OnCompare(object sender, EventArgs e)
