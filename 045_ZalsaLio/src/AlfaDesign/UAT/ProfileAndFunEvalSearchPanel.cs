@@ -72,6 +72,8 @@ namespace AlfaDesign.UAT
             {
                 // The combo lists exactly the names taken from manager.Aliases, so the lookup
                 // resolves against the same collection.
+                if (cmbAliases.SelectedItem == null)
+                { return null; }
                 return manager.Aliases.FindByName(cmbAliases.SelectedItem.ToString());
             }
         }
