@@ -147,6 +147,7 @@ public class ViewAnalyser
 			CheckSolutionHandlerClassesHierarchy();
 			ProcessFiles(2);
 
+			CheckUnused();
 			WriteReport();
 
 			ExportToExcel(unusedToDeleteDataSet, fileName);
@@ -816,7 +817,7 @@ public class ViewAnalyser
 
 		AddToTraversePath( elementType, viewDef.Name );
 
-		if(!bCheckingUsed && unusedViews.Contains(viewDef.Name))
+		if(!bCheckingUsed && (unusedViews.Contains(viewDef.Name) || (elementType == ElementType.Editor && unusedEditViews.Contains(viewDef.Name))))
 			AddPath(traversePath);
 
 		bool bHasAlreadySeenThis	= false;
@@ -997,7 +998,7 @@ public class ViewAnalyser
 					}
 				CheckPresentationObject( presDef, aDef.SubType );
 				}
-			else if(FindMethodByType(aDef, "OnGetPresentationData") == true)
+			else
 				{
 				WriteNotFoundError("Source points to a not found object: " + sourceName, ElementType.PresentationObject, "Control");
 				}
@@ -2576,9 +2577,8 @@ public class ViewAnalyser
 
 		for( int i = ( unusedEditViews.Count - 1 ) ; i >= 0 ; i-- )
 			{
-			// Removal looks up type "EditView", but unused edit views are stored as "Editor", so
-			// this lookup finds none of them.
-			ElementInfo toRemove = GetElementInfoFromUnused( unusedEditViews[i], "EditView" );
+			// Unused edit views are stored as "Editor", so removal looks up that type.
+			ElementInfo toRemove = GetElementInfoFromUnused( unusedEditViews[i], "Editor" );
 			if(toRemove != null)
 				this.unusedObjects.Remove( toRemove );
 			}
@@ -2702,7 +2702,15 @@ public class ViewAnalyser
 		if(pos==-1)
 			return AlfaViewType.None;
 
-		AlfaViewType aViewType	= (AlfaViewType)Enum.Parse(typeof(AlfaViewType), aLink.Substring(0, pos), true);
+		AlfaViewType aViewType;
+		try
+			{
+			aViewType	= (AlfaViewType)Enum.Parse(typeof(AlfaViewType), aLink.Substring(0, pos), true);
+			}
+		catch(ArgumentException)
+			{
+			return AlfaViewType.None;
+			}
 		aLink		= aLink.Substring(pos + 1);
 		return aViewType;
 		}
