@@ -91,6 +91,7 @@ namespace AlfaDesign {
 			FormsTr.TranslateControl(this);
 		}
 		protected override void OnLoad(EventArgs e) {
+			base.OnLoad(e);
 			// The grid is created here, not in the constructor, so Selected and OnDeleteVocs must
 			// not run before OnLoad.
 			grid = new AlfaGrid();
@@ -341,6 +342,9 @@ namespace AlfaDesign {
 			}
 			catch(Exception err) {
 				AlfaGui.ShowError(this, err);
+			}
+			finally {
+				this.Cursor = Cursors.Default;
 			}
 		}
 
