@@ -108,6 +108,7 @@ namespace AlfaDesign
 			}
 			catch(Exception e)
 			{
+				EndUpdate();
 				errors.Add(e.Message);
 			}
 			finally
@@ -263,6 +264,7 @@ namespace AlfaDesign
 					{
 						// Passes the template as the selection object, so nothing below it gets
 						// selected by the rebuild.
+						node.Nodes.Clear();
 						CreateWorkflowTemplateSubnodes(node, wfTmpl);
 						UpdateTemplateDiagram(wfTmpl);
 					}
@@ -1553,10 +1555,23 @@ namespace AlfaDesign
 					DeleteTemplateDiagram(template);
 				}
 
-                // The selected node is removed even when only part of its templates were retired;
-                // the remaining ones return with the next rescan.
+                // A template node is removed itself; at the root or a group only the nodes of the
+                // deleted templates are removed.
                 TreeNode parentNode                             = node.Parent;
-				node.Remove();
+				if (node.Tag is AlfaCore.AlfaWorkflowTemplate)
+					node.Remove();
+				else
+				{
+					for (int i=0; i<wfTmpls.Count; i++)
+					{
+						TreeNode tmplNode						= FindNodeByTag(node.Nodes, wfTmpls[i]);
+						if (tmplNode != null)
+							tmplNode.Remove();
+					}
+					if (node == wfRoot)
+						RemoveEmptyGroups();
+					parentNode									= node;
+				}
 				// A group left empty after the delete is removed too and the selection moves to
 				// the root.
 				if (parentNode != wfRoot)
