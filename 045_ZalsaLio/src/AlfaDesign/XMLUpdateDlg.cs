@@ -468,6 +468,7 @@ namespace AlfaDesign
 		protected void DoWork(object sender, DoWorkEventArgs e)
 		{
 			error = null;
+			CultureInfo previousCulture = System.Threading.Thread.CurrentThread.CurrentCulture;
 			try	
 			{							
 				// The update runs under the meta-model's culture rather than the user's, so that
@@ -487,7 +488,7 @@ namespace AlfaDesign
 					// looked up inside it. For example, "C:\s\Acme.Design.dll" gives "Acme.Design"
 					// and the class "Acme.Design.AlfaDesignScript".
 					string assemblyName = file.Name;
-					assemblyName = assemblyName.Replace(".dll", "");
+					if (assemblyName.EndsWith(".dll", StringComparison.OrdinalIgnoreCase)) assemblyName = assemblyName.Substring(0, assemblyName.Length - 4);
 					AlfaAssemblyEventArgs args = new AlfaAssemblyEventArgs(this.designScriptAsmTxt.Text);
 					// Reloading first means that GetAssembly resolves the chosen file rather than
 					// an earlier copy with the same name.
@@ -516,7 +517,7 @@ namespace AlfaDesign
 					bRestartMS = true;
 				}
 
-				if (this.solAsmTxt.Text != "")
+				if (solAsmCheck.Checked && this.solAsmTxt.Text != "")
 					manager.UploadMMAssemblies(this.solAsmTxt.Text);
 				
 				AlfaStrArray difflist = new AlfaStrArray();
@@ -531,6 +532,10 @@ namespace AlfaDesign
 			catch (Exception exp)
 			{
 				error = exp;	
+			}
+			finally
+			{
+				System.Threading.Thread.CurrentThread.CurrentCulture = previousCulture;
 			}
 		}
 
