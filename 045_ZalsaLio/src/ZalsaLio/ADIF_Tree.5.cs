@@ -194,6 +194,7 @@ namespace AlfaDesign
                 // Any exception from the run takes the place of the log, and runstatus stays
                 // empty, so the result dialog shows only the error message with no session state.
                 log = ex.Message;
+                df.Dispose();
             }
 
             this.Cursor = Cursors.Default;
