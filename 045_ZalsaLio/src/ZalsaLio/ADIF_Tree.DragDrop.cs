@@ -363,14 +363,7 @@ namespace AlfaDesign
 				this.BeginUpdate();
 				// The model index is not reused for the tree position; it is read again from the
 				// parent's nodes.
-				if (aParentNode.Tag is ADIF_ExportSet)
-					iDestIdx = aParentNode.Nodes.IndexOf(aDestNode);
-				else
-				{
-					int iItemsCount = ((ADIF_ExportScheme)aParentNode.Tag).Items.Count;
-					iDestIdx = aParentNode.Nodes.IndexOf(aDestNode);
-					iDestIdx = Math.Max(iDestIdx, iItemsCount);
-				}
+				iDestIdx = aParentNode.Nodes.IndexOf(aDestNode);
 				aParentNode.Nodes.Remove(aSrcNode);
 				aParentNode.Nodes.Insert(iDestIdx, aSrcNode);
 
