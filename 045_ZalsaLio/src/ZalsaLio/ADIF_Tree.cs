@@ -345,9 +345,9 @@ namespace AlfaDesign
                 return;
             }
             TreeNode node = (TreeNode)e.Item;
-            // Nodes with no tag or a text tag, command groups, the attribute, relation and index
-            // arrays, and entries are not draggable. Only the items inside them start a drag.
-            if (node.Tag == null || node.Tag is string || node.Tag is ADIF_CommandGroup || node.Tag is ADIF_AttributeArray || node.Tag is ADIF_RelationArray || node.Tag is ADIF_IndexArray || node.Tag is ADIF_Entry) return;
+            // Nodes with no tag or a text tag, command groups, and the attribute, relation and
+            // index arrays are not draggable. Only the items inside them start a drag.
+            if (node.Tag == null || node.Tag is string || node.Tag is ADIF_CommandGroup || node.Tag is ADIF_AttributeArray || node.Tag is ADIF_RelationArray || node.Tag is ADIF_IndexArray) return;
             DoDragDrop(e.Item, DragDropEffects.Move | DragDropEffects.Copy);
         }
 
