@@ -62,7 +62,7 @@ public class AEMF_DesignTree: AlfaDesignExplorer
 	/// <summary>Handle gain of focus</summary>
 	protected override void OnGotFocus(System.EventArgs e)
 	{
-		base.OnEnter(e);
+		base.OnGotFocus(e);
 		TreeNode tn = this.SelectedNode;
 		dtm.SetPropertyGridObject(tn);
 		this.Focus();       // Set focus immediately
