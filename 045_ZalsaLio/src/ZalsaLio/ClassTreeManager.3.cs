@@ -47,9 +47,9 @@ public partial class ClassTreeManager : DesignTreeManager {
 				EndUpdate();
 				SelectedNode.EnsureVisible();
 
-				// Open view designers bound to the deleted class are closed. RemoveDocument during
-				// a forward loop may skip the document that follows a removed one.
-				for (int i = 0; i < designManager.Documents.Count; i++) {
+				// Open view designers bound to the deleted class are closed. The loop runs backwards
+				// so RemoveDocument does not shift documents that are still to be checked.
+				for (int i = designManager.Documents.Count - 1; i >= 0; i--) {
 					Control con = designManager.Documents[i];
 					if (con is AlfaViewDesigner && con.Tag is AlfaViewDef && ((AlfaViewDef)con.Tag).ClassName.Equals(pClass.Name)) {
 						designManager.RemoveDocument(con);
@@ -459,9 +459,8 @@ public partial class ClassTreeManager : DesignTreeManager {
 					}
 			}
 		}
-		// Each paste step overwrites this flag instead of combining with it. If a later step is
-		// declined or does not apply, an earlier successful paste still ends with the "nothing
-		// found" warning.
+		// Each paste step combines its result with this flag, so one successful step is enough to
+		// avoid the "nothing found" warning.
 		bool bSomeThingDone = false;
 
 		// Classes are pasted only onto a class node. They are wrapped in a temporary model source
@@ -470,43 +469,43 @@ public partial class ClassTreeManager : DesignTreeManager {
 			AlfaModelSource tmpMS = new AlfaModelSource(true);
 			tmpMS.Classes.AddRange(classes);
 			if (aNode.Tag is AlfaClass) {
-				bSomeThingDone = PasteInClass(aNode, tmpMS);
+				bSomeThingDone |= PasteInClass(aNode, tmpMS);
 			}
 		}
 		if (props.Count > 0) {
 			if (aNode.Tag is AlfaClass) {
-				bSomeThingDone = PastePropertiesInClass(aNode, props);
+				bSomeThingDone |= PastePropertiesInClass(aNode, props);
 			} else if (PROPERTIES.Equals(aNode.Tag)) {
-				bSomeThingDone = PastePropertiesInClass(aNode.Parent, props);
+				bSomeThingDone |= PastePropertiesInClass(aNode.Parent, props);
 			} else if (aNode.Tag is AlfaProperty) {
 				// A property node sits two levels under its class node, with the property group
 				// node in between.
-				bSomeThingDone = PastePropertiesInClass(aNode.Parent.Parent, props);
+				bSomeThingDone |= PastePropertiesInClass(aNode.Parent.Parent, props);
 			}
 		}
 		if (keys.Count > 0) {
 			if (aNode.Tag is AlfaClass) {
-				bSomeThingDone = PasteClassKeysInClass(aNode, keys);
+				bSomeThingDone |= PasteClassKeysInClass(aNode, keys);
 			} else if (KEYGROUP.Equals(aNode.Tag)) {
-				bSomeThingDone = PasteClassKeysInClass(aNode.Parent, keys);
+				bSomeThingDone |= PasteClassKeysInClass(aNode.Parent, keys);
 			} else if (aNode.Tag is AlfaClassKey) {
-				bSomeThingDone = PasteClassKeysInClass(aNode.Parent.Parent, keys);
+				bSomeThingDone |= PasteClassKeysInClass(aNode.Parent.Parent, keys);
 			}
 		}
 		if (auKeys.Count > 0) {
 			if (aNode.Tag is AlfaClass) {
-				bSomeThingDone = PasteAuditKeysInClass(aNode, auKeys);
+				bSomeThingDone |= PasteAuditKeysInClass(aNode, auKeys);
 			} else if (KEYGROUP.Equals(aNode.Tag)) {
-				bSomeThingDone = PasteAuditKeysInClass(aNode.Parent, auKeys);
+				bSomeThingDone |= PasteAuditKeysInClass(aNode.Parent, auKeys);
 			} else if (aNode.Tag is AlfaClassKey) {
-				bSomeThingDone = PasteAuditKeysInClass(aNode.Parent.Parent, auKeys);
+				bSomeThingDone |= PasteAuditKeysInClass(aNode.Parent.Parent, auKeys);
 			}
 		}
 		if (enums.Count > 0) {
-			bSomeThingDone = PasteInEnums(aNode, enums);
+			bSomeThingDone |= PasteInEnums(aNode, enums);
 		}
 		if (propGroups.Count > 0) {
-			bSomeThingDone = PasteInPropertyGroups(aNode, propGroups);
+			bSomeThingDone |= PasteInPropertyGroups(aNode, propGroups);
 		}
 
 		if (!bSomeThingDone) {
