@@ -112,6 +112,8 @@ namespace AlfaDesign
                 // from this pass.
                 errors.Clear();
                 BeginUpdate();
+                try
+                {
 
                 // The whole tree is rebuilt each time; setting each section root to null below
                 // makes its builder create a new folder node rather than clear a node that no
@@ -149,10 +151,12 @@ namespace AlfaDesign
                 #endregion
 
                 root.Expand();
-
-                // If an exception is thrown before this line, EndUpdate is not called for this
-                // pass.
+                }
+                finally
+                {
+                // EndUpdate is called for this pass even when a section builder throws.
                 EndUpdate();
+                }
                 // With no object to select, the root is selected; otherwise whichever builder met
                 // the object has already set SelectedNode.
                 if (aSelObj == null)
