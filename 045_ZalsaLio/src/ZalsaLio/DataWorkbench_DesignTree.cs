@@ -44,7 +44,7 @@ namespace AlfaDesign
         }
         protected override void OnGotFocus(EventArgs e)
         {
-            base.OnEnter(e);
+            base.OnGotFocus(e);
 
             TreeNode aNode = SelectedNode;
             dtm.SetPropertyGridObject(aNode);
