@@ -101,6 +101,7 @@ namespace AlfaDesign.ExternalSource
                 filter = _connector.ReplaceSpecialCharacters(filter);
                 SearchRequest request = new SearchRequest(root, filter, System.DirectoryServices.Protocols.SearchScope.Subtree, attrNames);
                 SearchResponse? response = conn.LdapConn.SendRequest(request) as SearchResponse;
+                parentNode.Nodes.Clear();
                 foreach (SearchResultEntry entry in response.Entries)
                 {
                     // A subtree search includes the base object itself, so it would otherwise show
