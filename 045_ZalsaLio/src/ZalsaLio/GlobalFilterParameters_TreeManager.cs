@@ -77,7 +77,7 @@ namespace AlfaDesign
         _aMS.GlobalFilterManager_design.GlobalFilterParametersDef.Sort();
         _aMS.GlobalFilterManager_design.GlobalFilterParametersDef.ForEach(item =>
         {
-          this.CreateGlobalFilterParamsTreeNodes(_GlobalFilterParamsRoot, item);
+          this.CreateGlobalFilterParamNode(_GlobalFilterParamsRoot, item);
         });
       }
       catch (Exception ex)
@@ -91,9 +91,9 @@ namespace AlfaDesign
     public override void SetPropertyGridObject(TreeNode aNode)
     {
       AlfaObjDescriptor descriptor = null;
-      // This touches propGrid before the null check below, so a null grid throws here rather than
-      // returning.
-      propGrid.SelectedObject = null;
+      // The grid, when attached, is cleared before the check below, so it is empty even when no
+      // node is given.
+      if (propGrid != null) propGrid.SelectedObject = null;
       if ((propGrid == null) || (aNode == null))
         return;
 
@@ -303,7 +303,7 @@ namespace AlfaDesign
     private void CreateGlobalFilterParamNode(TreeNode tnParent, GlobalFilterParameter itmGlobalFilterParam)
     {
       // In design light mode, server-only parameters are kept in the model but get no tree node.
-      if (this.IsDesignLightMode && itmGlobalFilterParam.Visibility == QuanoLix.Visibility.Visible)
+      if (this.IsDesignLightMode && itmGlobalFilterParam.Visibility != QuanoLix.Visibility.Visible)
       {
         return;
       }
