@@ -66,10 +66,11 @@ namespace AlfaDesign
                 sf.RestoreDirectory = true;
                 if (sf.ShowDialog() != DialogResult.OK)
                 {
+                    sf.Dispose();
                     return;
                 }
 
-                // FileName is read after Dispose. The early return on cancel skips Dispose for
+                // FileName is read after Dispose. The early return on cancel also disposes
                 // that dialog.
                 sf.Dispose();
                 // WriteAllText replaces an existing file, and the overwrite prompt has already
