@@ -312,6 +312,8 @@ namespace AlfaDesign
                 btnOk.Visible = false;
                 btnCancel.Visible = false;
                 btnAbort.Visible = true;
+                bSuccess = true;
+                bAborted = false;
                 InitializeBackgoundWorker();
             }
             catch (Exception e)
