@@ -44,9 +44,9 @@ namespace AlfaDesign
         protected override TreeNode FindNode(TreeNode aStartNode, Regex regex, bool bCheckSelf)
         {
             TreeNode foundNode = base.FindNode(aStartNode, regex, bCheckSelf);
-            if (foundNode == null)
-            { return null; }
-            // A match of the wrong kind returns null rather than going on to a further match.
+            while (foundNode != null)
+            {
+            // A match of the wrong kind is skipped and the search goes on to a further match.
             switch ((cmbObject.SelectedItem as NamedTObject<Order>).Object)
             {
                 case Order.Any:
@@ -63,6 +63,8 @@ namespace AlfaDesign
                     if (foundNode.Tag is AlfaEnum)
                     { return foundNode; }
                     break;
+            }
+            foundNode = base.FindNode(foundNode, regex, false);
             }
             return null;
         }
