@@ -88,6 +88,7 @@ namespace AlfaDesign
                 bIncludeFilterSummaryNew = true;
 			}
             includeFilterSummary.Checked = bIncludeFilterSummaryNew;
+            bIncludeFilterSummary = bIncludeFilterSummaryNew;
 
 			// The grid is created after InitializeComponent, because gridPanel exists only from
 			// then on.
