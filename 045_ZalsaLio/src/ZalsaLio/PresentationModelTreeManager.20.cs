@@ -95,8 +95,8 @@ namespace AlfaDesign
 
       lItem.TechInfo.ChangeTechInfoAsCreated(false);
       // A group node carries the string tag "ConditionGroup", and its text becomes the group of
-      // the new condition. A non-string tag makes this cast throw.
-      if ((string)lNode.Tag == "ConditionGroup")
+      // the new condition. A non-string tag leaves the group unset.
+      if ((lNode.Tag as string) == "ConditionGroup")
       {
         lItem.Group = lNode.Text;
       }
@@ -123,7 +123,7 @@ namespace AlfaDesign
 
       lItem.TechInfo.ChangeTechInfoAsCreated(false);
       // Same rule as for conditions: a node tagged "ActionGroup" gives its text as the group.
-      if ((string)lNode.Tag == "ActionGroup")
+      if ((lNode.Tag as string) == "ActionGroup")
       {
         lItem.Group = lNode.Text;
       }
