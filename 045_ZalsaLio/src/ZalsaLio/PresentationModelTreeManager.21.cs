@@ -794,9 +794,12 @@ namespace AlfaDesign
             AlfaIconGroupDef iconGroup = (AlfaIconGroupDef)selectedNode.Tag;
 
             AlfaIconDef iconDef = new AlfaIconDef();
-            // The name comes from the current count plus one. For example, with 3 icons the new
-            // one is "Item4". This can repeat a name if an earlier icon was renamed or removed.
-            iconDef.Name = "Item" + (iconGroup.Icons.Count + 1).ToString();
+            // The name starts from the current count plus one. For example, with 3 icons the new
+            // one is "Item4". If that name is already taken, the number is raised until it is free.
+            int itemNo = iconGroup.Icons.Count + 1;
+            for (int i = 0; i < iconGroup.Icons.Count; i++)
+                if (string.Equals(iconGroup.Icons[i].Name, "Item" + itemNo.ToString(), StringComparison.OrdinalIgnoreCase)) { itemNo++; i = -1; }
+            iconDef.Name = "Item" + itemNo.ToString();
             iconGroup.Icons.Add(iconDef);
             if (IsDesignLightMode)
             {
