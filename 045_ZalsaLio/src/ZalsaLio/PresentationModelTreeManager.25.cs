@@ -41,7 +41,8 @@ namespace AlfaDesign
                 FileInfo file = new FileInfo(saveFileDialog.FileName);
                 // FileInfo.Create truncates an existing file of the same name, so exporting again
                 // to the same path replaces the earlier export.
-                StreamWriter sw = new StreamWriter(file.Create(), Encoding.Unicode);
+                using (StreamWriter sw = new StreamWriter(file.Create(), Encoding.Unicode))
+                {
                 sw.WriteLine("<html>");
                 sw.WriteLine("<head>");
                 sw.WriteLine("<title>briritor Graphic Views</title>");
@@ -66,6 +67,7 @@ namespace AlfaDesign
                 // is released.
                 sw.Flush();
                 sw.Close();
+                }
             }
             catch (Exception e)
             {
@@ -94,7 +96,8 @@ namespace AlfaDesign
             try
             {                
                 FileInfo file = new FileInfo(saveFileDialog.FileName);
-                StreamWriter sw = new StreamWriter(file.Create(), Encoding.Unicode);
+                using (StreamWriter sw = new StreamWriter(file.Create(), Encoding.Unicode))
+                {
                 sw.WriteLine("<html>");
                 sw.WriteLine("<head>");
                 sw.WriteLine("<title>briritor Presentation Objects</title>");
@@ -113,6 +116,7 @@ namespace AlfaDesign
                 sw.WriteLine("</html>");
                 sw.Flush();
                 sw.Close();
+                }
             }
             catch (Exception e)
             {
@@ -140,7 +144,8 @@ namespace AlfaDesign
             try
             {
                 FileInfo file = new FileInfo(saveFileDialog.FileName);
-                StreamWriter sw = new StreamWriter(file.Create(), Encoding.Unicode);
+                using (StreamWriter sw = new StreamWriter(file.Create(), Encoding.Unicode))
+                {
                 sw.WriteLine("<html>");
                 sw.WriteLine("<head>");
                 sw.WriteLine("<title>briritor Monitors</title>");
@@ -159,6 +164,7 @@ namespace AlfaDesign
                 sw.WriteLine("</html>");
                 sw.Flush();
                 sw.Close();
+                }
             }
             catch (Exception e)
             {
@@ -246,7 +252,8 @@ namespace AlfaDesign
             try
             {
                 FileInfo file = new FileInfo(saveFileDialog.FileName);
-                StreamWriter sw = new StreamWriter(file.Create(), Encoding.Unicode);
+                using (StreamWriter sw = new StreamWriter(file.Create(), Encoding.Unicode))
+                {
                 sw.WriteLine("<html>");
                 sw.WriteLine("<head>");
                 sw.WriteLine("<title>briritor Explorers</title>");
@@ -265,6 +272,7 @@ namespace AlfaDesign
                 sw.WriteLine("</html>");
                 sw.Flush();
                 sw.Close();
+                }
             }
             catch (Exception e)
             {
