@@ -303,9 +303,8 @@ namespace AlfaDesign
                     }
                     else
                     {
-                        // The graphic view def is fetched, but its result is not stored, so vDef
-                        // stays null on this path.
-                        MS.ViewManager.GetGraphicViewDef(stepDef.View);
+                        // When no edit view def exists, the graphic view def is used instead.
+                        vDef = MS.ViewManager.GetGraphicViewDef(stepDef.View);
                     }
                 }
                 iod = new AlfaWizardCheckDescriptor(propGrid, check, wDef, vDef);
