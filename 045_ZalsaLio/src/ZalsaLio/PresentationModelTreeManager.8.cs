@@ -615,7 +615,7 @@ namespace AlfaDesign
             // Edit Views
             if (aNode == editViewRoot || (aNode.Tag is string && aNode.Tag.ToString() == "GROUP"))
                 return true;
-            if (aNode.Tag is string && aNode.Tag.Equals("CustomEditors"))
+            if (aNode.Tag is string && (aNode.Tag.Equals("CustomEditors") || aNode.Tag.Equals("CE_GROUP")))
                 return true;
             if (aNode == classSettingsRoot)
                 return true;
