@@ -118,7 +118,7 @@ namespace AlfaDesign {
     }
 
     protected override void OnLeave(EventArgs e) {
-      base.OnLostFocus(e);
+      base.OnLeave(e);
       RemoveMenu();
       return;
     }
