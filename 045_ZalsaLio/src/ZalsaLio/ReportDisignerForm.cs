@@ -53,6 +53,8 @@ namespace AlfaDesign
             // Selecting index 0 fires FilterTypeChanged. That sets designer.Filter to SimpleFilter
             // and fills the page layout and result combos for the first time.
             this.cmbFilterType.SelectedIndex = 0;
+            foreach (var groupName in designer.ControlGroupsNames)
+                this.listControlGroups.Items.Add(groupName);
             this.EnableControls();
         }
         /// <summary>
