@@ -61,7 +61,7 @@ public class ResourceBundles_TreeManager : DesignTreeManager, ISubTree
         _SelectedNode = aNode;
 
         // Root Node
-        if (aNode.Tag.Equals(ResourceBundles.Datum))
+        if (aNode.Tag != null && aNode.Tag.Equals(ResourceBundles.Datum))
         {
             cMenu.Add(Tr.Translate("Create New Bundle"), CmNewBundleGroup);
             cMenu.AddSeparator();
@@ -169,8 +169,11 @@ public class ResourceBundles_TreeManager : DesignTreeManager, ISubTree
     public override void SetPropertyGridObject(TreeNode aNode)
     {
         AlfaObjDescriptor descriptor                                      = null;
-        // This runs before the null check on propGrid.
-        propGrid.SelectedObject                                           = null;
+        // This runs before the null check on aNode.
+        if (propGrid != null)
+        {
+            propGrid.SelectedObject                                       = null;
+        }
 
         if (propGrid == null || aNode == null )
         {
@@ -232,9 +235,10 @@ public class ResourceBundles_TreeManager : DesignTreeManager, ISubTree
 
         // The node text is only synced when the edited property is Name, compared
         // case-insensitively. It is skipped when the text already matches.
-        if (rbSet != null && string.Equals(e.Property.Name, "Name", System.StringComparison.OrdinalIgnoreCase) && !string.Equals(SelectedNode.Text, rbSet.Name))
+        string newNodeText = tag is OASResourceBundle aRBItem ? aRBItem.Name : rbSet?.Name;
+        if (rbSet != null && string.Equals(e.Property.Name, "Name", System.StringComparison.OrdinalIgnoreCase) && !string.Equals(SelectedNode.Text, newNodeText))
         {
-            SelectedNode.Text = rbSet.Name;
+            SelectedNode.Text = newNodeText;
         }
 
         // Every edit is written to the database straight away, with change info updated first.
@@ -489,11 +493,16 @@ public class ResourceBundles_TreeManager : DesignTreeManager, ISubTree
         _aMS.ResourceBundleManager.ResourceBundleSets.Sort();
 
         // For grouped bundles
+        // One dictionary, ignoring case, serves all groups. Each group gets one node, created the
+        // first time a bundle of that group is met; a group name that differs only in case from
+        // one already filled is skipped, as its bundles are already under that node.
+        Dictionary<string, TreeNode> dtGroupNodes = new Dictionary<string, TreeNode>(StringComparer.OrdinalIgnoreCase);
         ms.ResourceBundleManager.ResourceBundleSets.GetAllGroups().ForEach(strGrp =>
         {
-            // A fresh dictionary is made for each group. Each group gets one node, created the
-            // first time a bundle of that group is met.
-            Dictionary<string, TreeNode> dtGroupNodes = new Dictionary<string, TreeNode>();
+            if (dtGroupNodes.ContainsKey(strGrp))
+            {
+                return;
+            }
 
             _aMS.ResourceBundleManager.ResourceBundleSets.ForEach(itmResBundle =>
             {
