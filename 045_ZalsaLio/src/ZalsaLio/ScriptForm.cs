@@ -301,11 +301,21 @@ namespace AlfaDesign
                 dlg.Dispose();
                 return;
             }
-            FileInfo fi = new FileInfo(dlg.FileName);
-            StreamReader sr = new StreamReader(fi.OpenRead());
-            // The file's whole contents replace the editor text.
-            edtCode.Text = sr.ReadToEnd();
-            sr.Close();
+            dlg.Dispose();
+            try
+            {
+                FileInfo fi = new FileInfo(dlg.FileName);
+                using (StreamReader sr = new StreamReader(fi.OpenRead()))
+                {
+                    // The file's whole contents replace the editor text.
+                    edtCode.Text = sr.ReadToEnd();
+                    sr.Close();
+                }
+            }
+            catch (Exception ex)
+            {
+                AlfaGui.ShowError(ex.Message);
+            }
         }
 
         private void SaveFile()
@@ -322,10 +332,12 @@ namespace AlfaDesign
             {
                 FileInfo fi = new FileInfo(dlg.FileName);
                 // Create truncates a file that already exists.
-                StreamWriter sw = new StreamWriter(fi.Create());
-                sw.Write(edtCode.Text);
-                sw.Flush();
-                sw.Close();
+                using (StreamWriter sw = new StreamWriter(fi.Create()))
+                {
+                    sw.Write(edtCode.Text);
+                    sw.Flush();
+                    sw.Close();
+                }
             }
             catch (Exception ex)
             {
