@@ -78,7 +78,7 @@ namespace AlfaDesign
           private void TranslateControls()
           {
                Text = Tr.Translate("Select Report");
-               label1.Text = Tr.Translate("Select Reports");
+               label1.Text = Tr.Translate("Report Name");
                btnOk.Text = Tr.Translate("OK");
                btnCancel.Text = Tr.Translate("Cancel");
           }
