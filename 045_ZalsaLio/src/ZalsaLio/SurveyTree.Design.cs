@@ -181,7 +181,7 @@ namespace AlfaDesign
         /// </summary>
         protected override void OnGotFocus(System.EventArgs e)
         {
-            base.OnEnter(e);
+            base.OnGotFocus(e);
             TreeNode n = this.SelectedNode;
             dtm.SetPropertyGridObject(n);
             this.Focus();
