@@ -66,12 +66,14 @@ namespace AlfaDesign
 		/// </summary>
 		public override void RescanTree(object aSelObj)
 		{
+			bool inUpdate = false;
 			try
 			{
 				errors.Clear();
 				Cursor preCursor = Cursor;
 				Cursor = Cursors.WaitCursor;
 				BeginUpdate();
+				inUpdate = true;
 				Nodes.Clear();
 				
 				rootNode = Nodes.Add(Tr.Translate("Surveys"));												
@@ -89,6 +91,7 @@ namespace AlfaDesign
 					CreateSurveyNode(item, aSelObj);
 				}				
 				
+				inUpdate = false;
 				EndUpdate();
 				Cursor = preCursor;
 
@@ -105,6 +108,8 @@ namespace AlfaDesign
 			{
 				// Resets to the default cursor on every path, including an exception thrown before
 				// preCursor was restored.
+				if (inUpdate)
+					EndUpdate();
 				this.Cursor = Cursors.Default;
 			}
 		}
@@ -1552,6 +1557,8 @@ namespace AlfaDesign
 				{
 					copyClass = CreateClassCopy(item);
 				}
+				if (copyClass == null)
+					return null;
 				if (item == srcSurvey.BaseClass)
 					survey.BaseClass = copyClass;
 				// Renames every reference to the old class name inside the copied meta model, so
