@@ -33,7 +33,7 @@ namespace AlfaDesign
             // A non-blank stereotype marks a specialized kind, so the exclude flag is locked for
             // it.
             if(!string.IsNullOrWhiteSpace(aStereotype))
-                SetMemberEnabled("IsExcluded", false);
+                SetMemberEnabled("IsExcluded_1015", false);
         }
 
         public override bool HasMemberCollection(AlfaMemberDescriptor md)
