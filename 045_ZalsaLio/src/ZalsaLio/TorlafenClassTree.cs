@@ -55,6 +55,8 @@ namespace AlfaDesign
         /// </summary>
         protected override void Dispose(bool disposing)
         {
+            if (disposing && components != null)
+                components.Dispose();
             base.Dispose(disposing);
         }
         #endregion
@@ -67,7 +69,7 @@ namespace AlfaDesign
         #region Event handlers
         protected override void OnGotFocus(EventArgs e)
         {
-            base.OnEnter(e);
+            base.OnGotFocus(e);
             TreeNode aNode = SelectedNode;
             // Focus re-entry shows the selected node in the property grid again.
             dtm.SetPropertyGridObject(aNode);
@@ -132,6 +134,7 @@ namespace AlfaDesign
             MMFindTreeNodeDlg aFindTreeNodeDlg = new MMFindTreeNodeDlg();
             aFindTreeNodeDlg.Tree = this;
             aFindTreeNodeDlg.ShowDialog();
+            aFindTreeNodeDlg.Dispose();
         }
 
         protected override void CmFindNextNode()
