@@ -265,13 +265,14 @@ namespace AlfaDesign
 			if (this.DialogResult == System.Windows.Forms.DialogResult.OK)
 			{
 				bool lFail = false;
+				int lWidth = 0, lHeight = 0;
 				try
 				{
 					// Both boxes are checked even while disabled under No change. An empty,
 					// fractional or out-of-range entry throws, and "0" parses but fails the check;
 					// either way the dialog stays open with no message.
-					alignOptions.Width = Convert.ToInt32(edtWidth.Text);
-					if (alignOptions.Width <= 0) lFail = true;
+					lWidth = Convert.ToInt32(edtWidth.Text);
+					if (lWidth <= 0) lFail = true;
 				}
 				catch (Exception)
 				{
@@ -284,8 +285,8 @@ namespace AlfaDesign
 				}
 				try
 				{
-					alignOptions.Height = Convert.ToInt32(edtHeight.Text);
-					if (alignOptions.Height <= 0) lFail = true;
+					lHeight = Convert.ToInt32(edtHeight.Text);
+					if (lHeight <= 0) lFail = true;
 				}
 				catch (Exception)
 				{
@@ -296,6 +297,8 @@ namespace AlfaDesign
 					e.Cancel = true;
 					return;
 				}
+				alignOptions.Width = lWidth;
+				alignOptions.Height = lHeight;
 				// Radio buttons in one GroupBox are exclusive, so exactly one of these assignments
 				// applies.
 				if (rbWidthNoChange.Checked) alignOptions.WidthAlign = AlfaSizeAlignment.NoChange;
