@@ -244,7 +244,7 @@ namespace AlfaDesign
 				float angle = 270;
 				for (int i = 0; i < j; i++)
 				{
-					Matrix mtx = e.Graphics.Transform.Clone();
+					Matrix mtx = e.Graphics.Transform;
 					e.Graphics.TranslateTransform(desX, yTab[i]);
 
 					Rectangle r4 = new Rectangle(-sizeDev, -desX, sizeDev, r.Width);
@@ -256,6 +256,7 @@ namespace AlfaDesign
 						font, brush, r4, strFormat);
 
 					e.Graphics.Transform = mtx;
+					mtx.Dispose();
 				}
 
 				font.Dispose();
