@@ -75,6 +75,10 @@ namespace AlfaDesign
 			{
 				// Old controls and items are removed before the rebuild. Otherwise items would no
 				// longer match the DataSet rows by index.
+				for(int i = Controls.Count - 1; i >= 0; i--)
+				{
+					Controls[i].Dispose();
+				}
 				Controls.Clear();
 				items.Clear();
 				slManager.Init();
@@ -580,7 +584,7 @@ namespace AlfaDesign
 			// set and 1 when it is not.
 			if( (intValue * 1000) != (int)(newRangeValue * 1000))	//for example 1.9  ----> 2
 			{
-				if(increaseOnRound)
+				if(increaseOnRound && newRangeValue > 0)
 				{
 					intValue++;
 				}
@@ -757,12 +761,17 @@ namespace AlfaDesign
 					neededDiffRange = remain;
 				}
 				double newRange = slItem.CurrentValue - neededDiffRange;
-				// A bar stops at RangeMinValue. Only the amount it actually gave is taken off
+				// A bar stops at RangeMinValue or RangeMaxValue. Only the amount it actually gave is taken off
 				// remain, and the rest goes to the next bar.
 				if(newRange < slManager.RangeMinValue)
 				{
 					newRange = slManager.RangeMinValue;
 					neededDiffRange = slItem.CurrentValue - slManager.RangeMinValue;
+				}
+				else if(newRange > slManager.RangeMaxValue)
+				{
+					newRange = slManager.RangeMaxValue;
+					neededDiffRange = slItem.CurrentValue - slManager.RangeMaxValue;
 				}
 				slItem.CurrentValue = newRange;
 				slItem.IsChanged = true;			//mark to refresh
