@@ -26,8 +26,8 @@ namespace AlfaDesign
 		public AlfaSystemUserSearchPanel(Form mainForm, int maxCount)
 		{
 			this.mainForm = mainForm;
-			// Captured before any focus event so Dispose can restore it even if the fields never
-			// gained focus.
+			// Captured before any focus event so prevAcceptButton holds the form's button even if
+			// the fields never gained focus.
 			this.prevAcceptButton = mainForm.AcceptButton;
 			this.maxCount = maxCount;
 
@@ -125,7 +125,8 @@ namespace AlfaDesign
 		{
 			// Give the form its default button back, because the form outlives this panel and
 			// btnUpdate is going away with it.
-			mainForm.AcceptButton = prevAcceptButton;
+			if (disposing && mainForm != null && mainForm.AcceptButton == btnUpdate)
+				mainForm.AcceptButton = prevAcceptButton;
 
 			base.Dispose(disposing);
 		}
