@@ -182,13 +182,12 @@ namespace AlfaDesign
                   rowMain.RowInfo = new AlfaDataSetRowInfo();
                   rowMain.RowInfo.BgColor = Color.LightBlue;
                   rowMain.Values[dsAllRecords.GetColIndex("Original")].Set(original);
-                  // Only the vocabulary in which the original is first found fills its occurrences
-                  // column.
-                  int idx = dsAllRecords.GetColIndex(this.originalsVocs[i].Source + "_Occurrences");
-                  if (idx > -1)
-                    rowMain.Values[idx].Set(entry.SourceContextInfo());
                   rowMain.CreateCellInfo(dsAllRecords.GetColIndex("Original"), Color.Black, Color.LightGray);
                 }
+                // Each vocabulary in which the original is found fills its own occurrences column.
+                int idx = dsAllRecords.GetColIndex(this.originalsVocs[i].Source + "_Occurrences");
+                if (idx > -1)
+                  rowMain.Values[idx].Set(entry.SourceContextInfo());
                 AlfaVocEntry standardEntry = null;
                 AlfaVocabulary vocabulary = this.compilation.GetVocabulary(voc.Source);
                 if (vocabulary != null)
@@ -329,6 +328,12 @@ namespace AlfaDesign
         return (changedVocabularies, bHasMetaModelTranslations);
 
       // Update translations only.
+      // Rows merged into dsAllRecords are written first, then the grid rows, so the latest grid
+      // edits win and rows hidden by a filter are still written.
+      AlfaDataSet[] sets = { this.dsAllRecords, this.grid.DataSet };
+      foreach (AlfaDataSet set in sets)
+      {
+      ds = set;
       int colNumOriginal = ds.GetColIndex("Original");
       // Only rows flagged as changed are written back. Each one goes to every source vocabulary
       // that contains its original, and a vocabulary missing from the compilation is created
@@ -371,6 +376,7 @@ namespace AlfaDesign
             }
           }
         }
+      }
       }
 
       return (changedVocabularies, bHasMetaModelTranslations);
@@ -457,13 +463,13 @@ namespace AlfaDesign
         if (this.bNoTranslation != cbxNoTranslation.Checked)
         {
           this.bNoTranslation = this.cbxNoTranslation.Checked;
-          searchLastIndex = 0;
+          searchLastIndex = -1;
         }
 
         if (this.bAutoTranslation != cbxAutoTranslation.Checked)
         {
           this.bAutoTranslation = this.cbxAutoTranslation.Checked;
-          searchLastIndex = 0;
+          searchLastIndex = -1;
         }
 
         //collect changes
@@ -653,17 +659,17 @@ namespace AlfaDesign
         if (this.searchPattern != this.searchTextBox.Text)
         {
           this.searchPattern = this.searchTextBox.Text;
-          this.searchLastIndex = 0;
+          this.searchLastIndex = -1;
         }
         if (this.bMatchCase != this.cbxMatchCase.Checked)
         {
           this.bMatchCase = this.cbxMatchCase.Checked;
-          this.searchLastIndex = 0;
+          this.searchLastIndex = -1;
         }
         if (this.bMatchWord != this.cbxMatchWhole.Checked)
         {
           this.bMatchWord = this.cbxMatchWhole.Checked;
-          this.searchLastIndex = 0;
+          this.searchLastIndex = -1;
         }
         string pattern = QuanoLix.Utils.ConvertToRegExPattern(this.searchPattern, this.bMatchWord);
         Regex regEx = null;
