@@ -72,8 +72,7 @@ namespace AlfaDesign {
 				AlfaDesignTableLayoutPanel tableLayout = (AlfaDesignTableLayoutPanel)control.Parent;
 
 				aPoint = PointToScreen(aPoint);
-				Point cpPoint = controlPanel.PointToClient(aPoint);
-				if (controlPanel.GetChildAtPoint(cpPoint) != tableLayout) {
+				if (!tableLayout.RectangleToScreen(tableLayout.ClientRectangle).Contains(aPoint)) {
 					return;
 				}
 
@@ -2069,6 +2068,7 @@ namespace AlfaDesign {
 				if (!(ctrl is AlfaPage30) && ctrl.Dock == DockStyle.None) {
 					Point pos = new Point(ctrl.Left, ctrl.Top);
 					ctrl.Location = AdjustToGrid(ctrl.Location);
+					AdjustDefGeometry(ctrl);
 					Size toMove = new Size(ctrl.Left - pos.X, ctrl.Top - pos.Y);
 					AdjustCaptionPosition(ctrl, toMove);
 				}
@@ -2327,7 +2327,7 @@ namespace AlfaDesign {
 
 			// Only the current control stays selected before moving on.
 			if (selection.Count > 1) {
-				for (int i = 0; i < selection.Count; i++) {
+				for (int i = selection.Count - 1; i >= 0; i--) {
 					Control ctrl = (Control)selection[i];
 					if (ctrl != curCtrl) {
 						UnselectControl(ctrl);
@@ -2740,6 +2740,7 @@ namespace AlfaDesign {
 					Region aR = new Region(aC.RectangleToClient(absRect));
 					aR.Union(rect);
 					Parent.Invalidate(aR, true);
+					aR.Dispose();
 				}
 			}
 		}
@@ -2983,7 +2984,7 @@ namespace AlfaDesign {
 			RectangleF r = new RectangleF(p, size);
 			// In a table the label is placed at the cell's right edge, using the control's width.
 			if (aControl.Parent is AlfaDesignTableLayoutPanel) {
-				r.X = aControl.Width - r.Width;
+				r.X = p.X + aControl.Width - r.Width;
 			}
 
 			format.Dispose();
@@ -3423,7 +3424,7 @@ namespace AlfaDesign {
 
 		protected bool SizeE(Point aPoint) {
 			Point newPos = AdjustToGrid(aPoint);
-			if (newPos.X == aPoint.X) {
+			if (viewDesigner.GridSize > 1 && newPos.X == aPoint.X) {
 				return false;
 			}
 
@@ -3443,7 +3444,7 @@ namespace AlfaDesign {
 
 		protected bool SizeW(Point aPoint) {
 			Point newPos = AdjustToGrid(aPoint);
-			if (newPos.X == aPoint.X) {
+			if (viewDesigner.GridSize > 1 && newPos.X == aPoint.X) {
 				return false;
 			}
 
@@ -3475,7 +3476,7 @@ namespace AlfaDesign {
 
 		protected bool SizeS(Point aPoint) {
 			Point newPos = AdjustToGrid(aPoint);
-			if (newPos.Y == aPoint.Y) {
+			if (viewDesigner.GridSize > 1 && newPos.Y == aPoint.Y) {
 				return false;
 			}
 
@@ -3495,7 +3496,7 @@ namespace AlfaDesign {
 
 		protected bool SizeN(Point aPoint) {
 			Point newPos = AdjustToGrid(aPoint);
-			if (newPos.Y == aPoint.Y) {
+			if (viewDesigner.GridSize > 1 && newPos.Y == aPoint.Y) {
 				return false;
 			}
 
@@ -3936,6 +3937,7 @@ namespace AlfaDesign {
 				int index = aParent.Controls.GetChildIndex(tableCtrl);
 				tableCtrl.Visible = false;
 				aParent.Controls.Remove(tableCtrl);
+				tableCtrl.Dispose();
 				tableCtrl = (AlfaDesignTableLayoutPanel)controlPanel.CreateControl(aParent, aControlDef);
 				aParent.Controls.SetChildIndex(tableCtrl, index);
 				aParent.ResumeLayout();
@@ -4546,7 +4548,8 @@ namespace AlfaDesign {
 				// A tab in the buffer replaces the whole view.
 				if (tabDef != null) {
 					DeleteAllControls();
-					controlPanel.CreateControl(controlPanel, tabDef);
+					Control tabCtrl = controlPanel.CreateControl(controlPanel, tabDef);
+					AdjustDefParent(tabCtrl, null, controlPanel);
 				}
 				else {
 					AlfaStrArray allNames = new AlfaStrArray();
