@@ -282,9 +282,9 @@ namespace AlfaDesign
 
 		protected override void OnGotFocus(System.EventArgs e)
 		{
-			// Handled as an enter, then the grid is pointed at the current selection, which may be
-			// null when nothing is selected.
-			base.OnEnter( e );
+			// Base got-focus handling runs first, then the grid is pointed at the current selection,
+			// which may be null when nothing is selected.
+			base.OnGotFocus( e );
 
 			TreeNode lSelectedNode = SelectedNode;
 			dtm.SetPropertyGridObject( lSelectedNode );
