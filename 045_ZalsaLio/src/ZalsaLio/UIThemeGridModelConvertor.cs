@@ -109,6 +109,7 @@ namespace AlfaDesign
                         uiStyleGrid.Reference = uiStyle.Reference;
                         uiStyleGrid.Name = uiStyle.Name;
                         uiStyleGrid.Caption = uiStyle.Caption;
+                        uiStyleGrid.StyleGroup = uiStyle.StyleGroup;
                         // Theme rows list attributes sorted by Order, while
                         // GetUIStyleGroupGridList keeps the stored order. Anything that pairs
                         // these rows by position must use the sorted order.
@@ -128,6 +129,7 @@ namespace AlfaDesign
                             attrGrid.StyleAttribute = attribute.Reference;
                             attrGrid.Reference = attribute.StyleAttributeValue.Reference;
                             attrGrid.Theme = uiTheme.Reference;                            
+                            attrGrid.Style = attribute.Style;
                             uiStyleGrid.UIStyleAttributeValues.Add(attrGrid);
                         }
                         uiStyleGroupGrid.UIThemeStyleGrids.Add(uiStyleGrid);
