@@ -243,8 +243,12 @@ namespace AlfaDesign
             AlfaObjDescriptor descr = null;
             // The grid is cleared first, so a node whose Tag matches none of the types below
             // leaves it empty.
+            if (propGrid == null)
+            {
+                return;
+            }
             propGrid.SelectedObject = null;
-            if (propGrid == null || aNode == null)
+            if (aNode == null)
             {
                 return;
             }
