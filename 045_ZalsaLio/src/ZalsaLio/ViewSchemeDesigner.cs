@@ -329,6 +329,7 @@ namespace AlfaDesign
             else
                 cCstm.ClassSettings = ""; ;
 
+			viewScheme.Changed = true;
 			designManager.ModelSource.ViewManager.ChangeObject(viewScheme);
 		    designManager.ModelSource.ExpandManager.Changed = true;
 
@@ -751,6 +752,7 @@ namespace AlfaDesign
                     }
                 }
 
+				viewScheme.Changed = true;
 				designManager.ModelSource.ViewManager.ChangeObject(viewScheme);
 		        designManager.ModelSource.ExpandManager.Changed = true;
 
