@@ -666,7 +666,7 @@ namespace AlfaDesign
 			// 
 			// VocabularyImportDlg
 			// 
-			this.AcceptButton = this.closeBtn;
+			this.AcceptButton = this.OkBtn;
 			this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 13F);
 			this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
 			this.ClientSize = new System.Drawing.Size(673, 323);
