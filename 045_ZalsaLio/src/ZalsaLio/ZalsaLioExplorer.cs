@@ -594,6 +594,7 @@ namespace AlfaDesign
 			FindTreeNodeDlg dlg = new FindTreeNodeDlg();
 			dlg.Tree = this;
 			dlg.ShowDialog();
+			dlg.Dispose();
 		}
 
 		virtual protected void CmFindNextNode()
@@ -754,9 +755,9 @@ namespace AlfaDesign
 				AlfaGui.ShowError(this, ex);
 			}
 
-			// Reached only after an exception was shown, so a failed usage check still lets the
-			// deletion go ahead.
-			return true;
+			// Reached only after an exception was shown, so a failed usage check cancels the
+			// deletion.
+			return false;
 		}
 
 		virtual public void OnKeyDown(object sender, KeyEventArgs e)
