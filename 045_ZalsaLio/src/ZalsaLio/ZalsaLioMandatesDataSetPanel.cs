@@ -62,6 +62,7 @@ namespace AlfaDesign {
 
 			DialogResult result;
 			result = dlg.ShowDialog(this);
+			dlg.Dispose();
 
 			if (result != DialogResult.OK)
 			{
