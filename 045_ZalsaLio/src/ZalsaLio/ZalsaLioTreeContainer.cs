@@ -119,6 +119,8 @@ namespace AlfaDesign
                 int wd = itemWidths[i];
 
                 Control item = (Control)Items[i];
+                if (!(item is AlfaDesignExplorer))
+                    continue;
                 bool selected = IsPageSelected(item);
 
                 if (i == 0 || selected)
@@ -221,7 +223,10 @@ namespace AlfaDesign
                     // Tabs starting past the strip are not drawn; they can still be reached
                     // through the drop-down.
                     if (dx >= tabPanel.Width)
+                    {
+                        gp.Dispose();
                         break;
+                    }
 
                     if (selected)
                         e.Graphics.FillPath(brush2, gp);
@@ -386,6 +391,8 @@ namespace AlfaDesign
             {
                 int wd = itemWidths[i];
                 Control item = (Control)Items[i];
+                if (!(item is AlfaDesignExplorer))
+                    continue;
 
                 bool selected = IsPageSelected(item);
                 if (i == 0 || selected)
