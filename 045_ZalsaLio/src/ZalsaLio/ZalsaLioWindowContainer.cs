@@ -242,7 +242,10 @@ namespace AlfaDesign
 				}
 				// Tabs starting past the right edge are not drawn.
 				if(Position >= tabPanel.Width)
+				{
+					path.Dispose();
 					break;
+				}
 				if(isSelected)
 					e.Graphics.FillPath(brushInterior,path);
 				e.Graphics.DrawPath(penShadow,path);
