@@ -48,7 +48,7 @@ namespace ZendeLin
 		/// aScheme is not used.
 		/// </summary>
 		public ADIF_XMLExportSetDescriptor(IAlfaPropertyGrid aGrid, ADIF_XmlExportSet anObject, ADIF_Scheme aScheme)
-			: base(aGrid, anObject, "ADIF XML Import Set Description", "ZendeLin.ADIF_XMLExportSetTemplate,ZendeLin", false, anObject)
+			: base(aGrid, anObject, "ADIF XML Export Set Description", "ZendeLin.ADIF_XMLExportSetTemplate,ZendeLin", false, anObject)
 		{
 		}
 
