@@ -931,7 +931,7 @@ namespace ZendeLin
         {
           AlfaExplNode parNode = node.Parent as AlfaExplNode;
           AlfaBFunction fun = parNode.Tag as AlfaBFunction;
-          fun.Items.Clear();
+          fun.Items.Remove(node.Text);
           SetChanges(fun);
           CreateBFItemsNodes(parNode);
           SelectNode(parNode);
@@ -1206,9 +1206,11 @@ namespace ZendeLin
         return;
       }
       AlfaUserProfile prof = (AlfaUserProfile)profileNode.Tag;
-      // The separator and bookmarks items are always added to the profile's top-level list, even
-      // when a menu item is selected. Only the tree node is placed under the selection.
-      ProfileMenuItem item = prof.AddMenuItem(ProfileMenuItem.Types.Separator, "-");
+      // The separator is added to the profile's top-level list when the profile is selected, and
+      // under the selected menu item otherwise, matching where the tree node is placed.
+      ProfileMenuItem item = SelectedNode.Tag is AlfaUserProfile
+        ? prof.AddMenuItem(ProfileMenuItem.Types.Separator, "-")
+        : ((ProfileMenuItem)SelectedNode.Tag).CreateSubItem("-", ProfileMenuItem.Types.Separator);
       if (SelectedNode.Tag is AlfaUserProfile)
       {
         AlfaExplNode node = this.SelectedNode.CreateNode(item.Caption) as AlfaExplNode;
