@@ -57,8 +57,8 @@ namespace ZendeLin
             }
         }
         /// <summary>
-        /// Same flow as the JSON command, but the sources come from a directory listing. Unlike
-        /// that command, set.Scheme is not reassigned here after the move out of fileScheme.
+        /// Same flow as the JSON command, but the sources come from a directory listing. As in
+        /// that command, set.Scheme is reassigned here after the move out of fileScheme.
         /// </summary>
         public void CmCreateFileImportSetFromDirectory(PrideRen.PresentationEvent ev, List<AlfaFileStream> streams)
         {
@@ -82,6 +82,7 @@ namespace ZendeLin
                     set.Visibility = QuanoLix.Visibility.Visible;
                     set.PropagateAccessibility();
                 }
+                set.Scheme = impScheme;
                 impScheme.Items.Add(set);
                 this.Save(impScheme);
                 this.BuildImportSchemeNode(this.SelectedNode, impScheme);
@@ -605,11 +606,12 @@ namespace ZendeLin
             }
         }
         /// <summary>
-        /// This command never calls state.Clear, so an error left by an earlier command survives a
-        /// successful run here.
+        /// This command calls state.Clear first, so an error left by an earlier command does not
+        /// survive a successful run here.
         /// </summary>
         protected void CmCreateSqlSubCommand(PrideRen.PresentationEvent ev)
         {
+            state.Clear();
             try
             {
                 if (this.SelectedNode == null) return;
