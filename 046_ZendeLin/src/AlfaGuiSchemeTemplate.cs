@@ -164,9 +164,9 @@ namespace ZendeLin
 		[AlfaDMember("Custom Logo Location", "CustomLogoLocation", Group = "Logos", EditInExpand = ExpandEditModes.ReadOnly)]
 		public CustomLogoLocation customLogoLocation; //Custom Logo Location
 		[AlfaDMember("Custom Logo Linked To Home", "CustomLogoLinkedToHome", Group = "Logos", EditInExpand = ExpandEditModes.ReadOnly)]
-		public CustomLogoLocation customLogoLinkedToHome;
+		public bool customLogoLinkedToHome;
 		[AlfaDMember("Product Logo Linked To Home", "ProductLogoLinkedToHome", Group = "Logos", EditInExpand = ExpandEditModes.ReadOnly)]
-		public CustomLogoLocation productLogoLinkedToHome;
+		public bool productLogoLinkedToHome;
 
 		/// <summary>
 		/// The expiration and login images follow the same PNG-only, must-exist file rules as the
@@ -498,7 +498,7 @@ namespace ZendeLin
 		/// </summary>
 		[AlfaDMember("Maximal Width of Gantt Dataset", "MaxGanttDatasetWidth", Group = GroupNames.PresantationGantt, EditInExpand = ExpandEditModes.ReadOnly,
 		  Description = "Maximal width in pixel of the dataset in the Gantt diagram. Value of -1 specifies the width will equal the width of the entire dataset. Recommended value is 300.")]
-		public bool MaxGanttDatasetWidth;
+		public int MaxGanttDatasetWidth;
 
 		/// <summary>
 		/// The month, quarter and year markers share one style template, so the three ints are
