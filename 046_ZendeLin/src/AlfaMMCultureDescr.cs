@@ -93,10 +93,15 @@ namespace ZendeLin
 				// exist as a metamodel culture, and it gets instance translation switched on.
 				if(bVal && cc.BaseCulture != cc.ConfigCulture)
 				{
+					var oldConfigCulture = cc.ConfigCulture;
 					cc.ConfigCulture = 1033;
 					AlfaMMCulture mmc = ms.MultiCultureManager.MMCultures.Find(cc.ConfigCulture);
 					if(mmc == null)
-						throw new Exception(string.Format(Tr.Translate(@"The Default Configuration Culture {0} must be a Meta-Model culture."),cc.ConfigCultureDisplayName));
+					{
+						string msg = string.Format(Tr.Translate(@"The Default Configuration Culture {0} must be a Meta-Model culture."),cc.ConfigCultureDisplayName);
+						cc.ConfigCulture = oldConfigCulture;
+						throw new Exception(msg);
+					}
 					if(!mmc.IsInstTrans)
 						mmc.IsInstTrans = true;
 				}
