@@ -113,7 +113,7 @@ namespace ZendeLin
         public bool bAutoHideContentPageTabs;
 
         [QuanoLix.AlfaDMemberAttribute("Base Object Query", "BaseObjectQuery", DesignEditorType = AlfaPropGridEditorTypes.TextEditor, EditInExpand = QuanoLix.ExpandEditModes.ReadOnly, Description = @"Define a SQL query to return an object from a related class table. Example: SELECT REFSTR FROM PERSON p WHERE p.REFSTR = @CURRENT_USER")]
-        public bool baseObjectQuery;
+        public string baseObjectQuery;
 
         [QuanoLix.AlfaDMemberAttribute("Enable Class Operations", "EnableClassOperations", EditInExpand = QuanoLix.ExpandEditModes.All, Description = "")]
         public bool bEnableClassOperations;
