@@ -127,6 +127,7 @@ namespace ZendeLin
                                         viewManager.Views.RemoveAt(index3);
                                         viewManager.Views.Insert(index3, newViewDef);
                                     }
+                                    aNode.Tag = newViewDef;
                                 }
                                 break;
                         }
@@ -485,6 +486,7 @@ namespace ZendeLin
                         QuanoLix.ProfileGroupDef newGroup = new QuanoLix.ProfileGroupDef();
                         newGroup.ReadXml(xmlReader);
                         viewEntry.Profile.Entries.Add(newGroup);
+                        SetChanges((AlfaObjectViewDef)GetObjectViewNode(aNode).Tag);
                         RescanProfileNode(aNode, newGroup);
                         SelectNode(aNode);
                         aNode.IsExpanded = true;
@@ -501,6 +503,7 @@ namespace ZendeLin
                         QuanoLix.ProfilePropertyDef newProperty = new QuanoLix.ProfilePropertyDef();
                         newProperty.ReadXml(xmlReader);
                         viewEntry.Profile.Entries.Add(newProperty);
+                        SetChanges((AlfaObjectViewDef)GetObjectViewNode(aNode).Tag);
                         RescanProfileNode(aNode, newProperty);
                         SelectNode(aNode);
                         aNode.IsExpanded = true;
@@ -758,6 +761,7 @@ namespace ZendeLin
                             // The old node is detached and the new one takes its index.
                             existingNode.Explorer = null;
                             explorer.Nodes.Insert(index, newExplNodeDef);
+                            newExplNodeDef.Explorer = explorer;
                         }
                         else
                         {
