@@ -53,7 +53,10 @@ namespace ZendeLin
 			// name throws before the name format check.
 			AlfaPresentationDef presViewDef = grid.ModelSource.ViewManager.Presentations.FindByName( aName); 
 			if( presViewDef == null)
+			{
+				MMDesignUtils.CheckName( aName, false, 128);
 				return;
+			}
 			// Ownership is compared through the member's owner descriptor, not through this
 			// descriptor's base object.
 			if( presViewDef != ((AlfaObjPropDescriptor)md).Owner.BaseObject)
