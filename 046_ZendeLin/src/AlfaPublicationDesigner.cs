@@ -501,11 +501,11 @@ namespace ZendeLin
       {
         if (IsNodePublicationGroupFolder(aNode))
         {
-          AlfaExplNode groupNode = GetPublicationGroupNode(base.SelectedNode.Text);
+          AlfaExplNode groupNode = GetPublicationGroupNode(aNode.Text);
           if (groupNode != null)
           {
             for (int i = 0; i < groupNode.Nodes.Count; i++)
-              this.SetPublicationImage(aNode.Nodes[i]);
+              this.SetPublicationImage(groupNode.Nodes[i]);
           }
           return;
         }
@@ -1925,11 +1925,9 @@ namespace ZendeLin
               pubManager.EnsureEntryNames(publ, pubEntry);
               publ.Nodes.Add(pubEntry);
               SetChanges(publ);
-              // The publication node's children are cleared and only the pasted entry's node is
-              // added back, so the other entries and the templates folder stay hidden until the
-              // tree is rebuilt.
-              aNode.ClearNodes();
-              this.CreatePublicationEntryNode(aNode, pubEntry, pubEntry);
+              // The publication node's children are rebuilt from the model, with the pasted entry
+              // selected.
+              this.BuildPublicationNode(aNode, publ, pubEntry);
               PrepareTreeUpdate(aNode, pubEntry);
               pasted = true;
             }
@@ -1956,10 +1954,9 @@ namespace ZendeLin
               pubManager.EnsureEntryNames(pubEntry0.TopParent, pubEntry);
               pubEntry0.Nodes.Add(pubEntry);
               SetChanges(pubEntry0.TopParent);
-              // As in PasteInPublication, the target's children are replaced by the single pasted
-              // entry node.
-              aNode.ClearNodes();
-              this.CreatePublicationEntryNode(aNode, pubEntry, pubEntry);
+              // As in PasteInPublication, the target's children are rebuilt from the model, with
+              // the pasted entry selected.
+              this.BuildPublicationEntryNode(aNode, pubEntry0, pubEntry);
               PrepareTreeUpdate(aNode, pubEntry);
               pasted = true;
             }
@@ -2193,6 +2190,7 @@ namespace ZendeLin
           newTemplateInfo.Name = this.pubManager.GetUniqueTemplateName(publication, newTemplateInfo);
           newTemplateInfo.TechInfo.ChangeTechInfo();
           publication.Templates.Add(newTemplateInfo);
+          SetChanges(publication);
           // false never equals the new template, so the new node is not selected here;
           // PrepareTreeUpdate handles it.
           AlfaExplNode newTemplateNode = CreateTreeNode(node, newTemplateInfo, false);
