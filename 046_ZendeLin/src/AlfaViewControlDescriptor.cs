@@ -1537,6 +1537,10 @@ namespace ZendeLin
                 return new AlfaPropertyArray();
             }                       
             AlfaPropertyArray props = GetCommonProperties(classRefs);
+            if (props == null)
+            {
+                return new AlfaPropertyArray();
+            }
             // The loop runs backwards so that RemoveAt does not shift items that are still to be
             // checked.
             for (int i = props.Count - 1; i >= 0; i--)
