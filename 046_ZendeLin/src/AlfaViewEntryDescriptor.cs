@@ -28,7 +28,7 @@ namespace ZendeLin
 
             if (bReadOnly)
             {
-                SetMemberEditable("", true);
+                SetMemberEditable("", false);
             }
         }
 
@@ -40,7 +40,7 @@ namespace ZendeLin
 
             if (bReadOnly)
             {
-                SetMemberEditable("", true);
+                SetMemberEditable("", false);
             }
         }
 
@@ -57,7 +57,7 @@ namespace ZendeLin
             CheckVisibilityOnCreation(anEntry);
             if (bReadOnly)
             {
-                SetMemberEditable("", true);
+                SetMemberEditable("", false);
             }
         }
 
@@ -305,7 +305,7 @@ namespace ZendeLin
                 // Choices come from the class named by the view definition. Duplicates are
                 // removed, the list is sorted and an empty first entry lets the user clear the
                 // value. If the class is not found, the base list is used.
-                AlfaClass cls = ms.FindClassByName(ovDef.ClassName);
+                AlfaClass cls = ovDef != null ? ms.FindClassByName(ovDef.ClassName) : null;
                 if (cls != null)
                 {
                     AlfaStrArray res1 = cls.GetPropertyGroups();
@@ -320,7 +320,7 @@ namespace ZendeLin
             if (md.Name == "AddedGrpProperties")
             {
                 AlfaViewEntry ent = (AlfaViewEntry)this.BaseObject;
-                AlfaClass cls = ms.FindClassByName(ovDef.ClassName);
+                AlfaClass cls = ovDef != null ? ms.FindClassByName(ovDef.ClassName) : null;
                 if (cls != null)
                 {
                     // The entry's Name is used as the property group whose properties are offered.
