@@ -140,9 +140,9 @@ namespace ZendeLin
 
 				bool colorMapping = item.MappingType == AlfaWidgetItemMappingType.Color;
 				this.SetMemberVisible("Color_DesignTime", colorMapping);
-				// This runs after the earlier Value rule and overrides it. A Value item with a
-				// Diagram mapping but no Color mapping ends up visible again.
-				this.SetMemberVisible("Value", !colorMapping);
+				// This runs after the earlier Value rule and keeps it. A Color mapping also hides
+				// the Value row.
+				this.SetMemberVisible("Value", !colorMapping && !isBinaryMapping && item.Type == AlfaWidgetItemType.Common);
 
 			}
 		}
