@@ -240,6 +240,19 @@ namespace ZendeLin
                             at.SourceObjectsSql, "SourceObjectsSql", "SourceObjectAlfaSql_Design", "SourceObjectNativeSql_Design");
                         break;
 					}
+				case "State":
+					{
+						AlfaWorkflowTemplate at = (AlfaWorkflowTemplate)BaseObject;
+						// The new state is used because the object still holds the old value
+						// until base.ChangeMember runs below.
+						bool isPlan = aVal != null && aVal.ToString() == AlfaWorkflowTemplate.States.Plan.ToString();
+						EnableByState(isPlan);
+						AlfaObjDescriptorHelpers.EnableQueryMembers(this, at.AutomaticalStart, isPlan,
+							at.BaseObjectsSql, "BaseObjectsSql", "BaseObjectsAlfaSql_Design", "BaseObjectsNativeSql_Design");
+						AlfaObjDescriptorHelpers.EnableQueryMembers(this, at.AutomaticalStart, isPlan,
+							at.SourceObjectsSql, "SourceObjectsSql", "SourceObjectAlfaSql_Design", "SourceObjectNativeSql_Design");
+						break;
+					}
 				case "ManualStart":
 					EnableByManualStart((bool)aVal);
 					break;
