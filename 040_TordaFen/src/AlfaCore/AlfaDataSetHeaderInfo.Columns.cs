@@ -51,14 +51,20 @@ public class AlfaDataSetColInfo : DsInfoBase
     public ValueChangeAction ValueChangeBehaviour { get; set; }
 
     /// <summary>
-    /// The setter ignores the value and always selects TriggerValueChanged, so assigning false also
-    /// switches that behaviour on.
+    /// Assigning true selects TriggerValueChanged; assigning false switches that behaviour off and
+    /// leaves any other behaviour as it is.
     /// </summary>
     [Obsolete("TriggerValueChangedEvent property is obsolete. Use ValueChangeBehaviour = ValueChangeAction.TriggerValueChanged instead")]
     public bool TriggerValueChangedEvent
     {
         get { return this.ValueChangeBehaviour == ValueChangeAction.TriggerValueChanged; }
-        set { this.ValueChangeBehaviour = ValueChangeAction.TriggerValueChanged; }
+        set
+        {
+            if (value)
+                this.ValueChangeBehaviour = ValueChangeAction.TriggerValueChanged;
+            else if (this.ValueChangeBehaviour == ValueChangeAction.TriggerValueChanged)
+                this.ValueChangeBehaviour = ValueChangeAction.None;
+        }
     }
 
     public CheckBoxStyle BooleanStyle { get; set; }
