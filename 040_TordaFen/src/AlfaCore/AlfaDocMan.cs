@@ -562,7 +562,9 @@ ORDER BY PATH";
 			aFileName = "";
 			if (bTmpName)
 			{
-				aFileName = Path.GetFileName(Path.GetTempFileName());
+				string sysTmpFile = Path.GetTempFileName();
+				File.Delete(sysTmpFile);
+				aFileName = Path.GetFileName(sysTmpFile);
 				string ext2 = Path.GetExtension(aFileName);
 				string ext1 = Path.GetExtension(aNode.Name);
 				// The temp file's extension is replaced by the document's, so the shell picks the
