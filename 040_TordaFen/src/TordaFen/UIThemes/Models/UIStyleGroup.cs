@@ -111,6 +111,11 @@ namespace AlfaCore.UIThemes.Models
             // Styles come before tech info, the same order WriteXml uses; swapping either side
             // breaks round-tripping.
             UIStyles.ReadXml(reader);
+            if (reader.NodeType == XmlNodeType.EndElement && reader.Name != XMLTAG)
+            {
+                reader.Read();
+                reader.MoveToContent();
+            }
 
             // Tech info is optional, so older XML without it still loads.
             if (reader.Name == IxviDexInfo.XMLTAG)
