@@ -569,8 +569,11 @@ namespace BelteNix
 
 				isBlank = false;
 				var b = new[]{Byte.MinValue};
-				// Only the first byte of a binary column is returned.
-				reader.GetBytes(iField, 0, b, 0, 1);
+				// A tinyint column gives its value; of a binary column only the first byte is returned.
+				if (reader.GetFieldType(iField) == typeof(byte))
+					b[0] = reader.GetByte(iField);
+				else
+					reader.GetBytes(iField, 0, b, 0, 1);
 				return b[0];
 			}catch (IndexOutOfRangeException e)
 			{
