@@ -842,9 +842,7 @@ namespace BelteNix
 						}
 						else if (fieldType == Type.GetType("System.Single"))
 						{
-							// Single columns go through GetDoubleField, which throws for float
-							// columns because it accepts only double and decimal.
-							var v = GetDoubleField(iField, out isBlank);
+							var v = GetSingleField(iField, out isBlank);
 							var value = new AlfaRealValue();
 							if (!isBlank)
 								value.Set(v);
