@@ -2922,7 +2922,7 @@ namespace BelteNix
 					conStrBuilder.MaxPoolSize = alias.ServerOptions.DatabaseConMax.Value;
 			}
 
-			if (string.IsNullOrEmpty(alias.DatabaseUserName))
+			if (string.IsNullOrEmpty(anAlias.DatabaseUserName))
 			{
 				conStrBuilder.Authentication = SqlAuthenticationMethod.NotSpecified;
 				conStrBuilder.IntegratedSecurity = true;
