@@ -972,9 +972,8 @@ namespace BelteNix
 			{
 				reader = CreateReader();
 				// On 2012 and later the memory columns are given in kilobytes, and on older
-				// servers in bytes. Both are divided to produce megabytes. Only version 2012
-				// exactly takes the kilobyte query here.
-				if (version == 2012)
+				// servers in bytes. Both are divided to produce megabytes.
+				if (version >= 2012)
 				{
 					reader.Execute("SELECT cpu_count AS [Logical CPUs], (case hyperthread_ratio when 1 then '1' else (cpu_count / hyperthread_ratio) end)AS [Physical CPUs], hyperthread_ratio ,physical_memory_kb / 1024 AS 'mem_MB' ,virtual_memory_kb / 1024 AS 'virtual_mem_MB' ,max_workers_count ,os_error_mode ,os_priority_class FROM sys.dm_os_sys_info ");
 				}
