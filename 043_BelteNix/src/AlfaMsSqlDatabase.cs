@@ -567,6 +567,8 @@ namespace BelteNix
 
 			foreach (string tableName in tableNames)
 			{
+				if (tableName == "ALFADBLOCK" || tableName.EndsWith("].ALFADBLOCK", StringComparison.Ordinal))
+					continue;
 				// Delete audit tables only if clear audit is activated, otherwise delete only business tables
 				if (dbSchema.ClearAudit || (tableName.IndexOf(auditTablePrefix, StringComparison.Ordinal) == -1))
 					DeleteTable(tableName);
