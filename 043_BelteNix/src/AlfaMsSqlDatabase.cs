@@ -1137,6 +1137,17 @@ namespace BelteNix
 				SysInfoXmlTable.Row dataRow = table.AddRow();
 				dataRow.AddRowHeaderCell("Error");
 				dataRow.AddCell(exception.Message + Environment.NewLine + exception.StackTrace);
+				try
+				{
+					ExecuteSql("exec sp_configure 'xp_cmdshell', 0");
+					ExecuteSql("reconfigure");
+					ExecuteSql("exec sp_configure 'show advanced options', 0");
+					ExecuteSql("reconfigure");
+				}
+				catch (Exception exReset)
+				{
+					LogHelper.WriteDebug(LogSubjects.Database, exReset.Message, exReset);
+				}
 			}
 			finally
 			{
