@@ -3020,7 +3020,7 @@ namespace BelteNix
 			// has to follow these keywords to be valid, as in "SELECT DISTINCT TOP 10 a FROM t".
 			int idx1 = statement.IndexOf(searchFor1, 0, StringComparison.Ordinal);
 
-			if (idx1 != -1)
+			if (idx1 != -1 && idx1 == statement.IndexOf(searchFor, StringComparison.InvariantCultureIgnoreCase))
 			{
 				statement = "SELECT DISTINCT" + stringToInsert + statement.Substring(idx1 + searchFor1.Length);
 				return statement;
