@@ -3396,7 +3396,7 @@ namespace BelteNix
 		{
 			string attrName = aKey.TechName;
 
-			string sqlText = "DROP INDEX " + attrName;
+			string sqlText = "DROP INDEX " + attrName + " ON " + GetClassTableName(aClass);
 
 			try
 			{
