@@ -88,7 +88,7 @@ namespace AlfaDesign
 
         protected override void OnGotFocus(EventArgs e)
 			{
-			base.OnEnter (e);
+			base.OnGotFocus (e);
 			TreeNode tn = this.SelectedNode;
 			SetPropertyGridObject(tn);
 			Focus();

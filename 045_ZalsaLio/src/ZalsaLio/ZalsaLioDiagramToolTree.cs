@@ -199,9 +199,8 @@ namespace AlfaDesign
 		/// <param name="e">An event argument.</param>
 		protected override void OnGotFocus(EventArgs e)
 		{
-			// Enter is raised here rather than GotFocus, and the selected node's object is loaded
-			// into the property grid.
-			base.OnEnter(e);
+			// GotFocus is raised, and the selected node's object is loaded into the property grid.
+			base.OnGotFocus(e);
 			System.Windows.Forms.TreeNode tn = this.SelectedNode;
 			dtm.SetPropertyGridObject(tn);
 			this.Focus();
