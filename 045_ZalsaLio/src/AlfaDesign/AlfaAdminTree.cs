@@ -350,6 +350,7 @@ namespace AlfaDesign
 			catch(Exception ex)
 				{
 				errors.Add (ex.Message);
+				EndUpdate();
 				}
 			finally
 				{

@@ -145,6 +145,7 @@ namespace AlfaDesign
             }
             catch (Exception ex)
             {
+                EndUpdate();
                 errors.Add(ex.Message);
             }
             finally
