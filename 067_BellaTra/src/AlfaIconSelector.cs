@@ -74,14 +74,14 @@ namespace BellaTra
 				e.Graphics.DrawString(iIcon.ToString(),
 					e.Font,
 					SystemBrushes.HighlightText,
-					new RectangleF(iWidthInPixels, e.Bounds.Top, e.Bounds.Right, e.Bounds.Bottom));
+					new RectangleF(iWidthInPixels, e.Bounds.Top, e.Bounds.Right - iWidthInPixels, e.Bounds.Height));
 			}
 			else
 			{
 				e.Graphics.DrawString(iIcon.ToString(),
 					e.Font,
 					SystemBrushes.ControlText,
-					new RectangleF(iWidthInPixels, e.Bounds.Top, e.Bounds.Right, e.Bounds.Bottom));
+					new RectangleF(iWidthInPixels, e.Bounds.Top, e.Bounds.Right - iWidthInPixels, e.Bounds.Height));
 			}
 		}
 

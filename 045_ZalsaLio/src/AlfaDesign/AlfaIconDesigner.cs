@@ -892,11 +892,11 @@ namespace AlfaDesign
 
       if (selected)
       {
-        e.Graphics.DrawString(icon.ToString(), e.Font, SystemBrushes.HighlightText, new RectangleF(pictureRightPos, e.Bounds.Top, e.Bounds.Right, e.Bounds.Bottom));
+        e.Graphics.DrawString(icon.ToString(), e.Font, SystemBrushes.HighlightText, new RectangleF(pictureRightPos, e.Bounds.Top, e.Bounds.Right - pictureRightPos, e.Bounds.Height));
       }
       else
       {
-        e.Graphics.DrawString(icon.ToString(), e.Font, SystemBrushes.ControlText, new RectangleF(pictureRightPos, e.Bounds.Top, e.Bounds.Right, e.Bounds.Bottom));
+        e.Graphics.DrawString(icon.ToString(), e.Font, SystemBrushes.ControlText, new RectangleF(pictureRightPos, e.Bounds.Top, e.Bounds.Right - pictureRightPos, e.Bounds.Height));
       }
     }
 
