@@ -338,7 +338,8 @@ namespace AlfaDesign
             if (result == DialogResult.OK)
             {
                 OnUpdate();
-                this.SelectRow(selRow, true);
+                if (ds != null)
+                    this.SelectRow(userRef, true);
             }
         }
 
