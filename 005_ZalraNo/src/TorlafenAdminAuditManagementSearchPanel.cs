@@ -77,7 +77,7 @@ namespace ZalraNo
         /// </summary>
         protected override void Dispose(bool disposing)
         {
-            if (mainForm != null && mainForm.AcceptButton == btnUpdate)
+            if (disposing && mainForm != null && mainForm.AcceptButton == btnUpdate)
             {
                 mainForm.AcceptButton = prevAcceptButton;
             }

@@ -181,7 +181,8 @@ namespace AlfaDesign
     /// </summary>
     protected override void Dispose(bool disposing)
     {
-      this.mainForm.AcceptButton = this.prevAcceptButton;
+      if (disposing && this.mainForm != null && this.mainForm.AcceptButton == this.btnUpdate)
+        this.mainForm.AcceptButton = this.prevAcceptButton;
 
       base.Dispose(disposing);
     }
