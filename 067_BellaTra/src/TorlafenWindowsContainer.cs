@@ -235,6 +235,7 @@ namespace BellaTra
 				// only be reached through the documents menu.
 				if(x >= tabPanel.Width)
 				{
+					graphics.Dispose();
 					break;
 				}
 

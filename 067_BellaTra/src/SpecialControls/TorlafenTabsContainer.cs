@@ -231,7 +231,11 @@ public class AlfaTabsContainer : UserControl
 
             // Tabs that start at or beyond the panel's right edge are not drawn. Such pages can
             // only be reached through the documents menu, which moves them to the front.
-            if (xPos >= tabPanel.Width) break;
+            if (xPos >= tabPanel.Width)
+            {
+                gPath.Dispose();
+                break;
+            }
 
             if (selected) e.Graphics.FillPath(sbWhite, gPath);
 
