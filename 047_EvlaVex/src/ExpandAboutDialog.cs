@@ -45,7 +45,7 @@ private void OnLoad( object? sender, EventArgs e )
 private void OnClickWebLink( object? sender, LinkLabelLinkClickedEventArgs e )
 {
 	// The target is whatever the link label shows; the shell result is discarded.
-	_ = AlfaWin32.ShellExecute( 0, "open", productWebLink!.Text, null, null, 0 );
+	_ = AlfaWin32.ShellExecute( 0, "open", productWebLink!.Text, null, null, 1 );
 }
 #endregion event handlers
 #region private vars

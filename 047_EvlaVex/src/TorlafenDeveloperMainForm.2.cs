@@ -758,7 +758,7 @@ namespace EvlaVex
 			if (string.IsNullOrWhiteSpace(path)) return;
 			try
 			{
-				AlfaWin32.ShellExecute(0, "open", path, null, null, 0);
+				AlfaWin32.ShellExecute(0, "open", path, null, null, 1);
 			}
 			catch (Exception e)
 			{
