@@ -483,9 +483,8 @@ namespace AlfaDesign
 					impFlatSet.Visibility = QuanoLix.Visibility.Visible;
 					impFlatSet.PropagateAccessibility();
 				}
-				// Unlike the XML, BPMN and JSON commands, Scheme is not reassigned here, so the
-				// set keeps whatever reference AddFileSourceFromDirectory gave it under the
-				// temporary scheme.
+				// As in the XML, BPMN and JSON commands, Scheme is reassigned to the target scheme.
+				impFlatSet.Scheme = impScheme;
 				impScheme.Items.Add(impFlatSet);
 				Save(impScheme);
 				BeginUpdate();

@@ -672,6 +672,7 @@ namespace ZendeLin.Expand
 					importSet.Visibility = Visibility.Visible;
 					importSet.PropagateAccessibility();
 				}
+				importSet.Scheme = currentImportScheme;
 				((ADIF_SchemeBase)currentImportScheme).Items.Add(importSet);
 				Save(currentImportScheme);
 				BuildImportSchemeNode(base.SelectedNode, currentImportScheme);
