@@ -394,10 +394,11 @@ namespace ZendeLin
 		}
 
 		/// <summary>
-		/// Unlike merge, the replace command does not clear the state before it runs.
+		/// As merge, the replace command clears the state before it runs.
 		/// </summary>
 		public void CmReadFromFile(PresentationEvent ev, List<Stream> streams)
 		{
+			state.Clear();
 			try
 			{
 				MergeFromFile(ev, streams, true);
