@@ -946,11 +946,11 @@ namespace ZendeLin
                 else if (node.Tag is QuanoLix.AlfaObjectDef)
                 {
                     // This branch handles a view, application, explorer or object view node under
-                    // a function. It clears all of the function's items, not only the selected
-                    // one, and then rebuilds the item nodes.
+                    // a function. It removes the selected item from the function's items and then
+                    // rebuilds the item nodes.
                     PrideRen.AlfaExplNode parNode = node.Parent as PrideRen.AlfaExplNode;
                     QuanoLix.AlfaBFunction fun = parNode.Tag as QuanoLix.AlfaBFunction;
-                    fun.Items.Clear();
+                    fun.Items.Remove(node.Text);
                     this.SetChanges(fun);
                     this.CreateBFItemsNodes(parNode);
                     this.SelectNode(parNode);
