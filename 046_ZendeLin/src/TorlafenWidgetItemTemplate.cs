@@ -128,8 +128,7 @@ namespace ZendeLin
             bool enabled = _item.Type == AlfaWidgetItemType.ClassProperty && !string.IsNullOrWhiteSpace(_parentClassName);
             SetMemberVisible("PropertyName", enabled);
             bool isIcon = _item.MappingType == AlfaWidgetItemMappingType.IconURL;
-            // This setting is overridden at the end, where Value ends up shown exactly when the
-            // mapping is not Color.
+            // The rule at the end keeps this setting; a Color mapping also hides Value.
             this.SetMemberVisible("Value", !isIcon && _item.Type == AlfaWidgetItemType.Common);
             bool uiThemeItemsEnabled = _item.Type == AlfaWidgetItemType.ClassProperty
                 && "Indicator".Equals(_parentClassName) && "SemanticValue".Equals(_item.PropertyName)
@@ -141,7 +140,7 @@ namespace ZendeLin
             this.SetMemberVisible("Icon_Design", iconEnabled);
             var colorEnabled = _item.MappingType == AlfaWidgetItemMappingType.Color;
             this.SetMemberVisible("Color_DesignTime", colorEnabled);
-            this.SetMemberVisible("Value", !colorEnabled);
+            this.SetMemberVisible("Value", !colorEnabled && !isIcon && _item.Type == AlfaWidgetItemType.Common);
         }
 
         public override bool ChangeMember(AlfaMemberDescriptor md, object aVal)
