@@ -582,12 +582,14 @@ namespace ZendeLin
             _baseDesigner.ModelSource.ResourceBundleManager.ResourceBundleSets.Sort();
 
             //go thru all the Groups
+            // One dictionary, ignoring case, serves all groups, so each group gets one node no
+            // matter how many bundles it has; case-only differences in group names share one node.
+            Dictionary<string, AlfaExplNode> dtGroupNodes = new Dictionary<string, AlfaExplNode>(StringComparer.OrdinalIgnoreCase);
             _baseDesigner.ModelSource.ResourceBundleManager.ResourceBundleSets.GetAllGroups().ForEach( strGrp=> 
            {
+                if (dtGroupNodes.ContainsKey(strGrp))
+                    return;
 
-                // The dictionary is made per group, so each group gets one node no matter how many
-                // bundles it has; case-only differences in group names share one node.
-                Dictionary<string, AlfaExplNode> dtGroupNodes = new Dictionary<string, AlfaExplNode>();
                 _baseDesigner.ModelSource.ResourceBundleManager.ResourceBundleSets.ForEach(itmResBundle =>
                {
 
