@@ -463,7 +463,7 @@ public partial class AlfaPMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
                 }
                 else
                 {
-                    ms.ViewManager.GetGraphicViewDef(wizardStep.View);
+                    viewDef = ms.ViewManager.GetGraphicViewDef(wizardStep.View);
                 }
             }
             AlfaWizardCheckDescriptor
