@@ -108,11 +108,15 @@ namespace ZendeLin
           try
           {
             xmlWriter1 = new AlfaXmlWriter(strText, System.Text.Encoding.UTF8);
+            xmlWriter1.WriteStartDocument();
+            xmlWriter1.WriteStartElement("BriritorViewModel");
             for (int index = 0; index < selectedNode.Nodes.Count; ++index)
             {
               AlfaAppDef anApp = (AlfaAppDef) selectedNode.Nodes[index].Tag;
-              SaveApplicationDetails(anApp, xmlWriter1);
+              SaveApplicationDetails(anApp, xmlWriter1, false);
             }
+            xmlWriter1.WriteEndElement();
+            xmlWriter1.WriteEndDocument();
           }
           finally
           {
@@ -505,9 +509,17 @@ namespace ZendeLin
     /// </summary>
     internal void SaveApplicationDetails(AlfaAppDef anApp, AlfaXmlWriter writer)
     {
+      SaveApplicationDetails(anApp, writer, true);
+    }
+
+    private void SaveApplicationDetails(AlfaAppDef anApp, AlfaXmlWriter writer, bool asDocument)
+    {
       AlfaViewManager viewManager = ms.ViewManager;
-      writer.WriteStartDocument();
-      writer.WriteStartElement("BriritorViewModel");
+      if (asDocument)
+      {
+        writer.WriteStartDocument();
+        writer.WriteStartElement("BriritorViewModel");
+      }
       anApp.WriteXml(writer);
       AlfaViewEntryArray alfaViewEntryArray = new AlfaViewEntryArray();
       for (int index = 0; index < anApp.Explorers.Count; ++index)
@@ -539,8 +551,11 @@ namespace ZendeLin
         if (alfaViewDef != null)
           alfaViewDef.WriteXml(writer);
       }
-      writer.WriteEndElement();
-      writer.WriteEndDocument();
+      if (asDocument)
+      {
+        writer.WriteEndElement();
+        writer.WriteEndDocument();
+      }
     }
 
     /// <summary>

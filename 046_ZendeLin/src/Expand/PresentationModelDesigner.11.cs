@@ -107,12 +107,15 @@ namespace ZendeLin.Expand
           try
           {
             xmlWriter = new AlfaXmlWriter(dialogName, System.Text.Encoding.UTF8);
-            
+            xmlWriter.WriteStartDocument();
+            xmlWriter.WriteStartElement("BriritorViewModel");
             for (int i = 0; i < node.Nodes.Count; ++i)
             {
               AlfaAppDef anApp = (AlfaAppDef)(node.Nodes[i]).Tag;
-              SaveApplicationDetails(anApp, xmlWriter);
+              SaveApplicationDetails(anApp, xmlWriter, false);
             }
+            xmlWriter.WriteEndElement();
+            xmlWriter.WriteEndDocument();
           }
           finally
           {
@@ -532,9 +535,17 @@ namespace ZendeLin.Expand
     /// </summary>
     internal void SaveApplicationDetails(AlfaAppDef anApp, AlfaXmlWriter writer)
     {
+      SaveApplicationDetails(anApp, writer, true);
+    }
+
+    private void SaveApplicationDetails(AlfaAppDef anApp, AlfaXmlWriter writer, bool asDocument)
+    {
       AlfaViewManager viewMgr = ms.ViewManager;
-      writer.WriteStartDocument();
-      writer.WriteStartElement("BriritorViewModel");
+      if (asDocument)
+      {
+        writer.WriteStartDocument();
+        writer.WriteStartElement("BriritorViewModel");
+      }
 
       anApp.WriteXml(writer);
 
@@ -574,8 +585,11 @@ namespace ZendeLin.Expand
         }
       }
 
-      writer.WriteEndElement();
-      writer.WriteEndDocument();
+      if (asDocument)
+      {
+        writer.WriteEndElement();
+        writer.WriteEndDocument();
+      }
     }
 
     void CmNewApplication(PresentationEvent ev)
