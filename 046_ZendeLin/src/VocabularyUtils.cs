@@ -254,8 +254,9 @@ namespace ZendeLin
                     // trailing bytes after this write.
                     bt = new BinaryWriter(fi.OpenWrite());
                     // This is the position where the count is written later, 0 for a freshly
-                    // opened stream. The first vocabulary is written here too.
+                    // opened stream. A placeholder int is reserved for that count.
                     cntPosition = bt.BaseStream.Position;
+                    bt.Write((int)0);
 
                     // add file name or iterate over vocs
                     filesUsed.Add(fileName);
@@ -364,9 +365,9 @@ namespace ZendeLin
             {
                 if (bt != null)
                 {
-                    // The writer returns to the start and writes filesUsed.Count over the bytes
-                    // already written there. In Binary mode that list holds only the .bin file
-                    // name, so the value written is 1, not the number of vocabularies.
+                    // The writer returns to the start and writes filesUsed.Count into the
+                    // placeholder. In Binary mode that list holds only the .bin file name, so the
+                    // value written is 1, not the number of vocabularies.
                     bt.BaseStream.Position = cntPosition;
                     bt.Write(filesUsed.Count); //counter at start
                     bt.Close();
@@ -498,6 +499,7 @@ namespace ZendeLin
                     FileInfo fi = new FileInfo(fileName);
                     bt = new BinaryWriter(fi.OpenWrite());
                     cntPosition = bt.BaseStream.Position;
+                    bt.Write((int)0);
                 }
 
                 // export each by one
@@ -630,8 +632,9 @@ namespace ZendeLin
                 if (bt != null)
                 {
                     bt.BaseStream.Position = cntPosition;
-                    // Writes the count of exported vocabularies over position 0 once all of them
-                    // have been appended, including when the loop stops on an exception.
+                    // Writes the count of exported vocabularies into the placeholder at position
+                    // 0 once all of them have been appended, including when the loop stops on an
+                    // exception.
                     bt.Write(count);
                     bt.Close();
                 }
