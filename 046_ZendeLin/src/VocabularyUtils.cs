@@ -68,15 +68,15 @@ namespace ZendeLin
                 vocDict.Add(vocs[i].Culture, aVA);
             }
 
-            // Declared outside the culture loop, so ids collected for one culture stay in it for
-            // every later culture. Each later file repeats all earlier rows, and the first text
-            // seen for a hash id wins.
+            // Cleared for each culture, so each file holds only its own culture's rows, and the
+            // first text seen for a hash id wins.
             Dictionary<string, string> usedHashIds = [];
 
             // group by culture (so create file for same culture)
             foreach (KeyValuePair<int, AlfaVocabularyArray> kv in vocDict)
             {
                 AlfaVocabularyArray al = kv.Value;
+                usedHashIds.Clear();
                 AlfaDataSet dataSet = new AlfaDataSet("", "");
 
                 if (format == VocFiles.Excel)
@@ -179,8 +179,8 @@ namespace ZendeLin
 
                 if (format == VocFiles.Excel)
                 {
-                    // Rows follow the dictionary's insertion order, which is culture order and
-                    // then sorted originals.
+                    // Rows follow the dictionary's insertion order, which is the order of the
+                    // sorted originals.
                     foreach (KeyValuePair<string, string> kv2 in usedHashIds)
                     {
                         AlfaDataSetRow row = dataSet.AddEmptyRow();
@@ -698,6 +698,7 @@ namespace ZendeLin
             foreach (KeyValuePair<int, AlfaVocabularyArray> kv in vocDict)
             {
                 AlfaVocabularyArray al = kv.Value;
+                usedHashIds.Clear();
                 AlfaDataSet dataSet = new AlfaDataSet("", "");
 
                 if (format == VocFiles.Excel)
