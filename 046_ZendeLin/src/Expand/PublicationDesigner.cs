@@ -466,14 +466,12 @@ namespace ZendeLin.Expand
             {
                 if (IsNodePublicationGroupFolder(aNode))
                 {
-                    // The group is looked up by the selected node's text, not aNode's, so this
-                    // assumes aNode is the selected group.
-                    AlfaExplNode gn = this.GetPublicationGroupNode(this.SelectedNode.Text);
+                    AlfaExplNode gn = this.GetPublicationGroupNode(aNode.Text);
                     if (gn != null)
                     {
                         for (int i = 0; i < gn.Nodes.Count; i++)
                         {
-                            this.SetPublicationImage(aNode.Nodes[i]);
+                            this.SetPublicationImage(gn.Nodes[i]);
                         }
                     }
                     return;
