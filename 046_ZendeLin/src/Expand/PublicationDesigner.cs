@@ -2152,11 +2152,9 @@ namespace ZendeLin.Expand
                     pubDef.Nodes.Add(pubEntry);
                     this.SetChanges(pubDef);
 
-                    // The whole publication node is cleared and only the pasted entry is rebuilt
-                    // under it. Existing siblings stay in the model but disappear from the tree
-                    // until the next full rebuild.
-                    aNode.ClearNodes();
-                    this.CreatePublicationEntryNode(aNode, pubEntry, pubEntry);
+                    // The publication node's children are rebuilt from the model, with the pasted
+                    // entry selected.
+                    this.BuildPublicationNode(aNode, pubDef, pubEntry);
                     base.PrepareTreeUpdate(aNode, pubEntry);
                     nodeProcessed = true;
                 }
@@ -2185,10 +2183,9 @@ namespace ZendeLin.Expand
                     parentEntry.Nodes.Add(pubEntry);
                     this.SetChanges(parentEntry.TopParent);
 
-                    // Same clear-then-add pattern as PasteInPublication: only the new child entry
-                    // is shown under the parent until the tree is rebuilt.
-                    aNode.ClearNodes();
-                    this.CreatePublicationEntryNode(aNode, pubEntry, pubEntry);
+                    // As in PasteInPublication, the parent's children are rebuilt from the model,
+                    // with the pasted entry selected.
+                    this.BuildPublicationEntryNode(aNode, parentEntry, pubEntry);
                     base.PrepareTreeUpdate(aNode, pubEntry);
                     nodeProcessed = true;
                 }
