@@ -2672,6 +2672,7 @@ namespace ZendeLin.Expand
                     tempInfo.Name = pubManager.GetUniqueTemplateName(pubDef, tempInfo);
                     tempInfo.TechInfo.ChangeTechInfo();
                     pubDef.Templates.Add(tempInfo);
+                    this.SetChanges(pubDef);
 
 
                     // Passing false as aSelObj means the new node is never matched for selection;
