@@ -482,6 +482,7 @@ public partial class PresentationModelTreeManager : DesignTreeManager
                   vm.Views.RemoveAt(idx);
                   vm.Views.Insert(idx, aView);
                 }
+                aNode.Tag = aView;
               }
               break;
           }

@@ -121,6 +121,7 @@ namespace ZendeLin.Expand
                                         viewmgr.Views.RemoveAt(index3);
                                         viewmgr.Views.Insert(index3, viewDef);
                                     }
+                                    aNode.Tag = viewDef;
                                 }
                                 break;
                         }
