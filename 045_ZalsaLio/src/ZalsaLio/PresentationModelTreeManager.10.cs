@@ -705,6 +705,7 @@ public partial class PresentationModelTreeManager : DesignTreeManager
           // The new group is appended at the end of the profile's entries, and the profile subtree
           // is rescanned around it.
           oldNode.Profile.Entries.Add(newNode);
+          SetChanges((AlfaObjectViewDef)GetContentAreaNode(aNode).Tag);
 
           BeginUpdate();
           RescanProfileNode(aNode, newNode);
@@ -729,6 +730,7 @@ public partial class PresentationModelTreeManager : DesignTreeManager
           ProfilePropertyDef newNode = new ProfilePropertyDef();
           newNode.ReadXml(xmlReader);
           oldNode.Profile.Entries.Add(newNode);
+          SetChanges((AlfaObjectViewDef)GetContentAreaNode(aNode).Tag);
 
           BeginUpdate();
           RescanProfileNode(aNode, newNode);

@@ -474,8 +474,8 @@ namespace ZendeLin.Expand
 
                         ProfileGroupDef profileGroup = new ProfileGroupDef();
                         ((ProfileEntryDef)profileGroup).ReadXml(xmlReader);
-                        // Profile entries are appended here without SetChanges being called.
                         contentAreaEntry.Profile.Entries.Add(profileGroup);
+                        SetChanges(GetContentArea(aNode));
 
                         RescanProfileNode(aNode, profileGroup);
 
@@ -494,6 +494,7 @@ namespace ZendeLin.Expand
                         ProfilePropertyDef profileProperty = new ProfilePropertyDef();
                         ((ProfileEntryDef)profileProperty).ReadXml(xmlReader);
                         contentAreaEntry.Profile.Entries.Add(profileProperty);
+                        SetChanges(GetContentArea(aNode));
 
                         RescanProfileNode(aNode, profileProperty);
 
