@@ -724,12 +724,12 @@ namespace ZendeLin.Expand
                             explorer.Nodes.RemoveAt(index);
                             existing.Explorer = null;
                             explorer.Nodes.Insert(index, node);
+                            node.Explorer = explorer;
                         }
                         else
                         {
                             explorer.Nodes.Add(node);
-                            // The owner is set after the append. A substituted node, by contrast,
-                            // is inserted with whatever owner its XML gave it.
+                            // The owner is set after the append, as for a substituted node.
                             node.Explorer = explorer;
                         }
                         RescanExplorers(applRoot, explorer);
