@@ -1,0 +1,35 @@
+using System.Globalization;
+using System.IO;
+using System.Xml;
+using AlfaCore;
+using Xunit;
+
+namespace MibeNorModel.Tests;
+
+/// <summary>
+/// 040: a saved mapping's fractional font height, written in invariant format, is read back
+/// unchanged under a culture that uses a comma as the decimal mark.
+/// </summary>
+public class AlfaMappingInfoMendTests
+{
+    [Fact]
+    public void FractionalFontHeightReadsBackUnderCommaCulture()
+    {
+        CultureInfo saved = CultureInfo.CurrentCulture;
+        try
+        {
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            var mapping = new AlfaMappingInfo(string.Empty);
+            using XmlReader reader = XmlReader.Create(new StringReader("<Mapping Name=\"m\" FontHeight=\"10.5\" />"));
+            reader.MoveToContent();
+
+            mapping.ReadXml(reader);
+
+            Assert.Equal(10.5f, mapping.FontHeight);
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = saved;
+        }
+    }
+}
