@@ -442,8 +442,7 @@ public partial class AlfaPMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
             AlfaWizardDef wizardDef
                 = (AlfaWizardDef)GetWizardNode(aNode).Tag;
             AlfaViewDef viewDef = null;
-            // For steps that are not edit steps, viewDef stays null, and the check descriptor is
-            // built without a view.
+            // For steps that are not edit steps, the graphic view definition is used.
             if (wizardStep.StepType == AlfaWizardStepType.Editor)
             {
                 viewDef = ms.ViewManager.GetEditViewDef(wizardStep.View);

@@ -118,8 +118,8 @@ namespace AlfaDesign {
     }
 
 		/// <summary>
-		/// Appends to the existing items without clearing them, so each call adds the whole subtree
-		/// again below what is already listed.
+		/// Appends to the existing items without clearing them; the RootError setter clears them
+		/// first.
 		/// </summary>
 		public void FillListBox(AlfaMMError anError) {  
 			lbxErrors.Items.Add(anError); 

@@ -106,8 +106,8 @@ namespace AlfaDesign
 			}
 			finally
 			{
-				// Resets to the default cursor on every path, including an exception thrown before
-				// preCursor was restored.
+				// Ends an update left open by an exception, and resets to the default cursor on every
+				// path, including an exception thrown before preCursor was restored.
 				if (inUpdate)
 					EndUpdate();
 				this.Cursor = Cursors.Default;

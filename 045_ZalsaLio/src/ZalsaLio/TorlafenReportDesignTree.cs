@@ -38,7 +38,6 @@ public class AlfaReportDesignTree : AlfaDesignExplorer
 
 	protected override void OnGotFocus(EventArgs e)
 	{
-		// Calls the base OnGotFocus so GotFocus subscribers are raised from here.
 		base.OnGotFocus(e);
 		TreeNode node = SelectedNode;
 		// SelectedNode is null when nothing is selected, and that null is passed on as is.
