@@ -68,11 +68,7 @@ namespace AlfaCore
 			rightClassName = anItem.rightClassName;
 			rightPropName = anItem.rightPropName;
 
-			for (int i = 0; i < anItem.val.Count; i++)
-			{
-				val.Add(anItem.val[i].Parameter);
-				val[i].Val = anItem.val[i].Val;
-			}
+			val = CopyValues(anItem.val);
 
 			type = anItem.type;
 			stringCase = anItem.stringCase;
@@ -126,12 +122,7 @@ namespace AlfaCore
 			rightClassName = anItem.rightClassName;
 			rightPropName = anItem.rightPropName;
 			op = anItem.op.ToUpperInvariant();
-			val = new AlfaSqlItemValueArray();
-			for (int i = 0; i < anItem.val.Count; i++)
-			{
-				val.Add(anItem.val[i].Parameter);
-				val[i].Val = anItem.val[i].Val;
-			}
+			val = CopyValues(anItem.val);
 
 			type = anItem.type;
 			stringCase = anItem.stringCase;
@@ -141,6 +132,19 @@ namespace AlfaCore
 
 			for (int i = 0; i < anItem.children.Count; i++)
 				AddChild(anItem.children[i].type).Copy(anItem.children[i]);
+		}
+
+		// Each value is rebuilt from its parameter marker and then given the source's value, so
+		// the copy shares no value objects with the source.
+		private static AlfaSqlItemValueArray CopyValues(AlfaSqlItemValueArray source)
+		{
+			AlfaSqlItemValueArray copy = new AlfaSqlItemValueArray();
+			for (int i = 0; i < source.Count; i++)
+			{
+				copy.Add(source[i].Parameter);
+				copy[i].Val = source[i].Val;
+			}
+			return copy;
 		}
 
 		// do not remove duplicate names
