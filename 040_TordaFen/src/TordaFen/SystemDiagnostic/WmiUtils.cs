@@ -13,6 +13,25 @@ namespace AlfaCore.SystemDiagnostic
     public static class WmiUtils
     {
         /// <summary>
+        /// Runs the query and passes each returned object to the action. The searcher, the result
+        /// collection and every object are disposed, also when the action throws.
+        /// </summary>
+        private static void ForEachWmiObject(ManagementObjectSearcher searcher, Action<ManagementObject> action)
+        {
+            using (searcher)
+            using (ManagementObjectCollection results = searcher.Get())
+            {
+                foreach (ManagementObject obj in results)
+                {
+                    using (obj)
+                    {
+                        action(obj);
+                    }
+                }
+            }
+        }
+
+        /// <summary>
         /// Returns the text before the first '|' of the OS Name, followed by the architecture in
         /// brackets. If several objects are returned, the last one wins. Any failure yields the
         /// fixed message instead. The architecture comes from a second query, so its own failure
@@ -24,17 +43,8 @@ namespace AlfaCore.SystemDiagnostic
 
             try
             {
-                using (ManagementObjectSearcher objOS = new ManagementObjectSearcher("SELECT * FROM Win32_OperatingSystem"))
-                using (ManagementObjectCollection results = objOS.Get())
-                {
-                    foreach (ManagementObject os in results)
-                    {
-                        using (os)
-                        {
-                            result = os["name"].ToString().Split('|')[0] + " [" + GetOsArchitecture() + "]";
-                        }
-                    }
-                }
+                ForEachWmiObject(new ManagementObjectSearcher("SELECT * FROM Win32_OperatingSystem"),
+                    os => result = os["name"].ToString().Split('|')[0] + " [" + GetOsArchitecture() + "]");
             }
             catch (Exception)
             {
@@ -52,17 +62,8 @@ namespace AlfaCore.SystemDiagnostic
 
             try
             {
-                using (ManagementObjectSearcher objOS = new ManagementObjectSearcher("SELECT * FROM Win32_OperatingSystem"))
-                using (ManagementObjectCollection results = objOS.Get())
-                {
-                    foreach (ManagementObject os in results)
-                    {
-                        using (os)
-                        {
-                            result = os["csname"].ToString();
-                        }
-                    }
-                }
+                ForEachWmiObject(new ManagementObjectSearcher("SELECT * FROM Win32_OperatingSystem"),
+                    os => result = os["csname"].ToString());
             }
             catch (Exception)
             {
@@ -89,17 +90,8 @@ namespace AlfaCore.SystemDiagnostic
             {
                 string sql = @"SELECT * FROM Win32_PhysicalMemory";
 
-                using (System.Management.ManagementObjectSearcher searcher = new System.Management.ManagementObjectSearcher(@"root\CIMV2", sql))
-                using (ManagementObjectCollection results = searcher.Get())
-                {
-                    foreach (ManagementObject obj in results)
-                    {
-                        using (obj)
-                        {
-                            capacity += Convert.ToInt64(obj["Capacity"]);
-                        }
-                    }
-                }
+                ForEachWmiObject(new System.Management.ManagementObjectSearcher(@"root\CIMV2", sql),
+                    obj => capacity += Convert.ToInt64(obj["Capacity"]));
 
                 memSize = (int)(((capacity / 1024) / 1024) / 1024);
                 result = memSize.ToString() + "GB";
@@ -125,17 +117,8 @@ namespace AlfaCore.SystemDiagnostic
             {
                 string sql = @"SELECT * FROM Win32_PhysicalMemory";
 
-                using (System.Management.ManagementObjectSearcher searcher = new System.Management.ManagementObjectSearcher(@"root\CIMV2", sql))
-                using (ManagementObjectCollection results = searcher.Get())
-                {
-                    foreach (ManagementObject obj in results)
-                    {
-                        using (obj)
-                        {
-                            capacity += Convert.ToInt64(obj["Capacity"]);
-                        }
-                    }
-                }
+                ForEachWmiObject(new System.Management.ManagementObjectSearcher(@"root\CIMV2", sql),
+                    obj => capacity += Convert.ToInt64(obj["Capacity"]));
 
                 memSize = (int)(((capacity / 1024) / 1024) / 1024);
             }
@@ -155,17 +138,8 @@ namespace AlfaCore.SystemDiagnostic
             string result = string.Empty;
             try
             {
-                using (ManagementObjectSearcher objProcessor = new ManagementObjectSearcher(@"root\CIMV2", "SELECT * FROM Win32_OperatingSystem"))
-                using (ManagementObjectCollection results = objProcessor.Get())
-                {
-                    foreach (ManagementObject os in results)
-                    {
-                        using (os)
-                        {
-                            result = os["OSArchitecture"].ToString();
-                        }
-                    }
-                }
+                ForEachWmiObject(new ManagementObjectSearcher(@"root\CIMV2", "SELECT * FROM Win32_OperatingSystem"),
+                    os => result = os["OSArchitecture"].ToString());
             }
             catch (ManagementException)
             {
@@ -183,17 +157,8 @@ namespace AlfaCore.SystemDiagnostic
             string result = string.Empty;
             try
             {
-                using (ManagementObjectSearcher objProcessor = new ManagementObjectSearcher(@"root\CIMV2", "SELECT * FROM Win32_Processor"))
-                using (ManagementObjectCollection results = objProcessor.Get())
-                {
-                    foreach (ManagementObject processor in results)
-                    {
-                        using (processor)
-                        {
-                            result = processor["AddressWidth"].ToString() + " Bit";
-                        }
-                    }
-                }
+                ForEachWmiObject(new ManagementObjectSearcher(@"root\CIMV2", "SELECT * FROM Win32_Processor"),
+                    processor => result = processor["AddressWidth"].ToString() + " Bit");
             }
             catch (ManagementException)
             {
@@ -214,18 +179,11 @@ namespace AlfaCore.SystemDiagnostic
             StringBuilder sb = new StringBuilder();
             try
             {
-                using (ManagementObjectSearcher objProcessor = new ManagementObjectSearcher(@"root\CIMV2", "SELECT * FROM Win32_Processor"))
-                using (ManagementObjectCollection results = objProcessor.Get())
+                ForEachWmiObject(new ManagementObjectSearcher(@"root\CIMV2", "SELECT * FROM Win32_Processor"), item =>
                 {
-                    foreach (ManagementObject item in results)
-                    {
-                        using (item)
-                        {
-                            result = string.Format("{0}/{1}/{2}", item["NumberOfCores"], item["NumberOfEnabledCore"], item["NumberOfLogicalProcessors"]);
-                            sb.Append(string.Format("{0}/{1}/{2}|", item["NumberOfCores"], item["NumberOfEnabledCore"], item["NumberOfLogicalProcessors"]));
-                        }
-                    }
-                }
+                    result = string.Format("{0}/{1}/{2}", item["NumberOfCores"], item["NumberOfEnabledCore"], item["NumberOfLogicalProcessors"]);
+                    sb.Append(string.Format("{0}/{1}/{2}|", item["NumberOfCores"], item["NumberOfEnabledCore"], item["NumberOfLogicalProcessors"]));
+                });
                 string last = sb.ToString();
                 int idx = last.LastIndexOf("|", StringComparison.Ordinal);
 
