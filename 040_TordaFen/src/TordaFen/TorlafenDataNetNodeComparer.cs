@@ -41,11 +41,13 @@ namespace AlfaCore
                 // Two undefined values compare equal; otherwise an undefined value on the left sorts
                 // first and one on the right sorts last. Values of different types are ordered by
                 // their type enum.
-                if ((val1 == null || !val1.Defined()) && (val2 == null || !val2.Defined()))
+                bool undef1 = val1 == null || !val1.Defined();
+                bool undef2 = val2 == null || !val2.Defined();
+                if (undef1 && undef2)
                     cResult = 0;
-                else if (val1 == null || !val1.Defined())
+                else if (undef1)
                     return -1;
-                else if (val2 == null || !val2.Defined())
+                else if (undef2)
                     return 1;
                 else if (val1.Type != val2.Type)
                     return val1.Type.CompareTo(val2.Type);
