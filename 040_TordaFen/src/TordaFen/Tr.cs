@@ -174,21 +174,18 @@ namespace AlfaCore {
 			if ( table == null ) { return null; }
 			using ( AlfaBuffer b = new AlfaBuffer() ) {
 				b.Put(iCulture); //пишем Culture
-				int count = 0;
+				// Pairs with an empty original or translation are left out, so the count written
+				// first is that of the pairs that follow.
+				List<KeyValuePair<string, string>> entries = new List<KeyValuePair<string, string>>();
 				foreach ( KeyValuePair<string, string> tr in table ) {
 					if ( !string.IsNullOrEmpty(tr.Key) && !string.IsNullOrEmpty(tr.Value) ) {
-						count++;
+						entries.Add(tr);
 					}
 				}
-				b.Put(count); //пишем количество записей
-				foreach ( KeyValuePair<string, string> tr in table ) {
-					string orig = tr.Key;
-					string trans = tr.Value;
-					if ( string.IsNullOrEmpty(orig) || string.IsNullOrEmpty(trans) ) {
-						continue;
-					}
-					b.Put(orig);
-					b.Put(trans);
+				b.Put(entries.Count); //пишем количество записей
+				foreach ( KeyValuePair<string, string> tr in entries ) {
+					b.Put(tr.Key);
+					b.Put(tr.Value);
 				}
 				b.Position = 0;
 				byte[] bytes = b.GetBytes(b.Size);
