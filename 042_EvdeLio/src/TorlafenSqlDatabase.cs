@@ -2400,8 +2400,6 @@ namespace EvdeLio
 			AlfaStrArray tableNames = GetAllTableNamesWithCreators();
 			if(tableNames == null)
 				return;
-			// ALFADBLOCK is kept, with or without an owner prefix.
-			tableNames.Remove("ALFADBLOCK");
 			string auditTablePrefix = AlfaAuditManager.AuditTablePrefix;
 			for(int i = 0; i < tableNames.Count; i++) 
 			{
@@ -2409,6 +2407,7 @@ namespace EvdeLio
 				// audit data.
 				if(!dbSchema.ClearAudit && tableNames[i].IndexOf(auditTablePrefix, StringComparison.Ordinal) != -1)
 					continue;
+				// ALFADBLOCK is kept, with or without an owner prefix.
 				if(tableNames[i] == "ALFADBLOCK" || tableNames[i].EndsWith("].ALFADBLOCK", StringComparison.Ordinal))
 					continue;
 				DeleteTable(tableNames[i]);

@@ -562,7 +562,6 @@ namespace BelteNix
 			if (tableNames == null)
 				return;
 
-			tableNames.Remove("ALFADBLOCK");
 			string auditTablePrefix = AlfaAuditManager.AuditTablePrefix;
 
 			foreach (string tableName in tableNames)
