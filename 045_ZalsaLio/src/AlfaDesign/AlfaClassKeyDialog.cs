@@ -515,13 +515,7 @@ public class AlfaClassKeyDialog : Form
 			this.lbxKeyProps.Items.Insert( ix - 1, strpos );
 			this.lbxKeyProps.SelectedIndex = ix - 1;
 
-			AlfaClassKey key = this.keys[this.lbxKeys.SelectedIndex];
-			var content = key.Content;
-			int from = content.IndexOf( strpos );
-			int to = content.IndexOf( (string)this.lbxKeyProps.Items[ix] ! );
-			content.RemoveAt( from );
-			content.Insert( to, strpos );
-			key.Properties = content.ToCommaString();
+			this.MoveKeyPropertyInContent( strpos, (string)this.lbxKeyProps.Items[ix] ! );
 		}
 
 		this.EnableControls();
@@ -538,16 +532,25 @@ public class AlfaClassKeyDialog : Form
 			this.lbxKeyProps.Items.Insert( ix + 1, strpos );
 			this.lbxKeyProps.SelectedIndex = ix + 1;
 
-			AlfaClassKey key = this.keys[this.lbxKeys.SelectedIndex];
-			var content = key.Content;
-			int from = content.IndexOf( strpos );
-			int to = content.IndexOf( (string)this.lbxKeyProps.Items[ix] ! );
-			content.RemoveAt( from );
-			content.Insert( to, strpos );
-			key.Properties = content.ToCommaString();
+			this.MoveKeyPropertyInContent( strpos, (string)this.lbxKeyProps.Items[ix] ! );
 		}
 
 		this.EnableControls();
+	}
+
+	/// <summary>
+	/// Moves prop in the selected key's Content to the index of neighbour, the property it has
+	/// just swapped places with in the list box.
+	/// </summary>
+	private void MoveKeyPropertyInContent( string prop, string neighbour )
+	{
+		AlfaClassKey key = this.keys[this.lbxKeys.SelectedIndex];
+		var content = key.Content;
+		int from = content.IndexOf( prop );
+		int to = content.IndexOf( neighbour );
+		content.RemoveAt( from );
+		content.Insert( to, prop );
+		key.Properties = content.ToCommaString();
 	}
 
 	private void BtnHelpClicked( object sender, EventArgs e )
