@@ -797,8 +797,8 @@ namespace AlfaDesign
             // The name starts from the current count plus one. For example, with 3 icons the new
             // one is "Item4". If that name is already taken, the number is raised until it is free.
             int itemNo = iconGroup.Icons.Count + 1;
-            for (int i = 0; i < iconGroup.Icons.Count; i++)
-                if (string.Equals(iconGroup.Icons[i].Name, "Item" + itemNo.ToString(), StringComparison.OrdinalIgnoreCase)) { itemNo++; i = -1; }
+            while (iconGroup.Icons.Exists(icon => string.Equals(icon.Name, "Item" + itemNo.ToString(), StringComparison.OrdinalIgnoreCase)))
+                itemNo++;
             iconDef.Name = "Item" + itemNo.ToString();
             iconGroup.Icons.Add(iconDef);
             if (IsDesignLightMode)
