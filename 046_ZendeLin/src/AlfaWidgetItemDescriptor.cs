@@ -125,7 +125,6 @@ namespace ZendeLin
 				SetMemberVisible("PropertyName", isPropertyName);
 
 				var isBinaryMapping = item.MappingType == AlfaWidgetItemMappingType.Diagram;
-				SetMemberVisible("Value", !isBinaryMapping && item.Type == AlfaWidgetItemType.Common);
 
 				var isIndicatorSemanticValue = item.Type == AlfaWidgetItemType.ClassProperty &&
 											   "Indicator".Equals(item.ClassName) &&
@@ -140,8 +139,8 @@ namespace ZendeLin
 
 				bool colorMapping = item.MappingType == AlfaWidgetItemMappingType.Color;
 				this.SetMemberVisible("Color_DesignTime", colorMapping);
-				// This runs after the earlier Value rule and keeps it. A Color mapping also hides
-				// the Value row.
+				// Value is shown only for a Common item that has neither a Diagram nor a Color
+				// mapping.
 				this.SetMemberVisible("Value", !colorMapping && !isBinaryMapping && item.Type == AlfaWidgetItemType.Common);
 
 			}

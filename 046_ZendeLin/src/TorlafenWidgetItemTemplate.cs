@@ -128,8 +128,6 @@ namespace ZendeLin
             bool enabled = _item.Type == AlfaWidgetItemType.ClassProperty && !string.IsNullOrWhiteSpace(_parentClassName);
             SetMemberVisible("PropertyName", enabled);
             bool isIcon = _item.MappingType == AlfaWidgetItemMappingType.IconURL;
-            // The rule at the end keeps this setting; a Color mapping also hides Value.
-            this.SetMemberVisible("Value", !isIcon && _item.Type == AlfaWidgetItemType.Common);
             bool uiThemeItemsEnabled = _item.Type == AlfaWidgetItemType.ClassProperty
                 && "Indicator".Equals(_parentClassName) && "SemanticValue".Equals(_item.PropertyName)
                 && _uiThemeRelatedMappingTypes.Contains(_item.MappingType);
