@@ -68,15 +68,13 @@ namespace ZendeLin
                 vocDict.Add(vocs[i].Culture, aVA);
             }
 
-            // Cleared for each culture, so each file holds only its own culture's rows, and the
-            // first text seen for a hash id wins.
-            Dictionary<string, string> usedHashIds = [];
-
             // group by culture (so create file for same culture)
             foreach (KeyValuePair<int, AlfaVocabularyArray> kv in vocDict)
             {
                 AlfaVocabularyArray al = kv.Value;
-                usedHashIds.Clear();
+                // Made for each culture, so each file holds only its own culture's rows, and the
+                // first text seen for a hash id wins.
+                Dictionary<string, string> usedHashIds = [];
                 AlfaDataSet dataSet = new AlfaDataSet("", "");
 
                 if (format == VocFiles.Excel)
@@ -692,13 +690,11 @@ namespace ZendeLin
                 vocDict.Add(vocs[i].Culture, aVA);
             }
 
-            Dictionary<string, string> usedHashIds = [];
-
             // group by culture (so create file for same culture)
             foreach (KeyValuePair<int, AlfaVocabularyArray> kv in vocDict)
             {
                 AlfaVocabularyArray al = kv.Value;
-                usedHashIds.Clear();
+                Dictionary<string, string> usedHashIds = [];
                 AlfaDataSet dataSet = new AlfaDataSet("", "");
 
                 if (format == VocFiles.Excel)
