@@ -1,7 +1,6 @@
 using System.Globalization;
-using System.IO;
-using System.Xml;
 using AlfaCore;
+using QuanoLix;
 using Xunit;
 
 namespace MibeNorModel.Tests;
@@ -20,10 +19,8 @@ public class AlfaMappingInfoMendTests
         {
             CultureInfo.CurrentCulture = new CultureInfo("de-DE");
             var mapping = new AlfaMappingInfo(string.Empty);
-            using XmlReader reader = XmlReader.Create(new StringReader("<Mapping Name=\"m\" FontHeight=\"10.5\" />"));
-            reader.MoveToContent();
 
-            mapping.ReadXml(reader);
+            mapping.ReadXml("<Mapping Name=\"m\" FontHeight=\"10.5\" />");
 
             Assert.Equal(10.5f, mapping.FontHeight);
         }
