@@ -53,11 +53,7 @@ namespace Repository.Tests
 			finally
 			{
 				if (!mandate.IsEmpty)
-				{
-					ms.StartInMemoryTransaction(true);
-					ms.DeleteInstance(mandate);
-					ms.EndInMemoryTransaction(true);
-				}
+					DocumentsAndJobArgumentsTests.DeleteInstances(ms, mandate);
 				ms.Clear();
 				File.Delete(file);
 			}
