@@ -132,6 +132,9 @@ namespace ZendeLin
                   link.ReportRef = "";
                   link.BusinessFunction = "";
                   link.DataWorkbench = "";
+                  link.GraphicView = "";
+                  link.ObjectView = "";
+                  link.BaseRef = "";
                   
                   // The new type is passed in because the link still holds the old type until the
                   // base call below stores the value.
