@@ -25,9 +25,10 @@ namespace ZendeLin
                 if (xmlDef != null)
                     xmlDef.Visible = false;
             }
-            // Every time this descriptor is built, the layout template is reset to "Default",
-            // replacing any earlier value.
-            anObj.LayoutTemplate = "Default";
+            // When this descriptor is built, a missing layout template is set to "Default";
+            // an earlier value is kept.
+            if (string.IsNullOrEmpty(anObj.LayoutTemplate))
+                anObj.LayoutTemplate = "Default";
         }
 
         public override bool ChangeMember(AlfaMemberDescriptor md, object aVal)
