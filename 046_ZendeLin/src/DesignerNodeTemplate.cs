@@ -65,7 +65,7 @@ namespace ZendeLin
         [AlfaDMemberAttribute("Auto-Fill", "UseLookAhead", Description = "Show auto-fill matches in drop-down field when typing in search pattern.", Group = "Search Field Details")]
         public bool bUseLookAhead;
         [AlfaDMemberAttribute("Auto-Fill Drop-Down Columns", "LookAheadColumsStr", Description = "Comma-separated zero-based column numbers will be displayed for the result data in the drop-down menu via the auto-fill functionality.", Group = "Search Field Details")]
-        public bool lookAheadColumsStr;
+        public string lookAheadColumsStr;
         
     } 
     /// <summary>
