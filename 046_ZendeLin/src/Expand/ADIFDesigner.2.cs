@@ -475,7 +475,7 @@ namespace ZendeLin.Expand
                 if (ms.ExpandManager.IsDeveloper)
                 {
                     aMenu.AddItem(Tr.Translate("Create Indicator"), "CmCreateIndicator");
-                    aMenu.AddItem(Tr.Translate("Create Role"), "CmCreateIndicator");
+                    aMenu.AddItem(Tr.Translate("Create Role"), "CmCreateRole");
                 }
 
                 aMenu.AddItem(Tr.Translate("Create Event Entry"), "CmCreateEventEntry");
