@@ -533,6 +533,7 @@ public partial class ADIFDesigner : ExpandDesigner
                     Save(newScheme);
                     BuildImportSchemeNode(aNode, newScheme);
                     PrepareTreeUpdate(aNode, newScheme);
+                    scheme = newScheme;
                 }
                 else if (reader.Name == "XMLImportSet")
                 {
@@ -632,9 +633,9 @@ public partial class ADIFDesigner : ExpandDesigner
                         workflow.Visibility = QuanoLix.Visibility.Visible;
                     }
 
-                    // The workflow name is made unique against scheme.Items, yet the workflow is
-                    // added to scheme.Workflows.
-                    workflow.Name = scheme.Items.GetUniqueName(workflow.Name);
+                    // The workflow name is made unique against scheme.Workflows, where the
+                    // workflow is added.
+                    workflow.Name = scheme.Workflows.GetUniqueName(workflow.Name);
                     scheme.Workflows.Add(workflow);
                     Save(scheme);
                     BuildImportSchemeNode(aNode, scheme);
