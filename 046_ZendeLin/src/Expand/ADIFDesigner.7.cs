@@ -47,6 +47,7 @@ public partial class ADIFDesigner : ExpandDesigner
 				int index = currentImportScheme.Items.IndexOfObject(iSet);
 				currentImportScheme.Items.RemoveAt(index);
 				currentImportScheme.Items.Insert(index, aDIF_XmlImportSet);
+				iSet = aDIF_XmlImportSet;
 				Save(currentImportScheme);
 				BuildImportSetNode(aNode, aDIF_XmlImportSet);
 				PrepareTreeUpdate(aNode, aDIF_XmlImportSet);
@@ -65,6 +66,7 @@ public partial class ADIFDesigner : ExpandDesigner
 				int index2 = currentImportScheme.Items.IndexOfObject(iSet);
 				currentImportScheme.Items.RemoveAt(index2);
 				currentImportScheme.Items.Insert(index2, aDIF_DatabaseImportSet);
+				iSet = aDIF_DatabaseImportSet;
 				Save(currentImportScheme);
 				BuildImportSetNode(aNode, aDIF_DatabaseImportSet);
 				PrepareTreeUpdate(aNode, aDIF_DatabaseImportSet);
@@ -83,6 +85,7 @@ public partial class ADIFDesigner : ExpandDesigner
 				int index3 = currentImportScheme.Items.IndexOfObject(iSet);
 				currentImportScheme.Items.RemoveAt(index3);
 				currentImportScheme.Items.Insert(index3, aDIF_ADImportSet);
+				iSet = aDIF_ADImportSet;
 				Save(currentImportScheme);
 				BuildImportSetNode(aNode, aDIF_ADImportSet);
 				PrepareTreeUpdate(aNode, aDIF_ADImportSet);
@@ -101,6 +104,7 @@ public partial class ADIFDesigner : ExpandDesigner
 				int index4 = currentImportScheme.Items.IndexOfObject(iSet);
 				currentImportScheme.Items.RemoveAt(index4);
 				currentImportScheme.Items.Insert(index4, aDIF_FileImportSet);
+				iSet = aDIF_FileImportSet;
 				Save(currentImportScheme);
 				BuildImportSetNode(aNode, aDIF_FileImportSet);
 				PrepareTreeUpdate(aNode, aDIF_FileImportSet);
