@@ -497,14 +497,14 @@ namespace ZendeLin.Expand
                         eEntry.AddCommand(command);
                     }
                 }
-                // Any exception is swallowed without a message, and on failure the scheme is not
-                // saved.
+                // Errors go to ShowErrorMessage, and on failure the scheme is not saved.
                 this.Save(expScheme);
                 this.CreateExportEntryNode(this.SelectedNode, eEntry);
                 this.PrepareTreeUpdate(this.SelectedNode, eEntry);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                this.ShowErrorMessage(ev, ex);
             }
         }
         #endregion
