@@ -115,17 +115,21 @@ namespace ZendeLin.Expand
 				AlfaExplNode curSelectedNode = base.Explorer.SelectedNode;
 
 				// display new gui: rescan tree
-				CreateSchemeTree(adifRoot);
+				if (adifRoot != null)
+					CreateSchemeTree(adifRoot);
 				// The class tree and the enumeration tree both hang under the Meta-Model folder,
 				// in this order.
-				CreateClassTree(mmRoot);
-				CreateEnumTree(mmRoot);
+				if (mmRoot != null)
+				{
+					CreateClassTree(mmRoot);
+					CreateEnumTree(mmRoot);
+				}
 
 				// ensure visibility of node and selection of node
 				if (curSelectedNode == null)
 				{
-					adifRoot.EnsureVisible();
-					base.SelectNode(adifRoot);
+					(adifRoot ?? mmRoot).EnsureVisible();
+					base.SelectNode(adifRoot ?? mmRoot);
 				}
 				else
 				{
