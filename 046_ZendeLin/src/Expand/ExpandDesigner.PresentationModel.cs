@@ -570,7 +570,8 @@ namespace ZendeLin.Expand
                 {
                     AlfaSelectorDef aSelDef = (AlfaSelectorDef)node.Tag;
                     CmDeleteSelectorDef(node);
-                    SelectNode(pNode);
+                    if (pNode == selectorRoot || pNode.HasSubNodes)
+                        SelectNode(pNode);
                 }
                 else if (node.Tag is AlfaSelectorClassEntry)
                 {
