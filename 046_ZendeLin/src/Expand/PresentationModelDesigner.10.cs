@@ -402,12 +402,20 @@ namespace ZendeLin.Expand
             try
             {
                 var viewManager = ms.ViewManager;
+                // The file is first read into a separate manager, so a file that cannot be read
+                // leaves the live model untouched and only the error is reported.
+                MemoryStream buffer = new MemoryStream();
+                aStream.CopyTo(buffer);
+                buffer.Position = 0;
+                XmlTextReader checkReader = new XmlTextReader(new StreamReader(buffer, Encoding.UTF8, true, 1024, true));
+                checkReader.XmlResolver = null;
+                new AlfaViewManager(ModelSource).ReadXml(checkReader);
+                buffer.Position = 0;
                 // Clear runs before ReadXml so the file replaces the whole model rather than
-                // adding to it; if reading throws, the manager stays cleared or partly filled and
-                // only the error is reported.
+                // adding to it.
                 viewManager.Clear();
                 viewManager.EmptyBySave = true;
-                XmlTextReader reader = new XmlTextReader(new StreamReader(aStream, Encoding.UTF8));
+                XmlTextReader reader = new XmlTextReader(new StreamReader(buffer, Encoding.UTF8));
                 // A null resolver stops the reader from fetching external entities or DTDs named
                 // in the stream.
                 reader.XmlResolver = null;
