@@ -535,8 +535,11 @@ namespace ZendeLin.Expand
                 AlfaPresentationDef p = (AlfaPresentationDef)eNode.Tag;                
                 AlfaButton b = new AlfaButton();
                 // Button names are numbered from the current count, so 2 existing buttons give
-                // "MenuItem3". After deletions a name can repeat.
-                b.Name = "MenuItem" + (p.Buttons.Count + 1).ToString();                
+                // "MenuItem3". If that name is taken, the number is raised until it is free.
+                int ind = p.Buttons.Count + 1;
+                while (p.Buttons.FindByName("MenuItem" + ind.ToString()) != null)
+                    ind++;
+                b.Name = "MenuItem" + ind.ToString();
                 b.Caption = b.Name;
                 p.Buttons.Add(b);
                 AlfaExplNode eNode2;
