@@ -600,6 +600,10 @@ namespace ZendeLin.Expand
             {
                 AlfaViewManager viewManager = ModelSource.ViewManager;
                 string className = ModelSource.Context.GetStrValue(tmpInstance, "String");
+                if (string.IsNullOrWhiteSpace(className))
+                {
+                    return;
+                }
 
                 if (viewManager.Monitors.FindByName(className) != null) {
                     throw new AlfaAfterEditException(Tr.Translate("A monitor already exists for the selected class."));
