@@ -102,6 +102,11 @@ namespace ZendeLin.Expand
                         // The definition is treated as newly created, so the tech info copied from
                         // the source is reset.
                         objectView.TechInfo.ChangeTechInfoAsCreated(false);
+                        if (IsDesignLightMode)
+                        {
+                            objectView.Accessibility = AlfaAccessibility.Private;
+                            objectView.Visibility = Visibility.Hidden;
+                        }
                         viewManager.ObjectViews.Add(objectView);
                         // The list is sorted again after Add, because the tree scan presumably
                         // relies on sorted order.
