@@ -19,7 +19,7 @@ namespace ZendeLin.Expand
 			if (designer.DesignerType == Designers.BusinessFunction ||
 				designer.DesignerType == Designers.Context)
 			{
-				RescanContentAreaTree(designer, null);
+				RescanContentAreaTree(designer, aSelObj);
 			}
 		}
 
@@ -126,7 +126,7 @@ namespace ZendeLin.Expand
 
 			for (int j = 0; j < aDef.Cockpits.Count; j++)
 			{
-				CreateObjectCockpitNode(designer, aNode, aDef.Cockpits[j], aDef);
+				CreateObjectCockpitNode(designer, aNode, aDef.Cockpits[j], aSelObj);
 			}
 
 			if (aDef.TechInfo.Warning)
