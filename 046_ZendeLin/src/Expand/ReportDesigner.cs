@@ -941,10 +941,10 @@ namespace ZendeLin.Expand {
                 aNode.Text = report.Name;
                 SetChanges(report);
                 SetReportImage(aNode);
-                // When the report no longer has a view, its subtree is cleared. The publication
-                // and analysis nodes are then rebuilt just below.
+                // When the report no longer has a view, its subtree is rebuilt from the model. The
+                // publication and analysis nodes are then refreshed just below.
                 if (report.ViewDef == null && aNode.HasSubNodes)
-                    aNode.ClearNodes();
+                    BuildReportNode(aNode, report);
                 BuildPublicationSubNodes(aNode, true);
                 RebuildSemanticAnalyzerSubnodes();
             }
@@ -2661,7 +2661,7 @@ namespace ZendeLin.Expand {
                         AlfaReportFolder newFolder = new AlfaReportFolder();
                         newFolder.ReadXml(xmlReader);
                         newFolder.ParentName = folder.Name;
-                        newFolder.TechInfo = ti;
+                        newFolder.TechInfo = new IxviDexInfo(ti);
                         newFolder.TechInfo.ChangeTechInfo();
                         reportMan.AddFolder(newFolder);
                         SetChanges(newFolder);
@@ -3291,6 +3291,7 @@ namespace ZendeLin.Expand {
                     }
                     xw.WriteEndElement();
                     xw.WriteEndDocument();
+                    xw.Close();
                     CompleteDownloadOperation(ev, "CmSaveAs", fileName, fileNameOnClient);
                 }
             }
