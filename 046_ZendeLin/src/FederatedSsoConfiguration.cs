@@ -131,7 +131,7 @@ namespace ZendeLin
             // application path and the query removed, so it points at the application root.
             SSOConfigurationManager ssoConfiguration = new SSOConfigurationManager
             (
-                aRequestContext.Url.AbsoluteUri.Replace(aRequestContext.Url.AbsolutePath, aRequestContext.RequestApplicationPath).Replace(aRequestContext.Url.Query, ""), //Sp URL
+                aRequestContext.Url.GetLeftPart(UriPartial.Path).Replace(aRequestContext.Url.AbsolutePath, aRequestContext.RequestApplicationPath), //Sp URL
                 samlConfigBasePath,
                 _spCertificateFilePath,
                 _certificatePassword,
