@@ -192,8 +192,8 @@ namespace ZendeLin
                     ctrl.ControlDef.IsRichTextCapable = true;
                     // Negative differences mean the memo is already larger in that direction and
                     // it is not shrunk.
-                    int nDiffX = HTFMemoSize.Width - ctrl.Width;
-                    int nDiffY = HTFMemoSize.Height - ctrl.Height;
+                    int nDiffX = Math.Max(0, HTFMemoSize.Width - ctrl.Width);
+                    int nDiffY = Math.Max(0, HTFMemoSize.Height - ctrl.Height);
                     if (nDiffX > 0 || nDiffY > 0)
                     {
                         // Measured at the outermost container below a page, since that is what
@@ -370,8 +370,7 @@ namespace ZendeLin
         }
 
         /// <summary>
-        /// This check also widens each ancestor it passes, so a positive result can leave
-        /// containers already grown.
+        /// This check leaves the control and its ancestors at their current sizes.
         /// </summary>
         private bool IsControlRightOverlapRecursive(DesignViewDef aDesignView, DesignControlDef aCtrl, int anOffsetX)
         {
@@ -395,7 +394,6 @@ namespace ZendeLin
                 lastAncestor = ancestor;
                 if (ancestor != null)
                 {
-                    ancestor.Width += anOffsetX;
                     ancestor = lastAncestor.Parent;
                 }
             } while (ancestor != null && ancestor.Type != "Tab");
