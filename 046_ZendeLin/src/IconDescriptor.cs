@@ -18,7 +18,7 @@ namespace ZendeLin
     [AlfaDMemberAttribute("Size", "Size", IsReadOnly = true, Description = "Displays the size of the icon in pixels.")]
     public System.Drawing.Size size;
     [AlfaDMemberAttribute("File Extension", "FileExtension", IsReadOnly = true, Description = "Displays original file extension (BMP files have been converted to PNG).")]
-    public System.Drawing.Size fileExtension;
+    public string fileExtension;
     [AlfaDMemberAttribute("Accessibility", "Accessibility", Description = "Select one of the predefined types.")]
     public AlfaAccessibility accessibility;
     [AlfaDMemberAttribute("Tech Info", "TechInfo", EditInExpand = ExpandEditModes.ReadOnly, DesignTemplate = "ZendeLin.IxviDexInfoTemplate,ZendeLin"
