@@ -507,9 +507,9 @@ namespace ZendeLin.MMRepository
 
 		public void KeepLocalVersion(RepositoryObjectInfo item)
 		{
-			// Keeping the local version locks the object and rereads it. The item is then marked
+			// Keeping the local version locks the object without rereading it. The item is then marked
 			// as a database update to check in. This throws if the lock fails.
-			CheckOutForEdit(item, true);
+			CheckOutForEdit(item, false);
 			item.Operation = RepositoryObjectOperations.DB_UPDATED;
 			item.ConflictObject = null;
 		}
