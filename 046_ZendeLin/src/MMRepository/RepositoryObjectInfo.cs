@@ -29,7 +29,7 @@ namespace ZendeLin.MMRepository
 
         public override bool Equals(object obj)
         {
-            return false;
+            return obj is RepositoryObjectInfo other && Equals(other);
         }
 
         /// <summary>
