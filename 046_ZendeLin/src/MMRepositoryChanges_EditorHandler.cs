@@ -231,6 +231,7 @@ namespace ZendeLin
 			// Set before the loop, so checked-in objects are also unlocked; this needs a change
 			// set from an earlier find, otherwise it throws.
 			changeSet.Unlock = true;
+			int checkInItems = 0;
 			
 			foreach (AlfaDataSetRow row in ds.Rows)
 			{
@@ -247,11 +248,12 @@ namespace ZendeLin
 						throw new AlfaSystemException(string.Format(Tr.Translate("Object {0} is not checked out for Edit."), repoItemInfo.TechName));
 					}
 					repoItemInfo.CheckIn = true;
+					checkInItems++;
 				}
 			}
-			// This counts every item in the change set, not only the ones marked CheckIn, so a set
-			// with no marked items still gets through.
-			if (changeSet.Items.Count == 0)
+			// This counts only the items marked CheckIn, so a set with no marked items is
+			// rejected.
+			if (checkInItems == 0)
 				throw new AlfaSystemException(Tr.Translate("No objects found for Check-In"));		
 			
 			
