@@ -345,8 +345,10 @@ namespace ZendeLin
 		[AlfaMethod("EditorHandler", "OnExitView")]
 		public void OnExitView(IAlfaView aView, bool bRes)
 		{
-			// Runs whatever bRes holds, so closing the dialog in any way still queues an update
+			// Runs only when the dialog is confirmed; cancelling or closing queues no update
 			// entry.
+			if (!bRes)
+				return;
 			if (mmInfo == null)
 			{
 				mmInfo = new AlfaMetaModelInfo();
@@ -503,9 +505,9 @@ namespace ZendeLin
 			updateInfo.RemoveAllAssemblies = boObj;
 			Boolean.TryParse(aView.GetControlValue("RemoveGuidePages", true), out boObj);
 			updateInfo.RemoveAllGuidePages = boObj;
-			// The parsed value is not used; MigrateWorkflows is always set to true.
+			// MigrateWorkflows follows the AutoMigrateWF option.
 			Boolean.TryParse(aView.GetControlValue("AutoMigrateWF", true), out boObj);
-			updateInfo.MigrateWorkflows = true;
+			updateInfo.MigrateWorkflows = boObj;
 			string tagsToRemove = aView.GetControlValue("TagsToRemove", true);
 			// TagsToRemove is a comma-separated list; for example "a,b" yields two tags.
 			updateInfo.RemoveTags = new AlfaStrArray(tagsToRemove, ',');
