@@ -45,8 +45,8 @@ namespace ZendeLin.PropGridCodeHandlers
             {
                 return;
             }
-            // Declared outside the loop, so once a file that is not SVG switches it to Vector,
-            // every later file in the same upload stays Vector.
+            // Declared outside the loop and reset for each file; a file that is not SVG
+            // switches it to OriginalImage.
             AlfaIconType iconType = AlfaIconType.SVG;
 
             // view is defined from database 
@@ -73,6 +73,7 @@ namespace ZendeLin.PropGridCodeHandlers
 
                 //get name
                 FileInfo fi = new FileInfo(lf.FileName);
+                iconType = AlfaIconType.SVG;
                 if (!fi.Extension.Equals(".svg", StringComparison.OrdinalIgnoreCase))
                 {
                     iconType = AlfaIconType.OriginalImage;
