@@ -164,6 +164,7 @@ namespace ZendeLin
                 anObject.DataSet = ds;
 
                 paramDS = ds;
+                selected = null;
                 // The parameter grid is assigned before these early returns, so with no condition
                 // list or no selected row the user still sees an empty grid with headers.
                 if (condDS == null) return;
