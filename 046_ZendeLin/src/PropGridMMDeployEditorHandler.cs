@@ -283,8 +283,8 @@ namespace ZendeLin
                             row.RowInfo = rowInfo2;
 
                             row.Values[mmDS.GetColIndex("Name")].Set(item5.Name);
-                            DefTypes.GetDefType(item5);
-                            row.Values[mmDS.GetColIndex("Type")].Set(item5.GetType().Name);
+                            string defType = DefTypes.GetDefType(item5);
+                            row.Values[mmDS.GetColIndex("Type")].Set(defType);
 
                             if (item5 is IAlfaDesignLightInfo aldli)
                                 row.Values[mmDS.GetColIndex("Accessibility")].Set((object)aldli.Accessibility);
@@ -982,7 +982,7 @@ namespace ZendeLin
             // The tags are read straight from the combo, not from selectedTags, so ticks that were
             // not confirmed with the search button still filter.
             ctrlEdtName = view.FindControlByName("cbxTags");
-            if (ctrlEdtName != null)
+            if (ctrlEdtName != null && ctrlEdtName.DataSet != null)
             {
                 for (int i = 0; i < ctrlEdtName.DataSet.Count; ++i)
                 {
