@@ -98,14 +98,15 @@ namespace ZendeLin
             {
                 AlfaPresentationPropertyGrid grid = aView.Activator as AlfaPresentationPropertyGrid;
                 string val = grid.CurrentEditedValue.ToString();
-                // The Boolean cast below assumes the current value is a boxed bool; any other
-                // value throws and becomes a view error.
+                // The Boolean branch reads the current value as text, so a boxed bool and a
+                // stored string are both accepted.
                 if (type == AlfaValueType.Boolean)
                 { 
                     aControl.DataSet = Cntx.CreateDataSet("Name", "");
                     aControl.DataSet.AddRow("True");
                     aControl.DataSet.AddRow("False");
-                    if ((bool)grid.CurrentEditedValue)
+                    bool bVal;
+                    if (bool.TryParse(val, out bVal) && bVal)
                         aControl.DataSet[0].IsSelected = true;
                     else aControl.DataSet[1].IsSelected = true;
                 }
