@@ -72,9 +72,9 @@ namespace ZendeLin
 				string newName = (string)aVal;
 				MMDesignUtils.CheckName(newName, false, 128);
 
-				// Unlike the report rename check, this test does not exclude the set being edited,
-				// so re-entering its current name also counts as a duplicate.
-				if (MS.ResourceBundleManager.ResourceBundleSets.Exists(t => (t.Name == newName)))
+				// Like the report rename check, this test excludes the set being edited,
+				// so re-entering its current name does not count as a duplicate.
+				if (MS.ResourceBundleManager.ResourceBundleSets.Exists(t => (t.Name == newName) && !ReferenceEquals(t, baseObject)))
 				{
 					throw new ArgumentException(Tr.Translate("A Resource bundle with the same name already exists. Please define a unique name."), newName);
 				}
