@@ -79,13 +79,14 @@ namespace ZendeLin
 
 				try
 				{
-					AlfaPublicationGenerator pubGenerator = new AlfaPublicationGenerator(ms);
-					pubGenerator.IsTestMode = true;
-					AlfaPublicationGenerator.PhysicalFileInfo fileInfo = pubGenerator.GeneratePublication(AlfaPubDef, null, true);
-					// The path is kept on the instance so the later Download action can hand it
-					// back; it stays null when the generator returns no file info.
-					filePath = fileInfo?.PhysicalFilePath;
-					pubGenerator.Dispose();
+					using (AlfaPublicationGenerator pubGenerator = new AlfaPublicationGenerator(ms))
+					{
+						pubGenerator.IsTestMode = true;
+						AlfaPublicationGenerator.PhysicalFileInfo fileInfo = pubGenerator.GeneratePublication(AlfaPubDef, null, true);
+						// The path is kept on the instance so the later Download action can hand it
+						// back; it stays null when the generator returns no file info.
+						filePath = fileInfo?.PhysicalFilePath;
+					}
 
 					//add temp path (output path) for future deletion after the context has been released
 					if( !string.IsNullOrEmpty(filePath) )
