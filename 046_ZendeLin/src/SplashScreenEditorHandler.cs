@@ -72,8 +72,10 @@ namespace ZendeLin
     [AlfaMethod("EditorHandler", "OnExitView")]
     public void OnExitView(IAlfaView aView, bool bRes)
     {
-			// Whatever the view result, the layout is written to the database, so a cancelled
-			// editor still saves.
+			// The layout is written to the database only when the view is confirmed, so a
+			// cancelled editor does not save.
+			if(!bRes)
+				return;
 			try
 			{
 				// A missing control or a presentation object of another type yields null, and the
