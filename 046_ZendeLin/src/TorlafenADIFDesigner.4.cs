@@ -424,7 +424,7 @@ namespace ZendeLin
                     currNode.Remove();
 
                     // Remove all groups without schemes
-                    if (parentNode != null && parentNode.Nodes.Count == 0)
+                    if (parentNode != null && parentNode.Nodes.Count == 0 && parentNode.Tag is string && GROUP.Equals(parentNode.Tag))
                     {
                         parentNode.Remove();
                         this.SelectNode(this.Explorer.RootNode);
@@ -436,9 +436,10 @@ namespace ZendeLin
                     if (scheme == null)
                         return;
                     
-                    // Only the model is changed here; the workflow node stays in the tree until
-                    // the scheme node is rebuilt.
+                    // The workflow is removed from the model and its node from the tree.
                     scheme.Workflows.RemoveObject(plugin);
+                    this.SelectNode(parentNode);
+                    currNode.Remove();
                 }
                 else if(currNode.Tag is ADIF_EventEntry)
                 {
@@ -468,7 +469,7 @@ namespace ZendeLin
                     currNode.Remove();
 
                     // Remove all groups without schemes
-                    if (parentNode != null && parentNode.Nodes.Count == 0)
+                    if (parentNode != null && parentNode.Nodes.Count == 0 && !(parentNode.Tag is ADIF_Attribute))
                     {
                         parentNode.Remove();
                         this.SelectNode(this.Explorer.RootNode);
@@ -582,8 +583,15 @@ namespace ZendeLin
         void CmCut(PresentationEvent ev)
         {
             // Cut copies first so the clipboard already holds the XML before the node is deleted;
-            // if the copy fails, the delete still runs.
+            // if the copy fails, the node is kept.
+            string previousClipboard = ms.ExpandManager.Clipboard;
+            ms.ExpandManager.Clipboard = "";
             CmCopy(ev);
+            if (string.IsNullOrEmpty(ms.ExpandManager.Clipboard))
+            {
+                ms.ExpandManager.Clipboard = previousClipboard;
+                return;
+            }
             CmDelete(ev);
         }
 
