@@ -49,6 +49,7 @@ namespace ZendeLin
 							int index = schemes.IndexOfObject(importScheme);
 							schemes.RemoveAt(index);
 							schemes.Insert(index, newScheme);
+							importScheme = newScheme;
 							Save(newScheme);
 							BuildImportSchemeNode(aNode, newScheme);
 							PrepareTreeUpdate(aNode, newScheme);
@@ -192,6 +193,7 @@ namespace ZendeLin
 							int index = scheme.Items.IndexOfObject(importSet);
 							scheme.Items.RemoveAt(index);
 							scheme.Items.Insert(index, newSet);
+							importSet = newSet;
 							Save(scheme);
 							BuildImportSetNode(aNode, newSet);
 							PrepareTreeUpdate(aNode, newSet);
@@ -210,6 +212,7 @@ namespace ZendeLin
 							int index = scheme.Items.IndexOfObject(importSet);
 							scheme.Items.RemoveAt(index);
 							scheme.Items.Insert(index, newSet);
+							importSet = newSet;
 							Save(scheme);
 							BuildImportSetNode(aNode, newSet);
 							PrepareTreeUpdate(aNode, newSet);
@@ -228,6 +231,7 @@ namespace ZendeLin
 							int index = scheme.Items.IndexOfObject(importSet);
 							scheme.Items.RemoveAt(index);
 							scheme.Items.Insert(index, newSet);
+							importSet = newSet;
 							Save(scheme);
 							BuildImportSetNode(aNode, newSet);
 							PrepareTreeUpdate(aNode, newSet);
@@ -246,6 +250,7 @@ namespace ZendeLin
 							int index = scheme.Items.IndexOfObject(importSet);
 							scheme.Items.RemoveAt(index);
 							scheme.Items.Insert(index, newSet);
+							importSet = newSet;
 							Save(scheme);
 							BuildImportSetNode(aNode, newSet);
 							PrepareTreeUpdate(aNode, newSet);
