@@ -48,14 +48,15 @@ namespace ZendeLin {
                 parentCommand.SqlCommands.RemoveAt(oldIndex);
                 parentCommand.SqlCommands.Insert(oldIndex, command);
                 parentCommand.SqlCommands[oldIndex].SqlCommands = command.SqlCommands;
+                command.Parent = parentCommand;
               } else {
                 int oldIndex = aContainer.SqlCommands.IndexOfObject(oldCommand);
                 if ( oldIndex < 0 ) throw new AlfaSolutionException(Tr.Translate("The SQL command to replace was not found."));
                 aContainer.SqlCommands.RemoveAt(oldIndex);
                 aContainer.SqlCommands.Insert(oldIndex, command);
                 aContainer.SqlCommands[oldIndex].SqlCommands = command.SqlCommands;
-                // Only the top-level branch sets Owner; the nested branch leaves the owner as
-                // ReadXml produced it.
+                // The top-level branch sets Owner to the container; the nested branch sets Parent
+                // to the parent command.
                 command.Owner = aContainer;
               }              
               
