@@ -268,7 +268,7 @@ namespace ZendeLin {
             } else if (obj is AlfaParameterDef) {
                 AlfaParameterDef parameter = obj as AlfaParameterDef;
                 // The owning template is two levels up, above the "Parameters" folder.
-                AEMF_TaskEventTemplate anParent = SelectedNode.Parent.Parent.Tag as AEMF_TaskEventTemplate;
+                AEMF_EventTemplate anParent = SelectedNode.Parent.Parent.Tag as AEMF_EventTemplate;
 
                 SetChanges(anParent);
                 if (e.Property.Name == "Name") {
@@ -571,6 +571,7 @@ namespace ZendeLin {
             string buff = this.ModelSource.ExpandManager.Clipboard;
             if (String.IsNullOrWhiteSpace(buff)) {
                 state.InfoMessage = Tr.Translate("Clipboard is empty");
+                return;
             }
 
             MemoryStream ms = null;
@@ -836,9 +837,10 @@ namespace ZendeLin {
                 root.IsExpanded = true;
                 try {
                     // If the prototypes can't be read, the tree is still built. The prototype menu
-                    // entries then depend on whatever value prototypes already holds.
+                    // entries then keep the prototypes already read, or none.
                     prototypes = ms.EventManager.ReadEventPrototypes();
                 } catch {
+                    prototypes ??= new AEMF_EventTemplateArray();
 
                 }
 
@@ -1206,6 +1208,7 @@ namespace ZendeLin {
                 // an object of the matching concrete class.
                 AEMF_EventTemplate anObj = EventManager.CreateTemplate(proto.XmlElementTag);
                 XmlSerializableUtils.Copy(proto, proto.XmlElementTag, anObj);
+                anObj.Name = eventMan.EventTemplates.GetUniqueName(anObj.Name);
 
                 AlfaExplNode aNode = SelectedNode;
                 if (aNode.Tag is string && GROUP.Equals(aNode.Tag)) {
