@@ -53,7 +53,7 @@ namespace ZendeLin
         {
             bool res = base.ChangeMember(md, aVal);
 
-            if (md.Name == "AccessRight")
+            if (md.Name == "AccessRight_Design")
             {
                 EnableMembers();
             }
