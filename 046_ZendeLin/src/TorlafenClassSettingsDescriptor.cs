@@ -139,10 +139,10 @@ namespace ZendeLin
         if (obj.Stereotype != "")
           aClassName = aClassName + ":" + obj.Stereotype;
 
-        ms.ViewManager.RenameClassSettings(aClassName, obj.Name, (string)aVal);
-
         //Check object name for restricted characters.
         MMDesignUtils.CheckName(sObjName, false, 128);
+
+        ms.ViewManager.RenameClassSettings(aClassName, obj.Name, (string)aVal);
       }
 
       // Excluding a setting disables every member, except the exclusion flag itself, so it can
@@ -242,7 +242,7 @@ namespace ZendeLin
             // Mandatory simple, picture or multimedia properties are always added to the
             // selection, even when they were not stored.
             if (prop.Mandatory)
-              if (!attrArray.Contains(prop.Name))
+              if (!attrArray.Contains(prop))
                 attrArray.Add(prop);
           }
         }
