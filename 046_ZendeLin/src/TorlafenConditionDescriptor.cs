@@ -235,7 +235,8 @@ namespace ZendeLin
                 MMDesignUtils.CheckName(s, false, 128);
                 // Lookup runs on the new text, so re-entering a name that another condition
                 // already has is rejected.
-                if (this.MS.ViewManager.Conditions.FindByName(s) != null)
+                object lFound = this.MS.ViewManager.Conditions.FindByName(s);
+                if (lFound != null && !object.ReferenceEquals(lFound, this.baseObject))
                 {
                     throw new ArgumentException(Tr.Translate("A condition with the same name already exists. Please define a unique name for the selected event template."), s);
                 }
