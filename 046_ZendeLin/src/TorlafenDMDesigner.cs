@@ -1404,7 +1404,7 @@ public partial class AlfaDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
 
                 aMenu.AddSeparator();
             }
-            else if (aTag == tagTBItemGroupNode)
+            else if (aTag == tagDDGroupNode)
             {
                 if (IsDesignMode)
                 {
@@ -1416,7 +1416,7 @@ public partial class AlfaDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
 
                 aMenu.AddSeparator();
             }
-            else if (aTag == tagDDGroupNode)
+            else if (aTag == tagTBItemGroupNode)
             {
                 aMenu.AddItem(Tr.Translate("Create New Custom Diagram Item Template") + "...", "CmNewCustomItem");
 
@@ -4139,9 +4139,9 @@ public partial class AlfaDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
                     AlfaButtonDescription newNd = new AlfaButtonDescription();
                     newNd.ReadXml(xmlReader);
 
-                    // A standard button is never pasted among toolbox items. Scanning continues,
+                    // A standard or designed-shape button is never pasted among toolbox items. Scanning continues,
                     // and with no acceptable button the paste fails.
-                    if (!newNd.IsStandard)
+                    if (!newNd.IsStandard && !newNd.IsDesignedShape)
                     {
                         AlfaButtonDescription nd = dDef.CustomButtons.Find(newNd);
                         if (nd != null)
