@@ -386,9 +386,8 @@ namespace ZendeLin
                 // With no resolver, external entities or DTDs referenced in the pasted text are
                 // not fetched.
                 aReader.XmlResolver = null;
-                // Pasting parses only when a definition node is selected. Root and group targets
-                // reach PasteInDataWorkbench from nowhere in this method.
-                if (node.Tag is DataWorkbenchDef)
+                // Pasting parses when the root, a group or a definition node is selected.
+                if (node == root || GROUP.Equals(node.Tag) || node.Tag is DataWorkbenchDef)
                     PasteInDataWorkbench(aReader, node);
             }
             catch (Exception exc)
