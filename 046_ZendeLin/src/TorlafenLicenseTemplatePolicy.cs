@@ -275,7 +275,7 @@ namespace ZendeLin
 
         public override bool ChangeMember(AlfaMemberDescriptor md, object aVal)
         {
-            // A rename is checked for a clash first and then for the name rule with a limit of 32;
+            // A rename is checked for a clash first and then for the name rule with a limit of 64;
             // the base change runs only when both pass.
             if (md.Name == "Name")
             {
@@ -287,7 +287,7 @@ namespace ZendeLin
                 if (chkTempItemName)
                     throw new Exception(Tr.Translate("License template Policy Item with name '") + name + "' " + Tr.Translate("already exists."));
 
-                MMDesignUtils.CheckName(name, false, 32);
+                MMDesignUtils.CheckName(name, false, 64);
             }
 
             // Reached only when no check above threw, so a rejected name never reaches the base
