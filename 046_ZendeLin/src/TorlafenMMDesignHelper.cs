@@ -418,8 +418,8 @@ namespace ZendeLin
 
     public void UpdateProductInfo()
     {
-      // resMM itself is not checked, so this throws if no resource metamodel is set.
-      if (this.ms != null && 
+      // Nothing is updated if no resource metamodel is set.
+      if (this.ms != null && this.resMM != null &&
         this.resMM.ModelSource != null)
       {
         this.ms.EnvOptions.UpdateProductInfo(this.resMM.ModelSource.EnvOptions);
