@@ -148,6 +148,7 @@ namespace ZendeLin
                     curConfigMM.WriteXml(tempPath, metaModelInfo);
                     originalConfigMetaModel = new AlfaMetaModel(new AlfaModelSource(true));
                     originalConfigMetaModel.ReadXml(tempPath);
+                    File.Delete(tempPath);
                     tracer.ReportEnd(2);
                 }
 
@@ -188,7 +189,7 @@ namespace ZendeLin
                             }
                             if (@class.CalculateDBColumns(this.mmm.ModelSource) > AlfaClass.GetMaxNumDBColumns(this.mmm.ModelSource))
                             {
-                                tracer.LogWriter.WriteWarning(string.Format(Tr.Translate("The number of DB columns for class {0} exceeds the number of DB columns permissible for a DB table."), @class.Name));
+                                this.tracer?.LogWriter?.WriteWarning(string.Format(Tr.Translate("The number of DB columns for class {0} exceeds the number of DB columns permissible for a DB table."), @class.Name));
                             }
 
                             // Duplicate class keys and audit keys are removed from the model, and
