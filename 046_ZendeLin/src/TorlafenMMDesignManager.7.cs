@@ -801,6 +801,10 @@ namespace ZendeLin
             // The class is created through its parameterless constructor, which may be non-public.
             // The instance is cast to TorlafenExecutable.
             AlfaExecutable executable = type.InvokeMember("", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | System.Reflection.BindingFlags.CreateInstance, null, null, new object[0]) as AlfaExecutable;
+            if (executable == null)
+            {
+                throw new Exception(string.Format(Tr.Translate("Assembly Class '{0}' is not a TorlafenExecutable"), updateInfo.AssemblyClass));
+            }
             executable.SetContext(ms.Context);
 
             // Only public methods are found. If the name has several overloads, reflection throws
