@@ -615,7 +615,7 @@ namespace ZendeLin
 				// member is not the tech info one.
 				bool isSpecialObWithTechDi = objInfo.RightObject is IAlfaDesignLightInfo &&
 											 ( objInfo.RightObject as IAlfaDesignLightInfo ).Accessibility != AlfaAccessibility.Public &&
-											 atr.DesignTemplate != "ZendeLin.IxviDexInfoTemplate,ZendeLin";  // This is TechInfo object
+											 atr.DesignTemplate != "PrideRen.IxviDexInfoTemplate,PrideRen";  // This is TechInfo object
 
 				// Such members are editable only on public objects, so they are left out for this
 				// object.
