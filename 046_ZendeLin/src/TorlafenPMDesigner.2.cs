@@ -412,10 +412,8 @@ namespace ZendeLin
 
             for (var i = 0; i < aDef.Cockpits.Count; i++)
             {
-                // The view definition itself is passed as the selection object, so a cockpit node
-                // is only selected if the cockpit equals that view. RescanObjectViewNode passes
-                // aSelObj instead.
-                this.CreateObjectCockpitNode(objectViewNode, aDef.Cockpits[i], aDef);
+                // The selection object is passed on, as RescanObjectViewNode also does.
+                this.CreateObjectCockpitNode(objectViewNode, aDef.Cockpits[i], aSelObj);
             }
 
             // A technical warning replaces the accessibility icon entirely. For example,
