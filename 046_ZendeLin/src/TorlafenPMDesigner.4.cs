@@ -246,10 +246,9 @@ namespace ZendeLin
 			if (aNode.HasSubNodes == false)
 				return;
 
-			// Count is read again on each pass. So when a child is removed, the next sibling moves
-			// into index i and is skipped, and two matching siblings in a row are not both
-			// removed.
-			for (int i = 0; i < aNode.Nodes.Count; i++)
+			// Children are walked from the last to the first, so removing a child does not shift
+			// the siblings that are still to be visited.
+			for (int i = aNode.Nodes.Count - 1; i >= 0; i--)
 				RemoveNodes(aNode.Nodes[i], anEntry);
 		}
 
@@ -766,10 +765,15 @@ namespace ZendeLin
 						ms.ViewManager.Conditions[i].Changed = true;
 					}
 					ms.ViewManager.SaveIntoDatabase();
-					// Only the direct children get their images refreshed, so conditions inside
-					// group nodes keep their old images.
+					// The direct children and the conditions inside group nodes get their images
+					// refreshed.
 					for (int i = 0; i < SelectedNode.Nodes.Count; i++)
+					{
 						SetNodeImage(SelectedNode.Nodes[i]);
+						if (SelectedNode.Nodes[i].HasSubNodes)
+							for (int j = 0; j < SelectedNode.Nodes[i].Nodes.Count; j++)
+								SetNodeImage(SelectedNode.Nodes[i].Nodes[j]);
+					}
 				}
 
 				SetPropertyGridObject(SelectedNode);
