@@ -44,6 +44,7 @@ namespace ZendeLin
 						// Nested panels are sized by their own Init rather than by auto-size, so
 						// they are laid out before this level measures them.
 						childDef.AutoSize = false;
+						childDef.Width = (int)Math.Floor((double)((double)controlDef.Width / (double)size.Width));
 						CreateNested(childDef).Init();
 					}
 				}
