@@ -90,7 +90,10 @@ namespace ZendeLin
                 throw new AlfaSolutionException(String.Format(Tr.Translate("The workflow template {0} cannot be found."), aStr));
 
 			this.wfTemplate = template;
+			AlfaDiagram oldDiagram = this.templateDiagram;
 			this.templateDiagram = this.CreateTemplateDiagram();
+			if (oldDiagram != null && oldDiagram != this.templateDiagram)
+				oldDiagram.Dispose();
 			this.PrepareDiagram(templateDiagram);
 			this.SetPropertyGridObject(null);
 			this.ms.ExpandManager.SetSettings(settingsKey, aStr);
