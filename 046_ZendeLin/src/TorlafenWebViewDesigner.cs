@@ -1811,6 +1811,9 @@ namespace ZendeLin
         case "SetAllBorders":
           result = SetAllBorders();
           break;
+        case "SnapToGrid":
+          result = SnapToGrid();
+          break;
         case "RepairLayout":
           result = RepairLayout();
           break;
@@ -1862,13 +1865,13 @@ namespace ZendeLin
       objs.Sort(new DesignControlComparer(DesignControlComparer.Type.Position));
 
       bool result = true;
-      for (int i = 0; i < objs.Count; i++)
+      for (int i = objs.Count - 1; i >= 0; i--)
       {
         DesignControlDef curObj = objs[i];
         DesignControlDef parent = curObj.Parent;
 
-        // Each control goes in at index 0. Sorting first means the last control inserted ends up
-        // at the very back.
+        // Each control goes in at index 0, last in sorted order first, so the selected controls
+        // keep their sorted order at the very back.
         designView.InsertControl(parent, 0, curObj);
       }
 
@@ -1994,7 +1997,9 @@ namespace ZendeLin
       }
 
       DesignControlDefArray allChildren = new DesignControlDefArray();
-      // children stays null if the tab has no page at the index, and this loop then throws.
+      // children stays null if the tab has no page at the index, and nothing is repaired then.
+      if (children == null)
+        return retValue;
       for (int i = 0; i < children.Count; ++i)
       {
         children[i].GetAllControls(allChildren);
@@ -2570,9 +2575,11 @@ namespace ZendeLin
       DesignControlDef dCtrl = designView.GetControlFromHash(anId);
       if (dCtrl != null)
       {
-        // The rectangle is always applied. With Shift held inside a table, the cell span is also
-        // recomputed from it.
-        dCtrl.SetRectangle(aRect);
+        // The rectangle is applied. With Shift held inside a table, it is applied only once the
+        // covered cells are free, and the cell span is also recomputed from it.
+        Rectangle newRect = aRect;
+        if (!bShiftKey || dCtrl.Parent == null || !dCtrl.Parent.IsTableLayoutPanel)
+          dCtrl.SetRectangle(newRect);
         
         if (bShiftKey && dCtrl.Parent != null && dCtrl.Parent.IsTableLayoutPanel)
         {
@@ -2607,12 +2614,13 @@ namespace ZendeLin
             {
               var c = table.GetCell(col, row);
               // Every covered cell must be empty or belong to this control. If it does not, an
-              // exception is thrown after SetRectangle has already run.
+              // exception is thrown before the rectangle is applied.
               if (c != null && c.Item != null && c.Item != dCtrl)
                 throw new AlfaSolutionException(Tr.Translate("Cell is already occupied."));
             }
           }
 
+          dCtrl.SetRectangle(newRect);
           dCtrl.ColIndex = r.Left;
           dCtrl.RowIndex = r.Top;
           dCtrl.ColSpan = r.Width;
@@ -2624,12 +2632,12 @@ namespace ZendeLin
     private void MoveObjects(List<MoveInfo> movedObjs, string aNewParentId)
     {
       // Remove items that a parent will be moved
-      for (int i = movedObjs.Count - 1; i >= 1; i--)
+      for (int i = movedObjs.Count - 1; i >= 0; i--)
       {
         DesignControlDef curObj = movedObjs[i].Control;
-        for (int j = 0; j < i; j++)
+        for (int j = 0; j < movedObjs.Count; j++)
         {
-          if (curObj.HasParent(movedObjs[j].Control))
+          if (j != i && curObj.HasParent(movedObjs[j].Control))
           {
             movedObjs.RemoveAt(i);
             break;
