@@ -206,7 +206,6 @@ namespace ZendeLin
     {
       if (updateInfoBkp.TargetTemplate != trg.Name)
       {
-        updateInfoBkp.TargetTemplate = trg.Name;
         updateInfoBkp.StepMap.Clear();
       }
 
@@ -364,9 +363,10 @@ namespace ZendeLin
       // For a template that had no update info, only choosing a target counts as a change.
       if (bCreating) { return !string.IsNullOrEmpty(updateInfo.TargetTemplate); }
       if (updateInfoBkp.TargetTemplate!=updateInfo.TargetTemplate) { return true; }
+      if (dsSteps==null && dsBkp==null) { return false; }
       if (dsSteps==null && dsBkp!=null) { return true; }
       if (dsSteps!=null && dsBkp==null) { return true; }
-      // Reached with both grids null throws here, and the catch in OnExitView reports it.
+      // Both grids exist from here on.
       if (dsSteps.Count != dsBkp.Count) { return true; }
       for (int i=0;i<dsSteps.Count;i++)
       {
