@@ -442,10 +442,10 @@ namespace ZendeLin {
         /// <param name="aVal">The changed value.</param>
         /// <returns>True if changed.</returns>
         public override bool ChangeMember(AlfaMemberDescriptor md, Object aVal) {
-            // The name format is checked first, with a limit of 128. The duplicate scan then
+            // The name format is checked first, with a limit of 64. The duplicate scan then
             // compares names with ==, so the match is case-sensitive and exact.
             if (md.Name.Equals("Name")) {
-                MMDesignUtils.CheckName((string)aVal, false, 128);
+                MMDesignUtils.CheckName((string)aVal, false, 64);
                 for (int i = 0; i < ms.UserManager.Mandates.Count; i++) {
                     AlfaMandate aMandate = ms.UserManager.Mandates[i];
                     // The mandate being edited is skipped by reference, so saving an unchanged
