@@ -299,6 +299,12 @@ namespace EvlaVex
 				string syscl = (string)lbxSysClasses.CheckedItems[i];
 				AlfaClass sysobj = ms.FindClassByName(syscl);
 
+				// Names that FindClassByName cannot resolve are skipped.
+				if (sysobj == null)
+				{
+					continue;
+				}
+
 				try
 				{
 					System.Windows.Forms.Cursor.Current = System.Windows.Forms.Cursors.WaitCursor;
