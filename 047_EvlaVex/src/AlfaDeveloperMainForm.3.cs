@@ -76,10 +76,10 @@ namespace EvlaVex
                     //
                     IList list = dlg.Selection;
                     // Nothing happens when the dialog is cancelled or nothing is selected; only
-                    // the first selected index is used below.
+                    // the first selected alias is used below.
                     if (dlg.DialogResult != DialogResult.OK || list.Count == 0) return;
 
-                    AlfaMSAlias al = (AlfaMSAlias)am.Aliases.FindByIndex(dlg.SelectedIndices[0]);
+                    AlfaMSAlias al = (AlfaMSAlias)list[0];
 
                     if (devMode != DeveloperMode.Developer)
                     {
@@ -217,16 +217,21 @@ namespace EvlaVex
             AlfaModelSource ms = new AlfaModelSource(true);
             ms.AlfaProduct = devMode == DeveloperMode.Developer ? AlfaProducts.Developer : AlfaProducts.Developer;
             ms.DB = MS.DB;
+            var prevModelSource = ms.DB.ModelSource;
             ms.DB.ModelSource = ms;
-            AlfaMetaModel mm = new AlfaMetaModel(ms);
-            // A file that cannot be read stops here, before the schema check.
-            try { mm.ReadXml(dlg.FileName); }
-            catch (Exception ex) { AlfaGui.ShowError(ex.Message); return; }
+            try
+            {
+                AlfaMetaModel mm = new AlfaMetaModel(ms);
+                // A file that cannot be read stops here, before the schema check.
+                try { mm.ReadXml(dlg.FileName); }
+                catch (Exception ex) { AlfaGui.ShowError(ex.Message); return; }
 
-            // The count comes from the XML class model just read, not from the open model.
-            AlfaGui.ShowInfo(String.Format(Tr.Translate("{0} classes in class model"), ms.Classes.Count));
+                // The count comes from the XML class model just read, not from the open model.
+                AlfaGui.ShowInfo(String.Format(Tr.Translate("{0} classes in class model"), ms.Classes.Count));
 
-            CheckDbScheme(ms);
+                CheckDbScheme(ms);
+            }
+            finally { MS.DB.ModelSource = prevModelSource; }
 
         }
 
@@ -733,10 +738,10 @@ namespace EvlaVex
                             if (!String.IsNullOrEmpty(prop.Comment))
                             {
                                 // A comment that already appears inside the hint is left alone, so
-                                // comment "Name" with hint "Name of the item" is skipped. After a
-                                // merge the comment is longer than the hint, so running the merge
-                                // again appends the hint a second time.
-                                if (prop.Hint.Contains(prop.Comment))
+                                // comment "Name" with hint "Name of the item" is skipped. A comment
+                                // that already contains the hint is left alone too, so running the
+                                // merge again does not append the hint a second time.
+                                if (prop.Hint.Contains(prop.Comment) || prop.Comment.Contains(prop.Hint))
                                 {
                                     continue;
                                 }
