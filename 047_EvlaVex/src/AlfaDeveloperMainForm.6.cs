@@ -482,7 +482,7 @@ namespace EvlaVex
                 }
 
                 
-                Cursor.Current = Cursors.WaitCursor;
+                Cursor.Current = Cursors.Default;
             }
             catch (Exception ex)
             {
