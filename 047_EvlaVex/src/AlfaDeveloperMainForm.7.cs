@@ -751,8 +751,8 @@ namespace EvlaVex
         string tmxFileName = tmxFile.Name.TrimEnd(tmxFile.Extension);
         tmxFileName = tmxFileName + "_PARSED_" + srcLang + "_TO_" + dstLang + tmxFile.Extension;
         string parsedFileName = Path.Combine(tmxFile.DirectoryName, tmxFileName);
-        if (File.Exists(tmxFileName))
-          File.Delete(tmxFileName);
+        if (File.Exists(parsedFileName))
+          File.Delete(parsedFileName);
         // A target language is required; without one every tuv would be filtered against an empty
         // code.
         if (String.IsNullOrEmpty(dstLang))
@@ -823,9 +823,9 @@ namespace EvlaVex
                 {
                   string lng = "";
                   if (childuv.Attributes != null && childuv.Attributes["xml:lang"] != null)
-                    lng = childuv.Attributes["xml:lang"].Value;
-                  // This comparison is ordinal and case-sensitive against the lower-cased codes,
-                  // so a tuv tagged "EN" is dropped when the source is "en". A tuv with no
+                    lng = childuv.Attributes["xml:lang"].Value.ToLower();
+                  // The tuv code is lower-cased like the file-name codes before this comparison,
+                  // so a tuv tagged "EN" is kept when the source is "en". A tuv with no
                   // xml:lang gets "", which never matches, because both codes are non-empty by
                   // this point.
                   if (lng != srcLang && lng != dstLang)
