@@ -623,7 +623,7 @@ namespace EvlaVex
                        aDlg.Selection.Count == 0)
                         return;
 
-                    AlfaMSAlias aniAlias = anMgr.Aliases.FindByIndex((int)aDlg.SelectedIndices[0]);
+                    AlfaMSAlias aniAlias = aDlg.Selection[0] as AlfaMSAlias;
                     if (aniAlias == null)
                         return;
 
@@ -714,7 +714,7 @@ namespace EvlaVex
                        aDlg.Selection.Count == 0)
                         return;
 
-                    AlfaMSAlias aniAlias = anMgr.Aliases.FindByIndex((int)aDlg.SelectedIndices[0]);
+                    AlfaMSAlias aniAlias = aDlg.Selection[0] as AlfaMSAlias;
                     if (aniAlias == null)
                         return;
 
