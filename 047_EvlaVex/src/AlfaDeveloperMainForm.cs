@@ -420,7 +420,6 @@ namespace EvlaVex
                 Icon designerIcon = new Icon(Assembly.GetExecutingAssembly().GetManifestResourceStream("EvlaVex.PI_designer.ico"));
                 base.Icon = designerIcon;
             }
-            AppDomain.CurrentDomain.UnhandledException += new UnhandledExceptionEventHandler(CurrentDomain_UnhandledException);
             // NotifyIcon.Text throws above its length limit, so the caption is cut to its first 60
             // characters. For example, a 75-character caption keeps characters 0 to 59, while a
             // 40-character one is used as is.
