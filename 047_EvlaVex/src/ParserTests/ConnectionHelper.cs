@@ -94,7 +94,10 @@ namespace EvlaVex.ParserTests
                         using (var csDecrypt = new System.Security.Cryptography.CryptoStream(msDecrypt, decryptor, System.Security.Cryptography.CryptoStreamMode.Read))
                         {
                             var buffer = new byte[encryptedData.Length];
-                            var count = csDecrypt.Read(buffer, 0, buffer.Length);
+                            var count = 0;
+                            int read;
+                            while (count < buffer.Length && (read = csDecrypt.Read(buffer, count, buffer.Length - count)) > 0)
+                                count += read;
                             return System.Text.Encoding.UTF8.GetString(buffer, 0, count);
                         }
                     }
