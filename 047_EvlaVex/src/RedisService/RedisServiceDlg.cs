@@ -71,6 +71,7 @@ namespace EvlaVex.RedisService
             try
             {
                 var redisConnection = new RedisConnectionPoolManager(_redisConfiguration);
+                Disposed += (s, e) => redisConnection.Dispose();
                 if (!redisConnection.GetConnection().IsConnected)
                 {
                     throw new Exception("Unable to connect to the redis database. Please, check your redis server, or contact the support.");
