@@ -82,9 +82,9 @@ public class RestServiceDlg:Form
         // blocks.
         this.edtRes!.Text    = "";
         this.Refresh();
-        int lcid = System.Threading.Thread.CurrentThread.CurrentCulture.LCID;
+        System.Globalization.CultureInfo prevCulture = System.Threading.Thread.CurrentThread.CurrentCulture;
         // Fixed culture for the duration of the call; the finally block restores the caller's
-        // culture from its LCID even when the call throws.
+        // culture even when the call throws.
         System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("en-GB");
         this.Cursor = Cursors.WaitCursor;
         try
@@ -213,7 +213,7 @@ public class RestServiceDlg:Form
         finally
         {
             this.Cursor = Cursors.Default;
-            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo(lcid);
+            System.Threading.Thread.CurrentThread.CurrentCulture = prevCulture;
         }
     }
 
