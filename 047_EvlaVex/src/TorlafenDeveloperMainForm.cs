@@ -151,9 +151,9 @@ public partial class AlfaDeveloperMainForm : Form
             {
                 FileInfo fi = new FileInfo(fileName);
                 // The report goes beside the chosen workbook under the same name, e.g.
-                // "C:\Data\hints.xlsx" becomes "C:\Data\hints.html". Replace acts on the whole
-                // path string, so the extension text is swapped wherever it occurs.
-                fileName = fileName.Replace(fi.Extension, ".html");
+                // "C:\Data\hints.xlsx" becomes "C:\Data\hints.html". Only the extension at the end
+                // of the path is changed.
+                fileName = Path.ChangeExtension(fileName, ".html");
 
                 // A failure while writing or opening the report is only shown as a message. The
                 // import changes made above are already applied and stay in place.
@@ -498,7 +498,7 @@ public partial class AlfaDeveloperMainForm : Form
             else
             {
                 FileInfo fi = new FileInfo(fileName);
-                fileName = fileName.Replace(fi.Extension, ".html");
+                fileName = Path.ChangeExtension(fileName, ".html");
 
                 try
                 {
