@@ -193,7 +193,7 @@ namespace EvlaVex
                 FileInfo fi = new FileInfo(fileName);
                 // The report is written next to the imported workbook, e.g. "D:\hints\global.xls"
                 // gives "D:\hints\global.html".
-                fileName = fileName.Replace(fi.Extension, ".html");
+                fileName = Path.ChangeExtension(fileName, ".html");
 
                 try
                 {
@@ -535,7 +535,7 @@ namespace EvlaVex
                 FileInfo fi = new FileInfo(fileName);
                 // The report is written next to the imported workbook, e.g. "D:\hints\local.xlsx"
                 // gives "D:\hints\local.html".
-                fileName = fileName.Replace(fi.Extension, ".html");
+                fileName = Path.ChangeExtension(fileName, ".html");
 
                 // Errors here are shown without a stack trace and do not reach the outer handler.
                 // The changes applied above stay in the model.
