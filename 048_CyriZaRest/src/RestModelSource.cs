@@ -324,6 +324,8 @@ public sealed partial class RestModelSource : AlfaSecondaryModelSource
 	public RestAdifResponse Rest_AdifImport(RestAdifImportRequest request, string impDir = "")
 	{
 		ADIF_ImportScheme impScheme = CheckAdifSchemeForREST(request.Scheme) as ADIF_ImportScheme;
+		if (impScheme == null)
+			throw new AlfaSystemException(string.Format(Tr.Translate("The ADIF scheme {0} has not been found."), request.Scheme));
 
 		//for metadata imports or schemes with "No importfolder" option the source file must exists at rest time
 		ADIF_Import.CheckRequestSourceContent(request, this.Context, impDir);
@@ -391,6 +393,8 @@ public sealed partial class RestModelSource : AlfaSecondaryModelSource
 		};
 
 		ADIF_ExportScheme expScheme = CheckAdifSchemeForREST(args.Scheme) as ADIF_ExportScheme;
+		if (expScheme == null)
+			throw new AlfaSystemException(string.Format(Tr.Translate("The ADIF scheme {0} has not been found."), args.Scheme));
 
 		RestAdifExportResponse res = new RestAdifExportResponse();
 		res.SessionToken = args.SessionToken;
@@ -583,7 +587,7 @@ public sealed partial class RestModelSource : AlfaSecondaryModelSource
 		}
 
 		// target path is a md folder path given in Path.
-		if (!DownloadManager.GetFileExtensionList(this).IsExtensionAllowed(fi.Name))
+		if (!DownloadManager.GetFileExtensionList(this).IsExtensionAllowed(Path.GetFileName(targetFile)))
 		{
 			throw new Exception(String.Format(Tr.Translate("File type not allowed: {0}."), srcFileName));
 		}
