@@ -161,7 +161,7 @@ namespace AlfaExportUtil
 		/// </summary>
 		private bool CheckDefinitions()
 		{
-			if (className == "")
+			if (className == "" && directSql == "")
 			{
 				logWriter.WriteError("class name (ClassName) is not defined!");
 				return false;
@@ -642,7 +642,10 @@ namespace AlfaExportUtil
 			xmlWriter.WriteAttributeString("MSAliasFile", (string)arguments.ResultArguments["msaliasesfile"]);
 			xmlWriter.WriteAttributeString("MSAlias",  (string)arguments.ResultArguments["msalias"]);
 			xmlWriter.WriteAttributeString("ClassName",  this.className);	
+			xmlWriter.WriteAttributeString("DirectSql", this.directSql);
 			xmlWriter.WriteAttributeString("ExportAttributes", this.exportAttributes);
+			xmlWriter.WriteAttributeString("ExportRecordFormat", this.exportRecordFormat);
+			xmlWriter.WriteAttributeString("ExportHeader", this.exportHeader);
 			xmlWriter.WriteAttributeString("SortAttributes", this.sortAttributes);
 			xmlWriter.WriteAttributeString("AQLWhere", this.sqlWhere);
 			xmlWriter.WriteAttributeString("Encoding", this.exportEncoding);
@@ -651,6 +654,8 @@ namespace AlfaExportUtil
 			xmlWriter.WriteAttributeString("RecordSeparator", this.recSeparator);
 			xmlWriter.WriteAttributeString("ReplaceValueSeparatorWith", this.replaceValSeparatorWith);
 			xmlWriter.WriteAttributeString("ReplaceRecordSeparatorWith", this.replaceRecSeparatorWith);
+			if(this.bReplaceSeparators != true)
+				xmlWriter.WriteAttributeString("ReplaceSeparatorsInValues", XmlConvert.ToString(this.bReplaceSeparators));
 
 			// Written only when false, since true is the default when the attribute is absent.
 			if(this.bSavePreviousExportFile != true)
