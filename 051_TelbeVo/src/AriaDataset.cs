@@ -44,9 +44,9 @@ namespace TelbeVo
                     // varName is used both as the variable name and as the first string argument.
                     string s1 = String.Format("{0} = new AriaDataset(\"{0}\", \"{1}\", \"{2}\", {3}, {4}, {5});",
                           varName, poDataSet.Id, ID, bCommitSelection.ToString().ToLower(), owner.PresentationManager.ModalLevel, bActiveDS.ToString().ToLower());
-                    s1 = s1 + varName + ".colHeaderName = '" + Tr.Translate("Column header text:") + "';";
-                    s1 = s1 + varName + ".rowHeaderName = '" + Tr.Translate("Row header text:") + "';";
-                    s1 = s1 + varName + ".checkboxCtrlName = '" + Tr.Translate("Checkbox") + "';";
+                    s1 = s1 + varName + ".colHeaderName = '" + HttpUtility.JavaScriptStringEncode(Tr.Translate("Column header text:")) + "';";
+                    s1 = s1 + varName + ".rowHeaderName = '" + HttpUtility.JavaScriptStringEncode(Tr.Translate("Row header text:")) + "';";
+                    s1 = s1 + varName + ".checkboxCtrlName = '" + HttpUtility.JavaScriptStringEncode(Tr.Translate("Checkbox")) + "';";
                     // The keyboard paging script is appended after the labels so it runs once the
                     // object already exists.
                     s1 += controlPager.AddKeyboardPagingSupportScript();
@@ -90,8 +90,9 @@ namespace TelbeVo
                 
                 // Row offset and scroll top are passed only when rowoffset was present. For
                 // example, cellindex 3, rowoffset 2 and scrolltop 150 give "3,2,150"; cellindex 3
-                // alone gives "3".
-                String stNum = st + (bfRow ? "," + st151 + "," + stSCROLL: "");
+                // alone gives "3"; rowoffset 2 and scrolltop 150 without a cellindex give
+                // "undefined,2,150".
+                String stNum = (bfRow && st == "" ? "undefined" : st) + (bfRow ? "," + st151 + "," + stSCROLL: "");
 
                 // The in-block variants reuse the same client calls as whole-page moves. Other
                 // event types return an empty script.
@@ -291,8 +292,8 @@ namespace TelbeVo
 
             row.ID = AlfaGuid.New();
             // The sum-row test uses the possibly replaced index, so in tree mode it checks the
-            // RowID.
-            bool bSum = Ds.Info.SumRow >= 0 && Ds.IsSumRow(aRowIndex);
+            // RowID; otherwise the page-relative index is turned back into the dataset index.
+            bool bSum = Ds.Info.SumRow >= 0 && Ds.IsSumRow(bTree ? aRowIndex : aRowIndex + (poDataSet.Pager.PageCount == 1 ? 0 : poDataSet.Pager.CurrentPage * poDataSet.Pager.PageSize));
             row.Attributes["ir"] = aRowIndex.ToString();
             row.Attributes["rid"] = aRow.RowID.ToString();
             row.Attributes["aria-hidden"]="false";
@@ -415,8 +416,11 @@ namespace TelbeVo
                     for (int i = 0;  i < aRow.Rows.Count; i++ )
                     {
                         GenericControl ll = GenerateDataRow(table, aRow.Rows[i], i, cols);
-                        ll.Attributes["aria-setsize"] = aRow.Rows.Count.ToString(CultureInfo.InvariantCulture);
-                        ll.Attributes["aria-posinset"] = (i + 1).ToString(CultureInfo.InvariantCulture);
+                        if (!owner.IsIE)
+                        {
+                            ll.Attributes["aria-setsize"] = aRow.Rows.Count.ToString(CultureInfo.InvariantCulture);
+                            ll.Attributes["aria-posinset"] = (i + 1).ToString(CultureInfo.InvariantCulture);
+                        }
                     } 
                 }
             }
