@@ -275,6 +275,7 @@ namespace TelbeVo
                     selectDiv.Attributes["sel_ind"] = k.ToString(CultureInfo.InvariantCulture);
                     selectDiv.Attributes["item_id"] = item.Id;
                     selectDiv.InnerText = currOption.Caption;
+                    selectDiv.SetTabIndexAttribute(nTabInd++);
                 }
 
             }
