@@ -701,7 +701,7 @@ namespace TelbeVo
         cll_cl.InnerText = strd.CleanInvalidXmlChars();
       }
 
-      if (collInfo.Tags.Count > 0)
+      if (collInfo.Tags != null && collInfo.Tags.Count > 0)
       {
         cll_rw = cll_Tbl.CreateControl("tr");
         cll_cl = cll_rw.CreateControl("td");
