@@ -130,16 +130,21 @@ namespace TelbeVo
 
         private void AddEmbededScripts()
         {
-            // Caption strings are embedded in double-quoted script literals, so a translation
-            // containing a double quote would end the literal early.
+            // Caption strings are embedded in double-quoted script literals, so quotes and
+            // backslashes in them are escaped first.
             string scr = Environment.NewLine + this.JsVarName + " = new ColorPicker(\"" + this.JsVarName + "\", \"" + this.ID + "\");" + Environment.NewLine;
-            scr += this.JsVarName + ".okCapt = \"" + Tr.Translate("OK") + "\";" + Environment.NewLine;
-            scr += this.JsVarName + ".cancelCapt = \"" + Tr.Translate("Cancel") + "\";" + Environment.NewLine;
+            scr += this.JsVarName + ".okCapt = \"" + JsEscape(Tr.Translate("OK")) + "\";" + Environment.NewLine;
+            scr += this.JsVarName + ".cancelCapt = \"" + JsEscape(Tr.Translate("Cancel")) + "\";" + Environment.NewLine;
 
             if (this.onClientValueChanged != "")
-                scr += Environment.NewLine + this.JsVarName + ".OnValueChanged = \"" + this.onClientValueChanged + "\";" + Environment.NewLine;
+                scr += Environment.NewLine + this.JsVarName + ".OnValueChanged = \"" + JsEscape(this.onClientValueChanged) + "\";" + Environment.NewLine;
 
             this.owner.AddContentObject("", null, scr);
+        }
+
+        private static string JsEscape(string s)
+        {
+            return (s ?? "").Replace("\\", "\\\\").Replace("\"", "\\\"");
         }
 
         /// <summary>
