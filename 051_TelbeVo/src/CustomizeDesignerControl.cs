@@ -59,6 +59,7 @@ namespace TelbeVo
         public override void CreateContent(bool bInsertScript)
         {
             ViewPanel vp = new ViewPanel(this.owner, this.designer.DesignView as AlfaView);
+            vp.CreateContent(bInsertScript);
             this.Controls.Add(vp);
 
             if (bInsertScript)
