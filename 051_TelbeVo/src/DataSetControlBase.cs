@@ -766,7 +766,7 @@ public abstract class DataSetControlBase : POControl, IPOPageableControl
         // A type-ahead field with a selector (the hierarchical popup) hides its dropdown button.
         bool hideDropdownButton = aCellInfo.ChoicePresentationStyle == QuanoLix.InplaceEditChoicePresentationStyle.TypeAheadWithSelector;
 
-        var edit = new EditSearch(anOwner, presObj.View.Id, presObj.Control.Id, hideDropdownButton, true);
+        var edit = new EditSearch(anOwner, presObj.View.Id, presObj.Control?.Id, hideDropdownButton, true);
         edit.DsControl = true;
         edit.Style["background-color"] = "white";
         edit.ID = aCellInfo.ID;
