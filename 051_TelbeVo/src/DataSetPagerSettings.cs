@@ -16,7 +16,9 @@ namespace TelbeVo
         /// </summary>        
         public static int GetCurrentDataSetPageFromPageEvent(IContentProvider anOwner, PageableDataSetBasedPO presDs, PresentationEvent ev)
         {
-            int iCol = int.Parse(ev.XmlAttributes["col"]);
+            int iCol;
+            if (int.TryParse(ev.XmlAttributes["col"], out iCol))
+                DatasetPagerSettings.SaveDataSetPageToSubSession(anOwner, presDs, iCol);
             int page = DatasetPagerSettings.GetDataSetPageFromSubSession(anOwner, presDs);
             return page;
         }
