@@ -151,7 +151,7 @@ namespace TelbeVo
         /// </summary>
         private WebButton CreateButton(GenericControl aParent, string anId, string anAttr, string aCaption)
         {
-            string ID = "dshf_btn_submit";
+            string ID = anId;
 
             GenericControl btnWrap = aParent.CreateControl(GenericControl.Tags.DIV);
             btnWrap.AddClass("dshf_btnwrap");
