@@ -120,6 +120,8 @@ namespace TelbeVo
         rg.CreateContent(true);
         tabIndex = rg.TabIndex;
       }
+      if (bInsertScript)
+        AddEmbededScripts();
     }
 
     public static void SetValue(AlfaPresentationDecisionTree aTree, XmlElement aCtrlVal)
