@@ -491,7 +491,7 @@ public class DiagramDesignerControl : GenericControl
         {
         case "ddc-act-add_defobjs":   // check if enabled
           if (diagram != null && diagram.GenerateDefaultObjectsEnabled) return true;
-          break;
+          return false;
           
         case "ddc-act-shape_edit":    // editshape (isn't functional yet) 
           return false;
