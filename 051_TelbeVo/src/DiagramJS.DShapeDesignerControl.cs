@@ -159,7 +159,7 @@ namespace TelbeVo
 				XmlConvert.ToString(isObjectCaught),
 				Tr.Translate("The diagram has not been saved").Replace("'", "\\'"),
 				XmlConvert.ToString(bPasteAvailable),
-				XmlConvert.ToString(false),
+				XmlConvert.ToString(bCheckUnsaved),
 				XmlConvert.ToString(bGenNetAvailable));
 			sb.AppendLine(script);
 
