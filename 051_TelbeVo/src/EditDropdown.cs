@@ -87,9 +87,9 @@ namespace TelbeVo
 
         private void AddEmbededScripts()
         {
-            // The constructor gets the raw jsVarName field, which is empty when the name came from
-            // the ID fallback, while the assignment target uses the resolved JsVarName.
-            string str = Environment.NewLine + this.JsVarName + " = new EditDropdown(" + "\"" + jsVarName + "\", \"" + this.ID + "\", " + this.owner.IsMobileBrowser.ToString(CultureInfo.InvariantCulture).ToLowerInvariant() + ");" + Environment.NewLine;
+            // Both the constructor argument and the assignment target use the resolved JsVarName,
+            // including when the name came from the ID fallback.
+            string str = Environment.NewLine + this.JsVarName + " = new EditDropdown(" + "\"" + this.JsVarName + "\", \"" + this.ID + "\", " + this.owner.IsMobileBrowser.ToString(CultureInfo.InvariantCulture).ToLowerInvariant() + ");" + Environment.NewLine;
             str += this.JsVarName + ".okCapt = " + "\"" + Tr.Translate("OK") + "\"" + ";" + Environment.NewLine;
             str += this.JsVarName + ".cancelCapt = " + "\"" + Tr.Translate("Cancel") + "\"" + ";" + Environment.NewLine;
             if (onClientValueChanged != "")
