@@ -167,9 +167,6 @@ namespace TelbeVo
 			edt.AddClass("composite");
 			edt.Attributes["aria-autocomplete"] = "list";
 			edt.Attributes["aria-readonly"] = "false";
-			// The input is only made read-only when the owner uses ARIA.
-			if(owner.UseAria)
-				edt.Attributes["readonly"] = "true";
 			edt.Attributes["aria-describedby"] = "ariaedtsrch";
 			if (_title != "")
 				edt.Tooltip = _title;
