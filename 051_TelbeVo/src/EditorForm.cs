@@ -456,7 +456,7 @@ namespace TelbeVo
                 {
                     GenericControl spanImage = outerDisplay.CreateControl("span");
                     spanImage.Style["display"] = "inline-block";
-                    spanImage.InnerText = aWizard.ImageString;
+                    spanImage.InnerHtml = aWizard.ImageString;
                     outerDisplay.Controls.Add(GenericControl.CreateClearDiv());
                 }
 
