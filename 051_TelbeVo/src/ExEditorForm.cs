@@ -142,8 +142,10 @@ namespace TelbeVo
 		public override void CreateFooterControls(GenericControl aFooter)
 		{
 			// Cancel is created before OK, which sets their order in the footer.
-			CreateButton(aFooter, DlgResCancel, Tr.Translate("Cancel"));
-			CreateButton(aFooter, DlgResOk, Tr.Translate("OK"));
+			if (bHasCancelBtn)
+				CreateButton(aFooter, DlgResCancel, Tr.Translate("Cancel"));
+			if (bHasOKBtn)
+				CreateButton(aFooter, DlgResOk, Tr.Translate("OK"));
 		}		
 		protected override void AddEmbededScripts()
 		{
