@@ -11,13 +11,16 @@ namespace TelbeVo
         public FilePicker(IContentProvider anOwner, AlfaControl aControl)
             : base(anOwner, aControl)
         {
-            // Reads ControlDef without a null check, so the chained constructor passing a null
-            // control throws here.
-            bMultiple = aControl.ControlDef.MultiSelect;
-            accept = aControl.AcceptFiles;
+            // Reads ControlDef only when a control is given, so the chained constructor may pass
+            // a null control.
+            if (aControl != null)
+            {
+                bMultiple = aControl.ControlDef.MultiSelect;
+                accept = aControl.AcceptFiles;
 
-            if (aControl.ControlDef.Submit)
-                Attributes["submit"] = "true";
+                if (aControl.ControlDef.Submit)
+                    Attributes["submit"] = "true";
+            }
         }
 
         public FilePicker(IContentProvider anOwner)
@@ -33,8 +36,9 @@ namespace TelbeVo
             edt.SetPlaceholderAttribute(placeholder);
 
             // UserData, when set, must be an UploadedFilesArray, or the cast throws; the names
-            // fill the read-only box and the delete marker is turned on.
-            if (alfaControl.UserData != null)
+            // fill the read-only box and the delete marker is turned on. Without a control the
+            // box stays empty.
+            if (alfaControl != null && alfaControl.UserData != null)
             {
                 string s = GetFileNamesStringForEdit((UploadedFilesArray)alfaControl.UserData);
                 edt.Attributes["value"] = s;
