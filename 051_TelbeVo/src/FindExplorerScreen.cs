@@ -355,7 +355,7 @@ namespace TelbeVo
                {
                   caption.ClassName = "vc_cap_nav";
                   GenericControl innerNav = caption.CreateControl("a");
-                  innerNav.ID = ctrl.Id;
+                  innerNav.ID = ctrl.Id + "_nav";
                   innerNav.ClassName = "view_link fcs";
                   innerNav.Style["color"] = System.Drawing.ColorTranslator.ToHtml(owner.GuiScheme.LinkForeColor);
                   innerNav.Attributes["alfaview"] = "";
@@ -385,8 +385,8 @@ namespace TelbeVo
                   {
                      innerNav.Attributes["alfaview"] = navUrl;
                      GenericControl imgNav = wrapper.CreateControl("img");
-                     // The navigation image gets the same ID as the link.
-                     imgNav.ID = ctrl.Id;
+                     // The navigation image gets its own ID derived from the control ID.
+                     imgNav.ID = ctrl.Id + "_navimg";
                      imgNav.Attributes["src"] = AlfaRunTimeEnv.GetGalleryIconFullPath(NavImageName, AlfaIconType.Small);
                      imgNav.AddClass("torlafen_fright");
                      imgNav.AddClass("fp_nav_img");
