@@ -910,14 +910,14 @@ namespace TelbeVo
             img.Style["position"] = "absolute";
 
             double top = anAdjustedY ?? y;
-            img.Style["top"] = top.ToString() + "px";
+            img.Style["top"] = top.ToString(CultureInfo.InvariantCulture) + "px";
             if (ms.IsRightToLeftCulture)
                 img.Style["right"] = x.ToString() + "px";
             else
                 img.Style["left"] = x.ToString() + "px";
             img.Style["width"] = Convert.ToString(w) + "px";
             double height = anAdjustedHeight ?? h;
-            img.Style["height"] = height.ToString() + "px";
+            img.Style["height"] = height.ToString(CultureInfo.InvariantCulture) + "px";
 
             if (bCreateImage)
             {
@@ -941,7 +941,7 @@ namespace TelbeVo
             // The unadjusted rectangle is kept next to the adjusted top and height, so the client
             // still knows the page's true layout position.
             img.Attributes[originalRectAttributeName] = String.Join(",", new object[] { x, y, w, h });
-            img.Attributes[adjustedYAttributeName] = String.Join(",", new object[] { top, height });
+            img.Attributes[adjustedYAttributeName] = String.Join(",", new object[] { top.ToString(CultureInfo.InvariantCulture), height.ToString(CultureInfo.InvariantCulture) });
 
             return img;
         }
