@@ -595,7 +595,7 @@ namespace TelbeVo
                 if (item.MenuItems.Count > 0 && item.Enabled && item.Visible && item.RescanAfterExecution)
                 {
                     GenericControl tmpDiv = new GenericControl("div");
-                    tmpDiv.ID = GetTopItemId(item);
+                    tmpDiv.ID = IsTopItem(aToolbar, item) ? GetTopItemId(item) : item.Id;
                     GenericControl ddMenu = CreateSubmenu(tmpDiv, tmpDiv, item);
 
                     colRet.Add(ddMenu);
@@ -603,6 +603,20 @@ namespace TelbeVo
             }
 
             return colRet;
+        }
+
+        private static bool IsTopItem(AlfaButton aToolbar, AlfaButton aItem)
+        {
+            for (int g = 0; g < aToolbar.MenuItems.Count && g < 2; g++)
+            {
+                AlfaButton group = aToolbar.MenuItems[g];
+                for (int i = 0; i < group.MenuItems.Count; i++)
+                {
+                    if (group.MenuItems[i] == aItem)
+                        return true;
+                }
+            }
+            return false;
         }
 
         /// <summary>
