@@ -79,7 +79,7 @@ namespace TelbeVo
             col.Attributes["_img"] = "";
             GenericControl tr = tbl.CreateControl("tr");
 
-            GenericControl tdSel = tbl.CreateControl("td");
+            GenericControl tdSel = tr.CreateControl("td");
             tdSel.Attributes["_sel"] = "";
             tdSel.AddClass("_selp");
             tdSel.ID = GetSelPartId(alfaControl);
@@ -87,7 +87,7 @@ namespace TelbeVo
             // below.
             CreateSelectionItemControls(tdSel, alfaControl, items);
 
-            GenericControl tdImg = tbl.CreateControl("td");
+            GenericControl tdImg = tr.CreateControl("td");
             tdImg.Attributes["_img"] = "";
             GenericControl img = tdImg.CreateControl("img");
             img.Attributes["src"] = GenericControl.SysGalleryImagePaths.CaretDownGrey;
