@@ -60,11 +60,11 @@ namespace TelbeVo
                 {
                     Exception ex = oCaptionBarPart as Exception;
                     CreateFormattedTextBarPart(ex.Message);
-                    // The stack trace goes into a hidden span after the message, so it is in the
-                    // markup but not shown.
+                    // In application debug mode, the stack trace goes into a hidden span after the
+                    // message, so it is in the markup but not shown.
                     GenericControl c = CreateControl("span");
                     c.Style["display"] = "none";
-                    c.InnerText = ex.StackTrace;					
+                    c.InnerText = owner.IsApplicationDebugMode ? ex.StackTrace : string.Empty;
                 }
             }
         }
