@@ -364,6 +364,7 @@ namespace TelbeVo
 
 		protected string GetDateString(DateTime aDate)
 		{
+			CultureInfo prevCulture = Thread.CurrentThread.CurrentCulture;
 			try
 			{
 				// curCulture starts as null and is never assigned here; a subclass has to set it
@@ -374,15 +375,15 @@ namespace TelbeVo
 			}
 			finally
 			{
-				// The finally block always resets the thread culture to the invariant culture
-				// (LCID 0x7f), not to the culture that was set before the call, so callers must
-				// not rely on their own CurrentCulture surviving this method.
-				Thread.CurrentThread.CurrentCulture = new CultureInfo(0x7f);
+				// The finally block always restores the thread culture that was set before the
+				// call, so callers keep their own CurrentCulture after this method.
+				Thread.CurrentThread.CurrentCulture = prevCulture;
 			}
 		}
 
 		protected string GetNumString(double aNum)
 		{
+			CultureInfo prevCulture = Thread.CurrentThread.CurrentCulture;
 			try
 			{
 				Thread.CurrentThread.CurrentCulture = curCulture;
@@ -390,10 +391,10 @@ namespace TelbeVo
 			}
 			finally
 			{
-				// Same rule as GetDateString: the thread culture comes back as invariant, whatever
-				// it was on entry, and the value is formatted with two decimals and group
+				// Same rule as GetDateString: the thread culture comes back as it was on entry,
+				// and the value is formatted with two decimals and group
 				// separators, e.g. 1234.5 becomes "1,234.50" under an English culture.
-				Thread.CurrentThread.CurrentCulture = new CultureInfo(0x7f);
+				Thread.CurrentThread.CurrentCulture = prevCulture;
 			}
 		}
 
