@@ -98,8 +98,8 @@ namespace TelbeVo
                                       JsVarName + " = new PicturePicker(\"" + JsVarName + "\", \"" + ID + "\", " +
                                                     (string.IsNullOrEmpty(pictureSrc) ? "false" : "true") + ");" + Environment.NewLine;
 
-            // The picture source goes into the script unescaped between double quotes.
-            sCreateScript += JsVarName + ".InitImg(\"" + pictureSrc + "\");" + Environment.NewLine;                        
+            // The picture source goes into the script escaped between double quotes.
+            sCreateScript += JsVarName + ".InitImg(\"" + System.Web.HttpUtility.JavaScriptStringEncode(pictureSrc) + "\");" + Environment.NewLine;                        
             // Stores the uploads' method code under the "um" member for the browser-side object.
             sCreateScript += JsVarName + ".um = '" + AjaxReflectionMap.GetMethodCode("UploadControlPicture") + "';" + Environment.NewLine;
             
