@@ -119,7 +119,7 @@ namespace TelbeVo
       if (_isGalleryDiagramViaWebImages || !_isBrowserPrinting)
       {
         PrintFormat.Unit unit = PrintFormat.GetMeasurmentUnits(owner.App.ModelSource);
-        int defaultFormat = unit == PrintFormat.Unit.Mm ? 4 : 0;
+        int defaultFormat = unit == PrintFormat.Unit.Mm ? 8 : 0;
         float pageMargin =  unit == PrintFormat.Unit.Mm ? 20.0F : 1.0F;
 
         // print format
@@ -708,6 +708,9 @@ catch(err){console.log(err);}
                   break;
               }
             }
+
+            if (msAddOn == "" && (leftMargin < 0 || rightMargin < 0 || topMargin < 0 || bottomMargin < 0))
+              msAddOn = invalidMarginError;
 
             if (msAddOn == "")
             {
