@@ -711,11 +711,11 @@ namespace TelbeVo
 		private static int CompareByDisplayName(AlfaObjPropDescriptor pd1, AlfaObjPropDescriptor pd2)
 		{
 			// "Name" always sorts first, whatever its display name. When both sides are named
-			// "Name", -1 is returned for either order; otherwise the order is an
+			// "Name", 0 is returned; otherwise the order is an
 			// ordinal-insensitive string CompareTo on DisplayName, which follows the current
 			// culture.
 			if(pd1.Name.Equals("Name"))
-				return -1;
+				return pd2.Name.Equals("Name") ? 0 : -1;
 			else if(pd2.Name.Equals("Name"))
 				return 1;
 			else
@@ -891,7 +891,7 @@ namespace TelbeVo
 								for(int i = 0; i < c.Count; i++)
 									sArray.Add(c[i].ToString());
 								//set the initial value
-								string val = (string)md.GetValue(this.poPropGrid.SelectedObject);
+								string val = Convert.ToString(md.GetValue(this.poPropGrid.SelectedObject));
 
 								editor = CreateComboboxEditor(md, val, sArray);
 							}
