@@ -104,9 +104,9 @@ namespace TelbeVo
                     row.Attributes["rn"] = i.ToString(CultureInfo.InvariantCulture);
                     row.ClassName = "web_rdb_row";
                     row.Attributes["role"] = "radio";
-                    // The first row is the default focus target. If no item is selected, it takes
-                    // the tab stop.
-                    if (i == 0)
+                    // The first non-separator row is the default focus target. If no item is
+                    // selected, it takes the tab stop.
+                    if (firstSelectedRow == null && !vp.Separator)
                         firstSelectedRow = row;
 
                     GenericControl cell = row.CreateControl("td");
