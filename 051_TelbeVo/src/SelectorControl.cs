@@ -21,12 +21,9 @@ namespace TelbeVo
             selector = aSelector;
             ID = aSelector.Id + "_selcontent";
             this.Style["position"] = "absolute";
-            // 60px matches the height of the top panel made by CreateTopPanelDiv, which is only
-            // drawn when a class selector exists.
-            if (aSelector.SelectorInfo.SelectorDef.HasClassSelector)
-                this.Style["top"] = "60px"; 
-            else
-                this.Style["top"] = "0px";
+            // 60px matches the height of the top panel made by CreateTopPanelDiv, which is
+            // drawn whether or not a class selector exists.
+            this.Style["top"] = "60px";
             this.Style["left"] = "0px";
             this.Style["right"] = "0px";
             this.Style["bottom"] = "0px";
