@@ -127,12 +127,12 @@ namespace TelbeVo
 
                 if (bSuperUserAssistance)
                 {
-                    // Recipients are URL-encoded for the mailto address; the subject is added
-                    // unencoded, while the body link is encoded.
+                    // Recipients are URL-encoded for the mailto address; the subject and the body
+                    // link are encoded as well.
                     String toSuperUserMailsEncoded = System.Web.HttpUtility.UrlEncode(toSuperUserMails);
 
                     a.Attributes["href"] = "mailto:" + toSuperUserMailsEncoded +
-                        "?Subject=" + String.Format(Tr.Translate("Assistance is needed for the view {0}"), aLink.Bookmark.ViewCaption) +"&Body=" + System.Web.HttpUtility.UrlEncode(aLink.Link);
+                        "?Subject=" + Uri.EscapeDataString(String.Format(Tr.Translate("Assistance is needed for the view {0}"), aLink.Bookmark.ViewCaption)) +"&Body=" + System.Web.HttpUtility.UrlEncode(aLink.Link);
                 }
                 else a.Attributes["href"] = "mailto:?body=" + System.Web.HttpUtility.UrlEncode(aLink.Link);
 
@@ -180,7 +180,7 @@ namespace TelbeVo
                     String toSuperUserMailsEncoded = System.Web.HttpUtility.UrlEncode(toSuperUserMails);
 
                     a.Attributes["href"] = "mailto:" + toSuperUserMailsEncoded +
-                        "?Subject=" + String.Format(Tr.Translate("Assistance is needed for the view {0}"), aLink.Bookmark.ViewCaption) + "&Body=" + System.Web.HttpUtility.UrlEncode(aLink.Link);
+                        "?Subject=" + Uri.EscapeDataString(String.Format(Tr.Translate("Assistance is needed for the view {0}"), aLink.Bookmark.ViewCaption)) + "&Body=" + System.Web.HttpUtility.UrlEncode(aLink.Link);
                 }
                 else a.Attributes["href"] = "mailto:?body=" + HttpUtility.UrlEncode(aLink.Link);
 
