@@ -249,7 +249,7 @@ namespace TelbeVo
             for (int i = 0; i < aBuilder.CurrentPage.Size.Width; ++i)
             {
                 GenericControl col = tbl.CreateControl("col");
-                col.Style["width"] =  sColWdt;
+                col.Style["width"] =  sColWdt + "%";
             }
             for (int iRow = 0; iRow < aBuilder.CurrentPage.Size.Height; ++iRow)
             {
