@@ -985,7 +985,7 @@ namespace TelbeVo
 					else
 						divMessage.InnerHtml = text;
 
-					divMessage.ID = "msg_" + textMsg.Id;
+					divMessage.ID = "msg_" + AlfaUrlManager.XSSEncodeForURLParam(textMsg.Id);
 					divMessage.Attributes["tabindex"] = "-1";
 
 					if (!parseOk)
