@@ -82,8 +82,9 @@ public class TechnologyAdoptionPhaseDiagramControl : POControl
                 {
                     // The fitted size is written into the graphic temporarily so that PreRender
                     // lays out at that size.
-                    _gr.Width = (int)contentWidth;
-                    _gr.Height = (int)contentHeight;
+                    var fittedSize = presObj.RenderSettings.GetFittedSize(width, height);
+                    _gr.Width = (int)fittedSize.Width;
+                    _gr.Height = (int)fittedSize.Height;
                 }
 
                 _gr.PreRender();
@@ -100,7 +101,7 @@ public class TechnologyAdoptionPhaseDiagramControl : POControl
                     GenericControl toolbarContainer = CreateToolBars();
 
                     toolbarContainer.Style.Remove("overflow");
-                    Style["overflow"] = bFixedSize ? "none" : "auto";
+                    Style["overflow"] = bFixedSize ? "hidden" : "auto";
 
                     if (viewMode != ObjectViewMode.Print)
                         ClientKeyNavHelper.EnableKeyNavigation(toolbarContainer, string.Empty, Tr.Translate(
