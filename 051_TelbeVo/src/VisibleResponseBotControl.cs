@@ -411,7 +411,7 @@ namespace TelbeVo
                                 int end = strErr.IndexOf("</body>");
                                 if (start >= 0 && end > start)
                                 {
-                                    strBody = strErr.Substring(0, end - 1);
+                                    strBody = strErr.Substring(0, end);
                                     strBody = strBody.Substring(start + "<body>".Length);
                                 }
                             }
