@@ -105,7 +105,7 @@ public class WFDiagramDesignerControl: POControl
       // Single quotes in the translated message are escaped because the text sits inside a
       // single-quoted JavaScript literal. The same content div is passed as both contentDiv and
       // keyDiv, so keyboard input is taken on the canvas container.
-      sScript = string.Format("var {0} = {{ objName:'{1}', mainDiv:'{2}', contentDiv:'{3}', keyDiv:'{4}', diagram:'{5}', pObjectId:'{6}', showMode:{7}, closeMsg:'{8}', pasteAvailable: {9}, checkUnsaved: {10}, genNetAvailable: {11} }};", objId, varName, ID, contentDiv, contentDiv, diagramVar, sId, XmlConvert.ToString(bIsModalDlg), Tr.Translate("The diagram has not been saved").Replace("'","\\'") , XmlConvert.ToString(bPasteAvailable), XmlConvert.ToString(false), XmlConvert.ToString(bPaste));
+      sScript = string.Format("var {0} = {{ objName:'{1}', mainDiv:'{2}', contentDiv:'{3}', keyDiv:'{4}', diagram:'{5}', pObjectId:'{6}', showMode:{7}, closeMsg:'{8}', pasteAvailable: {9}, checkUnsaved: {10}, genNetAvailable: {11} }};", objId, varName, ID, contentDiv, contentDiv, diagramVar, sId, XmlConvert.ToString(bIsModalDlg), Tr.Translate("The diagram has not been saved").Replace("'","\\'") , XmlConvert.ToString(bPasteAvailable), XmlConvert.ToString(bCheckUnsaved), XmlConvert.ToString(bPaste));
       sb.AppendLine(sScript);
       // objId and scrId must be declared before this line, because the constructor call reads both
       // variables.
