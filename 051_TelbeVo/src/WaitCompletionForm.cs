@@ -24,7 +24,7 @@ namespace TelbeVo
         public WaitCompletionForm(IContentProvider anOwner, string aWaitMessage, string aSenderId, TimeSpan anInitialWaitTime)
             : base(anOwner)
         {
-            ID = _senderId + MarkerClass;
+            ID = aSenderId + MarkerClass;
 
             AddClass(MarkerClass);
 
