@@ -100,9 +100,9 @@ namespace TelbeVo
 				else
 					cntPage.ClassName = "tab_page";
 
-				// This checks the first page in Controls, so when that page is hidden no visible
-				// tab gets the zero margin.
-				if (i == 0)
+				// This checks the first rendered tab, so the first visible page gets the zero
+				// margin even when earlier pages are hidden.
+				if (nPagesActive == 1)
 					cntPage.Style["margin-left"] = "0px";
 
 
