@@ -156,22 +156,28 @@ namespace ObdaLix.LabelLayout
                 // Item4 is the border colour, Item3 the fill and Item2 the text colour, each an
                 // HTML colour string that ColorTranslator must parse.
                 penColor = ColorTranslator.FromHtml(itemlLabelParametersList[itemNumber].Item4);
+                pen.Dispose();
                 pen = new Pen(penColor);
 
                 brushColor = ColorTranslator.FromHtml(itemlLabelParametersList[itemNumber].Item3);
+                brush.Dispose();
                 brush = new SolidBrush(brushColor);
 
                 brushColor = ColorTranslator.FromHtml(itemlLabelParametersList[itemNumber].Item2);
+                this.brush.Dispose();
                 this.brush = new SolidBrush(brushColor);
 
 
-                // Fill is drawn after the border, so it covers the border's inner edge.
-                graph.DrawRectangle(pen, recToBePlaced);
+                // Fill is drawn before the border, so the border stays fully visible.
                 graph.FillRectangle(brush, recToBePlaced);
+                graph.DrawRectangle(pen, recToBePlaced);
 
                 graph.DrawString(labelString, labelFont, this.brush, rectangle, StringFormat.GenericDefault);
                 itemNumber++;
             }
+
+            pen.Dispose();
+            brush.Dispose();
 
             // Placed rectangles are cleared so the next call starts with no earlier labels.
             this.labelToBePlaced.Clear();
@@ -196,8 +202,9 @@ namespace ObdaLix.LabelLayout
             LayoutGraph graph = new DefaultLayoutGraph();
             yWorks.Algorithms.INodeMap nodeMap = graph.CreateNodeMap();
 
-            // The halo is stored only in a local node map that is not registered on the graph.
+            // The halo is stored in a node map that is registered on the graph.
             NodeHalo nhalo = NodeHalo.Create(nodePadding);
+            graph.AddDataProvider(NodeHalo.NodeHaloDpKey, nodeMap);
 
             // Create and add label layouts.
             ILabelLayoutFactory labelFactory =
