@@ -124,6 +124,7 @@ namespace ObdaLix.LabelLayout
                             // The font is replaced and kept on the field, so a node whose category
                             // is not "S", "M" or "L" is measured with the font left by the
                             // previous node, or the initial 16 point font for the first one.
+                            labelFont.Dispose();
                             labelFont = new Font(FontFamily.GenericSansSerif, 7, GraphicsUnit.Pixel);
                             stringSize = grx.MeasureString(nodeLabelText, labelFont);
                         }
@@ -131,6 +132,7 @@ namespace ObdaLix.LabelLayout
                         //// Create a new font and label string size based on font size
                         if (cat == "M")
                         {
+                            labelFont.Dispose();
                             labelFont = new Font(FontFamily.GenericSansSerif, 9, GraphicsUnit.Pixel);
                             stringSize = grx.MeasureString(nodeLabelText, labelFont);
                         }
@@ -138,6 +140,7 @@ namespace ObdaLix.LabelLayout
                         //// Create a new font and label string size based on font size
                         if (cat == "L")
                         {
+                            labelFont.Dispose();
                             labelFont = new Font(FontFamily.GenericSansSerif, 11, GraphicsUnit.Pixel);
                             stringSize = grx.MeasureString(nodeLabelText, labelFont);
                         }
