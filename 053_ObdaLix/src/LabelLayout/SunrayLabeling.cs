@@ -33,7 +33,7 @@ namespace ObdaLix.LabelLayout
              (float)rect.BoundingBox.Y + (float)((YDimension)rect.BoundingBox).Height / 2);
         public LayoutGraph CreateGraph()
         {
-            Font calibri = new(FontFamily.GenericSansSerif, 9, GraphicsUnit.Pixel);
+            using Font calibri = new(FontFamily.GenericSansSerif, 9, GraphicsUnit.Pixel);
 
             var graph = new DefaultLayoutGraph();
             var nodeToLabelDict = graph.CreateNodeMap();
@@ -64,18 +64,18 @@ namespace ObdaLix.LabelLayout
 
                 if (itemParameters.c == "S")
                 {
-                    calibri = new Font(FontFamily.GenericSansSerif, 7, GraphicsUnit.Pixel);
-                    labelSize = g.MeasureString(text, calibri);
+                    using var sized = new Font(FontFamily.GenericSansSerif, 7, GraphicsUnit.Pixel);
+                    labelSize = g.MeasureString(text, sized);
                 }
                 if (itemParameters.c == "M")
                 {
-                    calibri = new Font(FontFamily.GenericSansSerif, 9, GraphicsUnit.Pixel);
-                    labelSize = g.MeasureString(text, calibri);
+                    using var sized = new Font(FontFamily.GenericSansSerif, 9, GraphicsUnit.Pixel);
+                    labelSize = g.MeasureString(text, sized);
                 }
                 if (itemParameters.c == "L")
                 {
-                    calibri = new Font(FontFamily.GenericSansSerif, 11, GraphicsUnit.Pixel);
-                    labelSize = g.MeasureString(text, calibri);
+                    using var sized = new Font(FontFamily.GenericSansSerif, 11, GraphicsUnit.Pixel);
+                    labelSize = g.MeasureString(text, sized);
                 }
                 
 
