@@ -119,7 +119,7 @@ static public class RectangleContainerPacker
           else
             {
             // stop box from expanding when the limit is reached
-            if(stopInflatingCount >= anItemsCount)
+            if(aStopInflatingAfterCount > 0 && stopInflatingCount >= anItemsCount)
               {
               break;
               }
@@ -270,7 +270,7 @@ static public class RectangleContainerPacker
       return (anInitialItemSize, 0, 0, 0);
       }
 
-    var scaleFactor = Math.Min(aMinimumItemSize.Width / anInitialItemSize.Width,
+    var scaleFactor = Math.Max(aMinimumItemSize.Width / anInitialItemSize.Width,
                                aMinimumItemSize.Height / anInitialItemSize.Height);
     aMinimumItemSize = new AlfaDSize(anInitialItemSize.Width * scaleFactor,
                                      anInitialItemSize.Height * scaleFactor);
