@@ -839,9 +839,9 @@ namespace ObdaLix
         {
             base.Reset();
             this.absJoinEndDistance = 1;
-            this.adaptiveLineDistances = false;
-            this.adjustLeadingEdge = false;
-            this.joinEnds = true;
+            this.adaptiveLineDistances = true;
+            this.adjustLeadingEdge = true;
+            this.joinEnds = false;
             this.lineDistance = 10;
             this.relJoinEndDistance = 1;
             this.directedMode = false;
