@@ -102,6 +102,7 @@ namespace ObdaLix
     {
       var layouterDef = CreateLayouterDef(aLayouterType);
       layouterDef.Set(layouter);
+      layouterType = aLayouterType;
       layouter = layouterDef;
     }
 
