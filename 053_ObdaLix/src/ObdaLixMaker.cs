@@ -87,7 +87,7 @@ namespace ObdaLix
                 }
 
                 // adjust the graph bounds
-                MapGraphToBounds(connectedGraph);
+                MapGraphToBounds(connectedGraph, bOnlyShrinkIfOutOfBounds);
 
                 // write back the layout results
                 lObjects.UpdateGraphEx();
@@ -322,9 +322,9 @@ namespace ObdaLix
                     organicLayout.ConsiderNodeSizes = smartOrganicLayouterDef.NodeSizeAware;
                     organicLayout.PreferredEdgeLength = smartOrganicLayouterDef.PreferredEdgeLength;
                     organicLayout.PreferredMinimumNodeToEdgeDistance = smartOrganicLayouterDef.PreferredMinimalNodeDistance;
-                    // An empty rectangle (0 x 0) still passes this test, so the organic layout is
-                    // caged to a zero-size area at the target origin.
-                    if (bounds.Width >= 0 && bounds.Height >= 0)
+                    // An empty rectangle (0 x 0) means no target area, so the organic layout is
+                    // not caged.
+                    if (bounds.Width > 0 && bounds.Height > 0)
                     {
                         organicLayout.OutputRestriction = OutputRestriction.CreateRectangularCageRestriction(
                             bounds.X, bounds.Y, bounds.Width, bounds.Height);
