@@ -346,6 +346,7 @@ namespace ObdaLix
         // Sets the graph field that UpdateGraphEx, RemoveDataProvider and
         // CreateSequenceConstraints read later.
         graph = new yWorks.Layout.DefaultLayoutGraph();
+        guidGraphObjHash.Clear();
 
         graphNodeMap = graph.CreateNodeMap();
         graph.AddDataProvider( yWorks.Layout.LayoutMultiplexer.LayoutDpKey, graphNodeMap );
@@ -365,7 +366,7 @@ namespace ObdaLix
                          ( tnode.Width == 0.0 ? MinWidth : tnode.Width ),
                          ( tnode.Height == 0 ? MinHeight : tnode.Height ) );
           // Node guids and connection guids share one table. Hashtable.Add throws on a key that is
-          // already present, and the catch below logs it. The table is not cleared between calls.
+          // already present, and the catch below logs it. The table is cleared at the start of each call.
           guidGraphObjHash.Add( tnode.ObjGuid, nnode );
           if( bSetLayer )
           {
@@ -383,7 +384,7 @@ namespace ObdaLix
             for( int j = 0; j < tnode.Connections.Count; j++ )
             {
               ObdaLixConnection tc = tnode.Connections[j];
-              yWorks.Algorithms.Node nc = (yWorks.Algorithms.Node)guidGraphObjHash[tc.ToObject.ObjGuid];
+              yWorks.Algorithms.Node nc = (yWorks.Algorithms.Node)guidGraphObjHash[tc.ToGuid];
               // A connection whose target object is not in this list gets no edge.
               if( ( nnode != null ) && ( nc != null ) )
               {
@@ -416,6 +417,7 @@ namespace ObdaLix
           {
             ObdaLixConnection tc = tnode.Connections[j];
             yWorks.Algorithms.Edge nedge = (yWorks.Algorithms.Edge)guidGraphObjHash[tc.ObjGuid];
+            if( nedge == null ) continue;
             yWorks.Layout.IEdgeLayout edgeLayout = graph.GetLayout( nedge );
             tc.SourceAnchor = new PointD( edgeLayout.SourcePoint.X, edgeLayout.SourcePoint.Y );
             tc.TargetAnchor = new PointD( edgeLayout.TargetPoint.X, edgeLayout.TargetPoint.Y );
@@ -497,10 +499,12 @@ namespace ObdaLix
         
         if( ( tnode.Connections != null ) && ( tnode.Connections.Count > 0 ) )
         {
-          // Edges holds both the incoming and the outgoing edges of the node. The connection is
-          // looked up on the edge source, by the guid of the edge target.
+          // Edges holds both the incoming and the outgoing edges of the node; only the outgoing
+          // ones are handled, so each edge is written once. The connection is looked up on the
+          // edge source, by the guid of the edge target.
           foreach( yWorks.Algorithms.Edge edge in graphnode.Edges )
           {
+            if( edge.Source != graphnode ) continue;
             yWorks.Algorithms.Node nnode = edge.Source;
             ObdaLixObject node = this[nnode.Index];
             yWorks.Algorithms.Node nnode2 = edge.Target;
@@ -530,7 +534,8 @@ namespace ObdaLix
 
     /// <summary>
     /// Buffers and Copy keep only ToGuid, so ToObject must be rebound here after loading or
-    /// copying. With duplicate guids, the later object in the list wins.
+    /// copying. With duplicate guids, the later object in the list wins; a ToGuid with no object
+    /// in this list leaves ToObject as it was.
     /// </summary>
     public void Rescan()
     {
@@ -546,7 +551,8 @@ namespace ObdaLix
         for( int j = 0; j < obj.Connections.Count; j++ )
         {
           ObdaLixConnection conn = obj.Connections[j];
-          conn.ToObject = (ObdaLixObject)hash[conn.ToGuid];
+          ObdaLixObject target = (ObdaLixObject)hash[conn.ToGuid];
+          if( target != null ) conn.ToObject = target;
         }
       }
     }
@@ -604,7 +610,7 @@ namespace ObdaLix
               break;
             }
           }
-          if( connOther == null ) break; // because the connections arrays should be identical...
+          if( connOther == null ) continue; // because the connections arrays should be identical...
           
           // Afterwards both connections hold the same bend-point list and the same anchor
           // instances, so moving one also moves the other.
@@ -802,7 +808,7 @@ namespace ObdaLix
       if( Count == 0 ) return 0.0;
       ObdaLixObject obj = this[0];
       double l = obj.CenterX - obj.Width / 2.0;
-      for( int i = 1; i < Count; i++ )
+      for( int i = 0; i < Count; i++ )
       {
         obj = this[i];
         if( l > obj.CenterX - obj.Width / 2.0 ) l = obj.CenterX - obj.Width / 2.0;
@@ -824,7 +830,7 @@ namespace ObdaLix
       if( Count == 0 ) return 0.0;
       ObdaLixObject obj = this[0];
       double l = obj.CenterY - obj.Height / 2.0;
-      for( int i = 1; i < Count; i++ )
+      for( int i = 0; i < Count; i++ )
       {
         obj = this[i];
         if( l > obj.CenterY - obj.Height / 2.0 ) l = obj.CenterY - obj.Height / 2.0;
@@ -846,7 +852,7 @@ namespace ObdaLix
       if( Count == 0 ) return 0.0;
       ObdaLixObject obj = this[0];
       double l = obj.CenterX + obj.Width / 2.0;
-      for( int i = 1; i < Count; i++ )
+      for( int i = 0; i < Count; i++ )
       {
         obj = this[i];
         if( l < obj.CenterX + obj.Width / 2.0 ) l = obj.CenterX + obj.Width / 2.0;
@@ -868,7 +874,7 @@ namespace ObdaLix
       if( Count == 0 ) return 0.0;
       ObdaLixObject obj = this[0];
       double l = obj.CenterY + obj.Height / 2.0;
-      for( int i = 1; i < Count; i++ )
+      for( int i = 0; i < Count; i++ )
       {
         obj = this[i];
         if( l < obj.CenterY + obj.Height / 2.0 ) l = obj.CenterY + obj.Height / 2.0;
