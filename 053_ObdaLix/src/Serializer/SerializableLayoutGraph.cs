@@ -286,7 +286,7 @@ public class SerializableLayoutGraph
             object o = sg.groupNodesMap.Get(n);
             if (o != null && (bool) o)
             {
-                var i = sg.groupInsetsMap.Get(n) as Insets;
+                var i = sg.groupInsetsMap?.Get(n) as Insets;
                 if (i == null)
                 {
                     // A group without insets also skips the grid lookup, so it gets neither Insets
