@@ -36,8 +36,7 @@ namespace ObdaLix
       foreach (var node in graph.Nodes)
       {
         var dim = graph.GetSize(node);
-        lineHeight = Math.Max(lineHeight, dim.Height);
-        // Each node is placed at the running x advanced by its own width plus Spacing.
+        // Each node is placed at the running x, which then advances by the node's width plus Spacing.
         double maxx = x + dim.Width + Spacing;
         if (maxx > Area.Width) // new line
         {
@@ -57,11 +56,9 @@ namespace ObdaLix
             y = maxy;
           }
         }
-        else
-        {
-          x = maxx;
-        }
         graph.SetLocation(node, x, y);
+        x = x + dim.Width + Spacing;
+        lineHeight = Math.Max(lineHeight, dim.Height);
 
         // Edge ends are set after the move so that they land on the node's new centre.
         var center = graph.GetCenter(node);
