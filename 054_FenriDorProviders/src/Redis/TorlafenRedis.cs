@@ -48,8 +48,8 @@ namespace FenriDor.Providers.Redis
         }
 
         /// <summary>
-        /// Counts entries from the server info result whose key contains the prefix, not the stored
-        /// keys themselves. Blocks on the async call while holding the lock.
+        /// Counts the stored keys that start with the prefix. Blocks on the async call while
+        /// holding the lock.
         /// </summary>
         public int Count
         {
@@ -57,11 +57,10 @@ namespace FenriDor.Providers.Redis
             {
                 lock (lockObject)
                 {                    
-                    // A null prefix becomes an empty string, which every key contains, so all info
-                    // entries would be counted.
-                    return redisDatabase.GetInfoAsync().GetAwaiter().GetResult()
-                           .Where(f => f.Key.Contains(prefixInRedis ?? string.Empty,
-                               StringComparison.InvariantCulture)).Select(v => v.Value).Count();
+                    // A null prefix becomes an empty string, which matches every key, so all keys
+                    // would be counted.
+                    return redisDatabase.SearchKeysAsync((prefixInRedis ?? string.Empty) + "*")
+                           .GetAwaiter().GetResult().Count();
                 }
             }
         }
@@ -166,8 +165,7 @@ namespace FenriDor.Providers.Redis
         }
         
         /// <summary>
-        /// Returns the matching info entry names, not the stored entry keys, and not stripped of
-        /// the prefix.
+        /// Returns the stored entry keys, stripped of the prefix.
         /// </summary>
         public ICollection<string> Keys
         {
@@ -175,16 +173,15 @@ namespace FenriDor.Providers.Redis
             {
                 lock (lockObject)
                 {
-                    return redisDatabase.GetInfoAsync().GetAwaiter().GetResult()
-                        .Where(f => f.Key.Contains(prefixInRedis ?? string.Empty,
-                            StringComparison.InvariantCulture)).Select(k => k.Key).ToList();
+                    return redisDatabase.SearchKeysAsync((prefixInRedis ?? string.Empty) + "*")
+                        .GetAwaiter().GetResult()
+                        .Select(k => k.Substring((prefixInRedis ?? string.Empty).Length)).ToList();
                 }
             }
         }
 
         /// <summary>
-        /// Deserialises the matching info values as TValue; these are server info values, not
-        /// stored entries, so the conversion can fail or give unrelated objects.
+        /// Deserialises the stored values under the prefix as TValue.
         /// </summary>
         public ICollection<TValue> Values
         {
@@ -192,10 +189,11 @@ namespace FenriDor.Providers.Redis
             {
                 lock (lockObject)
                 {                    
-                    return redisDatabase.GetInfoAsync().GetAwaiter().GetResult()
-                        .Where(f => f.Key.Contains(prefixInRedis ?? string.Empty,
-                            StringComparison.InvariantCulture)).Select(v =>
-                            JsonUtils.DeserializeObject<TValue>(v.Value, true)).ToList();
+                    return redisDatabase.SearchKeysAsync((prefixInRedis ?? string.Empty) + "*")
+                        .GetAwaiter().GetResult()
+                        .Select(k => redisDatabase.GetAsync<string>(k).GetAwaiter().GetResult())
+                        .Where(s => s != null).Select(s =>
+                            JsonUtils.DeserializeObject<TValue>(s, true)).ToList();
                 }
             }
         }
