@@ -72,11 +72,18 @@ namespace AlfaODBCDriver
                 }
 
                 isBlank = false;
-                // Only Int32 columns are converted; any other field type falls through to the
+                // Only integer columns are converted; any other field type falls through to the
                 // error below.
                 if (reader.GetFieldType(iField) == Type.GetType("System.Int32"))
                 {
                     return reader.GetInt32(iField);
+                }
+                Type fieldType = reader.GetFieldType(iField);
+                if (fieldType == typeof(Int64) || fieldType == typeof(Int16) || fieldType == typeof(Byte)
+                    || fieldType == typeof(SByte) || fieldType == typeof(UInt16) || fieldType == typeof(UInt32)
+                    || fieldType == typeof(UInt64))
+                {
+                    return Convert.ToInt64(reader.GetValue(iField));
                 }
             }
             // Check for index error
@@ -85,7 +92,7 @@ namespace AlfaODBCDriver
                 throw e;
             }
 
-            // This is reached for every non-null column that is not Int32.
+            // This is reached for every non-null column that is not an integer type.
             throw new Exception(errMessage);
         }
     }
