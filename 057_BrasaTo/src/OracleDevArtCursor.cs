@@ -113,8 +113,8 @@ namespace BrasaTo
             if (!columnsChanged)
                 return null;
 
-            // The WHERE clause ANDs every key column, for example keys A and B give "WHERE A = :pA
-            // AND B = :pB".
+            // The WHERE clause ANDs every key column against its original value, for example keys
+            // A and B give "WHERE A = :oA AND B = :oB".
             query += " WHERE ";
 
             // Create Where clause as AND of primary key columns
@@ -126,7 +126,7 @@ namespace BrasaTo
                 string colName = primaryKey[iCol].ColumnName;
 
                 query += colName + " = ";
-                string originalParamName = ":p" + colName;
+                string originalParamName = ":o" + colName;
                 query += originalParamName;
                 
                 // Create PK parameters only once (because PK may participate in integrity constraints in other tables)
@@ -134,8 +134,9 @@ namespace BrasaTo
                 {
                     OracleParameter np = new OracleParameter
                     {
-                        ParameterName = ":p" + colName,
+                        ParameterName = originalParamName,
                         SourceColumn = colName,
+                        SourceVersion = DataRowVersion.Original,
                         DbType = db.ToDbType(primaryKey[iCol].DataType)
                     };
                     cmd.Parameters.Add(np);
