@@ -285,7 +285,7 @@ namespace BrasaTo
                                     ArrayList row = (ArrayList)rows[iRow];
                                     if (row[iCol] != DBNull.Value)
                                     {
-                                        // Values of any other type, such as long, stay null in the
+                                        // Values of any other type stay null in the
                                         // array and are inserted as null.
                                         if (row[iCol] is int)
                                             param2[iRow] = new OracleNumber((int)row[iCol]);
@@ -293,6 +293,8 @@ namespace BrasaTo
                                             param2[iRow] = new OracleNumber((double)row[iCol]);
                                         else if (row[iCol] is float)
                                             param2[iRow] = new OracleNumber((float)row[iCol]);
+                                        else if (row[iCol] is long || row[iCol] is decimal)
+                                            param2[iRow] = new OracleNumber(Convert.ToDecimal(row[iCol]));
                                     }
                                 }
                                 col.Value = param2;
@@ -304,10 +306,10 @@ namespace BrasaTo
                                 for (int iRow = 0; iRow < rows.Count; iRow++)
                                 {
                                     ArrayList row = (ArrayList)rows[iRow];
-                                    // Float columns require buffered float values; a double here
-                                    // throws InvalidCastException.
+                                    // Float columns accept any buffered numeric value; it is
+                                    // converted to double.
                                     if (row[iCol] != DBNull.Value)
-                                        param2[iRow] = new OracleNumber((float)row[iCol]);
+                                        param2[iRow] = new OracleNumber(Convert.ToDouble(row[iCol]));
                                 }
                                 col.Value = param2;
                                 break;

@@ -16,6 +16,12 @@ namespace Devart.Data.Oracle
             hasValue = true;
         }
 
+        public OracleNumber(decimal value)
+        {
+            this.value = value;
+            hasValue = true;
+        }
+
         public OracleNumber(double value)
         {
             this.value = (decimal)value;
