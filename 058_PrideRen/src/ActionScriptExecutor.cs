@@ -167,6 +167,7 @@ namespace PrideRen
             // segments in between form a path that must lead to one or more references. For
             // BASE.Name the target is the base object itself.
             AlfaStrArray args = new AlfaStrArray(anExpr, '.');
+            string root = args[0];
             args.RemoveAt(0);
             if (args.Count < 1)
                 throw new PrideRenException(
@@ -177,9 +178,9 @@ namespace PrideRen
             if (args.Count > 0)
             {
                 AlfaInstance curInst = null;
-                if (args[0].Equals("NEW"))
+                if (root.Equals("NEW"))
                     curInst = newInst;
-                else if (args[0].Equals("WIZARDBASE"))
+                else if (root.Equals("WIZARDBASE"))
                     curInst = ms.GetInstance(aWizardBaseRef);
                 else
                     curInst = ms.GetInstance(aBaseRef);
@@ -195,8 +196,10 @@ namespace PrideRen
                             anExpr));
                 return val.GetReferences();
             }
-            if (anExpr.StartsWith("NEW") && newInst != null)
-                return new AlfaRefArray(newInst.Reference);
+            if (anExpr.StartsWith("NEW"))
+                return newInst != null ? new AlfaRefArray(newInst.Reference) : new AlfaRefArray();
+            if (anExpr.StartsWith("WIZARDBASE"))
+                return new AlfaRefArray(aWizardBaseRef);
             return new AlfaRefArray(aBaseRef);
         }
 
@@ -340,6 +343,8 @@ namespace PrideRen
         {
             if (aVal == null)
                 return;
+            if (aVal is AlfaValue && ((AlfaValue)aVal).Defined())
+                aVal = ((AlfaValue)aVal).Datum;
             for (int i = 0; i < refs.Count; i++)
             {
                 AlfaInstance inst = ms.GetInstanceForUpdate(refs[i]);
@@ -378,6 +383,8 @@ namespace PrideRen
         {
             if (aVal == null)
                 return;
+            if (aVal is AlfaValue && ((AlfaValue)aVal).Defined())
+                aVal = ((AlfaValue)aVal).Datum;
             for (int i = 0; i < refs.Count; i++)
             {
                 AlfaInstance inst = ms.GetInstanceForUpdate(refs[i]);
