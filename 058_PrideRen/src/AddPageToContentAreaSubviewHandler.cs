@@ -18,7 +18,7 @@ namespace PrideRen
 
         /// <summary>
         /// Adds a custom page to the master content area with the entered caption, or with the
-        /// translated default name if no caption control exists. Any exception is discarded.
+        /// translated default name if no caption control exists. Any exception is passed on to the caller.
         /// </summary>
         public void SubmitControls(IAlfaView aView)
         {
@@ -42,7 +42,7 @@ namespace PrideRen
                 objectViewDef.UserHiddenEntries.RemoveAll(new_page_key);
                 CAChanger.SaveObjectDefinition(objectViewDef, mainPo.View.ObjectView);                
             }
-            catch (Exception) { }
+            catch (Exception) { throw; }
         }
 
 
