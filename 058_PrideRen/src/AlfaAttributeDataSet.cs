@@ -391,7 +391,7 @@ namespace PrideRen
             AttributeValue lValue2 = (AttributeValue)obj2;
 
             if (lValue1 == null || lValue1.Def == null)
-                return -1;
+                return (lValue2 == null || lValue2.Def == null) ? 0 : -1;
 
             if (lValue2 == null || lValue2.Def == null)
                 return 1;
