@@ -1227,7 +1227,7 @@ namespace PrideRen
             bExc = aCstm.ExcludedControls.Contains(ctrl.Name);
             childRow.Values[ds.GetColIndex("Excluded")].Set(bExc);
             if (bMandatoryProp_1)
-              childRow.CreateCellInfo(ds.GetColIndex("Excluded"), false);
+              childRow.CreateCellInfo(ds.GetColIndex("Excluded"), true);
             if (ctrl.Type == "EditSearch")
               {
               childRow.Values[ds.GetColIndex("DefaultSelector")].Set(ctrl.ObjectSelector);
@@ -1293,8 +1293,8 @@ namespace PrideRen
       return (null);
       }
     /// <summary>
-    /// Builds a view customization from the tree. Custom selectors are read only from child rows
-    /// and only for non-graphic views.
+    /// Builds a view customization from the tree. Custom selectors are read from top-level and
+    /// child rows, and only for non-graphic views.
     /// </summary>
     private void SaveViewCustomization(CstmItemInfo info, AlfaViewDef.Types aViewType)
       {
@@ -1314,6 +1314,17 @@ namespace PrideRen
           if (row.GetBool(ds.GetColIndex("Excluded")))
             {
             viewCstm.ExcludedControls.Adjoin(rowName);
+            }
+          if (aViewType != AlfaViewDef.Types.GraphicView)
+            {
+            string topCs = row.GetString(ds.GetColIndex("CustomSelector"));
+            if (topCs != "")
+              {
+              AlfaSelectorUsageCstm topSel = new AlfaSelectorUsageCstm();
+              topSel.Name = rowName;
+              topSel.CustomSelector = topCs;
+              viewCstm.Selectors.Add(topSel);
+              }
             }
           AlfaDataSetRowArray children = new AlfaDataSetRowArray();
           row.GetAllChildRows(children);
@@ -1583,7 +1594,7 @@ namespace PrideRen
             }
           }
         }
-      for (int i = 0; i < aDef.Buttons.Count; i++)
+      for (int i = 0; aDef.Buttons != null && i < aDef.Buttons.Count; i++)
         {
         AlfaButton btn = aDef.Buttons[i];
         if (btns_1.FindByName(btn.Name) == null)
@@ -1650,7 +1661,7 @@ namespace PrideRen
               }
             // Menu items that exist only on the definition's version of the button are added under
             // the same row.
-            btn = aDef.Buttons.FindByName(btn.Name);
+            btn = aDef.Buttons?.FindByName(btn.Name);
             if (btn != null)
               {
               for (int j = 0; j < btn.MenuItems.Count; j++)
