@@ -709,6 +709,8 @@ namespace PrideRen
 				oNewNode.parent = this;
 				oNewNode.level = this.level + 1;
 				nodes.Add(oNewNode);
+
+				oNewNode.id = GethCildNodeId();
 			}
 		}
 
