@@ -1192,8 +1192,8 @@ namespace PrideRen
             var resQueryString = QueryString.Create(replacementsAsquery).ToUriComponent();
 
             // спиливаем ? в начале
-            resQueryString = resQueryString[1..];
-            var res = browserUrlPart + "&" + resQueryString;
+            resQueryString = resQueryString.Length > 0 ? resQueryString[1..] : resQueryString;
+            var res = resQueryString.Length > 0 ? browserUrlPart + "&" + resQueryString : browserUrlPart;
 
             res = urlManager.EncryptUrlDataString(res);
             return res;
