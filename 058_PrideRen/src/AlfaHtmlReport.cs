@@ -38,6 +38,8 @@ namespace PrideRen
             // Create truncates an existing file. The writer encodes as UTF-16 and writes a byte
             // order mark first.
             StreamWriter m_fTemp = new StreamWriter(fi.Create(), Encoding.Unicode);
+            try
+            {
 
             m_fTemp.WriteLine(@"<html>");
             m_fTemp.WriteLine(@"<head>");
@@ -137,7 +139,7 @@ namespace PrideRen
                     switch (aRow.Status)
                     {
                         case AppError.Info:
-                            m_fTemp.WriteLine(@"<td width='20' class='Row1'>&nbsp</td>");
+                            m_fTemp.WriteLine(@"&nbsp;");
                             break;
                         case AppError.Warning:
                             m_fTemp.WriteLine(@"<img src='images/warning.gif' width='16' height='16'>");
@@ -179,7 +181,11 @@ namespace PrideRen
             m_fTemp.WriteLine(@"</body>");
             m_fTemp.WriteLine(@"</html>");
             m_fTemp.Flush();
-            m_fTemp.Close();
+            }
+            finally
+            {
+                m_fTemp.Close();
+            }
             // The returned full path points to a file that has been flushed and closed.
             return m_FileName;
         }
