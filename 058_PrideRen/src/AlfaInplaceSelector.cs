@@ -192,8 +192,8 @@ namespace PrideRen
             string selectorName=curBtn.ObjectSelector;
 
             // ObjectSelector is swapped to the inline selector so that OnGetSelector and
-            // CreateObjectSelectorDef build the inline form. The original name is put back once a
-            // definition exists.
+            // CreateObjectSelectorDef build the inline form. The original name is put back once the
+            // definition has been requested.
             curBtn.ObjectSelector = curBtn.InplaceSelector;
 
 			AlfaActionInfo action =new AlfaActionInfo(curBtn);
@@ -202,6 +202,7 @@ namespace PrideRen
 			action.Reference = this.masterObject.BaseReference;
 			this.masterObject.OnGetSelector(action);
 			this.masterObject.CreateObjectSelectorDef(action, true);
+			curBtn.ObjectSelector = selectorName;
 
 			if( action.SelectorInfo.SelectorDef == null )
 				return;
