@@ -486,7 +486,7 @@ namespace PrideRen
 			if (searchPropName == "ReferenceID")
 			{
 				sql = new AlfaSql(curClassName, "", "", false);
-				return ms.GetDataSet(sql);
+				return dataSet = ms.GetDataSet(sql);
 			}
 
 			AlfaProperty alfProp=alfClass.GetProperty(searchPropName);
@@ -580,7 +580,7 @@ namespace PrideRen
             if (nameProp == "ReferenceID")
 			{
 				sql = new AlfaSql(curClassName, "", "", false);
-                return ms.GetDataSet(sql);
+                return dataSet = ms.GetDataSet(sql);
 			}
 
 			AlfaProperty alfProp=alfClass.GetProperty(nameProp);
