@@ -60,7 +60,7 @@ namespace PrideRen
         }
 
         public AlfaObjDescriptor(IAlfaPropertyGrid aGrid, object aBaseObject, string aName, string aTemplType, AlfaObjDescriptor objparent) :
-            this(aGrid, aBaseObject, aName, aTemplType, false, objparent as IAlfaDesignLightInfo, objparent.Level + 1, objparent, true)
+            this(aGrid, aBaseObject, aName, aTemplType, false, objparent.DesignLightInfo, objparent.Level + 1, objparent, true)
         {
 
         }
@@ -247,7 +247,7 @@ namespace PrideRen
                         // accessibility is Public. An explicit anInfo takes priority over the base
                         // object's own info. With neither, IsEnabled keeps the descriptor's
                         // initial value.
-                        if (!ms.ExpandManager.IsDeveloper && !bAdvancedMode)
+                        if (!IsDesign && !bAdvancedMode)
                         {
                             if (anInfo != null)
                             {
@@ -739,7 +739,7 @@ namespace PrideRen
 
         /// <summary>
         /// The attribute filter is ignored; only the Visible flag decides what is listed. The array
-        /// is sized for all members, with null slots past cnt.
+        /// is trimmed to the visible members.
         /// </summary>
         PropertyDescriptorCollection ICustomTypeDescriptor.GetProperties(Attribute[] attributes) 
 		{
@@ -754,6 +754,7 @@ namespace PrideRen
 					arr[cnt++] = p_members[i];
 				}
 			}
+            Array.Resize(ref arr, cnt);
             return new PropertyDescriptorCollection(arr);
 		}
 
@@ -763,7 +764,7 @@ namespace PrideRen
 		}
 		/// <summary>
 		/// Summary text such as "{...};12;Red": nested descriptors print as "{...}", others as
-		/// their value, joined by ";". A null value throws here.
+		/// their value, joined by ";". A null value prints as empty text.
 		/// </summary>
 		public virtual string GetImage()
 		{
@@ -777,7 +778,7 @@ namespace PrideRen
 				}
 				else
 				{
-					strImage+=pd.GetValue(null).ToString();
+					strImage+=pd.GetValue(null)?.ToString();
 				}
 				if(i<p_members.Count-1)
 				{
@@ -1350,11 +1351,11 @@ namespace PrideRen
         }
         public void SortMembers(System.Collections.IComparer comparer)
 		{
-            this.Members.Sort(comparer as System.Collections.IComparer);
+            p_members = this.Members.Sort(comparer as System.Collections.IComparer);
         }
         public void SortMethods(System.Collections.IComparer comparer)
         {
-            this.Methods.Sort(comparer as System.Collections.IComparer);
+            p_methods = this.Methods.Sort(comparer as System.Collections.IComparer);
         }
         public object GetStringValue(AlfaMemberDescriptor md, string aNewVal, bool bEditable)
 		{
