@@ -188,7 +188,7 @@ namespace PrideRen
 						{
 							// If the last action entry is not among the visible entries, the
 							// position stays -1 and missing entries are appended at the end.
-							if (LastActionViewEntry == viewEntry) lastActionVEPos = i;
+							if (LastActionViewEntry == viewEntry) lastActionVEPos = newEntriesSequence.Count;
 
 							newEntriesSequence.Add(vE);
 						}
