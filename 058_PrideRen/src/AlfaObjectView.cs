@@ -380,8 +380,8 @@ namespace PrideRen
                 {
                     if(string.IsNullOrEmpty(profileCaption) == false)
                     {
-                        string caNameNoPrefix = GetCaptionDesightString(ObjectViewDef?.Name);
-                        if(string.IsNullOrEmpty(caNameNoPrefix) == false)
+                        string caNameNoPrefix = ObjectViewDef?.Name;
+                        if(bIsDesightMode == true && string.IsNullOrEmpty(caNameNoPrefix) == false)
                             profileCaption += GetCaptionDesightString(caNameNoPrefix);
                     }
                 }
@@ -479,7 +479,7 @@ namespace PrideRen
             {
                 pressedButton = new AlfaButton();
             }
-            NavigateToItem(pressedButton, true);
+            NavigateToItem(pressedButton, bFullView);
         }
         public void InitializeContentAreaForDesigner(AlfaObjectViewDef aDef)
         {
