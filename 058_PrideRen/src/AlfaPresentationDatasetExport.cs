@@ -83,10 +83,10 @@ namespace PrideRen
                     break;
 
                 case ".csv":
-                    // CSV is produced by first writing a workbook to a fixed name in the target
+                    // CSV is produced by first writing a workbook to a unique name in the target
                     // directory, then converting it with Aspose.Cells, then deleting it.
-                    // Concurrent CSV exports into the same directory share that name.
-                    string tmpFileName = Path.Combine(Path.GetDirectoryName(fileName), "ExportXLS.xls");
+                    // Each CSV export uses its own temporary name.
+                    string tmpFileName = Path.Combine(Path.GetDirectoryName(fileName), "ExportXLS_" + Guid.NewGuid().ToString("N") + ".xls");
                     FileInfo tmpfileInfo = new FileInfo(tmpFileName);
 
                     //Write to a temporary xls file
