@@ -479,7 +479,7 @@ namespace PrideRen
 		}
 		protected AlfaMethod GetActionMethod(IAlfaMethodContainer mContainer, string methodName)
 		{
-			AlfaMethodArray methods = mContainer.GetExecutableMethods();
+			AlfaMethodArray methods = mContainer?.GetExecutableMethods();
 			if (methods != null)
 				return methods.FindByType(methodName);
 			else
