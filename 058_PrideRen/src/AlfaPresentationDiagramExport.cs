@@ -102,7 +102,15 @@ namespace PrideRen
                     imageTmp = GetMetafileFromDiagram().Image;
                 }
 
-                CheckImageSize(imageTmp, fileExt);
+                try
+                {
+                    CheckImageSize(imageTmp, fileExt);
+                }
+                catch
+                {
+                    imageTmp?.Dispose();
+                    throw;
+                }
 
                 // Get property name
                 AlfaClass alfaClass = presDiagram.View.ModelSource.FindClassById(presDiagram.BaseReference.ClassId);
@@ -186,7 +194,10 @@ namespace PrideRen
             {
                 // Any other extension saves a bitmap unless it is .emf or .svg; Image.Save without
                 // a format argument is called with only the file name.
-                GetImageFromDiagram(fileExt).Image.Save(fileName);
+                using (Image exportImage = GetImageFromDiagram(fileExt).Image)
+                {
+                    exportImage.Save(fileName);
+                }
             }
         }
 
