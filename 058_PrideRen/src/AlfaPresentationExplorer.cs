@@ -1668,7 +1668,7 @@ namespace PrideRen
 
         public void ListViewGetCodeForOnload(StreamWriter wr)
         {
-            wr.WriteLine("document.winClient = " + (AlfaRunTimeEnv.AlfaMode == AlfaMode.WinClient ? "false" : "true") + ";");
+            wr.WriteLine("document.winClient = " + (AlfaRunTimeEnv.AlfaMode == AlfaMode.WinClient ? "true" : "false") + ";");
 
             string s = listViewJsVarName + " = new ExpListView(\"" + listViewJsVarName + "\", \"" + mainDivId + "\", \"" + mainTableId + "\", \"" + this.id + "\"";
 
@@ -1993,10 +1993,6 @@ namespace PrideRen
                         }
 
                         string pathAfterHandling = GetSelectedNodeUrlParam();
-                        if (parentSelector == null)
-                        {
-                            UpdateBreadcrumbIfNeeded(titleBeforeHandling, path, e, presManager, getTitle);
-                        }
                         if (!string.Equals(path, pathAfterHandling) && parentSelector == null)
                         {
                             string navUrl = AlfaHtmlOperation.ReplaceUrlQueryParameters(presManager.ModelSource.ServiceProvider.GetRequiredService<AlfaUrlManager>(), e.UrlQuery, new KeyValuePair<AlfaHtmlOperation.
