@@ -31,10 +31,12 @@ namespace PrideRen
                     FileInfo fileInfo = new FileInfo(fileName);
                     // The content is written as UTF-8. When presHtml is null, an empty file is
                     // still created.
-                    StreamWriter writer = new StreamWriter(fileInfo.Create(), Encoding.UTF8);
-                    writer.Write(htmlFileContent);
-                    writer.Flush();
-                    writer.Close();
+                    using (StreamWriter writer = new StreamWriter(fileInfo.Create(), Encoding.UTF8))
+                    {
+                        writer.Write(htmlFileContent);
+                        writer.Flush();
+                        writer.Close();
+                    }
                     break;
 
                 case ".zip":
