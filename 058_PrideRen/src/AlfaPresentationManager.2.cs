@@ -135,25 +135,26 @@ namespace PrideRen
 					break;
 				case PresentationEventType.OpenDataQualityFindingsSubview:
 				{
-					// The payload may lack these keys or hold other token types. Any failure is
-					// swallowed, so a malformed request yields no findings part instead of an
-					// error.
+					// The payload may lack these keys or hold other token types. A failure to read
+					// them is logged, and a malformed request yields no findings part instead of
+					// an error. Failures of the findings handler itself are passed on.
+					AlfaReference baseRefAsObjectInstance = null;
+					string viewName = null;
 					try
 					{
 						var baseRef = (string)e.EventPayload["BaseObjectRef"];
-						var viewName = (string)e.EventPayload["ViewName"];
+						viewName = (string)e.EventPayload["ViewName"];
 						if (!string.IsNullOrEmpty(baseRef))
-						{
-							var baseRefAsObjectInstance = new AlfaReference(baseRef);
-							// Both a parsable non-empty reference and a view name are required;
-							// otherwise the findings view is silently skipped.
-							if (!AlfaReference.IsNullOrEmpty(baseRefAsObjectInstance) && !string.IsNullOrEmpty(viewName))
-								HandleDataQualityFindingsEvent(e, baseRefAsObjectInstance, viewName);
-						}
+							baseRefAsObjectInstance = new AlfaReference(baseRef);
 					}
 					catch (Exception exception)
 					{
+						QuanoLix.LogHelper.WriteDebug(LogSubjects.Application, $"{nameof(HandleEventInternal)}: {PresentationEventType.OpenDataQualityFindingsSubview}: {exception}");
 					}
+					// Both a parsable non-empty reference and a view name are required;
+					// otherwise the findings view is silently skipped.
+					if (!AlfaReference.IsNullOrEmpty(baseRefAsObjectInstance) && !string.IsNullOrEmpty(viewName))
+						HandleDataQualityFindingsEvent(e, baseRefAsObjectInstance, viewName);
 
 					break;
 				}
@@ -978,15 +979,14 @@ namespace PrideRen
 									e.ActionInfo = new AlfaActionInfo(btn);
 									e.Sender = po;
 									HandleEventInternal(e);
-									// Responses from the recursive dispatch are dropped. The list
-									// is cleared before this lookup, so
-									// removeToolbarChangedResponse is always null here.
-									e.ResponseParts.Clear();
-
 									// Clear the response, if the perspective was successfully switched and the ButtonToolbarChanged
 									// is the only response part left then go ahead with re-rendering the visualizer
 									// else if the switch failed then abort switching
 									var removeToolbarChangedResponse = e.ResponseParts.FirstOrDefault(x => x is ButtonToolbarChanged && ((ButtonToolbarChanged)x).Reference == btn.Reference);
+									// Responses from the recursive dispatch are dropped after the
+									// lookup above.
+									e.ResponseParts.Clear();
+
 									// A changed button name with no toolbar-changed part left is
 									// treated as a failed switch, and the content is not
 									// re-rendered.
@@ -1552,8 +1552,8 @@ namespace PrideRen
 				{
 					var data = ms.POConfigurationManager.ReadFromDB(ms.User.Name, "LeftNavMenuDiv", "MainNavigationSectionClientSideState");
 					// The stored state is deserialized with Json.NET from the user's saved
-					// settings. A missing record fails in ToString before that.
-					MainNavigationSectionClientSideState state = JsonConvert.DeserializeObject<MainNavigationSectionClientSideState>(data.ToString());
+					// settings. A missing record yields a default state.
+					MainNavigationSectionClientSideState state = JsonConvert.DeserializeObject<MainNavigationSectionClientSideState>(data?.ToString() ?? "{}");
 					e.ResponseParts.Add(new MainNavigationSectionClientSideStateResponseModel() {ClientSideState = state});
 					return e;
 				}
