@@ -227,7 +227,7 @@ public partial class AlfaPresentationManager
 
         var lstAuto = new List<AutocompleteItem>();
         var iKeyidx = result.DataSet.GetColIndex("FILENAME");
-        var iShowIdx = result.DataSet.GetColIndex("image".ToUpper());
+        var iShowIdx = result.DataSet.GetColIndex("image".ToUpperInvariant());
         var iMIdx = result.DataSet.GetColIndex("text".ToUpper());
         result.DataSet.Rows.ForEach(anRow =>
         {
@@ -303,7 +303,7 @@ public partial class AlfaPresentationManager
         {
             posx = virtualSize.Width - (scrPosx + wPage);
         }
-        if (posx != 0 || scrPosY != 0)
+        if (scrPosx != 0 || scrPosY != 0)
         {
             converter.CurrScrollPosition = new Point(scrPosx, scrPosY);
         }
@@ -447,6 +447,7 @@ public partial class AlfaPresentationManager
         if (itemImage != null)
         {
             var imageName = this.SaveBitmap(poMatrix, itemImage, guid);
+            itemImage.Dispose();
             imageName = _pathManager.GetTempFileVirtualPath(imageName);
 
             var imageResponseModel = new PresentationPageImageModel
