@@ -963,6 +963,7 @@ namespace PrideRen
             IndicatorName = anInfo.IndicatorName;
             IndicatorValue = anInfo.IndicatorValue;
             PictureImage = anInfo.PictureImage;
+            Rectangle = anInfo.Rectangle;
             if (anInfo.Area != null)
             {
                 Area = new AlfaItemActiveArea(anInfo.Area);
