@@ -105,10 +105,12 @@ namespace PrideRen
                     LogHelper.WriteDebug(LogSubjects.Core, exc.Message, exc);
                 }
             }
+            bool written = false;
             try
             {
                 // Write errors are logged at debug level and never reach the caller.
                 AlfaEmbeddedResources.WriteEmbeddedResource(ownAssy, aResourcePath + "." + aResFileName, sPhysTmpPath, aResFileName);
+                written = true;
             }
             catch (System.Exception exc)
             {
@@ -117,7 +119,7 @@ namespace PrideRen
             finally
             {
                 fi = new System.IO.FileInfo(physFileName);
-                if (fi.Exists)
+                if (!written && fi.Exists)
                 {
                     try
                     {
@@ -684,7 +686,7 @@ namespace PrideRen
             ModelSource.CancelToken.ThrowIfCancellationRequested();
 
             ModelSource.CancelToken.ThrowIfCancellationRequested();
-            return filteredResult;
+            return FinalizeEventProcessing(filteredResult, false, updateMasthead);
         }
 
         private PresentationEvent FinalizeEventProcessing(PresentationEvent e, bool bClearPresentationState, bool bCreateMastheadModel)
