@@ -1186,7 +1186,7 @@ namespace AlfaCore
 		{
 			AlfaReference userRef = user?.Reference;
 
-			if (AlfaReference.IsNullOrEmpty(userRef))
+			if (AlfaReference.IsNullOrEmpty(userRef) || ms.FindClassByName("ALFA_USER_ADDITIONAL_PROPS") == null)
 				return;
 
 			AlfaUpdateSql sql = new AlfaUpdateSql("ALFA_USER_ADDITIONAL_PROPS")
