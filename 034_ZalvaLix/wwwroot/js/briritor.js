@@ -413,7 +413,7 @@ const draw = {
             type: 'Login',
             [userField]: scramble(inputs[0]?.option('value')),
             [passwordField]: scramble(inputs[1]?.option('value'))
-        }).then(answer => answer && (answer.html || answer.script || answer.navigation ? apply(answer) : start()));
+        }).then(answer => answer && (answer.html || answer.navigation || answer.script?.some(s => s.scriptType !== 'masthead-commands') ? apply(answer) : apply(answer) && start()));
         for (const item of model.controls ?? []) {
             const element = document.getElementById(item.containerId);
             if (!element) continue;
@@ -427,6 +427,13 @@ const draw = {
     },
     'masthead': model => {
         $(place(model.containerId)).dxToolbar({ ...model.content, items: toolbarItems(model.content?.items, model.clickServerEventName) });
+    },
+    // the masthead's state after an event: the notification button marked while new notifications wait
+    'masthead-commands': model => {
+        for (const item of model.commands ?? []) {
+            if (item.command !== 'update-notifications-status') continue;
+            document.querySelectorAll(`${model.containerCssSelector} ${item.notificationButtonSelector}`).forEach(button => button.classList.toggle(item.cssClass, item.isAddCssClass));
+        }
     },
     'breadcrumb': model => {
         const element = place(model.containerId);
