@@ -329,6 +329,7 @@ namespace ZendeLin
 								int index = scheme.Items.IndexOfObject(importEntry);
 								scheme.Items.RemoveAt(index);
 								scheme.Items.Insert(index, newEntry);
+							importEntry = newEntry;
 							}
 							
 							Save(scheme);
@@ -554,6 +555,7 @@ namespace ZendeLin
 							newAttribute.DBColumn = attribute.DBColumn;
 							int index = entry.Attributes.IndexOfObject(attribute);
 							entry.Attributes.RemoveAt(index);
+							attribute = newAttribute;
 							entry.Attributes.Insert(index, newAttribute);
 							Save(scheme);
 							BuildEntryGroupItemNode(aNode, newAttribute);
@@ -585,6 +587,7 @@ namespace ZendeLin
 							newRelation.ReadXml(reader);
 							int index = importEntry.Relations.IndexOfObject(relation);
 							importEntry.Relations.RemoveAt(index);
+							relation = newRelation;
 							importEntry.Relations.Insert(index, newRelation);
 							Save(scheme);
 							BuildEntryGroupItemNode(aNode, newRelation);
@@ -616,6 +619,7 @@ namespace ZendeLin
 							newIndex.ReadXml(reader);
 							int objIndex = importEntry.Indexes.IndexOfObject(index);
 							importEntry.Indexes.RemoveAt(objIndex);
+							index = newIndex;
 							importEntry.Indexes.Insert(objIndex, newIndex);
 							Save(scheme);
 							BuildEntryGroupItemNode(aNode, newIndex);

@@ -64,6 +64,7 @@ namespace ZendeLin {
               Save(aScheme);
                             
               // обработка вставленных подузлов
+              oldCommand = command;
               SetNodeImage(aNode, command);
               // Old child nodes belong to the replaced command; they are cleared before one node
               // per pasted sub-command is created.
@@ -279,6 +280,7 @@ namespace ZendeLin {
               int oldIndex = aScheme.Items.IndexOfObject(exportSet);
               aScheme.Items.RemoveAt(oldIndex);
               aScheme.Items.Insert(oldIndex, newExportSet);
+              exportSet = newExportSet;
               Save(aScheme);
               
               BuildExportSetNode(aNode, newExportSet);
@@ -296,6 +298,7 @@ namespace ZendeLin {
               int oldIndex = aScheme.Items.IndexOfObject(exportSet);
               aScheme.Items.RemoveAt(oldIndex);
               aScheme.Items.Insert(oldIndex, newExportSet);
+              exportSet = newExportSet;
               Save(aScheme);
               
               BuildExportSetNode(aNode, newExportSet);
@@ -316,6 +319,7 @@ namespace ZendeLin {
               int oldIndex = aScheme.Items.IndexOfObject(exportSet);
               aScheme.Items.RemoveAt(oldIndex);
               aScheme.Items.Insert(oldIndex, newExportSet);
+              exportSet = newExportSet;
               Save(aScheme);
               
               BuildExportSetNode(aNode, newExportSet);
@@ -394,6 +398,7 @@ namespace ZendeLin {
                 tmpEntries.RemoveAt(oldIndex);
                 tmpEntries.Insert(oldIndex, newEntry);
               }
+              entry = newEntry;
               Save(aScheme);
               BuildExportEntryNode(aNode, newEntry);
               PrepareTreeUpdate(aNode, newEntry);

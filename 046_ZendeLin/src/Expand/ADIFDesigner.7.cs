@@ -186,6 +186,7 @@ public partial class ADIFDesigner : ExpandDesigner
 					currentImportScheme.Items.RemoveAt(index2);
 					currentImportScheme.Items.Insert(index2, aDIF_ImportEntry);
 				}
+				currentEntry = aDIF_ImportEntry;
 				Save(currentImportScheme);
 				BuildImportEntryNode(aNode, aDIF_ImportEntry);
 				PrepareTreeUpdate(aNode, aDIF_ImportEntry);
@@ -390,6 +391,7 @@ public partial class ADIFDesigner : ExpandDesigner
 				int index = currentEntry.Attributes.IndexOfObject(attr);
 				currentEntry.Attributes.RemoveAt(index);
 				currentEntry.Attributes.Insert(index, aDIF_Attribute);
+				attr = aDIF_Attribute;
 				Save(currentScheme);
 				BuildEntryGroupItemNode(aNode, aDIF_Attribute);
 				PrepareTreeUpdate(aNode, aDIF_Attribute);
@@ -411,6 +413,7 @@ public partial class ADIFDesigner : ExpandDesigner
 				int index = currentImportEntry.Relations.IndexOfObject(relation);
 				currentImportEntry.Relations.RemoveAt(index);
 				currentImportEntry.Relations.Insert(index, aDIF_Relation);
+				relation = aDIF_Relation;
 				Save(currentImportScheme);
 				BuildEntryGroupItemNode(aNode, aDIF_Relation);
 				PrepareTreeUpdate(aNode, aDIF_Relation);
@@ -432,6 +435,7 @@ public partial class ADIFDesigner : ExpandDesigner
 				int index2 = currentImportEntry.Indexes.IndexOfObject(index);
 				currentImportEntry.Indexes.RemoveAt(index2);
 				currentImportEntry.Indexes.Insert(index2, aDIF_Index);
+				index = aDIF_Index;
 				Save(currentImportScheme);
 				BuildEntryGroupItemNode(aNode, aDIF_Index);
 				PrepareTreeUpdate(aNode, aDIF_Index);
@@ -490,6 +494,7 @@ public partial class ADIFDesigner : ExpandDesigner
 					aDIF_SqlCommand.Owner = currentCommandContainer;
 				}
 				Save(currentScheme);
+				sqlCmd = aDIF_SqlCommand;
 				SetNodeImage(aNode, aDIF_SqlCommand);
 				// The child nodes are rebuilt from the pasted command's sub-commands, so none of
 				// the old sub-command nodes remain.

@@ -47,6 +47,7 @@ namespace ZendeLin.Expand
                         int index = expScheme.Items.IndexOfObject(eSet);
                         expScheme.Items.RemoveAt(index);
                         expScheme.Items.Insert(index,xes);
+                        eSet = xes;
                         this.Save(expScheme);
                         this.BuildExportSetNode(aNode, xes);
                         this.PrepareTreeUpdate(aNode, xes);
@@ -66,6 +67,7 @@ namespace ZendeLin.Expand
                         int index = expScheme.Items.IndexOfObject(eSet);
                         expScheme.Items.RemoveAt(index);
                         expScheme.Items.Insert(index, dbes);
+                        eSet = dbes;
                         this.Save(expScheme);
                         this.BuildExportSetNode(aNode, dbes);
                         this.PrepareTreeUpdate(aNode, dbes);
@@ -87,6 +89,7 @@ namespace ZendeLin.Expand
                         int index = expScheme.Items.IndexOfObject(eSet);
                         expScheme.Items.RemoveAt(index);
                         expScheme.Items.Insert(index, xfes);
+                        eSet = xfes;
                         this.Save(expScheme);
                         this.BuildExportSetNode(aNode, xfes);
                         this.PrepareTreeUpdate(aNode, xfes);
@@ -170,6 +173,7 @@ namespace ZendeLin.Expand
                             items.RemoveAt(index);
                             items.Insert(index,eE);
                         }
+                        eEntry = eE;
                         this.Save(expScheme);
                         this.BuildExportEntryNode(aNode, eE);
                         this.PrepareTreeUpdate(aNode, eE);
