@@ -171,9 +171,9 @@ namespace ZendeLin {
               int oldPosition = schemes.IndexOfObject(parentScheme);
               schemes.RemoveAt(oldPosition);
               schemes.Insert(oldPosition, newScheme);
+              parentScheme = newScheme;
               
-              // Saves the new object; parentScheme no longer sits in the collection after the
-              // swap.
+              // Saves the new object; later elements of the paste are added to it.
               Save(newScheme);
               BuildExportSchemeNode(aNode, newScheme);
               PrepareTreeUpdate(aNode, newScheme);

@@ -586,13 +586,14 @@ public partial class ADIFDesigner : ExpandDesigner
 				ms.ExpandManager.ADIFManager.Schemes.RemoveAt(index);
 				ms.ExpandManager.ADIFManager.Schemes.Insert(index, aDIF_ExportScheme2);
 				Save(aDIF_ExportScheme2);
+				aDIF_ExportScheme = aDIF_ExportScheme2;
 				BuildExportSchemeNode(aNode, aDIF_ExportScheme2);
 				PrepareTreeUpdate(aNode, aDIF_ExportScheme2);
 			}
 			else if (reader.Name == "XMLExportSet")
 			{
-				// Later elements in the same fragment are still added to the original scheme
-				// object taken from the Tag.
+				// Later elements in the same fragment are added to the scheme that replaced the
+				// original one, if any.
 				ADIF_XmlExportSet aDIF_XmlExportSet = new ADIF_XmlExportSet(aDIF_ExportScheme);
 				aDIF_XmlExportSet.ReadXml(reader);
 				if (ms.ExpandManager.IsExpand)
