@@ -479,6 +479,7 @@ public partial class ADIFDesigner : ExpandDesigner
 					aDIF_SqlCommand2.SqlCommands.RemoveAt(index);
 					aDIF_SqlCommand2.SqlCommands.Insert(index, aDIF_SqlCommand);
 					aDIF_SqlCommand2.SqlCommands[index].SqlCommands = aDIF_SqlCommand.SqlCommands;
+					aDIF_SqlCommand.Parent = aDIF_SqlCommand2;
 				}
 				else
 				{
@@ -585,8 +586,8 @@ public partial class ADIFDesigner : ExpandDesigner
 				int index = ms.ExpandManager.ADIFManager.Schemes.IndexOfObject(aDIF_ExportScheme);
 				ms.ExpandManager.ADIFManager.Schemes.RemoveAt(index);
 				ms.ExpandManager.ADIFManager.Schemes.Insert(index, aDIF_ExportScheme2);
-				Save(aDIF_ExportScheme2);
 				aDIF_ExportScheme = aDIF_ExportScheme2;
+				Save(aDIF_ExportScheme2);
 				BuildExportSchemeNode(aNode, aDIF_ExportScheme2);
 				PrepareTreeUpdate(aNode, aDIF_ExportScheme2);
 			}
