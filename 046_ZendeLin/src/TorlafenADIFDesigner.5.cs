@@ -148,10 +148,9 @@ namespace ZendeLin
 								workflow.Accessibility = QuanoLix.AlfaAccessibility.ReadOnly;
 								workflow.Visibility = QuanoLix.Visibility.Hidden;
 							}
-							// The name is made unique against Items, but the workflow is added to
-							// Workflows. A name that is already used only among the workflows is
-							// therefore left as it is.
-							workflow.Name = importScheme.Items.GetUniqueName(workflow.Name);
+							// The name is made unique against Workflows, where the workflow is
+							// added.
+							workflow.Name = importScheme.Workflows.GetUniqueName(workflow.Name);
 							importScheme.Workflows.Add(workflow);
 							Save(importScheme);
 							BuildImportSchemeNode(aNode, importScheme);
@@ -329,8 +328,8 @@ namespace ZendeLin
 								int index = scheme.Items.IndexOfObject(importEntry);
 								scheme.Items.RemoveAt(index);
 								scheme.Items.Insert(index, newEntry);
-							importEntry = newEntry;
 							}
+							importEntry = newEntry;
 							
 							Save(scheme);
 							BuildImportEntryNode(aNode, newEntry);
@@ -555,8 +554,8 @@ namespace ZendeLin
 							newAttribute.DBColumn = attribute.DBColumn;
 							int index = entry.Attributes.IndexOfObject(attribute);
 							entry.Attributes.RemoveAt(index);
-							attribute = newAttribute;
 							entry.Attributes.Insert(index, newAttribute);
+							attribute = newAttribute;
 							Save(scheme);
 							BuildEntryGroupItemNode(aNode, newAttribute);
 							PrepareTreeUpdate(aNode, newAttribute);
@@ -587,8 +586,8 @@ namespace ZendeLin
 							newRelation.ReadXml(reader);
 							int index = importEntry.Relations.IndexOfObject(relation);
 							importEntry.Relations.RemoveAt(index);
-							relation = newRelation;
 							importEntry.Relations.Insert(index, newRelation);
+							relation = newRelation;
 							Save(scheme);
 							BuildEntryGroupItemNode(aNode, newRelation);
 							PrepareTreeUpdate(aNode, newRelation);
@@ -619,8 +618,8 @@ namespace ZendeLin
 							newIndex.ReadXml(reader);
 							int objIndex = importEntry.Indexes.IndexOfObject(index);
 							importEntry.Indexes.RemoveAt(objIndex);
-							index = newIndex;
 							importEntry.Indexes.Insert(objIndex, newIndex);
+							index = newIndex;
 							Save(scheme);
 							BuildEntryGroupItemNode(aNode, newIndex);
 							PrepareTreeUpdate(aNode, newIndex);
