@@ -264,7 +264,15 @@ public partial class ADIFDesigner : ExpandDesigner
     /// </summary>
     private void CmCut(PresentationEvent ev)
     {
+        // If the copy fails, the node is kept.
+        var previousClipboard = ms.ExpandManager.Clipboard;
+        ms.ExpandManager.Clipboard = "";
         CmCopy(ev);
+        if (string.IsNullOrEmpty(ms.ExpandManager.Clipboard))
+        {
+            ms.ExpandManager.Clipboard = previousClipboard;
+            return;
+        }
         CmDelete(ev);
     }
 
