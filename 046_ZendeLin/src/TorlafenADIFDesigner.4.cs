@@ -560,7 +560,7 @@ namespace ZendeLin
                     currNode.Remove();
 
                     // Remove all groups without entries
-                    if (parentNode != null && parentNode.Nodes.Count == 0)
+                    if (parentNode != null && parentNode.Nodes.Count == 0 && parentNode.Tag is string && GROUP.Equals(parentNode.Tag))
                     {
                         parentNode.Remove();
                         this.SelectNode(this.Explorer.RootNode);
