@@ -159,10 +159,10 @@ namespace ZendeLin.Expand
         aNode.Remove();
         return;
       }
-      // Removing a child while looping shifts the later children down by one, so the child right
-      // after a removed one is not visited in this pass.
+      // Children are walked from the last to the first, so removing a child does not shift the
+      // siblings that are still to be visited.
       if (aNode.HasSubNodes)
-        for (int i = 0; i < aNode.Nodes.Count; i++)
+        for (int i = aNode.Nodes.Count - 1; i >= 0; i--)
         {
           RemoveNodes(aNode.Nodes[i], anEntry);
         }
