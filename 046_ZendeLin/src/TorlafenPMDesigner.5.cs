@@ -55,11 +55,14 @@ namespace ZendeLin
                     // One save covers the whole batch, not one save per condition.
                     ms.ViewManager.SaveIntoDatabase();
 
-                    // Only the direct children of the condition root are redrawn, because the
-                    // conditions are shown one level below it.
+                    // The direct children of the condition root and the conditions inside
+                    // group nodes are redrawn.
                     for (int j = 0; j < SelectedNode.Nodes.Count; j++)
                     {
                         SetNodeImage(SelectedNode.Nodes[j]);
+                        if (SelectedNode.Nodes[j].HasSubNodes)
+                            for (int k = 0; k < SelectedNode.Nodes[j].Nodes.Count; k++)
+                                SetNodeImage(SelectedNode.Nodes[j].Nodes[k]);
                     }
                 }
 
@@ -111,6 +114,9 @@ namespace ZendeLin
                     for (int j = 0; j < SelectedNode.Nodes.Count; j++)
                     {
                         SetNodeImage(SelectedNode.Nodes[j]);
+                        if (SelectedNode.Nodes[j].HasSubNodes)
+                            for (int k = 0; k < SelectedNode.Nodes[j].Nodes.Count; k++)
+                                SetNodeImage(SelectedNode.Nodes[j].Nodes[k]);
                     }
                 }
 

@@ -583,10 +583,15 @@ namespace ZendeLin.Expand
             }
           }
           ms.ViewManager.SaveIntoDatabase();
-          // Only the direct children of the root are refreshed. Their group nodes carry no
-          // definition, so SetNodeImage leaves them unchanged.
+          // The direct children of the root and the conditions inside group nodes are
+          // refreshed. Group nodes carry no definition, so SetNodeImage leaves them unchanged.
           for (int i=0;i<SelectedNode.Nodes.Count;i++)
+          {
             SetNodeImage(SelectedNode.Nodes[i]);
+            if (SelectedNode.Nodes[i].HasSubNodes)
+              for (int j = 0; j < SelectedNode.Nodes[i].Nodes.Count; j++)
+                SetNodeImage(SelectedNode.Nodes[i].Nodes[j]);
+          }
         }
         SetPropertyGridObject(SelectedNode);
         AlfaMMChangesTracker.SaveMMChangesTracking();
@@ -626,7 +631,12 @@ namespace ZendeLin.Expand
           }
           ms.ViewManager.SaveIntoDatabase();
           for (int i = 0; i < SelectedNode.Nodes.Count; i++)
+          {
             SetNodeImage(SelectedNode.Nodes[i]);
+            if (SelectedNode.Nodes[i].HasSubNodes)
+              for (int j = 0; j < SelectedNode.Nodes[i].Nodes.Count; j++)
+                SetNodeImage(SelectedNode.Nodes[i].Nodes[j]);
+          }
         }
         SetPropertyGridObject(SelectedNode);
         AlfaMMChangesTracker.SaveMMChangesTracking();
