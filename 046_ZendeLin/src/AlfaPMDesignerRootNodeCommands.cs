@@ -435,6 +435,10 @@ namespace ZendeLin
 			{
 				AlfaViewManager viewManager = ModelSource.ViewManager;
 				string clsName = ModelSource.Context.GetStrValue(tmpInstance, "String");
+				if (String.IsNullOrWhiteSpace(clsName))
+				{
+					return;
+				}
 				// Monitors are keyed by class name: the monitor name equals the class name, so a
 				// second monitor for the same class is rejected.
 				if (viewManager.Monitors.FindByName(clsName) != null)
