@@ -593,7 +593,7 @@ namespace ZendeLin
                         {
                             // Only the "ClassSettings" group node gets a pick list. Other nodes do
                             // nothing here.
-                            if (((string)SelectedNode.Tag).Equals("ClassSettings"))
+                            if (SelectedNode.Tag is string && ((string)SelectedNode.Tag).Equals("ClassSettings"))
                             {
                                 AlfaStrArray viewsName = new AlfaStrArray();
 
