@@ -497,7 +497,8 @@ public partial class AlfaPMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD  {
       }
       if (node.Tag is AlfaSelectorDef) {
         CmDeleteSelectorDef(node);
-        SelectNode(parentNode);
+        if (parentNode == selectorRoot || parentNode.HasSubNodes)
+          SelectNode(parentNode);
         return;
       }
       if (node.Tag is AlfaSelectorClassEntry) {
