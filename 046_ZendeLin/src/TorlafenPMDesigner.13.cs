@@ -477,10 +477,13 @@ namespace ZendeLin
                 AlfaPresentationDef presentationDef = (AlfaPresentationDef)node.Tag;
 
                 AlfaButton button = new AlfaButton();
-                // The name comes from the current button count alone. With two buttons already
-                // present, the new one is named MenuItem3. The name is not checked against
-                // existing names.
-                button.Name = "MenuItem" + (presentationDef.Buttons.Count + 1).ToString();
+                // The name comes from the current button count. With two buttons already
+                // present, the new one is named MenuItem3; if that name is taken, the number is
+                // raised until it is free.
+                int ind = presentationDef.Buttons.Count + 1;
+                while (presentationDef.Buttons.FindByName("MenuItem" + ind.ToString()) != null)
+                    ind++;
+                button.Name = "MenuItem" + ind.ToString();
                 button.Caption = button.Name;
                 presentationDef.Buttons.Add(button);
 

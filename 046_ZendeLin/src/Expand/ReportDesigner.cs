@@ -3052,8 +3052,11 @@ namespace ZendeLin.Expand {
                 AlfaPresentationDef presentation = node.Tag as AlfaPresentationDef;
                 AlfaButton newButton = new AlfaButton();
                 // The default name is based on the count. For example, with 2 buttons the new one
-                // is "MenuItem3". Names can repeat after a deletion.
-                newButton.Name = "MenuItem" + (presentation.Buttons.Count + 1);
+                // is "MenuItem3"; if that name is taken, the number is raised until it is free.
+                int ind = presentation.Buttons.Count + 1;
+                while (presentation.Buttons.FindByName("MenuItem" + ind) != null)
+                    ind++;
+                newButton.Name = "MenuItem" + ind;
                 newButton.Caption = newButton.Name;
                 presentation.Buttons.Add(newButton);
 
