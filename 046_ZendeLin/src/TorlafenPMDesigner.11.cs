@@ -441,9 +441,9 @@ public partial class AlfaPMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
 
 
     /// <summary>
-    /// Replaces the whole view model with the stream's content: the manager is cleared before
-    /// reading, so a read failure leaves it empty, and the exception is only reported through
-    /// state.
+    /// Replaces the whole view model with the stream's content: the stream is first read into a
+    /// separate manager, so a read failure leaves the live model untouched, and the exception is
+    /// only reported through state.
     /// </summary>
     public void CmReadFromFile(PresentationEvent ev, Stream aStream )
         {
@@ -451,10 +451,17 @@ public partial class AlfaPMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
         try
             {
             AlfaViewManager viewManager = ms.ViewManager;
+            MemoryStream buffer = new MemoryStream();
+            aStream.CopyTo(buffer);
+            buffer.Position = 0;
+            XmlTextReader checkReader = new XmlTextReader(new StreamReader( buffer, Encoding.UTF8, true, 1024, true ));
+            checkReader.XmlResolver = null;
+            new AlfaViewManager( this.ModelSource ).ReadXml(checkReader);
+            buffer.Position = 0;
             viewManager.Clear();
             // Flag set before reading; the read itself fills the cleared manager.
             viewManager.EmptyBySave = true;
-            XmlTextReader r = new XmlTextReader(new StreamReader( aStream, Encoding.UTF8 ));
+            XmlTextReader r = new XmlTextReader(new StreamReader( buffer, Encoding.UTF8 ));
             // No resolver, so external entities and DTDs referenced by the uploaded file are not
             // fetched.
             r.XmlResolver = null;
