@@ -178,6 +178,11 @@ namespace ZendeLin
           ov.Group = aGroup;
           // The copy is marked as newly created rather than keeping the tech info of its source.
           ov.TechInfo.ChangeTechInfoAsCreated(false);
+          if (IsDesignLightMode)
+          {
+            ov.Accessibility = AlfaAccessibility.ReadOnly;
+            ov.Visibility = QuanoLix.Visibility.Visible;
+          }
 
           viewManager.ObjectViews.Add(ov);
           // The list is sorted again after the add so the new view lands in its ordered position.
