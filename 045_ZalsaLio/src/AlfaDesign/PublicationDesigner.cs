@@ -1601,10 +1601,11 @@ namespace AlfaDesign
             string testDocPath = string.Empty;
             try
             {
-                AlfaPublicationGenerator pubGen = new AlfaPublicationGenerator(AlfaRunTimeEnv.ModelSource);
-                pubGen.IsTestMode = true;
-                testDocPath = pubGen.GeneratePublication(pubDef, null, true)?.PhysicalFilePath;
-                pubGen.Dispose();
+                using (AlfaPublicationGenerator pubGen = new AlfaPublicationGenerator(AlfaRunTimeEnv.ModelSource))
+                {
+                    pubGen.IsTestMode = true;
+                    testDocPath = pubGen.GeneratePublication(pubDef, null, true)?.PhysicalFilePath;
+                }
             }
             catch (AlfaPublicationGenerationException ex)
             {

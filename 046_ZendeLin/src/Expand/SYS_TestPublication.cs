@@ -63,12 +63,13 @@ namespace ZendeLin.Expand
 				Exception genEx = null;
 				String logText = "";
 				try {
-					AlfaPublicationGenerator pGenerator = new AlfaPublicationGenerator(ms);
-					pGenerator.IsTestMode = true;
-					AlfaPublicationGenerator.PhysicalFileInfo fileInfo = pGenerator.GeneratePublication(pubDef, null, true);
-					// A null result leaves filePath null, so nothing is registered as a temp file.
-					filePath = fileInfo?.PhysicalFilePath;
-					pGenerator.Dispose();
+					using (AlfaPublicationGenerator pGenerator = new AlfaPublicationGenerator(ms))
+					{
+						pGenerator.IsTestMode = true;
+						AlfaPublicationGenerator.PhysicalFileInfo fileInfo = pGenerator.GeneratePublication(pubDef, null, true);
+						// A null result leaves filePath null, so nothing is registered as a temp file.
+						filePath = fileInfo?.PhysicalFilePath;
+					}
 					if ( !String.IsNullOrEmpty(filePath))
 						anObject.TmpFiles.Add(filePath);
 				}
