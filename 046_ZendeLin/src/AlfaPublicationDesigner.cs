@@ -1816,11 +1816,11 @@ namespace ZendeLin
 
       AlfaExplNode testEntryNode = SelectedNode;
       string str = ms.ExpandManager.Clipboard;
-      // An empty clipboard only sets an info message. Parsing still goes ahead, and the Paste...
-      // method then reports that nothing could be pasted.
+      // An empty clipboard only sets an info message; nothing is parsed.
       if (String.IsNullOrWhiteSpace(str))
       {
         state.InfoMessage = Tr.Translate("Clipboard is empty");
+        return;
       }
 
       System.IO.MemoryStream memoryStream = null;

@@ -365,10 +365,12 @@ namespace ZendeLin
                 return;
 
             String input = ms.ExpandManager.Clipboard;
-            // An empty clipboard only sets a message; the parse below still runs and its error
-            // goes to state.
+            // An empty clipboard only sets a message; nothing is parsed.
             if (String.IsNullOrWhiteSpace(input))
+            {
                 state.InfoMessage = Tr.Translate("Clipboard is empty");
+                return;
+            }
 
             MemoryStream aMemoryStream = null;
 

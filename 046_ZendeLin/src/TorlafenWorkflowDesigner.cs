@@ -455,7 +455,10 @@ namespace ZendeLin
             string buffer = ms.ExpandManager.Clipboard;
 
             if (string.IsNullOrWhiteSpace(buffer))
+            {
                 state.InfoMessage = Tr.Translate("Clipboard is empty");
+                return;
+            }
 
             MemoryStream input = null;
 
