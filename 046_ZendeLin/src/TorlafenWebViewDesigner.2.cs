@@ -153,8 +153,8 @@ namespace ZendeLin
             }
             catch (Exception ex)
             {
-                Trace.TraceWarning(String.Format("Exception in Method {0} ",
-                    MethodBase.GetCurrentMethod().Name), ex.Message);
+                Trace.TraceWarning("Exception in Method {0} {1}",
+                    MethodBase.GetCurrentMethod().Name, ex.Message);
             }
         }
 
