@@ -66,7 +66,7 @@ namespace ZendeLin {
                 // format check both run before the base change is applied.
                 bool bExists = _anParentLicTemplate.CheckSubItemNameUnique(sVal);
                 if (bExists) throw new Exception(Tr.Translate("License template policy subitem with name '") + sVal + "' " + Tr.Translate("already exists."));
-                MMDesignUtils.CheckName(sVal, false, 32);
+                MMDesignUtils.CheckName(sVal, false, 64);
             }
             if (!base.ChangeMember(md, aVal))
                 return (false);

@@ -93,9 +93,9 @@ namespace ZendeLin
                 if ((template != null) && (template != this._aLicSelTemplate))
                     throw new Exception(Tr.Translate("License template with name '") + newName + "' " + Tr.Translate("already exists."));
 
-                // The name check here uses a limit of 32, though the member description shown to
-                // users mentions 64 characters.
-                MMDesignUtils.CheckName(newName, false, 32);
+                // The name check here uses a limit of 64, as the member description shown to
+                // users says.
+                MMDesignUtils.CheckName(newName, false, 64);
 
                 // The descriptor data holds the name before the change; every template still
                 // carrying it has its detail renamed too.
