@@ -433,7 +433,8 @@ namespace TelbeVo
     /// <summary>
     /// Sorts by group and then type, and joins the bodies of each kind into one block. Global code
     /// runs inline; onload code is wrapped in BodyOnLoad and wired to the body's onload attribute.
-    /// When both blocks are empty, no script element is emitted.
+    /// Page-show and page-hide code is wired to the window's pageshow and pagehide events.
+    /// When all blocks are empty, no script element is emitted.
     /// </summary>
     public void InsertScriptsIntoHeader()
     {
@@ -472,6 +473,12 @@ namespace TelbeVo
         scriptElement += "function BodyOnLoad()" + Environment.NewLine + "{" + Environment.NewLine + onloadScriptBlock + "}" + Environment.NewLine;
         this.body.Attributes["onload"] = "BodyOnLoad();";
       }
+
+      if (!string.IsNullOrEmpty(PageShowScriptBlock))
+        scriptElement += "window.addEventListener(\"pageshow\", function(e)" + Environment.NewLine + "{" + Environment.NewLine + PageShowScriptBlock + "}, false);" + Environment.NewLine;
+
+      if (!string.IsNullOrEmpty(pageHideScriptBlock))
+        scriptElement += "window.addEventListener(\"pagehide\", function(e)" + Environment.NewLine + "{" + Environment.NewLine + pageHideScriptBlock + "}, false);" + Environment.NewLine;
 
       if (!string.IsNullOrEmpty(scriptElement))
       {
