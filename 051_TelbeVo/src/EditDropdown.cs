@@ -90,10 +90,10 @@ namespace TelbeVo
             // Both the constructor argument and the assignment target use the resolved JsVarName,
             // including when the name came from the ID fallback.
             string str = Environment.NewLine + this.JsVarName + " = new EditDropdown(" + "\"" + this.JsVarName + "\", \"" + this.ID + "\", " + this.owner.IsMobileBrowser.ToString(CultureInfo.InvariantCulture).ToLowerInvariant() + ");" + Environment.NewLine;
-            str += this.JsVarName + ".okCapt = " + "\"" + Tr.Translate("OK") + "\"" + ";" + Environment.NewLine;
-            str += this.JsVarName + ".cancelCapt = " + "\"" + Tr.Translate("Cancel") + "\"" + ";" + Environment.NewLine;
+            str += this.JsVarName + ".okCapt = " + "\"" + System.Web.HttpUtility.JavaScriptStringEncode(Tr.Translate("OK")) + "\"" + ";" + Environment.NewLine;
+            str += this.JsVarName + ".cancelCapt = " + "\"" + System.Web.HttpUtility.JavaScriptStringEncode(Tr.Translate("Cancel")) + "\"" + ";" + Environment.NewLine;
             if (onClientValueChanged != "")
-                str += Environment.NewLine + this.JsVarName + ".OnValueChanged = " + "\"" + onClientValueChanged + "\"" + ";" + Environment.NewLine;
+                str += Environment.NewLine + this.JsVarName + ".OnValueChanged = " + "\"" + System.Web.HttpUtility.JavaScriptStringEncode(onClientValueChanged) + "\"" + ";" + Environment.NewLine;
             this.owner.AddContentObject("", null, str);
         }
 
