@@ -678,7 +678,7 @@ namespace TelbeVo
             {
                 WebButton btnOK = null;
                 WebButton btnCancel = null;
-                if (aView.ViewDef.HasCancelButton)
+                if (aView.ViewDef.HasCancelButton && bHasCancelBtn)
                 {
                     // A blank custom caption falls back to the translated default. Custom captions
                     // go through the multi-language translator instead.
@@ -686,7 +686,7 @@ namespace TelbeVo
                     btnCancel = CreateButton(aFooter, DlgResCancel, cancelButtonCaption);
                 }
                 
-                if (aView.ViewDef.HasOKButton)
+                if (aView.ViewDef.HasOKButton && bHasOKBtn)
                 {
                     string okButtonCaption = string.IsNullOrWhiteSpace(aView.ViewDef.OkButtonCaption) ? Tr.Translate("OK") : Tr.TranslateMM(aView.ViewDef.OkButtonCaption);
                     btnOK = CreateButton(aFooter, DlgResOk, okButtonCaption);
