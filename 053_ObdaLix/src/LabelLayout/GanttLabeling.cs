@@ -47,19 +47,23 @@ namespace ObdaLix.LabelLayout
             // and written back to the item, and any other value keeps the previous font.
             if (anItem.LabelHeight == "S")
             {
+                labelFont.Dispose();
                 labelFont = new Font(FontFamily.GenericSansSerif, 7, FontStyle.Regular);
             }
             if (anItem.LabelHeight == "M")
             {
+                labelFont.Dispose();
                 labelFont = new Font(FontFamily.GenericSansSerif, 9, FontStyle.Regular);
             }
             if (anItem.LabelHeight == "L")
             {
+                labelFont.Dispose();
                 labelFont = new Font(FontFamily.GenericSansSerif, 11, FontStyle.Regular);
             }
             if(anItem.LabelHeight == "")
             {
                 anItem.LabelHeight = "M";
+                labelFont.Dispose();
                 labelFont = new Font(FontFamily.GenericSansSerif, 9, FontStyle.Regular);
             }
 
