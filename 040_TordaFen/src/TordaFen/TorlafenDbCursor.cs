@@ -555,16 +555,17 @@ namespace AlfaCore
                     sql += " AND ";
                 string colName = key[i].ColumnName;
                 sql += colName + " = ";
-                // This assumes the provider's parameter name is "@" plus the column name. When the
-                // key column is also in SET, the parameter is shared and already there, so it is
-                // not added twice.
-                string paramName = "@" + colName;
+                // This assumes the provider's parameter name is "@" plus the given name. The key
+                // is matched on its original value through its own "@o_" parameter, so a key
+                // column that is also in SET still finds the row it had before the edit.
+                string paramName = "@o_" + colName;
                 sql += paramName;
                 if (!command.Parameters.Contains(paramName))
                 {
                     int idx = GetFieldIndex(colName);
                     int pType = GetProviderType(idx);
-                    IDataParameter par = db.CreateParameterObject(colName, colName, pType, GetFieldSize(idx), false);
+                    IDataParameter par = db.CreateParameterObject("o_" + colName, colName, pType, GetFieldSize(idx), false);
+                    par.SourceVersion = DataRowVersion.Original;
                     command.Parameters.Add(par);
                 }
             }
