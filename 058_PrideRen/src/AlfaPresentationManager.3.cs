@@ -318,6 +318,7 @@ public partial class AlfaPresentationManager
         if (itemImage != null && itemImage.Image != null)
         {
             var imageName = this.SaveBitmap(poDiagram, itemImage.Image, guid);
+            itemImage.Image.Dispose();
             imageName = _pathManager.GetTempFileVirtualPath(imageName);
 
             var imageResponseModel = new PresentationPageImageModel
