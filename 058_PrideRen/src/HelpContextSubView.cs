@@ -70,8 +70,8 @@ namespace PrideRen
             var helpAccordion = panel.FindControl(_helpAccordianContentName);
             // Column lookups use upper-case names, except FILENAME, whose lookup string is passed
             // as written.
-            var helpImageColIndex = anDsToShow.GetColIndex("image".ToUpper());
-            var helpImageColnativeIndex = anDsToShow.GetColIndex("image_native".ToUpper());
+            var helpImageColIndex = anDsToShow.GetColIndex("image".ToUpperInvariant());
+            var helpImageColnativeIndex = anDsToShow.GetColIndex("image_native".ToUpperInvariant());
             var helpFileNameColIndex = anDsToShow.GetColIndex("FILENAME");    //because filename can contain special symbols, we do not make it uppercase
             var firstRow = anDsToShow.Rows.FirstOrDefault();
 
