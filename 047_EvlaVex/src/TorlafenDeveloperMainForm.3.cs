@@ -551,7 +551,7 @@ namespace EvlaVex
                     if (dlg.DialogResult != DialogResult.OK || dlg.Selection.Count == 0)
                         return;
 
-                    AlfaMSAlias alias = aliasManager.Aliases.FindByIndex(dlg.SelectedIndices[0]);
+                    AlfaMSAlias alias = dlg.Selection[0] as AlfaMSAlias;
 
                     if (alias == null)
                         return;
