@@ -143,7 +143,7 @@ public partial class AlfaDeveloperMainForm : Form
 			FileInfo fi = new FileInfo(fname);
 			// The HTML report is written beside the sheet, for example "hints.xlsx" becomes
 			// "hints.html".
-			fname = fname.Replace(fi.Extension, ".html");
+			fname = Path.ChangeExtension(fname, ".html");
 			try
 			{
 				var settings = new PORenderSettings();
@@ -285,7 +285,7 @@ public partial class AlfaDeveloperMainForm : Form
 			}
 			toSave.CreateDefaultInfo();
 			FileInfo fi = new FileInfo(fname);
-			fname = fname.Replace(fi.Extension, ".html");
+			fname = Path.ChangeExtension(fname, ".html");
 			try
 			{
 				var settings = new PORenderSettings();
@@ -446,7 +446,7 @@ public partial class AlfaDeveloperMainForm : Form
 			MS.ExpandManager.Changed = true;
 			FileInfo fi = new FileInfo(fname);
 			// The HTML report takes the sheet's path with its extension replaced.
-			fname = fname.Replace(fi.Extension, ".html");
+			fname = Path.ChangeExtension(fname, ".html");
 			try {
 				var settings = new PORenderSettings();
 				AlfaDataSetHtmlWriter writer = new AlfaDataSetHtmlWriter(MS, settings);

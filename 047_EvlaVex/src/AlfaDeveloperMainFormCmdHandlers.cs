@@ -652,7 +652,7 @@ namespace EvlaVex
 					FileInfo fi = new FileInfo(fileName);
 					// The extension is swapped for the report path, e.g. "C:\in\tips.xlsx" becomes
 					// "C:\in\tips.html" next to the source file.
-					fileName = fileName.Replace(fi.Extension, ".html");
+					fileName = Path.ChangeExtension(fileName, ".html");
 					try
 					{
 						PORenderSettings settings = new PORenderSettings();
