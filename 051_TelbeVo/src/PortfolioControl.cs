@@ -1349,8 +1349,8 @@ namespace TelbeVo
 
                 // A 1x1 bitmap exists only to give a Graphics object for MeasureString; the
                 // measured size becomes the collision box for this label.
-                Image img = new Bitmap(1, 1);
-                Graphics drawing = Graphics.FromImage(img);
+                using Image img = new Bitmap(1, 1);
+                using Graphics drawing = Graphics.FromImage(img);
 
                 // Label sizes map as S = 7, M = 9 and L = 11 points; any other value keeps 9. The
                 // same mapping is repeated for the SVG font-size further down, so both places must
@@ -1375,7 +1375,8 @@ namespace TelbeVo
                     isDrawn = false;
                 }
 
-                System.Drawing.SizeF textSize = drawing.MeasureString(_portfolioLabelling.nodeParametersList[i].Item5, new Font(FontFamily.GenericSansSerif, fontPoints));
+                using Font textFont = new Font(FontFamily.GenericSansSerif, fontPoints);
+                System.Drawing.SizeF textSize = drawing.MeasureString(_portfolioLabelling.nodeParametersList[i].Item5, textFont);
                 // The collision box is anchored at the layout's label position and sized from the
                 // measured text. For example, text measuring 48.6 x 14.2 gives a 48 x 14 box after
                 // truncation.
