@@ -65,7 +65,7 @@ namespace TelbeVo
         {
             MessageForm msgForm = new MessageForm(anOwner, aMsgParam, anXmlAttributes);
             // Each modal level gets its own block of tab indices, so a message raised over a
-            // dialog tabs above it. Level 0 starts at 3000 and level 1 at 6000, and each block
+            // dialog tabs above it. Level 0 starts at 6000 and level 1 at 9000, and each block
             // leaves room for the base class's later increments of 1000 and 500.
             msgForm.TabIndex = (anOwner.PresentationManager.ModalLevel + 1) * 3000 + 3000;
             if(anXmlAttributes != null && anXmlAttributes["DisableCloseCross"] == "true")
