@@ -492,8 +492,8 @@ namespace ZendeLin
                     bool isDesignMode = !IsDesignMode;
                     if (aNode.Parent.Tag is DatabaseTablesUsage tableUsage)
                     {
-                        // Editing is allowed only when the flag computed above holds and the
-                        // scheme is not internal.
+                        // The descriptor's fourth argument is its read-only flag: the usage is read-only
+                        // outside design mode (the flag above) unless the scheme is internal.
                         bool enabled = isDesignMode && showEntry.Accessibility != AlfaAccessibility.Private;
                         obj = new TableUsageDesignDescriptor(grid, tableUsageEntry, tableUsage, enabled, isDesignMode, true);
                         obj.OnMemberChangeEvent += new AlfaObjDescrEventHandler(OnNodeChanged);
