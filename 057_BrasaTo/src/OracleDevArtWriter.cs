@@ -306,10 +306,11 @@ namespace BrasaTo
                                 for (int iRow = 0; iRow < rows.Count; iRow++)
                                 {
                                     ArrayList row = (ArrayList)rows[iRow];
-                                    // Float columns accept any buffered numeric value; it is
-                                    // converted to double.
+                                    // Float columns accept any buffered numeric value; a float
+                                    // is taken as is, any other is converted to double.
                                     if (row[iCol] != DBNull.Value)
-                                        param2[iRow] = new OracleNumber(Convert.ToDouble(row[iCol]));
+                                        param2[iRow] = row[iCol] is float ? new OracleNumber((float)row[iCol])
+                                            : new OracleNumber(Convert.ToDouble(row[iCol]));
                                 }
                                 col.Value = param2;
                                 break;
