@@ -467,13 +467,6 @@ namespace ZendeLin
 
                     this.SelectNode(parentNode);
                     currNode.Remove();
-
-                    // Remove all groups without schemes
-                    if (parentNode != null && parentNode.Nodes.Count == 0 && !(parentNode.Tag is ADIF_Attribute))
-                    {
-                        parentNode.Remove();
-                        this.SelectNode(this.Explorer.RootNode);
-                    }
                 }
                 else if (currNode.Tag is ADIF_Relation)
                 {
