@@ -63,8 +63,8 @@ namespace ZendeLin {
               // Saved before the tree is rebuilt, so the nodes reflect the stored state.
               Save(aScheme);
                             
-              // обработка вставленных подузлов
               oldCommand = command;
+              // обработка вставленных подузлов
               SetNodeImage(aNode, command);
               // Old child nodes belong to the replaced command; they are cleared before one node
               // per pasted sub-command is created.
