@@ -614,7 +614,7 @@ namespace ZendeLin
                         }
                         case "CmNewObjectView":
                         {
-                            if ((SelectedNode.Tag is string && ((string)SelectedNode.Tag).Equals("ObjectViews")) || (SelectedNode.Tag is string && ((string)SelectedNode.Tag).Equals("ObjectViewGroup")))
+                            if (SelectedNode.Tag is string && (((string)SelectedNode.Tag).Equals("ObjectViews") || ((string)SelectedNode.Tag).Equals("ObjectViewGroup")))
                             {
                                 AlfaStrArray viewsName = new AlfaStrArray();
                                 // Only public classes are offered for a new object view.
