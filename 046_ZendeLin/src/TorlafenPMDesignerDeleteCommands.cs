@@ -497,8 +497,6 @@ public partial class AlfaPMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD  {
       }
       if (node.Tag is AlfaSelectorDef) {
         CmDeleteSelectorDef(node);
-        if (parentNode == selectorRoot || parentNode.HasSubNodes)
-          SelectNode(parentNode);
         return;
       }
       if (node.Tag is AlfaSelectorClassEntry) {

@@ -570,8 +570,6 @@ namespace ZendeLin.Expand
                 {
                     AlfaSelectorDef aSelDef = (AlfaSelectorDef)node.Tag;
                     CmDeleteSelectorDef(node);
-                    if (pNode == selectorRoot || pNode.HasSubNodes)
-                        SelectNode(pNode);
                 }
                 else if (node.Tag is AlfaSelectorClassEntry)
                 {
