@@ -36,6 +36,9 @@ namespace ZendeLin
 		{
 			try
 			{
+				// Columns share the width equally. The last column takes the remainder of the
+				// floored total, so width 100 over 3 columns gives 33, 33 and 33.
+				int width = (int)Math.Floor((double)((double)controlDef.Width / (double)size.Width));
 				for (int i = 0; i < controlDef.Controls.Count; i++)
 				{
 					AlfaControlDef childDef = controlDef.Controls[i];
@@ -44,13 +47,10 @@ namespace ZendeLin
 						// Nested panels are sized by their own Init rather than by auto-size, so
 						// they are laid out before this level measures them.
 						childDef.AutoSize = false;
-						childDef.Width = (int)Math.Floor((double)((double)controlDef.Width / (double)size.Width));
+						childDef.Width = width;
 						CreateNested(childDef).Init();
 					}
 				}
-				// Columns share the width equally. The last column takes the remainder of the
-				// floored total, so width 100 over 3 columns gives 33, 33 and 33.
-				int width = (int)Math.Floor((double)((double)controlDef.Width / (double)size.Width));
 				int overallWidth = width * size.Width;
 				rows = new int[size.Height];
 				columns = new int[size.Width];
