@@ -92,7 +92,7 @@ namespace ZendeLin
 			this.wfTemplate = template;
 			AlfaDiagram oldDiagram = this.templateDiagram;
 			this.templateDiagram = this.CreateTemplateDiagram();
-			if (oldDiagram != null && oldDiagram != this.templateDiagram)
+			if (oldDiagram != null)
 				oldDiagram.Dispose();
 			this.PrepareDiagram(templateDiagram);
 			this.SetPropertyGridObject(null);
