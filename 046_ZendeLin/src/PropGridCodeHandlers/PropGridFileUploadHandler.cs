@@ -45,10 +45,6 @@ namespace ZendeLin.PropGridCodeHandlers
             {
                 return;
             }
-            // Declared outside the loop and reset for each file; a file that is not SVG
-            // switches it to OriginalImage.
-            AlfaIconType iconType = AlfaIconType.SVG;
-
             // view is defined from database 
             AlfaPresentationPropertyGrid propGrid = aView.Activator as AlfaPresentationPropertyGrid;
 
@@ -73,7 +69,7 @@ namespace ZendeLin.PropGridCodeHandlers
 
                 //get name
                 FileInfo fi = new FileInfo(lf.FileName);
-                iconType = AlfaIconType.SVG;
+                AlfaIconType iconType = AlfaIconType.SVG;
                 if (!fi.Extension.Equals(".svg", StringComparison.OrdinalIgnoreCase))
                 {
                     iconType = AlfaIconType.OriginalImage;
