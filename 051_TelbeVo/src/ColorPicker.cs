@@ -133,18 +133,13 @@ namespace TelbeVo
             // Caption strings are embedded in double-quoted script literals, so quotes and
             // backslashes in them are escaped first.
             string scr = Environment.NewLine + this.JsVarName + " = new ColorPicker(\"" + this.JsVarName + "\", \"" + this.ID + "\");" + Environment.NewLine;
-            scr += this.JsVarName + ".okCapt = \"" + JsEscape(Tr.Translate("OK")) + "\";" + Environment.NewLine;
-            scr += this.JsVarName + ".cancelCapt = \"" + JsEscape(Tr.Translate("Cancel")) + "\";" + Environment.NewLine;
+            scr += this.JsVarName + ".okCapt = \"" + System.Web.HttpUtility.JavaScriptStringEncode(Tr.Translate("OK")) + "\";" + Environment.NewLine;
+            scr += this.JsVarName + ".cancelCapt = \"" + System.Web.HttpUtility.JavaScriptStringEncode(Tr.Translate("Cancel")) + "\";" + Environment.NewLine;
 
             if (this.onClientValueChanged != "")
-                scr += Environment.NewLine + this.JsVarName + ".OnValueChanged = \"" + JsEscape(this.onClientValueChanged) + "\";" + Environment.NewLine;
+                scr += Environment.NewLine + this.JsVarName + ".OnValueChanged = \"" + System.Web.HttpUtility.JavaScriptStringEncode(this.onClientValueChanged) + "\";" + Environment.NewLine;
 
             this.owner.AddContentObject("", null, scr);
-        }
-
-        private static string JsEscape(string s)
-        {
-            return (s ?? "").Replace("\\", "\\\\").Replace("\"", "\\\"");
         }
 
         /// <summary>
