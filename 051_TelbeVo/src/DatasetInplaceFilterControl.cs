@@ -151,14 +151,12 @@ namespace TelbeVo
         /// </summary>
         private WebButton CreateButton(GenericControl aParent, string anId, string anAttr, string aCaption)
         {
-            string ID = anId;
-
             GenericControl btnWrap = aParent.CreateControl(GenericControl.Tags.DIV);
             btnWrap.AddClass("dshf_btnwrap");
 
             WebButton btn = new WebButton(owner);
             btnWrap.Controls.Add(btn);
-            btn.ID = ID;
+            btn.ID = anId;
             btn.Attributes[anAttr] = "true";
             btn.Caption = aCaption;
             btn.AddClass("torlafen_fright");
