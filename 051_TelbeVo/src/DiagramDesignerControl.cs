@@ -490,8 +490,7 @@ public class DiagramDesignerControl : GenericControl
       switch (anItem)
         {
         case "ddc-act-add_defobjs":   // check if enabled
-          if (diagram != null && diagram.GenerateDefaultObjectsEnabled) return true;
-          return false;
+          return diagram != null && diagram.GenerateDefaultObjectsEnabled;
           
         case "ddc-act-shape_edit":    // editshape (isn't functional yet) 
           return false;
