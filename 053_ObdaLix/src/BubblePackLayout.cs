@@ -259,7 +259,6 @@ namespace ObdaLix
         // subsequently inserting the next new bubble by finding a node with least
         // "distance index" from the new bubble..
         double mindist = DistanceIndexFromNext(na);
-        nc = nb;
         while ((nc = nc.Next) != nb)
         {
           var distance = DistanceIndexFromNext(nc);
