@@ -995,7 +995,6 @@ namespace PrideRen
 										break;
 									}
 
-									e.ResponseParts.Clear();
 									// After the switch the view is reset to the default list type,
 									// and the content item is rebuilt as though it had just been
 									// fetched.
