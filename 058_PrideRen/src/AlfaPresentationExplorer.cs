@@ -1992,31 +1992,9 @@ namespace PrideRen
                             }
                         }
 
-                        string pathAfterHandling = GetSelectedNodeUrlParam();
-                        if (!string.Equals(path, pathAfterHandling) && parentSelector == null)
+                        if (parentSelector == null)
                         {
-                            string navUrl = AlfaHtmlOperation.ReplaceUrlQueryParameters(presManager.ModelSource.ServiceProvider.GetRequiredService<AlfaUrlManager>(), e.UrlQuery, new KeyValuePair<AlfaHtmlOperation.
-                                AlfaUrlQueryParameters, object>(AlfaHtmlOperation.AlfaUrlQueryParameters.ContextArgs, pathAfterHandling));
-
-                            NavigateUrlModel navUrlModel =
-                               NavigateUrlModelFactory.Create(navUrl, NavigationTargetOptions.Partial, null);
-
-                            e.ResponseParts.Add(navUrlModel);
-
-                            Breadcrumb bc = presManager.App.Breadcrumb;
-                            bc.UpdateLastStepUrl(navUrl);
-
-                            string titleAfterHandling = getTitle();
-                            if (titleBeforeHandling != titleAfterHandling)
-                            {
-                                e.ResponseParts.Add(PageTitleModelFactory.Create(titleAfterHandling));
-                                bc.UpdateLastStepTitle(presManager.App);
-                            }
-
-                            MibeNor.Model.Response.BreadcrumbModel breadcrumbModel = presManager.BriritorServicesProvider.GetRequiredService<Breadcrumb.BreadcrumbModelFactory>()
-                                           .Create(bc, presManager.App.ModelSource.IsRightToLeftCulture);
-
-                            e.ResponseParts.Add(breadcrumbModel);
+                            UpdateBreadcrumbIfNeeded(titleBeforeHandling, path, e, presManager, getTitle);
                         }
 
 
