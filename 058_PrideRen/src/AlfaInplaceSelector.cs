@@ -206,9 +206,6 @@ namespace PrideRen
 
 			if( action.SelectorInfo.SelectorDef == null )
 				return;
-
-			// Восстановление имени подставного селектора кнопки
-			curBtn.ObjectSelector = selectorName;
 			
 			// Создаем view
             AlfaViewDef viewDef = AlfaSelectorDef.CreateDefaultSelectorViewDef();
