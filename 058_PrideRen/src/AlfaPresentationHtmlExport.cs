@@ -35,7 +35,6 @@ namespace PrideRen
                     {
                         writer.Write(htmlFileContent);
                         writer.Flush();
-                        writer.Close();
                     }
                     break;
 
