@@ -22,27 +22,23 @@ namespace PrideRen
         /// </summary>
         public void SubmitControls(IAlfaView aView)
         {
-            try
+            var pageCaption = Tr.Translate(AlfaUIControlTexts.DefaultEmptyPageName);
+            if (aView.FindControl(AddPageToContentAreaSubview.PageCaption) is IAlfaControl iCaption)
             {
-                var pageCaption = Tr.Translate(AlfaUIControlTexts.DefaultEmptyPageName);
-                if (aView.FindControl(AddPageToContentAreaSubview.PageCaption) is IAlfaControl iCaption)
-                {
-                    pageCaption = iCaption.Data;
-                }
-                var objView = mainPo.View;
-                var objectViewDef = objView.ObjectView.ObjectViewDef;
-                CA_CustomizationManager CAChanger = Cntx.ModelSource.ServiceProvider.GetRequiredService<CA_CustomizationManager>();
-                var ne_page = objectViewDef.Entries.AddPage(CA_CustomizationManagerDef.GetNewCustomPageName());
-                ne_page.Caption = pageCaption;
-                ne_page.ParentCA = objectViewDef.Name;
-                ne_page.ContentAreaItemWebStatus = AlfaViewEntry.ContentAreaItemWebStatusTypes.User_Added;
-                // The key of the new page is removed from the user-hidden entries so the page is
-                // not hidden when it appears.
-                var new_page_key = CA_ExpandCustomizationManager.GeneratePersistentSubEntryKey(objectViewDef, ne_page, null,"",false,false);
-                objectViewDef.UserHiddenEntries.RemoveAll(new_page_key);
-                CAChanger.SaveObjectDefinition(objectViewDef, mainPo.View.ObjectView);                
+                pageCaption = iCaption.Data;
             }
-            catch (Exception) { throw; }
+            var objView = mainPo.View;
+            var objectViewDef = objView.ObjectView.ObjectViewDef;
+            CA_CustomizationManager CAChanger = Cntx.ModelSource.ServiceProvider.GetRequiredService<CA_CustomizationManager>();
+            var ne_page = objectViewDef.Entries.AddPage(CA_CustomizationManagerDef.GetNewCustomPageName());
+            ne_page.Caption = pageCaption;
+            ne_page.ParentCA = objectViewDef.Name;
+            ne_page.ContentAreaItemWebStatus = AlfaViewEntry.ContentAreaItemWebStatusTypes.User_Added;
+            // The key of the new page is removed from the user-hidden entries so the page is
+            // not hidden when it appears.
+            var new_page_key = CA_ExpandCustomizationManager.GeneratePersistentSubEntryKey(objectViewDef, ne_page, null,"",false,false);
+            objectViewDef.UserHiddenEntries.RemoveAll(new_page_key);
+            CAChanger.SaveObjectDefinition(objectViewDef, mainPo.View.ObjectView);                
         }
 
 
