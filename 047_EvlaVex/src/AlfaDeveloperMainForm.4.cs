@@ -140,7 +140,6 @@ public partial class AlfaDeveloperMainForm : Form
 				AlfaGui.ShowInfo(string.Format(Tr.Translate("{0} records have been read. No differences have been found."), ds.Count));
 				return;
 			}
-			FileInfo fi = new FileInfo(fname);
 			// The HTML report is written beside the sheet, for example "hints.xlsx" becomes
 			// "hints.html".
 			fname = Path.ChangeExtension(fname, ".html");
@@ -284,7 +283,6 @@ public partial class AlfaDeveloperMainForm : Form
 				return;
 			}
 			toSave.CreateDefaultInfo();
-			FileInfo fi = new FileInfo(fname);
 			fname = Path.ChangeExtension(fname, ".html");
 			try
 			{
@@ -444,7 +442,6 @@ public partial class AlfaDeveloperMainForm : Form
 			// The model is flagged as changed once, after the loop, whenever the report has rows;
 			// rows for missing classes alone also set it.
 			MS.ExpandManager.Changed = true;
-			FileInfo fi = new FileInfo(fname);
 			// The HTML report takes the sheet's path with its extension replaced.
 			fname = Path.ChangeExtension(fname, ".html");
 			try {

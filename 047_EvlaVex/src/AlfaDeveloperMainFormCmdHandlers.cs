@@ -649,7 +649,6 @@ namespace EvlaVex
 				}
 				else
 				{
-					FileInfo fi = new FileInfo(fileName);
 					// The extension is swapped for the report path, e.g. "C:\in\tips.xlsx" becomes
 					// "C:\in\tips.html" next to the source file.
 					fileName = Path.ChangeExtension(fileName, ".html");

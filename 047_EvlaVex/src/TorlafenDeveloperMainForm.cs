@@ -149,7 +149,6 @@ public partial class AlfaDeveloperMainForm : Form
                 AlfaGui.ShowInfo(String.Format(Tr.Translate("{0} records have been read. No differences have been found."), inpDS.Count));
             else
             {
-                FileInfo fi = new FileInfo(fileName);
                 // The report goes beside the chosen workbook under the same name, e.g.
                 // "C:\Data\hints.xlsx" becomes "C:\Data\hints.html". Only the extension at the end
                 // of the path is changed.
@@ -497,7 +496,6 @@ public partial class AlfaDeveloperMainForm : Form
                 AlfaGui.ShowInfo(String.Format(Tr.Translate("{0} records have been read. No differences have been found."), inpDS.Count));
             else
             {
-                FileInfo fi = new FileInfo(fileName);
                 fileName = Path.ChangeExtension(fileName, ".html");
 
                 try

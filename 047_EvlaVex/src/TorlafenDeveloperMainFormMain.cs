@@ -190,7 +190,6 @@ namespace EvlaVex
 
 
                 // write worksheet
-                FileInfo fi = new FileInfo(fileName);
                 // The report is written next to the imported workbook, e.g. "D:\hints\global.xls"
                 // gives "D:\hints\global.html".
                 fileName = Path.ChangeExtension(fileName, ".html");
@@ -532,7 +531,6 @@ namespace EvlaVex
 
 
                 // write worksheet
-                FileInfo fi = new FileInfo(fileName);
                 // The report is written next to the imported workbook, e.g. "D:\hints\local.xlsx"
                 // gives "D:\hints\local.html".
                 fileName = Path.ChangeExtension(fileName, ".html");
