@@ -74,11 +74,11 @@ namespace AlfaODBCDriver
                 isBlank = false;
                 // Only integer columns are converted; any other field type falls through to the
                 // error below.
-                if (reader.GetFieldType(iField) == Type.GetType("System.Int32"))
+                Type fieldType = reader.GetFieldType(iField);
+                if (fieldType == Type.GetType("System.Int32"))
                 {
                     return reader.GetInt32(iField);
                 }
-                Type fieldType = reader.GetFieldType(iField);
                 if (fieldType == typeof(Int64) || fieldType == typeof(Int16) || fieldType == typeof(Byte)
                     || fieldType == typeof(SByte) || fieldType == typeof(UInt16) || fieldType == typeof(UInt32)
                     || fieldType == typeof(UInt64))
