@@ -1315,17 +1315,8 @@ namespace PrideRen
             {
             viewCstm.ExcludedControls.Adjoin(rowName);
             }
-          if (aViewType != AlfaViewDef.Types.GraphicView)
-            {
-            string topCs = row.GetString(ds.GetColIndex("CustomSelector"));
-            if (topCs != "")
-              {
-              AlfaSelectorUsageCstm topSel = new AlfaSelectorUsageCstm();
-              topSel.Name = rowName;
-              topSel.CustomSelector = topCs;
-              viewCstm.Selectors.Add(topSel);
-              }
-            }
+          // GetAllChildRows puts the row itself first, so the loop below also reads the
+          // top-level row's custom selector.
           AlfaDataSetRowArray children = new AlfaDataSetRowArray();
           row.GetAllChildRows(children);
           for (int j = 0; j < children.Count; j++)
