@@ -26,6 +26,43 @@ namespace EvdeLio
         #region Methods
         public override AlfaDataSet GetUsers()
         {
+            // The command is disposed after the query, but the returned data set stays usable and
+            // is also kept in _users.
+            return RunAsAdmin(() =>
+            {
+                using (var cmd = (SqlCommand)_rightsInfo.GetDbPrincipalsSQL())
+                {
+                    return _users = _db.GetDataSet(cmd);
+                }
+            });
+        }
+
+        public override AlfaDataSet GetDbRolesForUser(string userName)
+        {
+            // The same user-to-admin switch applies; the result is cached in _userRoles.
+            return RunAsAdmin(() =>
+            {
+                using (var cmd = (SqlCommand)_rightsInfo.GetDbRolesForUserSQL(userName))
+                {
+                    return _userRoles = _db.GetDataSet(cmd);
+                }
+            });
+        }
+
+        public override AlfaDataSet GetDbObjectPermissionsForUser(string userName)
+        {
+            // The same user-to-admin switch applies; the result is cached in _userPermissions.
+            return RunAsAdmin(() =>
+            {
+                using (var cmd = (SqlCommand)_rightsInfo.GetDbObjectPermissionsForUserSQL(userName))
+                {
+                    return _userPermissions = _db.GetDataSet(cmd);
+                }
+            });
+        }
+
+        private AlfaDataSet RunAsAdmin(System.Func<AlfaDataSet> query)
+        {
             // Tracks whether this call switched the mode, so only a connection that was in user
             // mode is put back; one already in admin mode is left as it was.
             var adminModeChanged = false;
@@ -35,16 +72,9 @@ namespace EvdeLio
                 adminModeChanged = true;
             }
 
-            AlfaDataSet result = null;
-            // The command is disposed after the query, but the returned data set stays usable and
-            // is also kept in _users.
             try
             {
-                using (var cmd = (SqlCommand)_rightsInfo.GetDbPrincipalsSQL())
-                {
-                    result = _db.GetDataSet(cmd);
-                    _users = result;
-                }
+                return query();
             }
             // Admin mode is restored whether the query completes normally or throws.
             finally
@@ -55,69 +85,6 @@ namespace EvdeLio
                     _db.UseAsUser();
                 }
             }
-            return result;
-
-        }
-
-        public override AlfaDataSet GetDbRolesForUser(string userName)
-        {
-            var adminModeChanged = false;
-            if (_db.UsageMode == AlfaDatabase.UsageModes.User)
-            {
-                _db.UseAsAdmin();
-                adminModeChanged = true;
-            }
-
-            AlfaDataSet result = null;
-            // The same user-to-admin switch applies; the result is cached in _userRoles.
-            try
-            {
-                using (var cmd = (SqlCommand)_rightsInfo.GetDbRolesForUserSQL(userName))
-                {
-                    result = _db.GetDataSet(cmd);
-                    _userRoles = result;
-                }
-            }
-            finally
-            {
-                if (adminModeChanged)
-                {
-                    //vrati na originalni mod
-                    _db.UseAsUser();
-                }
-            }
-            return result;
-        }
-
-        public override AlfaDataSet GetDbObjectPermissionsForUser(string userName)
-        {
-            var adminModeChanged = false;
-            if (_db.UsageMode == AlfaDatabase.UsageModes.User)
-            {
-                _db.UseAsAdmin();
-                adminModeChanged = true;
-            }
-
-            AlfaDataSet result = null;
-            // The same user-to-admin switch applies; the result is cached in _userPermissions.
-            try
-            {
-                using (var cmd = (SqlCommand)_rightsInfo.GetDbObjectPermissionsForUserSQL(userName))
-                {
-                    result = _db.GetDataSet(cmd);
-                    _userPermissions = result;
-                }
-            }
-            finally
-            {
-                if (adminModeChanged)
-                {
-                    //vrati na originalni mod
-                    _db.UseAsUser();
-                }
-            }
-            return result;
-
         }
 
         #endregion

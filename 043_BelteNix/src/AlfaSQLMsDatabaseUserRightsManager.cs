@@ -16,6 +16,47 @@ namespace BelteNix
         }
         public override AlfaDataSet GetUsers()
         {
+            return RunAsAdmin(() =>
+            {
+                using (SqlCommand cmd = (SqlCommand)rightsInfo.GetDbPrincipalsSQL())
+                {
+                    // Keeps the latest result in the inherited field as well as returning it.
+                    return _users = db.GetDataSet(cmd);
+                }
+            });
+        }
+
+        /// <summary>
+        /// Same admin switch as GetUsers; each call replaces the stored role set.
+        /// </summary>
+        public override AlfaDataSet GetDbRolesForUser(string userName)
+        {
+            return RunAsAdmin(() =>
+            {
+                using (SqlCommand cmd = (SqlCommand)rightsInfo.GetDbRolesForUserSQL(userName))
+                {
+                    return _userRoles = db.GetDataSet(cmd);
+                }
+            });
+        }
+
+
+        /// <summary>
+        /// Same pattern; each call replaces the stored permission set.
+        /// </summary>
+        public override AlfaDataSet GetDbObjectPermissionsForUser(string userName)
+        {
+            return RunAsAdmin(() =>
+            {
+                using (SqlCommand cmd = (SqlCommand)rightsInfo.GetDbObjectPermissionsForUserSQL(userName))
+                {
+                    return _userPermissions = db.GetDataSet(cmd);
+                }
+            });
+        }
+
+        private AlfaDataSet RunAsAdmin(System.Func<AlfaDataSet> query)
+        {
             bool switchedToAdmin = false;
             // Switch only when admin access is preset; the flag records this so UseAsUser runs
             // only if this call made the switch, leaving other usage modes untouched.
@@ -25,15 +66,9 @@ namespace BelteNix
                 switchedToAdmin = true;
             }
 
-            AlfaDataSet ret;
             try
             {
-                using (SqlCommand cmd = (SqlCommand)rightsInfo.GetDbPrincipalsSQL())
-                {
-                    ret = db.GetDataSet(cmd);
-                    // Keeps the latest result in the inherited field as well as returning it.
-                    _users = ret;
-                }
+                return query();
             }
             finally
             {
@@ -42,69 +77,6 @@ namespace BelteNix
                 if (switchedToAdmin)
                     db.UseAsUser();
             }
-
-            return ret;
-        }
-
-        /// <summary>
-        /// Same admin switch as GetUsers; each call replaces the stored role set.
-        /// </summary>
-        public override AlfaDataSet GetDbRolesForUser(string userName)
-        {
-            bool switchedToAdmin = false;
-            if (db.UsageMode == AlfaDatabase.UsageModes.Admin)
-            {
-                db.UseAsAdmin();
-                switchedToAdmin = true;
-            }
-
-            AlfaDataSet ret;
-            try
-            {
-                using (SqlCommand cmd = (SqlCommand)rightsInfo.GetDbRolesForUserSQL(userName))
-                {
-                    ret = db.GetDataSet(cmd);
-                    _userRoles = ret;
-                }
-            }
-            finally
-            {
-                if (switchedToAdmin)
-                    db.UseAsUser();
-            }
-
-            return ret;
-        }
-
-
-        /// <summary>
-        /// Same pattern; each call replaces the stored permission set.
-        /// </summary>
-        public override AlfaDataSet GetDbObjectPermissionsForUser(string userName)
-        {
-            bool switchedToAdmin = false;
-            if (db.UsageMode == AlfaDatabase.UsageModes.Admin)
-            {
-                db.UseAsAdmin();
-                switchedToAdmin = true;
-            }
-
-            AlfaDataSet ret;
-            try
-            {
-                using (SqlCommand cmd = (SqlCommand)rightsInfo.GetDbObjectPermissionsForUserSQL(userName))
-                {
-                    ret = db.GetDataSet(cmd);
-                    _userPermissions = ret;
-                }
-            }
-            finally
-            {
-                if (switchedToAdmin)
-                    db.UseAsUser();
-            }
-
-            return ret;
         }
     }
 }
