@@ -58,18 +58,13 @@ namespace ObdaLix.LabelLayout
                 // its diameter s; e.g. x=100, s=20 puts the node at 90.
                 graph.SetLocation(itemNode, itemParameters.x - (itemParameters.s / 2), itemParameters.y - (itemParameters.s / 2));
                 graph.SetSize(itemNode, itemParameters.s, itemParameters.s);
-                // Default measurement at 9 px is kept for any size class other than "S", "M" or
-                // "L", including null.
+                // Default measurement at 9 px, the "M" size, is kept for any size class other than
+                // "S" or "L", including null.
                 var labelSize = g.MeasureString(text, calibri);
 
                 if (itemParameters.c == "S")
                 {
                     using var sized = new Font(FontFamily.GenericSansSerif, 7, GraphicsUnit.Pixel);
-                    labelSize = g.MeasureString(text, sized);
-                }
-                if (itemParameters.c == "M")
-                {
-                    using var sized = new Font(FontFamily.GenericSansSerif, 9, GraphicsUnit.Pixel);
                     labelSize = g.MeasureString(text, sized);
                 }
                 if (itemParameters.c == "L")
