@@ -685,6 +685,21 @@ namespace ZendeLin
 					aNode.Picture += ".png";
 			}
 		}
+
+		/// <summary>
+		/// Refreshes the pictures of the children of aRoot and of the conditions inside its group
+		/// nodes.
+		/// </summary>
+		private void SetConditionNodeImages(AlfaExplNode aRoot)
+		{
+			for (int i = 0; i < aRoot.Nodes.Count; i++)
+			{
+				SetNodeImage(aRoot.Nodes[i]);
+				if (aRoot.Nodes[i].HasSubNodes)
+					for (int j = 0; j < aRoot.Nodes[i].Nodes.Count; j++)
+						SetNodeImage(aRoot.Nodes[i].Nodes[j]);
+			}
+		}
 		#endregion
 
 		#region Commands handling
@@ -767,13 +782,7 @@ namespace ZendeLin
 					ms.ViewManager.SaveIntoDatabase();
 					// The direct children and the conditions inside group nodes get their images
 					// refreshed.
-					for (int i = 0; i < SelectedNode.Nodes.Count; i++)
-					{
-						SetNodeImage(SelectedNode.Nodes[i]);
-						if (SelectedNode.Nodes[i].HasSubNodes)
-							for (int j = 0; j < SelectedNode.Nodes[i].Nodes.Count; j++)
-								SetNodeImage(SelectedNode.Nodes[i].Nodes[j]);
-					}
+					SetConditionNodeImages(SelectedNode);
 				}
 
 				SetPropertyGridObject(SelectedNode);

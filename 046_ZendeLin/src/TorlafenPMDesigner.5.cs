@@ -57,13 +57,7 @@ namespace ZendeLin
 
                     // The direct children of the condition root and the conditions inside
                     // group nodes are redrawn.
-                    for (int j = 0; j < SelectedNode.Nodes.Count; j++)
-                    {
-                        SetNodeImage(SelectedNode.Nodes[j]);
-                        if (SelectedNode.Nodes[j].HasSubNodes)
-                            for (int k = 0; k < SelectedNode.Nodes[j].Nodes.Count; k++)
-                                SetNodeImage(SelectedNode.Nodes[j].Nodes[k]);
-                    }
+                    SetConditionNodeImages(SelectedNode);
                 }
 
                 // Refreshing the property grid, saving change tracking and updating the tree also
@@ -111,13 +105,7 @@ namespace ZendeLin
 
                     ms.ViewManager.SaveIntoDatabase();
 
-                    for (int j = 0; j < SelectedNode.Nodes.Count; j++)
-                    {
-                        SetNodeImage(SelectedNode.Nodes[j]);
-                        if (SelectedNode.Nodes[j].HasSubNodes)
-                            for (int k = 0; k < SelectedNode.Nodes[j].Nodes.Count; k++)
-                                SetNodeImage(SelectedNode.Nodes[j].Nodes[k]);
-                    }
+                    SetConditionNodeImages(SelectedNode);
                 }
 
                 SetPropertyGridObject(SelectedNode);

@@ -517,6 +517,21 @@ namespace ZendeLin.Expand
     }
 
     /// <summary>
+    /// Refreshes the pictures of the children of aRoot and of the conditions inside its group
+    /// nodes.
+    /// </summary>
+    private void SetConditionNodeImages(AlfaExplNode aRoot)
+    {
+      for (int i = 0; i < aRoot.Nodes.Count; i++)
+      {
+        SetNodeImage(aRoot.Nodes[i]);
+        if (aRoot.Nodes[i].HasSubNodes)
+          for (int j = 0; j < aRoot.Nodes[i].Nodes.Count; j++)
+            SetNodeImage(aRoot.Nodes[i].Nodes[j]);
+      }
+    }
+
+    /// <summary>
     /// The new condition joins a group only when a group node is selected. Any other selection adds
     /// it ungrouped.
     /// </summary>
@@ -585,13 +600,7 @@ namespace ZendeLin.Expand
           ms.ViewManager.SaveIntoDatabase();
           // The direct children of the root and the conditions inside group nodes are
           // refreshed. Group nodes carry no definition, so SetNodeImage leaves them unchanged.
-          for (int i=0;i<SelectedNode.Nodes.Count;i++)
-          {
-            SetNodeImage(SelectedNode.Nodes[i]);
-            if (SelectedNode.Nodes[i].HasSubNodes)
-              for (int j = 0; j < SelectedNode.Nodes[i].Nodes.Count; j++)
-                SetNodeImage(SelectedNode.Nodes[i].Nodes[j]);
-          }
+          SetConditionNodeImages(SelectedNode);
         }
         SetPropertyGridObject(SelectedNode);
         AlfaMMChangesTracker.SaveMMChangesTracking();
@@ -630,13 +639,7 @@ namespace ZendeLin.Expand
             }
           }
           ms.ViewManager.SaveIntoDatabase();
-          for (int i = 0; i < SelectedNode.Nodes.Count; i++)
-          {
-            SetNodeImage(SelectedNode.Nodes[i]);
-            if (SelectedNode.Nodes[i].HasSubNodes)
-              for (int j = 0; j < SelectedNode.Nodes[i].Nodes.Count; j++)
-                SetNodeImage(SelectedNode.Nodes[i].Nodes[j]);
-          }
+          SetConditionNodeImages(SelectedNode);
         }
         SetPropertyGridObject(SelectedNode);
         AlfaMMChangesTracker.SaveMMChangesTracking();

@@ -54,13 +54,7 @@ namespace ZendeLin.Expand
 
                     // Every child picture is refreshed, including the skipped private conditions,
                     // whose state did not change, and the conditions inside group nodes.
-                    for (int n = 0; n < SelectedNode.Nodes.Count; n++)
-                    {
-                        SetNodeImage(SelectedNode.Nodes[n]);
-                        if (SelectedNode.Nodes[n].HasSubNodes)
-                            for (int m = 0; m < SelectedNode.Nodes[n].Nodes.Count; m++)
-                                SetNodeImage(SelectedNode.Nodes[n].Nodes[m]);
-                    }
+                    SetConditionNodeImages(SelectedNode);
                 }
 
                 // This runs for every selection, even when neither branch changed anything, so the
