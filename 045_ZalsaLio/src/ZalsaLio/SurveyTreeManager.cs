@@ -66,14 +66,12 @@ namespace AlfaDesign
 		/// </summary>
 		public override void RescanTree(object aSelObj)
 		{
-			bool inUpdate = false;
 			try
 			{
 				errors.Clear();
 				Cursor preCursor = Cursor;
 				Cursor = Cursors.WaitCursor;
 				BeginUpdate();
-				inUpdate = true;
 				Nodes.Clear();
 				
 				rootNode = Nodes.Add(Tr.Translate("Surveys"));												
@@ -91,7 +89,6 @@ namespace AlfaDesign
 					CreateSurveyNode(item, aSelObj);
 				}				
 				
-				inUpdate = false;
 				EndUpdate();
 				Cursor = preCursor;
 
@@ -102,14 +99,13 @@ namespace AlfaDesign
 			}
 			catch (Exception exc)
 			{
+				EndUpdate();
 				errors.Add(exc.Message);
 			}
 			finally
 			{
-				// Ends an update left open by an exception, and resets to the default cursor on every
-				// path, including an exception thrown before preCursor was restored.
-				if (inUpdate)
-					EndUpdate();
+				// Resets to the default cursor on every path, including an exception thrown before
+				// preCursor was restored.
 				this.Cursor = Cursors.Default;
 			}
 		}
