@@ -168,7 +168,7 @@ namespace AlfaDesign
         private void CmSemAnAddColumnAlias(BellaTra.AlfaUniEntry entry)
         {
             AlfaReportClassPropertiesUsageInfo usageInfo = (AlfaReportClassPropertiesUsageInfo)SelectedNode.Parent.Tag;
-            var namesSet = new HashSet<string>(usageInfo.PropertiesUsageInColumnAliases.Select(alias => alias.ColumnAlias).Distinct(StringComparer.OrdinalIgnoreCase), StringComparer.OrdinalIgnoreCase);
+            var namesSet = new HashSet<string>(usageInfo.PropertiesUsageInColumnAliases.Select(alias => alias.ColumnAlias), StringComparer.OrdinalIgnoreCase);
             string newAliasName = string.Empty;
             
             for (int i = 1; ; ++i)
