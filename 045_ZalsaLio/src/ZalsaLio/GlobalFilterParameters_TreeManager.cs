@@ -93,8 +93,10 @@ namespace AlfaDesign
       AlfaObjDescriptor descriptor = null;
       // The grid, when attached, is cleared before the check below, so it is empty even when no
       // node is given.
-      if (propGrid != null) propGrid.SelectedObject = null;
-      if ((propGrid == null) || (aNode == null))
+      if (propGrid == null)
+        return;
+      propGrid.SelectedObject = null;
+      if (aNode == null)
         return;
 
       if (aNode.Tag is GlobalFilterParameters)

@@ -169,13 +169,14 @@ public class ResourceBundles_TreeManager : DesignTreeManager, ISubTree
     public override void SetPropertyGridObject(TreeNode aNode)
     {
         AlfaObjDescriptor descriptor                                      = null;
-        // This runs before the null check on aNode.
-        if (propGrid != null)
+        if (propGrid == null)
         {
-            propGrid.SelectedObject                                       = null;
+            return;
         }
+        // This runs before the null check on aNode.
+        propGrid.SelectedObject                                           = null;
 
-        if (propGrid == null || aNode == null )
+        if (aNode == null)
         {
             return;
         }
