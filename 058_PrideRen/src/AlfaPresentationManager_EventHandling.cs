@@ -676,7 +676,7 @@ namespace PrideRen
 					{
 						ButtonOperation op;
 						if (ev.SubType == ButtonOperation.Generate_For_Publication && Enum.TryParse(ev.ButtonId, out op)
-							&& (op == ButtonOperation.Generate_REQ_IMPLEMENT || op != ButtonOperation.Generate_Publication_MS))
+							&& (op == ButtonOperation.Generate_REQ_IMPLEMENT || op == ButtonOperation.Generate_Publication_MS))
 						{
 							//don't do anything here: it will be handled by new generation service
 							break;
