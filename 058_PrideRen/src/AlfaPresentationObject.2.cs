@@ -73,8 +73,11 @@ namespace PrideRen
 						ErrorState err = DataCaptureManager.GenerateTemplateFile(templateDataSet[0].Reference, ref templateFile);
 						if (err.IsError)
 						{
-							ev.ActionInfo.NextOperation = ButtonOperation.Nothing;
-							ev.ActionInfo.Message = err.Message;
+							if (ev.ActionInfo != null)
+							{
+								ev.ActionInfo.NextOperation = ButtonOperation.Nothing;
+								ev.ActionInfo.Message = err.Message;
+							}
 						}
 						else
 						{
@@ -757,7 +760,12 @@ namespace PrideRen
 						// handled below - no need to add an additional action to handle the exception
 					}
 
-					// The association instance is created whether or not assocRef could be parsed.
+					if (AlfaReference.IsNullOrEmpty(assocRef))
+					{
+						break;
+					}
+
+					// The association instance is created only when assocRef could be parsed.
 					AlfaInstance newIns = ModelSource.CreateInstance(ModelSource.FindClassByName("ObjectAssociations"));
 
 					// From here on, the action refers to the new association instance, not the
