@@ -206,8 +206,7 @@ namespace PrideRen
 			{
 				m_settings = new POWebSettings();
 			}
-			if (selectedNode != null)
-				m_settings.SelectedItem = selectedNode.Id.ToString(CultureInfo.InvariantCulture);
+			m_settings.SelectedItem = selectedNode?.Id.ToString(CultureInfo.InvariantCulture);
 
 			m_settings.ZoomFactor = zoom.Factor;
 		
@@ -589,6 +588,8 @@ namespace PrideRen
 
 			fileList.Add(tmpFile);
 
+			try
+			{
 			AlfaStrArray images   = GetImageFileNames();
 			for (int i = 0; i < images.Count; i++)
 			{
@@ -602,9 +603,12 @@ namespace PrideRen
 			}
 
 		    ZipUtils.UpdateZipFile(zipFileName, fileList.GetAsArray(), false, "", null);
-
+			}
+			finally
+			{
 			for (int i = 0; i < fileList.Count; i++)
 				File.Delete(fileList[i]);
+			}
 		}
 
 		public string GetHtml()
