@@ -568,6 +568,8 @@ namespace PrideRen {
 					// unchanged for the next call.
 					string orignPropName = aPropDef.PropName; 
 					AlfaStrArray propArr = new AlfaStrArray(aPropDef.PropName, ','); 
+					try
+					{
 					for (int propArrInd = 0; propArrInd < propArr.Count; propArrInd++)
 					{
 						aPropDef.PropName = propArr[propArrInd]; 
@@ -699,7 +701,11 @@ namespace PrideRen {
 							}
 						}
 					}
-					aPropDef.PropName = orignPropName; 
+					}
+					finally
+					{
+						aPropDef.PropName = orignPropName; 
+					}
 				}
 			}
 			catch(Exception e)
@@ -823,6 +829,7 @@ namespace PrideRen {
                             bFlag = true; 
                             break; 
                         }
+                        vType = prop.Type; 
                     }
                     if (bFlag)
                     {
