@@ -80,11 +80,11 @@ namespace PrideRen
         }
 
         /// <summary>
-        /// Without a node, the result begins with empty text instead of the base message.
+        /// Without a node, the result begins with the base message.
         /// </summary>
         public override string ToString()
         {
-            String result = String.Empty;
+            String result = base.Message;
 
             if (this.IsPublicationSpecific)
             {
