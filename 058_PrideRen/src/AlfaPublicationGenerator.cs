@@ -1214,16 +1214,21 @@ namespace PrideRen
             AlfaReference aBaseObj = null)
         {
             var ls = new AlfaDocMan(ms);
+            DocNodeInfo uplRes;
+            try
+            {
+                AlfaReference idocFolderRef = GetUserPublicationFolder();
 
-            AlfaReference idocFolderRef = GetUserPublicationFolder();
+                var idocFolderDocNode = ls.GetNodeInfoFromRef(idocFolderRef);
 
-            var idocFolderDocNode = ls.GetNodeInfoFromRef(idocFolderRef);
-
-            var uplRes = ls.UploadDocument(idocFolderDocNode, aFilePath, aDocName);
-
-            // The document manager is disposed before the transaction starts; it is not disposed
-            // if the upload throws.
-            ls.Dispose();
+                uplRes = ls.UploadDocument(idocFolderDocNode, aFilePath, aDocName);
+            }
+            finally
+            {
+                // The document manager is disposed before the transaction starts, also when the
+                // upload throws.
+                ls.Dispose();
+            }
 
             ms.StartInMemoryTransaction(true);
 
@@ -1304,7 +1309,7 @@ namespace PrideRen
 
             if (AlfaRunTimeEnv.AlfaMode == AlfaMode.Web)
             {
-                if (pres.GetWebExportSettings() != null)
+                if (pres?.GetWebExportSettings() != null)
                 {
                     // We are in Web and the PO does provide the information needed to generate an image
 
