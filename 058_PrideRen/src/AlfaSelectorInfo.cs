@@ -74,6 +74,7 @@ namespace PrideRen
 			}
 
 			activator = aSelInfo.activator;
+			DisableDeletion = aSelInfo.DisableDeletion;
       bHasClassSelection = aSelInfo.bHasClassSelection;
       SingleSelectionClasses=aSelInfo.SingleSelectionClasses;
       // With no source query property, the current one is kept, not cleared.
