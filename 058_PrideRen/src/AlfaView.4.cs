@@ -404,7 +404,8 @@ namespace PrideRen
                         if (key.AllowNulls && AlfaValue.IsNullOrEmpty(keyValue))
                             throw new PrideRenException(string.Format(Tr.Translate("The {0} property must be defined for the unique key."), key.Content[i]));
 
-                        // If nulls are disallowed and we encounter one, skip the rest of this key
+                        // AllowNulls is "Strict Null Handling": without it an empty part skips the
+                        // rest of this key, as the database index leaves such rows unchecked
                         if (!key.AllowNulls && AlfaValue.IsNullOrEmpty(keyValue))
                         {
                             hasValidKey = false;
@@ -420,10 +421,9 @@ namespace PrideRen
 
                     // Retrieve all transaction instances and check for duplicates in-memory
                     var trans = ms.GetActiveTransaction();
-                    if (trans == null)
-                        return;
                     var transInstances = new AlfaInstRefArray();
-                    trans.GetTransactionInstances(transInstances);
+                    if (trans != null)
+                        trans.GetTransactionInstances(transInstances);
 
                     foreach (AlfaInstRef instRef in transInstances)
                     {
