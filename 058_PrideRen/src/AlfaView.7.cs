@@ -81,7 +81,7 @@ namespace PrideRen
                     {
                         aRef = aDataSet[i].Reference;
                         instance = ms.GetInstance(aRef);
-                        if (instance.Class.Id == uriClass.Id)
+                        if (instance != null && uriClass != null && instance.Class.Id == uriClass.Id)
                         {
                             aLinkValue = instance.GetStrValue("LINK");
                             // The column loop only finds a link in a column named exactly "LINK".
@@ -875,6 +875,8 @@ namespace PrideRen
                         aControl.Data = tr.Datum;
                         return;
                     }
+                    if (aVal.Defined())
+                        aControl.Data = GetValueFormatedString(aProp, aVal);
                 }
                 else if (aVal.Defined())
                 {
