@@ -361,7 +361,7 @@ namespace PrideRen
                                             if (resultSet.Count > 0 && (aControl.Type.Equals("Edit") || aControl.Type.Equals("Memo") || aControl.Type.Equals("EditableComboBox") || aControl.Type.Equals("CheckBox") || aControl.Type.Equals("FileSelector")))
                                             {
                                                 aControl.Data = MakeControlString(baseReference, aControl, resultSet[0].GetString(0, true));
-                                                PutCntxValue(aControl.Name, aVal.Set(resultSet[0][0]));
+                                                PutCntxValue(aControl.Name, (aVal ?? AlfaValue.MakeValue(dV)).Set(resultSet[0][0]));
                                             }
                                         }
                                     }
@@ -596,7 +596,7 @@ namespace PrideRen
             }
             else
             {
-                SetEditSearchValue(ctrl.Id, values[0]);
+                SetEditSearchValue(ctrl.Id, values != null && values.Count > 0 ? values[0] : AlfaReference.Empty);
             }
         }
         /// <summary>
