@@ -401,7 +401,7 @@ internal class AssociatedObjectPropertiesService : IAssociatedObjectPropertiesSe
 
         bool commit = false;
         // The early returns inside the try still pass through the finally block. For a delete,
-        // commit is still false at that point, so EndInMemoryTransaction receives false.
+        // commit is set to true first, so EndInMemoryTransaction receives true.
         _transactionService.StartInMemoryTransaction(true);
 
         try
@@ -415,6 +415,7 @@ internal class AssociatedObjectPropertiesService : IAssociatedObjectPropertiesSe
                 {
                     // Empty value means the user requested removal of the corresponding property.
                     _classInstanceService.DeleteInstance(foundIndicatorValue.Reference);
+                    commit = true;
                     return;
                 }
                 else
