@@ -374,7 +374,8 @@ namespace PrideRen
 
                     if (properties.Count > 1) where = "(OR " + where + ")";
                     
-                    // This assignment replaces the stereotype filter set above.
+                    // Any stereotype filter set above is kept and combined with the search filter.
+                    if (!string.IsNullOrEmpty(sql.Where)) where = "(AND " + sql.Where + " " + where + ")";
                     sql.Where = where;
 
                     AlfaDataSet dsAux = ms.GetDataSet(sql);
