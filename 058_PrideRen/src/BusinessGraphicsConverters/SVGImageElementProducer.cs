@@ -76,22 +76,22 @@ namespace PrideRen.BusinessGraphicsConverters
 						// the read.
 						if (!_mapImageDefsToIds.TryGetValue(fileName, out imageDefId))
 						{
-							HtmlGenericControl imageDefControl = _defs.CreateControl("image");
-
-							var attributes = imageDefControl.Attributes;
-
-							// The id suffix is the count of files embedded so far, so ids run 0,
-							// 1, 2 in order of first use.
-							imageDefId = _clipID + "_img_" + this._mapImageDefsToIds.Count.ToString();
-							attributes["id"] = imageDefId;
-							attributes["X"] = "0";
-							attributes["y"] = "0";
-							attributes["width"] = anIconInfo.width.ToString(CultureInfo.InvariantCulture);
-							attributes["height"] = anIconInfo.height.ToString(CultureInfo.InvariantCulture);
-
 							try
 							{
 								byte[] imagePayload = File.ReadAllBytes(anIconInfo.picPhysPath);
+
+								HtmlGenericControl imageDefControl = _defs.CreateControl("image");
+
+								var attributes = imageDefControl.Attributes;
+
+								// The id suffix is the count of files embedded so far, so ids run 0,
+								// 1, 2 in order of first use.
+								imageDefId = _clipID + "_img_" + this._mapImageDefsToIds.Count.ToString();
+								attributes["id"] = imageDefId;
+								attributes["x"] = "0";
+								attributes["y"] = "0";
+								attributes["width"] = anIconInfo.width.ToString(CultureInfo.InvariantCulture);
+								attributes["height"] = anIconInfo.height.ToString(CultureInfo.InvariantCulture);
 								attributes["xlink:href"] = "data:image/png;base64," + Convert.ToBase64String(imagePayload);
 
 								this._mapImageDefsToIds.Add(fileName, imageDefId);
