@@ -147,6 +147,7 @@ namespace PrideRen
                     if (bDefChanged)
                     {
                         userDef = retDef;
+                        rendDef = userDef;
                         var definition = JsonUtils.SerializeObject(userDef, false, true);
                         //Update data set with new def.
                         if (anObjectView.ContentAreaCustomizationDataSet != null)
@@ -288,7 +289,7 @@ namespace PrideRen
 
             // Keeping the user's definition copies the original's version into it, so the merge is
             // not offered again. The copy is saved only when the current view came from a merge.
-            userDef.UpdateLastUpdateVersionFrom(originalDef);
+            userDef?.UpdateLastUpdateVersionFrom(originalDef);
 
             //If we are merged we have to make sure we are saved after this change
             if (anObjView.BaseDef.PropagationType == ConfigPropagationType.Merged)
@@ -1118,10 +1119,9 @@ namespace PrideRen
             CALayout clALL = null;
 
             ContPageLayout cpLayout = JsonUtils.DeserializeObject<ContPageLayout>(clientString, false);
-            // The existing layout is loaded only when the client sent a readable page layout.
-            // Otherwise the work starts from an empty layout, which can drop the other pages'
-            // layouts on save.
-            if (cpLayout != null && !string.IsNullOrEmpty(strLayout))
+            // The existing layout is loaded whenever one is stored.
+            // Otherwise the work starts from an empty layout.
+            if (!string.IsNullOrEmpty(strLayout))
             {
                 clALL = GetLayoutFromString(strLayout);
             }
