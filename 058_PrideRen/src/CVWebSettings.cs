@@ -14,6 +14,7 @@ namespace PrideRen
         {
         }
 
+        [DataMember]
         public bool FilterSortPanelShown
         {
             get { return bFilterSortPanelShown; }
