@@ -12,6 +12,7 @@ namespace PrideRen
         public CalendarWebSettings()
         {
         }
+        [DataMember]
         public string Selection
         {
             get { return selection; }
