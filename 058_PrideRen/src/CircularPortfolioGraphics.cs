@@ -285,8 +285,8 @@ namespace PrideRen
                 if (value2 > sec.Value)
                     value2 = sec.Value;
 
-                // Linear mapping onto the plot radius. If maxX equals minX the result is NaN.
-                double R = plotRadius * (value1 - minX) / (maxX - minX);
+                // Linear mapping onto the plot radius. If maxX equals minX every item sits at the centre.
+                double R = maxX > minX ? plotRadius * (value1 - minX) / (maxX - minX) : 0;
 
                 double angle = sec.AngleSize * value2 / sec.Value;
                 
@@ -402,6 +402,8 @@ namespace PrideRen
             foreach (Sector sec in sectors)
             {
                 sec.StdInfo.Rects.Clear();
+                sec.SelectedInfo = null;
+                sec.TwoLinesInfo = null;
             }
             
             Font font = captionAttr.CreateFont(GraphicsUnit.Pixel);
@@ -695,10 +697,10 @@ namespace PrideRen
                 return;
 
             double minTangent = 0.16666666666666666;
-            // IEEERemainder gives a value in the range -90 to 90. The comparison with 1/6 treats
-            // the bisector as near the horizontal axis when that value is below 1/6, and also when
-            // it is above 5/6.
-            double canAngle = Math.IEEERemainder(aSector.BisectorAngle, 180.0);
+            // The bisector is taken as a fraction of a half turn, in the range 0 to 1. The
+            // comparison with 1/6 treats the bisector as near the horizontal axis when that value
+            // is below 1/6, and also when it is above 5/6.
+            double canAngle = (aSector.BisectorAngle % 180.0) / 180.0;
             bool haveVertical = false;
             if (canAngle < minTangent || 1 - canAngle < minTangent)
                 haveVertical = true;
