@@ -553,7 +553,7 @@ namespace PrideRen
 
                 // The view box matches the pixel size and aspect-ratio preservation is off, so one
                 // user unit equals one pixel.
-                aSvg.Attributes["viewbox"] = "0 0 " + plotArea.Width + " " + plotArea.Height;
+                aSvg.Attributes["viewBox"] = "0 0 " + plotArea.Width + " " + plotArea.Height;
                 aSvg.Attributes["zoomAndPan"] = "disable";
                 aSvg.Attributes["preserveAspectRatio"] = "none";
                 aSvg.Attributes["xmlns"] = "http://www.w3.org/2000/svg";
