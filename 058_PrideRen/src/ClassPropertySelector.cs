@@ -262,6 +262,11 @@ namespace PrideRen
         {
             response = ClassPropertySelector.Response.Create(this);
             string smtop = ev.XmlAttributes["scrolltop"];
+            int scrollTop;
+            if (int.TryParse(smtop, out scrollTop))
+            {
+                lastTreeScroll = scrollTop;
+            }
             switch (ev.Type)
             {
                 case PresentationEventType.Explorer_SelectNode:
