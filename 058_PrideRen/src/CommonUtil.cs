@@ -126,15 +126,16 @@ namespace PrideRen
                     if (i1 >= 0)
                     {
                         // Only when later parts follow the changed number are they cut off, the
-                        // part replaced by its index i, and ".1" appended; e.g. "A.2.1" becomes
+                        // part replaced by the lowered number, and ".1" appended; e.g. "A.2.1" becomes
                         // "A.1.1" at i=1.
                         if (strArr.Count - i > 1)
                         {
                             strArr.RemoveRange(i + 1, strArr.Count - i - 1);
-                            strArr[i] = i.ToString(System.Globalization.CultureInfo.InvariantCulture);
+                            strArr[i] = i1.ToString(System.Globalization.CultureInfo.InvariantCulture);
                             strArr.Add("1");
                         }
                         res = strArr.ToDelimeterString(".");
+                        if (res != aStr) break;
                     }
                 }
             }
@@ -622,9 +623,9 @@ namespace PrideRen
                 if (val != null)
                     if (val.Defined())
                         str += " " + val.ToString();
-                // This line reads val without the null check above, so the shown property must
-                // exist on the node.
-                str1 += " " + val.ToTranslatedString();
+                // A shown property missing on the node adds no translated text.
+                if (val != null)
+                    str1 += " " + val.ToTranslatedString();
             }
             // All shown properties are joined into column 0, with raw and translated text kept
             // separately.
@@ -1066,12 +1067,12 @@ namespace PrideRen
             for (int i = 0; i < showPropsStrArr.Count; i++)
             {
                 AlfaProperty prop = aClass.GetProperty(showPropsStrArr[i]);
-                // Unknown properties are skipped, but the alias still uses the list index i, so
-                // aliases can shift against columns.
+                // Unknown properties are skipped; the alias at list index i labels the column
+                // just added.
                 if (prop == null) continue;
                 ds.AddColumn(prop.Name, prop.Type, sortPropsStrArr.Contains(prop.Name));
                 if (i < aliasStrArr.Count)
-                    ds.Info.CreateColInfo(aliasStrArr[i], i);
+                    ds.Info.CreateColInfo(aliasStrArr[i], ds.GetColIndex(prop.Name));
             }
             return ds;
         }
