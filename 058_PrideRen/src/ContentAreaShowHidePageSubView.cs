@@ -91,9 +91,9 @@ public class ContentAreaShowHidePageSubView : AlfaPresentationObjectSubView
         }
         catch (Exception ex)
         {
-            // Any failure is only logged at debug level, so the submit still completes, possibly
-            // with only some response parts added.
+            // Any failure is logged and passed on to the caller, so the submit reports the error.
             LogHelper.WriteDebug(LogSubjects.Presentation, ex.Message, ex);
+            throw;
         }
     }
     #endregion
