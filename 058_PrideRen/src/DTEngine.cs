@@ -539,8 +539,10 @@ namespace PrideRen
 			if (reader.IsEmptyElement)
 				return;
 
-			while (reader.Read())
+			bool advance = true;
+			while (!advance || reader.Read())
 			{
+				advance = true;
 				switch (reader.NodeType)
 				{
 					case System.Xml.XmlNodeType.Element:
@@ -551,6 +553,7 @@ namespace PrideRen
 								// that end tag does not end the loop below.
 								string s = reader.ReadElementContentAsString();
 								items.Add(s);
+								advance = false;
 								break;
 						}
 						break;
