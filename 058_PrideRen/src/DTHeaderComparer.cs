@@ -133,9 +133,8 @@ namespace PrideRen
 								retval = dt1.CompareTo(dt2);
 								break;
 							default:
-								// Unlisted types never compare equal, and the result depends on
-								// argument order.
-								retval = 1;
+								// Unlisted types compare on their displayed text.
+								retval = string.Compare(v1.ToTranslatedString(), v2.ToTranslatedString());
 								break;
 						}
 
@@ -242,7 +241,7 @@ namespace PrideRen
 						retval = dt1.CompareTo(dt2);
 						break;
 					default:
-						retval = 1;
+						retval = string.Compare(v1.ToTranslatedString(), v2.ToTranslatedString());
 						break;
 				}
 				if (retval != 0)
