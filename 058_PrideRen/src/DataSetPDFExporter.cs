@@ -68,7 +68,7 @@ namespace PrideRen
             /// </summary>
             internal SizeF MeasureString(string aStr, Font aFont, SizeF aProposedSize, bool aVertical = false, bool bWrapText = true, QuanoLix.HorizontalAlignment horAlignment = QuanoLix.HorizontalAlignment.Center, QuanoLix.VerticalAlignment vertAlignment = QuanoLix.VerticalAlignment.Bottom)
             {
-                var sf = new StringFormat();
+                using var sf = new StringFormat();
                 if (!bWrapText)
                 {
                     sf.FormatFlags |= StringFormatFlags.NoWrap;
@@ -794,8 +794,8 @@ namespace PrideRen
             }
 
             // The filter summary always starts on a new page.
-            aPreviousSection.BreakCode = SectionBreakCode.NewPage;
             var section = aWordDocument.AddSection();
+            section.BreakCode = SectionBreakCode.NewPage;
             ApplyPageSetup(section);
 
             var p = section.AddParagraph();
