@@ -443,7 +443,7 @@ namespace PrideRen
 
                 if (skipRowNumber)
                 {
-                    finalFixedWidth -= tCols[0].Width;
+                    finalFixedWidth -= calcWidths[0];
                 }
 
                 // For example, limit 300 with a row number column of 40 and total 440 gives coeff
@@ -457,7 +457,7 @@ namespace PrideRen
                     RecalcColumnHeights(colInd, calcWidths[colInd]);
                 }
 
-                finalFixedWidth = maxFixedWidth;
+                finalFixedWidth = calcWidths.Sum();
             }
 
             calcWidths.CopyTo(colWidth, 0);
@@ -550,6 +550,7 @@ namespace PrideRen
             for (int i = 0; i < tCols.Count; i++)
             {
                 TableColInfo tcInfo = tCols[i];
+                tcInfo.Width = colWidth[i];
                 SetHeaderHeight(tcInfo);
             }
 
@@ -1187,6 +1188,7 @@ namespace PrideRen
                             groupCol.Level = tcInfo.Level - 1;
                             groupCol.ColInfo = colPar;
                             groupCol.IsSplitted = false;
+                            groupCol.IsIconCol = false;
                             currDict.Add(groupCol);
                         }
                         else
