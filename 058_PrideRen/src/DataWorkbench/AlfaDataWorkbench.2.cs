@@ -456,7 +456,7 @@ namespace PrideRen.DataWorkbench
                         if ((aProp.IsShadow == false) || (refArClass.GlobalProperties.Find(aProp.BackReference) != null))
                         {
                             // UNION is inserted only between branches. A branch for an undefined
-                            // class, further below, does not add this separator itself.
+                            // class, further below, adds the same separator.
                             if (!string.IsNullOrEmpty(subQuery))
                             {
                                 subQuery += "UNION \r\n";
@@ -528,6 +528,10 @@ namespace PrideRen.DataWorkbench
                     else
                     {
                         // The referenced class is not defined: list the raw references
+                        if (!string.IsNullOrEmpty(subQuery))
+                        {
+                            subQuery += "UNION \r\n";
+                        }
                         subQuery += " SELECT ALFA_INTERNAL_CONCATVALUES \r\n ";
                         subQuery += " FROM " + aClass.DBTableName + " A \r\n ";
                         subQuery += " CROSS APPLY(SELECT R.TOREF + ',' AS " + tagColName + " \r\n ";
@@ -839,10 +843,9 @@ namespace PrideRen.DataWorkbench
 
                             subSql += $" ON {dwClass.DBTableName}.REFSTR = {classAlias}.OWNER AND {classAlias}.BASE IS NOT NULL \r\n";
 
-                            // Because AND binds tighter than OR, this reads as "(previous AND NAME
-                            // IS NULL) OR NAME = x" once it is appended after the IN condition.
-                            // Each attribute adds another OR branch.
-                            genericAttributeConditions += $" AND {classAlias}.NAME IS NULL OR {classAlias}.NAME = '{prop.ShowName.Replace("'", "''")}' \r\n";
+                            // The OR is parenthesised, so it stays within the IN condition once
+                            // appended after it. Each attribute adds another AND condition.
+                            genericAttributeConditions += $" AND ({classAlias}.NAME IS NULL OR {classAlias}.NAME = '{prop.ShowName.Replace("'", "''")}') \r\n";
                         }
                     }
 
