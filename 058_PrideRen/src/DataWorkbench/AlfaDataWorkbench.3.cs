@@ -143,7 +143,7 @@ namespace PrideRen.DataWorkbench
                     {
                         string escapedShowName = EscapeTextXml(prop.Name); // Name of the new column
                         string escapedAttributeName = EscapeTextXml(workbenchProp.GenericAttributeName); // Real name of the attribute in DB (can contain ':')
-                        string escapedCurrentAttributeName = EscapeTextXml(GetCurrentGenericAttributeName(escapedAttributeName)); // Current name of the attribute 
+                        string escapedCurrentAttributeName = EscapeTextXml(GetCurrentGenericAttributeName(workbenchProp.GenericAttributeName)); // Current name of the attribute 
 
                         queryDef.AppendLine($"<ShowGenericAttribute " +
                         $"GenericAttributeName=\"{escapedAttributeName}\" " +
