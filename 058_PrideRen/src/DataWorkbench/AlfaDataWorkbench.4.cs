@@ -33,7 +33,7 @@ namespace PrideRen.DataWorkbench
                     List<Object> filters = clientState.FilterValue as List<Object>;
                     if (filters != null)
                     {
-                        if (filters.Count == 3)
+                        if (filters.Count == 3 && filters[0] is string)
                         {
                             string filter = filters[0] as string;
                             if (filter != null)
@@ -92,12 +92,16 @@ namespace PrideRen.DataWorkbench
                                                     // The element before a removed condition goes with
                                                     // it. The extra decrement together with the loop's
                                                     // own skips that element and lands on the next
-                                                    // condition. A condition at position 0 takes nothing
-                                                    // with it.
+                                                    // condition. A condition at position 0 takes the
+                                                    // element after it instead.
                                                     if (i > 0)
                                                     {
                                                         i--;
                                                         filters.RemoveAt(i);
+                                                    }
+                                                    else if (filters.Count > 0)
+                                                    {
+                                                        filters.RemoveAt(0);
                                                     }
                                                 }
                                             }
