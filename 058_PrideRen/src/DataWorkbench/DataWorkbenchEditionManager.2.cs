@@ -352,9 +352,8 @@ public partial class DataWorkbenchEditionManager
                     colInfo.Reference = ((AlfaRefImageValue)aNewVal).Datum.Reference;
                 }
 
-                // Leftover records are deleted even after a new value was set, and the cell
-                // reference is then cleared. So if more than one record existed, the cell ends up
-                // empty even though the chosen record was saved.
+                // Leftover records are deleted even after a new value was set; the cell reference
+                // is cleared only when no new value was given.
                 if (oldRolesRefs != null && oldRolesRefs.Count > 0)
                 {
                     for (int i = 0; i < oldRolesRefs.Count; i++)
@@ -362,7 +361,10 @@ public partial class DataWorkbenchEditionManager
                         Cntx.DeleteInstance(oldRolesRefs[i]);
                     }
 
-                    colInfo.Reference = null!;
+                    if (aNewVal == null || !aNewVal.Defined())
+                    {
+                        colInfo.Reference = null!;
+                    }
                 }
 
                 bResult = true;
