@@ -402,9 +402,8 @@ namespace PrideRen.DataWorkbench
                         }
                         else if (tag is AlfaRefImageArrayValue old)
                         {
-                            // This assignment is overwritten a few lines later by
-                            // refImageArrayValue, which stays empty on this path.
-                            aRow.Values[iCol] = old;
+                            // The existing array value is kept and written back to the row below.
+                            refImageArrayValue = old;
                         }
 
                         cellInfo.Tag = refImageArrayValue.Datum;
