@@ -61,12 +61,14 @@ namespace PrideRen.DataWorkbench
         protected override string GetDataQuery()
         {
             //This quite probably does NOT properly/enough supports multiple accesses at a time from different views to the same single instance of this class
-            string inExpression = this.MS.DB.GetSizeAwareInExpressions(_queryReferenceRange).FirstOrDefault() ?? string.Empty;
+            List<string> inExpressions = this.MS.DB.GetSizeAwareInExpressions(_queryReferenceRange).ToList();
 
-            // Only the first size-aware IN expression is used, so the query filters by at most
-            // that chunk of the chosen references; with no references set, @BASES is replaced by
-            // an empty string.
-            string sql = Def.Query.Replace("@BASES", inExpression);
+            // Each size-aware IN expression yields one copy of the query, and the copies are
+            // combined with UNION ALL so every chunk of the chosen references is covered; with no
+            // references set, @BASES is replaced by an empty string.
+            string sql = inExpressions.Count == 0
+                ? Def.Query.Replace("@BASES", string.Empty)
+                : string.Join(" UNION ALL ", inExpressions.Select(e => Def.Query.Replace("@BASES", e)));
             return sql;
         }
     }
