@@ -73,12 +73,10 @@ internal class MultilevelQueryBuilderForDataWorkbench
             var (query, parentRefQueryEnd, childrenRefColTechName, childClass)
                 = StartBuildingLevelQuery(entry, currentEntry.ParentClass, currentEntry.ParentStereotypeName, parentRefColumnSource);
 
-            // A missing class, a missing link property or an unsupported link type pops the whole
-            // seed. The remaining siblings of this entry and its own sub-entries are then skipped
-            // as well.
+            // A missing class, a missing link property or an unsupported link type skips this
+            // entry and its own sub-entries. The remaining siblings of this entry are still processed.
             if (query == null)
             {
-                seedingEntries.Pop();
                 continue;
             }
 
@@ -115,7 +113,8 @@ internal class MultilevelQueryBuilderForDataWorkbench
                 var thisItems = thisLevelEntries.GetEnumerator();
                 // This frame goes on top of the stack, so this entry's sub-entries are processed
                 // before its remaining siblings.
-                var thisEntry = new SeedingEntry(query, entry.Visualize, childClass, entry.ClassStereotypeName, thisItems, thisLevel + 1);
+                var (_, thisStereotypeName) = AlfaClass.ParseClassName(entry.ClassStereotypeName);
+                var thisEntry = new SeedingEntry(query, entry.Visualize, childClass, thisStereotypeName, thisItems, thisLevel + 1);
                 seedingEntries.Push(thisEntry);
             }
 
