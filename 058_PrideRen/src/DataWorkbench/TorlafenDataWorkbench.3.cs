@@ -322,11 +322,11 @@ namespace PrideRen.DataWorkbench
                         if (prop.Type == "GenericAttribute")
                         {
                             var tableAlias = prop.ClassAlias;
-                            // Generic attributes are FULL JOINed per alias, so the query yields
-                            // one row per owner and attribute row; the NAME filter in extraWhere
-                            // keeps only rows for this attribute or rows with no attribute at all.
+                            // Generic attributes are FULL JOINed per alias on owner and attribute
+                            // name, so the query yields one row per owner; the NAME filter in
+                            // extraWhere keeps only rows for this attribute or rows with no attribute at all.
                             newQuery += " FULL JOIN GENERICATTRIBUTE AS " + tableAlias + " ";
-                            newQuery += $" ON {aClass.DBTableName}.REFSTR = {tableAlias}.OWNER AND {tableAlias}.BASE IS NOT NULL \r\n";
+                            newQuery += $" ON {aClass.DBTableName}.REFSTR = {tableAlias}.OWNER AND {tableAlias}.BASE IS NOT NULL AND {tableAlias}.NAME = '{prop.ShowName.Replace("'", "''")}' \r\n";
                             // NAME IS NULL keeps the objects that lack the attribute, so they
                             // still show up with the ELSE 0 value. Quotes in the show name are
                             // doubled to keep the SQL literal closed.
@@ -533,7 +533,7 @@ namespace PrideRen.DataWorkbench
                                         // to. Each target gets its own LeftJoin alias Tmp0, Tmp1
                                         // and so on, numbered across all properties, so aliases
                                         // never repeat.
-                                        if (p.TypeInfo?.Count != 0)
+                                        if (p.TypeInfo?.Count > 0)
                                         {
                                             var dClassHash = new Hashtable();
 
