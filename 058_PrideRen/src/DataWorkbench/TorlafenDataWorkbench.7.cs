@@ -269,7 +269,7 @@ namespace PrideRen.DataWorkbench
 
                     // Indices start at 0 and grow with each column, so every key built above maps
                     // to a non-negative index.
-                    if (colMap[key] >= 0)
+                    if (colMap[key] >= 0 && destRow != null)
                     {
                         switch (prop.Type)
                         {
