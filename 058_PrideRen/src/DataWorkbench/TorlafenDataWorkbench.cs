@@ -438,9 +438,9 @@ namespace PrideRen.DataWorkbench
         {
             string chartName = string.Empty;
 
-            // Only the first part after a colon is taken as the chart name, so a name that itself
-            // contains ':' comes back cut short. An unknown event name throws.
-            string[] strings = command.Split(':');
+            // Everything after the first colon is taken as the chart name, so a name that itself
+            // contains ':' comes back whole. An unknown event name throws.
+            string[] strings = command.Split(new[] { ':' }, 2);
             EventType evType = Enum.Parse<EventType>(strings[0]);
             if (strings.Length > 1)
             {
