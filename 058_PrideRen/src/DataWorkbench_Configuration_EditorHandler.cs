@@ -583,9 +583,11 @@ namespace PrideRen
                     // Puts this type's columns into the chosen order while keeping other types in
                     // place. Newly checked columns are appended at the end. An existing column is
                     // moved to the end when its position among same-type columns (n) differs from
-                    // its position in the visible list (i). For example, with type columns [A,B]
-                    // and visible [B,A], B at n=1, i=0 is moved to the end, giving [A,B]→[A,B];
-                    // then A at n=1, i=1 stays.
+                    // its position in the visible list (i), or when an earlier column was already
+                    // moved or appended. For example, with type columns [A,B] and visible [B,A],
+                    // B at n=1, i=0 is moved to the end, giving [A,B]; then A is moved too,
+                    // giving [B,A].
+                    var bMoved = false;
                     for (var i = 0; i < _visibleColumns.Count; i++)
                     {
                         AlfaQueryProperty visCP = _visibleColumns[i];
@@ -620,11 +622,13 @@ namespace PrideRen
                         if (veChCP == null)
                         {
                             _currentColumns.Add(visCP);
+                            bMoved = true;
                         }
                         else
                         {
-                            if (n != i)
+                            if (n != i || bMoved)
                             {
+                                bMoved = true;
                                 _currentColumns.RemoveAt(veChAt);
                                 _currentColumns.Add(visCP);
                             }
@@ -736,9 +740,8 @@ namespace PrideRen
                 if (lastSearchStr != searchStr)
                 {
                     lastSearchStr = searchStr;
-                    // Set to 0, so a new search starts at row 1. Row 0 is only reached through the
-                    // wrap-around below.
-                    lastSearchIndex = 0;
+                    // Set to -1, so a new search starts at row 0.
+                    lastSearchIndex = -1;
                 }
                 bool whole = false;
 
@@ -817,12 +820,14 @@ namespace PrideRen
         [AlfaMethod("EditorHandler", "OnButtonClick")]
         public virtual void OnSelectAll(IAlfaView aView, IAlfaControl aBtn)
         {
+            if (mainDataSet == null) return;
             PerformSelectionStateChange(mainDataSet.Rows, true);
         }
         //====================================================================================	
         [AlfaMethod("EditorHandler", "OnButtonClick")]
         public virtual void OnUnselectAll(IAlfaView aView, IAlfaControl aBtn)
         {
+            if (mainDataSet == null) return;
             PerformSelectionStateChange(mainDataSet.Rows, false);
         }
         //====================================================================================	
