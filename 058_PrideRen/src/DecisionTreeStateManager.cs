@@ -324,15 +324,15 @@ namespace PrideRen
             if (this.selectedBranch.NextNode == null)
                 return DecisionTreeNextState.Finish;
             // Buttons holds the whole tree flattened by GetAllChildren; the next step is the first
-            // visible button after the current one, which relies on SelectBranch having left only
-            // the chosen child visible.
+            // visible button after the current one whose node name matches the selected branch's
+            // next node, so sibling choices left visible after Back are skipped.
             int i = this.buttons.IndexOfObject(this.currentButton);
             if (i < 0)
                 return DecisionTreeNextState.Failed;
             for (int j = i + 1; j < this.buttons.Count; j++)
             {
                 AlfaButton btn = this.buttons[j];
-                if (btn.Visible)
+                if (btn.Visible && GetNodeName(btn) == this.selectedBranch.NextNode.Name)
                 {
                     this.currentButton = btn;
                     this.currentNode = this.selectedBranch.NextNode;
