@@ -179,8 +179,10 @@ internal class DesignStartServiceImpl : IDesignStartService
                     startEv.ActionInfo.View = "Wizard:" + assistant.View;
                     startEv.ActionInfo.NextOperation = ButtonOperation.GetUserSelection;
                     // The wizard path builds its action info on a separate event tied to the
-                    // application and copies it into the incoming event, while the incoming
-                    // event's type and subtype stay unchanged, unlike the object path.
+                    // application and copies it into the incoming event, whose type and
+                    // subtype are set as on the object path.
+                    ev.Type = PresentationEventType.Action;
+                    ev.SubType = ButtonOperation.StartWizard;
                     ev.ActionInfo = startEv.ActionInfo;
 
                     app.Globals["ASSISTANT_OWNER"] = assistantOwner;
@@ -331,7 +333,7 @@ internal class DesignStartServiceImpl : IDesignStartService
 
                     e.TestMode = AlfaViewTestMode.CustomizeObjectView;
                     e.HtmlOperation.Type = PresentationEventType.Navigate_OpenObjectView;
-                    e.HtmlOperation.View = e.HtmlOperation.Target;
+                    e.HtmlOperation.View = targetViewName;
                     // The view name moves from Target to View and Target is then overwritten with
                     // the record reference, so the view name must be copied before this line; with
                     // no instance the target becomes null.
