@@ -60,10 +60,10 @@ namespace PrideRen
                  }
             }
 
-            // A settings entry matches by name plus owner. With no owner, only entries whose owner
-            // type and name are both empty qualify, so settings made for one report or view never
-            // apply to another.
-            _poSet = _cs?.POSettings.Find(set => (set.Name == _po.Name) && ((_ownerType=="" && (set.OwnerName=="" && set.OwnerType == "")) || (set.OwnerType==_ownerType && set.OwnerName == _ownerName)));
+            // A settings entry matches by name plus owner. Entries whose owner type and name are
+            // both empty (as stored) match for every owner; their button settings carry the owner,
+            // so settings made for one report or view never apply to another.
+            _poSet = _cs?.POSettings.Find(set => (set.Name == _po.Name) && ((set.OwnerName=="" && set.OwnerType == "") || (set.OwnerType==_ownerType && set.OwnerName == _ownerName)));
 
         }
         [AlfaMethod("ViewHandler", "OnGetPresentationData")]
@@ -196,8 +196,7 @@ namespace PrideRen
                     string opName = row.GetString(Columns.Name);
                     string stConfig = row[Columns.Config].ToString();
                     // The POSettings entry is created on the first changed row. It is created
-                    // without an owner, so OnEnterView finds it again only when the owner is
-                    // empty.
+                    // without an owner, so OnEnterView finds it again for every owner.
                     if (_poSet == null)
                     {
                         _poSet = new ClassPOSettings() { Name = _po.Name};
