@@ -366,6 +366,7 @@ public class DiagramDataTrees {
                 CreateAddFoundNode(aParentNode, node, propertyname);
               } else {
                 AlfaInstance inst = resultRefs[i].Instance;
+                if (inst == null) continue;
                 AlfaAggregateNodeDef entry = entries.Find(inst.Class.Name);
                 node = CreateChildNodeWithValues(aParentNode, inst, propertyname, entry);
                 if (entry != null) {
@@ -429,7 +430,7 @@ public class DiagramDataTrees {
           // SystemTag pointing to the parent's node.
           nodeObj.SystemTag = node;
           // entry can be null, and the nested overload reads aParentEntry.Groups.
-          UpdateDataTree(nodeObj, node, inst, entry, entries);
+          if (entry != null) UpdateDataTree(nodeObj, node, inst, entry, entries);
         }
       }
     }
@@ -569,7 +570,7 @@ public class DiagramDataTrees {
             if ((selfNode.Nodes?.IndexOf(diagramRefObj.ObjRef) ?? -1) == -1) {
               // Determine the node group of which this node is a child and add it.
               groups.Clear();
-              aParentEntry.GetClassNodeGroups(inst.Class, groups);
+              aParentEntry?.GetClassNodeGroups(inst.Class, groups);
               AlfaNodeGroup foundGroup = GetInstanceNodeGroup(aParentInst, inst, groups);
               if (foundGroup != null) {
                 string propertyname = foundGroup.ToIdString();
@@ -583,7 +584,7 @@ public class DiagramDataTrees {
           } else {
             // Determine the node group of which this node is a child and add it.
             groups.Clear();
-            aParentEntry.GetClassNodeGroups(inst.Class, groups);
+            aParentEntry?.GetClassNodeGroups(inst.Class, groups);
             AlfaNodeGroup foundGroup = GetInstanceNodeGroup(aParentInst, inst, groups);
             // With no matching group the child keeps an empty property name. It is still added
             // because the diagram nests it.
