@@ -242,7 +242,7 @@ namespace PrideRen
                             // next group, so the page is cut at its full length.
                             currentOffset = currentOffset + aSideLength;
                         }
-                        else if (((maxGroupPos - maxEnd) / aSideLength) >= 1 - maxOverflow)
+                        else if (((maxGroupPos - maxEnd) / aSideLength) <= 1 - maxOverflow)
                         {
                             currentOffset = maxEnd;
                         }
@@ -266,11 +266,11 @@ namespace PrideRen
                 // earlier.
                 double conLength = Math.Max(aFullLength, maxEnd);
 
-                // Adds one more full-page step when the last page would be longer than a page;
-                // only one step is added, however much longer it is.
-                if (conLength > currentOffset + aSideLength)
+                // Adds full-page steps while the last page would be longer than a page.
+                while (conLength > currentOffset + aSideLength)
                 {
-                    offsets.Add(currentOffset + aSideLength);
+                    currentOffset = currentOffset + aSideLength;
+                    offsets.Add(currentOffset);
                 }
                 offsets.Add(conLength);
             }
