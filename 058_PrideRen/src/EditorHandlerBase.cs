@@ -51,9 +51,9 @@ namespace PrideRen
 			this.lstDisplayMessages.Add($"<li style=\"list-style:none;color:{strFrColor};background-color:{strBkColor};\">{aMessage}</li>");
 			oControl.HtmlSource = $"<html><body><font color=\"{sColor}\"><span>{string.Join("", this.lstDisplayMessages)}</span></font></body></html>";
 
-			// Data is only set when it already equals the HTML ignoring case, so this changes at
-			// most its letter case.
-			if (string.Equals(oControl.Data, oControl.HtmlSource, StringComparison.OrdinalIgnoreCase))
+			// Data is only set when it differs from the HTML, so it always ends up matching the
+			// HTML.
+			if (!string.Equals(oControl.Data, oControl.HtmlSource, StringComparison.Ordinal))
 			{
 				oControl.Data = oControl.HtmlSource;
 			}
