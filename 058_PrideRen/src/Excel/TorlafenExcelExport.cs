@@ -505,7 +505,7 @@ namespace PrideRen.Excel
 					case AlfaValueType.Timestamp:
 					{
 						DateTime dValue = (DateTime)value.Datum;
-						ExportSingleCell(activeSheet, n, m, dValue);
+						activeSheet[n + 1, m + 1].Value2 = dValue;
 					}
 					break;
 					case AlfaValueType.Percent:
