@@ -23,6 +23,8 @@ namespace PrideRen.Excel
 		{   
 			// A missing file does not throw. The data set is then built from an empty workbook, so
 			// it has no columns and no rows.
+			xls = new XlsFile(false);
+			ds = new AlfaDataSet();
 			if (new System.IO.FileInfo(aFileName).Exists)        
 				xls.Open(aFileName);            
             
@@ -131,7 +133,7 @@ namespace PrideRen.Excel
 		{
 			if (xls != null)
 			{
-				return xls.GetCellValue(aRow, aCol).ToString();
+				return xls.GetCellValue(aRow, aCol)?.ToString() ?? "";
 			}
 			return "";
 		}
