@@ -23,9 +23,15 @@ namespace PrideRen.Exceptions
         protected PropertyRangeValidationException(SerializationInfo info, StreamingContext context)
             : base(info, context)
         {
-            // Only FailedObects is read back; TypeOfFailedValues is not restored and keeps its
-            // default after deserialization.
+            // Both FailedObects and TypeOfFailedValues are read back after deserialization.
+            TypeOfFailedValues = (AlfaValueType)info.GetValue(nameof(TypeOfFailedValues), typeof(AlfaValueType));
             FailedObects = (InvalidRange[])info.GetValue(nameof(FailedObects), typeof(InvalidRange[])) ?? Array.Empty<InvalidRange>();
+        }
+        public override void GetObjectData(SerializationInfo info, StreamingContext context)
+        {
+            base.GetObjectData(info, context);
+            info.AddValue(nameof(TypeOfFailedValues), TypeOfFailedValues);
+            info.AddValue(nameof(FailedObects), FailedObects);
         }
         public AlfaValueType TypeOfFailedValues { get; init; }
         public InvalidRange[] FailedObects { get; init; }
