@@ -374,10 +374,10 @@ namespace PrideRen.Expand
                     StartAssistant_Complete(e);
                     break;
                 default:
-                    // Looks up a method of this name with any signature; if it resolves to this
-                    // method again, the call repeats without end.
+                    // Looks up a method of this name with any signature; when it resolves to this
+                    // base method or an override of it, it is not invoked again.
                     MethodInfo m = GetType().GetMethod("ExecuteAfterEditEvent", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-                    if (m != null)
+                    if (m != null && m.GetBaseDefinition().DeclaringType != typeof(ExpandDesigner))
                     {
                         object[] aParam = { e, aCmd, bRes };
                         m.Invoke(this, aParam);
