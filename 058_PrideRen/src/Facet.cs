@@ -197,10 +197,9 @@ namespace PrideRen
                             {
                                 case FacetType.SingleSelect:
                                     {
-                                        // Caveat: facet controls use the bare facet.Id without the
-                                        // prefix, so only the group ids are protected from
-                                        // clashing.
-                                        AlfaControl check = CreateControl(aView, gpParent, "RadioButtonGroup", facet.Id, aSubmitMethodName, aMethodInfo);
+                                        // Facet controls use facet.Id with the prefix, so their
+                                        // ids are protected from clashing like the group ids.
+                                        AlfaControl check = CreateControl(aView, gpParent, "RadioButtonGroup", prefix + facet.Id, aSubmitMethodName, aMethodInfo);
                                         controls.Add(check);
                                         check.Caption = facet.Caption;
                                         check.DataSet = facet.SelectionRange;
@@ -212,7 +211,7 @@ namespace PrideRen
                                     break;
                                 case FacetType.Multiselect:
                                     {
-                                        AlfaControl check = CreateControl(aView, gpParent, "CheckedListBox", facet.Id, aSubmitMethodName, aMethodInfo);
+                                        AlfaControl check = CreateControl(aView, gpParent, "CheckedListBox", prefix + facet.Id, aSubmitMethodName, aMethodInfo);
                                         controls.Add(check);
                                         check.Caption = facet.Caption;
                                         check.DataSet = facet.SelectionRange;
