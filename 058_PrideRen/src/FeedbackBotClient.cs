@@ -94,10 +94,12 @@ namespace PrideRen
                     if (!AlfaCore.DownloadManager.GetFileExtensionList(ms).IsExtensionAllowed("tmp.jpeg"))
                         return;
 
-                    var img = GetImageForFeedback();
-                    if (img != null)
+                    using (var img = GetImageForFeedback())
                     {
-                        AttachImagetoFeedback(img, feedbackRefs, destinationFolder);
+                        if (img != null)
+                        {
+                            AttachImagetoFeedback(img, feedbackRefs, destinationFolder);
+                        }
                     }
                 }
                 catch (Exception ex)
@@ -184,9 +186,9 @@ namespace PrideRen
                 catch (Exception)
                 {
                     // On any failure the pending instances are dropped. The finally block below
-                    // still runs, so it inserts nothing, but links for documents that were created
-                    // before the failure still proceed.
+                    // still runs, so it inserts nothing and links nothing.
                     arrInstsToInsert.Clear();
+                    docsToLink.Clear();
                 }
                 finally
                 {
@@ -229,6 +231,10 @@ namespace PrideRen
                                     }
                                 }
                             }
+                            catch (Exception ex)
+                            {
+                                LogHelper.WriteDebug(LogSubjects.Error, string.Format(AlfaCore.Tr.Translate("Cannot attach image to feedback: {0}"), ex.Message));
+                            }
                             finally
                             {
                                 if (stream is object)
@@ -266,10 +272,13 @@ namespace PrideRen
             private AlfaCore.DocNodeInfo UploadFile(QuanoLix.AlfaReference anObj, string aDocType, string aFileName, AlfaCore.DocNodeInfo aFolder, AlfaCore.AlfaInstArray insts)
             {
                 AlfaCore.DocNodeInfo uploadedFile = null;
-                // Caveat: the display name is written through uploadedFile before the null check
-                // below, so a null upload result fails there first.
+                // A null upload result is rejected before the display name is written.
                 AlfaCore.AlfaClass cls = ms.FindClassById(anObj.ClassId);
                 uploadedFile = ms.DocManager.UploadDocument(aFolder, aFileName, insts, null, null, null);
+                if (uploadedFile is null || uploadedFile.Reference is null)
+                {
+                    throw new AlfaSolutionException(AlfaCore.Tr.Translate("The document cannot be uploaded to the Internal Document Selector."));
+                }
                 AlfaCore.AlfaInstance docFile = insts.Find(uploadedFile.Reference);
                 string s = FeedbackAttachmentFileName;
                 string prefix = cls.IDPrefix;
@@ -279,11 +288,6 @@ namespace PrideRen
                 // prefix FB and id 42 give "Feedback User Context [FB-42]".
                 string s1 = string.Format(s, prefix + hyphen + n.ToString());
                 docFile.PutValue("DISPLAY_NAME", s1);
-
-                if (uploadedFile is null || uploadedFile.Reference is null)
-                {
-                    throw new AlfaSolutionException(AlfaCore.Tr.Translate("The document cannot be uploaded to the Internal Document Selector."));
-                }
 
                 // The attachment instance links the uploaded document to the feedback object under
                 // the given type, here "Snapshot".
