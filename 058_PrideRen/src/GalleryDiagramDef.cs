@@ -836,17 +836,18 @@ namespace PrideRen
             // Counts how many whole nodes fit on a page, per axis. Adding one spacing to the
             // available size accounts for n nodes having only n-1 gaps. Example: width 1000,
             // margin 20, spacing 50, node 200: (1000 - 40 + 50) / 250 = 4 columns. A page smaller
-            // than one node gives 0 here, which makes the divisions below throw.
+            // than one node gives 0 here, which makes the divisions below throw unless fitting to
+            // one slice.
             Size aPageSize = new Size((aPageSizePixels.Width - aMargin.Width * 2 + dx) / (this.NodeWidth + dx), (aPageSizePixels.Height - aMargin.Height * 2 + dy) / (this.NodeHeight + dy));
             
             // Rounds up so that a partial page of columns still gets its own slice. Example: 9
             // columns at 4 per page give 3 horizontal slices.
-            int nHorizontalSlicesCount = cols / aPageSize.Width;
-            if (cols % aPageSize.Width != 0)
+            int nHorizontalSlicesCount = bFitToOneSlice ? 1 : cols / aPageSize.Width;
+            if (!bFitToOneSlice && cols % aPageSize.Width != 0)
                 nHorizontalSlicesCount++;
 
-            int nVerticalSlicesCount = rows / aPageSize.Height;
-            if (rows % aPageSize.Height != 0)
+            int nVerticalSlicesCount = bFitToOneSlice ? 1 : rows / aPageSize.Height;
+            if (!bFitToOneSlice && rows % aPageSize.Height != 0)
                 nVerticalSlicesCount++;
 
             // Fitting to one slice makes the page exactly as large as the whole grid, which
