@@ -16,8 +16,8 @@ namespace PrideRen
         { }
 
         /// <summary>
-        /// Lays the chart out again before slicing; the scroll and zoom values read here are not
-        /// restored afterwards.
+        /// Lays the chart out again from the origin before slicing; the scroll and zoom values read
+        /// here are restored afterwards.
         /// </summary>
         protected override float AddContent(Func<IWParagraph> aPageFactory, SizeF aClientSizeInLowResolutionPoints)
         {
@@ -25,8 +25,18 @@ namespace PrideRen
             int curYscroll = _gantt.YScroll;
             float curScaleFactor = _gantt.Zoom.Factor;
 
-            _gantt.CreateLayout();
-            return AddContentImpl(aPageFactory, aClientSizeInLowResolutionPoints);
+            try
+            {
+                _gantt.SetScroll(0, 0);
+                _gantt.CreateLayout();
+                return AddContentImpl(aPageFactory, aClientSizeInLowResolutionPoints);
+            }
+            finally
+            {
+                _gantt.Zoom.Factor = curScaleFactor;
+                _gantt.SetScroll(curXScroll, curYscroll);
+                _gantt.CreateLayout();
+            }
         }
 
         private float AddContentImpl(Func<IWParagraph> aPageFactory, SizeF aClientSizeInLowResolutionPoints)
