@@ -364,8 +364,8 @@ namespace PrideRen
                 ValueIndicator = valueIndicatorModel,
                 SubvalueIndicator = subvalueIndicatorModel,
                 SubValueData = devExSubValueDatas,
-                StartValue = rangeContainer.Ranges.OrderBy(r => r.StartValue).FirstOrDefault().StartValue,
-                EndValue = rangeContainer.Ranges.OrderByDescending(r => r.EndValue).FirstOrDefault().EndValue,
+                StartValue = rangeContainer.Ranges.OrderBy(r => r.StartValue).FirstOrDefault()?.StartValue ?? min,
+                EndValue = rangeContainer.Ranges.OrderByDescending(r => r.EndValue).FirstOrDefault()?.EndValue ?? max,
                 NumberSuffixValue = def.NumberSuffix,
 
                 Export = new Exp
