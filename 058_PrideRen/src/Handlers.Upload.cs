@@ -82,7 +82,7 @@ namespace PrideRen
                                     // shown as Error.
                                     MessageType mt = err.Error == AppError.Ok ? MessageType.Info : MessageType.Error;
 
-                                    e.EventMessage = new EventMessage(e.Message, mt);
+                                    e.EventMessage = new EventMessage(e.ActionInfo.Message, mt);
                                 }
                                 else
                                 {
