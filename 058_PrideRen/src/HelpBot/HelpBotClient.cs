@@ -93,7 +93,7 @@ namespace PrideRen.HelpBot
 			this.className = "";
 			this.viewName = "";
 			this.presentationObjectName = "";
-			this.buttonNames.Clear();
+			this.buttonNames?.Clear();
 			this.refstr = AlfaReference.Empty;
 			this.viewRef = AlfaReference.Empty;
 			this.viewType = "";
@@ -242,7 +242,7 @@ namespace PrideRen.HelpBot
 					{
 						if (!string.IsNullOrEmpty(stereoType.Caption))
 						{
-							stereoName = Tr.TranslateMM(stereoType.Caption);
+							aStereoCaption = Tr.TranslateMM(stereoType.Caption);
 						}
 					}
 				}
@@ -251,7 +251,7 @@ namespace PrideRen.HelpBot
 			string classCaption = aClassCaption;
 			if (!string.IsNullOrEmpty(stereoName))
 			{
-				classCaption = aClassCaption + ":" + stereoName;
+				classCaption = aClassCaption + ":" + aStereoCaption;
 			}
 			htmlContent = ReplaceStr(htmlContent, "<span class=\"class\">", "</span>", "<span class=\"class\">" + classCaption + "</span>");
 
@@ -307,8 +307,8 @@ namespace PrideRen.HelpBot
 		}
 		/// <summary>
 		/// Replaces each span from iniElement to the next endElement with newElement. Example:
-		/// "a&lt;x&gt;b&lt;/x&gt;c" becomes "a" + new + "c". An unmatched start tag makes IndexOf
-		/// return -1, so the text right after the start tag is kept.
+		/// "a&lt;x&gt;b&lt;/x&gt;c" becomes "a" + new + "c". An unmatched start tag is kept
+		/// together with the text after it.
 		/// </summary>
 		private string ReplaceStr(string fromString, string iniElement, string endElement, string newElement)
 		{
@@ -322,6 +322,11 @@ namespace PrideRen.HelpBot
 
 				// remove substring until end
 				ixInit = toString.IndexOf(endElement);
+				if (ixInit < 0)
+				{
+					newString = newString + preString + iniElement;
+					break;
+				}
 				toString = toString.Substring(ixInit + endElement.Length);
 				
 				// add new string
