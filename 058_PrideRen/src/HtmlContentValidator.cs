@@ -113,11 +113,15 @@ namespace PrideRen
 
         public static ValidatedHtml ValidateRichTextHtmlFragment(string anHtmlFragment, AlfaViewManager aViewManager)
         {
-            EnsureInitialized(aViewManager);
-            var tagsWhiteList = _whiteListData.TagsWhiteList;
-            var attrsWhiteList = _whiteListData.AttrsWhiteList;
-            var schemesWhiteList = _whiteListData.SchemesWhiteList;
-            var attrsWildCardPrefWhiteList = _whiteListData.WildCardAttrsWhiteList;
+            WhiteListData whiteListData;
+            while ((whiteListData = Volatile.Read(ref _whiteListData)) == null)
+            {
+                EnsureInitialized(aViewManager);
+            }
+            var tagsWhiteList = whiteListData.TagsWhiteList;
+            var attrsWhiteList = whiteListData.AttrsWhiteList;
+            var schemesWhiteList = whiteListData.SchemesWhiteList;
+            var attrsWildCardPrefWhiteList = whiteListData.WildCardAttrsWhiteList;
             using var config = new Configuration();
             // Sandbox everything
             config.Security |= Sandbox.Navigation | Sandbox.AuxiliaryNavigation | Sandbox.TopLevelNavigation | Sandbox.Plugins
