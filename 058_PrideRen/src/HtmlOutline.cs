@@ -244,9 +244,9 @@ namespace PrideRen
       set
       {
         this["font-family"] = value.Name;
-        // Size is written in points with the current culture's ToString, so a culture with a
-        // decimal comma writes e.g. "9,75pt".
-        this["font-size"] = value.Size.ToString() + "pt";
+        // Size is written in points with the invariant culture, so a fractional size always uses a
+        // decimal point, e.g. "9.75pt".
+        this["font-size"] = value.Size.ToString(System.Globalization.CultureInfo.InvariantCulture) + "pt";
         this["font-weight"] = value.Bold ? "bold" : "normal";
         if (value.Italic)
           this["font-style"] = "italic";
