@@ -92,10 +92,11 @@ namespace PrideRen.Infrastructure
             var alias = await _aliasProvider.GetAliasAsync();
             // The alias is fetched before the lock is taken, so the alias provider's own lock is
             // never held inside this one.
+            AlfaDatabase db = null;
             await _msTaskLock.WaitAsync();
             try
             {
-                var db = CreateAlfaDatabase(alias);
+                db = CreateAlfaDatabase(alias);
                 db.CheckDatabaseAccess();
                 // A matching GUID means the loaded model is current; the probe connection is then
                 // only disposed.
@@ -119,6 +120,11 @@ namespace PrideRen.Infrastructure
                 {
                     db.Dispose();
                 }
+            }
+            catch
+            {
+                db?.Dispose();
+                throw;
             }
             finally
             {
