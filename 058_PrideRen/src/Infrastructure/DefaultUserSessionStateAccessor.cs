@@ -89,7 +89,14 @@ namespace PrideRen.Infrastructure
             {
                 // Preparation failed after the lock was taken. Releasing here keeps the session
                 // from being blocked for good.
-                _sessionStateLock.Release();
+                try
+                {
+                    _sessionStateLock.Release();
+                }
+                catch (ObjectDisposedException)
+                {
+                    // The disposal path has already released and disposed the lock.
+                }
                 throw;
             }
         }
