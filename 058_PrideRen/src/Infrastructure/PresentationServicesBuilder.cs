@@ -568,7 +568,24 @@ namespace PrideRen.Infrastructure {
                 services.GetRequiredService<IRuntimePathManager>(),
                 services);
             
-            return serviceScope;
+            return new HostOwningServiceScope(serviceScope, host);
+        }
+
+        private sealed class HostOwningServiceScope : IServiceScope {
+            private readonly IServiceScope _scope;
+            private readonly IHost _host;
+
+            public HostOwningServiceScope(IServiceScope scope, IHost host) {
+                _scope = scope;
+                _host = host;
+            }
+
+            public IServiceProvider ServiceProvider => _scope.ServiceProvider;
+
+            public void Dispose() {
+                _scope.Dispose();
+                _host.Dispose();
+            }
         }
 
         /// <summary>
