@@ -132,7 +132,7 @@ public class IxviDexInfoDescriptor : AlfaObjDescriptor
 		if (md.Name == "Tags")
 		{
 			string sEntry = aVal as string;
-			if (sEntry != null)
+			if (sEntry != null && techInfo.Tags != null && techInfo.Tags.Contains (sEntry))
 				throw new AlfaCoreException (String.Format (Tr.Translate (AlfaError.DESC_MUST_BE_UNIQUE),
 					sEntry, Tr.TranslateMM(md.Name)));
 		}
