@@ -814,7 +814,7 @@ public class DataTableControl : GenericControl
                   td.Attributes["ilr"] = i.ToString();
                   td.Attributes["icol"] = j.ToString();
 
-                  td.Attributes["rowSpan"] = GetRowHeaderRowSpan(i, area.End, j+1).ToString();
+                  td.Attributes["rowSpan"] = GetRowHeaderRowSpan(i, Math.Min(area.End, page.EndRow), j+1).ToString();
                   td.Attributes["title"] = GetRowTitle(i,j);
                   ApplyColorRule(cellInfo, td);
                   lastEmptyCells++;
@@ -1524,6 +1524,11 @@ public class DataTableControl : GenericControl
           return this.colHeaderCellWidth;
         }
 
+       if (iCol >= dataTable.DTDef.DataFields.Count)
+        {
+          return this.colHeaderCellWidth;
+        }
+
        DTField f = dataTable.DTDef.DataFields[iCol];
        object obj = dataTable.DTDef.ColWidths[f.ColName];
        if( obj != null )
@@ -1563,7 +1568,7 @@ public class DataTableControl : GenericControl
              float cellWidth = GetColHeaderCellWidth(i);
              nTableWidth = nTableWidth + cellWidth;
              GenericControl col = cg.CreateControl("col");
-             col.Style["width"] = cellWidth.ToString() +"px";
+             col.Style["width"] = cellWidth.ToString("F2", System.Globalization.CultureInfo.InvariantCulture) +"px";
            }
         }
 
@@ -1620,8 +1625,8 @@ public class DataTableControl : GenericControl
        } //End rows pages
 
        tb.Style["table-layout"] = "fixed";
-       tb.Style["width"] = nTableWidth.ToString() + "px";
-       tb.Style["height"] = tblTotalHeignt.ToString() + "px";
+       tb.Style["width"] = nTableWidth.ToString("F2", System.Globalization.CultureInfo.InvariantCulture) + "px";
+       tb.Style["height"] = tblTotalHeignt.ToString("F2", System.Globalization.CultureInfo.InvariantCulture) + "px";
        return tb;
      }
 
@@ -2504,7 +2509,10 @@ public class DataTableControl : GenericControl
       GenericControl itemsTbl = this.CreateFieldContentTable(f); 
       GenericControl userFiltersTbl = this.CreateFieldItemsTable(f);
 
-      owner.AddHTMLBlock(itemsTbl.ID, itemsTbl, LegacyHtmlInsertType.AfterEnd);
+      if (itemsTbl != null)
+       {
+         owner.AddHTMLBlock(itemsTbl.ID, itemsTbl, LegacyHtmlInsertType.AfterEnd);
+       }
       owner.AddHTMLBlock(userFiltersTbl.ID, userFiltersTbl, LegacyHtmlInsertType.AfterEnd);
 
       string colName = CleanInvalidXmlChars(f.ColName);
