@@ -230,7 +230,7 @@ namespace PrideRen.Model
 
                 // When neither half holds any of the given controls, null is returned and nothing
                 // is sent.
-                if (updateFilter.Count > 0 || updateNoFilter.Count > 0)
+                if (updateFilter.Count > 0 && updateNoFilter.Count > 0)
                     model = new MultipleViewUpdateModel();
 
                 if (updateFilter.Count > 0)
