@@ -38,8 +38,9 @@ namespace PrideRen.Model
                         aModel.Link = name;
                     }
                 }
-                catch
+                catch (System.Exception ex)
                 {
+                    LogHelper.WriteWarning(LogSubjects.Presentation, "Link source '" + aControl.Source + "' could not be resolved: " + ex.Message);
                 }
             }
         }
