@@ -36,8 +36,9 @@ namespace PrideRen.Model
                 }
             }
 
-            // ctrlDef is dereferenced here even though the block above checked it for null.
-            model.IsDefaultButton = ctrlDef.DefaultButton;
+            // ctrlDef is dereferenced here only when it is not null.
+            if (ctrlDef != null)
+                model.IsDefaultButton = ctrlDef.DefaultButton;
             SetBaseControlProps(model, aControl);
             return model;
         }
