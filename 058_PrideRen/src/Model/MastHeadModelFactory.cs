@@ -158,7 +158,7 @@ namespace PrideRen.Model
                         // A plain class is dropped when the profile also lists it with a
                         // stereotype, so "Project" is skipped if "Project:Internal" is present and
                         // only the specific variants show.
-                        if (model.User.CurrentProfile.Menu.NewMenuClasses.Any(s => s.Contains(parsedClassName + ":")))
+                        if (model.User.CurrentProfile.Menu.NewMenuClasses.Any(s => s.StartsWith(parsedClassName + ":", StringComparison.Ordinal)))
                         {
                             continue;
                         }
