@@ -33,13 +33,18 @@ namespace PrideRen.Model
 			}
 
 			AlfaView aView = aControl.View;
-			// A negative page index is clamped to 0, but it is not capped to the visible tab
+			// A negative page index is clamped to 0, and it is later capped to the visible tab
 			// count.
 			int curTabIndex = Math.Max(0, aView.GetCurrentPageIndex());
 			// Hidden tabs are dropped before indexing, so the current index counts visible tabs
 			// only.
 			AlfaControlArray controlsArray = new AlfaControlArray(aControl.Controls.Where(ctr => ctr.Visible).ToList());
 			string[] tabCaptions = controlsArray.Select(ctr => ctr.Caption.CleanInvalidXmlChars()).ToArray();
+			if (tabCaptions.Length == 0)
+			{
+				return new TabControlModel();
+			}
+			curTabIndex = Math.Min(curTabIndex, tabCaptions.Length - 1);
 			PanelModel currentTabViewModel = (PanelModel) _panelModelFactory.Create(controlsArray[curTabIndex]);
 			TabControlModel result = new TabControlModel()
 			{
