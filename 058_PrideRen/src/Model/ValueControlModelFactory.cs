@@ -294,6 +294,7 @@ namespace PrideRen.Model
                             urlAddress = pm.ModelSource.ApplyServerVarsTo(urlAddress);
                         }
                         vfm.Href = urlAddress;
+                        vfm.Text = urlText;
                     }
                 }
 
