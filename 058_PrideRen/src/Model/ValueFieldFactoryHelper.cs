@@ -22,6 +22,7 @@ using System.Collections.Specialized;
 using System.Drawing;
 using System.Globalization;
 using System.Linq;
+using System.Security;
 using System.Text;
 using System.Threading;
 using System.Web;
@@ -689,7 +690,7 @@ public class ValueFieldFactoryHelper
         var vm = ms.ViewManager;
                   
         return string.Join("\r\n",
-            EnumerableExtensions.ToEnumerable("<ObjectSelectorDef Name = \"Selector\" Pages = \"SimplePage\" Caption = \""+caption+"\">").Concat(GetRefs())
+            EnumerableExtensions.ToEnumerable("<ObjectSelectorDef Name = \"Selector\" Pages = \"SimplePage\" Caption = \""+SecurityElement.Escape(caption)+"\">").Concat(GetRefs())
                 .Append("</ObjectSelectorDef>"
                 ));
 
@@ -709,15 +710,14 @@ public class ValueFieldFactoryHelper
                 // through CreateDefaultSelector.
                 if (!selectorName.Contains(':'))
                 {
-                    // The lookup uses the selector name from the class settings, not the alias
-                    // resolved above.
-                    var selectorDef = vm.GetSelectorDef(classSettings.Selector);
+                    // The lookup uses the alias resolved above.
+                    var selectorDef = vm.GetSelectorDef(selectorName);
                     var entry = selectorDef?.ClassEntries?.Cast<AlfaSelectorClassEntry>()
                         .FirstOrDefault();
                     if (entry is not null)
                         yield return MakeSelectorEntryDef(entry, classSettings);
                     else
-                        yield return string.Format(_selectorEntryDefTemplate, clName, classSettings.SearchProperties, classSettings.PreviewProperties, classSettings.SortProperties);
+                        yield return FormatSelectorEntryDef(clName, classSettings.SearchProperties, classSettings.PreviewProperties, classSettings.SortProperties);
                             
                     continue;
                 }
@@ -736,12 +736,17 @@ public class ValueFieldFactoryHelper
                     
                 // Used when the named selector cannot be built or has no entries: the class
                 // settings give the search, show and sort properties.
-                string str = string.Format(_selectorEntryDefTemplate, clName, classSettings.SearchProperties, classSettings.PreviewProperties, classSettings.SortProperties);
+                string str = FormatSelectorEntryDef(clName, classSettings.SearchProperties, classSettings.PreviewProperties, classSettings.SortProperties);
                 yield return str;
             }
         }
     }
     
+    private static string FormatSelectorEntryDef(string className, string searchProperties, string showProperties, string sortProperties)
+    {
+        return string.Format(_selectorEntryDefTemplate, SecurityElement.Escape(className), SecurityElement.Escape(searchProperties), SecurityElement.Escape(showProperties), SecurityElement.Escape(sortProperties));
+    }
+
     private static string MakeSelectorEntryDef(AlfaSelectorClassEntry entry, AlfaClassSettings cs)
     {
         var dataSetDef = entry.DataSetDef;
@@ -761,7 +766,7 @@ public class ValueFieldFactoryHelper
             sortProperties = cs.SortProperties;    
         }
         
-        var str = string.Format(_selectorEntryDefTemplate, entry.ClassName, searchProperties, showProperties, sortProperties);
+        var str = FormatSelectorEntryDef(entry.ClassName, searchProperties, showProperties, sortProperties);
         return str;
     }
 
@@ -844,9 +849,9 @@ public class ValueFieldFactoryHelper
         if (selInfo == null)
             return AutoSuggestList.Empty;
 
-        // Dereferences SelectorDef with no null check. The later check on selDef only matters for
+        // A missing SelectorDef gives no lookahead query. The later check on selDef only matters for
         // the class-entry branch.
-        var lookaheadQuery = selInfo.SelectorDef.LookaheadQuery;
+        var lookaheadQuery = selInfo.SelectorDef?.LookaheadQuery;
         if (selInfo.SelectableClasses.Count == 0 && string.IsNullOrEmpty(lookaheadQuery))
             return AutoSuggestList.Empty;
 
