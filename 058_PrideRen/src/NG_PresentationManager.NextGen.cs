@@ -56,7 +56,8 @@ public partial class AlfaPresentationManager
                          return;
                     AlfaPresentationObject curObject = ev.Sender as AlfaPresentationObject;
                     bt = new AlfaButton() { Name = PresentationEventType.ADIF_StandardExport.ToString(), Type = AlfaButtonType.Action, Operation = ButtonOperation.Export };
-                    ev = new PresentationEvent(curObject, PresentationEventType.Download_File) { ActionInfo = new AlfaActionInfo(bt) };
+                    ev.Type = PresentationEventType.Download_File;
+                    ev.ActionInfo = new AlfaActionInfo(bt);
                     ev.ActionInfo.ResultFile = fileName;
                     // Every dot is replaced, so only the ".zip" extension keeps one. For example,
                     // "Plan.A" becomes "Plan_A_<filetime>.zip".
@@ -626,7 +627,7 @@ public partial class AlfaPresentationManager
          if (bt.Name == "_alfaSelectorToolsClipboard" || ev.ActionInfo?.Operation == ButtonOperation.ShowViewFilter)
          {
 	         if (ev.Type == PresentationEventType.Message_Close)
-	           return null;
+	           return ev;
          }
 
         // A disabled button raises an exception instead of running.
