@@ -89,7 +89,7 @@ namespace PrideRen.NextGen
 						// The value is reduced to a short date string first, so any time of day is
 						// dropped. If the culture cannot parse that string, it falls back to
 						// GetTimeValue.
-						string inputDt = ((DateTime)anVal).ToShortDateString();
+						string inputDt = ((DateTime)anVal).ToString("d", viewManager.ModelSource.CurrentCulture.DateTimeFormat);
 						if (!DateTime.TryParse(inputDt, viewManager.ModelSource.CurrentCulture.DateTimeFormat,
 						  System.Globalization.DateTimeStyles.None, out var dt))
 						{
@@ -213,9 +213,9 @@ namespace PrideRen.NextGen
 
 		internal void PutRoleEditSearchData(AlfaControl aCtrl, JToken val)
 		{
-			// Unlike PutEditSearchData, a JSON null token is not guarded here. With a value
+			// As in PutEditSearchData, a JSON null token clears the value. With a value
 			// present, only ResponsibleImage is set and RefImage is left as it was.
-			string? valueOrRef = (string?)val["value"];
+			string? valueOrRef = val.Type != JTokenType.Null ? (string?)val["value"] : null;
 
 			if (string.IsNullOrEmpty(valueOrRef))
 			{
