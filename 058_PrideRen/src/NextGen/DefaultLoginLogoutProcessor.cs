@@ -120,7 +120,7 @@ namespace PrideRen.NextGen
 					// The query string is replaced by the re-encrypted one without the transfer
 					// parameter, so the new tab's URL cannot be reused to take over the session a
 					// second time.
-					ev.RequestBody["urlQuery"] = strippedQueryString;
+					(ev.RequestBody ??= new JObject())["urlQuery"] = strippedQueryString;
 
 					return Tuple.Create(userSessionFromQueryString, ev);
 				}
@@ -134,9 +134,8 @@ namespace PrideRen.NextGen
 				if (_logger.IsEnabled(LogLevel.Trace))
 					_logger.LogTrace("TryGetSessionStateFromEvent created session from transferred by the browser session : {0}", userSessionFromStore.SessionID);
 
-				// RequestBody is assumed non-null on this path; it is created only on the SSO
-				// path.
-				ev.RequestBody["urlQuery"] = ev.QueryString;
+				// RequestBody may be null on this path, so it is created here when missing.
+				(ev.RequestBody ??= new JObject())["urlQuery"] = ev.QueryString;
 
 				return Tuple.Create(userSessionFromStore, ev);
 
