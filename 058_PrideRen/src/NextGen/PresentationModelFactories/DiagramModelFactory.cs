@@ -43,7 +43,7 @@ using AlfaCore.Infrastructure;
         /// </summary>
         private Dictionary<int, Dictionary<string, object>> BData = new Dictionary<int, Dictionary<string, object>>();  // Item Data of User Items
         /// <summary>
-        /// It is shared across builds and not cleared in GetGraph.
+        /// It is replaced with a new list at the start of each GetGraph.
         /// </summary>
         private List<DPort> ports = new List<DPort>();                                                                  // Ports for sketch links
         public BuildMode Mode;
@@ -151,6 +151,7 @@ using AlfaCore.Infrastructure;
 
             nodes.Clear();
             templates.Clear();
+            this.ports = new List<DPort>();
 
             // ZN is an object's index in the full diagram list, not in `objects`. It keeps the
             // stacking order when only a subset is built.
@@ -1481,9 +1482,9 @@ using AlfaCore.Infrastructure;
                             {
                                 templates.Add(templateName, templateName);
                                 // Both sets are filled. The template is then skipped by the
-                                // end-of-build pass in GetGraph, and LoadedTemplates.Add throws if
-                                // the caller already listed the name.
-                                this.LoadedTemplates.Add(templateName, templateName);
+                                // end-of-build pass in GetGraph. A name the caller already listed
+                                // is kept as is.
+                                this.LoadedTemplates[templateName] = templateName;
                                 DTemplate tmpl = CreateTemplate(aDiagram, templateName, isDesignedShape);
                                 if (tmpl != null)
                                 {
