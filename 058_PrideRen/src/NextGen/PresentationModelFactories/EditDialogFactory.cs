@@ -119,7 +119,7 @@ namespace PrideRen.NextGen.PresentationModelFactories
 			else {
 				// Non-drill-down wizards number the step by its level id rather than by button
 				// position.
-				forwardButtonState = string.Format(AlfaCore.Tr.Translate("Step {0}"), step.LevelId);
+				forwardButtonState = string.Format(AlfaCore.Tr.Translate("Step {0}"), step?.LevelId);
 			}
 
 			var currentStepName = wizard.SelectedButton.Caption;
@@ -127,7 +127,7 @@ namespace PrideRen.NextGen.PresentationModelFactories
 				forwardButtonState += ": " + currentStepName;
 			}
 			
-			string headerColor = step.CaptionColor != Color.Transparent
+			string headerColor = (step != null && step.CaptionColor != Color.Transparent)
 				? AlfaColorTranslator.ToHtml(step.CaptionColor)
 				: null;
 			
@@ -256,8 +256,8 @@ namespace PrideRen.NextGen.PresentationModelFactories
 				};
 				yield return closeViewButton;
 			}
-			if (viewDef.HasCancelButton) {
-				var cancelCaption = viewDef.CancelButtonCaption;
+			if (viewDef == null || viewDef.HasCancelButton) {
+				var cancelCaption = viewDef?.CancelButtonCaption;
 				
 				var cancelButton = new DialogButtonModel {
 					Caption = string.IsNullOrWhiteSpace(cancelCaption) ? AlfaCore.Tr.Translate("Cancel") : AlfaCore.Tr.TranslateMM(cancelCaption),
@@ -267,8 +267,8 @@ namespace PrideRen.NextGen.PresentationModelFactories
 				yield return cancelButton;
 			}
 
-			if (viewDef.HasOKButton) {
-				var okCaption = viewDef.OkButtonCaption;
+			if (viewDef == null || viewDef.HasOKButton) {
+				var okCaption = viewDef?.OkButtonCaption;
 				
 				var okButton = new DialogButtonModel
 				{
