@@ -119,7 +119,7 @@ namespace PrideRen.NextGen.PresentationModelFactories.EventNotificationsFactorie
             var notifSource = pmContext.GetRefValue(inst, "NOTIFICATIONSOURCE").ToString()!;
             var uniquePostfix = Base36Utility.CreateBase36Guid();
 
-            var actionsPm = actions.Select((act, index) => CreateActionModel(act, CreateActionItemID(uniquePostfix, index, notifSource))).ToArray();
+            var actionsPm = actions.Select((act, index) => CreateActionModel(act, CreateActionItemID(uniquePostfix, index, eventItemID))).ToArray();
 
             if (!Enum.TryParse<EventNotificationCategory>(pmContext.GetStrValue(inst, "NOTIFICATIONCATEGORY"), out var type))
             {
