@@ -51,7 +51,7 @@ namespace PrideRen.NextGen.PresentationModelFactories {
                 throw new NotImplementedException("Extrenal HTML content is not implemented");
             }
 
-            string htmlContent = po.HtmlText;
+            string htmlContent = po.HtmlText ?? string.Empty;
 
             bool hasException = string.IsNullOrEmpty(htmlContent) && po.CaptionBarException != null;
             if(hasException) {
