@@ -351,7 +351,7 @@ namespace PrideRen.NextGen.PresentationModelFactories
             HtmlGenericControl table = div.CreateControl("table");
             table.AddClass("pf-table");
             table.Attributes["cellspacing"] = "0";
-            table.Attributes["callpadding"] = "0";
+            table.Attributes["cellpadding"] = "0";
 
             int count = portfolio.YZones.Count;
             if (bWithZones && count > 0)
@@ -416,7 +416,7 @@ namespace PrideRen.NextGen.PresentationModelFactories
             HtmlGenericControl table = div.CreateControl("table");
             table.AddClass("pf-table");
             table.Attributes["cellspacing"] = "0";
-            table.Attributes["callpadding"] = "0";
+            table.Attributes["cellpadding"] = "0";
 
             HtmlGenericControl group = table.CreateControl("colgroup");
             int count = portfolio.XZones.Count;
@@ -590,7 +590,7 @@ namespace PrideRen.NextGen.PresentationModelFactories
             HtmlGenericControl table = div.CreateControl("table");
             table.AddClass("pf-table");
             table.Attributes["cellspacing"] = "0";
-            table.Attributes["callpadding"] = "0";
+            table.Attributes["cellpadding"] = "0";
 
             HtmlGenericControl group = table.CreateControl("colgroup");
             int count = portfolio.XZones.Count;
@@ -644,7 +644,7 @@ namespace PrideRen.NextGen.PresentationModelFactories
             HtmlGenericControl table = div.CreateControl("table");
             table.AddClass("pf-table");
             table.Attributes["cellspacing"] = "0";
-            table.Attributes["callpadding"] = "0";
+            table.Attributes["cellpadding"] = "0";
 
             HtmlGenericControl group = table.CreateControl("colgroup");
             int count = portfolio.YZones.Count;
