@@ -51,6 +51,17 @@ public static class JavascriptExpressionHelper
             }
 
             pos += funclen;
+
+            // only whitespace may separate the function name from the opening parenthesis
+            while (pos < len && char.IsWhiteSpace(source[pos]))
+            {
+                ++pos;
+            }
+
+            if (pos == len || source[pos] != '(')
+            {
+                return new JavascriptFunctionArgumentsParsingResult(AlfaCore.Tr.Translate("Function name did not match."));
+            }
         }
 
         // by now we should have already run into the first parenthesis
