@@ -213,6 +213,11 @@ public class WordsCloudModelFactory : AlfaPresObjectModelFactory
         var initWidthHeight = contentWidth;
         try
         {
+            if (_needResize)
+            {
+                portfolio.Width = objectWidth;
+                portfolio.Height = objectHeight;
+            }
             portfolio.PreRender();
             mainDiv = presObj.Id + "_cnt";
             contentPanel = mainDiv + "_content";
