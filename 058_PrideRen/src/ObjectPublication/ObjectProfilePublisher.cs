@@ -117,9 +117,9 @@ namespace PrideRen.ObjectPublication
 
                 AlfaProfileView alfaPView = new AlfaProfileView(cntx.ModelSource, cntx.GetInstance(anObjRef));
 
-                // profileDef is dereferenced here even though the block above allows it to be
-                // null. Only the null check on alfaVEC guards this loop.
-                for (int i = 0; i < profileDef.Entries.Count; i++)
+                // The block above allows profileDef to be null, so the loop checks it before
+                // dereferencing it.
+                for (int i = 0; profileDef != null && i < profileDef.Entries.Count; i++)
                 {
                     if (profileDef.Entries[i] is QuanoLix.ProfileGroupDef profGroupDef)
                     {
@@ -287,6 +287,7 @@ namespace PrideRen.ObjectPublication
                         // never written. Children of a group pass false, so the hint appears
                         // before the first child item.
                         PublishEntry(docEntryCstm, wsBtn, export, true);
+                        bFirstItemOnSection = true;
 
                         if (docEntryCstm.EntryType == AlfaViewEntry.Types.Workspace)
                             for (int j = 0; j < docEntryCstm.Entries.Count; j++)
@@ -329,7 +330,8 @@ namespace PrideRen.ObjectPublication
                 {
                     var entryView = CreateViewForEntry(docEntryCstm);
                     if (entryView != null)
-                        InitViewWithoutGetData(entryView);
+                        using (entryView)
+                            InitViewWithoutGetData(entryView);
 
                     if (docEntryCstm.EntryType != AlfaViewEntry.Types.Workspace) 
                         continue;
@@ -338,7 +340,8 @@ namespace PrideRen.ObjectPublication
                         .Where(v => v != null);
                     foreach (var viewEntryCstm  in entryViews)
                     {
-                        InitViewWithoutGetData(viewEntryCstm);
+                        using (viewEntryCstm)
+                            InitViewWithoutGetData(viewEntryCstm);
                     }
                 }
             }
@@ -388,6 +391,7 @@ namespace PrideRen.ObjectPublication
                     if (docEntryCstm != null)
                     {
                         await PublishEntryAsync(docEntryCstm, wsBtn, export, true);
+                        bFirstItemOnSection = true;
 
                         if (docEntryCstm.EntryType == AlfaViewEntry.Types.Workspace)
                             for (int j = 0; j < docEntryCstm.Entries.Count; j++)
@@ -796,7 +800,10 @@ namespace PrideRen.ObjectPublication
                             if (po is AlfaPresentationDiagram)
                                 PublishPresentationDiagram(export, po, aContentObj);
                         }
-                        catch { }
+                        catch (Exception e)
+                        {
+                            LogHelper.WriteDebug(LogSubjects.Settings, e.Message, e);
+                        }
                     }
                 }
             }
