@@ -377,14 +377,11 @@ namespace PrideRen.ObjectPublication
                             fontSize = pageViewStdFont.Size;
 
                         string sStyle = reader.GetAttribute("FontStyle");
-                        // Only a single named FontStyle member such as "Bold" passes
-                        // Enum.IsDefined. A combined value such as "Bold, Italic", which WriteXml
-                        // produces for combined styles, fails that check and goes to
-                        // GetProperFontStyle. That call overwrites the style with the first one
-                        // the family supports.
-                        if (sStyle != null && Enum.IsDefined(typeof(FontStyle), sStyle))
-                            fStyle = (FontStyle)Enum.Parse(typeof(FontStyle), sStyle);
-                        else
+                        // A named FontStyle value, single such as "Bold" or combined such as
+                        // "Bold, Italic" as WriteXml produces, is parsed directly. A missing or
+                        // unparsable value goes to GetProperFontStyle. That call sets the style
+                        // to the first one the family supports.
+                        if (sStyle == null || !Enum.TryParse(sStyle, out fStyle))
                             GetProperFontStyle(fontName, ref fStyle);
 
                         // The old font is disposed before being replaced. Any caller still holding
@@ -411,9 +408,7 @@ namespace PrideRen.ObjectPublication
                             fontSize = pageViewNameFont.Size;
 
                         string sStyle = reader.GetAttribute("FontStyle");
-                        if (sStyle != null && Enum.IsDefined(typeof(FontStyle), sStyle))
-                            fStyle = (FontStyle)Enum.Parse(typeof(FontStyle), sStyle);
-                        else
+                        if (sStyle == null || !Enum.TryParse(sStyle, out fStyle))
                             GetProperFontStyle(fontName, ref fStyle);
 
                         if (pageViewNameFont != null)
@@ -437,9 +432,7 @@ namespace PrideRen.ObjectPublication
                             fontSize = pageViewCommentFont.Size;
 
                         string sStyle = reader.GetAttribute("FontStyle");
-                        if (sStyle != null && Enum.IsDefined(typeof(FontStyle), sStyle))
-                            fStyle = (FontStyle)Enum.Parse(typeof(FontStyle), sStyle);
-                        else
+                        if (sStyle == null || !Enum.TryParse(sStyle, out fStyle))
                             GetProperFontStyle(fontName, ref fStyle);
 
                         if (pageViewCommentFont != null)
@@ -468,12 +461,10 @@ namespace PrideRen.ObjectPublication
                     {
                         float fontSize;
                         if (!float.TryParse(reader.GetAttribute("FontSize"), out fontSize))
-                            fontSize = pageViewCommentFont.Size;
+                            fontSize = footerFont.Size;
 
                         string sStyle = reader.GetAttribute("FontStyle");
-                        if (sStyle != null && Enum.IsDefined(typeof(FontStyle), sStyle))
-                            fStyle = (FontStyle)Enum.Parse(typeof(FontStyle), sStyle);
-                        else
+                        if (sStyle == null || !Enum.TryParse(sStyle, out fStyle))
                             GetProperFontStyle(fontName, ref fStyle);
 
                         if (footerFont != null)
@@ -515,7 +506,8 @@ namespace PrideRen.ObjectPublication
             // Bold, Italic, then Bold|Italic. If none is available, the result is Regular and the
             // method returns false. Constructing the family with a name that is not installed may
             // throw.
-            FontFamily fam = new FontFamily(fontName);
+            using (FontFamily fam = new FontFamily(fontName))
+            {
             fontStyle = FontStyle.Regular;
             if (!fam.IsStyleAvailable(fontStyle))
             {
@@ -533,6 +525,7 @@ namespace PrideRen.ObjectPublication
                         }
                     }
                 }
+            }
             }
 
             return true;
