@@ -199,7 +199,7 @@ namespace PrideRen.ObjectPublication
                 string ofi = AlfaView.GetBaseRefImage(cntx.ModelSource, objRef, objViewDef.FormatString, objViewDef.FormatSql);
                 // Only the text from the first space of the object image onward is kept, so that
                 // space is part of the footer text.
-                footerObjectName += ofi.Substring(ofi.IndexOf(" "));
+                footerObjectName += ofi.IndexOf(" ") >= 0 ? ofi.Substring(ofi.IndexOf(" ")) : "";
             }
 
             if (docInfo.IncludeFooterTimeStamp)
