@@ -409,6 +409,13 @@ namespace PrideRen
                             item.ReadXml(reader);
                             this.items.Add(item);
                         }
+                        else if (!reader.IsEmptyElement)
+                        {
+                            int depth = reader.Depth;
+                            while (reader.Read() && !(reader.NodeType == XmlNodeType.EndElement && reader.Depth == depth))
+                            {
+                            }
+                        }
                         break;
                     // Each Item consumes its own end tag, so the next end tag seen here belongs to
                     // this filter.
