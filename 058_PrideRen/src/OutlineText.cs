@@ -60,6 +60,8 @@ public class OutlineText : Html.LiteralControl
                     }
                 }
             }
+            if (bPreviousReplacedByNBSP)
+                res += " ";
             if (res != aText)
                 aText = res;
         }
@@ -71,8 +73,8 @@ public class OutlineText : Html.LiteralControl
     }
 
     /// <summary>
-    /// Reverses ToHtml only for breaks written exactly as "&lt;br&gt;". Entities are stripped
-    /// before decoding, so they are removed rather than turned into spaces.
+    /// Reverses ToHtml only for breaks written exactly as "&lt;br&gt;". Entities are turned
+    /// into spaces before decoding.
     /// </summary>
     public static string FromHtml(string aText)
     {
@@ -83,7 +85,7 @@ public class OutlineText : Html.LiteralControl
         else
         {
             aText = aText.Replace("<br>", "\r\n");
-            aText = aText.Replace("&nbsp;", "");
+            aText = aText.Replace("&nbsp;", " ");
             aText = WebUtility.HtmlDecode(aText);
         }
         return aText;
