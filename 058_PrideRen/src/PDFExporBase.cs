@@ -67,6 +67,7 @@ namespace PrideRen
                     {
                         PdfDocument pdfDocument = converter.ConvertToPDF(doc);
                         pdfDocument.Save(aFilePath);
+                        pdfDocument.Close(true);
                     }
                     // Every content paragraph is added to the same section with its formatting
                     // cleared, so inherited styling or a page break after it cannot shift the
@@ -110,14 +111,14 @@ namespace PrideRen
                 if (_title.HasContent())
                 {
                     paragraph = section.AddParagraph();
-                    SetTextAttributes(paragraph, new FontStyleInfo() { Bold = true }, HorizontalAlignment.Center, Color.Black, _fontHeight);
                     paragraph.AppendText(_title);
+                    SetTextAttributes(paragraph, new FontStyleInfo() { Bold = true }, HorizontalAlignment.Center, Color.Black, _fontHeight);
                 }
                 if (_subTitle.HasContent())
                 {
                     paragraph = section.AddParagraph();
-                    SetTextAttributes(paragraph, new FontStyleInfo(), HorizontalAlignment.Center, Color.Black, _fontHeight);
                     paragraph.AppendText(_subTitle);
+                    SetTextAttributes(paragraph, new FontStyleInfo(), HorizontalAlignment.Center, Color.Black, _fontHeight);
                 }
                 // Merging appends the title pages to aDoc, so call this before adding any other
                 // pages if the title should come first.
@@ -153,8 +154,8 @@ namespace PrideRen
             if (_subTitle.HasContent())
             {
                 paragraph = section.AddParagraph();
-                SetTextAttributes(paragraph, new FontStyleInfo() { Bold = false }, HorizontalAlignment.Center, Color.Black, _fontHeight);
                 paragraph.AppendText(_subTitle);
+                SetTextAttributes(paragraph, new FontStyleInfo() { Bold = false }, HorizontalAlignment.Center, Color.Black, _fontHeight);
             }
             return doc;
         }
@@ -173,9 +174,9 @@ namespace PrideRen
                     {
                         pdfDocument.Save(stream);
                         pdfDocument.Close(false);
-                        PdfLoadedDocument loadedDocument = new PdfLoadedDocument(stream);
-                        // The stream is disposed when this block ends, so the merge must be
-                        // complete before then.
+                        PdfLoadedDocument loadedDocument = new PdfLoadedDocument(new MemoryStream(stream.ToArray()));
+                        // The loaded document reads its own copy of the bytes, so the merged
+                        // pages stay valid after this stream is disposed.
                         PdfDocumentBase.Merge(aPDFDoc, loadedDocument);
                     }
                 }
