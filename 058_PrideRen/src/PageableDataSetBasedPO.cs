@@ -289,7 +289,7 @@ namespace PrideRen
             AlfaDataSet orderedDS = this.DataSet.CreateEmptyCopy(true);
             
             // Rows follow the order of the client keys. IDs that match no row are dropped.
-            foreach (var row in rowIds.Select(rowId => orderedDS.FindRowByRowID(rowId)).WhereNotNull())
+            foreach (var row in rowIds.Select(rowId => this.DataSet.FindRowByRowID(rowId)).WhereNotNull())
             {
                 orderedDS.AddRow(row, false);
             }
