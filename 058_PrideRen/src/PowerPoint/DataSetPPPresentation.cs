@@ -181,6 +181,10 @@ namespace PrideRen.PowerPoint
             // be zero or below.
             if (horStarts.Count == 0 || verStarts.Count == 0)
             {
+                if (testSlide != null)
+                {
+                    pres.Slides.Remove(testSlide);
+                }
                 return;
             }
 
@@ -757,8 +761,8 @@ namespace PrideRen.PowerPoint
             }
 
             /// <summary>
-            /// Reuses one shape for every measurement. Width and wrap stay as set by earlier calls,
-            /// because wrap is only ever switched on here.
+            /// Reuses one shape for every measurement. Width stays as set by earlier calls unless a
+            /// cell width is given; wrap is set on every call.
             /// </summary>
             internal override SizeF MeasureDataCellTextSize(string aText, DsInfoBase.FontStyleInfo aFontStyleInfo, float? aCellWidth, bool bWrapText, HorizontalAlignment anAlignment)
             {
@@ -770,6 +774,10 @@ namespace PrideRen.PowerPoint
                 if (bWrapText)
                 {
                     shape.TextFrame.TextFrameFormat.WrapText = NullableBool.True;
+                }
+                else
+                {
+                    shape.TextFrame.TextFrameFormat.WrapText = NullableBool.False;
                 }
                 shape.TextFrame.Text = aText;
 
