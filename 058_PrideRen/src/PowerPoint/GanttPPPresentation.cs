@@ -118,6 +118,7 @@ namespace PrideRen.PowerPoint
                         {
                             Metafile metafile = (Metafile)converter.GetMetafileUsingScroll(imageSize);
                             ppImage = AddMetafileImageFile(pres, outPath, metafile);
+                            metafile.Dispose();
                             // The scroll is undone right after rendering, so the next slice's
                             // offsets are again measured from zero.
                             if (horzScrl != 0 || vertScrl != 0)
