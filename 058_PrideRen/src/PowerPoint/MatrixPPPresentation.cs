@@ -98,6 +98,7 @@ namespace PrideRen.PowerPoint
                         {
                             Metafile metafile = (Metafile)converter.GetMetafile(imageSize).Image;
                             ppImage = AddMetafileImageFile(pres, outPath, metafile);
+                            metafile.Dispose();
                             if (horzScrl != 0 || vertScrl != 0)
                             {
                                 poMatrix.UpdateMatrixByScroll(-horzScrl, -vertScrl);
