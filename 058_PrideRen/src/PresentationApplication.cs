@@ -165,13 +165,15 @@ namespace PrideRen
 		}
 		
         /// <summary>
-        /// The loop check runs before appDef and the explorer list are filled. When a loop is
-        /// found, the exception leaves both unset.
+        /// The loop check runs with appDef set and before the explorer list is filled. When a loop
+        /// is found, the exception leaves both unset.
         /// </summary>
         private void CreateApplication(AlfaAppDef anAppDef)
         {
+            appDef = anAppDef;
             PresentationObjectArray parents = new PresentationObjectArray();
             GetParentObjects(parents);
+            parents.Remove(this); // the list starts with this object, which always equals itself
             
             if (parents.FindEqualObject(this) != null)
             {
@@ -183,6 +185,7 @@ namespace PrideRen
                 if (View != null)
                     s += "\r\nView: " + view.ViewDef.Name;
 
+                appDef = null;
                 throw new PrideRenException(s);
             }
 
