@@ -120,7 +120,7 @@ namespace PrideRen.PresentationEventHandlers
 							// Only a parse error is shown as an error; any other result is shown
 							// as info.
 							MessageType messageType = res.Error == AppError.Error ? MessageType.Error : MessageType.Info;
-							e.EventMessage = new EventMessage(e.Message, messageType);
+							e.EventMessage = new EventMessage(res.Message, messageType);
 							return;
 						}
 
