@@ -626,8 +626,9 @@ namespace PrideRen.PresentationEventHandlers {
             if(tAttr.Size != defText.Size) {
                 result.Size= tAttr.Size;
             }
-            if (!tAttr.Color.Equals(defText.Color)) {
-                result.Color= this.ConvertColorToHtml(tAttr.Color);
+            string tColor= this.ConvertColorToHtml(tAttr.Color);
+            if (!string.Equals(tColor, defText.Color, StringComparison.OrdinalIgnoreCase)) {
+                result.Color= tColor;
             }
             if ((int)tAttr.Style != defText.Style) {
                 result.Style= (int)tAttr.Style;
@@ -651,8 +652,9 @@ namespace PrideRen.PresentationEventHandlers {
                 return null;
             }
             MibeNor.Model.Response.AlfaControlModels.Diagram.DPenAttributes result= new MibeNor.Model.Response.AlfaControlModels.Diagram.DPenAttributes();
-            if (!penAttr.Color.Equals(defPen.Color)) {
-                result.Color= this.ConvertColorToHtml(penAttr.Color);
+            string pColor= this.ConvertColorToHtml(penAttr.Color);
+            if (!string.Equals(pColor, defPen.Color, StringComparison.OrdinalIgnoreCase)) {
+                result.Color= pColor;
             }
             if(penAttr.Width != defPen.Width) {
                 result.Width= penAttr.Width;
@@ -1033,11 +1035,17 @@ namespace PrideRen.PresentationEventHandlers {
         }
         public void UpdateEdgeLayout(QuanoLix.AlfaDiagramLink aLink, MibeNor.Model.Response.AlfaControlModels.Diagram.DEdge de) {
             // The point list is rebuilt from scratch: the start port location, the designer bends,
-            // then the end port location. A missing port drops that end point instead of keeping
-            // the old one.
+            // then the end port location. A missing port keeps the old end point instead.
+            System.Collections.Generic.List<QuanoLix.AlfaDPoint> oldPoints= new System.Collections.Generic.List<QuanoLix.AlfaDPoint>();
+            for (int i= 0; i < aLink.Points.Count; i++) {
+                oldPoints.Add(aLink.Points[i]);
+            }
             aLink.Points.Clear();
             if(aLink.FromPort != null) {
                 aLink.Points.Add(aLink.FromPort.Location);
+            }
+            else if(oldPoints.Count > 1) {
+                aLink.Points.Add(oldPoints[0]);
             }
             if (de.Bends != null) {
                 foreach (var bendPoses in de.Bends) {
@@ -1048,6 +1056,9 @@ namespace PrideRen.PresentationEventHandlers {
             }
             if(aLink.ToPort != null) {
                 aLink.Points.Add(aLink.ToPort.Location);
+            }
+            else if(oldPoints.Count > 1) {
+                aLink.Points.Add(oldPoints[oldPoints.Count - 1]);
             }
         }
 
