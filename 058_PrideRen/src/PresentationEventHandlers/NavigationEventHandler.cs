@@ -141,7 +141,7 @@ namespace PrideRen.PresentationEventHandlers
                     {
                         SetModalEvent(e);
                         e.Type = PresentationEventType.Message_Show;
-                        e.EventMessage = new EventMessage(e.Message, MessageType.Question, MessageBoxButtons.YesNoCancel, "");
+                        e.EventMessage ??= new EventMessage(e.Message, MessageType.Question, MessageBoxButtons.YesNoCancel, "");
                         e.Stop = false;
                         return queryResult;
                     }
