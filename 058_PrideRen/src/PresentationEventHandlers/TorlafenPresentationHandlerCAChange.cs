@@ -100,8 +100,9 @@ namespace PrideRen.PresentationEventHandlers
 										view.RecreateObjectView();
 										view.ObjectViewForContenArea.TabRoot.MenuItems.ForEach(b => b.Selected = false);
 										// Count - 1 is negative if the last page was removed, so
-										// this index then goes out of range.
-										view.ObjectViewForContenArea.TabRoot.MenuItems[Math.Min(selectedIndex, view.ObjectViewForContenArea.TabRoot.MenuItems.Count - 1)].Select();
+										// nothing is selected then.
+										if (view.ObjectViewForContenArea.TabRoot.MenuItems.Count > 0)
+											view.ObjectViewForContenArea.TabRoot.MenuItems[Math.Min(selectedIndex, view.ObjectViewForContenArea.TabRoot.MenuItems.Count - 1)].Select();
 
 										// A view with an explorer hosts the content area in the
 										// center and otherwise on the left, so the refresh must
