@@ -96,13 +96,15 @@ namespace PrideRen.PresentationEventHandlers
 								// The finally block always ends the in-memory transaction, even
 								// when the operation throws.
 								ms.StartInMemoryTransaction(true);
+								bool completed = false;
 								try
 								{
 									ExecuteClassOperation(methodOperation, e, ids, result);
+									completed = true;
 								}
 								finally
 								{
-									ms.EndInMemoryTransaction(result);
+									ms.EndInMemoryTransaction(completed);
 								}
 							}
 							else
