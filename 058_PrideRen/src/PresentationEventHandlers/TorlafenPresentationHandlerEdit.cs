@@ -398,7 +398,8 @@ namespace PrideRen.PresentationEventHandlers
                                 var workflow = manager.WorkflowHandler.GetCurrentInfo();
                                 if (step == null || step.Template.TargetGDV.IsEmptyOrNull() || !step.NewArtifact || workflow == null || !workflow.StartForNewObject)
                                 {
-                                    break;
+                                    e.ActionInfo.View = AlfaObjectDef.CreateViewLink(AlfaViewType.GuidedDataView, CurrentEditorView.OptionalGuidedDataView);
+                                    return;
                                 }
 
                                 var contentArea = ms.Solution.GetClassContentArea(AlfaWorkflowStep.CLASS_NAME);
@@ -980,7 +981,7 @@ namespace PrideRen.PresentationEventHandlers
                     throw new PrideRenException(String.Format(Tr.Translate("Invalid wizard name {0}"), e.ActionInfo.View));
                 wizName = strArray[1];
             }
-            else
+            else if (string.IsNullOrEmpty(wizName))
                 wizName = e.ActionInfo.View;
 
             AlfaWizardDef wizardDef = ms.ViewManager.GetWizardDef(wizName);
