@@ -122,7 +122,6 @@ namespace PrideRen.PresentationEventHandlers
         private static readonly HashSet<string> _processableAnswers = new HashSet<string>(StringComparer.InvariantCultureIgnoreCase)
         {
             "yes",
-            "no",
         };
     }
 }
