@@ -67,8 +67,11 @@ internal class ChildLevelPresentationDatasetClientSideStateManager
     
     if (wholeDSState == null)
     {
-      // Without an existing parent state nothing is saved for this level.
-      return;
+      // Without an existing parent state a new one is created for this culture.
+      wholeDSState = new DatasetClientSideStateInternal()
+      {
+        UICulture = clientSideState.UICulture ?? currentCultureLCID
+      };
     }
 
     var childLevelsStates = wholeDSState.ChildLevelsClientSideStates;
