@@ -462,7 +462,7 @@ namespace PrideRen
                 throw new AlfaPublicationGenerationException(Tr.Translate("A publication template has not been assigned."), anEntry);
             }
 
-            Stream templateStream = templateStreams[anEntry.TemplateGuid];
+            templateStreams.TryGetValue(anEntry.TemplateGuid, out Stream templateStream);
 
             if (templateStream == null) {
                 throw new AlfaPublicationGenerationException(string.Format(Tr.Translate("The publication entry template {0} could not be found."), anEntry.TemplateName), anEntry);
@@ -671,7 +671,8 @@ namespace PrideRen
                     //  parentheses exceeded filename leng - cute pool name
                     if ((maxDesirableFilenameLen * (-1)) < poolName.Length)
                     {
-                        poolName = poolName.Substring(0, maxDesirableFilenameLen * (-1));
+                        poolName = poolName.Substring(0, poolName.Length + maxDesirableFilenameLen);
+                        resultString = String.Format("{0}_{1}", poolName, dt_stamp);
                     }
                     // parentheses exceeded filename after cuting new string isn't build
                     else
