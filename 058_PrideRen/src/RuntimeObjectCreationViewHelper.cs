@@ -373,7 +373,7 @@ namespace PrideRen
                                 tranColSpecifier = $"_{ms.CurrentCulture.LCID}";
                             }
 
-                            if (xProp != null && xProp.IsPersistent && !string.IsNullOrEmpty(aProp.TechName))
+                            if (xProp != null && xProp.IsPersistent && !string.IsNullOrEmpty(xProp.TechName))
                             {
                                 if (!string.IsNullOrEmpty(tranColSpecifier))
                                 {
@@ -441,9 +441,9 @@ namespace PrideRen
 
             aControlDef.Hint = aProp.Hint.TranslateMM(); ;
             aControlDef.Caption = cls.GetPropertyCaption(aProp, true).TranslateMM();
-            SetControlDefTagObject(aControlDef);
-
             aControlDef.TabIndex = tabIndex++;
+
+            SetControlDefTagObject(aControlDef);
 
             aTop = aTop + (aControlDef.Height + 10); //next position
         }
