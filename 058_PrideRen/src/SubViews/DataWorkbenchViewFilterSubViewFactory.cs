@@ -35,8 +35,7 @@ internal class DataWorkbenchViewFilterSubViewFactory : SubViewFactoryBase<AlfaVi
             Name = "FilterBuilder_view",
             Type = AlfaViewDef.Types.None,
             AssemblyName = typeof(DataWorkbenchViewFilterSubViewHandler).Assembly.GetName().Name,
-            AssemblyClass = aView.ViewDef.AssemblyName + ".SubViews." +
-                            typeof(DataWorkbenchViewFilterSubViewHandler).Name
+            AssemblyClass = typeof(DataWorkbenchViewFilterSubViewHandler).FullName
         };
         var newMethod = new AlfaMethod(AlfaMethod.ON_ENTER_VIEW, AlfaMethod.ON_ENTER_VIEW);
         viewDef.Methods.Add(newMethod);
