@@ -216,7 +216,7 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
                 custManager.SaveObjectDefinition(caDef, mainPo.View.ObjectView);
                 initialDataSet = null;
             }
-            catch (Exception) { }
+            catch (Exception e) { aView.ErrorState.Set(e); }
         }
 
         #region Adapt Content Area Layout
@@ -556,7 +556,7 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
 
                 #endregion
             }
-            catch (Exception) { }
+            catch (Exception e) { aView.ErrorState.Set(e); }
         }
 
         [AlfaMethod("ViewHandler", "OnGetControlData")]
@@ -1282,7 +1282,8 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
         }
 
         /// <summary>
-        /// Filters contentPageEntries to data workbench entries that are flagged IsParentRepItem.
+        /// Filters contentPageEntries to data workbench entries flagged IsParentRepItem (prototypes),
+        /// or, with bPrototypes false, to those not flagged (usages).
         /// </summary>
         public List<ContRepoViewEntry> GetDwbEntries(bool bPrototypes)
         {
@@ -1295,7 +1296,7 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
                     {
                         dwbEntries.Add(contentPageEntries[i]);
                     }
-                    else if (!bPrototypes && contentPageEntries[i].IsParentRepItem)
+                    else if (!bPrototypes && !contentPageEntries[i].IsParentRepItem)
                     {
                         dwbEntries.Add(contentPageEntries[i]);
                     }
@@ -1740,6 +1741,7 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
 
                 if (!bAdded)
                 {
+                    tmp.Add(checkKey);
                     ds.AddEmptyRow();
                     string picture = GetEntryIcon(subEntry, subEntry.PresObjConfig);
 
@@ -2911,11 +2913,11 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
                 }
                 else if (report.Template == "GanttReport")
                 {
-                    picture = GetIcon(report.Template);
+                    picture = GetIcon(ListIconTypes.Gantt.ToString());
                 }
                 else if (report.Template == "KanbanReport")
                 {
-                    picture = GetIcon(report.Template);
+                    picture = GetIcon(ListIconTypes.Kanban.ToString());
                 }
             }
             return picture;
