@@ -213,7 +213,7 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
             }
             catch (Exception ex)
             {
-
+                aView.ErrorState.Set(ex);
             }
         }
 
@@ -511,10 +511,11 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
                     ds.AddEmptyRow();
                     string hint = Tr.TranslateMM(subEntry.Description);
                     PageSource innerPs = ps;
+                    AlfaViewEntry pictureEntry = subEntry;
 
                     // Among current pages, only those with a custom page name count as the user's
-                    // own. Such a page is swapped for its repository item, so its icon shows the
-                    // sharing mode; all other current pages get the system icon.
+                    // own. Such a page takes its icon from its repository item, so the icon shows
+                    // the sharing mode; all other current pages get the system icon.
                     if (ps == PageSource.Mine)
                     {
                         // if page it's not coming from repo, it is Expand
@@ -525,7 +526,7 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
                             {
                                 var foundPage = repoPages.Find(p => ((AlfaViewEntry)p).Caption == subEntry.Caption && p.CreatorRef == Cntx.ModelSource.User.Reference);
                                 if (foundPage != null)
-                                    subEntry = foundPage;
+                                    pictureEntry = foundPage;
                             }
                         }
                         else
@@ -538,7 +539,7 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
                     // switched off.
                     bool bSelected = ps == PageSource.Mine && subEntry.Visibility == Visibility.Visible;
 
-                    ds.PutValue(ds.Count - 1, ColNames.Picture, GetItemPicture(innerPs, subEntry));
+                    ds.PutValue(ds.Count - 1, ColNames.Picture, GetItemPicture(innerPs, pictureEntry));
                     ds.PutValue(ds.Count - 1, ColNames.ItemName, name);
                     ds.PutValue(ds.Count - 1, ColNames.Selected, bSelected);
                     ds.PutValue(ds.Count - 1, ColNames.Hint, hint);
