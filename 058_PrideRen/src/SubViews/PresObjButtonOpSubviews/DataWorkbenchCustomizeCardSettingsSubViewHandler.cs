@@ -268,9 +268,10 @@ public class DataWorkbenchCustomizeCardSettingsSubViewHandler : AlfaExecutable {
                 row.Values[data.GetColIndex("Name")].Set(field);
             }
 
-            // ToString throws if PropertyNameForOperation is null; the catch then records it as a
-            // view error.
-            data.Select(currentPerspective.PropertyNameForOperation.ToString(), true);
+            // Nothing is preselected when PropertyNameForOperation is null.
+            if (currentPerspective.PropertyNameForOperation != null) {
+                data.Select(currentPerspective.PropertyNameForOperation.ToString(), true);
+            }
 
             aCtrl.DataSet = data;
         } catch (Exception ex) {
