@@ -229,10 +229,10 @@ internal partial class MultillevelDataWorkbenchCustomizeColumnsSubViewHandler : 
               }
               else
               {
-                // Without dataset info the copied state is kept while the columns and filters are
-                // cleared on the original instance.
+                // Without dataset info the copied state is kept with its columns and filters
+                // cleared.
                 modifiedClientSideState = levelClientSideState.CopyViaSerialization();
-                wbConfigHelper.ClearResultColumnsAndFilters(levelClientSideState);
+                wbConfigHelper.ClearResultColumnsAndFilters(modifiedClientSideState);
               }
 
               originalChildLevelsClientSideStates[levelIndex] = modifiedClientSideState;
