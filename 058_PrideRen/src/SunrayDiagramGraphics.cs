@@ -346,16 +346,17 @@ namespace PrideRen
                             }
 
                             subsector.StartBoundaryLineEnd = new PointF((float)aspectWidth, (float)aspectHeight);
+                            subsector.StartAngle = subStartAngle;
 
-                            double subsectorAngleValue = subsector.Value > 0 ? Math.Round(subsector.Value * 90.0 / subValue, 8,  MidpointRounding.AwayFromZero) : 0;
+                            double subsectorAngleValue = subsector.Value > 0 ? Math.Round(subsector.Value * angle / subValue, 8,  MidpointRounding.AwayFromZero) : 0;
                             subsector.AngleValue = subsectorAngleValue;
 
 
                             double endSubAngle = subStartAngle + subsectorAngleValue;
-                            double subY = endSubAngle < 90 ? Math.Round(PlotWidth * Math.Tan(endSubAngle / 2.0 / Math.PI), 8, MidpointRounding.AwayFromZero) : Double.MaxValue;
+                            double subY = endSubAngle < 90 ? Math.Round(PlotWidth * Math.Tan(endSubAngle / 180 * Math.PI), 8, MidpointRounding.AwayFromZero) : Double.MaxValue;
                             if (subY < PlotHeight)
                             {
-                                aspectHeight = subY;
+                                aspectHeight = subY + LabelHeight;
 
                                 if (QuanoLix.Utilities.StringExtensions.HasContent(subsector.Text))
                                 {
@@ -397,20 +398,20 @@ namespace PrideRen
                             }
                             else
                             {
-                                aspectHeight = PlotHeight;
-                                aspectWidth = endSubAngle < 90.0 ? Math.Round((PlotHeight / subY) * PlotWidth, 8, MidpointRounding.AwayFromZero) : 0;
+                                aspectHeight = PlotHeight + LabelHeight;
+                                aspectWidth = PlotWidth + LabelHeight - (endSubAngle < 90.0 ? Math.Round((PlotHeight / subY) * PlotWidth, 8, MidpointRounding.AwayFromZero) : 0);
 
                                 if (QuanoLix.Utilities.StringExtensions.HasContent(subsector.Text))
                                 {
                                     double labelAngle = subStartAngle + (subsectorAngleValue / 2);
                                     float HeightH = PlotHeight - aLabelYOffset;
-                                    double labelHeightSquared = Math.Round(HeightH / Math.Tan(((90 - labelAngle) / 2.0) / Math.PI), 8, MidpointRounding.AwayFromZero);
+                                    double labelHeightSquared = Math.Round(HeightH * Math.Tan((90 - labelAngle) / 180 * Math.PI), 8, MidpointRounding.AwayFromZero);
                                     var comments = tm.SplitToMinWidthTwoLines(subsector.Text, font);
                                     float width = comments.Max(fr => fr.Rectangle.Width);
                                     RectangleF heightRect = comments.Last().Rectangle;
                                     float height = heightRect.Y + heightRect.Height;
                                  
-                                    float labelXSquared = (float)(labelHeightSquared + LabelHeight);
+                                    float labelXSquared = (float)(PlotWidth - labelHeightSquared + LabelHeight);
                                     float labelY = (float)(HeightH + LabelHeight - height / 2.0);
                                     RectangleF labelRectangle = new RectangleF(labelXSquared, labelY, width, height);
                                     foreach (var item4 in comments)
@@ -682,7 +683,7 @@ namespace PrideRen
                 double id = Math.Min(Math.Max(item.RadialDistance, _minDist), _maxDist);
                 // Distance and angle are clamped so an out-of-range item sits on the nearest shell
                 // or sector boundary.
-                double ia = Math.Min(Math.Max(item.Angle, 0), sector.AngleValue);
+                double ia = Math.Min(Math.Max(item.Angle, 0), sector.Value);
 
                 // The radius uses the same mapping as LayoutShells, so items line up with the
                 // shell bands. Example: PlotWidth 300, end point width 30, distances 0..10, item
@@ -702,8 +703,9 @@ namespace PrideRen
                 double x1 = _yscale < 1 ? x * _yscale : x;
 
                 // sr3 is the squared ellipse radius at this angle, taken from r² = b² / (1 −
-                // e²cos²θ), with x1 as b and AY as e.
-                double sr2 = AY * cosAngle;
+                // e²cos²θ), or sin²θ when the vertical axis is the major one, with x1 as b and AY
+                // as e.
+                double sr2 = AY * (_yscale < 1 ? cosAngle : Math.Sin(angle / 180 * Math.PI));
                 double sr3 = x1 * x1 / (1 - sr2 * sr2);
                 // At 90° or beyond the horizontal part is forced to 0, so the point lands straight
                 // below the origin instead of on a tiny cosine residue.
