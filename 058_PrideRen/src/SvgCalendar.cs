@@ -70,11 +70,12 @@ namespace PrideRen
         }
         /// <summary>
         /// Month names use the thread culture captured at entry. Numbers go through ToString("F2")
-        /// and stay culture-formatted.
+        /// with the invariant culture.
         /// </summary>
         public string GetSvgText()
         {
             CultureInfo savedCulture = Thread.CurrentThread.CurrentCulture;
+            CultureInfo invariant = CultureInfo.InvariantCulture;
             StringBuilder text = new StringBuilder();
             float x = 0;
             float y = 0;
@@ -86,21 +87,21 @@ namespace PrideRen
                 SvgCalendarNode node = nodes[i];
                 // Year cells sit at y 0 and month cells at y YearSize.Height. Day patterns sit
                 // below both, at YearSize.Height + MonthSize.Height.
-                tagText = string.Format("<rect x=\"{0}\" y=\"{1}\" width=\"{2}\" height=\"{3}\" fill=\"none\" stroke-width=\"0\"/>", x.ToString("F2"), "0.0", node.Rect.Width, YearSize.Height);
+                tagText = string.Format(invariant, "<rect x=\"{0}\" y=\"{1}\" width=\"{2}\" height=\"{3}\" fill=\"none\" stroke-width=\"0\"/>", x.ToString("F2", invariant), "0.0", node.Rect.Width, YearSize.Height);
                 text.AppendLine(tagText);
                 // Labels start two day-widths left of the cell centre to roughly centre the text.
                 x2 = (float)(x + node.Rect.Width / 2.0 - DaySize.Width * 2);
                 y2 = (float)(YearSize.Height / 1.3);
-                tagText = string.Format("<text class=\"ct\" x=\"{0}\" y=\"{1}\">{2}</text>", x2.ToString("F2"), y2.ToString("F2"), node.Number);
+                tagText = string.Format(invariant, "<text class=\"ct\" x=\"{0}\" y=\"{1}\">{2}</text>", x2.ToString("F2", invariant), y2.ToString("F2", invariant), node.Number);
                 text.AppendLine(tagText);
                 // Separators sit 0.5 px inside the cell edge so a 1 px stroke stays within the
                 // cell.
                 x2 = x + node.Rect.Width - 0.5f;
                 y = 0;
                 y2 = y + YearSize.Height - 0.5f;
-                tagText = string.Format("<line x1=\"{0}\" y1=\"{1}\" x2=\"{2}\" y2=\"{3}\" class=\"cl\"/>", x2.ToString("F2"), y.ToString("F2"), x2.ToString("F2"), y2.ToString("F2"));
+                tagText = string.Format(invariant, "<line x1=\"{0}\" y1=\"{1}\" x2=\"{2}\" y2=\"{3}\" class=\"cl\"/>", x2.ToString("F2", invariant), y.ToString("F2", invariant), x2.ToString("F2", invariant), y2.ToString("F2", invariant));
                 text.AppendLine(tagText);
-                tagText = string.Format("<line x1=\"{0}\" y1=\"{1}\" x2=\"{2}\" y2=\"{3}\" class=\"cl\"/>", x.ToString("F2"), y2.ToString("F2"), x2.ToString("F2"), y2.ToString("F2"));
+                tagText = string.Format(invariant, "<line x1=\"{0}\" y1=\"{1}\" x2=\"{2}\" y2=\"{3}\" class=\"cl\"/>", x.ToString("F2", invariant), y2.ToString("F2", invariant), x2.ToString("F2", invariant), y2.ToString("F2", invariant));
                 text.AppendLine(tagText);
 
                 x += node.Rect.Width;
@@ -117,20 +118,20 @@ namespace PrideRen
                 {
                     SvgCalendarNode monthNode = node.Nodes[monthIndex];
                     y = YearSize.Height;
-                    tagText = string.Format("<rect x=\"{0}\" y=\"{1}\" width=\"{2}\" height=\"{3}\" fill=\"none\" stroke-width=\"0\"/>", x.ToString("F2"), y.ToString("F2"), monthNode.Rect.Width, MonthSize.Height);
+                    tagText = string.Format(invariant, "<rect x=\"{0}\" y=\"{1}\" width=\"{2}\" height=\"{3}\" fill=\"none\" stroke-width=\"0\"/>", x.ToString("F2", invariant), y.ToString("F2", invariant), monthNode.Rect.Width, MonthSize.Height);
                     text.AppendLine(tagText);
                     x2 = (float)(x + monthNode.Rect.Width / 2.0 - DaySize.Width * 2);
                     y += (float)(MonthSize.Height / 1.3);
                     string monthText = savedCulture.DateTimeFormat.GetMonthName(monthNode.Number) + " " + node.Number.ToString();
-                    tagText = string.Format("<text class=\"ct\" x=\"{0}\" y=\"{1}\">{2}</text>", x2.ToString("F2"), y.ToString("F2"), monthText);
+                    tagText = string.Format(invariant, "<text class=\"ct\" x=\"{0}\" y=\"{1}\">{2}</text>", x2.ToString("F2", invariant), y.ToString("F2", invariant), monthText);
                     text.AppendLine(tagText);
 
                     x2 = x + monthNode.Rect.Width - 0.5f;
                     y = YearSize.Height;
                     y2 = y + MonthSize.Height - 0.5f;
-                    tagText = string.Format("<line x1=\"{0}\" y1=\"{1}\" x2=\"{2}\" y2=\"{3}\" class=\"cl\"/>", x2.ToString("F2"), y.ToString("F2"), x2.ToString("F2"), y2.ToString("F2"));
+                    tagText = string.Format(invariant, "<line x1=\"{0}\" y1=\"{1}\" x2=\"{2}\" y2=\"{3}\" class=\"cl\"/>", x2.ToString("F2", invariant), y.ToString("F2", invariant), x2.ToString("F2", invariant), y2.ToString("F2", invariant));
                     text.AppendLine(tagText);
-                    tagText = string.Format("<line x1=\"{0}\" y1=\"{1}\" x2=\"{2}\" y2=\"{3}\" class=\"cl\"/>", x.ToString("F2"), y2.ToString("F2"), x2.ToString("F2"), y2.ToString("F2"));
+                    tagText = string.Format(invariant, "<line x1=\"{0}\" y1=\"{1}\" x2=\"{2}\" y2=\"{3}\" class=\"cl\"/>", x.ToString("F2", invariant), y2.ToString("F2", invariant), x2.ToString("F2", invariant), y2.ToString("F2", invariant));
                     text.AppendLine(tagText);
                     SvgCalendarNode dayNode = monthNode.Nodes[0];
                     y = YearSize.Height + MonthSize.Height;
@@ -139,7 +140,7 @@ namespace PrideRen
                     // "_30DaysPattern". That pattern must be defined elsewhere in the SVG
                     // document.
                     string pattern = "_" + dayNode.Length.ToString() + "DaysPattern";
-                    tagText = string.Format("<rect x=\"{0}\" y=\"{1}\" width=\"{2}\" height=\"{3}\" fill=\"url(#{4})\" stroke-width=\"0\"/>", x.ToString("F2"), y.ToString("F2"), dayNode.Rect.Width.ToString("F2"), dayHeight.ToString("F2"), pattern);
+                    tagText = string.Format(invariant, "<rect x=\"{0}\" y=\"{1}\" width=\"{2}\" height=\"{3}\" fill=\"url(#{4})\" stroke-width=\"0\"/>", x.ToString("F2", invariant), y.ToString("F2", invariant), dayNode.Rect.Width.ToString("F2", invariant), dayHeight.ToString("F2", invariant), pattern);
                     text.AppendLine(tagText);
                     x += monthNode.Rect.Width;
                 }
