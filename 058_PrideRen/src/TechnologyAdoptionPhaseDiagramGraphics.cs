@@ -560,7 +560,7 @@ namespace PrideRen
             // Outside labels go below the plot and axis line; inside labels go just above the plot
             // bottom.
             float labelsY = VerticalShellsLabelsPlacement == LabelsPlacement.OutsidePlotArea ?
-                (float)(_contentHeight + Math.Max(0, VerticalAxe.LineWidth) + LabelPadding) :
+                (float)(_contentHeight + Math.Max(0, HorizontalAxe.LineWidth) + LabelPadding) :
                 (float)(_contentHeight - _itemLabelHeight - LabelPadding);
 
             // Для размещения подписей внутри столбцов
@@ -773,7 +773,7 @@ namespace PrideRen
                 double x2t = 3 * (x2 - x1);
                 double xdt = x1 - anAbscissa;
 
-                // Every real root returned is tried, including any outside 0..1; an empty result
+                // Only real roots within 0..1 (give or take rounding) are tried; an empty result
                 // means the segment never reaches this abscissa and the point gets no position.
                 double[] tn = AlfaPolynominalEquations.CubicRoots(x4, x3t, x2t, xdt);
                 if (!tn.Any())
@@ -783,6 +783,10 @@ namespace PrideRen
 
                 foreach (double ti in tn)
                 {
+                    if (ti < -1e-6 || ti > 1 + 1e-6)
+                    {
+                        continue;
+                    }
                     double mti = 1 - ti;
                     // Bernstein form of the segment's Y at parameter ti. The first root whose Y
                     // falls inside 0.._contentHeight wins, so with several candidate roots the
