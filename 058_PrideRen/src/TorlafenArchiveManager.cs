@@ -274,6 +274,17 @@ namespace PrideRen
                 {
                     File.Delete(sZipFile);
                 }
+                foreach (String sTmp in tmpFiles.GetAsArray())
+                {
+                    try
+                    {
+                        File.Delete(sTmp);
+                    }
+                    catch (Exception ex)
+                    {
+                        LogHelper.WriteDebug(LogSubjects.Error, ex.Message, ex);
+                    }
+                }
             }
         }
 
