@@ -662,7 +662,8 @@ namespace PrideRen
                             double numValue = double.MinValue;
                             try
                             {
-                                numValue = double.Parse(newValue);
+                                numValue = double.Parse(newValue, NumberStyles.Currency,
+                                    System.Threading.Thread.CurrentThread.CurrentCulture.NumberFormat);
                             }
                             catch (Exception e)
                             {
