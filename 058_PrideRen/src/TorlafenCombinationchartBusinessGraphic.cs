@@ -524,7 +524,7 @@ namespace PrideRen
 
                     // Unlike the widget model, the JSON keeps the two-decimal rounded value,
                     // written in the "G" format.
-                    lKvPairs["value"] = lDblValue.ToString("G");
+                    lKvPairs["value"] = lDblValue.ToString("G", CultureInfo.InvariantCulture);
                     if (anItem.Color!= Color.Empty) lKvPairs["color"] = AlfaSvgChartBusinessGraphics.ColorToFusionCharts(anItem.Color);
                     if (_graphic._createNavigationLinks)
                     {
