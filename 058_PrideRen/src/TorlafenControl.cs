@@ -2332,7 +2332,7 @@ namespace PrideRen
                 }
             }
 
-            if (layoutOption == null && View.IsEditor)
+            if (layoutOption == null && View != null && View.IsEditor)
                 layoutOption = View.GetEditorRenderingOptions();
             return layoutOption;
         }
