@@ -229,7 +229,7 @@ namespace PrideRen
                         cellInfo.Col = field.PivotColIndex;
                         newRow.Cells.Add(cellInfo);
                         //Remove cell info from original row
-                        row.Cells.Remove(cellInfo.Col);
+                        row.Cells.Remove(field.DSColIndex);
                     }
                 }
             }
