@@ -182,6 +182,10 @@ namespace PrideRen
 						return sval.Substring(0, i) + "...";
 					}
 				}
+				else if (val == null)
+				{
+					return "";
+				}
 				else
 				{
 					// Any non-string value must be an array here, or the cast throws.
