@@ -455,7 +455,7 @@ namespace PrideRen
                     break;
                 case "LoadDashboard":
 
-                    string result = GetDasboard().ToString();
+                    string result = GetDasboard()?.ToString();
 
                     var responseModelLoadDashboard = new DevExpressDashboardLoadDashboardResponseModel(result);
                     ev.ResponseParts.Add(responseModelLoadDashboard);
@@ -476,7 +476,7 @@ namespace PrideRen
                     break;
                 case "DataLoading":
                     var loadModel = (DevExpressDashboardLoadDataRequestModel)request;
-                    var loadedResult = GetDataSet(loadModel.DataSourceName).GetXml();
+                    var loadedResult = GetDataSet(loadModel.DataSourceName)?.GetXml();
                     var dataSetModel = new DevExpressDashboardLoadDataResponseModel(loadedResult);
                     ev.ResponseParts.Add(dataSetModel);
                     break;
