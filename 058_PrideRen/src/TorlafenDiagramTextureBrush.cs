@@ -668,8 +668,8 @@ namespace PrideRen
 					throw new PrideRenException(AlfaPresentationObject.TooLargeImageMessage);
 				}
 				graph = Graphics.FromImage(bmp);
-				var brush = new SolidBrush(Color.Transparent);
-				graph.FillRectangle(brush, rect);
+				using (var brush = new SolidBrush(Color.Transparent))
+					graph.FillRectangle(brush, rect);
 			}
 			finally
 			{
