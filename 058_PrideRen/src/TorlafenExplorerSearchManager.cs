@@ -129,7 +129,7 @@ namespace PrideRen
         {
             if (regex == null) return;
             searchCount++;
-            if (searchCount == searchLimit) return;
+            if (searchCount >= searchLimit) return;
             Match m = regex.Match(aNode.Text);
             if (m.Success)
             {
