@@ -84,7 +84,7 @@ namespace PrideRen
 
 			if (!AlfaDataSet.IsNullOrEmpty(ds))
 			{
-				// The table is keyed by the raw legend text, so only the first row for each text
+				// The table is keyed by the translated legend text, so only the first row for each text
 				// sets the colours, later duplicates are skipped, and the order of the groups is
 				// not defined.
 				Hashtable objHash = new Hashtable();
@@ -96,11 +96,10 @@ namespace PrideRen
 					if (ds.GetColIndex(strColumn) != -1)
 					{
 						string strLegend = ds.GetString(i, strColumn);
-						if (!string.IsNullOrEmpty(strLegend) && !objHash.ContainsKey(strLegend))
+						if (!string.IsNullOrEmpty(strLegend) && !objHash.ContainsKey(Tr.TranslateMM(strLegend)))
 						{
-                            // Translation happens after the duplicate check, so two raw texts that
-                            // translate to the same text both write to that translated key, and
-                            // the last one wins.
+                            // The duplicate check uses the translated text, so two raw texts that
+                            // translate to the same text share one key, and the first one wins.
                             strLegend = Tr.TranslateMM(strLegend);
 
                             string strClass = "";
@@ -286,6 +285,9 @@ namespace PrideRen
 				// Store this image into the given file
 				inputImage.Save(Path.Combine(aDirectory, fileName), 
 					ImageFormat.Png);
+				if (!ReferenceEquals(inputImage, imageData.Item3))
+					inputImage.Dispose();
+				imageData.Item3.Dispose();
 
 				// Add this file TO THE RESULTS
 				imageNames.Add(fileName);
