@@ -608,7 +608,7 @@ namespace PrideRen
                                 exported.HeightRestriction = rw.Rectangle.Height - 5;
                                 webInfo.IconFilter = new AlfaDsFilter("headerIcon");
                                 AlfaValue val = row.Values[((List<AlfaDataSetColInfo>)endColumns)[j].ColIndex];
-                                string classs = (webInfo.Alignment == HorizontalAlignment.Right) ? "ds-img-txt-r" : (webInfo.Alignment == HorizontalAlignment.Left) ? ".ds-img-txt-l" : string.Empty;
+                                string classs = (webInfo.Alignment == HorizontalAlignment.Right) ? "ds-img-txt-r" : (webInfo.Alignment == HorizontalAlignment.Left) ? "ds-img-txt-l" : string.Empty;
                                 AlfaDataSetColSubType colType = webInfo.SubType;
                                 var style = new StringBuilder("padding-inline:8px;border-radius:20px;overflow:hidden;text-overflow:ellipsis;");
                                 if (!webInfo.FgColor.IsEmpty && webInfo.FgColor != Color.Transparent)
@@ -1341,7 +1341,7 @@ namespace PrideRen
                 }
             }
             DSIconInfo iconInfo = ms.GetIconInfoByIconName(icon.Name, AlfaIconType.Small);
-            return (iconInfo.picPath, "width: " + iconInfo.height + "px; height: " + iconInfo.width + "px");
+            return (iconInfo.picPath, "width: " + iconInfo.width + "px; height: " + iconInfo.height + "px");
         }
         /// <summary>
         /// Returns "picPath$style" for the row's reference, or an empty string when the reference
@@ -1356,7 +1356,7 @@ namespace PrideRen
 
             DSIconInfo iconInfo = anIconsDetails[aRow.RefImage.Reference];
             if (iconInfo != null)
-                res = iconInfo.picPath + "$width: " + iconInfo.height + "px; height: " + iconInfo.width + "px";
+                res = iconInfo.picPath + "$width: " + iconInfo.width + "px; height: " + iconInfo.height + "px";
             return res;
         }
     }
