@@ -354,7 +354,7 @@ public class AlfaGanttDiagramRow : AlfaGanttItemBase
         wr.WriteAttributeString("Reference", refImage.Reference.ToString());
         wr.WriteAttributeString("Text", caption);
         wr.WriteAttributeString("BackColor", ColorTranslator.ToHtml(color));
-        wr.WriteAttributeString("TextColor", ColorTranslator.ToHtml(Color.Black));
+        wr.WriteAttributeString("TextColor", ColorTranslator.ToHtml(textColor));
         for (int i = 0; i < rows.Count; i++)
         {
             var row = rows[i];
