@@ -341,14 +341,14 @@ namespace PrideRen {
                 if (this.refImage != null && this.refImage.Image != "")
                     result += this.refImage.Image;
                 string dates = "";
-                // An undefined begin shows as "...". The end is checked against MaxValue, not
-                // MinValue, so an end left at MinValue but flagged defined still prints as a date.
+                // An undefined begin shows as "...". The end is checked against MinValue as well,
+                // so an end left at MinValue also shows as "...".
                 if (begin != System.DateTime.MinValue && bBeginDefined)
                     dates += begin.ToShortDateString();
                 else
                     dates += "...";
                 dates += " - ";
-                if (end != System.DateTime.MaxValue && bEndDefined)
+                if (end != System.DateTime.MinValue && bEndDefined)
                     dates += end.ToShortDateString();
                 else
                     dates += "...";
