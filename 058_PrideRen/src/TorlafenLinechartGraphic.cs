@@ -1209,7 +1209,7 @@ public class AlfaLinechartGraphic : AlfaFusionChartsBusinessGraphicBase
                 value = AlfaRunTimeEnv.CustomerFacedNumberRoundingMethod.Invoke(value, 2);
                 // The value is rounded to 2 decimals and written with the general format, e.g.
                 // 3.14159 becomes "3.14".
-                entry["value"] = value.ToString("G");
+                entry["value"] = value.ToString("G", CultureInfo.InvariantCulture);
                 if (anItem.Color != Color.Empty)
                 {
                     entry["color"] = AlfaSvgChartBusinessGraphics.ColorToFusionCharts(anItem.Color);
