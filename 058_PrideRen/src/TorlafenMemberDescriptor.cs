@@ -214,7 +214,7 @@ namespace PrideRen
 					return;
 				}
 			}
-			else if (oldVal.Equals(aVal))
+			else if (object.Equals(oldVal, aVal))
 			{
 				return;
 			}
