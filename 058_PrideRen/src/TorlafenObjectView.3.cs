@@ -33,6 +33,7 @@ namespace PrideRen
             parentPanel.StackedLayout = true;
             int x = 20;
             int y = 20;
+            int id = 0;
 
             foreach (AlfaButton button in wsBtn.MenuItems)
             {
@@ -100,6 +101,7 @@ namespace PrideRen
                 linkControl.Width = 400;
                 linkControl.Height = 20;
                 y += 30;
+                id++;
             }
             // Every menu item has become an anchor control in the panel, so the submenu is emptied
             // and the links are not shown a second time as buttons.
@@ -366,6 +368,7 @@ namespace PrideRen
                             // Ids count only pages that were created, giving PG_0, PG_1 and so on,
                             // so a skipped page does not leave a gap.
                             pageButton.Id = "PG_" + pageIndex.ToString(CultureInfo.InvariantCulture);
+                            pageIndex++;
                             pageButton.OvRuntimeOptions().ViewEntry = entry;
                             pageButton.OperationInfo = objViewMode.ToString();
                             pageButton.OvRuntimeOptions().CAInfo = currentRTInfo;
@@ -558,9 +561,9 @@ namespace PrideRen
                                 result = false;
                                 break;
                             }
-                            // The base-class compatibility check runs only when the object view
-                            // has no class name. In that branch contentAreaClassInfo is still
-                            // empty, so only views with no base classes pass.
+                            // The base-class compatibility check runs for every linked view.
+                            // Without a class name contentAreaClassInfo stays empty, so only
+                            // views with no base classes pass.
                             bool useSpecializedClassName = !string.IsNullOrEmpty(ObjectViewDef.ClassName);
                             string[] contentAreaClassInfo = Array.Empty<string>();
                             if (useSpecializedClassName)
@@ -578,13 +581,10 @@ namespace PrideRen
                                     }
                                 }
                             }
-                            else
+                            if (!CheckIfBaseClassesCompatible(contentAreaClassInfo, viewDef.BaseClasses))
                             {
-                                if (!CheckIfBaseClassesCompatible(contentAreaClassInfo, viewDef.BaseClasses))
-                                {
-                                    result = false;
-                                    break;
-                                }
+                                result = false;
+                                break;
                             }
                         }
                     }
