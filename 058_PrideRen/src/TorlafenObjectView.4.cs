@@ -98,7 +98,7 @@ public partial class AlfaObjectView : AlfaCodeHandler
                 case AlfaViewType.Widget:
                     QuanoLix.Widgets.AlfaWidget wDef = ms.ViewManager.GetWidgetDef(viewName);
                     if (wDef != null && wDef.ViewDef != null)
-                        viewObject = viewDef;
+                        viewObject = viewDef = wDef.ViewDef;
                     break;
                 case AlfaViewType.Report:
                     AlfaReport report = ms.ReportManager.GetReport(viewName);
