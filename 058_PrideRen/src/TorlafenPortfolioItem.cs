@@ -82,6 +82,9 @@ namespace PrideRen
             category = anItem.category;
             shape = anItem.shape;
             borderColor = anItem.borderColor;
+            cssClass = anItem.cssClass;
+            color = anItem.color;
+            reference = anItem.reference;
         }
 
         public AlfaMilestoneShape Shape
@@ -169,7 +172,10 @@ namespace PrideRen
                 cssClass = cssClass,
                 category = category,
                 shape = shape,
-                borderColor = borderColor
+                borderColor = borderColor,
+                bShowInLegend = bShowInLegend,
+                ShapeSource = ShapeSource,
+                ItemIcon = ItemIcon
             };
 
             return aCopy;
