@@ -381,7 +381,10 @@ namespace PrideRen
 				// their own target reference is selected, and the link is kept for navigation.
 				AlfaReference aRef = aSel[0];
 				if (aRef.IsEmpty)
+				{
+					OnSelectionCommited();
 					return;
+				}
 				
 				if (aRef.ClassId == BGClassId)
 				{
@@ -1211,6 +1214,7 @@ namespace PrideRen
                 {
                     Bitmap newImg = null;
                     Graphics g = null;
+                    string imageName = imageBaseName + "_" + numberWebExport.ToString(CultureInfo.InvariantCulture) + ".PNG";
 
                     try
                     {
@@ -1263,16 +1267,19 @@ namespace PrideRen
                                 g.DrawImage(legendImage, pt.X, pt.Y, destination, GraphicsUnit.Pixel);
                             }
                         }
+
+                        g.Dispose();
+                        g = null;
+                        newImg.Save(aDirectory + imageName, ImageFormat.Png);
                     }
                     finally
                     {
                         if (g != null)
                             g.Dispose();
+                        if (newImg != null)
+                            newImg.Dispose();
                     }
 
-                    string imageName = imageBaseName + "_" + numberWebExport.ToString(CultureInfo.InvariantCulture) + ".PNG";
-                    newImg.Save(aDirectory + imageName, ImageFormat.Png);
-                    newImg.Dispose();
                     images.Add(imageName);
                     numberWebExport++;
 
