@@ -239,6 +239,8 @@ namespace PrideRen
                 PagerPageSize = this.pager.PageSize
             };
 
+            this.FilterSortPanelShown = false;
+
             // One more than the item count puts every card on a single page for export.
             this.Pager.PageSize = this.Pager.ItemsCount + 1;
 
