@@ -571,7 +571,8 @@ namespace PrideRen
 				settings = st;
 				// If the pivot shape changed, saved cell states, page and scroll no longer fit and
 				// are reset.
-				if (st.RowCount != dataTable.DsPivot.Count
+				if (dataTable.DsPivot == null
+						|| st.RowCount != dataTable.DsPivot.Count
 						|| st.ColCount != dataTable.DsPivot.Columns.Count)
 				{
 					st.Cells.Clear();
