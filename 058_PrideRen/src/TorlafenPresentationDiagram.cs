@@ -1110,7 +1110,7 @@ namespace PrideRen
                     int pageIndex = printBase.CurrentPage;
 
                     // выполняем рисование страницы
-                    Bitmap bmpTmp;
+                    Bitmap bmpTmp = null;
                     Graphics graphics = null;
                     try
                     {
@@ -1167,6 +1167,13 @@ namespace PrideRen
                             }
                         }
                     }
+                    catch
+                    {
+                        graphics?.Dispose();
+                        graphics = null;
+                        bmpTmp?.Dispose();
+                        throw;
+                    }
                     finally
                     {
                         if (graphics != null)
@@ -1178,8 +1185,14 @@ namespace PrideRen
                     // the full paths go into TmpFiles.
                     string fileName = imageBaseName + "_" + pageIndex.ToString(CultureInfo.InvariantCulture) + ".PNG";
                     string fileFullPath = System.IO.Path.Combine(aDirectory, fileName);
-                    bmpTmp.Save(fileFullPath, ImageFormat.Png);
-                    bmpTmp.Dispose();
+                    try
+                    {
+                        bmpTmp.Save(fileFullPath, ImageFormat.Png);
+                    }
+                    finally
+                    {
+                        bmpTmp.Dispose();
+                    }
 
                     // сохранение изображения
                     res.Add(fileName);
