@@ -416,7 +416,7 @@ namespace PrideRen
             SetModalEvent(e);
             // For a button named "Restore" the restore follow-up event is queued and this event
             // stops, so the question is handled through that queued event.
-            if (e.ActionInfo.Button.Name == "Restore")
+            if (e.ActionInfo.Button != null && e.ActionInfo.Button.Name == "Restore")
             {
               manager.CreateNextEventRestore(e);
               e.Stop = true;
