@@ -14,7 +14,7 @@ namespace PrideRen
         /// Answers are compared ignoring case, so "Yes" and "YES" both count. Any other result,
         /// including null, cancels the action.
         /// </summary>
-        private static readonly HashSet<string> _processableAnswers = new HashSet<string>(StringComparer.InvariantCultureIgnoreCase) { "yes", "no" };
+        private static readonly HashSet<string> _processableAnswers = new HashSet<string>(StringComparer.InvariantCultureIgnoreCase) { "yes" };
 
         public AlfaPresentationHandlerYesNoAction(AlfaPresentationManager aMngr)
             : base(aMngr)
