@@ -754,6 +754,8 @@ namespace PrideRen
 				wr.WriteAttributeString("BColor", ColorTranslator.ToHtml(bColor));
 			if(fColor!=Color.Transparent)
 				wr.WriteAttributeString("FColor", ColorTranslator.ToHtml(fColor));
+			if(attrColor!=Color.Transparent)
+				wr.WriteAttributeString("AttrColor", ColorTranslator.ToHtml(attrColor));
 			if(borderColor!=Color.Transparent)
 				wr.WriteAttributeString("BorderColor", ColorTranslator.ToHtml(borderColor));
 			// DetailsOffset is saved only together with a nonzero width, so an offset with zero
