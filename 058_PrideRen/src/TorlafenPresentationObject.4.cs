@@ -282,7 +282,7 @@ namespace PrideRen
             if (pos >= 0)
             {
                 pos += "<body".Length;
-                char ch = srcStr[pos];
+                char ch = '\0';
                 // Moves past the '>' that closes the body start tag, leaving pos just after it. If
                 // no '>' follows, the input is returned unchanged.
                 while (ch != '>')
@@ -549,7 +549,7 @@ namespace PrideRen
             AlfaButton workflowGroup = null;
             for (int i = 0; i < btns.Count; i++)
             {
-                if (btns[i].Operation == ButtonOperation.ProcessWorkflow && String.IsNullOrWhiteSpace(btns[i].Parameters) && btns[i].Parameters.ToUpper() != "SYSTEM")
+                if (btns[i].Operation == ButtonOperation.ProcessWorkflow && (String.IsNullOrWhiteSpace(btns[i].Parameters) || btns[i].Parameters.ToUpper() != "SYSTEM"))
                 {
                     AlfaWorkflowInfo wfInfo = btns[i].Tag as AlfaWorkflowInfo;
                     if (wfInfo == null || (wfInfo.ClassOperation) == null)
