@@ -110,9 +110,9 @@ namespace PrideRen
                 //
                 if (viewType == ViewTypes.Alphabetical)
                     {
-                    // When bDesc is true this gives plain ascending order by name ("A" before
-                    // "B"). When it is false the operands are swapped and the order is reversed.
-                    if (bDesc)
+                    // When bDesc is false this gives plain ascending order by name ("A" before
+                    // "B"). When it is true the operands are swapped and the order is reversed.
+                    if (!bDesc)
                         return pd1.DisplayName.CompareTo(pd2.DisplayName);
                     else
                         return pd2.DisplayName.CompareTo(pd1.DisplayName);
@@ -123,14 +123,14 @@ namespace PrideRen
                     // only for the same category string.
                     if (pd1.Category != pd2.Category)
                         {
-                        if (bDesc)
+                        if (!bDesc)
                             return pd1.Category.CompareTo(pd2.Category);
                         else
                             return pd2.Category.CompareTo(pd1.Category);
                         }
                     else
                         {
-                        if (bDesc)
+                        if (!bDesc)
                             return pd1.DisplayName.CompareTo(pd2.DisplayName);
                         else
                             return pd2.DisplayName.CompareTo(pd1.DisplayName);
