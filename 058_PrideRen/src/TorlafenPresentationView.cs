@@ -196,7 +196,10 @@ namespace PrideRen
                 }
                 internalPO = referencedView.GetFirstPresentationObject();
                 if (internalPO == null)
+                {
+                    referencedView.Dispose();
                     return;
+                }
                 internalPO.IsRescaned = true;
                 referencedView.GetFilterSummaryForCockpitEmbeddedView(internalPO.CockpitEmbeddedViewFilterSummary);
                 AlfaControl presentationObjectControl = internalPO.Control;
