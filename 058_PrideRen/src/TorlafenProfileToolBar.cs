@@ -33,7 +33,7 @@ namespace PrideRen
         protected override AlfaStrArray GetExportFormatTypes()
         {
             // Outside data view no formats are offered, matching HasExportButton.
-            if (view.ObjectViewMode != ObjectViewMode.Data) 
+            if (view == null || view.ObjectViewMode != ObjectViewMode.Data) 
                 return null;
 
             var res = AlfaImage.GetExportImageTypes();
