@@ -107,7 +107,7 @@ namespace PrideRen
                     { "width",                    aWidth.ToString() },
                     { "height",                   aHeight.ToString() },
                     { "bgcolor",                  strBgColor },
-                    { "bgalfa",                   "100" },
+                    { "bgAlpha",                  "100" },
                     { "canvasBgColor",            strBgColor },
                     { "canvasBgAlpha",            "100" },
                     { "chartLeftMargin",          strFusionMargins },
