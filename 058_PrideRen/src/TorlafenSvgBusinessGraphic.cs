@@ -351,7 +351,7 @@ namespace PrideRen
         "function showHint(event)\r\n" +
         "{\r\n" +
 			  "  try {\r\n" +
-        "    var elem = evt.target;\r\n" +
+        "    var elem = event.target;\r\n" +
         "    var hint = elem.getAttribute('torlafenHint');\r\n" +
         "    while(hint == '') {\r\n" +
         "      elem = elem.parentNode;\r\n" +
