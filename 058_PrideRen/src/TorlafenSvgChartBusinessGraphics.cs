@@ -28,12 +28,12 @@ namespace PrideRen
 
 			/// <summary>
 			/// Opacity is a percentage turned into an alpha fraction, e.g. 40 gives
-			/// "rgba(r,g,b,0.4)". Float formatting follows the current culture, so a comma decimal
-			/// separator can appear.
+			/// "rgba(r,g,b,0.4)". Float formatting uses the invariant culture, so the decimal
+			/// separator is always a dot.
 			/// </summary>
 			private static string ColorAndOpacityToHtml(Color aColor, int anOpacityPct)
 			{
-				return "rgba(" + aColor.R + "," + aColor.G + "," + aColor.B + "," + anOpacityPct / 100f + ")";
+				return "rgba(" + aColor.R + "," + aColor.G + "," + aColor.B + "," + (anOpacityPct / 100f).ToString(CultureInfo.InvariantCulture) + ")";
 			}
 
 			/// <summary>
@@ -522,6 +522,7 @@ namespace PrideRen
 			finally
 			{
 				fnt.Dispose();
+				stringFmt.Dispose();
 				g.Dispose();
 			}
 			return str.ToString();
