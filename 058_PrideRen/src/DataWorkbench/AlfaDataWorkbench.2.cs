@@ -841,7 +841,7 @@ namespace PrideRen.DataWorkbench
                                 subSql += " FULL JOIN GENERICATTRIBUTE AS " + classAlias + " ";
                             }
 
-                            subSql += $" ON {dwClass.DBTableName}.REFSTR = {classAlias}.OWNER AND {classAlias}.BASE IS NOT NULL \r\n";
+                            subSql += $" ON {dwClass.DBTableName}.REFSTR = {classAlias}.OWNER AND {classAlias}.BASE IS NOT NULL AND {classAlias}.NAME = '{prop.ShowName.Replace("'", "''")}' \r\n";
 
                             // The OR is parenthesised, so it stays within the IN condition once
                             // appended after it. Each attribute adds another AND condition.
