@@ -25,7 +25,7 @@ namespace PrideRen.Model
             aModel.BriritorType = aControl.Type;
             aModel.BriritorSubType = aControl.SubType;
             aModel.Name = aControl.Name;
-            aModel.Mandatory = aControl.ControlDef.Presence == PropPresence.Always;
+            aModel.Mandatory = aControl.ControlDef?.Presence == PropPresence.Always;
 
             string caption = aControl.Caption;
             // A mandatory field gets a trailing asterisk, but only when it has a caption. For
@@ -61,7 +61,7 @@ namespace PrideRen.Model
                 aModel.Data = string.Empty;
             }
             aModel.Tooltip = aControl.GetControlHint();
-            aModel.Submit = aControl.ControlDef.Submit;
+            aModel.Submit = aControl.ControlDef?.Submit ?? false;
             aModel.Rectangle = new ControlRectangle();
             aModel.Rectangle.Left = aControl.Left;
             aModel.Rectangle.Top = aControl.Top;
@@ -70,7 +70,7 @@ namespace PrideRen.Model
             aModel.Rectangle.Dock = aControl.Dock;
             aModel.Invisible = !aControl.Visible;
             aModel.Disabled = !aControl.Enabled;
-            aModel.TabIndex = aControl.ControlDef.TabIndex;
+            aModel.TabIndex = aControl.ControlDef?.TabIndex ?? 0;
         }
 
         /// <summary>
