@@ -652,7 +652,7 @@ namespace PrideRen
 					{ "height", aHeight.ToString(CultureInfo.InvariantCulture) },
 
 					{ "bgcolor", bgColorFusion },
-					{ "bgalfa", "100" },
+					{ "bgAlpha", "100" },
 					{ "canvasBgColor", bgColorFusion },
 					{ "canvasBgAlpha", "100" },
 

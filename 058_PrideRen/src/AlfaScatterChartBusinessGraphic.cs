@@ -127,7 +127,7 @@ public class AlfaScatterChartBusinessGraphic : AlfaFusionChartsBusinessGraphicBa
                 {"xAxisName", SanitizeStringForJson(XAxisName)},
                 {"yAxisName", SanitizeStringForJson(YAxisName)},
                 {"bgcolor", bgHexValue},
-                {"bgalfa", "100"},
+                {"bgAlpha", "100"},
                 {"chartLeftMargin", marginStr},
                 {"chartRightMargin", marginStr},
                 {"chartTopMargin", marginStr},

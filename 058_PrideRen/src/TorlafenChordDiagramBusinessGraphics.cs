@@ -96,7 +96,7 @@ public class AlfaChordDiagramBusinessGraphics : AlfaFusionChartsBusinessGraphicB
                 stringToFusionCharts
             },
             {
-                "bgalfa",
+                "bgAlpha",
                 "100"
             },
             {

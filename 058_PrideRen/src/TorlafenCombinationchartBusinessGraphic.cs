@@ -384,7 +384,7 @@ namespace PrideRen
                     { "height", aHeight.ToString(CultureInfo.InvariantCulture) },
                     { "xAxisName", XAxisTitle },
                     { "bgcolor", lBackgroundColor},
-                    { "bgalfa", "100" },
+                    { "bgAlpha", "100" },
                     { "chartLeftMargin", lMargin},
                     { "chartRightMargin", lMargin},
                     { "chartTopMargin", lMargin},

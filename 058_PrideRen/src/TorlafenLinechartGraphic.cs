@@ -1060,7 +1060,7 @@ public class AlfaLinechartGraphic : AlfaFusionChartsBusinessGraphicBase
                 {"xAxisName", SanitizeStringForJson(xAxisName)},
                 {"yAxisName", SanitizeStringForJson(yAxisName)},
                 {"bgcolor", bgHexValue},
-                {"bgalfa", "100"},
+                {"bgAlpha", "100"},
                 {"chartLeftMargin", marginStr},
                 {"chartRightMargin", marginStr},
                 {"chartTopMargin", marginStr},

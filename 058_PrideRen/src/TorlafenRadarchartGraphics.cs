@@ -769,7 +769,7 @@ namespace PrideRen
                     {"width", aWidth.ToString(CultureInfo.InvariantCulture)},
                     {"height", aHeight.ToString(CultureInfo.InvariantCulture)},
                     {"bgcolor", background},
-                    {"bgalfa", "100"},
+                    {"bgAlpha", "100"},
                     {"canvasBgColor", background},
                     {"canvasBgAlpha", "100"},
                     {"chartLeftMargin", margin},
