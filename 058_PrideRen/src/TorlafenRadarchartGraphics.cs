@@ -986,9 +986,9 @@ namespace PrideRen
                 {
                     var rounded = System.Math.Round(anItem.Value, 2);
 
-                    // "G" formats with the current culture after rounding to two places. For
-                    // example, 2.006 becomes "2.01" or "2,01".
-                    item["value"] = rounded.ToString("G");
+                    // "G" formats with the invariant culture after rounding to two places. For
+                    // example, 2.006 becomes "2.01".
+                    item["value"] = rounded.ToString("G", CultureInfo.InvariantCulture);
 
                     if (anItem.Color != System.Drawing.Color.Empty)
                     {
