@@ -119,7 +119,7 @@ namespace PrideRen
                     uriText = ms.Context.ModelSource.Alias.ServerOptions.ServerVars.ApplyTo(uriText); 
                     if (uriText.ToLower().StartsWith("mailto:"))
                     {
-                        uriText = "mailto:" + HttpUtility.UrlEncode(uriText.Substring("mailto:".Length));
+                        uriText = "mailto:" + HttpUtility.UrlPathEncode(uriText.Substring("mailto:".Length)).Replace(" ", "%20");
                     }
                     aControl.Data = Tr.TranslateMM(htmlText);
                     aControl.Picture = uriText;
