@@ -113,14 +113,16 @@ namespace PrideRen.ObjectPublication
                 {
                     AlfaView entryView = CreateViewForEntry(entry);
                     if (entryView != null)
-                        InitViewWithoutGetData(entryView);
+                        using (entryView)
+                            InitViewWithoutGetData(entryView);
 
                     // A workspace entry is visited both as itself and through its child entries,
                     // the same way the publish path does it.
                     if (entry.EntryType == AlfaViewEntry.Types.Workspace)
                     {
                         foreach (var view in entry.Entries.Cast<AlfaViewEntryCstm>().Select(CreateViewForEntry).Where(v => v != null))
-                            InitViewWithoutGetData(view);
+                            using (view)
+                                InitViewWithoutGetData(view);
                     }
                 }
             }
@@ -321,7 +323,7 @@ namespace PrideRen.ObjectPublication
                 dataSet.Info.CreateColInfo(Tr.TranslateMM("Value"), dataSet.GetColIndex("Value"));
 
                 var profileView = new AlfaProfileView(cntx.ModelSource, cntx.GetInstance(anObjRef));
-                for (int i = 0; i < docProfileDef.Entries.Count; i++)
+                for (int i = 0; docProfileDef != null && i < docProfileDef.Entries.Count; i++)
                 {
                     if (docProfileDef.Entries[i] is ProfileGroupDef)
                     {
@@ -697,7 +699,10 @@ namespace PrideRen.ObjectPublication
                         diagramPresentation.Insert(anExp);
                     }
                 }
-                catch { }
+                catch (Exception e)
+                {
+                    LogHelper.WriteDebug(LogSubjects.Settings, e.Message, e);
+                }
                 finally
                 {
                     alfaView.Dispose();
