@@ -753,9 +753,9 @@ namespace PrideRen.ObjectPublication
                 AlfaObjectViewDef viewDef = aPresProfile.ObjectView.ObjectViewDef;
                 string refImage = AlfaView.GetBaseRefImage(
                     cntx.ModelSource, objRef, viewDef.FormatString, viewDef.FormatSql);
-                // Keeps everything from the first space on, including that space. This assumes the
-                // image text contains a space.
-                leftText += refImage.Substring(refImage.IndexOf(" "));
+                // Keeps everything from the first space on, including that space. An image text
+                // without a space adds nothing.
+                leftText += refImage.IndexOf(" ") >= 0 ? refImage.Substring(refImage.IndexOf(" ")) : "";
             }
 
             string middleText = "";
