@@ -324,7 +324,7 @@ namespace TelbeVo
 			GenericControl table = yPanelDiv.CreateControl("table");
 			table.AddClass("pf-table");
 			table.Attributes["cellspacing"] = "0";
-			table.Attributes["callpadding"] = "0";
+			table.Attributes["cellpadding"] = "0";
 			// With no Y zones only the caption row is built, so no division by zero happens here.
 			int to = this.portfolio.YZones.Count;
 			if (bWithZones && to > 0)
@@ -391,7 +391,7 @@ namespace TelbeVo
 			GenericControl table = qTopDiv.CreateControl("table");
 			table.AddClass("pf-table");
 			table.Attributes["cellspacing"] = "0";
-			table.Attributes["callpadding"] = "0";
+			table.Attributes["cellpadding"] = "0";
 			GenericControl colGroupC = table.CreateControl("colgroup");
 			int to = this.portfolio.XZones.Count;
 			// With no X zones this is 1/0, which is infinity in double arithmetic; the loop below
@@ -442,7 +442,7 @@ namespace TelbeVo
 			GenericControl table = xPanelDiv.CreateControl("table");
 			table.AddClass("pf-table");
 			table.Attributes["cellspacing"] = "0";
-			table.Attributes["callpadding"] = "0";
+			table.Attributes["cellpadding"] = "0";
 
 			GenericControl colGroupC = table.CreateControl("colgroup");
 			int to= this.portfolio.YZones.Count;
@@ -507,7 +507,7 @@ namespace TelbeVo
 			GenericControl table = xPanelDiv.CreateControl("table");
 			table.AddClass("pf-table");
 			table.Attributes["cellspacing"] = "0";
-			table.Attributes["callpadding"] = "0";
+			table.Attributes["cellpadding"] = "0";
 
 			GenericControl colGroupC = table.CreateControl("colgroup");
 			int to = this.portfolio.XZones.Count;
