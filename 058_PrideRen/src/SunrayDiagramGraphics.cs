@@ -361,7 +361,7 @@ namespace PrideRen
                                 if (QuanoLix.Utilities.StringExtensions.HasContent(subsector.Text))
                                 {
                                     double labelAngle = subStartAngle + (subsectorAngleValue / 2.0);
-                                    double labelWidthSquared = Math.Round((PlotWidth - aLabelXOffset) * Math.Tan(labelAngle / 2.0 / Math.PI), 8, MidpointRounding.AwayFromZero);
+                                    double labelWidthSquared = Math.Round((PlotWidth - aLabelXOffset) * Math.Tan(labelAngle / 180 * Math.PI), 8, MidpointRounding.AwayFromZero);
                                     var commentSubSectorLabelLayout = tm.SplitToMinWidthTwoLines(subsector.Text, font);
                                    
                                     // The two-line split is measured from the origin. Its width is
