@@ -268,7 +268,7 @@ namespace PrideRen
                         newRow.Cells.Add(cellInfo);
                         // The cell info is detached from the source row so it is owned only by the
                         // pivot row.
-                        row.Cells.Remove(cellInfo);
+                        row.Cells.Remove(rowField.DSColIndex);
                     }
                     colIndex++;
                 }
@@ -283,7 +283,7 @@ namespace PrideRen
                     {
                         cellInfo.Col = colIndex;
                         newRow.Cells.Add(cellInfo);
-                        row.Cells.Remove(cellInfo);
+                        row.Cells.Remove(dataField.DSColIndex);
                     }
                     colIndex++;
                 }
