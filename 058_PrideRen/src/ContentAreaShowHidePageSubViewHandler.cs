@@ -38,7 +38,7 @@ namespace PrideRen
         public void SubmitControls(IAlfaView aView, AlfaCore.AlfaDataSet ds, IAlfaControl aControl)
         {
             // Every exception, including the one raised when no page is selected, is caught here
-            // and dropped, so a failed submit leaves the definition unsaved with no error shown.
+            // and shown as the view's error; a failed submit leaves the definition unsaved.
             try
             {
                 AlfaObjectViewDef viewDef = mainPo.View.ObjectView.ObjectViewDef;
@@ -138,8 +138,9 @@ namespace PrideRen
                 cmgr.SaveObjectDefinition(viewDef, mainPo.View.ObjectView);
                 // Cleared so the next GetDataSet takes a fresh snapshot of the saved setup.
                 initialDataSet = null;
-            } catch (Exception)
+            } catch (Exception ex)
             {
+                aView.ErrorState.Set(ex, AppError.Error);
             }
         }
 
@@ -404,10 +405,11 @@ namespace PrideRen
                     ds.AddEmptyRow();
                     string desc = Tr.TranslateMM(subEntry.Description);
                     var subEntryPs = ps;
+                    AlfaViewEntry pictureEntry = subEntry;
 
                     // A custom page of the user's own is shown as admin default when the admin
-                    // definition has a page of that name; otherwise it is swapped for the user's
-                    // repository entry with the same caption, so it gets a sharing icon.
+                    // definition has a page of that name; otherwise it takes its icon from the
+                    // user's repository entry with the same caption, so it gets a sharing icon.
                     if (ps == PageSource.Mine)
                     {
                         if (CA_CustomizationManager.IsCustomPageName(subEntry.Name))
@@ -422,7 +424,7 @@ namespace PrideRen
                                 var repoEntry = repoPages.Find(p => p.Caption == subEntry.Caption && p.CreatorRef == Cntx.ModelSource.User.Reference);
                                 if (repoEntry != null)
                                 {
-                                    subEntry = repoEntry;
+                                    pictureEntry = repoEntry;
                                 }
                             }
                         }
@@ -437,7 +439,7 @@ namespace PrideRen
                     // start unchecked.
                     bool selected = (ps == PageSource.Mine) && subEntry.Visibility == Visibility.Visible;
 
-                    ds.PutValue(ds.Count - 1, ColNames.Picture, GetItemPicture(subEntryPs, subEntry));
+                    ds.PutValue(ds.Count - 1, ColNames.Picture, GetItemPicture(subEntryPs, pictureEntry));
                     ds.PutValue(ds.Count - 1, ColNames.ItemName, itemName);
                     ds.PutValue(ds.Count - 1, ColNames.Selected, selected);
                     ds.PutValue(ds.Count - 1, ColNames.Hint, desc);
