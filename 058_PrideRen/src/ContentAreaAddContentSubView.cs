@@ -132,6 +132,7 @@ namespace PrideRen
             catch (Exception ex)
             {
                 LogHelper.WriteDebug(LogSubjects.Exception, ex.Message, ex);
+                throw;
             }
         }
     }

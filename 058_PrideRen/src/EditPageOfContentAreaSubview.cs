@@ -94,9 +94,9 @@ internal class EditPageOfContentAreaSubview(
         }
         catch (Exception exception)
         {
-            // Failures are only logged, so a broken refresh leaves the panel response without
-            // refresh parts.
+            // Failures are logged and passed on to the caller, so the submit reports the error.
             LogHelper.WriteDebug(LogSubjects.Diagram, exception.Message, exception);
+            throw;
         }
     }
 }

@@ -117,6 +117,7 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
             catch (Exception ex)
             {
                 LogHelper.WriteDebug(LogSubjects.General, ex.Message, ex);
+                throw;
             }
         }
     }

@@ -45,8 +45,8 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
                 return;
             }
 
-            // Any failure while rebuilding is only written to the debug log and the submit still
-            // completes, possibly without some response parts.
+            // Any failure while rebuilding is written to the debug log and passed on to the
+            // caller, so the submit reports the error.
             try
             {
                 // Without a master presentation object nothing is refreshed.
@@ -90,6 +90,7 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
             catch (Exception ex)
             {
                 LogHelper.WriteDebug(LogSubjects.General, ex.Message, ex);
+                throw;
             }
 
         }
