@@ -1240,6 +1240,8 @@ namespace PrideRen {
                 string orignPropName = aPropDef.PropName;
                 AlfaStrArray propArr = new AlfaStrArray(aPropDef.PropName, ',');
                 string htmlStr = "";
+                try
+                {
                 for (int propArrInd = 0; propArrInd < propArr.Count; propArrInd++)
                 {
                     aPropDef.PropName = propArr[propArrInd];
@@ -1337,7 +1339,11 @@ namespace PrideRen {
                         }
                     }
                 }
-                aPropDef.PropName = orignPropName;
+                }
+                finally
+                {
+                    aPropDef.PropName = orignPropName;
+                }
                 return htmlStr;
             }
         }
@@ -1395,6 +1401,8 @@ namespace PrideRen {
                 string orignPropName = aPropDef.PropName;
                 AlfaStrArray propArr = new AlfaStrArray(aPropDef.PropName, ',');
                 string strValue = "";
+                try
+                {
                 for (int propArrInd = 0; propArrInd < propArr.Count; propArrInd++)
                 {
                     aPropDef.PropName = propArr[propArrInd];
@@ -1456,7 +1464,11 @@ namespace PrideRen {
                         }
                     }
                 }
-                aPropDef.PropName = orignPropName;
+                }
+                finally
+                {
+                    aPropDef.PropName = orignPropName;
+                }
                 return strValue;
             }
         }
