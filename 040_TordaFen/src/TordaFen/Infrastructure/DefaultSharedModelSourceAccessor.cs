@@ -96,11 +96,12 @@ namespace AlfaCore.Infrastructure
 			// before it is disposed.
 			needToDispose = alias.UseRequestBasedConnection;
 
+			AlfaDatabase db = null;
 			// The lock keeps two rebuilds from racing to replace _modelSourceInitTask.
 			await _msTaskLock.WaitAsync();
 			try
 			{
-				AlfaDatabase db = CreateAlfaDatabase(alias);
+				db = CreateAlfaDatabase(alias);
 
 				db.CheckDatabaseAccess();
 				// The model is rebuilt only when the database MMGuid differs from the caller's; in
@@ -127,6 +128,11 @@ namespace AlfaCore.Infrastructure
 					db.Dispose();
 				}
 
+			}
+			catch
+			{
+				db?.Dispose();
+				throw;
 			}
 			finally
 			{
