@@ -1716,6 +1716,8 @@ public class DataTableControl : GenericControl
                  { return true;}
                 if(dt.dataTablePO.Config.ColResizeMode == "Complex")
                   nCol = dt.GetColVirtualIndex(nCol);
+                if(nCol >= dt.dataTable.DTDef.DataFields.Count)
+                 { return true;}
                 DTField f = dt.dataTable.DTDef.DataFields[nCol];
                 // Widths are stored per data-field column name. In Complex mode all repeats of a
                 // data field therefore share one width.
