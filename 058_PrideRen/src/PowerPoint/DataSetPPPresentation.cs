@@ -804,6 +804,10 @@ namespace PrideRen.PowerPoint
                 {
                     shape.TextFrame.TextFrameFormat.WrapText = NullableBool.True;
                 }
+                else
+                {
+                    shape.TextFrame.TextFrameFormat.WrapText = NullableBool.False;
+                }
                 shape.TextFrame.Text = aText;
 
                 _dsPres.SetTextAttributes(shape.TextFrame, _dsPres.defFontStyle, TextAlignment.Center, Color.Black);
