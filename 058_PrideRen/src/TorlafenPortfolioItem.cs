@@ -85,6 +85,8 @@ namespace PrideRen
             cssClass = anItem.cssClass;
             color = anItem.color;
             reference = anItem.reference;
+            ShapeSource = anItem.ShapeSource;
+            ItemIcon = anItem.ItemIcon;
         }
 
         public AlfaMilestoneShape Shape
