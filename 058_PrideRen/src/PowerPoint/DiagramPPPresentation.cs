@@ -115,12 +115,13 @@ namespace PrideRen.PowerPoint
                         {
                             Metafile mFile = (Metafile)img;
                             ppImage = AddMetafileImageFile(pres, dstFolder, mFile);
+                            mFile.Dispose();
                         }
                         else
                         {
                             ppImage = pres.Images.AddImage(img);
-                            // Raster images are disposed once they are added; metafiles are passed
-                            // to AddMetafileImageFile instead.
+                            // Raster images are disposed once they are added; metafiles once
+                            // AddMetafileImageFile has drawn them.
                             img.Dispose();
                         }
 
