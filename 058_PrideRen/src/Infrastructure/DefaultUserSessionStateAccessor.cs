@@ -196,7 +196,14 @@ namespace PrideRen.Infrastructure
             }
             catch
             {
-                _sessionStateLock.Release();
+                try
+                {
+                    _sessionStateLock.Release();
+                }
+                catch (ObjectDisposedException)
+                {
+                    // The disposal path has already released and disposed the lock.
+                }
                 throw;
             }
         }
