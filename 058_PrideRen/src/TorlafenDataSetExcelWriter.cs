@@ -220,12 +220,12 @@ namespace PrideRen
         public void SetSheetVisibility(XlsFile xlsFile, int sheet, bool isVisible)
         {
             xlsFile.ActiveSheet = sheet;
-            xlsFile.SheetVisible = isVisible ? TXlsSheetVisible.VeryHidden : TXlsSheetVisible.Hidden;
+            xlsFile.SheetVisible = isVisible ? TXlsSheetVisible.Visible : TXlsSheetVisible.Hidden;
         }
 
         public void SetSheetVisibility(bool isVisible)
         {
-            _xls.SheetVisible = isVisible ? TXlsSheetVisible.VeryHidden : TXlsSheetVisible.Hidden;
+            _xls.SheetVisible = isVisible ? TXlsSheetVisible.Visible : TXlsSheetVisible.Hidden;
         }
 
         public void SetFormat(int row, int col, bool locked, bool hidden)
@@ -301,6 +301,7 @@ namespace PrideRen
                 numberOfSheetsFinal++;
             }
             _iconUrls.Clear();
+            _errors = string.Empty;
             var xlsFile = _xls;
             // The summary sheet adds one sheet after the requested ones. The first sheet is always
             // named "Export".
@@ -466,7 +467,7 @@ namespace PrideRen
 
         public void WriteXls(string aFileName, AlfaDataSet aDataSet, AlfaPOLegend aLegend, bool objIdEnabled)
         {
-            WriteXls(aFileName, aDataSet, aLegend, false, null);
+            WriteXls(aFileName, aDataSet, aLegend, objIdEnabled, null);
         }
 
         public void WriteXls(Stream xlsStream, AlfaDataSet aDataSet, AlfaPOLegend aLegend)
@@ -481,7 +482,7 @@ namespace PrideRen
 
         public void WriteXls(Stream xlsStream, AlfaDataSet aDataSet, AlfaPOLegend aLegend, bool objIdEnabled)
         {
-            WriteXls(xlsStream, aDataSet, aLegend, false, null);
+            WriteXls(xlsStream, aDataSet, aLegend, objIdEnabled, null);
         }
 
         public void WriteXls(string aFileName, AlfaDataSet aDataSet, AlfaPOLegend aLegend, bool objIdEnabled, AlfaViewSummary aViewSummary)
@@ -1076,9 +1077,9 @@ namespace PrideRen
                     {
                         format.Font.Style = format.Font.Style | TFlxFontStyles.Bold;
                     }
-                    // The object reference is written as text into column firstColumn, which holds
+                    // The object reference is written as text into column 1, which holds
                     // the locked, hidden id column.
-                    xls1.SetCellValue(CurRow, firstColumn, dsRow.Reference.ToString(), FormatsHash.GetOrCreateFormatIndex(ref xls1, format));
+                    xls1.SetCellValue(CurRow, 1, dsRow.Reference.ToString(), FormatsHash.GetOrCreateFormatIndex(ref xls1, format));
                 }
                 var iconStr = string.Empty;
                 var cellInfo = subrow ? GetExtendedCellInfoEx(ds, colInfo, dsRow, iRow, j) : ds.GetExtendedCellInfo(iRow, j);
@@ -1109,8 +1110,8 @@ namespace PrideRen
                             break;
                         case AlfaValueType.Time:
                             format = GetCellFormat(xls1, cellInfo, rowInfo, colInfo, iRow);
-                            // A time value without a column format gets "HH24:mm:SS".
-                            format.Format = !String.IsNullOrEmpty(colInfo?.ValueFormat) ? colInfo.ValueFormat : "HH24:mm:SS";
+                            // A time value without a column format gets "hh:mm:ss".
+                            format.Format = !String.IsNullOrEmpty(colInfo?.ValueFormat) ? colInfo.ValueFormat : "hh:mm:ss";
                             format.VAlignment = TVFlxAlignment.top;
                             format.Hidden = false;
                             format.Locked = true;
