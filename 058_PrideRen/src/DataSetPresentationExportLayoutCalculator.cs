@@ -805,7 +805,7 @@ namespace PrideRen
 
                 if (skipRowNumber)
                 {
-                    totalWidth -= tCols[0].Width;
+                    totalWidth -= colWidth[0];
                 }
 
                 double coeff = minWidth / totalWidth;
