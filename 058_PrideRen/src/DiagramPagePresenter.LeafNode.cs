@@ -68,6 +68,7 @@ namespace PrideRen
         public override System.Drawing.Size Layout(System.Drawing.Size aLogPageSize)
         {
             int historyVOverlap = 1;
+            Clear();
             LayoutOverlap(aLogPageSize);
 
             // The offsets include 0 and the final end, so the page count is one less than the

@@ -44,6 +44,7 @@ namespace ITPlanSolution
             int nx = 1, ny = 1;
             // The maps must be filled before any offsets are computed, because both the column and
             // row passes read horList, verList and their dictionaries.
+            Clear();
             FillInitialMaps();
 			CalculatePageLanes(aLogPageSize);
             CalculateOffsets(diagramSize.Height, aLogPageSize.Height, verList, verOffsets, verDict);
