@@ -42,10 +42,8 @@ internal partial class AddPageToContentAreaSubviewFactory : AlfaPresentationObje
     }
     void CreateControls(AlfaViewDef aView)
     {
-        // AssemblyClass joins the assembly name with the handler's simple type name. It names the
-        // handler only if the handler's namespace equals the assembly name.
         aView.AssemblyName = typeof(AddPageToContentAreaSubviewHandler).Assembly.GetName().Name;
-        aView.AssemblyClass = aView.AssemblyName + "." + typeof(AddPageToContentAreaSubviewHandler).Name;
+        aView.AssemblyClass = typeof(AddPageToContentAreaSubviewHandler).FullName;
 
         AlfaMethod method = new(AlfaObjectHandler.ONENTERVIEW,
             AlfaObjectHandler.ONENTERVIEW);

@@ -46,7 +46,7 @@ internal class ContentAreaAddContentFactory : AlfaPresentationObjectSubViewFacto
     void CreateControls(AlfaViewDef aView)
     {
         aView.AssemblyName = typeof(ContentAreaAddContentSubViewHandler).Assembly.GetName().Name;
-        aView.AssemblyClass = aView.AssemblyName + "." + typeof(ContentAreaAddContentSubViewHandler).Name;
+        aView.AssemblyClass = typeof(ContentAreaAddContentSubViewHandler).FullName;
 
         AlfaMethod method = new(AlfaObjectHandler.ONENTERVIEW,
             AlfaObjectHandler.ONENTERVIEW);

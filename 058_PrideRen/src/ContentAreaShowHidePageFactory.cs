@@ -59,9 +59,7 @@ namespace PrideRen
     private void CreateControls(AlfaViewDef aView)
     {
       aView.AssemblyName = typeof(ContentAreaShowHidePageSubViewHandler).Assembly.GetName().Name;
-      // The class name is the assembly name, a dot, then the handler type name, e.g.
-      // "PrideRen.ContentAreaShowHidePageSubViewHandler" if the assembly is named PrideRen.
-      aView.AssemblyClass = aView.AssemblyName + @"." + typeof(ContentAreaShowHidePageSubViewHandler).Name;
+      aView.AssemblyClass = typeof(ContentAreaShowHidePageSubViewHandler).FullName;
 
       var aMth = new AlfaMethod("OnEnterView", "OnEnterView");
       aView.Methods.Add(aMth);

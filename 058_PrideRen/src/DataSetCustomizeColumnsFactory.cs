@@ -56,7 +56,7 @@ namespace PrideRen
         private void CreateControls(AlfaViewDef aView)
         {
             aView.AssemblyName = typeof(DataSetCustomizeColumnsSubViewHandler).Assembly.GetName().Name;
-            aView.AssemblyClass = aView.AssemblyName + "." + typeof(DataSetCustomizeColumnsSubViewHandler).Name;
+            aView.AssemblyClass = typeof(DataSetCustomizeColumnsSubViewHandler).FullName;
             var method = new AlfaMethod("OnEnterView", "OnEnterView");
             aView.Methods.Add(method);
             // One counter runs through both builders, so the button gets tab index 0 and the list

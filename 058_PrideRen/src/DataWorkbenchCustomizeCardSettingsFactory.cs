@@ -41,9 +41,7 @@ namespace PrideRen
         {
             // The handler is found by name at run time.
             aView.AssemblyName = typeof(DataWorkbenchCustomizeCardSettingsSubViewHandler).Assembly.GetName().Name;
-            // The class name is formed as assembly name plus type name. It resolves only while the
-            // handler's namespace equals its assembly name.
-            aView.AssemblyClass = aView.AssemblyName + "." + typeof(DataWorkbenchCustomizeCardSettingsSubViewHandler).Name;
+            aView.AssemblyClass = typeof(DataWorkbenchCustomizeCardSettingsSubViewHandler).FullName;
             AlfaMethod methodOnEnterView = new AlfaMethod("OnEnterView", "OnEnterView");
             aView.Methods.Add(methodOnEnterView);
             // A single counter runs through all controls, so tab order follows the order they are
