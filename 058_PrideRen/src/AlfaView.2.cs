@@ -46,8 +46,9 @@ namespace PrideRen
                 {
                     var control = controls[i];
                     // Only root controls load here; controls with masters get their data once a
-                    // master supplies a value, and any control that needs a condition check is
-                    // gathered into controls2Check.
+                    // master supplies a value. controls2Check only collects the slave controls
+                    // already loaded, so none is loaded twice; conditions are checked on all
+                    // controls after loading.
                     if (control.Masters.Count == 0)
                     {
                         GetControlData(control, controls2Check);

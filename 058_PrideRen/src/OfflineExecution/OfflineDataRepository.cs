@@ -693,8 +693,8 @@ namespace PrideRen.OfflineExecution
             // there only to identify the row.
             int readByteCount = _db.GetBlobSlice(sql, 1, anOffset, chunk, 0, count, out eof);
             
-            // A short read before the end of the data is an error. At the end the method returns
-            // null, so callers stop on null instead of on a short chunk.
+            // A short read is an error. GetBlobSlice's flag (eof here) is set only when the
+            // auxiliary column is NULL and nothing was read; then the method returns null.
             if(!eof && readByteCount < count)
             {
                 throw new AlfaOfflineResultException(Tr.Translate("Cannot read requested number of bytes from auxiliary buffer."));
