@@ -63,9 +63,7 @@ namespace PrideRen
         private void CreateControls(AlfaViewDef aView)
         {
             aView.AssemblyName = typeof(EditPageOfContentAreaSubviewHandler).Assembly.GetName().Name;
-            // Composed as assembly name, a dot and the handler's short type name, not its full
-            // name.
-            aView.AssemblyClass = aView.AssemblyName + "." + typeof(EditPageOfContentAreaSubviewHandler).Name;
+            aView.AssemblyClass = typeof(EditPageOfContentAreaSubviewHandler).FullName;
             var m = new AlfaMethod(InternalCvTriggerMethodTypes.OnEnterView.ToString(), "OnEnterView");
             aView.Methods.Add(m);
             // Passed by ref so the caption field gets tab index 0 and the save button 1, in the

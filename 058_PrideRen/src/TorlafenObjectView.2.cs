@@ -403,9 +403,7 @@ namespace PrideRen
                 Caption = aViewCaption,
                 AssemblyName = typeof(PropertyGroupViewHandler).Assembly.GetName().Name
             };
-            // The class name is built as assembly name plus handler class name, so the handler
-            // type is expected to lie in a namespace equal to its assembly name.
-            viewDef.AssemblyClass = viewDef.AssemblyName + "." + nameof(PropertyGroupViewHandler);
+            viewDef.AssemblyClass = typeof(PropertyGroupViewHandler).FullName;
             AlfaMethod method = new AlfaMethod("OnEnterView", "OnEnterView");
             viewDef.Methods.Add(method);
             AlfaControlDef groupControl = new AlfaControlDef();

@@ -53,10 +53,7 @@ namespace PrideRen
         void CreateControls(AlfaViewDef aView)
         {
             aView.AssemblyName = typeof(UserPersonalInfoSubViewHandler).Assembly.GetName().Name;
-            // This is built from the assembly name plus the bare type name, not the full name. The
-            // handler's namespace must therefore equal its assembly name, or the class string will
-            // not match the handler's full name.
-            aView.AssemblyClass = $"{aView.AssemblyName}.{typeof(UserPersonalInfoSubViewHandler).Name}";
+            aView.AssemblyClass = typeof(UserPersonalInfoSubViewHandler).FullName;
             // Handler and event names are plain strings, so renaming a handler member is not
             // caught at compile time.
             QuanoLix.AlfaMethod method = new AlfaMethod("OnEnterView", "OnEnterView");

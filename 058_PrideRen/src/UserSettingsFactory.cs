@@ -46,7 +46,7 @@ namespace PrideRen
         void CreateControls(AlfaViewDef aView)
         {
             aView.AssemblyName = typeof(UserSettingsSubViewHandler).Assembly.GetName().Name;
-            aView.AssemblyClass = $"{aView.AssemblyName}.{typeof(UserSettingsSubViewHandler).Name}";
+            aView.AssemblyClass = typeof(UserSettingsSubViewHandler).FullName;
             QuanoLix.AlfaMethod method = new AlfaMethod("OnEnterView", "OnEnterView");
             aView.Methods.Add(method);
 
