@@ -34,11 +34,9 @@ namespace PrideRen.Model
                     };
                     model.CommandServerEventName = null;
                 }
+                model.IsDefaultButton = ctrlDef.DefaultButton;
             }
 
-            // ctrlDef is dereferenced here only when it is not null.
-            if (ctrlDef != null)
-                model.IsDefaultButton = ctrlDef.DefaultButton;
             SetBaseControlProps(model, aControl);
             return model;
         }
