@@ -116,7 +116,6 @@ namespace PrideRen.NextGen.PresentationModelFactories.EventNotificationsFactorie
             var actions = !string.IsNullOrEmpty(actsSer) ? JsonUtils.DeserializeObject<NotificationAction[]>(actsSer)
                                                          : [];
 
-            var notifSource = pmContext.GetRefValue(inst, "NOTIFICATIONSOURCE").ToString()!;
             var uniquePostfix = Base36Utility.CreateBase36Guid();
 
             var actionsPm = actions.Select((act, index) => CreateActionModel(act, CreateActionItemID(uniquePostfix, index, eventItemID))).ToArray();
