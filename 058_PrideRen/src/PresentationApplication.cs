@@ -189,8 +189,6 @@ namespace PrideRen
                 throw new PrideRenException(s);
             }
 
-            appDef = anAppDef;
-            
             // Explorers are built once, so later changes to the app def's explorer list are not
             // reflected.
             AlfaObjectArray exps = GetExplorersSortedByCaption();
