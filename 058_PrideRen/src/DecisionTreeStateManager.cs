@@ -324,15 +324,16 @@ namespace PrideRen
             if (this.selectedBranch.NextNode == null)
                 return DecisionTreeNextState.Finish;
             // Buttons holds the whole tree flattened by GetAllChildren; the next step is the first
-            // visible button after the current one whose node name matches the selected branch's
-            // next node, so sibling choices left visible after Back are skipped.
+            // visible child of the current button whose node name matches the selected branch's
+            // next node, so sibling choices left visible after Back, and their subtrees, are
+            // skipped.
             int i = this.buttons.IndexOfObject(this.currentButton);
             if (i < 0)
                 return DecisionTreeNextState.Failed;
             for (int j = i + 1; j < this.buttons.Count; j++)
             {
                 AlfaButton btn = this.buttons[j];
-                if (btn.Visible && GetNodeName(btn) == this.selectedBranch.NextNode.Name)
+                if (btn.Visible && btn.Parent == this.currentButton && GetNodeName(btn) == this.selectedBranch.NextNode.Name)
                 {
                     this.currentButton = btn;
                     this.currentNode = this.selectedBranch.NextNode;
