@@ -95,7 +95,7 @@ namespace PrideRen
 								// button. Nothing is exported or imported at this point.
 								btn.Tag = db;
 							}
-							else
+							else if (ev.ActionInfo != null)
 							{
 								ev.ActionInfo.NextOperation = ButtonOperation.Nothing;
 								ev.ActionInfo.Message = err.Message;
