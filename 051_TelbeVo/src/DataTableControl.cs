@@ -1308,6 +1308,8 @@ namespace TelbeVo
                 iCol = GetColVirtualIndex(iCol);
             if (dataTable.DTDef.DataFields.Count == 0)
                 return colHeaderCellWidth;
+            if (iCol >= dataTable.DTDef.DataFields.Count)
+                return colHeaderCellWidth;
             DTField dataField = dataTable.DTDef.DataFields[iCol];
             object o = dataTable.DTDef.ColWidths[dataField.ColName];
             if (o != null)
@@ -1472,6 +1474,8 @@ namespace TelbeVo
                             return true;
                         if (dataTableControl.dataTablePO.Config.ColResizeMode == "Complex")
                             jCol = dataTableControl.GetColVirtualIndex(jCol);
+                        if (jCol >= dataTableControl.dataTable.DTDef.DataFields.Count)
+                            return true;
                         DTField col = dataTableControl.dataTable.DTDef.DataFields[jCol];
                         dataTableControl.dataTable.DTDef.ColWidths[col.ColName] = width;
                         if (cp.App.TestMode == AlfaViewTestMode.CustomizeReport)
