@@ -422,7 +422,7 @@ namespace PrideRen {
                         // "MailTo:".
                         if (htmlLink.IndexOf("@") != -1)
                         {
-                            string encodedMail = HttpUtility.UrlEncode(htmlLink);
+                            string encodedMail = HttpUtility.UrlPathEncode(htmlLink).Replace(" ", "%20");
                             htmlLink = "MailTo:" + encodedMail;
                         }
                         else

@@ -262,7 +262,7 @@ namespace PrideRen
 				}
 				if (link.IndexOf("@") != -1)
 				{
-					string encodedTo = HttpUtility.UrlEncode(link);
+					string encodedTo = HttpUtility.UrlPathEncode(link).Replace(" ", "%20");
 					link = "MailTo:" + encodedTo;
 				}
                 else if (link.IndexOf("www.")==0 &&
@@ -306,7 +306,7 @@ namespace PrideRen
 				}
 				if (link.IndexOf("@") != -1)
 				{
-					string encodedTo = HttpUtility.UrlEncode(link);
+					string encodedTo = HttpUtility.UrlPathEncode(link).Replace(" ", "%20");
 					link = "MailTo:" + encodedTo;
 				}
 
