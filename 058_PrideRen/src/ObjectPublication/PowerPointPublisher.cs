@@ -434,10 +434,13 @@ namespace PrideRen.ObjectPublication
                     break;
                 }
             }
-            // The view is returned undisposed on this path. Callers dispose it through their using
-            // block.
+            // Without a presentation object the view is disposed here, since callers get null.
+            // Otherwise it is returned undisposed and callers dispose it through their using block.
             if (firstPO == null)
+            {
+                alfaView.Dispose();
                 return null;
+            }
 
             alfaView.CompleteInit();
 
