@@ -2575,14 +2575,11 @@ namespace ZendeLin
       DesignControlDef dCtrl = designView.GetControlFromHash(anId);
       if (dCtrl != null)
       {
-        // The rectangle is applied. With Shift held inside a table, it is applied only once the
-        // covered cells are free, and the cell span is also recomputed from it.
-        Rectangle newRect = aRect;
-        if (!bShiftKey || dCtrl.Parent == null || !dCtrl.Parent.IsTableLayoutPanel)
-          dCtrl.SetRectangle(newRect);
-        
         if (bShiftKey && dCtrl.Parent != null && dCtrl.Parent.IsTableLayoutPanel)
         {
+          // With Shift held inside a table, the rectangle is applied only once the covered cells
+          // are free, and the cell span is also recomputed from it.
+          Rectangle newRect = aRect;
           // The rectangle is shrunk by 1 px, and by 1 px more if it still has area, so edges lying
           // exactly on grid lines do not reach into the next cell. Example: 0,0,100,50 becomes
           // 2,2,96,46.
@@ -2626,6 +2623,8 @@ namespace ZendeLin
           dCtrl.ColSpan = r.Width;
           dCtrl.RowSpan = r.Height;
         }
+        else
+          dCtrl.SetRectangle(aRect);
       }
     }
 
