@@ -89,8 +89,7 @@ namespace PrideRen
         public override Size Layout(Size aLogPageSize) // отобразить диаграмму, на страницах заданного формата
                                                        // возраращет размер страниц по вертикали и горизонтали
         {
-            horOffsets.Clear();
-            verOffsets.Clear();
+            Clear();
             CreateDefaultHorOffsets(aLogPageSize);
             CreateDefaultVerOffsets(aLogPageSize);
             // Offsets hold n+1 boundaries for n pages, so the count is one less.
