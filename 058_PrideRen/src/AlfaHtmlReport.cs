@@ -37,9 +37,7 @@ namespace PrideRen
             FileInfo fi = new FileInfo(m_FileName);
             // Create truncates an existing file. The writer encodes as UTF-16 and writes a byte
             // order mark first.
-            StreamWriter m_fTemp = new StreamWriter(fi.Create(), Encoding.Unicode);
-            try
-            {
+            using StreamWriter m_fTemp = new StreamWriter(fi.Create(), Encoding.Unicode);
 
             m_fTemp.WriteLine(@"<html>");
             m_fTemp.WriteLine(@"<head>");
@@ -181,11 +179,6 @@ namespace PrideRen
             m_fTemp.WriteLine(@"</body>");
             m_fTemp.WriteLine(@"</html>");
             m_fTemp.Flush();
-            }
-            finally
-            {
-                m_fTemp.Close();
-            }
             // The returned full path points to a file that has been flushed and closed.
             return m_FileName;
         }
