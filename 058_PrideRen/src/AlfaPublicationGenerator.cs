@@ -1213,21 +1213,16 @@ namespace PrideRen
             AlfaReference aUserRef = null,
             AlfaReference aBaseObj = null)
         {
-            var ls = new AlfaDocMan(ms);
             DocNodeInfo uplRes;
-            try
+            // The document manager is disposed before the transaction starts, also when the upload
+            // throws.
+            using (var ls = new AlfaDocMan(ms))
             {
                 AlfaReference idocFolderRef = GetUserPublicationFolder();
 
                 var idocFolderDocNode = ls.GetNodeInfoFromRef(idocFolderRef);
 
                 uplRes = ls.UploadDocument(idocFolderDocNode, aFilePath, aDocName);
-            }
-            finally
-            {
-                // The document manager is disposed before the transaction starts, also when the
-                // upload throws.
-                ls.Dispose();
             }
 
             ms.StartInMemoryTransaction(true);
