@@ -620,12 +620,13 @@ namespace PrideRen
             for (int i = 0; i < aShowProps.Count; i++)
             {
                 AlfaValue val = aNode.GetValue(aShowProps[i]);
+                // A shown property missing on the node adds no text.
                 if (val != null)
+                {
                     if (val.Defined())
                         str += " " + val.ToString();
-                // A shown property missing on the node adds no translated text.
-                if (val != null)
                     str1 += " " + val.ToTranslatedString();
+                }
             }
             // All shown properties are joined into column 0, with raw and translated text kept
             // separately.
