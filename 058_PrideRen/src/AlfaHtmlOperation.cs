@@ -1149,6 +1149,15 @@ namespace PrideRen
             return result;
         }
         /// <summary>
+        /// The address of a mail link, path-encoded so that its @ and parameters stay; spaces, which
+        /// UrlPathEncode leaves in the query, become %20 too.
+        /// </summary>
+        public static string EncodeMailAddress(string anAddress)
+        {
+            return HttpUtility.UrlPathEncode(anAddress).Replace(" ", "%20");
+        }
+
+        /// <summary>
         /// Просто кусок нужной ссылки
         /// </summary>
 

@@ -422,7 +422,7 @@ namespace PrideRen {
                         // "MailTo:".
                         if (htmlLink.IndexOf("@") != -1)
                         {
-                            string encodedMail = HttpUtility.UrlPathEncode(htmlLink).Replace(" ", "%20");
+                            string encodedMail = AlfaHtmlOperation.EncodeMailAddress(htmlLink);
                             htmlLink = "MailTo:" + encodedMail;
                         }
                         else

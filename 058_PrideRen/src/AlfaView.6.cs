@@ -862,7 +862,7 @@ namespace PrideRen
 								{
 									// Only the part after "mailto:" is URL-encoded, so the scheme
 									// itself stays intact.
-									uri = "mailto:" + HttpUtility.UrlPathEncode(uri.Substring("mailto:".Length)).Replace(" ", "%20");
+									uri = "mailto:" + AlfaHtmlOperation.EncodeMailAddress(uri.Substring("mailto:".Length));
 								}
 								aControl.Data = Tr.TranslateMM(caption);
 								// The link address is kept in Picture and the link caption in

@@ -119,7 +119,7 @@ namespace PrideRen
                     uriText = ms.Context.ModelSource.Alias.ServerOptions.ServerVars.ApplyTo(uriText); 
                     if (uriText.ToLower().StartsWith("mailto:"))
                     {
-                        uriText = "mailto:" + HttpUtility.UrlPathEncode(uriText.Substring("mailto:".Length)).Replace(" ", "%20");
+                        uriText = "mailto:" + AlfaHtmlOperation.EncodeMailAddress(uriText.Substring("mailto:".Length));
                     }
                     aControl.Data = Tr.TranslateMM(htmlText);
                     aControl.Picture = uriText;
@@ -262,7 +262,7 @@ namespace PrideRen
 				}
 				if (link.IndexOf("@") != -1)
 				{
-					string encodedTo = HttpUtility.UrlPathEncode(link).Replace(" ", "%20");
+					string encodedTo = AlfaHtmlOperation.EncodeMailAddress(link);
 					link = "MailTo:" + encodedTo;
 				}
                 else if (link.IndexOf("www.")==0 &&
@@ -306,7 +306,7 @@ namespace PrideRen
 				}
 				if (link.IndexOf("@") != -1)
 				{
-					string encodedTo = HttpUtility.UrlPathEncode(link).Replace(" ", "%20");
+					string encodedTo = AlfaHtmlOperation.EncodeMailAddress(link);
 					link = "MailTo:" + encodedTo;
 				}
 

@@ -192,7 +192,7 @@ namespace PrideRen
 			// "MailTo:" prefix.
 			if (href.IndexOf("@") != -1)
 			{
-				string hrefEncoded = HttpUtility.UrlPathEncode(href).Replace(" ", "%20");
+				string hrefEncoded = AlfaHtmlOperation.EncodeMailAddress(href);
 				href = "MailTo:" + hrefEncoded;
 			}
 			else
