@@ -288,23 +288,23 @@ namespace TelbeVo
             // Only configured colours are applied. onmouseleave restores the same base colours
             // that the hover handler in onmouseenter overrode. If no base colour is set, no leave
             // handler is attached.
-            if (feedbackBot.FeedbackBotManager.RestClient.FeedbackInfo != null && !string.IsNullOrEmpty(feedbackBot.FeedbackBotManager.RestClient.FeedbackInfo.Forecolor))
+            if (!string.IsNullOrEmpty(feedbackBot.FeedbackBotManager.RestClient.FeedbackInfo?.Forecolor))
             {
                 // The colour strings are placed between single quotes inside inline JavaScript.
                 BtnOnMouseLeave = "this.style.color='" + feedbackBot.FeedbackBotManager.RestClient.FeedbackInfo.Forecolor + "';";
                 gFAQVoteBtn.Style["color"] = feedbackBot.FeedbackBotManager.RestClient.FeedbackInfo.Forecolor;
             }
-            if (feedbackBot.FeedbackBotManager.RestClient.FeedbackInfo != null && !string.IsNullOrEmpty(feedbackBot.FeedbackBotManager.RestClient.FeedbackInfo.Backcolor))
+            if (!string.IsNullOrEmpty(feedbackBot.FeedbackBotManager.RestClient.FeedbackInfo?.Backcolor))
             {
                 BtnOnMouseLeave += "this.style.backgroundColor='" + feedbackBot.FeedbackBotManager.RestClient.FeedbackInfo.Backcolor + "';";
                 gFAQVoteBtn.Style["background-color"] = feedbackBot.FeedbackBotManager.RestClient.FeedbackInfo.Backcolor;
             }
 
-            if (feedbackBot.FeedbackBotManager.RestClient.FeedbackInfo != null && !string.IsNullOrEmpty(feedbackBot.FeedbackBotManager.RestClient.FeedbackInfo.MouseoverBackcolor))
+            if (!string.IsNullOrEmpty(feedbackBot.FeedbackBotManager.RestClient.FeedbackInfo?.MouseoverBackcolor))
             {
                 BtnOnMouseEnter = "this.style.backgroundColor='" + feedbackBot.FeedbackBotManager.RestClient.FeedbackInfo.MouseoverBackcolor + "';";
             }
-            if (feedbackBot.FeedbackBotManager.RestClient.FeedbackInfo != null && !string.IsNullOrEmpty(feedbackBot.FeedbackBotManager.RestClient.FeedbackInfo.MouseoverForecolor))
+            if (!string.IsNullOrEmpty(feedbackBot.FeedbackBotManager.RestClient.FeedbackInfo?.MouseoverForecolor))
             {
                 BtnOnMouseEnter += "this.style.color='" + feedbackBot.FeedbackBotManager.RestClient.FeedbackInfo.MouseoverForecolor + "';";
             }
