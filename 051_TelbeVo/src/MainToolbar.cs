@@ -609,12 +609,8 @@ namespace TelbeVo
         {
             for (int g = 0; g < aToolbar.MenuItems.Count && g < 2; g++)
             {
-                AlfaButton group = aToolbar.MenuItems[g];
-                for (int i = 0; i < group.MenuItems.Count; i++)
-                {
-                    if (group.MenuItems[i] == aItem)
-                        return true;
-                }
+                if (aToolbar.MenuItems[g].MenuItems.ContainsObject(aItem))
+                    return true;
             }
             return false;
         }
