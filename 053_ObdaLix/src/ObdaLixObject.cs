@@ -499,12 +499,10 @@ namespace ObdaLix
         
         if( ( tnode.Connections != null ) && ( tnode.Connections.Count > 0 ) )
         {
-          // Edges holds both the incoming and the outgoing edges of the node; only the outgoing
-          // ones are handled, so each edge is written once. The connection is looked up on the
-          // edge source, by the guid of the edge target.
-          foreach( yWorks.Algorithms.Edge edge in graphnode.Edges )
+          // Only the outgoing edges of the node are handled, so each edge is written once. The
+          // connection is looked up on the edge source, by the guid of the edge target.
+          foreach( yWorks.Algorithms.Edge edge in graphnode.OutEdges )
           {
-            if( edge.Source != graphnode ) continue;
             yWorks.Algorithms.Node nnode = edge.Source;
             ObdaLixObject node = this[nnode.Index];
             yWorks.Algorithms.Node nnode2 = edge.Target;
