@@ -138,8 +138,8 @@ namespace PrideRen.PresentationEventHandlers
                                 this.ClearPostOperation(e);
                                 break;
                             }
-                            // With files present, the upload result has already replaced Arg
-                            // above, so calling UploadFiles again uploads them a second time.
+                            // UploadFiles above ends by releasing the files (files is then null),
+                            // so they are not uploaded a second time here.
                             if (bCanceled && files != null)
                             {
                                 e.Arg = UploadFiles(e);
