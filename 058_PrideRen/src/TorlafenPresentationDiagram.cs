@@ -1112,6 +1112,10 @@ namespace PrideRen
                     // выполняем рисование страницы
                     Bitmap bmpTmp = null;
                     Graphics graphics = null;
+                    // Files are named <guid>_<pageIndex>.PNG. The caller gets the bare names, and
+                    // the full paths go into TmpFiles.
+                    string fileName = imageBaseName + "_" + pageIndex.ToString(CultureInfo.InvariantCulture) + ".PNG";
+                    string fileFullPath = System.IO.Path.Combine(aDirectory, fileName);
                     try
                     {
                         Rectangle prtAreaRect = new Rectangle(0, 0, paperSize.Width, paperSize.Height);
@@ -1166,32 +1170,17 @@ namespace PrideRen
                                 oldClip.Dispose();
                             }
                         }
-                    }
-                    catch
-                    {
-                        graphics?.Dispose();
+
+                        graphics.Dispose();
                         graphics = null;
-                        bmpTmp?.Dispose();
-                        throw;
+                        bmpTmp.Save(fileFullPath, ImageFormat.Png);
                     }
                     finally
                     {
                         if (graphics != null)
                         {   graphics.Dispose();
                         }
-                    }
-
-                    // Files are named <guid>_<pageIndex>.PNG. The caller gets the bare names, and
-                    // the full paths go into TmpFiles.
-                    string fileName = imageBaseName + "_" + pageIndex.ToString(CultureInfo.InvariantCulture) + ".PNG";
-                    string fileFullPath = System.IO.Path.Combine(aDirectory, fileName);
-                    try
-                    {
-                        bmpTmp.Save(fileFullPath, ImageFormat.Png);
-                    }
-                    finally
-                    {
-                        bmpTmp.Dispose();
+                        bmpTmp?.Dispose();
                     }
 
                     // сохранение изображения
