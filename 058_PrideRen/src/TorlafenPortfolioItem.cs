@@ -163,24 +163,7 @@ namespace PrideRen
 
         public AlfaPortfolioItem Copy()
         {
-            AlfaPortfolioItem aCopy = new AlfaPortfolioItem(xValue, yValue, power, text, reference)
-            {
-                xRenderValue = xRenderValue,
-                yRenderValue = yRenderValue,
-                powerRenderValue = powerRenderValue,
-                color = color,
-                toolTip = toolTip,
-                symbolInside = symbolInside,
-                cssClass = cssClass,
-                category = category,
-                shape = shape,
-                borderColor = borderColor,
-                bShowInLegend = bShowInLegend,
-                ShapeSource = ShapeSource,
-                ItemIcon = ItemIcon
-            };
-
-            return aCopy;
+            return new AlfaPortfolioItem(this);
         }
     }
 
