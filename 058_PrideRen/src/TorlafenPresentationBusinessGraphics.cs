@@ -375,17 +375,12 @@ namespace PrideRen
 			selectedArea = null;
 			selectedLinkRef = AlfaReference.Empty;
 			
-			if (aSel.Count > 0)
+			// An empty first reference selects nothing.
+			if (aSel.Count > 0 && !aSel[0].IsEmpty)
 			{
 				// Only the first reference is used. References of class BGClassId are link items;
 				// their own target reference is selected, and the link is kept for navigation.
 				AlfaReference aRef = aSel[0];
-				if (aRef.IsEmpty)
-				{
-					OnSelectionCommited();
-					return;
-				}
-				
 				if (aRef.ClassId == BGClassId)
 				{
 					AlfaSvgBusinessGraphicItem b = graphicObject.GetLinkItem (aRef);
