@@ -1306,9 +1306,7 @@ namespace TelbeVo
             int rowsCount = dataTable.DTDef.ColFields.Count;
             if (dataTablePO.Config.ColResizeMode == "Complex")
                 iCol = GetColVirtualIndex(iCol);
-            if (dataTable.DTDef.DataFields.Count == 0)
-                return colHeaderCellWidth;
-            if (iCol >= dataTable.DTDef.DataFields.Count)
+            if (dataTable.DTDef.DataFields.Count == 0 || iCol >= dataTable.DTDef.DataFields.Count)
                 return colHeaderCellWidth;
             DTField dataField = dataTable.DTDef.DataFields[iCol];
             object o = dataTable.DTDef.ColWidths[dataField.ColName];

@@ -1519,12 +1519,7 @@ public class DataTableControl : GenericControl
        if(this.dataTablePO.Config.ColResizeMode == "Complex")
         { iCol = GetColVirtualIndex(iCol); }
 
-       if (dataTable.DTDef.DataFields.Count == 0)
-        {
-          return this.colHeaderCellWidth;
-        }
-
-       if (iCol >= dataTable.DTDef.DataFields.Count)
+       if (dataTable.DTDef.DataFields.Count == 0 || iCol >= dataTable.DTDef.DataFields.Count)
         {
           return this.colHeaderCellWidth;
         }
