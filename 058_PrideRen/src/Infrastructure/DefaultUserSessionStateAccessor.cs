@@ -89,14 +89,7 @@ namespace PrideRen.Infrastructure
             {
                 // Preparation failed after the lock was taken. Releasing here keeps the session
                 // from being blocked for good.
-                try
-                {
-                    _sessionStateLock.Release();
-                }
-                catch (ObjectDisposedException)
-                {
-                    // The disposal path has already released and disposed the lock.
-                }
+                ReleaseLockUnlessDisposed();
                 throw;
             }
         }
@@ -196,14 +189,7 @@ namespace PrideRen.Infrastructure
             }
             catch
             {
-                try
-                {
-                    _sessionStateLock.Release();
-                }
-                catch (ObjectDisposedException)
-                {
-                    // The disposal path has already released and disposed the lock.
-                }
+                ReleaseLockUnlessDisposed();
                 throw;
             }
         }
@@ -307,6 +293,18 @@ namespace PrideRen.Infrastructure
 
             if (bThrowSessionExpiredException)
                 throw new AlfaException(AlfaError.Alfa_90000010);
+        }
+
+        private void ReleaseLockUnlessDisposed()
+        {
+            try
+            {
+                _sessionStateLock.Release();
+            }
+            catch (ObjectDisposedException)
+            {
+                // The disposal path has already released and disposed the lock.
+            }
         }
 
         private bool IsDatabaseConsistent(AlfaDatabase db, string mmGuid)
