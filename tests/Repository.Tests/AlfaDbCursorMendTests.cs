@@ -6,8 +6,8 @@ using Xunit;
 namespace Repository.Tests
 {
 	/// <summary>
-	/// The database cursor on a table of its own: moving back reads the row moved to, and a field
-	/// set to NULL on a loaded row is written to the database.
+	/// The database cursor on a table of its own: moving back reads the row moved to, a field set
+	/// to NULL on a loaded row is written to the database, and so is an edited key.
 	/// </summary>
 	public class AlfaDbCursorMendTests
 	{
@@ -62,6 +62,26 @@ namespace Repository.Tests
 				cursor.ApplyChanges();
 
 				Assert.Equal(1L, Convert.ToInt64(ms.DB.ExecuteScalar("SELECT COUNT(*) FROM " + table + " WHERE ID = 2 AND NAME IS NULL")));
+			});
+		}
+
+		/// <summary>An edited key column is written back to the row it was read from (as 057's Oracle cursor).</summary>
+		[Fact]
+		public void AnEditedKeyUpdatesTheRowItWasReadFrom()
+		{
+			WithTable((ms, table) =>
+			{
+				AlfaDbCursor cursor = ms.DB.CreateCursor();
+				cursor.Open(table);
+				while (cursor.NextRecord())
+				{
+					bool isBlank;
+					if (cursor.GetStringField(cursor.GetFieldIndex("NAME"), out isBlank) == "first")
+						cursor.PutIntField(cursor.GetFieldIndex("ID"), 3);
+				}
+				cursor.ApplyChanges();
+
+				Assert.Equal(3L, Convert.ToInt64(ms.DB.ExecuteScalar("SELECT ID FROM " + table + " WHERE NAME = 'first'")));
 			});
 		}
 	}
