@@ -334,9 +334,8 @@ internal class DesignStartServiceImpl : IDesignStartService
                     e.TestMode = AlfaViewTestMode.CustomizeObjectView;
                     e.HtmlOperation.Type = PresentationEventType.Navigate_OpenObjectView;
                     e.HtmlOperation.View = targetViewName;
-                    // The view name moves from Target to View and Target is then overwritten with
-                    // the record reference, so the view name must be copied before this line; with
-                    // no instance the target becomes null.
+                    // View names the designed view and Target the record reference; with no
+                    // instance the target becomes null.
                     e.HtmlOperation.Target = ins?.Reference.ToString();
                     break;
                 }
