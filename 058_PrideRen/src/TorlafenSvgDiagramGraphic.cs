@@ -130,9 +130,8 @@ namespace PrideRen
             js += "    var semElem = evt.target;\r\n";
             js += "    var shape = semElem.getAttribute('torlafenShape');\r\n";
             // Clicks on child elements walk up to the nearest ancestor that carries a
-            // torlafenShape outline. The loop only continues while getAttribute returns '', not
-            // null.
-            js += "    while(shape == '') {\r\n";
+            // torlafenShape outline. The loop continues while getAttribute returns '' or null.
+            js += "    while(shape == null || shape == '') {\r\n";
             js += "      semElem = semElem.parentNode;\r\n";
             js += "      if(semElem == null) return;\r\n";
             js += "      shape = semElem.getAttribute('torlafenShape');\r\n";
