@@ -171,7 +171,7 @@ namespace PrideRen
                     else
                     {
                         cell = cells[col, toRow];
-                        if (cell.Item != null)
+                        if (!IsRowSegmentFree(toRow, col, aCtrl.ColSpan))
                         {
                             aCtrl.RowSpan = i;
                             break;
@@ -247,7 +247,7 @@ namespace PrideRen
                             else
                             {
                                 cell = cells[col, toRow];
-                                if (cell.Item != null)
+                                if (!IsRowSegmentFree(toRow, col, aCtrl.ColSpan))
                                 {
                                     aCtrl.RowSpan = (i);
                                     break;
@@ -289,6 +289,18 @@ namespace PrideRen
                 return true;
             }
             return false;
+        }
+
+        private bool IsRowSegmentFree(int aRow, int aCol, int aColSpan)
+        {
+            for (int j = aCol; j < aCol + aColSpan; j++)
+            {
+                if (cells[j, aRow].Item != null)
+                {
+                    return false;
+                }
+            }
+            return true;
         }
 
         /// <summary>
@@ -601,7 +613,7 @@ namespace PrideRen
                     //Sólo afecta los controles que no son "collapsables" marcados con el IsExpanded en false
                     //Le pregunto estos datos a los elementos predecesores a ellos ("fatheres") 
                     //determino el alto de la fila en 0 si la grilla está "colapsada" los controles hijos (no son collapsables)
-                    if (ctrl.ControlDef.Collapsable != true && ctrl.IsExpanded != true)
+                    if (ctrl.ControlDef.Collapsable != true && ctrl.IsExpanded != true && IsValidRow(ctrl.RowIndex))
                     {
                         rows[ctrl.RowIndex] = 0;
                     }
