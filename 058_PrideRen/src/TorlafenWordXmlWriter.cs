@@ -178,7 +178,7 @@ namespace PrideRen {
 
             wr.WriteStartElement("w:rPr");
             wr.WriteStartElement("wx:font");
-            wr.WriteAttributeString("w:val", style.DSFont.Name);
+            wr.WriteAttributeString("wx:val", style.DSFont.Name);
             wr.WriteEndElement();
 
             // Font sizes are in half-points. For example, a 10.5 pt font gives "21". XmlConvert
@@ -315,7 +315,7 @@ namespace PrideRen {
          wr.WriteAttributeString("w:cs", style.DSFont.Name);
          wr.WriteEndElement(); //w:rFonts
          wr.WriteStartElement("wx:font");
-         // This uses the wx:val attribute, while the Normal style uses w:val on wx:font.
+         // This uses the wx:val attribute, as the Normal style does on wx:font.
          wr.WriteAttributeString("wx:val", style.DSFont.Name);
          wr.WriteEndElement(); //wx:font
          wr.WriteStartElement("w:sz");
