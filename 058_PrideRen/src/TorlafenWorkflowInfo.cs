@@ -69,6 +69,7 @@ namespace PrideRen
             this.bCanContinue = anInfo.bCanContinue;
             this.bCanRefuse = anInfo.bCanRefuse;
             this.bDeleteArtifact = anInfo.bDeleteArtifact;
+            this.bDeleteWorkflow = anInfo.bDeleteWorkflow;
             this.wft = anInfo.wft;
             this.bStartForNewObject = anInfo.bStartForNewObject;
             this.bSystem = anInfo.bSystem;
