@@ -128,7 +128,7 @@ namespace PrideRen
             submitControl1.Width = controlWidth;
             submitControl1.Height = 20;
             submitControl1.AutoSize = true;
-            submitControl1.Caption = Tr.Translate(QuanoLix.AlfaUIControlTexts.ChangeEmail.GetDescription());
+            submitControl1.Caption = Tr.Translate(QuanoLix.AlfaUIControlTexts.Save.GetDescription());
             // Each save button has SubmitSection set, so each group box has its own save action.
             submitControl1.SubmitSection = true;
             SetControlDefTagObject(submitControl1);
