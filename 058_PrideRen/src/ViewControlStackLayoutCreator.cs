@@ -212,7 +212,7 @@ namespace PrideRen
 
         private static bool TakesPartInLayout(AlfaControl c)
         {
-            return _controlTypesThatParticipateInLayout.Contains(c.Type);
+            return _controlTypesThatParticipateInLayout.Contains(c.Type) && !ExcludeFromLayout(c);
         }
 
         private static bool ExcludeFromLayout(AlfaControl c)
