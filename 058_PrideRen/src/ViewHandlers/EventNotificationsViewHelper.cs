@@ -131,7 +131,7 @@ namespace PrideRen.ViewHandlers
                     if (wf != null)
                     {
                         WorkflowVisualizationInfo wfVizInfo = wf.GetStepVisualization(stepRef);
-                        if (!string.IsNullOrEmpty(wfVizInfo.StepTemplate) || ms.ViewManager.GetVisualizationItem(wfVizInfo.StepTemplate) != null)
+                        if (!string.IsNullOrEmpty(wfVizInfo.StepTemplate) && ms.ViewManager.GetVisualizationItem(wfVizInfo.StepTemplate) != null)
                         {
                             viewName = "WFS_Performer"; //Try to find the WFS viz template by default.
                             viewType = AlfaViewType.ContentArea;
