@@ -198,7 +198,7 @@ namespace PrideRen.VisibleResponseBot
                                 evBusRefStr = evRefStr;
                             }
                         }
-                        if (!eventsHash.Contains(evBusRefStr))
+                        if (!eventsHash.Contains(evRefStr))
                         {
                             this.eventsHash[evRefStr] = evBusRefStr;
                         }
