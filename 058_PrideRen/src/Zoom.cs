@@ -50,19 +50,19 @@ namespace PrideRen
 
 		/// <summary>
 		/// Compares whole percentages, and the limit is Max + Step, so zooming in is allowed while
-		/// Factor &lt;= Max. ZoomIn then clamps. Example: with factor 1.95 and step 0.1, 205 &lt;=
+		/// Factor &lt; Max. ZoomIn then clamps. Example: with factor 1.95 and step 0.1, 205 &lt;
 		/// 210, so ZoomIn sets factor to 2.0.
 		/// </summary>
 		public bool CanZoomIn()
 		{
 			// Allowing little imperfections with multiplications/divisions
-			return (int) Math.Round((factor + step) * 100) <= (int) Math.Round((maxFactor + step) * 100, 0);
+			return (int) Math.Round((factor + step) * 100) < (int) Math.Round((maxFactor + step) * 100, 0);
 		}
 
 		public bool CanZoomOut()
 		{
-			// Mirror of CanZoomIn: allowed while Factor >= Min, and ZoomOut clamps to Min.
-			return (int) Math.Round((factor - step) * 100) >= (int) Math.Round((minFactor - step) * 100);
+			// Mirror of CanZoomIn: allowed while Factor > Min, and ZoomOut clamps to Min.
+			return (int) Math.Round((factor - step) * 100) > (int) Math.Round((minFactor - step) * 100);
 		}
 
 		/// <summary>
