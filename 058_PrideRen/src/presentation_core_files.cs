@@ -223,7 +223,7 @@ namespace PrideRen
 					maxGroupEnd = FindMaxClosedPosition(curGroup, maxGroupEnd, currentPosition, nextStartGroup, dict, false);
 					if(maxGroupEnd == double.MinValue)
 						offset += aSideLength;
-					else if((currentPosition - maxGroupEnd) / aSideLength >= 1 - maxIntervalCoverage)
+					else if((currentPosition - maxGroupEnd) / aSideLength <= 1 - maxIntervalCoverage)
 						offset = maxGroupEnd;
 					else
 						offset += aSideLength;
