@@ -120,6 +120,10 @@ namespace QualeRex.Services
                 _logger.LogError(ex, $"Exception of type {ex.GetType().Name}");
                 throw;
             }
+            finally
+            {
+                httpResponseMessage.Dispose();
+            }
         }
 
         /// <summary>
@@ -130,7 +134,7 @@ namespace QualeRex.Services
             string requestJson = JsonUtils.SerializeObject(anEvent, false, true);
             StringContent stringContent = new StringContent(requestJson, Encoding.UTF8, "application/json");
             string fullUrl = _psmsUrl + urlPathPart;
-            HttpRequestMessage httpRequestMessage = new HttpRequestMessage(httpMethod, fullUrl) { Content = stringContent };
+            using HttpRequestMessage httpRequestMessage = new HttpRequestMessage(httpMethod, fullUrl) { Content = stringContent };
             // A fresh client per call from the factory; setting Timeout on it affects only this
             // request's client.
             HttpClient httpClient = _httpClientFactory.CreateClient();
