@@ -7,7 +7,7 @@ namespace AlfaRestTest
     {
         /// <summary>
         /// The whole sample is wrapped in one try block, so any error outside the inner blocks ends
-        /// the run with no output.
+        /// the run after writing the error to the console.
         /// </summary>
         static void Main(string[] args)
         {
@@ -47,14 +47,14 @@ namespace AlfaRestTest
                     var requestString = requestByRefs.ToJson();
 
                     // Each request sits in its own try block, so a failure in one step does not
-                    // stop the later ones; the catch blocks are empty, so nothing is reported.
+                    // stop the later ones; only the catch block for this request reports its error.
                     try
                     {
                         var objects = client.GetObjects(requestByRefs);
                     }
                     catch(Exception ex)
                     {
-
+                        Console.Error.WriteLine(ex);
                     }
 
                     // Get Objects by Report
@@ -216,7 +216,7 @@ namespace AlfaRestTest
             }
             catch(Exception ex)
             {
-
+                Console.Error.WriteLine(ex);
             }
         }
     }
