@@ -449,7 +449,7 @@ namespace AlfaServer
             this._toolStrip1.Size = new System.Drawing.Size(786, 25);
             this._toolStrip1.TabIndex = 0;
             this._toolStrip1.Text = "toolStrip1";
-            this._toolStrip1.Click += new System.EventHandler(this.OnEventsRefresh);
+            this._btnEventsRefresh.Click += new System.EventHandler(this.OnEventsRefresh);
             // 
             // _btnEventsRefresh
             // 
