@@ -58,6 +58,8 @@ namespace AlfaServerService
 
         private bool bSystemRestart = false;
 
+        private readonly object syncRoot = new object();
+
         /// <summary>
         /// Required designer variable.
         /// </summary>
@@ -350,7 +352,7 @@ namespace AlfaServerService
 		{
 			switch(powerStatus)
 			{
-				// Suspend stops the server. Any of the resume events starts it again with empty
+				// Suspend stops the server. The first resume event starts it again with empty
 				// arguments, and aliases are read again because bSystemRestart is false here.
 				case PowerBroadcastStatus.Suspend:
 				{
@@ -365,7 +367,8 @@ namespace AlfaServerService
 				case PowerBroadcastStatus.ResumeSuspend:
 				{
                     string[] args =new string[0];
-                    this.OnStart(args);
+                    if(this.server == null)
+                        this.OnStart(args);
 					break;
 				}
 			}
@@ -390,7 +393,11 @@ namespace AlfaServerService
 		/// </summary>
 		protected override void OnStop()
 		{
-			this.DoStop();
+			lock(this.syncRoot)
+			{
+				this.bSystemRestart = false;
+				this.DoStop();
+			}
 		}
 
         /// <summary>
@@ -494,17 +501,39 @@ namespace AlfaServerService
             // so the same loginInfo is reused.
             if (this.server.SystemTask != null)
             {
-                this.bSystemRestart = true;
+                lock (this.syncRoot)
+                {
+                    this.bSystemRestart = true;
 
-                Trace.TraceInformation(string.Format(Tr.Translate("Briritor Server Must Stop for '{0}'"), this.server.SystemTask.Message));
-                // DoStop disposes the timer, so no other tick can run while this tick sleeps and
-                // restarts. DoStart creates a new timer.
-                this.DoStop();
+                    Trace.TraceInformation(string.Format(Tr.Translate("Briritor Server Must Stop for '{0}'"), this.server.SystemTask.Message));
+                    // DoStop disposes the timer, so no other tick can run while this tick sleeps and
+                    // restarts. DoStart creates a new timer.
+                    this.DoStop();
+                }
                 Thread.Sleep(10000);
-                this.server.ExecuteSystemTask();
+                lock (this.syncRoot)
+                {
+                    // A Stop during the pause clears bSystemRestart, and then no restart follows.
+                    if (this.bSystemRestart)
+                    {
+                        try
+                        {
+                            this.server.ExecuteSystemTask();
 
-                Trace.TraceInformation("Briritor Service Restarting");
-                this.DoStart();
+                            Trace.TraceInformation("Briritor Service Restarting");
+                            this.DoStart();
+                        }
+                        catch (Exception ex)
+                        {
+                            LogHelper.WriteError(LogSubjects.System, "Briritor Server cannot be started", ex);
+
+                            //Stop the briritor service
+                            ServiceController sc = new ServiceController();
+                            sc.ServiceName = ServiceName;
+                            sc.Stop();
+                        }
+                    }
+                }
             }
             else
             {
@@ -606,16 +635,18 @@ namespace AlfaServerService
         /// <param name="stateSaver">An <see cref="T:System.Collections.IDictionary"></see> used to save information needed to perform a commit, rollback, or uninstall operation.</param>
         public override void Install(System.Collections.IDictionary stateSaver)
         {
-            // Exceptions are written to the console only, so a failure here does not abort the
-            // installation.
+            base.Install(stateSaver);
+            // Exceptions of the registry step are written to the console only, so a failure here
+            // does not abort the installation.
             try
             {
-                base.Install(stateSaver);
                 //Get the System Registry key.
                 RegistryKey _regkeySystem=Registry.LocalMachine.OpenSubKey("System");
 
                 //Get the key of the installed service.
-                RegistryKey _regkeyLanmanServer=_regkeySystem.OpenSubKey("CurrentControlSet").OpenSubKey("Services").OpenSubKey(this.serviceInstaller1.ServiceName, true);
+                RegistryKey _regkeyControlSet=_regkeySystem.OpenSubKey("CurrentControlSet");
+                RegistryKey _regkeyServices=_regkeyControlSet.OpenSubKey("Services");
+                RegistryKey _regkeyLanmanServer=_regkeyServices.OpenSubKey(this.serviceInstaller1.ServiceName, true);
 
                 //Allow the service to interact with the desktop.
                 object _value=_regkeyLanmanServer.GetValue("Type");
@@ -629,6 +660,10 @@ namespace AlfaServerService
                     int _value3=_value2;
                     _regkeyLanmanServer.SetValue("Type",(object)_value3);
                 }
+                _regkeyLanmanServer.Close();
+                _regkeyServices.Close();
+                _regkeyControlSet.Close();
+                _regkeySystem.Close();
             }
             catch (Exception e)
             {
