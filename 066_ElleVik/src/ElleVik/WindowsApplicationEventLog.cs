@@ -19,10 +19,10 @@ namespace ElleVik
         {
             try
             {
-                // The message is cut to at most 32765 characters so that it fits within the limit
+                // The message is cut to at most 31839 characters so that it fits within the limit
                 // on a single event log entry.
                 EventLog.WriteEntry("Application",
-                    ((logMessage.Length < 32765) ? logMessage : logMessage.Substring(0, 32765)),
+                    ((logMessage.Length < 31839) ? logMessage : logMessage.Substring(0, 31839)),
                     logEntryType, eventId);
             }
             catch
