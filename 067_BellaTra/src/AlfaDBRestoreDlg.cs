@@ -457,6 +457,7 @@ namespace BellaTra
 		} // end ExecuteRestore
 		private void ProgressChanged(object sender, ProgressChangedEventArgs e) 
 		{
+			ProgressStatus status = e.UserState as ProgressStatus;
 			if (status != null)
 			{
 				// A status carrying a Tag is a version notice and only updates the version label;
@@ -494,9 +495,9 @@ namespace BellaTra
 		protected bool ShowProgress( ProgressStatus aStatus )
 		{
 			status = aStatus;
-			// ReportProgress marshals to the UI thread, where ProgressChanged reads the shared
-			// status field; a later report may overwrite status before an earlier one is shown.
-			worker.ReportProgress( aStatus.Value1 );
+			// ReportProgress marshals to the UI thread, where ProgressChanged reads the status
+			// passed along with that report.
+			worker.ReportProgress( aStatus.Value1, aStatus );
 			// The manager receives bSuccess as its continue flag, so once OnAbort clears it the
 			// next progress callback tells the restore to stop.
 			return bSuccess;
