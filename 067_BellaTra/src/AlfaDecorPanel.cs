@@ -108,10 +108,10 @@ namespace BellaTra
                 TextureBrush brush = new TextureBrush( gradientStrip );
                 brush.TranslateTransform(0, frame.Top);
                 int x = Math.Max(frame.Left, e.ClipRectangle.Left);
-                // Width subtracts Right minus Left, not their sum; with Left 2 and Right 5 a 100
-                // px panel gives 97.
-                int width = Math.Min(e.ClipRectangle.Width, Width - (frame.Right - frame.Left));
-                Rectangle rect = new Rectangle( x, frame.Top, width, Height - ( frame.Bottom - frame.Top) );
+                // Width subtracts the sum of Right and Left; with Left 2 and Right 5 a 100
+                // px panel gives 93.
+                int width = Math.Min(e.ClipRectangle.Width, Width - (frame.Right + frame.Left));
+                Rectangle rect = new Rectangle( x, frame.Top, width, Height - ( frame.Bottom + frame.Top) );
                 e.Graphics.FillRectangle( brush, rect );
                 brush.Dispose();
             }
@@ -165,9 +165,9 @@ namespace BellaTra
                 int y2 = Height - 1;
                 if (frame.Bottom > 0)
                     y2 -= frame.Bottom;
-                // The right border is always drawn on the last column; frame.Right only trims the
-                // horizontal lines.
-                int x = Width - 1;
+                // The right border is drawn frame.Right columns in from the last column, where the
+                // horizontal lines end.
+                int x = Width - 1 - frame.Right;
                 e.Graphics.DrawLine( pen, x, y1, x, y2 );
             }
         } // end OnPaint
