@@ -72,8 +72,8 @@ namespace BellaTra
 			// Should we match case?
 			if (!bMatchCase)
 			{
-				// No - the pattern and the finder must be upper case.
-				regaFinder = new Regex(aSearchPattern.ToUpperInvariant(), RegexOptions.IgnoreCase);
+				// No - the finder must ignore case.
+				regaFinder = new Regex(aSearchPattern, RegexOptions.IgnoreCase);
 			}
 			else
 			{ 
@@ -89,7 +89,7 @@ namespace BellaTra
 					// With the whole-word option the pattern text is compared as a plain string
 					// against the upper-cased node, so the whole node must equal the pattern
 					// exactly and regex syntax is not applied here.
-					if (regaFinder.ToString().Equals(aString.ToUpperInvariant()))
+					if (regaFinder.ToString().ToUpperInvariant().Equals(aString.ToUpperInvariant()))
 					{
 						return true;
 					}
