@@ -466,10 +466,10 @@ namespace BellaTra {
 		public bool AllowSort {
 			get { return bAllowSort; }
 			set {
-				bAllowSort = value;
 				if (value) {
 					GridSelMode = GridSelectionMode.Horizontal;
 				}
+				bAllowSort = value;
 			}
 		}
 
@@ -874,8 +874,6 @@ namespace BellaTra {
                 ds.Info = new AlfaDataSetInfo();
             }
 			
-			endColumns = ds.Info.GetEndColumns();
-			
 			if (ds.Info.Columns.Count > 0) {
 				for (int i = 0; i < ds.Info.Columns.Count; i++) {
 					SetColInfoDefaultAttributes(ds.Info.Columns[i], i % 2);
@@ -891,8 +889,11 @@ namespace BellaTra {
 					colInfo.CaptionFont = Font;
 					
 					SetColInfoDefaultAttributes(colInfo, i % 2);
+					ds.Info.Columns.Add(colInfo);
 				}
 			}
+			
+			endColumns = ds.Info.GetEndColumns();
 		}
 		
 		private void SetColInfoDefaultAttributes(AlfaDataSetColInfo aColInfo, int aNum) {
