@@ -193,6 +193,7 @@ namespace BellaTra
 				// thread.
 				pth.CurrentCulture = System.Threading.Thread.CurrentThread.CurrentCulture;
 				Update( aControl, false );
+				this.isComplete = false;
 				pth.Start();
 
 				// Waits until the thread has really left the Unstarted state, so the IsAlive check
@@ -282,7 +283,7 @@ namespace BellaTra
 				isComplete = false;
 				// Reflection wraps the method's exception, so the inner one is the method's own
 				// error.
-				this.exception = e.InnerException;
+				this.exception = e.InnerException ?? e;
 			}
 		}
 
