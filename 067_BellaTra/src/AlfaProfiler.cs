@@ -246,7 +246,10 @@ namespace BellaTra
 					switch ( xmlReader.NodeType )
 					{
 						case XmlNodeType.Element:
-							this.ReadXml( xmlReader );
+							using ( XmlReader subtree = xmlReader.ReadSubtree() )
+							{
+								this.ReadXml( subtree );
+							}
 							break;
 						case XmlNodeType.EndElement:
 							return;
