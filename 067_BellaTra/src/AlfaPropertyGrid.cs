@@ -234,6 +234,7 @@ namespace BellaTra
         protected override void OnSelectedGridItemChanged(SelectedGridItemChangedEventArgs e)
         //  Overridden method.
         {
+            base.OnSelectedGridItemChanged(e);
             // The editor control is looked up and hooked once, on the first selection change,
             // since it is not created until the grid has shown an entry; the null check keeps
             // handlers from being added twice.
