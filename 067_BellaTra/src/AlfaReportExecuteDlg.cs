@@ -321,7 +321,7 @@ namespace BellaTra
 			queryParams = query.GetParameters();
 
 			//create a panel with label for each param
-			propPanel.SuspendLayout();
+			SuspendLayout();
 			int labWidth = queryLabel.Width;
 			int labHeight = queryLabel.Height;
 			int X = queryDescr.Left;
@@ -378,6 +378,7 @@ namespace BellaTra
 			if (queryParams.Count==0)
 				propPanel.Visible = false;
 			
+			propPanel.ResumeLayout(false);
 			ResumeLayout(false);
 			if (firstTextBox != null)
 			{
@@ -468,21 +469,28 @@ namespace BellaTra
 			FileInfo fi = new FileInfo(filename);
 			// Upper-cased so the match ignores case, e.g. "out.Xls" gives ".XLS".
 			string ext = fi.Extension.ToUpperInvariant();
-			switch (ext)
+			try
 			{
-				case ".HTML":
-					PORenderSettings htmlSettings = new PORenderSettings();
-					AlfaDataSetHtmlWriter htmlWriter = new AlfaDataSetHtmlWriter(AlfaRunTimeEnv.ModelSource, htmlSettings);
-					htmlWriter.WriteHtml(filename, dataSet, null);
-					break;
-				case ".XLS":
-					PORenderSettings excelSettings = new PORenderSettings();
-					AlfaDataSetExcelWriter excelWriter = new AlfaDataSetExcelWriter(AlfaRunTimeEnv.ModelSource, excelSettings);
-					excelWriter.WriteXls(filename, dataSet, null);
-					break;
-				default:
-					break;
-			} //switch
+				switch (ext)
+				{
+					case ".HTML":
+						PORenderSettings htmlSettings = new PORenderSettings();
+						AlfaDataSetHtmlWriter htmlWriter = new AlfaDataSetHtmlWriter(AlfaRunTimeEnv.ModelSource, htmlSettings);
+						htmlWriter.WriteHtml(filename, dataSet, null);
+						break;
+					case ".XLS":
+						PORenderSettings excelSettings = new PORenderSettings();
+						AlfaDataSetExcelWriter excelWriter = new AlfaDataSetExcelWriter(AlfaRunTimeEnv.ModelSource, excelSettings);
+						excelWriter.WriteXls(filename, dataSet, null);
+						break;
+					default:
+						break;
+				} //switch
+			}
+			catch (Exception ex)
+			{
+				AlfaGui.ShowError(ex.Message);
+			}
 		} //export
 
 
