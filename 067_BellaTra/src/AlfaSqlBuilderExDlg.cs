@@ -636,6 +636,7 @@ namespace BellaTra
 				query = q;
 				BuildWhereTree();
 				BuildPropertiesTree();
+				FillSelectAndSortLists();
 				WhereView_Click(this, new System.EventArgs());
 				instructionsPanel.SetInstructions(q.Instructions);
 			}
@@ -795,6 +796,10 @@ namespace BellaTra
 				AlfaSqlQuery q = p.CreateQuery(pastedText);
 				RescanQuery(q);
 				query = q;
+				BuildWhereTree();
+				BuildPropertiesTree();
+				FillSelectAndSortLists();
+				WhereView_Click(this, new System.EventArgs());
 			}
 			catch (Exception ex)
 			{
@@ -1840,8 +1845,8 @@ namespace BellaTra
                 if (row.Tag is AlfaQueryProperty)
                 {
                     AlfaQueryProperty prop =  (AlfaQueryProperty)row.Tag;
-                    gridShow.DoDragDrop(prop, DragDropEffects.Copy);
                     dragSource = "gridShow";
+                    gridShow.DoDragDrop(prop, DragDropEffects.Copy);
                 }
             }
 		}
@@ -1856,8 +1861,8 @@ namespace BellaTra
 				{
 					AlfaQueryProperty prop =  (AlfaQueryProperty)row.Tag;
 					
-					gridShow.DoDragDrop(prop, DragDropEffects.Copy);										
 					dragSource = "gridShow";
+					gridShow.DoDragDrop(prop, DragDropEffects.Copy);
 				}
 			}
 		}
@@ -2356,9 +2361,11 @@ namespace BellaTra
 				string op = string.Empty;
 				if (sender is ToolStripButton)
 					op	= (string)((ToolStripButton)sender).Tag;
-                anItem.Operator = op;
 				if (op.Equals("IS NULL") || op.Equals("IS NOT NULL"))
+				{
+					anItem.Operator = op;
 					anItem.Value.Set(new AlfaStrArray());
+				}
 				else
 				{
 					string initVal = "";
@@ -2401,6 +2408,7 @@ namespace BellaTra
 					DialogResult res = inpValDlg.ShowDialog(this);
 					if (res != DialogResult.OK)
 						return;
+					anItem.Operator = op;
                     
                     AlfaStrArray opVals = new AlfaStrArray();
                     
