@@ -121,6 +121,8 @@ namespace BellaTra
 			{
 				this.contentPanel.Focus();
 			}
+			for ( int i = this.contentPanel.Controls.Count - 1; i >= 0; --i )
+				this.contentPanel.Controls[i].Dispose();
 			this.contentPanel.Controls.Clear();
 			buttons.Clear();
 
@@ -215,6 +217,8 @@ namespace BellaTra
 			{
 				this.sectionPanel.Focus();
 			}
+			for ( int i = this.sectionPanel.Controls.Count - 1; i >= 0; --i )
+				this.sectionPanel.Controls[i].Dispose();
 			this.sectionPanel.Controls.Clear();
 			for ( int i = 0; i < aSec.Items.Count; ++i )
 			{
