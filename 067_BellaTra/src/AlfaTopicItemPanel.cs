@@ -46,6 +46,10 @@ namespace BellaTra
 					drawFormat.Dispose();
 					drawFormat = null;
 				}
+				if (pictureBox != null && pictureBox.Image != null)
+				{
+					pictureBox.Image.Dispose();
+				}
 			}
 		}
 
