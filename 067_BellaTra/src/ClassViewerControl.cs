@@ -92,6 +92,7 @@ public class ClassViewerControl : System.Windows.Forms.UserControl, IDesignWindo
 	bool bShowHeaderPanel = false;
 	bool bShowNavigateButtons = false;
 	bool bShowTableViewButton = false;
+	bool bComboTableView = false;
 
 	bool bShowClasses = true;
 	int testCount;
@@ -580,6 +581,7 @@ public class ClassViewerControl : System.Windows.Forms.UserControl, IDesignWindo
 			aGraphics.DrawString(anInfo.Name, itemFont, itemTextBrush, rcName, defStringFormat);
 			// draw item border
 			aGraphics.DrawPath(itemPen, rectPath);
+			rectPath.Dispose();
 
 			// draw related hyperlinks
 			for (int relIndex = 0; relIndex < anInfo.Relations.Count; relIndex++)
@@ -620,6 +622,7 @@ public class ClassViewerControl : System.Windows.Forms.UserControl, IDesignWindo
 				rcName.Height -= (textMargin.Top + textMargin.Bottom);
 				aGraphics.DrawString(trace.Name, relFont, relTextBrush, rcName, defStringFormat);
 				aGraphics.DrawPath(relPen, rectPath);
+				rectPath.Dispose();
 
 			}
 		}
@@ -721,6 +724,7 @@ public class ClassViewerControl : System.Windows.Forms.UserControl, IDesignWindo
 			Rectangle rcBitem = Rectangle.Ceiling(selectedItem.Rectangle);
 			GraphicsPath rectPath = GetPathRectangle(rcBitem, itemRoundSize);
 			aGraphics.DrawPath(selectionPen, rectPath);
+			rectPath.Dispose();
 			selectionPen.Dispose();
 		}
 	}
@@ -927,6 +931,7 @@ public class ClassViewerControl : System.Windows.Forms.UserControl, IDesignWindo
 
 		cmbClasses.Visible = bShowClasses;
 		cmbClasses.Items.Clear();
+		bComboTableView = bTableView;
 		foreach (AlfaCore.AlfaClass anInfo in ms.Classes)
 		{
 			// Only classes that have a table are listed. In table view the table name is shown and
@@ -1048,7 +1053,7 @@ public class ClassViewerControl : System.Windows.Forms.UserControl, IDesignWindo
 			string className = cname.Name;
 			// In table view the combo shows table names, so the class name to navigate to is in
 			// BackName.
-			if(bTableView)
+			if(bComboTableView)
 				className = cname.BackName;
 			NavigateToClass(className);
 		}
@@ -1087,7 +1092,7 @@ public class ClassViewerControl : System.Windows.Forms.UserControl, IDesignWindo
 			{
 				ClassViewerControl.TwoNameInfo cname = (ClassViewerControl.TwoNameInfo) cmbClasses.Items[index];
 				string className = cname.Name;
-				if(bTableView)
+				if(bComboTableView)
 					className = cname.BackName;
 				WriteTestLog("KeyDown is Return ClassName:'" + className.ToString() + "'");
 				// The typed text is put back into the combo before navigating.
