@@ -266,7 +266,7 @@ namespace BellaTra
 			try {
 				// FileMode.Open makes a missing file throw. The outer handler then shows the
 				// error, and the grid keeps its previous rows.
-				fs = new FileStream(sFile, FileMode.Open);
+				fs = new FileStream(sFile, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
 				BinaryReader br = new BinaryReader(fs, Encoding.UTF8);
 				AlfaDataSet ds = new AlfaDataSet();
 				ds.AddColumn("Time", AlfaValueType.DateTime, true);
