@@ -35,7 +35,10 @@ namespace BellaTra
 		public static void TranslateControl(Control aCnt)
 		{
 			try {
-				aCnt.Text = FormsTr.Translate(aCnt.Text);
+				if (!(aCnt is Label) || string.IsNullOrWhiteSpace(aCnt.Name))
+				{
+					aCnt.Text = FormsTr.Translate(aCnt.Text);
+				}
 			} catch (Exception e) { LogHelper.WriteDebug(LogSubjects.General,e.Message,e, false, "TranslateControl", "C:\\a\\1\\s\\WindowsApps\\BellaTra\\FormsTr.cs", 41); }
 
 			// Children are visited before the type-specific handling, so a whole form is covered
@@ -87,7 +90,7 @@ namespace BellaTra
 				}
 				
 				// Obtener el nombre de la familia de objetos
-				string aKey = GetFamilyName(anItem) + "_" + CurrentCulture.ToString();
+				string aKey = GetFamilyName(anItem) + "_" + 1033.ToString(); // Inglés
 
 				// Buscar en el diccionario si contiene la llave, o crearla
 				string txt;
