@@ -199,9 +199,10 @@ namespace BellaTra
 
 		private void CopyMembers(GridHeaderCell aCell)
 		{
-			// endwiseSpan, SingleRegionForBothSpans, dataPosition and tag are not copied and stay
-			// at defaults.
+			// dataPosition and tag are not copied and stay at defaults.
 			crossSpan = aCell.crossSpan;
+			endwiseSpan = aCell.endwiseSpan;
+			bSingleRegionForBothSpans = aCell.bSingleRegionForBothSpans;
 			level = aCell.level;
 			absPosition = aCell.absPosition;
 			positionInLevel = aCell.positionInLevel;
