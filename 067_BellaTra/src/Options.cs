@@ -152,7 +152,7 @@ namespace BellaTra
 	public void ReadXml(XmlReader reader)
 	{
 
-	    if( !reader.HasAttributes )  return;
+	    if( reader.HasAttributes )
 		for (int i = 0; i < reader.AttributeCount; i ++)
 		{
 			reader.MoveToAttribute(i);
@@ -277,9 +277,9 @@ namespace BellaTra
 			xmlWriter.WriteAttributeString("Name",this._Name);	
 			xmlWriter.WriteAttributeString("Aspx",this.aspx);		
 			xmlWriter.WriteAttributeString("UserName",this._UserName);		
-			// ToString follows the current culture, while reading uses XmlConvert, so the decimal
-			// separator must match for the value to read back.
-			xmlWriter.WriteAttributeString("SleepTime",this._SleepTime.ToString());		
+			// XmlConvert writes the value independently of the current culture, matching how it is
+			// read back.
+			xmlWriter.WriteAttributeString("SleepTime",XmlConvert.ToString(this._SleepTime));		
 			xmlWriter.WriteAttributeString("ClientsCount",this.clientsCount.ToString());		
 			this.Connection.WriteXml(xmlWriter);
 			foreach(PrfUseCase useCase in this.useCases)
@@ -310,7 +310,7 @@ namespace BellaTra
 			xmlWriter.WriteAttributeString("Name",this._Name);	
 			xmlWriter.WriteAttributeString("Aspx",this.aspx);		
 			xmlWriter.WriteAttributeString("UserName",this._UserName);		
-			xmlWriter.WriteAttributeString("SleepTime",this._SleepTime.ToString());		
+			xmlWriter.WriteAttributeString("SleepTime",XmlConvert.ToString(this._SleepTime));		
 			xmlWriter.WriteAttributeString("ClientsCount",this.clientsCount.ToString());		
 			this.Connection.WriteXml(xmlWriter);
 			// In this overload the use cases are wrapped in an XML comment, so a later ReadXml
