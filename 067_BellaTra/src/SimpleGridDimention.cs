@@ -445,7 +445,7 @@ namespace BellaTra
 		public void SetFirstScroll(int newVal)
 		{
 			firstScroll = Math.Max(newVal, headersElCount + frozen.Count);
-			scrollOffset = scrollOffset > 0 ? Math.Max(scrollOffset, GetLength(firstScroll)) : 0;
+			scrollOffset = scrollOffset > 0 ? Math.Min(scrollOffset, GetLength(firstScroll)) : 0;
 		}
 		public void SetScrollOffset(int newVal)
 		{
@@ -1161,8 +1161,11 @@ namespace BellaTra
 				return;
 
 			count--;
-			sized.Remove(elNum);
+			sized.RemoveElement(elNum);
 			selected.Detach(elNum);
+			for(int i = 0; i < selected.Count; i++)
+				if(selected[i] > elNum)
+					selected[i] -= 1;
 			firstScroll = Math.Min(firstScroll, count - 1);
 		}
 		
