@@ -378,7 +378,7 @@ namespace BellaTra
 					x1 = 0;
 					x2 = picture.Width - 1;
 					y1 = 0;
-					y2 = picture.Width - 1;
+					y2 = picture.Height - 1;
 					DrawFrame(e, aPen, x1, y1, x2, y2);
 				}
 
@@ -481,7 +481,10 @@ namespace BellaTra
 							else
 							{
 								// When disabled, the icon goes through GrayScaleAttr.
-								e.Graphics.DrawImage(img, destRect, 0, 0, img.Width, img.Height, GraphicsUnit.Pixel, GrayScaleAttr);
+								using (ImageAttributes grayAttr = GrayScaleAttr)
+								{
+									e.Graphics.DrawImage(img, destRect, 0, 0, img.Width, img.Height, GraphicsUnit.Pixel, grayAttr);
+								}
 							}
 						}
 					}
@@ -723,6 +726,12 @@ namespace BellaTra
 		protected override void OnResize(EventArgs eventargs)
 		{
 			base.OnResize(eventargs);
+			// Drop the strips so OnPaint rebuilds them for the new height.
+			if (bgImage != null)
+			{
+				bgImage.Dispose();
+				bgImage = null;
+			}
 			Invalidate();
 		}
 
