@@ -166,7 +166,7 @@ namespace BellaTra {
     /// is rebuilt from scratch, so unticked records end up unselected.
     /// </summary>
     private void ConfirmClick(object sender, EventArgs e) {
-      ds.ClearSelect();
+      if (ds != null) ds.ClearSelect();
       for (int i = 0; i < chdList.CheckedIndices.Count; i++) {
         ds.Select(chdList.CheckedIndices[i], true);
       }
@@ -211,7 +211,7 @@ namespace BellaTra {
       btnOk.Location = new Point(Width - (int) (2.5 * btnOk.Width), 5);
       btnCancel.Location = new Point(btnOk.Location.X + btnOk.Width + 4, 5);
       panelDown.Location = new Point(0, Height - 32);
-      for (int i = 0; i < ds.Count; i++) {
+      for (int i = 0; ds != null && i < ds.Count; i++) {
         string text = ds.GetRefImage(i, " ", true, null).Image;
 
         if (ds[i].IsSelected) {
@@ -236,7 +236,7 @@ namespace BellaTra {
       int totHeight = 0;
       TextFormatFlags flags = TextFormatFlags.ExpandTabs;
 
-      for (int i = 0; i < ds.Count; i++) {
+      for (int i = 0; ds != null && i < ds.Count; i++) {
         string text = ds.GetRefImage(i, " ", true, null).Image;
 
         Size tSize = new Size(int.MaxValue, int.MaxValue);
