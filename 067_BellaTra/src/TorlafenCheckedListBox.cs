@@ -18,6 +18,7 @@ namespace BellaTra
 		protected override void OnSelectedIndexChanged(System.EventArgs e)
 		{
 			lastSelectedIndex = SelectedIndex;
+			base.OnSelectedIndexChanged(e);
 		}
 
 		protected override void OnMouseDown(System.Windows.Forms.MouseEventArgs e)
