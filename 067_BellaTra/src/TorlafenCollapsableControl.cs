@@ -85,6 +85,10 @@ namespace BellaTra
 		/// </summary>
 		protected override void Dispose( bool disposing )
 		{
+			if (disposing && components != null)
+			{
+				components.Dispose();
+			}
 			base.Dispose( disposing );
 		}
 
@@ -297,8 +301,9 @@ namespace BellaTra
             }
             // prevPos advances only by the width actually applied, so a clamped drag does not
             // build up an offset the pointer must first undo.
-            prevPos = prevPos + (newSize - contentSize);
+            int oldSize = contentSize;
             ContentSize = newSize;
+            prevPos = prevPos + (contentSize - oldSize);
         }
 
         protected override void OnResize(EventArgs e)
@@ -312,6 +317,10 @@ namespace BellaTra
             while (point.Y < 0 && h2 - (point.Y + h) >= ScrollStep)
             {
                 point.Y += ScrollStep;
+            }
+            if (point.Y > 0)
+            {
+                point.Y = 0;
             }
             pnContent.Location = point;
             pnContent.Width = pnContentContainer.Width;
