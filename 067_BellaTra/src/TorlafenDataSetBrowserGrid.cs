@@ -162,6 +162,7 @@ namespace BellaTra
 			// Reset on every call so a previous data set that hid row numbers does not leak into
 			// this one; the info block may turn it off again.
 			bRowHeader = true;
+			iColHeaders = 1;
 
 			dataSet = aDataset;
 			bRecalculate = true;
@@ -707,9 +708,10 @@ namespace BellaTra
 					colName = dataSet.Columns[colInfo.ColIndex];
 					if (dataSet.SortColumns.IndexOf(colName) != -1)
 					{
-						normalFont.Dispose();
 						// Sortable columns are drawn in italics.
-						normalFont = new Font(normalFont.Name, normalFont.Size, normalFont.Style | FontStyle.Italic);
+						Font italicFont = new Font(normalFont.Name, normalFont.Size, normalFont.Style | FontStyle.Italic);
+						normalFont.Dispose();
+						normalFont = italicFont;
 					}
 				}
 
@@ -739,8 +741,9 @@ namespace BellaTra
 				colName = (string)cellObject.Tag;
 				if (dataSet.SortColumns.IndexOf(colName) != -1)
 				{
+					Font italicFont = new Font(normalFont.Name, normalFont.Size, normalFont.Style | FontStyle.Italic);
 					normalFont.Dispose();
-					normalFont = new Font(normalFont.Name, normalFont.Size, normalFont.Style | FontStyle.Italic);
+					normalFont = italicFont;
 				}
 				DrawTextCenter(graph, normalFont, cellRect, colName);
 			}
@@ -1121,7 +1124,7 @@ namespace BellaTra
 				{
 					TextColor = colInfo.FgColor;
 				}
-				if (rowInfo != null)
+				if ((rowInfo != null) && (rowInfo.FgColor != Color.Transparent))
 				{
 					TextColor = rowInfo.FgColor;
 				}
@@ -1602,7 +1605,7 @@ namespace BellaTra
 			}
 		}
 
-		private void SelectRowInternal(int gridRow)
+		private void SelectRowInternal(int gridRow, bool toggle = false)
 		{
 			if (AlfaDataSet.IsNullOrEmpty(dataSet) || (gridRow < 0))
 			{
@@ -1621,7 +1624,7 @@ namespace BellaTra
 			}
 
 			bool bSelected = dataSet[dataSetRow].IsSelected;
-			bool bControl = ((ModifierKeys & Keys.Control) == Keys.Control);
+			bool bControl = toggle || ((ModifierKeys & Keys.Control) == Keys.Control);
 			bool bShift = ((ModifierKeys & Keys.Shift) == Keys.Shift);
 			// Control toggles the clicked row; in single-selection mode adding a row first clears
 			// the others. Deselecting raises no event.
@@ -1742,7 +1745,7 @@ namespace BellaTra
 			if (e.KeyCode == Keys.Insert)
 			{
 				int dsRow = GetDsRow(focusCell.Row);
-				SelectRowInternal(focusCell.Row);
+				SelectRowInternal(focusCell.Row, true);
 				DownKey();
 				return false;
 			}
