@@ -119,6 +119,7 @@ namespace BellaTra
 				if (placeHolder == null)
 					return;
 				Controls.Remove(placeHolder);
+				placeHolder.Dispose();
 				placeHolder = null;
 			}
 		}
