@@ -111,11 +111,12 @@ namespace BellaTra
 			get {
 				return appType;
 			}
-			// Refresh paints at once rather than waiting; widths are not recomputed here, so the
-			// total width is updated only by the next call that runs AjustWidth.
+			// Refresh paints at once rather than waiting; widths are recomputed first, since the
+			// style changes the width of every tab.
 			set {
 				if (appType != value) {
 					appType = value;
+					AjustWidth();
 					Refresh();
 				}
 			}
@@ -230,6 +231,7 @@ namespace BellaTra
 		    aRect.Height -= 4;
 		    SolidBrush selBrush = new SolidBrush( SystemColors.Control);
 		    g.FillRectangle(selBrush, aRect);
+		    selBrush.Dispose();
 		    Pen righPen = new Pen(Color.Black, 1);
 		    g.DrawLine(righPen, aRect.X + aRect.Width - 1, aRect.Y, 
 			aRect.X + aRect.Width - 1, aRect.Y + aRect.Height - 1);
@@ -269,6 +271,7 @@ namespace BellaTra
 		    }
 		    Font aFont = GetFont(iEar);
 		    g.DrawString(sText, aFont, btxtBrush, x, y, drawFormat);
+		    btxtBrush.Dispose();
 		    aFont.Dispose();
 		}
 		
@@ -292,7 +295,7 @@ namespace BellaTra
 		        }
 		    }
 		
-		    // This brush is disposed after drawing; the one in DrawSelectedDotNet is not.
+		    // This brush is disposed after drawing, as is the one in DrawSelectedDotNet.
 		    SolidBrush btxtBrush = new SolidBrush( AlfaTCConstants.OutlineColor);
 		    float x = aRect.X + iPos;
 		    float y = aRect.Y + 2;
@@ -522,8 +525,8 @@ namespace BellaTra
 		            dRect.Height = anImage.Height*imageProportion;
 		        }
 		        else {
-		            sRect.Y += (float)((anImage.Height*imageProportion - aRect.Height )/2d) * imageProportion;
-		            sRect.Height = aRect.Height*imageProportion;
+		            sRect.Y += (float)((anImage.Height*imageProportion - aRect.Height )/2d) / imageProportion;
+		            sRect.Height = aRect.Height/imageProportion;
 		        }
 		    }
 		    g.DrawImage(anImage, dRect, sRect, System.Drawing.GraphicsUnit.Pixel);
