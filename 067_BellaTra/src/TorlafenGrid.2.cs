@@ -71,8 +71,9 @@ namespace BellaTra
 				aCellRect.X += 4;
 				aCellRect.Width -= 4;
 				int tiBaseWidth = aCellRect.Width;
-				// This reads the alignment left by the previous cell's drawing, because it is only
-				// reset to Near further down.
+				// The alignment is reset to Near here, so the tree indent does not depend on the
+				// previous cell's drawing.
+				stringFormat.Alignment = StringAlignment.Near;
 				if (ds.IsTree && stringFormat.Alignment == StringAlignment.Near)
 				{
 					LInfo = endColumns[iCol];
@@ -412,8 +413,8 @@ namespace BellaTra
 		}
 
 		/// <summary>
-		/// Hit test for the drawn hot spot; it uses a fixed top offset of 4, which matches the
-		/// drawn square only when the cell is 20 pixels high.
+		/// Hit test for the drawn hot spot; it uses the same vertical centring as the drawn
+		/// square, so it matches for any cell height.
 		/// </summary>
 		private bool PointInHotSpot(Rectangle aCellRect, Point aPoint)
 		{
@@ -421,7 +422,7 @@ namespace BellaTra
 			int tiCenterY = aCellRect.Height / 2;
 			int tiWidth = 12;
 			int tiHeight = 12;
-			Rectangle LSpot = new Rectangle(aCellRect.X + tiCenterX - tiWidth / 2 + 2, aCellRect.Top + 4, tiWidth, tiHeight);
+			Rectangle LSpot = new Rectangle(aCellRect.X + tiCenterX - tiWidth / 2 + 2, aCellRect.Top + tiCenterY - tiHeight / 2, tiWidth, tiHeight);
 			return LSpot.Contains(aPoint);
 		}
 
