@@ -865,7 +865,7 @@ namespace BellaTra
             {
                 // Dragging starts only once the pointer moves out of dragBox while a row is armed;
                 // inside the box the move is treated as a click jitter.
-                if (dragRow != -1 && dragBox.Contains(e.X, e.Y))
+                if (dragRow != -1 && !dragBox.Contains(e.X, e.Y))
                 {
                     StartDrag(panel, e);
                 }
