@@ -777,13 +777,13 @@ namespace BellaTra
 		}
 
 		/// <summary>
-		/// Row -1 resets the hover info to row 0 with an empty extent, rather than storing -1.
+		/// Row -1 resets the hover info to row -1 with an empty extent.
 		/// </summary>
 		private void CreateRowOverInfo(int iRow)
 		{
 			if (iRow == -1)
 			{
-				rowOverInfo.Row = 0;
+				rowOverInfo.Row = -1;
 				rowOverInfo.Start = 0;
 				rowOverInfo.End = 0;
 				return;
@@ -838,7 +838,7 @@ namespace BellaTra
 		private void RepaintRow(RowOverInfo aRowInfo)
 		{
 			// Invalidates the hover band. The 1 pixel inset leaves the top grid line untouched on
-			// the data and header panels.
+			// both data panels.
 			if (aRowInfo.IsEmpty) return;
 
 			if (dataPanel2.Visible)
@@ -847,10 +847,10 @@ namespace BellaTra
 				dataPanel2.Invalidate(r);
 			}
 
-			if (headerPanel1.Visible)
+			if (dataPanel1.Visible)
 			{
-				Rectangle r = new Rectangle(0, rowOverInfo.Start + 1, headerPanel1.Width, rowOverInfo.End - rowOverInfo.Start - 1);
-				headerPanel1.Invalidate(r);
+				Rectangle r = new Rectangle(0, rowOverInfo.Start + 1, dataPanel1.Width, rowOverInfo.End - rowOverInfo.Start - 1);
+				dataPanel1.Invalidate(r);
 			}
 
 			if (adminDataPanel.Visible && !ds.IsTree)
