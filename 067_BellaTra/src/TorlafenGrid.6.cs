@@ -325,6 +325,7 @@ namespace BellaTra {
 				// After the rows are rebuilt, the old focus row may no longer exist, so the focus
 				// is reset to the first column of the top visible row.
 				focusCell = new Point(0, yScroll);
+				SetCurrentHitFromFocusCell();
 				Refresh();
 			}
 		}
@@ -444,8 +445,15 @@ namespace BellaTra {
 			AlfaValue val = currentRow[colIndex].GetCopy();
 			if (val.Type == AlfaValueType.Boolean) {
 				if (aChar == ' ') {
-					currentRow[colIndex].Set(currentRow.GetBool(colIndex) == false);
+					bool bOldValue = currentRow.GetBool(colIndex);
+					currentRow[colIndex].Set(bOldValue == false);
+					currentRow[colIndex].SetChanged();
+					currentRow.Changed = true;
 					RepaintCell(row, col);
+					AfterEdit(row, colIndex);
+					if (OnCellChanged != null) {
+						OnCellChanged(colIndex, row, new CellChangedEventArgs(bOldValue.ToString(), (bOldValue == false).ToString()));
+					}
 				}
 				return false;
 			}
@@ -507,10 +515,12 @@ namespace BellaTra {
 
 			dlg.ShowDialog();
 			if (dlg.DialogResult != System.Windows.Forms.DialogResult.OK) {
+				dlg.Dispose();
 				return;
 			}
 
 			val = dlg.SelectedDate;
+			dlg.Dispose();
 			inplaceCalendar.Text = val.ToShortDateString();
 			// Only OK commits the date. Cancel leaves the editor open with its previous text.
 			EndEdit(1, (int)Keys.Return);
@@ -618,7 +628,7 @@ namespace BellaTra {
 								AlfaDataSetCellInfo ci = rows[i].GetCellInfo(iCol);
 								if (ci != null && ci.ReadOnly == false) {
 									rows[i][iCol].Clear();
-									rows[iRow][iCol].SetChanged();
+									rows[i][iCol].SetChanged();
 									rows[i].Changed = true;
 									RepaintCell(i, curHit.Col);
 								}
@@ -631,7 +641,7 @@ namespace BellaTra {
 								AlfaDataSetCellInfo ci = rows[iRow].GetCellInfo(i);
 								if (ci != null && ci.ReadOnly == false) {
 									rows[iRow][i].Clear();
-									rows[iRow][iCol].SetChanged();
+									rows[iRow][i].SetChanged();
 									rows[iRow].Changed = true;
 									RepaintCell(iRow, i);
 								}
