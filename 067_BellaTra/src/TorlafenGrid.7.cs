@@ -351,13 +351,15 @@ namespace BellaTra
 			{
 				LogHelper.WriteDebug(LogSubjects.Exception, e.Message, e);
 			}
-			ColorDialog dlg = new ColorDialog();
-			dlg.Color = aColor;
-			dlg.AnyColor = true;
-			// A cancelled dialog leaves both the text and the colour as they were.
-			if (dlg.ShowDialog() != DialogResult.OK)
-				return;
-			aColor = dlg.Color;
+			using (ColorDialog dlg = new ColorDialog())
+			{
+				dlg.Color = aColor;
+				dlg.AnyColor = true;
+				// A cancelled dialog leaves both the text and the colour as they were.
+				if (dlg.ShowDialog() != DialogResult.OK)
+					return;
+				aColor = dlg.Color;
+			}
 			try
 			{
 				aCtrl.Text = ColorTranslator.ToHtml(aColor);
