@@ -38,17 +38,18 @@ namespace BellaTra
             int width = 0;
             for (int x = 0; x < FixedColCount; x++)
             {
-                // Fixed column widths count toward the total even though they sit in another
-                // panel, so they reduce the room left in dataPanel2.
+                // Fixed column widths are summed here, but they sit in another panel, so they are
+                // taken off again before the total is compared with dataPanel2.
                 width += endColumns[x].Rectangle.Width;
             }
+            int fixedWidth = width;
             for (int x = FixedColCount; x < colCount; x++)
             {
                 width += GetColWidth(x);
                 // Counts the scrollable columns whose right edge lies past the panel width. For
                 // example, with a 300 px panel and three 120 px columns, only the third column
                 // (ending at 360) is counted.
-                if (width > dataPanel2.Width)
+                if (width - fixedWidth > dataPanel2.Width)
                 {
                     colCount1++;
                 }
@@ -420,7 +421,7 @@ namespace BellaTra
 
             SolidBrush brush = new SolidBrush(aColInfo.BgColor);
             e.Graphics.FillRectangle(brush, aCellRect);
-            if (aColInfo.Columns.Count > 0)
+            if (aColInfo.Columns != null && aColInfo.Columns.Count > 0)
             {
                 // Parent headers lose one pixel of height so their bottom grid line sits just
                 // above the child row.
@@ -530,11 +531,11 @@ namespace BellaTra
                         DrawFocusCell(e, rc);
                     }
                     xOffset += wDraw;
-                    if (cellInfo.ColSpan != 1)
+                    if (cellInfo.ColSpan > 1)
                     {
-                        // A spanning cell moves the column index by ColSpan on top of the loop's
-                        // own increment, so the next column drawn is ColSpan + 1 further on.
-                        iCol += cellInfo.ColSpan;
+                        // A spanning cell moves the column index by ColSpan - 1 on top of the loop's
+                        // own increment, so the next column drawn is the one after the span.
+                        iCol += cellInfo.ColSpan - 1;
                     }
                 }
                 if (ds.Info.HeaderRowButtons.Count != 0)
@@ -627,9 +628,9 @@ namespace BellaTra
                         DrawFocusCell(e, rc);
                     }
                     xOffset += wDraw;
-                    if (cellInfo.ColSpan != 1)
+                    if (cellInfo.ColSpan > 1)
                     {
-                        iCol += cellInfo.ColSpan;
+                        iCol += cellInfo.ColSpan - 1;
                     }
                 }
                 if (ds.Info.RowButtons.Count != 0)
