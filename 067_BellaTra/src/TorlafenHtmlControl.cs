@@ -67,6 +67,14 @@ namespace BellaTra
                         if (e.Alt)
                             kd |= Keys.Alt;
 
+                        if (timer != null)
+                        {
+                            timer.Stop();
+                            timer.Dispose();
+                            timer = null;
+                            if (keyDownEvent != null)
+                                OnActionKeyDown(keyDownEvent);
+                        }
                         keyDownEvent = new KeyEventArgs(kd);
                         // The handler runs on a 100 ms Windows Forms timer tick on the UI thread,
                         // not inside the preview event.
@@ -277,6 +285,7 @@ namespace BellaTra
             if (html != "" && Document != null)
             {
                 Document.Write(html);
+                html = "";
             }
 
             if (Document != null)
@@ -285,7 +294,8 @@ namespace BellaTra
             }
 
             base.OnDocumentCompleted(e);
-            cookie = Document.Cookie;
+            if (Document != null)
+                cookie = Document.Cookie;
             if (AfterNavigateEvent != null)
             {
                 AfterNavigateEvent(this);
