@@ -33,14 +33,15 @@ namespace BellaTra {
 	}
 
 	/// <summary>
-	/// Save failures are swallowed without logging, so a bad path leaves no file and no trace; the
+	/// Save failures are logged and not rethrown, so a bad path leaves no file; the
 	/// bitmap is disposed either way.
 	/// </summary>
 	public void CreateStripAndSave( int height, Point[] points, Color[] colors, string aFileName ) {
 	  Bitmap strip = CreateStrip( height, points, colors );
 	  try {
 		strip.Save( aFileName, OutputImageFormat );
-	  } catch {
+	  } catch( System.Exception ex) {
+		LogHelper.WriteDebug( LogSubjects.Presentation, ex.Message, ex );
 	  } finally {
 		strip.Dispose();
 	  }
