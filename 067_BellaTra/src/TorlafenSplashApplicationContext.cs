@@ -65,6 +65,7 @@ namespace BellaTra
       else
       {
         // otherwise, show the main form
+        appTimer?.Dispose();
         this.MainForm = appMainForm;
         this.MainForm.Show();
       }
