@@ -29,6 +29,16 @@ namespace BellaTra
 
         protected override void Dispose( bool disposing )
         {
+            if (disposing) {
+                if (enabledImage != null) {
+                    enabledImage.Dispose();
+                    enabledImage = null;
+                }
+                if (diasabledImage != null) {
+                    diasabledImage.Dispose();
+                    diasabledImage = null;
+                }
+            }
             base.Dispose( disposing );
         }
 
