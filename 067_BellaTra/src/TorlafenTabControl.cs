@@ -158,7 +158,7 @@ namespace BellaTra
 		//
 		public Control SelectedTab
 		{
-			get { return PageByIndex(selectedTab); }
+			get { return selectedTab == -1 ? null : PageByIndex(selectedTab); }
 			set
 			{
 				int index = IndexByPage(value);
