@@ -240,6 +240,7 @@ namespace BellaTra
 			if (bActive)
 				{
 				selectedPage = pages.IndexOf(lPage);
+				contentPanel.Controls.Clear();
 				contentPanel.Controls.Add(lPage);
 				}
 			CreatePageMenu();
@@ -256,6 +257,14 @@ namespace BellaTra
 			if (lPage != null)
 				{
 				pages.Remove(lPage);
+				if (aPageIndex < selectedPage)
+					{
+					--selectedPage;
+					}
+				else if (aPageIndex == selectedPage)
+					{
+					selectedPage = -1;
+					}
 				contentPanel.Controls.Remove(lPage);
 				lPage.Dispose();
 				}
@@ -421,7 +430,7 @@ namespace BellaTra
 							{
 							return;
 							}
-						if (OnBeforeSelectPage != null)
+						if (OnBeforeSelectPage != null && contentPanel.Controls.Count > 0)
 							{
 							CancelEventArgs lEventArgs = new CancelEventArgs();
 							// The sender is the page currently placed in the content panel, so a
@@ -506,7 +515,7 @@ namespace BellaTra
 				{
 				return;
 				}
-			if (OnBeforeSelectPage != null)
+			if (OnBeforeSelectPage != null && contentPanel.Controls.Count > 0)
 				{
 				CancelEventArgs lEventArgs = new CancelEventArgs();
 				OnBeforeSelectPage(contentPanel.Controls[0], lEventArgs);
@@ -630,7 +639,7 @@ namespace BellaTra
 				int posMax = Math.Max(curPos, newPos);
 				if (selectedPage == curPos)
 					{
-					selectedPage = newPos;
+					selectedPage = pages.IndexOf(aPage);
 					}
 				else if (selectedPage == newPos)
 					{
