@@ -30,6 +30,10 @@ public class AlfaToolBarControlsCollection
                 return;
             }
             orientationHorizontal = value;
+            for (int i = 0; i < array.Count; i++)
+            {
+                ((AlfaToolBarButton)array[i]).OrientationHorizontal = value;
+            }
             ResetButtonSizes();
         }
         get
