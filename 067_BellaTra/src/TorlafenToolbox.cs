@@ -95,6 +95,10 @@ public class AlfaToolbox : UserControl {
 
 	public	void Empty() {
 		topicContainerPanel.Controls.Clear();
+		foreach ( AlfaTopicPanel tp in topicPanels )  {
+			tp.MouseEnter -= MouseEnteredTopic;
+			tp.Dispose();
+		}
 		topicPanels.Clear();
 		topics.Clear();
 	}
@@ -311,6 +315,7 @@ public class AlfaToolbox : UserControl {
 	}
 
 	protected override void OnResize(EventArgs e) {
+		base.OnResize(e);
 		ProcessSize();
 	}
 
