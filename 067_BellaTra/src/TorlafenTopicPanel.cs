@@ -105,6 +105,7 @@ public class AlfaTopicPanel : Panel {
 		// The caption starts under the square icon area.
 		float yPos = (float) ToolboxConstants.ToolboxTopic;
 		g.DrawString(showName, Font, brush, xPos, yPos, drawFormat);
+		brush.Dispose();
 	}
 
 	private int MeasureText() {
