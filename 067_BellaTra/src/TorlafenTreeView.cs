@@ -194,12 +194,11 @@ namespace BellaTra
 					if (listBox.Items[i] == value)
 					{
 						listBox.SelectedIndex = i;
+						// A matched node is scrolled into view.
+						ScrollNodeInView(value);
 						break;
 					}
 				}
-				// Setting the selection always scrolls back to the top, whether or not a matching
-				// item was found.
-				listBox.TopIndex = 0;
 			}
 		}
 
@@ -247,7 +246,7 @@ namespace BellaTra
 		}
 
 		/// <summary>
-		/// clears the children of an expanded node and marks it as built
+		/// clears the children of an expanded node and fetches them again
 		/// </summary>
 		public void RescanTaggledNode(AlfaTreeNode aNode)
 		{
@@ -255,11 +254,22 @@ namespace BellaTra
 			if (!aNode.IsExpanded)
 				return;
 
+			int index = listBox.Items.IndexOf(aNode);
+			if (index >= 0)
+			{
+				int j = aNode.GetVisibleNodeCount();
+				for (int i=0;i<j;i++)
+					listBox.Items.RemoveAt(index+1);
+			}
+
 			aNode.Nodes.Clear();
 
-			// The node is marked built with no children, so its next expansion inserts nothing and
-			// does not raise GetNodes.
-			aNode.IsBuild = true;
+			// The node is marked not built and collapsed, so expanding it raises GetNodes again.
+			aNode.IsBuild = false;
+			aNode.IsExpanded = false;
+
+			if (index >= 0)
+				ExpandNode(aNode, ref index);
 		}
 
 		/// <summary>
@@ -357,20 +367,26 @@ namespace BellaTra
 		{
 			AlfaTreeNode parent = aNode.Parent;
 			/// expand all parents 
+			System.Collections.Stack parents = new System.Collections.Stack();
 			while (parent != null)
 			{
-				// Parents are expanded from the nearest one outward. A parent whose own row is not
-				// yet in the list is only flagged when later ones open.
-				if (!parent.IsExpanded)
-					ExpandNode(parent);
+				// Parents are collected so they can be expanded from the outermost one inward.
+				parents.Push(parent);
 
 				parent = parent.parent;
+			}
+			while (parents.Count > 0)
+			{
+				parent = (AlfaTreeNode)parents.Pop();
+				if (!parent.IsExpanded)
+					ExpandNode(parent);
 			}
 
 			// scroll to node
 			int iIndex = listBox.Items.IndexOf(aNode);
 			// A node with no row gives -1 here.
-			listBox.TopIndex = iIndex;
+			if (iIndex >= 0)
+				listBox.TopIndex = iIndex;
 		}
 
 		public void ScrollNodeInView(AlfaTreeNode aNode)
@@ -1002,7 +1018,7 @@ namespace BellaTra
 			else
 			{
 				SolidBrush bkBrush = new SolidBrush(listBox.ForeColor);
-				e.Graphics.DrawString(item.ToString(), e.Font, System.Drawing.SystemBrushes.ControlText, new RectangleF(xPos+6, e.Bounds.Top, e.Bounds.Right, listBox.ItemHeight), drawFormat);
+				e.Graphics.DrawString(item.ToString(), e.Font, bkBrush, new RectangleF(xPos+6, e.Bounds.Top, e.Bounds.Right, listBox.ItemHeight), drawFormat);
 				bkBrush.Dispose();
 			}
 			
@@ -1023,9 +1039,10 @@ namespace BellaTra
 
 				int width = (int)ret.Width;
 
-				// The indent counts a full Level times 16. Text 100 wide at Level 2 with a check
-				// box and 16-pixel images needs 100 + 32 + 16 = 148.
-				width += item.Level * 16;
+				// The indent counts (Level-1) times 16, plus toggle and node images and the 6-pixel
+				// text offset. Text 100 wide at Level 2 with a check box and 16-pixel images needs
+				// 100 + 16 + 32 + 6 + 16 = 170.
+				width += (item.Level-1) * 16 + _images.ImageSize.Width * 2 + 6;
 
 				if (item.CanBeChecked)
 					width += _images.ImageSize.Width;
