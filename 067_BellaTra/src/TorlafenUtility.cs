@@ -74,6 +74,7 @@ namespace BellaTra
     /// Only the size and layout matter here. The union is represented by a single pointer-sized
     /// field.
     /// </summary>
+    [StructLayout(LayoutKind.Sequential, Size = 272)]
     internal struct STRRET
     {
         private uint uType;
