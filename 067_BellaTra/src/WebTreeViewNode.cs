@@ -326,7 +326,7 @@ namespace BellaTra;
                 num = num + nodes.Count;
             for (int i = 0; i < nodes.Count; i++)
             {
-                if (nodes[i].bExpanded)
+                if (bExpanded && nodes[i].bExpanded)
                     num = num + nodes[i].GetVisibleNodeCount();
             }
             return num;
@@ -446,6 +446,7 @@ namespace BellaTra;
             n.bExpanded = this.bExpanded;
             n.tag = this.tag;
             n.isBuild = this.isBuild;
+            n.bCanHaveNodes = this.bCanHaveNodes;
             n.level = this.level;
             for (int i = 0; i < this.nodes.Count; i++)
             {
