@@ -76,13 +76,13 @@ namespace ValbeDor
         public static AlfaNameValueCollection GetArgumentCollection(string[] args)
         {
             AlfaNameValueCollection nvc = new AlfaNameValueCollection();
-            // Arguments are read as name/value pairs, so an odd trailing argument is dropped, and
-            // a lone "-help" with no following value never gets an entry. Names are lower-cased
+            // Arguments are read as name/value pairs; an odd trailing argument, such as a lone
+            // "-help", gets an entry with an empty value. Names are lower-cased
             // and lose their leading dashes; values are kept as given.
-            for (var i = 0; i < args.Length - 1; )
+            for (var i = 0; i < args.Length; )
             {
                 var name = args[i++].ToLowerInvariant().TrimStart('-');
-                var value = args[i++];
+                var value = i < args.Length ? args[i++] : "";
                 nvc.Add(name, value);
             }
             return nvc;
