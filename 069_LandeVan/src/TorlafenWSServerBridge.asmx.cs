@@ -62,9 +62,8 @@ namespace LandeVan
 
         public void Disconnect()
         {
-            if (_server != null)
-                if (_httpChannel != null)
-                    ChannelServices.UnregisterChannel(_httpChannel);
+            if (_httpChannel != null)
+                ChannelServices.UnregisterChannel(_httpChannel);
                 if (_tcpChannel != null)
                     ChannelServices.UnregisterChannel(_tcpChannel);
             _httpChannel = null;
