@@ -53,6 +53,7 @@ namespace AuditInitTables
 			if (ms.IsRemote())
 				throw new Exception(Tr.Translate("This job cannot be performed in client/server mode."));
 
+			bool failed = false;
 			try
 			{
 				AlfaIntArray dataCultures = ms.MultiCultureManager.DataCultures;
@@ -74,6 +75,7 @@ namespace AuditInitTables
 					}
 					catch (Exception exablescan)
 					{
+						failed = true;
 						Console.WriteLine(exablescan.Message);
 						logWriter.WriteError(exablescan);
 					}
@@ -81,11 +83,12 @@ namespace AuditInitTables
 			}
 			catch (Exception exablescan)
 			{
+				failed = true;
 				Console.WriteLine(exablescan.Message);
 				logWriter.WriteError(exablescan);
 			}
-			// Always returns 0, even when a class or the whole loop failed; errors show only in
-			// the console and the log.
+			if (failed)
+				return 1;
 			return 0;
 		}
 	}
