@@ -148,9 +148,9 @@ namespace ZalveDor.SAML
                                     string fileName = Path.Combine(certificateFolder, CreateFileName(x509Certificate));
 
                                     // The recorded name comes from GetRelativePath. That keeps
-                                    // only the file name under the idp certificate folder, not the
-                                    // absolute path actually written.
-                                    certificate.FileName = GetRelativePath(fileName, false);
+                                    // only the file name under the sp or idp certificate folder of
+                                    // the role, not the absolute path actually written.
+                                    certificate.FileName = GetRelativePath(fileName, roleDescriptor is ComponentSpace.Saml2.Metadata.SpSsoDescriptor);
                                     SaveCertificate(x509Certificate, fileName);
                                 }
 
@@ -440,7 +440,18 @@ namespace ZalveDor.SAML
         {
             foreach (PartnerServiceProviderConfiguration partnerServiceProvider in ImportServiceProviders(entityDescriptor, certificateFolder))
             {
-                samlConfiguration.PartnerServiceProviderConfigurations.Remove(partnerServiceProvider);
+                if (samlConfiguration.PartnerServiceProviderConfigurations == null)
+                {
+                    samlConfiguration.PartnerServiceProviderConfigurations = new List<PartnerServiceProviderConfiguration>();
+                }
+
+                PartnerServiceProviderConfiguration existingPartner = samlConfiguration.PartnerServiceProviderConfigurations.FirstOrDefault(obj => string.Equals(obj.Name, partnerServiceProvider.Name, StringComparison.OrdinalIgnoreCase));
+
+                if (existingPartner != null)
+                {
+                    samlConfiguration.PartnerServiceProviderConfigurations.Remove(existingPartner);
+                }
+
                 samlConfiguration.PartnerServiceProviderConfigurations.Add(partnerServiceProvider);
             }
         }
