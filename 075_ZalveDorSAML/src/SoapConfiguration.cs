@@ -48,9 +48,8 @@ namespace ZalveDor.SAML
             // then throws.
             LogHelper.WriteInfo(LogSubjects.Authentication, "The partner identity provider " + PartnerIdentityProviderName + " has been added.");
 
-            // Only the case where both values are blank is rejected. One of them may still be null
-            // afterwards.
-            if (string.IsNullOrWhiteSpace(SoapSloBackendUrl) && string.IsNullOrWhiteSpace(PartnerIdentityProviderName))
+            // The configuration is rejected if either value is blank.
+            if (string.IsNullOrWhiteSpace(SoapSloBackendUrl) || string.IsNullOrWhiteSpace(PartnerIdentityProviderName))
             {
                 throw new Exception(Tr.Translate("A partner service provider must be configured."));
             }
