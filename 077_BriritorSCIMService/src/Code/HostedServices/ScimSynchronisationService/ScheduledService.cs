@@ -296,10 +296,9 @@ public class ScheduledService : IHostedService, IDisposable
 							{
 								foreach (var mail in u.ElectronicMailAddresses)
 								{
-									// If several work addresses exist, the last one wins. Any
-									// entry whose ItemType is null throws and drops the whole user
-									// through the outer catch.
-									if (mail.ItemType.ToLowerInvariant() == "work")
+									// If several work addresses exist, the last one wins. An
+									// entry whose ItemType is null is skipped.
+									if (mail.ItemType?.ToLowerInvariant() == "work")
 									{
 										email = mail.Value;
 									}
