@@ -26,8 +26,10 @@ namespace AlfaRedisInterface.Health
         private void checkRedisStarted()
         {
             // Connect throws if no endpoint answers, unless the options allow a failed connect.
-            ConnectionMultiplexer muxer = ConnectionMultiplexer.Connect(_redisConfiguration.ConfigurationOptions);
-            _isConnected = muxer.IsConnected;
+            using (ConnectionMultiplexer muxer = ConnectionMultiplexer.Connect(_redisConfiguration.ConfigurationOptions))
+            {
+                _isConnected = muxer.IsConnected;
+            }
         }
     }
 }
