@@ -168,6 +168,7 @@ namespace StandardServerJobs
             // пишем в ЛОГ информацию о завершении выполнения задачи
             Write(Tr.Translate("FINISHED"), Tr.Translate("Job has been finished."));
 
+            lock (lockObject)
             if (logDB != null)
             {
                 try
