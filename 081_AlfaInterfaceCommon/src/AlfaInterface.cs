@@ -15,6 +15,7 @@ namespace AlfaInterfaceCommon
     {
         private int currentCulture = 1033;
         private CultureInfo oldCI = System.Threading.Thread.CurrentThread.CurrentCulture;
+        private CultureInfo oldFormatCI = System.Threading.Thread.CurrentThread.CurrentCulture;
 
         #region Members
 
@@ -102,9 +103,10 @@ namespace AlfaInterfaceCommon
         {
             try
             {
-                // The UI culture is saved here, so the finally block restores it into both the
-                // thread culture and the UI culture.
+                // The format culture and the UI culture are saved here, so the finally block
+                // restores each of them.
                 oldCI = System.Threading.Thread.CurrentThread.CurrentUICulture;
+                oldFormatCI = System.Threading.Thread.CurrentThread.CurrentCulture;
 
                 this.Init();
 
@@ -131,6 +133,10 @@ namespace AlfaInterfaceCommon
                 {
                     logWriter.WriteError(ex);
                 }
+                else
+                {
+                    Console.WriteLine(ex.Message);
+                }
                 return 1;
             }
             finally
@@ -154,7 +160,7 @@ namespace AlfaInterfaceCommon
                 this.Close();
                 if (oldCI != null)
                 {
-                    System.Threading.Thread.CurrentThread.CurrentCulture = oldCI;
+                    System.Threading.Thread.CurrentThread.CurrentCulture = oldFormatCI ?? oldCI;
                     System.Threading.Thread.CurrentThread.CurrentUICulture = oldCI;
                 }
             }
@@ -559,13 +565,16 @@ namespace AlfaInterfaceCommon
             // close Briritor MS
             if (this.ms != null)
             {
-                // Close works with ms.Alias, so it relies on Open having assigned an alias
-                // whenever ms is not null.
+                // Open may stop before an alias is assigned, so ms.Alias is checked before its
+                // name is logged.
                 this.ms.Clear();
                 this.connectedAlias = null;
                 Tr.InitRuntimeTranslationFromFile();
                 this.SetCurrentCulture();
-                log = string.Format(Tr.Translate("The model source alias {0} has been closed."), this.ms.Alias.Name);
+                if (this.ms.Alias != null)
+                {
+                    log = string.Format(Tr.Translate("The model source alias {0} has been closed."), this.ms.Alias.Name);
+                }
             }
 
             // close log writer
@@ -750,11 +759,11 @@ namespace AlfaInterfaceCommon
                                     {
                                         if (r.Name == "Name")
                                         {
-                                            key = r.ReadInnerXml();
+                                            key = r.ReadElementContentAsString();
                                         }
                                         else if (r.Name == "Value")
                                         {
-                                            value = r.ReadInnerXml();
+                                            value = r.ReadElementContentAsString();
                                         }
                                     }
                                     else if (r.NodeType == XmlNodeType.EndElement)
