@@ -124,7 +124,7 @@ public class ArisTransfAfterCreateMethods
       // duplicates; quotes are doubled for the SQL literal.
       var aSql = new AlfaSql("OrgaUnit", "Name")
                  {
-                    Where = $"Name LIKE '{(dummyOrgaUnitName ?? "").Replace("'", "''")}'"
+                    Where = $"Name = '{(dummyOrgaUnitName ?? "").Replace("'", "''")}'"
                  };
 
       var dSet = ms.GetDataSet(aSql);
