@@ -126,11 +126,10 @@ namespace ZentaTro.ArisImport
 		// GetDateTimeLogFileExt - method which builds an extension part of import log file
 		protected virtual string GetDateTimeLogFileExt()
 		{
-			// Parts are not zero-padded, so 2024-1-12 and 2024-11-2 both give "2024112"; names
-			// from different minutes can collide, and FileMode.Create then overwrites the earlier
-			// log.
-			string dateStr = $"{DateTime.Now.Year}{DateTime.Now.Month}{DateTime.Now.Day}";
-			string timeStr = $"{DateTime.Now.Hour}{DateTime.Now.Minute}";
+			// Month, day, hour and minute are zero-padded to two digits, so each date and minute
+			// gives a distinct name.
+			string dateStr = $"{DateTime.Now.Year}{DateTime.Now.Month:D2}{DateTime.Now.Day:D2}";
+			string timeStr = $"{DateTime.Now.Hour:D2}{DateTime.Now.Minute:D2}";
 			return dateStr + $"_{timeStr}";
 		}
 
@@ -958,22 +957,20 @@ namespace ZentaTro.ArisImport
 				{
 					/// Iterate the found connection reference
 					AlfaReference val;
+					found = arisAttrDef.conToProp != "" || arisAttrDef.conFromProp != "" || arisAttrDef.conTypeProp != "";
 					if (arisAttrDef.conToProp != "")
 					{
 						val = ds.GetReference(i, arisAttrDef.conToProp);
-						if (val != null && val.ToString() == refRef)
-							found = true;
+						if (val == null || val.ToString() != refRef)
+							found = false;
 					}
 
-					// The from check overwrites the result of the to check, and the type check
-					// overwrites both, so the last configured property decides whether a row
-					// matches. When several rows match, the last matching row wins.
+					// A row matches only when every configured property matches. When several
+					// rows match, the last matching row wins.
 					if (arisAttrDef.conFromProp != "")
 					{
 						val = ds.GetReference(i, arisAttrDef.conFromProp);
-						if (val != null && val.ToString() == instRef)
-							found = true;
-						else
+						if (val == null || val.ToString() != instRef)
 							found = false;
 					}
 
@@ -981,9 +978,7 @@ namespace ZentaTro.ArisImport
 					{
 						val = ds.GetReference(i, arisAttrDef.conTypeProp);
 
-						if (val != null && val.ToString() == tmpRef)
-							found = true;
-						else
+						if (val == null || val.ToString() != tmpRef)
 							found = false;
 					}
 
