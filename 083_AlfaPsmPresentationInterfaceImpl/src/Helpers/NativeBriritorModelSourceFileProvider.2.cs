@@ -57,7 +57,7 @@ namespace AlfaPsmPresentationInterfaceImpl.Helpers
             }
 
             // check that root directory is correct
-            if (!string.Equals(_runtimeRoot, pathParts[0], StringComparison.OrdinalIgnoreCase))
+            if (!string.Equals(Path.GetFileName(_runtimeRoot), pathParts[0], StringComparison.OrdinalIgnoreCase))
             {
                 if (_logger.IsEnabled(LogLevel.Trace))
                 {
