@@ -25,6 +25,8 @@ namespace AlfaPsmPresentationInterfaceImpl.Helpers
                 throw new ArgumentNullException(nameof(relativePath));
 
             var physicalPath = Path.Combine(_sharedSolutionDirectoryPath, relativePath);
+            if (!IsUnderDirectory(_sharedSolutionDirectoryPath, physicalPath))
+                return new NotFoundFileInfo(relativePath);
             var fileInfo = new FileInfo(physicalPath);
 
             return new PhysicalFileInfo(fileInfo);
@@ -42,6 +44,8 @@ namespace AlfaPsmPresentationInterfaceImpl.Helpers
         public async Task<bool> SaveContent(string fileId, Stream content, long expectedFileLength)
         {
             var physicalPath = CorrectAlfFileNameExtension(Path.Combine(_sharedSolutionDirectoryPath, fileId));
+            if (!IsUnderDirectory(_sharedSolutionDirectoryPath, physicalPath))
+                return false;
             if (File.Exists(physicalPath))
                 File.Delete(physicalPath);
 
@@ -61,6 +65,13 @@ namespace AlfaPsmPresentationInterfaceImpl.Helpers
             }
 
             return true;
+        }
+
+        private static bool IsUnderDirectory(string directoryPath, string path)
+        {
+            var fullDirectory = Path.GetFullPath(directoryPath).TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar) + Path.DirectorySeparatorChar;
+            var fullPath = Path.GetFullPath(path);
+            return fullPath.StartsWith(fullDirectory, StringComparison.OrdinalIgnoreCase);
         }
     }
 }
