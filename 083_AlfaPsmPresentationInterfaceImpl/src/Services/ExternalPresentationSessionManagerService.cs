@@ -118,6 +118,10 @@ namespace AlfaPsmPresentationInterfaceImpl.Services
                 _logger.LogError(ex, "Content deserialistation failed.");
                 throw;
             }
+            finally
+            {
+                httpResponseMessage.Dispose();
+            }
         }
 
         private async Task<HttpResponseMessage> HttpResponseMessageBuilder<T>(T anEvent, string urlPathPart, HttpMethod httpMethod)
