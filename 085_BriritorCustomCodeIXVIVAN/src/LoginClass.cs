@@ -133,12 +133,12 @@ public class LoginClass : AlfaExecutable
     /// <param name="anInfo"></param>
     public void Login(AlfaLoginInfo anInfo)
     {
-        // The internal user name is looked up with LIKE after doubling quotes; a wildcard in it
-        // could match another person.
+        // The internal user name is compared for equality after doubling quotes, so wildcard
+        // characters in it match only themselves.
         var userName = AlfaUserManager.GetInternalUserName(anInfo.Username, true);
         var sql = new AlfaSql("Person", "USER_NAME")
         {
-            Where = "USER_NAME like '" + userName?.Replace("'", "''") + "'"
+            Where = "USER_NAME = '" + userName?.Replace("'", "''") + "'"
         };
 
         var ds = Cntx.GetDataSet(sql);
