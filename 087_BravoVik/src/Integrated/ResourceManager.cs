@@ -24,7 +24,7 @@ namespace BravoVik.Integrated
 
         public bool IsExtensionAllowed(string filename)
         {
-            return Enum.IsDefined(typeof(AllowedExtension), ExtensionName(filename));
+            return Enum.IsDefined(typeof(AllowedExtension), ExtensionName(filename).ToLowerInvariant());
         }
 
         public string ExtensionName(string filename)
