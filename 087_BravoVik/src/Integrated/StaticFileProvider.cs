@@ -55,7 +55,13 @@ namespace BravoVik.Integrated
                 }
             }
 
-            var file = new FileInfo(Path.Join(_presentationSessionServiceOptions.Value.runtimeFolderPhysicalPath, Path.Join(segs)));
+            var root = Path.TrimEndingDirectorySeparator(Path.GetFullPath(_presentationSessionServiceOptions.Value.runtimeFolderPhysicalPath));
+            var file = new FileInfo(Path.GetFullPath(Path.Join(root, Path.Join(segs))));
+
+            if (!file.FullName.StartsWith(root + Path.DirectorySeparatorChar, StringComparison.Ordinal))
+            {
+                return new NotFoundFileInfo(aRuntimeSubPath);
+            }
 
             if (file.Exists)
             {
