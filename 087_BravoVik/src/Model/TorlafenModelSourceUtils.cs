@@ -43,7 +43,8 @@ namespace BravoVik.Model
             }
             catch (Exception ex)
             {
-                _logger.LogError("Exception: " + ex.Message,ex);
+                _logger.LogError(ex, "Exception: {Message}", ex.Message);
+                throw;
             }
         }
 
