@@ -124,7 +124,7 @@ namespace AlfaRest.v1
 		protected string MakeRequest(string anUrl, HttpVerb aMethod)
 		{
 			this._requestUrl = anUrl;
-			HttpClientHandler handler = new HttpClientHandler();
+			using HttpClientHandler handler = new HttpClientHandler();
 
 			if (!string.IsNullOrEmpty(_proxyUrl))
 			{
@@ -164,7 +164,7 @@ namespace AlfaRest.v1
 				handler.Credentials = CredentialCache.DefaultNetworkCredentials;
 			}
 
-			var client = new HttpClient(handler);
+			using var client = new HttpClient(handler);
 			client.BaseAddress = new Uri(anUrl);
 
 			// A non-success status throws before the body is read, so callers never see error
@@ -243,12 +243,12 @@ namespace AlfaRest.v1
 			{
 				string url = GetUrlPrefix(_endPoint, "object") + "?";
 
-				// The reference and language are appended without encoding, so characters such as
-				// '&' or '#' change the query.
-				url = url + "refstr=" + aReference;
+				// The reference and language are URL-encoded, so characters such as
+				// '&' or '#' do not change the query.
+				url = url + "refstr=" + HttpUtility.UrlEncode(aReference);
 				if (!string.IsNullOrEmpty(aLanguage))
 				{
-					url = url + "&language=" + aLanguage;
+					url = url + "&language=" + HttpUtility.UrlEncode(aLanguage);
 				}
 				// The flag is sent only to turn empty values off; true leaves it to the service
 				// default.
