@@ -168,7 +168,7 @@ namespace PrideRen.UIThemes
             }
 
             // A group type without an enum name leaves the create entry visible but disabled.
-            if (grid.Type.GetEnumName() == null)
+            if (cm != null && grid.Type.GetEnumName() == null)
             {
                 cm.Enabled = false;
             }
