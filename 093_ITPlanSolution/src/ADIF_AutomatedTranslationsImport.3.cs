@@ -78,7 +78,7 @@ namespace ITPlanSolution
                     // Each source becomes a quoted SQL literal with its single quotes doubled, and
                     // the literals are joined with commas per culture, for example
                     // 'METAMODEL','GUIDEPAGES'. The result is used in SOURCE IN (...) and as a
-                    // substring filter.
+                    // lookup of a quoted source name.
                     string voc = "'" + vocs[i].Source?.Replace("'", "''") + "'";
                     if (cultureTranslations.ContainsKey(vocs[i].Culture))
                     {
@@ -152,9 +152,9 @@ namespace ITPlanSolution
                         }
                         if(voc != "ALL")
                         {
-                            // This is a substring test on the quoted list, so a source name that
-                            // is part of a longer listed name also passes.
-                            if (!voc.Contains(group.Source))
+                            // The quoted source name is looked up in the quoted list, so only
+                            // listed source names pass.
+                            if (!voc.Contains("'" + group.Source?.Replace("'", "''") + "'"))
                                 continue;
                         }
                         foreach (AlfaVocEntry value in group.Entries.Values)
@@ -316,32 +316,34 @@ namespace ITPlanSolution
 
                             // CASES WHERE TEXT IS INVERSE OF THE COUPLED TRANSLATION (ORIGINAL X  TRADUCCION X ) and we translate TRADUCCION X
                             sqlDelete = " UPDATE " + tmpAutoTranslationsR + " SET TRANSLATION =  (SELECT TOP 1 SUBSTRING(ORIGINAL,0,2000) FROM ALFA_INSTANCE_VOCABULARY WHERE TRANSLATION = " + tmpAutoTranslationsR + ".ORIGINAL AND TO_CULTURE = " + fromCulture.ToString() + " AND FROM_CULTURE =" + idAuxCulture.ToString() + " AND AUTOMATED_TRANSLATION = 0 ), AUTOMATED_TRANSLATION = 0 ";
-                            // This EXISTS tests the forward direction while the SET looks in
-                            // reverse. When no reverse row exists the subquery gives NULL and the
-                            // text counts as untranslated again.
-                            sqlDelete += " WHERE EXISTS (SELECT 1 FROM ALFA_INSTANCE_VOCABULARY WHERE ORIGINAL = " + tmpAutoTranslationsR + ".ORIGINAL AND FROM_CULTURE = " + fromCulture.ToString() + " AND TO_CULTURE =" + idAuxCulture.ToString() + " AND AUTOMATED_TRANSLATION = 0 )";
+                            // This EXISTS tests the same reverse direction as the SET, so rows
+                            // without a reverse match keep their current value.
+                            sqlDelete += " WHERE EXISTS (SELECT 1 FROM ALFA_INSTANCE_VOCABULARY WHERE TRANSLATION = " + tmpAutoTranslationsR + ".ORIGINAL AND TO_CULTURE = " + fromCulture.ToString() + " AND FROM_CULTURE =" + idAuxCulture.ToString() + " AND AUTOMATED_TRANSLATION = 0 )";
                             instCountDB.ExecuteSql(sqlDelete);
 
                             sqlDelete = " UPDATE " + tmpAutoTranslationsR + " SET TRANSLATION =  (SELECT TOP 1 SUBSTRING(ORIGINAL,0,2000) FROM ALFA_INSTANCE_VOCABULARY WHERE TRANSLATION = " + tmpAutoTranslationsR + ".ORIGINAL AND TO_CULTURE = " + fromCulture.ToString() + " AND FROM_CULTURE =" + idAuxCulture.ToString() + " AND AUTOMATED_TRANSLATION = 1 ), AUTOMATED_TRANSLATION = 1 ";
-                            sqlDelete += " WHERE EXISTS (SELECT 1 FROM ALFA_INSTANCE_VOCABULARY WHERE ORIGINAL = " + tmpAutoTranslationsR + ".ORIGINAL AND FROM_CULTURE = " + fromCulture.ToString() + " AND TO_CULTURE =" + idAuxCulture.ToString() + " AND AUTOMATED_TRANSLATION = 1 )";
+                            sqlDelete += " WHERE EXISTS (SELECT 1 FROM ALFA_INSTANCE_VOCABULARY WHERE TRANSLATION = " + tmpAutoTranslationsR + ".ORIGINAL AND TO_CULTURE = " + fromCulture.ToString() + " AND FROM_CULTURE =" + idAuxCulture.ToString() + " AND AUTOMATED_TRANSLATION = 1 )";
                             instCountDB.ExecuteSql(sqlDelete);
                         }
                         else
                         {
-                            // These statements have no WHERE, so every row is overwritten, and a
-                            // miss leaves TRANSLATION NULL. Each later statement therefore
-                            // replaces the earlier ones, and only the last, manual reverse lookup
-                            // counts. LIKE matches patterns here, not exact text.
-                            string sqlDelete = " UPDATE " + tmpAutoTranslationsR + " SET AUTOMATED_TRANSLATION = 1, TRANSLATION = (SELECT SUBSTR(TRANSLATION,0,2000)  FROM ALFA_INSTANCE_VOCABULARY WHERE AUTOMATED_TRANSLATION = 1 AND ORIGINAL LIKE " + tmpAutoTranslationsR + ".ORIGINAL AND FROM_CULTURE = " + fromCulture.ToString() + " AND TO_CULTURE =" + idAuxCulture.ToString() + " AND ROWNUM < 2)";
+                            // Each statement only touches rows that have an exact match, so a
+                            // later match replaces an earlier one and rows without any match keep
+                            // their value.
+                            string sqlDelete = " UPDATE " + tmpAutoTranslationsR + " SET AUTOMATED_TRANSLATION = 1, TRANSLATION = (SELECT SUBSTR(TRANSLATION,0,2000)  FROM ALFA_INSTANCE_VOCABULARY WHERE AUTOMATED_TRANSLATION = 1 AND ORIGINAL = " + tmpAutoTranslationsR + ".ORIGINAL AND FROM_CULTURE = " + fromCulture.ToString() + " AND TO_CULTURE =" + idAuxCulture.ToString() + " AND ROWNUM < 2)";
+                            sqlDelete += " WHERE EXISTS (SELECT 1 FROM ALFA_INSTANCE_VOCABULARY WHERE AUTOMATED_TRANSLATION = 1 AND ORIGINAL = " + tmpAutoTranslationsR + ".ORIGINAL AND FROM_CULTURE = " + fromCulture.ToString() + " AND TO_CULTURE =" + idAuxCulture.ToString() + ")";
                             instCountDB.ExecuteSql(sqlDelete);
 
-                            sqlDelete = " UPDATE " + tmpAutoTranslationsR + " SET AUTOMATED_TRANSLATION = 0, TRANSLATION = (SELECT SUBSTR(TRANSLATION,0,2000)  FROM ALFA_INSTANCE_VOCABULARY WHERE AUTOMATED_TRANSLATION = 0 AND ORIGINAL LIKE " + tmpAutoTranslationsR + ".ORIGINAL AND FROM_CULTURE = " + fromCulture.ToString() + " AND TO_CULTURE =" + idAuxCulture.ToString() + " AND ROWNUM < 2)";
+                            sqlDelete = " UPDATE " + tmpAutoTranslationsR + " SET AUTOMATED_TRANSLATION = 0, TRANSLATION = (SELECT SUBSTR(TRANSLATION,0,2000)  FROM ALFA_INSTANCE_VOCABULARY WHERE AUTOMATED_TRANSLATION = 0 AND ORIGINAL = " + tmpAutoTranslationsR + ".ORIGINAL AND FROM_CULTURE = " + fromCulture.ToString() + " AND TO_CULTURE =" + idAuxCulture.ToString() + " AND ROWNUM < 2)";
+                            sqlDelete += " WHERE EXISTS (SELECT 1 FROM ALFA_INSTANCE_VOCABULARY WHERE AUTOMATED_TRANSLATION = 0 AND ORIGINAL = " + tmpAutoTranslationsR + ".ORIGINAL AND FROM_CULTURE = " + fromCulture.ToString() + " AND TO_CULTURE =" + idAuxCulture.ToString() + ")";
                             instCountDB.ExecuteSql(sqlDelete);
 
-                            sqlDelete = " UPDATE " + tmpAutoTranslationsR + " SET AUTOMATED_TRANSLATION = 1, TRANSLATION = (SELECT SUBSTR(ORIGINAL,0,2000)  FROM ALFA_INSTANCE_VOCABULARY WHERE AUTOMATED_TRANSLATION = 1 AND TRANSLATION LIKE " + tmpAutoTranslationsR + ".ORIGINAL AND TO_CULTURE = " + fromCulture.ToString() + " AND FROM_CULTURE =" + idAuxCulture.ToString() + " AND ROWNUM < 2)";
+                            sqlDelete = " UPDATE " + tmpAutoTranslationsR + " SET AUTOMATED_TRANSLATION = 1, TRANSLATION = (SELECT SUBSTR(ORIGINAL,0,2000)  FROM ALFA_INSTANCE_VOCABULARY WHERE AUTOMATED_TRANSLATION = 1 AND TRANSLATION = " + tmpAutoTranslationsR + ".ORIGINAL AND TO_CULTURE = " + fromCulture.ToString() + " AND FROM_CULTURE =" + idAuxCulture.ToString() + " AND ROWNUM < 2)";
+                            sqlDelete += " WHERE EXISTS (SELECT 1 FROM ALFA_INSTANCE_VOCABULARY WHERE AUTOMATED_TRANSLATION = 1 AND TRANSLATION = " + tmpAutoTranslationsR + ".ORIGINAL AND TO_CULTURE = " + fromCulture.ToString() + " AND FROM_CULTURE =" + idAuxCulture.ToString() + ")";
                             instCountDB.ExecuteSql(sqlDelete);
 
-                            sqlDelete = " UPDATE " + tmpAutoTranslationsR + " SET AUTOMATED_TRANSLATION = 0, TRANSLATION = (SELECT SUBSTR(ORIGINAL,0,2000)  FROM ALFA_INSTANCE_VOCABULARY WHERE AUTOMATED_TRANSLATION = 0 AND TRANSLATION LIKE " + tmpAutoTranslationsR + ".ORIGINAL AND TO_CULTURE = " + fromCulture.ToString() + " AND FROM_CULTURE =" + idAuxCulture.ToString() + " AND ROWNUM < 2)";
+                            sqlDelete = " UPDATE " + tmpAutoTranslationsR + " SET AUTOMATED_TRANSLATION = 0, TRANSLATION = (SELECT SUBSTR(ORIGINAL,0,2000)  FROM ALFA_INSTANCE_VOCABULARY WHERE AUTOMATED_TRANSLATION = 0 AND TRANSLATION = " + tmpAutoTranslationsR + ".ORIGINAL AND TO_CULTURE = " + fromCulture.ToString() + " AND FROM_CULTURE =" + idAuxCulture.ToString() + " AND ROWNUM < 2)";
+                            sqlDelete += " WHERE EXISTS (SELECT 1 FROM ALFA_INSTANCE_VOCABULARY WHERE AUTOMATED_TRANSLATION = 0 AND TRANSLATION = " + tmpAutoTranslationsR + ".ORIGINAL AND TO_CULTURE = " + fromCulture.ToString() + " AND FROM_CULTURE =" + idAuxCulture.ToString() + ")";
                             instCountDB.ExecuteSql(sqlDelete);
                         }
                     }
@@ -642,7 +644,7 @@ namespace ITPlanSolution
                                     sqlsent = $" DELETE FROM {tmpAutoTranslationsR} WHERE ORIGINAL IN (SELECT ORIGINAL FROM {tmpSELREPL})";
                                     instCountDB.ExecuteSql(sqlsent);
 
-                                    sqlsent = $" DELETE FROM {tmpAutoTranslationsR} WHERE ORIGINAL IN (SELECT TRANSLATION FROM {tmpSELREPL2})";
+                                    sqlsent = $" DELETE FROM {tmpAutoTranslationsR} WHERE ORIGINAL IN (SELECT ORIGINAL FROM {tmpSELREPL2})";
                                     instCountDB.ExecuteSql(sqlsent);
 
                                     // Pairs whose text did not change need no update, and dropping
