@@ -190,7 +190,10 @@ namespace ITPlanSolution
                     if (class2 == null || AlfaTranslationManager.MMClassesForTranslations.Contains(class2.Name) || !class2.EnableInstanceTranslation ||
                         class2.Visibility == Visibility.Hidden || class2.Accessibility == AlfaAccessibility.None ||
                         !class2.HasTable || !class2.HasAutoTranslatableProperties)
+                    {
+                        class2 = null;
                         continue;
+                    }
                 }
 
                 if (class2 == null)
@@ -305,7 +308,7 @@ namespace ITPlanSolution
             tmpTable.AddColumn(col1);
             col1 = new AlfaDbColumn(AlfaDBTranslationManager.DBVOCTABLE_COLS.ACCESSIBILITY.ToString(), AlfaDbColumnType.Double);
             tmpTable.AddColumn(col1);
-            col1 = new AlfaDbColumn(AlfaDBTranslationManager.DBVOCTABLE_COLS.HASHED_ID.ToString(), AlfaDbColumnType.Bool, 40, false);
+            col1 = new AlfaDbColumn(AlfaDBTranslationManager.DBVOCTABLE_COLS.HASHED_ID.ToString(), AlfaDbColumnType.String, 40, false);
             tmpTable.AddColumn(col1);
 
             db.CreateTable(tmpTable);
