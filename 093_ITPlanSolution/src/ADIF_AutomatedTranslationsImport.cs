@@ -429,7 +429,7 @@ namespace ITPlanSolution
                                 // text fits the column. Other types take the text unchanged.
                                 if (aProp.Type == AlfaValueType.String)
                                 {
-                                    sql += " " + sub_func + "(TEXT,0," + aProp.Size.ToString() + ") ";
+                                    sql += " " + sub_func + "(TEXT,1," + aProp.Size.ToString() + ") ";
                                 }
                                 else
                                 {
