@@ -290,10 +290,12 @@ namespace ITPlanSolution
 				string tempEvalTable = "T" + AlfaGuid.New(25);
 				string tempRelTable = "T" + AlfaGuid.New(25);
 
+				string sql = "";
+				try
+				{
 				instCountDB.DeleteTableIfExists(tempQueTable);
 				instCountDB.DeleteTableIfExists(tempEvalTable);
 				instCountDB.DeleteTableIfExists(tempRelTable);
-				string sql = "";
 				
 				sql = "";
 				if(Cntx.ModelSource.Alias.DatabaseDriver != AlfaDbDriverType.SqlServer)
@@ -367,14 +369,14 @@ namespace ITPlanSolution
 					string type1Descr = Cntx.ModelSource.GetRefImage(anInst).Image;
 					string type2Descr = Cntx.ModelSource.GetRefImage(objs[j]).Image;
 					string evalName = string.Format(SolTr.Translate("Evaluation for {0} in context of {1}"),type2Descr, type1Descr);
-					// The name is escaped before it is truncated to the column size. A cut can
-					// therefore fall in the middle of a doubled quote.
-					evalName = AlfaSql.GetSqlString(evalName);
+					// The name is truncated to the column size before it is escaped, so a cut
+					// cannot fall in the middle of a doubled quote.
 					AlfaProperty pro = classQueEval.GetProperty("Name");
 					if(pro != null && pro.Size < evalName.Length)
 					{
 						evalName = evalName.Substring(0,pro.Size);
 					}
+					evalName = AlfaSql.GetSqlString(evalName);
 
 					// The creation user is the tracking name of the given user. If that user
 					// cannot be read, NULL is written.
@@ -488,6 +490,14 @@ namespace ITPlanSolution
 							}
 						}
 					}
+				}
+				}
+				catch
+				{
+					instCountDB.DeleteTableIfExists(tempQueTable);
+					instCountDB.DeleteTableIfExists(tempRelTable);
+					instCountDB.DeleteTableIfExists(tempEvalTable);
+					throw;
 				}
 
 				string tempAnswerTable = "T" + AlfaGuid.New(25);
@@ -664,7 +674,7 @@ namespace ITPlanSolution
 						// question must allow free text.
 						sql += " FROM (  \r\n	SELECT INEW.REFSTR, I.ANSWERTEXT, COUNT(1) PRIO   \r\n	FROM QUESTIONARYINDICATOR I, QUESTIONARY Q, " + tempQueTable + " INEW, QUESTION QQ, QUESTION QQNEW, QUESTINDSUBSTITUTEDQUESTIONS S  \r\n	WHERE I.QUESTIONARY = Q.REFSTR AND I.QUESTION = QQ.REFSTR  \r\n	AND I.QUESTIONARY = '" + refPrevQue.ToString() + "'\r\n" +
 							"	AND I.ISCOMPLETED = 1  AND I.ANSWERTEXT IS NOT NULL \r\n" +
-							"	AND(I.DONOTPROPAGATE IS NULL OR I.DONOTPROPAGATE = 0) \r\n	AND(Q.PROPAGATE IS NOT NULL AND Q.PROPAGATE = 1)  \r\n	AND(QQ.PROPAGATE IS NOT NULL AND QQ.PROPAGATE = 1)  \r\n	AND S.QUESTIONARY = INEW.QUESTIONARY AND S.NEWQUESTION = INEW.QUESTION AND I.QUESTION = S.OLDQUESTION \r\n	AND QQ.REFSTR = QQNEW.REFSTR \r\n	AND QQ.ENABLESFREEFORMTEXTANSWERS = QQNEW.ENABLESFREEFORMTEXTANSWERS AND QQNEW.ENABLESFREEFORMTEXTANSWERS = 1 \r\n" ;
+							"	AND(I.DONOTPROPAGATE IS NULL OR I.DONOTPROPAGATE = 0) \r\n	AND(Q.PROPAGATE IS NOT NULL AND Q.PROPAGATE = 1)  \r\n	AND(QQ.PROPAGATE IS NOT NULL AND QQ.PROPAGATE = 1)  \r\n	AND S.QUESTIONARY = INEW.QUESTIONARY AND S.NEWQUESTION = INEW.QUESTION AND I.QUESTION = S.OLDQUESTION \r\n	AND INEW.QUESTION = QQNEW.REFSTR \r\n	AND QQ.ENABLESFREEFORMTEXTANSWERS = QQNEW.ENABLESFREEFORMTEXTANSWERS AND QQNEW.ENABLESFREEFORMTEXTANSWERS = 1 \r\n" ;
 
 						if(!collaborative && !collaborativePrev)
 						{
