@@ -135,10 +135,10 @@ namespace ITPlanSolution
 		}
 
 		/// <summary>
-		/// Declared async void, so the caller does not wait for it; the stream may be disposed by
-		/// GetImportData before the copy has finished.
+		/// Runs synchronously, so the copy has finished before GetImportData disposes the
+		/// stream.
 		/// </summary>
-		private async void GetDataFromTechnopedia(FileStream fs)
+		private void GetDataFromTechnopedia(FileStream fs)
 		{
 			TechnopediaManager Manager = new TechnopediaManager(Cntx);
 
@@ -147,9 +147,9 @@ namespace ITPlanSolution
 			string url = Manager.Config.Service + Manager.Config.Api + "software_extended/?format=xml";
 			AlfaHttpClient httpC = new AlfaHttpClient(Manager.Config.Proxy, "");
 			httpC.AddHeader("Authorization", Manager.Config.Authorization);
-			using (Task<HttpResponseMessage> response = httpC.GetResponse(url, AlfaHttpVerb.GET))
+			using (HttpResponseMessage response = httpC.GetResponse(url, AlfaHttpVerb.GET).Result)
 			{
-				using (Stream s = await response.Result.Content.ReadAsStreamAsync())
+				using (Stream s = response.Content.ReadAsStreamAsync().Result)
 				{
 					// A null response stream leaves the import file empty rather than failing.
 					if (s != null)
