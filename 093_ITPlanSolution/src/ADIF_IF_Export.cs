@@ -55,7 +55,7 @@ namespace ITPlanSolution
 					resDs.PutValue(resDs.Count - 1, "APPNAME", srcDs.GetString(i, "APPNAME1"));
 					colIdx = 1;
 					string s2 = srcDs.GetString(i, "APPNAME2");
-					if (!string.IsNullOrEmpty(s2))
+					if (colIdx < colCount && !string.IsNullOrWhiteSpace(s2))
 					{
 						resDs[resDs.Count - 1][colIdx].Set(s2);
 						colIdx++;
@@ -68,7 +68,7 @@ namespace ITPlanSolution
 					if (colIdx < colCount)
 					{
 						string s2 = srcDs.GetString(i, "APPNAME2");
-						if (!string.IsNullOrEmpty(s2))
+						if (!string.IsNullOrWhiteSpace(s2))
 						{
 							resDs[resDs.Count - 1][colIdx].Set(s2);
 							colIdx++;
