@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
+using System.Runtime.ExceptionServices;
 using QuanoLix;
 using QuanoLix.Utilities;
 using AlfaCore;
@@ -33,6 +34,7 @@ namespace ITPlanSolution
       ADIF_ImportEntryArray entries = scheme.GetAllEntries();
 
       bool doCommit = false;
+      Exception commitError = null;
       // The returned string is the value handed back by StartTransaction. All entries are
       // processed and reconciled inside this one transaction.
       tr = db.StartTransaction();
@@ -63,7 +65,8 @@ namespace ITPlanSolution
       }
       finally
       {
-        // A failure while ending the transaction is only logged here. An exception from the try
+        // A failure while rolling back is only logged here. A failed commit skips the post-commit
+        // steps and is rethrown after the finally block. An exception from the try
         // block still propagates after the finally block.
         try
         {
@@ -80,6 +83,11 @@ namespace ITPlanSolution
         catch (Exception ex)
         {
           LogHelper.WriteDebug(LogSubjects.ADIF, ex.Message, ex);
+          if (doCommit)
+          {
+            commitError = ex;
+            doCommit = false;
+          }
         }
         // squeeze audit tables
         if (doCommit)
@@ -103,6 +111,10 @@ namespace ITPlanSolution
         Cntx.ModelSource.DB.CloseSystemConnection();
       }
 
+      if (commitError != null)
+      {
+        ExceptionDispatchInfo.Capture(commitError).Throw();
+      }
       return tr;
     }
 
