@@ -179,6 +179,11 @@ namespace ITPlanSolution
         [AlfaMethod("EditorHandler", "OnExitView")]
         public override void OnExitView(IAlfaView aView, bool bRes)
         {
+            if (bRes == false)
+            {
+                return;
+            }
+
             // The saved scheme always points its processing at ITPlanSolution.ADIF_Indicators with
             // a single OnInterceptProcess method; any other methods are dropped.
             copyScheme.AssemblyName = "ITPlan";
@@ -592,7 +597,7 @@ namespace ITPlanSolution
                         if((existingAttr.Column.IsEmptyOrNull() && !anAttr.Column.IsEmptyOrNull()) || 
                             (!existingAttr.Column.IsEmptyOrNull() && anAttr.Column.IsEmptyOrNull()))
                         {
-                            existingAttr.Column = anAttr.Column;
+                            currAttrs[currAttrs.IndexOf(existingAttr)] = anAttr;
                         }
                     }
                 }
