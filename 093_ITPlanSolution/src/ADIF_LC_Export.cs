@@ -23,7 +23,7 @@ namespace ITPlanSolution
             UpdateEntry(anEntry);
 
             // One row per application and assigned component; applications without components
-            // still appear once with a null COMPNAME because both joins are LEFT. Ordering by
+            // still appear once with a blank COMPNAME because both joins are LEFT. Ordering by
             // APPNAME then APPREF keeps each application's rows together, which the grouping loop
             // below relies on.
             string sSql = "SELECT APP.REFSTR APPREF, CONCAT(APP.NAME, CONCAT(' ', APP.VERSION)) APPNAME, CONCAT(C.NAME, CONCAT(' ', C.VERSION)) COMPNAME FROM APPLICATION APP\r\n" +
@@ -60,7 +60,7 @@ namespace ITPlanSolution
                     outputDS.PutValue(outputDS.Count - 1, "APPNAME", appcompDS.GetString(i, "APPNAME"));
                     appIndex = 1;
                     string sCompName = appcompDS.GetString(i, "COMPNAME");
-                    if (!string.IsNullOrEmpty(sCompName))
+                    if (appIndex < compColCount && !string.IsNullOrWhiteSpace(sCompName))
                     {
                         outputDS[outputDS.Count - 1][appIndex].Set(sCompName);
                         appIndex++;
@@ -73,7 +73,7 @@ namespace ITPlanSolution
                     if (appIndex < compColCount)
                     {
                         string sCompName = appcompDS.GetString(i, "COMPNAME");
-                        if (!string.IsNullOrEmpty(sCompName))
+                        if (!string.IsNullOrWhiteSpace(sCompName))
                         {
                             outputDS[outputDS.Count - 1][appIndex].Set(sCompName);
                             appIndex++;
