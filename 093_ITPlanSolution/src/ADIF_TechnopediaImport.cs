@@ -380,9 +380,8 @@ namespace ITPlanSolution
 				{
 					sql += ", ALIAS = NULL";
 				}
-				// The key read here is "suit_name", while CreateNewVendorProduct reads
-				// "suite_name".
-				data = aData["suit_name"];
+				// The key read here is "suite_name", the same one CreateNewVendorProduct reads.
+				data = aData["suite_name"];
 				if (!string.IsNullOrEmpty(data))
 				{
 					sql += ", SUITE = " + this.GetSqlString(data);
@@ -1246,7 +1245,7 @@ namespace ITPlanSolution
 			var row = catData.Item1;
 			var curParent = catData.Item2;
 
-			string sql = "UPDATE {0} SET ";
+			string sql = string.Format("UPDATE {0} SET ", cls.DBTableName);
 			string updDateSql = AlfaSql.GetDateSql(aCatUpdate.TPUpdate, aCatUpdate.Import.Database.DriverType);
 			sql += "TP_UPDATE =" + updDateSql;
 			sql += ", NAME = " + this.GetSqlString(aCategory.Name);
@@ -1271,11 +1270,14 @@ namespace ITPlanSolution
 			var relsToDel = new AlfaSlimRelationArray();
 			var relsToIns = new AlfaSlimRelationArray();
 			// A parent change is applied as delete old relation, update row, insert new relation.
-			// Losing the parent removes the relation but does not clear the BelongsTo column.
+			// Losing the parent removes the relation and clears the BelongsTo column.
 			if (! AlfaReference.IsNullOrEmpty(curParent)) {
 				if (AlfaReference.IsNullOrEmpty(aParentRef) || (!curParent.Equals(aParentRef))) {
 					var r1 = new AlfaSlimRelation(curParent, "ConsistsOf", row);
 					relsToDel.Add(r1);
+					if (AlfaReference.IsNullOrEmpty(aParentRef)) {
+						sql += ", " + cls.DBFieldName("BelongsTo") + " = NULL";
+					}
 				}
 			}
 			if (! AlfaReference.IsNullOrEmpty(aParentRef))
@@ -1286,15 +1288,14 @@ namespace ITPlanSolution
 					sql += ", " + GetFieldUpdateSql(aParentRef.ToRefString(), cls.DBFieldName("BelongsTo"), aCatUpdate.Import.Database.DriverType);
 				}
 			}
-			// The {1} placeholder is filled by string.Format further down. Literal braces in the
-			// category name would break that call, and the error is logged.
-			sql += " WHERE REFSTR = '{1}'";
+			// The table name and row are inserted directly, so the statement text is never used
+			// as a format string.
+			sql += string.Format(" WHERE REFSTR = '{0}'", row);
 
 			try {
 				if (relsToDel.Count > 0) {
 					aCatUpdate.RM.DeleteRelations(relsToDel);
 				}
-				sql = string.Format(sql, cls.DBTableName, row);
 				aCatUpdate.Import.Database.ExecuteSql(sql);
 				if (relsToIns.Count > 0) {
 					aCatUpdate.RM.InsertRelations(relsToIns);
@@ -1950,8 +1951,10 @@ namespace ITPlanSolution
 			}
 			catch (Exception ex) {
 				anImport.LogWriter.WriteError(string.Format(msg2, ex.Message, prodName, anICTObjectRef.ToRefString(), prodName, prodVersion));
+				return (AlfaReference.Empty, OperationStatus.Error);
 			}
-			// Updated is returned even when the database update failed and was only logged.
+			// Updated is returned once the link is stored, even when the later data update failed
+			// and was only logged.
 			return (result, OperationStatus.Updated);
 		}
 
