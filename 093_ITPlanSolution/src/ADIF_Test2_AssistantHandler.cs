@@ -31,6 +31,8 @@ namespace ITPlanSolution
             try
             {
                 
+                if (!bRes)
+                    return;
                 // Existing entries are dropped first, so each pass through this step leaves
                 // exactly one entry.
                 scheme.Items.Clear();
