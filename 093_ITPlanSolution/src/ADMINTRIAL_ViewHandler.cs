@@ -483,6 +483,7 @@ namespace ITPlanSolution
                         break;
 
                     case "AnonymizeUser":
+                    case "AnonymizeUserMM":
                         AlfaClass personClass = Cntx.ModelSource.FindClassByName("Person");
                         AlfaAnonymizationManager anManager = null;
                         if (!personClass.ShouldBeAnonymized)
