@@ -296,11 +296,11 @@ namespace ITPlanSolution
                 resultDS2.AddColumn( "A_TYPE"    	, AlfaValueType.String  , false );
                 resultDS2.AddColumn( "A_OBJECT"		, AlfaValueType.String 	, false );
             
-                    // At most 301 fetched rows are examined. Rows skipped by the filters below
-                    // still count toward this limit, so fewer than 301 rows can survive.
+                    // Rows are examined until 301 of them have passed the filters below. Rows
+                    // skipped by the filters do not count toward this limit.
                     for ( int i_105 = 0 ; i_105 < ds11.Count ; i_105++ )
                     {
-                        if ( restricted >= 301 )
+                        if ( resultDS2.Count >= 301 )
                             break;
                         
                         restricted ++;
