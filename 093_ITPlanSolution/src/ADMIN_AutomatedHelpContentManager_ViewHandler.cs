@@ -88,7 +88,9 @@ namespace ITPlanSolution
             AlfaStrArray addedClasses = new AlfaStrArray();
 
             //get from the selected types
-            AlfaStrArray selTypes = new AlfaStrArray(Cntx.GetStrValue(aView.ContextReference, "Types", false), ",");
+            string selTypesString = Cntx.GetStrValue(aView.ContextReference, "Types", false);
+            //some are separated by comma, other in new line
+            AlfaStrArray selTypes = new AlfaStrArray(selTypesString, selTypesString.Contains("\r\n") ? "\r\n" : ",");
             // dicTypes is only filled by OnGetTypes, so before that has run no type resolves here
             // and the list stays empty.
             if (selTypes != null)
@@ -101,13 +103,12 @@ namespace ITPlanSolution
                   {
                      if (reportType == "Report")
                      {
-                        // On an empty report list the reports are read from the database but not
-                        // added on this call; they appear the next time.
+                        // On an empty report list the reports are read from the database first,
+                        // then added on this same call.
                         if (Cntx.ModelSource.ReportManager.Reports.Count == 0)
                         {
                            Cntx.ModelSource.ReportManager.ReadFromDatabase();
                         }
-                        else
                         {
                            for (int i = 0; i < Cntx.ModelSource.ReportManager.Reports.Count; i++)
                            {
@@ -219,9 +220,9 @@ namespace ITPlanSolution
                   ds.SetValue(ds.Count - 1, "Name", "");
                }
 
-               // Compared against the translated captions added so far, so a name matches only
-               // when the class has no caption and translation leaves the name as it is.
-               if (addedCaptions.Contains(alfaClass.Name))
+               // Compared against the translated captions added so far, using this class's
+               // translated caption.
+               if (addedCaptions.Contains(Tr.TranslateMM(string.IsNullOrEmpty(alfaClass.Caption) ? alfaClass.Name : alfaClass.Caption)))
                   continue;
                string newClassCaption = alfaClass.Name;
                if (!string.IsNullOrEmpty(alfaClass.Caption))
