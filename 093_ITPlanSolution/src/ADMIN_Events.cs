@@ -104,16 +104,16 @@ namespace ITPlanSolution
                 string state = "";
                 string search = "";
                 AlfaReference refObj = Cntx.GetRefValue(anObject.ContextReference, "User");
+                string prevUser = selUser.ToString();//the previously user
                 selUser = refObj;
 
                 refObj = Cntx.GetRefValue(anObject.ContextReference, "Connection");
+                string prevConnection = selConnection.ToString();//the previously connection
                 selConnection = refObj;
 
                 string prevName = selNames.ToString();//the previously name string
                 string prevType = selTypes.ToString();//the previously type string
                 string prevState = selStates.ToString();//the previously state string
-                string prevUser = selUser.ToString();//the previously user
-                string prevConnection = selConnection.ToString();//the previously connection
 
                 search = Cntx.GetStrValue(anObject.ContextReference, "SearchText");//the new search text
                 // Non-admin views ignore the User filter and always use the fixed user.
@@ -144,6 +144,8 @@ namespace ITPlanSolution
 
                 DateTime start = Cntx.GetDateTimeValue(anObject.ContextReference, "StartDate");
                 DateTime end = Cntx.GetDateTimeValue(anObject.ContextReference, "EndDate");
+                selStartDate = start;
+                selEndDate = end;
                 ////Names
                 string names = Cntx.GetStrValue(anObject.ContextReference, "Names", false);
                 selNames = new AlfaStrArray(names, "\r\n");
@@ -286,7 +288,16 @@ namespace ITPlanSolution
 
                     if (!string.IsNullOrEmpty(name))
                     {
-                        if (!name.Contains(evts1[m].Name))
+                        bool nameSelected = false;
+                        for (int n = 0; n < selNames.Count; n++)
+                        {
+                            if (selNames[n] == evts1[m].Name)
+                            {
+                                nameSelected = true;
+                                break;
+                            }
+                        }
+                        if (!nameSelected)
                         {
                             continue;
                         }                        
@@ -337,6 +348,7 @@ namespace ITPlanSolution
                 ds.Info.CreateColInfo(aux, ds.GetColIndex("ALFA_EVENT_BUS.OCCURRENCE_TIME")).ValueFormat = Cntx.ModelSource.CurrentCulture.DateTimeFormat.FullDateTimePattern;
                 ds.Info.CreateColInfo(SolTr.Translate("Start Time"), ds.GetColIndex("ALFA_EVENT_BUS.START_TIME")).ValueFormat = Cntx.ModelSource.CurrentCulture.DateTimeFormat.FullDateTimePattern;
                 aux = SolTr.Translate("Connection");
+                ds.Info.CreateColInfo(aux, ds.GetColIndex("ALFA_EVENT_BUS.CONNECTION_NAME"));
                 aux = SolTr.Translate("Comment");
                 ds.Info.CreateColInfo(aux, ds.GetColIndex("ALFA_EVENT_BUS.A_COMMENT"));
                 aux = SolTr.Translate("Trigger Type");
