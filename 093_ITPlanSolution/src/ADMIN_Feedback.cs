@@ -177,8 +177,8 @@ namespace ITPlanSolution
                 string sTypes = selTypes.ToString();
                 string sUser = selUser.ToString();
 
-                // When not in admin mode the selection is forced to the fixed user. The admin-only
-                // user filter further down is then skipped anyway.
+                // When not in admin mode the selection is forced to the fixed user. The user filter
+                // further down then restricts the rows to that user.
                 if (!bAdminMode)
                 {
                     string sUserRef = userRef.ToString();
@@ -542,13 +542,18 @@ namespace ITPlanSolution
 
                 if (!string.IsNullOrEmpty(strViewTypes))
                 {
-                    // Each view type adds its own AND. With two different types selected, no row
-                    // can match both prefixes.
+                    // The view types are ORed, so a row matching any selected prefix is kept.
                     string[] aItems = strViewTypes.Split(',');
+                    string sViewCond = "";
                     foreach (string sTmp in aItems)
                     {
-                        strSql += " AND S.CURRENTVIEW LIKE '" + AlfaSql.GetSqlString(sTmp) + ":%'";
+                        if (sViewCond.Length > 0)
+                        {
+                            sViewCond += " OR ";
+                        }
+                        sViewCond += "S.CURRENTVIEW LIKE '" + AlfaSql.GetSqlString(sTmp) + ":%'";
                     }
+                    strSql += " AND (" + sViewCond + ")";
 
                 }
 
@@ -559,9 +564,9 @@ namespace ITPlanSolution
                     strSql += " AND S.CURRENTVIEW LIKE '%:" + AlfaSql.GetSqlString(viewName) + "'";
                 }
 
-                if (bAdminMode && !AlfaReference.IsNullOrEmpty(selUser))
+                if (!bAdminMode || !AlfaReference.IsNullOrEmpty(selUser))
                 {
-                    strSql += " AND S.A_USER LIKE " + selUser.ToSqlString();
+                    strSql += " AND S.A_USER LIKE " + (bAdminMode ? selUser : userRef).ToSqlString();
                 }
 
                 // Newest entries come first, so the 300-row cap keeps the most recent ones.
