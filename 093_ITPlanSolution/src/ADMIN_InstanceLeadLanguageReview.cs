@@ -101,10 +101,9 @@ namespace ITPlanSolution
                                 sName = Tr.TranslateMM(cl1.Stereotypes[j].Name);
                             }
 
-                            // This checks the bare class caption, but the key added is
-                            // "name:sName". Duplicate composite keys therefore reach Add and throw
-                            // ArgumentException.
-                            if (classes.ContainsKey(name) == false)
+                            // The composite key "name:sName" is checked before it is added, so the
+                            // first class to claim a caption and stereotype caption wins.
+                            if (classes.ContainsKey(name + ":" + sName) == false)
                             {
                                 classes.Add(name + ":" + sName, cl1.Name + ":" + cl1.Stereotypes[j].Name);
                             }
@@ -215,6 +214,19 @@ namespace ITPlanSolution
                     if (!AlfaReference.IsNullOrEmpty(oRefValue))
                     {
                         lastClass = Cntx.FindClassById(oRefValue.ClassId);
+                        if (lastClass != null)
+                        {
+                            sCompareClassName = lastClass.Name;
+                            AlfaInstance refInstance = Cntx.GetInstance(oRefValue);
+                            if (refInstance != null)
+                            {
+                                AlfaStrValue refStereotype = refInstance.GetStrValue("Stereotype");
+                                if (refStereotype != null && refStereotype.Defined())
+                                {
+                                    sCompareStereotypeName = refStereotype.Datum;
+                                }
+                            }
+                        }
                     }
                     else
                     {
@@ -331,7 +343,11 @@ namespace ITPlanSolution
                 }
 
                 sql = sql + " AND ( " + sCanCaptureFilter + " ";
-                sql = sql + " OR C.LEADLANGUAGE IS NOT NULL ) ";
+                if (lastClass.GlobalProperties.Contains("LEADLANGUAGE"))
+                {
+                    sql = sql + " OR C.LEADLANGUAGE IS NOT NULL ";
+                }
+                sql = sql + " ) ";
 
                 sql = sql + " ORDER BY REFSTR, ID, LEADLANGUAGE ";
 
@@ -559,7 +575,7 @@ namespace ITPlanSolution
                         bool bEndTrans = false;
                         // All selected objects are cleared in one transaction. Any failure leaves
                         // bEndTrans false, so EndTransaction(false) discards every change, and the
-                        // error itself is swallowed.
+                        // error is shown to the user.
                         Cntx.StartTransaction();
                         try
                         {
@@ -571,8 +587,9 @@ namespace ITPlanSolution
                             }
                             bEndTrans = true;
                         }
-                        catch (Exception)
+                        catch (Exception ex)
                         {
+                            anObject.ErrorState.Set(ex, AppError.Error);
                         }
                         Cntx.EndTransaction(bEndTrans);
                         // Setting "B" makes the next OnGetData re-query so the list shows the
@@ -612,8 +629,9 @@ namespace ITPlanSolution
                             }
                             bEndTransChange = true;
                         }
-                        catch (Exception)
+                        catch (Exception ex)
                         {
+                            anObject.ErrorState.Set(ex, AppError.Error);
                         }
                         Cntx.EndTransaction(bEndTransChange);
                         anObject.View.Tag = "B";
