@@ -193,7 +193,7 @@ namespace ITPlanSolution
                             // A class selector without a colon is taken from the registered
                             // selector definitions. A selector with a colon is built through
                             // CreateDefaultSelector.
-                            if (!settings.Selector.Contains(":"))
+                            if (!string.IsNullOrEmpty(settings.Selector) && !settings.Selector.Contains(":"))
                             {
                                 AlfaSelectorDef simpleSelector = Cntx.ModelSource.ViewManager.GetSelectorDef(settings.Selector);
 
