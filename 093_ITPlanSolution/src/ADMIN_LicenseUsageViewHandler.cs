@@ -93,7 +93,7 @@ namespace ITPlanSolution
 			int iStart = 1;
 			int iEndCount = 12;
 			if (_dtSelectedDate != DateTime.MinValue)
-				iEndCount = ((DateTime.Now.Month + (DateTime.Now.Year * 12)) - (_dtSelectedDate.Month + (_dtSelectedDate.Year * 12)) + 1);
+				iEndCount = Math.Max(0, ((DateTime.Now.Month + (DateTime.Now.Year * 12)) - (_dtSelectedDate.Month + (_dtSelectedDate.Year * 12)) + 1));
 			// Builds the "MMM yyyy" keys from oldest to newest, ending with the current month,
 			// each starting at zero. The keys use the current culture's month names, and the row
 			// dates are formatted the same way, so the two sides match.
