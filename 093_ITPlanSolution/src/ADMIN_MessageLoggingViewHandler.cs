@@ -33,9 +33,9 @@ namespace ITPlanSolution
 					var titleCareState = CultureInfo.CurrentCulture.TextInfo.ToTitleCase(lowercase);
 					AlfaStrValue astrValue = new AlfaStrValue(eState.ToString(), Tr.TranslateMM(titleCareState));
 					dsEStates.PutValue(dsEStates.Count - 1, "Name", astrValue);
-					// The entry is preselected by comparing the translated enum name with the
+					// The entry is preselected by comparing the raw enum name with the
 					// stored Status text.
-					if (Tr.Translate(eState.ToString()) == sValue)
+					if (eState.ToString() == sValue)
 					{
 						dsEStates[dsEStates.Count - 1].IsSelected = true;
 					}
