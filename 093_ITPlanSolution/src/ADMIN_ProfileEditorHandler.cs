@@ -588,7 +588,7 @@ namespace ITPlanSolution
           // Single quotes are doubled because the values are formatted into SQL text. For example,
           // O'Neil becomes O''Neil.
           updStmt.Update = String.Format("DEFAULT_PROFILE = N'{0}'", profileName.Replace("'", "''"));
-          updStmt.Where = String.Format("DEFAULT_PROFILE = '{0}'", (oldProfileName ?? "").Replace("'", "''"));
+          updStmt.Where = String.Format("DEFAULT_PROFILE = N'{0}'", (oldProfileName ?? "").Replace("'", "''"));
           Cntx.ModelSource.ExecuteCommandSql(updStmt);
 
           // update the user managers state, also
