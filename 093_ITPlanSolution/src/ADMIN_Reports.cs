@@ -124,7 +124,7 @@ namespace ITPlanSolution
           // Wraps the term in wildcards only when the user typed none. For example, "sales"
           // becomes "*sales*", while "sa*es" stays as it is.
           if (Cntx.ModelSource.SearchManager.AutoWildCard && !pattern.Contains("*"))
-            pattern = AlfaSql.GetSqlString("*" + pattern + "*");
+            pattern = "*" + pattern + "*";
         }
         pattern = AlfaSql.GetSqlString(pattern);
 
