@@ -94,11 +94,14 @@ namespace ITPlanSolution
                     PWDEXPIREDATE.Data = Cntx.GetBoolValue(pwdHistoryInstance, _dbColNameBriritorManagedUser).ToString();
                 }
 
-                // New users start as managed users; this writes to the person object, while the
-                // checkbox above reads the login-detail instance.
+                // New users start as managed users; this writes to the person object, the
+                // login-detail instance and the checkbox above.
                 if (bUserCreation)
                 {
                     Cntx.PutValue(aView.BaseReference, "IS_BRIRITOR", true);
+                    Cntx.PutValue(pwdHistoryInstance, _dbColNameBriritorManagedUser, true);
+                    if (PWDEXPIREDATE != null)
+                        PWDEXPIREDATE.Data = true.ToString();
                 }
 
                 if (AlfaMSTeamsConfigurationManager.GetMSTeamsConfig(Cntx.ModelSource).TeamsEnabled == false)
