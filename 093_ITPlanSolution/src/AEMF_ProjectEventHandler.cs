@@ -55,6 +55,8 @@ namespace ITPlanSolution
             throw new Exception(string.Format(SolTr.Translate("Argument '{0}' not valid '{1}'"), "@Project",
               aprjref.ToRefString()));
         }
+        else
+          throw new Exception(string.Format(SolTr.Translate("Argument '{0}' not valid '{1}'"), "@Project", sval));
 
         string messstr = SolTr.Translate(
           "An error occurred executing project action '{0}':\t{1}\tfor project:\t{2} ({3}).");
