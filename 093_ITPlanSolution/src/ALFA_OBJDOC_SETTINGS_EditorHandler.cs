@@ -97,9 +97,10 @@ namespace ITPlanSolution
             catch (Exception e)
             {
                 // An error is only reported on the view; the controls below are still filled from
-                // whatever docInfo holds, and docInfo can be null if the failure happened before
-                // it was created.
+                // whatever docInfo holds, unless the failure happened before it was created.
                 aView.ErrorState.Set(e);
+                if (docInfo == null)
+                    return;
             }
 
             AlfaStrArray values;
@@ -153,6 +154,7 @@ namespace ITPlanSolution
                 values.Add(fontFamily.Name);
                 alTranslatedValues.Add(fontFamily.Name);
             }
+            fonts.Dispose();
 
             // An empty name matches no entry, so the drop-down falls back to index 0, "Use
             // Default".
@@ -575,13 +577,16 @@ namespace ITPlanSolution
                         propRow.Tag = prop.Name;
                     }
                 }
-                string orient = docInfo.GetOrientation("Atributes");
-                ds.PutValue(0, "Orientation", orient);
+                if (attrRow != null)
+                {
+                    string orient = docInfo.GetOrientation("Atributes");
+                    ds.PutValue(0, "Orientation", orient);
 
-                // Overwrites only the last attribute row created, setting it to whether any
-                // profile row anywhere was included. This throws if profileDef has no usable
-                // entries, since attrRow is still null.
-                attrRow.Values[byteNrIncludeCol].Set(bFound);
+                    // Overwrites only the last attribute row created, setting it to whether any
+                    // profile row anywhere was included. This is skipped if profileDef has no
+                    // usable entries, since attrRow is still null.
+                    attrRow.Values[byteNrIncludeCol].Set(bFound);
+                }
             }
 
             // adding children:
@@ -622,9 +627,8 @@ namespace ITPlanSolution
         /// </summary>
         private bool AddEntryIntoDataSet(AlfaDataSet ds, AlfaButton aBtn, AlfaDataSetRow aParentRow, object aParent, AlfaViewSchemeItem aParentCstm)
         {
-            // For AlfaViewEntry tags, sName stays empty and buttonTag becomes the entry name
-            // string, so the lookups below search with an empty name and the workspace recursion
-            // never runs for them.
+            // For AlfaViewEntry tags, buttonTag becomes the entry name string, so the workspace
+            // recursion never runs for them.
             AlfaViewEntry.Types type = AlfaViewEntry.Types.Workspace;
             string sName = "";
             string sTranslatedName = aBtn.Caption;
@@ -649,6 +653,7 @@ namespace ITPlanSolution
             else if (buttonTag is AlfaViewEntry)
             {
                 type = ((AlfaViewEntry)buttonTag).Type;
+                sName = ((AlfaViewEntry)buttonTag).Name;
                 buttonTag = ((AlfaViewEntry)buttonTag).Name;
             }
             else
@@ -780,6 +785,7 @@ namespace ITPlanSolution
         [AlfaMethod("EditorHandler", "OnExitView")]
         public void OnExitView(IAlfaView aView, bool bRes)
         {
+            Font defaultPageViewFont = null;
             try
             {
                 AlfaObjectViewCstm cstm = docInfo.DocCstm;
@@ -903,7 +909,7 @@ namespace ITPlanSolution
                 string sFontSize;
                 float fFontSize;
 
-                Font defaultPageViewFont = Cntx.ModelSource.GuiScheme.DSFont.CreateFont();
+                defaultPageViewFont = Cntx.ModelSource.GuiScheme.DSFont.CreateFont();
 
                 //standard Text font:
 
@@ -1254,6 +1260,8 @@ namespace ITPlanSolution
                 // handler cannot be used again after OnExitView.
                 if (docInfo != null)
                     docInfo.Dispose();
+                if (defaultPageViewFont != null)
+                    defaultPageViewFont.Dispose();
             }
         }
 
