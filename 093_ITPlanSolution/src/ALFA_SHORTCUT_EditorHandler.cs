@@ -55,6 +55,10 @@ namespace ITPlanSolution
 		[AlfaMethod("EditorHandler", "OnExitView")]
 		public virtual void OnExitView(IAlfaView aView, bool bRes)
 		{
+			if (!bRes) {
+				return;
+			}
+
 			bool fCommitTransaction = false;
 
 			// The updates run inside an in-memory transaction, and the finally block ends it on
