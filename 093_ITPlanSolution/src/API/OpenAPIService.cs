@@ -425,7 +425,7 @@ namespace ITPlanSolution.API
         /// <summary>
         /// Resolves a resource name through the XML mapping rules. Each rule's Properties template,
         /// such as "{Name}", is filled from every row of the rule's class and compared with the
-        /// name. Rules are visited in list order, and all hits from every rule are collected before
+        /// name. Rules are visited in Priority order, and all hits from every rule are collected before
         /// one is chosen.
         /// </summary>
         public static AlfaReference FindBusinessData(IAlfaContext Cntx, ServiceResourceMapping resourceMappings, string resourceName, AlfaReference compRef)
@@ -433,7 +433,7 @@ namespace ITPlanSolution.API
             int BusinessDataClassId = Cntx.GetClassId("BusinessData");
             List<AlfaReference> lstOutRef = new List<AlfaReference>();
             var orderedResouceMappings = resourceMappings.ResourceMapping.OrderBy(s => s.Priority);
-            foreach (var resourceMapping in resourceMappings.ResourceMapping)
+            foreach (var resourceMapping in orderedResouceMappings)
             {
                 // Collects the placeholder names between braces. They serve both as the column
                 // list of the query and as the tokens to substitute.
