@@ -277,7 +277,10 @@ namespace ITPlanSolution
                             sSql += "REFSTR = '" + aRefArray[i]?.ToString() + "'";
                         }
 
-                        Cntx.ModelSource.ExecuteNativeSqlDirect(sSql, true);
+                        if (aRefArray.Count > 0)
+                        {
+                            Cntx.ModelSource.ExecuteNativeSqlDirect(sSql, true);
+                        }
                         anInfo.NextOperation = ButtonOperation.NoAction;
                         anInfo.Message = sSql;
 
