@@ -41,7 +41,8 @@ namespace ITPlanSolution
                 AlfaSql oSql = new AlfaSql("Application", "Name,Description", "Name");
                 // Matches names that start with the current user name followed by an underscore;
                 // MatchCase makes the match case-sensitive.
-                oSql.Where = "Name like '" + Cntx.GetCurrentUserName() + "_%'";
+                oSql.Where = "Name like '" + Cntx.GetCurrentUserName() + "!_%'";
+                oSql.EscapeChar = '!';
                 oSql.MatchCase = true;
                 AlfaDataSet ds = Cntx.GetDataSet(oSql);
                 if (ds.Count >= 1)
@@ -55,7 +56,8 @@ namespace ITPlanSolution
                 {
                     CreateApplication();
                     oSql = new AlfaSql("Application", "Name,Description", "Name");
-                    oSql.Where = "Name like '" + Cntx.GetCurrentUserName() + "_%'";
+                    oSql.Where = "Name like '" + Cntx.GetCurrentUserName() + "!_%'";
+                    oSql.EscapeChar = '!';
                     oSql.MatchCase = true;
                     ds = Cntx.GetDataSet(oSql);
                 }
