@@ -308,6 +308,7 @@ namespace ITPlanSolution
                         op.Reference1 = roleTypeRef;
                         op.Reference2 = respRef;
                         guiOperations.Add(op);
+                        row.UserData = op;
 						// Resets the input row for the next entry.
 						ClearDataSetHeader(dsRoles);
 						
@@ -320,6 +321,10 @@ namespace ITPlanSolution
                             // existing row
                             GUIOperation dop = new GUIOperation(anInfo.Reference, GUIAction.Delete);
                             guiOperations.Add(dop);
+                        }
+                        else
+                        {
+                            guiOperations.Remove(dsRoles[anInfo.Row].UserData);
                         }
                         dsRoles.Rows.RemoveAt(anInfo.Row);
                         break;
