@@ -102,8 +102,9 @@ namespace ITPlanSolution
                         break;
                 }
             }
-            // Returns the reader from the attributes to the element.
+            // Returns the reader from the attributes to the element, then moves past the element.
             reader.MoveToElement();
+            reader.Skip();
         }
 
         public XmlSchema? GetSchema()
