@@ -51,9 +51,9 @@ namespace ITPlanSolution
           ReportBaseObjectsInfo repInfo = ReportUtility.GetReportBaseObjectsInfo(Cntx, anObject, baseRef);
 
           string className = repInfo.ClassName;
-          // Only Project and Demand diagrams show the View and ShowOnlyInternal buttons, because
-          // those classes read the ShowOnlyInternal context value in GetDiagramObjects.
-          if (className == "Project" || className == "Demand")
+          // Only Project, Demand and EnterpriseRelease diagrams show the View and ShowOnlyInternal
+          // buttons, because those classes read the ShowOnlyInternal context value in GetDiagramObjects.
+          if (className == "Project" || className == "Demand" || className == "EnterpriseRelease")
           {
             bIsProjectType = true;
           }
@@ -372,6 +372,7 @@ namespace ITPlanSolution
 
       for (int i = 0; i < applGroups.Count; i++)
       {
+        if (nLinks > maxLinkCount) break;
         AlfaDataTreeNode appFromGroup = applGroups[i];
 
         for (int j = 0; j < applGroups.Count; j++)
@@ -996,10 +997,10 @@ namespace ITPlanSolution
             prgRefs.Adjoin(prgSet.GetColumnRefArray("Object"));
             prgRefs.RemoveDuplications();
 
-            // prRefs is reassigned here, so the BusinessSupport objects adjoined just above do not
+            // Applications are adjoined here, so the BusinessSupport objects adjoined just above
             // reach the result.
             prgSet = Cntx.GetDataSet(objsArr, "Applications", "");
-            prgRefs = prgSet.GetColumnRefArray("Applications");
+            prgRefs.Adjoin(prgSet.GetColumnRefArray("Applications"));
             prgRefs.RemoveDuplications();
 
             sql = new AlfaSql("BusinessService", "ConsumedServices.Provider");
