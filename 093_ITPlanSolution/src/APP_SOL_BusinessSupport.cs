@@ -63,7 +63,7 @@ namespace ITPlanSolution
                 sql.SetVersion5();
                 // Rows whose Deleted flag is zero or null count as live; deleted supports are left
                 // out.
-                sql.Where = "(AND SolutionBusinessSupport.Object = '" + anObject.BaseReference + "' (OR SolutionBusinessSupport.Deleted = 0 SolutionBusinessSupport.Deleted IS NULL))";
+                sql.Where = "(AND " + bsClassName + ".Object = '" + anObject.BaseReference + "' (OR " + bsClassName + ".Deleted = 0 " + bsClassName + ".Deleted IS NULL))";
 
                 alfac.AlfaDataSet applications = Cntx.GetDataSet(sql);
 
