@@ -131,7 +131,10 @@ namespace ITPlanSolution
                      }
 
                      if (dsCons.Count > 0)
+                     {
+                        rowRefs.Adjoin(dsCons.GetRowsReferences());
                         dsAsIsCons.AddDataSet(dsCons, false);
+                     }
                   }
                }
             }
