@@ -54,8 +54,9 @@ namespace ITPlanSolution
                     {
                         AlfaSql query = new AlfaSql("ARIS_GROUP", "AT_NAME", "AT_NAME");
                         // Sub-groups are matched by equality with the parent's reference, and the
-                        // query sets no mandates here.
+                        // query is limited by the user's mandates as at the top level.
                         query.Where = "ARIS_GROUP = '" + aNode.Reference + "'";
+                        query.Mandates = Cntx.UserMandateMask;
                         ds = Cntx.GetDataSet(query);
                         for (int i = 0; i < ds.Count; i++)
                         {
