@@ -63,19 +63,22 @@ namespace ITPlanSolution
               }
             }
 
-            AlfaDataSet objectsDs = Cntx.ModelSource.GetDataSetSql(sCmd);
-            // Objects are sorted by name among themselves and added after all model rows, so the
-            // two kinds never mix.
-            objectsDs.SortColumns.Adjoin("AT_NAME");
-            objectsDs.SortByColumn("AT_NAME");
-
-            for (int i = 0; i < objectsDs.Count; i++)
+            if (sCmd != "")
             {
-              AlfaDataSetRow r = Ds.AddEmptyRow();
-              r.Reference = objectsDs.GetReference(i, "REFSTR");
-              r[0].Set("Icon:WorkflowStep");
-              r[1].Set(objectsDs.GetString(i, "AT_NAME"));
-              r[2].Set(objectsDs.GetString(i, "CLASSNAME"));
+              AlfaDataSet objectsDs = Cntx.ModelSource.GetDataSetSql(sCmd);
+              // Objects are sorted by name among themselves and added after all model rows, so the
+              // two kinds never mix.
+              objectsDs.SortColumns.Adjoin("AT_NAME");
+              objectsDs.SortByColumn("AT_NAME");
+
+              for (int i = 0; i < objectsDs.Count; i++)
+              {
+                AlfaDataSetRow r = Ds.AddEmptyRow();
+                r.Reference = objectsDs.GetReference(i, "REFSTR");
+                r[0].Set("Icon:WorkflowStep");
+                r[1].Set(objectsDs.GetString(i, "AT_NAME"));
+                r[2].Set(objectsDs.GetString(i, "CLASSNAME"));
+              }
             }
           }
 
