@@ -301,7 +301,11 @@ namespace ITPlanSolution
 				}				
 			}//while
 
-			// dsResult stays null if every class query fails or returns no class.
+			// dsResult starts empty if every class query fails or returns no class.
+			if (dsResult == null)
+			{
+				dsResult = this.Cntx.CreateDataSet("", "");
+			}
 			if (objTypeInd != -1)
 			{
 				//---- add Object Type column
