@@ -144,9 +144,9 @@ namespace ITPlanSolution
                 {
                   instance.PutValue("IMPLEMENTATION_DATE", DateTime.Now);
                   instance.PutValue("IMPLEMENTER", this.Cntx.ModelSource.User.Reference);
-                  this.Cntx.ClearValue(aView.BaseReference, "AUTOMATICALLY_IMPLEMENTED");
-                  this.Cntx.ClearValue(aView.BaseReference, "CHANGESET_ID");
-                  this.Cntx.ClearValue(aView.BaseReference, "WORK_ITEM_ID");
+                  this.Cntx.ClearValue(instance.Reference, "AUTOMATICALLY_IMPLEMENTED");
+                  this.Cntx.ClearValue(instance.Reference, "CHANGESET_ID");
+                  this.Cntx.ClearValue(instance.Reference, "WORK_ITEM_ID");
                 }
               }
               else
@@ -156,10 +156,10 @@ namespace ITPlanSolution
                 String newProposedChange = ds.GetString(i, "ProposedChange");
                 String original = this.Cntx.GetStrValue(instance.Reference, "ORIGINAL");
                 Boolean bChangeRequested = false;
-                if (oldProposedChange != newProposedChange && newProposedChange != original)
+                if (oldProposedChange != newProposedChange && (newProposedChange != original || !String.IsNullOrEmpty(oldProposedChange)))
                 {
                   bChanged = true;
-                  if (!String.IsNullOrEmpty(newProposedChange))
+                  if (!String.IsNullOrEmpty(newProposedChange) && newProposedChange != original)
                   {
                     if (newProposedChange != original)
                     {
