@@ -71,7 +71,7 @@ namespace ITPlanSolution
 
                         string orig = Cntx.GetStrValue(aView.BaseReference, "ORIGINAL");
                         // An empty text, or one equal to ORIGINAL, counts as no change and clears
-                        // CHANGE_REQUESTED; PROPOSED_CHANGE keeps its earlier value.
+                        // CHANGE_REQUESTED and PROPOSED_CHANGE.
                         if (!string.IsNullOrEmpty(proposedChange) && proposedChange != orig)
                         {
                             // The limit is checked only once the text differs from ORIGINAL; the
@@ -86,6 +86,7 @@ namespace ITPlanSolution
                         else
                         {
                             Cntx.ClearValue(aView.BaseReference, "CHANGE_REQUESTED");
+                            Cntx.ClearValue(aView.BaseReference, "PROPOSED_CHANGE");
                         }
                     }
                 }
