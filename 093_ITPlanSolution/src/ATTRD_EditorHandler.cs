@@ -400,9 +400,15 @@ namespace ITPlanSolution
                         aDef.ControlInfo = val.TextValue;
                         break;
                     case "Class":
-                        // An empty class leaves ControlInfo as set by Range.
+                        // An empty class drops a class limit and its objects; other ControlInfo text
+                        // is left as set by Range.
                         if (val.TextValue != "")
                             aDef.ControlInfo = "Class:" + val.TextValue;
+                        else if (aDef.ControlInfo != null && aDef.ControlInfo.StartsWith("Class:"))
+                        {
+                            aDef.ControlInfo = "";
+                            aDef.RefRange = new AlfaRefArray();
+                        }
                         break;
                     case "Objects":
                         aDef.RefRange = val.RefValue;
