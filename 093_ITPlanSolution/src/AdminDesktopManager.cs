@@ -94,7 +94,7 @@ namespace ITPlanSolution
 
         /// <summary>
         /// Moves objects of the named relation from aSrcGroup to aTargetGroup. An empty anObjRef
-        /// moves every related object. Errors are swallowed, so a failure partway can leave some
+        /// moves every related object. Errors are passed to the caller; a failure partway can leave some
         /// objects moved and others not.
         /// </summary>
         public static void CR_MoveObject(IAlfaContext aCntx, string aRelName, AlfaReference aSrcGroup, AlfaReference aTargetGroup, AlfaReference anObjRef)
@@ -149,7 +149,7 @@ namespace ITPlanSolution
                     }   
                 } 
             }
-            catch { }
+            catch { throw; }
         }
         #endregion
     }
