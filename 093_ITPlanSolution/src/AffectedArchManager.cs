@@ -369,7 +369,7 @@ using System.Collections.Generic;
 					DisableInShowMode = true,
 					ViewMode = AppViewMode.Both,
 					EditAfterCreate = false,
-					ClassName = "Prpject",
+					ClassName = "Project",
 					ObjectSelector = "PRJ_Selector:PRJ_SelectorDef"
 				});
 				buttons.Add(new AlfaButton(ButtonOperation.RunCommand) {
@@ -444,7 +444,7 @@ using System.Collections.Generic;
 
 				ds = aCntx.GetDataSet(xRef, "LevelID,Name", "");
 				if (ds.Count > 0) {
-					result = result + "/" + ds.GetRefImage(0, "LevelID,Name", " v.").Image;
+					result = result + "/" + ds.GetRefImage(0, "LevelID,Name", " ").Image;
 				}
 
 				ds = aCntx.GetDataSet(yRef, "Name", "");
