@@ -309,8 +309,11 @@ SHOW
                             row[archRefColIndex].Set(ds[rows[0]].Reference);
                             for (int k = 0; k < showCols.Count; k++)
                             {
+                                int showColIdx = pds.GetColIndex(showCols[k]);
+                                if (showColIdx < 0)
+                                    continue;
                                 var val = ds.GetValue(rows[0], showCols[k]);
-                                row[pds.GetColIndex(showCols[k])].Set(val);
+                                row[showColIdx].Set(val);
                             }
                         }
                     }
@@ -642,7 +645,7 @@ SHOW
                 if(addType)
                     inst.PutValue(this.reportDef.TypeProperty, this.reportDef.TypeValue);
             }
-            return archRefs.Count;
+            return remArchRefs.Count;
         }
         public int AddAllDemandElements(AlfaReference anOwnerRef)
         {
