@@ -407,7 +407,9 @@ namespace ITPlanSolution
                 AffectedArchReportDef cD = baseObject as AffectedArchReportDef;
                 attrArray.AddRange(AlfaStrArray.FromCommaString(cD.ShowProps));
                 AlfaStrArray refPropNames = new AlfaStrArray();
-                AlfaClass ac = ms.FindClassByName(cD.ConnectionClass);
+                string pkg = "";
+                string className = AlfaClass.ParseClassName(cD.ConnectionClass, ref pkg);
+                AlfaClass ac = ms.FindClassByName(className);
                 if (ac != null)
                 {
 					foreach (AlfaProperty ap in ac.GlobalProperties)
