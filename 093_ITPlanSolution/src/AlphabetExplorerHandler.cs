@@ -97,15 +97,16 @@ namespace ITPlanSolution
 					else
 					{
 						// The node text "A,B" is split at the comma. A single-letter node yields
-						// only one element, yet index 1 is still read.
+						// only one element, so its letter is used for both parts.
 						AlfaStrArray alfaStrArray = new AlfaStrArray(aNode.Text, ',');
+						string secondPart = aNode.Text.IndexOf(',') >= 0 ? alfaStrArray[1] : alfaStrArray[0];
 						string imageProps = explDef.GroupShowProps;
 						string sortProps = ExplorerManager.AdjoinIconProperty(this.Cntx, explDef.GroupClassName, imageProps);
 						AlfaSql sql = new AlfaSql(explDef.GroupClassName, sortProps, explDef.GroupSortProps);
 
 						// The name must start with either letter; the prefix match is put together
 						// from the node text.
-						string where = "(OR Name like '" + alfaStrArray[0] + "%' Name like '" + alfaStrArray[1] + "%')";
+						string where = "(OR Name like '" + alfaStrArray[0] + "%' Name like '" + secondPart + "%')";
 						if (explDef.GroupDataSetSql != "")
 						{
 							where = "(AND " + explDef.GroupDataSetSql + where + ")";
@@ -243,6 +244,7 @@ SETTRANSLATEDVALUE(""NAME"");";
 			{
 				return null;
 			}
+			ds.ApplyRights();
 			// Rows are sorted in memory after translation, so the order follows the translated
 			// names.
 			ds.SortByColumn("NAME");
