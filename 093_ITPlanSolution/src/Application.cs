@@ -80,8 +80,7 @@ namespace ITPlanSolution
             endDate = aCntx.GetDateTimeValue(reference, "EndDate");
             ictObject = aCntx.GetRefValue(reference, "ICTObject");
             platform = aCntx.GetRefValue(reference, "Platform");
-            // Platform and Documents are read here but are not written back in PutIntoInstance;
-            // ICTObject is not written back either.
+            // Platform is read here but is not written back in PutIntoInstance.
             idocs = aCntx.GetRefArrayValue(reference, "Documents").ToBaseArray();
         }
 
@@ -97,6 +96,9 @@ namespace ITPlanSolution
             aCntx.PutValue(reference, "Description", descr);
             aCntx.PutValue(reference, "StartDate", startDate);
             aCntx.PutValue(reference, "EndDate", endDate);
+            aCntx.PutValue(reference, "ICTObject", ictObject);
+            if (idocs != null)
+                aCntx.PutValue(reference, "Documents", new AlfaRefArray(idocs));
         }
         
     }
