@@ -111,9 +111,9 @@ namespace ITPlanSolution {
 				AlfaInstArray transInsts = activeTrans.CreatedInstances;
 				for (int i = 0; i < transInsts.Count; i++) {
 					AlfaInstance inst = transInsts[i];
-					// Only the plain InformationFlow class is checked here, unlike the query
-					// above, which may use SolutionInformationFlow.
-					if (inst.Class.Name.Equals("InformationFlow")) {
+					// The same flow class is checked here as in the query above, which may use
+					// SolutionInformationFlow.
+					if (inst.Class.Name.Equals(className)) {
 						if (aCntx.GetRefValue(inst, "FromOwner").Equals(anAppRef) ||
 								aCntx.GetRefValue(inst, "ToOwner").Equals(anAppRef)) {
 							InformationFlowManager.CreateName(aCntx, inst);
@@ -721,6 +721,9 @@ namespace ITPlanSolution {
 			AlfaDataSet ds = aCntx.GetDataSet(sql);
 			for (int i = 0; i < ds.Count; i++) {
 				AlfaInstance ifInst = aCntx.GetInstanceForUpdate(ds[i].Reference);
+				if (ifInst == null) {
+					continue;
+				}
 				if (ds.GetReference(i, "From").Equals(aComp.Reference)) {
 					ifInst.PutValue("FromOwner", toInst.Reference);
 				}
@@ -843,10 +846,10 @@ namespace ITPlanSolution {
 				return;
 			}
 			AlfaModelSource ms = aCntx.ModelSource;
-			// Products are held in the "Processes" relation, the same one MoveBusinessProcess
+			// Products are held in the "Products" relation, separate from the one MoveBusinessProcess
 			// uses.
-			ms.RemoveRelation(fromInst, "Processes", aPrd);
-			ms.AddRelation(toInst, "Processes", aPrd);
+			ms.RemoveRelation(fromInst, "Products", aPrd);
+			ms.AddRelation(toInst, "Products", aPrd);
 		}
 
 		public static void MoveVariant(IAlfaContext aCntx, AlfaInstance fromInst,
