@@ -145,7 +145,7 @@ LeftJoin Application AS APP2 ON InformationFlow.ToOwner = APP2.RefStr";
                     int mask2 = ds.GetInt(k, "APP2.MANDATEMASK");
                     // A flow is visible wherever either end application is, e.g. masks 5 and 3
                     // give 7.
-                    var finalMask = mask1|mask2;
+                    var finalMask = (mask1 == Int32.MinValue ? 0 : mask1) | (mask2 == Int32.MinValue ? 0 : mask2);
                     
                     //使用分流架構被傳入的mask無法修改到from跟to物件connection的物件mask
                     AlfaMandateManager.SetInstanceMandateMask(Cntx.ModelSource , ds[k].Reference ,finalMask );
