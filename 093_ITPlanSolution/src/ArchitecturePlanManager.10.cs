@@ -104,9 +104,9 @@ namespace ITPlanSolution
 
 			AlfaDataSet dsCIF = aCntx.GetDataSet( sql );
 
-			// Reuses delDS from the deleted-flow query, not dsCIF, so the flows about to be undone
-			// here are not revised by this call.
-			ReviseConnectionDataSet( aCntx, delDS );
+			// Revises dsCIF from the non-deleted-flow query, so the flows about to be undone
+			// here are revised by this call.
+			ReviseConnectionDataSet( aCntx, dsCIF );
 
 			for (int i = 0; i < dsCIF.Count; i++)
 			{
