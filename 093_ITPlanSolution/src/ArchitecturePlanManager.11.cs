@@ -173,9 +173,9 @@ namespace ITPlanSolution
 					baseRef = apps.GetReference(i, "Base");
 					if (!baseRef.IsEmpty)
 					{
-						// objHash is shared by every call from ChangeStateToUpdating, and
-						// Hashtable.Add throws if the same base is already mapped.
-						objHash.Add(baseRef, apps[i].Reference);
+						// objHash is shared by every call from ChangeStateToUpdating, so a base
+						// that is already mapped is simply mapped again.
+						objHash[baseRef] = apps[i].Reference;
 					}
 				}
 				// From here ownerRefs holds the plan applications rather than the original owners.
@@ -188,7 +188,7 @@ namespace ITPlanSolution
 					baseRef = lcs.GetReference(i, "Base");
 					if (!baseRef.IsEmpty)
 					{
-						objHash.Add(baseRef, lcs[i].Reference);
+						objHash[baseRef] = lcs[i].Reference;
 					}
 				}
 
@@ -207,7 +207,7 @@ namespace ITPlanSolution
 						baseRef = bServs.GetReference(i, "Base");
 						if (!baseRef.IsEmpty)
 						{
-							objHash.Add(baseRef, bServs[i].Reference);
+							objHash[baseRef] = bServs[i].Reference;
 						}
 					}
 				}
@@ -446,7 +446,7 @@ namespace ITPlanSolution
 		/// <summary>
 		/// Throws if a flow being removed touches a Deleted plan owner of this class outside
 		/// solAppRefs, where the owner is matched either by its Base or directly. owners must hold
-		/// at least two entries.
+		/// at least one entry.
 		/// </summary>
 		public static void CheckInfoFlowOwnersStateForUpdating(IAlfaContext aCntx, AlfaReference aSolRef, string aName, string anOwnerClassName, AlfaRefArray owners, AlfaRefArray solAppRefs)
 		{
@@ -455,7 +455,7 @@ namespace ITPlanSolution
 			// Hence all re-planned solution owners should not be Deleted (and should have been copied as Newly Updating)
 			//
 			AlfaReference firstOwnerRef = owners[0];
-			AlfaReference secondOwnerRef = owners[1];
+			AlfaReference secondOwnerRef = owners.Count > 1 ? owners[1] : owners[0];
 			AlfaSql sql = new AlfaSql(anOwnerClassName, "");
 			sql.SetVersion5();
 			sql.Where =
