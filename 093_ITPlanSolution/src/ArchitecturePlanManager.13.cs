@@ -53,9 +53,8 @@ namespace ITPlanSolution
 					AlfaInstance inst = ia[i];
 					if (inst.Class.Id == classid)
 					{
-						// ds is not null-checked here, so this relies on at least one stored flow
-						// having been found by the two queries above.
-						int key = ds.Rows.IndexOf(inst.Reference);
+						// ds is null when no stored flow was found by the two queries above.
+						int key = ds == null ? -1 : ds.Rows.IndexOf(inst.Reference);
 						if (key != -1)
 							ds.Rows.RemoveAt(key);
 					}
@@ -71,7 +70,7 @@ namespace ITPlanSolution
 						// A changed flow is only reloaded if it was already in the stored result,
 						// so a flow that only now starts touching the application is not picked up
 						// through this loop.
-						int key = ds.Rows.IndexOf(inst.Reference);
+						int key = ds == null ? -1 : ds.Rows.IndexOf(inst.Reference);
 						if (key != -1)
 						{
 							ds.Rows.RemoveAt(key);
@@ -130,7 +129,10 @@ namespace ITPlanSolution
 					AlfaDataSet ds2s = aCntx.GetTransactionalDataSet(ra, fields, "");
 					// Rows appended here come from the transaction and so reflect pending edits,
 					// unlike the stored rows loaded earlier.
-					ds.AddDataSet(ds2s, false);
+					if (ds == null)
+						ds = ds2s;
+					else
+						ds.AddDataSet(ds2s, false);
 				}
 			}
 			return ds;
