@@ -343,14 +343,15 @@ namespace ITPlanSolution
                         AlfaInstance newInst = (AlfaInstance)aHash[aRef];
                         if (newInst != null)
                         {
+                            aNewPropRefs.Add(newInst.Reference);
                             aCntx.AddRelation(toInst.Reference, aPropName, newInst.Reference);
                         }
                     }
                 }
 
-                // Only BusinessData references already present on both sides end up in
-                // aNewPropRefs; references added or mapped in this loop are not in it, so they
-                // fall into aRemoved and are taken off again right away.
+                // BusinessData references already present on both sides and every mapped reference
+                // end up in aNewPropRefs, so only inventory references that the flow no longer
+                // names fall into aRemoved.
                 AlfaRefArray aRemoved = toPropRefs.Difference(aNewPropRefs);
 
                 // Remove possible inventory object refs that are missing in information flow.
