@@ -77,9 +77,11 @@ namespace ITPlanSolution
 				// Parts already linked to the inventory are recorded as kept; the rest are linked,
 				// using the inventory object mapped for the plan part when one exists, else the
 				// referenced object itself.
-				if (solRefArr.Contains(compRef))
+				AlfaInstance compMapped = (AlfaInstance)aHash[compRef];
+				AlfaReference keptRef = compMapped != null ? compMapped.Reference : compRef;
+				if (solRefArr.Contains(keptRef))
 				{
-					ftoRefArr.Add(compRef);
+					ftoRefArr.Add(keptRef);
 				}
 				else
 				{
@@ -301,9 +303,8 @@ namespace ITPlanSolution
 			{
 				ftoRefArr.Clear();
 				solRefArr = StandardPlatformManager.GetPlatformInformationFlows(aCntx, inv.Reference);
-				// invRefArr here still holds the plan's dependency rows, or the platform elements
-				// when no dependency class exists, so this check depends on that earlier state
-				// rather than on the flows.
+				// invRefArr holds the plan's flows for this check.
+				invRefArr = StandardPlatformManager.GetPlatformInformationFlows(aCntx, sol.Reference);
 				if (invRefArr.Count > 0)
 				{
 					AlfaInstRefArray solRefArrForUpdate = new AlfaInstRefArray(solRefArr);
