@@ -190,9 +190,8 @@ namespace ITPlanSolution
 							aCntx.AddRelation(ifData[i].Reference, "To", retInst.Reference);
 						}
 						// If both ends were merged, this rename overrides the one above and gives
-						// "oldSource>merged", because the first name part is taken from the
-						// original name.
-						ifInst.PutValue("Name", nameParts[0] + ">" + retName);
+						// "merged>merged", so the source part keeps the merged name.
+						ifInst.PutValue("Name", (appRefs.Contains(fromOwnerRef) ? retName : nameParts[0]) + ">" + retName);
 					}
 					// Flows touched by the merge are marked as not updating.
 					ifInst.PutValue("Updating", false);
@@ -566,8 +565,8 @@ namespace ITPlanSolution
 				srcIO.Reference = AlfaReference.Empty;
 				srcIO.Connection = solFlowInst.Reference;
 
-				// Both interface objects are revised only when the from-object is not an inventory
-				// application; the target side checks fromInst as well.
+				// Each interface object is revised only when its own end is not an inventory
+				// application; the target side checks toInst.
 				if (fromInst.ClassId != classIdApp)
 				{
 					AlfaReference revRef = GetHashReference(srcIO.Component, sourceCompHash);
@@ -589,7 +588,7 @@ namespace ITPlanSolution
 				targIO.Reference = AlfaReference.Empty;
 				targIO.Connection = solFlowInst.Reference;
 
-				if (fromInst.ClassId != classIdApp)
+				if (toInst.ClassId != classIdApp)
 				{
 					AlfaReference revRef = GetHashReference(targIO.Component, sourceCompHash);
 					if (revRef != null)
