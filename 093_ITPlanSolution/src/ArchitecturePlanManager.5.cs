@@ -367,7 +367,7 @@ namespace ITPlanSolution
         }
         /// <summary>
         /// This returns consecutive slices of at most aStepRange items, in order. An empty input
-        /// gives an empty list, and aStepRange must be positive or the loop never advances.
+        /// gives one empty slice, and aStepRange must be positive or the loop never advances.
         /// </summary>
         private static List<AlfaRefArray> SplitRefArray(AlfaRefArray refs, int aStepRange)
         {
@@ -381,13 +381,15 @@ namespace ITPlanSolution
                 }
                 result.Add(aNewRef);
             }
+            if (result.Count == 0)
+                result.Add(new AlfaRefArray());
 
             return result;
         }
 
         /// <summary>
         /// The chunk results are merged by appending rows into the first chunk's data set. If
-        /// solList is empty, this returns null, which callers then dereference.
+        /// solList is empty, this returns null; SplitRefArray never gives an empty list.
         /// </summary>
         private static AlfaDataSet ExecuteSqlForHugeWhereProjects(IAlfaContext aCntx, string aSql, List<AlfaRefArray> solList)
         {
@@ -444,9 +446,8 @@ namespace ITPlanSolution
                 projName = string.Format("COALESCE(PRJ.NAME, PRJ.NAME_{0}) PRJNAME", aCntx.ModelSource.DataCulture);
                 appName = string.Format("COALESCE(SAPP1.NAME, SAPP1.NAME_{0}) APPNAME", aCntx.ModelSource.DataCulture);
             }
-            // StandardPlatform skips the whole retired-objects list, not only the flow check,
-            // because the loop is inside this flag. Peripheral keeps the retired list but skips
-            // the new-object conflict query.
+            // StandardPlatform keeps the retired-objects list but skips the flow check.
+            // Peripheral keeps the retired list but skips the new-object conflict query.
             bool bSupportInformationFlow = true;
             bool bTakeDeleted = true;
             string aRetireSectionTitle = "";
@@ -492,9 +493,8 @@ namespace ITPlanSolution
             r = dsTmp.AddEmptyRow();
             r.RowInfo = category;
             dsTmp.SetValue(dsTmp.Count - 1, "Category", aRetireSectionTitle);
-            if (bSupportInformationFlow)
             {
-                if (dsSolObjs.Count > 0)
+                if (bSupportInformationFlow && dsSolObjs.Count > 0)
                 {
                     // The SQL joins every other plan's entry (SAPP1) sharing a base with an entry
                     // this plan retires (SAPP2, DELETED = 1), keeping only live flows whose end
