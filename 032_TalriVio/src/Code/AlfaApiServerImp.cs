@@ -146,7 +146,7 @@ namespace TalriVio.Code
             catch (Exception e)
             {
                 InitError = e;
-                _logger.LogError("Exception: " + e.Message, e);
+                _logger.LogError(e, "Exception: {Message}", e.Message);
             }
         }
 
