@@ -22,8 +22,8 @@ namespace AlfaDesign
         private Button btnAbort;
         private ProgressBar progressBar;
         /// <summary>
-        /// Written on the worker thread by ShowProgress and read on the UI thread by
-        /// ProgressChanged.
+        /// Written on the worker thread by ShowProgress; ProgressChanged reads the status passed
+        /// with each report instead.
         /// </summary>
         ProgressStatus status;
         BackgroundWorker worker;
@@ -54,8 +54,8 @@ namespace AlfaDesign
 		{
 			this.status = aStatus;
             // ReportProgress requires WorkerReportsProgress, which InitializeBackgoundWorker sets.
-            // ProgressChanged then reads the latest status on the UI thread.
-            worker.ReportProgress(aStatus.Value1);
+            // ProgressChanged then reads the status passed with that report on the UI thread.
+            worker.ReportProgress(aStatus.Value1, aStatus);
             // Returns false once OnAbort has run or the manager reported failure, so the progress
             // hook sees the abort state.
             return bSuccess;
@@ -447,8 +447,9 @@ namespace AlfaDesign
         /// </summary>
         private void ProgressChanged(object sender, ProgressChangedEventArgs e)
         {
+            ProgressStatus status = e.UserState as ProgressStatus;
             if (status == null) return;
-            this.messageLb.Text = this.status.Message;
+            this.messageLb.Text = status.Message;
             // ProgressBar.Value throws outside Minimum..Maximum, so out-of-range values show as 0.
             // With the default range 0..100, a report of 150 shows 0.
             if (e.ProgressPercentage == 0)

@@ -116,13 +116,13 @@ namespace AlfaDesign
 
         #region Overwritten methods
         /// <summary>
-        /// ReportProgress carries only an int, so the full status is kept in a field for
-        /// ProgressChanged to read its message. Returns false once OnAbort has cleared bSuccess.
+        /// The full status goes with the report as its user state for ProgressChanged to read
+        /// its message. Returns false once OnAbort has cleared bSuccess.
         /// </summary>
         protected bool ShowProgress(ProgressStatus aStatus)
         {
             status = aStatus;
-            worker.ReportProgress(aStatus.Value1);
+            worker.ReportProgress(aStatus.Value1, aStatus);
             return bSuccess;
         }
         #endregion Overwritten methods
@@ -484,6 +484,7 @@ namespace AlfaDesign
 
         private void ProgressChanged(object sender, ProgressChangedEventArgs e)
         {
+            ProgressStatus status = e.UserState as ProgressStatus;
             if (status != null)
             {
                 messageLb.Text = status.Message;
