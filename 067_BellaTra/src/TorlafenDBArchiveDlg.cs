@@ -159,6 +159,7 @@ namespace BellaTra
 		}
 		private void ProgressChanged( object sender, ProgressChangedEventArgs e )
 		{
+			ProgressStatus status = e.UserState as ProgressStatus;
 			if (status == null)
 				return;
 
@@ -224,14 +225,14 @@ namespace BellaTra
 		}
 
 		/// <summary>
-		/// Runs on the worker thread through ProgressHook. The status is kept in a field for
+		/// Runs on the worker thread through ProgressHook. The status goes with the report for
 		/// ProgressChanged to read on the UI thread. The return value tells the manager whether to
 		/// go on, so it turns false once OnAbort or a failure clears bSuccess.
 		/// </summary>
 		protected bool ShowProgress( ProgressStatus aStatus )
 		{
 			status = aStatus;
-			worker.ReportProgress( aStatus.Value1 );
+			worker.ReportProgress( aStatus.Value1, aStatus );
 
 			return bSuccess;
 		}
