@@ -353,7 +353,7 @@ namespace PrideRen
 			  "  try {\r\n" +
         "    var elem = event.target;\r\n" +
         "    var hint = elem.getAttribute('torlafenHint');\r\n" +
-        "    while(hint == '') {\r\n" +
+        "    while(hint == null || hint == '') {\r\n" +
         "      elem = elem.parentNode;\r\n" +
         "      if(elem == null) break;\r\n" +
         "      hint = elem.getAttribute('torlafenHint');\r\n" +
