@@ -335,7 +335,7 @@ public class AlfaTabsContainer : UserControl
             if (Items[idx] is IDesignWindow) ((IDesignWindow)Items[idx]).Activate();
             tabIndex = idx;
             TabIndexChanged?.Invoke(this, EventArgs.Empty);
-            Selected?.Invoke(this, new SelectedEventArgs(tabIndex, aCtrl));
+            Selected?.Invoke(this, new SelectedEventArgs(tabIndex, (Control)Items[idx]));
         }
 
         workPanel.ResumeLayout(true);
@@ -444,7 +444,7 @@ public class AlfaTabsContainer : UserControl
         workPanel.Controls.Add(aCtrl);
         workPanel.ResumeLayout(true);
         tabPanel.Refresh();
-        var nxIndex = FindPageByTag(aCtrl);
+        var nxIndex = FindPageByObject(aCtrl);
         aCtrl.Focus();
         if (aCtrl is IDesignWindow) ((IDesignWindow)aCtrl).Activate();
     }
@@ -464,7 +464,7 @@ public class AlfaTabsContainer : UserControl
         workPanel.Controls.Add(aCtrl);
         workPanel.ResumeLayout(true);
         tabPanel.Refresh();
-        var nxIndex = FindPageByTag(aCtrl);
+        var nxIndex = FindPageByObject(aCtrl);
         aCtrl.Focus();
         if (aCtrl is IDesignWindow) ((IDesignWindow)aCtrl).Activate();
     }
@@ -611,6 +611,8 @@ public class AlfaTabsContainer : UserControl
     protected override void Dispose(bool disposing)
     {
         if (disposing && components != null) components.Dispose();
+        if (disposing)
+            foreach (Control page in items) page.Dispose();
 
         base.Dispose(disposing);
     }
