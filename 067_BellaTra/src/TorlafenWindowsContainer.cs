@@ -79,8 +79,8 @@ namespace BellaTra
 			}
 			itemWidths.Clear();
 
-			// Index 0 is the "Close All" entry and is never removed.
-			for(int i = sbDocuments.DropDownItems.Count - 1; i >= 1; i--)
+			// Index 0 is the "Close All" entry and index 1 the separator; neither is removed.
+			for(int i = sbDocuments.DropDownItems.Count - 1; i >= 2; i--)
 			{
 				ToolStripItem menuItem = sbDocuments.DropDownItems[i];
 				if(mainControls.IndexOf(menuItem.Tag) == -1)
@@ -515,6 +515,10 @@ namespace BellaTra
 				if(components != null)
 				{
 					components.Dispose();
+				}
+				foreach(System.Windows.Forms.Control item in items)
+				{
+					item.Dispose();
 				}
 			}
 			base.Dispose( disposing );
