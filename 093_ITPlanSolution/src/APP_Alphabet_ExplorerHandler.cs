@@ -147,6 +147,7 @@ SETTRANSLATEDVALUE(""NAME"");";
 			{
 				return null;
 			}
+			ds.ApplyRights();
 			// Sorting by name and then version keeps several versions of one application together
 			// and in order.
 			ds.SortColumns.Add("NAME");
