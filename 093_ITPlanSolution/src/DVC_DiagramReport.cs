@@ -285,6 +285,7 @@ namespace ITPlanSolution
 			// two separate links.
 			for (int i = 0; i < devNodes.Count; i++)
 			{
+				if (newLinkCount > maxLinkCount) break;
 				AlfaDataTreeNode device = devNodes[i];
 
 				for (int j = 0; j < devNodes.Count; j++)
@@ -340,8 +341,6 @@ namespace ITPlanSolution
 								if (newLinkCount > maxLinkCount)
 								{
 									bShowThresholdWarning = true;
-									// This break only ends the inner loop, so the outer loop goes
-									// on adding links after the limit is passed.
 									break;
 								}
 							}
