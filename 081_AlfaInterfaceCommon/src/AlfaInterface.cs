@@ -15,7 +15,6 @@ namespace AlfaInterfaceCommon
     {
         private int currentCulture = 1033;
         private CultureInfo oldCI = System.Threading.Thread.CurrentThread.CurrentCulture;
-        private CultureInfo oldFormatCI = System.Threading.Thread.CurrentThread.CurrentCulture;
 
         #region Members
 
@@ -101,12 +100,12 @@ namespace AlfaInterfaceCommon
         /// <returns>Returns the exit code 1(error),0(ok)</returns>
         public virtual int ExecuteMain(string[] args)
         {
+            // The format culture and the UI culture are saved here, so the finally block
+            // restores each of them.
+            CultureInfo oldFormatCI = System.Threading.Thread.CurrentThread.CurrentCulture;
             try
             {
-                // The format culture and the UI culture are saved here, so the finally block
-                // restores each of them.
                 oldCI = System.Threading.Thread.CurrentThread.CurrentUICulture;
-                oldFormatCI = System.Threading.Thread.CurrentThread.CurrentCulture;
 
                 this.Init();
 
@@ -160,7 +159,7 @@ namespace AlfaInterfaceCommon
                 this.Close();
                 if (oldCI != null)
                 {
-                    System.Threading.Thread.CurrentThread.CurrentCulture = oldFormatCI ?? oldCI;
+                    System.Threading.Thread.CurrentThread.CurrentCulture = oldFormatCI;
                     System.Threading.Thread.CurrentThread.CurrentUICulture = oldCI;
                 }
             }
