@@ -27,7 +27,6 @@ namespace BellaTra
         private System.Windows.Forms.Label labTime;
 		private DateTime startTime = DateTime.MinValue;
 		private System.Windows.Forms.Timer timer;
-        private ProgressStatus status = null;
         private System.Windows.Forms.Label labValue2;
 		private System.Windows.Forms.CheckBox cbxSqueezeAudit;
 		private System.Windows.Forms.Label adbVersionLabel;
@@ -494,7 +493,6 @@ namespace BellaTra
 
 		protected bool ShowProgress( ProgressStatus aStatus )
 		{
-			status = aStatus;
 			// ReportProgress marshals to the UI thread, where ProgressChanged reads the status
 			// passed along with that report.
 			worker.ReportProgress( aStatus.Value1, aStatus );

@@ -255,7 +255,6 @@ namespace BellaTra
 		private System.Windows.Forms.CheckBox cbxAudit;
 		private System.Windows.Forms.Label labTime;
 		private System.Windows.Forms.Timer timer;
-		private ProgressStatus status;
 		private System.Windows.Forms.Label labValue2;
 		private System.Windows.Forms.CheckBox cbxSqueezeAudit;
 		private bool bAnonymize = false;

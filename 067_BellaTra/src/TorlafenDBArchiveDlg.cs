@@ -231,7 +231,6 @@ namespace BellaTra
 		/// </summary>
 		protected bool ShowProgress( ProgressStatus aStatus )
 		{
-			status = aStatus;
 			worker.ReportProgress( aStatus.Value1, aStatus );
 
 			return bSuccess;

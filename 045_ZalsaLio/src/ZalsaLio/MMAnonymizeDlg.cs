@@ -21,11 +21,6 @@ namespace AlfaDesign
         private Button btnCancel;
         private Button btnAbort;
         private ProgressBar progressBar;
-        /// <summary>
-        /// Written on the worker thread by ShowProgress; ProgressChanged reads the status passed
-        /// with each report instead.
-        /// </summary>
-        ProgressStatus status;
         BackgroundWorker worker;
         AlfaLogWriter logWriter;
         AlfaLoginInfo loginInfo;
@@ -52,7 +47,6 @@ namespace AlfaDesign
         /// </summary>
 		protected bool ShowProgress(ProgressStatus aStatus)
 		{
-			this.status = aStatus;
             // ReportProgress requires WorkerReportsProgress, which InitializeBackgoundWorker sets.
             // ProgressChanged then reads the status passed with that report on the UI thread.
             worker.ReportProgress(aStatus.Value1, aStatus);

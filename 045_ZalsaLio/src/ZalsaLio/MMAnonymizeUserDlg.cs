@@ -20,7 +20,6 @@ namespace AlfaDesign
         #region Members
         protected   AlfaUserDataSetPanel    desPanel;
         
-        ProgressStatus status;
         BackgroundWorker worker;
 
         AlfaLogWriter           logWriter;
@@ -121,7 +120,6 @@ namespace AlfaDesign
         /// </summary>
         protected bool ShowProgress(ProgressStatus aStatus)
         {
-            status = aStatus;
             worker.ReportProgress(aStatus.Value1, aStatus);
             return bSuccess;
         }
