@@ -170,7 +170,6 @@ namespace PrideRen
                     }
                     else
                     {
-                        cell = cells[col, toRow];
                         if (!IsRowSegmentFree(toRow, col, aCtrl.ColSpan))
                         {
                             aCtrl.RowSpan = i;
@@ -246,7 +245,6 @@ namespace PrideRen
                             }
                             else
                             {
-                                cell = cells[col, toRow];
                                 if (!IsRowSegmentFree(toRow, col, aCtrl.ColSpan))
                                 {
                                     aCtrl.RowSpan = (i);
