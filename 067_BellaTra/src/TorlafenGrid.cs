@@ -36,20 +36,14 @@ namespace BellaTra
             }
             int colCount1 = 0;
             int width = 0;
-            for (int x = 0; x < FixedColCount; x++)
-            {
-                // Fixed column widths are summed here, but they sit in another panel, so they are
-                // taken off again before the total is compared with dataPanel2.
-                width += endColumns[x].Rectangle.Width;
-            }
-            int fixedWidth = width;
+            // Fixed columns sit in another panel, so only the scrollable ones are summed.
             for (int x = FixedColCount; x < colCount; x++)
             {
                 width += GetColWidth(x);
                 // Counts the scrollable columns whose right edge lies past the panel width. For
                 // example, with a 300 px panel and three 120 px columns, only the third column
                 // (ending at 360) is counted.
-                if (width - fixedWidth > dataPanel2.Width)
+                if (width > dataPanel2.Width)
                 {
                     colCount1++;
                 }
