@@ -68,13 +68,7 @@ namespace BellaTra
                             kd |= Keys.Alt;
 
                         if (timer != null)
-                        {
-                            timer.Stop();
-                            timer.Dispose();
-                            timer = null;
-                            if (keyDownEvent != null)
-                                OnActionKeyDown(keyDownEvent);
-                        }
+                            ExecuteKeyDownEvent(timer, EventArgs.Empty);
                         keyDownEvent = new KeyEventArgs(kd);
                         // The handler runs on a 100 ms Windows Forms timer tick on the UI thread,
                         // not inside the preview event.
