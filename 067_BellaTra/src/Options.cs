@@ -152,7 +152,6 @@ namespace BellaTra
 	public void ReadXml(XmlReader reader)
 	{
 
-	    if( reader.HasAttributes )
 		for (int i = 0; i < reader.AttributeCount; i ++)
 		{
 			reader.MoveToAttribute(i);
