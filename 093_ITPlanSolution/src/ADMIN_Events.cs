@@ -288,16 +288,7 @@ namespace ITPlanSolution
 
                     if (!string.IsNullOrEmpty(name))
                     {
-                        bool nameSelected = false;
-                        for (int n = 0; n < selNames.Count; n++)
-                        {
-                            if (selNames[n] == evts1[m].Name)
-                            {
-                                nameSelected = true;
-                                break;
-                            }
-                        }
-                        if (!nameSelected)
+                        if (!selNames.Contains(evts1[m].Name))
                         {
                             continue;
                         }                        
