@@ -282,8 +282,6 @@ namespace ITPlanSolution
                 ds11.AddColumn( "A_TYPE"    	, AlfaValueType.String  , false );
                 ds11.AddColumn( "A_OBJECT"		, AlfaValueType.String 	, false );
 
-                int restricted = 0;
-
                 AlfaDataSet resultDS2 = new AlfaDataSet();
                 
           
@@ -303,8 +301,6 @@ namespace ITPlanSolution
                         if ( resultDS2.Count >= 301 )
                             break;
                         
-                        restricted ++;
-                
                         ds11[ i_105 ].Reference = ds11.GetReference( i_105 , "REFSTR" );
 
                         string NomeObj1 = ds11.GetString( i_105 , "OBJECTNAME" );
