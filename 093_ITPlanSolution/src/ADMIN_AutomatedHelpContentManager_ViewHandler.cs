@@ -220,16 +220,15 @@ namespace ITPlanSolution
                   ds.SetValue(ds.Count - 1, "Name", "");
                }
 
-               // Compared against the translated captions added so far, using this class's
-               // translated caption.
-               if (addedCaptions.Contains(Tr.TranslateMM(string.IsNullOrEmpty(alfaClass.Caption) ? alfaClass.Name : alfaClass.Caption)))
-                  continue;
                string newClassCaption = alfaClass.Name;
                if (!string.IsNullOrEmpty(alfaClass.Caption))
                {
                   newClassCaption = alfaClass.Caption;
                }
                newClassCaption = Tr.TranslateMM(newClassCaption);
+               // Compared against the translated captions added so far.
+               if (addedCaptions.Contains(newClassCaption))
+                  continue;
                ds.AddEmptyRow();
                ds.SetValue(ds.Count - 1, "Name", newClassCaption);
                addedCaptions.Add(newClassCaption);
