@@ -190,10 +190,7 @@ namespace ITPlanSolution
                     if (class2 == null || AlfaTranslationManager.MMClassesForTranslations.Contains(class2.Name) || !class2.EnableInstanceTranslation ||
                         class2.Visibility == Visibility.Hidden || class2.Accessibility == AlfaAccessibility.None ||
                         !class2.HasTable || !class2.HasAutoTranslatableProperties)
-                    {
                         class2 = null;
-                        continue;
-                    }
                 }
 
                 if (class2 == null)
