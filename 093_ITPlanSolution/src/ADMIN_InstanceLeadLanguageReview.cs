@@ -217,15 +217,7 @@ namespace ITPlanSolution
                         if (lastClass != null)
                         {
                             sCompareClassName = lastClass.Name;
-                            AlfaInstance refInstance = Cntx.GetInstance(oRefValue);
-                            if (refInstance != null)
-                            {
-                                AlfaStrValue refStereotype = refInstance.GetStrValue("Stereotype");
-                                if (refStereotype != null && refStereotype.Defined())
-                                {
-                                    sCompareStereotypeName = refStereotype.Datum;
-                                }
-                            }
+                            sCompareStereotypeName = Cntx.GetStrValue(oRefValue, "Stereotype");
                         }
                     }
                     else
