@@ -177,14 +177,6 @@ namespace ITPlanSolution
                 string sTypes = selTypes.ToString();
                 string sUser = selUser.ToString();
 
-                // When not in admin mode the selection is forced to the fixed user. The user filter
-                // further down then restricts the rows to that user.
-                if (!bAdminMode)
-                {
-                    string sUserRef = userRef.ToString();
-                    selUser = userRef;
-                }
-
                 DateTime _selStartDate = selStartDate;
                 DateTime _selEndDate = selEndDate;
                 aRefs = this.Cntx.GetRefArrayValue(anObject.ContextReference, "DataSet");
@@ -204,6 +196,14 @@ namespace ITPlanSolution
                     }
 
                     bInit = true;
+                }
+
+                // When not in admin mode the selection is forced to the fixed user. The user filter
+                // further down then restricts the rows to that user.
+                if (!bAdminMode)
+                {
+                    string sUserRef = userRef.ToString();
+                    selUser = userRef;
                 }
 
                 DateTime startDate = this.Cntx.GetDateTimeValue(anObject.ContextReference, "StartDate");
@@ -566,7 +566,7 @@ namespace ITPlanSolution
 
                 if (!bAdminMode || !AlfaReference.IsNullOrEmpty(selUser))
                 {
-                    strSql += " AND S.A_USER LIKE " + (bAdminMode ? selUser : userRef).ToSqlString();
+                    strSql += " AND S.A_USER LIKE " + selUser.ToSqlString();
                 }
 
                 // Newest entries come first, so the 300-row cap keeps the most recent ones.
