@@ -77,15 +77,14 @@ namespace ITPlanSolution
 				// Parts already linked to the inventory are recorded as kept; the rest are linked,
 				// using the inventory object mapped for the plan part when one exists, else the
 				// referenced object itself.
-				AlfaInstance compMapped = (AlfaInstance)aHash[compRef];
-				AlfaReference keptRef = compMapped != null ? compMapped.Reference : compRef;
+				AlfaInstance compSol = (AlfaInstance)aHash[compRef];
+				AlfaReference keptRef = compSol != null ? compSol.Reference : compRef;
 				if (solRefArr.Contains(keptRef))
 				{
 					ftoRefArr.Add(keptRef);
 				}
 				else
 				{
-					AlfaInstance compSol = (AlfaInstance)aHash[compRef];
 					if (compSol != null)
 					{
 						ms.AddRelation(inv, "ConsistsOf", compSol);
@@ -310,7 +309,6 @@ namespace ITPlanSolution
 					AlfaInstRefArray solRefArrForUpdate = new AlfaInstRefArray(solRefArr);
 					ms.GetInstancesForUpdate(solRefArrForUpdate);
 
-					invRefArr = StandardPlatformManager.GetPlatformInformationFlows(aCntx, sol.Reference);
 					if (invRefArr.Count > 0)
 					{
 						invInstRefArr = new AlfaInstRefArray(invRefArr);
