@@ -161,16 +161,13 @@ namespace ITPlanSolution
                   bChanged = true;
                   if (!String.IsNullOrEmpty(newProposedChange) && newProposedChange != original)
                   {
-                    if (newProposedChange != original)
+                    if (newProposedChange.Length > 600)
                     {
-                      if (newProposedChange.Length > 600)
-                      {
-                        throw new Exception(SolTr.Translate("Proposed change exceeds 600 characters."));
-                      }
-
-                      instance.PutValue("PROPOSED_CHANGE", newProposedChange);
-                      bChangeRequested = true;
+                      throw new Exception(SolTr.Translate("Proposed change exceeds 600 characters."));
                     }
+
+                    instance.PutValue("PROPOSED_CHANGE", newProposedChange);
+                    bChangeRequested = true;
                   }
                   else
                   {
