@@ -311,7 +311,7 @@ namespace ITPlanSolution
                         AlfaReference orgRef = dsSolutionInformationFlows.GetReference(i, "Base");
                         tdsRow = dsReport.AddEmptyRow(dsSolutionInformationFlows[i].Reference);
                         tdsRow.RowInfo = DSStyle.YellowInfo;
-                        sText = dsSolutionInformationFlows.GetCombinedString(i, "Name,Version", " ", true);
+                        sText = dsSolutionInformationFlows.GetCombinedString(i, "Name", " ", true);
                         dsReport.SetValue(dsReport.Count - 1, "Category", sText);
                         sText = GetUpdateWarningMessage(aCntx, orgRef);
                         dsReport.SetValue(dsReport.Count - 1, "Comments", sText);
@@ -877,6 +877,8 @@ namespace ITPlanSolution
                             if (dtEnd != DateTime.MinValue)
                                 sText += "-" + dtEnd.ToShortDateString();
                             dsReport.SetValue(dsReport.Count - 1, "Category", sText);
+                            AlfaDataSetRow supportRow = tdsRow;
+                            int nSupportRow = dsReport.Count - 1;
 
                             StringBuilder sb = new StringBuilder();
                             sText = SolTr.Translate("New Business Support");
@@ -925,18 +927,17 @@ namespace ITPlanSolution
                                         dsReport.Tag = false;
                                     }
                                 }
-                                // The lines below style and fill the last row added. When a date
-                                // conflict row was just created, that row is the one they go to,
-                                // not the support row.
+                                // The lines below style and fill the support row, even when a
+                                // date conflict row was added after it.
                                 AlfaDataSetRowArray arrDSRows = dsSolutionBusinessSupportFilteredApps.GetRowsFromHash("BSREF", dsSolutionBusinessSupports[i].Reference.ToString());
                                 for (int j = 0; j < arrDSRows.Count; j++)
                                 {
                                     sText = string.Format(SolTr.Translate("Solution {0} plans to retire the providing application."), arrDSRows[j].GetString(dsSolutionBusinessSupportFilteredApps.GetColIndex("PRJNAME"), true));
                                     sb.AppendLine(sText);
-                                    tdsRow.RowInfo = DSStyle.RedInfo;
+                                    supportRow.RowInfo = DSStyle.RedInfo;
                                 }
                                 if (sb.Length > 0)
-                                    dsReport.SetValue(dsReport.Count - 1, "Comments", sb.ToString());
+                                    dsReport.SetValue(nSupportRow, "Comments", sb.ToString());
                             }
                         }
                     }
