@@ -489,6 +489,7 @@ namespace ITPlanSolution
 
             writer.WriteAttributeString("service", service);
             writer.WriteAttributeString("api", api);
+            writer.WriteAttributeString("authorization", authorization);
             writer.WriteAttributeString("aris_db", arisDB);
             writer.WriteAttributeString("link_view", linkView);
             writer.WriteAttributeString("link_itemtype", linkItemType);
