@@ -290,15 +290,16 @@ namespace ITPlanSolution
                 for(int ii = 0; ii < memTransaction.CreatedInstances.Count; ii++)
                 {
                     Core.AlfaInstance instT = memTransaction.CreatedInstances[ii];
-                    if(instT.Class == roleClass)
+                    if(instT.Class == roleClass &&
+                        ("" + Cntx.GetStrValue(instT, "Object")).Contains(toInst.Reference.ToString()))
                     {
                         Common.AlfaReference roleType = Cntx.GetRefValue(instT, "RoleType");
                         Common.AlfaReference respRef = Cntx.GetRefValue(instT, "Responsible");
                         // Key is the role type reference, an underscore, then the responsible
                         // reference, the same form as the key built below.
                         String key = roleType.ToString() + "_" + respRef.ToString();
-                        // Role pairs already created in the open transaction are treated as
-                        // present, so they are not created a second time.
+                        // Role pairs already created for the target in the open transaction are
+                        // treated as present, so they are not created a second time.
                         copiedRoles[key] = 1;
                     }
                 }
