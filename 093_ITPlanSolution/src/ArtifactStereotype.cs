@@ -241,6 +241,8 @@ namespace ITPlanSolution
          if (reader.IsEmptyElement)
             return;
 
+         int depth = reader.Depth;
+
          while (reader.Read())
          {
             switch (reader.NodeType)
@@ -265,7 +267,9 @@ namespace ITPlanSolution
                }
             
                case XmlNodeType.EndElement:
-                  return;
+                  if (reader.Depth == depth)
+                     return;
+                  break;
             }
          }
       }
