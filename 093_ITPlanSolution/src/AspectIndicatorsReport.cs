@@ -216,9 +216,13 @@ namespace ITPlanSolution
             {
                 AlfaRefImage item = groupInfo.List[i];
                 string suff = "_" + i.ToString(CultureInfo.InvariantCulture);
+                // The same reference can appear twice in the group list when two queries return
+                // the same item. It gets only one block of columns.
+                if (groupInfoDict.ContainsKey(item.Reference))
+                {
+                    continue;
+                }
                 int colIndex = dsRep.Columns.Count ;
-                // Dictionary.Add throws if the same reference appears twice in the group list,
-                // which can happen when two queries return the same item.
                 groupInfoDict.Add(item.Reference, colIndex);
                 dsRep.AddColumn("IRef" + suff, AlfaValueType.Reference, false);
                 dsRep.AddColumn("IVal" + suff, AlfaValueType.String, false);
@@ -802,9 +806,9 @@ namespace ITPlanSolution
             {
                 return null;
             }
-            var view = pObject.View;
-            AlfaViewDef vd = view.ViewDef;
-            AlfaReport report = vd.OwnerTag as AlfaReport;
+            var view = pObject != null ? pObject.View : null;
+            AlfaViewDef vd = view != null ? view.ViewDef : null;
+            AlfaReport report = vd != null ? vd.OwnerTag as AlfaReport : null;
             var executor = new CustomReportExecutor(cntx.ModelSource, AlfaDbRestrictedUserType.Report, report);
 
             AlfaDataSet ds = null;
