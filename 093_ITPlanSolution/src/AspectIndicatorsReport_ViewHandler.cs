@@ -164,14 +164,14 @@ namespace ITPlanSolution
 
         #region GetGraphicControlDef
         /// <summary>
-        /// Returns the first presentation control of subtype AffinityMatrix, or null when there is
+        /// Returns the first presentation control of subtype DataSet, or null when there is
         /// no view definition or no such control; its XmlDef holds the report definition read by
         /// the two scanning methods.
         /// </summary>
         static AlfaControlDef GetGraphicControlDef(AlfaViewDef aViewDef)
         {
             if (aViewDef == null) return null;
-            return aViewDef.TraverseControlDefs().FirstOrDefault(c => c.Type == "Presentation" && c.SubType == "AffinityMatrix");
+            return aViewDef.TraverseControlDefs().FirstOrDefault(c => c.Type == "Presentation" && c.SubType == "DataSet");
         }
         #endregion
 
