@@ -51,6 +51,7 @@ namespace ITPlanSolution
             // Reset on every entry so that a previous module's mandatory list does not carry over
             // to a model view.
             defAttrs = new AlfaRefArray();
+            usedAttrs = new RefHashArray();
             switch (className)
             {
                case "BAModel":
