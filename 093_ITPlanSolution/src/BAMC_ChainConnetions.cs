@@ -215,15 +215,14 @@ namespace ITPlanSolution
                     AlfaReference outServiceRef = dsSup.GetReference(j, "BusinessModuleService.RefStr");
                     AlfaReference outProcessingOffRef = dsSup.GetReference(j, "BusinessModule.RefStr");
 
-                    if(outServiceRef.IsEmpty || outProcessingOffRef.IsEmpty || hashCheckedRes[outServiceRef] != null)
+                    if(outServiceRef.IsEmpty || outProcessingOffRef.IsEmpty)
                         continue;
 
                     // A target whose service has no outgoing links is marked done, so it is
-                    // skipped as a target by later sources and as a source by its own turn.
-                    if(hashModNet[outServiceRef] == null) //no output from this supporting service, conclude checking res
+                    // skipped as a source by its own turn, but it can still be a target.
+                    if(hashModNet[outServiceRef] == null && hashCheckedRes[outServiceRef] == null) //no output from this supporting service, conclude checking res
                     {
                         hashCheckedRes.Add(outServiceRef, true);
-                        continue;
                     }
 
                     //if the outServiceRef processsor reference is in the list of processing systems that gets service from the source service
