@@ -446,17 +446,16 @@ namespace ITPlanSolution
                 sOperator = (string)statement[1];
                 f2 = (AlfaSearchEntry)statement[2];
             }
-            RefHashArray list1 = GetEntryRefs(f1, sqlParams);
+            RefHashArray list1 = GetEntryRefs(f1, sqlParams) ?? new RefHashArray();
             RefHashArray list2 = null;
             if (f2 != null)
             {
-                list2 = GetEntryRefs(f2, sqlParams);
+                list2 = GetEntryRefs(f2, sqlParams) ?? new RefHashArray();
             }
-            // Also reached when the second query returns nothing: then the first result is
-            // returned even for AND.
+            // Reached only when the statement holds a single entry.
             if (list2 == null)
             {
-                // Can be null when the first query returns no rows; UpdateDiagram treats null as
+                // Empty when the first query returns no rows; UpdateDiagram treats that as
                 // no matches.
                 return list1;
             }
