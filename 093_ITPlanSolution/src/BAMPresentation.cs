@@ -1493,11 +1493,9 @@ namespace ITPlanSolution
 				}
 
 				inteRefs.Adjoin(moduleRefs);
-				// Column count rounds up for two lines only when the remainder is 0 or 1; with
-				// defLines fixed at 2, 5 modules give 5/2 + 5%2 = 3 columns. The grid below still
-				// lays out iLines rows, so a Lines value other than 2 can leave modules unplaced
-				// or rows empty.
-				int noColumns = moduleRefs.Count / defLines + (moduleRefs.Count % defLines); // mod 2
+				// Column count is the module count divided by iLines, rounded up; for example,
+				// 5 modules on 2 lines give 3 columns. The grid below lays out iLines rows.
+				int noColumns = iLines > 0 ? (moduleRefs.Count + iLines - 1) / iLines : 0;
 				Size innerSize = new Size(itemSize.Width * noColumns, itemSize.Height * iLines);
 				
 				Size addedSize = new Size(0, 0);
@@ -2114,6 +2112,8 @@ namespace ITPlanSolution
 					}
 					else if (!bLeft)
 						retInfo.LogWidth = width - offs / 2;
+					else
+						retInfo.LogWidth = width;
 					retInfo.LogWidth -= 2; // small margin
 					if (retInfo.LogWidth < 0)
 						retInfo.LogWidth = 0;
