@@ -47,8 +47,9 @@ namespace ITPlanSolution
             try
             {
                 AlfaSql query = new AlfaSql("BusinessModule", "LevelIDNum,LevelID,Name,Icon", "LevelIDNum");
-                // Root modules are those in this model with no Parent. The query sets no mandates.
+                // Root modules are those in this model with no Parent. The query uses the user's mandates.
                 query.Where = "(AND Model CONTAINS '" + aNode.Reference + "' Parent IS NULL)";
+                query.Mandates = Cntx.UserMandateMask;
                 AlfaDataSet ds = Cntx.GetDataSet(query);
                 int iconColIndex = ExplorerManager.GetIconColIndex(ds);
                 for (int i = 0; i < ds.Count; i++)
@@ -65,6 +66,7 @@ namespace ITPlanSolution
                 string imageProps = ExplorerManager.AdjoinIconProperty(sortProps);
                 query = new AlfaSql("BAMChain", imageProps, sortProps);
                 query.Where = "(AND Model CONTAINS '" + aNode.Reference + "')";
+                query.Mandates = Cntx.UserMandateMask;
                 ds = Cntx.GetDataSet(query);
                 // Chains come after the modules and are passed false, unlike the other CreateNodes
                 // calls, where the modules are made expandable.
@@ -88,6 +90,7 @@ namespace ITPlanSolution
             {
                 AlfaSql query = new AlfaSql("BusinessModule", "LevelIDNum,LevelID,Name,Icon", "LevelIDNum");
                 query.Where = "Parent CONTAINS '" + aNode.Reference + "'";
+                query.Mandates = Cntx.UserMandateMask;
                 AlfaDataSet ds = Cntx.GetDataSet(query);
                 int iconColIndex = ExplorerManager.GetIconColIndex(ds);
                 for (int i = 0; i < ds.Count; i++)
