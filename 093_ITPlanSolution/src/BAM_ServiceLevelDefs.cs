@@ -34,13 +34,15 @@ namespace ITPlanSolution
                 if (cl == null)
                     return;
 
-                // modelRef is only replaced when the base object is a BAModel, so a base of any
-                // other class keeps the model from an earlier call.
+                // modelRef is set from the base object when it is a BAModel and cleared for a
+                // base of any other class.
                 if (Cntx.GetClassName(anObject.BaseReference) == "BAModel")
                     modelRef = anObject.BaseReference;
+                else
+                    modelRef = AlfaReference.Empty;
 
-                // Stays empty until a BAModel base has been seen at least once, so the view shows
-                // only this caption before that.
+                // Empty unless the current base is a BAModel, so the view then shows only this
+                // caption.
                 if (modelRef.IsEmpty)
                 {
                     anObject.CaptionBarString = "This view is available only for BA Model";
