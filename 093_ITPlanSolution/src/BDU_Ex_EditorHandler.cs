@@ -133,7 +133,7 @@ namespace ITPlanSolution
     [AlfaMethod("EditorHandler", "OnExitView")]
     public void OnExitView(IAlfaView aView, bool bRes)
     {
-      if (!bRes)
+      if (!bRes || ds == null)
         return;
       Cntx.StartTransaction();
       // Starts as false so that an exception rolls back the transaction in the finally block.
