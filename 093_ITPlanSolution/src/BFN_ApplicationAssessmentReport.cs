@@ -46,7 +46,7 @@ namespace ITPlanSolution
 				resDs.AddColumn("Application",AlfaValueType.String,false);	
 				resDs.AddColumn("Version",AlfaValueType.String,false);	
 				// One column per indicator of the scheme, after Function, Application and Version.
-				// Indicator j goes into column j+2.
+				// Indicator j goes into column j+3.
 				for ( int i=0;i<evIndDs.Count;i++ )
 				{
 					resDs.AddColumn( evIndDs.GetString(i,"Name"),AlfaValueType.String,false);	
@@ -57,7 +57,7 @@ namespace ITPlanSolution
 				resDs.Info.CreateColInfo( SolTr.Translate("Application"),1,50);
 				for ( int i=0;i<evIndDs.Count;i++ )
 				{
-					AlfaDataSetColInfo colInfo = resDs.Info.CreateColInfo( evIndDs.GetString(i,"Name"),i+2,30);
+					AlfaDataSetColInfo colInfo = resDs.Info.CreateColInfo( evIndDs.GetString(i,"Name"),i+3,30);
 				}
 
 				EvaluationManager evalMan = new EvaluationManager(Cntx);
@@ -90,7 +90,7 @@ namespace ITPlanSolution
 								if (appRowIdx >= 0 )
 								{
 									string val = indDs.GetString( appRowIdx, "Value" );
-									resRow[2+j].Set( val );
+									resRow[3+j].Set( val );
 								}
 							}
 						}
