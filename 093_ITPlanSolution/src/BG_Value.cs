@@ -110,13 +110,13 @@ namespace ITPlanSolution
 				BG_Value v = (BG_Value)anObj;
 				if ( datum is string && v.datum is string )
 					return ((string)datum).CompareTo(v.datum);
-				if ( datum is double )
+				if ( datum is double && v.datum is double )
 					return ((double)datum).CompareTo(v.datum);
-				if ( datum is float )
+				if ( datum is float && v.datum is float )
 					return ((float)datum).CompareTo(v.datum);
-				if ( datum is int )
+				if ( datum is int && v.datum is int )
 					return ((int)datum).CompareTo(v.datum);
-				if ( datum is DateTime )
+				if ( datum is DateTime && v.datum is DateTime )
 					return ((DateTime)datum).CompareTo(v.datum);
 			}
 			if ( anObj is string && datum is string )
