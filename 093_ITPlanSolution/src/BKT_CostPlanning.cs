@@ -309,6 +309,10 @@ namespace ITPlanSolution
                         {
                             double spLimit = dSumYearVal[i1];
                             double summaryVal = hiddenAccum.GetReal(i1);
+                            if (summaryVal == double.MinValue)
+                            {
+                                summaryVal = 0;
+                            }
                             if (spLimit != double.MinValue)
                             {
                                 if (summaryVal > spLimit)
