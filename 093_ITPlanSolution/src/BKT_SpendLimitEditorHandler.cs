@@ -101,6 +101,8 @@ namespace ITPlanSolution
 							}
 						}
 					}
+					else
+						dsLimits = dsSpendLimits;
 				}
 				
 				AlfaDataSetInfo dsi = new AlfaDataSetInfo();
