@@ -786,7 +786,7 @@ namespace ITPlanSolution
 
       // Items shared by others may only be reordered within their current parent and cannot change
       // folders.
-      if (!rowProvider.BelongsToMe(rowToMove) && rowToMove.Parent != rowToInsertAfter?.Parent)
+      if (!rowProvider.BelongsToMe(rowToMove) && rowToMove.Parent != (arg.IsDroppedInside ? rowToInsertAfter : rowToInsertAfter?.Parent))
         return;
 
       AlfaDataSetRow newParentRow = null;
@@ -836,12 +836,12 @@ namespace ITPlanSolution
       }
 
       // A folder may not be placed under itself or its own descendant. The walk starts at the
-      // parent of the new parent, so a drop directly onto itself is not caught by this loop.
+      // new parent itself, so a drop directly onto itself is caught by this loop as well.
       if (newParentRow != null && rowToMove.Reference.ClassId == _appFolderClassID)
       {
         //Check for circular references
         var previousRowKey = rowToMove.Reference;
-        var nextRow = newParentRow.Parent;
+        var nextRow = newParentRow;
 
         while (nextRow != null)
         {
@@ -926,7 +926,13 @@ namespace ITPlanSolution
         Cntx.EndTransaction(ok);
       }
 
-      // The order is saved even if the transaction above failed, and it is read from the in-memory
+      if (!ok)
+      {
+        anInfo.AreaToRescan = AlfaActionInfo.AreaToRescanType.WholeContentArea;
+        return;
+      }
+
+      // The order is saved only when the transaction above succeeded, and it is read from the in-memory
       // tree in traversal order.
       var newOrder = ds.TraverseAllRows().Select(row => row.Reference).ToArray();
       // A reference appearing twice would make the saved order ambiguous, because loading it
