@@ -29,6 +29,7 @@ namespace ITPlanSolution
             {
                 base.OnEnterView(aView);
                 ownerRef = Cntx.GetRefValue(aView.BaseReference, "Offeror");
+                bRequester = false;
 
                 //may be from request
                 AlfaReference ownerRef2 = Cntx.GetRefValue(aView.BaseReference, "Requester");
