@@ -202,10 +202,10 @@ namespace ITPlanSolution
                 }
 
                 POTreeNode tlnode = new POTreeNode(aRef, "");
-                tlnode.BackColor = ColorTranslator.FromHtml("#F29400"); // set the tlnode custom bg color
 
                 Stack aStack = new Stack(); // To hold references to nodes ( to check recursive composite structures)
                 CreateSubNodes(tlnode, toplevel_inst, aStack);
+                tlnode.BackColor = ColorTranslator.FromHtml("#F29400"); // set the tlnode custom bg color
 
                 GenerateDiagram(diag, tlnode);
 
@@ -755,6 +755,10 @@ namespace ITPlanSolution
                     // it.
                     Cntx.GetInstanceForUpdate(anInfo.Reference);
                     Cntx.PutValue(anInfo.Reference, "IsCanonical", false);
+                    base.OnAddInstance(anObject, anInfo);
+                }
+                else
+                {
                     base.OnAddInstance(anObject, anInfo);
                 }
             }
