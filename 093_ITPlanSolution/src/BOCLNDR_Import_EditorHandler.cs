@@ -189,8 +189,8 @@ namespace ITPlanSolution
                 dsCalendars.Info.CreateColInfo(SolTr.Translate("Short Name"), dsCalendars.GetColIndex("CALENDAR_SHORT_NAME"));
                 dsCalendars.Info.CreateColInfo(SolTr.Translate("Exists"), dsCalendars.GetColIndex("Exists"));
                 anObject.DataSet = dsCalendars;
-                // The placeholder set built here is never assigned to anObject, so the empty
-                // calendar set remains the presented data.
+                // When no calendars are staged, a placeholder set with a message row replaces
+                // the empty calendar set as the presented data.
                 if (AlfaDataSet.IsNullOrEmpty(dsCalendars))
                 {
                     AlfaDataSet dsOut = Cntx.CreateDataSet();
@@ -198,6 +198,7 @@ namespace ITPlanSolution
                     AlfaDataSetRow row = dsOut.AddEmptyRow();
                     dsOut.PutValue(dsOut.Count - 1, "Calendars", SolTr.Translate("No calendars have been found for import"));
                     row.IsSelectable = false;
+                    anObject.DataSet = dsOut;
                     return;
                 }
                 AlfaClass blockoutCalendarClass = Cntx.FindClassByName("BlockoutCalendar");
