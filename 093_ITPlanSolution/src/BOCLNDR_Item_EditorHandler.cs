@@ -73,7 +73,10 @@ namespace ITPlanSolution
                     throw new AlfaSolutionException(msg);
                 IAlfaControl edtEDate = aView.FindControl("edtEndDate");
                 if (edtEDate == null)
+                {
+                    (aView as AlfaView).OnCheckUniqueKey();
                     return;
+                }
                 string eDateStr = edtEDate.Data;
                 // An empty, unparsable or equal end date means a plain single-day save, so only
                 // the deferred unique-key check runs.
