@@ -336,8 +336,7 @@ namespace ITPlanSolution
 						AlfaReference dataRef = objCon.dataRefs[j];
 						if(objCon.toDirectDataRefs != null && objCon.toDirectDataRefs.Contains(dataRef))
 						{
-							BusinessDataCRUD crud = objCRUD.Find(objCon.ToDirect,dataRef);
-							if(crud == null || !crud.Read)
+							if(!objCRUD.Cast<BusinessDataCRUD>().Any(c => objCon.ToDirect.Equals(c.Object) && c.Data.Equals(dataRef) && c.Read))
 							{
 								bDataProvided = false;
 								break;
