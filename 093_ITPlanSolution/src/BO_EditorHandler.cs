@@ -79,7 +79,7 @@ namespace ITPlanSolution
                 AlfaPropertyArray p = busDescClass.PublicProperties;
                 for (int j = 0; j < p.Count; j++)
                     if (p[j].IsSimple() && !p[j].IsStatic)
-                        colNames.Add(p[j].Name);
+                        colNames.Adjoin(p[j].Name);
                 AlfaRefArray aRefArr = Cntx.GetRefArrayValue(anObject.BaseReference, "Attributes");
                 AlfaDataSet ds = Cntx.CreateDataSet("", "");
                 for (int i = 0; i < colNames.Count; i++)
