@@ -272,7 +272,7 @@ namespace ITPlanSolution
 				dsApp.Rows.RemoveRange( maxNodeCount, dsApp.Count - maxNodeCount );
 				bShowThresholdWarning = true;
 			}
-			// With no nodes the usage query is skipped. dsDataUsage may then stay null, and
+			// With no nodes the usage query is skipped. dsDataUsage is then null, and
 			// NotDefined reports the diagram as undefined.
 			if( dsApp.Count > 0 )
 			{
@@ -280,6 +280,11 @@ namespace ITPlanSolution
 				sql.Where = "Data IN " + dataRefs.ToString_AQL();
 				dsDataUsage = Cntx.GetDataSet( sql );
 				bduHash = dsDataUsage.CreateHashTableForColumn( "Object" );
+			}
+			else
+			{
+				dsDataUsage = null;
+				bduHash = null;
 			}
 		}
 		AlfaDataSet	GetServiceOperationInfo()
@@ -465,9 +470,8 @@ namespace ITPlanSolution
 						// if the interface ship crud data alread belongs to a service
 						// we have to skip the crud data in the local component
 						// else we don't know if you mean the service data or component
-						if( ifCRUDArray.Category != "LocalComponent" )
-							continue;
-						ifCRUDArray.Add( crud );
+						if( ifCRUDArray.Category == "LocalComponent" )
+							ifCRUDArray.Add( crud );
 					}
 
 					// the components application;
