@@ -64,9 +64,8 @@ namespace ITPlanSolution
 			{
 				writer = new AlfaXmlWriter(Path.Combine(prjDir, this.name + ".prj"), System.Text.Encoding.UTF8);
 				writer.WriteStartDocument();
-				// The whole tag text is passed as the element name rather than a name and
-				// namespace.
-				writer.WriteStartElement("<jpr:project xmlns:jpr=\"http://xmlns.oracle.com/ide/project\">");
+				// The element is written with its prefix, local name and namespace.
+				writer.WriteStartElement("jpr", "project", "http://xmlns.oracle.com/ide/project");
 				
 				writer.WriteEndElement();
 				writer.WriteEndDocument();
