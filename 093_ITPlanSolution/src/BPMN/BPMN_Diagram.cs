@@ -65,6 +65,7 @@ namespace ITPlanSolution.BPMN
             reader.MoveToElement();
             if (reader.IsEmptyElement)
                 return;
+            int depth = reader.Depth;
 
             while (reader.Read())
             {
@@ -85,10 +86,12 @@ namespace ITPlanSolution.BPMN
                             this.labelStyles.Add(ls);
                         }
                         break;
-                    // The first end tag met ends the read; an unhandled child holding content
-                    // returns early at its own end tag.
+                    // Only the diagram's own end tag ends the read; end tags of unhandled children
+                    // are passed over.
                     case XmlNodeType.EndElement:
-                        return;
+                        if (reader.Depth == depth)
+                            return;
+                        break;
                 }
             }
         }
