@@ -61,6 +61,7 @@ namespace ITPlanSolution.BPMN
             reader.MoveToElement();
             if (reader.IsEmptyElement)
                 return;
+            int depth = reader.Depth;
 
             while (reader.Read())
             {
@@ -69,6 +70,10 @@ namespace ITPlanSolution.BPMN
                     case XmlNodeType.Element:
                         // Matches the waypoint tag by a literal string rather than
                         // DC_Point.XMLTAG; the two must stay equal.
+                        if (reader.Depth != depth + 1)
+                        {
+                            break;
+                        }
                         if (reader.LocalName == "waypoint")
                         {
                             DC_Point point = new DC_Point();
@@ -84,7 +89,11 @@ namespace ITPlanSolution.BPMN
                         break;
                     // Only direct waypoint and label children are collected, in document order.
                     case XmlNodeType.EndElement:
-                        return;
+                        if (reader.Depth == depth)
+                        {
+                            return;
+                        }
+                        break;
                 }
             }
         }
