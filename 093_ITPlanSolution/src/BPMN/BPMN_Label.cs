@@ -28,6 +28,7 @@ namespace ITPlanSolution.BPMN
             reader.MoveToElement();
             if (reader.IsEmptyElement)
                 return;
+            int depth = reader.Depth;
 
             while (reader.Read())
             {
@@ -48,10 +49,12 @@ namespace ITPlanSolution.BPMN
                             this.labelStyle = ls;
                         }
                         break;
-                    // An unknown child with content returns early at its end tag, and the
-                    // remaining siblings are then read by the parent.
+                    // Only the label's own end tag ends the read; end tags of unknown
+                    // children are passed over.
                     case XmlNodeType.EndElement:
-                        return;
+                        if (reader.Depth == depth)
+                            return;
+                        break;
                 }
             }
         }
