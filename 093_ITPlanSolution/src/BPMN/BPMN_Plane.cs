@@ -55,9 +55,13 @@ namespace ITPlanSolution.BPMN
                             edge.ReadXml(reader);
                             this.elements.Add(edge);
                         }
+                        else if (!reader.IsEmptyElement)
+                        {
+                            int depth = reader.Depth;
+                            while (reader.Read() && !(reader.NodeType == XmlNodeType.EndElement && reader.Depth == depth)) { }
+                        }
                         break;
-                    // This assumes that ignored children are empty elements, otherwise reading
-                    // stops early at their end tag.
+                    // Ignored children are consumed up to their own end tag, so this is the plane's end tag.
                     case XmlNodeType.EndElement:
                         return;
                 }
