@@ -117,9 +117,9 @@ namespace ITPlanSolution
                                 ds[ds.Count - 1].Category = "Profile";
                             }
 
-                            // Temporary references are cached per profile and user so a row keeps
+                            // Temporary references are cached per question, profile and user so a row keeps
                             // the same reference across reloads and the selection still matches.
-                            var key = profile.Reference + "_" + aUser.Reference;
+                            var key = aBQ.ToString() + "_" + profile.Reference + "_" + aUser.Reference;
                             ds.PutValue(ds.Count - 1, "BusinessQuestion", bqName);
                             ds.PutValue(ds.Count - 1, "UserProfile", profile.Name);
                             ds.PutValue(ds.Count - 1, "User", aUser.Name);
