@@ -131,7 +131,7 @@ namespace ITPlanSolution
 				bsCosts.appRef = seRef;
 				bsCosts.ReadColumnIndexes();
 				bsCosts.GetAppServices();
-				if( bsCosts.appServices.Count == 0)
+				if( mmDef.BusinessSupportServiceCosts && bsCosts.appServices.Count == 0)
 					return;
 				for( int year = startYear; year <= endYear; year ++)
 				{
