@@ -57,6 +57,9 @@ namespace ITPlanSolution
                 // After an edit, only the edited business support row is re-read from the
                 // indicators, so the tree and its expansion stay as they were. editedBS is cleared
                 // before the refresh, so the next call takes the normal path.
+                if (!editedBS.IsEmpty && dsRes != null && dsRes.Rows.IndexOf(editedBS) == -1) {
+                    editedBS = AlfaReference.Empty;
+                }
                 if (!editedBS.IsEmpty && dsRes != null) {
                     int ind = dsRes.Rows.IndexOf(editedBS);
                     editedBS = AlfaReference.Empty;
@@ -337,6 +340,7 @@ namespace ITPlanSolution
         private void AddIndicators(AlfaPresentationObject anObject, AlfaDataSet ds)
         {
             EvaluationManager em = new EvaluationManager(Cntx);
+            indRefs.Clear();
             AlfaDataSet evTypesAvail = em.GetAvaliableEvaluationTypes("BusinessSupport");
             if (AlfaDataSet.IsNullOrEmpty(evTypesAvail))
             {
@@ -363,8 +367,8 @@ namespace ITPlanSolution
             {
                 return;
             }
-            // indRefs is rebuilt only when at least one type survives. If every type is filtered
-            // out, the early returns above leave indRefs as it was from the previous build.
+            // indRefs is cleared on entry, so if every type is filtered out the early returns
+            // above leave it empty.
             indRefs.Clear();
             int col = offset;
             for (int i = 0; i < dsEval.Count; i++)
@@ -494,6 +498,11 @@ namespace ITPlanSolution
                 // Makes the next OnGetData refresh just this row.
                 editedBS = bsRef;
             }
+            catch
+            {
+                commit = false;
+                throw;
+            }
             finally
             {
                 Cntx.EndTransaction(commit);  
@@ -574,6 +583,11 @@ namespace ITPlanSolution
                 }
                 // Sibling rows changed, so the whole tree is rebuilt on the next refresh.
                 dsRes = null;
+            }
+            catch
+            {
+                commit = false;
+                throw;
             }
             finally
             {
