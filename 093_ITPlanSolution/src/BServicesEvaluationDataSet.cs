@@ -38,14 +38,12 @@ namespace ITPlanSolution
                     sql.Where = "(AND Aspect IS NULL Object Contains '" + ds[i].Reference + "')";
                     if (Cntx.GetDataSet(sql).Count > 0)
                     {
-                        // Column 3 is taken to be the "Evaluated" column added above, so this
-                        // assumes the provided-services dataset has exactly three columns.
-                        ds[i].Values[3].Set("x");
+                        ds[i].Values[ds.GetColIndex("Evaluated")].Set("x");
                     }
                 }
                 ds.Info = new AlfaDataSetInfo();
                 ds.Info.CreateColInfo(SolTr.Translate("Business Service"), ds.GetColIndex("Name"), 50);
-                ds.Info.CreateColInfo(SolTr.Translate("Evaluated"), ds.GetColIndex("Indicator"), 10);
+                ds.Info.CreateColInfo(SolTr.Translate("Evaluated"), ds.GetColIndex("Evaluated"), 10);
                 // Selects the first row; with no services the dataset is empty.
                 ds.Select(0, true);
                 anObject.DataSet = ds;
