@@ -316,10 +316,10 @@ namespace ITPlanSolution
         protected void SetItemAttributes(AlfaMatrixItem anItem, Hashtable aHash)
         {
             // A null class settings result is cached too, since Add with an existing key would
-            // throw; the lookup still misses on null, so classes without settings are queried
-            // again.
+            // throw; the lookup checks the key, so classes without settings are queried only
+            // once.
             AlfaClassSettings cs = (AlfaClassSettings)aHash[anItem.Reference.ClassId];
-            if (cs == null)
+            if (!aHash.ContainsKey(anItem.Reference.ClassId))
             {
                 string className = Cntx.GetClassName(anItem.Reference);
                 cs = Cntx.ModelSource.Solution.GetClassSettings(className, false);
