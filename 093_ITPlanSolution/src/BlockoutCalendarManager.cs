@@ -103,14 +103,14 @@ namespace ITPlanSolution
                     finally
                     {
                         // Commits only when every statement for the calendar ran; an exception
-                        // rolls the calendar back and then reaches the outer empty catch, which
-                        // stops the remaining calendars.
+                        // rolls the calendar back and then reaches the outer catch, which passes
+                        // it on to the caller and stops the remaining calendars.
                         db.EndTransactionInternal(ok);
                     } //finally
                 } //for   
 
             }
-            catch { }
+            catch { throw; }
         }
 
         /// <summary>
