@@ -94,20 +94,20 @@ namespace ITPlanSolution
         }
         
         /// <summary>
-        /// Equality is by position alone, while the hash code uses the reference.
+        /// Equality is by reference, matching the hash code.
         /// </summary>
         public override bool Equals(object obj) {
             if (!(obj is BookmarkFolder)) {
                 return false;
             }
             else {
-                return ((BookmarkFolder) obj).position.Equals(position);
+                return ((BookmarkFolder) obj).reference.Equals(reference);
             }
         }
 
         public int CompareTo(object anObj) {
-            // The comparison is reversed, so sorting puts higher positions first.
-            return ((BookmarkFolder) anObj).position.CompareTo(position);
+            // Sorting puts lower positions first, matching the query order.
+            return position.CompareTo(((BookmarkFolder) anObj).position);
         }
 
 
