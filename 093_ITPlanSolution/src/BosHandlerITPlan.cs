@@ -320,12 +320,13 @@ namespace ITPlanSolution
 				AlfaStrArray propNames = new AlfaStrArray(properties, ',');
 				for(int i = 0; i < propNames.Count; i++)
 				{
-					// A column is added only when the property exists on both OrgaUnit and
-					// MarketProduct, because both kinds of row share the same columns.
+					// A column is added only when the property exists on OrgaUnit and, if that
+					// class is defined, on MarketProduct, because both kinds of row share the same columns.
 					AlfaProperty prop = orgaClass.GetProperty(propNames[i]);
 					if(prop != null)
 					{
-						prop = productClass.GetProperty(propNames[i]);
+						if(productClass != null)
+							prop = productClass.GetProperty(propNames[i]);
 						if(prop != null)
 						{
 							dataSet.AddColumn(prop.Name, prop.Type, true);
