@@ -248,6 +248,8 @@ namespace ITPlanSolution
 				CustomReportExecutor reportExecutor =
 					new CustomReportExecutor(Cntx.ModelSource, AlfaDbRestrictedUserType.Undefined, report);
 
+				legendHash.Clear();
+
 				// Compose filters and queries
 				for (int i = 0; i < reportDef.RootQueries.Count; i++)
 				{
