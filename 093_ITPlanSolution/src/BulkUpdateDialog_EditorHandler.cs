@@ -418,7 +418,7 @@ namespace ITPlanSolution
                 if (isValid)
                 {
                     updateInfo.Apply();
-                    editManager.RescanUpdatedCell(dataSet, update);
+                    editManager.RescanUpdatedCell(dataSet, updateInfo);
                 }
                 else
                 {
