@@ -49,7 +49,7 @@ namespace ITPlanSolution
 			{
 				DateTime dtYearEnd = GetYearEnd(aDate.Year);
 
-				if (aDate > dtYearEnd)
+				if (aDate.Date > dtYearEnd)
 				{
 					return aDate.Year + 1;
 				}
