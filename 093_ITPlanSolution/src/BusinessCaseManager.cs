@@ -1742,10 +1742,10 @@ namespace ITPlanSolution
                 AlfaInstance entry = aCntx.CreateInstance("BudgetValue");
                 entry.PutValue("Owner", aToRef);
                 entry.PutValue("Value", row.Values[0]);
-                entry.PutValue("MonetaryType", row.Values[2]);
-                entry.PutValue("MonetaryCodeId", row.Values[3]);
-                entry.PutValue("Year", row.Values[4]);
-                entry.PutValue("Currency", row.Values[5]);
+                entry.PutValue("MonetaryType", row.Values[1]);
+                entry.PutValue("MonetaryCodeId", row.Values[2]);
+                entry.PutValue("Year", row.Values[3]);
+                entry.PutValue("Currency", row.Values[4]);
             }
         }
     }
