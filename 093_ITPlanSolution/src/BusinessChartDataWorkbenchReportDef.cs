@@ -171,10 +171,11 @@ namespace ITPlanSolution
 						return false;
 					}
 					statusDefHash[className] = typeDef;
+				}
 
 					AlfaClass c = _dw.MS.FindClassByName(className);
-					// Stereotype definitions are examined only on the first lookup of a class.
-					// Later calls rely on the cached base definition alone.
+					// Stereotype definitions are examined on every lookup of a class, using the
+					// cached definitions where available.
 					if (c != null && c.HasStereotypes)
 					{
 						// for each styreotype we need to get the typeDef
@@ -200,8 +201,6 @@ namespace ITPlanSolution
 						}
 					}
 
-
-				}
 				typeDef = (AlfaReleaseStatusDef)statusDefHash[className];
 
 				// Search status colors in type def
@@ -455,9 +454,11 @@ namespace ITPlanSolution
         /// </summary>
         protected void SetEnumBasedColor(AlfaModelSource ms)
         {
-			// Only the enumeration is cleared here. The status and object-state flags are set
-			// solely by the property checks.
+			// The enumeration and the status and object-state flags are cleared here and set
+			// again by the property checks.
 			enumBasedColor = null;
+			bStatusBasedColor = false;
+			bObjectStateBasedColor = false;
 			if (_dw == null)
 			{
 				return;
