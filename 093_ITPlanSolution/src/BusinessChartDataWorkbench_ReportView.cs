@@ -75,9 +75,9 @@ namespace ITPlanSolution
             return AlfaCore.Tr.TranslateMM(aName);
         }
         /// <summary>
-        /// Returns null on any exception, so callers must handle null. GetTitle and
-        /// TranslateGenericAttributeName do not check for it and rely on their catch blocks or
-        /// callers instead.
+        /// Returns null on any exception, so callers must handle null. GetTitle reads the
+        /// properties from the workbench itself so that the exception reaches its caller;
+        /// TranslateGenericAttributeName does not check for it and relies on its catch block instead.
         /// </summary>
         public AlfaQueryPropArray GetDataWorkbenchVisibleProps()
         {
@@ -165,7 +165,7 @@ namespace ITPlanSolution
             string title = "";
             if (!String.IsNullOrEmpty(selectedColumns))
             {
-                AlfaQueryPropArray visibleProps = GetDataWorkbenchVisibleProps();
+                AlfaQueryPropArray visibleProps = this._workbench.GetVisibleColumnsByCurrentPerspective();
                 foreach (string s in new AlfaStrArray(selectedColumns, "|"))
                 {
                     if (!String.IsNullOrEmpty(title))
@@ -175,8 +175,8 @@ namespace ITPlanSolution
                         title += DataWorkbenchManager.CHART_COUNT_COLUMN_NAME;
                     else
                     {
-                        // Throws if the visible properties could not be loaded, because
-                        // visibleProps is then null.
+                        // A failed load has already thrown its own exception above, so
+                        // visibleProps is set here.
                         AlfaQueryProperty visProp = visibleProps.FindByName(s);
                         if (visProp != null)
                             title += visProp.ShowName;
@@ -399,7 +399,8 @@ namespace ITPlanSolution
                             this.reportDef.YColumn != DataWorkbenchManager.CHART_COUNT_COLUMN_NAME)
                             queryProps.Add(this.reportDef.YColumn);
                         if (!String.IsNullOrEmpty(this.reportDef.SerieColumns))
-                            queryProps.Add(this.reportDef.SerieColumns);
+                            foreach (string serieColumn in new AlfaStrArray(this.reportDef.SerieColumns, "|"))
+                                queryProps.Add(serieColumn);
 
 
                         for (int i = 0; i < queryProps.Count; i++)
@@ -621,15 +622,19 @@ namespace ITPlanSolution
                         queries.Add(query);
                     }
                 }
-                dict = _workbench.GetTranslatedShowNames(queries);
+                for (int i = 0; i < queries.Count; i++)
+                {
+                    AlfaQueryPropArray single = new AlfaQueryPropArray();
+                    single.Add(queries[i]);
+                    dict = _workbench.GetTranslatedShowNames(single);
+                    list.AddRange(dict.Cast<DictionaryEntry>().Select(entry => entry.Value));
+                }
             }
-            // The captions come from a Hashtable, so their order follows the table and not the
-            // order of the columns in the spec.
-            list = dict.Cast<DictionaryEntry>().Select(entry => entry.Value).ToList();
+            // The captions are looked up one column at a time, so they follow the order of the
+            // columns in the spec.
             // Re-inserts the count column at its position in the pipe-separated spec, because it
             // has no visible property and GetTranslatedShowNames never sees it; it is HTML-encoded
-            // like the other legend text. If the translated names come back in another order, this
-            // index may not match the one used for the names.
+            // like the other legend text.
             if (hasCountColumn)
                 list.Insert(Array.IndexOf(columns, AlfaCore.DataWorkbench.DataWorkbenchManager.CHART_COUNT_COLUMN_NAME), WebUtility.HtmlEncode(AlfaCore.DataWorkbench.DataWorkbenchManager.CHART_COUNT_COLUMN_NAME));
             return list;
