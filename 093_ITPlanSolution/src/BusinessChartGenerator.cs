@@ -291,6 +291,7 @@ namespace ITPlanSolution
         // only its descendants. Applications owned directly by the sub-organization are therefore
         // not counted.
         refArray.RemoveAt(0);
+        bool added = false;
         if (refArray.Count != 0)
         {
           sql = new AlfaSql("Application", "");
@@ -319,7 +320,13 @@ namespace ITPlanSolution
 
             item = new AlfaBarchartItem((double)valuePercent);
             year2.Items.Add(item);
+            added = true;
           }
+        }
+        if (!added)
+        {
+          year1.Items.Add(new AlfaBarchartItem(0.0));
+          year2.Items.Add(new AlfaBarchartItem(0.0));
         }
       }
       year1.Color = Color.MediumSlateBlue;
