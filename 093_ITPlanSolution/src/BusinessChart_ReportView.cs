@@ -118,7 +118,7 @@ namespace ITPlanSolution
         // gives Secondary, while 1 or 3 give Primary.
         if (valYAxisTypeObj is double || valYAxisTypeObj is float)
         {
-          var asDouble = (double)valYAxisTypeObj;
+          var asDouble = Convert.ToDouble(valYAxisTypeObj);
           if (Math.Floor(asDouble) == 2)
             result = AlfaCombinationchartSerie.YAxisType.Secondary;
 
@@ -169,7 +169,7 @@ namespace ITPlanSolution
 
         if (aVal is double || aVal is float)
         {
-          var d = (double)aVal;
+          var d = Convert.ToDouble(aVal);
           if (string.IsNullOrEmpty(XFormat))
             return d.ToString("N2");
           try
@@ -219,7 +219,7 @@ namespace ITPlanSolution
 
           if (val.Datum is double || val.Datum is float)
           {
-            var db = (double)val.Datum;
+            var db = Convert.ToDouble(val.Datum);
             try
             {
               return db.ToString(dsCol.ValueFormat);
@@ -452,7 +452,7 @@ namespace ITPlanSolution
       var ctrlDef = aCtrl.ControlDef;
       if (ctrlDef.Type == "Presentation" &&
         ctrlDef.SubType == "BusinessGraphics" &&
-          ctrlDef.XmlDef.Trim() != "")
+          !string.IsNullOrWhiteSpace(ctrlDef.XmlDef))
       {
         reportDef = new BusinessChartReportDef();
         reportDef.ReadXml(ctrlDef.XmlDef);
