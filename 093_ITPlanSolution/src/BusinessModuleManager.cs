@@ -23,7 +23,8 @@ namespace ITPlanSolution
 		/// <summary>
 		/// Root modules get the last root's LevelID plus one, so a last root of "3" gives "4", and
 		/// a model with no roots gives "1". A child gets the parent's LevelID, a dot and the
-		/// existing child count plus one, so parent "2.1" with three children gives "2.1.4". Any
+		/// highest existing child number plus one (at least the child count plus one), so parent
+		/// "2.1" with children "2.1.1" to "2.1.3" gives "2.1.4". Any
 		/// failure is swallowed, which leaves LevelID unchanged.
 		/// </summary>
 		public static void CreateLevelID(IAlfaContext aCntx, AlfaReference aRef)
@@ -75,7 +76,19 @@ namespace ITPlanSolution
 
 				AlfaDataSet lDs =  aCntx.GetDataSet(lSql);
 
-				parLvlID = parLvlID + "." + (lDs.Count+1);
+				int lNext = lDs.Count + 1;
+				for (int i = 0; i < lDs.Count; i++)
+				{
+					string lChildID = lDs.GetString(i,"LevelID");
+					try
+					{
+						int lNum = int.Parse(lChildID.Substring(lChildID.LastIndexOf('.') + 1)) + 1;
+						if (lNum > lNext) lNext = lNum;
+					}
+					catch{}
+				}
+
+				parLvlID = parLvlID + "." + lNext;
 
 				aCntx.PutValue(aRef,"LevelID",parLvlID);
 			}
