@@ -300,6 +300,7 @@ namespace ITPlanSolution
                     AlfaRefArray srcAttrs = aCntx.GetRefArrayValue(srcRef, "Attributes");
                     AlfaDataSet srcAttrDS = aCntx.GetDataSet(srcAttrs, "Name,Type,Size,Index,ColNum", "");
                     MergeBOAttributes(aCntx, srcRef, srcAttrDS, aTargetRef, trgAttrDS);
+                    trgAttrDS = aCntx.GetDataSet(aCntx.GetRefArrayValue(aTargetRef, "Attributes"), "Name", "");
                 }
                 MergeBORelations(aCntx, aTargetRef, aSrcRefs);
                 MergeBODataUsage(aCntx, aTargetRef, aSrcRefs);
@@ -374,6 +375,7 @@ namespace ITPlanSolution
                 AlfaRefArray srcAttrs = aCntx.GetRefArrayValue(srcRef, "Attributes");
                 AlfaDataSet srcAttrDS = aCntx.GetDataSet(srcAttrs, "Name,Type,Size,Index,ColNum,Cardinality", "");
                 MergeBOAttributes(aCntx, srcRef, srcAttrDS, aTargetRef, trgAttrDS);
+                trgAttrDS = aCntx.GetDataSet(aCntx.GetRefArrayValue(aTargetRef, "Attributes"), "Name", "");
             }
             MergeBORelations(aCntx, aTargetRef, aSrcRefs);
             MergeBODataUsage(aCntx, aTargetRef, aSrcRefs);
@@ -648,6 +650,7 @@ namespace ITPlanSolution
                     roleInst.PutValue("Object", aTrgRef);
                     roleInst.PutValue("Responsible", resp);
                     roleInst.PutValue("RoleType", roleType);
+                    trgRoleDS.AddRow(roleInst);
                 }
             }
         }
