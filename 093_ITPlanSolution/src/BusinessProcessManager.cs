@@ -198,7 +198,7 @@ namespace ITPlanSolution {
 							newSubProc.PutValue("Model", aModelRef);
 							targetInstances.Add(newSubProc);
 							aCntx.ModelSource.AddRelation(aTargetProcess, "ConsistsOf", newSubProc);
-							CopyProcessInternal(aCntx, srcInstances, targetInstances, subProc, newSubProc, aModelRef, bCopyStructure, bCopyServices, aPropsToCopy);
+							CopyProcessInternal(aCntx, srcInstances, targetInstances, subProc, newSubProc, aModelRef, bCopyStructure, bCopyServices, aPropsToCopy, bCopyResponsibilities);
 						}
 					}
 				}
