@@ -13,7 +13,7 @@ namespace ITPlanSolution
 
         /// <summary>
         /// When a model's mandates change, every BusinessProcess whose Model contains the model
-        /// reference gets the same mask in one direct update. Errors stop the update silently.
+        /// reference gets the same mask in one direct update. Errors stop the update and reach the caller.
         /// </summary>
         [AlfaMethod("ClassHandler", "OnChangeMandates")]
         public void OnChangeMandates(QuanoLix.AlfaReference aRef, int aMask)
@@ -30,6 +30,7 @@ namespace ITPlanSolution
             catch (Exception e)
             {
                 string s = e.Message;
+                throw;
             }
         }
     }
