@@ -587,6 +587,7 @@ public class BusinessServiceManager
 			// One row for the kept function; its Category is read for every service created below.
 			ds = aCntx.GetDataSet(aFunRef, "Name,Description,Category", "");
 			AlfaRefArray objRefs = new AlfaRefArray();
+			AlfaRefArray oldSvcRefs = new AlfaRefArray();
 			for (int i = 0; i < funRefs.Count; i++)
 			{
 				AlfaSql sql = new AlfaSql("BusinessService", "Name");
@@ -596,13 +597,10 @@ public class BusinessServiceManager
 				{
 					AlfaRefArray bsObjRefs = aCntx.GetDataSet(bsInstRefs, "Object", "").GetColumnRefArray("Object");
 					bsObjRefs.RemoveDuplications();
-					// Objects of every deleted service are gathered first, since the services
-					// themselves are gone after this loop.
+					// Objects of every old service are gathered first; the services themselves
+					// are deleted once the new services and their support links are built.
 					objRefs.Adjoin(bsObjRefs);
-					for (int j = 0; j < bsInstRefs.Count; j++)
-					{
-						aCntx.DeleteInstance(bsInstRefs[j]);
-					}
+					oldSvcRefs.Adjoin(bsInstRefs);
 				}
 			}
 
@@ -638,6 +636,11 @@ public class BusinessServiceManager
 				{
 					aCntx.AddRelation(suppRefs[j], "BusinessServices", svcInst.Reference);
 				}
+			}
+
+			for (int i = 0; i < oldSvcRefs.Count; i++)
+			{
+				aCntx.DeleteInstance(oldSvcRefs[i]);
 			}
 			
 			// Project, demand and dimension links are merged last, after data usage and services
@@ -710,7 +713,8 @@ public class BusinessServiceManager
 			string serviceClassName = "BusinessService";
 
 			string className = aCntx.GetClassName(objRef);
-			if (className == "SolutionApplication" || 
+			if (className == "SolutionBusinessProcess" || 
+				className == "SolutionApplication" || 
 				className == "SolutionComponent" || 
 				className == "SolutionLocalComponent")
 			{
