@@ -155,7 +155,7 @@ namespace ITPlanSolution
 
     private void UpdateDiagramBySelection(QuanoLix.AlfaDiagram aDiagram)
     {
-      if (aDiagram == null)
+      if (aDiagram == null || usage == null)
       {
         return;
       }
