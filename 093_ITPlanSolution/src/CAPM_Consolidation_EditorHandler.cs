@@ -205,7 +205,7 @@ namespace ITPlanSolution
                 }
                 // Cell info is created for every indicator cell of the last row. SaveValue skips
                 // cells that have no cell info.
-                for (int iCol = 2; iCol < dsRes.Columns.Count; iCol++)
+                for (int iCol = colCount; iCol < dsRes.Columns.Count; iCol++)
                 {
                     dsRes.CreateCellInfo(dsRes.Count - 1, iCol, false);
                 }
@@ -214,7 +214,7 @@ namespace ITPlanSolution
                 sql.Where = "(AND Map CONTAINS '" + mapRef + "'" +
                     " Object CONTAINS '" + anObject.BaseReference + "'" +
                     " EvaluationType CONTAINS '" + evTypeRef + "'" +
-                    " (OR Flag = " + (int)IndicatorTypeFlag.Current + "Flag = " + (int)IndicatorTypeFlag.Plan + ") ";
+                    " (OR Flag = " + (int)IndicatorTypeFlag.Current + " Flag = " + (int)IndicatorTypeFlag.Plan + ") ";
                 sql.Where += ")";
 
                 AlfaDataSet dsIndicators = Cntx.GetDataSet(sql);
@@ -223,8 +223,9 @@ namespace ITPlanSolution
                 {
 
                     double val = dsIndicators.GetReal(i, "Value");
-                    // Zero and double.MinValue are treated as unset and are not shown.
-                    if (val == 0 || val == double.MinValue)
+                    // double.MinValue is treated as unset and is not shown. Zero is treated the same
+                    // way for evaluator rows.
+                    if (val == double.MinValue || (val == 0 && !dsIndicators.GetReference(i, "Aspect").IsEmpty))
                     {
                         continue;
                     }
@@ -316,9 +317,8 @@ namespace ITPlanSolution
                 {
                     return;
                 }
-                // This matches the column layout only when colCount was 2, which is the case with
-                // aspects.
-                int iCol = 2;
+                // The indicator columns are the last ones, after the fixed columns.
+                int iCol = dsRes.Columns.Count - evType.IndicatorTypes.Count * 2;
                 for (int i = 0; i < evType.IndicatorTypes.Count; i++)
                 {
                     IndicatorType indType = evType.IndicatorTypes[i];
