@@ -83,6 +83,8 @@ namespace ITPlanSolution
 				{
 					return;
 				}
+				AlfaDataSetRowArray rows = GetAllDataSetRows(ds);
+				int ownerColIndex = ds.GetColIndex("Owner");
 				switch (anInfo.Name)
 				{
 					case "SetOwner":
@@ -90,29 +92,33 @@ namespace ITPlanSolution
 						{
 							return;
 						}
-						for (int i = 0; i < ds.Count; i++)
+						for (int i = 0; i < rows.Count; i++)
 						{
-							if (ds[i].IsSelected)
+							if (rows[i].IsSelected)
 							{
-								AlfaReference owner = ds.GetReference(i,"Owner");
-								// An unowned capability only gains the relation; it has no owner
-								// indicators whose Main flag would need moving.
+								AlfaReference owner = rows[i].GetReference(ownerColIndex);
+								// An unowned capability gains the relation, and the new owner's
+								// indicators gain the Main flag.
 								if (owner.IsEmpty)
 								{
-									Cntx.AddRelation(ds[i].Reference, "EvaluationOwner", ownerRef);
+									Cntx.AddRelation(rows[i].Reference, "EvaluationOwner", ownerRef);
+									AlfaUpdateSql up = new AlfaUpdateSql("CapabilityIndicator");
+									up.Where = "(AND Object CONTAINS '"+rows[i].Reference+"' Evaluator CONTAINS '"+ownerRef+"' Main = 0)";
+									up.Update = "Main = 1";
+									Cntx.ModelSource.ExecuteCommandSql(up);
 								}
 								else if (!owner.Equals(ownerRef))
 								{
-									Cntx.AddRelation(ds[i].Reference, "EvaluationOwner", ownerRef);
+									Cntx.AddRelation(rows[i].Reference, "EvaluationOwner", ownerRef);
 									// The Main flag moves with the owner: the old owner's
 									// indicators on this capability lose it, then the new owner's
 									// indicators gain it.
 									AlfaUpdateSql up = new AlfaUpdateSql("CapabilityIndicator");
-									up.Where = "(AND Object CONTAINS '"+ds[i].Reference+"' Evaluator CONTAINS '"+owner+"' Main = 1)";
+									up.Where = "(AND Object CONTAINS '"+rows[i].Reference+"' Evaluator CONTAINS '"+owner+"' Main = 1)";
 									up.Update = "Main = 0";
 									Cntx.ModelSource.ExecuteCommandSql(up);
 									up = new AlfaUpdateSql("CapabilityIndicator");
-									up.Where = "(AND Object CONTAINS '"+ds[i].Reference+"' Evaluator CONTAINS '"+ownerRef+"' Main = 0)";
+									up.Where = "(AND Object CONTAINS '"+rows[i].Reference+"' Evaluator CONTAINS '"+ownerRef+"' Main = 0)";
 									up.Update = "Main = 1";
 									Cntx.ModelSource.ExecuteCommandSql(up);
 								}
@@ -120,18 +126,18 @@ namespace ITPlanSolution
 						}
 						break;
 					case "ClearOwner":
-						for (int i = 0; i < ds.Count; i++)
+						for (int i = 0; i < rows.Count; i++)
 						{
-							if (ds[i].IsSelected)
+							if (rows[i].IsSelected)
 							{
-								AlfaReference owner = ds.GetReference(i,"Owner");
+								AlfaReference owner = rows[i].GetReference(ownerColIndex);
 								if (!owner.IsEmpty)
 								{
 									// Clearing drops Main from the old owner's indicators, and no
 									// other indicator is given Main in its place.
-									Cntx.RemoveRelation(ds[i].Reference, "EvaluationOwner", owner);
+									Cntx.RemoveRelation(rows[i].Reference, "EvaluationOwner", owner);
 									AlfaUpdateSql up = new AlfaUpdateSql("CapabilityIndicator");
-									up.Where = "(AND Object CONTAINS '"+ds[i].Reference+"' Evaluator CONTAINS '"+owner+"' Main = 1)";
+									up.Where = "(AND Object CONTAINS '"+rows[i].Reference+"' Evaluator CONTAINS '"+owner+"' Main = 1)";
 									up.Update = "Main = 0";
 									Cntx.ModelSource.ExecuteCommandSql(up);
 								}
