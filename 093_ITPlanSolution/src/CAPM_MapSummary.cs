@@ -200,7 +200,7 @@ namespace ITPlanSolution
 
           // Pairs are skipped when the reference or number is invalid or the reference is not an
           // indicator type of this evaluation.
-          if (!oid.IsEmpty && val != double.MinValue && dsWeights.Rows.IndexOf(oid) != -1)
+          if (!oid.IsEmpty && val != double.MinValue && dsWeights.Rows.IndexOf(oid) != -1 && duplicated.IndexOf(oid) == -1)
           {
             duplicated.Add(oid);
             newWeights.Add(val);
