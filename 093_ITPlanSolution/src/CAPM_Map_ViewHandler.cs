@@ -89,7 +89,10 @@ public class CAPM_Map_ViewHandler : AlfaExecutable
             CapabilityEvaluationManager man = new CapabilityEvaluationManager(Cntx, aView.BaseReference);
             AlfaDataSet dataSet = man.GetAvaliableEvaluationTypes("Domain");
             if (dataSet == null || dataSet.Count == 0)
+            {
+                Cntx.ClearValue(aView.ContextReference, "EvaluationType");
                 return;
+            }
 
             // The blank first row means "no evaluation type". A stale choice is cleared instead of
             // being replaced.
@@ -117,9 +120,14 @@ public class CAPM_Map_ViewHandler : AlfaExecutable
     {
         try
         {
+            ((AlfaControl)aCtrl).ClearData();
+
             AlfaRefArray refs = Cntx.GetRefArrayValue(aView.BaseReference, "EvaluationGroups");
             if (refs.Count == 0)
+            {
+                Cntx.ClearValue(aView.ContextReference, "EvaluationGroup");
                 return;
+            }
 
             AlfaDataSet dataSet = Cntx.GetDataSet(refs, "Name", "Name");
             AlfaReference selected = Cntx.GetRefValue(aView.ContextReference, "EvaluationGroup");
