@@ -53,8 +53,12 @@ namespace ITPlanSolution
       try
       {
         AlfaRefArray users = Cntx.GetRefArrayValue(instance, "Users");
-        // With no users no data set is assigned, so the grid keeps whatever it had before.
-        if (users.Count > 0)
+        // With no users the data set is cleared, so the grid shows no rows.
+        if (users.Count == 0)
+        {
+          anObject.DataSet = null;
+        }
+        else
         {
           AlfaClass usersClass = Cntx.ModelSource.FindClassByName("Person");
           // Captions below are looked up by property name on the Person class, so the selected
