@@ -351,8 +351,8 @@ namespace ITPlanSolution
                         // Completion is the share of the control's objects that have a
                         // SemanticValue. For example, 3 evaluated of 12 objects gives 3 / 0.12 =
                         // 25. The cast truncates, so 2 of 3 gives 66 rather than 67. With zero
-                        // objects the division yields infinity or NaN before the cast.
-                        int complete = (int)(valCnt / (objects.Count / 100.0));
+                        // objects the completion is shown as 0.
+                        int complete = objects.Count > 0 ? (int)(valCnt / (objects.Count / 100.0)) : 0;
                         dataSet[i].Values[dataSet.GetColIndex("Complete")].Set(complete.ToString() + "%");
                         Color col = ComplianceManager.Red;
                         // Green wins over yellow, so GreenThreshold is expected to be at least
