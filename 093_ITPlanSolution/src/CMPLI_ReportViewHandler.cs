@@ -515,9 +515,9 @@ namespace ITPlanSolution
                     startPoint = new AlfaDPoint(reportDef.Margin, reportDef.Margin);
                     totalHeight = reportDef.Margin;
 
-                    // Each central item resets totalHeight to one Margin before adding its box.
-                    // Only the last item's height therefore reaches maxHeight, while the boxes are
-                    // still placed one under another through startPoint.Y.
+                    // Each central item continues totalHeight from the current startPoint.Y, so
+                    // every item's height reaches maxHeight and the boxes are placed one under
+                    // another through startPoint.Y.
                     if (central.Items != null)
                     {
                         for (int i = 0; i < central.Items.Count; i++)
@@ -525,7 +525,7 @@ namespace ITPlanSolution
                             ItemInfo ii = (ItemInfo) central.Items[i];
                             // Central boxes are drawn with no child nodes, so each is the bare box
                             // of the formula in the drawing method.
-                            totalHeight = reportDef.Margin;
+                            totalHeight = (int) startPoint.Y;
                             nodes = new TreeMapNodeArray();
                             totalHeight = totalHeight + DrawLayerDiagramObjectsForClassNavigator(diagram,
                                 startPoint, nodes, nodeSource, 1, ii.ClassName);
