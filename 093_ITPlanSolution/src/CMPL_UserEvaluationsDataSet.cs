@@ -106,9 +106,6 @@ namespace ITPlanSolution
           entry.ClassName = selClass;
         }
 
-        // This stores the map from the previous call, because map is only rebuilt further down.
-        ComplianceManager.AddGlobalVar(Cntx, "CmplMap", map);
-
         AlfaReference userRef = Cntx.ModelSource.User.Reference;
 
         switch (mode)
@@ -128,6 +125,7 @@ namespace ITPlanSolution
             searchFilter.ObjectPattern = Cntx.ModelSource.SearchManager.GetSearchStringWithAutoWildCard(searchFilter.ObjectPattern);
 
             map = cmplMan.CreateEvalMap(csInst, entry, userRef, searchFilter);
+            ComplianceManager.AddGlobalVar(Cntx, "CmplMap", map);
             anObject.DataSet = map.ObjectDataSet;
             break;
 
@@ -150,6 +148,7 @@ namespace ITPlanSolution
               Cntx.ModelSource.SearchManager.GetSearchStringWithAutoWildCard(searchFilter.ControlPattern);
 
             map = cmplMan.CreateEvalMap(csInst, entry, userRef, searchFilter);
+            ComplianceManager.AddGlobalVar(Cntx, "CmplMap", map);
 
             AlfaRefArray controls = map.Controls;
             Hashtable complete = new Hashtable();
@@ -184,9 +183,8 @@ namespace ITPlanSolution
                 }
 
                 // Completion is the share of indicator rows with a semantic value, truncated to a
-                // whole percent: 2 of 3 rows gives 66. With no rows the division yields NaN and
-                // the cast result is undefined.
-                int quote = (int) (cvg / ((qq) / 100.0));
+                // whole percent: 2 of 3 rows gives 66. With no rows the completion is 0.
+                int quote = qq == 0 ? 0 : (int) (cvg / ((qq) / 100.0));
 
                 if (onlyNotEvaluatedControls && quote == 100)
                 {
