@@ -219,6 +219,9 @@ namespace ITPlanSolution {
                         ExplorerManager.GetExplorerNodes(this.Cntx, anExplorer, aNode, obj.BaseReference, (ExplorerDef)def, obj.View.SelectorInfo.SqlParams, 1);
                     }
 					
+					if (classEntry == null) {
+						return;
+					}
 					string stereotypeName = "";
 					string className = AlfaClass.ParseClassName(classEntry.ClassName, ref stereotypeName);
 					AlfaClass vocClass = this.Cntx.FindClassByName(className);
@@ -327,6 +330,7 @@ namespace ITPlanSolution {
 				}
 				catch (Exception e) {
 					anObject.CaptionBarString = Tr.Translate("XML error") + " " + e.Message;
+					return;
 				}
 				string searchGroup = sqlDef.SearchGroup;
 				int fuzziness = sqlDef.Fuzziness;
