@@ -63,7 +63,7 @@ namespace ITPlanSolution
 					if (objectRefs.Count == 0)
 						return;
 
-					AlfaSelectSql selectSql = new AlfaSelectSql("Vendor", objectRefs, vx.GetDataSetColumns(), vx.SortProps);
+					AlfaSelectSql selectSql = new AlfaSelectSql("Contract", objectRefs, vx.GetDataSetColumns(), vx.SortProps);
 					selectSql.Mandates = Cntx.UserMandateMask;
 					dataSet = Cntx.GetDataSet((AlfaSql)selectSql);
 				}
