@@ -71,6 +71,10 @@ namespace ITPlanSolution
                         string s1 = sql.CreateSearchItem("Person." + p.Name, av, false);
                         sql.Where = s1;
                     }
+                    if (connRefs.Count > 0)
+                    {
+                        sql.Where = $"(AND IntegrationConnectionUsage.Connection ContainsOR {connRefs.ToSqlString()} {sql.Where})";
+                    }
                 }
 
                 if (searchProperties.Count > 1)
@@ -90,7 +94,7 @@ namespace ITPlanSolution
                     }
                     if (s1 != "") { s1 = "(OR " + s1 + ")"; }
                     sql.Where = s1;
-                    // The connection filter is only added in the multi-property branch.
+                    // The connection filter is added in both the single- and multi-property branches.
                     if (connRefs.Count > 0)
                     {
                         sql.Where = $"(AND IntegrationConnectionUsage.Connection ContainsOR {connRefs.ToSqlString()} {sql.Where})";
