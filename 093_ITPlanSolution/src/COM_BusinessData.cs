@@ -562,6 +562,7 @@ namespace ITPlanSolution
             dataSet.TranslateStereotype(Cntx.ModelSource, "BusinessData.REFSTR", "BusinessData.Stereotype");
             // REFSTR is removed only after the stereotype translation, which reads it.
             dataSet.RemoveColumn("BusinessData.REFSTR");
+            fixed_column_count--;
 
             if (dataSet.Columns.Contains("BusinessData.Name") && dataSet.Columns.Contains("BusinessData.Version"))
             {
