@@ -44,6 +44,10 @@ namespace ITPlanSolution
                     // instead of LocalComponent.
                     lcClassName = "SolutionLocalComponent";
                 }
+                else
+                {
+                    lcClassName = "LocalComponent";
+                }
                 Cntx.FindClassByName(lcClassName);
                 techStereotype = ComponentManager.GetLocalComponentTechStereotype(Cntx);
                 moduleStereotype = ComponentManager.GetLocalComponentModuleStereotype(Cntx);
