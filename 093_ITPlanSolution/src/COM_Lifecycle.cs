@@ -285,18 +285,17 @@ namespace ITPlanSolution
 		{
 			try
 			{
-				// Rejects setting the base component as its own successor before any relation is
-				// written.
-				if (anInfo.Reference.Equals(anObject.BaseReference))
-				{
-					throw new AlfaSolutionException(SolTr.Translate("A component cannot be a successor version of itself. Please redefine the successor version of the selected component."));
-				}
-
 				var selRefs = anObject.GetSelection();
 				// The successor is set only when exactly one row is selected; with zero or several
 				// selected the action does nothing.
 				if (selRefs.Count == 1)
 				{
+					// Rejects setting the selected component as its own successor before any
+					// relation is written.
+					if (anInfo.Reference.Equals(selRefs[0]))
+					{
+						throw new AlfaSolutionException(SolTr.Translate("A component cannot be a successor version of itself. Please redefine the successor version of the selected component."));
+					}
 					Cntx.AddRelation(selRefs[0], "Successor", anInfo.Reference);
 				}
 
