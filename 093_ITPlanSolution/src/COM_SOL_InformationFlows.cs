@@ -270,7 +270,7 @@ namespace ITPlanSolution
                 {
                     // A flow whose source and target are the same object is rejected before
                     // anything is created.
-                    if (anObject.BaseReference.Equals(anInfo.Reference))
+                    if (anObject.BaseReference.Equals(aSrcRef))
                     {
                         anObject.ErrorState.SetError(SolTr.Translate("The source and target object must be different."));
                         return;
