@@ -76,11 +76,10 @@ namespace ITPlanSolution
                     if (btn != null)
                         btn.Visible = Cntx.ModelSource.ExpandManager != null && Cntx.ModelSource.ExpandManager.IsDeveloper;
                     btn = anObject.FindButtonByName("SynchronizeWithSR");
-                    // This tests the btnSynch field, not the button just looked up. The field is
-                    // never assigned in this class, so this branch has no effect on the
-                    // SynchronizeWithSR button.
-                    if (btnSynch != null)
-                        btnSynch.Visible = false;
+                    // This tests the button just looked up, so the SynchronizeWithSR button is
+                    // hidden when the registry manager is unavailable.
+                    if (btn != null)
+                        btn.Visible = false;
                     btn = anObject.FindButtonByName("SRSeparator");
                     if (btn != null)
                         btn.Visible = false;
