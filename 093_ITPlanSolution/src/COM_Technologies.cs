@@ -60,6 +60,8 @@ namespace ITPlanSolution
           }
         }
         #endregion
+        if (dsTechnology == null)
+          return;
         dsTechnology.Info = new AlfaDataSetInfo();
         dsTechnology.Info.FixedColCount = vx.NumberOfFixedColumns;
         AlfaClass appClass = Cntx.FindClassByName("Technology");
