@@ -122,7 +122,7 @@ namespace ITPlanSolution
 				ObjectLifeCycleManagerHelper.FillGanttRow (Cntx, baseItemRow, parentRefImage.Reference, beginDate, endDate, ht, true);
 
 																						// Create GanttDiagramRow for vendor product (level 1)
-				if (vendorProductData != null)
+				if (!AlfaDataSet.IsNullOrEmpty (vendorProductData))
 				{
 					parentRefImage = vendorProductData.GetRefImage  (0, "Name,Version", " v.");
 					beginDate = vendorProductData.GetDate (0, "StartDate");
