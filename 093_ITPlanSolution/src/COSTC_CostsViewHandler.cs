@@ -56,6 +56,8 @@ namespace ITPlanSolution
                 // and a saved start of 2024 with end 2023 becomes 2024 for both.
                 if (value0 == Int32.MinValue || value0 < iStartYear)
                     value0 = iStartYear;
+                if (value0 > iEndYear)
+                    value0 = iEndYear;
                 if (value1 == Int32.MinValue || value1 > iEndYear)
                     value1 = iEndYear;
                 if (value1 < value0)
