@@ -57,7 +57,9 @@ namespace ITPlanSolution
 						ds.PutValue(idx, "Exclude", true);
 				}
 				((PageableDataSetBasedPO)anObject).DataSet = ds;
-		  } catch {}
+		  } catch (Exception ex) {
+				anObject.ErrorState.Set(ex, AppError.Error);
+		  }
 		}
 
 		[AlfaMethod("EditorHandler", "OnGetPresentationData")]
@@ -78,7 +80,9 @@ namespace ITPlanSolution
 						ds.PutValue(idx, "Exclude", true);
 				}
 				((PageableDataSetBasedPO)anObject).DataSet = ds;
-		  } catch {}
+		  } catch (Exception ex) {
+				anObject.ErrorState.Set(ex, AppError.Error);
+		  }
 		}
 
 		[AlfaMethod("EditorHandler", "OnExitView")]
