@@ -71,6 +71,7 @@ namespace ITPlanSolution
       }
       catch
       {
+        throw;
       }
 
       return double.MinValue;
