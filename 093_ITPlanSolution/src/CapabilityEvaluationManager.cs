@@ -557,20 +557,23 @@ namespace ITPlanSolution
         }
 
         /// <summary>
-        /// Recomputes every Delta indicator on this map from scratch. It deletes existing Delta
+        /// Recomputes every Delta indicator of this map and evaluation type from scratch, and does
+        /// nothing when no evaluation type is set. It deletes existing Delta
         /// rows in their own transaction and commits that before reading, so the later reads never
         /// see stale deltas. If the create step then fails, the map is left with no deltas until
         /// the next run.
         /// </summary>
         public void CreateDeltaIndicators()
         {
+            if (evalTypeRef.IsEmpty) return;
+
             Cntx.StartTransaction();
             bool dbOper = false;
             try
             {
                 AlfaDeleteSql sql = new AlfaDeleteSql("CapabilityIndicator");
                 sql.DeleteRelations = false;
-                sql.Where = "(AND Map CONTAINS '" + capMap + "' Flag = " + ((int)IndicatorTypeFlag.Delta).ToString() + " ";
+                sql.Where = "(AND Map CONTAINS '" + capMap + "' EvaluationType CONTAINS '" + evalTypeRef + "' Flag = " + ((int)IndicatorTypeFlag.Delta).ToString() + " ";
                 sql.Where += ")";
                 Cntx.ModelSource.ExecuteCommandSql(sql);
                 dbOper = true;                
