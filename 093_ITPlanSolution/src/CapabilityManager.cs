@@ -276,8 +276,7 @@ namespace ITPlanSolution
                         if (val != double.MinValue)
                             {
                             inst.PutValue("Value", val);
-                            indType.GetSemanticValue(val);
-                            inst.PutValue("SemanticValue", val);
+                            inst.PutValue("SemanticValue", indType.GetSemanticValue(val));
                             }
                         }
                     }
