@@ -470,9 +470,10 @@ namespace ITPlanSolution
                 where = "(OR" + where + ")";
                 sqlFun.Where = where;
                 dsFun = cntx.GetDataSet(sqlFun);
+                dsFun.JoinColumns("LevelID,Name", "Name");
                 for (int i = 0; i < dsCap.Count; i++)
                 {
-                    if (dsCap[i].Reference.ClassId != domainClassId) dsFun.Rows.Add(dsCap[i]);
+                    if (dsCap[i].Reference.ClassId != domainClassId && dsFun.Rows.IndexOf(dsCap[i].Reference) == -1) dsFun.Rows.Add(dsCap[i]);
                 }
             }
             else dsFun = dsCap;
@@ -491,7 +492,6 @@ namespace ITPlanSolution
                     }
                 }
             }
-            dsFun.JoinColumns("LevelID,Name", "Name");
         }
         private void CreateServiceDataSet()
         {
@@ -573,6 +573,17 @@ namespace ITPlanSolution
                     AlfaSelectSql sqlApp = new AlfaSelectSql("Application", appRefs, "Name,Version,ICTObject", "Name,Version");
                     dsApp = cntx.GetDataSet(sqlApp);
                     dsApp.JoinColumns("Name,Version", "Name");
+                    for (int i = 0; i < dsService.Count; i++)
+                    {
+                        AlfaReference capRef = this.GetFunctionCapability(dsService.GetReference(i, "Function"));
+                        AlfaRefArray arr = (AlfaRefArray)capAppHash[capRef];
+                        if (arr == null)
+                        {
+                            arr = new AlfaRefArray();
+                            capAppHash.Add(capRef, arr);
+                        }
+                        arr.Adjoin(dsService.GetReference(i, "Provider"));
+                    }
                 }
             }
             if (this.Maturity == CapMaturity.Maturity2 || this.Maturity == CapMaturity.Maturity3)
