@@ -607,10 +607,7 @@ namespace ITPlanSolution
                 return;
             }
             var p = aView.ViewDef.PresentationObjects[0];
-            if (p.Buttons.FindByName(EditableViewButtonName) != null)
-            {
-                return;
-            }
+            bool hasBulkEditButton = p.Buttons.FindByName(EditableViewButtonName) != null;
             var editableClassViewReport = Cntx.ModelSource.ReportManager.GetReport(_reportDef.EditableClassViewReportName);
             if (editableClassViewReport == null)
             {
@@ -620,6 +617,10 @@ namespace ITPlanSolution
             if (_editableReportDef == null || _editableReportDef.ClassName.IsEmptyOrNull())
             {
                 _editableReportDef = null;
+                return;
+            }
+            if (hasBulkEditButton)
+            {
                 return;
             }
 
