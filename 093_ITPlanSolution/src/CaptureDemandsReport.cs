@@ -30,9 +30,8 @@ namespace ITPlanSolution
                     selection = ds.GetRowsReferences();
                     for (int i = 0; i < selection.Count; i++)
                     {
-                        // Relations are added one by one as the loop runs, so a rights failure or
-                        // an already-assigned demand partway through leaves the earlier demands
-                        // linked.
+                        // Every demand is checked before any relation is added, so a rights failure
+                        // or an already-assigned demand leaves none of the demands linked.
                         if (!Cntx.RightsManager.HasEditRights(selection[i]))
                         {
                             throw new AlfaSolutionException(SolTr.Translate("You do not have the access permissions required for the selected demand and therefore you cannot assign it to a project."));
@@ -43,6 +42,10 @@ namespace ITPlanSolution
                             throw new AlfaSolutionException(string.Format(SolTr.Translate("The demand {0} has already been assigned to a project "), ds.GetCombinedString(i, "ID,Name", " ", true)));
                         }
 
+                    }
+
+                    for (int i = 0; i < selection.Count; i++)
+                    {
                         Cntx.AddRelation(selection[i], "AssignedToProject", anInfo.Reference);
                     }
                 }
@@ -84,6 +87,10 @@ namespace ITPlanSolution
                             throw new AlfaSolutionException(string.Format(SolTr.Translate("The demand {0} has already been assigned to a project "), ds.GetCombinedString(i, "ID,Name", " ", true)));
                         }
 
+                    }
+
+                    for (int i = 0; i < selection.Count; i++)
+                    {
                         Cntx.AddRelation(selection[i], "AssignedToProject", anInfo.Reference);
                     }
                 }
