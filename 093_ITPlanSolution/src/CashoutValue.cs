@@ -115,6 +115,7 @@ namespace ITPlanSolution
 			else {
 				if (!reference.IsEmpty) {
 					aCntx.DeleteInstance(reference);
+					reference = AlfaReference.Empty;
 				}
 			}
 		}
