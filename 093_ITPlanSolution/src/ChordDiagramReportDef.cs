@@ -454,11 +454,11 @@ namespace ITPlanSolution
             // values come back on a round trip.
             writer.WriteStartElement(XMLTAG);
 
-            // Width and Height are written only when positive. A zero, which stands for unlimited
-            // size, is therefore not stored, and reading gives back the defaults of 500 and 400.
-            if (Width > 0)
+            // Width and Height are written when zero or positive. A zero, which stands for unlimited
+            // size, is therefore stored and not replaced by the defaults of 500 and 400 on reading.
+            if (Width >= 0)
                 writer.WriteAttributeString("Width", XmlConvert.ToString(this.Width));
-            if (Height > 0)
+            if (Height >= 0)
                 writer.WriteAttributeString("Height", XmlConvert.ToString(Height));
             // -1 marks Decimals as unset. Zero is a real setting, meaning no decimal digits, so it
             // is written.
@@ -602,6 +602,8 @@ namespace ITPlanSolution
         public int NodeObjectReferenceColName;
         [AlfaDMember("Node View Column Name", "NodeViewColName", Group = "Data")]
         public int ViewColName;
+        [AlfaDMember("Tooltip Column Name", "TooltipColName", Group = "Data")]
+        public int TooltipColName;
         
         [AlfaDMember("Link From-Node Column Name", "LinkFromNodeColName", Group = "Data")]
         public int LinkFromNodeColName;
