@@ -564,7 +564,7 @@ namespace ITPlanSolution
 							iconizedItemsRefMap[itemRef] = new List<AlfaPortfolioItem>();
 						iconizedItemsRefMap[itemRef].Add(item);
 					}
-					else
+					else if (iconName != null)
 					{
 						DSIconInfo iconInfo;
 						if (!iconInfoCache.ContainsKey(iconName))
