@@ -1,5 +1,6 @@
 using System;
 using System.Drawing;
+using System.Globalization;
 using System.IO;
 using System.Xml;
 using QuanoLix;
@@ -689,7 +690,7 @@ namespace ITPlanSolution
                     // Only a parsed, non-negative width is accepted. Anything else keeps the
                     // current width, 5 on a new instance.
                     double sow;
-                    if (Double.TryParse(reader.Value, out sow))
+                    if (Double.TryParse(reader.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out sow))
                         if (sow >= 0) this.SelectionOutlineWidth = sow;
                 }
             }
