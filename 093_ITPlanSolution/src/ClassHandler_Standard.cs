@@ -148,7 +148,7 @@ namespace ITPlanSolution
                     string sourceClass = AlfaClass.ParseClassName(aClassOperation.SourceClass).ClassName;
                     string targetClass = AlfaClass.ParseClassName(aClassOperation.TargetClass).ClassName;
                     var selectedClass = string.IsNullOrWhiteSpace(sourceClass) ? targetClass : sourceClass;
-                    if (selectedClass == Cntx.GetClassName(startInfo.Base))
+                    if (anInst != null && selectedClass == Cntx.GetClassName(startInfo.Base))
                     {
                         Cntx.AddRelation(anInst.Reference, aClassOperation.RelationProp, startInfo.Base);
                     }
