@@ -280,6 +280,7 @@ public class ClearInvalidRoles : AlfaExecutable
 			Cntx.EndTransaction(ok);
 		}
 
+		Console.WriteLine(sMsg);
 	}
 
 	public void ScanApplicationDiagrams()
@@ -418,5 +419,7 @@ public class ClearInvalidRoles : AlfaExecutable
 			groupSb.AppendLine(sbGarbage.ToString());
 		}
 
+		Console.WriteLine(totalSb.ToString());
+		Console.WriteLine(groupSb.ToString());
 	}
 }
