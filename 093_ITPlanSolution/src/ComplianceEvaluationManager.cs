@@ -217,8 +217,8 @@ namespace ITPlanSolution
 
                 double val = indicatorSet.GetReal(i, "ComplianceIndicator.Value");
                 DateTime valDate = indicatorSet.GetDate(i, "ComplianceIndicator.ValidityDate");
-                // One result row per control and object pair; later duplicates can only update the
-                // value.
+                // One result row per control and object pair; a later duplicate with a newer
+                // validity date replaces the row's indicator, value and date.
                 String key = contRef + ":" + r;
 
                 //get the indicator type
@@ -242,10 +242,13 @@ namespace ITPlanSolution
                     row.Tag = itype;
                     addedObs[key] = row;
                 }
-                else if (row.GetDate(resultSet.GetColIndex("ValidityDate")) > valDate)
+                else if (row.GetDate(resultSet.GetColIndex("ValidityDate")) < valDate)
                 {
+                    row.Reference = new AlfaReference(indicatorSet.GetString(i, "ComplianceIndicator.RefStr"));
                     row.Values[resultSet.GetColIndex("SemanticValue")].Set(semVal);
                     row.Values[resultSet.GetColIndex("Value")].Set(val);
+                    row.Values[resultSet.GetColIndex("ValidityDate")].Set(valDate);
+                    row.Tag = itype;
                 }
             }
             return resultSet;
