@@ -606,7 +606,7 @@ namespace ITPlanSolution
 						if ((line.IndexOf("SHOW") == 0) || (line.IndexOf("SORT") == 0) || 
 							(line.IndexOf("SUBCLASSES") == 0) || (line.IndexOf("REPEAT") == 0) ||
 							(line.IndexOf("RTMANDATEMASK") == 0) || (line.IndexOf("ESCAPECHAR") == 0) ||
-							(line.IndexOf("Instructions") == 0) || (line.IndexOf("AUTODSINFO") == 0) ||
+							(line.IndexOf("INSTRUCTIONS") == 0) || (line.IndexOf("AUTODSINFO") == 0) ||
 							(line.IndexOf("QUERY_XML") == 0) || (line.IndexOf("MAXRECCOUNT") == 0)) {
 							lastCondIndex = lineIndex;
 						}
