@@ -18,13 +18,13 @@ namespace ITPlanSolution
 		public bool OnlyNotEvaluatedObjects = false;
 		
 		/// <summary>
-		/// True when any single criterion is unset, not only when all are; a filter with objects
-		/// and controls but OnlyNotEvaluatedObjects false still reports empty.
+		/// True only when every criterion is unset; a filter with any objects, controls, pattern
+		/// or OnlyNotEvaluatedObjects set does not report empty.
 		/// </summary>
 		public bool IsEmpty
 		{
-			get { return Objects.Count == 0 || Controls.Count == 0 ||
-				IsObjectPatternEmpty || IsControlPatternEmpty || !OnlyNotEvaluatedObjects; }
+			get { return Objects.Count == 0 && Controls.Count == 0 &&
+				IsObjectPatternEmpty && IsControlPatternEmpty && !OnlyNotEvaluatedObjects; }
 		}
 		
 		public bool IsObjectPatternEmpty
