@@ -881,7 +881,7 @@ namespace ITPlanSolution
 							string sTechServiceRef = SMDataSet.GetString(j, "Service.RefStr");
 							string sTechOpServiceRef = SMDataSet.GetString(j, "ServiceOperation.RefStr");
 							
-							if (sBusOperationRef == busOperationRef.ToString())
+							if (busServiceRef.Equals(uniqueRefsSm[u]) && sBusOperationRef == busOperationRef.ToString())
 							{
 								uniqueDataSet.AddEmptyRow().Reference = SMDataSet[j].Reference;
 								uniqueDataSet.PutValue(uniqueDataSet.Count - 1, "BusinessServiceRef", uniqueRefsSm[u]);
