@@ -320,23 +320,21 @@ namespace ITPlanSolution
         // context.
         AlfaMethod alfaMethod = new AlfaMethod("OnEnterView", "OnEnterView");
         alfaViewDef1.Methods.Add(alfaMethod);
-        viewDef.ClassName = "CntxAdminUser";
-        viewDef.PresentationType = alfaViewDef1.PresentationType;
-        viewDef.ViewEntry = alfaViewDef1.ViewEntry;
-        viewDef.InlineNavigation = alfaViewDef1.InlineNavigation;
-        viewDef.CachedDef = alfaViewDef1.CachedDef;
-        viewDef.CanCreateBookmark = alfaViewDef1.CanCreateBookmark;
-        viewDef.CanCreateExpressView = alfaViewDef1.CanCreateExpressView;
-        viewDef.IsConfigurable = alfaViewDef1.IsConfigurable;
-        viewDef.CheckRights = alfaViewDef1.CheckRights;
-        viewDef.ContextDependent = alfaViewDef1.ContextDependent;
+        alfaViewDef1.ClassName = "CntxAdminUser";
+        alfaViewDef1.PresentationType = viewDef.PresentationType;
+        alfaViewDef1.ViewEntry = viewDef.ViewEntry;
+        alfaViewDef1.InlineNavigation = viewDef.InlineNavigation;
+        alfaViewDef1.CachedDef = viewDef.CachedDef;
+        alfaViewDef1.CanCreateBookmark = viewDef.CanCreateBookmark;
+        alfaViewDef1.CanCreateExpressView = viewDef.CanCreateExpressView;
+        alfaViewDef1.IsConfigurable = viewDef.IsConfigurable;
+        alfaViewDef1.CheckRights = viewDef.CheckRights;
+        alfaViewDef1.ContextDependent = viewDef.ContextDependent;
         for (int index1 = 0; index1 < viewDef.PresentationObjects.Count; ++index1)
         {
           alfaViewDef1.PresentationObjects.Add(viewDef.PresentationObjects[index1]);
           for (int index2 = 0; index2 < viewDef.PresentationObjects[index1].Items.Count; ++index2)
           {
-            AlfaPresentationItemDef presentationObject = viewDef.PresentationObjects[index1].Items[index2];
-            viewDef.PresentationObjects[index1].Items.Add(presentationObject);
             alfaMethod = new AlfaMethod("OnGetSimpleDataSet", "OnGetPresentationData");
             viewDef.PresentationObjects[index1].Methods.Add(alfaMethod);
           }
@@ -471,9 +469,7 @@ namespace ITPlanSolution
           else if (anObject.View.ContextValueHash.ContainsKey(aControl2.Name))
             anObject.View.ContextValueHash.Remove(aControl2.Name);
         }
-        // The search text and the combo selection are copied into the context only on the first
-        // call for this handler instance. Later calls keep the values stored then.
-        if (this.bFirst)
+        // The search text and the combo selection are copied into the context on every call.
         {
           AlfaControl aControl3 = anObject.View.FindControlByName(":" + "edtSearch");
           if (aControl3 != null)
@@ -499,7 +495,7 @@ namespace ITPlanSolution
         }
       }
       DiagramViewManager.CreateSaveSilverlightButton(anObject);
-      anObject.View.GetCntxRefValue(AlfaReport.BASEARTIFACTSELECTOR);
+      this.baseArtifact = anObject.View.GetCntxRefValue(AlfaReport.BASEARTIFACTSELECTOR);
       this.report = (AlfaReport) anObject.View.ViewDef.OwnerTag;
       // A report that applies to a class returns without querying while no base artifact is set.
       if (!string.IsNullOrEmpty(this.report.ApplyToClass) && this.baseArtifact.IsEmpty)
@@ -681,7 +677,7 @@ namespace ITPlanSolution
       {
         // The search condition and the extra filter are combined with AND only when both exist.
         if (alfaSql.Where != "")
-          alfaSql.Where = "(AND " + alfaSql.Where + str1 + ")";
+          alfaSql.Where = "(AND " + alfaSql.Where + " " + str1 + ")";
         else
           alfaSql.Where = str1;
       }
