@@ -67,6 +67,8 @@ namespace ITPlanSolution
         public void SetCommentsFromDataSet(AlfaDataSet ds)
         {
             int sourceCI = ds.GetColIndex(CommentColumn);
+            if (sourceCI == -1)
+                return;
             var cv = new CommentValue();
             cv.BaseObject = baseObject;
 
