@@ -510,7 +510,10 @@ namespace ITPlanSolution
 					for(int i = 0; i < laobj.Count; i++)
 					{
 						int objindex = laobj[i];
-						ldelrows.Add(objindex);
+						if (objindex >= 0)
+						{
+							ldelrows.Add(objindex);
+						}
 					}
 				}
 			}
