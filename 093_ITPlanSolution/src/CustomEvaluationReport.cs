@@ -757,7 +757,10 @@ namespace ITPlanSolution
 
 				currentReportRow = CreateReportRow(aParentRow, ds, anItem, refImage);
 
-				currentReportRow.Category = dstmp[i].Category;
+				if (anItem.Visible == true)
+				{
+					currentReportRow.Category = dstmp[i].Category;
+				}
 
 				//проходимся по всем внутренним подзапросам для каждого элемента выполняем его и в качестве данных берем ссылки из этого запроса
 				for (int j = 0; j < anItem.Items.Count; j++)
@@ -976,7 +979,10 @@ namespace ITPlanSolution
 
 					row = CreateReportRow(aParent, ds, anItem, refImage);
 
-					row.Category = parentRow.Category;
+					if (anItem.Visible == true)
+					{
+						row.Category = parentRow.Category;
+					}
 				}
 				else if (parentRow.Level == aLevel + 1)
 				{
