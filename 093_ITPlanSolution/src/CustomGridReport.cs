@@ -495,7 +495,9 @@ namespace ITPlanSolution
 		public void OnCreateBookmark (AlfaView aView, AppBookMark bm) {
 			// The current settings go into the bookmark so that opening it restores the same
 			// connections display.
-			bm.ContextArgs = reportSettings.SerializeSetttings();
+			if (reportSettings != null) {
+				bm.ContextArgs = reportSettings.SerializeSetttings();
+			}
 		}
 
 		protected override void EnableButtons (AlfaPresentationObject anObject) {
