@@ -150,28 +150,30 @@ namespace ITPlanSolution
 		
 			}
 
-			// Failures in the colour and indicator rule scans are dropped without logging and stop
-			// the rest of that rule list.
-			try {
-				for ( int i = 0; i < lReportDef.ColorRules.Count; ++i ) {
+			// Failures in the colour and indicator rule scans are logged and skip only the failing
+			// rule.
+			for ( int i = 0; i < lReportDef.ColorRules.Count; ++i ) {
+				try {
 					ReportColorRule clRule = (ReportColorRule)lReportDef.ColorRules[i];
 
 					AlfaTranslationScanner.ScanReportQuery(clRule.Query, res, Cntx.ModelSource);
 				}
-			}
-			catch ( Exception )
-			{
+				catch ( Exception e )
+				{
+					LogHelper.WriteDebug(LogSubjects.Report, e.Message, e, false, "GetTranslatableStrings");
+				}
 			}
 
-			try {
-				for ( int i = 0; i < lReportDef.IndicatorRules.Count; ++i ) {
+			for ( int i = 0; i < lReportDef.IndicatorRules.Count; ++i ) {
+				try {
 					ReportIndicatorRule itRule = (ReportIndicatorRule)lReportDef.IndicatorRules[i];
 
 					AlfaTranslationScanner.ScanReportQuery(itRule.Query, res, Cntx.ModelSource);
 				}
-			}
-			catch ( Exception )
-			{
+				catch ( Exception e )
+				{
+					LogHelper.WriteDebug(LogSubjects.Report, e.Message, e, false, "GetTranslatableStrings");
+				}
 			}
 
 			return res;
@@ -384,9 +386,9 @@ namespace ITPlanSolution
 				{
 					case "ShowConnectedItems": //FOUND_ACTION
 						{
-							// Index 0 is read before the count check below, so an empty selection
-							// throws here and is reported as a critical error.
-							selectedObject = anObject.GetSelection()[0];
+							// An empty selection leaves the selected object empty.
+							AlfaRefArray aCurSel = anObject.GetSelection();
+							selectedObject = aCurSel.Count > 0 ? aCurSel[0] : AlfaReference.Empty;
 							selectedArea = anObject.SelectedArea;
 							selectedZoom = anObject.Converter.ZoomScaling;
 							if (selectedArea == null)
