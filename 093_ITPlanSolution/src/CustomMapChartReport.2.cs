@@ -457,6 +457,7 @@ namespace ITPlanSolution
       if (reader.IsEmptyElement)
         return;
 
+      int startDepth = reader.Depth;
       while (reader.Read())
       {
         switch (reader.NodeType)
@@ -491,7 +492,9 @@ namespace ITPlanSolution
             }
             break;
           case XmlNodeType.EndElement:
-            return;
+            if (reader.Depth == startDepth)
+              return;
+            break;
         }
       }
     }
