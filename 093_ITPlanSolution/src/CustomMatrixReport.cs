@@ -595,8 +595,8 @@ namespace ITPlanSolution
                         string key = reference1.ToString() + "_" + reference2.ToString();
                         if (hashtable1[key] is AlfaDataSetRowArray alfaDataSetRowArray)
                         {
-                            // The column list is taken from the first row's dataset and applied to
-                            // every row under this key.
+                            // The column list is taken from each row's own dataset, since rows
+                            // under one key can come from different queries.
                             AlfaDataSet userData = (AlfaDataSet)alfaDataSetRowArray[0].UserData;
                             string attributesColumns = "";
                             int colRefIndex = this.reportDef.ColumnRefIndex - 1;
@@ -615,6 +615,16 @@ namespace ITPlanSolution
                             for (int index4 = 0; index4 < alfaDataSetRowArray.Count; ++index4)
                             {
                                 AlfaDataSetRow alfaDataSetRow = alfaDataSetRowArray[index4];
+                                if (!ReferenceEquals(alfaDataSetRow.UserData, userData))
+                                {
+                                    userData = (AlfaDataSet)alfaDataSetRow.UserData;
+                                    attributesColumns = "";
+                                    for (int index5 = 0; index5 < userData.Columns.Count; ++index5)
+                                    {
+                                        if (index5 != colRefIndex && index5 != rowRefIndex)
+                                            attributesColumns += (attributesColumns != "" ? "," : "") + userData.Columns[index5];
+                                    }
+                                }
                                 // In implicit mode the colour comes from the query that produced
                                 // this row, not from the current loop.
                                 AlfaSqlStatement tag = (AlfaSqlStatement)alfaDataSetRow.Tag;
