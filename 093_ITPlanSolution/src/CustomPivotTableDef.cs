@@ -314,6 +314,17 @@ namespace ITPlanSolution
 		}
 
 		/// <summary>
+		/// Wraps a value in double quotes, doubling any embedded double quote, when it holds a
+		/// character that would otherwise end or split the key=value pair.
+		/// </summary>
+		private static string QuoteValue(string value)
+		{
+			if(value == null || value.IndexOfAny(new char[] { ';', '=', '"', '\'' }) < 0)
+				return value;
+			return "\"" + value.Replace("\"", "\"\"") + "\"";
+		}
+
+		/// <summary>
 		/// Joins the non-empty parts with ';' in a fixed order, e.g. dataSource "srv" and
 		/// initialCatalog "db" give "Data Source=srv;Initial Catalog=db". ExtendedParams is
 		/// appended verbatim and is expected to be already in key=value form. A null field is not
@@ -327,31 +338,31 @@ namespace ITPlanSolution
 			{
 				if(result != "" )
 					result += ";";
-				result += "Data Source=" + dataSource;
+				result += "Data Source=" + QuoteValue(dataSource);
 			}
 			if(userName != "")
 			{
 				if(result != "" )
 					result += ";";
-				result += "User Name=" + userName;
+				result += "User Name=" + QuoteValue(userName);
 			}
 			if(password != "")
 			{
 				if(result != "" )
 					result += ";";
-				result += "Password=" + password;
+				result += "Password=" + QuoteValue(password);
 			}
 			if(initialCatalog != "")
 			{
 				if(result != "" )
 					result += ";";
-				result += "Initial Catalog=" + initialCatalog;
+				result += "Initial Catalog=" + QuoteValue(initialCatalog);
 			}
 			if(roles != "")
 			{
 				if(result != "" )
 					result += ";";
-				result += "Roles=" + roles;
+				result += "Roles=" + QuoteValue(roles);
 			}
 			if(extendedParams != "")
 			{
