@@ -417,6 +417,7 @@ namespace ITPlanSolution
 			itemHeight=10;
 			itemLaneWidth=50;
 			linkLaneWidth=100;
+			captionFontSize=10;
 
 			captionBackColor=Color.White;
 
