@@ -15,7 +15,7 @@ namespace ITPlanSolution
         {
 			anObject.Result = "Job is done!";
         }
-		[AlfaMethod("CustomReportHandler", "CreateCustomReport")]
+		[AlfaMethod("CustomReportHandler", "CreateCustomReportWithError")]
         public void CreateCustomReportWithError(AlfaRPCObject anObject)
         {
 			anObject.Result = "Job is done!";
