@@ -586,6 +586,8 @@ namespace ITPlanSolution
 			if (anObject.View.SelectorInfo.SelectorDef == null ||	// Single selector...
 				anObject.View.SelectorInfo.SelectorDef.IsSelector)	// Selector...
 				anObject.EnableAllButtons(false);
+			else
+				base.EnableButtons(anObject);
 		}
 
 		//*****************************************************************************
