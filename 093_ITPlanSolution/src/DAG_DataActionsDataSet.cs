@@ -140,9 +140,9 @@ namespace ITPlanSolution
         }
 
         /// <summary>
-        /// The attribute names OnDuplicateInstance, but the method overrides OnAddInstance.
+        /// The attribute names OnAddInstance, matching the method it overrides.
         /// </summary>
-        [AlfaMethod("PresentationObjectHandler", "OnDuplicateInstance")]
+        [AlfaMethod("PresentationObjectHandler", "OnAddInstance")]
         public override void OnAddInstance(AlfaPresentationObject anObject, AlfaActionInfo anInfo)
         {
             try
