@@ -178,7 +178,7 @@ namespace ITPlanSolution
                     sql.Where = "Demand CONTAINS '" + anObject.BaseReference?.ToString() + "'";
                     // Objects already linked to the demand, used to skip duplicates in the loop
                     // below.
-                    AlfaRefArray safeObjects = Cntx.GetDataSet(sql).GetRowsReferences();
+                    AlfaRefArray safeObjects = Cntx.GetDataSet(sql).GetColumnRefArray("Object");
 
                     for (int i = 0; i < anInfo.RefBlock.Count; i++)
                     {
