@@ -303,7 +303,7 @@ namespace ITPlanSolution
 
                     AlfaSql sql = new AlfaSql("DemandArch", "Object");
                     sql.Where = "Demand CONTAINS " + anObject.BaseReference.ToSqlString();
-                    AlfaRefArray safeObjects = Cntx.GetDataSet(sql).GetRowsReferences();
+                    AlfaRefArray safeObjects = Cntx.GetDataSet(sql).GetColumnRefArray("Object");
                     // The feature's object is linked to the demand as an affected element if it
                     // isn't linked already, keeping the feature and the architecture list
                     // consistent.
