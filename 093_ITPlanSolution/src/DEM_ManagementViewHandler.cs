@@ -177,10 +177,10 @@ namespace ITPlanSolution
                 // Lookup uses the untranslated list; an empty or unknown value gives -1 and leaves
                 // nothing selected.
                 int idx = s.IndexOf(sel);
-                // The index comes from the list without the empty row, so it is applied after that
-                // row was inserted.
+                // The index comes from the list without the empty row, so it is shifted by one to
+                // account for that row.
                 if (idx != -1)
-                    dst.Select(idx, true);
+                    dst.Select(idx + 1, true);
                 aCtrl.DataSet = dst;
             }
             catch (Exception ex)
