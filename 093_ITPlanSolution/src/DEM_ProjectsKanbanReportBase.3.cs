@@ -291,7 +291,7 @@ namespace ITPlanSolution
 				row.Reference = GetNextPseudoRef();
 				row[0].Set(image);
 				row[1].Set(s);
-				row[2].Set(Tr.TranslateMM(hints[i]));
+				row[2].Set(Tr.TranslateMM(i < hints.Count ? hints[i] : s));
 				// For example, class "Demand" and status "Open" give QValue "Demand.Open". This
 				// value matches the key used when hiding a column.
 				row[3].Set(GetQualifiedName(className, s));
