@@ -427,6 +427,11 @@ namespace ITPlanSolution
 				return;
 			}
 
+			if (anInfo.EnableAction)
+			{
+				return;
+			}
+
 			try
 			{
 				AlfaActionDropInfo nfo = (AlfaActionDropInfo)anInfo.Argument;
