@@ -172,15 +172,16 @@ public class DEM_ReportViewHandler : AlfaExecutable
     {
       if (aCtrl.PropertyName == "StartYear")
       {
-        // After the loop dateTime is one year past the last row, so StartYear steps back one and
-        // EndYear none. Both fallback captions are therefore one year ahead of the selected row.
-        dateTime = dateTime.AddYears(-1);
+        // After the loop dateTime is one year past the last row, so StartYear steps back two and
+        // EndYear one. Both fallback captions therefore match the selected row.
+        dateTime = dateTime.AddYears(-2);
         string aStr = dateTime.Year.ToString();
         aCtrl.DataSet.Select(aCtrl.DataSet.Count - 2, true);
         aCtrl.Data = aStr;
       }
       else
       {
+        dateTime = dateTime.AddYears(-1);
         string aStr = dateTime.Year.ToString();
         aCtrl.DataSet.Select(aCtrl.DataSet.Count - 1, true);
         aCtrl.Data = aStr;
