@@ -37,7 +37,7 @@ namespace ITPlanSolution {
 
       sSimilaritiesSet = sSimilaritiesSet.Replace( "Organization", "OrgaUnit" );
       AlfaStrArray asaSimilaritiesSets = new AlfaStrArray();
-      asaSimilaritiesSets.Set( sSimilaritiesSet );
+      asaSimilaritiesSets.SetFromText( sSimilaritiesSet );
 
       // select all elements in the current descedants of the selected object.
       AlfaRefArray araArchitecturElements = DemandManager.GetArchitectureElements( Cntx, anObject.BaseReference );
