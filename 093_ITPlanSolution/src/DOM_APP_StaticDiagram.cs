@@ -58,6 +58,7 @@ namespace ITPlanSolution
 
 				InformationFlowDiagramContext aContext = InformationFlowStaticDiagram.CreateDiagramContext(Cntx, aDiagram, anObject.ContextReference);
 				aMgr.UpdateInformationFlowDiagram(anObject, aDiagram, aContext, diagramViewRef, bAggregate);
+				bAggregate = false;
 				return aDiagram;
 			}
 
