@@ -497,19 +497,22 @@ namespace ITPlanSolution
 							mobAssociatedElements.Adjoin(mobElemRef);
 					}
 				
-					// Relation with Domain remains with primary element, associated ones are moved unless already present
+					// Relation with Domain remains with primary element, associated ones are moved unless already present or not allowed in the target
 					for (int i = 0; i < mobSrcObjects.Count; i++)
 					{
 						var mobElemRef = mobSrcObjects[i].Reference;
 						if (mobSrcObjects[i].Category == "Primary")
 						{
 							Cntx.RemoveRelation(mobElemRef, "Domain", aSrcObj);
+							if (mobAssociatedElements.Contains(mobElemRef))
+								Cntx.RemoveRelation(aTargetObj, "AssociatedObjects", mobElemRef);
 							Cntx.AddRelation(mobElemRef, "Domain", aTargetObj);
 						}
 						else
 						{
+							if (bTargetEOEnabled == false) continue;
 							Cntx.RemoveRelation(aSrcObj, "AssociatedObjects", mobElemRef);
-							if (mobAssociatedElements.Contains(mobElemRef) == false)
+							if (mobAssociatedElements.Contains(mobElemRef) == false && mobPrimaryElements.Contains(mobElemRef) == false)
 								Cntx.AddRelation(aTargetObj, "AssociatedObjects", mobElemRef);
 						}
 					}
