@@ -141,10 +141,6 @@ namespace ITPlanSolution
                 funcCaps.RemoveColumn("LevelIDNum");
             }
 
-            //create cap groups
-            if (functions.Count == 0 && AlfaDataSet.IsNullOrEmpty(funcCaps))
-                return;
-
             // Maps each sub-domain reference to the functions it owns, so group sizes can count
             // them.
             Hashtable groups = new Hashtable();
@@ -170,6 +166,10 @@ namespace ITPlanSolution
             sql.Where = "Domain CONTAINS '" + aBaseRef + "'";
             funcCaps = aCntx.GetDataSet(sql);
             funcCaps.RemoveColumn("LevelIDNum");
+
+            //create cap groups
+            if (functions.Count == 0 && funcCaps.Count == 0)
+                return;
 
             String sName = aCntx.GetStrValue(aBaseRef, "Name");
             aDiagram.Name = sName;
