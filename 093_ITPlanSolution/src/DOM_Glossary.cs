@@ -104,7 +104,7 @@ namespace ITPlanSolution
 
     /// <summary>
     /// Remote entry point: the arguments are read as the architecture reference, and any failure is
-    /// swallowed with no report to the caller.
+    /// passed on to the caller.
     /// </summary>
     public void CreateGlossary(AlfaRPCObject rpcObject)
     {
@@ -117,6 +117,7 @@ namespace ITPlanSolution
       }
       catch
       {
+        throw;
       }
     }
   }
