@@ -192,8 +192,9 @@ namespace ITPlanSolution
                         if(bJoin)
                         {
                             bAlign = true;
-                            bSqueeze = false;
                         }
+                        else
+                            bSqueeze = false;
                         break;
                     case "Squeeze":
                         bSqueeze = !bSqueeze;
