@@ -119,6 +119,8 @@ namespace ITPlanSolution
 			// Determine the format for the diagram to fit in all shapes (may be larger than standard formats)
 			if (rc.Right > sz.Width || rc.Bottom > sz.Height)
 			{
+				prefWidth = Max(prefWidth, (int)Ceiling((double)rc.Right));
+				prefHeight = Max(prefHeight, (int)Ceiling((double)rc.Bottom));
 				AlfaDiagramFormatArray stdFormats = AlfaDiagram.StandardFormats;
 				bool standardFits = false;
 				for (int ii = 0; ii < stdFormats.Count; ii++)
