@@ -228,7 +228,7 @@ namespace ITPlanSolution
 					{
 						// When both ends have the same owner, only the base deployment itself is
 						// offered.
-						sql.Where = "REFSTR = " + req.BaseReference.ToSqlString();
+						sql.Where = "REFSTR = " + (Cntx.GetClassName(req.BaseReference) != "Deployment" ? Cntx.GetRefValue(req.BaseReference, "Deployment") : req.BaseReference).ToSqlString();
 					}
 					else
 					{
