@@ -236,7 +236,7 @@ namespace ITPlanSolution
 
     //------------------------------------------------------------------------------
    
-    [AlfaMethod(AlfaClassNames.PresentationObjectHandler, AlfaMethodNames.ON_DUPLICATE_INSTANCE)]
+    [AlfaMethod(AlfaClassNames.PresentationObjectHandler, AlfaMethodNames.ON_ADD_INSTANCE)]
     public override void OnAddInstance(AlfaPresentationObject anObject, AlfaActionInfo anInfo)
     {
       try
