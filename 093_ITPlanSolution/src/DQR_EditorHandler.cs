@@ -154,7 +154,7 @@ namespace ITPlanSolution
             }
 
             bool notificationTargetSet = false;          
-            bool notificationRespUserSet = false;
+            bool notificationRespUserSet = bHasNotifyRespControl && Cntx.GetBoolValue(aView.BaseReference, "NotifyResponsibleUser");
 
             // The list may hold AlfaReference.Empty, which the notify control uses to stand for
             // the Responsible User entry. It is turned into the NotifyResponsibleUser flag here
