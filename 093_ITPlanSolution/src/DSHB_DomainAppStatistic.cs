@@ -143,12 +143,12 @@ namespace ITPlanSolution
 					dsApps.AddEmptyRow();
 					dsApps.PutValue(dsApps.Count - 1, "Statistic", SolTr.Translate("% of all active applications."));
 					// Share of this domain's active applications, e.g. 12 of 480 gives "2.500%";
-					// with a count of zero the double division yields infinity or NaN instead of
-					// throwing.
+					// with a count of zero the current-year cell is left empty.
 					double dArchiAppcount = (double)iActiveApps*1.0/((double)iAllActiveAppsCount*1.0)*100;
 					// Only the current-year cell is filled; the previous-year and trend cells stay
 					// empty in this row.
-					dsApps.PutValue(dsApps.Count - 1, iYear.ToString(), dArchiAppcount.ToString("F3")+"%");
+					if (iAllActiveAppsCount > 0)
+						dsApps.PutValue(dsApps.Count - 1, iYear.ToString(), dArchiAppcount.ToString("F3")+"%");
 				}
 				Cntx.GetStrValue(rDomain, "Name");
 
