@@ -43,6 +43,9 @@ namespace ITPlanSolution
 				if (config == null)
 					Init(anObject);
 
+				if (error != "")
+					throw new Exception(error);
+
 				AlfaClass	  cls = Cntx.ModelSource.FindClassByName("Domain");
 
 				if (cls == null)
