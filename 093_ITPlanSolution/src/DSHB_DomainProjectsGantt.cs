@@ -26,8 +26,8 @@ namespace ITPlanSolution
 		private	string					error = "";		// error message
 		private AlfaStrArray			stereotypes = new AlfaStrArray();
 		/// <summary>
-		/// Starts at 31 December of this year and only grows as project ends are seen; it is an
-		/// instance field, so the value persists to later calls.
+		/// Starts at 31 December of this year and only grows as project ends are seen; it is reset
+		/// at the start of each call.
 		/// </summary>
 		private DateTime			maxEnd = new DateTime(DateTime.Today.Year,12,31);
 
@@ -55,6 +55,8 @@ namespace ITPlanSolution
 			{
 				if (config == null)
 					Init(anObject);
+				if (error != "")
+					throw new Exception(error);
 
 				// Per-call state is reset here, while the managers below are created once and
 				// reused.
@@ -62,6 +64,7 @@ namespace ITPlanSolution
 				ahmsTemplates = new MilestoneTemplateArray();
 				dsIndicators = null;
 				stereotypes.Clear();
+				maxEnd = new DateTime(DateTime.Today.Year,12,31);
 
 				if (prjMngr == null)
 				{
