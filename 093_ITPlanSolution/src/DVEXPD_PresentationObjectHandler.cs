@@ -301,9 +301,8 @@ namespace ITPlanSolution
         {
           var lVal = lKvp.Value;
           var lRowVal = lRow[lKvp.Key];
-          // A null point value only matches a null cell. A DBNull cell does not equal null, so
-          // such a row fails to match.
-          if (lVal == null && lRowVal == null)
+          // A null point value only matches a null or DBNull cell.
+          if (lVal == null && (lRowVal == null || lRowVal == DBNull.Value))
           {
             continue;
           }
