@@ -287,7 +287,7 @@ namespace ITPlanSolution
         {
             string sName=anInfoName;
             int iName=sName.LastIndexOf("Info");
-            if(iName == sName.Length-4)
+            if(iName != -1 && iName == sName.Length-4)
             {
                 //remove suffix Info
                 return CreateDataSetInfo(ds,anInfoName,sName.Substring(0,iName));
