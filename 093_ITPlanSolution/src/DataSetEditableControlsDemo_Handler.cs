@@ -81,7 +81,7 @@ namespace ITPlanSolution
                     {
                         // Row n preselects the nth template value when the template has that many
                         // rows. All ten rows qualify, since the template also has ten entries.
-                        r[changedOnSubmitColumnIndex].Set(colDataSelectionRange[rowNumber][0]);
+                        colDataSelectionRange[rowNumber].IsSelected = true;
                     }
 
                     // set data for reference editor
