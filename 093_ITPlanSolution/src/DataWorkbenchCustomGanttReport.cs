@@ -139,18 +139,18 @@ namespace ITPlanSolution
                                 string colName;
                                 DateTime startDate = new DateTime();
                                 DateTime endDate = new DateTime();
-                                // Dates are read with the reference's index in refs as the data
-                                // set row, so the two are assumed to be in the same order.
+                                // Dates are read from the first data set row for the reference.
+                                int dsRow = GetDataSetRowIndex(rows, i);
                                 colName = _workbench.GetFirstVisiblePropertyColName(((GanttDataWorkbenchReportDef)ReportDef).StartDateProperty);
                                 if (colName != null)
-                                    startDate = ganttDataSet.GetDate(i, colName);
+                                    startDate = ganttDataSet.GetDate(dsRow, colName);
                                 else
-                                    startDate = ganttDataSet.GetDate(i, _workbench.GetClass().Name + ".StartDate"); //it's the default name of the start date property
+                                    startDate = ganttDataSet.GetDate(dsRow, _workbench.GetClass().Name + ".StartDate"); //it's the default name of the start date property
                                 colName = _workbench.GetFirstVisiblePropertyColName(((GanttDataWorkbenchReportDef)ReportDef).EndDateProperty);
                                 if (colName != null)
-                                    endDate = ganttDataSet.GetDate(i, colName);
+                                    endDate = ganttDataSet.GetDate(dsRow, colName);
                                 else
-                                    endDate = ganttDataSet.GetDate(i, _workbench.GetClass().Name + ".EndDate"); //it's the default name of the end date property
+                                    endDate = ganttDataSet.GetDate(dsRow, _workbench.GetClass().Name + ".EndDate"); //it's the default name of the end date property
 
                                 row.Items.Clear();
                                 ObjectLifeCycleManagerHelper.FillGanttRow(Cntx, row, reference, startDate, endDate, ht, Perspective.ShowPhaseLifeCycle);
@@ -176,12 +176,13 @@ namespace ITPlanSolution
                             string colName;
                             DateTime startDate = new DateTime();
                             DateTime endDate = new DateTime();
+                            int dsRow = GetDataSetRowIndex(rows, i);
                             colName = _workbench.GetFirstVisiblePropertyColName(((GanttDataWorkbenchReportDef)ReportDef).StartDateProperty);
                             if (!string.IsNullOrEmpty(colName))
-                                startDate = ganttDataSet.GetDate(i, colName);
+                                startDate = ganttDataSet.GetDate(dsRow, colName);
                             colName = _workbench.GetFirstVisiblePropertyColName(((GanttDataWorkbenchReportDef)ReportDef).EndDateProperty);
                             if (!string.IsNullOrEmpty(colName))
-                                endDate = ganttDataSet.GetDate(i, colName);
+                                endDate = ganttDataSet.GetDate(dsRow, colName);
 
                             // The bar colour is taken before the row items are cleared: the row
                             // colour, else the first item's colour, else transparent.
@@ -217,15 +218,24 @@ namespace ITPlanSolution
             }
             finally
             {
-                // The first item's query is always cleared, even after an error; this assumes
-                // reportDef was set.
-                if (reportDef.Items.Count > 0)
+                // The first item's query is always cleared, even after an error, when reportDef
+                // was set.
+                if (reportDef != null && reportDef.Items.Count > 0)
                 {
                     GanttReportItem wfreitem = reportDef.Items[0] as GanttReportItem;
                     if (wfreitem != null)
                         wfreitem.Query = string.Empty;
                 }
             }
+        }
+
+        private int GetDataSetRowIndex(List<AlfaDataSetRow> rows, int fallback)
+        {
+            if (rows != null && rows.Count > 0)
+                for (int r = 0; r < ganttDataSet.Count; r++)
+                    if (object.ReferenceEquals(ganttDataSet[r], rows[0]))
+                        return r;
+            return fallback;
         }
 
         protected override AlfaStrArray GetShowColumns(AlfaDataSet ds, ref string aStartProp, ref string anEndProp)
@@ -418,8 +428,8 @@ namespace ITPlanSolution
         }
 
         /// <summary>
-        /// Turns role-type and RefC columns into arrays of ref images. Any exception is swallowed,
-        /// so a failure leaves the data set partly converted.
+        /// Turns role-type and RefC columns into arrays of ref images. Any exception is logged and
+        /// not rethrown, so a failure leaves the data set partly converted.
         /// </summary>
         private void AdaptRefArrayColums(AlfaDataSet ds)
         {
@@ -519,7 +529,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-
+                LogHelper.WriteDebug(LogSubjects.Application, ex.Message, ex);
             }
         }
 
