@@ -100,9 +100,8 @@ namespace ITPlanSolution
                                 }
                             }
                             // No row carries an empty or zero value, so the leading band is
-                            // dropped. This assumes the first zone is the empty band; if the list
-                            // has no such entry, a real category is removed instead.
-                            if (!isPNotEmpty)
+                            // dropped, but only when the first zone is the empty band.
+                            if (!isPNotEmpty && pZones[0] == Tr.Translate(AlfaUIControlTexts.None.GetDescription()))
                                 pZones.RemoveAt(0);
                         }
 
@@ -545,7 +544,8 @@ namespace ITPlanSolution
 
                     // The definition is written twice: first with the chosen columns, then again
                     // with the query attached after Init has read it.
-                    dwDef.ReportDef = reportDef.WriteXmlContent();
+                    if (dwDef != null)
+                        dwDef.ReportDef = reportDef.WriteXmlContent();
 
                     if (!initialized)
                         Init(anObject, aBaseRef);
@@ -558,9 +558,12 @@ namespace ITPlanSolution
                     reportDef.Queries.Add(query);
 
 
-                    dwDef.ReportDef = reportDef.WriteXmlContent();
+                    if (dwDef != null)
+                    {
+                        dwDef.ReportDef = reportDef.WriteXmlContent();
 
-                    _dw.SetCurrentPerspective(dwDef);
+                        _dw.SetCurrentPerspective(dwDef);
+                    }
 
                     var cnfg = Cntx.ModelSource.RuntimeDataWorkbenchManager.UpdateUsage(_dw.Def.Reference,
                                                                               _dw.Def.Name,
