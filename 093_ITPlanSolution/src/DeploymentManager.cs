@@ -298,7 +298,7 @@ namespace ITPlanSolution
             docDs.SortColumns.Add("ParentElement");
             docDs.SortColumns.Add("Device");
             docDs.SortColumns.Add("Location");
-            docDs.SortColumns.Add("UsedDeployments");
+            docDs.SortColumns.Add("UsedDeployment");
             docDs.SortColumns.Add("Tier");
             docDs.SortColumns.Add("Layer");
             docDs.Sort();
