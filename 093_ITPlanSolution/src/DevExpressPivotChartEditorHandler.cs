@@ -198,7 +198,7 @@ namespace ITPlanSolution
             else                                                                // selected a group type
             {
                 selChartTypeName = GetNativeSelectionValue(anObject, "ChartTypeList");
-                if (selChartTypeName != _commonChartTypeValue)
+                if (selChartTypeName != (_commonChartTypeValue ?? String.Empty))
                 {
                     individualTypeChanged = true;
                     _commonChartTypeValue = selChartTypeName;
