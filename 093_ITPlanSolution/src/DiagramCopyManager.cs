@@ -175,7 +175,7 @@ namespace ITPlanSolution
                         AlfaReference reference1 = alfaInstance.Reference;
                         if (this.GetCopyProperties(name) != "")
                         {
-                            Cntx.CopyInstance(alfaReference, reference1, "");
+                            Cntx.CopyInstance(alfaReference, reference1, this.GetCopyProperties(name));
                         }
                         Cntx.CopyInstancePublicProperties(alfaReference, reference1);
                         strs.Add(instance.Reference, reference1);
