@@ -36,7 +36,10 @@ namespace ITPlanSolution
 			}
 
 			if(aDiagram.ContextReference.IsEmpty)
+			{
+			    ifdContext = null;
 			    return;
+			}
 
 			ifdContext = new InformationFlowDiagramContext(Cntx);
 			ifdContext.Init(aDiagram.ContextReference);
