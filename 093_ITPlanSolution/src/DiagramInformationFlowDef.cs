@@ -582,6 +582,7 @@ namespace ITPlanSolution
 		public void SetValue( int iPos, double aVal, AlfaReference aRef )
 		{
 			values[iPos] = aVal;
+			refs[iPos] = aRef;
 		}
 	}
 }
