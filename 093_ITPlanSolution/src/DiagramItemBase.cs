@@ -697,7 +697,7 @@ public class DiagramItemBase : IRefStereotypable, IReferencable, IIndicatorValue
 		}
 		// Without a white rect, the text widens leftward when no class icon is shown and rightward
 		// when no single indicator icon is shown. The strip sits below, so it does not take width.
-		if (!flag && (picture == "" || !bShowClassIcon))
+		if (!flag && ((picture == "" && PictureImage == null) || !bShowClassIcon))
 		{
 			alfaDRect.Left = num;
 		}
@@ -709,7 +709,7 @@ public class DiagramItemBase : IRefStereotypable, IReferencable, IIndicatorValue
 		{
 			// Keeps at least 5 units under the text for the strip. For example, a gap of 2 shrinks
 			// the text height by 3.
-			double num2 = box.Bottom - alfaDRect.Bottom;
+			double num2 = box.Height - alfaDRect.Bottom;
 			if (flag)
 			{
 				num2 = alfaDiagramNodeShape2.Box.Bottom - alfaDRect.Bottom;
