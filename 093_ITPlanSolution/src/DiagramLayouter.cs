@@ -108,12 +108,10 @@ namespace ITPlanSolution
             ObdaLixObjectArray layoutObjects = new ObdaLixObjectArray();
             Dictionary<AlfaDiagramNode, ObdaLixObject> diaNodeToLayoutObject = new Dictionary<AlfaDiagramNode, ObdaLixObject>();
 
-            // Nodes without a container sort first, so a container is always in
-            // diaNodeToLayoutObject before any child looks it up. This gives only two levels: a
-            // child whose container is itself nested could be reached before its container and
-            // fail the lookup.
+            // Nodes sort by nesting depth, so a container is always in diaNodeToLayoutObject
+            // before any child looks it up, at any number of levels.
             foreach (AlfaDiagramUserItem diaNode in dia.Objects.OfType<AlfaDiagramUserItem>()
-                .OrderBy(node => node.NodeInNodeContainingUserItem == null ? 1 : 2)) // box-in-box hierarcy from container to leafs
+                .OrderBy(node => NodeInNodeDepth(node))) // box-in-box hierarcy from container to leafs
             {
                 AlfaDRect nodeBox = diaNode.Box;
                 ObdaLixObject layoutObject = new ObdaLixObject(nodeBox.CenterX, nodeBox.CenterY, nodeBox.Width, nodeBox.Height);
@@ -207,6 +205,14 @@ namespace ITPlanSolution
             }
         }
 
+        private static int NodeInNodeDepth(AlfaDiagramUserItem node)
+        {
+            int depth = 0;
+            for (AlfaDiagramNode c = node.NodeInNodeContainingUserItem; c != null; c = (c as AlfaDiagramUserItem)?.NodeInNodeContainingUserItem)
+                depth++;
+            return depth;
+        }
+
         public void MakeLayout(AlfaDiagram aDia, ObdaLixDescr aLayoutDef, RectangleD aBounds, AlfaPresentationObject objectForInfo)
         {
             dia = aDia;
@@ -232,8 +238,13 @@ namespace ITPlanSolution
                 foreach (AlfaDiagramLink link in dia.Objects.OfType<AlfaDiagramLink>())
                     link.CalculateConnectionPoints();
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                if (objectForInfo != null)
+                {
+                    objectForInfo.ErrorState.SetError(ex.Message);
+                    objectForInfo.ObjectDef.HasCaptionBar = true;
+                }
             }
             if (!layoutSucceded && objectForInfo != null)
             {
