@@ -714,7 +714,7 @@ namespace ITPlanSolution
         /// <summary>
         /// Copies the answer fields and simple custom properties from the first selected indicator
         /// to every other indicator in the dataset that has the same question. Returns true if at
-        /// least one target received them; errors are logged and give false.
+        /// least one target received them; errors are logged and rethrown.
         /// </summary>
         private bool Copy(AlfaActionInfo anInfo)
         {
@@ -788,7 +788,7 @@ namespace ITPlanSolution
             catch (Exception ex)
             {
                 LogHelper.WriteDebug(LogSubjects.Server, ex.Message);
-                result = false;
+                throw;
             }
             return result;
         }
@@ -1201,6 +1201,7 @@ namespace ITPlanSolution
                                 intersectionData_Collection = (string)this.hashQuestionSetSortNumberNum[af3];
                                 if (string.IsNullOrEmpty(intersectionData_Collection))
                                 {
+                                    intersectionData_Collection = "00000000";
                                     // The sort number is read from the instance that the question
                                     // set's A_REF points to, not from the question set itself.
                                     AlfaReference af4 =
@@ -1221,6 +1222,7 @@ namespace ITPlanSolution
                                 }
                             }
                         }
+                        intersectionData_Collection = intersectionData_Collection.PadLeft(8, '0');
                         #endregion
 
                         #region Sort column
@@ -2798,8 +2800,9 @@ namespace ITPlanSolution
         }
         /// <summary>
         /// Writes every editable Comment, AnswerText and answer-selection cell of the dataset to
-        /// storage. Each indicator and field gets its own transaction, and failures are only
-        /// logged. Returns false only when read-only or when there is no dataset.
+        /// storage. Each indicator and field gets its own transaction; a failure is logged, its
+        /// transaction rolled back and the error rethrown. Returns false only when read-only or
+        /// when there is no dataset.
         /// </summary>
         private bool Save(AlfaDataSet ds)
         {
@@ -2873,6 +2876,7 @@ namespace ITPlanSolution
                             catch (Exception ex)
                             {
                                 LogHelper.WriteDebug(LogSubjects.Server, ex.Message);
+                                throw;
                             }
                             finally
                             {
@@ -2948,6 +2952,7 @@ namespace ITPlanSolution
                             catch (Exception ex)
                             {
                                 LogHelper.WriteDebug(LogSubjects.Server, ex.Message);
+                                throw;
                             }
                             finally
                             {
@@ -3047,6 +3052,7 @@ namespace ITPlanSolution
                                 catch (Exception ex)
                                 {
                                     LogHelper.WriteDebug(LogSubjects.Server, ex.Message);
+                                    throw;
                                 }
                                 finally
                                 {
