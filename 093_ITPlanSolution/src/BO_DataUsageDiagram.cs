@@ -543,7 +543,7 @@ namespace ITPlanSolution
 				bShowThresholdWarning = true;
 			}
 			
-			// With no candidate applications dsDataUsage stays unset, and NotDefined then ends the
+			// With no candidate applications dsDataUsage is unset, and NotDefined then ends the
 			// drawing.
 			if(appRefs.Count > 0)
 			{
@@ -552,6 +552,8 @@ namespace ITPlanSolution
 				dsDataUsage = Cntx.GetDataSet(sql);
 				bduHash = dsDataUsage.CreateHashTableForColumn("Object");
 			}
+			else
+				dsDataUsage = null;
 		}
 		
 		protected AlfaDiagramNode FindItem(ArrayList objItems,AlfaReference aRef)
