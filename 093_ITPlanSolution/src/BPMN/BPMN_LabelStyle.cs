@@ -35,6 +35,7 @@ namespace ITPlanSolution.BPMN
             reader.MoveToElement();
             if (reader.IsEmptyElement)
                 return;
+            int depth = reader.Depth;
 
             while (reader.Read())
             {
@@ -50,7 +51,9 @@ namespace ITPlanSolution.BPMN
                         }
                         break;
                     case XmlNodeType.EndElement:
-                        return;
+                        if (reader.Depth == depth)
+                            return;
+                        break;
                 }
             }
         }

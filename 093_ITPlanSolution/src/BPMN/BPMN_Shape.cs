@@ -75,6 +75,7 @@ namespace ITPlanSolution.BPMN
             reader.MoveToElement();
             if (reader.IsEmptyElement)
                 return;
+            int depth = reader.Depth;
 
             while (reader.Read())
             {
@@ -97,7 +98,9 @@ namespace ITPlanSolution.BPMN
                         }
                         break;
                     case XmlNodeType.EndElement:
-                        return;
+                        if (reader.Depth == depth)
+                            return;
+                        break;
                 }
             }
         }
