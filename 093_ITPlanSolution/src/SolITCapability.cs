@@ -52,15 +52,27 @@ namespace ITPlanSolution
 				}
 				else
 				{
-					// A child gets the parent's LevelID plus the number of rows found plus one.
-					// For example, parent "2" with 3 rows found gives "2.4".
+					// A child gets the parent's LevelID plus the highest existing child number plus
+					// one (at least the number of rows found plus one). For example, parent "2" with
+					// children "2.1" to "2.3" gives "2.4".
 					string levelID = aCntx.GetStrValue(aParent,"LevelID");
 
 					AlfaSql sql = new AlfaSql("ITCapability","LevelIDNum,LevelID","LevelIDNum");
 					sql.Where = "Parent CONTAINS '" + aParent + "'";
 
 					AlfaDataSet ds = aCntx.GetDataSet(sql);
-					levelID += "." + (ds.Count + 1);
+					int next = ds.Count + 1;
+					for (int i = 0; i < ds.Count; i++)
+					{
+						string childID = ds.GetString(i,"LevelID");
+						try
+						{
+							int num = int.Parse(childID.Substring(childID.LastIndexOf('.') + 1)) + 1;
+							if (num > next) next = num;
+						}
+						catch{}
+					}
+					levelID += "." + next;
 					
 					aCntx.PutValue(aRef,"LevelID",levelID);
 				}
