@@ -279,8 +279,7 @@ namespace ITPlanSolution
         public override void OnCreateInstance(AlfaPresentationObject anObject, AlfaActionInfo anInfo)
         {
             // Every selected demand is checked for edit rights and for having no project yet. The
-            // first failure throws and stops the loop, and relations already added to earlier
-            // demands stay.
+            // first failure throws before any relation is added.
             if (anInfo.Name == "AssignToNewProject")
             {
                 AlfaRefArray demands = anObject.GetSelection();
@@ -294,8 +293,9 @@ namespace ITPlanSolution
                         throw new AlfaSolutionException(SolTr.Translate("You do not have the access permissions required for the selected demand and therefore you cannot assign it to a project."));
                     if (!demandPropSet.GetReference(i, "AssignedToProject").IsEmpty)
                         throw new AlfaSolutionException(String.Format(SolTr.Translate("The demand {0} has already been assigned to a project "), demandPropSet.GetCombinedString(i, "ID,Name", " ", true)));
-                    Cntx.AddRelation(demands[i], "AssignedToProject", anInfo.Reference);
                 }
+                for (int i = 0; i < demands.Count; i++)
+                    Cntx.AddRelation(demands[i], "AssignedToProject", anInfo.Reference);
             }
             else
             {
@@ -326,9 +326,9 @@ namespace ITPlanSolution
                             throw new AlfaSolutionException(SolTr.Translate("You do not have the access permissions required for the selected demand and therefore you cannot assign it to a project."));
                         if (!demandPropSet.GetReference(i, "AssignedToProject").IsEmpty)
                             throw new AlfaSolutionException(String.Format(SolTr.Translate("The demand {0} has already been assigned to a project "), demandPropSet.GetCombinedString(i, "ID,Name", " ", true)));
-
-                        base.Cntx.AddRelation(demands[i], "AssignedToProject", anInfo.Reference);
                     }
+                    for (int i = 0; i < demands.Count; i++)
+                        base.Cntx.AddRelation(demands[i], "AssignedToProject", anInfo.Reference);
                 }
                 else
                     base.Cntx.AddRelation(anInfo.Reference, "DemandGroups", anObject.BaseReference);

@@ -352,8 +352,8 @@ namespace ITPlanSolution
                 // refer to the same demand.
                 var objDataSet = Cntx.GetDataSet(relSourceObjects, "ID,Name,Status,AssignedToProject", "");
                 relSourceObjects = objDataSet.GetRowsReferences();
-                // The checks run per demand while relations are being added. A failure on a later
-                // demand throws after the earlier demands have already been assigned.
+                // Every demand is checked before any relation is added, so a failure leaves no
+                // demand assigned.
                 for (int i = 0; i < relSourceObjects.Count; i++)
                 {
                     if (!Cntx.RightsManager.HasEditRights(relSourceObjects[i]))
@@ -362,9 +362,9 @@ namespace ITPlanSolution
                     // AssignedToProject stops the whole action.
                     if (!objDataSet.GetReference(i, "AssignedToProject").IsEmpty)
                         throw new AlfaSolutionException(string.Format(SolTr.Translate("The demand {0} has already been assigned to a project "),objDataSet.GetCombinedString(i, "ID,Name", " ", true)));
-
-                    Cntx.AddRelation(relSourceObjects[i], "AssignedToProject", anInfo.Reference);
                 }
+                for (int i = 0; i < relSourceObjects.Count; i++)
+                    Cntx.AddRelation(relSourceObjects[i], "AssignedToProject", anInfo.Reference);
 
                 return;
             }
@@ -389,8 +389,7 @@ namespace ITPlanSolution
         public override void OnAddInstance(AlfaPresentationObject anObject, AlfaActionInfo anInfo)
         { 
             // This is the same assignment as in OnCreateInstance, but with an existing project.
-            // The same rules apply, including partial assignment when a later demand fails a
-            // check.
+            // The same rules apply.
             if (anInfo.Name == "AssignToExistingProject")
             {
                 var relSourceObjects = anObject.GetSelection();
@@ -402,9 +401,9 @@ namespace ITPlanSolution
                         throw new AlfaSolutionException(SolTr.Translate( "You do not have the access permissions required for the selected demand and therefore you cannot assign it to a project."));
                     if (!objDataSet.GetReference(i, "AssignedToProject").IsEmpty)
                         throw new AlfaSolutionException(string.Format(SolTr.Translate("The demand {0} has already been assigned to a project "), objDataSet.GetCombinedString(i, "ID,Name", " ", true)));
-                     
-                    Cntx.AddRelation(relSourceObjects[i], "AssignedToProject", anInfo.Reference);
                 }
+                for (int i = 0; i < relSourceObjects.Count; i++)
+                    Cntx.AddRelation(relSourceObjects[i], "AssignedToProject", anInfo.Reference);
 
                 return;
             }
