@@ -250,6 +250,8 @@ public class TestScripts : AlfaExecutable
 			groupSb.AppendLine(sbGarbage.ToString());
 		}
 
+		Console.WriteLine(totalSb.ToString());
+		Console.WriteLine(groupSb.ToString());
 	}
 
 	public void Test1()
