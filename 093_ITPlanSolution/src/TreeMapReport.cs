@@ -149,9 +149,9 @@ namespace ITPlanSolution
                             for (int j = 0; j < centralLane.Items.Count; j++)
                             {
                                 var item = (ItemInfo)centralLane.Items[j];
-                                // Height restarts at the margin for each central item, so only the
-                                // last central item's height counts toward this lane.
-                                height = reportDef.Margin;
+                                // Height continues from the current startPoint.Y, so every central
+                                // item's height counts toward this lane.
+                                height = (int)startPoint.Y;
                                 nodes = new TreeMapNodeArray();
                                 height += DrawLayerDiagramObjectsForClassNavigator(diagram, startPoint, nodes, srcForItem, 1, item.ClassName);
 
