@@ -28,6 +28,10 @@ namespace ITPlanSolution
             {
                 lcClassName = "SolutionLocalComponent";
             }
+            else
+            {
+                lcClassName = "LocalComponent";
+            }
             // The class name must be set before the base load runs.
             base.OnGetData(anObject);
         }
