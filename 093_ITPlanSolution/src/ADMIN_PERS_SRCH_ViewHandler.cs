@@ -199,7 +199,7 @@ namespace ITPlanSolution
 			{
 				if (sql.Where != "")
 				{
-					sql.Where = "(AND " + sql.Where + profileSql + ")";
+					sql.Where = "(AND " + sql.Where + " " + profileSql + ")";
 				}
 				else
 				{

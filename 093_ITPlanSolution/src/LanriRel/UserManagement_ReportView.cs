@@ -348,16 +348,16 @@ namespace ITPlanSolution
                 QuanoLix.AlfaMethod method = new QuanoLix.AlfaMethod("OnEnterView", "OnEnterView");
                 viewDef.Methods.Add(method);
 
-                handlerViewDef.ClassName = "CntxAdminUser";
-                handlerViewDef.PresentationType = viewDef.PresentationType;
-                handlerViewDef.ViewEntry = viewDef.ViewEntry;
-                handlerViewDef.InlineNavigation = viewDef.InlineNavigation;
-                handlerViewDef.CachedDef = viewDef.CachedDef;
-                handlerViewDef.CanCreateBookmark = viewDef.CanCreateBookmark;
-                handlerViewDef.CanCreateExpressView = viewDef.CanCreateExpressView;
-                handlerViewDef.IsConfigurable = viewDef.IsConfigurable;
-                handlerViewDef.CheckRights = viewDef.CheckRights;
-                handlerViewDef.ContextDependent = viewDef.ContextDependent;
+                viewDef.ClassName = "CntxAdminUser";
+                viewDef.PresentationType = handlerViewDef.PresentationType;
+                viewDef.ViewEntry = handlerViewDef.ViewEntry;
+                viewDef.InlineNavigation = handlerViewDef.InlineNavigation;
+                viewDef.CachedDef = handlerViewDef.CachedDef;
+                viewDef.CanCreateBookmark = handlerViewDef.CanCreateBookmark;
+                viewDef.CanCreateExpressView = handlerViewDef.CanCreateExpressView;
+                viewDef.IsConfigurable = handlerViewDef.IsConfigurable;
+                viewDef.CheckRights = handlerViewDef.CheckRights;
+                viewDef.ContextDependent = handlerViewDef.ContextDependent;
                 for (int i = 0; i < handlerViewDef.PresentationObjects.Count; i++)
                 {
                     viewDef.PresentationObjects.Add(handlerViewDef.PresentationObjects[i]);
@@ -587,10 +587,8 @@ namespace ITPlanSolution
 					}
 				}
 
-				// The search text and the combo value are copied into the context only on the
-				// first data request of this handler instance. The checkboxes are copied on every
-				// request.
-				if (bFirst)
+				// The search text and the combo value are copied into the context on every request,
+				// as the checkboxes are.
 				{
 					alfaControl = anObject.View.FindControlByName(":edtSearch");
 					if (alfaControl != null)
@@ -627,7 +625,7 @@ namespace ITPlanSolution
 
 			DiagramViewManager.CreateSaveSilverlightButton(anObject);
 
-			QuanoLix.AlfaReference baseRef = anObject.View.GetCntxRefValue(AlfaCore.AlfaReport.BASEARTIFACTSELECTOR);
+			this.baseArtifact = anObject.View.GetCntxRefValue(AlfaCore.AlfaReport.BASEARTIFACTSELECTOR);
 
 			this.report = (AlfaCore.AlfaReport)anObject.View.ViewDef.OwnerTag;
 
@@ -971,7 +969,7 @@ namespace ITPlanSolution
 			if (whereClause != "")
 			{
 				if (sql.Where != "")
-					sql.Where = "(AND " + sql.Where + whereClause + ")";
+					sql.Where = "(AND " + sql.Where + " " + whereClause + ")";
 				else
 					sql.Where = whereClause;
 			}
