@@ -156,8 +156,9 @@ namespace ITPlanSolution
         [AlfaMethod("PresentationObjectHandler", "OnCreateBookmark")]
         public void OnCreateBookmark(AlfaView aView, AppBookMark bm)
         {
-            // reportSettings is only set by Init, so this relies on OnGetData having run first.
-            bm.ContextArgs = reportSettings.SerializeSetttings();
+            // reportSettings is only set by Init, so before the first OnGetData nothing is stored.
+            if (reportSettings != null)
+                bm.ContextArgs = reportSettings.SerializeSetttings();
         }
 
         private void EnableButtons(AlfaPresentationObject anObject)
