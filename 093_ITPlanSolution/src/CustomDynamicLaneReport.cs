@@ -245,9 +245,9 @@ namespace ITPlanSolution
                 switch (anInfo.Name)
                 {
                     case "ShowConnectedItems":
-                        // Indexing the selection throws when nothing is selected; the exception is
-                        // caught below and reported through ErrorState instead of escaping.
-                        selectedObject = anObject.GetSelection()[0];
+                        // An empty selection leaves the selected object empty.
+                        var selection = anObject.GetSelection();
+                        selectedObject = selection.Count > 0 ? selection[0] : AlfaReference.Empty;
                         selectedArea = anObject.SelectedArea;
                         selectedZoom = anObject.Converter.ZoomScaling;
                         // When the click gave no active area, the first selected item is wrapped
