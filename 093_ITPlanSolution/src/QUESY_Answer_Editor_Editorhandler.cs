@@ -822,6 +822,7 @@ namespace ITPlanSolution
                         onumStr = (string)hashQuestionSetSortNumberNum[qs];
                         if (string.IsNullOrEmpty(onumStr))
                         {
+                            onumStr = "00000000";
                             AlfaReference onRef = Cntx.GetRefValue(qs, "A_REF");
                             if (!AlfaReference.IsNullOrEmpty(onRef))
                             {
@@ -831,6 +832,7 @@ namespace ITPlanSolution
                                     onumStr = "00000000";
                                 }
                             }
+                            onumStr = onumStr.PadLeft(8, '0');
                             hashQuestionSetSortNumberNum[qs] = onumStr;
                         }
                     }
