@@ -48,7 +48,7 @@ namespace ITPlanSolution
                 // mapped before it is compared with class names.
                 sSimilaritiesSet = sSimilaritiesSet.Replace( "Organization", "OrgaUnit" );
                 AlfaStrArray asaSimilaritiesSets = new AlfaStrArray();
-                asaSimilaritiesSets.Set( sSimilaritiesSet );
+                asaSimilaritiesSets.SetFromText( sSimilaritiesSet );
 
                 string sStatuses = ( string )Cntx.GetStrValue( anObject.ContextReference, "Statuses", false );
                 AlfaStrArray asaStatuses = new AlfaStrArray();

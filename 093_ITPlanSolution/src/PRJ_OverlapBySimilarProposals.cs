@@ -38,7 +38,7 @@ namespace ITPlanSolution
                 {
                     AlfaStrArray xStrArr = new AlfaStrArray();
 
-                    xStrArr.Set(xSetSrc);
+                    xStrArr.SetFromText(xSetSrc);
 
                     if (xStrArr.Contains("Affected Architecture Based On Demands"))
                     {

@@ -66,7 +66,7 @@ namespace ITPlanSolution
       if (aSet != "")
       {
         AlfaStrArray similarities = new AlfaStrArray();
-        similarities.Set(aSet);
+        similarities.SetFromText(aSet);
         if (similarities.Contains("Affected Architecture Based On Demands"))
         {
           similarDemands = this.GetSimilarDemands(aPrjRef);
