@@ -158,7 +158,7 @@ namespace ITPlanSolution
 						// runs.
 						if ( GetCopyProperties( className ) != "" )
 						{
-							Cntx.CopyInstance( objRef, newObjRef, "" );
+							Cntx.CopyInstance( objRef, newObjRef, GetCopyProperties( className ) );
 						}
 						Cntx.CopyInstancePublicProperties( objRef, newObjRef );
 
@@ -238,8 +238,7 @@ namespace ITPlanSolution
 		}
 
 		/// <summary>
-		/// The property list only acts as a non-empty check; the copy call itself receives an empty
-		/// list.
+		/// The properties copied for each class; relations are set afterwards from the copied set.
 		/// </summary>
 		protected string GetCopyProperties( string aClassName )
 		{
