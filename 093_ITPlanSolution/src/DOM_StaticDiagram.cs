@@ -55,6 +55,7 @@ namespace ITPlanSolution
                 InformationFlowDiagramContext context = 
                     InformationFlowStaticDiagram.CreateDiagramContext(Cntx, diagram, anObject.ContextReference);
                 mngr.UpdateInformationFlowDiagram(anObject, diagram, context, this.diagramViewRef, bAggregate);
+                this.bAggregate = false;
                 return diagram;
 
             }
