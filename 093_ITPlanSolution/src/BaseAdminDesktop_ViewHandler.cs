@@ -279,7 +279,7 @@ namespace ITPlanSolution
 				switch(anInfo.Name)
 				{
 					// Options are nested: Squeeze implies Join, Join implies Align. Turning Align
-					// off clears both; turning Join on clears Squeeze; turning Squeeze on sets
+					// off clears both; turning Join off clears Squeeze; turning Squeeze on sets
 					// both.
 					case "Align":
 						bAlign = !bAlign;
@@ -294,8 +294,9 @@ namespace ITPlanSolution
 						if (bJoin)
 						{
 							bAlign = true;
-							bSqueeze = false;
 						}
+						else
+							bSqueeze = false;
 						break;
 					case "Squeeze":
 						bSqueeze = !bSqueeze;

@@ -214,8 +214,9 @@ namespace ITPlanSolution
             if (bJoin)
             {
               bAlign = true;
-              bSqueeze = false;
             }
+            else
+              bSqueeze = false;
             break;
           case "Squeeze":
             // Squeeze needs Join and Align, so turning it on also turns both on.
