@@ -50,5 +50,44 @@ namespace ITPlanSolution.Tests
             Assert.IsType<ActionEnableException>(thrown);
             Assert.Contains("3", thrown.Message);
         }
+
+        /// <summary>
+        /// A folder dropped inside itself is refused as a loop in the hierarchy.
+        /// </summary>
+        [Fact]
+        public void AFolderDroppedInsideItselfIsRefusedAsALoop()
+        {
+            AlfaRunTimeEnv.InitAssemblyManager();
+            AlfaModelSource ms = new AlfaModelSource(true);
+            ms.User = new AlfaUser("tester") { Reference = new AlfaReference(7, 1) };
+            AlfaClass folderClass = new AlfaClass(AppBookMark.FolderClass, 5);
+            ms.Classes.Add(folderClass);
+            ms.SourceManager.AddClassInHash(folderClass);
+            AlfaCodeHandler_AutoMethods handler = new AlfaCodeHandler_AutoMethods("PresentationObjectHandler", "OnMoveItem")
+            {
+                AssemblyName = "ITPlan",
+                AssemblyClass = "ITPlanSolution.BMK_Administration"
+            };
+            handler.InitCodeExecutor(ms.AssemblyManager);
+
+            AlfaDataSet ds = new AlfaDataSet();
+            ds.AddColumn("PUBLIC", AlfaValueType.Boolean);
+            ds.AddColumn("USER", AlfaValueType.Reference);
+            AlfaDataSetRow folder = ds.AddEmptyRow();
+            folder.Reference = new AlfaReference(5, 1);
+            folder.RowID = 1;
+            AlfaPresentationDataSet favorites = new AlfaPresentationDataSet { DataSet = ds };
+            AlfaActionInfo info = new AlfaActionInfo
+            {
+                Argument = new AlfaActionDropInfo(-1, -1, -1, false) { RowIDToMove = 1, RowIDToInsertAfter = 1, IsDroppedInside = true }
+            };
+
+            Exception thrown = Record.Exception(() => handler.Execute(ms.Context, "OnMoveItem", new object[] { favorites, info }));
+            while (thrown is TargetInvocationException && thrown.InnerException != null)
+                thrown = thrown.InnerException;
+
+            Assert.IsType<AlfaSolutionException>(thrown);
+            Assert.Equal("Attempt to create a loop in the hierarchy.", thrown.Message);
+        }
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Reflection;
+using System.Threading;
 using System.Xml;
 using System.Collections.Generic;
 using AlfaCore;
@@ -190,6 +191,50 @@ namespace ITPlanSolution.Tests
 
             Assert.NotNull(report.ViewDef.FindControl("Panel1"));
             Assert.Equal("ADMIN_UsersOverviewDataSet_ReportView", report.ViewDef.FindControl("Presentation1").Source);
+            AlfaPresentationDef po1 = report.ViewDef.PresentationObjects[0];
+            Assert.Equal("PO1", po1.Name);
+            Assert.Single(po1.Items, i => i == first);
+            Assert.Single(po1.Items, i => i == second);
+        }
+
+        /// <summary>
+        /// A contact management report's view, built by its handler found by name from the view
+        /// ADMIN_ContactsOverview: PO1 holds each of that view's presentation items once, and the
+        /// build ends (it runs on its own thread, stopped once the items grow past the two given).
+        /// </summary>
+        [Fact]
+        public void AContactManagementReportCopiesEachItemOfTheOverviewOnce()
+        {
+            AlfaModelSource ms = CreateModelSource();
+            AlfaPresentationItemDef first = new AlfaPresentationItemDef("Person");
+            AlfaPresentationItemDef second = new AlfaPresentationItemDef("Person");
+            AlfaPresentationDef overviewPO = new AlfaPresentationDef { Name = "ContactsPO" };
+            overviewPO.Items.AddRange(new[] { first, second });
+            AlfaViewDef overview = new AlfaViewDef { Name = "ADMIN_ContactsOverview" };
+            overview.Controls.Add(new AlfaControlDef { Name = "Panel1", Type = "Panel" });
+            overview.Controls.Add(new AlfaControlDef { Name = "Presentation1", Type = "Presentation", SubType = "DataSet" });
+            overview.PresentationObjects.Add(overviewPO);
+            ms.ViewManager.Views.Add(overview);
+            ms.ViewManager.Presentations.Add(new AlfaPresentationDef { Name = "ADMIN_ContactsOverviewDataSet" });
+            Type handlerType = ms.AssemblyManager.GetClass("ITPlan", "ITPlanSolution.ContactManagement_ReportView");
+            AlfaReport report = new AlfaReport("Contacts") { Template = "ContactManagementReport" };
+            Exception failure = null;
+            Thread build = new Thread(() =>
+            {
+                try { handlerType.GetMethod("CreateView", BindingFlags.Public | BindingFlags.Static).Invoke(null, new object[] { ms, report }); }
+                catch (Exception e) { failure = e; }
+            });
+
+            build.Start();
+            SpinWait.SpinUntil(() => !build.IsAlive || overviewPO.Items.Count > 2, 10000);
+            bool ended = !build.IsAlive;
+            if (!ended)
+                build.Abort();
+
+            Assert.True(ended, $"CreateView still running with {overviewPO.Items.Count} items in the overview's presentation object");
+            Assert.Null(failure);
+            Assert.NotNull(report.ViewDef.FindControl("Panel1"));
+            Assert.Equal("ADMIN_ContactsOverviewDataSet", report.ViewDef.FindControl("Presentation1").Source);
             AlfaPresentationDef po1 = report.ViewDef.PresentationObjects[0];
             Assert.Equal("PO1", po1.Name);
             Assert.Single(po1.Items, i => i == first);
