@@ -140,7 +140,7 @@ namespace ITPlanSolution
                                 DateTime startDate = new DateTime();
                                 DateTime endDate = new DateTime();
                                 // Dates are read from the first data set row for the reference.
-                                int dsRow = GetDataSetRowIndex(rows, i);
+                                int dsRow = rows.Count > 0 ? ganttDataSet.Rows.IndexOf(reference) : i;
                                 colName = _workbench.GetFirstVisiblePropertyColName(((GanttDataWorkbenchReportDef)ReportDef).StartDateProperty);
                                 if (colName != null)
                                     startDate = ganttDataSet.GetDate(dsRow, colName);
@@ -176,7 +176,7 @@ namespace ITPlanSolution
                             string colName;
                             DateTime startDate = new DateTime();
                             DateTime endDate = new DateTime();
-                            int dsRow = GetDataSetRowIndex(rows, i);
+                            int dsRow = rows.Count > 0 ? ganttDataSet.Rows.IndexOf(reference) : i;
                             colName = _workbench.GetFirstVisiblePropertyColName(((GanttDataWorkbenchReportDef)ReportDef).StartDateProperty);
                             if (!string.IsNullOrEmpty(colName))
                                 startDate = ganttDataSet.GetDate(dsRow, colName);
@@ -227,15 +227,6 @@ namespace ITPlanSolution
                         wfreitem.Query = string.Empty;
                 }
             }
-        }
-
-        private int GetDataSetRowIndex(List<AlfaDataSetRow> rows, int fallback)
-        {
-            if (rows != null && rows.Count > 0)
-                for (int r = 0; r < ganttDataSet.Count; r++)
-                    if (object.ReferenceEquals(ganttDataSet[r], rows[0]))
-                        return r;
-            return fallback;
         }
 
         protected override AlfaStrArray GetShowColumns(AlfaDataSet ds, ref string aStartProp, ref string anEndProp)
