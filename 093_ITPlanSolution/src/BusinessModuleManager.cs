@@ -76,23 +76,31 @@ namespace ITPlanSolution
 
 				AlfaDataSet lDs =  aCntx.GetDataSet(lSql);
 
-				int lNext = lDs.Count + 1;
-				for (int i = 0; i < lDs.Count; i++)
-				{
-					string lChildID = lDs.GetString(i,"LevelID");
-					try
-					{
-						int lNum = int.Parse(lChildID.Substring(lChildID.LastIndexOf('.') + 1)) + 1;
-						if (lNum > lNext) lNext = lNum;
-					}
-					catch{}
-				}
-
-				parLvlID = parLvlID + "." + lNext;
+				parLvlID = parLvlID + "." + NextChildNumber(lDs);
 
 				aCntx.PutValue(aRef,"LevelID",parLvlID);
 			}
 			catch {}
+		}
+
+		/// <summary>
+		/// The number of a new child: the highest last part of the children's LevelIDs plus one,
+		/// at least the child count plus one.
+		/// </summary>
+		internal static int NextChildNumber(AlfaDataSet aChildren)
+		{
+			int next = aChildren.Count + 1;
+			for (int i = 0; i < aChildren.Count; i++)
+			{
+				string childID = aChildren.GetString(i,"LevelID");
+				try
+				{
+					int num = int.Parse(childID.Substring(childID.LastIndexOf('.') + 1)) + 1;
+					if (num > next) next = num;
+				}
+				catch{}
+			}
+			return next;
 		}
 	
 		public BusinessModuleArray ReadModuleTree(QuanoLix.AlfaReference aModelRef, AlfaReference aRootRef)

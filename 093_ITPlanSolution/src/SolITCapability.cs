@@ -61,18 +61,7 @@ namespace ITPlanSolution
 					sql.Where = "Parent CONTAINS '" + aParent + "'";
 
 					AlfaDataSet ds = aCntx.GetDataSet(sql);
-					int next = ds.Count + 1;
-					for (int i = 0; i < ds.Count; i++)
-					{
-						string childID = ds.GetString(i,"LevelID");
-						try
-						{
-							int num = int.Parse(childID.Substring(childID.LastIndexOf('.') + 1)) + 1;
-							if (num > next) next = num;
-						}
-						catch{}
-					}
-					levelID += "." + next;
+					levelID += "." + BusinessModuleManager.NextChildNumber(ds);
 					
 					aCntx.PutValue(aRef,"LevelID",levelID);
 				}
