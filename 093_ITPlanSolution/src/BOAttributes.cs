@@ -755,12 +755,8 @@ namespace ITPlanSolution
                     // it.
                     Cntx.GetInstanceForUpdate(anInfo.Reference);
                     Cntx.PutValue(anInfo.Reference, "IsCanonical", false);
-                    base.OnAddInstance(anObject, anInfo);
                 }
-                else
-                {
-                    base.OnAddInstance(anObject, anInfo);
-                }
+                base.OnAddInstance(anObject, anInfo);
             }
             catch (Exception e)
             {
