@@ -57,15 +57,14 @@ namespace ITPlanSolution
                 // After an edit, only the edited business support row is re-read from the
                 // indicators, so the tree and its expansion stay as they were. editedBS is cleared
                 // before the refresh, so the next call takes the normal path.
-                if (!editedBS.IsEmpty && dsRes != null && dsRes.Rows.IndexOf(editedBS) == -1) {
-                    editedBS = AlfaReference.Empty;
-                }
                 if (!editedBS.IsEmpty && dsRes != null) {
                     int ind = dsRes.Rows.IndexOf(editedBS);
                     editedBS = AlfaReference.Empty;
-                    SetRowIndicators(dsRes.Rows[ind]);                   
-                    anObject.DataSet = dsRes;                   
-                    return;
+                    if (ind != -1) {
+                        SetRowIndicators(dsRes.Rows[ind]);                   
+                        anObject.DataSet = dsRes;                   
+                        return;
+                    }
                 }
                 AlfaRefArray tmpTypes = Cntx.GetRefArrayValue(anObject.ContextReference,
                     "EvaluationTypes");
@@ -340,6 +339,8 @@ namespace ITPlanSolution
         private void AddIndicators(AlfaPresentationObject anObject, AlfaDataSet ds)
         {
             EvaluationManager em = new EvaluationManager(Cntx);
+            // indRefs is cleared on entry, so if every type is filtered out the early returns
+            // below leave it empty.
             indRefs.Clear();
             AlfaDataSet evTypesAvail = em.GetAvaliableEvaluationTypes("BusinessSupport");
             if (AlfaDataSet.IsNullOrEmpty(evTypesAvail))
@@ -367,9 +368,6 @@ namespace ITPlanSolution
             {
                 return;
             }
-            // indRefs is cleared on entry, so if every type is filtered out the early returns
-            // above leave it empty.
-            indRefs.Clear();
             int col = offset;
             for (int i = 0; i < dsEval.Count; i++)
             {
