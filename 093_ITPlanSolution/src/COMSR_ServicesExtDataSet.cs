@@ -71,10 +71,6 @@ namespace ITPlanSolution
                         string s1 = sql.CreateSearchItem("Person." + p.Name, av, false);
                         sql.Where = s1;
                     }
-                    if (connRefs.Count > 0)
-                    {
-                        sql.Where = $"(AND IntegrationConnectionUsage.Connection ContainsOR {connRefs.ToSqlString()} {sql.Where})";
-                    }
                 }
 
                 if (searchProperties.Count > 1)
@@ -94,11 +90,11 @@ namespace ITPlanSolution
                     }
                     if (s1 != "") { s1 = "(OR " + s1 + ")"; }
                     sql.Where = s1;
-                    // The connection filter is added in both the single- and multi-property branches.
-                    if (connRefs.Count > 0)
-                    {
-                        sql.Where = $"(AND IntegrationConnectionUsage.Connection ContainsOR {connRefs.ToSqlString()} {sql.Where})";
-                    }
+                }
+                // The connection filter applies to both the single- and multi-property search.
+                if (connRefs.Count > 0)
+                {
+                    sql.Where = $"(AND IntegrationConnectionUsage.Connection ContainsOR {connRefs.ToSqlString()} {sql.Where})";
                 }
 
                 AlfaDataSet ds = Cntx.GetDataSet(sql);
