@@ -97,26 +97,20 @@ namespace ITPlanSolution
 							if (rows[i].IsSelected)
 							{
 								AlfaReference owner = rows[i].GetReference(ownerColIndex);
-								// An unowned capability gains the relation, and the new owner's
-								// indicators gain the Main flag.
-								if (owner.IsEmpty)
-								{
-									Cntx.AddRelation(rows[i].Reference, "EvaluationOwner", ownerRef);
-									AlfaUpdateSql up = new AlfaUpdateSql("CapabilityIndicator");
-									up.Where = "(AND Object CONTAINS '"+rows[i].Reference+"' Evaluator CONTAINS '"+ownerRef+"' Main = 0)";
-									up.Update = "Main = 1";
-									Cntx.ModelSource.ExecuteCommandSql(up);
-								}
-								else if (!owner.Equals(ownerRef))
+								if (!owner.Equals(ownerRef))
 								{
 									Cntx.AddRelation(rows[i].Reference, "EvaluationOwner", ownerRef);
 									// The Main flag moves with the owner: the old owner's
-									// indicators on this capability lose it, then the new owner's
-									// indicators gain it.
-									AlfaUpdateSql up = new AlfaUpdateSql("CapabilityIndicator");
-									up.Where = "(AND Object CONTAINS '"+rows[i].Reference+"' Evaluator CONTAINS '"+owner+"' Main = 1)";
-									up.Update = "Main = 0";
-									Cntx.ModelSource.ExecuteCommandSql(up);
+									// indicators on this capability, if it had an owner, lose it,
+									// then the new owner's indicators gain it.
+									AlfaUpdateSql up;
+									if (!owner.IsEmpty)
+									{
+										up = new AlfaUpdateSql("CapabilityIndicator");
+										up.Where = "(AND Object CONTAINS '"+rows[i].Reference+"' Evaluator CONTAINS '"+owner+"' Main = 1)";
+										up.Update = "Main = 0";
+										Cntx.ModelSource.ExecuteCommandSql(up);
+									}
 									up = new AlfaUpdateSql("CapabilityIndicator");
 									up.Where = "(AND Object CONTAINS '"+rows[i].Reference+"' Evaluator CONTAINS '"+ownerRef+"' Main = 0)";
 									up.Update = "Main = 1";
