@@ -12,7 +12,6 @@ namespace ITPlanSolution
   [AlfaClass("ViewHandler")]
   public class ContactManagement_ReportView : ADMIN_CONTACTS_SRCH_ViewHandler, ITranslatableReportTemplate, IQueryOwner
   {
-    private bool bFirst = true;
     protected AlfaReport report;
     private ContactManagementReportDef reportDef;
     AlfaReference baseArtifact = QuanoLix.AlfaReference.Empty;
@@ -491,7 +490,6 @@ namespace ITPlanSolution
               anObject.View.ContextValueHash.Remove(alfaControl.Name);
             anObject.View.ContextValueHash.Add(alfaControl.Name, alfaRefValue);
           }
-          this.bFirst = false;
         }
       }
       DiagramViewManager.CreateSaveSilverlightButton(anObject);

@@ -18,7 +18,6 @@ namespace ITPlanSolution
 		private UserManagementReportDef reportDef = null;
 		private AlfaDataSet reportDataSet = null;
 		protected AlfaInstance tmpInst;
-		private bool bFirst = true;
         private AlfaReference baseArtifact = AlfaReference.Empty;
 
 		/// <summary>Constructor</summary>
@@ -616,8 +615,6 @@ namespace ITPlanSolution
 						}
 						anObject.View.ContextValueHash.Add(alfaControl.Name, tempS);
 					}
-
-					bFirst = false;
 				}
 
 			}
