@@ -806,9 +806,9 @@ namespace ITPlanSolution
             {
                 return null;
             }
-            var view = pObject != null ? pObject.View : null;
-            AlfaViewDef vd = view != null ? view.ViewDef : null;
-            AlfaReport report = vd != null ? vd.OwnerTag as AlfaReport : null;
+            var view = pObject?.View;
+            AlfaViewDef vd = view?.ViewDef;
+            AlfaReport report = vd?.OwnerTag as AlfaReport;
             var executor = new CustomReportExecutor(cntx.ModelSource, AlfaDbRestrictedUserType.Report, report);
 
             AlfaDataSet ds = null;
