@@ -5,7 +5,7 @@ using Xunit;
 namespace Consoles.Tests
 {
 	/// <summary>
-	/// The core's part of the console jobs that holds without a repository (issue 33); the rest is
+	/// The core's part of the console jobs that holds without a repository; the rest is
 	/// in Repository.Tests (ConsoleJobRepositoryTests).
 	/// </summary>
 	public class CoreJobFaultsTests

@@ -6,7 +6,7 @@ using Xunit;
 namespace ITPlanDesign.Tests
 {
     /// <summary>
-    /// Issue 27: the report designers' InitializeComponent reads its image list through
+    /// The report designers' InitializeComponent reads its image list through
     /// ComponentResourceManager(typeof(Form)) and names the images by index (SetKeyName 0..n-1).
     /// The forms themselves are not created (no display under Mono).
     /// </summary>

@@ -9,7 +9,7 @@ public class SmallEnumTests
 {
     /// <summary>
     /// A guide page's report link opens the report view: the report link types that the callers
-    /// named apart are the first commit's Report, which the link address has a case for.
+    /// named apart are the enum's Report, which the link address has a case for.
     /// </summary>
     [Fact]
     public void ReportLinkGetsItsAddress()

@@ -20,7 +20,7 @@ namespace Repository.Tests
 	}
 
 	/// <summary>
-	/// The core's part of the console jobs (issue 33) on the local repository: 070's conditions on
+	/// The core's part of the console jobs on the local repository: 070's conditions on
 	/// REFSTR, 003's and the queued jobs' ADIF runs, 071's audit tables, 098's output files.
 	/// </summary>
 	public class ConsoleJobRepositoryTests

@@ -9,7 +9,7 @@ using Xunit;
 namespace Repository.Tests
 {
 	/// <summary>
-	/// Issue 41: 052's copies of the external documents (their content in ALFA_BINDATA, named by
+	/// 052's copies of the external documents (their content in ALFA_BINDATA, named by
 	/// the document's BINDATA), 099's table arguments (ALFA_EVENT_TABLE), 003 -update's inactive
 	/// entries, 049's sort.
 	/// </summary>

@@ -5,7 +5,7 @@ using Xunit;
 namespace Repository.Tests
 {
 	/// <summary>
-	/// Issue 66: an open workflow step with exclusive edit rights leaves its artifact read-only to a
+	/// An open workflow step with exclusive edit rights leaves its artifact read-only to a
 	/// user who is not among its sign-on users or has signed off (AlfaRightsManager.GetInstanceRights
 	/// through AlfaWorkflowManager.CheckExclusiveEditRights).
 	/// </summary>

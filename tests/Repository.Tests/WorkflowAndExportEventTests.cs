@@ -8,7 +8,7 @@ namespace Repository.Tests
 {
 	/// <summary>
 	/// 070's step closure and responsibility rescan (the reads of a workflow, its run-time template
-	/// and its steps) and 003's export queued on the event bus (issue 33).
+	/// and its steps) and 003's export queued on the event bus.
 	/// </summary>
 	public class WorkflowAndExportEventTests
 	{

@@ -7,7 +7,7 @@ using Xunit;
 namespace Repository.Tests
 {
 	/// <summary>
-	/// 070 -RescanResponsibility and -StepClosure on a repository with workflow classes (issue 41):
+	/// 070 -RescanResponsibility and -StepClosure on a repository with workflow classes:
 	/// the classes in the form the workflow engine reads them (the step's user lists are reference
 	/// arrays kept in RELATIONS, the Workflow class has no SourceArtifact), a run-time template whose
 	/// step names ADMIN as responsible, and a running workflow with its pending step.
