@@ -1517,10 +1517,9 @@ namespace AlfaCore
 				}
 				else
 				{
-					// Fault mended: any attribute not matched above (Database included) reset the
-					// driver to SqlServer and the subtype to MSSqlClient, and the writer puts
-					// Database after Driver, so every saved alias read back as SqlServer. The
-					// driver is now only what the Driver attribute says (SqlServer when absent).
+					// The driver is only what the Driver attribute says (SqlServer when absent):
+					// the writer puts Database after Driver, so an attribute not matched above
+					// must not reset the driver or its subtype.
 					if ( reader.Name == "Database" )
 					{
 						// This splits the value at the last backslash, as the DatabaseFullName
