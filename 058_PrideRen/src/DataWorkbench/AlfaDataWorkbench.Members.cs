@@ -81,7 +81,7 @@ namespace PrideRen.DataWorkbench
 
         /// <summary>
         /// The refs of the given rows that pass the given role-type filters; the navigation filter
-        /// of CheckNavToDwbFilters (AlfaDataWorkbench.3.cs) calls it per chunk of filters. Inferred
+        /// of CheckNavToDwbFilters (AlfaDataWorkbench.MainQuery.cs) calls it per chunk of filters. Inferred
         /// from the call shape: it delegates to RowRefsByRoleFilters with FilterToReplaceTag.
         /// </summary>
         private IEnumerable<AlfaReference> filterByRoleTypes(IEnumerable<AlfaDataSetRow> rows, IEnumerable<KeyValuePair<string, string>> roleFilters)
