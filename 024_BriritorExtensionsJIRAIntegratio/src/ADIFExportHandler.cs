@@ -23,7 +23,7 @@ namespace Briritor.Extensions.JIRAIntegration
         {
             try
             {
-                FileHelper.WriteLogs("Export to jira start", export.LogWriter, (AlfaLogEntryType)15);
+                FileHelper.WriteLogs("Export to jira start", export.LogWriter, AlfaLogEntryType.INFO);
                 Stopwatch totalTimer = new Stopwatch();
                 totalTimer.Start();
                 // The entry's execution instructions are JSON and are deserialized before any
@@ -40,7 +40,7 @@ namespace Briritor.Extensions.JIRAIntegration
                 exportMgr.ExportData(entryExecInstructions, internalObjectRefs);
                 totalTimer.Stop();
 
-                FileHelper.WriteLogs("Total time taken : " + totalTimer.Elapsed.ToString(), export.LogWriter, (AlfaLogEntryType)15);
+                FileHelper.WriteLogs("Total time taken : " + totalTimer.Elapsed.ToString(), export.LogWriter, AlfaLogEntryType.INFO);
             }
             catch (Exception ex)
             {
@@ -49,7 +49,7 @@ namespace Briritor.Extensions.JIRAIntegration
                 string errorMessage = string.Format(ExtensionsTr.Tr(Constants.Messages.Error.ExportError), ex.GetCombinedMessageFromExceptions());
                 // The stack trace goes only to the log helper; the exception thrown to the host
                 // carries the message alone.
-                FileHelper.WriteToLogHelper(errorMessage + " - " + ex.StackTrace, (LogSubjects)8, (LogHelperType)1);
+                FileHelper.WriteToLogHelper(errorMessage + " - " + ex.StackTrace, LogSubjects.ADIF, LogHelperType.Warning);
                 throw new AlfaDataGetterException(errorMessage);
             }
         }

@@ -239,7 +239,7 @@ namespace Briritor.Extensions.JIRAIntegration
             catch (Exception ex)
             {
                 string errorMessage = string.Format(ExtensionsTr.Tr(Constants.Messages.Error.ProjectIpmortError), ex.GetCombinedMessageFromExceptions());
-                FileHelper.WriteToLogHelper(errorMessage + " - " + ex.StackTrace, (LogSubjects)8, (LogHelperType)1);
+                FileHelper.WriteToLogHelper(errorMessage + " - " + ex.StackTrace, LogSubjects.ADIF, LogHelperType.Warning);
                 throw new AlfaDataGetterException(errorMessage);
             }
         }
@@ -283,7 +283,7 @@ namespace Briritor.Extensions.JIRAIntegration
             catch (Exception ex)
             {
                 string errorMessage = string.Format(ExtensionsTr.Tr(Constants.Messages.Error.ProjectCategoriesIpmortError), ex.GetCombinedMessageFromExceptions());
-                FileHelper.WriteToLogHelper(errorMessage + " - " + ex.StackTrace, (LogSubjects)8, (LogHelperType)1);
+                FileHelper.WriteToLogHelper(errorMessage + " - " + ex.StackTrace, LogSubjects.ADIF, LogHelperType.Warning);
                 throw new AlfaDataGetterException(errorMessage);
             }
         }
@@ -309,7 +309,7 @@ namespace Briritor.Extensions.JIRAIntegration
             catch (Exception ex)
             {
                 string errorMessage = string.Format(ExtensionsTr.Tr(Constants.Messages.Error.StatusCategoriesIpmortError), ex.GetCombinedMessageFromExceptions());
-                FileHelper.WriteToLogHelper(errorMessage + " - " + ex.StackTrace, (LogSubjects)8, (LogHelperType)1);
+                FileHelper.WriteToLogHelper(errorMessage + " - " + ex.StackTrace, LogSubjects.ADIF, LogHelperType.Warning);
                 throw new AlfaDataGetterException(errorMessage);
             }
         }
@@ -332,7 +332,7 @@ namespace Briritor.Extensions.JIRAIntegration
             catch (Exception ex)
             {
                 string errorMessage = string.Format(ExtensionsTr.Tr(Constants.Messages.Error.IssuesIpmortError), ex.GetCombinedMessageFromExceptions());
-                FileHelper.WriteToLogHelper(errorMessage + " - " + ex.StackTrace, (LogSubjects)8, (LogHelperType)1);
+                FileHelper.WriteToLogHelper(errorMessage + " - " + ex.StackTrace, LogSubjects.ADIF, LogHelperType.Warning);
                 throw new AlfaDataGetterException(errorMessage);
             }
         }
@@ -389,7 +389,7 @@ namespace Briritor.Extensions.JIRAIntegration
             catch (Exception ex)
             {
                 string errorMessage = string.Format(ExtensionsTr.Tr(Constants.Messages.Error.BoardsIpmortError), ex.GetCombinedMessageFromExceptions());
-                FileHelper.WriteToLogHelper(errorMessage + " - " + ex.StackTrace, (LogSubjects)8, (LogHelperType)1);
+                FileHelper.WriteToLogHelper(errorMessage + " - " + ex.StackTrace, LogSubjects.ADIF, LogHelperType.Warning);
                 throw new AlfaDataGetterException(errorMessage);
             }
         }
@@ -412,7 +412,7 @@ namespace Briritor.Extensions.JIRAIntegration
             catch (Exception ex)
             {
                 string errorMessage = string.Format(ExtensionsTr.Tr(Constants.Messages.Error.SprintIssueRankIpmortError), ex.GetCombinedMessageFromExceptions());
-                FileHelper.WriteToLogHelper(errorMessage + " - " + ex.StackTrace, (LogSubjects)8, (LogHelperType)1);
+                FileHelper.WriteToLogHelper(errorMessage + " - " + ex.StackTrace, LogSubjects.ADIF, LogHelperType.Warning);
                 throw new AlfaDataGetterException(errorMessage);
             }
         }
@@ -451,7 +451,7 @@ namespace Briritor.Extensions.JIRAIntegration
             catch (Exception ex)
             {
                 string errorMessage = string.Format(ExtensionsTr.Tr(Constants.Messages.Error.GroupMembersIpmortError), ex.GetCombinedMessageFromExceptions());
-                FileHelper.WriteToLogHelper(errorMessage + " - " + ex.StackTrace, (LogSubjects)8, (LogHelperType)1);
+                FileHelper.WriteToLogHelper(errorMessage + " - " + ex.StackTrace, LogSubjects.ADIF, LogHelperType.Warning);
                 throw new AlfaDataGetterException(errorMessage);
             }
         }

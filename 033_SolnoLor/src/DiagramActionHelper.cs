@@ -352,7 +352,7 @@ namespace SolnoLor
         public void PutDiagramEventIntoResponse(DDiagramEventType aType, string aResult, bool bPasteAvailable)
         {
             PresentationEvent ev = new PresentationEvent();
-            ev.Type = (PresentationEventType)501;
+            ev.Type = PresentationEventType.DiagramAction_Complete;
             DDiagramEvent dev = new DDiagramEvent();
             dev.type = aType.ToString();
             dev.result = aResult;
@@ -738,7 +738,7 @@ namespace SolnoLor
         public PresentationEvent CreateClearSyncEvent(PresentationEvent ev)
         {
             PresentationEvent ev2 = new PresentationEvent(ev);
-            ev2.Type = (PresentationEventType)500;
+            ev2.Type = PresentationEventType.DiagramAction;
             DDiagramEvent dev2 = new DDiagramEvent();
             dev2.type = DDiagramEventType.ClearSync.ToString();
             ev2.Result = WebUtils.SerializeJSObject(dev2, DiagramJSONConverter.GetDiagramKnownTypes());

@@ -206,12 +206,12 @@ namespace QuanoLix
         /// </summary>
         public void SetStyleFromString(string aStr)
         {
-            this.style = (FontStyle)0;
+            this.style = FontStyle.Regular;
 
             if (aStr.Equals("Regular"))
                 return;
 
-            FontStyle newStyle = (FontStyle)0;
+            FontStyle newStyle = FontStyle.Regular;
             if (aStr.IndexOf("Bold") != -1)
                 newStyle |= FontStyle.Bold;
             if (aStr.IndexOf("Italic") != -1)

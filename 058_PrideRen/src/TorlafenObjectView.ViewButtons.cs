@@ -341,7 +341,7 @@ public partial class AlfaObjectView : AlfaCodeHandler
     public static (AlfaViewType AvType, string viewName) GetItemButtonViewTypeAndName(AlfaButton aBtn)
     {
         string viewName = @"";
-        AlfaViewType viewType = (AlfaViewType)0;
+        AlfaViewType viewType = AlfaViewType.None;
         if (aBtn.Tag != null)
         {
             ObjectViewRuntimeTagOptions options = aBtn.OvRuntimeOptions();

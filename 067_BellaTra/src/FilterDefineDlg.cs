@@ -176,7 +176,7 @@ namespace BellaTra
             string operation = (string)cmbOperation.SelectedItem;
             // Stays 0 when parsing fails or nothing is selected, so both cases end in the warning
             // below.
-            AlfaDsFilterOperation op = (AlfaDsFilterOperation)0;
+            AlfaDsFilterOperation op = AlfaDsFilterOperation.None;
             try
             {
                 op = (AlfaDsFilterOperation)Enum.Parse(typeof(AlfaDsFilterOperation), operation, true);
@@ -185,7 +185,7 @@ namespace BellaTra
             {
                 LogHelper.WriteDebug(LogSubjects.Application, ex.Message, ex);
             }
-            if (op == (AlfaDsFilterOperation)0)
+            if (op == AlfaDsFilterOperation.None)
             {
                 AlfaGui.ShowWarning(Tr.Translate("Invalid operation."));
                 // Keeps the dialog open so the user can correct the operation.
@@ -286,7 +286,7 @@ namespace BellaTra
             string operation = (string)cmbOperation.SelectedItem;
             labOperationComments.Text = "";
 
-            AlfaDsFilterOperation op = (AlfaDsFilterOperation)0;
+            AlfaDsFilterOperation op = AlfaDsFilterOperation.None;
             try
             {
                 op = (AlfaDsFilterOperation)Enum.Parse(typeof(AlfaDsFilterOperation), operation, true);

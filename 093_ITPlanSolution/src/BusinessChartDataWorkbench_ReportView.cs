@@ -340,7 +340,7 @@ namespace ITPlanSolution
                     {
                         string msg = SolTr.Translate("Please check the settings of the current business chart. The visible properties of the data workbench may have been changed.");
                         anObject.CaptionBarString = (msg);
-                        anObject.CaptionBarType = (CaptionBarType)1;
+                        anObject.CaptionBarType = CaptionBarType.Warning;
                         return;
                     }
                 }
@@ -348,7 +348,7 @@ namespace ITPlanSolution
             catch (Exception ex)
             {
                 anObject.CaptionBarString = ex.Message;
-                anObject.CaptionBarType = (CaptionBarType)2;
+                anObject.CaptionBarType = CaptionBarType.Error;
                 return;
             }
            
@@ -392,7 +392,7 @@ namespace ITPlanSolution
                             return;
                         // Adds the drill-down column before the loops below write into it;
                         // ViewColumn was set to this column name earlier.
-                        dataSet.AddColumn(DataWorkbenchManager.CHART_NAV_TO_COLUMN, (AlfaValueType)9, false);
+                        dataSet.AddColumn(DataWorkbenchManager.CHART_NAV_TO_COLUMN, AlfaValueType.String, false);
                         AlfaStrArray queryProps = new AlfaStrArray(this.reportDef.XColumns, "|");
 
                         if (!String.IsNullOrEmpty(this.reportDef.YColumn) &&
@@ -483,7 +483,7 @@ namespace ITPlanSolution
                     {
                         anObject.CaptionBarString =
                             ex2.Message;
-                        anObject.CaptionBarType = (CaptionBarType)2;
+                        anObject.CaptionBarType = CaptionBarType.Error;
                         return;
                     }
                 }

@@ -733,15 +733,15 @@ namespace FenmeTo
                 // X columns are checked before the Y column and the scatter series, so the user
                 // sees one error at a time in this order.
                 if (String.IsNullOrEmpty(report.XColumns))
-                    throw new AlfaSolutionException(ITPlanSolution.SolTr.Translate(((AlfaError)2001).GetDescription()));
+                    throw new AlfaSolutionException(ITPlanSolution.SolTr.Translate(AlfaError.SOL_ERROR_XOBJECT_NOTFOUND.GetDescription()));
 
                 if (String.IsNullOrEmpty(report.YColumn))
-                    throw new AlfaSolutionException(ITPlanSolution.SolTr.Translate(((AlfaError)2000).GetDescription()));
+                    throw new AlfaSolutionException(ITPlanSolution.SolTr.Translate(AlfaError.SOL_ERROR_YOBJECT_NOTFOUND.GetDescription()));
 
                 // A scatter chart needs at least one series column, while other chart types may
                 // leave the series empty.
                 if (report.BusinessGraphicType == ITPlanSolution.BusinessChartReportType.ScatterChart && String.IsNullOrEmpty(report.SerieColumns))
-                    throw new AlfaSolutionException(ITPlanSolution.SolTr.Translate(((AlfaError)2004).GetDescription()));
+                    throw new AlfaSolutionException(ITPlanSolution.SolTr.Translate(AlfaError.SOL_ERROR_SERIESOBJECT_NOTFOUND.GetDescription()));
                 report.Check(ms.Context);
                 string ascValue = "";
                 // Maps the two sort flags to the query's sort keyword. Default sorting passes an

@@ -40,7 +40,7 @@ namespace ITPlanMigration
         {
           if(!(aException is AlfaSystemException))
             aHelper.DesignManager.Tracer.ReportError(aException);
-          LogHelper.WriteDebug( (LogSubjects) 1, aException.Message, aException );
+          LogHelper.WriteDebug( LogSubjects.System, aException.Message, aException );
         }
       }
     }
@@ -64,7 +64,7 @@ namespace ITPlanMigration
         {
           if(!(aException is AlfaSystemException))
             aHelper.DesignManager.Tracer.ReportError(aException);
-          LogHelper.WriteDebug((LogSubjects) 1, aException.Message, aException);
+          LogHelper.WriteDebug(LogSubjects.System, aException.Message, aException);
         }
       }
     }

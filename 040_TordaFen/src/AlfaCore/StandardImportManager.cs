@@ -199,9 +199,9 @@ namespace AlfaCore
         protected void ReadPropertyXml(XmlReader reader)
 		{
 			string pname = "";
-			// If the Type attribute is missing, ptype stays (AlfaValueType)0; Enum.Parse throws
+			// If the Type attribute is missing, ptype stays AlfaValueType.Unknown; Enum.Parse throws
 			// for names it does not know.
-			AlfaValueType ptype = (AlfaValueType)0;
+			AlfaValueType ptype = AlfaValueType.Unknown;
 			for (int i=0 ; i<reader.AttributeCount; ++i)
 			{
 				reader.MoveToAttribute(i);

@@ -310,7 +310,7 @@ namespace AlfaDesign
 		{
 			AlfaDesignMenuTemplate template = new AlfaDesignMenuTemplate();
 			// Init Toolbar mask
-			template.ButtonTypes = (DesignButtonType)2016;
+			template.ButtonTypes = DesignButtonType.EditButtons;
 			template.ButtonTypes &= ~(DesignButtonType.FontToolbar);
 			template.ButtonTypes &= ~(DesignButtonType.ToolbarClipboardUndo);
 			ToolStrip ts = template.GetToolStrip();

@@ -1151,7 +1151,7 @@ namespace PrideRen.PresentationEventHandlers
                         ev.Type = PresentationEventType.Editor_Validation_Error;
                         ev.Result = "";
 
-                        string res = Tr.Translate((AlfaError)8008);
+                        string res = Tr.Translate(AlfaError.UI_FIELD_INCORRECT_FORMAT);
                         for (int iRes = 0; iRes < arr.Count; iRes++)
                         {
                             string id = arr[iRes].Id;
@@ -1163,7 +1163,7 @@ namespace PrideRen.PresentationEventHandlers
                             res += "\r\n" + Tr.TranslateMM(arr[iRes].Caption); ;
                         }
 
-                        res += "\r\n" + Tr.Translate((AlfaError)8009);
+                        res += "\r\n" + Tr.Translate(AlfaError.UI_REVIEW_EDITOR_FIELD_CONTENT);
                         ev.EventMessage = new EventMessage(res, MessageType.Stop, MessageBoxButtons.OK, "");
                         return false;
                     }

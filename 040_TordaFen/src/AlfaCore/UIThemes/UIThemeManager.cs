@@ -1162,7 +1162,7 @@ LEFT OUTER JOIN ALFA_UI_STYLEGROUP G ON S.STYLEGROUP = G.REFSTR WHERE V.THEME IS
             if (styleGroup.Type == UIStyleGroupType.Undefined)
             {
 
-                throw new AlfaSolutionException(((AlfaError)8011).GetDescription());
+                throw new AlfaSolutionException(AlfaError.UI_Group_Type.GetDescription());
 
             }
 

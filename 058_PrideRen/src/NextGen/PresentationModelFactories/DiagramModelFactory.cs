@@ -1994,7 +1994,7 @@ using AlfaCore.Infrastructure;
         {
             // This updates StateFlags on the diagram object itself as a side effect, so repeated
             // builds add the same bits again.
-            DObjectFlags res = (DObjectFlags)0;
+            DObjectFlags res = DObjectFlags.None;
             if (anObj != null)
             {
                 if (anObj.IsSemantic && anObj.CanEdit)

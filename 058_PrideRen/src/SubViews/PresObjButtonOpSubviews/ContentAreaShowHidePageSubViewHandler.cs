@@ -96,7 +96,7 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
                 // save is refused with error 8006.
                 if (newEntries.Count == 0)
                 {
-                    throw new AlfaCoreException(Tr.Translate(((AlfaError)8006).GetDescription()));
+                    throw new AlfaCoreException(Tr.Translate(AlfaError.UI_CAMINPAGENUM.GetDescription()));
                 }
 
                 // The visible pages have to be read before new entries are merged in, because the
