@@ -256,9 +256,9 @@ namespace SolnoLor
                             if (ev.XmlDocument != null && ev.XmlDocument.DocumentElement != null)
                             {
                                 AlfaView aView = null;
-                                if (ev.Sender is AlfaView) aView = (AlfaView)(object)ev.Sender;
+                                if (ev.Sender is AlfaView) aView = (AlfaView)ev.Sender;
                                 else
-                                    aView = ((AlfaPresentationObject)(object)ev.Sender).View;
+                                    aView = ((AlfaPresentationObject)ev.Sender).View;
 
                                 XmlNodeList data_nodes = ev.XmlDocument.GetElementsByTagName("data");
                                 if (aView != null && data_nodes.Count > 0)
@@ -286,7 +286,7 @@ namespace SolnoLor
 
                 case PresentationEventType.Editor_TrToPrimaryMessage_Close:
                     ev.Arg = ev.IsResultPositive;
-                    AlfaView ap = (AlfaView)(object)ev.CurrentObject;
+                    AlfaView ap = (AlfaView)ev.CurrentObject;
                     ap.TranslateToPrimary_Current = ev.IsResultPositive;
                     ev.XmlDocument = ap.XmlDocumentTrToPrimary;
                     ViewPanel.PutControlValues(ap, ev);
@@ -297,11 +297,11 @@ namespace SolnoLor
                     AlfaView vw = null;
                     if (ev.CurrentObject is AlfaWizard)
                     {
-                        AlfaWizard wzd = (AlfaWizard)(object)ev.CurrentObject;
+                        AlfaWizard wzd = (AlfaWizard)ev.CurrentObject;
                         vw = wzd.CurrentView;
                     }
                     else if (ev.CurrentObject is AlfaView)
-                        vw = (AlfaView)(object)ev.CurrentObject;
+                        vw = (AlfaView)ev.CurrentObject;
 
                     if (vw == null)
                     {
@@ -319,7 +319,7 @@ namespace SolnoLor
                     break;
                 case PresentationEventType.Wizard_TrToPrimaryMessage_Close:
                     ev.Arg = ev.IsResultPositive;
-                    AlfaWizard aWizard = (AlfaWizard)(object)ev.CurrentObject;
+                    AlfaWizard aWizard = (AlfaWizard)ev.CurrentObject;
                     aWizard.CurrentView.TranslateToPrimary_Current = ev.IsResultPositive;
                     ev.XmlDocument = aWizard.CurrentView.XmlDocumentTrToPrimary;
                     ViewPanel.PutControlValues(aWizard.CurrentView, ev);
@@ -358,7 +358,7 @@ namespace SolnoLor
                 case PresentationEventType.Wizard_Forward:
                 case PresentationEventType.Wizard_Back:
                 case PresentationEventType.Wizard_NavigateToItem:
-                    AlfaWizard aw = (AlfaWizard)(object)ev.CurrentObject;
+                    AlfaWizard aw = (AlfaWizard)ev.CurrentObject;
                     if (aw.ShouldSaveValues)
                     {
                         //Trans values to primary
@@ -502,7 +502,7 @@ namespace SolnoLor
                     }
                     break;
                 case PresentationEventType.CreateView:
-                    AlfaControl sender = (AlfaControl)(object)ev.Sender;
+                    AlfaControl sender = (AlfaControl)ev.Sender;
                     AlfaView aresp = (AlfaView)sender.View;
                     ViewPanel vp = new ViewPanel(this, aresp);
                     vp.TabIndex = aresp.RuntimeTabIndex;
@@ -687,7 +687,7 @@ namespace SolnoLor
                     if (ev.EventMessage != null)
                     {
                         PrideRen.EventMessage message = ev.EventMessage;
-                        var dlg = new SetNameForm(this, (AlfaView)(object)ev.Sender)
+                        var dlg = new SetNameForm(this, (AlfaView)ev.Sender)
                         {
                             Caption = message.Caption,
                             Text = message.Details,

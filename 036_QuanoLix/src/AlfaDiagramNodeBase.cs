@@ -239,7 +239,7 @@ namespace QuanoLix
 		{
 			get
 			{
-				return (AlfaDiagramNodeShape)(object)shape;
+				return (AlfaDiagramNodeShape)shape;
 			}
 		}
 		[JsonIgnore]
@@ -828,7 +828,7 @@ namespace QuanoLix
 			{
 				return true;
 			}
-			AlfaDiagramNodeShape obj = (AlfaDiagramNodeShape)(object)shapeCopy;
+			AlfaDiagramNodeShape obj = (AlfaDiagramNodeShape)shapeCopy;
 			// Placeholder boxes copy the source node's OriginalContent as it is, without
 			// translation, ahead of every content type rule.
 			if (NodeShape.BoxContentPlaceholder && (object)semObj is AlfaDiagramNodeBase alfaDiagramNodeBase)

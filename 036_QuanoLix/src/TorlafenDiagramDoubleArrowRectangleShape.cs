@@ -66,8 +66,8 @@ namespace QuanoLix
 		protected override void WriteXmlAttributes(AlfaXmlWriter writer)
 		{
 			base.WriteXmlAttributes(writer);
-			((XmlWriter)(object)writer).WriteAttributeString("EdgeDirection", (string)TypeDescriptor.GetConverter(edge).ConvertTo(edge, typeof(string)));
-			((XmlWriter)(object)writer).WriteAttributeString("ArrowLength", XmlConvert.ToString(arrowLen));
+			((XmlWriter)writer).WriteAttributeString("EdgeDirection", (string)TypeDescriptor.GetConverter(edge).ConvertTo(edge, typeof(string)));
+			((XmlWriter)writer).WriteAttributeString("ArrowLength", XmlConvert.ToString(arrowLen));
 		}
 
 		protected override void ReadXmlElement(XmlReader reader)

@@ -285,7 +285,7 @@ namespace ZendeLin
 					{
 						string name = ds.GetString(i, "NAME");
 						DateTime dtModif = ds.GetDate(i, "DATE");
-						AlfaBufferValue val = (AlfaBufferValue)(object)ds.GetValue(i, "BUFFER");
+						AlfaBufferValue val = (AlfaBufferValue)ds.GetValue(i, "BUFFER");
 						// Assemblies without a stored buffer are skipped, so every row's Tag holds
 						// the assembly bytes.
 						if (val != null && val.Defined())

@@ -440,13 +440,13 @@ namespace ZendeLin
                 // the other before the base call stores the new value.
                 string aql = (string)aVal;
                 ValidateAQLQuery(aql, ms);
-                ((AlfaProperty)(object)BaseObject).RangeAsNativeQuery = string.Empty; // only one should be filled in
+                ((AlfaProperty)BaseObject).RangeAsNativeQuery = string.Empty; // only one should be filled in
             }
             if (md.Name == "RangeAsNativeQuery")
             {
                 string sqlText = (string)aVal;
                 ValidateNativeQuery(sqlText, ms);
-                ((AlfaProperty)(object)BaseObject).RangeAsBriritorQuery = string.Empty; // only one should be filled in
+                ((AlfaProperty)BaseObject).RangeAsBriritorQuery = string.Empty; // only one should be filled in
             }
             if (md.Name == "SelectableClasses")
             {
@@ -477,7 +477,7 @@ namespace ZendeLin
             // not fit the new type.
             if (md.Name == "Type" || md.Name == "CustomValueType" || md.Name == "CustomValueTypeCalculatedClassProperty")
             {
-                AlfaProperty aProp = (AlfaProperty)(object)BaseObject;
+                AlfaProperty aProp = (AlfaProperty)BaseObject;
                 AlfaValueType tp = aProp.Type;
                 EnableTypeInfo(tp);
                 EnableEnumInfo(tp);
@@ -523,7 +523,7 @@ namespace ZendeLin
 
         protected void EnableTypeInfo(AlfaValueType aType)
         {
-            AlfaProperty aProp = (AlfaProperty)(object)BaseObject;
+            AlfaProperty aProp = (AlfaProperty)BaseObject;
             AlfaMemberDescriptor md = FindMember("TypeInfo");
             if (md != null)
             {
@@ -665,7 +665,7 @@ namespace ZendeLin
             AlfaMemberDescriptor md = FindMember("TranslatableMM");
             if (md != null)
             {
-                AlfaProperty aProp = (AlfaProperty)(object)BaseObject;
+                AlfaProperty aProp = (AlfaProperty)BaseObject;
                 if (aType == AlfaValueType.String || aType == AlfaValueType.Bindata)
                 {
                     ((AlfaObjPropDescriptor)md).Visible = true;
@@ -682,7 +682,7 @@ namespace ZendeLin
             md = FindMember("DataTranslation");
             if (md != null)
             {
-                AlfaProperty aProp = (AlfaProperty)(object)BaseObject;
+                AlfaProperty aProp = (AlfaProperty)BaseObject;
                 if (aType == AlfaValueType.String || aType == AlfaValueType.Bindata)
                 {
                     ((AlfaObjPropDescriptor)md).Visible = true;
@@ -774,7 +774,7 @@ namespace ZendeLin
             AlfaMemberDescriptor md = FindMember("DefaultValueString");
             if (md != null)
             {
-                AlfaProperty alfaProp = (AlfaProperty)(object)BaseObject;
+                AlfaProperty alfaProp = (AlfaProperty)BaseObject;
                 ((AlfaObjPropDescriptor)md).Visible = alfaProp.Type == AlfaValueType.Real || alfaProp.Type == AlfaValueType.EnumSet || alfaProp.Type == AlfaValueType.Enum
                    || alfaProp.Type == AlfaValueType.Real || alfaProp.Type == AlfaValueType.Date
                    || alfaProp.Type == AlfaValueType.Time || alfaProp.Type == AlfaValueType.DateTime || alfaProp.Type == AlfaValueType.String;
@@ -837,14 +837,14 @@ namespace ZendeLin
         protected void ResetDefaultValue()
         {
             if (FindMember("DefaultValueString") != null)
-                ((AlfaProperty)(object)BaseObject).DefaultValue = null;
+                ((AlfaProperty)BaseObject).DefaultValue = null;
         }
 
         public void CheckPropertyName(AlfaMemberDescriptor md, string aName)
         {
             // Names are compared ignoring case. The property being edited may keep its own name.
             AlfaProperty prop = alfaClass.Properties.FirstOrDefault(p => p.Name.Equals(aName, StringComparison.InvariantCultureIgnoreCase));
-            if (prop != null && prop != (AlfaProperty)(object)BaseObject)
+            if (prop != null && prop != (AlfaProperty)BaseObject)
             {
                 throw new ArgumentException(Tr.Translate("A property with the same name already exists."), "Name");
             }
@@ -1016,7 +1016,7 @@ namespace ZendeLin
 
         public override object ConvertMemberFrom(AlfaMemberDescriptor md, System.Globalization.CultureInfo ci, object val)
         {
-            var aProp = (AlfaProperty)(object)BaseObject;
+            var aProp = (AlfaProperty)BaseObject;
             if (md.Name == "TypeInfo")
             {
                 if (val is string)

@@ -45,7 +45,7 @@ namespace TelbeVo
             chkLb.Style["display"] = "inline-block";
             // The engine is cast to DiagramBaseEngine; any other engine type throws
             // InvalidCastException here.
-            AlfaToStringArray avDefs = ((DiagramBaseEngine)(object)diagram.Engine).GetAvailableDefsAsStringObjects();
+            AlfaToStringArray avDefs = ((DiagramBaseEngine)diagram.Engine).GetAvailableDefsAsStringObjects();
             AlfaToStringArray curDefs = diagram.ViewSettings.GetToStringObjects();
             // axDef holds the available definitions missing from the current settings, so an item
             // is checked only when it is absent from them.

@@ -27,7 +27,7 @@ namespace TelbeVo
 		private AlfaPresentationWidget widgetPresentation
 		{
 			// presObj is cast through object to reach the widget presentation type.
-			get { return (AlfaPresentationWidget)(object)presObj; }
+			get { return (AlfaPresentationWidget)presObj; }
 		}
 
 		public override void CreateContent(bool bInsertScript)

@@ -580,7 +580,7 @@ namespace PrideRen
 			{
 				return;
 			}
-			_ = (string)(object)mainPo.Globals["StructureOperation"];
+			_ = (string)mainPo.Globals["StructureOperation"];
 			try
 			{
 				_ = aView.BaseReference;

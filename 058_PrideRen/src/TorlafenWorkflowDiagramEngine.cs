@@ -18,8 +18,8 @@ public class AlfaWorkflowDiagramEngine : DiagramBaseEngine {
   public const string WorkflowToExpireStep = "ToExpireStep";
   protected AlfaWorkflowTemplate wfTemplate;
   public AlfaWorkflowDiagramEngine(AlfaDiagram aDiagram) : base(aDiagram) {
-    ms = (AlfaModelSource)(object)diagram.ModelSource;
-    wfTemplate = (AlfaWorkflowTemplate)(object)diagram.SystemTag;
+    ms = (AlfaModelSource)diagram.ModelSource;
+    wfTemplate = (AlfaWorkflowTemplate)diagram.SystemTag;
     InitResources();
   }
   protected override void Dispose(bool disposing) {

@@ -98,7 +98,7 @@ namespace BellaTra {
         // drop-down before it opens.
         bInSetValue = true;
         // The edited property must be a method descriptor here, or this cast throws.
-        AlfaMethodDescriptor pdesc = (AlfaMethodDescriptor)(object)property;
+        AlfaMethodDescriptor pdesc = (AlfaMethodDescriptor)property;
         AlfaStrArray sa = descriptor.GetMethodCollection(pdesc);
         for (int i = 0; i < sa.Count; i++)
                 listBox.Items.Add(sa[i]);

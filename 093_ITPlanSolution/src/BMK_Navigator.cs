@@ -74,7 +74,7 @@ namespace ITPlanSolution
 				{
 					// CoreSettings is stored as a string here; the double cast fails with an
 					// exception if another type is ever stored.
-					string settingsStr = (string)(object)anObject.RunTimeSettings.CoreSettings;
+					string settingsStr = (string)anObject.RunTimeSettings.CoreSettings;
 					navPage.ApplySettings(settingsStr);
 				}
 				anObject.HtmlText = navPage.GetHtml();

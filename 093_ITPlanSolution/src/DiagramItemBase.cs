@@ -624,7 +624,7 @@ public class DiagramItemBase : IRefStereotypable, IReferencable, IIndicatorValue
 		AlfaDiagramContainerShape aDiagramContainerShape = ((AlfaDiagramObject)anUserItem).Shape as AlfaDiagramContainerShape;
 		// Slots are squares of the strip height, placed left to right at position × height.
 		AlfaDRect box = new AlfaDRect(indRect.Left + (double)aPosition * indRect.Height, indRect.Top, indRect.Height, indRect.Height);
-		AlfaDiagramNodeShape alfaDiagramNodeShape = (AlfaDiagramNodeShape)(object)aDiagramContainerShape.CreateObject("Node", box);
+		AlfaDiagramNodeShape alfaDiagramNodeShape = (AlfaDiagramNodeShape)aDiagramContainerShape.CreateObject("Node", box);
 		((AlfaDiagramObjectShape)alfaDiagramNodeShape).Enabled = ((AlfaDiagramObject)anUserItem).Enabled;
 		// Anchoring to the bottom-left keeps the strip in place when the shape is resized.
 		aDiagramContainerShape.SetShapeAnchor((AlfaDiagramObjectShape)alfaDiagramNodeShape, AnchorStyles.Bottom | AnchorStyles.Left);

@@ -389,7 +389,7 @@ namespace ITPlanSolution
                         // remove/add of relations instead of PutValue.
                         if (classProps.Find(prop).Type == AlfaValueType.Reference)
                         {
-                            UpdateReferencePropertyValueInternal(inst, prop, (AlfaReference)(object)val.Datum, ms);
+                            UpdateReferencePropertyValueInternal(inst, prop, (AlfaReference)val.Datum, ms);
                         }
                         else
                         {

@@ -924,7 +924,7 @@ namespace ITPlanSolution
 
                             if (ds[ind].Tag is string)
                             {
-                                string val = (string)(object)ds[ind].Tag;
+                                string val = (string)ds[ind].Tag;
                                 newInst.PutValue("EXTERNAL_ID", val);
                             }
 
@@ -953,7 +953,7 @@ namespace ITPlanSolution
                     // External ID should be always updated
                     try
                     {
-                        string extIDval = (string)(object)ds[ind].Tag;
+                        string extIDval = (string)ds[ind].Tag;
                         AlfaUpdateSql updSql = new AlfaUpdateSql("Person");
                         updSql.Update = "EXTERNAL_ID = '" + AlfaSql.GetSqlString(extIDval) + "'";
                         updSql.Where = "REFSTR CONTAINS " + intRef.ToSqlString();

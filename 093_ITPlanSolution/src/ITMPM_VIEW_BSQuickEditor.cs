@@ -71,7 +71,7 @@ namespace ITPlanSolution
 
                 // The editor gets a writable copy of the grid; null means the map has no x or y
                 // objects.
-                AlfaDataSet data = CreateBusinessSupportDataSet((AlfaPresentationDataSet)(object)anObject, false);
+                AlfaDataSet data = CreateBusinessSupportDataSet((AlfaPresentationDataSet)anObject, false);
                 if (data == null)
                     throw new AlfaSolutionException(SolTr.Translate("Cannot open the editor. The edit content is empty."));
                 anObject.Globals["BS_QuickEditor_DataSet"] = data;

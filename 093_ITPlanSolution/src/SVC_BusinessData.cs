@@ -120,8 +120,8 @@ namespace ITPlanSolution
 				return;
 			}
 
-			AlfaRefArray iUsageRefs = (AlfaRefArray)(object)anObject.Globals["BusinessDataUsageArray"];
-			AlfaRefArray iSrvRefs = (AlfaRefArray)(object)anObject.Globals["ServiceContext"];
+			AlfaRefArray iUsageRefs = (AlfaRefArray)anObject.Globals["BusinessDataUsageArray"];
+			AlfaRefArray iSrvRefs = (AlfaRefArray)anObject.Globals["ServiceContext"];
 
 			// Both arrays are only compared when their counts match; a mismatch leaves the table
 			// rows untouched.

@@ -794,7 +794,7 @@ namespace Briritor.Extensions.JIRAIntegration.UIHandlers
             scheme.AssemblyName = stdImportScheme.AssemblyName;
             scheme.AssemblyClass = stdImportScheme.AssemblyClass;
             scheme.ExecutionInstructions = CreateExecutionInstructions(view, selectedDataConn);
-            ((ADIF_ImportScheme)(object)scheme).ImportDataRequired = false;
+            ((ADIF_ImportScheme)scheme).ImportDataRequired = false;
             scheme.Description = string.Format(ExtensionsTr.Tr(Constants.Messages.Info.AdifImportAssistantComments), selectedDataConn);
         }
 

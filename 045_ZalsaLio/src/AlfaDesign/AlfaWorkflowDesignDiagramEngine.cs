@@ -350,7 +350,7 @@ namespace AlfaDesign
 				}
 				// The double cast goes through object because the item is typed as a user item,
 				// not as a node.
-				ok = CreateNode((AlfaDiagramNode)(object)item);
+				ok = CreateNode((AlfaDiagramNode)item);
 				if (ok && item.GroupOwner != null) item.GroupOwner.AddGroupItem(item);
 			}
 

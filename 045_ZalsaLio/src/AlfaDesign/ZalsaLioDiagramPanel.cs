@@ -46,7 +46,7 @@ namespace AlfaDesign
 				// A group set after the control exists is forwarded to it, keeping panel and
 				// control in step.
 				if (diagramControl != null)
-					((AlfaDesignDiagramControl)(object)diagramControl).DiagramGroup = diagramGroup;
+					((AlfaDesignDiagramControl)diagramControl).DiagramGroup = diagramGroup;
 			}
 		}
 	}

@@ -848,7 +848,7 @@ namespace ZendeLin.Expand
             }
             else if (aNode.Tag is AlfaPublicationDef)
             {
-                AlfaPublicationDef pubDef = (AlfaPublicationDef)(object)(aNode.Tag);
+                AlfaPublicationDef pubDef = (AlfaPublicationDef)(aNode.Tag);
 
                 aMenu.AddItem(Tr.Translate("Show Usage..."), "CmShowObjectUsage");
                 aMenu.AddSeparator();

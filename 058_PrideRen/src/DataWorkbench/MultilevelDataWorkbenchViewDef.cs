@@ -16,7 +16,7 @@ namespace PrideRen.DataWorkbench
         internal DataWorkbenchDef GetRootWorbenchDefinition()
         {
             // Assumes OwnerTag holds the root grid; any other owner makes this cast throw.
-            return ((AlfaDataWorkbench)(object)this.OwnerTag).Def;
+            return ((AlfaDataWorkbench)this.OwnerTag).Def;
         }
         internal IEnumerable<DataWorkbenchDef> GetChildLevelsWorkbenchDefinitions()
         {

@@ -165,7 +165,7 @@ namespace AlfaCore.DataStructures
 
         public new ClassEntry this[int index]
         {
-            get { return (ClassEntry)(object)base[index]; }
+            get { return (ClassEntry)base[index]; }
             set
             {
                 base[index] = (object)value;

@@ -332,16 +332,16 @@ namespace AlfaCore.Design
                 QuanoLix.AlfaViewDef vd = (QuanoLix.AlfaViewDef)anObj;
                 if (vd.OwnerTag is QuanoLix.AlfaSelectorDef)
                 {
-                    ms.ViewManager.ChangeObject((QuanoLix.AlfaSelectorDef)(object)vd.OwnerTag);
+                    ms.ViewManager.ChangeObject((QuanoLix.AlfaSelectorDef)vd.OwnerTag);
                     return;
                 }
                 else if (vd.OwnerTag is QuanoLix.AlfaObjectCockpitDef)
                 {
-                    QuanoLix.AlfaObjectCockpitDef owner = (QuanoLix.AlfaObjectCockpitDef)(object)vd.OwnerTag;
+                    QuanoLix.AlfaObjectCockpitDef owner = (QuanoLix.AlfaObjectCockpitDef)vd.OwnerTag;
                     owner.ChangeTechInfo();
                     // A cockpit definition is flagged via its own owner, which is cast to
                     // TorlafenObjectViewDef.
-                    ms.ViewManager.ChangeObject((QuanoLix.AlfaObjectViewDef)(object)owner.OwnerTag);
+                    ms.ViewManager.ChangeObject((QuanoLix.AlfaObjectViewDef)owner.OwnerTag);
                     return;
                 }
                 else if (vd.OwnerTag is AlfaReport )
