@@ -1,135 +1,99 @@
-using System.Collections.Generic;
 using System.Drawing;
 
 namespace QuanoLix
 {
-    public class LinkDecoration : DiagramObjectDecoration
-    {
-        public LinkDecoration() { }
+	public class DiagramObjectDecoration
+	{
+		protected int id;
+		protected bool bAlwaysNew;
+		protected AlfaDecorationPosition position = AlfaDecorationPosition.Start;
+		protected string text = "";
+		public TextOrientation Orientation { get; set; }
+		public Color TextColor { get; set; } = Color.Empty;
+		protected Color backColor = Color.Transparent;
+		protected Color disabledBackColor = Color.Empty;
+		protected Color borderColor = Color.Transparent;
 
-        public LinkDecoration(int anId) : base(anId) { }
+		public DiagramObjectDecoration() {}
 
-        /// <summary>
-        /// The id is taken from the position's numeric value, matching the key SetDecoration uses
-        /// for the same position.
-        /// </summary>
-        public LinkDecoration(AlfaDecorationPosition aPosition, string aText) : base((int)aPosition)
-        {
-            position = aPosition;
-            text = aText;
-        }
+		public DiagramObjectDecoration(int anId) { this.id = anId;}
 
-        public LinkDecoration(AlfaDecorationPosition aPosition, string aText, Color aBackColor) : base((int)aPosition)
-        {
-            position = aPosition;
-            text = aText;
-            backColor = aBackColor;
-        }
+		public DiagramObjectDecoration(int anId, AlfaDecorationPosition aPosition, string aText)
+		{
+			this.id = anId;
+			this.position = aPosition;
+			this.text = aText;
+		}
 
-        /// <summary>
-        /// Takes no id from a base constructor; Set is relied on to copy every field, including the
-        /// id.
-        /// </summary>
-        public LinkDecoration(LinkDecoration aDec) 
-        {
-            Set(aDec);
-        }
+		public DiagramObjectDecoration(DecorationDescription aDec, string aText)
+		{
+			Set(aDec);
+			this.text = aText;
+		}
 
-        public LinkDecoration(DecorationDescription aDec, string aText) : base(aDec, aText) { }
+		public bool AlwaysNew
+		{
+			get { return this.bAlwaysNew; }
+			set { this.bAlwaysNew = value; }
+		}
 
+		public int Id
+		{
+			get { return this.id; }
+			set { this.id = value; }
+		}
 
-        //-----------------------------------------------------------------------------
-        public static AlfaDecorationPosition ToStandardPosition(AlfaDecorationPosition aDecorPosition )
-        {
-            // Positions other than the three Pure variants pass through unchanged.
-            AlfaDecorationPosition resPos = aDecorPosition;
+		public string Text
+		{
+			get { return this.text; }
+			set { this.text = value; }
+		}
 
-            switch (aDecorPosition)
-            {
-                case AlfaDecorationPosition.PureStart:
-                    resPos = AlfaDecorationPosition.Start;
-                    break;
+		public AlfaDecorationPosition Position
+		{
+			get{ return this.position; }
+			set{ this.position = value; }
+		}
 
-                case AlfaDecorationPosition.PureCenter:
-                    resPos = AlfaDecorationPosition.Center;
-                    break;
+		public Color BackColor
+		{
+			get { return this.backColor; }
+			set { this.backColor = value; }
+		}
+		public Color BorderColor
+		{
+			get { return this.borderColor; }
+			set { this.borderColor = value; }
+		}
 
-                case AlfaDecorationPosition.PureEnd:
-                    resPos = AlfaDecorationPosition.End;
-                    break;
+		public Color DisabledBackColor
+		{
+			get { return this.disabledBackColor; }
+			set { this.disabledBackColor = value; }
+		}
 
-                default:
-                    break;
-            }
+		/// <summary>
+		/// Copies every field except AlwaysNew.
+		/// </summary>
+		public virtual void Set(DiagramObjectDecoration aDec)
+		{
+			this.id = aDec.id;
+			this.position = aDec.position;
+			this.text = aDec.text;
+			this.backColor = aDec.backColor;
+			this.disabledBackColor = aDec.disabledBackColor;
+			this.borderColor = aDec.borderColor;
+			this.TextColor = aDec.TextColor;
+			this.Orientation = aDec.Orientation;
+		}
 
-            return resPos;
-        }
-        //-----------------------------------------------------------------------------
-    }
-    //=========================================================================
-    public class LinkDecorationArray : List<LinkDecoration>
-    {
-        public LinkDecorationArray() { }
-
-        public LinkDecorationArray(int capacity) : base(capacity) { }
-
-        public LinkDecoration FindById(int id)
-        {
-            // Linear search returning the first match; if duplicates were added directly through
-            // List.Add, later ones are never found.
-            for (int i = 0; i < this.Count; i++)
-            {
-                if (this[i].Id == id )
-                    return this[i];
-            }
-            return null;
-        }
-        //--------------------------------------------------------------------------
-        /// <summary> SetDecoration
-        /// id = (int)ADecositionPosition
-        /// </summary>
-        public LinkDecoration SetDecoration(AlfaDecorationPosition aPosition, string aText)
-        {
-            // The position's numeric value doubles as the id, so each position holds at most one
-            // decoration here; setting the same position again overwrites its text instead of
-            // adding a second label.
-            return SetDecoration((int)aPosition, aPosition, aText);
-        }
-        //--------------------------------------------------------------------------
-        public LinkDecoration SetDecoration(int anId, AlfaDecorationPosition aPosition, string aText)
-        { 
-            LinkDecoration retLinkDecoration = FindById(anId);
-
-            if (retLinkDecoration == null)
-            {
-                // Created with only the id; position and text are assigned just below for both new
-                // and existing entries.
-                retLinkDecoration = new LinkDecoration(anId);
-                this.Add(retLinkDecoration);
-            }
-            retLinkDecoration.Position = aPosition;
-            retLinkDecoration.Text = aText;
-
-            return retLinkDecoration;
-        }
-        //--------------------------------------------------------------------------
-        public LinkDecoration SetDecoration( LinkDecoration aDec)
-        {
-            LinkDecoration retLinkDecoration = FindById(aDec.Id);
-
-            if (retLinkDecoration == null)
-            {
-                // A new id stores the caller's object itself, not a copy, so later changes to aDec
-                // show up in the collection.
-                retLinkDecoration = aDec;
-                this.Add(retLinkDecoration);
-            }
-            else
-                retLinkDecoration.Set(aDec);
-
-            return retLinkDecoration;
-        }
-        //--------------------------------------------------------------------------
-
-    }
+		public void Set(DecorationDescription aDec)
+		{
+			// Ids from descriptions start at 8, so IndexId 0 gives id 8; lower ids are left for
+			// decorations created directly by id.
+			this.id = 8 + aDec.IndexId; 
+			this.position = aDec.Position;
+			Orientation = aDec.Orientation;
+		}
+	}
 }
