@@ -952,7 +952,7 @@ namespace PrideRen
 
             if (aBtn.Operation == ButtonOperation.CAPTION_BAR_BUTTON)
                 return true;
-            if ((int)aBtn.Operation == 235)
+            if (aBtn.Operation == ButtonOperation.ShowDwbFilter)
                 return aBtn.Enabled;
 
             // Only BaseInstance buttons may stay enabled when the object shows nothing.

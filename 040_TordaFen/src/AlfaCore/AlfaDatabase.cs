@@ -657,7 +657,7 @@ namespace AlfaCore
             if (!String.IsNullOrEmpty(prop.EnumInfo)) writer.PutStringField(9, prop.EnumInfo, true);
             writer.PutBoolField(10, prop.Mandatory);
             if (!AlfaValue.IsNullOrEmpty(prop.DefaultValue)) writer.PutStringField(11, prop.DefaultValue.ToString());
-            writer.PutBoolField(12, ((int)prop.DataTranslation != 0));
+            writer.PutBoolField(12, prop.DataTranslation != AlfaProperty.DataTranslatableOption.None);
             writer.PutStringField(13, prop.ValidatorMessage, false);
           }
         }
