@@ -63,7 +63,7 @@ namespace Briritor.Extensions.Core
                 AlfaDataSetRow arow2 = ds.AddEmptyRow();
                 // Info has to exist before CreateColInfo is called on it.
                 ds.Info = new AlfaDataSetInfo();
-                AlfaDataSetColInfo info = ds.Info.CreateColInfo("Submit on change", (int)0);
+                AlfaDataSetColInfo info = ds.Info.CreateColInfo("Submit on change", 0);
                 info.ReadOnly = false;
 
                 arow1[0].Set(false);

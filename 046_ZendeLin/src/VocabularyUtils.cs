@@ -254,7 +254,7 @@ namespace ZendeLin
                     // This is the position where the count is written later, 0 for a freshly
                     // opened stream. A placeholder int is reserved for that count.
                     cntPosition = bt.BaseStream.Position;
-                    bt.Write((int)0);
+                    bt.Write(0);
 
                     // add file name or iterate over vocs
                     filesUsed.Add(fileName);
@@ -497,7 +497,7 @@ namespace ZendeLin
                     FileInfo fi = new FileInfo(fileName);
                     bt = new BinaryWriter(fi.OpenWrite());
                     cntPosition = bt.BaseStream.Position;
-                    bt.Write((int)0);
+                    bt.Write(0);
                 }
 
                 // export each by one

@@ -1205,19 +1205,19 @@ namespace ITPlanSolution
 				Cntx.PutValue(anInfo.Reference, "ADIF_SCHEME", scheme.Reference);
 				Cntx.PutValue(anInfo.Reference, "ADIF_SCHEME_NAME", scheme.Name);
 				// Verbose is written as false first and overwritten only for the verbose actions.
-				Cntx.PutValue(anInfo.Reference, "Verbose", (bool)false);
+				Cntx.PutValue(anInfo.Reference, "Verbose", false);
 				if (anInfo.Name == "RunExportWithVerboseAsync" || anInfo.Name == "RunExportWithoutCommitWithVerboseAsync")
 				{
-					Cntx.PutValue(anInfo.Reference, "Verbose", (bool)true);
+					Cntx.PutValue(anInfo.Reference, "Verbose", true);
 				}
 
 				if (anInfo.Name == "RunExportWithoutCommitAsync" || anInfo.Name == "RunExportWithoutCommitWithVerboseAsync")
 				{
-					Cntx.PutValue(anInfo.Reference, "WithoutCommit", (bool)true);
+					Cntx.PutValue(anInfo.Reference, "WithoutCommit", true);
 				}
 				else
 				{
-					Cntx.PutValue(anInfo.Reference, "WithoutCommit", (bool)false);
+					Cntx.PutValue(anInfo.Reference, "WithoutCommit", false);
 				}
 			}
 			catch (Exception ex)

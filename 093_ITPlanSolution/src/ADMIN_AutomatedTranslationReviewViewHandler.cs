@@ -388,7 +388,7 @@ namespace ITPlanSolution
 
 				// The empty first row is preselected and stands for "no class filter".
 				ds.AddEmptyRow();
-				ds.Select((int)0, true);
+				ds.Select(0, true);
 
 				for (int i = 0; i < classArray.Count; i++)
 				{
@@ -430,7 +430,7 @@ namespace ITPlanSolution
 
 			ds.AddEmptyRow();
 			
-			ds.Select((int)0, true);
+			ds.Select(0, true);
 
 			try
 			{
@@ -525,7 +525,7 @@ namespace ITPlanSolution
 			ds.AddColumn("Name", AlfaValueType.String, true);
 
 			ds.AddEmptyRow();
-			ds.Select((int)0, true);
+			ds.Select(0, true);
 
 			try
 			{

@@ -59,7 +59,7 @@ namespace ITPlanSolution
 
                 // Each class already stored in ApplyToClasses is preselected; a name absent from
                 // the enum selects nothing.
-                AlfaStrArray applyToClasses = Cntx.GetStrArrayValue(aView.BaseReference, (string)"ApplyToClasses");
+                AlfaStrArray applyToClasses = Cntx.GetStrArrayValue(aView.BaseReference, "ApplyToClasses");
 
                 for (int i = 0; i < applyToClasses.Count; i++)
                 {

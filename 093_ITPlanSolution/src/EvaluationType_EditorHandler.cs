@@ -108,7 +108,7 @@ namespace ITPlanSolution
                 row[1].Set(val.Hint);
                 row[2].Set(val.Name);
             }
-            string wdgName = Cntx.GetStrValue(aView.BaseReference, (string)"GroupWidgetName");
+            string wdgName = Cntx.GetStrValue(aView.BaseReference, "GroupWidgetName");
             // Only selects when the stored widget name is still among the listed widgets.
             int selRowIdx = ds.FindRowIndexByValue("Name", wdgName);
             if(selRowIdx != -1)

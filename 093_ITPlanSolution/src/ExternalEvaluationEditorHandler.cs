@@ -23,7 +23,7 @@ namespace ITPlanSolution
         {
             try
             {
-                AlfaReference objRef = Cntx.GetRefValue(aView.BaseReference, (string)"Object");
+                AlfaReference objRef = Cntx.GetRefValue(aView.BaseReference, "Object");
                 AlfaClass objClass = Cntx.ModelSource.FindClassById(objRef.ClassId);
                 if (objClass != null)
                 {
@@ -56,7 +56,7 @@ namespace ITPlanSolution
             try
             {
                 ((AlfaControl)aCtrl).ClearData();
-                AlfaReference objRef = Cntx.GetRefValue(aView.BaseReference, (string)"Object");
+                AlfaReference objRef = Cntx.GetRefValue(aView.BaseReference, "Object");
                 AlfaReference usgRef = Cntx.GetRefValue(aView.BaseReference, "TmpUserGroup");
                 string className = Cntx.GetClassName(objRef);
                 AlfaSql evalSql = new AlfaSql("UserGroupExternalEvalSettings", "ClassName,EvaluationType", "ClassName");

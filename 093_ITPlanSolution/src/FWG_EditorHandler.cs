@@ -20,7 +20,7 @@ namespace ITPlanSolution
         {
             try
             {
-                AlfaReference bfRef = Cntx.GetRefValue(aView.BaseReference, (string)"BusinessFunction");
+                AlfaReference bfRef = Cntx.GetRefValue(aView.BaseReference, "BusinessFunction");
 
                 AlfaModelSource mdlSrc = Cntx.ModelSource;
                 AlfaSql sql = new AlfaSql("ALFA_GUIDEF", "NAME");

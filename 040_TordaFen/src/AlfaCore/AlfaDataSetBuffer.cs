@@ -133,7 +133,7 @@ namespace AlfaCore
             this.sortCols.PutIntoBuffer(this);
             if (valueTypes == null)
             {
-                this.Put((int)0);
+                this.Put(0);
             }
             else
             {

@@ -54,7 +54,7 @@ namespace AlfaCore
         if (aProtocol == "http")
         {
           IDictionary properties = new Hashtable();
-          properties["port"] = (int)0;
+          properties["port"] = 0;
           properties["name"] = channelId;
           bool secure = this.TestEnsureSecurity(host, port, false);
           properties["secure"] = secure;
@@ -70,7 +70,7 @@ namespace AlfaCore
           if (Socket.OSSupportsIPv6)
           {
             properties = new Hashtable();
-            properties["port"] = (int)0;
+            properties["port"] = 0;
             properties["name"] = channelId + "IpV6";
             secure = this.TestEnsureSecurity(host, port, true);
             properties["secure"] = secure;
@@ -89,7 +89,7 @@ namespace AlfaCore
         else
         {
           IDictionary properties = new Hashtable();
-          properties["port"] = (int)0;
+          properties["port"] = 0;
           properties["name"] = channelId;
           bool secure = this.TestEnsureSecurity(host, port, false);
           properties["secure"] = secure;
@@ -106,7 +106,7 @@ namespace AlfaCore
           if (Socket.OSSupportsIPv6)
           {
             properties = new Hashtable();
-            properties["port"] = (int)0;
+            properties["port"] = 0;
             properties["name"] = channelId + "IpV6";
             secure = this.TestEnsureSecurity(host, port, true);
             properties["secure"] = secure;

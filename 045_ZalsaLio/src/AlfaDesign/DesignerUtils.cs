@@ -39,7 +39,7 @@ namespace AlfaDesign
                 // Remembers where the stream starts so the finally block can come back and write
                 // the vocabulary count there. A placeholder int is reserved for that count.
                 recordCountPos = vocWriter.BaseStream.Position;
-                vocWriter.Write((int)0);
+                vocWriter.Write(0);
             }
 
             for (int i = 0; i < vocs.Count; i++)
