@@ -238,7 +238,7 @@ namespace ITPlanSolution
                                 ndays = mda / wnd;
 							}
 
-							if (ndays != (double)0)
+							if (ndays != 0)
 							{
 								// The loop covers only the requested window. Years before the
 								// item's fiscal start are skipped, and the loop stops after the
@@ -420,7 +420,7 @@ namespace ITPlanSolution
                         mv.MonetaryUnit = this.mm.MonetaryUnit;
                         mv.Year = year;
                         mv.MonetaryType = mtRef;
-                        mv.Value = (double)0;
+                        mv.Value = 0;
                         mv.Currency = curr;
 
                         requestHash.Add(key, mv);
@@ -584,7 +584,7 @@ namespace ITPlanSolution
                     mv.MonetaryUnit = this.mm.MonetaryUnit;
                     mv.Year = year;
                     mv.MonetaryType = mtRef;
-                    mv.Value = (double)0;
+                    mv.Value = 0;
                     mv.Currency = curr;
                     mv.Reference = reqValRef;
                     requestHash.Add(key, mv);
@@ -630,7 +630,7 @@ namespace ITPlanSolution
                         mv.MonetaryUnit = this.mm.MonetaryUnit;
                         mv.Year = year;
                         mv.MonetaryType = mtRef;
-                        mv.Value = (double)0;
+                        mv.Value = 0;
                         mv.Currency = curr;
 
                         requestHash.Add(key, mv);
