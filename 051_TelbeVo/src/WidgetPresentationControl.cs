@@ -26,7 +26,7 @@ namespace TelbeVo
 
 		private AlfaPresentationWidget widgetPresentation
 		{
-			// presObj is cast through object to reach the widget presentation type.
+			// presObj is cast to the widget presentation type.
 			get { return (AlfaPresentationWidget)presObj; }
 		}
 

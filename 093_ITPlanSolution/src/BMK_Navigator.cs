@@ -72,7 +72,7 @@ namespace ITPlanSolution
 				}
 				if (anObject.RunTimeSettings.CoreSettings != null)
 				{
-					// CoreSettings is stored as a string here; the double cast fails with an
+					// CoreSettings is stored as a string here; the cast fails with an
 					// exception if another type is ever stored.
 					string settingsStr = (string)anObject.RunTimeSettings.CoreSettings;
 					navPage.ApplySettings(settingsStr);

@@ -227,9 +227,8 @@ namespace ITPlanSolution
         {
             try
             {
-                // Cast through object because the presentation object type is not statically
-                // related to the data set type.
-                AlfaDataSet ds = ((PageableDataSetBasedPO)(AlfaPresentationDataSet)anObject).DataSet;
+                // The presentation object must be a data set presentation, or this cast throws.
+                AlfaDataSet ds = ((AlfaPresentationDataSet)anObject).DataSet;
                 // anInfo.Reference is the row reference of an element sub-row; the link instance
                 // is deleted, not the element itself.
                 int rowIdx = ds.Rows.IndexOf(anInfo.Reference);
@@ -277,7 +276,7 @@ namespace ITPlanSolution
                 // Redirects navigation to the link instance of the selected row.
                 if (anInfo.Name == "NavigateToArch")
                 {
-                    AlfaDataSet ds = ((PageableDataSetBasedPO)(AlfaPresentationDataSet)anObject).DataSet;
+                    AlfaDataSet ds = ((AlfaPresentationDataSet)anObject).DataSet;
                     int rowIdx = ds.Rows.IndexOf(anInfo.Reference);
                     if (rowIdx != -1)
                     {

@@ -348,8 +348,7 @@ namespace AlfaDesign
 					// succeeded.
 					item.GroupOwner = grOwnerNew;
 				}
-				// The double cast goes through object because the item is typed as a user item,
-				// not as a node.
+				// The item is typed as a diagram object, not as a node, so it is cast to one.
 				ok = CreateNode((AlfaDiagramNode)item);
 				if (ok && item.GroupOwner != null) item.GroupOwner.AddGroupItem(item);
 			}
