@@ -1122,7 +1122,11 @@ namespace AlfaCore
                 {
                     throw new System.IO.IOException(string.Format(AlfaCore.Tr.Translate("The external document storage {0} does not exist."), storagePath));
                 }
-                aFileName = System.IO.Path.Combine(dir.FullName, aFileName);
+                aFileName = System.IO.Path.GetFullPath(System.IO.Path.Combine(dir.FullName, aFileName));
+                if (!aFileName.StartsWith(dir.FullName.TrimEnd(System.IO.Path.DirectorySeparatorChar) + System.IO.Path.DirectorySeparatorChar, StringComparison.Ordinal))
+                {
+                    throw new System.IO.IOException(string.Format(AlfaCore.Tr.Translate("Invalid file name: {0}"), aFileName));
+                }
 
                 FileStream fs = null;
                 try
@@ -1175,7 +1179,11 @@ namespace AlfaCore
                 {
                     throw new System.IO.IOException(string.Format(AlfaCore.Tr.Translate("The external document storage {0} does not exist."), storagePath));
                 }
-                aFileName = dir.FullName + "\\" + aFileName;
+                aFileName = System.IO.Path.GetFullPath(System.IO.Path.Combine(dir.FullName, aFileName));
+                if (!aFileName.StartsWith(dir.FullName.TrimEnd(System.IO.Path.DirectorySeparatorChar) + System.IO.Path.DirectorySeparatorChar, StringComparison.Ordinal))
+                {
+                    throw new System.IO.IOException(string.Format(AlfaCore.Tr.Translate("The external document {0} does not exist."), aFileName));
+                }
 
                 FileStream fs = null;
                 try
@@ -1228,7 +1236,11 @@ namespace AlfaCore
                 {
                     throw new System.IO.IOException(string.Format(AlfaCore.Tr.Translate("The external document storage {0} does not exist."), storagePath));
                 }
-                aFileName = System.IO.Path.Combine(dir.FullName, aFileName);
+                aFileName = System.IO.Path.GetFullPath(System.IO.Path.Combine(dir.FullName, aFileName));
+                if (!aFileName.StartsWith(dir.FullName.TrimEnd(System.IO.Path.DirectorySeparatorChar) + System.IO.Path.DirectorySeparatorChar, StringComparison.Ordinal))
+                {
+                    throw new System.IO.IOException(string.Format(AlfaCore.Tr.Translate("Invalid file name: {0}"), aFileName));
+                }
 
                 System.IO.File.Delete(aFileName);
             }
@@ -1253,7 +1265,11 @@ namespace AlfaCore
                 {
                     throw new System.IO.IOException(string.Format(AlfaCore.Tr.Translate("The external document storage {0} does not exist."), storagePath));
                 }
-                aFileName = System.IO.Path.Combine(dir.FullName, aFileName);
+                aFileName = System.IO.Path.GetFullPath(System.IO.Path.Combine(dir.FullName, aFileName));
+                if (!aFileName.StartsWith(dir.FullName.TrimEnd(System.IO.Path.DirectorySeparatorChar) + System.IO.Path.DirectorySeparatorChar, StringComparison.Ordinal))
+                {
+                    throw new System.IO.IOException(string.Format(AlfaCore.Tr.Translate("The external document {0} does not exist."), aFileName));
+                }
 
                 FileStream fs = null;
                 try
