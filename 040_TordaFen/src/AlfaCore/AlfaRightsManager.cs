@@ -266,7 +266,7 @@ namespace AlfaCore
 
             AlfaDatabase.UsageModes orgUsageMode = this.ms.DB.UsageMode;
             // Rule records and functions are written with admin usage mode; the finally block
-            // switches back to user mode unless the original mode was already user.
+            // switches back to user mode when the original mode was user.
             ms.DB.UseAsAdmin();
 
             try
@@ -316,7 +316,7 @@ namespace AlfaCore
             }
             finally
             {
-                if (orgUsageMode != AlfaDatabase.UsageModes.User)
+                if (orgUsageMode == AlfaDatabase.UsageModes.User)
                 {
                     this.ms.DB.UseAsUser();
                 }
