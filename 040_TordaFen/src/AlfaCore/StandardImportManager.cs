@@ -1144,12 +1144,12 @@ namespace AlfaCore
 					sql.Where = uniqueKey + " = '" + AlfaSql.GetSqlString(val.ToString()) + "'";
 					break;
 				case AlfaValueType.Integer:
-					// Integer and reference keys are written unquoted, in the form their ToString
-					// produces.
-					sql.Where = uniqueKey + " = " + val.ToString();
+					// Integer and reference keys are quoted as the string key is, in the form their
+					// ToString produces, so file text stays one value of the condition.
+					sql.Where = uniqueKey + " = '" + AlfaSql.GetSqlString(val.ToString()) + "'";
 					break;
 				case AlfaValueType.Reference:
-					sql.Where = uniqueKey + " = " + val.ToString();
+					sql.Where = uniqueKey + " = '" + AlfaSql.GetSqlString(val.ToString()) + "'";
 					break;
 				default:
 					throw new AlfaCoreException(string.Format(Tr.Translate("Invalid property type for unique key {0}:{1}"), impInst.ClassName, uniqueKey));
