@@ -276,13 +276,13 @@ namespace AlfaCore
             aFilePath = templateCorrectedFilePath = this.CreateCorrectedTempFile(ms, aFilePath, fileType);
             try
             {
-                content = File.ReadAllBytes(templateCorrectedFilePath);
+                byte[] fileContent = File.ReadAllBytes(templateCorrectedFilePath);
 
                 // The scan runs only when the alias requires it and a scanner is available.
                 // Otherwise the bytes are kept without any scan.
                 if (ms.Alias.ScanUploadedFilesForMalware && AntiMalwareScan.IsScanAvailable())
                 {
-                    if (!AntiMalwareScan.ScanBuffer(content, templateCorrectedFilePath))
+                    if (!AntiMalwareScan.ScanBuffer(fileContent, templateCorrectedFilePath))
                     {
                         // The message names only the file name, not the temporary path.
                         string odgFmt = Tr.Translate("The template {0} you have tried to upload has failed the malware scan and cannot be uploaded.");
@@ -295,6 +295,10 @@ namespace AlfaCore
                     //if template is reloaded from file ensure, that all its content controls has valid unique id and hierarchical reference (on domain element data view level)
                     AlfaBinaryExport.WordExporter.ValidateTemplate(ms, templateCorrectedFilePath);
                 }
+
+                // The template takes the new bytes only once they passed the scan and the
+                // validation, so a rejected file leaves its previous content.
+                content = fileContent;
             }
             finally
             {
