@@ -135,8 +135,8 @@ namespace SolnoLor
                 // Check upload files.
                 foreach (AlfaRequestFile requestFile in context.Files)
                 {
-                    // Files with a disallowed extension are not rejected here; they skip every
-                    // check below and still reach the UploadFile_Completed handler.
+                    // A file with a disallowed extension is rejected like a file that fails a
+                    // check below.
                     if (fileExtensionLists.IsExtensionAllowed(requestFile.FileName))
                     {
                         #region Malware scanning
@@ -159,9 +159,9 @@ namespace SolnoLor
 
                         #region ZIP bomb check
                         string fileExt = Path.GetExtension(requestFile.FileName);
-                        // The compare is ordinal and case-sensitive, so only a lower-case ".zip"
-                        // extension gets the archive limit check.
-                        if (!string.IsNullOrEmpty(fileExt) && !string.IsNullOrWhiteSpace(fileExt) && string.CompareOrdinal(fileExt, ".zip") == 0)
+                        // Only files with a .zip extension, compared case-insensitively, get the
+                        // archive limit check.
+                        if (!string.IsNullOrEmpty(fileExt) && !string.IsNullOrWhiteSpace(fileExt) && string.Equals(fileExt, ".zip", StringComparison.OrdinalIgnoreCase))
                         {
                             // Runs before the type check, which reads the same stream; the type
                             // check rewinds it, so a limit check that leaves the position moved
@@ -182,6 +182,8 @@ namespace SolnoLor
                         if (!isTypeValid) throw new AlfaSolutionException(Tr.Translate("Invalid upload file content: " + requestFile.FileName + "."));
                         #endregion
                     }
+                    else
+                        throw new AlfaSolutionException(string.Format(Tr.Translate("The extension of the file {0} is not allowed."), requestFile.FileName));
                 }
 
                 PrideRen.IPresentationObject referer = PresentationManager.GetCurrentPresentationObject();
