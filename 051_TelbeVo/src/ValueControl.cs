@@ -254,7 +254,8 @@ namespace TelbeVo
                                     columns.Remove("LINK");
                                     refImage = alfaControl.DataSet.GetRefImage(i, columns.ToCommaString(), " ");
                                     string href = alfaControl.DataSet[i].GetString(linkCol, true);
-                                    a.Attributes["href"] = href;
+                                    if (GPRenderer.IsValidAbsoluteUrlWithProtocolPrefix(href, false))
+                                        a.Attributes["href"] = href;
                                     a.Attributes["target"] = "_blank";
 
                                     a.ClassName = "ext_link";
@@ -421,7 +422,8 @@ namespace TelbeVo
                         GenericControl ic = CreateControl("a");
                         ic.Attributes["tabindex"] = tabIndex++.ToString();
 
-                        ic.Attributes["href"] = alfaControl.Picture;
+                        if (!alfaControl.ControlDef.SubType.Equals("AlfaUriLink") || GPRenderer.IsValidAbsoluteUrlWithProtocolPrefix(alfaControl.Picture, false))
+                            ic.Attributes["href"] = alfaControl.Picture;
 
                         bool setTarget = true;
 
