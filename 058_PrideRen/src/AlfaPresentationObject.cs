@@ -95,10 +95,9 @@ namespace PrideRen
         void CheckViewRights() {
             if (ms.RightsManager != null && !baseReference.IsEmpty) {
                 var itemRights = ms.RightsManager.GetInstanceRights(baseReference);
-                // Exactly READ leaves the mode unchanged, while any other rights value without the
-                // Edit bit forces SHOW. An empty base reference or a missing rights manager
-                // leaves the mode as it is.
-                if ((itemRights != AccessRights.Read) && (itemRights & AccessRights.Edit) == 0)
+                // Any rights value without the Edit bit, exactly READ among them, forces SHOW. An
+                // empty base reference or a missing rights manager leaves the mode as it is.
+                if ((itemRights & AccessRights.Edit) == 0)
                     viewMode = AppViewMode.ReadOnly;
             }
         }
