@@ -741,7 +741,7 @@ namespace PrideRen
 
                     if (aParamType == AlfaValueType.Currency || aParamType == AlfaValueType.Real)
                     {
-                        s = aVal.ToString();
+                        s = aValType == AlfaValueType.String ? GetStringSQLParamValue(aVal.ToString(), false, bStoredProc) : aVal.ToString();
                         break;
                     }
 
