@@ -292,7 +292,7 @@ namespace PrideRen
             aResult += "\t\tif ( aWindow != null ) {\r\n";
             // The references file sits next to the start page and is named after it, for example
             // "VisioStartPage_Refs.xml".
-            aResult += "\t\t\tVisioPageRefXml = GetXmlData('" + aStartPageName + "_Refs.xml');\r\n";
+            aResult += "\t\t\tVisioPageRefXml = GetXmlData('" + System.Web.HttpUtility.JavaScriptStringEncode(aStartPageName) + "_Refs.xml');\r\n";
             aResult += "\t\t\tvar aDoc = aWindow.document;\r\n";
             aResult += "\t\t\tif ( aDoc != null ) {\r\n";
             aResult += "\t\t\t\tvar aState = aDoc.readyState;\r\n";
@@ -430,7 +430,7 @@ namespace PrideRen
             // The counter is appended as a query string so a cached copy of the start page is not
             // reused.
             aResult += "<iframe id = 'VisioWrapperFrame' frameborder='0' src='" +
-                       aStartPageName + ".htm?" + AlfaRunTimeEnv.GetCounterAsString() +
+                       System.Uri.EscapeDataString(aStartPageName) + ".htm?" + AlfaRunTimeEnv.GetCounterAsString() +
                        "' width='100%' height='100%' onload='OnLoadVisioWrapperFrame()'>\r\n";
             aResult += "</iframe>\r\n";
             aResult += "</body>\r\n";
