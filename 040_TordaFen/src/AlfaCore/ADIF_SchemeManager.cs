@@ -1700,7 +1700,7 @@ namespace AlfaCore {
         }
 
 
-        private static bool IsInsideFolder(string aBaseDir, string aPath) {
+        internal static bool IsInsideFolder(string aBaseDir, string aPath) {
             string sBase = Path.GetFullPath(string.IsNullOrEmpty(aBaseDir) ? "." : aBaseDir);
             string sFull = Path.GetFullPath(aPath);
             string sPrefix = Path.EndsInDirectorySeparator(sBase) ? sBase : sBase + Path.DirectorySeparatorChar;

@@ -1122,8 +1122,8 @@ namespace AlfaCore
                 {
                     throw new System.IO.IOException(string.Format(AlfaCore.Tr.Translate("The external document storage {0} does not exist."), storagePath));
                 }
-                aFileName = System.IO.Path.GetFullPath(System.IO.Path.Combine(dir.FullName, aFileName));
-                if (!aFileName.StartsWith(dir.FullName.TrimEnd(System.IO.Path.DirectorySeparatorChar) + System.IO.Path.DirectorySeparatorChar, StringComparison.Ordinal))
+                aFileName = System.IO.Path.Combine(dir.FullName, aFileName);
+                if (!ADIF_SchemeManager.IsInsideFolder(dir.FullName, aFileName))
                 {
                     throw new System.IO.IOException(string.Format(AlfaCore.Tr.Translate("Invalid file name: {0}"), aFileName));
                 }
@@ -1179,8 +1179,8 @@ namespace AlfaCore
                 {
                     throw new System.IO.IOException(string.Format(AlfaCore.Tr.Translate("The external document storage {0} does not exist."), storagePath));
                 }
-                aFileName = System.IO.Path.GetFullPath(System.IO.Path.Combine(dir.FullName, aFileName));
-                if (!aFileName.StartsWith(dir.FullName.TrimEnd(System.IO.Path.DirectorySeparatorChar) + System.IO.Path.DirectorySeparatorChar, StringComparison.Ordinal))
+                aFileName = System.IO.Path.Combine(dir.FullName, aFileName);
+                if (!ADIF_SchemeManager.IsInsideFolder(dir.FullName, aFileName))
                 {
                     throw new System.IO.IOException(string.Format(AlfaCore.Tr.Translate("The external document {0} does not exist."), aFileName));
                 }
@@ -1236,8 +1236,8 @@ namespace AlfaCore
                 {
                     throw new System.IO.IOException(string.Format(AlfaCore.Tr.Translate("The external document storage {0} does not exist."), storagePath));
                 }
-                aFileName = System.IO.Path.GetFullPath(System.IO.Path.Combine(dir.FullName, aFileName));
-                if (!aFileName.StartsWith(dir.FullName.TrimEnd(System.IO.Path.DirectorySeparatorChar) + System.IO.Path.DirectorySeparatorChar, StringComparison.Ordinal))
+                aFileName = System.IO.Path.Combine(dir.FullName, aFileName);
+                if (!ADIF_SchemeManager.IsInsideFolder(dir.FullName, aFileName))
                 {
                     throw new System.IO.IOException(string.Format(AlfaCore.Tr.Translate("Invalid file name: {0}"), aFileName));
                 }
@@ -1265,8 +1265,8 @@ namespace AlfaCore
                 {
                     throw new System.IO.IOException(string.Format(AlfaCore.Tr.Translate("The external document storage {0} does not exist."), storagePath));
                 }
-                aFileName = System.IO.Path.GetFullPath(System.IO.Path.Combine(dir.FullName, aFileName));
-                if (!aFileName.StartsWith(dir.FullName.TrimEnd(System.IO.Path.DirectorySeparatorChar) + System.IO.Path.DirectorySeparatorChar, StringComparison.Ordinal))
+                aFileName = System.IO.Path.Combine(dir.FullName, aFileName);
+                if (!ADIF_SchemeManager.IsInsideFolder(dir.FullName, aFileName))
                 {
                     throw new System.IO.IOException(string.Format(AlfaCore.Tr.Translate("The external document {0} does not exist."), aFileName));
                 }

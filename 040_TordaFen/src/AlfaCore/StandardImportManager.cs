@@ -1141,13 +1141,9 @@ namespace AlfaCore
 			switch (prop.Type)
 			{
 				case AlfaValueType.String:
-					sql.Where = uniqueKey + " = '" + AlfaSql.GetSqlString(val.ToString()) + "'";
-					break;
+				// Integer and reference keys are quoted as the string key is, in the form their
+				// ToString produces, so file text stays one value of the condition.
 				case AlfaValueType.Integer:
-					// Integer and reference keys are quoted as the string key is, in the form their
-					// ToString produces, so file text stays one value of the condition.
-					sql.Where = uniqueKey + " = '" + AlfaSql.GetSqlString(val.ToString()) + "'";
-					break;
 				case AlfaValueType.Reference:
 					sql.Where = uniqueKey + " = '" + AlfaSql.GetSqlString(val.ToString()) + "'";
 					break;
