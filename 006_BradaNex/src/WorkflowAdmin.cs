@@ -103,7 +103,7 @@ namespace BradaNex
         // processing workflows, and the loop below then decides which ones are read in full.
         sql.Where = "(AND Workflow.State LIKE '" + AlfaWorkflow.States.Running.ToString() + "' " +
           "WorkflowStep.State LIKE '" + AlfaWorkflowStep.States.Pending.ToString() + "'" + GetWhereByNameSql(wfname, true) +
-          " (OR  WorkflowStep.DueDate IS NULL  WorkflowStep.DueDate >= " + AlfaSql.GetDateSql(today, ms.DatabaseDriver) +
+          " (OR  WorkflowStep.DueDate IS NULL  WorkflowStep.DueDate < " + AlfaSql.GetDateSql(today, ms.DatabaseDriver) +
           " WorkflowStep.ReminderFrequence IS NOT NULL) )";
 
         AlfaDataSet dataSet = ms.GetDataSet(sql);

@@ -3153,12 +3153,12 @@ namespace AlfaCore
                   $"{ModelSourceConstants.WorkflowStep.CLASS_NAME}.{ModelSourceConstants.WorkflowStep.REMINDER_FREQUENCE_ATTRIBUTE_NAME}", "");
                 sql.Join = $"INNERJOIN {ModelSourceConstants.WorkflowStep.CLASS_NAME} ON {ModelSourceConstants.WorkflowStep.CLASS_NAME}.Workflow = {ModelSourceConstants.Workflow.CLASS_NAME}.RefStr";
                 // This selects running workflows with pending steps that have no due date, a due
-                // date of today or later, or a reminder frequency.
+                // date before today, or a reminder frequency.
                 sql.Where = "(AND " + ModelSourceConstants.Workflow.CLASS_NAME + ".State" + " LIKE '" + AlfaWorkflow.States.Running + "' " +
                              ModelSourceConstants.WorkflowStep.CLASS_NAME + ".State" + " LIKE '" + AlfaWorkflowStep.States.Pending + "'" +
                              GetWhereByNameSql(workflows, true) + " (OR ";
                 sql.Where += " " + ModelSourceConstants.WorkflowStep.CLASS_NAME + ".DueDate" + " IS NULL " + " " + ModelSourceConstants.WorkflowStep.CLASS_NAME + ".DueDate" +
-                   " >= " + AlfaSql.GetDateSql(now, ms.DatabaseDriver) + " " + ModelSourceConstants.WorkflowStep.CLASS_NAME + ".ReminderFrequence" + " IS NOT NULL" + ") )";
+                   " < " + AlfaSql.GetDateSql(now, ms.DatabaseDriver) + " " + ModelSourceConstants.WorkflowStep.CLASS_NAME + ".ReminderFrequence" + " IS NOT NULL" + ") )";
 
                 AlfaDataSet initialDs = ms.GetDataSet(sql);
                 if (initialDs.Count == 0)
