@@ -121,6 +121,7 @@ namespace ITPlanSolution
 
                             AlfaSql sql = new AlfaSql(explDef.GroupClassName, showPropsWithIcon, explDef.GroupSortProps);
                             sql.Where = where;
+                            sql.Mandates = Cntx.UserMandateMask;
 
                             var classList = Cntx.ExecuteQuery(sql);
                             if (explDef.GroupUseRoles) classList.ApplyRights();
@@ -153,6 +154,7 @@ namespace ITPlanSolution
                             // Subgroups are those whose back-relation property points at this
                             // node.
                             sql.Where = $"{explDef.GroupGroupBackRelation} = '{aNode.Reference}'";
+                            sql.Mandates = Cntx.UserMandateMask;
 
                             var classList = Cntx.ExecuteQuery(sql);
                             if (explDef.GroupUseRoles) classList.ApplyRights();
@@ -177,6 +179,7 @@ namespace ITPlanSolution
 
                             AlfaSql sql = new AlfaSql(explDef.ObjectClassName, showPropsWithIcon, explDef.ObjectSortProps);
                             sql.Where = where;
+                            sql.Mandates = Cntx.UserMandateMask;
 
                             var classList = Cntx.ExecuteQuery(sql);
                             if (explDef.ObjectUseRoles) classList.ApplyRights();

@@ -633,6 +633,7 @@ namespace ITPlanSolution
 			AlfaSql sql = new AlfaSql("ValueNode", showProps, sortProps);
 			sql.Join = "LeftJoin ValueArc ON ValueNode.RefStr = ValueArc.Tail";
 			sql.Where = "ValueArc.Head CONTAINS " + aNode.ToSqlString();
+			sql.Mandates = Cntx.GetCurrentUser().MandateMask;
 			return Cntx.GetDataSet(sql);
 		}
 

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using AlfaCore;
 using QuanoLix;
 using Xunit;
@@ -10,6 +11,22 @@ namespace ITPlanSolution.Tests
     /// </summary>
     public class ValueManagerTests
     {
+        /// <summary>A context that keeps the queries it is given and answers each with no rows.</summary>
+        private class QueryContext : AlfaContext, IAlfaContext
+        {
+            public readonly List<AlfaSql> Queries = new List<AlfaSql>();
+
+            public QueryContext(AlfaModelSource aMS) : base(aMS)
+            {
+            }
+
+            public new AlfaDataSet GetDataSet(AlfaSql anSql)
+            {
+                Queries.Add(anSql);
+                return new AlfaDataSet();
+            }
+        }
+
         private static void AddTail(AlfaDataSet ds, string aName, AlfaReference aTail, AlfaReference anArc, double anArcWeight)
         {
             AlfaDataSetRow row = ds.AddEmptyRow();
@@ -38,6 +55,23 @@ namespace ITPlanSolution.Tests
             Assert.Equal(new AlfaReference(10, 2, 0), ds.GetReference(0, "Tail"));
             Assert.Equal(new AlfaReference(20, 2, 0), ds.GetReference(0, "Arc"));
             Assert.Equal(0.75, ds.GetReal(0, "ArcWeight"));
+        }
+
+        /// <summary>
+        /// The sub nodes of a value node are read under the user's mandate mask, as its root nodes are.
+        /// </summary>
+        [Fact]
+        public void SubNodesAreReadUnderTheMandatesOfTheRootNodes()
+        {
+            QueryContext cntx = new QueryContext(new AlfaModelSource(true) { User = new AlfaUser("U") { CurrentMandate = 3 } });
+            ValueManager vm = new ValueManager();
+            vm.SetContext(cntx);
+
+            vm.GetRootNodes("ValueNode.Name", "ValueNode.Name");
+            vm.GetSubNodes(new AlfaReference(40, 1, 0), "ValueNode.Name", "ValueNode.Name");
+
+            Assert.NotEqual(0, cntx.Queries[0].Mandates);
+            Assert.Equal(cntx.Queries[0].Mandates, cntx.Queries[1].Mandates);
         }
     }
 }
