@@ -435,6 +435,13 @@ namespace Briritor.Extensions.APIGatewayInterface
                         throw new AlfaDataGetterException(logMessage);
                     }
                     var data = JsonUtils.DeserializeObject<GlobalPolicyWrapper>(response.Content.ReadAsStringAsync().Result.RemoveInvalidXmlChars());
+                    if (data?.policies != null)
+                    {
+                        lock (globalPolicies)
+                        {
+                            globalPolicies.AddRange(data.policies);
+                        }
+                    }
                 });
 
             return globalPolicies;

@@ -1,6 +1,7 @@
 using System.Linq;
 using AlfaCore;
 using Briritor.Extensions.APIGatewayInterface;
+using Briritor.Extensions.APIGatewayInterface.Config.Models;
 using Data = Briritor.Extensions.APIGatewayInterface.API.Models.Data;
 using Briritor.Extensions.Helpers;
 using QuanoLix;
@@ -46,6 +47,22 @@ namespace Extensions.Tests
             Assert.Equal(new[] { "p1", "p2" }, data.PolicyTT.Select(p => p.id));
             Assert.Null(data.PolicyTT[0].name);
             Assert.Equal("Logging", data.PolicyTT[1].name);
+        }
+
+        /// <summary>The global policies that the gateway's policy search finds are returned.</summary>
+        [Fact]
+        public void GlobalPoliciesFoundBySearchAreReturned()
+        {
+            using (var service = new LocalHttpService(request => (200, "{\"policy\":[{\"id\":\"g1\"},{\"id\":\"g2\"}]}")))
+            {
+                var connection = new APIGatewayConnection { ServerUrl = service.BaseUrl, BasePath = "rest/apigateway/", Attributes = new ConnectionAttributes(10, 0) };
+                var config = new APIGatewayConfig { CurrentDataConnection = connection };
+
+                var policies = new APIGatewayManager().GetGlobalPolicies(config);
+
+                Assert.Equal(new[] { "g1", "g2" }, policies.Select(p => p.id).OrderBy(id => id));
+                Assert.Equal("/rest/apigateway/search", Assert.Single(service.RequestUrls));
+            }
         }
     }
 
