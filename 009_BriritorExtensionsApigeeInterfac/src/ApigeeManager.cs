@@ -451,7 +451,7 @@ namespace Briritor.Extensions.ApigeeInterface
           }
 
           /// <summary>
-          /// Companies are loaded for connections whose import type includes "Developers".
+          /// Companies are loaded for connections whose import type includes "Companies".
           /// </summary>
           public Data GetCompany(ApigeeContext apigeeContext)
           {
@@ -464,7 +464,7 @@ namespace Briritor.Extensions.ApigeeInterface
               {
                   foreach (ApigeeDataConnection lda in apigeeContext.apigeeDataConnections?.DataConnections)
                   {
-                      if (lda.Connection.Equals(lsConnection.Name) && lda.ImportType.Contains("Developers"))
+                      if (lda.Connection.Equals(lsConnection.Name) && lda.ImportType.Contains("Companies"))
                       {
                           lsConnection.apigeeDataConnection = lda;
                           lsDataConnections.Add(lda);
@@ -502,7 +502,7 @@ namespace Briritor.Extensions.ApigeeInterface
           }
 
           /// <summary>
-          /// Developers are loaded for connections whose import type includes "Companies".
+          /// Developers are loaded for connections whose import type includes "Developers".
           /// </summary>
           public Data GetDeveloper(ApigeeContext apigeeContext)
           {
@@ -514,7 +514,7 @@ namespace Briritor.Extensions.ApigeeInterface
               {
                   foreach (ApigeeDataConnection lda in apigeeContext.apigeeDataConnections?.DataConnections)
                   {
-                      if (lda.Connection.Equals(lsConnection.Name) && lda.ImportType.Contains("Companies"))
+                      if (lda.Connection.Equals(lsConnection.Name) && lda.ImportType.Contains("Developers"))
                       {
                           lsConnection.apigeeDataConnection = lda;
                           lsDataConnections.Add(lda);

@@ -23,11 +23,10 @@ namespace Briritor.Extensions.ApigeeInterface
         public string consumerSecret { get; set; }
 
         /// <summary>
-        /// expiresAt is int here; a millisecond timestamp does not fit in int, so such a value
-        /// fails deserialization.
+        /// expiresAt is a millisecond timestamp, so it is read as long.
         /// </summary>
         [JsonProperty("expiresAt")]
-        public int expiresAt { get; set; }
+        public long expiresAt { get; set; }
 
         [JsonProperty("issuedAt")]
         public object issuedAt { get; set; }

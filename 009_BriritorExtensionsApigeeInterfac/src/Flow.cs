@@ -1,3 +1,4 @@
+using System.Xml.Serialization;
 
 namespace Briritor.Extensions.ApigeeInterface
 {
@@ -6,6 +7,7 @@ namespace Briritor.Extensions.ApigeeInterface
     /// </summary>
     public class Flow
     {
+        [XmlAttribute(AttributeName = "name")]
         public string Name { get; set; }
         public string Condition { get; set; }
         public string Description { get; set; }

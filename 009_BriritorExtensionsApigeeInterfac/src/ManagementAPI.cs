@@ -889,6 +889,9 @@ namespace Briritor.Extensions.ApigeeInterface
                 // The template has the organization filled in once, and only the company name is
                 // replaced on each pass.
                 alfaRestClient.ResourceUri = companyAppUrl.Replace("$company_name", companyName);
+                // Each company starts at its first page.
+                alfaRestClient.RemoveParameter("startKey");
+                alfaRestClient.RemoveParameter("count");
 
                 bool flag = true;
                 while (flag)
@@ -909,6 +912,27 @@ namespace Briritor.Extensions.ApigeeInterface
                         flag = false;
                         break;
                     }
+                    else
+                    {
+                        alfaRestClient.RemoveParameter("startKey");
+                        alfaRestClient.RemoveParameter("count");
+                    }
+
+                    // The next page starts at the name of the last app on this page.
+                    RestParameter appReferenceid = new RestParameter
+                    {
+                        Name = "startKey",
+                        Type = RestParameterType.QueryString,
+                        Value = admanApp.App.Last().Name
+                    };
+                    alfaRestClient.Parameters.Add(appReferenceid);
+                    RestParameter appReference = new RestParameter
+                    {
+                        Name = "count",
+                        Type = RestParameterType.QueryString,
+                        Value = "100"
+                    };
+                    alfaRestClient.Parameters.Add(appReference);
                 }
             }
             return companyApp;

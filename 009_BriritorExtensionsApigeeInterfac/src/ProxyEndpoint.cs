@@ -30,7 +30,7 @@ namespace Briritor.Extensions.ApigeeInterface
         /// element name.
         /// </summary>
         [JsonProperty("flows")]
-        public IList<Flow> Flows { get; set; }
+        public List<Flow> Flows { get; set; }
         [XmlElement(ElementName = "HTTPProxyConnection")]
         [JsonProperty("connection")]
         public HTTPProxyConnection HTTPProxyConnection { get; set; }

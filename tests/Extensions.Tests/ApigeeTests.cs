@@ -1,5 +1,12 @@
 using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Xml.Serialization;
+using AlfaCore;
 using Briritor.Extensions.ApigeeInterface;
+using Data = Briritor.Extensions.ApigeeInterface.Data;
+using Newtonsoft.Json;
+using QuanoLix;
 using Xunit;
 
 namespace Extensions.Tests
@@ -56,6 +63,94 @@ namespace Extensions.Tests
             ApigeeAPIProxy chosen = Utility.GetServiceToUpdate(context, data, groups, data.APIProxies[3]);
 
             Assert.Equal("5", chosen.ApiRevision);
+        }
+
+        /// <summary>
+        /// A data connection that selects only companies imports the organization's companies and
+        /// no developers.
+        /// </summary>
+        [Fact]
+        public void CompaniesAreImportedWhenOnlyCompaniesAreSelected()
+        {
+            var ms = new AlfaModelSource(true);
+            var dbClass = new AlfaClass("ApigeeConnection", 3101);
+            dbClass.AddProperty(new AlfaProperty("Organization", AlfaValueType.String, false));
+            dbClass.CreateGlobalProperties();
+            ms.Classes.Add(dbClass);
+            ms.SourceManager.AddClassInHash(dbClass);
+            AlfaInstance dbConnection = ms.CreateTmpInstance(dbClass);
+            dbConnection.PutValue("Organization", "org");
+            using (var service = new LocalHttpService(request => request.Url.AbsolutePath == "/v1/organizations/org/companies"
+                ? (200, "{\"company\":[{\"name\":\"acme\",\"attributes\":[]}]}")
+                : request.Url.AbsolutePath == "/v1/organizations/org/developers"
+                ? (200, "{\"developer\":[{\"email\":\"dev@acme.example\"}]}")
+                : (200, "{}")))
+            {
+                var connection = new RepositoryConnection { Name = "gw", ServerUrl = service.BaseUrl, UserName = "u", Password = "p",
+                    databaseConnection = dbConnection.Reference.ToString(), databaseConnectionName = "Apigee" };
+                var context = new ApigeeContext { config = new APIRepositoryConfig { RepositoryConnections = new RepositoryConnections() }, apigeeDataConnections = new ApigeeDataConnectionWrraper() };
+                context.config.RepositoryConnections.RepositoryConnection.Add(connection);
+                context.apigeeDataConnections.DataConnections.Add(new ApigeeDataConnection { Connection = "gw", ImportType = new List<string> { ImportTypes.Company } });
+                var manager = new ApigeeManager();
+                manager.SetContext(ms.Context);
+
+                Assert.Equal("acme", Assert.Single(manager.GetCompany(context).Companies).Name);
+                Assert.Empty(manager.GetDeveloper(context).Developers);
+            }
+        }
+
+        /// <summary>A credential that expires at a millisecond time is read with its app.</summary>
+        [Fact]
+        public void AnAppWhoseCredentialExpiresAtAMillisecondTimeIsRead()
+        {
+            AppWrapper apps = JsonConvert.DeserializeObject<AppWrapper>(
+                "{\"app\":[{\"name\":\"orders-app\",\"credentials\":[{\"consumerKey\":\"k1\",\"expiresAt\":1735689600000,\"status\":\"approved\"}]}]}");
+
+            Assert.Equal("orders-app", apps.app[0].name);
+            Assert.Equal(1735689600000L, apps.app[0].credentials[0].expiresAt);
+        }
+
+        /// <summary>
+        /// A company with 150 apps, at most 100 a page from the start key on: the second page is
+        /// asked from the last app of the first, and then the paging stops.
+        /// </summary>
+        [Fact]
+        public void CompanyAppsArePagedFromTheLastAppOfEachPage()
+        {
+            var names = Enumerable.Range(0, 150).Select(i => "app-" + i.ToString("000")).ToList();
+            int calls = 0;
+            using (var service = new LocalHttpService(request =>
+            {
+                if (++calls > 3)
+                    return (500, "{}");
+                int from = request.QueryString["startKey"] == null ? 0 : names.IndexOf(request.QueryString["startKey"]);
+                return (200, "{\"app\":[" + string.Join(",", names.Skip(from).Take(100).Select(n => "{\"name\":\"" + n + "\"}")) + "]}");
+            }))
+            {
+                var context = new ApigeeContext { organization = "org", apigeeCon = new RepositoryConnection { ServerUrl = service.BaseUrl, UserName = "u", Password = "p" } };
+
+                ManagementAPIsCompanyApp apps = ManagementAPI.GetCompanyAppInfo(context, new List<string> { "acme" });
+
+                Assert.Equal(names, apps.App.Select(a => a.Name).Distinct());
+                Assert.Equal(2, service.RequestUrls.Count);
+            }
+        }
+
+        /// <summary>A proxy endpoint element of a bundle is read with its flows and connection.</summary>
+        [Fact]
+        public void AProxyEndpointIsReadFromItsBundleXml()
+        {
+            const string xml = "<ProxyEndpoint name=\"default\"><Description>Orders</Description><Flows><Flow name=\"getOrders\">"
+                + "<Condition>(proxy.pathsuffix MatchesPath \"/orders\") and (request.verb = \"GET\")</Condition></Flow></Flows>"
+                + "<HTTPProxyConnection><BasePath>/v1/orders</BasePath><VirtualHost>secure</VirtualHost></HTTPProxyConnection></ProxyEndpoint>";
+
+            var endpoint = (ProxyEndpoint)new XmlSerializer(typeof(ProxyEndpoint)).Deserialize(new StringReader(xml));
+
+            Assert.Equal("default", endpoint.Name);
+            Flow flow = Assert.Single(endpoint.Flows);
+            Assert.Equal("getOrders", flow.Name);
+            Assert.Equal("(proxy.pathsuffix MatchesPath \"/orders\") and (request.verb = \"GET\")", flow.Condition);
+            Assert.Equal("/v1/orders", endpoint.HTTPProxyConnection.BasePath);
         }
     }
 }
