@@ -89,10 +89,10 @@ namespace  Briritor.Extensions.APIIntegration
         [AlfaMethodAttribute("EditorHandler", "OnExitView")]
         public override void OnExitView(IAlfaView aView, bool bRes)
         {
-            // A cancelled view keeps nothing, and the in-memory transaction is not switched off on
-            // this path.
+            // A cancelled view keeps nothing and rolls the in-memory transaction back.
             if (!bRes)
             {
+                Cntx.EndTransaction(false);
                 return;
             }
 

@@ -60,8 +60,8 @@ namespace Briritor.Extensions.APIIntegration
             Init(aView);
             CreateSchemeCopy();
 
-            // The in-memory transaction opened here is closed in OnExitView only on the confirmed
-            // path. An early return on !bRes skips that call.
+            // The in-memory transaction opened here is committed in OnExitView on the confirmed
+            // path and rolled back on cancel.
             CommonUtils.UpdateInMemoryTransaction(this.Cntx, true);
             Cntx.ModelSource.ResourceBundleManager.ReadFromDatabase();
 
@@ -99,16 +99,17 @@ namespace Briritor.Extensions.APIIntegration
         * execute entire method.
         * Case 3: User pressed "Finish", went from prev page to next page many times,
         * decides to "Cancel" in prev page.
-        * bRes will be false and this method will not execute. Nothing saved.
+        * bRes will be false; the transaction is rolled back. Nothing saved.
         * Case 4: User pressed "Finish" button from the final page; Result is false
         * because the user never input any card path or filepath.
-        * Similar to case 3, method will not execute, bRes is false.
+        * Similar to case 3, rolled back, bRes is false.
         *************************************************************************/
         [AlfaMethod("EditorHandler", "OnExitView")]
         public override void OnExitView(IAlfaView aView, bool bRes)
         {
             if (!bRes)
             {
+                Cntx.EndTransaction(false);
                 return;
             }
             // The reference and the display name of the selected connection are both stored in the

@@ -45,7 +45,7 @@ namespace Briritor.Extensions.APIIntegration
             public static readonly string Header = ExtensionsTr.Translate("Operation ID");
             public const string Name = "OperationId";
             public const AlfaValueType Type = AlfaValueType.String;
-            public const int Index = 2;
+            public const int Index = 3;
         }
     }
 }

@@ -797,6 +797,7 @@ namespace Briritor.Extensions.APIIntegration
                 var httpResp = JsonUtils.DeserializeObject<GAIHttpError>(resContent);
                 if (httpResp == null)
                 { 
+                    gaiError.HasError = true;
                     gaiError.HttpError = gaiError.HttpError ?? new GAIHttpError();
                     gaiError.HttpError.Message = string.IsNullOrWhiteSpace(gaiError.HttpError?.Message) ? errResp.Response.StatusCode.ToString() : gaiError.HttpError.Message; 
                     return gaiError;

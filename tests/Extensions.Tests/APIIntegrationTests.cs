@@ -1,7 +1,11 @@
 using System.Collections.Generic;
+using System.Net;
+using System.Net.Http;
 using AlfaCore;
 using Briritor.Extensions.APIIntegration;
 using Microsoft.OpenApi.Models;
+using PrideRen;
+using QuanoLix;
 using Xunit;
 
 namespace Extensions.Tests
@@ -68,6 +72,38 @@ namespace Extensions.Tests
             var oas = new OpenApiDocument { SecurityRequirements = new List<OpenApiSecurityRequirement> { new OpenApiSecurityRequirement { [scheme] = new List<string>() } } };
 
             Assert.Equal("https://auth.example.com/token", RestApiManager.GetOAuth2TokenRequestFromOAS(oas).Url);
+        }
+
+        /// <summary>A failed response with an empty body is an error, named by its status.</summary>
+        [Fact]
+        public void FailedResponseWithEmptyBodyIsAnError()
+        {
+            var response = new APIResponseInfo();
+            response.Responses.Add(new ResponseInfo { Response = new HttpResponseMessage(HttpStatusCode.InternalServerError) { Content = new StringContent("") } });
+
+            GAIError error = RestApiUtilityManager.CheckError(response);
+
+            Assert.True(error.HasError);
+            Assert.Equal("InternalServerError", error.HttpError.Message);
+        }
+
+        /// <summary>
+        /// Cancelling the REST import assistant, as its view's code handler runs it, ends the
+        /// in-memory transaction that entering it started.
+        /// </summary>
+        [Fact]
+        public void CancellingTheAssistantEndsItsTransaction()
+        {
+            var host = new ExtensionHost();
+            AlfaCodeHandler_AutoMethods handler = host.EditorHandler(typeof(RESTImport_ADIFAssistantHandler));
+            var view = new AlfaView(host.MS, new AlfaViewDef(), "1");
+            view.Globals["ASSISTANT_OWNER"] = new ADIF_ImportScheme { Name = "REST import" };
+
+            handler.Execute(host.MS.Context, "OnEnterView", new object[] { view });
+            Assert.NotNull(host.MS.GetActiveTransaction());
+            handler.Execute(host.MS.Context, "OnExitView", new object[] { view, false });
+
+            Assert.Null(host.MS.GetActiveTransaction());
         }
     }
 }
