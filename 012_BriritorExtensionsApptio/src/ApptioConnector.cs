@@ -668,17 +668,16 @@ namespace Briritor.Extensions.Apptio
             sMsg = string.Empty;
             var sReadErrMsg = "Time period details cannot be read from Project settings.";
             var oProjectSettings = GetProjectSettings(anRefSelectedDbCon, out sMsg);
-            // In this branch the message text itself is returned as if it were a period, so
-            // callers cannot tell the two apart by a blank check.
+            // Without settings no period is returned; the reason is passed back in sMsg.
             if (oProjectSettings == null)
             {
                 sMsg = string.Format(ExtensionsTr.Tr(ApptioCommon.msgTimePeriodNotFound), string.Empty);
                 sReadErrMsg.WriteToLogHelper(LogSubjects.General, LogHelperType.Info);
-                return sMsg;
+                return string.Empty;
             }
 
             // An explicitly requested period must be in the project's available list. If it is
-            // not, the error message is returned in place of a period.
+            // not, no period is returned and the error message is passed back in sMsg.
             var sSelReadPeriod = sTimePeriod;
             if (!string.IsNullOrWhiteSpace(sSelReadPeriod))
             {
@@ -686,7 +685,7 @@ namespace Briritor.Extensions.Apptio
                 {
                     sMsg = string.Format(ExtensionsTr.Tr(ApptioCommon.msgTimePeriodNotFound), sSelReadPeriod);
                     sReadErrMsg.WriteToLogHelper(LogSubjects.General, LogHelperType.Info);
-                    return sMsg;
+                    return string.Empty;
                 }
                 else
                 {

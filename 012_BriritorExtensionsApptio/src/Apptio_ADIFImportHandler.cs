@@ -773,18 +773,18 @@ namespace Briritor.Extensions.Apptio
                         if (anTables == null || !string.IsNullOrWhiteSpace(anTables.ErrorResponse))
                         {
                             FileHelper.WriteToLogHelper(anTables?.ErrorResponse ?? string.Empty, LogSubjects.General, LogHelperType.Info);
-                            // An error for one period ends that worker's whole block, so the
-                            // remaining periods of that block get no metadata.
-                            return;
+                            // An error for one period skips only that period; the rest of the
+                            // block is still read.
+                            continue;
                         }
 
                         if (anTables.ApptioTables.Count <= 0)
-                            return;
+                            continue;
 
                         ApptioElement anSelTable = anTables.ApptioTables.FirstOrDefault((item) => string.Equals(item.Name, sSelTableName, StringComparison.OrdinalIgnoreCase));
 
                         if (anSelTable == null)
-                            return;
+                            continue;
 
                         // Add throws on a period name that appears twice in the list.
                         lock (oLockMe)

@@ -1,3 +1,4 @@
+using System;
 using AlfaCore;
 using QuanoLix;
 using Briritor.Extensions.Apptio;
@@ -39,6 +40,41 @@ namespace Extensions.Tests
             ApptioProjectSettings read = XmlSerializableUtils.DeserializeFromXml<ApptioProjectSettings>(xml);
 
             Assert.Equal(new[] { "Jan 2024", "Feb 2024" }, read.AvailableTimePeriods);
+        }
+
+        /// <summary>A connector that reads the period to query as the table and report reads do.</summary>
+        private class PeriodReader : ApptioConnector
+        {
+            public PeriodReader(IAlfaContext aCntx, AlfaReference aDbCon) : base(aCntx, aDbCon) { }
+
+            public string ReadPeriod(AlfaReference aDbCon, string aPeriod)
+            {
+                return GetDefaultTimePeriod(aDbCon, aPeriod, out string sMsg);
+            }
+        }
+
+        /// <summary>
+        /// A requested period that the project does not offer gives no period to query (the
+        /// callers' blank check), while an offered one is taken as it is.
+        /// </summary>
+        [Fact]
+        public void PeriodTheProjectLacksGivesNoPeriod()
+        {
+            var host = new ExtensionHost();
+            var dbCon = new AlfaClass("ApptioConnection", 2001);
+            dbCon.AddProperty(new AlfaProperty("DataTransferName", AlfaValueType.String, false));
+            dbCon.AddProperty(new AlfaProperty("ProjectSettings", AlfaValueType.Text, false));
+            dbCon.AddProperty(new AlfaProperty("LAST_UPDATE", AlfaValueType.DateTime, false));
+            dbCon.CreateGlobalProperties();
+            host.MS.Classes.Add(dbCon);
+            AlfaInstance con = host.MS.CreateTmpInstance(dbCon);
+            var settings = new ApptioProjectSettings { DefaultTimePeriod = "Jan 2024", AvailableTimePeriods = new System.Collections.Generic.List<string> { "Jan 2024", "Feb 2024" } };
+            con.PutValue("ProjectSettings", XmlSerializableUtils.SerializeToXml(settings, System.Text.Encoding.UTF8));
+            con.PutValue("LAST_UPDATE", DateTime.Now);
+            var reader = new PeriodReader(host.MS.Context, con.Reference);
+
+            Assert.Equal("Feb 2024", reader.ReadPeriod(con.Reference, "Feb 2024"));
+            Assert.True(string.IsNullOrWhiteSpace(reader.ReadPeriod(con.Reference, "Mar 2024")));
         }
     }
 }
