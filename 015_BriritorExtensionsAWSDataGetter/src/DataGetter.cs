@@ -580,15 +580,15 @@ namespace Briritor.Extensions.AWSDataGetter
                 parameters.Add("BucketName", bucket.Name);
 
                 GetBucketEncryptionData encryptionData = GetBucketEncryption(dataConnection, bucket, parameters);
-                // The three results are dereferenced without null checks, yet ExecuteServiceAction
-                // returns null on logged failures.
-                bucket.EncryptionRules = encryptionData.Rules;
+                // ExecuteServiceAction returns null on logged failures, which leave the bucket
+                // without that value.
+                bucket.EncryptionRules = encryptionData?.Rules;
 
                 GetBucketVersioningData versioningData = GetBucketVersioning(dataConnection, bucket, parameters);
-                bucket.Versioning = versioningData.Versioning;
+                bucket.Versioning = versioningData?.Versioning;
 
                 GetPublicAccessBlockData publicAccessBlock = GetPublicAccessBlock(dataConnection, bucket, parameters);
-                bucket.PubAccessBlockConfig = publicAccessBlock.Configuration;
+                bucket.PubAccessBlockConfig = publicAccessBlock?.Configuration;
             }
         }
 

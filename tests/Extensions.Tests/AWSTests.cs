@@ -3,6 +3,9 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
 using System.Text;
 using System.Threading;
 using AlfaCore;
@@ -12,9 +15,11 @@ using Briritor.Extensions.AWS.Data;
 using Briritor.Extensions.AWS.Data.Requests.CloudFormation;
 using Briritor.Extensions.AWSDataGetter;
 using Briritor.Extensions.AWSDataGetter.Data;
+using Briritor.Extensions.AWSDataGetter.Data.Models.S3;
 using Briritor.Extensions.AWSDataGetter.DataGetterClients;
 using Briritor.Extensions.AWSDataGetter.Handlers.Assistants;
 using Briritor.Extensions.AWSDataGetter.Unmarshallers.EC2;
+using Briritor.Extensions.AWSDataGetter.Unmarshallers.ElastiCache;
 using Briritor.Extensions.AWSDataGetter.Unmarshallers.RDS;
 using Briritor.Extensions.AWSDataGetter.Unmarshallers.Redshift;
 using Briritor.Extensions.Helpers;
@@ -181,6 +186,58 @@ namespace Extensions.Tests
 
             DataConnection connection = Assert.Single(config.DataConnections);
             Assert.Equal(new[] { "eu-west-1" }, connection.Regions);
+        }
+
+        [Fact]
+        public void CacheClusterKeepsItsReplicationGroup()
+        {
+            string file = TempFile("<DescribeCacheClustersResponse><DescribeCacheClustersResult><CacheClusters><CacheCluster>"
+                + "<CacheClusterId>web-001</CacheClusterId><ReplicationGroupId>web</ReplicationGroupId></CacheCluster></CacheClusters>"
+                + "</DescribeCacheClustersResult></DescribeCacheClustersResponse>");
+
+            var cluster = Assert.Single(new DescribeCacheClustersUnmarshaller("eu-west-1").Unmarshall(file).Clusters);
+            File.Delete(file);
+
+            Assert.Equal("web-001 web", cluster.CacheClusterId + " " + cluster.ReplicationGroupId);
+        }
+
+        [Fact]
+        public void ClusterWithANamedHsmConfigurationIsRead()
+        {
+            string file = TempFile("<DescribeClustersResponse><DescribeClustersResult><Clusters><Cluster><ClusterIdentifier>dwh</ClusterIdentifier>"
+                + "<HsmStatus><HsmConfigurationIdentifier>prod-hsm</HsmConfigurationIdentifier><Status>active</Status></HsmStatus>"
+                + "</Cluster></Clusters></DescribeClustersResult></DescribeClustersResponse>");
+
+            var cluster = Assert.Single(new DescribeClustersUnmarshaller("eu-west-1").Unmarshall(file).Clusters);
+            File.Delete(file);
+
+            Assert.Equal("prod-hsm active", cluster.HsmStatus.HsmConfigurationIdentifier + " " + cluster.HsmStatus.Status);
+        }
+
+        /// <summary>
+        /// The per-bucket lookups of the S3 import, as GetS3Data runs them for each listed bucket,
+        /// when every call fails (the proxy refuses the connection): the failures are logged and
+        /// the bucket keeps no such values.
+        /// </summary>
+        [Fact]
+        public void BucketWhoseLookupsFailIsKept()
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            var config = new DataGetterConfig("<AWSDataGetter><Proxy url=\"http://localhost:" + port + "\"><AdditionalProxies/></Proxy><DataConnections>"
+                + "<DataConnection name=\"Prod\" isActive=\"true\" awsAccessKey=\"AKID\" awsSecretKey=\"secret\"><Regions><Region>eu-west-1</Region></Regions>"
+                + "</DataConnection></DataConnections></AWSDataGetter>", new List<string>());
+            var getter = new DataGetter(config) { AlfaADIFDebuggerTmpDirectoryPath = Path.GetTempPath() };
+            var bucket = new Bucket { Name = "logs", Region = "eu-west-1" };
+
+            typeof(DataGetter).GetMethod("GetBucketsData", BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(getter, new object[] { new List<Bucket> { bucket }, config.DataConnections.Single() });
+
+            Assert.Equal("Prod", bucket.DataConnectionName);
+            Assert.Null(bucket.Versioning);
+            Assert.Null(bucket.PubAccessBlockConfig);
         }
     }
 }

@@ -67,10 +67,7 @@ namespace Briritor.Extensions.AWSDataGetter.Data.Models.ElastiCache
 
         public string PreferredMaintenanceWindow { get; set; }
 
-        /// <summary>
-        /// This property is typed as bool, and the XML reader below never sets it.
-        /// </summary>
-        public bool? ReplicationGroupId { get; set; }
+        public string ReplicationGroupId { get; set; }
 
         [XmlElement("AWS_ELASTICACHE_SECURITY_GROUPS")]
         public List<SecurityGroupMembership> SecurityGroups => _securityGroups;
@@ -230,6 +227,11 @@ namespace Briritor.Extensions.AWSDataGetter.Data.Models.ElastiCache
                 case "PreferredMaintenanceWindow":
                     reader.Read();
                     PreferredMaintenanceWindow = reader.Value.Trim();
+                    break;
+
+                case "ReplicationGroupId":
+                    reader.Read();
+                    ReplicationGroupId = reader.Value.Trim();
                     break;
 
                 case "SecurityGroups":

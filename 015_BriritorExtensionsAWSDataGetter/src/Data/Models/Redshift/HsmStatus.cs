@@ -9,10 +9,7 @@ namespace Briritor.Extensions.AWSDataGetter.Data.Models.Redshift
     public class HsmStatus
     {
         public string HsmClientCertificateIdentifier { get; set; }
-        /// <summary>
-        /// Parsed as a 64-bit number. Non-numeric text throws FormatException.
-        /// </summary>
-        public long? HsmConfigurationIdentifier { get; set; }
+        public string HsmConfigurationIdentifier { get; set; }
         public string Status { get; set; }
 
         /// <summary>
@@ -59,7 +56,7 @@ namespace Briritor.Extensions.AWSDataGetter.Data.Models.Redshift
                     return;
                 case "hsmconfigurationidentifier":
                     reader.Read();
-                    HsmConfigurationIdentifier = Convert.ToInt64(reader.Value.Trim());
+                    HsmConfigurationIdentifier = reader.Value.Trim();
                     return;
                 case "status":
                     reader.Read();
