@@ -88,10 +88,6 @@ namespace Briritor.Extensions.AzureDevOpsInterface
 
             if (dbAuth != null)
             {
-                RestParameter param = Utility.GetAuthParams(dbAuth);
-
-                ado.CustomValues.ParameterList.Add(param);
-
                 if (dbAuth.Type == AlfaSecuritySchemeType.OAuth2)
                 {
                     isOAuth = true;
@@ -110,6 +106,11 @@ namespace Briritor.Extensions.AzureDevOpsInterface
                         Utility.RefreshOAuth(adoCntx.aCntx, adoCntx.ActiveDBConn);
                     }
                 }
+
+                // Built after any refresh above, so the request carries the current token.
+                RestParameter param = Utility.GetAuthParams(dbAuth);
+
+                ado.CustomValues.ParameterList.Add(param);
             }
 
             #endregion

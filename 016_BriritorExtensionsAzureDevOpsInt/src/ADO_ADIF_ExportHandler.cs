@@ -163,7 +163,11 @@ namespace Briritor.Extensions.AzureDevOpsInterface
             dsFilters.AddColumn("RequestBody", AlfaValueType.Text, false);
             dsFilters.Name = exResource.ReportMappingInputData.Report.ToString();
 
-            List<AlfaDataSet> dsFiltersList = new List<AlfaDataSet>() { dsFilters };
+            // The fill step reads its own copy, so cutting it down to one row below leaves the
+            // iterated rows of dsFilters whole.
+            AlfaDataSet dsClassData = new AlfaDataSet();
+            dsClassData.CopyFrom(dsFilters);
+            List<AlfaDataSet> dsFiltersList = new List<AlfaDataSet>() { dsClassData };
 
             List<ContentMapping> contentMappings = exResource.ClassMappingInputData.ContentMapping;
             List<ParameterMapping> paraMappings = exResource.ClassMappingInputData.ParameterMapping;
@@ -183,8 +187,7 @@ namespace Briritor.Extensions.AzureDevOpsInterface
                 {
                     outputBody = output;
                 }
-                // With parameter mappings the table is cut down to the current row, which is also
-                // the row being iterated.
+                // With parameter mappings the copy is cut down to the current row.
                 if (paraMappings != null && paraMappings.Count > 0)
                 {
                     AlfaDataSet table = dsFiltersList.FirstOrDefault(f => f.Name == dsFilters.Name);
@@ -211,9 +214,6 @@ namespace Briritor.Extensions.AzureDevOpsInterface
 
             if (security != null)
             {
-                RestParameter authParam = Utility.GetAuthParams(security);
-                manager.CustomValues.ParameterList.Add(authParam);
-
                 if (security.Type == AlfaSecuritySchemeType.OAuth2)
                 {
                     isOAuth = true;
@@ -223,6 +223,10 @@ namespace Briritor.Extensions.AzureDevOpsInterface
                         Utility.RefreshOAuth(this.Cntx, adoCntx.ActiveDBConn);
                     }
                 }
+
+                // Built after any refresh above, so the request carries the current token.
+                RestParameter authParam = Utility.GetAuthParams(security);
+                manager.CustomValues.ParameterList.Add(authParam);
             }
             APIResponseInfo responseInfo = manager.ExportData();
             // The token is refreshed after an OAuth failure but the request is not resent; the
@@ -355,9 +359,6 @@ namespace Briritor.Extensions.AzureDevOpsInterface
 
             if (security != null)
             {
-                RestParameter authParam = Utility.GetAuthParams(security);
-                manager.CustomValues.ParameterList.Add(authParam);
-
                 if (security.Type == AlfaSecuritySchemeType.OAuth2)
                 {
                     isOAuth = true;
@@ -368,6 +369,10 @@ namespace Briritor.Extensions.AzureDevOpsInterface
                         Utility.RefreshOAuth(this.Cntx, adoCntx.ActiveDBConn);
                     }
                 }
+
+                // Built after any refresh above, so the request carries the current token.
+                RestParameter authParam = Utility.GetAuthParams(security);
+                manager.CustomValues.ParameterList.Add(authParam);
             }
             APIResponseInfo responseInfo = null;
             // Starts at -1 so the first saved split file gets number 0; it stays -1 when nothing

@@ -211,6 +211,8 @@ namespace Briritor.Extensions.AzureDevOpsInterface
                 return;
             }
 
+            data.SelectedClass = selectedClass;
+
             // The old grid is cleared before rebuilding so the new class starts without leftover
             // mappings.
             dsResMap?.Clear();

@@ -930,6 +930,7 @@ namespace Briritor.Extensions.AzureDevOpsInterface
                 ADOHttpError httpError = JsonUtils.DeserializeObject<ADOHttpError>(strResult, false);
                 if (httpError == null)
                 {
+                    engError.HasError = true;
                     return engError;
                 }
                 engError.HasError = true;
@@ -937,6 +938,7 @@ namespace Briritor.Extensions.AzureDevOpsInterface
             }
             catch
             {
+                engError.HasError = true;
             }
             return engError;
         }

@@ -56,5 +56,15 @@ namespace Extensions.Tests
             Assert.Equal(1, filters.DataSet.GetColIndex("InputType"));
             Assert.True(filters.MustRescanParentViews(new PresentationEvent()));
         }
+
+        /// <summary>A failed export answer with an empty body is an error, not a completed export.</summary>
+        [Fact]
+        public void FailedResponseWithEmptyBodyIsAnError()
+        {
+            var response = new Briritor.Extensions.APIIntegration.APIResponseInfo();
+            response.Responses.Add(new Briritor.Extensions.APIIntegration.ResponseInfo { Response = new System.Net.Http.HttpResponseMessage(System.Net.HttpStatusCode.InternalServerError) { Content = new System.Net.Http.StringContent("") } });
+
+            Assert.True(Briritor.Extensions.AzureDevOpsInterface.Utility.CheckError(response).HasError);
+        }
     }
 }
