@@ -1,6 +1,8 @@
 using System.IO;
+using System.Linq;
 using AlfaCore;
 using QuanoLix;
+using Briritor.Extensions.CommandCentralDataImport.Data.CommandCentralModels;
 using Briritor.Extensions.CommandCentralDataImport.Data.Unmarshallers;
 using Briritor.Extensions.CommandCentralDataImport.Handlers.Assistants;
 using Xunit;
@@ -45,6 +47,26 @@ namespace Extensions.Tests
                 Assert.Single(response.Data);
                 Assert.True(response.NextPageAvailable);
                 Assert.Equal(50, response.NextStartPage);
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+        }
+
+        /// <summary>
+        /// Each platform of a platform-list page is in the response, as the platform importer reads it.
+        /// </summary>
+        [Fact]
+        public void PlatformsPageGivesItsPlatforms()
+        {
+            string file = Path.GetTempFileName();
+            File.WriteAllText(file, "{\"platformInfos\":{\"platformInfo\":[{\"nodeAlias\":\"n1\",\"code\":\"LNXAMD64\"},{\"nodeAlias\":\"n2\",\"code\":\"W64\"}]}}");
+            try
+            {
+                var response = new ListOfPlatformsJsonUnmarshaller().Unmarshall(file);
+
+                Assert.Equal(new[] { "n1", "n2" }, response.Data.Cast<Platform>().Select(p => p.NodeAlias));
             }
             finally
             {

@@ -169,7 +169,7 @@ namespace Briritor.Extensions.CommandCentralDataImport.Data.Unmarshallers
         private void UnmarshallProducts(AlfaJsonReader reader)
         {
             int objectDepth = reader.Depth;
-            CCPlatform product = new CCPlatform();
+            Platform product = new Platform();
             while (reader.Read() && !(reader.IsObjectEnd && reader.Depth == objectDepth))
             {
                 if (reader.IsProperty)
@@ -213,6 +213,7 @@ namespace Briritor.Extensions.CommandCentralDataImport.Data.Unmarshallers
                     }
                 }
             }
+            _response.Data.Add(product);
         }
     }
 }
