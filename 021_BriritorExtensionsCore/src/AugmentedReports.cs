@@ -636,17 +636,18 @@ namespace Briritor.Extensions.Core
 
             // Assume that the order of attributes has been changed and the old XML stores the old order
             // We have to modify layoutDs in such a way that excluded attribute(s) remain excluded.
-            // For that we take all attributes from the old DS and look for their equivalents in the new one
+            // For that we take all attributes from the old DS, if there is one, and look for their equivalents in the new one
 
-            foreach (AlfaDataSetRow row in layoutDs.Rows)
-            {
-                string stringField = row.GetString(0, true);
-                int ind = newlayoutDs.FindRowIndexByValue("Property", stringField);
-                if (ind != -1)
+            if (layoutDs != null)
+                foreach (AlfaDataSetRow row in layoutDs.Rows)
                 {
-                    newlayoutDs.PutValue(ind, "Exclude", row.GetBool(2));
+                    string stringField = row.GetString(0, true);
+                    int ind = newlayoutDs.FindRowIndexByValue("Property", stringField);
+                    if (ind != -1)
+                    {
+                        newlayoutDs.PutValue(ind, "Exclude", row.GetBool(2));
+                    }
                 }
-            }
 
             // The old dataset is replaced only after the flags are copied across; swapping it
             // first would lose every exclusion.

@@ -2,6 +2,7 @@ using System.Globalization;
 using System.Threading;
 using AlfaCore;
 using Briritor.Extensions.Core.ChatBot;
+using Briritor.Extensions.Core.ChatBot.Common.Models;
 using Briritor.Extensions.Core.ChatBot.Configuration;
 using PrideRen.ChatBot;
 using Xunit;
@@ -49,6 +50,16 @@ namespace Extensions.Tests
             {
                 Thread.CurrentThread.CurrentCulture = culture;
             }
+        }
+
+        [Fact]
+        public void ResponseToNavigateToABusinessFunctionCarriesItsCommand()
+        {
+            var response = new ChatResponse(ChatItemBase.Owner.Bot);
+            response.SetupNavigateBusinessFunction("Portfolio");
+
+            Assert.Equal(ChatItemBase.Commands.NavigateBusinessFunction, response.Command);
+            Assert.Equal("Portfolio", response.ViewName);
         }
     }
 }

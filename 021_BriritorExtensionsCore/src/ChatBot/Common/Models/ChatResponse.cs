@@ -62,7 +62,7 @@ namespace Briritor.Extensions.Core.ChatBot.Common.Models
         /// </summary>
         public void SetupNavigateBusinessFunction(string bfName)
         {
-            // Sets only the view name and leaves the command unchanged.
+            command = Commands.NavigateBusinessFunction;
             viewName = bfName;
         }
         /// <summary>
