@@ -912,27 +912,11 @@ namespace Briritor.Extensions.ApigeeInterface
                         flag = false;
                         break;
                     }
-                    else
-                    {
-                        alfaRestClient.RemoveParameter("startKey");
-                        alfaRestClient.RemoveParameter("count");
-                    }
 
-                    // The next page starts at the name of the last app on this page.
-                    RestParameter appReferenceid = new RestParameter
-                    {
-                        Name = "startKey",
-                        Type = RestParameterType.QueryString,
-                        Value = admanApp.App.Last().Name
-                    };
-                    alfaRestClient.Parameters.Add(appReferenceid);
-                    RestParameter appReference = new RestParameter
-                    {
-                        Name = "count",
-                        Type = RestParameterType.QueryString,
-                        Value = "100"
-                    };
-                    alfaRestClient.Parameters.Add(appReference);
+                    // The next page starts at the name of the last app on this page; AddParameter
+                    // replaces the previous page's values.
+                    alfaRestClient.AddParameter(new RestParameter { Name = "startKey", Type = RestParameterType.QueryString, Value = admanApp.App.Last().Name });
+                    alfaRestClient.AddParameter(new RestParameter { Name = "count", Type = RestParameterType.QueryString, Value = "100" });
                 }
             }
             return companyApp;
