@@ -278,7 +278,7 @@ namespace TalriVio.Controllers
 						// If existing rows already use ids above the reserved start, a second
 						// reservation moves the counter past them. For example, with startId 100
 						// and a max ALFA_INSTID of 120, 21 more ids are reserved and startId
-						// becomes the value that call returns.
+						// becomes 120, so the new rows are numbered after the existing ones.
 						if (int.TryParse(res.ToString(), out var maxResult))
 						{
 							LogHelper.WriteInfo(LogSubjects.Database, $"maxResult {maxResult} startId {startId} used for class id {externalUserClass.Id} count {startCountRecord}");
@@ -287,7 +287,8 @@ namespace TalriVio.Controllers
 							{
 								var newStartCount = maxResult - startId + 1;
 
-								startId = rms.DB.ModelSource.ReserveInstanceId(externalUserClass, newStartCount);
+								rms.DB.ModelSource.ReserveInstanceId(externalUserClass, newStartCount);
+								startId = maxResult;
 								LogHelper.WriteInfo(LogSubjects.Database, $"maxResult {maxResult} startId {startId} used for class id {externalUserClass.Id} count {startCountRecord}");
 							}
 						}
@@ -548,7 +549,7 @@ namespace TalriVio.Controllers
 					// The steps run in this order. First person and profile references are
 					// resolved by user id and profile name. Next, rows already known in the group
 					// class take over their ALFA_INSTID and REFSTR. Then ids are reserved for the
-					// enabled rows that are still unknown, the unknown rows are numbered from
+					// rows that are still unknown, the unknown rows are numbered from
 					// @OLDID + 1, and their REF_BASE is built. Only after all that does the MERGE
 					// run, since it matches on REF_BASE.
 					var mergeScript = $@"
@@ -573,7 +574,7 @@ BEGIN
 		where s.GROUP_NAME = t.GROUP_NAME AND s.PROFILE_NAME = t.PROFILE_NAME
             and t.USER_ID = s.USER_ID and t.EXTERNAL_ID = s.EXTERNAL_ID and s.ALFA_INSTID is not null;
 
-	SELECT @new_records = COUNT(0) from {_importGroupTableName} i where i.ALFA_INSTID is null AND i.ENABLED = 1;
+	SELECT @new_records = COUNT(0) from {_importGroupTableName} i where i.ALFA_INSTID is null;
 	SELECT @OLDID = INSTCOUNTER FROM ALFAINSTID WITH (UPDLOCK) WHERE CLASSID = @aClassId;
 
 	IF (@OLDID is null)
@@ -588,9 +589,9 @@ BEGIN
 			@OLDID = @OLDID OUTPUT;
 
 	UPDATE a SET a.ALFA_INSTID = b.sequence FROM {_importGroupTableName} a 
-	INNER JOIN ( SELECT ROW_NUMBER() OVER ( ORDER BY b.EXTERNAL_ID ) + @OLDID AS sequence, b.EXTERNAL_ID
+	INNER JOIN ( SELECT ROW_NUMBER() OVER ( ORDER BY b.EXTERNAL_ID ) + @OLDID AS sequence, b.INSTGUID
 					FROM {_importGroupTableName} b WHERE b.ALFA_INSTID IS NULL)
-			b ON b.EXTERNAL_ID = a.EXTERNAL_ID;
+			b ON b.INSTGUID = a.INSTGUID;
 
 	UPDATE i set i.REF_BASE = (CONCAT ( i.ALFA_CLASS_ID,'-', i.ALFA_INSTID, '-0' )) from {_importGroupTableName} i where i.REF_BASE is null;
 
