@@ -296,13 +296,15 @@ namespace SolnoLor.Controllers
                                     $"maxResult {maxResult} startId {startId} used for class id {aUserClass.Id} count {countResult}");
                                 // The counter can lag behind IDs already present in the table. If
                                 // the table max is 900 and startId is 850, another 51 IDs are
-                                // requested so that the next start lies past the existing rows.
+                                // requested, which moves the counter past the existing rows, and
+                                // the new users are numbered from 901 on.
                                 // This only works if the new reservation begins after the previous
                                 // one.
                                 if (maxResult > startId)
                                 {
                                     int requestNew = maxResult - startId + 1;
-                                    startId = ms.DB.ModelSource.ReserveInstanceId(aUserClass, requestNew);
+                                    ms.DB.ModelSource.ReserveInstanceId(aUserClass, requestNew);
+                                    startId = maxResult;
                                     LogHelper.WriteInfo(LogSubjects.REST,
                                         $"maxResult {maxResult} startId {startId} used for class id {aUserClass.Id} count {countResult}");
                                 }
@@ -608,9 +610,9 @@ BEGIN
 			@OLDID = @OLDID OUTPUT;
 
 	UPDATE a SET a.ALFA_INSTID = b.sequence FROM {5} a 
-	INNER JOIN ( SELECT ROW_NUMBER() OVER ( ORDER BY b.EXTERNAL_ID ) + @OLDID AS sequence, b.EXTERNAL_ID
+	INNER JOIN ( SELECT ROW_NUMBER() OVER ( ORDER BY b.EXTERNAL_ID ) + @OLDID AS sequence, b.INSTGUID
 					FROM {6} b WHERE b.ALFA_INSTID IS NULL)
-			b ON b.EXTERNAL_ID = a.EXTERNAL_ID;
+			b ON b.INSTGUID = a.INSTGUID;
 
 	UPDATE i set i.REF_BASE = (CONCAT ( i.ALFA_CLASS_ID,'-', i.ALFA_INSTID, '-0' )) from {7} i where i.REF_BASE is null;
 
