@@ -123,8 +123,7 @@ public class DataQualityReportDef :IAlfaXmlSerializable
 
     public AlfaDataSet CreatePropsDataSet(AlfaModelSource ms, AlfaClass aClass)
     {
-        // aClass is dereferenced here, before the null check below.
-        FileHelper.WriteLogs("CreatePropsDataSet - Class " + aClass.TechName, LogWriter, AlfaLogEntryType.INFO, null);
+        FileHelper.WriteLogs("CreatePropsDataSet - Class " + aClass?.TechName, LogWriter, AlfaLogEntryType.INFO, null);
 
         // The column order must match LoadFromConfig, because both grids are read back by
         // SaveLayout through column names.

@@ -36,6 +36,9 @@ namespace Briritor.Extensions.Core
 
             DateTime dtTimeStart = DateTime.UtcNow;
 
+            // With no sessions there is no range to split and nothing to cluster.
+            if (anSessionRefs.Count == 0) { return; }
+
             //Split the execution in parallel by ranges
             System.Threading.Tasks.Parallel.ForEach(System.Collections.Concurrent.Partitioner.Create(0, anSessionRefs.Count, _objDefaultConfig.anRecommenEngineConfig.PagingRecordsCount),
                     new System.Threading.Tasks.ParallelOptions()

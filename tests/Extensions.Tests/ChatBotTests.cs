@@ -4,6 +4,10 @@ using AlfaCore;
 using Briritor.Extensions.Core.ChatBot;
 using Briritor.Extensions.Core.ChatBot.Common.Models;
 using Briritor.Extensions.Core.ChatBot.Configuration;
+using Briritor.Extensions.Core.ChatBot.Speech.Azure.Common;
+using Briritor.Extensions.Core.ChatBot.Speech.Azure.Endpoint;
+using Briritor.Extensions.Core.ChatBot.Speech.Azure.Model;
+using Newtonsoft.Json.Linq;
 using PrideRen.ChatBot;
 using Xunit;
 
@@ -60,6 +64,25 @@ namespace Extensions.Tests
 
             Assert.Equal(ChatItemBase.Commands.NavigateBusinessFunction, response.Command);
             Assert.Equal("Portfolio", response.ViewName);
+        }
+
+        [Fact]
+        public void SpeechModelAndEndpointBodiesCarryANameWithQuotesAndABackslashAsItIs()
+        {
+            const string name = "Sales \"EU\" C:\\voice";
+            var model = new AzureSpeechModel { Name = name, Description = "line one\nline two", Locale = "en-US" };
+            var endpoint = new AzureSpeechEndpoint { Name = name, Description = model.Description, Locale = "en-US" };
+
+            JObject modelBody = JObject.Parse(new CreateModelRequest("speech.local", "key", "base1", "ds1", model).Content.ReadAsStringAsync().Result);
+            JObject endpointBody = JObject.Parse(new CreateEndpointRequest("speech.local", "key", "m1", endpoint).Content.ReadAsStringAsync().Result);
+
+            foreach (JObject body in new[] { modelBody, endpointBody })
+            {
+                Assert.Equal(name, (string)body["name"]);
+                Assert.Equal("line one\nline two", (string)body["description"]);
+                Assert.Equal("en-US", (string)body["locale"]);
+            }
+            Assert.Equal("m1", (string)endpointBody["models"][0]["id"]);
         }
     }
 }

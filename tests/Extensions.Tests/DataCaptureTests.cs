@@ -59,5 +59,25 @@ namespace Extensions.Tests
                 Directory.Delete(dir, true);
             }
         }
+
+        [Fact]
+        public void SelectAllAndUnselectAllKeepTheStatusViewsFieldsInStepWithItsPropertyTable()
+        {
+            var def = new DCTStatusViewReportDef();
+            AlfaDataSet props = def.CreatePropsDataSet(new ExtensionHost().MS, null);
+            props.AddEmptyRow();
+            props.PutValue(0, "Name", "Status");
+            props.PutValue(0, DCTStatusViewReportDef.PropSelectedCol, new AlfaBoolValue(false));
+            def.SaveLayout(props);
+
+            foreach (bool selectAll in new[] { true, false })
+            {
+                if (selectAll) def.SelectAllProps(props); else def.UnselectAllProps(props);
+                // the fields as saving the property table now gives them
+                var saved = new DCTStatusViewReportDef();
+                saved.SaveLayout(props);
+                Assert.Equal(saved.OrderedFields.FieldDef[0].IsIncludedInDataSet, def.OrderedFields.FieldDef[0].IsIncludedInDataSet);
+            }
+        }
     }
 }

@@ -61,5 +61,16 @@ namespace Extensions.Tests
                 AlfaRunTimeEnv.ModelSource = previous;
             }
         }
+
+        [Fact]
+        public void TheLayoutOfNoClassIsTheColumnsWithoutRows()
+        {
+            var host = new ExtensionHost();
+
+            AlfaDataSet layout = new DataQualityReportDef().CreatePropsDataSet(host.MS, (AlfaClass)null);
+
+            Assert.Equal(10, layout.Columns.Count);
+            Assert.Equal(0, layout.Count);
+        }
     }
 }

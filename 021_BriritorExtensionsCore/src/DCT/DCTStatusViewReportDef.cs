@@ -189,7 +189,7 @@ namespace Briritor.Extensions.Core.DCT
         }
 
         /// <summary>
-        /// Clears both the grid and the stored field definitions so they stay in step.
+        /// Clears the grid's Exclude marks and includes every stored field, so the two stay in step.
         /// </summary>
         public void UnselectAllProps(AlfaDataSet aPropsDataSet)
         {
@@ -222,9 +222,10 @@ namespace Briritor.Extensions.Core.DCT
             {
                 return;
             }
+            // A selected row is excluded, as in SaveLayout, so the field is included when not selected.
             foreach (var fieldDef in this.OrderedFields.FieldDef)
             {
-                fieldDef.IsIncludedInDataSet = bSelected;
+                fieldDef.IsIncludedInDataSet = !bSelected;
             }
         }
     }

@@ -194,10 +194,10 @@ namespace Briritor.Extensions.Core.DCT
                     }
                 }
                 var currency = aCntx.GetRefValue(instref, "Currency");
-                var baseCurrencyRef = AlfaReference.Empty;
-                // baseCurrencyRef stays empty when the object's currency is already in the
-                // template's list; budget values are then converted only if their own currency is
-                // outside the list, and the target is the empty reference.
+                var baseCurrencyRef = currency;
+                // baseCurrencyRef stays the object's currency when it is already in the template's
+                // list; budget values are then converted into it only if their own currency is
+                // outside the list.
                 if (!currencyRef.Contains(currency))
                 {
                     // The template's currency list takes the system base currency when it contains

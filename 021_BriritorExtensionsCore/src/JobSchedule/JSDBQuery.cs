@@ -867,7 +867,7 @@ namespace Briritor.Extensions.Core.JobSchedule
                         {
                             jobScheduleInfo.NoRun = jobScheduleInfo.NoRun + 1;
                         }
-                        jobScheduleInfo.WkEvents.Add(wakeupEventInfo);
+                        if (!jobScheduleInfo.WkEvents.Contains(wakeupEventInfo)) jobScheduleInfo.WkEvents.Add(wakeupEventInfo);
                         jobScheduleInfo.Include = true;
                     }
                 }
@@ -1075,7 +1075,7 @@ namespace Briritor.Extensions.Core.JobSchedule
                         {
                             jobScheduleInfo.NoRun = jobScheduleInfo.NoRun + 1;
                         }
-                        jobScheduleInfo.WkEvents.Add(wakeupEventInfo);
+                        if (!jobScheduleInfo.WkEvents.Contains(wakeupEventInfo)) jobScheduleInfo.WkEvents.Add(wakeupEventInfo);
                         jobScheduleInfo.Include = true;
                     }
                 }
@@ -1273,7 +1273,7 @@ namespace Briritor.Extensions.Core.JobSchedule
                             jobScheduleInfo.NoRun = jobScheduleInfo.NoRun + 1;
                         }
 
-                        jobScheduleInfo.WkEvents.Add(wakeupEventInfo);
+                        if (!jobScheduleInfo.WkEvents.Contains(wakeupEventInfo)) jobScheduleInfo.WkEvents.Add(wakeupEventInfo);
                         jobScheduleInfo.Include = true;
                     }
                 }
@@ -1380,7 +1380,7 @@ namespace Briritor.Extensions.Core.JobSchedule
                     {
                         jobScheduleInfo.NoRun = jobScheduleInfo.NoRun + 1;
                     }
-                    jobScheduleInfo.WkEvents.Add(wakeupEventInfo);
+                    if (!jobScheduleInfo.WkEvents.Contains(wakeupEventInfo)) jobScheduleInfo.WkEvents.Add(wakeupEventInfo);
                     jobScheduleInfo.Include = true;
                 }
             }

@@ -1,5 +1,6 @@
 using System;
 using System.Text;
+using Newtonsoft.Json;
 
 using Briritor.Extensions.Core.ChatBot.Speech.Azure.Common;
 
@@ -18,10 +19,10 @@ namespace Briritor.Extensions.Core.ChatBot.Speech.Azure.Endpoint
          // object does not set these.
          a.Append("\"concurrentRecognitions\": 1,");
          a.Append("\"contentLoggingEnabled\": false,");
-         // Locale, name and description go in as raw text, with no JSON escaping.
-         a.Append("\"locale\":\"").Append(endpoint.Locale).Append("\",");
-         a.Append("\"name\": \"").Append(endpoint.Name).Append("\",");
-         a.Append("\"description\": \"").Append(endpoint.Description).Append("\"}");
+         // Locale, name and description go in as JSON string literals, quoted and escaped.
+         a.Append("\"locale\":").Append(JsonConvert.ToString(endpoint.Locale)).Append(",");
+         a.Append("\"name\": ").Append(JsonConvert.ToString(endpoint.Name)).Append(",");
+         a.Append("\"description\": ").Append(JsonConvert.ToString(endpoint.Description)).Append("}");
 
          return a.ToString();
       }

@@ -1,5 +1,6 @@
 using System;
 using System.Text;
+using Newtonsoft.Json;
 
 using Briritor.Extensions.Core.ChatBot.Speech.Azure.Common;
 
@@ -7,7 +8,7 @@ namespace Briritor.Extensions.Core.ChatBot.Speech.Azure.Model
 {
    /// <summary>
    /// Builds the JSON body for creating a language model from one base model and one dataset.
-   /// Values go in as raw text, so a quote or backslash in a name or description changes the JSON.
+   /// Locale, name and description go in as JSON string literals, quoted and escaped.
    /// </summary>
    public class CreateModelMarshaller
    {
@@ -17,9 +18,9 @@ namespace Briritor.Extensions.Core.ChatBot.Speech.Azure.Model
          // The model kind is always "Language"; only the base model id varies.
          a.Append("{\"modelKind\":\"Language\",\"baseModel\":{\"id\":\"").Append(baseModelId).Append("\"},");
          a.Append("\"datasets\":[{\"id\":\"").Append(datasetId).Append("\"}],");
-         a.Append("\"locale\":\"").Append(model.Locale).Append("\",");
-         a.Append("\"name\": \"").Append(model.Name).Append("\",");
-         a.Append("\"description\": \"").Append(model.Description).Append("\"}");
+         a.Append("\"locale\":").Append(JsonConvert.ToString(model.Locale)).Append(",");
+         a.Append("\"name\": ").Append(JsonConvert.ToString(model.Name)).Append(",");
+         a.Append("\"description\": ").Append(JsonConvert.ToString(model.Description)).Append("}");
 
          return a.ToString();
       }
