@@ -1003,14 +1003,18 @@ namespace Briritor.Extensions.Helpers
             foreach (var content in postContents)
             {
                 // Url and parameters are set on the single shared client before each GetAsync.
-                // Parameters are added one content after another without being cleared, so each
-                // request is formed from the client state at the moment of its call.
+                // Each request is formed from the client state at the moment of its call, so the
+                // content's parameters are removed again before the next content is set.
                 alfaRestClient.Url = content.url;
                 foreach (var param in content.Parameters)
                 {
                     alfaRestClient.AddParameter(param);
                 }
                 tasks.Add(alfaRestClient.GetAsync());
+                foreach (var param in content.Parameters)
+                {
+                    alfaRestClient.Parameters.Remove(param);
+                }
                 
             }
             
@@ -1049,6 +1053,10 @@ namespace Briritor.Extensions.Helpers
                         alfaRestClient.AddParameter(param);
                     }
                     tasks.Add(alfaRestClient.GetAsync());
+                    foreach (var param in content.Parameters)
+                    {
+                        alfaRestClient.Parameters.Remove(param);
+                    }
                 }
                 
                 foreach (var task in CommonUtils.Interleaved(tasks))
