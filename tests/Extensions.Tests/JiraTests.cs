@@ -4,6 +4,7 @@ using System.Linq;
 using AlfaCore;
 using Briritor.Extensions.Helpers;
 using Briritor.Extensions.JIRAIntegration;
+using Briritor.Extensions.JIRAIntegration.Data.Unmarshallers;
 using Xunit;
 
 namespace Extensions.Tests
@@ -11,7 +12,8 @@ namespace Extensions.Tests
     /// <summary>
     /// 024: the JIRA import handler, found as the engine finds the import handler of the
     /// extension JIRA, asks the selected data connection's server for its projects and stops the
-    /// import with the server's answer when the server refuses it.
+    /// import with the server's answer when the server refuses it; a bulk-create answer gives the
+    /// elements the server failed.
     /// </summary>
     public class JiraTests
     {
@@ -55,6 +57,27 @@ namespace Extensions.Tests
                     Directory.Delete(dir, true);
                 }
                 Assert.StartsWith("/rest/api/2/project", service.RequestUrls.First());
+            }
+        }
+
+        [Fact]
+        public void BulkCreateAnswerGivesItsFailedElements()
+        {
+            string file = Path.GetTempFileName();
+            File.WriteAllText(file, "{\"issues\":[{\"id\":\"10000\",\"key\":\"ED-24\"}],\"errors\":[{\"status\":400,"
+                + "\"elementErrors\":{\"errorMessages\":[],\"errors\":{\"issuetype\":\"The issue type selected is invalid.\"}},\"failedElementNumber\":1}]}");
+            try
+            {
+                var response = new CreateIssuesBulkUnmarshaller().Unmarshall(file);
+
+                var error = Assert.Single(response.Errors);
+                Assert.Equal(1, error.FailedElementNumber);
+                Assert.Equal(new[] { "The issue type selected is invalid." }, error.ElementErrors);
+                Assert.Equal("ED-24", Assert.Single(response.Issues).Key);
+            }
+            finally
+            {
+                File.Delete(file);
             }
         }
     }

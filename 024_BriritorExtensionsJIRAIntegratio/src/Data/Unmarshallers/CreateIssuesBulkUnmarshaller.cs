@@ -110,8 +110,6 @@ namespace Briritor.Extensions.JIRAIntegration.Data.Unmarshallers
     private void UnmarshallIssueError(AlfaJsonReader reader)
     {
       int originalDepth = reader.Depth;
-      // This error object is filled in but never added to the response, so the parsed status and
-      // messages go no further.
       BulkIssueError bulkIssueError = new BulkIssueError();
       while (reader.Read() && !(reader.IsObjectEnd && reader.Depth == originalDepth))
       {
@@ -128,10 +126,17 @@ namespace Briritor.Extensions.JIRAIntegration.Data.Unmarshallers
           }
           else if (currentProperty.Equals("errors"))
           {
-            UnmarshallErrors(reader, bulkIssueError);
+            // An element's "errors" is one object of field-keyed messages, not an array.
+            UnmarshallError(reader, bulkIssueError);
+          }
+          else if (currentProperty.Equals("failedelementnumber"))
+          {
+            bulkIssueError.FailedElementNumber = reader.ReadAsInt32();
           }
         }
       }
+
+      _response.Errors.Add(bulkIssueError);
     }
 
     private void UnmarshallErrorMessages(AlfaJsonReader reader, BulkIssueError bulkIssueError)
