@@ -308,7 +308,7 @@ namespace Briritor.Extensions.ServiceNowDataGetter
                 argument = UpdateParameters(oAdifArguments, ref argument);
 
                 GeneralQueryExecutor exec = new GeneralQueryExecutor(Cntx.ModelSource);
-                AlfaNameValueCollection? queryParams = AlfaReport.Types.Query != oAnReport.Type ? GetQueryPramsAQL(oAnReport, argument, exec) : new();
+                AlfaNameValueCollection? queryParams = AlfaReport.Types.Query == oAnReport.Type ? GetQueryPramsAQL(oAnReport, argument, exec) : new();
 
                 oRecordDataSet = exec.ExecuteQuery(oAnReport.Query, string.Empty, AlfaReference.Empty, AlfaReference.Empty, queryParams, null);
                 // This column is added after the query runs. It is never filled from the report,
