@@ -230,7 +230,7 @@ namespace SolnoLor
                         if (ev.SubType == ButtonOperation.Generate_For_Publication)
                         {
                             ButtonOperation buttonOp;
-                            if (Enum.TryParse<ButtonOperation>(ev.ButtonId, out buttonOp) && (buttonOp == ButtonOperation.Reset || buttonOp != ButtonOperation.WorkflowStepComplete))
+                            if (Enum.TryParse<ButtonOperation>(ev.ButtonId, out buttonOp) && (buttonOp == ButtonOperation.Reset || buttonOp == ButtonOperation.WorkflowStepComplete))
                             {
                                 return;
                             }

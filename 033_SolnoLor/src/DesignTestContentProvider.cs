@@ -62,7 +62,7 @@ namespace SolnoLor
 							else
 								this.appClientType = AppClientType.Design;
 						}
-						else
+						else if (subsession != null)
 						{
 							// A known subsession keeps the client type it was created with. Only
 							// an application run switches it to Web, so a Runtime run from a

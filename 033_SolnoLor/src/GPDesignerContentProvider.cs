@@ -654,8 +654,8 @@ namespace SolnoLor
       CreateProjectsCombo(this, combo);
 
       var contentObject = AddContentObject("gpd_prjcbx", combo, "");
-      contentObject.HtmlInsertType = HtmlInsertType.AddItem;
-      contentObject.HtmlSourceType = HtmlSourceType.OuterHtml;
+      contentObject.HtmlInsertType = HtmlInsertType.OuterHtml;
+      contentObject.HtmlSourceType = HtmlSourceType.InnerHtml;
     }
 
     private void UpdateProjectNodeCaption()

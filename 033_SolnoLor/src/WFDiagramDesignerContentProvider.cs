@@ -648,6 +648,12 @@ namespace SolnoLor {
 						}
 						
 						break;
+					case DDiagramEventType.PageSplitSettings :
+						if(ev != null && !string.IsNullOrEmpty(ev.Result) && ev.Result == "ok") {
+							resultOk = diagActionHelper.SetPageSplitSettingsInternal(diagEvent, ev);
+						}
+
+						break;
 					case DDiagramEventType.Edit :
 						// A positive result from the template editor may have changed the
 						// database, so the diagram is rescanned; a cancelled edit still counts as

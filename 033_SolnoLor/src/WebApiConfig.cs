@@ -31,14 +31,6 @@ namespace SolnoLor
 				routeTemplate: "api/{controller}/"
 			);
 
-			// This route is registered before "classes" and "enums" and has the same shape, so it
-			// can match their URLs first and take "classes" or "enums" as the action.
-			config.Routes.MapHttpRoute(
-				name: "metamodel",
-				routeTemplate: "api/{controller}/{action}/{emptyValues}",
-				defaults: new { emptyValues = RouteParameter.Optional }
-			);
-
 			config.Routes.MapHttpRoute(
 				name: "classes",
 				routeTemplate: "api/{controller}/classes/{names}/{emptyValues}",
@@ -62,6 +54,14 @@ namespace SolnoLor
 			config.Routes.MapHttpRoute(
 				name: "adifsessionstatus",
 				routeTemplate: "api/{controller}/adifsessionstatus/{sessiontoken}"
+			);
+
+			// This route is registered after "classes", "enums", "events_callback" and
+			// "adifsessionstatus": it has their shape too and would otherwise match their URLs first.
+			config.Routes.MapHttpRoute(
+				name: "metamodel",
+				routeTemplate: "api/{controller}/{action}/{emptyValues}",
+				defaults: new { emptyValues = RouteParameter.Optional }
 			);
 
 		}

@@ -2,6 +2,7 @@ using System.Net;
 using System.Net.Http;
 using System.Text;
 using System.Web.Http;
+using System.Web.Http.Routing;
 using Xunit;
 
 namespace TelbeVo.Tests
@@ -32,6 +33,24 @@ namespace TelbeVo.Tests
 				Assert.Equal(HttpStatusCode.BadRequest, token.StatusCode);
 				Assert.Contains("unsupported_grant_type", token.Content.ReadAsStringAsync().Result);
 			}
+		}
+
+		/// <summary>
+		/// The classes and session status URLs reach their own routes: the class names and the
+		/// session token land in the parameters those routes name.
+		/// </summary>
+		[Fact]
+		public void ClassesAndSessionStatusUrlsTakeTheirOwnRoutes()
+		{
+			HttpConfiguration config = new HttpConfiguration();
+			SolnoLor.WebApiConfig.Register(config);
+			config.EnsureInitialized();
+
+			IHttpRouteData classes = config.Routes.GetRouteData(new HttpRequestMessage(HttpMethod.Get, "http://localhost/api/v2/classes/Person"));
+			Assert.Equal("Person", classes.Values["names"]);
+
+			IHttpRouteData status = config.Routes.GetRouteData(new HttpRequestMessage(HttpMethod.Get, "http://localhost/api/v2/adifsessionstatus/a1b2"));
+			Assert.Equal("a1b2", status.Values["sessiontoken"]);
 		}
 	}
 }
