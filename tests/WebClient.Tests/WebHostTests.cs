@@ -6,6 +6,7 @@ using System.Net;
 using System.Net.Http;
 using System.Text;
 using System.Text.RegularExpressions;
+using System.Threading;
 using System.Threading.Tasks;
 using MibeNor.Model.Response;
 using Microsoft.AspNetCore.Mvc.Testing;
@@ -47,6 +48,42 @@ namespace WebClient.Tests
             Assert.Contains("/Briritor/StartupScript", page);
             Assert.Equal(HttpStatusCode.OK, (await client.GetAsync("/js/briritor.js")).StatusCode);
             Assert.Equal(HttpStatusCode.OK, (await client.GetAsync("/css/briritor.css")).StatusCode);
+        }
+
+        [Fact]
+        public async Task Start_pages_rendered_together_carry_the_nonce_of_their_own_policy_header()
+        {
+            // the first page waits after its action until the second page's action has run
+            var secondActionRan = new TaskCompletionSource();
+            var arrivals = 0;
+            var client = _host.WithWebHostBuilder(b => b.ConfigureServices(services =>
+                services.Configure<Microsoft.AspNetCore.Mvc.MvcOptions>(o => o.Filters.Add(new ResultGate(async () =>
+                {
+                    if (Interlocked.Increment(ref arrivals) == 1)
+                        await secondActionRan.Task.WaitAsync(TimeSpan.FromSeconds(10));
+                    else
+                        secondActionRan.TrySetResult();
+                }))))).CreateClient();
+
+            foreach (var response in await Task.WhenAll(client.GetAsync("/"), client.GetAsync("/")))
+            {
+                var header = Assert.Single(response.Headers.GetValues("Content-Security-Policy"));
+                var page = await response.Content.ReadAsStringAsync();
+                var nonce = Regex.Match(header, "'nonce-([^']+)'").Groups[1].Value;
+                Assert.Equal(new[] { nonce, nonce }, Regex.Matches(page, "<script nonce=\"([^\"]*)\"").Select(m => m.Groups[1].Value));
+            }
+        }
+
+        private class ResultGate : Microsoft.AspNetCore.Mvc.Filters.IAsyncResultFilter
+        {
+            private readonly Func<Task> _gate;
+            public ResultGate(Func<Task> gate) => _gate = gate;
+
+            public async Task OnResultExecutionAsync(Microsoft.AspNetCore.Mvc.Filters.ResultExecutingContext context, Microsoft.AspNetCore.Mvc.Filters.ResultExecutionDelegate next)
+            {
+                await _gate();
+                await next();
+            }
         }
 
         [Fact]

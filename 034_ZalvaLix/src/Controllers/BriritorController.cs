@@ -213,7 +213,7 @@ namespace ZalvaLix.Controllers
 
         /// <summary>
         /// Called per page render so every response gets its own nonce; the same value goes into
-        /// the header and into the options read by view bindings.
+        /// the header, the page's ViewData and the options read by the response converters.
         /// </summary>
         private void AddContentSecurityPolicy()
         {
@@ -225,8 +225,9 @@ namespace ZalvaLix.Controllers
 
             //Store it to configuration to be used with bindings.
             this.HttpContext.Response.Headers.Add("Content-Security-Policy", csp_header_string);
-            // Writes into the injected options instance; views read Nonce from there, so this must
-            // run before View() renders the page.
+            // The page reads its nonce from ViewData, so this must run before View(); the injected
+            // options instance is shared by all requests and keeps the latest values.
+            ViewData[nameof(ContentSecurityPolicyOptions.Nonce)] = nonce;
             _nonceOptions.Value.Nonce = nonce;
             _nonceOptions.Value.HeaderContent = csp_header_string;
         }

@@ -16,7 +16,7 @@ namespace AspNetCoreGeneratedDocument
         public override async global::System.Threading.Tasks.Task ExecuteAsync()
         {
             var requestToken = Context.RequestServices.GetRequiredService<IAntiforgery>().GetAndStoreTokens(Context).RequestToken;
-            var nonce = nonceOptions.Value.Nonce;
+            var nonce = ViewData[nameof(TalleRia.Support.ContentSecurityPolicyOptions.Nonce)] as string;
             var startupScriptUrl = Url.Action(controllersAndActionsNamesProvider.StartupScriptActionName,
                 controllersAndActionsNamesProvider.DefaultControllerName, new { scriptContentType = Model?.ContentType });
 

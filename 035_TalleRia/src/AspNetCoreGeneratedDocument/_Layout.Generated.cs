@@ -47,7 +47,7 @@ namespace AspNetCoreGeneratedDocument
         [global::Microsoft.AspNetCore.Mvc.Razor.Internal.RazorInjectAttribute]
         public Microsoft.Extensions.Options.IOptions<MibeNor.Model.Configuration.BriritorRuntimeOptions> rtOptions { get; private set; }
         /// <summary>
-        /// Gives the layout the Nonce and HeaderContent values from ContentSecurityPolicyOptions.
+        /// The options shared by all requests; the layout takes its page's nonce from ViewData.
         /// </summary>
         [global::Microsoft.AspNetCore.Mvc.Razor.Internal.RazorInjectAttribute]
         public Microsoft.Extensions.Options.IOptions<TalleRia.Support.ContentSecurityPolicyOptions> nonceOptions { get; private set; }
