@@ -1,11 +1,11 @@
 namespace TalleRia.Models.ClientContentModels.DxCommon
 {
     /// <summary>
-    /// Both properties are private, so a default serializer reads no members from this class.
+    /// The cursor's offset from the dragged item, in pixels.
     /// </summary>
     public class DxCursorOffset
     {
-        private int? X { get; set; }
-        private int? Y { get; set; }
+        public int? X { get; set; }
+        public int? Y { get; set; }
     }
 }

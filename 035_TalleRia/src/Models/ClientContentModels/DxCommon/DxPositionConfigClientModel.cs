@@ -1,15 +1,15 @@
 namespace TalleRia.Models.ClientContentModels.DxCommon
 {
     /// <summary>
-    /// Placement relative to a target. At and My use this same type, so the settings can nest.
+    /// Placement relative to a target. At and My each give a horizontal and a vertical side.
     /// </summary>
     public class DxPositionConfigClientModel
     {
-        public DxPositionConfigClientModel? At { get; set; }
+        public DxRelativePositionClientModel? At { get; set; }
         public string? Boundary { get; set; }
         public DxOffsetClientModel? BoundaryOffset { get; set; }
         public DxCollisionResolutionClientModel? Collision { get; set; }
-        public DxPositionConfigClientModel? My { get; set; }
+        public DxRelativePositionClientModel? My { get; set; }
         public string? Of { get; set; }
         public DxOffsetClientModel? Offset { get; set; }
     }

@@ -1,8 +1,7 @@
 namespace TalleRia.Models.ClientContentModels.DxDataGrid
 {
     /// <summary>
-    /// One summary shown on group rows. SummaryType is typed as bool? here, so only true, false or
-    /// null can be sent for it.
+    /// One summary shown on group rows. SummaryType takes one of the DataGridSummaryType strings.
     /// </summary>
     public class DataGridSummaryGroupItemClientModel
     {
@@ -14,7 +13,7 @@ namespace TalleRia.Models.ClientContentModels.DxDataGrid
         public string? ShowInColumn { get; set; }
         public bool? ShowInGroupFooter { get; set; }
         public bool? SkipEmptyValues { get; set; }
-        public bool? SummaryType { get; set; }
+        public string? SummaryType { get; set; }
         public string? ValueFormat { get; set; }
     }
 }
