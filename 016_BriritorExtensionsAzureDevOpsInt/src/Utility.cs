@@ -924,13 +924,14 @@ namespace Briritor.Extensions.AzureDevOpsInterface
             {
                 return engError;
             }
+            // A failed response is an error whether or not its body reads as an HTTP error.
+            engError.HasError = true;
             string strResult = failedResponse.Response.Content.ReadAsStringAsync().Result;
             try
             {
                 ADOHttpError httpError = JsonUtils.DeserializeObject<ADOHttpError>(strResult, false);
                 if (httpError == null)
                 {
-                    engError.HasError = true;
                     return engError;
                 }
                 engError.HasError = true;
@@ -938,7 +939,6 @@ namespace Briritor.Extensions.AzureDevOpsInterface
             }
             catch
             {
-                engError.HasError = true;
             }
             return engError;
         }
