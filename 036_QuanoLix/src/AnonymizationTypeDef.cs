@@ -134,10 +134,8 @@ namespace QuanoLix
 		{
 			AnonymizationType res = DefaultValue();
 
-			if (range == null) { range = new AlfaStrArray(); }
-			// The value is added to the range before the check, so IsValueInDS always finds it;
-			// the range also grows on every call.
-			range.Add(aVal);
+			// Without a range the type is resolved from the name alone; a given range is only read.
+			if (range == null) { range = new AlfaStrArray(); range.Add(aVal); }
 
 			if (AnonymizationType.ToBeLeftUnchanged.ToString() == aVal)
 			{ res = AnonymizationType.ToBeLeftUnchanged; }

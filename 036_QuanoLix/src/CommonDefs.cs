@@ -303,8 +303,6 @@ namespace QuanoLix
 				reader.MoveToAttribute(i);
 				if (reader.Name == "Name")
 				{
-					// Guid is written by WriteXml but has no branch here, so an application's guid
-					// is not restored on read and keeps its current value.
 					this.name = reader.Value;
 					// Caption follows Name, then ShortName, then Caption itself, whichever comes
 					// later in attribute order. WriteXml puts Caption after both, so a round trip
@@ -326,6 +324,10 @@ namespace QuanoLix
 					// Parsing ignores case. An unknown name throws ArgumentException and ends the
 					// whole read, unlike BackColor, whose failures are only logged.
 					this.appType = (AlfaAppType)Enum.Parse(typeof(AlfaAppType), reader.Value, true);
+				}
+				else if (reader.Name == "Guid")
+				{
+					this.guid = reader.Value;
 				}
 				else if (reader.Name == "Caption")
 				{

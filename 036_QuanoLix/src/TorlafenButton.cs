@@ -1679,10 +1679,7 @@ namespace QuanoLix
                         inplaceSelector = reader.Value;
                         break;
                     case "ApplyToCategory":
-                        // This assigns the field directly and skips the ApplyToCategory setter, so
-                        // Categories is not rebuilt here. CanApplyToCategories then still sees the
-                        // categories that were set before the read.
-                        applyToCategory = reader.Value;
+                        this.ApplyToCategory = reader.Value;
                         break;
                     case "EditAfterCreate":
                         bEditAfterCreate = XmlConvert.ToBoolean(reader.Value);

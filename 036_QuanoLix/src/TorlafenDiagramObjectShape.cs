@@ -1019,6 +1019,7 @@ namespace QuanoLix
         {
             state = aShape.state;
             penAttr = aShape.penAttr;
+            textAttr = aShape.textAttr;
             bEnabled = aShape.bEnabled;
             backColor = aShape.backColor;
             objRef = aShape.objRef;

@@ -83,7 +83,7 @@ namespace QuanoLix
                        base(aShape)
         {
             this.titleColor = aShape.titleColor;
-            this.laneTextAttr = aShape.laneTextAttr;
+            this.laneTextAttr = (TextAttributes)aShape.laneTextAttr.Clone();
             this.poolTextHeight = aShape.poolTextHeight;
             this.laneTextHeight = aShape.laneTextHeight;
             this.gridPenWidth = aShape.gridPenWidth;

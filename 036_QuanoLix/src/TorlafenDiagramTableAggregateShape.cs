@@ -40,9 +40,7 @@ namespace QuanoLix
 		public AlfaDiagramTableAggregateShape(AlfaDiagramTableAggregateShape aShape) : base((AlfaDiagramNodeShape)aShape)
 		{
 			headerColor = aShape.headerColor;
-			// headerAttr is shared by reference with the source shape, not copied; editing one
-			// copy's header text attributes changes the other.
-			headerAttr  = aShape.headerAttr;
+			headerAttr  = (TextAttributes)aShape.headerAttr.Clone();
 			headerHeight = aShape.headerHeight;
 			gridPenWidth = aShape.gridPenWidth;
 			gridPenStyle = aShape.gridPenStyle;

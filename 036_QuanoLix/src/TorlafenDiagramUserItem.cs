@@ -68,6 +68,7 @@ public class AlfaDiagramUserItem : AlfaDiagramRectObj
         groupName = aGroupName;
         itemName = anItemName;
         SetStateFlags(AlfaDiagramObjectState.EditableContent, false);
+        SetStateFlags(AlfaDiagramObjectState.Semantic, true);
     }
 
     public override string ObjectName => Name;

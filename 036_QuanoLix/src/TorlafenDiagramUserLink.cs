@@ -108,6 +108,7 @@ namespace QuanoLix
         {
             groupName = aGroupName;
             itemName = anItemName;
+            SetStateFlags(AlfaDiagramObjectState.Semantic, true);
         }
 
         public override String ObjectName

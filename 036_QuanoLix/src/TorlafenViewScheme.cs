@@ -30,8 +30,7 @@ namespace QuanoLix
 
         /// <summary>
         /// When false, every Get*Customization lookup below returns null. That also makes
-        /// IsViewExcluded false and makes MergeContent add a new item for each source entry instead
-        /// of updating an existing one.
+        /// IsViewExcluded false.
         /// </summary>
         public bool BackwardCompatibiltyMode { get; set; } = false;
 
@@ -797,7 +796,7 @@ namespace QuanoLix
             for(int i = 0; i < objectViewCstmsArray.Count; i ++)
             {
                 AlfaObjectViewCstm currObjectViewCstm = objectViewCstmsArray[i];
-                AlfaObjectViewCstm existedObjectViewCstm = GetObjectViewCustomization(currObjectViewCstm.Name, true);
+                AlfaObjectViewCstm existedObjectViewCstm = items.GetObjectViewCstm(currObjectViewCstm.Name);
                 if(existedObjectViewCstm == null)
                 {
                     existedObjectViewCstm = new AlfaObjectViewCstm(currObjectViewCstm.Name);
@@ -810,7 +809,7 @@ namespace QuanoLix
             for(int i = 0; i < viewCstmsArray.Count; i ++)
             {
                 AlfaViewCstm currViewCstm = viewCstmsArray[i];
-                AlfaViewCstm existedViewCstm = GetViewCustomization(currViewCstm.Name, currViewCstm.Type, true);
+                AlfaViewCstm existedViewCstm = items.GetViewCstm(currViewCstm.Name, currViewCstm.Type);
                 if(existedViewCstm == null)
                 {
                     existedViewCstm = new AlfaViewCstm(currViewCstm.Name, currViewCstm.Type, currViewCstm.IsExcluded);
@@ -823,7 +822,7 @@ namespace QuanoLix
             for(int i = 0; i < presentationObjectCstmsArray.Count; i ++)
             {
                 AlfaPresObjectCstm currPresentationObjectCstm = presentationObjectCstmsArray[i];
-                AlfaPresObjectCstm existedPresentationObjectCstm = GetPresentationObjectCustomization(currPresentationObjectCstm.Name, true);
+                AlfaPresObjectCstm existedPresentationObjectCstm = items.GetPresentationObjectCstm(currPresentationObjectCstm.Name);
                 if(existedPresentationObjectCstm == null)
                 {
                     existedPresentationObjectCstm = new AlfaPresObjectCstm(currPresentationObjectCstm.Name);
@@ -836,7 +835,7 @@ namespace QuanoLix
             for(int i = 0; i < reportCstmsArray.Count; i ++)
             {
                 AlfaReportCstm currReportCstm = reportCstmsArray[i];
-                AlfaReportCstm existedReportCstm = GetReportCustomization(currReportCstm.Name, true);
+                AlfaReportCstm existedReportCstm = items.GetReportCstm(currReportCstm.Name);
                 if(existedReportCstm == null)
                 {
                     existedReportCstm = new AlfaReportCstm(currReportCstm.Name);

@@ -134,8 +134,7 @@ namespace QuanoLix.Logging.File
                     ResourceManager.AddStream(streamWriter);
                     _actualStreamWriter = streamWriter;
                 }
-                // Runs after the lock is released so the zip of the rotated file does not hold up
-                // logging.
+                // Zips in the background so the rotated file does not hold up logging.
                 CompressOldFile(new_FN, _fileExtension);
             }
 
@@ -169,9 +168,12 @@ namespace QuanoLix.Logging.File
         public override void TraceEvent(TraceEventCache eventCache, string source, TraceEventType eventType, int id, string message)
         {
             // Checks for rollover before every event, so rotation happens only when something is
-            // logged.
-            Writer = EnsureTextWriter(_traceFilePath, _aliasName, _logSuffixType, _logMaxFileSize, _logMaxTime);
-            base.TraceEvent(eventCache, source, eventType, id, message);
+            // logged. The shared writer is checked, rotated and written under the one static lock.
+            lock (_lockObject)
+            {
+                Writer = EnsureTextWriter(_traceFilePath, _aliasName, _logSuffixType, _logMaxFileSize, _logMaxTime);
+                base.TraceEvent(eventCache, source, eventType, id, message);
+            }
         }
 
         protected override void Dispose(bool disposing)
