@@ -76,9 +76,8 @@ namespace AlfaCore
             datum = new AlfaRefImage(((AlfaRefImageValue)aVal).Datum);
             break;
           case AlfaValueType.RefImageArray:
-            // This branch stores an AlfaRefImageArray. The Datum getter casts to AlfaRefImage, so
-            // that cast holds only if AlfaRefImageArray derives from AlfaRefImage.
-            datum = new AlfaRefImageArray(((AlfaRefImageArrayValue)aVal).Datum);
+            // Only the first element of a reference-image array is taken.
+            datum = new AlfaRefImage(((AlfaRefImageArrayValue)aVal).Datum[0]);
             break;
           case AlfaValueType.Reference:
             datum = new AlfaRefImage(((AlfaRefValue)aVal).Datum);

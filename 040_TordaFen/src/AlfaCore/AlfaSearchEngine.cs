@@ -149,6 +149,7 @@ namespace AlfaCore
                                 data.image_native = doc.Get(FIELD_IMAGE_NATIVE) ?? "";
                                 data.text = doc.Get(FIELD_TEXT) ?? "";
                                 data.mandates = doc.Get(FIELD_MANDATES) ?? "";
+                                data.score_percent = (int)(sd.Score * 100 / topDocs.MaxScore);
                                 hits.Add(data);
                             }
 

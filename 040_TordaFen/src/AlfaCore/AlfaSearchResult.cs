@@ -92,7 +92,7 @@ namespace AlfaCore
         {
           dataSet.PutValue(dataSet.Count - 1, "IMAGE_NATIVE", sValue);
         }
-        dataSet.PutValue(dataSet.Count - 1, "SCORE_PERCENT", aSearch.PageNumber);
+        dataSet.PutValue(dataSet.Count - 1, "SCORE_PERCENT", alfaStm.score_percent);
       }
       dataSet.Sort(true);
 

@@ -454,11 +454,10 @@ namespace AlfaCore
 
                                                                     bool bMatchClassStereotype = false)
 		{
-            // The cache is keyed only by class name, not by scheme, so a hit returns the settings
-            // resolved for whichever scheme filled it. The cache is cleared whenever the current
-            // scheme changes, which keeps this correct for the current scheme. A caller passing
-            // another scheme can still get the current scheme's entry.
-            if (_classSettings.TryGetValue(aFullClassName, out var cs) && cs is not null)
+            // The cache is keyed only by class name and holds the current scheme's settings, so it
+            // is read only for the current scheme and not for a strict stereotype match. The cache
+            // is cleared whenever the current scheme changes.
+            if (aScheme == curViewScheme && !bMatchClassStereotype && _classSettings.TryGetValue(aFullClassName, out var cs) && cs is not null)
                 return cs;
 
 			if (aScheme != null)

@@ -688,10 +688,11 @@ namespace AlfaCore
                 {
                     this.ErrorEof("WHERE");
                 }
-                if (this.currentToken.Type != SqlTokenType.LeftPar)
+                if (this.currentToken.Type != SqlTokenType.RightPar)
                 {
                     this.ErrorInvalidToken("WHERE");
                 }
+                return;
             }
             else
             {
@@ -701,8 +702,8 @@ namespace AlfaCore
                 }
             }
 
-            // Exactly one property item is created for each call, including each recursion level.
-            // It carries the string case that applies at that level.
+            // Exactly one property item is created, at the innermost level. It carries the string
+            // case that applies at that level.
             if (currentItem != null)
             {
                 item = this.CreatePropertyItem(currentItem);

@@ -32,5 +32,10 @@ namespace AlfaLuceneService.SearchEngine
         /// Mandate mask of the object as a decimal string, empty when it has none.
         /// </summary>
         public string mandates = "";
+
+        /// <summary>
+        /// Score of the hit in percent of the best hit's score.
+        /// </summary>
+        public int score_percent = 0;
     }
 }
