@@ -110,7 +110,10 @@ namespace BradaNex
         // Returning here still runs the finally block, which logs the END line with zero
         // notifications.
         if (dataSet.Count == 0)
+        {
+          AlfaWorkflowManager.SendCollectedEMais(ms);
           return;
+        }
         if (logWriter.IsVerboseMode)
         {
           string str = string.Format(Tr.Translate("{0} workflows have been found to be checked."), dataSet.Count);

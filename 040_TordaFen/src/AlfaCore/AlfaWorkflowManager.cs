@@ -3162,7 +3162,10 @@ namespace AlfaCore
 
                 AlfaDataSet initialDs = ms.GetDataSet(sql);
                 if (initialDs.Count == 0)
+                {
+                    AlfaWorkflowManager.SendCollectedEMais(ms);
                     return;
+                }
 
                 int iStart = 0;
 

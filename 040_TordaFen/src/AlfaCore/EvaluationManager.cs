@@ -4058,7 +4058,7 @@ namespace AlfaCore
             {
                 for (int i = indTypes.Count - 1; i >= 0; i--)
                 {
-                    if (!indTypes[i].Name.Equals(anEvalType))
+                    if (!indTypes[i].EvaluationType.Name.Equals(anEvalType))
                         indTypes.RemoveAt(i);
                 }
             }

@@ -2068,7 +2068,7 @@ namespace AlfaCore
 		#region Compute
 		public void ClearAllIndicators(AlfaReference aSemRef)
 		{
-			AlfaDeleteSql delSql = new AlfaDeleteSql("Indicator");
+			AlfaDeleteSql delSql = new AlfaDeleteSql(indClassName);
 			delSql.DeleteRelations = false;
 			if (aspect.IsEmpty)
 			{
@@ -2207,9 +2207,7 @@ namespace AlfaCore
 			{
 				for(int i = iTypes.Count-1; i>=0; i--)
 				{
-					// This filter compares the indicator type name, whereas the class-based
-					// variant compares the evaluation type name.
-					if (!iTypes[i].Name.Equals(anEvalType))
+					if (!iTypes[i].EvaluationType.Name.Equals(anEvalType))
 					{
 						iTypes.RemoveAt(i);
 					}

@@ -60,8 +60,8 @@ namespace AlfaCore.ReferenceData {
       /// example B=x, A=y gives "A:Y,B:X".
       /// </summary>
       public override int GetHashCode() {
-         // An empty ID falls back to identity hashing, so two distinct empty IDs hash differently.
-         if(this.IsEmpty) return base.GetHashCode();
+         // All empty IDs are equal, so they share one hash.
+         if(this.IsEmpty) return 0;
 
          AlfaStrArray keys = new AlfaStrArray(base.Keys);
          keys.Sort();
