@@ -92,9 +92,6 @@ namespace AlfaCore
         {
           convertedString = convertedString.Replace(
             new String(ldapFilterEscapeSequence[i], 1), ldapFilterEscapeSequenceCharacter[i]);
-          // Skipping ahead by the replacement length also skips later entries in the escape table,
-          // so which characters get escaped depends on which earlier ones were present.
-          i += ldapFilterEscapeSequenceCharacter[i].Length;
         }
       }
       return convertedString;

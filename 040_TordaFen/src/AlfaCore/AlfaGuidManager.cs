@@ -126,10 +126,10 @@ namespace AlfaCore
 		}
 
 		/// <summary>
-		/// aRef is passed by value, so the new reference is not visible to the caller. Only the
-		/// returned flag reports whether a match was found.
+		/// Sets aRef to the reference stored for aGuid and returns true; leaves it as it is and
+		/// returns false when no row matches.
 		/// </summary>
-		public virtual bool GetRecord(string aGuid, AlfaReference aRef)
+		public virtual bool GetRecord(string aGuid, ref AlfaReference aRef)
 		{
 			string query = "SELECT * FROM " + tableName + " WHERE INSTGUID = '" + EscapeValue(aGuid) + "'";
 			using (AlfaDbReader reader = db.CreateReader())

@@ -1740,6 +1740,7 @@ namespace AlfaCore
                         break;
                 }
             }
+            aWriter.WriteEndObject();
         }
 
         public void ReadJson(AlfaJsonReader aReader)

@@ -479,11 +479,11 @@ namespace AlfaCore
           AlfaValue val = instance.Properties[rel.PropId];
           if (val.Type == AlfaValueType.Reference)
           {
-            ((AlfaRefValue)val).Set(rel.ToRef);
+            val.Clear();
           }
           else
           {
-            ((AlfaRefCValue)val).Adjoin(rel.ToRef);
+            ((AlfaRefCValue)val).Datum?.Remove(rel.ToRef);
           }
         }
       }
@@ -517,11 +517,11 @@ namespace AlfaCore
           AlfaValue val = instance.GetValue(rel.Property);
           if (val.Type == AlfaValueType.Reference)
           {
-            ((AlfaRefValue)val).Set(rel.ToRef);
+            val.Clear();
           }
           else
           {
-            ((AlfaRefCValue)val).Adjoin(rel.ToRef);
+            ((AlfaRefCValue)val).Datum?.Remove(rel.ToRef);
           }
         }
       }
