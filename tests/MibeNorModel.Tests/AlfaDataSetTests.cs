@@ -42,4 +42,23 @@ public class AlfaDataSetTests
         Assert.True(ds[0].IsSelected);
         Assert.False(ds[1].IsSelected);
     }
+
+    /// <summary>
+    /// A row colour rule run before any row is loaded is kept for the rows added later.
+    /// </summary>
+    [Fact]
+    public void RowColorRuleIsKeptWithoutMatchingRows()
+    {
+        RuleDataSet ds = new RuleDataSet();
+        ds.AddColumn("NAME", AlfaValueType.String);
+
+        ds.RunRowColorRule("ROWCOLORASSIGNMENT(NAME, EqualTo, \"x\", #FF0000, #FFFFFF);");
+
+        Assert.Single(ds.RowFilters);
+    }
+
+    private class RuleDataSet : AlfaDataSet
+    {
+        public void RunRowColorRule(string anInstr) => ExecuteRowColorRule(new AlfaDataSetInstruction(anInstr));
+    }
 }

@@ -1569,12 +1569,12 @@ namespace AlfaCore
             eref = new AlfaReference(dataSet.GetString(0, "EREF"));
 
           IndicatorType indType = evalManager.GetIndicatorType(iref);
-          if (indType == null)
+          if (indType == null || indType.RangeDataSet == null)
             continue;
 
           // .. read indicator values as range, remove " - " from values ..
           AlfaDataSet ss = new AlfaDataSet();
-          ss.CopyFrom(dataSet);
+          ss.CopyFrom(indType.RangeDataSet);
           foreach (AlfaDataSetRow r in ss.Rows)
           {
             string v = r.GetString(0, true);

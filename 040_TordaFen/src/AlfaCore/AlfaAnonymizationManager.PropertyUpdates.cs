@@ -766,7 +766,7 @@ public partial class AlfaAnonymizationManager : AlfaExecutable, IAlfaAnonymizati
               " WHERE " + aClass.DBTableName + "." + aClass.DBFieldName(property) + " = P.TECH_NAME ";
             sql += " AND (P.EXCLUDEDFROMANONYMIZATION IS NULL OR P.EXCLUDEDFROMANONYMIZATION = 0 ) ";
             sql +=
-              " AND " + aClass.DBFieldName(property) + " IS NOT NULL ";
+              " AND " + aClass.DBTableName + "." + aClass.DBFieldName(property) + " IS NOT NULL ";
             if (!string.IsNullOrEmpty(filter)) {
               sql += filter;
             }

@@ -350,8 +350,8 @@ namespace AlfaCore
       for (int i = 0; i < aSet.Count; i++)
       {
         string userRefStr = aSet[i].GetString(0, true);
-        AlfaReference userRef = new AlfaReference(userRefStr);
-        if (validArray.IndexOf(userRef) == -1)
+        // A user name in the column (as most settings are written) is no reference and is not checked.
+        if (AlfaReference.TryParse(userRefStr, out AlfaReference userRef) && validArray.IndexOf(userRef) == -1)
         {
           strSql = "DELETE FROM " + dbTableName + " WHERE " + usrPropName + " = '" + (userRefStr ?? "").Replace("'", "''") + "'";
           sqlArray.Add(strSql);
@@ -364,11 +364,7 @@ namespace AlfaCore
         }
         if (ms.ViewManager.FindViewObject(viewObjType, viewObjName) == null)
         {
-          // Two separate deletes remove every row with that type and every row with that name, not
-          // only the pair that matched.
-          strSql = "DELETE FROM " + dbTableName + " WHERE OBJECTTYPE = '" + viewObjType.Replace("'", "''") + "'";
-          sqlArray.Add(strSql);
-          strSql = "DELETE FROM " + dbTableName + " WHERE OBJECTNAME = '" + viewObjName.Replace("'", "''") + "'";
+          strSql = "DELETE FROM " + dbTableName + " WHERE OBJECTTYPE = '" + viewObjType.Replace("'", "''") + "' AND OBJECTNAME = '" + viewObjName.Replace("'", "''") + "'";
           sqlArray.Add(strSql);
         }
       }

@@ -255,11 +255,7 @@ namespace AlfaCore
                 if (rows[j].Level == 0) //don't execute this instruction on child rows
                     rows[j].ApplyRowColorFilter(filter, iColIndex);
             }
-            // The filter is stored only if at least one current row matched. If it did not, rows
-            // added later are not checked against it, for example when the rule runs before any
-            // rows exist.
-            if (filter.IsApplied)
-                rowFilters.Add(filter); //save these filters too, so all new rows will get the assigned colors
+            rowFilters.Add(filter); //save these filters too, so all new rows will get the assigned colors
         }
 
         /// <summary>
