@@ -83,7 +83,7 @@ namespace QuanoLix
                        base(aShape)
         {
             this.titleColor = aShape.titleColor;
-            this.laneTextAttr = (TextAttributes)aShape.laneTextAttr.Clone();
+            this.laneTextAttr = aShape.laneTextAttr;
             this.poolTextHeight = aShape.poolTextHeight;
             this.laneTextHeight = aShape.laneTextHeight;
             this.gridPenWidth = aShape.gridPenWidth;
@@ -319,6 +319,7 @@ namespace QuanoLix
         protected override void CloneObjects()
         {
             base.CloneObjects();            
+            this.laneTextAttr = (TextAttributes)this.laneTextAttr.Clone();
            
         }
 

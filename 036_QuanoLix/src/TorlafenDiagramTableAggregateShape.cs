@@ -40,7 +40,7 @@ namespace QuanoLix
 		public AlfaDiagramTableAggregateShape(AlfaDiagramTableAggregateShape aShape) : base((AlfaDiagramNodeShape)aShape)
 		{
 			headerColor = aShape.headerColor;
-			headerAttr  = (TextAttributes)aShape.headerAttr.Clone();
+			headerAttr  = aShape.headerAttr;
 			headerHeight = aShape.headerHeight;
 			gridPenWidth = aShape.gridPenWidth;
 			gridPenStyle = aShape.gridPenStyle;
@@ -268,6 +268,7 @@ namespace QuanoLix
 		protected override  void CloneObjects()
 		{
 			base.CloneObjects();
+			headerAttr = (TextAttributes)headerAttr.Clone();
 		}
 
 		/// <summary>
